@@ -17,19 +17,19 @@ namespace SmallScreen
         {
             // The group defaults to Default regularity; controls given OnDemand with 1 override it
             // individually.
-            var controls = new ControlGroup("AutomationControls", AssignerRegularity.Default, 0, 0);
+            var controls = new ControlGroup("AutomationControls", AssignerRegularity.PerConsole, 0, 0);
 
             controls.AddControl("SelectedCueText");
             controls.AddControl("TimecodeDisplay");
             controls.AddControl("TimecodeSource");
             // Fire, the three mode controls, cue list details and progress are OnDemand, unlike
             // the text, timecode and scene list controls above and below.
-            controls.AddControl("FireSelectedCue", AssignerRegularity.OnDemand, 1);
-            controls.AddControl("AutomationTheatreMode", AssignerRegularity.OnDemand, 1);
-            controls.AddControl("AutomationConcertMode", AssignerRegularity.OnDemand, 1);
-            controls.AddControl("AutomationHybridMode", AssignerRegularity.OnDemand, 1);
-            controls.AddControl("CueListDetails", AssignerRegularity.OnDemand, 1);
-            controls.AddControl("CueProgress", AssignerRegularity.OnDemand, 1);
+            controls.AddControl("FireSelectedCue", AssignerRegularity.PerConsole, 1);
+            controls.AddControl("AutomationTheatreMode", AssignerRegularity.PerConsole, 1);
+            controls.AddControl("AutomationConcertMode", AssignerRegularity.PerConsole, 1);
+            controls.AddControl("AutomationHybridMode", AssignerRegularity.PerConsole, 1);
+            controls.AddControl("CueListDetails", AssignerRegularity.PerConsole, 1);
+            controls.AddControl("CueProgress", AssignerRegularity.PerConsole, 1);
             controls.AddControl("ToggleSceneList");
             controls.AddControl("ScrollSceneList");
         }
@@ -37,32 +37,32 @@ namespace SmallScreen
         {
             // Every function here is UserRequired. The function names do not match the control
             // names one for one, so renaming either side must keep both lists in step.
-            var functions = new FunctionGroup("AutomationFunctions", AssignerRegularity.UserRequired, 0, 0);
+            var functions = new FunctionGroup("AutomationFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Selected Cue Text", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Selected Cue Text", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "CurrentTimecode", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "CurrentTimecode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "TimecodeSource", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "TimecodeSource", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Fire", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Theatre", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Operation Mode Theatre", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Concert", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Operation Mode Concert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Hybrid", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Operation Mode Hybrid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Display", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Progress", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Progress", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             // Scene list toggle is the only function placed at the Scribble location; all others
             // use Image.
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "SceneListToggle", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Scribble);
+                functions, "SceneListToggle", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Scroll", AssignerRegularity.UserRequired, 0, 0, AssignerFunctionLocation.Image);
+                functions, "Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace SmallScreen
                 {
                     new PRIRORA.AssignerLib.Adaptors.LatchToMomentarySwitch(
                         "Solo", regularity, regular, 0, "Momentary.Solo",
-                        PRIRORA.NetworkTypes.AssignerFunctionLocation.ParameterController);
+                        PRIRORA.NetworkTypes.AssignerFunctionLocation.Here);
                 }
 
                 // Solo-in-place combining needs both the momentary solo and a press-hold SIP, and
@@ -55,13 +55,13 @@ namespace SmallScreen
                 {
                     new PRIRORA.AssignerLib.Adaptors.TwoToOneSwitch(
                         new NetworkFunctionId("Momentary.Solo", regularity, regular, 0,
-                            AssignerFunctionLocation.ParameterEncoder),
+                            AssignerFunctionLocation.Here),
                         new NetworkFunctionId("PressHold.SIP",
-                            regularity, regular, 0, AssignerFunctionLocation.ParameterController),
+                            regularity, regular, 0, AssignerFunctionLocation.Here),
                         new FunctionId("CombinedSoloSIP", regularity, regular, 0),
                         new NetworkFunctionId("SoloInPlaceEnable",
-                            AssignerRegularity.FunctionGlobal, 0, 0,
-                            AssignerFunctionLocation.ParameterController)
+                            AssignerRegularity.PerConsole, 0, 0,
+                            AssignerFunctionLocation.Here)
                     );
                 }
             }
@@ -70,14 +70,14 @@ namespace SmallScreen
         private void CreateTempoTapFunctions()
         {
             // Regulars are 1-based and run up to the maximum inclusive, one tap tempo per rack.
-            for (int regular = 1; regular <= AssignerRegularityHelper.Max(AssignerRegularity.FunctionTempoDelay); ++regular)
+            for (int regular = 1; regular <= AssignerRegularityHelper.Max(AssignerRegularity.PerRack); ++regular)
             {
                 new PRIRORA.RalneRen.Platform.TempoTapTimer.TempoTapFunction(
                     "TapTempoFunction.TempoDelay",
-                    AssignerRegularity.FunctionTempoDelay, regular, 0,
+                    AssignerRegularity.PerRack, regular, 0,
                     new[] { "Tempo", "Rack " + regular + " Tap Tempo" },
                     "TempoDelay",
-                    PRIRORA.NetworkTypes.AssignerFunctionLocation.ParameterController);
+                    PRIRORA.NetworkTypes.AssignerFunctionLocation.Here);
             }
         }
 
@@ -90,44 +90,44 @@ namespace SmallScreen
             // The number before false is the channel count; aux, stem and master use 12.
             AuxPagingFunction = new PRIRORA.GraphicsAssignerLib.PagingFunction(
                 "SmallScreenAuxPaging",
-                AssignerRegularity.FunctionSmallScreenDomainInfo, 0, 0,
-                "Aux", AssignerRegularity.FunctionAuxState,
+                AssignerRegularity.PerConsole, 0, 0,
+                "Aux", AssignerRegularity.PerAux,
                 "SmallScreenAuxPaging.Range",
-                LedColourType.cyan,
+                LedColourType.Cyan,
                 12,
                 false);
             StemPagingFunction = new PRIRORA.GraphicsAssignerLib.PagingFunction(
                 "SmallScreenStemPaging",
-                AssignerRegularity.FunctionSmallScreenDomainInfo, 0, 0,
-                "Stem", AssignerRegularity.FunctionStemState,
+                AssignerRegularity.PerConsole, 0, 0,
+                "Stem", AssignerRegularity.PerStem,
                 "SmallScreenStemPaging.Range",
-                LedColourType.blue,
+                LedColourType.Blue,
                 12,
                 false);
             MasterPagingFunction = new PRIRORA.GraphicsAssignerLib.PagingFunction(
                 "SmallScreenMasterPaging",
-                AssignerRegularity.FunctionSmallScreenDomainInfo, 0, 0,
-                "Master", AssignerRegularity.FunctionMasterState,
+                AssignerRegularity.PerConsole, 0, 0,
+                "Master", AssignerRegularity.PerMaster,
                 "SmallScreenMasterPaging.Range",
-                LedColourType.yellow,
+                LedColourType.Yellow,
                 12,
                 false);
             // VCA paging covers 36 channels.
             VcaPagingFunction = new PRIRORA.GraphicsAssignerLib.PagingFunction(
                 "SmallScreenVcaPaging",
-                AssignerRegularity.FunctionSmallScreenDomainInfo, 0, 0,
-                "VCA", AssignerRegularity.FunctionVcaState,
+                AssignerRegularity.PerConsole, 0, 0,
+                "VCA", AssignerRegularity.PerVca,
                 "SmallScreenVcaPaging.Range",
-                LedColourType.magenta,
+                LedColourType.Magenta,
                 36,
                 false);
             // Monitor groups page over 10 channels and have no LED colour.
             MgPagingFunction = new PRIRORA.GraphicsAssignerLib.PagingFunction(
                 "SmallScreenMGPaging",
-                AssignerRegularity.FunctionSmallScreenDomainInfo, 0, 0,
-                "MG", AssignerRegularity.FunctionMonitorState,
+                AssignerRegularity.PerConsole, 0, 0,
+                "MG", AssignerRegularity.PerMuteGroup,
                 "SmallScreenMGPaging.Range",
-                LedColourType.none,
+                LedColourType.NotSet,
                 10,
                 false);
         }

@@ -9,7 +9,7 @@ namespace SmallScreen
 {
     class IconSerializerDriveConverter:ClientInit
     {
-        public IconSerializerDriveConverter():base(ComponentType.FrontPanelComputer, ClientLocation.FrontPanel)
+        public IconSerializerDriveConverter():base(ComponentType.SmallScreen, ClientLocation.OutsideServerApp)
         {        
         }
 

@@ -1,5 +1,6 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.SoftKeys;
 
 namespace SmallScreen
@@ -14,7 +15,7 @@ namespace SmallScreen
         {
             // One control group holds all ten keypad buttons, each with a switch, a display name
             // and a display index control, so the group ends with thirty controls.
-            var result = new ControlGroup("KeypadButtonsControls", AssignerRegularity.OnDemand, 1, 0);
+            var result = new ControlGroup("KeypadButtonsControls", AssignerRegularity.PerConsole, 1, 0);
 
             // Button indices run 1 to 10 inclusive, not from zero.
             for (int i = 1; i <= keypadButtonCount; i++)
@@ -26,9 +27,9 @@ namespace SmallScreen
         }
         private void BuildKeypadFunctionGroup()
         {
-            const SoftKeyGroupId id = SoftKeyGroupId.Keypad;
+            const SoftKeyGroupId id = SoftKeyGroupId.Menu;
             var softKeyGroups = SlaveSoftKeyFunctionGroups.TheInstance;
-            var buttonsFunctions = new SoftKeyFunctionGroup("KeypadButtonsFunctions", AssignerRegularity.Default, 0, 0);
+            var buttonsFunctions = new SoftKeyFunctionGroup("KeypadButtonsFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for (int i = 1; i <= keypadButtonCount; i++)
             {

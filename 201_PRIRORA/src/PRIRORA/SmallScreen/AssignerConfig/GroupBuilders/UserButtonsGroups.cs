@@ -1,3 +1,4 @@
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.SoftKeys;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
@@ -18,7 +19,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig.GroupBuilders
         {
             // Ten user buttons with three controls each give thirty controls in one OnDemand
             // group.
-            var result = new ControlGroup("UserButtonsControls", AssignerRegularity.OnDemand, 1, 0);
+            var result = new ControlGroup("UserButtonsControls", AssignerRegularity.PerConsole, 1, 0);
 
             // Button indices run 1 to 10 inclusive.
             for (int i = 1; i <= userButtonCount; i++)
@@ -30,9 +31,9 @@ namespace PRIRORA.SmallScreen.AssignerConfig.GroupBuilders
         }
         private void BuildUserButtonsFunctionGroup()
         {
-            const SoftKeyGroupId id = SoftKeyGroupId.UserButtons;
+            const SoftKeyGroupId id = SoftKeyGroupId.SmallScreen;
             var softKeyGroups = SlaveSoftKeyFunctionGroups.TheInstance;
-            var buttonsFunctions = new SoftKeyFunctionGroup("UserButtonsFunctions", AssignerRegularity.Default, 0, 0);
+            var buttonsFunctions = new SoftKeyFunctionGroup("UserButtonsFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for (int i = 1; i <= userButtonCount; i++)
             {
