@@ -42,7 +42,7 @@ namespace SmallScreen
             // GateHPF and SwitchingFilters to Filters.HPF. Adding a group means adding one entry
             // to every target array.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.BoardRegular,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new[] { "ControlTilePathEncodersFunctions.Dynamics", "ControlTilePathEncodersFunctions.Dynamics", "CompGateFunctions" },
@@ -69,7 +69,7 @@ namespace SmallScreen
                             "CompGateFunctions.Filters.LPF"
                         })
                 },
-                LedColourType.Off);
+                LedColourType.NotSet);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace SmallScreen
             // Entry i of each target array belongs to group i: the first drives all encoders on
             // the aux sub-page, the second the per-aux bus detail.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.BoardRegular,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new[] { "ControlTilePathEncodersFunctions.AuxSubPage", "SmallScreenFunctions" },
@@ -164,7 +164,7 @@ namespace SmallScreen
             // Blue LEDs set stem selection apart from the cyan used for aux, matching the colours
             // of the stem and aux paging functions.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.BoardRegular,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new[] { "ControlTilePathEncodersFunctions.StemSubPage", "SmallScreenFunctions" },

@@ -97,5 +97,21 @@ namespace PRIRORA.Tests.SmallScreen
             Assert.Equal(1, panel.MuteGroupVm.MuteGroups[0].Select.ControlId.Regular);
             Assert.Equal("Drums", fifth.Name.Value);
         }
+
+        [Fact]
+        public void The_mute_group_activation_panel_binds_one_recall_switch_per_mute_group_by_index()
+        {
+            var prefix = Unique("Mg");
+            var panel = new MuteGroupActivationPanelVm();
+            var scope = Scope(prefix);
+            scope.Index = 7;
+            panel.LoadInScope(scope);
+
+            Assert.NotEmpty(panel.MuteGroups);
+            Assert.Equal(AssignerRegularity.PerMuteGroup.Max(), panel.MuteGroups.Length);
+            Assert.Equal(Enumerable.Range(1, panel.MuteGroups.Length), panel.MuteGroups.Select(group => group.ControlId.Index));
+            Assert.All(panel.MuteGroups, group => Assert.Equal(prefix + "MuteGroupRecall", group.ControlId.Name));
+            Assert.Equal(7, scope.Index);
+        }
     }
 }

@@ -18,9 +18,9 @@ namespace PRIRORA.SmallScreen.AssignerConfig
             new MemoryTypeDriveConverter().BuildGroups();
             new PaneTokenDriveConverter().BuildGroups();
             new ConfigInvokerDriveConverter().BuildGroups();
-            new DockingPaneEventArgsDriveConverter().BuildGroups();
+            new NetworkSettingsActivityQueue().BuildGroups();
             new EffectsGroupSharedFunctions(true).BuildGroups();
-            new GroupDictionaryDriveConverter().BuildGroups();
+            new FxScreenGroupBuilder().BuildGroups();
             new AutomationGroups().BuildGroups();
             new UserButtonsGroups().BuildGroups();
             new KeypadButtonsGroups().BuildGroups();
