@@ -36,19 +36,19 @@ namespace PRIRORA.SmallScreen.Data
             // so NumChans is always one of 4, 8, 12, 16 or 24.
             switch(type)
             {
-                case EffectsRackType.BTN_NOISE_SUPP_4_CHAN:
+                case EffectsRackType.AutoGain4:
                     NumChans = 4;
                     break;
-                case EffectsRackType.BTN_NOISE_SUPP_8_CHAN:
+                case EffectsRackType.AutoGain8:
                     NumChans = 8;
                     break;
-                case EffectsRackType.BTN_NOISE_SUPP_12_CHAN:
+                case EffectsRackType.AutoGain12:
                     NumChans = 12;
                     break;
-                case EffectsRackType.BTN_NOISE_SUPP_16_CHAN:
+                case EffectsRackType.AutoGain16:
                     NumChans = 16;
                     break;
-                case EffectsRackType.BTN_NOISE_SUPP_24_CHAN:
+                case EffectsRackType.AutoGain24:
                     NumChans = 24;
                     break;
                 default:

@@ -1,20 +1,14 @@
 using System.Linq;
 using System.Windows;
 using System.Collections.Generic;
-using PRIRORA.TempestDante.SettingsModel;
-using PRIRORA.Project.Core.Config;
 using PRIRORA.Severity;
-using PRIRORA.Project.Reflection;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.GUIUtils;
-using PRIRORA.AssignerNetworking;
 using PRIRORA.SmallScreen.Data;
 using PRIRORA.FrontPanel.Shared;
-using PRIRORA.Project.Core.UserSettings;
 using PRIRORA.TempestUtils;
-using PRIRORA.Network.Utils.StateVariables;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.SmallScreen.Data

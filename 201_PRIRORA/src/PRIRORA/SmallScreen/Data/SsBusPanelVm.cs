@@ -171,7 +171,7 @@ namespace PRIRORA.SmallScreen.Data
 
             var positive = true;
 
-            if(m_levelBarParamsCalc.VmOutputValid == OutputValidity.Valid)
+            if(m_levelBarParamsCalc.VmOutputValid == OutputValidity.OutputValid)
             {
                 // The set level as a pixel count on the bar, for example a proportion of 0.5 gives
                 // Math.Round(57.5) = 58.
@@ -212,8 +212,8 @@ namespace PRIRORA.SmallScreen.Data
             // binding pass.
             using(var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.PluralRegular,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PluralRegular),
+                Regularity = AssignerRegularity.PerConsole,
+                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
                 Index = m_controlIndex
             })
             {
