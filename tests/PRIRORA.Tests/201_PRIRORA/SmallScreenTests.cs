@@ -101,6 +101,10 @@ namespace PRIRORA.Tests.SmallScreen
         [Fact]
         public void The_mute_group_activation_panel_binds_one_recall_switch_per_mute_group_by_index()
         {
+            // The mute group count is read from the config folder, which needs a platform (as the
+            // other parts' tests set it).
+            if (PRIRORA.UtilsLib.ProcessUtil.SoftwarePlatform == PRIRORA.UtilsLib.SoftwarePlatform.Unset)
+                PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
             var prefix = Unique("Mg");
             var panel = new MuteGroupActivationPanelVm();
             var scope = Scope(prefix);
