@@ -58,7 +58,7 @@ namespace PRIRORA.SmallScreen.Data
             // The longest legend is cached here and reused by UpdateDisplay, so a display update
             // before any prepare uses null for the legend.
             lastLegend = e.LongestLegend();
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 // An invalid output clears the caption right away; UpdateDisplay returns early in
                 // that state and would leave a stale name.
@@ -68,7 +68,7 @@ namespace PRIRORA.SmallScreen.Data
 
         public void UpdateDisplay()
         {
-            if (OutputValid != OutputValidity.Valid)
+            if (OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -79,7 +79,7 @@ namespace PRIRORA.SmallScreen.Data
                 DisplayName = renamedFunctionSlot;
                 return;
             }
-            MiscAssignerArgs.SoftKeyFunctionMenuItem functionInfo = SlaveSoftKeyFunctionGroups.TheInstance.GetFunctionInfo(groupId, index);
+            NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem functionInfo = SlaveSoftKeyFunctionGroups.TheInstance.GetFunctionInfo(groupId, index);
             if (functionInfo == null || functionInfo.ContextDisplay == "")
             {
                 DisplayName = lastLegend;
