@@ -13,14 +13,14 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             :
                 base(
                 "SpillInfo",
-                AssignerRegularity.Tile,
+                AssignerRegularity.PerConsole,
                 0,
                 channelViewNumber,
-                DisplayAs.GenericText,
+                DisplayAs.DisplayAsString,
                 new LayerPositionValueEventArgs(),
-                InputValidity.None,
-                OutputValidity.HasFullDescriptor,
-                DisplayUnits.PerCent, 
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, 
                 LedColourType.Green,
                 true
             )
