@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.FrontPanel.Shared.Functions;
+using PRIRORA.FrontPanel.Shared.Helper;
 using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
@@ -146,6 +148,22 @@ namespace PRIRORA.Tests.FrontPanelShared
             press.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
 
             Assert.True(target.LocallyOnWithoutGrouping);
+        }
+
+        [Fact]
+        public void TheSpillInfoDisplayOfAChannelViewShowsItsLegendAndTakesNoInput()
+        {
+            // The spill helpers assign a display to "SpillInfo" of their channel view by name.
+            new SpillInfoAssignerFunction(47);
+            var display = new EventAssignerControl(Unique("SpillInfoDisplay"), AssignerRegularity.PerConsole, 0, 0);
+            var prepares = new BlockingCollection<PrepareEventArgs>();
+            display.PrepareChanged += (s, e) => prepares.Add(e);
+            s_assigner.Value.AssignByName(display, "SpillInfo", AssignerRegularity.PerConsole, 0, 47);
+
+            var shown = false;
+            while (!shown && prepares.TryTake(out var prepare, TimeSpan.FromSeconds(5)))
+                shown = prepare.Legends != null && Array.IndexOf(prepare.Legends, "Spill Info") >= 0 && prepare.InputValid == InputValidity.InputInvalid;
+            Assert.True(shown);
         }
     }
 }
