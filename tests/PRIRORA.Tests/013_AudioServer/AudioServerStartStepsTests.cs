@@ -130,29 +130,40 @@ namespace PRIRORA.Tests.AudioServer
         public void TheOwnershipNameSetOnTheDeskReachesTheOwnershipProvider()
         {
             var name = new FunctionId("Dante.OwnershipName", AssignerRegularity.PerConsole, 0, 0);
-            // The start composes the bootstrap components (the DANTE diagnostics level among them)
-            // before it makes the ownership provider, whose command goes under that level.
-            PRIRORA.Tests.DanteDotNetDiagnostics.DiagnosticsTestBed.Start();
             // As the program's start sets it before the storage that the name function keeps.
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            WithoutFunction(name, () =>
+            // The provider's command goes under a DANTE level, made here when the Dante diagnostics
+            // have not put theirs in yet; it is taken out again so that theirs is the one they add.
+            var root = Singleton<PRIRORA.CmdInterp.Interp>.Instance.CurrentLevel;
+            while (root.LastLevel != null)
+                root = root.LastLevel;
+            bool hadDante = root.RegisterProcess("DANTE") != null;
+            try
             {
-                var ownership = new ConfiguredOwnershipProvider();
-                int changes = 0;
-                ownership.OwnershipNameChanged += (s, e) => changes++;
-                var desk = new EventAssignerControl("Test.OwnershipName." + Guid.NewGuid(), AssignerRegularity.PerConsole, 0, 0);
-                TheAssigner().AssignById(desk, name);
+                WithoutFunction(name, () =>
+                {
+                    var ownership = new ConfiguredOwnershipProvider();
+                    int changes = 0;
+                    ownership.OwnershipNameChanged += (s, e) => changes++;
+                    var desk = new EventAssignerControl("Test.OwnershipName." + Guid.NewGuid(), AssignerRegularity.PerConsole, 0, 0);
+                    TheAssigner().AssignById(desk, name);
 
-                desk.Send(new TextValueEventArgs("Stage Left"));
-                Assert.Equal("Stage Left", ownership.OwnershipName);
-                Assert.Equal(1, changes);
-                // The same name again is no change.
-                desk.Send(new TextValueEventArgs("Stage Left"));
-                Assert.Equal(1, changes);
-                // Without a backup audio server the one owner is always the active one.
-                Assert.True(ownership.IsActiveOwner);
-            });
+                    desk.Send(new TextValueEventArgs("Stage Left"));
+                    Assert.Equal("Stage Left", ownership.OwnershipName);
+                    Assert.Equal(1, changes);
+                    // The same name again is no change.
+                    desk.Send(new TextValueEventArgs("Stage Left"));
+                    Assert.Equal(1, changes);
+                    // Without a backup audio server the one owner is always the active one.
+                    Assert.True(ownership.IsActiveOwner);
+                });
+            }
+            finally
+            {
+                if (!hadDante)
+                    root.RemoveCmd(root.RegisterProcess("DANTE"));
+            }
         }
 
         [Fact]
