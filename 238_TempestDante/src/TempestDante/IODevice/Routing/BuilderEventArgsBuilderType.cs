@@ -2,6 +2,7 @@ using System;
 
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
+using PRIRORA.DanteRouting.IO;
 
 namespace PRIRORA.TempestDante.IODevice.Routing
 {
@@ -9,18 +10,18 @@ namespace PRIRORA.TempestDante.IODevice.Routing
     /// Abstract base that satisfies SelectionManagerBuilderType with explicit members that refuse
     /// every lookup, so subclasses get a type that is never usable as a real channel map.
     /// </summary>
-    internal abstract class BuilderEventArgsBuilderType : SelectionManagerBuilderType
+    internal abstract class BuilderEventArgsBuilderType : ILooksUpAudioRoutablesByChannel
     {
         protected BuilderEventArgsBuilderType() { }
 
         /// <exception cref="NotSupportedException">Always thrown.</exception>
-        IDanteAudioSource SelectionManagerBuilderType.PrintPage(TxChannel parentName)
+        IDanteAudioSource ILooksUpAudioRoutablesByChannel.LookupAudioSource(TxChannel parentName)
         {
             throw new NotSupportedException();
         }
 
         /// <exception cref="NotSupportedException">Always thrown.</exception>
-        IDanteAudioDest SelectionManagerBuilderType.ChangeNode(RxChannel parentName)
+        IDanteAudioDest ILooksUpAudioRoutablesByChannel.LookupAudioDest(RxChannel parentName)
         {
             throw new NotSupportedException();
         }
