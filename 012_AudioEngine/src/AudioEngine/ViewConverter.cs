@@ -12,16 +12,16 @@ namespace AudioEngine
         private static readonly Dictionary<MenuItemHelper, SampleRate> sampleRateByRawValue =
                 new Dictionary<MenuItemHelper, SampleRate>
                 {
-                    { MenuItemHelper.nameToken, SampleRate.Unknown },
-                    { MenuItemHelper.reasonInstance, SampleRate.Sr32kHz },
-                    { MenuItemHelper.activeKeywords, SampleRate.Sr44Point1kHz },
-                    { MenuItemHelper.parentData, SampleRate.Sr47Point952kHz },
-                    { MenuItemHelper.firstId, SampleRate.Sr48kHz },
-                    { MenuItemHelper.keywords, SampleRate.Sr88Point2kHz },
-                    { MenuItemHelper.colorEnabled, SampleRate.Sr95Point904kHz },
-                    { MenuItemHelper.activeNames, SampleRate.Sr96kHz },
-                    { MenuItemHelper.syncObjectLength, SampleRate.Indeterminate },
-                    { MenuItemHelper.reasonCount, SampleRate.None },
+                    { MenuItemHelper.nameToken, SampleRate.NoSampleRate },
+                    { MenuItemHelper.reasonInstance, SampleRate.Rate32000 },
+                    { MenuItemHelper.activeKeywords, SampleRate.Rate44100 },
+                    { MenuItemHelper.parentData, SampleRate.Rate48000 },
+                    { MenuItemHelper.firstId, SampleRate.Rate48000 },
+                    { MenuItemHelper.keywords, SampleRate.Rate88200 },
+                    { MenuItemHelper.colorEnabled, SampleRate.Rate96000 },
+                    { MenuItemHelper.activeNames, SampleRate.Rate96000 },
+                    { MenuItemHelper.syncObjectLength, SampleRate.NoSampleRate },
+                    { MenuItemHelper.reasonCount, SampleRate.NoSampleRate },
                 };
 
         /// <summary>

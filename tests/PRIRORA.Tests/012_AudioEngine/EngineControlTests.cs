@@ -379,5 +379,30 @@ namespace PRIRORA.Tests.AudioEngine
                 Assert.Equal(98.5f, receiver.GetValue(1));
             }
         }
+
+        [Fact]
+        public void DanteExpansionSampleRateSetsTheRateAndTheFittedFlag()
+        {
+            using (var dsp = new Dsp())
+            {
+                var handler = Create<DanteSampleRatePushHandler>(dsp.Connections);
+                var fittedChanged = new AutoResetEvent(false);
+                handler.DanteIsFittedChanged += (sender, args) => fittedChanged.Set();
+                dsp.Connect();
+
+                // Code 4 (the table's 48 kHz): the rate is published and the card counts as fitted.
+                byte[] frame = ConnectionTests.Frame(55, BitConverter.GetBytes(4));
+                dsp.Stream.Write(frame, 0, frame.Length);
+                Assert.True(fittedChanged.WaitOne(5000));
+                Assert.True(handler.DanteIsFitted);
+                Assert.Equal(SampleRate.Rate48000, handler.SampleRate);
+
+                // Code 0, an unknown rate: no card fitted.
+                frame = ConnectionTests.Frame(55, BitConverter.GetBytes(0));
+                dsp.Stream.Write(frame, 0, frame.Length);
+                Assert.True(fittedChanged.WaitOne(5000));
+                Assert.False(handler.DanteIsFitted);
+            }
+        }
     }
 }
