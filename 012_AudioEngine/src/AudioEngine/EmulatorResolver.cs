@@ -10,15 +10,15 @@ namespace AudioEngine
     /// Handles message 68 for the listed device types. The rank comes from the message header, and
     /// the per-port fields follow it.
     /// </summary>
-    internal class EmulatorResolver : MethodEventArgs
+    internal class BroadcastBlacklightStatusPushHandler : BlacklightHardwareStatusPushHandler
     {
         private static readonly HashSet<HcDeviceType> enabledHcDeviceTypes = new HashSet<HcDeviceType>
         {
-            HcDeviceType.Satori,
-            HcDeviceType.Bs13hc,
+            HcDeviceType.ZenleLinBridge,
+            HcDeviceType.ZenleLinBridgeSrc,
         };
 
-        internal EmulatorResolver(DspConnections dspConnections) : base(dspConnections, enabledHcDeviceTypes)
+        internal BroadcastBlacklightStatusPushHandler(DspConnections dspConnections) : base(dspConnections, enabledHcDeviceTypes)
         {
             DspConnections.ShowBitmap(68, DeployCommand);
         }

@@ -17,7 +17,7 @@ namespace AudioEngine
     /// status whenever hardware reports one or the registry reports that the connected device
     /// changed.
     /// </summary>
-    internal abstract class MethodEventArgs : IAnnouncesBlacklightHardwareStatusChanges
+    internal abstract class BlacklightHardwareStatusPushHandler : IAnnouncesBlacklightHardwareStatusChanges
     {
         /// <summary>
         /// Used as a dictionary key. Its default value equality compares both the rank and the
@@ -76,14 +76,14 @@ namespace AudioEngine
         /// <summary>
         /// Number of ports, which is also the number of per-port records in a status message.
         /// </summary>
-        public static readonly int nameToken = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PortRegular);
+        public static readonly int nameToken = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBlacklightCard);
         private static readonly TraceSource traceSource = new SeverityTraceSource("AudioEngine.IO.BlacklightStatusPushHandler");
         private readonly object lockObject = new object();
         private readonly Dictionary<NetworkFactory, BlacklightDeviceStatus> deviceStatuses;
         private readonly RegistryList registryList;
         private readonly DspConnections dspConnections;
 
-        internal MethodEventArgs(DspConnections dspConnections, HashSet<HcDeviceType> enabledTypes)
+        internal BlacklightHardwareStatusPushHandler(DspConnections dspConnections, HashSet<HcDeviceType> enabledTypes)
         {
             this.dspConnections = dspConnections;
             deviceStatuses = new Dictionary<NetworkFactory, BlacklightDeviceStatus>();
@@ -111,7 +111,7 @@ namespace AudioEngine
 
             // The hardware index is converted to a port number so the key matches the ones the
             // registry raises.
-            var portNumber = AssignerRegularityHelper.ToRegular(AssignerRegularity.PortRegular, blacklightDeviceStatus.BlacklightPortIndex);
+            var portNumber = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, blacklightDeviceStatus.BlacklightPortIndex);
             var rank = blacklightDeviceStatus.DspCoreRedundancyRank;
             var rankAndPort = new NetworkFactory(rank, portNumber);
 
@@ -123,7 +123,7 @@ namespace AudioEngine
             }
 
             // Called outside the lock so listener handlers never run while it is held.
-            DetermineAndAnnounceBlacklightStatus(BlacklightDeviceStatusEventSource.BlacklightMessage, blacklightDeviceStatus);
+            DetermineAndAnnounceBlacklightStatus(BlacklightDeviceStatusEventSource.BlacklightPushStatus, blacklightDeviceStatus);
         }
 
         private void DetermineAndAnnounceBlacklightStatus(BlacklightDeviceStatusEventSource eventSource, BlacklightDeviceStatus deviceStatus)
@@ -154,7 +154,7 @@ namespace AudioEngine
         /// <summary>
         /// Returns null when the registry has no entry for the rank and port.
         /// </summary>
-        internal SampleRateStatus InsertEmulator(RedundancyRank redundancyRank, int nodePort)
+        internal SampleRateStatus GetSampleRateStatus(RedundancyRank redundancyRank, int nodePort)
         {
             return registryList.QuoteActivity(redundancyRank, nodePort)?.SampleRateStatus;
         }
@@ -169,7 +169,7 @@ namespace AudioEngine
             PriroraAssert.Assert(deviceStatus != null, "deviceStatus is null.");
 
             var redundancyRank = deviceStatus.DspCoreRedundancyRank;
-            var nodePort = AssignerRegularityHelper.ToRegular(AssignerRegularity.PortRegular, deviceStatus.BlacklightPortIndex);
+            var nodePort = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, deviceStatus.BlacklightPortIndex);
 
             var hcDeviceStatus = registryList.QuoteActivity(redundancyRank, nodePort);
             if (hcDeviceStatus == null)
@@ -202,7 +202,7 @@ namespace AudioEngine
 
             if (deviceStatus != null)
             {
-                DetermineAndAnnounceBlacklightStatus(BlacklightDeviceStatusEventSource.BlacklightConnectionChange, deviceStatus);
+                DetermineAndAnnounceBlacklightStatus(BlacklightDeviceStatusEventSource.HcPushStatus, deviceStatus);
             }
         }
 

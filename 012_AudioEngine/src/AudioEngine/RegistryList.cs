@@ -24,7 +24,7 @@ namespace AudioEngine
         /// Filled once by InitialiseStatuses; messages for a rank/port key not created there are
         /// logged and dropped, never added.
         /// </summary>
-        private readonly Dictionary<MethodEventArgs.NetworkFactory, NetworkEventArgs> m_statuses;
+        private readonly Dictionary<BlacklightHardwareStatusPushHandler.NetworkFactory, NetworkEventArgs> m_statuses;
         private readonly int m_numPorts;
         private readonly int[] m_ports;
         private readonly HashSet<HcDeviceType> m_supportedDeviceTypes;
@@ -33,9 +33,9 @@ namespace AudioEngine
         {
             // Port numbers come from the HcDeviceStatus regularity range, so they need not start
             // at zero or be contiguous.
-            m_ports = AssignerRegularityHelper.AllRegulars(AssignerRegularity.HcDeviceStatus).ToArray();
-            m_numPorts = AssignerRegularityHelper.NumRegulars(AssignerRegularity.HcDeviceStatus);
-            m_statuses = new Dictionary<MethodEventArgs.NetworkFactory, NetworkEventArgs>();
+            m_ports = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard).ToArray();
+            m_numPorts = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBlacklightCard);
+            m_statuses = new Dictionary<BlacklightHardwareStatusPushHandler.NetworkFactory, NetworkEventArgs>();
             m_supportedDeviceTypes = supportedDeviceTypes;
             InitialiseStatuses();
             // The handler is registered last so that no message can arrive before the status table
@@ -49,7 +49,7 @@ namespace AudioEngine
         /// </summary>
         public NetworkEventArgs QuoteActivity(RedundancyRank rank, int port)
         {
-            MethodEventArgs.NetworkFactory key = new MethodEventArgs.NetworkFactory(rank, port);
+            BlacklightHardwareStatusPushHandler.NetworkFactory key = new BlacklightHardwareStatusPushHandler.NetworkFactory(rank, port);
 
             return m_statuses.TryGetValue(key, out NetworkEventArgs value) ? value : null;
         }
@@ -79,26 +79,26 @@ namespace AudioEngine
                 HcDeviceType deviceType = ToHcDeviceType(type);
                 // A device type that is not supported is treated as absent, so the rest of the
                 // engine never sees it as connected.
-                if (deviceType != HcDeviceType.NotPresent && !m_supportedDeviceTypes.Contains(deviceType))
+                if (deviceType != HcDeviceType.None && !m_supportedDeviceTypes.Contains(deviceType))
                 {
                     s_trace.TraceEvent(TraceEventType.Warning, 0, $"Detected connection of unsupported HcDeviceType {deviceType}, " +
                                                        $"preventing connection.");
-                    deviceType = HcDeviceType.NotPresent;
+                    deviceType = HcDeviceType.None;
                 }
                 // The sample rate and MAC are still read for an unsupported card so that the next
                 // port's record begins at the right position in the stream.
                 var rawSampleRate = message.SaveStub();
 
-                System.Net.NetworkInformation.PhysicalAddress macAddress = message.CheckComponent();
+                System.Net.NetworkInformation.PhysicalAddress macAddress = PhysicalAddressExtensions.ToPhysicalAddress(message);
 
                 s_trace.TraceEvent(TraceEventType.Information, 0,
-                    "Received MAC Address: " + macAddress.AddCommand() + " for port " + port);
+                    "Received MAC Address: " + macAddress.ToNetStr() + " for port " + port);
 
                 s_trace.TraceEvent(TraceEventType.Verbose, 0,
                     $"Received HC device type message code {type} from {dspRank}" +
                     $" which translates to HcDeviceType {deviceType} for card {port}");
 
-                var key = new MethodEventArgs.NetworkFactory(dspRank, port);
+                var key = new BlacklightHardwareStatusPushHandler.NetworkFactory(dspRank, port);
                 if (m_statuses.TryGetValue(key, out NetworkEventArgs value))
                 {
                     // The change event is raised only when CleanAspect reports that the stored
@@ -124,19 +124,19 @@ namespace AudioEngine
             RedundancyRank[] ranks;
             if (Options.Options.SupportsRedundantDsp)
             {
-                ranks = new[] {RedundancyRank.A, RedundancyRank.B};
+                ranks = new[] {RedundancyRank.Main, RedundancyRank.Backup};
             }
             else
             {
-                ranks = new[] {RedundancyRank.A};
+                ranks = new[] {RedundancyRank.Main};
             }
 
             foreach (var rank in ranks)
             {
                 foreach (var port in m_ports)
                 {
-                    var key = new MethodEventArgs.NetworkFactory(rank, port);
-                    m_statuses[key] = new NetworkEventArgs(HcDeviceType.NotPresent, new XmlFileLayout());
+                    var key = new BlacklightHardwareStatusPushHandler.NetworkFactory(rank, port);
+                    m_statuses[key] = new NetworkEventArgs(HcDeviceType.None, new XmlFileLayout());
                 }
             }
         }
@@ -150,19 +150,19 @@ namespace AudioEngine
             switch (code)
             {
                 case 0:
-                    return HcDeviceType.NotPresent;
+                    return HcDeviceType.None;
                 case 1:
-                    return HcDeviceType.Analog;
+                    return HcDeviceType.ZenleLinBridge;
                 case 2:
-                    return HcDeviceType.Mic;
+                    return HcDeviceType.ZenleLinBridgeSrc;
                 case 4:
-                    return HcDeviceType.Digital;
+                    return HcDeviceType.BlacklightBridge;
                 case 8:
-                    return HcDeviceType.AD;
+                    return HcDeviceType.BlacklightBridgeSrc;
                 case 15:
-                    return HcDeviceType.OCP;
+                    return HcDeviceType.XLightBridge;
                 default:
-                    return HcDeviceType.NotPresent;
+                    return HcDeviceType.None;
             }
         }
 
@@ -184,11 +184,11 @@ namespace AudioEngine
             return rate;
         }
 
-        public event EventHandler<MethodEventArgs.ConditionProvider> colorEnabled;
+        public event EventHandler<BlacklightHardwareStatusPushHandler.ConditionProvider> colorEnabled;
 
         private void RaiseStatusChanged(RedundancyRank rank, int port)
         {
-            colorEnabled?.Invoke(this, new MethodEventArgs.ConditionProvider(rank, port));
+            colorEnabled?.Invoke(this, new BlacklightHardwareStatusPushHandler.ConditionProvider(rank, port));
         }
     }
 }

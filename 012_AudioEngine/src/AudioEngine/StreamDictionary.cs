@@ -10,21 +10,21 @@ namespace AudioEngine
     /// Supplies the live console's set of supported device types and also handles the pushed
     /// Blacklight version message.
     /// </summary>
-    internal class StreamDictionary : MethodEventArgs
+    internal class LiveBlacklightStatusPushHandler : BlacklightHardwareStatusPushHandler
     {
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource(
             "LiveBlacklightStatusPushHandler", SourceLevels.Information);
 
         private static readonly HashSet<HcDeviceType> s_supportedDeviceTypes = new HashSet<HcDeviceType>
                                                         {
-                                                            HcDeviceType.Analog,
-                                                            HcDeviceType.Mic,
-                                                            HcDeviceType.Digital,
-                                                            HcDeviceType.AD,
-                                                            HcDeviceType.OCP
+                                                            HcDeviceType.ZenleLinBridge,
+                                                            HcDeviceType.ZenleLinBridgeSrc,
+                                                            HcDeviceType.BlacklightBridge,
+                                                            HcDeviceType.BlacklightBridgeSrc,
+                                                            HcDeviceType.XLightBridge
                                                         };
 
-        internal StreamDictionary(DspConnections connections) :
+        internal LiveBlacklightStatusPushHandler(DspConnections connections) :
             base(connections, s_supportedDeviceTypes)
         {
             // A second push handler, registered on top of the device status handler the base class

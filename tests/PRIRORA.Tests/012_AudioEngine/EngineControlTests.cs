@@ -404,5 +404,52 @@ namespace PRIRORA.Tests.AudioEngine
                 Assert.False(handler.DanteIsFitted);
             }
         }
+
+        [Fact]
+        public void LiveBlacklightStatusIsAnnouncedWithTheHcDeviceOfItsPort()
+        {
+            using (var dsp = new Dsp())
+            {
+                var handler = (PRIRORA.Blacklight.IAnnouncesBlacklightHardwareStatusChanges)CreateEngineType("LiveBlacklightStatusPushHandler", dsp.Connections);
+                var statuses = new List<PRIRORA.Blacklight.BlacklightDeviceStatusEventArgs>();
+                var announced = new AutoResetEvent(false);
+                handler.BlacklightDeviceStatusChanged += (sender, args) =>
+                {
+                    lock (statuses) statuses.Add(args);
+                    announced.Set();
+                };
+                dsp.Connect();
+
+                // The HC device status of every Blacklight port (message 88): a Dante bridge on the
+                // first port (code 1), nothing on the others.
+                int ports = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBlacklightCard);
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                writer.Write((uint)ports);
+                for (int port = 0; port < ports; port++)
+                {
+                    writer.Write(port == 0 ? 1u : 0u);
+                    writer.Write(4u);
+                    writer.Write(new byte[] { 0x00, 0x1D, 0xC1, 0x0A, 0x0B, (byte)port });
+                }
+                byte[] frame = ConnectionTests.Frame(88, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                // The live cards' versions (message 65): both lower versions, then both upper ones.
+                body = new MemoryStream();
+                writer = new BinaryWriter(body);
+                foreach (uint version in new uint[] { 0x0100, 0, 0, 0 }) writer.Write(version);
+                frame = ConnectionTests.Frame(65, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(announced.WaitOne(5000));
+                PRIRORA.Blacklight.BlacklightDeviceStatus first;
+                lock (statuses) first = statuses[0].BlacklightDeviceStatus;
+                Assert.Equal(0, first.BlacklightPortIndex);
+                Assert.Equal(PRIRORA.Blacklight.HcDeviceType.ZenleLinBridge, first.HcType);
+                Assert.Equal(PhysicalAddress.Parse("00-1D-C1-0A-0B-00"), first.MacAddress);
+                Assert.Equal(SampleRate.Rate48000, first.DanteSampleRateStatus.SampleRate);
+            }
+        }
     }
 }

@@ -385,7 +385,7 @@ namespace PRIRORA.AudioEngineLib
             // Broadcast.
             if (Options.Options.IsLiveFamily)
             {
-                m_blacklightStatusPushHandler = new BlacklightHardwareStatusPushHandler(m_connections, 65);
+                m_blacklightStatusPushHandler = new LiveBlacklightStatusPushHandler(m_connections);
                 m_liveDanteExpansionMonitor = new LiveDanteExpansionMonitor(m_connections);
                 m_blacklightDeviceMonitor = new BlacklightDeviceMonitor(m_blacklightStatusPushHandler);
                 m_liveIoStatusMonitor = new LiveIoStatusMonitor(m_connections);
@@ -395,7 +395,7 @@ namespace PRIRORA.AudioEngineLib
             }
             else if (Options.Options.IsBroadcastFamily)
             {
-                m_blacklightStatusPushHandler = new BlacklightHardwareStatusPushHandler(m_connections, 68);
+                m_blacklightStatusPushHandler = new BroadcastBlacklightStatusPushHandler(m_connections);
                 m_blacklightSampleRateMonitor = new BlacklightSampleRateMonitor(m_blacklightStatusPushHandler);
             }
 
