@@ -15,7 +15,7 @@ namespace AudioEngine
 	/// Compares each of the six D124 cards on one connection against the version in the shipped
 	/// update file and shows the result per card.
 	/// </summary>
-	internal class ControlInfo
+	internal class D124CardFirmwareUpdater
 	{
 		private const string activeDirectory = "Firmware124";
 		private const string tempInfo = "Firmware124_version.txt";
@@ -38,7 +38,7 @@ namespace AudioEngine
 		/// </summary>
 		private static ViewSerializer configSource;
 
-		public ControlInfo(Connection connection)
+		public D124CardFirmwareUpdater(Connection connection)
 		{
 			columnWidth = DetachDirectory();
 			parentOutline = connection.DisplayName;
@@ -54,16 +54,16 @@ namespace AudioEngine
 			}
 
 			// Message 63 carries one version value per card slot, in slot order.
-			connection.OpenAction(63, EditTextFile);
+			connection.AddActivator(63, EditTextFile);
 		}
 
-		private void EditTextFile(TemplateSet optionId)
+		private void EditTextFile(ConnectionConverter optionId)
 		{
 			foreach (var distributionTypeIndex in Enumerable.Range(0, previousRunning))
 			{
 				// Read on every pass, even when the required version is 0, so the message is
 				// consumed in step with the slot loop.
-				var requiredNetworkOutput = optionId.TestToolbox();
+				var requiredNetworkOutput = optionId.SaveStub();
 
 				// A required version of 0 means the update file could not be read, which takes
 				// priority over anything the card reports.
@@ -96,7 +96,7 @@ namespace AudioEngine
 		{
 			uint requiredNetworkOutput = 0;
 
-			if (PRIRORA.TempestUtils.ProcessUtil.AccessUpdateFiles)
+			if (ProcessUtil.AccessUpdateFiles)
 			{
 				string versionPath = Path.Combine(ProcessUtil.ExecutableDirectory, activeDirectory, tempInfo);
 
@@ -131,10 +131,10 @@ namespace AudioEngine
 		/// </summary>
 		private class ServerType : AssignerFunction
 		{
-			private readonly ControlInfo timerCollection;
+			private readonly D124CardFirmwareUpdater timerCollection;
 
-			public ServerType(string dspRedundancyRank, int index, ControlInfo outer)
-			: base(dspRedundancyRank + "DspD124CardVersionData", AssignerRegularity.Unrestricted, AssignerRegularityHelper.Min(AssignerRegularity.Unrestricted), index, DisplayAs.EventListPacket, null, InputValidity.FirmwareR2File, OutputValidity.None, DisplayUnits.None, LedColourType.Static, true)
+			public ServerType(string dspRedundancyRank, int index, D124CardFirmwareUpdater outer)
+			: base(dspRedundancyRank + "DspD124CardVersionData", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), index, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 			{
 				timerCollection = outer;
 			}
@@ -165,7 +165,7 @@ namespace AudioEngine
 		{
 			private const string captionPrinter = "Firmware\\D124";
 
-			public ViewSerializer() : base("D124CardFirmwareUpdate", AssignerRegularity.Unrestricted, AssignerRegularityHelper.Min(AssignerRegularity.Unrestricted), 0, DisplayAs.EventListUpdateFn, null, InputValidity.NonRetriggerTrue, OutputValidity.None, DisplayUnits.None, LedColourType.Static, true) { }
+			public ViewSerializer() : base("D124CardFirmwareUpdate", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true) { }
 
 			protected override void Input(ValueEventArgs e)
 			{

@@ -201,5 +201,43 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal("Error: Connection lost", status(card020));
             Assert.Equal(0u, card020.CurrentVersion);
         }
+
+        [Fact]
+        public void TheD124CardsVersionsFromTheDspAreShownPerCard()
+        {
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            Type type = typeof(Connection).Assembly.GetType("AudioEngine.D124CardFirmwareUpdater");
+            FieldInfo exportFunction = type.GetField("configSource", BindingFlags.NonPublic | BindingFlags.Static);
+            object export = exportFunction.GetValue(null);
+            try
+            {
+                using (var dsp = new Dsp())
+                {
+                    object updater = Activator.CreateInstance(type, dsp.Connection);
+                    var cards = (Array)type.GetField("configurationInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(updater);
+                    var last = (AssignerFunction)cards.GetValue(cards.Length - 1);
+                    dsp.Connect();
+
+                    // Message 63: one version per card slot, in slot order; off a console no update
+                    // file is read, so each reported card asks for its missing file.
+                    var body = new MemoryStream();
+                    var writer = new BinaryWriter(body);
+                    foreach (uint version in new uint[] { 7, 0, 7, 8, 0, 9 }) writer.Write(version);
+                    byte[] frame = ConnectionTests.Frame(63, body.ToArray());
+                    dsp.Stream.Write(frame, 0, frame.Length);
+
+                    for (int wait = 0; wait < 100 && last.LastDisplayedValue == null; wait++) System.Threading.Thread.Sleep(50);
+                    Assert.NotNull(last.LastDisplayedValue);
+                    VersionData first = Assert.Single(((VersionListValueEventArgs)((AssignerFunction)cards.GetValue(0)).LastDisplayedValue).Versions);
+                    Assert.Equal("7", first.CurrentVersion);
+                    Assert.Equal("Error: Missing update file", first.Status);
+                    Assert.Equal(6, cards.Length);
+                }
+            }
+            finally
+            {
+                exportFunction.SetValue(null, export);
+            }
+        }
     }
 }
