@@ -21,7 +21,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
         [Fact]
         public void DuringARouteTransferOnlyTheTargetHostsOwnershipIsHeldBack()
         {
-            var inhibitorType = typeof(DeviceLinkingContract).Assembly.GetType("TempestDante.IODevice.OfflineSetup.Implementation.RoutesTransferOwnershipInhibitor", true);
+            var inhibitorType = typeof(DeviceLinkingContract).Assembly.GetType("PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation.PluginLoaderPartitionOptions", true);
             var transfer = new TestRoutesTransfer();
             using (var container = new CompositionContainer(new TypeCatalog(inhibitorType)))
             {
