@@ -31,11 +31,11 @@ namespace SmallScreen
                 FunctionGroup selector = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("SmallScreenFunctions"));
                 // The selector's own slots always total six: five fixed functions plus one DSP
                 // slot. The DSP slot holds either "DSPDeallocated" or NoFunctionId.
-                selector.AddFunction("SmallScreen.DecrementSelectedPath", AssignerRegularity.GlobalRegularity, 0, 0, AssignerFunctionLocation.Screen);
-                selector.AddFunction("SmallScreenPathShortFormatRegularity", AssignerRegularity.GlobalRegularity, 0, 0, AssignerFunctionLocation.GraphicsEqualityString);
-                selector.AddFunction("SmallScreenPathShortFormatRegular", AssignerRegularity.GlobalRegularity, 0, 0, AssignerFunctionLocation.GraphicsEqualityString);
+                selector.AddFunction("SmallScreen.DecrementSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                selector.AddFunction("SmallScreenPathShortFormatRegularity", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+                selector.AddFunction("SmallScreenPathShortFormatRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
                 selector.AddFunction("PathLabel");
-                selector.AddFunction("SmallScreen.IncrementSelectedPath", AssignerRegularity.GlobalRegularity, 0, 0, AssignerFunctionLocation.Screen);
+                selector.AddFunction("SmallScreen.IncrementSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 // Both branches add exactly one function, so the child groups added after this
                 // keep the same positions on every path type.
                 if (PathRegularityConfig.HasDspInterop(assignerRegularity))
@@ -67,8 +67,8 @@ namespace SmallScreen
                         // in the slot.
                         insertFxFunctions.AddFunction(new InsertEffectTypeFunction("InsertEffectType." + insert, assignerRegularity, hub, 0, insert).Id);
                         insertFxFunctions.AddFunction("InsertRackSlot" + insert);
-                        insertFxFunctions.AddFunction("Insert Send " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Screen);
-                        insertFxFunctions.AddFunction("Insert Return " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Screen);
+                        insertFxFunctions.AddFunction("Insert Send " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Here);
+                        insertFxFunctions.AddFunction("Insert Return " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Here);
                     }
                     else
                     {
@@ -110,20 +110,20 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasAllPass(assignerRegularity))
                     {
                         // all pass 1
-                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.Unknown, 1);
+                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
                         // The repeated frequency and Q entries each take their own slot. Removing
                         // a duplicate moves every later slot in this group.
-                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.Unknown, 1);
-                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.Unknown, 1);
-                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.Unknown, 1);
-                        dapFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.Unknown, 1);
+                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
+                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
+                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
+                        dapFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.NotSet, 1);
                         dapFunctions.AddFunction("AllPassPolarity");
                         // all pass 2
                         for (int i = 5; i <= 6; i++)
                         {
                             // This uses thumb indices 5 and 6, the same numbers the delay and
                             // all-pass graph groups use further down.
-                            dapFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, i, AssignerFunctionLocation.Screen);
+                            dapFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, i, AssignerFunctionLocation.Here);
                         }
                     }
                     else
@@ -255,16 +255,16 @@ namespace SmallScreen
                         // Thumbs 1 and 2 belong to the compressor graph and thumbs 3 and 4 to the
                         // gate graph. Thumbs 5 through 12 are used by the delay, all-pass and EQ
                         // groups, so these numbers must not be reused here.
-                        compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 1, AssignerFunctionLocation.Screen); // compressor thumb 1
+                        compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 1, AssignerFunctionLocation.Here); // compressor thumb 1
                         compGraphFunctions.AddFunction("CompThreshold").AddFunction("CompKnee");
-                        compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 2, AssignerFunctionLocation.Screen); // compressor thumb 2
+                        compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 2, AssignerFunctionLocation.Here); // compressor thumb 2
                         compGraphFunctions.AddFunction("CompRatio").AddFunction("CompMakeupGain");
 
                         FunctionGroup gateGraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("GateGraphFunctions"));
                         selector.AddFunctionGroup(gateGraphFunctions);
-                        gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 3, AssignerFunctionLocation.Screen); // gate thumb 3
+                        gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 3, AssignerFunctionLocation.Here); // gate thumb 3
                         gateGraphFunctions.AddFunction("GateThreshold").AddFunction("GateKnee");
-                        gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 4, AssignerFunctionLocation.Screen); // gate thumb 4
+                        gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 4, AssignerFunctionLocation.Here); // gate thumb 4
                         gateGraphFunctions.AddFunction("GateRange").AddFunction("GateSlope").AddFunction("GateDuckMode");
                     }
                     else
@@ -283,15 +283,15 @@ namespace SmallScreen
                     selector.AddFunctionGroup(apFunctions);
 
                     apFunctions.AddFunction("AllPassIn");
-                    apFunctions.AddFunction("AllPassGraph", AssignerRegularity.Unknown, 1);
+                    apFunctions.AddFunction("AllPassGraph", AssignerRegularity.NotSet, 1);
                     // Thumb 6 is the same index used for the second thumb selector in the
                     // delay/all-pass group.
-                    apFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 6, AssignerFunctionLocation.Screen);
-                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.Unknown, 1);
-                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.Unknown, 1);
-                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.Unknown, 1);
-                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.Unknown, 1);
-                    apFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.Unknown, 1);
+                    apFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 6, AssignerFunctionLocation.Here);
+                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.NotSet, 1);
                 }
                 else
                 {
@@ -308,7 +308,7 @@ namespace SmallScreen
                     delayFunctions.AddFunction("DelayIn");
                     // Thumb 5 is the same index used for the first thumb selector in the
                     // delay/all-pass group.
-                    delayFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, 5, AssignerFunctionLocation.Screen);
+                    delayFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 5, AssignerFunctionLocation.Here);
                     delayFunctions.AddFunction("Delay");
                     // "Delay" appears twice and takes two slots. Removing one shifts the group's
                     // later positions.
@@ -359,15 +359,15 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasEQ(assignerRegularity))
                     {
                         // filter types
-                        bayEqFunctions.AddFunction("FilterTypeHighPass24dB", AssignerRegularity.Unknown, 1);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass24dB", AssignerRegularity.NotSet, 1);
                         // High-pass types use index 1 and low-pass types use index 2. These are
                         // the same two filter indices the filter graphs and filter thumbs iterate
                         // over below.
-                        bayEqFunctions.AddFunction("FilterTypeHighPass18dB", AssignerRegularity.Unknown, 1);
-                        bayEqFunctions.AddFunction("FilterTypeHighPass12dB", AssignerRegularity.Unknown, 1);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass24dB", AssignerRegularity.Unknown, 2);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass18dB", AssignerRegularity.Unknown, 2);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass12dB", AssignerRegularity.Unknown, 2);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass18dB", AssignerRegularity.NotSet, 1);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass12dB", AssignerRegularity.NotSet, 1);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass24dB", AssignerRegularity.NotSet, 2);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass18dB", AssignerRegularity.NotSet, 2);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass12dB", AssignerRegularity.NotSet, 2);
 
                         // in
                         bayEqFunctions.AddFunction("EQIn");
@@ -376,14 +376,14 @@ namespace SmallScreen
                         // graphs
                         for (int i = 1; i <= 2; i++)
                         {
-                            bayEqFunctions.AddFunction("FilterGraph", AssignerRegularity.Unknown, i);
+                            bayEqFunctions.AddFunction("FilterGraph", AssignerRegularity.NotSet, i);
                         }
 
                         // EQ graphs use band indices 1 to 4, the same numbering the band thumbs
                         // and type pickers use.
                         for (int i = 1; i <= 4; i++)
                         {
-                            bayEqFunctions.AddFunction("EQGraph", AssignerRegularity.Unknown, i);
+                            bayEqFunctions.AddFunction("EQGraph", AssignerRegularity.NotSet, i);
                         }
 
                         // eq thumbs
@@ -395,16 +395,16 @@ namespace SmallScreen
 
                             // Each band takes 8 slots: a thumb selector, frequency, gain and Q
                             // twice, and the EQ in switch at index 0.
-                            bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, thumbIndex, AssignerFunctionLocation.Screen);
-                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.Unknown, i);
+                            bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, thumbIndex, AssignerFunctionLocation.Here);
+                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.NotSet, i);
                             // Index 0 here differs from the band index i passed to the functions
                             // above.
-                            bayEqFunctions.AddFunction("EQIn", AssignerRegularity.Unknown, 0);
+                            bayEqFunctions.AddFunction("EQIn", AssignerRegularity.NotSet, 0);
                         }
 
                         // filter thumbs
@@ -414,12 +414,12 @@ namespace SmallScreen
                             // maps to thumb 11 and filter i=2 maps to thumb 12.
                             int thumbIndex = i + 10;
 
-                            bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.GlobalRegularity, 0, thumbIndex, AssignerFunctionLocation.Screen);
-                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.Unknown, i);
-                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.Unknown, i);
+                            bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, thumbIndex, AssignerFunctionLocation.Here);
+                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.NotSet, i);
                             // Each filter takes 4 slots: a thumb selector, frequency twice, and
                             // the filter in switch at index 0.
-                            bayEqFunctions.AddFunction("FilterIn", AssignerRegularity.Unknown, 0);
+                            bayEqFunctions.AddFunction("FilterIn", AssignerRegularity.NotSet, 0);
                         }
 
                         // filter types
@@ -437,10 +437,10 @@ namespace SmallScreen
                         // offer notch in place of a shelf. Picker 4 offers high shelf in place of
                         // low shelf. All four have four slots, starting with the type label.
                         bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.Unknown, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeLowShelve", AssignerRegularity.Unknown, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.Unknown, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.Unknown, 1);
+                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, 1);
+                        filter1GraphFunctions.AddFunction("EQTypeLowShelve", AssignerRegularity.NotSet, 1);
+                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, 1);
+                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, 1);
 
                         // filters 2-3
                         for (int i = 2; i <= 3; i++)
@@ -450,19 +450,19 @@ namespace SmallScreen
                             // the EQ group.
                             filter1GraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("FilterTypePickerFunctions." + i));
                             bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                            filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.Unknown, i);
-                            filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.Unknown, i);
-                            filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.Unknown, i);
-                            filter1GraphFunctions.AddFunction("EQTypeNotch", AssignerRegularity.Unknown, i);
+                            filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, i);
+                            filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, i);
+                            filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, i);
+                            filter1GraphFunctions.AddFunction("EQTypeNotch", AssignerRegularity.NotSet, i);
                         }
 
                         // filter 4
                         filter1GraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("FilterTypePickerFunctions.4"));
                         bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.Unknown, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeHighShelve", AssignerRegularity.Unknown, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.Unknown, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.Unknown, 4);
+                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, 4);
+                        filter1GraphFunctions.AddFunction("EQTypeHighShelve", AssignerRegularity.NotSet, 4);
+                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, 4);
+                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, 4);
                     }
                     else
                     {
@@ -532,9 +532,9 @@ namespace SmallScreen
                         formatPanDetailFunctions.AddFunction("PanDepth");
 
                         // shortcuts
-                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutLeft", AssignerRegularity.Unknown, 1, 0);
-                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutCentre", AssignerRegularity.Unknown, 1, 0);
-                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutRight", AssignerRegularity.Unknown, 1, 0);
+                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutLeft", AssignerRegularity.NotSet, 1, 0);
+                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutCentre", AssignerRegularity.NotSet, 1, 0);
+                        formatPanDetailFunctions.AddFunction("Pan.PanShortcutRight", AssignerRegularity.NotSet, 1, 0);
                     }
                     else
                     {
@@ -673,35 +673,35 @@ namespace SmallScreen
                             selector.AddFunctionGroup(talkbackInput);
 
                             // source trim and solo id
-                            talkbackInput.AddFunction("MultiInputIn", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("MomentaryPreTrimSolo", AssignerRegularity.Unknown, loHiIndex);
+                            talkbackInput.AddFunction("MultiInputIn", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("MomentaryPreTrimSolo", AssignerRegularity.NotSet, loHiIndex);
 
                             // The polarity slot stays in place either way, so the gain and later
                             // slots keep their positions.
                             if (PathRegularityConfig.HasPolarityInvert(assignerRegularity))
                             {
-                                talkbackInput.AddFunction("InputPolarity", AssignerRegularity.Unknown, loHiIndex);
+                                talkbackInput.AddFunction("InputPolarity", AssignerRegularity.NotSet, loHiIndex);
                             }
                             else
                             {
                                 talkbackInput.AddFunction(NoFunctionId);
                             }
 
-                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("GainShare", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("HighSensitivity", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("ActivePad", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("HpfIn", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("PhantomPower", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("Attention", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("ClearAllAttentionLeds", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("Family", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("MomentaryGainAudition", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("LimiterIn", AssignerRegularity.Unknown, loHiIndex);
-                            talkbackInput.AddFunction("NetIoAnalogueMicInputMode", AssignerRegularity.Unknown, loHiIndex);
+                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("GainShare", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("HighSensitivity", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("ActivePad", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("HpfIn", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("PhantomPower", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("Attention", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("ClearAllAttentionLeds", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("Family", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("MomentaryGainAudition", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("LimiterIn", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("NetIoAnalogueMicInputMode", AssignerRegularity.NotSet, loHiIndex);
                         }
                         else
                         {
@@ -757,7 +757,7 @@ namespace SmallScreen
                             // below has nine to match.
                             for (int positionIndex = 0; positionIndex < 6; positionIndex++)
                             {
-                                soloChannelFunctionGroup.AddFunction("ExtSelectInput", AssignerRegularity.Unknown, positionIndex + 1);
+                                soloChannelFunctionGroup.AddFunction("ExtSelectInput", AssignerRegularity.NotSet, positionIndex + 1);
                             }
 
                             soloChannelFunctionGroup.AddFunction("ExtInputSelect");
@@ -806,16 +806,16 @@ namespace SmallScreen
                             muteGroupChoice.AddFunctionGroup(busFunctionGroup);
                             // These slots pass -1 where the non-paged groups pass a fixed index.
                             // Here that only happens inside bus-paged groups.
-                            busFunctionGroup.AddFunction("SelectMG", AssignerRegularity.GlobalRegularity, 0, -1);
+                            busFunctionGroup.AddFunction("SelectMG", AssignerRegularity.PerConsole, 0, -1);
                             busFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
-                            busFunctionGroup.AddFunction("MuteGrouping", AssignerRegularity.Unknown, -1);
-                            busFunctionGroup.AddFunction("SyncObject", AssignerRegularity.GlobalRegularity, 0, -1);
+                            busFunctionGroup.AddFunction("MuteGrouping", AssignerRegularity.NotSet, -1);
+                            busFunctionGroup.AddFunction("SyncObject", AssignerRegularity.PerConsole, 0, -1);
                         }
 
                         // safes for all path types
                         FunctionGroup muteGroupDetailSafeChoice = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("MGDetailsSafeFunctions"));
                         muteGroupChoice.AddFunctionGroup(muteGroupDetailSafeChoice);
-                        muteGroupDetailSafeChoice.AddFunction("SelectMG", AssignerRegularity.GlobalRegularity, 0, 11);
+                        muteGroupDetailSafeChoice.AddFunction("SelectMG", AssignerRegularity.PerConsole, 0, 11);
 
                         // mute safe
                         muteGroupDetailSafeChoice.AddFunction(NoFunctionId);
@@ -862,14 +862,14 @@ namespace SmallScreen
                             // function that is also added as a plain function below.
                             BusPageFunctionGroup vcaFunctionGroup = new BusPageFunctionGroup(functionGroupSpecifier.ToFunctionGroupId("VcaDetailFunction", vcaGroupIndex), DomainInfoDriveConverter.VcaPagingFunction);
                             vcaChoice.AddFunctionGroup(vcaFunctionGroup);
-                            vcaFunctionGroup.AddFunction("SelectVCA", AssignerRegularity.GlobalRegularity, 0, -1);
+                            vcaFunctionGroup.AddFunction("SelectVCA", AssignerRegularity.PerConsole, 0, -1);
 
                             // The label slot passes -1 as the regular argument. Elsewhere the
                             // selector's label slot uses the defaults.
-                            vcaFunctionGroup.AddFunction("PathLabel", AssignerRegularity.GlobalRegularity, -1, 0, AssignerFunctionLocation.Screen);
-                            vcaFunctionGroup.AddFunction("FaderGrouping", AssignerRegularity.Unknown, -1);
+                            vcaFunctionGroup.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
+                            vcaFunctionGroup.AddFunction("FaderGrouping", AssignerRegularity.NotSet, -1);
 
-                            vcaFunctionGroup.AddFunction("ContainerCache", AssignerRegularity.GlobalRegularity, 0, -1);
+                            vcaFunctionGroup.AddFunction("ContainerCache", AssignerRegularity.PerConsole, 0, -1);
                         }
                     }
 
@@ -975,10 +975,10 @@ namespace SmallScreen
                     {
                         // Two solo feeds (1 and 2), each with a feed slot and a select slot,
                         // placed feeds first.
-                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.Unknown, 1);
-                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.Unknown, 2);
-                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.Unknown, 1);
-                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.Unknown, 2);
+                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.NotSet, 1);
+                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.NotSet, 2);
+                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.NotSet, 1);
+                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.NotSet, 2);
                     }
                     else
                     {
@@ -992,7 +992,7 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasFaderAutoSoloDim(assignerRegularity))
                     {
                         // Auto solo dim uses index 2 only.
-                        faderControlFunctions.AddFunction("SoloBusActiveAutoFaderDim", AssignerRegularity.Unknown, 2);
+                        faderControlFunctions.AddFunction("SoloBusActiveAutoFaderDim", AssignerRegularity.NotSet, 2);
                     }
                     else
                     {
@@ -1019,7 +1019,7 @@ namespace SmallScreen
                     if (PathRegularityConfig.RoutesToAuxes(assignerRegularity, true))
                     {
                         selector.AddFunctionGroup(auxDetailFunctions, "AuxDetailsPerAux");
-                        EditDockingPane(functionGroupSpecifier, AssignerRegularity.Aux, DomainInfoDriveConverter.AuxPagingFunction);
+                        EditDockingPane(functionGroupSpecifier, AssignerRegularity.PerAux, DomainInfoDriveConverter.AuxPagingFunction);
                     }
                     else
                     {
@@ -1042,17 +1042,17 @@ namespace SmallScreen
                         if (PathRegularityConfig.RoutesToAuxes(assignerRegularity, true))
                         {
                             // select aux
-                            auxSelectFunctions.AddFunction("SelectAuxGain", AssignerRegularity.GlobalRegularity, 0, 0);
+                            auxSelectFunctions.AddFunction("SelectAuxGain", AssignerRegularity.PerConsole, 0, 0);
                             // Six crosspoint pan slots, or six fillers when the path has no
                             // crosspoint pan control to auxes.
-                            if (PathRegularityConfig.HasCrosspointPanControlToBusRegularity(assignerRegularity, AssignerRegularity.Aux))
+                            if (PathRegularityConfig.HasCrosspointPanControlToBusRegularity(assignerRegularity, AssignerRegularity.PerAux))
                             {
-                                auxSelectFunctions.AddFunction("SelectAuxPan", AssignerRegularity.GlobalRegularity, 0, 0);
-                                auxSelectFunctions.AddFunction("SelectAuxDivergence", AssignerRegularity.GlobalRegularity, 0, 0);
-                                auxSelectFunctions.AddFunction("SelectAuxWidth", AssignerRegularity.GlobalRegularity, 0, 0);
-                                auxSelectFunctions.AddFunction("SelectAuxFrontRearPan", AssignerRegularity.GlobalRegularity, 0, 0);
-                                auxSelectFunctions.AddFunction("SelectAuxDepth", AssignerRegularity.GlobalRegularity, 0, 0);
-                                auxSelectFunctions.AddFunction("SelectAuxLFEGain", AssignerRegularity.GlobalRegularity, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxPan", AssignerRegularity.PerConsole, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxDivergence", AssignerRegularity.PerConsole, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxWidth", AssignerRegularity.PerConsole, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxFrontRearPan", AssignerRegularity.PerConsole, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxDepth", AssignerRegularity.PerConsole, 0, 0);
+                                auxSelectFunctions.AddFunction("SelectAuxLFEGain", AssignerRegularity.PerConsole, 0, 0);
                             }
                             else
                             {
@@ -1087,8 +1087,8 @@ namespace SmallScreen
                             auxSelectFunctions.AddFunction(NoFunctionId);
                             // "Zero" fills two positions in the non-routing layout where the
                             // routing layout has paging and header entries.
-                            auxSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
-                            auxSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
+                            auxSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
+                            auxSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
                             auxSelectFunctions.AddFunction(NoFunctionId);
                         }
                     }
@@ -1103,7 +1103,7 @@ namespace SmallScreen
                     if (PathRegularityConfig.RoutesToStems(assignerRegularity, true))
                     {
                         selector.AddFunctionGroup(stemDetailFunctions, "StemDetailsPerStem");
-                        EditDockingPane(functionGroupSpecifier, AssignerRegularity.Stem, DomainInfoDriveConverter.StemPagingFunction);
+                        EditDockingPane(functionGroupSpecifier, AssignerRegularity.PerStem, DomainInfoDriveConverter.StemPagingFunction);
                     }
                     else
                     {
@@ -1123,15 +1123,15 @@ namespace SmallScreen
                         // group in both branches.
                         if (PathRegularityConfig.RoutesToStems(assignerRegularity, true))
                         {
-                            stemSelectFunctions.AddFunction("SelectStemGain", AssignerRegularity.GlobalRegularity, 0, 0);
-                            if (PathRegularityConfig.HasCrosspointPanControlToBusRegularity(assignerRegularity, AssignerRegularity.Stem))
+                            stemSelectFunctions.AddFunction("SelectStemGain", AssignerRegularity.PerConsole, 0, 0);
+                            if (PathRegularityConfig.HasCrosspointPanControlToBusRegularity(assignerRegularity, AssignerRegularity.PerStem))
                             {
-                                stemSelectFunctions.AddFunction("SelectStemPan", AssignerRegularity.GlobalRegularity, 0, 0);
-                                stemSelectFunctions.AddFunction("SelectStemDivergence", AssignerRegularity.GlobalRegularity, 0, 0);
-                                stemSelectFunctions.AddFunction("SelectStemWidth", AssignerRegularity.GlobalRegularity, 0, 0);
-                                stemSelectFunctions.AddFunction("SelectStemFrontRearPan", AssignerRegularity.GlobalRegularity, 0, 0);
-                                stemSelectFunctions.AddFunction("SelectStemDepth", AssignerRegularity.GlobalRegularity, 0, 0);
-                                stemSelectFunctions.AddFunction("SelectStemLFEGain", AssignerRegularity.GlobalRegularity, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemPan", AssignerRegularity.PerConsole, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemDivergence", AssignerRegularity.PerConsole, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemWidth", AssignerRegularity.PerConsole, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemFrontRearPan", AssignerRegularity.PerConsole, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemDepth", AssignerRegularity.PerConsole, 0, 0);
+                                stemSelectFunctions.AddFunction("SelectStemLFEGain", AssignerRegularity.PerConsole, 0, 0);
                             }
                             else
                             {
@@ -1163,8 +1163,8 @@ namespace SmallScreen
                             stemSelectFunctions.AddFunction(NoFunctionId);
                             stemSelectFunctions.AddFunction(NoFunctionId);
                             stemSelectFunctions.AddFunction(NoFunctionId);
-                            stemSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
-                            stemSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
+                            stemSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
+                            stemSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
                             stemSelectFunctions.AddFunction(NoFunctionId);
                         }
                     }
@@ -1188,11 +1188,11 @@ namespace SmallScreen
                             // Each per-master group has six slots: in-use, route-in, two empty
                             // slots, label and a display slot. The in-use and label slots pass -1
                             // as the regular argument, and route-in passes -2 as the index.
-                            masterBusFunctionGroup.AddFunction("PathInUse", AssignerRegularity.GlobalRegularity, -1, 0, AssignerFunctionLocation.Screen);
-                            masterBusFunctionGroup.AddFunction("RouteIn", AssignerRegularity.GlobalRegularity, 0, -2);
+                            masterBusFunctionGroup.AddFunction("PathInUse", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
+                            masterBusFunctionGroup.AddFunction("RouteIn", AssignerRegularity.PerConsole, 0, -2);
                             masterBusFunctionGroup.AddFunction(NoFunctionId);
                             masterBusFunctionGroup.AddFunction(NoFunctionId);
-                            masterBusFunctionGroup.AddFunction("PathLabel", AssignerRegularity.GlobalRegularity, -1, 0, AssignerFunctionLocation.Screen);
+                            masterBusFunctionGroup.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
                             masterBusFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(" "));
                         }
                         else
@@ -1237,8 +1237,8 @@ namespace SmallScreen
                         masterSelectFunctions.AddFunction(NoFunctionId);
                         masterSelectFunctions.AddFunction(NoFunctionId);
                         masterSelectFunctions.AddFunction(NoFunctionId);
-                        masterSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
-                        masterSelectFunctions.AddFunction("Zero", AssignerRegularity.GlobalRegularity, 0, 0);
+                        masterSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
+                        masterSelectFunctions.AddFunction("Zero", AssignerRegularity.PerConsole, 0, 0);
                         masterSelectFunctions.AddFunction(NoFunctionId);
                     }
                 }

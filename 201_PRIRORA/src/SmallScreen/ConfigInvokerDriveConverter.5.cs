@@ -94,7 +94,7 @@ namespace SmallScreen
             // by the same fixed list of tile selections.
             foreach (var regularity in PathRegularityConfig.AllPathRegularities)
             {
-                var selectable = new FunctionGroup("PageVisibleFunctions", regularity);
+                var selectable = new FunctionGroup("PageVisibleFunctions", regularity, 0, 0);
                 // The two leading slots hold one input selection and one LED-off entry, in
                 // opposite order for ext-and-default inputs and for double inputs; other
                 // regularities get two LED-off entries so the later functions keep their
@@ -104,11 +104,11 @@ namespace SmallScreen
                     selectable.AddFunction(LedOffId);
                     // Input selection is also added again later in the fixed list, so it can occur
                     // twice in one group.
-                    selectable.AddFunction("SelectControlTileInput", AssignerRegularity.AllSurface);
+                    selectable.AddFunction("SelectControlTileInput", AssignerRegularity.PerConsole);
                 }
                 else if (PathRegularityConfig.HasDoubleInput(regularity))
                 {
-                    selectable.AddFunction("SelectControlTileInput", AssignerRegularity.AllSurface);
+                    selectable.AddFunction("SelectControlTileInput", AssignerRegularity.PerConsole);
                     selectable.AddFunction(LedOffId);
                 }
                 else
@@ -117,24 +117,24 @@ namespace SmallScreen
                     selectable.AddFunction(LedOffId);
                 }
 
-                selectable.AddFunction("SelectControlTileMuteGroupMasters", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileUserButtons", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileMenuButtons", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileAutomation", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileHome", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileEQ", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileDynamics", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileTime", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTilePan", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileInput", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileVCA_MG", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileFaderTB", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileConfig", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileAux", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileStem", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileMaster", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileInsertA", AssignerRegularity.AllSurface);
-                selectable.AddFunction("SelectControlTileInsertB", AssignerRegularity.AllSurface);
+                selectable.AddFunction("SelectControlTileMuteGroupMasters", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileUserButtons", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileMenuButtons", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileAutomation", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileHome", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileEQ", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileDynamics", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileTime", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTilePan", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileInput", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileVCA_MG", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileFaderTB", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileConfig", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileAux", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileStem", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileMaster", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileInsertA", AssignerRegularity.PerConsole);
+                selectable.AddFunction("SelectControlTileInsertB", AssignerRegularity.PerConsole);
             }
         }
 
@@ -143,21 +143,21 @@ namespace SmallScreen
         /// </summary>
         private void IncreaseEmulator()
         {
-            var favourites = new FunctionGroup("FavouritesFunctions", AssignerRegularity.AllSurface);
-            favourites.AddFunction("SelectControlTileEQ", AssignerRegularity.AllSurface);
-            favourites.AddFunction(new GotoSSFavouriteViewFunction("GotoSSFavouriteView", AssignerRegularity.AllSurface).Id);
+            var favourites = new FunctionGroup("FavouritesFunctions", AssignerRegularity.PerConsole, 0, 0);
+            favourites.AddFunction("SelectControlTileEQ", AssignerRegularity.PerConsole);
+            favourites.AddFunction(new GotoSSFavouriteViewFunction("GotoSSFavouriteView", AssignerRegularity.PerConsole, 0, 0).Id);
 
             // Each setter pairs a "SetSSFavourite." id with the tile name it stores; the tile
             // string must match the tile selection function id used elsewhere.
-            var id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileEQ", AssignerRegularity.AllSurface, 0, 0, "SelectControlTileEQ").Id;
+            var id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileEQ", AssignerRegularity.PerConsole, 0, 0, "SelectControlTileEQ").Id;
             favourites.AddFunction(id);
-            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileMenuButtons", AssignerRegularity.AllSurface, 0, 0, "SelectControlTileMenuButtons").Id;
+            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileMenuButtons", AssignerRegularity.PerConsole, 0, 0, "SelectControlTileMenuButtons").Id;
             favourites.AddFunction(id);
-            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileUserButtons", AssignerRegularity.AllSurface, 0, 0, "SelectControlTileUserButtons").Id;
+            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileUserButtons", AssignerRegularity.PerConsole, 0, 0, "SelectControlTileUserButtons").Id;
             favourites.AddFunction(id);
-            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileMuteGroupMasters", AssignerRegularity.AllSurface, 0, 0, "SelectControlTileMuteGroupMasters").Id;
+            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileMuteGroupMasters", AssignerRegularity.PerConsole, 0, 0, "SelectControlTileMuteGroupMasters").Id;
             favourites.AddFunction(id);
-            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileAutomation", AssignerRegularity.AllSurface, 0, 0, "SelectControlTileAutomation").Id;
+            id = new SetSSFavouriteViewFunction("SetSSFavourite.SelectControlTileAutomation", AssignerRegularity.PerConsole, 0, 0, "SelectControlTileAutomation").Id;
             favourites.AddFunction(id);
         }
 
@@ -166,12 +166,12 @@ namespace SmallScreen
         /// </summary>
         private void ListAssistant()
         {
-            var mgview = new FunctionGroup("MGViewFunctions", AssignerRegularity.Mastering);
+            var mgview = new FunctionGroup("MGViewFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             // Index starts at 1.
             for (int i = 1; i <= outputCollection; i++)
             {
-                GroupBuilderNetworkLocationHelpers.AddFunction(mgview, "MuteGroupingMasterSwitch", AssignerRegularity.Mastering, 0, i);
+                GroupBuilderNetworkLocationHelpers.AddFunction(mgview, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, i);
             }
         }
 
@@ -182,14 +182,14 @@ namespace SmallScreen
         {
             // A display function is created for every regular of the small screen and of the small
             // screen slot; the objects are created without being stored here.
-            foreach (var i in AssignerRegularity.SmallScreen.AllRegulars())
+            foreach (var i in AssignerRegularity.PerMuteGroup.AllRegulars())
             {
-                new IndexFormatDisplayFunction(syncObject, AssignerRegularity.PerSSSlot, 0, i, "{0}", AssignerRegularity.SmallScreen);
+                new IndexFormatDisplayFunction(syncObject, AssignerRegularity.PerConsole, 0, i, "{0}", AssignerRegularity.PerMuteGroup);
             }
 
-            foreach (var i in AssignerRegularity.SmallScreenSlot.AllRegulars())
+            foreach (var i in AssignerRegularity.PerVca.AllRegulars())
             {
-                new IndexFormatDisplayFunction(containerCache, AssignerRegularity.PerSSSlot, 0, i, "{0}", AssignerRegularity.SmallScreenSlot);
+                new IndexFormatDisplayFunction(containerCache, AssignerRegularity.PerConsole, 0, i, "{0}", AssignerRegularity.PerVca);
             }
         }
 
@@ -200,23 +200,23 @@ namespace SmallScreen
         {
             // The Aux, Stem, Master and dry bus page functions all take urlEnabled as their page
             // count, the same count used to build bus detail pages.
-            this.previousOutput = new BusPagesFunction("BusPages.Aux", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.StemToReturnMixOrB, urlEnabled);
-            this.optionsInitialized = new BusPagesFunction("BusPages.Stem", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.StereoStemToMaster, urlEnabled);
-            this.generatorHandle = new BusPagesFunction("BusPages.Master", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.Master, urlEnabled);
-            this.categoryHeader = new BusPagesFunction("BusPages.DryAux", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.DirectOutToReturnMixOrB, urlEnabled);
-            this.optionsSet = new BusPagesFunction("BusPages.DryStem", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.CreatorToFront, urlEnabled);
-            this.uriPosition = new BusPagesFunction("BusPages.DryMaster", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.FrangToDryMaster, urlEnabled);
+            this.previousOutput = new BusPagesFunction("BusPages.Aux", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerAux, urlEnabled);
+            this.optionsInitialized = new BusPagesFunction("BusPages.Stem", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerStem, urlEnabled);
+            this.generatorHandle = new BusPagesFunction("BusPages.Master", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerMaster, urlEnabled);
+            this.categoryHeader = new BusPagesFunction("BusPages.DryAux", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryAux, urlEnabled);
+            this.optionsSet = new BusPagesFunction("BusPages.DryStem", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryStem, urlEnabled);
+            this.uriPosition = new BusPagesFunction("BusPages.DryMaster", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, urlEnabled);
             // The VCA pages take addressPosition as their count rather than urlEnabled.
-            this.lastValues = new BusPagesFunction("BusPages.Vca", AssignerRegularity.PerSSSlot, 0, 0, AssignerRegularity.FrangToDryMaster, addressPosition);
+            this.lastValues = new BusPagesFunction("BusPages.Vca", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, addressPosition);
             // Per-bus limits are ids on the mastering regularity: one slave limit per bus type and
             // a path limit for VCAs.
-            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.Mastering);
-            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.Mastering);
-            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.Mastering);
-            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.Mastering);
-            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.Mastering);
-            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.Mastering);
-            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.Mastering);
+            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.PerConsole);
+            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.PerConsole);
+            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.PerConsole);
+            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.PerConsole);
+            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.PerConsole);
+            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.PerConsole);
+            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole);
         }
     }
 }

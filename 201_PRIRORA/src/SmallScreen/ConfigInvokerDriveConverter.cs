@@ -69,7 +69,7 @@ namespace SmallScreen
         /// </summary>
         private ControlGroupId GenerateDomain(string nameToken, int reasonCount = 0)
         {
-            return new ControlGroupId(nameToken, AssignerRegularity.Array, 1, reasonCount);
+            return new ControlGroupId(nameToken, AssignerRegularity.PerConsole, 1, reasonCount);
         }
     }
 }

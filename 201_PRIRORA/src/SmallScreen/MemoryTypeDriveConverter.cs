@@ -70,7 +70,7 @@ namespace SmallScreen
 		/// </summary>
 		private ControlGroupId GenerateDomain(string nameToken)
 		{
-			return new ControlGroupId(nameToken, childSession);
+			return new ControlGroupId(nameToken, childSession, 0, 0);
 		}
 
 		private void PrintSelection()
@@ -222,8 +222,8 @@ namespace SmallScreen
 
 		private void ExitDevice()
 		{
-			FunctionGroup item = new FunctionGroup("ControlTile.BlankPathFunctions.Encoders", (AssignerRegularity)5);
-			FunctionGroup item2 = new FunctionGroup("ControlTileBlankPathEncodersFunctionsPage", (AssignerRegularity)5);
+			FunctionGroup item = new FunctionGroup("ControlTile.BlankPathFunctions.Encoders", (AssignerRegularity)5, 0, 0);
+			FunctionGroup item2 = new FunctionGroup("ControlTileBlankPathEncodersFunctionsPage", (AssignerRegularity)5, 0, 0);
 			item.AddFunctionGroup(item2);
 			FunctionGroup item3 = new FunctionGroup(nameAvailable);
 			item2.AddFunctionGroup(item3);
@@ -245,12 +245,12 @@ namespace SmallScreen
 				FunctionGroup encoders = new FunctionGroup(specifier.ToFunctionGroupId("ControlTile.PathFunctions.Encoders"));
 				encoders.AddFunctionGroup(item2, "ScreenEncoders");
 			}
-			FunctionGroup parent = new FunctionGroup("ControlTile.PathTestFunctions.Encoders", (AssignerRegularity)3);
-			FunctionGroup item4 = new FunctionGroup("ControlTilePathEncodersTestFunctionsPage", (AssignerRegularity)3);
+			FunctionGroup parent = new FunctionGroup("ControlTile.PathTestFunctions.Encoders", (AssignerRegularity)3, 0, 0);
+			FunctionGroup item4 = new FunctionGroup("ControlTilePathEncodersTestFunctionsPage", (AssignerRegularity)3, 0, 0);
 			parent.AddFunctionGroup(item4);
-			FunctionGroup item5 = new FunctionGroup("ControlTilePathEncodersTestFunctionsSubPage", (AssignerRegularity)3);
+			FunctionGroup item5 = new FunctionGroup("ControlTilePathEncodersTestFunctionsSubPage", (AssignerRegularity)3, 0, 0);
 			item4.AddFunctionGroup(item5);
-			FunctionGroup item6 = new FunctionGroup("ControlTilePathEncodersTestFunctions", (AssignerRegularity)3);
+			FunctionGroup item6 = new FunctionGroup("ControlTilePathEncodersTestFunctions", (AssignerRegularity)3, 0, 0);
 			item5.AddFunctionGroup(item6);
 			// Each encoder's four test functions line up with its Switch, Switch.PH, Touch and
 			// Position controls. That is why the switch test appears twice.
@@ -271,7 +271,7 @@ namespace SmallScreen
 			// of each pair is the control-tile page select and the second is its combined
 			// detail/small-screen counterpart. Home is the exception and pairs with
 			// GotoSSFavouriteView.
-			FunctionGroup functionGroup = new FunctionGroup("ControlTile.PathFunctions.PageSelection", (AssignerRegularity)3);
+			FunctionGroup functionGroup = new FunctionGroup("ControlTile.PathFunctions.PageSelection", (AssignerRegularity)3, 0, 0);
 			functionGroup.AddFunction("SelectControlTileInput");
 			functionGroup.AddFunction("DetailAndSmallScreenSelectInput");
 			functionGroup.AddFunction("SelectControlTileTime");
@@ -298,7 +298,7 @@ namespace SmallScreen
 			functionGroup.AddFunction("DetailAndSmallScreenSelectDynamics");
 			functionGroup.AddFunction("SelectControlTilePan");
 			functionGroup.AddFunction("DetailAndSmallScreenSelectPanner");
-			FunctionGroup functionGroup2 = new FunctionGroup("ControlTile.PathTestFunctions.PageSelection", (AssignerRegularity)3);
+			FunctionGroup functionGroup2 = new FunctionGroup("ControlTile.PathTestFunctions.PageSelection", (AssignerRegularity)3, 0, 0);
 			// There are 13 page-select buttons with two controls each (the button and its .PH), so
 			// each test index is added twice, 26 in all. This matches the 26 functions above and
 			// the 26 controls in DisconnectNode.
@@ -311,9 +311,9 @@ namespace SmallScreen
 
 		private void ReplaceConnection()
 		{
-			FunctionGroup parent = new FunctionGroup("ControlTile.BlankPathFunctions", (AssignerRegularity)5);
+			FunctionGroup parent = new FunctionGroup("ControlTile.BlankPathFunctions", (AssignerRegularity)5, 0, 0);
 			parent.AddBlankFunctionGroup();
-			FunctionGroup functionGroup = new FunctionGroup("ControlTile.BlankPathFunctions.Input", (AssignerRegularity)5);
+			FunctionGroup functionGroup = new FunctionGroup("ControlTile.BlankPathFunctions.Input", (AssignerRegularity)5, 0, 0);
 			parent.AddFunctionGroup(functionGroup);
 			functionGroup.AddFunction(GroupBuilder.NoFunctionId);
 			functionGroup.AddFunction(GroupBuilder.NoFunctionId);
@@ -493,8 +493,8 @@ namespace SmallScreen
 			// pair a switch with its .PH control, so 16,16 goes to DelayIn and DelayIn.PH. Gate
 			// solo (24) and expander (25) are single. Indices 14, 15 and 26 to 29 serve the other
 			// path controls, and 1 to 13 serve page selection, so no test index is reused.
-			FunctionGroup parent2 = new FunctionGroup("ControlTile.PathTestFunctions", (AssignerRegularity)3);
-			FunctionGroup functionGroup6 = new FunctionGroup("ControlTile.PathTestFunctions.DspVsDry", (AssignerRegularity)3);
+			FunctionGroup parent2 = new FunctionGroup("ControlTile.PathTestFunctions", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup6 = new FunctionGroup("ControlTile.PathTestFunctions.DspVsDry", (AssignerRegularity)3, 0, 0);
 			parent2.AddFunctionGroup(functionGroup6);
 			functionGroup6.AddFunction(ChangeMenu(16));
 			functionGroup6.AddFunction(ChangeMenu(16));
@@ -512,25 +512,25 @@ namespace SmallScreen
 			functionGroup6.AddFunction(ChangeMenu(23));
 			functionGroup6.AddFunction(ChangeMenu(24));
 			functionGroup6.AddFunction(ChangeMenu(25));
-			FunctionGroup functionGroup7 = new FunctionGroup("ControlTile.PathTestFunctions.Input", (AssignerRegularity)3);
+			FunctionGroup functionGroup7 = new FunctionGroup("ControlTile.PathTestFunctions.Input", (AssignerRegularity)3, 0, 0);
 			parent2.AddFunctionGroup(functionGroup7);
 			// The trim encoder's test functions use encoder index 16, one past the 15 screen
 			// encoders built in ExitDevice.
 			functionGroup7.AddFunction(ResolveOptions(16));
 			functionGroup7.AddFunction(SortStream(16));
-			FunctionGroup functionGroup8 = new FunctionGroup("ControlTile.PathTestFunctions.Input.Trim", (AssignerRegularity)3);
+			FunctionGroup functionGroup8 = new FunctionGroup("ControlTile.PathTestFunctions.Input.Trim", (AssignerRegularity)3, 0, 0);
 			functionGroup7.AddFunctionGroup(functionGroup8);
 			functionGroup8.AddFunction(FreeNetwork(16));
 			functionGroup7.AddFunction(ChangeMenu(14));
 			functionGroup7.AddFunction(ChangeMenu(15));
 			functionGroup7.AddFunction(ChangeMenu(15));
-			FunctionGroup functionGroup9 = new FunctionGroup("ControlTile.PathTestFunctions.ChanInput", (AssignerRegularity)3);
+			FunctionGroup functionGroup9 = new FunctionGroup("ControlTile.PathTestFunctions.ChanInput", (AssignerRegularity)3, 0, 0);
 			parent2.AddFunctionGroup(functionGroup9);
 			functionGroup9.AddFunction(ChangeMenu(26));
-			FunctionGroup functionGroup10 = new FunctionGroup("ControlTile.PathTestFunctions.InsertIn", (AssignerRegularity)3);
+			FunctionGroup functionGroup10 = new FunctionGroup("ControlTile.PathTestFunctions.InsertIn", (AssignerRegularity)3, 0, 0);
 			parent2.AddFunctionGroup(functionGroup10);
 			functionGroup10.AddFunction(ChangeMenu(27));
-			FunctionGroup functionGroup11 = new FunctionGroup("ControlTile.PathTestFunctions.InsertSelect", (AssignerRegularity)3);
+			FunctionGroup functionGroup11 = new FunctionGroup("ControlTile.PathTestFunctions.InsertSelect", (AssignerRegularity)3, 0, 0);
 			parent2.AddFunctionGroup(functionGroup11);
 			functionGroup11.AddFunction(ChangeMenu(28));
 			functionGroup11.AddFunction(ChangeMenu(29));
@@ -565,7 +565,7 @@ namespace SmallScreen
 				select s).ToArray();
 			// Only the Home, mute-group, user, menu and automation pages pass this regularity-23
 			// specifier. The other pages pass null.
-			FunctionGroupSpecifier limitSpecifier = new FunctionGroupSpecifier((AssignerRegularity)23);
+			FunctionGroupSpecifier limitSpecifier = new FunctionGroupSpecifier((AssignerRegularity)23, 0, 0);
 			new RadioGroupSelectionFunctions((AssignerRegularity)3, 0, 0, "ControlTile.PathFunctions.Encoders", "ScreenEncoders", selectionFunctionGroupSpecifiers3, new RadioGroupSelectionFunctions.FunctionDetails[17]
 			{
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectControlTileEQ", new string[1] { "EQ" }, "ControlTilePathEncodersFunctions.EQPage", null, (LedColourType)0),

@@ -2,9 +2,8 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib.SoftKeys;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
-using PRIRORA.Project;
-using PRIRORA.TalbeVik.ControlSurfaceInfo;
-using static PRIRORA.AssignerLatencyManager.HardwareLatencyMapping;
+using PRIRORA.ProjectLib;
+using PRIRORA.ControlSurfaceInfo;
 
 namespace SmallScreen
 {
@@ -20,11 +19,11 @@ namespace SmallScreen
         /// </summary>
         private void JoinPartition()
         {
-            FunctionGroup controlTilesPages = new FunctionGroup("ControlTilePathEncodersFunctions.HomePage", AssignerRegularity.Low);
-            FunctionGroup controlTilesSubpage = new FunctionGroup("ControlTilePathEncodersFunctions.HomeSubPage", AssignerRegularity.Low);
+            FunctionGroup controlTilesPages = new FunctionGroup("ControlTilePathEncodersFunctions.HomePage", AssignerRegularity.PerConsole, 0, 0);
+            FunctionGroup controlTilesSubpage = new FunctionGroup("ControlTilePathEncodersFunctions.HomeSubPage", AssignerRegularity.PerConsole, 0, 0);
             controlTilesPages.AddFunctionGroup(controlTilesSubpage);
 
-            FunctionGroup home = new FunctionGroup("ControlTilePathEncodersFunctions.HomeGroup", AssignerRegularity.Low);
+            FunctionGroup home = new FunctionGroup("ControlTilePathEncodersFunctions.HomeGroup", AssignerRegularity.PerConsole, 0, 0);
             controlTilesSubpage.AddFunctionGroup(home);
 
             // Seven blanks fill slots 1 to 7, which are L1 to L6 and R1. The first real row
@@ -36,37 +35,37 @@ namespace SmallScreen
 
             // Each row holds four entries. Only the first is bound and the other three take
             // NoFunctionId, so every row keeps the same width of four.
-            FunctionGroup functionGroup = new FunctionGroup("CTPEFuncs.Home.R2", AssignerRegularity.Low);
+            FunctionGroup functionGroup = new FunctionGroup("CTPEFuncs.Home.R2", AssignerRegularity.PerConsole, 0, 0);
             home.AddFunctionGroup(functionGroup);
-            functionGroup.AddFunction("SelectControlTileEQ", AssignerRegularity.Instant, 0, 0, AssignerFunctionLocation.Behavioral);
+            functionGroup.AddFunction("SelectControlTileEQ", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
 
-            functionGroup = new FunctionGroup("CTPEFuncs.Home.R3", AssignerRegularity.Low);
+            functionGroup = new FunctionGroup("CTPEFuncs.Home.R3", AssignerRegularity.PerConsole, 0, 0);
             home.AddFunctionGroup(functionGroup);
-            functionGroup.AddFunction("SelectControlTileMuteGroupMasters", AssignerRegularity.Instant, 0, 0, AssignerFunctionLocation.Behavioral);
+            functionGroup.AddFunction("SelectControlTileMuteGroupMasters", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
 
-            functionGroup = new FunctionGroup("CTPEFuncs.Home.R4", AssignerRegularity.Low);
+            functionGroup = new FunctionGroup("CTPEFuncs.Home.R4", AssignerRegularity.PerConsole, 0, 0);
             home.AddFunctionGroup(functionGroup);
-            functionGroup.AddFunction("SelectControlTileUserButtons", AssignerRegularity.Instant, 0, 0, AssignerFunctionLocation.Behavioral);
+            functionGroup.AddFunction("SelectControlTileUserButtons", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
 
-            functionGroup = new FunctionGroup("CTPEFuncs.Home.R5", AssignerRegularity.Low);
+            functionGroup = new FunctionGroup("CTPEFuncs.Home.R5", AssignerRegularity.PerConsole, 0, 0);
             home.AddFunctionGroup(functionGroup);
-            functionGroup.AddFunction("SelectControlTileMenuButtons", AssignerRegularity.Instant, 0, 0, AssignerFunctionLocation.Behavioral);
+            functionGroup.AddFunction("SelectControlTileMenuButtons", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
 
-            functionGroup = new FunctionGroup("CTPEFuncs.Home.R6", AssignerRegularity.Low);
+            functionGroup = new FunctionGroup("CTPEFuncs.Home.R6", AssignerRegularity.PerConsole, 0, 0);
             home.AddFunctionGroup(functionGroup);
-            functionGroup.AddFunction("SelectControlTileAutomation", AssignerRegularity.Instant, 0, 0, AssignerFunctionLocation.Behavioral);
+            functionGroup.AddFunction("SelectControlTileAutomation", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
             functionGroup.AddFunction(NoFunctionId);
@@ -80,11 +79,11 @@ namespace SmallScreen
                 home.AddBlankFunctionGroup();
             }
 
-            FunctionGroup muteGroupsPage = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupMastersPage", AssignerRegularity.Low);
-            FunctionGroup muteGroupsSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupMastersSubPage", AssignerRegularity.Low);
+            FunctionGroup muteGroupsPage = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupMastersPage", AssignerRegularity.PerConsole, 0, 0);
+            FunctionGroup muteGroupsSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupMastersSubPage", AssignerRegularity.PerConsole, 0, 0);
             muteGroupsPage.AddFunctionGroup(muteGroupsSubPage);
 
-            FunctionGroup muteGroupsMasterGroup = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupsMasterGroup", AssignerRegularity.Low);
+            FunctionGroup muteGroupsMasterGroup = new FunctionGroup("ControlTilePathEncodersFunctions.MuteGroupsMasterGroup", AssignerRegularity.PerConsole, 0, 0);
             muteGroupsSubPage.AddFunctionGroup(muteGroupsMasterGroup);
 
             // This blank occupies slot 1 (L1), so the mute loop starts at L2.
@@ -96,9 +95,9 @@ namespace SmallScreen
             for (int muteIndex = 1; muteIndex <= 5; muteIndex++)
             {
                 int row = muteIndex + 1;
-                FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.L" + row, AssignerRegularity.Low);
+                FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.L" + row, AssignerRegularity.PerConsole, 0, 0);
                 muteGroupsMasterGroup.AddFunctionGroup(muteGroup);
-                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.Continuous, 0, muteIndex, AssignerFunctionLocation.Layout);
+                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.Here);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
@@ -113,9 +112,9 @@ namespace SmallScreen
             for (int muteIndex = 6; muteIndex <= 10; muteIndex++)
             {
                 int button = muteIndex - 4;
-                FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.R" + button, AssignerRegularity.Low);
+                FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.R" + button, AssignerRegularity.PerConsole, 0, 0);
                 muteGroupsMasterGroup.AddFunctionGroup(muteGroup);
-                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.Continuous, 0, muteIndex, AssignerFunctionLocation.Layout);
+                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.Here);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
@@ -126,11 +125,11 @@ namespace SmallScreen
                 muteGroupsMasterGroup.AddBlankFunctionGroup();
             }
 
-            FunctionGroup functionButtonsPage = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsPage", AssignerRegularity.Low);
-            FunctionGroup functionButtonsSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsSubPage", AssignerRegularity.Low);
+            FunctionGroup functionButtonsPage = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsPage", AssignerRegularity.PerConsole, 0, 0);
+            FunctionGroup functionButtonsSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsSubPage", AssignerRegularity.PerConsole, 0, 0);
             functionButtonsPage.AddFunctionGroup(functionButtonsSubPage);
 
-            FunctionGroup functionButtons = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsGroup", AssignerRegularity.Low);
+            FunctionGroup functionButtons = new FunctionGroup("ControlTilePathEncodersFunctions.UserButtonsGroup", AssignerRegularity.PerConsole, 0, 0);
             functionButtonsSubPage.AddFunctionGroup(functionButtons);
 
             // The discarded read evaluates the TheInstance property before any user soft-key group
@@ -139,7 +138,7 @@ namespace SmallScreen
             // This id selects the user-function soft keys. The menu page later reassigns the same
             // variable, so the user-button rows must all be built and registered before that
             // reassignment.
-            SoftKeyGroupId softKeyGroupId = SoftKeyGroupId.UserFunctionSoftKey;
+            SoftKeyGroupId softKeyGroupId = SoftKeyGroupId.SmallScreen;
             // This blank occupies slot 1 (L1). Configuration indexes 1 to 5 then map to L2 to L6.
             functionButtons.AddBlankFunctionGroup();
 
@@ -148,7 +147,7 @@ namespace SmallScreen
             // and then registered under softKeyGroupId. Configuration index n lands on L(n+1) for
             // n = 1 to 5 and on R(n-4) for n = 6 to 10. Using the same index twice would put one
             // soft key on two rows.
-            SoftKeyFunctionGroup userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L2", AssignerRegularity.Low);
+            SoftKeyFunctionGroup userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L2", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             // The placeholder stores the soft-key index for this configuration index instead of a
             // fixed function. The soft key bound to it decides what the row does.
@@ -160,7 +159,7 @@ namespace SmallScreen
             // is already complete when it is registered.
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L3", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L3", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 2));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -168,7 +167,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L4", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L4", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 3));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -176,7 +175,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L5", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L5", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 4));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -184,7 +183,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L6", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.L6", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 5));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -195,7 +194,7 @@ namespace SmallScreen
             // This blank occupies slot 7 (R1), so configuration index 6 lands on R2.
             functionButtons.AddBlankFunctionGroup();
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R2", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R2", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 6));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -203,7 +202,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R3", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R3", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 7));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -211,7 +210,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R4", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R4", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 8));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -219,7 +218,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R5", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R5", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 9));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -227,7 +226,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R6", AssignerRegularity.Low);
+            userButtonGroup = new SoftKeyFunctionGroup("CTPEFuncs.UserButtons.R6", AssignerRegularity.PerConsole, 0, 0);
             functionButtons.AddFunctionGroup(userButtonGroup);
             userButtonGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 10));
             userButtonGroup.AddFunction(NoFunctionId);
@@ -240,11 +239,11 @@ namespace SmallScreen
                 functionButtons.AddBlankFunctionGroup();
             }
 
-            FunctionGroup menuPage = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsPage", AssignerRegularity.Low);
-            FunctionGroup menuSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsSubPage", AssignerRegularity.Low);
+            FunctionGroup menuPage = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsPage", AssignerRegularity.PerConsole, 0, 0);
+            FunctionGroup menuSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsSubPage", AssignerRegularity.PerConsole, 0, 0);
             menuPage.AddFunctionGroup(menuSubPage);
 
-            FunctionGroup menuButtons = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsGroup", AssignerRegularity.Low);
+            FunctionGroup menuButtons = new FunctionGroup("ControlTilePathEncodersFunctions.MenuButtonsGroup", AssignerRegularity.PerConsole, 0, 0);
             menuSubPage.AddFunctionGroup(menuButtons);
 
             // The same singleton that received the user-button groups receives the menu groups,
@@ -252,12 +251,12 @@ namespace SmallScreen
             SlaveSoftKeyFunctionGroups softKeyGroup = SlaveSoftKeyFunctionGroups.TheInstance;
             // Reassigning the id here makes every menu row below resolve and register under the
             // downmix soft-key id, not the user-function id.
-            softKeyGroupId = SoftKeyGroupId.TimedDownmixSoftKey;
+            softKeyGroupId = SoftKeyGroupId.Menu;
             // This blank occupies slot 1 (L1), mirroring the user-button layout so that
             // configuration indexes 1 to 5 sit on L2 to L6.
             menuButtons.AddBlankFunctionGroup();
 
-            SoftKeyFunctionGroup menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L2", AssignerRegularity.Low);
+            SoftKeyFunctionGroup menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L2", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 1));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -265,7 +264,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L3", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L3", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 2));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -273,7 +272,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L4", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L4", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 3));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -281,7 +280,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L5", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L5", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 4));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -289,7 +288,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L6", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.L6", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 5));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -300,7 +299,7 @@ namespace SmallScreen
             // This blank occupies slot 7 (R1), so configuration index 6 lands on R2.
             menuButtons.AddBlankFunctionGroup();
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R2", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R2", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 6));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -308,7 +307,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R3", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R3", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 7));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -316,7 +315,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R4", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R4", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 8));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -324,7 +323,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R5", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R5", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 9));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -332,7 +331,7 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R6", AssignerRegularity.Low);
+            menuSoftKeyGroup = new SoftKeyFunctionGroup("CTPEFuncs.MenuButtons.R6", AssignerRegularity.PerConsole, 0, 0);
             menuButtons.AddFunctionGroup(menuSoftKeyGroup);
             menuSoftKeyGroup.AddPlaceholderFunction(SoftKeyGroupIdUtils.GetSoftKeyIndexForConfigurationIndex(softKeyGroupId, 10));
             menuSoftKeyGroup.AddFunction(NoFunctionId);
@@ -347,17 +346,17 @@ namespace SmallScreen
 
             // The automation group follows its own layout. It fills slots 1 to 15 and ends with a
             // fixed blank, with no padding up to activeSyncObject.
-            FunctionGroup automationPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationPage", AssignerRegularity.Low);
-            FunctionGroup automationSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationSubPage", AssignerRegularity.Low);
+            FunctionGroup automationPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationPage", AssignerRegularity.PerConsole, 0, 0);
+            FunctionGroup automationSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationSubPage", AssignerRegularity.PerConsole, 0, 0);
             automationPage.AddFunctionGroup(automationSubPage);
 
-            FunctionGroup automationGroup = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationGroup", AssignerRegularity.Low);
+            FunctionGroup automationGroup = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationGroup", AssignerRegularity.PerConsole, 0, 0);
             automationSubPage.AddFunctionGroup(automationGroup);
 
             // Slot 1 (L1) holds the cue fire function in the first of the four entries.
-            FunctionGroup cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.L1", AssignerRegularity.Low);
+            FunctionGroup cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.L1", AssignerRegularity.PerConsole, 0, 0);
             automationGroup.AddFunctionGroup(cueNavigatorGroup);
-            cueNavigatorGroup.AddFunction("Cue Navigator Fire", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Layout);
+            cueNavigatorGroup.AddFunction("Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
@@ -369,9 +368,9 @@ namespace SmallScreen
                 automationGroup.AddBlankFunctionGroup();
             }
 
-            cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.R1", AssignerRegularity.Low);
+            cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.R1", AssignerRegularity.PerConsole, 0, 0);
             automationGroup.AddFunctionGroup(cueNavigatorGroup);
-            cueNavigatorGroup.AddFunction("SceneListToggle", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Behavioral);
+            cueNavigatorGroup.AddFunction("SceneListToggle", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
@@ -387,12 +386,12 @@ namespace SmallScreen
 
             // Unlike every other row, this one binds only its fourth entry. The first three
             // entries are NoFunctionId and the scroll function comes last.
-            cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.B2", AssignerRegularity.Low);
+            cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.B2", AssignerRegularity.PerConsole, 0, 0);
             automationGroup.AddFunctionGroup(cueNavigatorGroup);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
-            cueNavigatorGroup.AddFunction("Cue Navigator Scroll", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Layout);
+            cueNavigatorGroup.AddFunction("Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             // Slot 15 is left blank to close the automation group.
             automationGroup.AddBlankFunctionGroup();

@@ -26,7 +26,7 @@ namespace SmallScreen
         // Slot one is "RouteIn" only when colorEnabled. Otherwise it holds NoFunctionId, so the
         // four-slot layout stays the same either way.
         if (colorEnabled)
-          pfg.AddFunction("RouteIn", null, null, -2, AssignerFunctionLocation.Network);
+          pfg.AddFunction("RouteIn", null, null, -2, AssignerFunctionLocation.AudioServer);
         else
           pfg.AddFunction(NoFunctionId);
         pfg.AddFunction(NoFunctionId);
@@ -37,7 +37,7 @@ namespace SmallScreen
         if (string.IsNullOrEmpty(activeKeywords))
           pfg.AddFunction(NoFunctionId);
         else
-          pfg.AddFunction(activeKeywords, null, null, -2, AssignerFunctionLocation.Network);
+          pfg.AddFunction(activeKeywords, null, null, -2, AssignerFunctionLocation.AudioServer);
       }
       // Pads the group with blanks after the 12 real sub-pages, so every bus page has the same
       // length. With activeSyncObject at 16, indices 12 to 15 give four blanks.
@@ -69,10 +69,10 @@ namespace SmallScreen
           subaux.AddFunctionGroup(MemoryTypeDriveConverter.nameAvailable, "AllEncoders");
           // Every pan-type page other than Gain gets a real function only when crosspoint pan
           // control to aux exists. Otherwise its last slot is NoFunctionId.
-          bool is7StyleAssigner = PathRegularityConfig.HasCrosspointPanControlToBusRegularity(geometry, AssignerRegularity.Aux);
+          bool is7StyleAssigner = PathRegularityConfig.HasCrosspointPanControlToBusRegularity(geometry, AssignerRegularity.PerAux);
           // routesToBus decides whether the first slot of each bus sub-page is "RouteIn" or
           // NoFunctionId.
-          bool routesToBus = PathRegularityConfig.RoutesToBusRegularity(geometry, AssignerRegularity.Aux);
+          bool routesToBus = PathRegularityConfig.RoutesToBusRegularity(geometry, AssignerRegularity.PerAux);
           SortPackage("ControlTilePathEncodersFunctions.Aux.Gain", minBaselineMs, "Aux.Gain", "RouteGain", DomainInfoDriveConverter.AuxPagingFunction, routesToBus);
           SortPackage("ControlTilePathEncodersFunctions.Aux.Pan", minBaselineMs, "Aux.Pan", is7StyleAssigner ? "PanLeftRight" : null, DomainInfoDriveConverter.AuxPagingFunction, routesToBus);
           SortPackage("ControlTilePathEncodersFunctions.Aux.Width", minBaselineMs, "Aux.Width", is7StyleAssigner ? "PanWidth" : null, DomainInfoDriveConverter.AuxPagingFunction, routesToBus);
@@ -89,8 +89,8 @@ namespace SmallScreen
           var substem = new PRIRORA.AssignerGroups.FunctionGroup(minBaselineMs.ToFunctionGroupId("ControlTilePathEncodersFunctions.StemSubPage"));
           stem.AddFunctionGroup(substem);
           substem.AddFunctionGroup(MemoryTypeDriveConverter.nameAvailable, "AllEncoders");
-          bool is7StyleAssigner = PathRegularityConfig.HasCrosspointPanControlToBusRegularity(geometry, AssignerRegularity.Stem);
-          bool routesToBus = PathRegularityConfig.RoutesToBusRegularity(geometry, AssignerRegularity.Stem);
+          bool is7StyleAssigner = PathRegularityConfig.HasCrosspointPanControlToBusRegularity(geometry, AssignerRegularity.PerStem);
+          bool routesToBus = PathRegularityConfig.RoutesToBusRegularity(geometry, AssignerRegularity.PerStem);
           SortPackage("ControlTilePathEncodersFunctions.Stem.Gain", minBaselineMs, "Stem.Gain", "RouteGain", DomainInfoDriveConverter.StemPagingFunction, routesToBus);
           SortPackage("ControlTilePathEncodersFunctions.Stem.Pan", minBaselineMs, "Stem.Pan", is7StyleAssigner ? "PanLeftRight" : null, DomainInfoDriveConverter.StemPagingFunction, routesToBus);
           SortPackage("ControlTilePathEncodersFunctions.Stem.Width", minBaselineMs, "Stem.Width", is7StyleAssigner ? "PanWidth" : null, DomainInfoDriveConverter.StemPagingFunction, routesToBus);

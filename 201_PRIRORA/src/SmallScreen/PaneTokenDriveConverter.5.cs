@@ -31,7 +31,7 @@ namespace SmallScreen
 			// encoder.
 			new InsertEffectGroupSelector( PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.Where( x => PathRegularityConfig.HasTwoInserts( x ) ).SelectMany( x => GetFunctionGroupSpecifiers( x ) ).ToArray( ), MemoryTypeDriveConverter.queryInitialized, MemoryTypeDriveConverter.handlerInstance, "ControlTilePathEncodersFunctions.InsertPage", "EffectGroup", MemoryTypeDriveConverter.nameAvailable, new Dictionary<EffectsRackType, String>( )
 			{
-				{EffectsRackType.NoEffect, "ControlTilePathEncodersFunctions.Ins.NoEffect"},
+				{EffectsRackType.NoType, "ControlTilePathEncodersFunctions.Ins.NoEffect"},
 				{EffectsRackType.DynamicEQ, "ControlTilePathEncodersFunctions.Ins.DynamicEQ"},
 				{EffectsRackType.DynamicEQ2, "ControlTilePathEncodersFunctions.Ins.DynamicEQ2"},
 				{EffectsRackType.DynamicEQ1, "ControlTilePathEncodersFunctions.Ins.DynamicEQ1"},
@@ -40,9 +40,9 @@ namespace SmallScreen
 				{EffectsRackType.AutoGain12, "ControlTilePathEncodersFunctions.Ins.AutoGain12"},
 				{EffectsRackType.AutoGain16, "ControlTilePathEncodersFunctions.Ins.AutoGain16"},
 				{EffectsRackType.AutoGain24, "ControlTilePathEncodersFunctions.Ins.AutoGain24"},
-				{EffectsRackType.XFPPO, "ControlTilePathEncodersFunctions.Ins.FPPO"},
+				{EffectsRackType.FFTAnalyser, "ControlTilePathEncodersFunctions.Ins.FPPO"},
 				{EffectsRackType.RackGate, "ControlTilePathEncodersFunctions.Ins.RackGate"},
-				{EffectsRackType.DegenerativeReverb, "ControlTilePathEncodersFunctions.Ins.DegenerativeReverb"},
+				{EffectsRackType.ReverbDegen, "ControlTilePathEncodersFunctions.Ins.DegenerativeReverb"},
 				{EffectsRackType.FuncGen, "ControlTilePathEncodersFunctions.Ins.FuncGen"},
 
 				{EffectsRackType.ReverbHall, "ControlTilePathEncodersFunctions.Ins.ReverbHall"},
@@ -52,10 +52,10 @@ namespace SmallScreen
 				{EffectsRackType.ReverbHallTight, "ControlTilePathEncodersFunctions.Ins.ReverbHallTight"},
 				{EffectsRackType.ReverbHallAmbient, "ControlTilePathEncodersFunctions.Ins.ReverbHallAmbient"},
 
-				{EffectsRackType.GatedReverb, "ControlTilePathEncodersFunctions.Ins.GatedReverb"},
-				{EffectsRackType.LeVerb, "ControlTilePathEncodersFunctions.Ins.LeVerb"},
-				{EffectsRackType.PlateVerb, "ControlTilePathEncodersFunctions.Ins.PlateVerb"},
-				{EffectsRackType.GEQ, "ControlTilePathEncodersFunctions.Ins.GEQ"},
+				{EffectsRackType.ReverbGated, "ControlTilePathEncodersFunctions.Ins.GatedReverb"},
+				{EffectsRackType.Reverb, "ControlTilePathEncodersFunctions.Ins.LeVerb"},
+				{EffectsRackType.ReverbPlate, "ControlTilePathEncodersFunctions.Ins.PlateVerb"},
+				{EffectsRackType.GraphicEQ, "ControlTilePathEncodersFunctions.Ins.GEQ"},
 
 				{EffectsRackType.MEQ8, "ControlTilePathEncodersFunctions.Ins.MEQ8"},
 				{EffectsRackType.MEQ16, "ControlTilePathEncodersFunctions.Ins.MEQ16"},
@@ -70,29 +70,29 @@ namespace SmallScreen
 				{EffectsRackType.Multi4TapDelay, "ControlTilePathEncodersFunctions.Ins.Multi4TapDelay"},
 				{EffectsRackType.Multi2TapDelay, "ControlTilePathEncodersFunctions.Ins.Multi2TapDelay"},
 				{EffectsRackType.BusComp, "ControlTilePathEncodersFunctions.Ins.BusComp"},
-				{EffectsRackType.TShaper, "ControlTilePathEncodersFunctions.Ins.TShaper"},
+				{EffectsRackType.TransientShaper, "ControlTilePathEncodersFunctions.Ins.TShaper"},
 				{EffectsRackType.DeEsser, "ControlTilePathEncodersFunctions.Ins.DeEsser"},
 				
-				{EffectsRackType.BSChorus, "ControlTilePathEncodersFunctions.Ins.BSChorus"},
-				{EffectsRackType.GuitarChorus, "ControlTilePathEncodersFunctions.Ins.GuitarChorus"},
-				{EffectsRackType.StereoChorus, "ControlTilePathEncodersFunctions.Ins.StereoChorus"},
-				{EffectsRackType.VocalChorus, "ControlTilePathEncodersFunctions.Ins.VocalChorus"},
+				{EffectsRackType.ChorusBandSplit, "ControlTilePathEncodersFunctions.Ins.BSChorus"},
+				{EffectsRackType.ChorusGuitar, "ControlTilePathEncodersFunctions.Ins.GuitarChorus"},
+				{EffectsRackType.ChorusStereo, "ControlTilePathEncodersFunctions.Ins.StereoChorus"},
+				{EffectsRackType.ChorusVocal, "ControlTilePathEncodersFunctions.Ins.VocalChorus"},
 
-				{EffectsRackType.BSFlanger, "ControlTilePathEncodersFunctions.Ins.BSFlanger"},
-				{EffectsRackType.ClassicFlanger, "ControlTilePathEncodersFunctions.Ins.ClassicFlanger"},
-				{EffectsRackType.EnvelopeFlanger, "ControlTilePathEncodersFunctions.Ins.EnvelopeFlanger"},
-				{EffectsRackType.PanningFlanger, "ControlTilePathEncodersFunctions.Ins.PanningFlanger"},
+				{EffectsRackType.FlangerBandsplit, "ControlTilePathEncodersFunctions.Ins.BSFlanger"},
+				{EffectsRackType.FlangerClassic, "ControlTilePathEncodersFunctions.Ins.ClassicFlanger"},
+				{EffectsRackType.FlangerEnvelope, "ControlTilePathEncodersFunctions.Ins.EnvelopeFlanger"},
+				{EffectsRackType.FlangerPanning, "ControlTilePathEncodersFunctions.Ins.PanningFlanger"},
 
-				{EffectsRackType.ClassicPhaser, "ControlTilePathEncodersFunctions.Ins.ClassicPhaser"},
+				{EffectsRackType.PhaserClassic, "ControlTilePathEncodersFunctions.Ins.ClassicPhaser"},
 				{EffectsRackType.DeNoiser, "ControlTilePathEncodersFunctions.Ins.DeNoiser"},
 				{EffectsRackType.PitchShifter, "ControlTilePathEncodersFunctions.Ins.PitchShifter"},
 				{EffectsRackType.VHD, "ControlTilePathEncodersFunctions.Ins.VHD"},
 				{EffectsRackType.Enhancer, "ControlTilePathEncodersFunctions.Ins.Enhancer"},
-				{EffectsRackType.LMC, "ControlTilePathEncodersFunctions.Ins.LMC"},
+				{EffectsRackType.ListenMicComp, "ControlTilePathEncodersFunctions.Ins.LMC"},
 
 
 				{EffectsRackType.MultiBandComp, "ControlTilePathEncodersFunctions.Ins.MultiBandComp"},
-				{EffectsRackType.FenledexMeter, "ControlTilePathEncodersFunctions.Ins.FenledexMeter"},
+				{EffectsRackType.FENLEDEXMeter, "ControlTilePathEncodersFunctions.Ins.FenledexMeter"},
 				{EffectsRackType.LissajousPhaseScope, "ControlTilePathEncodersFunctions.Ins.LissajousPhaseScope"},
 				{EffectsRackType.JellyfishPhaseScope, "ControlTilePathEncodersFunctions.Ins.JellyfishPhaseScope"},
 				{EffectsRackType.AmpCab, "ControlTilePathEncodersFunctions.Ins.AmpCab"},
@@ -108,11 +108,11 @@ namespace SmallScreen
 				{EffectsRackType.SubSynth, "ControlTilePathEncodersFunctions.Ins.SubSynth"},
 
 				{EffectsRackType.AutoPan, "ControlTilePathEncodersFunctions.Ins.AutoPan"},
-				{EffectsRackType.TfAnalyser, "ControlTilePathEncodersFunctions.Ins.TfAnalyser"},
+				{EffectsRackType.TransferFunctionAnalyser, "ControlTilePathEncodersFunctions.Ins.TfAnalyser"},
 				{EffectsRackType.SignalDetector, "ControlTilePathEncodersFunctions.Ins.SignalDetector"},
 
 				{EffectsRackType.Blitzer, "ControlTilePathEncodersFunctions.Ins.Blitzer"},
-				{EffectsRackType.PSE, "ControlTilePathEncodersFunctions.Ins.PSE"},
+				{EffectsRackType.PrimarySourceExpander, "ControlTilePathEncodersFunctions.Ins.PSE"},
 			} );
 		}
 
@@ -129,11 +129,11 @@ namespace SmallScreen
 			if ( args.RackType == EffectsRackType.SimpleDelay )
 			{
 				// Single-delay racks use index 0 for their one delay time.
-				new TempoTapFunction( "TapTempoFunction.SimpleDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "SimpleDelayDelayTime", AssignerFunctionLocation.Store );
+				new TempoTapFunction( "TapTempoFunction.SimpleDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "SimpleDelayDelayTime", AssignerFunctionLocation.Here );
 			}
 			if ( args.RackType == EffectsRackType.ShortSimpleDelay )
 			{
-				new TempoTapFunction( "TapTempoFunction.ShortSimpleDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "ShortSimpleDelayDelayTime", AssignerFunctionLocation.Store );
+				new TempoTapFunction( "TapTempoFunction.ShortSimpleDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "ShortSimpleDelayDelayTime", AssignerFunctionLocation.Here );
 			}
 			if ( args.RackType == EffectsRackType.MultiTapDelay )
 			{
@@ -141,7 +141,7 @@ namespace SmallScreen
 				// one for each of indices 1 to 6, all sharing the same function name.
 				for ( Int32 i = 1; i <= 6; i++ )
 				{
-					new TempoTapFunction( "TapTempoFunction.MultiTapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "MultiTapDelayDelayTime", AssignerFunctionLocation.Store );
+					new TempoTapFunction( "TapTempoFunction.MultiTapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "MultiTapDelayDelayTime", AssignerFunctionLocation.Here );
 				}
 			}
 
@@ -150,7 +150,7 @@ namespace SmallScreen
 				// Same pattern as above with four taps: indices 1 to 4.
 				for ( Int32 i = 1; i <= 4; i++ )
 				{
-					new TempoTapFunction( "TapTempoFunction.Multi4TapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "Multi4TapDelayDelayTime", AssignerFunctionLocation.Store );
+					new TempoTapFunction( "TapTempoFunction.Multi4TapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "Multi4TapDelayDelayTime", AssignerFunctionLocation.Here );
 				}
 			}
 			if ( args.RackType == EffectsRackType.Multi2TapDelay )
@@ -158,7 +158,7 @@ namespace SmallScreen
 				// Same pattern with two taps: indices 1 to 2.
 				for ( Int32 i = 1; i <= 2; i++ )
 				{
-					new TempoTapFunction( "TapTempoFunction.Multi2TapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "Multi2TapDelayDelayTime", AssignerFunctionLocation.Store );
+					new TempoTapFunction( "TapTempoFunction.Multi2TapDelayDelayTime", args.Regularity, args.Regular, i, tempoTap, "Multi2TapDelayDelayTime", AssignerFunctionLocation.Here );
 				}
 			}
 			// END tap tempo buttons
@@ -169,7 +169,7 @@ namespace SmallScreen
 				// Cycle switch over the early reflection type. Labels are given and the value list
 				// is null, unlike the BusComp switches, which pass an explicit list of every enum
 				// value and no labels.
-				new EnumToSwitch<ReverbHallERType>( new NetworkFunctionId( "ReverbHallERType", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Store ), "ReverbHallERTypeCycle", new string[] { "ER", "ER Type" }, null, null );
+				new EnumToSwitch<ReverbHallERType>( new NetworkFunctionId( "ReverbHallERType", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Here ), "ReverbHallERTypeCycle", new string[] { "ER", "ER Type" }, null, null );
 			}
 			// END reverb
 
@@ -177,7 +177,7 @@ namespace SmallScreen
 			if ( args.RackType == EffectsRackType.PingPongDelay )
 			{
 				// Index 0, as for the other single delay time racks.
-				new TempoTapFunction( "TapTempoFunction.PingPongDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "PingPongDelayDelayTime", AssignerFunctionLocation.Store );
+				new TempoTapFunction( "TapTempoFunction.PingPongDelayDelayTime", args.Regularity, args.Regular, 0, tempoTap, "PingPongDelayDelayTime", AssignerFunctionLocation.Here );
 			}
 			// END PingPongDelay
 
@@ -186,7 +186,7 @@ namespace SmallScreen
 			{
 				// The parameter here is "TapeEchoTime" rather than a "...DelayTime" name, so the
 				// function name string follows it.
-				new TempoTapFunction( "TapTempoFunction.TapeEchoTime", args.Regularity, args.Regular, 0, tempoTap, "TapeEchoTime", AssignerFunctionLocation.Store );
+				new TempoTapFunction( "TapTempoFunction.TapeEchoTime", args.Regularity, args.Regular, 0, tempoTap, "TapeEchoTime", AssignerFunctionLocation.Here );
 			}
 			// END TapeEcho
 
@@ -196,9 +196,9 @@ namespace SmallScreen
 				// Each enum's full value list, in declaration order from Enum.GetValues, is passed
 				// as the cycle list for its switch; adding a value to one of these enums adds it
 				// to the cycle with no change here.
-				new EnumToSwitch<BusCompAttack>( new NetworkFunctionId( "BusCompAttack", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Store ), "BusCompCycleAttack", null, Enum.GetValues( typeof( BusCompAttack ) ).Cast<BusCompAttack>( ).ToList( ) );
-				new EnumToSwitch<BusCompRelease>( new NetworkFunctionId( "BusCompRelease", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Store ), "BusCompCycleRelease", null, Enum.GetValues( typeof( BusCompRelease ) ).Cast<BusCompRelease>( ).ToList( ) );
-				new EnumToSwitch<BusCompRatio>( new NetworkFunctionId( "BusCompRatio", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Store ), "BusCompCycleRatio", null, Enum.GetValues( typeof( BusCompRatio ) ).Cast<BusCompRatio>( ).ToList( ) );
+				new EnumToSwitch<BusCompAttack>( new NetworkFunctionId( "BusCompAttack", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Here ), "BusCompCycleAttack", null, Enum.GetValues( typeof( BusCompAttack ) ).Cast<BusCompAttack>( ).ToList( ) );
+				new EnumToSwitch<BusCompRelease>( new NetworkFunctionId( "BusCompRelease", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Here ), "BusCompCycleRelease", null, Enum.GetValues( typeof( BusCompRelease ) ).Cast<BusCompRelease>( ).ToList( ) );
+				new EnumToSwitch<BusCompRatio>( new NetworkFunctionId( "BusCompRatio", args.Regularity, args.Regular, 0, AssignerFunctionLocation.Here ), "BusCompCycleRatio", null, Enum.GetValues( typeof( BusCompRatio ) ).Cast<BusCompRatio>( ).ToList( ) );
 			}
 			// END BusComp
 
@@ -207,21 +207,21 @@ namespace SmallScreen
 			{
 				// Wraps the latching invert-left parameter as a momentary switch under the
 				// "Momentary." name; only the left invert gets one.
-				new LatchToMomentarySwitch( "StereoMonitoringInvertLeft", args.Regularity, args.Regular, 0, "Momentary.StereoMonitoringInvertLeft", AssignerFunctionLocation.Store, true );
+				new LatchToMomentarySwitch( "StereoMonitoringInvertLeft", args.Regularity, args.Regular, 0, "Momentary.StereoMonitoringInvertLeft", AssignerFunctionLocation.Here, true );
 			}
 
 			// Same momentary invert-left switch as for StereoMonitoring, for the multi-format
 			// rack.
 			if ( args.RackType == EffectsRackType.MultiFormatMonitoring )
 			{
-				new LatchToMomentarySwitch( "MultiFormatMonitoringInvertLeft", args.Regularity, args.Regular, 0, "Momentary.MultiFormatMonitoringInvertLeft", AssignerFunctionLocation.Store, true );
+				new LatchToMomentarySwitch( "MultiFormatMonitoringInvertLeft", args.Regularity, args.Regular, 0, "Momentary.MultiFormatMonitoringInvertLeft", AssignerFunctionLocation.Here, true );
 			}
 
 			if ( args.RackType == EffectsRackType.AutoPan )
 			{
 				// AutoPan gets a tap tempo button on its delay time at index 0, like the delay
 				// racks.
-				new TempoTapFunction( "TapTempoFunction.AutoPanDelayTime", args.Regularity, args.Regular, 0, tempoTap, "AutoPanDelayTime", AssignerFunctionLocation.Store );
+				new TempoTapFunction( "TapTempoFunction.AutoPanDelayTime", args.Regularity, args.Regular, 0, tempoTap, "AutoPanDelayTime", AssignerFunctionLocation.Here );
 			}
 
 			

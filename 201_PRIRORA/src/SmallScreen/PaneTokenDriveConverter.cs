@@ -1,8 +1,6 @@
 using System.Linq;
 using PRIRORA.AssignerGroups;
-using PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
 using PRIRORA.GraphicsAssignerLib.GroupHelpers;
-using PRIRORA.GraphicsAssignerLib.GroupHelpers.Functions;
 using PRIRORA.NetworkTypes;
 using UIFramework.Assigner;
 
@@ -16,7 +14,7 @@ namespace SmallScreen
 		/// Every path regularity plus Global, so pane drive functions can also be assigned outside
 		/// a single path.
 		/// </summary>
-		public static readonly AssignerRegularity[] PaneTokenDriveRegularityArray = PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.Concat(new[] { AssignerRegularity.Global }).ToArray();
+		public static readonly AssignerRegularity[] PaneTokenDriveRegularityArray = PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.Concat(new[] { AssignerRegularity.PerConsole }).ToArray();
 
 		protected override void BuildControlGroups()
         {

@@ -12,8 +12,8 @@ namespace SmallScreen
             // Assigner.TheAssigner must be a ConnectedAssigner, or this cast throws.
             TileInfo tileInfo = new(((ConnectedAssigner)Assigner.TheAssigner).RemakeRemoteAssignmentsForLocation);
             // Pushbutton and select-path tiles get the same assignment. Other tile types get none.
-            tileInfo.RegisterTileAddedCallback(TileType.Pushbutton, CreateTileAssignment);
-            tileInfo.RegisterTileAddedCallback(TileType.SelectPath, CreateTileAssignment);
+            tileInfo.RegisterTileAddedCallback(TileType.LiveControl, CreateTileAssignment);
+            tileInfo.RegisterTileAddedCallback(TileType.Lx50Control, CreateTileAssignment);
             tileInfo.MonitorControlSurfaceTiles();
         }
 

@@ -14,15 +14,15 @@ namespace SmallScreen
             :base(tileId)
         {
             // Path and encoder assigners share this one id, so both follow the same selected path.
-            var selectedPathNetworkFunctionId = new NetworkFunctionId("SmallScreenSelectedPath", AssignerRegularity.Regular, 0, 0, AssignerFunctionLocation.Expansion);
-            pathAssigner = new TileSelectedPathGroupAssigner("ControlTile.PathControls", AssignerRegularity.Regular, 0, 0, "ControlTile.PathFunctions", "ControlTile.PathTestFunctions",
-                AssignerRegularity.Regular, 0, selectedPathNetworkFunctionId,new FunctionGroupId("ControlTile.BlankPathFunctions", AssignerRegularity.Service, 0, 0));
-            pageSelectionAssigner = new TileStaticGroupAssigner("ControlTile.PathControls.PageSelection", AssignerRegularity.Regular, 0, 0, "ControlTile.PathFunctions.PageSelection", AssignerRegularity.Regular, 0, 0,
-                "ControlTile.PathTestFunctions.PageSelection",AssignerRegularity.Regular, 0, 0);
+            var selectedPathNetworkFunctionId = new NetworkFunctionId("SmallScreenSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+            pathAssigner = new TileSelectedPathGroupAssigner("ControlTile.PathControls", AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions", "ControlTile.PathTestFunctions",
+                AssignerRegularity.PerConsole, 0, selectedPathNetworkFunctionId,new FunctionGroupId("ControlTile.BlankPathFunctions", AssignerRegularity.PerConsole, 0, 0));
+            pageSelectionAssigner = new TileStaticGroupAssigner("ControlTile.PathControls.PageSelection", AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions.PageSelection", AssignerRegularity.PerConsole, 0, 0,
+                "ControlTile.PathTestFunctions.PageSelection",AssignerRegularity.PerConsole, 0, 0);
             // Unlike the path assigner, the encoders use their own function group as the last
             // argument.
-            encoderAssigner = new TileSelectedPathGroupAssigner("ControlTile.PathControls.Encoders", AssignerRegularity.Regular, 0, 0, "ControlTile.PathFunctions.Encoders",
-                "ControlTile.PathTestFunctions.Encoders", AssignerRegularity.Regular, 0, selectedPathNetworkFunctionId,new FunctionGroupId("ControlTile.PathFunctions.Encoders", AssignerRegularity.Regular, 0, 0));
+            encoderAssigner = new TileSelectedPathGroupAssigner("ControlTile.PathControls.Encoders", AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions.Encoders",
+                "ControlTile.PathTestFunctions.Encoders", AssignerRegularity.PerConsole, 0, selectedPathNetworkFunctionId,new FunctionGroupId("ControlTile.PathFunctions.Encoders", AssignerRegularity.PerConsole, 0, 0));
             // Runs once here so the assigners start in the current test mode. The method is
             // sealed, so no derived override can run during construction.
             DoAssignment();

@@ -36,32 +36,32 @@ namespace PRIRORA.SmallScreen.AssignerConfig
         // These dictionaries map the number of bands, taps or channels to the effects rack type
         public static readonly Dictionary<int, EffectsRackType> DynamicEqTypes = new Dictionary<int, EffectsRackType>()
         {
-            {4, EffectsRackType.FxDynamicEQ4},
-            {2, EffectsRackType.FxDynamicEQ2},
-            {1, EffectsRackType.FxDynamicEQ1},
+            {4, EffectsRackType.DynamicEQ},
+            {2, EffectsRackType.DynamicEQ2},
+            {1, EffectsRackType.DynamicEQ1},
         };
 
         public static readonly Dictionary<int, EffectsRackType> MEqTypes = new Dictionary<int, EffectsRackType>()
         {
-            {8, EffectsRackType.FxMEQ8},
-            {16, EffectsRackType.FxMEQ16},
-            {24, EffectsRackType.FxMEQ24},
+            {8, EffectsRackType.MEQ8},
+            {16, EffectsRackType.MEQ16},
+            {24, EffectsRackType.MEQ24},
         };
 
         public static readonly Dictionary<int, EffectsRackType> MultiTapDelayTypes = new Dictionary<int, EffectsRackType>()
         {
-            {2, EffectsRackType.FxMultiTapDelay2},
-            {4, EffectsRackType.FxMultiTapDelay4},
-            {6, EffectsRackType.FxMultiTapDelay6},
+            {2, EffectsRackType.Multi2TapDelay},
+            {4, EffectsRackType.Multi4TapDelay},
+            {6, EffectsRackType.MultiTapDelay},
         };
 
         public static readonly Dictionary<int, EffectsRackType> AutoMixTypes = new Dictionary<int, EffectsRackType>()
         {
-            {4, EffectsRackType.AMix4},
-            {8, EffectsRackType.AMix8},
-            {12, EffectsRackType.AMix12},
-            {16, EffectsRackType.AMix16},
-            {24, EffectsRackType.AMix24},
+            {4, EffectsRackType.AutoGain4},
+            {8, EffectsRackType.AutoGain8},
+            {12, EffectsRackType.AutoGain12},
+            {16, EffectsRackType.AutoGain16},
+            {24, EffectsRackType.AutoGain24},
         };
         
 		protected override void BuildControlGroups()
@@ -91,7 +91,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 		private void CreatePageSelectionFunctions()
 		{
 			// One set of selectors is built for each Fx instance.
-			var fxFunctionSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.FunctionFxPerInstance);
+			var fxFunctionSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.PerRackSlot);
 
 			foreach (var functionSpecifier in fxFunctionSpecifiers)
 			{
@@ -116,11 +116,11 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 				// These groups are constructed only for their side effect; the local variable is
 				// never read.
 				var pageSelectorFxGraphicEqSelectionFuncsGroup = new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-					AssignerRegularity.FunctionFxPerInstance, regular, 0,
+					AssignerRegularity.PerRackSlot, regular, 0,
 					"ControlTilePathEncodersFunctions.Ins.GEQ",
 					"GEQPage",
 					inputGroupSpecs, pageSelectorFxGraphicEqSelectionFuncs.ToArray(),
-					LedColourType.magenta
+					LedColourType.Magenta
 				);
 
                 foreach (var mEqType in MEqTypes.Keys)
@@ -138,11 +138,11 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                         ));
                     }
                     var pageSelectorFxMEqSelectionFuncsGroup = new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-                        AssignerRegularity.FunctionFxPerInstance, regular, 0,
+                        AssignerRegularity.PerRackSlot, regular, 0,
                         "ControlTilePathEncodersFunctions.Ins." + MEQType,
                         "MEQPage",
                         inputGroupSpecs, pageSelectorFxMEqSelectionFuncs.ToArray(),
-                        LedColourType.magenta);
+                        LedColourType.Magenta);
                 }
 
                 {
@@ -157,11 +157,11 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                         }
 
                         var pageSelectorFxDrawEqSelectionFuncsGroup = new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-                            AssignerRegularity.FunctionFxPerInstance, regular, 0,
+                            AssignerRegularity.PerRackSlot, regular, 0,
                             "ControlTilePathEncodersFunctions.Ins.DrawEQ",
                             "DrawEQPage",
                             inputGroupSpecs, pageSelectorFxDrawEqSelectionFuncs.ToArray(),
-                            LedColourType.magenta
+                            LedColourType.Magenta
                         );
                     }
 
@@ -189,11 +189,11 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                             }
 
                             var paginatorSsFxMultiTapDelaySelectionFuncsGroup = new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-                                AssignerRegularity.FunctionFxPerInstance, regular, 0,
+                                AssignerRegularity.PerRackSlot, regular, 0,
                                 new string[] { "Fx" + fxMultiTapDelayTypename.ToString() + "Functions", "ControlTilePathEncodersFunctions.Ins." + fxMultiTapDelayTypename.ToString() },
                                 new string[] { "PageFunctions", "MTDelayPage" },
                                 inputGroupSpecs, pageSelectorFxMultiTapDelaySelectionFuncs.ToArray(),
-                                LedColourType.cyan
+                                LedColourType.Cyan
                             );
                         }
                     }
@@ -204,7 +204,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                         // Indexed by band, so it must hold at least as many colours as the largest
                         // key in DynamicEqTypes (4 now); adding a wider type without more colours
                         // would throw.
-                        LedColourType[] Colours = new LedColourType[]{ LedColourType.white, LedColourType.green, LedColourType.purple, LedColourType.orange };
+                        LedColourType[] Colours = new LedColourType[]{ LedColourType.White, LedColourType.Green, LedColourType.Purple, LedColourType.Orange };
                         foreach (var dynamicEqType in DynamicEqTypes)
                         {
                             var numBands = dynamicEqType.Key;
@@ -232,7 +232,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 									new string[] { "Band" },
 									inputGroupSpecs, 
 									bandSelectionFuncs.ToArray(), 
-									LedColourType.none
+									LedColourType.NotSet
 								);
 							}
                         }
@@ -264,7 +264,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                     new string[] { functionsInstance, paginatorRelativePath },
                                     new string[] { "PanelFunctions", "AutoGainPage" },
                                     inputGroupSpecs, pageSelectorAutoMixSelectionFuncs.ToArray(),
-                                    LedColourType.yellow
+                                    LedColourType.Yellow
                                 );
                             }
                         }
@@ -287,7 +287,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                             new string[] { "FxMultiBandCompFunctions", "ControlTilePathEncodersFunctions.Ins.MultiBandComp" },
                             new string[] { "PerBandPanelFunctions", "MBCompPage" },
                             inputGroupSpecs, mbcRadioGroupFunctionDetails.ToArray(),
-                            LedColourType.yellow
+                            LedColourType.Yellow
                         );
                     }
                     #endregion
@@ -306,11 +306,11 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 
                             // Page selection
 							var pageSelectorSsFxParametricEqSelectionFuncsGroup = new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-                                AssignerRegularity.FunctionFxPerInstance, regular, 0,
+                                AssignerRegularity.PerRackSlot, regular, 0,
                                 new string[] { "FxParametricEQFunctions", "ControlTilePathEncodersFunctions.Ins.ParametricEQ" },
                                 new string[] { "PageFunctions", "PEQPage" },
                                 inputGroupSpecs, psPathInfo.ToArray(),
-                                LedColourType.magenta
+                                LedColourType.Magenta
                             );
                         }
 
@@ -333,7 +333,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                         "CTPEFuncs.Ins.TfAnalyser.L1.Alt"
                                     )
                                 },
-                                LedColourType.red
+                                LedColourType.Red
                             );
 
                             // The first entry blanks all four slots; the second fills them when
@@ -364,7 +364,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                         }
                                     ),
                                     new AssignerGroups.LedDrivenGroupSwapper.FunctionDetails(
-                                        new NetworkFunctionId("FxTfAnalyser.IrIsVisible", AssignerRegularity.FunctionFx, 1, 0, AssignerFunctionLocation.ParameterEncoder),
+                                        new NetworkFunctionId("FxTfAnalyser.IrIsVisible", AssignerRegularity.PerRack, 1, 0, AssignerFunctionLocation.Here),
                                         new string[]
                                         {
                                             "CTPEFuncs.Ins.TfAnalyser.L6",
@@ -380,7 +380,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 
                         // Page selection
                         new PRIRORA.AssignerGroups.RadioGroupSelectionFunctions(
-                            AssignerRegularity.FunctionFxPerInstance, regular, 0,
+                            AssignerRegularity.PerRackSlot, regular, 0,
                             new string[] { "ControlTilePathEncodersFunctions.Ins.FPPO.Content",
                                 "ControlTilePathEncodersFunctions.Ins.FPPO.Content",
                                 "ControlTilePathEncodersFunctions.Ins.FPPO.Content" },
@@ -401,7 +401,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                         functionSpecifier,
                                         AssignerGroups.FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(AssignerGroups.FunctionGroup.BlankFunctionGroupId)
                                     },
-                                    LedColourType.none, appliesPressToStateFunction: true),
+                                    LedColourType.NotSet, appliesPressToStateFunction: true),
                                 new AssignerGroups.RadioGroupSelectionFunctions.FunctionDetails("SelectFftAnalyserSpecgramPage", new string[]{"Spec", "Spectrogram"},
                                     new string[]
                                     {
@@ -410,7 +410,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                         "CTPEFuncs.Ins.FPPO.Content.B3.UserTime"
                                     })
                             },
-                            LedColourType.red
+                            LedColourType.Red
                             );
                     }
                     #endregion
