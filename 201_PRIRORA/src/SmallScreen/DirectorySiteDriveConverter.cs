@@ -73,9 +73,9 @@ namespace SmallScreen
             InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", 2329);
             InitParameters.AddParameter("InitTelnetAndSeverity.ReadFromConsole", false);
 
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", PRIRORA.NetworkUtils.Platform.DetectionScope.Ip);
+            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", PRIRORA.NetworkUtils.Platform.DetectionScope.LanOnly);
 
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.SmallScreen);
+            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveSmallScreen);
 
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", @"CLive.SmallScreen");
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.HasGui", true);
@@ -94,7 +94,7 @@ namespace SmallScreen
             // 52428800 bytes, 200 MiB = 209715200 bytes.
             InitParameters.AddParameter("GarbageTest.PhysicalMemoryTraceDelta", 50L * 1024 * 1024);
             InitParameters.AddParameter("GarbageTest.GcMemoryTraceDelta", 200L * 1024 * 1024);
-            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.AutoDetectHiresMode | RalneRenInitFlags.AutoDetectHiresScaleOverride | RalneRenInitFlags.AutoActiveScreen);
+            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.CapabilitiesViewer | RalneRenInitFlags.PhysicalModelViewer);
 
         }
 
@@ -131,9 +131,9 @@ namespace SmallScreen
 
         protected override void ConfigureNetworkGroupSettings(InitParameters parameters)
         {
-            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.SlaveController1,
-                                                                NetworkComponentType.PanelMaster);
-            NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.PanelMaster);
+            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveControlSurface,
+                                                                NetworkComponentType.LiveFrontPanel);
+            NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.LiveFrontPanel);
             AssignerControlViewModel.SetSurfaceIdProvider(Singleton<PRIRORA.FrontPanel.Shared.SurfaceIdProvider>.Instance);
         }
 
@@ -174,7 +174,7 @@ namespace SmallScreen
                 parameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Uncategorised, 0)));
 
             section.AddLast(CreateInitElement("Modal Dialog Bitmap cache",
-                parameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Modal, 0)));
+                parameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.ModalDialog, 0)));
 
             section.AddLast(CreateInitElement("Interop Bitmap cache",
                 parameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Interop, 0)));
@@ -195,7 +195,7 @@ namespace SmallScreen
                 parameters => new MultiTouchHandler(false)));
 
             section.AddLast(CreateInitElement("Meter Data Receiver",
-                parameters => Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.Render)));
+                parameters => Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.SmallScreen)));
 
             // Must precede Generic Storage Project Items, which reads
             // Singleton<Project>.Instance.Client.
@@ -208,8 +208,8 @@ namespace SmallScreen
             {
                 // Flags are static and set before EnsureCreation so the new instance is created
                 // with them.
-                LayerManager.Flags = LayerManagerFlags.LoadData | LayerManagerFlags.ConfigureAssignerControls |
-                                     LayerManagerFlags.FireSelectedFunctionOnAssignment;
+                LayerManager.Flags = LayerManagerFlags.CreateFormattedLayers | LayerManagerFlags.CreateFormattedLayerForChannels |
+                                     LayerManagerFlags.CreateLayerSelectionBlocks;
                 Singleton<LayerManager>.Instance.EnsureCreation();
             }));
 
@@ -269,20 +269,20 @@ namespace SmallScreen
         {
             var allSelected = new ZeroFunction();
             var sceneList = new SelectionGroup("SelectThumb", 12,
-                                                  AssignerRegularity.Unconventional, 0, null, LedColourType.Off);
+                                                  AssignerRegularity.PerConsole, 0, null, LedColourType.NotSet);
 
             var musicGroup = new SelectionGroup("SelectMG", 11,
-                AssignerRegularity.Unconventional, 0, null, LedColourType.Off);
+                AssignerRegularity.PerConsole, 0, null, LedColourType.NotSet);
 
             var vcaGroup = new SelectionGroup("SelectVCA", 36,
-                                              AssignerRegularity.Unconventional, 0, null, LedColourType.Off);
-            var sceneListToggle = new ToggleSwitchFunction("SceneListToggle", AssignerRegularity.ViewComponent);
+                                              AssignerRegularity.PerConsole, 0, null, LedColourType.NotSet);
+            var sceneListToggle = new PRIRORA.AssignerLib.ToggleSwitchFunction("SceneListToggle", AssignerRegularity.PerConsole, 0, 0);
             // Wraps sceneListToggle, so the toggle has to be constructed before this modifier.
             var cueListFire = new BaseColourFollowModifier(new[] { sceneListToggle }, "Cue Navigator Fire",
-                                                           AssignerRegularity.ViewComponent, 0, 0,
-                                                           AssignerFunctionLocation.RightEdge);
+                                                           AssignerRegularity.PerConsole, 0, 0,
+                                                           AssignerFunctionLocation.Here);
 
-            var selectControlTileEq = new SelectedSSFavouriteViewFunction("SelectControlTileEQ", AssignerRegularity.Unconventional);
+            var selectControlTileEq = new SelectedSSFavouriteViewFunction("SelectControlTileEQ", AssignerRegularity.PerConsole, 0, 0);
         }
 
         #endregion

@@ -15,9 +15,9 @@ namespace SmallScreen
     /// </summary>
     sealed class PartitionCollectionDriveConverter : ContainerViewModel
     {
-        private ViewModel currentVm;
+        private PRIRORA.UIFramework.ViewModel currentVm;
         private SelectablePanelViewModel[] selectablePanelViewModels;
-        public const AssignerRegularity Regularity = AssignerRegularity.AndSmaller;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private LedSwitchAssignerControlViewModel dspDeallocatedViewModel;
         private Home homeVm;
@@ -34,7 +34,7 @@ namespace SmallScreen
             BuildSelectablePanelList();
         }
 
-        public ViewModel CurrentVm
+        public PRIRORA.UIFramework.ViewModel CurrentVm
         {
             get { return currentVm; }
             // The equality check avoids raising PropertyChanged when a panel that is already

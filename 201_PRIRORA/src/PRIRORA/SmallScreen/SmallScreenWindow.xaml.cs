@@ -10,7 +10,7 @@ using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
-using ProcessUtil = PRIRORA.TempestUtils.ProcessUtil;
+using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
 namespace PRIRORA.SmallScreen
 {
@@ -31,7 +31,7 @@ namespace PRIRORA.SmallScreen
 
         public void TryShowAppWindow()
         {
-            bool hasScreenType = ScreenConfiguration.Instance.HasScreenType(ScreenID.InternalControlSurface2);
+            bool hasScreenType = ScreenConfiguration.Instance.HasScreenType(ScreenID.Internal2);
             // Shown when the second internal control surface exists, or always when hiding on a
             // missing screen is turned off.
             if (hasScreenType || !ProcessUtil.HideWindowWhenScreenNotFound)
@@ -49,7 +49,7 @@ namespace PRIRORA.SmallScreen
         {
             // Other screens are ignored; with hiding turned off, the window keeps the visibility
             // it had at startup.
-            if (screenSettings.Id != ScreenID.InternalControlSurface2 || !ProcessUtil.HideWindowWhenScreenNotFound)
+            if (screenSettings.Id != ScreenID.Internal2 || !ProcessUtil.HideWindowWhenScreenNotFound)
             {
                 return;
             }

@@ -256,10 +256,10 @@ namespace PRIRORA.SmallScreen.Controls
 
             // Both SelectedPathGroupAssigner instances below share this id, so they follow the
             // same selected path.
-            PRIRORA.NetworkTypes.NetworkFunctionId selectedPathId = new NetworkTypes.NetworkFunctionId("SmallScreenSelectedPath", NetworkTypes.AssignerRegularity.SystemLocal, 0, 0, NetworkTypes.AssignerFunctionLocation.SmallScreen);
+            PRIRORA.NetworkTypes.NetworkFunctionId selectedPathId = new NetworkTypes.NetworkFunctionId("SmallScreenSelectedPath", NetworkTypes.AssignerRegularity.PerConsole, 0, 0, NetworkTypes.AssignerFunctionLocation.SmallScreen);
             new GraphicsAssignerLib.SelectedPathGroupAssigner(
                 "SmallScreen",
-                NetworkTypes.AssignerRegularity.SystemRemote,
+                NetworkTypes.AssignerRegularity.PerConsole,
                 1,
                 "SmallScreenFunctions",
                 "Overview",
@@ -267,33 +267,33 @@ namespace PRIRORA.SmallScreen.Controls
 
             new GraphicsAssignerLib.SelectedPathGroupAssigner(
                 "PageVisibility",
-                NetworkTypes.AssignerRegularity.SystemRemote,
+                NetworkTypes.AssignerRegularity.PerConsole,
                 1,
                 "PageVisibleFunctions",
                 "Overview",
                 selectedPathId,
-                new NetworkTypes.FunctionGroupId("PageVisibleFunctions", NetworkTypes.AssignerRegularity.TypeDuplicated, 0, 0),
+                new NetworkTypes.FunctionGroupId("PageVisibleFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0),
                 0);
 
             UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(
-                new NetworkTypes.ControlGroupId("Favourites", NetworkTypes.AssignerRegularity.SystemRemote, 1, 0),
-                new NetworkTypes.FunctionGroupId("FavouritesFunctions", NetworkTypes.AssignerRegularity.SystemLocal, 0, 0));
+                new NetworkTypes.ControlGroupId("Favourites", NetworkTypes.AssignerRegularity.PerConsole, 1, 0),
+                new NetworkTypes.FunctionGroupId("FavouritesFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
 
             UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(
-                new NetworkTypes.ControlGroupId("MGView", NetworkTypes.AssignerRegularity.SystemRemote, 1, 0),
-                new NetworkTypes.FunctionGroupId("MGViewFunctions", NetworkTypes.AssignerRegularity.Global, 0, 0));
+                new NetworkTypes.ControlGroupId("MGView", NetworkTypes.AssignerRegularity.PerConsole, 1, 0),
+                new NetworkTypes.FunctionGroupId("MGViewFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
 
             UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(
-                new NetworkTypes.ControlGroupId("UserButtonsControls", NetworkTypes.AssignerRegularity.SystemRemote, 1, 0),
-                new NetworkTypes.FunctionGroupId("UserButtonsFunctions", NetworkTypes.AssignerRegularity.SystemLocal, 0, 0));
+                new NetworkTypes.ControlGroupId("UserButtonsControls", NetworkTypes.AssignerRegularity.PerConsole, 1, 0),
+                new NetworkTypes.FunctionGroupId("UserButtonsFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
 
             UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(
-                new NetworkTypes.ControlGroupId("KeypadButtonsControls", NetworkTypes.AssignerRegularity.SystemRemote, 1, 0),
-                new NetworkTypes.FunctionGroupId("KeypadButtonsFunctions", NetworkTypes.AssignerRegularity.SystemLocal, 0, 0));
+                new NetworkTypes.ControlGroupId("KeypadButtonsControls", NetworkTypes.AssignerRegularity.PerConsole, 1, 0),
+                new NetworkTypes.FunctionGroupId("KeypadButtonsFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
 
             UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(
-                new NetworkTypes.ControlGroupId("AutomationControls", NetworkTypes.AssignerRegularity.SystemLocal, 0, 0),
-                new NetworkTypes.FunctionGroupId("AutomationFunctions", NetworkTypes.AssignerRegularity.Global, 0, 0));
+                new NetworkTypes.ControlGroupId("AutomationControls", NetworkTypes.AssignerRegularity.PerConsole, 0, 0),
+                new NetworkTypes.FunctionGroupId("AutomationFunctions", NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
         }
 
         public static void SetAssociatedPage(UIElement element, UIElement value)
