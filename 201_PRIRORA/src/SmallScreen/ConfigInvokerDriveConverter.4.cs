@@ -2,6 +2,7 @@ using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.AssignerLib;
 using PRIRORA.UIConfig;
 
@@ -20,7 +21,7 @@ namespace SmallScreen
         {
             // SelectMany flattens the specifiers of all regularities into one pass, so a
             // regularity that yields no specifiers adds no layout at all.
-            foreach (FunctionGroupSpecifier functionGroupSpecifier in PathRegularityConfig.AllPathRegularities.SelectMany(NameToken.CheckComponent))
+            foreach (FunctionGroupSpecifier functionGroupSpecifier in PathRegularityConfig.AllPathRegularities.SelectMany(r => GetFunctionGroupSpecifiers(r, null, null, 0, null)))
             {
                 
             AssignerRegularity assignerRegularity = functionGroupSpecifier.Regularity;
@@ -787,7 +788,7 @@ namespace SmallScreen
                         // This loop counts from 1 and the controlled branch counts from 0, but
                         // both run OutputProcessCollectionCount times. Only the count matters for
                         // the blanks.
-                        for (int outputIndex = 1; outputIndex <= (int)SharedConstants.OutputProcessCollectionCount; outputIndex++)
+                        for (int outputIndex = 1; outputIndex <= outputCollection; outputIndex++)
                         {
                             muteGroupChoice.AddBlankFunctionGroup();
                         }
@@ -798,7 +799,7 @@ namespace SmallScreen
                     else
                     {
                         // per output, use bus paging
-                        for (int outputIndex = 0; outputIndex < (int)SharedConstants.OutputProcessCollectionCount; outputIndex++)
+                        for (int outputIndex = 0; outputIndex < outputCollection; outputIndex++)
                         {
                             // Each per-output group is paged by the mute-group paging function.
                             // Its id carries the 0-based output index.
@@ -848,7 +849,7 @@ namespace SmallScreen
                     {
                         // There are BusCollectionCount child groups either way: blanks here, or
                         // bus-paged VCA groups below.
-                        for (int vcaGroupIndex = 0; vcaGroupIndex < SharedConstants.BusCollectionCount; vcaGroupIndex++)
+                        for (int vcaGroupIndex = 0; vcaGroupIndex < addressPosition; vcaGroupIndex++)
                         {
                             vcaChoice.AddBlankFunctionGroup();
                         }
@@ -856,7 +857,7 @@ namespace SmallScreen
                     else
                     {
                         // per bus, use bus paging
-                        for (int vcaGroupIndex = 0; vcaGroupIndex < SharedConstants.BusCollectionCount; vcaGroupIndex++)
+                        for (int vcaGroupIndex = 0; vcaGroupIndex < addressPosition; vcaGroupIndex++)
                         {
                             // The id carries the 0-based bus index, and paging uses the VCA paging
                             // function that is also added as a plain function below.
@@ -874,9 +875,9 @@ namespace SmallScreen
                     }
 
                     // Added after every child group and whatever the VCA check returns.
-                    vcaChoice.AddFunction(CommonFunctionStore.LastValues.Id);
+                    vcaChoice.AddFunction(lastValues.Id);
                     vcaChoice.AddFunction(DomainInfoDriveConverter.VcaPagingFunction.Id);
-                    vcaChoice.AddFunction(CommonFunctionStore.EcGroupingHeadErasable.Id);
+                    vcaChoice.AddFunction(captionLength);
                 }
 
                 // fader control functions
@@ -1025,9 +1026,9 @@ namespace SmallScreen
                     {
                         selector.AddFunctionGroup(auxDetailFunctions);
                     }
-                    // AuxCollection256Count blank groups are added in both cases. The per-aux
+                    // urlEnabled blank groups are added in both cases. The per-aux
                     // content is not filled here.
-                    for (int auxIndex = 1; auxIndex <= SharedConstants.AuxCollection256Count; auxIndex++)
+                    for (int auxIndex = 1; auxIndex <= urlEnabled; auxIndex++)
                     {
                         auxDetailFunctions.AddBlankFunctionGroup();
                     }
@@ -1064,13 +1065,13 @@ namespace SmallScreen
                                 auxSelectFunctions.AddFunction(NoFunctionId);
                             }
                             auxSelectFunctions.AddFunction(DomainInfoDriveConverter.AuxPagingFunction.Id);
-                            auxSelectFunctions.AddFunction(CommonFunctionStore.BusPreviousOutput.Id);
-                            auxSelectFunctions.AddFunction(CommonFunctionStore.EcCategoryHeaderErasable.Id);
+                            auxSelectFunctions.AddFunction(previousOutput.Id);
+                            auxSelectFunctions.AddFunction(categoryHeader.Id);
                             // These two members are passed directly, not through .Id like the
                             // entries around them.
-                            auxSelectFunctions.AddFunction(CommonFunctionStore.EcCurrentHeadParentIndexErasable);
-                            auxSelectFunctions.AddFunction(CommonFunctionStore.EcCurrentSelectedItemIndexErasable);
-                            auxSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Aux Sends", "Dry Aux Sends"));
+                            auxSelectFunctions.AddFunction(parentAddress);
+                            auxSelectFunctions.AddFunction(currentData);
+                            auxSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Aux Sends", altDisplayString: "Dry Aux Sends"));
                         }
                         else
                         {
@@ -1110,7 +1111,7 @@ namespace SmallScreen
                         selector.AddFunctionGroup(stemDetailFunctions);
                     }
                     // StemCollection256Count blank groups are added either way.
-                    for (int stemIndex = 1; stemIndex <= SharedConstants.StemCollection256Count; stemIndex++)
+                    for (int stemIndex = 1; stemIndex <= urlEnabled; stemIndex++)
                     {
                         stemDetailFunctions.AddBlankFunctionGroup();
                     }
@@ -1143,13 +1144,13 @@ namespace SmallScreen
                                 stemSelectFunctions.AddFunction(NoFunctionId);
                             }
                             stemSelectFunctions.AddFunction(DomainInfoDriveConverter.StemPagingFunction.Id);
-                            stemSelectFunctions.AddFunction(CommonFunctionStore.EcEnumsCategoryHeaderStatics.Id);
-                            stemSelectFunctions.AddFunction(CommonFunctionStore.EcEnumsNonCategoryHeadParentIndexStatics.Id);
+                            stemSelectFunctions.AddFunction(optionsInitialized.Id);
+                            stemSelectFunctions.AddFunction(optionsSet.Id);
                             // These two members are passed directly, not through .Id like the
                             // entries around them.
-                            stemSelectFunctions.AddFunction(CommonFunctionStore.EcEnumsCurrentHeadParentIndexStatics);
-                            stemSelectFunctions.AddFunction(CommonFunctionStore.EcCurrentSelectedItemIndexStatics);
-                            stemSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Stem Sends", "Dry Stem Sends"));
+                            stemSelectFunctions.AddFunction(parentGenerator);
+                            stemSelectFunctions.AddFunction(uriHandle);
+                            stemSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Stem Sends", altDisplayString: "Dry Stem Sends"));
                         }
                         else
                         {
@@ -1176,7 +1177,7 @@ namespace SmallScreen
                     selector.AddFunctionGroup(masterDetailFunctions);
                     // MasterCollection256Count child groups are added, each either a master-paged
                     // group or a blank.
-                    for (int masterIndex = 0; masterIndex < SharedConstants.MasterCollection256Count; masterIndex++)
+                    for (int masterIndex = 0; masterIndex < urlEnabled; masterIndex++)
                     {
                         // This is checked inside the loop, and the same result comes back each
                         // time.
@@ -1217,13 +1218,13 @@ namespace SmallScreen
                         masterSelectFunctions.AddFunction(NoFunctionId);
                         masterSelectFunctions.AddFunction(NoFunctionId);
                         masterSelectFunctions.AddFunction(DomainInfoDriveConverter.MasterPagingFunction.Id);
-                        masterSelectFunctions.AddFunction(CommonFunctionStore.EcOptionsCategoryHeadStatics.Id);
-                        masterSelectFunctions.AddFunction(CommonFunctionStore.EcOptionsNonCategoryHeadParentIndexStatics.Id);
+                        masterSelectFunctions.AddFunction(generatorHandle.Id);
+                        masterSelectFunctions.AddFunction(uriPosition.Id);
                         // These two members are passed directly, not through .Id like the entries
                         // around them.
-                        masterSelectFunctions.AddFunction(CommonFunctionStore.EcOptionsCurrentHeadParentIndexStatics);
-                        masterSelectFunctions.AddFunction(CommonFunctionStore.EcCurrentSelectedItemIndexStatics);
-                        masterSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Master Sends", "Dry Master Sends"));
+                        masterSelectFunctions.AddFunction(generatorDisposed);
+                        masterSelectFunctions.AddFunction(filterPosition);
+                        masterSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Master Sends", altDisplayString: "Dry Master Sends"));
                     }
                     else
                     {

@@ -4,6 +4,7 @@ namespace SmallScreen
     using PRIRORA.AssignerGroups;
     using PRIRORA.AssignerLib;
     using PRIRORA.GraphicsAssignerLib;
+    using PRIRORA.GraphicsAssignerLib.Functions;
     using PRIRORA.NetworkTypes;
     using PRIRORA.UIConfig;
 
@@ -58,7 +59,7 @@ namespace SmallScreen
                     // so every page keeps the same function positions.
                     if (routesToBus)
                     {
-                        busPage.AddFunction("RouteIn", Oe: -2);
+                        busPage.AddFunction("RouteIn", index: -2);
                     }
                     else
                     {
@@ -69,8 +70,8 @@ namespace SmallScreen
                     // is no control both are filled by placeholders so the layout does not shift.
                     if (hasControlItem)
                     {
-                        busPage.AddFunction(paramName, Oe: -2);
-                        busPage.AddFunction(paramName, Oe: -2);
+                        busPage.AddFunction(paramName, index: -2);
+                        busPage.AddFunction(paramName, index: -2);
                     }
                     else
                     {
@@ -210,13 +211,13 @@ namespace SmallScreen
             this.lastValues = new BusPagesFunction("BusPages.Vca", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, addressPosition);
             // Per-bus limits are ids on the mastering regularity: one slave limit per bus type and
             // a path limit for VCAs.
-            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.PerConsole);
-            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.PerConsole);
-            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.PerConsole);
-            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.PerConsole);
-            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.PerConsole);
-            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.PerConsole);
-            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole);
+            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
         }
     }
 }

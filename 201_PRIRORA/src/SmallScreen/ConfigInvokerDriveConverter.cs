@@ -44,9 +44,9 @@ namespace SmallScreen
         protected override void BuildControlGroups()
         {
             PublishDockingPane();
-            ClearDatabase();
-            SplitAction();
-            OrderProcess();
+            BuildPageVisibilityGroup();
+            BuildFavouritesGroup();
+            BuildMuteGroupViewGroup();
         }
 
         protected override void BuildFunctionGroups()

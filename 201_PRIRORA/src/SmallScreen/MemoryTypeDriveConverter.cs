@@ -238,7 +238,7 @@ namespace SmallScreen
 			// Every specifier drawn from lockInitialized gets the same page group under the
 			// "ScreenEncoders" slot. The encoder radio group in RegisterXmlFile swaps pages in
 			// that slot.
-			foreach (FunctionGroupSpecifier specifier in from i in PaneTokenDriveConverter.lockInitialized
+			foreach (FunctionGroupSpecifier specifier in from i in PaneTokenDriveConverter.PaneTokenDriveRegularityArray
 				from s in GroupBuilder.GetFunctionGroupSpecifiers(i, null, null, 0, null)
 				select s)
 			{
@@ -560,7 +560,7 @@ namespace SmallScreen
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenTrim", new string[1] { "Trim" }, "ControlTile.PathFunctions.Input.Trim", null, (LedColourType)0, suppressConfirmationHighlight: true),
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenGain", new string[1] { "Gain" }, "ControlTile.PathFunctions.Input.Gain", null, (LedColourType)0, suppressConfirmationHighlight: false)
 			}, (LedColourType)0);
-			FunctionGroupSpecifier[] selectionFunctionGroupSpecifiers3 = (from i in PaneTokenDriveConverter.lockInitialized
+			FunctionGroupSpecifier[] selectionFunctionGroupSpecifiers3 = (from i in PaneTokenDriveConverter.PaneTokenDriveRegularityArray
 				from s in GroupBuilder.GetFunctionGroupSpecifiers(i, null, null, 0, null)
 				select s).ToArray();
 			// Only the Home, mute-group, user, menu and automation pages pass this regularity-23

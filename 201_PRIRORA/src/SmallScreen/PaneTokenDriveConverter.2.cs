@@ -71,10 +71,10 @@ namespace SmallScreen
             functionGroup.AddFunction(NoFunctionId);
 
             // Slots 8 to 12 are R2 to R6, so blank padding starts at 13. It runs up to
-            // activeSyncObject inclusive. If activeSyncObject is below 13, the loop adds nothing
+            // NumberOfPaneTokenDriveParamDials inclusive. If NumberOfPaneTokenDriveParamDials is below 13, the loop adds nothing
             // and the group ends at slot 12. The same padding closes the mute, user and menu
             // groups.
-            for (int index = 13; index <= activeSyncObject; index++)
+            for (int index = 13; index <= NumberOfPaneTokenDriveParamDials; index++)
             {
                 home.AddBlankFunctionGroup();
             }
@@ -120,7 +120,7 @@ namespace SmallScreen
                 muteGroup.AddFunction(NoFunctionId);
             }
 
-            for (int index = 13; index <= activeSyncObject; index++)
+            for (int index = 13; index <= NumberOfPaneTokenDriveParamDials; index++)
             {
                 muteGroupsMasterGroup.AddBlankFunctionGroup();
             }
@@ -234,7 +234,7 @@ namespace SmallScreen
             userButtonGroup.AddFunction(NoFunctionId);
             SlaveSoftKeyFunctionGroups.TheInstance.AddSoftKeyFunctionGroups(softKeyGroupId, userButtonGroup);
 
-            for (int index = 13; index <= activeSyncObject; index++)
+            for (int index = 13; index <= NumberOfPaneTokenDriveParamDials; index++)
             {
                 functionButtons.AddBlankFunctionGroup();
             }
@@ -339,13 +339,13 @@ namespace SmallScreen
             menuSoftKeyGroup.AddFunction(NoFunctionId);
             softKeyGroup.AddSoftKeyFunctionGroups(softKeyGroupId, menuSoftKeyGroup);
 
-            for (int index = 13; index <= activeSyncObject; index++)
+            for (int index = 13; index <= NumberOfPaneTokenDriveParamDials; index++)
             {
                 menuButtons.AddBlankFunctionGroup();
             }
 
             // The automation group follows its own layout. It fills slots 1 to 15 and ends with a
-            // fixed blank, with no padding up to activeSyncObject.
+            // fixed blank, with no padding up to NumberOfPaneTokenDriveParamDials.
             FunctionGroup automationPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationPage", AssignerRegularity.PerConsole, 0, 0);
             FunctionGroup automationSubPage = new FunctionGroup("ControlTilePathEncodersFunctions.AutomationSubPage", AssignerRegularity.PerConsole, 0, 0);
             automationPage.AddFunctionGroup(automationSubPage);

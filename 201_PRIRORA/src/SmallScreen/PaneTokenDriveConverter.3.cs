@@ -8,7 +8,7 @@ namespace SmallScreen
     partial class PaneTokenDriveConverter : GroupBuilder
     {
         /// <summary>
-        /// Builds the encoder pages for every function group specifier that lockInitialized yields
+        /// Builds the encoder pages for every function group specifier that PaneTokenDriveRegularityArray yields
         /// through QuoteActivity. Each page is a FunctionGroup whose id comes from the specifier,
         /// so every path type gets its own copy of each page.
         /// </summary>
@@ -16,7 +16,7 @@ namespace SmallScreen
         {
             // Each specifier is handled on its own. Its Regularity alone decides which pages are
             // filled and which slots hold functions or blanks.
-            foreach (FunctionGroupSpecifier specifier in lockInitialized.SelectMany(QuoteActivity))
+            foreach (FunctionGroupSpecifier specifier in PaneTokenDriveRegularityArray.SelectMany(QuoteActivity))
             {
                 AssignerRegularity regularity = specifier.Regularity;
                 FunctionGroup functionGroup = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.DynamicsPage"));

@@ -11,7 +11,7 @@ namespace SmallScreen
   {
     /// <summary>
     /// Builds one bus function group: 12 bus sub-pages of four slots each, then blank groups up to
-    /// activeSyncObject. If activeSyncObject is 12 or less, no blanks are added.
+    /// NumberOfPaneTokenDriveParamDials. If NumberOfPaneTokenDriveParamDials is 12 or less, no blanks are added.
     /// </summary>
     private PRIRORA.AssignerGroups.FunctionGroup SortPackage(string nameToken, FunctionGroupSpecifier reasonCount, string syncObjectLength,
         string activeKeywords, PagingFunction activeNames, bool colorEnabled = true)
@@ -40,8 +40,8 @@ namespace SmallScreen
           pfg.AddFunction(activeKeywords, null, null, -2, AssignerFunctionLocation.AudioServer);
       }
       // Pads the group with blanks after the 12 real sub-pages, so every bus page has the same
-      // length. With activeSyncObject at 16, indices 12 to 15 give four blanks.
-      for (int i = 12; i < activeSyncObject; ++i)
+      // length. With NumberOfPaneTokenDriveParamDials at 15, indices 12 to 14 give three blanks.
+      for (int i = 12; i < NumberOfPaneTokenDriveParamDials; ++i)
         fg.AddBlankFunctionGroup();
       return fg;
     }
@@ -52,7 +52,7 @@ namespace SmallScreen
     /// </summary>
     private void SplitPartition()
     {
-      foreach (FunctionGroupSpecifier minBaselineMs in lockInitialized.SelectMany(nameToken))
+      foreach (FunctionGroupSpecifier minBaselineMs in PaneTokenDriveRegularityArray.SelectMany(QuoteActivity))
       {
         AssignerRegularity geometry = minBaselineMs.Regularity;
         var group = new PRIRORA.AssignerGroups.FunctionGroup(minBaselineMs.ToFunctionGroupId("ControlTilePathEncodersFunctions.AuxPage"));

@@ -1,5 +1,6 @@
 using System.Linq;
 using PRIRORA.AssignerGroups;
+using static PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
 using PRIRORA.GraphicsAssignerLib.GroupHelpers;
 using PRIRORA.NetworkTypes;
 using UIFramework.Assigner;
@@ -41,6 +42,14 @@ namespace SmallScreen
             RackObjectBuilder.RegisterCallbackWhenRackObjectUsedForFirstTime(FreeGroup);
         }
     
+
+		/// <summary>
+		/// The function group specifiers of one regularity, over all its regulars.
+		/// </summary>
+		private static System.Collections.Generic.IEnumerable<FunctionGroupSpecifier> QuoteActivity(AssignerRegularity regularity)
+		{
+			return GetFunctionGroupSpecifiers(regularity, null, null, 0, null);
+		}
 
 		private void ExtractVector(FunctionGroup nameToken)
         {
