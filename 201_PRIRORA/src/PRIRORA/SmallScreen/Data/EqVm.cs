@@ -13,7 +13,7 @@ namespace PRIRORA.SmallScreen.Data
     /// </summary>
     public class EqVm : SelectablePanelViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.HQEQVer04;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         private readonly LedSwitchAssignerControlViewModel m_selectLabel;
         private EqControlViewModel m_eqControlVm;
         private LedSwitchAssignerControlViewModel m_hp24db;
@@ -88,7 +88,7 @@ namespace PRIRORA.SmallScreen.Data
         {
             base.Load();
 
-            // Every binding in this panel uses the HQEQVer04 regularity, starting at its lowest
+            // Every binding in this panel uses the panel's regularity, starting at its lowest
             // member; disposing the scope ends the binding pass.
             using (AssignerScope assignerScope = new AssignerScope() { Regularity = Regularity, Regular = Regularity.Min() })
             {

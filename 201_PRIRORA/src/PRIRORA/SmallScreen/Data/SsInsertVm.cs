@@ -4,6 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
+using PRIRORA.ViewModel.Effects;
 using System;
 using System.Collections.Generic;
 
@@ -28,7 +29,7 @@ namespace PRIRORA.SmallScreen.Data
         private readonly EffectsContainer _effectsClient;
 
         private string _insertPrefix;
-        private ViewModel _selectedEffectRackEffectTypeViewModel;
+        private PRIRORA.UIFramework.ViewModel _selectedEffectRackEffectTypeViewModel;
 
         public SsInsertVm(string insertPrefix, EffectsContainer effects)
         {
@@ -85,7 +86,7 @@ namespace PRIRORA.SmallScreen.Data
             private set { _insertReturnRouteMade = value; }
         }
 
-        public ViewModel SelectedEffectRackEffectTypeViewModel
+        public PRIRORA.UIFramework.ViewModel SelectedEffectRackEffectTypeViewModel
         {
             get { return _selectedEffectRackEffectTypeViewModel; }
             private set
