@@ -1,8 +1,7 @@
 using System.Linq;
 using PRIRORA.AssignerGroups;
-using PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
+using static PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
 using PRIRORA.GraphicsAssignerLib.GroupHelpers;
-using PRIRORA.GraphicsAssignerLib.GroupHelpers.Functions;
 using PRIRORA.NetworkTypes;
 using UIFramework.Assigner;
 
@@ -16,7 +15,7 @@ namespace SmallScreen
 		/// Every path regularity plus Global, so pane drive functions can also be assigned outside
 		/// a single path.
 		/// </summary>
-		public static readonly AssignerRegularity[] PaneTokenDriveRegularityArray = PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.Concat(new[] { AssignerRegularity.Global }).ToArray();
+		public static readonly AssignerRegularity[] PaneTokenDriveRegularityArray = PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.Concat(new[] { AssignerRegularity.PerConsole }).ToArray();
 
 		protected override void BuildControlGroups()
         {
@@ -43,6 +42,14 @@ namespace SmallScreen
             RackObjectBuilder.RegisterCallbackWhenRackObjectUsedForFirstTime(FreeGroup);
         }
     
+
+		/// <summary>
+		/// The function group specifiers of one regularity, over all its regulars.
+		/// </summary>
+		private static System.Collections.Generic.IEnumerable<FunctionGroupSpecifier> QuoteActivity(AssignerRegularity regularity)
+		{
+			return GetFunctionGroupSpecifiers(regularity, null, null, 0, null);
+		}
 
 		private void ExtractVector(FunctionGroup nameToken)
         {
