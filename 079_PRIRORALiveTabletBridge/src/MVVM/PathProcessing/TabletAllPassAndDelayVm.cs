@@ -55,7 +55,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             base.Load();
             var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.SPECIFIC,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = m_instancePrefix,
@@ -66,7 +66,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 
         private void AllPassGraphChanged(object sender, EventArgs eventArgs)
         {
-            var getPlotValueArray = AllPassVm.AllPassControl.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.X_AXIS_RANGE);
+            var getPlotValueArray = AllPassVm.AllPassControl.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.phase);
             if (getPlotValueArray.Length != GraphPoints.Length)
             {
                 GraphPoints = new double[getPlotValueArray.Length];

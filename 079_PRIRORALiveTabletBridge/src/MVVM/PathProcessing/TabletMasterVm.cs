@@ -5,6 +5,7 @@ using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Master;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
+using PRIRORA.ViewModel;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

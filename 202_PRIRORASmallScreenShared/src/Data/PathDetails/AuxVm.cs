@@ -75,7 +75,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             // the names unprefixed.
             using (AssignerScope assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.KeyBackLight,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = OptionalInstancePrefix

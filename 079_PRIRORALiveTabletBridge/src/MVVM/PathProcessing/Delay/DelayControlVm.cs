@@ -71,7 +71,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Delay {
         }
 
         /// <summary>
-        /// Index of the distance unit last reported: 0 for microseconds, 1 for mils. Other units
+        /// Index of the distance unit last reported: 0 for metres, 1 for feet. Other units
         /// leave it unchanged.
         /// </summary>
         public int DistanceIndicator {
@@ -146,15 +146,15 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Delay {
             }
 
             switch (args.DisplayUnits) {
-                case DisplayUnits.Samples:
+                case DisplayUnits.DisplayUnitsFrames:
                     TimeIndicator = 0;
                     break;
 
-                case DisplayUnits.Milliseconds:
+                case DisplayUnits.DisplayUnitsMilliseconds:
                     TimeIndicator = 1;
                     break;
 
-                case DisplayUnits.Meters:
+                case DisplayUnits.DisplayUnitsMeters:
                     TimeIndicator = 2;
                     break;
             }
@@ -169,11 +169,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Delay {
             }
 
             switch (args.DisplayUnits) {
-                case DisplayUnits.Microseconds:
+                case DisplayUnits.DisplayUnitsMeters:
                     DistanceIndicator = 0;
                     break;
 
-                case DisplayUnits.Mils:
+                case DisplayUnits.DisplayUnitsFeet:
                     DistanceIndicator = 1;
                     break;
             }

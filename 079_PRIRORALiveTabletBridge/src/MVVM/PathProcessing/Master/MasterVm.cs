@@ -13,7 +13,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Master
     {
         public ObservableCollection<MasterDetailsViewModel> Masters { get; private set; }
 
-        public int MasterCount => AssignerRegularityHelper.NumRegulars(AssignerRegularity.Wet);
+        public int MasterCount => AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerMaster);
 
         public ObservableCollection<MasterDetailsViewModel> DryMasters { get; private set; }
 
@@ -39,7 +39,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Master
         {
             base.Load();
 
-            var rootScope = new AssignerScope { Regularity = AssignerRegularity.Channel, Regular = 1, Index = 0, NamePrefix = OptionalInstancePrefix };
+            var rootScope = new AssignerScope { Regularity = AssignerRegularity.PerChan, Regular = 1, Index = 0, NamePrefix = OptionalInstancePrefix };
             rootScope.Load(Masters);
             // Dry masters load under a "Dry" extension of the same root scope, so their names stay
             // apart from the wet masters that also start at 1.
