@@ -133,7 +133,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
         /// </summary>
         private void MultiGraphCalc_GraphChanged(object sender, GraphUpdateEventArgs e)
         {
-            var fillPoints = EqViewModel.TransferFunction.GraphCalc.GetPlotValueArray(true, EQGraphPlotType.Frequency);
+            var fillPoints = EqViewModel.TransferFunction.GraphCalc.GetPlotValueArray(true, EQGraphPlotType.db);
             if (fillPoints.Length != GraphFillPoints.Length)
             {
                 GraphFillPoints = new double[fillPoints.Length];
@@ -142,7 +142,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             // just above is never the one kept.
             GraphFillPoints = fillPoints;
 
-            var linePoints = EqViewModel.TransferFunction.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.Frequency);
+            var linePoints = EqViewModel.TransferFunction.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.db);
             if (linePoints.Length != GraphLinePoints.Length)
             {
                 GraphLinePoints = new double[linePoints.Length];
@@ -183,7 +183,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             bool isVisible;
             // Replacing the element by index raises a collection Replace notification, so a view
             // bound to that slot redraws; the visibility flag is ignored.
-            PlotValueArrays[index] = EqViewModel.TransferFunction.GraphCalc.GetSinglePlotValueArray(index, out isVisible, EQGraphPlotType.Frequency);
+            PlotValueArrays[index] = EqViewModel.TransferFunction.GraphCalc.GetSinglePlotValueArray(index, out isVisible, EQGraphPlotType.db);
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             };
 
             AddChildren(
-                new ViewModel[]
+                new UIFramework.ViewModel[]
                 {
                     TransferFunction = new EQDisplayViewModel(200, 6),
                     EQ = new EqViewModel(),
