@@ -10,7 +10,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
     /// </summary>
     public class DynamicEQGainSelectionFunctions
     {
-        private const AssignerRegularity Regularity = AssignerRegularity.BAND_EQ_INSERT_SEL_NUM;
+        private const AssignerRegularity Regularity = AssignerRegularity.PerRackSlot;
         private readonly Dictionary<int, List<EventSwitchAssignerFunction>> functionsByRegular = new Dictionary<int, List<EventSwitchAssignerFunction>>();
 
         public DynamicEQGainSelectionFunctions(EffectsRackType type)
@@ -20,8 +20,8 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
             int count;
             switch (type)
             {
-                case EffectsRackType.EffectsRackTypeFC: count = 2; break;
-                case EffectsRackType.EffectsRackTypeF: count = 4; break;
+                case EffectsRackType.DynamicEQ2: count = 2; break;
+                case EffectsRackType.DynamicEQ: count = 4; break;
                 default: count = 1; break;
             }
             int bandCount = count;
@@ -34,9 +34,9 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
                     // Names look like "EffectsRackTypeF.Band3.SelectStaticGain" with short legend
                     // "SG3"; the gain switch uses "GR3".
                     functions.Add(new EventSwitchAssignerFunction(type.ToString() + ".Band" + band.ToString() + ".SelectStaticGain",
-                        Regularity, regular, 0, new[] { "SG" + band.ToString() }, OnSwitchChange, LedStatus.FAST_FLASH, default(LedColourType)));
+                        Regularity, regular, 0, new[] { "SG" + band.ToString() }, OnSwitchChange, LedStatus.FastFlash));
                     functions.Add(new EventSwitchAssignerFunction(type.ToString() + ".Band" + band.ToString() + ".SelectGain",
-                        Regularity, regular, 0, new[] { "GR" + band.ToString() }, OnSwitchChange, LedStatus.FAST_FLASH, default(LedColourType)));
+                        Regularity, regular, 0, new[] { "GR" + band.ToString() }, OnSwitchChange, LedStatus.FastFlash));
                 }
                 // Each regular gets its own list, so one regular's switches never turn off
                 // another's.
@@ -53,7 +53,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
             // only want to allow a single switch of each Regular type to be selected
             if (functionsByRegular.TryGetValue(function.Regular, out var functions))
             {
-                if (args.SwitchValue == SwitchEventType.PUSHDOWN || args.SwitchValue == SwitchEventType.DOUBLE_PUSH)
+                if (args.SwitchValue == SwitchEventType.Press || args.SwitchValue == SwitchEventType.On)
                 {
                     // switch state has changed to on - make
                     // sure all others are off
@@ -64,7 +64,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
                         other.SendToDisplays(other == function ? LedValueEventArgs.On : LedValueEventArgs.Off);
                     }
                 }
-                else if (args.SwitchValue == SwitchEventType.RELEASE)
+                else if (args.SwitchValue == SwitchEventType.Release)
                 {
                     // turn LED back off if the switch is released without changing.
                     function.SendToDisplays(LedValueEventArgs.Off);

@@ -1,10 +1,5 @@
 using PRIRORA.DisplayUtils;
-using PRIRORA.EffectsParamDisplay;
-using PRIRORA.EquipmentCfgSerializer;
-using PRIRORA.NamedParameters;
 using PRIRORA.NetworkTypes;
-using PRIRORA.PresentationFramework;
-using PRIRORA.RoutingSelectorViewModels;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
@@ -22,7 +17,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
 	{
 		readonly EffectsRackType rackType;
 		public DynamicEQViewModel(
-EffectsRackType type = EffectsRackType.BusDynamics,
+EffectsRackType type = EffectsRackType.DynamicEQ,
 bool makeStringVms = false,
 bool makePagedCtrls = true,
 bool makeGainSelectionFns = false,
@@ -38,9 +33,9 @@ bool stringVmsInputTextIncludesUnits = true
 			// Band count follows the rack type: line dynamics get 2 bands, bus dynamics 4, and any
 			// other rack type 1.
 			int numBands =
-				type == EffectsRackType.LineDynamics
+				type == EffectsRackType.DynamicEQ2
 				? 2
-				: type == EffectsRackType.BusDynamics
+				: type == EffectsRackType.DynamicEQ
 				? 4
 				: 1;
 
@@ -187,8 +182,8 @@ bool stringVmsInputTextIncludesUnits = true
 			}
 		}
 
-		MultiEQGraphCalc selectedBandGraphCalc;
-		public MultiEQGraphCalc SelectedBandGraphCalc
+		IMultiEQGraphCalc selectedBandGraphCalc;
+		public IMultiEQGraphCalc SelectedBandGraphCalc
 		{
 			get
 			{
