@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PRIRORA.DisplayUtils;
-using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 
@@ -10,8 +9,8 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
 {
     /// <summary>
     /// One curve of the dynamic EQ (below or above threshold, static gain or maximum dynamic gain):
-    /// each band's EQ graph, whose parameters feed one calculator that plots all the bands together.
-    /// Band n (1 on) is the calculator's function n - 1.
+    /// each band's EQ graph, whose parameters feed one calculator that sums the bands into the curve
+    /// and plots each band alone. Band n (1 on) is the calculator's function n - 1.
     /// </summary>
     public class DynamicEQGraphViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
@@ -24,7 +23,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
         public DynamicEQGraphViewModel(int numBands, string namePrefix)
         {
             this.namePrefix = namePrefix;
-            GraphCalc = new DynamicEQGraphCalc(MinFreq, MaxFreq, NumPoints, numBands, EQGraphPlotType.db);
+            GraphCalc = new MultiEQGraphCalc(MinFreq, MaxFreq, NumPoints, numBands);
 
             AddChildren(BandGraphs = Enumerable.Range(0, numBands)
                 .Select(_ => new EQGraphViewModel { PlotPoints = NumPoints }).BuildReadOnlyObservableCollection());
@@ -36,7 +35,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
             }
         }
 
-        public DynamicEQGraphCalc GraphCalc { get; private set; }
+        public MultiEQGraphCalc GraphCalc { get; private set; }
 
         public ReadOnlyObservableCollection<EQGraphViewModel> BandGraphs { get; private set; }
 

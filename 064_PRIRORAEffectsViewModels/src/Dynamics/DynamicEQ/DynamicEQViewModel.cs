@@ -182,8 +182,8 @@ bool stringVmsInputTextIncludesUnits = true
 			}
 		}
 
-		IMultiEQGraphCalc selectedBandGraphCalc;
-		public IMultiEQGraphCalc SelectedBandGraphCalc
+		MultiEQGraphCalc selectedBandGraphCalc;
+		public MultiEQGraphCalc SelectedBandGraphCalc
 		{
 			get
 			{

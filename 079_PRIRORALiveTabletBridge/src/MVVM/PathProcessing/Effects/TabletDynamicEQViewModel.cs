@@ -98,7 +98,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
 		private void AboveThreshold_GraphChanged(object sender, GraphUpdateEventArgs e)
 		{
-			double[] lineArray = AboveThreshGraph.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.db);
+			double[] lineArray = AboveThreshGraph.GraphCalc.GetPlotValueArray(false);
 			if (lineArray.Length != AboveThresholdLinePoints.Length)
 			{
 				AboveThresholdLinePoints = new double[lineArray.Length];
@@ -110,7 +110,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 		{
 			// The below-threshold curve uses the fill variant of the plot while the
 			// above-threshold curve uses the line variant.
-			double[] lineArray = BelowThreshGraph.GraphCalc.GetPlotValueArray(true, EQGraphPlotType.db);
+			double[] lineArray = BelowThreshGraph.GraphCalc.GetPlotValueArray(true);
 			if (lineArray.Length != BelowThresholdLinePoints.Length)
 			{
 				BelowThresholdLinePoints = new double[lineArray.Length];
@@ -127,11 +127,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 				if (SelectedBand.EQ.StaticGain.SelectViewModel.BoolLedState)
 				{
 					// BandNum is 1-based while plot indices are 0-based, so band 1 reads plot 0.
-					lineArray = StaticGainGraph.GraphCalc.GetSinglePlotValueArray(SelectedBand.BandNum - 1, out active, EQGraphPlotType.db);
+					lineArray = StaticGainGraph.GraphCalc.GetSinglePlotValueArray(SelectedBand.BandNum - 1, out active);
 				}
 				else if (SelectedBand.EQ.GainRange.SelectViewModel.BoolLedState)
 				{
-					lineArray = MaxDynamicGainGraph.GraphCalc.GetSinglePlotValueArray(SelectedBand.BandNum - 1, out active, EQGraphPlotType.db);
+					lineArray = MaxDynamicGainGraph.GraphCalc.GetSinglePlotValueArray(SelectedBand.BandNum - 1, out active);
 				}
 				if (lineArray != null && SelectedBandFillPoints != null && lineArray.Length != SelectedBandFillPoints.Length)
 				{
@@ -148,7 +148,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 		/// </summary>
 		public void UpdateDynamicEQMeterValues()
 		{
-			var meteredArray = MeteredGraph.GraphCalc.GetPlotValueArray(false, EQGraphPlotType.db);
+			var meteredArray = MeteredGraph.GraphCalc.GetPlotValueArray(false);
 			if (MeteredLinePoints != null && meteredArray.Length != MeteredLinePoints.Length)
 			{
 				MeteredLinePoints = new double[meteredArray.Length];
