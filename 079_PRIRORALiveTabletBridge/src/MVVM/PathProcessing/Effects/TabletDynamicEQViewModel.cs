@@ -98,7 +98,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
 		private void AboveThreshold_GraphChanged(object sender, GraphUpdateEventArgs e)
 		{
-			double[] lineArray = AboveThreshGraph.GraphCalc.GetPlotValueArray();
+			double[] lineArray = AboveThreshGraph.GraphCalc.GetPlotValueArray(false);
 			if (lineArray.Length != AboveThresholdLinePoints.Length)
 			{
 				AboveThresholdLinePoints = new double[lineArray.Length];
@@ -148,7 +148,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 		/// </summary>
 		public void UpdateDynamicEQMeterValues()
 		{
-			var meteredArray = MeteredGraph.GraphCalc.GetPlotValueArray();
+			var meteredArray = MeteredGraph.GraphCalc.GetPlotValueArray(false);
 			if (MeteredLinePoints != null && meteredArray.Length != MeteredLinePoints.Length)
 			{
 				MeteredLinePoints = new double[meteredArray.Length];
