@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Browsing;
-using PRIRORA.DanteDotNet.DanteAPI;
+using PRIRORA.DanteDotNet;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -28,7 +28,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// Drivers built here are always tagged as discovered; the same origin is passed to both
         /// the device builder and the integrator so the two steps agree.
         /// </summary>
-        private const DeviceOrigin browsedDeviceOrigin = DeviceOrigin.Discovered;
+        private const DeviceOrigin browsedDeviceOrigin = DeviceOrigin.Detected;
 
         private static readonly TraceSource trace =
             new SeverityTraceSource("TempestDante.IODevice.Construction.BrowsedDeviceDriverBuilder",
@@ -155,7 +155,7 @@ namespace PRIRORA.TempestDante.IODevice
             {
                 // Browsed properties must be applied before integration so the integrator sees the
                 // device's real identity.
-                deviceDriver.ExtractSymbolAndAddCommand(browsedDeviceProperties);
+                deviceDriver.ApplyVendorSpecificDataPreIntegration(browsedDeviceProperties);
 
                 // On integration failure null is returned, but the driver is not removed from the
                 // host here.
@@ -182,7 +182,7 @@ namespace PRIRORA.TempestDante.IODevice
                 // the driver keeps its default.
                 if (deviceInfo != null)
                 {
-                    deviceDriver.NodeNetworkStatus = Browser.GetNetworkNodeNetworkStatus(deviceInfo);
+                    deviceDriver.NodeNetworkStatus = DanteAPI.Browser.GetNetworkNodeNetworkStatus(deviceInfo);
                 }
 
                 // Allowed status is looked up by the browsed name, not by device id.

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using SolteRen.Browsing;
 using PRIRORA.DanteDotNet.Browsing;
-using PRIRORA.DanteDotNet.DanteAPI;
+using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.Severity;
@@ -115,7 +115,7 @@ namespace PRIRORA.TempestDante.IODevice
                 // Browsed drivers are updated in place; others go through the integrator first.
                 if (deviceDriver.HasBeenBrowsed)
                 {
-                    deviceDriver.ResolveAddinAndAddCommand(deviceProperties);
+                    deviceDriver.ApplyBrowsedPropertiesLate(deviceProperties);
                 }
                 else
                 {

@@ -13,10 +13,10 @@ namespace PRIRORA.TempestDante.IODevice
     [Export]
     sealed class SymbolEventArgsMethodTree : IHandlesNetworkActivity
     {
-        readonly ServerMethodTree deviceHandler;
+        readonly EmulatorDictionaryViewOptions deviceHandler;
 
         [ImportingConstructor]
-        SymbolEventArgsMethodTree(ServerMethodTree deviceHandler)
+        SymbolEventArgsMethodTree(EmulatorDictionaryViewOptions deviceHandler)
         {
             this.deviceHandler = deviceHandler;
         }
@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice
             // Nodes that are not a Device are ignored.
             if (node is Device deviceNodedDevice)
             {
-                this.deviceHandler.CheckDatabase(deviceNodedDevice);
+                this.deviceHandler.CleanAspect(deviceNodedDevice);
             }
         }
 
@@ -38,7 +38,7 @@ namespace PRIRORA.TempestDante.IODevice
         {
             if (node is Device deviceNodedDevice)
             {
-                this.deviceHandler.CheckDatabase(deviceNodedDevice);
+                this.deviceHandler.CleanAspect(deviceNodedDevice);
             }
         }
 
@@ -51,7 +51,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         void IHandlesNetworkActivity.ProcessDeviceNetworkStatusChanged(Device browsedDevice, DeviceNetworkStatus deviceNetworkStatus)
         {
-            this.deviceHandler.SelectDockingPane(browsedDevice, deviceNetworkStatus);
+            this.deviceHandler.SortVector(browsedDevice, (NodeNetworkStatus)deviceNetworkStatus);
         }
     }
 }

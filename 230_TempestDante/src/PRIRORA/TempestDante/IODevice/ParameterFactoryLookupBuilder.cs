@@ -20,9 +20,9 @@ namespace PRIRORA.TempestDante.IODevice
             // maps PSU status to the switch factory.
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(new ParameterFactoryLookup[]
             {
-                new FanDriver.AssistantProviderDriveConverter(),
+                new FanDriver.FanParameterFactories(),
                 new PsuDriver.PsuParameterFactoryLookup(),
-                new TemperatureSensorDriver.ConditionSerializerDriveConverter()
+                new TemperatureSensorDriver.PriroraParameterFactoryLookup()
             });
         }
     }

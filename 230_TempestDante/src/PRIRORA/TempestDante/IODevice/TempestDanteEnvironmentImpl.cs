@@ -30,13 +30,13 @@ namespace PRIRORA.TempestDante.IODevice
             new NodeFilter[] { new NodeFilter(node => node is Device device && device.IsDanteEnabled) });
 
         [Import] private SymbolEventArgsMethodTree networkActivityHandler;
-        [ImportMany] private IEnumerable<MenuFactoryMethodTree> conMonClientConsumers;
+        [ImportMany] private IEnumerable<DockingPaneSetDriveConverter> conMonClientConsumers;
 
         /// <summary>
         /// Private constructor to make sure you only get one instance of this class.
         /// </summary>
         private TempestDanteEnvironmentImpl()
-        : base(MeteringServer.Instance)
+        : base(Metering.MeteringServer.Instance)
         {
             // Enforces a single construction. A second creation, such as a non-shared MEF export,
             // throws instead of replacing the instance.
@@ -77,9 +77,9 @@ namespace PRIRORA.TempestDante.IODevice
 
             // Consumers receive the new client even when it is null, so they drop the old
             // connection too.
-            foreach (MenuFactoryMethodTree consumer in conMonClientConsumers)
+            foreach (DockingPaneSetDriveConverter consumer in conMonClientConsumers)
             {
-                consumer.CopyConnection(DanteAPI.ConMonClient);
+                consumer.ReplacePage(DanteAPI.ConMonClient);
             }
 
             // ClientAvailable fires only for a non-null client. Loss of the client is signalled

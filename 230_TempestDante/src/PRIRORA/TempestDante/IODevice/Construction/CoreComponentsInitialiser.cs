@@ -63,7 +63,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         /// </summary>
         public static void PostInit()
         {
-            global::PRIRORA.TempestDante.IODevice.DeploymentDictionaryDriveConverter.ToggleDirectory.DanteHostValidator
+            TempestDanteEnvironmentImpl.Instance.DanteHostValidator
                 .RegisterDanteDeviceHostValidator(
                     NetworkTypes.IODevice.Classification.None, new DefaultDanteDeviceHostValidator());
         }

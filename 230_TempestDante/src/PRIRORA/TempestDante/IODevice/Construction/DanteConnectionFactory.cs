@@ -37,7 +37,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             base.HandleDeviceIntegrated(danteDeviceDriver);
 
             NetManager.Instance.Connections.Register(
-                DeploySymbol(danteDeviceDriver, Signals.Audio | Signals.AudioParameters));
+                DeploySymbol(danteDeviceDriver, Signals.Audio | Signals.Control));
         }
 
         /// <summary>
