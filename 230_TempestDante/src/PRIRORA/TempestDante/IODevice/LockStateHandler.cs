@@ -4,7 +4,6 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.JalveVik.Annotations;
-using PRIRORA.TempestDante.JalveVik.Extensions;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.IODevice
