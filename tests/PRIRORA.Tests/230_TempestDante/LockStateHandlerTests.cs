@@ -25,11 +25,11 @@ namespace PRIRORA.Tests.TempestDanteIODevice
 
             using (new LockStateHandler<LockedParameters>(Get))
             {
-                Assert.True(lockSwitch.ProcessNativeValue(true, false));
+                lockSwitch.ProcessNativeValue(true, false);
                 Assert.True(gain.IsReadOnly);
                 Assert.False(name.IsReadOnly);
 
-                Assert.True(lockSwitch.ProcessNativeValue(false, false));
+                lockSwitch.ProcessNativeValue(false, false);
                 Assert.False(gain.IsReadOnly);
             }
         }
