@@ -114,7 +114,7 @@ namespace PRIRORA.ViewModel
         /// Only recall-protect filter arguments affect this indicator; other value arguments are
         /// ignored.
         /// </summary>
-        protected override void ApplyDisplayArgs(ValueEventArgs valueEventArgs)
+        protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             var rpfea = valueEventArgs as RecallProtectFilterValueEventArgs;
             if (rpfea != null)

@@ -114,7 +114,16 @@ namespace PRIRORA.UIFramework.Assigner
             control.PrepareChanged += Control_PrepareChanged;
             control.DisplayChanged += Control_DisplayChanged;
             EventAssignerControl = control;
+            LoadComplete();
             return true;
+        }
+
+        /// <summary>
+        /// What a view model does once its control is built (the status bar makes itself the
+        /// control's default message display).
+        /// </summary>
+        protected virtual void LoadComplete()
+        {
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace PRIRORA.ViewModel.Channel
                 Name = new LabelDisplayViewModel(),
                 PathNumber = new LabelDisplayViewModel(),
                 Level = new RealAssignerControlViewModel(),
-                FeedPoint = new FeedPointAssignerControlViewModel()
+                FeedPoint = new BusFeedPointNameAssignerControlViewModel()
             );
         }
 
@@ -26,7 +26,7 @@ namespace PRIRORA.ViewModel.Channel
         public LabelDisplayViewModel Name { get; private set; }
         public LabelDisplayViewModel PathNumber { get; private set; }
         public RealAssignerControlViewModel Level { get; private set; }
-        public FeedPointAssignerControlViewModel FeedPoint { get; private set; }
+        public BusFeedPointNameAssignerControlViewModel FeedPoint { get; private set; }
 
         public int Number { get; set; }
 

@@ -19,7 +19,7 @@ namespace PRIRORA.ViewModel.Channel
         /// <summary>
         /// The default colour is used only when the chosen switch reports NONE.
         /// </summary>
-        public StripSwitchCombinerViewModel(LedColourType defaultColour = LedColourType.RED)
+        public StripSwitchCombinerViewModel(LedColourType defaultColour = LedColourType.Red)
         {
             this.defaultColour = defaultColour;
             AddChildren(
@@ -55,7 +55,7 @@ namespace PRIRORA.ViewModel.Channel
                // Select wins when on; otherwise the spill colour is used even when spill is off,
                // so an off spill switch still supplies the colour.
                var colour = SelectSwitch.BoolLedState ? SelectSwitch.MainColour : SpillSwitch.MainColour;
-               return colour != LedColourType.NONE ? colour : defaultColour;
+               return colour != LedColourType.NotSet ? colour : defaultColour;
             }
         }
         
@@ -74,9 +74,9 @@ namespace PRIRORA.ViewModel.Channel
 
         public void PerformSelect()
         {
-            // In Group link mode select only ever turns on, so repeated calls never deselect; an
+            // In quick link mode select only ever turns on, so repeated calls never deselect; an
             // on switch sends nothing.
-            if (LinkMode.Value == AssignerTypes.PathLinkMode.Group)
+            if (LinkMode.Value == AssignerTypes.PathLinkMode.QuickLink)
             {
                 if (!SelectSwitch.BoolLedState)
                 {

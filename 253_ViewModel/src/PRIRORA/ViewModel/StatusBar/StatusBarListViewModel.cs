@@ -16,7 +16,7 @@ namespace PRIRORA.ViewModel.StatusBar
         /// </summary>
         private class ReceivingControl : AssignerControl
         {
-            public ReceivingControl(string name) : base(name, AssignerRegularity.Combined, 0, 0) { }
+            public ReceivingControl(string name) : base(name, AssignerRegularity.PerConsole, 0, 0) { }
             public override void Display(ValueEventArgs e) { }
             public override void Prepare(PrepareEventArgs e) { }
         }
@@ -31,7 +31,7 @@ namespace PRIRORA.ViewModel.StatusBar
 
             // Assigns the hidden control to the hidden "Combined Status" function so user messages
             // reach this view model without any visible control.
-            AssignerLib.Assigner.TheAssigner.AssignById(_assignerControl.Id, AssignerControlLocation.Hidden, new FunctionId("Combined Status", AssignerRegularity.Combined, 0, 0), AssignerFunctionLocation.Hidden);
+            AssignerLib.Assigner.TheAssigner.AssignById(_assignerControl.Id, AssignerControlLocation.Here, new FunctionId("Combined Status", AssignerRegularity.PerConsole, 0, 0), AssignerFunctionLocation.Here);
         }
 
 
@@ -56,7 +56,7 @@ namespace PRIRORA.ViewModel.StatusBar
 
             // A duration of zero marks a message that stays until acknowledged; any positive
             // duration is timed and recorded as non-persistent.
-            var isPersistent = msgArgs.DurationInSecs == 0;
+            var isPersistent = msgArgs.Duration.GetDurationInSeconds() == 0;
 
             var msgType = msgArgs.GetType();
 

@@ -54,22 +54,22 @@ namespace PRIRORA.ViewModel.StatusBar
         {
             // CmdInterp
 
-            var addinType = new AddinType("StatusBar", "Status Bar commands");
+            var addinType = new CmdLevel("StatusBar", "Status Bar commands");
 
-            addinType.AddSymbol(
-                new Symbol(
+            addinType.AddCmd(
+                new Cmd(
                     "IsDisplayEnabled",
                     "Shows whether the display is enabled.",
                     IsEnabled_cmd));
 
-            addinType.AddSymbol(
-                new Symbol(
+            addinType.AddCmd(
+                new Cmd(
                     "SetDisplayEnabled",
                     "<true|false> Enables/Disables the display.",
                     SetIsEnabled_cmd,
-                    new AttributeProvider("enabled", "true/false")));
+                    new MandatoryArgument("enabled", "true/false")));
 
-            Singleton<CmdInterpServices>.Instance.AddAddin(addinType);
+            Interp.Instance.AddCmd(addinType);
 
             // CmdInterp
         }
@@ -124,7 +124,7 @@ namespace PRIRORA.ViewModel.StatusBar
             }
         }
 
-        protected override void HandleDisplay(object sender, ValueEventArgs e)
+        protected override void HandleDisplay(ValueEventArgs e)
         {
 
 
@@ -188,12 +188,12 @@ namespace PRIRORA.ViewModel.StatusBar
                 }
                 // Zero or negative durations start no timer, so the message stays until replaced;
                 // a persistent message is shown this way.
-                if (msgArgs.DurationInSecs > 0)
+                if (msgArgs.Duration.GetDurationInSeconds() > 0)
                 {
                     // The text hash is passed as state so the callback can check the bar still
                     // shows this message. Duration*1000 overflows int for durations above about 24
                     // days. A period of -1 makes it fire once.
-                    _timer = new Timer(OnTimer, message.GetHashCode(), msgArgs.DurationInSecs*1000, -1);
+                    _timer = new Timer(OnTimer, message.GetHashCode(), msgArgs.Duration.GetDurationInSeconds()*1000, -1);
                 }
             }
 
@@ -278,11 +278,11 @@ namespace PRIRORA.ViewModel.StatusBar
             Console.WriteLine("Status bar display is {0}", _isEnabled ? "enabled" : "disabled");
         }
 
-        private static void SetIsEnabled_cmd(StreamStream reg)
+        private static void SetIsEnabled_cmd(UserArgumentValues reg)
         {
             // Overwrites the static flag directly from the parsed "enabled" argument, then echoes
             // the resulting state.
-            reg.ChangeMethod("enabled", out _isEnabled);
+            reg.GetBoolValueForArgument("enabled", out _isEnabled);
             IsEnabled_cmd();
         }
     }

@@ -45,7 +45,7 @@ namespace PRIRORA.ViewModel.StatusMessage
             DateTime timestamp,
             string text,
             Type messageType,
-            MsgAssignerArgs.StatusMessageDuration duration,
+            NetworkTypes.MsgAssignerArgs.StatusMessageDuration duration,
             Guid id)
         {
             // The timestamp is fixed into the text once here, so Text never changes afterwards
@@ -185,7 +185,7 @@ namespace PRIRORA.ViewModel.StatusMessage
         public static MsgDisplayType GetMessageDisplayType(this StatusMessageItemViewModel vm)
         {
             if (vm.IsPersistent)
-                return MsgDisplayType.Attention;
+                return MsgDisplayType.Persistent;
 
             // Exact type comparison is used, so a subclass of one of these event types falls
             // through to Audit.
@@ -198,7 +198,7 @@ namespace PRIRORA.ViewModel.StatusMessage
             else if (vm.MessageType == typeof(DebugErrorMsgEventArgs))                
                 return MsgDisplayType.DebugError;
             else
-                return MsgDisplayType.Audit;
+                return MsgDisplayType.Default;
         }
     }
 
@@ -218,7 +218,7 @@ namespace PRIRORA.ViewModel.StatusMessage
 
             public ReceivingControl(
                 string name)
-            : base(name, AssignerRegularity.Unregular, 0, 0)
+            : base(name, AssignerRegularity.NotSet, 0, 0)
             {
             }
 
