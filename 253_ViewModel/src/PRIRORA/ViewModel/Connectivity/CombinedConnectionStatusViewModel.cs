@@ -38,24 +38,24 @@ namespace PRIRORA.ViewModel.Connectivity
         {
             // Reset first so the early return and the fall-through always leave a current result.
             // This may raise two PropertyChanged events when the status stays CONNECTED.
-            CurrentConnectionStatus.Value = ClientConnectionStatus.NOT_CONNECTED;
+            CurrentConnectionStatus.Value = ClientConnectionStatus.Disconnected;
             bool anyConnecting = false;
             bool anyConnected = false;
             foreach (var ccsvm in _clientConnectionStatuses)
             {
-                anyConnected |= ccsvm.Value == ClientConnectionStatus.CONNECTED;
-                anyConnecting |= ccsvm.Value == ClientConnectionStatus.CONNECTING;
+                anyConnected |= ccsvm.Value == ClientConnectionStatus.ConnectedOk;
+                anyConnecting |= ccsvm.Value == ClientConnectionStatus.AwaitingAuthorisation;
             }
 
             if (anyConnected)
             {
-                CurrentConnectionStatus.Value = ClientConnectionStatus.CONNECTED;
+                CurrentConnectionStatus.Value = ClientConnectionStatus.ConnectedOk;
                 return;
             }
 
             if (anyConnecting)
             {
-                CurrentConnectionStatus.Value = ClientConnectionStatus.CONNECTING;
+                CurrentConnectionStatus.Value = ClientConnectionStatus.AwaitingAuthorisation;
             }
         }
     }

@@ -55,10 +55,10 @@ namespace PRIRORA.ViewModel.Connectivity
                 if (n != null)
                 {
                     // Online if one connection is online
-                    onlineCount += n.ClientStatus == ClientConnectionStatus.Online ? 1 : 0;
+                    onlineCount += n.ClientStatus == ClientConnectionStatus.ConnectedOk ? 1 : 0;
 
                     // Missing if one connection is missing
-                    missingCount += n.ClientStatus == ClientConnectionStatus.Missing ? 1 : 0;
+                    missingCount += n.ClientStatus == ClientConnectionStatus.AwaitingAuthorisation ? 1 : 0;
                 }
             }
 
@@ -68,16 +68,16 @@ namespace PRIRORA.ViewModel.Connectivity
             {
                 if (onlineCount > 0)
                 {
-                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.Online;
+                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.ConnectedOk;
                 }
                 else if (missingCount > 0)
                 {
-                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.Missing;
+                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.AwaitingAuthorisation;
                 }
                 else
                 {
                     // nope, offline
-                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.Offline;
+                    this.CurrentConnectionStatus.Value = ClientConnectionStatus.Disconnected;
                 }
             });
         }
