@@ -115,6 +115,26 @@ namespace PRIRORA.Tests.ViewModel
         }
 
         [Fact]
+        public void TheConnectionsListShowsClientsAndServersAndSendsTheChosenRowToDisconnect()
+        {
+            var list = new ConnectivityListViewDisplayViewModel();
+            list.BuildAssignerControl(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = Unique("Connections") }, "ConnectionsList");
+            var function = new InputFunction(Unique("ConnectionsFunction"));
+            s_assigner.Value.AssignById(list.ControlId, function.Id);
+
+            list.EventAssignerControl.Display(new ConnectionDataValueEventArgs(new EndpointConnectionData[]
+            {
+                new ClientConnectionData { EndpointUserName = "Tablet" },
+                new EndpointConnectionData { EndpointUserName = "Other" },
+                new ServerConnectionData { EndpointUserName = "Engine", ServerModel = Model.Unknown }
+            }));
+            list.SelectionChangedThing.Execute(1);
+
+            Assert.Equal(new[] { "Tablet", Model.Unknown + " Engine" }, list.ListViewDisplayList.Select(row => row.Name).ToArray());
+            Assert.Equal(1, ((IntValueEventArgs)function.Inputs.Single()).IntValue);
+        }
+
+        [Fact]
         public void AStatusMessageShowsAsPersistentBeforeItsKindAndOtherKindsAsDefault()
         {
             var persistentError = new StatusMessageItemViewModel(DateTime.Now, "lost", typeof(ErrorMsgEventArgs), PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent, Guid.NewGuid());

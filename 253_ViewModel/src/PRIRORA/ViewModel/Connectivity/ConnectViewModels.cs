@@ -44,7 +44,7 @@ namespace PRIRORA.ViewModel.Connectivity
         /// </summary>
         public ConnectivityListViewDisplayViewModel()
         {
-            SelectionChangedThing = new RelayCommand(DisconnectNetwork);
+            SelectionChangedThing = new AttachedCommandBehavior.SimpleCommand { ExecuteDelegate = DisconnectNetwork };
         }
 
         public List<ListViewDisplayItem> ListViewDisplayList
@@ -52,7 +52,7 @@ namespace PRIRORA.ViewModel.Connectivity
             get { return _ListViewDisplayList; }
             // The setter never stores the value. HandleDisplay fills the backing field first, and
             // this assignment then only notifies that the list changed.
-            set { TestDisk("ListViewDisplayList"); }
+            set { OnPropertyChanged("ListViewDisplayList"); }
         }
 
         public ICommand SelectionChangedThing { get; protected set; }
@@ -61,7 +61,7 @@ namespace PRIRORA.ViewModel.Connectivity
         /// Arguments that are not ConnectionDataValueEventArgs are ignored, so the list shown stays
         /// as it was.
         /// </summary>
-        protected override void HandleDisplay(object sender, ValueEventArgs e)
+        protected override void HandleDisplay(ValueEventArgs e)
         {
             ConnectionDataValueEventArgs data = e as ConnectionDataValueEventArgs;
             if (data == null)
