@@ -26,6 +26,11 @@ namespace LiveAudioServer
 			routesDropper.DroppingRoutes += OnDroppingRoutes;
 		}
 
+		public void TraceConstruction()
+		{
+			this.TraceConstructionExtension();
+		}
+
 		#region Private Methods
 
 		private static string BuildWarning(int routeCount, string cause)
