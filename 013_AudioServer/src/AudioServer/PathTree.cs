@@ -35,7 +35,7 @@ namespace AudioServer
 
             // The item registers itself with the project during construction, so each composition
             // adds one registration.
-            Singleton<Project>.Instance.Client.AddProjectItem(this);
+            Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
 
             // The memento type must be registered for LZ4 data-contract serialization, or saved
             // snapshots could not be written or read.
@@ -101,14 +101,14 @@ namespace AudioServer
             }
             // WithoutDanteRoutes wins over WithOwnershipOverride when both load arguments are
             // given.
-            SnapshotLoadMode loadMode = SnapshotLoadMode.IncludeDanteRoutes;
+            SnapshotLoadMode loadMode = SnapshotLoadMode.Standard;
             if (Singleton<Project>.Instance.Server.HasLoadArgument("WithoutDanteRoutes"))
             {
-                loadMode = SnapshotLoadMode.ExcludeDanteRoutes;
+                loadMode = SnapshotLoadMode.WithoutDante;
             }
             else if (Singleton<Project>.Instance.Server.HasLoadArgument("WithOwnershipOverride"))
             {
-                loadMode = SnapshotLoadMode.ReplaceExistingRoutes;
+                loadMode = SnapshotLoadMode.ReplaceExternal;
             }
             // Routes that cannot be made are only logged through LoadFunction; the load carries
             // on.

@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PRIRORA.RoutingEngine
 {
@@ -18,8 +19,8 @@ namespace PRIRORA.RoutingEngine
     {
         public StatusMessageGenerator()
         {
-            _statusMessages = new Dictionary<string, HashSet<GroupFactoryDriveConverter>>();
-            _messageTemplates = new Dictionary<GroupFactoryDriveConverter, string>();
+            _statusMessages = new Dictionary<string, HashSet<RouteName>>();
+            _messageTemplates = new Dictionary<RouteName, string>();
 
         }
 
@@ -49,16 +50,16 @@ namespace PRIRORA.RoutingEngine
                         {
                             if (!_statusMessages.ContainsKey(offlineSlave))
                             {
-                                _statusMessages[offlineSlave] = new HashSet<GroupFactoryDriveConverter>();
+                                _statusMessages[offlineSlave] = new HashSet<RouteName>();
                             }
-                            _statusMessages[offlineSlave].Add(new GroupFactoryDriveConverter(source, destination));
+                            _statusMessages[offlineSlave].Add(new RouteName(source, destination));
                         }
 
                         // A detailed status, when RebuildSelection provides one, replaces the
                         // plain "Route offline" text for that pair.
                         if (Singleton<ImageManagerDriveConverter>.Instance.RebuildSelection(connectionLayout.AddressedRoutesSpecifier, out status))
                         {
-                            _messageTemplates[new GroupFactoryDriveConverter(source, destination)] = status;
+                            _messageTemplates[new RouteName(source, destination)] = status;
                         }
 
                         break;
@@ -79,9 +80,9 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         public void SendStatusMessages()
         {
-            foreach (KeyValuePair<string, HashSet<GroupFactoryDriveConverter>> kvp in _statusMessages)
+            foreach (KeyValuePair<string, HashSet<RouteName>> kvp in _statusMessages)
             {
-                foreach (GroupFactoryDriveConverter offlineRoute in _statusMessages[kvp.Key])
+                foreach (RouteName offlineRoute in _statusMessages[kvp.Key])
                 {
                     string status; 
                     if (_messageTemplates.TryGetValue(offlineRoute, out status))
@@ -97,7 +98,7 @@ namespace PRIRORA.RoutingEngine
                 }
                 StatusBar.SendMessage(new WarningMsgEventArgs("Some routes were not initialised because " + kvp.Key + " is offline", MsgAssignerArgs.StatusMessageDuration.Long));
             }
-            foreach (KeyValuePair<GroupFactoryDriveConverter, string> keyValuePair in _messageTemplates)
+            foreach (KeyValuePair<RouteName, string> keyValuePair in _messageTemplates)
             {
                 SendOfflineMessage(keyValuePair.Key, keyValuePair.Value);
             }
@@ -105,7 +106,7 @@ namespace PRIRORA.RoutingEngine
             _messageTemplates.Clear();
         }
 
-        private static void SendOfflineMessage(GroupFactoryDriveConverter offlineRoute, string status)
+        private static void SendOfflineMessage(RouteName offlineRoute, string status)
         {
             StatusBar.SendMessage(new WarningMsgEventArgs(string.Format("Route offline ({0}): {1}", status, offlineRoute), MsgAssignerArgs.StatusMessageDuration.Long));
         }
@@ -134,11 +135,11 @@ namespace PRIRORA.RoutingEngine
             var host = NetManager.Instance.Domains.Lookup(address);
             offlineReason = host.ToString();
             Domain domain = NetManager.Instance.Domains.GetDomain(address);
-            return domain != null && domain.NetStatus == NetworkStatus.OnLine;
+            return domain != null && domain.NetStatus == NetworkStatus.Online;
         }
         
-        private readonly Dictionary<string, HashSet<GroupFactoryDriveConverter>> _statusMessages;
-        private readonly Dictionary<GroupFactoryDriveConverter, string> _messageTemplates;
+        private readonly Dictionary<string, HashSet<RouteName>> _statusMessages;
+        private readonly Dictionary<RouteName, string> _messageTemplates;
     }
 
 }
