@@ -93,6 +93,10 @@ namespace PRIRORA.Tests.RoutingEngine
 
         public static Router Router { get; }
 
+        /// <summary>The router's snapshot save and load, and its loaders, as the program composes them.</summary>
+        public static PRIRORA.RoutingEngine.Snapshotting.Snapshotter Snapshotter { get; }
+        public static PRIRORA.RoutingEngine.Snapshotting.SnapshotLoaderRegistry SnapshotLoaders { get; }
+
         /// <summary>Builds the streaming node of a host that a test adds.</summary>
         public static DynamicStreamingNode.Factory Nodes { get; }
 
@@ -146,6 +150,8 @@ namespace PRIRORA.Tests.RoutingEngine
             HereOut = new Component(new Io(hereSlot, 2, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
             NetManager.Instance.Domains.Register(hereSlot);
             Singleton<LocalHostProviderManager>.Instance.RegisterLocalHostProvider(new LocalHostProvider(here));
+            Snapshotter = container.GetExportedValue<PRIRORA.RoutingEngine.Snapshotting.Snapshotter>();
+            SnapshotLoaders = container.GetExportedValue<PRIRORA.RoutingEngine.Snapshotting.SnapshotLoaderRegistry>();
             NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 2), new Terminal(SideBox.Address.HostID, 1), SignalFlows.Transmit)));
             Allocators = container.GetExportedValue<StreamingResourceAllocatorRegistry>();
             Allocators.Register(Link);

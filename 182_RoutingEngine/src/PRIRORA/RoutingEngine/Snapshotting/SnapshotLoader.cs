@@ -17,14 +17,12 @@ namespace PRIRORA.RoutingEngine.Snapshotting
 
         private readonly SnapshottingContext context;
         private readonly SnapshottedRouteMaker routeMaker;
-        private readonly RouteDatabase routeDatabase;
         private bool isLoadingSnapshot;
 
-        protected SnapshotLoader(SnapshottingContext context, SnapshottedRouteMaker routeMaker, RouteDatabase routeDatabase)
+        protected SnapshotLoader(SnapshottingContext context, SnapshottedRouteMaker routeMaker)
         {
             this.context = context;
             this.routeMaker = routeMaker;
-            this.routeDatabase = routeDatabase;
         }
 
         /// <summary>
@@ -87,7 +85,7 @@ namespace PRIRORA.RoutingEngine.Snapshotting
                 }
 
                 routeMaker.StatusMessageGenerator.SendStatusMessages();
-                routeDatabase.ResetDataChanged();
+                RouteDatabase.Instance.ResetDataChanged();
                 DataChangedByLoad = hosts.Any(host => host.IsRegistered && host.RegisteredHostId != host.SnapshotHostId);
             }
             finally
