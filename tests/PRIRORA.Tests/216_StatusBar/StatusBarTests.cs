@@ -32,7 +32,7 @@ namespace PRIRORA.Tests.StatusBarLib
                 return Assigner.TheAssigner ?? new TestAssigner();
         }
 
-        private sealed class MessageRecorder : IUserMessageDisplay
+        internal sealed class MessageRecorder : IUserMessageDisplay
         {
             private readonly List<MsgEventArgs> messages = new List<MsgEventArgs>();
 
@@ -73,7 +73,7 @@ namespace PRIRORA.Tests.StatusBarLib
         }
 
         /// <summary>The status bar is set up once, with one display control on its function.</summary>
-        private static readonly Lazy<Tuple<EventAssignerControl, MessageRecorder>> s_statusBar =
+        internal static readonly Lazy<Tuple<EventAssignerControl, MessageRecorder>> s_statusBar =
             new Lazy<Tuple<EventAssignerControl, MessageRecorder>>(() =>
             {
                 TheAssigner();
