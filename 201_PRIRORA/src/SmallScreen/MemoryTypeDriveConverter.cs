@@ -4,6 +4,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
+using AndSwitchFunction = PRIRORA.AssignerGroups.ReferenceCollection;
 
 namespace SmallScreen
 {
@@ -13,9 +14,9 @@ namespace SmallScreen
 		/// Insert A and Insert B small-screen selects are shared by the InsertSelect groups in
 		/// ReplaceConnection and the AND switches in RegisterXmlFile.
 		/// </summary>
-		internal static readonly NetworkFunctionId queryInitialized = new NetworkFunctionId("SelectSmallScreenInsertA", (AssignerRegularity)23, 0, 0, (AssignerFunctionLocation)1);
+		internal static readonly NetworkFunctionId queryInitialized = new NetworkFunctionId("SelectSmallScreenInsertA", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1);
 
-		internal static readonly NetworkFunctionId handlerInstance = new NetworkFunctionId("SelectSmallScreenInsertB", (AssignerRegularity)23, 0, 0, (AssignerFunctionLocation)1);
+		internal static readonly NetworkFunctionId handlerInstance = new NetworkFunctionId("SelectSmallScreenInsertB", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1);
 
 		public static readonly FunctionGroupId fontHeader = new FunctionGroupId("ControlTileBlankPathEncodersFunctions", (AssignerRegularity)5, 0, 0);
 
@@ -44,7 +45,7 @@ namespace SmallScreen
 		/// <summary>
 		/// All control groups built here use this regularity.
 		/// </summary>
-		private static readonly AssignerRegularity childSession = (AssignerRegularity)3;
+		private static readonly AssignerRegularity childSession = AssignerRegularity.PerConsole;
 
 		protected override void BuildControlGroups()
 		{
@@ -202,22 +203,22 @@ namespace SmallScreen
 		/// </summary>
 		private NetworkFunctionId ChangeMenu(int nameToken)
 		{
-			return new NetworkFunctionId("ControlTile.TestPushSwitchFunction", (AssignerRegularity)3, 0, nameToken);
+			return new NetworkFunctionId("ControlTile.TestPushSwitchFunction", AssignerRegularity.PerConsole, 0, nameToken, AssignerFunctionLocation.FrontPanel);
 		}
 
 		private NetworkFunctionId FreeNetwork(int nameToken)
 		{
-			return new NetworkFunctionId("ControlTile.TestEncoderFunction", (AssignerRegularity)3, 0, nameToken);
+			return new NetworkFunctionId("ControlTile.TestEncoderFunction", AssignerRegularity.PerConsole, 0, nameToken, AssignerFunctionLocation.FrontPanel);
 		}
 
 		private NetworkFunctionId ResolveOptions(int nameToken)
 		{
-			return new NetworkFunctionId("ControlTile.TestEncoderFunction.Switch", (AssignerRegularity)3, 0, nameToken);
+			return new NetworkFunctionId("ControlTile.TestEncoderFunction.Switch", AssignerRegularity.PerConsole, 0, nameToken, AssignerFunctionLocation.FrontPanel);
 		}
 
 		private NetworkFunctionId SortStream(int nameToken)
 		{
-			return new NetworkFunctionId("ControlTile.TestEncoderFunction.Touch", (AssignerRegularity)3, 0, nameToken);
+			return new NetworkFunctionId("ControlTile.TestEncoderFunction.Touch", AssignerRegularity.PerConsole, 0, nameToken, AssignerFunctionLocation.FrontPanel);
 		}
 
 		private void ExitDevice()
@@ -245,18 +246,18 @@ namespace SmallScreen
 				FunctionGroup encoders = new FunctionGroup(specifier.ToFunctionGroupId("ControlTile.PathFunctions.Encoders"));
 				encoders.AddFunctionGroup(item2, "ScreenEncoders");
 			}
-			FunctionGroup parent = new FunctionGroup("ControlTile.PathTestFunctions.Encoders", (AssignerRegularity)3, 0, 0);
-			FunctionGroup item4 = new FunctionGroup("ControlTilePathEncodersTestFunctionsPage", (AssignerRegularity)3, 0, 0);
+			FunctionGroup parent = new FunctionGroup("ControlTile.PathTestFunctions.Encoders", AssignerRegularity.PerConsole, 0, 0);
+			FunctionGroup item4 = new FunctionGroup("ControlTilePathEncodersTestFunctionsPage", AssignerRegularity.PerConsole, 0, 0);
 			parent.AddFunctionGroup(item4);
-			FunctionGroup item5 = new FunctionGroup("ControlTilePathEncodersTestFunctionsSubPage", (AssignerRegularity)3, 0, 0);
+			FunctionGroup item5 = new FunctionGroup("ControlTilePathEncodersTestFunctionsSubPage", AssignerRegularity.PerConsole, 0, 0);
 			item4.AddFunctionGroup(item5);
-			FunctionGroup item6 = new FunctionGroup("ControlTilePathEncodersTestFunctions", (AssignerRegularity)3, 0, 0);
+			FunctionGroup item6 = new FunctionGroup("ControlTilePathEncodersTestFunctions", AssignerRegularity.PerConsole, 0, 0);
 			item5.AddFunctionGroup(item6);
 			// Each encoder's four test functions line up with its Switch, Switch.PH, Touch and
 			// Position controls. That is why the switch test appears twice.
 			for (int j = 1; j <= 15; j++)
 			{
-				FunctionGroup item7 = new FunctionGroup("ControlTilePathEncodersFunctionsEncoder.Test", (AssignerRegularity)3, 0, j);
+				FunctionGroup item7 = new FunctionGroup("ControlTilePathEncodersFunctionsEncoder.Test", AssignerRegularity.PerConsole, 0, j);
 				item6.AddFunctionGroup(item7);
 				item7.AddFunction(ResolveOptions(j));
 				item7.AddFunction(ResolveOptions(j));
@@ -271,7 +272,7 @@ namespace SmallScreen
 			// of each pair is the control-tile page select and the second is its combined
 			// detail/small-screen counterpart. Home is the exception and pairs with
 			// GotoSSFavouriteView.
-			FunctionGroup functionGroup = new FunctionGroup("ControlTile.PathFunctions.PageSelection", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup = new FunctionGroup("ControlTile.PathFunctions.PageSelection", AssignerRegularity.PerConsole, 0, 0);
 			functionGroup.AddFunction("SelectControlTileInput");
 			functionGroup.AddFunction("DetailAndSmallScreenSelectInput");
 			functionGroup.AddFunction("SelectControlTileTime");
@@ -298,7 +299,7 @@ namespace SmallScreen
 			functionGroup.AddFunction("DetailAndSmallScreenSelectDynamics");
 			functionGroup.AddFunction("SelectControlTilePan");
 			functionGroup.AddFunction("DetailAndSmallScreenSelectPanner");
-			FunctionGroup functionGroup2 = new FunctionGroup("ControlTile.PathTestFunctions.PageSelection", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup2 = new FunctionGroup("ControlTile.PathTestFunctions.PageSelection", AssignerRegularity.PerConsole, 0, 0);
 			// There are 13 page-select buttons with two controls each (the button and its .PH), so
 			// each test index is added twice, 26 in all. This matches the 26 functions above and
 			// the 26 controls in DisconnectNode.
@@ -407,7 +408,7 @@ namespace SmallScreen
 				// is left empty.
 				if (PathRegularityConfig.HasStandardInput(regularity))
 				{
-					functionGroup4.AddFunction("SelectSmallScreenGain", (AssignerRegularity)23, 0, 0);
+					functionGroup4.AddFunction("SelectSmallScreenGain", AssignerRegularity.PerConsole, 0, 0);
 				}
 				else
 				{
@@ -493,8 +494,8 @@ namespace SmallScreen
 			// pair a switch with its .PH control, so 16,16 goes to DelayIn and DelayIn.PH. Gate
 			// solo (24) and expander (25) are single. Indices 14, 15 and 26 to 29 serve the other
 			// path controls, and 1 to 13 serve page selection, so no test index is reused.
-			FunctionGroup parent2 = new FunctionGroup("ControlTile.PathTestFunctions", (AssignerRegularity)3, 0, 0);
-			FunctionGroup functionGroup6 = new FunctionGroup("ControlTile.PathTestFunctions.DspVsDry", (AssignerRegularity)3, 0, 0);
+			FunctionGroup parent2 = new FunctionGroup("ControlTile.PathTestFunctions", AssignerRegularity.PerConsole, 0, 0);
+			FunctionGroup functionGroup6 = new FunctionGroup("ControlTile.PathTestFunctions.DspVsDry", AssignerRegularity.PerConsole, 0, 0);
 			parent2.AddFunctionGroup(functionGroup6);
 			functionGroup6.AddFunction(ChangeMenu(16));
 			functionGroup6.AddFunction(ChangeMenu(16));
@@ -512,25 +513,25 @@ namespace SmallScreen
 			functionGroup6.AddFunction(ChangeMenu(23));
 			functionGroup6.AddFunction(ChangeMenu(24));
 			functionGroup6.AddFunction(ChangeMenu(25));
-			FunctionGroup functionGroup7 = new FunctionGroup("ControlTile.PathTestFunctions.Input", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup7 = new FunctionGroup("ControlTile.PathTestFunctions.Input", AssignerRegularity.PerConsole, 0, 0);
 			parent2.AddFunctionGroup(functionGroup7);
 			// The trim encoder's test functions use encoder index 16, one past the 15 screen
 			// encoders built in ExitDevice.
 			functionGroup7.AddFunction(ResolveOptions(16));
 			functionGroup7.AddFunction(SortStream(16));
-			FunctionGroup functionGroup8 = new FunctionGroup("ControlTile.PathTestFunctions.Input.Trim", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup8 = new FunctionGroup("ControlTile.PathTestFunctions.Input.Trim", AssignerRegularity.PerConsole, 0, 0);
 			functionGroup7.AddFunctionGroup(functionGroup8);
 			functionGroup8.AddFunction(FreeNetwork(16));
 			functionGroup7.AddFunction(ChangeMenu(14));
 			functionGroup7.AddFunction(ChangeMenu(15));
 			functionGroup7.AddFunction(ChangeMenu(15));
-			FunctionGroup functionGroup9 = new FunctionGroup("ControlTile.PathTestFunctions.ChanInput", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup9 = new FunctionGroup("ControlTile.PathTestFunctions.ChanInput", AssignerRegularity.PerConsole, 0, 0);
 			parent2.AddFunctionGroup(functionGroup9);
 			functionGroup9.AddFunction(ChangeMenu(26));
-			FunctionGroup functionGroup10 = new FunctionGroup("ControlTile.PathTestFunctions.InsertIn", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup10 = new FunctionGroup("ControlTile.PathTestFunctions.InsertIn", AssignerRegularity.PerConsole, 0, 0);
 			parent2.AddFunctionGroup(functionGroup10);
 			functionGroup10.AddFunction(ChangeMenu(27));
-			FunctionGroup functionGroup11 = new FunctionGroup("ControlTile.PathTestFunctions.InsertSelect", (AssignerRegularity)3, 0, 0);
+			FunctionGroup functionGroup11 = new FunctionGroup("ControlTile.PathTestFunctions.InsertSelect", AssignerRegularity.PerConsole, 0, 0);
 			parent2.AddFunctionGroup(functionGroup11);
 			functionGroup11.AddFunction(ChangeMenu(28));
 			functionGroup11.AddFunction(ChangeMenu(29));
@@ -546,7 +547,7 @@ namespace SmallScreen
 			// Pressing InsA or InsB switches that slot to the InsertA or InsertB group built in
 			// ReplaceConnection. Specifiers come only from paths that pass HasTwoInserts, which is
 			// the same test that builds those groups.
-			new RadioGroupSelectionFunctions((AssignerRegularity)23, 0, 0, "ControlTile.PathFunctions", "InsertAB", selectionFunctionGroupSpecifiers, new RadioGroupSelectionFunctions.FunctionDetails[2]
+			new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions", "InsertAB", selectionFunctionGroupSpecifiers, new RadioGroupSelectionFunctions.FunctionDetails[2]
 			{
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenInsertA", new string[1] { "InsA" }, "ControlTile.PathFunctions.InsertA", null, (LedColourType)0),
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenInsertB", new string[1] { "InsB" }, "ControlTile.PathFunctions.InsertB", null, (LedColourType)0)
@@ -555,18 +556,18 @@ namespace SmallScreen
 				where PathRegularityConfig.HasStandardInput(i)
 				from s in GroupBuilder.GetFunctionGroupSpecifiers(i, null, null, 0, null)
 				select s).ToArray();
-			new RadioGroupSelectionFunctions((AssignerRegularity)23, 0, 0, "ControlTile.PathFunctions.Input", "TrimEncoder", selectionFunctionGroupSpecifiers2, new RadioGroupSelectionFunctions.FunctionDetails[2]
+			new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions.Input", "TrimEncoder", selectionFunctionGroupSpecifiers2, new RadioGroupSelectionFunctions.FunctionDetails[2]
 			{
-				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenTrim", new string[1] { "Trim" }, "ControlTile.PathFunctions.Input.Trim", null, (LedColourType)0, suppressConfirmationHighlight: true),
-				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenGain", new string[1] { "Gain" }, "ControlTile.PathFunctions.Input.Gain", null, (LedColourType)0, suppressConfirmationHighlight: false)
+				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenTrim", new string[1] { "Trim" }, "ControlTile.PathFunctions.Input.Trim", null, (LedColourType)0, selectOnSwitchOff: true),
+				new RadioGroupSelectionFunctions.FunctionDetails("SelectSmallScreenGain", new string[1] { "Gain" }, "ControlTile.PathFunctions.Input.Gain", null, (LedColourType)0, selectOnSwitchOff: false)
 			}, (LedColourType)0);
 			FunctionGroupSpecifier[] selectionFunctionGroupSpecifiers3 = (from i in PaneTokenDriveConverter.PaneTokenDriveRegularityArray
 				from s in GroupBuilder.GetFunctionGroupSpecifiers(i, null, null, 0, null)
 				select s).ToArray();
 			// Only the Home, mute-group, user, menu and automation pages pass this regularity-23
 			// specifier. The other pages pass null.
-			FunctionGroupSpecifier limitSpecifier = new FunctionGroupSpecifier((AssignerRegularity)23, 0, 0);
-			new RadioGroupSelectionFunctions((AssignerRegularity)3, 0, 0, "ControlTile.PathFunctions.Encoders", "ScreenEncoders", selectionFunctionGroupSpecifiers3, new RadioGroupSelectionFunctions.FunctionDetails[17]
+			FunctionGroupSpecifier limitSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
+			new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0, "ControlTile.PathFunctions.Encoders", "ScreenEncoders", selectionFunctionGroupSpecifiers3, new RadioGroupSelectionFunctions.FunctionDetails[17]
 			{
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectControlTileEQ", new string[1] { "EQ" }, "ControlTilePathEncodersFunctions.EQPage", null, (LedColourType)0),
 				new RadioGroupSelectionFunctions.FunctionDetails("SelectControlTileDynamics", new string[1] { "Dyn" }, "ControlTilePathEncodersFunctions.DynamicsPage", null, (LedColourType)0),
@@ -589,14 +590,14 @@ namespace SmallScreen
 			// This switch combines the control-tile Insert page select with the small-screen
 			// Insert A select, queryInitialized. Insert B below does the same with
 			// handlerInstance.
-			new AndSwitchFunction("SelectControlTileInsertA", (AssignerRegularity)3, 0, 0, new string[2] { "InsA", "Insert A" }, new NetworkFunctionId[2]
+			new AndSwitchFunction("SelectControlTileInsertA", AssignerRegularity.PerConsole, 0, 0, new string[2] { "InsA", "Insert A" }, new NetworkFunctionId[2]
 			{
-				new NetworkFunctionId("SelectControlTileInsert", (AssignerRegularity)3, 0, 0, (AssignerFunctionLocation)1),
+				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1),
 				queryInitialized
 			});
-			new AndSwitchFunction("SelectControlTileInsertB", (AssignerRegularity)3, 0, 0, new string[2] { "InsB", "Insert B" }, new NetworkFunctionId[2]
+			new AndSwitchFunction("SelectControlTileInsertB", AssignerRegularity.PerConsole, 0, 0, new string[2] { "InsB", "Insert B" }, new NetworkFunctionId[2]
 			{
-				new NetworkFunctionId("SelectControlTileInsert", (AssignerRegularity)3, 0, 0, (AssignerFunctionLocation)1),
+				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1),
 				handlerInstance
 			});
 			// Each entry builds "DetailAndSmallScreen" plus the key, which joins the detail
@@ -604,10 +605,10 @@ namespace SmallScreen
 			// names DisposeBookmark lists, for example DetailAndSmallScreenSelectInput.
 			foreach (KeyValuePair<string, string> window in currentWindow)
 			{
-				new AndSwitchFunction("DetailAndSmallScreen" + window.Key, (AssignerRegularity)3, 0, 0, new string[1] { window.Key }, new NetworkFunctionId[2]
+				new AndSwitchFunction("DetailAndSmallScreen" + window.Key, AssignerRegularity.PerConsole, 0, 0, new string[1] { window.Key }, new NetworkFunctionId[2]
 				{
-					new NetworkFunctionId(window.Key, (AssignerRegularity)3, 0, 0, (AssignerFunctionLocation)5),
-					new NetworkFunctionId(window.Value, (AssignerRegularity)3, 0, 0, (AssignerFunctionLocation)1)
+					new NetworkFunctionId(window.Key, AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)5),
+					new NetworkFunctionId(window.Value, AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1)
 				});
 			}
 		}

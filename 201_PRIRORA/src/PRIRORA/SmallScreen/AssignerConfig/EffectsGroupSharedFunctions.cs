@@ -326,7 +326,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                     new AssignerGroups.RadioGroupSelectionFunctions.FunctionDetails(
                                         "TfAnalyser.SelectMainView", new string[]{"Main", "Main View"},
                                         "CTPEFuncs.Ins.TfAnalyser.L1.Main",
-                                        appliesPressToStateFunction: true
+                                        selectOnSwitchOff: true
                                     ),
                                     new AssignerGroups.RadioGroupSelectionFunctions.FunctionDetails(
                                         "TfAnalyser.SelectAltView", new string[]{"Alt", "Alt View"},
@@ -401,7 +401,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
                                         functionSpecifier,
                                         AssignerGroups.FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(AssignerGroups.FunctionGroup.BlankFunctionGroupId)
                                     },
-                                    LedColourType.NotSet, appliesPressToStateFunction: true),
+                                    LedColourType.NotSet, selectOnSwitchOff: true),
                                 new AssignerGroups.RadioGroupSelectionFunctions.FunctionDetails("SelectFftAnalyserSpecgramPage", new string[]{"Spec", "Spectrogram"},
                                     new string[]
                                     {
