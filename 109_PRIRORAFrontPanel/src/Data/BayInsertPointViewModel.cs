@@ -1,6 +1,4 @@
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Extensions;
-using PRIRORA.UIFramework.Assigner.Primitives;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Channel;
 using System.Collections.Generic;

@@ -58,8 +58,7 @@ namespace PRIRORA.FrontPanel.Data
     /// </summary>
     public void LoadInScope(AssignerScope assignerScope)
     {
-      this.BuildAssignerControls(
-        assignerScope,
+      assignerScope.BuildAssignerControls(
         new Dictionary<IBuildsAssignerControl, string>
           {
             { InputA, "RouteInputA" },

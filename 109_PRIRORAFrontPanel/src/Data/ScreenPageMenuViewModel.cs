@@ -15,7 +15,7 @@ namespace PRIRORA.FrontPanel.Data
     /// Fixed regularity for every control on this menu. Load passes it both as the scope's
     /// regularity and, through AssignerRegularityHelper.Min, as its regular value.
     /// </summary>
-    const AssignerRegularity Regularity = AssignerRegularity.None;
+    const AssignerRegularity Regularity = AssignerRegularity.NotSet;
 
     public ScreenPageMenuViewModel()
     {
@@ -160,8 +160,7 @@ namespace PRIRORA.FrontPanel.Data
       // Most names match the property name. SelectedRootItem and SelectedSetupOption use different
       // names ("SelectScreenPageMenuRootItem", "ScreenPageSetupOptionsItemCtrl"), so renaming
       // those properties must not change these strings.
-      this.BuildAssignerControls(
-        new AssignerScope { Regularity = Regularity, Regular = AssignerRegularityHelper.Min(Regularity) },
+      new AssignerScope { Regularity = Regularity, Regular = AssignerRegularityHelper.Min(Regularity) }.BuildAssignerControls(
         new Dictionary<IBuildsAssignerControl, string>
           {
             { SelectChannelView, "SelectChannelView" },
