@@ -40,7 +40,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                     AssignerRegularity? switchFunctionRegularity = null,
                                                                     int? switchFunctionRegular = null,
                                                                     int? switchFunctionIndex = null,
-                                                                    AssignerFunctionLocation switchFunctionLocation = AssignerFunctionLocation.Primary,
+                                                                    AssignerFunctionLocation switchFunctionLocation = AssignerFunctionLocation.Unknown,
                                                                     string switchLabel = null,
                                                                     PagingFunction pagingFunction = null,
                                                                     EffectsRackType? effectsRackType = null)
@@ -57,7 +57,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                     AssignerRegularity? switchFunctionRegularity = null,
                                                                     int? switchFunctionRegular = null,
                                                                     int? switchFunctionIndex = null,
-                                                                    AssignerFunctionLocation switchFunctionLocation = AssignerFunctionLocation.Primary,
+                                                                    AssignerFunctionLocation switchFunctionLocation = AssignerFunctionLocation.Unknown,
                                                                     string switchLabel = null,
                                                                     PagingFunction pagingFunction = null,
                                                                     EffectsRackType? effectsRackType = null)
@@ -77,7 +77,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                     AssignerRegularity? encoderFunctionRegularity = null,
                                                                     int? encoderFunctionRegular = null,
                                                                     int? encoderFunctionIndex = null,
-                                                                    AssignerFunctionLocation encoderFunctionLocation = AssignerFunctionLocation.Primary,
+                                                                    AssignerFunctionLocation encoderFunctionLocation = AssignerFunctionLocation.Unknown,
                                                                     FunctionId encoderPressFunctionId = null,
                                                                     string faderBackstopFunctionName = null,
                                                                     string encoderLabel = null,
@@ -98,7 +98,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                     AssignerRegularity? encoderFunctionRegularity = null,
                                                                     int? encoderFunctionRegular = null,
                                                                     int? encoderFunctionIndex = null,
-                                                                    AssignerFunctionLocation encoderFunctionLocation = AssignerFunctionLocation.Primary,
+                                                                    AssignerFunctionLocation encoderFunctionLocation = AssignerFunctionLocation.Unknown,
                                                                     FunctionId encoderPressFunctionId = null,
                                                                     string faderBackstopFunctionName = null,
                                                                     string encoderLabel = null,
@@ -121,7 +121,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                             AssignerRegularity? functionRegularity = null,
                                                                             int? functionRegular = null,
                                                                             int? functionIndex = null,
-                                                                            AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Primary,
+                                                                            AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Unknown,
                                                                             FunctionId encoderPressFunctionId = null,
                                                                             string faderBackstopFunctionName = null,
                                                                             string switchLabel = null, string encoderLabel = null, string encoderPressLabel = null,
@@ -140,7 +140,7 @@ namespace PRIRORA.FrontPanel.Shared
                                                                             AssignerRegularity? functionRegularity = null,
                                                                             int? functionRegular = null,
                                                                             int? functionIndex = null,
-                                                                            AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Primary,
+                                                                            AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Unknown,
                                                                             FunctionId encoderPressFunctionId = null,
                                                                             string faderBackstopFunctionName = null,
                                                                             string switchLabel = null, string encoderLabel = null, string encoderPressLabel = null,
@@ -173,7 +173,7 @@ namespace PRIRORA.FrontPanel.Shared
             return SplitToolbox(functionGroupId,
                                 titleFunctionId,
                                 null, /* switchFunctionName */ null, /* encoderFunctionName */
-                                default(AssignerRegularity), 0, 0, AssignerFunctionLocation.Primary, null, null,
+                                default(AssignerRegularity), 0, 0, AssignerFunctionLocation.Unknown, null, null,
                                 null, null, null,
                                 pagingFunction, effectsRackType);
         }

@@ -10,7 +10,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
     /// </summary>
     public class ListScrollPositionAssignerFunction : AssignerFunction
     {
-        private static readonly FunctionId noList = new FunctionId("No Function", AssignerRegularity.Descontrol,
+        private static readonly FunctionId noList = new FunctionId("No Function", AssignerRegularity.NotSet,
             0, 0);
 
         private static readonly RealValueEventArgs initialValue = new RealValueEventArgs(0.0);
@@ -22,7 +22,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         private int listCount;
 
         public ListScrollPositionAssignerFunction(FunctionId id) :
-            base(id, DisplayAs.ContinuousRotaryInvisibleLinear, initialValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Default, LedColourType.Green, true)
+            base(id, DisplayAs.DisplayAsReal, initialValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             AddLegends(scrollLegends);
 

@@ -11,15 +11,15 @@ namespace PRIRORA.FrontPanel.Shared.Helper
   {
     public CopyPathAssignerFunction(int screenNumber)
       : base("CopyPath",
-             AssignerRegularity.NotDefined,
+             AssignerRegularity.NotSet,
              0,
              screenNumber,
-             DisplayAs.Background,
+             DisplayAs.DisplayAsRegularityAndRegular,
              new RegularityRegularValueEventArgs(),
-             InputValidity.Valid,
-             OutputValidity.Valid,
-             DisplayUnits.DisplayUnits,
-             LedColourType.Undefined)
+             InputValidity.InputValid,
+             OutputValidity.OutputValid,
+             DisplayUnits.DisplayUnitsUnknown,
+             LedColourType.NotSet)
     {
     }
 

@@ -15,15 +15,15 @@ namespace PRIRORA.FrontPanel.Shared.Helper
 
         public StripHighlightAssignerFunction(int stripIndex, int screenNumber)
             : base("StripHighlight",
-                AssignerRegularity.TheChannelsRegularity,
+                AssignerRegularity.PerStrip,
                 stripIndex,
                 screenNumber, 
-                DisplayAs.BankSelect, 
+                DisplayAs.DisplayAsSwitch, 
                 new IntValueEventArgs(0),
-                InputValidity.Valid,
-                OutputValidity.Normal, 
-                DisplayUnits.Hardware, 
-                LedColourType.Off, 
+                InputValidity.InputValid,
+                OutputValidity.OutputValid, 
+                DisplayUnits.DisplayUnitsUnknown, 
+                LedColourType.NotSet, 
                 true)
         {
         }
@@ -31,7 +31,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
         protected override void Input(ValueEventArgs e)
         {
             var switchArg = e as SwitchValueEventArgs;
-            if (switchArg != null && switchArg.SwitchValue == SwitchEventType.Released)
+            if (switchArg != null && switchArg.SwitchValue == SwitchEventType.Release)
             {
                 // The handler is copied to a local so that an unsubscribe between the check and
                 // the call cannot leave it null.
