@@ -20,7 +20,7 @@ namespace PRIRORA.UIFramework.Assigner
     /// </summary>
     public class EqControlViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
-        private const EffectsRackType DefaultEffectsRackType = EffectsRackType.MON;
+        private const EffectsRackType DefaultEffectsRackType = EffectsRackType.Parametric6EQ;
         private const double MinFreq = 17d;
         private const double MaxFreq = 23000d;
 
@@ -138,7 +138,7 @@ namespace PRIRORA.UIFramework.Assigner
         private static int GetNumBands(EffectsRackType effectsRackType)
         {
             // Only VIS gets 10. Every other rack type, including the MON default, gets 6.
-            return effectsRackType == EffectsRackType.VIS ? 10 : 6;
+            return effectsRackType == EffectsRackType.ParametricEQ ? 10 : 6;
         }
         public void LoadInScope(AssignerScope assignerScope)
         {
