@@ -62,7 +62,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
 			// Bands 5 to 8 are wired only for the full EQ rack type; other rack types have four
 			// bands.
-			if (EffectType == EffectsRackType.EQ)
+			if (EffectType == EffectsRackType.ParametricEQ)
 			{
 				TransferFunction.Band5Graph.EQGraphParamsChanged += Band5Graph_GraphChanged;
 				TransferFunction.Band6Graph.EQGraphParamsChanged += Band6Graph_GraphChanged;
@@ -94,7 +94,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			}
 			GraphFillPoints = fillArray;
 
-			var lineArray = TransferFunction.GraphCalc.GetPlotValueArray();
+			var lineArray = TransferFunction.GraphCalc.GetPlotValueArray(false);
 			if (lineArray.Length != GraphLinePoints.Length)
 			{
 				GraphLinePoints = new double[lineArray.Length];

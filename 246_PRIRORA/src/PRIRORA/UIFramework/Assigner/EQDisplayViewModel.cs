@@ -42,6 +42,10 @@ namespace PRIRORA.UIFramework.Assigner
         public EQGraphViewModel Band2Graph => Graphs[3];
         public EQGraphViewModel Band3Graph => Graphs[4];
         public EQGraphViewModel Band4Graph => Graphs[5];
+        public EQGraphViewModel Band5Graph => Graphs[6];
+        public EQGraphViewModel Band6Graph => Graphs[7];
+        public EQGraphViewModel Band7Graph => Graphs[8];
+        public EQGraphViewModel Band8Graph => Graphs[9];
 
         /// <summary>
         /// The graphs are named "HPFGraph", "LPFGraph" and "Band1Graph", "Band2Graph", ... in the scope.
