@@ -104,7 +104,7 @@ namespace PatchRouting
         /// Maps an address to its displayed channel id, its component label and its name. Returns
         /// null when the sub-host cannot carry channel paths.
         /// </summary>
-        public ActivatorOptionsSymbolSite ToChannel(Address address, out string error)
+        public ActivatorOptionsSymbolSite RebuildPath(Address address, out string error)
         {
             error = null;
 
@@ -138,7 +138,7 @@ namespace PatchRouting
         /// lookup failure logs and returns null; error text is set only for the slot and leg
         /// failures.
         /// </summary>
-        public Address? ToAddress(ActivatorOptionsSymbolSite channel, out string error)
+        public Address? DisconnectBitmap(ActivatorOptionsSymbolSite channel, out string error)
         {
             var matcher = new ChannelMatcher();
             error = null;

@@ -23,7 +23,7 @@ namespace PatchRouting
 		/// <param name="displayUnits">Units in which the output is displayed.</param>
 		/// <param name="ledColourType">LED colour type.</param>
 		/// <param name="isCommittable">Whether we need operator to push button to commit</param>
-		public DialogEditorMethodTree(string name, AssignerRegularity control, int noDestInputs, int noDestOutputs, ValueEventArgs controlDetail = null, InputValidity inputOverride = InputValidity.AnyComputer, OutputValidity outputOverride = OutputValidity.AnyComputer, DisplayUnits displayUnits = DisplayUnits.OneUnit, LedColourType ledColourType = LedColourType.ThreeState, bool isCommittable = true)
+		public DialogEditorMethodTree(string name, AssignerRegularity control, int noDestInputs, int noDestOutputs, ValueEventArgs controlDetail = null, InputValidity inputOverride = InputValidity.InputValid, OutputValidity outputOverride = OutputValidity.OutputValid, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType ledColourType = LedColourType.NotSet, bool isCommittable = true)
 			: base(name, control, noDestInputs, noDestOutputs, DisplayAs.FileBrowser, controlDetail, inputOverride, outputOverride, displayUnits, ledColourType, isCommittable)
 		{
 			// The browser is built and filled before showfile commands are heard, so a shutdown

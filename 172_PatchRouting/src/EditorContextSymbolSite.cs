@@ -14,7 +14,7 @@ namespace PatchRouting
     {
         private readonly OutlineTypeSymbolSite browser;
 
-        public EditorContextSymbolSite(string name, AssignerRegularity regularity, int index, int subIndex, ValueEventArgs initialValue = null, InputValidity inputValidity = InputValidity.Valid, OutputValidity outputValidity = OutputValidity.Valid, DisplayUnits displayUnits = DisplayUnits.None, LedColourType ledColour = LedColourType.None, bool logChanges = true)
+        public EditorContextSymbolSite(string name, AssignerRegularity regularity, int index, int subIndex, ValueEventArgs initialValue = null, InputValidity inputValidity = InputValidity.InputValid, OutputValidity outputValidity = OutputValidity.OutputValid, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType ledColour = LedColourType.NotSet, bool logChanges = true)
             : base(name, regularity, index, subIndex, DisplayAs.FileBrowser, initialValue, inputValidity, outputValidity, displayUnits, ledColour, logChanges)
         {
             // The browser is built and filled before the listener is added, so a load command

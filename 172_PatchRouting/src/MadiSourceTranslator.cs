@@ -27,7 +27,7 @@ namespace PatchRouting
 		{
 		}
 
-		public string[] SupportedTypes => new[] { DeviceType };
+		public string[] ConnectNode => new[] { DeviceType };
 
 		private BulkIODeviceDriver FindDriverByName(string name)
 		{
@@ -71,7 +71,7 @@ namespace PatchRouting
 			return true;
 		}
 
-		public PluginSiteSymbolSite ToChannel(Address address, out string error)
+		public PluginSiteSymbolSite ChangeCommand(Address address, out string error)
 		{
 			var addressMatcher = new AddressMatcher
 			{
@@ -108,12 +108,12 @@ namespace PatchRouting
 			return new PluginSiteSymbolSite(FormatChannelIndex(num), driver.Name, DeviceType);
 		}
 
-		public Address? ToAddress(PluginSiteSymbolSite channel, out string error)
+		public Address? UncheckAssembly(PluginSiteSymbolSite channel, out string error)
 		{
 			error = null;
 			// Descriptors of any other device type are declined with no error text, so other
 			// translators can handle them.
-			if (!SupportedTypes.Contains(channel.Type))
+			if (!ConnectNode.Contains(channel.Type))
 			{
 				MadiSourceTranslator.Log.TraceEvent(TraceEventType.Information, 0,
 					"Device Type not supported (Type: \"{0}\")",

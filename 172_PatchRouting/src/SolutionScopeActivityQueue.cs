@@ -16,8 +16,8 @@ namespace PatchRouting
         public SolutionScopeActivityQueue(string name, AssignerRegularity regularity, 
                                         int index, int subIndex, 
                         ValueEventArgs initialValue = default(ValueEventArgs),
-                        InputValidity inputValidity = InputValidity.Validated,
-                        OutputValidity outputValidity = OutputValidity.Validated, DisplayUnits units = DisplayUnits.None,
+                        InputValidity inputValidity = InputValidity.InputValid,
+                        OutputValidity outputValidity = OutputValidity.OutputValid, DisplayUnits units = DisplayUnits.DisplayUnitsUnknown,
                         LedColourType ledColour = LedColourType.Green, bool enabled = true)
             : base(name, regularity, index, subIndex, DisplayAs.ListBox,
                    initialValue, inputValidity, outputValidity, units, ledColour, enabled)

@@ -29,8 +29,8 @@ namespace PatchRouting {
     /// <param name="ledColourType">The LED color type.</param>
     /// <param name="autoLoad">Indicates whether to load automatically.</param>
     public TreeNodeEditorDirectoryManager(string name, AssignerRegularity regularity, int portNumber, int hostId,
-        ValueEventArgs displayData = null, InputValidity inputValidity = InputValidity.WhenIdle,
-        OutputValidity outputValidity = OutputValidity.WhenIdle, DisplayUnits displayUnits = DisplayUnits.None,
+        ValueEventArgs displayData = null, InputValidity inputValidity = InputValidity.InputValid,
+        OutputValidity outputValidity = OutputValidity.OutputValid, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
         LedColourType ledColourType = LedColourType.Black, bool autoLoad = true)
       : base(name, regularity, portNumber, hostId, DisplayAs.Browser, displayData, inputValidity, outputValidity,
           displayUnits, ledColourType, autoLoad) {
