@@ -13,13 +13,13 @@ namespace PRIRORA.NetworkTypes
         {
             // Every value other than FirstOrder maps to 2, including any value added to the enum
             // later.
-            return order == AmbisonicsOrder.FirstOrder ? 1 : 2;
+            return order == AmbisonicsOrder.First ? 1 : 2;
         }
 
         public static bool HasCentreChannel(this AmbisonicsDecoderMultiSpeakerFormat format)
         {
             // Every format except these two is reported as having a centre channel.
-            return format != AmbisonicsDecoderMultiSpeakerFormat.Standard21 &&
+            return format != AmbisonicsDecoderMultiSpeakerFormat.Standard40 &&
                    format != AmbisonicsDecoderMultiSpeakerFormat.Standard404;
         }
 

@@ -67,11 +67,11 @@ namespace PRIRORA.NetworkTypes
                     // Inverted travel mirrors the fill direction; gate threshold below uses the
                     // opposite sense to compressor threshold.
                     case DisplayAs.DisplayAsCompThreshold:
-                            ret = rpeaLfam.TravelInverted ? BarValueDisplayMode.AudioLevelsFromRight : BarValueDisplayMode.AudioLevelsFromLeft;
+                            ret = rpeaLfam.TravelInverted ? BarValueDisplayMode.BarFromRight : BarValueDisplayMode.BarFromLeft;
                             break;
 
                         case DisplayAs.DisplayAsGateThreshold:
-                            ret = rpeaLfam.TravelInverted ? BarValueDisplayMode.AudioLevelsFromLeft : BarValueDisplayMode.AudioLevelsFromRight;
+                            ret = rpeaLfam.TravelInverted ? BarValueDisplayMode.BarFromLeft : BarValueDisplayMode.BarFromRight;
                             break;
 
                         case DisplayAs.DisplayAsPanDepth:
@@ -92,8 +92,8 @@ namespace PRIRORA.NetworkTypes
                         case DisplayAs.DisplayAsLpfFreq:
                             ret = Options.Options.IsOracleFamily
                                 ? prepareArgs.DisplayAs == DisplayAs.DisplayAsHpfFreq
-                                      ? BarValueDisplayMode.AudioLevelsFromRight
-                                      : BarValueDisplayMode.AudioLevelsFromLeft
+                                      ? BarValueDisplayMode.BarFromRight
+                                      : BarValueDisplayMode.BarFromLeft
                                 : StandardSingleDotDisplayMode;
                             break;
 
@@ -101,9 +101,9 @@ namespace PRIRORA.NetworkTypes
                         // and anything else gets the single dot.
                         case DisplayAs.DisplayAsQ:
                             ret = Options.Options.IsOracleFamily
-                                ? BarValueDisplayMode.AudioLevelsFromRightOrCanLevelTie
+                                ? BarValueDisplayMode.BarFromRight
                                 : Options.Options.IsBroadcastFamily || Options.Options.IsLiveFamily
-                                ? BarValueDisplayMode.AudioLevelsFromRight
+                                ? BarValueDisplayMode.BarFromRight
                                 : StandardSingleDotDisplayMode;
                             break;
 

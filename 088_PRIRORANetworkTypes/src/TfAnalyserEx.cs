@@ -13,7 +13,7 @@ namespace PRIRORA.NetworkTypes
         public static bool IsPermittedIrFftLength(this TfAnalyserFftLength fftLen)
         {
             // Relies on the enum values being ordered, so the range test is an ordinal comparison.
-            return TfAnalyserFftLength.Choice256 <= fftLen && fftLen <= TfAnalyserFftLength.ChoiceXm4;
+            return TfAnalyserFftLength.Fft1K <= fftLen && fftLen <= TfAnalyserFftLength.Fft256K;
         }
 
         /// <summary>
