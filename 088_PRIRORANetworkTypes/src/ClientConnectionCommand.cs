@@ -11,6 +11,9 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         None = 0,
         Disconnect = 1,
-        Accept = 2
+        Accept = 2,
+        // Ban and Unban are told apart by the connectivity code's own cases; no file gives their values.
+        Ban = 3,
+        Unban = 4
     }
 }

@@ -9,7 +9,7 @@ namespace PRIRORA.NetworkTypes
         {
             switch(cmd)
             {
-                case ClientConnectionCommand.UnBan: return "Un-ban";
+                case ClientConnectionCommand.Unban: return "Un-ban";
                 // Any command without its own case shows its enum member name.
                 default: return cmd.ToString();
             }

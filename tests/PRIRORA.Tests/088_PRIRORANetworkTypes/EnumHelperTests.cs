@@ -34,5 +34,12 @@ namespace PRIRORA.Tests.NetworkTypes
             Assert.False(AssignerRegularity.PerChan.IsPrirora12Regularity());
             Assert.False(AssignerRegularity.PerChan.IsPrirora18Regularity());
         }
+
+        [Fact]
+        public void Unban_has_its_own_label_and_other_commands_show_their_name()
+        {
+            Assert.Equal("Un-ban", ClientConnectionCommand.Unban.UserDescription());
+            Assert.Equal("Disconnect", ClientConnectionCommand.Disconnect.UserDescription());
+        }
     }
 }
