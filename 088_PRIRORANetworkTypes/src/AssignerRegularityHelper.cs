@@ -69,7 +69,8 @@ namespace PRIRORA.NetworkTypes
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
         /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and
         /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
-        /// the ports of a DSP unit, the ipMIDI ports, the MADI buffer cards, a tile's layers and a layer's banks from 1;
+        /// the ports of a DSP unit, the ipMIDI ports, the MADI buffer cards, a tile's layers and a layer's banks from 1
+        /// (and so do the effects racks and rack slots, whose counts the ranges file gives);
         /// the console's functions and its tiles' bays count from regular 0 too, and the surface's strips
         /// from 1, twelve a bay. The counts the code does not give (the bays, the console's paths, VCAs,
         /// ...) are read from the ranges file (RangesFileName); Max throws for a regularity it leaves out.
@@ -79,10 +80,12 @@ namespace PRIRORA.NetworkTypes
             // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
             // and so are a tile's layers, a layer's banks and ipMIDI ports (port 1 on the first ipMIDI UDP port).
             // The surface's strips are numbered from 1 too, twelve a bay (the channel tile's strip regulars),
-            // and the local MADI buffer cards (a card's index plus one, as their functions are addressed).
+            // and the local MADI buffer cards (a card's index plus one, as their functions are addressed),
+            // and the effects racks and rack slots (EffectsRackMap's 1-based slots; 253's FXRackInfo lists Min to Max).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
-                || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard ? 1 : 0;
+                || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
+                || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot ? 1 : 0;
         }
 
         /// <summary>
