@@ -26,8 +26,8 @@ namespace ChannelView.ViewModels.Live.Common
             this.name = name;
             AddChildren(new PRIRORA.UIFramework.ViewModel[]
             {
-                InRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.statusBrightRed),
-                OutRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.statusBrightRed),
+                InRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.Red),
+                OutRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.Red),
                 InsertedEffect = new InsertedEffectViewModel(),
                 SendRoutes = new RouteNamesAssignerControlViewModel(),
                 ReturnRoutes = new RouteNamesAssignerControlViewModel(),
