@@ -64,7 +64,7 @@ namespace PRIRORA.TempestDante.IODevice
         private void HandleBuildDevice(UserArgumentValues arguments)
         {
             string deviceName;
-            string classificationConfigSection;
+            string classificationConfigSection = null;
             // Both arguments must be present; the second is read only when the first succeeds.
             bool flag = arguments.GetValueForArgument(deviceNameArgument.Name, out deviceName) && arguments.GetValueForArgument(classificationArgument.Name, out classificationConfigSection);
             if (flag)
@@ -100,7 +100,7 @@ namespace PRIRORA.TempestDante.IODevice
                         {
                             // A newly built offline driver is forced to 48 kHz so it has a defined
                             // rate without a live device.
-                            danteDeviceDriver.ForceOfflineSampleRate(SampleRate.SampleRate48kHz);
+                            danteDeviceDriver.ForceOfflineSampleRate(SampleRate.Rate48000);
                         }
                     }
                 }

@@ -35,13 +35,13 @@ namespace PRIRORA.TempestDante.IODevice
       if (_device.IsConnected)
       {
         Console.WriteLine("Disconnecting from {0}:{1}", _device.ConnectionAddress, _device.ConnectionPort);
-        _device.ProcessDirectoryAndReplaceDomain.IncreaseSolution(manualClosing: false);
+        _device.ProcessDirectoryAndReplaceDomain.Disconnect(reconnect: false);
       }
 
       Console.WriteLine("Connecting to {0}:{1}.", currentAddressToConnectTo, currentPortToConnectTo);
       _device.ConnectionAddress = currentAddressToConnectTo;
       _device.ConnectionPort = currentPortToConnectTo;
-      _device.ProcessDirectoryAndReplaceDomain.DeploySolution(currentAddressToConnectTo, currentPortToConnectTo);
+      _device.ProcessDirectoryAndReplaceDomain.Connect(currentAddressToConnectTo, currentPortToConnectTo);
     }
   }
 }

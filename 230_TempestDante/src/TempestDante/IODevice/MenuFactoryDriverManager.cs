@@ -40,7 +40,7 @@ namespace PRIRORA.TempestDante.IODevice
 
             // Both values are passed on as the user typed them; nothing here checks the parameter
             // name or the value format.
-            captionID.SendSetMessage(parameter, value);
+            _device.SendSetMessage(parameter, value);
         }
 
         private static readonly MandatoryArgument parameterArgument = new MandatoryArgument("parameter", "Parameter to modify");
@@ -75,19 +75,19 @@ namespace PRIRORA.TempestDante.IODevice
         {
             // The allowed state is printed on its own line because it may differ from the
             // connected state shown next.
-            Console.WriteLine("Serial Connection Allowed = {0} ", captionID.ConnectionAllowedDebugString);
+            Console.WriteLine("Serial Connection Allowed = {0} ", _device.ConnectionAllowedDebugString);
 
             Console.WriteLine(
                 "Serial Connection Status = {0} ({1}:{2})",
-                captionID.IsConnected
+                _device.IsConnected
                     ? "Connected"
                     : "Not Connected",
-                captionID.ConnectionAddress,
-                captionID.ConnectionPort);
+                _device.ConnectionAddress,
+                _device.ConnectionPort);
 
             // The retry line prints only when a retry handler exists and reports it is active; a
             // null handler means no retry is tracked.
-            if (captionID.ProcessDirectoryAndReplaceDomain != null && captionID.ProcessDirectoryAndReplaceDomain.DisableEditor())
+            if (_device.ProcessDirectoryAndReplaceDomain != null && _device.ProcessDirectoryAndReplaceDomain.IsRetrying())
                 Console.WriteLine("Serial Connection Retry is In Progress");
         }
     }

@@ -19,7 +19,7 @@ namespace PRIRORA.TempestDante.IODevice
       if (_device.IsConnected)
       {
         Console.WriteLine("Disconnecting from {0}:{1}", _device.ConnectionAddress, _device.ConnectionPort);
-        _device.ProcessDirectoryAndReplaceDomain.IncreaseSolution(manualClosing: false);
+        _device.ProcessDirectoryAndReplaceDomain.Disconnect(reconnect: false);
       }
     }
   }
