@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using PRIRORA.CmdInterp;
+using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
@@ -32,12 +33,18 @@ namespace PRIRORA.Tests.TempestDanteIODevice
         public void ListsEachRegisteredClassificationWithTheNamespaceOfItsDriver()
         {
             var classification = new TestUnitClassification("H230.TestUnit.Supported");
-            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactory(new TestUnitDriverFactory<TestUnitDriver>(classification, (h, i) => new TestUnitDriver(h, i)));
+            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactory(new TestUnitDriverFactory<SupportedTestUnitDriver>(classification, (h, i) => new SupportedTestUnitDriver(h, i)));
             Assert.True(composed.Value);
 
             var output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "H230TEST.SUPportedCLaSsifications");
 
             Assert.Contains("\"H230.TestUnit.Supported\" = PRIRORA.Tests.TempestDanteIODevice", output);
+        }
+
+        // A driver type of its own: the factories are found by driver type, and another test registers TestUnitDriver.
+        private sealed class SupportedTestUnitDriver : TestUnitDriver
+        {
+            public SupportedTestUnitDriver(IHostsDevices host, ushort indexOnHost) : base(host, indexOnHost) { }
         }
     }
 
