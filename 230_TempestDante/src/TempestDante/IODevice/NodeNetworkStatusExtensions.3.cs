@@ -13,8 +13,8 @@ namespace PRIRORA.TempestDante.IODevice {
           return NetworkStatus.Online;
         case NodeNetworkStatus.Offline:
           return NetworkStatus.Offline;
-        case NodeNetworkStatus.Unconfigured:
-          return NetworkStatus.Unconfigured;
+        case NodeNetworkStatus.Unknown:
+          return NetworkStatus.Offline;
         // A value with no case asserts and then falls back to Online, so release builds carry on
         // as if the node were online.
         default:
