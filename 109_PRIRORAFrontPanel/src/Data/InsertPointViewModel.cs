@@ -1,5 +1,6 @@
 using PRIRORA.Effects.ViewModels;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel.Channel;
 using System.Collections.Generic;
 
 namespace PRIRORA.FrontPanel.Data
