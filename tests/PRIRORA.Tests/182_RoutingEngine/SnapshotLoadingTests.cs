@@ -34,6 +34,7 @@ namespace PRIRORA.Tests.RoutingEngine
                 SnapshotLoader loader = SnapshotLoaders.GetSnapshotLoader(SnapshotLoadMode.Standard);
                 var states = new List<bool>();
                 var failed = new List<Route>();
+                bool saveRequired = true, dataChanged = true;
                 void OnLoading(object sender, System.EventArgs e)
                 {
                     states.Add(loader.IsLoadingSnapshot);
@@ -42,6 +43,9 @@ namespace PRIRORA.Tests.RoutingEngine
                 try
                 {
                     RoutingFixture.Snapshotter.LoadSnapshot(snapshot, SnapshotLoadMode.Standard, failed.Add);
+                    // Read at once, before the checks below leave time for another thread to change them.
+                    saveRequired = RoutingFixture.Snapshotter.SaveRequiredAfterLoad;
+                    dataChanged = RouteDatabase.Instance.DataChanged;
                 }
                 finally
                 {
@@ -55,8 +59,8 @@ namespace PRIRORA.Tests.RoutingEngine
                 Assert.Equal(new[] { true, false }, states);
                 Assert.False(loader.IsLoadingSnapshot);
                 // The snapshot's hosts are registered under the same ids: the load changed nothing to save.
-                Assert.False(RoutingFixture.Snapshotter.SaveRequiredAfterLoad);
-                Assert.False(RouteDatabase.Instance.DataChanged);
+                Assert.False(saveRequired, "save required after the load");
+                Assert.False(dataChanged, "route database changed by the load");
             }
             finally
             {
