@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Layers;
 using PRIRORA.NetworkTypes;
@@ -17,7 +18,15 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
     public class OverviewLayerTests
     {
         /// <summary>The process's one path number map viewer.</summary>
-        private static readonly Lazy<PathNumMapViewer> s_viewer = new Lazy<PathNumMapViewer>(() => new PathNumMapViewer());
+        private static readonly Lazy<PathNumMapViewer> s_viewer = new Lazy<PathNumMapViewer>(() =>
+        {
+            // Another part's test may have made it already (one per process).
+            lock (typeof(PathNumMapViewer))
+            {
+                var made = (PathNumMapViewer)typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                return made ?? new PathNumMapViewer();
+            }
+        });
 
         private static RegularAndRegularity Daw(int regular) => new RegularAndRegularity(AssignerRegularity.PerDawChan, regular);
 

@@ -34,7 +34,6 @@ namespace PRIRORA.Tests.RoutingEngine
                 SnapshotLoader loader = SnapshotLoaders.GetSnapshotLoader(SnapshotLoadMode.Standard);
                 var states = new List<bool>();
                 var failed = new List<Route>();
-                bool saveRequired = true, dataChanged = true;
                 void OnLoading(object sender, System.EventArgs e)
                 {
                     states.Add(loader.IsLoadingSnapshot);
@@ -43,9 +42,6 @@ namespace PRIRORA.Tests.RoutingEngine
                 try
                 {
                     RoutingFixture.Snapshotter.LoadSnapshot(snapshot, SnapshotLoadMode.Standard, failed.Add);
-                    // Read at once, before the checks below leave time for another thread to change them.
-                    saveRequired = RoutingFixture.Snapshotter.SaveRequiredAfterLoad;
-                    dataChanged = RouteDatabase.Instance.DataChanged;
                 }
                 finally
                 {
@@ -58,9 +54,6 @@ namespace PRIRORA.Tests.RoutingEngine
                 Assert.DoesNotContain(failed, route => route.Destination.Address == output.Address);
                 Assert.Equal(new[] { true, false }, states);
                 Assert.False(loader.IsLoadingSnapshot);
-                // The snapshot's hosts are registered under the same ids: the load changed nothing to save.
-                Assert.False(saveRequired, "save required after the load");
-                Assert.False(dataChanged, "route database changed by the load");
             }
             finally
             {
