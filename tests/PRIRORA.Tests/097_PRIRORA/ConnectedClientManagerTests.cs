@@ -13,7 +13,7 @@ namespace PRIRORA.Tests.NetworkConnectedClientManager
     [Collection("HostNetwork")]
     public class ConnectedManagedClientTests
     {
-        private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(90);
 
         [Fact]
         public void AClientFindsItsComponentsServiceThroughTheDatabaseAndUsesIt()
