@@ -33,7 +33,7 @@ namespace PRIRORA.BrariTor.Views
 
         public static readonly DependencyProperty IntListRegularityProperty =
             DependencyProperty.Register("IntListRegularity", typeof(AssignerRegularity),
-            typeof(InvisibleIntList), new PropertyMetadata(AssignerRegularity.Regular));
+            typeof(InvisibleIntList), new PropertyMetadata(AssignerRegularity.PerConsole));
 
         public static readonly RoutedEvent IntListChangedEvent = EventManager.RegisterRoutedEvent(
             "IntListChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(InvisibleIntList));
