@@ -21,7 +21,7 @@ namespace LiveAudioServer
         {
             // The last name must match the grouping id text used by NetworkIoGroupingIdsProvider,
             // or configured devices land in an unlisted group.
-            groupNames = new[] { Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.HostGroupingId.GroupName, DeviceManager.DefaultGroupingId.GroupName, "Configured Network IO" };
+            groupNames = new[] { Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.GroupingID.GroupName, DeviceManager.DefaultGroupingId.GroupName, "Configured Network IO" };
         }
 
         IEnumerable<string> ISpecifiesGroupNames.GroupNames => groupNames;

@@ -4,6 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 using System.Globalization;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace SyncCardAdapter
 {
@@ -25,7 +26,7 @@ namespace SyncCardAdapter
 
             // The I/O is created with index 1, and its components allow int.MaxValue connections,
             // so routing never limits how many connections they take.
-            using (var io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle, ((ushort)1).ToString(CultureInfo.InvariantCulture), Signals.Gpio, MaxConnections))
+            var io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle, ((ushort)1).ToString(CultureInfo.InvariantCulture), Signals.Gpio, MaxConnections);
             {
                 // Component numbers start at 1, so twelve GPIOs give components 1 to 12, each
                 // named by its number.
@@ -45,9 +46,9 @@ namespace SyncCardAdapter
             // empty device.
             switch (profile.IoStyle)
             {
-                case RoutingAssignerArgs.IoStyle.LH_Style:
+                case RoutingAssignerArgs.IoStyle.Input:
                     return 12;
-                case RoutingAssignerArgs.IoStyle.RH_Style:
+                case RoutingAssignerArgs.IoStyle.Output:
                     return 12;
                 default:
                     throw new System.InvalidOperationException("Invalid I/O style");

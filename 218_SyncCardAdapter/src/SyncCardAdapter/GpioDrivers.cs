@@ -15,17 +15,17 @@ namespace SyncCardAdapter
     /// </summary>
     internal sealed class GpioDrivers : IDisposable
     {
-        private readonly GpiInputsDriver inputsDriver;
+        private readonly GpioInputsDriver inputsDriver;
 
         private readonly GpoOutputsDriver outputsDriver;
 
         public GpioDrivers(PRIRORA.SyncCardAdapterLib.SyncCardAdapter syncCardAdapter)
         {
             PriroraAssert.Assert(syncCardAdapter != null);
-            inputsDriver = new GpiInputsDriver();
+            inputsDriver = new GpioInputsDriver();
             outputsDriver = new GpoOutputsDriver(syncCardAdapter);
         }
-        public GpiInputsDriver Inputs
+        public GpioInputsDriver Inputs
         {
             get
             {
@@ -66,8 +66,8 @@ namespace SyncCardAdapter
         {
             PriroraAssert.Assert(environment != null);
             PriroraAssert.Assert(subHost != null);
-            // Disabled is rejected here; callers pass only live states.
-            PriroraAssert.Assert(netStatus != NetworkStatus.Disabled);
+            // A status NetworkStatus does not define is rejected here; callers pass only live states.
+            PriroraAssert.Assert(Enum.IsDefined(typeof(NetworkStatus), netStatus));
             using (var builder = new GpioDeviceIOBuilder())
             {
                 var deviceIOCollection = new DeviceIOCollection(subHost, builder);
@@ -82,7 +82,7 @@ namespace SyncCardAdapter
         public void Dump(string indent)
         {
             System.Console.WriteLine($"{indent}Inputs Driver:");
-            Inputs.Dump(indent + "  ");
+            Inputs.PrintStatus(indent + "  ");
             System.Console.WriteLine($"{indent}Outputs Driver:");
             Outputs.Dump(indent + "  ");
         }

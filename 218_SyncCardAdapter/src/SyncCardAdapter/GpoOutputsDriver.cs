@@ -45,8 +45,8 @@ namespace SyncCardAdapter
         public void Dump(string indent)
         {
             System.Console.WriteLine($"{indent}Index: {Index}");
-            System.Console.WriteLine(indent+"Route name: " + RouteName);
-            System.Console.WriteLine($"{indent}Routing point: {RoutingPoint}");
+            System.Console.WriteLine(indent+"Route name: " + ((IRoutable)this).RouteName);
+            System.Console.WriteLine($"{indent}Routing point: {((IRoutable)this).RoutingPoint}");
             // Shows "Nothing sent" until the first hardware update.
             System.Console.WriteLine(indent + "Last sent states: " + (lastSentStates?.ToString() ?? "Nothing sent"));
             System.Console.WriteLine($"{indent}States: {this}");

@@ -26,13 +26,12 @@ namespace SyncCardAdapter
         {
             // A single MIDI IO numbered 1 in the profile's slot; the name uses the invariant
             // culture so it never varies with locale.
-            using (Io io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle,
-                1.ToString(CultureInfo.InvariantCulture), Signals.Midi, MidiDeviceIOBuilder.MaxCapacity))
+            Io io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle,
+                1.ToString(CultureInfo.InvariantCulture), Signals.Midi, MidiDeviceIOBuilder.MaxCapacity);
             {
                 Component comp = new Component(io, 1, "1",
                     Signals.Midi,
                     MidiDeviceIOBuilder.MaxCapacity);
-                // The returned DeviceIO keeps io after the using block disposes it.
                 return new DeviceIO[] { new DeviceIO(io, new Component[] { comp }) };
             }
         }

@@ -37,7 +37,7 @@ namespace SyncCardAdapter
             // Folds the supported rates into one flag set, starting from None so an empty list
             // yields None and every source then refuses rate changes.
             this.internalFrameRates = SyncCardConstants.SupportedInternalFrameRates
-                .Aggregate<eFrameRate, eFrameRate>(eFrameRate.None, (all, rate) => all | rate);
+                .Aggregate<eFrameRate, eFrameRate>(eFrameRate.FrameRateUnknown, (all, rate) => all | rate);
             // Registration happens last so the manager never sees a port with unset fields.
             this.validSources = SyncCardConstants.SupportedSourceNames;
 
@@ -128,7 +128,7 @@ namespace SyncCardAdapter
             // Only the SyncIO source reports rates here; any other source returns None and ends
             // the attempt.
             var validFormats = FrameRatesAvailableInCurrentSource();
-            if (validFormats == eFrameRate.None)
+            if (validFormats == eFrameRate.FrameRateUnknown)
             {
                 traceSource.TraceEvent(TraceEventType.Information, 0, "TrySetFrameRate: Current source does not allow changes to frame rate");
                 return false;
@@ -196,9 +196,9 @@ namespace SyncCardAdapter
         public eFrameRate FrameRatesAvailableInCurrentSource()
         {
             // Outside SyncIO the rate follows the incoming signal, so no rate may be chosen.
-            if (CurrentSource != TimecodeSourceNames.SyncIO)
+            if (CurrentSource != TimecodeSourceNames.Internal)
             {
-                return eFrameRate.None;
+                return eFrameRate.FrameRateUnknown;
             }
             return internalFrameRates;
         }
@@ -232,11 +232,11 @@ namespace SyncCardAdapter
                     currentSource = value;
                     // ValidFrameRates is read after the field is updated, so it reflects the new
                     // source.
-                    var timecodeSource = new TimecodeSource(TimecodePortUid, TimecodePortName, currentSource)
+                    var timecodeSource = new TimecodeSource(TimecodePortUid, TimecodePortName, currentSource);
+                    var args = new TimecodeSourceValueEventArgs(timecodeSource)
                     {
                         ValidFrameRates = FrameRatesAvailableInCurrentSource(),
                     };
-                    var args = new TimecodeSourceValueEventArgs(timecodeSource);
                     TimecodeSourceChanged?.Invoke(this, args);
                 }
                 else

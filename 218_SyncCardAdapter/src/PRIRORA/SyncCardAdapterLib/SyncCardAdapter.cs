@@ -56,12 +56,12 @@ namespace PRIRORA.SyncCardAdapterLib
         /// <summary>
         /// The GPIO port IO Controller.
         /// </summary>
-        private readonly global::SyncCardAdapter.GpiOIo gpioPort;
+        private readonly global::SyncCardAdapter.GpioDrivers gpioPort;
 
         /// <summary>
         /// The Timecode port IO Controller. 
         /// </summary>
-        private readonly global::SyncCardAdapter.TimecodeIo timecodePort;
+        private readonly global::SyncCardAdapter.TimecodePort timecodePort;
 
         /// <summary>
         /// The SubHostID of the sub-host that the GPIO sub-host will be registered with.
@@ -95,10 +95,10 @@ namespace PRIRORA.SyncCardAdapterLib
             midiPort = new Midi.MidiPort(this);
 
             // create the GPIO port object
-            gpioPort = new global::SyncCardAdapter.GpiOIo(this);
+            gpioPort = new global::SyncCardAdapter.GpioDrivers(this);
 
             // create the Timecode port object
-            timecodePort = new global::SyncCardAdapter.TimecodeIo(GetTimecodeLocationTag(), this);
+            timecodePort = new global::SyncCardAdapter.TimecodePort(GetTimecodeLocationTag(), this);
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace PRIRORA.SyncCardAdapterLib
             // Card events are routed straight to the port drivers, so data can arrive on the
             // driver threads as soon as each subscription is made.
             this.syncCard.RawMidiDataArrived += midiPort.InputDriver.OnRawMidiDataArrived;
-            this.syncCard.GpiInputDataArrived += gpioPort.InputDriver.OnGpiInputDataArrived;
-            this.syncCard.TimecodeDataArrived += timecodePort.HandleTimecodeDataArrived;
+            this.syncCard.GpiInputDataArrived += gpioPort.Inputs.OnGpiInputDataReceived;
+            this.syncCard.TimecodeDataArrived += timecodePort.OnTimecodeDataArrived;
             // The adapter subscribes before checking SyncCardIsDetected, so a detection that
             // happens between the two steps is still caught by the event.
             this.syncCard.SyncCardDetected += SyncCardDetected;
@@ -232,7 +232,7 @@ namespace PRIRORA.SyncCardAdapterLib
             midiPort.RegisterRoutableIO(environment, SubHostLookup.Instance.GetSubHost((SubHostID)midiSubHostId));
 
             // get sub-host to register the GPIO IOs with
-            gpioPort.RegisterRoutableIO(environment, SubHostLookup.Instance.GetSubHost((SubHostID)gpioSubHostId));
+            gpioPort.Register(environment, SubHostLookup.Instance.GetSubHost((SubHostID)gpioSubHostId));
         }
 
         private bool ReadyForRouterToBeRegistered()
@@ -269,7 +269,7 @@ namespace PRIRORA.SyncCardAdapterLib
         public void ResetAllGpiOutputs()
         {
             // Only the outputs are reset. GPI inputs and the MIDI port are not affected.
-            gpioPort.OutputDriver.ResetAll();
+            gpioPort.Outputs.ResetAll();
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace PRIRORA.SyncCardAdapterLib
             Console.WriteLine("{0}MIDI port:", preamble);
             midiPort.Show(preamble + "  ");
             Console.WriteLine("{0}GPIO port:", preamble);
-            gpioPort.Show(preamble + "  ");
+            gpioPort.Dump(preamble + "  ");
             Console.WriteLine("{0}Timecode port:", preamble);
             timecodePort.Show(preamble + "  ");
         }

@@ -38,12 +38,12 @@ namespace PRIRORA.SyncCardAdapterLib
         /// <summary>
         /// The SubHostID of the MIDI sub-host.
         /// </summary>
-        private static readonly SubHostID MidiSubHostId = Options.Options.IsBroadcastFamily ? SubHostID.PlatformCommsMidiSubHost : SubHostID.MidiSubHost;
+        private static readonly SubHostID MidiSubHostId = Options.Options.IsBroadcastFamily ? SubHostID.ExternalMidi : SubHostID.Midi;
 
         /// <summary>
         /// The SubHostID of the GPI/O sub-host.
         /// </summary>
-        private static readonly SubHostID GpiSubHostId = Options.Options.IsBroadcastFamily ? SubHostID.PlatformCommsGpiSubHost : SubHostID.GpiSubHost;
+        private static readonly SubHostID GpiSubHostId = Options.Options.IsBroadcastFamily ? SubHostID.ExternalGpi : SubHostID.Gpi;
 
         /// <summary>
         /// Constructor
@@ -55,7 +55,7 @@ namespace PRIRORA.SyncCardAdapterLib
             lock (syncCardAdapters)
             {
                 // create a basic SyncCardAdapter for the Stage
-                var syncCardAdapter = new SyncCardAdapter(new SurfaceId(ConnectivityMode.Local, 1), MidiSubHostId, GpiSubHostId);
+                var syncCardAdapter = new SyncCardAdapter(new SurfaceId(ConnectivityMode.MainSurface, 1), GpiSubHostId, MidiSubHostId);
                 // The local stage adapter always exists, so a card reported for that surface
                 // always finds an adapter.
                 syncCardAdapters.Add(syncCardAdapter.SurfaceId, syncCardAdapter);

@@ -119,8 +119,8 @@ namespace PRIRORA.SyncCardAdapterLib.Midi
         {
             PriroraAssert.Assert(environment != null);
             PriroraAssert.Assert(midiSubHostDomain != null);
-            // Unknown is not a status that may be set.
-            PriroraAssert.Assert(netStatus != NetworkStatus.Unknown);
+            // Only a status NetworkStatus defines may be set.
+            PriroraAssert.Assert(Enum.IsDefined(typeof(NetworkStatus), netStatus));
 
             using (var deviceIOBuilder = new MidiDeviceIOBuilder()) // For number of io per device = 1
             {
