@@ -9,6 +9,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.AssignerLatencyManagerLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerNetworked;
+using PRIRORA.NetworkAdapterSetup;
 
 namespace LiveAudioServer
 {
@@ -78,6 +79,18 @@ namespace LiveAudioServer
         {
             get { return masterConnectivity; }
             set { masterConnectivity = value; }
+        }
+
+        /// <summary>
+        /// The start's "Connectivity" step: the connectivity functions (whose name service the end
+        /// section starts), then the network adapter settings functions and their diagnostics.
+        /// </summary>
+        public void DisableImage()
+        {
+            MasterConnectivity = new AudioServerConnectivityFunctions();
+            new NetworkAdapterConfig();
+
+            new NetworkAdaptorConfigDiags();
         }
 
         /// <summary>
