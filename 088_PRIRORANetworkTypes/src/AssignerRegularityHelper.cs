@@ -65,6 +65,17 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The slave (DSP-side) regularity of a master one (PerChan gives PerDspChan), the inverse of
+        /// GetMasterRegularity; NotSet for any other regularity.
+        /// </summary>
+        public static AssignerRegularity GetSlaveRegularity(this AssignerRegularity regularity)
+        {
+            return regularity.IsMasterRegularity()
+                ? (AssignerRegularity)System.Enum.Parse(typeof(AssignerRegularity), "PerDsp" + regularity.ToString().Substring(3))
+                : AssignerRegularity.NotSet;
+        }
+
+        /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
         /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and

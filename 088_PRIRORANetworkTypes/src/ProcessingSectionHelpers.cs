@@ -132,7 +132,7 @@ namespace PRIRORA.NetworkTypes
                 // We allow the Slave
                 // regularity to be inserted with the same processing 
                 // sections as the associated master regularity.
-                if (slaveReg != AssignerRegularity.None)
+                if (slaveReg != AssignerRegularity.NotSet)
                 {
                     // The slave shares the master's list instance rather than a copy; Add throws
                     // if the slave key already exists.

@@ -57,6 +57,38 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
         {
         }
 
+        #region Trace filters
+        /// <summary>
+        /// The properties of a result whose changes the diagnostics trace, as flags.
+        /// </summary>
+        [Flags]
+        public enum DebugProperties
+        {
+            None = 0,
+            IsOnline = 1,
+            SubjectIsRoutable = 2,
+            SubjectIsRouted = 4,
+            AnyIsRouted = 8,
+            IsHidden = 16,
+            IsCollapsible = 32
+        }
+
+        /// <summary>
+        /// Guards AddressesToTrace and DebugPropertyFlags, which the diagnostics commands read and change.
+        /// </summary>
+        public static readonly object FilterDataLock = new object();
+
+        /// <summary>
+        /// The addresses (SolraLor's Address, a part above this one) whose results are traced.
+        /// </summary>
+        public static readonly List<object> AddressesToTrace = new List<object>();
+
+        /// <summary>
+        /// The properties whose changes are traced.
+        /// </summary>
+        public static DebugProperties DebugPropertyFlags = DebugProperties.None;
+        #endregion
+
         [DataMember]
         public string DisplayName { get; set; }
 

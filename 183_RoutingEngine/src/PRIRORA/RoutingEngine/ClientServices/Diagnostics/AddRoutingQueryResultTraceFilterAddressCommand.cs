@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.SolraLor;
 using PRIRORA.CmdInterp;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {

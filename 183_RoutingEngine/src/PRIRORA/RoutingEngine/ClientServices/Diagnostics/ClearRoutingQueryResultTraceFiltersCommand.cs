@@ -1,7 +1,7 @@
 using System;
 
 using PRIRORA.CmdInterp;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {

@@ -1,8 +1,7 @@
 using System;
 
 using PRIRORA.CmdInterp;
-using PRIRORA.Routing.Remote.Querying.Manual;
-using PRIRORA.Routing.Remote.Querying.Routes;
+using PRIRORA.RoutingEngine.ClientServices.Querying.Sessions;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {
@@ -33,7 +32,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 
 			Console.WriteLine("[RoutesQuerySessions]");
 			Console.WriteLine();
-			foreach (var session in RoutesQueryTask.QuerySessions)
+			foreach (var session in RoutesQuerySession.QuerySessions)
 			{
 				Console.WriteLine($"Session ID: {session.Key}");
 				Console.WriteLine("Subjects: " + session.Value);

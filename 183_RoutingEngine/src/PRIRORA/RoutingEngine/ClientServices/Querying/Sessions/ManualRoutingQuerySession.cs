@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
+using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.UtilsLib;
 
@@ -23,6 +24,49 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 			PriroraAssert.Assert(childWrapper != null, "subjectsMapper != null");
 		
 			this.previousLine = previousLine;
+		}
+
+		/// <summary>
+		/// Guards the registry of the sessions that have begun, shared by all manual sessions.
+		/// </summary>
+		private static readonly object syncObj = new object();
+
+		private static readonly Dictionary<int, ManualRoutingQuerySession> QuerySessions =
+			new Dictionary<int, ManualRoutingQuerySession>();
+
+		/// <summary>
+		/// A snapshot of the subjects of every session that has begun, keyed by session id.
+		/// </summary>
+		internal static Dictionary<int, SubjectCollection> SessionSubjects
+		{
+			get
+			{
+				var subjectCollections = new Dictionary<int, SubjectCollection>();
+				lock (syncObj)
+				{
+					foreach (var keyValuePair in QuerySessions)
+						subjectCollections[keyValuePair.Key] = keyValuePair.Value.InputSubjects;
+				}
+				return subjectCollections;
+			}
+		}
+
+		public override bool Begin(SubjectCollection subjects)
+		{
+			lock (syncObj)
+			{
+				QuerySessions[Id] = this;
+			}
+			return base.Begin(subjects);
+		}
+
+		public override void End()
+		{
+			lock (syncObj)
+			{
+				QuerySessions.Remove(Id);
+			}
+			base.End();
 		}
 
 		protected override SubjectAndQueryResults[] RefreshResultsOnRoutesMade(IEnumerable<Route> routes)

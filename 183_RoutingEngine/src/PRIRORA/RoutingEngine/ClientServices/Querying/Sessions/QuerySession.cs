@@ -26,8 +26,15 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
         private string[] m_tagFilters;
         private Signals m_signals;
 
+        private static int s_lastId;
+
         internal QuerySession(ISessionContext sessionContext, SubjectsToDomainsMapper subjectsToDomainsMapper)
             : base(sessionContext, subjectsToDomainsMapper) { }
+
+        /// <summary>
+        /// The session's id in the registries of active sessions, unique in the process.
+        /// </summary>
+        internal int Id { get; } = Interlocked.Increment(ref s_lastId);
 
         /// <summary>
         /// Returning null leaves that subject out of the tree.

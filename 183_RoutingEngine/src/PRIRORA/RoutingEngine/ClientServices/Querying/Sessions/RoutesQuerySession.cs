@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
@@ -19,6 +20,49 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                                     SubjectsToDomainsMapper subjectsMapper)
             : base(context, subjectsMapper)
         {
+        }
+
+        /// <summary>
+        /// Guards the registry of the sessions that have begun, shared by all routes sessions.
+        /// </summary>
+        private static readonly object syncRoot = new object();
+
+        private static readonly Dictionary<int, RoutesQuerySession> activeSessions =
+            new Dictionary<int, RoutesQuerySession>();
+
+        /// <summary>
+        /// A snapshot of the subjects of every session that has begun, keyed by session id.
+        /// </summary>
+        internal static Dictionary<int, SubjectCollection> QuerySessions
+        {
+            get
+            {
+                var subjects = new Dictionary<int, SubjectCollection>();
+                lock (syncRoot)
+                {
+                    foreach (KeyValuePair<int, RoutesQuerySession> session in activeSessions)
+                        subjects[session.Key] = session.Value.InputSubjects;
+                }
+                return subjects;
+            }
+        }
+
+        public override bool Begin(SubjectCollection subjects)
+        {
+            lock (syncRoot)
+            {
+                activeSessions[Id] = this;
+            }
+            return base.Begin(subjects);
+        }
+
+        public override void End()
+        {
+            lock (syncRoot)
+            {
+                activeSessions.Remove(Id);
+            }
+            base.End();
         }
 
         protected override Query BuildQuery(QuerySubjects querySubjects)
