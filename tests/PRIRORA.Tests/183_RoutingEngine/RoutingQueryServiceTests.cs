@@ -35,7 +35,7 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
     [Collection("Routing engine")]
     public class RoutingQueryServiceTests
     {
-        private sealed class Callback : IQueryServiceCallback
+        internal sealed class Callback : IQueryServiceCallback
         {
             public readonly BlockingCollection<SubjectAndQueryResults[]> Results = new BlockingCollection<SubjectAndQueryResults[]>();
             public readonly BlockingCollection<SubjectAndQueryResults[]> Refreshed = new BlockingCollection<SubjectAndQueryResults[]>();
@@ -54,7 +54,7 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         }
 
         /// <summary>The rack, routed as the summary says, and the part composed, once per process.</summary>
-        private sealed class Rack
+        internal sealed class Rack
         {
             public Component Input, Routed, Free, Spare;
 
@@ -86,10 +86,10 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             }
         }
 
-        private static readonly Lazy<Rack> s_rack = new Lazy<Rack>(() => new Rack());
+        internal static readonly Lazy<Rack> s_rack = new Lazy<Rack>(() => new Rack());
 
         /// <summary>Hosts the service for one client session over net.tcp on this machine.</summary>
-        private static void WithSession<TService, TContract>(Action<TContract, Callback> use) where TContract : class, IQueryService
+        internal static void WithSession<TService, TContract>(Action<TContract, Callback> use) where TContract : class, IQueryService
         {
             var address = new Uri($"net.tcp://127.0.0.1:{KeepAliveServiceTests.FreePort()}/");
             var host = new ServiceHost(typeof(TService), address);
@@ -111,7 +111,7 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             }
         }
 
-        private static SubjectCollection Session(Component component, IoStyle ioStyle)
+        internal static SubjectCollection Session(Component component, IoStyle ioStyle)
         {
             return new SubjectCollection(new Subject[] { new AddressedSubject(component.Address.ToString()) }, ioStyle, SubjectStyle.Selection);
         }
