@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using ProtoBuf;
 using PRIRORA.UtilsLib;
+using RemoteRequestStatus = PRIRORA.NetworkTypes.DirectData.RequestStatus;
 
 namespace PRIRORA.NetworkTypes.Project.Remote
 {
