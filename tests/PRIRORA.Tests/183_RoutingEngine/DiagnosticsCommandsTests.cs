@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.ClientServices.Diagnostics;
@@ -18,19 +19,45 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
     [Collection("Console")]
     public class DiagnosticsCommandsTests
     {
+        /// <summary>
+        /// Registers the commands as the audio server does, runs the lines, then takes away the levels
+        /// and commands it added.
+        /// </summary>
         private static string Type(params string[] lines)
         {
-            CmdLevel level = Singleton<Interp>.Instance.FindOrAddLevel("Router", null).FindOrAddLevel("ClientServices", "RoutingEngine ClientServices related commands");
-            if (level.RegisterProcess("ShowRoutingSessions") == null)
+            var interp = Singleton<Interp>.Instance;
+            var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(interp);
+            CmdBase oldRouter = root.RegisterProcess("Router");
+            CmdLevel router = root.FindOrAddLevel("Router", null);
+            CmdBase oldClientServices = router.RegisterProcess("ClientServices");
+            CmdLevel level = router.FindOrAddLevel("ClientServices", "RoutingEngine ClientServices related commands");
+            var sessions = new ShowRoutingSessionsCommand("ShowRoutingSessions", "Shows active routing session IDs").Cmd;
+            level.AddCmd(sessions);
+            CmdLevel queryResultFilters = level.FindOrAddLevel("RoutingQueryResult", "Commands related to tracing RoutingQueryResult property values changing.");
+            queryResultFilters.AddCmd(new ShowRoutingQueryResultTraceFiltersCommand("Show", "Show the current state of the RoutingQueryResult trace filters.").Cmd);
+            queryResultFilters.AddCmd(new AddRoutingQueryResultTraceFilterAddressCommand("AddAddress", "Add an address to filter RoutingQueryResult debug trace messages by.").Cmd);
+            queryResultFilters.AddCmd(new AddRoutingQueryResultTraceFilterPropertyCommand("AddProperty", "Add a property to filter RoutingQueryResult debug trace messages by.").Cmd);
+            queryResultFilters.AddCmd(new ClearRoutingQueryResultTraceFiltersCommand("ClearFilters", "Clears both address and property filters for debug tracing RoutingQueryResults.").Cmd);
+            try
             {
-                level.AddCmd(new ShowRoutingSessionsCommand("ShowRoutingSessions", "Shows active routing session IDs").Cmd);
-                CmdLevel queryResultFilters = level.FindOrAddLevel("RoutingQueryResult", "Commands related to tracing RoutingQueryResult property values changing.");
-                queryResultFilters.AddCmd(new ShowRoutingQueryResultTraceFiltersCommand("Show", "Show the current state of the RoutingQueryResult trace filters.").Cmd);
-                queryResultFilters.AddCmd(new AddRoutingQueryResultTraceFilterAddressCommand("AddAddress", "Add an address to filter RoutingQueryResult debug trace messages by.").Cmd);
-                queryResultFilters.AddCmd(new AddRoutingQueryResultTraceFilterPropertyCommand("AddProperty", "Add a property to filter RoutingQueryResult debug trace messages by.").Cmd);
-                queryResultFilters.AddCmd(new ClearRoutingQueryResultTraceFiltersCommand("ClearFilters", "Clears both address and property filters for debug tracing RoutingQueryResults.").Cmd);
+                return InterpTests.RunLines(i => i.CmdInterpLoop(), lines);
             }
-            return InterpTests.RunLines(interp => interp.CmdInterpLoop(), lines);
+            finally
+            {
+                if (oldRouter == null)
+                {
+                    root.RemoveCmd(router);
+                }
+                else if (oldClientServices == null)
+                {
+                    router.RemoveCmd(level);
+                }
+                else
+                {
+                    level.RemoveCmd(sessions);
+                    level.RemoveCmd(queryResultFilters);
+                }
+            }
         }
 
         [Fact]
@@ -65,13 +92,13 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         {
             var rack = RoutingQueryServiceTests.s_rack.Value;
             string running = null;
+            var subjects = "Subjects: " + RoutingQueryServiceTests.Session(rack.Input, IoStyle.Source);
             RoutingQueryServiceTests.WithSession<RoutingQueryService, IRoutingQueryService>((client, callback) =>
             {
                 Assert.True(client.StartSession(RoutingQueryServiceTests.Session(rack.Input, IoStyle.Source)));
                 Assert.True(callback.Results.TryTake(out _, TimeSpan.FromSeconds(30)));
                 running = Type("Router.ClientServices.ShowRoutingSessions");
             });
-            var subjects = "Subjects: " + RoutingQueryServiceTests.Session(rack.Input, IoStyle.Source);
             Assert.Contains("[ManualRoutingQuerySessions]", running);
             Assert.Contains(subjects, running.Substring(0, running.IndexOf("[RoutesQuerySessions]")));
             Assert.DoesNotContain(subjects, Type("Router.ClientServices.ShowRoutingSessions"));

@@ -16,6 +16,7 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
     /// routing diagnostics register them: typing SET true keeps the group results that the routing
     /// query builds from collapsing, SET false lets them collapse again.
     /// </summary>
+    [Collection("Console")]
     public class SuppressCollapsingCommandTests
     {
         private static string Type(params string[] lines)
