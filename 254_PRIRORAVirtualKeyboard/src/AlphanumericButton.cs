@@ -57,7 +57,7 @@ namespace PRIRORA.VirtualKeyboard
         /// </summary>
         public override void SendKey()
         {
-            Control target = KeyboardWindow.Instance.ExitIcon();
+            Control target = KeyboardWindow.Instance.GetInputControl();
             
             if (target != null)
             {

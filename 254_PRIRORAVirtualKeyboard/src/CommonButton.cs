@@ -39,7 +39,7 @@ namespace PRIRORA.VirtualKeyboard
 
         public override void SendKey()
         {
-            Control target = KeyboardWindow.Instance.ExitIcon();
+            Control target = KeyboardWindow.Instance.GetInputControl();
 
             // An empty or null Key makes the button send nothing, and so does a missing target.
             if (target != null && !string.IsNullOrEmpty(Key))

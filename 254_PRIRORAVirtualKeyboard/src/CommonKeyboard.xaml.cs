@@ -95,8 +95,8 @@ namespace PRIRORA.VirtualKeyboard
 
         private AutoEventAssignerControl NextExecuterControl { get; set; }
 
-        internal PriroraTextBox                 KeyboardTextBox => keyboardTextDisplay.activeNames;
-        internal PasswordBox                PasswordBox     => keyboardTextDisplay.colorEnabled;
+        internal PriroraTextBox                 KeyboardTextBox => keyboardTextDisplay.KeyboardTextBox;
+        internal PasswordBox                PasswordBox     => keyboardTextDisplay.PasswordTextBox;
 
         public CapsLockState CapsLockStatus
         {
@@ -161,7 +161,7 @@ namespace PRIRORA.VirtualKeyboard
         /// </summary>
         internal void RaiseCloseRequestedEvent()
         {
-            PriroraTextBox tbx = KeyboardWindow.Instance.GetCurrentTextBoxForKeyboard();
+            PriroraTextBox tbx = KeyboardWindow.Instance.GetTarget();
             if (tbx != null)
             {
                 tbx.RemoveHandler(Context.KeyboardTitleChangedEvent, new RoutedEventHandler(UpdateKeyboardTitle));
@@ -324,16 +324,16 @@ namespace PRIRORA.VirtualKeyboard
         }
 
         /// <summary>
-        /// The close goes ahead only when CloseSideMenu returns an enabled button. Otherwise
+        /// The close goes ahead only when GetVisibleEnterButton returns an enabled button. Otherwise
         /// nothing happens.
         /// </summary>
         private void ConfirmClose_Click(object sender, RoutedEventArgs e)
         {
-            KeyboardButtonBase button = KeyboardWindow.Instance.CloseSideMenu();
+            KeyboardButtonBase button = KeyboardWindow.Instance.GetVisibleEnterButton();
             if (button == null || button.IsEnabled == false)
                 return;
 
-            KeyboardWindow.Instance.SelectTreeNode();
+            KeyboardWindow.Instance.SetTargetTextBoxText();
             RaiseCloseRequestedEvent();
         }
 
@@ -374,8 +374,8 @@ namespace PRIRORA.VirtualKeyboard
             if (ProcessUtil.IsInDesignMode == false && m_initialized == false)
             {
                 m_initialized = true;
-                PrevExecuterControl = new("Automatic", AssignerRegularity.PickerControl, 0, 0);
-                NextExecuterControl = new("Automatic", AssignerRegularity.PickerControl, 0, 0);
+                PrevExecuterControl = new("Automatic", AssignerRegularity.PerConsole, 0, 0);
+                NextExecuterControl = new("Automatic", AssignerRegularity.PerConsole, 0, 0);
             }
         }
 
@@ -564,13 +564,13 @@ namespace PRIRORA.VirtualKeyboard
         /// </summary>
         void DoAutomationClick(bool prev)
         {
-            KeyboardButtonBase button = KeyboardWindow.Instance.CloseSideMenu();
+            KeyboardButtonBase button = KeyboardWindow.Instance.GetVisibleEnterButton();
             if (button == null || button.IsEnabled == false)
                 return;
 
             if (KeyboardWindow.Instance.HasValidPrevNextControl())
             {
-                KeyboardWindow.Instance.SelectTreeNode();
+                KeyboardWindow.Instance.SetTargetTextBoxText();
                 if (prev)
                     KeyboardWindow.Instance.GoToPrevious();
                 else
@@ -582,11 +582,11 @@ namespace PRIRORA.VirtualKeyboard
 
         void DoAutomationClick(AssignerControl autoControl)
         {
-            KeyboardButtonBase button = KeyboardWindow.Instance.CloseSideMenu();
+            KeyboardButtonBase button = KeyboardWindow.Instance.GetVisibleEnterButton();
             if (button == null || button.IsEnabled == false)
                 return;
 
-            KeyboardWindow.Instance.SelectTreeNode();
+            KeyboardWindow.Instance.SetTargetTextBoxText();
             AssignerHelpers.InjectSwitchPressInputToAssignerControl(autoControl);
 
             KeyboardTextBox.SelectAll();
@@ -693,7 +693,7 @@ namespace PRIRORA.VirtualKeyboard
 
         private void UpdateKeyboardTitle(Object sender, RoutedEventArgs e)
         {
-            string title = Context.GetKeyboardTitle(KeyboardWindow.Instance.GetCurrentTextBoxForKeyboard());
+            string title = Context.GetKeyboardTitle(KeyboardWindow.Instance.GetTarget());
             UpdateKeyboardTitle(title);
         }
 

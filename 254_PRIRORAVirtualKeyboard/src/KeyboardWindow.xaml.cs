@@ -17,20 +17,16 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using PRIRORA.DisplayUtils;
-using PRIRORA.GUIUtils.DialogPackage;
+using PRIRORA.GUIUtils;
 using PRIRORA.GUIUtils.HelperClasses;
 using PRIRORA.GUIUtils.Validation;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options.TransactionClone;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
-using PRIRORA.UtilsLib.Enumerable;
-using PRIRORA.UtilsLib.Language;
+using PRIRORA.UtilsLib;
 using PRIRORA.VirtualKeyboard.Data;
 using PRIRORA.Utils.NativeInterop.Win32;
 using PRIRORA.WpfCustomControls;
-using PRIRORA.WpfCustomControls.Modification;
-using PRIRORA.WpfCustomControls.RuleController;
 using TextBox = PRIRORA.WpfCustomControls.PriroraTextBox;
 
 namespace PRIRORA.VirtualKeyboard
@@ -82,7 +78,7 @@ namespace PRIRORA.VirtualKeyboard
         #region Public Properties
 
         public static readonly NetworkFunctionId StandardKeyboardInputLanguageId =
-            new NetworkFunctionId("KeyboardInputLanguage", AssignerRegularity.AnyEngine, functionLocation: AssignerFunctionLocation.ClusterConfig);
+            new NetworkFunctionId("KeyboardInputLanguage", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         public static readonly NetworkFunctionId NoKeyboardLanguageFunctionId =
             new NetworkFunctionId(AssignerLib.CommonFunctionIds.NoFunctionId);
 
@@ -112,7 +108,7 @@ namespace PRIRORA.VirtualKeyboard
         {
             var me = (KeyboardWindow)source;
 
-            me.commonKeyboard.DisconnectNode(me.CurrentLanguage);
+            me.commonKeyboard.OnUILanguageChanged(me.CurrentLanguage);
         }
 
         public CultureInfo CurrentLanguage
@@ -394,7 +390,7 @@ namespace PRIRORA.VirtualKeyboard
             if (IsVisible)
             {
                 Activate();
-                commonKeyboard.NavigateBookmark();
+                commonKeyboard.UpdateTextbox();
                 RefreshCopyEnabled();
                 RefreshPasteEnabled();
             }
@@ -510,7 +506,7 @@ namespace PRIRORA.VirtualKeyboard
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (PRIRORA.UtilsLib.Platform.ProcessUtil.IsInDesignMode)
+            if (ProcessUtil.IsInDesignMode)
                 return;
 
             HideKeyboard(false);
@@ -519,7 +515,7 @@ namespace PRIRORA.VirtualKeyboard
 
         private void Target_TextChanged(object sender, TextChangedEventArgs e)
         {
-            commonKeyboard.ChangeMenu(Target);
+            commonKeyboard.UpdateFromControl(Target);
         }
 
         private void Target_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -553,7 +549,7 @@ namespace PRIRORA.VirtualKeyboard
         protected virtual void OnKeyboardClosed(bool changesAppliedtoTarget)
         {
             s_trace.TraceEvent(TraceEventType.Information, 0, $"OnKeyboardClosed called [changes applied={changesAppliedtoTarget}]");
-            KeyboardClosed?.Invoke(this, new BoolValueEventArgs(changesAppliedtoTarget));
+            KeyboardClosed?.Invoke(this, BoolValueEventArgs.GetBoolValueEventArgs(changesAppliedtoTarget));
         }
 
         #endregion KeyboardClosed EventHandling
@@ -686,7 +682,7 @@ namespace PRIRORA.VirtualKeyboard
         {
             if (Instance.IsVisible)
             {
-                Instance.commonKeyboard.CloseAssembly();
+                Instance.commonKeyboard.RaiseCloseRequestedEvent();
             }
         }
 
@@ -1021,7 +1017,7 @@ namespace PRIRORA.VirtualKeyboard
             // place before the keyboard is shown.
             StartTextBoxTracking(textBox, defaultText);
 
-            commonKeyboard.ReplaceConnection(title);
+            commonKeyboard.UpdateKeyboardTitle(title);
 
             EnsureOwner();
 
@@ -1103,7 +1099,7 @@ namespace PRIRORA.VirtualKeyboard
                 {
                     MyAdornerLayer = adornerLayer;
                     // The adorner marks the target box while the keyboard edits it.
-                    RectangleAdorner = new global::VirtualKeyboard.StubScopeViewOptions(Target);
+                    RectangleAdorner = new global::VirtualKeyboard.AnimAdorner(Target);
                     MyAdornerLayer.Add(RectangleAdorner);
                 }
             }
@@ -1133,11 +1129,11 @@ namespace PRIRORA.VirtualKeyboard
                 return;
             }
             // Setup selection.
-            commonKeyboard.PublishDockingPane(Behaviours.GetPasswordMode(targetBox), targetBox.Text);
+            commonKeyboard.OnPasswordVisibilityIconClicked(Behaviours.GetPasswordMode(targetBox), targetBox.Text);
           
             UpdateParagraphMode();
             
-            commonKeyboard.ProcessStub(targetBox, Context.GetBehaviour(targetBox), defaultText);
+            commonKeyboard.SetKeyboardContext(targetBox, Context.GetBehaviour(targetBox), defaultText);
             numericOnlyKeyboard.BuildView(Behaviours.GetRealValueMode(targetBox));
         }
 
@@ -1188,14 +1184,14 @@ namespace PRIRORA.VirtualKeyboard
         }
 
         /// <summary>
-        /// Normal fields open on the numeric layout and Numeric fields on the number-only layout.
+        /// Common fields open on the numeric layout and Numeric fields on the number-only layout.
         /// Every other character set opens on the alphanumeric layout.
         /// </summary>
         private void SetupKeyboardVisibility(CharacterSet inputMode)
         {
             switch (inputMode)
             {
-                case CharacterSet.Normal:
+                case CharacterSet.Common:
                     alphanumericKeyboard.Visibility = Visibility.Hidden;
                     numericKeyboard.Visibility = Visibility.Visible;
                     specialKeyboard.Visibility = Visibility.Hidden;
@@ -1207,8 +1203,7 @@ namespace PRIRORA.VirtualKeyboard
                     specialKeyboard.Visibility = Visibility.Hidden;
                     numericOnlyKeyboard.Visibility = Visibility.Visible;
                     break;
-                case CharacterSet.CapitalLettersOnly:
-                case CharacterSet.Custom:
+                case CharacterSet.Alphanumeric:
                 default:
                     alphanumericKeyboard.Visibility = Visibility.Visible;
                     numericKeyboard.Visibility = Visibility.Hidden;

@@ -75,14 +75,14 @@ namespace PRIRORA.VirtualKeyboard
     }
 
     /// <summary>
-    /// Both toggles are set here so exactly one stays checked whatever BatchBuildDrive does.
+    /// Both toggles are set here so exactly one stays checked whatever SetTargetRealValueMode does.
     /// </summary>
     private void AbsButton_Click(object sender, RoutedEventArgs e)
     {
       ShowingSimpleInput.Checked = true;
       ShowingComplexInput.Checked = false;
 
-      KeyboardWindow.Instance.BatchBuildDrive(RealValueLinkingMode.Absolute);
+      KeyboardWindow.Instance.SetTargetRealValueMode(RealValueLinkingMode.Absolute);
     }
 
     private void RelButton_Click(object sender, RoutedEventArgs e)
@@ -90,7 +90,7 @@ namespace PRIRORA.VirtualKeyboard
       ShowingSimpleInput.Checked = false;
       ShowingComplexInput.Checked = true;
 
-      KeyboardWindow.Instance.BatchBuildDrive(RealValueLinkingMode.Relative);
+      KeyboardWindow.Instance.SetTargetRealValueMode(RealValueLinkingMode.Relative);
     }
 
     private void TogglePlusMinus_Click(object sender, RoutedEventArgs e)

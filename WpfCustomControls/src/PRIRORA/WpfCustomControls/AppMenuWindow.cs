@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace PRIRORA.WpfCustomControls
@@ -26,6 +28,18 @@ namespace PRIRORA.WpfCustomControls
         /// </summary>
         protected virtual void OnParentAppSelectedForView(bool selectionState)
         {
+        }
+
+        /// <summary>
+        /// The application's other menu windows that are showing.
+        /// </summary>
+        protected IEnumerable<AppMenuWindow> AllOtherVisibleWindows()
+        {
+            Application application = Application.Current;
+            if (application == null)
+                return Enumerable.Empty<AppMenuWindow>();
+
+            return application.Windows.OfType<AppMenuWindow>().Where(window => window != this && window.IsVisible).ToList();
         }
     }
 }
