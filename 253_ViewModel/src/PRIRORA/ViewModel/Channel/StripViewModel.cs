@@ -18,7 +18,7 @@ namespace PRIRORA.ViewModel.Channel
             // All children are created once here and registered with the container; the properties
             // keep the same instances, so anything replacing a settable property after
             // construction leaves the registered child unchanged.
-            AddChildren(new ViewModel[]
+            AddChildren(new UIFramework.ViewModel[]
                 {
                     InputSection = new InputSectionViewModel(),
                     InputSectionStates = new InputSectionStatesViewModel(),
@@ -37,7 +37,7 @@ namespace PRIRORA.ViewModel.Channel
                     SafeOn = new LedAssignerControlViewModel(),
 
                     VCA = new LedSwitchAssignerControlViewModel(),
-                    VcaRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.VCA, LedColourType.Dry),
+                    VcaRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerVca, LedColourType.Red),
                     VcaVisible = new LedAssignerControlViewModel(),
                     VcaPanelVisible = new LedAssignerControlViewModel(),
 
@@ -47,20 +47,20 @@ namespace PRIRORA.ViewModel.Channel
                     FaderPanelVisible = new LedAssignerControlViewModel(),
 
                     Master = new LedSwitchAssignerControlViewModel(),
-                    MasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Master, LedColourType.Dry),
-                    DryMasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryMaster, LedColourType.Dry),
+                    MasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerMaster, LedColourType.Red),
+                    DryMasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryMaster, LedColourType.Red),
                     MasterVisible = new LedAssignerControlViewModel(),
                     MasterPanelVisible = new LedAssignerControlViewModel(),
 
                     Stem = new LedSwitchAssignerControlViewModel(),
-                    StemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Stem, LedColourType.Dry),
-                    DryStemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryStem, LedColourType.Dry),
+                    StemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerStem, LedColourType.Red),
+                    DryStemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryStem, LedColourType.Red),
                     StemVisible = new LedAssignerControlViewModel(),
                     StemPanelVisible = new LedAssignerControlViewModel(),
 
                     Aux = new LedSwitchAssignerControlViewModel(),
-                    AuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Aux, LedColourType.Dry),
-                    DryAuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryAux, LedColourType.Dry),
+                    AuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerAux, LedColourType.Red),
+                    DryAuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryAux, LedColourType.Red),
                     AuxVisible = new LedAssignerControlViewModel(),
                     AuxPanelVisible = new LedAssignerControlViewModel(),
 
@@ -75,7 +75,7 @@ namespace PRIRORA.ViewModel.Channel
 
                     AuxesViewModel = new AuxNumPanelViewModel("AuxPanel."),
                     StemViewModel = new AuxNumPanelViewModel("StemPanel."),
-                    SwitchCombiner = new StripSwitchCombinerViewModel(LedColourType.Bright),
+                    SwitchCombiner = new StripSwitchCombinerViewModel(LedColourType.Orange),
                     SnapshotProtect = new LedAssignerControlViewModel()
                 });
         }
@@ -158,7 +158,7 @@ namespace PRIRORA.ViewModel.Channel
         {
             // The strip scope is keyed by Number, so Number must be set before Load; left at zero,
             // every control is bound under strip zero.
-            using (var sScope = new AssignerScope { Regularity = AssignerRegularity.Strip, Regular = Number })
+            using (var sScope = new AssignerScope { Regularity = AssignerRegularity.PerStrip, Regular = Number })
             {
                 // These children load their own parameters under the strip scope, whereas the
                 // controls below are bound one by one to a name within it.
