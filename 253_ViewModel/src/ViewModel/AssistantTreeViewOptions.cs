@@ -226,12 +226,12 @@ namespace ViewModel
                 AssignerRegularity.VcaFollowAddRelative,
 
                 // Base regularities
-                AssignerRegularity.Fader,
+                AssignerRegularity.NotSet,
                 AssignerRegularity.FaderReturn,
                 AssignerRegularity.Null,
-                AssignerRegularity.Pan,
+                AssignerRegularity.PerConsole,
                 AssignerRegularity.Width,
-                AssignerRegularity.Mute,
+                AssignerRegularity.PerSoftKey,
                 AssignerRegularity.OnMix,
                 AssignerRegularity.DuckHighPassFrequency,
                 AssignerRegularity.HfDamp,

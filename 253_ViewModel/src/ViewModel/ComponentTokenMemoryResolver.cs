@@ -42,7 +42,7 @@ namespace ViewModel
             EventAssignerControl eventAssign = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.Regular26, 0, 0);
             eventAssign.DisplayChanged += OnDisplayChanged;
             FunctionId id = new FunctionId("EventManagerUserKeys", AssignerRegularity.Regular26, 0, 0);
-            Assigner.TheAssigner.AssignById(eventAssign, id, AssignerFunctionLocation.Console);
+            Assigner.TheAssigner.AssignById(eventAssign, id, AssignerFunctionLocation.Here);
             controlsBuilt = true;
         }
 

@@ -91,7 +91,7 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// All items use AssignerRegularity.All with regular and index 0, so they act on the
+        /// All items use AssignerRegularity.PerConsole with regular and index 0, so they act on the
         /// current selection rather than a fixed path. The order of AddChild calls sets the menu
         /// order.
         /// </summary>
@@ -114,7 +114,7 @@ namespace ViewModel
                                    (
                                        kvp.Key,
                                        kvp.Value,
-                                       AssignerRegularity.All,
+                                       AssignerRegularity.PerConsole,
                                        0,
                                        0,
                                        AssignerFunctionLocation.Touchscreen,
@@ -132,7 +132,7 @@ namespace ViewModel
                                (
                                    bl.Key,
                                    bl.Value,
-                                   AssignerRegularity.All,
+                                   AssignerRegularity.PerConsole,
                                    0,
                                    0,
                                    AssignerFunctionLocation.Touchscreen,
@@ -155,7 +155,7 @@ namespace ViewModel
                                          (
                                          bp.Key,
                                          bp.Value,
-                                         AssignerRegularity.All,
+                                         AssignerRegularity.PerConsole,
                                          0,
                                          0,
                                          AssignerFunctionLocation.Touchscreen,
@@ -173,7 +173,7 @@ namespace ViewModel
                                      (
                                      bq.Key,
                                      bq.Value,
-                                     AssignerRegularity.All,
+                                     AssignerRegularity.PerConsole,
                                      0,
                                      0,
                                      AssignerFunctionLocation.Touchscreen,

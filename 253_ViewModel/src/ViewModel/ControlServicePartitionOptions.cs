@@ -31,14 +31,14 @@ namespace ViewModel
                 throw new InvalidOperationException("Assigner controls already built");
 
             // Setup the automation control logic
-            PRIRORA.AssignerLib.EventAssignerControl eventControl = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.Global);
+            PRIRORA.AssignerLib.EventAssignerControl eventControl = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.PerConsole);
 
             // Listen to the control
             eventControl.DisplayChanged += OnDisplayChanged;
 
             // Connect to the machine
-            FunctionId id = new FunctionId("EventManagerUserKeys", AssignerRegularity.Global);
-            PRIRORA.AssignerLib.Assigner.TheAssigner.AssignById(eventControl, id, AssignerFunctionLocation.Console);
+            FunctionId id = new FunctionId("EventManagerUserKeys", AssignerRegularity.PerConsole);
+            PRIRORA.AssignerLib.Assigner.TheAssigner.AssignById(eventControl, id, AssignerFunctionLocation.Here);
 
             isBuilt = true;
         }

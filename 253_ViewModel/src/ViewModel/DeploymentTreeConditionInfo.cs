@@ -21,7 +21,7 @@ namespace ViewModel
             // The order of insertion sets the menu order only because this small Dictionary has
             // never had removals; it is not a general guarantee.
             var config = new Dictionary<AssignerRegularity, string>();
-            config.Add(AssignerRegularity.Global, "Path Live Global");
+            config.Add(AssignerRegularity.PerConsole, "Path Live Global");
             config.Add(AssignerRegularity.Studio, "Studio");
             config.Add(AssignerRegularity.ControlMonitor, "Control Monitor");
 

@@ -41,12 +41,12 @@ namespace ViewModel
             }
 
             // This gets our event list
-            EventAssignerControl eventControl = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.Console, 0, 0);
+            EventAssignerControl eventControl = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.PerConsole, 0, 0);
 
             // The handler is attached before AssignById so that a display packet arriving right
             // after assignment is not missed.
             eventControl.DisplayChanged += OnDisplayChanged;
-            FunctionId functionId = new FunctionId("EventManagerUserKeys", AssignerRegularity.Console, 0, 0);
+            FunctionId functionId = new FunctionId("EventManagerUserKeys", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(eventControl, functionId, AssignerFunctionLocation.Event);
 
             // Remember that the Assigner control has been built

@@ -32,7 +32,7 @@ namespace ViewModel
         {
             if (Options.Options.HasTalkbackGroups)
             {
-                PathLabelsMonitor.MonitorRegularities(new[] { AssignerRegularity.TalkbackGroup });
+                PathLabelsMonitor.MonitorRegularities(new[] { AssignerRegularity.PerTalkbackGroup });
             }
         }
 
@@ -78,30 +78,30 @@ namespace ViewModel
             }
             sourcePage.AddChild(soloToolbox);
             MenuListNode kvmBranch = ToggleDomain("Tile Setup");
-            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
-            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
-            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
-            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
+            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
+            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
+            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
+            kvmBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
             MenuListNode meterPageLabelBranch = ToggleDomain("Path Label LCD");
-            meterPageLabelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
-            meterPageLabelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
+            meterPageLabelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
+            meterPageLabelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
             kvmBranch.AddChild(meterPageLabelBranch);
             sourcePage.AddChild(kvmBranch);
             // The Channel View Options branch exists only on consoles with a KVM card.
             if (Options.Options.HasKvmCard)
             {
                 MenuListNode sceneLinkBranch = ToggleDomain("Channel View Options");
-                sceneLinkBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "AnchorChannelViewFunction", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
+                sceneLinkBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "AnchorChannelViewFunction", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
                 sourcePage.AddChild(sceneLinkBranch);
             }
             MenuListNode followBranch = ToggleDomain("Follow Setup");
-            followBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Follow Mode On/Off", "SwitchFollowingActive", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
+            followBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Follow Mode On/Off", "SwitchFollowingActive", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
             sourcePage.AddChild(followBranch);
             MenuListNode sceneBranch = ToggleDomain("External Screen");
             // Live-family consoles use different function names for the same two screens. The
             // display names stay the same either way.
-            sceneBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", Options.Options.IsLiveFamily ? "SelectOverview" : "SelectOverviewScreen", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Global)));
-            sceneBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", Options.Options.IsLiveFamily ? "SelectAutomation" : "SelectAutomationScreen", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Global)));
+            sceneBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", Options.Options.IsLiveFamily ? "SelectOverview" : "SelectOverviewScreen", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Here)));
+            sceneBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", Options.Options.IsLiveFamily ? "SelectAutomation" : "SelectAutomationScreen", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Here)));
             sourcePage.AddChild(sceneBranch);
             sourcePage.AddChild(MethodQueueToolboxSite.PrintAspect());
             sourcePage.AddChild(SurfaceLockNode());
@@ -113,7 +113,7 @@ namespace ViewModel
                     // number is the key's regular value.
                     for (int rackIndex = AssignerRegularityHelper.Min(AssignerRegularity.EffectRack); rackIndex <= AssignerRegularityHelper.Max(AssignerRegularity.EffectRack); ++rackIndex)
                     {
-                        taplinkBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rack " + rackIndex + " Tap Tempo", "TapTempoFunction.TempoDelay", AssignerRegularity.EffectRack, rackIndex, 0, AssignerFunctionLocation.Global)));
+                        taplinkBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rack " + rackIndex + " Tap Tempo", "TapTempoFunction.TempoDelay", AssignerRegularity.EffectRack, rackIndex, 0, AssignerFunctionLocation.Here)));
                     }
                     fxBranch.AddChild(taplinkBranch);
                     #region Loudness meters
@@ -144,14 +144,14 @@ namespace ViewModel
                     {
                         automationBranch.AddChild(fireSceneBranch);
                     }
-                    automationBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Global)));
+                    automationBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Here)));
                     // The function name here contains spaces, unlike the other entries, and only
                     // the three-argument constructor is used.
                     automationBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Group Mode", "Cue Navigator Group Mode", AssignerRegularity.GlobalControls)));
                     MenuListNode managementBranch = ToggleDomain( "Showfile");
                     sourcePage.AddChild(managementBranch);
                     managementBranch.AddChild(SaveNode());
-                    managementBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save As", "ShowfileSaveAs", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Global)));
+                    managementBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save As", "ShowfileSaveAs", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Here)));
                     if (Options.Options.HasChannelNameOptionSetting)
                     {
                         MenuListNode channelNamesBranch = ToggleDomain("Channel Name");
@@ -189,15 +189,15 @@ namespace ViewModel
                     if (Options.Options.HasTalkbackGroups)
                     {
                         MenuListNode branch = ToggleDomain("Talkback Groups");
-                        foreach (var casValue in AssignerRegularityHelper.AllRegulars(AssignerRegularity.TalkbackGroup))
+                        foreach (var casValue in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerTalkbackGroup))
                         {
                             // Uses the monitored path label when one is known and falls back to
                             // "Group n" otherwise. The label is read now, so later renames appear
                             // only when the tree is rebuilt.
-                            string item = PathLabelsMonitor.GetPathLabel(AssignerRegularity.TalkbackGroup, casValue) ?? string.Format("Group {0}", casValue);
+                            string item = PathLabelsMonitor.GetPathLabel(AssignerRegularity.PerTalkbackGroup, casValue) ?? string.Format("Group {0}", casValue);
                             branch.AddChild(
                                 new FunctionMenuListNode(
-                                    new SoftKeyFunctionMenuItem(item + " IN", "Momentary.TalkbackGroupIn", AssignerRegularity.TalkbackGroup, casValue, 0, 
+                                    new SoftKeyFunctionMenuItem(item + " IN", "Momentary.TalkbackGroupIn", AssignerRegularity.PerTalkbackGroup, casValue, 0, 
                                         AssignerFunctionLocation.SoftKey, true, item, null, "TB IN")));
                         }
 
@@ -207,7 +207,7 @@ namespace ViewModel
                     #region Other
                     if (Options.Options.HasAutomationRecallProtectMode)
                     {
-                        sourcePage.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View Edit Safe Mode", "AutomationRecallProtectMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Global)));
+                        sourcePage.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View Edit Safe Mode", "AutomationRecallProtectMode", AssignerRegularity.GlobalToggleGroup, 0, 0, AssignerFunctionLocation.Here)));
                     }
                     #endregion
                     #region IO functions
@@ -232,17 +232,17 @@ namespace ViewModel
 		/// </summary>
 		private MenuListNode SurfaceLockNode()
 		{
-			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Surface Lock", surfaceLockFunction.Name, surfaceLockFunction.Regularity, surfaceLockFunction.Regular, surfaceLockFunction.Index, AssignerFunctionLocation.Global ) );
+			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Surface Lock", surfaceLockFunction.Name, surfaceLockFunction.Regularity, surfaceLockFunction.Regular, surfaceLockFunction.Index, AssignerFunctionLocation.Here ) );
 		}
 
 		private MenuListNode ClearQueryNode()
 		{
-			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Clear Query", clearQueryFunction.Name, clearQueryFunction.Regularity, clearQueryFunction.Regular, clearQueryFunction.Index, AssignerFunctionLocation.Global ) );
+			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Clear Query", clearQueryFunction.Name, clearQueryFunction.Regularity, clearQueryFunction.Regular, clearQueryFunction.Index, AssignerFunctionLocation.Here ) );
 		}
 
 		private MenuListNode SaveNode()
 		{
-			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Save", showfileSaveFunction.Name, showfileSaveFunction.Regularity, showfileSaveFunction.Regular, showfileSaveFunction.Index, AssignerFunctionLocation.Global ) );
+			return new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Save", showfileSaveFunction.Name, showfileSaveFunction.Regularity, showfileSaveFunction.Regular, showfileSaveFunction.Index, AssignerFunctionLocation.Here ) );
 		}
 
 		#endregion //Toolbox landmarks
@@ -280,7 +280,7 @@ namespace ViewModel
                         branch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem( item,
                                 "FireScene",
                                 AssignerRegularity.CueNavigatorCue,
-                                queryHeader.CueList[cueIndex - 1].RoutingId, 0, AssignerFunctionLocation.Global, false,
+                                queryHeader.CueList[cueIndex - 1].RoutingId, 0, AssignerFunctionLocation.Here, false,
                                 sceneName)));
                     }
                     fireSceneBranch.AddChild(branch);

@@ -61,7 +61,7 @@ namespace ViewModel
             (AssignerRegularity)26,
             (AssignerRegularity)3,
             (AssignerRegularity)5,
-            AssignerRegularity.None,
+            AssignerRegularity.NotSet,
             (AssignerRegularity)1,
             (AssignerRegularity)2,
             (AssignerRegularity)4,

@@ -17,7 +17,7 @@ namespace ViewModel
 		/// Shared "None" entry with an empty function name and the Off location. It is a single
 		/// static instance.
 		/// </summary>
-		public static readonly MenuListNode valuesID = new FunctionMenuListNode(new SoftKeyFunctionMenuItem("None", string.Empty, default(AssignerRegularity), 0, 0, AssignerFunctionLocation.Off, false));
+		public static readonly MenuListNode valuesID = new FunctionMenuListNode(new SoftKeyFunctionMenuItem("None", string.Empty, default(AssignerRegularity), 0, 0, AssignerFunctionLocation.Unknown, false));
 
 		/// <summary>
 		/// Creates a plain submenu node with the given caption and an empty second value.

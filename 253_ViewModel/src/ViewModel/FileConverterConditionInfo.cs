@@ -88,37 +88,37 @@ namespace ViewModel
                 var selectAssign =
                     SelectionEventArgsConditionInfo.UnregisterRegistry("Select - Assign");
                 var sendAIDSendA = new SoftKeyFunctionMenuItem(
-                    "Send A", "SendA", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    "Send A", "SendA", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(sendAIDSendA));
                 // The second string is the function name sent for the key; the first is only the
                 // display text, and the two differ for several items below.
                 var sendBIDSendB = new SoftKeyFunctionMenuItem(
-                    "Send B", "SendB", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    "Send B", "SendB", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(sendBIDSendB));
                 var sendCIDSendC = new SoftKeyFunctionMenuItem(
-                    "Send C", "SendC", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    "Send C", "SendC", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(sendCIDSendC));
                 var sendDIDSendD = new SoftKeyFunctionMenuItem(
-                    "Send D", "SendD", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    "Send D", "SendD", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(sendDIDSendD));
                 var sendEIDSendE = new SoftKeyFunctionMenuItem(
-                    "Send E", "SendE", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    "Send E", "SendE", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(sendEIDSendE));
                 var panIDPan =
-                    new SoftKeyFunctionMenuItem("Pan", "Pan", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Pan", "Pan", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(panIDPan));
                 var muteIDMute =
-                    new SoftKeyFunctionMenuItem("Mute", "Mute", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Mute", "Mute", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(muteIDMute));
                 var muteIDFlip =
-                    new SoftKeyFunctionMenuItem("Flip", "Flip", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Flip", "Flip", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 selectAssign.AddChild(
                     new FunctionMenuListNode(muteIDFlip));
                 // Each group is attached to its parent after its items are added, so the order of
@@ -127,18 +127,18 @@ namespace ViewModel
 
                 var global = SelectionEventArgsConditionInfo.UnregisterRegistry("Global");
                 var autoSuspendIDSuspend =
-                    new SoftKeyFunctionMenuItem("Suspend", "AutoSuspend", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Suspend", "AutoSuspend", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 global.AddChild(
                     new FunctionMenuListNode(autoSuspendIDSuspend));
                 var allRecordIDRecRdy =
-                    new SoftKeyFunctionMenuItem("Rec/Rdy All", "AllRecord", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Rec/Rdy All", "AllRecord", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 global.AddChild(
                     new FunctionMenuListNode(allRecordIDRecRdy));
                 strip.AddChild(global);
 
                 var misc = SelectionEventArgsConditionInfo.UnregisterRegistry("Misc");
                 var defaultIDDefault =
-                    new SoftKeyFunctionMenuItem("Default", "Default", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Default", "Default", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 misc.AddChild(
                     new FunctionMenuListNode(defaultIDDefault));
                 strip.AddChild(misc);
@@ -146,23 +146,23 @@ namespace ViewModel
                 var faderBanks = SelectionEventArgsConditionInfo.UnregisterRegistry("Fader Banks");
                 // The "Left" label maps to the BankDown function and "Right" to BankUp.
                 var bankDownIDBankLeft =
-                    new SoftKeyFunctionMenuItem("Bank Left", "BankDown", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Bank Left", "BankDown", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 faderBanks.AddChild(
                     new FunctionMenuListNode(bankDownIDBankLeft));
                 var bankUpIDBankRight =
-                    new SoftKeyFunctionMenuItem("Bank Right", "BankUp", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Bank Right", "BankUp", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 faderBanks.AddChild(
                     new FunctionMenuListNode(bankUpIDBankRight));
                 // Channel steps follow the same pattern: "Left" maps to ChanDown and "Right" to
                 // ChanUp.
                 var chanDownIDChannel =
                     new SoftKeyFunctionMenuItem(
-                        "Channel Left", "ChanDown", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Channel Left", "ChanDown", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 faderBanks.AddChild(
                     new FunctionMenuListNode(chanDownIDChannel));
                 var chanUpIDChannelRight =
                     new SoftKeyFunctionMenuItem(
-                        "Channel Right", "ChanUp", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Channel Right", "ChanUp", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 faderBanks.AddChild(
                     new FunctionMenuListNode(chanUpIDChannelRight));
                 strip.AddChild(faderBanks);
@@ -170,24 +170,24 @@ namespace ViewModel
                 var window = SelectionEventArgsConditionInfo.UnregisterRegistry("Window");
                 var transportWindowIDTransport =
                     new SoftKeyFunctionMenuItem(
-                        "Transport", "TransportWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Transport", "TransportWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 window.AddChild(
                     new FunctionMenuListNode(transportWindowIDTransport));
                 var editWindowIDEdit =
-                    new SoftKeyFunctionMenuItem("Edit", "EditWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Edit", "EditWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 window.AddChild(
                     new FunctionMenuListNode(editWindowIDEdit));
                 var mixWindowIDMix =
-                    new SoftKeyFunctionMenuItem("Mix", "MixWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Mix", "MixWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 window.AddChild(
                     new FunctionMenuListNode(mixWindowIDMix));
                 var altWindowIDAlt =
-                    new SoftKeyFunctionMenuItem("Alt", "AltWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Alt", "AltWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 window.AddChild(
                     new FunctionMenuListNode(altWindowIDAlt));
                 var memWindowIDMem =
                     new SoftKeyFunctionMenuItem(
-                        "Mem-Loc", "MemWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Mem-Loc", "MemWindow", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 window.AddChild(
                     new FunctionMenuListNode(memWindowIDMem));
                 strip.AddChild(window);
@@ -203,71 +203,71 @@ namespace ViewModel
                 var keyboardShortcuts = SelectionEventArgsConditionInfo.UnregisterRegistry("Keyboard Shortcuts");
                 // Shortcut items use function names with an "Ed" prefix while their labels do not.
                 var iDUndoIDUndo =
-                    new SoftKeyFunctionMenuItem("Undo", "EdUndo", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Undo", "EdUndo", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(iDUndoIDUndo));
                 var iDSaveIDSave =
-                    new SoftKeyFunctionMenuItem("Save", "EdSave", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Save", "EdSave", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(iDSaveIDSave));
                 var shiftAdd =
                     new SoftKeyFunctionMenuItem(
-                        "Shift/Add", "EdShift", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Shift/Add", "EdShift", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(shiftAdd));
                 var optionAll =
                     new SoftKeyFunctionMenuItem(
-                        "Option/All", "EdOption", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Option/All", "EdOption", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(optionAll));
                 var ctrlClutch =
                     new SoftKeyFunctionMenuItem(
-                        "Ctrl/Clutch", "EdControl", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Ctrl/Clutch", "EdControl", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(ctrlClutch));
                 var cmdAltFine =
                     new SoftKeyFunctionMenuItem(
-                        "CMD/Alt/Fine", "EdAlt", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "CMD/Alt/Fine", "EdAlt", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 keyboardShortcuts.AddChild(
                     new FunctionMenuListNode(cmdAltFine));
                 masterSwitches.AddChild(keyboardShortcuts);
 
                 var functionKeys = SelectionEventArgsConditionInfo.UnregisterRegistry("Function Keys");
                 var iDF1IDF1 =
-                    new SoftKeyFunctionMenuItem("F1", "F1", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("F1", "F1", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 functionKeys.AddChild(
                     new FunctionMenuListNode(iDF1IDF1));
                 // Only F1 and F8 are offered; the F8 key is labelled "F8/ESC" but sends the F8
                 // function.
                 var iDF8escIDF8 =
-                    new SoftKeyFunctionMenuItem("F8/ESC", "F8", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("F8/ESC", "F8", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 functionKeys.AddChild(
                     new FunctionMenuListNode(iDF8escIDF8));
                 masterSwitches.AddChild(functionKeys);
 
                 var autoMode = SelectionEventArgsConditionInfo.UnregisterRegistry("Auto Mode");
                 var iDReadIDRead =
-                    new SoftKeyFunctionMenuItem("Read", "AutoRead", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Read", "AutoRead", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDReadIDRead));
                 var iDLatchIDLatch =
-                    new SoftKeyFunctionMenuItem("Latch", "AutoLatch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Latch", "AutoLatch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDLatchIDLatch));
                 var iDTrimIDTrim =
-                    new SoftKeyFunctionMenuItem("Trim", "AutoTrim", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Trim", "AutoTrim", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDTrimIDTrim));
                 var iDTouchIDTouch =
-                    new SoftKeyFunctionMenuItem("Touch", "AutoTouch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Touch", "AutoTouch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDTouchIDTouch));
                 var iDWriteIDWrite =
-                    new SoftKeyFunctionMenuItem("Write", "AutoWrite", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Write", "AutoWrite", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDWriteIDWrite));
                 var iDOffIDOff =
-                    new SoftKeyFunctionMenuItem("Off", "AutoOff", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Off", "AutoOff", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 autoMode.AddChild(
                     new FunctionMenuListNode(iDOffIDOff));
                 masterSwitches.AddChild(autoMode);
@@ -276,19 +276,19 @@ namespace ViewModel
                 // Function name is spelled "AutoStatue" and must stay as written to keep matching
                 // the name used elsewhere.
                 var autoStatueIDAuto =
-                    new SoftKeyFunctionMenuItem("Auto", "AutoStatue", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Auto", "AutoStatue", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 statusGroup.AddChild(
                     new FunctionMenuListNode(autoStatueIDAuto));
                 var groupStatusIDGroup =
                     new SoftKeyFunctionMenuItem(
-                        "Group", "GroupStatus", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Group", "GroupStatus", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 statusGroup.AddChild(
                     new FunctionMenuListNode(groupStatusIDGroup));
                 // Shares the "Suspend" label with the Global group's item but sends GroupSuspend
                 // instead of AutoSuspend.
                 var groupSuspendIDSuspend =
                     new SoftKeyFunctionMenuItem(
-                        "Suspend", "GroupSuspend", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Suspend", "GroupSuspend", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 statusGroup.AddChild(
                     new FunctionMenuListNode(groupSuspendIDSuspend));
                 masterSwitches.AddChild(statusGroup);
@@ -297,45 +297,45 @@ namespace ViewModel
                 // Short function names such as "Rtz", "Rw" and "Fw" are what get stored; only the
                 // labels are spelled out.
                 var rTZIDRTZ =
-                    new SoftKeyFunctionMenuItem("RTZ", "Rtz", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("RTZ", "Rtz", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(rTZIDRTZ));
                 var eNDIDEND =
-                    new SoftKeyFunctionMenuItem("END", "End", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("END", "End", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(eNDIDEND));
                 var onLineIDOnline =
-                    new SoftKeyFunctionMenuItem("On-Line", "Online", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("On-Line", "Online", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(onLineIDOnline));
                 var loopIDLoop =
-                    new SoftKeyFunctionMenuItem("Loop", "Loop", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Loop", "Loop", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(loopIDLoop));
                 var quickPunchIDQuickPunch =
                     new SoftKeyFunctionMenuItem(
-                        "Quick Punch", "QuickPunch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Quick Punch", "QuickPunch", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(quickPunchIDQuickPunch));
                 var rewindIDRw =
-                    new SoftKeyFunctionMenuItem("Rewind", "Rw", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Rewind", "Rw", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(rewindIDRw));
                 var fastForwardIDFw =
                     new SoftKeyFunctionMenuItem(
-                        "Fast Forward", "Fw", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Fast Forward", "Fw", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(fastForwardIDFw));
                 var stopIDStop =
-                    new SoftKeyFunctionMenuItem("Stop", "Stop", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Stop", "Stop", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(stopIDStop));
                 var playIDPlay =
-                    new SoftKeyFunctionMenuItem("Play", "Play", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Play", "Play", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(playIDPlay));
                 var recordIDRec =
-                    new SoftKeyFunctionMenuItem("Rec", "Rec", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Rec", "Rec", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 transportKeys.AddChild(
                     new FunctionMenuListNode(recordIDRec));
                 masterSwitches.AddChild(transportKeys);
@@ -347,12 +347,12 @@ namespace ViewModel
                 var nestedFunction =
                     SelectionEventArgsConditionInfo.UnregisterRegistry("PRIRORA Nested Functions");
                 var nextIDNext =
-                    new SoftKeyFunctionMenuItem("Next", "Next", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                    new SoftKeyFunctionMenuItem("Next", "Next", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 nestedFunction.AddChild(
                     new FunctionMenuListNode(nextIDNext));
                 var prevIDPrevious =
                     new SoftKeyFunctionMenuItem(
-                        "Previous", "Prev", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Scribble, false, condition);
+                        "Previous", "Prev", AssignerRegularity.VCACabinet1, index, 0, AssignerFunctionLocation.Here, false, condition);
                 nestedFunction.AddChild(
                     new FunctionMenuListNode(prevIDPrevious));
                 keyNew.AddChild(nestedFunction);

@@ -74,14 +74,14 @@ namespace ViewModel
             {
                 channelPaths = new List<AssignerRegularity>
                 {
-                    AssignerRegularity.ChannelPath,
+                    AssignerRegularity.PerChan,
                 };
             }
             else
             {
                 channelPaths = new List<AssignerRegularity>
                 {
-                    AssignerRegularity.ChannelPath,
+                    AssignerRegularity.PerChan,
                     AssignerRegularity.DryChannelPath
                 };
             }
@@ -107,11 +107,11 @@ namespace ViewModel
             regularities.AddRange(auxPaths);
             if (Options.Options.HasMatrices)
             {
-                regularities.Add(AssignerRegularity.MatrixPath);
+                regularities.Add(AssignerRegularity.PerMatrixChan);
             }
             if (Options.Options.HasTalkbackPaths)
             {
-                regularities.Add(AssignerRegularity.TalkbackPath);
+                regularities.Add(AssignerRegularity.PerTalkbackChan);
             }
             if (Options.Options.HasSoloBussesAndChans)
             {
@@ -427,10 +427,10 @@ namespace ViewModel
             MenuListNode root = DisposeAssembly("Selected Path");
 
             // Add expected functions to the selected path
-            MiscAssignerArgs.SoftKeyFunctionMenuItem function = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B Toggle", "SelectedPathSourceBInToggle", AssignerRegularity.SelectedPath, 0, 0, AssignerFunctionLocation.WholeSelectedChannel, true, null, null);
+            MiscAssignerArgs.SoftKeyFunctionMenuItem function = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B Toggle", "SelectedPathSourceBInToggle", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.WholeSelectedChannel, true, null, null);
             root.AddChild(new FunctionMenuListNode(function));
 
-            MiscAssignerArgs.SoftKeyFunctionMenuItem function2 = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Path Global Recall Safe", "SelectedPathSnapshotProtect", AssignerRegularity.SelectedPath, 0, 0, AssignerFunctionLocation.WholeSelectedChannel, true, null, null);
+            MiscAssignerArgs.SoftKeyFunctionMenuItem function2 = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Path Global Recall Safe", "SelectedPathSnapshotProtect", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.WholeSelectedChannel, true, null, null);
             root.AddChild(new FunctionMenuListNode(function2));
 
             return root;

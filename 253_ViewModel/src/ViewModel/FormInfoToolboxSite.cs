@@ -40,9 +40,9 @@ namespace ViewModel
             // These two use the Global location, unlike the other global commands, which use
             // Context.
             global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Store Mix", "StoreMixSwitch",
-                AssignerRegularity.MethodTriggeredMomentary, 0, 0, AssignerFunctionLocation.Global, false, null)));
+                AssignerRegularity.MethodTriggeredMomentary, 0, 0, AssignerFunctionLocation.Here, false, null)));
             global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Store Mix As", "MixPassStoreAs",
-                AssignerRegularity.MethodTriggeredMomentary, 0, 0, AssignerFunctionLocation.Global, false, null)));
+                AssignerRegularity.MethodTriggeredMomentary, 0, 0, AssignerFunctionLocation.Here, false, null)));
 
             global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Set Section Start", "SetSectionStart",
                 AssignerRegularity.MethodTriggeredMomentary, 0, 0, AssignerFunctionLocation.Context, false, null)));

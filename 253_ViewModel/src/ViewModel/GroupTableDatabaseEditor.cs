@@ -50,7 +50,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
             {
                 PathLabelsMonitor.MonitorRegularities(new[]
                 {
-                    AssignerRegularity.TalkbackGroup
+                    AssignerRegularity.PerTalkbackGroup
                 });
             }
         }
@@ -97,7 +97,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                         AssignerRegularity.SoloBus,
                         validSt,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         namesInstance)));
                 callSum.AddChild(new FunctionMenuListNode(
@@ -107,7 +107,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                         AssignerRegularity.SoloBus,
                         validSt,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         namesInstance)));
 
@@ -118,7 +118,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                         AssignerRegularity.SoloBus,
                         validSt,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         namesInstance)));
 
@@ -129,7 +129,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                         AssignerRegularity.SoloBus,
                         validSt,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         namesInstance)));
                 target.AddChild(callSum);
@@ -282,7 +282,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                             AssignerRegularity.ShowFile,
                             0,
                             0,
-                            AssignerFunctionLocation.All,
+                            AssignerFunctionLocation.AudioServer,
                             false,
                             "Loudness Meters")));
                 }
@@ -314,7 +314,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                     AssignerRegularity.ShowFile,
                     0,
                     0,
-                    AssignerFunctionLocation.All)));
+                    AssignerFunctionLocation.AudioServer)));
 
             MenuListNode function = IncreaseAssembly("Showfile");
             validStream.AddChild(function);
@@ -345,7 +345,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                             AssignerRegularity.SystemAny,
                             0,
                             0,
-                            AssignerFunctionLocation.All,
+                            AssignerFunctionLocation.AudioServer,
                             false,
                             null,
                             length.ToDescription())));
@@ -355,9 +355,9 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
             if (Options.Options.HasMuteSafe)
             {
                 validStream.AddChild(new FunctionMenuListNode(
-                    new SoftKeyFunctionMenuItem("Auto Mute Safe", "AutoMuteSafe", AssignerRegularity.ShowFile, 0, 0, AssignerFunctionLocation.All)));
+                    new SoftKeyFunctionMenuItem("Auto Mute Safe", "AutoMuteSafe", AssignerRegularity.ShowFile, 0, 0, AssignerFunctionLocation.AudioServer)));
                 validStream.AddChild(new FunctionMenuListNode(
-                    new SoftKeyFunctionMenuItem("Temporary Auto Mute Safe", "TempAutoMuteSafe", AssignerRegularity.ShowFile, 0, 0, AssignerFunctionLocation.All)));
+                    new SoftKeyFunctionMenuItem("Temporary Auto Mute Safe", "TempAutoMuteSafe", AssignerRegularity.ShowFile, 0, 0, AssignerFunctionLocation.AudioServer)));
             }
             validStream.AddChild(JoinActivator());
             if (Options.Options.HasSignalSwitchers)
@@ -369,20 +369,20 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
             {
                 MenuListNode schedulerType = IncreaseAssembly("Talkback Groups");
 
-                foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.TalkbackGroup))
+                foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerTalkbackGroup))
                 {
                     // Uses the talkback group's path label when one exists, otherwise "Group n".
-                    string status = PathLabelsMonitor.GetPathLabel(AssignerRegularity.TalkbackGroup, i)
+                    string status = PathLabelsMonitor.GetPathLabel(AssignerRegularity.PerTalkbackGroup, i)
                         ?? string.Format("Group {0}", i);
 
                     schedulerType.AddChild(new FunctionMenuListNode(
                         new SoftKeyFunctionMenuItem(
                             status + " IN",
                             "Momentary.TalkbackGroupIn",
-                            AssignerRegularity.TalkbackGroup,
+                            AssignerRegularity.PerTalkbackGroup,
                             i,
                             0,
-                            AssignerFunctionLocation.All,
+                            AssignerFunctionLocation.AudioServer,
                             true,
                             status,
                             null,

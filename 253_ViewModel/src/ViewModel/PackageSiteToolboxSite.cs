@@ -29,8 +29,8 @@ namespace ViewModel
 
       System.Collections.Generic.Dictionary<PRIRORA.NetworkTypes.AssignerRegularity, string> kvp = new System.Collections.Generic.Dictionary<PRIRORA.NetworkTypes.AssignerRegularity, string>();
       // The dictionary holds one title for each class. Adding the same class twice would throw.
-      kvp.Add(PRIRORA.NetworkTypes.AssignerRegularity.Global, @"Path Live Global");
-      kvp.Add(PRIRORA.NetworkTypes.AssignerRegularity.StudioMonitor, @"Studio");
+      kvp.Add(PRIRORA.NetworkTypes.AssignerRegularity.PerConsole, @"Path Live Global");
+      kvp.Add(PRIRORA.NetworkTypes.AssignerRegularity.PerStudioMonitor, @"Studio");
       kvp.Add(PRIRORA.NetworkTypes.AssignerRegularity.MainMonitor, @"Control Monitor");
 
       foreach (System.Collections.Generic.KeyValuePair<PRIRORA.NetworkTypes.AssignerRegularity, string> me in kvp)

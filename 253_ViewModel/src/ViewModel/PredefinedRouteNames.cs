@@ -132,7 +132,7 @@ namespace ViewModel
 				controlRegularity: AssignerRegularity.Index,
 				controlRegular: 0,
 				controlIndex: 0,
-				functionLocation: AssignerFunctionLocation.KeyPad
+				functionLocation: AssignerFunctionLocation.Here
 				)
 			);
 
@@ -149,7 +149,7 @@ namespace ViewModel
 			var menuItem = new SoftKeyFunctionMenuItem(
 				keyFunctionName: pathName,
 				displayNameKey: "",
-				controlRegularity: AssignerRegularity.Unknown,
+				controlRegularity: AssignerRegularity.NotSet,
 				controlRegular: 0,
 				controlIndex: 0,
 				functionLocation: AssignerFunctionLocation.Unknown
@@ -223,7 +223,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -235,7 +235,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -247,7 +247,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -259,7 +259,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -271,7 +271,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -285,7 +285,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -298,7 +298,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -311,7 +311,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -324,7 +324,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -337,7 +337,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -350,7 +350,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -364,7 +364,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -377,7 +377,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -390,7 +390,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -403,7 +403,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);
@@ -416,7 +416,7 @@ namespace ViewModel
 						controlRegularity: AssignerRegularity.SoftKeyMenu,
 						controlRegular: 0,
 						controlIndex: 0,
-						functionLocation: AssignerFunctionLocation.KeyPad
+						functionLocation: AssignerFunctionLocation.Here
 					)
 				)
 			);

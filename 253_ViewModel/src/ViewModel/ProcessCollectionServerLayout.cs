@@ -44,11 +44,11 @@ namespace ViewModel
                 throw new InvalidOperationException("Assigner controls already built");
             }
             var eventManagerUserKeysControl = new EventAssignerControl(
-                "EventManagerUserKeysControl", AssignerRegularity.Console, 0, 0);
+                "EventManagerUserKeysControl", AssignerRegularity.PerConsole, 0, 0);
             eventManagerUserKeysControl.DisplayChanged += handleDisplayChanged;
 
             var functionId = new FunctionId("EventManagerUserKeys",
-                                            AssignerRegularity.Console, 0, 0);
+                                            AssignerRegularity.PerConsole, 0, 0);
             // The control must be assigned before any event list arrives. _listening is set only
             // after the assignment succeeds.
             Assigner.TheAssigner.AssignById(eventManagerUserKeysControl,

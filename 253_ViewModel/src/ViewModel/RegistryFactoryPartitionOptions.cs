@@ -16,14 +16,14 @@ namespace ViewModel
 
             // Adds one submenu per signal switcher regular. If there are no regulars, the returned
             // menu has no children.
-            foreach (var index in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SignalSwitcher))
+            foreach (var index in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSignalSwitcher))
             {
                 var signalSwitcherNumber = "Signal Switcher " + index;
                 var signalSwitcher = DisposeAssembly(signalSwitcherNumber);
 
                 // StoreLocation repeats the submenu name, e.g. "Signal Switcher 3", so the stored
                 // assignment names the switcher it belongs to.
-                signalSwitcher.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.SignalSwitcher, index, StoreLocation: signalSwitcherNumber)));
+                signalSwitcher.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.PerSignalSwitcher, index, StoreLocation: signalSwitcherNumber)));
 
                 signalSwitchers.AddChild(signalSwitcher);
             }

@@ -49,7 +49,7 @@ namespace ViewModel
                 // Create a SoftKeyFunctionMenuItem...These cannot be used directly in the menu system.  Instead, they
                 // must be added as children of a FunctionMenuListNode.
                 SoftKeyFunctionMenuItem errStatusMenuItem = new SoftKeyFunctionMenuItem("Error Status",
-                    "StatusBarListenerOutput", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.Both, false, null, null,
+                    "StatusBarListenerOutput", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here, false, null, null,
                     "Error Status Bar Message");
 
                 // Create a FunctionMenuListNode using the SoftKeyFunctionMenuItem.

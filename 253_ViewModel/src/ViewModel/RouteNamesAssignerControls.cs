@@ -71,7 +71,7 @@ namespace ViewModel
                     return new RouteNamesAssignerControlViewModel
                     {
                         ControlName = baseName,
-                        ControlRegularity = AssignerRegularity.Message,
+                        ControlRegularity = AssignerRegularity.PerConsole,
                         ControlRegular = regular,
                         ControlIndex = i
                     };

@@ -19,10 +19,10 @@ namespace ViewModel {
         public static readonly MenuListNode valuesCount = new FunctionMenuListNode(new SoftKeyFunctionMenuItem(
             "None",
             string.Empty,
-            AssignerRegularity.None,
+            AssignerRegularity.NotSet,
             0,
             0,
-            AssignerFunctionLocation.None,
+            AssignerFunctionLocation.Unknown,
             false,
             null));
 

@@ -11,7 +11,7 @@ namespace ViewModel
         /// </summary>
         public static readonly SoftKeyFunctionMenuNode BackNode =
             new SoftKeyFunctionMenuNode(new SoftKeyFunctionMenuItem(
-                "None", "No Function", AssignerRegularity.Unknown,
+                "None", "No Function", AssignerRegularity.NotSet,
                 0, 0, AssignerFunctionLocation.StaticSoftKey));
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace ViewModel
         {
             SoftKeyFunctionMenuItem node = new
                 SoftKeyFunctionMenuItem(label, "", default(AssignerRegularity),
-                0, 0, AssignerFunctionLocation.None);
+                0, 0, AssignerFunctionLocation.Unknown);
 
             return new SoftKeyFunctionMenuNode(node);
         }

@@ -24,9 +24,9 @@ namespace ViewModel
 		private MenuListNode functionSelectBranch;
 		private MenuListNode fireSceneBranch;
 		private readonly object syncRoot = new object();
-		private readonly FunctionId surfaceLockFunction = new FunctionId("SurfaceLockSwitch", AssignerRegularity.Undefined, 0, 0);
+		private readonly FunctionId surfaceLockFunction = new FunctionId("SurfaceLockSwitch", AssignerRegularity.NotSet, 0, 0);
 		private readonly FunctionId showfileSaveFunction = new FunctionId("ShowfileSaveSwitch", AssignerRegularity.GlobalUserKeys, 0, 0);
-		private readonly FunctionId clearQueryFunction = new FunctionId("QueryManager.ClearQuery", AssignerRegularity.Undefined, 0, 0);
+		private readonly FunctionId clearQueryFunction = new FunctionId("QueryManager.ClearQuery", AssignerRegularity.NotSet, 0, 0);
 
 
 		#endregion
@@ -91,21 +91,21 @@ namespace ViewModel
 			functionSelectBranch.AddChild(soloSetupTree);
 
 			var tileSetupTree = FormatToolbox("Tile Setup");
-			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
-			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
-			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
-			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
+			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
+			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
+			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
+			tileSetupTree.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
 
 			var channelBranch = FormatToolbox("Path Label LCD");
-			channelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
-			channelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
+			channelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
+			channelBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
 			tileSetupTree.AddChild(channelBranch);
 			functionSelectBranch.AddChild(tileSetupTree);
 
 		    if (Options.Options.HasKvmCard)
 		    {
                 var kvmSetupBranch = FormatToolbox("Channel View Options");
-                kvmSetupBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "KvmLockMode", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.RowBelow)));
+                kvmSetupBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "KvmLockMode", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.RowBelow)));
                 functionSelectBranch.AddChild(kvmSetupBranch);
             }
 			var followSetupTree = FormatToolbox("Follow Setup");
@@ -170,7 +170,7 @@ namespace ViewModel
 				    {
 						// None has no setting function, so it gets no menu item.
 						if (option == ChannelNameOption.None) continue;
-						chanNameBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(ChannelNameOptionHelper.GetSoftKeyFunctionMenuItemName(option), ChannelNameOptionHelper.GetSettingFunctionName(option), AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.LeftOfDisplay, false, null, option.ToDescription())));
+						chanNameBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(ChannelNameOptionHelper.GetSoftKeyFunctionMenuItemName(option), ChannelNameOptionHelper.GetSettingFunctionName(option), AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.LeftOfDisplay, false, null, option.ToDescription())));
 				    }
 				}
 			    if (Options.Options.HasMuteSafe)

@@ -28,7 +28,7 @@ namespace ViewModel
       // goes in the argument, and the instance is zero under the Global class.
       for (int cx = AssignerRegularityHelper.Min(AssignerRegularity.MG); cx <= AssignerRegularityHelper.Max(AssignerRegularity.MG); cx++)
       {
-        muteGroupingBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("MG Master " + cx, "MuteGroupingMasterSwitch", AssignerRegularity.Global, 0, cx, AssignerFunctionLocation.SoftKeyPanel, false, null, null, null)));
+        muteGroupingBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("MG Master " + cx, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, cx, AssignerFunctionLocation.SoftKeyPanel, false, null, null, null)));
       } // for
       return muteGroupingBranch;
     } // DeployProject

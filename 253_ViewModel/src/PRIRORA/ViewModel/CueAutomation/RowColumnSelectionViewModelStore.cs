@@ -99,7 +99,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             }
         }
 
-        public ColumnSelectionViewModel FindOrCreateColumnSelectionViewModel(AutoSection section, AssignerRegularity regularity = AssignerRegularity.Regular)
+        public ColumnSelectionViewModel FindOrCreateColumnSelectionViewModel(AutoSection section, AssignerRegularity regularity = AssignerRegularity.PerConsole)
         {
             lock (_syncObject)
             {
@@ -171,7 +171,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                     // A selected Regular column fans out to the regularity of every unnumbered
                     // row. If no unnumbered row exists, a selected Regular column adds no items at
                     // all.
-                    if (selectedColumnVm.Regularity == AssignerRegularity.Regular)
+                    if (selectedColumnVm.Regularity == AssignerRegularity.PerConsole)
                     {
                         // Get the regularities of all rows without a regular value
                         foreach (var regularAssigner in _rowVmsByRegularityAndRegularAssigner.Values.Where(x => !x.Regular.HasValue).Select(x => x.Regularity))
@@ -195,7 +195,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                     if (!rowVm.Regular.HasValue)
                     {
                         foreach (var column in _columnVmsByRegularityAndSection.Values
-                                     .Where(x => x.Regularity == AssignerRegularity.Regular))
+                                     .Where(x => x.Regularity == AssignerRegularity.PerConsole))
                         {
                             // create an FUI with the row regularity and the column section and no channel
                             filterUpdateItems.Add(new FilterUpdateItem(null, rowVm.Regularity, column.Section));
@@ -250,7 +250,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             {
                 // Passing Regular toggles every row of every regularity. Any other value toggles
                 // only the rows of that regularity.
-                var vms = regularity != AssignerRegularity.Regular
+                var vms = regularity != AssignerRegularity.PerConsole
                         ? _rowVmsByRegularityAndRegularAssigner.Values.Where(x => x.Regularity == regularity).ToList()
                         : _rowVmsByRegularityAndRegularAssigner.Values.ToList()
                     ;
@@ -272,7 +272,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             lock (_syncObject)
             {
                 // Same rule as for rows. Passing Regular covers every column.
-                var vms = regularity != AssignerRegularity.Regular
+                var vms = regularity != AssignerRegularity.PerConsole
                         ? _columnVmsByRegularityAndSection.Values.Where(x => x.Regularity == regularity).ToList()
                         : _columnVmsByRegularityAndSection.Values.ToList()
                     ;

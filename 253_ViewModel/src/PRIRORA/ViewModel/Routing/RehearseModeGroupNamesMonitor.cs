@@ -38,17 +38,17 @@ namespace PRIRORA.ViewModel.Routing
         {
             for (int i = 1; i <= GroupCount; ++i)
             {
-                var eventControl = new EventAssignerControl("GroupRehearseModeNameControl", AssignerRegularity.RehearseMode, 0, i);
+                var eventControl = new EventAssignerControl("GroupRehearseModeNameControl", AssignerRegularity.PerConsole, 0, i);
                 eventControl.DisplayChanged += RehearseModeGroupNameChangedEventHandler;
 
                 // Each control is assigned to the internal function named for its group, e.g.
                 // "Group3RehearseModeName" for group 3.
                 var nameControlId = new NetworkFunctionId(
                     $"Group{i}RehearseModeName",
-                    AssignerRegularity.RehearseMode,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
-                    AssignerFunctionLocation.Internal);
+                    AssignerFunctionLocation.AudioServer);
 
                 Assigner.TheAssigner.AssignById(eventControl, nameControlId);
             }
@@ -79,7 +79,7 @@ namespace PRIRORA.ViewModel.Routing
             {
                 if (maxLength.HasValue)
                 {
-                    groupName = groupName.Compact(maxLength.Value);
+                    groupName = groupName.Compact(CompactMode.RemoveVowels, maxLength.Value);
                 }
             }
             else

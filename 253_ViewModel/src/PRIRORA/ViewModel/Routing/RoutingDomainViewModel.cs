@@ -312,7 +312,7 @@ namespace PRIRORA.ViewModel.Routing
       Name = leastNested.DisplayName;
       RoutingDomain mostNested = MostNestedWrappedDomain;
       IsSource = mostNested.IoStyle == IoStyle.Talent;
-      IsDestination = mostNested.IoStyle == IoStyle.Dest;
+      IsDestination = mostNested.IoStyle == IoStyle.Destination;
       SubjectIsRoutable = mostNested.SubjectIsRoutable;
       SubjectIsRouted = mostNested.SubjectIsRouted;
       AnyIsRouted = mostNested.AnyIsRouted;
