@@ -1,6 +1,8 @@
 using System;
 using PRIRORA.AssignerLib;
+using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Channel;
 using Xunit;
@@ -11,13 +13,29 @@ namespace PRIRORA.Tests.ViewModel
     /// <summary>
     /// 253's strip (issue 79 step 2): its polarity/delay context builds its button under the
     /// strip's prefix and loads the box beside it. (The strip itself holds real values, which need
-    /// WPF at run time, and is not run.)
+    /// WPF at run time, and is not run.) The rehearse mode group names that the strips' input details
+    /// show follow the audio server's name functions.
     /// </summary>
     public class StripLoadTests
     {
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
+        }
+
+        /// <summary>Displays the text the test gives it.</summary>
+        private sealed class NameFunction : AssignerFunction
+        {
+            public NameFunction(string name)
+                : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid)
+            {
+            }
+
+            public void SendText(string text) => SendToDisplays(new TextValueEventArgs(text));
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
         }
 
         private static readonly Lazy<TheAssigner> s_assigner = new Lazy<TheAssigner>(() => { lock (typeof(TheAssigner)) return TheAssigner.TheAssigner ?? new TestAssigner(); });
@@ -36,6 +54,24 @@ namespace PRIRORA.Tests.ViewModel
 
             Assert.Equal("StripLoad253.StripPolarityDelayButton.PolarityDelayButton", context.AllPassButton.ControlId.Name);
             Assert.Equal(97, context.AllPassButton.ControlId.Regular);
+        }
+
+        [Fact]
+        public void ARehearseModeGroupNameFollowsItsFunctionAndIsCompactedOnlyWhenAsked()
+        {
+            var function = new NameFunction("Group3RehearseModeName");
+            Assert.Equal(string.Empty, PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3));
+            try
+            {
+                function.SendText("Drums and Bass");
+
+                Assert.Equal("Drums and Bass", PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3));
+                Assert.True(PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3, 10).Length < "Drums and Bass".Length);
+            }
+            finally
+            {
+                function.SendText(string.Empty);
+            }
         }
     }
 }
