@@ -106,7 +106,14 @@ namespace PRIRORA.Snmp
                     if (response != null)
                     {
                         byte[] bytes = response.ToBytes();
-                        socket.Send(bytes, bytes.Length, sender);
+                        try
+                        {
+                            socket.Send(bytes, bytes.Length, sender);
+                        }
+                        catch (SocketException ex)
+                        {
+                            Trace.TraceEvent(TraceEventType.Warning, 0, "SNMP agent: answer to {0} not sent: {1}", sender, ex.Message);
+                        }
                     }
 
                     logger.Log(new Context(binding, request, response, sender, created));
