@@ -14,7 +14,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser
         #region Editor View Properties
 
         public EffectsRackType EffectType => EffectsRackType.TransferFunctionAnalyser;
-        public LedColourType DefaultColour => LedColourType.Compressor_Mask_Colour;
+        public LedColourType DefaultColour => LedColourType.NotSet;
 
         public TfAnalyserSourcePairMatrixViewModel SourcePairMatrix { get; }
 
@@ -92,7 +92,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser
                 // the two states must stay separate.
                 m.Value.SetInputValidity(m_isIrVisible
                     ? m_irManipulationInputValidities[m.Key]
-                    : InputValidity.Invalid);
+                    : InputValidity.InputInvalid);
             }
         }
 
@@ -238,7 +238,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser
         protected readonly Dictionary<IrManipulation, InputValidity> m_irManipulationInputValidities
             = Enum.GetValues(typeof(IrManipulation))
                 .Cast<IrManipulation>()
-                .ToDictionary(x => x, x => InputValidity.Valid);
+                .ToDictionary(x => x, x => InputValidity.InputValid);
 
         private EventAssignerControl m_ssAxes;
         private EventAssignerControl m_ssCentreIrOnVisiblePeakAndZoomIn;
@@ -409,7 +409,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser
                     assignerScope.Regularity,
                     assignerScope.Regular,
                     assignerScope.Index,
-                    LedStatus.Continuous);
+                    LedStatus.On);
                 m_irIsVisibleFunction.SetBaseColour(DefaultColour);
             }
 

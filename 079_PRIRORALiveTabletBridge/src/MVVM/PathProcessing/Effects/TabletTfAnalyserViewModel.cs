@@ -248,15 +248,15 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			int meterNum = source[0].FirstMeter.MeterNum;
 			int numMeters = source[0].NumMeters;
 
-			bool irIsLinear = IrDisplayMode.Value == TfAnalyserIrDisplayMode.LinearImpulseResponse;
+			bool irIsLinear = IrDisplayMode.Value == TfAnalyserIrDisplayMode.Linear;
 
 			// In the dB mode, -999 marks missing or non-positive samples. After scaling that gives
 			// 1 - (-919 / 80), about 12.5, far off the plot.
 			double minValue = irIsLinear ? 0.0 : -999.0;			// 0.0 for IR, -999.0 for IRL.
-			bool dbConversionNeeded = IrDisplayMode.Value != TfAnalyserIrDisplayMode.LinearImpulseResponse;
+			bool dbConversionNeeded = IrDisplayMode.Value != TfAnalyserIrDisplayMode.Linear;
 
 			double irOffset, irOverallRange;
-			if (IrDisplayMode.Value == TfAnalyserIrDisplayMode.LinearImpulseResponse)
+			if (IrDisplayMode.Value == TfAnalyserIrDisplayMode.Linear)
 			{
 				irOffset = -1.0;
 				irOverallRange = 2.0;
