@@ -45,7 +45,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             base.Load();
             using ( var _ = new AssignerScope
             {
-                Regularity = AssignerRegularity.Instance,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = ""

@@ -31,7 +31,7 @@ namespace PRIRORA.SmallScreen.Data
 
             // The slope switches must be created here, since Load builds against the same
             // instances; creating them later would leave Load binding to null.
-            AddChildren(EqControlVm = new EqControlViewModel(EffectsRackType.FullHQEQ),
+            AddChildren(EqControlVm = new EqControlViewModel(EffectsRackType.ParametricEQ),
                         HP24db = new LedSwitchAssignerControlViewModel(),
                         HP18db = new LedSwitchAssignerControlViewModel(),
                         HP12db = new LedSwitchAssignerControlViewModel(),
