@@ -28,10 +28,10 @@ namespace PRIRORA.Effects.ViewModels.Tools
             // The meter type is chosen once from the console family. Broadcast consoles use the
             // large fibre meter. The value is stored so the threshold law below and
             // SignalDetectorMeterType agree.
-            signalDetectorMeterType = Options.Options.IsBroadcastFamily ? MeterDisplayType.LargeLowerFibreLeft : MeterDisplayType.LowerFibreLeft;
+            signalDetectorMeterType = Options.Options.IsBroadcastFamily ? MeterDisplayType.SignalLarge : MeterDisplayType.SignalSmall;
             // Only Live consoles get an explicit logarithmic scale. The other families pass null,
             // which leaves the scale choice to MeterScaleLaw.
-            signalDetectorMeterScale = Options.Options.IsLiveFamily ? MeterScale.LogarithmicalLive : (MeterScale?)null; 
+            signalDetectorMeterScale = Options.Options.IsLiveFamily ? MeterScale.LiveSignalMinus42Sensitivity : (MeterScale?)null; 
 			AddChildren(
 					bypass = new LedSwitchAssignerControlViewModel(),
 					threshold = new SelectableRealAssignerControlData(),

@@ -4,7 +4,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using PRIRORA.Effects.ViewModels.Dynamics;
     using MeterLevelVms;
     using PRIRORA.MeterSlotsLib;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// Dynamics panel that adds gain reduction, attack modulation and saturation meters, each
@@ -38,7 +38,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             });
             // The display type is set only after the meter is bound, and only for the gain
             // reduction meter.
-            GainReducationMeter.SetMeterDisplayType(MeterDisplayType.CustomRevOutVenue);
+            GainReducationMeter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
         }
 
         private double[] m_gainReductionMeterValue;

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
-using PRIRORA.Effects.ViewModels.EQ;
+using PRIRORA.ViewModel.Effects.EQ;
 using PRIRORA.Effects.ViewModels.Delay.PingPongDelay;
 using PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay;
-using PRIRORA.Effects.ViewModels.Delay.MultiTapDelay;
+using PRIRORA.ViewModel.Effects.Delay.MultiTapDelay;
 using PRIRORA.Effects.ViewModels.Delay.SimpleDelay;
 using PRIRORA.Effects.ViewModels.Tools;
 using PRIRORA.Effects.ViewModels.Dynamics;
 using PRIRORA.Effects.ViewModels.Reverb;
-using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
+using PRIRORA.ViewModel.Effects.Tools.PhaseScope;
 using PRIRORA.Effects.ViewModels.Other;
 using PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser;
 using PRIRORA.NetworkTypes;
@@ -15,6 +15,13 @@ using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ;
 using PRIRORA.Effects.ViewModels.Modulation;
+using FftAnalyserViewModel = PRIRORA.ViewModel.Effects.Tools.FftAnalyserViewModel;
+using AutoBpmViewModel = PRIRORA.ViewModel.Effects.Tools.AutoBpmViewModel;
+using FunctionGeneratorViewModel = PRIRORA.ViewModel.Effects.Tools.FunctionGeneratorViewModel;
+using LmcViewModel = PRIRORA.ViewModel.Effects.Dynamics.LmcViewModel;
+using FlangerPanningViewModel = PRIRORA.ViewModel.Effects.Modulation.FlangerPanningViewModel;
+using VoicedChorusViewModel = PRIRORA.ViewModel.Effects.Modulation.VoicedChorusViewModel;
+using PhaserClassicViewModel = PRIRORA.ViewModel.Effects.Modulation.PhaserClassicViewModel;
 
 namespace PRIRORA.SmallScreen.Data
 {
@@ -111,7 +118,7 @@ namespace PRIRORA.SmallScreen.Data
     public DynamicEQViewModel DynamicEq2 { get; private set; }
     public DynamicEQViewModel DynamicEq1 { get; private set; }
     public  RackGateSmallScreenViewModel RackGate { get; private set; }
-    public  MultiBandCompSmallScreenViewModel MultiBandComp { get; private set; }
+    public  MultiBandCompViewModel MultiBandComp { get; private set; }
     public  DrawEQViewModel DrawEq { get; private set; }
     public  SignalDetectorViewModel SignalDetector { get; private set; }
     public  BlitzerViewModel Blitzer { get { return blitzerVm; } }
@@ -124,7 +131,7 @@ namespace PRIRORA.SmallScreen.Data
     /// <summary>
     /// This is the only lookup from rack type to model. Each rack type may appear only once.
     /// </summary>
-    private readonly Dictionary<EffectsRackType, ViewModel> effectsVmDictionary;
+    private readonly Dictionary<EffectsRackType, UIFramework.ViewModel> effectsVmDictionary;
 
     /// <summary>
     /// DspDeallocated is added as a child before the effect models, so it comes first among the
@@ -138,75 +145,75 @@ namespace PRIRORA.SmallScreen.Data
       // left out of this list stays null. Repeating a key in this initializer throws
       // ArgumentException when the container is built, so adding a rack type means adding exactly
       // one entry here.
-      effectsVmDictionary = new Dictionary<EffectsRackType, ViewModel>
+      effectsVmDictionary = new Dictionary<EffectsRackType, UIFramework.ViewModel>
       {
-        { EffectsRackType.Param6EQ, Param6EqControlVm = new EqControlViewModel(EffectsRackType.Param6EQ) },
-        { EffectsRackType.Param10EQ, Param10EqControlVm = new EqControlViewModel(EffectsRackType.Param10EQ) },
+        { EffectsRackType.Parametric6EQ, Param6EqControlVm = new EqControlViewModel(EffectsRackType.Parametric6EQ) },
+        { EffectsRackType.ParametricEQ, Param10EqControlVm = new EqControlViewModel(EffectsRackType.ParametricEQ) },
         { EffectsRackType.PingPongDelay, PingPongDelay = new PingPongDelaySmallScreenVm(false) },
-        { EffectsRackType.TapeEchoDelay, TapeEchoDelay = new TapeEchoDelaySmallScreenVm(false) },
-        { EffectsRackType.Multi6TapDelay, Multi6TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.Multi6TapDelay, false) },
+        { EffectsRackType.TapeEcho, TapeEchoDelay = new TapeEchoDelaySmallScreenVm(false) },
+        { EffectsRackType.MultiTapDelay, Multi6TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.MultiTapDelay, false) },
         { EffectsRackType.Multi4TapDelay, Multi4TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.Multi4TapDelay, false) },
         { EffectsRackType.Multi2TapDelay, Multi2TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.Multi2TapDelay, false) },
-        { EffectsRackType.LongSimpleDelay, LongSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.LongSimpleDelay, false) },
+        { EffectsRackType.SimpleDelay, LongSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.SimpleDelay, false) },
         { EffectsRackType.ShortSimpleDelay, ShortSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.ShortSimpleDelay, false) },
-        { EffectsRackType.FourBandAutoMix, FourBandAutoMix = new SSAutoMixVm(EffectsRackType.FourBandAutoMix) },
-        { EffectsRackType.EightBandAutoMix, EightBandAutoMix = new SSAutoMixVm(EffectsRackType.EightBandAutoMix) },
-        { EffectsRackType.TwelveBandAutoMix, TwelveBandAutoMix = new SSAutoMixVm(EffectsRackType.TwelveBandAutoMix) },
-        { EffectsRackType.SixteenBandAutoMix, SixteenBandAutoMix = new SSAutoMixVm(EffectsRackType.SixteenBandAutoMix) },
-        { EffectsRackType.TwentyfourBandAutoMix, TwentyfourBandAutoMix = new SSAutoMixVm(EffectsRackType.TwentyfourBandAutoMix) },
+        { EffectsRackType.AutoGain4, FourBandAutoMix = new SSAutoMixVm(EffectsRackType.AutoGain4) },
+        { EffectsRackType.AutoGain8, EightBandAutoMix = new SSAutoMixVm(EffectsRackType.AutoGain8) },
+        { EffectsRackType.AutoGain12, TwelveBandAutoMix = new SSAutoMixVm(EffectsRackType.AutoGain12) },
+        { EffectsRackType.AutoGain16, SixteenBandAutoMix = new SSAutoMixVm(EffectsRackType.AutoGain16) },
+        { EffectsRackType.AutoGain24, TwentyfourBandAutoMix = new SSAutoMixVm(EffectsRackType.AutoGain24) },
         { EffectsRackType.DrawEQ, DrawEq = new DrawEQViewModel()},
         { EffectsRackType.GraphicEQ, GraphicEq = new GraphicEQViewModel(EffectsRackType.GraphicEQ, 32) },
-        { EffectsRackType.Multi8BandEq, Multi8BandEq = new MEQViewModel(EffectsRackType.Multi8BandEq, 8) },
-        { EffectsRackType.Multi16BandEq, Multi16BandEq = new MEQViewModel(EffectsRackType.Multi16BandEq, 16) },
-        { EffectsRackType.Multi24BandEq, Multi24BandEq = new MEQViewModel(EffectsRackType.Multi24BandEq, 24)},
+        { EffectsRackType.MEQ8, Multi8BandEq = new MEQViewModel(EffectsRackType.MEQ8, 8) },
+        { EffectsRackType.MEQ16, Multi16BandEq = new MEQViewModel(EffectsRackType.MEQ16, 16) },
+        { EffectsRackType.MEQ24, Multi24BandEq = new MEQViewModel(EffectsRackType.MEQ24, 24)},
         { EffectsRackType.DeEsser, DeEsser = new DeEsserViewModel(true) },
-        { EffectsRackType.LeVerb, LeVerb = new LeVerbSmallScreenViewModel() },
+        { EffectsRackType.Reverb, LeVerb = new LeVerbSmallScreenViewModel() },
         { EffectsRackType.BusComp, BusComp = new BusCompViewModel() },
         { EffectsRackType.BassAmp, BassAmp = new BassAmpViewModel(true) },
         { EffectsRackType.AmpCab, AmpCab = new AmpCabViewModel(true) },
         { EffectsRackType.ReverbDegen, ReverbDegen = new ReverbDegenViewModel(true) },
-        { EffectsRackType.FunctionGenerator, FunctionGenerator = new FunctionGeneratorViewModel(true) },
-        { EffectsRackType.ChoVocal, ChorusVocal = new VoicedChorusViewModel(EffectsRackType.ChoVocal, true) },
-        { EffectsRackType.ChoStereo, ChorusStereo = new VoicedChorusViewModel(EffectsRackType.ChoStereo, true) },
-        { EffectsRackType.ChoGuitar, ChorusGuitar = new ChorusGuitarViewModel( true) },
+        { EffectsRackType.FuncGen, FunctionGenerator = new FunctionGeneratorViewModel() },
+        { EffectsRackType.ChorusVocal, ChorusVocal = new VoicedChorusViewModel(EffectsRackType.ChorusVocal) },
+        { EffectsRackType.ChorusStereo, ChorusStereo = new VoicedChorusViewModel(EffectsRackType.ChorusStereo) },
+        { EffectsRackType.ChorusGuitar, ChorusGuitar = new ChorusGuitarViewModel( true) },
         { EffectsRackType.ChorusBandSplit, ChorusBandSplit = new ChorusBandSplitViewModel( true) },
-        { EffectsRackType.PhaserClassic, PhaserClassic = new PhaserClassicViewModel( true) },
+        { EffectsRackType.PhaserClassic, PhaserClassic = new PhaserClassicViewModel() },
         { EffectsRackType.FlangerClassic, FlangerClassic = new FlangerClassicViewModel( true) },
         { EffectsRackType.FlangerEnvelope, FlangerEnvelope = new FlangerEnvelopeViewModel( true) },
-        { EffectsRackType.FlangerBandSplit, FlangerBandSplit = new FlangerBandSplitViewModel( true) },
-        { EffectsRackType.FlangerPanning, FlangerPanning = new FlangerPanningViewModel( true) },
-        { EffectsRackType.DynamicEq4, DynamicEq4 = new DynamicEQViewModel(EffectsRackType.DynamicEq4, true, false, true, false) },
-        { EffectsRackType.DynamicEq2, DynamicEq2 = new DynamicEQViewModel(EffectsRackType.DynamicEq2, true, false, true, false) },
-        { EffectsRackType.DynamicEq1, DynamicEq1 = new DynamicEQViewModel(EffectsRackType.DynamicEq1, true, false, true, false) },
+        { EffectsRackType.FlangerBandsplit, FlangerBandSplit = new FlangerBandSplitViewModel( true) },
+        { EffectsRackType.FlangerPanning, FlangerPanning = new FlangerPanningViewModel() },
+        { EffectsRackType.DynamicEQ, DynamicEq4 = new DynamicEQViewModel(EffectsRackType.DynamicEQ, true, false, true, false) },
+        { EffectsRackType.DynamicEQ2, DynamicEq2 = new DynamicEQViewModel(EffectsRackType.DynamicEQ2, true, false, true, false) },
+        { EffectsRackType.DynamicEQ1, DynamicEq1 = new DynamicEQViewModel(EffectsRackType.DynamicEQ1, true, false, true, false) },
         { EffectsRackType.LissajousPhaseScope, LissajousPhaseScope = new PhaseScopeSmallScreenViewModel(EffectsRackType.LissajousPhaseScope) },
         { EffectsRackType.JellyfishPhaseScope, JellyfishPhaseScope = new PhaseScopeSmallScreenViewModel(EffectsRackType.JellyfishPhaseScope) },
         { EffectsRackType.RackGate, RackGate = new RackGateSmallScreenViewModel() },
-        { EffectsRackType.MultiBandComp, MultiBandComp = new MultiBandCompSmallScreenViewModel() },
+        { EffectsRackType.MultiBandComp, MultiBandComp = new MultiBandCompViewModel() },
         { EffectsRackType.ReverbGated, ReverbGated = new ReverbGatedViewModel( true) },
         { EffectsRackType.ReverbPlate, ReverbPlate = new ReverbPlateViewModel( true) },
-        { EffectsRackType.ReverbHallOriginal, ReverbHallOriginal = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallOriginal) },
-        { EffectsRackType.ReverbAmbient, ReverbAmbient = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbAmbient) },
-        { EffectsRackType.ReverbCathedral, ReverbCathedral = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbCathedral) },
-        { EffectsRackType.ReverbRecordingRoom, ReverbRecordingRoom = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbRecordingRoom) },
-        { EffectsRackType.ReverbStadium, ReverbStadium = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbStadium) },
-        { EffectsRackType.ReverbTight, ReverbTight = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbTight) },
+        { EffectsRackType.ReverbHall, ReverbHallOriginal = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHall) },
+        { EffectsRackType.ReverbHallAmbient, ReverbAmbient = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallAmbient) },
+        { EffectsRackType.ReverbHallCathedral, ReverbCathedral = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallCathedral) },
+        { EffectsRackType.ReverbHallRecordingRoom, ReverbRecordingRoom = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallRecordingRoom) },
+        { EffectsRackType.ReverbHallStadium, ReverbStadium = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallStadium) },
+        { EffectsRackType.ReverbHallTight, ReverbTight = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallTight) },
         { EffectsRackType.DeNoiser, DeNoiser = new DeNoiserViewModel( true) },
-        { EffectsRackType.ListenMicComp, LmcVm = new LmcViewModel( true) },
+        { EffectsRackType.ListenMicComp, LmcVm = new LmcViewModel() },
         { EffectsRackType.PitchShifter, PitchShifter = new PitchShifterViewModel( true) },
         { EffectsRackType.VHD, Vhd = new VhdViewModel( true) },
         { EffectsRackType.TransientShaper, TransientShaperVm = new TransientShaperViewModel(true) },
         { EffectsRackType.Enhancer, Enhancer = new EnhancerViewModel( true) },
-        { EffectsRackType.FftAnalyser, FftAnalyser = new FftAnalyserViewModel( true, false) },
+        { EffectsRackType.FFTAnalyser, FftAnalyser = new FftAnalyserViewModel( true, false) },
         { EffectsRackType.StereoMonitoring, StereoMonitoring = new StereoMonitoringViewModel () },
         { EffectsRackType.MultiFormatMonitoring, MultiFormatMonitoring = new MultiFormatMonitoringViewModel() },
         { EffectsRackType.AutoBpm, AutoBpm = new AutoBpmViewModel(true, false) },
-        { EffectsRackType.FenledexMeter, FenledexMeterVm = new FenledexMeterSmallScreenViewModel() },
+        { EffectsRackType.FENLEDEXMeter, FenledexMeterVm = new FenledexMeterSmallScreenViewModel() },
         { EffectsRackType.SubSynth, SubSynth = new SubSynthSmallScreenViewModel()},
         { EffectsRackType.AutoPan, AutoPan = new AutoPanViewModel(true, true) },
-        { EffectsRackType.TfAnalyser, tfAnalyserVm = new TfAnalyserViewModel(isGraphEnabled: false, isFftEnabled: true) },
+        { EffectsRackType.TransferFunctionAnalyser, tfAnalyserVm = new TfAnalyserViewModel() },
         { EffectsRackType.SignalDetector, SignalDetector = new SignalDetectorViewModel(true) },
         { EffectsRackType.Blitzer, blitzerVm = new BlitzerViewModel(true, true) },
-        { EffectsRackType.PSE, pseVm = new PrimarySourceExpanderViewModel(false, true, true) }
+        { EffectsRackType.PrimarySourceExpander, pseVm = new PrimarySourceExpanderViewModel(false, true, true) }
       };
       // The models are registered as children only after the dictionary is complete. Any model
       // created outside the initializer would not be added here.
@@ -306,7 +313,7 @@ namespace PRIRORA.SmallScreen.Data
     /// handle null, for example when a slot holds no effect or a type this panel does not model.
     /// The models returned are the same instances exposed by the properties, not copies.
     /// </summary>
-    public ViewModel GetEffectVmFromType(EffectsRackType type)
+    public UIFramework.ViewModel GetEffectVmFromType(EffectsRackType type)
     {
       // ContainsKey followed by the indexer does two lookups. It avoids the KeyNotFoundException
       // the indexer alone would throw for an unknown type. TryGetValue would give the same result.

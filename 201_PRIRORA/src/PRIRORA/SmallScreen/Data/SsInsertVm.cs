@@ -101,7 +101,7 @@ namespace PRIRORA.SmallScreen.Data
             base.Load();
 
             // Binds the children at Effect3 regularity, starting from its minimum regular.
-            using (var assigner = new AssignerScope {Regularity = AssignerRegularity.Effect3, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Effect3)})
+            using (var assigner = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)})
             {
                 // Names are the insert prefix plus a suffix; SelectedFX alone takes a leading dot,
                 // e.g. prefix "Ins1" gives "Ins1Slot" and "Ins1.SelectedFX".
@@ -146,7 +146,7 @@ namespace PRIRORA.SmallScreen.Data
                 // A regular of 0 is skipped and never assigned; any other regular becomes the
                 // Effect4 function group id.
                 if(FxRackSlotId.EffectsRackSlotId.Regular != 0)
-                    Singleton<GroupManager>.Instance.Assign(global::SmallScreen.SmallScreenCommands.SsInsertAddCommand, new FunctionGroupId("SSFXFunctions", AssignerRegularity.Effect4, FxRackSlotId.EffectsRackSlotId.Regular, 0));
+                    Singleton<GroupManager>.Instance.Assign(global::SmallScreen.SmallScreenCommands.SsInsertAddCommand, new FunctionGroupId("SSFXFunctions", AssignerRegularity.PerRackObject, FxRackSlotId.EffectsRackSlotId.Regular, 0));
             }
         }
     }
