@@ -13,7 +13,7 @@ namespace SmallScreen
     /// </summary>
     sealed class NetworkInfoDriveConverter : ContainerViewModel
     {
-        private EqVm eqVm;
+        private PRIRORA.SmallScreen.Data.EqVm eqVm;
         private LiveDynamicsSectionViewModel dynamicsVm;
         private PanVm pannerVm;
         private PRIRORA.SmallScreen.Data.SsBusVm auxVm;
@@ -43,8 +43,8 @@ namespace SmallScreen
             // Every child that derives from SelectablePanelViewModel here shows up in
             // SelectablePanelViewModels, so adding or removing one changes which panels can be
             // selected.
-            AddChildren(EqVm = new EqVm(),
-                        Dynamics = new LiveDynamicsSectionViewModel(AssignerRegularity.AndSmaller, 1),
+            AddChildren(EqVm = new PRIRORA.SmallScreen.Data.EqVm(),
+                        Dynamics = new LiveDynamicsSectionViewModel(AssignerRegularity.PerConsole, 1),
                         Panner = new PanVm(),
                         Aux = new SsBusVm("Aux"),
                         Stem = new SsBusVm("Stem"),
@@ -53,7 +53,7 @@ namespace SmallScreen
                         Input = new PRIRORA.SmallScreen.Data.SSInputVm(),
                         VcaMg = new PRIRORA.SmallScreen.Data.SSVcaMgVm(),
                         Fader = new PRIRORA.SmallScreen.Data.SSFaderVm(),
-                        ConfigViewModel = new PathConfigVm(AssignerRegularity.AndSmaller),
+                        ConfigViewModel = new PathConfigVm(AssignerRegularity.PerConsole),
                         InsertAVm = new PRIRORA.SmallScreen.Data.SsInsertVm("InsertA", Effects),
                         InsertBVm = new PRIRORA.SmallScreen.Data.SsInsertVm("InsertB", Effects));
 
@@ -209,7 +209,7 @@ namespace SmallScreen
             base.Load();
             // Only Effects and the navigation and name controls load here; the other children rely
             // on base.Load or their own Load overrides.
-            using (var scope = new AssignerScope {Regularity = AssignerRegularity.AndSmaller, Regular = AssignerRegularityHelper.Min(AssignerRegularity.AndSmaller)})
+            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)})
             {
                 scope.Load(Effects);
 
