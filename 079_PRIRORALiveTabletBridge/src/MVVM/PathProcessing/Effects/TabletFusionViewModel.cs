@@ -1,9 +1,4 @@
-using PRIRORA.DatabaseNS;
-using PRIRORA.LiveTabletBridge.MVVM.Core;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.MMA_Meter_Data_Slots;
-using PRIRORA.MonoAppInit;
-using PRIRORA.MVVM_UISupport;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
@@ -67,27 +62,27 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                         // (uint)block + 1 encoding. If the enum order changes and this table is
                         // not updated, a round trip will reorder the blocks.
                         case '1':
-                            blocks.Add(FusionProcessOrderBlock.Transformer);
+                            blocks.Add(FusionProcessOrderBlock.HpfBlock);
                             break;
                         case '2':
-                            blocks.Add(FusionProcessOrderBlock.StereoImageProcessor);
+                            blocks.Add(FusionProcessOrderBlock.VintageDriveBlock);
                             break;
                         case '3':
-                            blocks.Add(FusionProcessOrderBlock.HfCompressor);
+                            blocks.Add(FusionProcessOrderBlock.VioletEqBlock);
                             break;
                         case '4':
-                            blocks.Add(FusionProcessOrderBlock.VioletEQ);
+                            blocks.Add(FusionProcessOrderBlock.HfCompressorBlock);
                             break;
                         case '5':
-                            blocks.Add(FusionProcessOrderBlock.VintageDrive);
+                            blocks.Add(FusionProcessOrderBlock.StereoImageBlock);
                             break;
                         case '6':
-                            blocks.Add(FusionProcessOrderBlock.HPF);
+                            blocks.Add(FusionProcessOrderBlock.TransformerBlock);
                             break;
                         // Any digit other than 1 to 6, including 0 and A to F, is read as HPF. A
                         // malformed value therefore still produces one block for each digit.
                         default:
-                            blocks.Add(FusionProcessOrderBlock.HPF);
+                            blocks.Add(FusionProcessOrderBlock.HpfBlock);
                             break;
                     }
                 }
