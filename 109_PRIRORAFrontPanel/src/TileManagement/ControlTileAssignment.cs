@@ -37,7 +37,7 @@ namespace PRIRORA.FrontPanel.TileManagement
         {
             m_contextGroupAssigner = new ContextGroupAssigner(
                 "ControlTileContextControls.PerSurface",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 "StripFPFunctions.Path",
@@ -48,26 +48,26 @@ namespace PRIRORA.FrontPanel.TileManagement
 
             m_tileStaticGroupAssigner = new TileStaticGroupAssigner(
                 "ControlTile.ContextControls",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 "ControlTile.ContextFunctions",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 "ControlTile.TestContextFunctions",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0, 0, null);
 
             // start of brightness and display functions templates
             m_surfaceGroupAssigner = new TileStaticGroupAssigner(
                 "ControlTile.SurfaceControls",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,0,
                 "ControlTile.SurfaceFunctions",
-                AssignerRegularity.System,0,0,
+                AssignerRegularity.PerConsole,0,0,
                 "ControlTile.SurfaceTestFunctions",
-                AssignerRegularity.System,0,0,
+                AssignerRegularity.PerConsole,0,0,
                 null);
 
             // Only the group assigners follow test mode; the brightness assignments below are made
@@ -96,16 +96,16 @@ namespace PRIRORA.FrontPanel.TileManagement
                 if (vs == null) return;
                 // Only SurfacePlusControl uses functions at the Tile location; every other mode
                 // uses Online.
-                var location = vs.Mode == AppNetworkMode.SurfacePlusControl ? AssignerFunctionLocation.Tile : AssignerFunctionLocation.Online;
+                var location = vs.Mode == AppNetworkMode.StandAlone ? AssignerFunctionLocation.ControlSurface : AssignerFunctionLocation.AudioServer;
                 // Stereo and multichannel plus control map to their own app levels; every other
                 // mode, SurfacePlusControl included, uses Central.
-                var regularity = (AssignerRegularity)(vs.Mode == AppNetworkMode.StereoPlusControl ? SurfaceAppLevels.StereoPlusControl : vs.Mode == AppNetworkMode.MultichannelPlusControl ? SurfaceAppLevels.MultichannelPlusControl : SurfaceAppLevels.Central);
+                var regularity = (AssignerRegularity)(vs.Mode == AppNetworkMode.Local ? SurfaceAppLevels.StereoPlusControl : vs.Mode == AppNetworkMode.Remote ? SurfaceAppLevels.MultichannelPlusControl : SurfaceAppLevels.Central);
                 // A missing connection index means connection 0.
                 var connectionIndex = vs.ConnectionIndex ?? 0;
                 // dim the master based on the master's app mode and in focus relationship, given by the master
-                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Surface.Position", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, location));
-                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Screen.Position", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, location));
-                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Lights.Position", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, location));
+                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Surface.Position", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, location));
+                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Screen.Position", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, location));
+                Assigner.TheAssigner.AssignById(new NetworkControlId("ControlTile.Brightness.Lights.Position", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, location));
             }
         }
 

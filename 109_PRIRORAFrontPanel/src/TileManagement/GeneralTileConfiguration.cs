@@ -36,7 +36,7 @@ namespace PRIRORA.FrontPanel.TileManagement
                 new NetworkControlId(
                     "TileTestModeMonitor",
                     AssignerRegularity.PerConsole, 0, 0,
-                    AssignerControlLocation.Tile),
+                    AssignerControlLocation.ControlSurface),
                 new NetworkFunctionId(
                     "TileTestMode",
                     AssignerRegularity.PerConsole, 0, 0,
@@ -48,16 +48,16 @@ namespace PRIRORA.FrontPanel.TileManagement
                 AssignerRegularity.PerConsole,
                 0,
                 0,
-                new EnumValueEventArgs<BacklightColour>(BacklightColour.Normal), cmdLevelTile);
+                EnumValueEventArgs<BacklightColour>.GetEnumValueEventArgs(BacklightColour.White), cmdLevelTile);
             Assigner.TheAssigner.AssignById(
                 new NetworkControlId("BacklightColourCtrl", AssignerRegularity.PerConsole, 0, 0,
-                    AssignerControlLocation.Tile), new FunctionId("BacklightColour", AssignerRegularity.PerConsole, 0, 0));
+                    AssignerControlLocation.ControlSurface), new FunctionId("BacklightColour", AssignerRegularity.PerConsole, 0, 0));
 
             TileSelectSwitchManager.Instance.SetBaseFuncs(
                 "StripControls",
                 0,
                 true,
-                SelectSwitchManager.SelectSwitchMode.Solo,
+                SelectSwitchManager.SelectSwitchMode.SingleSelect,
                 AssignerFunctionLocation.ControlSurface);
 
             AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ValueChanged += AppModeDataOnValueChanged;
@@ -80,24 +80,24 @@ namespace PRIRORA.FrontPanel.TileManagement
             int connectionIndex = 0;
             var regularity = AssignerRegularity.PerConsole;
             var functionLocation = AssignerFunctionLocation.ControlSurface;
-            if (vs.Mode == AppNetworkMode.StereoPlusControl)
+            if (vs.Mode == AppNetworkMode.Local)
             {
                 // A missing connection index falls back to connection 0.
                 connectionIndex = vs.ConnectionIndex ?? 0;
                 regularity = (AssignerRegularity) SurfaceAppLevels.StereoPlusControl;
-                functionLocation = AssignerFunctionLocation.Online;
+                functionLocation = AssignerFunctionLocation.AudioServer;
             }
-            else if (vs.Mode == AppNetworkMode.MultichannelPlusControl)
+            else if (vs.Mode == AppNetworkMode.Remote)
             {
                 connectionIndex = vs.ConnectionIndex ?? 0;
                 regularity = (AssignerRegularity) SurfaceAppLevels.MultichannelPlusControl;
-                functionLocation = AssignerFunctionLocation.Online;
+                functionLocation = AssignerFunctionLocation.AudioServer;
             }
 
             // control the brightness function values
-            Assigner.TheAssigner.AssignById(new NetworkControlId("SurfaceBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, functionLocation));
-            Assigner.TheAssigner.AssignById(new NetworkControlId("SmallScreenBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, functionLocation));
-            Assigner.TheAssigner.AssignById(new NetworkControlId("LightsBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SurfaceBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SmallScreenBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("LightsBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.ControlSurface), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, functionLocation));
         }
         #endregion methods
     }
