@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GraphicsAssigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib;
@@ -34,61 +35,61 @@ namespace PRIRORA.FrontPanel.TileManagement
             // the keypad included.
             var systemModelAssignerDisabler = new SystemModelGroupAssignerDisabler(enableOnModels);
             m_masterTile = new TileStaticGroupAssigner(
-                "MasterTileControls", AssignerRegularity.System, 0,0,
-                "MasterTileFunctions", AssignerRegularity.System,0,0 ,
-                "MasterTileTestFunctions", AssignerRegularity.System,0,0, systemModelAssignerDisabler);
+                "MasterTileControls", AssignerRegularity.PerConsole, 0,0,
+                "MasterTileFunctions", AssignerRegularity.PerConsole,0,0 ,
+                "MasterTileTestFunctions", AssignerRegularity.PerConsole,0,0, systemModelAssignerDisabler);
             
             m_muteUser = new TileStaticGroupAssigner(
-                "MasterTile.MuteUserControls", AssignerRegularity.System, 0, 0,
-                "MasterTile.MuteUserFunctions", AssignerRegularity.System, 0,0,
-                "MasterTile.MuteUserTestFunctions", AssignerRegularity.System,0,0, systemModelAssignerDisabler);
+                "MasterTile.MuteUserControls", AssignerRegularity.PerConsole, 0, 0,
+                "MasterTile.MuteUserFunctions", AssignerRegularity.PerConsole, 0,0,
+                "MasterTile.MuteUserTestFunctions", AssignerRegularity.PerConsole,0,0, systemModelAssignerDisabler);
 
             m_masterFaderSetup = new TileStaticGroupAssigner(
-                "MasterTile.MasterFaderSetupControls", AssignerRegularity.System, 0,0,
-                "MasterTile.MasterFaderSetupFunctions", AssignerRegularity.System, 0,0,
-                "MasterTile.MasterFaderSetupTestFunctions", AssignerRegularity.System,0,0, systemModelAssignerDisabler);
+                "MasterTile.MasterFaderSetupControls", AssignerRegularity.PerConsole, 0,0,
+                "MasterTile.MasterFaderSetupFunctions", AssignerRegularity.PerConsole, 0,0,
+                "MasterTile.MasterFaderSetupTestFunctions", AssignerRegularity.PerConsole,0,0, systemModelAssignerDisabler);
 
             // master fader (with tile setup push switch) to select tiles to show the faders on
             m_masterFader = new TileMultiplePathSelectorGroupAssigner(
                 "MasterTile.MasterFaderControls",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                "MasterTile.FaderFunctions", "MasterTile.MasterFaderTestFunctions", AssignerRegularity.System,0,
+                "MasterTile.FaderFunctions", "MasterTile.MasterFaderTestFunctions", AssignerRegularity.PerConsole,0,
                 false,
-                new NetworkFunctionId("MasterSelectedPath",AssignerRegularity.System,0,0,AssignerFunctionLocation.Tile),
-                new NetworkFunctionId("MasterFaderPath",AssignerRegularity.System,0,0,AssignerFunctionLocation.Tile),
-                new NetworkFunctionId("SelectMasterFaderSetupModeOn",AssignerRegularity.System,0,0,AssignerFunctionLocation.Tile),
+                new NetworkFunctionId("MasterSelectedPath",AssignerRegularity.PerConsole,0,0,AssignerFunctionLocation.ControlSurface),
+                new NetworkFunctionId("MasterFaderPath",AssignerRegularity.PerConsole,0,0,AssignerFunctionLocation.ControlSurface),
+                new NetworkFunctionId("SelectMasterFaderSetupModeOn",AssignerRegularity.PerConsole,0,0,AssignerFunctionLocation.ControlSurface),
                 null,
                 null,
                 null,
                 systemModelAssignerDisabler);
 
             m_focusFaderSetup = new TileStaticGroupAssigner(
-                "MasterTile.FocusFaderSetupControls", AssignerRegularity.System, 0,0,
-                "MasterTile.FocusFaderSetupFunctions", AssignerRegularity.System, 0,0,
-                "MasterTile.FocusFaderSetupTestFunctions", AssignerRegularity.System,0,0, systemModelAssignerDisabler);
+                "MasterTile.FocusFaderSetupControls", AssignerRegularity.PerConsole, 0,0,
+                "MasterTile.FocusFaderSetupFunctions", AssignerRegularity.PerConsole, 0,0,
+                "MasterTile.FocusFaderSetupTestFunctions", AssignerRegularity.PerConsole,0,0, systemModelAssignerDisabler);
  
             // focus fader to assign tiles
             m_focusFader = new TileMultiplePathSelectorGroupAssigner(
-                "MasterTile.FocusFaderControls", AssignerRegularity.System,0, 0,
-                "MasterTile.FaderFunctions", "MasterTile.FocusFaderTestFunctions", AssignerRegularity.System,0,
+                "MasterTile.FocusFaderControls", AssignerRegularity.PerConsole,0, 0,
+                "MasterTile.FaderFunctions", "MasterTile.FocusFaderTestFunctions", AssignerRegularity.PerConsole,0,
                 true,
-                new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Tile),
-                new NetworkFunctionId("FocusFaderPath", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Tile),
-                new NetworkFunctionId("SelectFocusFaderSetupModeOn", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Tile),
+                new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface),
+                new NetworkFunctionId("FocusFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface),
+                new NetworkFunctionId("SelectFocusFaderSetupModeOn", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface),
                 null, 
-                new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.System, 0, 0,AssignerFunctionLocation.Socket), 
+                new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.PerConsole, 0, 0,AssignerFunctionLocation.Here), 
                 Singleton<QueryManager>.Instance, 
                 systemModelAssignerDisabler);
 
             // Creates the key functions and their helper before the keypad group assigner built
             // next.
             CreateKeypadFunctions();
-            m_keypad = new TileKeypadGroupAssigner(new ControlGroupId("MasterTile.KeypadControls", AssignerRegularity.System, 0, 0),
-                new FunctionGroupId("MasterTile.KeypadFunctions", AssignerRegularity.System, 0, 0),
-                new FunctionGroupId("MasterTile.KeypadTestFunctions", AssignerRegularity.System, 0, 0),
-                new FunctionGroupId("MasterTile.UserKeysKeypadFunctions", AssignerRegularity.System, 0, 0), systemModelAssignerDisabler);
+            m_keypad = new TileKeypadGroupAssigner(new ControlGroupId("MasterTile.KeypadControls", AssignerRegularity.PerConsole, 0, 0),
+                new FunctionGroupId("MasterTile.KeypadFunctions", AssignerRegularity.PerConsole, 0, 0),
+                new FunctionGroupId("MasterTile.KeypadTestFunctions", AssignerRegularity.PerConsole, 0, 0),
+                new FunctionGroupId("MasterTile.UserKeysKeypadFunctions", AssignerRegularity.PerConsole, 0, 0), systemModelAssignerDisabler);
             
             // Runs after every assigner exists so that the first assignment covers all groups.
             DoAssignment();
@@ -103,7 +104,7 @@ namespace PRIRORA.FrontPanel.TileManagement
         private void CreateKeypadFunctions()
         {
             var helperFunction = new MasterTileKeypadToKeyboardHelperFunction("MasterTile.KeypadToKeyboardHelperFn");
-            var helperControl = new AutoEventAssignerControl("MasterTile.KeypadToKeyboardHelperCtrl", AssignerRegularity.System, 0, 0);
+            var helperControl = new AutoEventAssignerControl("MasterTile.KeypadToKeyboardHelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             helperControl.DisplayChanged += TileKeypadHelperCtrl_DisplayChanged;
             Assigner.TheAssigner.Assign(helperControl, helperFunction);
 
@@ -162,8 +163,8 @@ namespace PRIRORA.FrontPanel.TileManagement
         #endregion
 
         public MasterTileKeypadFunction(string name, string keyValue, MasterTileKeypadToKeyboardHelperFunction keyboardHelperFn, bool switchOnWhilePressed = true)
-            : base(name, AssignerRegularity.System, 0, 0, DisplayAs.Led, LedValueEventArgs.Off , InputValidity.AnyValue, OutputValidity.AnyValue,
-            DisplayUnits.AssignerControlUnits, LedColourType.RedGreenYellow, true)
+            : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off , InputValidity.InputValid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // Built once, so every press sends the same argument instance.
             m_keyValue = new TextValueEventArgs(keyValue);
@@ -186,7 +187,7 @@ namespace PRIRORA.FrontPanel.TileManagement
             if (switchValue == null) return;
 
             // The text is sent on SwitchOn only, so holding a key gives one entry per press.
-            if (switchValue.SwitchValue == SwitchEventType.SwitchOn)
+            if (switchValue.SwitchValue == SwitchEventType.Press)
             {
                 if (m_switchOnWhilePressed) SendToDisplays(LedValueEventArgs.On);
                 m_keyboardHelperFn.SendToDisplays(m_keyValue);
@@ -194,7 +195,7 @@ namespace PRIRORA.FrontPanel.TileManagement
             }
 
             // Only SwitchOff turns the LED off; other switch event types leave it as it is.
-            if (m_switchOnWhilePressed && switchValue.SwitchValue == SwitchEventType.SwitchOff)
+            if (m_switchOnWhilePressed && switchValue.SwitchValue == SwitchEventType.Release)
             {
                 SendToDisplays(LedValueEventArgs.Off);
             }
@@ -211,8 +212,8 @@ namespace PRIRORA.FrontPanel.TileManagement
         /// assigned to it.
         /// </summary>
         public MasterTileKeypadToKeyboardHelperFunction(string name)
-            : base(name, AssignerRegularity.System, 0, 0, DisplayAs.Led, null, InputValidity.AnyValue, OutputValidity.AnyValue,
-            DisplayUnits.AssignerControlUnits, LedColourType.RedGreenYellow, true)
+            : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             
         }

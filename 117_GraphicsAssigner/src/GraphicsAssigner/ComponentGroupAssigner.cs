@@ -2,25 +2,26 @@ using System;
 using System.Collections.Generic;
 
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.SettingsViewer;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
+using PRIRORA.GraphicsAssignerLib.GroupAssigners;
 
 namespace GraphicsAssigner
 {
-    public class ViewSettings : DirectorySettings
+    public class ViewSettings : IHasGroupAssignmentEnableState
     {
-        private ActivatorFactory enableState;
+        private GroupAssignerEnableState enableState;
 
         /// <summary>
-        /// Only the two static instances are built here, one per ActivatorFactory state.
+        /// Only the two static instances are built here, one per GroupAssignerEnableState state.
         /// </summary>
-        public ViewSettings(ActivatorFactory state) { EnableState = state; }
+        public ViewSettings(GroupAssignerEnableState state) { EnableState = state; }
 
-        public static readonly ViewSettings queryID = new ViewSettings(ActivatorFactory.queryID);
-        public static readonly ViewSettings activeFont = new ViewSettings(ActivatorFactory.activeFont);
+        public static readonly ViewSettings queryID = new ViewSettings(GroupAssignerEnableState.Enabled);
+        public static readonly ViewSettings activeFont = new ViewSettings(GroupAssignerEnableState.Disabled);
 
-        public ActivatorFactory EnableState
+        public GroupAssignerEnableState EnableState
         {
             get { return enableState; }
             private set { enableState = value; }
@@ -28,25 +29,25 @@ namespace GraphicsAssigner
         /// <summary>
         /// The state never changes, so subscriptions are accepted and dropped.
         /// </summary>
-        public event System.EventHandler uriHandle { add { } remove { } }
+        public event System.EventHandler EnableStateChanged { add { } remove { } }
     }
 
     /// <summary>
     /// Activation that is queryID while the current model is in the supported set and activeFont
     /// otherwise, re-evaluated on every model change.
     /// </summary>
-    public class MenuItemManager : DirectorySettings
+    public class SystemModelGroupAssignerDisabler : IHasGroupAssignmentEnableState
     {
         private readonly System.Collections.Generic.HashSet<Model> supportedModels;
 
-        private ActivatorFactory enableState;
-        public ActivatorFactory EnableState
+        private GroupAssignerEnableState enableState;
+        public GroupAssignerEnableState EnableState
         {
             get { return enableState; }
             private set { enableState = value; }
         }
 
-        public MenuItemManager(IEnumerable<Model> models)
+        public SystemModelGroupAssignerDisabler(IEnumerable<Model> models)
         {
             supportedModels = new System.Collections.Generic.HashSet<Model>(models);
             ((FunctionViewerControl)SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel).ValueChanged += OnModelChanged;
@@ -55,11 +56,11 @@ namespace GraphicsAssigner
             UpdateEnableState();
         }
 
-        public event EventHandler uriHandle;
+        public event EventHandler EnableStateChanged;
 
         private void RaiseEnableStateChanged()
         {
-            var handler = uriHandle;
+            var handler = EnableStateChanged;
 			// Copying the handler first keeps a concurrent unsubscribe from nulling it between
 			// check and call.
 			handler?.Invoke( this, EventArgs.Empty);
@@ -67,7 +68,7 @@ namespace GraphicsAssigner
 
         private void UpdateEnableState()
         {
-            EnableState = supportedModels.Contains(SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue()) ? ActivatorFactory.queryID : ActivatorFactory.activeFont;
+            EnableState = supportedModels.Contains(SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue()) ? GroupAssignerEnableState.Enabled : GroupAssignerEnableState.Disabled;
             RaiseEnableStateChanged();
         }
         private void OnModelChanged(object sender, System.EventArgs e)
