@@ -4,9 +4,9 @@ namespace PRIRORA.FrontPanel.Shared
    using System.Collections.Generic;
    using System.Diagnostics;
    using System.Linq;
-   using PRIRORA.Assigner;
    using PRIRORA.AssignerLib;
    using PRIRORA.CmdInterp;
+   using PRIRORA.GenericFunctionLib;
    using PRIRORA.FrontPanel.Shared.ScreenBrightness;
    using PRIRORA.NetworkTypes;
    using AssignerArgs = NetworkTypes.AssignerArgs;
@@ -35,7 +35,7 @@ namespace PRIRORA.FrontPanel.Shared
          // so a second construction trips this assert.
          PriroraAssert.Assert(instance == null, "Trying to create multiple ScreenBrightnessAppliers");
 
-         this.brightnessControl = new EventAssignerControl("BrightnessApplier.BrightnessValueCtrl", AssignerRegularity.PanelGeneric, 0, 0);
+         this.brightnessControl = new EventAssignerControl("BrightnessApplier.BrightnessValueCtrl", AssignerRegularity.PerConsole, 0, 0);
          this.brightnessControl.PrepareChanged += this.OnPrepareEventReceived;
          this.brightnessControl.DisplayChanged += this.OnEventReceived;
 
@@ -43,7 +43,7 @@ namespace PRIRORA.FrontPanel.Shared
          // the brightness control to the "ScreenBrightness" function for the surface in use.
          new ScreenBrightnessFunctionsSwapper(this.AssignFunctionForCurrentSurface);
 
-         this.screenBrightnessFunction = new BrightnessFunction("TileScreenBrightnessFunction", AssignerRegularity.PanelGeneric, 0, 0, MiddleBrightness);
+         this.screenBrightnessFunction = new BrightnessFunction("TileScreenBrightnessFunction", AssignerRegularity.PerConsole, 0, 0, MiddleBrightness);
 
          // The Where query is deferred, so enabledSreens is enumerated again by Count() below and
          // re-reads the screen configuration each time.
@@ -154,7 +154,7 @@ namespace PRIRORA.FrontPanel.Shared
 
          // The false argument and the AssignerFunction origin mark this write as coming from this
          // code rather than from a user control.
-         this.screenBrightnessFunction.SetValue(new RealValueEventArgs(brightness), false, FunctionNewValueOrigin.AssignerFunction);
+         this.screenBrightnessFunction.SetValue(new RealValueEventArgs(brightness), false, FunctionNewValueOrigin.Unknown);
       }
       #endregion
 

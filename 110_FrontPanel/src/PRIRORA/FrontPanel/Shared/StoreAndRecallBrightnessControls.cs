@@ -72,18 +72,18 @@ namespace PRIRORA.FrontPanel.Shared
       public StoreAndRecallBrightnessControls()
       {
          // Create SurfaceBrightness function
-         BrightnessFunction myBrightnessAssignerFunction = new BrightnessFunction("SurfaceBrightness", AssignerRegularity.PanelGeneric, 0, 0, brightEventArgument, new string[] { "Brt", "Surface Brightness" });
+         BrightnessFunction myBrightnessAssignerFunction = new BrightnessFunction("SurfaceBrightness", AssignerRegularity.PerConsole, 0, 0, brightEventArgument, new string[] { "Brt", "Surface Brightness" });
 
          // Create ScreenBrightness function
-         BrightnessFunction myScreenBrightnessAssignerFunction = new BrightnessFunction("ScreenBrightness", AssignerRegularity.PanelGeneric, 0, 0, middleEventArgument, new string[] { "Brt", "Screen Brightness" });
+         BrightnessFunction myScreenBrightnessAssignerFunction = new BrightnessFunction("ScreenBrightness", AssignerRegularity.PerConsole, 0, 0, middleEventArgument, new string[] { "Brt", "Screen Brightness" });
 
          // Main functions are addressed only by their generic Id, with the other key parts left
          // null.
          NetworkFunctionId surfaceFunctionId = new NetworkFunctionId(myBrightnessAssignerFunction.GenericAssignerFunction.Id, null, null, null, null, null);
          NetworkFunctionId screenFunctionId = new NetworkFunctionId(myScreenBrightnessAssignerFunction.GenericAssignerFunction.Id, null, null, null, null, null);
 
-         DefaultBrightnessFunction surfaceAssignerFunction = new DefaultBrightnessFunction("DefaultSurfaceBrightness", AssignerRegularity.PanelGeneric, 0, 0, brightEventArgument, new string[] { "DBrt", "Default Surface Brightness" });
-         DefaultBrightnessFunction screenBrightnessAssignerFunction = new DefaultBrightnessFunction("DefaultScreenBrightness", AssignerRegularity.PanelGeneric, 0, 0, middleEventArgument, new string[] { "DBrt", "Default Screen Brightness" });
+         DefaultBrightnessFunction surfaceAssignerFunction = new DefaultBrightnessFunction("DefaultSurfaceBrightness", AssignerRegularity.PerConsole, 0, 0, brightEventArgument, new string[] { "DBrt", "Default Surface Brightness" });
+         DefaultBrightnessFunction screenBrightnessAssignerFunction = new DefaultBrightnessFunction("DefaultScreenBrightness", AssignerRegularity.PerConsole, 0, 0, middleEventArgument, new string[] { "DBrt", "Default Screen Brightness" });
 
          // Each Default* function holds the stored default, and its id acts as a placeholder that
          // the store and recall functions copy to or from.
@@ -95,7 +95,7 @@ namespace PRIRORA.FrontPanel.Shared
             surfaceFunctionId,
             this.surfacePlaceholderFunctionId,
             "RecallDefaultSurfaceBrightness",
-            AssignerRegularity.PanelGeneric,
+            AssignerRegularity.PerConsole,
             0,
             0);
 
@@ -104,7 +104,7 @@ namespace PRIRORA.FrontPanel.Shared
             this.surfacePlaceholderFunctionId,
             surfaceFunctionId,
             "StoreDefaultSurfaceBrightness",
-            AssignerRegularity.PanelGeneric,
+            AssignerRegularity.PerConsole,
             0,
             0,
             "Stored default surface brightness value");
@@ -114,7 +114,7 @@ namespace PRIRORA.FrontPanel.Shared
             screenFunctionId,
             this.screenPlaceholderFunctionId,
             "RecallDefaultScreenBrightness",
-            AssignerRegularity.PanelGeneric,
+            AssignerRegularity.PerConsole,
             0,
             0);
 
@@ -123,19 +123,19 @@ namespace PRIRORA.FrontPanel.Shared
             this.screenPlaceholderFunctionId,
             screenFunctionId,
             "StoreDefaultScreenBrightness",
-            AssignerRegularity.PanelGeneric,
+            AssignerRegularity.PerConsole,
             0,
             0,
             "Stored default screen brightness value");
 
          // Without a light strip the light fields stay null, so ReassignLightsBrightnessFunctions
          // would throw a NullReferenceException if it were called.
-         if (FrontPanel.Shared.Options.Options.HasLightStrip)
+         if (Options.Options.HasLightStrip)
          {
             // Create LightsBrightness function
-            BrightnessFunction myLightsBrightnessAssignerFunction = new BrightnessFunction("LightsBrightness", AssignerRegularity.PanelGeneric, 0, 0, middleEventArgument, new string[] { "Brt", "Lights Brightness" });
+            BrightnessFunction myLightsBrightnessAssignerFunction = new BrightnessFunction("LightsBrightness", AssignerRegularity.PerConsole, 0, 0, middleEventArgument, new string[] { "Brt", "Lights Brightness" });
 
-            DefaultBrightnessFunction lightsBrightnessAssignerFunction = new DefaultBrightnessFunction("DefaultLightsBrightness", AssignerRegularity.PanelGeneric, 0, 0, middleEventArgument, new string[] { "DBrt", "Default Lights Brightness" });
+            DefaultBrightnessFunction lightsBrightnessAssignerFunction = new DefaultBrightnessFunction("DefaultLightsBrightness", AssignerRegularity.PerConsole, 0, 0, middleEventArgument, new string[] { "DBrt", "Default Lights Brightness" });
 
             NetworkFunctionId lightsFunctionId = new NetworkFunctionId(myLightsBrightnessAssignerFunction.GenericAssignerFunction.Id, null, null, null, null, null);
             this.lightsPlaceholderFunctionId = new NetworkFunctionId(lightsBrightnessAssignerFunction.GenericAssignerFunction.Id, null, null, null, null, null);
@@ -145,7 +145,7 @@ namespace PRIRORA.FrontPanel.Shared
                lightsFunctionId,
                this.lightsPlaceholderFunctionId,
                "RecallDefaultLightsBrightness",
-               AssignerRegularity.PanelGeneric,
+               AssignerRegularity.PerConsole,
                0,
                0);
 
@@ -154,7 +154,7 @@ namespace PRIRORA.FrontPanel.Shared
                this.lightsPlaceholderFunctionId,
                lightsFunctionId,
                "StoreDefaultLightsBrightness",
-               AssignerRegularity.PanelGeneric,
+               AssignerRegularity.PerConsole,
                0,
                0,
                "Stored default lights brightness value");
@@ -176,17 +176,17 @@ namespace PRIRORA.FrontPanel.Shared
       /// </param>
       private void BrightnessReceivedHandler(string controlName, NetworkFunctionId functionId)
       {
-         AssignerControlLocation assignerControlLocation = AssignerControlLocation.Vgui;
+         AssignerControlLocation assignerControlLocation = AssignerControlLocation.FrontPanel;
          // Panels with a separate setup menu put the brightness controls in panel settings; others
          // put them in the Vgui location.
-         if (FrontPanel.Shared.Options.Options.HasSeparateSetupMenu)
+         if (Options.Options.HasSeparateSetupMenu)
          {
-            assignerControlLocation = AssignerControlLocation.PanelSettings;
+            assignerControlLocation = AssignerControlLocation.SetupMenu;
          }
 
          NetworkControlId networkControlId = new NetworkControlId(
             controlName,
-            AssignerRegularity.PanelGeneric,
+            AssignerRegularity.PerConsole,
             0,
             0,
             assignerControlLocation);
@@ -219,7 +219,7 @@ namespace PRIRORA.FrontPanel.Shared
          this.BrightnessReceivedHandler("ScreenBrightness", secondNetworkFunctionId);
          this.BrightnessReceivedHandler("ScreenBrightnessText", secondNetworkFunctionId);
 
-         if (FrontPanel.Shared.Options.Options.HasLightStrip)
+         if (Options.Options.HasLightStrip)
          {
             var thirdNetworkFunctionId = new NetworkFunctionId("LightsBrightness", functionRegularity, id, 0, location);
             this.ReassignLightsBrightnessFunctions(thirdNetworkFunctionId);
@@ -280,7 +280,7 @@ namespace PRIRORA.FrontPanel.Shared
          {
             // Only text events produce a status message; a store created without extraText passes
             // nothing here that would be shown.
-            StatusBar.SendMessage(new StatusMsgEventArgs(textEvent.TxtValue, MsgAssignerArgs.StatusMessageDuration.Normal));
+            StatusBar.SendMessage(new StatusMsgEventArgs(textEvent.TxtValue, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
          }
       }
 
