@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.SnmpService;
 using PRIRORA.TalbeVik.HardwareMonitorLib;
 using PRIRORA.SystemHealthMonitor;
-using PRIRORA.SystemHealthMonitor.DataCache;
+using static PRIRORA.SystemHealthMonitor.DataCache;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.FrontPanel.Shared
@@ -84,7 +84,7 @@ namespace PRIRORA.FrontPanel.Shared
 
             // SingleOrDefault throws if two entries share the same adapter id.
             var liveStatus = adaptersConnectionStatus.SingleOrDefault(s => s.AdapterUniqueIdentifier == adapterId);
-            return liveStatus?.LedValue?.LedStatus == LedStatus.Illuminated ? SysHealthStatusData.Good : SysHealthStatusData.Bad;
+            return liveStatus?.LedValue?.LedStatus == LedStatus.On ? SysHealthStatusData.Good : SysHealthStatusData.Bad;
         }
         #endregion Web server data
 
@@ -107,12 +107,12 @@ namespace PRIRORA.FrontPanel.Shared
             // Observe changes to adapter information
             var assignerControl = new EventAssignerControl(
                 "HealthDataSource.AdaptersConnectionStatusList",
-                AssignerRegularity.PanelLocalInfoSource,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             assignerControl.DisplayChanged += OnAdaptersConnectionStatusChanged;
             AssignerLib.Assigner.TheAssigner.AssignByName(assignerControl, "AdaptersConnectionStatusList",
-                AssignerRegularity.PanelLocalInfoSource, 0, 0, AssignerFunctionLocation.NoPersistence);
+                AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             // Register data sources, differs between remote server and master to include lan monitoring
             var networkIndex = NetworkGroupManager.Instance.GetNetworkIndex();
@@ -122,26 +122,26 @@ namespace PRIRORA.FrontPanel.Shared
             {
                 case 1:
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedLive1CpuTemperature,
+                        SysHealthInfoType.Member1CpuTemperature,
                         GetCpuTemperature);
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedLive1HddAvailableSpaces,
+                        SysHealthInfoType.Member1StorageUsage,
                         GetHddAvailableSpaces);
                     break;
                 case 2:
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedLive2CpuTemperature,
+                        SysHealthInfoType.Member2CpuTemperature,
                         GetCpuTemperature);
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedLive2HddAvailableSpaces,
+                        SysHealthInfoType.Member2StorageUsage,
                         GetHddAvailableSpaces);
                     break;
                 case 3: // WAN Network
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedWanEmulatorCpuTemperature,
+                        SysHealthInfoType.Remote1CpuTemperature,
                         GetCpuTemperature);
                     RegisterRemoteDataSource(
-                        SysHealthInfoType.MasterHoseConnectedWanEmulatorHddAvailableSpaces,
+                        SysHealthInfoType.Remote1StorageUsage,
                         GetHddAvailableSpaces);
 
                     break;
@@ -154,13 +154,13 @@ namespace PRIRORA.FrontPanel.Shared
             // GetLanToMasterStatus reads its adapter id.
             lanAdapterDataSource = new NetworkAdapterDataSource(
                 "Lan AdapterSelection",
-                AssignerRegularity.PanelLocalInfoSource,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                AssignerFunctionLocation.LocalPersistence);
+                AssignerFunctionLocation.Here);
             // The LAN-to-master status is registered on every network index, unlike the CPU and
             // HDD sources.
-            RegisterRemoteDataSource(SysHealthInfoType.MasterHoseConnectedLanToMasterStatus, GetLanToMasterStatus);
+            RegisterRemoteDataSource(SysHealthInfoType.ConnectivityNic, GetLanToMasterStatus);
         }
     }
 }

@@ -2,6 +2,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Timers;
     using PRIRORA.CmdInterp;
     using NetworkTypes;
@@ -32,6 +33,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
                           {
                               MainboardEnabled = true,
                               CPUEnabled = true,
+                              HDDEnabled = true,
                           };
             this.sensors = new List<SensorReader>();
 
@@ -160,6 +162,55 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             net.AddCmd(new Cmd("ShowSensors", "Prints all enabled sensors in hardware, including those we are not reading", new CmdDelegate(this.ShowSensors)));
             net.AddCmd(new Cmd("PrintValues", "Prints the current values of all sensors we are reading", new CmdDelegate(this.printValues)));
             Singleton<Interp>.Instance.AddCmd(net);
+        }
+
+        private IEnumerable<ISensor> GetSensors(HardwareType hardwareType, SensorType sensorType)
+        {
+            var hardwares = this.myComputer.Hardware.Where(componentType => componentType.HardwareType == hardwareType);
+            if (hardwares.Count() == 0)
+            {
+                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, $"Failed to find {hardwareType} hardware type.");
+            }
+            var sensors = hardwares.SelectMany(hardware => hardware.Sensors).Where(sensor => sensor.SensorType == sensorType);
+            if (sensors.Count() == 0)
+            {
+                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, $"Failed to find {sensorType} sensor type.");
+            }
+
+            return sensors;
+        }
+
+        /// <summary>
+        /// The CPU package temperature, else the mean of the cores that have a reading; null when
+        /// no CPU temperature sensor exists.
+        /// </summary>
+        public float? GetFppCpuTemperatureValue()
+        {
+            float? cpuTemperatureValue = null;
+
+            var sensors = GetSensors(HardwareType.CPU, SensorType.Temperature);
+            var packageSensor = sensors.FirstOrDefault(sensu => sensu.Name == "CPU Package");
+            if (packageSensor != null)
+            {
+                cpuTemperatureValue = packageSensor.Value;
+            }
+            else if (sensors.Count() > 0)
+            {
+                cpuTemperatureValue = sensors.Where(sensu => sensu.Value.HasValue).Average(sensu => sensu.Value);
+            }
+
+            return cpuTemperatureValue;
+        }
+
+        /// <summary>
+        /// The load of each disk that has a reading.
+        /// </summary>
+        public float[] GetFppHddPercentageValues()
+        {
+            return GetSensors(HardwareType.HDD, SensorType.Load)
+                .Where(sensor => sensor.Value.HasValue)
+                .Select(sensu => sensu.Value.Value)
+                .ToArray();
         }
 
         /// <summary>
