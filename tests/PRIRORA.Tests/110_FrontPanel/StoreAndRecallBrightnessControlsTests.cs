@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 using Xunit;
 
 namespace PRIRORA.Tests.FrontPanelShared
@@ -29,7 +31,31 @@ namespace PRIRORA.Tests.FrontPanelShared
                     new TestAssigner();
                 }
             }
-            new StoreAndRecallBrightnessControls();
+            lock (typeof(PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary))
+            {
+                // The program registers the showfile storage items with its project client at start.
+                if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
+                {
+                    var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+                    client.SetAllowedLoadOrderedProjectItemNames(new List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
+                    new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
+                }
+            }
+            // The program's RalneRen init makes the app network mode viewer the controls follow; it is put back after.
+            var viewerField = typeof(AppNetworkModeSettingsViewer).GetField("theSettingsViewer", BindingFlags.NonPublic | BindingFlags.Static);
+            var viewerBefore = viewerField.GetValue(null);
+            try
+            {
+                if (viewerBefore == null)
+                {
+                    new AppNetworkModeSettingsViewer(AssignerFunctionLocation.Here);
+                }
+                new StoreAndRecallBrightnessControls();
+            }
+            finally
+            {
+                viewerField.SetValue(null, viewerBefore);
+            }
 
             Func<string, List<ValueEventArgs>, EventAssignerControl> control = (function, shown) =>
             {
