@@ -130,8 +130,8 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                 AssignerStateEnum state,
                 string funcName,
                 string subScrollFuncName = null,
-                AssignerRegularity fullBusRegularity = AssignerRegularity.None,
-                AssignerRegularity dryBusRegularity = AssignerRegularity.None)
+                AssignerRegularity fullBusRegularity = AssignerRegularity.NotSet,
+                AssignerRegularity dryBusRegularity = AssignerRegularity.NotSet)
             {
                 PriroraAssert.Assert(funcName != null);
 
@@ -144,10 +144,10 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                 // The select control only raises StateSelected when the display reports an LED
                 // that is not off, so selection is confirmed by the display rather than by
                 // SelectState itself.
-                m_selectControl = new EventAssignerControl(funcName + ".Ctrl", AssignerRegularity.Present);
+                m_selectControl = new EventAssignerControl(funcName + ".Ctrl", AssignerRegularity.PerConsole, 0, 0);
                 m_selectControl.DisplayChanged += M_selectControl_DisplayChanged;
-                var networkFunctionId = new NetworkFunctionId(funcName, AssignerRegularity.Present, 0, 0, AssignerFunctionLocation.LocalUi);
-                Assigner.Assigner.TheAssigner.AssignById(m_selectControl, networkFunctionId);
+                var networkFunctionId = new NetworkFunctionId(funcName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                Assigner.TheAssigner.AssignById(m_selectControl, networkFunctionId);
 
                 // Without a sub-scroll function name there is no bus control, so
                 // m_scrollBusControl stays null and scrolling must not be reached for this state.
@@ -157,10 +157,10 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                     return;
                 }
 
-                m_scrollBusControl = new EventAssignerControl(subScrollFuncName + ".Ctrl", AssignerRegularity.Bus);
+                m_scrollBusControl = new EventAssignerControl(subScrollFuncName + ".Ctrl", AssignerRegularity.PerConsole, 0, 0);
                 m_scrollBusControl.DisplayChanged += M_selectedBus_DisplayChanged;
-                var busNetworkFunctionId = new NetworkFunctionId(subScrollFuncName, AssignerRegularity.Bus, 0, 0, AssignerFunctionLocation.LocalUi);
-                Assigner.Assigner.TheAssigner.AssignById(m_scrollBusControl, busNetworkFunctionId);
+                var busNetworkFunctionId = new NetworkFunctionId(subScrollFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                Assigner.TheAssigner.AssignById(m_scrollBusControl, busNetworkFunctionId);
                 m_hasBusScroll = true;
             }
 
@@ -238,7 +238,7 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                 // When a dry regularity is set, scrolling runs over two lists: the full bus list
                 // and the dry list after it. The dry list is used only if the selected bus already
                 // has the dry regularity.
-                bool isDryScrollable  = m_dryScrollBusRegularity != AssignerRegularity.None;
+                bool isDryScrollable  = m_dryScrollBusRegularity != AssignerRegularity.NotSet;
                 bool hasDryPrefernce = isDryScrollable && m_selectedBus.Regularity == m_dryScrollBusRegularity;
                 AssignerRegularity regularityToUse = hasDryPrefernce ? m_dryScrollBusRegularity : m_fullScrollBusRegularity;
                 AssignerRegularity actualRegularityToUse = regularityToUse;
@@ -377,7 +377,7 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
             /// </summary>
             public int GetPageSizeFromState()
             {
-                return m_fullScrollBusRegularity == AssignerRegularity.Path ? 10 : 8;
+                return m_fullScrollBusRegularity == AssignerRegularity.PerChan ? 10 : 8;
             }
 
 
@@ -406,21 +406,21 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
 
             // Create basic functions
             const string prevFunctionName = "QuickScrollerPrev";
-            m_prevFunction = new LedEventTriggerSwitchAssignerFunction(prevFunctionName, AssignerRegularity.Present, 0, 0, new[] { "Prev" }, this.PrevIsSimple);
+            m_prevFunction = new LedEventTriggerSwitchAssignerFunction(prevFunctionName, AssignerRegularity.PerConsole, 0, 0, new[] { "Prev" }, this.PrevIsSimple);
 
             const string nextFunctionName = "QuickScrollerNext";
-            m_nextFunction = new LedEventTriggerSwitchAssignerFunction(nextFunctionName, AssignerRegularity.Present, 0, 0, new[] { "Next" }, this.NextIsSimple);
+            m_nextFunction = new LedEventTriggerSwitchAssignerFunction(nextFunctionName, AssignerRegularity.PerConsole, 0, 0, new[] { "Next" }, this.NextIsSimple);
 
             const string prevFunctionHoldName = "QuickScrollerPrevHold";
             // The hold functions are not stored in fields; only their registration and callbacks
             // are used.
-            new LedEventTriggerSwitchAssignerFunction(prevFunctionHoldName, AssignerRegularity.Present, 0, 0, new[] { "Pre1" }, this.PrevBigCanScrollBus);
+            new LedEventTriggerSwitchAssignerFunction(prevFunctionHoldName, AssignerRegularity.PerConsole, 0, 0, new[] { "Pre1" }, this.PrevBigCanScrollBus);
 
             const string nextFunctionHoldName = "QuickScrollerNextHold";
-            new LedEventTriggerSwitchAssignerFunction(nextFunctionHoldName, AssignerRegularity.Present, 0, 0, new[] { "Pre2" }, this.NextBigCanScrollBus);
+            new LedEventTriggerSwitchAssignerFunction(nextFunctionHoldName, AssignerRegularity.PerConsole, 0, 0, new[] { "Pre2" }, this.NextBigCanScrollBus);
 
             const string enterFunctionName = "QuickScrollerEnter";
-            m_enterFunction = new EventTriggerSwitchAssignerFunction(enterFunctionName, AssignerRegularity.Present, 0, 0, new[] { "Entr" }, this.EnterFunctionChange, default(LedStatus?), default(LedStatus?), LedStatus.Off);
+            m_enterFunction = new EventTriggerSwitchAssignerFunction(enterFunctionName, AssignerRegularity.PerConsole, 0, 0, new[] { "Entr" }, this.EnterFunctionChange, default(LedStatus?), default(LedStatus?), LedStatus.Off);
             ms_traceSource.TraceEvent(TraceEventType.Information, 0, "Tile QuickScroll functions created");
 
             // state to assigner function group lookup
@@ -469,7 +469,7 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
         /// </summary>
         private void Query(OnQueryInfo args)
         {
-            foreach (int bay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.ChannelTile))
+            foreach (int bay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
             {
                 // The queried bay keeps its own group; only the other bays are swapped.
                 if (bay == args.QueriedBayRegular)
@@ -480,8 +480,8 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                 // A routes query puts the default group back in the other bays, and any other
                 // query shows the queried group.
                 var groupName = args.IsRoutes ? ms_GroupName : ms_queriedGroupName;
-                var funcGroupId = new FunctionGroupId(groupName, AssignerRegularity.ChannelTile, bay);
-                FunctionGroup parent = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ChanTileBayFunctions", AssignerRegularity.ChannelTile, bay));
+                var funcGroupId = new FunctionGroupId(groupName, AssignerRegularity.PerBay, bay, 0);
+                FunctionGroup parent = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ChanTileBayFunctions", AssignerRegularity.PerBay, bay, 0));
                 parent.Swap(ms_actualGroupName, funcGroupId);
             }
         }
@@ -493,12 +493,12 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
         /// </summary>
         private void UnQuery()
         {
-            foreach (var bay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.ChannelTile))
+            foreach (var bay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
             {
-                var originalGroup = new FunctionGroupId(ms_GroupName, AssignerRegularity.ChannelTile, bay);
+                var originalGroup = new FunctionGroupId(ms_GroupName, AssignerRegularity.PerBay, bay, 0);
 
                 var groupName = "ChanTileBayFunctions";
-                FunctionGroup parent = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId(groupName, AssignerRegularity.ChannelTile, bay));
+                FunctionGroup parent = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId(groupName, AssignerRegularity.PerBay, bay, 0));
                 // Every bay, including the queried one, is restored to the default group.
                 parent.Swap(ms_actualGroupName, originalGroup);
             }
@@ -519,10 +519,10 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
             bool hasPrevious = newState.PrevState != AssignerStateEnum.None;
             // The prev and next buttons are disabled at the ends of the order because the order
             // does not wrap.
-            this.m_prevFunction.SetInputValidity(hasPrevious ? InputValidity.AlwaysActive : InputValidity.AlwaysInactive);
+            this.m_prevFunction.SetInputValidity(hasPrevious ? InputValidity.InputValid : InputValidity.InputInvalid);
 
             bool hasNext = newState.NextState != AssignerStateEnum.None;
-            this.m_nextFunction.SetInputValidity(hasNext ? InputValidity.AlwaysActive : InputValidity.AlwaysInactive);
+            this.m_nextFunction.SetInputValidity(hasNext ? InputValidity.InputValid : InputValidity.InputInvalid);
         }
 
 
