@@ -17,20 +17,20 @@ namespace PRIRORA.FrontPanel.TileManagement
         public TileQuickControlScrollSelector()
             : base(new[]
             {
-               new AssignerStateLookup(AssignerStateEnum.InputSelected,      "SelectInput"),
-               new AssignerStateLookup(AssignerStateEnum.MuteGroupSelected,  "SelectMG",            "SelectedMuteGroupAndSelectFPMuteGroupPage",    NetworkTypes.AssignerRegularity.MuteGroup),
-               new AssignerStateLookup(AssignerStateEnum.VCASelected,        "SelectVCA",           "SelectedVCA",                                  NetworkTypes.AssignerRegularity.VCA),
-               new AssignerStateLookup(AssignerStateEnum.FaderSelected,      "SelectFader"),
-               new AssignerStateLookup(AssignerStateEnum.MasterSelected,     "SelectMaster",        "SelectedMaster",                               NetworkTypes.AssignerRegularity.FaderMaster,    NetworkTypes.AssignerRegularity.RemoteFaderMaster),
-               new AssignerStateLookup(AssignerStateEnum.StemSelected,       "SelectStem",          "SelectedStem",                                 NetworkTypes.AssignerRegularity.Stem,           NetworkTypes.AssignerRegularity.RemoteStem),
-               new AssignerStateLookup(AssignerStateEnum.AuxSelected,        "SelectAux",           "SelectedAux",                                  NetworkTypes.AssignerRegularity.Aux,            NetworkTypes.AssignerRegularity.RemoteAux),
-               new AssignerStateLookup(AssignerStateEnum.EqSelected,         "SelectEQ"),
-               new AssignerStateLookup(AssignerStateEnum.DynSelected,        "SelectDynamics"),
-               new AssignerStateLookup(AssignerStateEnum.PannerSelected,     "SelectPanner"),
-               new AssignerStateLookup(AssignerStateEnum.AllPassSelected,    "SelectAllPassDelay"),
-               new AssignerStateLookup(AssignerStateEnum.InsertASelected,    "SelectInsertA"),
-               new AssignerStateLookup(AssignerStateEnum.InsertBSelected,    "SelectInsertB"),
-               new AssignerStateLookup(AssignerStateEnum.ChanConfigSelected, "SelectConfig")
+               new AssignerStateLookup(AssignerStateEnum.Input,      "SelectInput"),
+               new AssignerStateLookup(AssignerStateEnum.MG,  "SelectMG",            "SelectedMuteGroupAndSelectFPMuteGroupPage",    NetworkTypes.AssignerRegularity.PerMuteGroup),
+               new AssignerStateLookup(AssignerStateEnum.VCA,        "SelectVCA",           "SelectedVCA",                                  NetworkTypes.AssignerRegularity.PerVca),
+               new AssignerStateLookup(AssignerStateEnum.Fader,      "SelectFader"),
+               new AssignerStateLookup(AssignerStateEnum.Master,     "SelectMaster",        "SelectedMaster",                               NetworkTypes.AssignerRegularity.PerMaster,    NetworkTypes.AssignerRegularity.PerDryMaster),
+               new AssignerStateLookup(AssignerStateEnum.Stem,       "SelectStem",          "SelectedStem",                                 NetworkTypes.AssignerRegularity.PerStem,           NetworkTypes.AssignerRegularity.PerDryStem),
+               new AssignerStateLookup(AssignerStateEnum.Aux,        "SelectAux",           "SelectedAux",                                  NetworkTypes.AssignerRegularity.PerAux,            NetworkTypes.AssignerRegularity.PerDryAux),
+               new AssignerStateLookup(AssignerStateEnum.EQ,         "SelectEQ"),
+               new AssignerStateLookup(AssignerStateEnum.Dynamics,        "SelectDynamics"),
+               new AssignerStateLookup(AssignerStateEnum.Panner,     "SelectPanner"),
+               new AssignerStateLookup(AssignerStateEnum.Delay,    "SelectAllPassDelay"),
+               new AssignerStateLookup(AssignerStateEnum.InsertA,    "SelectInsertA"),
+               new AssignerStateLookup(AssignerStateEnum.InsertB,    "SelectInsertB"),
+               new AssignerStateLookup(AssignerStateEnum.Config, "SelectConfig")
             })
         { }   
     }
