@@ -27,7 +27,7 @@ namespace PRIRORA.RoutingEngine
         {
             // Every address-like column is shown as a domain name rather than a raw address.
             Func<INetDecoratable, string> decorate =
-                decoratable => decoratable.ToDecoratedString(DecoratedStringFlags.DomainName);
+                decoratable => decoratable.ToDecoratedString(DecoratedStringFlags.Name);
             return new Tabulator<Stream>(
                 new ColumnDefinition<Stream>("id", stream => stream.RuntimeUid),
                 new ColumnDefinition<Stream>("type", GetStreamType),
@@ -72,7 +72,7 @@ namespace PRIRORA.RoutingEngine
 
         private static object GetSourceStreamId(IStreamsIn streamsIn)
         {
-            var sourceStream = AspectTokenOutlineAttribute.CopyBuilder(streamsIn);
+            var sourceStream = RouterStreamExtensions.GetFeedingStream(streamsIn);
             // A stream with no resolvable source leaves the "from" cell empty.
             if (sourceStream == null)
                 return null;
@@ -88,9 +88,9 @@ namespace PRIRORA.RoutingEngine
             if ((streamsOut as Stream).UsageCount == 0)
                 return null;
             // Several destination ids are joined with single spaces, for example "12 17".
-            return AspectTokenOutlineAttribute.AttachWindow(router, streamsOut)
+            return RouterStreamExtensions.GetConsumers(router, streamsOut)
                 .Select(stream => stream.RuntimeUid)
-                .AsString(sep: " ");
+                .AsString(delimiter: " ");
         }
 
         public void RegisterTreeNode(StreamingNode node, IEnumerable<Stream> streams)

@@ -130,15 +130,15 @@ namespace PRIRORA.RoutingEngine
                                         new DomainName(destinationName))
                                     {
                                         ClientName = new DomainName(clientName),
-                                        Layer = Layers.MANAGEMENT,
+                                        Layer = Layers.Application,
                                         ReplaceMode = replace ?
-                                            ReplaceMode.ReplaceCompletely :
-                                            ReplaceMode.NeverReplace
+                                            ReplaceMode.All :
+                                            ReplaceMode.None
                                     };
 
                                     // Resolves the named specifier into an addressed specifier; if
                                     // that fails, the range stops as above.
-                                    Result resolveResult = ToolbarServiceDirectoryManager.SaveReference(router.parentUri, namedSpecifier, out specifier);
+                                    Result resolveResult = RouterStreamExtensions.ResolveToAddressedRoutesSpecifier(router, namedSpecifier, out specifier);
                                     if (resolveResult != Result.Ok)
                                     {
                                         Console.WriteLine(
@@ -148,7 +148,7 @@ namespace PRIRORA.RoutingEngine
                                     }
                                 }
 
-                                Result[] results = router.parentUri.RoutingServer.MakeRoutes(specifier);
+                                Result[] results = router.RoutingServer.MakeRoutes(specifier);
                                 StringBuilder builder = new StringBuilder();
                                 // The results are joined with no separator between them.
                                 foreach (Result result in results)

@@ -68,12 +68,12 @@ namespace PRIRORA.RoutingEngine
                     var specifier = new NamedRoutesSpecifier(new DomainName(sourceName), new DomainName(destinationName))
                     {
                         ClientName = new DomainName(client),
-                        Layer = Layers.Datagram,
-                        ReplaceMode = replace ? ReplaceMode.ReplaceIfNecessary : ReplaceMode.DoNotReplace
+                        Layer = Layers.Application,
+                        ReplaceMode = replace ? ReplaceMode.All : ReplaceMode.None
                     };
                     // The resolved address-based routes come back through the out parameter; they
                     // are used only when the result is Ok.
-                    var result = AspectTokenOutlineAttribute.OpenCondition(router, specifier, out routes);
+                    var result = RouterStreamExtensions.ResolveToAddressedRoutesSpecifier(router, specifier, out routes);
                     if (result != Result.Ok)
                     {
                         Console.WriteLine(" Failed to resolve {0} and {1} for {2}; returned: {3}",

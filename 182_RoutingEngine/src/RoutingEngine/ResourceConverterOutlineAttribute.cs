@@ -76,7 +76,7 @@ namespace PRIRORA.RoutingEngine
 			IEnumerable<Stream>[] array = System.Linq.Enumerable.ToArray(GetSelectedStreamSets(node, args));
 			// With no kind switch given, all streams are shown as returned by SearchActivity. Each
 			// selected set is copied when enumerated, so the streams are captured at print time.
-			IEnumerable<Stream> streams = ((array.Length != 0) ? System.Linq.Enumerable.SelectMany(array, (IEnumerable<Stream> streamSet) => System.Linq.Enumerable.ToArray(streamSet)) : node.SearchActivity());
+			IEnumerable<Stream> streams = ((array.Length != 0) ? System.Linq.Enumerable.SelectMany(array, (IEnumerable<Stream> streamSet) => System.Linq.Enumerable.ToArray(streamSet)) : node.GetAllStreams());
 			return FilterByTerminal(args, streams);
 		}
 		private void Execute(UserArgumentValues args)
@@ -99,7 +99,7 @@ namespace PRIRORA.RoutingEngine
 			}
 			// The parsed integer is cast to uint, so a negative ID such as -1 becomes 4294967295
 			// rather than being rejected.
-			Stream stream = AspectTokenOutlineAttribute.ShowNetwork(router, (uint)streamId);
+			Stream stream = RouterStreamExtensions.FindStream(router, (uint)streamId);
 			if (stream == null)
 			{
 				Console.WriteLine("Failed to find any stream with ID {0}.", streamId);
@@ -117,7 +117,7 @@ namespace PRIRORA.RoutingEngine
 					return true;
 				}
 				// Each pathway is printed separately, in the order RegisterTreeNode returns them.
-				IEnumerable<Stream>[] pathways = System.Linq.Enumerable.ToArray(AspectTokenOutlineAttribute.RegisterTreeNode(router, streamsOut));
+				IEnumerable<Stream>[] pathways = System.Linq.Enumerable.ToArray(RouterStreamExtensions.GetStreamPaths(router, streamsOut));
 				if (pathways.Length == 0)
 				{
 					Console.WriteLine("No pathways from stream {0}.", streamId);
@@ -161,7 +161,7 @@ namespace PRIRORA.RoutingEngine
 		{
 			// The kind and terminal filters apply to every node, so the output can contain nodes
 			// with no matching streams.
-			foreach (StreamingNode streamingNode in AspectTokenOutlineAttribute.SearchActivity(router))
+			foreach (StreamingNode streamingNode in RouterStreamExtensions.GetStreamingNodes(router))
 			{
 				streamPrinter.RegisterTreeNode(streamingNode, GetStreamsToShow(streamingNode, args));
 			}

@@ -28,18 +28,18 @@ namespace PRIRORA.RoutingEngine
                 arguments.GetValueForArgument("action", out string action);
                 // The route file object is disposed after either action, even when reading or
                 // writing throws.
-                using (var routeFile = new ComponentManagerOutlineAttribute(this.router))
+                using (var routeFile = new RouteFileStore(this.router))
                 {
                     switch (action)
                     {
                             case "r":
                             // Reading and writing report failure by returning false, not by
                             // throwing; thrown errors reach the catch below.
-                            if (!routeFile.ShowNetwork(path))
+                            if (!routeFile.Load(path))
                                 Console.WriteLine("Failed to load routes from path \"{0}\"", path);
                             break;
                         case "w":
-                            if (!routeFile.ReplacePage(path))
+                            if (!routeFile.Save(path))
                                 Console.WriteLine("Failed to write routes to path \"{0}\"", path);
                             break;
                         // Any action other than lowercase "r" or "w" is rejected, including "R"

@@ -27,10 +27,10 @@ namespace PRIRORA.RoutingEngine
             routerLevel.FindOrAddLevel("Route", "Make, unmake and interrogate routes")
                 .AddCmd(new MakeRouteCommand(router)
                     .Command)
-                .AddCmd(new EmulatorHelperOutlineAttribute(router)
-                    .ResolveOutline)
-                .AddCmd(new ViewDictionaryOutlineAttribute(router.RoutingServer)
-                    .ReplacePage)
+                .AddCmd(new CommandHelperDirectoryManager(router)
+                    .DetachPackage)
+                .AddCmd(new RouteUnmakeCommand(router.RoutingServer)
+                    .Command)
                 .AddCmd(new TemplateDictionaryOutlineAttribute(router)
                     .DetachDirectory)
                 .AddCmd(new RouteFileCommand(router)
@@ -38,8 +38,8 @@ namespace PRIRORA.RoutingEngine
             routerLevel.FindOrAddLevel("Streaming", "Interrogate streaming components")
                 .AddCmd(new ResourceConverterOutlineAttribute(router)
                     .ReduceOptions)
-                .AddCmd(new DirectoryLayoutOutlineAttribute(router, streamerRegistry)
-                    .RegisterTreeNode);
+                .AddCmd(new SignalTypeStreamerRegistryCmd(router, streamerRegistry)
+                    .Command);
         }
     }
 }

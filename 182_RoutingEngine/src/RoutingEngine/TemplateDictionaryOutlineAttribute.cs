@@ -21,7 +21,7 @@ namespace PRIRORA.RoutingEngine
         private const string IdArgument = "id";
         private const string LocalClientArgument = "localClient";
         private const string VerboseArgument = "verbose";
-        private readonly PackageDictionaryOutlineAttribute routePrinter;
+        private readonly CommandManagerSymbolSite routePrinter;
         private readonly AspectStackOutlineAttribute streamPrinter;
         /// <summary>
         /// Maps single-letter switches to activity states; several may be given together and a
@@ -38,7 +38,7 @@ namespace PRIRORA.RoutingEngine
 
         public TemplateDictionaryOutlineAttribute(PRIRORA.RoutingEngine.Router router)
         {
-            routePrinter = new PackageDictionaryOutlineAttribute();
+            routePrinter = new CommandManagerSymbolSite();
             streamPrinter = new AspectStackOutlineAttribute(router);
         }
 
@@ -200,7 +200,7 @@ namespace PRIRORA.RoutingEngine
                 return false;
             }
             Console.WriteLine("Filtering by destination domain {0}.", domain);
-            routes = routes.WithinDomain(destinationAddress, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.destination);
+            routes = routes.WithinDomain(destinationAddress, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
             return true;
         }
 
@@ -222,7 +222,7 @@ namespace PRIRORA.RoutingEngine
 
         private void PrintSummary(IEnumerable<PRIRORA.RoutingEngine.Route> routes)
         {
-            routePrinter.CopyBuilder(routes);
+            routePrinter.DisconnectBitmap(routes);
         }
 
         /// <summary>
@@ -233,11 +233,11 @@ namespace PRIRORA.RoutingEngine
         {
             foreach (PRIRORA.RoutingEngine.Route route in routes)
             {
-                routePrinter.AttachWindow(route);
+                routePrinter.RebuildPath(route);
                 if (route.ActivityStatus != PRIRORA.RoutingEngine.Route.Activity.Uninitialised)
                 {
                     Console.WriteLine("Streams for UID {0}:", route.RuntimeUid);
-                    streamPrinter.OpenCondition(route.GenerateFileAndReplacePage);
+                    streamPrinter.OpenCondition(route.DeployPageAndAddCommand);
                 }
                 Console.WriteLine();
             }

@@ -93,6 +93,9 @@ namespace PRIRORA.Tests.RoutingEngine
 
         public static Router Router { get; }
 
+        /// <summary>The container the engine is composed in, for tests that collect its bootstrap exports.</summary>
+        public static CompositionContainer Container { get; }
+
         /// <summary>The router's snapshot save and load, and its loaders, as the program composes them.</summary>
         public static PRIRORA.RoutingEngine.Snapshotting.Snapshotter Snapshotter { get; }
         public static PRIRORA.RoutingEngine.Snapshotting.SnapshotLoaderRegistry SnapshotLoaders { get; }
@@ -108,7 +111,7 @@ namespace PRIRORA.Tests.RoutingEngine
 
         static RoutingFixture()
         {
-            var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(Router).Assembly), new TypeCatalog(typeof(HeadphonesInhibitor))));
+            var container = Container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(Router).Assembly), new TypeCatalog(typeof(HeadphonesInhibitor))));
             Router = container.GetExportedValue<Router>();
 
             Desk = new Host(DeskId, "Desk");
