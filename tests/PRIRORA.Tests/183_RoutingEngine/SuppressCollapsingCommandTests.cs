@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.ClientServices.Diagnostics;
@@ -21,14 +22,37 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
     {
         private static string Type(params string[] lines)
         {
-            CmdLevel level = Singleton<Interp>.Instance.FindOrAddLevel("Router", null).FindOrAddLevel("ClientServices", "RoutingEngine ClientServices related commands");
+            var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
+            CmdBase oldRouter = root.RegisterProcess("Router");
+            CmdLevel router = root.FindOrAddLevel("Router", null);
+            CmdBase oldClientServices = router.RegisterProcess("ClientServices");
+            CmdLevel level = router.FindOrAddLevel("ClientServices", "RoutingEngine ClientServices related commands");
+            CmdBase oldSuppressCollapsing = level.RegisterProcess("SuppressCollapsing");
             CmdLevel suppressCollapsingLevel = level.FindOrAddLevel("SuppressCollapsing", "Control whether we ignore setting RoutingQueryResult.IsCollapsable flag.");
             if (suppressCollapsingLevel.RegisterProcess("SET") == null)
             {
                 suppressCollapsingLevel.AddCmd(new ShowSuppressCollapsingCommand("Show", "Show the current state of the SuppressCollapsing flag.").Cmd);
                 suppressCollapsingLevel.AddCmd(new SetSuppressCollapsingCommand("SET", "Set the state of the SuppressCollapsing flag, usage: Set true|false (t|f).").Cmd);
             }
-            return InterpTests.RunLines(interp => interp.CmdInterpLoop(), lines);
+            try
+            {
+                return InterpTests.RunLines(interp => interp.CmdInterpLoop(), lines);
+            }
+            finally
+            {
+                if (oldRouter == null)
+                {
+                    root.RemoveCmd(router);
+                }
+                else if (oldClientServices == null)
+                {
+                    router.RemoveCmd(level);
+                }
+                else if (oldSuppressCollapsing == null)
+                {
+                    level.RemoveCmd(suppressCollapsingLevel);
+                }
+            }
         }
 
         private static RoutingQueryResult Group()
