@@ -9,8 +9,9 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
+using PRIRORA.NetworkTypes;
 using Sdp = SolteRen.Browsing.Sdp;
-using MenuOptionsDriveConverter = PRIRORA.TempestDante.IODevice.MenuOptionsDriveConverter;
+using MenuOptionsDriveConverter = PRIRORA.TempestDante.IODevice.NodeNetworkStatusExtensions;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -159,7 +160,7 @@ namespace PRIRORA.TempestDante.IODevice
             string subHostName = SubHostId.Audio.ToDescription();
             // The subhost address is nested under the host at index 1, so a subhost registered
             // earlier can be found by its address.
-            Address existingAddress = host.Address.CreateNested(subHostIndex, NetworkTypes.RoutingAssignerArgs.IoStyle.SubHost);
+            Address existingAddress = host.Address.CreateNested(subHostIndex, NetworkTypes.RoutingAssignerArgs.IoStyle.None);
             SubHost subHost = NetManager.Instance.Domains.GetDomain(existingAddress) as SubHost;
             bool entryAlreadyExisted = subHost != null;
 
@@ -210,14 +211,14 @@ namespace PRIRORA.TempestDante.IODevice
             // The slot always acts as a chassis slot, with a single slot assumed.
             //
             const ushort slotIndex = 1;
-            string slotName = PRIRORA.IODevice.DeviceIOCollection.IoSlotId.ChassisSlot1.ToString();
+            string slotName = PRIRORA.IODevice.DeviceIOCollection.IoSlotId.Input.ToString();
             // The slot sits at index 1 under the subhost, so there is always exactly one slot.
-            Address existingAddress = subHost.Address.CreateNested(slotIndex, NetworkTypes.RoutingAssignerArgs.IoStyle.SubHost);
+            Address existingAddress = subHost.Address.CreateNested(slotIndex, NetworkTypes.RoutingAssignerArgs.IoStyle.None);
             Slot slot = subHost.Get(existingAddress) as Slot;
 
             if (slot == null)
             {
-                slot = new Slot(subHost, slotIndex, slotName, NetworkTypes.IODevice.Arrangement.Dynamic);
+                slot = new Slot(subHost, slotIndex, slotName, NetworkTypes.IODevice.Arrangement.Unspecified);
             }
 
             tree.Slots.Add(slot);
@@ -232,7 +233,7 @@ namespace PRIRORA.TempestDante.IODevice
             var ios = Enumerable.Range(1, ioCount).Select(index => new Io(
                 slot,
                 (ushort) index,
-                NetworkTypes.RoutingAssignerArgs.IoStyle.NetworkIO,
+                NetworkTypes.RoutingAssignerArgs.IoStyle.Input,
                 index.ToString(CultureInfo.InvariantCulture),
                 Signals.Audio,
                 ComponentMinimumVersion)).ToArray();
@@ -263,7 +264,7 @@ namespace PRIRORA.TempestDante.IODevice
         {
             get
             {
-                return Host.DeviceID.Value;
+                return Host.DeviceId.Id;
             }
         }
 
@@ -296,7 +297,7 @@ namespace PRIRORA.TempestDante.IODevice
             // in the host table rather than replaced.
             var guid = new DeviceID(sdp.Guid);
 
-            if (!guid.Equals(Host.DeviceID))
+            if (!guid.Equals(Host.DeviceId))
             {
                 NetManager.Instance.Hosts.UpdateDeviceId(Host, guid);
             }
@@ -316,7 +317,7 @@ namespace PRIRORA.TempestDante.IODevice
             }
             // The Dante node status is converted to the I/O Net status on every update, so this
             // call can take the device online or offline.
-            Host.NetStatus = MenuOptionsDriveConverter.OrderResource(nodeNetworkStatus);
+            Host.NetStatus = MenuOptionsDriveConverter.ToNetworkStatus(nodeNetworkStatus);
         }
 
         #region Helper Class

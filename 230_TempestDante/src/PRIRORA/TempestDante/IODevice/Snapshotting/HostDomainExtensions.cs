@@ -31,7 +31,7 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
             {
                 Name = host.Name,
                 Classification = host.Classification,
-                Id = host.DeviceID.ToString(),
+                Id = host.DeviceId.ToString(),
                 Capabilities = BuildCapabilities(host),
                 IsOnline = false,
                 WasAutodetected = false
