@@ -36,7 +36,7 @@ namespace PRIRORA.DanteRouting
             // Address IO indexes are one-based and slots are zero-based, so IO index 1 maps to
             // slot 0. An IO index of 0 wraps to 65535 in the ushort cast. Registering the same
             // address twice throws because Add rejects duplicate keys.
-            ioToRensavia67AudioSource.Add(address, new Rensavia67AudioSource(sdpDevice.Guid, (ushort)(address.IOIndex - 1)));
+            ioToRensavia67AudioSource.Add(address, new Rensavia67AudioSource(sdpDevice.Guid, (ushort)(address.IO - 1)));
         }
 
         /// <summary>
