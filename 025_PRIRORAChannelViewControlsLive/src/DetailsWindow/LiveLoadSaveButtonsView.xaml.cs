@@ -31,9 +31,8 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 			    saveAsKeyboardTitle = viewModel.SaveAsKeyboardTitle;
 				currentFile = viewModel.DefaultSaveAsFileName;
 		    }
-		    // The keyboard is placed at the click point, and firstCharacterCapital is false so
-		    // file names keep the case the user types.
-		    KeyboardWindow.ShowKeyboard(SaveAsTextBox, currentFile, positioningMode: KeyboardWindow.VirtualKeyboardPositioningMode.MouseClick, title:saveAsKeyboardTitle, firstCharacterCapital: false);
+		    // The keyboard is attached to the text box; it keeps the case the user types in file names.
+		    KeyboardWindow.ShowKeyboard(SaveAsTextBox, currentFile, positionMode: KeyboardWindow.VirtualKeyboardPositioningMode.AttachToControl, title:saveAsKeyboardTitle);
 	    }
 
 	    #region Settable Styles
