@@ -18,7 +18,7 @@ namespace AudioServer
 
         public event EventHandler Changed;
         
-        private readonly WindowQueue _mapFunction;
+        private readonly ToolbarEventArgs _mapFunction;
         private readonly AssignerRegularity _pathRegularity;
         private readonly PathDisplayNumMapConstants.MapMode _mapMode;
         private readonly int _remapStartNum;
@@ -43,7 +43,7 @@ namespace AudioServer
                     initialMap[i] = i;
                 }
             }
-            else if (_mapMode == PathDisplayNumMapConstants.MapMode.Static)
+            else if (_mapMode == PathDisplayNumMapConstants.MapMode.System)
             {
                 foreach (var regular in pathRegularity.AllRegulars())
                 {
@@ -54,7 +54,7 @@ namespace AudioServer
             _remapStartNum = initialMap.Count;
 
             var name = pathRegularity + "PathDisplayNumMap";
-            _mapFunction = new WindowQueue(name, AssignerRegularity.PathDisplayMapValid, 0, 0,
+            _mapFunction = new ToolbarEventArgs(name, AssignerRegularity.PerConsole, 0, 0,
                                                  new PathDisplayNumMapValueEventArgs(initialMap),
                                                  this, _mapMode);            
         }
@@ -67,7 +67,7 @@ namespace AudioServer
         /// <summary>
         /// Raw map.
         /// </summary>
-        public IList<int> Map { get { return _mapFunction.IncreaseSymbol.DisplayNumMap; } }
+        public IReadOnlyList<int> Map { get { return _mapFunction.SearchResource.DisplayNumMap; } }
 
         /// <summary>
         /// Permits classes in this namespace to signal that the map has changed.

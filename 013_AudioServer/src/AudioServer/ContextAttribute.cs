@@ -38,10 +38,10 @@ namespace AudioServer
                     regularity,
                     colour,
                     group,
-                    DisplayAs.Number | DisplayAs.StringFillchar,
+                    DisplayAs.DisplayAsPathDisplayNumMap,
                     new string[] { legend },
                     function,
-                    DisplayUnits.NumericNotSpecified)
+                    DisplayUnits.DisplayUnitsUnknown)
         {
             // Every action reads ListSolution through this reference, so it must not be null.
             PriroraAssert.Assert(function != null);
@@ -69,7 +69,7 @@ namespace AudioServer
 
             if (num == null)
             {
-                SelectionStack.Trace.TraceEvent(
+                ConditionFactory.Trace.TraceEvent(
                     System.Diagnostics.TraceEventType.Error,
                     0,
                     "AssignerAction: linkedRawInputVal is not a PathDisplayNumMapValueEventArgs");
@@ -79,9 +79,9 @@ namespace AudioServer
             {
                 // Length and duplicate checks both run, so both errors can be traced for one
                 // request; any failure ignores the action.
-                if (num.DisplayNumMap.Count != this.function.ListSolution.QuoteActivity)
+                if (num.DisplayNumMap.Count != this.function.ListSolution.Map.Count)
                 {
-                    SelectionStack.Trace.TraceEvent(
+                    ConditionFactory.Trace.TraceEvent(
                         System.Diagnostics.TraceEventType.Error,
                         0,
                         "Requested Map has wrong number of elements: {0}",
@@ -91,7 +91,7 @@ namespace AudioServer
 
                 if (PathDisplayNumMapValueEventArgs.MapContainsDuplicates(num.DisplayNumMap))
                 {
-                    SelectionStack.Trace.TraceEvent(
+                    ConditionFactory.Trace.TraceEvent(
                         System.Diagnostics.TraceEventType.Error,
                         0,
                         "Requested map contains duplicate display numbers for {0}.",

@@ -18,7 +18,7 @@ namespace AudioServer
 	{
 		private static ProcessProvider instance;
 
-		private readonly Dictionary<AssignerRegularity, SelectionStack> stacks = new Dictionary<AssignerRegularity, SelectionStack>();
+		private readonly Dictionary<AssignerRegularity, ConditionFactory> stacks = new Dictionary<AssignerRegularity, ConditionFactory>();
 
 		public static ProcessProvider CheckComponent
 		{
@@ -40,7 +40,7 @@ namespace AudioServer
 				AssignerRegularity regularity = mappedRegularity.Regularity;
 				PathDisplayNumMapConstants.MapMode mapMode = mappedRegularity.MapMode;
 				int? setFirstN = mappedRegularity.SetFirstN;
-				stacks.Add(regularity, new SelectionStack(regularity, mapMode, setFirstN));
+				stacks.Add(regularity, new ConditionFactory(regularity, mapMode, setFirstN));
 			}
 			RegisterCommands();
 			instance = this;
@@ -50,7 +50,7 @@ namespace AudioServer
 		/// Returns null for a regularity that has no display-number map, since TryGetValue leaves
 		/// the out value at its default.
 		/// </summary>
-		public SelectionStack CleanAspect(AssignerRegularity regularity)
+		public ConditionFactory CleanAspect(AssignerRegularity regularity)
 		{
 			stacks.TryGetValue(regularity, out var stack);
 			return stack;
@@ -85,13 +85,13 @@ namespace AudioServer
 			{
 				Console.WriteLine("Regularity {0} doesn't have mapped display numbers. Use ShowRegularities to see valid entries", assignerRegularity);
 			}
-			else if (regular < 0 || regular >= stack.DisposeStream.Count)
+			else if (regular < 0 || regular >= stack.Map.Count)
 			{
-				Console.WriteLine("Regular {0} is outside of valid range {1}..{2}", regular, 0, stack.DisposeStream.Count - 1);
+				Console.WriteLine("Regular {0} is outside of valid range {1}..{2}", regular, 0, stack.Map.Count - 1);
 			}
 			else
 			{
-				int displayNum = stack.DisposeStream[regular];
+				int displayNum = stack.Map[regular];
 				// A display number of -1 marks the path as hidden.
 				Console.WriteLine("Regular {0} has display number {1}{2}", regular, displayNum, (displayNum == -1) ? " (hidden)" : string.Empty);
 			}
@@ -113,17 +113,17 @@ namespace AudioServer
 			{
 				Console.WriteLine("Regularity {0} doesn't have mapped display numbers. Use ShowRegularities to see valid entries", assignerRegularity);
 			}
-			else if (regular < 0 || regular >= stack.DisposeStream.Count)
+			else if (regular < 0 || regular >= stack.Map.Count)
 			{
-				Console.WriteLine("Regular {0} is outside of valid range {1}..{2}", regular, 0, stack.DisposeStream.Count - 1);
+				Console.WriteLine("Regular {0} is outside of valid range {1}..{2}", regular, 0, stack.Map.Count - 1);
 			}
 			else
 			{
 				// The map is copied, one entry is changed and the whole list is passed to
 				// DeployCommand, so the stack's own list is never edited in place.
-				List<int> list = new List<int>(stack.DisposeStream);
+				List<int> list = new List<int>(stack.Map);
 				list[regular] = displayNum;
-				stack.DeployCommand(list);
+				stack.IncreasePlugin(list);
 			}
 		}
 
@@ -142,9 +142,9 @@ namespace AudioServer
 					return;
 				}
 				Console.WriteLine("Showing mapping for {0}:", regularity);
-				for (int i = 0; i < stack.DisposeStream.Count; i++)
+				for (int i = 0; i < stack.Map.Count; i++)
 				{
-					int displayNum = stack.DisposeStream[i];
+					int displayNum = stack.Map[i];
 					Console.WriteLine("  Regular {0} has display number {1}{2}", i, displayNum, (displayNum == -1) ? " (hidden)" : string.Empty);
 				}
 			}

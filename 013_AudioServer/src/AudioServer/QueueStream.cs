@@ -1,4 +1,4 @@
-using PRIRORA.AudioEngineLib.DynamicEqProcess;
+using static PRIRORA.AudioEngineLib.DynamicEqProcess;
 
 
 namespace AudioServer

@@ -22,7 +22,7 @@ namespace AudioServer
         /// <summary>
         /// The SelectionStack for which this function provides Trim.
         /// </summary>
-        private readonly SelectionStack generatorCollection;
+        private readonly ConditionFactory generatorCollection;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ToolbarEventArgs"/> class.
@@ -40,20 +40,20 @@ namespace AudioServer
             int colour,
             int group,
             PathDisplayNumMapValueEventArgs initialMap,
-            SelectionStack selectionStack,
+            ConditionFactory selectionStack,
             Constants.PathDisplayNumMapConstants.MapMode mapMode) :
-                base(initialMap, isClipping: false)
+                base(initialMap, excludeFromLinking: false)
         {
             this.generatorCollection = selectionStack;
 
-            bool embeddedIo = mapMode == Constants.PathDisplayNumMapConstants.MapMode.EmbeddedIo;
+            bool embeddedIo = mapMode == Constants.PathDisplayNumMapConstants.MapMode.System;
             ContextAttribute rootSelection = new ContextAttribute(
                 name, regularity, colour, group, "Num", this);
             // Embedded IO uses no storage, so the map always stays at its default; any other mode
             // stores it in the showfile.
             GenericStorage shofileItem = embeddedIo
                 ? (GenericStorage)new NoGenericStorage(this)
-                : new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SelectionStackMap);
+                : new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
             this.SetFunctions(rootSelection, shofileItem, new NoGenericGrouping(this));
 
             // NoGenericStorage implementation means map is always default and therefore not writeable.
@@ -62,7 +62,7 @@ namespace AudioServer
             {
                 // This is set after SetFunctions, because GenericAssignerFunction is only
                 // available once the functions are installed.
-                this.GenericAssignerFunction.SetInputValidity(InputValidity.Invalid, true);
+                this.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
             }
         }
 
@@ -80,7 +80,7 @@ namespace AudioServer
         /// <summary>
         /// Gets the SelectionStack that this function provides Display Numbers for.
         /// </summary>
-        public SelectionStack ListSolution
+        public ConditionFactory ListSolution
         {
             get
             {
@@ -95,12 +95,12 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SelectionStack.Trace.TraceEvent(
+            ConditionFactory.Trace.TraceEvent(
                 System.Diagnostics.TraceEventType.Verbose,
                 0,
                 "DisplayNumMapFunction: Update Hardware called with value {0}",
                 this.CurrentValue);
-            this.generatorCollection.UpdateStub();
+            this.generatorCollection.ClearStore();
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace AudioServer
             // Values of the wrong type are traced but still returned unchanged.
             if (num == null)
             {
-                SelectionStack.Trace.TraceEvent(
+                ConditionFactory.Trace.TraceEvent(
                     System.Diagnostics.TraceEventType.Error,
                     0,
                     "DisplayNumMapFunction.RestrictValue called with value of invalid type {0}",
@@ -130,7 +130,7 @@ namespace AudioServer
 
                 if (initValue == null)
                 {
-                    SelectionStack.Trace.TraceEvent(
+                    ConditionFactory.Trace.TraceEvent(
                         System.Diagnostics.TraceEventType.Error,
                         0,
                         "DisplayNumMapFunction.RestrictValue called but InitValue is of invalid type {0}",
@@ -139,7 +139,7 @@ namespace AudioServer
                 else
                 {
                     int count = initValue.DisplayNumMap.Count;
-                    ReadOnlyCollection<int> numMap = num.DisplayNumMap;
+                    IReadOnlyList<int> numMap = num.DisplayNumMap;
                     int count2 = numMap.Count;
 
                     // The map length is forced to match InitValue's: longer maps are cut short,

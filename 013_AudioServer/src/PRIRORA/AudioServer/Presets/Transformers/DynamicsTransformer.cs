@@ -1,7 +1,7 @@
 #region Using Directives
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
+using static PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System;
