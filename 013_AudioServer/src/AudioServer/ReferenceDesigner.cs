@@ -18,7 +18,7 @@ namespace AudioServer
 		private static readonly SeverityTraceSource TraceSource = new SeverityTraceSource("NumNonFormattedPathsFunction");
 
 		private readonly QueueTable _collection;
-		private readonly SelectionStack _references;
+		private readonly ConditionFactory _references;
 		private readonly AssignerRegularity _regularity;
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace AudioServer
 			var changing = AssignerRegularityHelper.AllRegulars(_regularity)
 				.Select((intPos, index) => new {i = intPos, active = (index < position)});
 
-			var regular = _references.ReplacePage();
+			var regular = _references.ClearView();
 
 			foreach (var reference in changing.Select(d => new { i = d.i, p = _collection.UpdateStub(d.i), a = d.active }))
 			{
@@ -183,7 +183,7 @@ namespace AudioServer
 
 			}
 
-			_references.DeployCommand(regular);
+			_references.IncreasePlugin(regular);
 		}      
 
 
