@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using PRIRORA.RalneRen.Serialization;
-using PRIRORA.UtilsLib.Serialization;
 
 namespace PRIRORA.AudioServer.Presets
 {

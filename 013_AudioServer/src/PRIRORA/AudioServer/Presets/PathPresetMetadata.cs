@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using PRIRORA.RalneRen.Serialization;
-using PRIRORA.UtilsLib.Serialization;
 
 namespace PRIRORA.AudioServer.Presets
 {

@@ -72,7 +72,7 @@ namespace PRIRORA.AudioServer.Presets
             // major versions are left untouched.
             if (1 == DataMajorVersion && DataMinorVersion < 2)
             {
-                Model = Model.S300;
+                Model = Model.L100;
                 DspHardwareVariant = 1;
             }
             return;
