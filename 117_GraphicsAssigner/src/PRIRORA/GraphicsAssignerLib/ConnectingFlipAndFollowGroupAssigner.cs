@@ -1,5 +1,4 @@
-using AssignerGroups;
-using NetworkTypes;
+using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
@@ -38,27 +37,27 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // The three flags are all false when no location is set, so every control below that
             // depends on them falls back to the no-function id.
-            bool isInlineServerLocation = appLocationAvailable && (associatedScreenAppServerLocation.Value == ServerLocation.Inline);
+            bool isInlineServerLocation = appLocationAvailable && (associatedScreenAppServerLocation.Value == ServerLocation.FrontPanel);
             // True only when the location converts to a control location and that control location
             // counts as a channel view; a failed conversion leaves the flag false.
             bool isChannelViewLocation = appLocationAvailable && ServerLocationHelper.ToAssignerControlLocation(associatedScreenAppServerLocation.Value, out AssignerControlLocation channelViewCtrlLoc) && AssignerControlLocationHelper.IsAChannelViewLocation(channelViewCtrlLoc);
-            bool isRecordingServerLocation = appLocationAvailable && (associatedScreenAppServerLocation.Value == ServerLocation.Mix___Record___Play);
+            bool isRecordingServerLocation = appLocationAvailable && (associatedScreenAppServerLocation.Value == ServerLocation.EffectsMenu);
 
             // IsFlipped
-            NetworkFunctionId channelViewActiveRegularSelectFn = (isInlineServerLocation) ? new NetworkFunctionId("ScreenPageRootItem.ChannelView", AssignerRegularity.FirstMachine) :
-                (isChannelViewLocation) ? new NetworkFunctionId("App.Visible", AssignerRegularity.FirstMachine, 0, 0, appLocation) :
+            NetworkFunctionId channelViewActiveRegularSelectFn = (isInlineServerLocation) ? new NetworkFunctionId("ScreenPageRootItem.ChannelView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
+                (isChannelViewLocation) ? new NetworkFunctionId("App.Visible", AssignerRegularity.PerConsole, 0, 0, appLocation) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_channelViewActiveControl, channelViewActiveRegularSelectFn);
 
             // IsFollowMode
-            NetworkFunctionId followModeRegularSelectFn = (appLocationAvailable) ? new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.FirstScreen | AssignerRegularity.FirstMachine, 0, 0, AssignerFunctionLocation.CPU0) :
+            NetworkFunctionId followModeRegularSelectFn = (appLocationAvailable) ? new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_followChannelModeControl, followModeRegularSelectFn);
 
             // IsQueryMode
             if (Options.Options.HasScreenQuery)
             {
-                NetworkFunctionId queryViewActiveRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("ScreenPageRootItem.ScreenQuery", AssignerRegularity.FirstMachine) :
+                NetworkFunctionId queryViewActiveRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("ScreenPageRootItem.ScreenQuery", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
                     s_noFunction;
                 Assigner.TheAssigner.AssignById(m_screenQueryViewActiveControl, queryViewActiveRegularSelectFn);
             }
@@ -66,36 +65,36 @@ namespace PRIRORA.GraphicsAssignerLib
             // IsTalkbackGroupsMode
             if (Options.Options.HasTalkbackGroups)
             {
-                NetworkFunctionId talkbackViewActiveRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("ScreenPageFullSetupItemTalkbackGroups", AssignerRegularity.FirstMachine) :
+                NetworkFunctionId talkbackViewActiveRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("ScreenPageFullSetupItemTalkbackGroups", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
                     s_noFunction;
                 Assigner.TheAssigner.AssignById(m_talkbackGroupsViewActiveControl, talkbackViewActiveRegularSelectFn);
             }
 
             // FxRackVisible
-            NetworkFunctionId fxRackVisibleRegularSelectFn = (isInlineServerLocation || isRecordingServerLocation) ? new NetworkFunctionId("FXPopup.Visible", AssignerRegularity.FirstScreen | AssignerRegularity.FirstMachine, 0, 0, appLocation) :
+            NetworkFunctionId fxRackVisibleRegularSelectFn = (isInlineServerLocation || isRecordingServerLocation) ? new NetworkFunctionId("FXPopup.Visible", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0, appLocation) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_fxRackVisibleControl, fxRackVisibleRegularSelectFn);
 
             // MatrixVisible
             if (Options.Options.HasMatrices)
             {
-                NetworkFunctionId matrixVisibleRegularSelectFn = (isInlineServerLocation) ? new NetworkFunctionId("Matrix.Visible", AssignerRegularity.FirstScreen | AssignerRegularity.FirstMachine, 0, 0, appLocation) :
+                NetworkFunctionId matrixVisibleRegularSelectFn = (isInlineServerLocation) ? new NetworkFunctionId("Matrix.Visible", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0, appLocation) :
                     s_noFunction;
                 Assigner.TheAssigner.AssignById(m_matrixVisibleControl, matrixVisibleRegularSelectFn);
             }
 
             // DetailsInsertPageSelected
-            NetworkFunctionId followModeOnStatusSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("Bay.SelectInsert", AssignerRegularity.FirstMachine) :
+            NetworkFunctionId followModeOnStatusSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("Bay.SelectInsert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_detailsInsertPageSelectedControl, followModeOnStatusSelectFn);
 
             // ChannelPopupVisible
-            NetworkFunctionId channelPopupVisibleRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId(new FunctionId("ChannelPopup.Visible", AssignerRegularity.FirstScreen | AssignerRegularity.FirstMachine, 0, 0), location: appLocation) :
+            NetworkFunctionId channelPopupVisibleRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId(new FunctionId("ChannelPopup.Visible", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0), location: appLocation) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_channelPopupVisibleControl, channelPopupVisibleRegularSelectFn);
 
             // SelectedPath
-            NetworkFunctionId selectedPathRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.FirstMachine) :
+            NetworkFunctionId selectedPathRegularSelectFn = (isInlineServerLocation || isChannelViewLocation) ? new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here) :
                 s_noFunction;
             Assigner.TheAssigner.AssignById(m_selectedPathControl, selectedPathRegularSelectFn);
 
@@ -105,18 +104,18 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 bool isActive = isInlineServerLocation;
 
-                NetworkFunctionId matrixBankRegularSelectFn = (isActive) ? new NetworkFunctionId("MatrixBankToScreen", AssignerRegularity.FirstMachine, 0, 0, appLocation) : 
+                NetworkFunctionId matrixBankRegularSelectFn = (isActive) ? new NetworkFunctionId("MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0, appLocation) : 
                     s_noFunction;
                 Assigner.TheAssigner.AssignById(m_matrixBankToScreenControl, matrixBankRegularSelectFn);
                 // Expects one crosspoint control per bank regular; a missing entry is asserted and
                 // that regular is left as it was.
-                foreach (int regular in AssignerRegularityHelper.AllRegulars(MatrixBank.BankCount))
+                foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMatrix))
                 {
                     if (m_matrixSelectedCrosspointControl.TryGetValue(regular, out EventAssignerControl ctrl))
                     {
                         // The bank count is passed as the regularity, with the regular as the
                         // index, so each bank's crosspoint control selects its own instance.
-                        NetworkFunctionId matrixCrosspointRegularSelectFn = (isActive) ? new NetworkFunctionId("MatrixSelectedCrosspoint", MatrixBank.BankCount, regular, 0, appLocation) : 
+                        NetworkFunctionId matrixCrosspointRegularSelectFn = (isActive) ? new NetworkFunctionId("MatrixSelectedCrosspoint", AssignerRegularity.PerMatrix, regular, 0, appLocation) : 
                             s_noFunction;
                         Assigner.TheAssigner.AssignById(ctrl, matrixCrosspointRegularSelectFn);
                     }
@@ -147,7 +146,7 @@ namespace PRIRORA.GraphicsAssignerLib
             AssignAppLocationFunctions();
             // The FX slot selection is refreshed after the location functions are reassigned,
             // since the insert details branch reads the current location.
-            UpdateFxVisible();
+            UpdateFollowDetailVisible();
         }
 
         protected override void OnFxDetailsVisibilityChanged(bool fxRackVisible, bool insertDetailsVisible)
@@ -159,7 +158,7 @@ namespace PRIRORA.GraphicsAssignerLib
             NetworkFunctionId fxSelectFn;
             if (fxRackVisible)
             {
-                fxSelectFn = new NetworkFunctionId("FXSlots.SelectedRegular", AssignerRegularity.FirstScreen | AssignerRegularity.FirstMachine, 0, 0, AssignerFunctionLocation.CPU0);
+                fxSelectFn = new NetworkFunctionId("FXSlots.SelectedRegular", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             }
             else if (insertDetailsVisible)
             {
@@ -173,7 +172,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     serverSuffix = channelViewLocation.ToString();
                 }
                 // With no suffix, this resolves to the single shared helper function name.
-                fxSelectFn = new NetworkFunctionId("BayInsertedRackSlotHelper" + serverSuffix + ".Fn", AssignerRegularity.FirstScreen_SecondMachine, 1, 0, AssignerFunctionLocation.CPU0);
+                fxSelectFn = new NetworkFunctionId("BayInsertedRackSlotHelper" + serverSuffix + ".Fn", AssignerRegularity.PerConsole, 1, 0, AssignerFunctionLocation.Here);
             }
             else
             {

@@ -9,7 +9,7 @@ using PRIRORA.GraphicsAssignerLib.Layers;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.GraphicsAssignerLib.Swap;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -36,7 +36,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private readonly ControlGroup[] m_stripFPFunctionsFaderGroup = new ControlGroup[StripCount];
         private readonly ControlGroup[] m_stripFPFunctionsPathLabelGroup = new ControlGroup[StripCount];
 
-        private static readonly FunctionGroupId s_stripFPBlankFunctions = new FunctionGroupId("StripFPBlankFunctions", AssignerRegularity.AssignerRegularity023, 0, 0);
+        private static readonly FunctionGroupId s_stripFPBlankFunctions = new FunctionGroupId("StripFPBlankFunctions", AssignerRegularity.PerConsole, 0, 0);
 
         private readonly ReadonlyLedAssignerFunction[] m_isLockedFunc = new ReadonlyLedAssignerFunction[StripCount];
         private readonly ReadonlyLedAssignerFunction[] m_queryShowFadersFunc = new ReadonlyLedAssignerFunction[StripCount];
@@ -47,7 +47,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private readonly AutoEventAssignerControl m_queryPanPageCtl;
         private readonly AutoEventAssignerControl m_queryGainPageCtl;
 
-        private static readonly FunctionGroupId s_bayFPBlankFunctions = new FunctionGroupId("BayFPBlankFunctions", AssignerRegularity.AssignerRegularity023, 0, 0);
+        private static readonly FunctionGroupId s_bayFPBlankFunctions = new FunctionGroupId("BayFPBlankFunctions", AssignerRegularity.PerConsole, 0, 0);
 
         private static readonly List<FlipAndFollowGroupAssigner> s_instances = new List<FlipAndFollowGroupAssigner>();
 
@@ -55,7 +55,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// Zero when matrices are not present, which leaves the matrix arrays empty and every
         /// matrix number out of range.
         /// </summary>
-        private static readonly int s_matrixCount = Options.Options.HasMatrices ? AssignerRegularity.AssignerRegularity040.Max() - AssignerRegularity.AssignerRegularity040.Min() + 1 : 0;
+        private static readonly int s_matrixCount = Options.Options.HasMatrices ? AssignerRegularity.PerMatrix.Max() - AssignerRegularity.PerMatrix.Min() + 1 : 0;
 
         protected readonly int m_tileId;
 
@@ -79,7 +79,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private bool m_currFunctionVisible;
 
-        private ShowMode m_queryShowMode = ShowMode.Mix;
+        private ShowMode m_queryShowMode = ShowMode.Routes;
         private int? m_queryTileId;
         private bool m_onQuery;
         private bool m_talkbackGroupsViewActive;
@@ -119,7 +119,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private int m_selectedPathLayerIndex = -1;
         private IAssignerLayer m_selectedPathLayer;
-        private readonly GraphicsAssigner.PackageOptionsDriveConverter m_packageOptionsDriveConverter;
+        private readonly GraphicsAssigner.GroupAssignerSpillHelper m_packageOptionsDriveConverter;
         private string m_selectedLayerName;
 
         /// <summary>
@@ -134,41 +134,41 @@ namespace PRIRORA.GraphicsAssignerLib
             m_spillable = spillable;
             m_followChannelModeIsOff = false;
 
-            m_bayFPFunctionsSwitchesGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Switches", AssignerRegularity.AssignerRegularity002, bayRegular, 0));
-            m_bayFPFunctionsEncoderGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Encoder", AssignerRegularity.AssignerRegularity002, bayRegular, 0));
-            m_bayFPFunctionsFaderGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Fader", AssignerRegularity.AssignerRegularity002, bayRegular, 0));
-            m_bayFPFunctionsPathLabelGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.PathLabel", AssignerRegularity.AssignerRegularity002, bayRegular, 0));
+            m_bayFPFunctionsSwitchesGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Switches", AssignerRegularity.PerBay, bayRegular, 0));
+            m_bayFPFunctionsEncoderGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Encoder", AssignerRegularity.PerBay, bayRegular, 0));
+            m_bayFPFunctionsFaderGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.Fader", AssignerRegularity.PerBay, bayRegular, 0));
+            m_bayFPFunctionsPathLabelGroup = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("BayFPControls.PathLabel", AssignerRegularity.PerBay, bayRegular, 0));
 
             for (int i = 0; i < StripCount; ++i)
             {
                 // Strip regulars run from stripOffset to stripOffset + 11.
                 int reg = m_moverOffset + i;
 
-                m_stripFPFunctionsSwitchesGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Switches", AssignerRegularity.AssignerRegularity001, reg, 0));
-                m_stripFPFunctionsEncoderGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Encoder", AssignerRegularity.AssignerRegularity001, reg, 0));
-                m_stripFPFunctionsFaderGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Fader", AssignerRegularity.AssignerRegularity001, reg, 0));
-                m_stripFPFunctionsPathLabelGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.PathLabel", AssignerRegularity.AssignerRegularity001, reg, 0));
+                m_stripFPFunctionsSwitchesGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Switches", AssignerRegularity.PerStrip, reg, 0));
+                m_stripFPFunctionsEncoderGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Encoder", AssignerRegularity.PerStrip, reg, 0));
+                m_stripFPFunctionsFaderGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.Fader", AssignerRegularity.PerStrip, reg, 0));
+                m_stripFPFunctionsPathLabelGroup[i] = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripFPControls.PathLabel", AssignerRegularity.PerStrip, reg, 0));
 
                 PriroraAssert.Assert(m_stripFPFunctionsSwitchesGroup[i] != null);
                 PriroraAssert.Assert(m_stripFPFunctionsEncoderGroup[i] != null);
                 PriroraAssert.Assert(m_stripFPFunctionsFaderGroup[i] != null);
                 PriroraAssert.Assert(m_stripFPFunctionsPathLabelGroup[i] != null);
-                m_queryShowFadersFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.QueryShowFadersFunc", AssignerRegularity.AssignerRegularity001, reg, 0, LedStatus.Off);
-                m_isLockedFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.IsPathLockedFunc", AssignerRegularity.AssignerRegularity001, reg, 0, LedStatus.Off);
-                m_flipToFaderFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.FlipToFader", AssignerRegularity.AssignerRegularity001, reg, 0, LedStatus.Off);
+                m_queryShowFadersFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.QueryShowFadersFunc", AssignerRegularity.PerStrip, reg, 0, LedStatus.Off);
+                m_isLockedFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.IsPathLockedFunc", AssignerRegularity.PerStrip, reg, 0, LedStatus.Off);
+                m_flipToFaderFunc[i] = new ReadonlyLedAssignerFunction("FlipAndFollowGroupAssigner.FlipToFader", AssignerRegularity.PerStrip, reg, 0, LedStatus.Off);
             }
 
-            var assignerControl = new EventAssignerControl("Tile.Bay.FlipAndFollow.FlipToFader", AssignerRegularity.AssignerRegularity002, bayRegular, 0);
+            var assignerControl = new EventAssignerControl("Tile.Bay.FlipAndFollow.FlipToFader", AssignerRegularity.PerBay, bayRegular, 0);
             assignerControl.DisplayChanged += OnFlipToFaderChanged;
-            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("FlipToFaderState.FlipToFaderFunc", AssignerRegularity.AssignerRegularity002, bayRegular, 0, AssignerFunctionLocation.SystemFunctions));
+            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("FlipToFaderState.FlipToFaderFunc", AssignerRegularity.PerBay, bayRegular, 0, AssignerFunctionLocation.Here));
 
-            m_tileShowFollowDetailFn = new ReadonlyLedAssignerFunction("TileShowFollowDetailFn", AssignerRegularity.AssignerRegularity002, bayRegular, 0, LedStatus.Off);
+            m_tileShowFollowDetailFn = new ReadonlyLedAssignerFunction("TileShowFollowDetailFn", AssignerRegularity.PerBay, bayRegular, 0, LedStatus.Off);
 
-            m_queryPanPageCtl = new AutoEventAssignerControl("QueryPanPage", AssignerRegularity.AssignerRegularity022, 0, 0);
-            Assigner.TheAssigner.AssignById(m_queryPanPageCtl, new NetworkFunctionId("PanPage.QueryPanLeftRightFunction()", AssignerRegularity.AssignerRegularity003, 0, 0, AssignerFunctionLocation.SystemFunctions));
+            m_queryPanPageCtl = new AutoEventAssignerControl("QueryPanPage", AssignerRegularity.PerConsole, 0, 0);
+            Assigner.TheAssigner.AssignById(m_queryPanPageCtl, new NetworkFunctionId("PanPage.QueryPanLeftRightFunction()", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
-            m_queryGainPageCtl = new AutoEventAssignerControl("QueryGainPage", AssignerRegularity.AssignerRegularity022, 0, 0);
-            Assigner.TheAssigner.AssignById(m_queryGainPageCtl, new NetworkFunctionId("GainPage.QueryPanLeftRightFunction()", AssignerRegularity.AssignerRegularity003, 0, 0, AssignerFunctionLocation.SystemFunctions));
+            m_queryGainPageCtl = new AutoEventAssignerControl("QueryGainPage", AssignerRegularity.PerConsole, 0, 0);
+            Assigner.TheAssigner.AssignById(m_queryGainPageCtl, new NetworkFunctionId("GainPage.QueryPanLeftRightFunction()", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
             // Instances are added to a static list and never removed.
             s_instances.Add(this);
@@ -181,34 +181,34 @@ namespace PRIRORA.GraphicsAssignerLib
 
             if (spillable)
             {
-                m_packageOptionsDriveConverter = new GraphicsAssigner.PackageOptionsDriveConverter(tileId);
+                m_packageOptionsDriveConverter = new GraphicsAssigner.GroupAssignerSpillHelper(tileId);
             }
 
-            var asssignBankToTileCtl = new AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.AssignerRegularity022, 0, 0);
+            var asssignBankToTileCtl = new AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerConsole, 0, 0);
             asssignBankToTileCtl.DisplayChanged += OnAssignBankToTile;
-            Assigner.TheAssigner.AssignById(asssignBankToTileCtl, new NetworkFunctionId("AssignBankToTile", AssignerRegularity.AssignerRegularity002, bayRegular, 0, AssignerFunctionLocation.SystemFunctions));
+            Assigner.TheAssigner.AssignById(asssignBankToTileCtl, new NetworkFunctionId("AssignBankToTile", AssignerRegularity.PerBay, bayRegular, 0, AssignerFunctionLocation.Here));
 
             string stemName = "FlipAndFollowGroupAssigner." + tileId;
 
             // m_selectedFxSlotCtrl
-            m_selectedFxSlotCtrl = new AutoEventAssignerControl(stemName + ".SelectedFXSlot", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_selectedFxSlotCtrl = new AutoEventAssignerControl(stemName + ".SelectedFXSlot", AssignerRegularity.PerConsole, 0, 0);
             m_selectedFxSlotCtrl.PrepareChanged += OnSelectedFxSlotPrepareChanged;
             m_selectedFxSlotCtrl.DisplayChanged += OnSelectedFxSlotChanged;
 
             // m_followChannelModeControl
-            m_followChannelModeControl = new AutoEventAssignerControl(stemName + ".ModeState", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_followChannelModeControl = new AutoEventAssignerControl(stemName + ".ModeState", AssignerRegularity.PerConsole, 0, 0);
             m_followChannelModeControl.PrepareChanged += OnFollowDetailModePrepareChanged;
             m_followChannelModeControl.DisplayChanged += OnFollowDetailModeChanged;
 
             // m_channelViewActiveControl
-            m_channelViewActiveControl = new AutoEventAssignerControl(stemName + ".ChanViewActive", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_channelViewActiveControl = new AutoEventAssignerControl(stemName + ".ChanViewActive", AssignerRegularity.PerConsole, 0, 0);
             m_channelViewActiveControl.PrepareChanged += OnChanViewActivePrepareChanged;
             m_channelViewActiveControl.DisplayChanged += OnChanViewActiveChanged;
 
             if (Options.Options.HasScreenQuery)
             {
                 // m_screenQueryViewActiveControl
-                m_screenQueryViewActiveControl = new AutoEventAssignerControl(stemName + ".ScreenQueryViewActive", AssignerRegularity.AssignerRegularity022, 0, 0);
+                m_screenQueryViewActiveControl = new AutoEventAssignerControl(stemName + ".ScreenQueryViewActive", AssignerRegularity.PerConsole, 0, 0);
                 m_screenQueryViewActiveControl.PrepareChanged += OnScreenQueryViewActivePrepareChanged;
                 m_screenQueryViewActiveControl.DisplayChanged += OnScreenQueryActiveChanged;
             }
@@ -216,36 +216,36 @@ namespace PRIRORA.GraphicsAssignerLib
             // m_talkbackGroupsViewActiveControl
             if (Options.Options.HasTalkbackGroups)
             {
-                m_talkbackGroupsViewActiveControl = new AutoEventAssignerControl(stemName + ".TalkbackGroupsViewActive", AssignerRegularity.AssignerRegularity022, 0, 0);
+                m_talkbackGroupsViewActiveControl = new AutoEventAssignerControl(stemName + ".TalkbackGroupsViewActive", AssignerRegularity.PerConsole, 0, 0);
                 m_talkbackGroupsViewActiveControl.PrepareChanged += OnTalkbackGroupsViewActivePrepareChanged;
                 m_talkbackGroupsViewActiveControl.DisplayChanged += OnTalkbackGroupsViewActiveChanged;
             }
 
             // m_fxRackVisibleControl
-            m_fxRackVisibleControl = new AutoEventAssignerControl(stemName + ".FXRackVisible", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_fxRackVisibleControl = new AutoEventAssignerControl(stemName + ".FXRackVisible", AssignerRegularity.PerConsole, 0, 0);
             m_fxRackVisibleControl.PrepareChanged += OnFxRackVisiblePrepareChanged;
             m_fxRackVisibleControl.DisplayChanged += OnFxRackVisibleChanged;
 
             // m_matrixVisibleControl
             if (Options.Options.HasMatrices)
             {
-                m_matrixVisibleControl = new AutoEventAssignerControl(stemName + ".MatrixVisible", AssignerRegularity.AssignerRegularity022, 0, 0);
+                m_matrixVisibleControl = new AutoEventAssignerControl(stemName + ".MatrixVisible", AssignerRegularity.PerConsole, 0, 0);
                 m_matrixVisibleControl.PrepareChanged += OnMatrixVisiblePrepareChanged;
                 m_matrixVisibleControl.DisplayChanged += OnMatrixVisibleChanged;
             }
 
             // m_detailsInsertPageSelectedControl
-            m_detailsInsertPageSelectedControl = new AutoEventAssignerControl(stemName + ".DetailsInsertSelected", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_detailsInsertPageSelectedControl = new AutoEventAssignerControl(stemName + ".DetailsInsertSelected", AssignerRegularity.PerConsole, 0, 0);
             m_detailsInsertPageSelectedControl.PrepareChanged += OnDetailsInsertPageSelectedPrepareChanged;
             m_detailsInsertPageSelectedControl.DisplayChanged += OnDetailsInsertPageSelectedChanged;
 
             // m_channelPopupVisibleControl
-            m_channelPopupVisibleControl = new AutoEventAssignerControl(stemName + ".ChannelPopupVisible", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_channelPopupVisibleControl = new AutoEventAssignerControl(stemName + ".ChannelPopupVisible", AssignerRegularity.PerConsole, 0, 0);
             m_channelPopupVisibleControl.PrepareChanged += OnChannelPopupVisiblePrepareChanged;
             m_channelPopupVisibleControl.DisplayChanged += OnChannelPopupVisibleChanged;
 
             // m_selectedPathControl
-            m_selectedPathControl = new AutoEventAssignerControl(stemName + ".SelectedPath", AssignerRegularity.AssignerRegularity022, 0, 0);
+            m_selectedPathControl = new AutoEventAssignerControl(stemName + ".SelectedPath", AssignerRegularity.PerConsole, 0, 0);
             m_selectedPathControl.PrepareChanged += OnSelectedPathPrepareChanged;
             m_selectedPathControl.DisplayChanged += OnSelectedPathChanged;
 
@@ -263,15 +263,15 @@ namespace PRIRORA.GraphicsAssignerLib
             if (Options.Options.HasMatrices)
             {
                 // m_matrixBankToScreenControl
-                m_matrixBankToScreenControl = new AutoEventAssignerControl(stemName + ".MatrixBankToScreenListener", AssignerRegularity.AssignerRegularity022, 0, 0);
+                m_matrixBankToScreenControl = new AutoEventAssignerControl(stemName + ".MatrixBankToScreenListener", AssignerRegularity.PerConsole, 0, 0);
                 m_matrixBankToScreenControl.PrepareChanged += OnMatrixBankToScreenPrepareChanged;
                 m_matrixBankToScreenControl.DisplayChanged += OnMatrixBankToScreen;
 
                 // One crosspoint listener is created per regular in the AssignerRegularity040
                 // range, and it is keyed by that regular.
-                for (int i = AssignerRegularity.AssignerRegularity040.Min(); i <= AssignerRegularity.AssignerRegularity040.Max(); i++)
+                for (int i = AssignerRegularity.PerMatrix.Min(); i <= AssignerRegularity.PerMatrix.Max(); i++)
                 {
-                    var control = new EventAssignerControl(stemName + ".SelectedMatrixCrosspointListener", AssignerRegularity.AssignerRegularity040, i, 0);
+                    var control = new EventAssignerControl(stemName + ".SelectedMatrixCrosspointListener", AssignerRegularity.PerMatrix, i, 0);
                     control.PrepareChanged += OnSelectedMatrixCrosspointPrepareChanged;
                     control.DisplayChanged += OnSelectedMatrixCrosspointChanged;
 
@@ -279,9 +279,9 @@ namespace PRIRORA.GraphicsAssignerLib
                 }
             }
 
-            var queryControl = new AutoEventAssignerControl(stemName + ".Query.ShowMode", AssignerRegularity.AssignerRegularity022, 0, 0);
+            var queryControl = new AutoEventAssignerControl(stemName + ".Query.ShowMode", AssignerRegularity.PerConsole, 0, 0);
             queryControl.DisplayChanged += OnQueryShowModeChanged;
-            Assigner.TheAssigner.AssignById(queryControl, new NetworkFunctionId("QueryManager.Query.CurrentShowMode", AssignerRegularity.AssignerRegularity003, 0, 0, AssignerFunctionLocation.SystemFunctions));
+            Assigner.TheAssigner.AssignById(queryControl, new NetworkFunctionId("QueryManager.Query.CurrentShowMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
             queryInterface.OnQueryEvent += OnQueryReceived;
             queryInterface.OnUnQueryEvent += OnUnQuery;
@@ -410,7 +410,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // when the lookup failed, and then it gets a null layer and a null name.
             if(m_packageOptionsDriveConverter != null)
             { 
-                m_packageOptionsDriveConverter.OnLayerNameChanged(m_selectedPathLayer, m_selectedLayerName);
+                m_packageOptionsDriveConverter.SetLayer(m_selectedPathLayer, m_selectedLayerName);
             }
 
             return true;
@@ -1056,24 +1056,24 @@ namespace PRIRORA.GraphicsAssignerLib
                 // groups connected to the same controls.
                 foreach (var group in disconnected)
                 {
-                    group.SetDisconnectFromControls(true);
+                    group.AttachContext(true);
                 }
 
                 foreach (var group in connected)
                 {
-                    group.SetDisconnectFromControls(false);
+                    group.AttachContext(false);
                 }
             }
             else
             {
                 foreach (var group in AllMetersFunctions)
                 {
-                    group.SetDisconnectFromControls(true);
+                    group.AttachContext(true);
                 }
 
                 foreach (var group in AllRegularGroups)
                 {
-                    group.SetDisconnectFromControls(false);
+                    group.AttachContext(false);
                 }
             }
         }
@@ -1117,7 +1117,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
                     if (showQuery)
                     {
-                        if (m_queryShowMode == ShowMode.Filters)
+                        if (m_queryShowMode == ShowMode.Faders)
                         {
                             m_queryPanPageCtl.Send(SwitchValueEventArgs.On);
                         }
@@ -1223,13 +1223,13 @@ namespace PRIRORA.GraphicsAssignerLib
                             {
                                 switch (task.QueryShowMode)
                                 {
-                                    case ShowMode.Mix:
+                                    case ShowMode.Routes:
                                         mainLabelFunctionsNormal = new FunctionGroupId(StripFPFunctionsPath, reg1, reg, 0);
                                         break;
-                                    case ShowMode.Tracks:
+                                    case ShowMode.QuickControls:
                                         mainLabelFunctionsNormal = queryEncoderFunctions;
                                         break;
-                                    case ShowMode.Filters:
+                                    case ShowMode.Faders:
                                         mainLabelFunctionsNormal = queryEncoderFunctions;
                                         if (IsValidQueryLine(reg1))
                                         {
@@ -1305,7 +1305,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 return true;
             }
 
-            return regularity != AssignerRegularity.AssignerRegularity030;
+            return regularity != AssignerRegularity.PerVca;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // A null follow id never equals m_tileId, so with no follow-detail tile the location
             // is cleared.
             SetAssociatedAppServerLocation(m_tileId == followId
-                ? (ServerLocation?)ServerLocation.d_NonAppified
+                ? (ServerLocation?)ServerLocation.FrontPanel
                 : (ServerLocation?)null);
         }
 
