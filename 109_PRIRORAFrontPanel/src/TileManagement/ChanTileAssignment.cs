@@ -45,7 +45,7 @@ namespace PRIRORA.FrontPanel.TileManagement
                 selectSwitchControlId.Regularity,
                 selectSwitchControlId.Regular,
                 selectSwitchControlId.Index,
-                AssignerFunctionLocation.Socket);
+                AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace PRIRORA.FrontPanel.TileManagement
                         controlId.Regularity,
                         controlId.Regular,
                         controlId.Index,
-                        AssignerFunctionLocation.Test);
+                        AssignerFunctionLocation.Here);
                 }
                 else
                 {
@@ -100,16 +100,16 @@ namespace PRIRORA.FrontPanel.TileManagement
             
             // static assigners for functions that are always present
             m_bay = new TileStaticGroupAssigner(
-                "ChanTileBayControls", AssignerRegularity.Bay, bayRegular, 0,
-                "ChanTileBayFunctions", AssignerRegularity.Bay, bayRegular, 0,
-                "ChanTileBayTestFunctions", AssignerRegularity.Bay, bayRegular, 0,
+                "ChanTileBayControls", AssignerRegularity.PerBay, bayRegular, 0,
+                "ChanTileBayFunctions", AssignerRegularity.PerBay, bayRegular, 0,
+                "ChanTileBayTestFunctions", AssignerRegularity.PerBay, bayRegular, 0,
                 null);
 
             // strip specific stuff
             // query assigner for query button on strips
             m_queryButtonAssigner = new TileQueryBankGroupAssigner(
                 "ChanTile.QueryControls",
-                AssignerRegularity.Stereo,
+                AssignerRegularity.PerStrip,
                 "ChanTile.QueryFunctions",
                 "ChanTile.DisableQueryFunctions",
                 bayRegular,
@@ -120,7 +120,7 @@ namespace PRIRORA.FrontPanel.TileManagement
 
             // assigner for bank of controls on each strip
             m_stripAssigner = new TileBankGroupAssigner(
-                "ChanTileStripControls", AssignerRegularity.Stereo,
+                "ChanTileStripControls", AssignerRegularity.PerStrip,
                 "ChanTileStripFunctions",
                 bayRegular,
                 tileId,
@@ -134,10 +134,10 @@ namespace PRIRORA.FrontPanel.TileManagement
                 m_selectControlIds.Add(
                     new NetworkControlId(
                         "ChanTile.Strip.SelectSwitch",
-                        AssignerRegularity.Stereo,
+                        AssignerRegularity.PerStrip,
                         i + stripOffset,
                         0,
-                        AssignerControlLocation.Tile));
+                        AssignerControlLocation.ControlSurface));
             }
 
             // Deferred query over m_selectControlIds; it is evaluated when enumerated, not here.

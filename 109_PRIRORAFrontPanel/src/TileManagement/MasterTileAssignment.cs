@@ -28,7 +28,7 @@ namespace PRIRORA.FrontPanel.TileManagement
         #endregion
 
         #region constructor
-        public MasterTileAssignment(int tileId, IEnumerable<Model> enableOnModels)
+        public MasterTileAssignment(int tileId, params Model[] enableOnModels)
             : base(tileId)
         {
             // A single disabler built from enableOnModels is shared by every group assigner below,

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using NetworkTypes = PRIRORA.NetworkTypes;
-using NetworkTypesFENLEDEX = PRIRORA.FrontPanel.NetworkTypes;
 using Assigner = PRIRORA.AssignerLib.Assigner;
 using PRIRORA.Severity;
 using PRIRORA.FrontPanel.Shared.TileManagement;
@@ -19,21 +18,19 @@ namespace PRIRORA.FrontPanel.TileManagement
             var tileInfo = new ControlSurfaceInfo.TileInfo(((AssignerNetworked.ConnectedAssigner)Assigner.TheAssigner).RemakeRemoteAssignmentsForLocation);
             tileInfo.Configure += GeneralTileConfiguration.Configure;
 
-            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.Chan, AddChannelTile);
-            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.Control, AddControlTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.LiveChannel, AddChannelTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.LiveControl, AddControlTile);
             // XControl tiles share the control handler, so both tile types build the same
             // ControlTileAssignment.
-            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.XControl, AddControlTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.Lx50Control, AddControlTile);
 
             tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L500Master, AddL500MasterTile);
             tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L100Master, AddL100MasterTile);
             tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L200Master, AddL200MasterTile);
             tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L300Master, AddL300MasterTile);
-            // These three tile types come from the front-panel FENLEDEXTileType enum, not from
-            // NetworkTypes.TileType.
-            tileInfo.RegisterTileAddedCallback(NetworkTypesFENLEDEX.FENLEDEXTileType.L450Master, AddL450MasterTile);
-            tileInfo.RegisterTileAddedCallback(NetworkTypesFENLEDEX.FENLEDEXTileType.L650Master, AddL650MasterTile);
-            tileInfo.RegisterTileAddedCallback(NetworkTypesFENLEDEX.FENLEDEXTileType.LiveMiscFunc, AddLiveMiscFuncTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L450Master, AddL450MasterTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.L650Master, AddL650MasterTile);
+            tileInfo.RegisterTileAddedCallback(NetworkTypes.TileType.LiveMiscFuncTile, AddLiveMiscFuncTile);
 
             // Called last, once Configure is attached and every tile type has its handler.
             tileInfo.MonitorControlSurfaceTiles();
@@ -60,15 +57,15 @@ namespace PRIRORA.FrontPanel.TileManagement
         {
             // A single master assignment covers both L100 models.
             return new MasterTileAssignment(tile.TileId,
-                                            NetworkTypes.Model.Galaxy_L100,
-                                            NetworkTypes.Model.Galaxy_L100_2);
+                                            NetworkTypes.Model.L100,
+                                            NetworkTypes.Model.L100Plus);
         }
 
         private ControlSurfaceInfo.TileAssignment AddL200MasterTile(NetworkTypes.TileValueEventArgs tile)
         {
             return new MasterTileAssignment(tile.TileId,
-                                            NetworkTypes.Model.Galaxy_L200,
-                                            NetworkTypes.Model.Galaxy_L200_2);
+                                            NetworkTypes.Model.L200,
+                                            NetworkTypes.Model.L200Plus);
         }
 
         /// <summary>
@@ -77,13 +74,13 @@ namespace PRIRORA.FrontPanel.TileManagement
         private ControlSurfaceInfo.TileAssignment AddL450MasterTile(NetworkTypes.TileValueEventArgs tile)
         {
             return new MasterTileAssignment(tile.TileId,
-                                            NetworkTypes.Model.Live_L450);
+                                            NetworkTypes.Model.L450);
         }
 
         private ControlSurfaceInfo.TileAssignment AddL650MasterTile(NetworkTypes.TileValueEventArgs tile)
         {
             return new MasterTileAssignment(tile.TileId,
-                                            NetworkTypes.Model.Live_L650);
+                                            NetworkTypes.Model.L650);
         }
 
         private ControlSurfaceInfo.TileAssignment AddLiveMiscFuncTile(NetworkTypes.TileValueEventArgs tile)
