@@ -35,7 +35,7 @@ namespace PRIRORA.FrontPanel
     using PRIRORA.GUICommon;
     using PRIRORA.GUIUtils;
     using PRIRORA.GUIUtils.Images;
-    using PRIRORA.SolraLor.Remote.Clients;
+    using PRIRORA.SolraLor.NetworkUIClient;
     using PRIRORA.MeterDataReceiverLib;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.ModalDialogLib;

@@ -72,14 +72,14 @@ namespace FrontPanel.Shared
             // The suffix must be stored before the controls are assigned, because the
             // "Bay.SelectInsert" name is built from it.
             insertSuffix = suffix;
-            this.switchControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
-            contentControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            this.switchControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            contentControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             SwitchControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnSwitchDisplayChanged);
             ContentControl.PrepareChanged += new EventHandler<PrepareEventArgs>(OnContentPrepareChanged);
             ContentControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnContentDisplayChanged);
             // Only the switch is bound here; the content control stays unbound until AssignPath is
             // given a path.
-            Assigner.TheAssigner.AssignByName(SwitchControl, string.Format("Bay.SelectInsert{0}", insertSuffix), AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
+            Assigner.TheAssigner.AssignByName(SwitchControl, string.Format("Bay.SelectInsert{0}", insertSuffix), AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         public AutoEventAssignerControl SwitchControl
@@ -117,7 +117,7 @@ namespace FrontPanel.Shared
             {
                 // Any LED state other than On counts as off.
                 IsOn = ledValueEventArgs.LedStatus == LedStatus.On;
-                if (IsOn && InsertContentRegularity == AssignerRegularity.FxRackSlotContent)
+                if (IsOn && InsertContentRegularity == AssignerRegularity.PerRackSlot)
                 {
                     this.SwitchedOnWithFxContent?.Invoke(this, e);
                 }
@@ -130,7 +130,7 @@ namespace FrontPanel.Shared
         /// </summary>
         public void OnContentPrepareChanged(object sender, PrepareEventArgs e)
         {
-            if (e.OutputValid != OutputValidity.NotValid)
+            if (e.OutputValid != OutputValidity.OutputInvalid)
             {
                 ClearInsertContent();
             }
@@ -151,7 +151,7 @@ namespace FrontPanel.Shared
             }
             // Checked after the content update, so the event sees the new content and is skipped
             // when the content was just cleared.
-            if (IsOn && InsertContentRegularity == AssignerRegularity.FxRackSlotContent)
+            if (IsOn && InsertContentRegularity == AssignerRegularity.PerRackSlot)
             {
                 this.ContentChangedWhileOn?.Invoke(this, e);
             }
@@ -159,7 +159,7 @@ namespace FrontPanel.Shared
 
         public void ClearInsertContent()
         {
-            InsertContentRegularity = AssignerRegularity.Undefined;
+            InsertContentRegularity = AssignerRegularity.NotSet;
             InsertContentRegular = -1;
         }
 
@@ -178,13 +178,13 @@ namespace FrontPanel.Shared
         public void AssignPath(AssignerRegularity regularity, int regular)
         {
             // Insert B also needs a path with two inserts; insert A only needs one.
-            if (regularity == AssignerRegularity.Undefined || !PathRegularityConfig.HasOneOrMoreInserts(regularity) || (insertSuffix == "B" && !PathRegularityConfig.HasTwoInserts(regularity)))
+            if (regularity == AssignerRegularity.NotSet || !PathRegularityConfig.HasOneOrMoreInserts(regularity) || (insertSuffix == "B" && !PathRegularityConfig.HasTwoInserts(regularity)))
             {
                 Assigner.TheAssigner.Assign(ContentControl, Assigner.TheAssigner.NoFunction);
             }
             else
             {
-                Assigner.TheAssigner.AssignByName(ContentControl, string.Format("InsertRackSlot{0}", insertSuffix), regularity, regular, 0, AssignerFunctionLocation.Outputs);
+                Assigner.TheAssigner.AssignByName(ContentControl, string.Format("InsertRackSlot{0}", insertSuffix), regularity, regular, 0, AssignerFunctionLocation.AudioServer);
             }
         }
     }

@@ -15,7 +15,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
     /// </summary>
     public class FftOverlayManager
     {
-        private readonly AutoEventAssignerControl selectControllerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+        private readonly AutoEventAssignerControl selectControllerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
 
         /// <summary>
         /// Latest content reported for each rack slot, keyed by slot regular; a slot with no report
@@ -49,12 +49,12 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
         private static readonly Dictionary<EffectsRackType, FftOverlayControllerType> rackControllerTypes = new Dictionary<EffectsRackType, FftOverlayControllerType>
         {
             {
-                EffectsRackType.EffectsRackC,
-                FftOverlayControllerType.FxRackC
+                EffectsRackType.ParametricEQ,
+                FftOverlayControllerType.Eq10
             },
             {
-                EffectsRackType.EffectsRackB,
-                FftOverlayControllerType.FxRackB
+                EffectsRackType.Parametric6EQ,
+                FftOverlayControllerType.Eq6
             }
         };
 
@@ -64,37 +64,37 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             insertB = new OutlineTableDriveConverter("B");
             // -1 and Undefined mean nothing is selected yet; SendFxSlot and SendSelectedPath send
             // nothing for these.
-            controllerType = FftOverlayControllerType.Undefined;
+            controllerType = FftOverlayControllerType.None;
             selectedFxSlot = -1;
-            selectedPathRegularity = AssignerRegularity.Undefined;
+            selectedPathRegularity = AssignerRegularity.NotSet;
             selectedPathRegular = -1;
-            enableFunction = new AnalyserEnableFunction("FftOverlayEnable", AssignerRegularity.GenericEffect, 0, 0, this);
+            enableFunction = new AnalyserEnableFunction("FftOverlayEnable", AssignerRegularity.PerConsole, 0, 0, this);
             // The initial enable and follow states are read once here; after that they change only
             // through the Update methods.
             isEnabled = enableFunction.CurrentBoolValue.BoolValue;
-            followSelectedFunction = new AnalyserFollowSelectedFunction("FftOverlayFollowSelectedOn", AssignerRegularity.GenericEffect, 0, 0, this);
+            followSelectedFunction = new AnalyserFollowSelectedFunction("FftOverlayFollowSelectedOn", AssignerRegularity.PerConsole, 0, 0, this);
             followSelected = followSelectedFunction.CurrentBoolValue.BoolValue;
-            Assigner.TheAssigner.AssignByName(selectControllerControl, "FftOverlaySelectController", AssignerRegularity.EncoderKnob, 0, 0, AssignerFunctionLocation.Outputs);
-            AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("FftOverlay.SelectedPathListener", AssignerRegularity.PushButton, 0, 0);
+            Assigner.TheAssigner.AssignByName(selectControllerControl, "FftOverlaySelectController", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("FftOverlay.SelectedPathListener", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectedPathChanged);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl, "MasterSelectedPath", AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
-            AutoEventAssignerControl autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl, "MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AutoEventAssignerControl autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl2.DisplayChanged += new EventHandler<ValueEventArgs>(OnControllerTypeChanged);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "FFTOverlayControllerType", AssignerRegularity.EncoderKnob, 0, 0, AssignerFunctionLocation.Outputs);
-            AutoEventAssignerControl autoEventAssignerControl3 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "FFTOverlayControllerType", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            AutoEventAssignerControl autoEventAssignerControl3 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl3.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectedFxSlotChanged);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl3, "FXSlots.SelectedRegular", AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl3, "FXSlots.SelectedRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             // One listener for each rack slot in the FxRackSlotContent range, so slotContents
             // covers every slot the console reports.
-            for (int num = AssignerRegularityHelper.Min(AssignerRegularity.FxRackSlotContent); num <= AssignerRegularityHelper.Max(AssignerRegularity.FxRackSlotContent); num++)
+            for (int num = AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot); num <= AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot); num++)
             {
-                EventAssignerControl eventAssignerControl = new EventAssignerControl("FftOverlayManagerFxSlotContentControl", AssignerRegularity.FxRackSlotContent, num, 0);
+                EventAssignerControl eventAssignerControl = new EventAssignerControl("FftOverlayManagerFxSlotContentControl", AssignerRegularity.PerRackSlot, num, 0);
                 eventAssignerControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnFxSlotContentChanged);
-                Assigner.TheAssigner.AssignByName(eventAssignerControl, "FXRackSlotContent", AssignerRegularity.FxRackSlotContent, num, 0, AssignerFunctionLocation.Outputs);
+                Assigner.TheAssigner.AssignByName(eventAssignerControl, "FXRackSlotContent", AssignerRegularity.PerRackSlot, num, 0, AssignerFunctionLocation.AudioServer);
             }
-            AutoEventAssignerControl autoEventAssignerControl4 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl4 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl4.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectEq);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl4, "Bay.SelectEQ", AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl4, "Bay.SelectEQ", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             insertA.SwitchedOnWithFxContent += new EventHandler<ValueEventArgs>(OnInsertChanged);
             insertA.ContentChangedWhileOn += new EventHandler<ValueEventArgs>(OnInsertChanged);
             // Both inserts feed the same handler; the sender tells which one changed.
@@ -103,12 +103,12 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
                 insertB.SwitchedOnWithFxContent += new EventHandler<ValueEventArgs>(OnInsertChanged);
                 insertB.ContentChangedWhileOn += new EventHandler<ValueEventArgs>(OnInsertChanged);
             }
-            AutoEventAssignerControl autoEventAssignerControl5 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl5 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl5.DisplayChanged += new EventHandler<ValueEventArgs>(OnEffectsPageSelected);
-            AutoEventAssignerControl autoEventAssignerControl6 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PushButton, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl6 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl6.DisplayChanged += new EventHandler<ValueEventArgs>(OnChannelViewSelected);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl5, "ScreenPageMenuRootItem.Effects", AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl6, "ScreenPageMenuRootItem.ChannelView", AssignerRegularity.GenericEffect, 0, 0, AssignerFunctionLocation.SnapIn);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl5, "ScreenPageMenuRootItem.Effects", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl6, "ScreenPageMenuRootItem.ChannelView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         private void OnEffectsPageSelected(object sender, ValueEventArgs e)
@@ -116,7 +116,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             LedValueEventArgs ledValueEventArgs = e as LedValueEventArgs;
             // Sends only when the stored selected slot is inside the rack-slot range, which also
             // excludes the initial -1.
-            if (ledValueEventArgs != null && ledValueEventArgs.LedStatus == LedStatus.On && selectedFxSlot >= AssignerRegularityHelper.Min(AssignerRegularity.FxRackSlotContent) && selectedFxSlot <= AssignerRegularityHelper.Max(AssignerRegularity.FxRackSlotContent))
+            if (ledValueEventArgs != null && ledValueEventArgs.LedStatus == LedStatus.On && selectedFxSlot >= AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot) && selectedFxSlot <= AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot))
             {
                 SendFxSlot(selectedFxSlot);
             }
@@ -188,7 +188,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             RegularityRegularValueEventArgs regularityRegularValueEventArgs = e as RegularityRegularValueEventArgs;
             // Selections of any other regularity are ignored, and the previous slot stays
             // selected.
-            if (regularityRegularValueEventArgs != null && regularityRegularValueEventArgs.Regularity == AssignerRegularity.FxRackSlotContent)
+            if (regularityRegularValueEventArgs != null && regularityRegularValueEventArgs.Regularity == AssignerRegularity.PerRackSlot)
             {
                 selectedFxSlot = regularityRegularValueEventArgs.Regular;
                 SendFxSlot(selectedFxSlot);
@@ -208,7 +208,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
         {
             // Inserts without rack-slot content send nothing, so the overlay keeps its current
             // target.
-            if (insert.InsertContentRegularity == AssignerRegularity.FxRackSlotContent)
+            if (insert.InsertContentRegularity == AssignerRegularity.PerRackSlot)
             {
                 SendFxSlot(insert.InsertContentRegular);
             }
@@ -244,7 +244,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             // the value 0.
             if (IsActive() && selectedPathRegularity != 0)
             {
-                selectControllerControl.Send(new FftOverlayControllerRegRegTypeValueEventArgs(selectedPathRegularity, selectedPathRegular, FftOverlayControllerType.SelectedPath));
+                selectControllerControl.Send(new FftOverlayControllerRegRegTypeValueEventArgs(selectedPathRegularity, selectedPathRegular, FftOverlayControllerType.Path));
             }
         }
 
@@ -261,7 +261,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
         {
             // controllerType stays Undefined until the controller-type control reports, so nothing
             // is sent before then.
-            return isEnabled && followSelected && this.controllerType != FftOverlayControllerType.Undefined;
+            return isEnabled && followSelected && this.controllerType != FftOverlayControllerType.None;
         }
 
         public void UpdateFollowSelectedPathFunction()

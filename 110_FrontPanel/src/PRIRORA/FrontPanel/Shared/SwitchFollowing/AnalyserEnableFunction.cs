@@ -20,11 +20,11 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
 			pathSettings = fftOverlayManager;
 
 			SetFunctions(new SwitchGenericAssignerFunction(defaultHeader, regularity, group, regular, s_children, this),
-						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Sink),
+						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
 						 new NoGenericGrouping(this));
 
 			// Colour is set after SetFunctions, which creates the assigner function it applies to.
-			GenericAssignerFunction.SetBaseColour(LedColourType.BlueGreen, true);
+			GenericAssignerFunction.SetBaseColour(LedColourType.Cyan, true);
 		}
 
 		static readonly BoolValueEventArgs s_defaultValue = BoolValueEventArgs.True;

@@ -20,7 +20,7 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
 			this.pathSettings = fftOverlayManager;
 
 			SetFunctions(new SwitchGenericAssignerFunction(defaultHeader, regularity, group, regular, s_children, this),
-						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Sink),
+						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
 						 new NoGenericGrouping(this));
 
 			GenericAssignerFunction.SetBaseColour(LedColourType.Yellow, true);
