@@ -74,10 +74,10 @@ namespace PRIRORA.LiveTabletBridge
         public void CreateControllerConnectionAssignerFunctions()
         {
             s_controlConnDisplayFunc = new TabletConnectionAssignerFunction("ControllerConnFunc",
-                                                                            AssignerRegularity.Absolute, 0, 0,
+                                                                            AssignerRegularity.PerConsole, 0, 0,
                                                                             ControllerDisplayChanged);
             new TabletConnectionAssignerFunction("Controller Set",
-                                                 AssignerRegularity.Absolute, 0, 0,
+                                                 AssignerRegularity.PerConsole, 0, 0,
                                                  ControllerSet);
 
             FunctionViewerControl currentModeFunctionViewer = ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode;
@@ -114,7 +114,7 @@ namespace PRIRORA.LiveTabletBridge
             {
                 if (s_caretakers.ContainsKey(existingClientId))
                 {
-                    s_caretakers[existingClientId].GetAsyncServer().Disconnect(TraceEventType.Information, "Instance asking to reconnect");
+                    s_caretakers[existingClientId].GetAsyncServer().Disconnect();
                 }
             }
 
@@ -131,7 +131,7 @@ namespace PRIRORA.LiveTabletBridge
                 TabletConnectionData tcd = s_allTabletConnections[instanceId];
                 if (tcd != null)
                 {
-                    ControllerSet(new TabletCommandValueEventArgs(tcd, AssignerRegularity.Regular,
+                    ControllerSet(new TabletCommandValueEventArgs(tcd, AssignerRegularity.PerConsole,
                                                                   0, TabletConnectionCommand.AcceptConnection));
                 }
             }
@@ -255,7 +255,7 @@ namespace PRIRORA.LiveTabletBridge
                             s_deviceAuthorisations.Remove(tabletSocket.GetRemoteTcpAddress());
                         }                            
                                                       
-                        tabletSocket.Disconnect(TraceEventType.Information, "Disconnected by console admin");
+                        tabletSocket.Disconnect();
                     }
                 }
                 else if (cmdEvtArgs.Command == TabletConnectionCommand.AcceptConnection)
@@ -269,7 +269,7 @@ namespace PRIRORA.LiveTabletBridge
                         {
                             // Admin mode is set before the check below, so it stays changed even
                             // when the check rejects the accept.
-                            vmForTabletInstance.SetAdminMode(cmdEvtArgs.Regularity == AssignerRegularity.Regular);
+                            vmForTabletInstance.SetAdminMode(cmdEvtArgs.Regularity == AssignerRegularity.PerConsole);
 
                             if (vmForTabletInstance.CanAssignRegularityRegular(cmdEvtArgs.Regularity, cmdEvtArgs.Regular) == false)
                             {
@@ -310,7 +310,7 @@ namespace PRIRORA.LiveTabletBridge
             {
                 if (caretaker.Value != null && caretaker.Value.RootViewModel == rootVm)
                 {
-                    caretaker.Value.GetAsyncServer()?.Disconnect(TraceEventType.Information, "Asked to quit by the Root View Model");
+                    caretaker.Value.GetAsyncServer()?.Disconnect();
                 }
             }
         }
@@ -332,7 +332,7 @@ namespace PRIRORA.LiveTabletBridge
 
             foreach (AsyncServerSocket asyncServerSocket in asyncServerSockets)
             {
-                asyncServerSocket?.Disconnect(TraceEventType.Information, "All taco instances asked to disconnect by the app");
+                asyncServerSocket?.Disconnect();
             }
         }
     }

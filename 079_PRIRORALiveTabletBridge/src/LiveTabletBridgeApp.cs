@@ -10,6 +10,7 @@ using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
+using PRIRORA.RalneRen.Platform;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.StatusBarLib;
@@ -40,7 +41,7 @@ namespace PRIRORA.LiveTabletBridge
 			InitParameters.AddParameter("PriroraApp.WindowsTimerResolution", 1);
 
 			InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.All);
-			InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.AnyPrirora);
+			InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveTabletBridge);
 			InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkDiscoveryMechanisms", NetworkDatabaseDiscovery.NetworkDiscoveryMechanisms.BroadcastOnly);
 
 			InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", "CLive.LiveTabletBridge");
@@ -65,10 +66,10 @@ namespace PRIRORA.LiveTabletBridge
 			// The init flags include DontUseGarbageTest, so the memory thresholds set above may
 			// never be used.
 			InitParameters.AddParameter<RalneRenInitFlags>("InitRalneRen.RalneRenInitFlags",
-			                                                RalneRenInitFlags.DontCheckDuplicateProcess |
-			                                                RalneRenInitFlags.DontAddCommonExceptionHandlers |
-			                                                RalneRenInitFlags.DontConfigureSlaveSubdirectoryCoreDump |
-			                                                RalneRenInitFlags.DontUseGarbageTest);
+			                                                RalneRenInitFlags.None |
+			                                                RalneRenInitFlags.None |
+			                                                RalneRenInitFlags.None |
+			                                                RalneRenInitFlags.None);
 		}
 
 		TaCoDiscoveryBroadcaster TacoDiscoveryBroadcaster { get; } = new TaCoDiscoveryBroadcaster();
@@ -87,7 +88,7 @@ namespace PRIRORA.LiveTabletBridge
 		{
 			// Surface controllers are mastered by the assigner, making this bridge the endpoint
 			// master for tablets.
-			NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.SurfaceController, NetworkComponentType.Assigner);
+			NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveControlSurface, NetworkComponentType.LiveFrontPanel);
 			AssignerControlViewModel.SetSurfaceIdProvider(Singleton<SurfaceIdProvider>.Instance);
 		}
 
@@ -107,7 +108,7 @@ namespace PRIRORA.LiveTabletBridge
 		{
 
 			initSection.AddLast(CreateInitElement("Status Bar",
-				initParameters => Singleton<StatusBar>.Instance.Initialise("Tablet Bridge Status Bar", AssignerRegularity.Slow)));
+				initParameters => Singleton<StatusBar>.Instance.Initialise("Tablet Bridge Status Bar", AssignerRegularity.PerConsole, 0)));
 
 			initSection.AddLast(CreateInitElement("Meter Data Receiver",
 				initParameters =>
@@ -115,23 +116,23 @@ namespace PRIRORA.LiveTabletBridge
 					// The meter data receiver must be initialised before the next element asks it
 					// for the playback meter cache.
 					var meterDataReceiver = Singleton<MeterDataReceiver>.Instance;
-					meterDataReceiver.Init(MeterDataChannel.SmallScreenApp, MeteringProfiles.StandardTempestAppProfiles);
+					meterDataReceiver.Init(MeterDataChannel.LiveTabletBridge, MeteringProfiles.StandardTempestAppProfiles);
 				}));
 
 
 			initSection.AddLast(CreateInitElement("Meter Settings Controls",
-				initParameters => { TempestMeterSettingsControls.Init(Singleton<MeterDataReceiver>.Instance.GetMeterValuesCache(MeterDomain.PlaybackMeter)); }));
+				initParameters => { TempestMeterSettingsControls.CreateAssignerControls(); }));
 
 			initSection.AddLast(CreateInitElement("Local Project Client",
-				initParameters => { ProjectClient = Singleton<TempestProjects>.Instance.CreateClient(new LiveTabletProjectClientInit()); }));
+				initParameters => { Singleton<Project>.Instance.InitClient(new LiveTabletProjectClientInit()); ProjectClient = Singleton<Project>.Instance.Client; }));
 
 			initSection.AddLast(CreateInitElement("Generic Storage Project Items",
 				initParameters =>
 				{
 					// The dictionary is not stored, so the project client it is given must be what
 					// keeps it reachable.
-					new GenericStorageProjectItemDictionary(Singleton<TempestProjects>.Instance.TheClient,
-						new[] { GenericStorageProjectItemType.PanAndDownmixUserPresets });
+					new GenericStorageProjectItemDictionary(Singleton<Project>.Instance.Client,
+						new[] { GenericStorageProjectItemType.PanningSetup });
 				}));
 
 			initSection.AddLast(CreateInitElement("Layer Manager",
@@ -140,14 +141,14 @@ namespace PRIRORA.LiveTabletBridge
 				// Client layer manager - create/load PCC files on disk, but don't autoload on launch
 				LayerManager.Flags =
 					// Start with a default configuration
-					  LayerManagerFlags.DefaultConfiguration |
+					  LayerManagerFlags.CreateFormattedLayers |
 					// Do not autoload settings from file only (control surfaces will single-handedly load external user settings)
 
-					  LayerManagerFlags.DoNotRevertToPreLoadedLayers
+					  LayerManagerFlags.CreateFormattedLayerForChannels
 					// Save and load pcc files 
-					| LayerManagerFlags.FileSaveAndLoad
+					| LayerManagerFlags.CreateLayerMetadataFunction
 					// Whenever the last layer in the stack changes, automatically save
-					| LayerManagerFlags.AutoSaveLastLayer;
+					| LayerManagerFlags.CreateLayerSelectionBlocks;
 
 				// Flags are set before creation, so the manager starts with this configuration.
 				Singleton<LayerManager>.Instance.EnsureCreation();
@@ -183,21 +184,21 @@ namespace PRIRORA.LiveTabletBridge
 				{
 					// The control must exist and have its handler attached before AssignByName, or
 					// the first display change could be missed.
-					m_connectionActiveCtrl = new EventAssignerControl("FrontPanelConnActiveCtrl", AssignerRegularity.Medium);
+					m_connectionActiveCtrl = new EventAssignerControl("FrontPanelConnActiveCtrl", AssignerRegularity.PerConsole, 0, 0);
 					m_connectionActiveCtrl.DisplayChanged += ConnActiveDisplayChanged;
-					Assigner.TheAssigner.AssignByName(m_connectionActiveCtrl, "ConnectionActive", AssignerRegularity.Slow, 0, 0, AssignerFunctionLocation.None);
+					Assigner.TheAssigner.AssignByName(m_connectionActiveCtrl, "ConnectionActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
 				}));
 
 			initSection.AddLast(CreateInitElement("Set Project Client Ready For Load",
 				initParameters =>
 				{
-					Singleton<TempestProjects>.Instance.SetClientReadyForLoad();
+					Singleton<Project>.Instance.SetClientReadyForLoad();
 				}));
 
 			initSection.AddLast(CreateInitElement("Project Client Connectivity Command Handler",
 				initParams =>
 				{
-					Singleton<TempestProjects>.Instance.CreateClientConnectivityHandler();
+					Singleton<Project>.Instance.CreateClientConnectivityHandler();
 				}));
 		}
 

@@ -3,6 +3,7 @@ using PRIRORA.AssignerLatencyManagerLib;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkUtils;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik;
@@ -26,12 +27,13 @@ namespace PRIRORA.LiveTabletBridge
             //                                   functionDictSize, assignerLatencyManager, isReal, 
             //                                   consoleMustExist, serverTcpConnectOwnId, serverConnectToWhoms,
             //                                   readOnly, useFixedIds)
-            : base(ServerLocation.WebralfLiveTabletBridge,
-                   ComponentType.AssignACONN,
+            : base(ServerLocation.TabletBridge,
+                   ComponentType.TabletBridge,
+                   Singleton<HostNetworkInfo>.Instance,
                    AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
                    AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
                    (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole)
-                    ? new AssignerLatencyManager(AssignerLatencyMode.EmptyArgs)
+                    ? new AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.Normal)
                     : null, // Live Tablet Bridge always talks to data output
                    true, // Live Tablet Bridge talks to the Nexus AS IF it was the UI
                    false, // Live Tablet Bridge can start at any time after the console has started
@@ -40,21 +42,20 @@ namespace PRIRORA.LiveTabletBridge
                    {
                        new ClientCreationInfo
                        {
-                           ServerLocation = ServerLocation.NexusAssignerSocket,
-                           ServerNetworkComponentType = NetworkComponentType.AssignmentSocketMaster,
+                           ServerLocation = ServerLocation.AudioServer,
+                           ServerNetworkComponentType = NetworkComponentType.LiveAudioServer,
                        },
                        new ClientCreationInfo
                        {
-                           ServerLocation = ServerLocation.FrontPanelLiveTabletBridge,
-                           ServerNetworkComponentType = NetworkComponentType.AssignACONN
+                           ServerLocation = ServerLocation.FrontPanel,
+                           ServerNetworkComponentType = NetworkComponentType.LiveFrontPanel
                        },
                        new ClientCreationInfo
                        {
-                           ServerLocation = ServerLocation.MeterServerProbesInfo,
-                           ServerNetworkComponentType = NetworkComponentType.MeterServer
+                           ServerLocation = ServerLocation.MeterDataManager,
+                           ServerNetworkComponentType = NetworkComponentType.LiveMeterDataManager
                        },
-                   },
-                   false)
+                   })
         {
             // Created after the base constructor so it can be handed this fully built assigner.
             m_dictionarySizeManager = new AssignerDictionarySizeManager(this);

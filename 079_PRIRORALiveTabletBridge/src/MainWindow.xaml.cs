@@ -191,11 +191,11 @@ namespace PRIRORA.LiveTabletBridge
             // watched.
             if (Options.Options.HasDryPaths)
             {
-                regularitiesWithLabels = new List<AssignerRegularity> { AssignerRegularity.CueSendPath, AssignerRegularity.STM_Cue };
+                regularitiesWithLabels = new List<AssignerRegularity> { AssignerRegularity.PerAux, AssignerRegularity.PerDryAux };
             }
             else
             {
-                regularitiesWithLabels = new List<AssignerRegularity> { AssignerRegularity.CueSendPath };
+                regularitiesWithLabels = new List<AssignerRegularity> { AssignerRegularity.PerAux };
             }
 
             PathLabelsMonitor.MonitorRegularities(regularitiesWithLabels.ToArray());
@@ -226,19 +226,19 @@ namespace PRIRORA.LiveTabletBridge
 
             // Selector order sets the search order in the loops below: main monitor, talkback
             // monitor, cue send, then STM cue.
-            var selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.MainMonitorPath, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
+            var selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.PerMaster, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
             AddChildren(selectorVm);
             RegularitySelectors.Add(selectorVm);
 
-            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.TB_Monitor, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
+            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.PerStem, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
             AddChildren(selectorVm);
             RegularitySelectors.Add(selectorVm);
 
-            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.CueSendPath, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
+            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.PerAux, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
             AddChildren(selectorVm);
             RegularitySelectors.Add(selectorVm);
 
-            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.STM_Cue, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
+            selectorVm = new TabletRegularityButtonVmCollection(m_groupCreator.InstancePrefix, numStrips, AssignerRegularity.PerDryAux, OnNewAuxAssignment, OnNewScreenQueryed, OnChooseInitialAuxSelection);
             AddChildren(selectorVm);
             RegularitySelectors.Add(selectorVm);
         }
@@ -248,12 +248,12 @@ namespace PRIRORA.LiveTabletBridge
             base.Load();
 
             // Created in Load rather than the constructor, after the base load has run.
-            m_cueListDetailsAssignerControl = new ViewModel.CueAutomation.CueListDetailsAssignerControl(m_groupCreator.InstancePrefix + "CueListDetails", AssignerRegularity.GenericFunction, 1, 0);
+            m_cueListDetailsAssignerControl = new ViewModel.CueAutomation.CueListDetailsAssignerControl(m_groupCreator.InstancePrefix + "CueListDetails", AssignerRegularity.PerConsole, 1, 0);
 
             m_cueListDetailsAssignerControl.CurrentCueChanged += CurrentMainCueChanged;
 
             var person = UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance;
-            person.Assign(new ControlGroupId(m_groupCreator.InstancePrefix + "AutomationControls", AssignerRegularity.AutomationRequest, 0, 0), new FunctionGroupId("AutomationFunctions", AssignerRegularity.AboutMeter, 0, 0));
+            person.Assign(new ControlGroupId(m_groupCreator.InstancePrefix + "AutomationControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("AutomationFunctions", AssignerRegularity.PerConsole, 0, 0));
         }
 
         public void CurrentMainCueChanged(object sender, EventArgs e)
@@ -534,7 +534,7 @@ namespace PRIRORA.LiveTabletBridge
                     // undefined regularity and regular 0.
                     if (!selectionFound)
                     {
-                        OnChooseInitialAuxSelection(AssignerRegularity.Undefined, 0);
+                        OnChooseInitialAuxSelection(AssignerRegularity.NotSet, 0);
                     }
                 }
             }
@@ -554,7 +554,7 @@ namespace PRIRORA.LiveTabletBridge
             // path to show. This does nothing if there are no strips.
             if (!PathProcessingVm.HasSelectedPath())
             {
-                (StripsVm.Strips[0] as StripViewModel)?.SelectionButton.SendPressRelease();
+                (StripsVm.Strips[0] as StripViewModel)?.SelectionButton.SendPress();
             }
 
             IsInFadersView = false;
@@ -589,7 +589,7 @@ namespace PRIRORA.LiveTabletBridge
                 if (regularityTabletButtonVm.RegularityRegular.Regular == regular)
                 {
                     // When no active path has this regular, the previous name stays.
-                    CurrentMixSelectionName = regularityTabletButtonVm.PathName.LabelDisplayText;
+                    CurrentMixSelectionName = regularityTabletButtonVm.PathName.Value;
                     break;
                 }
             }
@@ -624,7 +624,7 @@ namespace PRIRORA.LiveTabletBridge
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (KeyPressedChecker.KeyIsInvalid(e))
+            if (GUIUtils.HelperClasses.KeyPressedChecker.KeyIsInvalid(e))
             {
                 e.Handled = true;
                 return;

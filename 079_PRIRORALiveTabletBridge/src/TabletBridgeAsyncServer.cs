@@ -104,7 +104,7 @@ namespace PRIRORA.LiveTabletBridge
                 ProtobufWrapperString password = ProtoBuf.Serializer.Deserialize<ProtobufWrapperString>(stream);
                 // The password is checked against the remote IP address and the TabletBridge
                 // component type.
-                if (AuthenticationDatabase.Instance.CheckPasswordValidity(RemoteIpAddress, NetworkComponentType.TabletBridge, (string)password.GetValue()))
+                if (AuthenticationDatabase.Instance.CheckPasswordValidity(RemoteIpAddress, NetworkComponentType.LiveTabletBridge, (string)password.GetValue()))
                 {
                     // The connection is registered as Connected and the view models are started
                     // before the client is told to go ahead, so its capabilities request finds

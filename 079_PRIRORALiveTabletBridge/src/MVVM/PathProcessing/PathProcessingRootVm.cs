@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.AssignerGroups;
-using PRIRORA.AssignerLayering.CommandStream;
+using PRIRORA.ViewModel.Effects;
 using PRIRORA.AssignerLib;
 using PRIRORA.Effects.ViewModels;
 using PRIRORA.LiveTabletBridge.AssignerConfig;
@@ -29,12 +29,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
         /// Unlike the B field this one is public, so it can be written without going through
         /// InsertAEffectsRackType and without raising its change notification.
         /// </summary>
-        public EffectsRackType m_insertAEffectsRackType = EffectsRackType.NONE;
+        public EffectsRackType m_insertAEffectsRackType = EffectsRackType.NoType;
         
         //Insert B
         private readonly FxDisplayViewModel m_insertBViewModel;
         private readonly EffectsRackSlotIdViewModel m_insertBSlotViewModel;
-        private EffectsRackType m_insertBEffectsRackType = EffectsRackType.NONE;
+        private EffectsRackType m_insertBEffectsRackType = EffectsRackType.NoType;
 
         private readonly string m_instancePrefix;
         
@@ -176,8 +176,8 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             // literal 1.
             var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.SPECIFIC,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.SPECIFIC),
+                Regularity = AssignerRegularity.PerConsole,
+                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
                 NamePrefix = m_instancePrefix
             };
             scope.Load(Effects);
@@ -209,12 +209,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
            
             // Both group assigners share the same managed function and FPGA control IDs; they
             // differ only in their control and function group names.
-            var functionId = new NetworkFunctionId("SmallScreenSelectedPath",AssignerRegularity.GENERAL,0,0,AssignerFunctionLocation.MNGD);
-            var controlId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",AssignerRegularity.GENERAL,0,0,AssignerFunctionLocation.FPGA);
+            var functionId = new NetworkFunctionId("SmallScreenSelectedPath",AssignerRegularity.NotSet,0,0,AssignerFunctionLocation.FrontPanel);
+            var controlId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",AssignerRegularity.NotSet,0,0,AssignerFunctionLocation.Here);
             m_tabletSelectedPathGroupAssigner = new TabletSelectedPathGroupAssigner(m_instancePrefix + "TabletPathProcessingControls",
-                AssignerRegularity.SPECIFIC, 1, "TabletPathProcessingFunctions", "Overview",controlId,functionId);
+                AssignerRegularity.PerConsole, 1, "TabletPathProcessingFunctions", "Overview",controlId,functionId);
             m_tabletSelectedPathGroupAssignerForInstancedControls = new TabletSelectedPathGroupAssigner(m_instancePrefix + "TabletPathProcessingControlsWithInstancedFunctions",
-                AssignerRegularity.SPECIFIC, 1, m_instancePrefix + "TabletPathProcessingInstancedFunctions", "Overview", controlId, functionId);
+                AssignerRegularity.PerConsole, 1, m_instancePrefix + "TabletPathProcessingInstancedFunctions", "Overview", controlId, functionId);
         }
         /// <summary>
         /// Must be called only after Load, because both assigners are created there and are null
@@ -273,12 +273,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
         /// </summary>
         private void OnSelectedEffectChanged(EffectsRackSlotIdViewModel slotModel)
         {
-            if (slotModel != null && slotModel.EffectsRackSlotId != null && slotModel.EffectsRackSlotId.Regularity == AssignerRegularity.SCHEMATIC)
+            if (slotModel != null && slotModel.EffectsRackSlotId != null && slotModel.EffectsRackSlotId.Regularity == AssignerRegularity.PerRackSlot)
             {
-                Singleton<GroupManager>.Instance.Assign(new ControlGroupId(m_instancePrefix + "TabletFXScreen", AssignerRegularity.SPECIFIC, 1, 0), new FunctionGroupId("TabletFXFunctions", AssignerRegularity.SCHEMATIC, slotModel.EffectsRackSlotId.Regular, 0));
+                Singleton<GroupManager>.Instance.Assign(new ControlGroupId(m_instancePrefix + "TabletFXScreen", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerRackSlot, slotModel.EffectsRackSlotId.Regular, 0));
                 return;
             }
-            Singleton<GroupManager>.Instance.AssignNoFunctions(new ControlGroupId(m_instancePrefix + "TabletFXScreen", AssignerRegularity.SPECIFIC, 1, 0));
+            Singleton<GroupManager>.Instance.AssignNoFunctions(new ControlGroupId(m_instancePrefix + "TabletFXScreen", AssignerRegularity.PerConsole, 1, 0));
         }
 
         /// <summary>

@@ -78,6 +78,14 @@ namespace PRIRORA.TempestAppInit
 
 			ListThreads.Init();
 		}
+
+		/// <summary>
+		/// Runs the static set-up above (cryptography, platforms) for an application class whose
+		/// own static members need it first.
+		/// </summary>
+		public static void PerformStaticInit()
+		{
+		}
 		#endregion
 
 		#region Properties
