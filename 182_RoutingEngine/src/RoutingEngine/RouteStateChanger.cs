@@ -38,7 +38,7 @@ namespace PRIRORA.RoutingEngine {
     }
 
     public override string ToString() {
-      return Route.ToDecoratedString(CurrentNetManager, DecoratedStringFlags.Verbose);
+      return Route.ToDecoratedString(CurrentNetManager, DecoratedStringFlags.Detail);
     }
 
     #region Dispose Pattern

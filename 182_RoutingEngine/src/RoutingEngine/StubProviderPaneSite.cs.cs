@@ -29,7 +29,7 @@ namespace PRIRORA.RoutingEngine
             // Function returns its Source address.
             switch (style)
             {
-                case IoStyle.Pci:
+                case IoStyle.None:
                     // Pci asks for no route end and returns the fully masked address, so the route
                     // object is not read in this case.
                     return Address.FullyMasked;
@@ -37,7 +37,7 @@ namespace PRIRORA.RoutingEngine
                 case IoStyle.Source:
                     return route.Destination.Address;
 
-                case IoStyle.Function:
+                case IoStyle.Destination:
                     return route.Source.Address;
 
                 default:
@@ -66,7 +66,7 @@ namespace PRIRORA.RoutingEngine
             // Source and Function against the Destination, the reverse of LoadMenuItem.
             switch (address.IOStyle)
             {
-                case IoStyle.Pci:
+                case IoStyle.None:
                     // A Pci-style address never matches any route end.
                     return false;
 
@@ -75,7 +75,7 @@ namespace PRIRORA.RoutingEngine
                     // route address for a match.
                     return address.EqualsOrNests(route.Source.Address);
 
-                case IoStyle.Function:
+                case IoStyle.Destination:
                     return address.EqualsOrNests(route.Destination.Address);
 
                 default:

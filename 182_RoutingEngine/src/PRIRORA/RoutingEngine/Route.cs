@@ -324,7 +324,7 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         /// <param name="flags">Controls how much detail is written and how it is laid out.</param>
         /// <returns>The route as a decorated string.</returns>
-        string INetDecoratable.ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
+        public string ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
 
         public string ToDecoratedString(DecoratedStringFlags flags = DecoratedStringFlags.Line)
         {

@@ -1,0 +1,63 @@
+using System;
+using System.Reflection;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
+using Xunit;
+using static PRIRORA.Tests.RoutingEngine.RoutingFixture;
+
+namespace PRIRORA.Tests.RoutingEngine
+{
+    /// <summary>
+    /// The route state changer (a route and its routing context) and the route ends by I/O style,
+    /// on a route made through the routing server; the route is dropped again at the end.
+    /// </summary>
+    [Collection("Routing engine")]
+    public class RouteHelpersOfTheContextDesignTests
+    {
+        private static readonly Assembly Engine = typeof(PRIRORA.RoutingEngine.Router).Assembly;
+
+        [Fact]
+        public void RouteStateChangerDescribesItsRouteInDetailUntilDisposed()
+        {
+            Assert.Equal(new[] { Result.Ok }, Make(Talkback, Stage));
+            var route = Find(Talkback, Stage);
+            try
+            {
+                var changer = (IDisposable)Activator.CreateInstance(Engine.GetType("PRIRORA.RoutingEngine.RouteStateChanger"), route, RoutingFixture.Router);
+
+                Assert.Equal(route.ToDecoratedString(DecoratedStringFlags.Detail), changer.ToString());
+                changer.Dispose();
+                Assert.Throws<ObjectDisposedException>(() => changer.ToString());
+            }
+            finally
+            {
+                RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
+            }
+        }
+
+        [Fact]
+        public void RouteEndsAreFoundByIoStyle()
+        {
+            Assert.Equal(new[] { Result.Ok }, Make(Talkback, Stage));
+            var route = Find(Talkback, Stage);
+            try
+            {
+                var ends = Engine.GetType("PRIRORA.RoutingEngine.MethodDictionaryPaneSite");
+                object OtherEnd(IoStyle style) => ends.GetMethod("LoadMenuItem").Invoke(null, new object[] { route, style });
+                bool Touches(Address address) => (bool)ends.GetMethod("RebuildNode").Invoke(null, new object[] { route, address });
+
+                Assert.Equal(route.Destination.Address, OtherEnd(IoStyle.Source));
+                Assert.Equal(route.Source.Address, OtherEnd(IoStyle.Destination));
+                Assert.Equal(Address.FullyMasked, OtherEnd(IoStyle.None));
+                Assert.True(Touches(Talkback.Address));
+                Assert.True(Touches(Stage.Address));
+                Assert.False(Touches(Speaker.Address));
+            }
+            finally
+            {
+                RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
+            }
+        }
+    }
+}
