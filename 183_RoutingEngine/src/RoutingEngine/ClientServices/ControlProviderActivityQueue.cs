@@ -5,6 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;
 using PRIRORA.RoutingEngine;
+using PRIRORA.RoutingEngine.ClientServices;
 using PRIRORA.RoutingEngine.ClientServices.Querying.Maintenance;
 using PRIRORA.UtilsLib;
 
@@ -49,8 +50,8 @@ namespace RoutingEngine.ClientServices
 
             // Domain events are gathered for 1000 and route events for 50 before their callback
             // runs, so route changes reach sessions sooner.
-            domainUpdatesBatcher = new Batcher<object>("QuerySessionMaintainer.Domains", null, ProcessDomainUpdates, 1000);
-            routeUpdatesBatcher = new Batcher<object>("QuerySessionMaintainer.Routes", null, ProcessRouteUpdates, 50);
+            domainUpdatesBatcher = new Batcher<object>("QuerySessionMaintainer.Domains", SessionContext?.Trace, ProcessDomainUpdates, 1000);
+            routeUpdatesBatcher = new Batcher<object>("QuerySessionMaintainer.Routes", SessionContext?.Trace, ProcessRouteUpdates, 50);
 
             // Events are attached last, after both batchers exist, so an event raised during
             // attachment finds a batcher to add to.
@@ -132,47 +133,47 @@ namespace RoutingEngine.ClientServices
         private void OnDomainRegistered(object sender, RegistrationEventArgs<Address> e)
         {
             // Registration args are not kept; only the event type is recorded.
-            domainUpdatesBatcher?.AddData(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainRegistered, null));
+            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainRegistered, null));
         }
 
         private void OnDomainUnregistered(object sender, RegistrationEventArgs<Address> e)
         {
             // Unregistration is the only wrapped event that keeps its args, because
             // MemoryListActivityQueue needs the address.
-            domainUpdatesBatcher?.AddData(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainUnregistered, e));
+            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainUnregistered, e));
         }
 
         // Batch these 1 sec also - just delay uptake
         private void OnDomainNetworkStatusChanged(object sender, NetworkStatusEventArgs<Address> e)
         {
-            domainUpdatesBatcher?.AddData(e);
+            domainUpdatesBatcher?.Add(e);
         }
 
         private void OnDomainNameChanged(object sender, NameChangedEventArgs<Address> e)
         {
-            domainUpdatesBatcher?.AddData(e);
+            domainUpdatesBatcher?.Add(e);
         }
 
         private void OnDomainLayersChanged(object sender, LayersEventArgs<Address> e)
         {
-            domainUpdatesBatcher?.AddData(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainLayersChanged, null));
+            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainLayersChanged, null));
         }
 
         private void OnDomainGroupChanged(object sender, DomainGroupingEventArgs e)
         {
-            domainUpdatesBatcher?.AddData(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainGroupChanged, null));
+            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainGroupChanged, null));
         }
 
         // Batch these 50 msec also
         private void OnRouteMade(object sender, RouteEventArgs e)
         {
             // The ?. calls drop events that arrive after Dispose has cleared the batcher.
-            routeUpdatesBatcher?.AddData(new DialogSettingsActivityQueue.RouteMadeUpdate(e.Route));
+            routeUpdatesBatcher?.Add(new DialogSettingsActivityQueue.RouteMadeUpdate(e.Route));
         }
 
         private void OnRouteUnmade(object sender, RouteEventArgs e)
         {
-            routeUpdatesBatcher?.AddData(new ServerScopeActivityQueue.RouteUnmadeUpdate(e.Route));
+            routeUpdatesBatcher?.Add(new ServerScopeActivityQueue.RouteUnmadeUpdate(e.Route));
         }
 
         private void ProcessUpdates(object[] updates, IEnumerable<DeviceScopeActivityQueue> processors, IHandlesUpdates handler)
