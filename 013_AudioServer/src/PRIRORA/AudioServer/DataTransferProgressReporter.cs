@@ -18,7 +18,7 @@ namespace PRIRORA.AudioServer
 		/// </summary>
 		public object ObtainProgressReporter(string message)
 		{
-			return Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(CreateRequestData(DialogType.ProgressBar, message));
+			return Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(CreateRequestData(DialogType.Progress, message));
 		}
 
 		public void ReportProgress(object progressReporterHandle, float progressFraction, string message)
@@ -37,14 +37,14 @@ namespace PRIRORA.AudioServer
 		/// </summary>
 		public void ReportStatus(string message)
 		{
-			Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(CreateRequestData(DialogType.StatusMessage, message));
+			Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(CreateRequestData(DialogType.UserPrompt, message));
 		}
 
 		#endregion -- IReportsDataTransferProgress interface --
 
 		private static RequestData CreateRequestData(DialogType dialogType, string message)
 		{
-			return new RequestData(dialogType, "Data Backup", message, NetworkDisplayScope.Default, RequestData.SetupMenuAppComponents());
+			return new RequestData(dialogType, "Data Backup", message, NetworkDisplayScope.LocalNetworkGroup, RequestData.SetupMenuAppComponents());
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace PRIRORA.AudioServer.EventManagement
 
       public EventManagerHelperAssignerFunctions()
       {
-         new EventTriggerSwitchAssignerFunction("ProjectSave", AssignerRegularity.Global, 0, 0,
+         new EventTriggerSwitchAssignerFunction("ProjectSave", AssignerRegularity.PerConsole, 0, 0,
             new string[] { "PRSV" }, SaveProject);
       }
 
@@ -45,7 +45,7 @@ namespace PRIRORA.AudioServer.EventManagement
                // This is likely to happen if you have client connections, and someone is doing a client restore and you try to save from EM
                StatusBar.SendErrorMessage(new ErrorMsgEventArgs(
                      "Cannot launch a showfile save from Event Manager if there's a client restore in progress.",
-                     MsgAssignerArgs.StatusMessageDuration.ShortTimeout));
+                     NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
             }
          }
       }

@@ -29,7 +29,7 @@ namespace PRIRORA.AudioServer.EventManagement
          private readonly AssignerFunction statusAssignerFunction;
 
          public ToolbarService(FunctionId assignerFunctionId, AssignerFunction statusAssignerFunction)
-            : base(assignerFunctionId, DisplayAs.PercussionLed, null, InputValidity.On, OutputValidity.On)
+            : base(assignerFunctionId, DisplayAs.DisplayAsStatusBar, null, InputValidity.InputValid, OutputValidity.OutputValid)
          {
             this.statusAssignerFunction = statusAssignerFunction;
          }
@@ -104,10 +104,10 @@ namespace PRIRORA.AudioServer.EventManagement
       public void Init()
       {
          // Create the hidden assigner function to display when an error message appears in the status bar
-         ReadonlyLedAssignerFunction statusMessageLed = new ReadonlyLedAssignerFunction("StatusBarListenerOutput", AssignerRegularity.Global, 0, 0, LedStatus.Off);
+         ReadonlyLedAssignerFunction statusMessageLed = new ReadonlyLedAssignerFunction(new FunctionId("StatusBarListenerOutput", AssignerRegularity.PerConsole, 0, 0), LedStatus.Off);
          // The instance is not stored. The constructor is assumed to register it with the
          // assigner, and that registration keeps it in use.
-         new ToolbarService(new FunctionId("StatusBarListener", AssignerRegularity.Global, 0, 0), statusMessageLed);
+         new ToolbarService(new FunctionId("StatusBarListener", AssignerRegularity.PerConsole, 0, 0), statusMessageLed);
       }
 
       #endregion

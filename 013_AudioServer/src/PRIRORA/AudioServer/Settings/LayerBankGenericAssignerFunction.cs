@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Settings
 
         public LayerBankGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             string[] legends, LayerBankGenericFunction genFunc)
-            : base(name, regularity, regular, index, DisplayAs.LayerBank, legends, genFunc, DisplayUnits.Integer)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsLayerBankSelection, legends, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
         }
 

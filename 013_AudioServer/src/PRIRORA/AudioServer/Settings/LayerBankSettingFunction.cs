@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Settings
         {
             SnapshotStorageGenericStorage.RegisterUpgrader(
                 new SnapshotStorageGenericStorageUpgrader<global::AudioServer.TemplateContext>(),
-                "LayerBankSetting", AssignerRegularity.Global);
+                "LayerBankSetting", AssignerRegularity.PerConsole);
         }
 
         public LayerBankSettingFunction(string name, AssignerRegularity regularity, int regular, int index,
@@ -25,7 +25,7 @@ namespace PRIRORA.AudioServer.Settings
         {
             SetFunctions(
                 new LayerBankGenericAssignerFunction(name, regularity, regular, index, legends ?? DefaultLegends, this),
-                new SnapshotStorageGenericStorage(this, AutoSection.LayerBank, null),
+                new SnapshotStorageGenericStorage(this, AutoSection.Layers, null),
                 new NoGenericGrouping(this));
             // This must come after SetFunctions, because GenericStorage is only available once
             // SetFunctions has set it.
