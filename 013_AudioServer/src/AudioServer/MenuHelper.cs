@@ -28,7 +28,7 @@ namespace AudioServer
 			virtualTieLinesAddress = new PRIRORA.SolraLor.Address(Singleton<PRIRORA.SolraLor.LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.Address.HostID, (ushort)SubHostIdExtensions.HcVirtualTieLinesSubHostID);
 			// Connector indices are zero-based; slots are one-based and sorted so a slot's
 			// position gives its bridge device.
-			remoteMadiSlots = AudioEngine.RemoteMadiConnectorIndices.Select(index => (ushort)(index + 1)).OrderBy(slot => slot).ToArray();
+			remoteMadiSlots = PRIRORA.AudioEngineLib.AudioEngine.RemoteMadiConnectorIndices.Select(index => (ushort)(index + 1)).OrderBy(slot => slot).ToArray();
 			bridgeDeviceCount = AssignerRegularityHelper.NumRegulars((AssignerRegularity)42);
 			AddAddressChecker(this);
 			// Integer division: e.g. 8 slots over 2 devices gives 4 slots each; any remainder
@@ -44,7 +44,7 @@ namespace AudioServer
 				{
 					CachedEventAssignerControl control = new CachedEventAssignerControl("BridgeDevicePortModeCheckerControl", (AssignerRegularity)42, bridgeDevice, 0);
 					portModeControls[bridgeDevice] = control;
-					Assigner.TheAssigner.AssignById(control, (FunctionId)new NetworkFunctionId("ConfiguredBlacklightPortMode", (AssignerRegularity)42, bridgeDevice, (ushort)0, AssignerFunctionLocation.Component));
+					Assigner.TheAssigner.AssignById(control, (FunctionId)new NetworkFunctionId("ConfiguredBlacklightPortMode", (AssignerRegularity)42, bridgeDevice, (ushort)0, AssignerFunctionLocation.AudioServer));
 				}
 			}
 		}
@@ -57,7 +57,7 @@ namespace AudioServer
 				if (Options.Options.SupportsBlacklightPortModes)
 				{
 					var portMode = GetPortMode(address.Slot);
-					var isCableBridgeDevice = portMode == BlacklightPortMode.HD96V3DigitalCableBridgeDevice || portMode == BlacklightPortMode.MadiCableBridgeDevice;
+					var isCableBridgeDevice = portMode == BlacklightPortMode.BlacklightBridge || portMode == BlacklightPortMode.XLightBridge;
 					// Only cable bridge port modes allow dual-domain allocation, and never for
 					// domains in the operator layer.
 					isAddressAllocatedForDualDomain = isCableBridgeDevice && !IsDomainInOperatorLayer(address);
