@@ -42,5 +42,7 @@ namespace PRIRORA.NetworkTypes
         Odyssey,
         [Description("Ts400")]
         Ts400,
+        [Description("Duplicate")]
+        DUPLICATE,
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib.FunctionViewer;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
@@ -171,9 +171,8 @@ namespace PRIRORA.FrontPanel.Shared.ScreenTopology
             // Removal and other operations leave the layout unchanged.
             switch (operation)
             {
-                case ScreenOperation.ADD:
-                case ScreenOperation.MODIFY:
-                case ScreenOperation.STATIC_CONFIG:
+                case ScreenOperation.Add:
+                case ScreenOperation.Change:
                     UpdateScreenLayout();
                     break;
             }
