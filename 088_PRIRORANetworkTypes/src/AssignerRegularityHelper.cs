@@ -186,6 +186,22 @@ namespace PRIRORA.NetworkTypes
             return regular >= regularity.Min() && regular <= regularity.Max();
         }
 
+        /// <summary>
+        /// Whether the regularity has any regulars: a range the code or the ranges file gives, of one
+        /// regular or more (060's display names take only these into their reverse lookup).
+        /// </summary>
+        public static bool AnyValidRegulars(AssignerRegularity regularity)
+        {
+            try
+            {
+                return RegularCount(regularity) > 0;
+            }
+            catch (System.ArgumentOutOfRangeException)
+            {
+                return false;
+            }
+        }
+
         private static int RegularCount(AssignerRegularity regularity)
         {
             if (regularity == AssignerRegularity.PerDawControlMidiPort)
