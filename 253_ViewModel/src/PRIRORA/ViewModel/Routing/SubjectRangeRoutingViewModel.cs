@@ -102,14 +102,14 @@ namespace PRIRORA.ViewModel.Routing
         /// <summary>
         /// Routing stays disabled until a real regularity is chosen.
         /// </summary>
-        public override bool Enabled { get { return base.Enabled && RoutingRegularity != AssignerRegularity.Undefined; } }
+        public override bool Enabled { get { return base.Enabled && RoutingRegularity != AssignerRegularity.NotSet; } }
 
         private void UpdateVisibleDisplayNumbers()
         {
             // Undefined gets an empty array rather than a lookup, so validation rejects every
             // number and the range falls back to 0..0.
             VisibleDisplayNumbers =
-                RoutingRegularity == AssignerRegularity.Undefined ? new int[0] :
+                RoutingRegularity == AssignerRegularity.NotSet ? new int[0] :
                 PathNumMapViewModel.Instance.GetVisibleDisplayNumbers(RoutingRegularity).ToArray();
         }
 
@@ -221,7 +221,7 @@ namespace PRIRORA.ViewModel.Routing
             if (supportedRegularities.Select(r => r.Regularity).Contains(RoutingRegularity))
                 return;
             RegularityViewModel firstRegularityViewModel = supportedRegularities.FirstOrDefault();
-            RoutingRegularity = firstRegularityViewModel != null ? firstRegularityViewModel.Regularity : AssignerRegularity.Undefined;
+            RoutingRegularity = firstRegularityViewModel != null ? firstRegularityViewModel.Regularity : AssignerRegularity.NotSet;
         }
 
         /// <summary>

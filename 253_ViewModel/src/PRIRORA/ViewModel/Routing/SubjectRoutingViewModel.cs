@@ -465,12 +465,12 @@ namespace PRIRORA.ViewModel.Routing
             if (!String.IsNullOrEmpty(_connectedServerId))
                 return;
 
-            RoutableDomainsQuery.SetIdOfDirectlyAssignedFunction(new NetworkFunctionId(serverId, AssignerRegularity.OnDemand, 0, 0, AssignerFunctionLocation.Remote));
+            RoutableDomainsQuery.SetIdOfDirectlyAssignedFunction(new NetworkFunctionId(serverId, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
             RoutableDomainsQuery.LoadIt();
 
             // The routed-domains query uses the server identifier with a ".Query" suffix, while
             // the routable-domains query uses the identifier unchanged.
-            RoutedDomainsQuery.SetIdOfDirectlyAssignedFunction(new NetworkFunctionId(serverId + ".Query", AssignerRegularity.OnDemand, 0, 0, AssignerFunctionLocation.Remote));
+            RoutedDomainsQuery.SetIdOfDirectlyAssignedFunction(new NetworkFunctionId(serverId + ".Query", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
             RoutedDomainsQuery.LoadIt();
 
             // The identifier is recorded only after both queries have loaded, so an exception
