@@ -77,9 +77,31 @@ namespace PRIRORA.NetworkTypes
         [Description("VTE2")]
         BroadcastVTE2,
         /// <summary>
-        /// L350PlusE is the last member, so a new model goes after it.
+        /// L350PlusE is the last of the consoles the code gives values for.
         /// </summary>
         [Description("L350 Plus E")]
         L350PlusE,
+        // The models below are named only by 193's MADI and Blacklight set-up lists and 253's MADI
+        // buffer cards (L44 to L20SE with the MADI cards of the L450, the Blacklight ports of the
+        // L100; the MADI devices named "MADI"); no file shows their values.
+        [Description("L44")]
+        L44,
+        [Description("L86")]
+        L86,
+        [Description("L111")]
+        L111,
+        [Description("L112")]
+        L112,
+        [Description("L20SE")]
+        L20SE,
+        Stagebox_MADI_Receiver,
+        Stagebox_MADI_Transmitter,
+        MADI_Bridge,
+        MADI_Bridge_Redundant,
+        MADI_Stagebox,
+        MADI_Stagebox_Redundant,
+        MADI_Router,
+        MADI_Router_Redundant,
+        MADI_Interface,
     }
 }

@@ -5,7 +5,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Madi;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.SystemCapabilities;
-using PRIRORA.NetworkTypes.PortDetails;
 
 namespace PRIRORA.ViewModel.IO
 {
@@ -29,8 +28,8 @@ namespace PRIRORA.ViewModel.IO
         /// </summary>
         static MadiBufferCardViewModel()
         {
-            int lower = AssignerRegularityHelper.Min(AssignerRegularity.MadiBufferCards);
-            int higher = AssignerRegularityHelper.Max(AssignerRegularity.MadiBufferCards);
+            int lower = AssignerRegularityHelper.Min(AssignerRegularity.PerMadiCard);
+            int higher = AssignerRegularityHelper.Max(AssignerRegularity.PerMadiCard);
 
             All = Enumerable.Range(lower, higher - lower + 1).Select(number =>
             {
@@ -52,7 +51,7 @@ namespace PRIRORA.ViewModel.IO
         }
 
         private MadiBufferCardViewModel(short number, Func<string> defaultNameBuilder = null)
-            : base(number, AssignerRegularity.MadiBufferCards, defaultNameBuilder)
+            : base(number, AssignerRegularity.PerMadiCard, defaultNameBuilder)
         {
             // Every card is set up with 4 redundant port pairs, whatever the model.
             BuildRedundantPortPairs(4);
@@ -60,7 +59,7 @@ namespace PRIRORA.ViewModel.IO
 
         private static string BuildDefaultName(int cardNumber)
         {
-            PriroraAssert.Assert(AssignerRegularityHelper.IsRegularValid(AssignerRegularity.MadiBufferCards, cardNumber));
+            PriroraAssert.Assert(AssignerRegularityHelper.IsRegularValid(AssignerRegularity.PerMadiCard, cardNumber));
 
             var name = new StringBuilder(ProtocolName);
             name.Append(" ");
