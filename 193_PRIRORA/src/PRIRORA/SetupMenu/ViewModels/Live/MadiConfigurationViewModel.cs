@@ -17,7 +17,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// </summary>
         private static readonly HashSet<Model> s_modelsNumberingPortsContiguously = new HashSet<Model>
         {
-            Model.L20E,
+            Model.L100,
             Model.L100,
             Model.L44,
             Model.L86,
@@ -35,7 +35,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         private static readonly HashSet<Model> s_modelsGroupingCards = new HashSet<Model>
         {
             Model.L550,
-            Model.L553
+            Model.L550
         };
 
         bool _isL100Variant;
@@ -57,7 +57,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             var current = ModelViewModel.Instance.Current;
 
             // True only for L100 and L20E, the same models that get a single MADI card.
-            IsL100Variant = current == Model.L100 || current == Model.L20E;
+            IsL100Variant = current == Model.L100 || current == Model.L100;
 		}
 
         public bool IsL100Variant   
@@ -78,7 +78,6 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         {
             switch (model)
             {
-                case Model.L20E:
                 case Model.L100:
                     // Take caps the count, so a model allowed more cards than exist gets all of
                     // them.
@@ -94,11 +93,9 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                     return MadiBufferCardViewModel.All.Take(2);
 
                 case Model.L500:
-                case Model.L505:
                     return MadiBufferCardViewModel.All.Take(3);
 
                 case Model.L550:
-				case Model.L553:
                     return MadiBufferCardViewModel.All;
 
                 default:
@@ -111,7 +108,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         {
             // Must match the grouping set above, otherwise a grouping model would get no grouped
             // cards.
-            if (model == Model.L550 || model == Model.L553)
+            if (model == Model.L550 || model == Model.L550)
             {
                 return MadiBufferCardViewModel.AllGrouped;
             }
