@@ -67,7 +67,7 @@ namespace PRIRORA.ViewModel.IO
         /// <summary>
         /// The patchable group for this port
         /// </summary>
-        public AssignerRegularity Regularity => AssignerRegularity.BlacklightPorts;
+        public AssignerRegularity Regularity => AssignerRegularity.PerBlacklightCard;
 
         /// <summary>
         /// The port number as passed in, separate from m_portIndex, which selects the primary port.
