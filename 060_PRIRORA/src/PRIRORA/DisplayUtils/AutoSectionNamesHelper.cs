@@ -21,13 +21,13 @@ namespace PRIRORA.DisplayUtils
             // Sections not listed here fall back to their enum name.
             switch( autoSection )
             {
-                case AutoSection.NameRalvodorColour:
+                case AutoSection.Labels:
                     return "Name Ralvodor Colour";
 
                 case AutoSection.VcaGrouping:
                     return "VCA Grouping";
 
-                case AutoSection.Fx:
+                case AutoSection.FxParams:
                     return "FX";
 
                 case AutoSection.AllPassFilter:
@@ -36,7 +36,7 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.DisplaySettings:
                     return "Display Settings";
 
-                case AutoSection.MuteGroupMaster:
+                case AutoSection.MuteGroup:
                     return "Mute Group Master";
 
                 case AutoSection.Fader:
@@ -45,28 +45,28 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.Mute:
                     return "Mute";
 
-                case AutoSection.Aux:
+                case AutoSection.DspAuxBusRouting:
                     return "Aux";
 
-                case AutoSection.DryAux:
+                case AutoSection.DryAuxBusRouting:
                     return "Dry Aux";
 
-                case AutoSection.Master:
+                case AutoSection.DspMasterBusRouting:
                     return "Master";
 
-                case AutoSection.DryMaster:
+                case AutoSection.DryMasterBusRouting:
                     return "Dry Master";
 
-                case AutoSection.Stem:
+                case AutoSection.DspStemBusRouting:
                     return "Stem";
 
-                case AutoSection.DryStem:
+                case AutoSection.DryStemBusRouting:
                     return "Dry Stem";
 
-                case AutoSection.MixMinus:
+                case AutoSection.MixMinusBusRouting:
                     return "Mix Minus";
 
-                case AutoSection.TrackBus:
+                case AutoSection.TrackBusRouting:
                     return "Track Bus";
 
                 case AutoSection.AutoMix:
@@ -81,7 +81,7 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.BusSettings:
                     return "Bus Settings";
 
-                case AutoSection.LayerBank:
+                case AutoSection.Layers:
                     // The name uses "&" as the separator.
                     return "Layer & Bank";
 
@@ -91,7 +91,7 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.FaderRemote:
                     return "Fader Remote";
 
-                case AutoSection.ExternalControl:
+                case AutoSection.DawControl:
                     return "External Control";
 
                 case AutoSection.Afv:
@@ -119,10 +119,10 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.Dynamics2:
                     return "Dyn2";
 
-                case AutoSection.DelayFull:
+                case AutoSection.Delay:
                     return "Delay";
 
-                case AutoSection.Equalisation:
+                case AutoSection.EQ:
                     return "EQ";
 
                 case AutoSection.Fader:
@@ -132,13 +132,13 @@ namespace PRIRORA.DisplayUtils
                 case AutoSection.Filter:
                     return "Filter";
 
-                case AutoSection.TrimPhaseHp:
+                case AutoSection.Input:
                     return "Input";
 
                 case AutoSection.Mute:
                     return "Mute";
 
-                case AutoSection.FaderPan:
+                case AutoSection.Panning:
                     return "Pan";
 
                 case AutoSection.AllPassFilter:

@@ -15,43 +15,43 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         private static readonly Dictionary<AssignerRegularity, string> nameToken = new Dictionary<AssignerRegularity, string>
         {
-            { AssignerRegularity.InputChannel, "Ch" },
-            { AssignerRegularity.DryInputChannel, "*Ch" },
+            { AssignerRegularity.PerChan, "Ch" },
+            { AssignerRegularity.PerDryChan, "*Ch" },
 
-            { AssignerRegularity.Aux, "Aux" },
-            { AssignerRegularity.DryAux, "*Aux" },
+            { AssignerRegularity.PerAux, "Aux" },
+            { AssignerRegularity.PerDryAux, "*Aux" },
 
-            { AssignerRegularity.Stem, "Stem" },
-            { AssignerRegularity.DryStem, "*Stem" },
+            { AssignerRegularity.PerStem, "Stem" },
+            { AssignerRegularity.PerDryStem, "*Stem" },
 
-            { AssignerRegularity.Master, "Master" },
-            { AssignerRegularity.DryMaster, "*Master" },
+            { AssignerRegularity.PerMaster, "Master" },
+            { AssignerRegularity.PerDryMaster, "*Master" },
 
-            { AssignerRegularity.Vca, "VCA" },
+            { AssignerRegularity.PerVca, "VCA" },
 
-            { AssignerRegularity.SoloChannel, "Solo Channel" },
+            { AssignerRegularity.PerSoloChan, "Solo Channel" },
 
-            { AssignerRegularity.MatrixChannel, "Matrix" },
+            { AssignerRegularity.PerMatrixChan, "Matrix" },
 
-            { AssignerRegularity.Talkback, "TB" },
+            { AssignerRegularity.PerTalkbackChan, "TB" },
 
-            { AssignerRegularity.TrackBus, "Track Bus" },
+            { AssignerRegularity.PerTrackBus, "Track Bus" },
 
-            { AssignerRegularity.MixMinus, "Mix Minus" },
+            { AssignerRegularity.PerMixMinus, "Mix Minus" },
 
-            { AssignerRegularity.Afl, "AFL" },
+            { AssignerRegularity.PerAflBus, "AFL" },
 
-            { AssignerRegularity.Pfl, "PFL" },
+            { AssignerRegularity.PerPflBus, "PFL" },
 
-            { AssignerRegularity.ToneBus, "Tone Bus" },
+            { AssignerRegularity.PerToneBus, "Tone Bus" },
 
-            { AssignerRegularity.IdentBus, "Ident Bus" },
+            { AssignerRegularity.PerIdentBus, "Ident Bus" },
 
-            { AssignerRegularity.OscPath, "OSC" },
+            { AssignerRegularity.PerOscControlPath, "OSC" },
 
-            { AssignerRegularity.RackObject, "" },
-            { AssignerRegularity.OcpRackObject, "" },
-            { AssignerRegularity.RackSlot, "" },
+            { AssignerRegularity.PerRackObject, "" },
+            { AssignerRegularity.PerDspRackObject, "" },
+            { AssignerRegularity.PerRackSlot, "" },
         };
 
         /// <summary>
@@ -60,43 +60,43 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         private static readonly Dictionary<AssignerRegularity, string> reasonCount = new Dictionary<AssignerRegularity, string>
         {
-            { AssignerRegularity.InputChannel, "c" },
-            { AssignerRegularity.DryInputChannel, "*c" },
+            { AssignerRegularity.PerChan, "c" },
+            { AssignerRegularity.PerDryChan, "*c" },
 
-            { AssignerRegularity.Aux, "a" },
-            { AssignerRegularity.DryAux, "*a" },
+            { AssignerRegularity.PerAux, "a" },
+            { AssignerRegularity.PerDryAux, "*a" },
 
-            { AssignerRegularity.Stem, "s" },
-            { AssignerRegularity.DryStem, "*s" },
+            { AssignerRegularity.PerStem, "s" },
+            { AssignerRegularity.PerDryStem, "*s" },
 
-            { AssignerRegularity.Master, "m" },
-            { AssignerRegularity.DryMaster, "*m" },
+            { AssignerRegularity.PerMaster, "m" },
+            { AssignerRegularity.PerDryMaster, "*m" },
 
-            { AssignerRegularity.Vca, "v" },
+            { AssignerRegularity.PerVca, "v" },
 
-            { AssignerRegularity.SoloChannel, "sc" },
+            { AssignerRegularity.PerSoloChan, "sc" },
 
-            { AssignerRegularity.MatrixChannel, "m" },
+            { AssignerRegularity.PerMatrixChan, "m" },
 
-            { AssignerRegularity.Talkback, "t" },
+            { AssignerRegularity.PerTalkbackChan, "t" },
 
-            { AssignerRegularity.TrackBus, "tb" },
+            { AssignerRegularity.PerTrackBus, "tb" },
 
-            { AssignerRegularity.MixMinus, "mm" },
+            { AssignerRegularity.PerMixMinus, "mm" },
 
-            { AssignerRegularity.Afl, "af" },
+            { AssignerRegularity.PerAflBus, "af" },
 
-            { AssignerRegularity.Pfl, "pf" },
+            { AssignerRegularity.PerPflBus, "pf" },
 
-            { AssignerRegularity.ToneBus, "tn" },
+            { AssignerRegularity.PerToneBus, "tn" },
 
-            { AssignerRegularity.IdentBus, "id" },
+            { AssignerRegularity.PerIdentBus, "id" },
 
-            { AssignerRegularity.OscPath, "oc" },
+            { AssignerRegularity.PerOscControlPath, "oc" },
 
-            { AssignerRegularity.RackObject, "" },
-            { AssignerRegularity.OcpRackObject, "" },
-            { AssignerRegularity.RackSlot, "" },
+            { AssignerRegularity.PerRackObject, "" },
+            { AssignerRegularity.PerDspRackObject, "" },
+            { AssignerRegularity.PerRackSlot, "" },
         };
 
         public static string PathNameLabel( this AssignerRegularity regularity )
