@@ -44,5 +44,13 @@ namespace PRIRORA.Tests.DisplayUtils
             Assert.Equal("Fader", AutoSection.Fader2.ShortDisplayName());
             Assert.Equal("DspAuxBusRouting", AutoSection.DspAuxBusRouting.ShortDisplayName());
         }
+
+        [Fact]
+        public void Preset_sections_give_their_labels()
+        {
+            Assert.Equal("EQ+Filters", PresetPathElem.Equaliser.FullDisplayName());
+            Assert.Equal("Proc Order", PresetPathElem.Flow.FullDisplayName());
+            Assert.Equal("Unknown:None", PresetPathElem.None.FullDisplayName());
+        }
     }
 }

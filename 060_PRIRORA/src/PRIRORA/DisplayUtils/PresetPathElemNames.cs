@@ -11,11 +11,11 @@ namespace PRIRORA.DisplayUtils {
             switch (pathElem) {
             case PresetPathElem.Fader:
                 return "Fader";
-            case PresetPathElem.EqFilter:
+            case PresetPathElem.Equaliser:
                 return "EQ+Filters";
-            case PresetPathElem.EqBands:
+            case PresetPathElem.EqualiserBands:
                 return "EQ Bands";
-            case PresetPathElem.Filters:
+            case PresetPathElem.EqualiserFilters:
                 return "Filters";
             case PresetPathElem.Dynamics:
                 return "Dynamics";
@@ -25,19 +25,19 @@ namespace PRIRORA.DisplayUtils {
                 return "Gate";
             case PresetPathElem.DelayTime:
                 return "Delay Time";
-            case PresetPathElem.DelayAllPass:
+            case PresetPathElem.DelayFilter:
                 return "Delay AllPass";
-            case PresetPathElem.ProcessingOrder:
+            case PresetPathElem.Flow:
                 return "Proc Order";
-            case PresetPathElem.Pan:
+            case PresetPathElem.Panner:
                 return "Pan";
-            case PresetPathElem.InputMode:
+            case PresetPathElem.Input:
                 return "Input";
             case PresetPathElem.MuteGroupVca:
                 return "Mute group VCA";
             case PresetPathElem.Inserts:
                 return "Inserts";
-            case PresetPathElem.All:
+            case PresetPathElem.WholePath:
                 return "All";
             default:
                 // Names appear in the UI, so changing one changes what users see for that preset
