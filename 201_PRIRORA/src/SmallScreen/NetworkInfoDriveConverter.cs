@@ -4,6 +4,7 @@ using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 using System.Linq;
+using PanVm = PRIRORA.SmallScreen.Data.PanVm;
 
 namespace SmallScreen
 {

@@ -4,6 +4,8 @@ using System.Linq.Expressions;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.ThetaPan;
 using PRIRORA.UIFramework;
+using PRIRORA.NetworkTypes;
+using PRIRORA.ViewModel.Helpers;
 
 namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
 {
@@ -73,7 +75,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             base.Load();
             using ( var _ = new AssignerScope
             {
-                Regularity = AssignerRegularity.Instance,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = OptionalInstancePrefix + "Pan."
