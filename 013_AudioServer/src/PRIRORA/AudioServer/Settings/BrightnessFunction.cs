@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
-using PRIRORA.FoundationServicesLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
@@ -78,11 +77,11 @@ namespace PRIRORA.AudioServer.Settings
             if (automationVersion < 20)
             {
                 memento.Regular = 1;
-                memento.Regularity = AssignerRegularity.XuF2;
+                memento.Regularity = AssignerRegularity.PerLocalAutomatedSurface;
                 upgraded = true;
 
-                InsertMemento(memento, AssignerRegularity.XuF2);
-                InsertMemento(memento, AssignerRegularity.XuS8);
+                InsertMemento(memento, AssignerRegularity.PerLocalAutomatedSurface);
+                InsertMemento(memento, AssignerRegularity.PerRemoteAutomatedSurface);
             }
             else if (automationVersion < 29)
             {
@@ -91,14 +90,14 @@ namespace PRIRORA.AudioServer.Settings
                 if (Options.Options.IsLiveFamily)
                 {
                     upgraded =
-                        (memento.Regularity == AssignerRegularity.XuF2 && (memento.Regular >= 2 && memento.Regular <= 3)) ||
-                        (memento.Regularity == AssignerRegularity.XuS8 && memento.Regular == 3);
+                        (memento.Regularity == AssignerRegularity.PerLocalAutomatedSurface && (memento.Regular >= 2 && memento.Regular <= 3)) ||
+                        (memento.Regularity == AssignerRegularity.PerRemoteAutomatedSurface && memento.Regular == 3);
                 }
                 else if (Options.Options.IsBroadcastFamily)
                 {
                     upgraded =
-                        (memento.Regularity == AssignerRegularity.XuF2 && (memento.Regular >= 4 && memento.Regular <= 6)) ||
-                        (memento.Regularity == AssignerRegularity.XuS8 && (memento.Regular >= 3 && memento.Regular <= 6));
+                        (memento.Regularity == AssignerRegularity.PerLocalAutomatedSurface && (memento.Regular >= 4 && memento.Regular <= 6)) ||
+                        (memento.Regularity == AssignerRegularity.PerRemoteAutomatedSurface && (memento.Regular >= 3 && memento.Regular <= 6));
                 }
             }
 

@@ -12,8 +12,8 @@ namespace PRIRORA.AudioServer.Settings
     {
         public void Init()
         {
-            FindConfig(AssignerRegularity.XuF2);
-            FindConfig(AssignerRegularity.XuS8);
+            FindConfig(AssignerRegularity.PerLocalAutomatedSurface);
+            FindConfig(AssignerRegularity.PerRemoteAutomatedSurface);
         }
 
         private void FindConfig(AssignerRegularity nameToken)
