@@ -16,22 +16,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // consecutive slots in this group, following the same control-plus-display pairing the
             // flanger groups use. Dropping one copy shifts every later slot by one.
             return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxEnhancerFunctions"), EffectsRackType.Enhancer)
-                .AddFunction("EnhancerInGain", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerInGain", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfCutOff", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfCutOff", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfDrive", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfDrive", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfAmount", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerLfAmount", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfCutOff", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfCutOff", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfDrive", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfDrive", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfAmount", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerHfAmount", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerOutGain", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("EnhancerOutGain", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network);
+                .AddFunction("EnhancerInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -74,26 +74,26 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // control and its label both map to one function name, which is why Offset, UserFreq
             // and UserTime appear twice. Adding, removing or reordering an entry here without the
             // same change to the control list shifts every later pairing.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFftAnalyserFunctions"), EffectsRackType.FftAnalyser)
-                .AddFunction("FFTAnalyserOffset", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserOffset", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserSpeedSlow", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserSpeedFast", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserGraph", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserMasterGraph", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserShowMax", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserShowUser", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserUserFreq.SlotIndex", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserSlotFreqs", AssignerRegularity.Both, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserSlotFreqLabels", AssignerRegularity.Both, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserDifference", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FFTAnalyserPlay", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFftAnalyserFunctions"), EffectsRackType.FFTAnalyser)
+                .AddFunction("FFTAnalyserOffset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserOffset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSpeedSlow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSpeedFast", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserMasterGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserShowMax", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserShowUser", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq.SlotIndex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSlotFreqs", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSlotFreqLabels", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserDifference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserPlay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("SelectFftAnalyserSpecgramPage")
-                .AddFunction("FFTAnalyserSpecgramWipe", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network);
+                .AddFunction("FFTAnalyserSpecgramWipe", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -119,19 +119,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// </summary>
         private static FunctionGroup BuildFlangerBandsplitFunctions(FunctionGroupSpecifier nameToken)
         {
-            // Bandsplit is tied to EffectsRackType.Flanger2, while Classic uses Flanger1. Swapping
+            // Bandsplit is tied to EffectsRackType.FlangerPanning, while Classic uses Flanger1. Swapping
             // the two would attach these functions to the other flanger rack. Each name is listed
             // twice, once for the control and once for its Display control, matching the eight
             // controls in BuildFlangerBandsplitControls.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerBandsplitFunctions"), EffectsRackType.Flanger2)
-                .AddFunction("FlangerBandsplitMix", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitMix", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network);
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerBandsplitFunctions"), EffectsRackType.FlangerPanning)
+                .AddFunction("FlangerBandsplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -163,17 +163,17 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // Ten entries pair in order with the ten controls in BuildFlangerClassicControls. The
             // first eight are control and Display pairs, so each name appears twice. The two curve
             // buttons each get their own single function.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerClassicFunctions"), EffectsRackType.Flanger1)
-                .AddFunction("FlangerClassicMix", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicMix", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicModRate", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicModRate", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicModDepth", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicModDepth", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicFeedback", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicFeedback", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicCurveTriangle", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("FlangerClassicCurveSine", AssignerRegularity.Output, 0, 0, AssignerFunctionLocation.Network);
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerClassicFunctions"), EffectsRackType.FlangerClassic)
+                .AddFunction("FlangerClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicCurveTriangle", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicCurveSine", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>

@@ -16,16 +16,16 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // FlangerEnvelope, and the group id is built from the "FxFlangerEnvelope" prefix plus
       // "Functions".
       return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerEnvelopeFunctions"), PRIRORA.NetworkTypes.EffectsRackType.FlangerEnvelope)
-                                    .AddFunction("FlangerEnvelopeMix", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeMix", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton);
+                                    .AddFunction("FlangerEnvelopeMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
     // Definition of Control group 'ClearImage':
@@ -56,18 +56,18 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // controls. The rack type passed here is FlangerPanning, and the group id is built from the
       // same prefix as the control group plus "Functions".
       return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFlangerPanningFunctions"), PRIRORA.NetworkTypes.EffectsRackType.FlangerPanning)
-                                    .AddFunction("FlangerPanningMix", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningMix", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningModRate", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningModRate", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningModDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningModDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningFeedback", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningFeedback", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningPanRate", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningPanRate", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningPanDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("FlangerPanningPanDepth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton);
+                                    .AddFunction("FlangerPanningMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningPanRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningPanRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningPanDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("FlangerPanningPanDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
     // Definition of Control group 'SearchPackage':
@@ -100,18 +100,18 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // for its label. The last four entries are GeneratorGain, at the positions of the four graph
       // controls. Any edit to one list should be mirrored in the other at the same position.
       return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFuncGenFunctions"), PRIRORA.NetworkTypes.EffectsRackType.FuncGen)
-                                    .AddFunction("GeneratorFunctionGenerateWhiteNoise", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorFunctionGeneratePinkNoise", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorFunctionGenerateVariableTone", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorFunctionGenerate1KTone", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorFrequency", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorFrequency", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton);
+                                    .AddFunction("GeneratorFunctionGenerateWhiteNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorFunctionGeneratePinkNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorFunctionGenerateVariableTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorFunctionGenerate1KTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
     // Definition of Control group 'UncheckConnection':
@@ -150,22 +150,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // entry and a Label entry in the control group. If a function is added, removed or moved
       // here, make the same change in the control group so the two lists stay in step.
       return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxFuncGenPlusFunctions"), PRIRORA.NetworkTypes.EffectsRackType.FuncGenPlus)
-                                    .AddFunction("FuncGenPlusIn", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFunctionGenerate1KTone", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFunctionGenerateVariableTone", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFunctionGeneratePinkNoise", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFunctionGenerateWhiteNoise", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassIn", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassCentreFreq.40", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassCentreFreq.1000", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassCentreFreq", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFrequency", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFrequency", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusGain", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusFunction", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassCentreFreq", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton)
-                                    .AddFunction("GeneratorPlusBandPassBandwidth", AssignerRegularity.Instantaneous, 0, 0, AssignerFunctionLocation.Minibutton);
+                                    .AddFunction("FuncGenPlusIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFunctionGenerate1KTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFunctionGenerateVariableTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFunctionGeneratePinkNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFunctionGenerateWhiteNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassCentreFreq.40", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassCentreFreq.1000", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassCentreFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusFunction", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassCentreFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                                    .AddFunction("GeneratorPlusBandPassBandwidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
   }
 }

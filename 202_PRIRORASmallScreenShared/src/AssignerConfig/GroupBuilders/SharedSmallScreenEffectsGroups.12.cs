@@ -11,7 +11,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     /// reverb. Each control group is laid out in the same order and count as its function group, so
     /// entry n in one list sits opposite entry n in the other.
     /// </summary>
-    public class SharedSmallScreenEffectsGroups : GroupBuilder
+    public partial class SharedSmallScreenEffectsGroups : GroupBuilder
     {
         /// <summary>
         /// Control side of the graphic EQ panel. It holds 12 fixed controls plus 5 per band for 32
@@ -74,13 +74,13 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // entries fill the SelectGainFader and GainLabel slots, so that the three page
             // selections still land on Group1Select to Group3Select.
             quoteConditionGroup
-                .AddFunction("GraphicEQTypeConstantQ", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQTypeProportionalQ", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQGainRange6dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQGainRange12dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQGainRange18dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("GraphicEQInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQTypeConstantQ", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQTypeProportionalQ", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQGainRange6dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQGainRange12dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQGainRange18dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQInputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GraphicEQInputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction(NoFunctionId)
                 .AddFunction(NoFunctionId)
 
@@ -96,11 +96,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // SelectSSFxGraphicEQThumb is the only per-band entry added without a regularity
                 // or network location.
                 quoteConditionGroup
-                    .AddFunction("GraphicEQGain", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
-                    .AddFunction("GraphicEQGain", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
-                    .AddFunction("GraphicEQFreqLabel", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
+                    .AddFunction("GraphicEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("GraphicEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("GraphicEQFreqLabel", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
                     .AddFunction("SelectSSFxGraphicEQThumb", null, null, i)
-                    .AddFunction("GraphicEQBandIsActive", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network);
+                    .AddFunction("GraphicEQBandIsActive", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
             }
 
             return quoteConditionGroup;
@@ -162,29 +162,29 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // basic panel input and once for the signal meter. Removing a repeat shifts every
             // later pairing.
             var freeToolboxFunctionGroup = effectFunctionGroup.
-                AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeCorrelationMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)  
-                .AddFunction("JellyfishPhaseScopeLeqMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeLeqIntegration", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeSignalMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeAttackRate", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeReleaseRate", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeGraph", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("JellyfishPhaseScopeZoom", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network);
+                AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeCorrelationMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)  
+                .AddFunction("JellyfishPhaseScopeLeqMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeLeqIntegration", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeSignalMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeAttackRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeReleaseRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("JellyfishPhaseScopeZoom", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
             // One leg select function for each leg button from ViewSelection, with the same
             // 0-based index i.
             for (int i = 0; i < 8; ++i)
             {
                 freeToolboxFunctionGroup
-                    .AddFunction("JellyfishPhaseScopeLegSelect", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network);
+                    .AddFunction("JellyfishPhaseScopeLegSelect", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
             }
 
             return freeToolboxFunctionGroup;
@@ -230,32 +230,32 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         {
             var effectFunctionGroup = new EffectFunctionGroup(
                 nameToken.ToFunctionGroupId("FxLeVerbFunctions"),
-                EffectsRackType.LeVerb);
+                EffectsRackType.Reverb);
 
             FunctionGroup joinImageFunctionGroup = effectFunctionGroup
-                .AddFunction("ReverbInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbInputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbInputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbPreDelay", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbPreDelay", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbPreDelay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbPreDelay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbRoomSize", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbRoomSize", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbRoomSize", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbRoomSize", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbDamp", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbDamp", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbDamp", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDamp", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbLPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbLPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbLPFFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbLPFFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbHPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbHPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbHPFFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbHPFFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbOutputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbOutputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-                .AddFunction("ReverbDryWet", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ReverbDryWet", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network);
+                .AddFunction("ReverbDryWet", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDryWet", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
             return joinImageFunctionGroup;
         }

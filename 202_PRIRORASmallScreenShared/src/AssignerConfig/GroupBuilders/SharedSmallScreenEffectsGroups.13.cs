@@ -56,25 +56,25 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 			// sits at the YPhaseInvert position and the 1 entry at the XPhaseInvert position. Keep
 			// these values if you reorder the entries.
 			return group
-				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeCorrelationMeter", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeLeqMeter", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeMeterType", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopePeakHoldTime", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeLeqIntegration", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeSignalMeter", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeAttackRate", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeReleaseRate", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeMeterType", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopePeakHoldTime", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeGraph", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeZoom", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopePhaseInvert", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopePhaseInvert", NetworkTypes.AssignerRegularity.Normal, 0, 1, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LissajousPhaseScopeZoom", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
+				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeCorrelationMeter", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeLeqMeter", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeMeterType", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopePeakHoldTime", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeLeqIntegration", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeSignalMeter", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeAttackRate", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeReleaseRate", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeReference", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeMeterType", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopePeakHoldTime", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeGraph", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeZoom", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopePhaseInvert", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopePhaseInvert", NetworkTypes.AssignerRegularity.PerRackObject, 0, 1, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LissajousPhaseScopeZoom", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
 			;
         }
 
@@ -109,15 +109,15 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // rack type for another effect's group.
             var group = new GraphicsAssignerLib.EffectFunctionGroup(nameToken.ToFunctionGroupId("FxListenMicCompFunctions"), NetworkTypes.EffectsRackType.ListenMicComp, null);
 			return group
-				.AddFunction("ListenMicCompMomentaryScSolo", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompUseExternalKey", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompMix", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompMix", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompAmount", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompAmount", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompMakeUp", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompMakeUp", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("ListenMicCompEqIn", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
+				.AddFunction("ListenMicCompMomentaryScSolo", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompUseExternalKey", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompMix", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompMix", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompAmount", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompAmount", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompMakeUp", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompMakeUp", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("ListenMicCompEqIn", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
 			;
         }
 
@@ -157,25 +157,25 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // Passes "LoudnessMeter.Visible" as the third argument, where the scope and compressor
             // groups pass null.
             var group = new GraphicsAssignerLib.EffectFunctionGroup(nameToken.ToFunctionGroupId("FxLoudnessMeterFunctions"), NetworkTypes.EffectsRackType.LoudnessMeter, "LoudnessMeter.Visible");
-			// Only the SampleRate entry uses AssignerRegularity.Infrequent, and only it lacks the
+			// Only the SampleRate entry uses AssignerRegularity.PerConsole, and only it lacks the
 			// LoudnessMeter prefix. Every other entry in this file is Normal.
 			return group
-				.AddFunction("LoudnessMeterMomentaryPower", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterShortTermPower", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterPeakMomentaryPower", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterPeakShortTermPower", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterIntegratedPower", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterLoudnessRange", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterLoudnessRangeMin", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterLoudnessRangeMax", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterRunningSamples", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("SampleRate", NetworkTypes.AssignerRegularity.Infrequent, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterMode", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterStart", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterStop", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterResetMeters", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterSettings", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
-				.AddFunction("LoudnessMeterGlobalControl", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
+				.AddFunction("LoudnessMeterMomentaryPower", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterShortTermPower", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterPeakMomentaryPower", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterPeakShortTermPower", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterIntegratedPower", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterLoudnessRange", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterLoudnessRangeMin", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterLoudnessRangeMax", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterRunningSamples", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("SampleRate", NetworkTypes.AssignerRegularity.PerConsole, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterMode", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterStart", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterStop", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterResetMeters", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterSettings", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
+				.AddFunction("LoudnessMeterGlobalControl", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
 			;
         }
 
@@ -199,7 +199,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // argument.
             var group = new GraphicsAssignerLib.EffectFunctionGroup(nameToken.ToFunctionGroupId("FxLtRtDecoderFunctions"), NetworkTypes.EffectsRackType.LtRtDecoder, "LtRtDecoder.Visible");
 			return group
-				.AddFunction("LtRtDecoderOutputMeter", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
+				.AddFunction("LtRtDecoderOutputMeter", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
 			;
         }
 
@@ -223,7 +223,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // separate from the decoder's values even though the two groups have the same shape.
             var group = new GraphicsAssignerLib.EffectFunctionGroup(nameToken.ToFunctionGroupId("FxLtRtDownMixerFunctions"), NetworkTypes.EffectsRackType.LtRtDownMixer, "LtRtDownMixer.Visible");
 			return group
-				.AddFunction("LtRtDownMixerOutputMeter", NetworkTypes.AssignerRegularity.Normal, 0, 0, NetworkTypes.AssignerFunctionLocation.Network)
+				.AddFunction("LtRtDownMixerOutputMeter", NetworkTypes.AssignerRegularity.PerRackObject, 0, 0, NetworkTypes.AssignerFunctionLocation.AudioServer)
 			;
         }
 

@@ -65,15 +65,15 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // SelectGainFader and GainLabel sit in the control list, so they keep later entries in
             // step.
             effectFunctionGroup
-                .AddFunction(rackType + "BiquadUsage", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "BiquadUsage", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "TypeConstantQ", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "TypeProportionalQ", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "GainRange6dB", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "GainRange12dB", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "GainRange18dB", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "InputGain", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
-                .AddFunction(rackType + "InputGain", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks)
+                .AddFunction(rackType + "BiquadUsage", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "BiquadUsage", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "TypeConstantQ", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "TypeProportionalQ", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "GainRange6dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "GainRange12dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "GainRange18dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "InputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(rackType + "InputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction(NoFunctionId)
                 .AddFunction(NoFunctionId)
                 .AddFunction("SelectSSFx" + rackType + "Page1")
@@ -85,11 +85,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             for (int index = 1; index <= 32; ++index)
             {
                 effectFunctionGroup
-                    .AddFunction(rackType + "Gain", AssignerRegularity.FixedFunction, 0, index, AssignerFunctionLocation.OnAllDspRacks)
-                    .AddFunction(rackType + "Gain", AssignerRegularity.FixedFunction, 0, index, AssignerFunctionLocation.OnAllDspRacks)
-                    .AddFunction(rackType + "FreqLabel", AssignerRegularity.FixedFunction, 0, index, AssignerFunctionLocation.OnAllDspRacks)
+                    .AddFunction(rackType + "Gain", AssignerRegularity.PerRackObject, 0, index, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(rackType + "Gain", AssignerRegularity.PerRackObject, 0, index, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(rackType + "FreqLabel", AssignerRegularity.PerRackObject, 0, index, AssignerFunctionLocation.AudioServer)
                     .AddFunction("SelectSSFx" + rackType + "Thumb", null, null, index)
-                    .AddFunction(rackType + "BandSwitch", AssignerRegularity.FixedFunction, 0, index, AssignerFunctionLocation.OnAllDspRacks);
+                    .AddFunction(rackType + "BandSwitch", AssignerRegularity.PerRackObject, 0, index, AssignerFunctionLocation.AudioServer);
             }
             return effectFunctionGroup;
         }
@@ -100,7 +100,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// </summary>
         private static ControlGroup CreateMonoDownMixerControlGroup(ControlGroupSpecifier specifier)
         {
-            string text = "Fx" + EffectsRackType.MonoDownMixer;
+            string text = "Fx" + EffectsRackType.DownMixerMono;
             ControlGroup controlGroup = new ControlGroup(specifier.ToControlGroupId(text));
             controlGroup.AddControl(text + ".LeftRightLevel.Real");
             controlGroup.AddControl(text + ".LeftRightLevel.Label");
@@ -131,7 +131,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// </summary>
         private static FunctionGroup CreateMonoDownMixerFunctionGroup(FunctionGroupSpecifier specifier)
         {
-            return new EffectFunctionGroup(specifier.ToFunctionGroupId("FxMonoDownMixer"), EffectsRackType.MonoDownMixer, "MonoDownMixer.Visible").AddFunction("DownMixerMonoFrontTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoFrontTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoCentreTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoCentreTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoSurroundTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoSurroundTrim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoOutputLevel", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoOutputLevel", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoMeter", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoTalkbackDim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoTalkbackDim", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoTalkbackEnable", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoToneEnable", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoDefaultFolddown", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoAlternateFolddown", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoMonoAttenuation.Minus3dB", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoMonoAttenuation.Minus6dB", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks).AddFunction("DownMixerMonoSoloEnable", AssignerRegularity.FixedFunction, 0, 0, AssignerFunctionLocation.OnAllDspRacks);
+            return new EffectFunctionGroup(specifier.ToFunctionGroupId("FxMonoDownMixer"), EffectsRackType.DownMixerMono, "MonoDownMixer.Visible").AddFunction("DownMixerMonoFrontTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoFrontTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoCentreTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoCentreTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoSurroundTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoSurroundTrim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoOutputLevel", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoOutputLevel", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoTalkbackDim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoTalkbackDim", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoTalkbackEnable", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoToneEnable", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoDefaultFolddown", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoAlternateFolddown", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoMonoAttenuation.Minus3dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoMonoAttenuation.Minus6dB", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).AddFunction("DownMixerMonoSoloEnable", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             int num = 0;
             switch (rackType)
             {
-                case EffectsRackType.Multi6TapDelay:
+                case EffectsRackType.MultiTapDelay:
                     num = 6;
                     break;
                 case EffectsRackType.Multi4TapDelay:

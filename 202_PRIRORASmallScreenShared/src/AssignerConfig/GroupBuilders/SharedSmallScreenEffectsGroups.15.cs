@@ -18,9 +18,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             int pageCount;
             switch (effectType)
             {
-                case EffectsRackType.StereoDelay: pageCount = 6; break;
+                case EffectsRackType.Multi4TapDelay: pageCount = 6; break;
                 case EffectsRackType.MultiTapDelay: pageCount = 4; break;
-                case EffectsRackType.Verb: pageCount = 2; break;
+                case EffectsRackType.Multi2TapDelay: pageCount = 2; break;
                 default:
                     // An unlisted rack type falls through with pageCount 0 instead of throwing,
                     // and still gets a function group with only the select buttons and mix
@@ -43,8 +43,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     .AddFunction(NoFunctionId)      // Button 7
                     .AddFunction(NoFunctionId)      // Button 8
 
-                    .AddFunction($"{effectName}Mix", knobNumber: 0)    // MixSlider
-                    .AddFunction($"{effectName}Mix", knobNumber: 0);
+                    .AddFunction($"{effectName}Mix", index: 0)    // MixSlider
+                    .AddFunction($"{effectName}Mix", index: 0);
                 
                 var pageFunctionGroup = new EffectFunctionGroup(nameToken.ToFunctionGroupId($"Fx{effectName}Functions.Page1"), effectType);
                 functionGroup.AddFunctionGroup(pageFunctionGroup);
@@ -54,33 +54,33 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (var i = 1; i <= 2; ++i)
                 {
                     pageFunctionGroup
-                        .AddFunction($"{effectName}TempoLink", knobNumber: i)
-                        .AddFunction($"{effectName}DelayTime", knobNumber: i)
-                        .AddFunction($"{effectName}DelayTime", knobNumber: i)
-                        .AddFunction($"{effectName}NoteValue", knobNumber: i)
+                        .AddFunction($"{effectName}TempoLink", index: i)
+                        .AddFunction($"{effectName}DelayTime", index: i)
+                        .AddFunction($"{effectName}DelayTime", index: i)
+                        .AddFunction($"{effectName}NoteValue", index: i)
 
-                        .AddFunction($"{effectName}Gain", knobNumber: i)
-                        .AddFunction($"{effectName}Gain", knobNumber: i)
+                        .AddFunction($"{effectName}Gain", index: i)
+                        .AddFunction($"{effectName}Gain", index: i)
 
-                        .AddFunction($"{effectName}DspDelayTime", knobNumber: i)
-                        .AddFunction($"{effectName}DspDelayTime", knobNumber: i)
+                        .AddFunction($"{effectName}DspDelayTime", index: i)
+                        .AddFunction($"{effectName}DspDelayTime", index: i)
 
-                        .AddFunction($"{effectName}Feedback", knobNumber: i)
-                        .AddFunction($"{effectName}Feedback", knobNumber: i)
+                        .AddFunction($"{effectName}Feedback", index: i)
+                        .AddFunction($"{effectName}Feedback", index: i)
 
-                        .AddFunction($"{effectName}FilterFrequency", knobNumber: i)
-                        .AddFunction($"{effectName}FilterFrequency", knobNumber: i)
+                        .AddFunction($"{effectName}FilterFrequency", index: i)
+                        .AddFunction($"{effectName}FilterFrequency", index: i)
 
-                        .AddFunction($"{effectName}ModRate", knobNumber: i)
-                        .AddFunction($"{effectName}ModRate", knobNumber: i)
+                        .AddFunction($"{effectName}ModRate", index: i)
+                        .AddFunction($"{effectName}ModRate", index: i)
 
-                        .AddFunction($"{effectName}ModDepth", knobNumber: i)
-                        .AddFunction($"{effectName}ModDepth", knobNumber: i)
+                        .AddFunction($"{effectName}ModDepth", index: i)
+                        .AddFunction($"{effectName}ModDepth", index: i)
 
-                        .AddFunction($"{effectName}FilterTypeOff", knobNumber: i)
-                        .AddFunction($"{effectName}FilterTypeLowPass", knobNumber: i)
-                        .AddFunction($"{effectName}FilterTypeHighPass", knobNumber: i)
-                        .AddFunction($"{effectName}FilterTypeBandPass", knobNumber: i);
+                        .AddFunction($"{effectName}FilterTypeOff", index: i)
+                        .AddFunction($"{effectName}FilterTypeLowPass", index: i)
+                        .AddFunction($"{effectName}FilterTypeHighPass", index: i)
+                        .AddFunction($"{effectName}FilterTypeBandPass", index: i);
                 }
             }
             else
@@ -109,8 +109,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // The mix pair follows the three button entries in both branches, which keeps its
                 // position the same as in the single-page layout.
                 functionGroup
-                    .AddFunction($"{effectName}Mix", knobNumber: 0)    // MixSlider
-                    .AddFunction($"{effectName}Mix", knobNumber: 0);
+                    .AddFunction($"{effectName}Mix", index: 0)    // MixSlider
+                    .AddFunction($"{effectName}Mix", index: 0);
                 // This blank group is added before the page groups are built.
                 functionGroup.AddBlankFunctionGroup("PageFunctions");
                 
@@ -124,33 +124,33 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                         // 3 and 4, page 3 uses 5 and 6. Knob 0 stays free for the mix slider.
                         var functionGroupIndex =  (page - 1) * 2 + i;
                         pageFunctionGroup
-                            .AddFunction($"{effectName}TempoLink", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}DelayTime", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}DelayTime", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}NoteValue", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}TempoLink", index: functionGroupIndex)
+                            .AddFunction($"{effectName}DelayTime", index: functionGroupIndex)
+                            .AddFunction($"{effectName}DelayTime", index: functionGroupIndex)
+                            .AddFunction($"{effectName}NoteValue", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}Gain", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}Gain", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}Gain", index: functionGroupIndex)
+                            .AddFunction($"{effectName}Gain", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}DspDelayTime", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}DspDelayTime", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}DspDelayTime", index: functionGroupIndex)
+                            .AddFunction($"{effectName}DspDelayTime", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}Feedback", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}Feedback", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}Feedback", index: functionGroupIndex)
+                            .AddFunction($"{effectName}Feedback", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}FilterFrequency", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}FilterFrequency", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}FilterFrequency", index: functionGroupIndex)
+                            .AddFunction($"{effectName}FilterFrequency", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}ModRate", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}ModRate", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}ModRate", index: functionGroupIndex)
+                            .AddFunction($"{effectName}ModRate", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}ModDepth", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}ModDepth", knobNumber: functionGroupIndex)
+                            .AddFunction($"{effectName}ModDepth", index: functionGroupIndex)
+                            .AddFunction($"{effectName}ModDepth", index: functionGroupIndex)
 
-                            .AddFunction($"{effectName}FilterTypeOff", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}FilterTypeLowPass", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}FilterTypeHighPass", knobNumber: functionGroupIndex)
-                            .AddFunction($"{effectName}FilterTypeBandPass", knobNumber: functionGroupIndex);
+                            .AddFunction($"{effectName}FilterTypeOff", index: functionGroupIndex)
+                            .AddFunction($"{effectName}FilterTypeLowPass", index: functionGroupIndex)
+                            .AddFunction($"{effectName}FilterTypeHighPass", index: functionGroupIndex)
+                            .AddFunction($"{effectName}FilterTypeBandPass", index: functionGroupIndex);
                     }
                 }
             }

@@ -4,7 +4,7 @@ using PRIRORA.GraphicsAssignerLib;
 
 namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 {
-	public class SharedSmallScreenEffectsGroups : GroupBuilder
+	public partial class SharedSmallScreenEffectsGroups : GroupBuilder
 	{
 		/// <summary>
 		/// Builds the multiband compressor function group for the BuiltInMasteringFxFive rack. It
@@ -18,27 +18,27 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 			string [] attackTimes = { "Low", "Mid", "High" };
 
 			//This is then looped through using the attack times array, while each iteration of this we add the function to each attack time, so Low, Mid, High 
-			FunctionGroup multiBandWideBandFunctions = new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiBandCompFunctions"), EffectsRackType.BuiltInMasteringFxFive, null)
-				.AddFunction ("MultiBandCompLowFreq", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompLowFreq", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompHighFreq", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompHighFreq", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompMomentaryScSolo", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompUseExternalKey", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack);
+			FunctionGroup multiBandWideBandFunctions = new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiBandCompFunctions"), EffectsRackType.MultiBandComp, null)
+				.AddFunction ("MultiBandCompLowFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompLowFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompHighFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompHighFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompMomentaryScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompUseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 			// Each band's sub-group id is the band name plus "ButtonFunctions", e.g.
 			// "MidButtonFunctions". Its reset function carries index n, so the reset for Mid
 			// targets band 1.
 			for (int n = 0; n < attackTimes.Length; n++)
 			{
-				multiBandWideBandFunctions.AddFunctionGroup (new EffectFunctionGroup (nameToken.ToFunctionGroupId (attackTimes [n] + "ButtonFunctions"), EffectsRackType.BuiltInMasteringFxFive, null)
+				multiBandWideBandFunctions.AddFunctionGroup (new EffectFunctionGroup (nameToken.ToFunctionGroupId (attackTimes [n] + "ButtonFunctions"), EffectsRackType.MultiBandComp, null)
 					.AddFunction ("SelectMultiBandComp" + attackTimes [n])
-					.AddFunction ("MultiBandCompResetBand", AssignerRegularity.EffectsPanel, 0, n, AssignerFunctionLocation.EffectsRack));
+					.AddFunction ("MultiBandCompResetBand", AssignerRegularity.PerRackObject, 0, n, AssignerFunctionLocation.AudioServer));
             }
 
 			// One meter per band, indices 0 to 2, in the same Low, Mid, High order as attackTimes.
-			multiBandWideBandFunctions.AddFunction ("MultiBandCompMeter", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompMeter", AssignerRegularity.EffectsPanel, 0, 1, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiBandCompMeter", AssignerRegularity.EffectsPanel, 0, 2, AssignerFunctionLocation.EffectsRack)
+			multiBandWideBandFunctions.AddFunction ("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
 				.AddBlankFunctionGroup ("PerBandPanelFunctions");
 			// This loop counts from 1 so group ids end ".1" to ".3", while the function index
 			// stays zero-based. For example, n = 2 gives the id suffix ".2" and band index 1
@@ -46,21 +46,21 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 			for (int n = 1; n <= attackTimes.Length; n++)
 			{
 				int currentIndex = n - 1;
-				new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiBandCompPerBandPanelFunctions." + n), EffectsRackType.BuiltInMasteringFxFive, null)
-					.AddFunction ("MultiBandCompThreshold", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompThreshold", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompRatio", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompRatio", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompAttack", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompAttack", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompRelease", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompRelease", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompKnee", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompKnee", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompMaxGR", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompMaxGR", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompMakeUp", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack)
-					.AddFunction ("MultiBandCompMakeUp", AssignerRegularity.EffectsPanel, 0, currentIndex, AssignerFunctionLocation.EffectsRack);
+				new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiBandCompPerBandPanelFunctions." + n), EffectsRackType.MultiBandComp, null)
+					.AddFunction ("MultiBandCompThreshold", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompThreshold", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompRatio", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompRatio", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompAttack", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompAttack", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompRelease", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompRelease", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompKnee", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompKnee", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompMaxGR", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompMaxGR", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompMakeUp", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer)
+					.AddFunction ("MultiBandCompMakeUp", AssignerRegularity.PerRackObject, 0, currentIndex, AssignerFunctionLocation.AudioServer);
 			}
 			return multiBandWideBandFunctions;
 		}
@@ -125,38 +125,38 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// </summary>
 		static FunctionGroup SelectPackage (FunctionGroupSpecifier nameToken)
 		{
-			FunctionGroup multiFormatMonitoringFunctions = new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiFormatMonitoringFunctions"), EffectsRackType.BuiltInMasteringFxSixDa, null)
-				.AddFunction ("MultiFormatMonitoringMonoState", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringInvertLeft", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoFromLeft", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoFromRight", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoFromLeftAndRight", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoToLeft", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoToRight", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMonoToLeftAndRight", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringLeftRightReverse", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMainFolddown", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringAlternateFolddown", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringFolddownIn", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtIn", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtCrossover", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtCrossover", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtLevel", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtLevel", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderTwo", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderThree", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderFour", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderTwo", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderThree", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderFour", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringMuteMode", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack)
-				.AddFunction ("MultiFormatMonitoringSoloMode", AssignerRegularity.EffectsPanel, 0, 0, AssignerFunctionLocation.EffectsRack);
+			FunctionGroup multiFormatMonitoringFunctions = new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiFormatMonitoringFunctions"), EffectsRackType.MultiFormatMonitoring, null)
+				.AddFunction ("MultiFormatMonitoringMonoState", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringInvertLeft", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoFromLeft", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoFromRight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoFromLeftAndRight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoToLeft", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoToRight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMonoToLeftAndRight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringLeftRightReverse", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMainFolddown", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringAlternateFolddown", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringFolddownIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtCrossover", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtCrossover", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtLevel", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtLevel", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderTwo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderThree", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtHPOrderFour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderTwo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderThree", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringBassMgmtLPOrderFour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringMuteMode", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction ("MultiFormatMonitoringSoloMode", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
 			// Leg mutes share one function name and differ only by index n (0 to 5). Leg 3, for
 			// example, is the Mute function with index 3.
 			for (int n = 0; n < 6; n++)
 			{
-				multiFormatMonitoringFunctions.AddFunction ("MultiFormatMonitoringMute", AssignerRegularity.EffectsPanel, 0, n, AssignerFunctionLocation.EffectsRack);
+				multiFormatMonitoringFunctions.AddFunction ("MultiFormatMonitoringMute", AssignerRegularity.PerRackObject, 0, n, AssignerFunctionLocation.AudioServer);
 			}
 			return multiFormatMonitoringFunctions;
 		}

@@ -13,7 +13,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             EffectsRackType rackType)
         {
             // Any rack type other than FxParametric6EQ is treated as the 10-band variant.
-            var bandCount = rackType == EffectsRackType.FxParametric6EQ
+            var bandCount = rackType == EffectsRackType.Parametric6EQ
                 ? 6
                 : 10;
             // Two of the bands are taken up by the high- and low-pass filters, leaving only the

@@ -44,19 +44,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // appears twice, once for the knob and once for its display control. Twelve controls
             // give twelve functions. Keep the two lists the same length and order. Removing one of
             // the repeated names would shift every later entry against its control.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPhaserClassicFunctions"), EffectsRackType.EffectsRackPhaserClassic)
-                .AddFunction("PhaserClassicMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicPoles", AssignerRegularity.Continuous, 0, 0,  AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicPoles", AssignerRegularity.Continuous, 0,0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicFrequency", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicFrequency", AssignerRegularity.Continuous, 0,0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PhaserClassicModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPhaserClassicFunctions"), EffectsRackType.PhaserClassic)
+                .AddFunction("PhaserClassicMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicPoles", AssignerRegularity.PerConsole, 0, 0,  AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicPoles", AssignerRegularity.PerConsole, 0,0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicFrequency", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicFrequency", AssignerRegularity.PerConsole, 0,0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PhaserClassicModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
                 ;
         }
 
@@ -103,22 +103,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // The two DspDelayTime entries sit opposite DelayTime and DelayTimeLabel.
             // PingPongDelayDelayTime comes back near the end opposite BPM. If you reorder or
             // insert in one list, do the same in the other so each control keeps its function.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPingPongDelayFunctions"), EffectsRackType.EffectsRackPingPongDelay)
-                .AddFunction("PingPongDelayTempoLink", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDelayTime", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDspDelayTime", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDspDelayTime", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDelayTimeOffset", AssignerRegularity.Continuous,0,0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDelayTimeOffset", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayWidth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayWidth", AssignerRegularity.Continuous, 0, 0 ,AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayLRFlip", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayDelayTime", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PingPongDelayNoteValue", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPingPongDelayFunctions"), EffectsRackType.PingPongDelay)
+                .AddFunction("PingPongDelayTempoLink", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDspDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDspDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDelayTimeOffset", AssignerRegularity.PerConsole,0,0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDelayTimeOffset", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayWidth", AssignerRegularity.PerConsole, 0, 0 ,AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayLRFlip", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PingPongDelayNoteValue", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
                 ;
         }
         #endregion
@@ -159,19 +159,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // label. The last two entries, the semitone decrement and increment, stand alone and
             // pair with the two stepping controls. Both lists have twelve entries, so edit them
             // together.
-            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPitchShifterFunctions"), EffectsRackType.EffectsRackPitchShifter)
-                .AddFunction("PitchShifterMix", AssignerRegularity.Continuous, 0,0 , AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterPitch", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterPitch", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterPitch.Fine", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterPitch.Fine", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterDelay", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterDelay", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterFeedback", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterSemiToneDec", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
-                .AddFunction("PitchShifterSemiToneInc", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.AssignerFunctionLocationEngine)
+            return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPitchShifterFunctions"), EffectsRackType.PitchShifter)
+                .AddFunction("PitchShifterMix", AssignerRegularity.PerConsole, 0,0 , AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterPitch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterPitch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterPitch.Fine", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterPitch.Fine", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterDelay", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterDelay", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterFeedback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterSemiToneDec", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("PitchShifterSemiToneInc", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
                 ;
         }
 

@@ -12,19 +12,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// </summary>
         private static FunctionGroup FxDeEsserFunctionGroup(FunctionGroupSpecifier specifier) =>
             new EffectFunctionGroup(specifier.ToFunctionGroupId("FxDeEsserFunctions"), EffectsRackType.DeEsser)
-                .AddFunction("DeEsserCompModeBroadBand", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserCompModeBandSplit", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserThresh", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserThresh", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserRatio", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserRatio", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserFilterTypeBandPass", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserFilterTypeHighPass", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserMomentaryScListen", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserUseExternalKey", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserFiltFreq", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserFiltFreq", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DeEsserMeter", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network);
+                .AddFunction("DeEsserCompModeBroadBand", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserCompModeBandSplit", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserThresh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserThresh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserRatio", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserRatio", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserFilterTypeBandPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserFilterTypeHighPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserMomentaryScListen", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserUseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserFiltFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserFiltFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DeEsserMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
     }
 }

@@ -25,7 +25,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // Threshold, depth and both filter frequencies each take two slots followed by an empty one.
       // Removing a placeholder moves every later entry forward one slot.
       return
-        new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPSEFunctions"), EffectsRackType.PresenceSend)
+        new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxPSEFunctions"), EffectsRackType.PrimarySourceExpander)
           .AddFunction("PrimarySourceExpanderIn")
           .AddFunction("PSEUseExtKey")
           .AddFunction("PSEExpScSolo")
@@ -67,7 +67,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       // Hold each appear twice, once for the adjustable control and once for its display. Adding,
       // removing or moving an entry here without the same change there shifts every later pairing.
       return
-        new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxRackGateFunctions"), EffectsRackType.Gate)
+        new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxRackGateFunctions"), EffectsRackType.RackGate)
           .AddFunction("RackGateLevelModeRMS")
           .AddFunction("RackGateLevelModePeak")
           .AddFunction("RackGateStatusMeter")

@@ -1,7 +1,6 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.CSharp;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -37,12 +36,12 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
             // Each function appears twice in a row so that both the value control and its label
             // map to the same function. These 14 entries match the first 14 controls.
-            FunctionGroup functionGroup = new EffectFunctionGroup(specifier.ToFunctionGroupId("Fx" + text + "Functions"), rackType, null).AddFunction(text + "Mix", AssignerRegularity.Universal).AddFunction(text + "Mix", AssignerRegularity.Universal).AddFunction(text + "ERVerbMix", AssignerRegularity.Universal).AddFunction(text + "ERVerbMix", AssignerRegularity.Universal).AddFunction(text + "PreDelay", AssignerRegularity.Universal).AddFunction(text + "PreDelay", AssignerRegularity.Universal).AddFunction(text + "VerbSize", AssignerRegularity.Universal).AddFunction(text + "VerbSize", AssignerRegularity.Universal).AddFunction(text + "VerbDecay", AssignerRegularity.Universal).AddFunction(text + "VerbDecay", AssignerRegularity.Universal).AddFunction(text + "VerbDampingLow", AssignerRegularity.Universal).AddFunction(text + "VerbDampingLow", AssignerRegularity.Universal).AddFunction(text + "VerbDampingHigh", AssignerRegularity.Universal).AddFunction(text + "VerbDampingHigh", AssignerRegularity.Universal);
+            FunctionGroup functionGroup = new EffectFunctionGroup(specifier.ToFunctionGroupId("Fx" + text + "Functions"), rackType, null).AddFunction(text + "Mix", AssignerRegularity.PerRackObject).AddFunction(text + "Mix", AssignerRegularity.PerRackObject).AddFunction(text + "ERVerbMix", AssignerRegularity.PerRackObject).AddFunction(text + "ERVerbMix", AssignerRegularity.PerRackObject).AddFunction(text + "PreDelay", AssignerRegularity.PerRackObject).AddFunction(text + "PreDelay", AssignerRegularity.PerRackObject).AddFunction(text + "VerbSize", AssignerRegularity.PerRackObject).AddFunction(text + "VerbSize", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDecay", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDecay", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDampingLow", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDampingLow", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDampingHigh", AssignerRegularity.PerRackObject).AddFunction(text + "VerbDampingHigh", AssignerRegularity.PerRackObject);
             // Only EffectsRack5 gets real early-reflection type functions. Every other rack type
             // still has the five selector controls, so the positions must be filled either way.
-            if (rackType == EffectsRackType.EffectsRack5)
+            if (rackType == EffectsRackType.ReverbHall)
             {
-                functionGroup.AddFunction(text + "ERTypeRecordingRoom", AssignerRegularity.Universal).AddFunction(text + "ERTypeStadium", AssignerRegularity.Universal).AddFunction(text + "ERTypeCathedral", AssignerRegularity.Universal).AddFunction(text + "ERTypeTight", AssignerRegularity.Universal).AddFunction(text + "ERTypeAmbience", AssignerRegularity.Universal);
+                functionGroup.AddFunction(text + "ERTypeRecordingRoom", AssignerRegularity.PerRackObject).AddFunction(text + "ERTypeStadium", AssignerRegularity.PerRackObject).AddFunction(text + "ERTypeCathedral", AssignerRegularity.PerRackObject).AddFunction(text + "ERTypeTight", AssignerRegularity.PerRackObject).AddFunction(text + "ERTypeAmbience", AssignerRegularity.PerRackObject);
             }
             else
             {
@@ -56,7 +55,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             }
             // The final 12 entries cover six value/label pairs and match the last 12 controls,
             // which brings the total to 31 on both sides.
-            functionGroup.AddFunction(text + "ERSize", AssignerRegularity.Universal).AddFunction(text + "ERSize", AssignerRegularity.Universal).AddFunction(text + "ERDensity", AssignerRegularity.Universal).AddFunction(text + "ERDensity", AssignerRegularity.Universal).AddFunction(text + "ERLength", AssignerRegularity.Universal).AddFunction(text + "ERLength", AssignerRegularity.Universal).AddFunction(text + "ERCurve", AssignerRegularity.Universal).AddFunction(text + "ERCurve", AssignerRegularity.Universal).AddFunction(text + "ERDampingLow", AssignerRegularity.Universal).AddFunction(text + "ERDampingLow", AssignerRegularity.Universal).AddFunction(text + "ERDampingHigh", AssignerRegularity.Universal).AddFunction(text + "ERDampingHigh", AssignerRegularity.Universal);
+            functionGroup.AddFunction(text + "ERSize", AssignerRegularity.PerRackObject).AddFunction(text + "ERSize", AssignerRegularity.PerRackObject).AddFunction(text + "ERDensity", AssignerRegularity.PerRackObject).AddFunction(text + "ERDensity", AssignerRegularity.PerRackObject).AddFunction(text + "ERLength", AssignerRegularity.PerRackObject).AddFunction(text + "ERLength", AssignerRegularity.PerRackObject).AddFunction(text + "ERCurve", AssignerRegularity.PerRackObject).AddFunction(text + "ERCurve", AssignerRegularity.PerRackObject).AddFunction(text + "ERDampingLow", AssignerRegularity.PerRackObject).AddFunction(text + "ERDampingLow", AssignerRegularity.PerRackObject).AddFunction(text + "ERDampingHigh", AssignerRegularity.PerRackObject).AddFunction(text + "ERDampingHigh", AssignerRegularity.PerRackObject);
             return functionGroup;
         }
 
@@ -78,7 +77,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// </summary>
         private static FunctionGroup EnableCommand(FunctionGroupSpecifier specifier)
         {
-            return new EffectFunctionGroup(specifier.ToFunctionGroupId("FxReverbGatedFunctions"), EffectsRackType.EffectsRack4, null).AddFunction("ReverbGatedMix", AssignerRegularity.Universal).AddFunction("ReverbGatedMix", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbSize", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbSize", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbColour", AssignerRegularity.Universal).AddFunction("ReverbGatedVerbColour", AssignerRegularity.Universal).AddFunction("ReverbGatedGateTime", AssignerRegularity.Universal).AddFunction("ReverbGatedGateTime", AssignerRegularity.Universal).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.Universal).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.Universal).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.Universal).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.Universal);
+            return new EffectFunctionGroup(specifier.ToFunctionGroupId("FxReverbGatedFunctions"), EffectsRackType.ReverbGated, null).AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject);
         }
         #endregion
         #region Plate

@@ -9,7 +9,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     {
         private static FunctionGroup InsertView(FunctionGroupSpecifier nameToken)
         {
-            var rackType = EffectsRackType.RvbPlate;
+            var rackType = EffectsRackType.ReverbPlate;
             var assignerFunctionGroup = nameToken.ToFunctionGroupId("FxReverbPlateFunctions");
             // A null path extension is passed here, while the stereo ident generator, summer and
             // sub-bass synthesiser groups pass a "...Visible" path.
@@ -62,7 +62,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             var assignerFunctionGroup = nameToken.ToFunctionGroupId(objectName);
 
             string pathExtension = null;
-            var rackType = EffectsRackType.FxSignalDetector;
+            var rackType = EffectsRackType.SignalDetector;
             var rackType1 = rackType;
             var functionGroup = new EffectFunctionGroup(assignerFunctionGroup, rackType1, pathExtension);
             // The six functions line up entry for entry with the six controls in the signal
@@ -93,11 +93,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         private static FunctionGroup EnableGroup(FunctionGroupSpecifier nameToken)
         {
-            string assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxStereoIdentGenerator");
+            FunctionGroupId assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxStereoIdentGenerator");
             // This group is built with a visibility path, unlike the plate reverb, signal detector
             // and stereo monitoring groups.
             string pathExtension = "StereoIdentGenerator.Visible";
-            EffectsRackType rackType = EffectsRackType.FxStereoIdentGenerator;
+            EffectsRackType rackType = EffectsRackType.StereoIdentGenerator;
             EffectsRackType rackType1 = rackType;
             EffectFunctionGroup functionGroup = new EffectFunctionGroup(assignerFunctionGroup1, rackType1, pathExtension);
             // The order follows the seven controls of the stereo ident generator control group.
@@ -129,7 +129,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         private static FunctionGroup FreeResource(FunctionGroupSpecifier nameToken)
         {
-            var rackType = EffectsRackType.FxStereoMonitoring;
+            var rackType = EffectsRackType.StereoMonitoring;
             var assignerFunctionGroup = nameToken.ToFunctionGroupId("FxStereoMonitoringFunctions");
             string pathExtension = null;
             var rackType1 = rackType;
@@ -160,7 +160,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         {
             // The summer's function group carries a visibility path.
             string pathExtension = "Summer.Visible";
-            var rackType = EffectsRackType.FxSummer;
+            var rackType = EffectsRackType.Summer;
             var assignerFunctionGroup = nameToken.ToFunctionGroupId("FxSummerFunctions");
             var rackType1 = rackType;
             var functionGroup = new EffectFunctionGroup(assignerFunctionGroup, rackType1, pathExtension);
@@ -212,9 +212,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         private static FunctionGroup OpenLine(FunctionGroupSpecifier nameToken)
         {
-            string assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxSubSynthFunctions");
+            FunctionGroupId assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxSubSynthFunctions");
             string pathExtension = "SubSynth.Visible";
-            EffectsRackType rackType = EffectsRackType.FxSubSynth;
+            EffectsRackType rackType = EffectsRackType.SubSynth;
             EffectsRackType rackType1 = rackType;
             EffectFunctionGroup functionGroup = new EffectFunctionGroup(assignerFunctionGroup1, rackType1, pathExtension);
             // Each name appears twice, once for the control itself and once for its label,
@@ -254,7 +254,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 {
                     // Every band entry reuses the same function names and is told apart only by
                     // the band index, so the index must keep moving with the loop counter.
-                    functionGroup.AddFunction("SubSynth" + str, AssignerRegularity.Standard, 0, num);
+                    functionGroup.AddFunction("SubSynth" + str, AssignerRegularity.PerRackObject, 0, num);
                 }
             }
 

@@ -19,7 +19,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 			// appears both near the start and near the end.
 			return
 			((FunctionGroup) new
-				EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxTapeEchoFunctions"), EffectsRackType.DelayMono)).AddFunction ("TapeEchoTempoLink", AssignerRegularity.Normal).AddFunction ("TapeEchoTime", AssignerRegularity.Normal).AddFunction ("TapeEchoMix", AssignerRegularity.Normal).AddFunction ("TapeEchoMix", AssignerRegularity.Normal).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.Normal).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.Normal).AddFunction ("TapeEchoRepeats", AssignerRegularity.Normal).AddFunction ("TapeEchoRepeats", AssignerRegularity.Normal).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.Normal).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.Normal).AddFunction ("TapeEchoDrive", AssignerRegularity.Normal).AddFunction ("TapeEchoDrive", AssignerRegularity.Normal).AddFunction ("TapeEchoBass", AssignerRegularity.Normal).AddFunction ("TapeEchoBass", AssignerRegularity.Normal).AddFunction ("TapeEchoTreble", AssignerRegularity.Normal).AddFunction ("TapeEchoTreble", AssignerRegularity.Normal).AddFunction ("TapeEchoOutputGain", AssignerRegularity.Normal).AddFunction ("TapeEchoOutputGain", AssignerRegularity.Normal).AddFunction ("TapeEchoTime", AssignerRegularity.Normal).AddFunction ("TapeEchoNoteValue", AssignerRegularity.Normal);
+				EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxTapeEchoFunctions"), EffectsRackType.TapeEcho)).AddFunction ("TapeEchoTempoLink", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoTime", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoMix", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoMix", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoRepeats", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoRepeats", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoDrive", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoDrive", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoBass", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoBass", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoTreble", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoTreble", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoOutputGain", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoOutputGain", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoTime", AssignerRegularity.PerRackObject).AddFunction ("TapeEchoNoteValue", AssignerRegularity.PerRackObject);
 		}
 
 		/// <summary>
@@ -73,22 +73,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 			((FunctionGroup) new
 				EffectFunctionGroup (nameToken.ToFunctionGroupId ("Fx" + format + "SimpleDelayFunctions"), rackType))
 				.AddFunction (format + "SimpleDelayMix")
-				.AddFunction (format + "SimpleDelayMix", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayMix", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayDspDelayTime")
-				.AddFunction (format + "SimpleDelayDspDelayTime", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayDspDelayTime", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayFeedback")
-				.AddFunction (format + "SimpleDelayFeedback", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayFeedback", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayLowPass")
-				.AddFunction (format + "SimpleDelayLowPass", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayLowPass", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayHighPass")
-				.AddFunction (format + "SimpleDelayHighPass", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayHighPass", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayModRate")
-				.AddFunction (format + "SimpleDelayModRate", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayModRate", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayModDepth")
-				.AddFunction (format + "SimpleDelayModDepth", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayModDepth", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayTempoLink")
-				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.Normal)
-				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.PerRackObject)
+				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.PerRackObject)
 				.AddFunction (format + "SimpleDelayNoteValue");
 		}
 
@@ -99,7 +99,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		{
 			// Concatenating the enum uses its member name, so renaming StereoDownMixer changes
 			// every control id built here.
-			var effectType = "Fx" + EffectsRackType.StereoDownMixer;
+			var effectType = "Fx" + EffectsRackType.DownMixerStereo;
 			// Levels and talkback dim come as Real/Label pairs, and the meters and switches are
 			// single controls.
 			var group = new ControlGroup (nameToken.ToControlGroupId (effectType))
@@ -130,22 +130,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		{
 			// The visibility key is also built from the enum name, while the group id is a
 			// literal; the two stay aligned only while the enum member keeps its current name.
-			var function = (FunctionGroup) new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxStereoDownMixer"), EffectsRackType.StereoDownMixer, EffectsRackType.StereoDownMixer + ".Visible");
+			var function = (FunctionGroup) new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxStereoDownMixer"), EffectsRackType.DownMixerStereo, EffectsRackType.DownMixerStereo + ".Visible");
 			// The parameters follow the same default-then-Normal pairing, except that the meter's
 			// second entry is placed on layer ordinal 1 and the enable and fold-down switches have
 			// a single entry.
 			return function.AddFunction ("DownMixerStereoFrontTrim")
-				.AddFunction ("DownMixerStereoFrontTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoFrontTrim", AssignerRegularity.PerRackObject)
 				.AddFunction ("DownMixerStereoCentreTrim")
-				.AddFunction ("DownMixerStereoCentreTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoCentreTrim", AssignerRegularity.PerRackObject)
 				.AddFunction ("DownMixerStereoSurroundTrim")
-				.AddFunction ("DownMixerStereoSurroundTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoSurroundTrim", AssignerRegularity.PerRackObject)
 				.AddFunction ("DownMixerStereoOutputLevel")
-				.AddFunction ("DownMixerStereoOutputLevel", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoOutputLevel", AssignerRegularity.PerRackObject)
 				.AddFunction ("DownMixerStereoMeter")
-				.AddFunction ("DownMixerStereoMeter", AssignerRegularity.Normal, layerOrdinal: 1)
+				.AddFunction ("DownMixerStereoMeter", AssignerRegularity.PerRackObject, index: 1)
 				.AddFunction ("DownMixerStereoTalkbackDim")
-				.AddFunction ("DownMixerStereoTalkbackDim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoTalkbackDim", AssignerRegularity.PerRackObject)
 				.AddFunction ("DownMixerStereoTalkbackEnable")
 				.AddFunction ("DownMixerStereoToneEnable")
 				.AddFunction ("DownMixerStereoDefaultFolddown")

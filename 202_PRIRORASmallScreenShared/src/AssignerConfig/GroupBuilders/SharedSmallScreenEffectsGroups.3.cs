@@ -1,6 +1,7 @@
 using System.Globalization;
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
@@ -19,19 +20,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
             // page, 8 gives 2, 12 gives 3, 16 gives 4 and 24 gives 6.
             int paramCount;
             switch(effectsRackType) {
-                case EffectsRackType.Fx0104:
+                case EffectsRackType.AutoGain4:
                     paramCount = 4;
                     break;
-                case EffectsRackType.Fx0108:
+                case EffectsRackType.AutoGain8:
                     paramCount = 8;
                     break;
-                case EffectsRackType.Fx0112:
+                case EffectsRackType.AutoGain12:
                     paramCount = 12;
                     break;
-                case EffectsRackType.Sho120:
+                case EffectsRackType.AutoGain16:
                     paramCount = 16;
                     break;
-                case EffectsRackType.Sho124:
+                case EffectsRackType.AutoGain24:
                     paramCount = 24;
                     break;
                 default:
@@ -56,12 +57,12 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
             // The six control functions come in pairs, two entries each for PostGain, Attack and
             // Release. Keep the pairs together, because the entries are taken by position.
             controlFunctionGroup
-                .AddFunction($"{effectsRackType}PostGain", location: AssignerFunctionLocation.LeftDown)
-                .AddFunction($"{effectsRackType}PostGain", location: AssignerFunctionLocation.LeftDown)
-                .AddFunction($"{effectsRackType}Attack", location: AssignerFunctionLocation.LeftDown)
-                .AddFunction($"{effectsRackType}Attack", location: AssignerFunctionLocation.LeftDown)
-                .AddFunction($"{effectsRackType}Release", location: AssignerFunctionLocation.LeftDown)
-                .AddFunction($"{effectsRackType}Release", location: AssignerFunctionLocation.LeftDown);
+                .AddFunction($"{effectsRackType}PostGain", location: AssignerFunctionLocation.AudioServer)
+                .AddFunction($"{effectsRackType}PostGain", location: AssignerFunctionLocation.AudioServer)
+                .AddFunction($"{effectsRackType}Attack", location: AssignerFunctionLocation.AudioServer)
+                .AddFunction($"{effectsRackType}Attack", location: AssignerFunctionLocation.AudioServer)
+                .AddFunction($"{effectsRackType}Release", location: AssignerFunctionLocation.AudioServer)
+                .AddFunction($"{effectsRackType}Release", location: AssignerFunctionLocation.AudioServer);
 
             // The navigation area always ends up with six entries after the control functions. A
             // single page needs no page selection, so all six slots are filled with NoFunctionId.
@@ -113,11 +114,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
                     // row like the paired control functions.
                     panelFunctionGroup
                         .AddFunction(CommonFunctionStore.GetDisplayFunctionId((indexContinuous + 1).ToString(CultureInfo.InvariantCulture)))
-                        .AddFunction($"{effectsRackType}Meter", location: AssignerFunctionLocation.LeftDown, indexA: indexContinuous)
-                        .AddFunction($"{effectsRackType}PreGain", location: AssignerFunctionLocation.LeftDown, indexA: indexContinuous)
-                        .AddFunction($"{effectsRackType}PreGain", location: AssignerFunctionLocation.LeftDown, indexA: indexContinuous)
-                        .AddFunction($"{effectsRackType}ChannelIn", location: AssignerFunctionLocation.LeftDown, indexA: indexContinuous)
-                        .AddFunction($"{effectsRackType}ChannelMute", location: AssignerFunctionLocation.LeftDown, indexA: indexContinuous);
+                        .AddFunction($"{effectsRackType}Meter", location: AssignerFunctionLocation.AudioServer, index: indexContinuous)
+                        .AddFunction($"{effectsRackType}PreGain", location: AssignerFunctionLocation.AudioServer, index: indexContinuous)
+                        .AddFunction($"{effectsRackType}PreGain", location: AssignerFunctionLocation.AudioServer, index: indexContinuous)
+                        .AddFunction($"{effectsRackType}ChannelIn", location: AssignerFunctionLocation.AudioServer, index: indexContinuous)
+                        .AddFunction($"{effectsRackType}ChannelMute", location: AssignerFunctionLocation.AudioServer, index: indexContinuous);
                 }
             }
 
@@ -180,36 +181,36 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// </summary>
         private static FunctionGroup IncreaseImage(FunctionGroupSpecifier nameToken) {
             // The AutoPan functions are registered under the Fx0306 rack type.
-            var autoPanFunctionGroup = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxAutoPan"), EffectsRackType.Fx0306);
+            var autoPanFunctionGroup = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxAutoPan"), EffectsRackType.AutoPan);
 
             // Functions are listed in the same order as the AutoPan controls. Each value control
             // with a label takes its function twice, for example Offset and OffsetLabel both take
             // AutoPanOffset. Every entry addresses index 0.
             return autoPanFunctionGroup
-                .AddFunction("AutoPanOffset", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanOffset", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanWidth", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanWidth", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanDspDelayTime", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanDspDelayTime", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanLfoShapeSin", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanLfoShapeTri", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanLfoShapeSwLR", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanLfoShapeSwRL", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanLfoShapeCycle", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanResetL", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanResetCL", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanResetCR", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanResetR", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanSteps", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanSteps", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanSmoothing", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanSmoothing", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanDelayTime", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanNoteValue", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanTempoLink", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanDelayTime", location: AssignerFunctionLocation.LeftDown, indexA: 0)
-                .AddFunction("AutoPanMeter", location: AssignerFunctionLocation.LeftDown, indexA: 0);
+                .AddFunction("AutoPanOffset", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanOffset", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanWidth", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanWidth", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanDspDelayTime", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanDspDelayTime", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanLfoShapeSin", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanLfoShapeTri", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanLfoShapeSwLR", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanLfoShapeSwRL", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanLfoShapeCycle", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanResetL", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanResetCL", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanResetCR", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanResetR", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanSteps", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanSteps", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanSmoothing", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanSmoothing", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanDelayTime", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanNoteValue", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanTempoLink", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanDelayTime", location: AssignerFunctionLocation.AudioServer, index: 0)
+                .AddFunction("AutoPanMeter", location: AssignerFunctionLocation.AudioServer, index: 0);
         }
 
         /// <summary>
@@ -247,20 +248,20 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
             // Each function appears twice, once for the value control and once for its label, in
             // the same order as the bass amp controls. All entries address index 0.
             return bassAmpFunctionGroup
-                    .AddFunction("BassAmpDrive", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpDrive", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpPresence", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpPresence", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpBlend", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpBlend", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpBass", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpBass", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpMid", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpMid", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpTreble", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpTreble", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpPostGain", location: AssignerFunctionLocation.LeftDown, indexA:0)
-                    .AddFunction("BassAmpPostGain", location: AssignerFunctionLocation.LeftDown, indexA:0);
+                    .AddFunction("BassAmpDrive", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpDrive", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpPresence", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpPresence", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpBlend", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpBlend", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpBass", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpBass", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpMid", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpMid", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpTreble", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpTreble", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpPostGain", location: AssignerFunctionLocation.AudioServer, index:0)
+                    .AddFunction("BassAmpPostGain", location: AssignerFunctionLocation.AudioServer, index:0);
         }
     }
 }

@@ -19,11 +19,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // The group id is "Fx" plus the enum name, so for a given specifier two different rack
             // types always give distinct ids.
             return new EffectFunctionGroup(nameToken.ToFunctionGroupId("Fx" + rackEffectsType.ToString()), rackEffectsType)
-                .AddFunction(rackEffectsType.ToString() + "Mode", AssignerRegularity.Momentary)
-                .AddFunction(rackEffect, AssignerRegularity.Momentary)
-                .AddFunction(rackEffect, AssignerRegularity.Momentary)
-                .AddFunction(rackEffectsType.ToString() + "Dec", AssignerRegularity.Momentary)
-                .AddFunction(rackEffectsType.ToString() + "Inc", AssignerRegularity.Momentary);
+                .AddFunction(rackEffectsType.ToString() + "Mode", AssignerRegularity.PerConsole)
+                .AddFunction(rackEffect, AssignerRegularity.PerConsole)
+                .AddFunction(rackEffect, AssignerRegularity.PerConsole)
+                .AddFunction(rackEffectsType.ToString() + "Dec", AssignerRegularity.PerConsole)
+                .AddFunction(rackEffectsType.ToString() + "Inc", AssignerRegularity.PerConsole);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// </summary>
         private static FunctionGroup CloseAspect(FunctionGroupSpecifier nameToken)
         {
-            var group = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxBbcPpm"), EffectsRackType.BbcMultiPurposeMeter)
+            var group = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxBbcPpm"), EffectsRackType.BbcPpm)
                     .AddFunction("BbcPpmS20.SmallScreen")
                     .AddFunction("BbcPpmNumLegs")
                     .AddFunction("BbcPpmSmallScreenShowMS");
@@ -62,7 +62,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             {
                 // Each meter slot uses the same function name with index i as its last argument,
                 // so the four slots differ only by that index.
-                group.AddFunction("BbcPpmMeter", AssignerRegularity.Momentary, 0, i);
+                group.AddFunction("BbcPpmMeter", AssignerRegularity.PerConsole, 0, i);
             }
             return group;
         }

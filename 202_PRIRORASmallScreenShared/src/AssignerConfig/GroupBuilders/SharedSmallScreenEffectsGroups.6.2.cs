@@ -12,24 +12,24 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         private static FunctionGroup FxDrawEqFunctionGroup(FunctionGroupSpecifier specifier) {
             var functionGroup = new EffectFunctionGroup(specifier.ToFunctionGroupId("FxDrawEQFunctions"), EffectsRackType.DrawEQ);
             new SelectionGroup("SelectSSFxDrawEQThumb", 32, specifier.Regularity, specifier.Regular);
-            functionGroup.AddFunction("DrawEQBiquadUsage", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DrawEQBiquadUsage", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
+            functionGroup.AddFunction("DrawEQBiquadUsage", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DrawEQBiquadUsage", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("SelectSSFxDrawEQPage1", null, null, null)
                 .AddFunction("SelectSSFxDrawEQPage2", null, null, null)
                 .AddFunction("SelectSSFxDrawEQPage3", null, null, null)
-                .AddFunction("DrawEQGraph", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DrawEQOutputGain", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("DrawEQOutputGain", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("DrawEQGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DrawEQOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("DrawEQOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction(NoFunctionId)
                 .AddFunction(NoFunctionId);
             // Zero-based band index, 0 to 31, for the network parameters. The thumb selector
             // instead takes i + 1, so it covers 1 to 32, the same range as the control names.
             for (var i = 0; i < 32; i++) {
-                functionGroup.AddFunction("DrawEQGain", AssignerRegularity.Effects, 0, i, AssignerFunctionLocation.Network)
-                    .AddFunction("DrawEQGain", AssignerRegularity.Effects, 0, i, AssignerFunctionLocation.Network)
-                    .AddFunction("DrawEQFreqLabel", AssignerRegularity.Effects, 0, i, AssignerFunctionLocation.Network)
+                functionGroup.AddFunction("DrawEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("DrawEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("DrawEQFreqLabel", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
                     .AddFunction("SelectSSFxDrawEQThumb", null, null, i + 1)
-                    .AddFunction("DrawEQBandIsNode", AssignerRegularity.Effects, 0, i, AssignerFunctionLocation.Network);
+                    .AddFunction("DrawEQBandIsNode", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
             }
             return functionGroup;
         }

@@ -49,28 +49,28 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		{
 			// The rack type ties these functions to the band-split effect. A wrong type would bind
 			// them to another effect's rack.
-			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusBandSplitFunctions"), EffectsRackType.BandSplit)
+			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusBandSplitFunctions"), EffectsRackType.ChorusBandSplit)
 				//--------------------------------------
 				// Functions
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusBandSplitMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
+				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}
@@ -113,27 +113,27 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		private static FunctionGroup ExitCommand(FunctionGroupSpecifier nameToken)
 		{
 			// The guitar rack type scopes these functions to the guitar chorus effect.
-			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusGuitarFunctions"), EffectsRackType.Guitar)
+			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusGuitarFunctions"), EffectsRackType.ChorusGuitar)
 				//--------------------------------------
 				// Functions
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusGuitarMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarWidth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarWidth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusGuitarBassMode", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
+				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarBassMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}
@@ -173,24 +173,24 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		private static FunctionGroup ListFile(FunctionGroupSpecifier nameToken)
 		{
 			// The stereo chorus rack type scopes these functions to the stereo effect.
-			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusStereoFunctions"), EffectsRackType.StereoChorus)
+			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusStereoFunctions"), EffectsRackType.ChorusStereo)
 				//--------------------------------------
 				// Functions
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusStereoMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoMix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoModRate", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoModDepth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoWidth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoWidth", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoVoicesTwo", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoVoicesFour", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoVoicesSix", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
-				.AddFunction("ChorusStereoVoicesEight", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Right)
+				.AddFunction("ChorusStereoMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesTwo", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesFour", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesSix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesEight", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}

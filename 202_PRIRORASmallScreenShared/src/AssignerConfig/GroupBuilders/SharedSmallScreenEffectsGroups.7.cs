@@ -12,18 +12,18 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// </summary>
         private static FunctionGroup FxChorusVocalFunctionGroup(FunctionGroupSpecifier specifier) =>
             new EffectFunctionGroup(specifier.ToFunctionGroupId("FxChorusVocalFunctions"), EffectsRackType.ChorusVocal)
-                .AddFunction("ChorusVocalMix", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalMix", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalModRate", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalModRate", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalModDepth", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalModDepth", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalWidth", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalWidth", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalVoicesTwo", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalVoicesFour", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalVoicesSix", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network)
-                .AddFunction("ChorusVocalVoicesEight", AssignerRegularity.Effects, 0, 0, AssignerFunctionLocation.Network);
+                .AddFunction("ChorusVocalMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalVoicesTwo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalVoicesFour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalVoicesSix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ChorusVocalVoicesEight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
     }
 }

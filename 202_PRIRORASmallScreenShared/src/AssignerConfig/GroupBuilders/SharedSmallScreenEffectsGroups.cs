@@ -55,164 +55,164 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // AllPass is the only case whose builder is defined in this file.
                 case EffectsRackType.AllPass:
                     return BuildAllPassControlGroup(groupSpecifier);
-                case EffectsRackType.CommandMenu:
+                case EffectsRackType.AmbisonicsTranscoder:
                     return IncreaseMenuItem(groupSpecifier);
-                case EffectsRackType.CommandToolbar:
+                case EffectsRackType.AmpCab:
                     return PublishGroup(groupSpecifier);
-                case EffectsRackType.DatabaseItem:
+                case EffectsRackType.AutoBpm:
                     return DisposeIcon(groupSpecifier);
-                case EffectsRackType.DatabaseToolbox:
+                case EffectsRackType.AutoGain4:
                 // These five types share one builder, which receives the type to tell them apart.
                 // The function side groups the same five types the same way.
-                case EffectsRackType.DatabaseView:
-                case EffectsRackType.DatabaseDetails:
-                case EffectsRackType.DirectoryDetails:
-                case EffectsRackType.DirectoryToolbox:
+                case EffectsRackType.AutoGain8:
+                case EffectsRackType.AutoGain12:
+                case EffectsRackType.AutoGain16:
+                case EffectsRackType.AutoGain24:
                     return UnregisterMemory(groupSpecifier, type);
-                case EffectsRackType.DirectoryItem:
+                case EffectsRackType.AutoPan:
                     return SearchIcon(groupSpecifier);
-                case EffectsRackType.FileComponent:
+                case EffectsRackType.BassAmp:
                     return DetachNetwork(groupSpecifier);
-                case EffectsRackType.FileEvent:
+                case EffectsRackType.BlitsGenerator:
                     return ChangeProcess(groupSpecifier);
-                case EffectsRackType.FileHandling:
+                case EffectsRackType.Blitzer:
                     return ReduceDialog(groupSpecifier);
-                case EffectsRackType.FileCopy:
+                case EffectsRackType.BbcPpm:
                     return CheckTeltanex(groupSpecifier);
-                case EffectsRackType.FileFactory:
+                case EffectsRackType.BinauralRendererSmall:
                 // The three file types share one builder and pass the type on, matching the
                 // grouping in BuildFunctionGroup.
-                case EffectsRackType.FileFilter:
-                case EffectsRackType.FilesHandling:
+                case EffectsRackType.BinauralRendererMedium:
+                case EffectsRackType.BinauralRendererLarge:
                     return SplitEditor(groupSpecifier, type);
-                case EffectsRackType.FuncCompound:
+                case EffectsRackType.BusComp:
                     return FindActivator(groupSpecifier);
-                case EffectsRackType.FuncEvent:
+                case EffectsRackType.ChorusBandSplit:
                     return IncreaseContext(groupSpecifier);
-                case EffectsRackType.FuncParameter:
+                case EffectsRackType.ChorusGuitar:
                     return BuildAddin(groupSpecifier);
-                case EffectsRackType.FuncResult:
+                case EffectsRackType.ChorusStereo:
                     return InsertConnection(groupSpecifier);
-                case EffectsRackType.FuncVariable:
+                case EffectsRackType.ChorusVocal:
                     return CloseView(groupSpecifier);
-                case EffectsRackType.EquipAperture:
-                    return FreeActivity(groupSpecifier);
-                case EffectsRackType.EquipCommand:
-                    return CloseActivity(groupSpecifier);
-                case EffectsRackType.EquipCondition:
-                    return FreeReference(groupSpecifier);
-                case EffectsRackType.EquipConvertor:
+                case EffectsRackType.DeEsser:
+                    return FxDeEsserControlGroup(groupSpecifier);
+                case EffectsRackType.DeNoiser:
+                    return FxDeNoiserControlGroup(groupSpecifier);
+                case EffectsRackType.DownMixerMono:
+                    return CreateMonoDownMixerControlGroup(groupSpecifier);
+                case EffectsRackType.DownMixerStereo:
                     return AddStub(groupSpecifier);
-                case EffectsRackType.EquipSwitch:
-                    return EnableDatabase(groupSpecifier);
-                case EffectsRackType.GeneralComponent:
+                case EffectsRackType.DrawEQ:
+                    return FxDrawEqControlGroup(groupSpecifier);
+                case EffectsRackType.DynamicEQ:
                 // The three general types are grouped here and in BuildFunctionGroup alike, with
                 // the type passed through.
-                case EffectsRackType.GeneralResource:
-                case EffectsRackType.GeneralSolution:
+                case EffectsRackType.DynamicEQ1:
+                case EffectsRackType.DynamicEQ2:
                     return CloseConfig(groupSpecifier, type);
-                case EffectsRackType.GeneralCheck:
+                case EffectsRackType.Enhancer:
                     return EnablePane(groupSpecifier);
-                case EffectsRackType.GeneralEvent:
-                    return IncreaseActivity(groupSpecifier);
-                case EffectsRackType.GeneralLink:
-                    return AttachSymbol(groupSpecifier);
-                case EffectsRackType.GeneralMemory:
-                    return SortDirectory(groupSpecifier);
-                case EffectsRackType.GeneralMethod:
-                    return SearchMethod(groupSpecifier);
-                case EffectsRackType.GeneralTeltanex:
+                case EffectsRackType.FFTAnalyser:
+                    return BuildFftAnalyserControls(groupSpecifier);
+                case EffectsRackType.FlangerBandsplit:
+                    return BuildFlangerBandsplitControls(groupSpecifier);
+                case EffectsRackType.FlangerClassic:
+                    return BuildFlangerClassicControls(groupSpecifier);
+                case EffectsRackType.FlangerEnvelope:
+                    return BuildFlangerEnvelopeControls(groupSpecifier);
+                case EffectsRackType.FlangerPanning:
                     return ClearImage(groupSpecifier);
-                case EffectsRackType.GeneralProject:
+                case EffectsRackType.FuncGen:
                     return SearchPackage(groupSpecifier);
-                case EffectsRackType.GroupConnection:
+                case EffectsRackType.FuncGenPlus:
                     return UncheckConnection(groupSpecifier);
-                case EffectsRackType.GroupSymbol:
+                case EffectsRackType.GraphicEQ:
                     return JoinIcon(groupSpecifier);
-                case EffectsRackType.TreeSelection:
+                case EffectsRackType.JellyfishPhaseScope:
                     return ViewSelection(groupSpecifier);
-                case EffectsRackType.TreeClient:
-                    return SortClient(groupSpecifier);
-                case EffectsRackType.SwitchCommand:
-                    return AllocateDatabase(groupSpecifier);
-                case EffectsRackType.TemplateSelection:
-                case EffectsRackType.TemplateIcon:
+                case EffectsRackType.LissajousPhaseScope:
+                    return LissajousPhaseScopeControls(groupSpecifier);
+                case EffectsRackType.ListenMicComp:
+                    return ListenMicCompControls(groupSpecifier);
+                case EffectsRackType.LongBasicDelay:
+                case EffectsRackType.ShortBasicDelay:
                     return ToggleSelection(groupSpecifier, type);
-                case EffectsRackType.TemplateForm:
-                    return AttachForm(groupSpecifier);
-                case EffectsRackType.ViewResource:
-                    return ResolveDirectory(groupSpecifier);
-                case EffectsRackType.ViewSelection:
-                    return CopyMenuItem(groupSpecifier);
-                case EffectsRackType.ViewOptions:
-                case EffectsRackType.ViewMiniature:
-                case EffectsRackType.ViewProjection:
-                    return CopyTemplate(groupSpecifier, type);
-                case EffectsRackType.StreamConfigjs:
+                case EffectsRackType.LoudnessMeter:
+                    return LoudnessMeterControls(groupSpecifier);
+                case EffectsRackType.LtRtDecoder:
+                    return LtRtDecoderControls(groupSpecifier);
+                case EffectsRackType.LtRtDownMixer:
+                    return LtRtDownMixerControls(groupSpecifier);
+                case EffectsRackType.MEQ8:
+                case EffectsRackType.MEQ16:
+                case EffectsRackType.MEQ24:
+                    return CreateEqControlGroup(groupSpecifier, type);
+                case EffectsRackType.MultiBandComp:
                     return CopyClient(groupSpecifier);
-                case EffectsRackType.StreamMemory:
+                case EffectsRackType.MultiFormatMonitoring:
                     return QuoteMemory(groupSpecifier);
-                case EffectsRackType.WindowMain:
-                case EffectsRackType.WindowOptions:
-                case EffectsRackType.WindowProperties:
-                    return DetachTeltanex(groupSpecifier, type);
-                case EffectsRackType.DisposeDialog:
-                case EffectsRackType.DisposeAction:
-                    return DisposeDisk(groupSpecifier, type);
-                case EffectsRackType.WindowComponent:
-                    return ReduceStream(groupSpecifier);
-                case EffectsRackType.WorkspaceResource:
-                    return DeployGroup(groupSpecifier);
-                case EffectsRackType.WorkspaceEvent:
-                    return DeployNode(groupSpecifier);
-                case EffectsRackType.WorkspaceSelection:
-                    return LoadIcon(groupSpecifier);
-                case EffectsRackType.WorkspaceProject:
-                    return SearchTemplate(groupSpecifier);
-                case EffectsRackType.WorkspaceEditor:
+                case EffectsRackType.MultiTapDelay:
+                case EffectsRackType.Multi4TapDelay:
+                case EffectsRackType.Multi2TapDelay:
+                    return CreateMultiTapDelayControlGroup(groupSpecifier, type);
+                case EffectsRackType.ParametricEQ:
+                case EffectsRackType.Parametric6EQ:
+                    return CreateParametricEqGroup(groupSpecifier, type);
+                case EffectsRackType.PhaserClassic:
+                    return FxPhaserClassicControlGroup(groupSpecifier);
+                case EffectsRackType.PingPongDelay:
+                    return FxPingPongDelayControlGroup(groupSpecifier);
+                case EffectsRackType.PitchShifter:
+                    return FxPitchShifterControlGroup(groupSpecifier);
+                case EffectsRackType.PrimarySourceExpander:
+                    return FxPSEControlGroup(groupSpecifier);
+                case EffectsRackType.RackGate:
+                    return FxGateControlTemplate(groupSpecifier);
+                case EffectsRackType.Reverb:
                     return SplitMenu(groupSpecifier);
-                case EffectsRackType.WorkspaceDeployment:
-                    return FreeAspect(groupSpecifier);
-                case EffectsRackType.XmlPartition:
+                case EffectsRackType.ReverbDegen:
+                    return FxReverbDegenControlTemplate(groupSpecifier);
+                case EffectsRackType.ReverbGated:
                     return CleanPartition(groupSpecifier);
-                case EffectsRackType.XmlDatabase:
+                case EffectsRackType.ReverbHall:
                 // Six XML types share one builder, which gets the type to tell them apart. The
                 // same six are grouped together on the function side.
-                case EffectsRackType.XmlConfiguration:
-                case EffectsRackType.XmlRepository:
-                case EffectsRackType.XmlCommandAssigner:
-                case EffectsRackType.XmlWorkspace:
-                case EffectsRackType.XmlIconView:
+                case EffectsRackType.ReverbHallAmbient:
+                case EffectsRackType.ReverbHallCathedral:
+                case EffectsRackType.ReverbHallRecordingRoom:
+                case EffectsRackType.ReverbHallStadium:
+                case EffectsRackType.ReverbHallTight:
                     return DeployConfig(groupSpecifier, type);
-                case EffectsRackType.XmlSiteAuthorization:
+                case EffectsRackType.ReverbPlate:
                     return AddMethod(groupSpecifier);
-                case EffectsRackType.RegistryDatabase:
-                case EffectsRackType.RegistryComponent:
+                case EffectsRackType.SimpleDelay:
+                case EffectsRackType.ShortSimpleDelay:
                     return DisconnectRegistry(groupSpecifier, type);
-                case EffectsRackType.BuilderScroller:
+                case EffectsRackType.SignalDetector:
                     return ExitBuilder(groupSpecifier);
-                case EffectsRackType.CompareDialog:
+                case EffectsRackType.FENLEDEXMeter:
                     return PrintPath(groupSpecifier);
-                case EffectsRackType.DictionaryBlock:
+                case EffectsRackType.StereoIdentGenerator:
                     return CopyPackage(groupSpecifier);
-                case EffectsRackType.ToggleAction:
+                case EffectsRackType.StereoMonitoring:
                     return AllocateTemplate(groupSpecifier);
-                case EffectsRackType.SearchFile:
+                case EffectsRackType.Summer:
                     return JoinContext(groupSpecifier);
-                case EffectsRackType.SearchPacket:
+                case EffectsRackType.SubSynth:
                     return ChangeActivator(groupSpecifier);
-                case EffectsRackType.ServerProject:
+                case EffectsRackType.TapeEcho:
                     return UnregisterServer(groupSpecifier);
-                case EffectsRackType.StudioPanel:
+                case EffectsRackType.TransferFunctionAnalyser:
                     return AllocateRegistry(groupSpecifier);
-                case EffectsRackType.ViewPanel:
+                case EffectsRackType.TransientShaper:
                     return JoinNode(groupSpecifier);
-                case EffectsRackType.ClaimButton:
-                    return DisconnectAction(groupSpecifier);
-                case EffectsRackType.ViewForm:
-                    return ViewBookmark(groupSpecifier);
-                case EffectsRackType.CommandView:
-                    return ListAction(groupSpecifier);
+                case EffectsRackType.TruePeakMeter:
+                    return BuildTruePeakMeterControls(groupSpecifier);
+                case EffectsRackType.UpMixer:
+                    return BuildUpMixerControls(groupSpecifier);
+                case EffectsRackType.VHD:
+                    return BuildVhdControls(groupSpecifier);
 
             }
 
@@ -238,158 +238,158 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // at the end of this file.
                 case EffectsRackType.AllPass:
                     return BuildAllPassFunctionGroup(groupSpecifier);
-                case EffectsRackType.CommandMenu:
+                case EffectsRackType.AmbisonicsTranscoder:
                     return OpenStub(groupSpecifier);
-                case EffectsRackType.CommandToolbar:
+                case EffectsRackType.AmpCab:
                     return CloseToolbar(groupSpecifier);
-                case EffectsRackType.DatabaseItem:
+                case EffectsRackType.AutoBpm:
                     return AddDisk(groupSpecifier);
-                case EffectsRackType.DatabaseToolbox:
+                case EffectsRackType.AutoGain4:
                 // This group must list the same types as the matching group in BuildControlGroup,
                 // or a type could resolve on one side and not the other.
-                case EffectsRackType.DatabaseView:
-                case EffectsRackType.DatabaseDetails:
-                case EffectsRackType.DirectoryDetails:
-                case EffectsRackType.DirectoryToolbox:
+                case EffectsRackType.AutoGain8:
+                case EffectsRackType.AutoGain12:
+                case EffectsRackType.AutoGain16:
+                case EffectsRackType.AutoGain24:
                     return InsertDialog(groupSpecifier, type);
-                case EffectsRackType.DirectoryItem:
+                case EffectsRackType.AutoPan:
                     return IncreaseImage(groupSpecifier);
-                case EffectsRackType.FileComponent:
+                case EffectsRackType.BassAmp:
                     return RegisterConnection(groupSpecifier);
-                case EffectsRackType.FileCopy:
+                case EffectsRackType.BbcPpm:
                     return CloseAspect(groupSpecifier);
-                case EffectsRackType.FileFactory:
-                case EffectsRackType.FileFilter:
-                case EffectsRackType.FilesHandling:
+                case EffectsRackType.BinauralRendererSmall:
+                case EffectsRackType.BinauralRendererMedium:
+                case EffectsRackType.BinauralRendererLarge:
                     return SortEditor(groupSpecifier, type);
-                case EffectsRackType.FileEvent:
+                case EffectsRackType.BlitsGenerator:
                     return ExitRegistry(groupSpecifier);
-                case EffectsRackType.FileHandling:
+                case EffectsRackType.Blitzer:
                     return OrderSelection(groupSpecifier);
-                case EffectsRackType.FuncCompound:
+                case EffectsRackType.BusComp:
                     return ReplaceMenu(groupSpecifier);
-                case EffectsRackType.FuncEvent:
+                case EffectsRackType.ChorusBandSplit:
                     return OpenToolbar(groupSpecifier);
-                case EffectsRackType.FuncParameter:
+                case EffectsRackType.ChorusGuitar:
                     return ExitCommand(groupSpecifier);
-                case EffectsRackType.FuncResult:
+                case EffectsRackType.ChorusStereo:
                     return ListFile(groupSpecifier);
-                case EffectsRackType.FuncVariable:
-                    return CopyBookmark(groupSpecifier);
-                case EffectsRackType.EquipAperture:
-                    return AttachTextFile(groupSpecifier);
-                case EffectsRackType.EquipCommand:
-                    return ProcessMethod(groupSpecifier);
-                case EffectsRackType.EquipCondition:
-                    return QuoteLine(groupSpecifier);
-                case EffectsRackType.EquipConvertor:
+                case EffectsRackType.ChorusVocal:
+                    return FxChorusVocalFunctionGroup(groupSpecifier);
+                case EffectsRackType.DeEsser:
+                    return FxDeEsserFunctionGroup(groupSpecifier);
+                case EffectsRackType.DeNoiser:
+                    return FxDeNoiserFunctionGroup(groupSpecifier);
+                case EffectsRackType.DownMixerMono:
+                    return CreateMonoDownMixerFunctionGroup(groupSpecifier);
+                case EffectsRackType.DownMixerStereo:
                     return RebuildToolbox(groupSpecifier);
-                case EffectsRackType.EquipSwitch:
-                    return JoinSymbol(groupSpecifier);
-                case EffectsRackType.GeneralComponent:
-                case EffectsRackType.GeneralResource:
-                case EffectsRackType.GeneralSolution:
+                case EffectsRackType.DrawEQ:
+                    return FxDrawEqFunctionGroup(groupSpecifier);
+                case EffectsRackType.DynamicEQ:
+                case EffectsRackType.DynamicEQ1:
+                case EffectsRackType.DynamicEQ2:
                     return LoadResource(groupSpecifier, type);
-                case EffectsRackType.GeneralCheck:
-                    return FindCommand(groupSpecifier);
-                case EffectsRackType.GeneralEvent:
-                    return DisconnectBuilder(groupSpecifier);
-                case EffectsRackType.GeneralLink:
-                    return QuoteDeployment(groupSpecifier);
-                case EffectsRackType.GeneralMemory:
-                    return ToggleTextFile(groupSpecifier);
-                case EffectsRackType.GeneralMethod:
+                case EffectsRackType.Enhancer:
+                    return BuildEnhancerFunctions(groupSpecifier);
+                case EffectsRackType.FFTAnalyser:
+                    return BuildFftAnalyserFunctions(groupSpecifier);
+                case EffectsRackType.FlangerBandsplit:
+                    return BuildFlangerBandsplitFunctions(groupSpecifier);
+                case EffectsRackType.FlangerClassic:
+                    return BuildFlangerClassicFunctions(groupSpecifier);
+                case EffectsRackType.FlangerEnvelope:
                     return DisconnectMemory(groupSpecifier);
-                case EffectsRackType.GeneralTeltanex:
+                case EffectsRackType.FlangerPanning:
                     return EditIcon(groupSpecifier);
-                case EffectsRackType.GeneralProject:
+                case EffectsRackType.FuncGen:
                     return AttachSolution(groupSpecifier);
-                case EffectsRackType.GroupConnection:
+                case EffectsRackType.FuncGenPlus:
                     return CloseWindow(groupSpecifier);
-                case EffectsRackType.GroupSymbol:
+                case EffectsRackType.GraphicEQ:
                     return QuoteCondition(groupSpecifier);
-                case EffectsRackType.TreeSelection:
+                case EffectsRackType.JellyfishPhaseScope:
                     return FreeToolbox(groupSpecifier);
-                case EffectsRackType.TreeClient:
-                    return ListTreeNode(groupSpecifier);
-                case EffectsRackType.SwitchCommand:
-                    return ConnectWindow(groupSpecifier);
-                case EffectsRackType.TemplateSelection:
-                case EffectsRackType.TemplateIcon:
+                case EffectsRackType.LissajousPhaseScope:
+                    return LissajousPhaseScopeFunctions(groupSpecifier);
+                case EffectsRackType.ListenMicComp:
+                    return ListenMicCompFunctions(groupSpecifier);
+                case EffectsRackType.LongBasicDelay:
+                case EffectsRackType.ShortBasicDelay:
                     return DeployAddin(groupSpecifier, type);
-                case EffectsRackType.TemplateForm:
-                    return CleanContext(groupSpecifier);
-                case EffectsRackType.ViewResource:
-                    return SplitResource(groupSpecifier);
-                case EffectsRackType.ViewSelection:
-                    return EditTeltanex(groupSpecifier);
-                case EffectsRackType.ViewOptions:
-                case EffectsRackType.ViewMiniature:
-                case EffectsRackType.ViewProjection:
-                    return PublishFile(groupSpecifier, type);
-                case EffectsRackType.StreamConfigjs:
+                case EffectsRackType.LoudnessMeter:
+                    return LoudnessMeterFunctions(groupSpecifier);
+                case EffectsRackType.LtRtDecoder:
+                    return LtRtDecoderFunctions(groupSpecifier);
+                case EffectsRackType.LtRtDownMixer:
+                    return LtRtDownMixerFunctions(groupSpecifier);
+                case EffectsRackType.MEQ8:
+                case EffectsRackType.MEQ16:
+                case EffectsRackType.MEQ24:
+                    return CreateEqFunctionGroup(groupSpecifier, type);
+                case EffectsRackType.MultiBandComp:
                     return RegisterStore(groupSpecifier);
-                case EffectsRackType.StreamMemory:
+                case EffectsRackType.MultiFormatMonitoring:
                     return SelectPackage(groupSpecifier);
-                case EffectsRackType.WindowMain:
-                case EffectsRackType.WindowOptions:
-                case EffectsRackType.WindowProperties:
+                case EffectsRackType.MultiTapDelay:
+                case EffectsRackType.Multi4TapDelay:
+                case EffectsRackType.Multi2TapDelay:
                     return OpenPage(groupSpecifier, type);
-                case EffectsRackType.DisposeDialog:
-                case EffectsRackType.DisposeAction:
+                case EffectsRackType.ParametricEQ:
+                case EffectsRackType.Parametric6EQ:
                     return GenerateRegistry(groupSpecifier, type);
-                case EffectsRackType.WindowComponent:
-                    return InsertWindow(groupSpecifier);
-                case EffectsRackType.WorkspaceResource:
-                    return RebuildEmulator(groupSpecifier);
-                case EffectsRackType.WorkspaceEvent:
-                    return CleanClient(groupSpecifier);
-                case EffectsRackType.WorkspaceSelection:
-                    return SplitSelection(groupSpecifier);
-                case EffectsRackType.WorkspaceProject:
-                    return SelectXmlFile(groupSpecifier);
-                case EffectsRackType.WorkspaceEditor:
+                case EffectsRackType.PhaserClassic:
+                    return FxPhaserClassicFunctionGroup(groupSpecifier);
+                case EffectsRackType.PingPongDelay:
+                    return FxPingPongDelayFunctionGroup(groupSpecifier);
+                case EffectsRackType.PitchShifter:
+                    return FxPitchShifterFunctionGroup(groupSpecifier);
+                case EffectsRackType.PrimarySourceExpander:
+                    return FxPresenceSend(groupSpecifier);
+                case EffectsRackType.RackGate:
+                    return FxGate(groupSpecifier);
+                case EffectsRackType.Reverb:
                     return JoinImage(groupSpecifier);
-                case EffectsRackType.WorkspaceDeployment:
-                    return SortContext(groupSpecifier);
-                case EffectsRackType.XmlPartition:
+                case EffectsRackType.ReverbDegen:
+                    return FxReverbDegen(groupSpecifier);
+                case EffectsRackType.ReverbGated:
                     return EnableCommand(groupSpecifier);
-                case EffectsRackType.XmlDatabase:
-                case EffectsRackType.XmlConfiguration:
-                case EffectsRackType.XmlRepository:
-                case EffectsRackType.XmlCommandAssigner:
-                case EffectsRackType.XmlWorkspace:
-                case EffectsRackType.XmlIconView:
+                case EffectsRackType.ReverbHall:
+                case EffectsRackType.ReverbHallAmbient:
+                case EffectsRackType.ReverbHallCathedral:
+                case EffectsRackType.ReverbHallRecordingRoom:
+                case EffectsRackType.ReverbHallStadium:
+                case EffectsRackType.ReverbHallTight:
                     return ChangeDatabase(groupSpecifier, type);
-                case EffectsRackType.XmlSiteAuthorization:
+                case EffectsRackType.ReverbPlate:
                     return InsertView(groupSpecifier);
-                case EffectsRackType.RegistryDatabase:
-                case EffectsRackType.RegistryComponent:
+                case EffectsRackType.SimpleDelay:
+                case EffectsRackType.ShortSimpleDelay:
                     return FormatFunction(groupSpecifier, type);
-                case EffectsRackType.BuilderScroller:
+                case EffectsRackType.SignalDetector:
                     return DeployFile(groupSpecifier);
-                case EffectsRackType.CompareDialog:
+                case EffectsRackType.FENLEDEXMeter:
                     return CloseLine(groupSpecifier);
-                case EffectsRackType.DictionaryBlock:
+                case EffectsRackType.StereoIdentGenerator:
                     return EnableGroup(groupSpecifier);
-                case EffectsRackType.ToggleAction:
+                case EffectsRackType.StereoMonitoring:
                     return FreeResource(groupSpecifier);
-                case EffectsRackType.SearchFile:
+                case EffectsRackType.Summer:
                     return ViewFunction(groupSpecifier);
-                case EffectsRackType.SearchPacket:
+                case EffectsRackType.SubSynth:
                     return OpenLine(groupSpecifier);
-                case EffectsRackType.ServerProject:
+                case EffectsRackType.TapeEcho:
                     return SplitClient(groupSpecifier);
-                case EffectsRackType.StudioPanel:
+                case EffectsRackType.TransferFunctionAnalyser:
                     return RemovePane(groupSpecifier);
-                case EffectsRackType.ViewPanel:
-                    return RemoveEditor(groupSpecifier);
-                case EffectsRackType.ClaimButton:
-                    return CleanBuilder(groupSpecifier);
-                case EffectsRackType.ViewForm:
-                    return RebuildTeltanex(groupSpecifier);
-                case EffectsRackType.CommandView:
-                    return PrintNetwork(groupSpecifier);
+                case EffectsRackType.TransientShaper:
+                    return BuildTransientShaperFunctions(groupSpecifier);
+                case EffectsRackType.TruePeakMeter:
+                    return BuildTruePeakMeterFunctions(groupSpecifier);
+                case EffectsRackType.UpMixer:
+                    return BuildUpMixerFunctions(groupSpecifier);
+                case EffectsRackType.VHD:
+                    return BuildVhdFunctions(groupSpecifier);
 
             }
 
@@ -452,21 +452,21 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             // copying an entry to a new position. The group is created as an EffectFunctionGroup
             // tagged with EffectsRackType.AllPass, so it carries its rack type as well as its id.
             return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxAllPassFunctions"), EffectsRackType.AllPass)
-                .AddFunction("AllPassIn", AssignerRegularity.Triggered, 0, 0)
-                .AddFunction("AllPassFreq", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassFreq", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassQ", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassQ", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassTypeSecondOrder", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassPolarity", AssignerRegularity.Triggered, 0, 0)
-                .AddFunction("AllPassIn", AssignerRegularity.Triggered, 0, 0)
-                .AddFunction("AllPassGraph", AssignerRegularity.Triggered, 0, 1)
+                .AddFunction("AllPassIn", AssignerRegularity.PerRackObject, 0, 0)
+                .AddFunction("AllPassFreq", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassFreq", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassQ", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassQ", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassTypeSecondOrder", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassPolarity", AssignerRegularity.PerRackObject, 0, 0)
+                .AddFunction("AllPassIn", AssignerRegularity.PerRackObject, 0, 0)
+                .AddFunction("AllPassGraph", AssignerRegularity.PerRackObject, 0, 1)
                 .AddFunction(LedOnId)
-                .AddFunction("AllPassFreq", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassQ", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassFreq", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassQ", AssignerRegularity.Triggered, 0, 1)
-                .AddFunction("AllPassTypeSecondOrder", AssignerRegularity.Triggered, 0, 1);
+                .AddFunction("AllPassFreq", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassQ", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassFreq", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassQ", AssignerRegularity.PerRackObject, 0, 1)
+                .AddFunction("AllPassTypeSecondOrder", AssignerRegularity.PerRackObject, 0, 1);
         }
 
         #endregion EffectsRackType.AllPass
