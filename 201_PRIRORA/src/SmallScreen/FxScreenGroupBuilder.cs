@@ -19,13 +19,13 @@ namespace SmallScreen {
       /// Uses the master regularity with regular 1 and index 0; the screen specifier below is taken
       /// from these same three values.
       /// </summary>
-      public readonly static ControlGroupId FxScreenGroupId = new("SSFXScreen", AssignerRegularity.Master, 1, 0);
+      public readonly static ControlGroupId FxScreenGroupId = new("SSFXScreen", AssignerRegularity.PerMaster, 1, 0);
 
       /// <summary>
       /// Rack order here sets the order in which child control and function groups are added, and
       /// both builders loop over this one list so the two sides stay aligned.
       /// </summary>
-      private static readonly EffectsRackType[] FxRackTypes = new[] {EffectsRackType.Tube, EffectsRackType.Fx3, EffectsRackType.URown, EffectsRackType.UGreen, EffectsRackType.UBlue, EffectsRackType.Opto, EffectsRackType.FET, EffectsRackType.Blue, EffectsRackType.Vox, EffectsRackType.Palladium, EffectsRackType.Precision3, EffectsRackType.Precision, EffectsRackType.Vision, EffectsRackType.Impact, EffectsRackType.Island, EffectsRackType.LayerBank2, EffectsRackType.LayerBank3, EffectsRackType.Sync, EffectsRackType.Alpine, EffectsRackType.Expanse, EffectsRackType.Motion, EffectsRackType.Chroma, EffectsRackType.GenR, EffectsRackType.GenU, EffectsRackType.Meteor, EffectsRackType.M2, EffectsRackType.M3, EffectsRackType.M4, EffectsRackType.Graves, EffectsRackType.Eros, EffectsRackType.Channel, EffectsRackType.Vapour, EffectsRackType.Convergence, EffectsRackType.ThreeSixty, EffectsRackType.Mainline, EffectsRackType.Thread, EffectsRackType.Chorus, EffectsRackType.Trem, EffectsRackType.Drift, EffectsRackType.Nova, EffectsRackType.Universe, EffectsRackType.McaHpf, EffectsRackType.McaLimiter, EffectsRackType.McaComp, EffectsRackType.Equiva, EffectsRackType.Equivii, EffectsRackType.Optimix, EffectsRackType.Prism, EffectsRackType.Analysis, EffectsRackType.Metering, EffectsRackType.CinetechCompression, EffectsRackType.CineRoomDelay, EffectsRackType.LargeRoomSimulator, EffectsRackType.GeminiEffect, EffectsRackType.Sweetening, EffectsRackType.FxVerb1, EffectsRackType.FxVerb2, EffectsRackType.VStrip, EffectsRackType.Vu, EffectsRackType.Couplink, EffectsRackType.VPlug, EffectsRackType.Flair, EffectsRackType.FlairSurround, EffectsRackType.QuadSurround, EffectsRackType.Music, EffectsRackType.Amek, EffectsRackType.AmekComp};
+      private static readonly EffectsRackType[] FxRackTypes = new[] {EffectsRackType.Parametric6EQ, EffectsRackType.AutoBpm, EffectsRackType.ParametricEQ, EffectsRackType.PingPongDelay, EffectsRackType.TapeEcho, EffectsRackType.MultiTapDelay, EffectsRackType.Multi4TapDelay, EffectsRackType.Multi2TapDelay, EffectsRackType.SimpleDelay, EffectsRackType.ShortSimpleDelay, EffectsRackType.AutoGain4, EffectsRackType.AutoGain8, EffectsRackType.AutoGain12, EffectsRackType.AutoGain16, EffectsRackType.AutoGain24, EffectsRackType.DrawEQ, EffectsRackType.GraphicEQ, EffectsRackType.MEQ8, EffectsRackType.MEQ16, EffectsRackType.MEQ24, EffectsRackType.DeEsser, EffectsRackType.Reverb, EffectsRackType.BusComp, EffectsRackType.BassAmp, EffectsRackType.AmpCab, EffectsRackType.ReverbDegen, EffectsRackType.FuncGen, EffectsRackType.ChorusVocal, EffectsRackType.ChorusStereo, EffectsRackType.ChorusGuitar, EffectsRackType.ChorusBandSplit, EffectsRackType.PhaserClassic, EffectsRackType.FlangerClassic, EffectsRackType.FlangerEnvelope, EffectsRackType.FlangerBandsplit, EffectsRackType.FlangerPanning, EffectsRackType.DynamicEQ, EffectsRackType.DynamicEQ2, EffectsRackType.DynamicEQ1, EffectsRackType.LissajousPhaseScope, EffectsRackType.JellyfishPhaseScope, EffectsRackType.RackGate, EffectsRackType.MultiBandComp, EffectsRackType.ReverbGated, EffectsRackType.ReverbPlate, EffectsRackType.ReverbHall, EffectsRackType.ReverbHallAmbient, EffectsRackType.ReverbHallCathedral, EffectsRackType.ReverbHallRecordingRoom, EffectsRackType.ReverbHallStadium, EffectsRackType.ReverbHallTight, EffectsRackType.DeNoiser, EffectsRackType.ListenMicComp, EffectsRackType.PitchShifter, EffectsRackType.VHD, EffectsRackType.TransientShaper, EffectsRackType.Enhancer, EffectsRackType.FFTAnalyser, EffectsRackType.StereoMonitoring, EffectsRackType.MultiFormatMonitoring, EffectsRackType.FENLEDEXMeter, EffectsRackType.SubSynth, EffectsRackType.AutoPan, EffectsRackType.TransferFunctionAnalyser, EffectsRackType.SignalDetector, EffectsRackType.Blitzer, EffectsRackType.PrimarySourceExpander};
       protected override void BuildControlGroups() {
          BuildFxScreenControlGroup();
       }
@@ -49,10 +49,10 @@ namespace SmallScreen {
       private void BuildFxFunctionGroups() {
          // One function group is built per mix specifier; with no mix specifiers no FX function
          // groups are created.
-         var mixSpecifiers = GetFunctionGroupSpecifiers( AssignerRegularity.Mix);
+         var mixSpecifiers = GetFunctionGroupSpecifiers( AssignerRegularity.PerRackObject);
          foreach (var mixSpecifier in mixSpecifiers) {
             var mixGroup = new FunctionGroup( mixSpecifier.ToFunctionGroupId( FxFunctionsGroupName))
-                                                       .AddFunction("DSPDeallocated", AssignerRegularity.Mix, null, 0, AssignerFunctionLocation.Network);
+                                                       .AddFunction("DSPDeallocated", AssignerRegularity.PerRackObject, null, 0, AssignerFunctionLocation.AudioServer);
 
             foreach (var rack in FxRackTypes) {
                mixGroup.AddFunctionGroup( BuildRackFunctionGroup( rack, mixSpecifier));
@@ -63,7 +63,7 @@ namespace SmallScreen {
       private ControlGroup BuildRackControlGroup( EffectsRackType rackType, ControlGroupSpecifier controlGroupSpecifier) {
          // Fx3 is routed to the auto BPM placeholder instead of the shared effects builder, so it
          // still appears when all racks are enumerated.
-         return rackType == EffectsRackType.Fx3
+         return rackType == EffectsRackType.AutoBpm
             ? BuildAutoBpmControlGroup( controlGroupSpecifier)
             : SharedSmallScreenEffectsGroups.BuildControlGroup( rackType, controlGroupSpecifier);
       }
@@ -71,7 +71,7 @@ namespace SmallScreen {
       private FunctionGroup BuildRackFunctionGroup( EffectsRackType rackType, FunctionGroupSpecifier groupSpecifier) {
          // Must make the same Fx3 choice as the control-group builder so both sides hold matching
          // children for every rack.
-         return rackType == EffectsRackType.Fx3
+         return rackType == EffectsRackType.AutoBpm
             ? BuildAutoBpmFunctionGroup( groupSpecifier)
             : SharedSmallScreenEffectsGroups.BuildFunctionGroup( rackType, groupSpecifier);
       }
@@ -85,7 +85,7 @@ namespace SmallScreen {
       /// Futures Auto BPM Effect is not yet implemented - this is just a place holder for it to enumerate when looping over all effects.
       /// </summary>
       private static FunctionGroup BuildAutoBpmFunctionGroup( FunctionGroupSpecifier groupSpecifier) {
-         return new EffectFunctionGroup( groupSpecifier.ToFunctionGroupId("FxAutoBpmFunctions"), EffectsRackType.Fx3);
+         return new EffectFunctionGroup( groupSpecifier.ToFunctionGroupId("FxAutoBpmFunctions"), EffectsRackType.AutoBpm);
       }
    }
 }
