@@ -25,6 +25,10 @@ namespace PRIRORA.Tests.SmallScreen
         [Fact]
         public void InsertPagesStepBuildsTheEffectPagesOfEachRackSlot()
         {
+            // The builder's path regularities are read from the config folder, which needs a platform
+            // (as the other parts' tests set it).
+            if (PRIRORA.UtilsLib.ProcessUtil.SoftwarePlatform == PRIRORA.UtilsLib.SoftwarePlatform.Unset)
+                PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
             // The step registers its groups with the process-wide group manager: they are taken out again.
             var store = (Dictionary<ulong, FunctionGroup>)typeof(GroupManager).GetField("functionGroupsByHash", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GroupManager.Instance);
             HashSet<ulong> before;
