@@ -240,6 +240,12 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool DisplayFullScreen => DevelopmentSettings?.DisplayFullScreen ?? IsOnAConsole;
 
+		/// <summary>
+		/// Whether a window whose screen is not found is hidden (and shown again when it is added): on a
+		/// console, where each window has its own screen; elsewhere the windows always show.
+		/// </summary>
+		public static bool HideWindowWhenScreenNotFound => IsOnAConsole;
+
 		/// <summary>A development switch: the mouse on the main window acts as a touch.</summary>
 		public static bool ConvertMouseEventsToTouch => DevelopmentSettings?.ConvertMouseEventsToTouch ?? false;
 
