@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.EventManagement;
@@ -25,7 +27,27 @@ namespace PRIRORA.Tests.LiveAudioServer
         [Fact]
         public void AnErrorMessagePulsesTheOutputLedAndAWarningDoesNot()
         {
-            Assigner assigner = s_assigner.Value;
+            // 216's status bar test registers its own "StatusBarListener": what stands under the two ids is
+            // stood aside while the listener's functions are tried, and they go afterwards.
+            var ids = new[] { new FunctionId("StatusBarListener", AssignerRegularity.PerConsole, 0, 0),
+                              new FunctionId("StatusBarListenerOutput", AssignerRegularity.PerConsole, 0, 0) };
+            var functions = (IDictionary)typeof(Assigner).GetField("_localFunctions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s_assigner.Value);
+            var before = new object[ids.Length];
+            lock (functions)
+                for (int i = 0; i < ids.Length; i++) { before[i] = functions[ids[i].HashU64]; functions.Remove(ids[i].HashU64); }
+            try
+            {
+                ErrorPulsesTheLed(s_assigner.Value);
+            }
+            finally
+            {
+                lock (functions)
+                    for (int i = 0; i < ids.Length; i++) { functions.Remove(ids[i].HashU64); if (before[i] != null) functions[ids[i].HashU64] = before[i]; }
+            }
+        }
+
+        private static void ErrorPulsesTheLed(Assigner assigner)
+        {
             Singleton<StatusBarMessageListener>.Instance.Init();
 
             var shown = new List<LedStatus>();
