@@ -29,8 +29,8 @@ namespace PRIRORA.Effects.ViewModels.Tools
 
                 var slotVal_converter = new[]
                 {
-                    new IconAttributeDriveConverter<FftAnalyserDisplay, double?>(FftAnalyserDisplay.CentreLeft, slotVal_CentreLeft),
-                    new IconAttributeDriveConverter<FftAnalyserDisplay, double?>(FftAnalyserDisplay.Right, slotVal_Right)
+                    new IconDictionaryDirectoryManager<FftAnalyserDisplay, double?>(FftAnalyserDisplay.CentreLeft, slotVal_CentreLeft),
+                    new IconDictionaryDirectoryManager<FftAnalyserDisplay, double?>(FftAnalyserDisplay.Right, slotVal_Right)
                 };
 
                 foreach (var converter in slotVal_converter)

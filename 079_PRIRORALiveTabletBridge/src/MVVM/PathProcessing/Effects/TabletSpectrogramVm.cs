@@ -9,7 +9,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// Spectrogram for the tablet: emits one RGB byte row per plotted time step plus a colour key,
     /// drawn by SpectrogramPlotter.
     /// </summary>
-    public class TabletSpectrogramVm : PRIRORA.ViewModel.Common.ViewModel, IPlotsSpectrogram
+    public class TabletSpectrogramVm : UIFramework.ViewModel, IPlotsSpectrogram
     {
         private readonly TabletFftAnalyserViewModel m_fftAnalyserVm; // not used for refreshing
         private readonly SpectrogramPlotter m_plotter;
@@ -198,7 +198,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         private void UpdateDisplayMode(object o, EventArgs e)
         {
             // The difference mode takes priority over the left or right choice.
-            var displayMode = m_fftAnalyserVm.PlotSourceDifference ? FftAnalyserDisplay.Difference : (PlotsRightSource ? FftAnalyserDisplay.Right : FftAnalyserDisplay.Left);
+            var displayMode = m_fftAnalyserVm.PlotSourceDifference ? FftAnalyserDisplay.RightLeftDifference : (PlotsRightSource ? FftAnalyserDisplay.Right : FftAnalyserDisplay.CentreLeft);
             if (m_display != displayMode)
             {
                 m_display = displayMode;

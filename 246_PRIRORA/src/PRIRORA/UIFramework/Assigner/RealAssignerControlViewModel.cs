@@ -126,6 +126,12 @@ namespace PRIRORA.UIFramework.Assigner
                 Value.StoreLatestValueFromServer(realArgs.RealValue);
         }
 
+        /// <summary>Sends a value to the function, as setting the control does.</summary>
+        public void RequestSetInServer(double requestedValue)
+        {
+            SendValue(requestedValue);
+        }
+
         /// <summary>
         /// Sends a value to the function; dropped while no control is built.
         /// </summary>

@@ -124,7 +124,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
             {
                 slotFreqsControl = new EventAssignerControl(
                     assignerScope.NamePrefix + "SlotFreqs", assignerScope.Regularity, assignerScope.Regular, assignerScope.Index);
-                slotFreqsControl.DisplayChanged += OnSlotFreqsChanged;
+                slotFreqsControl.DisplayChanged += OnSlotFreqsControlDisplayChanged;
             }
             if (slotFreqLabelsControl == null)
             {
@@ -138,7 +138,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
         /// Events whose arguments are not a double list are ignored, and SlotFreqs keeps its last
         /// value. It stays null until the first valid event arrives.
         /// </summary>
-        private void OnSlotFreqsChanged(object sender, ValueEventArgs e)
+        protected virtual void OnSlotFreqsControlDisplayChanged(object sender, ValueEventArgs e)
         {
             var valArgs = e as DoubleListValueEventArgs;
             if (valArgs == null) { return; }
