@@ -38,10 +38,10 @@ namespace PRIRORA.AudioServer.Settings
             : base(initValue, 0.0, 100.0, minScaledValue, maxScaledValue, false)
         {
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.RealDisplayOnly,
+                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsReal,
                     legends ?? defaultLegends,
-                    this) { DisplayUnits = DisplayUnits.Percentage },
-                new SnapshotStorageGenericStorage(this, AutoSection.Meters),
+                    this, displayUnits: DisplayUnits.DisplayUnitsUnknown),
+                new SnapshotStorageGenericStorage(this, AutoSection.Metering),
                 new NoGenericGrouping(this)
                 );
 
