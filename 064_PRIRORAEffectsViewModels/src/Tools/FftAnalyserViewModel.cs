@@ -94,7 +94,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
         /// A view has attached: the history starts, and the graph's meters are read into it at the
         /// meter update rate from now on.
         /// </summary>
-        public void FirstViewAttached()
+        public override void FirstViewAttached()
         {
             if (meterTimer != null)
             {

@@ -1,7 +1,6 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GraphicsAssignerLib;
-using PRIRORA.AssignerLayering;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {

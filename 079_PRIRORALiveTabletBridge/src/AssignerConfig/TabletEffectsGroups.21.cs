@@ -1,7 +1,6 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.TabletBridge.Config;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {

@@ -1,11 +1,8 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
-using PRIRORA.NetworkConnectionManager;
-using PRIRORA.NetworkDatabase;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.ViewModel.AssignerConfig;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {

@@ -3,22 +3,10 @@ using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Consoles.Assigner;
-using PRIRORA.NetworkTypes.Settings;
-using PRIRORA.AssignerPhysicalInput;
 using PRIRORA.AssignerLib;
-using PRIRORA.TabletBridge.Config.VariableAllocation;
-using PRIRORA.DataLogging;
-using PRIRORA.Logging;
 using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using PRIRORA.GraphicsAssignerLib.Functions;
-using PRIRORA.GraphicsAssignerLib.RowSetter;
-using PRIRORA.LiveTabletBridge.Init;
-using PRIRORA.LiveTabletBridge.ViewModels.View;
-using PRIRORA.LiveTabletBridge.Helpers;
-using PRIRORA.LiveTabletBridge.Constants;
-using PRIRORA.LiveTabletBridge.GroupBuilders;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 {

@@ -117,6 +117,15 @@ namespace PRIRORA.UIFramework
 		internal void ReplaceDomainAndAddCommand(DependencyObject element)
 		{
 			views.Add(element);
+			if (views.Count == 1)
+			{
+				FirstViewAttached();
+			}
+		}
+
+		/// <summary>Called when the first view holding this view model is loaded.</summary>
+		public virtual void FirstViewAttached()
+		{
 		}
 
 		/// <summary>A view holding this view model has been unloaded.</summary>
