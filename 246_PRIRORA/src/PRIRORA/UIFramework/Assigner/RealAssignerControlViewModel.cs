@@ -126,9 +126,17 @@ namespace PRIRORA.UIFramework.Assigner
                 Value.StoreLatestValueFromServer(realArgs.RealValue);
         }
 
-        /// <summary>Sends a value to the function, as setting the control does.</summary>
-        public void RequestSetInServer(double requestedValue)
+        /// <summary>
+        /// Sends a value to the function, as setting the control does; with a linking mode, as an
+        /// input value in that mode (absolute or relative).
+        /// </summary>
+        public void RequestSetInServer(double requestedValue, RealValueLinkingMode? linkingMode = null)
         {
+            if (linkingMode.HasValue)
+            {
+                EventAssignerControl?.Send(new InputRealValueEventArgs(requestedValue, linkingMode.Value));
+                return;
+            }
             SendValue(requestedValue);
         }
 

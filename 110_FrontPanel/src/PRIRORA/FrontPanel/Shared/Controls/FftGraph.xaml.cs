@@ -397,7 +397,7 @@ namespace PRIRORA.FrontPanel.Shared.Controls {
             if (this.PlotSourceDifference) {
                 this.maxValuesPlotIndex = BothPlots;
                 this.maxValue = 0;
-                this.CrossoverPlotUpdateMaxValue(recentValues?.GetDbValues(FftAnalyserDisplay.Difference), ref this.maxValuesIndex, ref this.maxValue);
+                this.CrossoverPlotUpdateMaxValue(recentValues?.GetDbValues(FftAnalyserDisplay.RightLeftDifference), ref this.maxValuesIndex, ref this.maxValue);
             } else {
                 this.centreLeftMaxValuesIndex = this.FirstVisibleSlot;
                 this.rightMaxValuesIndex = this.FirstVisibleSlot;
@@ -588,7 +588,7 @@ namespace PRIRORA.FrontPanel.Shared.Controls {
                 // A null values gives 0 dB, the centre line of the difference range. UserSlotIndex
                 // must be within the difference array, because it is indexed without a bounds
                 // check.
-                double userValue = this.values?.GetDbValues(FftAnalyserDisplay.Difference)[this.UserSlotIndex] ?? 0;
+                double userValue = this.values?.GetDbValues(FftAnalyserDisplay.RightLeftDifference)[this.UserSlotIndex] ?? 0;
                 this.UpdateCrossHair(
                         CrossHairConfiguration.User,
                         this.userValuesCrossHairV,

@@ -339,7 +339,7 @@ namespace PRIRORA.FrontPanel.Shared.Controls
     {
       // Difference takes precedence over the right channel; with neither set, the left channel is
       // shown.
-      FftAnalyserDisplay display = PlotSourceDifference ? FftAnalyserDisplay.Difference : PlotRightSource ? FftAnalyserDisplay.Right : FftAnalyserDisplay.Left;
+      FftAnalyserDisplay display = PlotSourceDifference ? FftAnalyserDisplay.RightLeftDifference : PlotRightSource ? FftAnalyserDisplay.Right : FftAnalyserDisplay.CentreLeft;
       if (m_FftAnalyserDisplay != display)
       {
         m_FftAnalyserDisplay = display;
