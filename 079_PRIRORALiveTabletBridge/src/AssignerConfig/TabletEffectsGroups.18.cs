@@ -165,7 +165,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         {
             // The type passed here is fixed to LeVerb, matching the fixed "FxLeVerb" control
             // prefix.
-            var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxLeVerbFunctions"), NetworkTypes.EffectsRackType.LeVerb);
+            var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxLeVerbFunctions"), NetworkTypes.EffectsRackType.Reverb);
 
             // Add the functions to the group
             functionGroup.AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.ChannelSequential)

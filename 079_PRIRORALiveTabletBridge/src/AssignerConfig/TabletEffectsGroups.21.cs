@@ -74,7 +74,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				// Bands are 1-based in control names, but group numbers start at 0. Bands 1 to 4
 				// become 0 to 3.
 				var groupNumber = band - 1;
-				functionGroup.AddFunction($"SubSynthBandMeter", AssignerRegularity.Effects, 0, groupNumber);
+				functionGroup.AddFunction($"SubSynthBandMeter", AssignerRegularity.PerRackObject, 0, groupNumber);
 			}
 
 			for (var band = 1; band <= 4; band++)
@@ -83,7 +83,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				// Titles that appear twice line up with a control and its label, for example Gain
 				// and GainLabel both use "BandGain".
 				foreach (var title in new[] { "BandInState", "ResetBand", "BandGain", "BandGain", "BandCentreFreq", "BandCentreFreq", "BandWidth", "BandWidth", "BandMeter" })
-					functionGroup.AddFunction($"SubSynth{title}", AssignerRegularity.Effects, 0, groupNumber);
+					functionGroup.AddFunction($"SubSynth{title}", AssignerRegularity.PerRackObject, 0, groupNumber);
 			}
 
 			return functionGroup;

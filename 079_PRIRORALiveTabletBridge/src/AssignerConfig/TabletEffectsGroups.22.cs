@@ -25,39 +25,39 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 displayParamNameSpec: "TfAnalyser.Visible")
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Main.Mag",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Main.Phase",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Main.Ir",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Alt.Mag",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Alt.Phase",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Alt.Ir",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.SelectAltView",
@@ -67,141 +67,141 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 )
                 .AddFunction(
                     "TfAnalyser.Play",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.ResetIr",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.ResetTf",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.Graph.TfCoherence",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.Graph.TfMagDb",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.Graph.TfPhaseDeg",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.Graph.Ir",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.Graph.IrDisplayRangeMs",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrZoom.InAndScrollMeterVals",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrZoom.OutAndScrollMeterVals",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrZoom.Reset",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrMeterCentreSample.ScrollL",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrMeterCentreSample.ScrollR",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrMeterCentreSample.ScrollMeterVals",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "LiveTab1_FxTfAnalyser.IrCentreOnVisiblePeak",
-                    AssignerRegularity.Regular,
+                    AssignerRegularity.PerConsole,
                     1, 0, 
-                    AssignerFunctionLocation.Global
+                    AssignerFunctionLocation.Here
                 )
                 .AddFunction(
                     "LiveTab1_FxTfAnalyser.IrCentreOnPeakAndZoomIn",
-                    AssignerRegularity.Regular,
+                    AssignerRegularity.PerConsole,
                     1, 0, 
-                    AssignerFunctionLocation.Global
+                    AssignerFunctionLocation.Here
                 )
                 .AddFunction(
                     "LiveTab1_FxTfAnalyser.IrCentreOnPeakAndZoomOut",
-                    AssignerRegularity.Regular,
+                    AssignerRegularity.PerConsole,
                     1, 0, 
-                    AssignerFunctionLocation.Global
+                    AssignerFunctionLocation.Here
                 )
                 .AddFunction(
                     "LiveTab1_FxTfAnalyser.IrCentreOnPeakAndResetZoom",
-                    AssignerRegularity.Regular,
+                    AssignerRegularity.PerConsole,
                     1, 0, 
-                    AssignerFunctionLocation.Global
+                    AssignerFunctionLocation.Here
                 )
                 .AddFunction(
                     "TfAnalyser.Meter.IrPeakDelayMs",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.RefDelay",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.CohBlankThresh",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.MeterSlotFreqs",
                     AssignerRegularity.Blocked,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TfAnalyser.IrDisplay",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 ); 
         }  
         
@@ -260,63 +260,63 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             )       
                 .AddFunction(
                     "TransientShaperGain",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperGain",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperAmount",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperAmount",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperSpeed",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperInvert",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperMomentarySolo",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                         "TransientShaperOutGain",
-                        AssignerRegularity.Static,
+                        AssignerRegularity.PerConsole,
                         0, 0,
-                        AssignerFunctionLocation.Network
+                        AssignerFunctionLocation.AudioServer
                     )
                 .AddFunction(
                     "TransientShaperOutGain",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "TransientShaperSpeed",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 );
         }      
 
@@ -378,93 +378,93 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 EffectsRackType.PingPongDelay
             ).AddFunction(
                     "PingPongDelayTempoLink",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDelayTime",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayMix",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayMix",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDspDelayTime",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDspDelayTime",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDelayTimeOffset",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDelayTimeOffset",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayFeedback",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayFeedback",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayWidth",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayWidth",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayLRFlip",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayDelayTime",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 )
                 .AddFunction(
                     "PingPongDelayNoteValue",
-                    AssignerRegularity.Static,
+                    AssignerRegularity.PerConsole,
                     0, 0,
-                    AssignerFunctionLocation.Network
+                    AssignerFunctionLocation.AudioServer
                 );
         }      
 

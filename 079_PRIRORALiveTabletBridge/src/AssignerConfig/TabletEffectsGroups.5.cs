@@ -47,7 +47,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // knob and its display both map to the same function, so Mix, ModRate, ModDepth and
             // Width each appear twice. The voice buttons each map to their own function. Adding,
             // removing or reordering a control means doing the same here.
-            return new EffectFunctionGroup (groupSpec.ToFunctionGroupId ("FxChorusStereoFunctions"), EffectsRackType.Chorus)
+            return new EffectFunctionGroup (groupSpec.ToFunctionGroupId ("FxChorusStereoFunctions"), EffectsRackType.DynamicEQ)
                 .AddFunction ("ChorusStereoMix", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)
                 .AddFunction ("ChorusStereoMix", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)
                 .AddFunction ("ChorusStereoModRate", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)
@@ -96,7 +96,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         /// </summary>
         private static FunctionGroup BuildChorusVocalFunctionGroup (FunctionGroupSpecifier groupSpec)
         {
-            return new EffectFunctionGroup (groupSpec.ToFunctionGroupId ("FxChorusVocalFunctions"), EffectsRackType.VocalChorus)
+            return new EffectFunctionGroup (groupSpec.ToFunctionGroupId ("FxChorusVocalFunctions"), EffectsRackType.ChorusVocal)
                 .AddFunction ("ChorusVocalMix", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)
                 .AddFunction ("ChorusVocalMix", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)
                 .AddFunction ("ChorusVocalModRate", AssignerRegularity.SingleCrosspointReflexive, 0, 0, AssignerFunctionLocation.MixBusEffect)

@@ -29,7 +29,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             {
                 case EffectsRackType.AmpCab:
                     return BuildAmpCabControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.AutoGain:
+                case EffectsRackType.AutoGain4:
                 case EffectsRackType.AutoGain2x4:
                 case EffectsRackType.AutoGain2x6:
 				case EffectsRackType.AutogainDuo8to2:
@@ -57,7 +57,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildDeEsserControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.DeNoiser:
                     return BuildDeNoiserControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.DrawEq:
+                case EffectsRackType.DrawEQ:
                     return BuildDrawEqControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.DynamicEq:
                 case EffectsRackType.DynamicEq_32Bands:
@@ -67,7 +67,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildDynamicEqControlGroup(groupSpecifier, type, tabletInstancePrefix);
                 case EffectsRackType.Enhancer:
                     return BuildEnhancerControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.FftAnalyser:
+                case EffectsRackType.FFTAnalyser:
                     return BuildFftAnalyserControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.FlangerBandsplit:
                     return BuildFlangerBandsplitControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -77,7 +77,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildFlangerEnvelopeControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.FlangerPanning:
                     return BuildFlangerPanningControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.FunctionGenerator:
+                case EffectsRackType.FuncGen:
                     return BuildFunctionGeneratorControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.Fusion:
                     return BuildFusionControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -94,7 +94,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				case EffectsRackType.MultiTapDelay_300:
                     // The MultiTapDelay variants share one builder, which receives the type.
                     return BuildMultiTapDelayControlGroup(groupSpecifier, type, tabletInstancePrefix);
-                case EffectsRackType.MultibandComp:
+                case EffectsRackType.MultiBandComp:
                     return BuildMultiBandCompControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.MEq:
                 case EffectsRackType.MEq_24:
@@ -123,7 +123,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 case EffectsRackType.ReverbHall_4:
                     // All six ReverbHall variants share one builder, which receives the type.
                     return BuildReverbHallControlGroup(groupSpecifier, type, tabletInstancePrefix);
-                case EffectsRackType.LeVerb:
+                case EffectsRackType.Reverb:
                     return BuildLeVerbControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.ReverbGated:
                     return BuildReverbGatedControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -131,7 +131,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildReverbPlateControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.ReverbDegen:
                     return BuildReverbDegenControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.FenledexMeter:
+                case EffectsRackType.FENLEDEXMeter:
                     return BuildFenledexMeterControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.StereoMonitoring:
                     return BuildStereoMonitoringControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -175,7 +175,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			{
 				case EffectsRackType.AmpCab:
 					return BuildAmpCabFunctionGroup(groupSpecifier);
-				case EffectsRackType.AutoGain:
+				case EffectsRackType.AutoGain4:
 				case EffectsRackType.AutoGain2x4:
 				case EffectsRackType.AutoGain2x6:
 				case EffectsRackType.AutogainDuo8to2:
@@ -201,7 +201,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildDeEsserFunctionGroup(groupSpecifier);
 				case EffectsRackType.DeNoiser:
 					return BuildDeNoiserFunctionGroup(groupSpecifier);
-				case EffectsRackType.DrawEq:
+				case EffectsRackType.DrawEQ:
 					return BuildDrawEqFunctionGroup(groupSpecifier);
 				case EffectsRackType.DynamicEq:
 				case EffectsRackType.DynamicEq_32Bands:
@@ -209,7 +209,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildDynamicEqFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.Enhancer:
 					return BuildEnhancerFunctionGroup(groupSpecifier);
-				case EffectsRackType.FftAnalyser:
+				case EffectsRackType.FFTAnalyser:
 					return BuildFftAnalyserFunctionGroup(groupSpecifier);
 				case EffectsRackType.FlangerBandsplit:
 					return BuildFlangerBandsplitFunctionGroup(groupSpecifier);
@@ -219,7 +219,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildFlangerEnvelopeFunctionGroup(groupSpecifier);
 				case EffectsRackType.FlangerPanning:
 					return BuildFlangerPanningFunctionGroup(groupSpecifier);
-				case EffectsRackType.FunctionGenerator:
+				case EffectsRackType.FuncGen:
 					return BuildFunctionGeneratorFunctionGroup(groupSpecifier);
 				case EffectsRackType.Fusion:
 					return BuildFusionFunctionGroup(groupSpecifier);
@@ -236,7 +236,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				case EffectsRackType.SimpleDelay:
 				case EffectsRackType.SimpleDelay_PRIRORA:
 					return BuildSimpleDelayFunctionGroup(groupSpecifier, type);
-				case EffectsRackType.MultibandComp:
+				case EffectsRackType.MultiBandComp:
 					return BuildMultiBandCompFunctionGroup(groupSpecifier);
 				case EffectsRackType.MultiTapDelay:
 				case EffectsRackType.MultiTapDelay_400:
@@ -266,7 +266,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 case EffectsRackType.ReverbHall_3:
                 case EffectsRackType.ReverbHall_4:
 					return BuildReverbHallFunctionGroup(groupSpecifier, type);
-				case EffectsRackType.LeVerb:
+				case EffectsRackType.Reverb:
 					return BuildLeVerbFunctionGroup(groupSpecifier);
 				case EffectsRackType.ReverbGated:
 					return BuildReverbGatedFunctionGroup(groupSpecifier);
@@ -274,7 +274,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildReverbPlateFunctionGroup(groupSpecifier);
 				case EffectsRackType.ReverbDegen:
 					return BuildReverbDegenFunctionGroup(groupSpecifier);
-				case EffectsRackType.FenledexMeter:
+				case EffectsRackType.FENLEDEXMeter:
 					return BuildFenledexMeterFunctionGroup(groupSpecifier);
 				case EffectsRackType.StereoMonitoring:
 					return BuildStereoMonitoringFunctionGroup(groupSpecifier);

@@ -306,7 +306,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             fgSingle.AddFunction("PathRalvodor", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
                             // The index number is shown as a Regular at offset -2 with the Default
                             // location, unlike the Listened source functions above it.
-                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Default);                       
+                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Unknown);                       
                         }
                     }
 

@@ -200,7 +200,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // building it only once is enough.
                     if (s_blankFullEQFunctionGroup == null)
                     {
-                        s_blankFullEQFunctionGroup = new FunctionGroup("BlankBayFullEQFunctions", AssignerRegularity.Console, 0, 0);
+                        s_blankFullEQFunctionGroup = new FunctionGroup("BlankBayFullEQFunctions", AssignerRegularity.PerConsole, 0, 0);
                         //Filter In/Activate and EQ In/Activate
                         for (var count = 0; count < 2; count++)
                         {
@@ -387,7 +387,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 if(PathRegularityConfig.RoutesToAuxes(regularity, true))
                 {
                     pathProcessingGroup.AddFunctionGroup(auxDetailsFunctions, "AuxDetailsPerAux");
-                    MakeBusGainAndPanGroups(specifier, AssignerRegularity.Aux, AuxPagingFunction);
+                    MakeBusGainAndPanGroups(specifier, AssignerRegularity.PerAux, AuxPagingFunction);
                 }
                 else
                 {
@@ -396,7 +396,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 // The details group always receives one blank child per aux bus control, whether
                 // or not the path routes to auxes.
-                for (var blankIndex = 1; blankIndex <= s_numBusControls[AssignerRegularity.Aux]; blankIndex++)
+                for (var blankIndex = 1; blankIndex <= s_numBusControls[AssignerRegularity.PerAux]; blankIndex++)
                 {
                     auxDetailsFunctions.AddBlankFunctionGroup();
                 }
@@ -411,15 +411,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // functions, 2 max counts and the display. The else branch must keep this count.
                 if(PathRegularityConfig.RoutesToAuxes(regularity, true))
                 {
-                    auxSelectFunctions.AddFunction("SelectAuxGain", AssignerRegularity.Console);
-                    if(PathRegularityConfig.HasCrosspointPanControlToBusRegularity(regularity, AssignerRegularity.Aux))
+                    auxSelectFunctions.AddFunction("SelectAuxGain", AssignerRegularity.PerConsole);
+                    if(PathRegularityConfig.HasCrosspointPanControlToBusRegularity(regularity, AssignerRegularity.PerAux))
                     {
-                        auxSelectFunctions.AddFunction("SelectAuxPan", AssignerRegularity.Console);
-                        auxSelectFunctions.AddFunction("SelectAuxDivergence", AssignerRegularity.Console);
-                        auxSelectFunctions.AddFunction("SelectAuxWidth", AssignerRegularity.Console);
-                        auxSelectFunctions.AddFunction("SelectAuxFrontRearPan", AssignerRegularity.Console);
-                        auxSelectFunctions.AddFunction("SelectAuxDepth", AssignerRegularity.Console);
-                        auxSelectFunctions.AddFunction("SelectAuxLFEGain", AssignerRegularity.Console);
+                        auxSelectFunctions.AddFunction("SelectAuxPan", AssignerRegularity.PerConsole);
+                        auxSelectFunctions.AddFunction("SelectAuxDivergence", AssignerRegularity.PerConsole);
+                        auxSelectFunctions.AddFunction("SelectAuxWidth", AssignerRegularity.PerConsole);
+                        auxSelectFunctions.AddFunction("SelectAuxFrontRearPan", AssignerRegularity.PerConsole);
+                        auxSelectFunctions.AddFunction("SelectAuxDepth", AssignerRegularity.PerConsole);
+                        auxSelectFunctions.AddFunction("SelectAuxLFEGain", AssignerRegularity.PerConsole);
                     }
                     else
                     {
@@ -432,15 +432,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         auxSelectFunctions.AddFunction(NoFunctionId);
                         auxSelectFunctions.AddFunction(NoFunctionId);
                     }
-                    auxSelectFunctions.AddFunction("TabletAuxPaging", AssignerRegularity.Console);
+                    auxSelectFunctions.AddFunction("TabletAuxPaging", AssignerRegularity.PerConsole);
 
                     auxSelectFunctions.AddFunction(m_auxBusPagesFunction.Id);
                     auxSelectFunctions.AddFunction(m_dryAuxBusPagesFunction.Id);
 
-                    auxSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.Aux));
-                    auxSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.AuxDry));
+                    auxSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerAux));
+                    auxSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerDryAux));
 
-                    auxSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Aux Sends", LedColourType.Off, "Dry Aux Sends"));
+                    auxSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Aux Sends", LedColourType.NotSet, "Dry Aux Sends"));
                 }
                 else
                 {
@@ -467,7 +467,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 if(PathRegularityConfig.RoutesToStems(regularity, true))
                 {
                     pathProcessingGroup.AddFunctionGroup(stemDetailsFunctions, "StemDetailsPerStem");
-                    MakeBusGainAndPanGroups(specifier, AssignerRegularity.Stem, StemPagingFunction);
+                    MakeBusGainAndPanGroups(specifier, AssignerRegularity.PerStem, StemPagingFunction);
                 }
                 else
                 {
@@ -475,7 +475,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 }
                 // The stem layout mirrors the aux layout exactly: a details group with one blank
                 // per stem bus control, then 13 select slots.
-                for (var blankIndex = 1; blankIndex <= s_numBusControls[AssignerRegularity.Stem]; blankIndex++)
+                for (var blankIndex = 1; blankIndex <= s_numBusControls[AssignerRegularity.PerStem]; blankIndex++)
                 {
                     stemDetailsFunctions.AddBlankFunctionGroup();
                 }
@@ -488,15 +488,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if(PathRegularityConfig.RoutesToStems(regularity, true))
                 {
-                    stemSelectFunctions.AddFunction("SelectStemGain", AssignerRegularity.Console);
-                    if(PathRegularityConfig.HasCrosspointPanControlToBusRegularity(regularity, AssignerRegularity.Stem))
+                    stemSelectFunctions.AddFunction("SelectStemGain", AssignerRegularity.PerConsole);
+                    if(PathRegularityConfig.HasCrosspointPanControlToBusRegularity(regularity, AssignerRegularity.PerStem))
                     {
-                        stemSelectFunctions.AddFunction("SelectStemPan", AssignerRegularity.Console);
-                        stemSelectFunctions.AddFunction("SelectStemDivergence", AssignerRegularity.Console);
-                        stemSelectFunctions.AddFunction("SelectStemWidth", AssignerRegularity.Console);
-                        stemSelectFunctions.AddFunction("SelectStemFrontRearPan", AssignerRegularity.Console);
-                        stemSelectFunctions.AddFunction("SelectStemDepth", AssignerRegularity.Console);
-                        stemSelectFunctions.AddFunction("SelectStemLFEGain", AssignerRegularity.Console);
+                        stemSelectFunctions.AddFunction("SelectStemPan", AssignerRegularity.PerConsole);
+                        stemSelectFunctions.AddFunction("SelectStemDivergence", AssignerRegularity.PerConsole);
+                        stemSelectFunctions.AddFunction("SelectStemWidth", AssignerRegularity.PerConsole);
+                        stemSelectFunctions.AddFunction("SelectStemFrontRearPan", AssignerRegularity.PerConsole);
+                        stemSelectFunctions.AddFunction("SelectStemDepth", AssignerRegularity.PerConsole);
+                        stemSelectFunctions.AddFunction("SelectStemLFEGain", AssignerRegularity.PerConsole);
                     }
                     else
                     {
@@ -508,15 +508,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         stemSelectFunctions.AddFunction(NoFunctionId);
                         stemSelectFunctions.AddFunction(NoFunctionId);
                     }
-                    stemSelectFunctions.AddFunction("TabletStemPaging", AssignerRegularity.Console);
+                    stemSelectFunctions.AddFunction("TabletStemPaging", AssignerRegularity.PerConsole);
 
                     stemSelectFunctions.AddFunction(m_stemBusPagesFunction.Id);
                     stemSelectFunctions.AddFunction(m_dryStemBusPagesFunction.Id);
 
-                    stemSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.Stem));
-                    stemSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.StemDry));
+                    stemSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerStem));
+                    stemSelectFunctions.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerDryStem));
 
-                    stemSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Stem Sends", LedColourType.Off, "Dry Stem Sends"));
+                    stemSelectFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Full Stem Sends", LedColourType.NotSet, "Dry Stem Sends"));
                 }
                 else
                 {
@@ -679,7 +679,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                         // The mute group index format is placed at the console regularity, with
                         // regular 0 and location bay.
-                        mgDetailFunctionGroup.AddFunction(MgIndexFormatFuncName, AssignerRegularity.Console, 0, -1, AssignerFunctionLocation.Bay);
+                        mgDetailFunctionGroup.AddFunction(MgIndexFormatFuncName, AssignerRegularity.PerConsole, 0, -1, AssignerFunctionLocation.Bay);
                     }
                     else
                     {

@@ -231,10 +231,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
             //  Raw Paging Functions
             this.VcaPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.Group,
-                0, 0, "VCA", AssignerRegularity.Vca,
+                0, 0, "VCA", AssignerRegularity.PerVca,
                 "VcaDetailViewPaging.Range", LedColourType.LightGrey, NumVcasInVcaMgDisplay);
             this.MuteGroupDetailViewPagingFunction = new PagingFunction("MuteGroupDetailViewPaging", AssignerRegularity.Group,
-                0, 0, "MG", AssignerRegularity.MuteGroup,
+                0, 0, "MG", AssignerRegularity.PerMuteGroup,
                 "MuteGroupDetailViewPaging.Range", LedColourType.LightGrey, 16);
             MuteGroupBusSelectFunction.RegisterPagingFunction(this.MuteGroupDetailViewPagingFunction);
             this.MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.Group,
@@ -255,7 +255,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             DryMasterSelectFunction = new BusSelectFunction("SelectedDryMaster", AssignerRegularity.Group, 0, 0,
                 new[] {"DMsr", "DryMaster"}, new[] { AssignerRegularity.PerDryMaster}, "DryMasterSelect");
             MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.Group, 0, 0,
-                new[] {"MG", "Mute Group"}, new[] {AssignerRegularity.MuteGroup}, "MuteGroupSelect");
+                new[] {"MG", "Mute Group"}, new[] {AssignerRegularity.PerMuteGroup}, "MuteGroupSelect");
             
         }
 
@@ -363,16 +363,16 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         {
             // One index label function per regular, which formats that regular's index with "{0}".
             // The same pattern repeats for VCA, Master and DryMaster.
-            foreach (int regular in AssignerRegularity.MuteGroup.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerMuteGroup.AllRegulars())
             {
                 new IndexFormatDisplayFunction(MgIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
-                    "{0}", AssignerRegularity.MuteGroup);
+                    "{0}", AssignerRegularity.PerMuteGroup);
             }
 
-            foreach (int regular in AssignerRegularity.Vca.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerVca.AllRegulars())
             {
                 new IndexFormatDisplayFunction(VcaIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
-                    "{0}", AssignerRegularity.Vca);
+                    "{0}", AssignerRegularity.PerVca);
             }
             foreach (int regular in AssignerRegularity.PerMaster.AllRegulars())
             {

@@ -148,7 +148,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // point, later calls will not retry, and the function groups stay incomplete.
                 s_functionsCreated = true;
 
-                var screen1GroupSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.SmallScreen,
+                var screen1GroupSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.PerMuteGroup,
                                                                         null,
                                                                         null,
                                                                         (int)DisplayPurpose.Effects,
@@ -163,7 +163,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // mirrors the control order above.
                     GroupBuilderNetworkLocationHelpers.AddFunction(fg,
                                              "DSPDeallocated",
-                                             AssignerRegularity.SmallScreen,
+                                             AssignerRegularity.PerMuteGroup,
                                              null,
                                              0,
                                              AssignerFunctionLocation.AudioServer);
