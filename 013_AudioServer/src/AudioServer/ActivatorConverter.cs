@@ -3,15 +3,9 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.Routing;
-using PRIRORA.AudioEngineLib.SignalFlowTreeLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.Common.BusLib;
-using PRIRORA.AudioServer.Common.FunctionLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.SsqmLib;
-using PRIRORA.DataProcessorLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -31,21 +25,21 @@ namespace AudioServer
 		{
 			// The console pre-fader resolver is the leader; each studio and monitor resolver is
 			// passed it and joins its follower list.
-			IconResolver nameToken = CheckComponent(AssignerRegularity.ConsolePreFader, 0);
+			IconResolver nameToken = CheckComponent(AssignerRegularity.PerConsole, 0);
 
 			if (Options.Options.HasStudioMonitors)
 			{
-				foreach (int e in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Studio))
+				foreach (int e in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerStudioMonitor))
 				{
-					CheckComponent(AssignerRegularity.Studio, e, nameToken);
+					CheckComponent(AssignerRegularity.PerStudioMonitor, e, nameToken);
 				}
 			}
 
 			if (Options.Options.HasMonitorSection)
 			{
-				foreach (int e in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Monitor))
+				foreach (int e in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerChan))
 				{
-					CheckComponent(AssignerRegularity.Monitor, e, nameToken);
+					CheckComponent(AssignerRegularity.PerChan, e, nameToken);
 				}
 			}
 		}

@@ -6,12 +6,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.AudioServer.CentreSectionLib;
-using PRIRORA.AudioServer.Common.BusLib;
-using PRIRORA.AudioServer.Common.FunctionLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.SsqmLib;
-using PRIRORA.AudioEngineLib.SignalFlowTreeLib;
-using PRIRORA.AudioEngineLib.Routing;
 using PRIRORA.AudioServer.Common;
 
 namespace AudioServer
@@ -25,7 +20,7 @@ namespace AudioServer
 		#region Private Fields
 
 		// Make sure that the default initial value is `Normal'
-		private static readonly EnumValueEventArgs<TransmissionMode> userDataInitialized = new EnumValueEventArgs<TransmissionMode>(TransmissionMode.Normal);
+		private static readonly EnumValueEventArgs<TransmissionMode> userDataInitialized = EnumValueEventArgs<TransmissionMode>.GetEnumValueEventArgs(TransmissionMode.Off);
 
 		private readonly IconResolver rootUserData;
 		private static readonly string[] nextUri = new[] { "Mode", "TxMode", "Transmission Mode" };
@@ -41,7 +36,7 @@ namespace AudioServer
 
 			// The mode is neither saved nor grouped, so it starts at the shared Normal default
 			// each time.
-			SetFunctions(new EnumGenericAssignerFunction<TransmissionMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DISPLAY_AS_SPECIAL), new NoGenericStorage(this), new NoGenericGrouping(this));
+			SetFunctions(new EnumGenericAssignerFunction<TransmissionMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum), new NoGenericStorage(this), new NoGenericGrouping(this));
 		}
 
 		#endregion Public Constructors

@@ -4,14 +4,9 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.Routing;
-using PRIRORA.AudioEngineLib.SignalFlowTreeLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.Common.BusLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.SsqmLib;
-using PRIRORA.DataProcessorLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -28,8 +23,8 @@ namespace AudioServer
 		// Mapping from TransmissionMode to LEDColourType
 		private static readonly Dictionary<TransmissionMode, LedColourType> activeCancel = new Dictionary<TransmissionMode, LedColourType>()
 		{
-			{ TransmissionMode.Normal, LedColourType.White },
-			{ TransmissionMode.Rehearsal, LedColourType.Amber },
+			{ TransmissionMode.Off, LedColourType.White },
+			{ TransmissionMode.Rehearsal, LedColourType.Orange },
 			{ TransmissionMode.OnAir, LedColourType.Red }
 		};
 
@@ -40,7 +35,7 @@ namespace AudioServer
 		private readonly List<IconResolver> sessionCount;
 		private readonly ContextCollection firstSyncObject;
 
-		public IconResolver(AssignerRegularity nameToken, int reasonCount, IconResolver syncObjectLength = null) : base(nameToken, reasonCount, AutoSection.IconPair, LedColourType.Off, true)
+		public IconResolver(AssignerRegularity nameToken, int reasonCount, IconResolver syncObjectLength = null) : base(nameToken, reasonCount, AutoSection.NotSet, LedColourType.NotSet, true)
 		{
 			sessionCount = new List<IconResolver>();
 
@@ -91,18 +86,18 @@ namespace AudioServer
 		{
 			FunctionId by = firstSyncObject.GenericAssignerFunction.Id;
 			// Three direct switches, one for each mode; each lights in that mode's colour.
-			EnumToSwitch<TransmissionMode> toBeMapped = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOff", lastContainer, TransmissionMode.Normal, activeCancel[TransmissionMode.Normal]);
-			EnumToSwitch<TransmissionMode> scope = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeRehearsal", namesCount, TransmissionMode.Rehearsal, activeCancel[TransmissionMode.Rehearsal]);
+			EnumToSwitch<TransmissionMode> toBeMapped = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOff", lastContainer, TransmissionMode.Off, switchFunctionBaseColour: activeCancel[TransmissionMode.Off]);
+			EnumToSwitch<TransmissionMode> scope = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeRehearsal", namesCount, TransmissionMode.Rehearsal, switchFunctionBaseColour: activeCancel[TransmissionMode.Rehearsal]);
 
-			EnumToSwitch<TransmissionMode> toBeInTheKeyingLog = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOnAir", propStoreToken, TransmissionMode.OnAir, activeCancel[TransmissionMode.OnAir]);
+			EnumToSwitch<TransmissionMode> toBeInTheKeyingLog = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOnAir", propStoreToken, TransmissionMode.OnAir, switchFunctionBaseColour: activeCancel[TransmissionMode.OnAir]);
 
 			new PressHoldSwitch(toBeMapped.SwitchAssignerFunction.Id, "PressHold.TransmissionModeOff");
 			new PressHoldSwitch(scope.SwitchAssignerFunction.Id, "PressHold.TransmissionModeRehearsal");
 
 			// Toggle switches flip between their mode and Normal, and show On only while in that
 			// mode.
-			EnumToSwitch<TransmissionMode> mapResult = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeRehearsalOnOff", namesCount, new List<TransmissionMode> { TransmissionMode.Rehearsal, TransmissionMode.Normal }, new Dictionary<TransmissionMode, LedValueEventArgs>() { { TransmissionMode.Rehearsal, LedValueEventArgs.On } }, activeCancel[TransmissionMode.Rehearsal]);
-			EnumToSwitch<TransmissionMode> fileContentsReplacement = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOnAirOnOff", propStoreToken, new List<TransmissionMode> { TransmissionMode.OnAir, TransmissionMode.Normal }, new Dictionary<TransmissionMode, LedValueEventArgs>() { { TransmissionMode.OnAir, LedValueEventArgs.On } }, activeCancel[TransmissionMode.OnAir]);
+			EnumToSwitch<TransmissionMode> mapResult = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeRehearsalOnOff", namesCount, new List<TransmissionMode> { TransmissionMode.Rehearsal, TransmissionMode.Off }, new Dictionary<TransmissionMode, LedValueEventArgs>() { { TransmissionMode.Rehearsal, LedValueEventArgs.On } }, switchFunctionBaseColour: activeCancel[TransmissionMode.Rehearsal]);
+			EnumToSwitch<TransmissionMode> fileContentsReplacement = new EnumToSwitch<TransmissionMode>(by, "TransmissionModeOnAirOnOff", propStoreToken, new List<TransmissionMode> { TransmissionMode.OnAir, TransmissionMode.Off }, new Dictionary<TransmissionMode, LedValueEventArgs>() { { TransmissionMode.OnAir, LedValueEventArgs.On } }, switchFunctionBaseColour: activeCancel[TransmissionMode.OnAir]);
 
 			new PressHoldSwitch(mapResult.SwitchAssignerFunction.Id, "PressHold.TransmissionModeRehearsalOnOff");
 			new PressHoldSwitch(fileContentsReplacement.SwitchAssignerFunction.Id, "PressHold.TransmissionModeOnAirOnOff", false, true);
@@ -120,7 +115,7 @@ namespace AudioServer
 			// UpdateHardware and another ShowEditor.
 			if (nameToken != OpenMemory)
 			{
-				firstSyncObject.SetValue(new EnumValueEventArgs<TransmissionMode>(nameToken));
+				firstSyncObject.SetValue(EnumValueEventArgs<TransmissionMode>.GetEnumValueEventArgs(nameToken));
 			}
 		}
 
