@@ -15,7 +15,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using static PRIRORA.NetworkTypes.AssignerRegularityHelper;
-using static PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace AudioServer
 {
