@@ -40,7 +40,7 @@ namespace AudioServer
             /// Legs counts the rack legs one instance occupies. groupLimit may be null, meaning "up
             /// to MaxNum". connectAction is run once by the TextFileEditor constructor.
             /// </summary>
-            public EffectTypeInfo(EffectsRackType type, int legs, SelectionHelper.OutlineResolver resolver, int groupSize = 1, int? groupLimit = DefaultGroupLimit, int blockCount = 1, int flags = 0, EffectTypeFormatConstraint formatConstraint = EffectTypeFormatConstraint.None, int? dspLegs = null, Action connectAction = null)
+            public EffectTypeInfo(EffectsRackType type, int legs, SelectionHelper.OutlineResolver resolver, int groupSize = 1, int? groupLimit = DefaultGroupLimit, int blockCount = 1, int flags = 0, EffectTypeFormatConstraint formatConstraint = EffectTypeFormatConstraint.Unconstrained, int? dspLegs = null, Action connectAction = null)
             {
                 // The per-type instance maximum is taken from the maximum-numbers contract at 48
                 // kHz, not from the current model or sample rate. It is fixed once, when the
@@ -1224,7 +1224,7 @@ new SeverityTraceSource("EffectsRack");
             EffectTypeInfo info;
             if (!effectTypeInfos.TryGetValue(effectType, out info))
             {
-                return EffectTypeFormatConstraint.None;
+                return EffectTypeFormatConstraint.Unconstrained;
             }
 
             return info.FormatConstraint;

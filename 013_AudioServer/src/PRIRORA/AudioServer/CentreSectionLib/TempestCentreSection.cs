@@ -20,6 +20,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 	using Options;
 	using PRIRORA.AudioServer;
 	using UtilsLib;
+	using ActivatorConverter = global::AudioServer.ActivatorConverter;
 
 	public class TempestCentreSection : CentreSection
 	{
