@@ -333,13 +333,13 @@ exit:
 
         private void ShowDomain()
         {
-            if ( GetProcessingBlock(  ProcessingBlockType.InputGain ) is OutlineContext inputGainBlock )
+            if ( GetProcessingBlock(  ProcessingBlockType.ProcessingOrderBlock ) is OutlineContext inputGainBlock )
                 inputGainBlock.CheckPath();
         }
 
         private void FormatDomain(BitmapSettings nameToken = null)
         {
-            if ( GetProcessingBlock(  ProcessingBlockType.InputGain ) is OutlineContext inputGainBlock )
+            if ( GetProcessingBlock(  ProcessingBlockType.ProcessingOrderBlock ) is OutlineContext inputGainBlock )
                 inputGainBlock.BatchBuildForm(nameToken);
         }
 
@@ -354,7 +354,7 @@ exit:
             // Blocks that do not belong to this path come back as Invalid and raise no event.
             ProcessingBlockType processingBlockType = GetProcessingBlockType(nameToken);
 
-            if (processingBlockType != ProcessingBlockType.Invalid)
+            if (processingBlockType != ProcessingBlockType.InvalidBlock)
             {
                 QuoteBitmap(processingBlockType, reasonCount);
 
@@ -367,7 +367,7 @@ exit:
         {
             ProcessingBlockType processingBlockType = GetProcessingBlockType(nameToken);
 
-            if (processingBlockType != ProcessingBlockType.Invalid)
+            if (processingBlockType != ProcessingBlockType.InvalidBlock)
             {
                 FreePackage(processingBlockType, reasonCount);
 
@@ -403,9 +403,9 @@ exit:
 
         private ProcessingBlockType ConnectTextFile()
         {
-            ProcessingBlockType result = ProcessingBlockType.Invalid;
+            ProcessingBlockType result = ProcessingBlockType.InvalidBlock;
 
-            if ( GetProcessingBlock(  ProcessingBlockType.InputGain ) is OutlineContext inputGainBlock )
+            if ( GetProcessingBlock(  ProcessingBlockType.ProcessingOrderBlock ) is OutlineContext inputGainBlock )
                 result = inputGainBlock.EditPlugin().Last();
             else
             {

@@ -3,8 +3,6 @@ namespace AudioServer
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using PRIRORA.AudioServer.Common.AutomationLib;
-    using PRIRORA.AudioServer.Common.GenericFunctionGroupLib;
     using PRIRORA.AudioServer.Common.ProcessingBlockLib;
     using PRIRORA.AudioServer.PathLib;
     using PRIRORA.CmdInterp;
@@ -25,9 +23,9 @@ namespace AudioServer
         /// </summary>
         private static readonly Path.ProcessingBlockType[] VcaLinkProcessingBlockTypes =
         {
-            Path.ProcessingBlockType.FaderProcessingBlock,
-            Path.ProcessingBlockType.PanGainsProcessingBlock,
-            Path.ProcessingBlockType.SendProcessingBlock,
+            Path.ProcessingBlockType.FaderBlock,
+            Path.ProcessingBlockType.PanBlock,
+            Path.ProcessingBlockType.BusRoutingBlock,
         };
 
         /// <summary>
@@ -38,8 +36,8 @@ namespace AudioServer
             new[]
             {
                 // Send pan gain and gain groupings both use Send level and PanGain FaderFunctionProviders in the Mix Processing block, but Master cannot be a combination of the two so avoid these.
-                new BlockTypePair(Path.ProcessingBlockType.MixProcessingBlock, Path.ProcessingBlockType.MixProcessingBlock),
-                new BlockTypePair(Path.ProcessingBlockType.MixProcessingBlock, Path.ProcessingBlockType.SendPanGainsProcessingBlock),
+                new BlockTypePair(Path.ProcessingBlockType.BusRoutingBlock, Path.ProcessingBlockType.BusRoutingBlock),
+                new BlockTypePair(Path.ProcessingBlockType.BusRoutingBlock, Path.ProcessingBlockType.BusRoutingGroupMasterBlock),
             } : new BlockTypePair[0];
 
         /// <summary>
@@ -331,7 +329,7 @@ namespace AudioServer
         {
             // Diagnostic command; reads one channel number and prints its masters and slaves.
             Singleton<Interp>.Instance.GetInt(out int chan);
-            var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.ConsoleHardware, chan);
+            var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, chan);
             if (path == null)
             {
                 System.Console.WriteLine("Chan {0} not valid", chan);
@@ -376,8 +374,8 @@ namespace AudioServer
             // The slave channel is read before the master, matching the command help order.
             Singleton<Interp>.Instance.GetInt(out var slaveChan);
             Singleton<Interp>.Instance.GetInt(out var masterChan);
-            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.ConsoleHardware, slaveChan);
-            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.ConsoleHardware, masterChan);
+            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
+            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slavePath == null)
             {
                 System.Console.WriteLine("Slave chan {0} not valid", slaveChan);
@@ -401,8 +399,8 @@ namespace AudioServer
         {
             Singleton<Interp>.Instance.GetInt(out var slaveChan);
             Singleton<Interp>.Instance.GetInt(out var masterChan);
-            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.ConsoleHardware, slaveChan);
-            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.ConsoleHardware, masterChan);
+            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
+            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slavePath == null)
             {
                 System.Console.WriteLine("Slave chan {0} not valid", slaveChan);

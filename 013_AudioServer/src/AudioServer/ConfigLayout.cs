@@ -50,14 +50,14 @@ namespace AudioServer
         /// <param name="colour">
         /// Colour to put assigner functions in.
         /// </param>
-        public ConfigLayout(int maximumProcessingBlocks, string rootName, LedColourType colour = LedColourType.NotSpecified)
+        public ConfigLayout(int maximumProcessingBlocks, string rootName, LedColourType colour = LedColourType.NotSet)
         {
             this.maximumBlocks = maximumProcessingBlocks;
-            this.maxBlocksFunction = new ReadonlyIntAssignerFunction(rootName + "MaxBlocks", AssignerRegularity.Special, 0, 0, maximumProcessingBlocks, colour);
+            this.maxBlocksFunction = new ReadonlyIntAssignerFunction(rootName + "MaxBlocks", AssignerRegularity.PerConsole, 0, 0, maximumProcessingBlocks, colour);
             // The max display is sent before the num function exists; UpdateMaxBlocksDisplay only
             // touches maxBlocksFunction, so this order is fine.
             this.UpdateMaxBlocksDisplay();
-            this.numBlocksFunction = new ReadonlyIntAssignerFunction(rootName + "NumBlocks", AssignerRegularity.Special, 0, 0, 0, colour);
+            this.numBlocksFunction = new ReadonlyIntAssignerFunction(rootName + "NumBlocks", AssignerRegularity.PerConsole, 0, 0, 0, colour);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace AudioServer
         {
             // int.MaxValue stands for unlimited, and the max display is then marked Ignored rather
             // than showing that number.
-            this.maxBlocksFunction.SetOutputValidity(this.maximumBlocks == int.MaxValue ? OutputValidity.Ignored : OutputValidity.Valid, true);
+            this.maxBlocksFunction.SetOutputValidity(this.maximumBlocks == int.MaxValue ? OutputValidity.Ignored : OutputValidity.OutputValid, true);
             this.maxBlocksFunction.SendToDisplays(new IntValueEventArgs(this.maximumBlocks));
         }
 

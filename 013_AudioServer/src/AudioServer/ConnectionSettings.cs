@@ -83,8 +83,8 @@ namespace AudioServer
             base(
                 name, regularity, colour, column,
                 PRIRORA.NetworkTypes.DisplayAs.Object, null,
-                PRIRORA.NetworkTypes.InputValidity.Valid, PRIRORA.NetworkTypes.OutputValidity.Valid,
-                PRIRORA.NetworkTypes.DisplayUnits.NumericNotSpecified, PRIRORA.NetworkTypes.LedColourType.NotSpecified, true)
+                PRIRORA.NetworkTypes.InputValidity.InputValid, PRIRORA.NetworkTypes.OutputValidity.OutputValid,
+                PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet, true)
         {
             this.AddLegends(LegendString);
             this.root = root;
@@ -125,7 +125,7 @@ namespace AudioServer
                 {
                     outputValue = false;
                 }
-                else if (switchValueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Pressed)
+                else if (switchValueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Press)
                 {
                     // Pressed sends the current state of this block type as the requested value,
                     // with no inversion; whether that is a toggle depends on what CheckTextFile
@@ -266,10 +266,10 @@ namespace AudioServer
             }
 
             this.SetInputValidity(
-                inputValiditiy ? PRIRORA.NetworkTypes.InputValidity.Valid : PRIRORA.NetworkTypes.InputValidity.Invalid,
+                inputValiditiy ? PRIRORA.NetworkTypes.InputValidity.InputValid : PRIRORA.NetworkTypes.InputValidity.InputInvalid,
                 true);
             this.SetOutputValidity(
-                outputValidity ? PRIRORA.NetworkTypes.OutputValidity.Valid : PRIRORA.NetworkTypes.OutputValidity.Ignored,
+                outputValidity ? PRIRORA.NetworkTypes.OutputValidity.OutputValid : PRIRORA.NetworkTypes.OutputValidity.Ignored,
                 true);
         }
 

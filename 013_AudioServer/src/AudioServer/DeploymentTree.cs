@@ -26,7 +26,7 @@ namespace AudioServer
       #endregion
       public void OpenToolbox()
       {
-         var toolbar = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.FlexFader)
+         var toolbar = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock)
                        as PageStack;
          if (toolbar != null)
          {

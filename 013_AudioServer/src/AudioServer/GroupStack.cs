@@ -1,4 +1,5 @@
 using PRIRORA.AudioServer.Common;
+using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
@@ -112,8 +113,8 @@ namespace AudioServer
       public void CopyCondition(bool isValid)
       {
          var inputValidity = isValid
-                                ? InputValidity.Valid
-                                : InputValidity.Invalid;
+                                ? InputValidity.InputValid
+                                : InputValidity.InputInvalid;
          formatFunction.SortVector(inputValidity);
       }
       #endregion

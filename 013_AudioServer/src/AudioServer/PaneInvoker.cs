@@ -41,7 +41,7 @@ namespace AudioServer
 			int row,
 			int column,
 			GroupSettings settings)
-			: base(name, regularity, row, column, DisplayAs.DefaultBehaviour, null, InputValidity.AllAvailable, OutputValidity.AllAvailable, DisplayUnits.Text, default(LedColourType), true)
+			: base(name, regularity, row, column, DisplayAs.DefaultBehaviour, null, InputValidity.AllAvailable, OutputValidity.AllAvailable, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
 		{
 			this.AddLegends(nextCategory);
 
@@ -71,7 +71,7 @@ namespace AudioServer
 
 				switch (switchEvent.SwitchValue)
 				{
-					case SwitchEventType.Momentary:
+					case SwitchEventType.Press:
 						newValue = true;
 						break;
 					case SwitchEventType.Latching:

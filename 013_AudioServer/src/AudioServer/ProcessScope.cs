@@ -36,13 +36,13 @@ namespace AudioServer
          }
          // Each optional block is looked up by type, and a missing block or one of another type
          // leaves the cast null so that registration is skipped.
-         var toolbar = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.FlexFader)
+         var toolbar = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock)
                        as PageStack;
          if (toolbar != null)
          {
             toolbar.BatchBuildToolbar. RegisterRoutingDest(this, 0);
          }
-         var ioControl = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.OfflineOnlineGang) as
+         var ioControl = versionInitialized.GetProcessingBlock(Path.ProcessingBlockType.RoutedOfflineStatusBlock) as
                          Condition;
          // The offline/online gang is registered only when the option for offline IO indication is
          // on.

@@ -12,6 +12,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace AudioServer
 {
@@ -51,8 +52,8 @@ namespace AudioServer
             /// parameter names, not the field names.
             /// </summary>
             public MethodProvider(string nameToken, RoutingAssignerArgs.RoutingPoint reasonCount, StubScope syncObjectLength,
-                 Path.ProcessingBlockType activeKeywords= Path.ProcessingBlockType.Unknown,
-                 Path.ProcessingBlockType activeNames = Path.ProcessingBlockType.Unknown,
+                 Path.ProcessingBlockType activeKeywords= Path.ProcessingBlockType.InvalidBlock,
+                 Path.ProcessingBlockType activeNames = Path.ProcessingBlockType.InvalidBlock,
                  int colorEnabled= 0,
                  bool reasonInstance = false)
             {
@@ -70,18 +71,18 @@ namespace AudioServer
         /// The last argument is read from Options when this class is initialised, so changing the
         /// option later does not change this entry.
         /// </summary>
-        internal static readonly MethodProvider logAvailable = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.Unknown, Path.ProcessingBlockType.Cue, 0, Options.Options.HasChannelPathInputReorder);
-        internal static readonly MethodProvider colorCache = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.Monitor, Path.ProcessingBlockType.Cue, XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.MainB), Options.Options.HasChannelPathInputReorder);
-        internal static readonly MethodProvider firstGenerator = new MethodProvider("Record Send", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.Monitor, colorEnabled: 1);
-        internal static readonly MethodProvider urlEnabled = new MethodProvider("Record Return", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.Monitor, colorEnabled: XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.RecordReturn));
+        internal static readonly MethodProvider logAvailable = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock, 0, Options.Options.HasChannelPathInputReorder);
+        internal static readonly MethodProvider colorCache = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, Path.ProcessingBlockType.InputBlock, InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.MainB), Options.Options.HasChannelPathInputReorder);
+        internal static readonly MethodProvider firstGenerator = new MethodProvider("Record Send", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, colorEnabled: 1);
+        internal static readonly MethodProvider urlEnabled = new MethodProvider("Record Return", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, colorEnabled: InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.RecordReturn));
         /// <summary>
         /// Same label and routing point as firstGenerator, but it targets the Output block rather
         /// than Monitor. Which of the two is used depends on which table refers to it.
         /// </summary>
-        internal static readonly MethodProvider addressPosition = new MethodProvider("Record Send", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.Output, colorEnabled: 1);
-        internal static readonly MethodProvider outputCollection = new MethodProvider("Record Return", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.Output, colorEnabled: XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.RecordReturn));
-        internal static readonly MethodProvider syncObject = new MethodProvider("Cue Input", RoutingAssignerArgs.RoutingPoint.MaxIpTbMaster, StubScope.reasonCount, Path.ProcessingBlockType.Output, colorEnabled: XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.Cue));
-        internal static readonly MethodProvider containerCache = new MethodProvider("Local Talkback", RoutingAssignerArgs.RoutingPoint.MaxTbMaster, StubScope.reasonCount, Path.ProcessingBlockType.Talkback, colorEnabled: OutlineFactory.OrderResource(OutlineFactory.InputSignal.LocalTalkback));
+        internal static readonly MethodProvider addressPosition = new MethodProvider("Record Send", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.OutputBlock, colorEnabled: 1);
+        internal static readonly MethodProvider outputCollection = new MethodProvider("Record Return", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.OutputBlock, colorEnabled: InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.RecordReturn));
+        internal static readonly MethodProvider syncObject = new MethodProvider("Cue Input", RoutingAssignerArgs.RoutingPoint.MaxIpTbMaster, StubScope.reasonCount, Path.ProcessingBlockType.OutputBlock, colorEnabled: InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.Cue));
+        internal static readonly MethodProvider containerCache = new MethodProvider("Local Talkback", RoutingAssignerArgs.RoutingPoint.MaxTbMaster, StubScope.reasonCount, Path.ProcessingBlockType.TalkbackInjectBlock, colorEnabled: PartitionScope.PublishDeployment(PartitionScope.InputSignal.LocalTalkback));
 
         /// <summary>
         /// These arrays hold copies of the entries, because MethodProvider is a struct.
@@ -89,37 +90,37 @@ namespace AudioServer
         public static readonly MethodProvider[] previousNode = { logAvailable, colorCache };
         public static readonly MethodProvider[] urlID = { logAvailable, colorCache, urlEnabled };
 
-        internal static readonly MethodProvider previousOutput = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.Unknown, Path.ProcessingBlockType.AuditionTalkbackCue);
-        internal static readonly MethodProvider optionsInitialized = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.nameToken, Path.ProcessingBlockType.Unknown, Path.ProcessingBlockType.AuditionTalkbackCue, 1);
+        internal static readonly MethodProvider previousOutput = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock);
+        internal static readonly MethodProvider optionsInitialized = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock, 1);
 
-        internal static readonly MethodProvider generatorHandle = new MethodProvider("Compressor S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor, StubScope.reasonCount, Path.ProcessingBlockType.JonesCompressor, colorEnabled: 1);
-        internal static readonly MethodProvider categoryHeader = new MethodProvider("Gate S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor2, StubScope.reasonCount, Path.ProcessingBlockType.CampHellGate, colorEnabled: 1);
-        internal static readonly MethodProvider optionsSet = new MethodProvider("Dyn 1 S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor3, StubScope.reasonCount, Path.ProcessingBlockType.ConfigurableDynamicsAInput, colorEnabled: 1);
-        internal static readonly MethodProvider uriPosition = new MethodProvider("Dyn 2 S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor4, StubScope.reasonCount, Path.ProcessingBlockType.ConfigurableDynamicsBInput, colorEnabled: 1);
+        internal static readonly MethodProvider generatorHandle = new MethodProvider("Compressor S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor, StubScope.reasonCount, Path.ProcessingBlockType.CompBlock, colorEnabled: 1);
+        internal static readonly MethodProvider categoryHeader = new MethodProvider("Gate S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor2, StubScope.reasonCount, Path.ProcessingBlockType.GateBlock, colorEnabled: 1);
+        internal static readonly MethodProvider optionsSet = new MethodProvider("Dyn 1 S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor3, StubScope.reasonCount, Path.ProcessingBlockType.Dynamics1Block, colorEnabled: 1);
+        internal static readonly MethodProvider uriPosition = new MethodProvider("Dyn 2 S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor4, StubScope.reasonCount, Path.ProcessingBlockType.Dynamics2Block, colorEnabled: 1);
 
-        internal static readonly MethodProvider lastValues = new MethodProvider("Insert Send", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointSource, colorEnabled: 1);
+        internal static readonly MethodProvider lastValues = new MethodProvider("Insert Send", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockA, colorEnabled: 1);
         /// <summary>
         /// Shares label-independent values with lastValues. Only the name tells the two apart.
         /// </summary>
-        internal static readonly MethodProvider parentAddress = new MethodProvider("Insert Return", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointSource, colorEnabled: 1);
-        internal static readonly MethodProvider currentData = new MethodProvider("Insert Send A", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointSource, colorEnabled: 1);
-        internal static readonly MethodProvider parentGenerator = new MethodProvider("Insert Return A", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointSource, colorEnabled: 1);
-        internal static readonly MethodProvider uriHandle = new MethodProvider("Insert Send B", RoutingAssignerArgs.RoutingPoint.Insert2, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointDest, colorEnabled: 1);
-        internal static readonly MethodProvider generatorDisposed = new MethodProvider("Insert Return B", RoutingAssignerArgs.RoutingPoint.Insert2, StubScope.reasonCount, Path.ProcessingBlockType.InsertPointDest, colorEnabled: 1);
+        internal static readonly MethodProvider parentAddress = new MethodProvider("Insert Return", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockA, colorEnabled: 1);
+        internal static readonly MethodProvider currentData = new MethodProvider("Insert Send A", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockA, colorEnabled: 1);
+        internal static readonly MethodProvider parentGenerator = new MethodProvider("Insert Return A", RoutingAssignerArgs.RoutingPoint.Insert1, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockA, colorEnabled: 1);
+        internal static readonly MethodProvider uriHandle = new MethodProvider("Insert Send B", RoutingAssignerArgs.RoutingPoint.Insert2, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockB, colorEnabled: 1);
+        internal static readonly MethodProvider generatorDisposed = new MethodProvider("Insert Return B", RoutingAssignerArgs.RoutingPoint.Insert2, StubScope.reasonCount, Path.ProcessingBlockType.InsertBlockB, colorEnabled: 1);
 
         internal static readonly MethodProvider filterPosition = new MethodProvider("Output", RoutingAssignerArgs.RoutingPoint.Output, StubScope.syncObjectLength);
-        internal static readonly MethodProvider captionLength = new MethodProvider("Output", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.Talkback);
-        internal static readonly MethodProvider queryInitialized = new MethodProvider("Output", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.MGalley);
-        internal static readonly MethodProvider handlerInstance = new MethodProvider("TB Out", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.MGalley);
-        internal static readonly MethodProvider fontHeader = new MethodProvider("Monitor Output", RoutingAssignerArgs.RoutingPoint.MaxOut, StubScope.reasonCount, Path.ProcessingBlockType.FltTPMeterIn);
+        internal static readonly MethodProvider captionLength = new MethodProvider("Output", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.TalkbackInjectBlock);
+        internal static readonly MethodProvider queryInitialized = new MethodProvider("Output", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.ToneIdTbInjectBlock);
+        internal static readonly MethodProvider handlerInstance = new MethodProvider("TB Out", RoutingAssignerArgs.RoutingPoint.Output, StubScope.reasonCount, Path.ProcessingBlockType.ToneIdTbInjectBlock);
+        internal static readonly MethodProvider fontHeader = new MethodProvider("Monitor Output", RoutingAssignerArgs.RoutingPoint.MaxOut, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock);
 
-        internal static readonly MethodProvider nameAvailable = new MethodProvider("Default Input", RoutingAssignerArgs.RoutingPoint.Dsp2, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca);
-        internal static readonly MethodProvider currentWindow = new MethodProvider("External Input 1", RoutingAssignerArgs.RoutingPoint.Input, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 1);
-        internal static readonly MethodProvider childSession = new MethodProvider("External Input 2", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 2);
-        internal static readonly MethodProvider versionHandle = new MethodProvider("External Input 3", RoutingAssignerArgs.RoutingPoint.Input3, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 3);
-        internal static readonly MethodProvider logInstance = new MethodProvider("External Input 4", RoutingAssignerArgs.RoutingPoint.Input4, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 4);
-        internal static readonly MethodProvider propStoreSet = new MethodProvider("External Input 5", RoutingAssignerArgs.RoutingPoint.Input5, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 5);
-        internal static readonly MethodProvider pathHandle = new MethodProvider("External Input 6", RoutingAssignerArgs.RoutingPoint.StereoMonitor, StubScope.reasonCount, Path.ProcessingBlockType.GenPurposeVca, colorEnabled: 6);
+        internal static readonly MethodProvider nameAvailable = new MethodProvider("Default Input", RoutingAssignerArgs.RoutingPoint.Dsp2, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock);
+        internal static readonly MethodProvider currentWindow = new MethodProvider("External Input 1", RoutingAssignerArgs.RoutingPoint.Input, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 1);
+        internal static readonly MethodProvider childSession = new MethodProvider("External Input 2", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 2);
+        internal static readonly MethodProvider versionHandle = new MethodProvider("External Input 3", RoutingAssignerArgs.RoutingPoint.Input3, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 3);
+        internal static readonly MethodProvider logInstance = new MethodProvider("External Input 4", RoutingAssignerArgs.RoutingPoint.Input4, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 4);
+        internal static readonly MethodProvider propStoreSet = new MethodProvider("External Input 5", RoutingAssignerArgs.RoutingPoint.Input5, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 5);
+        internal static readonly MethodProvider pathHandle = new MethodProvider("External Input 6", RoutingAssignerArgs.RoutingPoint.StereoMonitor, StubScope.reasonCount, Path.ProcessingBlockType.MultiInputBlock, colorEnabled: 6);
 
         /// <summary>
         /// Maps each assigner regularity to its activator points, keyed by slot number. The key
@@ -450,6 +451,15 @@ namespace AudioServer
         public string[] ComponentFullLabels => GetComponentStrings(fc => fc.FullLabel);
         public ILabelsFormat FormatLabeller => this;
         /// <summary>
+        /// Tags the I/O with the name of the path's current format; a path with no format leaves
+        /// it untagged.
+        /// </summary>
+        public void TagIoWithFormatName(PRIRORA.SolraLor.Domains.Io io)
+        {
+            string label = FormatLabel;
+            if (label.Length != 0) io.SetOrAddTags(new PRIRORA.SolraLor.Tagging.Tag(label));
+        }
+        /// <summary>
         /// Hands out the route type and target block type together, so SelectBookmark's choice can
         /// be reproduced outside this class.
         /// </summary>
@@ -549,7 +559,7 @@ namespace AudioServer
         private void OnFormatChanging(FormatChangeType _)
         {
             formatInvalidated = true;
-            RaiseNumLegsChanged(new LegsConfigChangeEventArgs(0, LegsConfigChangeStyle.TotalChange));
+            RaiseNumLegsChanged(new LegsConfigChangeEventArgs(0, LegsConfigChangeStyle.Rebuilt));
         }
         /// <summary>
         /// Layout-only changes keep the flag and raise nothing. After a Changing notification
@@ -562,7 +572,7 @@ namespace AudioServer
                 // The flag is cleared before the event, so the count passed in and what handlers
                 // read from NumLegs agree. DetachLine runs after subscribers have been told.
                 formatInvalidated = false;
-                RaiseNumLegsChanged(new LegsConfigChangeEventArgs(NumLegs(), LegsConfigChangeStyle.TotalChange));
+                RaiseNumLegsChanged(new LegsConfigChangeEventArgs(NumLegs(), LegsConfigChangeStyle.Rebuilt));
                 DetachLine();
             }
         }
@@ -579,7 +589,7 @@ namespace AudioServer
         /// </summary>
         internal IProvidesParameterControl ClearAssembly()
         {
-            if (currentSession == Path.ProcessingBlockType.Unknown) return null;
+            if (currentSession == Path.ProcessingBlockType.InvalidBlock) return null;
 
             ProcessingBlock pb = versionInitialized.GetProcessingBlock(currentSession);
 

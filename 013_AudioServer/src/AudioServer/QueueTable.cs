@@ -58,15 +58,15 @@ namespace AudioServer
 
       // For example, a PathEnabled regularity gives the function name NumPathEnabledPaths.
       var str = "Num" + nameToken + "Paths";
-      reasonCount = new ReferenceDesigner(str, AssignerRegularity.ChannelSettingsEnabled, 0, 0, nameToken, this,
+      reasonCount = new ReferenceDesigner(str, AssignerRegularity.PerConsole, 0, 0, nameToken, this,
         syncCRC ? nameToken.NumRegulars() : 0, !syncCRC);
       reasonCount.CloneProject();
-      reasonInstance = new ReadonlyIntAssignerFunction(nameToken + "DspPathsUsed", AssignerRegularity.ChannelSettingsEnabled, 0, 0,
+      reasonInstance = new ReadonlyIntAssignerFunction(nameToken + "DspPathsUsed", AssignerRegularity.PerConsole, 0, 0,
         ExitPackage(), 0, null);
       keywords = new ReadonlyIntAssignerFunction(nameToken + "MaxDspPaths",
-        AssignerRegularity.ChannelSettingsEnabled, 0, 0, activeKeywords, 0, null);
+        AssignerRegularity.PerConsole, 0, 0, activeKeywords, 0, null);
       colorEnabled = new ReadonlyIntAssignerFunction(nameToken + "MaxPaths",
-        AssignerRegularity.ChannelSettingsEnabled, 0, 0, activeNames, 0, null);
+        AssignerRegularity.PerConsole, 0, 0, activeNames, 0, null);
       if (cmdLevel != null)
       {
         var cmdLevel1 = new CmdLevel(nameToken.ToString(), nameToken + " NonFormattedPath diagnostics.")
@@ -94,7 +94,7 @@ namespace AudioServer
       // zero.
       if (nameToken <= reasonCount.GroupedMax)
       {
-        reasonCount.SetValue(new RealValueEventArgs(nameToken), false, FunctionNewValueOrigin.User);
+        reasonCount.SetValue(new RealValueEventArgs(nameToken), false, FunctionNewValueOrigin.Unknown);
       }
     }
 

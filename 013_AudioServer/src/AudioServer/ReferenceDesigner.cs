@@ -49,7 +49,7 @@ namespace AudioServer
 			}
 
 			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.ProjectSavedOrCleared, this);
-			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.ProjectLoaded, this);
+			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.LoadEnd, this);
 			
 			// This applies the initial value with the loading flag off, so the first
 			// CurrentIntValue references are put in use right away.
@@ -194,7 +194,7 @@ namespace AudioServer
 			//If the entirety of the routing has been cleared/disposed, update the collection to allocate paths of this function
 			if(clientDetails.Type == ComponentType.SuiteController)
 			{
-				if(op == CallbackOpType.ProjectLoaded || 
+				if(op == CallbackOpType.LoadEnd || 
 					op == CallbackOpType.ProjectSavedOrCleared)
 				{
 					// Paths are released with position 0 first and then reallocated, so every path

@@ -1,6 +1,5 @@
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.EngineeringProcessingBlocks;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

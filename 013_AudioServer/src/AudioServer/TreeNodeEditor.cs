@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common;
+using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer
@@ -43,7 +44,7 @@ namespace AudioServer
                                   int subIndex, TreeNodeEditor owner )
             : base(name, regularity, index, subIndex,
                    DisplayAs.FormatBox, new FormatIdValueEventArgs(FormatId.NoFormatId),
-                   InputValidity.Valid)
+                   InputValidity.InputValid)
          {
             AddLegends(legends);
             this.owner = owner;

@@ -16,6 +16,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using SelectionResolver = AudioServer.SelectionResolver;
 
 namespace PRIRORA.AudioServer.PathLib
 {
@@ -231,7 +232,7 @@ namespace PRIRORA.AudioServer.PathLib
                     return false;
                 }
 
-                if(!m_masterSnapshot.SearchVector(pathFormatterMemento.m_masterSnapshot, diagPreamble == null ? null : diagPreamble + "  "))
+                if(!m_masterSnapshot.AllSameIdentityAndValue(pathFormatterMemento.m_masterSnapshot, diagPreamble == null ? null : diagPreamble + "  "))
                 {
                     if (diagPreamble != null)
                     {
@@ -242,7 +243,7 @@ namespace PRIRORA.AudioServer.PathLib
 
                 for(int i = 0; i < slaveCount; i++)
                 {
-                    if (!m_slaveSnapshots[i].SearchVector(pathFormatterMemento.m_slaveSnapshots[i], diagPreamble == null ? null : diagPreamble + "  "))
+                    if (!m_slaveSnapshots[i].AllSameIdentityAndValue(pathFormatterMemento.m_slaveSnapshots[i], diagPreamble == null ? null : diagPreamble + "  "))
                     {
                         if (diagPreamble != null)
                         {
@@ -443,7 +444,7 @@ namespace PRIRORA.AudioServer.PathLib
                     // If we can calculate the slave regularity
                     var slaveRegularity = AssignerRegularityHelper.GetSlaveRegularity(m_regularity);
                     // Master is used here as the "not found" result of the lookup.
-                    if(slaveRegularity != AssignerRegularity.Master)
+                    if(slaveRegularity != AssignerRegularity.PerMaster)
                     {
                         var slaveNum = AssignerRegularityHelper.Min(slaveRegularity);
                         foreach (var snap in m_slaveSnapshots)
@@ -681,7 +682,7 @@ namespace PRIRORA.AudioServer.PathLib
             /// </returns>
             public bool RollRemove(ISnapshotFilter snapFilt, SnapshotFilterArgs filterArgs)
             {
-                bool result = m_masterSnapshot.ConnectPath(snapFilt, null);
+                bool result = m_masterSnapshot.AllRollRemove(snapFilt, null);
 
                 SnapshotFilterArgs slaveFilterArgs = new SnapshotFilterArgs(m_regularity, m_regular);
 
@@ -689,7 +690,7 @@ namespace PRIRORA.AudioServer.PathLib
                 {
                     foreach (var snap in m_slaveSnapshots)
                     {
-                        if (!snap.ConnectPath(snapFilt, slaveFilterArgs))
+                        if (!snap.AllRollRemove(snapFilt, slaveFilterArgs))
                         {
                             result = false;
                         }
@@ -727,7 +728,7 @@ namespace PRIRORA.AudioServer.PathLib
                 else
                 {
                     Console.WriteLine("  {0}Master:", preamble);
-                    m_masterSnapshot.InsertControl(preamble + "    ");
+                    m_masterSnapshot.ShowMementos(preamble + "    ");
                 }
                 if (m_slaveSnapshots == null)
                 {
@@ -744,7 +745,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                     else
                     {
-                        m_slaveSnapshots[ii].InsertControl(preamble + "      ");
+                        m_slaveSnapshots[ii].ShowMementos(preamble + "      ");
                     }
                 }
 
@@ -780,7 +781,7 @@ namespace PRIRORA.AudioServer.PathLib
                         var clone = (SnapshotStorageGenericStorage.SnapshotGenericStorageMemento)((ICloneable)mementoToMatch).Clone();
 
                         clone.Regular = -1;
-                        clone.Regularity = AssignerRegularity.Master;
+                        clone.Regularity = AssignerRegularity.PerMaster;
 
                         if (m_slaveSnapshots != null)
                         {
@@ -801,12 +802,12 @@ namespace PRIRORA.AudioServer.PathLib
                 if(m_pathFormatter != null && ReferenceEquals(m_pathFormatter.m_currentMemento, this))
                 {
                     m_pathFormatter.m_currentMemento = null;
-                    m_masterSnapshot.ExtractControl();
+                    m_masterSnapshot.AllMementoGoing();
                     if(InsertControl != null)
                     {
                         foreach(var snap in InsertControl)
                         {
-                            snap.ExtractControl();
+                            snap.AllMementoGoing();
                         }
                     }
                 }
@@ -1525,7 +1526,7 @@ namespace PRIRORA.AudioServer.PathLib
                 }
             }
 
-            m_selectionResolver.PrintEditor(FormatChangeType.DspAssigned);
+            m_selectionResolver.PrintEditor(FormatChangeType.DspAllocation);
             RefreshPath(m_selectionResolver);
             if (pathPackages != null)
             {
@@ -1551,7 +1552,7 @@ namespace PRIRORA.AudioServer.PathLib
                 m_playLists.CloneStub(m_pathPackages);
                 pathPackages = m_pathPackages;
             }
-            m_selectionResolver.PrintEditor(FormatChangeType.DspAssigned);
+            m_selectionResolver.PrintEditor(FormatChangeType.DspAllocation);
             RefreshPath(m_selectionResolver);
             foreach (var pathPackage in pathPackages)
             {
@@ -2337,7 +2338,7 @@ namespace PRIRORA.AudioServer.PathLib
             // memento's edits are applied and none of them stay marked afterwards.
             m_editMemento.ExitPackage.AllClearEditMemento();
             m_editMemento.ExitPackage.AllInjectForEdit();
-            m_editMemento.ExitPackage.FormatStream();
+            m_editMemento.ExitPackage.AllFireEditMemento();
             m_editMemento.ExitPackage.AllClearEditMemento();
 
             // Slave edits are applied only when there is one slave snapshot per allocated slave
@@ -2353,7 +2354,7 @@ namespace PRIRORA.AudioServer.PathLib
                     i++;
                     snap.AllClearEditMemento();
                     snap.AllInjectForEdit();
-                    snap.FormatStream();
+                    snap.AllFireEditMemento();
                     snap.AllClearEditMemento();
                 }
             }

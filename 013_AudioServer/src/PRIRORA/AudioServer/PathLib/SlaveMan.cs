@@ -211,7 +211,7 @@ namespace AudioServer
             previousPath += OnFileLoaded;
 
             masterFunction = new ResourceInfo("FormatMaster", regularity, index, 0, this);
-            deallocatedLed = new ReadonlyLedAssignerFunction("DSPDeallocated", regularity, index, 0, LedStatus.Flashing, PaneInvoker.nextCategory, LedColourType.Red);
+            deallocatedLed = new ReadonlyLedAssignerFunction("DSPDeallocated", regularity, index, 0, LedStatus.Flash, PaneInvoker.nextCategory, LedColourType.Red);
 
             // The Path starts out not in use and has no format component until IncreasePath is
             // called.
@@ -492,11 +492,11 @@ namespace AudioServer
 
             // Usage functions
 
-            dspSlavesUsedFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "DspSlavesUsed", AssignerRegularity.File, 0, 0, DetachAction(), LedColourType.Red, null);
-            maxDspSlavesFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "MaxDspSlaves", AssignerRegularity.File, 0, 0, maxDspPaths, LedColourType.Red, null);
+            dspSlavesUsedFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "DspSlavesUsed", AssignerRegularity.PerConsole, 0, 0, DetachAction(), LedColourType.Red, null);
+            maxDspSlavesFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "MaxDspSlaves", AssignerRegularity.PerConsole, 0, 0, maxDspPaths, LedColourType.Red, null);
 
-            slavesUsedFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "SlavesUsed", AssignerRegularity.File, 0, 0, DisconnectFunction(), LedColourType.Red, null);
-            maxSlavesFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "MaxSlaves", AssignerRegularity.File, 0, 0, maxPaths, LedColourType.Red, null);
+            slavesUsedFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "SlavesUsed", AssignerRegularity.PerConsole, 0, 0, DisconnectFunction(), LedColourType.Red, null);
+            maxSlavesFunction = new ReadonlyIntAssignerFunction(masterRegularity.ToString() + "MaxSlaves", AssignerRegularity.PerConsole, 0, 0, maxPaths, LedColourType.Red, null);
 
             // Construct command tree
 
@@ -1012,7 +1012,7 @@ namespace AudioServer
             /// <param name="subIndex">sub index of our function</param>
             public SlavePathMasterFunction(string name, AssignerRegularity regularity, int index, int subIndex)
                 : base(name, regularity, index, subIndex, DisplayAs.IntegerButton, new NullableIntValueEventArgs(),
-                InputValidity.Suffix, OutputValidity.None, DisplayUnits.Title, LedColourType.Red, true) {
+                InputValidity.Suffix, OutputValidity.OutputInvalid, DisplayUnits.Title, LedColourType.Red, true) {
                 // Legend
                 AddLegends(Legends);
             }
