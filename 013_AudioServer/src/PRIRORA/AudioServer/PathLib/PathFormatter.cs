@@ -53,7 +53,7 @@ namespace PRIRORA.AudioServer.PathLib
                 bool filterAllows = m_pathFormatter.m_formatFilterAllows;
                 if (snapFilt != null)
                 {
-                    filterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                    filterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.Format);
                 }
                 if (filterAllows)
                 {
@@ -519,7 +519,7 @@ namespace PRIRORA.AudioServer.PathLib
                     PathFormatterMemento formatRollMemento = rollMem as PathFormatterMemento;
                     if (formatRollMemento != null)
                     {
-                        bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                        bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
 
                         if (filterSatisfied)
                         {
@@ -624,7 +624,7 @@ namespace PRIRORA.AudioServer.PathLib
                 // The deactivated set, when kept, is the same object as this memento's set.
                 var rollTarget = (PathFormatterMemento)this.MemberwiseClone();
 
-                bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
                 // When the format section is not recalled, the roll target records neither a
                 // format nor deactivated blocks. The null values mean "leave unchanged".
                 if(!filterSatisfied)
@@ -699,7 +699,7 @@ namespace PRIRORA.AudioServer.PathLib
 
                 if (result)
                 {
-                    result = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                    result = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
                 }
                 return result;
             }
@@ -1296,7 +1296,7 @@ namespace PRIRORA.AudioServer.PathLib
             // With no explicit change type, going from one format to another is a reassignment.
             // Anything else, including removing the format, is a set.
             FormatChangeType ct = formatChangeType.HasValue ? formatChangeType.Value : 
-                (localCurrentFormat != null && newFormat != null) ? FormatChangeType.FormatReassignment : FormatChangeType.SetFormat;
+                (localCurrentFormat != null && newFormat != null) ? FormatChangeType.ReFormat : FormatChangeType.SetFormat;
 
             // A format is refused when it needs more slave paths than are available.
             if(newFormat != null)
@@ -1925,10 +1925,10 @@ namespace PRIRORA.AudioServer.PathLib
             // use it.
             if (storeMode == StoreMode.EditCommit || storeMode == StoreMode.EditCancel)
             {
-                CheckChangeMementoFormat(ref m_editMemento, filter.Store(m_regular, m_regularity, AutoSection.PathFormatter), to);
+                CheckChangeMementoFormat(ref m_editMemento, filter.Store(m_regular, m_regularity, AutoSection.Format), to);
                 MergeIntoEditMemento(from, m_editMemento, filter, storeMode);
             }
-            else if (storeMode == StoreMode.MergeCurrentMode)
+            else if (storeMode == StoreMode.StoreModifyCurAbs)
             {
                 // Merge-current mode merges into the current memento, reshaping it first to the
                 // current format.
@@ -1973,7 +1973,7 @@ namespace PRIRORA.AudioServer.PathLib
 
             // Changes-only mode adds a memento only when the format, the master or any slave
             // differs from the current memento. That memento is built with this snapshot's filter.
-            if (storeMode == StoreMode.ChangesOnlyMode)
+            if (storeMode == StoreMode.StoreChangesFromCurrent)
             {
                 lock (m_pathPackageLock)
                 {
@@ -1987,7 +1987,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                 }
             }
-            else if (storeMode == StoreMode.NowDefaultsMode)
+            else if (storeMode == StoreMode.StoreNewCurrent)
             {
                 // Now-defaults mode compares against the default state rather than the current
                 // memento. The memento it adds, or null when nothing differs, becomes the current
@@ -2007,7 +2007,7 @@ namespace PRIRORA.AudioServer.PathLib
                     m_currentMemento = pathFormatterMemento;
                 }
             }
-            else if (storeMode == StoreMode.DefaultMode || storeMode == StoreMode.AllMode)
+            else if (storeMode == StoreMode.StoreNew || storeMode == StoreMode.StoreNewAll)
             {
                 // Default and all modes always build and fill a memento. It is added only if
                 // ExtractControl finds something other than defaults, so an empty memento is
@@ -2022,7 +2022,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                 }
             }
-            else if (storeMode == StoreMode.UpdateCurrentMode)
+            else if (storeMode == StoreMode.StoreUpdateCurrent)
             {
                 // The pending check runs outside the path lock and uses the current snapshot as
                 // the baseline.
@@ -2040,7 +2040,7 @@ namespace PRIRORA.AudioServer.PathLib
                         if (CheckChangeMementoFormat(ref m_currentMemento, m_formatFilterAllows, newSnapshot))
                         {
                             LogFilterDebug("StoreUpdateCurrent: memento format changed..");
-                            recallMode = StoreMode.NowDefaultsMode;
+                            recallMode = StoreMode.StoreNewCurrent;
                         }
 
                         StoreMasterAndSlaves(m_currentMemento, storeMode, recallMode, snapFilt);
@@ -2070,7 +2070,7 @@ namespace PRIRORA.AudioServer.PathLib
 
             if (dnp != null)
             {
-                subSnapFilterSatisfied = dnp.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                subSnapFilterSatisfied = dnp.Store(m_regular, m_regularity, AutoSection.Format);
             }
 
             if (subSnapFilterSatisfied)
@@ -2366,14 +2366,14 @@ namespace PRIRORA.AudioServer.PathLib
         /// </summary>
         void ISnapshottable.SetFilter(ISnapshotFilter snapFilt, FilterSetMode mementoSelectedDisplaySetting, SnapshotFilterArgs args)
         {
-            if (mementoSelectedDisplaySetting == FilterSetMode.MasterNowDefaultsMode || mementoSelectedDisplaySetting == FilterSetMode.MasterSlavesNowDefaultsMode)
+            if (mementoSelectedDisplaySetting == FilterSetMode.Store || mementoSelectedDisplaySetting == FilterSetMode.Both)
             {
-                m_formatFilterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                m_formatFilterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.Format);
             }
 
-            if (mementoSelectedDisplaySetting == FilterSetMode.SlavesNowDefaultsMode || mementoSelectedDisplaySetting == FilterSetMode.MasterSlavesNowDefaultsMode)
+            if (mementoSelectedDisplaySetting == FilterSetMode.Recall || mementoSelectedDisplaySetting == FilterSetMode.Both)
             {
-                m_formatRecallAllows = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                m_formatRecallAllows = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
             }
 
             // With no format and both flags off, the filter is not passed on to the master or the
