@@ -16,6 +16,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using SelectionResolver = AudioServer.SelectionResolver;
 
 namespace PRIRORA.AudioServer.PathLib
 {
@@ -52,7 +53,7 @@ namespace PRIRORA.AudioServer.PathLib
                 bool filterAllows = m_pathFormatter.m_formatFilterAllows;
                 if (snapFilt != null)
                 {
-                    filterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                    filterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.Format);
                 }
                 if (filterAllows)
                 {
@@ -231,7 +232,7 @@ namespace PRIRORA.AudioServer.PathLib
                     return false;
                 }
 
-                if(!m_masterSnapshot.SearchVector(pathFormatterMemento.m_masterSnapshot, diagPreamble == null ? null : diagPreamble + "  "))
+                if(!m_masterSnapshot.AllSameIdentityAndValue(pathFormatterMemento.m_masterSnapshot, diagPreamble == null ? null : diagPreamble + "  "))
                 {
                     if (diagPreamble != null)
                     {
@@ -242,7 +243,7 @@ namespace PRIRORA.AudioServer.PathLib
 
                 for(int i = 0; i < slaveCount; i++)
                 {
-                    if (!m_slaveSnapshots[i].SearchVector(pathFormatterMemento.m_slaveSnapshots[i], diagPreamble == null ? null : diagPreamble + "  "))
+                    if (!m_slaveSnapshots[i].AllSameIdentityAndValue(pathFormatterMemento.m_slaveSnapshots[i], diagPreamble == null ? null : diagPreamble + "  "))
                     {
                         if (diagPreamble != null)
                         {
@@ -443,7 +444,7 @@ namespace PRIRORA.AudioServer.PathLib
                     // If we can calculate the slave regularity
                     var slaveRegularity = AssignerRegularityHelper.GetSlaveRegularity(m_regularity);
                     // Master is used here as the "not found" result of the lookup.
-                    if(slaveRegularity != AssignerRegularity.Master)
+                    if(slaveRegularity != AssignerRegularity.PerMaster)
                     {
                         var slaveNum = AssignerRegularityHelper.Min(slaveRegularity);
                         foreach (var snap in m_slaveSnapshots)
@@ -518,7 +519,7 @@ namespace PRIRORA.AudioServer.PathLib
                     PathFormatterMemento formatRollMemento = rollMem as PathFormatterMemento;
                     if (formatRollMemento != null)
                     {
-                        bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                        bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
 
                         if (filterSatisfied)
                         {
@@ -623,7 +624,7 @@ namespace PRIRORA.AudioServer.PathLib
                 // The deactivated set, when kept, is the same object as this memento's set.
                 var rollTarget = (PathFormatterMemento)this.MemberwiseClone();
 
-                bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                bool filterSatisfied = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
                 // When the format section is not recalled, the roll target records neither a
                 // format nor deactivated blocks. The null values mean "leave unchanged".
                 if(!filterSatisfied)
@@ -681,7 +682,7 @@ namespace PRIRORA.AudioServer.PathLib
             /// </returns>
             public bool RollRemove(ISnapshotFilter snapFilt, SnapshotFilterArgs filterArgs)
             {
-                bool result = m_masterSnapshot.ConnectPath(snapFilt, null);
+                bool result = m_masterSnapshot.AllRollRemove(snapFilt, null);
 
                 SnapshotFilterArgs slaveFilterArgs = new SnapshotFilterArgs(m_regularity, m_regular);
 
@@ -689,7 +690,7 @@ namespace PRIRORA.AudioServer.PathLib
                 {
                     foreach (var snap in m_slaveSnapshots)
                     {
-                        if (!snap.ConnectPath(snapFilt, slaveFilterArgs))
+                        if (!snap.AllRollRemove(snapFilt, slaveFilterArgs))
                         {
                             result = false;
                         }
@@ -698,7 +699,7 @@ namespace PRIRORA.AudioServer.PathLib
 
                 if (result)
                 {
-                    result = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                    result = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
                 }
                 return result;
             }
@@ -727,7 +728,7 @@ namespace PRIRORA.AudioServer.PathLib
                 else
                 {
                     Console.WriteLine("  {0}Master:", preamble);
-                    m_masterSnapshot.InsertControl(preamble + "    ");
+                    m_masterSnapshot.ShowMementos(preamble + "    ");
                 }
                 if (m_slaveSnapshots == null)
                 {
@@ -744,7 +745,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                     else
                     {
-                        m_slaveSnapshots[ii].InsertControl(preamble + "      ");
+                        m_slaveSnapshots[ii].ShowMementos(preamble + "      ");
                     }
                 }
 
@@ -780,7 +781,7 @@ namespace PRIRORA.AudioServer.PathLib
                         var clone = (SnapshotStorageGenericStorage.SnapshotGenericStorageMemento)((ICloneable)mementoToMatch).Clone();
 
                         clone.Regular = -1;
-                        clone.Regularity = AssignerRegularity.Master;
+                        clone.Regularity = AssignerRegularity.PerMaster;
 
                         if (m_slaveSnapshots != null)
                         {
@@ -801,12 +802,12 @@ namespace PRIRORA.AudioServer.PathLib
                 if(m_pathFormatter != null && ReferenceEquals(m_pathFormatter.m_currentMemento, this))
                 {
                     m_pathFormatter.m_currentMemento = null;
-                    m_masterSnapshot.ExtractControl();
+                    m_masterSnapshot.AllMementoGoing();
                     if(InsertControl != null)
                     {
                         foreach(var snap in InsertControl)
                         {
-                            snap.ExtractControl();
+                            snap.AllMementoGoing();
                         }
                     }
                 }
@@ -1295,7 +1296,7 @@ namespace PRIRORA.AudioServer.PathLib
             // With no explicit change type, going from one format to another is a reassignment.
             // Anything else, including removing the format, is a set.
             FormatChangeType ct = formatChangeType.HasValue ? formatChangeType.Value : 
-                (localCurrentFormat != null && newFormat != null) ? FormatChangeType.FormatReassignment : FormatChangeType.SetFormat;
+                (localCurrentFormat != null && newFormat != null) ? FormatChangeType.ReFormat : FormatChangeType.SetFormat;
 
             // A format is refused when it needs more slave paths than are available.
             if(newFormat != null)
@@ -1525,7 +1526,7 @@ namespace PRIRORA.AudioServer.PathLib
                 }
             }
 
-            m_selectionResolver.PrintEditor(FormatChangeType.DspAssigned);
+            m_selectionResolver.PrintEditor(FormatChangeType.DspAllocation);
             RefreshPath(m_selectionResolver);
             if (pathPackages != null)
             {
@@ -1551,7 +1552,7 @@ namespace PRIRORA.AudioServer.PathLib
                 m_playLists.CloneStub(m_pathPackages);
                 pathPackages = m_pathPackages;
             }
-            m_selectionResolver.PrintEditor(FormatChangeType.DspAssigned);
+            m_selectionResolver.PrintEditor(FormatChangeType.DspAllocation);
             RefreshPath(m_selectionResolver);
             foreach (var pathPackage in pathPackages)
             {
@@ -1924,10 +1925,10 @@ namespace PRIRORA.AudioServer.PathLib
             // use it.
             if (storeMode == StoreMode.EditCommit || storeMode == StoreMode.EditCancel)
             {
-                CheckChangeMementoFormat(ref m_editMemento, filter.Store(m_regular, m_regularity, AutoSection.PathFormatter), to);
+                CheckChangeMementoFormat(ref m_editMemento, filter.Store(m_regular, m_regularity, AutoSection.Format), to);
                 MergeIntoEditMemento(from, m_editMemento, filter, storeMode);
             }
-            else if (storeMode == StoreMode.MergeCurrentMode)
+            else if (storeMode == StoreMode.StoreModifyCurAbs)
             {
                 // Merge-current mode merges into the current memento, reshaping it first to the
                 // current format.
@@ -1972,7 +1973,7 @@ namespace PRIRORA.AudioServer.PathLib
 
             // Changes-only mode adds a memento only when the format, the master or any slave
             // differs from the current memento. That memento is built with this snapshot's filter.
-            if (storeMode == StoreMode.ChangesOnlyMode)
+            if (storeMode == StoreMode.StoreChangesFromCurrent)
             {
                 lock (m_pathPackageLock)
                 {
@@ -1986,7 +1987,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                 }
             }
-            else if (storeMode == StoreMode.NowDefaultsMode)
+            else if (storeMode == StoreMode.StoreNewCurrent)
             {
                 // Now-defaults mode compares against the default state rather than the current
                 // memento. The memento it adds, or null when nothing differs, becomes the current
@@ -2006,7 +2007,7 @@ namespace PRIRORA.AudioServer.PathLib
                     m_currentMemento = pathFormatterMemento;
                 }
             }
-            else if (storeMode == StoreMode.DefaultMode || storeMode == StoreMode.AllMode)
+            else if (storeMode == StoreMode.StoreNew || storeMode == StoreMode.StoreNewAll)
             {
                 // Default and all modes always build and fill a memento. It is added only if
                 // ExtractControl finds something other than defaults, so an empty memento is
@@ -2021,7 +2022,7 @@ namespace PRIRORA.AudioServer.PathLib
                     }
                 }
             }
-            else if (storeMode == StoreMode.UpdateCurrentMode)
+            else if (storeMode == StoreMode.StoreUpdateCurrent)
             {
                 // The pending check runs outside the path lock and uses the current snapshot as
                 // the baseline.
@@ -2039,7 +2040,7 @@ namespace PRIRORA.AudioServer.PathLib
                         if (CheckChangeMementoFormat(ref m_currentMemento, m_formatFilterAllows, newSnapshot))
                         {
                             LogFilterDebug("StoreUpdateCurrent: memento format changed..");
-                            recallMode = StoreMode.NowDefaultsMode;
+                            recallMode = StoreMode.StoreNewCurrent;
                         }
 
                         StoreMasterAndSlaves(m_currentMemento, storeMode, recallMode, snapFilt);
@@ -2069,7 +2070,7 @@ namespace PRIRORA.AudioServer.PathLib
 
             if (dnp != null)
             {
-                subSnapFilterSatisfied = dnp.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                subSnapFilterSatisfied = dnp.Store(m_regular, m_regularity, AutoSection.Format);
             }
 
             if (subSnapFilterSatisfied)
@@ -2337,7 +2338,7 @@ namespace PRIRORA.AudioServer.PathLib
             // memento's edits are applied and none of them stay marked afterwards.
             m_editMemento.ExitPackage.AllClearEditMemento();
             m_editMemento.ExitPackage.AllInjectForEdit();
-            m_editMemento.ExitPackage.FormatStream();
+            m_editMemento.ExitPackage.AllFireEditMemento();
             m_editMemento.ExitPackage.AllClearEditMemento();
 
             // Slave edits are applied only when there is one slave snapshot per allocated slave
@@ -2353,7 +2354,7 @@ namespace PRIRORA.AudioServer.PathLib
                     i++;
                     snap.AllClearEditMemento();
                     snap.AllInjectForEdit();
-                    snap.FormatStream();
+                    snap.AllFireEditMemento();
                     snap.AllClearEditMemento();
                 }
             }
@@ -2365,14 +2366,14 @@ namespace PRIRORA.AudioServer.PathLib
         /// </summary>
         void ISnapshottable.SetFilter(ISnapshotFilter snapFilt, FilterSetMode mementoSelectedDisplaySetting, SnapshotFilterArgs args)
         {
-            if (mementoSelectedDisplaySetting == FilterSetMode.MasterNowDefaultsMode || mementoSelectedDisplaySetting == FilterSetMode.MasterSlavesNowDefaultsMode)
+            if (mementoSelectedDisplaySetting == FilterSetMode.Store || mementoSelectedDisplaySetting == FilterSetMode.Both)
             {
-                m_formatFilterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.PathFormatter);
+                m_formatFilterAllows = snapFilt.Store(m_regular, m_regularity, AutoSection.Format);
             }
 
-            if (mementoSelectedDisplaySetting == FilterSetMode.SlavesNowDefaultsMode || mementoSelectedDisplaySetting == FilterSetMode.MasterSlavesNowDefaultsMode)
+            if (mementoSelectedDisplaySetting == FilterSetMode.Recall || mementoSelectedDisplaySetting == FilterSetMode.Both)
             {
-                m_formatRecallAllows = snapFilt.Recall(m_regular, m_regularity, AutoSection.PathFormatter);
+                m_formatRecallAllows = snapFilt.Recall(m_regular, m_regularity, AutoSection.Format);
             }
 
             // With no format and both flags off, the filter is not passed on to the master or the
