@@ -41,6 +41,7 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             public SeverityTraceSource Trace { get; } = new SeverityTraceSource("SessionUpkeepQueueTests");
             public Layers RoutingLayers { get { return default(Layers); } }
             public Domain ConvertSubjectToDomain(Subject subject) { return null; }
+            public void SendMessage(PRIRORA.NetworkTypes.MsgEventArgs message) { }
         }
 
         private static bool Within(Func<bool> condition)

@@ -48,6 +48,8 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             public Layers RoutingLayers => Layers.Application;
 
             public Domain ConvertSubjectToDomain(Subject subject) => Convert(subject);
+
+            public void SendMessage(MsgEventArgs message) { }
         }
 
         private static readonly Io Inputs;

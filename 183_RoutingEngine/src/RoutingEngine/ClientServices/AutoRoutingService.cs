@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Routing.Remote;
@@ -22,7 +23,7 @@ namespace RoutingEngine.ClientServices
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession,
         ConcurrencyMode = ConcurrencyMode.Single)]
     internal sealed class AutoRoutingService :
-        BitmapOptionsDriveConverter<AutoRoutingSession, IRoutingServiceCallback>,
+        MultipleSessionServiceBase<AutoRoutingSession, IRoutingServiceCallback>,
         IAutoRoutingService
     {
         #region Life Cycle
@@ -68,7 +69,7 @@ namespace RoutingEngine.ClientServices
 
         #region Implementation
 
-        protected override AutoRoutingSession CloseToolbar(SubjectStyle subjectStyle, int sessionId)
+        protected override AutoRoutingSession CreateSession(SubjectStyle subjectStyle, int sessionId)
         {
             return new AutoRoutingSession(this, sessionId,
                 new AutoRoutingSubjectsToDomainsMapper(this));
@@ -89,7 +90,7 @@ namespace RoutingEngine.ClientServices
                 ThreadManager.AddAndSetDebugName("AutoRoutingService.MakeAutoRoute");
 
                 // Does nothing when no session matches sessionId.
-                if (RebuildToolbox(sessionId, out var r))
+                if (TryGetCurrentSession(sessionId, out var r))
                     r.MakeAutoRoutes(autoRoutes);
             }
             catch (Exception ex)

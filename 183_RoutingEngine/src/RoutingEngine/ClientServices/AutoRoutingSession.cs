@@ -18,7 +18,7 @@ using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices
 {
-    internal sealed class AutoRoutingSession : ResourceSetDriveConverter
+    internal sealed class AutoRoutingSession : Session
     {
         #region Constants
 
@@ -31,7 +31,7 @@ namespace RoutingEngine.ClientServices
         internal
         AutoRoutingSession(ISessionContext context, int sessionId,
             SubjectsToDomainsMapper mapper)
-            : base(context, sessionId, mapper)
+            : base(context, mapper)
         {
         }
 
@@ -52,15 +52,15 @@ namespace RoutingEngine.ClientServices
                 ToArray();
             // Only the session check, domain validation and context read are locked; route
             // building runs outside the lock.
-            lock (syncObjectMapAndsyncObjectLength)
+            lock (m_dataLock)
             {
-                if (!ToggleAssistantAndAddCommand)
+                if (!CanGetData)
                     return false;
                 // Targets are the routed domains; a null or empty array reports an error to the
                 // client, a fully masked one fails quietly.
                 if (!ValidateDomains(t, AutoRoutingSession.MakeRoutesFailedMessage))
                     return false;
-                r = Context.RoutingContext;
+                r = (Router)Context.RoutingContext;
             }
 
             List<Result> u = new List<Result>();
@@ -72,11 +72,11 @@ namespace RoutingEngine.ClientServices
             bool v = u.Any(result => result != Result.Ok);
             if (v)
             {
-                lock (syncObjectMapAndsyncObjectLength)
+                lock (m_dataLock)
                 {
                     // The session state is checked again because it may have changed while routes
                     // were being made unlocked.
-                    if (ToggleAssistantAndAddCommand)
+                    if (CanGetData)
                         ReportFailures(AutoRoutingSession.MakeRoutesFailedMessage, u);
                 }
             }

@@ -35,6 +35,11 @@ namespace PRIRORA.RoutingEngine.ClientServices
         PRIRORA.SolraLor.Layers RoutingLayers { get; }
 
         PRIRORA.SolraLor.Domains.Domain ConvertSubjectToDomain(Subject subject);
+
+        /// <summary>
+        /// Sends a message to the client of the service.
+        /// </summary>
+        void SendMessage(MsgEventArgs message);
     }
 
     public abstract class Session : DisposableObject

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using PRIRORA.SolraLor;
 
 namespace PRIRORA.Routing.Remote.Querying
 {
@@ -9,5 +10,16 @@ namespace PRIRORA.Routing.Remote.Querying
 	[DataContract]
 	public class AutoRoute
 	{
+		/// <summary>
+		/// The address of the subject the route is made for.
+		/// </summary>
+		[DataMember]
+		public Address Subject { get; set; }
+
+		/// <summary>
+		/// The address the subject is routed with.
+		/// </summary>
+		[DataMember]
+		public Address Target { get; set; }
 	}
 }

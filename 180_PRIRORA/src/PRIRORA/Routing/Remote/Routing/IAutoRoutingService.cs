@@ -10,15 +10,8 @@ namespace PRIRORA.Routing.Remote.Routing
 	/// WCF Contract of the service that makes the auto-routes a query session found.
 	/// </summary>
 	[ServiceContract(CallbackContract = typeof(IRoutingServiceCallback))]
-	public interface IAutoRoutingService : ISubscribesServiceCallbacks, IKeepAlive
+	public interface IAutoRoutingService : IMultipleSessionService, ISubscribesServiceCallbacks, IKeepAlive
 	{
-		/// <summary>
-		/// Starts the routing session of the given subjects for a client session.
-		/// </summary>
-		/// <returns>False when the service refuses the subjects.</returns>
-		[OperationContract]
-		bool StartSession(SubjectCollection subjects, int sessionId);
-
 		/// <summary>
 		/// Makes the given auto-routes in the client's session.
 		/// </summary>

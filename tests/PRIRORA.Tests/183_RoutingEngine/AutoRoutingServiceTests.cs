@@ -1,0 +1,61 @@
+using System;
+using System.ServiceModel;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RemotingFramework;
+using PRIRORA.RoutingEngine.ClientServices.Querying;
+using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.Routing.Remote.Routing;
+using PRIRORA.Tests.NetworkUtilsPlatform;
+using PRIRORA.Tests.RoutingEngine;
+using Xunit;
+
+namespace PRIRORA.Tests.RoutingEngine.ClientServices
+{
+    /// <summary>
+    /// The auto-routing service as 179's auto-route key reaches it: hosted per client session over
+    /// net.tcp on this machine, a client starts a routing session under its session id and has the
+    /// auto-routes it was offered made by the routing engine's router.
+    /// </summary>
+    [Collection("Routing engine")]
+    public class AutoRoutingServiceTests
+    {
+        private sealed class Callback : IRoutingServiceCallback
+        {
+            public void ProcessMessage(MsgEventArgs message) { }
+        }
+
+        [Fact]
+        public void AnAutoRouteOfTheSessionIsMadeByTheRouter()
+        {
+            var rack = RoutingQueryServiceTests.s_rack.Value;
+            Assert.Null(RoutingFixture.Find(rack.Input, rack.Free));
+            var serviceType = typeof(RoutingQueryService).Assembly.GetType("RoutingEngine.ClientServices.AutoRoutingService", true);
+            var address = new Uri($"net.tcp://127.0.0.1:{KeepAliveServiceTests.FreePort()}/");
+            var host = new ServiceHost(serviceType, address);
+            host.AddServiceEndpoint(typeof(IAutoRoutingService), DefaultBindings.MakeDefaultTcpBinding(), address);
+            host.Open();
+            try
+            {
+                var factory = new DuplexChannelFactory<IAutoRoutingService>(new InstanceContext(new Callback()), DefaultBindings.MakeDefaultTcpBinding(), new EndpointAddress(address));
+                var client = factory.CreateChannel();
+                client.SubscribeCallback();
+                Assert.True(client.StartSession(RoutingQueryServiceTests.Session(rack.Input, IoStyle.Source), int.MinValue));
+
+                client.MakeAutoRoute(new[] { new AutoRoute { Subject = rack.Input.Address, Target = rack.Free.Address } }, int.MinValue);
+
+                Assert.NotNull(RoutingFixture.Find(rack.Input, rack.Free));
+                factory.Close();
+            }
+            finally
+            {
+                host.Close();
+                var route = RoutingFixture.Find(rack.Input, rack.Free);
+                if (route != null)
+                {
+                    RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
+                }
+            }
+        }
+    }
+}
