@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.RoutingEngine.ClientServices.Querying;
 using PRIRORA.Routing.Remote.Querying;
