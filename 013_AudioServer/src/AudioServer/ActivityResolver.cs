@@ -21,7 +21,7 @@ namespace AudioServer
         private readonly StoreDictionary store;
 
         public ActivityResolver(string name, AssignerRegularity regularity, int functionIndex, int valueCount, string[] legends, StoreDictionary store)
-            : base(name, regularity, functionIndex, valueCount, DisplayAs.String, defaultValue, InputValidity.Expected, OutputValidity.Expected, DisplayUnits.None, LedColourType.Green, true)
+            : base(name, regularity, functionIndex, valueCount, DisplayAs.DisplayAsString, defaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             AddLegends(legends);
             this.store = store;
@@ -40,13 +40,13 @@ namespace AudioServer
             var action = default(StoreDictionary.DiskOptions?);
             switch (args.PathAction)
             {
-                case ActionPathListValueEventArgs.ValueAction.ClosePaths:
+                case ActionPathListValueEventArgs.ValueAction.Replace:
                     action = StoreDictionary.DiskOptions.nameToken;
                     break;
-                case ActionPathListValueEventArgs.ValueAction.OpenPaths:
+                case ActionPathListValueEventArgs.ValueAction.Add:
                     action = StoreDictionary.DiskOptions.reasonCount;
                     break;
-                case ActionPathListValueEventArgs.ValueAction.ResyncPaths:
+                case ActionPathListValueEventArgs.ValueAction.Remove:
                     action = StoreDictionary.DiskOptions.syncObjectLength;
                     break;
             }
@@ -83,7 +83,7 @@ namespace AudioServer
         /// </summary>
         public void CloseSymbol(HashSet<Path> paths)
         {
-            var args = new PathListValueEventArgs(paths.Select(p => new PathListValueEventArgs.PathId(p.Regularity, p.Regular)));
+            var args = new PathListValueEventArgs(paths.Select(p => new PathListValueEventArgs.PathId(p.Regularity, p.Regular)).ToList());
             SendToDisplays(args);
         }
     }

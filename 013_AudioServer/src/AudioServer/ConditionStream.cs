@@ -39,10 +39,10 @@ namespace AudioServer
       // NetworkPathEnabled maximum for Network.
       stubCollection.nameToken = new Dictionary<ConnectivityMode, int>
       {
-        {ConnectivityMode.LeftRight, AssignerRegularityHelper.Max(AssignerRegularity.PathEnabled)},
-        {ConnectivityMode.Network, AssignerRegularityHelper.Max(AssignerRegularity.NetworkPathEnabled)}
+        {ConnectivityMode.MainSurface, AssignerRegularityHelper.Max(AssignerRegularity.PerLocalAutomatedSurface)},
+        {ConnectivityMode.RemoteSurface, AssignerRegularityHelper.Max(AssignerRegularity.PerRemoteAutomatedSurface)}
       };
-      foreach (var c in new[] {ConnectivityMode.LeftRight, ConnectivityMode.Network}
+      foreach (var c in new[] {ConnectivityMode.MainSurface, ConnectivityMode.RemoteSurface}
         .SelectMany(stubCollection.AddCommand))
       {
         // Add throws if two mode and index pairs collapse to the same short key.
@@ -77,7 +77,7 @@ namespace AudioServer
         AddActivity,
         new OptionalArgument("linkOriginMode",
           string.Format("The ConnectivityMode of the Link to be used (eg {0} or {1}).",
-            ConnectivityMode.LeftRight, ConnectivityMode.Network)),
+            ConnectivityMode.MainSurface, ConnectivityMode.RemoteSurface)),
         new OptionalArgument("linkOriginIndex",
           "The index of the Link to be used (ie the surface number).")));
       cmdLevel.AddCmd(new Cmd("ADD",
@@ -100,7 +100,7 @@ namespace AudioServer
 
       // The default is the LeftRight link at the lowest PathEnabled index; if it is missing, the
       // current link stays null and a message is printed.
-      RegisterWindow(ConnectivityMode.LeftRight, AssignerRegularityHelper.Min(AssignerRegularity.PathEnabled));
+      RegisterWindow(ConnectivityMode.MainSurface, AssignerRegularityHelper.Min(AssignerRegularity.PerLocalAutomatedSurface));
     }
 
     private StoreDictionary IncreaseFunction()
@@ -232,7 +232,7 @@ namespace AudioServer
       {
         // Clears every member and sets the regularity back to Unknown, so the next ADD can use any
         // regularity.
-        f.UpdateStub(AssignerRegularity.Unknown, null, StoreDictionary.DiskOptions.nameToken);
+        f.UpdateStub(AssignerRegularity.NotSet, null, StoreDictionary.DiskOptions.nameToken);
       }
       else
       {

@@ -14,7 +14,7 @@ namespace AudioServer
     {
         private readonly StoreDictionary store;
         public LineType(string name, AssignerRegularity regularity, int functionIndex, int valueCount, string[] legends, StoreDictionary store)
-            : base(name, regularity, functionIndex, valueCount, DisplayAs.Limiter, defaultValue, InputValidity.Expected, OutputValidity.Expected, DisplayUnits.None, LedColourType.Green, true)
+            : base(name, regularity, functionIndex, valueCount, DisplayAs.DisplayAsSwitch, defaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
 
             AddLegends(legends);
@@ -40,13 +40,13 @@ namespace AudioServer
             var suspend = default(bool?);
             switch (args.SwitchValue)
             {
-                case SwitchEventType.Open:
+                case SwitchEventType.Off:
                     suspend = true;
                     break;
-                case SwitchEventType.Close:
+                case SwitchEventType.On:
                     suspend = false;
                     break;
-                case SwitchEventType.Toggle:
+                case SwitchEventType.Press:
                     // Toggle reads the store's current state, so it flips whatever was last set
                     // there.
                     suspend = !store.LinkSuspended;

@@ -26,7 +26,9 @@ namespace PRIRORA.Tests.ConsoleRouting
         {
             public string[] ComponentLabels { get; set; }
 
-            public void TagIoWithFormatName(PRIRORA.SolraLor.Domains.Io io) { }
+            public string FormatLabel => null;
+
+            public string[] ComponentFullLabels => ComponentLabels;
         }
 
         private sealed class Legs : IHasLegs
