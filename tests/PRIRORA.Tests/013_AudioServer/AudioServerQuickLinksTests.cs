@@ -18,6 +18,8 @@ namespace PRIRORA.Tests.AudioServer
         [Fact]
         public void TheChosenSurfacesLinkIsSuspendedAndShownEmpty()
         {
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
             Assert.Null(root.RegisterProcess("LINK"));
             try
