@@ -27,7 +27,7 @@ namespace AudioServer
             string[] legends,
             EnumValueEventArgs<DeviceListSortingType> initialValue,
             IEnumerable<DeviceListSortingType> sortingTypes = null)
-            : base(name, legends, initialValue, null, GenericFunctionStorageClass.System, sortingTypes)
+            : base(name, legends, initialValue, null, GenericFunctionStorageClass.ConsoleStorage, sortingTypes)
         {
         }
     }
@@ -35,7 +35,7 @@ namespace AudioServer
     /// <summary>Assignable function that expects a setting from a combo box (which we query to get the legends), int or string, and applies the setting.</summary>
     /// <remarks>This class has been written not to care what kind of selection items we're dealing with.  It could be clock source types, input format types, etc.</remarks>
     /// <typeparam name="T">The enum type of the setting.</typeparam>
-    internal class MenuItemAttribute<T> : EnumGenericFunction<T> where T : struct
+    internal class MenuItemAttribute<T> : EnumGenericFunction<T> where T : struct, System.Enum
     {
         /// <summary>The severity trace source</summary>
         private static readonly SeverityTraceSource TraceSource = new SeverityTraceSource(
@@ -52,7 +52,7 @@ namespace AudioServer
         }
 
         /// <summary>The regularity with which the function(s) represented by this object appear within the surface mapping.</summary>
-        private static readonly AssignerRegularity regularity = AssignerRegularity.Input;
+        private static readonly AssignerRegularity regularity = AssignerRegularity.PerConsole;
 
         private static readonly int regular = 0;
 
@@ -67,7 +67,7 @@ namespace AudioServer
             : base(initialValue, validValues)
         {
             // Every instance uses the Input regularity with regular 0 and index 0.
-            this.SetFunctions(new EnumGenericAssignerFunction<T>(name, regularity, regular, 0, legends, this, DisplayAs.Dropdown), GenericFunctionResources.MakeGenericStorage(storageClass, this, regularity), new NoGenericGrouping(this));
+            this.SetFunctions(new EnumGenericAssignerFunction<T>(name, regularity, regular, 0, legends, this, DisplayAs.DisplayAsEnum), GenericFunctionResources.MakeGenericStorage(storageClass, this, regularity), new NoGenericGrouping(this));
 
             // Without a command level the setting gets no console commands.
             if (cmdLevel == null)
@@ -123,7 +123,7 @@ namespace AudioServer
             // printed and nothing changes.
             if (userArgumentValues.GetEnumValueForArgument("value", out newValue))
             {
-                this.SetValue(new EnumValueEventArgs<T>(newValue), false);
+                this.SetValue(EnumValueEventArgs<T>.GetEnumValueEventArgs(newValue), false);
             }
             else
             {

@@ -15,7 +15,7 @@ namespace AudioServer
     {
         public event Action lastId;
         public ImageService(string nameToken, string[] reasonCount, EnumValueEventArgs<SampleRate> syncObjectLength, CmdLevel activeKeywords = null, IEnumerable<SampleRate> activeNames = null)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, GenericFunctionStorageClass.ApplicationSettings, activeNames)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, GenericFunctionStorageClass.ConsoleStorage, activeNames)
         {
                 // Console storage is loaded and the hardware refreshed before use, so the stored
                 // rate applies from start.

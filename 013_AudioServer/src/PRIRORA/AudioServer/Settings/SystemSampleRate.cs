@@ -44,10 +44,10 @@ namespace PRIRORA.AudioServer.Settings
 
             var rates = GetRates();
             // The setting offers only 48 kHz and 96 kHz, and a console command level is attached.
-            this.function = new global::AudioServer.ImageService("SampleRate", new[] { "Rate" }, new EnumValueEventArgs<SampleRate>(GetDefaultRate()), cmd, rates);
+            this.function = new global::AudioServer.ImageService("SampleRate", new[] { "Rate" }, EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(GetDefaultRate()), cmd, rates);
             var functionId = this.function.GenericAssignerFunction.Id;
             // Adds one switch function per rate, each sharing the setting's id and named as, for
-            // example, SampleRate.kSampleRate48000Hz.
+            // example, SampleRate.Rate48000.
             foreach (var rate in rates)
             {
                 // ReSharper disable once ObjectCreationAsStatement
@@ -73,14 +73,14 @@ namespace PRIRORA.AudioServer.Settings
         /// <returns>The default rate.</returns>
         private static SampleRate GetDefaultRate()
         {
-            return Options.Options.IsLiveFamily ? SampleRate.kSampleRate96000Hz : SampleRate.kSampleRate48000Hz;
+            return Options.Options.IsLiveFamily ? SampleRate.Rate96000 : SampleRate.Rate48000;
         }
 
         /// <summary>Gets the rates.</summary>
         /// <returns>The rates. </returns>
         private static SampleRate[] GetRates()
         {
-            return new[] { SampleRate.kSampleRate48000Hz, SampleRate.kSampleRate96000Hz };
+            return new[] { SampleRate.Rate48000, SampleRate.Rate96000 };
         }
 
         /// <summary>Gets a flag indicating whether a sample rate change is handled without a restart.</summary>
