@@ -154,18 +154,4 @@ namespace LiveAudioServer {
             FunctionId RoutedDomainNamesServer.IContext.BuildFunctionId(String name, Int32 number) => new FunctionId(name + " " + number.ToString(), regularity, hostNumber, portNumber);
         }
     }
-    /// <summary>
-    /// One shared instance; group names are read once at construction, so a later change to the
-    /// local host's grouping id is not picked up.
-    /// </summary>
-    [Export(typeof(ISpecifiesGroupNames))]
-    [PartCreationPolicy(CreationPolicy.Shared)]
-    internal class GroupNamesSpecifier : ISpecifiesGroupNames { private readonly String[] groupNames;
-        private GroupNamesSpecifier() => groupNames = new[] {
-            Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.GroupingID.GroupName ,
-            DeviceManager.DefaultGroupingId.GroupName ,
-            "Configured Network IO"
-        } ;
-
-        IEnumerable<String> ISpecifiesGroupNames.GroupNames { get { return groupNames; } } }
 }
