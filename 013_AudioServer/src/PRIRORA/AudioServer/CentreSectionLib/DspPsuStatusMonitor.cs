@@ -4,6 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
+using Redundancy = PRIRORA.NetworkTypes.Redundancy;
 
 namespace PRIRORA.AudioServer.CentreSectionLib
 {
@@ -19,7 +20,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
            LedValueEventArgs.Create(LedStatus.On, LedColourType.Green);
 
         private static readonly LedValueEventArgs FaultLed =
-            LedValueEventArgs.Create(LedStatus.On, LedColourType.Amber);
+            LedValueEventArgs.Create(LedStatus.On, LedColourType.Orange);
 
         private readonly Redundancy.RedundancyRank dspRank;
         private readonly Dictionary<Redundancy.RedundancyRank, ReadonlyLedAssignerFunction> psuFunctions;
@@ -36,10 +37,10 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
             foreach (Redundancy.RedundancyRank psuRank in DspPsuStatusMessageHandler.PsuRedundancyRanks)
             {
-                this.psuFunctions[psuRank] = new ReadonlyLedAssignerFunction(GetFunctionName(dspRank, psuRank), AssignerRegularity.Global, 0, 0, OkLed);
+                this.psuFunctions[psuRank] = new ReadonlyLedAssignerFunction(GetFunctionName(dspRank, psuRank), AssignerRegularity.PerConsole, 0, 0, OkLed);
                 // LEDs start out of service until HandleConnectedStateChanged reports the DSP as
                 // connected.
-                this.psuFunctions[psuRank].SetOutputValidity(OutputValidity.OutOfService, repaint: true);
+                this.psuFunctions[psuRank].SetOutputValidity(OutputValidity.OutputInvalid, prepareAgain: true);
             }
 
             // Subscribes to the engine singleton and never unsubscribes, so the handler keeps this
@@ -52,8 +53,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             foreach (Redundancy.RedundancyRank psuRank in DspPsuStatusMessageHandler.PsuRedundancyRanks)
             {
                 this.psuFunctions[psuRank].SetOutputValidity(
-                    dspConnected ? OutputValidity.Enabled : OutputValidity.OutOfService,
-                    repaint: true);
+                    dspConnected ? OutputValidity.OutputValid : OutputValidity.OutputInvalid,
+                    prepareAgain: true);
             }
         }
 
