@@ -13,8 +13,8 @@ namespace AudioServer
     internal class ConnectionInfo
     {
         private readonly VideoFormat[] excludedFormats;
-        private const SyncSource FirstSyncSource = SyncSource.ThreeFSs;
-        private const SyncSource SecondSyncSource = SyncSource.FSAndCompanderFrame;
+        private const SyncSource FirstSyncSource = SyncSource.Word;
+        private const SyncSource SecondSyncSource = SyncSource.Internal;
         private static readonly SyncSource[] SyncSources = {FirstSyncSource, SecondSyncSource};
         private static readonly List<SyncSource> SyncSourceList = new List<SyncSource>(SyncSources);
         
@@ -22,10 +22,17 @@ namespace AudioServer
         private readonly ServerList enabledSource;
 
         public static readonly SeverityTraceSource keywords =
-            new SeverityTraceSource(GenericFunctionResources.NetworkEngineTraceSourceName);
+            new SeverityTraceSource("ServerSettings");
 
         #region Public
 
+        public ConnectionInfo()
+        {
+            this.prioritySource = new ServerList("PrioritySyncSource", SyncSources, FirstSyncSource);
+            this.enabledSource = new ServerList("EnabledSyncSource", SyncSources, SecondSyncSource);
+            this.prioritySource.EnumValueChanged += this.OnSyncSourceChanged;
+            this.enabledSource.EnumValueChanged += this.OnSyncSourceChanged;
+        }
 
         /// <summary>
         /// When the priority and the enabled sync source are equal, switches the enabled
@@ -40,19 +47,19 @@ namespace AudioServer
             if (currentPriorityEnumValue == currentEnabledEnumValue)
             {
                 // With two sources, a clash is resolved by taking the other one.
-                // FSAndCompanderFrame gives ThreeFSs, and any other value gives
-                // FSAndCompanderFrame.
-                if (currentPriorityEnumValue == SyncSource.FSAndCompanderFrame)
+                // Internal gives Word, and any other value gives
+                // Internal.
+                if (currentPriorityEnumValue == SyncSource.Internal)
                 {
                     this.enabledSource.SetValue(
-                        new EnumValueEventArgs<SyncSource>(SyncSource.ThreeFSs),
-                        false, FunctionNewValueOrigin.InternalCalculation);
+                        EnumValueEventArgs<SyncSource>.GetEnumValueEventArgs(SyncSource.Word),
+                        false, FunctionNewValueOrigin.Unknown);
                     return;
                 }
 
                 this.enabledSource.SetValue(
-                    new EnumValueEventArgs<SyncSource>(SyncSource.FSAndCompanderFrame),
-                    false, FunctionNewValueOrigin.InternalCalculation);
+                    EnumValueEventArgs<SyncSource>.GetEnumValueEventArgs(SyncSource.Internal),
+                    false, FunctionNewValueOrigin.Unknown);
             }
         }
 
