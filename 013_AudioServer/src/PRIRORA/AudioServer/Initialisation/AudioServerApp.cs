@@ -96,7 +96,7 @@ namespace PRIRORA.AudioServer.Initialisation {
       // Step names are labels for the init section; the step itself is the delegate. The
       // constructed object is discarded here, so only what the constructor does counts.
       initSection.AddLast(CreateInitElement("Server Settings"
-                                                ,new InitElementImpl(nameToken => new ConnectionInfo())
+                                                ,new InitElementImpl(nameToken => new global::AudioServer.ConnectionInfo())
                                                 )
                           );
       initSection.AddLast(base.CreateInitElement("Map"
