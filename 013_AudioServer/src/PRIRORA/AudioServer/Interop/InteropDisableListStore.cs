@@ -57,10 +57,6 @@ namespace PRIRORA.AudioServer.Interop
 		/// </summary>
 		private static readonly Dictionary<Model, Model> modelUpgradeMap = new Dictionary<Model, Model>
 			{
-				{Model.C10Control, Model.C10},
-				{Model.C24Control, Model.C24},
-				{Model.FusionControl, Model.Fusion},
-				{Model.MELMETRA60Control, Model.MELMETRA60}
 			};
 		#endregion Data
 
