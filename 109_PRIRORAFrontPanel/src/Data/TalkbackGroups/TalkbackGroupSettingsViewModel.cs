@@ -8,7 +8,7 @@ namespace PRIRORA.FrontPanel.Data.TalkbackGroups {
     /// Settings for one talkback group, chosen by its regular number; the four child controls are
     /// bound to that group's parameters when loaded.
     /// </summary>
-    public class TalkbackGroupSettingsViewModel : PRIRORA.UIFramework.ViewModel
+    public class TalkbackGroupSettingsViewModel : ContainerViewModel
     {   
         private readonly int m_regular;
         
@@ -38,7 +38,7 @@ namespace PRIRORA.FrontPanel.Data.TalkbackGroups {
             // The scope ties every control below to this group's regular number, so two instances
             // with different regulars bind to different groups.
             using (var scope = new AssignerScope() {
-                Regularity = AssignerRegularity.TalkbackGroup,
+                Regularity = AssignerRegularity.PerTalkbackGroup,
                 Regular = m_regular
             }) {
                 // Each string is the parameter name the control is bound to within the scope.

@@ -18,13 +18,13 @@ namespace PRIRORA.FrontPanel.Data.TalkbackGroups {
             // One settings view model is built for every regular the TalkbackGroup regularity
             // defines, so the list length follows that count.
             foreach (int regular in AssignerRegularityHelper.AllRegulars(
-                AssignerRegularity.TalkbackGroup))
+                AssignerRegularity.PerTalkbackGroup))
             {
                 TalkbackGroups.Add(new TalkbackGroupSettingsViewModel(regular));
             }
             AddChildren(TalkbackGroups);
             AddChildren(UiOnScreen = new LedAssignerControlViewModel());
-            UiOnScreen.BoolStateChanged += UiOnScreenOnBoolStateChanged;
+            UiOnScreen.BoolLedStateChanged += UiOnScreenOnBoolStateChanged;
         }
 
         private void UiOnScreenOnBoolStateChanged(object sender, System.EventArgs eventArgs) {
@@ -44,7 +44,7 @@ namespace PRIRORA.FrontPanel.Data.TalkbackGroups {
             // Screen visibility is a single panel-wide setting, so it is scoped to regular 0
             // rather than to a group.
             using (var scope = new AssignerScope() {
-                Regularity = AssignerRegularity.AppearanceAndPersistence,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 0
             }) {
                 scope.BuildAssignerControls(
