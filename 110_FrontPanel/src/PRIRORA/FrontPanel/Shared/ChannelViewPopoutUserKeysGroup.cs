@@ -1,4 +1,5 @@
 using PRIRORA.AssignerGroups;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.SoftKeys;
 using PRIRORA.NetworkTypes;
 
@@ -9,7 +10,7 @@ namespace PRIRORA.FrontPanel.Shared
     /// </summary>
     public class ChannelViewPopoutUserKeysGroup : GroupBuilder
     {
-        private const AssignerRegularity groupRegularity = AssignerRegularity.DawControlsGroup;
+        private const AssignerRegularity groupRegularity = AssignerRegularity.PerConsole;
         private const int groupInstance = 0;
         private const string controlGroupName = "ChannelViewUserButtonsControls";
         private const string functionGroupName = "ChannelViewUserButtonsFunctions";

@@ -1,5 +1,6 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
@@ -272,7 +273,7 @@ namespace PRIRORA.FrontPanel.Shared
         /// </summary>
         private void UpdateBuilder()
         {
-            var childSpecifier = new FunctionGroupSpecifier(AssignerRegularity.FPToolbox);
+            var childSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
             fpBlankFunctionGroup = new FunctionGroup(childSpecifier.ToFunctionGroupId("BayFPBlankFunctions"));
             fpBlankSectionFunctionGroup = new FunctionGroup(childSpecifier.ToFunctionGroupId("BayFPBlankFunctionsSection"));
