@@ -52,6 +52,8 @@ namespace PRIRORA.Tests.AudioServer
         [Fact]
         public void StoringAllTakesEveryRegisteredFunctionWhileAFormatStoreKeepsToTheFilter()
         {
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             _ = s_assigner.Value;
             object manager = Manager();
             string name = "SnapshotManager.013." + Interlocked.Increment(ref s_next);
