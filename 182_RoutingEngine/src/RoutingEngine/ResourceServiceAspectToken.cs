@@ -23,14 +23,14 @@ namespace PRIRORA.RoutingEngine
       /// </summary>
       /// <param name="source">The address of the first domain.</param>
       /// <param name="destination">The address of the second domain.</param>
-      public abstract PackageSetAspectToken SortVector(PRIRORA.SolraLor.Address source, PRIRORA.SolraLor.Address destination);
+      public abstract Result SortVector(PRIRORA.SolraLor.Address source, PRIRORA.SolraLor.Address destination);
 
       /// <summary>
       /// Handles a route between two domains.
       /// </summary>
       /// <param name="source">The address of the first domain.</param>
       /// <param name="destination">The address of the second domain.</param>
-      public abstract PackageSetAspectToken ClearPlugin(PRIRORA.SolraLor.Address source, PRIRORA.SolraLor.Address destination);
+      public abstract Result ClearPlugin(PRIRORA.SolraLor.Address source, PRIRORA.SolraLor.Address destination);
 
     /// <summary>
     /// Gets the signals routed by this <see cref="ResourceServiceAspectToken"/>.
