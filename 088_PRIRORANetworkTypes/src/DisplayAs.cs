@@ -2,8 +2,8 @@ namespace PRIRORA.NetworkTypes {
     using ProtoBuf;
 
     /// <summary>
-    /// The enum is backed by a byte, so it can hold at most 256 values. It already uses 0 to 170,
-    /// which leaves 85 free. Adding a value above 255 will not compile.
+    /// The enum is backed by a byte, so it can hold at most 256 values. It already uses 0 to 172,
+    /// which leaves 83 free. Adding a value above 255 will not compile.
     /// </summary>
     public enum DisplayAs : byte {
         /// <summary>
@@ -200,5 +200,13 @@ namespace PRIRORA.NetworkTypes {
         /// The name of the host that owns a device's I/O (set by the I/O ownership parameters).
         /// </summary>
         OwnerName = 170,
+        /// <summary>
+        /// A long name, typed as text and sent with its edit status (DisplayUtils' value string parser).
+        /// </summary>
+        LongName = 171,
+        /// <summary>
+        /// A look-ahead period, where "None" stands for a period of 1 (DisplayUtils' real value parser).
+        /// </summary>
+        LookaheadPeriod = 172,
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using PRIRORA.DisplayUtils;
+using PRIRORA.DisplayUtils.DisplayStrings;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
@@ -29,13 +30,13 @@ namespace PRIRORA.DisplayUtils
 
             switch (prepareArgs.DisplayAs)
             {
-                case DisplayAs.BalanceLeftRight:
+                case DisplayAs.DisplayAsPanLeftRight:
                     if (!TryParseBalance(text, -1, 1, out value))
                     {
                         return false;
                     }
                     break;
-                case DisplayAs.BalanceFrontRear:
+                case DisplayAs.DisplayAsPanFrontRear:
                     // Front/rear and bottom/top run from 1 at 0% down to 0 at 100%, unlike
                     // left/right, which runs from 1 at 0% down to -1 at 100%.
                     if (!TryParseBalance(text, 0, 1, out value))
@@ -43,13 +44,13 @@ namespace PRIRORA.DisplayUtils
                         return false;
                     }
                     break;
-                case DisplayAs.BalanceBottomTop:
+                case DisplayAs.DisplayAsPanBottomTop:
                     if (!TryParseBalance(text, 0, 1, out value))
                     {
                         return false;
                     }
                     break;
-                case DisplayAs.Ratio:
+                case DisplayAs.DisplayAsPercentRatio:
                     // TryParseRatio returns true with a null value when there is no colon, so
                     // plain numbers fall through to the generic digit parse below.
                     if (!TryParseRatio(text, out value))
@@ -57,13 +58,13 @@ namespace PRIRORA.DisplayUtils
                         return false;
                     }
                     break;
-                case DisplayAs.FilterFrequency:
+                case DisplayAs.DisplayAsFreq:
                     if (!TryParseFrequency(text, prepareArgs, out value, ref multiplier))
                     {
                         return false;
                     }
                     break;
-                case DisplayAs.Decibels:
+                case DisplayAs.DisplayAsGain:
                     if (string.Equals(text, "Off", StringComparison.OrdinalIgnoreCase))
                     {
                         // "Off" maps to a level far below the -85 dB threshold that ToDisplayText
@@ -71,7 +72,7 @@ namespace PRIRORA.DisplayUtils
                         value = -10000;
                     }
                     break;
-                case DisplayAs.ModSteps:
+                case DisplayAs.DisplayAsAutoPanNumberOfSteps:
                     if (string.Equals(text, "Infinity", StringComparison.OrdinalIgnoreCase))
                     {
                         value = int.MaxValue;
@@ -90,7 +91,7 @@ namespace PRIRORA.DisplayUtils
             {
                 // Pseudo-infinite controls cannot hold a real infinity, so a typed infinity is
                 // replaced by +/-1e12. That only happens when the travel limit is beyond +/-1e11.
-                bool isPseudoInfinite = prepareArgs.DisplayAs == DisplayAs.PseudoInfinite;
+                bool isPseudoInfinite = prepareArgs.DisplayAs == DisplayAs.DisplayAsRealWithPseudoInfinity;
                 if (double.IsPositiveInfinity(prepareArgs.TravelMax) || (isPseudoInfinite && prepareArgs.TravelMax > 100000000000))
                 {
                     value = ParseInfinity(double.PositiveInfinity, text);

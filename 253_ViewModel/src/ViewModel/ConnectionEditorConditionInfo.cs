@@ -117,7 +117,7 @@ namespace ViewModel
                                        AssignerRegularity.PerConsole,
                                        0,
                                        0,
-                                       AssignerFunctionLocation.Touchscreen,
+                                       AssignerFunctionLocation.Here,
                                        false
                                    )));
                 }
@@ -135,7 +135,7 @@ namespace ViewModel
                                    AssignerRegularity.PerConsole,
                                    0,
                                    0,
-                                   AssignerFunctionLocation.Touchscreen,
+                                   AssignerFunctionLocation.Here,
                                    false
                                )));
             }
@@ -158,7 +158,7 @@ namespace ViewModel
                                          AssignerRegularity.PerConsole,
                                          0,
                                          0,
-                                         AssignerFunctionLocation.Touchscreen,
+                                         AssignerFunctionLocation.Here,
                                          false
                                          )));
                     }
@@ -176,7 +176,7 @@ namespace ViewModel
                                      AssignerRegularity.PerConsole,
                                      0,
                                      0,
-                                     AssignerFunctionLocation.Touchscreen,
+                                     AssignerFunctionLocation.Here,
                                      false
                                      )));
                 }

@@ -47,7 +47,7 @@ namespace ViewModel
             // after assignment is not missed.
             eventControl.DisplayChanged += OnDisplayChanged;
             FunctionId functionId = new FunctionId("EventManagerUserKeys", AssignerRegularity.PerConsole, 0, 0);
-            Assigner.TheAssigner.AssignById(eventControl, functionId, AssignerFunctionLocation.Event);
+            Assigner.TheAssigner.AssignById(eventControl, functionId, AssignerFunctionLocation.AudioServer);
 
             // Remember that the Assigner control has been built
             controlsBuilt = true;

@@ -2,7 +2,6 @@ namespace PRIRORA.DisplayUtils
 {
     using global::PRIRORA.DisplayUtils;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.RalneRen.SettingsViewer;
 
     /// <summary>
     /// Static helper class for ValueDisplayText objects. Static for now, but could factor into an instance
@@ -76,12 +75,12 @@ namespace PRIRORA.DisplayUtils
 			else if (prepareEventArgs.DisplayAs == DisplayAs.LongName)
 			{
 				// Any text, empty included, is accepted as a long-name edit.
-				newValueEventArgs = new LongNameSetValueEventArgs(valueString, NameEditStatus.Edited);
+				newValueEventArgs = new LongNameSetValueEventArgs(valueString, NameEditStatus.User);
                 parseSucceeded = true;
             }
 
 			// set is an text event, like shortname
-			else if (prepareEventArgs.DisplayAs == DisplayAs.Text)
+			else if (prepareEventArgs.DisplayAs == DisplayAs.DisplayAsString)
 			{
 				newValueEventArgs = new TextValueEventArgs(valueString);
                 parseSucceeded = true;
