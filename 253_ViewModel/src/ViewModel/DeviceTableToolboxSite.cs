@@ -14,7 +14,7 @@ namespace ViewModel {
         /// </summary>
         public static readonly MenuListNode variableMap = new FunctionMenuListNode(
             new SoftKeyFunctionMenuItem("None", string.Empty, default(AssignerRegularity), 0,
-                0, AssignerFunctionLocation.AllSources, false));
+                0, AssignerFunctionLocation.AudioServer, false));
 
         /// <summary>
         /// The second argument is always empty here; only the header text differs between nodes.
