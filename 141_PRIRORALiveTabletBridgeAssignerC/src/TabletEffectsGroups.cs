@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
-	public class TabletEffectsGroups
+	public partial class TabletEffectsGroups
 		: GroupBuilder
 	{
 		/// <summary>
@@ -17,13 +17,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 		{
 			var bands = new string[] { "Low", "Mid", "High" };
 
-			var multiBandCompGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxMultiBandCompFunctions"), EffectsRackType.MultiBandCompressor)
-				.AddFunction("MultiBandCompLowFreq", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompLowFreq", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompHighFreq", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompHighFreq", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMomentaryScSolo", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompUseExternalKey", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET);
+			var multiBandCompGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxMultiBandCompFunctions"), EffectsRackType.MultiBandComp)
+				.AddFunction("MultiBandCompLowFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompLowFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompHighFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompHighFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMomentaryScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompUseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
 			// Band index i is passed as the fourth argument to MultiBandCompResetBand, so each
 			// band's reset targets its own band: Low is 0, Mid is 1 and High is 2. Reordering the
@@ -31,22 +31,22 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			for (int i = 0; i < bands.Length; i++)
 			{
 				multiBandCompGroup
-					.AddFunctionGroup(new EffectFunctionGroup(groupSpec.ToFunctionGroupId(bands[i] + "ButtonFunctions"), EffectsRackType.MultiBandCompressor
+					.AddFunctionGroup(new EffectFunctionGroup(groupSpec.ToFunctionGroupId(bands[i] + "ButtonFunctions"), EffectsRackType.MultiBandComp
 						)
 						.AddFunction("SelectMultiBandComp" + bands[i])
-						.AddFunction("MultiBandCompResetBand", AssignerRegularity.EffectParameter, 0, i, AssignerFunctionLocation.TABLET));
+						.AddFunction("MultiBandCompResetBand", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer));
 
 			}
 			// Meters come in pairs per band, with the fourth argument giving the band: two entries
 			// for 0, two for 1 and two for 2, matching the Low, Mid, High order of the bands
 			// array.
 			multiBandCompGroup
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 0, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 1, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 1, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 2, AssignerFunctionLocation.TABLET)
-				.AddFunction("MultiBandCompMeter", AssignerRegularity.EffectParameter, 0, 2, AssignerFunctionLocation.TABLET)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+				.AddFunction("MultiBandCompMeter", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
 				.AddBlankFunctionGroup("PerBandPanelFunctions");
 
 			// The panel number starts at 1 for the id suffix, and perBandPanel - 1 turns it back
@@ -54,21 +54,21 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// addresses band 1.
 			for (int perBandPanel = 1; perBandPanel <= bands.Length; perBandPanel++)
 			{
-				new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxMultiBandCompPerBandPanelFunctions." + perBandPanel.ToString()), EffectsRackType.MultiBandCompressor)
-						.AddFunction("MultiBandCompThreshold", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompThreshold", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompRatio", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompRatio", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompAttack", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompAttack", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompRelease", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompRelease", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompKnee", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompKnee", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompMaxGR", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompMaxGR", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompMakeUp", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET)
-						.AddFunction("MultiBandCompMakeUp", AssignerRegularity.EffectParameter, 0, perBandPanel - 1, AssignerFunctionLocation.TABLET);
+				new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxMultiBandCompPerBandPanelFunctions." + perBandPanel.ToString()), EffectsRackType.MultiBandComp)
+						.AddFunction("MultiBandCompThreshold", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompThreshold", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompRatio", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompRatio", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompAttack", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompAttack", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompRelease", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompRelease", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompKnee", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompKnee", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompMaxGR", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompMaxGR", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompMakeUp", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer)
+						.AddFunction("MultiBandCompMakeUp", AssignerRegularity.PerRackObject, 0, perBandPanel - 1, AssignerFunctionLocation.AudioServer);
 			}
 			return multiBandCompGroup;
 		}
@@ -82,13 +82,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			int numTaps = 0;
 			switch (type)
 			{
-				case EffectsRackType.MultiTapDelay6:
+				case EffectsRackType.MultiTapDelay:
 					numTaps = 6;
 					break;
-				case EffectsRackType.MultiTapDelay4:
+				case EffectsRackType.Multi4TapDelay:
 					numTaps = 4;
 					break;
-				case EffectsRackType.MultiTapDelay2:
+				case EffectsRackType.Multi2TapDelay:
 					numTaps = 2;
 					break;
 			}

@@ -68,7 +68,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // combined switch below.
             new LatchToMomentarySwitch("Solo", regularity, numRegular, 0,
                                        "Momentary.Solo",
-                                       AssignerFunctionLocation.Path, true);
+                                       AssignerFunctionLocation.AudioServer, true);
           }
 
           // A combined switch is built only for paths that have both Solo and SIP.
@@ -83,7 +83,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                                                        AssignerFunctionLocation.Here),
               new NetworkFunctionId("PressHold.SIP", regularity,
                                                        numRegular, 0,
-                                                       AssignerFunctionLocation.Path),
+                                                       AssignerFunctionLocation.AudioServer),
               new FunctionId( "CombinedSoloSIP", regularity,
                                                        numRegular, 0)
             };
@@ -92,9 +92,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // Solo and SIP inputs for every path.
             NetworkFunctionId enableFuncId =
                               new NetworkFunctionId("SoloInPlaceEnable",
-                                                     AssignerRegularity.Device,
+                                                     AssignerRegularity.PerConsole,
                                                      0, 0,
-                                                     AssignerFunctionLocation.Path);
+                                                     AssignerFunctionLocation.AudioServer);
 
             new TwoToOneSwitch( pathFunctionIds[0],
                                 pathFunctionIds[1],
@@ -111,8 +111,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                                                             "MaxSlaves" : "MaxPaths";
 
       return new NetworkFunctionId( regularity + maxCountFuncName,
-                                    AssignerRegularity.Device, 0, 0,
-                                    AssignerFunctionLocation.Path);
+                                    AssignerRegularity.PerConsole, 0, 0,
+                                    AssignerFunctionLocation.AudioServer);
     }
   }
 }

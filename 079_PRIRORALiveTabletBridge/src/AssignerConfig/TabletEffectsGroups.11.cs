@@ -8,7 +8,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
     /// The Nth control added drives the Nth function added, so both lists must keep the same order
     /// and length.
     /// </summary>
-    public class TabletEffectsGroups : GroupBuilder
+    public partial class TabletEffectsGroups : GroupBuilder
     {
 
         // CONTROL GROUPS FOR GRAPHIC EQ
@@ -37,9 +37,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 .AddControl(graphEqPrefix + ".Group3Select")
                 ;
 
-            // Bands run 1 to 32. The suffix on each control name matches the regular2 value used
+            // Bands run 1 to 32. The suffix on each control name matches the index value used
             // for the same band in the function group. Band 7's five controls end in "7" and map
-            // to functions with regular2 = 7.
+            // to functions with index = 7.
             for (int i = 1; i <= 32; ++i)
             {
                 // Five controls per band, in the same order as the five functions per band. The
@@ -72,13 +72,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // positions of SelectGainFader and GainLabel so the three page selects still line up
             // with Group1Select to Group3Select.
             group
-                .AddFunction(@"GraphicEQTypeConstantQ", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQTypeProportionalQ", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQGainRange6dB", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQGainRange12dB", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQGainRange18dB", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQInputGain", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"GraphicEQInputGain", dafDAFLocation: AssignerFunctionLocation.Assigner)
+                .AddFunction(@"GraphicEQTypeConstantQ", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQTypeProportionalQ", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQGainRange6dB", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQGainRange12dB", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQGainRange18dB", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQInputGain", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"GraphicEQInputGain", location: AssignerFunctionLocation.CurrentServer)
             .AddFunction(NoFunctionId)
             .AddFunction(NoFunctionId)
             .AddFunction(@"SelectSSFxGraphicEQPage1")
@@ -94,11 +94,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 // same band gain. SelectSSFxGraphicEQThumb pairs with SelectEQGainFader, and
                 // GraphicEQBandIsActive pairs with BandIsNode.
                 group
-                    .AddFunction(@"GraphicEQGain", regular2: i, dafDAFLocation: AssignerFunctionLocation.Assigner)
-                    .AddFunction(@"GraphicEQGain", regular2: i, dafDAFLocation: AssignerFunctionLocation.Assigner)
-                    .AddFunction(@"GraphicEQFreqLabel", regular2: i, dafDAFLocation: AssignerFunctionLocation.Assigner)
-                    .AddFunction(@"SelectSSFxGraphicEQThumb", regular2: i)
-                    .AddFunction(@"GraphicEQBandIsActive", regular2: i, dafDAFLocation: AssignerFunctionLocation.Assigner)
+                    .AddFunction(@"GraphicEQGain", index: i, location: AssignerFunctionLocation.CurrentServer)
+                    .AddFunction(@"GraphicEQGain", index: i, location: AssignerFunctionLocation.CurrentServer)
+                    .AddFunction(@"GraphicEQFreqLabel", index: i, location: AssignerFunctionLocation.CurrentServer)
+                    .AddFunction(@"SelectSSFxGraphicEQThumb", index: i)
+                    .AddFunction(@"GraphicEQBandIsActive", index: i, location: AssignerFunctionLocation.CurrentServer)
                     ;
             }
 
@@ -163,38 +163,38 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // TabPhaseMeter. MeterType, PeakHoldTime and LeqIntegration serve both the tablet
             // selectors and the basic panel inputs. Removing a "duplicate" would shift every later
             // control onto the wrong function.
-            var group = new PRIRORA.GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId(@"FxJellyfishPhaseScopeFunctions"), EffectsRackType.PhaseScope)
-                .AddFunction(@"JellyfishPhaseScopeReference", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeReference", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeCorrelationMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeCorrelationMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeSignalMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeMeterType", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeLeqIntegration", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopePeakHoldReset", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeLeqReset", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeLeqMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeLeqMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeMeterType", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeLeqIntegration", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeReference", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeSignalMeter", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeAttackRate", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeReleaseRate", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeReference", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeMeterType", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeGraph", dafDAFLocation: AssignerFunctionLocation.Assigner)
-                .AddFunction(@"JellyfishPhaseScopeZoom", dafDAFLocation: AssignerFunctionLocation.Assigner)
+            var group = new PRIRORA.GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId(@"FxJellyfishPhaseScopeFunctions"), EffectsRackType.JellyfishPhaseScope)
+                .AddFunction(@"JellyfishPhaseScopeReference", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeReference", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeCorrelationMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeCorrelationMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeSignalMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeMeterType", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeLeqIntegration", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopePeakHoldReset", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeLeqReset", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeLeqMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeLeqMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeMeterType", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeLeqIntegration", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeReference", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeSignalMeter", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeAttackRate", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeReleaseRate", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeReference", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeMeterType", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopePeakHoldTime", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeGraph", location: AssignerFunctionLocation.CurrentServer)
+                .AddFunction(@"JellyfishPhaseScopeZoom", location: AssignerFunctionLocation.CurrentServer)
             ;
 
             // Eight legs, 0 to 7, to match the eight LegSelectButton controls appended after Graph
             // and Zoom.
             for (int i = 0; i < 8; ++i)
             {
-                group.AddFunction(@"JellyfishPhaseScopeLegSelect", regular2: i, dafDAFLocation: AssignerFunctionLocation.Assigner);
+                group.AddFunction(@"JellyfishPhaseScopeLegSelect", index: i, location: AssignerFunctionLocation.CurrentServer);
             }
 
             return group;

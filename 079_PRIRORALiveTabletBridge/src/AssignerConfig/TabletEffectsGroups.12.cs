@@ -150,7 +150,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 .AddFunction("LissajousPhaseScopeGraph")
                 .AddFunction("LissajousPhaseScopeZoom")
                 .AddFunction("LissajousPhaseScopePhaseInvert")
-                .AddFunction("LissajousPhaseScopePhaseInvert", deltaMultiplier: 1)
+                .AddFunction("LissajousPhaseScopePhaseInvert", index: 1)
                 .AddFunction("LissajousPhaseScopeZoom");
         }
         #endregion

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
-    public class TabletEffectsGroups : GroupBuilder
+    public partial class TabletEffectsGroups : GroupBuilder
     {
         /// <summary>
         /// Builds the multi-tap delay page layout for one effects rack type. Each tap gets two
@@ -20,15 +20,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
             switch (type)
             {
-                case EffectsRackType.XF1:
+                case EffectsRackType.MultiTapDelay:
                     numTaps = 6;
                     break;
 
-                case EffectsRackType.XF2:
+                case EffectsRackType.Multi4TapDelay:
                     numTaps = 4;
                     break;
 
-                case EffectsRackType.XF3:
+                case EffectsRackType.Multi2TapDelay:
                     numTaps = 2;
                     break;
             }
@@ -45,8 +45,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     .AddFunction(NoFunctionId)
                     .AddFunction(NoFunctionId)
                     .AddFunction(NoFunctionId)
-                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.Network)
-                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.Network);
+                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.AudioServer);
 
                 // The only page is attached directly to fxGroup, without the blank "PageFunctions"
                 // group the multi-page branch adds.
@@ -63,26 +63,26 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     // loops in the same order so a tap's controls sit in the same positions
                     // whatever the rack type.
                     pageGroup
-                        .AddFunction(baseName + "TempoLink", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DelayTime", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DelayTime", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "NoteValue", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Gain", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Gain", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DspDelayTime", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DspDelayTime", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Feedback", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Feedback", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterFrequency", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterFrequency", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModRate", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModRate", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModDepth", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModDepth", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeOff", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeLowPass", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeHighPass", tap: tapIdx, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeBandPass", tap: tapIdx, location: AssignerFunctionLocation.Network);
+                        .AddFunction(baseName + "TempoLink", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DelayTime", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DelayTime", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "NoteValue", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Gain", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Gain", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DspDelayTime", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DspDelayTime", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Feedback", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Feedback", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterFrequency", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterFrequency", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModRate", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModRate", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModDepth", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModDepth", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeOff", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeLowPass", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeHighPass", index: tapIdx, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeBandPass", index: tapIdx, location: AssignerFunctionLocation.AudioServer);
                 }
             }
             else
@@ -105,8 +105,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
                 // Mix always follows the three select slots, keeping it in the 4th and 5th slots
                 // as in the two-tap layout.
-                fxGroup.AddFunction(baseName + "Mix", location: AssignerFunctionLocation.Network)
-                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.Network);
+                fxGroup.AddFunction(baseName + "Mix", location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction(baseName + "Mix", location: AssignerFunctionLocation.AudioServer);
 
                 // Create a page function group
                 fxGroup.AddBlankFunctionGroup("PageFunctions");
@@ -124,26 +124,26 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                         int actualTapIndex = (pageIdx - 1) * 2 + tapIdx;
 
                         pageGroup
-                        .AddFunction(baseName + "TempoLink", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DelayTime", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DelayTime", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "NoteValue", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Gain", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Gain", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DspDelayTime", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "DspDelayTime", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Feedback", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "Feedback", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterFrequency", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterFrequency", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModRate", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModRate", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModDepth", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "ModDepth", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeOff", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeLowPass", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeHighPass", tap: actualTapIndex, location: AssignerFunctionLocation.Network)
-                        .AddFunction(baseName + "FilterTypeBandPass", tap: actualTapIndex, location: AssignerFunctionLocation.Network);
+                        .AddFunction(baseName + "TempoLink", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DelayTime", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DelayTime", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "NoteValue", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Gain", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Gain", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DspDelayTime", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "DspDelayTime", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Feedback", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "Feedback", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterFrequency", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterFrequency", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModRate", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModRate", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModDepth", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "ModDepth", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeOff", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeLowPass", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeHighPass", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction(baseName + "FilterTypeBandPass", index: actualTapIndex, location: AssignerFunctionLocation.AudioServer);
                     }
                 }
             }

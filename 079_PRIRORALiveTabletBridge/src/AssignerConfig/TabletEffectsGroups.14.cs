@@ -5,13 +5,13 @@ using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
-    public class TabletEffectsGroups : GroupBuilder
+    public partial class TabletEffectsGroups : GroupBuilder
     {
         /// <summary>
         /// Every effect function in this class is registered as global and located on the network.
         /// </summary>
         private const AssignerRegularity EffectRegularity = AssignerRegularity.PerConsole;
-        private const AssignerFunctionLocation EffectLocation = AssignerFunctionLocation.Network;
+        private const AssignerFunctionLocation EffectLocation = AssignerFunctionLocation.AudioServer;
 
         private static FunctionGroup BuildMultiFormatMonitoringFunctionGroup(FunctionGroupSpecifier groupSpec)
         {

@@ -1,13 +1,10 @@
 using PRIRORA.UtilsLib;
 
-using PRIRORA.AppInit;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.ChannelView.ViewModels.Live;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.Conf;
 using PRIRORA.Effects.ViewModels;
-using PRIRORA.GenericFunction;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
@@ -18,7 +15,7 @@ using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
-	public class TabletEffectsGroups : GroupBuilder
+	public partial class TabletEffectsGroups : GroupBuilder
 	{
 		/// <summary>
 		/// Names are built as prefix + "FxParametric" + band count + "EQ", e.g. "FxParametric10EQ".
@@ -26,7 +23,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 		static ControlGroup BuildParametricEqControlGroup(ControlGroupSpecifier groupSpec, EffectsRackType type, string tabletInstancePrefix)
 		{
 			// Only ParametricEQ6k gets six bands; every other rack type falls through to ten.
-			int nBands = type == EffectsRackType.ParametricEQ6k ? 6 : 10;
+			int nBands = type == EffectsRackType.Parametric6EQ ? 6 : 10;
 			// Two of the bands are not paged, leaving 4 or 8 paged ones.
 			int nPagedBands = nBands - 2;
 			// Integer division gives 1 page for the 6k rack (4 paged bands) and 2 pages for any
@@ -54,12 +51,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				// Select and in controls carry the band number in their names, while frequency,
 				// gain and Q share one name and are told apart by unitNum.
 				cg.AddControl(baseName + ".BandSelect" + i.ToString())
-                    .AddControl(baseName + ".BandFrequency", unitNum: i)
-                    .AddControl(baseName + ".BandFreqDisplay", unitNum: i)
-                    .AddControl(baseName + ".BandGain", unitNum: i)
-                    .AddControl(baseName + ".BandGainDisplay", unitNum: i)
-                    .AddControl(baseName + ".BandQ", unitNum: i)
-                    .AddControl(baseName + ".BandQDisplay", unitNum: i)
+                    .AddControl(baseName + ".BandFrequency", index: i)
+                    .AddControl(baseName + ".BandFreqDisplay", index: i)
+                    .AddControl(baseName + ".BandGain", index: i)
+                    .AddControl(baseName + ".BandGainDisplay", index: i)
+                    .AddControl(baseName + ".BandQ", index: i)
+                    .AddControl(baseName + ".BandQDisplay", index: i)
                     .AddControl(baseName + ".BandIn" + i.ToString());
 			}
 			cg.AddControl(baseName + ".HPFSelect")
@@ -92,12 +89,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			for(int i = 1; i <= 4; ++i)
 			{
 				cgPaged.AddControl(baseName + ".PagedSelect" + i.ToString())
-					.AddControl(baseName + ".PagedFrequency", unitNum: i)
-					.AddControl(baseName + ".PagedFreqDisplay", unitNum: i)
-					.AddControl(baseName + ".PagedGain", unitNum: i)
-					.AddControl(baseName + ".PagedGainDisplay", unitNum: i)
-					.AddControl(baseName + ".PagedQ", unitNum: i)
-					.AddControl(baseName + ".PagedQDisplay", unitNum: i)
+					.AddControl(baseName + ".PagedFrequency", index: i)
+					.AddControl(baseName + ".PagedFreqDisplay", index: i)
+					.AddControl(baseName + ".PagedGain", index: i)
+					.AddControl(baseName + ".PagedGainDisplay", index: i)
+					.AddControl(baseName + ".PagedQ", index: i)
+					.AddControl(baseName + ".PagedQDisplay", index: i)
 					.AddControl(baseName + ".PagedIn" + i.ToString());
 			}
 			for(int i = 1; i <= 4; ++i)

@@ -20,7 +20,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
 
             // Only EQ6 takes the six-band layout. Every other rack type falls through to the
             // ten-band layout with its two pages.
-            if (type == EffectsRackType.EQ6) {
+            if (type == EffectsRackType.Parametric6EQ) {
                 // Six thumb selectors, one per band, numbered by the group's regularity settings.
                 new SelectionGroup(
                     "SelectSSFxParametric6EQThumb",
@@ -34,45 +34,45 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // The in switch and the graph come before any band control. The graph's outer
                 // bands 1 and 6 are added here, and the inner bands are added in the loop below.
                 group
-                    .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("Parametric6EQGraph", regular: 0, indexInGroup: 1)
-                    .AddFunction("Parametric6EQGraph", regular: 0, indexInGroup: 6);
+                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
+                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
+                    .AddFunction("Parametric6EQGraph", regular: 0, index: 1)
+                    .AddFunction("Parametric6EQGraph", regular: 0, index: 6);
 
                 // This fills graph indices 2 to 5, between outer bands 1 and 6.
                 for (int ind = 2; ind <= 5; ++ind) {
                     group
-                        .AddFunction("Parametric6EQGraph", regular: 0, indexInGroup: ind);
+                        .AddFunction("Parametric6EQGraph", regular: 0, index: ind);
                 }
 
                 // Each middle band adds its thumb selector, then its frequency, gain and Q
                 // controls two at a time, then the EQ-in switch at index 0. The band index travels
-                // in indexInGroup, and every control here uses regular 0.
+                // in index, and every control here uses regular 0.
                 for (int j = 2; j <= 5; ++j) {
                     group
-                        .AddFunction("SelectSSFxParametric6EQThumb", indexInGroup: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0);
+                        .AddFunction("SelectSSFxParametric6EQThumb", index: j)
+                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
+                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
+                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
+                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
+                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
+                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
+                        .AddFunction("Parametric6EQIn", regular: 0, index: 0);
                 }
 
                 group
-                    .AddFunction("SelectSSFxParametric6EQThumb", indexInGroup: 1)
-                    .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: 1)
-                    .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("SelectSSFxParametric6EQThumb", indexInGroup: 6)
-                    .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: 6)
-                    .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: 1)
-                    .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: 6)
-                    .AddFunction("Parametric6EQTypeHighPass6dB", regular: 0, indexInGroup: 1)
-                    .AddFunction("Parametric6EQTypeHighPass12dB", regular: 0, indexInGroup: 1)
-                    .AddFunction("Parametric6EQTypeLowPass6dB", regular: 0, indexInGroup: 6)
-                    .AddFunction("Parametric6EQTypeLowPass12dB", regular: 0, indexInGroup: 6);
+                    .AddFunction("SelectSSFxParametric6EQThumb", index: 1)
+                    .AddFunction("Parametric6EQFreq", regular: 0, index: 1)
+                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
+                    .AddFunction("SelectSSFxParametric6EQThumb", index: 6)
+                    .AddFunction("Parametric6EQFreq", regular: 0, index: 6)
+                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
+                    .AddFunction("Parametric6EQFreq", regular: 0, index: 1)
+                    .AddFunction("Parametric6EQFreq", regular: 0, index: 6)
+                    .AddFunction("Parametric6EQTypeHighPass6dB", regular: 0, index: 1)
+                    .AddFunction("Parametric6EQTypeHighPass12dB", regular: 0, index: 1)
+                    .AddFunction("Parametric6EQTypeLowPass6dB", regular: 0, index: 6)
+                    .AddFunction("Parametric6EQTypeLowPass12dB", regular: 0, index: 6);
 
                 var page1Group = new GraphicsAssignerLib.EffectFunctionGroup(
                         groupSpec.ToFunctionGroupId("FxParametric6EQFunctions.Page1"),
@@ -86,50 +86,50 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // selectors listed first.
                 for (int ind = 2; ind <= 5; ++ind) {
                     page1Group
-                        .AddFunction("SelectSSFxParametric6EQThumb", indexInGroup: ind);
+                        .AddFunction("SelectSSFxParametric6EQThumb", index: ind);
                 }
 
                 // Per-band controls for the page, in the same order as in the main group:
                 // selector, frequency, gain, Q, then in.
                 for (int j = 2; j <= 5; ++j) {
                     page1Group
-                        .AddFunction("SelectSSFxParametric6EQThumb", indexInGroup: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("Parametric6EQIn", regular: 0, indexInGroup: 0);
+                        .AddFunction("SelectSSFxParametric6EQThumb", index: j)
+                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
+                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
+                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
+                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
+                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
+                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
+                        .AddFunction("Parametric6EQIn", regular: 0, index: 0);
                 }
 
                 
                     // Band 2 is the lowest middle band, so it offers a low shelf where bands 3 and
                     // 4 offer a notch. Band 5 mirrors this with a high shelf.
                     page1Group
-                        .AddFunction("Parametric6EQTypeLowShelve", regular: 0, indexInGroup: 2)
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, indexInGroup: 2)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, indexInGroup: 2)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, indexInGroup: 2)
+                        .AddFunction("Parametric6EQTypeLowShelve", regular: 0, index: 2)
+                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: 2)
+                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: 2)
+                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: 2)
                 ;
 
                 // The inner middle bands offer constant-Q, parametric and notch shapes, each with
                 // the shared type label.
                 for (int ind = 3; ind <= 4; ++ind) {
                     page1Group
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, indexInGroup: ind)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, indexInGroup: ind)
-                        .AddFunction("Parametric6EQTypeNotch", regular: 0, indexInGroup: ind)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, indexInGroup: ind)
+                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: ind)
+                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: ind)
+                        .AddFunction("Parametric6EQTypeNotch", regular: 0, index: ind)
+                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: ind)
                     ;
                 }
 
                     // Band 5 is the top middle band, so it gets a high shelf in place of a notch.
                     page1Group
-                        .AddFunction("Parametric6EQTypeHighShelve", regular: 0, indexInGroup: 5)
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, indexInGroup: 5)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, indexInGroup: 5)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, indexInGroup: 5)
+                        .AddFunction("Parametric6EQTypeHighShelve", regular: 0, index: 5)
+                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: 5)
+                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: 5)
+                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: 5)
                     ;
             } else {
                 // Ten thumb selectors, one per band of the ten-band equaliser.
@@ -146,17 +146,17 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 group
                     .AddFunction("SelectSSFxParametricEQ.Page1")
                     .AddFunction("SelectSSFxParametricEQ.Page2")
-                    .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("ParametricEQGraph", regular: 0, indexInGroup: 1)
-                    .AddFunction("ParametricEQGraph", regular: 0, indexInGroup: 10)
+                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
+                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
+                    .AddFunction("ParametricEQGraph", regular: 0, index: 1)
+                    .AddFunction("ParametricEQGraph", regular: 0, index: 10)
                 ;
 
                 // This fills graph indices 2 to 9, between the outer bands 1 and 10 added just
                 // above.
                 for (int ind = 2; ind <= 9; ++ind) {
                     group
-                        .AddFunction("ParametricEQGraph", regular: 0, indexInGroup: ind);
+                        .AddFunction("ParametricEQGraph", regular: 0, index: ind);
                 }
 
                 // Same per-band pattern as the six-band branch, run over the eight middle bands 2
@@ -164,29 +164,29 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // instead of gain and Q.
                 for (int j = 2; j <= 9; ++j) {
                     group
-                        .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0);
+                        .AddFunction("SelectSSFxParametricEQThumb", index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
                 }
 
                 group
-                    .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: 1)
-                    .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: 1)
-                    .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: 10)
-                    .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: 10)
-                    .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0)
-                    .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: 1)
-                    .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: 10)
-                    .AddFunction("ParametricEQTypeHighPass6dB", regular: 0, indexInGroup: 1)
-                    .AddFunction("ParametricEQTypeHighPass12dB", regular: 0, indexInGroup: 1)
-                    .AddFunction("ParametricEQTypeLowPass6dB", regular: 0, indexInGroup: 10)
-                    .AddFunction("ParametricEQTypeLowPass12dB", regular: 0, indexInGroup: 10)
+                    .AddFunction("SelectSSFxParametricEQThumb", index: 1)
+                    .AddFunction("ParametricEQFreq", regular: 0, index: 1)
+                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
+                    .AddFunction("SelectSSFxParametricEQThumb", index: 10)
+                    .AddFunction("ParametricEQFreq", regular: 0, index: 10)
+                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
+                    .AddFunction("ParametricEQFreq", regular: 0, index: 1)
+                    .AddFunction("ParametricEQFreq", regular: 0, index: 10)
+                    .AddFunction("ParametricEQTypeHighPass6dB", regular: 0, index: 1)
+                    .AddFunction("ParametricEQTypeHighPass12dB", regular: 0, index: 1)
+                    .AddFunction("ParametricEQTypeLowPass6dB", regular: 0, index: 10)
+                    .AddFunction("ParametricEQTypeLowPass12dB", regular: 0, index: 10)
                     .AddBlankFunctionGroup("PageFunctions")
                 ;
 
@@ -202,39 +202,39 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // runs below then add each selector again alongside its controls.
                 for (int ind = 2; ind <= 5; ++ind) {
                     page1Group
-                        .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: ind);
+                        .AddFunction("SelectSSFxParametricEQThumb", index: ind);
                 }
 
                 // Same per-band pattern as the main group, limited to the bands on this page.
                 for (int j = 2; j <= 5; ++j) {
                     page1Group
-                        .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0);
+                        .AddFunction("SelectSSFxParametricEQThumb", index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
                 }
                 
                     // On the ten-band page 1, band 2 takes the low shelf. Bands 3 to 5 below take
                     // notch, because the high shelf belongs to band 9 on page 2.
                     page1Group
-                        .AddFunction("ParametricEQTypeLowShelve", regular: 0, indexInGroup: 2)
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, indexInGroup: 2)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, indexInGroup: 2)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, indexInGroup: 2)
+                        .AddFunction("ParametricEQTypeLowShelve", regular: 0, index: 2)
+                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: 2)
+                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: 2)
+                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: 2)
                 ;
 
                 // Unlike the six-band page, this range runs to 5, since page 1 here covers only
                 // the lower half of the bands.
                 for (int ind = 3; ind <= 5; ++ind) {
                     page1Group
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeNotch", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, indexInGroup: ind)
+                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeNotch", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: ind)
                     ;
                 }
                     
@@ -250,38 +250,38 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // controls.
                 for (int ind = 6; ind <= 9; ++ind) {
                     page2Group
-                        .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: ind);
+                        .AddFunction("SelectSSFxParametricEQThumb", index: ind);
                 }
 
                 // Per-band controls for bands 6 to 9, in the same order as on page 1.
                 for (int j = 6; j <= 9; ++j) {
                     page2Group
-                        .AddFunction("SelectSSFxParametricEQThumb", indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQGain", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQQ", regular: 0, indexInGroup: j)
-                        .AddFunction("ParametricEQIn", regular: 0, indexInGroup: 0);
+                        .AddFunction("SelectSSFxParametricEQThumb", index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQGain", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQQ", regular: 0, index: j)
+                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
                 }
 
                 // Bands 6 to 8 take notch. Band 9 is handled separately below.
                 for (int ind = 6; ind <= 8; ++ind) {
                     page2Group
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeNotch", regular: 0, indexInGroup: ind)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, indexInGroup: ind)
+                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeNotch", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: ind)
                     ;
                 }
                     // Band 9 is the top middle band of the ten-band equaliser, so it gets the high
                     // shelf.
                     page2Group
-                        .AddFunction("ParametricEQTypeHighShelve", regular: 0, indexInGroup: 9)
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, indexInGroup: 9)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, indexInGroup: 9)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, indexInGroup: 9)
+                        .AddFunction("ParametricEQTypeHighShelve", regular: 0, index: 9)
+                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: 9)
+                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: 9)
+                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: 9)
                     ;
             }
 

@@ -8,7 +8,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 	/// Builds the matching control and function groups for the tablet's phaser, pitch shifter and
 	/// primary source expander panels.
 	/// </summary>
-	public class TabletEffectsGroups : GroupBuilder
+	public partial class TabletEffectsGroups : GroupBuilder
 	{
 		private static ControlGroup BuildPhaserClassicControlGroup(ControlGroupSpecifier groupSpec, string tabletInstancePrefix)
 		{
@@ -46,23 +46,23 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// its Display, and both need the same function in the matching slot. The 12 entries
 			// pair with the 12 controls of BuildPhaserClassicControlGroup in the same order.
 			return groupOfEffectFunctions
-				.AddFunction("PhaserClassicMix", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicMix", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PhaserClassicPoles", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicPoles", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicPoles", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicPoles", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PhaserClassicFrequency", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicFrequency", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PhaserClassicFeedback", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicFeedback", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PhaserClassicModRate", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicModRate", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PhaserClassicModDepth", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PhaserClassicModDepth", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PhaserClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PhaserClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				;
 
 		}
@@ -102,23 +102,23 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// its Label. The last two slots are single: SemiToneDec and SemiToneInc pair with
 			// PitchDecSemiTone and PitchIncSemiTone in that order.
 			return groupOfEffectFunctions
-				.AddFunction("PitchShifterMix", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterMix", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PitchShifterPitch", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterPitch", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterPitch", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterPitch", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PitchShifterPitch.Fine", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterPitch.Fine", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterPitch.Fine", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterPitch.Fine", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PitchShifterDelay", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterDelay", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterDelay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterDelay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PitchShifterFeedback", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterFeedback", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PitchShifterSemiToneDec", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PitchShifterSemiToneInc", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PitchShifterSemiToneDec", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PitchShifterSemiToneInc", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				;
 		}
 
@@ -168,7 +168,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			FunctionGroup groupOfEffectFunctions = new EffectFunctionGroup(
 				groupSpec.ToFunctionGroupId(
 					"FxPSEFunctions"),
-				EffectsRackType.ExpanderGateSidechainENT);
+				EffectsRackType.PrimarySourceExpander);
 
 			// Each entry lines up by position with a control in
 			// BuildPrimarySourcerExpanderControlGroup, which adds 26 controls. The count here is
@@ -176,35 +176,35 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// 2 detector modes and 2 more meters. Adding or reordering on one side without the
 			// other shifts every later pairing.
 			return groupOfEffectFunctions
-				.AddFunction("PrimarySourceExpanderIn", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEUseExtKey", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEExpScSolo", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEThresh", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEThresh", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PrimarySourceExpanderIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEUseExtKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEExpScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEThresh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEThresh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 					.AddFunction(NoFunctionId) // Select threshold
-				.AddFunction("PSEDepth", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEDepth", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSEDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 					.AddFunction(NoFunctionId) // Select depth
-				.AddFunction("PSELpfFreq", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSELpfFreq", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSELpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSELpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 					.AddFunction(NoFunctionId) // Select LPF freq
-				.AddFunction("PSEHpfFreq", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEHpfFreq", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSEHpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEHpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 					.AddFunction(NoFunctionId) // Select HPF freq
-				.AddFunction("PSEMeter.ExpanderLevelLn", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEMeter.ExpanderGain", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSEMeter.ExpanderLevelLn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEMeter.ExpanderGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
-				.AddFunction("PSETimeConst.Slowest",AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSETimeConst.Slow", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSETimeConst.Medium", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSETimeConst.Fast", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSETimeConst.Fastest", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEDetectMode.Peak", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEDetectMode.Rms", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSETimeConst.Slowest",AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSETimeConst.Slow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSETimeConst.Medium", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSETimeConst.Fast", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSETimeConst.Fastest", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEDetectMode.Peak", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEDetectMode.Rms", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
 
-				.AddFunction("PSEMeter.ExpanderLevelLn", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
-				.AddFunction("PSEMeter.ExpanderGain", AssignerRegularity.Relative, 0, 0, AssignerFunctionLocation.Encoder)
+				.AddFunction("PSEMeter.ExpanderLevelLn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("PSEMeter.ExpanderGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				;
 		}
 	}

@@ -69,31 +69,31 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("Fx" + prefix + "Functions"), type);
 
             // Add the functions to the group
-            functionGroup.AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.ChannelSequential);
+            functionGroup.AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject);
 
             // The five early-reflection type functions are single entries, not pairs, because each
             // type control has no label beside it. Only ReverbHallLdESRV gets real type functions.
             // Every other hall type gets five NoFunctionId slots in their place.
-            if (type == NetworkTypes.EffectsRackType.ReverbHallLdESRV)
+            if (type == NetworkTypes.EffectsRackType.ReverbHall)
             {
-                functionGroup.AddFunction(prefix + "ERTypeRecordingRoom", NetworkTypes.AssignerRegularity.ChannelSequential)
-                    .AddFunction(prefix + "ERTypeStadium", NetworkTypes.AssignerRegularity.ChannelSequential)
-                    .AddFunction(prefix + "ERTypeCathedral", NetworkTypes.AssignerRegularity.ChannelSequential)
-                    .AddFunction(prefix + "ERTypeTight", NetworkTypes.AssignerRegularity.ChannelSequential)
-                    .AddFunction(prefix + "ERTypeAmbience", NetworkTypes.AssignerRegularity.ChannelSequential);
+                functionGroup.AddFunction(prefix + "ERTypeRecordingRoom", NetworkTypes.AssignerRegularity.PerRackObject)
+                    .AddFunction(prefix + "ERTypeStadium", NetworkTypes.AssignerRegularity.PerRackObject)
+                    .AddFunction(prefix + "ERTypeCathedral", NetworkTypes.AssignerRegularity.PerRackObject)
+                    .AddFunction(prefix + "ERTypeTight", NetworkTypes.AssignerRegularity.PerRackObject)
+                    .AddFunction(prefix + "ERTypeAmbience", NetworkTypes.AssignerRegularity.PerRackObject);
             }
             else
             {
@@ -110,18 +110,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // These twelve entries fill positions 20 to 31. They match ErSize through
             // ErDampingHighLabel in the control group, so the count before this point must stay at
             // 19.
-            functionGroup.AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.ChannelSequential);
+            functionGroup.AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject);
 
             return functionGroup;
         }
@@ -168,22 +168,22 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxLeVerbFunctions"), NetworkTypes.EffectsRackType.Reverb);
 
             // Add the functions to the group
-            functionGroup.AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.ChannelSequential)
-                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.ChannelSequential);
+            functionGroup.AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject)
+                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject);
 
             return functionGroup;
         }
@@ -195,7 +195,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         {
             // Only SimpleDelay700ms uses the "FxShortSimpleDelay" names. Any other type passed
             // here falls back to "FxSimpleDelay".
-            string prefix = tabletInstancePrefix + (type == NetworkTypes.EffectsRackType.SimpleDelay700ms ? "FxShortSimpleDelay" : "FxSimpleDelay");
+            string prefix = tabletInstancePrefix + (type == NetworkTypes.EffectsRackType.ShortSimpleDelay ? "FxShortSimpleDelay" : "FxSimpleDelay");
 
             // The group id comes from the same prefix, so the short and standard delay groups get
             // separate ids within one tablet instance.

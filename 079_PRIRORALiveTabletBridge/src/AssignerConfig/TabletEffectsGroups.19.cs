@@ -9,7 +9,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 	/// effect. A control list and its matching function list appear to pair by position, so their
 	/// order and length must stay in step.
 	/// </summary>
-	public class TabletEffectsGroups : GroupBuilder
+	public partial class TabletEffectsGroups : GroupBuilder
 	{
 		#region Simple delay parameter groups
 		private static FunctionGroup BuildSimpleDelayFunctionGroup(FunctionGroupSpecifier groupSpec, EffectsRackType type)
@@ -18,7 +18,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// unprefixed names, so SimpleDelayShort yields "FxShortSimpleDelayFunctions" and
 			// "ShortSimpleDelayMix", while the rest yield "FxSimpleDelayFunctions" and
 			// "SimpleDelayMix".
-			string tabletInstancePrefix = (type == EffectsRackType.SimpleDelayShort ? "Short" : "");
+			string tabletInstancePrefix = (type == EffectsRackType.ShortSimpleDelay ? "Short" : "");
 
 			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("Fx" + tabletInstancePrefix + "SimpleDelayFunctions"), type);
 			// Most functions are listed twice on purpose, once for a knob and once for its display
@@ -86,7 +86,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
 		private static FunctionGroup BuildRackGateFunctionGroup(FunctionGroupSpecifier groupSpec)
 		{
-			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxRackGateFunctions"), EffectsRackType.Gate);
+			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxRackGateFunctions"), EffectsRackType.RackGate);
 			// RackGateStatusMeter is used twice, once for TrafficLightMeter and once for
 			// TabletGateMeter. The gate's on/off switch is TrafficLightMeterIn, which maps to
 			// RackGateIn.

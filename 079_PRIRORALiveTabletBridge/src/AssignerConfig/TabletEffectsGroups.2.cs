@@ -1,27 +1,27 @@
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using NetTypes = PRIRORA.NetworkTypes;
 using PRIRORA.AssignerGroups;
 using System.Collections.Generic;
 using System.Globalization;
-using ReadableNames = UIConfig.ReadableNames;
 using System;
 
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
-	public class TabletEffectsGroups : GroupBuilder
+	public partial class TabletEffectsGroups : GroupBuilder
 	{
 		private static FunctionGroup BuildAutoGainFunctionGroup(FunctionGroupSpecifier groupSpec, EffectsRackType type)
 		{
 			// Slot count per console type; the panel layout below fills pages of twelve slots and
 			// pads the last page.
 			var numSlots = 
-				type == EffectsRackType.Console441 ? 4 :
-				type == EffectsRackType.Console442 ? 8 :
-				type == EffectsRackType.Console443 ? 12 :
-				type == EffectsRackType.Console551 ? 16 :
-				type == EffectsRackType.Console552 ? 24 :
+				type == EffectsRackType.AutoGain4 ? 4 :
+				type == EffectsRackType.AutoGain8 ? 8 :
+				type == EffectsRackType.AutoGain12 ? 12 :
+				type == EffectsRackType.AutoGain16 ? 16 :
+				type == EffectsRackType.AutoGain24 ? 24 :
 				0;
 			// Rounds up to whole pages of twelve: 4, 8 or 12 slots give one page, 16 gives 2
 			// (16/12 = 1, remainder 4) and 24 gives exactly 2. An unlisted rack type gets 0 slots
@@ -33,8 +33,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			fxGroup.AddFunctionGroup(controlFxGroup);
 			// PostGain is added twice so that both positions of the control and its display pair
 			// point at the same function.
-			controlFxGroup.AddFunction(type.ToString() + "PostGain", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-						  .AddFunction(type.ToString() + "PostGain", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed);
+			controlFxGroup.AddFunction(type.ToString() + "PostGain", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+						  .AddFunction(type.ToString() + "PostGain", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
 			// The control group always reserves two positions for page-select buttons, so the
 			// Attack and Release functions stay at the same index whatever the page count.
@@ -61,10 +61,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
 			// Attack and Release each appear twice, once for the control and once for its display,
 			// in the same pairing as PostGain.
-			controlFxGroup.AddFunction(type.ToString() + "Attack", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-						  .AddFunction(type.ToString() + "Attack", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-						  .AddFunction(type.ToString() + "Release", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-						  .AddFunction(type.ToString() + "Release", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed);
+			controlFxGroup.AddFunction(type.ToString() + "Attack", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+						  .AddFunction(type.ToString() + "Attack", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+						  .AddFunction(type.ToString() + "Release", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+						  .AddFunction(type.ToString() + "Release", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 		
 			for (int uiPage = 1; uiPage <= numPages; uiPage++)
 			{
@@ -92,12 +92,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 						// The label is one-based (slot 15 shows "16"), while meter, gain and
 						// channel functions take the zero-based index. PreGain is added twice for
 						// the control and its display.
-						panelFxGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId((itemIndex + 1).ToString(CultureInfo.InvariantCulture), LedColourType.NoColor, null))
-									.AddFunction(type.ToString() + "Meter", AssignerRegularity.Global, 0, itemIndex, AssignerFunctionLocation.DestDelayed)
-									.AddFunction(type.ToString() + "PreGain", AssignerRegularity.Global, 0, itemIndex, AssignerFunctionLocation.DestDelayed)
-									.AddFunction(type.ToString() + "PreGain", AssignerRegularity.Global, 0, itemIndex, AssignerFunctionLocation.DestDelayed)
-									.AddFunction(type.ToString() + "ChannelIn", AssignerRegularity.Global, 0, itemIndex, AssignerFunctionLocation.DestDelayed)
-									.AddFunction(type.ToString() + "ChannelMute", AssignerRegularity.Global, 0, itemIndex, AssignerFunctionLocation.DestDelayed);
+						panelFxGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId((itemIndex + 1).ToString(CultureInfo.InvariantCulture), LedColourType.NotSet, null))
+									.AddFunction(type.ToString() + "Meter", AssignerRegularity.PerConsole, 0, itemIndex, AssignerFunctionLocation.AudioServer)
+									.AddFunction(type.ToString() + "PreGain", AssignerRegularity.PerConsole, 0, itemIndex, AssignerFunctionLocation.AudioServer)
+									.AddFunction(type.ToString() + "PreGain", AssignerRegularity.PerConsole, 0, itemIndex, AssignerFunctionLocation.AudioServer)
+									.AddFunction(type.ToString() + "ChannelIn", AssignerRegularity.PerConsole, 0, itemIndex, AssignerFunctionLocation.AudioServer)
+									.AddFunction(type.ToString() + "ChannelMute", AssignerRegularity.PerConsole, 0, itemIndex, AssignerFunctionLocation.AudioServer);
 					}
 					else
 					{
@@ -136,7 +136,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					"PanelFunctions",
 					new[] {groupSpec},
 					buttonLabels.ToArray(),
-					LedColourType.NoColor
+					LedColourType.NotSet
 				);
 			}
 
@@ -183,29 +183,29 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// Paired entries serve a control and its label; Rate pairs with AutoPanDspDelayTime,
 			// and both BPM and DelayTimeTempo use AutoPanDelayTime.
 			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxAutoPan"), EffectsRackType.AutoPan, null)
-				.AddFunction("AutoPanOffset", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanOffset", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanWidth", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanWidth", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanDspDelayTime", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanDspDelayTime", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanLfoShapeSin", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanLfoShapeTri", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanLfoShapeSwLR", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanLfoShapeSwRL", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanResetL", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanResetCL", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanResetCR", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanResetR", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanSteps", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanSteps", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanSmoothing", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanSmoothing", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanDelayTime", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanNoteValue", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanTempoLink", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanDelayTime", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("AutoPanMeter", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed);
+				.AddFunction("AutoPanOffset", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanOffset", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanDspDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanDspDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanLfoShapeSin", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanLfoShapeTri", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanLfoShapeSwLR", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanLfoShapeSwRL", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanResetL", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanResetCL", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanResetCR", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanResetR", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanSteps", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanSteps", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanSmoothing", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanSmoothing", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanNoteValue", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanTempoLink", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanDelayTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("AutoPanMeter", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 			return functionGroup;
 		}
 
@@ -239,20 +239,20 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// Each parameter appears twice, once for its knob and once for its display, matching
 			// the control order 0 to 13.
 			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxBassAmpFunctions"), EffectsRackType.BassAmp, null)
-				.AddFunction("BassAmpDrive", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpDrive", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpPresence", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpPresence", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpBlend", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpBlend", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpBass", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpBass", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpMid", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpMid", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpTreble", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpTreble", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpPostGain", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed)
-				.AddFunction("BassAmpPostGain", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.DestDelayed);
+				.AddFunction("BassAmpDrive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpDrive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpPresence", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpPresence", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpBlend", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpBlend", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpBass", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpBass", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpTreble", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpTreble", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpPostGain", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("BassAmpPostGain", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 			return functionGroup;
 		}
 	}

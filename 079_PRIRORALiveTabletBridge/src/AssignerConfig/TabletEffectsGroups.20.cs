@@ -67,52 +67,52 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // "VerbDampLow"/"VerbDampHigh".
             return funcGrp.AddFunction(
                 "ReverbPlateMix",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateMix",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateERVerbMix",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateERVerbMix",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbSize",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbSize",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDecay",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDecay",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDiffusion",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDiffusion",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDampingLow",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDampingLow",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDampingHigh",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbDampingHigh",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbColour",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbPlateVerbColour",
-                AssignerRegularity.CONFIG);
+                AssignerRegularity.PerRackObject);
         }
 
         #endregion
@@ -167,52 +167,52 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // giving 16 entries against 16 controls.
             return funcGrp.AddFunction(
                 "ReverbDegenMixFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenMixFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenPreDelayFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenPreDelayFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenRoomSizeFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenRoomSizeFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenDampingFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenDampingFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenTextureFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenTextureFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenAmountFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenAmountFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenHpfFreqFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenHpfFreqFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenLpfFreqFunction",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "ReverbDegenLpfFreqFunction",
-                AssignerRegularity.CONFIG);
+                AssignerRegularity.PerRackObject);
         }
 
         #endregion
@@ -256,31 +256,31 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
             return funcGrp.AddFunction(
                 "StereoMonitoringMonoState",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringInvertLeft",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoFromLeft",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoFromRight",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoFromLeftAndRight",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoToLeft",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoToRight",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringMonoToLeftAndRight",
-                AssignerRegularity.CONFIG).
+                AssignerRegularity.PerRackObject).
                     AddFunction(
                 "StereoMonitoringLeftRightReverse",
-                AssignerRegularity.CONFIG);
+                AssignerRegularity.PerRackObject);
         }
 
         #endregion

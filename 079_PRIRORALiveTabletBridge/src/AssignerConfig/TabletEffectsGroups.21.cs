@@ -8,7 +8,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 	{
         private static FunctionGroup BuildFenledexMeterFunctionGroup(FunctionGroupSpecifier groupSpec)
 		{
-			return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFenledexMeterFunctions"), EffectsRackType.FenledexMeterAboveTime).
+			return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFenledexMeterFunctions"), EffectsRackType.FENLEDEXMeter).
 				AddFunction("FENLEDEXMeterCalibModeAuto").
 				AddFunction("FENLEDEXMeterAutoCalib").
 				AddFunction("FENLEDEXMeterAutoCalibLevel").
@@ -64,7 +64,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 		/// </summary>
 		private static FunctionGroup BuildSubSynthFunctionGroup(FunctionGroupSpecifier groupSpec)
 		{
-			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxSubSynthFunctions"), EffectsRackType.SubSynths, "SubSynth.Visible");
+			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxSubSynthFunctions"), EffectsRackType.SubSynth, "SubSynth.Visible");
 
 			foreach (var title in new[] { "SubGain", "SubGain", "LfBoost", "LfBoost" })
 				functionGroup.AddFunction($"SubSynth{title}");

@@ -16,13 +16,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         /// </summary>
         private static FunctionGroup BuildTransferFunctionAnalyserFunctionGroup(FunctionGroupSpecifier groupSpec)
         {
-            // The displayParamNameSpec names the parameter that controls whether the analyser view
+            // The visibleFunctionName names the parameter that controls whether the analyser view
             // is shown. This overload is the only one in this file that passes it; the other
             // effects build their groups without it.
             return new EffectFunctionGroup(
                 groupSpec.ToFunctionGroupId("FxTfAnalyser"),
                 EffectsRackType.TransferFunctionAnalyser,
-                displayParamNameSpec: "TfAnalyser.Visible")
+                visibleFunctionName: "TfAnalyser.Visible")
                 .AddFunction(
                     "TfAnalyser.GraphSelect.Main.Mag",
                     AssignerRegularity.PerConsole,
@@ -63,7 +63,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     "TfAnalyser.SelectAltView",
                     groupSpec.Regularity,
                     groupSpec.Regular, groupSpec.Index,
-                    AssignerFunctionLocation.Layer
+                    AssignerFunctionLocation.Here
                 )
                 .AddFunction(
                     "TfAnalyser.Play",
@@ -193,7 +193,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 )
                 .AddFunction(
                     "TfAnalyser.MeterSlotFreqs",
-                    AssignerRegularity.Blocked,
+                    AssignerRegularity.PerRackObject,
                     0, 0,
                     AssignerFunctionLocation.AudioServer
                 )

@@ -14,19 +14,19 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 		{
 			// The cast starts the AddFunction chain from the FunctionGroup type this method
 			// returns. The null third argument is passed through to EffectFunctionGroup as given.
-			return ( (FunctionGroup) new EffectFunctionGroup( groupSpec.ToFunctionGroupId( @"FxVhdFunctions" ), EffectsRackType.TheVideoHdEffectsRack, null ) )
-				.AddFunction( @"VhdInGain", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdInGain", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdInputMeter", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdEffect", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdEffect", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdClip", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdCurve", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdCurve", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdOrder", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdOrder", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdOutGain", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer )
-				.AddFunction( @"VhdOutGain", AssignerRegularity.Popup, 0, 0, AssignerFunctionLocation.HistoryLayer );
+			return ( (FunctionGroup) new EffectFunctionGroup( groupSpec.ToFunctionGroupId( @"FxVhdFunctions" ), EffectsRackType.VHD, null ) )
+				.AddFunction( @"VhdInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdInputMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdEffect", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdEffect", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdClip", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdCurve", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdCurve", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdOrder", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdOrder", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer )
+				.AddFunction( @"VhdOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer );
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // two switches and BusCompIn. The 29 entries must stay in this order for any control
             // group paired with this one.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxBusCompFunctions")
-                                           , EffectsRackType.PRIRORAComp)
+                                           , EffectsRackType.BusComp)
                 
                 .AddFunction("BusCompMomentaryScListen")
                 .AddFunction("BusCompUseExternalKey")

@@ -13,45 +13,45 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // functions in total.
             var fg = new GraphicsAssignerLib.EffectFunctionGroup(
                     groupSpec.ToFunctionGroupId("FxDeNoiserFunctions"),
-                    EffectsRackType.ssEffectsDeNoiser,
-                    locationAddress: null)
+                    EffectsRackType.DeNoiser,
+                    visibleFunctionName: null)
                 .AddFunction("DeNoiserThreshold",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserThreshold",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions);
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
             for (var bandNum = 0; bandNum < 6; bandNum++)
             {
                 // Each band also gets two consecutive entries with the same function and the same
                 // 0-based band index.
                 fg.AddFunction("DeNoiserGain",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions)
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer)
                     .AddFunction("DeNoiserGain",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions)
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer)
                     ;
             }
 
             // The range, attack and release selectors are all bound to band 0. They are told apart
             // only by function name.
             fg.AddFunction("DeNoiserRangeLow",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserRangeLowMid",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserRangeMid",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserRangeMidHigh",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserRangeHigh",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserRangeFull",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserAttackFast",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserAttackSlow",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserReleaseFast",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DeNoiserReleaseSlow",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 ;
             return fg;
         }
@@ -106,25 +106,25 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         {
             var fg = new GraphicsAssignerLib.EffectFunctionGroup(
                     groupSpec.ToFunctionGroupId("FxDrawEQFunctions"),
-                    EffectsRackType.ssEffectsDrawEQ,
-                    locationAddress: null);
+                    EffectsRackType.DrawEQ,
+                    visibleFunctionName: null);
 
             // The size 32 has to cover the bandId values 1..32 used by the thumb selectors below.
             new GraphicsAssignerLib.Functions.SelectionGroup("SelectSSFxDrawEQThumb", 32, groupSpec.Regularity, groupSpec.Regular);
 
             fg.AddFunction("DrawEQBiquadUsage",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DrawEQBiquadUsage",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("SelectSSFxDrawEQPage1")
                 .AddFunction("SelectSSFxDrawEQPage2")
                 .AddFunction("SelectSSFxDrawEQPage3")
                 .AddFunction("DrawEQGraph",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DrawEQOutputGain",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("DrawEQOutputGain",
-                    AssignerRegularity.GuaranteedPersistent, 0, 0, AssignerFunctionLocation.ssTaplBcFunctions)
+                    AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction(GroupBuilder.NoFunctionId)
                 .AddFunction(GroupBuilder.NoFunctionId);
             // The band index here is 0-based, while the control names count from 1. Function band
@@ -135,14 +135,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 // SelectEQGainFader and BandIsNode follow in that order. Example: 10 head entries
                 // plus 5 per band gives 10 + 5 × 32 = 170 entries, the same count on both sides.
                 fg.AddFunction("DrawEQGain",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions)
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer)
                     .AddFunction("DrawEQGain",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions)
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer)
                     .AddFunction("DrawEQFreqLabel",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions)
-                    .AddFunction("SelectSSFxDrawEQThumb", bandId: bandNum + 1)
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("SelectSSFxDrawEQThumb", index: bandNum + 1)
                     .AddFunction("DrawEQBandIsNode",
-                        AssignerRegularity.GuaranteedPersistent, 0, bandNum, AssignerFunctionLocation.ssTaplBcFunctions);
+                        AssignerRegularity.PerRackObject, 0, bandNum, AssignerFunctionLocation.AudioServer);
             }
             return fg;
         }
@@ -159,10 +159,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             int bands;
             switch (type)
             {
-                case EffectsRackType.ssEffectsDuck:
+                case EffectsRackType.DynamicEQ2:
                     bands = 2;
                     break;
-                case EffectsRackType.ssEffectsDynamicEQ:
+                case EffectsRackType.DynamicEQ:
                     bands = 4;
                     break;
                 default:

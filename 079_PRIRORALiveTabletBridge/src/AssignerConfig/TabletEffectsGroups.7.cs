@@ -15,14 +15,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         {
             // StiffyDynEQ gets 4 bands and BlueMoveDynEQ gets 2. Any other type falls through to a
             // single band, so a new multi-band type must be added here.
-            var nBands = (type == EffectsRackType.StiffyDynEQ) ? 4 : (type == EffectsRackType.BlueMoveDynEQ) ? 2 : 1;
+            var nBands = (type == EffectsRackType.DynamicEQ) ? 4 : (type == EffectsRackType.DynamicEQ2) ? 2 : 1;
             // These three use band 0, so they apply to the whole effect. ScListen is added again
             // inside each band block with that band's number, so the two entries are told apart by
             // band only.
             var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("Fx" + type), type)
-                .AddFunction(type + "ScSolo", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction(type + "UseExternalKey", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction(type + "ScListen", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer);
+                .AddFunction(type + "ScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(type + "UseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction(type + "ScListen", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
             // Bands are numbered from 1, so 0 stays free for the whole-effect functions above.
             // Every band must add the same entries in the same order so the blocks have equal
             // length and line up.
@@ -41,40 +41,40 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     functionGroup.AddFunction("Select" + type + "Band", groupSpec.Regularity, groupSpec.Regular, band);
                 }
                 functionGroup
-                    .AddFunction(type + "BelowThreshGraph", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "AboveThreshGraph", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "StaticGainGraph", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "MaxDynamicGainGraph", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "BiqCoeffsMeter", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TypeBell", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TypeLShelf", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TypeHShelf", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TriggerMode", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TriggerMode.Below", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TriggerMode.Above", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "TriggerMode.Auto", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "ResetBand", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "ScListen", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer);
+                    .AddFunction(type + "BelowThreshGraph", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "AboveThreshGraph", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "StaticGainGraph", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "MaxDynamicGainGraph", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "BiqCoeffsMeter", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TypeBell", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TypeLShelf", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TypeHShelf", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TriggerMode", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TriggerMode.Below", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TriggerMode.Above", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "TriggerMode.Auto", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "ResetBand", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "ScListen", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer);
                 // StaticGain and Gain are each listed twice around a BandSelect entry. The first
                 // BandSelect uses the band number. The second is offset by nBands, so its index
                 // never collides with another band's. Example: with 4 bands, band 2 uses selects 2
                 // and 6. This BandSelect is the only entry in the block added without a network
                 // location.
                 functionGroup
-                    .AddFunction(type + "StaticGain", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + ".BandSelect", AssignerRegularity.NonRegular, 0, band)
-                    .AddFunction(type + "StaticGain", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + "Gain", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                    .AddFunction(type + ".BandSelect", AssignerRegularity.NonRegular, 0, band + nBands)
-                    .AddFunction(type + "Gain", AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer);
+                    .AddFunction(type + "StaticGain", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + ".BandSelect", AssignerRegularity.PerRackObject, 0, band)
+                    .AddFunction(type + "StaticGain", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + "Gain", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                    .AddFunction(type + ".BandSelect", AssignerRegularity.PerRackObject, 0, band + nBands)
+                    .AddFunction(type + "Gain", AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer);
                 // Each parameter is added twice with NoFunctionId between them, giving three slots
                 // per parameter. Removing the placeholder would shift every later entry in the
                 // block.
                 foreach (var name in new[] { "Freq", "Q", "Threshold", "Ratio", "Attack", "Release" })
                 {
                     functionGroup
-                        .AddFunction(type + name, AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer)
-                        .AddFunction(NoFunctionId).AddFunction(type + name, AssignerRegularity.NonRegular, 0, band, AssignerFunctionLocation.AudioServer);
+                        .AddFunction(type + name, AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer)
+                        .AddFunction(NoFunctionId).AddFunction(type + name, AssignerRegularity.PerRackObject, 0, band, AssignerFunctionLocation.AudioServer);
                 }
             }
             return functionGroup;
@@ -113,23 +113,23 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         /// </summary>
         private static FunctionGroup BuildEnhancerFunctionGroup(FunctionGroupSpecifier groupSpec)
         {
-            return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxEnhancerFunctions"), EffectsRackType.EnhancerStereo)
-                .AddFunction("EnhancerInGain", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerInGain", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfCutOff", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfCutOff", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfDrive", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfDrive", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfAmount", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerLfAmount", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfCutOff", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfCutOff", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfDrive", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfDrive", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfAmount", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerHfAmount", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerOutGain", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("EnhancerOutGain", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer);
+            return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxEnhancerFunctions"), EffectsRackType.Enhancer)
+                .AddFunction("EnhancerInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerInGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerLfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfCutOff", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerHfAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("EnhancerOutGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -170,24 +170,24 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // entry that is regular for the whole surface and located at TemPro instead of on the
             // network.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFftAnalyserFunctions"), EffectsRackType.FFTAnalyser)
-                .AddFunction("FFTAnalyserOffset", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserOffset", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserSpeedSlow", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserSpeedFast", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserGraph", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserMasterGraph", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserShowMax", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserShowUser", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserUserFreq.SlotIndex", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserSlotFreqs", AssignerRegularity.RegularLastGroup, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserSlotFreqLabels", AssignerRegularity.RegularLastGroup, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserDifference", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("FFTAnalyserPlay", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer)
-                .AddFunction("SpectralyserMode", AssignerRegularity.RegularForWholeSurface, 0, 0, AssignerFunctionLocation.TemPro)
-                .AddFunction("FFTAnalyserSpecgramWipe", AssignerRegularity.NonRegular, 0, 0, AssignerFunctionLocation.AudioServer);
+                .AddFunction("FFTAnalyserOffset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserOffset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSpeedSlow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSpeedFast", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserMasterGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserShowMax", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserShowUser", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserFreq.SlotIndex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserUserTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSlotFreqs", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserSlotFreqLabels", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserDifference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FFTAnalyserPlay", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("SpectralyserMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
+                .AddFunction("FFTAnalyserSpecgramWipe", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
     }
 }

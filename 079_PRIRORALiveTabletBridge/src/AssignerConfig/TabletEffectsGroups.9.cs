@@ -8,7 +8,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
     /// Builds the tablet's effects-rack groups: a function group for the signal generator and a
     /// control group for the Fusion chain.
     /// </summary>
-    public class TabletEffectsGroups : GroupBuilder
+    public partial class TabletEffectsGroups : GroupBuilder
     {
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // are passed as bare strings with no block prefix, and the same name may be added more
             // than once.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFuncGenFunctions"),
-                    EffectsRackType.FunctionGeneratorRack)
+                    EffectsRackType.FuncGen)
                 .AddFunction("GeneratorFunctionGenerateWhiteNoise")
                 .AddFunction("GeneratorFunctionGeneratePinkNoise")
                 .AddFunction("GeneratorFunctionGenerateVariableTone")

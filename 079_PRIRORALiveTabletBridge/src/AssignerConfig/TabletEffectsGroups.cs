@@ -30,10 +30,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 case EffectsRackType.AmpCab:
                     return BuildAmpCabControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.AutoGain4:
-                case EffectsRackType.AutoGain2x4:
-                case EffectsRackType.AutoGain2x6:
-				case EffectsRackType.AutogainDuo8to2:
-				case EffectsRackType.AutogainJell8to8:
+                case EffectsRackType.AutoGain8:
+                case EffectsRackType.AutoGain12:
+				case EffectsRackType.AutoGain16:
+				case EffectsRackType.AutoGain24:
 					// All five AutoGain variants share this builder. Because the prefix is built
 					// from the type name, each variant still gets separate ids.
 					return BuildAutoGainControlGroup(groupSpecifier, type, tabletInstancePrefix);
@@ -45,7 +45,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildBlitzerControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.BusComp:
                     return BuildBusCompControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.ChorusBandsplit:
+                case EffectsRackType.ChorusBandSplit:
                     return BuildChorusBandsplitControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.ChorusGuitar:
                     return BuildChorusGuitarControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -59,9 +59,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildDeNoiserControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.DrawEQ:
                     return BuildDrawEqControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.DynamicEq:
-                case EffectsRackType.DynamicEq_32Bands:
-                case EffectsRackType.DynamicEq_48Bands:
+                case EffectsRackType.DynamicEQ:
+                case EffectsRackType.DynamicEQ2:
+                case EffectsRackType.DynamicEQ1:
                     // The DynamicEq band-count variants share one builder, which receives the type
                     // to tell them apart.
                     return BuildDynamicEqControlGroup(groupSpecifier, type, tabletInstancePrefix);
@@ -81,7 +81,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildFunctionGeneratorControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.Fusion:
                     return BuildFusionControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.GraphEq:
+                case EffectsRackType.GraphicEQ:
                     return BuildGraphEqControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.JellyfishPhaseScope:
                     return BuildJellyfishPhaseScopeControlGroup(groupSpecifier, tabletInstancePrefix);
@@ -90,21 +90,21 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 case EffectsRackType.LissajousPhaseScope:
                     return BuildLissajousPhaseScopeControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.MultiTapDelay:
-				case EffectsRackType.MultiTapDelay_400:
-				case EffectsRackType.MultiTapDelay_300:
+				case EffectsRackType.Multi4TapDelay:
+				case EffectsRackType.Multi2TapDelay:
                     // The MultiTapDelay variants share one builder, which receives the type.
                     return BuildMultiTapDelayControlGroup(groupSpecifier, type, tabletInstancePrefix);
                 case EffectsRackType.MultiBandComp:
                     return BuildMultiBandCompControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.MEq:
-                case EffectsRackType.MEq_24:
-                case EffectsRackType.MEq_32:
+                case EffectsRackType.MEQ8:
+                case EffectsRackType.MEQ16:
+                case EffectsRackType.MEQ24:
                     // The MEq variants share one builder, which receives the type.
                     return BuildMEqControlGroup(groupSpecifier, type, tabletInstancePrefix);
                 case EffectsRackType.MultiFormatMonitoring:
                     return BuildMultiFormatMonitoringControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.ParametricEq:
-                case EffectsRackType.ParametricEq_32Bands:
+                case EffectsRackType.ParametricEQ:
+                case EffectsRackType.Parametric6EQ:
                     // The ParametricEq variants share one builder, which receives the type.
                     return BuildParametricEqControlGroup(groupSpecifier, type, tabletInstancePrefix);
                 case EffectsRackType.PhaserClassic:
@@ -116,11 +116,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 case EffectsRackType.RackGate:
                     return BuildRackGateControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.ReverbHall:
-                case EffectsRackType.ReverbHall_60:
-                case EffectsRackType.ReverbHall_1:
-                case EffectsRackType.ReverbHall_2:
-                case EffectsRackType.ReverbHall_3:
-                case EffectsRackType.ReverbHall_4:
+                case EffectsRackType.ReverbHallRecordingRoom:
+                case EffectsRackType.ReverbHallStadium:
+                case EffectsRackType.ReverbHallCathedral:
+                case EffectsRackType.ReverbHallTight:
+                case EffectsRackType.ReverbHallAmbient:
                     // All six ReverbHall variants share one builder, which receives the type.
                     return BuildReverbHallControlGroup(groupSpecifier, type, tabletInstancePrefix);
                 case EffectsRackType.Reverb:
@@ -143,12 +143,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                     return BuildTransferFunctionAnalyserControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.TransientShaper:
                     return BuildTransientShaperControlGroup(groupSpecifier, tabletInstancePrefix);
-                case EffectsRackType.PingpongDelay:
+                case EffectsRackType.PingPongDelay:
                     return BuildPingPongDelayControlGroup(groupSpecifier, tabletInstancePrefix);
                 case EffectsRackType.VHD:
                     return BuildVhdControlGroup(groupSpecifier, tabletInstancePrefix);
                 case PRIRORA.NetworkTypes.EffectsRackType.SimpleDelay:
-                case PRIRORA.NetworkTypes.EffectsRackType.SimpleDelay_PRIRORA:
+                case PRIRORA.NetworkTypes.EffectsRackType.ShortSimpleDelay:
                     // Both SimpleDelay members share one builder, which receives the type.
                     return BuildSimpleDelayControlGroup(groupSpecifier, type, tabletInstancePrefix);
 
@@ -176,10 +176,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				case EffectsRackType.AmpCab:
 					return BuildAmpCabFunctionGroup(groupSpecifier);
 				case EffectsRackType.AutoGain4:
-				case EffectsRackType.AutoGain2x4:
-				case EffectsRackType.AutoGain2x6:
-				case EffectsRackType.AutogainDuo8to2:
-				case EffectsRackType.AutogainJell8to8:
+				case EffectsRackType.AutoGain8:
+				case EffectsRackType.AutoGain12:
+				case EffectsRackType.AutoGain16:
+				case EffectsRackType.AutoGain24:
 					return BuildAutoGainFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.AutoPan:
 					return BuildAutoPanFunctionGroup(groupSpecifier);
@@ -189,7 +189,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildBlitzerFunctionGroup(groupSpecifier);
 				case EffectsRackType.BusComp:
 					return BuildBusCompFunctionGroup(groupSpecifier);
-				case EffectsRackType.ChorusBandsplit:
+				case EffectsRackType.ChorusBandSplit:
 					return BuildChorusBandsplitFunctionGroup(groupSpecifier);
 				case EffectsRackType.ChorusGuitar:
 					return BuildChorusGuitarFunctionGroup(groupSpecifier);
@@ -203,9 +203,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildDeNoiserFunctionGroup(groupSpecifier);
 				case EffectsRackType.DrawEQ:
 					return BuildDrawEqFunctionGroup(groupSpecifier);
-				case EffectsRackType.DynamicEq:
-				case EffectsRackType.DynamicEq_32Bands:
-				case EffectsRackType.DynamicEq_48Bands:
+				case EffectsRackType.DynamicEQ:
+				case EffectsRackType.DynamicEQ2:
+				case EffectsRackType.DynamicEQ1:
 					return BuildDynamicEqFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.Enhancer:
 					return BuildEnhancerFunctionGroup(groupSpecifier);
@@ -223,7 +223,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildFunctionGeneratorFunctionGroup(groupSpecifier);
 				case EffectsRackType.Fusion:
 					return BuildFusionFunctionGroup(groupSpecifier);
-				case EffectsRackType.GraphEq:
+				case EffectsRackType.GraphicEQ:
 					return BuildGraphEqFunctionGroup(groupSpecifier);
 				case EffectsRackType.JellyfishPhaseScope:
 					return BuildJellyfishPhaseScopeFunctionGroup(groupSpecifier);
@@ -234,22 +234,22 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				// The SimpleDelay cases appear in a different place here than in the control
 				// switch. Case order does not affect the result, because each case returns.
 				case EffectsRackType.SimpleDelay:
-				case EffectsRackType.SimpleDelay_PRIRORA:
+				case EffectsRackType.ShortSimpleDelay:
 					return BuildSimpleDelayFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.MultiBandComp:
 					return BuildMultiBandCompFunctionGroup(groupSpecifier);
 				case EffectsRackType.MultiTapDelay:
-				case EffectsRackType.MultiTapDelay_400:
-				case EffectsRackType.MultiTapDelay_300:
+				case EffectsRackType.Multi4TapDelay:
+				case EffectsRackType.Multi2TapDelay:
 					return BuildMultiTapDelayFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.MultiFormatMonitoring:
 					return BuildMultiFormatMonitoringFunctionGroup(groupSpecifier);
-				case EffectsRackType.MEq:
-				case EffectsRackType.MEq_24:
-				case EffectsRackType.MEq_32:
+				case EffectsRackType.MEQ8:
+				case EffectsRackType.MEQ16:
+				case EffectsRackType.MEQ24:
 					return BuildMEqFunctionGroup(groupSpecifier, type);
-				case EffectsRackType.ParametricEq:
-				case EffectsRackType.ParametricEq_32Bands:
+				case EffectsRackType.ParametricEQ:
+				case EffectsRackType.Parametric6EQ:
 					return BuildParametricEqFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.PhaserClassic:
 					return BuildPhaserClassicFunctionGroup(groupSpecifier);
@@ -260,11 +260,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				case EffectsRackType.RackGate:
 					return BuildRackGateFunctionGroup(groupSpecifier);
                 case EffectsRackType.ReverbHall:
-                case EffectsRackType.ReverbHall_60:
-                case EffectsRackType.ReverbHall_1:
-                case EffectsRackType.ReverbHall_2:
-                case EffectsRackType.ReverbHall_3:
-                case EffectsRackType.ReverbHall_4:
+                case EffectsRackType.ReverbHallRecordingRoom:
+                case EffectsRackType.ReverbHallStadium:
+                case EffectsRackType.ReverbHallCathedral:
+                case EffectsRackType.ReverbHallTight:
+                case EffectsRackType.ReverbHallAmbient:
 					return BuildReverbHallFunctionGroup(groupSpecifier, type);
 				case EffectsRackType.Reverb:
 					return BuildLeVerbFunctionGroup(groupSpecifier);
@@ -286,7 +286,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 					return BuildTransientShaperFunctionGroup(groupSpecifier);
 				case EffectsRackType.TransferFunctionAnalyser:
 					return BuildTransferFunctionAnalyserFunctionGroup(groupSpecifier);
-				case EffectsRackType.PingpongDelay:
+				case EffectsRackType.PingPongDelay:
 					return BuildPingPongDelayFunctionGroup(groupSpecifier);
 				case EffectsRackType.VHD:
 					return BuildVhdFunctionGroup(groupSpecifier);
@@ -399,22 +399,22 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// the fixed name "FxAmpCabFunctions" and has no tablet prefix, so every tablet
 			// instance shares the same function group id.
 			AssignerGroups.FunctionGroup ampCabGroup = GroupBuilderNetworkLocationHelpers.AddFunction(
-				new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxAmpCabFunctions"), EffectsRackType.AmpCab), "AmpCabPreGain", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabPreGain", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabBuzz", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabBuzz", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabPunch", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabPunch", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabCrunch", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabCrunch", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabDrive", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabDrive", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabLow", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabLow", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabHigh", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabHigh", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabPostGain", location: AssignerFunctionLocation.InputIndicated)
-				.AddFunction("AmpCabPostGain", location: AssignerFunctionLocation.InputIndicated)
+				new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxAmpCabFunctions"), EffectsRackType.AmpCab), "AmpCabPreGain", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabPreGain", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabBuzz", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabBuzz", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabPunch", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabPunch", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabCrunch", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabCrunch", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabDrive", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabDrive", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabLow", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabLow", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabHigh", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabHigh", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabPostGain", location: AssignerFunctionLocation.AudioServer)
+				.AddFunction("AmpCabPostGain", location: AssignerFunctionLocation.AudioServer)
 				;
 			return ampCabGroup;
 		}

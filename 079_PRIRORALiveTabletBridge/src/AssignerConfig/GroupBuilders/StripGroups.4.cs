@@ -246,14 +246,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
 
                     // There are 5 functions per band across 4 bands, which makes 20 slots. The
-                    // extraArg is the band number and is 1-based.
+                    // index is the band number and is 1-based.
                     for (int bandIndex = 1; bandIndex <= 4; bandIndex++)
                     {
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQGraph", extraArg: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQFreq", extraArg: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQGain", extraArg: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQQ", extraArg: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQSectionReset", extraArg: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQGraph", index: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQFreq", index: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQGain", index: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQQ", index: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQSectionReset", index: bandIndex);
                     }
 
                     // There are 4 slots per filter across 2 filter types, which makes 8 slots.
@@ -261,10 +261,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // fourth position.
                     for (int filterTypeIndex = 1; filterTypeIndex <= 2; filterTypeIndex++)
                     {
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterGraph", extraArg: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", extraArg: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterSectionReset", extraArg: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", extraArg: filterTypeIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterGraph", index: filterTypeIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterSectionReset", index: filterTypeIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex);
                     }
 
                     //4 x band function groups (columns of objects in the user var) that will receive the gain, freq, and Q controls for each band
@@ -272,9 +272,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     for (int eqBandIndex = 1; eqBandIndex <= 4; eqBandIndex++)
                     {
                         var oneEQBandLabelFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId($"SmallScreenFullEQLabelFunctions.{eqBandIndex.ToString()}"));
-                        oneEQBandLabelFunctionGroup.AddFunction("EQFreq", extraArg: eqBandIndex);
-                        oneEQBandLabelFunctionGroup.AddFunction("EQGain", extraArg: eqBandIndex);
-                        oneEQBandLabelFunctionGroup.AddFunction("EQQ", extraArg: eqBandIndex);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQFreq", index: eqBandIndex);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQGain", index: eqBandIndex);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQQ", index: eqBandIndex);
                         fullEQSmallScreenFunctionGroup.AddFunctionGroup(oneEQBandLabelFunctionGroup);
                     }
 
@@ -284,27 +284,27 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     var eqTypeFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("FilterTypePickerFunctions"));
                     for (int eqBandIndex = 1; eqBandIndex <= 4; eqBandIndex++)
                     {
-                        eqTypeFunctionGroup.AddFunction("EQTypeLabel", extraArg: eqBandIndex);
+                        eqTypeFunctionGroup.AddFunction("EQTypeLabel", index: eqBandIndex);
                     }
-                    eqTypeFunctionGroup.AddFunction("EQTypeLowShelve", extraArg: 1)
-                        .AddFunction("EQTypeConstantQ", extraArg: 1)
-                        .AddFunction("EQTypeParametric", extraArg: 1)
-                        .AddFunction("EQTypeConstantQ", extraArg: 2)
-                        .AddFunction("EQTypeParametric", extraArg: 2)
-                        .AddFunction("EQTypeNotch", extraArg: 2)
-                        .AddFunction("EQTypeConstantQ", extraArg: 3)
-                        .AddFunction("EQTypeParametric", extraArg: 3)
-                        .AddFunction("EQTypeNotch", extraArg: 3)
-                        .AddFunction("EQTypeHighShelve", extraArg: 4)
-                        .AddFunction("EQTypeConstantQ", extraArg: 4)
-                        .AddFunction("EQTypeParametric", extraArg: 4)
+                    eqTypeFunctionGroup.AddFunction("EQTypeLowShelve", index: 1)
+                        .AddFunction("EQTypeConstantQ", index: 1)
+                        .AddFunction("EQTypeParametric", index: 1)
+                        .AddFunction("EQTypeConstantQ", index: 2)
+                        .AddFunction("EQTypeParametric", index: 2)
+                        .AddFunction("EQTypeNotch", index: 2)
+                        .AddFunction("EQTypeConstantQ", index: 3)
+                        .AddFunction("EQTypeParametric", index: 3)
+                        .AddFunction("EQTypeNotch", index: 3)
+                        .AddFunction("EQTypeHighShelve", index: 4)
+                        .AddFunction("EQTypeConstantQ", index: 4)
+                        .AddFunction("EQTypeParametric", index: 4)
 
-                        .AddFunction("FilterTypeHighPass24dB", extraArg: 1)
-                        .AddFunction("FilterTypeHighPass18dB", extraArg: 1)
-                        .AddFunction("FilterTypeHighPass12dB", extraArg: 1)
-                        .AddFunction("FilterTypeLowPass24dB", extraArg: 2)
-                        .AddFunction("FilterTypeLowPass18dB", extraArg: 2)
-                        .AddFunction("FilterTypeLowPass12dB", extraArg: 2);
+                        .AddFunction("FilterTypeHighPass24dB", index: 1)
+                        .AddFunction("FilterTypeHighPass18dB", index: 1)
+                        .AddFunction("FilterTypeHighPass12dB", index: 1)
+                        .AddFunction("FilterTypeLowPass24dB", index: 2)
+                        .AddFunction("FilterTypeLowPass18dB", index: 2)
+                        .AddFunction("FilterTypeLowPass12dB", index: 2);
 
 
 
@@ -560,7 +560,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             // The route index is the group index offset by the paging function's
                             // output index. For example, if that index were 1, group 0 would pass
                             // -1.
-                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", extraArg: groupIndex - GroupSharedFunctions.PagingFunctionForAuxDetailOutputIndex);
+                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", index: groupIndex - GroupSharedFunctions.PagingFunctionForAuxDetailOutputIndex);
                             // The -1 argument is passed to these functions as it stands; the
                             // routing slot above uses an index derived from the group index
                             // instead.
@@ -651,8 +651,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // it receive an index argument of -1.
                         busDFunctions.AddFunction(NoFunctionId);
                         busDFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1);
-                        busDFunctions.AddFunction("FaderGrouping", extraArg: -1);
-                        busDFunctions.AddFunction(VcaIndexFormatFuncName, extraArg: -1);
+                        busDFunctions.AddFunction("FaderGrouping", index: -1);
+                        busDFunctions.AddFunction(VcaIndexFormatFuncName, index: -1);
                     }
                 }
 
@@ -675,7 +675,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         mgDetailFunctionGroup.AddFunction("MuteGroupSelect", default(AssignerRegularity), -1);
                         mgDetailFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
 
-                        mgDetailFunctionGroup.AddFunction("MuteGrouping", extraArg: -1);
+                        mgDetailFunctionGroup.AddFunction("MuteGrouping", index: -1);
 
                         // The mute group index format is placed at the console regularity, with
                         // regular 0 and location bay.
@@ -726,11 +726,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasAllPass(regularity))
                 {
-                    delayAllPassFunctions.AddFunction("AllPassFreq", extraArg: 1);
-                    delayAllPassFunctions.AddFunction("AllPassFreq", extraArg: 1);
-                    delayAllPassFunctions.AddFunction("AllPassQ", extraArg: 1);
-                    delayAllPassFunctions.AddFunction("AllPassQ", extraArg: 1);
-                    delayAllPassFunctions.AddFunction("AllPassTypeSecondOrder", extraArg: 1);
+                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1);
+                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1);
+                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1);
+                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1);
+                    delayAllPassFunctions.AddFunction("AllPassTypeSecondOrder", index: 1);
                     delayAllPassFunctions.AddFunction("AllPassPolarity");
                 }
                 else
@@ -777,14 +777,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     pathProcessingGroup.AddFunctionGroup(allPassFunctionGroup);
 
                     allPassFunctionGroup.AddFunction("AllPassIn");
-                    allPassFunctionGroup.AddFunction("AllPassGraph", extraArg: 1);
+                    allPassFunctionGroup.AddFunction("AllPassGraph", index: 1);
                     // This blank sits between the graph slot and the frequency slot.
                     allPassFunctionGroup.AddFunction(NoFunctionId);
-                    allPassFunctionGroup.AddFunction("AllPassFreq", extraArg: 1);
-                    allPassFunctionGroup.AddFunction("AllPassQ", extraArg: 1);
-                    allPassFunctionGroup.AddFunction("AllPassFreq", extraArg: 1);
-                    allPassFunctionGroup.AddFunction("AllPassQ", extraArg: 1);
-                    allPassFunctionGroup.AddFunction("AllPassTypeSecondOrder", extraArg: 1);
+                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassTypeSecondOrder", index: 1);
                 }
                 var channelInputDetailsFunctions = new FunctionGroup(specifier.ToFunctionGroupId("ChannelInputDetailsFunctions.AB"));
                 pathProcessingGroup.AddFunctionGroup(channelInputDetailsFunctions);
@@ -914,15 +914,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 else
                 {
                     // The order is filter 1, then EQ bands 1 through 4, then filter 2. The
-                    // extraArg is 1-based.
+                    // index is 1-based.
                     var eqBandResetFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("EQBandResetFunctions"));
                     pathProcessingGroup.AddFunctionGroup(eqBandResetFunctionGroup);
-                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", extraArg: 1);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", extraArg: 1);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", extraArg: 2);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", extraArg: 3);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", extraArg: 4);
-                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", extraArg: 2);
+                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 1);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 1);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 2);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 3);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 4);
+                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 2);
                 }
             }
         }

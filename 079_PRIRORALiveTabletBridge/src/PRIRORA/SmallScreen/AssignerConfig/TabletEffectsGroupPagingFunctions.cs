@@ -24,9 +24,9 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 		/// </summary>
 		public static readonly Dictionary<int, EffectsRackType> DynamicEqTypes = new Dictionary<int, EffectsRackType>
 		{
-			{ 1 << NumParametricEqPages, EffectsRackType.DynamicParametricEq },
-			{ 1 << (NumParametricEqPages - 1), EffectsRackType.DynamicDrawEq},
-			{ 1 << (NumParametricEqPages - 2), EffectsRackType.DynamicMultiBand }
+			{ 1 << NumParametricEqPages, EffectsRackType.DynamicEQ },
+			{ 1 << (NumParametricEqPages - 1), EffectsRackType.DynamicEQ2},
+			{ 1 << (NumParametricEqPages - 2), EffectsRackType.DynamicEQ1 }
 		};
 
 		/// <summary>
@@ -35,15 +35,15 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 		/// </summary>
 		public static readonly Dictionary<int, EffectsRackType> MEqTypes = new Dictionary<int, EffectsRackType>
 		{
-			{ 1 << NumGraphicEqPages, EffectsRackType.MEQ_Pre_Dynamics},
-			{ 1 << (NumGraphicEqPages + 1), EffectsRackType.MEQ_Post_Dynamics},
-			{ (1 << NumGraphicEqPages) | (1 << (NumGraphicEqPages + 1)), EffectsRackType.MEQ_E_Input},
+			{ 1 << NumGraphicEqPages, EffectsRackType.MEQ8},
+			{ 1 << (NumGraphicEqPages + 1), EffectsRackType.MEQ16},
+			{ (1 << NumGraphicEqPages) | (1 << (NumGraphicEqPages + 1)), EffectsRackType.MEQ24},
 		};
 
 		public static readonly Dictionary<int, EffectsRackType> MultiTapDelayTypes = new Dictionary<int, EffectsRackType>
 		{
-			{ 2, EffectsRackType.Panner },
-			{ 4, EffectsRackType.Haas },
+			{ 2, EffectsRackType.Multi2TapDelay },
+			{ 4, EffectsRackType.Multi4TapDelay },
 			{ 6, EffectsRackType.MultiTapDelay }
 		};
 
