@@ -36,8 +36,7 @@ namespace PRIRORA.LiveTabletBridge
         }
 
         /// <summary>
-        /// The group objects are created here for their constructor side effects and aren't kept.
-        /// The last call then builds every pending group in one pass.
+        /// The group objects are created here, then each builds its groups in the order created.
         /// </summary>
         public void BuildGroups(TabletSelectedPathBlock selectedPathBlock)
         {
@@ -49,8 +48,11 @@ namespace PRIRORA.LiveTabletBridge
             
             var tabletEffectsGroupPagingFunctions = new TabletEffectsGroupPagingFunctions();
 
-            // Must run last, after every group object above has queued its groups.
-            GroupBuilder.BuildAllPendingGroupBuilderGroups();
+            globalAssignerGroupsSharedFunctions.BuildGroups();
+            screenQueryGroups.BuildGroups();
+            stripGroups.BuildGroups();
+            tabletFxGroups.BuildGroups();
+            tabletEffectsGroupPagingFunctions.BuildGroups();
         }
     }
 }

@@ -1,6 +1,7 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.LiveTabletBridge.AssignerConfig;
 using PRIRORA.UIConfig;
@@ -292,8 +293,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                 // QueryHold, Name, Colour, Ralvodor and RegularNo. Types without
                                 // query still add two placeholders so the later four keep their
                                 // positions.
-                                fgSingle.AddFunction("Follow.Query", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.Destination);
-                                fgSingle.AddFunction("QueryHold", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.Destination);
+                                fgSingle.AddFunction("Follow.Query", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
+                                fgSingle.AddFunction("QueryHold", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
                             }
                             else
                             {
@@ -301,9 +302,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                 fgSingle.AddFunction(NoFunctionId);
                             }
 
-                            fgSingle.AddFunction("PathLabel", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
-                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
-                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
                             // The index number is shown as a Regular at offset -2 with the Default
                             // location, unlike the Listened source functions above it.
                             fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Unknown);                       
@@ -379,7 +380,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             "Aux",
                             AssignerRegularity.PerAux,
                             "TabletScreenQueryPerAuxPaging.Range",
-                            PRIRORA.Utils.Prirora.Display.ColourConstants.AuxColour,
+                            ColourConstants.AuxColour,
                             NumberOfBusesPerPage);
             StemPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerStemPaging",
@@ -395,7 +396,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             "Master",
                             AssignerRegularity.PerMaster,
                             "TabletScreenQueryPerMasterPaging.Range",
-                            PRIRORA.Utils.Prirora.Display.ColourConstants.MasterColour,
+                            ColourConstants.MasterColour,
                             NumberOfBusesPerPage);
             ChannelPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerChanPaging",
@@ -431,7 +432,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             m_masterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Master", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerMaster, NumberOfBusesPerPage, LedColourType.White);
             m_dryMasterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryMaster", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, NumberOfBusesPerPage, LedColourType.White);
             m_channelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Chan", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerChan, NumberOfBusesPerPage, LedColourType.White);
-            m_dryChannelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryChan", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.DryChan, NumberOfBusesPerPage, LedColourType.White);
+            m_dryChannelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryChan", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryChan, NumberOfBusesPerPage, LedColourType.White);
             m_vcaBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Vca", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerVca, NumberOfBusesPerPage, LedColourType.White);
         }
 
@@ -463,7 +464,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private static readonly AssignerRegularity[] s_busTypeNames =
             {
                 AssignerRegularity.PerChan,
-                AssignerRegularity.DryChan,
+                AssignerRegularity.PerDryChan,
                 AssignerRegularity.PerAux,
                 AssignerRegularity.PerDryAux,
                 AssignerRegularity.PerStem,

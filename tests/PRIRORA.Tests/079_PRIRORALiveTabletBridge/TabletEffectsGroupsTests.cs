@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerGroups;
+using PRIRORA.LiveTabletBridge.AssignerConfig;
+using PRIRORA.NetworkTypes;
+using Xunit;
+
+namespace PRIRORA.Tests.LiveTabletBridge
+{
+    /// <summary>
+    /// The effects racks' control groups as the tablet's effects screen builds them, through the
+    /// tablet builder's rack type dispatch, under a tablet's instance prefix. The groups registered
+    /// with the process-wide group manager are taken out again.
+    /// </summary>
+    public class TabletEffectsGroupsTests
+    {
+        [Fact]
+        public void RacksBuildTheirControlsUnderTheTabletPrefix()
+        {
+            var store = (Dictionary<ulong, ControlGroup>)typeof(GroupManager).GetField("controlGroupsByHash", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GroupManager.Instance);
+            HashSet<ulong> before;
+            lock (store) before = new HashSet<ulong>(store.Keys);
+            try
+            {
+                var spec = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 9791, 0);
+                var deEsser = TabletEffectsGroups.BuildControlGroup(EffectsRackType.DeEsser, spec, "LiveTab97_");
+
+                Assert.Equal("LiveTab97_FxDeEsser", deEsser.Id.Name);
+                Assert.Equal(9791, deEsser.Id.Regular);
+                var controls = deEsser.GetControlIds().Select(c => c.Name).ToList();
+                Assert.Equal(14, controls.Count);
+                Assert.Equal("LiveTab97_FxDeEsser.Broad", controls[0]);
+                Assert.Equal("LiveTab97_FxDeEsser.TabletAttentuationMeter", controls[13]);
+
+                // The multi-tap delays share one builder, which names the group by the rack's tap count.
+                Assert.Equal("LiveTab97_FxMulti4TapDelay",
+                    TabletEffectsGroups.BuildControlGroup(EffectsRackType.Multi4TapDelay, spec, "LiveTab97_").Id.Name);
+                Assert.Null(TabletEffectsGroups.BuildControlGroup(EffectsRackType.NoType, spec, "LiveTab97_"));
+            }
+            finally
+            {
+                lock (store)
+                    foreach (var key in store.Keys.Where(k => !before.Contains(k)).ToList())
+                        store.Remove(key);
+            }
+        }
+    }
+}
