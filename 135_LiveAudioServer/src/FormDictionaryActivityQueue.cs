@@ -22,10 +22,10 @@ namespace LiveAudioServer {
         /// Both regularity constants name the rehearse mode domain; the recorder host id below uses
         /// the same value directly.
         /// </summary>
-        public const PRIRORA.NetworkTypes.AssignerRegularity currentKeywords = PRIRORA.NetworkTypes.AssignerRegularity.RehearseMode;
+        public const PRIRORA.NetworkTypes.AssignerRegularity currentKeywords = PRIRORA.NetworkTypes.AssignerRegularity.PerConsole;
         public const int firstUserData = 1;
         public const int timerMap = 1;
-        public const PRIRORA.NetworkTypes.AssignerRegularity nodeLength = PRIRORA.NetworkTypes.AssignerRegularity.RehearseMode;
+        public const PRIRORA.NetworkTypes.AssignerRegularity nodeLength = PRIRORA.NetworkTypes.AssignerRegularity.PerConsole;
         /// <summary>
         /// Recorder numbers and user indices are one-based, so nextReason equals firstUserData and
         /// subtracting it gives the zero-based array slot.
@@ -46,13 +46,13 @@ namespace LiveAudioServer {
         /// Identifies this server as the recorder host when claiming channel block ownership and
         /// building recorder routes.
         /// </summary>
-        static readonly RecorderHostId s_recorderHostId = new RecorderHostId(PRIRORA.NetworkTypes.AssignerRegularity.RehearseMode, firstUserData, parentQuery);
+        static readonly RecorderHostId s_recorderHostId = new RecorderHostId(PRIRORA.NetworkTypes.AssignerRegularity.PerConsole, firstUserData, parentQuery);
 
         /// <summary>
         /// Collects the recorder number and rehearse state until both have arrived; it is replaced
         /// with a fresh instance after each apply.
         /// </summary>
-        static BookmarkTokenActivityQueue s_legacyLdeGroupRehearseModeValues = new BookmarkTokenActivityQueue();
+        static RecorderRehearseModeState s_legacyLdeGroupRehearseModeValues = new RecorderRehearseModeState();
         /// <summary>
         /// Holds one control per recorder slot 1..8, stored at index slot minus one.
         /// </summary>
@@ -79,16 +79,16 @@ namespace LiveAudioServer {
 		static void ListenForLegacyControls()
 		{
             // Listen for Recorder Number changes
-            var recorderNumberCtrl = new AutoEventAssignerControl("RecorderNumberCtrl", AssignerRegularity.Model, parentQuery, parentQuery);
+            var recorderNumberCtrl = new AutoEventAssignerControl("RecorderNumberCtrl", AssignerRegularity.PerConsole, parentQuery, parentQuery);
             // The handler is attached before AssignById so that a value delivered during
             // assignment is not missed.
             recorderNumberCtrl.DisplayChanged += OnRecorderNumberChanged;
-            Assigner.TheAssigner.AssignById(recorderNumberCtrl, new NetworkFunctionId("RecorderNumber", AssignerRegularity.RehearseMode, nextReason, nextReason, AssignerFunctionLocation.LocalClient));
+            Assigner.TheAssigner.AssignById(recorderNumberCtrl, new NetworkFunctionId("RecorderNumber", AssignerRegularity.PerConsole, nextReason, nextReason, AssignerFunctionLocation.Here));
 
             // Listen for Rehearse Mode changes
-            var rehearseModeStateCtrl = new AutoEventAssignerControl("RehearseModeStateCtrl", AssignerRegularity.Model, parentQuery, parentQuery);
+            var rehearseModeStateCtrl = new AutoEventAssignerControl("RehearseModeStateCtrl", AssignerRegularity.PerConsole, parentQuery, parentQuery);
             rehearseModeStateCtrl.DisplayChanged += OnRehearseModeStateChanged;
-            Assigner.TheAssigner.AssignById(rehearseModeStateCtrl, new NetworkFunctionId("RehearseModeState", AssignerRegularity.RehearseMode, nextReason, nextReason, AssignerFunctionLocation.LocalClient));
+            Assigner.TheAssigner.AssignById(rehearseModeStateCtrl, new NetworkFunctionId("RehearseModeState", AssignerRegularity.PerConsole, nextReason, nextReason, AssignerFunctionLocation.Here));
 		}
 
         private static void CreateRecorderSlotControls()
@@ -97,8 +97,8 @@ namespace LiveAudioServer {
             // would overrun it or leave entries null.
             for (var i = firstUserData; i <= 8; i++)
             {
-                var recorderSlotRehearseEngagedCtrl = new AutoEventAssignerControl("RecorderSlotRehearseEngagedCtrl", AssignerRegularity.Data, parentQuery, i);
-                Assigner.TheAssigner.AssignById(recorderSlotRehearseEngagedCtrl, new NetworkFunctionId("RecorderSlotRehearseEngaged", AssignerRegularity.Data, parentQuery, i, AssignerFunctionLocation.LocalClient));
+                var recorderSlotRehearseEngagedCtrl = new AutoEventAssignerControl("RecorderSlotRehearseEngagedCtrl", AssignerRegularity.PerConsole, parentQuery, i);
+                Assigner.TheAssigner.AssignById(recorderSlotRehearseEngagedCtrl, new NetworkFunctionId("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, parentQuery, i, AssignerFunctionLocation.Here));
                 // For example, slot 3 is stored at index 2.
                 var index = i - nextReason;
                 s_recorderSlotRehearseEngagedControls[index] = recorderSlotRehearseEngagedCtrl;
@@ -128,7 +128,7 @@ namespace LiveAudioServer {
                 s_trace.TraceEvent(TraceEventType.Information, parentQuery, String.Format("Legecy LDE RecorderNumber received with value: {0}", recorderNumber));
                 // ApplyRehearseModeState runs only when FreeCondition returns true, meaning both
                 // values are held; otherwise the number waits for the state.
-                if (s_legacyLdeGroupRehearseModeValues.FreeCondition(recorderNumber))
+                if (s_legacyLdeGroupRehearseModeValues.SetRecorderNumber(recorderNumber))
                 {
                     ApplyRehearseModeState();
                 }
@@ -160,7 +160,7 @@ namespace LiveAudioServer {
                 {
                     // ApplyRehearseModeState runs only once ConnectEmulator reports that both
                     // values are present.
-                    if (s_legacyLdeGroupRehearseModeValues.ConnectEmulator(reverse))
+                    if (s_legacyLdeGroupRehearseModeValues.SetRehearseModeState(reverse))
                     {
                         ApplyRehearseModeState();
                     }
@@ -181,7 +181,7 @@ namespace LiveAudioServer {
             PriroraAssert.Assert(s_legacyLdeGroupRehearseModeValues != null, "s_legacyLdeGroupRehearseModeValues is null.");
             // Callers reach this point only after the queue reports it is ready, so RecorderNumber
             // and RehearseModeState both have values.
-            PriroraAssert.Assert(s_legacyLdeGroupRehearseModeValues.BuildAssistant, "s_legacyLdeRehearseModeState values not ready.");
+            PriroraAssert.Assert(s_legacyLdeGroupRehearseModeValues.IsComplete, "s_legacyLdeRehearseModeState values not ready.");
             if (s_legacyLdeGroupRehearseModeValues.RecorderNumber != parentQuery)
             {
                 // The recorder number is one-based, so subtracting firstUserData turns it into the
@@ -190,7 +190,7 @@ namespace LiveAudioServer {
                 s_trace.TraceEvent(TraceEventType.Information, parentQuery, String.Format("Applying Legecy LDE RehearseModeState {0} with recorder number: {1}", s_legacyLdeGroupRehearseModeValues.RehearseModeState.Value, s_legacyLdeGroupRehearseModeValues.RecorderNumber.Value));
                 // Resetting means the next pair of legacy values must both arrive again before
                 // another apply happens.
-                s_legacyLdeGroupRehearseModeValues = new BookmarkTokenActivityQueue();
+                s_legacyLdeGroupRehearseModeValues = new RecorderRehearseModeState();
             }
             else
             {

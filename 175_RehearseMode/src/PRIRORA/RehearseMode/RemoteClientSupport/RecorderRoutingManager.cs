@@ -4,11 +4,8 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.ProjectLib;
-using PRIRORA.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Extensions;
-using PRIRORA.UtilsLib.GenericFunctions;
 using PRIRORA.UtilsLib.Strings;
 using System;
 using System.Collections.Generic;
@@ -468,7 +465,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
         {
             Client client = Singleton<Project>.Instance.Client;
             client.CommandModeChanged += OnCommandModeChanged;
-            client.AddProjectItem(this, MementoSerializationScheme.ProtoBuf, false);
+            client.AddProjectItem(this, MementoSerializationScheme.ProtocolBuffers, false);
             client.AddProtoBufSerialization(this, CreateTypeModel());
             client.AddDataContractLz4Serialization(this, new List<Type> { typeof(RecorderRoutingMemento) }, null);
             client.RegisterItemSerializationSchemeCallback(this, GetSerializationScheme);
@@ -490,7 +487,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
 
         private MementoSerializationScheme GetSerializationScheme(int version)
         {
-            return MementoSerializationScheme.ProtoBuf;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         string IProjectItem.Name()
