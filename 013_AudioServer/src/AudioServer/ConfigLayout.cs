@@ -122,7 +122,7 @@ namespace AudioServer
         {
             // int.MaxValue stands for unlimited, and the max display is then marked Ignored rather
             // than showing that number.
-            this.maxBlocksFunction.SetOutputValidity(this.maximumBlocks == int.MaxValue ? OutputValidity.Ignored : OutputValidity.OutputValid, true);
+            this.maxBlocksFunction.SetOutputValidity(this.maximumBlocks == int.MaxValue ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
             this.maxBlocksFunction.SendToDisplays(new IntValueEventArgs(this.maximumBlocks));
         }
 

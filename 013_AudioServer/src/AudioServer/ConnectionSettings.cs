@@ -82,7 +82,7 @@ namespace AudioServer
             ConfigLayout blockConfig) :
             base(
                 name, regularity, colour, column,
-                PRIRORA.NetworkTypes.DisplayAs.Object, null,
+                PRIRORA.NetworkTypes.DisplayAs.DisplayAsSwitch, null,
                 PRIRORA.NetworkTypes.InputValidity.InputValid, PRIRORA.NetworkTypes.OutputValidity.OutputValid,
                 PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet, true)
         {
@@ -185,7 +185,7 @@ namespace AudioServer
                                     string.Format(
                                         "Failed to allocate {0} processing for {1} Path{2}",
                                         this.blockType.ToDescription(), errorCount, errorCount > 1 ? "s" : string.Empty),
-                                        PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Medium));
+                                        PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
                         }
                     }
                 }
@@ -269,7 +269,7 @@ namespace AudioServer
                 inputValiditiy ? PRIRORA.NetworkTypes.InputValidity.InputValid : PRIRORA.NetworkTypes.InputValidity.InputInvalid,
                 true);
             this.SetOutputValidity(
-                outputValidity ? PRIRORA.NetworkTypes.OutputValidity.OutputValid : PRIRORA.NetworkTypes.OutputValidity.Ignored,
+                outputValidity ? PRIRORA.NetworkTypes.OutputValidity.OutputValid : PRIRORA.NetworkTypes.OutputValidity.OutputInvalid,
                 true);
         }
 

@@ -41,7 +41,7 @@ namespace AudioServer
 			int row,
 			int column,
 			GroupSettings settings)
-			: base(name, regularity, row, column, DisplayAs.DefaultBehaviour, null, InputValidity.AllAvailable, OutputValidity.AllAvailable, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
+			: base(name, regularity, row, column, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
 		{
 			this.AddLegends(nextCategory);
 
@@ -74,10 +74,10 @@ namespace AudioServer
 					case SwitchEventType.Press:
 						newValue = true;
 						break;
-					case SwitchEventType.Latching:
+					case SwitchEventType.Release:
 						newValue = false;
 						break;
-					case SwitchEventType.LatchToggle:
+					case SwitchEventType.On:
 						// Toggle inverts the state reported by CleanCommand, the same value the
 						// LED shows.
 						newValue = !this.groupSettings.CleanCommand();
@@ -107,7 +107,7 @@ namespace AudioServer
 							StatusBar.SendMessage(
 								new WarningMsgEventArgs(
 									"Failed to allocate processing." + (string.IsNullOrEmpty(reason) ? string.Empty : " " + reason + "."),
-									MsgAssignerArgs.StatusMessageDuration.Medium));
+									MsgAssignerArgs.StatusMessageDuration.Standard));
 						}
 					}
 				}
@@ -126,7 +126,7 @@ namespace AudioServer
 		{
 			// Full input is offered only to an interop regularity while ProcessBookmark and the
 			// designer's ViewStore both hold; every other case is latch only.
-			var newInputValidity = !this.isNonInteropRegularity && this.groupSettings.ProcessBookmark() && Singleton<AssistantDesigner>.Instance.ViewStore ? InputValidity.AllAvailable : InputValidity.LatchOnly;
+			var newInputValidity = !this.isNonInteropRegularity && this.groupSettings.ProcessBookmark() && Singleton<AssistantDesigner>.Instance.ViewStore ? InputValidity.InputValid : InputValidity.InputInvalid;
 			this.SetInputValidity(newInputValidity, true);
 		}
 

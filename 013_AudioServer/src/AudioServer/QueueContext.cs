@@ -130,77 +130,77 @@ namespace AudioServer
         private static readonly Dictionary<AssignerRegularity, Dictionary<int, MethodProvider>> activatorsByRegularity = new Dictionary<AssignerRegularity, Dictionary<int, MethodProvider>>
                                                                                                                         {
                                                                                                                             {
-                                                                                                                                AssignerRegularity.SolitudeAmsSolo100,
+                                                                                                                                AssignerRegularity.PerChan,
                                                                                                                                 new Dictionary<int, MethodProvider>
                                                                                                                                 {
                                                                                                                                     {1, logAvailable}, {2, colorCache}, {3, urlEnabled}, {4, generatorHandle}, {5, categoryHeader}, {6, parentGenerator}, {7, generatorDisposed}
                                                                                                                                 }
                                                                                                                                 },
                                                                                             {
-                                                                                                        AssignerRegularity.CiderAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, logAvailable}, {2, colorCache}, {3, urlEnabled}, {4, parentGenerator}, {5, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.MojoAmsSolo100,
+                                                                                                        AssignerRegularity.PerAux,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, generatorHandle}, {2, categoryHeader}, {3, parentGenerator}, {4, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.CloudAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryAux,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, parentGenerator}, {2, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.BirchAmsSolo100,
+                                                                                                        AssignerRegularity.PerStem,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, generatorHandle}, {2, categoryHeader}, {3, parentGenerator}, {4, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.TopazAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryStem,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, parentGenerator}, {2, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.ColaAmsSolo100,
+                                                                                                        AssignerRegularity.PerMaster,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, generatorHandle}, {2, categoryHeader}, {3, parentGenerator}, {4, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                              AssignerRegularity.MaizeAmsSolo100,
+                                                                                              AssignerRegularity.PerDryMaster,
                                                                                               new Dictionary<int, MethodProvider>
                                                                                               {
                                                                                                 { 1, parentGenerator }, { 2, generatorDisposed }
                                                                                               }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.BeetAmsSolo100,
+                                                                                                        AssignerRegularity.PerTalkbackChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, previousOutput}, {2, optionsInitialized}, {3, generatorHandle}, {4, categoryHeader}, {5, parentGenerator}, {6, generatorDisposed}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.FlanAmsSolo100,
+                                                                                                        AssignerRegularity.PerMatrixChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, nameAvailable}, {2, generatorHandle}, {3, categoryHeader}, {4, parentGenerator}, {5, generatorDisposed}, {6, currentWindow}, {7, childSession}, {8, versionHandle}, {9, logInstance}, {10, propStoreSet}, {11, pathHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.TaroAmsSolo100,
+                                                                                                        AssignerRegularity.PerTrackBus,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, parentGenerator}, {2, generatorDisposed}
@@ -216,77 +216,77 @@ namespace AudioServer
         private static readonly Dictionary<AssignerRegularity, Dictionary<int, MethodProvider>> destinationsByRegularity = new Dictionary<AssignerRegularity, Dictionary<int, MethodProvider>>
                                                                                                                         {
                                                                                                                             {
-                                                                                                                                AssignerRegularity.SolitudeAmsSolo100,
+                                                                                                                                AssignerRegularity.PerChan,
                                                                                                                                 new Dictionary<int, MethodProvider>
                                                                                                                                 {
                                                                                                                                     {1, queryInitialized}, {2, firstGenerator}, {3, currentData}, {4, uriHandle}
                                                                                                                                 }
                                                                                                                                 },
                                                                                             {
-                                                                                                        AssignerRegularity.CiderAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, queryInitialized}, {2, firstGenerator}, {3, currentData}, {4, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.MojoAmsSolo100,
+                                                                                                        AssignerRegularity.PerAux,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.CloudAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryAux,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.BirchAmsSolo100,
+                                                                                                        AssignerRegularity.PerStem,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.TopazAmsSolo100,
+                                                                                                        AssignerRegularity.PerDryStem,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.ColaAmsSolo100,
+                                                                                                        AssignerRegularity.PerMaster,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                              AssignerRegularity.MaizeAmsSolo100,
+                                                                                              AssignerRegularity.PerDryMaster,
                                                                                               new Dictionary<int, MethodProvider>
                                                                                               {
                                                                                                 { 1, filterPosition }, { 2, currentData }, { 3, uriHandle }
                                                                                               }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.BeetAmsSolo100,
+                                                                                                        AssignerRegularity.PerTalkbackChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, handlerInstance}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.FlanAmsSolo100,
+                                                                                                        AssignerRegularity.PerMatrixChan,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
                                                                                                         }
                                                                                             },
                                                                                             {
-                                                                                                        AssignerRegularity.TaroAmsSolo100,
+                                                                                                        AssignerRegularity.PerTrackBus,
                                                                                                         new Dictionary<int, MethodProvider>
                                                                                                         {
                                                                                                             {1, filterPosition}, {2, currentData}, {3, uriHandle}
@@ -567,7 +567,7 @@ namespace AudioServer
         /// </summary>
         private void OnFormatChanged(FormatChangeType e)
         {
-            if (e != FormatChangeType.Layout)
+            if (e != FormatChangeType.DspAllocation)
             {
                 // The flag is cleared before the event, so the count passed in and what handlers
                 // read from NumLegs agree. DetachLine runs after subscribers have been told.

@@ -33,22 +33,22 @@ namespace AudioServer
 			_regularity = pathRegularity;
 			_references = ProcessProvider.CheckComponent.CleanAspect(pathRegularity);
 			KnobGenericAssignerFunction knob = new KnobGenericAssignerFunction(functionName, functionRegularity, functionIndex,
-				functionSubIndex, DisplayAs.Name, new[] { "Num" }, this);
+				functionSubIndex, DisplayAs.DisplayAsInt, new[] { "Num" }, this);
 			GenericStorage storage;
 			if (!storeInShowfile)
 				storage = new NoGenericStorage(this);
 			else
-				storage = new ShowfileStorageGenericStorage(this,GenericStorageProjectItemType.PathReferences);
+				storage = new ShowfileStorageGenericStorage(this,GenericStorageProjectItemType.PathProcessing);
 			
 			SetFunctions(knob,storage,new NoGenericGrouping(this));
 			
 			
 			if (!storeInShowfile)
 			{
-				((AssignerFunction)GenericAssignerFunction).SetInputValidity(InputValidity.ValidWithLoading, true);
+				((AssignerFunction)GenericAssignerFunction).SetInputValidity(InputValidity.InputValid, true);
 			}
 
-			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.ProjectSavedOrCleared, this);
+			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.ClearEnd, this);
 			Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.LoadEnd, this);
 			
 			// This applies the initial value with the loading flag off, so the first
@@ -192,10 +192,10 @@ namespace AudioServer
 		void IProjectCallback.DoCallback(ProxyClientDetails clientDetails, CallbackOpType op)
 		{
 			//If the entirety of the routing has been cleared/disposed, update the collection to allocate paths of this function
-			if(clientDetails.Type == ComponentType.SuiteController)
+			if(clientDetails.Type == ComponentType.AudioServer)
 			{
 				if(op == CallbackOpType.LoadEnd || 
-					op == CallbackOpType.ProjectSavedOrCleared)
+					op == CallbackOpType.ClearEnd)
 				{
 					// Paths are released with position 0 first and then reallocated, so every path
 					// of this function is rebuilt after the routing was loaded or cleared. A value

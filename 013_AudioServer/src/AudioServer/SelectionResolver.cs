@@ -133,7 +133,7 @@ namespace AudioServer
 		{
 			// In-use is reported as true only when the change type is SamplesPerSec; any other
 			// change type reports false. This happens before format-changed subscribers run.
-			OnInUseChanged(changeType == FormatChangeType.SamplesPerSec);
+			OnInUseChanged(changeType == FormatChangeType.DspAllocation);
 			RaiseFormatChanged(changeType);
 		}
 

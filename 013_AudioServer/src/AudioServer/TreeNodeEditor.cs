@@ -43,7 +43,7 @@ namespace AudioServer
          public FormatFunction ( string name, AssignerRegularity regularity, int index,
                                   int subIndex, TreeNodeEditor owner )
             : base(name, regularity, index, subIndex,
-                   DisplayAs.FormatBox, new FormatIdValueEventArgs(FormatId.NoFormatId),
+                   DisplayAs.DisplayAsFormat, new FormatIdValueEventArgs(FormatId.NoFormatId),
                    InputValidity.InputValid)
          {
             AddLegends(legends);

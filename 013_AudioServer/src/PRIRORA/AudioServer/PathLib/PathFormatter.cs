@@ -982,7 +982,7 @@ namespace PRIRORA.AudioServer.PathLib
         private bool m_formatRecallAllows = true;
 
         protected static SeverityTraceSource logger = new SeverityTraceSource("PathFormatter", SourceLevels.Information);
-        private static AssignerRegularity s_filterDebugRegularity = AssignerRegularity.Drive;
+        private static AssignerRegularity s_filterDebugRegularity = AssignerRegularity.PerChan;
         private static int s_filterDebugRegular = 1;
         #endregion
 
@@ -1097,7 +1097,7 @@ namespace PRIRORA.AudioServer.PathLib
                     {
                         FunctionId activateId = actValue.Id;
                         FunctionId functionId = ((AssignableFunction)function.GenericAssignerFunction).Id;
-                        new TwoToOneSwitch(activateId, functionId, new FunctionId(functionId.Name + "/Activate", m_regularity, m_regular, 0), activateId, null, TwoToOneSwitchBase.FunctionType.ManualStandard, TwoToOneSwitchBase.FunctionType.ManualStandard, null, null);
+                        new TwoToOneSwitch(activateId, functionId, new FunctionId(functionId.Name + "/Activate", m_regularity, m_regular, 0), activateId, null, TwoToOneSwitchBase.FunctionType.OnFunction, TwoToOneSwitchBase.FunctionType.OnFunction, null, null);
                     }
                 }
                 else
@@ -1197,7 +1197,7 @@ namespace PRIRORA.AudioServer.PathLib
         {
             return Options.Options.SupportsInteropMode
                    && !Singleton<AssistantDesigner>.Instance.ViewStore
-                   && formatChangeType == FormatChangeType.Recall
+                   && formatChangeType == FormatChangeType.Load
                    && AssistantDesigner.InteropRegularities.Contains(DeleteDevice);
         }
 
@@ -1401,7 +1401,7 @@ namespace PRIRORA.AudioServer.PathLib
 
                             if (numFormatComps > 0)
                             {
-                                bool bypassPathLinking = AssistantDesigner.InteropRegularities.Contains(DeleteDevice) && Singleton<AssistantDesigner>.Instance.ViewStore && ct == FormatChangeType.Recall;
+                                bool bypassPathLinking = AssistantDesigner.InteropRegularities.Contains(DeleteDevice) && Singleton<AssistantDesigner>.Instance.ViewStore && ct == FormatChangeType.Load;
                                 bool link = linkPaths && !bypassPathLinking;
 
                                 bool isDefault;
@@ -1923,7 +1923,7 @@ namespace PRIRORA.AudioServer.PathLib
             // Edit commit and cancel merge into the edit memento. The filter's store decision for
             // the format section is passed to CheckChangeMementoFormat, but that method does not
             // use it.
-            if (storeMode == StoreMode.EditCommit || storeMode == StoreMode.EditCancel)
+            if (storeMode == StoreMode.StoreModifyAbs || storeMode == StoreMode.StoreModifyRel)
             {
                 CheckChangeMementoFormat(ref m_editMemento, filter.Store(m_regular, m_regularity, AutoSection.Format), to);
                 MergeIntoEditMemento(from, m_editMemento, filter, storeMode);
@@ -2191,7 +2191,7 @@ namespace PRIRORA.AudioServer.PathLib
         /// </summary>
         private void ChangeFormatForRecall(Format format, HashSet<Path.ProcessingBlockType> deactivateTypes)
         {
-            CopyAssembly(format, false, false, true, FormatChangeType.Recall, true, deactivateTypes);
+            CopyAssembly(format, false, false, true, FormatChangeType.Load, true, deactivateTypes);
         }
         void ISnapshottable.Fire()
         {

@@ -314,7 +314,7 @@ namespace AudioServer
         public void UncheckDockingPane(FormatChangeType changeType) {
             // The Path is reported as not in use only when the change is a removal. Every other
             // change type counts as in use.
-            OnInUseChanged(changeType == FormatChangeType.Removed);
+            OnInUseChanged(changeType == FormatChangeType.SetFormat);
 
             // Handlers run before the master display and alert refresh, so blocks requery the new
             // assignment first.
@@ -1011,8 +1011,8 @@ namespace AudioServer
             /// <param name="index">index of our function</param>
             /// <param name="subIndex">sub index of our function</param>
             public SlavePathMasterFunction(string name, AssignerRegularity regularity, int index, int subIndex)
-                : base(name, regularity, index, subIndex, DisplayAs.IntegerButton, new NullableIntValueEventArgs(),
-                InputValidity.Suffix, OutputValidity.OutputInvalid, DisplayUnits.Title, LedColourType.Red, true) {
+                : base(name, regularity, index, subIndex, DisplayAs.DisplayAsNullableInt, new NullableIntValueEventArgs(),
+                InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true) {
                 // Legend
                 AddLegends(Legends);
             }
