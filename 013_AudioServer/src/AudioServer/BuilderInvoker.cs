@@ -317,9 +317,9 @@ exit:
             // true calls EditMenu and false calls FindXmlFile. DSP allocation and the limiter are
             // not touched.
             if (reasonCount)
-                audioProcessingBlock.EditMenu();
+                audioProcessingBlock.EditMenu(0, 0);
             else
-                audioProcessingBlock.FindXmlFile();
+                audioProcessingBlock.FindXmlFile(0);
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ namespace AudioServer
     using PRIRORA.Severity;
     using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
     using PRIRORA.UtilsLib;
+    using PRIRORA.NetworkTypes;
 
     /// <summary>
     /// Class to enabled paths to be allocated to processing

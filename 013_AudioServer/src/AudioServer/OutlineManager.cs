@@ -23,9 +23,8 @@ namespace AudioServer
       #region ControlLogic
       public void CleanAspect()
       {
-         // The list is built lazily and is read when the event args are built or displayed.
          var pathIds =
-            functions.BatchBuildEmulator.InsertPath.Select(m => new PathListValueEventArgs.PathId(m.Regularity, m.Regular));
+            functions.BatchBuildEmulator.InsertPath.Select(m => new PathListValueEventArgs.PathId(m.Regularity, m.Regular)).ToList();
          slavesFunction.SendToDisplays(new PathListValueEventArgs(pathIds));
       }
       #endregion
@@ -35,7 +34,7 @@ namespace AudioServer
          public SlavesFunction ( string name, AssignerRegularity regularity, int index,
                                   int subIndex )
             : base(name, regularity, index, subIndex,
-                   EnumBox, new PathListValueEventArgs())
+                   DisplayAs.DisplayAsPathList, new PathListValueEventArgs())
          {
             AddLegends(legends);
          }

@@ -107,7 +107,7 @@ namespace AudioServer
 							StatusBar.SendMessage(
 								new WarningMsgEventArgs(
 									"Failed to allocate processing." + (string.IsNullOrEmpty(reason) ? string.Empty : " " + reason + "."),
-									MsgAssignerArgs.StatusMessageDuration.Standard));
+									PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
 						}
 					}
 				}

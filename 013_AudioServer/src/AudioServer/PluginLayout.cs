@@ -16,7 +16,7 @@ namespace AudioServer
       public PluginLayout ( string name, AssignerRegularity regularity, int index,
                              int subIndex, GroupStack functions )
          : base(name, regularity, index,
-                subIndex, QlistBox, null)
+                subIndex, DisplayAsStringList, null)
       {
          AddLegends ( legends );
          this.functions = functions;

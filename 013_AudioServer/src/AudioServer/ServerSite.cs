@@ -148,7 +148,7 @@ namespace AudioServer
 			else if (formatIndex < Format.GetAllFormats().Count)
 			{
 				Format format = Format.GetAllFormats()[formatIndex];
-				if (!formatters[regular].CopyAssembly(format, logErrorOnFail: true))
+				if (!formatters[regular].CopyAssembly(format))
 				{
 					Console.WriteLine("Failed to set regular {0}'s format to {1}", regular, format);
 				}
@@ -159,7 +159,7 @@ namespace AudioServer
 				// An out-of-range format index is not just rejected; it also clears the path's
 				// current format.
 				Console.WriteLine("Clearing format!");
-				formatters[regular].CopyAssembly(null, logErrorOnFail: true);
+				formatters[regular].CopyAssembly(null);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace AudioServer
 			}
 			else
 			{
-				formatters[regular].CopyAssembly(null, logErrorOnFail: true);
+				formatters[regular].CopyAssembly(null);
 			}
 		}
 

@@ -362,7 +362,7 @@ namespace AudioServer
         void UpdateDeallocatedLed() {
             // This reads pathFormatter without stateLock. A Path with no formatter always shows
             // the unallocated state.
-            bool allocated = pathFormatter != null ? pathFormatter.CleanCommand() : false;
+            bool allocated = pathFormatter != null ? pathFormatter.LoadMenuItem : false;
             deallocatedLed.SendToDisplays(allocated ? PaneInvoker.reasonList : PaneInvoker.timerAvailable);
         }
     }

@@ -1,3 +1,5 @@
+using System;
+using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.SystemCapabilities
@@ -12,6 +14,34 @@ namespace PRIRORA.AudioServer.SystemCapabilities
         {
             // The model switches live on through their subscription to the model's ModelChanged.
             new global::AudioServer.DockingPaneEditor(Singleton<SystemModel>.Instance);
+        }
+
+        /// <summary>
+        /// Raised when the number of regulars of a regularity the system allows in use changes.
+        /// </summary>
+        public event EventHandler<AssignerRegularityEventArgs> LimitedNumRegularsChanged;
+
+        /// <summary>
+        /// Raised when the number of regulars of a regularity the DSP resources allow changes.
+        /// </summary>
+        public event EventHandler<AssignerRegularityEventArgs> DspLimitedNumRegularsChanged;
+
+        /// <summary>
+        /// How many regulars of <paramref name="regularity"/> the system allows in use: every regular the
+        /// regularity has (NetworkTypes' ranges file gives the counts; no file gives a lower limit).
+        /// </summary>
+        public int LimitedNumRegulars(AssignerRegularity regularity)
+        {
+            return regularity.NumRegulars();
+        }
+
+        /// <summary>
+        /// How many regulars of <paramref name="regularity"/> the DSP resources allow: every regular the
+        /// regularity has, as for <see cref="LimitedNumRegulars"/>.
+        /// </summary>
+        public int DspLimitedNumRegulars(AssignerRegularity regularity)
+        {
+            return regularity.NumRegulars();
         }
     }
 }
