@@ -10,8 +10,9 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
-using PRIRORA.AudioEngineLib.ProcessingBlockLib.IOBlockLib;
+using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.PatchRouting;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 
 namespace AudioServer
@@ -28,7 +29,7 @@ namespace AudioServer
 		/// Returns "number longName" when a long name has been edited and is not blank, otherwise
 		/// the display number alone, e.g. display number 7 with long name "Vox" gives "7 Vox".
 		/// </summary>
-		static string BuildDomainName(AssignerRegularity regularity, int regular, TextFileSettings block, out string displayName, out int displayNumber)
+		static string BuildDomainName(AssignerRegularity regularity, int regular, NameBlock block, out string displayName, out int displayNumber)
 		{
 			string number = SortVector(regularity, regular, out displayNumber);
 			displayName = number;
@@ -44,13 +45,13 @@ namespace AudioServer
 				return number;
 			}
  
-			NameValueEventArgs nameArgs = block.ClearStream;
+			NameValueEventArgs nameArgs = block.CurrentName;
 			if (nameArgs == null)
 			{
 				return number;
 			}
  
-			if (nameArgs.LongNameEditStatus == NameEditStatus.None)
+			if (nameArgs.LongNameEditStatus == NameEditStatus.Default)
 			{
 				return number;
 			}
@@ -67,7 +68,7 @@ namespace AudioServer
 			return number;
 		}
  
-		public static void CheckComponent(TextFileSettings block)
+		public static void CheckComponent(NameBlock block)
 		{
 			PriroraAssert.Assert(block != null, "nameProcessingBlock != null");
 			AssignerRegularity regularity = block.Regularity;
@@ -115,7 +116,7 @@ namespace AudioServer
 				{
 					// The block may be null when no path exists for this regular; the name then
 					// falls back to the number.
-					TextFileSettings block = FindBridgeBlock(regularity, regular);
+					NameBlock block = FindBridgeBlock(regularity, regular);
 					string displayName;
 					int displayNumber;
 					domain.Name = BuildDomainName(regularity, regular, block, out displayName, out displayNumber);
@@ -161,7 +162,7 @@ namespace AudioServer
 			}
 		}
  
-		static TextFileSettings FindBridgeBlock(AssignerRegularity regularity, int regular)
+		static NameBlock FindBridgeBlock(AssignerRegularity regularity, int regular)
 		{
 			Path path = DiskLoader.IncreaseProject.FindPath(regularity, regular);
 			if (path == null)
@@ -172,11 +173,11 @@ namespace AudioServer
 			return QuoteActivity(path);
 		}
  
-		public static TextFileSettings QuoteActivity(Path path)
+		public static NameBlock QuoteActivity(Path path)
 		{
 			PriroraAssert.Assert(path != null, "path != null");
  
-			return path.GetProcessingBlock(Path.ProcessingBlockType.BridgeIOBlock) as TextFileSettings;
+			return path.GetProcessingBlock(Path.ProcessingBlockType.NameBlock) as NameBlock;
 		}
  
 		static Address GetSubHostAddress(AssignerRegularity regularity)
@@ -190,7 +191,7 @@ namespace AudioServer
 		{
 			// Each regular nests one domain under the local sub-host address, using the regular as
 			// the nested slot.
-			Address address = subHostAddress.CreateNested((ushort)regular, RoutingAssignerArgs.IoStyle.NestingBoard);
+			Address address = subHostAddress.CreateNested((ushort)regular, RoutingAssignerArgs.IoStyle.None);
 			return NetManager.Instance.Domains.GetDomain(address);
 		}
 	}

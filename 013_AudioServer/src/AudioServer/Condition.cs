@@ -23,7 +23,7 @@ namespace AudioServer
         /// The base call passes no auto section, zero and two false flags, shared with PageStack.
         /// </summary>
         public Condition(AssignerRegularity regularity, int regular, [NotNull] [ItemNotNull] IEnumerable<NamedRoutePoint> routePoints)
-            : base(regularity, regular, AutoSection.NoSection,
+            : base(regularity, regular, AutoSection.NotSet,
                    0,
                    false,
                    false

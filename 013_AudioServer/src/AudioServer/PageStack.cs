@@ -22,7 +22,7 @@ namespace AudioServer
         /// </summary>
         public PageStack(AssignerRegularity regularity, int regular, [NotNull][ItemNotNull] IEnumerable<NamedRoutePoint> firstRoutePoints,
                          [NotNull][ItemNotNull] IEnumerable<NamedRoutePoint> secondRoutePoints, [CanBeNull][ItemNotNull] IEnumerable<NamedRoutePoint> thirdRoutePoints = null)
-            : base(regularity, regular, AutoSection.NoSection,
+            : base(regularity, regular, AutoSection.NotSet,
                    0,
                    false,
                    false

@@ -59,6 +59,22 @@ namespace AudioServer
         }
 
         /// <summary>
+        /// A copy of the linked paths when the link holds <paramref name="path"/>, is not suspended and
+        /// acts on input from <paramref name="inputOrigin"/>; else none.
+        /// </summary>
+        public HashSet<Path> CopyCondition(int? inputOrigin, Path path)
+        {
+            lock (syncRoot)
+            {
+                if (LinkSuspended || (DeployCommand.HasValue && DeployCommand != inputOrigin) || !paths.Contains(path))
+                {
+                    return new HashSet<Path>();
+                }
+                return new HashSet<Path>(paths);
+            }
+        }
+
+        /// <summary>
         /// Replaces, adds or removes the paths of the regulars given, of the regularity given. A
         /// replace sets the link's regularity, and so does an add to an empty link.
         /// </summary>

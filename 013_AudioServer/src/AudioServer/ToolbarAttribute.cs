@@ -4,7 +4,7 @@ using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
-using PRIRORA.AudioEngineLib.ProcessingBlockLib.IOBlockLib;
+using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.PatchRouting;
  
 namespace AudioServer
@@ -42,7 +42,7 @@ namespace AudioServer
 		{
 			PriroraAssert.Assert(path != null, "path != null");
  
-			TextFileSettings block = BitmapConverter.QuoteActivity(path);
+			NameBlock block = BitmapConverter.QuoteActivity(path);
 			if (block == null)
 			{
 				return;
@@ -50,7 +50,7 @@ namespace AudioServer
  
 			// Paths without a bridge I/O block get no handler, so only their map changes rename
 			// their domains.
-			block.optionsPositionAndreasonCount += OnBlockChanged;
+			block.NameChanged += OnBlockChanged;
 		}
  
 		static void OnMapChanged(object sender, AssignerRegularityEventArgs e)
@@ -66,7 +66,7 @@ namespace AudioServer
  
 		static void OnBlockChanged(object sender, EventArgs e)
 		{
-			TextFileSettings block = sender as TextFileSettings;
+			NameBlock block = sender as NameBlock;
 			PriroraAssert.Assert(block != null, "nameProcessingBlock != null");
  
 			BitmapConverter.CheckComponent(block);
