@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkTypes;
 using System;
-using PRIRORA.RalneRen.Platform.Settings;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.NetworkClientManagerLib;
 
 
@@ -17,8 +17,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         public ConnectivitySwitchAssignerFunction(string name, AssignerRegularity regularity,
                                      int regular, int index,Action<SwitchValueEventArgs> connectivitySwitchAction)
             : base(name, regularity, regular, index,
-                   DisplayAs.Bool, LedValueEventArgs.Off, InputValidity.Observer,
-                   OutputValidity.Anyone, DisplayUnits.NoUnits, LedColourType.Red, true)
+                   DisplayAs.DisplayAsBool, LedValueEventArgs.Off, InputValidity.InputInvalid,
+                   OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             this.connectivitySwitchAction = connectivitySwitchAction;
         }
