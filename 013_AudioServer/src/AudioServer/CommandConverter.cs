@@ -25,12 +25,12 @@ namespace AudioServer
         readonly NetworkRank networkRank;
 
         public CommandConverter(string name, AssignerRegularity id, int min, int max, string legends, RedundancyRank redundancyRank, NetworkRank networkRank)
-                    : base(name, id, min, max, DisplayAs.StringValue,
+                    : base(name, id, min, max, DisplayAs.DisplayAsString,
                             new TextValueEventArgs(legends),
-                            InputValidity.Latched,
-                            OutputValidity.Latched,
-                            DisplayUnits.Latched,
-                            LedColourType.Latched)
+                            InputValidity.InputValid,
+                            OutputValidity.OutputValid,
+                            DisplayUnits.DisplayUnitsUnknown,
+                            LedColourType.NotSet)
         {
             this.redundancyRank = redundancyRank;
             this.networkRank = networkRank;
@@ -49,11 +49,11 @@ namespace AudioServer
                 // passed as null.
                 switch (networkRank)
                 {
-                    case NetworkRank.First:
-                        AudioEngine.Instance.SetIpAddrStrings(redundancyRank, tvea.TxtValue, null);
+                    case NetworkRank.Primary:
+                        PRIRORA.AudioEngineLib.AudioEngine.Instance.SetIpAddrStrings(redundancyRank, tvea.TxtValue, null);
                         break;
-                    case NetworkRank.Second:
-                        AudioEngine.Instance.SetIpAddrStrings(redundancyRank, null, tvea.TxtValue);
+                    case NetworkRank.Secondary:
+                        PRIRORA.AudioEngineLib.AudioEngine.Instance.SetIpAddrStrings(redundancyRank, null, tvea.TxtValue);
                         break;
                 }
             }
@@ -70,10 +70,10 @@ namespace AudioServer
             // and ignores the other.
             switch (networkRank)
             {
-                case NetworkRank.First:
+                case NetworkRank.Primary:
                     SendToDisplays(new TextValueEventArgs(firstAddress));
                     break;
-                case NetworkRank.Second:
+                case NetworkRank.Secondary:
                     SendToDisplays(new TextValueEventArgs(secondAddress));
                     break;
             }

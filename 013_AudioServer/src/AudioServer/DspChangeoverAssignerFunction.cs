@@ -2,6 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
+using Redundancy = PRIRORA.NetworkTypes.Redundancy;
 
 namespace AudioServer
 {
@@ -18,7 +19,7 @@ namespace AudioServer
             new SeverityTraceSource("DspChangeoverAssignerFunction", System.Diagnostics.SourceLevels.Information);
         private readonly OutlineLayout dspRankFunction;
         public DspChangeoverAssignerFunction(string name, AssignerRegularity regularity, int group, int index, OutlineLayout dspRankFunction)
-           : base(name, regularity, group, index)
+           : base(name, regularity, group, index, DisplayAs.DisplayAsSwitch)
         {
             AddLegends(Legends);
             this.dspRankFunction = dspRankFunction;
@@ -33,8 +34,8 @@ namespace AudioServer
             {
                 // Only press and hold events trigger a changeover; other switch events fall
                 // through.
-                if (switchValueEventArgs.SwitchValue == SwitchEventType.MomentaryPress
-                    || switchValueEventArgs.SwitchValue == SwitchEventType.HoldOrPush)
+                if (switchValueEventArgs.SwitchValue == SwitchEventType.Press
+                    || switchValueEventArgs.SwitchValue == SwitchEventType.Press)
                 {
                     this.Changeover((SurfaceId)e.SurfaceId);
                 }
@@ -47,7 +48,7 @@ namespace AudioServer
         /// </summary>
         public static Redundancy.RedundancyRank GetOtherRank(Redundancy.RedundancyRank rank)
         {
-            return rank == Redundancy.RedundancyRank.Primary ? Redundancy.RedundancyRank.Secondary : Redundancy.RedundancyRank.Primary;
+            return rank == Redundancy.RedundancyRank.Main ? Redundancy.RedundancyRank.Backup : Redundancy.RedundancyRank.Main;
         }
 
         /// <summary>
@@ -56,7 +57,7 @@ namespace AudioServer
         /// </summary>
         internal void SetEnabled(bool enabled)
         {
-            this.SetInputValidity(enabled ? InputValidity.Enabled : InputValidity.Ignored, true);
+            this.SetInputValidity(enabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             this.SendToDisplays(enabled ? LedValueEventArgs.On : LedValueEventArgs.Off);
         }
 
@@ -73,7 +74,7 @@ namespace AudioServer
                 surfaceId,
                 currentRank,
                 otherRank);
-            this.dspRankFunction.SetValue(new EnumValueEventArgs<Redundancy.RedundancyRank>(otherRank));
+            this.dspRankFunction.SetValue(EnumValueEventArgs<Redundancy.RedundancyRank>.GetEnumValueEventArgs(otherRank));
         }
     }
 }

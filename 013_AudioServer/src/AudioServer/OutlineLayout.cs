@@ -36,12 +36,12 @@ namespace AudioServer
         #region Fixed Contents
 		private readonly ProcessSite m_routingTables;
 		private static readonly SeverityTraceSource m_managerList = new SeverityTraceSource("ActiveDspFunction", SourceLevels.Information);
-		private static readonly EnumValueEventArgs<RedundancyRank> m_currentValue = new EnumValueEventArgs<RedundancyRank>(RedundancyRank.Primary);
+		private static readonly EnumValueEventArgs<RedundancyRank> m_currentValue = EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs(RedundancyRank.Main);
 		/// <summary>
 		///  The values supported, which depend on whether the active options support a redundant DSP.
 		/// </summary>
         public static readonly RedundancyRank[] containerDisposed =
-            Options.Options.SupportsRedundantDsp ? new[] { RedundancyRank.Primary, RedundancyRank.Secondary } : new RedundancyRank[] { RedundancyRank.Primary };
+            Options.Options.SupportsRedundantDsp ? new[] { RedundancyRank.Main, RedundancyRank.Backup } : new RedundancyRank[] { RedundancyRank.Main };
 		private static readonly string[] m_groupNames = new[] { "Actv", "Active DSP" };
 		#endregion
 
@@ -50,7 +50,7 @@ namespace AudioServer
 		{
 			public StreamToken(string name, AssignerRegularity regularity, int regular, int index, string[] legendNames,
 				EnumGenericFunction<RedundancyRank> currentValue)
-				: base(name, regularity, regular, index, legendNames, currentValue, DisplayAs.Spinner)
+				: base(name, regularity, regular, index, legendNames, currentValue, DisplayAs.DisplayAsEnum)
 			{
 			}
 

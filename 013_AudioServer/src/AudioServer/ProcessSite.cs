@@ -13,6 +13,7 @@ namespace AudioServer
     using PRIRORA.CmdInterp;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
+    using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
     using PRIRORA.NetworkTypes.Redundancy;
     using PRIRORA.StatusBarLib;
     using PRIRORA.Severity;
@@ -27,9 +28,9 @@ namespace AudioServer
 
         private readonly MethodStack pathHeader;
 
-        private readonly DialogInfo managerMap;
+        private readonly DspConnectionPermittedFunction managerMap;
 
-        private readonly ConnectionSite idMap;
+        private readonly DspChangeoverAssignerFunction idMap;
 
         private readonly ReadonlyStringListAssignerFunction rootOptions;
 
@@ -45,7 +46,7 @@ namespace AudioServer
         public ProcessSite()
         {
             // AudioEngine redundancy status.
-            this.categoryInstance = new OutlineLayout( "ActiveDsp", AssignerRegularity.Standard, 0, 0, this );
+            this.categoryInstance = new OutlineLayout( "ActiveDsp", AssignerRegularity.PerRackObject, 0, 0, this );
 
             // Building each ConfigDictionary subscribes it and seeds its LEDs at once, which calls
             // back into NavigateAddin and DeleteTemplate. At that point rootOptions and idMap are
@@ -63,19 +64,19 @@ namespace AudioServer
                     rankName + "DspActive",
                     new[] { "Actv", rankName + " DSP Active" },
                     redundancyRank,
+                    AssignerFunctionLocation.Here,
                     null,
                     null,
-                    true,
-                    false );
+                    true );
             }
 
             this.rootOptions = new ReadonlyStringListAssignerFunction(
                 "ActiveDspIpAddresses",
-                AssignerRegularity.Standard,
+                AssignerRegularity.PerRackObject,
                 0,
                 0,
                 null,
-                "DSP IP Addrs" );
+                new[] { "DSP IP Addrs" } );
 
             // This runs only after rootOptions is assigned, because DetachActivator writes to it
             // unconditionally.
@@ -88,7 +89,7 @@ namespace AudioServer
             {
                 this.pathHeader = new MethodStack(
                     "AudioServerRedundancyRank",
-                    AssignerRegularity.Standard,
+                    AssignerRegularity.PerRackObject,
                     0,
                     0,
                     this );
@@ -114,19 +115,19 @@ namespace AudioServer
                         "AudioServerRedundancyRank" + rankName,
                         new[] { "Rank", rankName + " Surface" },
                         redundancyRank,
+                        AssignerFunctionLocation.Here,
                         null,
                         null,
-                        true,
-                        false );
+                        true );
                 }
             }
 
             if ( Options.Options.SupportsBackupAudioServer )
             {
                 // The initial permission is true only when this server's rank is Main.
-                this.managerMap = new DialogInfo(
+                this.managerMap = new DspConnectionPermittedFunction(
                     "DspConnectionPermitted",
-                    AssignerRegularity.Standard,
+                    AssignerRegularity.PerRackObject,
                     0,
                     0,
                     this,
@@ -164,12 +165,12 @@ namespace AudioServer
             if ( Options.Options.SupportsRedundantDsp )
             {
                 // An assigner function to allow the user to toggle between Main and Backup DSPs.
-                this.idMap = new ConnectionSite( "ToggleActiveDsp", AssignerRegularity.Standard, 0, 0, this.categoryInstance );
+                this.idMap = new DspChangeoverAssignerFunction( "ToggleActiveDsp", AssignerRegularity.PerRackObject, 0, 0, this.categoryInstance );
                 // The monitors tried to refresh the toggle during construction while idMap was
                 // still null, so it is seeded here now that it exists.
                 this.CloneReference();
 
-                new PressHoldSwitch( this.idMap.Id, "PressHold.ToggleActiveDsp", false, false, ConnectionSite.nameCollection, null );
+                new PressHoldSwitch( this.idMap.Id, "PressHold.ToggleActiveDsp", false, false, DspChangeoverAssignerFunction.Legends, null );
             }
 
             // Console commands are registered last, because the optional commands are added only
@@ -290,7 +291,7 @@ namespace AudioServer
                 if ( request != result )
                 {
                     this.categoryInstance.SetValue(
-                        new EnumValueEventArgs<RedundancyRank>( AudioEngine.Instance.ActiveDspRank ),
+                        EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs( AudioEngine.Instance.ActiveDspRank ),
                         true );
                 }
             }
@@ -375,7 +376,7 @@ namespace AudioServer
                 return;
             }
 
-            RedundancyRank active = ConnectionSite.TestDeployment( this.CloneStore );
+            RedundancyRank active = DspChangeoverAssignerFunction.GetOtherRank( this.CloneStore );
 
             ConfigDictionary info;
             if ( !this.captionEnabled.TryGetValue( active, out info ) )
@@ -386,7 +387,7 @@ namespace AudioServer
 
             // The toggle is enabled only when that rank has at least one IP address configured.
             bool jump = info.UpdateStub;
-            this.idMap.ListGroup( jump );
+            this.idMap.SetEnabled( jump );
             bool referenceId = info.ReplacePage;
             bool encode = info.InsertEmulator;
             // Not connected gives Red. Connected with an error state gives Orange. Connected
@@ -529,7 +530,7 @@ namespace AudioServer
             // switch just as a console press would.
             if ( nameToken.GetEnumValueForArgument( "activeDsp", out RedundancyRank settingValue ) )
             {
-                this.categoryInstance.SetValue( new EnumValueEventArgs<RedundancyRank>( settingValue ), false );
+                this.categoryInstance.SetValue( EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs( settingValue ), false );
             }
             else
             {
@@ -543,7 +544,7 @@ namespace AudioServer
             {
                 if ( this.pathHeader != null )
                 {
-                    this.pathHeader.SetValue( new EnumValueEventArgs<RedundancyRank>( rankValue ), false );
+                    this.pathHeader.SetValue( EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs( rankValue ), false );
                 }
                 else
                 {
@@ -625,7 +626,7 @@ namespace AudioServer
                 // The overall status
                 this.activeKeywords = new ReadonlyLedAssignerFunction(
                     rankString + "DspConnected",
-                    AssignerRegularity.Standard,
+                    AssignerRegularity.PerRackObject,
                     0,
                     0,
                     LedStatus.Off,
@@ -634,7 +635,7 @@ namespace AudioServer
 
                 this.activeNames = new ReadonlyLedAssignerFunction(
                     rankString + "DspConfigured",
-                    AssignerRegularity.Standard,
+                    AssignerRegularity.PerRackObject,
                     0,
                     0,
                     LedStatus.Off,
@@ -643,7 +644,7 @@ namespace AudioServer
 
                 this.colorEnabled = new ReadonlyLedAssignerFunction(
                     rankString + "DspHasErrors",
-                    AssignerRegularity.Standard,
+                    AssignerRegularity.PerRackObject,
                     0,
                     0,
                     LedStatus.Off,
@@ -656,7 +657,7 @@ namespace AudioServer
                 {
                     this.codeStore[rank] = new ReadonlyLedAssignerFunction(
                         rankString + "DspConnected." + rank,
-                        AssignerRegularity.Standard,
+                        AssignerRegularity.PerRackObject,
                         0,
                         0,
                         LedStatus.Off,
@@ -671,7 +672,7 @@ namespace AudioServer
 
                     this.clipTransfer[rank] = new CommandConverter(
                         rankString + "DspIpAddress." + rank,
-                        AssignerRegularity.Standard,
+                        AssignerRegularity.PerRackObject,
                         0,
                         0,
                         "1.2.3.4",
@@ -802,7 +803,7 @@ namespace AudioServer
                     {
                         // output valid state = { DSP IP Available, !DSP IP Available }
                         item.SetOutputValidity(
-                            this.CopyCondition( networkRank ) ? OutputValidity.Valid : OutputValidity.OutputInvalid,
+                            this.CopyCondition( networkRank ) ? OutputValidity.OutputValid : OutputValidity.OutputInvalid,
                             true );
                         item.SendToDisplays( this.IncreaseProject( networkRank ) ? LedValueEventArgs.On : LedValueEventArgs.Off );
                     }

@@ -36,11 +36,11 @@ namespace PRIRORA.AudioServer.EventManagement
                foreach (RedundancyRank psuRedundancyRank in psuRanks)
                {
                   string functionName = DspPsuStatusMonitor.GetFunctionName(rank, psuRedundancyRank);
-                  ReadonlyLedAssignerFunction outFunction = new ReadonlyLedAssignerFunction(functionName + "Output", AssignerRegularity.Global, 0, 0, LedStatus.Off);
-                  PsuStatusControl inputControl = new PsuStatusControl(new ControlId(functionName + "Control", AssignerRegularity.Global, 0, 0), outFunction);
+                  ReadonlyLedAssignerFunction outFunction = new ReadonlyLedAssignerFunction(functionName + "Output", AssignerRegularity.PerConsole, 0, 0, LedStatus.Off);
+                  PsuStatusControl inputControl = new PsuStatusControl(new ControlId(functionName + "Control", AssignerRegularity.PerConsole, 0, 0), outFunction);
                   // Assigning the control to the remote function is what makes its Display run,
                   // which then drives the local Output LED.
-                  Assigner.TheAssigner.AssignById(inputControl, new NetworkFunctionId(functionName, AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.Remote));
+                  Assigner.TheAssigner.AssignById(inputControl, new NetworkFunctionId(functionName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
                }
             }
          }
