@@ -46,7 +46,7 @@ namespace AudioServer
 
             // Registered with LZ4 as the default scheme; GetSerializationScheme also returns LZ4
             // for every protocol version.
-            project.AddProjectItem(_OscDevicesSettingsProjectItem, MementoSerializationScheme.LZ4, false);
+            project.AddProjectItem(_OscDevicesSettingsProjectItem, MementoSerializationScheme.DataContractLz4, false);
             // The protobuf model must know the memento subtype, or project data for it could not
             // be read or written through ProjectMemento.
             project.AddProtoBufSerialization(_OscDevicesSettingsProjectItem, OscDevicesSettingsProjectHandler.CreateSchema());
@@ -119,7 +119,7 @@ namespace AudioServer
         private MementoSerializationScheme GetSerializationScheme(int version)
         {
             // The version is ignored; every protocol version uses LZ4.
-            return MementoSerializationScheme.LZ4;
+            return MementoSerializationScheme.DataContractLz4;
         }
     }
 }

@@ -3,7 +3,6 @@ namespace AudioServer
     using PRIRORA.AudioServer.OscControl;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkUtils;
-    using PRIRORA.NetworkUtils.Platform;
     using PRIRORA.OscControl.Assigner;
     using PRIRORA.UtilsLib;
 
@@ -19,11 +18,11 @@ namespace AudioServer
         {
             // Built before the adapter lookup, so the function still exists with its default value
             // if no adapter config is found.
-            consoleOscIpAddressFunction = new ConsoleOscIpAddressAssignerFunction("ConsoleOscIpAddress", AssignerRegularity.OscSettings, 0, 0, "0.0.0.0", new[] { "Console OSC IP Address" });
+            consoleOscIpAddressFunction = new ConsoleOscIpAddressAssignerFunction("ConsoleOscIpAddress", AssignerRegularity.PerConsole, 0, 0, "0.0.0.0", new[] { "Console OSC IP Address" });
 
             // With a studio integration NIC, the second Ethernet adapter is used; otherwise the
             // first.
-            var adapterId = global::Options.Options.HasStudioIntegrationNic ? NetAdapterId.EtherNet2 : NetAdapterId.EtherNet1;
+            var adapterId = global::Options.Options.HasStudioIntegrationNic ? NetAdapterId.StudioIntegration : NetAdapterId.Lan;
             var adapterConfig = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(adapterId);
 
             if (adapterConfig == null)

@@ -28,11 +28,11 @@ namespace PRIRORA.AudioServer.OscControl.Project
         {
             var data = e.Data;
             // Load and close both count as a session change.
-            if (data.CmdType == CommandType.ProjectLoad || data.CmdType == CommandType.ProjectClose)
+            if (data.CmdType == CommandType.UserLoad || data.CmdType == CommandType.Clear)
             {
                 // Only the Finished state notifies, so a load or close triggers one notification
                 // rather than one per intermediate state.
-                if (data.State == CommandState.Finished)
+                if (data.State == CommandState.CommandFinished)
                 {
                     Singleton<LisaInstanceManager>.Instance.NotifyLisaOfSessionChange();
                 }
