@@ -17,7 +17,7 @@ namespace AudioServer
         {
             // The object is not kept. Its construction alone registers the source address
             // function, whose fixed value is loopback.
-            new ReadonlyStringAssignerFunction("DawMeterSourceIpAddress", AssignerRegularity.Switch8, 0, 0, IPAddress.Loopback.ToString(), new string[] { "DAW Meter IP Addr" });
+            new ReadonlyStringAssignerFunction("DawMeterSourceIpAddress", AssignerRegularity.PerConsole, 0, 0, IPAddress.Loopback.ToString(), new string[] { "DAW Meter IP Addr" });
             this.udpSender = new DeploymentResolver();
             this.reasonCount = new OutlineSerializer(numMeterSlots, this.udpSender);
         }

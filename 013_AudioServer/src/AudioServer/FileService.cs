@@ -27,21 +27,21 @@ namespace AudioServer
             lastSession = firstPath;
             // The assigner function takes its display names from lastColor, which is static and so
             // already set before this constructor runs.
-            SetFunctions(new EnumGenericAssignerFunction<DawType>(activeSession, parentLock, optionsCache, managerCollection, lastColor, this, DisplayAs.DawType), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PortAssignment), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<DawType>(activeSession, parentLock, optionsCache, managerCollection, lastColor, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DawControl), new NoGenericGrouping(this));
             // With fewer than two types available the function is marked valid but not in use, so
             // only a list with at least two types makes it selectable.
-            GenericAssignerFunction.SetInputValidity((generatorInstance.Length >= 2) ? InputValidity.ValidAndInUse : InputValidity.ValidNotInUse, true);
+            GenericAssignerFunction.SetInputValidity((generatorInstance.Length >= 2) ? InputValidity.InputValid : InputValidity.InputInvalid, true);
         }
 
         /// <summary>
         /// The event arguments for this function and the default value.
         /// </summary>
-        private static readonly EnumValueEventArgs<DawType> windowMap = new EnumValueEventArgs<DawType>(DawType.DawControlHui);
+        private static readonly EnumValueEventArgs<DawType> windowMap = EnumValueEventArgs<DawType>.GetEnumValueEventArgs(DawType.Hui);
 
         /// <summary>
         /// The available DAW types.
         /// </summary>
-        private static readonly DawType[] generatorInstance = { DawType.DawControlHui };
+        private static readonly DawType[] generatorInstance = { DawType.Hui };
 
         /// <summary>
         /// The type strings.

@@ -8,13 +8,13 @@ namespace AudioServer
     /// </summary>
     class LineSerializer : IntRealGenericFunction
     {
-        static readonly int firstDaw = AssignerRegularityHelper.Min(AssignerRegularity.Dawpath);
+        static readonly int firstDaw = AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw);
         /// <summary>
         /// One below the first DAW path, used as the "no DAW" value, and also the default and
         /// initial value.
         /// </summary>
         public static readonly int childNames = firstDaw - 1;
-        static readonly int lastDaw = AssignerRegularityHelper.Max(AssignerRegularity.Dawpath);
+        static readonly int lastDaw = AssignerRegularityHelper.Max(AssignerRegularity.PerControlledDaw);
         static readonly int defaultValue = childNames;
         static readonly RealValueEventArgs initialValue = new RealValueEventArgs(childNames);
         static readonly string[] displayNames = {"Mstr", "Master DAW"};
@@ -27,7 +27,7 @@ namespace AudioServer
             this.SetFunctions(
             new KnobGenericAssignerFunction(
             functionId,
-            DisplayAs.TwoLineValue,
+            DisplayAs.DisplayAsIntReal,
             displayNames,
             this,
             false,
@@ -36,11 +36,11 @@ namespace AudioServer
             double.NaN,
             double.NaN,
             1,
-            DisplayUnits.Integer),
+            DisplayUnits.DisplayUnitsUnknown),
             
             new ShowfileStorageGenericStorage(
             this,
-            GenericStorageProjectItemType.Daw),
+            GenericStorageProjectItemType.DawControl),
             
             new NoGenericGrouping(this));
         }

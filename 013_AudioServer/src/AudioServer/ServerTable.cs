@@ -5,13 +5,11 @@ using System.Diagnostics;
 
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
-using PRIRORA.BulkIOLib;
 using PRIRORA.DawControl.Assigner;
 using PRIRORA.IpMidi;
 using PRIRORA.ProjectLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MidiUtilsLib;
-using PRIRORA.MidiUtilsLib.Extensions;
 using PRIRORA.Severity;
 
 namespace AudioServer
@@ -21,7 +19,7 @@ namespace AudioServer
     /// </summary>
     internal class ServerTable : DawControlManager
     {
-        private readonly QueueDesigner                              dawControlConfig;
+        private readonly StubScope                              dawControlConfig;
         private readonly CommandStream                       dawMeterManager;
         private readonly Dictionary<int, bool /*IsMaster*/>  masterPorts = new Dictionary<int, bool>();
         private readonly object                              syncRoot      = new object();
@@ -35,11 +33,11 @@ namespace AudioServer
         /// </summary>
         public ServerTable()
         {
-            dawControlConfig = new QueueDesigner(this);
+            dawControlConfig = new StubScope(this);
             // Two meter entries for each GenericFunction regular.
-            dawMeterManager = new CommandStream(AssignerRegularityHelper.NumRegulars(AssignerRegularity.GenericFunction) * 2);
+            dawMeterManager = new CommandStream(AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerConsole) * 2);
 
-            foreach (int portNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.IpMidiPort))
+            foreach (int portNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerIpMidiPort))
             {
                 // Every IpMidiPort starts as a master port; the dictionary keys are the only valid
                 // port numbers for GetIsMasterPort.
@@ -55,7 +53,7 @@ namespace AudioServer
         /// Gets the DawControlConfigBlock.
         /// Note: Cannot name this property DawControlConfig because that conflits with existing namespace DawControlConfig  
         /// </summary>
-        public QueueDesigner DawControlConfigBlock
+        public StubScope DawControlConfigBlock
         {
             get { return dawControlConfig; }
         }
@@ -88,9 +86,9 @@ namespace AudioServer
             IReadOnlyList<int> allPortsOnSameDaw;
 
             int allAvailableDawSlotType;
-            if (DawControlConfigBlock.OpenView(portNum, out allAvailableDawSlotType))
+            if (DawControlConfigBlock.ResolveSolution(portNum, out allAvailableDawSlotType))
             {
-                allPortsOnSameDaw = DawControlConfigBlock.SearchAddin(allAvailableDawSlotType);
+                allPortsOnSameDaw = DawControlConfigBlock.DeployAspect(allAvailableDawSlotType);
             }
             else
             {
@@ -126,7 +124,7 @@ namespace AudioServer
         /// <summary>
         /// Attempts to configure the MidiPortMode of a port.
         /// </summary>
-        protected override bool TryConfigurePort(int portNum, MidiPortMode newMode, IMidiInterface midiInterface)
+        protected override bool TryConfigurePort(int portNum, MidiPortMode newMode, PRIRORA.MidiUtilsLib.IMidiInterface midiInterface)
         {
             IpMidiPort port = IpMidiManager.Instance.GetIpMidiPort(portNum);
             PriroraAssert.Assert(port != null,
@@ -166,7 +164,7 @@ namespace AudioServer
 
                         // The port is moved to another DAW type and back, so the port type is
                         // applied again with the new master flag.
-                        SetPortDawType(portNum, DawType.TemplateSearch, true);
+                        SetPortDawType(portNum, DawType.None, true);
                         masterPorts[portNum] = isMasterPort;
                         SetPortDawType(portNum, oldDawType, true);
                     }
@@ -223,10 +221,10 @@ namespace AudioServer
             argValues.GetInt32ValueForArgument("portNumber", out portNum);
             // The range is checked here and again by CopyCondition, which logs the invalid port
             // rather than printing it.
-            if (portNum < AssignerRegularityHelper.Min(AssignerRegularity.IpMidiPort) ||
-                portNum > AssignerRegularityHelper.Max(AssignerRegularity.IpMidiPort))
+            if (portNum < AssignerRegularityHelper.Min(AssignerRegularity.PerIpMidiPort) ||
+                portNum > AssignerRegularityHelper.Max(AssignerRegularity.PerIpMidiPort))
             {
-                Console.WriteLine(String.Format("Invalid MIDI port number {0}, valid range is {1}..{2}.", portNum, AssignerRegularityHelper.Min(AssignerRegularity.IpMidiPort), AssignerRegularityHelper.Max(AssignerRegularity.IpMidiPort)));
+                Console.WriteLine(String.Format("Invalid MIDI port number {0}, valid range is {1}..{2}.", portNum, AssignerRegularityHelper.Min(AssignerRegularity.PerIpMidiPort), AssignerRegularityHelper.Max(AssignerRegularity.PerIpMidiPort)));
             }
             else
             {

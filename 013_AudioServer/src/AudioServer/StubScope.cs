@@ -41,12 +41,12 @@ namespace AudioServer
         /// <summary>
         /// The function id of the DAW setup function.
         /// </summary>
-        public static readonly FunctionId reasonHeader = new FunctionId("MasterDaw", AssignerRegularity.Master, 0, 0);
+        public static readonly FunctionId reasonHeader = new FunctionId("MasterDaw", AssignerRegularity.PerMaster, 0, 0);
 
         /// <summary>
         /// Cache of per-port DAW assignment functions.
         /// </summary>
-        private readonly Dictionary<int, AddinService> nextKeywords = new Dictionary<int, AddinService>();
+        private readonly Dictionary<int, ToolbarSet> nextKeywords = new Dictionary<int, ToolbarSet>();
 
         /// <summary>
         /// Generate entire DAW initialization on port map.
@@ -54,26 +54,26 @@ namespace AudioServer
         /// <param name="activeSession">DAW communications object.</param>
         public StubScope(DawControlManager activeSession)
             // Note, belong in parent PBH.
-            : base(AssignerRegularity.Master, 0, AutoSection.MixAssignment, ColourConstants.DawControlSetupColour, true, false)
+            : base(AssignerRegularity.PerMaster, 0, AutoSection.DawControl, ColourConstants.DawControlSetupColour, true, false)
         {
             // Must be assigned before the port loop, because SortDatabase uses it later through
             // the port functions.
             uriPosition = activeSession;
             // Must be set before DeployStream runs at the end of the constructor, since the
             // numbering is written into this mapping.
-            nameList = AssistantSettings.ChangeMemory.RebuildPath(AssignerRegularity.DawMapping);
+            nameList = ProcessProvider.CheckComponent.CleanAspect(AssignerRegularity.PerDawChan);
 
             // First the chan DAW assignment function, i.e. the initial function
-            StoreFunction(new ComponentLayout(
+            StoreFunction(new LineSerializer(
                 reasonHeader),
-                LedColourType.GeneralCategory);
+                LedColourType.NotSet);
 
             // Save the port assignment functions and register them.
-            foreach (int activeColor in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PortMap))
+            foreach (int activeColor in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort))
             {
                 // The port number serves both as the index and as the initial value, so port n
                 // starts out assigned to DAW n.
-                AddinService currentIntValue = new AddinService("PortDawAssignment", AssignerRegularity.PortMap, activeColor, 0, activeColor, this);
+                ToolbarSet currentIntValue = new ToolbarSet("PortDawAssignment", AssignerRegularity.PerDawControlMidiPort, activeColor, 0, activeColor, this);
                 StoreFunction(currentIntValue);
 
                 // Cache it.
@@ -81,7 +81,7 @@ namespace AudioServer
             }
 
             // First port functions - per DAW instead of per chan because a DAW has multiple ports.
-            foreach (int lastColor in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MasterDaw))
+            foreach (int lastColor in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 // Both first-port caches are seeded with null for every DAW, so later indexer
                 // reads in ExitDirectory and ReplaceCondition find an entry for each valid DAW.
@@ -97,7 +97,7 @@ namespace AudioServer
                 }
 
                 // Create function. Single instance, not assigned.
-                ReadonlyNullableIntAssignerFunction firstPath = new ReadonlyNullableIntAssignerFunction("FirstPort", AssignerRegularity.MasterDaw, lastColor, 0, null, LedColourType.Off);
+                ReadonlyNullableIntAssignerFunction firstPath = new ReadonlyNullableIntAssignerFunction("FirstPort", AssignerRegularity.PerControlledDaw, lastColor, 0, null, LedColourType.NotSet);
                 // Must be in categoryDisposed before ExitDirectory runs, because ExitDirectory
                 // sends changed first ports through it.
                 StoreAssignerFunction(firstPath);
@@ -107,15 +107,15 @@ namespace AudioServer
 
                 // The DAW number serves both as the index and as the owner value, so QuoteIcon is
                 // told which DAW's type changed.
-                FileService connectIcon = new FileService("DawType", AssignerRegularity.MasterDaw, lastColor, 0, lastColor, this);
+                FileService connectIcon = new FileService("DawType", AssignerRegularity.PerControlledDaw, lastColor, 0, lastColor, this);
                 StoreFunction(connectIcon);
                 parentName[lastColor] = connectIcon;
 
                 // Always create the switches for the DAW Control types.
-                new EnumToSwitch<DawType>("DawType", AssignerRegularity.MasterDaw, lastColor, 0, "DawTypeHui", new string[] { "HUI", "DAW Control HUI" }, DawType.DawControlHui, AssignerFunctionLocation.Control, ColourConstants.DawControlHuiColour, null, true, false);
+                new EnumToSwitch<DawType>("DawType", AssignerRegularity.PerControlledDaw, lastColor, 0, "DawTypeHui", new string[] { "HUI", "DAW Control HUI" }, DawType.Hui, AssignerFunctionLocation.Here, ColourConstants.DawControlHuiColour, null, true);
                 // The HUI and MCU switches are built the same way, differing only in enum value,
                 // names and colour.
-                new EnumToSwitch<DawType>("DawType", AssignerRegularity.MasterDaw, lastColor, 0, "DawTypeMcu", new string[] { "MCU", "DAW Control MCU" }, DawType.DawControlMcu, AssignerFunctionLocation.Control, ColourConstants.DawControlMcuColour, null, true, false);
+                new EnumToSwitch<DawType>("DawType", AssignerRegularity.PerControlledDaw, lastColor, 0, "DawTypeMcu", new string[] { "MCU", "DAW Control MCU" }, DawType.McuLogicPro, AssignerFunctionLocation.Here, ColourConstants.DawControlMcuColour, null, true);
             }
 
             // Propagate pffset to ports
@@ -175,7 +175,7 @@ namespace AudioServer
             int currentIntValue = nextKeywords[activeSession].CurrentIntValue;
             // A port whose value is not a valid DAW number gets DawType.None. Otherwise it takes
             // the type chosen on the DAW's type function.
-            DawType getSelection = AddinService.SearchEmulator(currentIntValue) ? parentName[currentIntValue].CurrentEnumValue.EnumValue : DawType.None;
+            DawType getSelection = ToolbarSet.UnregisterGroup(currentIntValue) ? parentName[currentIntValue].CurrentEnumValue.EnumValue : DawType.None;
 
             // Set the candidate value
             uriPosition.SetPortDawType(activeSession, getSelection, true);
@@ -187,8 +187,8 @@ namespace AudioServer
         public void PublishFunction(int activeSession)
         {
             // The argument must be a PortMap value, because it is used directly as a port key.
-            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PortMap) &&
-                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PortMap));
+            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PerDawControlMidiPort) &&
+                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PerDawControlMidiPort));
 
             // Channels are renumbered before first ports are recomputed and before the DAW type is
             // reapplied, so those steps see the new assignment.
@@ -212,12 +212,12 @@ namespace AudioServer
         /// </summary>
         public void QuoteIcon(int activeSession)
         {
-            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.MasterDaw) &&
-                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.MasterDaw));
+            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw) &&
+                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PerControlledDaw));
 
             // The port functions are setting active ports, not this regular.
             // It's a special case of the port being changed.
-            foreach (int activeColour in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PortMap))
+            foreach (int activeColour in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort))
             {
                 // Every port currently assigned to the changed DAW is re-applied, so a DAW with
                 // several ports updates all of them.
@@ -242,8 +242,8 @@ namespace AudioServer
         public bool FormatBuilder(int activeSession, out int parentLock, out int optionsCache)
         {
             // Validity of this parameter is implied by above checks.
-            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.DawMapping) &&
-                           activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.DawMapping));
+            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PerDawChan) &&
+                           activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PerDawChan));
 
             bool closureSolution = false;
             // Stays 1 unless a channel offset is actually found. The out DAW number is 0 when the
@@ -251,12 +251,12 @@ namespace AudioServer
             optionsCache = 1;
 
             // Caller messing up?
-            int buildCategory = DawPortChanMapping.GetPortNum(AssignerRegularity.DawMapping, activeSession);
+            int buildCategory = DawPortChanMapping.GetPortNum(AssignerRegularity.PerDawChan, activeSession);
 
             // Get DAW number.
             if (ResolveSolution(buildCategory, out parentLock))
             {
-                var getInteractive = nameList.ChangeCommand;
+                var getInteractive = nameList.Map;
 
                 // Get entries for first port (assume it will apply to all ports).
                 // Also assume MCU or MCUPro, though it could calculate for other models.
@@ -309,19 +309,19 @@ namespace AudioServer
         public bool ResolveSolution(int activeSession, out int parentLock)
         {
             // If this isn't true first find the port that is useing this DAW
-            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PortMap) &&
-                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PortMap));
+            PriroraAssert.Assert(activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PerDawControlMidiPort) &&
+                          activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PerDawControlMidiPort));
 
             // Set up defaults in case anything goes wrong
             parentLock = 0;
             bool closureSolution = false;
 
             // A port key that is not in the cache is traced and leaves the defaults: 0 and false.
-            if (nextKeywords.TryGetValue(activeSession, out AddinService currentIntValue))
+            if (nextKeywords.TryGetValue(activeSession, out ToolbarSet currentIntValue))
             {
                 int getSelection = currentIntValue.CurrentIntValue;
                 // Only values that SearchEmulator accepts count as an assigned DAW.
-                if (AddinService.SearchEmulator(getSelection))
+                if (ToolbarSet.UnregisterGroup(getSelection))
                 {
                     parentLock = getSelection;
                     closureSolution = true;
@@ -368,8 +368,8 @@ namespace AudioServer
 
             // Out-of-range DAW numbers are traced and return null rather than failing the
             // dictionary lookup.
-            if (activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.MasterDaw) &&
-                activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.MasterDaw))
+            if (activeSession >= AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw) &&
+                activeSession <= AssignerRegularityHelper.Max(AssignerRegularity.PerControlledDaw))
             {
                 lock (this.windowToken)
                 {
@@ -395,23 +395,23 @@ namespace AudioServer
         private void DeployStream()
         {
             // Note, value is not important
-            List<int> directDefinition = nameList.ConnectPane();
+            List<int> directDefinition = nameList.ClearView();
 
             // Start number always 1
             int buildReference = 1;
             // Every port contributes the same fixed number of channels.
-            int getCanvasNumber = DawPortChanMapping.GetRegularsPerPort(AssignerRegularity.DawMapping);
+            int getCanvasNumber = DawPortChanMapping.GetRegularsPerPort(AssignerRegularity.PerDawChan);
 
             // Numbering runs DAW by DAW, so each DAW's channels form one contiguous block. For
             // example, with 8 channels per port, DAW 1 with two ports gets 1..16 and the next
             // DAW's ports start at 17.
-            foreach (int writable_worksheet in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MasterDaw))
+            foreach (int writable_worksheet in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
 
                 // The first console not used
                 int? getDocumentIndex = null;
 
-                foreach (KeyValuePair<int, AddinService> readNumber in nextKeywords)
+                foreach (KeyValuePair<int, ToolbarSet> readNumber in nextKeywords)
                 {
                     if (readNumber.Value.CurrentIntValue == writable_worksheet)
                     {
@@ -426,7 +426,7 @@ namespace AudioServer
                         int int_objData = readNumber.Key;
                         // The first mapping slot of this port; its channels follow it
                         // consecutively.
-                        int getResource = DawPortChanMapping.GetRegular(AssignerRegularity.DawMapping, int_objData, 0);
+                        int getResource = DawPortChanMapping.GetRegular(AssignerRegularity.PerDawChan, int_objData, 0);
                         for (int j = 0; j < getCanvasNumber; j++)
                         {
                             directDefinition[getResource + j] = buildReference++;
@@ -445,11 +445,11 @@ namespace AudioServer
 
             // The numbering is written back only after all DAWs are done, so the mapping is
             // updated in a single call.
-            nameList.IncreaseSolution(directDefinition);
+            nameList.IncreasePlugin(directDefinition);
         }
 
         // Console per DAW number mapping
-        private readonly MethodLoader nameList;
+        private readonly ConditionFactory nameList;
 
         // Reference to DAW Control object for interpreting button presses etc.
         private readonly DawControlManager uriPosition;
@@ -471,13 +471,13 @@ namespace AudioServer
             List<int> hWnd = new List<int>();
 
             // Initialise the first port for each DAW to not using any port
-            foreach (int readNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MasterDaw))
+            foreach (int readNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 cachedFirstPorts[readNumber] = null;
             }
 
             // Determine the first port for each DAW
-            foreach (int readCanvasFirstIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PortMap))
+            foreach (int readCanvasFirstIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort))
             {
                 if (ResolveSolution(readCanvasFirstIndex, out int genGetIconsRes))
                 {
@@ -492,7 +492,7 @@ namespace AudioServer
             }
 
             // Post events for DAW first ports which have changed
-            foreach (int outOfBoundError in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MasterDaw))
+            foreach (int outOfBoundError in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 bool setDefaultParam = false;
                 // The comparison and update happen under the lock, but the send and the

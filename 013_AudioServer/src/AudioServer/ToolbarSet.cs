@@ -13,25 +13,25 @@ namespace AudioServer
     /// </summary>
     class ToolbarSet : IntRealGenericFunction
     {
-        static readonly int firstDaw = AssignerRegularityHelper.Min(AssignerRegularity.Dawpath);
+        static readonly int firstDaw = AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw);
         /// <summary>
         /// One below the first DAW path, standing for no DAW; it is also the default and initial
         /// value.
         /// </summary>
         static readonly int noDaw = firstDaw - 1;
-        static readonly int lastDaw = AssignerRegularityHelper.Max(AssignerRegularity.Dawpath);
+        static readonly int lastDaw = AssignerRegularityHelper.Max(AssignerRegularity.PerControlledDaw);
         static readonly int defaultValue = noDaw;
         static readonly RealValueEventArgs initialValue = new RealValueEventArgs(noDaw);
         static readonly string[] displayNames = {"DAW#", "DAW Number"};
 
-        static readonly MidiPortMode outputMode = MidiPortMode.Output;
+        static readonly MidiPortMode outputMode = MidiPortMode.Daw;
 
         readonly int ipMidiPortIndex;
         readonly IpMidiPort ipMidiPort;
         readonly IpMidiManager ipMidiManager;
-        readonly QueueDesigner dawNumberSource;
+        readonly StubScope dawNumberSource;
 
-        public ToolbarSet(String functionName, AssignerRegularity regularity, int regular, int index, int ipMidiPortIndex, QueueDesigner dawNumberSource)
+        public ToolbarSet(String functionName, AssignerRegularity regularity, int regular, int index, int ipMidiPortIndex, StubScope dawNumberSource)
         : base(initialValue, defaultValue, lastDaw, firstDaw)
         {
             this.ipMidiPortIndex = ipMidiPortIndex;
@@ -47,7 +47,7 @@ namespace AudioServer
             regularity,
             regular,
             index,
-            DisplayAs.TwoLineValue,
+            DisplayAs.DisplayAsIntReal,
             displayNames,
             this,
             false,
@@ -56,11 +56,11 @@ namespace AudioServer
             double.NaN,
             double.NaN,
             1,
-            DisplayUnits.Integer),
+            DisplayUnits.DisplayUnitsUnknown),
             
             new ShowfileStorageGenericStorage(
             this,
-            GenericStorageProjectItemType.Daw),
+            GenericStorageProjectItemType.DawControl),
             
             new NoGenericGrouping(this));
             // Subscribed after SetFunctions because UpdateView needs GenericAssignerFunction to
@@ -81,7 +81,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Passes only the port index; the source is left to read the new value itself.
-            dawNumberSource.FreeMemory(ipMidiPortIndex);
+            dawNumberSource.PublishFunction(ipMidiPortIndex);
         }
 
         void OnPortModeChanged(Object sender, EventArgs e)
@@ -94,8 +94,8 @@ namespace AudioServer
             var mode = this.ipMidiPort.PortMode;
             // The port is invalid when its current mode is inhibited against output mode.
             var validity = this.ipMidiManager.MidiPortModeInhibitor.PortModeIsInhibited(mode, outputMode)
-                ? InputValidity.NotValid
-                : InputValidity.Valid;
+                ? InputValidity.InputInvalid
+                : InputValidity.InputValid;
             this.GenericAssignerFunction.SetInputValidity(validity, true);
         }
     }

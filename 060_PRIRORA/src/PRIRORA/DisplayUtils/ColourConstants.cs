@@ -17,6 +17,14 @@ namespace PRIRORA.DisplayUtils
             new Dictionary<AssignerRegularity, LedColourType>();
 
         /// <summary>
+        /// The colours of the DAW control setup block and its HUI and MCU type switches: no file gives
+        /// them, so they take the displays' own default.
+        /// </summary>
+        public static readonly LedColourType DawControlSetupColour = LedColourType.NotSet;
+        public static readonly LedColourType DawControlHuiColour = LedColourType.NotSet;
+        public static readonly LedColourType DawControlMcuColour = LedColourType.NotSet;
+
+        /// <summary>
         /// The colour the paths of a regularity are shown in (its master regularity's default colour);
         /// NotSet, the displays' own default, for a regularity with none.
         /// </summary>

@@ -21,7 +21,7 @@ namespace PRIRORA.AudioServer.OscControl
             _ = Singleton<OscDeviceSettingsManager>.Instance;
             _ = Singleton<OscLocalIpAddressMonitor>.Instance;
             _ = Singleton<StubContext>.Instance;
-            _ = Singleton<DatabaseCollection>.Instance;
+            _ = Singleton<OscDevicesSettingsProjectHandler>.Instance;
             _ = Singleton<OscDeviceAvailabilityByPathRegularityFunctions>.Instance;
             _ = Singleton<LisaProjectLoadFinishedHandler>.Instance;
         }
