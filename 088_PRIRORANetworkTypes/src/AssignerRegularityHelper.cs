@@ -204,7 +204,8 @@ namespace PRIRORA.NetworkTypes
 
         private static int RegularCount(AssignerRegularity regularity)
         {
-            if (regularity == AssignerRegularity.PerDawControlMidiPort)
+            // A DAW for each MIDI port: the DAW control block starts port n on DAW n.
+            if (regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw)
             {
                 return Constants.Sizes.NumMidiPorts;
             }
