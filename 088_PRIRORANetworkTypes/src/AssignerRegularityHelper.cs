@@ -332,5 +332,15 @@ namespace PRIRORA.NetworkTypes
         {
             get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(AllAssignerRegularities, AutomationFilterable)); }
         }
+
+        /// <summary>
+        /// Whether the regularity is a dry (direct output) path one: PerDryChan ... PerDryVca and
+        /// their DSP-side regularities.
+        /// </summary>
+        public static bool IsDry(AssignerRegularity regularity)
+        {
+            var name = regularity.ToString();
+            return name.StartsWith("PerDry") || name.StartsWith("PerDspDry");
+        }
     }
 }

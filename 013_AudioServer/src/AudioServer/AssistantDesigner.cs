@@ -7,7 +7,6 @@ using PRIRORA.AudioServer;
 using PRIRORA.AudioServer.Interop;
 using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.CmdInterp;
-using PRIRORA.McbAssigner;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
@@ -29,9 +28,9 @@ namespace AudioServer
             // with this instance and may read it.
             InteropRegularities = new HashSet<AssignerRegularity>(AckReason);
             _filterCollection = new InteropDisableListStore(this);
-            _handlerInitialized = new EmulatorProvider("InteropMode", AssignerRegularity.Generic, 0, 0, this);
+            _handlerInitialized = new EmulatorProvider("InteropMode", AssignerRegularity.PerConsole, 0, 0, this);
 
-            Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.OpenProject, this);
+            Singleton<Project>.Instance.Server.Callbacks.AddCallback(CallbackOpType.LoadEnd, this);
 
             // Registers the INTEROP operator commands; this runs once, because the class is a
             // singleton.
@@ -57,28 +56,28 @@ namespace AudioServer
             ? new AssignerRegularity[0]
                 // Solo
                 .Concat(Options.Options.HasSoloBussesAndChans
-                    ? new[] { AssignerRegularity.Solo }
+                    ? new[] { AssignerRegularity.PerSoloBus }
                     : new AssignerRegularity[0])
                 .Concat(Options.Options.HasAflPflBusPaths
-                    ? new[] { AssignerRegularity.AflBus, AssignerRegularity.PflBus }
+                    ? new[] { AssignerRegularity.PerAflBus, AssignerRegularity.PerPflBus }
                     : new AssignerRegularity[0])
-                .Concat(Options.Options.VcasAlwaysEnabled ? new AssignerRegularity[0] : new[] { AssignerRegularity.Vca })
+                .Concat(Options.Options.VcasAlwaysEnabled ? new AssignerRegularity[0] : new[] { AssignerRegularity.PerVca })
                 .Concat(new[]
                 {
-                    AssignerRegularity.PrimaryAux, AssignerRegularity.PrimaryAux2, AssignerRegularity.MonitorAux,
-                    AssignerRegularity.MonitorAux2, AssignerRegularity.SpecialAux, AssignerRegularity.SpecialAux2,
-                    AssignerRegularity.InternalLoopbacks
+                    AssignerRegularity.PerAux, AssignerRegularity.PerDryAux, AssignerRegularity.PerStem,
+                    AssignerRegularity.PerDryStem, AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster,
+                    AssignerRegularity.PerEffectsLoop
                 })
                 .Concat(Options.Options.HasTrackBusPaths
-                    ? new[] { AssignerRegularity.TrackGroup }
+                    ? new[] { AssignerRegularity.PerTrackBus }
                     : new AssignerRegularity[0])
                 .Concat(Options.Options.HasMixMinusPaths
-                    ? new[] { AssignerRegularity.MixMinusGroup }
+                    ? new[] { AssignerRegularity.PerMixMinus }
                     : new AssignerRegularity[0])
                 .Concat(new[]
                 {
-                    AssignerRegularity.Play, AssignerRegularity.VcSource,
-                    AssignerRegularity.IpMidiTrigger
+                    AssignerRegularity.PerToneBus, AssignerRegularity.PerTalkbackChan,
+                    AssignerRegularity.PerIpMidiPort
                 })
                 .Where(regularity => Options.Options.HasDryPaths || !AssignerRegularityHelper.IsDry(regularity)).ToArray()
             : new AssignerRegularity[0];
@@ -231,7 +230,7 @@ namespace AudioServer
         /// </summary>
         void IProjectCallback.DoCallback(ProxyClientDetails sender, CallbackOpType operationType)
         {
-            if (sender.Type == ComponentType.Server)
+            if (sender.Type == ComponentType.AudioServer)
             {
                 this.ReplaceFile();
             }
@@ -262,6 +261,59 @@ namespace AudioServer
         public void UnregisterSelection(AssignerRegularity tool)
         {
             this.UnregisterSolution(tool, false);
+        }
+
+        /// <summary>
+        /// Repeats the interop checks for the managers of one type (all types when null): in
+        /// interop mode a resource the stored disables list for the current model is disabled and
+        /// any other disabled one is enabled again where it can be; out of interop mode every
+        /// disabled resource is enabled again. After a project load a failure is also shown on the
+        /// status bar.
+        /// </summary>
+        private void UnregisterSolution(AssignerRegularity? type, bool projectLoaded)
+        {
+            var disables = this.ViewStore ? this._filterCollection.ListServer() : new Dictionary<AssignerRegularity, HashSet<int>>();
+            string failure = null;
+            foreach (var pair in this.childWindow)
+            {
+                if (type.HasValue && pair.Key != type.Value)
+                {
+                    continue;
+                }
+
+                HashSet<int> disabled;
+                disables.TryGetValue(pair.Key, out disabled);
+                foreach (var manager in pair.Value)
+                {
+                    if (disabled != null && disabled.Contains(manager.Key))
+                    {
+                        if (!manager.Value.CleanCommand())
+                        {
+                            manager.Value.ReduceIcon();
+                        }
+                    }
+                    else if (manager.Value.CleanCommand())
+                    {
+                        string str;
+                        if (!manager.Value.CheckOptions(out str))
+                        {
+                            Log.TraceEvent(TraceEventType.Warning, 0, "Interop check failed to enable {0} {1}", pair.Key, manager.Key);
+                            if (failure == null)
+                            {
+                                failure = str ?? string.Empty;
+                            }
+                        }
+                    }
+                }
+            }
+
+            this.AddWindow();
+            if (projectLoaded && failure != null)
+            {
+                StatusBar.SendMessage(
+                    new WarningMsgEventArgs(
+                        "Failed to allocate processing." + (string.IsNullOrEmpty(failure) ? string.Empty : " " + failure + ".")));
+            }
         }
 
         #region Verify and enable handlers
@@ -434,8 +486,8 @@ namespace AudioServer
                               AssignerRegularity mode,
                               int index, int originFlag, AssistantDesigner find)
             : base(
-                newInTouchState, mode, index, originFlag, DisplayAs.Toggle, null,
-                InputValidity.Unmapped, OutputValidity.Unmapped, DisplayUnits.Normal, LedColourType.Default, true
+                newInTouchState, mode, index, originFlag, DisplayAs.DisplayAsSwitch, null,
+                InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true
             )
         {
             // Legends run from shortest to longest, for displays of different widths.
@@ -463,14 +515,14 @@ namespace AudioServer
         /// </summary>
         public void NavigateEditor()
         {
-            var baseColorType = LedColourType.Inactive;
-            var validity = InputValidity.Unmapped;
+            var baseColorType = LedColourType.NotSet;
+            var validity = InputValidity.InputInvalid;
 
             if (_find.ViewStore && _find.BuildFile())
             {
                 // Interop Mode is active but some resources are disabled.
-                baseColorType = LedColourType.FloatingPoint;
-                validity = InputValidity.FadesAndMutes;
+                baseColorType = LedColourType.NotSet;
+                validity = InputValidity.InputValid;
             }
 
             SetInputValidity(validity, true);
@@ -488,13 +540,13 @@ namespace AudioServer
                 // newMode null and are ignored; toggling acts on release.
                 switch (valueSwitch.SwitchValue)
                 {
-                    case SwitchEventType.SwitchCtrlModeOn:
+                    case SwitchEventType.On:
                         newMode = true;
                         break;
-                    case SwitchEventType.SwitchCtrlModeOff:
+                    case SwitchEventType.Off:
                         newMode = false;
                         break;
-                    case SwitchEventType.SwitchCtrlModeUp:
+                    case SwitchEventType.Release:
                         newMode = !_find.ViewStore;
                         break;
                 }

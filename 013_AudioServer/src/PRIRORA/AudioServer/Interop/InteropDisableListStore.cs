@@ -70,7 +70,7 @@ namespace PRIRORA.AudioServer.Interop
 		public InteropDisableListStore(AssistantDesigner interopStateAssigner)
 		{
 			this.interopStateAssigner = interopStateAssigner;
-			Singleton<Project>.Instance.Client.AddProjectItem(this);
+			Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
 			// Both memento types are registered so older session files holding the model-only
 			// Memento can still be read.
 			Singleton<Project>.Instance.Client.AddDataContractLz4Serialization(this, new System.Collections.Generic.List<System.Type> {typeof(Memento), typeof(MementoEx)});
@@ -206,7 +206,7 @@ namespace PRIRORA.AudioServer.Interop
 		/// <param name="data">The memento packed with version information.</param>
 		void IProjectItem.Save(out ProjectItemMemento data)
 		{
-			KeysToHashSets presentRegularities = null;
+			Regularities presentRegularities = null;
 
 			InteropDisableSetKey setKey = this.BuildSetKey();
 			// Gathered outside the lock; then only the current key is replaced or, when ViewStore
@@ -374,7 +374,7 @@ namespace PRIRORA.AudioServer.Interop
 						{
 							// A key without a rate becomes two keys, one for 48 and one for 96,
 							// both pointing at the same set instance.
-							foreach (var sampleRate in new[] { SampleRate.Rate48, SampleRate.Rate96 })
+							foreach (var sampleRate in new[] { SampleRate.Rate48000, SampleRate.Rate96000 })
 							{
 								upgradedDisables.Add(
 									new InteropDisableSetKey(pair.Key) { SampleRate = sampleRate },

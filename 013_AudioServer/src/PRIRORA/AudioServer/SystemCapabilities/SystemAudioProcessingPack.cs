@@ -57,34 +57,33 @@ namespace PRIRORA.AudioServer.SystemCapabilities {
 			// below is created with this value.
 			CurrentPack = AudioProcessingPack.None;
 
-			pack = new global::AudioServer.DockingPaneType(nameof(SystemAudioProcessingPack), AssignerRegularity.Regular, 0, 0, CurrentPack, processingPacksSupported.ToArray());
+			pack = new global::AudioServer.DockingPaneType(nameof(SystemAudioProcessingPack), AssignerRegularity.PerConsole, 0, 0, CurrentPack, processingPacksSupported.ToArray());
 
 			// Adds one switch per supported pack, keyed by pack. UpdateValidity marks each one
 			// valid or in error against the installed model.
 			foreach (AudioProcessingPack audioProcessingPack in processingPacksSupported) {
 				var assignableSwitch = new EnumToSwitch<AudioProcessingPack>(
-					assignerFunctionTag: pack.Name,
-					assignerFunctionRegularity: pack.Regularity,
-					assignerFunctionRegular: pack.Regular,
-					assignerFunctionIndex: pack.Index,
+					enumFunctionName: pack.Name,
+					enumFunctionRegularity: pack.Regularity,
+					enumFunctionRegular: pack.Regular,
+					enumFunctionIndex: pack.Index,
 
-					name: $"{pack.Name}.{Enum.GetName(typeof(AudioProcessingPack), audioProcessingPack)}",
-					outputChoiceNames: EnumStrings(audioProcessingPack),
-					value: audioProcessingPack,
-					verificationColour: null,
-					excludeValue: null,
-					outliningEnabled: true,
-					logicalPolarity: false);
+					switchFunctionName: $"{pack.Name}.{Enum.GetName(typeof(AudioProcessingPack), audioProcessingPack)}",
+					switchFunctionLegends: EnumStrings(audioProcessingPack),
+					enumValue: audioProcessingPack,
+					switchFunctionBaseColour: null,
+					switchOffValue: null,
+					allowSwitchOnOff: true);
 				processingPackSwitches.Add(audioProcessingPack, assignableSwitch.SwitchAssignerFunction);
 			}
 
-			AutoEventAssignerControl autoEvent = new AutoEventAssignerControl("Automatic", AssignerRegularity.AutoEventSwitch, 0, 0);
+			AutoEventAssignerControl autoEvent = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
 			// Keeps the latest licensed-features payload. ApplyPackLicences reads it later. It
 			// stays null until a display update arrives or when the payload is of another type.
 			autoEvent.DisplayChanged += (o, args) => {
 				licenceArguments = args as PRIRORA.NetworkTypes.LicenceManagerArgs.LicensedFeaturesValueEventArgs;
 			};
-			Assigner.TheAssigner.AssignById(autoEvent, new NetworkFunctionId("LicensedFeatures", AssignerRegularity.Regular, 0, 0, AssignerFunctionLocation.Local));
+			Assigner.TheAssigner.AssignById(autoEvent, new NetworkFunctionId("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
 			Singleton<SystemModel>.Instance.ModelChanged += SystemModelOnModelChanged;
 			// ChangePack is called without clearing the show, so startup never wipes the show
@@ -93,7 +92,7 @@ namespace PRIRORA.AudioServer.SystemCapabilities {
 			UpdateValidity();
 			UpdateDspConnectionPermitted();
 
-			AudioEngine.Instance.RegisterDspConnectionPermissionGranter(this);
+			PRIRORA.AudioEngineLib.AudioEngine.Instance.RegisterDspConnectionPermissionGranter(this);
 
 			var interpLevel = new CmdLevel("AudioProcessingPack", "The system's audio processing pack");
 			Interp.Instance.AddCmd(interpLevel);
@@ -136,25 +135,25 @@ namespace PRIRORA.AudioServer.SystemCapabilities {
 			if (licensedFeatures == null) {
 				Log.TraceEvent(TraceEventType.Error, "Failed to apply processing pack licences - no licence info available");
 			} else if (Options.Options.IsBroadcastFamily) {
-				if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DawMcuproLicense)) {
+				if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.TProcessingPack5)) {
 					processingPacksAllowed.Add(AudioProcessingPack.Pack5);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack4);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack3);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack2);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack1);
-				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DawMcuprolinkLicense)) {
+				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.TProcessingPack4)) {
 					processingPacksAllowed.Add(AudioProcessingPack.Pack4);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack3);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack2);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack1);
-				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DawPackage3License)) {
+				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.TProcessingPack3)) {
 					processingPacksAllowed.Add(AudioProcessingPack.Pack3);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack2);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack1);
-				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DawPackage2License)) {
+				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.TProcessingPack2)) {
 					processingPacksAllowed.Add(AudioProcessingPack.Pack2);
 					processingPacksAllowed.Add(AudioProcessingPack.Pack1);
-				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DawPackage1License)) {
+				} else if (licensedFeatures.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.TProcessingPack1)) {
 					processingPacksAllowed.Add(AudioProcessingPack.Pack1);
 				}
 			}
@@ -268,16 +267,16 @@ namespace PRIRORA.AudioServer.SystemCapabilities {
 		private void UpdateValidity() {
 			IList<AudioProcessingPack> supported = InstalledPacks.ToArray();
 			if (AllowUnlicensedPacks) {
-				pack.SetInputValidity(InputValidity.Range, true);
+				pack.SetInputValidity(InputValidity.InputValid, true);
 				foreach (KeyValuePair<AudioProcessingPack, AssignerFunction> thisSwitch in processingPackSwitches) {
-					thisSwitch.Value.SetInputValidity(supported.Contains(thisSwitch.Key) ? InputValidity.Range : InputValidity.Error, true);
+					thisSwitch.Value.SetInputValidity(supported.Contains(thisSwitch.Key) ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 				}
 			} else {
-				pack.SetInputValidity(InputValidity.Error, true);
+				pack.SetInputValidity(InputValidity.InputInvalid, true);
 			}
 
 			foreach (KeyValuePair<AudioProcessingPack, AssignerFunction> thisSwitch in processingPackSwitches) {
-				thisSwitch.Value.SetOutputValidity(supported.Contains(thisSwitch.Key) ? OutputValidity.Fixed : OutputValidity.Error, true);
+				thisSwitch.Value.SetOutputValidity(supported.Contains(thisSwitch.Key) ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 			}
 		}
 
