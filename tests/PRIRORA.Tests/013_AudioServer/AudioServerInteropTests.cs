@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
+using PRIRORA.ProjectLib;
 using PRIRORA.Tests.CmdInterp;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -32,8 +35,22 @@ namespace PRIRORA.Tests.AudioServer
                 if (Assigner.TheAssigner == null) new TestAssigner();
             var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
             Assert.Null(root.RegisterProcess("INTEROP"));
+            // The step runs in the server, whose project server and client the start has made; the test makes them
+            // for the step and puts the project back as it was.
+            var project = Singleton<Project>.Instance;
+            var clientProperty = typeof(Project).GetProperty("Client");
+            var serverProperty = typeof(Project).GetProperty("Server");
+            var clientBefore = project.Client;
+            var serverBefore = project.Server;
             try
             {
+                if (serverBefore == null) serverProperty.SetValue(project, new Server());
+                if (clientBefore == null)
+                {
+                    var client = new Client(ComponentType.AudioServer, "Test", 1, 1);
+                    client.SetAllowedLoadOrderedProjectItemNames(new List<string> { "InteropDisables" });
+                    clientProperty.SetValue(project, client);
+                }
                 var type = typeof(ConsoleOscIpAddressAssignerFunction).Assembly.GetType("AudioServer.AssistantDesigner");
                 var designer = typeof(Singleton<>).MakeGenericType(type).GetProperty("Instance").GetValue(null);
                 var inMode = type.GetProperty("ViewStore");
@@ -52,6 +69,8 @@ namespace PRIRORA.Tests.AudioServer
             }
             finally
             {
+                clientProperty.SetValue(project, clientBefore);
+                serverProperty.SetValue(project, serverBefore);
                 var level = root.RegisterProcess("INTEROP");
                 if (level != null) root.RemoveCmd(level);
             }
