@@ -67,5 +67,82 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 				BuildPageSwappingSelectionFunctions();
 			}
 		}
+
+		/// <summary>
+		/// Creates the page and view selection functions that the tablet's effect function groups
+		/// name, once for each of their groups; where a rack has page groups of its own the
+		/// selection swaps them in.
+		/// </summary>
+		private void BuildPageSwappingSelectionFunctions()
+		{
+			foreach (var functionSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerMuteGroup, null, null, (int)DisplayPurpose.NotSet, null))
+			{
+				var regularity = functionSpecifier.Regularity;
+				var regular = functionSpecifier.Regular;
+				var inputGroupSpecs = new[] { functionSpecifier };
+
+				// The equaliser pages have no page groups on the tablet: the selection only
+				// lights the chosen page, which the view shows.
+				var pages = new List<RadioGroupSelectionFunctions.FunctionDetails>();
+				for (var i = 0; i < NumGraphicEqPages; ++i)
+				{
+					pages.Add(new RadioGroupSelectionFunctions.FunctionDetails("SelectSSFxGraphicEQPage" + (i + 1), new[] { "GEQ" + (i + 1) }, new string[0]));
+				}
+				new RadioGroupSelectionFunctions(regularity, regular, 0, new string[0], new string[0], inputGroupSpecs, pages.ToArray(), LedColourType.Magenta);
+
+				foreach (var mEqType in MEqTypes.Values)
+				{
+					pages = new List<RadioGroupSelectionFunctions.FunctionDetails>();
+					for (var i = 0; i < NumMEqPages; ++i)
+					{
+						pages.Add(new RadioGroupSelectionFunctions.FunctionDetails("SelectSSFx" + mEqType + "Page" + (i + 1), new[] { "MEQ" + (i + 1) }, new string[0]));
+					}
+					new RadioGroupSelectionFunctions(regularity, regular, 0, new string[0], new string[0], inputGroupSpecs, pages.ToArray(), LedColourType.Magenta);
+				}
+
+				pages = new List<RadioGroupSelectionFunctions.FunctionDetails>();
+				for (var i = 0; i < NumDrawEqPages; ++i)
+				{
+					pages.Add(new RadioGroupSelectionFunctions.FunctionDetails("SelectSSFxDrawEQPage" + (i + 1), new[] { "CEQ" + (i + 1) }, new string[0]));
+				}
+				new RadioGroupSelectionFunctions(regularity, regular, 0, new string[0], new string[0], inputGroupSpecs, pages.ToArray(), LedColourType.Magenta);
+
+				// Two taps to a page; a single page has no selection.
+				foreach (var multiTapDelayType in MultiTapDelayTypes)
+				{
+					var numPages = multiTapDelayType.Key / 2;
+					var baseName = multiTapDelayType.Value.ToString();
+					if (numPages > 1)
+					{
+						pages = new List<RadioGroupSelectionFunctions.FunctionDetails>();
+						for (var i = 0; i < numPages; ++i)
+						{
+							pages.Add(new RadioGroupSelectionFunctions.FunctionDetails(
+								"SelectSSFx" + baseName + ".Page" + (i + 1), new[] { "Tap " + (i * 2 + 1) + "-" + (i * 2 + 2) },
+								"Fx" + baseName + "Functions.Page" + (i + 1)));
+						}
+						new RadioGroupSelectionFunctions(regularity, regular, 0, "Fx" + baseName + "Functions", "PageFunctions", inputGroupSpecs, pages.ToArray(), LedColourType.Cyan);
+					}
+				}
+
+				pages = new List<RadioGroupSelectionFunctions.FunctionDetails>();
+				for (var i = 0; i < NumParametricEqPages; ++i)
+				{
+					pages.Add(new RadioGroupSelectionFunctions.FunctionDetails(
+						"SelectSSFxParametricEQ.Page" + (i + 1), new[] { "Bands " + (i * 4 + 1) + "-" + (i * 4 + 4) },
+						"FxParametricEQFunctions.Page" + (i + 1)));
+				}
+				new RadioGroupSelectionFunctions(regularity, regular, 0, "FxParametricEQFunctions", "PageFunctions", inputGroupSpecs, pages.ToArray(), LedColourType.Magenta);
+
+				// The analyser's alternative view; switching it off selects the main view.
+				new RadioGroupSelectionFunctions(regularity, regular, 0, new string[0], new string[0], inputGroupSpecs,
+					new[]
+					{
+						new RadioGroupSelectionFunctions.FunctionDetails("TfAnalyser.SelectMainView", new[] { "Main", "Main View" }, new string[0], selectOnSwitchOff: true),
+						new RadioGroupSelectionFunctions.FunctionDetails("TfAnalyser.SelectAltView", new[] { "Alt", "Alt View" }, new string[0])
+					},
+					LedColourType.Red);
+			}
+		}
 	}
 }
