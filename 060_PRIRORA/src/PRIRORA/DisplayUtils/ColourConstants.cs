@@ -11,6 +11,13 @@ namespace PRIRORA.DisplayUtils
     public static class ColourConstants
     {
         /// <summary>
+        /// The colours the aux, stem and master paths' paging is shown in.
+        /// </summary>
+        public const LedColourType AuxColour = LedColourType.Cyan;
+        public const LedColourType StemColour = LedColourType.Green;
+        public const LedColourType MasterColour = LedColourType.Red;
+
+        /// <summary>
         /// The colour a bank of paths of a master regularity is shown in, keyed by the regularity.
         /// </summary>
         public static readonly IDictionary<AssignerRegularity, LedColourType> MasterRegularityDefaultColours =
