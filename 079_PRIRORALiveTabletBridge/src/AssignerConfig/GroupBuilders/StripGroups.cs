@@ -184,25 +184,25 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
         private void BuildStripControlGroups()
         {
-            // Strip groups cover regulars 1 to BusPageSize on TK_1, so one page of 12 strips is
+            // Strip groups cover regulars 1 to BusPageSize on PerLayer, so one page of 12 strips is
             // wired; each also gets its selection control group first.
-            foreach (var specifier in GetControlGroupSpecifiers(AssignerRegularity.TK_1, 1, BusPageSize))
+            foreach (var specifier in GetControlGroupSpecifiers(AssignerRegularity.PerLayer, 1, BusPageSize))
             {
                 BuildStripSelectionControlGroup(specifier);
                 // The group name carries the instance prefix, so several tablets can hold strip
-                // groups for the same TK_1 regular without their ids clashing.
-                var stripControlGroup = new ControlGroup(new ControlGroupId(m_instancePrefix + "StripControls", AssignerRegularity.TK_1, specifier.Regular));
+                // groups for the same PerLayer regular without their ids clashing.
+                var stripControlGroup = new ControlGroup(new ControlGroupId(m_instancePrefix + "StripControls", AssignerRegularity.PerLayer, specifier.Regular));
 
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.PathName", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Gain", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.PathColour", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Meter", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.ChannelType", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.ChannelNo", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Mute", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Solo", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.In", AssignerRegularity.TK_1);
-                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Format", AssignerRegularity.TK_1);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.PathName", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Gain", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.PathColour", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Meter", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.ChannelType", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.ChannelNo", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Mute", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Solo", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.In", AssignerRegularity.PerLayer);
+                stripControlGroup.AddControl(m_instancePrefix + "StripControls.Format", AssignerRegularity.PerLayer);
             }
         }
 
@@ -237,13 +237,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 for (int fader = 0; fader < m_numStrips; ++fader)
                 {
                     // Bank and fader numbers are folded into the group name, and every group uses
-                    // TK_1 with regular 1, so the name alone tells them apart. With 5 banks and 12
+                    // PerLayer with regular 1, so the name alone tells them apart. With 5 banks and 12
                     // strips this makes 60 groups.
-                    var curBankFaderControlId = new ControlGroupId(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString(), AssignerRegularity.TK_1, 1, 0);
+                    var curBankFaderControlId = new ControlGroupId(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString(), AssignerRegularity.PerLayer, 1, 0);
                     var bankFaderControlGroup = new ControlGroup(curBankFaderControlId);
                     
-                    bankFaderControlGroup.AddControl(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString() + ".Gain", AssignerRegularity.TK_1);
-                    bankFaderControlGroup.AddControl(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString() + ".Meter", AssignerRegularity.TK_1);
+                    bankFaderControlGroup.AddControl(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString() + ".Gain", AssignerRegularity.PerLayer);
+                    bankFaderControlGroup.AddControl(m_instancePrefix + "BankControls" + inst.ToString() + "Fader" + fader.ToString() + ".Meter", AssignerRegularity.PerLayer);
                 }
             }
         }
