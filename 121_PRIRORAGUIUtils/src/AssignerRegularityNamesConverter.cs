@@ -61,7 +61,7 @@ namespace PRIRORA.GUIUtils
             // valid enum value.
             if (value.GetType() != typeof(AssignerRegularity))
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     "AssignerRegularityNamesConverter.Convert: Unexpected value type");
                 return DependencyProperty.UnsetValue;
             }
@@ -94,7 +94,7 @@ namespace PRIRORA.GUIUtils
 
             if (value.GetType() != typeof(string))
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     "AssignerRegularityNamesConverter.ConvertBack: Unexpected value type");
                 return DependencyProperty.UnsetValue;
             }

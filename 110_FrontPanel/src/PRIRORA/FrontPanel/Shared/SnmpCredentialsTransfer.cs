@@ -1,7 +1,7 @@
 namespace PRIRORA.FrontPanel.Shared
 {
    using PRIRORA.AssignerLib;
-   using PRIRORA.DisplayUtils.DisplayStrings;
+   using PRIRORA.DisplayUtils;
    using PRIRORA.GenericFunctionLib;
    using PRIRORA.NetworkTypes;
    using PRIRORA.Snmp;
