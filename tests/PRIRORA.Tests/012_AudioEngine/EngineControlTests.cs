@@ -388,6 +388,8 @@ namespace PRIRORA.Tests.AudioEngine
                 var handler = Create<DanteSampleRatePushHandler>(dsp.Connections);
                 var fittedChanged = new AutoResetEvent(false);
                 handler.DanteIsFittedChanged += (sender, args) => fittedChanged.Set();
+                var rateChanged = new AutoResetEvent(false);
+                handler.SampleRateChanged += (sender, args) => rateChanged.Set();
                 dsp.Connect();
 
                 // Code 4 (the table's 48 kHz): the rate is published and the card counts as fitted.
@@ -395,6 +397,8 @@ namespace PRIRORA.Tests.AudioEngine
                 dsp.Stream.Write(frame, 0, frame.Length);
                 Assert.True(fittedChanged.WaitOne(5000));
                 Assert.True(handler.DanteIsFitted);
+                // The rate is set on the receiving thread just after the fitted flag.
+                Assert.True(rateChanged.WaitOne(5000));
                 Assert.Equal(SampleRate.Rate48000, handler.SampleRate);
 
                 // Code 0, an unknown rate: no card fitted.
