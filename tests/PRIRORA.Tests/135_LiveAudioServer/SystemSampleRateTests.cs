@@ -59,6 +59,8 @@ namespace PRIRORA.Tests.LiveAudioServer
                 Assert.Equal(SampleRate.Rate48000, rate.CurrentSampleRate);
                 // The same rate again is no change: the sample rate agnostic processing handles it once.
                 Assert.Equal(1, changes);
+                // The setting is kept in the console storage: put the start rate back for the next run.
+                PRIRORA.Tests.CmdInterp.InterpTests.RunLines(interp => interp.CmdInterpLoop(), "SAmpleRAte SETSampleRate Rate96000");
             }
             finally
             {
