@@ -18,6 +18,8 @@ namespace PRIRORA.Tests.FrontPanel.Data
     /// none (166's HasPathNumMappedPaths is off), so the test gives its own viewer those maps, as the viewer's
     /// constructor makes them on a console with mapped paths, and puts the program's viewer back after.
     /// </summary>
+    // Both this and the other test class that builds automatic controls take the next free automatic control id.
+    [Collection("Automatic controls")]
     public class TalkbackGroupsViewModelTests
     {
         private sealed class TestAssigner : LocalAssigner

@@ -12,6 +12,8 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 
 namespace PRIRORA.Tests.UIFramework.Assigner
 {
+    // Both this and the other test class that builds automatic controls take the next free automatic control id.
+    [Collection("Automatic controls")]
     public class UIFrameworkAssignerTests
     {
         private sealed class TestAssigner : LocalAssigner
