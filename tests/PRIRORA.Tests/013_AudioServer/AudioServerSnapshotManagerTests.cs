@@ -60,6 +60,9 @@ namespace PRIRORA.Tests.AudioServer
             var function = new Switch(name);
             var storage = (SnapshotStorageGenericStorage)function.GenericStorage;
             var list = (List<ISnapshottable>)manager.GetType().GetField("m_snapshottableList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            // Other tests' snapshottables stand aside: the filters index only their filterable regularities.
+            var others = list.ToList();
+            list.Clear();
             ((PRIRORA.AudioServer.Common.ISnapshotManager)manager).Add(storage);
             try
             {
@@ -80,6 +83,7 @@ namespace PRIRORA.Tests.AudioServer
             finally
             {
                 list.Remove(storage);
+                list.AddRange(others);
             }
         }
     }
