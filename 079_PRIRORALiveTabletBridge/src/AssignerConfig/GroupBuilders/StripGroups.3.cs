@@ -31,9 +31,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Slave regularities show the link display of their master regularity, so a slave
                 // and its master share one link function.
                 FunctionId linkFunction = CommonFunctionStore.GetDisplayFunctionId(
-                    (curRegularity.IsSlaveRegularity() ? curRegularity.GetMasterRegularity() : curRegularity).Label());
+                    (curRegularity.IsSlaveRegularity() ? AssignerRegularityHelper.GetMasterRegularity(curRegularity) : curRegularity).Label());
 
-                FunctionId formatFunction = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(curRegularity, curRegular);
+                FunctionId formatFunction = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(curRegularity, curRegular, "{0}", false);
 
                 for (int mixIndex = 0; mixIndex < m_mixRegularities.Count(); mixIndex++)
                 {
@@ -45,25 +45,25 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // mixes apart.
                         FunctionGroup functionGroup = new FunctionGroup(new FunctionGroupId("FaderControlFunctions" + m_mixRegularities[mixIndex], specifier.Regularity, specifier.Regular, mixPath));
 
-                        functionGroup.AddFunction("PathLabel", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                        functionGroup.AddFunction("PathLabel", location: AssignerFunctionLocation.AudioServer, index: 0);
 
                         // Slots are positional: when the path does not route to this mix,
                         // NoFunctionId keeps the slot filled so later functions stay at the same
                         // index in every group.
                         if (PathRegularityConfig.RoutesToBusRegularity(specifier.Regularity, m_mixRegularities[mixIndex]))
                         {
-                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteGain", designatedLocation: AssignerFunctionLocation.Bus);
+                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteGain", location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
                             functionGroup.AddFunction(NoFunctionId);
                         }
 
-                        functionGroup.AddFunction("PathColourLed", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                        functionGroup.AddFunction("PathColourLed", location: AssignerFunctionLocation.AudioServer, index: 0);
 
                         if (PathRegularityConfig.RoutesToBusRegularity(specifier.Regularity, m_mixRegularities[mixIndex]))
                         {
-                            functionGroup.AddFunction("Meter", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                            functionGroup.AddFunction("Meter", location: AssignerFunctionLocation.AudioServer, index: 0);
                         }
                         else
                         {
@@ -72,13 +72,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                         functionGroup.AddFunction(linkFunction);
                         functionGroup.AddFunction(formatFunction);
-                        functionGroup.AddFunction("FaderMute", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                        functionGroup.AddFunction("FaderMute", location: AssignerFunctionLocation.AudioServer, index: 0);
 
                         // Solo is bound to the strip's own path here, while the surrounding
                         // functions are bound to the bus.
                         if (PathRegularityConfig.HasSolo(curRegularity))
                         {
-                            functionGroup.AddFunction("Momentary.Solo", designatedLocation: AssignerFunctionLocation.Path, designatedPath: 0);
+                            functionGroup.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.AudioServer, index: 0);
                         }
                         else
                         {
@@ -89,7 +89,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // filled only when this path routes to the mix.
                         if (PathRegularityConfig.RoutesToBusRegularity(specifier.Regularity, m_mixRegularities[mixIndex]))
                         {
-                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteIn", designatedLocation: AssignerFunctionLocation.Bus);
+                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteIn", location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -100,7 +100,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // slave path fills this slot with NoFunctionId, as do unformatted paths.
                         if (PathRegularityConfig.IsFormattedPath(specifier.Regularity) && !specifier.Regularity.IsSlaveRegularity())
                         {
-                            functionGroup.AddFunction("FormatShortName", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                            functionGroup.AddFunction("FormatShortName", location: AssignerFunctionLocation.AudioServer, index: 0);
                         }
                         else
                         {
@@ -113,12 +113,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Path Fader - Main
                 //
                 FunctionGroup faderControlGroup = new FunctionGroup(new FunctionGroupId("FaderControlFunctions", specifier.Regularity, specifier.Regular, 0));
-                faderControlGroup.AddFunction("PathLabel", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
-                faderControlGroup.AddFunction("FaderGain", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
-                faderControlGroup.AddFunction("PathColourLed", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                faderControlGroup.AddFunction("PathLabel", location: AssignerFunctionLocation.AudioServer, index: 0);
+                faderControlGroup.AddFunction("FaderGain", location: AssignerFunctionLocation.AudioServer, index: 0);
+                faderControlGroup.AddFunction("PathColourLed", location: AssignerFunctionLocation.AudioServer, index: 0);
                 if (PathRegularityConfig.HasMeter(curRegularity))
                 {
-                    faderControlGroup.AddFunction("Meter", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                    faderControlGroup.AddFunction("Meter", location: AssignerFunctionLocation.AudioServer, index: 0);
                 }
                 else
                 {
@@ -127,7 +127,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 faderControlGroup.AddFunction(linkFunction);
                 faderControlGroup.AddFunction(formatFunction);
-                faderControlGroup.AddFunction("FaderMute", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                faderControlGroup.AddFunction("FaderMute", location: AssignerFunctionLocation.AudioServer, index: 0);
                 if (PathRegularityConfig.HasSolo(curRegularity))
                 {
                     // Unlike the per-mix groups, solo is added here with no designated location or
@@ -145,7 +145,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.IsFormattedPath(specifier.Regularity) && !specifier.Regularity.IsSlaveRegularity())
                 {
-                    faderControlGroup.AddFunction("FormatShortName", designatedLocation: AssignerFunctionLocation.Bus, designatedPath: 0);
+                    faderControlGroup.AddFunction("FormatShortName", location: AssignerFunctionLocation.AudioServer, index: 0);
                 }
                 else
                 {
@@ -166,7 +166,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             {
                 var curRegularity = m_mixRegularities[mixIndex];
                 AssignerRegularity curMasterRegularity = curRegularity.IsSlaveRegularity()
-                                                            ? curRegularity.GetMasterRegularity()
+                                                            ? AssignerRegularityHelper.GetMasterRegularity(curRegularity)
                                                             : curRegularity;
 
                 for (int mixPath = 1; mixPath <= m_mixRegularities[mixIndex].Max(); mixPath++)
@@ -174,11 +174,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     FunctionId linkFunction = CommonFunctionStore.GetDisplayFunctionId(curMasterRegularity.Label());
                     // The format display is taken per mix path, while the link display depends
                     // only on the master regularity.
-                    FunctionId formatFunction = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(curRegularity, mixPath);
+                    FunctionId formatFunction = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(curRegularity, mixPath, "{0}", false);
 
                     FunctionGroup functionGroup = new FunctionGroup(new FunctionGroupId("AuxFunctions" + m_mixRegularities[mixIndex], m_mixRegularities[mixIndex], mixPath, 0));
-                    functionGroup.AddFunction("PathLabel", designatedLocation: AssignerFunctionLocation.Bus);
-                    functionGroup.AddFunction("PathColourLed", designatedLocation: AssignerFunctionLocation.Bus);
+                    functionGroup.AddFunction("PathLabel", location: AssignerFunctionLocation.AudioServer);
+                    functionGroup.AddFunction("PathColourLed", location: AssignerFunctionLocation.AudioServer);
                     functionGroup.AddFunction(linkFunction);
                     functionGroup.AddFunction(formatFunction);
                 }
@@ -201,7 +201,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                         if (PathRegularityConfig.RoutesToBusRegularity(specifier.Regularity, m_mixRegularities[mixIndex]))
                         {
-                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteGain", designatedLocation: AssignerFunctionLocation.Bus);
+                            functionGroup.AddFunction(m_mixRegularities[mixIndex] + "RouteGain", location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -210,7 +210,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                         if (PathRegularityConfig.RoutesToBusRegularity(specifier.Regularity, m_mixRegularities[mixIndex]))
                         {
-                            functionGroup.AddFunction("Meter", designatedLocation: AssignerFunctionLocation.Bus);
+                            functionGroup.AddFunction("Meter", location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -222,11 +222,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // The main-mix bank group uses mix path 0 and always has fader gain, while its
                 // meter slot depends on HasMeter.
                 FunctionGroup faderControlGroup = new FunctionGroup(new FunctionGroupId("BankButtonFunctions", specifier.Regularity, specifier.Regular, 0));
-                faderControlGroup.AddFunction("FaderGain", designatedLocation: AssignerFunctionLocation.Bus);
+                faderControlGroup.AddFunction("FaderGain", location: AssignerFunctionLocation.AudioServer);
 
                 if (PathRegularityConfig.HasMeter(specifier.Regularity))
                 {
-                    faderControlGroup.AddFunction("Meter", designatedLocation: AssignerFunctionLocation.Bus);
+                    faderControlGroup.AddFunction("Meter", location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {

@@ -19,10 +19,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             {
                 var regularity = specifier.Regularity;
                 var regular = specifier.Regular;
-                var dataConfigRegularity = regularity.IsSlaveRegularity() ? regularity.GetMasterRegularity() : regularity;
+                var dataConfigRegularity = regularity.IsSlaveRegularity() ? AssignerRegularityHelper.GetMasterRegularity(regularity) : regularity;
                 var hasActivate = PathRegularityConfig.HasBlockActivate(regularity);
                 var custoDisplayText = CommonFunctionStore.GetDisplayFunctionId(AssignerRegularityHelper.Label(dataConfigRegularity));
-                var pathRegularExpanding = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(regularity, regular, "{0:000}");
+                var pathRegularExpanding = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(regularity, regular, "{0:000}", false);
 
                 var pathProcessingGroup = new FunctionGroup(specifier.ToFunctionGroupId(PathProcessingFunctionGroupName))
                     .AddFunction(m_tabletLockFunctionId)
@@ -97,7 +97,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     // Solo is the only control in this group placed at the bay location; the other
                     // controls use the default location.
-                    pathFaderControlFunctions.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.Bay);
+                    pathFaderControlFunctions.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.Here);
                 }
                 else
                 {
@@ -557,13 +557,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             var auxDetailOutputToBusFunctions = new BusPageFunctionGroup(specifier.ToFunctionGroupId($"BDFunctions.{busRegularity.ToString()}", groupIndex), m_masterPagingFunctions[busRegularity]);
 
                             outputToBusBusDetailFunctions.AddFunctionGroup(auxDetailOutputToBusFunctions);
-                            // The route index is the group index offset by the paging function's
-                            // output index. For example, if that index were 1, group 0 would pass
-                            // -1.
-                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", index: groupIndex - GroupSharedFunctions.PagingFunctionForAuxDetailOutputIndex);
-                            // The -1 argument is passed to these functions as it stands; the
-                            // routing slot above uses an index derived from the group index
-                            // instead.
+                            // The route takes the paged bus's regularity into its name and the bus
+                            // as its index.
+                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", index: BusPageFunctionGroup.ReplaceIndexAndPrefixName);
+                            // The -1 argument is passed to these functions as it stands.
                             auxDetailOutputToBusFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1);
                             auxDetailOutputToBusFunctions.AddFunction("FormatName", default(AssignerRegularity), -1);
                         }
@@ -574,7 +571,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     }
                 }
 
-                var masterPathType = AssignerRegularity.Master_01_08;
+                var masterPathType = AssignerRegularity.PerMaster;
 
                 var routesToMasterBusses = PathRegularityConfig.RoutesToBusRegularity(regularity, masterPathType);
 
@@ -679,7 +676,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                         // The mute group index format is placed at the console regularity, with
                         // regular 0 and location bay.
-                        mgDetailFunctionGroup.AddFunction(MgIndexFormatFuncName, AssignerRegularity.PerConsole, 0, -1, AssignerFunctionLocation.Bay);
+                        mgDetailFunctionGroup.AddFunction(MgIndexFormatFuncName, AssignerRegularity.PerConsole, 0, -1, AssignerFunctionLocation.Here);
                     }
                     else
                     {

@@ -6,6 +6,7 @@ using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
 using PRIRORA.DisplayUtils;
@@ -69,10 +70,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Decrement and increment of the selected path sit on the secondary assigner at
                 // regular 0.
                 instancedGroup.AddFunction(this.m_instancePrefix + "TabletPathProcessingControls.DecrementSelectedPath",
-                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
                 instancedGroup.AddFunction(this.m_instancePrefix + "TabletPathProcessingControls.IncrementSelectedPath",
-                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             }
         }
 
@@ -159,12 +160,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // entries, PathLabel, then the display label. Missing features are filled with
                     // NoFunctionId so later entries keep their positions.
                     busCrosspointGroup.AddFunction("PathInUse", AssignerRegularity.PerChan, -1, 0,
-                        AssignerFunctionLocation.Tablet);
+                        AssignerFunctionLocation.AudioServer);
 
                     if (routesToBus)
                     {
                         busCrosspointGroup.AddFunction("RouteIn", null, null, -2,
-                            AssignerFunctionLocation.Tablet);
+                            AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -176,9 +177,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     if (exists) //gain or pan
                     {
                         busCrosspointGroup.AddFunction(groupMemberName, null, null, -2,
-                            AssignerFunctionLocation.Tablet);
+                            AssignerFunctionLocation.AudioServer);
                         busCrosspointGroup.AddFunction(groupMemberName, null, null, -2,
-                            AssignerFunctionLocation.Tablet);
+                            AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -189,13 +190,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     }
 
                     busCrosspointGroup.AddFunction("PathLabel", AssignerRegularity.PerChan, -1, 0,
-                        AssignerFunctionLocation.Tablet);
+                        AssignerFunctionLocation.AudioServer);
 
 
                     // The display label is the same for every slot of a given control type, so it
                     // is taken from the outer index i, not i2.
                     busCrosspointGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(displayFunctionNames[i],
-                        LedColourType.LightGrey));
+                        LedColourType.White));
                 }
             }
         }
@@ -207,54 +208,54 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildBusPagingFunctions()
         {
-            this.AuxPagingFunction = new PagingFunction("TabletAuxPaging", AssignerRegularity.Group,
+            this.AuxPagingFunction = new PagingFunction("TabletAuxPaging", AssignerRegularity.PerConsole,
                 0, 0, "Aux", AssignerRegularity.PerAux,
                 "TabletAuxPaging.Range", ColourConstants.AuxColour, BusPageSize);
             // Stem paging uses a fixed page size of 16, while aux paging uses BusPageSize.
-            this.StemPagingFunction = new PagingFunction("TabletStemPaging", AssignerRegularity.Group,
+            this.StemPagingFunction = new PagingFunction("TabletStemPaging", AssignerRegularity.PerConsole,
                 0, 0, "Stem", AssignerRegularity.PerStem,
                 "TabletStemPaging.Range", ColourConstants.StemColour, 16);
             StemSelectFunction.RegisterPagingFunction(this.StemPagingFunction);
             // The page size equals the number of master regulars, so one page covers every master.
-            this.MasterPagingFunction = new PagingFunction("TabletMasterPaging", AssignerRegularity.Group,
+            this.MasterPagingFunction = new PagingFunction("TabletMasterPaging", AssignerRegularity.PerConsole,
                 0, 0, "Master", AssignerRegularity.PerMaster,
                 "TabletMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.PerMaster]);
             MasterSelectFunction.RegisterPagingFunction(this.MasterPagingFunction);
             // m_masterPagingFunctions is keyed by regularity so master and dry-master paging can
             // be looked up the same way.
             this.m_masterPagingFunctions[AssignerRegularity.PerMaster] = this.MasterPagingFunction;
-            this.DryMasterPagingFunction = new PagingFunction("TabletDryMasterPaging", AssignerRegularity.Group,
+            this.DryMasterPagingFunction = new PagingFunction("TabletDryMasterPaging", AssignerRegularity.PerConsole,
                 0, 0, "DryMaster", AssignerRegularity.PerDryMaster,
                 "TabletDryMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.PerDryMaster]);
             DryMasterSelectFunction.RegisterPagingFunction(this.DryMasterPagingFunction);
             this.m_masterPagingFunctions[AssignerRegularity.PerDryMaster] = this.DryMasterPagingFunction;
 
             //  Raw Paging Functions
-            this.VcaPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.Group,
+            VcaPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.PerConsole,
                 0, 0, "VCA", AssignerRegularity.PerVca,
-                "VcaDetailViewPaging.Range", LedColourType.LightGrey, NumVcasInVcaMgDisplay);
-            this.MuteGroupDetailViewPagingFunction = new PagingFunction("MuteGroupDetailViewPaging", AssignerRegularity.Group,
+                "VcaDetailViewPaging.Range", LedColourType.White, NumVcasInVcaMgDisplay);
+            MuteGroupDetailViewPagingFunction = new PagingFunction("MuteGroupDetailViewPaging", AssignerRegularity.PerConsole,
                 0, 0, "MG", AssignerRegularity.PerMuteGroup,
-                "MuteGroupDetailViewPaging.Range", LedColourType.LightGrey, 16);
-            MuteGroupBusSelectFunction.RegisterPagingFunction(this.MuteGroupDetailViewPagingFunction);
-            this.MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.Group,
+                "MuteGroupDetailViewPaging.Range", LedColourType.White, 16);
+            MuteGroupBusSelectFunction.RegisterPagingFunction(MuteGroupDetailViewPagingFunction);
+            MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.PerConsole,
                 0, 0, "Master", AssignerRegularity.PerMaster,
-                "SingleMasterPaging.Range", LedColourType.LightGrey, 1);
+                "SingleMasterPaging.Range", LedColourType.White, 1);
             // MasterSelectFunction is registered with two paging functions: the full master page
             // and this one-master page of size 1.
-            MasterSelectFunction.RegisterPagingFunction(this.MasterSinglePagingFunction);
+            MasterSelectFunction.RegisterPagingFunction(MasterSinglePagingFunction);
         }
         private void BuildBusSelectionFunctions()
         {
             // Each select function gets labels, short form first where two are given, and the
             // regularities it can select. The master selector accepts both Master and DryMaster.
-            StemSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.Group, 0, 0,
+            StemSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.PerConsole, 0, 0,
                 new[] {"Stem"}, new[] {AssignerRegularity.PerStem}, "StemSelect");
-            MasterSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.Group, 0, 0,
+            MasterSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.PerConsole, 0, 0,
                 new[] {"Mstr", "Master"}, new[] {AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster}, "MasterSelect");
-            DryMasterSelectFunction = new BusSelectFunction("SelectedDryMaster", AssignerRegularity.Group, 0, 0,
+            DryMasterSelectFunction = new BusSelectFunction("SelectedDryMaster", AssignerRegularity.PerConsole, 0, 0,
                 new[] {"DMsr", "DryMaster"}, new[] { AssignerRegularity.PerDryMaster}, "DryMasterSelect");
-            MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.Group, 0, 0,
+            MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.PerConsole, 0, 0,
                 new[] {"MG", "Mute Group"}, new[] {AssignerRegularity.PerMuteGroup}, "MuteGroupSelect");
             
         }
@@ -276,7 +277,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // The seven FunctionDetails entries follow the same order as panFunctionNames in
             // MakeBusGainAndPanGroups: Gain, Pan, Width, Divergence, FrontRearPan, Depth, LFEGain.
             // Each pairs a selector name with its labels and the group it picks.
-            new RadioGroupSelectionFunctions(AssignerRegularity.Group, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                 new[] {PathProcessingFunctionGroupName},
                 new[] {"AuxDetailsPerAux"}, auxGroupSpecifiers,
                 new[]
@@ -307,7 +308,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     curRegularity)
                 ).ToArray();
 
-            new RadioGroupSelectionFunctions(AssignerRegularity.Group, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                 new[] { PathProcessingFunctionGroupName },
                 new[] { "StemDetailsPerStem" },
                 stemGroupSpecifiers,
@@ -338,25 +339,25 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildPerAssignerHelpers()
         {
-            this.m_auxBusPagesFunction = new BusPagesFunction("BusPages.Aux", AssignerRegularity.Group, 0, 0,
+            this.m_auxBusPagesFunction = new BusPagesFunction("BusPages.Aux", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerAux, BusPageSize);
-            this.m_stemBusPagesFunction = new BusPagesFunction("BusPages.Stem", AssignerRegularity.Group, 0, 0,
+            this.m_stemBusPagesFunction = new BusPagesFunction("BusPages.Stem", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerStem, BusPageSize);
-            this.m_dryAuxBusPagesFunction = new BusPagesFunction("BusPages.DryAux", AssignerRegularity.Group, 0, 0,
+            this.m_dryAuxBusPagesFunction = new BusPagesFunction("BusPages.DryAux", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerDryAux, BusPageSize);
-            this.m_dryStemBusPagesFunction = new BusPagesFunction("BusPages.DryStem", AssignerRegularity.Group, 0, 0,
+            this.m_dryStemBusPagesFunction = new BusPagesFunction("BusPages.DryStem", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerDryStem, BusPageSize);
-            this.m_masterBusPagesFunction = new BusPagesFunction("BusPages.Master", AssignerRegularity.Group, 0, 0,
+            this.m_masterBusPagesFunction = new BusPagesFunction("BusPages.Master", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerMaster, BusPageSize);
-            this.m_dryMasterBusPagesFunction = new BusPagesFunction("BusPages.DryMaster", AssignerRegularity.Group, 0, 0,
+            this.m_dryMasterBusPagesFunction = new BusPagesFunction("BusPages.DryMaster", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerDryMaster, BusPageSize);
-            this.m_vcaBusPagesFunction = new BusPagesFunction("BusPages.Vca", AssignerRegularity.Group, 0, 0,
+            this.m_vcaBusPagesFunction = new BusPagesFunction("BusPages.Vca", AssignerRegularity.PerConsole, 0, 0,
                 AssignerRegularity.PerDryMaster, NumVcasInVcaMgDisplay);
 
             // The id is kept rather than an object; it is placed on the tablet for VcaMember
             // regular 0.
-            this.m_perVcaNumRegularsFunctionId = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.VcaMember,
-                0, 0, AssignerFunctionLocation.Tablet);
+            this.m_perVcaNumRegularsFunctionId = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole,
+                0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         private void BuildTabletBusPageGroupHelpers()
@@ -365,18 +366,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // The same pattern repeats for VCA, Master and DryMaster.
             foreach (int regular in AssignerRegularity.PerMuteGroup.AllRegulars())
             {
-                new IndexFormatDisplayFunction(MgIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
+                new IndexFormatDisplayFunction(MgIndexFormatFuncName, AssignerRegularity.PerConsole, 0, regular,
                     "{0}", AssignerRegularity.PerMuteGroup);
             }
 
             foreach (int regular in AssignerRegularity.PerVca.AllRegulars())
             {
-                new IndexFormatDisplayFunction(VcaIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
+                new IndexFormatDisplayFunction(VcaIndexFormatFuncName, AssignerRegularity.PerConsole, 0, regular,
                     "{0}", AssignerRegularity.PerVca);
             }
             foreach (int regular in AssignerRegularity.PerMaster.AllRegulars())
             {
-                new IndexFormatDisplayFunction(MasterIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
+                new IndexFormatDisplayFunction(MasterIndexFormatFuncName, AssignerRegularity.PerConsole, 0, regular,
                     "{0}", AssignerRegularity.PerMaster);
             }
 
@@ -384,7 +385,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             {
                 // Dry master labels get a leading "*" so they can be told apart from master labels
                 // with the same index. For example, regular 3 would show as "*3" instead of "3".
-                new IndexFormatDisplayFunction(DryMasterIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
+                new IndexFormatDisplayFunction(DryMasterIndexFormatFuncName, AssignerRegularity.PerConsole, 0, regular,
                     "*{0}", AssignerRegularity.PerDryMaster);
             }
         }
@@ -393,7 +394,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         {
             // Only the switch's Id is stored. The labels are the short form "Lock" and the long
             // form "Tablet Lock".
-            this.m_tabletLockFunctionId = new ToggleSwitchFunction("TabletLock", AssignerRegularity.Group,
+            this.m_tabletLockFunctionId = new AssignerLib.ToggleSwitchFunction("TabletLock", AssignerRegularity.PerConsole,
                 0, 0, new[] {"Lock", "Tablet Lock"}).Id;
         }
     }

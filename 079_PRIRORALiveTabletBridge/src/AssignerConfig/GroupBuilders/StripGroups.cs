@@ -62,11 +62,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// up to its own maximum.
         /// </summary>
         private readonly AssignerRegularity[] m_mixRegularities =
-            new[] { AssignerRegularity.MixMaxReg, AssignerRegularity.AuxAssignerMaxReg, AssignerRegularity.VCAMixMaxReg, AssignerRegularity.DryAuxAssignerMaxReg };
+            new[] { AssignerRegularity.PerAux, AssignerRegularity.PerMaster, AssignerRegularity.PerStem, AssignerRegularity.PerDryAux };
         private readonly AssignerRegularity[] m_pathProcessingRegularities =
-            new[] { AssignerRegularity.MixMaxReg, AssignerRegularity.VCAMixMaxReg };
+            new[] { AssignerRegularity.PerAux, AssignerRegularity.PerStem };
         private readonly AssignerRegularity[] m_masterRgularities =
-            new[] { AssignerRegularity.MasterAssignerMaxReg, AssignerRegularity.DryMasterAssignerMaxReg };
+            new[] { AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster };
         private FunctionId m_tabletLockFunctionId;
 
         private const int NumNormalEqBands = 4;
@@ -119,7 +119,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
             // The automation group is global and holds a single cue list control, so it is not
             // repeated for each strip or page.
-            var globalFunctionGroup = new ControlGroup(m_instancePrefix + "AutomationControls", AssignerRegularity.GlobalInstance, 0, 0);
+            var globalFunctionGroup = new ControlGroup(m_instancePrefix + "AutomationControls", AssignerRegularity.PerConsole, 0, 0);
             globalFunctionGroup.AddControl(m_instancePrefix + "CueListDetails", AssignerRegularity.PerConsole, 1);
 
             BuildControlsWithInstancedFunctions();
@@ -164,8 +164,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                     // The cue navigator function is networked and global, so it is added once
                     // inside the shared build rather than once for each tablet.
-                    GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup("AutomationFunctions", AssignerRegularity.GlobalCueNavigator, 0, 0),
-                        "Cue Navigator Display", AssignerRegularity.GlobalCueNavigator, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                    GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup("AutomationFunctions", AssignerRegularity.PerConsole, 0, 0),
+                        "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
                     s_functionsBuilt = true;
                 }
@@ -191,7 +191,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 BuildStripSelectionControlGroup(specifier);
                 // The group name carries the instance prefix, so several tablets can hold strip
                 // groups for the same PerLayer regular without their ids clashing.
-                var stripControlGroup = new ControlGroup(new ControlGroupId(m_instancePrefix + "StripControls", AssignerRegularity.PerLayer, specifier.Regular));
+                var stripControlGroup = new ControlGroup(new ControlGroupId(m_instancePrefix + "StripControls", AssignerRegularity.PerLayer, specifier.Regular, 0));
 
                 stripControlGroup.AddControl(m_instancePrefix + "StripControls.PathName", AssignerRegularity.PerLayer);
                 stripControlGroup.AddControl(m_instancePrefix + "StripControls.Gain", AssignerRegularity.PerLayer);
@@ -217,7 +217,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Cannot use normal GetRegular function to get specifiers due to the difference in Aux Mix Counts
                 for (int inst = 1; inst <= m_mixRegularities[regIndex].Max(); ++inst)
                 {
-                    var curAuxControlId = new ControlGroupId(m_instancePrefix + "AuxControls", m_mixRegularities[regIndex], inst);
+                    var curAuxControlId = new ControlGroupId(m_instancePrefix + "AuxControls", m_mixRegularities[regIndex], inst, 0);
                     var auxControlGroup = new ControlGroup(curAuxControlId);
 
                     auxControlGroup.AddControl(m_instancePrefix + "AuxControls.PathName", m_mixRegularities[regIndex]);
@@ -231,7 +231,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private void BuildBankButtonControlGroups()
         {
             // Control groups are needed for every possible bank and every fader within it.
-            for (int inst = 1; inst <= AssignerRegularity.BankButtonMaxReg.Max(); ++inst)
+            for (int inst = 1; inst <= AssignerRegularity.PerBay.Max(); ++inst)
             {
                 // Cannot use the GetControlId function in this case
                 for (int fader = 0; fader < m_numStrips; ++fader)
