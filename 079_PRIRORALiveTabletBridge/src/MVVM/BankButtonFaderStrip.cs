@@ -42,7 +42,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             // The scope name joins prefix, button index and strip index, so prefix "L", button 3,
             // strip 0 gives "LBankControls3Fader0."; UpdateDisplay builds its fader group ids from
             // the same pattern without the trailing dot.
-            var instScope = new AssignerScope() { Regularity = AssignerRegularity.PerConsole, Regular = 1 }.Extend(m_instPrefix + "BankControls" + m_butttonIdx + "Fader" + m_stripIdx + ".");
+            var instScope = new AssignerScope() { Regularity = AssignerRegularity.PerLayer, Regular = 1 }.Extend(m_instPrefix + "BankControls" + m_butttonIdx + "Fader" + m_stripIdx + ".");
             LoadAllScopedChildren(instScope);
 
             // The "Gain" and "Meter" keys are appended to the scope name above, so renaming either
@@ -198,7 +198,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                 // Must match the scope name built in BankButtonFaderStrip.Load so the assignment
                 // reaches that strip's controls.
-                ControlGroupId faderGroup = new ControlGroupId(m_instancePrefix + "BankControls" + m_stripIndex + "Fader" + i, AssignerRegularity.PerConsole, 1, 0);
+                ControlGroupId faderGroup = new ControlGroupId(m_instancePrefix + "BankControls" + m_stripIndex + "Fader" + i, AssignerRegularity.PerLayer, 1, 0);
 
                 if (faderPassthroughGroup != null)
                 {

@@ -186,7 +186,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         {
             // Strip groups cover regulars 1 to BusPageSize on PerLayer, so one page of 12 strips is
             // wired; each also gets its selection control group first.
-            foreach (var specifier in GetControlGroupSpecifiers(AssignerRegularity.PerLayer, 1, BusPageSize))
+            foreach (var specifier in GetControlGroupSpecifiers(AssignerRegularity.PerLayer, minRegular: 1, maxRegular: BusPageSize))
             {
                 BuildStripSelectionControlGroup(specifier);
                 // The group name carries the instance prefix, so several tablets can hold strip
