@@ -62,11 +62,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         }
 
         /// <summary>
-        /// All bank-level control group ids use bank 1 and default to index 0.
+        /// All page-level control group ids use the console's regular 1, as the screen query page assigns them, and default to index 0.
         /// </summary>
         private ControlGroupId GetControlGroupId(string controlGroupName, int index = 0)
         {
-            return new ControlGroupId(controlGroupName, AssignerRegularity.PerBay, 1, index);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerConsole, 1, index);
         }
 
         protected override void BuildControlGroups()
@@ -152,7 +152,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 FunctionGroup fg = new FunctionGroup(new FunctionGroupId(
                     ScreenQueryFunctionGroupName,
-                    AssignerRegularity.PerBay,
+                    AssignerRegularity.PerConsole,
                     1,
                     0));
                 {
@@ -238,7 +238,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // selection.
             FunctionGroup fg = new FunctionGroup(new FunctionGroupId(
                 "ScreenQueryFunctions" + reg,
-                AssignerRegularity.PerBay,
+                AssignerRegularity.PerConsole,
                 1,
                 0));
 
@@ -445,7 +445,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                 new[] { ScreenQueryFunctionGroupName },
                 new[] { "ScreenQuerySwapPoint" },
-                new[] { new FunctionGroupSpecifier(AssignerRegularity.PerBay, 1, 0) },
+                new[] { new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 1, 0) },
                 new[]
                 {
                     new RadioGroupSelectionFunctions.FunctionDetails("ScreenQuery_SelectAux", new[] { "Aux" }, new[] { "ScreenQueryFunctionsPerAux" }),
