@@ -403,7 +403,7 @@ namespace AudioServer
                 return;
             }
             var ledStatus = GetEnabledState(regularity, regular) ? LedStatus.On : LedStatus.Off;
-            var s = LedColourType.Off;
+            var s = LedColourType.NotSet;
             var ledValueEventArgs = LedValueEventArgs.Create(ledStatus, s, s);
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateEnabledFunctionLedState: Regularity {0} Regular {1} LedValue {2}", regularity, regular, ledValueEventArgs);
             pathFunctions[regularity.RegularityToIndex()][regular].SendToDisplays(ledValueEventArgs);
@@ -426,7 +426,7 @@ namespace AudioServer
         
         private void UpdateEnabledSectionFunctionLedState(AssignerRegularity regularity, int regular, AutoSection autoSection)
         {
-            var ledValueEventArgs = LedValueEventArgs.Create(GetSectionProtectState(regularity, regular, autoSection) ? LedStatus.On : LedStatus.Off, LedColourType.Off, LedColourType.Off);
+            var ledValueEventArgs = LedValueEventArgs.Create(GetSectionProtectState(regularity, regular, autoSection) ? LedStatus.On : LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet);
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, $"UpdateEnabledSectionFunctionLedState: Regularity {regularity} Regular {regular} Section {autoSection} LedValue {ledValueEventArgs}");
             sectionFunctions[regularity.RegularityToIndex()][regular][autoSection.AutoSectionProtectableToIndex()].SendToDisplays(ledValueEventArgs);
         }
@@ -706,7 +706,7 @@ namespace AudioServer
             /// <param name="regular">The regular within the regularity to address.</param>
             /// <param name="owner">The owning protect filter.</param>
             public PathProtectFunction(AssignerRegularity regularity, int regular, ContextLoader owner)
-                : this("PathSnapshotProtect", regularity, regular, owner, LedValueEventArgs.Create(LedStatus.Off, LedColourType.Off, LedColourType.Off))
+                : this("PathSnapshotProtect", regularity, regular, owner, LedValueEventArgs.Create(LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet))
             {
             }
 
@@ -719,7 +719,7 @@ namespace AudioServer
             /// <param name="owner">The owning protect filter.</param>
             /// <param name="defaultValue">The value to use as the default for this function.</param>
             protected PathProtectFunction(string id, AssignerRegularity regularity, int regular, ContextLoader owner, LedValueEventArgs defaultValue) 
-                : base(id, regularity, regular, 0, DisplayAs.ValueInEnums, defaultValue, InputValidity.NamedEnumValuesOnly, OutputValidity.NamedEnumValuesOnly, DisplayUnits.None, LedColourType.Grey, true)
+                : base(id, regularity, regular, 0, DisplayAs.ValueInEnums, defaultValue, InputValidity.NamedEnumValuesOnly, OutputValidity.NamedEnumValuesOnly, DisplayUnits.DisplayUnitsUnknown, LedColourType.White, true)
             {
                 this.owner = owner;
                 AddLegends(legendNames);
@@ -734,7 +734,7 @@ namespace AudioServer
                 // This is the action of the button from the end user
                 if(e is SwitchValueEventArgs ae)
                 {
-                    if(ae.SwitchValue == SwitchEventType.Latching)
+                    if(ae.SwitchValue == SwitchEventType.Release)
                     {
                         owner.ToggleEnabledState(Regularity, Regular);
                     }
@@ -788,7 +788,7 @@ namespace AudioServer
             /// <param name="autoSection">The <see cref="AutoSection"/> we're adressing.</param>
             /// <param name="owner">The owning protect filter.</param>
             public SectionProtectFunction(AssignerRegularity regularity, int regular, AutoSection autoSection, ContextLoader owner) :
-                base("PathSnapshotProtect" + autoSection, regularity, regular, owner, LedValueEventArgs.Create(LedStatus.Off, LedColourType.Off, LedColourType.Off))
+                base("PathSnapshotProtect" + autoSection, regularity, regular, owner, LedValueEventArgs.Create(LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet))
             {
                 this.autoSection = autoSection;
                 ReplaceLegends(new[] { autoSection.ShortDisplayName() }, true);
@@ -856,7 +856,7 @@ namespace AudioServer
             private void HandleSwitch(int? surfaceId, SwitchEventType switchValue)
             {
                 var existingState = owner.GetSectionProtectState(this.Regularity, this.Regular, AutoSection);
-                if(switchValue == SwitchEventType.Latching)
+                if(switchValue == SwitchEventType.Release)
                 {
                     owner.ToggleSectionProtectState(this.Regularity, this.Regular, AutoSection);
                 }
@@ -898,7 +898,7 @@ namespace AudioServer
         private class ProtectDisplayFunction : AssignerFunction
         {
             public ProtectDisplayFunction(string id, AssignerRegularity regularity, int regular, int multiply) :
-                base(id, regularity, regular, multiply, DisplayAs.NamedEnumValueString | DisplayAs.Selection, null, InputValidity.DiscardValues, OutputValidity.NamedEnumValuesOnly, DisplayUnits.None, LedColourType.Off, true)
+                base(id, regularity, regular, multiply, DisplayAs.NamedEnumValueString | DisplayAs.DisplayAsSwitch, null, InputValidity.DiscardValues, OutputValidity.NamedEnumValuesOnly, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 
@@ -919,7 +919,7 @@ namespace AudioServer
                         new[] { "STPR", "StoPro", "Store Safe States In Showfile" }, this),
                     new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Context),
                     new NoGenericGrouping(this));
-                GenericAssignerFunction.SetBaseColour(LedColourType.Grey, true);
+                GenericAssignerFunction.SetBaseColour(LedColourType.White, true);
             }
 
             protected override void UpdateHardware()

@@ -12,9 +12,13 @@ namespace AudioServer
             : base(nameToken, reasonCount,
                    syncObjectLength, activeKeywords, DisplayAs.CueMixerDisplay, null,
                    InputValidity.PreferSpill, OutputValidity.PreferSpill,
-                   DisplayUnits.None, LedColourType.Green, true)
+                   DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
         }
     }
 }

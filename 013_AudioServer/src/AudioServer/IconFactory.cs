@@ -22,9 +22,13 @@ namespace AudioServer
             : base( nameToken, reasonCount, 
                     syncObjectLength, activeKeywords, DisplayAs.Label, null, 
                     InputValidity.PreferSpill, OutputValidity.PreferSpill,
-                    DisplayUnits.None, LedColourType.Green, true )
+                    DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true )
         {
             logCache = activeNames;
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using ProtoBuf;
 using ProtoBuf.Meta;
-using PRIRORA.Diagnostics.Platform;
 using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;

@@ -18,8 +18,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         /****************************************************************************************************/
 
         public PerSceneFilterDisplayAssignerFunction(string name, int regular, AssignerRegularity regularity, int index)
-        : base(name, regularity, regular, index, DisplayAs.DisplayValue, null, InputValidity.Valid, OutputValidity.Valid,
-            DisplayUnits.Default, LedColourType.Green, DisplayPurpose.DisplayValue, true)
+        : base(name, regularity, regular, index, DisplayAs.DisplayAsPerSceneFilter, null, InputValidity.InputValid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
         }
 

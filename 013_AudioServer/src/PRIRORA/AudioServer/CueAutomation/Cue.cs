@@ -61,7 +61,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 // A brand-new cue fires every output action at Start. A memento with no fire-point
                 // data gets End instead (see below).
-                outputActionFirePoints.Add(CueOutputActionFirePoint.Start);
+                outputActionFirePoints.Add(CueOutputActionFirePoint.BeforeSceneRecall);
             }
         }
 
@@ -196,12 +196,12 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
             else
             {
-                // No fire points in the memento, so set all FirePoints to CueOutputActionFirePoint.End
+                // No fire points in the memento, so set all FirePoints to CueOutputActionFirePoint.SceneEnd
                 for (int index = 0; index < outputActionFirePoints.Count; index++)
                 {
                     // A memento with no fire-point list is restored with every output action
                     // firing at End, not at the new-cue default of Start.
-                    outputActionFirePoints[index] = CueOutputActionFirePoint.End;
+                    outputActionFirePoints[index] = CueOutputActionFirePoint.SceneEnd;
                 }
             }
 
@@ -459,12 +459,12 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// <summary>
         /// Rolled Up Snacpshot Associated with the Cue
         /// </summary>
-        private Snapshot rolledUpSnapshot;
+        private PRIRORA.AudioServer.Snapshots.Snapshot rolledUpSnapshot;
 
         /// <summary>
         /// Gets or sets the RolledUpSnapshot
         /// </summary>
-        public Snapshot RolledUpSnapshot
+        public PRIRORA.AudioServer.Snapshots.Snapshot RolledUpSnapshot
         {
             get
             {
@@ -570,7 +570,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// <summary>
         /// The default output action fire point.
         /// </summary>
-        private const CueOutputActionFirePoint FirePointUsedDefault = CueOutputActionFirePoint.Start;
+        private const CueOutputActionFirePoint FirePointUsedDefault = CueOutputActionFirePoint.BeforeSceneRecall;
 
         /// <summary>
         /// The Output Action Fire Points

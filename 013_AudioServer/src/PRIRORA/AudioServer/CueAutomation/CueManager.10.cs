@@ -8,20 +8,18 @@ using AudioServer;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.Routing;
 using PRIRORA.AudioServer.Snapshots;
-using PRIRORA.HardwareInterfacesLib;
 using PRIRORA.NetworkTypes;
 using UtilsLib = PRIRORA.UtilsLib;
 namespace PRIRORA.AudioServer.CueAutomation
 {
     using System.Xml;
 
-    using PRIRORA.AudioServer.RoutingV2;
     using PRIRORA.EventManagement;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.ProjectLib;
     using PRIRORA.StatusBarLib;
     using PRIRORA.UtilsLib;
-    using PRIRORA.UtilsLib.NativeInterop.Win32;
+    using MenuItemType = global::AudioServer.MenuItemType;
 
     using Project = PRIRORA.ProjectLib.Project;
 

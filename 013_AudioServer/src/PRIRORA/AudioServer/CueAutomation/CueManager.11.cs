@@ -8,7 +8,6 @@ namespace PRIRORA.AudioServer.CueAutomation {
     using NetworkTypes;
     using ProjectLib;
     using ProtoBuf.Meta;
-    using PRIRORA.AudioServer.EffectsRackLib;
     using PRIRORA.AudioServer.PathLib;
     using PRIRORA.AudioServer.ProcessingBlockLib;
     using PRIRORA.AudioServer.Snapshots;
@@ -16,6 +15,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
     using PRIRORA.EventManagement;
     using PRIRORA.StatusBarLib;
     using PRIRORA.UtilsLib;
+    using Environment = System.Environment;
 
     public partial class CueManager :
         Singleton<CueManager>, IProjectItem, IProjectCallback, IIOActionProvider, IGrantsDspConnectionPermission {

@@ -32,7 +32,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 try
                 {
-                    filterInUse = JoinPane("RecallProjectSnapshot", FilterSetMode.SetRecall, new Assembly { FilterType = TemplateManager.activeNames });
+                    filterInUse = JoinPane("RecallProjectSnapshot", FilterSetMode.Recall, new Assembly { FilterType = TemplateManager.activeNames });
 
                     // The clone is needed because SetRecallToMatchStore changes the cue's filter
                     // in place; without it the user's recall settings would be lost.
@@ -205,8 +205,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (Options.Options.HasTalkbackPaths)
             {
-                addressHandle.SetRegularityStore(AssignerRegularity.Talkback, false);
-                addressHandle.SetRegularityRecall(AssignerRegularity.Talkback, false);
+                addressHandle.SetRegularityStore(AssignerRegularity.PerTalkbackChan, false);
+                addressHandle.SetRegularityRecall(AssignerRegularity.PerTalkbackChan, false);
             }
 
             if (Options.Options.HasIdentPaths)
@@ -363,12 +363,12 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             lock (nextValues)
             {
-                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetStore)
+                if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                 {
                     storeMatches = nodeAvailable.CheckComponent(required);
                 }
 
-                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetRecall)
+                if (mode == FilterSetMode.Both || mode == FilterSetMode.Recall)
                 {
                     recallMatches = parentTimer.CheckComponent(required);
                 }
@@ -430,7 +430,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 // The Cue filter case.
 
-                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetStore)
+                if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                 {
                     managerList.TraceEvent(TraceEventType.Error, 0, $"ReapplyFilter: Should not set filter {required.FilterType} for {mode} as it's only valid for Recall.");
                 }
@@ -492,11 +492,11 @@ namespace PRIRORA.AudioServer.CueAutomation
                         if (required.CueIdForScene.Value == CurrentCueId)
                         {
                             applied = Singleton<global::AudioServer.MenuItemType>.Instance.DisconnectDialog(childAddress, mode);
-                            if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetStore)
+                            if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                             {
                                 sessionHandle = 0;
                             }
-                            if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetRecall)
+                            if (mode == FilterSetMode.Both || mode == FilterSetMode.Recall)
                             {
                                 firstWindow = 0;
                             }
@@ -510,11 +510,11 @@ namespace PRIRORA.AudioServer.CueAutomation
                                 // The scene filter and ids are set before DisconnectDialog, so a
                                 // change event raised while applying already sees the new ids.
                                 idSet.SetSceneFilter(cue.EditSymbol.Filter);
-                                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetStore)
+                                if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                                 {
                                     sessionHandle = cue.UniqueId;
                                 }
-                                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetRecall)
+                                if (mode == FilterSetMode.Both || mode == FilterSetMode.Recall)
                                 {
                                     firstWindow = cue.UniqueId;
                                 }
@@ -549,14 +549,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                     applied = false;
                 }
 
-                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetStore)
+                if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                 {
                     // Only the slots named by mode are overwritten; with SetRecall the store
                     // record stays as it was.
                     nodeAvailable = applied ? required : new Assembly { FilterType = TemplateManager.nameToken };
                 }
 
-                if (mode == FilterSetMode.SetBoth || mode == FilterSetMode.SetRecall)
+                if (mode == FilterSetMode.Both || mode == FilterSetMode.Recall)
                 {
                     parentTimer = applied ? required : new Assembly { FilterType = TemplateManager.nameToken };
                 }
@@ -766,7 +766,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (canCheck)
             {
-                if (!DisconnectImage(FilterSetMode.SetStore, ViewOptions()) || !DisconnectImage(FilterSetMode.SetRecall, CopyPath()))
+                if (!DisconnectImage(FilterSetMode.Store, ViewOptions()) || !DisconnectImage(FilterSetMode.Recall, CopyPath()))
                 {
                     childUserData.Set();
                 }
@@ -816,7 +816,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     if (acquired)
                     {
-                        if (!outputCache && !DisconnectImage(FilterSetMode.SetRecall, recall))
+                        if (!outputCache && !DisconnectImage(FilterSetMode.Recall, recall))
                         {
                             lock (nextValues)
                             {
@@ -825,17 +825,17 @@ namespace PRIRORA.AudioServer.CueAutomation
                                 propStoreMap = recall;
                             }
 
-                            OpenActivator("Optimiser", FilterSetMode.SetRecall, recall);
+                            OpenActivator("Optimiser", FilterSetMode.Recall, recall);
                         }
 
-                        if (!outputCache && !DisconnectImage(FilterSetMode.SetStore, store))
+                        if (!outputCache && !DisconnectImage(FilterSetMode.Store, store))
                         {
                             lock (nextValues)
                             {
                                 handlerList = store;
                             }
 
-                            OpenActivator("Optimiser", FilterSetMode.SetStore, store);
+                            OpenActivator("Optimiser", FilterSetMode.Store, store);
                         }
 
                         lock (nextValues)

@@ -7,34 +7,14 @@ using System.Reflection;
 using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.Auditioner;
-using PRIRORA.AudioServer.BulkIO;
-using PRIRORA.AudioServer.BulkIO.GenericControl;
-using PRIRORA.AudioServer.BulkIO.SnapshotsAssigner;
-using PRIRORA.AudioServer.Externals.OscControl;
-using PRIRORA.AudioServer.Externals.OscControl.Assigner;
-using PRIRORA.AudioServer.Externals.PriroraRugOsc;
-using PRIRORA.AudioServer.Externals.PriroraRugOsc.Processing;
-using PRIRORA.AudioServer.FaderDisplay;
-using PRIRORA.AudioServer.FireGroups;
-using PRIRORA.AudioServer.GpiIO;
-using PRIRORA.AudioServer.Scenes;
 using PRIRORA.AudioServer.Snapshots;
-using PRIRORA.AudioServer.Timecode;
-using PRIRORA.AudioServer.TimerEvents;
-using PRIRORA.AudioServer.Undo;
-using PRIRORA.CmdInterpLib;
 using PRIRORA.EventManagement;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.GpiLib;
-using PRIRORA.NetworkTypes.IoLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.RoutingEngine.IO;
-using PRIRORA.RoutingEngine.Rules;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.IComparerOnSortedFields;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {

@@ -5,27 +5,15 @@ using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.Messaging;
-using PRIRORA.AudioServer.Assigner.AssignerAudioEngineReceiver;
-using PRIRORA.AudioServer.Common.CueAutomation;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.EventManagement;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.MidiUtils;
-using PRIRORA.MidiUtils.Enums;
-using PRIRORA.MidiUtils.Types;
-using PRIRORA.MidiUtils.Types.Ace;
-using PRIRORA.MidiUtils.Types.Messages;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.CueAutomation;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.ProjectLib;
-using PRIRORA.PriroraCmdInterp;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
-using PRIRORA.TalbeVik.ActionLib;
 using PRIRORA.UtilsLib;
-using PRIRORA.EventManagement.IOActions;
 using PRIRORA.TalbeVik.InputActionLib;
 
 namespace PRIRORA.AudioServer.CueAutomation
@@ -325,7 +313,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             Console.Write(msg);
             for (int i = 1; i <= 4; i++)
             {
-                Console.Write(" {0}", filter.Recall(i, AssignerRegularity.All, AutoSection.TOTAL_CHANGES));
+                Console.Write(" {0}", filter.Recall(i, AssignerRegularity.PerConsole, AutoSection.TOTAL_CHANGES));
             }
             Console.WriteLine();
         }
@@ -1008,7 +996,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     request.FireMode = CrossfadeBypass
                                                    ? FireMode.InstantFire
-                                                   : FireMode.Crossfade;
+                                                   : FireMode.CrossfadeFire;
                 }
 
                 request.CueId = uniqueId;
@@ -1126,16 +1114,16 @@ namespace PRIRORA.AudioServer.CueAutomation
             // We only care about particular clients and operations
             if (details.Type == ComponentType.AssignerRequest)
             {
-                if (opType == CallbackOpType.PrepareToLoad ||
-                    opType == CallbackOpType.PrepareToSave ||
-                    opType == CallbackOpType.PrepareToCreate)
+                if (opType == CallbackOpType.LoadStart ||
+                    opType == CallbackOpType.SaveStart ||
+                    opType == CallbackOpType.ClearStart)
                 {
                     ClearStub();
                 }
 
-                if (opType == CallbackOpType.DoneCreate ||
-                    opType == CallbackOpType.DoneLoad ||
-                    opType == CallbackOpType.DoneSave)
+                if (opType == CallbackOpType.ClearEnd ||
+                    opType == CallbackOpType.LoadEnd ||
+                    opType == CallbackOpType.SaveEnd)
                 {
                     AllocateSymbol();
                 }
@@ -1159,8 +1147,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         private bool CloneDockingPane(Cue cue)
         {
             // Editable when Unlocked, or when AllowLocked and the cue itself is not locked.
-            return RegisterProcess == CueLockMode.Unlocked
-                   || (RegisterProcess == CueLockMode.AllowLocked && !cue.Locked);
+            return RegisterProcess == CueLockMode.AllUnlocked
+                   || (RegisterProcess == CueLockMode.Individual && !cue.Locked);
 
         }
 
@@ -1170,8 +1158,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// </summary>
         private bool JoinMemory(Cue cue)
         {
-            return RegisterProcess == CueLockMode.Locked
-                   || (RegisterProcess == CueLockMode.AllowLocked && cue.Locked);
+            return RegisterProcess == CueLockMode.AllLocked
+                   || (RegisterProcess == CueLockMode.Individual && cue.Locked);
         }
 
         private int EnableSelection()

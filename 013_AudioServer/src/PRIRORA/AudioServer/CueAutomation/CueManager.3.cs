@@ -8,8 +8,6 @@ using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.EventManagement;
 using PRIRORA.SolraLor;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.CueListLib;
-using PRIRORA.AudioEngineLib.Dsp_Protocol;
 using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
@@ -492,7 +490,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         internal void RefreshCueLocked(int uniqueId, bool value)
         {
             this.RefreshNumItems();
-            if (RegisterProcess == CueLockMode.NoOp)
+            if (RegisterProcess == CueLockMode.Individual)
             {
                 Cue cue = FindCueByUniqueId(uniqueId);
                 if (cue != null)
@@ -522,7 +520,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find cue to unlock after LockMode AllLocked.");
                 }
-                RegisterProcess = CueLockMode.NoOp;
+                RegisterProcess = CueLockMode.Individual;
             }
             else if (RegisterProcess == CueLockMode.AllUnlocked)
             {
@@ -542,7 +540,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find cue to unlock after LockMode AllUnlocked.");
                 }
-                RegisterProcess = CueLockMode.NoOp;
+                RegisterProcess = CueLockMode.Individual;
             }
             else
             {

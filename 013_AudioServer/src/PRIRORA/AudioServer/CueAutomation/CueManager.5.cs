@@ -504,7 +504,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 				foreach (Cue cue in nextPropStore) {
 					Console.WriteLine("Filter for Cue number {0}", x++);
 					// When listing all cues, the regularity is always NONE.
-					cue.EditSymbol.Filter.RebuildAspect(AssignerRegularity.NONE);
+					cue.EditSymbol.Filter.RebuildAspect(AssignerRegularity.NotSet);
 				}
 			}
 		}
@@ -519,7 +519,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			if (nameToken.GetEnumValueForArgument("regularity", out regularity)) {
 				addressHandle.RebuildAspect(regularity);
 			} else {
-				addressHandle.RebuildAspect(AssignerRegularity.NONE);
+				addressHandle.RebuildAspect(AssignerRegularity.NotSet);
 			}
 		}
 

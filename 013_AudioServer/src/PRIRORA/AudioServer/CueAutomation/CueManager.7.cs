@@ -14,6 +14,7 @@ using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
+using ServerOptions = global::AudioServer.ServerOptions;
 using ActionConfiguration = PRIRORA.IOActionManagement.MultiActionsConfiguration<
     PRIRORA.TalbeVik.InputActionLib.InputAction,
     PRIRORA.IOActionManagement.InputActionHost,
@@ -33,8 +34,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			foreach (var cueNavigatorDisplayAssignerFunction in nextFont)
 			{
-				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.Invalid, update_display: true);
-				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.Invalid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputInvalid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputInvalid, update_display: true);
 			}
 		}
 
@@ -42,8 +43,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			foreach (var cueNavigatorDisplayAssignerFunction in nextFont)
 			{
-				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.Valid, update_display: true);
-				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.Valid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputValid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, update_display: true);
 			}
 		}
 
@@ -59,13 +60,13 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// Filter edits go through the write lock. OneScene changes only the selected cue's
 				// filter; the other modes apply the same edit to every cue that CloneDockingPane
 				// accepts.
-				if (e.UpdateMode == FilterUpdateMode.OneScene)
+				if (e.UpdateMode == FilterUpdateMode.EditSingle)
 				{
 					this.previousSyncObject.HandleNetWorkCmd(e);
 				}
 				else
 				{
-					if (e.UpdateMode == FilterUpdateMode.AllScenesWhereItemApplies)
+					if (e.UpdateMode == FilterUpdateMode.EditAll)
 					{
 						foreach (var item in this.nextPropStore)
 						{
@@ -79,7 +80,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 					// A group-wide edit of a cue outside any group falls back to changing just the
 					// selected cue.
-					if (e.UpdateMode == FilterUpdateMode.AllScenesInTheGroup)
+					if (e.UpdateMode == FilterUpdateMode.EditGroup)
 					{
 						if (this.EnableToolbox.GroupId.InGroup)
 						{
@@ -111,13 +112,13 @@ namespace PRIRORA.AudioServer.CueAutomation
 			// filter handler above.
 			using (this.childFilter.Write("SetSelectedCueCrossfadeFilterCallback"))
 			{
-				if (e.UpdateMode == FilterUpdateMode.OneScene)
+				if (e.UpdateMode == FilterUpdateMode.EditSingle)
 				{
 					this.colorList.HandleNetworkCommand(e);
 				}
 				else
 				{
-					if (e.UpdateMode == FilterUpdateMode.AllScenesWhereItemApplies)
+					if (e.UpdateMode == FilterUpdateMode.EditAll)
 					{
 						foreach (var item in this.nextPropStore)
 						{
@@ -129,7 +130,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 						return;
 					}
 
-					if (e.UpdateMode == FilterUpdateMode.AllScenesInTheGroup)
+					if (e.UpdateMode == FilterUpdateMode.EditGroup)
 					{
 						if (this.EnableToolbox.GroupId.InGroup)
 						{
@@ -332,15 +333,15 @@ namespace PRIRORA.AudioServer.CueAutomation
 			// Switch events other than PushOn, PushOff and PushToToggle leave the mode unchanged.
 			switch (e.SwitchValue)
 			{
-				case SwitchEventType.PushOn:
+				case SwitchEventType.On:
 					result = true;
 					break;
 
-				case SwitchEventType.PushOff:
+				case SwitchEventType.Off:
 					result = false;
 					break;
 
-				case SwitchEventType.PushToToggle:
+				case SwitchEventType.Press:
 					result = !enable;
 					break;
 			}
@@ -356,12 +357,12 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		private void FreePartition()
 		{
-			ResolveEmulator = MergeType.Overwrite;
+			ResolveEmulator = MergeType.MergeAbsolute;
 		}
 
 		private void FormatPane()
 		{
-			ResolveEmulator = MergeType.Merge;
+			ResolveEmulator = MergeType.MergeRelative;
 		}
 
 		private void ChangeImage()
@@ -556,22 +557,22 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// a group it takes that group's colour from EditGroupLedColours, indexed by
 				// GroupId.
 				this.valuesInstance.SendToDisplays(LedValueEventArgs.Create(this.SaveMenu
-					? LedStatus.Flashing
+					? LedStatus.Flash
 					: currentCueGroup.InGroup
-						? LedStatus.Flashing
+						? LedStatus.Flash
 						: LedStatus.On,
-					this.SaveMenu ? LedColourType.Default : ColourConstants.EditGroupLedColours[currentCueGroup.GroupId],
-					LedColourType.Default));
+					this.SaveMenu ? LedColourType.NotSet : ColourConstants.EditGroupLedColours[currentCueGroup.GroupId],
+					LedColourType.NotSet));
 
 				// The group edit control is shown as not valid when group edit mode is on, or when
 				// neither SaveMenu is set nor the selected cue is in a group.
 				var groupEnabled = this.SearchClient || !this.SaveMenu && !currentCueGroup.InGroup;
-				this.valuesInstance.SetOutputValidity(groupEnabled ? OutputValidity.Invalid : OutputValidity.Valid, update_display: true);
-				this.valuesInstance.SetInputValidity(groupEnabled ? InputValidity.Invalid : InputValidity.Valid, update_display: true);
+				this.valuesInstance.SetOutputValidity(groupEnabled ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, update_display: true);
+				this.valuesInstance.SetInputValidity(groupEnabled ? InputValidity.InputInvalid : InputValidity.InputValid, update_display: true);
 
 				// Amber takes priority over green when both SaveMenu and SearchClient are set.
-				this.parentId.SendToDisplays(LedValueEventArgs.Create(this.SaveMenu || this.SearchClient ? LedStatus.Flashing : LedStatus.On,
-					this.SaveMenu ? LedColourType.Amber : this.SearchClient ? LedColourType.Green : LedColourType.Default, LedColourType.Default));
+				this.parentId.SendToDisplays(LedValueEventArgs.Create(this.SaveMenu || this.SearchClient ? LedStatus.Flash : LedStatus.On,
+					this.SaveMenu ? LedColourType.Orange : this.SearchClient ? LedColourType.Green : LedColourType.NotSet, LedColourType.NotSet));
 			}
 		}
 		#endregion

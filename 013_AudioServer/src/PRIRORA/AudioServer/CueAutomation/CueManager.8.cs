@@ -29,8 +29,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.MergeType))
             {
-                windowEnabled.SendToDisplays(ResolveEmulator == MergeType.RecallSafeOverlayMerge ? LedValueEventArgs.On : LedValueEventArgs.Off);
-                lastName.SendToDisplays(ResolveEmulator == MergeType.RecallSafeOverwriteMerge ? LedValueEventArgs.On : LedValueEventArgs.Off);
+                windowEnabled.SendToDisplays(ResolveEmulator == MergeType.MergeAbsolute ? LedValueEventArgs.On : LedValueEventArgs.Off);
+                lastName.SendToDisplays(ResolveEmulator == MergeType.MergeRelative ? LedValueEventArgs.On : LedValueEventArgs.Off);
             }
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.GroupEdit))
@@ -86,14 +86,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                 if (CloneDockingPane(CurrentCue))
                 {
                     valuesCount.SendToDisplays(DisconnectSymbol ? LedValueEventArgs.On : LedValueEventArgs.Off);
-                    parentSyncObject.SetOutputValidity(DisconnectSymbol ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                    parentSyncObject.SetInputValidity(DisconnectSymbol ? InputValidity.Disabled : InputValidity.UserDefined, true);
+                    parentSyncObject.SetOutputValidity(DisconnectSymbol ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                    parentSyncObject.SetInputValidity(DisconnectSymbol ? InputValidity.InputInvalid : InputValidity.InputValid, true);
                 }
                 else
                 {
-                    valuesCount.SendToDisplays(LedValueEventArgs.Create(DisconnectSymbol ? LedStatus.On : LedStatus.Off, (LedColourType)(int)LedColourType.Saffron, (LedColourType)(int)LedColourType.Off));
-                    parentSyncObject.SetOutputValidity(DisconnectSymbol ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                    parentSyncObject.SetInputValidity(InputValidity.Disabled, true);
+                    valuesCount.SendToDisplays(LedValueEventArgs.Create(DisconnectSymbol ? LedStatus.On : LedStatus.Off, (LedColourType)(int)LedColourType.Orange, (LedColourType)(int)LedColourType.NotSet));
+                    parentSyncObject.SetOutputValidity(DisconnectSymbol ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                    parentSyncObject.SetInputValidity(InputValidity.InputInvalid, true);
                 }
 
                 PublishSelection();
@@ -106,8 +106,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.SceneIdBypass))
             {
-                rootPath.SetOutputValidity(SceneIdBypass ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                rootPath.SetInputValidity(SceneIdBypass ? InputValidity.Disabled : InputValidity.UserDefined, true);
+                rootPath.SetOutputValidity(SceneIdBypass ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                rootPath.SetInputValidity(SceneIdBypass ? InputValidity.InputInvalid : InputValidity.InputValid, true);
             }
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.FiringStatus))
@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             // then the lock cache, otherwise gold.
             if (aItemsToUpdate.Contains(ItemsToUpdate.CurrentCueHasChanges) && CloneDockingPane(CurrentCue))
             {
-                parentSyncObject.SetBaseColour(PreviewModeEnabled ? LedColourType.DarkTangerine : lockCache ? LedColourType.Magenta : LedColourType.Gold, true);
+                parentSyncObject.SetBaseColour(PreviewModeEnabled ? LedColourType.Orange : lockCache ? LedColourType.Magenta : LedColourType.Yellow, true);
                 parentSyncObject.SendToDisplays(AllocateForm ? LedValueEventArgs.On : LedValueEventArgs.Off);
             }
 
@@ -138,8 +138,8 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // must not overwrite its state.
                 if (!PreviewModeEnabled)
                 {
-                    logLength.SetOutputValidity(CurrentCueId == BuildBookmark ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                    logLength.SetInputValidity(CurrentCueId == BuildBookmark ? InputValidity.Disabled : InputValidity.UserDefined, true);
+                    logLength.SetOutputValidity(CurrentCueId == BuildBookmark ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                    logLength.SetInputValidity(CurrentCueId == BuildBookmark ? InputValidity.InputInvalid : InputValidity.InputValid, true);
                     logLength.SendToDisplays(LedValueEventArgs.Off);
                 }
             }
@@ -152,9 +152,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // The navigation buttons are disabled when there is no next or previous cue in the
                 // list used by the current mode.
                 var nextCueId = UpdatePane(SaveGroup == CueManagerMode.Save ? Uncheck : CleanServer);
-                valuesHandle.SetOutputValidity(nextCueId == null ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
+                valuesHandle.SetOutputValidity(nextCueId == null ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
                 var previousCueId = CleanComponent(SaveGroup == CueManagerMode.Save ? Uncheck : CleanServer);
-                firstPropStore.SetOutputValidity(previousCueId == null ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
+                firstPropStore.SetOutputValidity(previousCueId == null ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
             }
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.LockedStatus))
@@ -163,14 +163,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // the lock check to disable the group buttons.
                 if (JoinMemory(CurrentCue))
                 {
-                    parentSyncObject.SetInputValidity(InputValidity.Disabled, true);
-                    parentSyncObject.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(int)LedColourType.Saffron, (LedColourType)(int)LedColourType.Off));
-                    valuesCount.SendToDisplays(LedValueEventArgs.Create(DisconnectSymbol ? LedStatus.On : LedStatus.Off, (LedColourType)(byte)LedColourType.Saffron, (LedColourType)(byte)LedColourType.Off));
+                    parentSyncObject.SetInputValidity(InputValidity.InputInvalid, true);
+                    parentSyncObject.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(int)LedColourType.Orange, (LedColourType)(int)LedColourType.NotSet));
+                    valuesCount.SendToDisplays(LedValueEventArgs.Create(DisconnectSymbol ? LedStatus.On : LedStatus.Off, (LedColourType)(byte)LedColourType.Orange, (LedColourType)(byte)LedColourType.NotSet));
                     PublishSelection();
                 }
                 else
                 {
-                    parentSyncObject.SetInputValidity(DisconnectSymbol ? InputValidity.Disabled : InputValidity.UserDefined, true);
+                    parentSyncObject.SetInputValidity(DisconnectSymbol ? InputValidity.InputInvalid : InputValidity.InputValid, true);
                     // The store LED is shown only when there are changes and DisconnectSymbol is
                     // clear.
                     parentSyncObject.SendToDisplays(AllocateForm && !DisconnectSymbol ? LedValueEventArgs.On : LedValueEventArgs.Off);
@@ -181,8 +181,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.UndoFire))
             {
-                userDataMap.SetOutputValidity(userDataEnabled == 0 ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                userDataMap.SetInputValidity(userDataEnabled == 0 ? InputValidity.Disabled : InputValidity.UserDefined, true);
+                userDataMap.SetOutputValidity(userDataEnabled == 0 ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                userDataMap.SetInputValidity(userDataEnabled == 0 ? InputValidity.InputInvalid : InputValidity.InputValid, true);
                 userDataMap.SendToDisplays(LedValueEventArgs.Off);
             }
 
@@ -199,17 +199,17 @@ namespace PRIRORA.AudioServer.CueAutomation
                 activeMessage.SendToDisplays(PreviewModeEnabled ? BoolValueEventArgs.True : BoolValueEventArgs.False);
                 if (PreviewModeEnabled)
                 {
-                    logLength.SetOutputValidity(OutputValidity.UserDefined, true);
-                    logLength.SetInputValidity(InputValidity.UserDefined, true);
-                    logLength.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(byte)LedColourType.Green, (LedColourType)(byte)LedColourType.Off));
-                    rootWindow.SendToDisplays(LedValueEventArgs.Create(LedStatus.Flash, (LedColourType)(byte)LedColourType.Off, (LedColourType)(byte)LedColourType.DarkTangerine));
+                    logLength.SetOutputValidity(OutputValidity.OutputValid, true);
+                    logLength.SetInputValidity(InputValidity.InputValid, true);
+                    logLength.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(byte)LedColourType.Green, (LedColourType)(byte)LedColourType.NotSet));
+                    rootWindow.SendToDisplays(LedValueEventArgs.Create(LedStatus.Flash, (LedColourType)(byte)LedColourType.NotSet, (LedColourType)(byte)LedColourType.Orange));
                 }
                 else
                 {
-                    logLength.SetOutputValidity(CurrentCueId == BuildBookmark ? OutputValidity.Disabled : OutputValidity.UserDefined, true);
-                    logLength.SetInputValidity(CurrentCueId == BuildBookmark ? InputValidity.Disabled : InputValidity.UserDefined, true);
-                    logLength.SendToDisplays(LedValueEventArgs.Create(LedStatus.Off, (LedColourType)(byte)LedColourType.Off, (LedColourType)(byte)LedColourType.Off));
-                    rootWindow.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(byte)LedColourType.Off, (LedColourType)(byte)LedColourType.Off));
+                    logLength.SetOutputValidity(CurrentCueId == BuildBookmark ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
+                    logLength.SetInputValidity(CurrentCueId == BuildBookmark ? InputValidity.InputInvalid : InputValidity.InputValid, true);
+                    logLength.SendToDisplays(LedValueEventArgs.Create(LedStatus.Off, (LedColourType)(byte)LedColourType.NotSet, (LedColourType)(byte)LedColourType.NotSet));
+                    rootWindow.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, (LedColourType)(byte)LedColourType.NotSet, (LedColourType)(byte)LedColourType.NotSet));
                 }
             }
         }
@@ -224,28 +224,28 @@ namespace PRIRORA.AudioServer.CueAutomation
             if (SearchClient || JoinMemory(CurrentCue))
             {
                 nextManager.SendToDisplays(LedValueEventArgs.Off);
-                nextManager.SetOutputValidity(OutputValidity.Disabled, true);
-                nextManager.SetInputValidity(InputValidity.Disabled, true);
+                nextManager.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                nextManager.SetInputValidity(InputValidity.InputInvalid, true);
                 lastPropStore.SendToDisplays(LedValueEventArgs.Off);
-                lastPropStore.SetOutputValidity(OutputValidity.Disabled, true);
-                lastPropStore.SetInputValidity(InputValidity.Disabled, true);
-                windowEnabled.SetOutputValidity(OutputValidity.Disabled, true);
-                windowEnabled.SetInputValidity(InputValidity.Disabled, true);
-                lastName.SetOutputValidity(OutputValidity.Disabled, true);
-                lastName.SetInputValidity(InputValidity.Disabled, true);
+                lastPropStore.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                lastPropStore.SetInputValidity(InputValidity.InputInvalid, true);
+                windowEnabled.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                windowEnabled.SetInputValidity(InputValidity.InputInvalid, true);
+                lastName.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                lastName.SetInputValidity(InputValidity.InputInvalid, true);
             }
             else if (SaveMenu)
             {
-                nextManager.SendToDisplays(LedValueEventArgs.Create(BatchBuildOptions ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, (LedColourType)(byte)LedColourType.Off, (LedColourType)(byte)LedColourType.Off));
-                nextManager.SetOutputValidity(OutputValidity.UserDefined, true);
-                nextManager.SetInputValidity(InputValidity.UserDefined, true);
-                lastPropStore.SendToDisplays(LedValueEventArgs.Create(BatchBuildOptions ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, (LedColourType)(byte)LedColourType.Off, (LedColourType)(byte)LedColourType.Off));
-                lastPropStore.SetOutputValidity(OutputValidity.UserDefined, true);
-                lastPropStore.SetInputValidity(InputValidity.UserDefined, true);
-                windowEnabled.SetOutputValidity(OutputValidity.UserDefined, true);
-                windowEnabled.SetInputValidity(InputValidity.UserDefined, true);
-                lastName.SetOutputValidity(OutputValidity.UserDefined, true);
-                lastName.SetInputValidity(InputValidity.UserDefined, true);
+                nextManager.SendToDisplays(LedValueEventArgs.Create(BatchBuildOptions ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, (LedColourType)(byte)LedColourType.NotSet, (LedColourType)(byte)LedColourType.NotSet));
+                nextManager.SetOutputValidity(OutputValidity.OutputValid, true);
+                nextManager.SetInputValidity(InputValidity.InputValid, true);
+                lastPropStore.SendToDisplays(LedValueEventArgs.Create(BatchBuildOptions ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, (LedColourType)(byte)LedColourType.NotSet, (LedColourType)(byte)LedColourType.NotSet));
+                lastPropStore.SetOutputValidity(OutputValidity.OutputValid, true);
+                lastPropStore.SetInputValidity(InputValidity.InputValid, true);
+                windowEnabled.SetOutputValidity(OutputValidity.OutputValid, true);
+                windowEnabled.SetInputValidity(InputValidity.InputValid, true);
+                lastName.SetOutputValidity(OutputValidity.OutputValid, true);
+                lastName.SetInputValidity(InputValidity.InputValid, true);
             }
             else
             {
@@ -256,30 +256,30 @@ namespace PRIRORA.AudioServer.CueAutomation
                 if (groupId == CueGroupId.NoGroupId || IncreaseReference(groupId) <= 1)
                 {
                     nextManager.SendToDisplays(LedValueEventArgs.Off);
-                    nextManager.SetOutputValidity(OutputValidity.Disabled, true);
-                    nextManager.SetInputValidity(InputValidity.Disabled, true);
+                    nextManager.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                    nextManager.SetInputValidity(InputValidity.InputInvalid, true);
                     lastPropStore.SendToDisplays(LedValueEventArgs.Off);
-                    lastPropStore.SetOutputValidity(OutputValidity.Disabled, true);
-                    lastPropStore.SetInputValidity(InputValidity.Disabled, true);
-                    windowEnabled.SetOutputValidity(OutputValidity.Disabled, true);
-                    windowEnabled.SetInputValidity(InputValidity.Disabled, true);
-                    lastName.SetOutputValidity(OutputValidity.Disabled, true);
-                    lastName.SetInputValidity(InputValidity.Disabled, true);
+                    lastPropStore.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                    lastPropStore.SetInputValidity(InputValidity.InputInvalid, true);
+                    windowEnabled.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                    windowEnabled.SetInputValidity(InputValidity.InputInvalid, true);
+                    lastName.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                    lastName.SetInputValidity(InputValidity.InputInvalid, true);
                 }
                 else
                 {
                     // The group's edit LED is lit steadily when DeleteOutline is zero and flashes
                     // otherwise. The LED colour is looked up by group id.
-                    nextManager.SendToDisplays(LedValueEventArgs.Create(SelectComponent[groupId] ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, ColourConstants.EditGroupLedColours[groupId], (LedColourType)(byte)LedColourType.Off));
-                    nextManager.SetOutputValidity(OutputValidity.UserDefined, true);
-                    nextManager.SetInputValidity(InputValidity.UserDefined, true);
-                    lastPropStore.SendToDisplays(LedValueEventArgs.Create(SelectComponent[groupId] ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, ColourConstants.EditGroupLedColours[groupId], (LedColourType)(byte)LedColourType.Off));
-                    lastPropStore.SetOutputValidity(OutputValidity.UserDefined, true);
-                    lastPropStore.SetInputValidity(InputValidity.UserDefined, true);
-                    windowEnabled.SetOutputValidity(OutputValidity.UserDefined, true);
-                    windowEnabled.SetInputValidity(InputValidity.UserDefined, true);
-                    lastName.SetOutputValidity(OutputValidity.UserDefined, true);
-                    lastName.SetInputValidity(InputValidity.UserDefined, true);
+                    nextManager.SendToDisplays(LedValueEventArgs.Create(SelectComponent[groupId] ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, ColourConstants.EditGroupLedColours[groupId], (LedColourType)(byte)LedColourType.NotSet));
+                    nextManager.SetOutputValidity(OutputValidity.OutputValid, true);
+                    nextManager.SetInputValidity(InputValidity.InputValid, true);
+                    lastPropStore.SendToDisplays(LedValueEventArgs.Create(SelectComponent[groupId] ? (DeleteOutline == 0 ? LedStatus.On : LedStatus.Flash) : LedStatus.Off, ColourConstants.EditGroupLedColours[groupId], (LedColourType)(byte)LedColourType.NotSet));
+                    lastPropStore.SetOutputValidity(OutputValidity.OutputValid, true);
+                    lastPropStore.SetInputValidity(InputValidity.InputValid, true);
+                    windowEnabled.SetOutputValidity(OutputValidity.OutputValid, true);
+                    windowEnabled.SetInputValidity(InputValidity.InputValid, true);
+                    lastName.SetOutputValidity(OutputValidity.OutputValid, true);
+                    lastName.SetInputValidity(InputValidity.InputValid, true);
                 }
             }
         }

@@ -656,8 +656,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 			// Input and output validity both follow this single licensed feature.
 			bool flag = PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.LicenceViewer.GetLicensedFeatures().IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.AudioAutomationDawControl);
 			versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("Licensed Features Changed - IsValid {0}", flag));
-			this.queryCache.SetOutputValidity(flag ? OutputValidity.Valid : OutputValidity.Invalid, true);
-			this.queryCache.SetInputValidity(flag ? InputValidity.Valid : InputValidity.Invalid, true);
+			this.queryCache.SetOutputValidity(flag ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
+			this.queryCache.SetInputValidity(flag ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 		}
 
 		/// <summary>

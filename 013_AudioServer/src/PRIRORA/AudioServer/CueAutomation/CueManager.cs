@@ -9,11 +9,12 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using AudioServer;
-using AudioServer.Common.CueAutomation;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.EventManagement;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.GenericFunctionLib;
+using MenuItemType = AudioServer.MenuItemType;
+using ServerOptions = AudioServer.ServerOptions;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
