@@ -529,7 +529,7 @@ namespace AudioServer
         public MementoSerializationScheme EditPackage(int projectItemMajorVersion)
         {
             // Stored in the protocol format whatever the major version.
-            return MementoSerializationScheme.Protocol;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         private static readonly SeverityTraceSource managerList = new SeverityTraceSource("CuesParentProjectItem", SourceLevels.Warning);

@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 // Conversion mutates the scene in place, so it works on a copy.
                 m_scene = (Scene)scene.Clone();
-                m_scene.AllUpgradeDowngrade(UpgradeDowngrade.ToOldData, automationVersion, null);
+                m_scene.AllUpgradeDowngrade(UpgradeDowngrade.Downgrade, automationVersion, null);
             }
             else
             {
