@@ -14,7 +14,9 @@ using PRIRORA.Severity;
 namespace PRIRORA.AudioServer.CueAutomation
 {
     /// <summary>
-    /// The cue manager's state: the fields its pieces use and no piece declares.
+    /// The cue manager's state: the fields its pieces use and no piece declares. CueManager.cs names
+    /// the cue list, its lock, the current cue index, the edit group enables and the trace otherwise
+    /// than the other pieces; those names stand for the same state.
     /// </summary>
     public partial class CueManager
     {
@@ -26,16 +28,16 @@ namespace PRIRORA.AudioServer.CueAutomation
         private readonly SeverityTraceSource firstOptions = new SeverityTraceSource(nameof(CueManager) + ".Project(info)", SourceLevels.Information);
         private readonly SeverityTraceSource childLine = new SeverityTraceSource(nameof(CueManager) + ".Project", SourceLevels.Warning);
         private readonly SeverityTraceSource cancelDisposed = new SeverityTraceSource("SetFilters");
-        private readonly SeverityTraceSource _trace = managerList;
-        private readonly SeverityTraceSource _snapshotFireTrace = dataCache;
-        private readonly SeverityTraceSource _fireStatsTrace = dataCache;
+        private SeverityTraceSource _trace => managerList;
+        private SeverityTraceSource _snapshotFireTrace => dataCache;
+        private SeverityTraceSource _fireStatsTrace => dataCache;
 
         #endregion
 
         #region locks and signals
 
         private readonly ReaderWriterLockSlim childFilter = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
-        private readonly ReaderWriterLockSlim _listOperationsLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+        private ReaderWriterLockSlim _listOperationsLock => childFilter;
         private readonly object nextValues = new object();
         private readonly object nodeID = new object();
         private readonly object lineID = new object();
@@ -55,10 +57,10 @@ namespace PRIRORA.AudioServer.CueAutomation
         #region cue list
 
         private List<Cue> nextPropStore = new List<Cue>();
-        private List<Cue> _cues = new List<Cue>();
+        private List<Cue> _cues { get => nextPropStore; set => nextPropStore = value; }
         private int Uncheck;
         private int CleanServer;
-        private int _currentCueIndex;
+        private int _currentCueIndex { get => Uncheck; set => Uncheck = value; }
         private int _currentLockLessCue;
         private int nodeList;
         private int generatorCount;
@@ -79,7 +81,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         private List<CueValueEventArgs> keywordsMap = new List<CueValueEventArgs>();
         private List<bool> childLog = new List<bool>();
         private List<bool> windowHeader = new List<bool>();
-        private bool[] _groupEditEnabled;
+        private List<bool> _groupEditEnabled => windowHeader;
         private HashSet<ItemsToUpdate> timerHandle = new HashSet<ItemsToUpdate>();
         private Snapshot firstCancel;
         private Snapshot uriLength;
@@ -105,7 +107,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         #region modes and bypasses
 
-        private CueManagerMode SaveGroup;
+        private CueManagerMode SaveGroup { get => WorkAutomationState; set => WorkAutomationState = value; }
         private CueManagerMode _sceneEditMode;
         private AutomationSceneRecallMode _mode;
         private MergeType _mergeType;
