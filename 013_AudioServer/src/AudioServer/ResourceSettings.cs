@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using ProtoBuf;
 using ProtoBuf.Meta;
-using PRIRORA.Diagnostics.Platform;
 using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
@@ -530,7 +529,7 @@ namespace AudioServer
         public MementoSerializationScheme EditPackage(int projectItemMajorVersion)
         {
             // Stored in the protocol format whatever the major version.
-            return MementoSerializationScheme.Protocol;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         private static readonly SeverityTraceSource managerList = new SeverityTraceSource("CuesParentProjectItem", SourceLevels.Warning);
