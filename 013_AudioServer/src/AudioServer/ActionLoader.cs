@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.AudioServer.SystemCapabilities;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer

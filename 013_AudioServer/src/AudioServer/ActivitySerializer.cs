@@ -4,6 +4,7 @@ using System.Diagnostics;
 
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using PRIRORA.AudioServer.ProductionAutomation;
 
 namespace AudioServer
 {

@@ -1,5 +1,5 @@
 using PRIRORA.AssignerGroups;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.NetworkTypes;
@@ -35,12 +35,12 @@ namespace AudioServer
 
         ControlGroup CreateControlGroup()
         {
-            ControlGroup group = new ControlGroup("ProdAutoShowfileLoadControls", AssignerRegularity.AssignerControllerPartRegularity, 0, 0);
+            ControlGroup group = new ControlGroup("ProdAutoShowfileLoadControls", AssignerRegularity.PerConsole, 0, 0);
 
             // Controls are numbered 0 to count-1 but functions 1 to count, so control 0 loads
             // showfile 1. With a count of 4, controls 0 to 3 drive functions 1 to 4.
             for(int index = 0; index < this.showfileCount; index ++)
-            {   group.AddControl("ProdAutoShowfileLoad", AssignerRegularity.AssignerControllerPartRegularity, 0, index);
+            {   group.AddControl("ProdAutoShowfileLoad", AssignerRegularity.PerConsole, 0, index);
             }
 
             return group;
@@ -49,10 +49,10 @@ namespace AudioServer
 
         FunctionGroup CreateFunctionGroup()
         {
-            FunctionGroup group = new FunctionGroup("ProdAutoShowfileLoadFunctions", AssignerRegularity.AssignerControllerPartRegularity, 0, 0);
+            FunctionGroup group = new FunctionGroup("ProdAutoShowfileLoadFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for(int index = 1; index <= this.showfileCount; index ++)
-            {   group.AddFunction("ShowfileQuickLoad", AssignerRegularity.AssignerControllerPartRegularity, 0, index);
+            {   group.AddFunction("ShowfileQuickLoad", AssignerRegularity.PerConsole, 0, index);
             }
 
             return group;

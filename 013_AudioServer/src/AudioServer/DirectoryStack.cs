@@ -24,9 +24,9 @@ namespace AudioServer
 
         public DirectoryStack(string name, AssignerRegularity regularity, int regular)
             : base(
-            name, regularity, regular, 0, DisplayAs.PathList, emptyValue,
-            InputValidity.Nothing,
-            OutputValidity.Control, DisplayUnits.None, LedColourType.Black, true)
+            name, regularity, regular, 0, DisplayAs.DisplayAsPathList, emptyValue,
+            InputValidity.InputInvalid,
+            OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Black, true)
         {
             this.AddLegends(legends);
 
@@ -49,7 +49,7 @@ namespace AudioServer
             }
             else
             {
-                value = new PathListValue(paths.Select(o => new PathId(o.Regularity, o.Regular)));
+                value = new PathListValue(paths.Select(o => new PathId(o.Regularity, o.Regular)).ToList());
             }
 
             this.SendToDisplays(value);

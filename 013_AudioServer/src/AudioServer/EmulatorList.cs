@@ -29,7 +29,7 @@ namespace AudioServer
 
             this.SetFunctions(
                 new RegularityRegularGenericAssignerFunction(
-                    new FunctionId(name, regularity, regular, 0), legends, this, DisplayAs.ConsolePath
+                    new FunctionId(name, regularity, regular, 0), legends, this, DisplayAs.DisplayAsRegularityAndRegular
                     ),
                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ProductionAutomation),
                 new NoGenericGrouping(this)

@@ -1,3 +1,4 @@
+using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

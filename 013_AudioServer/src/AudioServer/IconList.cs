@@ -58,7 +58,7 @@ namespace AudioServer
             => ReplaceTeltanex(nameToken ? SwitchValueEventArgs.On : SwitchValueEventArgs.Off);
 
         /// <summary>
-        /// True when output is valid and the LED status is not red
+        /// True when output is valid and the LED status is not off
         /// </summary>
         public bool InsertAddin()
         {
@@ -71,9 +71,9 @@ namespace AudioServer
                     this, LastValue.GetType());
             }
 
-            // Every LED status except red counts as on, provided output is valid.
+            // Every LED status except off counts as on, provided output is valid.
             return OutputValid && null != id 
-                && LedStatus.red != id.LedStatus;
+                && LedStatus.Off != id.LedStatus;
         }
 
         #endregion

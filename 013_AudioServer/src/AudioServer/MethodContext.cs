@@ -47,7 +47,7 @@ namespace AudioServer
 
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("ProdAutoShowfileControlEnabled", SourceLevels.Warning);
         private readonly ProdAutoSystem prodAutoSystem;
-        private static readonly BoolValueEventArgs defaultValue = new BoolValueEventArgs(false);
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.GetBoolValueEventArgs(false);
         private static readonly string[] assignerNames = { "Show", "Show Enabled", "Showfile Load Enabled" };
     }
 }

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.ProductionAutomation;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.GenericFunctionLib;
@@ -88,24 +88,24 @@ namespace AudioServer
         }
 
         static readonly SeverityTraceSource trace                          = new SeverityTraceSource("ProdAutoPathAssignments");
-        static readonly RegularAndRegularity noRegular                      = new RegularAndRegularity(AssignerRegularity.NoAssignerType, 0);
+        static readonly RegularAndRegularity noRegular                      = new RegularAndRegularity(AssignerRegularity.NotSet, 0);
 
         static readonly HashSet<AssignerRegularity> consoleRegularities   = new HashSet<AssignerRegularity>
         																{
-        																	AssignerRegularity.ConsoleStereoChannelOutputRegularity, 
-        																	AssignerRegularity.ConsoleSurroundChannelOutputRegularity,
-        																	AssignerRegularity.ConsoleStereoMasterOutputRegularity, 
-        																	AssignerRegularity.ConsoleSurroundMasterOutputRegularity,
-        																	AssignerRegularity.MonitorConsole6to4MeterRegularity,
-        																	AssignerRegularity.MonitorConsole6to4Bus2SourceRegularity, 
-        																	AssignerRegularity.MonitorConsole6to4Bus1SourceRegularity
+        																	AssignerRegularity.PerChan, 
+        																	AssignerRegularity.PerChan,
+        																	AssignerRegularity.PerMaster, 
+        																	AssignerRegularity.PerMaster,
+        																	AssignerRegularity.PerStem,
+        																	AssignerRegularity.PerStem, 
+        																	AssignerRegularity.PerAux
         																};
 
         /// <summary>
         /// NoAssignerType is added so that a controller path can be assigned to nothing, meaning
         /// disconnected.
         /// </summary>
-        static readonly AssignerRegularity[]                                        assignableRegularities = consoleRegularities.Concat(new[] {AssignerRegularity.NoAssignerType}).ToArray();
+        static readonly AssignerRegularity[]                                        assignableRegularities = consoleRegularities.Concat(new[] {AssignerRegularity.NotSet}).ToArray();
 
         /// <summary>
         /// Whether the assigner type is one of the console path types that controller paths can be connected to.
@@ -164,7 +164,7 @@ namespace AudioServer
                 {   assignment.GenericAssignerFunction.SetValidity(false);
                     // An invalidated path also has its assignment value reset, so a path that no
                     // longer counts does not stay connected.
-                    assignment.SetValue(EmulatorList.manager, false, FunctionNewValueOrigin.Management);
+                    assignment.SetValue(EmulatorList.manager, false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }
@@ -185,7 +185,7 @@ namespace AudioServer
                 if(!controllerToConsole.ContainsKey(controllerPath))
                 {   trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Attempt to connect invalid controller Path {0}.", controllerPath);
                 }
-                else if(consolePath.Regularity != AssignerRegularity.NoAssignerType && !consoleToControllers.ContainsKey(consolePath))
+                else if(consolePath.Regularity != AssignerRegularity.NotSet && !consoleToControllers.ContainsKey(consolePath))
                 {   trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Attempt to connect invalid console Path {0}.", consolePath);
                 }
                 else
@@ -198,7 +198,7 @@ namespace AudioServer
 
                     // The controller is first removed from its previous console path, so a
                     // controller is always in at most one set.
-                    if(previousConsolePath.Regularity != AssignerRegularity.NoAssignerType)
+                    if(previousConsolePath.Regularity != AssignerRegularity.NotSet)
                     {
                         HashSet<RegularAndRegularity> previousControllers;
                         if(consoleToControllers.TryGetValue(previousConsolePath, out previousControllers))
@@ -209,7 +209,7 @@ namespace AudioServer
                         }
                     }
 
-                    if(consolePath.Regularity != AssignerRegularity.NoAssignerType)
+                    if(consolePath.Regularity != AssignerRegularity.NotSet)
                     {
                         consoleToControllers[consolePath].Add(controllerPath);
                     }
@@ -222,13 +222,13 @@ namespace AudioServer
             {
                 groups.BatchBuildEmulator(controllerPath.Regularity, controllerPath.Regular, consolePath.Regularity, consolePath.Regular);
 
-                if(consolePath.Regularity != AssignerRegularity.NoAssignerType)
+                if(consolePath.Regularity != AssignerRegularity.NotSet)
                 {   UpdateConnectedControllerPaths(consolePath);
                 }
 
                 // Reconnecting to the same console path updates its listing twice, which does no
                 // harm.
-                if(previousConsolePath != null && previousConsolePath.Regularity != AssignerRegularity.NoAssignerType)
+                if(previousConsolePath != null && previousConsolePath.Regularity != AssignerRegularity.NotSet)
                 {   UpdateConnectedControllerPaths(previousConsolePath);
                 }
             }

@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioServer.ConsoleControl.Assigner;
+using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 

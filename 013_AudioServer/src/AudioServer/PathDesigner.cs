@@ -1,3 +1,5 @@
+using PRIRORA.AudioServer.ProductionAutomation;
+
 namespace AudioServer;
 
 /// <summary>

@@ -143,14 +143,14 @@ namespace AudioServer
                         innerGroup.AddFunction(GroupBuilder.NoFunctionId);
                         innerGroup.AddFunction(GroupBuilder.NoFunctionId);
                     }
-                    else if (faderType == PathFaderType.ChannelType || faderType == PathFaderType.MasterType)
+                    else if (faderType == PathFaderType.PrimaryFader || faderType == PathFaderType.SecondaryFader)
                     {
-                        innerGroup.AddFunction("PathLabel", location: AssignerFunctionLocation.BeforeController);
+                        innerGroup.AddFunction("PathLabel", location: AssignerFunctionLocation.AudioServer);
                         // Channel and master paths differ only in the gain function; master paths
                         // use "FaderGain2".
-                        innerGroup.AddFunction(faderType == PathFaderType.ChannelType ? "FaderGain" : "FaderGain2", location: AssignerFunctionLocation.BeforeController);
-                        innerGroup.AddFunction("FaderMute", location: AssignerFunctionLocation.BeforeController);
-                        innerGroup.AddFunction("PFL", location: AssignerFunctionLocation.BeforeController);
+                        innerGroup.AddFunction(faderType == PathFaderType.PrimaryFader ? "FaderGain" : "FaderGain2", location: AssignerFunctionLocation.AudioServer);
+                        innerGroup.AddFunction("FaderMute", location: AssignerFunctionLocation.AudioServer);
+                        innerGroup.AddFunction("PFL", location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -230,7 +230,7 @@ namespace AudioServer
                 {
                     // NoAssignerType means disconnect, so outerFunctionGroup stays null and the
                     // controls are given no functions.
-                    if (consoleRegularity != AssignerRegularity.NoAssignerType)
+                    if (consoleRegularity != AssignerRegularity.NotSet)
                     {
                         Dictionary<int, GroupService> consoleGroups;
                         GroupService groupService;

@@ -68,8 +68,8 @@ namespace AudioServer
         {
             // Validity counts only when it comes from a control, so any other source makes output
             // invalid and subclasses fall back to defaults.
-            this.OutputValid = e.OutputValid == OutputValidity.Control;
-            this.InputValid = e.InputValid == InputValidity.Control;
+            this.OutputValid = e.OutputValid == OutputValidity.OutputValid;
+            this.InputValid = e.InputValid == InputValidity.InputValid;
             this.FunctionTouched = e.IsTouched;
 
             // Without a valid input the automation side still needs the current output, so a push

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.AudioServer.OscControl.Assigner;
+using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer

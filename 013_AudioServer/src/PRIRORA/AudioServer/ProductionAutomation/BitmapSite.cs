@@ -3,6 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using AudioServer;
 
 namespace PRIRORA.AudioServer.ProductionAutomation
 {
@@ -60,7 +61,7 @@ namespace PRIRORA.AudioServer.ProductionAutomation
 
         NetworkStream.NackErrorCodes PathDesigner.FormatStream(ushort cmdId, NetworkStream.VectorManager msg)
         {
-            var ret = NetworkStream.NackErrorCodes.NoErr;
+            var ret = NetworkStream.NackErrorCodes.NoError;
             if (cmdId == _readCommandId)
             {
                 if (msg.BatchBuildEmulator != 2)

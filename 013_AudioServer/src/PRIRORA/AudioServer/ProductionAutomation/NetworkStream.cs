@@ -13,6 +13,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using AudioServer;
 
 #endregion
 namespace PRIRORA.AudioServer.ProductionAutomation
@@ -409,13 +410,13 @@ namespace PRIRORA.AudioServer.ProductionAutomation
 
             // The stream calls back into this object through CheckPacket to find frame boundaries
             // and ProcessPacket to deliver complete frames.
-            serialStream = new NetworkSerialStream("ProductionAutomation", NetAdapterId.Eth4, 10001, this, this, kMaxMessageLength);
+            serialStream = new NetworkSerialStream("ProductionAutomation", NetAdapterId.StudioIntegration, 10001, this, this, kMaxMessageLength);
 
             Thread commsThread = new Thread(CommsThreadLoop) { IsBackground = true, Name = "Production Automation Comms Thread" };
             ThreadManager.Add(commsThread);
             commsThread.Start();
 
-            new PressHoldSwitch(new LedEventTriggerSwitchAssignerFunction("ProductionAutomationRestartConnection", AssignerRegularity.Fourth, 0, 0, new string[] { "Rsrt", "Restart Comms" }, RestartConnection, LedStatus.Flash, LedStatus.On, LedColourType.Default).Id, "PressHold.ProductionAutomationRestartConnection", false, false, null, null);
+            new PressHoldSwitch(new LedEventTriggerSwitchAssignerFunction("ProductionAutomationRestartConnection", AssignerRegularity.PerConsole, 0, 0, new string[] { "Rsrt", "Restart Comms" }, RestartConnection, LedStatus.Flash, LedStatus.On, LedColourType.NotSet).Id, "PressHold.ProductionAutomationRestartConnection", false, false, null, null);
         }
 
         #endregion Constructor
@@ -821,6 +822,7 @@ namespace PRIRORA.AudioServer.ProductionAutomation
         [Flags]
         public enum NackErrorCodes : byte
         {
+            NoError = 0x00,
             ProtocolError = 0x01,
             ChecksumError = 0x02,
             ByteCountError = 0x04,

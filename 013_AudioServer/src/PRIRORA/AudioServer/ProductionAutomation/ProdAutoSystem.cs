@@ -4,6 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 using AudioServer;
+using DeviceTable = AudioServer.DeviceTable;
 
 namespace PRIRORA.AudioServer.ProductionAutomation
 {

@@ -1,3 +1,4 @@
+using AudioServer;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.AudioServer.ProductionAutomation
@@ -43,32 +44,32 @@ namespace PRIRORA.AudioServer.ProductionAutomation
                 var ctrlIdx = i + 1;
                 // Faders start at -10000; the same value is used for summing paths.
                 new FormContext(faderHandlerPhy, i,
-                    new ControlId("ProdAutoFader", AssignerRegularity.ProdAutoChannel, ctrlIdx, 0), -10000);
+                    new ControlId("ProdAutoFader", AssignerRegularity.PerControllerChan, ctrlIdx, 0), -10000);
 
                 new TextFile(nameHandlerPhy, i,
-                    new ControlId("ProdAutoPathName", AssignerRegularity.ProdAutoChannel, ctrlIdx, 0));
+                    new ControlId("ProdAutoPathName", AssignerRegularity.PerControllerChan, ctrlIdx, 0));
 
                 new PageStream(muteHandlerPhy, i,
-                    new ControlId("ProdAutoMute", AssignerRegularity.ProdAutoChannel, ctrlIdx, 0), false);
+                    new ControlId("ProdAutoMute", AssignerRegularity.PerControllerChan, ctrlIdx, 0), false);
 
                 new PageStream(pflHandlerPhy, i,
-                    new ControlId("ProdAutoPfl", AssignerRegularity.ProdAutoChannel, ctrlIdx, 0), false);
+                    new ControlId("ProdAutoPfl", AssignerRegularity.PerControllerChan, ctrlIdx, 0), false);
             }
 
             for (var i = 0; i < totalCtrlsSum; i++)
             {
                 var ctrlIdx = i + 1;
                 new FormContext(faderHandlerSum, i,
-                    new ControlId("ProdAutoFader", AssignerRegularity.ProdAutoMaster, ctrlIdx, 0), -10000);
+                    new ControlId("ProdAutoFader", AssignerRegularity.PerControllerMaster, ctrlIdx, 0), -10000);
 
                 new TextFile(nameHandlerSum, i,
-                    new ControlId("ProdAutoPathName", AssignerRegularity.ProdAutoMaster, ctrlIdx, 0));
+                    new ControlId("ProdAutoPathName", AssignerRegularity.PerControllerMaster, ctrlIdx, 0));
 
                 new PageStream(muteHandlerSum, i,
-                    new ControlId("ProdAutoMute", AssignerRegularity.ProdAutoMaster, ctrlIdx, 0), false);
+                    new ControlId("ProdAutoMute", AssignerRegularity.PerControllerMaster, ctrlIdx, 0), false);
 
                 new PageStream(pflHandlerSum, i,
-                    new ControlId("ProdAutoPfl", AssignerRegularity.ProdAutoMaster, ctrlIdx, 0), false);
+                    new ControlId("ProdAutoPfl", AssignerRegularity.PerControllerMaster, ctrlIdx, 0), false);
             }
 
             for (var i = 0; i < showfileCount; i++)
@@ -76,7 +77,7 @@ namespace PRIRORA.AudioServer.ProductionAutomation
                 // Showfile switches use the index as the second id field and 0 as the first,
                 // unlike the paths, and start true.
                 new PageStream(showfileLoadHandler, i,
-                    new ControlId("ProdAutoShowfileLoad", AssignerRegularity.Showfile, 0, i), true);
+                    new ControlId("ProdAutoShowfileLoad", AssignerRegularity.PerConsole, 0, i), true);
             }
         }
     }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using PRIRORA.GenericFunctionLib;
+using Constants = PRIRORA.NetworkTypes.Constants;
+using MethodContext = AudioServer.MethodContext;
 
 namespace PRIRORA.AudioServer.ProductionAutomation
 {
@@ -20,8 +23,8 @@ namespace PRIRORA.AudioServer.ProductionAutomation
 
         private static readonly Dictionary<ControllerPathType, AssignerRegularity> pathRegularities = new Dictionary<ControllerPathType, AssignerRegularity>
                                                                                                  {
-                                                                                                     { ControllerPathType.Channel, AssignerRegularity.Seventh },
-                                                                                                     { ControllerPathType.Master,  AssignerRegularity.Eighth}
+                                                                                                     { ControllerPathType.Channel, AssignerRegularity.PerControllerChan },
+                                                                                                     { ControllerPathType.Master,  AssignerRegularity.PerControllerMaster}
                                                                                                  };
 
         private static readonly Dictionary<ControllerPathType, string[]> pathNames = new Dictionary<ControllerPathType, string[]>
@@ -48,11 +51,11 @@ namespace PRIRORA.AudioServer.ProductionAutomation
             {
                 // The knob's maximum is the number of regulars for that path type's regularity, so
                 // at most every path of that type can be enabled.
-                numPathsEnabledFunctions.Add(controlPath, new BookmarkList("Num" + controlPath + "PathsEnabled", AssignerRegularity.Fourth, 0, 0, pathNames[controlPath], DisposeStream(controlPath), controlPath));
+                numPathsEnabledFunctions.Add(controlPath, new BookmarkList("Num" + controlPath + "PathsEnabled", AssignerRegularity.PerConsole, 0, 0, pathNames[controlPath], DisposeStream(controlPath), controlPath));
             }
 
-            enableFunction = new RegistryToken("ProductionAutomationEnable", AssignerRegularity.Fourth, 0, 0);
-            showfileControlEnabledFunction = new MethodContext("ProductionAutomationShowfileControlEnabled", AssignerRegularity.Fourth, 0, 0, system);
+            enableFunction = new RegistryToken("ProductionAutomationEnable", AssignerRegularity.PerConsole, 0, 0);
+            showfileControlEnabledFunction = new MethodContext("ProductionAutomationShowfileControlEnabled", AssignerRegularity.PerConsole, 0, 0, system);
         }
 
         #endregion
@@ -89,7 +92,7 @@ namespace PRIRORA.AudioServer.ProductionAutomation
     {
         #region Static
 
-        private static readonly BoolValueEventArgs defaultValue = new BoolValueEventArgs(false);
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.GetBoolValueEventArgs(false);
 
         private static readonly string[] switchNames = { "Enbl", "Automation Control Enabled" };
         #endregion
@@ -100,7 +103,7 @@ namespace PRIRORA.AudioServer.ProductionAutomation
             : base(defaultValue, false)
         {
             SetFunctions(new SwitchGenericAssignerFunction(id, regular, edit, index, switchNames, this),
-                         new GenericFunctionLib.ShowfileStorageGenericStorage(this, GenericFunctionLib.GenericStorageProjectItemType.ShowfileSpecific),
+                         new GenericFunctionLib.ShowfileStorageGenericStorage(this, GenericFunctionLib.GenericStorageProjectItemType.ProductionAutomation),
                          new GenericFunctionLib.NoGenericGrouping(this));
         }
 
@@ -139,8 +142,8 @@ namespace PRIRORA.AudioServer.ProductionAutomation
             : base(defaultValue, 0, maxValue)
         {
             this.pathType = pathType;
-            SetFunctions(new KnobGenericAssignerFunction(id, regular, edit, index, DisplayAs.PlainInteger, names, this),
-                         new GenericFunctionLib.ShowfileStorageGenericStorage(this, GenericFunctionLib.GenericStorageProjectItemType.ShowfileSpecific),
+            SetFunctions(new KnobGenericAssignerFunction(id, regular, edit, index, DisplayAs.DisplayAsInt, names, this),
+                         new GenericFunctionLib.ShowfileStorageGenericStorage(this, GenericFunctionLib.GenericStorageProjectItemType.ProductionAutomation),
                          new GenericFunctionLib.NoGenericGrouping(this));
         }
 
