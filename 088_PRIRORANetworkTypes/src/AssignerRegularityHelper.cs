@@ -92,11 +92,13 @@ namespace PRIRORA.NetworkTypes
             // and so are a tile's layers, a layer's banks and ipMIDI ports (port 1 on the first ipMIDI UDP port).
             // The surface's strips are numbered from 1 too, twelve a bay (the channel tile's strip regulars),
             // and the local MADI buffer cards (a card's index plus one, as their functions are addressed),
-            // and the effects racks and rack slots (EffectsRackMap's 1-based slots; 253's FXRackInfo lists Min to Max).
+            // and the effects racks and rack slots (EffectsRackMap's 1-based slots; 253's FXRackInfo lists Min to Max),
+            // and the production automation controller paths (013's ServerService: control = slot + 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
-                || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot ? 1 : 0;
+                || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot
+                || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster ? 1 : 0;
         }
 
         /// <summary>
