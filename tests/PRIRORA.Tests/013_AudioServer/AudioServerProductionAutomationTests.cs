@@ -16,16 +16,21 @@ namespace PRIRORA.Tests.AudioServer
     /// The start's "Production Automation" step (013's ProdAutoSystem): the automation system's link, a
     /// NetworkSerialStream that NetworkStream frames, here on this machine's loopback address (the shipped
     /// NetworkSerialStreams.cfg) at the code's port 10001. The system is made once for the test run, as the
-    /// start makes it once (its functions and its listener are registered once per process).
+    /// start makes it once (its functions are registered once per process); afterwards its link is closed and
+    /// the system's singleton put back.
     /// </summary>
-    public class AudioServerProductionAutomationTests
+    public sealed class ProdAutoSystemFixture : IDisposable
     {
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
         }
 
-        private static readonly Lazy<ProdAutoSystem> TheSystem = new Lazy<ProdAutoSystem>(() =>
+        private static readonly FieldInfo TheSystemField = typeof(ProdAutoSystem).GetField("theSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object previousSystem = TheSystemField.GetValue(null);
+        private readonly ProdAutoSystem system = Make();
+
+        private static ProdAutoSystem Make()
         {
             lock (typeof(Assigner))
             {
@@ -57,7 +62,20 @@ namespace PRIRORA.Tests.AudioServer
             }
             system.InitConnection();
             return system;
-        });
+        }
+
+        public void Dispose()
+        {
+            object comms = typeof(ProdAutoSystem).GetProperty("Comms", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            object link = comms.GetType().GetField("serialStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(comms);
+            link.GetType().GetField("enabled", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(link, false);
+            link.GetType().GetMethod("RestartNetworkConnection").Invoke(link, null);
+            TheSystemField.SetValue(null, previousSystem);
+        }
+    }
+
+    public class AudioServerProductionAutomationTests : IClassFixture<ProdAutoSystemFixture>
+    {
 
         /// <summary>
         /// A command frame: start byte, byte count (command id to the byte before the checksum), type, command id,
@@ -74,7 +92,6 @@ namespace PRIRORA.Tests.AudioServer
 
         private static TcpClient Connect()
         {
-            var unused = TheSystem.Value;
             var client = new TcpClient("127.0.0.1", 10001) { ReceiveTimeout = 5000 };
             return client;
         }
