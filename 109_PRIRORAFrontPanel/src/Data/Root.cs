@@ -21,6 +21,7 @@ using PRIRORA.ViewModel.Clock;
 using PRIRORA.ViewModel.Connectivity;
 using PRIRORA.ViewModel.SignalSwitcher;
 using PRIRORA.ViewModel.StatusMessage;
+using PRIRORA.ViewModel.StatusBar;
 using PRIRORA.GUIUtils.OverviewGuiUtils;
 using PRIRORA.MelleNor.ViewModels.Live;
 
@@ -47,7 +48,7 @@ namespace PRIRORA.FrontPanel.Data
 		public LayerManagerViewModel LayerManagerViewModel { get; }
 		public LiveShowfileManagerViewModel Showfiles { get; }
 		public PresetsFileManagerViewModel Presets { get; }
-		public PatchRoutingViewModel PatchRouting { get; }
+		public RecallableRoutingViewModel PatchRouting { get; }
 		public ClockSetupViewModel ClockSetupViewModel { get; }
 		public TalkbackGroupsViewModel TalkbackGroups { get; }
 		public EventManagerViewModel EventManager { get; }
@@ -72,7 +73,7 @@ namespace PRIRORA.FrontPanel.Data
 		public LedAssignerControlViewModel OverviewScreenSelection { get; }
 		public LedAssignerControlViewModel AutomationScreenSelection { get; }
 		public LedAssignerControlViewModel EffectsScreenSelection { get; }
-		public CurrentStatusMessageViewModel CurrentStatusMessageDisplay { get; }
+		public StatusBarViewModel CurrentStatusMessageDisplay { get; }
 		public ShowfileStatusViewModel ShowfileStatus { get; }
 		public LabelDisplayViewModel SelectedCueText { get; }
 		public UriStringViewModel ShowfileName { get; }
@@ -136,7 +137,7 @@ namespace PRIRORA.FrontPanel.Data
                 MelleNor = new MelleNorViewModel(),
                 Showfiles = new LiveShowfileManagerViewModel(),
                 Presets = new PresetsFileManagerViewModel(),
-                PatchRouting = new PatchRoutingViewModel(),
+                PatchRouting = new RecallableRoutingViewModel(),
                 SystemDriveSpaceViewModel.Instance,
                 SelectNoneScreen = new LedSwitchAssignerControlViewModel(),
                 NoneScreenSelection = new LedAssignerControlViewModel(),
@@ -144,7 +145,7 @@ namespace PRIRORA.FrontPanel.Data
                 AutomationScreenSelection = new LedAssignerControlViewModel(),
                 EffectsScreenSelection = new LedAssignerControlViewModel(),
                 FunctionPanelLegendViewModel = new FunctionPanelLegendViewModel(),
-                CurrentStatusMessageDisplay = new CurrentStatusMessageViewModel(),
+                CurrentStatusMessageDisplay = new StatusBarViewModel(),
                 ShowfileStatus = new ShowfileStatusViewModel(),
                 SelectedCueText = new LabelDisplayViewModel(),
                 ShowfileName = new UriStringViewModel(""),
