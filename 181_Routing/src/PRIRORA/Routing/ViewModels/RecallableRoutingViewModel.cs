@@ -13,6 +13,7 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.FileBrowser;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.FileSystem;
+using BrowserPaneType = PRIRORA.UIFramework.FileBrowser.BrowserPaneType;
 
 namespace PRIRORA.Routing.ViewModels
 {
