@@ -22,7 +22,7 @@ using PRIRORA.ViewModel.Connectivity;
 using PRIRORA.ViewModel.SignalSwitcher;
 using PRIRORA.ViewModel.StatusMessage;
 using PRIRORA.ViewModel.StatusBar;
-using PRIRORA.GUIUtils.OverviewGuiUtils;
+using static PRIRORA.GUIUtils.OverviewGuiUtils;
 using PRIRORA.MelleNor.ViewModels.Live;
 
 namespace PRIRORA.FrontPanel.Data
