@@ -11,6 +11,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.TempoTapTimer;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 
 namespace AudioServer
@@ -69,7 +70,7 @@ namespace AudioServer
             var effectsRackSlot = new EffectsRackSlot(
                ioInstanceService,
                this,
-               AssignerRegularity.EffectsRacks,
+               AssignerRegularity.PerRackSlot,
                regularOffsetAsEffectsRack,
                chipEffect,
                rackConfigDatabase);
@@ -130,7 +131,7 @@ namespace AudioServer
          // Integer division: the number of effects per rack is the total EffectsRacks regulars
          // divided by the InsideFastDsps regulars. For example, 32 / 8 = 4, which gives indices 1
          // to 4.
-         get { return AssignerRegularityHelper.Max(AssignerRegularity.EffectsRacks)/AssignerRegularityHelper.Max(AssignerRegularity.InsideFastDsps); }
+         get { return AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot)/AssignerRegularityHelper.Max(AssignerRegularity.PerRack); }
       }
 
       #endregion

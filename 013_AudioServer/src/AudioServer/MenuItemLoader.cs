@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using EnumGenericFunction = PRIRORA.GenericFunctionLib.EnumGenericFunction<PRIRORA.NetworkTypes.SoloBusToFeed>;
 
-using PRIRORA.AudioServer.BusLib;
 using PRIRORA.AudioServer.EffectsRackLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -33,7 +32,7 @@ namespace AudioServer
         /// <param name="reasonInstance">The effects rack whose slots are updated.</param>
         public MenuItemLoader(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, SoloBusToFeed activeNames, IEnumerable<SoloBusToFeed> colorEnabled, 
             DeviceStack reasonInstance)
-            : base(new EnumValueEventArgs<SoloBusToFeed>(activeNames), colorEnabled, false)
+            : base(EnumValueEventArgs<SoloBusToFeed>.GetEnumValueEventArgs(activeNames), colorEnabled, false)
         {
             // The rack is kept so each later change of feed choice can be pushed to all of its
             // slots.
@@ -61,7 +60,7 @@ namespace AudioServer
         {
             // Every slot of the rack is told about the change, not only slots in use, so each one
             // picks up the new solo bus feed.
-            foreach (EffectsRackSlot slot in windowToken.DeployCommand)
+            foreach (EffectsRackSlot slot in windowToken.EffectRackSlots)
             {
                 slot.ResolveAssistant();
             }

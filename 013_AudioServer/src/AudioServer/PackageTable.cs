@@ -1,7 +1,6 @@
 using System.Diagnostics;
 
 using PRIRORA.AssignerLib;
-using PRIRORA.GenericFunction;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer

@@ -19,7 +19,7 @@ namespace AudioServer
 
         private readonly OptionsAttribute nameFunction;
 
-        public MethodDesigner(AssignerRegularity regularity, int index, string defaultName, bool editable, AutoSection section = AutoSection.Console, bool highlight = false) :
+        public MethodDesigner(AssignerRegularity regularity, int index, string defaultName, bool editable, AutoSection section = AutoSection.NotSet, bool highlight = false) :
 			base(regularity , index, section, LedColourType.None, highlight )
 		{
 			// The name is stored as an editable or fixed text option at sub-index 0.

@@ -119,7 +119,7 @@ namespace AudioServer
         private static readonly Dictionary<EffectsRackType, EffectTypeInfo> effectTypeInfos = new Dictionary<EffectsRackType, EffectTypeInfo>
         {
             { EffectsRackType.MLimiter, new EffectTypeInfo(EffectsRackType.MLimiter, 1, CreateMLimiter, blockCount: 4) },
-            { EffectsRackType.GEQ, new EffectTypeInfo(EffectsRackType.GEQ, 1, CreateGeq, groupLimit: 3) },
+            { EffectsRackType.GraphicEQ, new EffectTypeInfo(EffectsRackType.GraphicEQ, 1, CreateGeq, groupLimit: 3) },
             { EffectsRackType.GEQ_Mono, new EffectTypeInfo(EffectsRackType.GEQ_Mono, 1, CreateGeqMono, flags: 1) },
             { EffectsRackType.ShortPlateReverb, new EffectTypeInfo(EffectsRackType.ShortPlateReverb, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
             { EffectsRackType.LongPlateReverb, new EffectTypeInfo(EffectsRackType.LongPlateReverb, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
@@ -321,15 +321,15 @@ new SeverityTraceSource("EffectsRack");
             ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += OnSampleRateChanged;
 
             // Initializing the limit assigners.
-            maxSlotsAllowedInUseFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.Static, 0, 0, MaxSlotsAllowedInUse);
-            maxSlotsAllowedDspFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.Static, 0, 0, MaxSlotsAllowedDsp);
-            numSlotsInUseFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsInUse", AssignerRegularity.Static, 0, 0, NumSlotsInUse);
-            numSlotsWithDspFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsWithDsp", AssignerRegularity.Static, 0, 0, NumSlotsWithDsp);
+            maxSlotsAllowedInUseFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.PerConsole, 0, 0, MaxSlotsAllowedInUse);
+            maxSlotsAllowedDspFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.PerConsole, 0, 0, MaxSlotsAllowedDsp);
+            numSlotsInUseFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsInUse", AssignerRegularity.PerConsole, 0, 0, NumSlotsInUse);
+            numSlotsWithDspFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsWithDsp", AssignerRegularity.PerConsole, 0, 0, NumSlotsWithDsp);
 
             // Assignable objects.
-            availableProcessingFunction = new AssistantQueue("FXRackAvailableProcessing", AssignerRegularity.Static, 0, 0, this);
-            dspUsedFunction = new PackageTable("FXRackDspUsed", AssignerRegularity.Static, 0, 0, this);
-            typeDspUsedFunction = new ComponentConverter("FXTypeDspUsed", AssignerRegularity.Static, 0, 0, this);
+            availableProcessingFunction = new AssistantQueue("FXRackAvailableProcessing", AssignerRegularity.PerConsole, 0, 0, this);
+            dspUsedFunction = new PackageTable("FXRackDspUsed", AssignerRegularity.PerConsole, 0, 0, this);
+            typeDspUsedFunction = new ComponentConverter("FXTypeDspUsed", AssignerRegularity.PerConsole, 0, 0, this);
 
             // Build the fx available lists.
             BuildAvailableEffects();
@@ -345,467 +345,467 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateMLimiter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuInvoker(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new MenuInvoker(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateGeq(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StreamManager(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new StreamManager(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateGeqMono(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DriveAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new DriveAttribute(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortPlateReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StubDesigner(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new StubDesigner(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateLongPlateReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DirectoryList(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new DirectoryList(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateShortHallReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Deployment(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new Deployment(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.EffectsRack, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
+            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.EffectsRack, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
+            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMultiTapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 6, "MultiTapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 6, "MultiTapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMulti4TapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 4, "Multi4TapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 4, "Multi4TapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMulti2TapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 2, "Multi2TapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 2, "Multi2TapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateDynamicEQ(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 4, "DynamicEQ", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 4, "DynamicEQ", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateDynamicEQ2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 2, "DynamicEQ2", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 2, "DynamicEQ2", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateDynamicEQ1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 1, "DynamicEQ1", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 1, "DynamicEQ1", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateLongHallReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AspectToken(regularity, index, AutoSection.EffectsRack, LedColourType.Pink, "");
+            return new AspectToken(regularity, index, AutoSection.FxParams, LedColourType.Pink, "");
         }
 
         private static BitmapSettings CreateComp2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new TeltanexAttribute(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateComp4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ImageTree(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ImageTree(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateCompressorLimiter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ResourceStream(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ResourceStream(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateAutoGainControl(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PageFactory(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new PageFactory(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateCapsComp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new XmlFileStack(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new XmlFileStack(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateA176Comp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPane(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new DockingPane(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateRoomMic2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PackageContext(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new PackageContext(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreatePhlterDrive(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AddinContext(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new AddinContext(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateBasicPanVol(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ActivityFactory(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ActivityFactory(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateMic1Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DiskStream(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new DiskStream(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateStereobus(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StreamEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new StreamEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateU373Pre2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineCollection(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new OutlineCollection(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateStudioConsole(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SelectionEditor(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new SelectionEditor(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateMeter2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceEditor(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new ReferenceEditor(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateMeter4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexManager(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new TeltanexManager(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMeter8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PartitionSerializer(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new PartitionSerializer(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreatePassThru(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ToolbarCollection(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new ToolbarCollection(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateUniversalChop(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new IconContext(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new IconContext(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateTransientEnhancer(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineEditor(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new OutlineEditor(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHall(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHall", null, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHall", null, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallRecordingRoom(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallRecordingRoom", ReverbHallERType.RecordingRoom, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallRecordingRoom", ReverbHallERType.RecordingRoom, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallStadium(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallStadium", ReverbHallERType.Stadium, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallStadium", ReverbHallERType.Stadium, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallCathedral(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallCathedral", ReverbHallERType.Cathedral, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallCathedral", ReverbHallERType.Cathedral, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallTight(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallTight", ReverbHallERType.Tight, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallTight", ReverbHallERType.Tight, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallAmbient(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallAmbient", ReverbHallERType.Ambient, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallAmbient", ReverbHallERType.Ambient, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateDenoiser(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConditionAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new ConditionAttribute(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateDualGate(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SolutionDesigner(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new SolutionDesigner(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateAutoGain4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 4, "AutoGain4");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 4, "AutoGain4");
         }
 
         private static BitmapSettings CreateAutoGain8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 8, "AutoGain8");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 8, "AutoGain8");
         }
 
         private static BitmapSettings CreateAutoGain12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 12, "AutoGain12");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 12, "AutoGain12");
         }
 
         private static BitmapSettings CreateAutoGain16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 16, "AutoGain16");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 16, "AutoGain16");
         }
 
         private static BitmapSettings CreateAutoGain24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 24, "AutoGain24");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 24, "AutoGain24");
         }
 
         private static BitmapSettings CreateDualGateSidechain(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DomainAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new DomainAttribute(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateDifferentialLevelCompressor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineHelper(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new OutlineHelper(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMelodyneCore(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MethodList(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new MethodList(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMelodyneLayer1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ContextInvoker(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new ContextInvoker(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateMelodyneLayer4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new GroupSerializer(regularity, index, AutoSection.EffectsRack);
+            return new GroupSerializer(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateAvidAudiosuite(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ImageFactory(regularity, index, AutoSection.EffectsRack);
+            return new ImageFactory(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicator(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ActivatorQueue(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new ActivatorQueue(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreatePassThru6(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MethodType(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new MethodType(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateDuplicatorGroup(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapOptions(regularity, index, AutoSection.EffectsRack);
+            return new BitmapOptions(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMeq8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 8, "MEQ8", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 8, "MEQ8", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateMeq16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 16, "MEQ16", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 16, "MEQ16", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateMeq24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 24, "MEQ24", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 24, "MEQ24", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateDuplicatorGroup2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DirectoryManager(regularity, index, AutoSection.EffectsRack);
+            return new DirectoryManager(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup4_8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProjectResolver(regularity, index, AutoSection.EffectsRack);
+            return new ProjectResolver(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup8_12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new EditorHelper(regularity, index, AutoSection.EffectsRack);
+            return new EditorHelper(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup8_16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSettings(regularity, index, AutoSection.EffectsRack);
+            return new PluginSettings(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup12_24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPaneHelper(regularity, index, AutoSection.EffectsRack);
+            return new DockingPaneHelper(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSmartCompressor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Vector(regularity, index, AutoSection.EffectsRack, LedColourType.Pink, true);
+            return new Vector(regularity, index, AutoSection.FxParams, LedColourType.Pink, true);
         }
 
         private static BitmapSettings CreateP49OpticalComp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuItemStream(regularity, index, AutoSection.EffectsRack);
+            return new MenuItemStream(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMic3Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DatabaseResolver(regularity, index, AutoSection.EffectsRack);
+            return new DatabaseResolver(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDeesserStereo(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceTree(regularity, index, AutoSection.EffectsRack);
+            return new ReferenceTree(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateNetworkReceiver(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginStream(regularity, index, AutoSection.EffectsRack, false, LedColourType.Blue);
+            return new PluginStream(regularity, index, AutoSection.FxParams, false, LedColourType.Blue);
         }
 
         private static BitmapSettings CreateQualityMeter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginStream(regularity, index, AutoSection.EffectsRack, true, LedColourType.Blue);
+            return new PluginStream(regularity, index, AutoSection.FxParams, true, LedColourType.Blue);
         }
 
         private static BitmapSettings CreateShortBasicDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexCollection(regularity, index, AutoSection.EffectsRack, true, DelayProcessingBlockType.EffectsRackShortBasic, LedColourType.Magenta);
+            return new TeltanexCollection(regularity, index, AutoSection.FxParams, true, DelayProcessingBlockType.EffectsRackShortBasic, LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateLongBasicDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexCollection(regularity, index, AutoSection.EffectsRack, true, DelayProcessingBlockType.EffectsRackLongBasic, LedColourType.Magenta);
+            return new TeltanexCollection(regularity, index, AutoSection.FxParams, true, DelayProcessingBlockType.EffectsRackLongBasic, LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateTempGroup(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TreeNodeDesigner(regularity, index, AutoSection.EffectsRack);
+            return new TreeNodeDesigner(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReverb72Control(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TreeNodeInvoker(regularity, index, AutoSection.EffectsRack);
+            return new TreeNodeInvoker(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateAvidAudiosuiteTemp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceFactory(regularity, index, AutoSection.EffectsRack);
+            return new ReferenceFactory(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSubmixConsoleTemp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BuilderContext(regularity, index, AutoSection.EffectsRack);
+            return new BuilderContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDialogueMonitorHdr(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AspectProvider(regularity, index, AutoSection.EffectsRack);
+            return new AspectProvider(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer6(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new NetworkTable(regularity, index, AutoSection.EffectsRack);
+            return new NetworkTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer9(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuItemContext(regularity, index, AutoSection.EffectsRack);
+            return new MenuItemContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ClientTable(regularity, index, AutoSection.EffectsRack);
+            return new ClientTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTemp1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ResourceDictionary(regularity, index, AutoSection.EffectsRack);
+            return new ResourceDictionary(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTemp2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DeploymentContext(regularity, index, AutoSection.EffectsRack);
+            return new DeploymentContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTS3Mic1Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StoreService(regularity, index, AutoSection.EffectsRack);
+            return new StoreService(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDialogueMonitorPresent(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AddinTable(regularity, index, AutoSection.EffectsRack);
+            return new AddinTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreatePassThru4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru4);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru4);
         }
 
         private static BitmapSettings CreatePassThru8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru8);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru8);
         }
 
         private static BitmapSettings CreatePassThru12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru12);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru12);
         }
 
         private static BitmapSettings CreateLexRev8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.EffectsRack, EffectsRackType.LexRev8);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.LexRev8);
         }
 
         private static BitmapSettings CreateLexRev12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.EffectsRack, EffectsRackType.LexRev12);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.LexRev12);
         }
 
         private static BitmapSettings CreateLexRev1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexStream(regularity, index, AutoSection.EffectsRack);
+            return new TeltanexStream(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateLexRev4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ToolbarDictionary(regularity, index, AutoSection.EffectsRack);
+            return new ToolbarDictionary(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReducedLatencyMode(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DeploymentProvider(regularity, index, AutoSection.EffectsRack);
+            return new DeploymentProvider(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReducedLatencyModeBasic(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PartitionOptions(regularity, index, AutoSection.EffectsRack);
+            return new PartitionOptions(regularity, index, AutoSection.FxParams);
         }
 
         /// <summary>
@@ -958,7 +958,7 @@ new SeverityTraceSource("EffectsRack");
         {
             // Rack slots and pooled entries are summed separately. entriesDspUsed is kept on its
             // own because EditDockingPane exposes it.
-            double easeProcessingCost = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Sum(slot => CalculateSlotDsp(slot));
+            double easeProcessingCost = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Sum(slot => CalculateSlotDsp(slot));
 
             // Entries can be created from other threads through SortStream, so the dictionary is
             // only enumerated while the lock is held.

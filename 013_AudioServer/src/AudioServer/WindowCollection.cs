@@ -19,22 +19,22 @@ namespace AudioServer
         /// <summary>
         /// First ID of effects rack slots
         /// </summary>
-        public static readonly int cancelList = AssignerRegularityHelper.Min(AssignerRegularity.EffectsRackSlot);
+        public static readonly int cancelList = AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot);
 
         /// <summary>
         /// Last ID of effects rack slots
         /// </summary>
-        public static readonly int nodeInitialized = AssignerRegularityHelper.Max(AssignerRegularity.EffectsRackSlot);
+        public static readonly int nodeInitialized = AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot);
 
         /// <summary>
         /// First rack ID
         /// </summary>
-        public static readonly int reasonAvailable = AssignerRegularityHelper.Min(AssignerRegularity.EffectsRack);
+        public static readonly int reasonAvailable = AssignerRegularityHelper.Min(AssignerRegularity.PerRack);
 
         /// <summary>
         /// Last rack ID
         /// </summary>
-        public static readonly int lastData = AssignerRegularityHelper.Max(AssignerRegularity.EffectsRack);
+        public static readonly int lastData = AssignerRegularityHelper.Max(AssignerRegularity.PerRack);
 
         #endregion
 
@@ -62,7 +62,7 @@ namespace AudioServer
             // Both limits are inclusive, giving one rack per ID from first to last.
             for (int rack = reasonAvailable; rack <= lastData; ++rack)
             {
-                DeviceStack e = new DeviceStack(addressInstance, AssignerRegularity.EffectsRack, rack);
+                DeviceStack e = new DeviceStack(addressInstance, AssignerRegularity.PerRack, rack);
                 childVariable.Add(e);
             }
 
@@ -104,9 +104,9 @@ namespace AudioServer
                 // gives the list index.
                 DeviceStack rack = childVariable[nameToken - reasonAvailable];
                 // An out-of-range slot number leaves the result null rather than throwing.
-                if ((reasonCount >= DeviceStack.QuoteActivity) && (reasonCount <= DeviceStack.DisposeStream))
+                if ((reasonCount >= DeviceStack.MinEffectIndex) && (reasonCount <= DeviceStack.MaxEffectIndex))
                 {
-                    r = rack.UpdateStub(reasonCount);
+                    r = rack.GetSlot(reasonCount);
                 }
             }
 
@@ -208,9 +208,9 @@ namespace AudioServer
                 return;
             }
 
-            if ((element < DeviceStack.QuoteActivity) || (element > DeviceStack.DisposeStream))
+            if ((element < DeviceStack.MinEffectIndex) || (element > DeviceStack.MaxEffectIndex))
             {
-                Console.WriteLine("Element must be between {0} and {1}", DeviceStack.QuoteActivity, DeviceStack.DisposeStream);
+                Console.WriteLine("Element must be between {0} and {1}", DeviceStack.MinEffectIndex, DeviceStack.MaxEffectIndex);
                 return;
             }
 
@@ -227,7 +227,7 @@ namespace AudioServer
             s.JoinConnection(out ma, out mai, out sa, out sai);
 
             // Block details are printed only for a slot in use.
-            if (type == EffectsRackType.Disabled)
+            if (type == EffectsRackType.NoType)
             {
                 Console.WriteLine("Slot not currently in use");
                 return;
@@ -302,9 +302,9 @@ namespace AudioServer
                 return;
             }
 
-            if ((element < DeviceStack.QuoteActivity) || (element > DeviceStack.DisposeStream))
+            if ((element < DeviceStack.MinEffectIndex) || (element > DeviceStack.MaxEffectIndex))
             {
-                Console.WriteLine("Element must be between {0} and {1}", DeviceStack.QuoteActivity, DeviceStack.DisposeStream);
+                Console.WriteLine("Element must be between {0} and {1}", DeviceStack.MinEffectIndex, DeviceStack.MaxEffectIndex);
                 return;
             }
 

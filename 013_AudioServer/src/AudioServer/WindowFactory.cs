@@ -15,22 +15,22 @@ namespace AudioServer
         /// <summary>
         /// All slave meters
         /// </summary>
-        private readonly HashSet<SolutionHelper> allMeters = new HashSet<SolutionHelper>();
+        private readonly HashSet<DialogService> allMeters = new HashSet<DialogService>();
 
         /// <summary>
         /// Current list of free slave meters
         /// </summary>
-        private readonly HashSet<SolutionHelper> freeMeters = new HashSet<SolutionHelper>();
+        private readonly HashSet<DialogService> freeMeters = new HashSet<DialogService>();
 
         /// <summary>
         /// Current list of slave meters in use - these have no Dsp allocated
         /// </summary>
-        private readonly HashSet<SolutionHelper> usedMeters = new HashSet<SolutionHelper>();
+        private readonly HashSet<DialogService> usedMeters = new HashSet<DialogService>();
 
         /// <summary>
         /// Current list of slave meters in use - these also have Dsp allocated
         /// </summary>
-        private readonly HashSet<SolutionHelper> usedMetersWithDsp = new HashSet<SolutionHelper>();
+        private readonly HashSet<DialogService> usedMetersWithDsp = new HashSet<DialogService>();
 
         /// <summary>
         /// Object used for locking all of the above collections
@@ -44,9 +44,9 @@ namespace AudioServer
         {
             // Every effects rack meter id is created once here and starts free, so allMeters is
             // the fixed set of meters this pool will ever accept.
-            foreach(int id in AssignerRegularityHelper.AllRegulars(AssignerRegularity.EffectsRackMeter))
+            foreach(int id in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSlaveRackMeter))
             {
-                var meter = new SolutionHelper(AssignerRegularity.EffectsRackMeter, id);
+                var meter = new DialogService(AssignerRegularity.PerSlaveRackMeter, id);
                 this.allMeters.Add(meter);
                 this.freeMeters.Add(meter);
             }
@@ -60,7 +60,7 @@ namespace AudioServer
         /// <param name="meters">List of meters allocated for this rack</param>
         /// <param name="allocate">If true, also allocate dsp for the meters</param>
         /// <returns>True if the meters (and any requested dsp) were allocated, false otherwise</returns>
-        public bool QuoteActivity(int slots, out List<SolutionHelper> meters, bool allocate)
+        public bool QuoteActivity(int slots, out List<DialogService> meters, bool allocate)
         {
             var successfulAllocation = true;
 
@@ -132,7 +132,7 @@ namespace AudioServer
         /// Free specified meters
         /// </summary>
         /// <param name="meters">Meters to free</param>
-        public void DisposeStream(List<SolutionHelper> meters)
+        public void DisposeStream(List<DialogService> meters)
         {
             lock (this.meterLock)
             {
@@ -165,7 +165,7 @@ namespace AudioServer
         /// Moves reserved meters without DSP into the with-DSP set. Meters not in the reserved set
         /// count as a failure.
         /// </summary>
-        public bool BatchBuildEmulator(List<SolutionHelper> meters)
+        public bool BatchBuildEmulator(List<DialogService> meters)
         {
             var result = true;
             lock (this.meterLock)
@@ -208,7 +208,7 @@ namespace AudioServer
         /// Releases DSP and moves meters back to reserved-without-DSP. Meters that are free or
         /// already without DSP are skipped silently; only unknown meters are traced.
         /// </summary>
-        public void DeployCommand(List<SolutionHelper> meters)
+        public void DeployCommand(List<DialogService> meters)
         {
             lock (this.meterLock)
             {

@@ -18,9 +18,16 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.Platform.EffectsRack;
 using PRIRORA.UtilsLib;
 using MultiAudioProcessingBlockMemento = PRIRORA.AudioServer.ProcessingBlockLib.MultiAudioProcessingBlock.MultiAudioProcessingBlockMemento;
+using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using ConfigHelper = AudioServer.ConfigHelper;
+using VectorList = AudioServer.VectorList;
+using CommandResolver = AudioServer.CommandResolver;
+using Snapshot = PRIRORA.AudioServer.Snapshots.Snapshot;
+using MenuItemType = AudioServer.MenuItemType;
+using WindowCollection = AudioServer.WindowCollection;
 
 namespace PRIRORA.AudioServer.EffectsRackLib
 {
@@ -35,8 +42,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         private VectorList multiBlock;
         private ILabelsFormat keyInputLabeller;
         private readonly MethodDesigner nameBlock;
-        private readonly SolutionHelper inputMeterMaster;
-        private readonly SolutionHelper outputMeterMaster;
+        private readonly DialogService inputMeterMaster;
+        private readonly DialogService outputMeterMaster;
         private readonly PageStack routingBlock;
         private readonly IDspDest inputDest;
         private readonly IDspDest keyInputDest;
@@ -146,7 +153,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             // Snapshot filtering for this slot is keyed on AudioOutputGain plus the slot's own
             // number, not on a slot-specific regularity; every Store and Recall query below uses
             // the same pair.
-            filterArgs = new SnapshotFilterArgs(AssignerRegularity.AudioOutputGain, this.regular);
+            filterArgs = new SnapshotFilterArgs(AssignerRegularity.PerRackSlot, this.regular);
 
             contentStatus = new CommandResolver("FXRackSlotContent", regularity, regular, 0, this);
             // Publish the initial content status before any content is set.
@@ -157,15 +164,15 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 regular,
                 emptyName,
                 false,
-                AutoSection.InUse,
+                AutoSection.FxType,
                 false));
             // A rename refreshes the rack's view of this slot through UpdateRack.
             nameBlock.previousUrlAndreasonCount += new EventHandler(OnNameChanged);
 
-            inputMeterMaster = new SolutionHelper("Input", regularity, regular);
+            inputMeterMaster = new DialogService("Input", regularity, regular);
             inputMeterMaster.FormatInfo = this;
 
-            outputMeterMaster = new SolutionHelper("Output", regularity, regular);
+            outputMeterMaster = new DialogService("Output", regularity, regular);
             outputMeterMaster.FormatInfo = this;
 
             dspDeallocatedStatus = new PaneInvoker("DSPDeallocated", regularity, regular, 0, this);
@@ -416,7 +423,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             bool blockOption1 = true,
             bool blockOption2 = true,
             bool blockOption3 = true,
-            AudioUtils.FormatChangeType changeType = AudioUtils.FormatChangeType.Created,
+            AudioUtils.FormatChangeType changeType = AudioUtils.FormatChangeType.SetFormat,
             bool allocateMeters = true)
         {
             var succeeded = true;
@@ -437,7 +444,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 // Previous counts are kept so leg-count events fire only when something actually
                 // changed.
                 previousKeyInputLegs = ResolveMenuItem();
-                if (EffectsRackType.NotSet != previousType)
+                if (EffectsRackType.NoType != previousType)
                 {
                     // A slot that held content without DSP allocated needs the auto assistant
                     // updated afterwards.
@@ -455,7 +462,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             if (slotType != previousType)
                 effectsRack.PublishGroup();
 
-            if (EffectsRackType.NotSet != type)
+            if (EffectsRackType.NoType != type)
             {
                 // Without an explicit legs-per-block the type's default is used, e.g. 2 legs per
                 // block times 3 blocks gives 6 channels.
@@ -464,7 +471,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 // In interop mode, a format change that the available effects cannot meet first
                 // asks the assistant to act, then republishes the rack.
                 if (Options.Options.SupportsInteropMode && AssistantDesigner.InteropRegularities.Contains(regularity) &&
-                    false == Singleton<AssistantDesigner>.Instance.ViewStore && AudioUtils.FormatChangeType.Changed == changeType &&
+                    false == Singleton<AssistantDesigner>.Instance.ViewStore && AudioUtils.FormatChangeType.Load == changeType &&
                     !IsEffectAvailable(type, channelCount, formatId, true))
                 {
                     Singleton<AssistantDesigner>.Instance.RegisterAssembly();
@@ -474,7 +481,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 lock (syncLock)
                 {
                     // Bail if another thread came in and set the slot content
-                    if (EffectsRackType.NotSet != slotType)
+                    if (EffectsRackType.NoType != slotType)
                     {
                         trace.TraceEvent(TraceEventType.Warning, 0,
                             "Another thread has set slot content, so ignoring request to set {0} to {1}",
@@ -486,7 +493,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                         // this is a format change; in that case the DSP check is skipped too, and
                         // the assistant is updated afterwards.
                         var reassign = !Singleton<AssistantDesigner>.Instance.ViewStore ||
-                                    AudioUtils.FormatChangeType.Changed != changeType;
+                                    AudioUtils.FormatChangeType.Load != changeType;
                     
                         succeeded = IsEffectAvailable(type, channelCount, formatId, reassign);
                         if (succeeded)
@@ -536,7 +543,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
             // An emptied slot's name block is marked unloaded and BuildXmlFile is called on it;
             // loaded content marks it valid.
-            if (EffectsRackType.NotSet == type)
+            if (EffectsRackType.NoType == type)
             {
                 nameBlock.PrintMemory(InputValidity.Unloaded);
                 nameBlock.BuildXmlFile();
@@ -558,14 +565,14 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             if (legs != previousLegs || formatIdChanged)
             {
                 OnNumLegsChanged(
-                    new LegsConfigChangeEventArgs(legs, LegsConfigChangeStyle.CountChange));
+                    new LegsConfigChangeEventArgs(legs, LegsConfigChangeStyle.Rebuilt));
                 OnKeyInputNumLegsChanged(
-                    new LegsConfigChangeEventArgs(keyInputLegs, LegsConfigChangeStyle.CountChange));
+                    new LegsConfigChangeEventArgs(keyInputLegs, LegsConfigChangeStyle.Rebuilt));
             }
             else if (keyInputLegs != previousKeyInputLegs)
             {
                 OnKeyInputNumLegsChanged(
-                    new LegsConfigChangeEventArgs(keyInputLegs, LegsConfigChangeStyle.CountChange));
+                    new LegsConfigChangeEventArgs(keyInputLegs, LegsConfigChangeStyle.Rebuilt));
             }
 
             // Output meters are routed after the content change and the output-slot events are
@@ -589,7 +596,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             OnUserInput(this, null);
 
             // Empty-to-empty requests are not traced.
-            if (EffectsRackType.NotSet != previousType || EffectsRackType.NotSet != type)
+            if (EffectsRackType.NoType != previousType || EffectsRackType.NoType != type)
 
                 trace.TraceEvent(
                     (ProcessUtil.IsInDevelopmentMode ? TraceEventType.Verbose : TraceEventType.Information), 0,
@@ -677,7 +684,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         {
             // Routes are collected under the lock and applied after it, so the meters are not
             // called while syncLock is held.
-            var routes = new Dictionary<SolutionHelper, int>();
+            var routes = new Dictionary<DialogService, int>();
             lock (syncLock)
             {
                 if (outputMeters.Count > 0)
@@ -713,7 +720,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             bool found;
             lock (syncLock)
             {
-                if (EffectsRackType.NotSet == slotType)
+                if (EffectsRackType.NoType == slotType)
                 {
                     found = false;
                     firstRegularity = AssignerRegularity.NotSet;
@@ -749,7 +756,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     // A group block whose format info is a FileStack is told of an Extended format
                     // change before reordering.
                     if (groupBlock.FormatInfo is FileStack)
-                        ((FileStack)groupBlock.FormatInfo).UnregisterView(AudioUtils.FormatChangeType.Extended);
+                        ((FileStack)groupBlock.FormatInfo).UnregisterView(AudioUtils.FormatChangeType.DspAllocation);
                 }
 
                 BitmapSettings[] ordering;
@@ -797,7 +804,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 numBlocks = 0;
                 numLegs = 0;
 
-                if (EffectsRackType.NotSet != slotType)
+                if (EffectsRackType.NoType != slotType)
                 {
                     numBlocks = multiBlock.DisposeQueue();
                     numLegs = multiBlock.RebuildTemplate();
@@ -823,8 +830,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         private bool SetSlotContent(EffectsRackType type, int numBlocks, int? legsPerBlock, bool reassign,
             FormatId formatId = null, bool allocateMeters = true, bool clearAutomation = true, bool blockOption1 = true, bool blockOption2 = true, bool blockOption3 = true)
         {
-            PriroraAssert.Assert(EffectsRackType.NotSet == slotType);
-            PriroraAssert.Assert(EffectsRackType.NotSet != type);
+            PriroraAssert.Assert(EffectsRackType.NoType == slotType);
+            PriroraAssert.Assert(EffectsRackType.NoType != type);
 
             var succeeded = false;
             var typeManager = effectsRack.SortStream(type, true);
@@ -895,7 +902,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                         succeeded = AllocateMeters(reassign);
 
                     if (null != formatChanged)
-                        formatChanged(AudioUtils.FormatChangeType.Created);
+                        formatChanged(AudioUtils.FormatChangeType.SetFormat);
                 }
             }
 
@@ -999,7 +1006,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
         public bool PrintSymbol()
         {
-            return EffectsRackType.NotSet != slotType;
+            return EffectsRackType.NoType != slotType;
         }
 
         /// <summary>
@@ -1066,7 +1073,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             var legs = DeployProcess();
             var meterCount = legs * 2;
             var allocated = true;
-            List<SolutionHelper> meters;
+            List<DialogService> meters;
             // A failed request adds no meters, leaving both lists empty.
             if (!effectsRack.DisposeBookmark().QuoteActivity(meterCount, out meters, reassign))
             {
@@ -1134,12 +1141,12 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
         public void ResolveAssistant()
         {
-            ResolveAssistant(rack.DisposeGroup);
+            ResolveAssistant(rack.DspRackType);
         }
 
         public void ViewComponent()
         {
-            ResolveAssistant(SoloBusToFeed.None);
+            ResolveAssistant(SoloBusToFeed.SoloBusNone);
         }
 
         private void OnNameChanged(object sender, EventArgs args)
@@ -1154,7 +1161,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
         private void UpdateRack()
         {
-            rack.CopyCondition(new[] { this });
+            rack.refreshRackSlotNames(new[] { this });
         }
 
         /// <summary>
@@ -1205,7 +1212,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         /// </summary>
         private void FreeSlotContent(bool clearAutomation)
         {
-            PriroraAssert.Assert(EffectsRackType.NotSet != this.slotType);
+            PriroraAssert.Assert(EffectsRackType.NoType != this.slotType);
             PriroraAssert.Assert(null != multiBlock);
             lock (this.syncLock)
             {
@@ -1235,13 +1242,13 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
                 ReleaseMeters();
 
-                slotType = EffectsRackType.NotSet;
+                slotType = EffectsRackType.NoType;
 
                 NotifyContentChanged();
                 format = null;
                 // Listeners get Created even when the format is cleared.
                 if (null != formatChanged)
-                    formatChanged(AudioUtils.FormatChangeType.Created);
+                    formatChanged(AudioUtils.FormatChangeType.SetFormat);
 
                 multiBlock = null;
                 keyInputLabeller = null;
@@ -1263,8 +1270,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         {
             if (null == memento)
             {
-                DisconnectGroup(EffectsRackType.NotSet, 0, 0, null, false, false, false, false,
-                    AudioUtils.FormatChangeType.Changed);
+                DisconnectGroup(EffectsRackType.NoType, 0, 0, null, false, false, false, false,
+                    AudioUtils.FormatChangeType.Load);
             }
             else if (null != memento.ViewControl && !memento.ReplaceResource(this))
             {
@@ -1272,7 +1279,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 DisconnectGroup(memento.ViewControl.OrderResource, memento.ViewControl.AddCommand,
                     memento.ViewControl.CheckComponent,
                     memento.ViewControl.CleanAspect, false, false, false, true,
-                    AudioUtils.FormatChangeType.Changed);
+                    AudioUtils.FormatChangeType.Load);
             }
         }
 
@@ -1403,7 +1410,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 ConnectMultiSnap(this.editMemento.EditProject, true);
                 this.editMemento.EditProject.AllClearEditMemento();
                 this.editMemento.EditProject.AllInjectForEdit();
-                this.editMemento.EditProject.FormatStream();
+                this.editMemento.EditProject.AllFireEditMemento();
                 this.editMemento.EditProject.AllClearEditMemento();
             }
         }
@@ -1417,7 +1424,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             ISnapshot snapshot)
         {
             var dataChanged = false;
-            if ((EffectsRackType.NotSet != this.slotType) && (null == memento))
+            if ((EffectsRackType.NoType != this.slotType) && (null == memento))
             {
                 snapshot.Add(memento = new EffectsRackSlotMemento(this, storeSlot, storeData));
                 dataChanged = true;
@@ -1438,9 +1445,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             storeData = this.storeAutomation;
             if (filter != null)
             {
-                storeSlot = filter.Store(this.regular, AssignerRegularity.AudioOutputGain,
-                    AutoSection.InUse);
-                storeData = filter.Store(this.regular, AssignerRegularity.AudioOutputGain,
+                storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot,
+                    AutoSection.FxType);
+                storeData = filter.Store(this.regular, AssignerRegularity.PerRackSlot,
                     AutoSection.DynamicAutomation);
             }
         }
@@ -1495,9 +1502,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             {
                 lock (this.syncLock)
                 {
-                    var storeSlot = filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse);
+                    var storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
                     var storeData =
-                        filter.Store(this.regular, AssignerRegularity.AudioOutputGain,
+                        filter.Store(this.regular, AssignerRegularity.PerRackSlot,
                             AutoSection.DynamicAutomation);
                     if (storeSlot || storeData)
                     {
@@ -1549,9 +1556,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
             if ((StoreMode.MergeCreate == mode) || (StoreMode.MergeEdit == mode))
             {
-                this.UpdateMemento(ref this.editMemento, filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse), 
-                    filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation), snapshot);
-                if (filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation) && 
+                this.UpdateMemento(ref this.editMemento, filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType), 
+                    filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation), snapshot);
+                if (filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation) && 
                     null != this.editMemento &&
                     null != this.editMemento.EditProject && null != memento.EditProject)
                 {
@@ -1690,8 +1697,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             var storeData = this.storeAutomation;
             if (null != filter)
             {
-                storeSlot = filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse);
-                storeData = filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation);
+                storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
+                storeData = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
             }
             if (storeSlot || storeData)
             {
@@ -1709,8 +1716,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                             // Is this different from the last effect type we selected?
                             var type = this.slotType;
                             var recalledType = (null != currentMemento
-                                ? (null != currentMemento.ViewControl ? currentMemento.ViewControl.OrderResource : EffectsRackType.NotSet)
-                                : EffectsRackType.NotSet);
+                                ? (null != currentMemento.ViewControl ? currentMemento.ViewControl.OrderResource : EffectsRackType.NoType)
+                                : EffectsRackType.NoType);
 
                             // What format are we currently?
                             var formatId = this.InsertIcon();
@@ -1743,7 +1750,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     lock (this.syncLock)
                     {
                         // For storage, any set content counts as a change.
-                        if (storeSlot && EffectsRackType.NotSet != this.slotType)
+                        if (storeSlot && EffectsRackType.NoType != this.slotType)
                         {
                             pendingChanges = true;
                             return;
@@ -1774,15 +1781,15 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         void ISnapshottable.SetFilter(ISnapshotFilter filter, FilterSetMode mode,
             SnapshotFilterArgs args)
         {
-            if (mode == FilterSetMode.Store || mode == FilterSetMode.StoreAndRecall)
+            if (mode == FilterSetMode.Store || mode == FilterSetMode.Both)
             {
-                this.storeInUse = filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse);
-                this.storeAutomation = filter.Store(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation);
+                this.storeInUse = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
+                this.storeAutomation = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
             }
-            if (mode == FilterSetMode.Recall || mode == FilterSetMode.StoreAndRecall)
+            if (mode == FilterSetMode.Recall || mode == FilterSetMode.Both)
             {
-                this.recallInUse = filter.Recall(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse);
-                this.recallAutomation = filter.Recall(this.regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation);
+                this.recallInUse = filter.Recall(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
+                this.recallAutomation = filter.Recall(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
             }
         }
 
@@ -2112,7 +2119,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             /// </summary>
             public bool SortVector()
             {
-                if (this.m_effectsRackType != EffectsRackType.NotSet)
+                if (this.m_effectsRackType != EffectsRackType.NoType)
                 {
                     return false;
                 }
@@ -2445,7 +2452,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
             public void Reconnect(bool tryReconnectSlaves)
             {
-                ReconnectToThis(m_regular, AssignerRegularity.AudioOutputGain);
+                ReconnectToThis(m_regular, AssignerRegularity.PerRackSlot);
             }
 
             public void ReconnectToThis(int regular, AssignerRegularity regularity, bool warningNotExpected = true)
@@ -2552,7 +2559,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
                 // Reached only after the data parts match, so both multisnaps exist when the data
                 // parts are set.
-                return m_multiSnap.SearchVector(other.m_multiSnap);
+                return m_multiSnap.AllSameIdentityAndValue(other.m_multiSnap);
             }
 
             public int VisitorId
@@ -2580,9 +2587,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 var memento = rollMem as EffectsRackSlotMemento;
                 if (null != memento)
                 {
-                    var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.AudioOutputGain,
-                        AutoSection.InUse);
-                    var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.AudioOutputGain,
+                    var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
+                        AutoSection.FxType);
+                    var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
                         AutoSection.DynamicAutomation);
                     if (recallSlot)
                     {
@@ -2634,9 +2641,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             public ISnapshotMemento RollAdd(ISnapshot snapshot, ISnapshotFilter snapFilt,
                 SnapshotFilterArgs filterArgs, bool combineMode)
             {
-                var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.AudioOutputGain,
-                    AutoSection.InUse);
-                var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.AudioOutputGain,
+                var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
+                    AutoSection.FxType);
+                var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
                     AutoSection.DynamicAutomation);
                 // A memento is added only when it would carry a slot part or a non-empty data
                 // part.
@@ -2681,11 +2688,11 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
             public bool RollRemove(ISnapshotFilter snapFilt, SnapshotFilterArgs filterArgs)
             {
-                if (snapFilt.Recall(m_regular, AssignerRegularity.AudioOutputGain, AutoSection.InUse))
+                if (snapFilt.Recall(m_regular, AssignerRegularity.PerRackSlot, AutoSection.FxType))
                 {
                     m_typeAndFormatOfSlot = null;
                 }
-                if (snapFilt.Recall(m_regular, AssignerRegularity.AudioOutputGain, AutoSection.DynamicAutomation))
+                if (snapFilt.Recall(m_regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation))
                 {
                     m_typeAndFormatOfData = null;
                     m_multiSnap = null;
@@ -2713,7 +2720,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 else
                 {
                     Console.WriteLine("  {0}MultiSnap:", preamble);
-                    m_multiSnap.InsertControl(preamble + "    ");
+                    m_multiSnap.ShowMementos(preamble + "    ");
                 }
             }
 
@@ -2754,7 +2761,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 if (slot != null && slot.currentMemento == this)
                 {
                     slot.currentMemento = null;
-                    m_multiSnap.ExtractControl();
+                    m_multiSnap.AllMementoGoing();
                 }
             }
 
@@ -2932,8 +2939,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
         private readonly CommandResolver contentStatus;
         private readonly PaneInvoker dspDeallocatedStatus;
-        private readonly List<SolutionHelper> inputMeters = new List<SolutionHelper>();
-        private readonly List<SolutionHelper> outputMeters = new List<SolutionHelper>();
+        private readonly List<DialogService> inputMeters = new List<DialogService>();
+        private readonly List<DialogService> outputMeters = new List<DialogService>();
         private List<int> inputRoutes = new List<int>();
         private List<int> keyInputRoutes = new List<int>();
         public const int queryCollection = (int) EffectsRackSlot.Revision.Revision1;

@@ -233,12 +233,12 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 				if (m_slaveSnaps.Count != m2.m_slaveSnaps.Count)
 					return false;
 
-				if (!m_masterSnap.SearchVector(m2.m_masterSnap, null))
+				if (!m_masterSnap.AllSameIdentityAndValue(m2.m_masterSnap, null))
 					return false;
 
 				for (int slaveIndex = 0; slaveIndex < m_slaveSnaps.Count; slaveIndex++)
 				{
-					if (!m_slaveSnaps[slaveIndex].SearchVector(m2.m_slaveSnaps[slaveIndex], null))
+					if (!m_slaveSnaps[slaveIndex].AllSameIdentityAndValue(m2.m_slaveSnaps[slaveIndex], null))
 						return false;
 				}
 
@@ -305,10 +305,10 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 			/// </summary>
 			public bool RollRemove(ISnapshotFilter snapFilt, SnapshotFilterArgs filterArgs)
 			{
-				bool output = m_masterSnap.ConnectPath(snapFilt, filterArgs);
+				bool output = m_masterSnap.AllRollRemove(snapFilt, filterArgs);
 				foreach (Snapshot slave in m_slaveSnaps)
 				{
-					if (!slave.ConnectPath(snapFilt, filterArgs))
+					if (!slave.AllRollRemove(snapFilt, filterArgs))
 						output = false;
 				}
 				return output;
@@ -336,7 +336,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 				else
 				{
 					Console.WriteLine("{0}  Master:", preamble);
-					m_masterSnap.InsertControl(preamble + "    ");
+					m_masterSnap.ShowMementos(preamble + "    ");
 				}
 
 				if (m_slaveSnaps == null)
@@ -350,7 +350,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 						if (m_slaveSnaps[i] == null)
 							Console.WriteLine("{0}Null!", preamble + "    ");
 						else
-							m_slaveSnaps[i].InsertControl(preamble + "      ");
+							m_slaveSnaps[i].ShowMementos(preamble + "      ");
 					}
 				}
 			}
@@ -382,10 +382,10 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 				if (m_owner != null && m_owner.m_theMemento == this)
 				{
 					m_owner.m_theMemento = null;
-					m_masterSnap.ExtractControl();
+					m_masterSnap.AllMementoGoing();
 					foreach (Snapshot slave in SlaveSnapshots)
 					{
-						slave.ExtractControl();
+						slave.AllMementoGoing();
 					}
 				}
 			}
@@ -977,7 +977,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 					m_master.Regularity, true);
 				m_editMemento.MasterSnapshot.AllClearEditMemento();
 				m_editMemento.MasterSnapshot.AllInjectForEdit();
-				m_editMemento.MasterSnapshot.FormatStream();
+				m_editMemento.MasterSnapshot.AllFireEditMemento();
 				m_editMemento.MasterSnapshot.AllClearEditMemento();
 
 				if (m_editMemento.SlaveSnapshots.Count == m_slaves.Count)
@@ -987,7 +987,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 						m_editMemento.SlaveSnapshots[i].AllReconnectToThis(m_slaves[i].Regular, m_slaves[i].Regularity, true);
 						m_editMemento.SlaveSnapshots[i].AllClearEditMemento();
 						m_editMemento.SlaveSnapshots[i].AllInjectForEdit();
-						m_editMemento.SlaveSnapshots[i].FormatStream();
+						m_editMemento.SlaveSnapshots[i].AllFireEditMemento();
 						m_editMemento.SlaveSnapshots[i].AllClearEditMemento();
 					}
 				}
