@@ -119,7 +119,7 @@ namespace AudioServer
         private static readonly Dictionary<EffectsRackType, EffectTypeInfo> effectTypeInfos = new Dictionary<EffectsRackType, EffectTypeInfo>
         {
             { EffectsRackType.MLimiter, new EffectTypeInfo(EffectsRackType.MLimiter, 1, CreateMLimiter, blockCount: 4) },
-            { EffectsRackType.GraphicEQ, new EffectTypeInfo(EffectsRackType.GraphicEQ, 1, CreateGeq, groupLimit: 3) },
+            { EffectsRackType.GEQ, new EffectTypeInfo(EffectsRackType.GEQ, 1, CreateGeq, groupLimit: 3) },
             { EffectsRackType.GEQ_Mono, new EffectTypeInfo(EffectsRackType.GEQ_Mono, 1, CreateGeqMono, flags: 1) },
             { EffectsRackType.ShortPlateReverb, new EffectTypeInfo(EffectsRackType.ShortPlateReverb, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
             { EffectsRackType.LongPlateReverb, new EffectTypeInfo(EffectsRackType.LongPlateReverb, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
