@@ -128,8 +128,8 @@ namespace AudioServer
       /// </summary>
       public static int MaxEffectIndex
       {
-         // Integer division: the number of effects per rack is the total EffectsRacks regulars
-         // divided by the InsideFastDsps regulars. For example, 32 / 8 = 4, which gives indices 1
+         // Integer division: the number of effects per rack is the total PerRackSlot regulars
+         // divided by the PerRack regulars. For example, 32 / 8 = 4, which gives indices 1
          // to 4.
          get { return AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot)/AssignerRegularityHelper.Max(AssignerRegularity.PerRack); }
       }

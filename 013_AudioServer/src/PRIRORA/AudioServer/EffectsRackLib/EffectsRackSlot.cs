@@ -150,9 +150,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             this.regular = regular;
             this.element = element;
             this.connectionRegistry = connectionRegistry;
-            // Snapshot filtering for this slot is keyed on AudioOutputGain plus the slot's own
-            // number, not on a slot-specific regularity; every Store and Recall query below uses
-            // the same pair.
+            // Snapshot filtering for this slot is keyed on the rack slot regularity plus the slot's
+            // own number; every Store and Recall query below uses the same pair.
             filterArgs = new SnapshotFilterArgs(AssignerRegularity.PerRackSlot, this.regular);
 
             contentStatus = new CommandResolver("FXRackSlotContent", regularity, regular, 0, this);
