@@ -118,12 +118,12 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<EffectsRackType, EffectTypeInfo> effectTypeInfos = new Dictionary<EffectsRackType, EffectTypeInfo>
         {
-            { EffectsRackType.MLimiter, new EffectTypeInfo(EffectsRackType.MLimiter, 1, CreateMLimiter, blockCount: 4) },
-            { EffectsRackType.GEQ, new EffectTypeInfo(EffectsRackType.GEQ, 1, CreateGeq, groupLimit: 3) },
-            { EffectsRackType.GEQ_Mono, new EffectTypeInfo(EffectsRackType.GEQ_Mono, 1, CreateGeqMono, flags: 1) },
-            { EffectsRackType.ShortPlateReverb, new EffectTypeInfo(EffectsRackType.ShortPlateReverb, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
-            { EffectsRackType.LongPlateReverb, new EffectTypeInfo(EffectsRackType.LongPlateReverb, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
-            { EffectsRackType.ShortHallReverb, new EffectTypeInfo(EffectsRackType.ShortHallReverb, 1, CreateShortHallReverb, groupLimit: 32, flags: 1) },
+            { EffectsRackType.GraphicEQ, new EffectTypeInfo(EffectsRackType.GraphicEQ, 1, CreateMLimiter, blockCount: 4) },
+            { EffectsRackType.Reverb, new EffectTypeInfo(EffectsRackType.Reverb, 1, CreateGeq, groupLimit: 3) },
+            { EffectsRackType.DeEsser, new EffectTypeInfo(EffectsRackType.DeEsser, 1, CreateGeqMono, flags: 1) },
+            { EffectsRackType.ParametricEQ, new EffectTypeInfo(EffectsRackType.ParametricEQ, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
+            { EffectsRackType.Parametric6EQ, new EffectTypeInfo(EffectsRackType.Parametric6EQ, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
+            { EffectsRackType.BusComp, new EffectTypeInfo(EffectsRackType.BusComp, 1, CreateShortHallReverb, groupLimit: 32, flags: 1) },
             { EffectsRackType.SimpleDelay, new EffectTypeInfo(EffectsRackType.SimpleDelay, 1, CreateSimpleDelay) },
             { EffectsRackType.ShortSimpleDelay, new EffectTypeInfo(EffectsRackType.ShortSimpleDelay, 1, CreateShortSimpleDelay) },
             { EffectsRackType.MultiTapDelay, new EffectTypeInfo(EffectsRackType.MultiTapDelay, 1, CreateMultiTapDelay) },
@@ -132,85 +132,85 @@ namespace AudioServer
             { EffectsRackType.DynamicEQ, new EffectTypeInfo(EffectsRackType.DynamicEQ, 1, CreateDynamicEQ, flags: 1) },
             { EffectsRackType.DynamicEQ2, new EffectTypeInfo(EffectsRackType.DynamicEQ2, 1, CreateDynamicEQ2, flags: 1) },
             { EffectsRackType.DynamicEQ1, new EffectTypeInfo(EffectsRackType.DynamicEQ1, 1, CreateDynamicEQ1, flags: 1) },
-            { EffectsRackType.LongHallReverb, new EffectTypeInfo(EffectsRackType.LongHallReverb, 1, CreateLongHallReverb, groupLimit: 1) },
-            { EffectsRackType.Comp2, new EffectTypeInfo(EffectsRackType.Comp2, 1, CreateComp2, groupLimit: 1) },
-            { EffectsRackType.Comp4, new EffectTypeInfo(EffectsRackType.Comp4, 2, CreateComp4, groupLimit: 1) },
-            { EffectsRackType.CompressorLimiter, new EffectTypeInfo(EffectsRackType.CompressorLimiter, 2, CreateCompressorLimiter, groupLimit: 1) },
-            { EffectsRackType.AutoGainControl, new EffectTypeInfo(EffectsRackType.AutoGainControl, 2, CreateAutoGainControl, groupLimit: 1) },
-            { EffectsRackType.CapsComp, new EffectTypeInfo(EffectsRackType.CapsComp, 2, CreateCapsComp, groupLimit: 1) },
-            { EffectsRackType.A176Comp, new EffectTypeInfo(EffectsRackType.A176Comp, 1, CreateA176Comp) },
-            { EffectsRackType.RoomMic2, new EffectTypeInfo(EffectsRackType.RoomMic2, 1, CreateRoomMic2) },
-            { EffectsRackType.PhlterDrive, new EffectTypeInfo(EffectsRackType.PhlterDrive, 1, CreatePhlterDrive) },
-            { EffectsRackType.BasicPanVol, new EffectTypeInfo(EffectsRackType.BasicPanVol, 1, CreateBasicPanVol) },
-            { EffectsRackType.Mic1Processor, new EffectTypeInfo(EffectsRackType.Mic1Processor, 1, CreateMic1Processor) },
-            { EffectsRackType.Stereobus, new EffectTypeInfo(EffectsRackType.Stereobus, 2, CreateStereobus, groupLimit: 1) },
-            { EffectsRackType.U373Pre2, new EffectTypeInfo(EffectsRackType.U373Pre2, 1, CreateU373Pre2, flags: 1) },
-            { EffectsRackType.StudioConsole, new EffectTypeInfo(EffectsRackType.StudioConsole, 1, CreateStudioConsole) },
-            { EffectsRackType.Meter2, new EffectTypeInfo(EffectsRackType.Meter2, 1, CreateMeter2, groupLimit: 3) },
-            { EffectsRackType.Meter4, new EffectTypeInfo(EffectsRackType.Meter4, 1, CreateMeter4) },
-            { EffectsRackType.Meter8, new EffectTypeInfo(EffectsRackType.Meter8, 1, CreateMeter8) },
-            { EffectsRackType.PassThru, new EffectTypeInfo(EffectsRackType.PassThru, 1, CreatePassThru, groupLimit: 1) },
-            { EffectsRackType.UniversalChop, new EffectTypeInfo(EffectsRackType.UniversalChop, 1, CreateUniversalChop, groupLimit: 2, connectAction: IconContext.BatchBuildProcess) },
-            { EffectsRackType.TransientEnhancer, new EffectTypeInfo(EffectsRackType.TransientEnhancer, 2, CreateTransientEnhancer, groupLimit: 1) },
+            { EffectsRackType.FuncGen, new EffectTypeInfo(EffectsRackType.FuncGen, 1, CreateLongHallReverb, groupLimit: 1) },
+            { EffectsRackType.FuncGenPlus, new EffectTypeInfo(EffectsRackType.FuncGenPlus, 1, CreateComp2, groupLimit: 1) },
+            { EffectsRackType.ChorusVocal, new EffectTypeInfo(EffectsRackType.ChorusVocal, 2, CreateComp4, groupLimit: 1) },
+            { EffectsRackType.ChorusGuitar, new EffectTypeInfo(EffectsRackType.ChorusGuitar, 2, CreateCompressorLimiter, groupLimit: 1) },
+            { EffectsRackType.ChorusStereo, new EffectTypeInfo(EffectsRackType.ChorusStereo, 2, CreateAutoGainControl, groupLimit: 1) },
+            { EffectsRackType.ChorusBandSplit, new EffectTypeInfo(EffectsRackType.ChorusBandSplit, 2, CreateCapsComp, groupLimit: 1) },
+            { EffectsRackType.DeNoiser, new EffectTypeInfo(EffectsRackType.DeNoiser, 1, CreateA176Comp) },
+            { EffectsRackType.PhaserClassic, new EffectTypeInfo(EffectsRackType.PhaserClassic, 1, CreateRoomMic2) },
+            { EffectsRackType.FlangerClassic, new EffectTypeInfo(EffectsRackType.FlangerClassic, 1, CreatePhlterDrive) },
+            { EffectsRackType.FlangerEnvelope, new EffectTypeInfo(EffectsRackType.FlangerEnvelope, 1, CreateBasicPanVol) },
+            { EffectsRackType.FlangerBandsplit, new EffectTypeInfo(EffectsRackType.FlangerBandsplit, 1, CreateMic1Processor) },
+            { EffectsRackType.FlangerPanning, new EffectTypeInfo(EffectsRackType.FlangerPanning, 2, CreateStereobus, groupLimit: 1) },
+            { EffectsRackType.ListenMicComp, new EffectTypeInfo(EffectsRackType.ListenMicComp, 1, CreateU373Pre2, flags: 1) },
+            { EffectsRackType.PitchShifter, new EffectTypeInfo(EffectsRackType.PitchShifter, 1, CreateStudioConsole) },
+            { EffectsRackType.VHD, new EffectTypeInfo(EffectsRackType.VHD, 1, CreateMeter2, groupLimit: 3) },
+            { EffectsRackType.TransientShaper, new EffectTypeInfo(EffectsRackType.TransientShaper, 1, CreateMeter4) },
+            { EffectsRackType.Enhancer, new EffectTypeInfo(EffectsRackType.Enhancer, 1, CreateMeter8) },
+            { EffectsRackType.RTA, new EffectTypeInfo(EffectsRackType.RTA, 1, CreatePassThru, groupLimit: 1) },
+            { EffectsRackType.FFTAnalyser, new EffectTypeInfo(EffectsRackType.FFTAnalyser, 1, CreateUniversalChop, groupLimit: 2, connectAction: IconContext.BatchBuildProcess) },
+            { EffectsRackType.ReverbGated, new EffectTypeInfo(EffectsRackType.ReverbGated, 2, CreateTransientEnhancer, groupLimit: 1) },
             { EffectsRackType.ReverbHall, new EffectTypeInfo(EffectsRackType.ReverbHall, 2, CreateReverbHall, groupLimit: 1) },
             { EffectsRackType.ReverbHallRecordingRoom, new EffectTypeInfo(EffectsRackType.ReverbHallRecordingRoom, 2, CreateReverbHallRecordingRoom, groupLimit: 1) },
             { EffectsRackType.ReverbHallStadium, new EffectTypeInfo(EffectsRackType.ReverbHallStadium, 2, CreateReverbHallStadium, groupLimit: 1) },
             { EffectsRackType.ReverbHallCathedral, new EffectTypeInfo(EffectsRackType.ReverbHallCathedral, 2, CreateReverbHallCathedral, groupLimit: 1) },
             { EffectsRackType.ReverbHallTight, new EffectTypeInfo(EffectsRackType.ReverbHallTight, 2, CreateReverbHallTight, groupLimit: 1) },
             { EffectsRackType.ReverbHallAmbient, new EffectTypeInfo(EffectsRackType.ReverbHallAmbient, 2, CreateReverbHallAmbient, groupLimit: 1) },
-            { EffectsRackType.Denoiser, new EffectTypeInfo(EffectsRackType.Denoiser, 2, CreateDenoiser, groupLimit: 1) },
-            { EffectsRackType.DualGate, new EffectTypeInfo(EffectsRackType.DualGate, 1, CreateDualGate, groupLimit: 1) },
+            { EffectsRackType.ReverbPlate, new EffectTypeInfo(EffectsRackType.ReverbPlate, 2, CreateDenoiser, groupLimit: 1) },
+            { EffectsRackType.FENLEDEXMeter, new EffectTypeInfo(EffectsRackType.FENLEDEXMeter, 1, CreateDualGate, groupLimit: 1) },
             { EffectsRackType.AutoGain4, new EffectTypeInfo(EffectsRackType.AutoGain4, 4, CreateAutoGain4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain8, new EffectTypeInfo(EffectsRackType.AutoGain8, 8, CreateAutoGain8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain12, new EffectTypeInfo(EffectsRackType.AutoGain12, 12, CreateAutoGain12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain16, new EffectTypeInfo(EffectsRackType.AutoGain16, 16, CreateAutoGain16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain24, new EffectTypeInfo(EffectsRackType.AutoGain24, 24, CreateAutoGain24, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.DualGateSidechain, new EffectTypeInfo(EffectsRackType.DualGateSidechain, 1, CreateDualGateSidechain, blockCount: 4) },
-            { EffectsRackType.DifferentialLevelCompressor, new EffectTypeInfo(EffectsRackType.DifferentialLevelCompressor, 1, CreateDifferentialLevelCompressor, flags: 1) },
-            { EffectsRackType.MelodyneCore, new EffectTypeInfo(EffectsRackType.MelodyneCore, 1, CreateMelodyneCore, flags: 1) },
-            { EffectsRackType.MelodyneLayer1, new EffectTypeInfo(EffectsRackType.MelodyneLayer1, 1, CreateMelodyneLayer1, groupLimit: 3) },
-            { EffectsRackType.MelodyneLayer4, new EffectTypeInfo(EffectsRackType.MelodyneLayer4, 2, CreateMelodyneLayer4, groupLimit: 1) },
-            { EffectsRackType.AvidAudiosuite, new EffectTypeInfo(EffectsRackType.AvidAudiosuite, 3, CreateAvidAudiosuite, groupLimit: 1) },
-            { EffectsRackType.Duplicator, new EffectTypeInfo(EffectsRackType.Duplicator, 1, CreateDuplicator) },
-            { EffectsRackType.PassThru6, new EffectTypeInfo(EffectsRackType.PassThru6, 1, CreatePassThru6) },
-            { EffectsRackType.DuplicatorGroup, new EffectTypeInfo(EffectsRackType.DuplicatorGroup, 1, CreateDuplicatorGroup) },
+            { EffectsRackType.DrawEQ, new EffectTypeInfo(EffectsRackType.DrawEQ, 1, CreateDualGateSidechain, blockCount: 4) },
+            { EffectsRackType.MultiBandComp, new EffectTypeInfo(EffectsRackType.MultiBandComp, 1, CreateDifferentialLevelCompressor, flags: 1) },
+            { EffectsRackType.RackGate, new EffectTypeInfo(EffectsRackType.RackGate, 1, CreateMelodyneCore, flags: 1) },
+            { EffectsRackType.ReverbDegen, new EffectTypeInfo(EffectsRackType.ReverbDegen, 1, CreateMelodyneLayer1, groupLimit: 3) },
+            { EffectsRackType.LissajousPhaseScope, new EffectTypeInfo(EffectsRackType.LissajousPhaseScope, 2, CreateMelodyneLayer4, groupLimit: 1) },
+            { EffectsRackType.JellyfishPhaseScope, new EffectTypeInfo(EffectsRackType.JellyfishPhaseScope, 3, CreateAvidAudiosuite, groupLimit: 1) },
+            { EffectsRackType.AmpCab, new EffectTypeInfo(EffectsRackType.AmpCab, 1, CreateDuplicator) },
+            { EffectsRackType.BassAmp, new EffectTypeInfo(EffectsRackType.BassAmp, 1, CreatePassThru6) },
+            { EffectsRackType.TapeEcho, new EffectTypeInfo(EffectsRackType.TapeEcho, 1, CreateDuplicatorGroup) },
             { EffectsRackType.MEQ8, new EffectTypeInfo(EffectsRackType.MEQ8, 1, CreateMeq8, blockCount: 4) },
             { EffectsRackType.MEQ16, new EffectTypeInfo(EffectsRackType.MEQ16, 1, CreateMeq16, blockCount: 4) },
             { EffectsRackType.MEQ24, new EffectTypeInfo(EffectsRackType.MEQ24, 1, CreateMeq24, blockCount: 4) },
-            { EffectsRackType.DuplicatorGroup2, new EffectTypeInfo(EffectsRackType.DuplicatorGroup2, 2, CreateDuplicatorGroup2, groupLimit: 1) },
-            { EffectsRackType.DuplicatorGroup4_8, new EffectTypeInfo(EffectsRackType.DuplicatorGroup4_8, 2, CreateDuplicatorGroup4_8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.DuplicatorGroup8_12, new EffectTypeInfo(EffectsRackType.DuplicatorGroup8_12, 6, CreateDuplicatorGroup8_12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.DuplicatorGroup8_16, new EffectTypeInfo(EffectsRackType.DuplicatorGroup8_16, 1, CreateDuplicatorGroup8_16, flags: 1) },
-            { EffectsRackType.DuplicatorGroup12_24, new EffectTypeInfo(EffectsRackType.DuplicatorGroup12_24, 1, CreateDuplicatorGroup12_24) },
-            { EffectsRackType.SmartCompressor, new EffectTypeInfo(EffectsRackType.SmartCompressor, 1, CreateSmartCompressor) },
-            { EffectsRackType.P49OpticalComp, new EffectTypeInfo(EffectsRackType.P49OpticalComp, 6, CreateP49OpticalComp, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.Mic3Processor, new EffectTypeInfo(EffectsRackType.Mic3Processor, 2, CreateMic3Processor, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.DeesserStereo, new EffectTypeInfo(EffectsRackType.DeesserStereo, 6, CreateDeesserStereo, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.NetworkReceiver, new EffectTypeInfo(EffectsRackType.NetworkReceiver, 8, CreateNetworkReceiver, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.QualityMeter, new EffectTypeInfo(EffectsRackType.QualityMeter, 8, CreateQualityMeter, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.PingPongDelay, new EffectTypeInfo(EffectsRackType.PingPongDelay, 2, CreateDuplicatorGroup2, groupLimit: 1) },
+            { EffectsRackType.StereoMonitoring, new EffectTypeInfo(EffectsRackType.StereoMonitoring, 2, CreateDuplicatorGroup4_8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.MultiFormatMonitoring, new EffectTypeInfo(EffectsRackType.MultiFormatMonitoring, 6, CreateDuplicatorGroup8_12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.Blank, new EffectTypeInfo(EffectsRackType.Blank, 1, CreateDuplicatorGroup8_16, flags: 1) },
+            { EffectsRackType.AutoBpm, new EffectTypeInfo(EffectsRackType.AutoBpm, 1, CreateDuplicatorGroup12_24) },
+            { EffectsRackType.AllPass, new EffectTypeInfo(EffectsRackType.AllPass, 1, CreateSmartCompressor) },
+            { EffectsRackType.BlitsGenerator, new EffectTypeInfo(EffectsRackType.BlitsGenerator, 6, CreateP49OpticalComp, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.StereoIdentGenerator, new EffectTypeInfo(EffectsRackType.StereoIdentGenerator, 2, CreateMic3Processor, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.UpMixer, new EffectTypeInfo(EffectsRackType.UpMixer, 6, CreateDeesserStereo, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.DownMixerMono, new EffectTypeInfo(EffectsRackType.DownMixerMono, 8, CreateNetworkReceiver, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.DownMixerStereo, new EffectTypeInfo(EffectsRackType.DownMixerStereo, 8, CreateQualityMeter, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.ShortBasicDelay, new EffectTypeInfo(EffectsRackType.ShortBasicDelay, 1, CreateShortBasicDelay) },
             { EffectsRackType.LongBasicDelay, new EffectTypeInfo(EffectsRackType.LongBasicDelay, 1, CreateLongBasicDelay) },
-            { EffectsRackType.TempGroup, new EffectTypeInfo(EffectsRackType.TempGroup, 6, CreateTempGroup, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1, connectAction: TreeNodeDesigner.EditStore) },
-            { EffectsRackType.Reverb72Control, new EffectTypeInfo(EffectsRackType.Reverb72Control, 6, CreateReverb72Control, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
-            { EffectsRackType.AvidAudiosuiteTemp, new EffectTypeInfo(EffectsRackType.AvidAudiosuiteTemp, 1, CreateAvidAudiosuiteTemp, flags: 1) },
-            { EffectsRackType.SubmixConsoleTemp, new EffectTypeInfo(EffectsRackType.SubmixConsoleTemp, 1, CreateSubmixConsoleTemp) },
-            { EffectsRackType.DialogueMonitorHdr, new EffectTypeInfo(EffectsRackType.DialogueMonitorHdr, 12, CreateDialogueMonitorHdr, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer6, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer6, 12, CreateMediaBridgeLayer6, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer9, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer9, 12, CreateMediaBridgeLayer9, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer16, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer16, 2, CreateMediaBridgeLayer16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.Temp1, new EffectTypeInfo(EffectsRackType.Temp1, 12, CreateTemp1, groupLimit: 1, dspLegs: 2, connectAction: ResourceDictionary.BatchBuildProcess) },
-            { EffectsRackType.Temp2, new EffectTypeInfo(EffectsRackType.Temp2, 12, CreateTemp2, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.TS3Mic1Processor, new EffectTypeInfo(EffectsRackType.TS3Mic1Processor, 1, CreateTS3Mic1Processor, groupLimit: 1) },
-            { EffectsRackType.DialogueMonitorPresent, new EffectTypeInfo(EffectsRackType.DialogueMonitorPresent, 2, CreateDialogueMonitorPresent, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
-            { EffectsRackType.PassThru4, new EffectTypeInfo(EffectsRackType.PassThru4, 4, CreatePassThru4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.PassThru8, new EffectTypeInfo(EffectsRackType.PassThru8, 8, CreatePassThru8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 5) },
-            { EffectsRackType.PassThru12, new EffectTypeInfo(EffectsRackType.PassThru12, 12, CreatePassThru12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 9) },
-            { EffectsRackType.LexRev8, new EffectTypeInfo(EffectsRackType.LexRev8, 8, CreateLexRev8, groupLimit: 1, dspLegs: 2) },
-            { EffectsRackType.LexRev12, new EffectTypeInfo(EffectsRackType.LexRev12, 12, CreateLexRev12, groupLimit: 1, dspLegs: 9) },
-            { EffectsRackType.LexRev1, new EffectTypeInfo(EffectsRackType.LexRev1, 1, CreateLexRev1) },
-            { EffectsRackType.LexRev4, new EffectTypeInfo(EffectsRackType.LexRev4, 1, CreateLexRev4, flags: 1) },
-            { EffectsRackType.ReducedLatencyMode, new EffectTypeInfo(EffectsRackType.ReducedLatencyMode, 6, CreateReducedLatencyMode, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.ReducedLatencyMode_Basic, new EffectTypeInfo(EffectsRackType.ReducedLatencyMode_Basic, 6, CreateReducedLatencyModeBasic, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) }
+            { EffectsRackType.LoudnessMeter, new EffectTypeInfo(EffectsRackType.LoudnessMeter, 6, CreateTempGroup, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1, connectAction: TreeNodeDesigner.EditStore) },
+            { EffectsRackType.TruePeakMeter, new EffectTypeInfo(EffectsRackType.TruePeakMeter, 6, CreateReverb72Control, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
+            { EffectsRackType.Summer, new EffectTypeInfo(EffectsRackType.Summer, 1, CreateAvidAudiosuiteTemp, flags: 1) },
+            { EffectsRackType.SubSynth, new EffectTypeInfo(EffectsRackType.SubSynth, 1, CreateSubmixConsoleTemp) },
+            { EffectsRackType.AmbisonicsEncoder, new EffectTypeInfo(EffectsRackType.AmbisonicsEncoder, 12, CreateDialogueMonitorHdr, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AmbisonicsDecoder, new EffectTypeInfo(EffectsRackType.AmbisonicsDecoder, 12, CreateMediaBridgeLayer6, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AmbisonicsDecoder2, new EffectTypeInfo(EffectsRackType.AmbisonicsDecoder2, 12, CreateMediaBridgeLayer9, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AutoPan, new EffectTypeInfo(EffectsRackType.AutoPan, 2, CreateMediaBridgeLayer16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.TransferFunctionAnalyser, new EffectTypeInfo(EffectsRackType.TransferFunctionAnalyser, 12, CreateTemp1, groupLimit: 1, dspLegs: 2, connectAction: ResourceDictionary.BatchBuildProcess) },
+            { EffectsRackType.AmbisonicsTranscoder, new EffectTypeInfo(EffectsRackType.AmbisonicsTranscoder, 12, CreateTemp2, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.SignalDetector, new EffectTypeInfo(EffectsRackType.SignalDetector, 1, CreateTS3Mic1Processor, groupLimit: 1) },
+            { EffectsRackType.BbcPpm, new EffectTypeInfo(EffectsRackType.BbcPpm, 2, CreateDialogueMonitorPresent, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
+            { EffectsRackType.BinauralRendererSmall, new EffectTypeInfo(EffectsRackType.BinauralRendererSmall, 4, CreatePassThru4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.BinauralRendererMedium, new EffectTypeInfo(EffectsRackType.BinauralRendererMedium, 8, CreatePassThru8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 5) },
+            { EffectsRackType.BinauralRendererLarge, new EffectTypeInfo(EffectsRackType.BinauralRendererLarge, 12, CreatePassThru12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 9) },
+            { EffectsRackType.MatrixMixerSmall, new EffectTypeInfo(EffectsRackType.MatrixMixerSmall, 8, CreateLexRev8, groupLimit: 1, dspLegs: 2) },
+            { EffectsRackType.MatrixMixerLarge, new EffectTypeInfo(EffectsRackType.MatrixMixerLarge, 12, CreateLexRev12, groupLimit: 1, dspLegs: 9) },
+            { EffectsRackType.Blitzer, new EffectTypeInfo(EffectsRackType.Blitzer, 1, CreateLexRev1) },
+            { EffectsRackType.PrimarySourceExpander, new EffectTypeInfo(EffectsRackType.PrimarySourceExpander, 1, CreateLexRev4, flags: 1) },
+            { EffectsRackType.LtRtDownMixer, new EffectTypeInfo(EffectsRackType.LtRtDownMixer, 6, CreateReducedLatencyMode, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.LtRtDecoder, new EffectTypeInfo(EffectsRackType.LtRtDecoder, 6, CreateReducedLatencyModeBasic, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) }
         };
 
         public static readonly SeverityTraceSource activeKeywords =
@@ -765,27 +765,27 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreatePassThru4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru4);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererSmall);
         }
 
         private static BitmapSettings CreatePassThru8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru8);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererMedium);
         }
 
         private static BitmapSettings CreatePassThru12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.PassThru12);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererLarge);
         }
 
         private static BitmapSettings CreateLexRev8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.LexRev8);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.MatrixMixerSmall);
         }
 
         private static BitmapSettings CreateLexRev12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.LexRev12);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.MatrixMixerLarge);
         }
 
         private static BitmapSettings CreateLexRev1(AssignerRegularity regularity, int index, int subIndex)
