@@ -982,7 +982,7 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void CountSlotsInUse()
         {
-            NumSlotsInUse = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Count(slot => slot.PrintSymbol());
+            NumSlotsInUse = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Count(slot => slot.PrintSymbol());
         }
 
         /// <summary>
@@ -990,7 +990,7 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void CountSlotsWithDsp()
         {
-            NumSlotsWithDsp = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Count(slot => slot.LoadMenuItem);
+            NumSlotsWithDsp = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Count(slot => slot.LoadMenuItem);
         }
 
         public SelectionHelper SortStream(EffectsRackType effectType, bool create = true)
