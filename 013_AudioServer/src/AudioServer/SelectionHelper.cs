@@ -109,7 +109,7 @@ namespace AudioServer
             // Taken from the front and put at the front, so the most recently used block is reused
             // first.
             destination.AddFirst(processingBlock);
-            processingBlock.SetAssignerFunctionEnableState(FunctionEnableState.EnabledForAll);
+            processingBlock.SetAssignerFunctionEnableState(FunctionEnableState.Enabled);
             return processingBlock;
         }
 
@@ -126,7 +126,7 @@ namespace AudioServer
             if (ret)
             {
                 destination.AddFirst(block);
-                block.SetAssignerFunctionEnableState(FunctionEnableState.DisabledForAll);
+                block.SetAssignerFunctionEnableState(FunctionEnableState.Disabled);
             }
             return ret;
         }
@@ -399,11 +399,11 @@ namespace AudioServer
                 }
             }
 
-            // Done outside the lock, after the effect size is final, so the NumComponentsChange is
+            // Done outside the lock, after the effect size is final, so the ReFormat change is
             // raised once with the lock released.
             if (formatAcceptor?.FormatInfo is FileStack)
             {
-                ((FileStack)formatAcceptor.FormatInfo).UnregisterView(FormatChangeType.NumComponentsChange);
+                ((FileStack)formatAcceptor.FormatInfo).UnregisterView(FormatChangeType.ReFormat);
             }
 
             foreach (ToolboxFactory block in newBlocks.Select(x => x.FormatComponentInfo).OfType<ToolboxFactory>())
