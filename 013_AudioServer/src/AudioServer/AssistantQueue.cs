@@ -20,7 +20,7 @@ namespace AudioServer
 
       public AssistantQueue(string controlKeyword, AssignerRegularity regularity,
          int regularOffset, int regularRange, TextFileEditor parent)
-         : base(controlKeyword, regularity, regularOffset, regularRange, DisplayAs.DspEffectBlock, null, InputValidity.Polled, OutputValidity.OutputValid)
+         : base(controlKeyword, regularity, regularOffset, regularRange, DisplayAs.DisplayAsAvailableEffectsRack, null, InputValidity.InputInvalid, OutputValidity.OutputValid)
       {
          container = parent;
       }

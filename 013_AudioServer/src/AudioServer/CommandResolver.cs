@@ -27,7 +27,7 @@ namespace AudioServer
         /// Constructor
         /// </summary>
         public CommandResolver(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, EffectsRackSlot activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.EffectsRackSlotContent, null, InputValidity.Continuous, OutputValidity.Single, DisplayUnits.DisplayUnitsMilliseconds, LedColourType.AlwaysOff, true)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsEffectsRackSlotContent, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsMilliseconds, LedColourType.NotSet, true)
         {
             // The slot is fixed for the life of this assigner; every input and every display
             // update goes to this one slot.

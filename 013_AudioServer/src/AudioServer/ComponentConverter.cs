@@ -27,7 +27,7 @@ namespace AudioServer
         /// Constructor
         /// </summary>
         public ComponentConverter(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, TextFileEditor activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.EffectsRackTypeDspUsage, null, InputValidity.InputValid, OutputValidity.Single, DisplayUnits.DisplayUnitsMilliseconds, LedColourType.AlwaysOff, true)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsEffectsRackTypeDspUsage, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsMilliseconds, LedColourType.NotSet, true)
         {
             addressInstance = activeNames;
             // The displays get a full report as soon as the assigner is built, before any change

@@ -52,13 +52,13 @@ namespace AudioServer
 
          string rackName = string.Format("Rack {0}", regularOffset);
          rackConfiguration = new MethodDesigner(
-            regualar, regularOffset, rackName, true, AutoSection.PreFaderAndInput, true);
+            regualar, regularOffset, rackName, true, AutoSection.Labels, true);
 
          // DSP Section 
          rackConfigDatabase = new ConfigHelper();
          rackConfigDatabase.CleanAspect(new ReferenceService("TempoDelay",
             regualar, regularOffset, 0, 1, 0.005208333333333333333333333333333, 3 * 1000));
-         new TempoTapFunction("TempoDelay.TapTempo", regualar, regularOffset, 0, new[] { "Tempo", string.Format("{0} Tap Tempo", rackName) }, "TempoDelay");
+         new TempoTapFunction("TempoDelay.TapTempo", regualar, regularOffset, 0, new[] { "Tempo", string.Format("{0} Tap Tempo", rackName) }, "TempoDelay", AssignerFunctionLocation.Here);
 
          // Indices are one-based, so effectRackSlots[i - MinEffectIndex] matches index i. GetSlot
          // relies on that order.

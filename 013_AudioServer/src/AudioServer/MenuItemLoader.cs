@@ -39,8 +39,8 @@ namespace AudioServer
             windowToken = reasonInstance;
             // The assigner, showfile storage and no-grouping handlers are registered together, so
             // the feed choice is shown, saved in the showfile and never grouped.
-            SetFunctions(new EnumGenericAssignerFunction<SoloBusToFeed>(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayUtils.SoloBusAssignmentFunctionLegends, this, DisplayAs.LongChoice),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SoloBusToFeed),
+            SetFunctions(new EnumGenericAssignerFunction<SoloBusToFeed>(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayUtils.SoloBusAssignmentFunctionLegends, this, DisplayAs.DisplayAsEnum),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

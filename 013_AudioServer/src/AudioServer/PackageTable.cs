@@ -22,12 +22,12 @@ namespace AudioServer
                 reasonCount,
                 syncObjectLength,
                 activeKeywords,
-                DisplayAs.RawDecimal,
+                DisplayAs.DisplayAsEffectsRackDspUsage,
                 null,
-                InputValidity.InputValidNonDiscreteValueOnly,
-                OutputValidity.OutputOnInputValueChange,
-                DisplayUnits.Counter,
-                LedColourType.GreenLedGreenWhenTrueHighLimit,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Green,
                 true
                 )
         {
