@@ -46,7 +46,7 @@ namespace AudioServer
                 // kHz, not from the current model or sample rate. It is fixed once, when the
                 // static table is built, and it is what SortStream uses to size each entry and
                 // what IncreaseMenuItem caps the group limit at.
-                this.maxNum = ConsoleDspContracts.MaxNumbersDspContract.Effects.GetMaxNum(type, SampleRate.Sr48);
+                this.maxNum = ConsoleDspContracts.MaxNumbersDspContract.Effects.GetMaxNum(type, SampleRate.Rate48000);
                 this.legs = legs;
                 this.dspLegs = dspLegs;
                 this.groupSize = groupSize;
@@ -540,7 +540,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateReverbHallAmbient(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallAmbient", ReverbHallERType.Ambient, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallAmbient", ReverbHallERType.Ambience, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateDenoiser(AssignerRegularity regularity, int index, int subIndex)
@@ -868,8 +868,8 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void UpdateLimits()
         {
-            MaxSlotsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.NumberOfFxRackSlots);
-            MaxSlotsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.NumberOfFxRackSlots);
+            MaxSlotsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.PerRackSlot);
+            MaxSlotsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.PerRackSlot);
             // System capabilities report the leg limits in channels, so they are divided by
             // channelsPerLeg to match the leg counts used in BuildAvailableEffects. For example, a
             // limit of 24 channels gives 12 legs.
@@ -881,7 +881,7 @@ new SeverityTraceSource("EffectsRack");
         {
             // Only slot-count changes trigger a recalculation. A change reported only for
             // NumberOfFxRackLegs does not refresh the leg limits here.
-            if (e.Regularity == AssignerRegularity.NumberOfFxRackSlots)
+            if (e.Regularity == AssignerRegularity.PerRackSlot)
             {
                 UpdateLimits();
 

@@ -544,12 +544,12 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             // loaded content marks it valid.
             if (EffectsRackType.NoType == type)
             {
-                nameBlock.PrintMemory(InputValidity.Unloaded);
+                nameBlock.PrintMemory(InputValidity.InputInvalid);
                 nameBlock.BuildXmlFile();
             }
             else
             {
-                nameBlock.PrintMemory(InputValidity.LoadedValid);
+                nameBlock.PrintMemory(InputValidity.InputValid);
             }
 
             ResolveAssistant();
