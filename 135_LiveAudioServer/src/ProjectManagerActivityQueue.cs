@@ -50,7 +50,7 @@ namespace LiveAudioServer
             // Ownership and routing apply only to MADI or Blacklight card hosts with a valid
             // regular and a one-based index above 0.
             PriroraAssert.Assert( regularity == AssignerRegularity.PerMadiCard || regularity == AssignerRegularity.PerBlacklightCard, string.Format( "Regularity was not expected type of PerMadiCard or PerBlacklightCard, but {0} instead.", regularity ) );
-            PriroraAssert.Assert( regularity.IsRegularValid(regular) && index > 0, string.Format( "regularity {0} not valid or index {1} not greater than 0.", regularity, index ) );
+            PriroraAssert.Assert( AssignerRegularityHelper.IsRegularValid(regularity, regular) && index > 0, string.Format( "regularity {0} not valid or index {1} not greater than 0.", regularity, index ) );
 
             var hostId = new RecorderHostId( regularity, regular, index );
             // Exactly one recorder number is handed over to be owned by this host.

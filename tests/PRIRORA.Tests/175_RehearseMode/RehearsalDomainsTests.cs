@@ -47,6 +47,7 @@ namespace PRIRORA.Tests.RehearseMode
 
         private sealed class Client : RehearseModeClient
         {
+            public Client() { SampleRate = PRIRORA.NetworkTypes.SampleRate.Rate48000; }
             public override ISpecifiesRehearsalPaths RehearsalPathsSpecifier => new Paths();
             public override AssignerRegularity GetRegularityFromAddress(Address address) => AssignerRegularity.NotSet;
             public override AssignerControlLocation AssignerControlLocation => default(AssignerControlLocation);
@@ -126,12 +127,19 @@ namespace PRIRORA.Tests.RehearseMode
             Assert.IsType<InvalidOperationException>(e.InnerException);
         }
 
+        /// <summary>The start's one Init of the process (at 48 kHz), for every test that needs it.</summary>
+        internal static readonly Lazy<RehearseModeClient> Started = new Lazy<RehearseModeClient>(() =>
+        {
+            var client = new Client();
+            PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
+            RehearsalEnvironment.Init(client);
+            return client;
+        });
+
         [Fact]
         public void The_start_hands_the_rehearse_mode_client_over_once()
         {
-            var client = new Client();
-
-            RehearsalEnvironment.Init(client);
+            var client = Started.Value;
 
             Assert.Same(client, RehearsalEnvironment.Client);
             Assert.Throws<InvalidOperationException>(() => RehearsalEnvironment.Init(new Client()));

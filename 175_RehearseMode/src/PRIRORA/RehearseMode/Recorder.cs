@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Diagnostics;
+using System.Linq;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using RehearseMode;
 
 namespace PRIRORA.RehearseMode
 {
@@ -171,6 +176,75 @@ namespace PRIRORA.RehearseMode
         public Domain GetOutput(ushort zeroBasedIndex)
         {
             return recorderIO.GetOutput(zeroBasedIndex);
+        }
+
+        /// <summary>
+        /// The rehearsal slots of the recorder's channel block, in order (the slot allocator sets them).
+        /// </summary>
+        internal RecorderSlotAssignment SlotAssignment { get; } = new RecorderSlotAssignment();
+
+        internal sealed class RecorderSlotAssignment
+        {
+            public RehearsalSlot[] Slots { get; set; } = new RehearsalSlot[0];
+        }
+
+        /// <summary>
+        /// Routes each of its slots that holds a path's record send and return with the recorder's I/O at the
+        /// slot's position: the send to the recorder's output, the recorder's input to the return (as the recorder
+        /// routers pair them), through the program's router.
+        /// </summary>
+        public void MakeRoutes()
+        {
+            var pairs = SlotPairs(true).ToArray();
+            if (pairs.Length == 0)
+                return;
+            var sources = pairs.SelectMany(pair => new[] { pair.Item2.Output, pair.Item1.Input });
+            var destinations = pairs.SelectMany(pair => new[] { pair.Item1.Output, pair.Item2.Input });
+            var results = Router.Instance.RoutingServer.MakeRoutes(new AddressedRoutesSpecifier(sources, destinations)
+            {
+                Behaviour = new RoutingBehaviour(FailurePolicy.Abort, ReplaceMode.All, true)
+            });
+            if (results.Any(result => result != Result.Ok))
+                RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Error, 0, "Recorder \"{0}\": errors making send and return routes: {1}.", this, string.Join(", ", results));
+        }
+
+        /// <summary>
+        /// Unmakes the routes to its slots' destinations: the recorder's outputs and the paths' returns.
+        /// </summary>
+        public void ClearDestinations()
+        {
+            Unmake(SlotPairs(false).SelectMany(pair => pair.Item2 == null ? new[] { pair.Item1.Output } : new[] { pair.Item1.Output, pair.Item2.Input }));
+        }
+
+        /// <summary>
+        /// Unmakes the routes to its slots' destinations, then those from their sources.
+        /// </summary>
+        public void ClearAll()
+        {
+            ClearDestinations();
+            Unmake(SlotPairs(false).SelectMany(pair => pair.Item2 == null ? new[] { pair.Item1.Input } : new[] { pair.Item2.Output, pair.Item1.Input }));
+        }
+
+        private static void Unmake(IEnumerable<Address> addresses)
+        {
+            foreach (var address in addresses)
+                Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(address, caller: "Recorder");
+        }
+
+        /// <summary>
+        /// The recorder's I/O pair at each slot's position with the slot's send and return pair (null when the
+        /// slot holds none; left out when pairedOnly), where the recorder has I/O at that position.
+        /// </summary>
+        private IEnumerable<Tuple<PairedIO, PairedIO>> SlotPairs(bool pairedOnly)
+        {
+            var slots = SlotAssignment.Slots;
+            for (ushort index = 0; index < slots.Length; index++)
+            {
+                var recorderPair = recorderIO.AddCommand(index);
+                var slotPair = slots[index].PathSendReturnComponentPair;
+                if (recorderPair != null && (slotPair != null || !pairedOnly))
+                    yield return Tuple.Create(recorderPair, slotPair);
+            }
         }
 
         /// <summary>

@@ -36,8 +36,8 @@ namespace PRIRORA.RehearseMode
             // setter.
             UpdateChannelCount(rehearseModeClient);
             // Only recorders attached from now on get slots here.
-            RecorderRegistry.RecorderAttached += OnRecorderAttached;
-            RecorderRegistry.RecorderDetached += OnRecorderDetached;
+            Recorder.RecorderCreated += OnRecorderAttached;
+            Recorder.RecorderRemoved += OnRecorderDetached;
         }
         private void UpdateChannelCount(RehearseModeClient rehearseModeClient)
         {
@@ -63,7 +63,7 @@ namespace PRIRORA.RehearseMode
         }
         private void ReassignAllRecorders()
         {
-            foreach (Recorder recorder in RecorderRegistry.Recorders)
+            foreach (Recorder recorder in Recorder.Recorders)
             {
                 AssignSlots(recorder);
             }

@@ -7,7 +7,8 @@ namespace PRIRORA.RehearseMode
 {
     /// <summary>
     /// What the rehearse-mode classes share: the trace source they write to, the rehearse mode client that the
-    /// program's start hands over (<see cref="Init"/>, once per process) and the network's domains. No file of the
+    /// program's start hands over (<see cref="Init"/>, once per process, which starts the recorders' slot allocator)
+    /// and the network's domains. No file of the
     /// first commit holds this class; it is written from its callers, with the members they use.
     /// </summary>
     public static class RehearsalEnvironment
@@ -15,6 +16,11 @@ namespace PRIRORA.RehearseMode
         public static readonly SeverityTraceSource Trace = new SeverityTraceSource("RehearseMode", true);
 
         private static RehearseModeClient client;
+
+        /// <summary>
+        /// Gives each recorder the rehearsal slots of its channel block, from Init on.
+        /// </summary>
+        private static RecorderSlotAllocator slotAllocator;
 
         /// <summary>
         /// The rehearse mode client the start handed over; null until <see cref="Init"/>.
@@ -42,6 +48,7 @@ namespace PRIRORA.RehearseMode
             if (client != null)
                 throw new InvalidOperationException("Rehearsal environment has already been initialised");
             client = rehearseModeClient;
+            slotAllocator = new RecorderSlotAllocator(rehearseModeClient);
         }
     }
 }

@@ -14,13 +14,13 @@ namespace PRIRORA.RehearseMode
     {
         public const string LockToRehearsalInput = "LockToRehearsalInput";
         /// <summary>
-        /// There is one slot per number from Min to Max inclusive of the MoreThan8x20 regularity;
+        /// There is one slot per number from Min to Max inclusive of the PerRehearsalSlot regularity;
         /// for example, Min 1 and Max 160 give 160 slots.
         /// </summary>
         static RehearsalSlot()
         {
-            var min = AssignerRegularityHelper.Min(AssignerRegularity.MoreThan8x20);
-            var count = AssignerRegularityHelper.Max(AssignerRegularity.MoreThan8x20) - min + 1;
+            var min = AssignerRegularityHelper.Min(AssignerRegularity.PerRehearsalSlot);
+            var count = AssignerRegularityHelper.Max(AssignerRegularity.PerRehearsalSlot) - min + 1;
             allSlots = Enumerable.Range(min, count).Select(number => new RehearsalSlot(number)).ToArray();
         }
         private readonly object syncRoot = new object();
