@@ -1178,9 +1178,7 @@ internal static unsafe partial class Module1
 
     internal static dr_device* dr_rxchannel_get_device(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_device(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_rxflow_with_channel(dr_device* device, dr_rxchannel* channel, dr_handle** flow);
+    internal static uint dr_device_rxflow_with_channel(dr_device* device, dr_rxchannel* channel, dr_handle** flow) => DanteApi.dr_device_rxflow_with_channel(device, channel, flow);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]

@@ -47,6 +47,23 @@ public static class DanteNetwork
     }
 
     /// <summary>
+    /// Subscribes the receive channel (by name) of a device on the network to a transmit device and channel, as a
+    /// controller would; a null device clears the subscription. False when there is no such receive channel.
+    /// </summary>
+    public static bool Subscribe(string rxDeviceName, string rxChannelName, string txDeviceName, string txChannelName)
+    {
+        lock (NativeObject.Sync)
+        {
+            NetworkChannel channel = Find(rxDeviceName)?.RxChannels.Find(rx => rx.Name == rxChannelName);
+            if (channel == null)
+                return false;
+            channel.SubscriptionDevice = txDeviceName;
+            channel.SubscriptionChannel = txDeviceName == null ? null : txChannelName;
+            return true;
+        }
+    }
+
+    /// <summary>
     /// Takes the device of this name off the network; false when there is none.
     /// </summary>
     public static bool RemoveDevice(string name)
@@ -167,4 +184,11 @@ internal sealed class NetworkChannel
     public string Name { get; set; }
 
     public List<string> Labels { get; } = new List<string>();
+
+    /// <summary>
+    /// The transmit device and channel a receive channel is subscribed to; null for none.
+    /// </summary>
+    public string SubscriptionDevice { get; set; }
+
+    public string SubscriptionChannel { get; set; }
 }

@@ -633,13 +633,41 @@ public static unsafe partial class DanteApi
 
     public static dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel) { return null; }
 
-    // A receive channel of the stand-in's network subscribes to nothing.
+    // A receive channel of the stand-in's network subscribes to the transmit channel a test gives it
+    // (DanteNetwork.Subscribe), named "channel@device"; the devices have no flows, so no channel is in one.
 
-    public static sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel) { return null; }
+    public static sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) is RoutingChannel found && found.NetworkChannel.SubscriptionDevice != null
+                ? found.Text(found.NetworkChannel.SubscriptionChannel + "@" + found.NetworkChannel.SubscriptionDevice) : null;
+        }
+    }
 
-    public static sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel) { return null; }
+    public static sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) is RoutingChannel found && found.NetworkChannel.SubscriptionDevice != null
+                ? found.Text(found.NetworkChannel.SubscriptionDevice) : null;
+        }
+    }
 
-    public static sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel) { return null; }
+    public static sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) is RoutingChannel found && found.NetworkChannel.SubscriptionChannel != null
+                ? found.Text(found.NetworkChannel.SubscriptionChannel) : null;
+        }
+    }
+
+    public static uint dr_device_rxflow_with_channel(dr_device* device, dr_rxchannel* channel, dr_handle** flow)
+    {
+        *flow = null;
+        return AUD_ERR_NOTFOUND;
+    }
 
     public static uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel) { return 0; }
 

@@ -260,7 +260,7 @@ namespace PRIRORA.DanteRouting
                     "GetAddressesEquivalentToSubscription:",
                     danteAudioDest);
 
-                return Result.ValidateDestsFailedNoDomain;
+                return Result.UnknownDestination;
             }
 
             destAddress = destDomain.Address;
@@ -272,7 +272,7 @@ namespace PRIRORA.DanteRouting
             if (danteAudioSource == null)
             {
                 // No subscription found.
-                return Result.MakeSubscriptionDanteSubscriptionNotFound;
+                return Result.UnknownSource;
             }
 
             var sourceDomain = DanteIoRegistry.Instance.Sources.GetDomain(danteAudioSource);
@@ -286,12 +286,12 @@ namespace PRIRORA.DanteRouting
                     "GetAddressesEquivalentToSubscription:",
                     danteAudioSource);
 
-                return Result.MakeSubscriptionDanteSubscriptionNotFound;
+                return Result.UnknownSource;
             }
 
             sourceAddress = sourceDomain.Address;
 
-            return Result.Success;
+            return Result.Ok;
         }
     }
 }

@@ -69,6 +69,61 @@ namespace PRIRORA.DanteDotNet.Routing
             return HostDevice?.EnqueueChannelWork(this, nameof(RemoveName), request) ?? false;
         }
 
+        /// <summary>
+        /// The transmit device and channel the channel is subscribed to; null for none.
+        /// </summary>
+        public void GetSubscriptionData(out string txDevice, out string txChannel)
+        {
+            txDevice = SubscriptionDeviceName;
+            txChannel = SubscriptionChannelName;
+        }
+
+        /// <summary>
+        /// Whether the channel is subscribed to this transmit channel of its device.
+        /// </summary>
+        public bool IsSubscribedTo(TxChannel txChannel)
+        {
+            GetSubscriptionData(out string txDevice, out string txChannelName);
+            return txChannel != null && txDevice != null && txDevice == txChannel.HostDevice?.Names.BrowsedName && txChannelName == txChannel.Name;
+        }
+
+        /// <summary>
+        /// Whether the channel is subscribed to this slot of the RENSAVIA67 flow of the valid SDP descriptor of this guid.
+        /// </summary>
+        public bool IsSubscribedTo(string sdpGuid, int slot)
+        {
+            ulong sessionId = 0;
+            ushort subscribedSlot = 0;
+            return GetRensavia67FlowSubscriptionData(ref sessionId, ref subscribedSlot) && subscribedSlot == slot
+                && System.Linq.Enumerable.Any(SolteRen.Browsing.Sdp.GetAllValidSdpDescriptors(), sdp => sdp.Guid == sdpGuid && sdp.Session.Id == sessionId);
+        }
+
+        /// <summary>
+        /// The SDP session id and slot of the RENSAVIA67 receive flow the channel is in; false when it is in none.
+        /// </summary>
+        public unsafe bool GetRensavia67FlowSubscriptionData(ref ulong sdpGuid, ref ushort slot)
+        {
+            dr_rxchannel* handle = GetHandle();
+            if (handle == null)
+                return false;
+            dr_handle* flow = null;
+            if (Module1.dr_device_rxflow_with_channel((dr_device*)GetHostDeviceHandle().ToPointer(), handle, &flow) != 0 || flow == null)
+                return false;
+            try
+            {
+                ulong sessionId;
+                if (Module1.dr_rxflow_get_rensavia67_sdp_session_id(flow, &sessionId) != 0)
+                    return false;
+                sdpGuid = sessionId;
+                slot = Module1.dr_rxchannel_get_flow_slot_id(handle);
+                return true;
+            }
+            finally
+            {
+                Module1.dr_rxflow_release(&flow);
+            }
+        }
+
         public override unsafe ValueType Formats
         {
             get
