@@ -26,7 +26,7 @@ namespace AudioServer
             // raises no event.
             lastValue = CurrentBoolValue.BoolValue;
             SetFunctions(new SwitchGenericAssignerFunction(name, id, min, max, Labels, this),
-                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Setup),
+                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                         new NoGenericGrouping(this));
         }
 

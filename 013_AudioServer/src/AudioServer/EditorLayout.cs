@@ -19,13 +19,13 @@ namespace AudioServer
         readonly object padlock = new object();
         static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("TempAutoMuteSafeBoolOptionFunction", SourceLevels.Warning);
 
-        public EditorLayout(string name, AssignerRegularity regularity, int regular, int id, string[] names, BoolValueEventArgs initialValue, GenericFunctionStorageClass storageType = GenericFunctionStorageClass.NonStorage, GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.NotPresent, FileStorageCategory fileStorageCategory = FileStorageCategory.Data, AutoSection fileStorageSection = AutoSection.None) :
+        public EditorLayout(string name, AssignerRegularity regularity, int regular, int id, string[] names, BoolValueEventArgs initialValue, GenericFunctionStorageClass storageType = GenericFunctionStorageClass.NoStorage, GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc, FileStorageCategory fileStorageCategory = FileStorageCategory.Misc, AutoSection fileStorageSection = AutoSection.NotSet) :
             base(name, regularity, regular, id, names, initialValue, storageType, projectItemType, fileStorageCategory, fileStorageSection)
         {
             SwitchGenericAssignerFunction function = GenericAssignerFunction as SwitchGenericAssignerFunction;
             if (function != null)
             {
-                function.SetLedStates(new SwitchGenericAssignerFunction.LedValue(LedStatus.Flashing, LedColourType.Green, LedColourType.Green), null, null);
+                function.SetLedStates(new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash, LedColourType.Green, LedColourType.Green), null, null);
             }
             else
             {

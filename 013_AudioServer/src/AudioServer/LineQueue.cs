@@ -20,7 +20,7 @@ namespace AudioServer
         private bool lastValue;
         private readonly List<OutlineStack> targets = new List<OutlineStack>();
 
-        public LineQueue(string name, AssignerRegularity id, int min, int max, string[] labels, GenericStorageProjectItemType storageType = GenericStorageProjectItemType.Status)
+        public LineQueue(string name, AssignerRegularity id, int min, int max, string[] labels, GenericStorageProjectItemType storageType = GenericStorageProjectItemType.Misc)
             : base(InitialValue, false)
         {
             lastValue = CurrentBoolValue.BoolValue;

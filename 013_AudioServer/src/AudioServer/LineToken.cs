@@ -29,7 +29,7 @@ namespace AudioServer
                 int max,
                 string[] optionNames,
                 BoolValueEventArgs initialValue,
-                GenericFunctionStorageClass genStoreClassOption = GenericFunctionStorageClass.Status)
+                GenericFunctionStorageClass genStoreClassOption = GenericFunctionStorageClass.NoStorage)
             : base(name, id, min, max, optionNames,  initialValue, genStoreClassOption)
         {
             this.groupRehearseNumber = groupRehearseNumber;
@@ -66,7 +66,7 @@ namespace AudioServer
                 BoolValueEventArgs bevea = value ? BoolValueEventArgs.True : BoolValueEventArgs.False;
                 // Marked as an internal origin because the change comes from the global rehearse
                 // control, not a user.
-                SetValue(bevea, false, FunctionNewValueOrigin.InternalClient);
+                SetValue(bevea, false, FunctionNewValueOrigin.Unknown);
             }
         }
 

@@ -26,7 +26,7 @@ namespace AudioServer
             // A null initial name would make TestOptions throw on Equals, so it is asserted here.
             PriroraAssert.Assert(initialViewName != null, "initialValue is null.");
             SetFunctions(new TextGenericAssignerFunction(functionId, labels, this),
-                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Status),
+                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                         new NoGenericGrouping(this));
 
             this.groupNumber = groupNumber;
@@ -46,7 +46,7 @@ namespace AudioServer
         /// <summary>
         /// Gets the shortened groupname string of the CurrentTextValue.
         /// </summary>
-        public string ConnectDatabase { get { return ViewDeployment.Compact(MAX_GROUP_NAME_LENGTH); } }
+        public string ConnectDatabase { get { return ViewDeployment.Compact(CompactMode.RemoveVowels, MAX_GROUP_NAME_LENGTH); } }
 
         /// <summary>
         /// Checks if the group name is set to the initial default or not.

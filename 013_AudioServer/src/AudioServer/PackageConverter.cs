@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AudioServer.CentreSectionLib;
-using PRIRORA.MidiLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilsLib.Collections;
+using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {
@@ -35,7 +34,7 @@ namespace AudioServer
         public event EventHandler childFont;
 
         public PackageConverter(string name, AssignerRegularity id, int min, int max, string[] labels, int initialValue)
-                : base(name, id, min, max, DisplayAs.Ledr, LedValueEventArgs.Off, InputValidity.Latched, OutputValidity.Latched, DisplayUnits.Latched, LedColourType.Latched)
+                : base(name, id, min, max, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(labels);
             // initialValue is only the dictionary's starting capacity, not a starting state.
@@ -117,7 +116,7 @@ namespace AudioServer
 
             // Down presses are ignored; both Up and Hold toggle, so a held press followed by
             // release toggles twice.
-            if ((newValue.SwitchValue == SwitchEventType.Up) || (newValue.SwitchValue == SwitchEventType.Hold))
+            if ((newValue.SwitchValue == SwitchEventType.Release) || (newValue.SwitchValue == SwitchEventType.PrePress))
             {
                 foreach (IProvidesGroupRehearseMode x in groupRehearseFunctions.Values)
                 {

@@ -25,7 +25,7 @@ namespace AudioServer
         {
             lastValue = CurrentBoolValue.BoolValue;
             SetFunctions(new SwitchGenericAssignerFunction(name, id, min, max, new[] { "Null", "AutoNull", "Group Auto-Null" }, this),
-                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Setup),
+                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                         new NoGenericGrouping(this));
         }
 

@@ -20,7 +20,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
         {
             SetFunctions(new SwitchGenericAssignerFunction(
                 name, regularity, regular, index, new[] { "Bcst", "Broadcast Solo Mode" }, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.CentreSection),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo),
                          new NoGenericGrouping(this));
         }
 
