@@ -1,17 +1,10 @@
 using System.Linq;
-using PRIRORA.AudioServer.AudioEngine;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.PatchAreaEngine;
-using PRIRORA.FilterLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.OutputChainAdapterLib;
-using PRIRORA.SaveLoadInterfaces;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.SaveLoad.Data;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.Log;
 
 namespace AudioServer
 {
@@ -39,7 +32,7 @@ namespace AudioServer
 		{
 			// An empty format set still sends an empty list, which clears the display.
 			var arg = Format.GetAllFormats().Select(on => on.GetFormatInfo());
-			m_getAudioFormats.SendToDisplays(new FormatInfoListValueEventArgs(arg));
+			m_getAudioFormats.SendToDisplays(new FormatInfoListValueEventArgs(arg.ToList()));
 		}
 
         #region Controls - Functions
@@ -50,8 +43,8 @@ namespace AudioServer
         private class AssistantSettings : AssignerFunction
         {
             public AssistantSettings(string name, AssignerRegularity regularity, int regular, int index) 
-                : base(name, regularity, regular, index, DisplayAs.BrowserField, null,
-                       InputValidity.Ignore, OutputValidity.ReadOnly, DisplayUnits.Limbo, 
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsFormatInfoList, null,
+                       InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 
                        default(LedColourType), true)
             {
                 AddLegends(m_legendNames);

@@ -17,7 +17,7 @@ namespace AudioServer
             this.resource = resource;
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, functionId,
                                                            legendCache.GetLegends(regular), this),
-                         new ClearOnlyShowfileStorageGenericStorage(this),
+                         new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 

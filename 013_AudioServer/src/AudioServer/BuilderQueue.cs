@@ -23,7 +23,7 @@ namespace AudioServer
             PriroraAssert.Assert(parent != null);
             this.parent = parent;
             this.gain = gain;
-            SetFunctions(new KnobGenericAssignerFunction(fullname, regularity, regular, id, DisplayAs.Integer, names, this, knobSteps: 1, knobUnits: DisplayUnits.dB), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SectionRegular), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(fullname, regularity, regular, id, DisplayAs.DisplayAsInt, names, this, displayUnits: DisplayUnits.DisplayUnitsUnknown), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PanningSetup), new NoGenericGrouping(this));
         }
 
         /// <summary>

@@ -4,19 +4,15 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.PlatformLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.DualDomainRoutingLib;
 using System.Diagnostics;
 using PRIRORA.AudioServer.CentreSectionLib;
-using PRIRORA.AudioServer.StatusBarLib;
 
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.AudioServer.SolraLorLib;
 
 namespace AudioServer
 {

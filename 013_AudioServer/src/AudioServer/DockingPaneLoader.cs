@@ -1,7 +1,4 @@
-using PRIRORA.AudioServer.CommonLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.CorporateTypesLib;
-using PRIRORA.AudioServer.VenueMemoryLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;

@@ -2,7 +2,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.ConsoleRouting.LegacyCompatibility;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
@@ -25,12 +24,12 @@ namespace AudioServer
                    regularity,
                    regular,
                    functionId,
-                  DisplayAs.PATH_LIST,
+                  DisplayAs.DisplayAsPathList,
                   emptyPathList,
-                  InputValidity.SET_PATH_OUTPUT,
-                  OutputValidity.SET_PATH_INPUT,
-                  DisplayUnits.NONE,
-                  LedColourType.GREEN)
+                  InputValidity.InputValid,
+                  OutputValidity.OutputValid,
+                  DisplayUnits.DisplayUnitsUnknown,
+                  LedColourType.Green)
         {
             AddLegends(new string[] { "Path", "Assigned Paths", "TB Group " + regular + " Assigned Paths" });
         }

@@ -43,21 +43,21 @@ namespace AudioServer
         /// maximum, so they take the BuilderQueue default, which is also 0. All seven start at -3
         /// dB.
         /// </summary>
-        public IconLayout(XyPannerFolddownParams cParams, string fullname, LedColourType inputCount = LedColourType.Yellow) : base(AssignerRegularity.AudioServer, 0, AutoSection.Panner, inputCount, true, false)
+        public IconLayout(XyPannerFolddownParams cParams, string fullname, LedColourType inputCount = LedColourType.Yellow) : base(AssignerRegularity.PerConsole, 0, AutoSection.Panning, inputCount, true, false)
         {
             parameters = cParams;
-            StoreFunction(lastLine = new BuilderQueue(fullname + "CentreToLR", AssignerRegularity.AudioServer, 0, 0, new string[] { "C>LR", "C->LR", "Centre to Stereo L/R" }, this, XmlFileFactory.CentreGain, -3, -10000, 0));
-            StoreFunction(activeFont = new BuilderQueue(fullname + "SurroundToFront", AssignerRegularity.AudioServer, 0, 0, new string[] { "Su>F", "Sur->Front", "Surround to Front" }, this, XmlFileFactory.SurroundGain, -3, -10000, 0));
-            StoreFunction(firstUserData = new BuilderQueue(fullname + "SideToFront", AssignerRegularity.AudioServer, 0, 0, new string[] { "Sd>F", "Side->Front", "Side to Front" }, this, XmlFileFactory.SideToFrontGain, -3, -10000, 0));
-            StoreFunction(activeName = new BuilderQueue(fullname + "SideToRear", AssignerRegularity.AudioServer, 0, 0, new string[] { "Sd>S", "Side->Sur", "Side to Surround" }, this, XmlFileFactory.SideToRearGain, -3, -10000, 0));
-            StoreFunction(windowMap = new BuilderQueue(fullname + "TopToBottom", AssignerRegularity.AudioServer, 0, 0, new string[] { "T>FS", "Top->Front/Sur", "Top to Front/Surround" }, this, XmlFileFactory.TopGain, -3, -10000, 0));
-            StoreFunction(captionSet = new BuilderQueue(fullname + "SurroundFolddownOverallGain", AssignerRegularity.AudioServer, 0, 0, new string[] { "Out", "OutputTrim", "Overall Output Trim" }, this, XmlFileFactory.SurroundFolddownOverallGain, -3, -10000));
-            StoreFunction(captionHandle = new BuilderQueue(fullname + "StereoFolddownOverallGain", AssignerRegularity.AudioServer, 0, 0, new string[] { "St", "St->M Trim", "Stereo to Mono Trim" }, this, XmlFileFactory.StereoFolddownOverallGain, -3, -10000));
+            StoreFunction(lastLine = new BuilderQueue(fullname + "CentreToLR", AssignerRegularity.PerConsole, 0, 0, new string[] { "C>LR", "C->LR", "Centre to Stereo L/R" }, this, XmlFileFactory.CentreGain, -3, -10000, 0));
+            StoreFunction(activeFont = new BuilderQueue(fullname + "SurroundToFront", AssignerRegularity.PerConsole, 0, 0, new string[] { "Su>F", "Sur->Front", "Surround to Front" }, this, XmlFileFactory.SurroundGain, -3, -10000, 0));
+            StoreFunction(firstUserData = new BuilderQueue(fullname + "SideToFront", AssignerRegularity.PerConsole, 0, 0, new string[] { "Sd>F", "Side->Front", "Side to Front" }, this, XmlFileFactory.SideToFrontGain, -3, -10000, 0));
+            StoreFunction(activeName = new BuilderQueue(fullname + "SideToRear", AssignerRegularity.PerConsole, 0, 0, new string[] { "Sd>S", "Side->Sur", "Side to Surround" }, this, XmlFileFactory.SideToRearGain, -3, -10000, 0));
+            StoreFunction(windowMap = new BuilderQueue(fullname + "TopToBottom", AssignerRegularity.PerConsole, 0, 0, new string[] { "T>FS", "Top->Front/Sur", "Top to Front/Surround" }, this, XmlFileFactory.TopGain, -3, -10000, 0));
+            StoreFunction(captionSet = new BuilderQueue(fullname + "SurroundFolddownOverallGain", AssignerRegularity.PerConsole, 0, 0, new string[] { "Out", "OutputTrim", "Overall Output Trim" }, this, XmlFileFactory.SurroundFolddownOverallGain, -3, -10000));
+            StoreFunction(captionHandle = new BuilderQueue(fullname + "StereoFolddownOverallGain", AssignerRegularity.PerConsole, 0, 0, new string[] { "St", "St->M Trim", "Stereo to Mono Trim" }, this, XmlFileFactory.StereoFolddownOverallGain, -3, -10000));
             // These three switches each recall one preset level, 0, -3 or -6 dB, for the
             // stereo-to-mono trim. They are created without a reference being kept.
-            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.AudioServer, 0, 0, fullname + "StereoFolddownOverallGain.0dB", new string[] { "0dB" }, 0);
-            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.AudioServer, 0, 0, fullname + "StereoFolddownOverallGain.-3dB", new string[] { "-3dB" }, -3);
-            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.AudioServer, 0, 0, fullname + "StereoFolddownOverallGain.-6dB", new string[] { "-6dB" }, -6);
+            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.PerConsole, 0, 0, fullname + "StereoFolddownOverallGain.0dB", new string[] { "0dB" }, 0);
+            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.PerConsole, 0, 0, fullname + "StereoFolddownOverallGain.-3dB", new string[] { "-3dB" }, -3);
+            new RealToSwitch(fullname + "StereoFolddownOverallGain", AssignerRegularity.PerConsole, 0, 0, fullname + "StereoFolddownOverallGain.-6dB", new string[] { "-6dB" }, -6);
             // Refreshing each trim once pushes its starting value into the parameters, because the
             // trims were created before any value had been sent.
             foreach (BuilderQueue builderQueue in AllGenericFunctions.OfType<BuilderQueue>())

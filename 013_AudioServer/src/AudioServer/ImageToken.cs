@@ -15,7 +15,7 @@ namespace AudioServer
     {
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("DawCentreSection");
 
-        private readonly QueueDesigner configBlock;
+        private readonly StubScope configBlock;
         private readonly Dictionary<int, VectorSerializer> portBlocks = new Dictionary<int, VectorSerializer>();
 
         public ImageToken()
@@ -32,8 +32,8 @@ namespace AudioServer
             }
 
             fileTree.QuoteActivity();
-            configBlock.addressInitialized += DawPortDawDeassigned;
-            configBlock.uriToken += DawPortDawAssignmentChanged;
+            configBlock.colorCount += DawPortDawDeassigned;
+            configBlock.activeColor += DawPortDawAssignmentChanged;
         }
 
         private VectorSerializer GetPortBlock(int port)
@@ -80,7 +80,7 @@ namespace AudioServer
                     int dawIndex;
                     // The function enable state follows the current assignment. dawIndex is not
                     // used here.
-                    bool assigned = configBlock.OpenView(port, out dawIndex);
+                    bool assigned = configBlock.ResolveSolution(port, out dawIndex);
                     portBlock.SetAssignerFunctionEnableState(assigned ? FunctionEnableState.Enabled : FunctionEnableState.Disabled);
                 }
                 else

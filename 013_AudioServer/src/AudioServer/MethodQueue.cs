@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioEngine;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
@@ -25,7 +24,7 @@ namespace AudioServer
 		#region Constructors & Destructors
 
 		public MethodQueue() : base(AssignerRegularity.DOWNMIX_GROUP, 0, DefaultGroup, 
-			LedColourType.orange, true, false)
+			LedColourType.Orange, true, false)
 		{
 			// Each group allocates a DSP process and registers its functions with this block while
 			// being built.

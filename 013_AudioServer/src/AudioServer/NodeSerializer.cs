@@ -1,4 +1,3 @@
-using PRIRORA.AudioServer.CommonLib;
 using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -65,7 +64,7 @@ namespace AudioServer
                 }
                 else            // in a group
                 {
-                    GenericAssignerFunction.SetInputValidity(InputValidity.Variable, true);
+                    GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 }
             }
         }

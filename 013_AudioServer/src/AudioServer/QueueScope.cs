@@ -2,8 +2,6 @@ using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Protobuf;
-using PRIRORA.PriroraProtobuf;
 using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
@@ -15,7 +13,7 @@ namespace AudioServer
         /// <summary>
         /// Regularity of the TB Studio Monitors
         /// </summary>
-        public const AssignerRegularity nameToken = AssignerRegularity.TB_STUDIO_MONITOR;
+        public const AssignerRegularity nameToken = AssignerRegularity.PerStudioMonitor;
         /// <summary>
         /// There is one entry for each regular of the TB studio monitor regularity, indexed by
         /// regular minus the lowest regular.

@@ -24,7 +24,7 @@ namespace AudioServer
             // The default name is "Group " plus the number, so group 3 starts as "Group 3".
             this.SetFunctions(new TextGenericAssignerFunction(name, regularity, groupNumber,
                                                                index, labelPath, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Function),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 
@@ -45,7 +45,7 @@ namespace AudioServer
 
         private readonly int groupNumber;
 
-        private const AssignerRegularity regularity = AssignerRegularity.TalkbackGroup;
+        private const AssignerRegularity regularity = AssignerRegularity.PerTalkbackGroup;
 
         private readonly HashSet<ClientDictionary> assignedClients;
         private readonly Object syncObject;
@@ -60,17 +60,17 @@ namespace AudioServer
         private static readonly List<DriveQueue> allGroups = new List<DriveQueue>();
 
         public DriveQueue(int groupNumber)
-            : base(AssignerRegularity.TalkbackGroup, groupNumber, AutoSection.IOConfigTalkbackGroupPageNum, LedColourType.Orange, true, false)
+            : base(AssignerRegularity.PerTalkbackGroup, groupNumber, AutoSection.Talkback, LedColourType.Orange, true, false)
         {
             this.assignedClients = new HashSet<ClientDictionary>();
             this.syncObject = new Object();
 
             this.groupNumber = groupNumber;
 
-            this.StoreFunction(new WindowAttribute("PathLabel", AssignerRegularity.TalkbackGroup, groupNumber, 0));
+            this.StoreFunction(new WindowAttribute("PathLabel", AssignerRegularity.PerTalkbackGroup, groupNumber, 0));
 
-            this.StoreAssignerFunction(this.assignedPaths = new GroupList("TalkbackGroupAssignedPaths", AssignerRegularity.TalkbackGroup, groupNumber, 0));
-            this.StoreFunction(this.talkbackIn = new AssistantList("TalkbackGroupIn", AssignerRegularity.TalkbackGroup, groupNumber, 0, this));
+            this.StoreAssignerFunction(this.assignedPaths = new GroupList("TalkbackGroupAssignedPaths", AssignerRegularity.PerTalkbackGroup, groupNumber, 0));
+            this.StoreFunction(this.talkbackIn = new AssistantList("TalkbackGroupIn", AssignerRegularity.PerTalkbackGroup, groupNumber, 0, this));
             // The group starts empty, so talkback cannot be switched until a client is assigned.
             this.talkbackIn.GenericAssignerFunction.SetValidity(false);
             new LatchToMomentarySwitch(this.talkbackIn.GenericAssignerFunction.Id, "Momentary.TalkbackGroupIn",
@@ -153,7 +153,7 @@ namespace AudioServer
             // matching the state of a newly built group.
             if (completed && this.PublishAssignedPaths() == 0)
             {
-                this.talkbackIn.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.None);
+                this.talkbackIn.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                 this.talkbackIn.GenericAssignerFunction.SetValidity(false);
             }
             return completed;
@@ -256,7 +256,7 @@ namespace AudioServer
         public EmulatorInfo()
         {
             // One group is created for each talkback group regular, keyed by that number.
-            foreach (var groupNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.TalkbackGroup))
+            foreach (var groupNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerTalkbackGroup))
             {
                 this.groups[groupNumber] = new DriveQueue(groupNumber);
             }

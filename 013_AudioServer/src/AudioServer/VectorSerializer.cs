@@ -202,7 +202,7 @@ namespace AudioServer
             HideGroup(function.Id);
 
             // The 0x08 is passed through to the label function unchanged.
-            StoreAssignerFunction(new LabelDawAssignerFunction(new FunctionId("CentreScrib", nameToken, reasonCount), messageDisposed, DawControlMessage.DAW_USER_C_OPERATION, 0x08, PRIRORA.NetworkTypes.DisplayAs.Text, true));
+            StoreAssignerFunction(new LabelDawAssignerFunction(new FunctionId("CentreScrib", nameToken, reasonCount), messageDisposed, DawControlMessage.DAW_USER_C_OPERATION, 0x08, PRIRORA.NetworkTypes.DisplayAs.DisplayAsString, true));
 
             // True when any of SendA–SendE is selected. The ids are taken from the stored
             // functions so this stays tied to the same instances.
@@ -321,7 +321,7 @@ namespace AudioServer
         {
             // The Global id with the same name and index is the source whose value drives the
             // forwarding below.
-            var altProp = new FunctionId(nameToken.Name, AssignerRegularity.Global, 0, nameToken.Index);
+            var altProp = new FunctionId(nameToken.Name, AssignerRegularity.PerConsole, 0, nameToken.Index);
             // Index 0 is NoFunctionId, so the forwarding lambda can return 0 to reach no target.
             // Entries 1..n follow AllRegulars(ChannelStripGoToPackageMode) in order, and the
             // lambda's offset arithmetic relies on that order.

@@ -23,14 +23,14 @@ namespace AudioServer
         /// path never miss.
         /// </summary>
         readonly Dictionary<int, List<StraightThroughFunction>> dawFunctions;
-        readonly QueueDesigner dawNumberSource;
+        readonly StubScope dawNumberSource;
 
-        public XmlFileTree(QueueDesigner dawNumberSource)
+        public XmlFileTree(StubScope dawNumberSource)
         {
             this.dawNumberSource = dawNumberSource;
             this.mappingActive = false;
             this.dawFunctions = new Dictionary<int, List<StraightThroughFunction>>();
-            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Dawpath))
+            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 dawFunctions.Add(daw, new List<StraightThroughFunction>());
             }
@@ -51,9 +51,9 @@ namespace AudioServer
                 return;
             }
 
-            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Dawpath))
+            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
-                StraightThroughFunction function = new StraightThroughFunction(new FunctionId(functionName, AssignerRegularity.Dawpath, daw, index), new ControlId(functionName, AssignerRegularity.Dawpath, daw, index));
+                StraightThroughFunction function = new StraightThroughFunction(new FunctionId(functionName, AssignerRegularity.PerControlledDaw, daw, index), new ControlId(functionName, AssignerRegularity.PerControlledDaw, daw, index));
                 // Until activation the new control stays unassigned, so it drives nothing.
                 Assigner.TheAssigner.AssignById(function.ControlId, none);
                 dawFunctions[daw].Add(function);
@@ -70,8 +70,8 @@ namespace AudioServer
             mappingActive = true;
             // Subscribing before the first pass means a DAW number change during activation still
             // reassigns its path.
-            dawNumberSource.idLength += OnDawNumChanged;
-            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Dawpath))
+            dawNumberSource.firstHandler += OnDawNumChanged;
+            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 AssignDawFunctions(daw);
             }
@@ -101,7 +101,7 @@ namespace AudioServer
         /// </summary>
         void AssignDawFunctions(int dawPath)
         {
-            int? daw = dawNumberSource.QuoteEditor(dawPath);
+            int? daw = dawNumberSource.ReplaceCondition(dawPath);
             foreach (StraightThroughFunction function in dawFunctions[dawPath])
             {
                 ControlId controlId = function.ControlId;
