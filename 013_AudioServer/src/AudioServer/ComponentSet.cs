@@ -23,7 +23,7 @@ namespace AudioServer
         /// </summary>
         private readonly List<ImageScope> childSyncObject;
 
-        private const AssignerRegularity containerEnabled = AssignerRegularity.SoloBus;
+        private const AssignerRegularity containerEnabled = AssignerRegularity.PerSoloBus;
         private const int lastCategory = 0;
 
         private static readonly BoolValueEventArgs filterInstance = BoolValueEventArgs.True;

@@ -44,8 +44,8 @@ namespace AudioServer {
         private readonly ConditionLoader _owner;
 
         public XmlFileScope (string name, AssignerRegularity address, int port, int tag, ConditionLoader owner) :
-            base (name, address, port, tag, DisplayAs.DefaultLegend, null, InputValidity.Valid,
-                  OutputValidity.Valid, DisplayUnits.ChoiceUnit) {
+            base (name, address, port, tag, DisplayAs.DefaultLegend, null, InputValidity.InputValid,
+                  OutputValidity.OutputValid, DisplayUnits.ChoiceUnit) {
             _owner = owner;
         }
 

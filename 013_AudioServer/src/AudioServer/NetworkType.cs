@@ -34,10 +34,10 @@ namespace AudioServer
         #region Solo Priority Level
         private static readonly SeverityTraceSource sessionPosition = new SeverityTraceSource("SoloPriorityProcessingBlock");
         private static SwitchGenericAssignerFunction.LedValue previousAddress =
-            new SwitchGenericAssignerFunction.LedValue(LedStatus.Solid, LedColourType.RedGreen, LedColourType.Black);
+            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
 
         public NetworkType(AssignerRegularity nameToken, int reasonCount)
-            : base(nameToken, reasonCount, AutoSection.SoloBus, LedColourType.Black, true, false)
+            : base(nameToken, reasonCount, AutoSection.SoloBus, LedColourType.NotSet, true, false)
         {
             this.managerSet = new Dictionary<SoloPriorityLevel, HashSet<PluginDictionary>>();
             this.variableCount = new object();
@@ -51,7 +51,7 @@ namespace AudioServer
             this.StoreFunction(this.namesEnabled = new PRIRORA.AudioServer.Common.CentreSectionLib.BoolOptionFunction(
                 "InputSoloPriority", nameToken, reasonCount, 0, new[] { "IPri", "Input Solo Priority" }, BoolValueEventArgs.False,
                 GenericFunctionStorageClass.ProjectItem, GenericStorageProjectItemType.NotSaved, FileStorageCategory.MixerShowConfiguration,
-                AutoSection.None));
+                AutoSection.NotSet));
 
             // Turning the option off while the override holds ends it without restoring the bus
             // solos.

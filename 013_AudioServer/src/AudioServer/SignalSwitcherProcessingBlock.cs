@@ -54,7 +54,7 @@ namespace AudioServer
 				AssignerRegularity.SignalSwitch,
 				processingBlockNumber,
 				AutoSection.SignalSwitch,
-				LedColourType.Off,
+				LedColourType.NotSet,
 				true,
 				false)
 		{
@@ -554,7 +554,7 @@ namespace AudioServer
 
             StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("SoloGain0dB", regularity,
                 regular, 0, StandardLegends.ZeroGainLegends, ResetSoloGain, LedStatus.On, LedStatus.Off,
-                LedColourType.Off));
+                LedColourType.NotSet));
 
             StoreFunction(soloMuteFunction = new TreeNodeList("SoloMute", regularity,
                 regular, 0, this), LedColourType.Red);
@@ -574,7 +574,7 @@ namespace AudioServer
 			if (regular == 1)
 			{
                 defaultMode =
-					PathMainSoloFeedPoint.PostAllBusses;
+					PathMainSoloFeedPoint.PostAll;
 			}
 
 		    DefaultPathSoloMainFeedPointFunction = new StubList("DefaultMainSoloFeed", regularity, regular, index, defaultMode);
@@ -583,7 +583,7 @@ namespace AudioServer
 			// Add switches
 			new EnumToSwitch<PathMainSoloFeedPoint>(
 				DefaultPathSoloMainFeedPointFunction.GenericAssignerFunction.Id, "MainSoloFeedNone",
-                new[] { "None" }, PathMainSoloFeedPoint.None);
+                new[] { "None" }, PathMainSoloFeedPoint.NoFeed);
 
             new EnumToSwitch<PathMainSoloFeedPoint>(
                 DefaultPathSoloMainFeedPointFunction.GenericAssignerFunction.Id, "MainSoloFeedPreFader",
@@ -591,7 +591,7 @@ namespace AudioServer
 
             new EnumToSwitch<PathMainSoloFeedPoint>(
                 DefaultPathSoloMainFeedPointFunction.GenericAssignerFunction.Id, "MainSoloFeedPostAll",
-                new[] { "PstA", "Post All" }, PathMainSoloFeedPoint.PostAllBusses);
+                new[] { "PstA", "Post All" }, PathMainSoloFeedPoint.PostAll);
 
             // This switch toggles between pre fader and post all busses, lighting its LED only for
             // post all busses.
@@ -600,11 +600,11 @@ namespace AudioServer
                 new[] { "TgPA", "Toggle Post All" },
                 new List<PathMainSoloFeedPoint>
 				{
-                    PathMainSoloFeedPoint.PreFader, PathMainSoloFeedPoint.PostAllBusses
+                    PathMainSoloFeedPoint.PreFader, PathMainSoloFeedPoint.PostAll
 				}, 
 				new Dictionary<PathMainSoloFeedPoint, LedValueEventArgs>
 				{
-                    {PathMainSoloFeedPoint.PostAllBusses, LedValueEventArgs.On}
+                    {PathMainSoloFeedPoint.PostAll, LedValueEventArgs.On}
 				});
 
             // The instance is added only at the end of the constructor so path change handlers

@@ -3,24 +3,24 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Assigner.CommonFunctions;
 	using global::AudioServer;
 	using AudioServer.Common;
 	using AudioServer.Common.CentreSectionLib;
-	using AudioServer.Common.ComponentSet;
 	using AudioServer.Common.ProcessingBlockLib;
-	using AudioServer.Common.Routing;
 	using AssignerLib;
 	using AssignerLib.Adaptors;
 	using PRIRORA.DisplayUtils;
 	using GenericFunctionLib;
-	using Modules;
 	using NetworkTypes;
 	using NetworkTypes.Enums;
 	using Options;
 	using PRIRORA.AudioServer;
 	using UtilsLib;
 	using ActivatorConverter = global::AudioServer.ActivatorConverter;
+	using DirectoryTree = global::AudioServer.DirectoryTree;
+	using DockingPaneLoader = global::AudioServer.DockingPaneLoader;
+	using IconLayout = global::AudioServer.IconLayout;
+	using PackageConverter = global::AudioServer.PackageConverter;
 
 	public class TempestCentreSection : CentreSection
 	{
@@ -40,9 +40,9 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 		private ConditionLoader conditionLoader;
 		private readonly MiscCentreSectionProcessingBlock miscProcessingBlock;
 		private Matrices matrices;
-		private ToolboxInfo talkbackOutputSlotReporter;
-		private ToolboxInfo identOutputSlotReporter;
-		private ActionEditor toneOutputSlotReporter;
+		private MonoSignalOutputSlotReporter talkbackOutputSlotReporter;
+		private MonoSignalOutputSlotReporter identOutputSlotReporter;
+		private ToneOutputSlotReporter toneOutputSlotReporter;
 		private ActivatorConverter transmissionModeStore;
 		private EmulatorInfo talkbackGroups;
 		private ContextQueue pathFaderGroupServoModeFunction;
@@ -67,19 +67,19 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 		private readonly Dictionary<int, IProvidesGroupRehearseMode> groupRehearsalModeFunctions = new Dictionary<int, IProvidesGroupRehearseMode>(8);
 		private readonly Dictionary<int, MemoryTable> groupRehearsalModeNameFunctions = new Dictionary<int, MemoryTable>(8);
 
-		internal ToolboxInfo TalkbackOutputSlotReporter
+		internal MonoSignalOutputSlotReporter TalkbackOutputSlotReporter
 		{
 			get => talkbackOutputSlotReporter;
 			private set => talkbackOutputSlotReporter = value;
 		}
 
-		internal ToolboxInfo IdentOutputSlotReporter
+		internal MonoSignalOutputSlotReporter IdentOutputSlotReporter
 		{
 			get => identOutputSlotReporter;
 			private set => identOutputSlotReporter = value;
 		}
 
-		internal ActionEditor ToneOutputSlotReporter
+		internal ToneOutputSlotReporter ToneOutputSlotReporter
 		{
 			get => toneOutputSlotReporter;
 			private set => toneOutputSlotReporter = value;
@@ -282,8 +282,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				TalkbackGroups = new EmulatorInfo();
 			}
 
-			folddownFunctions[PannerDownmix.Standalone] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Standalone), "SystemDefaultFolddown", LedColourType.Purple);
-			folddownFunctions[PannerDownmix.Panner] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Panner), "AlternateFolddown", LedColourType.Purple);
+			folddownFunctions[PannerDownmix.SystemDefault] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.SystemDefault), "SystemDefaultFolddown", LedColourType.Purple);
+			folddownFunctions[PannerDownmix.Alternate] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Alternate), "AlternateFolddown", LedColourType.Purple);
 
 			if (Options.HasSoloInPlace)
 			{
@@ -346,8 +346,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "BPFL", "Backstop PFL Enable" },
 						BoolValueEventArgs.True,
-						GenericFunctionStorageClass.ProtectedProjectData,
-						defaultFileStorageCategory: FileStorageCategory.None), LedColourType.Cyan);
+						GenericFunctionStorageClass.ShowfileStorage,
+						defaultFileStorageCategory: FileStorageCategory.Misc), LedColourType.Cyan);
 			}
 
 			if (Options.HasLegacyRehearseModeNames)
@@ -380,7 +380,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						i,
 						new[] { $"Reh{i}", $"Rehearse{i}", $"Rehearse Group {i}" },
 						BoolValueEventArgs.False,
-						GenericFunctionStorageClass.ProtectedProjectData);
+						GenericFunctionStorageClass.ShowfileStorage);
 
 					miscProcessingBlock.StoreFunction(groupRehearseModeName);
 					miscProcessingBlock.StoreFunction(groupRehearseModeLocal, ColourConstants.GetRehearsalModeColour(i));
@@ -478,7 +478,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "PrFP", "Follow Pan: Pre Fader Sends" },
 						BoolValueEventArgs.True,
-						GenericFunctionStorageClass.ProtectedProjectData));
+						GenericFunctionStorageClass.ShowfileStorage));
 
 				miscProcessingBlock.StoreFunction(postFaderSoloFollowsPanFunction = new BoolOptionFunction(
 						"PostFaderSoloFollowsPan",
@@ -487,7 +487,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "PoFP", "Follow Pan: Post Fader Sends" },
 						BoolValueEventArgs.True,
-						GenericFunctionStorageClass.ProtectedProjectData));
+						GenericFunctionStorageClass.ShowfileStorage));
 			}
 
 			if (Options.HasSoloPriority)
@@ -507,7 +507,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "ASf", "Auto Safe", "Auto Mute Safe"},
 						BoolValueEventArgs.False,
-						GenericFunctionStorageClass.PublicData), LedColourType.SaffronOrange);
+						GenericFunctionStorageClass.ShowfileStorage), LedColourType.SaffronOrange);
 
 				miscProcessingBlock.StoreFunction(tempAutoMuteSafeFunction = new EditorLayout(
 						"TempAutoMuteSafe",
@@ -516,7 +516,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "TASf", "Temp Auto Mute Safe", "Temporary Auto Mute Safe" },
 						BoolValueEventArgs.False,
-						GenericFunctionStorageClass.PublicData), LedColourType.SaffronOrange);
+						GenericFunctionStorageClass.ShowfileStorage), LedColourType.SaffronOrange);
 			}
 
 			// Create a Dummy Daw Control Concurrent Reader Action type, this is required to create its states etc.
@@ -566,17 +566,17 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
 			if (Options.HasTalkbackPaths)
 			{
-				this.TalkbackOutputSlotReporter = new ToolboxInfo(AssignerRegularity.TalkbackSource, 1);
+				this.TalkbackOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.TalkbackSource, 1);
 			}
 
 			if (Options.HasIdentPaths)
 			{
-				this.IdentOutputSlotReporter = new ToolboxInfo(AssignerRegularity.IdentGenerator, 1);
+				this.IdentOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.IdentGenerator, 1);
 			}
 
 			if (Options.HasTonePaths)
 			{
-				this.ToneOutputSlotReporter = new ActionEditor(AssignerRegularity.ToneGenerator);
+				this.ToneOutputSlotReporter = new ToneOutputSlotReporter(AssignerRegularity.ToneGenerator);
 			}
 
 			// Create Studio Monitors Section Object
