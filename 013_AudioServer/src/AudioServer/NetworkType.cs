@@ -34,10 +34,10 @@ namespace AudioServer
         #region Solo Priority Level
         private static readonly SeverityTraceSource sessionPosition = new SeverityTraceSource("SoloPriorityProcessingBlock");
         private static SwitchGenericAssignerFunction.LedValue previousAddress =
-            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
+            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.NotSet, LedColourType.Black);
 
         public NetworkType(AssignerRegularity nameToken, int reasonCount)
-            : base(nameToken, reasonCount, AutoSection.SoloBus, LedColourType.NotSet, true, false)
+            : base(nameToken, reasonCount, AutoSection.SoloBus, LedColourType.Black, true, false)
         {
             this.managerSet = new Dictionary<SoloPriorityLevel, HashSet<PluginDictionary>>();
             this.variableCount = new object();
