@@ -21,15 +21,15 @@ namespace PRIRORA.FrontPanel
 		/// only on, or pretending to be on, a console.
 		/// </summary>
 		public FrontPanelAssigner()
-			: base(ServerLocation.TheRack, ComponentType.FrontPanel,
+			: base(ServerLocation.FrontPanel, ComponentType.FrontPanel,
 				Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
-				AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new AssignerLatencyManager() : null,
-				isServer: true, useMultipleServers: true, reportConnectivity: true, serverCreationInfo: new ClientCreationInfo[]
+				AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new AssignerLatencyManagerLib.AssignerLatencyManager() : null,
+				startServer: true, serverHasTcpEndpoint: true, createSyncContextForServer: true, clientInfo: new ClientCreationInfo[]
 				{
-					new ClientCreationInfo { ServerLocation = ServerLocation.BlueCharonIIStack, ServerNetworkComponentType = NetworkComponentType.BlueCharonDawCore },
-					new ClientCreationInfo { ServerLocation = ServerLocation.SrcStack, ServerNetworkComponentType = NetworkComponentType.SrcSet },
-					new ClientCreationInfo { ServerLocation = ServerLocation.Dlc, ServerNetworkComponentType = NetworkComponentType.DlcSet },
-					new ClientCreationInfo { ServerLocation = ServerLocation.Lexy, ServerNetworkComponentType = NetworkComponentType.XSet }
+					new ClientCreationInfo { ServerLocation = ServerLocation.AudioServer, ServerNetworkComponentType = NetworkComponentType.LiveAudioServer },
+					new ClientCreationInfo { ServerLocation = ServerLocation.ControlSurface, ServerNetworkComponentType = NetworkComponentType.LiveControlSurface },
+					new ClientCreationInfo { ServerLocation = ServerLocation.OverviewScreen, ServerNetworkComponentType = NetworkComponentType.LiveOverviewScreen },
+					new ClientCreationInfo { ServerLocation = ServerLocation.TabletBridge, ServerNetworkComponentType = NetworkComponentType.LiveTabletBridge }
 				})
 		{
 			// Created after the base constructor so the manager can read this assigner's
@@ -42,6 +42,15 @@ namespace PRIRORA.FrontPanel
 		}
 
 		public FrontPanelConnectivityFunctions FrontPanelConnectivity { get; set; }
+
+		/// <summary>
+		/// The front panel's connectivity functions, following this assigner's client of the
+		/// audio server (its local server).
+		/// </summary>
+		public void InitConnectivity()
+		{
+			FrontPanelConnectivity = new FrontPanelConnectivityFunctions(ClientForServerLocation(ServerLocation.AudioServer));
+		}
 
 		private static void HandleAssignerStatusEvent(object sender, MsgEventArgs e)
 		{

@@ -10,27 +10,27 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// Base holding the connectivity mode and active-connection flag, raising an event whenever
     /// either is set.
     /// </summary>
-    public abstract class SymbolConverter
+    public abstract class ConnectivitySetter
     {
         private static SeverityTraceSource Source = new SeverityTraceSource("ConnectivitySetter", SourceLevels.Information, true, false);
         private ConnectivityMode _connectivityMode;
         private bool _selectedConnection;
 
-        protected SymbolConverter(ConnectivityMode connectivityMode, bool selectedConnection)
+        protected ConnectivitySetter(ConnectivityMode connectivityMode, bool selectedConnection)
         {
             _connectivityMode = connectivityMode;
             _selectedConnection = selectedConnection;
 
             // Registers this instance while still inside the base constructor, before the derived
             // constructor has run.
-            Singleton<StreamStack>.Instance.ConnectIcon(this);
+            Singleton<Connectivity>.Instance.AddConnectivitySetter(this);
         }
 
-        public class StreamLayout : EventArgs
+        public class ConnectivityModeChangedEventArgs : EventArgs
         {
             private ConnectivityMode _connectivityMode;
 
-            public StreamLayout()
+            public ConnectivityModeChangedEventArgs()
             {
             }
 
@@ -41,11 +41,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
         }
 
-        public class BookmarkLayout : EventArgs
+        public class ActiveConnectionStateEventArgs : EventArgs
         {
             private bool _selectedConnection;
 
-            public BookmarkLayout()
+            public ActiveConnectionStateEventArgs()
             {
 
             }
@@ -59,17 +59,17 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         #region Events
 
-        public event EventHandler<StreamLayout> ModeChanged;
-        public event EventHandler<BookmarkLayout> ActiveConnectionChanged;
+        public event EventHandler<ConnectivityModeChangedEventArgs> ConnectivityModeChanged;
+        public event EventHandler<ActiveConnectionStateEventArgs> ActiveConnectionChanged;
 
         #endregion
 
         #region Summary
         /// <summary>
-        /// Setting always raises ModeChanged, even if the value is unchanged; callers compare first
+        /// Setting always raises ConnectivityModeChanged, even if the value is unchanged; callers compare first
         /// when they need to.
         /// </summary>
-        public ConnectivityMode InsertSymbol
+        public ConnectivityMode Mode
         {
             get { return _connectivityMode; }
             // not programmatically accessible outside of this class or inheritance tree
@@ -81,13 +81,13 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 // cannot break the setter.
                 try
                 {
-                    if (ModeChanged != null)
+                    if (ConnectivityModeChanged != null)
                     {
                         Source.TraceEvent(TraceEventType.Information, 0,
                             "Mode: Call back with connectivity mode {0}",
                             _connectivityMode);
-                        ModeChanged(this,
-                            new StreamLayout { ConnectivityMode = _connectivityMode });
+                        ConnectivityModeChanged(this,
+                            new ConnectivityModeChangedEventArgs { ConnectivityMode = _connectivityMode });
                     }
                 }
                 catch (Exception ex)
@@ -102,10 +102,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         #region Summary
         /// <summary>
-        /// Same behaviour as InsertSymbol: every set notifies, and handler exceptions are only
+        /// Same behaviour as Mode: every set notifies, and handler exceptions are only
         /// logged.
         /// </summary>
-        public bool CheckMenuItem
+        public bool ActiveConnection
         {
             get { return _selectedConnection; }
             // not programmatically accessible outside of this class or inheritance tree
@@ -120,7 +120,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                             "ActiveConnection: Call back with active connection {0}",
                             _selectedConnection);
                         ActiveConnectionChanged(this,
-                            new BookmarkLayout { ActiveConnection = _selectedConnection });
+                            new ActiveConnectionStateEventArgs { ActiveConnection = _selectedConnection });
                     }
                 }
                 catch (Exception ex)
@@ -136,6 +136,6 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Requests a change to the given connectivity mode.
         /// </summary>
-        public abstract void AttachNode(ConnectivityMode connectivityMode);
+        public abstract void SetMode(ConnectivityMode connectivityMode);
     }
 }

@@ -12,12 +12,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// <summary>
     /// Determines the app mode, i.e. Online / Local / Stand alone 
     /// </summary>
-    public class WindowLayout
+    public class ClientNetworkMode
     {
         /// <summary>
         /// Assigner element representing this function
         /// </summary>
-        private readonly ToolbarAttribute assignerElement;
+        private readonly AppNetworkModeGenericFunction assignerElement;
 
         /// <summary>
         /// Last connectivity seen; OnConnectivityChanged reacts only when a different value
@@ -58,20 +58,20 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Constructor
         /// </summary>
-        public WindowLayout()
+        public ClientNetworkMode()
         {
             // Subscribed before the element is built, so connectivity changes drive the mode from
             // construction onwards.
-            Singleton<DatabaseDictionary>.Instance.lastReason += OnConnectivityChanged;
+            Singleton<Connectivity>.Instance.ConnectivityModeChanged += OnConnectivityChanged;
             // RebuildImage here reports the initial state, which is the default mode with no
             // online index.
-            assignerElement = new ToolbarAttribute("AppNetworkMode", AssignerRegularity.DiscreteAllowAll, 0, 0, RebuildImage());
+            assignerElement = new AppNetworkModeGenericFunction("AppNetworkMode", AssignerRegularity.PerConsole, 0, 0, RebuildImage());
         }
 
         /// <summary>
         /// Public deletegate handler to receive notification in mode changes.
         /// </summary>
-        public event EventHandler<AppNetworkModeValueEventArgs> NavigateSolution
+        public event EventHandler<AppNetworkModeValueEventArgs> ModeChanged
         {
             add
             {
@@ -136,7 +136,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             lock (stateLock)
             {
                 // Only Online falls back; Local mode is left untouched.
-                if (currentMode == AppNetworkMode.Online)
+                if (currentMode == AppNetworkMode.Remote)
                 {
                     LoadWindow();
                 }
@@ -168,13 +168,13 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             lock (stateLock)
             {
-                if (currentMode != AppNetworkMode.Online)
+                if (currentMode != AppNetworkMode.Remote)
                 {
                     // Null, zero and negative indices are ignored and the mode stays unchanged.
                     // While already online, a new index is also ignored.
                     if (urlList > 0 && urlList.HasValue)
                     {
-                        currentMode = AppNetworkMode.Online;
+                        currentMode = AppNetworkMode.Remote;
                         onlineConnectionIndex = urlList;
                         CallAppModeChanged();
                     }
@@ -195,18 +195,14 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     ? localConnectionIndex
                     : onlineConnectionIndex;
 
-                return new AppNetworkModeValueEventArgs
-                {
-                    Mode = currentMode,
-                    ConnectionIndex = connectionIndex
-                };
+                return new AppNetworkModeValueEventArgs(currentMode, connectionIndex);
             }
         }
 
         /// <summary>
         /// Connectivity indication handler
         /// </summary>
-        private void OnConnectivityChanged(object sender, RegistryFactory.AssemblyToken e)
+        private void OnConnectivityChanged(object sender, ConnectivitySetter.ConnectivityModeChangedEventArgs e)
         {
             lock (stateLock)
             {
@@ -223,7 +219,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 // No connectivity selects Local and any other connectivity selects StandAlone;
                 // Online is entered only through QuoteSymbol.
-                if (newConnectivity == ConnectivityMode.None)
+                if (newConnectivity == ConnectivityMode.MainSurface)
                 {
                     DisconnectDialog();
                 }
@@ -245,7 +241,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             traceSource.TraceEvent(TraceEventType.Information, 0, "CallAppModeChanged with {0}", connectionMode);
             // The control element is updated before the listeners, and both receive the same
             // snapshot.
-            assignerElement.ProcessForm(connectionMode);
+            assignerElement.ModeValue = connectionMode;
 
             // The handler is copied locally so a concurrent removal cannot null it between the
             // check and the call.

@@ -12,7 +12,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     {
         private class AppNetworkModeAssignerFunction : GenericAssignerFunction
         {
-            public AppNetworkModeAssignerFunction (string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, string[] names, GenericFunction function, DisplayUnits units = DisplayUnits.None)
+            public AppNetworkModeAssignerFunction (string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, string[] names, GenericFunction function, DisplayUnits units = DisplayUnits.DisplayUnitsUnknown)
                 : base(name, regularity, regular, index, displayAs, names, function, units)
             {
             }
@@ -30,11 +30,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     throw new ArgumentOutOfRangeException ("linkedRawInputVal", "linkedRawInputVal is not a AppNetworkModeValueEventArgs");
                 }
-                return new AppNetworkModeValueEventArgs
-                {
-                    Mode = value.Mode,
-                    ConnectionIndex = value.ConnectionIndex
-                };
+                return new AppNetworkModeValueEventArgs(value.Mode, value.ConnectionIndex);
             }
         }
 
@@ -43,7 +39,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             // No storage and no grouping, so the mode is neither persisted by this function nor
             // shared across a group.
-            SetFunctions (new AppNetworkModeAssignerFunction (name, regularity, regular, index, DisplayAs.Text, new[]{ "CMde", "AppMode" }, this), new NoGenericStorage (this), new NoGenericGrouping (this));
+            SetFunctions (new AppNetworkModeAssignerFunction (name, regularity, regular, index, DisplayAs.DisplayAsString, new[]{ "CMde", "AppMode" }, this), new NoGenericStorage (this), new NoGenericGrouping (this));
         }
 
         protected override void UpdateHardware ()

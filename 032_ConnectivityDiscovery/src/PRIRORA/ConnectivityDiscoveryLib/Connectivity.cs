@@ -25,7 +25,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             var netType = NetworkDatabase.Instance.ComponentType;
             // The result of this check is never used beyond the local variable, so construction
             // has no effect that depends on the component type.
-            if (netType != NetworkComponentType.City)
+            if (netType != NetworkComponentType.Unknown)
             {
                 var nc = NetworkDatabase.Instance.ComponentType;
             }
@@ -49,9 +49,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             NetworkConnectionManagerLib.NetworkConnectionManager.Instance.ClearSurfaceId();
 
             // The mode starts as Local until a setter reports otherwise.
-            _modeF = new ConnectivityModeGenericFunction("ConnectivityMode", AssignerRegularity.IntervalMajor, 0, 0, new EnumValueEventArgs<ConnectivityMode>(ConnectivityMode.Local));
+            _modeF = new ConnectivityModeGenericFunction("ConnectivityMode", AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<ConnectivityMode>.GetEnumValueEventArgs(ConnectivityMode.MainSurface));
             // Connection starts inactive and is displayed as activity.
-            _connectionActiveF = new ConnectivityAssignerFunction("ConnectionActive", AssignerRegularity.IntervalMajor, 0, 0, DisplayAs.Activity, new BoolValueEventArgs(false));
+            _connectionActiveF = new ConnectivityAssignerFunction("ConnectionActive", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBool, BoolValueEventArgs.False);
             NetworkMode = new ClientNetworkMode();
             // Registers the console commands, so calling Init twice adds the same commands again.
             DeployBuilder();
@@ -125,7 +125,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Without a setter the mode reads as Local and the connection as inactive.
         /// </summary>
-        public ConnectivityMode Mode => _connectivitySetter?.Mode ?? ConnectivityMode.Local;
+        public ConnectivityMode Mode => _connectivitySetter?.Mode ?? ConnectivityMode.MainSurface;
         public bool ConnectionActive => _connectivitySetter != null && _connectivitySetter.ActiveConnection;
 
         public void SetMode(ConnectivityMode newMode)
@@ -165,7 +165,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void SetRemote()
         {
-            SetMode(ConnectivityMode.Remote);
+            SetMode(ConnectivityMode.RemoteSurface);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void SetMain()
         {
-            SetMode(ConnectivityMode.Local);
+            SetMode(ConnectivityMode.MainSurface);
         }
 
         #endregion /* ConsoleCommands */

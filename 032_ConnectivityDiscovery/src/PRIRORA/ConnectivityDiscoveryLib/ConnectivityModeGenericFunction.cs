@@ -18,7 +18,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             SetFunctions(
                 new EnumGenericAssignerFunction<ConnectivityMode>(name, regularity, regular, index,
-                        new string[] { "CMde", "ConnMode" }, this, DisplayAs.Diagnostics),
+                        new string[] { "CMde", "ConnMode" }, this, DisplayAs.DisplayAsEnum),
                  new NoGenericStorage(this),
                  new NoGenericGrouping(this)
             );
@@ -34,7 +34,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             {
                 // Writing the mode is recorded as external input. This goes through SetValue
                 // rather than changing the enum directly.
-                SetValue(new PRIRORA.NetworkTypes.EnumValueEventArgs<ConnectivityMode>(value), false, FunctionNewValueOrigin.ExternalInput);
+                SetValue(PRIRORA.NetworkTypes.EnumValueEventArgs<ConnectivityMode>.GetEnumValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
             }
         }
 

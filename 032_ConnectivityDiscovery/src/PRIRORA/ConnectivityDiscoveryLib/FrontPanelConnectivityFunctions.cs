@@ -25,7 +25,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// handler and SetMode use them.
         /// </summary>
         public FrontPanelConnectivityFunctions(AssignerClient assignerClient)
-        : base(ConnectivityMode.Connected, false)
+        : base(ConnectivityMode.MainSurface, false)
         {
             serverConnectivity = new ClientToServerConnectivity();
 
@@ -37,7 +37,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // Mode is assigned directly, not through SetMode, so no connect or disconnect command
             // is sent here. A server-without-client model starts disconnected.
             Mode = PRIRORA.RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue()
-                 == PhysicalModel.ServerWithoutClient ? ConnectivityMode.Disconnected : ConnectivityMode.Connected;
+                 == PhysicalModel.TempestRack ? ConnectivityMode.RemoteSurface : ConnectivityMode.MainSurface;
             Singleton<Connectivity>.Instance.NetworkMode.ModeChanged += OnNetworkModeChanged;
         }
 
@@ -82,14 +82,14 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     {
                         switch (newMode)
                         {
-                            case ConnectivityMode.Connected:
-                                StatusBar.SendMessage(new StatusMsgEventArgs("Connecting to local server, please wait.", MsgAssignerArgs.StatusMessageDuration.OnForSupervisoryPriorityOrOnLongerPress));
-                                ServerConnectivity.DoServerConnectionCommand(ServerConnectivityCommand.ConnectToServer);
+                            case ConnectivityMode.MainSurface:
+                                StatusBar.SendMessage(new StatusMsgEventArgs("Connecting to local server, please wait.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
+                                ServerConnectivity.DoServerConnectionCommand(ServerConnectivityCommand.ConnectToLocal);
                                 break;
                             // Every mode other than Connected is treated as a disconnect.
                             default:
-                                StatusBar.SendMessage(new StatusMsgEventArgs("Now disconnected from local server.", MsgAssignerArgs.StatusMessageDuration.OnForSupervisoryPriorityOrOnLongerPress));
-                                ServerConnectivity.DoServerConnectionCommand(ServerConnectivityCommand.DisconnectFromServer);
+                                StatusBar.SendMessage(new StatusMsgEventArgs("Now disconnected from local server.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
+                                ServerConnectivity.DoServerConnectionCommand(ServerConnectivityCommand.Disconnect);
                                 break;
                         }
                     }
@@ -118,8 +118,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private void CreateSwitches()
         {
-            connectedSwitch = new ConnectivitySwitchAssignerFunction(connectedSwitchName, AssignerRegularity.Debug, 0, 0, OnConnectedSwitch);
-            disconnectedSwitch = new ConnectivitySwitchAssignerFunction(disconnectedSwitchName, AssignerRegularity.Debug, 0, 0, OnDisconnectedSwitch);
+            connectedSwitch = new ConnectivitySwitchAssignerFunction(connectedSwitchName, AssignerRegularity.PerConsole, 0, 0, OnConnectedSwitch);
+            disconnectedSwitch = new ConnectivitySwitchAssignerFunction(disconnectedSwitchName, AssignerRegularity.PerConsole, 0, 0, OnDisconnectedSwitch);
             UpdateSwitchLeds(Mode);
             UpdateDisconnectedSwitchValidity(Mode);
             UpdateConnectedSwitchValidity(Mode);
@@ -127,18 +127,18 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private void OnConnectedSwitch(SwitchValueEventArgs e)
         {
-            if (e.SwitchValue == SwitchEventType.Pressed)
+            if (e.SwitchValue == SwitchEventType.Press)
             {
-                SetMode(ConnectivityMode.Connected);
+                SetMode(ConnectivityMode.MainSurface);
             }
         }
 
 
         private void OnDisconnectedSwitch(SwitchValueEventArgs e)
         {
-            if (e.SwitchValue == SwitchEventType.Pressed)
+            if (e.SwitchValue == SwitchEventType.Press)
             {
-                SetMode(ConnectivityMode.Disconnected);
+                SetMode(ConnectivityMode.RemoteSurface);
             }
         }
 
@@ -148,7 +148,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             if (ActiveConnection == false && connected == true)
             {
                 ActiveConnection = true;
-                StatusBar.SendMessage(new StatusMsgEventArgs("Connected to server OK.", MsgAssignerArgs.StatusMessageDuration.OnForSupervisoryPriorityOrOnLongerPress));
+                StatusBar.SendMessage(new StatusMsgEventArgs("Connected to server OK.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
             }
             else
             {
@@ -158,8 +158,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private void UpdateSwitchLeds(ConnectivityMode mode)
         {
-            connectedSwitch.SendToDisplays(mode == ConnectivityMode.Connected ? LedValueEventArgs.On : LedValueEventArgs.Off);
-            disconnectedSwitch.SendToDisplays(mode == ConnectivityMode.Disconnected ? LedValueEventArgs.On : LedValueEventArgs.Off);
+            connectedSwitch.SendToDisplays(mode == ConnectivityMode.MainSurface ? LedValueEventArgs.On : LedValueEventArgs.Off);
+            disconnectedSwitch.SendToDisplays(mode == ConnectivityMode.RemoteSurface ? LedValueEventArgs.On : LedValueEventArgs.Off);
         }
 
 
@@ -169,10 +169,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void UpdateDisconnectedSwitchValidity(ConnectivityMode mode)
         {
-            InputValidity validControl = InputValidity.Anyone;
+            InputValidity validControl = InputValidity.InputValid;
             if (NetworkGroupManager.Instance.PartOfMultiFppSystem() == false)
             {
-                validControl = mode == ConnectivityMode.Connected ? InputValidity.Observer : InputValidity.Anyone;
+                validControl = mode == ConnectivityMode.MainSurface ? InputValidity.InputInvalid : InputValidity.InputValid;
             }
             disconnectedSwitch.SetInputValidity(validControl, true);
         }
@@ -184,10 +184,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void UpdateConnectedSwitchValidity(ConnectivityMode mode)
         {
-            InputValidity validControl = InputValidity.Anyone;
+            InputValidity validControl = InputValidity.InputValid;
             if (NetworkGroupManager.Instance.PartOfMultiFppSystem() == false)
             {
-                validControl = mode == ConnectivityMode.Disconnected ? InputValidity.Observer : InputValidity.Anyone;
+                validControl = mode == ConnectivityMode.RemoteSurface ? InputValidity.InputInvalid : InputValidity.InputValid;
             }
             connectedSwitch.SetInputValidity(validControl, true);
         }
@@ -199,10 +199,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void OnNetworkModeChanged(object sender, AppNetworkModeValueEventArgs e)
         {
-            InputValidity validControl = InputValidity.Observer;
-            if (e.Mode == AppNetworkMode.Main)
+            InputValidity validControl = InputValidity.InputInvalid;
+            if (e.Mode == AppNetworkMode.Local)
             {
-                validControl = InputValidity.Anyone;
+                validControl = InputValidity.InputValid;
             }
             connectedSwitch.SetInputValidity(validControl, true);
         }

@@ -144,6 +144,15 @@ namespace PRIRORA.NetworkConnectionManagerLib
             SetSurfaceIdPart(() => m_connectionIndex = connectionIndex);
         }
 
+        public void ClearSurfaceId()
+        {
+            SetSurfaceIdPart(() =>
+            {
+                m_connectivityMode = null;
+                m_connectionIndex = null;
+            });
+        }
+
         private void SetSurfaceIdPart(Action set)
         {
             SurfaceId? before;
