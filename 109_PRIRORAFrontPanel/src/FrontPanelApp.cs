@@ -108,19 +108,19 @@ namespace PRIRORA.FrontPanel
             if (!ProcessUtil.IsOnAConsole
                     && !ProcessUtil.PretendOnAConsole)
             {
-                InitParameters.AddParameter("Assigner.DontWaitForTheseAssignerClients", new List<ServerLocation> { ServerLocation.IOServer });
+                InitParameters.AddParameter("Assigner.DontWaitForTheseAssignerClients", new List<ServerLocation> { ServerLocation.ControlSurface });
             }
 
             InitParameters.AddParameter("InitTelnetAndSeverity.Prompt", "FrontPanel");
             InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", 23);
             InitParameters.AddParameter("InitTelnetAndSeverity.ReadFromConsole", false);
 
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.AllNetworksIfAny);
+            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.All);
             InitParameters.AddParameter("DetectNetworkAdapters.SaveAdapterSelectionOnDisk", true);
 
             InitParameters.AddParameter("DisplaySystemInformation.Required", true);
 
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.AssignerDatabase);
+            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveFrontPanel);
 
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", "CLive.FrontPanel");
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.HasGui", true);
@@ -144,7 +144,7 @@ namespace PRIRORA.FrontPanel
             //  New mechanism for setting up RalneRen initialisation flags.
             //  Based on init params rather than #defines, so we don't have to recompile to change them.
             //
-            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.Normal);
+            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.PhysicalModelViewer);
         }
 
         protected override void ConfigureInitOrder()
@@ -234,7 +234,7 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "Uncategorised Bitmap cache",
-                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.UncategorisedImages, 0)));
+                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Uncategorised, 0)));
 
             // Categories are initialised from the Ralvodor directory before "Ralvodor Bitmap
             // cache" loads the Ralvodor images.
@@ -257,7 +257,7 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "FX Bitmap cache",
-                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.FX, 3)));
+                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Fx, 3)));
 
             initSection.AddLast(
                 CreateInitElement(
@@ -292,12 +292,12 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "Button Bitmap cache",
-                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Button, 0)));
+                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Buttons, 0)));
 
             initSection.AddLast(
                 CreateInitElement(
                     "EventManager Bitmap cache",
-                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.EventManager, 0)));
+                    initParameters => BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Events, 0)));
 
             initSection.AddLast(
                 CreateInitElement(
@@ -395,13 +395,13 @@ namespace PRIRORA.FrontPanel
                         {
                             //  create SoftKeyProxyAssignerfunctions 
                             //
-                            var regularity = AssignerRegularity.MachineSpecific;
+                            var regularity = AssignerRegularity.PerConsole;
                             // Creates proxies 1 to 10 for Level2 and Bank (20 in all) and 1 to 16
                             // for FinalFix, each named "SoftKeyProxy_" plus the group id, all
                             // machine specific.
                             var arrayOfGroupsRequired = new List<SoftKeyGroupId>();
-                            arrayOfGroupsRequired.Add(SoftKeyGroupId.Level2);
-                            arrayOfGroupsRequired.Add(SoftKeyGroupId.Bank);
+                            arrayOfGroupsRequired.Add(SoftKeyGroupId.Menu);
+                            arrayOfGroupsRequired.Add(SoftKeyGroupId.MuteUser);
                             foreach (var id in arrayOfGroupsRequired)
                             {
                                 for (var i = 1; i <= 10; ++i)
@@ -412,7 +412,7 @@ namespace PRIRORA.FrontPanel
                             var finalKeysPerGroup = 16;
                             for (var i = 1; i <= finalKeysPerGroup; ++i)
                             {
-                                new SoftKeyProxyAssignerfunction(new FunctionId("SoftKeyProxy_" + SoftKeyGroupId.FinalFix, regularity, 0, i), SoftKeyGroupId.FinalFix);
+                                new SoftKeyProxyAssignerfunction(new FunctionId("SoftKeyProxy_" + SoftKeyGroupId.ChannelViewUserKeys, regularity, 0, i), SoftKeyGroupId.ChannelViewUserKeys);
                             }
 
                             new SoftKeySwapperAssignerFunction(new FunctionId("SoftKeySwapper", regularity));
@@ -495,7 +495,7 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "Meter Data Receiver",
-                    initParams => Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.Downstream)));
+                    initParams => Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.FrontPanel)));
 
             initSection.AddLast(
                 CreateInitElement(
@@ -567,12 +567,12 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "FX Slots Selected Regularity Regular Function",
-                    initParams => new SelectedRegularityRegularFunction("FXSlots.SelectedRegular", AssignerRegularity.Console)));
+                    initParams => new SelectedRegularityRegularFunction("FXSlots.SelectedRegular", AssignerRegularity.PerConsole)));
 
             initSection.AddLast(
                 CreateInitElement(
                     "Insert Rack Slot Selected Regularity Regular Function",
-                    initParams => new SelectedRegularityRegularFunction("InsertSlots.SelectedRegular", AssignerRegularity.Console)));
+                    initParams => new SelectedRegularityRegularFunction("InsertSlots.SelectedRegular", AssignerRegularity.PerConsole)));
 
             //  create automation scene assigner functions
             //
@@ -613,16 +613,16 @@ namespace PRIRORA.FrontPanel
                     {
                         // Initialised under "FrontPanel Status Bar", the same name the combiner
                         // below lists for the FrontPanel location.
-                        Singleton<StatusBar>.Instance.Initialise("FrontPanel Status Bar", AssignerRegularity.Console);
+                        Singleton<StatusBar>.Instance.Initialise("FrontPanel Status Bar", AssignerRegularity.PerConsole);
                         // Combines the status bars of the audio server, front panel, control
                         // surface, overview server and tablet bridge into one "Combined Status"
                         // function.
-                        new StatusBarCombiner(new FunctionId("Combined Status", AssignerRegularity.Console),
-                                              new NetworkFunctionId("AudioServer Status Bar", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.TempestServer),
-                                              new NetworkFunctionId("FrontPanel Status Bar", AssignerRegularity.Console, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                              new NetworkFunctionId("ControlSurface Status Bar", AssignerRegularity.Console, 0, 0, AssignerFunctionLocation.ControlSurface),
-                                              new NetworkFunctionId("Overview Status Bar", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.AmsServer),
-                                              new NetworkFunctionId("Tablet Bridge Status Bar", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.TabletBridge));
+                        new StatusBarCombiner(new FunctionId("Combined Status", AssignerRegularity.PerConsole),
+                                              new NetworkFunctionId("AudioServer Status Bar", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer),
+                                              new NetworkFunctionId("FrontPanel Status Bar", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                              new NetworkFunctionId("ControlSurface Status Bar", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface),
+                                              new NetworkFunctionId("Overview Status Bar", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.OverviewScreen),
+                                              new NetworkFunctionId("Tablet Bridge Status Bar", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.TabletBridge));
                     }));
 
             initSection.AddLast(
@@ -779,7 +779,7 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "KeyboardInputLanguage",
-                    initParameters => new KeyboardInputLanguageFunction(AssignerRegularity.System)));
+                    initParameters => new KeyboardInputLanguageFunction(AssignerRegularity.PerConsole, 0, 0)));
 
             initSection.AddLast(
                 CreateInitElement(
@@ -893,51 +893,51 @@ namespace PRIRORA.FrontPanel
             new StoredSwitchFunction(
                 "FollowChannel",
                 0,
-                AssignerRegularity.MachineSpecific,
+                AssignerRegularity.PerConsole,
                 0,
                 "FC",
                 true);
             // Inverts "FollowChannel" to give "FollowDetail".
-            new InvertSwitch("FollowChannel", AssignerRegularity.MachineSpecific, 0, 0, "FollowDetail", new[] { "FD", "Follow Detail" }, true);
+            new InvertSwitch("FollowChannel", AssignerRegularity.PerConsole, 0, 0, "FollowDetail", new[] { "FD", "Follow Detail" }, true);
 
             new StoredSwitchFunction(
                 "QueryFollowChannel",
-                AssignerRegularity.MachineSpecific,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new[] { "QFC", "QueryFollowChannel" },
                 true);
 
-            new SelectionFunction("FXPopup.Visible", 0, AssignerRegularity.MachineSpecific, 0, false, false, LedColourType.Overview, true);
-            new SelectionFunction("Matrix.Visible", 0, AssignerRegularity.MachineSpecific, 0, false, false, LedColourType.Overview, true);
-            new SelectionFunction("DynSetupCompOnly", 0, AssignerRegularity.MachineSpecific, 0);
-            new SelectionFunction("DynSetupGateOnly", 0, AssignerRegularity.MachineSpecific, 0);
-            new SelectionFunction("MeterExpanded", 0, AssignerRegularity.MachineSpecific, 0, false, true, LedColourType.Overview);
+            new SelectionFunction("FXPopup.Visible", 0, AssignerRegularity.PerConsole, 0, false, false, LedColourType.NotSet, true);
+            new SelectionFunction("Matrix.Visible", 0, AssignerRegularity.PerConsole, 0, false, false, LedColourType.NotSet, true);
+            new SelectionFunction("DynSetupCompOnly", 0, AssignerRegularity.PerConsole, 0);
+            new SelectionFunction("DynSetupGateOnly", 0, AssignerRegularity.PerConsole, 0);
+            new SelectionFunction("MeterExpanded", 0, AssignerRegularity.PerConsole, 0, false, true, LedColourType.NotSet);
 
             new ZeroFunction();
             new ZeroIntListFunction();
 
             // The four selections share one group, so presumably one is selected at a time;
             // "SelectNone" is the one passed true.
-            var switchGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.GeneratedAssignerFunctions, true);
-            switchGroup.AddSelectionFunction("SelectNone", AssignerRegularity.System, 0, 0, new[] { "NO" }, true);
-            switchGroup.AddSelectionFunction("SelectOverview", AssignerRegularity.System, 0, 0, new[] { "OV", "External Screen: Overview" });
-            switchGroup.AddSelectionFunction("SelectAutomation", AssignerRegularity.System, 0, 0, new[] { "AT", "External Screen: Automation" });
-            switchGroup.AddSelectionFunction("SelectEffects", AssignerRegularity.System, 0, 0, new[] { "FX" });
+            var switchGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.None, true);
+            switchGroup.AddSelectionFunction("SelectNone", AssignerRegularity.PerConsole, 0, 0, new[] { "NO" }, true);
+            switchGroup.AddSelectionFunction("SelectOverview", AssignerRegularity.PerConsole, 0, 0, new[] { "OV", "External Screen: Overview" });
+            switchGroup.AddSelectionFunction("SelectAutomation", AssignerRegularity.PerConsole, 0, 0, new[] { "AT", "External Screen: Automation" });
+            switchGroup.AddSelectionFunction("SelectEffects", AssignerRegularity.PerConsole, 0, 0, new[] { "FX" });
 
             // Kept in a field so OnKeyboardVisibleChanged can mirror the keyboard window's
             // visibility into it.
-            m_keyboardVisibleFn = new SelectionFunction("Keyboard.Visible", 0, AssignerRegularity.MachineSpecific, 0);
+            m_keyboardVisibleFn = new SelectionFunction("Keyboard.Visible", 0, AssignerRegularity.PerConsole, 0);
 
             // Each EnumToSwitch lights its LED only for its own rate: 48 kHz for one, 96 kHz for
             // the other, both reading the server's "SampleRate".
-            new EnumToSwitch<SampleRate>(new NetworkFunctionId("SampleRate", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.TempestServer), 
-                "Rate48000EnumToSwitch", null, new List<SampleRate>{SampleRate.Hz48000},
-                new Dictionary<SampleRate, LedValueEventArgs> { { SampleRate.Hz48000, LedValueEventArgs.On } });
+            new EnumToSwitch<SampleRate>(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer), 
+                "Rate48000EnumToSwitch", null, new List<SampleRate>{SampleRate.Rate48000},
+                new Dictionary<SampleRate, LedValueEventArgs> { { SampleRate.Rate48000, LedValueEventArgs.On } });
 
-            new EnumToSwitch<SampleRate>(new NetworkFunctionId("SampleRate", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.TempestServer), 
-                "Rate96000EnumToSwitch", null, new List<SampleRate>{SampleRate.Hz96000},
-                new Dictionary<SampleRate, LedValueEventArgs> { { SampleRate.Hz96000, LedValueEventArgs.On } });
+            new EnumToSwitch<SampleRate>(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer), 
+                "Rate96000EnumToSwitch", null, new List<SampleRate>{SampleRate.Rate96000},
+                new Dictionary<SampleRate, LedValueEventArgs> { { SampleRate.Rate96000, LedValueEventArgs.On } });
         }
 
         private void InitSolraLor(InitParameters parameters)
