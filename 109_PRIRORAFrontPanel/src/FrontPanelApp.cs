@@ -431,7 +431,7 @@ namespace PRIRORA.FrontPanel
             initSection.AddLast(
                 CreateInitElement(
                     "FrontPanelHealthDataSource",
-                    initParams => new HealthDataSource(NetworkComponentType.FrontPanel)));
+                    initParams => new HealthDataSource(NetworkComponentType.LiveFrontPanel)));
 
             initSection.AddLast(
                 CreateInitElement(
@@ -613,7 +613,7 @@ namespace PRIRORA.FrontPanel
                     {
                         // Initialised under "FrontPanel Status Bar", the same name the combiner
                         // below lists for the FrontPanel location.
-                        Singleton<StatusBar>.Instance.Initialise("FrontPanel Status Bar", AssignerRegularity.PerConsole);
+                        Singleton<StatusBar>.Instance.Initialise("FrontPanel Status Bar", AssignerRegularity.PerConsole, 0);
                         // Combines the status bars of the audio server, front panel, control
                         // surface, overview server and tablet bridge into one "Combined Status"
                         // function.

@@ -144,6 +144,18 @@ namespace PRIRORA.NetworkConnectionManagerLib
             SetSurfaceIdPart(() => m_connectionIndex = connectionIndex);
         }
 
+        /// <summary>
+        /// Starts choosing this program's connections. Unless it may switch consoles, the program
+        /// stays with its own console: its connection index is its own network index.
+        /// </summary>
+        public void StartConnectionService(bool allowSwitchConsoles)
+        {
+            if (!allowSwitchConsoles)
+            {
+                SetConnectionIndex(NetworkGroupManager.Instance.GetNetworkIndex());
+            }
+        }
+
         public void ClearSurfaceId()
         {
             SetSurfaceIdPart(() =>
