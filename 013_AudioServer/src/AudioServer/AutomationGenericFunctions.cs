@@ -18,27 +18,27 @@ namespace AudioServer {
 		public AutomationGenericFunctions(ProcessingBlock processingBlock) {
 			// The legends array gives the labels for the control. All six settings use
 			// OncePerIdentity with the same two zero arguments.
-			rollbackThresholdFunction = new StoreLayout(@"RollbackThreshold", AssignerRegularity.OncePerIdentity, 0, 0,
+			rollbackThresholdFunction = new StoreLayout(@"RollbackThreshold", AssignerRegularity.PerConsole, 0, 0,
 			                                  new[] {@"Roll", @"Roll Thresh", @"Rollback Threshold"});
 			// Registration goes through the property, so each field must be assigned before
 			// StoreFunction is called on it.
 			processingBlock.StoreFunction(RollbackThresholdFunction);
 
 			autoglideEnabledFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.AutoglideEnabledFunction(@"AutoglideEnabled",
-			                                                                             AssignerRegularity.OncePerIdentity, 0, 0,
+			                                                                             AssignerRegularity.PerConsole, 0, 0,
 			                                                                             new[] {@"Glde", @"Autoglide"});
 			// Stored in showfile storage under the Autoglide item type, the same type the glide
 			// time uses.
 			processingBlock.StoreFunction(AutoglideEnabledFunction);
 
 			autoglideGlideTimeFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.AutoglideGlideTimeFunction(@"AutoglideGlideTime",
-			                                                                                     AssignerRegularity.OncePerIdentity,
+			                                                                                     AssignerRegularity.PerConsole,
 			                                                                                     0, 0,
 			                                                                                     new[] {@"GlTm", @"Glide Time"});
 			processingBlock.StoreFunction(AutoglideGlideTimeFunction);
 
 			sceneRecallGlobalWriteFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.SceneRecallGlobalWriteFunction(@"SceneRecallGlobalWrite",
-			                                                                                      AssignerRegularity.OncePerIdentity,
+			                                                                                      AssignerRegularity.PerConsole,
 			                                                                                      0, 0,
 			                                                                                      new[] {
 			                                                                                      	@"GlWr", @"Scene Recall Global Write"
@@ -48,14 +48,14 @@ namespace AudioServer {
 			// The legend text "Store Pending Mix Data" suggests this switch controls whether
 			// pending mix data is written to the project.
 			projectStorePendingDataFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.ProjectStorePendingDataFunction(@"ProjectStorePendingData",
-			                                                                                     AssignerRegularity.OncePerIdentity,
+			                                                                                     AssignerRegularity.PerConsole,
 			                                                                                     0, 0,
 			                                                                                     new[] { @"StPn", @"Store Pending Mix Data" });
 			processingBlock.StoreFunction(ProjectStorePendingDataFunction);
 			
 			// Settings are registered in this order, one StoreFunction call after each
 			// construction.
-			writeOnTouchFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.WriteOnTouchFunction(@"WriteOnTouch", AssignerRegularity.OncePerIdentity, 0, 0,
+			writeOnTouchFunction = new PRIRORA.AudioServer.Automation.GenericFunctions.WriteOnTouchFunction(@"WriteOnTouch", AssignerRegularity.PerConsole, 0, 0,
 				new[] { @"TWrt", @"Write on Touch" });
 			processingBlock.StoreFunction(WriteOnTouchFunction);
 		}

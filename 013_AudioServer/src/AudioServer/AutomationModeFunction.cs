@@ -1,6 +1,5 @@
 using System.Linq;
 
-using PRIRORA.AudioServer.Automation.AssignerFunctions;
 using PRIRORA.AudioServer.Automation.GenericFunctions;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -14,16 +13,16 @@ namespace AudioServer
     internal class AutomationModeFunction : EnumGenericFunction<AutomationMode>
     {
         private readonly AutoBlock autoBlock;
-        private readonly PaneStack paneStack;
+        private readonly AutomationModeManager paneStack;
 
         public AutomationModeFunction(string functionName, AssignerRegularity regularity, int regular, int index,
-                           string[] legends, AutoBlock autoBlock, PaneStack paneStack,
+                           string[] legends, AutoBlock autoBlock, AutomationModeManager paneStack,
                            AutomationMode defaultMode)
             : base(new EnumValueEventArgs<AutomationMode>(defaultMode), SelectableModes, false)
         {
             this.paneStack = paneStack;
             this.autoBlock = autoBlock;
-            SetFunctions(new EnumGenericAssignerFunction<AutomationMode>(functionName, regularity, regular, index, legends, this, DisplayAs.EditSystemDisplay), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.AutomationSystem), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AutomationMode>(functionName, regularity, regular, index, legends, this, DisplayAs.EditSystemDisplay), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation), new NoGenericGrouping(this));
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace AudioServer
                 {AutoBlock.SoundmonitoringMainControl, AutomationMode.Shadow}
             };
 
-        private readonly Dictionary<AutoBlock, Builder.AutomationModeFunction> _modeFunctions =
-            new Dictionary<AutoBlock, Builder.AutomationModeFunction>();
+        private readonly Dictionary<AutoBlock, AutomationModeFunction> _modeFunctions =
+            new Dictionary<AutoBlock, AutomationModeFunction>();
 
         public AutomationModeManager(ProcessingBlock block, CmdLevel cmdLevel)
         {
@@ -34,7 +34,7 @@ namespace AudioServer
                 // Blocks without a listed default start in Normal; SoundmonitoringMainControl
                 // starts in Shadow.
                 AutomationMode enumValue = _defaultModesForBlocks.TryGetValueOrDefault(functionOwner, _defaultMode);
-                var modeSettingFunction = new Builder.AutomationModeFunction(
+                var modeSettingFunction = new AutomationModeFunction(
                     "AutomationMode" + functionOwner.ToString(),
                     AssignerRegularity.Manual,
                     0, 0,
@@ -120,7 +120,7 @@ namespace AudioServer
         /// </summary>
         internal void UpdateMode(AutoBlock autoBlock)
         {
-            Builder.AutomationModeFunction fun;
+            AutomationModeFunction fun;
             if (_modeFunctions.TryGetValue(autoBlock, out fun))
             {
                 lock (_modesLock)
@@ -142,7 +142,7 @@ namespace AudioServer
                 _ss.TraceEvent(TraceEventType.Error, 0, "SetMode can't apply mode {0} for block {1}.", newMode, autoBlock);
                 return;
             }
-            Builder.AutomationModeFunction fun;
+            AutomationModeFunction fun;
             if (_modeFunctions.TryGetValue(autoBlock, out fun))
             {
                 // SetMode changes only the function; the cache is updated when UpdateMode is next

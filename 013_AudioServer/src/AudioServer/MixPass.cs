@@ -9,6 +9,7 @@ using PRIRORA.AudioServer.Automation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
+using DockingPaneProvider = AudioServer.AutoPacket;
 
 namespace AudioServer
 {

@@ -63,6 +63,12 @@ namespace PRIRORA.GenericFunctionLib
             s_storageAutomator = storageAutomator;
         }
 
+        /// <summary>
+        /// Whether a scene recall always applies as a dynamic automation write (the automation system's
+        /// "SceneRecallGlobalWrite" setting).
+        /// </summary>
+        public static bool SceneRecallAlwaysAppliesDynamicAutomationWrite { get; set; }
+
         public GenericFunction GenericFunction => genericFunction;
 
         public AutoSection AutoSection => m_autoSection;

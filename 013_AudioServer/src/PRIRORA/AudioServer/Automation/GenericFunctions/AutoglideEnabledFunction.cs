@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Automation.GenericFunctions {
 		public AutoglideEnabledFunction(string functionName, AssignerRegularity regularity, int regular, int index, string[] legends)
 			: base(BoolValueEventArgs.GetBoolValueEventArgs(false), false) {
 			SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, legends, this),
-			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Autoglide),
+			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation),
 			             new NoGenericGrouping(this));
 		}
 

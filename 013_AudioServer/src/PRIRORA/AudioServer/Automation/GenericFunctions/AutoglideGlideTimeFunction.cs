@@ -18,9 +18,9 @@ namespace PRIRORA.AudioServer.Automation.GenericFunctions {
 		public AutoglideGlideTimeFunction(string functionName, AssignerRegularity regularity, int regular, int index,
 		                                  string[] legends)
 			: base(new RealValueEventArgs(10), 1, 100, double.NaN, double.NaN, false) {
-			SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index, DisplayAs.DecimalInteger,
+			SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index, DisplayAs.DisplayAsInt,
 			                                             legends, this),
-			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Autoglide),
+			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation),
 			             new NoGenericGrouping(this));
 		}
 

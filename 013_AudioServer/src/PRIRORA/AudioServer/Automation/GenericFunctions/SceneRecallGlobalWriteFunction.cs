@@ -15,7 +15,7 @@ namespace PRIRORA.AudioServer.Automation.GenericFunctions
                                               int index, string[] legends)
             : base(BoolValueEventArgs.GetBoolValueEventArgs(false), false)
         {
-            SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.AutomationSystem), new NoGenericGrouping(this));
+            SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation), new NoGenericGrouping(this));
         }
 
         /// <summary>
