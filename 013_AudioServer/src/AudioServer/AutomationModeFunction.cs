@@ -18,18 +18,18 @@ namespace AudioServer
         public AutomationModeFunction(string functionName, AssignerRegularity regularity, int regular, int index,
                            string[] legends, AutoBlock autoBlock, AutomationModeManager paneStack,
                            AutomationMode defaultMode)
-            : base(new EnumValueEventArgs<AutomationMode>(defaultMode), SelectableModes, false)
+            : base(EnumValueEventArgs<AutomationMode>.GetEnumValueEventArgs(defaultMode), SelectableModes, false)
         {
             this.paneStack = paneStack;
             this.autoBlock = autoBlock;
-            SetFunctions(new EnumGenericAssignerFunction<AutomationMode>(functionName, regularity, regular, index, legends, this, DisplayAs.EditSystemDisplay), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AutomationMode>(functionName, regularity, regular, index, legends, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation), new NoGenericGrouping(this));
         }
 
         /// <summary>
         /// Filters out None so it can never be chosen from a control surface; adding a new enum
         /// member makes it selectable automatically.
         /// </summary>
-        private static readonly AutomationMode[] SelectableModes = ((AutomationMode[])System.Enum.GetValues(typeof(AutomationMode))).Where(mode => mode != AutomationMode.None).ToArray();
+        private static readonly AutomationMode[] SelectableModes = ((AutomationMode[])System.Enum.GetValues(typeof(AutomationMode))).Where(mode => mode != AutomationMode.Invalid).ToArray();
 
         internal AutomationMode[] ValidModes { get { return ValidEntries.ToArray(); } }
 
@@ -39,7 +39,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            paneStack.DeployCommand(autoBlock);
+            paneStack.UpdateMode(autoBlock);
         }
     }
 }

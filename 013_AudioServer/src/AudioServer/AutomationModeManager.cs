@@ -17,11 +17,11 @@ namespace AudioServer
         static readonly SeverityTraceSource _ss = new SeverityTraceSource("AutomationModeManager", SourceLevels.Warning);
         private readonly Dictionary<AutoBlock, AutomationMode> _modes = new Dictionary<AutoBlock, AutomationMode>();
         private readonly object _modesLock = new object();
-        static readonly AutomationMode _defaultMode = AutomationMode.Normal;
+        static readonly AutomationMode _defaultMode = AutomationMode.MixEnd;
         static readonly Dictionary<AutoBlock, AutomationMode> _defaultModesForBlocks =
             new Dictionary<AutoBlock, AutomationMode>
             {
-                {AutoBlock.SoundmonitoringMainControl, AutomationMode.Shadow}
+                {AutoBlock.Invalid, AutomationMode.Safe}
             };
 
         private readonly Dictionary<AutoBlock, AutomationModeFunction> _modeFunctions =
@@ -29,14 +29,14 @@ namespace AudioServer
 
         public AutomationModeManager(ProcessingBlock block, CmdLevel cmdLevel)
         {
-            foreach (AutoBlock functionOwner in GenOutputFilterAssignableFunctionNames.SortVector)
+            foreach (AutoBlock functionOwner in AutoSectionAutoBlockMap.Blocks)
             {
                 // Blocks without a listed default start in Normal; SoundmonitoringMainControl
                 // starts in Shadow.
                 AutomationMode enumValue = _defaultModesForBlocks.TryGetValueOrDefault(functionOwner, _defaultMode);
                 var modeSettingFunction = new AutomationModeFunction(
                     "AutomationMode" + functionOwner.ToString(),
-                    AssignerRegularity.Manual,
+                    AssignerRegularity.PerConsole,
                     0, 0,
                     new[] { functionOwner.ToDescription().Truncate(4), functionOwner.ToDescription() },
                     functionOwner, this, enumValue);
@@ -45,7 +45,7 @@ namespace AudioServer
                 block.StoreFunction(modeSettingFunction);
                 bool snap = false;
                 bool rollback = false;
-                foreach (var mode in modeSettingFunction.ActiveModes)
+                foreach (var mode in modeSettingFunction.ValidModes)
                 {
                     string desc = functionOwner.ToDescription() + " " + mode.ToDescription();
                     new EnumToSwitch<AutomationMode>(modeSettingFunction.GenericAssignerFunction.Id,
@@ -87,7 +87,7 @@ namespace AudioServer
                     _ss.TraceEvent(TraceEventType.Error, 0, "No AutomationMode stored for block {0}.", autoBlock);
                     // Unknown blocks give Null after logging instead of throwing; SetMode refuses
                     // Null, so it is never stored through that path.
-                    mode = AutomationMode.Null;
+                    mode = AutomationMode.Invalid;
                 }
                 return mode;
             }
@@ -137,7 +137,7 @@ namespace AudioServer
         private void SetMode(AutoBlock autoBlock, AutomationMode newMode)
         {
             // Null means no mode, so it is rejected before reaching the function.
-            if (newMode == AutomationMode.Null)
+            if (newMode == AutomationMode.Invalid)
             {
                 _ss.TraceEvent(TraceEventType.Error, 0, "SetMode can't apply mode {0} for block {1}.", newMode, autoBlock);
                 return;
@@ -147,7 +147,7 @@ namespace AudioServer
             {
                 // SetMode changes only the function; the cache is updated when UpdateMode is next
                 // called for that block.
-                fun.SetValue(new EnumValueEventArgs<AutomationMode>(newMode), false);
+                fun.SetValue(EnumValueEventArgs<AutomationMode>.GetEnumValueEventArgs(newMode), false);
             }
             else
             {

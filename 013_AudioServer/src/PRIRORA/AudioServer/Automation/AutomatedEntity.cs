@@ -30,7 +30,7 @@ namespace PRIRORA.AudioServer.Automation
 		/// <summary>
 		/// The automation sequencer.
 		/// </summary>
-		private static readonly DockingPaneList syncObjectLength = reasonCount.AutomationAutoglider;
+		private static readonly AutomationAutoglider syncObjectLength = reasonCount.AutomationAutoglider;
 
 		/// <summary>
 		/// Whether to show verbose debugging about the automation.

@@ -73,8 +73,8 @@ namespace PRIRORA.AudioServer.Automation
 			// The same assistant is shared by the mode manager, the config functions, the mix pass
 			// store and the assigner functions.
 			Assistant assistant = new Assistant(AssignerRegularity.Hundredths, 0);
-			automationModeManager = new PaneStack(assistant, cmdLevel);
-			configFunctions = new StubEventArgs(assistant);
+			automationModeManager = new AutomationModeManager(assistant, cmdLevel);
+			configFunctions = new AutomationGenericFunctions(assistant);
 
 			// Toggling whether pending data is stored in the project marks the project dirty,
 			// because the contents of the next save change.
@@ -84,7 +84,7 @@ namespace PRIRORA.AudioServer.Automation
 
 			mixPassStore = new QueueInvoker(this, assistant, cmdLevel);
 
-            tournament = new FormSite(this, cmdLevel);
+            tournament = new Tournament(this, cmdLevel);
             // This step depends on the tournament having just been assigned, since the Tournament
             // property reads that field.
             Tournament.IncreaseProject(new SymbolSettings(DisableQueue(), NodeContext.nameToken));
@@ -95,12 +95,12 @@ namespace PRIRORA.AudioServer.Automation
 			// it here.
 			storageAutomator.AutomationPlayer = AutomationPlayer;
 
-			automationAutoglider = new DockingPaneList(this,cmdLevel);
+			automationAutoglider = new AutomationAutoglider(this,cmdLevel);
             // SetAutomationEnabled is handed over as a callback so the global actions can flip the
             // private AutomationEnabled setter.
             globalActions = new AutomationSystemGlobalActions(this, SetAutomationEnabled);
 
-            automationAssignerFunctions = new TeltanexEditor(this, assistant);
+            automationAssignerFunctions = new AutomationGlobalActionFunctions(this, assistant);
 
             // The timecode handlers are subscribed only after the player and the assigner
             // functions exist, because the handlers use both.
@@ -170,21 +170,21 @@ namespace PRIRORA.AudioServer.Automation
         }
 		int? sectionStartFrameCount;
 
-		readonly FormSite tournament;
+		readonly Tournament tournament;
 		readonly StubStream automationPlayer;
-		readonly PaneStack automationModeManager;
-		readonly StubEventArgs configFunctions;
-		readonly TeltanexEditor automationAssignerFunctions;
-		internal FormSite Tournament => tournament;
+		readonly AutomationModeManager automationModeManager;
+		readonly AutomationGenericFunctions configFunctions;
+		readonly AutomationGlobalActionFunctions automationAssignerFunctions;
+		internal Tournament Tournament => tournament;
 
         internal StubStream AutomationPlayer => automationPlayer;
-        internal PaneStack AutomationModeManager => automationModeManager;
-        internal StubEventArgs ConfigFunctions => configFunctions;
+        internal AutomationModeManager AutomationModeManager => automationModeManager;
+        internal AutomationGenericFunctions ConfigFunctions => configFunctions;
         internal QueueInvoker MixPassStore => mixPassStore;
         internal DomainFactory PendingDataManager => pendingDataManager;
 		internal AutomationSystemGlobalActions AutomationSystemGlobalActions => globalActions;
         internal FormEventArgs StaticMixPassBuilder => staticMixPassBuilder;
-        internal DockingPaneList AutomationAutoglider => automationAutoglider;
+        internal AutomationAutoglider AutomationAutoglider => automationAutoglider;
 
         // The AutomationIndex system is the system which manages the static passes, manages the global enable, and the maintains the resource and value restore lists
         // None of the static mix stuff should proceed unless the AutomationIndex system is enabled. It is the same style of "all or nothing" flow of control as the writing of static passes.
@@ -214,7 +214,7 @@ namespace PRIRORA.AudioServer.Automation
 		readonly DomainFactory pendingDataManager;
         readonly AutomationSystemGlobalActions globalActions;
 		readonly FormEventArgs staticMixPassBuilder;
-		readonly DockingPaneList automationAutoglider;
+		readonly AutomationAutoglider automationAutoglider;
 
 
 		public static AutomationSystem TheAutomationSystem => theAutomationSystem;
@@ -252,9 +252,9 @@ namespace PRIRORA.AudioServer.Automation
             return licenced;
         }
 
-        internal static DiskConverter DisableQueue()
+        internal static MixPass DisableQueue()
         {
-            return new DiskConverter(new DockingPaneProvider[0], ToolboxService.CleanAspect, null, 0);
+            return new MixPass(new AutoPacket[0], MixPassNameGenerator.EmptyMixPassName, null, 0);
         }
 
         private void SetAutomationEnabled(bool enabled)

@@ -20,7 +20,7 @@ namespace PRIRORA.AudioServer.Automation
         private readonly AutomationSystem automationSystem;
         private readonly Action<bool> setEnabledStateCallback;
 
-        private TeltanexEditor automationAssignerFunctions;
+        private AutomationGlobalActionFunctions automationAssignerFunctions;
 
         static AutomationSystemGlobalActions()
         {
@@ -49,7 +49,7 @@ namespace PRIRORA.AudioServer.Automation
         /// Must be called exactly once, before DisposeStream runs, because DisposeStream
         /// dereferences automationAssignerFunctions without a check.
         /// </summary>
-        internal void DisposeGroup(TeltanexEditor assignerFunctions)
+        internal void DisposeGroup(AutomationGlobalActionFunctions assignerFunctions)
         {
             PriroraAssert.Assert(assignerFunctions != null);
 
@@ -95,7 +95,7 @@ namespace PRIRORA.AudioServer.Automation
                     // already exists when automation starts.
                     if (createWritePass && enable)
                     {
-                        DiskConverter command = automationSystem.StaticMixPassBuilder.AddCommand(ToolboxService.DisposeGroup());
+                        MixPass command = automationSystem.StaticMixPassBuilder.AddCommand(MixPassNameGenerator.CreateAutoEnableMixName());
                         automationSystem.MixPassStore.ViewControl(command);
                     }
 
@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.Automation
             // Without a licence nothing happens, apart from the warning.
             if (AutomationSystem.LicenceValid(true))
             {
-                DiskConverter command = automationSystem.StaticMixPassBuilder.AddCommand(ToolboxService.SortVector());
+                MixPass command = automationSystem.StaticMixPassBuilder.AddCommand(MixPassNameGenerator.CreateNewMixName());
                 automationSystem.MixPassStore.ReplaceResource(command, NodeContext.reasonCount, false, false);
 
                 // Passes false because the new static mix pass was already stored above, so no
