@@ -72,7 +72,7 @@ namespace PRIRORA.AudioServer.Automation
 
 			// The same assistant is shared by the mode manager, the config functions, the mix pass
 			// store and the assigner functions.
-			Assistant assistant = new Assistant(AssignerRegularity.Hundredths, 0);
+			MethodDictionary assistant = new MethodDictionary(AssignerRegularity.PerConsole, 0);
 			automationModeManager = new AutomationModeManager(assistant, cmdLevel);
 			configFunctions = new AutomationGenericFunctions(assistant);
 
