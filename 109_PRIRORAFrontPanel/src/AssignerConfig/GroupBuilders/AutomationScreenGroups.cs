@@ -18,14 +18,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// specifier. Renaming a string passed to ToControlGroupId changes the resulting id, so the
         /// string must stay in step with whatever looks the group up.
         /// </summary>
-        private static readonly ControlGroupSpecifier s_controlGroupSpecifier = new ControlGroupSpecifier(AssignerRegularity.CommonScreenControls, 1, 0);
+        private static readonly ControlGroupSpecifier s_controlGroupSpecifier = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 1, 0);
         /// <summary>
         /// Every function group id in this builder comes from this specifier. The function group
         /// names are not always the same as the control group names, for example "ListButtons"
         /// against "AutomationListButtons", so a group cannot be matched across the two trees by
         /// name alone.
         /// </summary>
-        private static readonly FunctionGroupSpecifier s_functionGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.CommonAutomationScreen, 0, 0);
+        private static readonly FunctionGroupSpecifier s_functionGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
         /// <summary>
         /// These ids are public statics, so other code can reach the roots that the build methods
@@ -207,7 +207,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // index under FncSingleVariant, so the fourth label group gets the id
                 // ("AutomationLabelGroup", FncSingleVariant, 4, 0). The child control names are
                 // the same in every group, and only the group id tells the encoders apart.
-                var labelControlGroup = new ControlGroup(new ControlGroupId("AutomationLabelGroup", AssignerRegularity.FncSingleVariant, labelIndex, 0));
+                var labelControlGroup = new ControlGroup(new ControlGroupId("AutomationLabelGroup", AssignerRegularity.PerConsole, labelIndex, 0));
                 topLevelControlGroup.AddControlGroup(labelControlGroup);
 
                 labelControlGroup.AddControl("AutomationLabel.ExtendedLabelBorder");
@@ -224,114 +224,114 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             var rootControlsControlGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("AutomationRootButtons"));
             topLevelFunctionGroup.AddFunctionGroup(rootControlsControlGroup);
 
-            rootControlsControlGroup.AddFunction("SelectAutomationSceneView", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("SelectAutomationStoreFilter", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("SelectAutomationRecallFilter", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("SelectAutomationFadeTimers", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("SelectAutomationGlobalMode", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("SelectAutomationSceneMode", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            rootControlsControlGroup.AddFunction("ShowSceneDetails", AssignerRegularity.CommonHomeShortcut, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationSceneView", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationStoreFilter", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationRecallFilter", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationFadeTimers", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationGlobalMode", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("SelectAutomationSceneMode", AssignerRegularity.PerConsole, 0, 0);
+            rootControlsControlGroup.AddFunction("ShowSceneDetails", AssignerRegularity.PerConsole, 0, 0);
             // Preview mode is added through the network location helper with a per-app location
             // and the automation screen regularity. The other root buttons use the home-shortcut
             // regularity through the plain AddFunction call.
-            GroupBuilderNetworkLocationHelpers.AddFunction(rootControlsControlGroup, "Automation Preview Mode", AssignerRegularity.CommonAutomationScreen, 0, 0, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(rootControlsControlGroup, "Automation Preview Mode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
             var navigatorControlGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("Navigator"));
             topLevelFunctionGroup.AddFunctionGroup(navigatorControlGroup);
 
             // The Navigator functions pass null for regularity and both indices and are all
             // registered per app.
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Display", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator New", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Store", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Up", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Down", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Fire", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Mode Name", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Display", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator New", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Store", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Up", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Down", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Fire", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlGroup, "Cue Navigator Mode Name", null, null, null, AssignerFunctionLocation.AudioServer);
             // The two Disable Navigation functions use the plain AddFunction call with the
             // home-shortcut regularity, not the per-app helper used for their neighbours.
-            navigatorControlGroup.AddFunction("Cue Navigator Disable Tile Navigation", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            navigatorControlGroup.AddFunction("Cue Navigator Disable Gui Navigation", AssignerRegularity.CommonHomeShortcut, 0, 0);
+            navigatorControlGroup.AddFunction("Cue Navigator Disable Tile Navigation", AssignerRegularity.PerConsole, 0, 0);
+            navigatorControlGroup.AddFunction("Cue Navigator Disable Gui Navigation", AssignerRegularity.PerConsole, 0, 0);
 
             var navigatorControlsControlGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("NavigatorControls"));
             navigatorControlGroup.AddFunctionGroup(navigatorControlsControlGroup);
 
             // Names such as "Cue Navigator New" and "Cue Navigator Store" appear both here and in
             // the parent Navigator group, so the same function can be assigned from either group.
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator New", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Store", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Undo Fire", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Auto Store", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Preview", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Home", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Auto ID", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Rel", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Abs", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit From Press", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Reorder Cue List", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator EnableAllInputs", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator DisableAllInputs", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator EnableAllOutputs", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator DisableAllOutputs", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator New", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Store", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Undo Fire", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Auto Store", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Preview", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Home", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Auto ID", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Rel", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Abs", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit From Press", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Group Edit", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator Reorder Cue List", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator EnableAllInputs", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator DisableAllInputs", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator EnableAllOutputs", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorControlsControlGroup, "Cue Navigator DisableAllOutputs", null, null, null, AssignerFunctionLocation.AudioServer);
 
             var navigatorOptionsControlGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("NavigatorOptions"));
             navigatorControlGroup.AddFunctionGroup(navigatorOptionsControlGroup);
 
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Concert", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Theatre", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Hybrid", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Recall Mode Simple", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Recall Mode RolledUp", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Concert", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Theatre", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Operation Mode Hybrid", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Recall Mode Simple", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "Cue Navigator Recall Mode RolledUp", null, null, null, AssignerFunctionLocation.AudioServer);
             // This function pairs with the PathProtectFilterShowfileStore control. Unlike the
             // other options it passes an explicit regularity and indices.
-            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "PathSnapshotProtectShowfileStore", AssignerRegularity.CommonHomeShortcut, 0, 0, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(navigatorOptionsControlGroup, "PathSnapshotProtectShowfileStore", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
             var triggerTimerFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("TriggerTimer"));
             navigatorControlGroup.AddFunctionGroup(triggerTimerFunctionGroup);
 
             // The current timecode readout is registered per app under the automation screen
             // regularity, with both indices set to 0.
-            GroupBuilderNetworkLocationHelpers.AddFunction(triggerTimerFunctionGroup, "CurrentTimecode", AssignerRegularity.CommonAutomationScreen, 0, 0, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(triggerTimerFunctionGroup, "CurrentTimecode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
             var crossfadeTimerFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("CrossfadeTimer"));
             navigatorControlGroup.AddFunctionGroup(crossfadeTimerFunctionGroup);
 
-            GroupBuilderNetworkLocationHelpers.AddFunction(crossfadeTimerFunctionGroup, "Selected Cue Crossfade Filter", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            GroupBuilderNetworkLocationHelpers.AddFunction(crossfadeTimerFunctionGroup, "Default Crossfade Filter", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(crossfadeTimerFunctionGroup, "Selected Cue Crossfade Filter", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(crossfadeTimerFunctionGroup, "Default Crossfade Filter", null, null, null, AssignerFunctionLocation.AudioServer);
 
             // Here the function group is named "ListButtons", although the matching control group
             // is "AutomationListButtons".
             var autoListButtonsFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("ListButtons"));
             topLevelFunctionGroup.AddFunctionGroup(autoListButtonsFunctionGroup);
 
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueControls", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueTriggerTime", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueInputActions", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueOutputActions", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueSceneNotes", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueAutoTransition", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueGroup", AssignerRegularity.CommonHomeShortcut, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueControls", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueTriggerTime", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueInputActions", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueOutputActions", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueSceneNotes", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueAutoTransition", AssignerRegularity.PerConsole, 0, 0);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueGroup", AssignerRegularity.PerConsole, 0, 0);
             // Auto ID sits at this position so that the list function group follows the same order
             // as the AutomationListButtons controls, where AutoRenumberId comes eighth. It is not
             // a selection function, so it does not appear in the cue-detail set below.
-            GroupBuilderNetworkLocationHelpers.AddFunction(autoListButtonsFunctionGroup, "Cue Navigator Auto ID", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
-            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueOptions", AssignerRegularity.CommonHomeShortcut, 0, 0);
+            GroupBuilderNetworkLocationHelpers.AddFunction(autoListButtonsFunctionGroup, "Cue Navigator Auto ID", null, null, null, AssignerFunctionLocation.AudioServer);
+            autoListButtonsFunctionGroup.AddFunction("SelectAutomationCueOptions", AssignerRegularity.PerConsole, 0, 0);
 
             // Here the function group is named "DetailsButtons", although the matching control
             // group is "AutomationDetailsButtons".
             var autoDetailsButtonsFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("DetailsButtons"));
             topLevelFunctionGroup.AddFunctionGroup(autoDetailsButtonsFunctionGroup);
 
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueControls", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueTriggerTime", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueInputActions", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueOutputActions", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueSceneNotes", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueAutoTransition", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueGroup", AssignerRegularity.CommonHomeShortcut, 0, 0);
-            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueOptions", AssignerRegularity.CommonHomeShortcut, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueControls", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueTriggerTime", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueInputActions", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueOutputActions", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueSceneNotes", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueAutoTransition", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueGroup", AssignerRegularity.PerConsole, 0, 0);
+            autoDetailsButtonsFunctionGroup.AddFunction("SelectAutomationCueOptions", AssignerRegularity.PerConsole, 0, 0);
 
             var autoDetailsActionsFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("AutomationDetailsActionsControls"));
             topLevelFunctionGroup.AddFunctionGroup(autoDetailsActionsFunctionGroup);
@@ -339,17 +339,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // These three functions supply the displays for the event list and for the per-cue
             // input and output action lists, which match the three display controls in the actions
             // control groups.
-            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsFunctionGroup, "EventManagerList", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsFunctionGroup, "EventManagerList", null, null, null, AssignerFunctionLocation.AudioServer);
 
             var autoDetailsActionsInputFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("AutomationDetailsActionsControls.Input"));
             autoDetailsActionsFunctionGroup.AddFunctionGroup(autoDetailsActionsInputFunctionGroup);
 
-            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsInputFunctionGroup, "EventManagerCueInputActions", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsInputFunctionGroup, "EventManagerCueInputActions", null, null, null, AssignerFunctionLocation.AudioServer);
 
             var autoDetailsActionsOutputFunctionGroup = new FunctionGroup(s_functionGroupSpecifier.ToFunctionGroupId("AutomationDetailsActionsControls.Output"));
             autoDetailsActionsFunctionGroup.AddFunctionGroup(autoDetailsActionsOutputFunctionGroup);
 
-            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsOutputFunctionGroup, "EventManagerCueOutputActions", null, null, null, AssignerFunctionLocation.AFL_PER_APP);
+            GroupBuilderNetworkLocationHelpers.AddFunction(autoDetailsActionsOutputFunctionGroup, "EventManagerCueOutputActions", null, null, null, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -368,26 +368,26 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // This first exclusive set covers the four root view buttons. Only one of Scene
                 // View, Store Filter, Recall Filter and Fade Timers is selected at a time, and
                 // Scene View starts out selected.
-                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.IOEngineIOSelection, true);
+                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.None, true);
 
                 // The names go from shortest to longest, so each entry supplies text of several
                 // lengths. The same holds for every selection entry below.
-                selectionGroup.AddSelectionFunction("SelectAutomationSceneView",        AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Scn", "Scene", "Scene View" },            selectByDefault: true);
-                selectionGroup.AddSelectionFunction("SelectAutomationStoreFilter",      AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Str", "Store", "Store Filter" });
-                selectionGroup.AddSelectionFunction("SelectAutomationRecallFilter",     AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Rcl", "Recall", "Recall Filter" });
-                selectionGroup.AddSelectionFunction("SelectAutomationFadeTimers",       AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Fade", "Fade Timers" });
+                selectionGroup.AddSelectionFunction("SelectAutomationSceneView",        AssignerRegularity.PerConsole, 0, 0, new string[] { "Scn", "Scene", "Scene View" },            initValue: true);
+                selectionGroup.AddSelectionFunction("SelectAutomationStoreFilter",      AssignerRegularity.PerConsole, 0, 0, new string[] { "Str", "Store", "Store Filter" });
+                selectionGroup.AddSelectionFunction("SelectAutomationRecallFilter",     AssignerRegularity.PerConsole, 0, 0, new string[] { "Rcl", "Recall", "Recall Filter" });
+                selectionGroup.AddSelectionFunction("SelectAutomationFadeTimers",       AssignerRegularity.PerConsole, 0, 0, new string[] { "Fade", "Fade Timers" });
             }
 
             {
                 // Global Mode and Scene Mode form their own set, separate from the view set above.
                 // Choosing a mode therefore never changes which view is selected. This constructor
                 // gets false where the view set gets true.
-                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.IOEngineIOSelection, false);
+                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.None, false);
 
-                selectionGroup.AddSelectionFunction("SelectAutomationGlobalMode",       AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Glbl", "Global", "Global Mode" },          selectByDefault: true);
+                selectionGroup.AddSelectionFunction("SelectAutomationGlobalMode",       AssignerRegularity.PerConsole, 0, 0, new string[] { "Glbl", "Global", "Global Mode" },          initValue: true);
                 // The short name "Scn" also appears in the view set. The two entries are told
                 // apart by their function names, not by their labels.
-                selectionGroup.AddSelectionFunction("SelectAutomationSceneMode",        AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Scn", "Scene", "Scene Mode" });
+                selectionGroup.AddSelectionFunction("SelectAutomationSceneMode",        AssignerRegularity.PerConsole, 0, 0, new string[] { "Scn", "Scene", "Scene Mode" });
             }
         }
 
@@ -398,16 +398,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // the same names are added to both the "ListButtons" and the "DetailsButtons"
                 // function groups, so both rows of buttons drive this one set, and Controls starts
                 // out selected.
-                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.IOEngineIOSelection, false);
+                var selectionGroup = new NamedSwitchSelectionGroup(NamedSwitchSelectionGroup.FunctionStorageType.None, false);
 
-                selectionGroup.AddSelectionFunction("SelectAutomationCueControls",              AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Ctls", "Controls" },              selectByDefault: true);
-                selectionGroup.AddSelectionFunction("SelectAutomationCueTriggerTime",           AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Trg", "Trigger", "Trigger Time" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueInputActions",          AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "In", "Inputs", "Input Actions" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueOutputActions",         AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Out", "Outputs", "Output Actions" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueSceneNotes",            AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Note", "Notes", "Scene Notes" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueAutoTransition",        AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Trns", "Transition", "Auto Transition" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueGroup",                 AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Grp", "Group" } );
-                selectionGroup.AddSelectionFunction("SelectAutomationCueOptions",               AssignerRegularity.CommonHomeShortcut, 0, 0, new string[] { "Opts", "Options" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueControls",              AssignerRegularity.PerConsole, 0, 0, new string[] { "Ctls", "Controls" },              initValue: true);
+                selectionGroup.AddSelectionFunction("SelectAutomationCueTriggerTime",           AssignerRegularity.PerConsole, 0, 0, new string[] { "Trg", "Trigger", "Trigger Time" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueInputActions",          AssignerRegularity.PerConsole, 0, 0, new string[] { "In", "Inputs", "Input Actions" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueOutputActions",         AssignerRegularity.PerConsole, 0, 0, new string[] { "Out", "Outputs", "Output Actions" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueSceneNotes",            AssignerRegularity.PerConsole, 0, 0, new string[] { "Note", "Notes", "Scene Notes" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueAutoTransition",        AssignerRegularity.PerConsole, 0, 0, new string[] { "Trns", "Transition", "Auto Transition" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueGroup",                 AssignerRegularity.PerConsole, 0, 0, new string[] { "Grp", "Group" } );
+                selectionGroup.AddSelectionFunction("SelectAutomationCueOptions",               AssignerRegularity.PerConsole, 0, 0, new string[] { "Opts", "Options" } );
             }
         }
     }
