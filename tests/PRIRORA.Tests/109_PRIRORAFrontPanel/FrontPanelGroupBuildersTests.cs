@@ -76,6 +76,24 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             Assert.All(functions, f => Assert.Equal(AssignerFunctionLocation.AudioServer, f.Location));
         }
 
+        /// <summary>
+        /// The automation screen's navigator buttons take the cue navigator's functions from the audio server, at the
+        /// console regularity where its cue manager makes them.
+        /// </summary>
+        [Fact]
+        public void AutomationScreenNavigatorTakesTheCueNavigatorFromTheAudioServer()
+        {
+            lock (typeof(TheAssigner))
+                if (TheAssigner.TheAssigner == null)
+                    new TestAssigner();
+            var functions = Build("GroupBuilders.AutomationScreenGroups", "Navigator", AssignerRegularity.PerConsole, 0)
+                .GetFunctionIds().OfType<NetworkFunctionId>().ToList();
+
+            var fire = functions.Single(f => f.Name == "Cue Navigator Fire");
+            Assert.Equal(AssignerFunctionLocation.AudioServer, fire.Location);
+            Assert.Equal(AssignerRegularity.PerConsole, fire.Regularity);
+        }
+
         /// <summary>The cue list's options and controls panels name their switches under the navigator's prefixes.</summary>
         [Fact]
         public void CuePanelsBuildTheirSwitchesUnderTheNavigatorsNames()
