@@ -18,7 +18,7 @@ namespace LiveAudioServer {
             // All local hosts use grouping "Local" with index 1.
             groupingId = new GroupingID("Local", new Index(1));
             // The device id is a fixed value, so it is the same on every server.
-            host = new Host(Singleton<LocalHostNameProvider>.Instance.LocalHostName, new DeviceID("12345"), new Classification("Live Console", false));
+            host = new Host(Singleton<ConfigServiceActivityService>.Instance.LocalHostName, new DeviceID("12345"), new Classification("Live Console", false));
         }
         #endregion
 

@@ -28,8 +28,8 @@ namespace LiveAudioServer {
 				() => new AudioServerNetworkAdapterConfigurationProvider(),
 				() => new DefaultNetworkAdapterMonitor());
 			var initialiserFactories2 = new PRIRORA.TempestDante.IODevice.Construction.CoreComponentsInitialiserFactories(
-				() => new ClientStackActivityQueue(),
-				() => new AssistantStreamActivityQueue(),
+				() => new EnvironmentConfiguration(),
+				() => new DevicesBehaviourSpecifier(),
 				() => new ProcessListActivityQueue());
 
 			// The network-level initialiser runs before the IO device initialiser.

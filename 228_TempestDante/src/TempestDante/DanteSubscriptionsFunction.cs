@@ -13,7 +13,7 @@ namespace PRIRORA.TempestDante
     /// </summary>
     internal class DanteSubscriptionsFunction : AssignerFunction
     {
-        public DanteSubscriptionsFunction() : base("DanteSubscriptionsFunction", AssignerRegularity.UponRequest, 0, 0, DisplayAs.Text, null, InputValidity.StringList, OutputValidity.StringList, DisplayUnits.None, LedColourType.None, true)
+        public DanteSubscriptionsFunction() : base("DanteSubscriptionsFunction", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsStringList, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
         /// <summary>

@@ -1,3 +1,4 @@
+using PRIRORA.SolraLor.AllowedDevices;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Tagging;
@@ -18,6 +19,23 @@ namespace PRIRORA.SolraLor
         public static SnapshotValidator SnapshotValidator
         {
             get { return snapshotValidator; }
+        }
+
+        /// <summary>
+        /// Makes the node's core components (its <see cref="NetManager"/>), which the members below
+        /// hand out; the start calls it before it uses them.
+        /// </summary>
+        public static void Initialise()
+        {
+            _ = NetManager.Instance;
+        }
+
+        /// <summary>
+        /// The node's allowed devices list (its <see cref="NetManager"/>'s).
+        /// </summary>
+        public static AllowedDevicesDatabase AllowedDevicesDatabase
+        {
+            get { return NetManager.Instance.AllowedDevicesDatabase; }
         }
 
         /// <summary>

@@ -1,11 +1,4 @@
 using System.ComponentModel.Composition;
-using PRIRORA.AudioServer.ScreenIO;
-using PRIRORA.AudioServer.ScreenIO.AudioServerMementos;
-using PRIRORA.BulkIO.HdaCaptureControl;
-using PRIRORA.BulkIO.PortAssignmentControl;
-using PRIRORA.BulkIO.PortAssignmentControl.PortAssignmentMementos;
-using PRIRORA.BulkIO.RelayPowerControl;
-using PRIRORA.BulkIO.SetProcessing;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;

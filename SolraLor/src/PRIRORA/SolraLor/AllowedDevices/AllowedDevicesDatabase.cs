@@ -20,6 +20,8 @@ namespace PRIRORA.SolraLor.AllowedDevices
 
         private readonly DomainsManager domains;
 
+        private IReportsUserMessages userMessageReporter;
+
         internal AllowedDevicesDatabase(DomainsManager domains)
         {
             this.domains = domains;
@@ -53,6 +55,14 @@ namespace PRIRORA.SolraLor.AllowedDevices
                     allowedDevicesHosts.Add(allowedDevicesHost);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sets the reporter that the database's messages for the user go to (the last one registered).
+        /// </summary>
+        public void RegisterUserMessageReporter(IReportsUserMessages reporter)
+        {
+            userMessageReporter = reporter;
         }
 
         /// <summary>
