@@ -56,7 +56,7 @@ namespace PRIRORA.GUIUtils
 		{
 			if (values == null || values.Length == 0)
 			{
-				TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: must have a value supplied");
+				global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: must have a value supplied");
 				return DependencyProperty.UnsetValue;
 			}
 
@@ -69,7 +69,7 @@ namespace PRIRORA.GUIUtils
 
 			if (values[0] is double == false)
 			{
-				TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: Unsupported conversion type");
+				global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: Unsupported conversion type");
 				return DependencyProperty.UnsetValue;
 			}
 
@@ -90,7 +90,7 @@ namespace PRIRORA.GUIUtils
 				}
 
 				// Clamp to infinity if it's a post fader gain display
-				if (displayAs == DisplayAs.GainFollowsPostFader && value < -85.0)
+				if (displayAs == DisplayAs.DisplayAsGain && value < -85.0)
 				{
 					value = double.NegativeInfinity;
 				}
@@ -98,7 +98,7 @@ namespace PRIRORA.GUIUtils
 				{
 					// Equaliser gains skip the pseudo-infinity mapping, so their extreme values
 					// stay finite numbers.
-					if (displayAs != DisplayAs.EqualiserGain && displayAs != DisplayAs.EqualiserLowCutGain)
+					if (displayAs != DisplayAs.DisplayAsGainWithoutOff && displayAs != DisplayAs.DisplayAsGainWithoutOff)
 					{
 						value = RealValueConstants.MapPseudoInfinityToInfinity(value);
 					}
@@ -111,7 +111,7 @@ namespace PRIRORA.GUIUtils
 						// unset.
 						if (displayAs.GetDisplayValue(value, displayUnits, out value) == false)
 						{
-							TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: Display Units Converter failed");
+							global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: Display Units Converter failed");
 							return DependencyProperty.UnsetValue;
 						}
 					}
@@ -153,7 +153,7 @@ namespace PRIRORA.GUIUtils
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelConverter: ConvertBack not supported");
 			return null;
 		}
 

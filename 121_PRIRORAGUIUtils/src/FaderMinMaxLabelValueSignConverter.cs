@@ -44,7 +44,7 @@ namespace PRIRORA.GUIUtils
 		{
 			if (values == null || values.Length == 0)
 			{
-				TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: must have a value supplied");
+				global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: must have a value supplied");
 				return DependencyProperty.UnsetValue;
 			}
 
@@ -55,7 +55,7 @@ namespace PRIRORA.GUIUtils
 
 			if (values[0] is double == false)
 			{
-				TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: Unsupported conversion type");
+				global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: Unsupported conversion type");
 				return DependencyProperty.UnsetValue;
 			}
 
@@ -84,7 +84,7 @@ namespace PRIRORA.GUIUtils
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderMinMaxLabelValueSignConverter: ConvertBack not supported");
 			return null;
 		}
 
