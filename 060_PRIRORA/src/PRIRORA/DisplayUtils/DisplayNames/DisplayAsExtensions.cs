@@ -9,54 +9,46 @@ namespace PRIRORA.DisplayUtils.DisplayNames {
 		/// The units argument is used only for Time and defaults to milliseconds. Any display type
 		/// without a case returns an empty string.
 		/// </summary>
-		public static string GetDefaultUnits(this DisplayAs displayAs, DisplayUnits displayUnits = DisplayUnits.MilliSec) {
+		public static string GetDefaultUnits(this DisplayAs displayAs, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsMilliseconds) {
 			switch(displayAs) {
-			case DisplayAs.dB:
+			case DisplayAs.DisplayAsGain:
 				return "dB";
-			case DisplayAs.dBu:
+			case DisplayAs.DisplayAsAnalogueLevel:
 				return "dBu";
-			case DisplayAs.dBSPL:
+			case DisplayAs.DisplayAsFenledex:
 				return "dBSPL";
-			case DisplayAs.dBFS:
+			case DisplayAs.DisplayAsDbFS:
 				return "dBFS";
-			case DisplayAs.Hz:
+			case DisplayAs.DisplayAsFreq:
 				return "Hz";
-			case DisplayAs.Time:
+			case DisplayAs.DisplayAsTime:
 				switch(displayUnits) {
-				case DisplayUnits.Minutes:
+				case DisplayUnits.DisplayUnitsMinutes:
 					return "min";
-				case DisplayUnits.Seconds:
+				case DisplayUnits.DisplayUnitsSeconds:
 					return "s";
-				case DisplayUnits.Hz:
+				case DisplayUnits.DisplayUnitsHz:
 					return "Hz";
-				case DisplayUnits.BPM:
+				case DisplayUnits.DisplayUnitsBpm:
 					return "BPM";
 				default:
 					return "ms";
 				}
 
-			case DisplayAs.Percent:
+			case DisplayAs.DisplayAsPercent:
 				return "%";
-			case DisplayAs.MetersPerSec:
+			case DisplayAs.DisplayAsSpeed:
 				return "m/s";
-			case DisplayAs.Stn:
-			// Several scaled-percentage types share the percent sign.
-			case DisplayAs.StnVD:
-			case DisplayAs.ksPerSec:
-			case DisplayAs.Percent10:
-				return "%";
-			case DisplayAs.Percent100:
-				return "%";
-			case DisplayAs.mVoltsPerPascal:
+			case DisplayAs.DisplayAsMicSensitivity:
 				return "mV/Pa";
-			case DisplayAs.Slot:
+			case DisplayAs.DisplayAsSemitonePitchInterval:
 				return "stn";
-			case DisplayAs.BPM:
+			case DisplayAs.DisplayAsBpm:
 				return "BPM";
-			case DisplayAs.Metres:
+			case DisplayAs.DisplayAsDistance:
 				return "m";
-			case DisplayAs.Degrees:
-			case DisplayAs.DegreesEmph:
+			case DisplayAs.DisplayAsIntReal:
+			case DisplayAs.DisplayAsAngle:
 				return "°";
 			// unknown, meter and signed percent
 			default:
