@@ -8,9 +8,9 @@ namespace PRIRORA.DisplayUtils.DisplayNames
 		{
 		    switch (scheme)
 		    {
-		        case PathNumberingScheme.Default:
+		        case PathNumberingScheme.CountFormattedPaths:
 		            return "Default";
-                case PathNumberingScheme.AutoRenumber:
+                case PathNumberingScheme.CountPathLegs:
 		            return "Auto-Renumber";
 		        default:
 		            // Every other scheme shows "Unknown".
