@@ -5,6 +5,7 @@ using PRIRORA.GpiIO;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
@@ -47,7 +48,7 @@ namespace AudioServer
 
          // Register Gpio input/output with local trigger io registry
          LocalTriggerIORegistry.Instance.RegisterRange(
-            new TriggerSlotIORange(SubHostID.Snippets, Slot)
+            new TriggerSlotIORange(SubHostID.GpioLogicBlock, Slot)
             {
                Sources = new[] { gpoOutput },
                Dests = new[] { gpiInput }
@@ -55,7 +56,7 @@ namespace AudioServer
 
          // This passes slotCounter rather than Slot. The two agree only while no other instance is
          // created between the increment and this line.
-         eventControl = new EventAssignerControl("GpioLogicBlock", AssignerRegularity.GpioLogicBlocks, slotCounter, 0);
+         eventControl = new EventAssignerControl("GpioLogicBlock", AssignerRegularity.PerConsole, slotCounter, 0);
          eventControl.DisplayChanged += OnDisplayChanged;
       }
 
@@ -107,11 +108,11 @@ namespace AudioServer
             Gpi gpi = pressed.GpiList.FirstOrDefault();
             if (gpi != null)
             {
-               if (gpi.Status == Gpi.State.On)
+               if (gpi.Status == Gpi.State.RisingEdge)
                {
                   eventControl.Send(SwitchValueEventArgs.On);
                }
-               else if (gpi.Status == Gpi.State.Off)
+               else if (gpi.Status == Gpi.State.FallingEdge)
                {
                   eventControl.Send(SwitchValueEventArgs.Off);
                }
@@ -125,13 +126,13 @@ namespace AudioServer
       /// </summary>
       public Address GetInputAddress()
       {
-         SubHost snippetsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.Snippets);
-         return new Address(snippetsSubHost.Address.HostID, snippetsSubHost.Address.SubHost, Slot, RoutingAssignerArgs.IoStyle.DestSelection, 1, 1);
+         SubHost snippetsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.GpioLogicBlock);
+         return new Address(snippetsSubHost.Address.HostID, snippetsSubHost.Address.SubHost, Slot, RoutingAssignerArgs.IoStyle.Destination, 1, 1);
       }
 
       public Address GetOutputAddress()
       {
-         SubHost snippetsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.Snippets);
+         SubHost snippetsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.GpioLogicBlock);
          return new Address(snippetsSubHost.Address.HostID, snippetsSubHost.Address.SubHost, Slot, RoutingAssignerArgs.IoStyle.Source, 1, 1);
       }
 
@@ -143,7 +144,7 @@ namespace AudioServer
          // Regular sub-host slot 1 is the source side and slot 2 is the destination side, with the
          // regular number as the channel. For example, regular 3 routes Regulars/1 ch 3 into this
          // slot's input, and this slot's output into Regulars/2 ch 3.
-         SubHost regularsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.Regulars);
+         SubHost regularsSubHost = SubHostLookup.Instance.GetSubHost(SubHostID.Gpi);
          Address regieBlockdataInputAddress = new Address(regularsSubHost.Address.HostID, regularsSubHost.Address.SubHost, 1,
             RoutingAssignerArgs.IoStyle.Source, 1, regular);
          trace.TraceEvent(TraceEventType.Information, 0,
@@ -160,7 +161,7 @@ namespace AudioServer
          }
 
          Address regieBlockdataOutputAddress = new Address(regularsSubHost.Address.HostID, regularsSubHost.Address.SubHost, 2,
-            RoutingAssignerArgs.IoStyle.DestSelection, 1, regular);
+            RoutingAssignerArgs.IoStyle.Destination, 1, regular);
          trace.TraceEvent(TraceEventType.Information, 0,
             "Making output route for regular {0} it's {1} to {2}", regular, GetOutputAddress(), regieBlockdataOutputAddress);
          var logicOutputRoutes = Router.Instance.RoutingServer.MakeRoutes(
