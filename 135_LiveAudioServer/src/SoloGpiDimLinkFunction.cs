@@ -1,6 +1,5 @@
 using PRIRORA.AudioServer.GPIOLogic;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.SolraLor.Specifiers;
 using PRIRORA.NetworkTypes;
 
 namespace LiveAudioServer
@@ -17,13 +16,13 @@ namespace LiveAudioServer
         /// only the function name "FaderDim" tells them apart.
         /// </summary>
         public SoloGpiDimLinkFunction(int regular, bool valid, ushort gpioNumber) : base(DefaultValue,
-            new NetworkFunctionId("FaderDim", AssignerRegularity.AssignerNetworkedBroadcast, regular,
-                0),
+            new NetworkFunctionId("FaderDim", AssignerRegularity.PerSoloBus, regular,
+                0, AssignerFunctionLocation.AudioServer),
             gpioNumber)
         {
-            SwitchGenericAssignerFunction swIn = new SwitchGenericAssignerFunction("SoloGpiDimLink", AssignerRegularity.AssignerNetworkedBroadcast, regular, 0,
+            SwitchGenericAssignerFunction swIn = new SwitchGenericAssignerFunction("SoloGpiDimLink", AssignerRegularity.PerSoloBus, regular, 0,
                 new[] {"GLNK", "Link to GPI " + gpioNumber}, this);
-            SetFunctions(swIn, new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.GPILink), new NoGenericGrouping(this));
+            SetFunctions(swIn, new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new NoGenericGrouping(this));
 
             // Invalid links are still created and stored in the showfile, but their switch is
             // marked invalid.

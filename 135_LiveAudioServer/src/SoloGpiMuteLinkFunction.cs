@@ -1,6 +1,5 @@
 using PRIRORA.AudioServer.GPIOLogic;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.SolraLor.Specifiers;
 using PRIRORA.NetworkTypes;
 
 namespace LiveAudioServer
@@ -13,13 +12,13 @@ namespace LiveAudioServer
         private static readonly BoolValueEventArgs DefaultValue = BoolValueEventArgs.False;
 
         public SoloGpiMuteLinkFunction(int regular, bool valid, ushort gpioNumber) : base(DefaultValue,
-            new NetworkFunctionId("FaderMute", AssignerRegularity.AssignerNetworkedBroadcast, regular,
-                0),
+            new NetworkFunctionId("FaderMute", AssignerRegularity.PerSoloBus, regular,
+                0, AssignerFunctionLocation.AudioServer),
             gpioNumber)
         {
-            SwitchGenericAssignerFunction swIn = new SwitchGenericAssignerFunction("SoloGpiMuteLink", AssignerRegularity.AssignerNetworkedBroadcast, regular, 0,
+            SwitchGenericAssignerFunction swIn = new SwitchGenericAssignerFunction("SoloGpiMuteLink", AssignerRegularity.PerSoloBus, regular, 0,
                 new[] {"GLNK", "Link to GPI " + gpioNumber}, this);
-            SetFunctions(swIn, new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.GPILink), new NoGenericGrouping(this));
+            SetFunctions(swIn, new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new NoGenericGrouping(this));
 
             // Invalid links are still created and stored in the showfile, but their switch is
             // marked invalid.
