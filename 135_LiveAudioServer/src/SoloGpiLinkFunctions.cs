@@ -15,7 +15,7 @@ namespace LiveAudioServer
         {
             // Each broadcast regular s takes two GPIOs: mute on 2s, dim on 2s-1. With regulars 1
             // to 4, GPIOs 1 to 8 are used with no gaps.
-            for (int s = AssignerRegularity.AssignerNetworkedBroadcast.Min(); s <= AssignerRegularity.AssignerNetworkedBroadcast.Max(); s++)
+            for (int s = AssignerRegularity.PerSoloBus.Min(); s <= AssignerRegularity.PerSoloBus.Max(); s++)
             {
                 linkFunctions.Add(new SoloGpiMuteLinkFunction(s, valid, (ushort)(s * 2)));
                 linkFunctions.Add(new SoloGpiDimLinkFunction(s, valid, (ushort)(s * 2 - 1)));
