@@ -11,6 +11,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.TempoTapTimer;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 
 namespace AudioServer
@@ -51,13 +52,13 @@ namespace AudioServer
 
          string rackName = string.Format("Rack {0}", regularOffset);
          rackConfiguration = new MethodDesigner(
-            regualar, regularOffset, rackName, true, AutoSection.PreFaderAndInput, true);
+            regualar, regularOffset, rackName, true, AutoSection.Labels, true);
 
          // DSP Section 
          rackConfigDatabase = new ConfigHelper();
          rackConfigDatabase.CleanAspect(new ReferenceService("TempoDelay",
             regualar, regularOffset, 0, 1, 0.005208333333333333333333333333333, 3 * 1000));
-         new TempoTapFunction("TempoDelay.TapTempo", regualar, regularOffset, 0, new[] { "Tempo", string.Format("{0} Tap Tempo", rackName) }, "TempoDelay");
+         new TempoTapFunction("TempoDelay.TapTempo", regualar, regularOffset, 0, new[] { "Tempo", string.Format("{0} Tap Tempo", rackName) }, "TempoDelay", AssignerFunctionLocation.Here);
 
          // Indices are one-based, so effectRackSlots[i - MinEffectIndex] matches index i. GetSlot
          // relies on that order.
@@ -69,7 +70,7 @@ namespace AudioServer
             var effectsRackSlot = new EffectsRackSlot(
                ioInstanceService,
                this,
-               AssignerRegularity.EffectsRacks,
+               AssignerRegularity.PerRackSlot,
                regularOffsetAsEffectsRack,
                chipEffect,
                rackConfigDatabase);
@@ -127,10 +128,10 @@ namespace AudioServer
       /// </summary>
       public static int MaxEffectIndex
       {
-         // Integer division: the number of effects per rack is the total EffectsRacks regulars
-         // divided by the InsideFastDsps regulars. For example, 32 / 8 = 4, which gives indices 1
+         // Integer division: the number of effects per rack is the total PerRackSlot regulars
+         // divided by the PerRack regulars. For example, 32 / 8 = 4, which gives indices 1
          // to 4.
-         get { return AssignerRegularityHelper.Max(AssignerRegularity.EffectsRacks)/AssignerRegularityHelper.Max(AssignerRegularity.InsideFastDsps); }
+         get { return AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot)/AssignerRegularityHelper.Max(AssignerRegularity.PerRack); }
       }
 
       #endregion

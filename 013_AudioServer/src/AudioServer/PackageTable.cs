@@ -1,7 +1,6 @@
 using System.Diagnostics;
 
 using PRIRORA.AssignerLib;
-using PRIRORA.GenericFunction;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer
@@ -23,12 +22,12 @@ namespace AudioServer
                 reasonCount,
                 syncObjectLength,
                 activeKeywords,
-                DisplayAs.RawDecimal,
+                DisplayAs.DisplayAsEffectsRackDspUsage,
                 null,
-                InputValidity.InputValidNonDiscreteValueOnly,
-                OutputValidity.OutputOnInputValueChange,
-                DisplayUnits.Counter,
-                LedColourType.GreenLedGreenWhenTrueHighLimit,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Green,
                 true
                 )
         {

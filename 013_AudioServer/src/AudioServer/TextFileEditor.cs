@@ -46,7 +46,7 @@ namespace AudioServer
                 // kHz, not from the current model or sample rate. It is fixed once, when the
                 // static table is built, and it is what SortStream uses to size each entry and
                 // what IncreaseMenuItem caps the group limit at.
-                this.maxNum = ConsoleDspContracts.MaxNumbersDspContract.Effects.GetMaxNum(type, SampleRate.Sr48);
+                this.maxNum = ConsoleDspContracts.MaxNumbersDspContract.Effects.GetMaxNum(type, SampleRate.Rate48000);
                 this.legs = legs;
                 this.dspLegs = dspLegs;
                 this.groupSize = groupSize;
@@ -118,12 +118,12 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<EffectsRackType, EffectTypeInfo> effectTypeInfos = new Dictionary<EffectsRackType, EffectTypeInfo>
         {
-            { EffectsRackType.MLimiter, new EffectTypeInfo(EffectsRackType.MLimiter, 1, CreateMLimiter, blockCount: 4) },
-            { EffectsRackType.GEQ, new EffectTypeInfo(EffectsRackType.GEQ, 1, CreateGeq, groupLimit: 3) },
-            { EffectsRackType.GEQ_Mono, new EffectTypeInfo(EffectsRackType.GEQ_Mono, 1, CreateGeqMono, flags: 1) },
-            { EffectsRackType.ShortPlateReverb, new EffectTypeInfo(EffectsRackType.ShortPlateReverb, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
-            { EffectsRackType.LongPlateReverb, new EffectTypeInfo(EffectsRackType.LongPlateReverb, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
-            { EffectsRackType.ShortHallReverb, new EffectTypeInfo(EffectsRackType.ShortHallReverb, 1, CreateShortHallReverb, groupLimit: 32, flags: 1) },
+            { EffectsRackType.GraphicEQ, new EffectTypeInfo(EffectsRackType.GraphicEQ, 1, CreateMLimiter, blockCount: 4) },
+            { EffectsRackType.Reverb, new EffectTypeInfo(EffectsRackType.Reverb, 1, CreateGeq, groupLimit: 3) },
+            { EffectsRackType.DeEsser, new EffectTypeInfo(EffectsRackType.DeEsser, 1, CreateGeqMono, flags: 1) },
+            { EffectsRackType.ParametricEQ, new EffectTypeInfo(EffectsRackType.ParametricEQ, 1, CreateShortPlateReverb, groupLimit: 32, blockCount: 4) },
+            { EffectsRackType.Parametric6EQ, new EffectTypeInfo(EffectsRackType.Parametric6EQ, 1, CreateLongPlateReverb, groupLimit: 32, blockCount: 4) },
+            { EffectsRackType.BusComp, new EffectTypeInfo(EffectsRackType.BusComp, 1, CreateShortHallReverb, groupLimit: 32, flags: 1) },
             { EffectsRackType.SimpleDelay, new EffectTypeInfo(EffectsRackType.SimpleDelay, 1, CreateSimpleDelay) },
             { EffectsRackType.ShortSimpleDelay, new EffectTypeInfo(EffectsRackType.ShortSimpleDelay, 1, CreateShortSimpleDelay) },
             { EffectsRackType.MultiTapDelay, new EffectTypeInfo(EffectsRackType.MultiTapDelay, 1, CreateMultiTapDelay) },
@@ -132,85 +132,85 @@ namespace AudioServer
             { EffectsRackType.DynamicEQ, new EffectTypeInfo(EffectsRackType.DynamicEQ, 1, CreateDynamicEQ, flags: 1) },
             { EffectsRackType.DynamicEQ2, new EffectTypeInfo(EffectsRackType.DynamicEQ2, 1, CreateDynamicEQ2, flags: 1) },
             { EffectsRackType.DynamicEQ1, new EffectTypeInfo(EffectsRackType.DynamicEQ1, 1, CreateDynamicEQ1, flags: 1) },
-            { EffectsRackType.LongHallReverb, new EffectTypeInfo(EffectsRackType.LongHallReverb, 1, CreateLongHallReverb, groupLimit: 1) },
-            { EffectsRackType.Comp2, new EffectTypeInfo(EffectsRackType.Comp2, 1, CreateComp2, groupLimit: 1) },
-            { EffectsRackType.Comp4, new EffectTypeInfo(EffectsRackType.Comp4, 2, CreateComp4, groupLimit: 1) },
-            { EffectsRackType.CompressorLimiter, new EffectTypeInfo(EffectsRackType.CompressorLimiter, 2, CreateCompressorLimiter, groupLimit: 1) },
-            { EffectsRackType.AutoGainControl, new EffectTypeInfo(EffectsRackType.AutoGainControl, 2, CreateAutoGainControl, groupLimit: 1) },
-            { EffectsRackType.CapsComp, new EffectTypeInfo(EffectsRackType.CapsComp, 2, CreateCapsComp, groupLimit: 1) },
-            { EffectsRackType.A176Comp, new EffectTypeInfo(EffectsRackType.A176Comp, 1, CreateA176Comp) },
-            { EffectsRackType.RoomMic2, new EffectTypeInfo(EffectsRackType.RoomMic2, 1, CreateRoomMic2) },
-            { EffectsRackType.PhlterDrive, new EffectTypeInfo(EffectsRackType.PhlterDrive, 1, CreatePhlterDrive) },
-            { EffectsRackType.BasicPanVol, new EffectTypeInfo(EffectsRackType.BasicPanVol, 1, CreateBasicPanVol) },
-            { EffectsRackType.Mic1Processor, new EffectTypeInfo(EffectsRackType.Mic1Processor, 1, CreateMic1Processor) },
-            { EffectsRackType.Stereobus, new EffectTypeInfo(EffectsRackType.Stereobus, 2, CreateStereobus, groupLimit: 1) },
-            { EffectsRackType.U373Pre2, new EffectTypeInfo(EffectsRackType.U373Pre2, 1, CreateU373Pre2, flags: 1) },
-            { EffectsRackType.StudioConsole, new EffectTypeInfo(EffectsRackType.StudioConsole, 1, CreateStudioConsole) },
-            { EffectsRackType.Meter2, new EffectTypeInfo(EffectsRackType.Meter2, 1, CreateMeter2, groupLimit: 3) },
-            { EffectsRackType.Meter4, new EffectTypeInfo(EffectsRackType.Meter4, 1, CreateMeter4) },
-            { EffectsRackType.Meter8, new EffectTypeInfo(EffectsRackType.Meter8, 1, CreateMeter8) },
-            { EffectsRackType.PassThru, new EffectTypeInfo(EffectsRackType.PassThru, 1, CreatePassThru, groupLimit: 1) },
-            { EffectsRackType.UniversalChop, new EffectTypeInfo(EffectsRackType.UniversalChop, 1, CreateUniversalChop, groupLimit: 2, connectAction: IconContext.BatchBuildProcess) },
-            { EffectsRackType.TransientEnhancer, new EffectTypeInfo(EffectsRackType.TransientEnhancer, 2, CreateTransientEnhancer, groupLimit: 1) },
+            { EffectsRackType.FuncGen, new EffectTypeInfo(EffectsRackType.FuncGen, 1, CreateLongHallReverb, groupLimit: 1) },
+            { EffectsRackType.FuncGenPlus, new EffectTypeInfo(EffectsRackType.FuncGenPlus, 1, CreateComp2, groupLimit: 1) },
+            { EffectsRackType.ChorusVocal, new EffectTypeInfo(EffectsRackType.ChorusVocal, 2, CreateComp4, groupLimit: 1) },
+            { EffectsRackType.ChorusGuitar, new EffectTypeInfo(EffectsRackType.ChorusGuitar, 2, CreateCompressorLimiter, groupLimit: 1) },
+            { EffectsRackType.ChorusStereo, new EffectTypeInfo(EffectsRackType.ChorusStereo, 2, CreateAutoGainControl, groupLimit: 1) },
+            { EffectsRackType.ChorusBandSplit, new EffectTypeInfo(EffectsRackType.ChorusBandSplit, 2, CreateCapsComp, groupLimit: 1) },
+            { EffectsRackType.DeNoiser, new EffectTypeInfo(EffectsRackType.DeNoiser, 1, CreateA176Comp) },
+            { EffectsRackType.PhaserClassic, new EffectTypeInfo(EffectsRackType.PhaserClassic, 1, CreateRoomMic2) },
+            { EffectsRackType.FlangerClassic, new EffectTypeInfo(EffectsRackType.FlangerClassic, 1, CreatePhlterDrive) },
+            { EffectsRackType.FlangerEnvelope, new EffectTypeInfo(EffectsRackType.FlangerEnvelope, 1, CreateBasicPanVol) },
+            { EffectsRackType.FlangerBandsplit, new EffectTypeInfo(EffectsRackType.FlangerBandsplit, 1, CreateMic1Processor) },
+            { EffectsRackType.FlangerPanning, new EffectTypeInfo(EffectsRackType.FlangerPanning, 2, CreateStereobus, groupLimit: 1) },
+            { EffectsRackType.ListenMicComp, new EffectTypeInfo(EffectsRackType.ListenMicComp, 1, CreateU373Pre2, flags: 1) },
+            { EffectsRackType.PitchShifter, new EffectTypeInfo(EffectsRackType.PitchShifter, 1, CreateStudioConsole) },
+            { EffectsRackType.VHD, new EffectTypeInfo(EffectsRackType.VHD, 1, CreateMeter2, groupLimit: 3) },
+            { EffectsRackType.TransientShaper, new EffectTypeInfo(EffectsRackType.TransientShaper, 1, CreateMeter4) },
+            { EffectsRackType.Enhancer, new EffectTypeInfo(EffectsRackType.Enhancer, 1, CreateMeter8) },
+            { EffectsRackType.RTA, new EffectTypeInfo(EffectsRackType.RTA, 1, CreatePassThru, groupLimit: 1) },
+            { EffectsRackType.FFTAnalyser, new EffectTypeInfo(EffectsRackType.FFTAnalyser, 1, CreateUniversalChop, groupLimit: 2, connectAction: IconContext.BatchBuildProcess) },
+            { EffectsRackType.ReverbGated, new EffectTypeInfo(EffectsRackType.ReverbGated, 2, CreateTransientEnhancer, groupLimit: 1) },
             { EffectsRackType.ReverbHall, new EffectTypeInfo(EffectsRackType.ReverbHall, 2, CreateReverbHall, groupLimit: 1) },
             { EffectsRackType.ReverbHallRecordingRoom, new EffectTypeInfo(EffectsRackType.ReverbHallRecordingRoom, 2, CreateReverbHallRecordingRoom, groupLimit: 1) },
             { EffectsRackType.ReverbHallStadium, new EffectTypeInfo(EffectsRackType.ReverbHallStadium, 2, CreateReverbHallStadium, groupLimit: 1) },
             { EffectsRackType.ReverbHallCathedral, new EffectTypeInfo(EffectsRackType.ReverbHallCathedral, 2, CreateReverbHallCathedral, groupLimit: 1) },
             { EffectsRackType.ReverbHallTight, new EffectTypeInfo(EffectsRackType.ReverbHallTight, 2, CreateReverbHallTight, groupLimit: 1) },
             { EffectsRackType.ReverbHallAmbient, new EffectTypeInfo(EffectsRackType.ReverbHallAmbient, 2, CreateReverbHallAmbient, groupLimit: 1) },
-            { EffectsRackType.Denoiser, new EffectTypeInfo(EffectsRackType.Denoiser, 2, CreateDenoiser, groupLimit: 1) },
-            { EffectsRackType.DualGate, new EffectTypeInfo(EffectsRackType.DualGate, 1, CreateDualGate, groupLimit: 1) },
+            { EffectsRackType.ReverbPlate, new EffectTypeInfo(EffectsRackType.ReverbPlate, 2, CreateDenoiser, groupLimit: 1) },
+            { EffectsRackType.FENLEDEXMeter, new EffectTypeInfo(EffectsRackType.FENLEDEXMeter, 1, CreateDualGate, groupLimit: 1) },
             { EffectsRackType.AutoGain4, new EffectTypeInfo(EffectsRackType.AutoGain4, 4, CreateAutoGain4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain8, new EffectTypeInfo(EffectsRackType.AutoGain8, 8, CreateAutoGain8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain12, new EffectTypeInfo(EffectsRackType.AutoGain12, 12, CreateAutoGain12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain16, new EffectTypeInfo(EffectsRackType.AutoGain16, 16, CreateAutoGain16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.AutoGain24, new EffectTypeInfo(EffectsRackType.AutoGain24, 24, CreateAutoGain24, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.DualGateSidechain, new EffectTypeInfo(EffectsRackType.DualGateSidechain, 1, CreateDualGateSidechain, blockCount: 4) },
-            { EffectsRackType.DifferentialLevelCompressor, new EffectTypeInfo(EffectsRackType.DifferentialLevelCompressor, 1, CreateDifferentialLevelCompressor, flags: 1) },
-            { EffectsRackType.MelodyneCore, new EffectTypeInfo(EffectsRackType.MelodyneCore, 1, CreateMelodyneCore, flags: 1) },
-            { EffectsRackType.MelodyneLayer1, new EffectTypeInfo(EffectsRackType.MelodyneLayer1, 1, CreateMelodyneLayer1, groupLimit: 3) },
-            { EffectsRackType.MelodyneLayer4, new EffectTypeInfo(EffectsRackType.MelodyneLayer4, 2, CreateMelodyneLayer4, groupLimit: 1) },
-            { EffectsRackType.AvidAudiosuite, new EffectTypeInfo(EffectsRackType.AvidAudiosuite, 3, CreateAvidAudiosuite, groupLimit: 1) },
-            { EffectsRackType.Duplicator, new EffectTypeInfo(EffectsRackType.Duplicator, 1, CreateDuplicator) },
-            { EffectsRackType.PassThru6, new EffectTypeInfo(EffectsRackType.PassThru6, 1, CreatePassThru6) },
-            { EffectsRackType.DuplicatorGroup, new EffectTypeInfo(EffectsRackType.DuplicatorGroup, 1, CreateDuplicatorGroup) },
+            { EffectsRackType.DrawEQ, new EffectTypeInfo(EffectsRackType.DrawEQ, 1, CreateDualGateSidechain, blockCount: 4) },
+            { EffectsRackType.MultiBandComp, new EffectTypeInfo(EffectsRackType.MultiBandComp, 1, CreateDifferentialLevelCompressor, flags: 1) },
+            { EffectsRackType.RackGate, new EffectTypeInfo(EffectsRackType.RackGate, 1, CreateMelodyneCore, flags: 1) },
+            { EffectsRackType.ReverbDegen, new EffectTypeInfo(EffectsRackType.ReverbDegen, 1, CreateMelodyneLayer1, groupLimit: 3) },
+            { EffectsRackType.LissajousPhaseScope, new EffectTypeInfo(EffectsRackType.LissajousPhaseScope, 2, CreateMelodyneLayer4, groupLimit: 1) },
+            { EffectsRackType.JellyfishPhaseScope, new EffectTypeInfo(EffectsRackType.JellyfishPhaseScope, 3, CreateAvidAudiosuite, groupLimit: 1) },
+            { EffectsRackType.AmpCab, new EffectTypeInfo(EffectsRackType.AmpCab, 1, CreateDuplicator) },
+            { EffectsRackType.BassAmp, new EffectTypeInfo(EffectsRackType.BassAmp, 1, CreatePassThru6) },
+            { EffectsRackType.TapeEcho, new EffectTypeInfo(EffectsRackType.TapeEcho, 1, CreateDuplicatorGroup) },
             { EffectsRackType.MEQ8, new EffectTypeInfo(EffectsRackType.MEQ8, 1, CreateMeq8, blockCount: 4) },
             { EffectsRackType.MEQ16, new EffectTypeInfo(EffectsRackType.MEQ16, 1, CreateMeq16, blockCount: 4) },
             { EffectsRackType.MEQ24, new EffectTypeInfo(EffectsRackType.MEQ24, 1, CreateMeq24, blockCount: 4) },
-            { EffectsRackType.DuplicatorGroup2, new EffectTypeInfo(EffectsRackType.DuplicatorGroup2, 2, CreateDuplicatorGroup2, groupLimit: 1) },
-            { EffectsRackType.DuplicatorGroup4_8, new EffectTypeInfo(EffectsRackType.DuplicatorGroup4_8, 2, CreateDuplicatorGroup4_8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.DuplicatorGroup8_12, new EffectTypeInfo(EffectsRackType.DuplicatorGroup8_12, 6, CreateDuplicatorGroup8_12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.DuplicatorGroup8_16, new EffectTypeInfo(EffectsRackType.DuplicatorGroup8_16, 1, CreateDuplicatorGroup8_16, flags: 1) },
-            { EffectsRackType.DuplicatorGroup12_24, new EffectTypeInfo(EffectsRackType.DuplicatorGroup12_24, 1, CreateDuplicatorGroup12_24) },
-            { EffectsRackType.SmartCompressor, new EffectTypeInfo(EffectsRackType.SmartCompressor, 1, CreateSmartCompressor) },
-            { EffectsRackType.P49OpticalComp, new EffectTypeInfo(EffectsRackType.P49OpticalComp, 6, CreateP49OpticalComp, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.Mic3Processor, new EffectTypeInfo(EffectsRackType.Mic3Processor, 2, CreateMic3Processor, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.DeesserStereo, new EffectTypeInfo(EffectsRackType.DeesserStereo, 6, CreateDeesserStereo, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.NetworkReceiver, new EffectTypeInfo(EffectsRackType.NetworkReceiver, 8, CreateNetworkReceiver, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.QualityMeter, new EffectTypeInfo(EffectsRackType.QualityMeter, 8, CreateQualityMeter, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.PingPongDelay, new EffectTypeInfo(EffectsRackType.PingPongDelay, 2, CreateDuplicatorGroup2, groupLimit: 1) },
+            { EffectsRackType.StereoMonitoring, new EffectTypeInfo(EffectsRackType.StereoMonitoring, 2, CreateDuplicatorGroup4_8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.MultiFormatMonitoring, new EffectTypeInfo(EffectsRackType.MultiFormatMonitoring, 6, CreateDuplicatorGroup8_12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.Blank, new EffectTypeInfo(EffectsRackType.Blank, 1, CreateDuplicatorGroup8_16, flags: 1) },
+            { EffectsRackType.AutoBpm, new EffectTypeInfo(EffectsRackType.AutoBpm, 1, CreateDuplicatorGroup12_24) },
+            { EffectsRackType.AllPass, new EffectTypeInfo(EffectsRackType.AllPass, 1, CreateSmartCompressor) },
+            { EffectsRackType.BlitsGenerator, new EffectTypeInfo(EffectsRackType.BlitsGenerator, 6, CreateP49OpticalComp, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.StereoIdentGenerator, new EffectTypeInfo(EffectsRackType.StereoIdentGenerator, 2, CreateMic3Processor, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.UpMixer, new EffectTypeInfo(EffectsRackType.UpMixer, 6, CreateDeesserStereo, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.DownMixerMono, new EffectTypeInfo(EffectsRackType.DownMixerMono, 8, CreateNetworkReceiver, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.DownMixerStereo, new EffectTypeInfo(EffectsRackType.DownMixerStereo, 8, CreateQualityMeter, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
             { EffectsRackType.ShortBasicDelay, new EffectTypeInfo(EffectsRackType.ShortBasicDelay, 1, CreateShortBasicDelay) },
             { EffectsRackType.LongBasicDelay, new EffectTypeInfo(EffectsRackType.LongBasicDelay, 1, CreateLongBasicDelay) },
-            { EffectsRackType.TempGroup, new EffectTypeInfo(EffectsRackType.TempGroup, 6, CreateTempGroup, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1, connectAction: TreeNodeDesigner.EditStore) },
-            { EffectsRackType.Reverb72Control, new EffectTypeInfo(EffectsRackType.Reverb72Control, 6, CreateReverb72Control, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
-            { EffectsRackType.AvidAudiosuiteTemp, new EffectTypeInfo(EffectsRackType.AvidAudiosuiteTemp, 1, CreateAvidAudiosuiteTemp, flags: 1) },
-            { EffectsRackType.SubmixConsoleTemp, new EffectTypeInfo(EffectsRackType.SubmixConsoleTemp, 1, CreateSubmixConsoleTemp) },
-            { EffectsRackType.DialogueMonitorHdr, new EffectTypeInfo(EffectsRackType.DialogueMonitorHdr, 12, CreateDialogueMonitorHdr, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer6, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer6, 12, CreateMediaBridgeLayer6, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer9, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer9, 12, CreateMediaBridgeLayer9, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
-            { EffectsRackType.MediaBridgeLayer16, new EffectTypeInfo(EffectsRackType.MediaBridgeLayer16, 2, CreateMediaBridgeLayer16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.Temp1, new EffectTypeInfo(EffectsRackType.Temp1, 12, CreateTemp1, groupLimit: 1, dspLegs: 2, connectAction: ResourceDictionary.BatchBuildProcess) },
-            { EffectsRackType.Temp2, new EffectTypeInfo(EffectsRackType.Temp2, 12, CreateTemp2, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.TS3Mic1Processor, new EffectTypeInfo(EffectsRackType.TS3Mic1Processor, 1, CreateTS3Mic1Processor, groupLimit: 1) },
-            { EffectsRackType.DialogueMonitorPresent, new EffectTypeInfo(EffectsRackType.DialogueMonitorPresent, 2, CreateDialogueMonitorPresent, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
-            { EffectsRackType.PassThru4, new EffectTypeInfo(EffectsRackType.PassThru4, 4, CreatePassThru4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
-            { EffectsRackType.PassThru8, new EffectTypeInfo(EffectsRackType.PassThru8, 8, CreatePassThru8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 5) },
-            { EffectsRackType.PassThru12, new EffectTypeInfo(EffectsRackType.PassThru12, 12, CreatePassThru12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 9) },
-            { EffectsRackType.LexRev8, new EffectTypeInfo(EffectsRackType.LexRev8, 8, CreateLexRev8, groupLimit: 1, dspLegs: 2) },
-            { EffectsRackType.LexRev12, new EffectTypeInfo(EffectsRackType.LexRev12, 12, CreateLexRev12, groupLimit: 1, dspLegs: 9) },
-            { EffectsRackType.LexRev1, new EffectTypeInfo(EffectsRackType.LexRev1, 1, CreateLexRev1) },
-            { EffectsRackType.LexRev4, new EffectTypeInfo(EffectsRackType.LexRev4, 1, CreateLexRev4, flags: 1) },
-            { EffectsRackType.ReducedLatencyMode, new EffectTypeInfo(EffectsRackType.ReducedLatencyMode, 6, CreateReducedLatencyMode, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
-            { EffectsRackType.ReducedLatencyMode_Basic, new EffectTypeInfo(EffectsRackType.ReducedLatencyMode_Basic, 6, CreateReducedLatencyModeBasic, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) }
+            { EffectsRackType.LoudnessMeter, new EffectTypeInfo(EffectsRackType.LoudnessMeter, 6, CreateTempGroup, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1, connectAction: TreeNodeDesigner.EditStore) },
+            { EffectsRackType.TruePeakMeter, new EffectTypeInfo(EffectsRackType.TruePeakMeter, 6, CreateReverb72Control, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
+            { EffectsRackType.Summer, new EffectTypeInfo(EffectsRackType.Summer, 1, CreateAvidAudiosuiteTemp, flags: 1) },
+            { EffectsRackType.SubSynth, new EffectTypeInfo(EffectsRackType.SubSynth, 1, CreateSubmixConsoleTemp) },
+            { EffectsRackType.AmbisonicsEncoder, new EffectTypeInfo(EffectsRackType.AmbisonicsEncoder, 12, CreateDialogueMonitorHdr, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AmbisonicsDecoder, new EffectTypeInfo(EffectsRackType.AmbisonicsDecoder, 12, CreateMediaBridgeLayer6, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AmbisonicsDecoder2, new EffectTypeInfo(EffectsRackType.AmbisonicsDecoder2, 12, CreateMediaBridgeLayer9, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowNewGroup) },
+            { EffectsRackType.AutoPan, new EffectTypeInfo(EffectsRackType.AutoPan, 2, CreateMediaBridgeLayer16, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.TransferFunctionAnalyser, new EffectTypeInfo(EffectsRackType.TransferFunctionAnalyser, 12, CreateTemp1, groupLimit: 1, dspLegs: 2, connectAction: ResourceDictionary.BatchBuildProcess) },
+            { EffectsRackType.AmbisonicsTranscoder, new EffectTypeInfo(EffectsRackType.AmbisonicsTranscoder, 12, CreateTemp2, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.SignalDetector, new EffectTypeInfo(EffectsRackType.SignalDetector, 1, CreateTS3Mic1Processor, groupLimit: 1) },
+            { EffectsRackType.BbcPpm, new EffectTypeInfo(EffectsRackType.BbcPpm, 2, CreateDialogueMonitorPresent, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 1) },
+            { EffectsRackType.BinauralRendererSmall, new EffectTypeInfo(EffectsRackType.BinauralRendererSmall, 4, CreatePassThru4, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 4) },
+            { EffectsRackType.BinauralRendererMedium, new EffectTypeInfo(EffectsRackType.BinauralRendererMedium, 8, CreatePassThru8, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 5) },
+            { EffectsRackType.BinauralRendererLarge, new EffectTypeInfo(EffectsRackType.BinauralRendererLarge, 12, CreatePassThru12, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType, dspLegs: 9) },
+            { EffectsRackType.MatrixMixerSmall, new EffectTypeInfo(EffectsRackType.MatrixMixerSmall, 8, CreateLexRev8, groupLimit: 1, dspLegs: 2) },
+            { EffectsRackType.MatrixMixerLarge, new EffectTypeInfo(EffectsRackType.MatrixMixerLarge, 12, CreateLexRev12, groupLimit: 1, dspLegs: 9) },
+            { EffectsRackType.Blitzer, new EffectTypeInfo(EffectsRackType.Blitzer, 1, CreateLexRev1) },
+            { EffectsRackType.PrimarySourceExpander, new EffectTypeInfo(EffectsRackType.PrimarySourceExpander, 1, CreateLexRev4, flags: 1) },
+            { EffectsRackType.LtRtDownMixer, new EffectTypeInfo(EffectsRackType.LtRtDownMixer, 6, CreateReducedLatencyMode, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) },
+            { EffectsRackType.LtRtDecoder, new EffectTypeInfo(EffectsRackType.LtRtDecoder, 6, CreateReducedLatencyModeBasic, groupLimit: 1, formatConstraint: EffectTypeFormatConstraint.OnlyAllowAfterSameType) }
         };
 
         public static readonly SeverityTraceSource activeKeywords =
@@ -321,15 +321,15 @@ new SeverityTraceSource("EffectsRack");
             ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += OnSampleRateChanged;
 
             // Initializing the limit assigners.
-            maxSlotsAllowedInUseFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.Static, 0, 0, MaxSlotsAllowedInUse);
-            maxSlotsAllowedDspFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.Static, 0, 0, MaxSlotsAllowedDsp);
-            numSlotsInUseFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsInUse", AssignerRegularity.Static, 0, 0, NumSlotsInUse);
-            numSlotsWithDspFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsWithDsp", AssignerRegularity.Static, 0, 0, NumSlotsWithDsp);
+            maxSlotsAllowedInUseFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.PerConsole, 0, 0, MaxSlotsAllowedInUse);
+            maxSlotsAllowedDspFunction = new ReadonlyIntAssignerFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.PerConsole, 0, 0, MaxSlotsAllowedDsp);
+            numSlotsInUseFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsInUse", AssignerRegularity.PerConsole, 0, 0, NumSlotsInUse);
+            numSlotsWithDspFunction = new ReadonlyIntAssignerFunction("FXRackNumSlotsWithDsp", AssignerRegularity.PerConsole, 0, 0, NumSlotsWithDsp);
 
             // Assignable objects.
-            availableProcessingFunction = new AssistantQueue("FXRackAvailableProcessing", AssignerRegularity.Static, 0, 0, this);
-            dspUsedFunction = new PackageTable("FXRackDspUsed", AssignerRegularity.Static, 0, 0, this);
-            typeDspUsedFunction = new ComponentConverter("FXTypeDspUsed", AssignerRegularity.Static, 0, 0, this);
+            availableProcessingFunction = new AssistantQueue("FXRackAvailableProcessing", AssignerRegularity.PerConsole, 0, 0, this);
+            dspUsedFunction = new PackageTable("FXRackDspUsed", AssignerRegularity.PerConsole, 0, 0, this);
+            typeDspUsedFunction = new ComponentConverter("FXTypeDspUsed", AssignerRegularity.PerConsole, 0, 0, this);
 
             // Build the fx available lists.
             BuildAvailableEffects();
@@ -345,467 +345,467 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateMLimiter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuInvoker(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new MenuInvoker(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateGeq(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StreamManager(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new StreamManager(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateGeqMono(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DriveAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new DriveAttribute(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortPlateReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StubDesigner(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new StubDesigner(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateLongPlateReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DirectoryList(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new DirectoryList(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateShortHallReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Deployment(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new Deployment(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.EffectsRack, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
+            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.EffectsRack, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
+            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMultiTapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 6, "MultiTapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 6, "MultiTapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMulti4TapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 4, "Multi4TapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 4, "Multi4TapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMulti2TapDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapType(regularity, index, AutoSection.EffectsRack, 2, "Multi2TapDelay", LedColourType.Magenta);
+            return new BitmapType(regularity, index, AutoSection.FxParams, 2, "Multi2TapDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateDynamicEQ(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 4, "DynamicEQ", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 4, "DynamicEQ", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateDynamicEQ2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 2, "DynamicEQ2", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 2, "DynamicEQ2", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateDynamicEQ1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConfigCollection(regularity, index, AutoSection.EffectsRack, 1, "DynamicEQ1", LedColourType.Yellow);
+            return new ConfigCollection(regularity, index, AutoSection.FxParams, 1, "DynamicEQ1", LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateLongHallReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AspectToken(regularity, index, AutoSection.EffectsRack, LedColourType.Pink, "");
+            return new AspectToken(regularity, index, AutoSection.FxParams, LedColourType.Pink, "");
         }
 
         private static BitmapSettings CreateComp2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new TeltanexAttribute(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateComp4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ImageTree(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ImageTree(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateCompressorLimiter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ResourceStream(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ResourceStream(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateAutoGainControl(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PageFactory(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new PageFactory(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateCapsComp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new XmlFileStack(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new XmlFileStack(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateA176Comp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPane(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new DockingPane(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateRoomMic2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PackageContext(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new PackageContext(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreatePhlterDrive(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AddinContext(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new AddinContext(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateBasicPanVol(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ActivityFactory(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new ActivityFactory(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateMic1Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DiskStream(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new DiskStream(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateStereobus(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StreamEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Orange);
+            return new StreamEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateU373Pre2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineCollection(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new OutlineCollection(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateStudioConsole(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SelectionEditor(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new SelectionEditor(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateMeter2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceEditor(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new ReferenceEditor(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateMeter4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexManager(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new TeltanexManager(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMeter8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PartitionSerializer(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new PartitionSerializer(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreatePassThru(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ToolbarCollection(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new ToolbarCollection(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateUniversalChop(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new IconContext(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new IconContext(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateTransientEnhancer(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineEditor(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new OutlineEditor(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHall(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHall", null, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHall", null, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallRecordingRoom(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallRecordingRoom", ReverbHallERType.RecordingRoom, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallRecordingRoom", ReverbHallERType.RecordingRoom, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallStadium(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallStadium", ReverbHallERType.Stadium, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallStadium", ReverbHallERType.Stadium, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallCathedral(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallCathedral", ReverbHallERType.Cathedral, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallCathedral", ReverbHallERType.Cathedral, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallTight(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallTight", ReverbHallERType.Tight, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallTight", ReverbHallERType.Tight, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateReverbHallAmbient(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Stub(regularity, index, AutoSection.EffectsRack, "ReverbHallAmbient", ReverbHallERType.Ambient, LedColourType.Purple);
+            return new Stub(regularity, index, AutoSection.FxParams, "ReverbHallAmbient", ReverbHallERType.Ambience, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateDenoiser(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ConditionAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new ConditionAttribute(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateDualGate(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SolutionDesigner(regularity, index, AutoSection.EffectsRack, LedColourType.Pink);
+            return new SolutionDesigner(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateAutoGain4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 4, "AutoGain4");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 4, "AutoGain4");
         }
 
         private static BitmapSettings CreateAutoGain8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 8, "AutoGain8");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 8, "AutoGain8");
         }
 
         private static BitmapSettings CreateAutoGain12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 12, "AutoGain12");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 12, "AutoGain12");
         }
 
         private static BitmapSettings CreateAutoGain16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 16, "AutoGain16");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 16, "AutoGain16");
         }
 
         private static BitmapSettings CreateAutoGain24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.EffectsRack, LedColourType.Blue, 24, "AutoGain24");
+            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 24, "AutoGain24");
         }
 
         private static BitmapSettings CreateDualGateSidechain(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DomainAttribute(regularity, index, AutoSection.EffectsRack, LedColourType.Cyan);
+            return new DomainAttribute(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateDifferentialLevelCompressor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new OutlineHelper(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new OutlineHelper(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMelodyneCore(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MethodList(regularity, index, AutoSection.EffectsRack, LedColourType.Yellow);
+            return new MethodList(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMelodyneLayer1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ContextInvoker(regularity, index, AutoSection.EffectsRack, LedColourType.Purple);
+            return new ContextInvoker(regularity, index, AutoSection.FxParams, LedColourType.Purple);
         }
 
         private static BitmapSettings CreateMelodyneLayer4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new GroupSerializer(regularity, index, AutoSection.EffectsRack);
+            return new GroupSerializer(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateAvidAudiosuite(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ImageFactory(regularity, index, AutoSection.EffectsRack);
+            return new ImageFactory(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicator(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ActivatorQueue(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new ActivatorQueue(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreatePassThru6(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MethodType(regularity, index, AutoSection.EffectsRack, LedColourType.White);
+            return new MethodType(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateDuplicatorGroup(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BitmapOptions(regularity, index, AutoSection.EffectsRack);
+            return new BitmapOptions(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMeq8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 8, "MEQ8", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 8, "MEQ8", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateMeq16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 16, "MEQ16", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 16, "MEQ16", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateMeq24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new WindowStream(regularity, index, AutoSection.EffectsRack, 24, "MEQ24", LedColourType.Cyan);
+            return new WindowStream(regularity, index, AutoSection.FxParams, 24, "MEQ24", LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateDuplicatorGroup2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DirectoryManager(regularity, index, AutoSection.EffectsRack);
+            return new DirectoryManager(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup4_8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProjectResolver(regularity, index, AutoSection.EffectsRack);
+            return new ProjectResolver(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup8_12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new EditorHelper(regularity, index, AutoSection.EffectsRack);
+            return new EditorHelper(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup8_16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSettings(regularity, index, AutoSection.EffectsRack);
+            return new PluginSettings(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicatorGroup12_24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPaneHelper(regularity, index, AutoSection.EffectsRack);
+            return new DockingPaneHelper(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSmartCompressor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Vector(regularity, index, AutoSection.EffectsRack, LedColourType.Pink, true);
+            return new Vector(regularity, index, AutoSection.FxParams, LedColourType.Pink, true);
         }
 
         private static BitmapSettings CreateP49OpticalComp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuItemStream(regularity, index, AutoSection.EffectsRack);
+            return new MenuItemStream(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMic3Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DatabaseResolver(regularity, index, AutoSection.EffectsRack);
+            return new DatabaseResolver(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDeesserStereo(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceTree(regularity, index, AutoSection.EffectsRack);
+            return new ReferenceTree(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateNetworkReceiver(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginStream(regularity, index, AutoSection.EffectsRack, false, LedColourType.Blue);
+            return new PluginStream(regularity, index, AutoSection.FxParams, false, LedColourType.Blue);
         }
 
         private static BitmapSettings CreateQualityMeter(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginStream(regularity, index, AutoSection.EffectsRack, true, LedColourType.Blue);
+            return new PluginStream(regularity, index, AutoSection.FxParams, true, LedColourType.Blue);
         }
 
         private static BitmapSettings CreateShortBasicDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexCollection(regularity, index, AutoSection.EffectsRack, true, DelayProcessingBlockType.EffectsRackShortBasic, LedColourType.Magenta);
+            return new TeltanexCollection(regularity, index, AutoSection.FxParams, true, DelayProcessingBlockType.EffectsRackShortBasic, LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateLongBasicDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexCollection(regularity, index, AutoSection.EffectsRack, true, DelayProcessingBlockType.EffectsRackLongBasic, LedColourType.Magenta);
+            return new TeltanexCollection(regularity, index, AutoSection.FxParams, true, DelayProcessingBlockType.EffectsRackLongBasic, LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateTempGroup(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TreeNodeDesigner(regularity, index, AutoSection.EffectsRack);
+            return new TreeNodeDesigner(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReverb72Control(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TreeNodeInvoker(regularity, index, AutoSection.EffectsRack);
+            return new TreeNodeInvoker(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateAvidAudiosuiteTemp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceFactory(regularity, index, AutoSection.EffectsRack);
+            return new ReferenceFactory(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSubmixConsoleTemp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new BuilderContext(regularity, index, AutoSection.EffectsRack);
+            return new BuilderContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDialogueMonitorHdr(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AspectProvider(regularity, index, AutoSection.EffectsRack);
+            return new AspectProvider(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer6(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new NetworkTable(regularity, index, AutoSection.EffectsRack);
+            return new NetworkTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer9(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MenuItemContext(regularity, index, AutoSection.EffectsRack);
+            return new MenuItemContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateMediaBridgeLayer16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ClientTable(regularity, index, AutoSection.EffectsRack);
+            return new ClientTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTemp1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ResourceDictionary(regularity, index, AutoSection.EffectsRack);
+            return new ResourceDictionary(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTemp2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DeploymentContext(regularity, index, AutoSection.EffectsRack);
+            return new DeploymentContext(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTS3Mic1Processor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new StoreService(regularity, index, AutoSection.EffectsRack);
+            return new StoreService(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDialogueMonitorPresent(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AddinTable(regularity, index, AutoSection.EffectsRack);
+            return new AddinTable(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreatePassThru4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru4);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererSmall);
         }
 
         private static BitmapSettings CreatePassThru8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru8);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererMedium);
         }
 
         private static BitmapSettings CreatePassThru12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ProcessResolver(regularity, index, AutoSection.EffectsRack, EffectsRackType.PassThru12);
+            return new ProcessResolver(regularity, index, AutoSection.FxParams, EffectsRackType.BinauralRendererLarge);
         }
 
         private static BitmapSettings CreateLexRev8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.EffectsRack, EffectsRackType.LexRev8);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.MatrixMixerSmall);
         }
 
         private static BitmapSettings CreateLexRev12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PluginSite(regularity, index, AutoSection.EffectsRack, EffectsRackType.LexRev12);
+            return new PluginSite(regularity, index, AutoSection.FxParams, EffectsRackType.MatrixMixerLarge);
         }
 
         private static BitmapSettings CreateLexRev1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexStream(regularity, index, AutoSection.EffectsRack);
+            return new TeltanexStream(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateLexRev4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ToolbarDictionary(regularity, index, AutoSection.EffectsRack);
+            return new ToolbarDictionary(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReducedLatencyMode(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DeploymentProvider(regularity, index, AutoSection.EffectsRack);
+            return new DeploymentProvider(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateReducedLatencyModeBasic(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PartitionOptions(regularity, index, AutoSection.EffectsRack);
+            return new PartitionOptions(regularity, index, AutoSection.FxParams);
         }
 
         /// <summary>
@@ -868,8 +868,8 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void UpdateLimits()
         {
-            MaxSlotsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.NumberOfFxRackSlots);
-            MaxSlotsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.NumberOfFxRackSlots);
+            MaxSlotsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.PerRackSlot);
+            MaxSlotsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.PerRackSlot);
             // System capabilities report the leg limits in channels, so they are divided by
             // channelsPerLeg to match the leg counts used in BuildAvailableEffects. For example, a
             // limit of 24 channels gives 12 legs.
@@ -881,7 +881,7 @@ new SeverityTraceSource("EffectsRack");
         {
             // Only slot-count changes trigger a recalculation. A change reported only for
             // NumberOfFxRackLegs does not refresh the leg limits here.
-            if (e.Regularity == AssignerRegularity.NumberOfFxRackSlots)
+            if (e.Regularity == AssignerRegularity.PerRackSlot)
             {
                 UpdateLimits();
 
@@ -958,7 +958,7 @@ new SeverityTraceSource("EffectsRack");
         {
             // Rack slots and pooled entries are summed separately. entriesDspUsed is kept on its
             // own because EditDockingPane exposes it.
-            double easeProcessingCost = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Sum(slot => CalculateSlotDsp(slot));
+            double easeProcessingCost = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Sum(slot => CalculateSlotDsp(slot));
 
             // Entries can be created from other threads through SortStream, so the dictionary is
             // only enumerated while the lock is held.
@@ -982,7 +982,7 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void CountSlotsInUse()
         {
-            NumSlotsInUse = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Count(slot => slot.PrintSymbol());
+            NumSlotsInUse = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Count(slot => slot.PrintSymbol());
         }
 
         /// <summary>
@@ -990,7 +990,7 @@ new SeverityTraceSource("EffectsRack");
         /// </summary>
         private void CountSlotsWithDsp()
         {
-            NumSlotsWithDsp = rackDevices.JoinStub.SelectMany(device => device.DeployCommand).Count(slot => slot.LoadMenuItem);
+            NumSlotsWithDsp = rackDevices.JoinStub.SelectMany(device => device.EffectRackSlots).Count(slot => slot.LoadMenuItem);
         }
 
         public SelectionHelper SortStream(EffectsRackType effectType, bool create = true)
