@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.ConsoleIO;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.GpiIO;
@@ -14,6 +15,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Tests.ConsoleIO;
 using PRIRORA.Tests.RoutingEngine;
+using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.LiveAudioServer
@@ -123,6 +125,41 @@ namespace PRIRORA.Tests.LiveAudioServer
                 GpiIoRegistry.Instance.Sources.Deregister(input);
                 NetManager.Instance.Domains.Deregister(slot.Address);
                 if (block != null) NetManager.Instance.Domains.Deregister(block.Value);
+            }
+        }
+
+        [Fact]
+        public void TheStepsLinksTakeTheirSwitchOnlyInBroadcastSoloMode()
+        {
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            RoutingFixture.Router.ToString();
+            // The solo buses' count is read from the ranges file in the config folder, which needs a platform.
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            LocalTriggerIORegistryTests.Registry();
+            Address blocks = SubHostLookup.Instance.GetSubHost(SubHostID.GpioLogicBlock).Address;
+            var before = NetManager.Instance.Domains.GetSubDomains(blocks).Select(d => d.Address).ToList();
+            global::LiveAudioServer.SoloGpiLinkFunctions links = null;
+            var button = new EventAssignerControl("SoloGpiLinkFunctionsTests", AssignerRegularity.PerConsole, 0, 0);
+            var leds = new List<LedStatus>();
+            button.DisplayChanged += (sender, e) => { if (e is LedValueEventArgs led) leds.Add(led.LedStatus); };
+            try
+            {
+                // As the step makes them when the console starts out of broadcast solo mode.
+                links = new global::LiveAudioServer.SoloGpiLinkFunctions(false);
+                Assigner.TheAssigner.AssignById(button, new FunctionId("SoloGpiMuteLink", AssignerRegularity.PerSoloBus, 2, 0));
+                button.Send(SwitchValueEventArgs.On);
+                Assert.DoesNotContain(LedStatus.On, leds);
+
+                links.OnBroadcastSoloModeChanged(this, new BroadcastSoloModeFunction.BroadcastSoloModeChangedEventArgs { InBroadcastSoloMode = true });
+                button.Send(SwitchValueEventArgs.On);
+                Assert.Equal(LedStatus.On, leds.Last());
+            }
+            finally
+            {
+                links?.OnBroadcastSoloModeChanged(this, new BroadcastSoloModeFunction.BroadcastSoloModeChangedEventArgs { InBroadcastSoloMode = false });
+                foreach (Address slot in NetManager.Instance.Domains.GetSubDomains(blocks).Select(d => d.Address).Except(before).ToList())
+                    NetManager.Instance.Domains.Deregister(slot);
             }
         }
     }
