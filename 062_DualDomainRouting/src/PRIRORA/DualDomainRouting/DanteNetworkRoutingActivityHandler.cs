@@ -127,7 +127,7 @@ namespace PRIRORA.DualDomainRouting
 				Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.Address.HostID,
 				expectedSubscriptionAddress, (message =>
 					s_trace.TraceEvent(TraceEventType.Warning, 0, message)), 
-						"HandleNoSubscription").Any(r => r.Equals(Result.MadeInitialised)))
+						"HandleNoSubscription").Any(r => r.Equals(Result.Ok)))
 			{
 				DisplayWarning(ReportRouteReplaced(expectedSubscriptionAddress));
 			}
@@ -138,7 +138,7 @@ namespace PRIRORA.DualDomainRouting
 			{
 				if (m_routingServer.MakeRoutes(
 					new AddressedRoutesSpecifier(route.Source.Address, route.Destination.Address)).Any(
-						r => r.Equals(Result.MadeInitialised)))
+						r => r.Equals(Result.Ok)))
 					DisplayWarning(ReportConnectionRemoved(route.Source.Address));
 			}
 		}
@@ -147,7 +147,7 @@ namespace PRIRORA.DualDomainRouting
 		{
 			return
 				"One route belonging to the local host has been unmade due to Dante network activity: " +
-					route.ToDecoratedString(DecoratedStringFlags.Source | DecoratedStringFlags.Destination);
+					route.ToDecoratedString(DecoratedStringFlags.Default);
 		}
 
 		private string ReportMultipleRoutesUnmade(IEnumerable<Route> routesToSuccesses)
@@ -155,14 +155,14 @@ namespace PRIRORA.DualDomainRouting
 			return
 				"Several routes belonging to the local host have been unmade due to Dante network activity:\n" +
 					routesToSuccesses.Select(
-						r => r.ToDecoratedString(DecoratedStringFlags.Source | DecoratedStringFlags.Destination)).
-						AsString(separator: " ");
+						r => r.ToDecoratedString(DecoratedStringFlags.Default)).
+						AsString(delimiter: " ");
 		}
 
 		private string ReportRouteReplaced(Route replacedRoute)
 		{
 			return "One route belonging to the local host has been replaced due to Dante network activity: " +
-				replacedRoute.ToDecoratedString(DecoratedStringFlags.Source | DecoratedStringFlags.Destination);
+				replacedRoute.ToDecoratedString(DecoratedStringFlags.Default);
 		}
 
 		private string ReportRouteReplaced(Address audioDestAddress)
