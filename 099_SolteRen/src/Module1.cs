@@ -1253,6 +1253,12 @@ internal static unsafe partial class Module1
 
     internal static uint dr_rxchannel_set_name(dr_rxchannel* channel, sbyte* name) => DanteApi.dr_rxchannel_set_name(channel, name);
 
+    // This build's own names for setting receive channels' subscriptions (SolteRen declares none): a
+    // batch of Dante subscriptions of one device, and one channel's RENSAVIA67 subscription.
+    internal static uint dr_device_set_subscriptions(dr_device* device, ushort count, dr_batch_subscription* subscriptions) => DanteApi.dr_device_set_subscriptions(device, count, subscriptions);
+
+    internal static uint dr_rxchannel_set_rensavia67_subscription(dr_rxchannel* channel, sbyte* sdpGuid, ushort slot) => DanteApi.dr_rxchannel_set_rensavia67_subscription(channel, sdpGuid, slot);
+
     [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint milliseconds);

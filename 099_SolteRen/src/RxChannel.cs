@@ -249,6 +249,19 @@ namespace SolteRen
             }
 
             /// <summary>
+            /// Places the channel in the RENSAVIA67 flow of the SDP descriptor of the subscription's guid, at
+            /// its slot.
+            /// </summary>
+            protected unsafe void SetRensavia67Subscription(Rensavia67SubscriptionRequest request)
+            {
+                using (var marshalContext = new msclr.interop.marshal_context())
+                {
+                    ProcessRequest(request, () => Module1.dr_rxchannel_set_rensavia67_subscription(GetHandle(),
+                        marshalContext.marshal_as(request.Subscription.SdpGuid), request.Subscription.Slot));
+                }
+            }
+
+            /// <summary>
             /// Makes the Dante API call on the channel's handle and answers the request with its
             /// result; an invalidated channel answers AUD_ERR_INVALIDSTATE.
             /// </summary>

@@ -671,6 +671,44 @@ public static unsafe partial class DanteApi
 
     public static uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel) { return 0; }
 
+    // Setting subscriptions (this build's own calls, which SolteRen's Module1 forwards here): each entry of a
+    // batch names a receive channel of the device by id and the transmit channel and device it is to take
+    // ("" for none, which clears it), as DanteNetwork.Subscribe sets them; a channel's RENSAVIA67 subscription
+    // needs a flow, which the stand-in's devices do not have.
+
+    public static uint dr_device_set_subscriptions(dr_device* device, ushort count, dr_batch_subscription* subscriptions)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingChannels rxChannels = NativeObject.Find<RoutingDevice>(device)?.RxChannels;
+            if (rxChannels == null || subscriptions == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            var channels = new RoutingChannel[count];
+            for (int i = 0; i < count; ++i)
+            {
+                ushort id = subscriptions[i].rxchannel;
+                if ((channels[i] = rxChannels.Channels.FirstOrDefault(channel => channel.Id == id)) == null)
+                    return AUD_ERR_NOTFOUND;
+            }
+            for (int i = 0; i < count; ++i)
+            {
+                string txDevice = new string(subscriptions[i].device);
+                channels[i].NetworkChannel.SubscriptionDevice = txDevice.Length == 0 ? null : txDevice;
+                channels[i].NetworkChannel.SubscriptionChannel = txDevice.Length == 0 ? null : new string(subscriptions[i].channel);
+            }
+            return AUD_SUCCESS;
+        }
+    }
+
+    public static uint dr_rxchannel_set_rensavia67_subscription(dr_rxchannel* channel, sbyte* sdpGuid, ushort slot)
+    {
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) == null ? AUD_ERR_INVALIDPARAMETER : AUD_ERR_NOTFOUND;
+        }
+    }
+
+
     /// <summary>
     /// RX_STATUS_NONE: no subscription.
     /// </summary>

@@ -37,8 +37,8 @@ namespace PRIRORA.DanteRouting
             }
 
             // Only reached when neither registry knows the address.
-            TraceFail(source, Result.SourceNotFound);
-            return Result.SourceNotFound;
+            TraceFail(source, Result.UnknownSource);
+            return Result.UnknownSource;
         }
 
         /// <summary>
@@ -62,8 +62,8 @@ namespace PRIRORA.DanteRouting
                 return RouteSourceToDest(rensavia67Source, destination);
             }
 
-            TraceFail(source, Result.SourceNotFound);
-            return Result.SourceNotFound;
+            TraceFail(source, Result.UnknownSource);
+            return Result.UnknownSource;
         }
 
         /// <summary>
@@ -79,8 +79,8 @@ namespace PRIRORA.DanteRouting
             IDanteAudioDest? danteDest = GetDanteDest(destination);
             if (danteDest == null)
             {
-                TraceFail(destination, Result.InvalidDestination);
-                return Result.InvalidDestination;
+                TraceFail(destination, Result.UnknownDestination);
+                return Result.UnknownDestination;
             }
 
             return RouteSourceToDest(source, danteDest);
@@ -97,8 +97,8 @@ namespace PRIRORA.DanteRouting
             IDanteAudioDest? danteDest = GetDanteDest(destination);
             if (danteDest == null)
             {
-                TraceFail(destination, Result.InvalidDestination);
-                return Result.InvalidDestination;
+                TraceFail(destination, Result.UnknownDestination);
+                return Result.UnknownDestination;
             }
 
             return RouteSourceToDest(source, danteDest);
@@ -114,7 +114,7 @@ namespace PRIRORA.DanteRouting
         {
             // The routing request is handed on and its result is returned unchanged; no
             // subscription check is made before adding.
-            Result result = ResourceSerializerDriveConverter.AddCommand(source, destination);
+            Result result = SubscriptionSetter.MakeSubscription(source, destination);
             return result;
         }
 
@@ -126,7 +126,7 @@ namespace PRIRORA.DanteRouting
         /// <returns>A value of the <see cref="Result"/> enumeration.</returns>
         private static Result RouteSourceToDest(Rensavia67AudioSource source, IDanteAudioDest destination)
         {
-            Result result = ResourceSerializerDriveConverter.AddCommand(source, destination);
+            Result result = SubscriptionSetter.MakeSubscription(source, destination);
             return result;
         }
 
@@ -150,8 +150,8 @@ namespace PRIRORA.DanteRouting
                 return UnrouteSourceFromDest(rensavia67Source, destination);
             }
 
-            TraceFail(source, Result.SourceNotFound);
-            return Result.SourceNotFound;
+            TraceFail(source, Result.UnknownSource);
+            return Result.UnknownSource;
         }
 
         /// <summary>
@@ -174,8 +174,8 @@ namespace PRIRORA.DanteRouting
                 return UnrouteSourceFromDest(rensavia67Source, destination);
             }
 
-            TraceFail(source, Result.SourceNotFound);
-            return Result.SourceNotFound;
+            TraceFail(source, Result.UnknownSource);
+            return Result.UnknownSource;
         }
 
         /// <summary>
@@ -189,8 +189,8 @@ namespace PRIRORA.DanteRouting
             IDanteAudioDest? danteDest = GetDanteDest(destination);
             if (danteDest == null)
             {
-                TraceFail(destination, Result.InvalidDestination);
-                return Result.InvalidDestination;
+                TraceFail(destination, Result.UnknownDestination);
+                return Result.UnknownDestination;
             }
 
             return UnrouteSourceFromDest(source, danteDest);
@@ -207,8 +207,8 @@ namespace PRIRORA.DanteRouting
             IDanteAudioDest? danteDest = GetDanteDest(destination);
             if (danteDest == null)
             {
-                TraceFail(destination, Result.InvalidDestination);
-                return Result.InvalidDestination;
+                TraceFail(destination, Result.UnknownDestination);
+                return Result.UnknownDestination;
             }
 
             return UnrouteSourceFromDest(source, danteDest);
@@ -227,11 +227,11 @@ namespace PRIRORA.DanteRouting
             // another route is never torn down by mistake.
             if (!destination.IsSubscribedToSource(source))
             {
-                return Result.Disconnected;
+                return Result.DisconnectedRoute;
             }
 
             // The removal itself is delegated; its result is what the caller sees.
-            return ResourceSerializerDriveConverter.CheckComponent(destination);
+            return SubscriptionSetter.ClearSubscription(destination);
         }
 
         /// <summary>
@@ -245,10 +245,10 @@ namespace PRIRORA.DanteRouting
             // Same guard as the Dante overload, applied to an RENSAVIA67 source.
             if (!destination.IsSubscribedToSource(source))
             {
-                return Result.Disconnected;
+                return Result.DisconnectedRoute;
             }
 
-            return ResourceSerializerDriveConverter.CheckComponent(destination);
+            return SubscriptionSetter.ClearSubscription(destination);
         }
 
         /// <summary>

@@ -26,12 +26,12 @@ namespace PRIRORA.DanteRouting
             {
                 // A source whose channel, device or names are unavailable cannot be addressed, so
                 // nothing is sent to the dest.
-                return Result.MakeSubscriptionDanteSubscriptionNotFound;
+                return Result.UnknownSource;
             }
 
             var result = SetSubscription(dest, subscription);
 
-            if (result == Result.Success)
+            if (result == Result.Ok)
             {
                 ((TraceSource)Trace).TraceEvent(
                     TraceEventType.Verbose, 0, "Queued work to make subscription from {0} to {1}", source, dest);
@@ -52,12 +52,12 @@ namespace PRIRORA.DanteRouting
 
             if (subscription == null)
             {
-                return Result.MakeSubscriptionDanteSubscriptionNotFound;
+                return Result.UnknownSource;
             }
 
             var result = SetSubscription(dest, subscription);
 
-            if (result == Result.Success)
+            if (result == Result.Ok)
             {
                 ((TraceSource)Trace).TraceEvent(
                     TraceEventType.Verbose, 0, "Queued work to make subscription from {0} to {1}", source, dest);
@@ -78,7 +78,7 @@ namespace PRIRORA.DanteRouting
             // suppression as making one.
             var result = SetSubscription(dest, DanteSubscription.Blank);
 
-            if (result == Result.Success)
+            if (result == Result.Ok)
             {
                 ((TraceSource)Trace).TraceEvent(
                     TraceEventType.Verbose, 0, "Queued work to clear subscription of {0}", dest);
@@ -99,7 +99,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid dest");
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             var rxChannel = dest.RxChannel;
@@ -109,7 +109,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid rx channel for {0}", dest);
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             var device = rxChannel.HostDevice;
@@ -119,7 +119,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid host device for {0}", rxChannel);
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             // When suppressed, nothing reaches the device yet Success is still returned, so
@@ -129,7 +129,7 @@ namespace PRIRORA.DanteRouting
                 device.SetSubscription(rxChannel, subscription);
             }
 
-            return Result.Success;
+            return Result.Ok;
         }
 
         private static Result SetSubscription(
@@ -140,7 +140,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid dest");
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             var rxChannel = dest.RxChannel;
@@ -150,7 +150,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid rx channel for {0}", dest);
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             var device = rxChannel.HostDevice;
@@ -160,7 +160,7 @@ namespace PRIRORA.DanteRouting
                 ((TraceSource)Trace).TraceEvent(TraceEventType.Error, 0,
                     "Invalid host device for {0}", rxChannel);
 
-                return Result.MakeSubscriptionSubscribeFailed;
+                return Result.GeneralError;
             }
 
             // Same suppression rule as for Dante subscriptions: skipped silently but reported as
@@ -170,7 +170,7 @@ namespace PRIRORA.DanteRouting
                 device.SetSubscription(rxChannel, subscription);
             }
 
-            return Result.Success;
+            return Result.Ok;
         }
 
         /// <summary>

@@ -1775,6 +1775,54 @@ namespace SolteRen.Routing
         }
 
         /// <summary>
+        /// Sets the subscriptions of the batch's receive channels (a blank one clears a channel's) in one
+        /// Dante API call, and answers the request with its result.
+        /// </summary>
+        protected unsafe void SetSubscriptions(BatchDanteSubscriptionRequest request)
+        {
+            if (request == null)
+            {
+                TraceEvent(TraceEventType.Error, 0, "SetSubscriptions: null request");
+                return;
+            }
+
+            lock (m_dapiResourceIdLock)
+            {
+                uint result = (uint)Result.AUD_ERR_INVALIDSTATE;
+                if (m_dapiResourceId != IntPtr.Zero)
+                {
+                    var subscriptions = request.SubscriptionsByRxChannel;
+                    var batch = (dr_batch_subscription*)request.AllocateResources(subscriptions.Count).ToPointer();
+                    int index = 0;
+                    foreach (var pair in subscriptions)
+                    {
+                        batch[index].rxchannel = pair.Key.DanteId;
+                        CopyName(pair.Value.ChannelNameChars, batch[index].channel);
+                        CopyName(pair.Value.DeviceNameChars, batch[index].device);
+                        index++;
+                    }
+                    result = Module1.dr_device_set_subscriptions(GetHandle(), (ushort)subscriptions.Count, batch);
+                }
+                GC.KeepAlive(this);
+                request.ProcessResponse(result);
+            }
+        }
+
+        /// <summary>
+        /// Copies a name into a 32-byte field of a batch entry, cut to 31 characters and ended; none gives "".
+        /// </summary>
+        private static unsafe void CopyName(sbyte* name, sbyte* field)
+        {
+            int length = 0;
+            while (name != null && length < 31 && name[length] != 0)
+            {
+                field[length] = name[length];
+                length++;
+            }
+            field[length] = 0;
+        }
+
+        /// <summary>
         /// Cancels an outstanding routing API request.
         /// </summary>
         /// <param name="request">request to cancel.</param>

@@ -3,7 +3,7 @@ namespace PRIRORA.DanteRouting;
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
-using global::DanteRouting;
+using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
@@ -47,7 +47,7 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
     public bool SupportsInternalStreams => true;
 
     /// <inheritdoc />
-    public INominatesStreams StreamsNominator => Singleton<BitmapEditorDriveConverter>.Instance;
+    public INominatesStreams StreamsNominator => Singleton<DanteAudioSignalStreamsNominator>.Instance;
 
     Result IStreamsSignalTypes.ConfigureInternal(StateChange action, InternalStream stream)
     {
@@ -57,10 +57,10 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
         // returning a Result.
         switch (action)
         {
-            case StateChange.Subscribed:
+            case StateChange.Start:
                 return DanteAudioSignalRouter.RouteSourceToDest(stream.Source, stream.Destination);
 
-            case StateChange.Cleared:
+            case StateChange.Stop:
                 return DanteAudioSignalRouter.UnrouteSourceFromDest(stream.Source, stream.Destination);
 
             default:
@@ -77,15 +77,15 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
         // Dante router.
         if (origin.Signal != Signals.Audio)
         {
-            return Result.InvalidSignalType;
+            return Result.InvalidSignal;
         }
 
         switch (action)
         {
-            case StateChange.Subscribed:
+            case StateChange.Start:
                 return DanteAudioSignalRouter.RouteSourceToDest(origin.Source, terminal.Destination);
 
-            case StateChange.Cleared:
+            case StateChange.Stop:
                 return DanteAudioSignalRouter.UnrouteSourceFromDest(origin.Source, terminal.Destination);
 
             default:
@@ -100,7 +100,7 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
 
         if (through.Signal != Signals.Audio)
         {
-            return Result.InvalidSignalType;
+            return Result.InvalidSignal;
         }
 
         // A through stream has no address, so its transmit terminal and slot are resolved to a
@@ -110,15 +110,15 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
         if (source == null)
         {
             TraceSource.TraceEvent(TraceEventType.Information, 0, $"Could not find audio source for Terminal {through.Tx.Terminal}, Slot {through.Tx.SlotNumber}");
-            return Result.SourceNotFound;
+            return Result.UnknownSource;
         }
 
         switch (action)
         {
-            case StateChange.Subscribed:
+            case StateChange.Start:
                 return DanteAudioSignalRouter.RouteSourceToDest(source, terminal.Destination);
 
-            case StateChange.Cleared:
+            case StateChange.Stop:
                 return DanteAudioSignalRouter.UnrouteSourceFromDest(source, terminal.Destination);
 
             default:
@@ -133,7 +133,7 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
 
         if (origin.Signal != Signals.Audio)
         {
-            return Result.InvalidSignalType;
+            return Result.InvalidSignal;
         }
 
         // The receive terminal and slot of the through stream are resolved to a Dante destination;
@@ -142,15 +142,15 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
         if (dest == null)
         {
             TraceSource.TraceEvent(TraceEventType.Information, 0, $"Could not find audio destination for Terminal {through.Rx.Terminal}, slot {through.Rx.SlotNumber}");
-            return Result.InvalidDestination;
+            return Result.UnknownDestination;
         }
 
         switch (action)
         {
-            case StateChange.Subscribed:
+            case StateChange.Start:
                 return DanteAudioSignalRouter.RouteSourceToDest(origin.Source, dest);
 
-            case StateChange.Cleared:
+            case StateChange.Stop:
                 return DanteAudioSignalRouter.UnrouteSourceFromDest(origin.Source, dest);
 
             default:
@@ -162,7 +162,7 @@ public sealed class DanteAudioSignalStreamer : IStreamsSignalTypes
     Result IStreamsSignalTypes.ConfigureThroughToThrough(StateChange action, ThroughStream through1, ThroughStream through2)
     {
         // Through-to-through links are always refused with InvalidSignalType, whatever the action.
-        return Result.InvalidSignalType;
+        return Result.InvalidSignal;
     }
 
     /// <inheritdoc />

@@ -274,6 +274,41 @@ namespace PRIRORA.DanteDotNet.Routing
             return true;
         }
 
+        /// <summary>
+        /// Subscribes the receive channel to the subscription's transmit channel (the blank one clears it),
+        /// on the runtime thread; a failure is traced.
+        /// </summary>
+        public void SetSubscription(RxChannel rxChannel, DanteSubscription subscription)
+        {
+            var request = new BatchDanteSubscriptionRequest(new Dictionary<SolteRen.Routing.RxChannel, DanteSubscription> { { rxChannel, subscription } });
+            request.Callback = done =>
+            {
+                if (!done.WasSuccessful)
+                {
+                    TraceEvent(TraceEventType.Warning, 0, "\"{0}\": subscribing {1} to {2} failed: {3}", DebugName, rxChannel, subscription, done.ErrorString);
+                }
+                done.Dispose();
+            };
+            devices.EnqueueWork(this.GetMethodInvoker(nameof(SetSubscriptions), request), DapiResourceId);
+        }
+
+        /// <summary>
+        /// Subscribes the receive channel to a slot of an RENSAVIA67 flow, on the runtime thread; a failure
+        /// is traced.
+        /// </summary>
+        public void SetSubscription(RxChannel rxChannel, Rensavia67Subscription subscription)
+        {
+            var request = new Rensavia67SubscriptionRequest(rxChannel, subscription);
+            request.Callback = done =>
+            {
+                if (!done.WasSuccessful)
+                {
+                    TraceEvent(TraceEventType.Warning, 0, "\"{0}\": subscribing {1} to {2} failed: {3}", DebugName, rxChannel, subscription, done.ErrorString);
+                }
+            };
+            rxChannel.RequestSetRensavia67Subscription(request);
+        }
+
         private void RequestReopenRemote(string browsedName)
         {
             Reopening?.Invoke(this, EventArgs.Empty);

@@ -70,6 +70,14 @@ namespace PRIRORA.DanteDotNet.Routing
         }
 
         /// <summary>
+        /// Places the channel in a slot of an RENSAVIA67 flow, on the runtime thread, as <see cref="RequestSetName"/>.
+        /// </summary>
+        public bool RequestSetRensavia67Subscription(SolteRen.Routing.Rensavia67SubscriptionRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(SetRensavia67Subscription), request) ?? false;
+        }
+
+        /// <summary>
         /// The transmit device and channel the channel is subscribed to; null for none.
         /// </summary>
         public void GetSubscriptionData(out string txDevice, out string txChannel)
