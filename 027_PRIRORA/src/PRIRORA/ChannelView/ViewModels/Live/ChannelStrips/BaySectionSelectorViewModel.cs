@@ -23,20 +23,20 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
     /// </summary>
     private readonly EventAssignerControl selectCombinedBay =
       new AutoEventAssignerControl("Automatic",
-        AssignerRegularity.ClientSpecific, 0, 0);
+        AssignerRegularity.PerConsole, 0, 0);
 
     private readonly EventAssignerControl selectIndividualBay =
       new AutoEventAssignerControl("Automatic",
-        AssignerRegularity.ClientSpecific, 0, 0);
+        AssignerRegularity.PerConsole, 0, 0);
     
     private readonly EventAssignerControl checkSyncBays =
-      new AutoEventAssignerControl("BaySectionSelector.FollowChannel", AssignerRegularity.ClientSpecific, 0, 0);
+      new AutoEventAssignerControl("BaySectionSelector.FollowChannel", AssignerRegularity.PerConsole, 0, 0);
 
     public static readonly ControlId SelectChannelViewSectionIntoBayCtrlId =
-      new ControlId("SelectChannelViewSectionIntoBay", AssignerRegularity.Clock, 0, 0);
+      new ControlId("SelectChannelViewSectionIntoBay", AssignerRegularity.PerConsole, 0, 0);
 
     public static readonly ControlId SelectConfigSectionIntoBayCtrlId =
-      new ControlId("SelectConfigSectionIntoBay", AssignerRegularity.Clock, 0, 0);
+      new ControlId("SelectConfigSectionIntoBay", AssignerRegularity.PerConsole, 0, 0);
     
     public void SelectChannelViewSectionIntoBay()
     {
@@ -52,16 +52,16 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
     {
       Assigner.TheAssigner.AssignById(selectConfigBay,
         new FunctionId("Bay.SelectConfig",
-          AssignerRegularity.Clock, 0, 0));
+          AssignerRegularity.PerConsole, 0, 0));
       Assigner.TheAssigner.AssignById(selectCombinedBay, new FunctionId("SelectCVBayButtons",
-               AssignerRegularity.Clock, 0, 0));
+               AssignerRegularity.PerConsole, 0, 0));
       Assigner.TheAssigner.AssignById(selectIndividualBay, new FunctionId("SelectIndBayButtons",
-        AssignerRegularity.Clock, 0, 0));
+        AssignerRegularity.PerConsole, 0, 0));
       // The handler is attached before the assignment, so a display value sent when the assignment
       // is made is not missed.
       checkSyncBays.DisplayChanged += EnableDialogAndAddCommand;
       Assigner.TheAssigner.AssignById(checkSyncBays.Id,
-        new FunctionId("CombinedFollowChannel", AssignerRegularity.ClientShared, 0, 0));
+        new FunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole, 0, 0));
     }
 
     private void EnableDialogAndAddCommand(object sender, ValueEventArgs e)

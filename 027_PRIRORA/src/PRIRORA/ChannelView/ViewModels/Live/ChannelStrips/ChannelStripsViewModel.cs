@@ -2,6 +2,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
 {
   using UIFramework;
   using UIFramework.Assigner;
+  using PRIRORA.ViewModel.Channel;
 
   /// <summary>
   /// Holds the twelve channel strips, the side bar and a bay selector that the caller supplies and

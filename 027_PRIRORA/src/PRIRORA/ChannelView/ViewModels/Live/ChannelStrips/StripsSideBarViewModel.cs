@@ -25,8 +25,8 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
         public StripsSideBarViewModel()
         {
             // The bank selector gets the input count and the shortcut count, each passed twice.
-            var numStrips = AssignerRegularityHelper.NumRegulars(AssignerRegularity.AllInputs);
-            var numCombos = AssignerRegularityHelper.NumRegulars(AssignerRegularity.AllInputsShortcut);
+            var numStrips = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerLayer);
+            var numCombos = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerDawControlMidiPort);
             AddChildren(
                 BankSelector = new BankSelectorViewModel(numStrips, numStrips, numCombos, numCombos),
                 PathListLinking = new PathListLinkingAndCopyingViewModel(),
@@ -35,7 +35,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
                 BusNavigation = new BusNavigationViewModel(
                     new[]
                         {
-                            new BusPageSetViewModel(8, 6),
+                            new BusPageSetViewModel(8, 6, false),
                             new BusPageSetViewModel(8, 2, true)
                         }, 10000),
                 DawUserKeyControlsWrapperViewModel = new DawUserKeyControlsWrapperViewModel()
@@ -108,7 +108,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             base.Load();
 
             // The children and the two single controls all load under the Strips regularity.
-            using (var scope = new AssignerScope {Regularity = AssignerRegularity.Strips})
+            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerStrip})
             {
                 LoadAllScopedChildren(scope);
                 scope.BuildAssignerControls(
@@ -126,7 +126,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
         {
             // When linking is off, PathLink is released on both the GUI strip and tile select
             // switch managers, and the flag is cleared so the next link mode assigns again.
-            if (PathListLinking.LinkMode.Value == PathLinkMode.PathLinkOff)
+            if (PathListLinking.LinkMode.Value == PathLinkMode.Disabled)
             {
                 ((SelectSwitchManager)GuiStripSelectSwitchManager.Instance).DeAssign("PathLink", 0);
                 ((SelectSwitchManager)TileSelectSwitchManager.Instance).DeAssign("PathLink", 0);
@@ -138,8 +138,8 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             // not assign twice.
             if (!wrapperHandle)
             {
-                ((SelectSwitchManager)GuiStripSelectSwitchManager.Instance).Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.Level, AssignerFunctionLocation.Strip);
-                ((SelectSwitchManager)TileSelectSwitchManager.Instance).Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.Level, AssignerFunctionLocation.Strip);
+                ((SelectSwitchManager)GuiStripSelectSwitchManager.Instance).Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.Here);
+                ((SelectSwitchManager)TileSelectSwitchManager.Instance).Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.Here);
                 wrapperHandle = true;
             }
         }
