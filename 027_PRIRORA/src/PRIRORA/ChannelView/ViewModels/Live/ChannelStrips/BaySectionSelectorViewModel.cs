@@ -23,14 +23,14 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
     /// </summary>
     private readonly EventAssignerControl selectCombinedBay =
       new AutoEventAssignerControl("Automatic",
-        AssignerRegularity.PerConsole, 0, 0);
+        AssignerRegularity.PerAutomatic, 0, 0);
 
     private readonly EventAssignerControl selectIndividualBay =
       new AutoEventAssignerControl("Automatic",
-        AssignerRegularity.PerConsole, 0, 0);
+        AssignerRegularity.PerAutomatic, 0, 0);
     
     private readonly EventAssignerControl checkSyncBays =
-      new AutoEventAssignerControl("BaySectionSelector.FollowChannel", AssignerRegularity.PerConsole, 0, 0);
+      new AutoEventAssignerControl("BaySectionSelector.FollowChannel", AssignerRegularity.PerAutomatic, 0, 0);
 
     public static readonly ControlId SelectChannelViewSectionIntoBayCtrlId =
       new ControlId("SelectChannelViewSectionIntoBay", AssignerRegularity.PerConsole, 0, 0);
