@@ -52,13 +52,13 @@ namespace PRIRORA.Tests.ChannelView.ViewModels.Live
             s_assigner.Value.AssignById(BaySectionSelectorViewModel.SelectChannelViewSectionIntoBayCtrlId, channelView.Id);
 
             new BaySectionSelectorViewModel().MakeInitialAssignments();
-            follow.SendToDisplays(LedValueEventArgs.On);
+            follow.SendToDisplays(LedStatus.On.ToLedValueEventArgs());
 
             Assert.Equal(1, combined.Presses);
             Assert.Equal(1, channelView.Presses);
             Assert.Equal(0, individual.Presses);
 
-            follow.SendToDisplays(LedValueEventArgs.Off);
+            follow.SendToDisplays(LedStatus.Off.ToLedValueEventArgs());
 
             Assert.Equal(1, individual.Presses);
             Assert.Equal(1, combined.Presses);
