@@ -14,8 +14,11 @@ namespace PRIRORA.Tests.LiveMeterDataManager
             var end = DateTime.UtcNow.AddSeconds(60);
             for (; ; )
             {
-                Assert.False(process.HasExited, "The program ended: " + output);
-                Assert.True(DateTime.UtcNow < end, "No answer from the program: " + output);
+                lock (output)
+                {
+                    Assert.False(process.HasExited, "The program ended: " + output);
+                    Assert.True(DateTime.UtcNow < end, "No answer from the program: " + output);
+                }
                 process.StandardInput.WriteLine(command);
                 Thread.Sleep(2000);
                 lock (output)
