@@ -32,7 +32,7 @@ namespace GraphicsAssigner
         {
             this.bayRegular = bayRegular;
             this.currentOffset = bayRegular;
-            this.settingsControlId = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.Shared, this.bayRegular, 0);
+            this.settingsControlId = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.PerBay, this.bayRegular, 0);
 
             AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ValueChanged += UpdateTemplateFromSettings;
 
@@ -80,22 +80,22 @@ namespace GraphicsAssigner
             // With no connection index recorded yet, the function number falls back to 1.
             int num = nullable.HasValue ? nullable.GetValueOrDefault() : 1;
             layerBankFunctionSwapperReference.currentFunctionId = num;
-            if (this.modeCollection == AppNetworkMode.Shared)
-                ReflectFunction(new FunctionId("LayerBankSetting", AssignerRegularity.Shared, this.currentOffset, this.currentFunctionId));
-            else if (this.modeCollection == AppNetworkMode.File)
+            if (this.modeCollection == AppNetworkMode.Local)
+                ReflectFunction(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.currentOffset, this.currentFunctionId));
+            else if (this.modeCollection == AppNetworkMode.Remote)
             {
                 // File mode uses function IDs offset by 1000, so connection index 2 maps to
                 // function 1002; shared mode uses the index unchanged.
                 this.currentFunctionId += 1000;
-                ReflectFunction(new FunctionId("LayerBankSetting", AssignerRegularity.Shared, this.currentOffset, this.currentFunctionId));
+                ReflectFunction(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.currentOffset, this.currentFunctionId));
             }
             else
-                Assigner.TheAssigner.AssignById(this.settingsControlId, AssignerControlLocation.AppView, Assigner.TheAssigner.NoFunction.Id, AssignerFunctionLocation.Destination);
+                Assigner.TheAssigner.AssignById(this.settingsControlId, AssignerControlLocation.Here, Assigner.TheAssigner.NoFunction.Id, AssignerFunctionLocation.Here);
         }
 
         private void ReflectFunction(FunctionId functionId) {
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("Assigning LayerBankSetting regular {0}, to {1} regular {2}", (object) functionId.Regular, (object) this.settingsControlId.Name, (object) this.bayRegular));
-            Assigner.TheAssigner.AssignById(this.settingsControlId, AssignerControlLocation.AppView, functionId, AssignerFunctionLocation.Source);
+            Assigner.TheAssigner.AssignById(this.settingsControlId, AssignerControlLocation.Here, functionId, AssignerFunctionLocation.AudioServer);
         }
     }
 

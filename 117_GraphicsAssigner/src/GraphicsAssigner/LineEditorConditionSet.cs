@@ -10,8 +10,8 @@ namespace GraphicsAssigner
         private readonly LayerManager _layerManager;
 
         public LineEditorConditionSet(LayerManager layerManager)
-            : base("LayerPush", AssignerRegularity.LocalReadOnlyDependent, 0, 0, DisplayAs.TextCompletekpi, null,
-                InputValidity.Assignment, OutputValidity.Display)
+            : base("LayerPush", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null,
+                InputValidity.InputValid, OutputValidity.OutputValid)
         {
             _layerManager = layerManager;
         }

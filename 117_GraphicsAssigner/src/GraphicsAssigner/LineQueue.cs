@@ -18,13 +18,13 @@ namespace GraphicsAssigner
         private AssignerRegularity masterRegularity;
 
         public LineQueue(string funcName, AssignerRegularity regularity, int regular, int strip = 0)
-            : base(funcName, regularity, regular, strip, DisplayAs.AsString, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // The helper is a local variable, so only the DisplayChanged subscription connects it
             // to this instance.
             EventAssignerControl helperControl = new EventAssignerControl("SelectMasterFaderPathFn.Helper", regularity, regular, strip);
             helperControl.DisplayChanged += MasterFaderPathChanged;
-            Assigner.TheAssigner.AssignByName(helperControl, "MasterFaderPath", AssignerRegularity.AssignNamedOutput, 0, 0, AssignerFunctionLocation.DestinationExternal);
+            Assigner.TheAssigner.AssignByName(helperControl, "MasterFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         private void MasterFaderPathChanged(object sender, ValueEventArgs e)
@@ -44,7 +44,7 @@ namespace GraphicsAssigner
             SwitchValueEventArgs sa = e as SwitchValueEventArgs;
             // Acts only on a toggle press, and only once a master path has been reported (a
             // nonzero regularity).
-            if (sa == null || sa.SwitchValue != SwitchEventType.PressedToggle || masterRegularity == 0)
+            if (sa == null || sa.SwitchValue != SwitchEventType.Press || masterRegularity == 0)
             {
                 return;
             }

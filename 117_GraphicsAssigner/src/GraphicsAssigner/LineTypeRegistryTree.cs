@@ -1,4 +1,3 @@
-using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
@@ -28,7 +27,7 @@ namespace GraphicsAssigner
 
             // Clear the displayed slot as soon as output goes invalid, so no stale slot id stays
             // visible.
-            if (outputValidity == OutputValidity.NotValid)
+            if (outputValidity == OutputValidity.OutputInvalid)
             {
                slotFunction.SendToDisplays(RegularityRegularValueEventArgs.NotSet);
             }
@@ -40,10 +39,10 @@ namespace GraphicsAssigner
 
             // A value other than a slot id, or any value while output is not Valid, clears the
             // display to NotSet.
-            if (slotId != null && outputValidity == OutputValidity.Valid)
+            if (slotId != null && outputValidity == OutputValidity.OutputValid)
             {
                 // A slot id of any other regularity is ignored and leaves the last value shown.
-                if (slotId.Regularity == AssignerRegularity.EffectsRackSlot || slotId.Regularity == AssignerRegularity.NoFunction)
+                if (slotId.Regularity == AssignerRegularity.PerRackSlot || slotId.Regularity == AssignerRegularity.NotSet)
                 {
                     slotFunction.SendToDisplays(new RegularityRegularValueEventArgs(slotId.Regularity, slotId.Regular));
                     return;
@@ -59,7 +58,7 @@ namespace GraphicsAssigner
         {
             public SlotFunction(string name, AssignerRegularity regularity, int regular, int index)
                 :
-                    base(name, regularity, regular, index, DisplayAs.Encoder, null, InputValidity.Input, OutputValidity.Valid, DisplayUnits.None, LedColourType.LocalCtrl, true)
+                    base(name, regularity, regular, index, DisplayAs.DisplayAsDawEncoder, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 

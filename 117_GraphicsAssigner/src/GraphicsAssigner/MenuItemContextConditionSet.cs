@@ -21,7 +21,7 @@ namespace GraphicsAssigner
         /// </summary>
         private static readonly InverseTileBitmapDisplayValueEventArgs _enabledBitmapDisplayValueEventArgs = new InverseTileBitmapDisplayValueEventArgs(true);
         private static readonly InverseTileBitmapDisplayValueEventArgs _disabledBitmapDisplayValueEventArgs = new InverseTileBitmapDisplayValueEventArgs(false);
-        private static readonly LedValueEventArgs _bankAssigningArgs = LedValueEventArgs.Create(LedStatus.OnFlash, LedColourType.Yellow);
+        private static readonly LedValueEventArgs _bankAssigningArgs = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow);
         private static readonly LedValueEventArgs _disabledArgs = LedValueEventArgs.Off;
         /// <summary>
         /// Starts false, so a first ClosePage(false) sends nothing.
@@ -40,24 +40,24 @@ namespace GraphicsAssigner
             _bankIndex = bankIndex;
             _bankColorFunction = new ReadonlyLedAssignerFunction(
                 "BankColor",
-                AssignerRegularity.GlobalWritableDependent,
+                AssignerRegularity.PerConsole,
                 regular, bankIndex, LedStatus.Off);
 
             _bankNameFunction = new StringDisplayAssignerFunction(
                 "BankName",
-                AssignerRegularity.GlobalWritableDependent,
+                AssignerRegularity.PerConsole,
                 regular, bankIndex);
 
             _bankCallFunction = new PressReleaseFunction(
                 "BankCall",
-                AssignerRegularity.GlobalWritableDependent,
+                AssignerRegularity.PerConsole,
                 regular,
                 bankIndex);
             _bankCallFunction.AddLegend("Call");
             _bankCallFunction.OnPressed += BankCall_Pressed;
             _assignSwapBankFunction = new PressReleaseFunction(
                 "AssignSwapBank",
-                AssignerRegularity.GlobalWritableDependent,
+                AssignerRegularity.PerConsole,
                 regular,
                 bankIndex);
             // Assigned with = rather than +=, so any earlier handler is replaced.
@@ -89,10 +89,10 @@ namespace GraphicsAssigner
         public void ViewDialog()
         {
             _menuItemBlockEvaluator.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} disabled", _bankIndex);
-            _bankColorFunction.SetOutputValidity(OutputValidity.Disabled, true);
+            _bankColorFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
             _bankColorFunction.SendToDisplays(_disabledArgs);
-            _bankCallFunction.SetOutputValidity(OutputValidity.Disabled, true);
-            _bankCallFunction.SetInputValidity(InputValidity.NoAssignment, true);
+            _bankCallFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
+            _bankCallFunction.SetInputValidity(InputValidity.InputInvalid, true);
             _bankNameFunction.SendToDisplays(new TextValueEventArgs(string.Empty));
             _assignSwapBankFunction.SetValidity(false);
         }
@@ -104,10 +104,10 @@ namespace GraphicsAssigner
         public void AddXmlFile(LedColourType colour, string bankName, bool swapAssignDisabled)
         {
             _menuItemBlockEvaluator.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} enabled", _bankIndex);
-            _bankColorFunction.SetOutputValidity(OutputValidity.Display, true);
+            _bankColorFunction.SetOutputValidity(OutputValidity.OutputValid, true);
             _bankColorFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour));
-            _bankCallFunction.SetOutputValidity(OutputValidity.Display, true);
-            _bankCallFunction.SetInputValidity(InputValidity.Assignment, true);
+            _bankCallFunction.SetOutputValidity(OutputValidity.OutputValid, true);
+            _bankCallFunction.SetInputValidity(InputValidity.InputValid, true);
             _bankNameFunction.SendToDisplays(new TextValueEventArgs(bankName));
             _assignSwapBankFunction.SetValidity(!swapAssignDisabled);
         }

@@ -13,7 +13,7 @@ namespace GraphicsAssigner
         private readonly LayerManager layerManager;
 
         public MenuItemTableSymbolSite(LayerManager manager)
-            : base("LayerPush", AssignerRegularity.ConfidenceMonitorSource, 0, 0, DisplayAs.LayerSelector)
+            : base("LayerPush", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsLayerBankSelection)
         {
             layerManager = manager;
         }

@@ -11,7 +11,7 @@ namespace GraphicsAssigner
   public class MenuSerializerServerLayout
   {
     private static bool created = false;
-    private static readonly AssignerRegularity fxRegularity = AssignerRegularity.Regular2;
+    private static readonly AssignerRegularity fxRegularity = AssignerRegularity.PerRackObject;
 
     public MenuSerializerServerLayout()
     {

@@ -7,9 +7,9 @@ namespace GraphicsAssigner
     internal class MenuTreeConditionSet : AssignerFunction
     {
         public MenuTreeConditionSet(string name)
-            : base(name + ".SelectedIndex", AssignerRegularity.LocalWritableDependent,
+            : base(name + ".SelectedIndex", AssignerRegularity.PerConsole,
                 0, 0,
-                DisplayAs.Text, null, InputValidity.NoAssignment, OutputValidity.Display)
+                DisplayAs.DisplayAsString, null, InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
         }
 

@@ -16,19 +16,19 @@ namespace GraphicsAssigner
         /// </summary>
         private AutoEventAssignerControl helperControl;
 
-        public MethodEditor(string funcName, AssignerRegularity regularity, int regular, int strip, string functionName, LedColourType colour = LedColourType.Off)
-            : base(funcName, regularity, regular, strip, DisplayAs.AsLed, new LedValueEventArgs(LedStatus.Off), InputValidity.Analog, OutputValidity.Any, DisplayUnits.Numeric, colour, true)
+        public MethodEditor(string funcName, AssignerRegularity regularity, int regular, int strip, string functionName, LedColourType colour = LedColourType.NotSet)
+            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Create(LedStatus.Off), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, colour, true)
         {
-            helperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.AssignTreeNode, 0, 0);
+            helperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             helperControl.DisplayChanged += RouteNamesChanged;
             // The target is found by name: the function name with " Route Names" appended, for
             // example "Aux1 Route Names".
-            Assigner.TheAssigner.AssignByName(helperControl, functionName + " Route Names", regularity, regular, strip, AssignerFunctionLocation.ThisStrip);
+            Assigner.TheAssigner.AssignByName(helperControl, functionName + " Route Names", regularity, regular, strip, AssignerFunctionLocation.Here);
         }
 
         private void RouteNamesChanged(object sender, ValueEventArgs e)
         {
-            this.SendToDisplays(new LedValueEventArgs(GetStatus(e)));
+            this.SendToDisplays(LedValueEventArgs.Create(GetStatus(e)));
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace GraphicsAssigner
                 // A null list is treated the same as an empty one.
                 if (names != null && names.Count != 0)
                 {
-                    return LedStatus.OnSteady;
+                    return LedStatus.On;
                 }
                 return LedStatus.Off;
             }
@@ -53,7 +53,7 @@ namespace GraphicsAssigner
             {
                 if (!string.IsNullOrEmpty(text.TxtValue))
                 {
-                    return LedStatus.OnSteady;
+                    return LedStatus.On;
                 }
                 return LedStatus.Off;
             }

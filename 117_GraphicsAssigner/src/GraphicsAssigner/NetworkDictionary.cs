@@ -9,7 +9,7 @@ namespace GraphicsAssigner
         private readonly LayerManager m_layerManager;
 
         public NetworkDictionary(LayerManager layerManager)
-            : base("LayerPush", AssignerRegularity.Layer, 0, 0, DisplayAs.Push, null, InputValidity.InputOrOutputValid, OutputValidity.InputOrOutputValid, DisplayUnits.None, LedColourType.None, true)
+            : base("LayerPush", AssignerRegularity.PerLayer, 0, 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             m_layerManager = layerManager;
         }

@@ -30,7 +30,7 @@ namespace GraphicsAssigner
         {
             this.tileId = tileId;
             var spillInfo = new AutoEventAssignerControl(
-                "GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.ConfidenceMonitor, 0, 0);
+                "GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.PerConsole, 0, 0);
             spillInfo.DisplayChanged += OnSpillInfoChanged;
             spillInfoControl = spillInfo;
 
@@ -40,10 +40,10 @@ namespace GraphicsAssigner
             for (var i = 1; i <= UISizes.MaxChannelViews; i++)
             {
                 var tileCallToScreenMessageBox = new AutoEventAssignerControl(
-                    "GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.ConfidenceMonitor, 0, i);
+                    "GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.PerConsole, 0, i);
                 tileCallToScreenMessageBox.DisplayChanged += OnTileCalledToScreenChanged;
                 Assigner.TheAssigner.AssignByName(tileCallToScreenMessageBox,
-                    "TileIdCalledToScreen", AssignerRegularity.ConfidenceMonitorSource, 0, i);
+                    "TileIdCalledToScreen", AssignerRegularity.PerConsole, 0, i);
             }
         }
 
@@ -59,7 +59,7 @@ namespace GraphicsAssigner
             // unassigned rather than left pointing at the old screen.
             if (screenIndex != null)
             {
-                Assigner.TheAssigner.AssignByName(spillInfoControl, "SpillInfo", AssignerRegularity.ConfidenceMonitorAck, 0,
+                Assigner.TheAssigner.AssignByName(spillInfoControl, "SpillInfo", AssignerRegularity.PerConsole, 0,
                     screenIndex.Value);
             }
             else

@@ -30,17 +30,17 @@ namespace GraphicsAssigner
         public OptionsSetServerLayout(string name, int signalNumber,
                               AssignerRegularity regularity,
                               int function) : base(
-            name, regularity, signalNumber, function, DisplayAs.Hexadecimal, null,
-            InputValidity.DontCare, OutputValidity.DontCare, DisplayUnits.Source,
-            LedColourType.TouchScreenButton, true)
+            name, regularity, signalNumber, function, DisplayAs.DisplayAsInt, null,
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet, true)
         {
             this.masterSwitch = new AutoEventAssignerControl
                 (name + "_MasterSwitchCtrl",
-                 AssignerRegularity.Hexadecimal, 0, 0);
+                 AssignerRegularity.PerConsole, 0, 0);
             
             this.setupSwitch = new AutoEventAssignerControl
                 (name + "_MasterSetupSwitchControl", 
-                 AssignerRegularity.Hexadecimal, 0, 0);
+                 AssignerRegularity.PerConsole, 0, 0);
             
             // Observe helper events
             this.masterSwitch.PrepareChanged += this.OnMasterPrepareChanged;
@@ -52,15 +52,15 @@ namespace GraphicsAssigner
             // Connect to helper control
             Assigner.TheAssigner.AssignByName
                 (this.masterSwitch, "MuteGroupingMasterSwitch",
-                 AssignerRegularity.MuteGroup, 0, function,
-                 AssignerFunctionLocation.MuteGroup1);
+                 AssignerRegularity.PerMuteGroup, 0, function,
+                 AssignerFunctionLocation.Here);
 
             // The setup switch is assigned to its own location, so it can light and take input
             // separately from the master switch.
             Assigner.TheAssigner.AssignByName
                 (this.setupSwitch, "MuteGroupingMasterSetupSwitch",
-                 AssignerRegularity.MuteGroupSetup, 0, function,
-                 AssignerFunctionLocation.MuteGroup2);
+                 AssignerRegularity.PerConsole, 0, function,
+                 AssignerFunctionLocation.Here);
         }
         
         /// <summary>
@@ -115,7 +115,7 @@ namespace GraphicsAssigner
         {
             // Setup takes priority whenever it shows a real state; Unknown and Off both fall back
             // to the master status.
-            if (this.setupStatus != LedStatus.Unknown &&
+            if (this.setupStatus != LedStatus.NotSet &&
                 this.setupStatus != LedStatus.Off)
             {
                 this.SendToDisplays(this.setupStatus.ToLedValueEventArgs());

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 namespace GraphicsAssigner
 {
@@ -15,10 +15,10 @@ namespace GraphicsAssigner
         /// Initialize the function
         /// </summary>
         public OutlineEventArgs(string name, AssignerRegularity regularity, int location, int index,
-            string legendFormat, AssignerRegularity numberRegularity, LedColourType ledColour = LedColourType.None)
+            string legendFormat, AssignerRegularity numberRegularity, LedColourType ledColour = LedColourType.NotSet)
             : base(name, regularity, location, index,
-                   DisplayAs.Legend, null, InputValidity.NoneDefaultValue,
-                   OutputValidity.Specialized, DisplayUnits.Multiplier, ledColour)
+                   DisplayAs.DisplayAsString, null, InputValidity.InputValid,
+                   OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, ledColour)
         {
             // These fields must be set before the legend is built, and before MapChanged can fire.
             this.legendFormat = legendFormat;
@@ -26,7 +26,7 @@ namespace GraphicsAssigner
             displayNumber = index;
             
             // With None, the index is shown as it stands and the legend never follows renumbering.
-            if (numberRegularity != AssignerRegularity.None)
+            if (numberRegularity != AssignerRegularity.NotSet)
             {
                 displayNumber = PathNumMapViewer.TheViewer.GetDisplayNumber(numberRegularity, index);
                 PathNumMapViewer.TheViewer.MapChanged += OnMapChanged;
@@ -58,7 +58,7 @@ namespace GraphicsAssigner
                     string numberString = (displayNumber == -1) ? "-" : displayNumber.ToString();
                     string legend = String.Format(legendFormat, numberString);
 
-                    base.ReplaceLegend(legend, 0);
+                    base.ReplaceLegends(new[] { legend });
                     SendToDisplays(new TextValueEventArgs(legend));
                 }
             }

@@ -11,15 +11,15 @@ namespace GraphicsAssigner
         public PageAttributeMemoryResolver(string name)
             : base(
                 name + ".SelectedIndex",
-                AssignerRegularity.Free3,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.Value10BitDialDefaultZero,
+                DisplayAs.DisplayAsInt,
                 null,
-                InputValidity.Invalid,
-                OutputValidity.Valid,
-                DisplayUnits.Up,
-                LedColourType.Off)
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet)
         {
         }
 

@@ -24,22 +24,22 @@ namespace GraphicsAssigner
         private int strip;
 
         public PageTree(string funcName, int regular, AssignerRegularity regularity, int strip)
-            : base(funcName, regularity, regular, strip, DisplayAs.AsString, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             this.regular = regular;
             this.regularity = regularity;
             this.strip = strip;
-            viewHelperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.AssignTreeNode, 0, 0);
-            selectHelperControl = new AutoEventAssignerControl(funcName + "_HelperSelectControl", AssignerRegularity.AssignTreeNode, 0, 0);
+            viewHelperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+            selectHelperControl = new AutoEventAssignerControl(funcName + "_HelperSelectControl", AssignerRegularity.PerConsole, 0, 0);
             viewHelperControl.DisplayChanged += SelectedViewChanged;
-            Assigner.TheAssigner.AssignByName(viewHelperControl, "SelectedSSFavoriteView", this.regularity, this.regular, this.strip, AssignerFunctionLocation.PrimaryFunctionOnThisStrip);
+            Assigner.TheAssigner.AssignByName(viewHelperControl, "SelectedSSFavoriteView", this.regularity, this.regular, this.strip, AssignerFunctionLocation.Here);
         }
 
         private void SelectedViewChanged(object sender, ValueEventArgs e)
         {
             // The selected view's text is used as a function name, so the switch follows whatever
             // that view names.
-            Assigner.TheAssigner.AssignByName(selectHelperControl, (e as TextValueEventArgs).TxtValue, regularity, regular, strip, AssignerFunctionLocation.PrimaryFunctionOnThisStrip);
+            Assigner.TheAssigner.AssignByName(selectHelperControl, (e as TextValueEventArgs).TxtValue, regularity, regular, strip, AssignerFunctionLocation.Here);
         }
         protected override void Input(ValueEventArgs e)
         {

@@ -20,12 +20,12 @@ namespace GraphicsAssigner
                 regularity, 
                 regular, 
                 index, 
-                DisplayAs.Value10BitDialDefaultZero, 
+                DisplayAs.DisplayAsInt, 
                 new IntValueEventArgs(-1),
-                InputValidity.Valid,
-                OutputValidity.Valid,
-                DisplayUnits.Up,
-                LedColourType.Off){}
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet){}
 
         /// <summary>
         /// Shared between registration and input threads, so every access takes a lock on the set

@@ -83,7 +83,7 @@ namespace GraphicsAssigner
 
             // The control id is fixed per bay; only the function it is linked to changes.
             this.controlId = new ControlId("SelectedLayerBankCtrl",
-                                           AssignerRegularity.Assigner,
+                                           AssignerRegularity.PerAssigner,
                                            this.layerBankIndex,
                                            0);
 
@@ -177,27 +177,27 @@ namespace GraphicsAssigner
 
             switch (this.appNetworkMode)
             {
-                case AppNetworkMode.LocalOnly:
+                case AppNetworkMode.Local:
                     // Local mode keeps the connection index unchanged, e.g. index 3 gives server
                     // regular 3.
-                    this.AssignConfiguration(new FunctionId("LayerBankSetting", AssignerRegularity.Assigner, this.localFunctionIndex, this.serverFunctionIndex + LocalOnlyOffset));
+                    this.AssignConfiguration(new FunctionId("LayerBankSetting", AssignerRegularity.PerAssigner, this.localFunctionIndex, this.serverFunctionIndex + LocalOnlyOffset));
                     return;
 
-                case AppNetworkMode.SharedOnly:
+                case AppNetworkMode.Remote:
                     // Shared mode shifts the connection index into its own range, e.g. index 3
                     // gives 1003, so shared and local settings never share an id while indexes
                     // stay below 1000.
                     this.serverFunctionIndex = this.serverFunctionIndex + SharedOnlyOffset;
-                    this.AssignConfiguration(new FunctionId("LayerBankSetting", AssignerRegularity.Assigner, this.localFunctionIndex, this.serverFunctionIndex));
+                    this.AssignConfiguration(new FunctionId("LayerBankSetting", AssignerRegularity.PerAssigner, this.localFunctionIndex, this.serverFunctionIndex));
                     return;
 
                 // Any other mode unlinks the control by assigning the assigner's no-function id.
                 default:
                     // Undefined, remove this parameter.
                     Assigner.TheAssigner.AssignById(this.controlId,
-                                                    AssignerControlLocation.Source,
+                                                    AssignerControlLocation.Here,
                                                     Assigner.TheAssigner.NoFunction.Id,
-                                                    AssignerFunctionLocation.Source);
+                                                    AssignerFunctionLocation.AudioServer);
                     break;
             }
         }
@@ -214,9 +214,9 @@ namespace GraphicsAssigner
 
             // Relinking replaces whatever function the control held before.
             Assigner.TheAssigner.AssignById(this.controlId,
-                                            AssignerControlLocation.Source,
+                                            AssignerControlLocation.Here,
                                             layerBankFunctionId,
-                                            AssignerFunctionLocation.Destination);
+                                            AssignerFunctionLocation.Here);
         }
 
         #endregion

@@ -16,7 +16,7 @@ namespace GraphicsAssigner
         /// <param name="regular">The path number.</param>
         /// <param name="index">The assignment index.</param>
         public PartitionService(string name,
-                                AssignerRegularity regularity = AssignerRegularity.Master,
+                                AssignerRegularity regularity = AssignerRegularity.PerMaster,
                                 int regular = 0,
                                 int index = 0)
             : base(
@@ -24,12 +24,12 @@ namespace GraphicsAssigner
                 regularity,
                 regular,
                 index,
-                DisplayAs.SelectedPath,
+                DisplayAs.DisplayAsRegularityAndRegular,
                 noPath,
-                InputValidity.ContinuousSingleValue,
-                OutputValidity.MultipleRegulars,
-                DisplayUnits.None,
-                LedColourType.OffBrightBlueBright,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Blue,
                 true
                 )
         {
@@ -41,7 +41,7 @@ namespace GraphicsAssigner
         /// Value used when no path is selected.
         /// </summary>
         private static readonly RegularityRegularValueEventArgs noPath =
-            new RegularityRegularValueEventArgs(AssignerRegularity.None, 0);
+            new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
         /// <summary>
         /// Displays the incoming path.

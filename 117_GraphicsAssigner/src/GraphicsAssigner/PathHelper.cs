@@ -12,7 +12,7 @@ namespace GraphicsAssigner
     public class PathHelper : AssignerFunction
     {
         public PathHelper()
-            : base("ZeroIntList",  AssignerRegularity.AssignNamedInput, 0, 0, DisplayAs.AsString, new IntListValueEventArgs(new List<int>()), InputValidity.Analog, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+            : base("ZeroIntList",  AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new IntListValueEventArgs(new List<int>()), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         { }
 
         protected override void Input(ValueEventArgs e) { }

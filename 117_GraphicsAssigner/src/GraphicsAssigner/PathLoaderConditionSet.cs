@@ -17,7 +17,7 @@ namespace GraphicsAssigner
             // Position within the bank block: each block spans 12 regulars, starting at 1. If
             // ToIndex returns 2, the offset is 25, so regular 25 gives position 0 and regular 36
             // gives position 11.
-            var offset = AssignerRegularityHelper.ToIndex(AssignerRegularity.GlobalWritableDependent, index) * 12 + 1;
+            var offset = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerConsole, index) * 12 + 1;
             _position = id.Regular - offset;
 
             _control = new ImageTokenConditionSet(id, this);

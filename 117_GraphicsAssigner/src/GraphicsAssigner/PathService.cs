@@ -18,9 +18,9 @@ namespace GraphicsAssigner
         /// <param name="childHandler">UI configuration Id</param>
         /// <param name="sessionPosition">assigner Regularity is shown as 'MF', 'FF', etc.</param>
         public PathService(string childHandler, bool sessionPosition)
-            : base(childHandler, AssignerRegularity.MasterFader, 0, 0, DisplayAs.Led,
-                new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.None)),  //s = 4 or 8 character - can change at runtime
-                InputValidity.Long, OutputValidity.Short, DisplayUnits.Count, LedColourType.None, true)
+            : base(childHandler, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch,
+                new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.NotSet)),  //s = 4 or 8 character - can change at runtime
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             longLabel = sessionPosition;
         }

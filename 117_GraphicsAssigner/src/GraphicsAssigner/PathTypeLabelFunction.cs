@@ -8,7 +8,7 @@ namespace GraphicsAssigner
     /// </summary>
     public class PathTypeLabelFunction : AssignerFunction
     {
-        public PathTypeLabelFunction(string name, bool longLabel) : base(name, AssignerRegularity.All, 0, 0, DisplayAs.AlphaText, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.NoRegularity)), InputValidity.Any, OutputValidity.Both, DisplayUnits.Absolute, LedColourType.IndicatorPalette, true)
+        public PathTypeLabelFunction(string name, bool longLabel) : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.NotSet)), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             this.longLabel = longLabel;
         }

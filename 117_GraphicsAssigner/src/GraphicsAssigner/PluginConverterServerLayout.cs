@@ -39,15 +39,15 @@ namespace GraphicsAssigner
             public ToolbarSettingsServerLayout(string name)
                 : base(
                 name,
-                AssignerRegularity.Regions,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.Float,
+                DisplayAs.DisplayAsReal,
                 new LayerPositionValueEventArgs(),
-                InputValidity.Regardless,
-                OutputValidity.Regardless,
-                DisplayUnits.None,
-                LedColourType.RedIsOn,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Red,
                 true)
             {
             }

@@ -17,26 +17,26 @@ namespace GraphicsAssigner
         /// <param name="userDataAvailable">function Id of the third monitored LED</param>
         public PluginLayout(string childHandler, NetworkFunctionId sessionPosition,
                                     NetworkFunctionId idInstance, NetworkFunctionId userDataAvailable)
-            : base(childHandler, AssignerRegularity.MasterFader, 0, 0, DisplayAs.Led,
-                new LedValueEventArgs(LedStatus.Off, LedColourType.None, LedColourType.None), InputValidity.Long, OutputValidity.Short, DisplayUnits.Count, LedColourType.None, true)
+            : base(childHandler, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch,
+                LedValueEventArgs.Create(LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            lockModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Function, 0, 0);
+            lockModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             lockModeControl.DisplayChanged += OnLockModeChanged;
             // Each monitored LED is watched through its own control, assigned at that LED's
             // location.
             Assigner.TheAssigner.AssignById(lockModeControl, sessionPosition, sessionPosition.Location);
 
-            lockStateControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Function, 0, 0);
+            lockStateControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             lockStateControl.DisplayChanged += OnLockStateChanged;
             Assigner.TheAssigner.AssignById(lockStateControl, idInstance, idInstance.Location);
 
-            setupModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Function, 0, 0);
+            setupModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             setupModeControl.DisplayChanged += OnSetupModeChanged;
             Assigner.TheAssigner.AssignById(setupModeControl, userDataAvailable, userDataAvailable.Location);
         }
         #region "Fields"
-        static readonly LedValueEventArgs ledOn = new LedValueEventArgs(LedStatus.On1, LedColourType.None, LedColourType.None);
-        static readonly LedValueEventArgs ledOff = new LedValueEventArgs(LedStatus.Off, LedColourType.None, LedColourType.None);
+        static readonly LedValueEventArgs ledOn = LedValueEventArgs.Create(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
+        static readonly LedValueEventArgs ledOff = LedValueEventArgs.Create(LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet);
         readonly AutoEventAssignerControl lockModeControl;
         readonly AutoEventAssignerControl lockStateControl;
         readonly AutoEventAssignerControl setupModeControl;

@@ -61,7 +61,7 @@ namespace GraphicsAssigner
             // This control is detached until AssignSpillInfo binds it to the tile this session is
             // called to.
             var spillInfoControl = new AutoEventAssignerControl("GroupAssignerSpillHelper.SpillInfo",
-                AssignerRegularity.Detached, 0, 0);
+                AssignerRegularity.PerConsole, 0, 0);
             spillInfoControl.DisplayChanged += OnSpillInfoDisplayChanged;
             spillInfo = spillInfoControl;
 
@@ -70,12 +70,12 @@ namespace GraphicsAssigner
             for (int index = 1; index <= UISizes.MaxChannelViews; index++)
             {
                 var tilecalledtoscreenfunction = new AutoEventAssignerControl(
-                    "GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.Detached, 0, index);
+                    "GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.PerConsole, 0, index);
 
                 tilecalledtoscreenfunction.DisplayChanged += OnTileCallToScreenDisplayChanged;
                 // Each listener reports which session its tile currently shows, and feeds
                 // tileSessions.
-                Assigner.TheAssigner.AssignByName(tilecalledtoscreenfunction, "TileIdCalledToScreen", AssignerRegularity.Float, 0, index, AssignerFunctionLocation.SignalGroup);
+                Assigner.TheAssigner.AssignByName(tilecalledtoscreenfunction, "TileIdCalledToScreen", AssignerRegularity.PerConsole, 0, index, AssignerFunctionLocation.Here);
             }            
         }
 
@@ -101,12 +101,12 @@ namespace GraphicsAssigner
             {
                 // Only one tile carries the spill info at a time; reassigning moves it from any
                 // earlier tile.
-                Assigner.TheAssigner.AssignByName(spillInfo, "SpillInfo", AssignerRegularity.Index, 0, tileIndex.Value, AssignerFunctionLocation.SignalGroup);
+                Assigner.TheAssigner.AssignByName(spillInfo, "SpillInfo", AssignerRegularity.PerConsole, 0, tileIndex.Value, AssignerFunctionLocation.Here);
             }
             else
             {
                 // No current call to screen, disassign...
-                Assigner.TheAssigner.AssignById(spillInfo, CommonFunctionIds.NoFunctionId, AssignerFunctionLocation.Touchpanel);
+                Assigner.TheAssigner.AssignById(spillInfo, CommonFunctionIds.NoFunctionId, AssignerFunctionLocation.Here);
             }
         }
 

@@ -18,13 +18,13 @@ namespace GraphicsAssigner
         private AutoEventAssignerControl helperControl;
 
         public PluginSerializer(string funcName, int regular, AssignerRegularity regularity, int strip, string viewName)
-            : base(funcName, regularity, regular, strip, DisplayAs.AsString, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             this.viewName = viewName;
-            helperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.AssignTreeNode, 0, 0);
+            helperControl = new AutoEventAssignerControl(funcName + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             helperControl.DisplayChanged += SelectedViewChanged;
             // Listens to the selected favourite view on the primary function of this strip.
-            Assigner.TheAssigner.AssignByName(helperControl, "SelectedSSFavoriteView", regularity, regular, strip, AssignerFunctionLocation.PrimaryFunctionOnThisStrip);
+            Assigner.TheAssigner.AssignByName(helperControl, "SelectedSSFavoriteView", regularity, regular, strip, AssignerFunctionLocation.Here);
         }
 
         private void SelectedViewChanged(object sender, ValueEventArgs e)
@@ -34,13 +34,13 @@ namespace GraphicsAssigner
             // throws.
             if ((e as TextValueEventArgs).TxtValue == viewName)
             {
-                s = LedStatus.OnSteady;
+                s = LedStatus.On;
             }
             else 
             {
                 s = LedStatus.Off;
             }
-            this.SendToDisplays(new LedValueEventArgs(s));
+            this.SendToDisplays(LedValueEventArgs.Create(s));
         }
         /// <summary>
         /// Any input, not just switch presses, selects this view.

@@ -10,13 +10,13 @@ namespace GraphicsAssigner
         /// ignored.
         /// </summary>
         public ProcessEditorConditionInfo(string uiGroupName) :
-            base(uiGroupName + ".SelectedIndex", AssignerRegularity.Global, 0, 0,
-            DisplayAs.SignedNumber,
+            base(uiGroupName + ".SelectedIndex", AssignerRegularity.PerConsole, 0, 0,
+            DisplayAs.DisplayAsInt,
             null,
-            InputValidity.Undefined,
-            OutputValidity.Both,
-            DisplayUnits.Value,
-            LedColourType.Undefined)
+            InputValidity.InputValidUnknown,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet)
         {
         }
 

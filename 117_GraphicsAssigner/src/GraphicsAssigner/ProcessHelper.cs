@@ -1,7 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Graphics;
 
 namespace GraphicsAssigner
 {
@@ -15,20 +14,20 @@ namespace GraphicsAssigner
         private AutoEventAssignerControl currentQuery;
 
         public ProcessHelper(string childHandler, int sessionPosition, AssignerRegularity idInstance, int userDataAvailable, string containerInstance)
-            : base(childHandler, idInstance, sessionPosition, userDataAvailable, DisplayAs.Kpad, null, InputValidity.SingleChannel,
-                   OutputValidity.SingleChannel, DisplayUnits.Analogue, LedColourType.None, true)
+            : base(childHandler, idInstance, sessionPosition, userDataAvailable, DisplayAs.DisplayAsReal, null, InputValidity.InputValid,
+                   OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             this.parentVersion = containerInstance;
-            this.currentQuery = new AutoEventAssignerControl(childHandler + "_HelperCtrl", AssignerRegularity.NoGroup, 0, 0);
+            this.currentQuery = new AutoEventAssignerControl(childHandler + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             ((EventAssignerControl)this.currentQuery).DisplayChanged += this.HideOptions;
-            Assigner.TheAssigner.AssignByName(this.currentQuery, "SelectedSSFavoriteView", idInstance, sessionPosition, userDataAvailable, AssignerFunctionLocation.StartPosition5);
+            Assigner.TheAssigner.AssignByName(this.currentQuery, "SelectedSSFavoriteView", idInstance, sessionPosition, userDataAvailable, AssignerFunctionLocation.Here);
         }
 
         private void HideOptions(object childHandler, ValueEventArgs sessionPosition)
         {
             // A non-text value makes this cast throw.
-            LedStatus leds = ((TextValueEventArgs)sessionPosition).TxtValue == this.parentVersion ? LedStatus.Flashing : LedStatus.ON;
-            this.SendToDisplays(new LedValueEventArgs(leds, LedColourType.None, LedColourType.None));
+            LedStatus leds = ((TextValueEventArgs)sessionPosition).TxtValue == this.parentVersion ? LedStatus.Flash : LedStatus.On;
+            this.SendToDisplays(LedValueEventArgs.Create(leds, LedColourType.NotSet, LedColourType.NotSet));
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace GraphicsAssigner
 		/// <summary>
 		/// Slow flashing between Colour6 and Colour1, shown while swap is pressed.
 		/// </summary>
-		private static readonly LedValueEventArgs swapBankLed = LedValueEventArgs.Create(LedStatus.FlashingSlow, LedColourType.Colour6, LedColourType.Colour1);
+		private static readonly LedValueEventArgs swapBankLed = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.NotSet, LedColourType.NotSet);
 		private static readonly LedValueEventArgs ledOff = LedValueEventArgs.Off;
 
 		private bool isCallInverted = false;
@@ -34,15 +34,15 @@ namespace GraphicsAssigner
 			this.layerSelectionBlock = layerSelectionBlock;
 			this.bankIndex = bankIndex;
 			this.bankColorFunction = new ReadonlyLedAssignerFunction(
-				"BankColor", AssignerRegularity.Regular, regular, bankIndex, LedStatus.Off);
+				"BankColor", AssignerRegularity.PerConsole, regular, bankIndex, LedStatus.Off);
 			this.bankNameFunction = new StringDisplayAssignerFunction(
-				"BankName", AssignerRegularity.Regular, regular, bankIndex);
+				"BankName", AssignerRegularity.PerConsole, regular, bankIndex);
 			this.bankCallFunction = new PressReleaseFunction(
-				"BankCall", AssignerRegularity.Regular, regular, bankIndex);
+				"BankCall", AssignerRegularity.PerConsole, regular, bankIndex);
 			this.bankCallFunction.AddLegend("Call");
 			this.bankCallFunction.OnPressed += this.OnBankCallPressed;
 			this.swapBankFunction = new PressReleaseFunction(
-				"AssignSwapBank", AssignerRegularity.Regular, regular, bankIndex);
+				"AssignSwapBank", AssignerRegularity.PerConsole, regular, bankIndex);
 			// Plain assignment replaces any earlier handler, unlike the += used for the call
 			// press.
 			this.swapBankFunction.OnPressed = this.OnSwapBankPressed;
@@ -78,14 +78,14 @@ namespace GraphicsAssigner
 										 "Bank selection block {0} disabled", this.bankIndex);
 
 			// Turn off BankColor included indication
-			this.bankColorFunction.SetOutputValidity(OutputValidity.Invalid);
+			this.bankColorFunction.SetOutputValidity(OutputValidity.OutputInvalid);
 			// Validity is cleared before the LED is turned off so the indication is dropped.
 			this.bankColorFunction.SendToDisplays(ledOff);
 
 			// Do not allow button operation
-			this.bankCallFunction.SetOutputValidity(OutputValidity.Invalid);
+			this.bankCallFunction.SetOutputValidity(OutputValidity.OutputInvalid);
 			// Both directions are invalidated so presses are rejected and the LED is not shown.
-			this.bankCallFunction.SetInputValidity(InputValidity.Invalid);
+			this.bankCallFunction.SetInputValidity(InputValidity.InputInvalid);
 
 			// Remove bank name and number indication
 			this.bankNameFunction.SendToDisplays(new TextValueEventArgs(string.Empty));
@@ -107,12 +107,12 @@ namespace GraphicsAssigner
 										 "Bank selection block {0} enabled", this.bankIndex);
 
 			// Turn on BankColor included indication
-			this.bankColorFunction.SetOutputValidity(OutputValidity.Valid);
+			this.bankColorFunction.SetOutputValidity(OutputValidity.OutputValid);
 			// The bank colour is lit steady with Colour1 as second colour.
-			this.bankColorFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.Colour1));
+			this.bankColorFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.NotSet));
 			// Allow button operation
-			this.bankCallFunction.SetOutputValidity(OutputValidity.Valid);
-			this.bankCallFunction.SetInputValidity(InputValidity.Valid);
+			this.bankCallFunction.SetOutputValidity(OutputValidity.OutputValid);
+			this.bankCallFunction.SetInputValidity(InputValidity.InputValid);
 
 			// Set bank name and number
 			this.bankNameFunction.SendToDisplays(new TextValueEventArgs(bankName));

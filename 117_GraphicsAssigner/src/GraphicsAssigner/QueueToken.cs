@@ -52,15 +52,15 @@ namespace GraphicsAssigner
                       , AssignerFunctionLocation insertOffset
                       )
       : base( identifier
-            , DisplayAs.ScopeFlashName
+            , DisplayAs.DisplayAsStringList
             , new StringListValueEventArgs()
-            , InputValidity.RequireInput
-            , OutputValidity.ValueOnly
+            , InputValidity.InputValid
+            , OutputValidity.OutputValid
             )
     {
       // The helper follows prepare data, not values, because the option list and base colour
       // travel in PrepareChanged.
-      helperControl = new AutoEventAssignerControl(identifier.Name + "_HelperCtrl", AssignerRegularity.Formats, 0, 0);
+      helperControl = new AutoEventAssignerControl(identifier.Name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
       helperControl.PrepareChanged += RebuildOptions;
 
       //Add Legend - not called in base class because base class MIGHT create directly in constructor.

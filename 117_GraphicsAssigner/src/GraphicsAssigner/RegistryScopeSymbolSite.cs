@@ -24,8 +24,8 @@ namespace GraphicsAssigner
         /// <summary>
         /// Flashes red while this bank is being assigned as the swap bank.
         /// </summary>
-        private static readonly LedValueEventArgs swapBankLed = LedValueEventArgs.Create(LedStatus.Flashing,
-            LedColourType.Red, LedColourType.Off);
+        private static readonly LedValueEventArgs swapBankLed = LedValueEventArgs.Create(LedStatus.Flash,
+            LedColourType.Red, LedColourType.NotSet);
 
         private static readonly LedValueEventArgs offLed = LedValueEventArgs.Off;
 
@@ -44,19 +44,19 @@ namespace GraphicsAssigner
             bankIndex = index;
 
             bankColor = new ReadonlyLedAssignerFunction("BankColor",
-                AssignerRegularity.ConfidenceMonitorDestination, regular, index);
+                AssignerRegularity.PerBay, regular, index);
             bankName = new StringDisplayAssignerFunction("BankName",
-                AssignerRegularity.ConfidenceMonitorDestination,
+                AssignerRegularity.PerBay,
                 regular, index);
 
             bankCall = new PressReleaseFunction("BankCall",
-                AssignerRegularity.ConfidenceMonitorDestination,
+                AssignerRegularity.PerBay,
                 regular, index);
             bankCall.AddLegend("Call");
             bankCall.OnPressed += OnBankCallPressed;
 
             assignSwapBank = new PressReleaseFunction("AssignSwapBank",
-                AssignerRegularity.ConfidenceMonitorDestination, regular, index);
+                AssignerRegularity.PerBay, regular, index);
             // Assigned with = rather than +=, so these replace any handler already on the swap
             // key.
             assignSwapBank.OnPressed = OnAssignSwapBankPressed;
@@ -89,11 +89,11 @@ namespace GraphicsAssigner
         {
             logger.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} disabled", new object[] { bankIndex });
 
-            bankColor.SetOutputValidity(OutputValidity.Unknown);
+            bankColor.SetOutputValidity(OutputValidity.OutputValidUnknown);
             bankColor.SendToDisplays(offLed);
 
-            bankCall.SetOutputValidity(OutputValidity.Unknown);
-            bankCall.SetInputValidity(InputValidity.Unknown);
+            bankCall.SetOutputValidity(OutputValidity.OutputValidUnknown);
+            bankCall.SetInputValidity(InputValidity.InputValidUnknown);
             bankName.SendToDisplays(new TextValueEventArgs(string.Empty));
             assignSwapBank.SetValidity(false);
         }
@@ -106,11 +106,11 @@ namespace GraphicsAssigner
         {
             logger.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} enabled", new object[] { bankIndex });
 
-            bankColor.SetOutputValidity(OutputValidity.Valid);
-            bankColor.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.Off));
+            bankColor.SetOutputValidity(OutputValidity.OutputValid);
+            bankColor.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.NotSet));
 
-            bankCall.SetOutputValidity(OutputValidity.Valid);
-            bankCall.SetInputValidity(InputValidity.Valid);
+            bankCall.SetOutputValidity(OutputValidity.OutputValid);
+            bankCall.SetInputValidity(InputValidity.InputValid);
             bankName.SendToDisplays(new TextValueEventArgs(name));
             assignSwapBank.SetValidity(!disableSwapAssign);
         }

@@ -11,7 +11,7 @@ namespace GraphicsAssigner
     public class RegistrySerializerRegistryTree : AssignerFunction
     {
         public RegistrySerializerRegistryTree(string name)
-            : base(name, AssignerRegularity.Special, 0, 0, DisplayAs.String, null, InputValidity.Single, OutputValidity.Range, DisplayUnits.Unitless, LedColourType.Green)
+            : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green)
         {
         }
 

@@ -26,9 +26,9 @@ namespace GraphicsAssigner
         public RegistrySet(string name, int signalNumber,
                               AssignerRegularity regularity,
                               int function) : base(
-            name, regularity, signalNumber, function, DisplayAs.Hexadecimal, null,
-            InputValidity.DontCare, OutputValidity.DontCare, DisplayUnits.Source,
-            LedColourType.Assigner, true)
+            name, regularity, signalNumber, function, DisplayAs.DisplayAsInt, null,
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet, true)
         {
             this.signalNumber = signalNumber;
             this.regularity = regularity;
@@ -37,12 +37,12 @@ namespace GraphicsAssigner
             // Create sub-controls
 
             this.helperControl = new AutoEventAssignerControl
-                (name + "_HelperCtrl", AssignerRegularity.Hexadecimal, 0, 0);
+                (name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             // The select control is reassigned whenever the helper reports a new favourite view
             // name, so switch presses always reach the currently selected view.
             this.selectControl = new AutoEventAssignerControl
                 (name + "_HelperSelectControl", 
-                 AssignerRegularity.Hexadecimal, 0, 0);
+                 AssignerRegularity.PerConsole, 0, 0);
 
             // Observe helper event
             this.helperControl.DisplayChanged += this.OnHelperDisplayChanged;
@@ -51,7 +51,7 @@ namespace GraphicsAssigner
             Assigner.TheAssigner.AssignByName
                 (this.helperControl, "SelectedSSFavoriteView",
                  this.regularity, this.signalNumber, this.function,
-                 AssignerFunctionLocation.Favorites);
+                 AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace GraphicsAssigner
                                               (e as TextValueEventArgs).
                                               TxtValue, this.regularity, 
                                               this.signalNumber, this.function,
-                                              AssignerFunctionLocation.Favorites);
+                                              AssignerFunctionLocation.Here);
         }
         
         /// <summary>

@@ -9,11 +9,11 @@ namespace GraphicsAssigner
 		private PrepareEventArgs preparedData = null;
 
 		public ResourceHelperDatabaseEditor(FunctionId functionId, DialogInfoDatabaseEditor option)
-			: base(functionId, DisplayAs.Invisible, null,
-			InputValidity.Valid,
-			OutputValidity.Valid,
-			DisplayUnits.None,
-			LedColourType.Colour1, true)
+			: base(functionId, DisplayAs.DisplayAsString, null,
+			InputValidity.InputValid,
+			OutputValidity.OutputValid,
+			DisplayUnits.DisplayUnitsUnknown,
+			LedColourType.NotSet, true)
 		{
 			this.option = option;
 		}

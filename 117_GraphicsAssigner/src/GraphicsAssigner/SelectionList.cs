@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 namespace GraphicsAssigner
 {
@@ -18,8 +18,8 @@ namespace GraphicsAssigner
         public SelectionList(string nextPropStore, AssignerRegularity syncObjectCache, int activeManager,
             int wrapperDisposed, string firstName, bool filterInitialized)
             : base(nextPropStore, syncObjectCache, activeManager, wrapperDisposed,
-                 DisplayAs.Text, new TextValueEventArgs(string.Empty),
-                 InputValidity.AnyMessage, OutputValidity.AnyMessage, DisplayUnits.Text, 0)
+                 DisplayAs.DisplayAsString, new TextValueEventArgs(string.Empty),
+                 InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0)
         {
             format = firstName;
 
@@ -27,7 +27,7 @@ namespace GraphicsAssigner
             // regularity.
             if (filterInitialized && AssignerRegularityHelper.GetMasterRegularity(syncObjectCache) != 0)
             {
-                var masterHelper = new AutoEventAssignerControl("MasterRegularCtl", AssignerRegularity.ArrayAssigner, 0, 0);
+                var masterHelper = new AutoEventAssignerControl("MasterRegularCtl", AssignerRegularity.PerConsole, 0, 0);
                 masterHelper.DisplayChanged += OnMasterChanged;
                 Assigner.TheAssigner.AssignByName(masterHelper, "FormatMaster", syncObjectCache, activeManager, 0, AssignerFunctionLocation.ControlSurface);
             }

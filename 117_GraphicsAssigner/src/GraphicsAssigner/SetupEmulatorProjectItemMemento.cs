@@ -34,7 +34,7 @@ namespace GraphicsAssigner
             const string prefix = "FXSlots";
             CreateRackElements(prefix);
         }
-        private static readonly AssignerRegularity fxSlotRegularity = AssignerRegularity.FXSlotSYZX_Master;
+        private static readonly AssignerRegularity fxSlotRegularity = AssignerRegularity.PerRackSlot;
 
         private void CreateRackElements(string prefix)
         {

@@ -25,9 +25,9 @@ namespace GraphicsAssigner
         // Soft key groups available on this console family
         protected static readonly SoftKeyGroupId[] supportedGroups =
             Options.Options.IsLiveFamily
-                ? new[] {SoftKeyGroupId.Live, SoftKeyGroupId.LivePitch}
+                ? new[] {SoftKeyGroupId.MuteUser, SoftKeyGroupId.Menu}
                 : (Options.Options.IsBroadcastFamily
-                    ? new[] {SoftKeyGroupId.BcastFunction, SoftKeyGroupId.BcastUserFunction}
+                    ? new[] {SoftKeyGroupId.ControlUser, SoftKeyGroupId.MasterUser}
                     : new SoftKeyGroupId[] {});
         // Names given by the user to each group and slot
         protected Dictionary<Tuple<SoftKeyGroupId, int>, string> customNames;
@@ -39,10 +39,10 @@ namespace GraphicsAssigner
         /// </summary>
         protected static readonly Dictionary<SoftKeyGroupId, List<int>> slotIndices = new Dictionary<SoftKeyGroupId, List<int>>()
         {
-            {SoftKeyGroupId.Live, Enumerable.Range(1, 10).ToList()},
-            {SoftKeyGroupId.LivePitch, Enumerable.Range(1, 10).ToList()},
-            {SoftKeyGroupId.BcastFunction, Enumerable.Range(1, 4).ToList()},
-            {SoftKeyGroupId.BcastUserFunction, Enumerable.Range(1, 5).ToList()},
+            {SoftKeyGroupId.MuteUser, Enumerable.Range(1, 10).ToList()},
+            {SoftKeyGroupId.Menu, Enumerable.Range(1, 10).ToList()},
+            {SoftKeyGroupId.ControlUser, Enumerable.Range(1, 4).ToList()},
+            {SoftKeyGroupId.MasterUser, Enumerable.Range(1, 5).ToList()},
         };
 
         protected SoftKeyAssignmentsBase()
@@ -162,15 +162,15 @@ namespace GraphicsAssigner
         {
             // The regularity decides the style before the context text is checked, so these three
             // styles show the context even when it is empty.
-            if (function.Regularity == AssignerRegularity.RACK_1_6_SOFTKEYS_ASSIGN_TO_NETWORK_OR_TIMEFUNCTION)
+            if (function.Regularity == AssignerRegularity.NotSet)
             {
                 return DisplayStyle.Fire;
             }
-            else if (function.Regularity == AssignerRegularity.RACK_MATRIX_BUTTON)
+            else if (function.Regularity == AssignerRegularity.PerEvent)
             {
                 return DisplayStyle.Event;
             }
-            else if (function.Regularity == AssignerRegularity.EFFECT_1_8_ITEM_INDEX)
+            else if (function.Regularity == AssignerRegularity.NotSet)
             {
                 return DisplayStyle.Effect;
             }

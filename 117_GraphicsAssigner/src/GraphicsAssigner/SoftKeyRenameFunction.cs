@@ -9,7 +9,7 @@ namespace GraphicsAssigner
     public class SoftKeyRenameFunction : AssignerFunction
     {
         public SoftKeyRenameFunction(SoftKeyGroupId groupId, int index)
-            : base(groupId + "_SoftKeysRenameUpdate", AssignerRegularity.META_OBJECT, 0, index, DisplayAs.UI_WINDOW, null, InputValidity.VALUE, OutputValidity.NONE, DisplayUnits.UNKNOWN, LedColourType.OFF, true)
+            : base(groupId + "_SoftKeysRenameUpdate", AssignerRegularity.PerSoftKey, 0, index, DisplayAs.DisplayAsSoftKeyRename, null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -9,7 +9,7 @@ namespace GraphicsAssigner
     public class SoftKeyReplacementFunction : AssignerFunction
     {
         public SoftKeyReplacementFunction(SoftKeyGroupId groupId, int index)
-            : base(groupId + "_SoftKeysReplacementUpdate", AssignerRegularity.META_OBJECT, 0, index, DisplayAs.UI_MENU, null, InputValidity.VALUE, OutputValidity.NONE, DisplayUnits.UNKNOWN, LedColourType.OFF, true)
+            : base(groupId + "_SoftKeysReplacementUpdate", AssignerRegularity.PerSoftKey, 0, index, DisplayAs.DisplayAsSoftKeyReplacement, null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -64,7 +64,7 @@ namespace GraphicsAssigner
             // any tile id has been given to ClosePartition.
             this.bayIndex = bayIndex;
             this.regular = bayIndex;
-            this.controlId = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.Set, this.bayIndex, 0);
+            this.controlId = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.PerBay, this.bayIndex, 0);
             // Subscribe before the direct call below, so a mode change that lands during
             // construction is still seen and nothing is missed between the two.
             AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ValueChanged += this.AppModeData_ValueChanged;
@@ -137,20 +137,20 @@ namespace GraphicsAssigner
             // never applied twice; with no index, layer bank 1 is used.
             this.layerBankNumber = this.serverFunctionIndex ?? 1;
 
-            if (this.appNetworkMode == AppNetworkMode.ConsoleMode)
+            if (this.appNetworkMode == AppNetworkMode.Local)
             {
                 this.AssignNetworkFunction(
                     new NetworkFunctionId(
                         "LayerBankSetting",
-                        AssignerRegularity.Set,
+                        AssignerRegularity.PerBay,
                         this.regular,
                         this.layerBankNumber,
-                        AssignerFunctionLocation.Router));
+                        AssignerFunctionLocation.Here));
 
                 return;
             }
 
-            if (this.appNetworkMode == AppNetworkMode.BackUpConsole)
+            if (this.appNetworkMode == AppNetworkMode.Remote)
             {
                 // Backup consoles use layer banks offset by 1000, e.g. connection index 3 becomes
                 // 1003.
@@ -159,10 +159,10 @@ namespace GraphicsAssigner
                 this.AssignNetworkFunction(
                     new NetworkFunctionId(
                         "LayerBankSetting",
-                        AssignerRegularity.Set,
+                        AssignerRegularity.PerBay,
                         this.regular,
                         this.layerBankNumber,
-                        AssignerFunctionLocation.Router));
+                        AssignerFunctionLocation.Here));
             }
             else
             {

@@ -18,8 +18,8 @@ namespace GraphicsAssigner
         private HashSet<EffectFunctionGroup> mActivities = new HashSet<EffectFunctionGroup>();
 
         public SolutionStackConditionInfo(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.SignedNumber, new IntValueEventArgs(-1),
-            InputValidity.Both, OutputValidity.Both, DisplayUnits.Value, LedColourType.Undefined)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsInt, new IntValueEventArgs(-1),
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
         }
 

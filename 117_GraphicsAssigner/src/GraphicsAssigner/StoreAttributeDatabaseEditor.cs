@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
-using PRIRORA.RalneRen.SettingsViewer;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.Severity;
 
 namespace GraphicsAssigner
@@ -33,7 +33,7 @@ namespace GraphicsAssigner
       this.bayRegular = bayRegular;
       // Until a tile is reported, the bay's own regular picks the layer bank setting.
       this.tileRegular = bayRegular;
-      this.selectedLayerBankControl = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.Real, this.bayRegular, 0);
+      this.selectedLayerBankControl = new ControlId("SelectedLayerBankCtrl", AssignerRegularity.PerBay, this.bayRegular, 0);
 
       // Subscribe first, then apply the current mode at once so the control is assigned without
       // waiting for a change.
@@ -97,24 +97,24 @@ namespace GraphicsAssigner
       // A missing connection index falls back to 1.
       this.functionIndex = this.connectionIndex ?? 1;
 
-      if (this.appMode == AppNetworkMode.Equipment)
+      if (this.appMode == AppNetworkMode.Local)
       {
-        this.AssignLayerBankSetting(new FunctionId("LayerBankSetting", AssignerRegularity.Real, this.tileRegular, this.functionIndex));
+        this.AssignLayerBankSetting(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.tileRegular, this.functionIndex));
       }
-      else if (this.appMode == AppNetworkMode.Work)
+      else if (this.appMode == AppNetworkMode.Remote)
       {
         // Work mode uses a range offset by 1000, e.g. connection index 3 gives 1003, and no index
         // gives 1001.
         this.functionIndex += 1000;
-        this.AssignLayerBankSetting(new FunctionId("LayerBankSetting", AssignerRegularity.Real, this.tileRegular, this.functionIndex));
+        this.AssignLayerBankSetting(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.tileRegular, this.functionIndex));
       }
       else
       {
         Assigner.TheAssigner.AssignById(
           this.selectedLayerBankControl,
-          AssignerControlLocation.CoreObject1,
+          AssignerControlLocation.Core1,
           Assigner.TheAssigner.NoFunction.Id,
-          AssignerFunctionLocation.Matrix1);
+          AssignerFunctionLocation.Here);
       }
     }
 
@@ -134,9 +134,9 @@ namespace GraphicsAssigner
 
       Assigner.TheAssigner.AssignById(
         this.selectedLayerBankControl,
-        AssignerControlLocation.CoreObject1,
+        AssignerControlLocation.Core1,
         function,
-        AssignerFunctionLocation.Matrix2);
+        AssignerFunctionLocation.Here);
     }
   }
 }

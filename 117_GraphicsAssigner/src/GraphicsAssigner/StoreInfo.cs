@@ -1,7 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Graphics;
 
 namespace GraphicsAssigner
 {
@@ -12,8 +11,8 @@ namespace GraphicsAssigner
     public class StoreInfo : AssignerFunction
     {
         public StoreInfo(string childHandler, AssignerRegularity sessionPosition, int idInstance, int userDataAvailable, LedColourType containerInstance)
-            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.MeterPoint, new RealValueEventArgs(0.0), InputValidity.SingleReadOnly,
-                   OutputValidity.SingleReadOnly, DisplayUnits.Analogue, containerInstance, true)
+            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.DisplayAsReal, new RealValueEventArgs(0.0), InputValidity.InputInvalid,
+                   OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, containerInstance, true)
         {
 
         }

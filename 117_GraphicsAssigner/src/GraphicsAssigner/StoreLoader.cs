@@ -13,23 +13,23 @@ namespace GraphicsAssigner
     {
         private AutoEventAssignerControl masterSwitch;
         private AutoEventAssignerControl masterSetupSwitch;
-        private LedStatus masterStatus = LedStatus.Green;
-        private LedStatus setupStatus = LedStatus.Green;
+        private LedStatus masterStatus = LedStatus.On;
+        private LedStatus setupStatus = LedStatus.On;
 
         public StoreLoader(string name, int position, AssignerRegularity id, int userdata)
-            : base(name, id, position, userdata, DisplayAs.Display22x16, null, InputValidity.Required, OutputValidity.Required, DisplayUnits.Switch, LedColourType.Monocolour, true)
+            : base(name, id, position, userdata, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // Both inner controls are created Unused with zero ids; only the AssignByName calls
             // below bind them.
-            this.masterSwitch = new AutoEventAssignerControl(name + "_MasterSwitchCtrl", AssignerRegularity.Unused, 0, 0);
-            this.masterSetupSwitch = new AutoEventAssignerControl(name + "_MasterSetupSwitchControl", AssignerRegularity.Unused, 0, 0);
+            this.masterSwitch = new AutoEventAssignerControl(name + "_MasterSwitchCtrl", AssignerRegularity.NotSet, 0, 0);
+            this.masterSetupSwitch = new AutoEventAssignerControl(name + "_MasterSetupSwitchControl", AssignerRegularity.NotSet, 0, 0);
             // Prepare state is taken from the master switch only, so setup-switch validity never
             // reaches this function.
             this.masterSwitch.PrepareChanged += new EventHandler<PrepareEventArgs>(this.OnMasterSwitchPrepareChanged);
             this.masterSwitch.DisplayChanged += new EventHandler<ValueEventArgs>(this.OnMasterSwitchDisplayChanged);
             this.masterSetupSwitch.DisplayChanged += new EventHandler<ValueEventArgs>(this.OnMasterSetupSwitchDisplayChanged);
-            Assigner.TheAssigner.AssignByName(this.masterSwitch, "MuteGroupingMasterSwitch", AssignerRegularity.GraphicsAssignerFunctionGroupId, 0, userdata, AssignerFunctionLocation.AlgorithmSignalFunction);
-            Assigner.TheAssigner.AssignByName(this.masterSetupSwitch, "MuteGroupingMasterSetupSwitch", AssignerRegularity.AssignerGroupsFunctionGroupId, 0, userdata, AssignerFunctionLocation.LocalProcessingFunction);
+            Assigner.TheAssigner.AssignByName(this.masterSwitch, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, userdata, AssignerFunctionLocation.Here);
+            Assigner.TheAssigner.AssignByName(this.masterSetupSwitch, "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, userdata, AssignerFunctionLocation.Here);
         }
 
         private void OnMasterSwitchPrepareChanged(object sender, PrepareEventArgs args)
@@ -64,13 +64,13 @@ namespace GraphicsAssigner
         /// </summary>
         private void UpdateDisplay()
         {
-            if ((this.setupStatus != LedStatus.Red) && (this.setupStatus != LedStatus.Green))
+            if ((this.setupStatus != LedStatus.On) && (this.setupStatus != LedStatus.On))
             {
-                base.SendToDisplays(new LedValueEventArgs(this.setupStatus, LedColourType.Monocolour, LedColourType.Monocolour));
+                base.SendToDisplays(LedValueEventArgs.Create(this.setupStatus, LedColourType.NotSet, LedColourType.NotSet));
             }
             else
             {
-                base.SendToDisplays(new LedValueEventArgs(this.masterStatus, LedColourType.Monocolour, LedColourType.Monocolour));
+                base.SendToDisplays(LedValueEventArgs.Create(this.masterStatus, LedColourType.NotSet, LedColourType.NotSet));
             }
         }
 
@@ -83,7 +83,7 @@ namespace GraphicsAssigner
         {
             if (args is SwitchValueEventArgs)
             {
-                if (this.setupStatus != LedStatus.Green)
+                if (this.setupStatus != LedStatus.On)
                 {
                     this.masterSetupSwitch.Send(args);
                 }

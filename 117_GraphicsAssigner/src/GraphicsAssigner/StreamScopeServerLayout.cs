@@ -49,22 +49,22 @@ namespace GraphicsAssigner
         public StreamScopeServerLayout(string name, NetworkFunctionId ledA, NetworkFunctionId ledB, NetworkFunctionId ledC)
             : base(
                 name,
-                AssignerRegularity.Regions,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.None,
+                DisplayAs.DisplayAsNothing,
                 LedValueEventArgs.Off,
-                InputValidity.Disallow,
-                OutputValidity.Regardless,
-                DisplayUnits.None,
-                LedColourType.RedIsOn,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Red,
                 true)
         {
             // Every control uses the name "Automatic" and is told apart only by the function ID it
             // is assigned to.
             this.ledAControl = new AutoEventAssignerControl(
                 "Automatic",
-                AssignerRegularity.RightPort,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             // The handler is attached before the assignment, so a value delivered during
@@ -78,7 +78,7 @@ namespace GraphicsAssigner
 
             this.ledBControl = new AutoEventAssignerControl(
                 "Automatic",
-                AssignerRegularity.RightPort,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             this.ledBControl.DisplayChanged += this.OnConditionBChanged;
@@ -90,7 +90,7 @@ namespace GraphicsAssigner
 
             this.ledCControl = new AutoEventAssignerControl(
                 "Automatic",
-                AssignerRegularity.RightPort,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             this.ledCControl.DisplayChanged += this.OnConditionCChanged;

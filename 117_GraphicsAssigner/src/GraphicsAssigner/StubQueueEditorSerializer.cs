@@ -12,7 +12,7 @@ namespace GraphicsAssigner
     {
         /// <param name="functionName"></param>
         public StubQueueEditorSerializer(string functionName)
-            : base(functionName + ".SelectedIndex", AssignerRegularity.Index, 0, 0, DisplayAs.Store, null, InputValidity.Ignore, OutputValidity.Set, DisplayUnits.Text, LedColourType.Amber, true)
+            : base(functionName + ".SelectedIndex", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsInt, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Orange, true)
         {
         }
 

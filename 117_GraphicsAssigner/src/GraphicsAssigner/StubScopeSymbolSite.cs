@@ -11,7 +11,7 @@ namespace GraphicsAssigner
         public StubScopeSymbolSite(string name)
             : base(
                 string.Concat(name, ".SelectedIndex"),
-                AssignerRegularity.ConfidenceMonitorAck, 0, 0, DisplayAs.Numeric, null, InputValidity.Unknown)
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsReal, null, InputValidity.InputValidUnknown)
         {
         }
 

@@ -27,7 +27,7 @@ namespace GraphicsAssigner
             this.group = group;
 
             // Calculate sKey number;
-            int keys_base = AssignerRegularityHelper.ToIndex(AssignerRegularity.Integer, mainAssigner) * 12 + 1;
+            int keys_base = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBay, mainAssigner) * 12 + 1;
             // Each main assigner has a block of 12 soft keys starting at base + 1. If the base is
             // 13, regular 13 gives key 0 and regular 24 gives key 11.
             this.softKeyIndex = functionId.Regular - keys_base;

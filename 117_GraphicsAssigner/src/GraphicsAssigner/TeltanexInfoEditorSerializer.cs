@@ -33,7 +33,7 @@ namespace GraphicsAssigner
         /// <summary>
         /// Slow green flashing marks a swap bank assignment that is held and not yet released.
         /// </summary>
-        private static readonly LedValueEventArgs swapBankPressedLed = LedValueEventArgs.Create(LedStatus.SlowFlashing, LedColourType.Green, LedColourType.Amber);
+        private static readonly LedValueEventArgs swapBankPressedLed = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Green, LedColourType.Orange);
 
         private static readonly LedValueEventArgs ledOff = LedValueEventArgs.Off;
 
@@ -65,16 +65,16 @@ namespace GraphicsAssigner
             this.blockManager = blockManager;
             this.smartIndex = smartIndex;
 
-            bankColour = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.Integer, mainAssigner, smartIndex, LedStatus.Off);
-            bankName = new StringDisplayAssignerFunction("BankName", AssignerRegularity.Integer, mainAssigner, smartIndex);
+            bankColour = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.PerBay, mainAssigner, smartIndex, LedStatus.Off);
+            bankName = new StringDisplayAssignerFunction("BankName", AssignerRegularity.PerBay, mainAssigner, smartIndex);
 
-            bankCall = new PressReleaseFunction("BankCall", AssignerRegularity.Integer, mainAssigner, smartIndex);
+            bankCall = new PressReleaseFunction("BankCall", AssignerRegularity.PerBay, mainAssigner, smartIndex);
             bankCall.AddLegend("Call");
             // The handler is added with += here but assigned with = for the swap functions,
             // replacing any earlier handler.
             bankCall.OnPressed += BankCallPressed;
 
-            assignSwapBank = new PressReleaseFunction("AssignSwapBank", AssignerRegularity.Integer, mainAssigner, smartIndex);
+            assignSwapBank = new PressReleaseFunction("AssignSwapBank", AssignerRegularity.PerBay, mainAssigner, smartIndex);
             assignSwapBank.OnPressed = SwapBankPressed;
             assignSwapBank.OnReleased = SwapBankReleased;
 
@@ -108,13 +108,13 @@ namespace GraphicsAssigner
 
             // Output validity is unset before the LED is sent off, so the key shows as unassigned
             // and not just dark.
-            bankColour.SetOutputValidity(OutputValidity.Unset, true);
+            bankColour.SetOutputValidity(OutputValidity.OutputInvalid, true);
             bankColour.SendToDisplays(ledOff);
 
-            bankCall.SetOutputValidity(OutputValidity.Unset, true);
+            bankCall.SetOutputValidity(OutputValidity.OutputInvalid, true);
             // Presses on a disabled block are ignored, so BankCallPressed cannot reach the block
             // manager for an empty bank.
-            bankCall.SetInputValidity(InputValidity.Ignore, true);
+            bankCall.SetInputValidity(InputValidity.InputInvalid, true);
             // An empty string clears the name left from the last bank.
             bankName.SendToDisplays(new TextValueEventArgs(string.Empty));
 
@@ -131,12 +131,12 @@ namespace GraphicsAssigner
         {
             TeltanexInfoEditorSerializer.trace.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} enabled", this.smartIndex);
 
-            bankColour.SetOutputValidity(OutputValidity.Set, true);
+            bankColour.SetOutputValidity(OutputValidity.OutputValid, true);
             // The bank colour is the main LED colour, with amber as the second colour.
-            bankColour.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.Amber));
+            bankColour.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.Orange));
 
-            bankCall.SetOutputValidity(OutputValidity.Set, true);
-            bankCall.SetInputValidity(InputValidity.Set, true);
+            bankCall.SetOutputValidity(OutputValidity.OutputValid, true);
+            bankCall.SetInputValidity(InputValidity.InputValid, true);
             bankName.SendToDisplays(new TextValueEventArgs(name));
 
             // Swap is enabled only when the caller does not disable it, even though the block

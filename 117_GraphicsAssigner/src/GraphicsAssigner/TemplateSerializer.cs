@@ -20,15 +20,15 @@ namespace GraphicsAssigner
         /// external named output.
         /// </summary>
         public TemplateSerializer(string funcName, int regular, AssignerRegularity regularity, int strip)
-            : base(funcName, regularity, regular, strip, DisplayAs.AsString, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            masterSwitchControl = new AutoEventAssignerControl(funcName + "_MasterSwitchCtrl", AssignerRegularity.AssignTreeNode, 0, 0);
-            masterSetupSwitchControl = new AutoEventAssignerControl(funcName + "_MasterSetupSwitchControl", AssignerRegularity.AssignTreeNode, 0, 0);
+            masterSwitchControl = new AutoEventAssignerControl(funcName + "_MasterSwitchCtrl", AssignerRegularity.PerConsole, 0, 0);
+            masterSetupSwitchControl = new AutoEventAssignerControl(funcName + "_MasterSetupSwitchControl", AssignerRegularity.PerConsole, 0, 0);
             masterSwitchControl.PrepareChanged += MasterPrepareChanged;
             masterSwitchControl.DisplayChanged += MasterDisplayChanged;
             masterSetupSwitchControl.DisplayChanged += SetupDisplayChanged;
-            Assigner.TheAssigner.AssignByName(masterSwitchControl, "MuteGroupingMasterSwitch", AssignerRegularity.AssignMuteGroup, 0, strip, AssignerFunctionLocation.ThisStrip);
-            Assigner.TheAssigner.AssignByName(masterSetupSwitchControl, "MuteGroupingMasterSetupSwitch", AssignerRegularity.AssignNamedOutput, 0, strip, AssignerFunctionLocation.DestinationExternal);
+            Assigner.TheAssigner.AssignByName(masterSwitchControl, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, strip, AssignerFunctionLocation.Here);
+            Assigner.TheAssigner.AssignByName(masterSetupSwitchControl, "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, strip, AssignerFunctionLocation.Here);
         }
         /// <summary>
         /// Takes the master's validity so this function accepts and produces what the master does.
@@ -65,13 +65,13 @@ namespace GraphicsAssigner
         private void UpdateDisplay()
         {
             // Show the master state while the setup state is not available or off.
-            if (setupStatus == LedStatus.NA || setupStatus == LedStatus.Off)
+            if (setupStatus == LedStatus.NotSet || setupStatus == LedStatus.Off)
             {
-                this.SendToDisplays(new LedValueEventArgs(masterStatus));
+                this.SendToDisplays(LedValueEventArgs.Create(masterStatus));
             }
             else
             {
-                this.SendToDisplays(new LedValueEventArgs(setupStatus));
+                this.SendToDisplays(LedValueEventArgs.Create(setupStatus));
             }
         }
 

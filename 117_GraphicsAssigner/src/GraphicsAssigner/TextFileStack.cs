@@ -30,10 +30,10 @@ namespace GraphicsAssigner
            , regularity
            , regular
            , index
-           , DisplayAs.ScopeAdjust
+           , DisplayAs.DisplayAsReal
            , new RealValueEventArgs(0)
-           , InputValidity.NoInput
-           , OutputValidity.ValueOnly
+           , InputValidity.InputInvalid
+           , OutputValidity.OutputValid
            )
     {
       AddLegend("Scrl");

@@ -47,7 +47,7 @@ namespace GraphicsAssigner
                 LedStatus status = display.LedStatus;
                 // Both Off and RedOff count as off; every other status, flashing included, counts
                 // as on.
-                IsOn = !(status == LedStatus.Off || status == LedStatus.RedOff);
+                IsOn = !(status == LedStatus.Off || status == LedStatus.Dim);
 
                 // Notify index
                 if (softKey != null)

@@ -19,8 +19,8 @@ namespace GraphicsAssigner
         sealed class TouchedPathFunction : AssignerFunction
         {
             public TouchedPathFunction(string functionId)
-                : base(functionId, AssignerRegularity.MasterFader, 0, 0, DisplayAs.Path, new LayerPositionValueEventArgs(),
-                InputValidity.Short, OutputValidity.Short, DisplayUnits.Count, LedColourType.None, true)
+                : base(functionId, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsLayerPosition, new LayerPositionValueEventArgs(),
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 

@@ -1,4 +1,4 @@
-using AssignerGroups;
+using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
@@ -23,7 +23,7 @@ namespace GraphicsAssigner
         private void OnPrepareChanged(object sender, PrepareEventArgs e)
         {
             this.outputValidity = e.OutputValid;
-            if (this.outputValidity == OutputValidity.NotValid)
+            if (this.outputValidity == OutputValidity.OutputInvalid)
             {
                 // Invalid output clears the displays at once rather than leaving a stale slot.
                 this.displayFunction.SendToDisplays(RegularityRegularValueEventArgs.NotSet);
@@ -35,12 +35,12 @@ namespace GraphicsAssigner
             EffectsRackSlotIdValueEventArgs rackSlotIdEventArgs = e as EffectsRackSlotIdValueEventArgs;
             // Values are shown only while the output is valid. Any other args, or invalid output,
             // show NotSet.
-            if (rackSlotIdEventArgs != null && this.outputValidity == OutputValidity.Valid)
+            if (rackSlotIdEventArgs != null && this.outputValidity == OutputValidity.OutputValid)
             {
                 // Only GraphicsMixer and None slots are shown. Other regularities with valid
                 // output leave the display unchanged.
-                if (rackSlotIdEventArgs.Regularity == AssignerRegularity.GraphicsMixer ||
-                    rackSlotIdEventArgs.Regularity == AssignerRegularity.None)
+                if (rackSlotIdEventArgs.Regularity == AssignerRegularity.PerRackObject ||
+                    rackSlotIdEventArgs.Regularity == AssignerRegularity.NotSet)
                 {
                     displayFunction.SendToDisplays(new RegularityRegularValueEventArgs(rackSlotIdEventArgs.Regularity, rackSlotIdEventArgs.Regular));
                 }
@@ -58,7 +58,7 @@ namespace GraphicsAssigner
             /// A display-only function with output always valid, shown as a rack slot id.
             /// </summary>
             public RackSlotDisplayFunction(string name, AssignerRegularity regularity, int regular, int index) : 
-                base(name, regularity, regular, index, DisplayAs.RackSlotId, null, InputValidity.Always, OutputValidity.Valid, DisplayUnits.None, LedColourType.Green, true) {}
+                base(name, regularity, regular, index, DisplayAs.DisplayAsEffectsRackSlotId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true) {}
             /// <summary>
             /// Display-only, so input is ignored.
             /// </summary>

@@ -32,12 +32,12 @@ namespace GraphicsAssigner
             parent,
             id,
             parentid,
-            DisplayAs.Int32,
+            DisplayAs.DisplayAsInt,
             null,
-            InputValidity.Regardless,
-            OutputValidity.Regardless,
-            DisplayUnits.None,
-            LedColourType.RedIsOn,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.Red,
             true)
         {
         }

@@ -10,9 +10,9 @@ namespace GraphicsAssigner
         /// name; the name must match the one used there.
         /// </summary>
         public VectorStreamRegistryTree(SoftKeyGroupId groupId, int index)
-            : base(groupId + "_SoftKeysReplacementUpdate", AssignerRegularity.Stream,
-                0, index, DisplayAs.SoftkeyReplace, null, InputValidity.Boolean,
-                OutputValidity.Boolean, DisplayUnits.None, default(LedColourType), true)
+            : base(groupId + "_SoftKeysReplacementUpdate", AssignerRegularity.PerSoftKey,
+                0, index, DisplayAs.DisplayAsSoftKeyReplacement, null, InputValidity.InputValid,
+                OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
         { }
         protected override void Input(ValueEventArgs e) { }
     }

@@ -20,12 +20,12 @@ namespace GraphicsAssigner
 		public ViewDatabaseEditor(string name,
 				AssignerRegularity regularity, int regular, int index)
 			: base(name, regularity, regular, index,
-				DisplayAs.PreviewFrame,
+				DisplayAs.DisplayAsInt,
 				new IntValueEventArgs(-1), // Initial process of -1 indicates no effect selected
-				InputValidity.Valid,
-				OutputValidity.Valid,
-				DisplayUnits.None,
-				LedColourType.Colour1, true)
+				InputValidity.InputValid,
+				OutputValidity.OutputValid,
+				DisplayUnits.DisplayUnitsUnknown,
+				LedColourType.NotSet, true)
 		{
 		}
 

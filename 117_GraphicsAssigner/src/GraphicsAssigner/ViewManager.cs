@@ -1,6 +1,5 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Graphics;
 
 namespace GraphicsAssigner
 {
@@ -14,13 +13,13 @@ namespace GraphicsAssigner
         private AssignerRegularity firstReason;
 
         public ViewManager(string childHandler, AssignerRegularity sessionPosition, int idInstance, int userDataAvailable = 0)
-            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.Kpad, null, InputValidity.SingleChannel,
-                   OutputValidity.SingleChannel, DisplayUnits.Analogue, LedColourType.None, true)
+            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.DisplayAsReal, null, InputValidity.InputValid,
+                   OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // The helper is held only by its event subscription and not by a field.
             var t = new EventAssignerControl("SelectFocusFaderPathFn.Helper", sessionPosition, idInstance, userDataAvailable);
             t.DisplayChanged += this.UpdateOutline;
-            Assigner.TheAssigner.AssignByName(t, "FocusFaderPath", AssignerRegularity.Graphics, 0, 0, AssignerFunctionLocation.MenuEdit);
+            Assigner.TheAssigner.AssignByName(t, "FocusFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         private void UpdateOutline(object childHandler, ValueEventArgs sessionPosition)
@@ -38,7 +37,7 @@ namespace GraphicsAssigner
             var sevent = e as SwitchValueEventArgs;
             // Only a toggle acts, and only once a path other than None has been seen. Before the
             // first update the path holds the enum's default.
-            if (sevent == null || sevent.SwitchValue != SwitchEventType.Toggle || this.firstReason == AssignerRegularity.None)
+            if (sevent == null || sevent.SwitchValue != SwitchEventType.Press || this.firstReason == AssignerRegularity.NotSet)
                 return;
             ReferenceList t = ProcessToken.CleanTextFile().CloseConfig(this.firstReason, this.optionsCache);
             t.SortPartition(true);

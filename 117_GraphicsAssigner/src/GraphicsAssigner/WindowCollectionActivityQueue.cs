@@ -15,7 +15,7 @@ namespace GraphicsAssigner
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("BankSelectionBlock");
         private static readonly InverseTileBitmapDisplayValueEventArgs invertedBitmapArgs = new InverseTileBitmapDisplayValueEventArgs(true);
         private static readonly InverseTileBitmapDisplayValueEventArgs normalBitmapArgs = new InverseTileBitmapDisplayValueEventArgs(false);
-        private static readonly LedValueEventArgs swapBankAssignedLed = LedValueEventArgs.Create(LedStatus.Flashing, LedColourType.Blue, LedColourType.NoColours);
+        private static readonly LedValueEventArgs swapBankAssignedLed = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Blue, LedColourType.NotSet);
         private static readonly LedValueEventArgs offLed = LedValueEventArgs.Off;
         
         /// <summary>
@@ -33,12 +33,12 @@ namespace GraphicsAssigner
         {
             selectionBlock = routingLayer;
             bankIndex = index;
-            bankColorFunction = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.Regularity1_2, bank, index, LedStatus.Off);
-            bankNameFunction = new StringDisplayAssignerFunction("BankName", AssignerRegularity.Regularity1_2, bank, index);
-            bankCallFunction = new PressReleaseFunction("BankCall", AssignerRegularity.Regularity1_2, bank, index);
+            bankColorFunction = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.PerBay, bank, index, LedStatus.Off);
+            bankNameFunction = new StringDisplayAssignerFunction("BankName", AssignerRegularity.PerBay, bank, index);
+            bankCallFunction = new PressReleaseFunction("BankCall", AssignerRegularity.PerBay, bank, index);
             bankCallFunction.AddLegend("Call");
             bankCallFunction.OnPressed += SelectCategory;
-            assignSwapBankFunction = new PressReleaseFunction("AssignSwapBank", AssignerRegularity.Regularity1_2, bank, index);
+            assignSwapBankFunction = new PressReleaseFunction("AssignSwapBank", AssignerRegularity.PerBay, bank, index);
             assignSwapBankFunction.OnPressed = AssignCategory;
             assignSwapBankFunction.OnReleased = SwitchReleased;
             // A new block starts disabled until SelectQueue fills it with a bank.
@@ -76,7 +76,7 @@ namespace GraphicsAssigner
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} enabled", bankIndex);
             bankColorFunction.SetOutputValidity(OutputValidity.OutputValid, true);
-            bankColorFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, bankColour, LedColourType.NoColours));
+            bankColorFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, bankColour, LedColourType.NotSet));
             bankCallFunction.SetOutputValidity(OutputValidity.OutputValid, true);
             bankCallFunction.SetInputValidity(InputValidity.InputValid, true);
             bankNameFunction.SendToDisplays(new TextValueEventArgs(bankName));

@@ -12,7 +12,7 @@ namespace GraphicsAssigner
     {
         private readonly LayerManager layerManager;
 
-        public WindowFactoryActivityQueue(LayerManager manager) : base("LayerPush", AssignerRegularity.Regularity1_23, 0, 0, DisplayAs.Pot, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.NotApplicable, LedColourType.NoColours)
+        public WindowFactoryActivityQueue(LayerManager manager) : base("LayerPush", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             layerManager = manager;
         }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Events;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Graphics;
 
 namespace GraphicsAssigner
 {
@@ -15,18 +13,18 @@ namespace GraphicsAssigner
     {
         private AutoEventAssignerControl currentQuery;
 
-        public WindowSettings(string childHandler, AssignerRegularity sessionPosition, int idInstance, int userDataAvailable, string containerInstance, LedColourType nameHandle = LedColourType.None)
-            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.FaderLed, new LedValueEventArgs(LedStatus.ON,
-                   LedColourType.None, LedColourType.None), InputValidity.SingleReadOnly, OutputValidity.SingleChannel, DisplayUnits.Analogue, nameHandle, true)
+        public WindowSettings(string childHandler, AssignerRegularity sessionPosition, int idInstance, int userDataAvailable, string containerInstance, LedColourType nameHandle = LedColourType.NotSet)
+            : base(childHandler, sessionPosition, idInstance, userDataAvailable, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Create(LedStatus.On,
+                   LedColourType.NotSet, LedColourType.NotSet), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, nameHandle, true)
         {
-            this.currentQuery = new AutoEventAssignerControl(childHandler + "_HelperCtrl", AssignerRegularity.NoGroup, 0, 0);
+            this.currentQuery = new AutoEventAssignerControl(childHandler + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             this.currentQuery.DisplayChanged += this.HideOptions;
-            Assigner.TheAssigner.AssignByName(this.currentQuery, containerInstance + " Route Names", sessionPosition, idInstance, userDataAvailable, AssignerFunctionLocation.MenuTools);
+            Assigner.TheAssigner.AssignByName(this.currentQuery, containerInstance + " Route Names", sessionPosition, idInstance, userDataAvailable, AssignerFunctionLocation.Here);
         }
 
         private void HideOptions(object childHandler, ValueEventArgs sessionPosition)
         {
-            this.SendToDisplays(new LedValueEventArgs(WindowSettings.ShowSelection(sessionPosition), LedColourType.None, LedColourType.None));
+            this.SendToDisplays(LedValueEventArgs.Create(WindowSettings.ShowSelection(sessionPosition), LedColourType.NotSet, LedColourType.NotSet));
         }
 
         /// <summary>
@@ -41,17 +39,17 @@ namespace GraphicsAssigner
                 List<string> t = list.StringListValue;
                 // A null list and an empty list are treated alike.
                 if (t == null || t.Count == 0)
-                    return LedStatus.ON;
-                return LedStatus.Flashing;
+                    return LedStatus.On;
+                return LedStatus.Flash;
             }
             var text = childHandler as TextValueEventArgs;
             if (text != null)
             {
                 if (string.IsNullOrEmpty(text.TxtValue))
-                    return LedStatus.ON;
-                return LedStatus.Flashing;
+                    return LedStatus.On;
+                return LedStatus.Flash;
             }
-            return LedStatus.ON;
+            return LedStatus.On;
         }
 
         protected override void Input(ValueEventArgs e)

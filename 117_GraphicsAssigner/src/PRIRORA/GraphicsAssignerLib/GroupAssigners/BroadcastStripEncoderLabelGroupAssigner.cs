@@ -75,14 +75,14 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 				                    string.Format("BroadcastStripEncoderLabelGroupAssigner: Control Group {0}, Function Group {1}, Location {2}", controlGroupId.Name, functionGroupName, controlLocation));
 			// The control to track which application view is displayed and where
 			var appViewSelectCtrl = new AutoEventAssignerControl("ApplicationViewSelectCtrl",
-				AssignerRegularity.SystemState, 0, 0);
+				AssignerRegularity.PerConsole, 0, 0);
 			appViewSelectCtrl.DisplayChanged += ApplicationViewSelectCtrl_DisplayChanged;
 			Assigner.TheAssigner.AssignByName(appViewSelectCtrl,
 				"ApplicationViewSelectFunction",
-				AssignerRegularity.Global,
+				AssignerRegularity.PerConsole,
 				0,
 				0,
-				AssignerFunctionLocation.Local);
+				AssignerFunctionLocation.Here);
 		}
 
 		public static void RegisterChanTile(int tileId, int bayNumber)
@@ -163,7 +163,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 									if (ChannelTilesByScreenType.TryGetValue(screenType, out tileId))
 									{
 										localFunctionGroupId =
-											new FunctionGroupId(functionGroupName, AssignerRegularity.System, tileId, (int) AssignerInstance.Default);
+											new FunctionGroupId(functionGroupName, AssignerRegularity.PerConsole, tileId, (int) AssignerInstance.Default);
 									}
 								}
 							}

@@ -30,7 +30,7 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         {
             // The control is created and its display handler attached before Init assigns any
             // function, so the first value sent after assignment is not missed.
-            this.OscVisibleControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Automatic, 0, 0);
+            this.OscVisibleControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             ((EventAssignerControl)this.OscVisibleControl).DisplayChanged += OscVisibleChanged;
         }
 
@@ -59,8 +59,8 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
             // and the layer is never toggled.
             Assigner.TheAssigner.AssignById(
                 (AssignableControl)this.OscVisibleControl,
-                new FunctionId("OscVisible", AssignerRegularity.Global, 0, 0),
-                AssignerFunctionLocation.Value);
+                new FunctionId("OscVisible", AssignerRegularity.PerConsole, 0, 0),
+                AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
