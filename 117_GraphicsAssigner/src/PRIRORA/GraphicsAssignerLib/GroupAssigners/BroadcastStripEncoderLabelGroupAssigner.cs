@@ -148,8 +148,8 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 					// unregistered tile all leave the blank group selected.
 					if (applicationViewSelectValueEventArgs.Show)
 					{
-						if (applicationViewSelectValueEventArgs.ScreenId == ScreenID.ChannelCenter
-							 || applicationViewSelectValueEventArgs.ScreenId == ScreenID.ChannelCenterPrimary)
+						if (applicationViewSelectValueEventArgs.ScreenId == ScreenID.Internal2
+							 || applicationViewSelectValueEventArgs.ScreenId == ScreenID.Internal1)
 						{
 							ScreenType screenType;
 							if (ScreenTypeHelpers.ToScreenType(applicationViewSelectValueEventArgs.ScreenId, out screenType))
