@@ -1,7 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Graphics;
 
 namespace GraphicsAssigner
 {
@@ -12,8 +11,8 @@ namespace GraphicsAssigner
     public class ContextHelper : AssignerFunction
     {
         public ContextHelper(string childHandler, int sessionPosition, AssignerRegularity idInstance, int userDataAvailable, string[] containerInstance = null)
-            : base(childHandler, idInstance, sessionPosition, userDataAvailable, DisplayAs.FaderLed, new LedValueEventArgs(LedStatus.ON, LedColourType.None, LedColourType.None),
-                   InputValidity.SingleChannel, OutputValidity.SingleChannel, DisplayUnits.Analogue, LedColourType.None, true)
+            : base(childHandler, idInstance, sessionPosition, userDataAvailable, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Create(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet),
+                   InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             if (containerInstance != null)
                 foreach (string n in containerInstance)
@@ -24,12 +23,12 @@ namespace GraphicsAssigner
         {
             if (e is SwitchValueEventArgs)
             {
-                if (((SwitchValueEventArgs)e).SwitchValue == SwitchEventType.DoubleClick)
+                if (((SwitchValueEventArgs)e).SwitchValue == SwitchEventType.Press)
                 {
                     // Flashing is sent and then immediately followed by ON, so the LED always
                     // settles back to on.
-                    this.SendToDisplays(new LedValueEventArgs(LedStatus.Flashing, LedColourType.None, LedColourType.None));
-                    this.SendToDisplays(new LedValueEventArgs(LedStatus.ON, LedColourType.None, LedColourType.None));
+                    this.SendToDisplays(LedValueEventArgs.Create(LedStatus.Flash, LedColourType.NotSet, LedColourType.NotSet));
+                    this.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet));
                 }
             }
         }

@@ -63,7 +63,7 @@ namespace GraphicsAssigner
             this.targetRegular = bayRegular;
             this.layerBankControl = new ControlId(
                 "SelectedLayerBankCtrl",
-                AssignerRegularity.GlobalSl,
+                AssignerRegularity.PerBay,
                 this.bayRegular,
                 0);
 
@@ -142,22 +142,22 @@ namespace GraphicsAssigner
             // The index is recomputed from the connection index each time, so the discovery offset
             // below is never added twice; a missing connection index falls back to 1.
             this.functionIndex = this.connectionIndex ?? 1;
-            if (this.appMode == AppNetworkMode.Connectivity)
+            if (this.appMode == AppNetworkMode.Local)
             {
-                this.PublishFunction(new FunctionId("LayerBankSetting", AssignerRegularity.GlobalSl, this.targetRegular, this.functionIndex));
+                this.PublishFunction(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.targetRegular, this.functionIndex));
             }
-            else if (this.appMode == AppNetworkMode.ConnectivityDiscovery)
+            else if (this.appMode == AppNetworkMode.Remote)
             {
                 // Discovery mode uses a setting 1000 above the plain connectivity one, e.g.
                 // connection index 3 gives 1003.
                 this.functionIndex += 1000;
-                this.PublishFunction(new FunctionId("LayerBankSetting", AssignerRegularity.GlobalSl, this.targetRegular, this.functionIndex));
+                this.PublishFunction(new FunctionId("LayerBankSetting", AssignerRegularity.PerBay, this.targetRegular, this.functionIndex));
             }
             else
             {
                 // Any other mode points the layer bank control at the no-function id rather than
                 // at a layer bank setting.
-                Assigner.TheAssigner.AssignById(this.layerBankControl, AssignerControlLocation.Function, Assigner.TheAssigner.NoFunction.Id, AssignerFunctionLocation.Index);
+                Assigner.TheAssigner.AssignById(this.layerBankControl, AssignerControlLocation.Here, Assigner.TheAssigner.NoFunction.Id, AssignerFunctionLocation.Here);
             }
         }
 
@@ -170,7 +170,7 @@ namespace GraphicsAssigner
         private void PublishFunction(FunctionId functionId)
         {
             LabelTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, $"Assigning LayerBankSetting regular {functionId.Regular}, to {this.layerBankControl.Name} regular {this.bayRegular}");
-            Assigner.TheAssigner.AssignById(this.layerBankControl, AssignerControlLocation.Function, functionId, AssignerFunctionLocation.Value);
+            Assigner.TheAssigner.AssignById(this.layerBankControl, AssignerControlLocation.Here, functionId, AssignerFunctionLocation.AudioServer);
         }
     }
 }

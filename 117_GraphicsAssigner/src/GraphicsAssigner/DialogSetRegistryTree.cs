@@ -26,14 +26,14 @@ namespace GraphicsAssigner
             public MasterTouchedPathFunction(string name)
                 : base(
                 name,
-                AssignerRegularity.MasterUnassigned,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.MasterFader,
+                DisplayAs.DisplayAsLayerPosition,
                 new LayerPositionValueEventArgs(),
-                InputValidity.Zero,
-                OutputValidity.Zero,
-                DisplayUnits.Decibels,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValidUnknown,
+                DisplayUnits.DisplayUnitsUnknown,
                 LedColourType.Yellow)
             {
             }

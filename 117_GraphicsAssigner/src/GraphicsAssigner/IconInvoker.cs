@@ -14,7 +14,7 @@ namespace GraphicsAssigner
         /// <summary>
         /// Basic Function - nothing special, can also have a legend.
         /// </summary>
-        public IconInvoker(string funcName, int regular, AssignerRegularity regularity, int strip, string[] legends = null) : base(funcName, regularity, regular, strip, DisplayAs.AsLed, new LedValueEventArgs(LedStatus.Off), InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
+        public IconInvoker(string funcName, int regular, AssignerRegularity regularity, int strip, string[] legends = null) : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Create(LedStatus.Off), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // A null legends array adds no legends; each entry is added in array order.
             if (legends != null)
@@ -31,12 +31,12 @@ namespace GraphicsAssigner
         protected override void Input(ValueEventArgs e)
         {
             // When the option switch is used, flash the LED on and then off again.
-            if (e is SwitchValueEventArgs && ((SwitchValueEventArgs)e).SwitchValue == SwitchEventType.Option)
+            if (e is SwitchValueEventArgs && ((SwitchValueEventArgs)e).SwitchValue == SwitchEventType.Press)
             {
                 // The on and off states are sent back to back, so the LED ends up off after each
                 // option press.
-                this.SendToDisplays(new LedValueEventArgs(LedStatus.OnSteady));
-                this.SendToDisplays(new LedValueEventArgs(LedStatus.Off));
+                this.SendToDisplays(LedValueEventArgs.Create(LedStatus.On));
+                this.SendToDisplays(LedValueEventArgs.Create(LedStatus.Off));
             }
         }
     }
