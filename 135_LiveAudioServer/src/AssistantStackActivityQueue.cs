@@ -18,7 +18,7 @@ namespace LiveAudioServer
         /// <summary>
         /// The <see cref="ISpecifiesRehearsalPaths"/> instance. 
         /// </summary>
-        private readonly CommandTokenActivityQueue rehearsalPathsSpecifier;
+        private readonly MenuQueueDriveConverter rehearsalPathsSpecifier;
 
         /// <summary>
         /// Constructor.
@@ -31,13 +31,13 @@ namespace LiveAudioServer
             // Value is read directly, so the current sample rate must already be set when this is
             // constructed.
             SampleRate = ConsoleSampleRateStatus.Instance.SampleRate.Value;
-            rehearsalPathsSpecifier = new CommandTokenActivityQueue( );
+            rehearsalPathsSpecifier = new MenuQueueDriveConverter( );
         }
 
         /// <summary>
         /// A map of subhost ID with its regularity.
         /// </summary>
-        private static readonly Dictionary<SubHostID, AssignerRegularity> subHostRegularities = CommandTokenActivityQueue.FreeCondition.ToDictionary(t => t.ToSubHostId(), t => t);
+        private static readonly Dictionary<SubHostID, AssignerRegularity> subHostRegularities = MenuQueueDriveConverter.CleanAspect.ToDictionary(t => t.ToSubHostId(), t => t);
 
         /// <summary>
         /// Gets the <see cref="ISpecifiesRehearsalPaths"/> instance. 
@@ -59,7 +59,7 @@ namespace LiveAudioServer
             var subhost = (SubHostID) address.SubHost;
             if (!subHostRegularities.ContainsKey(subhost))
             {
-                return AssignerRegularity.None;
+                return AssignerRegularity.NotSet;
             }
             return subHostRegularities[subhost];
         }
@@ -69,7 +69,7 @@ namespace LiveAudioServer
         /// </summary>
         public override AssignerControlLocation AssignerControlLocation
         {
-            get { return AssignerControlLocation.InternalAndRemote; }
+            get { return AssignerControlLocation.Here; }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace LiveAudioServer
         /// </summary>
         public override AssignerFunctionLocation AssignerFunctionLocation
         {
-            get { return AssignerFunctionLocation.InternalAndRemote; }
+            get { return AssignerFunctionLocation.Here; }
         }
 
         /// <summary>

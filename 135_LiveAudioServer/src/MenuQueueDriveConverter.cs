@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RehearseMode;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
+using RehearseMode;
 
 namespace LiveAudioServer
 {
@@ -30,7 +31,7 @@ namespace LiveAudioServer
         /// both CleanAspect and the interface property.
         /// </summary>
         private static readonly AssignerRegularity[] regularities =
-                new []{AssignerRegularity.InitialMonitorA, AssignerRegularity.VideoWorldFoleyOutput}.ToArray();
+                new []{AssignerRegularity.PerChan, AssignerRegularity.PerDryChan}.ToArray();
 
         /// <summary>
         /// Returns the shared array itself, so a caller that writes to it changes the list for

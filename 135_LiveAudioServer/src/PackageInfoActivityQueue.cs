@@ -12,6 +12,7 @@ using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace LiveAudioServer
 {
@@ -27,14 +28,14 @@ namespace LiveAudioServer
         /// mode starts as the enum default until the assigner reports the configured mode.
         /// </summary>
         private static readonly Dictionary<int, BlacklightPortMode> portModes =
-            AssignerRegularityHelper.AllRegulars(AssignerRegularity.REG_LIVE_AUDIO_SERVER).ToDictionary(r => r, r => default(BlacklightPortMode));
+            AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard).ToDictionary(r => r, r => default(BlacklightPortMode));
 
         /// <summary>
         /// Every port starts as not connected, so a "lost" warning is only raised after a connect
         /// has been seen.
         /// </summary>
         private static readonly Dictionary<int, bool> portConnected =
-            AssignerRegularityHelper.AllRegulars(AssignerRegularity.REG_LIVE_AUDIO_SERVER).ToDictionary(r => r, r => false);
+            AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard).ToDictionary(r => r, r => false);
 
         private static bool extendedPortsAvailable;
         private static readonly TraceSource trace = new SeverityTraceSource(
@@ -56,13 +57,13 @@ namespace LiveAudioServer
         public static void JoinCommand()
         {
             var systemModel = Singleton<SystemModel>.Instance.CurrentModel;
-            if (systemModel != Model.NotSet)
+            if (systemModel != Model.Unknown)
             {
                 LiveIoAvailability liveIoAvailability = Singleton<SystemCapabilitiesManager>.Instance.
                     GetLiveIoAvailability(systemModel);
 
                 // Availability of port C decides whether ports above B are watched at all.
-                extendedPortsAvailable = liveIoAvailability.GetAvailability(AssignerRegularity.REG_LIVE_AUDIO_SERVER,
+                extendedPortsAvailable = liveIoAvailability.GetAvailability(AssignerRegularity.PerBlacklightCard,
                     (int)BlacklightPortIndex.BlacklightPortC);
             }
             else
@@ -75,7 +76,7 @@ namespace LiveAudioServer
                 GlobalBlacklightControllerFinishInitHandler;
             // Subscribed here rather than on a port object so status changes still arrive if that
             // object is destroyed.
-            AudioEngine.Instance.BlacklightStatusPushHandler.BlacklightDeviceStatusChanged +=
+            PRIRORA.AudioEngineLib.AudioEngine.Instance.BlacklightStatusPushHandler.BlacklightDeviceStatusChanged +=
                 BlacklightDeviceStatusChangedHandler;
         }
 
@@ -90,7 +91,7 @@ namespace LiveAudioServer
             GlobalBlacklightController.FinishGlobalBlacklightControllerInit -=
                 GlobalBlacklightControllerFinishInitHandler;
 
-            foreach (var r in AssignerRegularityHelper.AllRegulars(AssignerRegularity.REG_LIVE_AUDIO_SERVER))
+            foreach (var r in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 Assigner assigner = Assigner.TheAssigner;
 
@@ -99,7 +100,7 @@ namespace LiveAudioServer
                 int reg = r;
                 AutoEventAssignerControl eventCtrl = new AutoEventAssignerControl(
                     "ConfiguredBlacklightPortMode",
-                    AssignerRegularity.REG_LIVE_AUDIO_SERVER,
+                    AssignerRegularity.PerBlacklightCard,
                     reg,
                     0);
 
@@ -107,7 +108,7 @@ namespace LiveAudioServer
                     (s, eventArgs) => BlacklightPortModeDisplayChangedEventHandler(eventArgs, reg);
 
                 assigner.AssignById(eventCtrl, new NetworkFunctionId("ConfiguredBlacklightPortMode",
-                    AssignerRegularity.REG_LIVE_AUDIO_SERVER, reg, 0, AssignerFunctionLocation.AssignerFunctLoc_RB));
+                    AssignerRegularity.PerBlacklightCard, reg, 0, AssignerFunctionLocation.Here));
             }
         }
 
@@ -145,10 +146,10 @@ namespace LiveAudioServer
                 "blacklightDeviceStatusEventArgs.BlacklightDeviceStatus is null.");
 
             // This handler only deals with events initiated by the BLII drivers.
-            if (blacklightDeviceStatusEventArgs.EventSource == BlacklightDeviceStatusEventSource.BlacklightPortDriver)
+            if (blacklightDeviceStatusEventArgs.EventSource == BlacklightDeviceStatusEventSource.HcPushStatus)
             {
                 var s = blacklightDeviceStatusEventArgs.BlacklightDeviceStatus;
-                var nReg = AssignerRegularityHelper.ToRegular(AssignerRegularity.REG_LIVE_AUDIO_SERVER, 
+                var nReg = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, 
                     s.BlacklightPortIndex);
                 // Ports beyond B are ignored when the model has no extended ports, so no entry for
                 // them is ever changed.
@@ -175,10 +176,10 @@ namespace LiveAudioServer
                     {
                         // The label in the warning follows the configured mode: Madi shows as
                         // X-Light, every other mode as BLII.
-                        port = portModes[nReg] == BlacklightPortMode.Madi ? "X-Light" : "BLII";
+                        port = portModes[nReg] == BlacklightPortMode.XLightBridge ? "X-Light" : "BLII";
                     }
                     StatusBar.SendMessage(new WarningMsgEventArgs($"{port} Port {nReg} connection lost.",
-                        MsgAssignerArgs.StatusMessageDuration.MEDIUM));
+                        MsgAssignerArgs.StatusMessageDuration.Standard));
                 }
             }
         }

@@ -42,8 +42,8 @@ namespace PRIRORA.AudioServer.IO
                 _adapterConfigsPerNetwork = PerNetworkResources<AdapterConfig>.BuildFrom(
                     new[]
                     {
-                        Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.PrimaryAudio),
-                        Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.SecondaryAudio)
+                        Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.OcpPrimary),
+                        Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.OcpSecondary)
                     });
 
                 // Subscriptions taken here are removed in Dispose, so the provider must be
@@ -61,8 +61,8 @@ namespace PRIRORA.AudioServer.IO
         #region Properties
 
         private static bool UsesConsoleNetworkAdapters
-            => PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole
-               || (PRIRORA.TempestUtils.ProcessUtil.PretendOnAConsole && PRIRORA.TempestUtils.ProcessUtil.HasEmbeddedNetworkHardware);
+            => PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole
+               || (PRIRORA.UtilsLib.ProcessUtil.PretendOnAConsole && PRIRORA.UtilsLib.ProcessUtil.HasEmbeddedNetworkHardware);
 
         #endregion
 
@@ -97,17 +97,17 @@ namespace PRIRORA.AudioServer.IO
             // the sequence is empty.
             if (UsesConsoleNetworkAdapters)
             {
-                yield return ConfigurationMode.DuplicateAudio;
+                yield return ConfigurationMode.ToSpecification;
 
                 if (PRIRORA.UtilsLib.ProcessUtil.IsInDevelopmentMode)
-                    yield return ConfigurationMode.NormallyUnsupported;
+                    yield return ConfigurationMode.StandardConfigFile;
             }
             else
             {
                 if (PRIRORA.UtilsLib.ProcessUtil.IsInDevelopmentMode)
                 {
-                    yield return ConfigurationMode.NormallyUnsupported;
-                    yield return ConfigurationMode.MovementOfAudio;
+                    yield return ConfigurationMode.StandardConfigFile;
+                    yield return ConfigurationMode.CmmDefaults;
                 }
             }
         }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
@@ -58,6 +61,47 @@ namespace PRIRORA.AudioServer.SystemCapabilities
         public void ExitInteropMode()
         {
             InInteropMode = false;
+        }
+
+        /// <summary>
+        /// The settings file that gives the I/O each live model fits: "model.regularity = regular, ..." a line,
+        /// '#' starting a comment (no file of this version holds the models' I/O tables).
+        /// </summary>
+        public const string LiveIoAvailabilityFileName = "LiveIoAvailability.cfg";
+
+        private readonly Lazy<Dictionary<Model, Dictionary<AssignerRegularity, HashSet<int>>>> liveIoAvailabilities =
+            new Lazy<Dictionary<Model, Dictionary<AssignerRegularity, HashSet<int>>>>(ReadLiveIoAvailabilities);
+
+        /// <summary>
+        /// The I/O the live model fits, from the settings file (in the config folder, else the copy beside this
+        /// assembly); a model the file leaves out fits none.
+        /// </summary>
+        public LiveIoAvailability GetLiveIoAvailability(Model model)
+        {
+            Dictionary<AssignerRegularity, HashSet<int>> regulars;
+            return new LiveIoAvailability(liveIoAvailabilities.Value.TryGetValue(model, out regulars)
+                ? regulars : new Dictionary<AssignerRegularity, HashSet<int>>());
+        }
+
+        private static Dictionary<Model, Dictionary<AssignerRegularity, HashSet<int>>> ReadLiveIoAvailabilities()
+        {
+            string path = Path.Combine(Path.GetDirectoryName(typeof(SystemCapabilitiesManager).Assembly.Location), LiveIoAvailabilityFileName);
+            if (SystemFilePaths.ProductFileStructureKnown && File.Exists(Path.Combine(SystemFilePaths.ConfigFileDir, LiveIoAvailabilityFileName)))
+            {
+                path = Path.Combine(SystemFilePaths.ConfigFileDir, LiveIoAvailabilityFileName);
+            }
+            var availabilities = new Dictionary<Model, Dictionary<AssignerRegularity, HashSet<int>>>();
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] setting = line.Split('#')[0].Split('=');
+                if (setting.Length != 2) continue;
+                string[] key = setting[0].Trim().Split('.');
+                var model = (Model)Enum.Parse(typeof(Model), key[0]);
+                if (!availabilities.ContainsKey(model)) availabilities[model] = new Dictionary<AssignerRegularity, HashSet<int>>();
+                availabilities[model][(AssignerRegularity)Enum.Parse(typeof(AssignerRegularity), key[1])] =
+                    new HashSet<int>(setting[1].Split(',').Select(regular => int.Parse(regular.Trim())));
+            }
+            return availabilities;
         }
     }
 }
