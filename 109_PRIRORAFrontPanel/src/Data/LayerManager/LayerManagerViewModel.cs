@@ -15,8 +15,8 @@ namespace PRIRORA.FrontPanel.Data.LayerManager
         {
             // Children are added here so that LoadInScope can load every scoped child in one call.
             AddChildren(
-                SourceLayerBankStructure = new LayersStructureViewModel(LayerManagerUtils.SectionName.Copy),
-                DestinationLayerBankStructure = new LayersStructureViewModel(LayerManagerUtils.SectionName.Paste),
+                SourceLayerBankStructure = new LayersStructureViewModel(LayerManagerUtils.SectionName.Source),
+                DestinationLayerBankStructure = new LayersStructureViewModel(LayerManagerUtils.SectionName.Destination),
                 LayerDataSync = new LayerDataSyncViewModel()
                 );
 
