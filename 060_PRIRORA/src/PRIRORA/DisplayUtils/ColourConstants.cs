@@ -32,6 +32,45 @@ namespace PRIRORA.DisplayUtils
         public static readonly LedColourType DawControlMcuColour = LedColourType.NotSet;
 
         /// <summary>
+        /// The settings file that gives the cue edit groups' colours (no file of the code gives them): one
+        /// colour a line, groups 1, 2, ... in order, '#' starting a comment.
+        /// </summary>
+        public const string EditGroupLedColoursFileName = "EditGroupLedColours.cfg";
+
+        /// <summary>
+        /// The cue edit groups' colours, indexed by group id; group 0 (no group) is NotSet. Read from the
+        /// config folder (SystemFilePaths.ConfigFileDir), else from the copy beside this assembly.
+        /// </summary>
+        public static IReadOnlyList<LedColourType> EditGroupLedColours
+        {
+            get { return s_editGroupLedColours.Value; }
+        }
+
+        private static readonly System.Lazy<IReadOnlyList<LedColourType>> s_editGroupLedColours =
+            new System.Lazy<IReadOnlyList<LedColourType>>(ReadEditGroupLedColours);
+
+        private static IReadOnlyList<LedColourType> ReadEditGroupLedColours()
+        {
+            string path = PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown
+                ? System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, EditGroupLedColoursFileName)
+                : null;
+            if (path == null || !System.IO.File.Exists(path))
+            {
+                path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ColourConstants).Assembly.Location), EditGroupLedColoursFileName);
+            }
+            var colours = new List<LedColourType> { LedColourType.NotSet };
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string name = line.Split('#')[0].Trim();
+                if (name.Length > 0)
+                {
+                    colours.Add((LedColourType)System.Enum.Parse(typeof(LedColourType), name));
+                }
+            }
+            return colours;
+        }
+
+        /// <summary>
         /// The colour the paths of a regularity are shown in (its master regularity's default colour);
         /// NotSet, the displays' own default, for a regularity with none.
         /// </summary>

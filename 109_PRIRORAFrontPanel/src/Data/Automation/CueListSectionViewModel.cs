@@ -1,5 +1,4 @@
 using System;
-using PRIRORA.Settings;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using EventHandler = System.EventHandler;

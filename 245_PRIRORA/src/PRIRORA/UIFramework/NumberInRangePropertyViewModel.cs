@@ -7,7 +7,7 @@ namespace PRIRORA.UIFramework
 	public class NumberInRangePropertyViewModel : ViewModel
 	{
 		private readonly int minValue;
-		private readonly int maxValue;
+		private int maxValue;
 		private int value;
 
 		public NumberInRangePropertyViewModel(int minValue, int maxValue)
@@ -15,6 +15,21 @@ namespace PRIRORA.UIFramework
 			this.minValue = minValue;
 			this.maxValue = maxValue;
 			value = minValue;
+		}
+
+		/// <summary>
+		/// The top of the range (a time field's frames follow the frame rate); a value above a lowered
+		/// top stops at it.
+		/// </summary>
+		public int MaxValue
+		{
+			get => maxValue;
+			set
+			{
+				maxValue = value;
+				if (this.value > maxValue)
+					Value = maxValue;
+			}
 		}
 
 		/// <summary>
