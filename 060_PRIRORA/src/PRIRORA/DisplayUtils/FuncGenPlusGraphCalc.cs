@@ -79,7 +79,7 @@ namespace PRIRORA.DisplayUtils
                     toneFreqHz = value;
                     // Tone frequency only affects the plot for Sine and Square shapes, so other
                     // shapes skip the redraw and its event.
-                    if (functionType == GeneratorFunction.Sine || functionType == GeneratorFunction.Square)
+                    if (functionType == GeneratorFunction.Generate1KTone || functionType == GeneratorFunction.GenerateVariableTone)
                     {
                         UpdatePlotValues();
                     }
@@ -96,7 +96,7 @@ namespace PRIRORA.DisplayUtils
                 {
                     bandPassEnable = value;
                     // The band-pass state only affects the Lowpass shape.
-                    if (functionType == GeneratorFunction.Lowpass)
+                    if (functionType == GeneratorFunction.GeneratePinkNoise)
                     {
                         UpdatePlotValues();
                     }
@@ -140,7 +140,7 @@ namespace PRIRORA.DisplayUtils
         {
             bpCentreFreqRangeMinHz = bpCentreFreqHz * Math.Pow(2, -0.5 * bpBandwidthOct);
             bpCentreFreqRangeMaxHz = bpCentreFreqHz * Math.Pow(2, 0.5 * bpBandwidthOct);
-            if (functionType == GeneratorFunction.Lowpass)
+            if (functionType == GeneratorFunction.GeneratePinkNoise)
             {
                 UpdatePlotValues();
             }
@@ -150,14 +150,14 @@ namespace PRIRORA.DisplayUtils
         {
             switch (functionType)
             {
-                case GeneratorFunction.Sine:
-                case GeneratorFunction.Square:
+                case GeneratorFunction.Generate1KTone:
+                case GeneratorFunction.GenerateVariableTone:
                     UpdateSpotValues();
                     break;
-                case GeneratorFunction.WhiteNoise:
+                case GeneratorFunction.GenerateWhiteNoise:
                     UpdateWhiteNoiseValues();
                     break;
-                case GeneratorFunction.Lowpass:
+                case GeneratorFunction.GeneratePinkNoise:
                     UpdateLowpassValues();
                     break;
             }
@@ -230,7 +230,7 @@ namespace PRIRORA.DisplayUtils
         {
             // Only the spot shapes and a band-limited Lowpass are filled; the returned values are
             // a copy.
-            plotShapeIsFillable = functionType == GeneratorFunction.Sine || functionType == GeneratorFunction.Square || ((functionType == GeneratorFunction.Lowpass) && bandPassEnable);
+            plotShapeIsFillable = functionType == GeneratorFunction.Generate1KTone || functionType == GeneratorFunction.GenerateVariableTone || ((functionType == GeneratorFunction.GeneratePinkNoise) && bandPassEnable);
 
             return plotValues.Clone() as double[];
         }

@@ -1,3 +1,4 @@
+using PRIRORA.DisplayUtils.DisplayNames;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Laws;
 using System;
@@ -17,7 +18,7 @@ namespace PRIRORA.UIFramework.Assigner
         private RealValueViewModel _fineValue;
 
         public FineAdjustableRealAssignerControlData(double fineAdjustRange)
-            : base(mapOnApplied: false, selectionParent: null)
+            : base(mapOnApplied: false, secondaryRealValueViewModel: null)
         {
             _fineAdjustRange = fineAdjustRange;
 
@@ -85,19 +86,19 @@ namespace PRIRORA.UIFramework.Assigner
             PropagateToFineValue(args);
             // Validity comes from the coarse args. Change notification is raised only when the
             // value flips.
-            BoolInputValidity = args.InputValid == InputValidity.Valid;
+            BoolInputValidity = args.InputValid == InputValidity.InputValid;
         }
 
         private void PropagateToFineValue(RealPrepareEventArgs args)
         {
             FineValue.Law = LawBuilder.MakeMeALaw(
-                args: args,
-                cutIn: 10.0,
-                blendIn: 0.0,
-                blendLimit: 0.25,
-                isSectional: false,
-                previous: null,
-                createSubClassedObject: null);
+                prepareEventArgs: args,
+                maxControlPosition: 10.0,
+                minControlPosition: 0.0,
+                controlEndZonePercentage: 0.25,
+                usePositionConverter: false,
+                preferredLaw: null,
+                preferredLawBuilder: null);
 
             FineValue.TravelMultiplier = args.TravelMultiplier;
             FineValue.DisplayUnits = args.DisplayAs.GetDefaultUnits();

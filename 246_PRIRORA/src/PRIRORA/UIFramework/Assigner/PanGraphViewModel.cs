@@ -75,7 +75,7 @@ namespace PRIRORA.UIFramework.Assigner
     public bool HorizontalSpreadReducesPositionToMin { get { return ReducesPositionToMin(HorizontalSpread); } }
     public bool VerticalSpreadReducesPositionToMin { get { return ReducesPositionToMin(VerticalSpread); } }
 
-    public bool VerticalTravelInverted { get { return VerticalPosition.DisplayAs == NetworkTypes.DisplayAs.DecimalInverted; } }
+    public bool VerticalTravelInverted { get { return VerticalPosition.DisplayAs == NetworkTypes.DisplayAs.DisplayAsPanFrontRear; } }
 
     /// <summary>
     /// calculated min position of the horizontal spread control
@@ -257,7 +257,7 @@ namespace PRIRORA.UIFramework.Assigner
     private bool ReducesPositionToMin(RealAssignerControlViewModel vm)
     {
       // Every display mode except Centered is treated as reducing the position toward the minimum.
-      return vm.DisplayAs != NetworkTypes.DisplayAs.Centered;
+      return vm.DisplayAs != NetworkTypes.DisplayAs.DisplayAsPanWidth;
     }
 
     private bool NegativeRange(RealAssignerControlViewModel vm)
@@ -274,7 +274,7 @@ namespace PRIRORA.UIFramework.Assigner
       double minPosition = 0;
 
       // While the output is not valid, the limits fall back to the full range [0,10].
-      if (vm.OutputValid == NetworkTypes.OutputValidity.Valid)
+      if (vm.OutputValid == NetworkTypes.OutputValidity.OutputValid)
       {
         if (!ReducesPositionToMin(vm))
         {
@@ -293,7 +293,7 @@ namespace PRIRORA.UIFramework.Assigner
       // The spread position is a percent of this range.
       double maxPosition = MaxCtrlPosition;
 
-      if (vm.OutputValid == NetworkTypes.OutputValidity.Valid)
+      if (vm.OutputValid == NetworkTypes.OutputValidity.OutputValid)
       {
         if (ReducesPositionToMin(vm))
         {

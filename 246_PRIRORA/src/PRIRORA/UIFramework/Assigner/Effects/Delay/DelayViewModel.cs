@@ -79,8 +79,8 @@ namespace PRIRORA.UIFramework.Assigner.Effects.Delay
         private void DelayModeOutputValidityChangedCommand(object sender, EventArgs e)
         {
             // Both groups share the one mode control, so they share its output validity.
-            TimeDelayModes.CommandValid     = (DelayMode.OutputValid == OutputValidity.Valid);
-            DistanceDelayModes.CommandValid = (DelayMode.OutputValid == OutputValidity.Valid);
+            TimeDelayModes.CommandValid     = (DelayMode.OutputValid == OutputValidity.OutputValid);
+            DistanceDelayModes.CommandValid = (DelayMode.OutputValid == OutputValidity.OutputValid);
         }
 
         #endregion

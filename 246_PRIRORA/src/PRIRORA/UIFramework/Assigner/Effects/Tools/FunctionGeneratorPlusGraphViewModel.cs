@@ -108,10 +108,10 @@ namespace PRIRORA.UIFramework.Assigner.Effects.Tools
         //  the function generator has been selected.
         //
         private static readonly Dictionary<GeneratorFunction, LedColourType> _functionTypeColours = new Dictionary<GeneratorFunction, LedColourType> {
-            { GeneratorFunction.Sine, LedColourType.White },
-            { GeneratorFunction.Pink, LedColourType.Magenta },
-            { GeneratorFunction.White, LedColourType.Green },
-            { GeneratorFunction.Dirac, LedColourType.Red }
+            { GeneratorFunction.Generate1KTone, LedColourType.White },
+            { GeneratorFunction.GeneratePinkNoise, LedColourType.Magenta },
+            { GeneratorFunction.GenerateWhiteNoise, LedColourType.Green },
+            { GeneratorFunction.GenerateVariableTone, LedColourType.Red }
         };
 
         #endregion
@@ -126,7 +126,7 @@ namespace PRIRORA.UIFramework.Assigner.Effects.Tools
             // A function type with no entry in the table, including an unset value, falls back to
             // Off rather than throwing.
             if (_functionTypeColours.TryGetValue(FunctionType.Value, out LedColourType ledColourType) == false) {
-                ledColourType = LedColourType.Off;
+                ledColourType = LedColourType.NotSet;
             }
 
             GraphFillColour = ledColourType;
