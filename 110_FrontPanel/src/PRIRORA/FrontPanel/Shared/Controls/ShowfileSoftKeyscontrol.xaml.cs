@@ -24,21 +24,21 @@ namespace PRIRORA.FrontPanel.Shared.Controls
     {
       new EventTriggerSwitchAssignerFunction(
         "ShowfileSaveAs",
-        AssignerRegularity.Local,
+        AssignerRegularity.PerConsole,
         0,
         0,
         new[] { "SvAs", "Showfile Save As"},
         OnShowfileSaveAs,
-        ledConditions: LedStatus.On);
+        pressedLedStatus: LedStatus.On);
 
       new EventTriggerSwitchAssignerFunction(
         "ShowfileSave",
-        AssignerRegularity.Local,
+        AssignerRegularity.PerConsole,
         0,
         0,
         new[] { "Save", "Showfile Save"},
         OnShowfileSave,
-        ledConditions: LedStatus.On);
+        pressedLedStatus: LedStatus.On);
 
       // The press-and-hold switch shares the "ShowfileSave" name and is added only when no
       // separate setup menu exists.
@@ -46,10 +46,10 @@ namespace PRIRORA.FrontPanel.Shared.Controls
       {
         new PressHoldSwitch(
           "ShowfileSave",
-          AssignerRegularity.Local,
+          AssignerRegularity.PerConsole,
           0,
           0,
-          AssignerFunctionLocation.ShelfWindow,
+          AssignerFunctionLocation.Here,
          "ShowfileSaveSwitch");
       }
 
@@ -89,7 +89,7 @@ namespace PRIRORA.FrontPanel.Shared.Controls
       }
 
       VirtualKeyboard.KeyboardWindow.ShowKeyboard(nameTextBox, Text,
-        VirtualKeyboard.KeyboardWindow.VirtualKeyboardPositioningMode.AroundDialog, Title);
+        VirtualKeyboard.KeyboardWindow.VirtualKeyboardPositioningMode.Center, Title);
     }
   }
 }
