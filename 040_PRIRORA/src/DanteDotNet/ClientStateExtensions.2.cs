@@ -19,7 +19,7 @@ namespace PRIRORA.DanteDotNet
                 case ClientState.Connecting:
                     return TraceEventType.Warning;
                 case ClientState.Connected:
-                case ClientState.Subscribed:
+                case ClientState.ReconnectPending:
                     return TraceEventType.Information;
                 default:
                     return TraceEventType.Verbose;
