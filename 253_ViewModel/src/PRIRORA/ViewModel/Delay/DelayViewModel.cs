@@ -38,15 +38,15 @@ namespace PRIRORA.ViewModel.Delay
             // starting from MilliSeconds.
             TimeDelayModes = new DelayModeValueSwitchViewModel("Time",
                                                                timeCommand,
-                                                               NetworkTypes.DelayMode.MilliSeconds,
-                                                               NetworkTypes.DelayMode.SamplesAndCelcius,
-                                                               NetworkTypes.DelayMode.MilliSecondsAndFeet,
-                                                               NetworkTypes.DelayMode.Frames);
+                                                               NetworkTypes.DelayMode.DelayInMilliseconds,
+                                                               NetworkTypes.DelayMode.DelayInSamples,
+                                                               NetworkTypes.DelayMode.DelayInSeconds,
+                                                               NetworkTypes.DelayMode.DelayInFrames);
 
             DistanceDelayModes = new DelayModeValueSwitchViewModel("Distance",
                                                                    distanceCommand,
-                                                                   NetworkTypes.DelayMode.Meters,
-                                                                   NetworkTypes.DelayMode.Feet);
+                                                                   NetworkTypes.DelayMode.DelayInDistance,
+                                                                   NetworkTypes.DelayMode.DelayInSmallDistance);
 
             // Handlers are attached after both switch view models exist, because each handler
             // updates both of them.
@@ -164,8 +164,8 @@ namespace PRIRORA.ViewModel.Delay
         {
             // Both mode buttons are enabled only once a parameter value has been received; in any
             // other validity state they are disabled.
-            TimeDelayModes.CommandValid = DelayMode.OutputValid == OutputValidity.ParameterValueReceived;
-            DistanceDelayModes.CommandValid = DelayMode.OutputValid == OutputValidity.ParameterValueReceived;
+            TimeDelayModes.CommandValid = DelayMode.OutputValid == OutputValidity.OutputValid;
+            DistanceDelayModes.CommandValid = DelayMode.OutputValid == OutputValidity.OutputValid;
         }
 
         #endregion
