@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
+using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib.Functions
 {
     /// <summary>
     /// Process-wide caches of assigner functions keyed by their parameters. Each cache has its own
@@ -14,10 +15,10 @@ namespace GraphicsAssigner
     /// </summary>
     public static class PluginInvokerRegistryTree
     {
-        private static readonly Dictionary<Tuple<string, LedColourType>, StubSettingsRegistryTree> displayFunctions = new Dictionary<Tuple<string, LedColourType>, StubSettingsRegistryTree>();
-        private static readonly Dictionary<Tuple<AssignerRegularity, int, string, bool>, ToolboxCollectionRegistryTree> regularFormatDisplays = new Dictionary<Tuple<AssignerRegularity, int, string, bool>, ToolboxCollectionRegistryTree>();
+        private static readonly Dictionary<Tuple<string, LedColourType>, DisplayFunction> displayFunctions = new Dictionary<Tuple<string, LedColourType>, DisplayFunction>();
+        private static readonly Dictionary<Tuple<AssignerRegularity, int, string, bool>, RegularFormatDisplayFunction> regularFormatDisplays = new Dictionary<Tuple<AssignerRegularity, int, string, bool>, RegularFormatDisplayFunction>();
         private static readonly HashSet<FunctionId> legendFunctions = new HashSet<FunctionId>();
-        private static readonly Dictionary<LedColourType, RegistryRegistryTree> colourFunctions = new Dictionary<LedColourType, RegistryRegistryTree>();
+        private static readonly Dictionary<LedColourType, ColourFunction> colourFunctions = new Dictionary<LedColourType, ColourFunction>();
         private static readonly object displayLock = new object();
         private static readonly object regularFormatLock = new object();
         private static readonly object legendLock = new object();
@@ -33,11 +34,11 @@ namespace GraphicsAssigner
                 // the created object's name carries only colour and urlList. Keys are
                 // concatenated, so "ab" with null and "a" with "b" share one entry.
                 Tuple<string, LedColourType> key = new Tuple<string, LedColourType>(urlList + (parentVersion ?? string.Empty), cancelInitialized);
-                StubSettingsRegistryTree functionObject;
+                DisplayFunction functionObject;
                 if (!displayFunctions.TryGetValue(key, out functionObject))
                 {
-                    functionObject = new StubSettingsRegistryTree("Display." + cancelInitialized + "." + urlList, 
-                                                           AssignerRegularity.One, 0, 0, urlList, parentVersion, cancelInitialized);
+                    functionObject = new DisplayFunction("Display." + cancelInitialized + "." + urlList, 
+                                                           AssignerRegularity.PerConsole, 0, 0, urlList, parentVersion, cancelInitialized);
                     displayFunctions.Add(key, functionObject);
                 }
                 return functionObject.Id;
@@ -46,7 +47,7 @@ namespace GraphicsAssigner
 
         /// <summary>
         /// Returns the id even when categoryID is false or the id was already registered. Only the
-        /// first call with categoryID true for an id creates a TextFileInvokerRegistryTree.
+        /// first call with categoryID true for an id creates a LegendFunction.
         /// </summary>
         public static FunctionId SplitStore(string urlList, AssignerRegularity cancelInitialized, int parentVersion, int childUrl, AssignerFunctionLocation userDataID, bool categoryID = true)
         {
@@ -57,7 +58,7 @@ namespace GraphicsAssigner
                 // HashSet.Add returns false for a duplicate, so an equal id is never registered
                 // twice. The id is built outside the lock because it touches no shared state.
                 if ((categoryID) && (legendFunctions.Add(functionId)))
-                    new TextFileInvokerRegistryTree(functionId, urlList, userDataID);
+                    new LegendFunction(functionId, urlList, userDataID);
             }
             return functionId;
         }
@@ -69,11 +70,11 @@ namespace GraphicsAssigner
         {
             lock (colourLock)
             {
-                RegistryRegistryTree ledObject;
+                ColourFunction ledObject;
                 if (!colourFunctions.TryGetValue(urlList, out ledObject))
                 {
-                    ledObject = new RegistryRegistryTree("Colour." + urlList,
-                                                  AssignerRegularity.One, 0, 0, urlList);
+                    ledObject = new ColourFunction("Colour." + urlList,
+                                                  AssignerRegularity.PerConsole, 0, 0, urlList);
                     colourFunctions.Add(urlList, ledObject);
                 }
                 return ledObject.Id;
@@ -88,10 +89,10 @@ namespace GraphicsAssigner
                 // are cached separately.
                 Tuple<AssignerRegularity, int, string, bool> key =
                     new Tuple<AssignerRegularity, int, string, bool>(urlList, cancelInitialized, parentVersion, childUrl);
-                ToolboxCollectionRegistryTree displayObject;
+                RegularFormatDisplayFunction displayObject;
                 if (!regularFormatDisplays.TryGetValue(key, out displayObject))
                 {
-                    displayObject = new ToolboxCollectionRegistryTree("RegularFormatDisplay.." + parentVersion + "." + childUrl, urlList, cancelInitialized, 0, parentVersion, childUrl);
+                    displayObject = new RegularFormatDisplayFunction("RegularFormatDisplay.." + parentVersion + "." + childUrl, urlList, cancelInitialized, 0, parentVersion, childUrl);
                     regularFormatDisplays.Add(key, displayObject);
                 }
                 return displayObject.Id;
@@ -107,7 +108,7 @@ namespace GraphicsAssigner
 
         private RegularAndRegularity selection;
         private readonly Dictionary<RegularAndRegularity, MenuRegistryTree> menus = new Dictionary<RegularAndRegularity, MenuRegistryTree>();
-        private readonly List<IconServiceRegistryTree> listeners = new List<IconServiceRegistryTree>();
+        private readonly List<PagingFunction> listeners = new List<PagingFunction>();
 
         /// <summary>
         /// categoryID must hold at least one regularity, because the initial selection uses its
@@ -115,7 +116,7 @@ namespace GraphicsAssigner
         /// </summary>
         public ClientDictionaryRegistryTree(string urlList, AssignerRegularity cancelInitialized, int parentVersion, int childUrl, string[] userDataID, AssignerRegularity[] categoryID, string keywordsCount = null)
             : base(urlList, cancelInitialized, parentVersion, childUrl, 
-                   DisplayAs.SLIDER, null, InputValidity.RANGE, OutputValidity.RANGE, DisplayUnits.GENERIC, LedColourType.Green)
+                   DisplayAs.DisplayAsRegularityAndRegular, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green)
         {
             base.AddLegends(userDataID);
             this.supportedRegularities = categoryID;
@@ -157,7 +158,7 @@ namespace GraphicsAssigner
             }
         }
 
-        public void ResolveOutlineAndTestStream(IconServiceRegistryTree urlList)
+        public void ResolveOutlineAndTestStream(PagingFunction urlList)
         {
             this.listeners.Add(urlList);
         }
@@ -168,7 +169,7 @@ namespace GraphicsAssigner
         /// </summary>
         public void LoadRegistryAndTestStream(AssignerRegularity urlList, int cancelInitialized)
         {
-            if ((urlList != AssignerRegularity.None) && (!this.supportedRegularities.Contains(urlList)))
+            if ((urlList != AssignerRegularity.NotSet) && (!this.supportedRegularities.Contains(urlList)))
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Input received unsupported regularity {0}.", urlList);
             }
@@ -189,11 +190,11 @@ namespace GraphicsAssigner
                 if (this.menus.TryGetValue(rar1, out menu)) menu.SplitAction();
                 // Listeners are told only about a real path. A selection of None updates displays
                 // and menus but is not forwarded.
-                if (rar1.Regularity != AssignerRegularity.None)
+                if (rar1.Regularity != AssignerRegularity.NotSet)
                 {
-                    foreach (IconServiceRegistryTree primaryDisplay in this.listeners)
+                    foreach (PagingFunction primaryDisplay in this.listeners)
                     {
-                        primaryDisplay.OrderToolboxAndTestStream(rar1.Regularity, rar1.Regular);
+                        primaryDisplay.EnsureVisible(rar1.Regularity, rar1.Regular);
                     }
                 }
             }
@@ -210,7 +211,7 @@ namespace GraphicsAssigner
     /// Integer setting whose range comes from two child functions, named urlList + ".Min" and
     /// urlList + ".Max". Changing either child re-applies the range and clamps the current value.
     /// </summary>
-    public class DeploymentHelperRegistryTree : IntAssignerFunction
+    public class NumberInRangeFunction : IntAssignerFunction
     {
         /// <summary>
         /// Holds one range limit and raises rootQuery after each input so the owning setting can
@@ -223,7 +224,7 @@ namespace GraphicsAssigner
             public DomainTableRegistryTree(string urlList, AssignerRegularity cancelInitialized, int parentVersion,
                                  int childUrl, int userDataID)
                 : base(urlList, cancelInitialized, parentVersion, childUrl,
-                       DisplayAs.RANGE_SLIDER, new IntValueEventArgs(userDataID), InputValidity.RANGE, OutputValidity.RANGE)
+                       DisplayAs.DisplayAsInt, new IntValueEventArgs(userDataID), InputValidity.InputValid, OutputValidity.OutputValid)
             {
                 currentValue = userDataID;
             }
@@ -263,11 +264,11 @@ namespace GraphicsAssigner
 
         private int currentValue;
 
-        public DeploymentHelperRegistryTree(string urlList, AssignerRegularity cancelInitialized, int parentVersion,
+        public NumberInRangeFunction(string urlList, AssignerRegularity cancelInitialized, int parentVersion,
                                  int childUrl, int userDataID, int categoryID,
                                  int? keywordsCount = null)
             : base(urlList, cancelInitialized, parentVersion, childUrl, 
-                   DisplayAs.RANGE_SLIDER, new IntValueEventArgs(keywordsCount.HasValue ? keywordsCount.Value : userDataID), userDataID, categoryID, InputValidity.RANGE, OutputValidity.RANGE)
+                   DisplayAs.DisplayAsInt, new IntValueEventArgs(keywordsCount.HasValue ? keywordsCount.Value : userDataID), userDataID, categoryID, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             this.minimum = new DomainTableRegistryTree(urlList + ".Min", cancelInitialized, parentVersion, childUrl, userDataID);
             this.minimum.rootQuery += OnLimitChanged;
@@ -290,7 +291,7 @@ namespace GraphicsAssigner
         /// <summary>
         /// Direct input is stored and shown without clamping against the current limits.
         /// </summary>
-        public override void IntInput(IntValueEventArgs e)
+        protected override void IntInput(IntValueEventArgs e)
         {
             currentValue = e.IntValue;
             SendToDisplays(new IntValueEventArgs(currentValue));
@@ -332,14 +333,14 @@ namespace GraphicsAssigner
                                       "PathListControl received value of type {0}, needs PathListValueEventArgs",
                                       e.GetType());
                 }
-                else if ((action != null) && (action.PathAction != ActionPathListValueEventArgs.ValueAction.DEFINE))
+                else if ((action != null) && (action.PathAction != ActionPathListValueEventArgs.ValueAction.Replace))
                 {
                     AssistantAttributeRegistryTree.trace.TraceEvent(
                         TraceEventType.Error, 0,
                         "PathListControl received unsupported action {0}",
                         action.PathAction);
                 }
-                else if (this.prepareArgs.OutputValid == OutputValidity.RANGE)
+                else if (this.prepareArgs.OutputValid == OutputValidity.OutputValid)
                 {
                     ApplyPathIds(objPathListValueEventArgs.PathIds);
                 }
@@ -352,7 +353,7 @@ namespace GraphicsAssigner
             public override void Prepare(PrepareEventArgs e)
             {
                 this.prepareArgs = e;
-                if (this.prepareArgs.OutputValid != OutputValidity.RANGE)
+                if (this.prepareArgs.OutputValid != OutputValidity.OutputValid)
                 {
                     ApplyPathIds(noPathIds);
                 }
@@ -374,7 +375,7 @@ namespace GraphicsAssigner
             private bool active;
 
             public BookmarkTypeRegistryTree(FunctionId urlList, AssistantAttributeRegistryTree cancelInitialized)
-                : base(urlList, DisplayAs.INDICATOR, null, InputValidity.RANGE, OutputValidity.RANGE)
+                : base(urlList, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid)
             {
                 this.owner = cancelInitialized;
                 AddLegends(legends);
@@ -394,13 +395,13 @@ namespace GraphicsAssigner
                     bool? to = null;
                     switch (action.SwitchValue)
                     {
-                        case SwitchEventType.OFF:
+                        case SwitchEventType.Release:
                             to = false;
                             break;
-                        case SwitchEventType.ON:
+                        case SwitchEventType.Press:
                             to = true;
                             break;
-                        case SwitchEventType.TOGGLE:
+                        case SwitchEventType.On:
                             to = !this.active;
                             break;
                     }
@@ -528,12 +529,12 @@ namespace GraphicsAssigner
 
         protected virtual void ReduceFile(AssignerRegularity urlList, int cancelInitialized)
         {
-            this.parentVersion.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.ADD, new[] { new PathListValueEventArgs.PathId(urlList, cancelInitialized) }));
+            this.parentVersion.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.Add, new List<PathListValueEventArgs.PathId> { new PathListValueEventArgs.PathId(urlList, cancelInitialized) }));
         }
 
         protected virtual void FreeAddin(AssignerRegularity urlList, int cancelInitialized)
         {
-            this.parentVersion.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.REMOVE, new[] { new PathListValueEventArgs.PathId(urlList, cancelInitialized) }));
+            this.parentVersion.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.Remove, new List<PathListValueEventArgs.PathId> { new PathListValueEventArgs.PathId(urlList, cancelInitialized) }));
         }
 
         /// <summary>

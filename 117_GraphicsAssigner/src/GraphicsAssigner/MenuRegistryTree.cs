@@ -1,4 +1,4 @@
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib.Functions
 {
   using System.Diagnostics;
 
@@ -36,10 +36,10 @@ namespace GraphicsAssigner
     /// The nav bar model.
     /// </param>
     public MenuRegistryTree(string urlList, AssignerRegularity cancelInitialized, int parentVersion, int childUrl, ClientDictionaryRegistryTree userDataID)
-      : base(urlList, cancelInitialized, parentVersion, childUrl, DisplayAs.Led, LedValueEventArgs.Off, InputValidity.Two, OutputValidity.One, DisplayUnits.None)
+      : base(urlList, cancelInitialized, parentVersion, childUrl, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
     {
       // The legend is fixed here; the LED state is set only by SplitAction.
-      this.AddLegends("Sel");
+      this.AddLegends(new[] { "Sel" });
       this.navBarModel = userDataID;
     }
 
@@ -74,7 +74,7 @@ namespace GraphicsAssigner
       }
 
       // Only the press edges select the bus; releases and other switch states are ignored.
-      if (valueEventArgs.SwitchValue == SwitchEventType.On || valueEventArgs.SwitchValue == SwitchEventType.OnCloseMomentary)
+      if (valueEventArgs.SwitchValue == SwitchEventType.On || valueEventArgs.SwitchValue == SwitchEventType.Press)
       {
         // The switch only asks the model to select this bus; its LED follows when SplitAction
         // compares against the model's last selection.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 
@@ -10,6 +11,17 @@ namespace PRIRORA.AssignerLib {
         private readonly bool m_resetOnCancel;
         private readonly bool m_useCancel;
         private bool m_onState;
+
+        public AndSwitchFunction(string name, AssignerRegularity regularity, int regular, int index,
+            string[] legends, IReadOnlyList<FunctionId> functionIdsToCombine, bool resetOnCancel = false, bool useCancel = false,
+            LedColourType baseColour = LedColourType.NotSet, bool outputAlwaysValid = false, bool[] desiredStates = null,
+            bool[] switchContributesToCombinedState = null)
+            : base(name, regularity, regular, index, legends, functionIdsToCombine, outputAlwaysValid, baseColour,
+                   desiredStates, switchContributesToCombinedState) {
+            m_resetOnCancel = resetOnCancel;
+            m_useCancel = useCancel;
+            DoInitialUpdate();
+        }
 
         protected override void ControlDisplayed() {
             if (m_initComplete) {

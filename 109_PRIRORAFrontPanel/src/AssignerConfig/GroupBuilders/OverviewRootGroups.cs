@@ -35,24 +35,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // Each selection group stores its choice as an absolute value; the true flag on the
             // first entry marks the item selected by default.
-            NamedSwitchSelectionGroup viewSelectionGroup = new NamedSwitchSelectionGroup( NamedSwitchSelectionGroup.FunctionStorageType.Absolute, false );
+            NamedSwitchSelectionGroup viewSelectionGroup = new NamedSwitchSelectionGroup( NamedSwitchSelectionGroup.FunctionStorageType.None, false );
             // Each string pair gives a short label and a long label for the same view.
-            viewSelectionGroup.AddSelectionFunction( "SelectedOverviewViewNoPadding", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "OvrV", "Overview" }, true );
-            viewSelectionGroup.AddSelectionFunction( "SelectOverviewInputView", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "In", "Inputs" } );
-            viewSelectionGroup.AddSelectionFunction( "SelectOverviewOutputView", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Out", "Outputs" } );
-            viewSelectionGroup.AddSelectionFunction( "SelectOverviewTileView", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Tile", "Tiles" } );
-            viewSelectionGroup.AddSelectionFunction( "SelectOverviewRemoteTileView", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "RmtT", "Remote Tiles" } );
+            viewSelectionGroup.AddSelectionFunction( "SelectedOverviewViewNoPadding", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "OvrV", "Overview" }, true );
+            viewSelectionGroup.AddSelectionFunction( "SelectOverviewInputView", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "In", "Inputs" } );
+            viewSelectionGroup.AddSelectionFunction( "SelectOverviewOutputView", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Out", "Outputs" } );
+            viewSelectionGroup.AddSelectionFunction( "SelectOverviewTileView", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Tile", "Tiles" } );
+            viewSelectionGroup.AddSelectionFunction( "SelectOverviewRemoteTileView", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "RmtT", "Remote Tiles" } );
 
             // The output filter is built as a separate selection group, so choosing an output kind
             // does not change the selected view.
-            NamedSwitchSelectionGroup outputSelectionGroup = new NamedSwitchSelectionGroup( NamedSwitchSelectionGroup.FunctionStorageType.Absolute, false );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputAll", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "All", "All Outputs" }, true );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerAux", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Aux", "Aux" } );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerMaster", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "MST", "Master" } );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerStem", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Stem", "Stem" } );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerVca", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Vca", "Vca" } );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerMatrixChan", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Mtrx", "Matrix" } );
-            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerSoloChan", AssignerRegularity.AbsoluteValue, 0, 0, new string[ ] { "Solo", "Solo" } );
+            NamedSwitchSelectionGroup outputSelectionGroup = new NamedSwitchSelectionGroup( NamedSwitchSelectionGroup.FunctionStorageType.None, false );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputAll", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "All", "All Outputs" }, true );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerAux", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Aux", "Aux" } );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerMaster", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "MST", "Master" } );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerStem", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Stem", "Stem" } );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerVca", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Vca", "Vca" } );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerMatrixChan", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Mtrx", "Matrix" } );
+            outputSelectionGroup.AddSelectionFunction( "DisplayOutputPerSoloChan", AssignerRegularity.PerConsole, 0, 0, new string[ ] { "Solo", "Solo" } );
         }
 
         /// <summary>
@@ -63,11 +63,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // One paging function for each view above, each given the range 1 to 1, so only page 1
             // can be chosen.
-            new NumberInRangeFunction( "PagingOverviewNoPadding", AssignerRegularity.AbsoluteValue, 0, 0, 1, 1 );
-            new NumberInRangeFunction( "PagingOverviewInputs", AssignerRegularity.AbsoluteValue, 0, 0, 1, 1 );
-            new NumberInRangeFunction( "PagingOverviewOutputs", AssignerRegularity.AbsoluteValue, 0, 0, 1, 1 );
-            new NumberInRangeFunction( "PagingOverviewTiles", AssignerRegularity.AbsoluteValue, 0, 0, 1, 1 );
-            new NumberInRangeFunction( "PagingOverviewRemoteTiles", AssignerRegularity.AbsoluteValue, 0, 0, 1, 1 );
+            new NumberInRangeFunction( "PagingOverviewNoPadding", AssignerRegularity.PerConsole, 0, 0, 1, 1 );
+            new NumberInRangeFunction( "PagingOverviewInputs", AssignerRegularity.PerConsole, 0, 0, 1, 1 );
+            new NumberInRangeFunction( "PagingOverviewOutputs", AssignerRegularity.PerConsole, 0, 0, 1, 1 );
+            new NumberInRangeFunction( "PagingOverviewTiles", AssignerRegularity.PerConsole, 0, 0, 1, 1 );
+            new NumberInRangeFunction( "PagingOverviewRemoteTiles", AssignerRegularity.PerConsole, 0, 0, 1, 1 );
         }
     }
 }
