@@ -28,9 +28,10 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 
         private static EventAssignerControl Control(string function, List<ValueEventArgs> shown)
         {
+            Assigner assigner = s_assigner.Value;
             var control = new EventAssignerControl("OverviewRootGroupsTests." + function, AssignerRegularity.PerConsole, 0, 0);
             control.DisplayChanged += (s, e) => shown.Add(e);
-            s_assigner.Value.AssignById(control, new FunctionId(function, AssignerRegularity.PerConsole, 0, 0));
+            assigner.AssignById(control, new FunctionId(function, AssignerRegularity.PerConsole, 0, 0));
             return control;
         }
 
@@ -42,6 +43,10 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             EventAssignerControl pager = Control("PagingOverviewInputs", pages);
             EventAssignerControl max = Control("PagingOverviewInputs.Max", limits);
 
+            // The pages start as 1 to 1: a page past the maximum is held at it until the maximum is raised.
+            pager.Send(new IntValueEventArgs(3));
+            Assert.Equal(1, ((IntValueEventArgs)pages[pages.Count - 1]).IntValue);
+            max.Send(new IntValueEventArgs(3));
             pager.Send(new IntValueEventArgs(3));
             Assert.Equal(3, ((IntValueEventArgs)pages[pages.Count - 1]).IntValue);
 

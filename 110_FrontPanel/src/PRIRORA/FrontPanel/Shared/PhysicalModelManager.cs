@@ -59,18 +59,18 @@ namespace PRIRORA.FrontPanel.Shared
         /// </summary>
         public PhysicalModelManager()
         {
-            // Defaults to None. It becomes ConsoleLive8 only when the process is neither in
+            // Defaults to Unknown. It becomes TempestPC only when the process is neither in
             // development mode nor on a real or pretend console.
-            var initialPhysicalModel = new EnumValueEventArgs<PhysicalModel>(PhysicalModel.None);
+            var initialPhysicalModel = EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(PhysicalModel.Unknown);
 
-            if (!UtilsLib.ProcessUtil.IsInDevelopmentMode && !TempestUtils.ProcessUtil.IsOnAConsole && !TempestUtils.ProcessUtil.PretendOnAConsole)
+            if (!UtilsLib.ProcessUtil.IsInDevelopmentMode && !UtilsLib.ProcessUtil.IsOnAConsole && !UtilsLib.ProcessUtil.PretendOnAConsole)
             {
                 // Panel specific initial value
-                initialPhysicalModel = new EnumValueEventArgs<PhysicalModel>(PhysicalModel.ConsoleLive8);
+                initialPhysicalModel = EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(PhysicalModel.TempestPC);
             }
 
             physicalModelStore = new PhysicalModelGenericFunction(
-                "ConsolePhysicalModel", AssignerRegularity.PanelLocalInfoSource, 0, 0, initialPhysicalModel);
+                "ConsolePhysicalModel", AssignerRegularity.PerConsole, 0, 0, initialPhysicalModel);
             // The handler uses physicalModelConfiguration, which is only assigned on the next
             // line.
             ConsoleStorageGenericStorage.InitialisedFromFile += OnInitialisedFromFile;

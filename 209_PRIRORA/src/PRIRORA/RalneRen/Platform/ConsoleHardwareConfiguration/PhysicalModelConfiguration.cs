@@ -4,10 +4,12 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.Severity;
 	using PRIRORA.TempestUtils;
+	using PRIRORA.UtilsLib;
 
 	using System;
 	using System.Collections.Generic;
 	using System.Diagnostics;
+	using System.IO;
 	using System.Linq;
 
 	public class PhysicalModelConfiguration
@@ -22,9 +24,9 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 			this._modelStore = modelStore;
 			// The helper control is registered with the assigner so that tile list updates reach
 			// AssignerControl_DisplayChanged.
-			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.Secondary, 0, 0);
+			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			control.DisplayChanged += new EventHandler<ValueEventArgs>(this.AssignerControl_DisplayChanged);
-			Assigner.TheAssigner.AssignByName(control, "Tile Information", AssignerRegularity.Primary, 0, 0, AssignerFunctionLocation.Left);
+			Assigner.TheAssigner.AssignByName(control, "Tile Information", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 		}
 
 		public void ConsoleStorageGenericStorage_InitialisedFromFile()
@@ -38,12 +40,12 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		private void UpdatePhysicalModel()
 		{
 			PhysicalModel currentModel = this._modelStore.CurPhysicalModel;
-			// Off a console, and unless a console is being pretended, the model is always A110
+			// Off a console, and unless a console is being pretended, the model is always TempestPC
 			// whatever tiles were reported.
-			PhysicalModel newModel = (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole) ? ConvertTileListToPhysicalModel(this._tileListValue) : PhysicalModel.A110;
-			// NotSpecified never overwrites the stored model, so a missing or unrecognised tile
+			PhysicalModel newModel = (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole) ? ConvertTileListToPhysicalModel(this._tileListValue) : PhysicalModel.TempestPC;
+			// Unknown never overwrites the stored model, so a missing or unrecognised tile
 			// list keeps the last known model.
-			if (newModel != currentModel && newModel != PhysicalModel.NotSpecified)
+			if (newModel != currentModel && newModel != PhysicalModel.Unknown)
 			{
 				_trace.TraceEvent(TraceEventType.Information, 0, "PhysicalModelConfiguration: setting physical model to '{0}'.", newModel);
 				this._modelStore.CurPhysicalModel = newModel;
@@ -53,7 +55,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		private void AssignerControl_DisplayChanged(object sender, ValueEventArgs e)
 		{
 			// If e is not tile-list data, the cached list is cleared to null, and the next update
-			// then yields NotSpecified.
+			// then yields Unknown.
 			this._tileListValue = e as TileListValueEventArgs;
 			if (this._useEvent)
 			{
@@ -61,66 +63,46 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 			}
 		}
 
+		/// <summary>
+		/// The tile rules ("tile type [+ tile type] = model" a line, '#' starting a comment), which no file of this
+		/// version gives in this form: in the config folder (SystemFilePaths.ConfigFileDir), else the copy beside
+		/// this assembly.
+		/// </summary>
+		public const string TileRulesFileName = "PhysicalModelTiles.cfg";
+
+		private static string TileRulesFilePath
+		{
+			get
+			{
+				if (SystemFilePaths.ProductFileStructureKnown)
+				{
+					string configured = Path.Combine(SystemFilePaths.ConfigFileDir, TileRulesFileName);
+					if (File.Exists(configured)) return configured;
+				}
+				return Path.Combine(Path.GetDirectoryName(typeof(PhysicalModelConfiguration).Assembly.Location), TileRulesFileName);
+			}
+		}
+
 		private static PhysicalModel ConvertTileListToPhysicalModel(TileListValueEventArgs tileListValue)
 		{
 			if (tileListValue == null)
 			{
-				return PhysicalModel.NotSpecified;
+				return PhysicalModel.Unknown;
 			}
-			PhysicalModel physicalModel = PhysicalModel.NotSpecified;
-			// Order matters: the first matching tile type wins. For example, a list with both Eq64
-			// and MgTile maps to A160 or A160HC, never A165G. Inserting a check earlier changes
-			// the result for consoles that have several of these tiles.
+			PhysicalModel physicalModel = PhysicalModel.Unknown;
+			// Order matters: the first line of the tile rules file whose tile types are all in the
+			// list wins, so a line naming an extra tile (L500Master + Lx50Control) must come before
+			// the line naming its master tile alone.
 			List<TileType> tileTypes = tileListValue.TileList.Select(tile => tile.TileType).ToList();
-			if (tileTypes.Contains(TileType.Eq384))
+			foreach (string line in File.ReadAllLines(TileRulesFilePath))
 			{
-				// The FaderController64 tile chooses the HC variant only for the Eq384 and Eq64
-				// families.
-				physicalModel = (tileTypes.Contains(TileType.FaderController64) ? PhysicalModel.A180HC : PhysicalModel.A180);
-			}
-			else if (tileTypes.Contains(TileType.Eq64))
-			{
-				physicalModel = (tileTypes.Contains(TileType.FaderController64) ? PhysicalModel.A160HC : PhysicalModel.A160);
-			}
-			else if (tileTypes.Contains(TileType.Eq))
-			{
-				physicalModel = PhysicalModel.LargeScribbleStrip;
-			}
-			else if (tileTypes.Contains(TileType.MgTile))
-			{
-				physicalModel = PhysicalModel.A165G;
-			}
-			else if (tileTypes.Contains(TileType.MonitorModuleAMSimplicity) || tileTypes.Contains(TileType.MonitorModuleGseries))
-			{
-				physicalModel = PhysicalModel.A165GC;
-			}
-			else if (tileTypes.Contains(TileType.DynamicsPipelineV2))
-			{
-				physicalModel = PhysicalModel.A165;
-			}
-			else if (tileTypes.Contains(TileType.MgTileXl))
-			{
-				physicalModel = PhysicalModel.A165GC;
-			}
-			else if (tileTypes.Contains(TileType.ViSmTile))
-			{
-				physicalModel = PhysicalModel.A165;
-			}
-			else if (tileTypes.Contains(TileType.EqualiserV2))
-			{
-				physicalModel = PhysicalModel.A120GC;
-			}
-			else if (tileTypes.Contains(TileType.Equaliser))
-			{
-				physicalModel = PhysicalModel.A120E;
-			}
-			else if (tileTypes.Contains(TileType.CoreSection))
-			{
-				physicalModel = PhysicalModel.Matrix1;
-			}
-			else if (tileTypes.Contains(TileType.MfEqTile))
-			{
-				physicalModel = PhysicalModel.W400FM;
+				string[] rule = line.Split('#')[0].Split('=');
+				if (rule.Length != 2) continue;
+				if (rule[0].Split('+').All(tileType => tileTypes.Contains((TileType)Enum.Parse(typeof(TileType), tileType.Trim()))))
+				{
+					physicalModel = (PhysicalModel)Enum.Parse(typeof(PhysicalModel), rule[1].Trim());
+					break;
+				}
 			}
 			return physicalModel;
 		}
