@@ -15,28 +15,28 @@ namespace AudioServer
             = new Dictionary<AutoBlock, HashSet<AutoSection>>
             {
                 // DUT
-                {AutoBlock.DUT, new HashSet<AutoSection> {AutoSection.Parameter1, AutoSection.ParameterLinks}},
+                {AutoBlock.Input, new HashSet<AutoSection> {AutoSection.Input, AutoSection.Input2}},
 
                 // Compressor
-                {AutoBlock.Compressor, new HashSet<AutoSection> {AutoSection.Attack, AutoSection.Release}},
+                {AutoBlock.Dynamics, new HashSet<AutoSection> {AutoSection.Gate, AutoSection.Compressor}},
 
                 // DEQ
-                {AutoBlock.EQ, new HashSet<AutoSection> {AutoSection.Node1, AutoSection.Node2}},
+                {AutoBlock.EQ, new HashSet<AutoSection> {AutoSection.EQ, AutoSection.Filter}},
 
                 // Generator
-                {AutoBlock.Generator, new HashSet<AutoSection> {AutoSection.Tone}},
+                {AutoBlock.Delay, new HashSet<AutoSection> {AutoSection.Delay}},
 
                 // DynEQ
-                {AutoBlock.ExciterAndShaper, new HashSet<AutoSection> {AutoSection.Drive, AutoSection.Position, AutoSection.Intensity}},
+                {AutoBlock.Fader, new HashSet<AutoSection> {AutoSection.Fader, AutoSection.PathMute, AutoSection.Solo}},
 
                 // Channel Volume
-                {AutoBlock.ChannelVolume, new HashSet<AutoSection> {AutoSection.Volume}},
+                {AutoBlock.Aux, new HashSet<AutoSection> {AutoSection.AuxSends}},
 
                 // Loopback
-                {AutoBlock.Loopback, new HashSet<AutoSection> {AutoSection.VoltageGain, AutoSection.ProgramDither, AutoSection.DelayTime, AutoSection.DelayFeedback }},
+                {AutoBlock.Bus, new HashSet<AutoSection> {AutoSection.DspStemBusRouting, AutoSection.DryStemBusRouting, AutoSection.DspMasterBusRouting, AutoSection.DryMasterBusRouting }},
 
                 // Noise Gate
-                {AutoBlock.NoiseGate, new HashSet<AutoSection> {AutoSection.Threshold}},
+                {AutoBlock.Pan, new HashSet<AutoSection> {AutoSection.Panning}},
             };
 
         private static readonly Dictionary<AutoSection, AutoBlock> s_blockBySection = new Dictionary<AutoSection, AutoBlock>();
@@ -77,9 +77,9 @@ namespace AudioServer
         public static AutoBlock GetAutoBlock(this AutoSection section)
         {
             AutoBlock block;
-            // Sections absent from the map give AutoBlock.Unknown instead of throwing.
+            // Sections absent from the map give AutoBlock.Invalid instead of throwing.
             if (!s_blockBySection.TryGetValue(section, out block))
-                return AutoBlock.Unknown;
+                return AutoBlock.Invalid;
             return block;
         }
 

@@ -26,10 +26,10 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
 	                    retString = StringHelperFunctions.Compact(retString, CompactMode.RemoveLowercaseVowels, maxLength);
                         if (retString.Length > maxLength)
                         {
-	                        retString = StringHelperFunctions.Compact(retString, CompactMode.RemoveLowercase, maxLength);
+	                        retString = StringHelperFunctions.Compact(retString, CompactMode.RemoveLowercaseConsonants, maxLength);
                             if (retString.Length > maxLength)
                             {
-	                            retString = StringHelperFunctions.Compact(retString, CompactMode.SingleWordScanbackFilterPrefix, maxLength);
+	                            retString = StringHelperFunctions.Compact(retString, CompactMode.RemoveLetters, maxLength);
                                 if (retString.Length > maxLength)
                                 {
                                     retString = retString.Substring(0, maxLength);
