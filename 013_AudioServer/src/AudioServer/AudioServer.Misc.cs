@@ -5,20 +5,15 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using PRIRORA.TempestLib;
 using ProtoBuf;
 using PRIRORA.AudioServer.Automation;
-using PRIRORA.AudioServer.Automation.AutomationModes;
-using PRIRORA.AudioServer.Common.PlatformCommon;
-using PRIRORA.AudioServer.IODeviceCommon.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.StatusBar;
-using PRIRORA.AudioServer.RoutingEngine.Routers;
-using PRIRORA.AudioServer.IODeviceCommon;
-using PRIRORA.AudioServer.Conductor;
 using PRIRORA.AudioServer.OscControl;
+using DiskConverter = AudioServer.MixPass;
+using DockingPaneProvider = AudioServer.AutoPacket;
+using Resource = AudioServer.MixDataCombiner;
 
 namespace AudioServer
 {
@@ -646,7 +641,7 @@ namespace AudioServer
 
             {
                 int count;
-                this.reasonCount.Tournament.ReplacePage( unassigned, out count );
+                this.reasonCount.Tournament.AddElements( unassigned, out count );
 
                 string passName = CopyCondition( reasonCount.MixPassName, keywords );
 
@@ -722,7 +717,7 @@ namespace AudioServer
 
             AutomationSystem system = reasonCount;
 
-            return new MemorySet( entries, system.AutomationModeManager.DisposeStream(), TextFileResolver.DisconnectFunction(), system.AutomationPlayer.ExitPackage,
+            return new MemorySet( entries, system.AutomationModeManager.GetModesForBlocks(), TextFileResolver.DisconnectFunction(), system.AutomationPlayer.ExitPackage,
                                             reasonCount.SectionStartFrameCount, reasonCount.CurrentFrameCount, DateTime.Now );
         }
 
@@ -918,10 +913,10 @@ namespace AudioServer
             if( unassigned.Count > 0 )
             {
                 int added;
-                this.nameToken.Tournament.ReplacePage( unassigned, out added );
+                this.nameToken.Tournament.AddElements( unassigned, out added );
             }
 
-            count = this.nameToken.Tournament.DeployCommand;
+            count = this.nameToken.Tournament.Count;
             // Indexed by tournament index. Controls still at their default leave their slot null.
             providers = new DockingPaneProvider[count];
 

@@ -27,27 +27,27 @@ namespace AudioServer
             this.automationSystem = automationSystem;
             globalActions = automationSystem.AutomationSystemGlobalActions;
 
-            autoEnableFunction = new EventSwitchAssignerFunction("AutomationEnable", AssignerRegularity.ButtonOnly, 0, 0, new[] { "A En", "Auto Enable" }, OnAutoEnableSwitched, LedStatus.On);
+            autoEnableFunction = new EventSwitchAssignerFunction("AutomationEnable", AssignerRegularity.PerConsole, 0, 0, new[] { "A En", "Auto Enable" }, OnAutoEnableSwitched, LedStatus.On);
             processingBlock.StoreAssignerFunction(AutoEnableFunction);
 
-            newMixFunction = new LedEventTriggerSwitchAssignerFunction("AutomationNewMix", AssignerRegularity.ButtonOnly, 0, 0, new[] { "NwMx", "New Mix" }, OnNewMix, LedStatus.OnSteady, LedStatus.On);
+            newMixFunction = new LedEventTriggerSwitchAssignerFunction("AutomationNewMix", AssignerRegularity.PerConsole, 0, 0, new[] { "NwMx", "New Mix" }, OnNewMix, LedStatus.On, LedStatus.On);
             processingBlock.StoreAssignerFunction(NewMixFunction);
 
-            allReplayFunction = new LedEventTriggerSwitchAssignerFunction("AllReplay", AssignerRegularity.ButtonOnly, 0, 0, new[] { "Rply", "All Replay" }, OnAllReplay, LedStatus.OnSteady, LedStatus.On);
+            allReplayFunction = new LedEventTriggerSwitchAssignerFunction("AllReplay", AssignerRegularity.PerConsole, 0, 0, new[] { "Rply", "All Replay" }, OnAllReplay, LedStatus.On, LedStatus.On);
             processingBlock.StoreAssignerFunction(AllReplayFunction);
 
-            discardFunction = new LedEventTriggerSwitchAssignerFunction("Discard", AssignerRegularity.ButtonOnly, 0, 0, new[] { "Dsgd", "Discard" }, OnDiscard, LedStatus.OnSteady, LedStatus.On);
+            discardFunction = new LedEventTriggerSwitchAssignerFunction("Discard", AssignerRegularity.PerConsole, 0, 0, new[] { "Dsgd", "Discard" }, OnDiscard, LedStatus.On, LedStatus.On);
             processingBlock.StoreAssignerFunction(DiscardFunction);
 
-            setSectionStartTimeFunction = new DockingPaneQueue("SetSectionStart", AssignerRegularity.ButtonOnly, 0, 0, OnSetSectionStart);
+            setSectionStartTimeFunction = new DockingPaneQueue("SetSectionStart", AssignerRegularity.PerConsole, 0, 0, OnSetSectionStart);
             processingBlock.StoreAssignerFunction(SetSectionStartTimeFunction);
 
-            clearSectionStartTimeFunction = new LedEventTriggerSwitchAssignerFunction("ClearSectionStart", AssignerRegularity.ButtonOnly, 0, 0, new[] { "Clr", "Clear", "Clear Section Start" }, OnClearSectionStart, LedStatus.OnSteady, LedStatus.On);
+            clearSectionStartTimeFunction = new LedEventTriggerSwitchAssignerFunction("ClearSectionStart", AssignerRegularity.PerConsole, 0, 0, new[] { "Clr", "Clear", "Clear Section Start" }, OnClearSectionStart, LedStatus.On, LedStatus.On);
             processingBlock.StoreAssignerFunction(ClearSectionStartTimeFunction);
 
             // The pending-data LED is not stored on the processing block, unlike the other
             // functions, and is only driven by OnPendingDataChanged.
-            pendingDataFunction = new ReadonlyLedAssignerFunction("PendingData", AssignerRegularity.ButtonOnly, 0, 0, LedStatus.On, new[] { "Data", "Pending Data" });
+            pendingDataFunction = new ReadonlyLedAssignerFunction("PendingData", AssignerRegularity.PerConsole, 0, 0, LedStatus.On, new[] { "Data", "Pending Data" });
 
             // Subscribes before the LED is ever set, so the LED stays at its construction state
             // until the first change event.
@@ -76,7 +76,7 @@ namespace AudioServer
             {
                 case SwitchEventType.On: enable = true; break;
                 case SwitchEventType.Off: enable = false; break;
-                case SwitchEventType.Toggle: enable = !automationSystem.AutomationEnabled; break;
+                case SwitchEventType.Press: enable = !automationSystem.AutomationEnabled; break;
                 default: enable = null; break;
             }
 

@@ -11,7 +11,7 @@ namespace AudioServer
         private readonly Action<string> reasonAvailableAndcurrentKeywords;
 
         public ConfigContext(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength, Action<string> nextReason)
-            : base(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.Default, null, InputValidity.OnlyWhenTargeted, OutputValidity.WhenProcessed, DisplayUnits.ImmediateReadout, LedColourType.Null)
+            : base(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(nodeLength);
             reasonAvailableAndcurrentKeywords = nextReason;

@@ -15,8 +15,8 @@ namespace AudioServer
 
         public IntActionAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
                                        string[] legends, Action<int> inputAction)
-            : base(name, regularity, regular, index, DisplayAs.HoldableModal6BitNumberLedButton,
-                    null, int.MinValue, int.MaxValue, InputValidity.HardwareOnly, OutputValidity.ValidityRequired)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsInt,
+                    null, int.MinValue, int.MaxValue, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             AddLegends(legends);
             this.inputAction = inputAction;

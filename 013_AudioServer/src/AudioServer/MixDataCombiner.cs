@@ -6,6 +6,8 @@ using PRIRORA.AudioServer.Automation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using DiskConverter = AudioServer.MixPass;
+using DockingPaneProvider = AudioServer.AutoPacket;
 
 namespace AudioServer
 {
@@ -88,7 +90,7 @@ namespace AudioServer
                 if (!automationModeMap.TryGetValue(automatable.AutoBlock, out mode) && !errorThrottler.ShouldThrottle())
                 {
                     traceSource.TraceEvent(TraceEventType.Error, 0, "CombinePendingData failed to find AutomationMode for {0}.", automatable.AutoBlock);
-                    mode = AutomationMode.Off;
+                    mode = AutomationMode.Invalid;
                 }
 
                 // A parameter with no pending list starts from a single-value list holding its
@@ -118,16 +120,16 @@ namespace AudioServer
         {
             switch (mode)
             {
-                case AutomationMode.ForceOff:
+                case AutomationMode.Safe:
                     return pendingPacketList;
-                case AutomationMode.Read:
+                case AutomationMode.MixEnd:
                     return MergeOverwrite(pendingPacketList, mixPassData, passEnd, completePacket: true);
-                case AutomationMode.Write:
-                case AutomationMode.Touch:
+                case AutomationMode.Snap:
+                case AutomationMode.Rollback:
                     return MergeOverwrite(pendingPacketList, mixPassData, passEnd, completePacket: false);
-                case AutomationMode.Latch:
+                case AutomationMode.MixFill:
                     return MergeLatch(pendingPacketList, mixPassData);
-                case AutomationMode.Trim:
+                case AutomationMode.SectionFill:
                     // Trim needs a section start. Without one, the pending data is kept unchanged.
                     return sectionStart == null ? pendingPacketList : MergeTrim(pendingPacketList, mixPassData, sectionStart.Value, passEnd);
                 default:

@@ -14,6 +14,13 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.Severity;
+using DiskConverter = AudioServer.MixPass;
+using DockingPaneProvider = AudioServer.AutoPacket;
+using PaneCollection = AudioServer.ConfigContext;
+using PartitionType = AudioServer.RenameMixPassAssignerFunction;
+using SolutionResolver = AudioServer.IntActionAssignerFunction;
+using EditorContext = AudioServer.IntActionAssignerFunction;
+using FormSite = AudioServer.Tournament;
 
 #endregion Using Directives
 
@@ -41,12 +48,12 @@ namespace AudioServer
             {
                 TournamentFunctionIds = new List<FunctionId>(0);
                 AutoPacketLists = new ToolboxList[0];
-                MixPasses = new DiskConverter.SelectionSite[0];
+                MixPasses = new DiskConverter.Memento[0];
                 StoredMixPasses = new List<int>(0);
             }
 
             public RegistryInfo(List<FunctionId> tournamentFunctionIds, ToolboxList[] autoPacketLists,
-                                DiskConverter.SelectionSite[] mixPasses, List<int> storedMixPasses,
+                                DiskConverter.Memento[] mixPasses, List<int> storedMixPasses,
                                 int revertMixPass, int currentMixPass)
             {
                 TournamentFunctionIds = tournamentFunctionIds;
@@ -64,7 +71,7 @@ namespace AudioServer
             public ToolboxList[] AutoPacketLists { get; private set; }
 
             [ProtoMember(3)]
-            public DiskConverter.SelectionSite[] MixPasses { get; private set; }
+            public DiskConverter.Memento[] MixPasses { get; private set; }
 
             [ProtoMember(4)]
             public List<int> StoredMixPasses { get; private set; }
@@ -381,7 +388,7 @@ namespace AudioServer
             mixPass.IncreaseProject(DateTime.Now);
 
             // encode the requested/current scene
-            mixPass.ExitPackage(autoPackets ?? mHub.AutomationModeManager.DisposeStream());
+            mixPass.ExitPackage(autoPackets ?? mHub.AutomationModeManager.GetModesForBlocks());
 
             // encode the PAL settings
             mixPass.InsertControl(palSettings ?? TextFileResolver.DisconnectFunction());
@@ -444,7 +451,7 @@ namespace AudioServer
                                   mixPass.MixPassName, type.ToDescription());
 
             if (sendNext && (mixPass.UpdateStub != null))
-                mHub.AutomationModeManager.BatchBuildEmulator(mixPass.UpdateStub);
+                mHub.AutomationModeManager.SetAutomationModes(mixPass.UpdateStub);
 
             if (sendPal && (mixPass.InsertEmulator != null))
                 TextFileResolver.CheckEmulator(mixPass.InsertEmulator);
@@ -820,7 +827,7 @@ namespace AudioServer
             CloseReference(null, NodeContext.syncObjectLength);
 
             // remove the tournament entries
-            mHub.Tournament.CopyCondition();
+            mHub.Tournament.Clear();
 
             // load the default mix pass
             ReplaceResource(AutomationSystem.DisableQueue(), NodeContext.syncObjectLength);
@@ -868,12 +875,12 @@ namespace AudioServer
             // one saved list; the heads' indices are then written into each MixPass memento.
             var autoPacketLists = IncreaseNode(mixPassUniqueIndices.Keys.ToList(), indicesOfDiscarded, out var autoPacketStartHeads);
 
-            var mixPasses = new DiskConverter.SelectionSite[mixPassUniqueIndices.Count];
+            var mixPasses = new DiskConverter.Memento[mixPassUniqueIndices.Count];
             foreach (var item in mixPassUniqueIndices)
             {
                 DiskConverter mixPass = item.Key;
                 int mixPassUniqueIndex = item.Value;
-                DiskConverter.SelectionSite memento = mixPass.ConnectPath(autoPacketStartHeads, indicesOfDiscarded);
+                DiskConverter.Memento memento = mixPass.ConnectPath(autoPacketStartHeads, indicesOfDiscarded);
                 mixPasses[mixPassUniqueIndex] = memento;
             }
 
@@ -930,9 +937,9 @@ namespace AudioServer
 
             ///////////////
             // create MixPasses
-            DiskConverter.SelectionSite[] allMixPassMementos = memento.MixPasses;
+            DiskConverter.Memento[] allMixPassMementos = memento.MixPasses;
             var mixPasses = new List<DiskConverter>(allMixPassMementos.Length);
-            foreach (DiskConverter.SelectionSite mixPassMemento in allMixPassMementos)
+            foreach (DiskConverter.Memento mixPassMemento in allMixPassMementos)
                 mixPasses.Add(DiskConverter.SearchVector(mixPassMemento, autoPacketStartHeads));
 
             /////////////
@@ -963,7 +970,7 @@ namespace AudioServer
 
             // Elements are placed by position, so the Tournament must be empty beforehand;
             // otherwise the loaded packet indices would point at the wrong elements.
-            if (mHub.Tournament.DeployCommand != 0)
+            if (mHub.Tournament.Count != 0)
             {
                 sSlimShell.TraceEvent(TraceEventType.Error, 0,
                                       "LoadMixPassStoreMemento: Tournament isn't empty before adding loaded elements.");
@@ -972,7 +979,7 @@ namespace AudioServer
 
             // Duplicates would make two positions resolve to the same AutomatedEntity, so the load
             // is stopped rather than continued.
-            mHub.Tournament.ReplacePage(validTournamentElements, out var numDuplicates);
+            mHub.Tournament.AddElements(validTournamentElements, out var numDuplicates);
             if (numDuplicates != 0)
             {
                 sSlimShell.TraceEvent(TraceEventType.Error, 0,

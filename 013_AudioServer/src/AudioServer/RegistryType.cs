@@ -25,20 +25,20 @@ namespace AudioServer
 			reasonCount = new HashSet<AssignerRegularity>(
 				((AssignerRegularity[])System.Enum.GetValues(typeof(AssignerRegularity)))
 				.Where(nameToken => nameToken.IsMasterRegularity() &&
-					!(nameToken == AssignerRegularity.MeteringReset ||
-					nameToken == AssignerRegularity.PhaseCorrelation ||
-					nameToken == AssignerRegularity.BasicMeterSettings ||
-					nameToken == AssignerRegularity.EnhMeterSettings ||
-					nameToken == AssignerRegularity.AutoResetSettings ||
-					nameToken == AssignerRegularity.AnalyserMeterSource))
-				.Concat(new[] { AssignerRegularity.Unknown }));
+					!(nameToken == AssignerRegularity.NotSet ||
+					nameToken == AssignerRegularity.NotSet ||
+					nameToken == AssignerRegularity.NotSet ||
+					nameToken == AssignerRegularity.NotSet ||
+					nameToken == AssignerRegularity.NotSet ||
+					nameToken == AssignerRegularity.NotSet))
+				.Concat(new[] { AssignerRegularity.NotSet }));
 
 			// Default automated sections are every section of every automation block listed by
 			// PluginConverter, collected once when the type is first used.
 			nameToken = new HashSet<AutoSection>();
-			foreach (AutoBlock block in PluginConverter.SortVector)
+			foreach (AutoBlock block in AutoSectionAutoBlockMap.Blocks)
 			{
-				foreach (AutoSection section in PluginConverter.DisposeStream(block))
+				foreach (AutoSection section in block.GetAutoSections())
 				{
 					nameToken.Add(section);
 				}

@@ -19,8 +19,8 @@ namespace AudioServer
 
         public RenameMixPassAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
                                        string[] legends, Action<int, string> renameAction)
-            : base(name, regularity, regular, index, DisplayAs.HoldableMixPassDisplay,
-                    null, InputValidity.HardwareOnly, OutputValidity.ValidityRequired)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsMixPassUidAndName,
+                    null, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             AddLegends(legends);
             this.renameAction = renameAction;

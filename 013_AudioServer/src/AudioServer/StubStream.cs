@@ -7,6 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using DiskConverter = AudioServer.MixPass;
+using DockingPaneProvider = AudioServer.AutoPacket;
+using FormSite = AudioServer.Tournament;
+using Resource = AudioServer.MixDataCombiner;
+using ToolboxService = AudioServer.MixPassNameGenerator;
 
 namespace AudioServer
 {
@@ -133,10 +138,10 @@ namespace AudioServer
                             unassigned.Add(entity);
                     // Entities with TournamentIndex -1 are handed to the tournament before
                     // merging, so their data can be placed in the merged pass.
-                    tournament.ReplacePage(unassigned, out int unusedResult);
+                    tournament.AddElements(unassigned, out int unusedResult);
 
                     DiskConverter currentMixPass = tournament.CurrentMixPass;
-                    DiskConverter mergedMixPass = pendingDataCombiner.CheckComponent(currentMixPass, pendingData, passStartFrameCount, rollbackFrameCount, automationSystem.SectionStartFrameCount, automationSystem.AutomationModeManager.DisposeStream(), currentMixPass.MixPassName + ".RollbackMerge");
+                    DiskConverter mergedMixPass = pendingDataCombiner.CheckComponent(currentMixPass, pendingData, passStartFrameCount, rollbackFrameCount, automationSystem.SectionStartFrameCount, automationSystem.AutomationModeManager.GetModesForBlocks(), currentMixPass.MixPassName + ".RollbackMerge");
                     if (mergedMixPass != currentMixPass)
                     {
                         // The merged pass takes a name derived from the current pass, replacing
@@ -180,8 +185,8 @@ namespace AudioServer
             }
         }
 
-        private void Seek(int targetFrameCount) => tournament.ListMemory(targetFrameCount);
-        private void ApplyMixPass(SymbolSettings request) => tournament.IncreaseProject(request);
+        private void Seek(int targetFrameCount) => tournament.SeekTournament(targetFrameCount);
+        private void ApplyMixPass(SymbolSettings request) => tournament.SetTournamentMixPass(request);
 
         /// <summary>
         /// Every pass takes the newest frame info and any requested mix pass under the lock, and
@@ -328,7 +333,7 @@ namespace AudioServer
                         {
                             if (emuNugget == null)
                             {
-                                tournament.EditSymbol(out currPlayer, out emuNugget, out emuIdx);
+                                tournament.TakeTournamentWinner(out currPlayer, out emuNugget, out emuIdx);
                             }
 
                             // Queues packets starting up to 50 frames ahead, for example frame

@@ -1,3 +1,5 @@
+using DiskConverter = AudioServer.MixPass;
+
 namespace AudioServer
 {
 	/// <summary>

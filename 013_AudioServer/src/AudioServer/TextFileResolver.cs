@@ -177,12 +177,12 @@ namespace AudioServer
             this.regularity = regularity;
             this.regular = regular;
 
-            this.inWriteFunction = new ReadonlyLedAssignerFunction("AutomationInWrite", regularity, regular, 0, LedStatus.Medium, InWriteLabels, LedColourType.Red);
+            this.inWriteFunction = new ReadonlyLedAssignerFunction("AutomationInWrite", regularity, regular, 0, LedStatus.Dim, InWriteLabels, LedColourType.Red);
             // The in-write state starts false and is only changed through SetInWrite, which pushes
             // to the displays solely when the value differs.
             this.inWrite = false;
-            this.protectBlockedWriteFunction = new ReadonlyLedAssignerFunction("AutomationProtectBlockedWrite", regularity, regular, 0, LedStatus.Medium, ProtectBlockedWriteLabels, LedColourType.Red);
-            this.replayFunction = new LedEventTriggerSwitchAssignerFunction("AutomationReplay", regularity, regular, 0, ReplayLabels, Replay, LedStatus.Blinking, LedStatus.Medium, LedColourType.Red);
+            this.protectBlockedWriteFunction = new ReadonlyLedAssignerFunction("AutomationProtectBlockedWrite", regularity, regular, 0, LedStatus.Dim, ProtectBlockedWriteLabels, LedColourType.Red);
+            this.replayFunction = new LedEventTriggerSwitchAssignerFunction("AutomationReplay", regularity, regular, 0, ReplayLabels, Replay, LedStatus.Flash, LedStatus.Dim, LedColourType.Red);
 
             if (processingBlock != null)
             {
@@ -260,7 +260,7 @@ namespace AudioServer
             }
 
             // Once every regular has been set, this call with a null value and false is made last.
-            protectFilter.SplitPartition(AssignerRegularity.ControlSurface, 0, null, false);
+            protectFilter.SplitPartition(AssignerRegularity.PerSurface, 0, null, false);
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace AudioServer
 
             if (!blocked)
             {
-                protectBlockedWriteFunction.SendLedStatusToDisplays(LedStatus.High);
+                protectBlockedWriteFunction.SendLedStatusToDisplays(LedStatus.On);
             }
         }
 
@@ -394,7 +394,7 @@ namespace AudioServer
 
             if (!blocked)
             {
-                protectBlockedWriteFunction.SendLedStatusToDisplays(LedStatus.Medium);
+                protectBlockedWriteFunction.SendLedStatusToDisplays(LedStatus.Dim);
             }
         }
 
@@ -470,7 +470,7 @@ namespace AudioServer
             inWriteFunction.SendToDisplays(inWrite ? (ValueEventArgs)LedValueEventArgs.On : LedValueEventArgs.Off);
             // Replay is valid only while some entity is writing; otherwise its input is shown as
             // neutral.
-            replayFunction.SetInputValidity(inWrite ? InputValidity.Valid : InputValidity.Neutral, true);
+            replayFunction.SetInputValidity(inWrite ? InputValidity.InputValid : InputValidity.InputInvalid, true);
         }
 
         private static void OnProtectFilterAvailable(ContextLoader filter)

@@ -6,6 +6,8 @@ using PRIRORA.AudioServer.Automation;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using DiskConverter = AudioServer.MixPass;
+using DockingPaneProvider = AudioServer.AutoPacket;
 
 namespace AudioServer {
 	/// <summary>

@@ -5,6 +5,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
+using AudioServer;
 
 namespace PRIRORA.AudioServer.Automation
 {
@@ -258,7 +259,7 @@ namespace PRIRORA.AudioServer.Automation
 			var id = TournamentIndex;
 			if (id != -1)
 			{
-				AutomationSystem.TheAutomationSystem.Tournament.UpdateStub(id);
+				AutomationSystem.TheAutomationSystem.Tournament.DiscardElement(id);
 			}
 		}
 
@@ -416,8 +417,8 @@ namespace PRIRORA.AudioServer.Automation
 
 		/// <inheritdoc/>
 		bool IAutomatedEntity.SnapModeCurrentlyActive() => reasonCount.AutomationEnabled
-			&& reasonCount.AutomationModeManager.QuoteActivity(AutoBlock)
-			== AutomationMode.SnapMode;
+			&& reasonCount.AutomationModeManager.GetMode(AutoBlock)
+			== AutomationMode.Snap;
 
 		/// <inheritdoc/>
 		bool IAutomatedEntity.WriteOnTouchCurrentlyActive() => reasonCount.AutomationEnabled

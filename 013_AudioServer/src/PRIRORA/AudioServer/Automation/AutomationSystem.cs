@@ -18,6 +18,7 @@ using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 
 using AudioServer;
+using QueueInvoker = AudioServer.QueueInvoker;
 
 
 namespace PRIRORA.AudioServer.Automation
@@ -87,7 +88,7 @@ namespace PRIRORA.AudioServer.Automation
             tournament = new Tournament(this, cmdLevel);
             // This step depends on the tournament having just been assigned, since the Tournament
             // property reads that field.
-            Tournament.IncreaseProject(new SymbolSettings(DisableQueue(), NodeContext.nameToken));
+            Tournament.SetTournamentMixPass(new SymbolSettings(DisableQueue(), NodeContext.nameToken));
 
 			automationPlayer = new StubStream(this, cmdLevel);
 
@@ -117,7 +118,7 @@ namespace PRIRORA.AudioServer.Automation
             Client projectClient = Singleton<Project>.Instance.Client;
             // Registration happens last so the project cannot call Save or Load on a partly built
             // object.
-            projectClient.AddProjectItem(this, MementoSerializationScheme.Protobuf, false);
+            projectClient.AddProjectItem(this, MementoSerializationScheme.ProtocolBuffers, false);
             projectClient.AddProtoBufSerialization(this, CreateTypeModel());
         }
 
@@ -330,8 +331,8 @@ namespace PRIRORA.AudioServer.Automation
 			SectionStartFrameCount = sectionStartFrame;
 
 			UpdateSectionStartTimeDisplay();
-			((AssignerFunction)automationAssignerFunctions.ClearSectionStartTimeFunction).SetInputValidity(SectionStartFrameCount.HasValue ? InputValidity.Valid : InputValidity.Invalid, true);
-            ((AssignerFunction)automationAssignerFunctions.SetSectionStartTimeFunction).SetInputValidity(SectionStartFrameCount.HasValue ? InputValidity.Invalid : InputValidity.Valid, true);
+			((AssignerFunction)automationAssignerFunctions.ClearSectionStartTimeFunction).SetInputValidity(SectionStartFrameCount.HasValue ? InputValidity.InputValid : InputValidity.InputInvalid, true);
+            ((AssignerFunction)automationAssignerFunctions.SetSectionStartTimeFunction).SetInputValidity(SectionStartFrameCount.HasValue ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 		}
 
 		private void UpdateSectionStartTimeDisplay()

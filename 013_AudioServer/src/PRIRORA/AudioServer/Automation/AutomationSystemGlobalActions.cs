@@ -32,9 +32,9 @@ namespace PRIRORA.AudioServer.Automation
                 Enum.GetValues(typeof(AutomationMode))
                     .Cast<AutomationMode>()
                     .Except(new[]{
-                        AutomationMode.NotAloud,
-                        AutomationMode.Undefined,
-                        AutomationMode.Static}));
+                        AutomationMode.Safe,
+                        AutomationMode.Invalid,
+                        AutomationMode.Invalid}));
         }
 
         public AutomationSystemGlobalActions(
@@ -153,7 +153,7 @@ namespace PRIRORA.AudioServer.Automation
                 // If there are any controls in write when replay is selected
                 // for the selected automation blocks, then replay their values
 
-                Dictionary<AutoBlock, AutomationMode> dictionary = automationSystem.AutomationModeManager.DisposeStream();
+                Dictionary<AutoBlock, AutomationMode> dictionary = automationSystem.AutomationModeManager.GetModesForBlocks();
 
                 bool IsInKeepableMode(AutoBlock author) =>
                     dictionary.TryGetValue(author, out var mode) &&

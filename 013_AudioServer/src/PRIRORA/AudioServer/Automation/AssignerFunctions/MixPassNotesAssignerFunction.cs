@@ -22,8 +22,8 @@ namespace PRIRORA.AudioServer.Automation.AssignerFunctions
         public MixPassNotesAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
                                             string[] legends, Action<int, string> setNotesAction)
             : base(
-                name, regularity, regular, index, DisplayAs.MixPassNotesDisplay, DefaultValue,
-                InputValidity.HardwareOnly, OutputValidity.AlwaysValid)
+                name, regularity, regular, index, DisplayAs.DisplayAsMixPassUserNotes, DefaultValue,
+                InputValidity.InputValid, OutputValidity.OutputValid)
         {
             AddLegends(legends);
             this.setNotesAction = setNotesAction;

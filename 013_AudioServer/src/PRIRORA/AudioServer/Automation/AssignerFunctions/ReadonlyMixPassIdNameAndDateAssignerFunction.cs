@@ -15,8 +15,8 @@ namespace PRIRORA.AudioServer.Automation.AssignerFunctions
 
         public ReadonlyMixPassIdNameAndDateAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends)
             : base(
-                name, regularity, regular, index, DisplayAs.MixPassIdNameAndDateDisplay, NoMixPassValue,
-                InputValidity.InternalAccessOnly, OutputValidity.AlwaysValid)
+                name, regularity, regular, index, DisplayAs.DisplayAsMixPassUidNameAndDate, NoMixPassValue,
+                InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
             AddLegends(legends);
         }
@@ -31,7 +31,7 @@ namespace PRIRORA.AudioServer.Automation.AssignerFunctions
         /// <summary>
         /// A null pass sends the shared no-pass value rather than throwing.
         /// </summary>
-        internal void SendMixPass(global::AudioServer.DiskConverter mixPass)
+        internal void SendMixPass(global::AudioServer.MixPass mixPass)
         {
             if (mixPass == null)
             {

@@ -12,7 +12,7 @@ namespace PRIRORA.AudioServer.Automation.AssignerFunctions
 
         public ReadonlyMixPassListAssignerFunction(string name, AssignerRegularity regularity, int regular,
                                                    int index, string[] legends)
-            : base(name, regularity, regular, index, DisplayAs.MixPassListDisplay, DefaultValue, InputValidity.InternalAccessOnly, OutputValidity.AlwaysValid)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsMixPassList, DefaultValue, InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
             AddLegends(legends);
         }
@@ -22,10 +22,10 @@ namespace PRIRORA.AudioServer.Automation.AssignerFunctions
         /// Sends a fresh list built from the sequence; an empty sequence sends an empty list, and a
         /// null entry would throw.
         /// </summary>
-        internal void SendMixPasses(System.Collections.Generic.IEnumerable<global::AudioServer.DiskConverter> mixPasses)
+        internal void SendMixPasses(System.Collections.Generic.IEnumerable<global::AudioServer.MixPass> mixPasses)
         {
             var entries = new System.Collections.Generic.List<MixPassIdNameAndDateValueEventArgs>();
-            foreach (global::AudioServer.DiskConverter mixPass in mixPasses)
+            foreach (global::AudioServer.MixPass mixPass in mixPasses)
             {
                 entries.Add(new MixPassIdNameAndDateValueEventArgs(mixPass.Uid, mixPass.MixPassName, mixPass.CreationDateTime));
             }
