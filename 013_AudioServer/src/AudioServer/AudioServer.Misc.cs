@@ -645,7 +645,7 @@ namespace AudioServer
 
                 string passName = CopyCondition( reasonCount.MixPassName, keywords );
 
-                DiskConverter mixPass = this.syncObjectLength.CheckComponent( reasonCount, nameToken, activeNames.Value, reasonInstance, colorEnabled,
+                DiskConverter mixPass = this.syncObjectLength.CombinePendingData( reasonCount, nameToken, activeNames.Value, reasonInstance, colorEnabled,
                                                                     syncObjectLength, passName );
                 this.reasonCount.MixPassStore.ReplaceVector( mixPass, syncObjectLength, activeKeywords );
 

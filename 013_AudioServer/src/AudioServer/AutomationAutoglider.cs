@@ -99,7 +99,7 @@ namespace AudioServer
             ThreadManager.Add(t);
             t.Start();
 
-            _automator.AutomationPlayer.NewFrameStarting += OnNewFrameStarting;
+            _automator.AutomationPlayer.firstId += OnNewFrameStarting;
             _genTimer = new System.Threading.Timer(StartFrameGenCallback);
             SetupCommandInterpreter(cmdLevel);
         }

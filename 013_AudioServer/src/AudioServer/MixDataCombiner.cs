@@ -48,8 +48,8 @@ namespace AudioServer
                 sectionStart?.ToString() ?? "null");
 
             // Start with all the existing pending packets, expand if needed.
-            var newPacketLists = pendingData.ReplacePage;
-            int maxTournamentIndex = pendingData.ReplacePage.Count;
+            var newPacketLists = pendingData.MixData;
+            int maxTournamentIndex = pendingData.MixData.Count;
             foreach (var kvp in autoPacketsByDestination)
             {
                 int tournamentIndex = kvp.Key.TournamentIndex;
@@ -210,7 +210,7 @@ namespace AudioServer
             if (startFrame.HasValue)
             {
                 DockingPaneProvider previous = null;
-                while (packetList != null && packetList.CleanAspect < startFrame)
+                while (packetList != null && packetList.EndFrameCount < startFrame)
                 {
                     previous = packetList;
                     packetList = packetList.NextPacket;
@@ -218,7 +218,7 @@ namespace AudioServer
 
                 if (previous != null)
                 {
-                    next = previous.DisposeGroup;
+                    next = previous.LastValue;
                 }
 
                 if (packetList != null && packetList.StartFrameCount < startFrame)
@@ -227,13 +227,13 @@ namespace AudioServer
                     // before endFrame. For example, with a packet covering frames 100 to 199,
                     // startFrame 150 and endFrame 180, frames 150 to 179 are copied, early becomes
                     // true and next holds the value at frame 179.
-                    var copyTo = endFrame.HasValue ? Math.Min(endFrame.Value - 1, packetList.CleanAspect) : packetList.CleanAspect;
-                    builder.AddPacketRange(packetList.SortVector, packetList.StartFrameCount, startFrame.Value, copyTo);
+                    var copyTo = endFrame.HasValue ? Math.Min(endFrame.Value - 1, packetList.EndFrameCount) : packetList.EndFrameCount;
+                    builder.AddPacketRange(packetList.Values, packetList.StartFrameCount, startFrame.Value, copyTo);
                     // SortVector is indexed from the packet's own start frame, so the frame number
                     // is shifted by StartFrameCount.
-                    next = packetList.SortVector[copyTo - packetList.StartFrameCount];
+                    next = packetList.Values[copyTo - packetList.StartFrameCount];
 
-                    if (copyTo == packetList.CleanAspect)
+                    if (copyTo == packetList.EndFrameCount)
                     {
                         packetList = packetList.NextPacket;
                     }
@@ -262,16 +262,16 @@ namespace AudioServer
                 DockingPaneProvider current = null;
                 // Only packets that end before endFrame are copied whole. A packet straddling
                 // endFrame is handled by the copy-ahead step.
-                while (packetList != null && (!endFrame.HasValue || packetList.CleanAspect < endFrame.Value))
+                while (packetList != null && (!endFrame.HasValue || packetList.EndFrameCount < endFrame.Value))
                 {
-                    builder.AddPackets(packetList.SortVector, packetList.StartFrameCount);
+                    builder.AddPackets(packetList.Values, packetList.StartFrameCount);
                     current = packetList;
                     packetList = packetList.NextPacket;
                 }
 
                 if (current != null)
                 {
-                    next = current.DisposeGroup;
+                    next = current.LastValue;
                 }
 
                 // Copy Ahead
@@ -281,10 +281,10 @@ namespace AudioServer
                     if (packetList != null && packetList.StartFrameCount < copyTo)
                     {
                         int copyFrom = packetList.StartFrameCount;
-                        builder.AddPacketRange(packetList.SortVector, copyFrom, copyFrom, copyTo - 1);
+                        builder.AddPacketRange(packetList.Values, copyFrom, copyFrom, copyTo - 1);
                         // The value at frame endFrame - 1 is the last one copied, and it becomes
                         // the value carried forward.
-                        next = packetList.SortVector[copyTo - packetList.StartFrameCount - 1];
+                        next = packetList.Values[copyTo - packetList.StartFrameCount - 1];
                     }
                 }
             }
@@ -301,7 +301,7 @@ namespace AudioServer
             DockingPaneProvider previous = null;
             // With no seekFrame, the seek runs to the end of the list, and the value is taken from
             // the last packet.
-            while (packetList != null && (!seekFrame.HasValue || packetList.CleanAspect < seekFrame.Value))
+            while (packetList != null && (!seekFrame.HasValue || packetList.EndFrameCount < seekFrame.Value))
             {
                 previous = packetList;
                 packetList = packetList.NextPacket;
@@ -309,7 +309,7 @@ namespace AudioServer
 
             if (previous != null)
             {
-                seeked = previous.DisposeGroup;
+                seeked = previous.LastValue;
             }
 
             if (seekFrame.HasValue)
@@ -319,7 +319,7 @@ namespace AudioServer
                 {
                     // The seek target lies inside this packet, so the value in effect is the one
                     // at seekTo - 1.
-                    seeked = packetList.SortVector[seekTo - packetList.StartFrameCount - 1];
+                    seeked = packetList.Values[seekTo - packetList.StartFrameCount - 1];
                 }
             }
 
@@ -683,7 +683,7 @@ namespace AudioServer
                 {
                     // Packets are appended after the current last one, so the list stays in the
                     // order the frames were added.
-                    lastPacket.QuoteActivity(packet);
+                    lastPacket.SetNextPacket(packet);
                 }
                 else
                 {

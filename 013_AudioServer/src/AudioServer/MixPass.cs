@@ -438,13 +438,13 @@ namespace AudioServer
 				if (packetIndex >= start && packetIndex <= end)
 				{
 					Console.WriteLine("Packet {0} start time: {1}, end time: {2} ({3} values).",
-						packetIndex, packet.StartFrameCount, packet.CleanAspect, packet.SortVector.Count);
+						packetIndex, packet.StartFrameCount, packet.EndFrameCount, packet.Values.Count);
 
 					// valueMax is a total across all packets printed, not per packet. The default
 					// of 0 prints headers only.
-					for (int i = 0; remainingValueMax > 0 && i < packet.SortVector.Count; ++i)
+					for (int i = 0; remainingValueMax > 0 && i < packet.Values.Count; ++i)
 					{
-						Console.WriteLine("* Time {0} Value \"{1}\"", packet.StartFrameCount + i, packet.SortVector[i].ToDisplayString());
+						Console.WriteLine("* Time {0} Value \"{1}\"", packet.StartFrameCount + i, packet.Values[i].ToDisplayString());
 						--remainingValueMax;
 					}
 				}

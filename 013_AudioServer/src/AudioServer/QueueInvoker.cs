@@ -151,7 +151,7 @@ namespace AudioServer
 
             // Load_Revert_Mix_Pass
             processingBlock.StoreAssignerFunction(mAudLoadMixPass =
-                new LedEventTriggerSwitchAssignerFunction("LoadRevertMixPass", AssignerRegularity.LowFrequency, 0, 0,
+                new LedEventTriggerSwitchAssignerFunction("LoadRevertMixPass", AssignerRegularity.PerConsole, 0, 0,
                                                           new[] {"Rvrt", "Revert"}, ExtractControl));
             // Must run after mAudLoadMixPass is assigned; the button starts invalid because there
             // is no revert yet.
@@ -160,59 +160,59 @@ namespace AudioServer
 
             // Store_Mix
             processingBlock.StoreAssignerFunction(mAudStoreCurrentMixPass =
-                new LedEventTriggerSwitchAssignerFunction("StoreMix", AssignerRegularity.LowFrequency, 0, 0,
+                new LedEventTriggerSwitchAssignerFunction("StoreMix", AssignerRegularity.PerConsole, 0, 0,
                                                           new[] {"Str", "Store", "Store Mix"}, DeploySymbol));
 
             // Store_Mix_As
             processingBlock.StoreAssignerFunction(mAudStoreCurrentMixPassAs =
-                new PaneCollection("StoreMixAs", AssignerRegularity.LowFrequency, 0, 0,
+                new PaneCollection("StoreMixAs", AssignerRegularity.PerConsole, 0, 0,
                                    new[] {"StrA", "Store As", "Store Mix As"}, DetachAction));
 
             // Read_Only_Mix_Pass_List
             processingBlock.StoreAssignerFunction(mAudReadOnlyMixPassList =
-                new ReadonlyMixPassListAssignerFunction("MixPassList", AssignerRegularity.LowFrequency, 0, 0,
+                new ReadonlyMixPassListAssignerFunction("MixPassList", AssignerRegularity.PerConsole, 0, 0,
                                                         new[] {"MxPs", "Mix Passes"}));
 
             // Read_Only_Revert_Mix_Pass_Name_Date
             processingBlock.StoreAssignerFunction(mAudReadOnlyRevertMixPassNameDate =
                 new ReadonlyMixPassIdNameAndDateAssignerFunction("RevertPassInfo",
-                                                                 AssignerRegularity.LowFrequency, 0, 0,
+                                                                 AssignerRegularity.PerConsole, 0, 0,
                                                                  new[] {"RvPs", "Revert Pass"}));
 
             // Read_Only_Current_Mix_Pass_Name_Date
             processingBlock.StoreAssignerFunction(mAudReadOnlyCurrentMixPassNameDate =
                 new ReadonlyMixPassIdNameAndDateAssignerFunction("CurrentPassInfo",
-                                                                 AssignerRegularity.LowFrequency, 0, 0,
+                                                                 AssignerRegularity.PerConsole, 0, 0,
                                                                  new[] {"CrPs", "Current Pass"}));
 
             // Rename_Mix_Pass
             processingBlock.StoreAssignerFunction(mAudRenameMixPass =
                 new PartitionType("RenameMixPass",
-                                  AssignerRegularity.LowFrequency, 0, 0,
+                                  AssignerRegularity.PerConsole, 0, 0,
                                   new[] {"RnPs", "Rename Pass"}, DisconnectFunction));
 
             // Load_Mix_Pass
             processingBlock.StoreAssignerFunction(mAudLoadMixPassFromStore =
-                new SolutionResolver("LoadMixPass", AssignerRegularity.LowFrequency, 0, 0,
+                new SolutionResolver("LoadMixPass", AssignerRegularity.PerConsole, 0, 0,
                                      new[] {"LdPs", "Load Pass"}, ToggleDirectory));
 
             // Remove_Mix_Pass
             processingBlock.StoreAssignerFunction(mAudRemoveMixPass =
                 new EditorContext("RemoveMixPass",
-                                  AssignerRegularity.LowFrequency, 0, 0,
+                                  AssignerRegularity.PerConsole, 0, 0,
                                   new[] {"RmPs", "Remove Pass"}, AddTemplate));
 
             // Mix_Pass_Notes
             processingBlock.StoreAssignerFunction(mAudMixPassNotes =
                 new MixPassNotesAssignerFunction("MixPassNotes",
-                                                  AssignerRegularity.LowFrequency, 0, 0,
+                                                  AssignerRegularity.PerConsole, 0, 0,
                                                   new[] {"Note", "Mix Pass Notes"}, CheckEmulator));
 
             // Mix_Pass_Counter
             processingBlock.StoreAssignerFunction(mAudMixPassCounter =
                 new ReadonlyIntAssignerFunction("MixPassCounter",
-                                                AssignerRegularity.LowFrequency, 0, 0, 0,
-                                                LedColourType.Off, new[] {"PCtr", "Pass Count", "Mix Pass Counter"}));
+                                                AssignerRegularity.PerConsole, 0, 0, 0,
+                                                LedColourType.NotSet, new[] {"PCtr", "Pass Count", "Mix Pass Counter"}));
         }
 
         #endregion Create Assigner Functions
@@ -247,7 +247,7 @@ namespace AudioServer
             }
 
             // Read_Only_Mix_Pass_List
-            mAudReadOnlyMixPassList.ChangeStore(mixPasses);
+            mAudReadOnlyMixPassList.SendMixPasses(mixPasses);
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace AudioServer
                 notesByUid.Add(mixPass.Uid, mixPass.UserNotes);
 
             // Mix_Pass_Notes
-            mAudMixPassNotes.ChangeStore(notesByUid);
+            mAudMixPassNotes.SendNotes(notesByUid);
         }
 
         #endregion Update Assigner Functions
@@ -293,10 +293,10 @@ namespace AudioServer
             if (mixPass != null)
             {
                 // copy the Current MixPass
-                DiskConverter copyMixPass = mixPass.ExtractControl();
+                DiskConverter copyMixPass = mixPass.Clone();
 
                 // rename it
-                copyMixPass.CopyCondition(name);
+                copyMixPass.SetName(name);
 
                 // store the copy
                 ReplaceVector(copyMixPass, null, null);
@@ -326,7 +326,7 @@ namespace AudioServer
                 return;
             }
 
-            mixPass.CopyCondition(name);
+            mixPass.SetName(name);
         }
 
         private void CheckEmulator(int uid, string notes)
@@ -340,7 +340,7 @@ namespace AudioServer
                 return;
             }
 
-            mixPass.ListMemory(notes);
+            mixPass.SetUserNotes(notes);
         }
 
         private void ToggleDirectory(int uid)
@@ -385,19 +385,19 @@ namespace AudioServer
         public void ReplaceVector(DiskConverter mixPass, IReadOnlyDictionary<AutoBlock, AutomationMode> autoPackets = null, IReadOnlyDictionary<AssignerRegularity, bool[]> palSettings = null)
         {
             // set the MixPass's timestamp
-            mixPass.IncreaseProject(DateTime.Now);
+            mixPass.SetCreationDateTime(DateTime.Now);
 
             // encode the requested/current scene
-            mixPass.ExitPackage(autoPackets ?? mHub.AutomationModeManager.GetModesForBlocks());
+            mixPass.SetStoredAutomationModes(autoPackets ?? mHub.AutomationModeManager.GetModesForBlocks());
 
             // encode the PAL settings
-            mixPass.InsertControl(palSettings ?? TextFileResolver.DisconnectFunction());
+            mixPass.SetStoredProtectStates(palSettings ?? TextFileResolver.DisconnectFunction());
 
             // store it
             ExtractSolution(new[] {mixPass});
 
             // set the mixes
-            mixPass.FormatStream( 0);
+            mixPass.SetUnstoredRollbackPassCount( 0);
 
             // update Mix_Pass_Counter on FADERS
             CloneStub();
@@ -450,11 +450,11 @@ namespace AudioServer
                                   "Applying MixPass \"{0}\" (origin {1})",
                                   mixPass.MixPassName, type.ToDescription());
 
-            if (sendNext && (mixPass.UpdateStub != null))
-                mHub.AutomationModeManager.SetAutomationModes(mixPass.UpdateStub);
+            if (sendNext && (mixPass.StoredAutomationModes != null))
+                mHub.AutomationModeManager.SetAutomationModes(mixPass.StoredAutomationModes);
 
-            if (sendPal && (mixPass.InsertEmulator != null))
-                TextFileResolver.CheckEmulator(mixPass.InsertEmulator);
+            if (sendPal && (mixPass.StoredProtectStates != null))
+                TextFileResolver.CheckEmulator(mixPass.StoredProtectStates);
 
             mHub.AutomationPlayer.ConnectPath(new SymbolSettings(mixPass, type));
         }
@@ -511,13 +511,13 @@ namespace AudioServer
             DiskConverter mixPass = mCurrentMixPass;
 
             // Current_Mix_Pass_Id
-            mAudReadOnlyCurrentMixPassNameDate.ChangeStore(mixPass);
+            mAudReadOnlyCurrentMixPassNameDate.SendMixPass(mixPass);
         }
 
         private void ExitGroup()
         {
             // this is updating Revert_Mix_Pass_Id
-            mAudReadOnlyRevertMixPassNameDate.ChangeStore(mRevertMixPass);
+            mAudReadOnlyRevertMixPassNameDate.SendMixPass(mRevertMixPass);
         }
 
         /// <summary>
@@ -577,7 +577,7 @@ namespace AudioServer
                     {
                         mStoredMixPasses.Remove(uid.Value);
                         // handle the mix pass' mix removal
-                        mixPass.FormatStream( 1);
+                        mixPass.SetUnstoredRollbackPassCount( 1);
 
                         // update Mix_Pass_Counter on FADERS
                         CloneStub();
@@ -782,7 +782,7 @@ namespace AudioServer
 
             if (found)
             {
-                mixpass.EditSymbol();
+                mixpass.PrintSummary();
                 Console.WriteLine("\nUserNotes:\n{0}", mixpass.UserNotes);
             }
             else
@@ -880,7 +880,7 @@ namespace AudioServer
             {
                 DiskConverter mixPass = item.Key;
                 int mixPassUniqueIndex = item.Value;
-                DiskConverter.Memento memento = mixPass.ConnectPath(autoPacketStartHeads, indicesOfDiscarded);
+                DiskConverter.Memento memento = mixPass.GenerateMemento(autoPacketStartHeads, indicesOfDiscarded);
                 mixPasses[mixPassUniqueIndex] = memento;
             }
 
@@ -940,7 +940,7 @@ namespace AudioServer
             DiskConverter.Memento[] allMixPassMementos = memento.MixPasses;
             var mixPasses = new List<DiskConverter>(allMixPassMementos.Length);
             foreach (DiskConverter.Memento mixPassMemento in allMixPassMementos)
-                mixPasses.Add(DiskConverter.SearchVector(mixPassMemento, autoPacketStartHeads));
+                mixPasses.Add(DiskConverter.BuildMixPassFromMemento(mixPassMemento, autoPacketStartHeads));
 
             /////////////
 
@@ -1081,7 +1081,7 @@ namespace AudioServer
         {
             int tickStartCount = Environment.TickCount;
             var unusedTournamentIndices = new List<int>();
-            HashSet<IReadOnlyList<DockingPaneProvider>> mixPassPacketLists = new HashSet<IReadOnlyList<DockingPaneProvider>>(mixPasses.Select(mixPass => mixPass.ReplacePage));
+            HashSet<IReadOnlyList<DockingPaneProvider>> mixPassPacketLists = new HashSet<IReadOnlyList<DockingPaneProvider>>(mixPasses.Select(mixPass => mixPass.MixData));
             List<IReadOnlyList<DockingPaneProvider>> mixPassesToRemove = new List<IReadOnlyList<DockingPaneProvider>>();
             for (int tournamentIndex = 0; tournamentIndex < numTournamentElements; tournamentIndex++)
             {
@@ -1155,10 +1155,10 @@ namespace AudioServer
             for (var mixPassIndex = 0; mixPassIndex < oldMixPasses.Count; mixPassIndex++)
             {
                 var mixPass = oldMixPasses[mixPassIndex];
-                var oldPacketList = mixPass.ReplacePage;
+                var oldPacketList = mixPass.MixData;
                 // The compacted list keeps the old order minus the removed positions. For example,
                 // a packet list of 5 with indices {1, 3} removed becomes entries 0, 2 and 4.
-                var newPacketList = new List<DockingPaneProvider>(Math.Min(mixPass.ReplacePage.Count, newTournamentElements.Length));
+                var newPacketList = new List<DockingPaneProvider>(Math.Min(mixPass.MixData.Count, newTournamentElements.Length));
                 int numOldPackets = oldPacketList.Count; 
                 for (int oldPacketIndex = 0; oldPacketIndex < numOldPackets; oldPacketIndex++)
                 {
@@ -1180,7 +1180,7 @@ namespace AudioServer
         {
             FormSite tournament = mHub.Tournament;
 
-            int numElements = tournament.BatchBuildEmulator;
+            int numElements = tournament.MaxIndex;
 
             var orderedTournamentIds = new List<FunctionId>(numElements + 1);
             indicesOfDiscarded = new HashSet<int>();
@@ -1188,7 +1188,7 @@ namespace AudioServer
             // saved id list holds one entry more than BatchBuildEmulator reports.
             for (int i = 0; i <= numElements; i++)
             {
-                AutomatedEntity tournamentElement = tournament.ExitPackage(i, out var discarded);
+                AutomatedEntity tournamentElement = tournament.GetElement(i, out var discarded);
 
                 if (!discarded)
                     orderedTournamentIds.Add(tournamentElement.GetFunctionId());
@@ -1255,7 +1255,7 @@ namespace AudioServer
             int numUniquePackets = 0;
             foreach (var mixPass in mixPasses)
             {
-                var packetList = mixPass.ReplacePage;
+                var packetList = mixPass.MixData;
                 // The position within a pass's packet list is its Tournament index, which is why
                 // the discarded Tournament indices are skipped here as well.
                 for (int tournamentIndex = 0, packetListCount = packetList.Count; tournamentIndex < packetListCount; tournamentIndex++)
@@ -1332,7 +1332,7 @@ namespace AudioServer
                     for (int packetIndex = 0; packetIndex < count - 1; packetIndex++)
                     {
                         DockingPaneProvider nextPacket = packetList[packetIndex + 1];
-                        packet.QuoteActivity(nextPacket);
+                        packet.SetNextPacket(nextPacket);
                         packet = nextPacket;
                     }
                 }

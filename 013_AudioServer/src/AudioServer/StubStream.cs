@@ -12,6 +12,7 @@ using DockingPaneProvider = AudioServer.AutoPacket;
 using FormSite = AudioServer.Tournament;
 using Resource = AudioServer.MixDataCombiner;
 using ToolboxService = AudioServer.MixPassNameGenerator;
+using DeploymentService = AudioServer.AutomationTimecodeMonitor;
 
 namespace AudioServer
 {
@@ -84,7 +85,7 @@ namespace AudioServer
         }
 
         public int ListMemory => frameCount;
-        internal int? ExitPackage => frameCountSource.CopyCondition;
+        internal int? ExitPackage => frameCountSource.PassStartCount;
         public event EventHandler firstId;
         private void RaiseFirstId() => firstId?.Invoke(this, EventArgs.Empty);
         internal int PlaybackThreadId => playbackThreadId;
@@ -94,7 +95,7 @@ namespace AudioServer
 
         public void ExtractControl(int newFrameCount)
         {
-            frameCountSource.IncreaseProject(newFrameCount);
+            frameCountSource.ProcessNewIncomingFrameCount(newFrameCount);
             feederWake.Set();
         }
 
@@ -141,12 +142,12 @@ namespace AudioServer
                     tournament.AddElements(unassigned, out int unusedResult);
 
                     DiskConverter currentMixPass = tournament.CurrentMixPass;
-                    DiskConverter mergedMixPass = pendingDataCombiner.CheckComponent(currentMixPass, pendingData, passStartFrameCount, rollbackFrameCount, automationSystem.SectionStartFrameCount, automationSystem.AutomationModeManager.GetModesForBlocks(), currentMixPass.MixPassName + ".RollbackMerge");
+                    DiskConverter mergedMixPass = pendingDataCombiner.CombinePendingData(currentMixPass, pendingData, passStartFrameCount, rollbackFrameCount, automationSystem.SectionStartFrameCount, automationSystem.AutomationModeManager.GetModesForBlocks(), currentMixPass.MixPassName + ".RollbackMerge");
                     if (mergedMixPass != currentMixPass)
                     {
                         // The merged pass takes a name derived from the current pass, replacing
                         // the temporary ".RollbackMerge" name given to the combiner.
-                        mergedMixPass.CopyCondition(mixPassNaming.QuoteActivity(currentMixPass.MixPassName));
+                        mergedMixPass.SetName(mixPassNaming.MakeUniqueName(currentMixPass.MixPassName));
                         ApplyMixPass(new SymbolSettings(mergedMixPass, NodeContext.activeKeywords));
                     }
                     else
@@ -216,9 +217,9 @@ namespace AudioServer
                         // Tells the frame-count source when automation is switched on or off,
                         // before it is asked for the next frame.
                         if (automation != prevAutomation)
-                            frameCountSource.ListMemory(automation);
+                            frameCountSource.SetHandleTransportFrameCounts(automation);
 
-                        IncomingFrameCountInfo nextFrameInfo = frameCountSource.ExitPackage();
+                        IncomingFrameCountInfo nextFrameInfo = frameCountSource.TakeLatestIncomingFrameCountInfo();
                         int nextFrameCount = nextFrameInfo.FrameCount;
 
                         // Exchange takes the request and clears it in one step, so a request set
@@ -245,7 +246,7 @@ namespace AudioServer
                         {
                             // Same data as the current pass: it is applied without a seek, so
                             // playback goes on without a break.
-                            if (userRequestedMixpass.MixPassToApply.ReplacePage == tournament.CurrentMixPass?.ReplacePage)
+                            if (userRequestedMixpass.MixPassToApply.MixData == tournament.CurrentMixPass?.MixData)
                             {
                                 ApplyMixPass(userRequestedMixpass);
                                 trace.TraceEvent(TraceEventType.Information, 0, "FeederThread requested to load MixPass with identical data so skipping reseek etc.");
@@ -329,7 +330,7 @@ namespace AudioServer
                     {
                         // The loop runs only while no new frame count has come in. If one has, it
                         // stops so the next pass can decide on a seek first.
-                        for (; automationSystem.AutomationEnabled && frameCount == frameCountSource.InsertEmulator && !stop;)
+                        for (; automationSystem.AutomationEnabled && frameCount == frameCountSource.FrameCount && !stop;)
                         {
                             if (emuNugget == null)
                             {
@@ -412,14 +413,14 @@ namespace AudioServer
                                 // Once the packet has ended, its final value is sent and the
                                 // packet is dropped. Until then, the value is taken by offset:
                                 // frame 1010 with a start at 1000 reads SortVector[10].
-                                if (lastFrameCount >= nugget.CleanAspect)
+                                if (lastFrameCount >= nugget.EndFrameCount)
                                 {
-                                    value = nugget.DisposeGroup;
+                                    value = nugget.LastValue;
                                     scheduledPackets.Remove(listNode);
                                 }
                                 else
                                 {
-                                    value = nugget.SortVector[lastFrameCount - nugget.StartFrameCount];
+                                    value = nugget.Values[lastFrameCount - nugget.StartFrameCount];
                                 }
                                 packet.AutomatedEntity.ExitPackage(value, packet.AutomatedEntityTournamentIndex);
 

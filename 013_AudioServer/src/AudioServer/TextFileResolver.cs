@@ -223,7 +223,7 @@ namespace AudioServer
                     var states = new bool[AssignerRegularityHelper.Max(regularity) + 1];
                     foreach (var regular in AssignerRegularityHelper.AllRegulars(regularity))
                     {
-                        states[regular] = protectFilter.JoinPartition(regularity, regular);
+                        states[regular] = protectFilter.GetEnabledState(regularity, regular);
                     }
 
                     result[regularity] = states;
@@ -255,12 +255,12 @@ namespace AudioServer
 
                 for (var regular = min; regular <= max; ++regular)
                 {
-                    protectFilter.SplitPartition(regularity, regular, values[regular], true);
+                    protectFilter.SetEnabledState(regularity, regular, values[regular], true);
                 }
             }
 
             // Once every regular has been set, this call with a null value and false is made last.
-            protectFilter.SplitPartition(AssignerRegularity.PerSurface, 0, null, false);
+            protectFilter.SetEnabledState(AssignerRegularity.PerSurface, 0, null, false);
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace AudioServer
             var cluster = ConnectPath(regularity, regular);
             if (cluster != null)
             {
-                var protectedState = protectFilter.JoinPartition(regularity, regular);
+                var protectedState = protectFilter.GetEnabledState(regularity, regular);
                 // Entities are only notified when the protected state actually changes, and only
                 // while automation is enabled; the stored state is updated either way.
                 if (cluster.Protected != protectedState)

@@ -216,10 +216,10 @@ namespace AudioServer {
 				DiskConverter nextPass = settings.MixPassToApply;
 				// A pass with more packet lists than elements cannot be mapped by index, so no
 				// pass is used instead.
-				if (nextPass.ReplacePage.Count > Count) {
+				if (nextPass.MixData.Count > Count) {
 					traceSource.TraceEvent(TraceEventType.Error, 0,
 					                    "SetTournamentMixPass: attempt to load MixPass {0} with {1} elements but Tournament only has {2} elements.",
-					                    nextPass.MixPassName, nextPass.ReplacePage.Count, Count);
+					                    nextPass.MixPassName, nextPass.MixData.Count, Count);
 					nextPass = null;
 					PriroraAssert.Assert(false, "Tournament.SetTournamentMixPass: specified MixPass is larger than Tournament");
 				}
@@ -268,7 +268,7 @@ namespace AudioServer {
 			lock (syncRoot) {
 			    // A null pass gives an empty list, so every live element falls back to the default
 			    // packet below.
-			    IReadOnlyList<DockingPaneProvider> packets = mixPass?.ReplacePage ?? new DockingPaneProvider[0];
+			    IReadOnlyList<DockingPaneProvider> packets = mixPass?.MixData ?? new DockingPaneProvider[0];
 				int maxN = packets.Count;
 				for (int i = 0; i < elements.Count; i++) {
 					TournamentElement element = elements[i];
@@ -286,7 +286,7 @@ namespace AudioServer {
 						var defaultPacket = new DockingPaneProvider(InitialStartFrame, element.AutomatedEntity.GetDefaultValue());
 						// Links the real first packet, which may be null, behind the default, so
 						// playback can move on into recorded data.
-						defaultPacket.QuoteActivity(packet);
+						defaultPacket.SetNextPacket(packet);
 						packet = defaultPacket;
 					} else {
 						// find latest packet before or equal to the time specified.
@@ -513,7 +513,7 @@ namespace AudioServer {
 		private void ShowMixPassInfo() {
 			DiskConverter curMixPass = CurrentMixPass;
 			if (curMixPass != null) {
-				curMixPass.EditSymbol();
+				curMixPass.PrintSummary();
 			} else {
 				Console.WriteLine(@"No current mix pass to display");
 			}
@@ -545,7 +545,7 @@ namespace AudioServer {
 					}
 				}
 				// Runs even when the index was rejected above.
-				curMixPass.DeploySymbol(tournamentIndex, leftPos, rightPos, partialCount);
+				curMixPass.PrintPackets(tournamentIndex, leftPos, rightPos, partialCount);
 			} else {
 				Console.WriteLine(@"No current mix pass to display");
 			}

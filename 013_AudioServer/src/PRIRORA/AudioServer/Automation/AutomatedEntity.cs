@@ -122,7 +122,7 @@ namespace PRIRORA.AudioServer.Automation
 		/// Gets the automation block in which this automated function can be automated.
 		/// </summary>
 		public AutoBlock AutoBlock
-			=> activeNames.AutoSection.DisposeGroup();
+			=> activeNames.AutoSection.GetAutoBlock();
 
 		/// <inheritdoc/>
 		public ValueEventArgs GetCurrentUngroupedValue()
@@ -367,10 +367,10 @@ namespace PRIRORA.AudioServer.Automation
 			{
 				// Replay starts only when the sequencer accepts this entity; otherwise recording
 				// is closed so the function returns to its automated value.
-				if (syncObjectLength.ConnectPath(this))
+				if (syncObjectLength.ShouldBeGliding(this))
 				{
 					Autogliding = true;
-					syncObjectLength.SearchVector(this);
+					syncObjectLength.AddGlide(this);
 				}
 				else
 				{

@@ -225,7 +225,7 @@ namespace PRIRORA.AudioServer.Automation
             StatusBar.SendMessage(
                 new WarningMsgEventArgs(
                     "DynamicAutomation is not licensed on this console",
-                    MsgAssignerArgs.StatusMessageDuration.Long,
+                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long,
                     default(Guid)));
             trace.TraceEvent(
                 System.Diagnostics.TraceEventType.Warning,
@@ -241,7 +241,7 @@ namespace PRIRORA.AudioServer.Automation
         {
             bool licenced = RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer
                 .LicenceViewer.GetLicensedFeatures()
-                .IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.Automation);
+                .IsFeatureLicensed(NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DynamicAutomation);
 
 
             // The non-short-circuit & is harmless here because both operands are plain bools.

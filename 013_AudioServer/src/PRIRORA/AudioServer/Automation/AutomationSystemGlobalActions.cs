@@ -103,7 +103,7 @@ namespace PRIRORA.AudioServer.Automation
                     // which is why the LED reads the actual state rather than the requested one.
                     setEnabledStateCallback(enable);
 
-                    automationSystem.AutomationAutoglider.EditSymbol();
+                    automationSystem.AutomationAutoglider.ReleaseGlidesIfAutomationDisabled();
 
                     // Changing the AutomationEnabled state changes the value from which everything is calculated for next frame.  Force an update
                     // of the newTournamentIndex to ensure that considered next tournament index is correct.
@@ -117,7 +117,7 @@ namespace PRIRORA.AudioServer.Automation
                     automationAssignerFunctions.AutoEnableFunction
                         .SendToDisplays((automationSystem.AutomationEnabled) ? LedValueEventArgs.On : LedValueEventArgs.Off);
 
-                    automationAssignerFunctions.ExitPackage();
+                    automationAssignerFunctions.UpdateFunctionValidity();
                 }
             }
         }
