@@ -5,6 +5,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
+using AudioServer;
 
 namespace PRIRORA.AudioServer.Automation
 {
@@ -121,7 +122,7 @@ namespace PRIRORA.AudioServer.Automation
 		/// Gets the automation block in which this automated function can be automated.
 		/// </summary>
 		public AutoBlock AutoBlock
-			=> activeNames.AutoSection.DisposeGroup();
+			=> activeNames.AutoSection.GetAutoBlock();
 
 		/// <inheritdoc/>
 		public ValueEventArgs GetCurrentUngroupedValue()
@@ -258,7 +259,7 @@ namespace PRIRORA.AudioServer.Automation
 			var id = TournamentIndex;
 			if (id != -1)
 			{
-				AutomationSystem.TheAutomationSystem.Tournament.UpdateStub(id);
+				AutomationSystem.TheAutomationSystem.Tournament.DiscardElement(id);
 			}
 		}
 
@@ -366,10 +367,10 @@ namespace PRIRORA.AudioServer.Automation
 			{
 				// Replay starts only when the sequencer accepts this entity; otherwise recording
 				// is closed so the function returns to its automated value.
-				if (syncObjectLength.ConnectPath(this))
+				if (syncObjectLength.ShouldBeGliding(this))
 				{
 					Autogliding = true;
-					syncObjectLength.SearchVector(this);
+					syncObjectLength.AddGlide(this);
 				}
 				else
 				{
@@ -416,8 +417,8 @@ namespace PRIRORA.AudioServer.Automation
 
 		/// <inheritdoc/>
 		bool IAutomatedEntity.SnapModeCurrentlyActive() => reasonCount.AutomationEnabled
-			&& reasonCount.AutomationModeManager.QuoteActivity(AutoBlock)
-			== AutomationMode.SnapMode;
+			&& reasonCount.AutomationModeManager.GetMode(AutoBlock)
+			== AutomationMode.Snap;
 
 		/// <inheritdoc/>
 		bool IAutomatedEntity.WriteOnTouchCurrentlyActive() => reasonCount.AutomationEnabled

@@ -32,9 +32,9 @@ namespace PRIRORA.AudioServer.Automation
                 Enum.GetValues(typeof(AutomationMode))
                     .Cast<AutomationMode>()
                     .Except(new[]{
-                        AutomationMode.NotAloud,
-                        AutomationMode.Undefined,
-                        AutomationMode.Static}));
+                        AutomationMode.Safe,
+                        AutomationMode.Invalid,
+                        AutomationMode.Invalid}));
         }
 
         public AutomationSystemGlobalActions(
@@ -103,7 +103,7 @@ namespace PRIRORA.AudioServer.Automation
                     // which is why the LED reads the actual state rather than the requested one.
                     setEnabledStateCallback(enable);
 
-                    automationSystem.AutomationAutoglider.EditSymbol();
+                    automationSystem.AutomationAutoglider.ReleaseGlidesIfAutomationDisabled();
 
                     // Changing the AutomationEnabled state changes the value from which everything is calculated for next frame.  Force an update
                     // of the newTournamentIndex to ensure that considered next tournament index is correct.
@@ -117,7 +117,7 @@ namespace PRIRORA.AudioServer.Automation
                     automationAssignerFunctions.AutoEnableFunction
                         .SendToDisplays((automationSystem.AutomationEnabled) ? LedValueEventArgs.On : LedValueEventArgs.Off);
 
-                    automationAssignerFunctions.ExitPackage();
+                    automationAssignerFunctions.UpdateFunctionValidity();
                 }
             }
         }
@@ -153,7 +153,7 @@ namespace PRIRORA.AudioServer.Automation
                 // If there are any controls in write when replay is selected
                 // for the selected automation blocks, then replay their values
 
-                Dictionary<AutoBlock, AutomationMode> dictionary = automationSystem.AutomationModeManager.DisposeStream();
+                Dictionary<AutoBlock, AutomationMode> dictionary = automationSystem.AutomationModeManager.GetModesForBlocks();
 
                 bool IsInKeepableMode(AutoBlock author) =>
                     dictionary.TryGetValue(author, out var mode) &&
