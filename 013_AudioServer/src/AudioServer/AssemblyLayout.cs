@@ -20,7 +20,7 @@ namespace AudioServer
 
         public AssemblyLayout(string nameToken, AssignerRegularity reasonCount,
             int syncObjectLength, int activeKeywords, PRIRORA.AudioServer.CueAutomation.CueManager activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Learn, null, InputValidity.LotsPerPress, OutputValidity.LessPerPress, DisplayUnits.DisplayUnitsUnknown, LedColourType.Color0)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsScrollDelta, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             logCache = activeNames;
             // Decoder that turns raw encoder deltas into whole scroll steps; its result can be

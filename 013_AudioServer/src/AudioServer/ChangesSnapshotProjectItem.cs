@@ -86,7 +86,7 @@ namespace AudioServer
             {
                 Tracer.TraceEvent(TraceEventType.Verbose, 0,
                     "Save: Preview changes snapshot looks like:");
-                snapshot.InsertControl("  ");
+                snapshot.ShowMementos("  ");
             }
             ChangesMemento projectMemento = new ChangesMemento(snapshot);
             IProjectItem item = this;
@@ -113,7 +113,7 @@ namespace AudioServer
                     {
                         Tracer.TraceEvent(TraceEventType.Verbose, 0,
                             "Load: Preview changes snapshot looks like:");
-                        changesMemento.ChangesSnapshot.InsertControl("  ");
+                        changesMemento.ChangesSnapshot.ShowMementos("  ");
                     }
                     Singleton<CueManager>.Instance.IncomingPreviewChangesSnapshot = changesMemento.ChangesSnapshot;
                 }

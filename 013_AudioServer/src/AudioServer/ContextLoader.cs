@@ -122,7 +122,7 @@ namespace AudioServer
             }
 
             // Get the global array of section level functions and enable the section we're interested in.
-            var options = sectionFunctions[regularity.RegularityToIndex()];
+            var options = sectionFunctions[RegularityToIndex(regularity)];
             if (options == null)
             {
                 return;
@@ -132,7 +132,7 @@ namespace AudioServer
             {
                 // Skip paths without section functions.
                 if (reg == null) continue;
-                var autoSectionProtectableToIndex = autoSection.AutoSectionProtectableToIndex();
+                var autoSectionProtectableToIndex = AutoSectionProtectableToIndex(autoSection);
                 if (autoSectionProtectableToIndex == -1 || reg.Length <= autoSectionProtectableToIndex) continue;
                 var dec = reg[autoSectionProtectableToIndex];
                 if (dec?.IsRecallProtectionDisabled == true)
@@ -171,8 +171,8 @@ namespace AudioServer
                 sectionProtectStates = new bool[FilterBasics.NumFilterableRegularities][][];
                 for (var regl = 0; regl < FilterBasics.NumFilterableRegularities; regl++)
                 {
-                    sectionProtectActive[regl] = new bool[ FilterBasics.RegularArrayLenth(FilterBasics.IndexToRegularity(regl))];
-                    sectionProtectStates[regl] = new bool[FilterBasics.RegularArrayLenth(FilterBasics.IndexToRegularity(regl))][];
+                    sectionProtectActive[regl] = new bool[ FilterBasics.RegularArrayLength(FilterBasics.IndexToRegularity(regl))];
+                    sectionProtectStates[regl] = new bool[FilterBasics.RegularArrayLength(FilterBasics.IndexToRegularity(regl))][];
                     for (var reg = FilterBasics.RegularLoopStart(FilterBasics.IndexToRegularity(regl)); reg <= FilterBasics.RegularLoopEnd(FilterBasics.IndexToRegularity(regl)); reg++)
                     {
                         sectionProtectStates[regl][reg] = new bool[FilterBasics.NumProtectableAutosections];
@@ -190,7 +190,7 @@ namespace AudioServer
                 pathEnabledStates = new bool[FilterBasics.NumFilterableRegularities][];
                 for (var regl = 0; regl < FilterBasics.NumFilterableRegularities; regl++)
                 {
-                    pathEnabledStates[regl] = new bool[FilterBasics.RegularArrayLenth(FilterBasics.IndexToRegularity(regl))];
+                    pathEnabledStates[regl] = new bool[FilterBasics.RegularArrayLength(FilterBasics.IndexToRegularity(regl))];
                 }
             }
 
@@ -220,9 +220,9 @@ namespace AudioServer
 
                 if (!IsFilterableRegularity(regu))
                     continue;
-                pathFunctions[regl] = new PathProtectFunction[FilterBasics.RegularArrayLenth(regu)];
-                sectionFunctions[regl] = new SectionProtectFunction[FilterBasics.RegularArrayLenth(regu)][];
-                displayFunctions[regl] = new ProtectDisplayFunction[FilterBasics.RegularArrayLenth(regu)];
+                pathFunctions[regl] = new PathProtectFunction[FilterBasics.RegularArrayLength(regu)];
+                sectionFunctions[regl] = new SectionProtectFunction[FilterBasics.RegularArrayLength(regu)][];
+                displayFunctions[regl] = new ProtectDisplayFunction[FilterBasics.RegularArrayLength(regu)];
 
                 foreach (var reg in regu.AllRegulars())
                 {
@@ -268,7 +268,7 @@ namespace AudioServer
                         }
                         : new[]
                         {
-                            new { Name = "", Legends = new[] { "" }, Section1 = AutoSection.AutoSectionNone, Section2 = AutoSection.AutoSectionNone }
+                            new { Name = "", Legends = new[] { "" }, Section1 = AutoSection.NotSet, Section2 = AutoSection.NotSet }
                         });
                 foreach (var secpair in sectionPairs)
                 {
@@ -283,10 +283,10 @@ namespace AudioServer
                             {
                                 new NetworkFunctionId("PathSnapshotProtect" + secpair.Section1,
                                     regu, reg, 0,
-                                    AssignerFunctionLocation.Context),
+                                    AssignerFunctionLocation.Here),
                                 new NetworkFunctionId("PathSnapshotProtect" + secpair.Section2,
                                     regu, reg, 0,
-                                    AssignerFunctionLocation.Context)
+                                    AssignerFunctionLocation.Here)
                             });
                     }
                 }
@@ -295,14 +295,14 @@ namespace AudioServer
         
         private void InitialiseShowfileStoreFunction()
         {
-            new ShowfileStoreProtectFunction("PathSnapshotProtectShowfileStore", AssignerRegularity.Project, 0, 0, this);
+            new ShowfileStoreProtectFunction("PathSnapshotProtectShowfileStore", AssignerRegularity.PerConsole, 0, 0, this);
         }
         
         private bool GetSectionProtectActive(AssignerRegularity regularity, int regular)
         {
             lock(sectionLock)
             {
-                return sectionProtectActive[regularity.RegularityToIndex()][regular];
+                return sectionProtectActive[RegularityToIndex(regularity)][regular];
             }
         }
 
@@ -322,7 +322,7 @@ namespace AudioServer
         {
             lock(pathLock)
             {
-                return pathEnabledStates[regularity.RegularityToIndex()][regular];
+                return pathEnabledStates[RegularityToIndex(regularity)][regular];
             }
         }
 
@@ -330,7 +330,7 @@ namespace AudioServer
         {
             lock(sectionLock)
             {
-                return sectionProtectStates[regularity.RegularityToIndex()][regular][autoSection.AutoSectionProtectableToIndex()];
+                return sectionProtectStates[RegularityToIndex(regularity)][regular][AutoSectionProtectableToIndex(autoSection)];
             }
             
         }
@@ -343,9 +343,9 @@ namespace AudioServer
                 var process = false;
                 lock(pathLock)
                 {
-                    if (pathEnabledStates[regularity.RegularityToIndex()][regular] != enabled.Value)
+                    if (pathEnabledStates[RegularityToIndex(regularity)][regular] != enabled.Value)
                     {
-                        pathEnabledStates[regularity.RegularityToIndex()][regular] = enabled.Value;
+                        pathEnabledStates[RegularityToIndex(regularity)][regular] = enabled.Value;
                         process = true;
                     }
                 }
@@ -365,9 +365,9 @@ namespace AudioServer
         {
             if (GetSectionProtectActive(regularity, regular) && !GetEnabledState(regularity, regular))
             {
-                return ProtectFilterMode.Section;
+                return ProtectFilterMode.Partial;
             }
-            return ProtectFilterMode.Path;
+            return ProtectFilterMode.Full;
         }
 
         private void ToggleSectionProtectState(AssignerRegularity regularity, int regular, AutoSection autoSection)
@@ -383,8 +383,8 @@ namespace AudioServer
                 TraceSource.TraceEvent(TraceEventType.Verbose, 0, $"SetPartialModeProtection for {regularity} - {regular} - {autoSection} with value =  {protect.Value}");
                 lock(sectionLock)
                 {
-                    var regl = regularity.RegularityToIndex();
-                    sectionProtectStates[regl][regular][autoSection.AutoSectionProtectableToIndex()] = protect.Value;
+                    var regl = RegularityToIndex(regularity);
+                    sectionProtectStates[regl][regular][AutoSectionProtectableToIndex(autoSection)] = protect.Value;
                     sectionProtectActive[regl][regular] = protect.Value || sectionProtectStates[regl][regular].Any(state => state);
                 }
 
@@ -398,7 +398,7 @@ namespace AudioServer
         
         private void UpdateEnabledFunctionLedState(AssignerRegularity regularity, int regular)
         {
-            if(pathFunctions[regularity.RegularityToIndex()] == null)
+            if(pathFunctions[RegularityToIndex(regularity)] == null)
             {
                 return;
             }
@@ -406,13 +406,13 @@ namespace AudioServer
             var s = LedColourType.NotSet;
             var ledValueEventArgs = LedValueEventArgs.Create(ledStatus, s, s);
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateEnabledFunctionLedState: Regularity {0} Regular {1} LedValue {2}", regularity, regular, ledValueEventArgs);
-            pathFunctions[regularity.RegularityToIndex()][regular].SendToDisplays(ledValueEventArgs);
+            pathFunctions[RegularityToIndex(regularity)][regular].SendToDisplays(ledValueEventArgs);
         }
         
         private void UpdateSectionFunctionState(AssignerRegularity regularity, int regular, AutoSection autoSection)
         {
             // Section Protect LED state.
-            if(sectionFunctions[regularity.RegularityToIndex()] == null)
+            if(sectionFunctions[RegularityToIndex(regularity)] == null)
             {
                 return;
             }
@@ -420,7 +420,7 @@ namespace AudioServer
 
             // Section Protect Display state.
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, $"UpdateEnabledSectionFunctionDisplayState: Regularity {regularity} Regular {regular}");
-            displayFunctions[regularity.RegularityToIndex()][regular]
+            displayFunctions[RegularityToIndex(regularity)][regular]
                 .SendToDisplays(CreateRecallProtectFilterValueEventArgs(regularity, regular));
         }
         
@@ -428,7 +428,7 @@ namespace AudioServer
         {
             var ledValueEventArgs = LedValueEventArgs.Create(GetSectionProtectState(regularity, regular, autoSection) ? LedStatus.On : LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet);
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, $"UpdateEnabledSectionFunctionLedState: Regularity {regularity} Regular {regular} Section {autoSection} LedValue {ledValueEventArgs}");
-            sectionFunctions[regularity.RegularityToIndex()][regular][autoSection.AutoSectionProtectableToIndex()].SendToDisplays(ledValueEventArgs);
+            sectionFunctions[RegularityToIndex(regularity)][regular][AutoSectionProtectableToIndex(autoSection)].SendToDisplays(ledValueEventArgs);
         }
         
         private RecallProtectFilterValueEventArgs CreateRecallProtectFilterValueEventArgs(AssignerRegularity regularity, int regular)
@@ -487,7 +487,7 @@ namespace AudioServer
         
         private void UpdateEnabledSectionFunctionDisplayState(AssignerRegularity regularity, int regular, SceneFilterValueEventArgs sceneFilterValueEventArgs)
         {
-            if(sectionFunctions[regularity.RegularityToIndex()] == null)
+            if(sectionFunctions[RegularityToIndex(regularity)] == null)
             {
                 return;
             }
@@ -514,7 +514,7 @@ namespace AudioServer
             }
 
             // send state update
-            displayFunctions[regularity.RegularityToIndex()][regular].SendToDisplays(new RecallProtectFilterValueEventArgs(regularity, regular, GetProtectFilterMode(regularity, regular), protectMap));
+            displayFunctions[RegularityToIndex(regularity)][regular].SendToDisplays(new RecallProtectFilterValueEventArgs(regularity, regular, GetProtectFilterMode(regularity, regular), protectMap));
         }
 
         public bool CopyProject(int regular, AssignerRegularity regularity, AutoSection autoSection)
@@ -555,7 +555,7 @@ namespace AudioServer
                 if (regularity.AutomationFilterable())
                 {
                     var regularProtectEnableStates = new Dictionary<int, bool>();
-                    for (var regular = regularity.RegularLoopStart(); regular <= regularity.RegularLoopEnd(); regular++)
+                    for (var regular = RegularLoopStart(regularity); regular <= RegularLoopEnd(regularity); regular++)
                     {
                         regularProtectEnableStates.Add(regular, GetEnabledState(regularity, regular));
                     }
@@ -586,7 +586,7 @@ namespace AudioServer
                         continue;
                     foreach (var source in layer.Value)
                     {
-                        if (source.Key >= layer.Key.RegularLoopStart() && source.Key <= layer.Key.RegularLoopEnd())
+                        if (source.Key >= RegularLoopStart(layer.Key) && source.Key <= RegularLoopEnd(layer.Key))
                         {
                             SetEnabledState(layer.Key, source.Key, source.Value, true);
                         }
@@ -667,23 +667,23 @@ namespace AudioServer
 
             lock(pathLock)
             {
-                Console.WriteLine($"Global Mode for {regularity} {regular} is {pathEnabledStates[regularity.RegularityToIndex()][regular]}");
-                Console.WriteLine($"Section Protect Enables active for {regularity} {regular} is {sectionProtectActive[regularity.RegularityToIndex()][regular]}");
+                Console.WriteLine($"Global Mode for {regularity} {regular} is {pathEnabledStates[RegularityToIndex(regularity)][regular]}");
+                Console.WriteLine($"Section Protect Enables active for {regularity} {regular} is {sectionProtectActive[RegularityToIndex(regularity)][regular]}");
             }
 
             lock (sectionLock)
             {
-                if (autoSection != AutoSection.AutoSectionNone)
+                if (autoSection != AutoSection.NotSet)
                 {
-                    Console.WriteLine($"Section Filter Mode for {regularity} {regular} {autoSection} is {sectionProtectStates[regularity.RegularityToIndex()][regular][autoSection.AutoSectionProtectableToIndex()]}");
+                    Console.WriteLine($"Section Filter Mode for {regularity} {regular} {autoSection} is {sectionProtectStates[RegularityToIndex(regularity)][regular][AutoSectionProtectableToIndex(autoSection)]}");
                     Console.WriteLine($"Base PerScene Filter Recall State is {GetRecall(regular, regularity, autoSection)}");
                 }
                 else
                 {
-                    for (int section = 0; section < sectionProtectStates[regularity.RegularityToIndex()][regular].Length; section++)
+                    for (int section = 0; section < sectionProtectStates[RegularityToIndex(regularity)][regular].Length; section++)
                     {
                         AutoSection testAS = FilterBasics.IndexToProtectableAutosection(section);
-                        Console.WriteLine($"Section Filter Mode for {regularity} {regular} {testAS} is {sectionProtectStates[regularity.RegularityToIndex()][regular][section]}");
+                        Console.WriteLine($"Section Filter Mode for {regularity} {regular} {testAS} is {sectionProtectStates[RegularityToIndex(regularity)][regular][section]}");
                         Console.WriteLine($"Base PerScene Filter Recall State is {GetRecall(regular, regularity, testAS)}\n");
                     }
                 }
@@ -719,7 +719,7 @@ namespace AudioServer
             /// <param name="owner">The owning protect filter.</param>
             /// <param name="defaultValue">The value to use as the default for this function.</param>
             protected PathProtectFunction(string id, AssignerRegularity regularity, int regular, ContextLoader owner, LedValueEventArgs defaultValue) 
-                : base(id, regularity, regular, 0, DisplayAs.ValueInEnums, defaultValue, InputValidity.NamedEnumValuesOnly, OutputValidity.NamedEnumValuesOnly, DisplayUnits.DisplayUnitsUnknown, LedColourType.White, true)
+                : base(id, regularity, regular, 0, DisplayAs.DisplayAsEnum, defaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.White, true)
             {
                 this.owner = owner;
                 AddLegends(legendNames);
@@ -738,11 +738,11 @@ namespace AudioServer
                     {
                         owner.ToggleEnabledState(Regularity, Regular);
                     }
-                    else if(ae.SwitchValue == SwitchEventType.MomentaryOn)
+                    else if(ae.SwitchValue == SwitchEventType.On)
                     {
                         owner.SetEnabledState(Regularity, Regular, true);
                     }
-                    else if(ae.SwitchValue == SwitchEventType.MomentaryOff)
+                    else if(ae.SwitchValue == SwitchEventType.Off)
                     {
                         owner.SetEnabledState(Regularity, Regular, false);
                     }
@@ -814,9 +814,9 @@ namespace AudioServer
             internal void DisableRecallProtection()
             {
                 IsRecallProtectionDisabled = true;
-                SetInputValidity(InputValidity.DiscardValues, true);
-                SetOutputValidity(OutputValidity.DiscardValues, true);
-                HandleSwitch(null, SwitchEventType.MomentaryOff);
+                SetInputValidity(InputValidity.InputInvalid, true);
+                SetOutputValidity(OutputValidity.OutputInvalid, true);
+                HandleSwitch(null, SwitchEventType.Off);
             }
 
             /// <summary>
@@ -825,8 +825,8 @@ namespace AudioServer
             internal void EnableRecallProtection()
             {
                 IsRecallProtectionDisabled = false;
-                SetInputValidity(InputValidity.NamedEnumValuesOnly, true);
-                SetOutputValidity(OutputValidity.NamedEnumValuesOnly, true);
+                SetInputValidity(InputValidity.InputValid, true);
+                SetOutputValidity(OutputValidity.OutputValid, true);
             }
 
             /// <summary>
@@ -860,11 +860,11 @@ namespace AudioServer
                 {
                     owner.ToggleSectionProtectState(this.Regularity, this.Regular, AutoSection);
                 }
-                else if(switchValue == SwitchEventType.MomentaryOn)
+                else if(switchValue == SwitchEventType.On)
                 {
                     owner.SetPartialModeProtection(this.Regularity, this.Regular, AutoSection, true);
                 }
-                else if(switchValue == SwitchEventType.MomentaryOff)
+                else if(switchValue == SwitchEventType.Off)
                 {
                     owner.SetPartialModeProtection(this.Regularity, this.Regular, AutoSection, false);
                 }
@@ -898,7 +898,7 @@ namespace AudioServer
         private class ProtectDisplayFunction : AssignerFunction
         {
             public ProtectDisplayFunction(string id, AssignerRegularity regularity, int regular, int multiply) :
-                base(id, regularity, regular, multiply, DisplayAs.NamedEnumValueString | DisplayAs.DisplayAsSwitch, null, InputValidity.DiscardValues, OutputValidity.NamedEnumValuesOnly, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
+                base(id, regularity, regular, multiply, DisplayAs.DisplayAsEnum | DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 
@@ -917,7 +917,7 @@ namespace AudioServer
                 this.owner = owner;
                 SetFunctions(new SwitchGenericAssignerFunction(id, regularity, regular, multiply,
                         new[] { "STPR", "StoPro", "Store Safe States In Showfile" }, this),
-                    new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Context),
+                    new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                     new NoGenericGrouping(this));
                 GenericAssignerFunction.SetBaseColour(LedColourType.White, true);
             }

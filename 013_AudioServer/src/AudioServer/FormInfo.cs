@@ -10,8 +10,8 @@ namespace AudioServer
     {
         public FormInfo(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
             : base(nameToken, reasonCount,
-                   syncObjectLength, activeKeywords, DisplayAs.CueMixerDisplay, null,
-                   InputValidity.PreferSpill, OutputValidity.PreferSpill,
+                   syncObjectLength, activeKeywords, DisplayAs.DisplayAsCueNavigator, null,
+                   InputValidity.InputValid, OutputValidity.OutputValid,
                    DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             

@@ -116,7 +116,7 @@ namespace AudioServer
             if(SnapshotItemTrace.Switch.ShouldTrace(TraceEventType.Verbose))
             {
                 SnapshotItemTrace.TraceEvent(TraceEventType.Verbose, 0, "Save: Project changes snapshot looks like:");
-                globalForm.InsertControl("  ");
+                globalForm.ShowMementos("  ");
             }
 
             DeploymentQueue deploymentQueueForm = new DeploymentQueue(globalForm);
@@ -153,7 +153,7 @@ namespace AudioServer
                     if (SnapshotItemTrace.Switch.ShouldTrace(TraceEventType.Verbose))
                     {
                         SnapshotItemTrace.TraceEvent(TraceEventType.Verbose, 0, "Load: Project changes snapshot looks like:");
-                        loadedForm.FormatMethod.InsertControl("  ");
+                        loadedForm.FormatMethod.ShowMementos("  ");
                     }
 
                     Singleton<CueManager>.Instance.IncomingChangesSnapshot = loadedForm.FormatMethod;

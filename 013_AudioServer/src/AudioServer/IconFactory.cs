@@ -20,8 +20,8 @@ namespace AudioServer
         /// </summary>
         public IconFactory(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, CueManager activeNames)
             : base( nameToken, reasonCount, 
-                    syncObjectLength, activeKeywords, DisplayAs.Label, null, 
-                    InputValidity.PreferSpill, OutputValidity.PreferSpill,
+                    syncObjectLength, activeKeywords, DisplayAs.DisplayAsString, null, 
+                    InputValidity.InputValid, OutputValidity.OutputValid,
                     DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true )
         {
             logCache = activeNames;

@@ -83,7 +83,7 @@ namespace AudioServer
             {
                 Tracer.TraceEvent(TraceEventType.Verbose, 0,
                     "Save: Preview Project snapshot looks like:");
-                previewProjectSnapshot.InsertControl("    ");
+                previewProjectSnapshot.ShowMementos("    ");
             }
             IProjectItem item = this;
             wrapperMemento = new ProjectItemMemento(projectMemento, item.Name(), item.FileName(), item.DataMajorVersion(),
@@ -109,7 +109,7 @@ namespace AudioServer
                     {
                         Tracer.TraceEvent(TraceEventType.Verbose, 0,
                             "Load: Preview Project changes snapshot looks like:");
-                        previewMemento.PreviewProjectSnapshot.InsertControl("  ");
+                        previewMemento.PreviewProjectSnapshot.ShowMementos("  ");
                     }
                     Singleton<CueManager>.Instance.IncomingPreviewProjectSnapshot = previewMemento.PreviewProjectSnapshot;
                 }

@@ -111,7 +111,7 @@ namespace AudioServer
         /// output, shown as whole numbers with an orange LED; only name, regularity and range vary.
         /// </summary>
         public PluginAttribute(string name, AssignerRegularity regularity, int min, int max)
-            : base(name, regularity, min, max, DisplayAs.DecibelsOrWholeNumber, null, InputValidity.PositiveInteger, OutputValidity.PositiveOrZeroInteger, DisplayUnits.WholeNumber, LedColourType.Orange, true)
+            : base(name, regularity, min, max, DisplayAs.DisplayAsInt, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Orange, true)
         {
         }
 

@@ -21,6 +21,7 @@ using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 
 using ProtoBuf.Meta;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -234,7 +235,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// </summary>
         private static SubHost cuesIOHost
         {
-            get { return SubHostLookup.Instance.GetSubHost(SubHostID.Cues); }
+            get { return SubHostLookup.Instance.GetSubHost(SubHostID.Scene); }
         }
 
         /// <summary>
@@ -762,7 +763,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 // Show scene if enabled.
                 Console.WriteLine("  Scene:");
-                scene.InsertControl("    ");
+                scene.ShowMementos("    ");
             }
         }
 
@@ -901,7 +902,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             string cueName = cueNumber != null ? cueNumber.ToString() : NotInUseCueName;
             // The domain name follows the visible cue number, or "Not in use" when there is none.
             // UpdateDomainName keeps it in step afterwards.
-            Domain cueIoDomain = new Slot(cuesIOHost, routingId, cueName, Arrangement.IncomingOutgoingTriggerIO);
+            Domain cueIoDomain = new Slot(cuesIOHost, routingId, cueName, Arrangement.Unspecified);
 
             // Register the IO Domain
             NetManager.Instance.Domains.Register(cueIoDomain);
@@ -1036,7 +1037,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
 
             // Create a new IO Range.
-            var cueIoRange = new TriggerSlotIORange(SubHostID.Cues, ioIndex)
+            var cueIoRange = new TriggerSlotIORange(SubHostID.Scene, ioIndex)
             {
                 Sources = sourcePort != null ? new[] {sourcePort} : null,
                 Dests = destPort != null ? new[] {destPort} : null

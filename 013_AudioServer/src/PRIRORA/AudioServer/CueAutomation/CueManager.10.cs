@@ -10,6 +10,7 @@ using PRIRORA.AudioServer.Routing;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.NetworkTypes;
 using UtilsLib = PRIRORA.UtilsLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 namespace PRIRORA.AudioServer.CueAutomation
 {
     using System.Xml;
@@ -216,7 +217,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 if (versionEnabled.Switch.ShouldTrace(TraceEventType.Verbose))
                 {
                     versionEnabled.TraceEvent(TraceEventType.Verbose, 0, "Load: PREVIEW PROJECT SNAPSHOT:");
-                    this.IncomingPreviewProjectSnapshot.InsertControl("    ");
+                    this.IncomingPreviewProjectSnapshot.ShowMementos("    ");
                     versionEnabled.TraceEvent(TraceEventType.Verbose, 0, "Load: PREVIEW PROJECT SNAPSHOT END.");
                 }
 
@@ -245,16 +246,16 @@ namespace PRIRORA.AudioServer.CueAutomation
                     }
                     this.IncomingPreviewChangesSnapshot.AllReconnect(false);
                     versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CHANGES AFTER UPGRADE:");
-                    this.IncomingPreviewChangesSnapshot.InsertControl("    ");
+                    this.IncomingPreviewChangesSnapshot.ShowMementos("    ");
                     versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CHANGES AFTER UPGRADE END.");
                 }
 
                 versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CURRENT SNAP TO FIRE:");
-                cue.EditSymbol.InsertControl("     ");
+                cue.EditSymbol.ShowMementos("     ");
                 versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CURRENT SNAP TO FIRE END.");
 
                 // Fire it!
-                this.CueFireStats = new ServerOptions() { FireStart = Environment.TickCount };
+                this.CueFireStats = new CueFireStats() { FireStart = Environment.TickCount };
                 // The preview changes snapshot is passed with the fire, so changes made earlier to
                 // the active cue are applied on top of it.
                 UtilsLib.Singleton<MenuItemType>.Instance.BuildActivator(this.addressHeader, cue.EditSymbol, FireMode.InstantFire, this.CueFireStats, DeployPartition, this.addressHeader.CrossfadeFilter, this.colorLength, this.IncomingPreviewChangesSnapshot, ThreadPriority.Normal);
@@ -264,7 +265,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 versionEnabled.TraceEvent(TraceEventType.Error, 0, "Load: Failed to find current cue to fire on project load.");
                 StatusBarLib.StatusBar.SendMessage(new ErrorMsgEventArgs("Failed to find current cue to fire on project load.", MsgAssignerArgs.StatusMessageDuration.Long));
 
-                this.CueFireStats = new ServerOptions() { FireStart = Environment.TickCount };
+                this.CueFireStats = new CueFireStats() { FireStart = Environment.TickCount };
                 
                 // This assumes nextPropStore holds at least one cue. An empty list throws here
                 // while the project loads.
@@ -286,7 +287,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
             else
             {
-                cue.EditSymbol.InsertControl("     ");
+                cue.EditSymbol.ShowMementos("     ");
             }
             versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CURRENT SNAP AFTER FIRE END.");
 
@@ -298,7 +299,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
             else
             {
-                preview.InsertControl("     ");
+                preview.ShowMementos("     ");
             }
             versionEnabled.TraceEvent(TraceEventType.Information, 0, "Load: PREVIEW CHANGES SNAP AFTER FIRE END.");
         }
@@ -322,9 +323,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                     // The return value records whether engine filter mutes were changed. The
                     // finally block restores them only in that case, including when the fire
                     // throws.
-                    needToRestoreEngineFilterMutes = this.JoinPane("RecallPreviewProjectSnapshot", FilterSetMode.ApplyOptions, new Assembly { FilterType = TemplateManager.activeNames });
+                    needToRestoreEngineFilterMutes = this.JoinPane("RecallPreviewProjectSnapshot", FilterSetMode.Recall, new Assembly { FilterType = TemplateManager.Global });
 
-                    this.CueFireStats = new ServerOptions { FireBegin = Environment.TickCount };
+                    this.CueFireStats = new CueFireStats { FireBegin = Environment.TickCount };
                     UtilsLib.Singleton<MenuItemType>.Instance.BuildActivator(snapshot, null, FireMode.InstantFire, this.CueFireStats, null, null, null, null, ThreadPriority.Normal);
 
                     // We can't allow the file to change while we are firing!
@@ -335,7 +336,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     if (versionEnabled.Switch.ShouldTrace(TraceEventType.Verbose))
                     {
-                        this.CueFireStats.EditProject();
+                        this.CueFireStats.ShowStats();
                     }
                 }
                 catch (Exception ex)
@@ -389,7 +390,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 return this.IncomingPreviewChangesSnapshot;
             }
-            return this.handlerPosition.CleanToolbox(this.rootVersion);
+            return this.handlerPosition.GetChangesSnapshot(this.rootVersion);
         }
 
         private Snapshot GetPreviewProjectSnapshot()
@@ -399,7 +400,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 return this.IncomingPreviewProjectSnapshot;
             }
 
-            return this.outputSet.CleanToolbox(this.reasonLength);
+            return this.outputSet.GetPreviewProjectSnapshot(this.reasonLength);
         }
 
         #endregion

@@ -147,7 +147,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                                     TraceEventType.Verbose,
                                     0,
                                     "Load: PROJECT SNAPSHOT:");
-                                IncomingProjectSnapshot.InsertControl("    ");
+                                IncomingProjectSnapshot.ShowMementos("    ");
                                 this.firstOptions.TraceEvent(
                                     TraceEventType.Verbose,
                                     0,
@@ -240,8 +240,8 @@ namespace PRIRORA.AudioServer.CueAutomation {
                             if (memento.MementoMinorVersion <= 16)
                             {
                                 this.addressHandle.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.MonitorCompensation);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.Dynamics2);
                             }
 
                             // In the broadcast family, files from minor version 22 and earlier get
@@ -250,8 +250,8 @@ namespace PRIRORA.AudioServer.CueAutomation {
                             if (Options.Options.IsBroadcastFamily && memento.MementoMinorVersion <= 22)
                             {
                                 this.addressHandle.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.LiveSidechain);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.DynamicEq);
                             }
 
                         }
@@ -374,38 +374,38 @@ namespace PRIRORA.AudioServer.CueAutomation {
                             // sections of every cue filter. The Line section is only included when
                             // the product has the live path.
                             this.OrderAspect(cue.EditSymbol.Filter, AutoSection.Metering);
-                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.PrimaryMetering);
-                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.Stems);
-                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.RemoteMetering);
+                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.FftOverlay);
+                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.DspStemBusRouting);
+                            this.OrderAspect(cue.EditSymbol.Filter, AutoSection.FaderRemote);
                             if (Options.Options.HasPathLive) {
-                                this.OrderAspect(cue.EditSymbol.Filter, AutoSection.Line);
+                                this.OrderAspect(cue.EditSymbol.Filter, AutoSection.PathLive);
                             }
 
                             // Patch to upgrade old project files.
                             if (memento.MementoMinorVersion <= 16) {
                                 cue.EditSymbol.Filter.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.MonitorCompensation);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.Dynamics2);
                                 cue.EditSymbol.CrossfadeFilter.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.MonitorCompensation);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.Dynamics2);
                             }
 
                             if (Options.Options.IsBroadcastFamily && memento.MementoMinorVersion <= 22) {
                                 cue.EditSymbol.Filter.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.LiveSidechain);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.DynamicEq);
                                 cue.EditSymbol.CrossfadeFilter.CopySettingsAutoSectionToAutoSection(
-                                    AutoSection.GlobalFilter,
-                                    AutoSection.LiveSidechain);
+                                    AutoSection.Dynamics1,
+                                    AutoSection.DynamicEq);
                             }
                         }
 
                         reconnectCuesEnd = Environment.TickCount;
 
                         // Load the current Scene ID.
-                        this.Uncheck = (this.UnregisterTreeNode(protectFilter.RebuildAspect) != null) ? protectFilter.RebuildAspect : 0;
-                        this.CleanServer = (this.UnregisterTreeNode(protectFilter.EnablePlugin) != null) ? protectFilter.EnablePlugin : 0;
+                        this.Uncheck = (this.FindCueByIndex(protectFilter.RebuildAspect) != null) ? protectFilter.RebuildAspect : 0;
+                        this.CleanServer = (this.FindCueByIndex(protectFilter.EnablePlugin) != null) ? protectFilter.EnablePlugin : 0;
 
                         // Regrabbing project settings.
                         this.ResolveEmulator = protectFilter.AllocateDrive;
@@ -440,14 +440,14 @@ namespace PRIRORA.AudioServer.CueAutomation {
                         this.outputInstance.ConfigureFromFilter(protectFilter.SortPackage ?? new CrossfadeFilter());
                         if (memento.MementoMinorVersion <= 16) {
                             this.outputInstance.CopySettingsAutoSectionToAutoSection(
-                                AutoSection.GlobalFilter,
-                                AutoSection.MonitorCompensation);
+                                AutoSection.Dynamics1,
+                                AutoSection.Dynamics2);
                         }
 
                         if (Options.Options.IsBroadcastFamily && memento.MementoMinorVersion <= 22) {
                             this.outputInstance.CopySettingsAutoSectionToAutoSection(
-                                AutoSection.GlobalFilter,
-                                AutoSection.LiveSidechain);
+                                AutoSection.Dynamics1,
+                                AutoSection.DynamicEq);
                         }
 
                         crossfadeFilterEnd = Environment.TickCount;
@@ -456,7 +456,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
                         useFilterStart = Environment.TickCount;
 
-                        if (this.JoinPane("Project Load", FilterSetMode.UpdateOnChange, new CueManager.Assembly { CueIdForScene = this.CurrentCueId, FilterType = CueManager.TemplateManager.syncObjectLength })) {
+                        if (this.JoinPane("Project Load", FilterSetMode.Both, new CueManager.Assembly { CueIdForScene = this.CurrentCueId, FilterType = CueManager.TemplateManager.Scene })) {
                             this.CloneDevice();
                         }
 
@@ -471,7 +471,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                         fireCurrentStart = Environment.TickCount;
 
                         // Fire the previous current Cue.
-                        Cue currentCue = this.UnregisterTreeNode(this.Uncheck);
+                        Cue currentCue = this.FindCueByIndex(this.Uncheck);
                         if (currentCue != null) {
                             // Manage old Changes snapshot.
                             Snapshot memory = null;
@@ -499,7 +499,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                                         TraceEventType.Verbose,
                                         0,
                                         "Load: PROJECT CHANGES BEFORE UPGRADE:");
-                                    this.IncomingChangesSnapshot.InsertControl("    ");
+                                    this.IncomingChangesSnapshot.ShowMementos("    ");
                                     this.firstOptions.TraceEvent(
                                         TraceEventType.Verbose,
                                         0,
@@ -518,7 +518,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                                             TraceEventType.Verbose,
                                             0,
                                             "Load: PROJECT CHANGES AFTER ROLLUP:");
-                                        memory.InsertControl("    ");
+                                        memory.ShowMementos("    ");
                                         this.firstOptions.TraceEvent(
                                             TraceEventType.Verbose,
                                             0,
@@ -537,7 +537,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                                         TraceEventType.Verbose,
                                         0,
                                         "Load: PROJECT CHANGES AFTER UPGRADE:");
-                                    memory.InsertControl("    ");
+                                    memory.ShowMementos("    ");
                                     this.firstOptions.TraceEvent(
                                         TraceEventType.Verbose,
                                         0,
@@ -564,7 +564,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                             if (memento.MementoMinorVersion <= 1) {
                                 this.UncheckStub(this.Uncheck, memory);
                             } else {
-                                this.CueFireStats = new global::AudioServer.ServerOptions { FireStart = Environment.TickCount };
+                                this.CueFireStats = new CueFireStats { FireStart = Environment.TickCount };
                                 this.RequestFireCue(
                                     currentCue.UniqueId,
                                     "Project Load",
@@ -581,7 +581,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                             StatusBar.SendMessage(new ErrorMsgEventArgs("Failed to find current cue to fire on project load."));
 
                             // Something wrong, let's just fire the first one we can find.
-                            this.CueFireStats = new global::AudioServer.ServerOptions { FireStart = Environment.TickCount };
+                            this.CueFireStats = new CueFireStats { FireStart = Environment.TickCount };
                             this.RequestFireCue(
                                 this.nextPropStore[0].UniqueId,
                                 "Project Load (failed to find cue to fire)",
@@ -847,10 +847,10 @@ namespace PRIRORA.AudioServer.CueAutomation {
             // full serialization.
             switch (version) {
                 case 1:
-                    return MementoSerializationScheme.ConfigurationOnly;
+                    return MementoSerializationScheme.DataContractLz4;
             }
 
-            return MementoSerializationScheme.Full;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         /// <summary>

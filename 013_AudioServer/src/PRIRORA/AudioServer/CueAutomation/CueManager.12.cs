@@ -32,7 +32,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 try
                 {
-                    filterInUse = JoinPane("RecallProjectSnapshot", FilterSetMode.Recall, new Assembly { FilterType = TemplateManager.activeNames });
+                    filterInUse = JoinPane("RecallProjectSnapshot", FilterSetMode.Recall, new Assembly { FilterType = TemplateManager.Global });
 
                     // The clone is needed because SetRecallToMatchStore changes the cue's filter
                     // in place; without it the user's recall settings would be lost.
@@ -50,7 +50,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     nextPropStore[cueIndex].EditSymbol.Filter.ConfigureFromSceneFilterValueEventArgs(savedFilter.GetSceneFilterValueEventArgs(false, false));
 
-                    CueFireStats = new global::AudioServer.ServerOptions
+                    CueFireStats = new CueFireStats
                     {
                         FireBegin = Environment.TickCount,
                     };
@@ -137,7 +137,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 nameList = new global::AudioServer.ContextLoader();
                 nextColor = new FilterCombiner(addressHandle, null);
-                ((FilterCombiner)nextColor).SetSceneFilter(nameList);
+                ((FilterCombiner)nextColor).SetSecondaryFilter(nameList);
                 nextColor.FilterChanged += ExtractBitmap;
             }
             else
@@ -159,12 +159,12 @@ namespace PRIRORA.AudioServer.CueAutomation
             // colorLength leaves out recall of the scene and crossfade engine sections.
             // parentSession leaves out their storing.
             colorLength = new GlobalFilter(null);
-            colorLength.SetSectionRecall(AutoSection.SceneEngine, false);
-            colorLength.SetSectionRecall(AutoSection.CrossfadeEngine, false);
+            colorLength.SetSectionRecall(AutoSection.DynamicAutomation, false);
+            colorLength.SetSectionRecall(AutoSection.DynamicAutomation, false);
 
             parentSession = new GlobalFilter(null);
-            parentSession.SetSectionStore(AutoSection.SceneEngine, false);
-            parentSession.SetSectionStore(AutoSection.CrossfadeEngine, false);
+            parentSession.SetSectionStore(AutoSection.DynamicAutomation, false);
+            parentSession.SetSectionStore(AutoSection.DynamicAutomation, false);
         }
 
         /// <summary>
@@ -173,34 +173,34 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// </summary>
         private void CleanEmulator()
         {
-            addressHandle.HideSectionFromUser(AutoSection.SceneEngine);
-            addressHandle.SetSectionStore(AutoSection.SceneEngine, false);
-            addressHandle.SetSectionRecall(AutoSection.SceneEngine, false);
+            addressHandle.HideSectionFromUser(AutoSection.DynamicAutomation);
+            addressHandle.SetSectionStore(AutoSection.DynamicAutomation, false);
+            addressHandle.SetSectionRecall(AutoSection.DynamicAutomation, false);
 
-            addressHandle.HideSectionFromUser(AutoSection.CrossfadeEngine);
-            addressHandle.SetSectionStore(AutoSection.CrossfadeEngine, false);
-            addressHandle.SetSectionRecall(AutoSection.CrossfadeEngine, false);
+            addressHandle.HideSectionFromUser(AutoSection.DynamicAutomation);
+            addressHandle.SetSectionStore(AutoSection.DynamicAutomation, false);
+            addressHandle.SetSectionRecall(AutoSection.DynamicAutomation, false);
 
-            addressHandle.HideSectionFromUser(AutoSection.MidiSceneEngine);
-            addressHandle.SetSectionStore(AutoSection.MidiSceneEngine, false);
-            addressHandle.SetSectionRecall(AutoSection.MidiSceneEngine, false);
+            addressHandle.HideSectionFromUser(AutoSection.DawControl);
+            addressHandle.SetSectionStore(AutoSection.DawControl, false);
+            addressHandle.SetSectionRecall(AutoSection.DawControl, false);
 
-            addressHandle.SetSectionStore(AutoSection.ControlEntities, false);
-            addressHandle.SetSectionRecall(AutoSection.ControlEntities, false);
+            addressHandle.SetSectionStore(AutoSection.UserKeyAssignments, false);
+            addressHandle.SetSectionRecall(AutoSection.UserKeyAssignments, false);
 
-            addressHandle.SetSectionStore(AutoSection.ChannelEntities, false);
-            addressHandle.SetSectionRecall(AutoSection.ChannelEntities, false);
+            addressHandle.SetSectionStore(AutoSection.AudioConfiguration, false);
+            addressHandle.SetSectionRecall(AutoSection.AudioConfiguration, false);
 
-            addressHandle.SetSectionRecall(AutoSection.Ramping, false);
+            addressHandle.SetSectionRecall(AutoSection.Test, false);
 
-            addressHandle.HideSectionFromUser(AutoSection.UserGroups);
-            addressHandle.SetSectionStore(AutoSection.UserGroups, false);
-            addressHandle.SetSectionRecall(AutoSection.UserGroups, false);
+            addressHandle.HideSectionFromUser(AutoSection.VcaGrouping);
+            addressHandle.SetSectionStore(AutoSection.VcaGrouping, false);
+            addressHandle.SetSectionRecall(AutoSection.VcaGrouping, false);
 
             if (Options.Options.HasTonePaths)
             {
-                addressHandle.SetRegularityStore(AssignerRegularity.Tone, false);
-                addressHandle.SetRegularityRecall(AssignerRegularity.Tone, false);
+                addressHandle.SetRegularityStore(AssignerRegularity.PerToneBus, false);
+                addressHandle.SetRegularityRecall(AssignerRegularity.PerToneBus, false);
             }
 
             if (Options.Options.HasTalkbackPaths)
@@ -211,8 +211,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (Options.Options.HasIdentPaths)
             {
-                addressHandle.SetRegularityStore(AssignerRegularity.Ident, false);
-                addressHandle.SetRegularityRecall(AssignerRegularity.Ident, false);
+                addressHandle.SetRegularityStore(AssignerRegularity.PerIdentBus, false);
+                addressHandle.SetRegularityRecall(AssignerRegularity.PerIdentBus, false);
             }
 
             if (Options.Options.HasPathLive)
@@ -256,16 +256,16 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 namesPosition = true;
 
-                if ((nodeAvailable.FilterType == TemplateManager.syncObjectLength) && nodeAvailable.CueIdForScene.HasValue && (nodeAvailable.CueIdForScene.Value == currentCueId))
+                if ((nodeAvailable.FilterType == TemplateManager.Scene) && nodeAvailable.CueIdForScene.HasValue && (nodeAvailable.CueIdForScene.Value == currentCueId))
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagCurrentCueFilterCombinerHasChanged: Clears store filter");
-                    nodeAvailable = new Assembly { FilterType = TemplateManager.nameToken };
+                    nodeAvailable = new Assembly { FilterType = TemplateManager.Cue };
                 }
 
-                if ((parentTimer.FilterType == TemplateManager.syncObjectLength) && parentTimer.CueIdForScene.HasValue && (parentTimer.CueIdForScene.Value == currentCueId))
+                if ((parentTimer.FilterType == TemplateManager.Scene) && parentTimer.CueIdForScene.HasValue && (parentTimer.CueIdForScene.Value == currentCueId))
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagCurrentCueFilterCombinerHasChanged: Clears recall filter");
-                    parentTimer = new Assembly { FilterType = TemplateManager.nameToken };
+                    parentTimer = new Assembly { FilterType = TemplateManager.Cue };
                 }
             }
 
@@ -285,16 +285,16 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 namesPosition = true;
 
-                if ((nodeAvailable.FilterType == TemplateManager.syncObjectLength) && nodeAvailable.CueIdForScene.HasValue && (nodeAvailable.CueIdForScene.Value == sessionHandle))
+                if ((nodeAvailable.FilterType == TemplateManager.Scene) && nodeAvailable.CueIdForScene.HasValue && (nodeAvailable.CueIdForScene.Value == sessionHandle))
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagApplyingFilterCombinerHasChanged: Clears store filter.");
-                    nodeAvailable = new Assembly { FilterType = TemplateManager.nameToken };
+                    nodeAvailable = new Assembly { FilterType = TemplateManager.Cue };
                 }
 
-                if ((parentTimer.FilterType == TemplateManager.syncObjectLength) && parentTimer.CueIdForScene.HasValue && (parentTimer.CueIdForScene.Value == firstWindow))
+                if ((parentTimer.FilterType == TemplateManager.Scene) && parentTimer.CueIdForScene.HasValue && (parentTimer.CueIdForScene.Value == firstWindow))
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagApplyingFilterCombinerHasChanged: Clears recall filter.");
-                    parentTimer = new Assembly { FilterType = TemplateManager.nameToken };
+                    parentTimer = new Assembly { FilterType = TemplateManager.Cue };
                 }
             }
 
@@ -313,16 +313,16 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 namesPosition = true;
 
-                if (nodeAvailable.FilterType == TemplateManager.reasonCount)
+                if (nodeAvailable.FilterType == TemplateManager.Store)
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagGlobalAndProtectFilterHasChanged: Clears store filter.");
-                    nodeAvailable = new Assembly { FilterType = TemplateManager.nameToken };
+                    nodeAvailable = new Assembly { FilterType = TemplateManager.Cue };
                 }
 
-                if (parentTimer.FilterType == TemplateManager.reasonCount)
+                if (parentTimer.FilterType == TemplateManager.Store)
                 {
                     managerList.TraceEvent(TraceEventType.Information, 0, "FlagGlobalAndProtectFilterHasChanged: Clears recall filter.");
-                    parentTimer = new Assembly { FilterType = TemplateManager.nameToken };
+                    parentTimer = new Assembly { FilterType = TemplateManager.Cue };
                 }
             }
 
@@ -338,14 +338,14 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 namesPosition = true;
 
-                if (nodeAvailable.FilterType == TemplateManager.colorEnabled)
+                if (nodeAvailable.FilterType == TemplateManager.Recall)
                 {
-                    nodeAvailable = new Assembly { FilterType = TemplateManager.nameToken };
+                    nodeAvailable = new Assembly { FilterType = TemplateManager.Cue };
                 }
 
-                if (parentTimer.FilterType == TemplateManager.colorEnabled)
+                if (parentTimer.FilterType == TemplateManager.Recall)
                 {
-                    parentTimer = new Assembly { FilterType = TemplateManager.nameToken };
+                    parentTimer = new Assembly { FilterType = TemplateManager.Cue };
                 }
             }
 
@@ -402,31 +402,31 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             // Each filter type maps to one filter object. Types with no branch fall to the last
             // else, log an error and leave applied false.
-            if (required.FilterType == TemplateManager.reasonCount)
+            if (required.FilterType == TemplateManager.Store)
             {
                 // The Protect filter case. Uses the combiner.
 
                 applied = Singleton<global::AudioServer.MenuItemType>.Instance.DisconnectDialog(nextColor, mode);
             }
-            else if (required.FilterType == TemplateManager.activeKeywords)
+            else if (required.FilterType == TemplateManager.GlobalCrossfade)
             {
                 // The Ops hidden filter case.
 
                 applied = Singleton<global::AudioServer.MenuItemType>.Instance.DisconnectDialog(lineEnabled, mode);
             }
-            else if (required.FilterType == TemplateManager.activeNames)
+            else if (required.FilterType == TemplateManager.Global)
             {
                 // The Globals hidden filter case.
 
                 applied = Singleton<global::AudioServer.MenuItemType>.Instance.DisconnectDialog(colorLength, mode);
             }
-            else if (required.FilterType == TemplateManager.reasonInstance)
+            else if (required.FilterType == TemplateManager.SceneCrossfade)
             {
                 // The Snapshot filter case.
 
                 applied = Singleton<global::AudioServer.MenuItemType>.Instance.DisconnectDialog(childVersion, mode);
             }
-            else if (required.FilterType == TemplateManager.colorEnabled)
+            else if (required.FilterType == TemplateManager.Recall)
             {
                 // The Cue filter case.
 
@@ -453,7 +453,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     {
                         if (rolledFilter != null)
                         {
-                            variableList.SetSceneFilter(rolledFilter);
+                            variableList.SetSecondaryFilter(rolledFilter);
                             if (managerList.Switch.ShouldTrace(TraceEventType.Information))
                             {
                                 CheckMenu("..Apply rolled Filter:", rolledFilter);
@@ -477,7 +477,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     cancelDisposed.TraceEvent(TraceEventType.Error, 0, $"ReapplyFilter: cannot apply {required} as there is no cue ID specified");
                 }
             }
-            else if (required.FilterType == TemplateManager.syncObjectLength)
+            else if (required.FilterType == TemplateManager.Scene)
             {
                 // The Scene filter case.
 
@@ -509,7 +509,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                             {
                                 // The scene filter and ids are set before DisconnectDialog, so a
                                 // change event raised while applying already sees the new ids.
-                                idSet.SetSceneFilter(cue.EditSymbol.Filter);
+                                idSet.SetSecondaryFilter(cue.EditSymbol.Filter);
                                 if (mode == FilterSetMode.Both || mode == FilterSetMode.Store)
                                 {
                                     sessionHandle = cue.UniqueId;
@@ -553,12 +553,12 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     // Only the slots named by mode are overwritten; with SetRecall the store
                     // record stays as it was.
-                    nodeAvailable = applied ? required : new Assembly { FilterType = TemplateManager.nameToken };
+                    nodeAvailable = applied ? required : new Assembly { FilterType = TemplateManager.Cue };
                 }
 
                 if (mode == FilterSetMode.Both || mode == FilterSetMode.Recall)
                 {
-                    parentTimer = applied ? required : new Assembly { FilterType = TemplateManager.nameToken };
+                    parentTimer = applied ? required : new Assembly { FilterType = TemplateManager.Cue };
                 }
             }
 
@@ -707,7 +707,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         private Assembly ViewOptions()
         {
-            return new Assembly { FilterType = TemplateManager.syncObjectLength, CueIdForScene = CurrentCueId };
+            return new Assembly { FilterType = TemplateManager.Scene, CueIdForScene = CurrentCueId };
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // we must take a transaction to avoid corrupting things.
                 using (childFilter.Read("BestGuessRecall"))
                 {
-                    int? found = CleanComponent(Uncheck);
+                    int? found = NextNonSkippedCueIndex(Uncheck);
 
                     if (found.HasValue)
                     {
@@ -736,7 +736,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
             }
 
-            return new Assembly { FilterType = LoadQueue(Uncheck, index) ? TemplateManager.colorEnabled : TemplateManager.reasonCount, CueIdForScene = cueId };
+            return new Assembly { FilterType = LoadQueue(Uncheck, index) ? TemplateManager.Recall : TemplateManager.Store, CueIdForScene = cueId };
         }
 
         /// <summary>
@@ -840,8 +840,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                         lock (nextValues)
                         {
-                            handlerList = new Assembly { FilterType = TemplateManager.nameToken };
-                            propStoreMap = new Assembly { FilterType = TemplateManager.nameToken };
+                            handlerList = new Assembly { FilterType = TemplateManager.Cue };
+                            propStoreMap = new Assembly { FilterType = TemplateManager.Cue };
                         }
 
                         CloneDevice();

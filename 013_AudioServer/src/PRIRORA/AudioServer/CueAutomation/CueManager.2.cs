@@ -33,7 +33,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             CueFireStats.CallbackToCueMan = Environment.TickCount;
             if (managerList.Switch.ShouldTrace(TraceEventType.Information) || logSet)
             {
-                CueFireStats.EditProject();
+                CueFireStats.ShowStats();
             }
             CloneDevice();
             if (!suppressed)
@@ -57,9 +57,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                         nextPropStore.FirstOrDefault(TestStub);
                     if (changedCue != null)
                     {
-                        changedCue.RunOutputActions(pathToken, CueOutputActionFirePoint.CueUnSelected);
+                        changedCue.RunOutputActions(pathToken, CueOutputActionFirePoint.SceneEnd);
                     }
-                    currentCue.RunOutputActions(pathToken, CueOutputActionFirePoint.CueFired);
+                    currentCue.RunOutputActions(pathToken, CueOutputActionFirePoint.AfterSceneRecall);
                     // Recording the fired cue's id here lets the next fire find the previous index
                     // through AllocateImage even if the list has been reordered in the meantime.
                     parentKeywords = currentCue.UniqueId;
@@ -86,13 +86,13 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// <summary>
         /// Decides the recall mode passed to ResolveNetwork. It is true when recall is Off, when
         /// firing index 0, when re-firing the same index, or when curIndex is the value
-        /// CleanComponent gives for prevIndex (the next cue in sequence). Any other jump returns
+        /// NextNonSkippedCueIndex gives for prevIndex (the next cue in sequence). Any other jump returns
         /// false. It also returns false whenever reasonHandle is set, and that check comes after
         /// the Off and index 0 checks.
         /// </summary>
         private bool LoadQueue(int prevIndex, int curIndex)
         {
-            if (TestXmlFile == AutomationSceneRecallMode.Off)
+            if (TestXmlFile == AutomationSceneRecallMode.Simple)
             {
                 return true;
             }
@@ -108,9 +108,9 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 return true;
             }
-            int? nonMovedInd = CleanComponent(prevIndex);
+            int? nonMovedInd = NextNonSkippedCueIndex(prevIndex);
             int secondInd = curIndex;
-            // Example: prevIndex 3 with CleanComponent(3) = 4 and curIndex 4 gives true. A
+            // Example: prevIndex 3 with NextNonSkippedCueIndex(3) = 4 and curIndex 4 gives true. A
             // curIndex of 6 gives false. A null result never equals curIndex.
             if (nonMovedInd == secondInd)
             {
@@ -154,7 +154,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 using (childFilter.Write("FireCue"))
                 {
                     // Determine the index of the Cue we're going to fire
-                    int? cueIndToFire = AllocateImage(conditionToRun.CueId);
+                    int? cueIndToFire = FindIndexByUniqueId(conditionToRun.CueId);
                     if (cueIndToFire.HasValue)
                     {
                         CueFireStats.FireCueStarts = Environment.TickCount;
@@ -168,7 +168,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         // The previous index is taken from the last fired cue when it can still be
                         // found, and falls back to the current index when that cue no longer
                         // exists.
-                        int? temp = AllocateImage(parentKeywords);
+                        int? temp = FindIndexByUniqueId(parentKeywords);
                         if (temp.HasValue)
                         {
                             prevIndex = temp.Value;
@@ -242,7 +242,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     {
 
                         // Determine the index of the Cue we're going to fire
-                        int? cueIndToFire = AllocateImage(userDataEnabled);
+                        int? cueIndToFire = FindIndexByUniqueId(userDataEnabled);
 
                         if (cueIndToFire.HasValue)
                         {
@@ -258,12 +258,12 @@ namespace PRIRORA.AudioServer.CueAutomation
                             if (managerList.Switch.ShouldTrace(TraceEventType.Verbose))
                             {
                                 managerList.TraceEvent(TraceEventType.Verbose, 0, "Undo Fire: Start index: {0}, Cue to fire {1}, Mementos:", prevIndex, CleanServer);
-                                nextPropStore[CleanServer].EditSymbol.InsertControl("  ");
+                                nextPropStore[CleanServer].EditSymbol.ShowMementos("  ");
 
                                 if (firstManager != null)
                                 {
                                     managerList.TraceEvent(TraceEventType.Verbose, 0, "Undo Fire: Changes snap:");
-                                    firstManager.InsertControl("  ");
+                                    firstManager.ShowMementos("  ");
                                 }
                                 else
                                 {
@@ -313,7 +313,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             Console.Write(msg);
             for (int i = 1; i <= 4; i++)
             {
-                Console.Write(" {0}", filter.Recall(i, AssignerRegularity.PerConsole, AutoSection.TOTAL_CHANGES));
+                Console.Write(" {0}", filter.Recall(i, AssignerRegularity.PerConsole, AutoSection.NotSet));
             }
             Console.WriteLine();
         }
@@ -421,8 +421,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         /// <summary>
         /// Rebuilds the cached rolled-up filter and snapshot for the cues that need it. It starts
-        /// at the first cue found by CleanComponent(-1), or at cueId if there is none, then walks
-        /// forward with CleanComponent, building each cue from a clone of the previous result plus
+        /// at the first cue found by NextNonSkippedCueIndex(-1), or at cueId if there is none, then walks
+        /// forward with NextNonSkippedCueIndex, building each cue from a clone of the previous result plus
         /// its own scene. When cueId is given, the walk stops after that index.
         /// </summary>
         private void RebuildQueue(int? cueId = null)
@@ -437,7 +437,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             // Find (non-rolled) cue with non-null context - if one exists, there is no
             // need to seed with null.
-            int? firstCueInd = CleanComponent(-1);
+            int? firstCueInd = NextNonSkippedCueIndex(-1);
 
             // Seed value of null so that first cue (non-rolled up) will carry off items it's not set...
             if (!firstCueInd.HasValue)
@@ -481,11 +481,11 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 Console.WriteLine("Cue Number {0}", nextPropStore[firstCueInd.Value].CueNumber);
                 Console.WriteLine("  Scene Mementos:");
-                nextPropStore[firstCueInd.Value].EditSymbol.InsertControl("    ");
+                nextPropStore[firstCueInd.Value].EditSymbol.ShowMementos("    ");
                 CheckMenu("  Scene Filter:",
                           nextPropStore[firstCueInd.Value].EditSymbol.Filter);
                 Console.WriteLine("  Rolled-up Mementos:");
-                nextPropStore[firstCueInd.Value].RolledUpSnapshot.InsertControl("    ");
+                nextPropStore[firstCueInd.Value].RolledUpSnapshot.ShowMementos("    ");
                 CheckMenu("  Rolled-up filter:", nextPropStore[firstCueInd.Value].RolledUpFilter);
             }
 
@@ -502,7 +502,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             // non-skipped cues, up to but not including a skipped cue. Iterate until all cues
             // have been rolled.
             // Find first index of a cue which is skipped and none after which are non-skipped.
-            var nextSkippedInd = cueIndexToFireSeen ? (int?)null : CleanComponent(firstCueInd.Value);
+            var nextSkippedInd = cueIndexToFireSeen ? (int?)null : NextNonSkippedCueIndex(firstCueInd.Value);
             while (nextSkippedInd.HasValue)
             {
                 // So nextSkippedInd is the index of the skipped cue after the non-skipped cue, OR
@@ -541,11 +541,11 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     Console.WriteLine("Cue Number {0}", nextPropStore[nextSkippedInd.Value].CueNumber);
                     Console.WriteLine("  Scene Mementos:");
-                    nextPropStore[nextSkippedInd.Value].EditSymbol.InsertControl("    ");
+                    nextPropStore[nextSkippedInd.Value].EditSymbol.ShowMementos("    ");
                     CheckMenu("  Scene Filter:",
                               nextPropStore[nextSkippedInd.Value].EditSymbol.Filter);
                     Console.WriteLine("  Rolled-up Mementos:");
-                    nextPropStore[nextSkippedInd.Value].RolledUpSnapshot.InsertControl("    ");
+                    nextPropStore[nextSkippedInd.Value].RolledUpSnapshot.ShowMementos("    ");
                     CheckMenu("  Rolled-up filter:", nextPropStore[nextSkippedInd.Value].RolledUpFilter);
                 }
 
@@ -553,7 +553,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 if (cueId.HasValue && cueId.Value == nextSkippedInd.Value)
                     cueIndexToFireSeen = true;
-                nextSkippedInd = CleanComponent(nextSkippedInd.Value);
+                nextSkippedInd = NextNonSkippedCueIndex(nextSkippedInd.Value);
                 // Jump out if we've been asked to roll up from a given cue
                 // and we've met the limit.
                 if (nextSkippedInd.HasValue && cueId.HasValue && nextSkippedInd.Value > cueId.Value)
@@ -573,7 +573,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         /// <summary>
         /// Builds the filter for a fire from startIndex to cueIndToFire. Going forwards, it folds
-        /// in the filters of the cues passed between the two. Going backwards, it uses UpdatePane
+        /// in the filters of the cues passed between the two. Going backwards, it uses PreviousNonSkippedCueIndex
         /// to walk back and then ANDs the result with the target's cached rolled-up filter, so that
         /// every change since that cue counts. The result is published under urlPosition together
         /// with the target's id.
@@ -586,7 +586,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             // Find the first non-skipped cue which has a rolled up filter before cueIndToFire
             int? prevNonSkippedIndex = startIndex;
-            prevNonSkippedIndex = createRolledUpForwards ? CleanComponent(prevNonSkippedIndex.Value) : UpdatePane(prevNonSkippedIndex.Value);
+            prevNonSkippedIndex = createRolledUpForwards ? NextNonSkippedCueIndex(prevNonSkippedIndex.Value) : PreviousNonSkippedCueIndex(prevNonSkippedIndex.Value);
 
             // Now roll up cue context through all subsequent un-skipped
             // cues up to an including cueIndToFire. Skipped cues aren't involved at all.
@@ -608,7 +608,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     CheckMenu("  Rolled-up filter:", rolledUpFilter);
                 }
 
-                prevNonSkippedIndex = createRolledUpForwards ? CleanComponent(prevNonSkippedIndex.Value) : UpdatePane(prevNonSkippedIndex.Value);
+                prevNonSkippedIndex = createRolledUpForwards ? NextNonSkippedCueIndex(prevNonSkippedIndex.Value) : PreviousNonSkippedCueIndex(prevNonSkippedIndex.Value);
                 if (!prevNonSkippedIndex.HasValue)
                 {
                     prevNonSkippedIndex = cueIndToFire;
@@ -633,7 +633,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         cueIndToFireSeen = true;
                     }
 
-                    prevNonSkippedIndex = createRolledUpForwards ? CleanComponent(prevNonSkippedIndex.Value) : UpdatePane(prevNonSkippedIndex.Value);
+                    prevNonSkippedIndex = createRolledUpForwards ? NextNonSkippedCueIndex(prevNonSkippedIndex.Value) : PreviousNonSkippedCueIndex(prevNonSkippedIndex.Value);
                     // The walk stops at the target instead of going past it. If it ends without
                     // reaching the target, the target is visited last.
                     if ((prevNonSkippedIndex.HasValue) && createRolledUpForwards && (prevNonSkippedIndex.Value >= cueIndToFire) ||
@@ -758,10 +758,10 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                                     using (childFilter.Write("AutomationActionThread"))
                                     {
-                                        int? otherIndex = CleanComponent(Uncheck);
+                                        int? otherIndex = NextNonSkippedCueIndex(Uncheck);
                                         if (otherIndex.HasValue)
                                         {
-                                            // The next cue comes from CleanComponent(Uncheck). It
+                                            // The next cue comes from NextNonSkippedCueIndex(Uncheck). It
                                             // is selected before the fire request is made. If
                                             // there is no next cue, only the timer is reset.
                                             CleanServer = otherIndex.Value;
@@ -771,7 +771,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                                     if (cueToFire != null)
                                     {
-                                        CueFireStats = new global::AudioServer.ServerOptions
+                                        CueFireStats = new CueFireStats
                                             {
                                                 FireStart = Environment.TickCount
                                             };
@@ -1044,7 +1044,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     if (!CloneConfig(cueUniqueId))
                     {
-                        int? idx = AllocateImage(cueUniqueId);
+                        int? idx = FindIndexByUniqueId(cueUniqueId);
                         if (idx.HasValue)
                         {
                             var cue = nextPropStore[idx.Value];
@@ -1056,7 +1056,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                             // fire.
                             if (cue.TriggerTime != null && cue.TriggerTime.Uid == inputActionUniqueId && !UncheckContext)
                             {
-                                CueFireStats = new global::AudioServer.ServerOptions
+                                CueFireStats = new CueFireStats
                                     {
                                         FireStart = Environment.TickCount
                                     };
@@ -1070,7 +1070,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                                     if (!DisconnectControl[n]
                                         && cue.InputActions.ActionIsConfigured(n, inputActionUniqueId))
                                     {
-                                        CueFireStats = new global::AudioServer.ServerOptions
+                                        CueFireStats = new CueFireStats
                                             {
                                                 FireStart = Environment.TickCount
                                             };
@@ -1112,7 +1112,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         public void DoCallback(ProxyClientDetails details, CallbackOpType opType)
         {
             // We only care about particular clients and operations
-            if (details.Type == ComponentType.AssignerRequest)
+            if (details.Type == ComponentType.FrontPanel)
             {
                 if (opType == CallbackOpType.LoadStart ||
                     opType == CallbackOpType.SaveStart ||

@@ -12,6 +12,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 using System.Threading;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -355,7 +356,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             using (childFilter.Write("SelectCue"))
             {
-                this.RefreshNumItems();
+                this.ClearReference();
 
                 try
                 {
@@ -377,7 +378,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
                 finally
                 {
-                    this.FlagCues();
+                    this.EditBuilder();
                 }
             }
         }
@@ -394,7 +395,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find Cue to rename.");
             }
 
-            this.Push(ItemsToUpdate.CueList, ItemsToUpdate.SelectedCueText);
+            this.BatchBuildPartition(ItemsToUpdate.CueList, ItemsToUpdate.SelectedCueText);
         }
         internal void SetCueNotes(int uniqueId, string cueNotes)
         {
@@ -408,7 +409,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find Cue to set notes.");
             }
 
-            this.Push(ItemsToUpdate.CueList);
+            this.BatchBuildPartition(ItemsToUpdate.CueList);
         }
         internal void UpdateCueNumber(int uniqueId, string cueNumber)
         {
@@ -430,7 +431,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find Cue to renumber.");
             }
 
-            this.Push(ItemsToUpdate.CueList);
+            this.BatchBuildPartition(ItemsToUpdate.CueList);
         }
         internal void UpdateCueAutoTransitionTime(int uniqueId, Timecode timecode)
         {
@@ -451,7 +452,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find Cue to set auto transition time.");
             }
 
-            this.Push(ItemsToUpdate.CueList);
+            this.BatchBuildPartition(ItemsToUpdate.CueList);
         }
         internal void RefreshCueSkip(int uniqueId, bool value)
         {
@@ -462,7 +463,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 {
                     nextPropStore[targetIndex.Value].Skip = value;
 
-                    this.InsertMetadata(true, targetIndex.Value);
+                    this.OrderSymbol(true, targetIndex.Value);
                 }
                 else
                 {
@@ -470,7 +471,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
             }
 
-            this.Push(ItemsToUpdate.CueList);
+            this.BatchBuildPartition(ItemsToUpdate.CueList);
         }
         internal void RefreshCueGroup(int uniqueId, CueGroupId value)
         {
@@ -484,12 +485,12 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Failed to find cue to set group ID.");
             }
 
-            this.Push(ItemsToUpdate.CueList, ItemsToUpdate.GroupEdit);
+            this.BatchBuildPartition(ItemsToUpdate.CueList, ItemsToUpdate.GroupEdit);
         }
 
         internal void RefreshCueLocked(int uniqueId, bool value)
         {
-            this.RefreshNumItems();
+            this.ClearReference();
             if (RegisterProcess == CueLockMode.Individual)
             {
                 Cue cue = FindCueByUniqueId(uniqueId);
@@ -547,14 +548,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                 managerList.TraceEvent(TraceEventType.Error, 0, "Unknown Lock Mode. Scenes have not been changed");
             }
 
-            this.FlagCues();
+            this.EditBuilder();
 
-            this.Push(ItemsToUpdate.CueList, ItemsToUpdate.LockedStatus);
+            this.BatchBuildPartition(ItemsToUpdate.CueList, ItemsToUpdate.LockedStatus);
         }
 
         internal void DeleteCue(int uniqueId)
         {
-            this.RefreshNumItems();
+            this.ClearReference();
 
             try
             {
@@ -607,7 +608,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                                 managerList.TraceEvent(TraceEventType.Error, 0, "Could not find selected Cue after delete.");
                             }
 
-                            this.InsertMetadata(true);
+                            this.OrderSymbol(true);
                         }
                         else
                         {
@@ -622,16 +623,16 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 if (DeployTeltanex)
                 {
-                    this.SendData();
+                    this.FreeProcess();
                 }
 
-                this.Push(ItemsToUpdate.CueList);
+                this.BatchBuildPartition(ItemsToUpdate.CueList);
             }
             finally
             {
                 childData.HideTemplate = true;
                 NeedToSave = true;
-                this.FlagCues();
+                this.EditBuilder();
             }
         }
 
@@ -647,7 +648,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
             }
 
-            this.RefreshNumItems();
+            this.ClearReference();
 
             try
             {
@@ -768,20 +769,20 @@ namespace PRIRORA.AudioServer.CueAutomation
                     managerList.TraceEvent(TraceEventType.Error, 0, "Could not find selected Cue after Duplicate.");
                 }
 
-                this.InsertMetadata(true);
+                this.OrderSymbol(true);
 
                 if (DeployTeltanex)
                 {
-                    this.SendData();
+                    this.FreeProcess();
                 }
 
-                this.Push(ItemsToUpdate.CueList);
+                this.BatchBuildPartition(ItemsToUpdate.CueList);
             }
             finally
             {
                 childData.HideTemplate = true;
                 NeedToSave = true;
-                this.FlagCues();
+                this.EditBuilder();
             }
         }
 
@@ -801,14 +802,14 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 bool skip = !this.AllSkipped();
                 nextPropStore.ForEach(number => number.Skip = skip);
-                this.InsertMetadata(true);
+                this.OrderSymbol(true);
             }
 
-            this.Push(ItemsToUpdate.CueList);
+            this.BatchBuildPartition(ItemsToUpdate.CueList);
         }
         public void MoveCue(List<int> cuesToMove, int? insertAtId = null)
         {
-            this.RefreshNumItems();
+            this.ClearReference();
 
             try
             {
@@ -896,20 +897,20 @@ namespace PRIRORA.AudioServer.CueAutomation
                     managerList.TraceEvent(TraceEventType.Error, 0, "Could not find selected Cue after Move.");
                 }
 
-                this.InsertMetadata(true);
+                this.OrderSymbol(true);
 
                 if (DeployTeltanex)
                 {
-                    this.SendData();
+                    this.FreeProcess();
                 }
 
-                this.Push(ItemsToUpdate.CueList);
+                this.BatchBuildPartition(ItemsToUpdate.CueList);
             }
             finally
             {
                 childData.HideTemplate = true;
                 NeedToSave = true;
-                this.FlagCues();
+                this.EditBuilder();
             }
         }
     }

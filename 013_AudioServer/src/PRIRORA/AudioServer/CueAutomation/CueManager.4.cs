@@ -401,7 +401,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			int cueIndex;
 			values.GetInt32ValueForArgument("idx", out cueIndex);
 
-			AssignerRegularity regularity = AssignerRegularity.ARU_PerChan;
+			AssignerRegularity regularity = AssignerRegularity.PerChan;
 
 			if (values.ArgumentIsPresent("regularity"))
 			{
@@ -483,7 +483,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			Console.WriteLine("Crossfade filter default settings:");
 
-			AssignerRegularity regularity = AssignerRegularity.ARU_PerChan;
+			AssignerRegularity regularity = AssignerRegularity.PerChan;
 
 			if (values.ArgumentIsPresent("regularity"))
 			{
@@ -506,7 +506,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			int uniqueId;
 			// UnregisterTreeNode maps the terminal index to a cue, and a null result ends the
 			// command.
-			Cue recallCue = UnregisterTreeNode(index);
+			Cue recallCue = FindCueByIndex(index);
 
 			if(recallCue != null)
 				uniqueId = recallCue.UniqueId;
@@ -537,7 +537,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			// The GPI action triggers when the given GPI number is On. It targets the cue
 			// identified by BuildBookmark, in slot idx.
 			GpiCollection triggerGpis = new GpiCollection();
-			triggerGpis.AddGpi(new Gpi(gpinum, Gpi.State.On));
+			triggerGpis.AddGpi(new Gpi(gpinum, Gpi.State.RisingEdge));
 
 			GpioInputActionEventArgs triggerArgs = new GpioInputActionEventArgs(triggerGpis, true);
 			InputActionCmdEventArgs triggerCmd = new InputActionCmdEventArgs(this.BuildBookmark, idx, new InputActionCmdDataSet(triggerArgs));

@@ -42,7 +42,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			nameToken.GetInt32ValueForArgument("gponum", out gpoNum);
 
 			GpoCollection gpoCollection = new GpoCollection();
-			gpoCollection.AddGpo(new Gpo(gpoNum, Gpo.State.High));
+			gpoCollection.AddGpo(new Gpo(gpoNum, Gpo.State.On));
 
 			GpioOutputActionEventArgs eventArgs = new GpioOutputActionEventArgs(gpoCollection, true, true);
 			// The output action is addressed to the cue at idx; the GPO collection holds only the
@@ -116,7 +116,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			Timecode newTc = new Timecode(uri, time);
 
 			// Reschedule the cue given by idx, unschedule and reschedule the cue at that index.
-			Cue cue = UnregisterTreeNode(idx);
+			Cue cue = FindCueByIndex(idx);
 			if (cue != null) {
 				// Re-registers by unique id rather than by index, so the cue is found even if list
 				// positions change in between.
@@ -397,7 +397,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 				return;
 			}
 
-			cue.RolledUpSnapshot.InsertControl("  ");
+			cue.RolledUpSnapshot.ShowMementos("  ");
 		}
 
 		/// <summary>
@@ -412,7 +412,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			Console.WriteLine("Changes snapshot contains:");
 
-			current.InsertControl("    ");
+			current.ShowMementos("    ");
 
 			Console.WriteLine();
 		}
@@ -432,7 +432,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 		/// which would be stored to cues were they to be armed.
 		/// </summary>
 		private void CloneDirectory() {
-			Snapshot current = FreeProject();
+			Snapshot current = GetPreviewChangesSnapshot();
 			if (current == null) {
 				Console.WriteLine("No preview changes.");
 				return;
@@ -440,7 +440,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			Console.WriteLine("Preview changes snapshot contains:");
 
-			current.InsertControl("    ");
+			current.ShowMementos("    ");
 
 			Console.WriteLine();
 		}
@@ -450,7 +450,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 		/// separately for both project and client.
 		/// </summary>
 		private void ViewClient() {
-			Snapshot current = EditMemory();
+			Snapshot current = GetPreviewProjectSnapshot();
 			if (current == null) {
 				Console.WriteLine("No Preview snapshot.");
 				return;
@@ -458,7 +458,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			Console.WriteLine("Preview snapshot contains:");
 
-			current.InsertControl("    ");
+			current.ShowMementos("    ");
 
 			Console.WriteLine();
 		}
@@ -537,7 +537,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			if (nameToken.GetEnumValueForArgument("section", out section)) {
 				nameList.ProcessStub(regularity, idx, section);
 			} else {
-				nameList.ProcessStub(regularity, idx, AutoSection.Auto);
+				nameList.ProcessStub(regularity, idx, AutoSection.NotSet);
 			}
 		}
 

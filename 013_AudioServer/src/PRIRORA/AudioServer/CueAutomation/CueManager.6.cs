@@ -55,7 +55,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             queryCache = new EventSwitchAssignerFunction("Cue Navigator Preview", AssignerRegularity.PerConsole, 0, 0, new string[] { "Preview" }, ReplaceSolution, LedStatus.Off, LedColourType.Orange);
             // Output is marked as assigned and input as valid from the start, so Preview is usable
             // before any other wiring takes place.
-            queryCache.SetOutputValidity(OutputValidity.Assigned, true);
+            queryCache.SetOutputValidity(OutputValidity.OutputValid, true);
             queryCache.SetInputValidity(InputValidity.InputValid, true);
 
             nextFont.Add(valuesInstance = new ReadonlyLedAssignerFunction("Cue Navigator Group", AssignerRegularity.PerConsole, 0, 0, LedStatus.Off));

@@ -14,7 +14,8 @@ using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
-using ServerOptions = global::AudioServer.ServerOptions;
+using ServerOptions = PRIRORA.AudioServer.CueAutomation.CueFireStats;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 using ActionConfiguration = PRIRORA.IOActionManagement.MultiActionsConfiguration<
     PRIRORA.TalbeVik.InputActionLib.InputAction,
     PRIRORA.IOActionManagement.InputActionHost,
@@ -34,8 +35,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			foreach (var cueNavigatorDisplayAssignerFunction in nextFont)
 			{
-				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputInvalid, update_display: true);
-				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputInvalid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputInvalid, prepareAgain: true);
 			}
 		}
 
@@ -43,8 +44,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			foreach (var cueNavigatorDisplayAssignerFunction in nextFont)
 			{
-				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputValid, update_display: true);
-				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, update_display: true);
+				cueNavigatorDisplayAssignerFunction.SetInputValidity(InputValidity.InputValid, prepareAgain: true);
+				cueNavigatorDisplayAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, prepareAgain: true);
 			}
 		}
 
@@ -211,8 +212,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 			{
 				FireStart = Environment.TickCount
 			};
-			IndicateFiring(fire_pending: true);
-			if (SaveGroup == CueManagerMode.SelectedCue || SaveGroup == CueManagerMode.Bank)
+			IndicateFiring(firing: true);
+			if (SaveGroup == CueManagerMode.Theatre || SaveGroup == CueManagerMode.Concert)
 			{
 				// In SelectedCue or Bank mode, RegisterAspect runs before the fire only when the
 				// current cue is the one at BuildBookmark.
@@ -230,7 +231,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			{
 				// A null result means there is no next cue to move to, and nothing is fired; the
 				// returned value is used as an index into nextPropStore.
-				var result = CleanComponent(this.Uncheck);
+				var result = NextNonSkippedCueIndex(this.Uncheck);
 				if (result != null)
 				{
 					RequestFireCue(this.nextPropStore[result.Value].UniqueId, "FireNextCue");
@@ -242,7 +243,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			using (this.childFilter.Write("FirePrevCue"))
 			{
-				var result = UpdatePane(this.Uncheck);
+				var result = PreviousNonSkippedCueIndex(this.Uncheck);
 				if (result != null)
 				{
 					RequestFireCue(this.nextPropStore[result.Value].UniqueId, "FirePrevCue");
@@ -254,20 +255,20 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			// Only Bank mode times the step, records Uncheck in CleanServer and fires after
 			// moving; other modes only move the selection.
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				CueFireStats = new ServerOptions
 				{
 					FireStart = Environment.TickCount
 				};
-				IndicateFiring(fire_pending: true);
+				IndicateFiring(firing: true);
 			}
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				CleanServer = Uncheck;
 			}
 			JoinDatabase(force_in_background: false, wait_further: true);
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				DeleteEmulator("Cue Navigator Up");
 			}
@@ -275,20 +276,20 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		private void SelectDirectory()
 		{
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				CueFireStats = new ServerOptions
 				{
 					FireStart = Environment.TickCount
 				};
-				IndicateFiring(fire_pending: true);
+				IndicateFiring(firing: true);
 			}
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				CleanServer = Uncheck;
 			}
 			RegisterAspect(force_in_background: false, wait_further: true);
-			if (SaveGroup == CueManagerMode.Bank)
+			if (SaveGroup == CueManagerMode.Concert)
 			{
 				DeleteEmulator("Cue Navigator Down");
 			}
@@ -567,8 +568,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// The group edit control is shown as not valid when group edit mode is on, or when
 				// neither SaveMenu is set nor the selected cue is in a group.
 				var groupEnabled = this.SearchClient || !this.SaveMenu && !currentCueGroup.InGroup;
-				this.valuesInstance.SetOutputValidity(groupEnabled ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, update_display: true);
-				this.valuesInstance.SetInputValidity(groupEnabled ? InputValidity.InputInvalid : InputValidity.InputValid, update_display: true);
+				this.valuesInstance.SetOutputValidity(groupEnabled ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, prepareAgain: true);
+				this.valuesInstance.SetInputValidity(groupEnabled ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
 
 				// Amber takes priority over green when both SaveMenu and SearchClient are set.
 				this.parentId.SendToDisplays(LedValueEventArgs.Create(this.SaveMenu || this.SearchClient ? LedStatus.Flash : LedStatus.On,

@@ -40,33 +40,33 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.OperationMode))
             {
-                fontMap.SendToDisplays(new EnumValueEventArgs<CueManagerMode>(SaveGroup));
+                fontMap.SendToDisplays(EnumValueEventArgs<CueManagerMode>.GetEnumValueEventArgs(SaveGroup));
                 nextLine.SendToDisplays(new StringListValueEventArgs(CueManagerModeHelper.ToLegends(SaveGroup).ToList()));
 
                 // In Save mode these buttons use colour 3 and in the other modes colour 5. The
                 // pressed and released LED states are swapped between the modes.
-                valuesHandle.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Save ? 3 : 5), true);
-                valuesHandle.SetPressedLedStatus(SaveGroup == CueManagerMode.Save ? LedStatus.Off : LedStatus.On);
-                valuesHandle.SetReleasedLedStatus(SaveGroup == CueManagerMode.Save ? LedStatus.On : LedStatus.Off);
-                firstPropStore.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Save ? 3 : 5), true);
-                firstPropStore.SetPressedLedStatus(SaveGroup == CueManagerMode.Save ? LedStatus.Off : LedStatus.On);
-                firstPropStore.SetReleasedLedStatus(SaveGroup == CueManagerMode.Save ? LedStatus.On : LedStatus.Off);
+                valuesHandle.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Concert ? 3 : 5), true);
+                valuesHandle.SetPressedLedStatus(SaveGroup == CueManagerMode.Concert ? LedStatus.Off : LedStatus.On);
+                valuesHandle.SetReleasedLedStatus(SaveGroup == CueManagerMode.Concert ? LedStatus.On : LedStatus.Off);
+                firstPropStore.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Concert ? 3 : 5), true);
+                firstPropStore.SetPressedLedStatus(SaveGroup == CueManagerMode.Concert ? LedStatus.Off : LedStatus.On);
+                firstPropStore.SetReleasedLedStatus(SaveGroup == CueManagerMode.Concert ? LedStatus.On : LedStatus.Off);
                 // In Recall mode the colour follows whether the current cue equals BuildBookmark
                 // instead of following the mode.
-                if (SaveGroup == CueManagerMode.Recall)
+                if (SaveGroup == CueManagerMode.Hybrid)
                 {
                     rootWindow.SetBaseColour((LedColourType)(byte)(CurrentCueId == BuildBookmark ? 3 : 5), true);
                 }
                 else
                 {
-                    rootWindow.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Save ? 3 : 5), true);
+                    rootWindow.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Concert ? 3 : 5), true);
                 }
-                nextCaption.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Save ? 3 : 5), true);
+                nextCaption.SetBaseColour((LedColourType)(byte)(SaveGroup == CueManagerMode.Concert ? 3 : 5), true);
             }
 
             // Outside Recall mode the selected-cue and firing-status groups leave the colour of
             // this button alone.
-            if (SaveGroup == CueManagerMode.Recall)
+            if (SaveGroup == CueManagerMode.Hybrid)
             {
                 if (aItemsToUpdate.Contains(ItemsToUpdate.SelectedCue))
                 {
@@ -151,9 +151,9 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 // The navigation buttons are disabled when there is no next or previous cue in the
                 // list used by the current mode.
-                var nextCueId = UpdatePane(SaveGroup == CueManagerMode.Save ? Uncheck : CleanServer);
+                var nextCueId = PreviousNonSkippedCueIndex(SaveGroup == CueManagerMode.Concert ? Uncheck : CleanServer);
                 valuesHandle.SetOutputValidity(nextCueId == null ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
-                var previousCueId = CleanComponent(SaveGroup == CueManagerMode.Save ? Uncheck : CleanServer);
+                var previousCueId = NextNonSkippedCueIndex(SaveGroup == CueManagerMode.Concert ? Uncheck : CleanServer);
                 firstPropStore.SetOutputValidity(previousCueId == null ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
             }
 
@@ -188,7 +188,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             if (aItemsToUpdate.Contains(ItemsToUpdate.RecallMode))
             {
-                generatorMap.SendToDisplays(new EnumValueEventArgs<AutomationSceneRecallMode>(TestXmlFile));
+                generatorMap.SendToDisplays(EnumValueEventArgs<AutomationSceneRecallMode>.GetEnumValueEventArgs(TestXmlFile));
             }
 
             managerList.TraceEvent(TraceEventType.Verbose, 0, "Updating Pre Preview Mode");

@@ -16,6 +16,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;
 using PRIRORA.UtilsLib;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -639,8 +640,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		internal void ExitDatabase()
 		{
-			this.outputSet = new global::AudioServer.ConnectionTable();
-			this.handlerPosition = new global::AudioServer.BitmapInvoker(this.parentSession);
+			this.outputSet = new global::AudioServer.PreviewProjectSnapshotProjectItem();
+			this.handlerPosition = new global::AudioServer.ChangesSnapshotProjectItem(this.parentSession);
 			LicenceViewer licenceViewer = PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.LicenceViewer;
 			if (licenceViewer != null)
 			{
@@ -720,7 +721,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				if (this.Uncheck != this.CleanServer)
 				{
 					versionEnabled.TraceEvent(TraceEventType.Information, 0, "Enter preview: Firing selected cue to become the preview cue.");
-					this.CueFireStats = new global::AudioServer.ServerOptions
+					this.CueFireStats = new CueFireStats
 					{
 						FireStart = Environment.TickCount
 					};

@@ -100,8 +100,12 @@ namespace PRIRORA.AudioServer.CueAutomation
         private global::AudioServer.ResourceSettings _cueDataChanged;
         private global::AudioServer.ContextLoader nameList;
         private ToolboxEventArgs propStoreCount;
-        private global::AudioServer.ServerOptions CueFireStats;
+        private CueFireStats CueFireStats;
         private CFrameRate uri;
+        private global::AudioServer.PreviewProjectSnapshotProjectItem outputSet;
+        private global::AudioServer.ChangesSnapshotProjectItem handlerPosition;
+        private ProjectItemMemento reasonLength;
+        private ProjectItemMemento rootVersion;
 
         #endregion
 
@@ -166,8 +170,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         private bool userDataSet;
         private bool valuesEnabled;
         private long lastVersion;
-        private long activeCategory;
-        private int previousVariable;
+        private ulong activeCategory;
+        private long previousVariable;
         private int nextGenerator;
         private double wrapperHandle;
         private string timerCollection;

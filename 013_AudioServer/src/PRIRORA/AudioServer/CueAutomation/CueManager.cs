@@ -14,7 +14,7 @@ using PRIRORA.EventManagement;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.GenericFunctionLib;
 using MenuItemType = AudioServer.MenuItemType;
-using ServerOptions = AudioServer.ServerOptions;
+using ServerOptions = PRIRORA.AudioServer.CueAutomation.CueFireStats;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -39,7 +39,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 try
                 {
                     _sceneEditMode = value;
-                    if (this._sceneEditMode == CueManagerMode.Cues)
+                    if (this._sceneEditMode == CueManagerMode.Theatre)
                     {
                         DeployTeltanex = false;
                     }
@@ -74,7 +74,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     // Switching to Selected recall re-runs the list operation under the write
                     // lock.
-                    if (_mode == AutomationSceneRecallMode.Selected)
+                    if (_mode == AutomationSceneRecallMode.RolledUp)
                     {
                         using (_listOperationsLock.Write("RecallMode"))
                         {
@@ -510,7 +510,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 do
                 {
                     newGuid = (ushort)++_lastCueId;
-                } while (SaveActivity(newGuid) != null);
+                } while (FindCueByRoutingId(newGuid) != null);
             }
             return newGuid;
         }
@@ -555,14 +555,14 @@ namespace PRIRORA.AudioServer.CueAutomation
             var newCue = new Cue((CrossfadeFilter) _currentCueCrossfadeFilter.Clone(),
                         renumberAllSceneFilter, DisconnectVector());
 
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.Label);
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.AnnotationAndMarkers);
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.Username);
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.DopenessFactor);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.Labels);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.LargeFaderLabels);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.SmallFaderLabels);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.DisplaySettings);
 
             if (Options.Options.HasPathLive)
             {
-                OrderAspect(newCue.EditSymbol.Filter, AutoSection.UhdClipIndex);
+                OrderAspect(newCue.EditSymbol.Filter, AutoSection.PathLink);
             }
 
             InsertConfig(newCue);
@@ -667,10 +667,10 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     // Loads defaults using the scene of the cue that was current before the
                     // insert, not the new empty cue.
-                    trackingSuspended = JoinPane("CueNavigatorNew", FilterSetMode.LoadingDefaults, new BagData()
+                    trackingSuspended = JoinPane("CueNavigatorNew", FilterSetMode.Store, new Assembly()
                     {
                         CueIdForScene = _cueIdBeforeNewCue,
-                        FilterType = TemplateManager.syncObjectLength
+                        FilterType = TemplateManager.Scene
                     });
                     Singleton<MenuItemType>.Instance.CloseOutline(newCue.EditSymbol);
 
@@ -782,10 +782,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                     bool trackingSuspended = false;
                     try
                     {
-                        trackingSuspended = JoinPane("StoreChangesToCurrentCue", FilterSetMode.LoadingDefaults, new BagData()
+                        trackingSuspended = JoinPane("StoreChangesToCurrentCue", FilterSetMode.Store, new Assembly()
                         {
                             CueIdForScene = CurrentCueId,
-                            FilterType = TemplateManager.syncObjectLength
+                            FilterType = TemplateManager.Scene
                         });
                         // Takes the single-cue store when no group edit applies. It is also taken
                         // in press-merge mode when current-cue enables and auto increment are both
@@ -814,10 +814,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                                 if (_trace.Switch.ShouldTrace(TraceEventType.Verbose))
                                 {
                                     _trace.TraceEvent(TraceEventType.Verbose, 0, "StoreChangesToCurrentCue: From Press Merge. Changes Snap:");
-                                    changesSnap.InsertControl("c   ");
+                                    changesSnap.ShowMementos("c   ");
 
                                     _trace.TraceEvent(TraceEventType.Verbose, 0, "StoreChangesToCurrentCue: And the changes from when we pressed edit:");
-                                    prevSnap.InsertControl("-   ");
+                                    prevSnap.ShowMementos("-   ");
                                 }
                                 // Removes what was already pending when edit was pressed, so only
                                 // changes made since the press reach other cues. The diagnostic
@@ -826,7 +826,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                                 if (_trace.Switch.ShouldTrace(TraceEventType.Verbose))
                                 {
                                     _trace.TraceEvent(TraceEventType.Verbose, 0, "StoreChangesToCurrentCue: Gives us the resulting changes:");
-                                    changesSnap.InsertControl("=   ");
+                                    changesSnap.ShowMementos("=   ");
                                 }
                             }
 
@@ -845,7 +845,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                                         _trace.TraceEvent(TraceEventType.Information, 0, "StoreChangesToCurrentCue: Merge cue in ALL group (#{0} \"{1}\" ID:{2})",
                                             cue.CueNumber, cue.Name, cue.UniqueId);
 
-                                        combiner.SetSceneFilter(cue.EditSymbol.Filter);
+                                        combiner.SetSecondaryFilter(cue.EditSymbol.Filter);
                                         Singleton<MenuItemType>.Instance.ListEmulator(cue.EditSymbol, changesSnap, combiner, ResolveEmulator);
                                         _cueDataChanged.BatchBuildRegistry(cue.UniqueId);
                                     }
@@ -863,7 +863,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                                         _trace.TraceEvent(TraceEventType.Information, 0, "StoreChangesToCurrentCue: Merge cue in same group (#{0} \"{1}\" ID:{2})",
                                             cue.CueNumber, cue.Name, cue.UniqueId);
 
-                                        combiner.SetSceneFilter(cue.EditSymbol.Filter);
+                                        combiner.SetSecondaryFilter(cue.EditSymbol.Filter);
                                         Singleton<MenuItemType>.Instance.ListEmulator(cue.EditSymbol, changesSnap, combiner, ResolveEmulator);
                                         _cueDataChanged.BatchBuildRegistry(cue.UniqueId);
                                     }
@@ -924,7 +924,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             if (_trace.Switch.ShouldTrace(TraceEventType.Verbose))
             {
                 _trace.TraceEvent(TraceEventType.Verbose, 0, "Store project snapshot stores:");
-                lockLessUtilVerification.InsertControl("");
+                lockLessUtilVerification.ShowMementos("");
 
 
             }
@@ -942,9 +942,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                 bool trackingSuspended = false;
                 try
                 {
-                    trackingSuspended = JoinPane("RecallProjectSnapshot", FilterSetMode.NoDefaults, new BagData()
+                    trackingSuspended = JoinPane("RecallProjectSnapshot", FilterSetMode.Recall, new Assembly()
                     {
-                        FilterType = TemplateManager.activeKeywords
+                        FilterType = TemplateManager.GlobalCrossfade
                     });
                     CueFireStats = new ServerOptions { FireBegin = Environment.TickCount };
                     Singleton<MenuItemType>.Instance.BuildActivator(snapshot, null, FireMode.InstantFire, CueFireStats, null, null, null, null, ThreadPriority.BelowNormal);
@@ -959,7 +959,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     if (_fireStatsTrace.Switch.ShouldTrace(TraceEventType.Information))
                     {
-                        CueFireStats.EditProject();
+                        CueFireStats.ShowStats();
                     }
                 }
                 catch (Exception ex)
@@ -1001,7 +1001,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             // Output actions for snapshot recall run before roll-up and filtering, so they fire
             // even if the roll-up later fails.
             _cues[index].RunOutputActions(_floatingExpression,
-                                          CueOutputActionFirePoint.SnapshotRecall);
+                                          CueOutputActionFirePoint.BeforeSceneRecall);
             CueFireStats.RollUpStarts = Environment.TickCount;
             Snapshot rolledUp = null;
             if (!simple)
@@ -1027,10 +1027,10 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
 
             CueFireStats.BeforeCheckFilter = Environment.TickCount;
-            JoinPane("InitiateFire", FilterSetMode.NoDefaults, new BagData()
+            JoinPane("InitiateFire", FilterSetMode.Recall, new Assembly()
             {
                 CueIdForScene = _cues[index].UniqueId,
-                FilterType = simple ? TemplateManager.activeKeywords : TemplateManager.recallFilter
+                FilterType = simple ? TemplateManager.GlobalCrossfade : TemplateManager.Recall
             });
             CueFireStats.AfterCheckFilter = Environment.TickCount;
 

@@ -11,7 +11,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// is acted on.
         /// </summary>
         public InputActionsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.DisplayAsInputActions, null, InputValidity.AssignerFunction, OutputValidity.AssignerFunction, DisplayUnits.AssignerFunction, LedColourType.Green, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsInputActions, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
         }
 

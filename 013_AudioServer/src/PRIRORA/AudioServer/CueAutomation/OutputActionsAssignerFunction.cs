@@ -7,7 +7,7 @@ namespace PRIRORA.AudioServer.CueAutomation
     public class OutputActionsAssignerFunction : AssignerFunction
     {
         public OutputActionsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.DisplayAsOutputActions, null, InputValidity.AssignerFunction, OutputValidity.AssignerFunction, DisplayUnits.AssignerFunction, LedColourType.Green, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsOutputActions, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
         }
 
