@@ -147,14 +147,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
             }
 
-            if (projectMemento.Navigate == null)
+            if (projectMemento.Scene == null)
             {
                 Console.WriteLine("Creating cue from CueProjectMemento: Scene is NULL!");
             }
 
             // A missing scene is replaced by a placeholder scene, so the cue still loads and later
             // scene access does not hit null.
-            scene = projectMemento.Navigate ?? new Scene("Error Loading", new CrossfadeFilter(), new PerSceneFilter());
+            scene = projectMemento.Scene ?? new Scene("Error Loading", new CrossfadeFilter(), new PerSceneFilter());
 
             // If the nested scene changes then transmit our change event too!
             scene.SceneChanged += OnSceneChanged;

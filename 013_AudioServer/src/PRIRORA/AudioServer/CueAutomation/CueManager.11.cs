@@ -102,7 +102,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
                                     memento.MementoMinorVersion));
                         }
 
-                        this.wrapperCount = protectFilter.BatchBuildDrive;
+                        this._deployRenumber = protectFilter.BatchBuildDrive;
                         this.TransitionBypass = protectFilter.FreeGroup;
 
                         #region Deserialize Project Snapshot
@@ -412,11 +412,11 @@ namespace PRIRORA.AudioServer.CueAutomation {
                         this.SearchClient = protectFilter.ExtractTreeNode;
                         this.SaveMenu = protectFilter.QuoteActivator;
                         this.BatchBuildOptions = protectFilter.QuoteSolution;
-                        this.nameDisposed = protectFilter.PrintPlugin;
+                        this._sceneEditMode = protectFilter.PrintPlugin;
                         this.TestXmlFile = protectFilter.DisconnectOptions;
                         this.GoBypass = protectFilter.CleanPane;
                         this.SkipBypass = protectFilter.JoinToolbar;
-                        this.childUri = protectFilter.DeleteOptions;
+                        this._sendAutoChanges = protectFilter.DeleteOptions;
                         this.CopyEmulator = protectFilter.DetachPlugin;
                         this.UncheckContext = protectFilter.NavigateDomain;
                         this.DisconnectControl = protectFilter.GenerateDrive;

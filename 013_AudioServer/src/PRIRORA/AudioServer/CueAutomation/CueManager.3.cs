@@ -317,7 +317,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         {
             using (childFilter.Read("FindCueByRoutingId"))
             {
-                return nextPropStore.Find(cue => cue.RoutingDomain.SignalPath == routingId);
+                return nextPropStore.Find(cue => cue.RoutingDomain.Index == routingId);
             }
         }
         private Cue FindCueByIndex(int index)

@@ -78,6 +78,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         private int BuildBookmark;
         private Scene addressHeader;
         private Snapshot _pendingChangesFromPress;
+        private Snapshot sessionID;
         private List<CueValueEventArgs> keywordsMap = new List<CueValueEventArgs>();
         private List<bool> childLog = new List<bool>();
         private List<bool> windowHeader = new List<bool>();
