@@ -86,7 +86,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     ++startIndex;
                 }
 
-                if (startIndex < nextPropStore.Count && this.PrintProject(nextPropStore[startIndex]))
+                if (startIndex < nextPropStore.Count && this.CloneDockingPane(nextPropStore[startIndex]))
                 {
                     count = startIndex;
                 }
@@ -110,7 +110,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 if (startIndex < nextPropStore.Count)
                 {
-                    if (!nextPropStore[startIndex].Skip || SkipBypass || this.PrintProject(nextPropStore[startIndex]))
+                    if (!nextPropStore[startIndex].Skip || SkipBypass || this.CloneDockingPane(nextPropStore[startIndex]))
                     {
                         count = startIndex;
                     }
@@ -169,7 +169,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 if (startIndex >= 0)
                 {
-                    if (!nextPropStore[startIndex].Skip || SkipBypass || this.PrintProject(nextPropStore[startIndex]))
+                    if (!nextPropStore[startIndex].Skip || SkipBypass || this.CloneDockingPane(nextPropStore[startIndex]))
                     {
                         count = startIndex;
                     }
@@ -192,7 +192,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     --startIndex;
                 }
 
-                if (startIndex >= 0 && this.PrintProject(nextPropStore[startIndex]))
+                if (startIndex >= 0 && this.CloneDockingPane(nextPropStore[startIndex]))
                 {
                     count = startIndex;
                 }

@@ -512,7 +512,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 					cuesList = new List<Cue>(this.nextPropStore);
 					selectedCueId = this.CurrentCueId;
 					selectedCueBank = this.BuildBookmark;
-					nextCueIndex = BuildOutline(this.BuildBookmark);
+					nextCueIndex = NextNonSkippedCueId(this.BuildBookmark);
 					firedCue = ChangeNode(this.CurrentCueId);
 					selectedPreviewCueId = this.PreviewSelectedCueId;
 					activePreviewCueId = this.PreviewActiveCueId;
@@ -542,7 +542,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				this.firstFont.SendToDisplays(cueData);
 
 				var displayASChangeValueEventArgs = new CueNavigatorValueEventArgs(selectedCueId, selectedCueBank, nextCueIndex, this.AllocateForm, cuesData, this.GoBypass,
-					this.HidePlugin(), this.SkipBypass, this.UncheckContext, this.DisconnectControl, this.CrossfadeBypass, this.SearchClient, this.BatchBuildIcon,
+					this.AllSkipped(), this.SkipBypass, this.UncheckContext, this.DisconnectControl, this.CrossfadeBypass, this.SearchClient, this.BatchBuildIcon,
 					this.TransitionBypass, firedCue, groupEditFlags,
 					this.SaveMenu, this.SceneIdBypass, this.RegisterProcess, selectedPreviewCueId, activePreviewCueId, this.PreviewModeEnabled);
 				this.previousId.SendToDisplays(displayASChangeValueEventArgs);

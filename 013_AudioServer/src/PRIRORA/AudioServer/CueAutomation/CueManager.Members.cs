@@ -98,17 +98,24 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
 
         /// <summary>
-        /// A cue is locked when every cue is, or, with each cue's own lock counting, when its own is.
+        /// A cue is locked when it may not be edited (the pieces' CloneDockingPane tells when it may).
         /// </summary>
         private bool UpdateEvent(Cue cue)
         {
-            return RegisterProcess == PRIRORA.NetworkTypes.CueLockMode.AllLocked
-                   || (RegisterProcess == PRIRORA.NetworkTypes.CueLockMode.Individual && cue.Locked);
+            return !CloneDockingPane(cue);
         }
 
-        private bool PrintProject(Cue cue)
+        /// <summary>
+        /// The cues of one edit group: a cue is in it when its group id is the group's.
+        /// </summary>
+        private class ViewFactory
         {
-            return !UpdateEvent(cue);
+            public PRIRORA.NetworkTypes.CueGroupId addEditSettings;
+
+            public bool CheckComponent(Cue cue)
+            {
+                return cue.GroupId.Equals(addEditSettings);
+            }
         }
     }
 }
