@@ -923,7 +923,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 using (childFilter.Write("SelectCurrentCue"))
                 {
-                    ProcessTemplate(nextPropStore[Uncheck].UniqueId);
+                    SelectCue(nextPropStore[Uncheck].UniqueId);
                 }
             }
             else

@@ -793,7 +793,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 					versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("Exited via Home selecting cue ID {0}", this.PreviewSelectedCueId));
 					using (this.childFilter.Write("ExitPreviewMode"))
 					{
-						this.ProcessTemplate(this.PreviewSelectedCueId);
+						this.SelectCue(this.PreviewSelectedCueId);
 					}
 				}
 				versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("After Home Current - {0} at {1}, Selected - {2} at {3}", new object[]
