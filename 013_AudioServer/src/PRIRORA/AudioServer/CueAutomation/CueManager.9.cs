@@ -16,6 +16,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;
 using PRIRORA.UtilsLib;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -639,8 +640,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		internal void ExitDatabase()
 		{
-			this.outputSet = new global::AudioServer.ConnectionTable();
-			this.handlerPosition = new global::AudioServer.BitmapInvoker(this.parentSession);
+			this.outputSet = new global::AudioServer.PreviewProjectSnapshotProjectItem();
+			this.handlerPosition = new global::AudioServer.ChangesSnapshotProjectItem(this.parentSession);
 			LicenceViewer licenceViewer = PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.LicenceViewer;
 			if (licenceViewer != null)
 			{
@@ -720,7 +721,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				if (this.Uncheck != this.CleanServer)
 				{
 					versionEnabled.TraceEvent(TraceEventType.Information, 0, "Enter preview: Firing selected cue to become the preview cue.");
-					this.CueFireStats = new global::AudioServer.ServerOptions
+					this.CueFireStats = new CueFireStats
 					{
 						FireStart = Environment.TickCount
 					};
@@ -792,7 +793,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 					versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("Exited via Home selecting cue ID {0}", this.PreviewSelectedCueId));
 					using (this.childFilter.Write("ExitPreviewMode"))
 					{
-						this.ProcessTemplate(this.PreviewSelectedCueId);
+						this.SelectCue(this.PreviewSelectedCueId);
 					}
 				}
 				versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("After Home Current - {0} at {1}, Selected - {2} at {3}", new object[]
