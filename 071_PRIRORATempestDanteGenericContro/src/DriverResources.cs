@@ -1,8 +1,4 @@
 using System;
-using Tempest;
-using PRIRORA.GenericModuleControl;
-using PRIRORA.AssignerLib.CoreModelCmtts;
-using PRIRORA.CommonLib.KeyResources;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.GenericControl;
@@ -13,7 +9,8 @@ namespace PRIRORA.TempestDante.GenericControl
     {
         public static void ComposeDriver()
         {
-            OrderResource();
+            // "RefreshDanteDevices" (same legends, same browse) is registered by the early bootstrap
+            // Composer, which the server's bootstrap composition makes; a second one would be refused.
         }
 
         // Odering command to be called in the driver
@@ -22,7 +19,7 @@ namespace PRIRORA.TempestDante.GenericControl
             // The constructor result is discarded, so the command exists only through whatever
             // registration this constructor performs; "Rfsh" is presumably the short button label,
             // and AddCommand runs when the button triggers.
-            new EventTriggerSwitchAssignerFunction("RefreshDanteDevices", AssignerRegularity.Standard, 0, 0, new[] { "Rfsh", "Refresh Dante" }, AddCommand, null, null, LedStatus.UserState1);
+            new EventTriggerSwitchAssignerFunction("RefreshDanteDevices", AssignerRegularity.PerRackObject, 0, 0, new[] { "Rfsh", "Refresh Dante" }, AddCommand, null, null, LedStatus.On);
         }
 
         private static void AddCommand()

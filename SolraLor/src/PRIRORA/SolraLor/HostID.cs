@@ -33,6 +33,14 @@ namespace PRIRORA.SolraLor
             get { return m_value != 0; }
         }
 
+        /// <summary>
+        /// The id's number.
+        /// </summary>
+        public uint Value
+        {
+            get { return m_value; }
+        }
+
         public bool Equals(HostID other)
         {
             return m_value == other.m_value;

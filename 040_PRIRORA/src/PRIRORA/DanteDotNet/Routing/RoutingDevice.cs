@@ -46,6 +46,7 @@ namespace PRIRORA.DanteDotNet.Routing
             SwitchVlanConfigHandler = new DeviceSwitchVlanConfigHandler(this, Trace);
             NetworkInterfacesHandler = new DeviceNetworkInterfacesHandler(this, Trace);
             SampleRateHandler = new DeviceSampleRateHandler(this, Trace);
+            ManufacturerVersionsHandler = new DeviceManufacturerVersionsHandler(this, Trace);
             DeviceTxChannels = new DeviceTxChannels(GetTxChannelHandles);
             DeviceRxChannels = new DeviceRxChannels(GetRxChannelHandles);
             lock (all)
@@ -100,6 +101,11 @@ namespace PRIRORA.DanteDotNet.Routing
         /// The device's sample rate, read and changed through control messages.
         /// </summary>
         public DeviceSampleRateHandler SampleRateHandler { get; }
+
+        /// <summary>
+        /// The device's manufacturer and versions, read through control messages.
+        /// </summary>
+        public DeviceManufacturerVersionsHandler ManufacturerVersionsHandler { get; }
 
         /// <summary>
         /// The device's transmit channels, obtained once the Dante API has listed them.
@@ -444,6 +450,7 @@ namespace PRIRORA.DanteDotNet.Routing
                 SwitchVlanConfigHandler.Dispose();
                 NetworkInterfacesHandler.Dispose();
                 SampleRateHandler.Dispose();
+                ManufacturerVersionsHandler.Dispose();
                 devices.RemoveWorkForDevice(DapiResourceId, DebugName);
                 Devices.DeviceDestroyed?.Invoke(devices, new RoutingDeviceEventArgs(this));
             }

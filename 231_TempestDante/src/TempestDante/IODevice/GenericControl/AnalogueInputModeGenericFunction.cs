@@ -29,8 +29,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// This sets the assigner for this function.
         /// </summary>
-        static readonly AssignerRegularity assignerRegularity = AssignerRegularity.Local | 
-            AssignerRegularity.SolraLor | AssignerRegularity.Management | AssignerRegularity.Panel;
+        static readonly AssignerRegularity assignerRegularity = AssignerRegularity.PerRemoteIODevice;
 
         /// <summary>
         /// Constructor.
@@ -62,7 +61,7 @@ namespace TempestDante.IODevice.GenericControl
         {
             // Sets our value only, does not update hardware but should update any registered listeners such as
             // the DeviceController.
-            base.SetValue(value ? BoolValueEventArgs.True : BoolValueEventArgs.False, false, FunctionNewValueOrigin.Network);
+            base.SetValue(value ? BoolValueEventArgs.True : BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace TempestDante.IODevice.GenericControl
 	internal sealed class DeviceManufacturerAssignerFunction : GroupTokenViewOptions
 	{
 		public DeviceManufacturerAssignerFunction(FunctionId functionId) 
-			: base(functionId, DisplayAs.Dialog, emptyText)
+			: base(functionId, DisplayAs.DisplayAsString, emptyText)
 		{
 		}
 

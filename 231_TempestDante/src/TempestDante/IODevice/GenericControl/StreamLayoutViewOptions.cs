@@ -13,7 +13,7 @@ namespace TempestDante.IODevice.GenericControl
 		/// </summary>
 		private static readonly TextValueEventArgs defaultValue = new TextValueEventArgs(string.Empty);
 
-		public StreamLayoutViewOptions(FunctionId functionId) : base(functionId, DisplayAs.DeviceModelName, defaultValue)
+		public StreamLayoutViewOptions(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsString, defaultValue)
 		{
 		}
 

@@ -10,6 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.SystemHealthMonitor;
 using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.GenericControl;
 using PRIRORA.TempestDante.IODevice.GenericControl.Snmp;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
@@ -33,7 +34,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Indicates which devices are controlled by the application.
         /// </summary>
-        readonly StreamSiteViewOptions devicesMonitor;
+        readonly DanteDevicesMonitor devicesMonitor;
 
         /// <summary>
         /// Keeps track of devices that ARE hosted, and we're collecting data for.
@@ -55,7 +56,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Constructor.
         /// </summary>
-        internal TemplateScopeViewOptions(StreamSiteViewOptions danteDevicesMonitor)
+        internal TemplateScopeViewOptions(DanteDevicesMonitor danteDevicesMonitor)
         {
             // A null monitor would fail only later, in OnAllocatedIndicesChanged, so it is checked
             // before any event is wired.
@@ -83,7 +84,7 @@ namespace TempestDante.IODevice.GenericControl
         {
             // FindOrAddLevel reuses an existing level with this name, so a second instance adds
             // its command to the same level rather than creating another.
-            Level levelOne = Singleton<Interp>.Instance.FindOrAddLevel("DanteDeviceSnmp", "Diagnostics for Dante Device SNMP.");
+            CmdLevel levelOne = Singleton<Interp>.Instance.FindOrAddLevel("DanteDeviceSnmp", "Diagnostics for Dante Device SNMP.");
             // The command holds a delegate to this instance, so it stays reachable for as long as
             // the interpreter keeps the command.
             levelOne.AddCmd(new SetAllDevicesPublishingSnmpCommand(SetAllDevicesPublishingSnmp).Cmd);

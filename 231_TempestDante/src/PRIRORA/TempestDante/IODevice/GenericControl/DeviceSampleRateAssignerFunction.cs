@@ -17,7 +17,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 	{
 		private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("DeviceSampleRateAssignerFunction", SourceLevels.Information);
 
-		private static readonly EnumValueEventArgs<SampleRate> defaultValue = new EnumValueEventArgs<SampleRate>(SampleRate._44k1);
+		private static readonly EnumValueEventArgs<SampleRate> defaultValue = EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate44100);
 
 		private DanteDeviceDriver deviceDriver;
 
@@ -49,7 +49,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		/// </summary>
 		protected bool CanAcceptInput => DeviceDriver != null && DeviceDriver.IsOnline;
 
-		public DeviceSampleRateAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.SampleRate, defaultValue, InputValidity.FullyValid, OutputValidity.FullyValid, DisplayUnits.None, LedColourType.Red, stateBoolean: true)
+		public DeviceSampleRateAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsEnum, defaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red)
 		{
 			PriroraAssert.Assert(functionId != null);
 		}
@@ -86,7 +86,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 					traceSource.TraceEvent(TraceEventType.Information, 0, "Changing device driver's sample rate from {0} to {1}", DanteDeviceDriver.AudioSampleRate, enumValueEventArgs.EnumValue);
 					// The warning is shown only when the request succeeded but the device reports
 					// Pending, i.e. the rate is accepted but not yet applied.
-					if(sampleRateHandler.RequestSetSampleRate((uint)SampleRateHelper.Rate(enumValueEventArgs.EnumValue)) == SampleRateChangeRequestResult.Success && sampleRateHandler.LatestStatus.Mode == DeviceSampleRateMode.Pending)
+					if(sampleRateHandler.RequestSetSampleRate((uint)SampleRateHelper.Rate(enumValueEventArgs.EnumValue)) == SampleRateChangeRequestResult.Ok && sampleRateHandler.LatestStatus.Mode == DeviceSampleRateMode.Reboot)
 						global::PRIRORA.StatusBarLib.StatusBar.SendMessage(new WarningMsgEventArgs("This device must be rebooted from Dante Controller for the changes to take effect."));
 				}
 			}
@@ -97,13 +97,13 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		private void UpdateValidity()
 		{
 			if(CanGenerateOutput)
-				SetOutputValidity(OutputValidity.FullyValid, false);
+				SetOutputValidity(OutputValidity.OutputValid, false);
 			else
-				SetOutputValidity(OutputValidity.Invalid, false);
+				SetOutputValidity(OutputValidity.OutputInvalid, false);
 			if(CanAcceptInput)
-				SetInputValidity(InputValidity.FullyValid, false);
+				SetInputValidity(InputValidity.InputValid, false);
 			else
-				SetInputValidity(InputValidity.Invalid, false);
+				SetInputValidity(InputValidity.InputInvalid, false);
 			// Validity is set with false here and PrepareAgain runs once afterwards, so supported
 			// rates are recollected after every online or rate change.
 			PrepareAgain();
@@ -113,7 +113,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			var sampleRate = GetSampleRate();
 			if(sampleRate.HasValue)
-				SendToDisplays(new EnumValueEventArgs<SampleRate>(sampleRate.Value));
+				SendToDisplays(EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(sampleRate.Value));
 		}
 
 		protected override void CollatePrepareData()

@@ -17,16 +17,16 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 	{
 		public static void ComposeDriver()
 		{
-			var deviceViewOptions = new StreamSiteViewOptions();
+			var deviceViewOptions = new DanteDevicesMonitor();
 			// The device view options are passed to CleanAspect before any factory is registered.
-			NetworkAttributeViewOptions.CheckComponent.CleanAspect(deviceViewOptions);
+			ClearAllAttentionLedsRegistrar.Instance.Initialise(deviceViewOptions);
 			AddComponents();
 			AddProfilerFactories();
 			AddFunctions();
 			var viewOptions = new TemplateScopeViewOptions(deviceViewOptions);
 			// The network-time health source is registered last, after components, controllers and
 			// functions exist.
-			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkTime, viewOptions.QuoteActivity);
+			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, viewOptions.QuoteActivity);
 		}
 
 		private static void AddProfilerFactories()
@@ -44,9 +44,9 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			var factories = new IBuildsDeviceControlComponent[]
 			{
-				new DiskDesignerViewOptions.DriveHelperViewOptions(),
+				new DeviceHasBeenBrowsedFunction.Builder(),
 				new DeviceIpAddressesAssignerFunction.Factory(),
-				new VectorFactoryViewOptions.PaneSettingsViewOptions(),
+				new DeviceManufacturerAssignerFunction.Factory(),
 				new StreamLayoutViewOptions.TextFileHelperViewOptions(),
 				new DeviceSampleRateAssignerFunction.Factory()
 			};
@@ -57,10 +57,10 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			// Both the trigger and the press-hold switch share this id, so they act on the same
 			// function.
-			var functionId = new NetworkFunctionId("RecalibrateAllOwned", AssignerRegularity.Device, 0, 0, AssignerFunctionLocation.Local);
+			var functionId = new NetworkFunctionId("RecalibrateAllOwned", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 			string[] names = {"RcAl", "Recalibrate All"};
 			// The instances are not kept; construction alone is relied on to register them.
-			new EventTriggerSwitchAssignerFunction(functionId, names, RecalibrateAllOwned, null, null, LedStatus.On, LedColourType.Red);
+			new EventTriggerSwitchAssignerFunction(functionId.Name, functionId.Regularity, functionId.Regular, functionId.Index, names, RecalibrateAllOwned, null, null, LedStatus.On, LedColourType.Red);
 			new PressHoldSwitch(functionId, "RecalibrateAllOwned.PressHold");
 		}
 
@@ -68,7 +68,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			// Only hosted devices that implement IHasRecalibrateAllParameter are recalibrated;
 			// those with a null parameter are skipped.
-			EnumerableExtensions.ForEach(((DevicesHost) DanteDevicesHost.Instance).HostedDevices.OfType<IHasRecalibrateAllParameter>(), device => device.RecalibrateAllParameter?.RequestSet(true));
+			PRIRORA.UtilsLib.EnumerableExtensions.ForEach(((DevicesHost) DanteDevicesHost.Instance).HostedDevices.OfType<IHasRecalibrateAllParameter>(), device => device.RecalibrateAllParameter?.RequestSet(true));
 		}
 	}
 }

@@ -18,8 +18,8 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
     /// </summary>
     public class DanteDeviceHealthInfo
     {
-        private const AssignerRegularity AssignerRegular = AssignerRegularity.DantePrimaryNetI;
-        private const AssignerFunctionLocation AssignerLocation = AssignerFunctionLocation.SolraLor;
+        private const AssignerRegularity AssignerRegular = AssignerRegularity.PerRemoteIODevice;
+        private const AssignerFunctionLocation AssignerLocation = AssignerFunctionLocation.Here;
         private const int DeviceFunctionIndex = 0;
         /// <summary>
         /// PSU indices 1 and 2 are also the assigner function indices of the PSU status controls,
@@ -161,10 +161,10 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
             {
                 // Only Green or Red is mapped; any other LED state is reported as Unknown.
                 SysHealthStatus psuStatus = SysHealthStatus.Unknown;
-                if (valueLed.LedStatus == LedStatus.Green)
-                    psuStatus = SysHealthStatus.Normal;
-                else if (valueLed.LedStatus == LedStatus.Red)
-                    psuStatus = SysHealthStatus.Fault;
+                if (valueLed.LedStatus == LedStatus.On)
+                    psuStatus = SysHealthStatus.Good;
+                else if (valueLed.LedStatus == LedStatus.On)
+                    psuStatus = SysHealthStatus.Bad;
                 else
                 {
                     Logger.TraceEvent(TraceEventType.Warning, 0, $"PsuStatusChangedEventHandler: Unexpected LedStatus for Psu Status LedValueEventArgs: {valueLed.LedStatus}, reporting as {psuStatus}");
@@ -202,11 +202,11 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
                     {
                         if (index == 0)
                         {
-                            _netStatus1 = string.IsNullOrEmpty(ip) ? SysHealthStatus.Fault : SysHealthStatus.Normal;
+                            _netStatus1 = string.IsNullOrEmpty(ip) ? SysHealthStatus.Bad : SysHealthStatus.Good;
                         }
                         else if (index == 1)
                         {
-                            _netStatus2 = string.IsNullOrEmpty(ip) ? SysHealthStatus.Fault : SysHealthStatus.Normal;
+                            _netStatus2 = string.IsNullOrEmpty(ip) ? SysHealthStatus.Bad : SysHealthStatus.Good;
                         }
                         else
                         {
