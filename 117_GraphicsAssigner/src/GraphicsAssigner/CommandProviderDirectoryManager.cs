@@ -2,7 +2,7 @@ namespace GraphicsAssigner
 {
     using System;
 
-    using PRIRORA.GraphicsAssignerLib.CommandLine;
+    using PRIRORA.GraphicsAssignerLib;
     using PRIRORA.NetworkTypes;
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace GraphicsAssigner
   using PRIRORA.NetworkTypes;
   using PRIRORA.AssignerLib;
   using PRIRORA.GraphicsAssignerLib.GroupHelpers;
-  using PRIRORA.GraphicsAssignerLib.ControlSelectors;
+  using PRIRORA.GraphicsAssignerLib;
 
 
   internal abstract class DatabaseSerializerDatabaseEditor : InsertGroupSelector

@@ -1,6 +1,5 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.GraphicsAssignerLib.GroupHelpers;
-using PRIRORA.McsLib;
 using PRIRORA.NetworkTypes;
 
 namespace GraphicsAssigner
