@@ -190,8 +190,8 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
         private void CalculateDisplayParamsUnified(RealAssignerControlViewModel posVm, RealAssignerControlViewModel spreadVm, bool syncSize, double maxGraphSize,
             double minGraphSize, bool displayFullSpread, out double displaySize, out double displayPosition, out bool inverted)
         {
-            bool spreadValid = spreadVm.OutputValid == NetworkTypes.OutputValidity.Valid;
-            bool positionValid = posVm.OutputValid == NetworkTypes.OutputValidity.Valid;
+            bool spreadValid = spreadVm.OutputValid == NetworkTypes.OutputValidity.OutputValid;
+            bool positionValid = posVm.OutputValid == NetworkTypes.OutputValidity.OutputValid;
 
             // The spread input is taken as a percentage, and its sign only sets the inversion. For
             // example, -50 gives a proportion of 0.5 with inverted set to true. An invalid spread
