@@ -21,7 +21,7 @@ namespace SmallScreen
         private PRIRORA.SmallScreen.Data.SsBusVm stemVm;
         private PRIRORA.SmallScreen.Data.SsBusVm masterVm;
         private StemMasterVm stemMasterVm;
-        private TimeVm timeVm;
+        private PRIRORA.SmallScreen.Data.TimeVm timeVm;
         private SSInputVm inputVm;
         private SSVcaMgVm vcaMgVm;
         private SSFaderVm faderVm;

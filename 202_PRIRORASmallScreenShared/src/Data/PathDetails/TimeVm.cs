@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Effects.Delay;
+using PRIRORA.ViewModel.Delay;
 using PRIRORA.UIFramework;
 
 namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
@@ -28,7 +28,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             // The delay child loads under the "Time." prefix at a single instance with index 0.
             using ( var _ = new AssignerScope
             {
-                Regularity = AssignerRegularity.Instance,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "Time."
