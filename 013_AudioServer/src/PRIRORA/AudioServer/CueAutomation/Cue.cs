@@ -296,7 +296,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // The domain address is rebuilt from the Cues sub-host address and the routing id
                 // on every access. It must match the address that ConfigureRouting registered for
                 // the Slot.
-                Address cueDomainAddress = cuesIOHost.Address.CreateNested(routingId, RoutingAssignerArgs.IoStyle.UsbDawClassic);
+                Address cueDomainAddress = cuesIOHost.Address.CreateNested(routingId, RoutingAssignerArgs.IoStyle.None);
                 return NetManager.Instance.Domains.GetDomain(cueDomainAddress);
             }
         }

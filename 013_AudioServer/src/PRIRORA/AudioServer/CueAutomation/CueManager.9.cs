@@ -655,7 +655,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 		private void AllocateFunction(object sender, EventArgs e)
 		{
 			// Input and output validity both follow this single licensed feature.
-			bool flag = PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.LicenceViewer.GetLicensedFeatures().IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.AudioAutomationDawControl);
+			bool flag = PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.LicenceViewer.GetLicensedFeatures().IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.DynamicAutomation);
 			versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("Licensed Features Changed - IsValid {0}", flag));
 			this.queryCache.SetOutputValidity(flag ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 			this.queryCache.SetInputValidity(flag ? InputValidity.InputValid : InputValidity.InputInvalid, true);
