@@ -576,7 +576,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			// The active flag and the armed flag are applied as two separate calls on the same
 			// template.
-			cue.EditSymbol.Filter.CloseTemplate(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, active);
+			cue.EditSymbol.Filter.SetRegularRegularitySectionStore(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, active);
 			cue.EditSymbol.Filter.ExitIcon(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, armed);
 		}
 
@@ -603,7 +603,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			nameToken.GetBoolValueForArgument("recall", out armed);
 
 			// And actually toggle the active flag of the template
-			addressHandle.CloseTemplate(idx, regularity, section, active);
+			addressHandle.SetRegularRegularitySectionStore(idx, regularity, section, active);
 			addressHandle.ExitIcon(idx, regularity, section, armed);
 		}
 
