@@ -50,22 +50,22 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             _spillInfo = new SpillInfoAssignerFunction(_screenNumber);
             
 
-            _spillEnabledFunction = new SelectionFunction("SpillEnabled", 0, AssignerRegularity.TheDisplayLocal, screenNumber, false, true, LedColourType.Off);
+            _spillEnabledFunction = new SelectionFunction("SpillEnabled", 0, AssignerRegularity.PerConsole, screenNumber, false, true, LedColourType.NotSet);
 
-            var bankToScreenCtrl = new AutoEventAssignerControl("ChanStripSpillManagerBankToScreenCtrl", AssignerRegularity.TheDisplayLocal, 0, _screenNumber);
+            var bankToScreenCtrl = new AutoEventAssignerControl("ChanStripSpillManagerBankToScreenCtrl", AssignerRegularity.PerConsole, 0, _screenNumber);
             bankToScreenCtrl.DisplayChanged += BankToScreenChanged;
 
-            _buttonCommonMenuForStripControl = new AutoEventAssignerControl("ChanStripSpillManagerSpillEnabledCtrl", AssignerRegularity.TheDisplayLocal, 0, _screenNumber);
+            _buttonCommonMenuForStripControl = new AutoEventAssignerControl("ChanStripSpillManagerSpillEnabledCtrl", AssignerRegularity.PerConsole, 0, _screenNumber);
             _buttonCommonMenuForStripControl.DisplayChanged += SpillEnabledChanged;
 
-            _selectedDecode = new AutoEventAssignerControl("ChanStripSpillManagerSelectedCtrl", AssignerRegularity.TheDisplayLocal, 0, _screenNumber);
+            _selectedDecode = new AutoEventAssignerControl("ChanStripSpillManagerSelectedCtrl", AssignerRegularity.PerConsole, 0, _screenNumber);
             _selectedDecode.DisplayChanged += SelectedPathChanged;
 
-            Assigner.TheAssigner.AssignByName(bankToScreenCtrl, "AssignBankToScreen", AssignerRegularity.TheDisplayLocal, 0, _screenNumber, AssignerFunctionLocation.TheWysiwygLocation);
+            Assigner.TheAssigner.AssignByName(bankToScreenCtrl, "AssignBankToScreen", AssignerRegularity.PerConsole, 0, _screenNumber, AssignerFunctionLocation.Here);
             Assigner.TheAssigner.Assign(_buttonCommonMenuForStripControl, _spillEnabledFunction);
             // The selected path is followed at index 0 rather than per screen, unlike the other
             // two assignments.
-            Assigner.TheAssigner.AssignByName(_selectedDecode, "MasterSelectedPath", AssignerRegularity.TheDisplayLocal, 0, 0, AssignerFunctionLocation.TheWysiwygLocation);
+            Assigner.TheAssigner.AssignByName(_selectedDecode, "MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -92,10 +92,10 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                 // 1..4 report layer indices 8..11.
                 for (int i = 1; i <= bankSize; i++)
                 {
-                    var selectionFunction = new SelectionFunction(functionName, i, AssignerRegularity.TheChannelsRegularity, 0, false, false, ReportingLedColour);
+                    var selectionFunction = new SelectionFunction(functionName, i, AssignerRegularity.PerStrip, 0, false, false, ReportingLedColour);
                     // These start with invalid input and serve only to show state through
                     // Selected.
-                    selectionFunction.SetInputValidity(InputValidity.Invalid, true);
+                    selectionFunction.SetInputValidity(InputValidity.InputInvalid, true);
                     _selectionFunctions.Add(selectionFunction);
                 }
             }
@@ -168,7 +168,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
 
             if (_layer != null)
             {
-                SetSpillInputValidity(IsInSpillWindow(_normalRegular) ? InputValidity.Valid : InputValidity.Invalid);
+                SetSpillInputValidity(IsInSpillWindow(_normalRegular) ? InputValidity.InputValid : InputValidity.InputInvalid);
 
                 ReportBankStatus();
             }
@@ -183,7 +183,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
 
                 // When spill turns off while the selection was a spilled slave, the spilled path
                 // is sent back as the selected path. Master paths are never re-sent.
-                if (!spillEnabled && _lastSpillStatus && _layer != null && _layer.SpilledRegularity != AssignerRegularity.TheMasterRegularity)
+                if (!spillEnabled && _lastSpillStatus && _layer != null && _layer.SpilledRegularity != AssignerRegularity.PerMaster)
                 {
                     // De-select the slave.
                     _selectedDecode.Send(new RegularityRegularValueEventArgs(_layer.SpilledRegularity, _layer.SpilledRegular));
@@ -217,9 +217,9 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             // Master paths cannot spill, so the button is made invalid. For other paths, a
             // selection inside the window re-spills on the new path through a forced send. A
             // selection outside the window turns the button off.
-            if (_normalRegular.Regularity != AssignerRegularity.TheMasterRegularity)
+            if (_normalRegular.Regularity != AssignerRegularity.PerMaster)
             {
-                SetSpillInputValidity(InputValidity.Valid);
+                SetSpillInputValidity(InputValidity.InputValid);
 
                 if (isInSpillWindow)
                 {
@@ -232,7 +232,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             }
             else
             {
-                SetSpillInputValidity(InputValidity.Invalid);
+                SetSpillInputValidity(InputValidity.InputInvalid);
             }
 
             ReportBankStatus();
@@ -251,7 +251,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             {
                 if (IsInSpillWindow(_normalRegular))
                 {
-                    SetSpillInputValidity(InputValidity.Valid);
+                    SetSpillInputValidity(InputValidity.InputValid);
                     SetSpillState(_spillEnabledFunction.Selected, true);
                 }
                 else
@@ -261,7 +261,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                         _spillEnabledFunction.Selected = false;
                     }
 
-                    SetSpillInputValidity(InputValidity.Invalid);
+                    SetSpillInputValidity(InputValidity.InputInvalid);
                 }
 
                 ReportBankStatus();
@@ -317,7 +317,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
         /// </summary>
         private void SetSpillInputValidity(InputValidity validitySetting)
         {
-            if (validitySetting == InputValidity.Invalid && _spillEnabledFunction.Selected)
+            if (validitySetting == InputValidity.InputInvalid && _spillEnabledFunction.Selected)
             {
                 _spillEnabledFunction.Selected = false;
             }
