@@ -22,10 +22,10 @@ namespace AudioServer
         {
             // BaseLine starts from the panner defaults. All other modes start from
             // default-constructed params.
-            folddownParams.Add(PannerDownmix.BaseLine, XyPanner.DefaultPannerFolddownParams);
+            folddownParams.Add(PannerDownmix.SystemDefault, XyPanner.DefaultPannerFolddownParams);
             foreach (PannerDownmix pannerDownmix in Enum.GetValues(typeof(PannerDownmix)))
             {
-                if (pannerDownmix != PannerDownmix.BaseLine)
+                if (pannerDownmix != PannerDownmix.SystemDefault)
                 {
                     folddownParams.Add(pannerDownmix, new XyPannerFolddownParams());
                 }

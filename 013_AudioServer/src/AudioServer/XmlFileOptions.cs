@@ -112,7 +112,7 @@ class XmlFileOptions : Singleton<XmlFileOptions>
     /// <returns>The translator, or null if the device type needs none.</returns>
     private static Func<string, string> GetMalformedQueryTranslator(OscDeviceType oscDeviceType)
     {
-        return oscDeviceType == OscDeviceType.Assigner ? LisaOscProtocol.GetterAddressModifier : null;
+        return oscDeviceType == OscDeviceType.Lisa ? LisaOscProtocol.GetterAddressModifier : null;
     }
 
     /// <summary>

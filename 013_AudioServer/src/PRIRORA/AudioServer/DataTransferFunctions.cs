@@ -10,7 +10,7 @@ namespace PRIRORA.AudioServer
 		/// </summary>
 		internal static RequestData OrderResource(DialogType dialogType, string title, string message)
 		{
-			return new RequestData(dialogType, title, message, NetworkDisplayScope.Default, RequestData.SetupMenuAppComponents());
+			return new RequestData(dialogType, title, message, NetworkDisplayScope.LocalNetworkGroup, RequestData.SetupMenuAppComponents());
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace PRIRORA.AudioServer
         public TestControls()
         {
             // The control is created here and not kept in a field.
-            new TestControl("STC", AssignerRegularity.CardChassis, 0, 0);
+            new TestControl("STC", AssignerRegularity.PerRack, 0, 0);
         }
     }
 

@@ -73,7 +73,7 @@ namespace PRIRORA.AudioServer.OscControl
             // by the assignment is already handled.
             Assigner.TheAssigner.AssignById(
                 _eventAssignerControl,
-                new NetworkFunctionId(functionName, regularity, regular, index, AssignerFunctionLocation.SoundEngine));
+                new NetworkFunctionId(functionName, regularity, regular, index, AssignerFunctionLocation.AudioServer));
         }
         #endregion
         #region Members
@@ -136,7 +136,7 @@ namespace PRIRORA.AudioServer.OscControl
                               double skew = 1d)
                 : base(name, regularity, regular, index,
                        displayAs, newMin, newMin, newMax, double.NaN, double.NaN, double.NaN,
-                       double.NaN, InputValidity.Invalid, DisplayUnits.None, LedColourType.None, false, 1d, scaleType, skew) { }
+                       double.NaN, InputValidity.InputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, false, 1d, scaleType, skew) { }
 
             public RangeMappedFunction(string name,
                                     AssignerRegularity regularity,
@@ -151,8 +151,8 @@ namespace PRIRORA.AudioServer.OscControl
                                     ScaleType scaleType = ScaleType.Linear)
                 : base(name, regularity, regular, index, displayAs,
                        functionValues[0], controlRefPoints, functionValues, firstSectionConstantValue,
-                       lastSectionConstantValue, double.NaN, double.NaN, InputValidity.Invalid,
-                       DisplayUnits.None, LedColourType.None, inverted, 1d, scaleType) { }
+                       lastSectionConstantValue, double.NaN, double.NaN, InputValidity.InputInvalid,
+                       DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, inverted, 1d, scaleType) { }
             #endregion
             #region Members
 

@@ -136,7 +136,7 @@ namespace PRIRORA.AudioServer.Settings
             {
                 // A null frame rate is recorded as Unknown, which counts as different from the
                 // request.
-                ActualFrameRate = (e != null) ? e.ToEnum() : eFrameRate.Unknown;
+                ActualFrameRate = (e != null) ? e.ToEnum() : eFrameRate.FrameRateUnknown;
                 _myTraceSource.TraceEvent(TraceEventType.Information, 0, 
                     $"ActualFrameRateChangedListener got frame rate change to {ActualFrameRate}");              
                 // Every change restarts the five-second wait, so a burst of changes leads to a

@@ -14,7 +14,7 @@ namespace PRIRORA.AudioServer.LicenceManager.AssignerFunctions
         public ExpiredLicencesStatus()
             : base(BoolValueEventArgs.False, false)
         {
-            SetFunctions(new SwitchGenericAssignerFunction("ExpiredLicencesStatus", AssignerRegularity.DEFAULT, 0, 0,
+            SetFunctions(new SwitchGenericAssignerFunction("ExpiredLicencesStatus", AssignerRegularity.PerConsole, 0, 0,
                              new[] { "ExpL", "ExpLics", "Expired Licences" }, this),
                          new NoGenericStorage(this), new NoGenericGrouping(this));
             GenericAssignerFunction.SetBaseColour(LedColourType.Red, true);
