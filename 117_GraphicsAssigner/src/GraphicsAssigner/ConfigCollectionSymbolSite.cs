@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
+using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner

@@ -5,6 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
+using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner

@@ -1,5 +1,6 @@
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
+using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using System;
 using System.Collections.Generic;
 
