@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner

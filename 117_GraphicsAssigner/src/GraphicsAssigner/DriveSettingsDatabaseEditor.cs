@@ -5,7 +5,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner

@@ -1,6 +1,5 @@
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using System;
 using System.Collections.Generic;
 
