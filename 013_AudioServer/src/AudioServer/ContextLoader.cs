@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
+using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.DisplayUtils;
@@ -45,7 +46,7 @@ namespace AudioServer
             InitialiseFunctions();
             InitialiseSectionPairFunctions();
             InitialiseShowfileStoreFunction();
-            FilterBasics.uriInitialized += OnFilterInitialised;
+            FilterBasics.MarkInquiredChanged += OnFilterInitialised;
             PriroraAssert.Assert(instance == null);
             instance = this;
             sNewConfigWorkerQueue?.Invoke(instance);
@@ -104,7 +105,7 @@ namespace AudioServer
         /// </summary>
         /// <param name="sender">The sending object.</param>
         /// <param name="e">The eventargs object.</param>
-        private void OnFilterInitialised(object sender, StoreLoader e)
+        private void OnFilterInitialised(object sender, IsInquiredEventArgs e)
         {
             EnableSectionFunctions(e.Regularity, e.AutoSection);
         }
@@ -388,7 +389,7 @@ namespace AudioServer
                     sectionProtectActive[regl][regular] = protect.Value || sectionProtectStates[regl][regular].Any(state => state);
                 }
 
-                ExitIcon(regular, regularity, autoSection, !protect.Value);
+                SetRegularRegularitySectionRecall(regular, regularity, autoSection, !protect.Value);
                 UpdateSectionFunctionState(regularity, regular, autoSection);
             }
             
@@ -756,7 +757,7 @@ namespace AudioServer
 
                     // find all the paths linked to this one through groups
                     var groups = Singleton<ConditionStream>.Instance.SplitStub;
-                    var outpath = groups.SelectMany(comp => comp.CopyCondition(surfaceId, DiskLoader.IncreaseProject.FindPath(Regularity, Regular))).Distinct();
+                    var outpath = groups.SelectMany(comp => comp.CopyCondition(surfaceId, PathBuilder.Instance.PathStore.FindPath(Regularity, Regular))).Distinct();
 
                     foreach(var dst in outpath)
                     {
@@ -877,7 +878,7 @@ namespace AudioServer
                     // find all the paths linked to this one through groups
                     var groups = Singleton<ConditionStream>.Instance.SplitStub;
                     
-                    var outpath = groups.SelectMany(comp => comp.CopyCondition(surfaceId, DiskLoader.IncreaseProject.FindPath(Regularity, Regular))).Distinct();
+                    var outpath = groups.SelectMany(comp => comp.CopyCondition(surfaceId, PathBuilder.Instance.PathStore.FindPath(Regularity, Regular))).Distinct();
 
                     foreach(var dst in outpath)
                     {

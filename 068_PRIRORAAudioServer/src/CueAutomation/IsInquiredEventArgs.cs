@@ -6,7 +6,7 @@ namespace PRIRORA.AudioServer.CueAutomation
   /// <summary>
   /// Carries the regularity and section that an inquiry is about. Both are fixed at construction.
   /// </summary>
-  internal class IsInquiredEventArgs : EventArgs
+  public class IsInquiredEventArgs : EventArgs
   {
     public IsInquiredEventArgs(AssignerRegularity regularity, AutoSection autoSection)
     {

@@ -789,7 +789,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 UpdateOnFilterChanged();
         }
 
-        internal void SetRegularRegularitySectionRecall(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? recall)
+        protected internal void SetRegularRegularitySectionRecall(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? recall)
         {
             if (SilentSetRegularRegularitySection(FilterPage.Recall, regular, regularity, autoSection, recall))
                 UpdateOnFilterChanged();

@@ -231,7 +231,7 @@ namespace PRIRORA.AudioServer.Snapshots
             return s_inquired[RegularityToIndex(regularity)][AutoSectionToIndex(autoSection)];
         }
 
-		internal static event EventHandler<IsInquiredEventArgs> MarkInquiredChanged;
+		protected internal static event EventHandler<IsInquiredEventArgs> MarkInquiredChanged;
         
         /// <summary>
         /// Callers must pass filterable values; otherwise the -1 index throws. MarkInquiredChanged

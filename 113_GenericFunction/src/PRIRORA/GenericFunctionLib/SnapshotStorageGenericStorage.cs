@@ -196,6 +196,21 @@ namespace PRIRORA.GenericFunctionLib
             GenericFunction.DisconnectDrive(ungroupedValue, true, valueOrigin);
         }
 
+        /// <summary>
+        /// The function's current ungrouped value, as the automated entity records it.
+        /// </summary>
+        public ValueEventArgs GetFunctionCurrentUngroupedValue() => GetUngroupedValueToUse();
+
+        /// <summary>
+        /// The function's initial value, the automated entity's default.
+        /// </summary>
+        public ValueEventArgs GetFunctionInitValue() => GenericFunction.InitValue;
+
+        /// <summary>
+        /// Drives the function to a value played out by dynamic automation.
+        /// </summary>
+        public void ApplyAutomationPlayoutValue(ValueEventArgs value) => PlayoutValue(value, FunctionNewValueOrigin.DynamicAutomationPlayback);
+
         protected void DebugMe(string message)
         {
             s_trace.TraceEvent(TraceEventType.Verbose, 0, "{0}: {1}", GenericFunction, message);
