@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.Automation;
+using PRIRORA.CmdInterp;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.TimecodeLib;
+using PRIRORA.ProjectLib;
+using PRIRORA.TalbeVik.InputActionLib;
+using PRIRORA.TalbeVik.TimecodeLib;
+using PRIRORA.UtilsLib;
+using Xunit;
+
+namespace PRIRORA.Tests.AudioServer
+{
+    /// <summary>
+    /// The dynamic automation system (013's AutomationSystem, the start's "Dynamic Automation" step) as a project item:
+    /// it saves its mix pass store, without pending data while the project does not store it, and loads that back.
+    /// </summary>
+    public class AudioServerAutomationSystemTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        [Fact]
+        public void SavesItsMixPassStoreWithoutPendingDataAndLoadsItBack()
+        {
+            const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+            var itemsField = typeof(GenericStorageProjectItemDictionary).GetField("_thisItemDictionary", Static);
+            var automatorField = typeof(SnapshotStorageGenericStorage).GetField("s_storageAutomator", Static);
+            var systemField = typeof(AutomationSystem).GetField("theAutomationSystem", Static);
+            var clientProperty = typeof(Project).GetProperty("Client");
+            var assignerField = typeof(Assigner).GetField("_theAssigner", Static);
+            var assigner = assignerField.GetValue(null);
+            var items = itemsField.GetValue(null);
+            var automator = automatorField.GetValue(null);
+            var projectClient = Singleton<Project>.Instance.Client;
+            var timecode = Singleton<TimecodePortManager>.Instance;
+            var platform = ProcessUtil.SoftwarePlatform;
+            AutomationSystem system = null;
+            try
+            {
+                // The rollback threshold's settings file is looked for in the platform's config folder first.
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+                // A fresh assigner, so the system's functions do not stay registered beside other tests' ones.
+                lock (typeof(Assigner))
+                {
+                    assignerField.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var client = new Client(ComponentType.AudioServer, "Test", 1, 1);
+                client.SetAllowedLoadOrderedProjectItemNames(new List<string> { GenericStorageProjectItemType.DynamicAutomation.ToString(), "AutomationSystem" });
+                new GenericStorageProjectItemDictionary(client);
+                clientProperty.SetValue(Singleton<Project>.Instance, client);
+
+                system = new AutomationSystem();
+                IProjectItem item = system;
+                Assert.False(system.AutomationEnabled);
+
+                item.Save(out ProjectItemMemento memento);
+                Assert.Equal("AutomationSystem", memento.Name);
+                var saved = memento.Memento;
+                Assert.NotNull(saved.GetType().GetProperty("MixPassStoreInfo").GetValue(saved));
+                Assert.Null(saved.GetType().GetProperty("PendingData").GetValue(saved));
+
+                item.Load(memento);
+            }
+            finally
+            {
+                if (system != null)
+                {
+                    var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                    timecode.TimecodeChangedEvent -= (EventHandler<TimecodeInputEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<TimecodeInputEventArgs>), system, typeof(AutomationSystem).GetMethod("HandleTimecodeInput", flags));
+                    timecode.FrameRateChangedEvent -= (EventHandler<CFrameRate>)Delegate.CreateDelegate(typeof(EventHandler<CFrameRate>), system, typeof(AutomationSystem).GetMethod("HandleTimecodeInputFrameRateChange", flags));
+                    var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<Interp>.Instance);
+                    root.RemoveCmd(Singleton<Interp>.Instance.FindOrAddLevel("DYNAutomation"));
+                }
+                systemField.SetValue(null, null);
+                lock (typeof(Assigner))
+                    assignerField.SetValue(null, assigner);
+                automatorField.SetValue(null, automator);
+                itemsField.SetValue(null, items);
+                clientProperty.SetValue(Singleton<Project>.Instance, projectClient);
+                ProcessUtil.SetSoftwarePlatform(platform);
+            }
+        }
+    }
+}
