@@ -13,9 +13,9 @@ namespace AudioServer
         private readonly Action _switchAction;
         public DownMixLsRsGenericAssignerFunction(string name, AssignerRegularity assignerRegularity,
             int assignerSection, int assignPart, Action switchInput, string[] legends) : base(name,
-            assignerRegularity, assignerSection, assignPart, DisplayAs.Switch, LedValueEventArgs.Off,
-            InputValidity.AssignerYesSurfaceNoLocalYes, OutputValidity.AssignerYesSurfaceNo, DisplayUnits.None,
-            LedColourType.OnOffColourPair)
+            assignerRegularity, assignerSection, assignPart, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off,
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet)
         {
             AddLegends(legends);
             _switchAction = switchInput;
@@ -32,7 +32,7 @@ namespace AudioServer
             {
                 switch (switchValueEventArgs.SwitchValue)
                 {
-                    case SwitchEventType.Toggle:
+                    case SwitchEventType.Press:
                         _switchAction();
                         break;
                 }

@@ -20,7 +20,7 @@ namespace AudioServer
         private static readonly Dictionary<double, TextValueEventArgs> labelCache = new Dictionary<double, TextValueEventArgs>();
 
         public FiltEQLabelFunction(string genericFunctionIdentifier, AssignerRegularity functionDataRegion, int assignableFunctionIndex, int pageIndex, double frequency) : 
-            base(genericFunctionIdentifier, functionDataRegion, assignableFunctionIndex, pageIndex, DisplayAs.TextArray, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.None, LedColourType.Off)
+            base(genericFunctionIdentifier, functionDataRegion, assignableFunctionIndex, pageIndex, DisplayAs.DisplayAsStringList, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(labelLegends);
 

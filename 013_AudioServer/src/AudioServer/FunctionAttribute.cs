@@ -1,8 +1,5 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DiagnosticInfo;
-using PRIRORA.NetworkTypes.GenericFunctionParameters;
-using PRIRORA.NetworkTypes.HardwareProperties;
 using PRIRORA.UtilsLib;
 using System;
 
@@ -28,7 +25,7 @@ namespace AudioServer
                 regularity,
                 regular,
                 subIndex,
-                DisplayAs.DeciBelsUnits,
+                DisplayAs.DisplayAsGain,
                 minValue,
                 maxValue,
                 defaultValue)

@@ -9,7 +9,7 @@ namespace AudioServer
     /// </summary>
     internal class GeneratorBlock : ProcessingBlock
     {
-        public GeneratorBlock(AssignerRegularity regularity, int index) : base(regularity, index, AutoSection.Generator, LedColourType.Green, true, false)
+        public GeneratorBlock(AssignerRegularity regularity, int index) : base(regularity, index, AutoSection.Test, LedColourType.Green, true, false)
         {
         }
     }
