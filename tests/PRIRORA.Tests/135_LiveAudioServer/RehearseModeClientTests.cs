@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using PRIRORA.AssignerLib;
 using PRIRORA.ConsoleIO;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
@@ -20,6 +21,13 @@ namespace PRIRORA.Tests.LiveAudioServer
     public class RehearseModeClientTests
     {
         private static readonly FieldInfo s_theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
         private static readonly FieldInfo s_sampleRateChanged = typeof(SampleRateStatus).GetField("SampleRateChanged", BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]
@@ -28,9 +36,16 @@ namespace PRIRORA.Tests.LiveAudioServer
             object settingsBefore = InternalIOBootstrapTests.ProgramSettings();
             object mapViewerBefore = s_theViewer.GetValue(null);
             var handlersBefore = (Delegate)s_sampleRateChanged.GetValue(ConsoleSampleRateStatus.Instance);
+            object assignerBefore = s_theAssigner.GetValue(null);
             s_theViewer.SetValue(null, null);
             try
             {
+                // A fresh assigner, so the map controls made here do not clash with other tests' ones.
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
                 // A console whose channel paths are mapped: the specifier follows their map controls.
                 var viewer = new PathNumMapViewer();
                 var controls = (Dictionary<AssignerRegularity, PathNumMapViewerControl>)typeof(PathNumMapViewer)
@@ -49,6 +64,8 @@ namespace PRIRORA.Tests.LiveAudioServer
             {
                 s_sampleRateChanged.SetValue(ConsoleSampleRateStatus.Instance, handlersBefore);
                 s_theViewer.SetValue(null, mapViewerBefore);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
                 InternalIOBootstrapTests.ViewerField.SetValue(null, settingsBefore);
             }
         }
