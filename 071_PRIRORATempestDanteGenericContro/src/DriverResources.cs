@@ -9,8 +9,7 @@ namespace PRIRORA.TempestDante.GenericControl
     {
         public static void ComposeDriver()
         {
-            // "RefreshDanteDevices" (same legends, same browse) is registered by the early bootstrap
-            // Composer, which the server's bootstrap composition makes; a second one would be refused.
+            OrderResource();
         }
 
         // Odering command to be called in the driver
