@@ -68,5 +68,19 @@ namespace PRIRORA.Tests.TempestDanteGenericControl
             Assert.Contains("_netaudio-arc._udp", browsed.Item2);
             Assert.Equal(DanteAPI.NetworkInterfaceManager.NetworkInterfaceIndices, browsed.Item1);
         }
+
+        [Fact]
+        public async Task TheDriverComposerStepRegistersItsRefreshBesideTheBootstrapOne()
+        {
+            var assigner = composed.Value;
+            // The server's start runs both: the driver step's function is the rack object's, no duplicate.
+            DriverComposer.ComposeDriver();
+            var button = new EventAssignerControl("RefreshDanteTests.RackButton", AssignerRegularity.PerRackObject, 0, 0);
+            assigner.AssignByName(button, "RefreshDanteDevices", AssignerRegularity.PerRackObject, 0, 0);
+            var browsed = await Browse(() => button.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0)));
+
+            Assert.True(button.FunctionAssigned);
+            Assert.Contains("_netaudio-arc._udp", browsed.Item2);
+        }
     }
 }
