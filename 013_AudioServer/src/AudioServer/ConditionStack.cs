@@ -329,7 +329,7 @@ namespace AudioServer
         {
             // Diagnostic command; reads one channel number and prints its masters and slaves.
             Singleton<Interp>.Instance.GetInt(out int chan);
-            var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, chan);
+            var path = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerChan, chan);
             if (path == null)
             {
                 System.Console.WriteLine("Chan {0} not valid", chan);
@@ -374,8 +374,8 @@ namespace AudioServer
             // The slave channel is read before the master, matching the command help order.
             Singleton<Interp>.Instance.GetInt(out var slaveChan);
             Singleton<Interp>.Instance.GetInt(out var masterChan);
-            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
-            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
+            Path slavePath = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerChan, slaveChan);
+            Path masterPath = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slavePath == null)
             {
                 System.Console.WriteLine("Slave chan {0} not valid", slaveChan);
@@ -399,8 +399,8 @@ namespace AudioServer
         {
             Singleton<Interp>.Instance.GetInt(out var slaveChan);
             Singleton<Interp>.Instance.GetInt(out var masterChan);
-            Path slavePath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
-            Path masterPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
+            Path slavePath = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerChan, slaveChan);
+            Path masterPath = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slavePath == null)
             {
                 System.Console.WriteLine("Slave chan {0} not valid", slaveChan);

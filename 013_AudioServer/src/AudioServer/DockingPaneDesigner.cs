@@ -86,7 +86,7 @@ namespace AudioServer
             channelNumberFunction = new ReadonlyIntAssignerFunction("OscChannelNumber", assignerRegularity, assignerIndex, 0, displayNumber,
                                                                    LedColourType.Off);
 
-            ClientFactory.UncheckBitmap(this);
+            LisaChannelConfigurer.CreateIfApplicable(this);
             ActivityContext.OrderResource(this);
             MenuDictionary.UncheckBitmap(this);
 
@@ -106,7 +106,7 @@ namespace AudioServer
             // ChannelOffsetFunction.
             OscDeviceConfigurationChanged();
 
-            DriveEventArgs.syncObjectLength += PrintBookmark;
+            GenericDeviceParameterSettingsTracker.DeviceSettingsChanged += PrintBookmark;
 
             // Re-apply the device specific settings when the format changes.
             CallWhenFormatInfoReady(new Action(SubscribeToFormatChanges)); 

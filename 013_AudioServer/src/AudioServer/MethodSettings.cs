@@ -63,7 +63,7 @@ namespace AudioServer
 		{ 
             m_AudioServer = audioServer;
             m_CacheMessage = cacheMessage;
-            var deviceParameterForNodeLinkState = ClientFactory.CloseBookmark(PartitionProvider.DisposeGroup(OscDeviceType.MAD, m_AudioServer.Regularity));
+            var deviceParameterForNodeLinkState = LisaChannelConfigurer.GetStereoParameterId(PartitionProvider.DisposeGroup(OscDeviceType.Lisa, m_AudioServer.Regularity));
 
             DeviceParameterId = deviceParameterForNodeLinkState;
 			

@@ -80,7 +80,7 @@ namespace AudioServer
             // The id is built every time, even when no settings exist, so this path never returns
             // null.
             DeviceParameterId deviceParameterId = new DeviceParameterId(parameterType, parameterIndex, false);
-            GenericParameterSettings globalParameterSettings = DriveEventArgs.SortVector(deviceIndex, deviceParameterId);
+            GenericParameterSettings globalParameterSettings = GenericDeviceParameterSettingsTracker.GetParameterSettings(deviceIndex, deviceParameterId);
             // With no settings for this device and id, the caller still gets a usable id, but with
             // no label and the LED off.
             if (globalParameterSettings == null)

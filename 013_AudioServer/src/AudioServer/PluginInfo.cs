@@ -34,7 +34,7 @@ namespace AudioServer
             // Assigns the same audio server a second time; the value is unchanged by the earlier
             // assignment.
             m_AudioServer = audioServer;
-            DeviceParameterId = ClientFactory.HideTreeNode(PartitionProvider.DisposeGroup(OscDeviceType.MAD, m_AudioServer.Regularity));
+            DeviceParameterId = LisaChannelConfigurer.GetLisaModeParameterId(PartitionProvider.DisposeGroup(OscDeviceType.Lisa, m_AudioServer.Regularity));
         }
 
         /// <summary>

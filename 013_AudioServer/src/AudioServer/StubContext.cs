@@ -1,7 +1,7 @@
 #region Using Directives
 
 
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;
@@ -22,7 +22,7 @@ namespace AudioServer
         {
             // The helper is not stored; it stays reachable only through whatever registration
             // AssignerFunction performs.
-            new ConnectionHelper ("LisaSelectedPath", AssignerRegularity.Device, 0, 0, HandlePathSelected);
+            new ConnectionHelper ("LisaSelectedPath", AssignerRegularity.PerConsole, 0, 0, HandlePathSelected);
         }
 
 
@@ -32,17 +32,17 @@ namespace AudioServer
         /// </summary>
         void HandlePathSelected(AssignerRegularity regularity, int regular)
         {
-            DeviceParameterId deviceParameter = ClientFactory.ShowBitmap(PartitionProvider.DisposeGroup(OscDeviceType.MAD, regularity));
+            DeviceParameterId deviceParameter = LisaChannelConfigurer.GetSelectionParameterId(PartitionProvider.DisposeGroup(OscDeviceType.Lisa, regularity));
             if (deviceParameter == null)
             {
                 return;
             }
-            Path path = DiskLoader.IncreaseProject.FindPath(regularity, regular);
+            Path path = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(regularity, regular);
             if (path != null)
             {
-                object processingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.Panner);
+                object processingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.PanBlock);
                 var client = processingBlock as DockingPaneDesigner;
-                if ((client != null) && (client.AttachMethod == OscDeviceType.MAD))
+                if ((client != null) && (client.AttachMethod == OscDeviceType.Lisa))
                 {
                     // A null argument is sent with the parameter id.
                     client.UpdateAssembly(deviceParameter, null);

@@ -1,0 +1,73 @@
+using System;
+using System.Reflection;
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.Common.PathLib;
+using PRIRORA.AudioServer.Initialisation;
+using PRIRORA.AudioServer.OscControl;
+using PRIRORA.AudioServer.PathLib;
+using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TalbeVik;
+using PRIRORA.Tests.CmdInterp;
+using PRIRORA.UtilsLib;
+using Xunit;
+
+namespace PRIRORA.Tests.AudioServer
+{
+    /// <summary>
+    /// The start's "Fader Group Manager" step (the scrambled ConditionStack): its GROUPS commands set and remove a
+    /// channel's fader group master among the paths the "Paths" step built. The path builder and block builder,
+    /// registered once per process, and the GROUPS level the manager adds are put back as they were.
+    /// </summary>
+    [Collection("Console")]
+    public class AudioServerFaderGroupManagerTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        [Fact]
+        public void AChannelGetsAMasterRefusesACircleAndLosesTheMaster()
+        {
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null) new TestAssigner();
+            }
+            EarlyStaticConstruction.ConstructThem();
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            var builderField = typeof(Path).GetField("_processingBlockBuilder", BindingFlags.NonPublic | BindingFlags.Static);
+            var instanceField = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var registeredBlockBuilder = builderField.GetValue(null);
+            var registeredPathBuilder = instanceField.GetValue(null);
+            var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
+            Assert.Null(root.RegisterProcess("GROUPS"));
+            builderField.SetValue(null, null);
+            instanceField.SetValue(null, null);
+            try
+            {
+                new PathInitialisation().CreatePaths(new InitTimer());
+                var type = typeof(ConsoleOscIpAddressAssignerFunction).Assembly.GetType("AudioServer.ConditionStack");
+                Activator.CreateInstance(type, true);
+                int slave = AssignerRegularity.PerChan.Min();
+                int master = slave + 1;
+
+                var output = InterpTests.RunLines(i => i.CmdInterpLoop(),
+                    $"GROUPS.SETChanmaster {slave} {master}", $"GROUPS.SETChanmaster {master} {slave}",
+                    $"GROUPS.SHOWChan {slave}", $"GROUPS.RemoveChanmaster {slave} {master}", $"GROUPS.SHOWChan {master}");
+
+                Assert.Contains($"Unable to Set {slave} as a master of {master}", output);
+                Assert.Contains($"Chan {slave} has master:{Environment.NewLine}  PerChan {master}", output);
+                Assert.Contains($"Chan {master} has master:{Environment.NewLine}  None{Environment.NewLine}Slaves:{Environment.NewLine}  None", output);
+            }
+            finally
+            {
+                var groups = root.RegisterProcess("GROUPS");
+                if (groups != null) root.RemoveCmd(groups);
+                builderField.SetValue(null, registeredBlockBuilder);
+                instanceField.SetValue(null, registeredPathBuilder);
+            }
+        }
+    }
+}
