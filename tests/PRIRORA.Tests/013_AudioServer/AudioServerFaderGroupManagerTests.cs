@@ -17,7 +17,7 @@ namespace PRIRORA.Tests.AudioServer
     /// <summary>
     /// The start's "Fader Group Manager" step (the scrambled ConditionStack): its GROUPS commands set and remove a
     /// channel's fader group master among the paths the "Paths" step built. The path builder and block builder,
-    /// registered once per process, and the GROUPS level the manager adds are put back as they were.
+    /// registered once per process, the process's assigner and the GROUPS level the manager adds are put back as they were.
     /// </summary>
     [Collection("Console")]
     public class AudioServerFaderGroupManagerTests
@@ -27,12 +27,17 @@ namespace PRIRORA.Tests.AudioServer
             public TestAssigner() : base(100, 100) { }
         }
 
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+
         [Fact]
         public void AChannelGetsAMasterRefusesACircleAndLosesTheMaster()
         {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            // A fresh assigner, so the path functions made here do not clash with other tests' ones.
             lock (typeof(Assigner))
             {
-                if (Assigner.TheAssigner == null) new TestAssigner();
+                s_theAssigner.SetValue(null, null);
+                new TestAssigner();
             }
             EarlyStaticConstruction.ConstructThem();
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
@@ -67,6 +72,8 @@ namespace PRIRORA.Tests.AudioServer
                 if (groups != null) root.RemoveCmd(groups);
                 builderField.SetValue(null, registeredBlockBuilder);
                 instanceField.SetValue(null, registeredPathBuilder);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
             }
         }
     }
