@@ -33,10 +33,10 @@ namespace GraphicsAssigner
            , regularity
            , regular
            , index
-           , DisplayAs.None
+           , DisplayAs.DisplayAsNothing
            , null
-           , InputValidity.NoInput
-           , OutputValidity.ValueOnly
+           , InputValidity.InputInvalid
+           , OutputValidity.OutputValid
            )
     {
       // Without a slot index nothing is watched and the LED never gets a value.
@@ -46,12 +46,12 @@ namespace GraphicsAssigner
       }
       // helperCtrl follows the selected rack slot; rackHelperCtrl follows that slot's
       // DSP-deallocated state.
-      helperCtrl = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.Formats, 0, 0);
+      helperCtrl = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
       helperCtrl.DisplayChanged += OpenStore;
-      rackHelperCtrl = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.Formats, 0, 0);
+      rackHelperCtrl = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
       rackHelperCtrl.DisplayChanged += ResolveTemplate;
       var eRackfunc = "InsertRackSlot" + effectsRackSlotIndex;
-      Assigner.TheAssigner.AssignByName(helperCtrl, eRackfunc, regularity, regular, 0, AssignerFunctionLocation.Engine);
+      Assigner.TheAssigner.AssignByName(helperCtrl, eRackfunc, regularity, regular, 0, AssignerFunctionLocation.Here);
     }
     #endregion
 
@@ -59,7 +59,7 @@ namespace GraphicsAssigner
     /// <summary>
     /// Shared off state sent when no rack slot is selected.
     /// </summary>
-    private static readonly LedValueEventArgs emptyContent = new LedValueEventArgs(LedStatus.LedOff);
+    private static readonly LedValueEventArgs emptyContent = LedValueEventArgs.Create(LedStatus.Off);
     /// <summary>
     /// A change of slot moves the LED watch to the new slot's "DSPDeallocated" function.
     /// </summary>
@@ -69,13 +69,13 @@ namespace GraphicsAssigner
       if (rackSlotId != null)
       {
         //Setup up a new assigner on the rack slot control function. 
-        if (rackSlotId.Regularity != AssignerRegularity.Unassigned)
-          Assigner.TheAssigner.AssignByName(rackHelperCtrl, "DSPDeallocated", rackSlotId.Regularity, rackSlotId.Regular, 0, AssignerFunctionLocation.Engine);
+        if (rackSlotId.Regularity != AssignerRegularity.NotSet)
+          Assigner.TheAssigner.AssignByName(rackHelperCtrl, "DSPDeallocated", rackSlotId.Regularity, rackSlotId.Regular, 0, AssignerFunctionLocation.Here);
         else
         {
           // Detaches from the old slot first so its LED state cannot arrive after the LED is
           // switched off.
-          Assigner.TheAssigner.AssignByName(rackHelperCtrl, "No Function", AssignerRegularity.Aspect, 0, 0, AssignerFunctionLocation.Datbus);
+          Assigner.TheAssigner.AssignByName(rackHelperCtrl, "No Function", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
           SendToDisplays(emptyContent);
         }
       }

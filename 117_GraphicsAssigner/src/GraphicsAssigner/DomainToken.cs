@@ -43,24 +43,24 @@ namespace GraphicsAssigner
         /// events, so output changes only follow those inputs.
         /// </summary>
         public DomainToken(string queryID, NetworkFunctionId activeFont, NetworkFunctionId sessionCache, NetworkFunctionId uriHandle)
-            : base(queryID, AssignerRegularity.Master, 0, 0, DisplayAs.EvenOddButton, new LedValueEventArgs(LedStatus.Off, LedColourType.Green, LedColourType.Green), InputValidity.FromLedValues, OutputValidity.NonZero, DisplayUnits.None, LedColourType.Green, true)
+            : base(queryID, AssignerRegularity.PerMaster, 0, 0, DisplayAs.DisplayAsString, LedValueEventArgs.Create(LedStatus.Off, LedColourType.Green, LedColourType.Green), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             // dynamic evaluators
-            firstControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Automatic, 0, 0);
+            firstControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             firstControl.DisplayChanged += OnFirstChanged;
             Assigner.TheAssigner.AssignById(firstControl, activeFont, activeFont.Location);
 
-            secondControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Automatic, 0, 0);
+            secondControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             secondControl.DisplayChanged += OnSecondChanged;
             Assigner.TheAssigner.AssignById(secondControl, sessionCache, sessionCache.Location);
 
-            thirdControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Automatic, 0, 0);
+            thirdControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             thirdControl.DisplayChanged += OnThirdChanged;
             Assigner.TheAssigner.AssignById(thirdControl, uriHandle, uriHandle.Location);
         }
 
-        private static readonly LedValueEventArgs activeOutput = new LedValueEventArgs(LedStatus.On, LedColourType.Green, LedColourType.Green);
-        private static readonly LedValueEventArgs inactiveOutput = new LedValueEventArgs(LedStatus.Off, LedColourType.Green, LedColourType.Green);
+        private static readonly LedValueEventArgs activeOutput = LedValueEventArgs.Create(LedStatus.On, LedColourType.Green, LedColourType.Green);
+        private static readonly LedValueEventArgs inactiveOutput = LedValueEventArgs.Create(LedStatus.Off, LedColourType.Green, LedColourType.Green);
 
         /// <summary>
         /// Updates the status of the first evaluator
