@@ -18,8 +18,8 @@ namespace GraphicsAssigner
         /// <summary>
         /// Shared across instances, so the same event objects are sent every time.
         /// </summary>
-        private static readonly LedValueEventArgs offStatus = LedValueEventArgs.Create(LedStatus.Off);
-        private static readonly LedValueEventArgs onStatus = LedValueEventArgs.Create(LedStatus.On);
+        private static readonly LedValueEventArgs offStatus = new LedValueEventArgs(LedStatus.Off);
+        private static readonly LedValueEventArgs onStatus = new LedValueEventArgs(LedStatus.OnSteady);
         private void UpdateDisplay()
         {
             SendToDisplays(isOn ? onStatus : offStatus);
@@ -28,7 +28,7 @@ namespace GraphicsAssigner
         /// The base gets no initial value here; the UpdateDisplay call below sends the first state.
         /// </summary>
         public TextFileSite(string funcName, AssignerRegularity regularity, int regular, int strip, string[] legends = null)
-            : base(funcName, regularity, regular, strip, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
+            : base(funcName, regularity, regular, strip, DisplayAs.AsLed, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Numeric, LedColourType.Off, true)
         {
             if (legends != null)
             {
@@ -47,21 +47,21 @@ namespace GraphicsAssigner
             {
                 // Any other switch event leaves the state unchanged and sends nothing.
                 bool send = false;
-                if (sa.SwitchValue == SwitchEventType.Press)
+                if (sa.SwitchValue == SwitchEventType.PressedToggle)
                 {
                     // A toggle press flips the state, so two presses in a row return it to where
                     // it was.
                     isOn = !isOn;
                     send = true;
                 }
-                else if (sa.SwitchValue == SwitchEventType.Press)
+                else if (sa.SwitchValue == SwitchEventType.Pressed)
                 {
                     // Pressed and Released give momentary behaviour: on while held, off when let
                     // go.
                     isOn = true;
                     send = true;
                 }
-                else if (sa.SwitchValue == SwitchEventType.Release)
+                else if (sa.SwitchValue == SwitchEventType.Released)
                 {
                     isOn = false;
                     send = true;

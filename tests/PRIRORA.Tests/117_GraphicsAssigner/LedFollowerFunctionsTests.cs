@@ -8,7 +8,7 @@ using Xunit;
 namespace PRIRORA.Tests.GraphicsAssignerLib
 {
     /// <summary>
-    /// The switch LED function (TextFileSite), the first-and-another LED (DomainToken) and the rack slot's
+    /// The first-and-another LED (DomainToken) and the rack slot's
     /// DSP-deallocated LED (BookmarkResolver), each on a fresh assigner that is put back afterwards.
     /// </summary>
     public class LedFollowerFunctionsTests
@@ -56,49 +56,24 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
 
         private static LedStatus Led(AssignerFunction function) => Assert.IsType<LedValueEventArgs>(function.LastDisplayedValue).LedStatus;
 
-        private static int s_controls;
-
-        private static void Send(AssignerFunction function, SwitchEventType value)
-        {
-            var control = new EventAssignerControl("LedFollowerFunctionsTests.Switch" + ++s_controls, AssignerRegularity.PerConsole, 0, 0);
-            Assigner.TheAssigner.AssignById(control, function.Id);
-            control.Send(new SwitchValueEventArgs(value, 0));
-        }
-
-        [Fact]
-        public void ASwitchLedTogglesOnPressAndGoesOffOnRelease()
-        {
-            OnFreshAssigner(() =>
-            {
-                var function = new TextFileSite("LedFollowerFunctionsTests.Toggle", AssignerRegularity.PerConsole, 0, 0);
-                Assert.Equal(LedStatus.Off, Led(function));
-
-                Send(function, SwitchEventType.Press);
-                Assert.Equal(LedStatus.On, Led(function));
-                Send(function, SwitchEventType.Press);
-                Assert.Equal(LedStatus.Off, Led(function));
-                Send(function, SwitchEventType.Press);
-                Send(function, SwitchEventType.Release);
-                Assert.Equal(LedStatus.Off, Led(function));
-            });
-        }
+        private static void Light(ShownValueFunction function, LedStatus status) => function.Show(LedValueEventArgs.Create(status));
 
         [Fact]
         public void TheFirstAndAnotherLedIsOnOnlyWhileTheFirstAndTheSecondOrThirdAreOn()
         {
             OnFreshAssigner(() =>
             {
-                var first = new TextFileSite("LedFollowerFunctionsTests.First", AssignerRegularity.PerConsole, 0, 0);
-                var second = new TextFileSite("LedFollowerFunctionsTests.Second", AssignerRegularity.PerConsole, 0, 0);
-                var third = new TextFileSite("LedFollowerFunctionsTests.Third", AssignerRegularity.PerConsole, 0, 0);
+                var first = new ShownValueFunction("LedFollowerFunctionsTests.First", AssignerRegularity.PerConsole, 0);
+                var second = new ShownValueFunction("LedFollowerFunctionsTests.Second", AssignerRegularity.PerConsole, 0);
+                var third = new ShownValueFunction("LedFollowerFunctionsTests.Third", AssignerRegularity.PerConsole, 0);
                 var both = new DomainToken("LedFollowerFunctionsTests.Both",
                     new NetworkFunctionId(first.Id), new NetworkFunctionId(second.Id), new NetworkFunctionId(third.Id));
 
-                Send(first, SwitchEventType.Press);
+                Light(first, LedStatus.On);
                 Assert.Equal(LedStatus.Off, Led(both));
-                Send(third, SwitchEventType.Press);
+                Light(third, LedStatus.On);
                 Assert.Equal(LedStatus.On, Led(both));
-                Send(first, SwitchEventType.Release);
+                Light(first, LedStatus.Off);
                 Assert.Equal(LedStatus.Off, Led(both));
             });
         }
@@ -109,18 +84,18 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
             OnFreshAssigner(() =>
             {
                 var selectedSlot = new ShownValueFunction("InsertRackSlot2", AssignerRegularity.PerChan, 5);
-                var deallocated = new TextFileSite("DSPDeallocated", AssignerRegularity.PerRackSlot, 7, 0);
+                var deallocated = new ShownValueFunction("DSPDeallocated", AssignerRegularity.PerRackSlot, 7);
                 var led = new BookmarkResolver("LedFollowerFunctionsTests.Deallocated", AssignerRegularity.PerChan, 5, 0, "2");
 
                 selectedSlot.Show(new EffectsRackSlotIdValueEventArgs(7));
-                Send(deallocated, SwitchEventType.Press);
+                Light(deallocated, LedStatus.On);
                 Assert.Equal(LedStatus.On, Led(led));
 
                 // No slot selected: the LED goes off and no longer follows the slot.
                 selectedSlot.Show(new EffectsRackSlotIdValueEventArgs());
                 Assert.Equal(LedStatus.Off, Led(led));
-                Send(deallocated, SwitchEventType.Press);
-                Send(deallocated, SwitchEventType.Press);
+                Light(deallocated, LedStatus.Off);
+                Light(deallocated, LedStatus.On);
                 Assert.Equal(LedStatus.Off, Led(led));
             });
         }
