@@ -1,5 +1,6 @@
 namespace PRIRORA.ViewModel.CueAutomation
 {
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using PRIRORA.NetworkTypes;
@@ -11,7 +12,7 @@ namespace PRIRORA.ViewModel.CueAutomation
     /// audio server shows and the progress of the current cue, and sends the cue commands (select, fire,
     /// delete, copy, move, rename, renumber, group, notes, auto transition) to the function.
     /// </summary>
-    public class CueNavigatorDisplayViewModel : AssignerControlViewModel, IUpdatesCueInformation, IUpdatesCueAutoTransition
+    public class CueNavigatorDisplayViewModel : AssignerControlViewModel, IUpdatesCueInformation, IUpdatesCueAutoTransition, IReportsCueList
     {
         private CueNavigatorValueEventArgs m_cueListParams;
         private int m_currentProgressCueId;
@@ -27,8 +28,17 @@ namespace PRIRORA.ViewModel.CueAutomation
                 m_cueListParams = value;
                 OnPropertyChanged(nameof(CueListParams));
                 OnPropertyChanged(nameof(SelectedCueCanBeEdited));
+                CueListChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        /// <summary>The navigator's cues; empty until the first cue list arrives.</summary>
+        public List<CueValueEventArgs> CueList
+        {
+            get { return m_cueListParams?.CueList ?? new List<CueValueEventArgs>(); }
+        }
+
+        public event EventHandler CueListChanged;
 
         /// <summary>The cue whose cross-fade and transition progress are shown.</summary>
         public int CurrentProgressCueId
