@@ -81,16 +81,21 @@ namespace PRIRORA.Tests.ViewModel
                 function.Show(Navigator(11, CueLockMode.Individual, Cue(11, false, false), Cue(12, false, true)));
                 navigator.SetGroupValue(3);
                 navigator.FireCue(12);
+                navigator.SetTriggerTimeEnable(true);
 
                 Assert.Equal(2, listChanges);
                 Assert.Equal(new[] { 11, 12 }, navigator.CueList.Select(c => c.UniqueId));
                 Assert.True(navigator.SelectedCueCanBeEdited);
                 // nothing is sent for the group while no cue list has come
-                Assert.Equal(2, function.Inputs.Count);
+                Assert.Equal(3, function.Inputs.Count);
                 var group = Assert.IsType<SetCueGroupValueEventArgs>(function.Inputs[0]);
                 Assert.Equal(11, group.UniqueId);
                 Assert.Equal(3, group.GroupId.GroupId);
                 Assert.Equal(12, Assert.IsType<FireCueValueEventArgs>(function.Inputs[1]).UniqueId);
+                // the trigger time is the cue's input action 0
+                var arm = Assert.IsType<InputActionCmdEventArgs>(function.Inputs[2]);
+                Assert.Equal(0, arm.InputActionIndex);
+                Assert.True(Assert.IsType<InputActionCmdDataSetEnabled>(arm.Data).Enabled);
             }
             finally
             {

@@ -4,15 +4,17 @@ namespace PRIRORA.ViewModel.CueAutomation
     using System.Collections.Generic;
     using System.Linq;
     using PRIRORA.NetworkTypes;
+    using PRIRORA.NetworkTypes.InputActionLib;
     using PRIRORA.NetworkTypes.TimecodeLib;
     using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// The automation screen's cue navigator display ("Cue Navigator Display"): keeps the cue list the
     /// audio server shows and the progress of the current cue, and sends the cue commands (select, fire,
-    /// delete, copy, move, rename, renumber, group, notes, auto transition) to the function.
+    /// delete, copy, move, rename, renumber, group, notes, auto transition, trigger time) to the function.
     /// </summary>
-    public class CueNavigatorDisplayViewModel : AssignerControlViewModel, IUpdatesCueInformation, IUpdatesCueAutoTransition, IReportsCueList
+    public class CueNavigatorDisplayViewModel : AssignerControlViewModel, IUpdatesCueInformation, IUpdatesCueAutoTransition, IReportsCueList,
+                                               IUpdatesCueTriggerTime
     {
         private CueNavigatorValueEventArgs m_cueListParams;
         private int m_currentProgressCueId;
@@ -181,6 +183,27 @@ namespace PRIRORA.ViewModel.CueAutomation
         {
             if (SelectedCueId.HasValue)
                 Send(new SetCueTransitionTimeValueEventArgs(SelectedCueId.Value, autoTransitionTime));
+        }
+
+        /// <summary>The trigger time is the selected cue's input action 0.</summary>
+        private const int TriggerTimeInputActionIndex = 0;
+
+        public void SetTriggerTime(TimecodeInputActionEventArgs triggerTime)
+        {
+            if (SelectedCueId.HasValue)
+                Send(new InputActionCmdEventArgs(SelectedCueId.Value, TriggerTimeInputActionIndex, new InputActionCmdDataSet(triggerTime)));
+        }
+
+        public void SetTriggerTimeOneShot(bool oneShot)
+        {
+            if (SelectedCueId.HasValue)
+                Send(new InputActionCmdEventArgs(SelectedCueId.Value, TriggerTimeInputActionIndex, new InputActionCmdDataSetOneShot(oneShot)));
+        }
+
+        public void SetTriggerTimeEnable(bool enable)
+        {
+            if (SelectedCueId.HasValue)
+                Send(new InputActionCmdEventArgs(SelectedCueId.Value, TriggerTimeInputActionIndex, new InputActionCmdDataSetEnabled(enable)));
         }
     }
 }
