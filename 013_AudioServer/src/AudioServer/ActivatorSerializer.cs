@@ -11,7 +11,7 @@ namespace AudioServer
         /// default name.
         /// </summary>
         public static readonly NameValueEventArgs handlerHeaderAndreasonCount =
-            new NameValueEventArgs(NameEditStatus.NONE,
+            new NameValueEventArgs(NameEditStatus.Default,
                 string.Empty);
 
         private static readonly string[] inputLegends = {"Name", "Input Name"};

@@ -36,12 +36,12 @@ namespace AudioServer
 			bool windowCount = CurrentBoolValue.BoolValue;
 			// When enabled the dependent control accepts input; when disabled it becomes
 			// read-only.
-			rootReasonAndreasonCount.GenericAssignerFunction.SetInputValidity(windowCount ? InputValidity.ContextUnnecessary : InputValidity.ReadOnly, true);
+			rootReasonAndreasonCount.GenericAssignerFunction.SetInputValidity(windowCount ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			if (!windowCount)
 			{
 				// Disabling also forces the dependent value to false, so it never stays on while
 				// locked.
-				rootReasonAndreasonCount.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.GroupOperation);
+				rootReasonAndreasonCount.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
 			}
 		}
 	} // }}}

@@ -26,14 +26,14 @@ namespace AudioServer
 		// Event that is trggered whenever one of the parameters of this manager is changed.
 		public event EventHandler firstPath;
 
-		public BookmarkType(int maxBlocks, string name, LedColourType ledColour = LedColourType.Static)
+		public BookmarkType(int maxBlocks, string name, LedColourType ledColour = LedColourType.NotSet)
 		{
 			this.maxBlocks = maxBlocks;
 
-			maxBlocksFunction = new ReadonlyIntAssignerFunction(name + "MaxBlocks", AssignerRegularity.Single, 0, 0, maxBlocks, ledColour);
+			maxBlocksFunction = new ReadonlyIntAssignerFunction(name + "MaxBlocks", AssignerRegularity.PerConsole, 0, 0, maxBlocks, ledColour);
 			UpdateMaxBlocksDisplay();
 
-			numBlocksFunction = new ReadonlyIntAssignerFunction(name + "NumBlocks", AssignerRegularity.Single, 0, 0, 0, ledColour);
+			numBlocksFunction = new ReadonlyIntAssignerFunction(name + "NumBlocks", AssignerRegularity.PerConsole, 0, 0, 0, ledColour);
 		}
 
 		private void RaiseChanged()
@@ -73,7 +73,7 @@ namespace AudioServer
 			// Setting this to OutOfRange disables the associated nudge so no new value can be set
 			// while the maximum is set to int.MaxValue.
 
-			maxBlocksFunction.SetOutputValidity(maxBlocks == int.MaxValue ? OutputValidity.OutOfRange : OutputValidity.RangeIsValid);
+			maxBlocksFunction.SetOutputValidity(maxBlocks == int.MaxValue ? OutputValidity.OutputInvalid : OutputValidity.OutputValid);
 			maxBlocksFunction.SendToDisplays(new IntValueEventArgs(maxBlocks));
 		}
 

@@ -19,9 +19,9 @@ namespace AudioServer
 		readonly Action<AssignerRegularity, int> valueHandler;
 		
 		public ConnectionHelper (string name, AssignerRegularity regularity, int regular, int index, Action<AssignerRegularity, int> handler)
-			: base (name, regularity, regular, index, DisplayAs.Channel,
-				null, InputValidity.Valid, OutputValidity.Dummy, DisplayUnits.None,
-				LedColourType.Grey, true)
+			: base (name, regularity, regular, index, DisplayAs.DisplayAsInt,
+				null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown,
+				LedColourType.White, true)
 		{ 
             valueHandler = handler;
 			AddLegend("LisaSelectedPath");

@@ -14,7 +14,7 @@ namespace AudioServer
         private static readonly SeverityTraceSource Log =
             new SeverityTraceSource("RealSettingsFunction", SourceLevels.Information);
 
-        private static readonly AssignerRegularity Regularity = AssignerRegularity.LocalNetworkAdapter;
+        private static readonly AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         private static readonly int Regular = 0;
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace AudioServer
             {
                 // There is no integer check here, so a console value such as 18.5 is passed on as
                 // given.
-                SetValue(new RealValueEventArgs(num), false, FunctionNewValueOrigin.InternalCalculation);
+                SetValue(new RealValueEventArgs(num), false, FunctionNewValueOrigin.Unknown);
             }
             else
             {
@@ -41,17 +41,17 @@ namespace AudioServer
             }
         }
 
-        public NetworkContext(string name, string[] legends, RealValueEventArgs initialValue, double minimum, double maximum, DisplayAs displayAs, CmdLevel cmdLevel = null, GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.SpillSetting)
+        public NetworkContext(string name, string[] legends, RealValueEventArgs initialValue, double minimum, double maximum, DisplayAs displayAs, CmdLevel cmdLevel = null, GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.ShowfileStorage)
             : base(initialValue, minimum, maximum, double.NaN, double.NaN, false)
         {
             // Uses a plain knob assigner rather than a restricted-input one, and otherwise the
             // same regularity, storage and grouping as TemplateStream.
             SetFunctions(
                 new KnobGenericAssignerFunction(name, Regularity, Regular, 0, displayAs, legends, this,
-                    false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Integer,
-                    KnobGenericAssignerFunction.LinkBehaviour.FollowAvailableKnob),
+                    false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto),
                 GenericFunctionResources.MakeGenericStorage(storageClass, this, Regularity,
-                    GenericStorageProjectItemType.Global, FileStorageCategory.None, AutoSection.Unknown),
+                    GenericStorageProjectItemType.Misc, FileStorageCategory.Misc, AutoSection.NotSet),
                 new NoGenericGrouping(this));
             // The console command is added only when a command level is supplied.
             if (cmdLevel != null)

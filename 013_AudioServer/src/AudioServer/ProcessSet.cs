@@ -31,7 +31,7 @@ namespace AudioServer
  
 			// Saved as a separate file, with its memento type listed for LZ4 data contract
 			// serialization.
-			client.AddProjectItem(projectItem, MementoSerializationScheme.SeparateFile, false);
+			client.AddProjectItem(projectItem, MementoSerializationScheme.DataContractLz4, false);
 			client.AddDataContractLz4Serialization(projectItem, new List<Type> { projectItem.ProjectMementoType }, null);
 		}
 	}

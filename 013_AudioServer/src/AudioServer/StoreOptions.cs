@@ -12,8 +12,8 @@ namespace AudioServer
             int regular,
             int index, string[] legends, ActivatorSerializer owner) :
             base(name, regularity, regular, index,
-                DisplayAs.LETTERS_AND_NUMBERS_OR_SYMBOLS,
-                legends, owner, DisplayUnits.NORMAL)
+                DisplayAs.DisplayAsString,
+                legends, owner, DisplayUnits.DisplayUnitsUnknown)
         {
             this.owner = owner;
         }
@@ -31,7 +31,7 @@ namespace AudioServer
                     ? ActivatorSerializer.handlerHeaderAndreasonCount
                     : new
                         NameValueEventArgs(
-                            NameEditStatus.VALUE, textVal.TxtValue);
+                            NameEditStatus.User, textVal.TxtValue);
             }
 
             ignoreAction = true;
@@ -46,7 +46,7 @@ namespace AudioServer
             {
                 // An unedited name shows the owner's generated name rather than the stored empty
                 // string.
-                return nameValue.LongNameEditStatus == NameEditStatus.NONE
+                return nameValue.LongNameEditStatus == NameEditStatus.Default
                     ? new TextValueEventArgs(owner.RemoveToolbox)
                     : new TextValueEventArgs(nameValue.LongName);
             }

@@ -10,22 +10,22 @@ namespace AudioServer
     /// </summary>
     internal class TemplateStream : RestrictedInputIntRealGenericFunction
     {
-        private static readonly AssignerRegularity Regularity = AssignerRegularity.LocalNetworkAdapter;
+        private static readonly AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         private static readonly int Regular = 0;
 
         public TemplateStream(string name, string[] legends, RealValueEventArgs initialValue, double minimum,
-            double maximum, DisplayAs displayAs = DisplayAs.Integer, CmdLevel cmdLevel = null,
-            GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.SpillSetting)
+            double maximum, DisplayAs displayAs = DisplayAs.DisplayAsInt, CmdLevel cmdLevel = null,
+            GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.ShowfileStorage)
             : base(initialValue, minimum, maximum, null, double.NaN, double.NaN)
         {
             // Registers a knob assigner, global storage and no grouping, all under the local
             // network adapter regularity with regular 0.
             SetFunctions(
                 new RestrictedInputKnobGenericAssignerFunction(name, Regularity, Regular, 0, displayAs, legends, this,
-                    false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Integer,
-                    KnobGenericAssignerFunction.LinkBehaviour.FollowAvailableKnob),
+                    false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto),
                 GenericFunctionResources.MakeGenericStorage(storageClass, this, Regularity,
-                    GenericStorageProjectItemType.Global, FileStorageCategory.None, AutoSection.Unknown),
+                    GenericStorageProjectItemType.Misc, FileStorageCategory.Misc, AutoSection.NotSet),
                 new NoGenericGrouping(this));
             // Without a command level the setting can be changed only from the panel; no console
             // command is added.
@@ -56,7 +56,7 @@ namespace AudioServer
 
                 // The console value goes through the same SetValue path as panel changes, so the
                 // base class range limits still apply.
-                SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.InternalCalculation);
+                SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
             }
             else
             {

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -17,12 +17,12 @@ namespace AudioServer
     {
         private static readonly SeverityTraceSource managerList = new SeverityTraceSource("BoolSettingsFunction", SourceLevels.Information);
 
-        public ViewLoader(string nameToken, string[] reasonCount, BoolValueEventArgs syncObjectLength, CmdLevel activeKeywords = null, GenericFunctionStorageClass activeNames = GenericFunctionStorageClass.FileStorage, AssignerRegularity colorEnabled = AssignerRegularity.No)
+        public ViewLoader(string nameToken, string[] reasonCount, BoolValueEventArgs syncObjectLength, CmdLevel activeKeywords = null, GenericFunctionStorageClass activeNames = GenericFunctionStorageClass.ShowfileStorage, AssignerRegularity colorEnabled = AssignerRegularity.PerConsole)
             : base(syncObjectLength, false)
         {
             SetFunctions(new SwitchGenericAssignerFunction(nameToken, colorEnabled, 0, 0, reasonCount, this),
                 GenericFunctionResources.MakeGenericStorage(activeNames, this, colorEnabled,
-                    GenericStorageProjectItemType.ApplicationSettings), new NoGenericGrouping(this));
+                    GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
 
             if (activeKeywords != null)
             {
@@ -45,7 +45,7 @@ namespace AudioServer
             // a message.
             if (nameToken.GetBoolValueForArgument("value", out newValue))
             {
-                SetValue(new BoolValueEventArgs(newValue));
+                SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newValue));
             }
             else
             {
