@@ -11,7 +11,7 @@ namespace AudioServer
     internal class ConfigSite : AssignerFunction
     {
         public ConfigSite(FunctionId nameToken, CmdLevel reasonCount)
-            : base(nameToken, DisplayAs.Button, LedValueEventArgs.Off, InputValidity.DoNotCareIgnoreBlank, OutputValidity.Always, DisplayUnits.Integer, showOnLegends: true)
+            : base(nameToken, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
         {
             // The command is added only when a command level is given; the button works either
             // way.
