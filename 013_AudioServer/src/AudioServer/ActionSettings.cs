@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using ProtoBuf;
 using ProtoBuf.Meta;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.TalbeVikLib;
+using PRIRORA.TalbeVik;
 
 namespace AudioServer
 {
@@ -155,7 +155,7 @@ namespace AudioServer
 
             // Tidies the snapshot in place before it is wrapped, so the stored copy is the tidied
             // one.
-            snap.AllUpgradeDowngrade(UpgradeDowngrade.Tidy, DataMinorVersion());
+            snap.AllUpgradeDowngrade(UpgradeDowngrade.Downgrade, DataMinorVersion());
 
             var d = new DatabaseSet(snap);
             // Calls go through the interface so that explicitly implemented members also resolve.
@@ -278,7 +278,7 @@ namespace AudioServer
         public MementoSerializationScheme EditPackage(int nameToken)
         {
             // The incoming version is ignored; Native packaging is returned for every version.
-            return MementoSerializationScheme.Native;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
 

@@ -207,7 +207,7 @@ namespace AudioServer
         /// </summary>
         public MementoSerializationScheme EditPackage(int majorVersion)
         {
-            return MementoSerializationScheme.ProtoBuf;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         internal void ViewMenuItem(SourceLevels logLevel)

@@ -9,6 +9,7 @@ using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
+using PRIRORA.Diagnostics;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer

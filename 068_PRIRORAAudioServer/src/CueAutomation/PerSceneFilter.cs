@@ -789,7 +789,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 UpdateOnFilterChanged();
         }
 
-        protected internal void SetRegularRegularitySectionRecall(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? recall)
+        public void SetRegularRegularitySectionRecall(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? recall)
         {
             if (SilentSetRegularRegularitySection(FilterPage.Recall, regular, regularity, autoSection, recall))
                 UpdateOnFilterChanged();
@@ -1225,7 +1225,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
 
 // ReSharper disable CSharpWarnings::CS1591
-        internal void Show(AssignerRegularity showReg)
+        public void Show(AssignerRegularity showReg)
 // ReSharper restore CSharpWarnings::CS1591
         {
             // Column widths come from the longest enum names, so labels line up across both enums.

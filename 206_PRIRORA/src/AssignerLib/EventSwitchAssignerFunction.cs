@@ -67,6 +67,15 @@ namespace PRIRORA.AssignerLib
 		}
 
 		/// <summary>
+		/// Construct the class with a base colour for its LED (the cue navigator's Preview switch).
+		/// </summary>
+		public EventSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, Action<SwitchValueEventArgs> inputAction, LedStatus? initialStatus, LedColourType baseColour)
+			: this(name, regularity, regular, index, legends, (function, e) => inputAction(e), initialStatus)
+		{
+			SetBaseColour(baseColour, false);
+		}
+
+		/// <summary>
 		/// The action is assigned only after the base constructor has finished.
 		/// </summary>
 		public Action<EventSwitchAssignerFunction, SwitchValueEventArgs> InputAction { get; set; }

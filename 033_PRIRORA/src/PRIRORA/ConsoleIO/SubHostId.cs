@@ -43,5 +43,7 @@ namespace PRIRORA.ConsoleIO {
 		ExternalMidi = 35,
 		SignalSwitcher = 36,
 		VirtualGpio = 37,
+		SyncCardTriggerInputs = 38,
+		SyncCardTriggerOutputs = 39,
 	}
 }

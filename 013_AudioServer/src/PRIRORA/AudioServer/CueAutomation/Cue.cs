@@ -442,6 +442,22 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
 
         /// <summary>
+        /// The routable trigger destination of the cue's input action at the index (the navigator's input action list).
+        /// </summary>
+        public ITriggerSignalDest AddCommand(PRIRORA.NetworkTypes.InputActionLib.InputActionEventArgs setting, int index)
+        {
+            return inputActions.GetRoutableDest(index);
+        }
+
+        /// <summary>
+        /// The routable trigger source of the cue's output action at the index (the navigator's output action list).
+        /// </summary>
+        public ITriggerSelriFen AddCommand(PRIRORA.NetworkTypes.OutputActionLib.OutputActionEventArgs setting, int index)
+        {
+            return outputActions.GetRoutableSource(index);
+        }
+
+        /// <summary>
         /// Initial Scene
         /// </summary>
         private Scene scene;

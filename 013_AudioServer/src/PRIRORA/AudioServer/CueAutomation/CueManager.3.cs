@@ -583,7 +583,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                             int selUniqueId = nextPropStore[CleanServer].UniqueId;
 
-                            this.ExtractAttr(cue);
+                            this.NavigateDatabase(cue);
                             nextPropStore.Remove(cue);
 
                             int? targetIndex = this.FindIndexByUniqueId(currUniqueId);
@@ -737,7 +737,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                     }
 
-                    this.InformDsp(dupCue);
+                    this.InsertConfig(dupCue);
 
                     // Only move the index forward, so multiple duplicates in order will be placed above/below correctly, and don't now try to insert before in the wrong order.
                     if (targetAtUniqueIdIndex != null)

@@ -539,7 +539,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			GpiCollection triggerGpis = new GpiCollection();
 			triggerGpis.AddGpi(new Gpi(gpinum, Gpi.State.RisingEdge));
 
-			GpioInputActionEventArgs triggerArgs = new GpioInputActionEventArgs(triggerGpis, true);
+			GpioInputActionEventArgs triggerArgs = new GpioInputActionEventArgs(triggerGpis, true, false);
 			InputActionCmdEventArgs triggerCmd = new InputActionCmdEventArgs(this.BuildBookmark, idx, new InputActionCmdDataSet(triggerArgs));
 			ExecuteInputActionCmd(triggerCmd);
 		}

@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			if (cue != null) {
 				// Re-registers by unique id rather than by index, so the cue is found even if list
 				// positions change in between.
-				LoadBitmap(cue.UniqueId, newTc); // Re-register the changed cue.
+				UpdateCueAutoTransitionTime(cue.UniqueId, newTc); // Re-register the changed cue.
 			} else {
 				Console.WriteLine("Cue at index {0} not found.", idx);
 			}
@@ -134,7 +134,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 		private void ConnectOutline() {
 			// All fields below are read under the read lock so the printed settings come from one
 			// consistent moment.
-			using (PRIRORA.UtilsLib.ReaderWriterLockSlimExtensions.Read(childFilter, "SettingsCmd")) {
+			using (PRIRORA.UtilsLib.ReaderWriterLockSlimExternsions.Read(childFilter, "SettingsCmd")) {
 				Console.WriteLine("Cue Manager Settings:");
 				Console.WriteLine("Cue list length .......... {0}", nextPropStore.Count);
 				Console.WriteLine("Current cue idx .......... {0}", Uncheck);
@@ -262,7 +262,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 		private void RebuildConnection() {
 			int idx;
 			Singleton<Interp>.Instance.GetInt(out idx);
-			ExtractDomain(idx);
+			DeleteCue(idx);
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			// The single index is wrapped in a list because the disarm routine works on a set of
 			// cues.
-			DisposeDockingPane(new List<int> { idx }, idx2);
+			DuplicateCue(new List<int> { idx }, idx2);
 		}
 
 		/// <summary>
@@ -496,7 +496,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 					Console.WriteLine(" regularity {0}", (AssignerRegularity) regularity);
 				}
 
-				cue.EditSymbol.Filter.RebuildAspect((AssignerRegularity) regularity);
+				cue.EditSymbol.Filter.Show((AssignerRegularity) regularity);
 			} else {
 				Console.WriteLine("Showing all Cue filters:\n");
 
@@ -504,7 +504,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 				foreach (Cue cue in nextPropStore) {
 					Console.WriteLine("Filter for Cue number {0}", x++);
 					// When listing all cues, the regularity is always NONE.
-					cue.EditSymbol.Filter.RebuildAspect(AssignerRegularity.NotSet);
+					cue.EditSymbol.Filter.Show(AssignerRegularity.NotSet);
 				}
 			}
 		}
@@ -517,9 +517,9 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			AssignerRegularity regularity;
 			// Falls back to NONE when the regularity argument is absent or cannot be parsed.
 			if (nameToken.GetEnumValueForArgument("regularity", out regularity)) {
-				addressHandle.RebuildAspect(regularity);
+				addressHandle.Show(regularity);
 			} else {
-				addressHandle.RebuildAspect(AssignerRegularity.NotSet);
+				addressHandle.Show(AssignerRegularity.NotSet);
 			}
 		}
 
@@ -577,7 +577,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			// The active flag and the armed flag are applied as two separate calls on the same
 			// template.
 			cue.EditSymbol.Filter.SetRegularRegularitySectionStore(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, active);
-			cue.EditSymbol.Filter.ExitIcon(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, armed);
+			cue.EditSymbol.Filter.SetRegularRegularitySectionRecall(itemIndex, (AssignerRegularity) regularity, (AutoSection) section, armed);
 		}
 
 		/// <summary>
@@ -604,7 +604,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
 
 			// And actually toggle the active flag of the template
 			addressHandle.SetRegularRegularitySectionStore(idx, regularity, section, active);
-			addressHandle.ExitIcon(idx, regularity, section, armed);
+			addressHandle.SetRegularRegularitySectionRecall(idx, regularity, section, armed);
 		}
 
 		/// <summary>

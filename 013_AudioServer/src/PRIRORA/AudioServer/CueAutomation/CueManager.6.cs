@@ -79,13 +79,13 @@ namespace PRIRORA.AudioServer.CueAutomation
             nextFont.Add(parentLock = new CrossfadeFilterDisplayAssignerFunction("Selected Cue Crossfade Filter", AssignerRegularity.PerConsole, 0, 0));
             // Each filter display gets its input handler straight after it is added, so that no
             // filter change from the surface is missed.
-            parentLock.InputCallback += ExtractStream;
+            parentLock.InputCallback += (sender, e) => ExtractStream(e);
             nextFont.Add(rootMessage = new CrossfadeFilterDisplayAssignerFunction("Default Crossfade Filter", AssignerRegularity.PerConsole, 0, 0));
-            rootMessage.InputCallback += DeletePage;
+            rootMessage.InputCallback += (sender, e) => DeletePage(e);
             nextFont.Add(idToken = new PerSceneFilterDisplayAssignerFunction("Selected Cue Store Recall Filter", 0, AssignerRegularity.PerConsole, 0));
-            idToken.InputCallback += UncheckTreeNode;
+            idToken.InputCallback += (sender, e) => UncheckTreeNode(e);
             nextFont.Add(activeManager = new PerSceneFilterDisplayAssignerFunction("Global Filter Fine", 0, AssignerRegularity.PerConsole, 0));
-            activeManager.InputCallback += ClearContext;
+            activeManager.InputCallback += (sender, e) => ClearContext(e);
             nextFont.Add(fontToken = new InputActionsAssignerFunction("Selected Cue Input Actions", AssignerRegularity.PerConsole, 0, 0));
             nextFont.Add(propStore = new OutputActionsAssignerFunction("Selected Cue Output Actions", AssignerRegularity.PerConsole, 0, 0));
             nextFont.Add(propStoreEnabled = new StringDisplayAssignerFunction("Selected Cue Text", AssignerRegularity.PerConsole, 0, 0, new TextValueEventArgs("Selected Cue"), new[] { "Selected Cue" }));
@@ -99,17 +99,17 @@ namespace PRIRORA.AudioServer.CueAutomation
             nextFont.Add(generatorMap = new EventEnumAssignerFunction<AutomationSceneRecallMode>("Cue Navigator Recall Mode", AssignerRegularity.PerConsole, 0, 0, TestXmlFile, ExitProcess));
             // The switches are created but not stored or added to nextFont; each one is addressed
             // by its own name and legends and lights its LED according to the dictionary mapping.
-            new EnumToSwitch<AutomationSceneRecallMode>("Cue Navigator Recall Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Recall Mode Simple", new[] { "Sim", "Simple" }, new List<AutomationSceneRecallMode> { AutomationSceneRecallMode.Simple }, new Dictionary<AutomationSceneRecallMode, LedValueEventArgs> { { AutomationSceneRecallMode.Simple, LedValueEventArgs.On }, { AutomationSceneRecallMode.RolledUp, LedValueEventArgs.Off } }, null, null, null, true, false);
+            new EnumToSwitch<AutomationSceneRecallMode>("Cue Navigator Recall Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Recall Mode Simple", new[] { "Sim", "Simple" }, new List<AutomationSceneRecallMode> { AutomationSceneRecallMode.Simple }, new Dictionary<AutomationSceneRecallMode, LedValueEventArgs> { { AutomationSceneRecallMode.Simple, LedValueEventArgs.On }, { AutomationSceneRecallMode.RolledUp, LedValueEventArgs.Off } }, AssignerFunctionLocation.Here, null, null, null, true);
             // Each mode maps to On only in its own switch and to Off in every other, so exactly
             // one switch is lit for any value of the enum.
-            new EnumToSwitch<AutomationSceneRecallMode>("Cue Navigator Recall Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Recall Mode RolledUp", new[] { "Acc", "Accumulative" }, new List<AutomationSceneRecallMode> { AutomationSceneRecallMode.RolledUp }, new Dictionary<AutomationSceneRecallMode, LedValueEventArgs> { { AutomationSceneRecallMode.Simple, LedValueEventArgs.Off }, { AutomationSceneRecallMode.RolledUp, LedValueEventArgs.On } }, null, null, null, true, false);
+            new EnumToSwitch<AutomationSceneRecallMode>("Cue Navigator Recall Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Recall Mode RolledUp", new[] { "Acc", "Accumulative" }, new List<AutomationSceneRecallMode> { AutomationSceneRecallMode.RolledUp }, new Dictionary<AutomationSceneRecallMode, LedValueEventArgs> { { AutomationSceneRecallMode.Simple, LedValueEventArgs.Off }, { AutomationSceneRecallMode.RolledUp, LedValueEventArgs.On } }, AssignerFunctionLocation.Here, null, null, null, true);
 
             nextFont.Add(fontMap = new EventEnumAssignerFunction<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, SaveGroup, FindSymbol));
             // Legends come from CueManagerModeHelper, so renaming a mode changes the text on its
             // button; every switch lists all three modes in its LED mapping.
-            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Concert", CueManagerModeHelper.ToLegends(CueManagerMode.Concert), new List<CueManagerMode> { CueManagerMode.Concert }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.On }, { CueManagerMode.Theatre, LedValueEventArgs.Off }, { CueManagerMode.Hybrid, LedValueEventArgs.Off } }, null, null, null, true, false);
-            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Theatre", CueManagerModeHelper.ToLegends(CueManagerMode.Theatre), new List<CueManagerMode> { CueManagerMode.Theatre }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.Off }, { CueManagerMode.Theatre, LedValueEventArgs.On }, { CueManagerMode.Hybrid, LedValueEventArgs.Off } }, null, null, null, true, false);
-            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Hybrid", CueManagerModeHelper.ToLegends(CueManagerMode.Hybrid), new List<CueManagerMode> { CueManagerMode.Hybrid }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.Off }, { CueManagerMode.Theatre, LedValueEventArgs.Off }, { CueManagerMode.Hybrid, LedValueEventArgs.On } }, null, null, null, true, false);
+            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Concert", CueManagerModeHelper.ToLegends(CueManagerMode.Concert), new List<CueManagerMode> { CueManagerMode.Concert }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.On }, { CueManagerMode.Theatre, LedValueEventArgs.Off }, { CueManagerMode.Hybrid, LedValueEventArgs.Off } }, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Theatre", CueManagerModeHelper.ToLegends(CueManagerMode.Theatre), new List<CueManagerMode> { CueManagerMode.Theatre }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.Off }, { CueManagerMode.Theatre, LedValueEventArgs.On }, { CueManagerMode.Hybrid, LedValueEventArgs.Off } }, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<CueManagerMode>("Cue Navigator Operation Mode", AssignerRegularity.PerConsole, 0, 0, "Cue Navigator Operation Mode Hybrid", CueManagerModeHelper.ToLegends(CueManagerMode.Hybrid), new List<CueManagerMode> { CueManagerMode.Hybrid }, new Dictionary<CueManagerMode, LedValueEventArgs> { { CueManagerMode.Concert, LedValueEventArgs.Off }, { CueManagerMode.Theatre, LedValueEventArgs.Off }, { CueManagerMode.Hybrid, LedValueEventArgs.On } }, AssignerFunctionLocation.Here, null, null, null, true);
 
 
             // Mode Name is read-only and starts with no value, so it shows nothing until a mode is

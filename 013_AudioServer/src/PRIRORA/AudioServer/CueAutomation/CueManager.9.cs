@@ -779,12 +779,12 @@ namespace PRIRORA.AudioServer.CueAutomation
 					this.OrderSymbol(true, null);
 				}
 				versionEnabled.TraceEvent(TraceEventType.Information, 0, "Recall Project");
-				this.ChangePackage();
+				this.PreviewModeStartup();
 				int tickCount3 = Environment.TickCount;
 				// The current index taken at entry is restored.
 				this.Uncheck = this.nodeList;
 				versionEnabled.TraceEvent(TraceEventType.Information, 0, "Recall Changes");
-				this.DetachMenuItem();
+				this.PreviewModeLoadEnd();
 				int tickCount4 = Environment.TickCount;
 				// Only an exit via Home reselects the cue chosen during preview.
 				// PreviewSelectedCueId must be read before generatorCount is reset below.

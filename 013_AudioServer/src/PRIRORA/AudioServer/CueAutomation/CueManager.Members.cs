@@ -57,12 +57,166 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
 
         /// <summary>
-        /// Wakes the automation thread, which checks at once whether the filters in force are still
-        /// those the current cue needs, rather than at its next 20 ms pass.
+        /// Wakes the change thread (the console's "CHECK": "Trigger the check for changes thread"),
+        /// which then checks the current cue for pending changes.
         /// </summary>
         private void ViewSymbol()
         {
-            managerToken.Set();
+            changesToCheck.Set();
+        }
+
+        private readonly System.Threading.AutoResetEvent changesToCheck = new System.Threading.AutoResetEvent(false);
+
+        /// <summary>
+        /// The pending changes to the current cue that are not stored to it, or null when there are none.
+        /// </summary>
+        private Snapshots.Snapshot EnableContext()
+        {
+            return sessionID;
+        }
+
+        /// <summary>
+        /// Waits, at most the fire's wait, for a running auto store to end; the change thread runs at
+        /// the highest priority meanwhile. A timeout is only traced.
+        /// </summary>
+        private void ReduceAction()
+        {
+            System.Threading.ThreadPriority? originalPriority = null;
+            try
+            {
+                if (containerAvailable == null)
+                    return;
+
+                originalPriority = containerAvailable.Priority;
+                containerAvailable.Priority = System.Threading.ThreadPriority.Highest;
+                var startTime = System.Environment.TickCount;
+                while (_autoIncrement)
+                {
+                    if (System.Environment.TickCount > startTime + previousQuery)
+                    {
+                        _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "WaitForAutoStore: Timed out waiting for Auto Store to complete.");
+                        return;
+                    }
+                    System.Threading.Thread.Sleep(10);
+                }
+            }
+            finally
+            {
+                if (originalPriority != null)
+                    containerAvailable.Priority = originalPriority.Value;
+            }
+        }
+
+        /// <summary>
+        /// The change thread: woken by ViewSymbol, it checks the current cue for pending changes
+        /// unless a fire, a project load or clear, a cancelled fire or the exit from preview is under
+        /// way (then it wakes itself for a later pass), and sleeps the fire's wait after each pass.
+        /// </summary>
+        private void CleanPackage()
+        {
+            try
+            {
+                while (!LifetimeManagement.ApplicationIsShuttingDown)
+                {
+                    changesToCheck.WaitOne();
+                    if (!ClearDialog() && !dataPosition && !reasonHandle && !generatorInstance)
+                    {
+                        CheckPendingChanges();
+                    }
+                    else
+                    {
+                        changesToCheck.Set();
+                    }
+
+                    System.Threading.Thread.Sleep(previousQuery);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "AutomationCheckForChangesThread exits with error: {0}", ex);
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
+                    throw;
+            }
+        }
+
+        /// <summary>
+        /// With auto store on and the current cue editable, pending changes are stored to the cue
+        /// (SearchView); otherwise they are kept as the changes snapshot, and in the press mode of group
+        /// edit the changes made since the press are told apart.
+        /// </summary>
+        private void CheckPendingChanges()
+        {
+            _trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Checking for changes");
+
+            if (DisconnectSymbol && CloneDockingPane(CurrentCue))
+            {
+                if (!ClearDialog() && !reasonHandle)
+                {
+                    sessionID = null;
+                    if (Singleton<global::AudioServer.MenuItemType>.Instance.RebuildVector(childAddress))
+                    {
+                        _autoIncrement = true;
+                        if (!ClearDialog() && !reasonHandle)
+                        {
+                            SearchView();
+                        }
+                        _autoIncrement = false;
+                    }
+                }
+            }
+            else
+            {
+                if (AllocateForm || Singleton<global::AudioServer.MenuItemType>.Instance.RebuildVector(childAddress))
+                {
+                    var changes = new Snapshots.Snapshot();
+                    Singleton<global::AudioServer.MenuItemType>.Instance.CopyMethod(changes, childAddress);
+                    sessionID = changes.NumMementos > 0 ? changes : null;
+                }
+                else
+                {
+                    sessionID = null;
+                }
+
+                if (UncheckBuilder() && _groupEditMode == GroupEditMode.PendingChangesFromPress && sessionID != null)
+                {
+                    if (_pendingChangesFromPress != null)
+                    {
+                        var changesFromPress = (Snapshots.Snapshot)sessionID.Clone();
+                        changesFromPress.Subtract(_pendingChangesFromPress, null);
+                        _currentCueEnables = changesFromPress.NumMementos > 0;
+                    }
+                }
+                else
+                {
+                    _currentCueEnables = false;
+                }
+            }
+
+            AllocateForm = sessionID != null && sessionID.NumMementos > 0;
+            BatchBuildPartition(ItemsToUpdate.CurrentCueHasChanges);
+        }
+
+        /// <summary>
+        /// A removed cue's last step, run on a pool thread: its child project item leaves the cue list item.
+        /// </summary>
+        private class PluginEventArgs
+        {
+            public CueManager manager;
+            public Cue cue;
+
+            public void CheckComponent()
+            {
+                try
+                {
+                    manager._cueDataChanged.SearchDeployment(cue.UniqueId);
+                }
+                catch (System.Exception exception)
+                {
+                    manager._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "RetireOldCue: {0}", exception);
+                    if (ProcessUtil.UnhandledExceptionsTerminateProcess)
+                        throw;
+                }
+            }
         }
 
         /// <summary>

@@ -105,6 +105,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         private CFrameRate uri;
         private global::AudioServer.PreviewProjectSnapshotProjectItem outputSet;
         private global::AudioServer.ChangesSnapshotProjectItem handlerPosition;
+        private global::AudioServer.FormOptions FilterSummary;
+        private global::AudioServer.ActionSettings Notes;
         private ProjectItemMemento reasonLength;
         private ProjectItemMemento rootVersion;
 

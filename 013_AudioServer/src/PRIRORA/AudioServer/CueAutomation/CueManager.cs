@@ -672,7 +672,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         CueIdForScene = _cueIdBeforeNewCue,
                         FilterType = TemplateManager.Scene
                     });
-                    Singleton<MenuItemType>.Instance.CloseOutline(newCue.EditSymbol);
+                    Singleton<MenuItemType>.Instance.CloseOutline(newCue.EditSymbol, null);
 
                     // With auto renumber on, the whole list is renumbered sequentially after the
                     // insert, which replaces the in-between number just assigned.
@@ -794,7 +794,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         if (!UncheckBuilder() || (_groupEditMode == GroupEditMode.PendingChangesFromPress && !_currentCueEnables && !_autoIncrement))
                         {
                             //simple store of current cue
-                            Singleton<MenuItemType>.Instance.NavigateTeltanex(_cues[_currentCueIndex].EditSymbol);
+                            Singleton<MenuItemType>.Instance.NavigateTeltanex(_cues[_currentCueIndex].EditSymbol, null);
                             _cueDataChanged.BatchBuildRegistry(CurrentCueId);
                         }
                         else
@@ -919,7 +919,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             _trace.TraceEvent(TraceEventType.Information, 0, "Storing project snapshot...");
 
             var lockLessUtilVerification = new Snapshot();
-            Singleton<MenuItemType>.Instance.BatchBuildDockingPane(lockLessUtilVerification, CheckUtilityPanel);
+            Singleton<MenuItemType>.Instance.BatchBuildDockingPane(lockLessUtilVerification, lineEnabled);
 
             if (_trace.Switch.ShouldTrace(TraceEventType.Verbose))
             {
