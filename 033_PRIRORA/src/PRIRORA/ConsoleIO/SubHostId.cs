@@ -43,7 +43,5 @@ namespace PRIRORA.ConsoleIO {
 		ExternalMidi = 35,
 		SignalSwitcher = 36,
 		VirtualGpio = 37,
-		SyncCardTriggerInputs = 38,
-		SyncCardTriggerOutputs = 39,
 	}
 }

@@ -18,8 +18,6 @@ namespace PRIRORA.SolraLor
         Timecode = 1 << 5,
         Metering = 1 << 6,
         Data = 1 << 7,
-        TriggerFromPort = 1 << 8,
-        TriggerToPort = 1 << 9,
         All = Audio | Midi | Gpio | Control | Video | Timecode | Metering | Data,
     }
 }
