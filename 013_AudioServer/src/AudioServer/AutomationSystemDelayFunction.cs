@@ -18,9 +18,9 @@ namespace AudioServer
             : base(new RealValueEventArgs(MinimumDelay), MinimumDelay, MaximumDelay, double.NaN, double.NaN, false)
         {
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.EditSystemDelay, legends, this, false, ScaleType.Linear, double.NaN, double.NaN,
-                                                         1.0, DisplayUnits.Samples, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1.0),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.AutomationSystem), new NoGenericGrouping(this));
+                                                         DisplayAs.DisplayAsDelay, legends, this, false, ScaleType.Linear, double.NaN, double.NaN,
+                                                         1.0, DisplayUnits.DisplayUnitsFrames, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1.0),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DynamicAutomation), new NoGenericGrouping(this));
         }
 
         public event System.EventHandler DelayChanged;

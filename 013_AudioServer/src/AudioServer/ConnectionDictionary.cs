@@ -8,8 +8,8 @@ namespace AudioServer
         public ConnectionDictionary(string name, AssignerRegularity regularity, int index,
             int subIndex, double defaultValue, double minimum, double maximum,
             string[] legends)
-            : base(name, regularity, index, subIndex, DisplayAs.BigFont, defaultValue,
-                minimum, maximum, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.IncDec)
+            : base(name, regularity, index, subIndex, DisplayAs.DisplayAsReal, defaultValue,
+                minimum, maximum, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid)
         {
             AddLegends(legends);
         }

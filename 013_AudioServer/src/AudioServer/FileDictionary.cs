@@ -31,7 +31,7 @@ namespace AudioServer
 				new KnobGenericAssignerFunction(
 					name, regularity, index,
 					subIndex,
-					DisplayAs.Integer,
+					DisplayAs.DisplayAsInt,
 					StandardLegends.ModDepthMidLegends,
 					this),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),

@@ -14,9 +14,9 @@ namespace AudioServer
         /// A console-level press button with connected input and output.
         /// </summary>
         public ImportLicenceAssignerFunction()
-            : base("ImportLicence", AssignerRegularity.Console, 0, 0,
-                   DisplayAs.PressToTest, null, InputValidity.Connected, OutputValidity.Connected,
-                   DisplayUnits.Boolean, LedColourType.Off, true)
+            : base("ImportLicence", AssignerRegularity.PerConsole, 0, 0,
+                   DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                   DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -33,13 +33,13 @@ namespace AudioServer
             {
                 // The LED lights on press and the import runs once per press; PressEnd only turns
                 // the LED off.
-                case SwitchEventType.PressStart:
+                case SwitchEventType.Press:
                     this.SendToDisplays(LedValueEventArgs.On);
 
                     Singleton<LicenceManager>.Instance.ImportLicenceDetailsData();
 
                     return;
-                case SwitchEventType.PressEnd:
+                case SwitchEventType.Release:
                     this.SendToDisplays(LedValueEventArgs.Off);
                     break;
             }

@@ -18,7 +18,7 @@ namespace AudioServer
 		/// <param name="peripheralNumber">Peripheral number.</param>
 		/// <param name="functionNumber">Function number.</param>
 		/// <param name="legends">Names to display on the LEDs.</param>
-		public LineDesigner(string name, AssignerRegularity group, int peripheralNumber, int functionNumber, string[] legends) : base(name, group, peripheralNumber, functionNumber, DisplayAs.NormalLed, null, InputValidity.Normal, OutputValidity.Normal, DisplayUnits.None, LedColourType.Red, true)
+		public LineDesigner(string name, AssignerRegularity group, int peripheralNumber, int functionNumber, string[] legends) : base(name, group, peripheralNumber, functionNumber, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
 		{
 			// The legends label the LED states of this on/off switch.
 			AddLegends(legends);

@@ -29,7 +29,7 @@ namespace AudioServer
                 new KnobGenericAssignerFunction(
                     name, regularity, index,
                     subIndex,
-                    DisplayAs.Integer,
+                    DisplayAs.DisplayAsInt,
                     StandardLegends.FxMixLegends,
                     this),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),

@@ -10,8 +10,8 @@ namespace AudioServer
     {
         public NetworkSerializer(string name,
             AssignerRegularity regularity, int index, int subIndex)
-            : base(name, regularity, index, subIndex, DisplayAs.ExtractAlgo, null,
-                InputValidity.None, OutputValidity.IndexedOnly)
+            : base(name, regularity, index, subIndex, DisplayAs.DisplayAsEnum, null,
+                InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
         }
 

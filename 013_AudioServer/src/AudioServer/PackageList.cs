@@ -19,7 +19,7 @@ namespace AudioServer
         /// Constructor.
         /// </summary>
         public PackageList(string name, AssignerRegularity id, int min, int max, GenericFunction genericFunction)
-                : base(name, id, min, max, DisplayAs.Frmt, Labels, genericFunction, DisplayUnits.Latched)
+                : base(name, id, min, max, DisplayAs.DisplayAsFormat, Labels, genericFunction, DisplayUnits.DisplayUnitsUnknown)
         {
         }
 

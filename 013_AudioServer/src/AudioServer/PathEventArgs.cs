@@ -19,9 +19,9 @@ namespace AudioServer
 
         public PathEventArgs(string assignerName, AssignerRegularity assignerGroup, int assignerBlock, int assignerResource, double frequency)
             : base(assignerName, assignerGroup, assignerBlock, assignerResource,
-                   DisplayAs.DA_Detent, null, // no display - just send on labels
-                   InputValidity.IV_Local, OutputValidity.OV_NetworkAndLocal, 
-                   DisplayUnits.DU_Q_REAL, LedColourType.LC_OFF)
+                   DisplayAs.DisplayAsNothing, null, // no display - just send on labels
+                   InputValidity.InputValid, OutputValidity.OutputValid, 
+                   DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(legends);
 

@@ -11,7 +11,7 @@ namespace AudioServer
     {
         public QueueFactory(string name, AssignerRegularity regularity, int regular, int subIndex, LoudnessMeterSettingsValueEventArgs settings)
 
-            : base(name, regularity, regular, subIndex, DisplayAs.TextUnits, settings, InputValidity.Link, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
+            : base(name, regularity, regular, subIndex, DisplayAs.DisplayAsString, settings, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
         }
 

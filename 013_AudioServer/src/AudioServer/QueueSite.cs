@@ -19,8 +19,8 @@ namespace AudioServer
         private readonly BoolSettingFunction[] settings;
 
         public QueueSite(string name, AssignerRegularity regularity, int channel, int slot, string[] legends, System.Collections.Generic.IEnumerable<BoolSettingFunction> settings)
-            : base(name, regularity, channel, slot, DisplayAs.SinglePolarity,
-            null, InputValidity.InputJustSwitchValue, OutputValidity.OutputJustLed, DisplayUnits.Db,LedColourType.LedDirect)
+            : base(name, regularity, channel, slot, DisplayAs.DisplayAsSwitch,
+            null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,LedColourType.NotSet)
         {
             AddLegends(legends);
 
@@ -41,13 +41,13 @@ namespace AudioServer
             {
                 // Both Down and DoubleClick clear everything, so a double press acts the same as a
                 // single one.
-                if (switchArgs.SwitchValue == SwitchEventType.Down || switchArgs.SwitchValue == SwitchEventType.DoubleClick)
+                if (switchArgs.SwitchValue == SwitchEventType.Press || switchArgs.SwitchValue == SwitchEventType.Press)
                 {
                     foreach (var setting in settings)
                     {
                         // Each cleared setting raises SettingChanged, which refreshes the LED once
                         // per setting.
-                        setting.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Offline);
+                        setting.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                     }
                 }
             }

@@ -23,7 +23,7 @@ namespace AudioServer
 
         public ReferenceProvider(string name, AssignerRegularity regularity, int channel, int index,
             Action start, Action stop)
-            : base(name, regularity, channel, index, DisplayAs.ButtonPopup, LedValueEventArgs.Off)
+            : base(name, regularity, channel, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
             AddLegends(Legends);
 
@@ -49,7 +49,7 @@ namespace AudioServer
 
                 // Push toggles, using the LED as the running state, so the LED must track start
                 // and stop for this to alternate.
-                if (switchValue.SwitchValue == SwitchEventType.Push)
+                if (switchValue.SwitchValue == SwitchEventType.Press)
                 {
                     if (AttachBuilder == LedStatus.Off)
                     {

@@ -33,7 +33,7 @@ namespace AudioServer
       m_Parent = parent;
 
       SetFunctions(new KnobGenericAssignerFunction(functionName, channelType, deviceId, instanceNumber,
-      /*Display as*/ DisplayAs.IccValue,
+      /*Display as*/ DisplayAs.DisplayAsReal,
       /*Display as show (chars)*/ StandardLegends.ModRateHighLegends,
       /*This function*/this,
       /*Use title suffix*/ false,

@@ -27,8 +27,8 @@ namespace AudioServer
         public SymbolHelper(string token, AssignerRegularity feedRegularity, int feedOrder,
             int customOrder, int targetOrder, int blockInputCount)
             : base(token, feedRegularity, feedOrder, customOrder,
-                DisplayAs.AudioProcessing, null, InputValidity.None, OutputValidity.AudioSourceDependent,
-                DisplayUnits.BooleanValue, LedColourType.Grayscale)
+                DisplayAs.DisplayAsNothing, null, InputValidity.InputInvalid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             _blockInputMeterListOffset = targetOrder;
             _blockInputCount = blockInputCount;

@@ -30,7 +30,7 @@ namespace AudioServer
 				new KnobGenericAssignerFunction(
 					name, regularity, index,
 					subIndex,
-					DisplayAs.Integer,
+					DisplayAs.DisplayAsInt,
 					StandardLegends.ModDepthLowLegends,
 					this),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),

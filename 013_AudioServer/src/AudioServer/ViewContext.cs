@@ -24,11 +24,11 @@ namespace AudioServer
             regularity,
             regular,
             index,
-            DisplayAs.Switcher,
+            DisplayAs.DisplayAsSwitch,
             null,
-            InputValidity.InputToSwitcher,
-            OutputValidity.Normal,
-            DisplayUnits.General,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
             LedColourType.Green)
         {
             base.AddLegends(legends);
@@ -52,7 +52,7 @@ namespace AudioServer
 
                 // Only the Up and Release switch events clear the settings; other switch events
                 // and other input types do nothing.
-                if (switchArgs.SwitchValue == SwitchEventType.Up ||
+                if (switchArgs.SwitchValue == SwitchEventType.Release ||
                     switchArgs.SwitchValue == SwitchEventType.Release)
                 {
                     // Release all toggles

@@ -24,7 +24,7 @@ namespace AudioServer
 
             // Plain snapshot and link grouping, so linked channels take the same absolute value.
             SetFunctions(
-                      new KnobGenericAssignerFunction(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.NumericInteger3, StandardLegends.MeterReleaseLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Created, KnobGenericAssignerFunction.LinkBehaviour.LimitRelativeValueRange),
+                      new KnobGenericAssignerFunction(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.DisplayAsInt, StandardLegends.MeterReleaseLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset),
                       new SnapshotStorageGenericStorage(this, captionDisposed.AutoSection),
                       new LinkToMasterSlaveGenericGrouping(this)
                       );

@@ -189,7 +189,7 @@ namespace AudioServer
     /// Each function is created and stored here, with its name unique per block number. The update
     /// methods read these fields, so they must all be set before any hardware update happens.
     /// </summary>
-    public XmlFileStack(AssignerRegularity blockRegularity, int blockNumber, AutoSection blockSect, LedColourType blockColour = LedColourType.Mix)
+    public XmlFileStack(AssignerRegularity blockRegularity, int blockNumber, AutoSection blockSect, LedColourType blockColour = LedColourType.NotSet)
       : base(blockRegularity, blockNumber, blockSect, blockColour, false, false)
     {
       StoreFunction(m_Mix = new MemoryStream("ChorusBandSplitMix", blockNumber, blockRegularity, 0, this));

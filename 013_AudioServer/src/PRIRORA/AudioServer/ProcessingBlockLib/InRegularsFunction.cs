@@ -15,9 +15,9 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
         public InRegularsFunction(string name, AssignerRegularity regularity, int regular, int index, AssignerRegularity targetRegularity, bool subtractiveMode = false, bool initialInState = false) :
             base(name, regularity, regular, index,
-        DisplayAs.RegularsList, null,
-        InputValidity.InputToRegular, OutputValidity.Normal,
-        DisplayUnits.General, LedColourType.Green)
+        DisplayAs.DisplayAsIntList, null,
+        InputValidity.InputValid, OutputValidity.OutputValid,
+        DisplayUnits.DisplayUnitsUnknown, LedColourType.Green)
         {
             this.subtractiveMode = subtractiveMode;
             this.targetRegularity = targetRegularity;

@@ -15,7 +15,7 @@ namespace PRIRORA.AudioServer.Settings
         /// <param name="regular">The regular. </param>
         /// <param name="index">The index. </param>
         public GpiStatesFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.GpiSignals, null, InputValidity.ValueIn, OutputValidity.InputValueValid, DisplayUnits.None, LedColourType.Green, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsGpoStates, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             // Redisplays the GPO destination states each time the registry reports a change.
             GpiSignalDestRegistry.Instance.StatesChanged += this.GpiSignalDestRegistryOnStatesChanged;

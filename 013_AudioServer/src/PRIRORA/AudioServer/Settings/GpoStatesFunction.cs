@@ -15,7 +15,7 @@ namespace PRIRORA.AudioServer.Settings
         /// <param name="regular">The regular. </param>
         /// <param name="index">The index. </param>
         public GpoStatesFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.GpioSignals, null, InputValidity.ValueIn, OutputValidity.InputValueValid, DisplayUnits.None, LedColourType.Green, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsGpiStates, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             // Redisplays the GPI source states each time the source registry reports a change.
             GpiSelriFenRegistry.Instance.StatesChanged += this.GpiSignalRegistryOnStatesChanged;

@@ -22,7 +22,7 @@ namespace PRIRORA.AudioServer.Settings
             , string shortLegend
             , GenericFunction genFunc
         ) :
-        base(name, regularity, regular, index, DisplayAs.Generic, new[] { shortLegend }, genFunc, DisplayUnits.Unknown)
+        base(name, regularity, regular, index, DisplayAs.DisplayAsEnum, new[] { shortLegend }, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
         }
         //----------------------------------------------------------------------------------------------------------
