@@ -23,7 +23,7 @@ namespace AudioServer
     {
       // Storage and grouping use factors, so linked rate knobs scale in proportion.
       SetFunctions(new KnobGenericAssignerFunction(functionName, channelType, deviceId, instanceNumber,
-      /*Display as*/ DisplayAs.IccValue,
+      /*Display as*/ DisplayAs.DisplayAsReal,
       /*Display as show (chars)*/StandardLegends.ModRateLegends,
       /*This function*/ this,
       /*Use title suffix*/ false,

@@ -28,7 +28,7 @@ namespace AudioServer
       // Storage and grouping use offsets, so linked mix knobs move by the same amount rather than
       // in proportion.
       SetFunctions(new KnobGenericAssignerFunction(functionName, channelType, deviceId, instanceNumber,
-      /*Display as*/DisplayAs.IccPercent,
+      /*Display as*/DisplayAs.DisplayAsPercent,
       /*Display as show (chars)*/StandardLegends.FxMixLegends,
       /*This function*/this),
       /*generic storage*/new OffsetRealSnapshotStorageGenericStorage(this, (parent).AutoSection),

@@ -25,7 +25,7 @@ namespace AudioServer
             // finds a block to call.
             this.reasonInitialized = activeNames;
             this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.RealDashboardKnob, nextUri, this, false),
+                    DisplayAs.DisplayAsReal, nextUri, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -18,7 +18,7 @@ namespace AudioServer
     {
       m_Parent = parent;
       SetFunctions(new KnobGenericAssignerFunction(functionName, channelType, deviceId, instanceNumber,
-      /*Display as*/DisplayAs.IccPercent,
+      /*Display as*/DisplayAs.DisplayAsPercent,
       /*Display as show (chars)*/StandardLegends.ModDepthLegends,
       /*This function*/this),
       /*generic storage*/new OffsetRealSnapshotStorageGenericStorage(this, (parent).AutoSection),

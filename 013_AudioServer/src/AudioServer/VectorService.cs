@@ -22,7 +22,7 @@ namespace AudioServer
             : base(optionsToken, 0.0, 100.0, double.NaN, double.NaN, false)
         {
             this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.RealDashboardKnob, nextUri, this, false),
+                    DisplayAs.DisplayAsReal, nextUri, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
 
