@@ -25,12 +25,12 @@ namespace AudioServer
         public AspectEventArgs()
         {
             // include the invalid downmix
-            this.adjustmentSizeMap.Add(PannerDownmix.None, XyPanner.DefaultPannerFolddownParams);
+            this.adjustmentSizeMap.Add(PannerDownmix.SystemDefault, XyPanner.DefaultPannerFolddownParams);
             // None is skipped here because it was already added; adding it again would throw on
             // the duplicate key.
             foreach (PannerDownmix downmix in Enum.GetValues(typeof(PannerDownmix)))
             {
-                if (downmix == PannerDownmix.None)
+                if (downmix == PannerDownmix.SystemDefault)
                 {
                     // skip this
                     continue;

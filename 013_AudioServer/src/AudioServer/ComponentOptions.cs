@@ -13,7 +13,7 @@ namespace AudioServer
         /// </summary>
         public ComponentOptions(AssignerRegularity regularity,
              int regular, AutoSection autoSection)
-           : base(regularity, regular, autoSection, LedColourType.Off, false, false )
+           : base(regularity, regular, autoSection, LedColourType.NotSet, false, false )
         {
             StoreFunction(ralvodorFunction = new BuilderSerializer("PathRalvodor", regularity, regular, 0,
                 new TextValueEventArgs(""), this));

@@ -10,7 +10,7 @@ namespace AudioServer
         /// SN3D is the starting value for new instances and the value the base class is built from.
         /// </summary>
         public static readonly EnumValueEventArgs<AmbisonicsNormalisation> optionsToken
-            = new EnumValueEventArgs<AmbisonicsNormalisation>(AmbisonicsNormalisation.SN3D);
+            = EnumValueEventArgs<AmbisonicsNormalisation>.GetEnumValueEventArgs(AmbisonicsNormalisation.SemiNormalised3D);
 
         private readonly RegistryEventArgs parent;
 
@@ -26,7 +26,7 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsNormalisation>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, colorEnabled), new LinkToMasterSlaveGenericGrouping(this));
         }
 

@@ -18,10 +18,10 @@ namespace AudioServer
         public static readonly StereoChannelMonoMode[] activeReasonAndreasonCount = (StereoChannelMonoMode[])Enum.GetValues(typeof(StereoChannelMonoMode));
         private readonly TextFileToken owner;
         private static readonly string[] Legends = { "Mono", "Mono Mode"};
-        private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = new EnumValueEventArgs<StereoChannelMonoMode>(StereoChannelMonoMode.AMono);
+        private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = EnumValueEventArgs<StereoChannelMonoMode>.GetEnumValueEventArgs(StereoChannelMonoMode.MonoOff);
         public ProjectSettings(string functionName, AssignerRegularity regularity, int regular, int instance, TextFileToken owner) : base(DefaultValue, activeReasonAndreasonCount)
         {
-            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<StereoChannelMonoMode>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.Enum), new SnapshotStorageGenericStorage(this, owner.EnableDockingPane.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<StereoChannelMonoMode>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, owner.EnableDockingPane.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
             this.owner = owner;
         }
         /// <summary>

@@ -54,7 +54,7 @@ namespace AudioServer
 
         public ToolboxLayout(string name, AssignerRegularity regularity, int regular, int subIndex, BuilderSerializer owner)
            : base(name, regularity, regular, subIndex,
-            DisplayAs.Text, new string[] { "EyeC" }, owner, DisplayUnits.Select)
+            DisplayAs.DisplayAsString, new string[] { "EyeC" }, owner, DisplayUnits.DisplayUnitsUnknown)
         {
             this.function = owner;
         }

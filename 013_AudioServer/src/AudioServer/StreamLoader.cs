@@ -10,7 +10,7 @@ namespace AudioServer
         /// SID is the starting input ordering for new instances.
         /// </summary>
         public static readonly EnumValueEventArgs<AmbisonicsComponentOrdering> optionsToken
-            = new EnumValueEventArgs<AmbisonicsComponentOrdering>(AmbisonicsComponentOrdering.SID);
+            = EnumValueEventArgs<AmbisonicsComponentOrdering>.GetEnumValueEventArgs(AmbisonicsComponentOrdering.AmbisonicChannelNumber);
 
         private readonly RegistryEventArgs parent;
 
@@ -26,7 +26,7 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsComponentOrdering>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, colorEnabled), new LinkToMasterSlaveGenericGrouping(this));
         }
 

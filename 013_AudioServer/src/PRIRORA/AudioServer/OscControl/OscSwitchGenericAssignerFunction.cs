@@ -26,7 +26,7 @@ namespace PRIRORA.AudioServer.OscControl
             {
                 // Only Boolean and Int32 are accepted; any other type falls back to None, and
                 // AssignerAction then ignores every action.
-                if ((value == ParameterType.Boolean) || (value == ParameterType.Int32))
+                if ((value == ParameterType.ToggleSwitch) || (value == ParameterType.IntegerParameter))
                 {
                     userDataHandle = value;
                 }
@@ -45,14 +45,14 @@ namespace PRIRORA.AudioServer.OscControl
                                                       out bool ignoreAction)
         {
             // Int32 leaves press handling, and the ignoreAction flag, entirely to the base class.
-            if (ParameterType == ParameterType.Int32)
+            if (ParameterType == ParameterType.IntegerParameter)
             {
                 return base.AssignerAction(currentDisplayValue, currentUngroupedValue, linkedRawInputVal, out ignoreAction);
             }
 
             ignoreAction = false;
 
-            if (ParameterType == ParameterType.Boolean)
+            if (ParameterType == ParameterType.ToggleSwitch)
             {
                 if (linkedRawInputVal is SwitchValueEventArgs switchValueArgs)
                 {
@@ -60,11 +60,11 @@ namespace PRIRORA.AudioServer.OscControl
                     {
                         // Reset is treated as a press and GenFuncReset as a release, so each reset
                         // drives a definite on or off value.
-                        case SwitchEventType.Reset:
-                        case SwitchEventType.OnPress:
+                        case SwitchEventType.Off:
+                        case SwitchEventType.Press:
                             return BoolValueEventArgs.True;
-                        case SwitchEventType.GenFuncReset:
-                        case SwitchEventType.OnRelease:
+                        case SwitchEventType.On:
+                        case SwitchEventType.Release:
                             return BoolValueEventArgs.False;
                     }
                 }
