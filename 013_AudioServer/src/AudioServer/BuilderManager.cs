@@ -1,7 +1,6 @@
 namespace AudioServer
 {
     using PRIRORA.AudioServer.Common.AudioUtils;
-    using PRIRORA.AutomationUpdateTransform.AutomationLib.ModuleData.Automation.PersistentData;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes.Enums;
     using PRIRORA.UtilsLib;
@@ -17,7 +16,7 @@ namespace AudioServer
         {
             // Gains come from the Rec709 fold-down parameters only; other downmix types are not
             // used here.
-            this.defaultXyPannerLogic = new DefaultXyPannerLogic(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Rec709));
+            this.defaultXyPannerLogic = new DefaultXyPannerLogic(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Alternate));
         }
 
         /// <summary>
