@@ -25,7 +25,7 @@ namespace AudioServer
         public AddinSite(PRIRORA.NetworkTypes.AssignerRegularity regularity, int instance,
             IEnumerable<PRIRORA.ConsoleRouting.NamedRoutePoint> routePoints) : base(
             regularity, instance,
-            PRIRORA.NetworkTypes.AutoSection.OfflineStatus,
+            PRIRORA.NetworkTypes.AutoSection.InputRoute,
             0)
         {
             // Checked before the server is built, because the server is given these points.

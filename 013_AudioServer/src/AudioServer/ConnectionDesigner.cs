@@ -9,8 +9,8 @@ namespace AudioServer
   internal class ConnectionDesigner
     : ProcessingBlock
   {
-    public ConnectionDesigner(AssignerRegularity regularity, int regular, LedColourType colour = LedColourType.NoColour)
-      : base(regularity, regular, AutoSection.None, colour)
+    public ConnectionDesigner(AssignerRegularity regularity, int regular, LedColourType colour = LedColourType.NotSet)
+      : base(regularity, regular, AutoSection.NotSet, colour)
     {
     }
   }

@@ -41,16 +41,16 @@ namespace AudioServer
                 byte value = (byte)intValue.Value;
                 switch (dawControlMessage)
                 {
-                    case DawControlMessage.LeftMeterLevel:
+                    case DawControlMessage.MetersLeft:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.ReplacePage(leftSlot, value);
                         break;
-                    case DawControlMessage.RightMeterLevel:
+                    case DawControlMessage.MetersRight:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.ReplacePage(rightSlot, value);
                         break;
-                    case DawControlMessage.LeftMeterPeak:
+                    case DawControlMessage.MeterPeakHoldLeft:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.UpdateStub(leftSlot, value);
                         break;
-                    case DawControlMessage.RightMeterPeak:
+                    case DawControlMessage.MeterPeakHoldRight:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.UpdateStub(rightSlot, value);
                         break;
                 }
@@ -64,10 +64,10 @@ namespace AudioServer
             {
                 switch (dawControlMessage)
                 {
-                    case DawControlMessage.LeftMeterOverload:
+                    case DawControlMessage.MeterOverloadLeft:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.InsertEmulator(leftSlot, boolValue.Value);
                         break;
-                    case DawControlMessage.RightMeterOverload:
+                    case DawControlMessage.MeterOverloadRight:
                         ServerTable.InsertEmulator.DawMeterManager.DawMeterDataCollator.InsertEmulator(rightSlot, boolValue.Value);
                         break;
                 }

@@ -14,7 +14,7 @@ namespace AudioServer
     {
         public DialogList(string assignerName, AssignerRegularity regularity, int ctrlId, int blockIndex)
             : base(
-            assignerName, regularity, ctrlId, blockIndex, OscDeviceType.PrimaryCheckpoint, null)
+            assignerName, regularity, ctrlId, blockIndex, OscDeviceType.None, null)
         {
         }
 

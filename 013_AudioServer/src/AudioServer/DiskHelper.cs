@@ -25,7 +25,7 @@ namespace AudioServer
         /// <summary>
         /// Initializes a new instance of the <see cref="DiskHelper"/> class.
         /// </summary>
-        public DiskHelper() : base("Console Config In Progress", AssignerRegularity.Special, 0, 0, DisplayAs.Object, PRIRORA.NetworkTypes.LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NumericNotSpecified, LedColourType.NotSpecified, true)
+        public DiskHelper() : base("Console Config In Progress", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, PRIRORA.NetworkTypes.LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -60,7 +60,7 @@ namespace AudioServer
             SwitchValueEventArgs switchValueEventArgs = e as SwitchValueEventArgs;
             if (switchValueEventArgs != null)
             {
-                if (switchValueEventArgs.SwitchValue == SwitchEventType.Pressed)
+                if (switchValueEventArgs.SwitchValue == SwitchEventType.Press)
                 {
                     //Start
                     Trace.TraceEvent(TraceEventType.Information, 0, "Console Config Begins.");
@@ -70,7 +70,7 @@ namespace AudioServer
                     this.OnConfigStateChanged(SymbolInfo.Started);
                     this.SendToDisplays(PRIRORA.NetworkTypes.LedValueEventArgs.On);
                 }
-                else if (switchValueEventArgs.SwitchValue == SwitchEventType.Released)
+                else if (switchValueEventArgs.SwitchValue == SwitchEventType.Release)
                 {
                     //End
                     if (this.configInProgress)

@@ -18,15 +18,15 @@ namespace AudioServer
         public IconHelper()
             : base(
                 "TestHarnessForceLicenceExpiry", 
-                AssignerRegularity.OneToMany,
+                AssignerRegularity.PerConsole,
                 0, 
                 0, 
-                DisplayAs.PushButton,
+                DisplayAs.DisplayAsSwitch,
                 null, 
-                InputValidity.Pulsed, 
-                OutputValidity.NoOutput,
-                DisplayUnits.NoUnits,
-                LedColourType.Default,
+                InputValidity.InputValid, 
+                OutputValidity.OutputInvalid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
         }

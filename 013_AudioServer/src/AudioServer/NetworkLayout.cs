@@ -19,7 +19,7 @@ namespace AudioServer
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular,
                     index, legends, this),
-                new SnapshotStorageGenericStorage(this, AutoSection.UTILITY),
+                new SnapshotStorageGenericStorage(this, AutoSection.Monitor),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
 

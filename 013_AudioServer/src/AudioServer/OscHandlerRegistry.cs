@@ -93,7 +93,7 @@ namespace AudioServer
 		private static Func<string, string> GetGetterAddressModifier(OscDeviceType deviceType)
 		{
 			// Only Lisa1 gets a modifier; a null return tells callers to skip getter handlers.
-			return deviceType == OscDeviceType.Lisa1
+			return deviceType == OscDeviceType.Lisa
 				? PRIRORA.OscControl.Assigner.LisaOscProtocol.GetterAddressModifier
 				: null;
 		}

@@ -26,7 +26,7 @@ namespace AudioServer
         /// <param name="additionalSourcePoints">Optional further collection of routable points</param>
         public SolutionType(AssignerRegularity regularity, int instance, IEnumerable<NamedRoutePoint> dspSourcePoints,
             IEnumerable<NamedRoutePoint> externalSourcePoints, IEnumerable<NamedRoutePoint> additionalSourcePoints = null) : base(regularity,
-            instance, AutoSection.OfflineStatus, 0)
+            instance, AutoSection.InputRoute, 0)
         {
             // Group awareness is set up before the server is created, so Slaves can list slave
             // blocks.

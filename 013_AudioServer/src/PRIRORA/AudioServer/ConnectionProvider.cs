@@ -31,8 +31,8 @@ namespace PRIRORA.AudioServer
         /// A simple constructor.
         /// </summary>
         public ConnectionProvider()
-            : base("Console Config In Progress", AssignerRegularity.TwoStop | AssignerRegularity.Discrete, 0, 0, DisplayAs.PushButton, LedValueEventArgs.Off,
-                   InputValidity.ValueNeedsSetting, OutputValidity.ValueNeedsSetting, DisplayUnits.Digital,
+            : base("Console Config In Progress", AssignerRegularity.PerConsole | AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off,
+                   InputValidity.InputValidUnknown, OutputValidity.OutputValidUnknown, DisplayUnits.DisplayUnitsUnknown,
                    LedColourType.Red, true)
         {
         }
@@ -110,7 +110,7 @@ namespace PRIRORA.AudioServer
             // Other switch values have no effect.
             switch (switchEvent.SwitchValue)
             {
-                case SwitchEventType.Pushed:
+                case SwitchEventType.Press:
                     managerID.TraceEvent(TraceEventType.Information, 0,
                                          "Console Config Begins.");
                     // There is no nesting count. A second Pushed without a Released raises
@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer
                     ToggleEmulator(SymbolResolver.activeSession);
                     SendToDisplays(LedValueEventArgs.On);
                     break;
-                case SwitchEventType.Released:
+                case SwitchEventType.Release:
                     // Completion is raised only after a matching Pushed, so a stray Released never
                     // announces an end that did not begin.
                     if (parentOutput)

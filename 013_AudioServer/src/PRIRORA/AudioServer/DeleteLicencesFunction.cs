@@ -2,6 +2,7 @@ using System.Diagnostics;
 using PRIRORA.AudioServer.LicenceManager;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -14,8 +15,8 @@ namespace PRIRORA.AudioServer
     internal class DeleteLicencesFunction : AssignerFunction
     {
         public DeleteLicencesFunction()
-            : base("DeleteLicences", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.LICENCE_DETAILS_LIST, null,
-                  InputValidity.OPTIONAL, OutputValidity.MANDATORY, DisplayUnits.NONE, LedColourType.Default, true)
+            : base("DeleteLicences", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsLicenceDetails, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

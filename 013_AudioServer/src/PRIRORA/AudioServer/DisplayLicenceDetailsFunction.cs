@@ -3,6 +3,7 @@ using System.Diagnostics;
 using PRIRORA.AudioServer.LicenceManager;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -14,8 +15,8 @@ namespace PRIRORA.AudioServer
         /// Output-only function: displays are fed from the manager's query event, not from Input.
         /// </summary>
         public DisplayLicenceDetailsFunction(LicenceManager.LicenceManager manager)
-               : base("DisplayLicenceDetails", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.LICENCE_DETAILS_LIST, null,
-                  InputValidity.MANDATORY, OutputValidity.OPTIONAL, DisplayUnits.NONE, LedColourType.Default, true)
+               : base("DisplayLicenceDetails", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsLicenceDetails, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // The handler is never removed, so the manager holds this function alive for its own
             // lifetime.

@@ -20,8 +20,8 @@ namespace PRIRORA.AudioServer
         private const string LicenceTextsZipFileName = "LicenceTexts.zip";
 
         public ExportOpenSourceLicenceZipFunction()
-            : base("ExportOpenSourceLicenceZip", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.SWITCH, null,
-                  InputValidity.OPTIONAL, OutputValidity.OPTIONAL, DisplayUnits.NONE, LedColourType.Default, true)
+            : base("ExportOpenSourceLicenceZip", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -45,7 +45,7 @@ namespace PRIRORA.AudioServer
                 var drive = DriveInfo.GetDrives().FirstOrDefault((DriveInfo candidate) => candidate.DriveType == DriveType.Removable && candidate.IsReady);
                 if (drive == null)
                 {
-                    Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.Error, "Licence Texts Export", "No removable drives found"));
+                    Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.UserPrompt, "Licence Texts Export", "No removable drives found"));
                     Log.TraceEvent(TraceEventType.Error, 0, "No removable drives found.");
                     return;
                 }
@@ -68,13 +68,13 @@ namespace PRIRORA.AudioServer
 
                 File.Copy(sourcePath, destinationPath);
                 // Success is also reported with an Error-type dialog.
-                Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.Error, "Licence Texts Export", "License texts export finished."));
+                Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.UserPrompt, "Licence Texts Export", "License texts export finished."));
             }
             catch (Exception exception)
             {
                 // Every exception shows the same "device not ready" text, even a missing source
                 // zip; the real exception is only in the log.
-                Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.Error, "Licence Texts Export", "License texts export failed: device not ready"));
+                Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(DataTransferFunctions.OrderResource(DialogType.UserPrompt, "Licence Texts Export", "License texts export failed: device not ready"));
                 Log.TraceEvent(TraceEventType.Error, 0, "Failed to export licence texts information with {0}", new object[1] { exception });
             }
         }

@@ -11,8 +11,8 @@ namespace PRIRORA.AudioServer
     internal class ImportLicenceFunction : AssignerFunction
     {
         public ImportLicenceFunction()
-            : base("ImportLicence", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.SWITCH, null,
-                  InputValidity.OPTIONAL, OutputValidity.OPTIONAL, DisplayUnits.NONE, LedColourType.Default, true)
+            : base("ImportLicence", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -28,7 +28,7 @@ namespace PRIRORA.AudioServer
             {
                 case SwitchEventType.On:
                     SendToDisplays(LedValueEventArgs.On);
-                    Singleton<LicenceManager.LicenceManager>.Instance.GenerateTemplate();
+                    Singleton<LicenceManager.LicenceManager>.Instance.ImportLicenceDetailsData();
                     break;
 
                 case SwitchEventType.Off:

@@ -2,6 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.LicenceManager;
 using PRIRORA.NetworkTypes;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer
@@ -12,8 +13,8 @@ namespace PRIRORA.AudioServer
     internal class LicensedFeaturesFunction : AssignerFunction
     {
         public LicensedFeaturesFunction(LicenceManager.LicenceManager manager)
-               : base("LicensedFeatures", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.LICENSED_FEATURES, null,
-                  InputValidity.MANDATORY, OutputValidity.OPTIONAL, DisplayUnits.NONE, LedColourType.Default, true)
+               : base("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsLicenceFeatures, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // Subscription is never removed; the manager keeps this instance reachable.
             manager.handlerEnabled += OnLicensedFeaturesChanged;

@@ -124,7 +124,7 @@ namespace PRIRORA.AudioServer.AccessControl
                     {
                         // Slots are assumed to be numbered from Min up to Count with no gaps. Any
                         // slot in that range that has no entry throws KeyNotFoundException.
-                        for (var index = AssignerRegularityHelper.Min(AssignerRegularity.Fpp);
+                        for (var index = AssignerRegularityHelper.Min(AssignerRegularity.PerLocalAutomatedSurface);
                              index <= LocalCurrentMappedAccessLevels.Count;
                              index++)
                         {
@@ -139,7 +139,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
                     lock (remoteMappingSync)
                     {
-                        for (int index = AssignerRegularityHelper.Min(AssignerRegularity.RemoteFpp);
+                        for (int index = AssignerRegularityHelper.Min(AssignerRegularity.PerRemoteAutomatedSurface);
                              index <= RemoteCurrentMappedAccessLevels.Count;
                              index++)
                         {
@@ -382,7 +382,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
                 lock (localMappingSync)
                 {
-                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.Fpp); index <= AssignerRegularityHelper.Max(AssignerRegularity.Fpp); index++)
+                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.PerLocalAutomatedSurface); index <= AssignerRegularityHelper.Max(AssignerRegularity.PerLocalAutomatedSurface); index++)
                     {
                         LocalCurrentMappedAccessLevels.Add(index, defaultLevel);
                     }
@@ -415,7 +415,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
                 lock (localMappingSync)
                 {
-                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.Fpp); index <= LocalCurrentMappedAccessLevels.Count; index++)
+                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.PerLocalAutomatedSurface); index <= LocalCurrentMappedAccessLevels.Count; index++)
                     {
                         if (newAccessControlLevels.TryGetValue(LocalCurrentMappedAccessLevels[index].Id, out var detail))
                         {
@@ -430,7 +430,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
                 lock (remoteMappingSync)
                 {
-                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.RemoteFpp); index <= RemoteCurrentMappedAccessLevels.Count; index++)
+                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.PerRemoteAutomatedSurface); index <= RemoteCurrentMappedAccessLevels.Count; index++)
                     {
                         if (newAccessControlLevels.TryGetValue(RemoteCurrentMappedAccessLevels[index].Id, out var detail))
                         {
@@ -492,7 +492,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
                 lock (remoteMappingSync)
                 {
-                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.RemoteFpp); index <= AssignerRegularityHelper.Max(AssignerRegularity.RemoteFpp); index++)
+                    for (int index = AssignerRegularityHelper.Min(AssignerRegularity.PerRemoteAutomatedSurface); index <= AssignerRegularityHelper.Max(AssignerRegularity.PerRemoteAutomatedSurface); index++)
                     {
                         RemoteCurrentMappedAccessLevels.Add(index, defaultLevel);
                     }

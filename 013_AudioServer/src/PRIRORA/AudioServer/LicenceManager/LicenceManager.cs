@@ -64,6 +64,16 @@ namespace PRIRORA.AudioServer.LicenceManager
         }
 
         /// <summary>
+        /// Deletes the licences the details list names (deleteMode "Individual": the ones chosen on the display): none is
+        /// held.
+        /// </summary>
+        public void OrderMenu(LicenceDetailsListValueEventArgs licences, string deleteMode)
+        {
+            s_trace.TraceEvent(TraceEventType.Warning, 0, "No licence is held to delete ({0}).", deleteMode);
+            Publish();
+        }
+
+        /// <summary>
         /// Publishes the licensed features (none) and the licence details (none).
         /// </summary>
         private void Publish()

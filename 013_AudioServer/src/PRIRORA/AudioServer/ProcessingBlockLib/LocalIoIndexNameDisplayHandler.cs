@@ -12,9 +12,9 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             string result;
             switch (subHost)
             {
-                case SubHostID.AssignerAssignerPrimary:
-                case SubHostID.AssignerAutomationPrimary:
-                case SubHostID.AssignerAssignerSecondary:
+                case SubHostID.Aux:
+                case SubHostID.Stem:
+                case SubHostID.MixMinus:
 
                     // For these subhosts a plain output is implied, so callers omit it when the
                     // result is empty.
@@ -31,7 +31,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                     }
                     break;
                 // Unlike the other subhosts, the console primary shows outputs explicitly as "Op".
-                case SubHostID.AssignerConsolePrimary:
+                case SubHostID.Channel:
                     if (ioIndexName.Equals("Output"))
                     {
                         result = "Op";
@@ -49,7 +49,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                     }
                     break;
 
-                case SubHostID.AssignerPowerPrimary:
+                case SubHostID.Master:
                     if (ioIndexName.Equals("Output"))
                     {
                         result = string.Empty;
@@ -68,7 +68,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                     }
                     break;
 
-                case SubHostID.AssignerStudioPrimary:
+                case SubHostID.DryChannel:
                     if (ioIndexName.Equals("Output"))
                     {
                         result = string.Empty;
@@ -86,7 +86,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                     }
                     break;
 
-                case SubHostID.AssignerPowerSecondary:
+                case SubHostID.MonitorSection:
                     // Substring replace, so "Insert Return" becomes "Ins Return".
                     result = ioIndexName.Replace("Insert", "Ins");
                     break;

@@ -60,9 +60,9 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             PriroraAssert.Assert(!string.IsNullOrEmpty(functionName));
             // A dormant automatic control is bound to the named function only to receive its
             // display changes.
-            var activeControl = new AssignerLib.AutoEventAssignerControl("Automatic", AssignerRegularity.AssignerDormant, 0, 0);
+            var activeControl = new AssignerLib.AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             activeControl.DisplayChanged += displayChangedHandler;
-            AssignerLib.Assigner.TheAssigner.AssignByName(activeControl, functionName, regularity, regular, 0, AssignerFunctionLocation.WorkspaceOutputEnd);
+            AssignerLib.Assigner.TheAssigner.AssignByName(activeControl, functionName, regularity, regular, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -75,11 +75,11 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
             switch (ChannelSource)
             {
-                case ChannelSource.ChannelSourceA:
+                case ChannelSource.A:
                     lock (readFloatsLock)
                         activeNames = new List<DomainDisplayNames>(readFloats);
                     break;
-                case ChannelSource.ChannelSourceB:
+                case ChannelSource.B:
                     lock (writeFloatsLock)
                     {
                         activeNames = new List<DomainDisplayNames>(writeFloats);

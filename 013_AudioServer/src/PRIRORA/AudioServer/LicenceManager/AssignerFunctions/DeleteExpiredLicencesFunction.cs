@@ -11,9 +11,9 @@ namespace PRIRORA.AudioServer.LicenceManager.AssignerFunctions
     public class DeleteExpiredLicencesFunction : AssignerFunction
     {
         public DeleteExpiredLicencesFunction()
-            : base("DeleteExpiredLicences", AssignerRegularity.DEFAULT,
-                  AssignerRegularityHelper.Min(AssignerRegularity.DEFAULT), 0, DisplayAs.SWITCH, null,
-                  InputValidity.OPTIONAL, OutputValidity.MANDATORY, DisplayUnits.NONE, LedColourType.Default, true)
+            : base("DeleteExpiredLicences", AssignerRegularity.PerConsole,
+                  AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, DisplayAs.DisplayAsSwitch, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

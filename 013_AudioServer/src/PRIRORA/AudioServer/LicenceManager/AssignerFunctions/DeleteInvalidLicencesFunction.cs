@@ -11,9 +11,9 @@ namespace PRIRORA.AudioServer.LicenceManager.AssignerFunctions
     public class DeleteInvalidLicencesFunction : AssignerFunction
     {
         public DeleteInvalidLicencesFunction()
-            : base("DeleteInvalidLicences", AssignerRegularity.DEFAULT,
-                  AssignerRegularityHelper.Min(AssignerRegularity.DEFAULT), 0, DisplayAs.SWITCH, null,
-                  InputValidity.OPTIONAL, OutputValidity.MANDATORY, DisplayUnits.NONE, LedColourType.Default, true)
+            : base("DeleteInvalidLicences", AssignerRegularity.PerConsole,
+                  AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, DisplayAs.DisplayAsSwitch, null,
+                  InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
