@@ -1,12 +1,9 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Net;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.ConsoleIO;
-using PRIRORA.ConsoleIO.PersistentStorageISTDeclarations;
-using PRIRORA.ExternalControlLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.Severity;
@@ -72,9 +69,9 @@ namespace AudioServer
         private static void ClosePartition(string titles, AssignerRegularity currentKeywords, int firstRegularity, EventHandler<ValueEventArgs> userMode)
         {
             PriroraAssert.Assert(!string.IsNullOrEmpty(titles));
-            AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.RemoteSurfaceInput, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl.DisplayChanged += userMode;
-            Assigner.TheAssigner.AssignByName(autoEventAssignerControl, titles, currentKeywords, firstRegularity, 0, AssignerFunctionLocation.RemoteHwControl);
+            Assigner.TheAssigner.AssignByName(autoEventAssignerControl, titles, currentKeywords, firstRegularity, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -87,13 +84,13 @@ namespace AudioServer
             List<DomainDisplayNames> list = null;
             switch (ChannelSource)
             {
-                case ChannelSource.InputA:
+                case ChannelSource.A:
                     lock (userMode)
                     {
                         list = new List<DomainDisplayNames>(firstRegularity);
                         break;
                     }
-                case ChannelSource.InputB:
+                case ChannelSource.B:
                     lock (mcifKeywords)
                     {
                         list = new List<DomainDisplayNames>(prevKeywords);

@@ -1,9 +1,7 @@
 using System;
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioServer.ScreenIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using PRIRORA.AudioEngineLib.ProcessingBlockLib.IOBlockLib;
  
  
 namespace PRIRORA.AudioServer.IO
@@ -50,7 +48,7 @@ namespace PRIRORA.AudioServer.IO
  
 		static SnapshotRecallStateReporter()
 		{
-			snapshotRecallStateFunction = new ReadonlyBoolAssignerFunction("SnapshotRecallState", AssignerRegularity.ApplicationTypeBoard, 0, 0, BoolValueEventArgs.False, null);
+			snapshotRecallStateFunction = new ReadonlyBoolAssignerFunction("SnapshotRecallState", AssignerRegularity.PerConsole, 0, 0, BoolValueEventArgs.False, null);
 			Singleton<global::AudioServer.MenuItemType>.Instance.firstColor += OnSnapshotRecallStarting;
 			Singleton<global::AudioServer.MenuItemType>.Instance.fontPosition += OnSnapshotRecallCompleted;
 		}
