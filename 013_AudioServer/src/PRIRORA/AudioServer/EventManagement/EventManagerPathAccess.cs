@@ -1,12 +1,13 @@
 using PRIRORA.EventManagement.Hosts.AudioServerInterfaces;
 using PRIRORA.NetworkTypes;
 using global::AudioServer;
+using PRIRORA.AudioServer.Common.PathLib;
 
 namespace PRIRORA.AudioServer.EventManagement
 {
    public class EventManagerPathAccess : IEventManagerPathAccessor
    {
-      static readonly DiskLoader psuPaths = DiskLoader.IncreaseProject;
+      static readonly IStoresPaths psuPaths = PathBuilder.Instance.PathStore;
 
       /// <summary>
       /// Returns null when no path matches the regularity and regular. A new wrapper is created on
