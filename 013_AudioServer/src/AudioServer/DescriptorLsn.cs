@@ -182,11 +182,11 @@ namespace AudioServer
   /// </summary>
   class ViewAttribute : BoolGenericFunction
   {
-    private readonly DomainCollection muteFunction;
+    private readonly LockableMuteFunction muteFunction;
     
     public ViewAttribute(string name,
                 AssignerRegularity regularity, int regular, int index, BoolValueEventArgs defaultValue,
-                DomainCollection mute)
+                LockableMuteFunction mute)
                 : base(defaultValue, false)
     {
       // Must be set before UpdateMuteLock at the end of the constructor, which reads it.
@@ -227,7 +227,7 @@ namespace AudioServer
 
     private void UpdateMuteLock()
     {
-      muteFunction.HideContext(CurrentBoolValue.BoolValue);
+      muteFunction.SetLocked(CurrentBoolValue.BoolValue);
     }
   }
   
@@ -469,9 +469,9 @@ namespace AudioServer
         }
         else
         {
-          DomainCollection plainMute = new DomainCollection($"FaderMute{suffix}", regularity, regular, 0,
+          LockableMuteFunction plainMute = new LockableMuteFunction($"FaderMute{suffix}", regularity, regular, 0,
                                           BoolValueEventArgs.False, this);
-          DomainCollection lockedMute = plainMute;
+          LockableMuteFunction lockedMute = plainMute;
           var mute = plainMute;
           muteFunction = plainMute;
           StoreFunction(mute, LedColourType.Yellow);
