@@ -393,7 +393,21 @@ namespace PRIRORA.NetworkTypes
         LtRtDecoder,
         Fusion,
         Autotuner,
-        Acoustifier
+        Acoustifier,
+        // Other effect types that GUIUtils' image tables key apart; no file gives their values.
+        AdaptiveEQ,
+        Automix,
+        AutomixExpander,
+        MixWeightsControl,
+        Automix32,
+        Automix64,
+        DualChannelContour,
+        Binaural3DEncoder,
+        Binaural3DDecoder,
+        BusCompDecode,
+        BusCompSidechain,
+        SubmoniXReceiver,
+        VirtualRackExpansion
     }
 
     /// <summary>

@@ -255,7 +255,7 @@ namespace OverviewScreen
                 ChannelBarViewModel = channelBarViewModel;
                 // A new handler is added on each DataContext change and is never removed, so
                 // earlier view models keep calling into this bar.
-                ChannelBarViewModel.DSPDeallocated.BoolStateChanged += (o, args) => UpdateDspDeallocatedControlVisibility();
+                ChannelBarViewModel.DSPDeallocated.BoolLedStateChanged += (o, args) => UpdateDspDeallocatedControlVisibility();
 
                 UpdateDspDeallocatedControlVisibility();
             }
@@ -331,7 +331,7 @@ namespace OverviewScreen
             var networkDatabaseStatus = ((ContextTableDriveConverter)Application.Current.MainWindow.DataContext).OverviewScreenControlsLinkMode.Value;
             // In slave link mode the selection is sent to the view model and does not go through
             // the local selection manager.
-            if (networkDatabaseStatus == PathLinkMode.Slave)
+            if (networkDatabaseStatus == PathLinkMode.Disabled)
             {
                 (DataContext as GroupEventArgsDriveConverter)?.OverviewBarSelect.SendOn();
                 return;

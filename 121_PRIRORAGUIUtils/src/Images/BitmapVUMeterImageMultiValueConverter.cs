@@ -86,7 +86,7 @@ namespace PRIRORA.GUIUtils.Images
 
         public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
-            GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "BitmapImageMultiValueConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BitmapImageMultiValueConverter: ConvertBack not supported");
 
             // Returns UnsetValue for each target so the bound sources are left unchanged.
             var ret = new object[targetType.Length];
@@ -115,7 +115,7 @@ namespace PRIRORA.GUIUtils.Images
             {
                 if (levelToConvertToImage != null && levelToConvertToImage is BitmapImageCache.FxImagePartType imagePartType)
                 {
-                    if (ledStatus == LedStatus.ErrorOrNoLiveData && imagePartType == BitmapImageCache.FxImagePartType.Background)
+                    if (ledStatus == LedStatus.On && imagePartType == BitmapImageCache.FxImagePartType.Background)
                     {
                         if (typeToConvertToImage == BitmapImageCache.FxImageType.Meter)
                         {
@@ -127,7 +127,7 @@ namespace PRIRORA.GUIUtils.Images
                         }
                     }
 
-                    if (ledStatus == LedStatus.ErrorOrNoLiveData && imagePartType == BitmapImageCache.FxImagePartType.Foreground)
+                    if (ledStatus == LedStatus.On && imagePartType == BitmapImageCache.FxImagePartType.Foreground)
                     {
                         if (typeToConvertToImage == BitmapImageCache.FxImageType.Meter)
                         {
@@ -140,7 +140,7 @@ namespace PRIRORA.GUIUtils.Images
 
                     }
 
-                    if (ledStatus == LedStatus.OffOrInactive && imagePartType == BitmapImageCache.FxImagePartType.Background)
+                    if (ledStatus == LedStatus.Off && imagePartType == BitmapImageCache.FxImagePartType.Background)
                     {
                         if (typeToConvertToImage == BitmapImageCache.FxImageType.Meter)
                         {
@@ -152,7 +152,7 @@ namespace PRIRORA.GUIUtils.Images
                         }
                     }
 
-                    if (ledStatus == LedStatus.OffOrInactive && imagePartType == BitmapImageCache.FxImagePartType.Foreground)
+                    if (ledStatus == LedStatus.Off && imagePartType == BitmapImageCache.FxImagePartType.Foreground)
                     {
                         if (typeToConvertToImage == BitmapImageCache.FxImageType.Meter)
                         {

@@ -21,7 +21,7 @@ namespace PRIRORA.GUIUtils.Images
         /// </summary>
         private static Dictionary<EffectsRackType, string> _uriDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion,""},
             {EffectsRackType.AmbisonicsTranscoder,"Tools/AmbisonicsTranscoder/systems/gui/flashGUI/Assets/images/AmbiTrans_57_Banner.png"},
             {EffectsRackType.AmpCab,"Other/AmpCab/2_1_1/gui/img/57-AmpCab-visual.png"},
@@ -31,72 +31,72 @@ namespace PRIRORA.GUIUtils.Images
             {EffectsRackType.MixWeightsControl,"Automix/banner.png"},
             {EffectsRackType.AutoPan,"Other/AutoPan/gui/banner/AutoPan_5_7_banner.png"},
             {EffectsRackType.BassAmp,"Other/BassAmp/2_2_1/gui/img/57-BassAmp-visual.png"},
-            {EffectsRackType.BarTrim,"Dynamics/Blitzer/2_1_32/systems/gui/img/Banner_Blitzer_SS_2_20.png"},
-            {EffectsRackType.BusCompEncode,"Dynamics/BusCompressor/banner.png"},
+            {EffectsRackType.Blitzer,"Dynamics/Blitzer/2_1_32/systems/gui/img/Banner_Blitzer_SS_2_20.png"},
+            {EffectsRackType.BusComp,"Dynamics/BusCompressor/banner.png"},
             {EffectsRackType.BusCompDecode,"Dynamics/BusCompressor/Banner_BusCompDecoder_SS_57.png"},
             {EffectsRackType.BusCompSidechain,"Dynamics/BusCompressor/banner.png"},
             {EffectsRackType.Binaural3DEncoder,"Tools/BinauralRenderer/gui/sc57/img/Bin3DEnc_57_banner.png"},
             {EffectsRackType.Binaural3DDecoder,"Tools/BinauralRenderer/gui/sc57/img/Bin3DEnc_57_banner.png"},
-            {EffectsRackType.BinauralRenderer,"Tools/BinauralRenderer/gui/sc57/img/Bin3DEnc_57_banner.png"},
-            {EffectsRackType.BandSplitChorus,"Modulation/Chorus/BandSplit/gui/img/BSCho-visual-57.png"},
-            {EffectsRackType.GuitarChorus,"Modulation/Chorus/Guitar/2_3_9/Formula/gui/img/GitCho-visual-57.png"},
-            {EffectsRackType.StereoChorus,"Modulation/Chorus/Stereo/gui/img/SteCho-visual-57.png"},
-            {EffectsRackType.VocalChorus,"Modulation/Chorus/Vocal/gui/img/VocCho-visual-57.png"},
+            {EffectsRackType.BinauralRendererSmall,"Tools/BinauralRenderer/gui/sc57/img/Bin3DEnc_57_banner.png"},
+            {EffectsRackType.ChorusBandSplit,"Modulation/Chorus/BandSplit/gui/img/BSCho-visual-57.png"},
+            {EffectsRackType.ChorusGuitar,"Modulation/Chorus/Guitar/2_3_9/Formula/gui/img/GitCho-visual-57.png"},
+            {EffectsRackType.ChorusStereo,"Modulation/Chorus/Stereo/gui/img/SteCho-visual-57.png"},
+            {EffectsRackType.ChorusVocal,"Modulation/Chorus/Vocal/gui/img/VocCho-visual-57.png"},
             {EffectsRackType.DeEsser,"Dynamics/DeEsser/gui/img/DeEsser-57.png"},
             {EffectsRackType.DeNoiser,"Other/DeNoiser/2_1_1/gui/img/DeNoiser-57.png"},
-            {EffectsRackType.ContourEq,"EQ/Contour/gui/img/ContEQ-57.png"},
-            {EffectsRackType.DynamicEqDetector,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_4@2x.png"},
-            {EffectsRackType.DynamicEqHighBand,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_1@2x.png"},
-            {EffectsRackType.DynamicEqMidBand,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_2@2x.png"},
+            {EffectsRackType.DualChannelContour,"EQ/Contour/gui/img/ContEQ-57.png"},
+            {EffectsRackType.DynamicEQ,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_4@2x.png"},
+            {EffectsRackType.DynamicEQ1,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_1@2x.png"},
+            {EffectsRackType.DynamicEQ2,"Dynamics/DynamicEQ/gui/img/SS57_banner_DynEQ_2@2x.png"},
             {EffectsRackType.Enhancer,"Other/Enhancer/2_2_16/gui/img/Enhnc-visual-57.png"},
-            {EffectsRackType.FftAnalyser,"Tools/FftAnalyser/SpectraLyser_RackV2p0_Deliverables/VisualFilesSing_PNG@2x/spectra-lyser-icon.png"},
-            {EffectsRackType.BandSplitFlanger,"Modulation/Flanger/BandSplit/gui/img/BSFla-visual-57.png"},
-            {EffectsRackType.ClassicFlanger,"Modulation/Flanger/Classic/gui/img/ClaFla-visual-57.png"},
-            {EffectsRackType.EnvelopeFlanger,"Modulation/Flanger/Envelope/gui/img/EnvFla-visual-57.png"},
-            {EffectsRackType.PanningFlanger,"Modulation/Flanger/Panning/gui/img/PanFla-visual-57.png"},
-            {EffectsRackType.FunctionGenerator,"Tools/FuncGen/2_1_11/gui/img/FncGen-visual-57.png"},
-            {EffectsRackType.GainFlex32,"EQ/GFlex/gui/img/Gflex-32-57.png"},
-            {EffectsRackType.PhaseScope,"Tools/PhaseScope/gui/img/PhaseSc-57-vis.png"},
-            {EffectsRackType.PhaseScopeStereo,"Tools/PhaseScope/gui/img/PhaseSc-57-vis.png"},
-            {EffectsRackType.LeVelMaximizer,"Dynamics/LMC/gui/img/LMC-visual-57.png"},
+            {EffectsRackType.FFTAnalyser,"Tools/FftAnalyser/SpectraLyser_RackV2p0_Deliverables/VisualFilesSing_PNG@2x/spectra-lyser-icon.png"},
+            {EffectsRackType.FlangerBandsplit,"Modulation/Flanger/BandSplit/gui/img/BSFla-visual-57.png"},
+            {EffectsRackType.FlangerClassic,"Modulation/Flanger/Classic/gui/img/ClaFla-visual-57.png"},
+            {EffectsRackType.FlangerEnvelope,"Modulation/Flanger/Envelope/gui/img/EnvFla-visual-57.png"},
+            {EffectsRackType.FlangerPanning,"Modulation/Flanger/Panning/gui/img/PanFla-visual-57.png"},
+            {EffectsRackType.FuncGen,"Tools/FuncGen/2_1_11/gui/img/FncGen-visual-57.png"},
+            {EffectsRackType.GraphicEQ,"EQ/GFlex/gui/img/Gflex-32-57.png"},
+            {EffectsRackType.JellyfishPhaseScope,"Tools/PhaseScope/gui/img/PhaseSc-57-vis.png"},
+            {EffectsRackType.LissajousPhaseScope,"Tools/PhaseScope/gui/img/PhaseSc-57-vis.png"},
+            {EffectsRackType.ListenMicComp,"Dynamics/LMC/gui/img/LMC-visual-57.png"},
             {EffectsRackType.LtRtDecoder,"Tools/LtRtDecoder/gui/imgs/5_7banner_lt_rt_decoder.png"},
             {EffectsRackType.LtRtDownMixer,"Tools/LtRtDownMixer/gui/imgs/rt_lt_downmix_SS_57_banner.png"},
-            {EffectsRackType.FloatMatrix,"Tools/MatrixMixer/gui/imgs/SSbanner_MatrixMixer@4x.png"},
-            {EffectsRackType.MatrixMixer,"Tools/MatrixMixer/gui/imgs/SSbanner_MatrixMixer@4x.png"},
-            {EffectsRackType.GainFlex8,"EQ/GFlex/gui/img/Gflex-8-57.png"},
-            {EffectsRackType.GainFlex16,"EQ/GFlex/gui/img/Gflex-16-57.png"},
-            {EffectsRackType.GainFlex24,"EQ/GFlex/gui/img/Gflex-24-57.png"},
-            {EffectsRackType.StereoDelay,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-2-57.png"},
-            {EffectsRackType.MultiTapDelay4,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-4-57.png"},
-            {EffectsRackType.MultibandCompressor,"Dynamics/MultiBandCompressor/gui/img/MBCmp-visual-57.png"},
-            {EffectsRackType.ThreeChMonitoring,"Tools/Monitoring/MultiCh_Mon_57.png"},
-            {EffectsRackType.MultiTapDelay6,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-6-57.png"},
-            {EffectsRackType.ParametricEq6,"EQ/Parametric/gui/img/P-EQ-6-57.png"},
-            {EffectsRackType.ParametricEq10,"EQ/Parametric/gui/img/P-EQ-10-57.png"},
-            {EffectsRackType.ClassicPhaser,"Modulation/Phaser/Classic/gui/img/ClaPha-visual-57.png"},
-            {EffectsRackType.StereoPingPong,"Delay/PingPong/gui/img/PPDel_57.png"},
+            {EffectsRackType.MatrixMixerLarge,"Tools/MatrixMixer/gui/imgs/SSbanner_MatrixMixer@4x.png"},
+            {EffectsRackType.MatrixMixerSmall,"Tools/MatrixMixer/gui/imgs/SSbanner_MatrixMixer@4x.png"},
+            {EffectsRackType.MEQ8,"EQ/GFlex/gui/img/Gflex-8-57.png"},
+            {EffectsRackType.MEQ16,"EQ/GFlex/gui/img/Gflex-16-57.png"},
+            {EffectsRackType.MEQ24,"EQ/GFlex/gui/img/Gflex-24-57.png"},
+            {EffectsRackType.Multi2TapDelay,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-2-57.png"},
+            {EffectsRackType.Multi4TapDelay,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-4-57.png"},
+            {EffectsRackType.MultiBandComp,"Dynamics/MultiBandCompressor/gui/img/MBCmp-visual-57.png"},
+            {EffectsRackType.MultiFormatMonitoring,"Tools/Monitoring/MultiCh_Mon_57.png"},
+            {EffectsRackType.MultiTapDelay,"Delay/MultiTapDelay/MultiTapDelay/gui/img/MTDel-6-57.png"},
+            {EffectsRackType.Parametric6EQ,"EQ/Parametric/gui/img/P-EQ-6-57.png"},
+            {EffectsRackType.ParametricEQ,"EQ/Parametric/gui/img/P-EQ-10-57.png"},
+            {EffectsRackType.PhaserClassic,"Modulation/Phaser/Classic/gui/img/ClaPha-visual-57.png"},
+            {EffectsRackType.PingPongDelay,"Delay/PingPong/gui/img/PPDel_57.png"},
             {EffectsRackType.PitchShifter,"Other/PitchShifter/gui/img/PiShft-visual-57.png"},
-            {EffectsRackType.PurePower,"Dynamics/PSE/banners/57_PurePower_banner.png"},
-            {EffectsRackType.Gate,"Dynamics/Gate/gui/img/Gat-visual-57.png"},
-            {EffectsRackType.LeVerbReverb,"Reverb/LeVerb/GUI/img/LeVerb-57.png"},
-            {EffectsRackType.DgenReverb,"Reverb/Degenerative/gui/img/DgenVrb-visual-57.png"},
-            {EffectsRackType.GatedReverb,"Reverb/Gated/gui/img/GatVrb-visual-57.png"},
+            {EffectsRackType.PrimarySourceExpander,"Dynamics/PSE/banners/57_PurePower_banner.png"},
+            {EffectsRackType.RackGate,"Dynamics/Gate/gui/img/Gat-visual-57.png"},
+            {EffectsRackType.Reverb,"Reverb/LeVerb/GUI/img/LeVerb-57.png"},
+            {EffectsRackType.ReverbDegen,"Reverb/Degenerative/gui/img/DgenVrb-visual-57.png"},
+            {EffectsRackType.ReverbGated,"Reverb/Gated/gui/img/GatVrb-visual-57.png"},
             {EffectsRackType.ReverbHall,"Reverb/ReverbHall/gui/img/ERVrb-visual-57.png"},
-            {EffectsRackType.ErvAmbient,"Reverb/ReverbHall/gui/img/ErVrb-Ambient-57.png"},
-            {EffectsRackType.ErvCathedral,"Reverb/ReverbHall/gui/img/ErVrb-Cathedral-57.png"},
-            {EffectsRackType.ErvRecRoom,"Reverb/ReverbHall/gui/img/ErVrb-RecRoom-57.png"},
-            {EffectsRackType.ErvStadium,"Reverb/ReverbHall/gui/img/ErVrb-Stadium-57.png"},
-            {EffectsRackType.ErvTight,"Reverb/ReverbHall/gui/img/ErVrb-Tight-57.png"},
-            {EffectsRackType.Plate, "Reverb/Plate/Swf/PltVrb-57.png"},
-            {EffectsRackType.EchoDelayShort,"Delay/EchoDelay/gui/img/EchDel-S-57.png"},
-            {EffectsRackType.AmbisonicsDetection, "Tools/SignalDetector/gui/Assets/images/banner57_AutoDetectSwitch.png"},
-            {EffectsRackType.EchoDelayLong,"Delay/EchoDelay/gui/img/EchDel-L-57.png"},
-            {EffectsRackType.FenledexMeter,"Tools/FENLEDEXMeter/FenledexMet_Gui_Deliverables/1_0_6/systems/visual/SPLmet-visual-57.png"},
-            {EffectsRackType.TwoChMonitoring,"Tools/Monitoring/StereoMon_57.png"},
+            {EffectsRackType.ReverbHallAmbient,"Reverb/ReverbHall/gui/img/ErVrb-Ambient-57.png"},
+            {EffectsRackType.ReverbHallCathedral,"Reverb/ReverbHall/gui/img/ErVrb-Cathedral-57.png"},
+            {EffectsRackType.ReverbHallRecordingRoom,"Reverb/ReverbHall/gui/img/ErVrb-RecRoom-57.png"},
+            {EffectsRackType.ReverbHallStadium,"Reverb/ReverbHall/gui/img/ErVrb-Stadium-57.png"},
+            {EffectsRackType.ReverbHallTight,"Reverb/ReverbHall/gui/img/ErVrb-Tight-57.png"},
+            {EffectsRackType.ReverbPlate, "Reverb/Plate/Swf/PltVrb-57.png"},
+            {EffectsRackType.ShortSimpleDelay,"Delay/EchoDelay/gui/img/EchDel-S-57.png"},
+            {EffectsRackType.SignalDetector, "Tools/SignalDetector/gui/Assets/images/banner57_AutoDetectSwitch.png"},
+            {EffectsRackType.SimpleDelay,"Delay/EchoDelay/gui/img/EchDel-L-57.png"},
+            {EffectsRackType.FENLEDEXMeter,"Tools/FENLEDEXMeter/FenledexMet_Gui_Deliverables/1_0_6/systems/visual/SPLmet-visual-57.png"},
+            {EffectsRackType.StereoMonitoring,"Tools/Monitoring/StereoMon_57.png"},
             {EffectsRackType.SubmoniXReceiver,"Other/SubmoniX/SubmoniX-visual-57.png"},
             {EffectsRackType.TapeEcho,"Delay/TapeEcho/TapEch-5_7.png"},
             {EffectsRackType.TransientShaper,"Dynamics/TransientShaper/gui/img/TrnsShap-visual-57.png"},
-            {EffectsRackType.VHDSaturator,"Other/VHD/gui/img/VHDsat-visual-57.png"}
+            {EffectsRackType.VHD,"Other/VHD/gui/img/VHDsat-visual-57.png"}
         };
 
         /// <summary>
@@ -130,14 +130,14 @@ namespace PRIRORA.GUIUtils.Images
         /// </summary>
         private static Dictionary<EffectsRackType, string> _uriMeterOnBackgroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion,""},
             {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\BusComp_Meter1_BG.png"}
         };
 
         private static Dictionary<EffectsRackType, string> _uriMeterOnForegroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion, ""},
             {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\BusComp_Meter1_FG.png"}
 
@@ -145,14 +145,14 @@ namespace PRIRORA.GUIUtils.Images
 
         private static Dictionary<EffectsRackType, string> _uriMeterOffBackgroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion,""},
             {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\BusComp_Meter0_BG.png"}
         };
 
         private static Dictionary<EffectsRackType, string> _uriMeterOffForegroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion, ""},
             {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\BusComp_Meter0_FG.png"}
         };
@@ -219,7 +219,7 @@ namespace PRIRORA.GUIUtils.Images
     {
         private static Dictionary<EffectsRackType, string> _uriDictionary = new Dictionary<EffectsRackType, string>()
         {
-            {EffectsRackType.None,""},
+            {EffectsRackType.NoType,""},
             {EffectsRackType.VirtualRackExpansion,""},
 
             {EffectsRackType.AmbisonicsTranscoder,"Tools\\AmbisonicsTranscoder\\AmbiTrans_57_Banner.png"},
@@ -230,70 +230,70 @@ namespace PRIRORA.GUIUtils.Images
             {EffectsRackType.MixWeightsControl,"Automix\\Automix-57.png" },
             {EffectsRackType.AutoPan,"Other\\AutoPan\\AutoPan_5_7_banner.png"},
             {EffectsRackType.BassAmp,"Other\\BassAmp\\57-BassAmp-visual.png"},
-            {EffectsRackType.BarTrim,"Dynamics\\Blitzer\\Banner_Blitzer_SS_2_20.png"},
+            {EffectsRackType.Blitzer,"Dynamics\\Blitzer\\Banner_Blitzer_SS_2_20.png"},
             {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\SS57_BusComp_Banner.png"},
             {EffectsRackType.Binaural3DEncoder,"Tools\\BinauralRenderer\\Bin3DEnc_57_banner.png"},
             {EffectsRackType.Binaural3DDecoder,"Tools\\BinauralRenderer\\Bin3DEnc_57_banner.png"},
-            {EffectsRackType.BinauralRenderer,"Tools\\BinauralRenderer\\Bin3DEnc_57_banner.png"},
-            {EffectsRackType.BandSplitChorus,"Modulation\\Chorus\\BandSplit\\BSCho-visual-57.png"},
-            {EffectsRackType.GuitarChorus,"Modulation\\Chorus\\Guitar\\GitCho-visual-57.png"},
-            {EffectsRackType.StereoChorus,"Modulation\\Chorus\\Stereo\\SteCho-visual-57.png"},
-            {EffectsRackType.VocalChorus,"Modulation\\Chorus\\Vocal\\VocCho-visual-57.png"},
+            {EffectsRackType.BinauralRendererSmall,"Tools\\BinauralRenderer\\Bin3DEnc_57_banner.png"},
+            {EffectsRackType.ChorusBandSplit,"Modulation\\Chorus\\BandSplit\\BSCho-visual-57.png"},
+            {EffectsRackType.ChorusGuitar,"Modulation\\Chorus\\Guitar\\GitCho-visual-57.png"},
+            {EffectsRackType.ChorusStereo,"Modulation\\Chorus\\Stereo\\SteCho-visual-57.png"},
+            {EffectsRackType.ChorusVocal,"Modulation\\Chorus\\Vocal\\VocCho-visual-57.png"},
             {EffectsRackType.DeEsser,"Dynamics\\DeEsser\\DeEsser-57.png"},
             {EffectsRackType.DeNoiser,"Other\\DeNoiser\\DeNoiser-57.png"},
-            {EffectsRackType.ContourEq,"EQ\\Contour\\ContEQ-57.png"},
-            {EffectsRackType.DynamicEqDetector,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_4@2x.png"},
-            {EffectsRackType.DynamicEqHighBand,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_1@2x.png"},
-            {EffectsRackType.DynamicEqMidBand,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_2@2x.png"},
+            {EffectsRackType.DualChannelContour,"EQ\\Contour\\ContEQ-57.png"},
+            {EffectsRackType.DynamicEQ,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_4@2x.png"},
+            {EffectsRackType.DynamicEQ1,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_1@2x.png"},
+            {EffectsRackType.DynamicEQ2,"Dynamics\\DynamicEQ\\SS57_banner_DynEQ_2@2x.png"},
             {EffectsRackType.Enhancer,"Other\\Enhancer\\Enhnc-visual-57.png"},
-            {EffectsRackType.FftAnalyser,"Tools\\FftAnalyser\\spectra-lyser-icon.png"},
-            {EffectsRackType.BandSplitFlanger,"Modulation\\Flanger\\BandSplit\\BSFla-visual-57.png"},
-            {EffectsRackType.ClassicFlanger,"Modulation\\Flanger\\Classic\\ClaFla-visual-57.png"},
-            {EffectsRackType.EnvelopeFlanger,"Modulation\\Flanger\\Envelope\\EnvFla-visual-57.png"},
-            {EffectsRackType.PanningFlanger,"Modulation\\Flanger\\Panning\\PanFla-visual-57.png"},
-            {EffectsRackType.FunctionGenerator,"Tools\\FuncGen\\FncGen-visual-57.png"},
-            {EffectsRackType.GainFlex32,"EQ\\GFlex\\Gflex-32-57.png"},
-            {EffectsRackType.PhaseScopeStereo,"Tools\\PhaseScope\\PhaseSc-57-vis.png"},
-            {EffectsRackType.PhaseScope,"Tools\\PhaseScope\\PhaseSc-57-vis.png"},
-            {EffectsRackType.LeVelMaximizer,"Dynamics\\LMC\\LMC-visual-57.png"},
+            {EffectsRackType.FFTAnalyser,"Tools\\FftAnalyser\\spectra-lyser-icon.png"},
+            {EffectsRackType.FlangerBandsplit,"Modulation\\Flanger\\BandSplit\\BSFla-visual-57.png"},
+            {EffectsRackType.FlangerClassic,"Modulation\\Flanger\\Classic\\ClaFla-visual-57.png"},
+            {EffectsRackType.FlangerEnvelope,"Modulation\\Flanger\\Envelope\\EnvFla-visual-57.png"},
+            {EffectsRackType.FlangerPanning,"Modulation\\Flanger\\Panning\\PanFla-visual-57.png"},
+            {EffectsRackType.FuncGen,"Tools\\FuncGen\\FncGen-visual-57.png"},
+            {EffectsRackType.GraphicEQ,"EQ\\GFlex\\Gflex-32-57.png"},
+            {EffectsRackType.LissajousPhaseScope,"Tools\\PhaseScope\\PhaseSc-57-vis.png"},
+            {EffectsRackType.JellyfishPhaseScope,"Tools\\PhaseScope\\PhaseSc-57-vis.png"},
+            {EffectsRackType.ListenMicComp,"Dynamics\\LMC\\LMC-visual-57.png"},
             {EffectsRackType.LtRtDecoder, "Tools\\LtRtDecoder\\5_7banner_lt_rt_decoder.png" },
             {EffectsRackType.LtRtDownMixer, "Tools\\LtRtDownMixer\\rt_lt_downmix_SS_57_banner.png" },
-            {EffectsRackType.FloatMatrix,"Tools\\MatrixMixer\\SSbanner_MatrixMixer@4x.png"},
-            {EffectsRackType.MatrixMixer,"Tools\\MatrixMixer\\SSbanner_MatrixMixer@4x.png"},
-            {EffectsRackType.GainFlex8,"EQ\\GFlex\\Gflex-8-57.png"},
-            {EffectsRackType.GainFlex16,"EQ\\GFlex\\Gflex-16-57.png"},
-            {EffectsRackType.GainFlex24,"EQ\\GFlex\\Gflex-24-57.png"},
-            {EffectsRackType.StereoDelay,"Delay\\MultiTapDelay\\MTDel-2-57.png"},
-            {EffectsRackType.MultiTapDelay4,"Delay\\MultiTapDelay\\MTDel-4-57.png"},
-            {EffectsRackType.MultibandCompressor,"Dynamics\\MultiBandCompressor\\MBCmp-visual-57.png"},
-            {EffectsRackType.ThreeChMonitoring,"Tools\\Monitoring\\MultiCh_Mon_57.png"},
-            {EffectsRackType.MultiTapDelay6,"Delay\\MultiTapDelay\\MTDel-6-57.png"},
-            {EffectsRackType.ParametricEq6,"EQ\\Parametric\\P-EQ-6-57.png"},
-            {EffectsRackType.ParametricEq10,"EQ\\Parametric\\P-EQ-10-57.png"},
-            {EffectsRackType.ClassicPhaser,"Modulation\\Phaser\\Classic\\ClaPha-visual-57.png"},
-            {EffectsRackType.StereoPingPong,"Delay\\PingPong\\PPDel_57.png"},
+            {EffectsRackType.MatrixMixerLarge,"Tools\\MatrixMixer\\SSbanner_MatrixMixer@4x.png"},
+            {EffectsRackType.MatrixMixerSmall,"Tools\\MatrixMixer\\SSbanner_MatrixMixer@4x.png"},
+            {EffectsRackType.MEQ8,"EQ\\GFlex\\Gflex-8-57.png"},
+            {EffectsRackType.MEQ16,"EQ\\GFlex\\Gflex-16-57.png"},
+            {EffectsRackType.MEQ24,"EQ\\GFlex\\Gflex-24-57.png"},
+            {EffectsRackType.Multi2TapDelay,"Delay\\MultiTapDelay\\MTDel-2-57.png"},
+            {EffectsRackType.Multi4TapDelay,"Delay\\MultiTapDelay\\MTDel-4-57.png"},
+            {EffectsRackType.MultiBandComp,"Dynamics\\MultiBandCompressor\\MBCmp-visual-57.png"},
+            {EffectsRackType.MultiFormatMonitoring,"Tools\\Monitoring\\MultiCh_Mon_57.png"},
+            {EffectsRackType.MultiTapDelay,"Delay\\MultiTapDelay\\MTDel-6-57.png"},
+            {EffectsRackType.Parametric6EQ,"EQ\\Parametric\\P-EQ-6-57.png"},
+            {EffectsRackType.ParametricEQ,"EQ\\Parametric\\P-EQ-10-57.png"},
+            {EffectsRackType.PhaserClassic,"Modulation\\Phaser\\Classic\\ClaPha-visual-57.png"},
+            {EffectsRackType.PingPongDelay,"Delay\\PingPong\\PPDel_57.png"},
             {EffectsRackType.PitchShifter,"Other\\PitchShifter\\PiShft-visual-57.png"},
-            {EffectsRackType.PurePower,"Dynamics\\PSE\\sourcerer_banner_small_screen_Preview.png"},
-            {EffectsRackType.Gate,"Dynamics\\Gate\\Gat-visual-57.png"},
-            {EffectsRackType.LeVerbReverb,"Reverb\\LeVerb\\LeVerb-57.png"},
-            {EffectsRackType.DgenReverb,"Reverb\\Degenerative\\DgenVrb-visual-57.png"},
-            {EffectsRackType.GatedReverb,"Reverb\\Gated\\GatVrb-visual-57.png"},
+            {EffectsRackType.PrimarySourceExpander,"Dynamics\\PSE\\sourcerer_banner_small_screen_Preview.png"},
+            {EffectsRackType.RackGate,"Dynamics\\Gate\\Gat-visual-57.png"},
+            {EffectsRackType.Reverb,"Reverb\\LeVerb\\LeVerb-57.png"},
+            {EffectsRackType.ReverbDegen,"Reverb\\Degenerative\\DgenVrb-visual-57.png"},
+            {EffectsRackType.ReverbGated,"Reverb\\Gated\\GatVrb-visual-57.png"},
             {EffectsRackType.ReverbHall,"Reverb\\ReverbHall\\ERVrb-visual-57.png"},
-            {EffectsRackType.ErvAmbient,"Reverb\\ReverbHall\\ErVrb-Ambient-57.png"},
-            {EffectsRackType.ErvCathedral,"Reverb\\ReverbHall\\ErVrb-Cathedral-57.png"},
-            {EffectsRackType.ErvRecRoom,"Reverb\\ReverbHall\\ErVrb-RecRoom-57.png"},
-            {EffectsRackType.ErvStadium,"Reverb\\ReverbHall\\ErVrb-Stadium-57.png"},
-            {EffectsRackType.ErvTight,"Reverb\\ReverbHall\\ErVrb-Tight-57.png"},
-            {EffectsRackType.Plate, "Reverb\\Plate\\PltVrb-57.png"},
-            {EffectsRackType.EchoDelayShort,"Delay\\EchoDelay\\EchDel-S-57.png"},
-            {EffectsRackType.AmbisonicsDetection, "Tools\\SignalDetector\\banner57_AutoDetectSwitch.png"},
-            {EffectsRackType.EchoDelayLong,"Delay\\EchoDelay\\EchDel-L-57.png"},
-            {EffectsRackType.FenledexMeter,"Tools\\FENLEDEXMeter\\SPLmet-visual-57.png"},
-            {EffectsRackType.TwoChMonitoring,"Tools\\Monitoring\\StereoMon_57.png"},
+            {EffectsRackType.ReverbHallAmbient,"Reverb\\ReverbHall\\ErVrb-Ambient-57.png"},
+            {EffectsRackType.ReverbHallCathedral,"Reverb\\ReverbHall\\ErVrb-Cathedral-57.png"},
+            {EffectsRackType.ReverbHallRecordingRoom,"Reverb\\ReverbHall\\ErVrb-RecRoom-57.png"},
+            {EffectsRackType.ReverbHallStadium,"Reverb\\ReverbHall\\ErVrb-Stadium-57.png"},
+            {EffectsRackType.ReverbHallTight,"Reverb\\ReverbHall\\ErVrb-Tight-57.png"},
+            {EffectsRackType.ReverbPlate, "Reverb\\Plate\\PltVrb-57.png"},
+            {EffectsRackType.ShortSimpleDelay,"Delay\\EchoDelay\\EchDel-S-57.png"},
+            {EffectsRackType.SignalDetector, "Tools\\SignalDetector\\banner57_AutoDetectSwitch.png"},
+            {EffectsRackType.SimpleDelay,"Delay\\EchoDelay\\EchDel-L-57.png"},
+            {EffectsRackType.FENLEDEXMeter,"Tools\\FENLEDEXMeter\\SPLmet-visual-57.png"},
+            {EffectsRackType.StereoMonitoring,"Tools\\Monitoring\\StereoMon_57.png"},
             {EffectsRackType.SubmoniXReceiver,"Other\\SubmoniX\\SubmoniX-visual-57.png"},
             {EffectsRackType.TapeEcho,"Delay\\TapeEcho\\TapEch-5_7.png"},
             {EffectsRackType.TransientShaper,"Dynamics\\TransientShaper\\TrnsShap-visual-57.png"},
-            {EffectsRackType.VHDSaturator,"Other\\VHD\\VHDsat-visual-57.png"}
+            {EffectsRackType.VHD,"Other\\VHD\\VHDsat-visual-57.png"}
         };
 
         public static Dictionary<EffectsRackType, string> UriDictionary
@@ -318,7 +318,7 @@ namespace PRIRORA.GUIUtils.Images
     {
         private static Dictionary<EffectsRackType, string> _uriSCMeterOnBackgroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-{EffectsRackType.None,""},
+{EffectsRackType.NoType,""},
 {EffectsRackType.VirtualRackExpansion,""},
 {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\SS57_BusComp_Meter1_BG.png"}
 
@@ -326,7 +326,7 @@ namespace PRIRORA.GUIUtils.Images
 
         private static Dictionary<EffectsRackType, string> _uriSCMeterOnForegroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-{EffectsRackType.None,""},
+{EffectsRackType.NoType,""},
 {EffectsRackType.VirtualRackExpansion,""},
 {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\SS57_BusComp_Meter1_FG.png"}
 
@@ -334,7 +334,7 @@ namespace PRIRORA.GUIUtils.Images
 
         private static Dictionary<EffectsRackType, string> _uriSCMeterOffBackgroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-{EffectsRackType.None,""},
+{EffectsRackType.NoType,""},
 {EffectsRackType.VirtualRackExpansion,""},
 {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\SS57_BusComp_Meter0_BG.png"}
 
@@ -342,7 +342,7 @@ namespace PRIRORA.GUIUtils.Images
 
         private static Dictionary<EffectsRackType, string> _uriSCMeterOffForegroundDictionary = new Dictionary<EffectsRackType, string>()
         {
-{EffectsRackType.None,""},
+{EffectsRackType.NoType,""},
 {EffectsRackType.VirtualRackExpansion,""},
 {EffectsRackType.BusCompDecode,"Dynamics\\BusCompressor\\SS57_BusComp_Meter0_FG.png"}
 
