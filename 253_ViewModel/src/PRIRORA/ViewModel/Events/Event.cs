@@ -27,7 +27,7 @@ namespace PRIRORA.ViewModel.Events
         /// Only Manual and Timed are offered, unlike EventTypeValues which lists every enum member.
         /// </summary>
         public static readonly IEnumerable<EventTriggerType> EventTriggerTypeValues =
-            new[] { EventTriggerType.Manual, EventTriggerType.Timed };
+            new[] { EventTriggerType.Any, EventTriggerType.All };
 
         public int UniqueId => m_uniqueId;
 
@@ -171,7 +171,7 @@ namespace PRIRORA.ViewModel.Events
             // same routing id would target the same network functions.
             using (var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.ENABLE_DISABLE,
+                Regularity = AssignerRegularity.PerEvent,
                 Regular = RoutingId,
                 Index = 0,
             })
@@ -188,20 +188,20 @@ namespace PRIRORA.ViewModel.Events
                 EventState.ControlId,
                 new NetworkFunctionId(
                     nameof(EventState),
-                    AssignerRegularity.ENABLE_DISABLE,
+                    AssignerRegularity.PerEvent,
                     RoutingId,
                     0,
-                    AssignerFunctionLocation.ENGINE));
+                    AssignerFunctionLocation.AudioServer));
 
             TraceEvent(TraceEventType.Verbose, 0, "Assigning TallyState Control ({0})", m_assignerControlSuffix);
             AssignerLib.Assigner.TheAssigner.AssignById(
                 EventTallyState.ControlId,
                 new NetworkFunctionId(
                     nameof(EventTallyState),
-                    AssignerRegularity.ENABLE_DISABLE,
+                    AssignerRegularity.PerEvent,
                     RoutingId,
                     0,
-                    AssignerFunctionLocation.ENGINE));
+                    AssignerFunctionLocation.AudioServer));
         }
 
         protected override void Dispose(bool disposing)
@@ -436,7 +436,7 @@ namespace PRIRORA.ViewModel.Events
             // settings.
             foreach (var source in Sources)
             {
-                source.TestSymbolAndAddCommand();
+                source.BuildStateControl();
             }
         }
 
