@@ -165,7 +165,7 @@ namespace PRIRORA.ViewModel.Events
 				// A current link is only unlinked when both ids are non-zero. It is unlinked by
 				// re-sending it against AssignerRegularity.Routing with regular 0.
 				if (o != 0 && v != 0) {
-					i.Add(new EventModulePathValueEventArgs(o, v, AssignerRegularity.Routing, 0));
+					i.Add(new EventModulePathValueEventArgs(o, v, AssignerRegularity.NotSet, 0));
 				}
 				if (eventUniqueId != 0 && moduleUniqueId != 0) {
 					i.Add(new EventModulePathValueEventArgs(eventUniqueId, moduleUniqueId, pathRegularity, pathRegular));
@@ -180,7 +180,7 @@ namespace PRIRORA.ViewModel.Events
 				var i = new List<EventModulePathValueEventArgs>();
 				FindModulePathWithIndex(pathRegularity, pathRegular, pathControlIndex, out var o, out var v);
 				if (o != 0 && v != 0) {
-					i.Add(new EventModulePathValueEventArgs(o, v, AssignerRegularity.Routing, 0, pathControlIndex));
+					i.Add(new EventModulePathValueEventArgs(o, v, AssignerRegularity.NotSet, 0, pathControlIndex));
 				}
 				// Passing 0 for either id leaves only the unlink, or an empty list if the path had
 				// no link.
