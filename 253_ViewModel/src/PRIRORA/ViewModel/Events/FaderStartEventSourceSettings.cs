@@ -112,7 +112,7 @@ namespace PRIRORA.ViewModel.Events
             // Cleared first so an unlinked source, or one whose label has not arrived yet, never
             // shows the previous path's name.
             PathName = "";
-            ControlId pathNameControlId = new ControlId("FaderStartSourcePathName", AssignerRegularity.Subscription, EventRoutingId, ModuleRoutingId);
+            ControlId pathNameControlId = new ControlId("FaderStartSourcePathName", AssignerRegularity.PerEvent, EventRoutingId, ModuleRoutingId);
             if (!s_pathNameControls.ContainsKey(pathNameControlId))
                 s_pathNameControls[pathNameControlId] = new EventAssignerControl(pathNameControlId);
             // Subscribes this object only once even though this runs on every change of Regularity
@@ -125,10 +125,10 @@ namespace PRIRORA.ViewModel.Events
 
             // NoneSpecified or a path number of zero or less means no path is linked, so the name
             // stays empty; unlinking sends NoneSpecified and 0.
-            if (Regularity != AssignerRegularity.NoneSpecified && Regular > 0)
+            if (Regularity != AssignerRegularity.NotSet && Regular > 0)
             {
                 Assigner.TheAssigner.AssignById(pathNameControlId, new NetworkFunctionId(
-                    "PathLabel", Regularity, Regular, 0, AssignerFunctionLocation.Background));
+                    "PathLabel", Regularity, Regular, 0, AssignerFunctionLocation.AudioServer));
                 // Asks for the current display at once instead of waiting for the next change on
                 // the console.
                 s_pathNameControls[pathNameControlId].RefreshDisplay();
@@ -181,7 +181,7 @@ namespace PRIRORA.ViewModel.Events
             // having no path name.
             FaderStartEventSourceSettingsValueEventArgs newSettings
                 = new FaderStartEventSourceSettingsValueEventArgs(EventRoutingId, ModuleRoutingId, IsEnabled, State,
-                AssignerRegularity.NoneSpecified, 0, FaderIndex, IgnoreMute, SourceStatusIsIgnored);
+                AssignerRegularity.NotSet, 0, FaderIndex, IgnoreMute, SourceStatusIsIgnored);
 
             if (m_settingsCommitter != null)
                 m_settingsCommitter.CommitEventModuleSettings(newSettings);
