@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 
@@ -16,6 +17,17 @@ namespace PRIRORA.AssignerLib {
         private readonly SwitchInputBehaviour m_inputMode;
         private readonly bool m_useAssert;
         private bool m_onState;
+
+        public OrSwitchFunction(string name, AssignerRegularity regularity, int regular, int index,
+            string[] legends, IReadOnlyList<FunctionId> functionIdsToCombine, SwitchInputBehaviour inputMode = SwitchInputBehaviour.InputToFirstFunction,
+            LedColourType baseColour = LedColourType.NotSet, bool useAssert = false, bool outputAlwaysValid = false, bool[] desiredStates = null,
+            bool[] switchContributesToCombinedState = null)
+            : base(name, regularity, regular, index, legends, functionIdsToCombine, outputAlwaysValid, baseColour,
+                   desiredStates, switchContributesToCombinedState) {
+            m_inputMode = inputMode;
+            m_useAssert = useAssert;
+            DoInitialUpdate();
+        }
 
         protected override void ControlDisplayed() {
             if (m_initComplete) {

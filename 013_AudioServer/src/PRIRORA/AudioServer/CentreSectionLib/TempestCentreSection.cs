@@ -282,8 +282,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				TalkbackGroups = new EmulatorInfo();
 			}
 
-			folddownFunctions[PannerDownmix.SystemDefault] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.SystemDefault), "SystemDefaultFolddown", LedColourType.Purple);
-			folddownFunctions[PannerDownmix.Alternate] = new IconLayout(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Alternate), "AlternateFolddown", LedColourType.Purple);
+			folddownFunctions[PannerDownmix.SystemDefault] = new IconLayout(Singleton<TemplateScope>.Instance.UncheckStore(PannerDownmix.SystemDefault), "SystemDefaultFolddown", LedColourType.Purple);
+			folddownFunctions[PannerDownmix.Alternate] = new IconLayout(Singleton<TemplateScope>.Instance.UncheckStore(PannerDownmix.Alternate), "AlternateFolddown", LedColourType.Purple);
 
 			if (Options.HasSoloInPlace)
 			{
