@@ -44,7 +44,7 @@ namespace AudioServer
 
                     // Reported as a leg-count change even when the new format has the same number
                     // of components.
-                    NotifyHasLegsChanged(LegsConfigChangeStyle.NumLegs);
+                    NotifyHasLegsChanged(LegsConfigChangeStyle.Rebuilt);
                 }
             }
         }

@@ -4,6 +4,7 @@ using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.DspIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.IO;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace AudioServer
 {
