@@ -16,7 +16,7 @@ namespace AudioServer
         {
             // Gains come from the Rec709 fold-down parameters only; other downmix types are not
             // used here.
-            this.defaultXyPannerLogic = new DefaultXyPannerLogic(Singleton<AspectEventArgs>.Instance.RebuildAssembly(PannerDownmix.Alternate));
+            this.defaultXyPannerLogic = new DefaultXyPannerLogic(Singleton<TemplateScope>.Instance.UncheckStore(PannerDownmix.Alternate));
         }
 
         /// <summary>

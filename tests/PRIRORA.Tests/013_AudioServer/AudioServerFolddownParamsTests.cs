@@ -8,7 +8,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The system fold-down parameters per panner downmix (013's AspectEventArgs), which the
+    /// The system fold-down parameters per panner downmix (013's TemplateScope), which the
     /// monitoring fold-down's default panner (BuilderManager) reads.
     /// </summary>
     public class AudioServerFolddownParamsTests
@@ -16,9 +16,9 @@ namespace PRIRORA.Tests.AudioServer
         [Fact]
         public void TheSystemDefaultDownmixUsesThePannerDefaultsAndEveryOtherKeepsItsOwnParams()
         {
-            var type = typeof(BiquadMode).Assembly.GetType("AudioServer.AspectEventArgs", true);
+            var type = typeof(BiquadMode).Assembly.GetType("AudioServer.TemplateScope", true);
             var table = Activator.CreateInstance(type, true);
-            var get = type.GetMethod("RebuildAssembly", BindingFlags.Instance | BindingFlags.Public);
+            var get = type.GetMethod("UncheckStore", BindingFlags.Instance | BindingFlags.Public);
             Func<PannerDownmix, XyPannerFolddownParams> paramsFor = d => (XyPannerFolddownParams)get.Invoke(table, new object[] { d });
 
             Assert.Same(XyPanner.DefaultPannerFolddownParams, paramsFor(PannerDownmix.SystemDefault));
