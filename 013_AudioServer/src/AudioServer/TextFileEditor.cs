@@ -150,7 +150,7 @@ namespace AudioServer
             { EffectsRackType.TransientShaper, new EffectTypeInfo(EffectsRackType.TransientShaper, 1, CreateMeter4) },
             { EffectsRackType.Enhancer, new EffectTypeInfo(EffectsRackType.Enhancer, 1, CreateMeter8) },
             { EffectsRackType.RTA, new EffectTypeInfo(EffectsRackType.RTA, 1, CreatePassThru, groupLimit: 1) },
-            { EffectsRackType.FFTAnalyser, new EffectTypeInfo(EffectsRackType.FFTAnalyser, 1, CreateUniversalChop, groupLimit: 2, connectAction: IconContext.BatchBuildProcess) },
+            { EffectsRackType.FFTAnalyser, new EffectTypeInfo(EffectsRackType.FFTAnalyser, 1, CreateUniversalChop, groupLimit: 2, connectAction: FftAnalyserBlock.BatchBuildProcess) },
             { EffectsRackType.ReverbGated, new EffectTypeInfo(EffectsRackType.ReverbGated, 2, CreateTransientEnhancer, groupLimit: 1) },
             { EffectsRackType.ReverbHall, new EffectTypeInfo(EffectsRackType.ReverbHall, 2, CreateReverbHall, groupLimit: 1) },
             { EffectsRackType.ReverbHallRecordingRoom, new EffectTypeInfo(EffectsRackType.ReverbHallRecordingRoom, 2, CreateReverbHallRecordingRoom, groupLimit: 1) },
@@ -355,7 +355,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateGeqMono(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DriveAttribute(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
+            return new DeEsserBlock(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortPlateReverb(AssignerRegularity regularity, int index, int subIndex)
@@ -370,17 +370,17 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateShortHallReverb(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Deployment(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
+            return new BusComp(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateShortSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
+            return new SimpleDelayBlock(regularity, index, AutoSection.FxParams, 1f, 1250f, "ShortSimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateSimpleDelay(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new VectorStack(regularity, index, AutoSection.FxParams, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
+            return new SimpleDelayBlock(regularity, index, AutoSection.FxParams, 1f, 2500f, "SimpleDelay", LedColourType.Magenta);
         }
 
         private static BitmapSettings CreateMultiTapDelay(AssignerRegularity regularity, int index, int subIndex)
@@ -435,7 +435,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateAutoGainControl(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PageFactory(regularity, index, AutoSection.FxParams, LedColourType.Orange);
+            return new ChorusStereoBlock(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreateCapsComp(AssignerRegularity regularity, int index, int subIndex)
@@ -445,12 +445,12 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateA176Comp(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPane(regularity, index, AutoSection.FxParams, LedColourType.White);
+            return new AssistantSettings(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateRoomMic2(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PackageContext(regularity, index, AutoSection.FxParams, LedColourType.Orange);
+            return new PRIRORA.AudioServer.PhaserClassicProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Orange);
         }
 
         private static BitmapSettings CreatePhlterDrive(AssignerRegularity regularity, int index, int subIndex)
@@ -480,7 +480,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateStudioConsole(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SelectionEditor(regularity, index, AutoSection.FxParams, LedColourType.White);
+            return new PitchShifterProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreateMeter2(AssignerRegularity regularity, int index, int subIndex)
@@ -495,7 +495,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateMeter8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new PartitionSerializer(regularity, index, AutoSection.FxParams, LedColourType.White);
+            return new PRIRORA.AudioServer.AudioUtilsLib.EnhancerProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.White);
         }
 
         private static BitmapSettings CreatePassThru(AssignerRegularity regularity, int index, int subIndex)
@@ -505,7 +505,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateUniversalChop(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new IconContext(regularity, index, AutoSection.FxParams, LedColourType.Pink);
+            return new FftAnalyserBlock(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateTransientEnhancer(AssignerRegularity regularity, int index, int subIndex)
@@ -550,37 +550,37 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateDualGate(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new SolutionDesigner(regularity, index, AutoSection.FxParams, LedColourType.Pink);
+            return new FenledexMeterBlock(regularity, index, AutoSection.FxParams, LedColourType.Pink);
         }
 
         private static BitmapSettings CreateAutoGain4(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 4, "AutoGain4");
+            return new AutoGainProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Blue, 4, "AutoGain4");
         }
 
         private static BitmapSettings CreateAutoGain8(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 8, "AutoGain8");
+            return new AutoGainProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Blue, 8, "AutoGain8");
         }
 
         private static BitmapSettings CreateAutoGain12(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 12, "AutoGain12");
+            return new AutoGainProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Blue, 12, "AutoGain12");
         }
 
         private static BitmapSettings CreateAutoGain16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 16, "AutoGain16");
+            return new AutoGainProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Blue, 16, "AutoGain16");
         }
 
         private static BitmapSettings CreateAutoGain24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ComponentEventArgs(regularity, index, AutoSection.FxParams, LedColourType.Blue, 24, "AutoGain24");
+            return new AutoGainProcessingBlock(regularity, index, AutoSection.FxParams, LedColourType.Blue, 24, "AutoGain24");
         }
 
         private static BitmapSettings CreateDualGateSidechain(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DomainAttribute(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
+            return new DrawEQBlock(regularity, index, AutoSection.FxParams, LedColourType.Cyan);
         }
 
         private static BitmapSettings CreateDifferentialLevelCompressor(AssignerRegularity regularity, int index, int subIndex)
@@ -590,7 +590,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateMelodyneCore(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new MethodList(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
+            return new RackGate(regularity, index, AutoSection.FxParams, LedColourType.Yellow);
         }
 
         private static BitmapSettings CreateMelodyneLayer1(AssignerRegularity regularity, int index, int subIndex)
@@ -605,7 +605,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateAvidAudiosuite(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ImageFactory(regularity, index, AutoSection.FxParams);
+            return new PRIRORA.AudioServer.JellyfishPhaseScopeProcessingBlock(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateDuplicator(AssignerRegularity regularity, int index, int subIndex)
@@ -660,12 +660,12 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateDuplicatorGroup12_24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new DockingPaneHelper(regularity, index, AutoSection.FxParams);
+            return new AutoBpmProcessingBlock(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSmartCompressor(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new Vector(regularity, index, AutoSection.FxParams, LedColourType.Pink, true);
+            return new AllPass(regularity, index, AutoSection.FxParams, LedColourType.Pink, true);
         }
 
         private static BitmapSettings CreateP49OpticalComp(AssignerRegularity regularity, int index, int subIndex)
@@ -680,7 +680,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateDeesserStereo(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ReferenceTree(regularity, index, AutoSection.FxParams);
+            return new UpMixerBlock(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateNetworkReceiver(AssignerRegularity regularity, int index, int subIndex)
@@ -710,7 +710,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateReverb72Control(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TreeNodeInvoker(regularity, index, AutoSection.FxParams);
+            return new TruePeakMeter(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateAvidAudiosuiteTemp(AssignerRegularity regularity, int index, int subIndex)
@@ -740,7 +740,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateMediaBridgeLayer16(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new ClientTable(regularity, index, AutoSection.FxParams);
+            return new AutoPanServer(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateTemp1(AssignerRegularity regularity, int index, int subIndex)
@@ -790,7 +790,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateLexRev1(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new TeltanexStream(regularity, index, AutoSection.FxParams);
+            return new BlitzerBlock(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateLexRev4(AssignerRegularity regularity, int index, int subIndex)
