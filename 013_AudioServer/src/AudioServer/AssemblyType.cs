@@ -2,8 +2,6 @@ namespace AudioServer
 {
     using PRIRORA.AudioServer.Automation;
     using PRIRORA.AudioServer.CueAutomation;
-    using PRIRORA.AutomationUpdateTransform;
-    using PRIRORA.AutomationUpdateTransform.AutomationLib.ModuleData.Automation.PersistentData;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.UtilsLib;

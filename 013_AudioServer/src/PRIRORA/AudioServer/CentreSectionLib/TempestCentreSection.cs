@@ -24,7 +24,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
 	public class TempestCentreSection : CentreSection
 	{
-		private const AssignerRegularity projectRegularity = AssignerRegularity.Project;
+		private const AssignerRegularity projectRegularity = AssignerRegularity.PerConsole;
 		private const int projectRegular = 0;
 		private static TempestCentreSection instance;
 
