@@ -77,6 +77,30 @@ namespace PRIRORA.SolraLor
             return field <= QualifiedTo && index >= 0 ? parts[index] : string.Empty;
         }
 
+        /// <summary>
+        /// The subhost part of the name (empty when the name does not hold it).
+        /// </summary>
+        public string SubHost
+        {
+            get { return GetDomainFieldAsString(DomainField.SubHost); }
+        }
+
+        /// <summary>
+        /// The slot part of the name (empty when the name does not hold it).
+        /// </summary>
+        public string Slot
+        {
+            get { return GetDomainFieldAsString(DomainField.Slot); }
+        }
+
+        /// <summary>
+        /// The I/O part of the name (empty when the name does not hold it).
+        /// </summary>
+        public string IOIndex
+        {
+            get { return GetDomainFieldAsString(DomainField.IO); }
+        }
+
         private static string[] Split(string text)
         {
             return text.Length == 0 ? new string[0] : text.Split(Separator);

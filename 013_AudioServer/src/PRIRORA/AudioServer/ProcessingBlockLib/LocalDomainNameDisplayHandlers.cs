@@ -19,20 +19,20 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         /// IoPhysicalDeviceNameDisplay.
         /// </summary>
         private static readonly Dictionary<SubHostID , DomainNameDisplayHandler > handlers = new Dictionary<SubHostID , DomainNameDisplayHandler > ( ) {
-            { SubHostID.AsynchronousForwardLink , FormatAsynchronousForwardLink } ,
-            { SubHostID.AssignerAssignerPrimary , FormatSubHostSlot } ,
-            { SubHostID.AssignerAssignerSecondary , FormatAssignerSecondary } ,
-            { SubHostID.AssignerAutomationPrimary , FormatSubHostSlot } ,
-            { SubHostID.AssignerAutomationSecondary , FormatAutomationSecondary } ,
-            { SubHostID.AssignerConsolePrimary , FormatConsolePrimary } ,
-            { SubHostID.AssignerConsoleSecondary , FormatConsoleSecondary } ,
-            { SubHostID.AssignerMonitorPrimary , FormatMadi } ,
-            { SubHostID.AssignerMonitorSecondary , FormatMadi } ,
-            { SubHostID.AssignerPowerPrimary , FormatPowerPrimary } ,
-            { SubHostID.AssignerPowerSecondary , FormatPowerSecondary } ,
-            { SubHostID.AssignerStubPrimary , FormatStubPrimary } ,
-            { SubHostID.AssignerStudioPrimary , FormatStudioPrimary } ,
-            { SubHostID.AssignerStudioSecondary , FormatStudioSecondary } ,
+            { SubHostID.AflBus , FormatAsynchronousForwardLink } ,
+            { SubHostID.Aux , FormatSubHostSlot } ,
+            { SubHostID.MixMinus , FormatAssignerSecondary } ,
+            { SubHostID.Stem , FormatSubHostSlot } ,
+            { SubHostID.TrackBus , FormatAutomationSecondary } ,
+            { SubHostID.Channel , FormatConsolePrimary } ,
+            { SubHostID.EffectsRack , FormatConsoleSecondary } ,
+            { SubHostID.Madi , FormatMadi } ,
+            { SubHostID.EffectsLoop , FormatMadi } ,
+            { SubHostID.Master , FormatPowerPrimary } ,
+            { SubHostID.MonitorSection , FormatPowerSecondary } ,
+            { SubHostID.PflBus , FormatStubPrimary } ,
+            { SubHostID.DryChannel , FormatStudioPrimary } ,
+            { SubHostID.StudioMonitor , FormatStudioSecondary } ,
         } ;
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
             // Uses the AssignerAssignerPrimary abbreviations even for automation-primary devices.
             // A plain "Output" index therefore adds nothing.
-            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString(SubHostID.AssignerAssignerPrimary, domainName.IOIndex);
+            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString(SubHostID.Aux, domainName.IOIndex);
             if (!string.IsNullOrEmpty(ioIndex))
             {
                 returnValue.Append(@" ");
@@ -82,7 +82,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             var parts = domainName.Slot.Split(' ');
             retVal.Append(parts.Length >= 1 ? parts[0] : domainName.Slot);
 
-            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString(SubHostID.AssignerAssignerPrimary, domainName.IOIndex);
+            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString(SubHostID.Aux, domainName.IOIndex);
             if (!string.IsNullOrEmpty(ioIndex))
             {
                 retVal.Append(@" ");
@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             returnValue.Append  ( @" " ) ;
             // The separator space is always appended, so an empty abbreviation leaves a trailing
             // space.
-            var fgiArg = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.AssignerConsolePrimary , domainName.IOIndex ) ;
+            var fgiArg = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.Channel , domainName.IOIndex ) ;
             returnValue.Append ( fgiArg ) ;
             return returnValue.ToString  ( ) ;
         }
@@ -184,7 +184,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             string[] parts = domainName.Slot.Split ( ' ' ) ;
             retVal.Append ( parts.Length >= 1 ? parts[0]: domainName.Slot ) ;
 
-            if ( LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.AssignerPowerPrimary , domainName.IOIndex ) is var ioIndex
+            if ( LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.Master , domainName.IOIndex ) is var ioIndex
                 && !string.IsNullOrEmpty ( ioIndex ) )
             {
                 retVal.Append ( @" " ) ;
@@ -204,7 +204,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             returnValue.Append  ( " " ) ;
             returnValue.Append  ( domainName.Slot ) ;
             returnValue.Append  ( " " ) ;
-            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.AssignerPowerSecondary , domainName.IOIndex ) ;
+            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.MonitorSection , domainName.IOIndex ) ;
             returnValue.Append ( ioIndex ) ;
             return returnValue.ToString  ( ) ;
         }
@@ -226,7 +226,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
             var split = domainName.Slot.Split ( ' ' ) ;
             returnValue.Append  ( split.Length >= 1 ? split [ 0 ] : domainName.Slot ) ;
-            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.AssignerStudioPrimary , domainName.IOIndex ) ;
+            var ioIndex = LocalIoIndexNameDisplayHandler.GetLocalIOIndexCompactString ( SubHostID.DryChannel , domainName.IOIndex ) ;
             if ( ! string.IsNullOrEmpty ( ioIndex ) )
             {
                 returnValue.Append ( @" " ) ;
