@@ -56,7 +56,8 @@ namespace PRIRORA.Tests.ControlSurface
                 }
                 finally
                 {
-                    process.Kill();
+                    // A program that ended on its own keeps the assertion's message (with its output).
+                    if (!process.HasExited) process.Kill();
                     process.WaitForExit(10000);
                 }
             }
