@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 
@@ -78,7 +78,7 @@ namespace AudioServer
         /// <summary>
         /// Constructor
         /// </summary>
-        public AspectOptions(AssignerRegularity assignerName, int assignerGroup, AutoSection assignerBlock, bool enableDefault, LedColourType colour = LedColourType.LC_MAGENTA)
+        public AspectOptions(AssignerRegularity assignerName, int assignerGroup, AutoSection assignerBlock, bool enableDefault, LedColourType colour = LedColourType.Magenta)
             : base(uriPositionAndreasonCount, assignerName, assignerGroup, assignerBlock, colour, true)
         {
             // Create the EQ1-4 template helpers

@@ -26,8 +26,8 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, subIndex,
-                             DisplayAs.Freq, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN,
-                             double.NaN, 1.0, DisplayUnits.RealUnits, KnobGenericAssignerFunction.LinkBehaviour.Immediate,
+                             DisplayAs.DisplayAsFreq, StandardLegends.ModRateLegends, this, false, ScaleType.Logarithmic, double.NaN,
+                             double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                              false, false, 1d),
                 new SnapshotStorageGenericStorage(this, owner.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));

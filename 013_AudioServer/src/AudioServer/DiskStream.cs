@@ -2,7 +2,7 @@
 
 using System;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -27,7 +27,7 @@ namespace AudioServer
         private readonly OutlineTree feedbackFunction;
 
         public DiskStream(AssignerRegularity regularity, int regular, AutoSection autoSection,
-            LedColourType ledColour = LedColourType.Antique)
+            LedColourType ledColour = LedColourType.White)
             : base(regularity, regular, autoSection, ledColour, false, false)
         {
             // Each assignment happens inside the call, so the fields are set as the knobs are
@@ -83,7 +83,7 @@ namespace AudioServer
         {
             lock (cancelList)
             {
-                DspProcess = FlangersBandsplit.Allocate();
+                DspProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.FlangersBandsplit.Allocate();
             }
         }
 
@@ -95,7 +95,7 @@ namespace AudioServer
                 // updates skip the write.
                 if (DspProcess != null)
                 {
-                    FlangersBandsplit.Free(DspProcess);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.FlangersBandsplit.Free(DspProcess);
                 }
 
                 DspProcess = null;

@@ -5,7 +5,7 @@ using PRIRORA;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib.Path;
@@ -38,7 +38,7 @@ namespace AudioServer
 
         #region Local Functions
 
-        public TalkbackInjectBlock(AssignerRegularity assignerReg, int blockId, AutoSection autoSection, LedColourType ledColor = LedColourType.Ultraviolet)
+        public TalkbackInjectBlock(AssignerRegularity assignerReg, int blockId, AutoSection autoSection, LedColourType ledColor = LedColourType.Purple)
             : base(assignerReg, blockId, autoSection, ledColor, false, false)
         {
             // All five functions are created before the momentary switch wrappers below, because

@@ -49,7 +49,7 @@ namespace PRIRORA.AudioServer.AccessControl
         {
             get
             {
-                return Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, @"AccessControl.xml");
+                return Path.Combine(SystemFilePaths.ConfigFileDir, @"AccessControl.xml");
             }
         }
 
@@ -71,7 +71,7 @@ namespace PRIRORA.AudioServer.AccessControl
         {
             get
             {
-                return Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, @"AccessControlConfiguration.xml");
+                return Path.Combine(SystemFilePaths.ConfigFileDir, @"AccessControlConfiguration.xml");
             }
         }
 
@@ -245,7 +245,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
             try
             {
-                Directory.CreateDirectory(TalbeVik.SystemFilePaths.ConfigFileDir);
+                Directory.CreateDirectory(SystemFilePaths.ConfigFileDir);
 
                 // get exclusive access to file
                 try
