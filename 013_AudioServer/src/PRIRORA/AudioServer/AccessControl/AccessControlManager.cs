@@ -88,8 +88,8 @@ namespace PRIRORA.AudioServer.AccessControl
 
         public void SetAccessLevelOfFpp(int fppIndex, Guid accessLevelId)
         {
-            PriroraAssert.Assert(AssignerRegularityHelper.Min(AssignerRegularity.PhysFPP) <= fppIndex &&
-                !(fppIndex > AssignerRegularityHelper.Max(AssignerRegularity.PhysFPP)));
+            PriroraAssert.Assert(AssignerRegularityHelper.Min(AssignerRegularity.PerLocalAutomatedSurface) <= fppIndex &&
+                !(fppIndex > AssignerRegularityHelper.Max(AssignerRegularity.PerLocalAutomatedSurface)));
 
             AccessControlConfiguration.SetLocalMappedAccessLevel(fppIndex, accessLevelId);
             UpdateAccessControlConfigFile();
@@ -97,8 +97,8 @@ namespace PRIRORA.AudioServer.AccessControl
 
         public void SetAccessLevelOfRemoteFpp(int remoteFppIndex, Guid accessLevelId)
         {
-            PriroraAssert.Assert(AssignerRegularityHelper.Min(AssignerRegularity.RemoteFPP) <= remoteFppIndex &&
-                !(remoteFppIndex > AssignerRegularityHelper.Max(AssignerRegularity.RemoteFPP)));
+            PriroraAssert.Assert(AssignerRegularityHelper.Min(AssignerRegularity.PerRemoteAutomatedSurface) <= remoteFppIndex &&
+                !(remoteFppIndex > AssignerRegularityHelper.Max(AssignerRegularity.PerRemoteAutomatedSurface)));
 
             AccessControlConfiguration.SetRemoteMappedAccessLevel(remoteFppIndex, accessLevelId);
             // don't save changes to config file as remote will be reset 
@@ -122,28 +122,28 @@ namespace PRIRORA.AudioServer.AccessControl
             AccessControlLevelsFunction accessControlLevelsFunc = new AccessControlLevelsFunction(
                 new FunctionId(
                     @"AccessControlLevels",
-                    AssignerRegularity.CoreServer,
+                    AssignerRegularity.PerConsole,
                     0,
                     0),
                     this);
 
-            foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PhysFPP))
+            foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLocalAutomatedSurface))
             {
                 LocalFppActiveAccessLevelFunction activeAccessLevelFunction = new LocalFppActiveAccessLevelFunction(
                     new FunctionId(
                         @"CurrentAccessLevel",
-                        AssignerRegularity.PhysFPP,
+                        AssignerRegularity.PerLocalAutomatedSurface,
                         i,
                         0));
             }
-            remoteFppActiveAccessLevelFunctions = new Dictionary<int, RemoteFppActiveAccessLevelFunction>(AssignerRegularityHelper.Max(AssignerRegularity.RemoteFPP));
-            foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.RemoteFPP))
+            remoteFppActiveAccessLevelFunctions = new Dictionary<int, RemoteFppActiveAccessLevelFunction>(AssignerRegularityHelper.Max(AssignerRegularity.PerRemoteAutomatedSurface));
+            foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRemoteAutomatedSurface))
             {
                 remoteFppActiveAccessLevelFunctions.Add(i,
                     new RemoteFppActiveAccessLevelFunction(
                         new FunctionId(
                             @"CurrentAccessLevel",
-                            AssignerRegularity.RemoteFPP,
+                            AssignerRegularity.PerRemoteAutomatedSurface,
                             i,
                             0)));
             }
@@ -156,12 +156,12 @@ namespace PRIRORA.AudioServer.AccessControl
         {
             AutoEventAssignerControl serverToRemoteClientSlotAssignmentCtrl = new AutoEventAssignerControl(
                 @"ServerToRemoteClientAssignmentCtrl",
-                AssignerRegularity.RemoteClient,
+                AssignerRegularity.PerAutomatic,
                 0,
                 0);
             serverToRemoteClientSlotAssignmentCtrl.DisplayChanged += ServerToRemoteClientAssignmentDisplayChanged;
             Assigner.TheAssigner.AssignById(serverToRemoteClientSlotAssignmentCtrl, 
-                new NetworkFunctionId(@"AudioServerToClientSlotAssignment", AssignerRegularity.CoreServer, 0, 0, AssignerFunctionLocation.CoreServer));
+                new NetworkFunctionId(@"AudioServerToClientSlotAssignment", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.CurrentServer));
         }
 
         private void ServerToRemoteClientAssignmentDisplayChanged(object sender, ValueEventArgs e)
@@ -170,7 +170,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
             if (serverToClientSlotAssignmentValueEventArgs != null)
             {
-                if (serverToClientSlotAssignmentValueEventArgs.SlotAssignmentCommand == SlotAssignmentCommand.Dereserve)
+                if (serverToClientSlotAssignmentValueEventArgs.SlotAssignmentCommand == SlotAssignmentCommand.DeassignFromSlot)
                 {
                     s_trace.TraceEvent(TraceEventType.Information, 0,
                                                String.Format("AccessControlManager: Client disconnected - Resetting remote mapping for slot {0}.",
@@ -185,7 +185,7 @@ namespace PRIRORA.AudioServer.AccessControl
                                                                                               AccessControlConfiguration.RemoteCurrentMappedAccessLevels[serverToClientSlotAssignmentValueEventArgs.SlotNumber].AccessControlValues));
                     }
                 }
-                else if (serverToClientSlotAssignmentValueEventArgs.SlotAssignmentCommand == SlotAssignmentCommand.Reserve)
+                else if (serverToClientSlotAssignmentValueEventArgs.SlotAssignmentCommand == SlotAssignmentCommand.AssignToSlot)
                 {
                     //reset remote levels
                     s_trace.TraceEvent(TraceEventType.Information, 0,
@@ -328,19 +328,19 @@ namespace PRIRORA.AudioServer.AccessControl
         {
             AccessControlConfigLevelsLoaded?.Invoke(this, new AccessControlLevelEventArgs(AccessControlConfiguration.AccessControlLevelValues.ToList()));
             
-            foreach (int fppRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PhysFPP))
+            foreach (int fppRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLocalAutomatedSurface))
             {
                 if ((fppRegular >= 1) && (fppRegular <= AccessControlConfiguration.LocalCurrentMappedAccessLevels.Count))
                 {
-                    OnAccessControlConfigMappingsLoaded(AssignerRegularity.PhysFPP, fppRegular, AccessControlConfiguration.LocalCurrentMappedAccessLevels[fppRegular]);
+                    OnAccessControlConfigMappingsLoaded(AssignerRegularity.PerLocalAutomatedSurface, fppRegular, AccessControlConfiguration.LocalCurrentMappedAccessLevels[fppRegular]);
                 }
             }
 
-            foreach (int fppRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.RemoteFPP))
+            foreach (int fppRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRemoteAutomatedSurface))
             {
                 if ((fppRegular >= 1) && (fppRegular <= AccessControlConfiguration.RemoteCurrentMappedAccessLevels.Count))
                 {
-                    OnAccessControlConfigMappingsLoaded(AssignerRegularity.RemoteFPP, fppRegular, AccessControlConfiguration.RemoteCurrentMappedAccessLevels[fppRegular]);
+                    OnAccessControlConfigMappingsLoaded(AssignerRegularity.PerRemoteAutomatedSurface, fppRegular, AccessControlConfiguration.RemoteCurrentMappedAccessLevels[fppRegular]);
                 }
             }
 

@@ -15,7 +15,7 @@ namespace PRIRORA.AudioServer.AccessControl.AssignerFunctions
         private static readonly string[] nextUri = {@"Levs", "Access Levels"};
 
         public AccessControlLevelsFunction(FunctionId functionId, AccessControlManager manager) :
-            base(functionId, DisplayAs.JoystickSpeed, null, InputValidity.Always, OutputValidity.Always, DisplayUnits.DimK, LedColourType.Red, true)
+            base(functionId, DisplayAs.DisplayAsUnknown, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             AddLegends(nextUri);
             manager.AccessControlConfigLevelsLoaded += AccessControlConfigLevelsLoaded;

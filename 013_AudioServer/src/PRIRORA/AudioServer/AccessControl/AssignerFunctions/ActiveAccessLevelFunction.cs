@@ -13,7 +13,7 @@ namespace PRIRORA.AudioServer.AccessControl.AssignerFunctions
         protected static readonly SeverityTraceSource s_trace = new SeverityTraceSource("CurrentAccessLevelFunction");
 
         protected ActiveAccessLevelFunction(FunctionId functionId, string[] legends) :
-            base(functionId, DisplayAs.JoystickTilt, null, InputValidity.Always, OutputValidity.Always, DisplayUnits.DimK, LedColourType.Red)
+            base(functionId, DisplayAs.DisplayAsUnknown, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red)
         {
             AddLegends(legends);
 
