@@ -53,7 +53,7 @@ namespace AudioServer
         protected const string dataHeader = "SwitchOscFunction";
         protected const string previousPropStore = "TextOscFunction";
 
-        private readonly XmlFileOptions deviceIds;
+        private readonly OscHandlerRegistry deviceIds;
         private readonly Dictionary<OscDeviceType, PRIRORA.AudioServer.OscControl.OscChannelConfigurer> dictOfDeviceSpecific;
         private readonly QueueLayout parameterIdRegistry;
 
@@ -71,7 +71,7 @@ namespace AudioServer
                                 AutoSection numberOfResources = AutoSection.Invalid)
             : base(assignerRegularity, assignerIndex, numberOfResources, LedColourType.YellowColour, false, false)
         {
-            deviceIds = Singleton<XmlFileOptions>.Instance;
+            deviceIds = Singleton<OscHandlerRegistry>.Instance;
             parameterIdRegistry = new QueueLayout("OscDeviceType", assignerRegularity, assignerIndex, 0);
 
             dictOfDeviceSpecific = new Dictionary<OscDeviceType, PRIRORA.AudioServer.OscControl.OscChannelConfigurer>();
@@ -482,7 +482,7 @@ namespace AudioServer
         /// </summary>
         private void DisconnectConfig(ISendsAndReceivesOscMessages function, int deviceIndex)
         {
-            deviceIds.UnregisterSelection(function, AttachMethod, configuredOscDevice, deviceIndex);
+            deviceIds.RegisterHandler(function, AttachMethod, configuredOscDevice, deviceIndex);
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace AudioServer
                 return;
             }
 
-            deviceIds.HideServer(function, AttachMethod, configuredOscDevice, channel);
+            deviceIds.DeregisterHandler(function, AttachMethod, configuredOscDevice, channel);
         }
 
         /// <summary>

@@ -263,10 +263,10 @@ namespace AudioServer
 			// Registration for each touch actuator goes through UnregisterSelection on the options
 			// singleton. Deregistration below uses HideServer with the same arguments, so both
 			// must be kept in step when actuators are added.
-			Singleton<XmlFileOptions>.Instance.UnregisterSelection(xyTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.UnregisterSelection(crossfadeTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.UnregisterSelection(spreadTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.UnregisterSelection(rateTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(xyTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(crossfadeTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(spreadTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(rateTouch, OscDeviceType.Spacemap, Device, oscChannelNumber);
 		}
 
 		/// <summary>
@@ -293,10 +293,10 @@ namespace AudioServer
 
 			// The device passed in is used rather than Device, because the caller may already have
 			// replaced Device.
-			Singleton<XmlFileOptions>.Instance.HideServer(xyTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.HideServer(crossfadeTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.HideServer(spreadTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
-			Singleton<XmlFileOptions>.Instance.HideServer(rateTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(xyTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(crossfadeTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(spreadTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(rateTouch, OscDeviceType.Spacemap, oscDevice, oscChannelNumber);
 		}
 	}
 }
