@@ -6,7 +6,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
-using PRIRORA.Utils.Maths;
+using PRIRORA.UtilsLib.Maths;
 
 namespace AudioServer
 {
@@ -45,16 +45,16 @@ namespace AudioServer
                                                         regularity,
                                                         index,
                                                         offset,
-                                                        DisplayAs.MilSingle,
+                                                        DisplayAs.DisplayAsPercent,
                                                         Faders.FeedbackLegends,
                                                         this,
                                                         false,
-                                                        ScaleType.LinearToLog,
+                                                        ScaleType.Linear,
                                                         double.NaN,
                                                         double.NaN, 
                                                         1, 
-                                                        DisplayUnits.dB,
-                                                        KnobGenericAssignerFunction.LinkBehaviour.TrimsMaster,
+                                                        DisplayUnits.DisplayUnitsUnknown,
+                                                        KnobGenericAssignerFunction.LinkBehaviour.Auto,
                           false,
                           false,
                           1),

@@ -37,7 +37,7 @@ namespace AudioServer
                     1,
                     DisplayUnits.Db,
                     KnobGenericAssignerFunction.LinkBehaviour.PressAsPassive),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                 new LinkToMasterSlaveGenericGrouping(this));
 
             GenericAssignerFunction.SetInputValidity(InputValidity.Absolute, true);

@@ -5,7 +5,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
-using PRIRORA.Utils.Maths;
+using PRIRORA.UtilsLib.Maths;
 
 namespace AudioServer
 {
@@ -43,16 +43,16 @@ namespace AudioServer
                                                         regularity,
                                                         index,
                                                         offset,
-                                                        DisplayAs.MilSingle,
+                                                        DisplayAs.DisplayAsPercent,
                                                         StandardLegends.FxMixLegends,
                                                         this,
                                                         false,
-                                                        ScaleType.LinearToLog,
+                                                        ScaleType.Linear,
                                                         double.NaN, //supply track min
                                                         double.NaN, //supply track max
                                                         1, //supply track coarse value
-                                                        DisplayUnits.dB,
-                                                        KnobGenericAssignerFunction.LinkBehaviour.TrimsMaster,
+                                                        DisplayUnits.DisplayUnitsUnknown,
+                                                        KnobGenericAssignerFunction.LinkBehaviour.Auto,
                           false,
                           false,
                           1),

@@ -1,12 +1,11 @@
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.FBProcess;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.Diagnostics;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Project;
+using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
 using System.ComponentModel.Composition;
