@@ -27,7 +27,7 @@ namespace AudioServer
                     regularity,
                     sectionIndex,
                     index,
-                    DisplayAs.ActivityLevelKnob,
+                    DisplayAs.DisplayAsGain,
                     new[] { "TrkG" },
                     this,
                     false,
@@ -35,12 +35,12 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1,
-                    DisplayUnits.Db,
-                    KnobGenericAssignerFunction.LinkBehaviour.PressAsPassive),
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto),
                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                 new LinkToMasterSlaveGenericGrouping(this));
 
-            GenericAssignerFunction.SetInputValidity(InputValidity.Absolute, true);
+            GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
         }
         /// <summary>
         /// True while a real gain is being tracked.
@@ -52,7 +52,7 @@ namespace AudioServer
 
         public void AllocateControl()
         {
-            SetValue(notTrackingValue, false, FunctionNewValueOrigin.Manual);
+            SetValue(notTrackingValue, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>

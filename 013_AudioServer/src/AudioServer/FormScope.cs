@@ -20,7 +20,7 @@ namespace AudioServer
                     regularity,
                     section,
                     index,
-                    DisplayAs.ActivityLevelKnob,
+                    DisplayAs.DisplayAsGain,
                     StandardLegends.IOCompensationGainFunctionLegends,
                     this,
                     false,
@@ -28,11 +28,11 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1,
-                    DisplayUnits.Db,
-                    KnobGenericAssignerFunction.LinkBehaviour.PressAsPassive),
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto),
                 new NoGenericStorage(this),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
-            GenericAssignerFunction.SetInputValidity(InputValidity.Absolute, true);
+            GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace AudioServer
         private readonly ReferenceLoader section;
 
         public OptionsEditor(string name, AssignerRegularity regularity, int sectionIndex, int index, ReferenceLoader section) :
-            base(name, regularity, sectionIndex, index, DisplayAs.Indicator, null, InputValidity.Relative, OutputValidity.Valid, DisplayUnits.Db, LedColourType.Off)
+            base(name, regularity, sectionIndex, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             this.section = section;
             AddLegends(legends);
@@ -45,7 +45,7 @@ namespace AudioServer
                     break;
                 // Toggle flips the section's current tracking state instead of keeping local
                 // state.
-                case SwitchEventType.Toggle:
+                case SwitchEventType.Press:
                     on = !section.ReplacePage;
                     break;
             }

@@ -89,13 +89,13 @@ namespace AudioServer
             }
         }
 
-        private static readonly LedValueEventArgs ledOn = LedValueEventArgs.Create(LedStatus.Dim, LedColourType.Green, LedColourType.Off);
+        private static readonly LedValueEventArgs ledOn = LedValueEventArgs.Create(LedStatus.Dim, LedColourType.Green, LedColourType.NotSet);
 
         private static readonly SortedDictionary<double, LedValueEventArgs> ledIndications =
             new SortedDictionary<double, LedValueEventArgs>
                 {
                     { 0, LedValueEventArgs.Off },
-                    { 0.000001, LedValueEventArgs.Create(LedStatus.Dim, LedColourType.Amber, LedColourType.Off) }
+                    { 0.000001, LedValueEventArgs.Create(LedStatus.Dim, LedColourType.Orange, LedColourType.NotSet) }
                 };
 
 
@@ -104,7 +104,7 @@ namespace AudioServer
             prepareState = prepare;
             UpdateShareValidity();
             // Losing a valid output forces a recompute, which resets the corrected gain to 0.
-            if (prepareState.OutputValid != OutputValidity.Valid)
+            if (prepareState.OutputValid != OutputValidity.OutputValid)
             {
                 ExitPackage();
             }
@@ -128,7 +128,7 @@ namespace AudioServer
             {
                 if (on)
                 {
-                    trackedGain.SetValue(new RealValueEventArgs(controlValue.RealValue), false, FunctionNewValueOrigin.Manual);
+                    trackedGain.SetValue(new RealValueEventArgs(controlValue.RealValue), false, FunctionNewValueOrigin.Unknown);
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace AudioServer
 
         private void UpdateShareValidity()
         {
-            var valid = prepareState != null && prepareState.OutputValid == OutputValidity.Valid;
+            var valid = prepareState != null && prepareState.OutputValid == OutputValidity.OutputValid;
             gainShare.SetValidity(valid);
         }
 
@@ -158,7 +158,7 @@ namespace AudioServer
                 if (control != null)
                 {
                     PrepareEventArgs prepare = prepareState;
-                    if (prepare != null && prepare.OutputValid == OutputValidity.Valid)
+                    if (prepare != null && prepare.OutputValid == OutputValidity.OutputValid)
                     {
                         double currentControlValue;
                         if (trackedGain.DisableServer(out currentControlValue))
@@ -168,7 +168,7 @@ namespace AudioServer
                     }
                 }
 
-                compensationGain.SetValue(new RealValueEventArgs(currentGain), false, FunctionNewValueOrigin.Manual);
+                compensationGain.SetValue(new RealValueEventArgs(currentGain), false, FunctionNewValueOrigin.Unknown);
             }
         }
 
