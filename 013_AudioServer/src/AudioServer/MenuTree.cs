@@ -39,7 +39,7 @@ namespace AudioServer
                 var v = LastDisplayedValue as LedValueEventArgs;
                 // When nothing has been displayed yet, or the last value was not an LED value, the
                 // state counts as off.
-                return v?.LedStatus ?? LedStatus.OFF;
+                return v?.LedStatus ?? LedStatus.Off;
             }
         }
 
@@ -50,18 +50,18 @@ namespace AudioServer
             {
                 // A momentary press runs the on action and its release runs the off action,
                 // without checking the LED state.
-                if (switchEvent.SwitchValue == SwitchEventType.MOMENTARY_TRUE)
+                if (switchEvent.SwitchValue == SwitchEventType.On)
                 {
                     addressMap();
                 }
-                else if (switchEvent.SwitchValue == SwitchEventType.MOMENTARY_FALSE)
+                else if (switchEvent.SwitchValue == SwitchEventType.Off)
                 {
                     lineLength();
                 }
-                else if (switchEvent.SwitchValue == SwitchEventType.PULSE)
+                else if (switchEvent.SwitchValue == SwitchEventType.Press)
                 {
                     // This is a pulse so toggle based on the last known state.
-                    if (this.SaveSelection == LedStatus.OFF)
+                    if (this.SaveSelection == LedStatus.Off)
                     {
                         addressMap();
                     }
