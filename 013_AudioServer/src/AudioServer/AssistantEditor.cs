@@ -12,7 +12,7 @@ namespace AudioServer
     /// </summary>
     class AssistantEditor : RestrictedInputIntRealGenericFunction
     {
-        private static readonly AssignerRegularity regularity = AssignerRegularity.HorizontalColourBox;
+        private static readonly AssignerRegularity regularity = AssignerRegularity.PerConsole;
         private static readonly Int32 assignerIndex = 0;
 
         /// <param name="name">The setting name</param>
@@ -29,9 +29,9 @@ namespace AudioServer
             RealValueEventArgs initialValue,
             Double minimum,
             Double maximum,
-            DisplayAs displayAs = DisplayAs.HorizontalColour,
+            DisplayAs displayAs = DisplayAs.DisplayAsEnum,
             CmdLevel commands = null,
-            GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.Legacy)
+            GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.ShowfileStorage)
             : base(initialValue, minimum, maximum, null)
         {
             // All these controls use regularity HorizontalColourBox at assigner index 0; only the
@@ -40,7 +40,7 @@ namespace AudioServer
                 new RestrictedInputKnobGenericAssignerFunction(
                     name, regularity, assignerIndex, 0,
                     displayAs, legends, this),
-                GenericFunctionResources.MakeGenericStorage(storageClass, this, regularity, GenericStorageProjectItemType.Generic, FileStorageCategory.Generic),
+                GenericFunctionResources.MakeGenericStorage(storageClass, this, regularity, GenericStorageProjectItemType.Misc, FileStorageCategory.Misc),
                 new NoGenericGrouping(this));
             // The command line SET command is added only when a command set is given; no show
             // command is added.

@@ -35,11 +35,11 @@ namespace AudioServer
                 visibility,
                 socket,
                 chSelect,
-                DisplayAs.VectorAxis,
+                DisplayAs.DisplayAsDoubleList,
                 DefaultPosition,
-                InputValidity.Valid,
-                OutputValidity.Valid,
-                DisplayUnits.None,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
                 default(LedColourType),
                 true)
         {
@@ -65,7 +65,7 @@ namespace AudioServer
         {
             // Only image components carry a meaningful position; anything else, including null,
             // resets the display to the default empty list.
-            if (details != null && details.ComponentType == FormatComponentType.Image)
+            if (details != null && details.ComponentType == FormatComponentType.Xyz)
             {
                 SendToDisplays(
                     new DoubleListValueEventArgs(

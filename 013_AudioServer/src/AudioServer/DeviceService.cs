@@ -16,8 +16,8 @@ namespace AudioServer
 
 		public DeviceService(string uniqueId, AssignerRegularity regularity, int position,
 			int instanceFlags, string[] legends, IEnumerable<BoolSettingFunction> outputAvailable)
-			: base(uniqueId, regularity, position, instanceFlags, DisplayAs.MuteSolo, null, InputValidity.TwoPosSwitch,
-				OutputValidity.TwoPosSwitch, DisplayUnits.None, 0)
+			: base(uniqueId, regularity, position, instanceFlags, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid,
+				OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0)
 		{
 			AddLegends(legends);
 
@@ -38,7 +38,7 @@ namespace AudioServer
 			{
 				// Only the Alt1 and Alt3 actions clear the settings. Each cleared setting raises
 				// its own event, which refreshes the LED. Other inputs are ignored.
-				if (switchArgs.SwitchValue == SwitchEventType.Alt1 || switchArgs.SwitchValue == SwitchEventType.Alt3)
+				if (switchArgs.SwitchValue == SwitchEventType.Press || switchArgs.SwitchValue == SwitchEventType.On)
 				{
 					//This case is handled in the UpdateState event for each of the consituent
 					//boolean functions.

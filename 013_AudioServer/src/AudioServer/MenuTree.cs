@@ -23,9 +23,9 @@ namespace AudioServer
             AssignerRegularity currentKeywords, int firstUserData, int timerMap,
             Action nodeLength, Action nextReason)
             : base(queryHeader, currentKeywords,
-                firstUserData, timerMap, DisplayAs.DIRECT_SWITCHING, LedValueEventArgs.Off,
-                InputValidity.NO_INPUT,
-                OutputValidity.ALL_OUTPUT)
+                firstUserData, timerMap, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid)
         {
             AddLegends(childSession);
             addressMap = nodeLength;

@@ -110,15 +110,15 @@ namespace AudioServer
             // so the first toggle requests Play.
             var txtValue = _currentStatus;
             TextValueEventArgs value = null;
-            if (e.SwitchValue == SwitchEventType.ON)
+            if (e.SwitchValue == SwitchEventType.Press)
             {
                 value = PlayValue;
             }
-            else if (e.SwitchValue == SwitchEventType.OFF)
+            else if (e.SwitchValue == SwitchEventType.Release)
             {
                 value = PauseValue;
             }
-            else if (e.SwitchValue == SwitchEventType.STOP)
+            else if (e.SwitchValue == SwitchEventType.On)
             {
                 // A toggle flips between Play and Pause from the last reported status, not from
                 // the last request; a Stop status toggles to Play.
@@ -156,7 +156,7 @@ namespace AudioServer
         void StopSwitch_SwitchChanged(object sender, SwitchValueEventArgs e)
         {
             // Both STOP and ON count as a stop press; OFF, such as a release, is ignored.
-            if (e.SwitchValue == SwitchEventType.STOP || e.SwitchValue == SwitchEventType.ON)
+            if (e.SwitchValue == SwitchEventType.On || e.SwitchValue == SwitchEventType.Press)
             {
                 _statusControl.Send(StopValue);
             }
