@@ -29,7 +29,7 @@ namespace AudioServer
 					reasonCount,			//	AssignerRegularity regularity,	// opposite of GenericFunction below
 					syncObjectLength,		//	int regular,					// opposite of GenericFunction below
 					activeKeywords,			//	int assignerChannelCount,
-					DisplayAs.OffsetRealControl, //	ViewControlType paramTypeForControlRegister
+					DisplayAs.DisplayAsReal, //	ViewControlType paramTypeForControlRegister
 					nextUri,				//	string [] legends,
 					this,					//	GenericFunction implementingFunction,
 					false,					//	bool logarithmicReference

@@ -23,13 +23,13 @@ namespace AudioServer
 
         public SymbolSerializer(string assignerName, AssignerRegularity assignerGroup, int assignerBlock, int assignerResource, int numberOfBands)
             : base(assignerName, assignerGroup, assignerBlock, assignerResource,
-                   DisplayAs.DA_FilterEQGraph, null, // no display - just send on labels
-                   InputValidity.IV_NetworkAndLocal, OutputValidity.OV_NetworkAndLocal,
-                   DisplayUnits.DU_Q_REAL, LedColourType.LC_OFF)
+                   DisplayAs.DisplayAsEQGraph, null, // no display - just send on labels
+                   InputValidity.InputValid, OutputValidity.OutputValid,
+                   DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             // Network input is turned off, so only local input reaches Input, and that is only
             // logged.
-            SetInputValidity(InputValidity.IV_Local, true);
+            SetInputValidity(InputValidity.InputValid, true);
 
             this.numberOfBands = numberOfBands;
             enabled = true;
