@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
+using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
@@ -15,7 +16,7 @@ namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
     /// 013's functions that came in with their enum names mapped (issue 79): the generate switch
-    /// (MenuTree), the integer settings function (AssistantEditor) and the main format position
+    /// (MenuTree), the clear switch (DeviceService), the integer settings function (AssistantEditor) and the main format position
     /// display (CommandList).
     /// </summary>
     public class AudioServerEnumMappedFunctionsTests
@@ -27,6 +28,16 @@ namespace PRIRORA.Tests.AudioServer
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
+        }
+
+        private sealed class Setting : BoolSettingFunction
+        {
+            public Setting(string name) : base(BoolValueEventArgs.True)
+            {
+                SetFunctions(new SwitchGenericAssignerFunction(name, AssignerRegularity.PerConsole, 0, 0, new[] { name }, this),
+                             new NoGenericStorage(this),
+                             new NoGenericGrouping(this));
+            }
         }
 
         private static void OnFreshAssigner(Action body)
@@ -102,6 +113,23 @@ namespace PRIRORA.Tests.AudioServer
 
                 show.Invoke(function, new object[] { null });
                 Assert.Empty(((DoubleListValueEventArgs)function.LastDisplayedValue).DoubleListValue);
+            });
+        }
+
+        [Fact]
+        public void The_clear_switch_turns_every_setting_off_on_a_press()
+        {
+            OnFreshAssigner(() =>
+            {
+                var settings = new[] { new Setting("T79ClearA"), new Setting("T79ClearB") };
+                var function = (AssignerFunction)Make("DeviceService", "T79Clear", AssignerRegularity.PerConsole, 0, 0, new[] { "Clr" }, (IEnumerable<BoolSettingFunction>)settings);
+
+                Input.Invoke(function, new object[] { SwitchValueEventArgs.Release });
+                Assert.True(settings[0].CurrentBoolValue.BoolValue);
+
+                Input.Invoke(function, new object[] { SwitchValueEventArgs.Press });
+                Assert.False(settings[0].CurrentBoolValue.BoolValue);
+                Assert.False(settings[1].CurrentBoolValue.BoolValue);
             });
         }
     }
