@@ -87,15 +87,15 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var level = new CmdLevel("T79INT", "Settings under test.");
+                var level = new CmdLevel("T79ENUMINT", "Settings under test.");
                 Singleton<Interp>.Instance.AddCmd(level);
                 var setting = (RealGenericFunction)Make("AssistantEditor", "T79Colour", new[] { "Colour" }, new RealValueEventArgs(1),
                     0.0, 10.0, DisplayAs.DisplayAsEnum, level, GenericFunctionStorageClass.NoStorage);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79INT.SETT79Colour 2.5");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79ENUMINT.SETT79Colour 2.5");
                 Assert.Equal(1, setting.CurrentRealValue.RealValue);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79INT.SETT79Colour 4");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79ENUMINT.SETT79Colour 4");
                 Assert.Equal(4, setting.CurrentRealValue.RealValue);
             });
         }
