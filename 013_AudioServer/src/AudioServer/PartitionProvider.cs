@@ -43,10 +43,10 @@ namespace AudioServer
             // Both outs are set before any return, so callers get an empty legend and an Off LED
             // whenever nothing is found.
             legend = string.Empty;
-            ledColour = LedColourType.Off;
+            ledColour = LedColourType.NotSet;
             // Audio engine state parameters skip the layout table and are built directly from the
             // per-device settings.
-            if (deviceType == OscDeviceType.AudioEngineState) 
+            if (deviceType == OscDeviceType.Generic) 
                 return CleanAspect(parameterType, parameterIndex, deviceIndex, out legend, out ledColour);
             // The lookup key combines device type, the layout chosen from device type and
             // regularity, parameter type and index. A DAW on two different regularities can
@@ -85,8 +85,8 @@ namespace AudioServer
             // no label and the LED off.
             if (globalParameterSettings == null)
             {
-                colour = LedColourType.Off;
-                legend = String.Empty;
+                colour = LedColourType.NotSet;
+                legend = string.Empty;
                 return deviceParameterId;
             }
 
@@ -128,40 +128,40 @@ namespace AudioServer
             AssignerRegularity masterRegularity = regularity;
             switch (deviceType)
             {
-                case OscDeviceType.GenericController:
-                    return WindowLayout.MISC2;
-                case OscDeviceType.Console:
-                    return WindowLayout.KeyboardShortcut;
-                case OscDeviceType.AudioEngineState:
-                    return WindowLayout.DOCUMENT;
-                case OscDeviceType.Daw:
+                case OscDeviceType.Sigma:
+                    return WindowLayout.nameToken;
+                case OscDeviceType.DbSoundscape:
+                    return WindowLayout.reasonCount;
+                case OscDeviceType.Generic:
+                    return WindowLayout.colorEnabled;
+                case OscDeviceType.Lisa:
                     // ExternalOsc is checked before normalising, so it keeps its own layout and is
                     // never mapped to a master regularity.
-                    if (masterRegularity.Equals(AssignerRegularity.ExternalOsc))
-                        return WindowLayout.TOOLBOX;
+                    if (masterRegularity.Equals(AssignerRegularity.PerOscControlPath))
+                        return WindowLayout.activeNames;
                     // A non-master regularity is first mapped to its master and then passed
                     // through FromDry. As a result, a dry variant and its master select the same
                     // layout.
                     if (!AssignerRegularityHelper.IsMasterRegularity(regularity))
                         masterRegularity = AssignerRegularityHelper.GetMasterRegularity(regularity);
                     masterRegularity = AssignerRegularityHelper.FromDry(masterRegularity);
-                    if (masterRegularity.Equals(AssignerRegularity.RegularityD))
-                        return WindowLayout.RULER;
-                    return WindowLayout.LIST;
-                case OscDeviceType.UserClient:
-                    if (masterRegularity.Equals(AssignerRegularity.ExternalOsc))
-                        return WindowLayout.MENU;
+                    if (masterRegularity.Equals(AssignerRegularity.PerChan))
+                        return WindowLayout.syncObjectLength;
+                    return WindowLayout.activeKeywords;
+                case OscDeviceType.Spacemap:
+                    if (masterRegularity.Equals(AssignerRegularity.PerOscControlPath))
+                        return WindowLayout.reasonInstance;
                     if (!AssignerRegularityHelper.IsMasterRegularity(regularity))
                         masterRegularity = AssignerRegularityHelper.GetMasterRegularity(regularity);
                     masterRegularity = AssignerRegularityHelper.FromDry(masterRegularity);
                     // User clients share the HUD layout for both D and P, while a DAW gets its own
                     // layout only for D.
-                    if (masterRegularity.Equals(AssignerRegularity.RegularityD) || masterRegularity.Equals(AssignerRegularity.RegularityP))
-                        return WindowLayout.HUD;
-                    return WindowLayout.TAB;
+                    if (masterRegularity.Equals(AssignerRegularity.PerChan) || masterRegularity.Equals(AssignerRegularity.PerChan))
+                        return WindowLayout.keywords;
+                    return WindowLayout.firstId;
                 // Unknown device types fall back to the same layout as an ordinary UserClient.
                 default:
-                    return WindowLayout.TAB;
+                    return WindowLayout.firstId;
             }
         }
 
