@@ -48,7 +48,7 @@ namespace PRIRORA.AudioServer.OscControl.DbSoundscape
 																														_positionAssignableControl.Regularity,
 				_positionAssignableControl.Regular,
 				displayId,
-				AssignerFunctionLocation.Network));
+				AssignerFunctionLocation.AudioServer));
 		}
 
 		private void OnOutput(object sender, ValueEventArgs e)
@@ -91,7 +91,7 @@ namespace PRIRORA.AudioServer.OscControl.DbSoundscape
 				                       int displayId,
 				                       double minValueDefault,
 				                       double maxValueDefault)
-				: base(name, regularity, regular, displayId, DisplayAs.Horizontal, minValueDefault + (maxValueDefault - minValueDefault) / 2, minValueDefault, maxValueDefault)
+				: base(name, regularity, regular, displayId, DisplayAs.DisplayAsReal, minValueDefault + (maxValueDefault - minValueDefault) / 2, minValueDefault, maxValueDefault)
 			{
 			}
 
