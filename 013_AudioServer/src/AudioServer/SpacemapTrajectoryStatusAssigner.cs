@@ -32,7 +32,7 @@ namespace AudioServer
         /// Hash that identifies the Spacemap trajectory status parameter on the Studio OSC device;
         /// it selects which network text function the status control is assigned to.
         /// </summary>
-        private readonly int _statusFunctionHash = PartitionProvider.SortVector(OscDeviceType.Studio, SpacemapOscProtocol.TrajectoryStatusParameterId);
+        private readonly int _statusFunctionHash = PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.TrajectoryStatusParameterId);
 
         /// <summary>
         /// The play switch function, whose LED shows the spacemap status.
@@ -95,7 +95,7 @@ namespace AudioServer
             _statusControl.DisplayChanged += StatusControl_DisplayChanged;
 
             // Assign the status control to the text OSC function.
-            Assigner.TheAssigner.AssignById(_statusControl, new NetworkFunctionId("TextOscFunction", instanceId, id, _statusFunctionHash, AssignerFunctionLocation.Network));
+            Assigner.TheAssigner.AssignById(_statusControl, new NetworkFunctionId("TextOscFunction", instanceId, id, _statusFunctionHash, AssignerFunctionLocation.AudioServer));
         }
 
         /// <summary>
