@@ -55,7 +55,7 @@ namespace AudioServer
 
         private readonly OscHandlerRegistry deviceIds;
         private readonly Dictionary<OscDeviceType, PRIRORA.AudioServer.OscControl.OscChannelConfigurer> dictOfDeviceSpecific;
-        private readonly QueueLayout parameterIdRegistry;
+        private readonly ReadonlyEnumAssignerFunction<OscDeviceType> parameterIdRegistry;
 
         private OscDeviceType oscDeviceType;
         private readonly RegistrySerializer parameterIdSyncer;
@@ -68,11 +68,11 @@ namespace AudioServer
         internal EventHandler filterAvailable;
         
         public DockingPaneDesigner(AssignerRegularity assignerRegularity, int assignerIndex,
-                                AutoSection numberOfResources = AutoSection.Invalid)
+                                AutoSection numberOfResources = AutoSection.NotSet)
             : base(assignerRegularity, assignerIndex, numberOfResources, LedColourType.YellowColour, false, false)
         {
             deviceIds = Singleton<OscHandlerRegistry>.Instance;
-            parameterIdRegistry = new QueueLayout("OscDeviceType", assignerRegularity, assignerIndex, 0);
+            parameterIdRegistry = new ReadonlyEnumAssignerFunction<OscDeviceType>("OscDeviceType", assignerRegularity, assignerIndex, 0, OscDeviceType.None);
 
             dictOfDeviceSpecific = new Dictionary<OscDeviceType, PRIRORA.AudioServer.OscControl.OscChannelConfigurer>();
 
@@ -252,14 +252,14 @@ namespace AudioServer
             RealOscFunctions = new SymbolStream[RealFunctionCount];
             for (var i = 0; i < RealFunctionCount; i++)
             {
-                RealOscFunctions[i] = new SymbolStream(ReduceTextFile(ParameterType.ParamFloat, i), RealLegends, this);
+                RealOscFunctions[i] = new SymbolStream(ReduceTextFile(ParameterType.Real, i), RealLegends, this);
                 StoreFunction(RealOscFunctions[i], null);
             }
 
             SwitchOscFunctions = new SymbolProvider[SwitchFunctionCount];
             for (var i = 0; i < SwitchFunctionCount; i++)
             {
-                SwitchOscFunctions[i] = new SymbolProvider(ReduceTextFile(ParameterType.ParamToggle, i), SwitchLegends, this);
+                SwitchOscFunctions[i] = new SymbolProvider(ReduceTextFile(ParameterType.ToggleSwitch, i), SwitchLegends, this);
                 StoreFunction(SwitchOscFunctions[i], null);
             }
 
@@ -270,20 +270,20 @@ namespace AudioServer
                 // their index starts after RealFunctionCount to keep ids distinct (delta 0 becomes
                 // float 10). Unlike the other kinds they are not passed to StoreFunction.
                 var index = i + RealFunctionCount;
-                DeltaAssignerFunctions[i] = new LineManager(ReduceTextFile(ParameterType.ParamFloat, index), DeltaLegends, this);
+                DeltaAssignerFunctions[i] = new LineManager(ReduceTextFile(ParameterType.Real, index), DeltaLegends, this);
             }
 
             TextOscFunctions = new ToolbarDesigner[TextFunctionCount];
             for (var i = 0; i < TextOscFunctions.Length; i++)
             {
-                TextOscFunctions[i] = new ToolbarDesigner(ReduceTextFile(ParameterType.ParamText, i), TextLegends, this);
+                TextOscFunctions[i] = new ToolbarDesigner(ReduceTextFile(ParameterType.StringParameter, i), TextLegends, this);
                 StoreFunction(TextOscFunctions[i], null);
             }
 
             IntOscFunctions = new AssemblyQueue[IntFunctionCount];
             for (var i = 0; i < IntFunctionCount; i++)
             {
-                IntOscFunctions[i] = new AssemblyQueue(ReduceTextFile(ParameterType.ParamInt, i), IntLegends, this);
+                IntOscFunctions[i] = new AssemblyQueue(ReduceTextFile(ParameterType.IntegerParameter, i), IntLegends, this);
                 StoreFunction(IntOscFunctions[i], null);
             }
 
@@ -301,12 +301,12 @@ namespace AudioServer
         {
             for (var i = 0; i < RealOscFunctions.Length; i++)
             {
-                SaveStream(RealOscFunctions[i], oscDeviceType, ParameterType.ParamFloat, i);
+                SaveStream(RealOscFunctions[i], oscDeviceType, ParameterType.Real, i);
             }
 
             for (var i = 0; i < SwitchOscFunctions.Length; i++)
             {
-                SaveStream(SwitchOscFunctions[i], oscDeviceType, ParameterType.ParamToggle, i);
+                SaveStream(SwitchOscFunctions[i], oscDeviceType, ParameterType.ToggleSwitch, i);
             }
 
             for (var i = 0; i < DeltaAssignerFunctions.Length; i++)
@@ -320,12 +320,12 @@ namespace AudioServer
 
             for (var i = 0; i < TextOscFunctions.Length; i++)
             {
-                SaveStream(TextOscFunctions[i], oscDeviceType, ParameterType.ParamText, i);
+                SaveStream(TextOscFunctions[i], oscDeviceType, ParameterType.StringParameter, i);
             }
 
             for (var i = 0; i < IntOscFunctions.Length; i++)
             {
-                SaveStream(IntOscFunctions[i], oscDeviceType, ParameterType.ParamInt, i);
+                SaveStream(IntOscFunctions[i], oscDeviceType, ParameterType.IntegerParameter, i);
             }
 
             string updatedName;
@@ -333,7 +333,7 @@ namespace AudioServer
             // The parameterIdSyncer is linked to text parameter slot 5, which is one past the last
             // text control (TextFunctionCount is 5), so it never collides with a text control's
             // parameter. The returned name and colour are not applied to anything.
-            parameterIdSyncer.DeviceParameterId = PartitionProvider.CheckComponent(oscDeviceType, ParameterType.ParamText, 5,
+            parameterIdSyncer.DeviceParameterId = PartitionProvider.CheckComponent(oscDeviceType, ParameterType.StringParameter, 5,
                 DeviceIndexFunction.CurrentIntValue, Regularity, out updatedName, out updatedColour);
         }
 
@@ -369,7 +369,7 @@ namespace AudioServer
         private void BuildTreeNode(LineManager d, OscDeviceType oscDeviceType, int controlIndex)
         {
             var parameterId = PartitionProvider.CheckComponent(
-                oscDeviceType, ParameterType.ParamFloat, controlIndex, DeviceIndexFunction.CurrentIntValue, Regularity, out string name, out LedColourType colour);
+                oscDeviceType, ParameterType.Real, controlIndex, DeviceIndexFunction.CurrentIntValue, Regularity, out string name, out LedColourType colour);
 
             d.DeviceParameterId = parameterId;
             PrintDrive(oscDeviceType, d, name);
@@ -401,13 +401,13 @@ namespace AudioServer
         {
             switch (nameToken)
             {
-                case ParameterType.ParamFloat:
+                case ParameterType.Real:
                     return new FunctionId(windowAvailable, Regularity, Regular, reasonCount);
-                case ParameterType.ParamToggle:
+                case ParameterType.ToggleSwitch:
                     return new FunctionId(dataHeader, Regularity, Regular, reasonCount);
-                case ParameterType.ParamText:
+                case ParameterType.StringParameter:
                     return new FunctionId(previousPropStore, Regularity, Regular, reasonCount);
-                case ParameterType.ParamInt:
+                case ParameterType.IntegerParameter:
                     return new FunctionId(firstContainer, Regularity, Regular, reasonCount);
                 // Returns null for any parameter type that is not mapped to a function kind.
                 default:

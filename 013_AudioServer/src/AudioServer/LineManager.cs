@@ -1,7 +1,7 @@
 #region Using Directives
 
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;
 using PRIRORA.OscControl;

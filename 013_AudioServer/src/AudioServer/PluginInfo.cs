@@ -2,7 +2,7 @@
 
 using System;
 
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;

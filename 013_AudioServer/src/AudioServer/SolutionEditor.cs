@@ -3,7 +3,7 @@
 using System;
 
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;

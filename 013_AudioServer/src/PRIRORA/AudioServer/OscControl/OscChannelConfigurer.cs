@@ -4,7 +4,7 @@ using System;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
