@@ -73,20 +73,20 @@ namespace PRIRORA.FrontPanel
 			// Routes 1 to 12 inclusive, one FullStrip regular per route.
 			for (var route = 1; route <= 12; route++)
 			{
-				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.FullStrip, route), new FunctionGroupId("CrosspointSelectFunctions", AssignerRegularity.FullStrip, route));
+				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.PerStrip, route, 0), new FunctionGroupId("CrosspointSelectFunctions", AssignerRegularity.PerStrip, route, 0));
 			}
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.Module), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.Module));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.PerRackSlot, 0, 0), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.PerRackSlot, 0, 0));
 
 			new MatrixCrosspointInputBankGroupAssigner("InputRouteNameControls", "InputRouteNameFunctions");
 
 			// When an output slot has no function, the Module-level "Empty" function group is
 			// shown in its place.
-			new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0,new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.Module));
+			new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0,new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.PerRackSlot, 0, 0));
 
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.Module), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.PerRackSlot, 0, 0), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
 			Singleton<GroupManager>.Instance.Assign(MatrixMenuGroups.MatrixMenuControlGroupId, MatrixMenuGroups.MatrixMenuFunctionGroupId);
 			// A single direct control-to-function assignment rather than a group assignment.
-			AssignerLib.Assigner.TheAssigner.AssignById(new ControlId("StatusBarListReceivingControl", AssignerRegularity.Module), new FunctionId("Combined Status", AssignerRegularity.Module));
+			AssignerLib.Assigner.TheAssigner.AssignById(new ControlId("StatusBarListReceivingControl", AssignerRegularity.PerRackSlot), new FunctionId("Combined Status", AssignerRegularity.PerRackSlot));
 		}
 
 		public static void MakeInitialBaySectionSelectorAssignments()
@@ -102,24 +102,24 @@ namespace PRIRORA.FrontPanel
 		private static void MakeInitialDawGroupsAssignments()
 		{
 			// Assign Daw Popout button groups
-			foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.DawShortcutButton))
+			foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
 			{
 				// One popout group per DawShortcutButton regular, whatever range that regularity
 				// defines.
-				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("DawPopoutControls", AssignerRegularity.DawShortcutButton, regular), new FunctionGroupId("DawPopoutFunctions", AssignerRegularity.DawShortcutButton, regular));
+				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("DawPopoutControls", AssignerRegularity.PerControlledDaw, regular, 0), new FunctionGroupId("DawPopoutFunctions", AssignerRegularity.PerControlledDaw, regular, 0));
 			}
 		}
 
 		private static void MakeInitialPathLinkFastSetupAssignments()
 		{
 			// Assign groups for FastSetup whole channel linking.
-			new RegularityRegularGroupAssigner("PathLinkFastSetupControls", AssignerRegularity.Path, 1, "PathLinkFastSetupFunctions", new NetworkFunctionId(GroupSharedFunctions.PathListLinkingSourcePathFunctionId), null, null, true);
+			new RegularityRegularGroupAssigner("PathLinkFastSetupControls", AssignerRegularity.PerChan, 1, "PathLinkFastSetupFunctions", new NetworkFunctionId(GroupSharedFunctions.PathListLinkingSourcePathFunctionId), null, null, true);
 		}
 
 		private static void MakeInitialUserKeysAssignments()
 		{
 			// Module-level user keys are assigned once here and never reassigned.
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("ChannelViewUserButtonsControls", AssignerRegularity.Module), new FunctionGroupId("ChannelViewUserButtonsFunctions", AssignerRegularity.Module));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("ChannelViewUserButtonsControls", AssignerRegularity.PerRackSlot, 0, 0), new FunctionGroupId("ChannelViewUserButtonsFunctions", AssignerRegularity.PerRackSlot, 0, 0));
 		}
 	}
 }

@@ -169,7 +169,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 functionName = String.Empty;
                 s_trace.TraceEvent(TraceEventType.Error, 0, "GetSelectBusFunctionId() missing entry for {0}", busRegularity);
             }
-            return new NetworkFunctionId(functionName, AssignerRegularity.LabelTemplate, 0, 0);
+            return new NetworkFunctionId(functionName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         public static NetworkFunctionId GetMaxPathCountFunctionId(AssignerRegularity regularity)
@@ -178,7 +178,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // regularity's string form is the prefix, so an Aux regularity gives "AuxMaxPaths"
             // when it prints as "Aux".
             var maxFunctionNamePrefix = AssignerRegularityHelper.IsMasterRegularity(regularity) ? "MaxSlaves" : "MaxPaths";
-            return new NetworkFunctionId(regularity + maxFunctionNamePrefix, AssignerRegularity.Value, 0, 0, AssignerFunctionLocation.Controller);
+            return new NetworkFunctionId(regularity + maxFunctionNamePrefix, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         private static void BuildPathSectionSelectionFunctions()
@@ -214,11 +214,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // FunctionDetails gives one group name per swap point and a specifier array of the
             // same length, 2. The per-bus and VCA/MG entries pass an array of nulls, while the
             // rest fill only the assigned-group slot with allPathGroupSpecifiers.
-            new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                                              new[] { "StripFPFunctions.Path", "AssignedGroup.Path" },
                                              new[] { "Section", "AssignedBusItems" },
                                              StripFPFunctionsGroups.SwappableStripFpFunctionGroupSpecifiers,
-                                             new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectEQ.Main",          eqLegends,          new[] { "StripFPSection.EQ",             "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
+                                             new[] { new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectEQ.Main",          eqLegends,          new[] { "StripFPSection.EQ",             "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectAllPassDelay.Main", allPassDelayLegends, new[] { "StripFPSection.AllPassDelay",   "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectPanner.Main",      pannerLegends,      new[] { "StripFPSection.Panner",         "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectDynamics.Main",    dynamicsLegends,    new[] { "StripFPSection.Dynamics",       "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
@@ -232,26 +232,26 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectVCA.Main",         vcaLegends,         new[] { "StripFPSection.VCA",            "AssignedGroup.PerVCA" }, new FunctionGroupSpecifier[2]),
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectMG.Main",          muteGroupLegends,   new[] { "StripFPSection.MG",             "AssignedGroup.PerMG" }, new FunctionGroupSpecifier[2]),
                                              new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectConfig.Main",      configLegends,      new[] { "StripFPSection.Config",         "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }),
-                                             new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectExternalControl.Main", configLegends, new[] { "StripFPSection.ExternalControl", "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }));
+                                             new RadioGroupSelectionFunctions.FunctionDetails("CV.SelectExternalControl.Main", configLegends, new[] { "StripFPSection.ExternalControl", "AssignedGroup.Blank" }, new[] { null,   allPathGroupSpecifiers }) });
 
             //busNavigation
-            new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                                              "BusNavigationFunctions",
                                              "NavPanelFunctions",
                                              new[] { new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0) },
-                                             new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectAux", auxLegends,    "NavPanelFunctions.Aux"),
+                                             new[] { new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectAux", auxLegends,    "NavPanelFunctions.Aux"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectStem", stemLegends,  "NavPanelFunctions.Stem"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectMaster", masterLegends,"NavPanelFunctions.Master"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectVCA", vcaLegends,      "NavPanelFunctions.Vca"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectMG", muteGroupLegends,"NavPanelFunctions.MuteGroup"),
-                                             new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectFader", faderLegends,  "NavPanelFunctions.Fader"));
+                                             new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectFader", faderLegends,  "NavPanelFunctions.Fader") });
 
             //ChannelView into Bay
-            new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                                             LiveGroupBuilders.SurfaceGroups.SelectChannelViewSectionIntoBayFnGrpId.Name,
                                             LiveGroupBuilders.SurfaceGroups.SelectSectionIntoBaySwapPoint,
                                             new[] { new FunctionGroupSpecifier(LiveGroupBuilders.SurfaceGroups.SelectChannelViewSectionIntoBayFnGrpId.Regularity, LiveGroupBuilders.SurfaceGroups.SelectChannelViewSectionIntoBayFnGrpId.Regular, LiveGroupBuilders.SurfaceGroups.SelectChannelViewSectionIntoBayFnGrpId.Index) },
-                                            new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectEQ", eqLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "EQ"),
+                                            new[] { new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectEQ", eqLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "EQ"),
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectAllPassDelay", allPassDelayLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "AllPassDelay"),
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectPanner", pannerLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "Panner"),
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectDynamics", dynamicsLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "Dynamics"),
@@ -265,7 +265,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectVCA", vcaLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "VCA"),
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectMG", stemLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "MG"),
                                             new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectConfig", configLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "Config"),
-                                            new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectExternalControl", configLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "ExternalControl"));
+                                            new RadioGroupSelectionFunctions.FunctionDetails("CVIntoBay.SelectExternalControl", configLegends, LiveGroupBuilders.SurfaceGroups.SelectBaySectionStubFnGrpId.Name + "ExternalControl") });
             // And or controllers for the above
             foreach (var selectCVIntoBayFunc in new[]
             {
@@ -283,10 +283,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // The channel view select for these sections is on only when both the main select
                 // and the into-bay select are on. The ".Main" and "CVIntoBay." names must match
                 // the radio functions created above.
-                new AndSwitchFunction("CV.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0, selectCVIntoBayFunc.Legends, new NetworkFunctionId[]
+                new AndSwitchFunction("CV.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, selectCVIntoBayFunc.Legends, new NetworkFunctionId[]
                 {
-                    new NetworkFunctionId("CV.Select" + selectCVIntoBayFunc.Name + ".Main", AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CVIntoBay.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0)
+                    new NetworkFunctionId("CV.Select" + selectCVIntoBayFunc.Name + ".Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                    new NetworkFunctionId("CVIntoBay.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                 });
             }
 
@@ -303,11 +303,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 new { Name = "MG", Legends = muteGroupLegends },
             })
             {
-                new AndSwitchFunction("CV.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0, selectCVIntoBayFunc.Legends, new NetworkFunctionId[]
+                new AndSwitchFunction("CV.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, selectCVIntoBayFunc.Legends, new NetworkFunctionId[]
                 {
-                    new NetworkFunctionId("CV.Select" + selectCVIntoBayFunc.Name + ".Main", AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CVIntoBay.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("UpperPanel.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0)
+                    new NetworkFunctionId("CV.Select" + selectCVIntoBayFunc.Name + ".Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                    new NetworkFunctionId("CVIntoBay.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                    new NetworkFunctionId("UpperPanel.Select" + selectCVIntoBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                 });
             }
 
@@ -315,23 +315,23 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // either component select is on, and it relies on the "CV.SelectMG" and "CV.SelectVCA"
             // AND functions built just above.
             string muteGroupVcaFunctionName = "CV.SelectMGVCA";
-            AssignerRegularity muteGroupVcaAssignerRegularity = AssignerRegularity.LabelTemplate;
+            AssignerRegularity muteGroupVcaAssignerRegularity = AssignerRegularity.PerConsole;
             int muteGroupVcaRegular = 0;
             int muteGroupVcaIndex = 0;
             string[] muteGroupVcaLegends_ = muteGroupVcaLegends;
             FunctionId[] muteGroupVcaFunctionIds =
             {
-                new NetworkFunctionId("CV.SelectMG", AssignerRegularity.LabelTemplate, 0, 0),
-                new NetworkFunctionId("CV.SelectVCA", AssignerRegularity.LabelTemplate, 0, 0)
+                new NetworkFunctionId("CV.SelectMG", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                new NetworkFunctionId("CV.SelectVCA", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
             };
             var muteGroupVcaSwitchFunction = new OrSwitchFunction(muteGroupVcaFunctionName, muteGroupVcaAssignerRegularity, muteGroupVcaRegular, muteGroupVcaIndex, muteGroupVcaLegends_, muteGroupVcaFunctionIds);
 
             //ChannelView into Bay
-            new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                     new[] { "BayFPFunctions.Path", BayParamFunctionGroups.TopLevelGroupName, BayKnobsFunctionGroups.TopLevelGroupName, "BayPopupFunctions", "BayPopupFunctions", "BayPopupFunctions" },
                     new[] { "Section", "Section", "Section", "BusDetails", "InsertMeters", "BayInsertedRackSlotSwapPoint" },
                     swappablePathGroupSpecifiers,
-                    new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectEQ.Main", eqLegends, new[] { "BayFPSection.EQ", BayParamFunctionGroups.EqSectionGroupName, BayKnobsFunctionGroups.EqSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
+                    new[] { new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectEQ.Main", eqLegends, new[] { "BayFPSection.EQ", BayParamFunctionGroups.EqSectionGroupName, BayKnobsFunctionGroups.EqSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectAllPassDelay.Main", allPassDelayLegends, new[] { "BayFPSection.AllPassDelay", BayParamFunctionGroups.AllPassDelaySectionGroupName, BayKnobsFunctionGroups.AllPassDelaySectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectPanner.Main", pannerLegends, new[] { "BayFPSection.Panner", BayParamFunctionGroups.PannerSectionGroupName, BayKnobsFunctionGroups.BlankSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, BayKnobsFunctionGroups.BlankGroupSpecifier, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectDynamics.Main", dynamicsLegends, new[] { "BayFPSection.Dynamics", BayParamFunctionGroups.DynamicsSectionGroupName, BayKnobsFunctionGroups.DynamicsSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
@@ -345,20 +345,20 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectVCA.Main", vcaLegends, new[] { "BayFPSection.MGVCA", BayParamFunctionGroups.BlankSectionGroupName, BayKnobsFunctionGroups.BlankSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, BayParamFunctionGroups.BlankGroupSpecifier, BayKnobsFunctionGroups.BlankGroupSpecifier, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectMG.Main", muteGroupLegends, new[] { "BayFPSection.MGVCA", BayParamFunctionGroups.BlankSectionGroupName, BayKnobsFunctionGroups.BlankSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, BayParamFunctionGroups.BlankGroupSpecifier, BayKnobsFunctionGroups.BlankGroupSpecifier, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
                     new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectConfig.Main", configLegends, new[] { "BayFPSection.Config", BayParamFunctionGroups.BlankSectionGroupName, BayKnobsFunctionGroups.BlankSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, BayParamFunctionGroups.BlankGroupSpecifier, BayKnobsFunctionGroups.BlankGroupSpecifier, blankVcaGroupSpecifier, blankGroupSpecifier, null }),
-                    new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectExternalControl.Main", externalControlLegends, new[] { "BayFPSection.ExternalControl", BayParamFunctionGroups.PerExternalControlSectionGroupName, BayKnobsFunctionGroups.ExternalControlSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }));
+                    new RadioGroupSelectionFunctions.FunctionDetails("Bay.SelectExternalControl.Main", externalControlLegends, new[] { "BayFPSection.ExternalControl", BayParamFunctionGroups.PerExternalControlSectionGroupName, BayKnobsFunctionGroups.ExternalControlSectionGroupName, "BusDetailsBlank", "InsertMetersFunctions.None", "InsertRackSlot.Blank" }, new[] { null, null, null, blankVcaGroupSpecifier, blankGroupSpecifier, null }) });
 
             // Bay VCA and MG both show the "BayFPSection.MGVCA" section, so this OR gives one
             // "Bay.SelectMGVCA.Main" for either.
             string bayMuteGroupVcaFunctionName = "Bay.SelectMGVCA.Main";
-            AssignerRegularity bayMuteGroupVcaAssignerRegularity = AssignerRegularity.LabelTemplate;
+            AssignerRegularity bayMuteGroupVcaAssignerRegularity = AssignerRegularity.PerConsole;
             int bayMuteGroupVcaRegular = 0;
             int bayMuteGroupVcaIndex = 0;
             string[] bayMuteGroupVcaLegends_ = muteGroupVcaLegends;
 
             FunctionId[] bayMuteGroupVcaFunctionIds =
             {
-                new NetworkFunctionId("Bay.SelectMG.Main", AssignerRegularity.LabelTemplate, 0, 0),
-                new NetworkFunctionId("Bay.SelectVCA.Main", AssignerRegularity.LabelTemplate, 0, 0)
+                new NetworkFunctionId("Bay.SelectMG.Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                new NetworkFunctionId("Bay.SelectVCA.Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
             };
             var bayMuteGroupVcaSwitchFunction = new OrSwitchFunction(bayMuteGroupVcaFunctionName, bayMuteGroupVcaAssignerRegularity, bayMuteGroupVcaRegular, bayMuteGroupVcaIndex, bayMuteGroupVcaLegends_, bayMuteGroupVcaFunctionIds);
 
@@ -388,28 +388,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             {
                 // On only when both the channel view select and the main bay select for this
                 // section are on. Its id feeds both TwoToOneSwitches below.
-                var switchFucntion = new AndSwitchFunction("CV+MainBay.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0, selectCVBayFunc.Legends, new NetworkFunctionId[]
+                var switchFucntion = new AndSwitchFunction("CV+MainBay.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, selectCVBayFunc.Legends, new NetworkFunctionId[]
                 {
-                    new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.LabelTemplate, 0, 0),
+                    new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                    new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                 });
 
                 // CombinedFollowChannel chooses between the plain channel view select and the
                 // combined channel-view-plus-bay AND, and the result is published as
                 // "Select<Name>". This relies on "CombinedFollowChannel" being built by
                 // BuildGlobalHelperFunctions under the same id.
-                var selectCombinedBay = new TwoToOneSwitch(new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
+                var selectCombinedBay = new TwoToOneSwitch(new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                     new NetworkFunctionId(switchFucntion.Id),
-                    new FunctionId("Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0)
+                    new FunctionId("Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0),
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.Here)
                 );
 
                 // Same selector, but the first input is the bay-only main select, and the result
                 // is "Bay.Select<Name>".
-                var selectSeparateBay = new TwoToOneSwitch(new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.LabelTemplate, 0, 0),
+                var selectSeparateBay = new TwoToOneSwitch(new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                     new NetworkFunctionId(switchFucntion.Id),
-                    new FunctionId("Bay.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0)
+                    new FunctionId("Bay.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0),
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.Here)
                 );
 
                 // Builds one protect-mode variant per bay, regulars 1 to 12 inclusive, on the
@@ -419,8 +419,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 {
                     new TwoToOneSwitch(new NetworkFunctionId(selectCombinedBay.CombinedSwitchFunction.Id),
                         null,
-                        new FunctionId("SelectOrProtect" + selectCVBayFunc.Name, (AssignerRegularity)RoutedPathRegularity.Recallable, baySelect, 0),
-                        new NetworkFunctionId("AutomationRecallProtectMode", AssignerRegularity.LabelTemplate, 0, 0)
+                        new FunctionId("SelectOrProtect" + selectCVBayFunc.Name, AssignerRegularity.PerBay, baySelect, 0),
+                        new NetworkFunctionId("AutomationRecallProtectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                     );
                 }
 
@@ -433,12 +433,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // A single empty legend, so these selector functions carry no label text.
             string[] emptyStringArray = new[] { "" };
 
-            new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                     "BayPopupFunctions",
                     "BayButtonSelectors",
                     swappablePathGroupSpecifiers,
-                    new RadioGroupSelectionFunctions.FunctionDetails("SelectCVBayButtons", emptyStringArray, "CV+Bay.BayButtonSelectors"),
-                    new RadioGroupSelectionFunctions.FunctionDetails("SelectIndBayButtons", emptyStringArray, "IndBay.BayButtonSelectors"));
+                    new[] { new RadioGroupSelectionFunctions.FunctionDetails("SelectCVBayButtons", emptyStringArray, "CV+Bay.BayButtonSelectors"),
+                    new RadioGroupSelectionFunctions.FunctionDetails("SelectIndBayButtons", emptyStringArray, "IndBay.BayButtonSelectors") });
         }
 
         private static void BuildBusSelectFunctions()
@@ -447,19 +447,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // except VCA and MG, which have one regularity each. Master gives a short legend first
             // and a long one second.
             AuxBusSelectFunction = new BusSelectFunction("SelectedAux", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Aux" },
-                new[] { AssignerRegularity.PerAux, AssignerRegularity.AuxProc }, "BusSelect");
+                new[] { AssignerRegularity.PerAux, AssignerRegularity.PerDspAux }, "BusSelect");
 
             StemBusSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Stem" },
-                new[] { AssignerRegularity.PerStem, AssignerRegularity.StemProc }, "BusSelect");
+                new[] { AssignerRegularity.PerStem, AssignerRegularity.PerDspStem }, "BusSelect");
 
             MasterBusSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Mstr", "Master" },
-                new[] { AssignerRegularity.PerMaster, AssignerRegularity.MasterProc }, "BusSelect");
+                new[] { AssignerRegularity.PerMaster, AssignerRegularity.PerDspMaster }, "BusSelect");
 
             VcaBusSelectFunction = new BusSelectFunction("SelectedVCA", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "VCA" },
-                new[] { AssignerRegularity.VCA }, "VCASelect");
+                new[] { AssignerRegularity.PerVca }, "VCASelect");
 
             MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "MG", "Mute Group" },
-                new[] { AssignerRegularity.MuteGroup }, "MuteGroupSelect");
+                new[] { AssignerRegularity.PerMuteGroup }, "MuteGroupSelect");
         }
 
         private static void BuildBusPagingFunctions()
@@ -484,10 +484,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.PerMatrixChan, 0, 0, "Master", AssignerRegularity.PerMaster, "SingleMasterPaging.Range", pageSize: 1);
             MasterBusSelectFunction.RegisterPagingFunction(MasterSinglePagingFunction);
 
-            VcaSinglePagingFunction = new PagingFunction("SingleVcaPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.VCA, "SingleVcaPaging.Range", pageSize: 1);
+            VcaSinglePagingFunction = new PagingFunction("SingleVcaPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.PerVca, "SingleVcaPaging.Range", pageSize: 1);
             VcaBusSelectFunction.RegisterPagingFunction(VcaSinglePagingFunction);
 
-            MuteGroupSinglePagingFunction = new PagingFunction("SingleMuteGroupPaging", AssignerRegularity.PerMatrixChan, 0, 0, "MG", AssignerRegularity.MuteGroup, "SingleMuteGroupPaging.Range", pageSize: 1);
+            MuteGroupSinglePagingFunction = new PagingFunction("SingleMuteGroupPaging", AssignerRegularity.PerMatrixChan, 0, 0, "MG", AssignerRegularity.PerMuteGroup, "SingleMuteGroupPaging.Range", pageSize: 1);
             MuteGroupBusSelectFunction.RegisterPagingFunction(MuteGroupSinglePagingFunction);
         }
 
@@ -510,14 +510,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             MasterBusSelectFunction.RegisterPagingFunction(MasterUpperPanelPagingFunction);
 
             VcaUpperPanelPagingFunction = new PagingFunction("VcaUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0, 
-                "VCA", AssignerRegularity.VCA, "VcaUpperPanelPaging.Range", pageSize: 8);
+                "VCA", AssignerRegularity.PerVca, "VcaUpperPanelPaging.Range", pageSize: 8);
             VcaBusSelectFunction.RegisterPagingFunction(VcaUpperPanelPagingFunction);
 
             MuteGroupUpperPanelPagingFunction = new PagingFunction("MuteGroupUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0,
-                "MG", AssignerRegularity.MuteGroup, "MuteGroupUpperPanelPaging.Range", pageSize: 10);
+                "MG", AssignerRegularity.PerMuteGroup, "MuteGroupUpperPanelPaging.Range", pageSize: 10);
             MuteGroupBusSelectFunction.RegisterPagingFunction(MuteGroupUpperPanelPagingFunction);
 
-            VcaDetailViewPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.VCA, "VcaDetailViewPaging.Range", pageSize: 36);
+            VcaDetailViewPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.PerVca, "VcaDetailViewPaging.Range", pageSize: 36);
             VcaBusSelectFunction.RegisterPagingFunction(VcaDetailViewPagingFunction);
         }
 
@@ -528,20 +528,20 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildFxSlotSelectionFunctions()
         {
             // Min and Max are both inclusive, so every FX slot regular gets its own function.
-            for (var rackFxSlots = AssignerRegularityHelper.Min(AssignerRegularity.FxSlot); rackFxSlots <= AssignerRegularityHelper.Max(AssignerRegularity.FxSlot); rackFxSlots++)
+            for (var rackFxSlots = AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot); rackFxSlots <= AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot); rackFxSlots++)
             {
                 // Uses the id of the slot's selected-state function from FxSlotSelectionBlock,
                 // wrapped as a network id, so the AND below can reference it.
-                var selectedFunctionId = new NetworkFunctionId(FxSlotSelectionBlock.GetSelectedFunction("FXSlots", AssignerRegularity.FxSlot, rackFxSlots, 0).Id);
+                var selectedFunctionId = new NetworkFunctionId(FxSlotSelectionBlock.GetSelectedFunction("FXSlots", AssignerRegularity.PerRackSlot, rackFxSlots, 0, AssignerFunctionLocation.Here).Id);
 
                 // function to goto FX Racks and select the slot
                 new AndSwitchFunction("GoToEffectRacksAndSelectSlot",
-                                      AssignerRegularity.FxSlot,
+                                      AssignerRegularity.PerRackSlot,
                                       rackFxSlots, 0, s_fxSlotSelectLegends,
                                       new NetworkFunctionId[]
                                       {
                                           selectedFunctionId,
-                                          new NetworkFunctionId("ScreenPageRootItem.Effects", AssignerRegularity.LabelTemplate, 0, 0, AssignerFunctionLocation.FrontPanel)
+                                          new NetworkFunctionId("ScreenPageRootItem.Effects", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel)
                                       },
                                       false, true);
             }
@@ -557,22 +557,22 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            new FunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0),
-                                                           new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.LabelTemplate, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                                           negativeOutputFunctionLegends: null
+                                                           new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           combinedFunctionLegends: null
                                                            );
 
 
             //Clear for all channels
-            var regularity = (AssignerRegularity)SystemResources.DynInterceptService;
+            var regularity = AssignerRegularity.PerChan;
             // One SoloSIPClear per regular of the dynamic intercept service regularity.
             // SoloInPlaceClear is both the alternate input and the selector, so SIP clear takes
             // over while solo-in-place clear is active.
             foreach (var regular in AssignerRegularityHelper.AllRegulars(regularity))
             {
-                new TwoToOneSwitch(new NetworkFunctionId("Clear", regularity, regular, 0, AssignerFunctionLocation.Controller),
-                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.Value, 0, 0, AssignerFunctionLocation.Controller),
+                new TwoToOneSwitch(new NetworkFunctionId("Clear", regularity, regular, 0, AssignerFunctionLocation.Here),
+                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                                    new FunctionId("SoloSIPClear", regularity, regular, 0),
-                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.Value, 0, 0, AssignerFunctionLocation.Controller));
+                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
             }
 
             // Created before the menu switches are registered. Its CreateSoftKeyFunctions call is
@@ -580,43 +580,43 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var setup = new LiveScreenPageMenuSetup();
 
             //UI only for software
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.ChannelView", new[] { "Chan", "Channel View" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.ChannelView }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.ChannelView, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Setup", new[] { "Stup", "Setup" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Setup }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Setup, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Automation", new[] { "Auto", "Automation" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Automation }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Automation, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Overview", new[] { "Over", "Overview" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Overview }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Overview, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Effects", new[] { "FX", "Effects" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Effects }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Effects, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Matrix", new[] { "Mtx", "Matrix" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Matrix }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Matrix, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.ScreenQuery", new[] { "ScnQ", "Scrn Qry", "Screen Query" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.ScreenQuery }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.ScreenQuery, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuRootItem.Tools", new[] { "Tls", "Tools" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Tools }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Tools, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.ChannelView", new[] { "Chan", "Channel View" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.ChannelView }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.ChannelView, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Setup", new[] { "Stup", "Setup" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Setup }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Setup, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Automation", new[] { "Auto", "Automation" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Automation }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Automation, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Overview", new[] { "Over", "Overview" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Overview }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Overview, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Effects", new[] { "FX", "Effects" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Effects }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Effects, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Matrix", new[] { "Mtx", "Matrix" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Matrix }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Matrix, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.ScreenQuery", new[] { "ScnQ", "Scrn Qry", "Screen Query" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.ScreenQuery }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.ScreenQuery, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuRootItem>("ScreenPageMenuRootItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuRootItem.Tools", new[] { "Tls", "Tools" }, new List<ScreenPageMenuRootItem> { ScreenPageMenuRootItem.Tools }, new Dictionary<ScreenPageMenuRootItem, LedValueEventArgs> { { ScreenPageMenuRootItem.Tools, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.Options", new[] { "Opts", "Options" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.Options }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.Options, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.ConsoleConfiguration", new[] { "Cfig", "Console Configuration" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.ConsoleConfiguration }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.ConsoleConfiguration, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.IO", new[] { "I/O" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.IO }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.IO, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.MelleNor", new[] { "XyRt", "XY Routing" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.MelleNor }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.MelleNor, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.FileManager", new[] { "FM", "File Manager" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.FileManager }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.FileManager, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.LayerManager", new[] { "LM", "Layer Manager" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.LayerManager }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.LayerManager, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupItem.SystemPower", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.SystemPower }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.SystemPower, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.Options", new[] { "Opts", "Options" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.Options }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.Options, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.ConsoleConfiguration", new[] { "Cfig", "Console Configuration" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.ConsoleConfiguration }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.ConsoleConfiguration, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.IO", new[] { "I/O" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.IO }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.IO, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.MelleNor", new[] { "XyRt", "XY Routing" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.MelleNor }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.MelleNor, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.FileManager", new[] { "FM", "File Manager" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.FileManager }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.FileManager, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.LayerManager", new[] { "LM", "Layer Manager" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.LayerManager }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.LayerManager, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupItem.SystemPower", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupItem> { ScreenPageMenuSetupItem.SystemPower }, new Dictionary<ScreenPageMenuSetupItem, LedValueEventArgs> { { ScreenPageMenuSetupItem.SystemPower, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.Console", new[] { "Cons", "Console" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Console }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Console, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.System", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.System }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.System, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.Surface", new[] { "Sur", "Surface" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Surface }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Surface, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.User", new[] { "User" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.User }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.User, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.UserKeys", new[] { "UKey", "User Keys" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.UserKeys }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.UserKeys, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.Remote", new[] { "Rmte", "Remote" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Remote }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Remote, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.Network", new[] { "Net", "Network" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Network }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Network, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.DAW", new[] { "DAW" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.DAW }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.DAW, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupOptionsItem.ExternalControl", new[] { "Ext", "External Control" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.ExternalControl }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.ExternalControl, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.Console", new[] { "Cons", "Console" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Console }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Console, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.System", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.System }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.System, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.Surface", new[] { "Sur", "Surface" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Surface }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Surface, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.User", new[] { "User" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.User }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.User, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.UserKeys", new[] { "UKey", "User Keys" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.UserKeys }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.UserKeys, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.Remote", new[] { "Rmte", "Remote" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Remote }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Remote, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.Network", new[] { "Net", "Network" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Network }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Network, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.Daw", new[] { "DAW" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.Daw }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.Daw, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupOptionsItem.ExternalControl", new[] { "Ext", "External Control" }, new List<ScreenPageMenuSetupOptionsItem> { ScreenPageMenuSetupOptionsItem.ExternalControl }, new Dictionary<ScreenPageMenuSetupOptionsItem, LedValueEventArgs> { { ScreenPageMenuSetupOptionsItem.ExternalControl, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
-            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupFileManagerItem.PatchManager", new[] { "PaMa", "Patch Manager" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.PatchManager }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.PatchManager, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupFileManagerItem.Presets", new[] { "Pr", "Presets" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.Presets }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.Presets, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupFileManagerItem.Showfiles", new[] { "Show", "Showfiles" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.Showfiles }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.Showfiles, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupFileManagerItem.PatchManager", new[] { "PaMa", "Patch Manager" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.PatchManager }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.PatchManager, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupFileManagerItem.Presets", new[] { "Pr", "Presets" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.Presets }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.Presets, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupFileManagerItem.Showfiles", new[] { "Show", "Showfiles" }, new List<ScreenPageMenuSetupFileManagerItem> { ScreenPageMenuSetupFileManagerItem.Showfiles }, new Dictionary<ScreenPageMenuSetupFileManagerItem, LedValueEventArgs> { { ScreenPageMenuSetupFileManagerItem.Showfiles, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
-            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuToolsItem.TalkbackGroups", new[] { "TBGr", "TB Groups", "Talkback Groups" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.TalkbackGroups }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.TalkbackGroups, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuToolsItem.SignalSwitcher", new[] { "SgSw", "Sgn Sw", "Signal Switcher" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.SignalSwitcher }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.SignalSwitcher, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuToolsItem.EventManager", new[] { "EvMn", "EventMan", "Event Manager" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.EventManager }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.EventManager, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuToolsItem.TalkbackGroups", new[] { "TBGr", "TB Groups", "Talkback Groups" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.TalkbackGroups }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.TalkbackGroups, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuToolsItem.SignalSwitcher", new[] { "SgSw", "Sgn Sw", "Signal Switcher" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.SignalSwitcher }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.SignalSwitcher, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuToolsItem.EventManager", new[] { "EvMn", "EventMan", "Event Manager" }, new List<ScreenPageMenuToolsItem> { ScreenPageMenuToolsItem.EventManager }, new Dictionary<ScreenPageMenuToolsItem, LedValueEventArgs> { { ScreenPageMenuToolsItem.EventManager, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
-            new EnumToSwitch<ScreenPageMenuSetupSystemPowerItem>("ScreenPageMenuSetupSystemPowerItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupSystemPowerItem.System", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupSystemPowerItem> { ScreenPageMenuSetupSystemPowerItem.System }, new Dictionary<ScreenPageMenuSetupSystemPowerItem, LedValueEventArgs> { { ScreenPageMenuSetupSystemPowerItem.System, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
-            new EnumToSwitch<ScreenPageMenuSetupSystemPowerItem>("ScreenPageMenuSetupSystemPowerItem", AssignerRegularity.LabelTemplate, 0, 0, "ScreenPageMenuSetupSystemPowerItem.Power", new[] { "Pow", "Power" }, new List<ScreenPageMenuSetupSystemPowerItem> { ScreenPageMenuSetupSystemPowerItem.Power }, new Dictionary<ScreenPageMenuSetupSystemPowerItem, LedValueEventArgs> { { ScreenPageMenuSetupSystemPowerItem.Power, LedValueEventArgs.On } }, _isSoftwareOnlySwitch: true);
+            new EnumToSwitch<ScreenPageMenuSetupSystemPowerItem>("ScreenPageMenuSetupSystemPowerItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupSystemPowerItem.System", new[] { "Sys", "System" }, new List<ScreenPageMenuSetupSystemPowerItem> { ScreenPageMenuSetupSystemPowerItem.System }, new Dictionary<ScreenPageMenuSetupSystemPowerItem, LedValueEventArgs> { { ScreenPageMenuSetupSystemPowerItem.System, LedValueEventArgs.On } }, allowSwitchOnOff: true);
+            new EnumToSwitch<ScreenPageMenuSetupSystemPowerItem>("ScreenPageMenuSetupSystemPowerItem", AssignerRegularity.PerConsole, 0, 0, "ScreenPageMenuSetupSystemPowerItem.Power", new[] { "Pow", "Power" }, new List<ScreenPageMenuSetupSystemPowerItem> { ScreenPageMenuSetupSystemPowerItem.Power }, new Dictionary<ScreenPageMenuSetupSystemPowerItem, LedValueEventArgs> { { ScreenPageMenuSetupSystemPowerItem.Power, LedValueEventArgs.On } }, allowSwitchOnOff: true);
 
 
             //Create all the item set setup for items above
@@ -627,12 +627,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             LockDisabledFunction = new ToggleSwitchFunction("ToggleSwitch.LockDisabled", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Unlock" });
 
             // Tempo tap functions for all racks
-            var fxRegularity = AssignerRegularity.FxRack;
+            var fxRegularity = AssignerRegularity.PerRack;
             // Builds one tap tempo function per FX rack, Min to Max inclusive. The legend includes
             // the rack number, for example "Rack 3 Tap Tempo".
             for (int rack = AssignerRegularityHelper.Min(fxRegularity); rack <= AssignerRegularityHelper.Max(fxRegularity); rack++)
             {
-                new TempoTapFunction("TapTempoFunction.TempoDelay", fxRegularity, rack, 0, new string[] { "Tempo", "Rack " + rack + " Tap Tempo" }, "TempoDelay", AssignerFunctionLocation.Controller);
+                new TempoTapFunction("TapTempoFunction.TempoDelay", fxRegularity, rack, 0, new string[] { "Tempo", "Rack " + rack + " Tap Tempo" }, "TempoDelay", AssignerFunctionLocation.Here);
             }
         }
 
@@ -644,8 +644,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private static void AssignLinkedPathsFunction(object sender, EventArgs e)
         {
             var surfaceId = NetworkConnectionManager.Instance.GetSurfaceId();
-            s_linkingPathListSwitchFunctions.AssignToFunction( surfaceId is null ? NoFunctionId : new NetworkFunctionId("LinkedPaths", AssignerRegularity.Value, 0, (Int16)surfaceId, AssignerFunctionLocation.Controller) );
-            (s_linkingPathListSwitchFunctions as PathListLinkingAndCopyingFunctions)?.AssignToSuspendLinkFunction(surfaceId is null ? NoFunctionId : new NetworkFunctionId("LinkSuspend", AssignerRegularity.Value, 0, (Int16)surfaceId, AssignerFunctionLocation.Controller)); 
+            s_linkingPathListSwitchFunctions.AssignToFunction( surfaceId is null ? NoFunctionId : new NetworkFunctionId("LinkedPaths", AssignerRegularity.PerConsole, 0, (Int16)surfaceId, AssignerFunctionLocation.Here) );
+            (s_linkingPathListSwitchFunctions as PathListLinkingAndCopyingFunctions)?.AssignToSuspendLinkFunction(surfaceId is null ? NoFunctionId : new NetworkFunctionId("LinkSuspend", AssignerRegularity.PerConsole, 0, (Int16)surfaceId, AssignerFunctionLocation.Here)); 
         }
 
         private static void BuildPathHelperFunctions()
@@ -659,7 +659,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             {
                 // The source path argument is null, and the control id sits at index 0. The real
                 // per-surface function is assigned afterwards by AssignLinkedPathsFunction.
-                s_linkingPathListSwitchFunctions = new PathListLinkingAndCopyingFunctions(null, "PathLink", PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities, new ControlId("LinkedPaths.Control", AssignerRegularity.Value, 0, 0));
+                s_linkingPathListSwitchFunctions = new PathListLinkingAndCopyingFunctions(null, "PathLink", PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities, new ControlId("LinkedPaths.Control", AssignerRegularity.PerConsole, 0, 0));
 
                 // Subscribes before the first call so that later surface changes re-point the
                 // functions. The direct call applies the surface id known now, because the event
@@ -677,69 +677,69 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 var selectedFunctionDictionary = new Dictionary<FollowingSwitchType, NetworkFunctionId>();
                 // Every path follows its selection state. Solo and query following are added only
                 // where the regularity supports them.
-                selectedFunctionDictionary.Add(FollowingSwitchType.LinkedPathSelected, new NetworkFunctionId(MasterSelectedPathBlock.GetBlock().GetIsSelectedFunction(routedRegularity, regular).Id));
+                selectedFunctionDictionary.Add(FollowingSwitchType.Select, new NetworkFunctionId(MasterSelectedPathBlock.GetBlock().GetIsSelectedFunction(routedRegularity, regular).Id));
 
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity))
                 {
-                    selectedFunctionDictionary.Add(FollowingSwitchType.Solo, new NetworkFunctionId("Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Controller));
+                    selectedFunctionDictionary.Add(FollowingSwitchType.Solo, new NetworkFunctionId("Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here));
                 }
 
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasQuery(routedRegularity))
                 {
                     // Query and QueryHold are created only for regularities that support query, so
                     // "Query" exists wherever it is added to the dictionary.
-                    new QueryFunction("Query", routedRegularity, regular);
-                    new QueryHoldFunction("QueryHold", routedRegularity, regular);
-                    selectedFunctionDictionary.Add(FollowingSwitchType.Query, new NetworkFunctionId("Query", routedRegularity, regular, 0, AssignerFunctionLocation.Framework));
+                    new QueryFunction("Query", routedRegularity, regular, 0);
+                    new QueryHoldFunction("QueryHold", routedRegularity, regular, 0);
+                    selectedFunctionDictionary.Add(FollowingSwitchType.Query, new NetworkFunctionId("Query", routedRegularity, regular, 0, AssignerFunctionLocation.Here));
                 }
 
                 // A query press counts only when an LED value is known and it is not blinking
                 // rapidly. A null last value is treated as no press.
-                new SwitchFollowingBlock(switchFollowingSetup, selectedFunctionDictionary).SetCustomPressHandler(FollowingSwitchType.Query, lastLedValue => lastLedValue != null && lastLedValue.LedStatus != LedStatus.BlinkRapid);
+                new SwitchFollowingBlock(switchFollowingSetup, selectedFunctionDictionary).SetCustomPressHandler(FollowingSwitchType.Query, lastLedValue => lastLedValue != null && lastLedValue.LedStatus != LedStatus.FastFlash);
 
                 // The momentary wrappers create "Momentary.Solo" and "Momentary.Follow.Solo". The
                 // solo combinations below use these names when a regularity has momentary solo.
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasMomentarySolo(routedRegularity))
                 {
-                    new LatchToCancellableMomentarySwitch("Solo", routedRegularity, regular, 0, "Momentary.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Controller);
-                    new LatchToCancellableMomentarySwitch("Follow.Solo", routedRegularity, regular, 0, "Momentary.Follow.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Framework);
+                    new LatchToCancellableMomentarySwitch("Solo", routedRegularity, regular, 0, "Momentary.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Here);
+                    new LatchToCancellableMomentarySwitch("Follow.Solo", routedRegularity, regular, 0, "Momentary.Follow.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Here);
                 }
 
                 // The out value tells whether to feed the momentary solo names or the plain ones.
                 // SoloInPlaceEnable then chooses between that solo input and press-hold SIP.
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity, out var haveMomentarySolo) && PRIRORA.UIConfig.PathRegularityConfig.HasSoloInPlace(routedRegularity))
                 {
-                    var soloSwitchBlock = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Framework ) : new NetworkFunctionId( "Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Controller ),
-                                                             new      NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Controller ),
+                    var soloSwitchBlock = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ) : new NetworkFunctionId( "Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
+                                                             new      NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
                                                              new      FunctionId       ( "CombinedSoloSIP", routedRegularity, regular, 0),
-                                                             new      NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.Value, 0, 0, AssignerFunctionLocation.Controller ));
+                                                             new      NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here ));
                     
                     // The same combination for the follow path, published as
                     // "CombinedFollowSoloSIP".
-                    var soloSwitchBlockController = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Framework ) : new NetworkFunctionId( "Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Framework ),
-                                                                       new NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Controller ),
+                    var soloSwitchBlockController = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ) : new NetworkFunctionId( "Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
+                                                                       new NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
                                                                        new FunctionId       ( "CombinedFollowSoloSIP", routedRegularity, regular, 0),
-                                                                       new NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.Value, 0, 0, AssignerFunctionLocation.Controller ));
+                                                                       new NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here ));
                 }
             }
 
-            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.VCA))
+            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerVca))
             {
                 // Builds one display function per VCA regular, each placed at a different index
                 // under MatrixChannel, using the plain "{0}" format.
-                new IndexFormatDisplayFunction("VCAIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.VCA);
+                new IndexFormatDisplayFunction("VCAIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.PerVca);
             }
 
-            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MuteGroup))
+            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMuteGroup))
             {
-                new IndexFormatDisplayFunction("MGIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.MuteGroup);
+                new IndexFormatDisplayFunction("MGIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.PerMuteGroup);
             }
 
             // The same mute group regulars get a second, cyan format "MG {0}" under a different
             // function name, alongside the plain "MGIndexFormat" above.
-            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MuteGroup))
+            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMuteGroup))
             {
-                new IndexFormatDisplayFunction("MuteGroupIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "MG {0}", AssignerRegularity.MuteGroup, colour: LedColourType.Cyan);
+                new IndexFormatDisplayFunction("MuteGroupIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "MG {0}", AssignerRegularity.PerMuteGroup, baseColour: LedColourType.Cyan);
             }
         }
 
@@ -748,16 +748,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // onAction is set, and the function and control ids are published through static
             // properties for use elsewhere.
-            var selectedPathSourceBInToggle = new StraightThroughFunction(new FunctionId("SelectedPathSourceBInToggle", AssignerRegularity.LabelTemplate, 0, 0),
-                                                                          new ControlId("SelectedPathSourceBInToggle", AssignerRegularity.LabelTemplate, 0, 0),
-                                                                          onAction: true);
+            var selectedPathSourceBInToggle = new StraightThroughFunction(new FunctionId("SelectedPathSourceBInToggle", AssignerRegularity.PerConsole, 0, 0),
+                                                                          new ControlId("SelectedPathSourceBInToggle", AssignerRegularity.PerConsole, 0, 0),
+                                                                          preserveBlankLegends: true);
             SelectedPathSourceBInToggleFunctionId = selectedPathSourceBInToggle.FunctionId;
             SelectedPathSourceBInToggleControlId = selectedPathSourceBInToggle.ControlId;
 
             // Built the same way as the source-B toggle, also with onAction set.
-            var selectedPathSnapshotProtectSwitch = new StraightThroughFunction(new FunctionId("SelectedPathSnapshotProtect", AssignerRegularity.LabelTemplate, 0, 0),
-                                                                                new ControlId("SelectedPathSnapshotProtect", AssignerRegularity.LabelTemplate, 0, 0),
-                                                                                onAction: true);
+            var selectedPathSnapshotProtectSwitch = new StraightThroughFunction(new FunctionId("SelectedPathSnapshotProtect", AssignerRegularity.PerConsole, 0, 0),
+                                                                                new ControlId("SelectedPathSnapshotProtect", AssignerRegularity.PerConsole, 0, 0),
+                                                                                preserveBlankLegends: true);
             SelectedPathSnapshotProtectFunctionId = selectedPathSnapshotProtectSwitch.FunctionId;
             SelectedPathSnapshotProtectControlId = selectedPathSnapshotProtectSwitch.ControlId;
         }

@@ -1,8 +1,9 @@
-using Project.Shared.AssignerConfig;
+using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.AssignerGroups;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.Groups;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
@@ -75,7 +76,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private static readonly AssignerRegularity[] s_fullBusRegularities =
             PathRegularityConfig.AllBusRoutingDestRegularities.Where(curBusRegularity =>
                 // We don't want Dry as they don't page as Faders or Panels.
-                !curBusRegularity.IsDry()).ToArray();
+                !AssignerRegularityHelper.IsDry(curBusRegularity)).ToArray();
 
         protected override void BuildControlGroups()
         {
@@ -117,7 +118,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
         private void BuildBlankFunctionPanelStripFunctionGroups()
         {
-            var blankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.Blank, 0, 0);
+            var blankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
             var blankFunctionGroup = new FunctionGroup(blankGroupSpecifier.ToFunctionGroupId("StripFPBlankFunctions"));
             {
                 var blankSectionFunctionGroup = new FunctionGroup(blankGroupSpecifier.ToFunctionGroupId("StripFPBlankFunctionsSection"));
@@ -135,7 +136,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// standard ten slots. It is used for features a path does not have, so the section still
         /// pages but shows only its name.
         /// </summary>
-        private void AddTitleOnlyBlankPageFunctions(FunctionGroup pageFunctionGroup, string title, LedColourType titleColour = LedColourType.Grey)
+        private void AddTitleOnlyBlankPageFunctions(FunctionGroup pageFunctionGroup, string title, LedColourType titleColour = LedColourType.White)
         {
             pageFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(title, titleColour));
             pageFunctionGroup.AddFunction(NoFunctionId);
@@ -155,7 +156,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// </summary>
         private void BuildTitleOnlyPageFunctionGroups()
         {
-            var titleOnlyGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.Blank, 0, 0);
+            var titleOnlyGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
             m_delayPageTitleOnlyFunctionGroup = new FunctionGroup(titleOnlyGroupSpecifier.ToFunctionGroupId("StripFPPage.Delay.TitleOnly"));
             AddTitleOnlyBlankPageFunctions(m_delayPageTitleOnlyFunctionGroup, DelayTitle, LedColourType.Orange);
@@ -173,7 +174,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             AddTitleOnlyBlankPageFunctions(m_compPageTitleOnlyFunctionGroup, CompTitle, LedColourType.Green);
 
             m_gatePageTitleOnlyFunctionGroup = new FunctionGroup(titleOnlyGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Gate.TitleOnly"));
-            AddTitleOnlyBlankPageFunctions(m_gatePageTitleOnlyFunctionGroup, GateTitle, LedColourType.OrangeBlue);
+            AddTitleOnlyBlankPageFunctions(m_gatePageTitleOnlyFunctionGroup, GateTitle, LedColourType.Orange);
 
             m_pannerPageTitleOnlyFunctionGroup = new FunctionGroup(titleOnlyGroupSpecifier.ToFunctionGroupId("StripFPPage.Panner.Panner.TitleOnly"));
             AddTitleOnlyBlankPageFunctions(m_pannerPageTitleOnlyFunctionGroup, PannerTitle, LedColourType.Blue);
@@ -182,7 +183,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             AddTitleOnlyBlankPageFunctions(m_insertAPageTitleOnlyFunctionGroup, InsertATitle, LedColourType.Red);
 
             m_insertBPageTitleOnlyFunctionGroup = new FunctionGroup(titleOnlyGroupSpecifier.ToFunctionGroupId("StripFPPage.InsertB.InsertB.TitleOnly"));
-            AddTitleOnlyBlankPageFunctions(m_insertBPageTitleOnlyFunctionGroup, InsertBTitle, LedColourType.YellowGreen);
+            AddTitleOnlyBlankPageFunctions(m_insertBPageTitleOnlyFunctionGroup, InsertBTitle, LedColourType.LightGreen);
         }
 
         private void BuildPathFunctionPanelStripFunctionGroups()
@@ -201,11 +202,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 FunctionGroup BuildDawPageGroup(string pageSuffix, string encoderPressFunctionName, string upperLeftFunctionName)
                 {
                     return new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPSection.DawControl.Page." + pageSuffix))
-                        .AddFunction("CentreScrib", AssignerRegularity.DawPort, DawPortChanMapping.PortForDawChan(curPathGroupSpecifier.Regular), null, AssignerFunctionLocation.Remote)
-                        .AddFunction(upperLeftFunctionName, null, null, null, AssignerFunctionLocation.Remote)
+                        .AddFunction("CentreScrib", AssignerRegularity.PerDawControlMidiPort, DawPortChanMapping.PortForDawChan(curPathGroupSpecifier.Regular), null, AssignerFunctionLocation.AudioServer)
+                        .AddFunction(upperLeftFunctionName, null, null, null, AssignerFunctionLocation.AudioServer)
                         .AddFunction(NoFunctionId)
-                        .AddFunction("VPot", null, null, null, AssignerFunctionLocation.Remote)
-                        .AddFunction(encoderPressFunctionName, null, null, null, AssignerFunctionLocation.Remote)
+                        .AddFunction("VPot", null, null, null, AssignerFunctionLocation.AudioServer)
+                        .AddFunction(encoderPressFunctionName, null, null, null, AssignerFunctionLocation.AudioServer)
                         .AddFunction(NoFunctionId)
                         .AddFunction(NoFunctionId)
                         .AddFunction(NoFunctionId)
@@ -226,7 +227,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     }
                     else
                     {
-                        curPathFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSection", AssignerRegularity.Blank, 0, 0, "Section");
+                        curPathFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSection", AssignerRegularity.PerConsole, 0, 0, "Section");
                     }
 
                     // Path fader
@@ -239,10 +240,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             curPathSectionFunctionGroupPathFader.AddFunctionGroup(curPathSubSectionFunctionGroupPathFader);
                             {
                                 var curPathPageFunctionGroupPathFader = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Path-Fader"));
-                                curPathPageFunctionGroupPathFader.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.Remote);
+                                curPathPageFunctionGroupPathFader.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
                                 curPathPageFunctionGroupPathFader.AddFunction(NoFunctionId);
                                 curPathPageFunctionGroupPathFader.AddFunction(NoFunctionId);
-                                curPathPageFunctionGroupPathFader.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.Remote);
+                                curPathPageFunctionGroupPathFader.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.AudioServer);
                                 curPathPageFunctionGroupPathFader.AddFunction(NoFunctionId);
                                 curPathPageFunctionGroupPathFader.AddFunction(NoFunctionId);
                                 curPathPageFunctionGroupPathFader.AddFunction(NoFunctionId);
@@ -268,10 +269,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     Singleton<QueryManager>.Instance);
                                 curPathSubSectionFunctionGroupQueryFader.AddFunctionGroup(curPathQuickControlsQueryGainFunctionGroup, "PageGain");
                                 {
-                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("PathLabel", AssignerRegularity.None, -1, null, AssignerFunctionLocation.Remote);
-                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("QueryRouteInFunction()", null, null, -2, AssignerFunctionLocation.Remote);
+                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, null, AssignerFunctionLocation.AudioServer);
+                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("QueryRouteInFunction()", null, null, -2, AssignerFunctionLocation.AudioServer);
                                     curPathQuickControlsQueryGainFunctionGroup.AddFunction(NoFunctionId);
-                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("QueryGainFunction()", null, null, -2, AssignerFunctionLocation.Remote);
+                                    curPathQuickControlsQueryGainFunctionGroup.AddFunction("QueryGainFunction()", null, null, -2, AssignerFunctionLocation.AudioServer);
                                     curPathQuickControlsQueryGainFunctionGroup.AddFunction(NoFunctionId);
                                     curPathQuickControlsQueryGainFunctionGroup.AddFunction(NoFunctionId);
                                     curPathQuickControlsQueryGainFunctionGroup.AddFunction(NoFunctionId);
@@ -319,24 +320,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             curPathSubSectionFunctionGroupQueryEncoder.AddFunctionGroup(curPathControlQueryVpotFunctionGroup, "QueryPage");
                                         }
 
-                                        curPathControlQueryVpotFunctionGroup.AddFunction("PathLabel", AssignerRegularity.None, -1, null, AssignerFunctionLocation.Remote);
-                                        curPathControlQueryVpotFunctionGroup.AddFunction("QueryRouteInFunction()", null, null, -2, AssignerFunctionLocation.Remote);
+                                        curPathControlQueryVpotFunctionGroup.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, null, AssignerFunctionLocation.AudioServer);
+                                        curPathControlQueryVpotFunctionGroup.AddFunction("QueryRouteInFunction()", null, null, -2, AssignerFunctionLocation.AudioServer);
                                         curPathControlQueryVpotFunctionGroup.AddFunction(NoFunctionId);
 
                                         if (isVpot)
                                         {
-                                            curPathControlQueryVpotFunctionGroup.AddFunction("QueryGainFunction()", null, null, -2, AssignerFunctionLocation.Remote);
+                                            curPathControlQueryVpotFunctionGroup.AddFunction("QueryGainFunction()", null, null, -2, AssignerFunctionLocation.AudioServer);
                                         }
                                         else
                                         {
-                                            curPathControlQueryVpotFunctionGroup.AddFunction(curQueryFunctionName, null, null, null, AssignerFunctionLocation.Remote);
+                                            curPathControlQueryVpotFunctionGroup.AddFunction(curQueryFunctionName, null, null, null, AssignerFunctionLocation.AudioServer);
                                         }
 
-                                        curPathControlQueryVpotFunctionGroup.AddFunction("PanPage." + nextQueryFunctionName, AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curPathControlQueryVpotFunctionGroup.AddFunction("PanPage." + nextQueryFunctionName, AssignerRegularity.PerConsole, 0, 0);
                                         curPathControlQueryVpotFunctionGroup.AddFunction(NoFunctionId);
-                                        curPathControlQueryVpotFunctionGroup.AddFunction(string.Format("Colour.GainPage.{0}", curQueryFunctionName), AssignerRegularity.InternalFunctionPanel, 0, -3);
+                                        curPathControlQueryVpotFunctionGroup.AddFunction(string.Format("Colour.GainPage.{0}", curQueryFunctionName), AssignerRegularity.PerConsole, 0, -3);
                                         curPathControlQueryVpotFunctionGroup.AddFunction(NoFunctionId);
-                                        curPathControlQueryVpotFunctionGroup.AddFunction(string.Format("Colour.PanPage.{0}", curQueryFunctionName), AssignerRegularity.InternalFunctionPanel, 0, -3);
+                                        curPathControlQueryVpotFunctionGroup.AddFunction(string.Format("Colour.PanPage.{0}", curQueryFunctionName), AssignerRegularity.PerConsole, 0, -3);
                                         curPathControlQueryVpotFunctionGroup.AddFunction(NoFunctionId);
                                     }
                                 }
@@ -362,7 +363,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {
                             // Static paths that are not DAW paths get the blank subsection, so the
                             // static section is never empty.
-                            curPathSectionStaticFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSubSection", AssignerRegularity.Blank, 0, 0, null);
+                            curPathSectionStaticFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSubSection", AssignerRegularity.PerConsole, 0, 0, null);
                         }
                     }
                     else
@@ -373,7 +374,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             var curPathSubSectionFunctionGroupFader = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPSubSection.Fader.Fader"));
                             curPathSectionFaderFunctionGroup.AddFunctionGroup(curPathSubSectionFunctionGroupFader);
                             {
-                                var faderPageTitle = CommonFunctionStore.GetDisplayFunctionId(FaderTitle, LedColourType.Grey);
+                                var faderPageTitle = CommonFunctionStore.GetDisplayFunctionId(FaderTitle, LedColourType.White);
 
                                 var curPathFunctionGroupFader = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Fader.Fader.Gain"));
                                 curPathSubSectionFunctionGroupFader.AddFunctionGroup(curPathFunctionGroupFader, "Page");
@@ -384,7 +385,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     // in slot 3.
                                     if (PathRegularityConfig.HasSoloInPlace(curPathGroupSpecifier.Regularity))
                                     {
-                                        curPathFunctionGroupFader.AddFunction("SIPIsolate", null, null, null, AssignerFunctionLocation.Remote);
+                                        curPathFunctionGroupFader.AddFunction("SIPIsolate", null, null, null, AssignerFunctionLocation.AudioServer);
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                     }
                                     else
@@ -392,13 +393,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                     }
-                                    curPathFunctionGroupFader.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFader.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.AudioServer);
                                     // Slot 4 goes to the dim page only when the path has talkback
                                     // inject, because that page is the only place
                                     // TalkbackInjectDim appears.
                                     if (PathRegularityConfig.HasTalkbackInject(curPathGroupSpecifier.Regularity))
                                     {
-                                        curPathFunctionGroupFader.AddFunction("SelectFunctionPanelFaderDimPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curPathFunctionGroupFader.AddFunction("SelectFunctionPanelFaderDimPage", AssignerRegularity.PerConsole, 0, 0);
                                     }
                                     else
                                     {
@@ -412,7 +413,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     // so slot 7 stays FaderMute.
                                     if (PathRegularityConfig.HasSoloInPlace(curPathGroupSpecifier.Regularity))
                                     {
-                                        curPathFunctionGroupFader.AddFunction("CombinedSoloSIP", null, null, null, AssignerFunctionLocation.RemoteSecondary);
+                                        curPathFunctionGroupFader.AddFunction("CombinedSoloSIP", null, null, null, AssignerFunctionLocation.AudioServer);
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                     }
                                     else if (PathRegularityConfig.HasSolo(curPathGroupSpecifier.Regularity,
@@ -420,12 +421,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     {
                                         if (isPathCuttable)
                                         {
-                                            curPathFunctionGroupFader.AddFunction("Momentary.Solo", null, null, null, AssignerFunctionLocation.Local);
+                                            curPathFunctionGroupFader.AddFunction("Momentary.Solo", null, null, null, AssignerFunctionLocation.Here);
                                             curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                         }
                                         else
                                         {
-                                            curPathFunctionGroupFader.AddFunction("Solo", null, null, null, AssignerFunctionLocation.Remote);
+                                            curPathFunctionGroupFader.AddFunction("Solo", null, null, null, AssignerFunctionLocation.AudioServer);
                                             curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                         }
                                     }
@@ -434,7 +435,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                     }
-                                    curPathFunctionGroupFader.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFader.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                 }
 
@@ -447,17 +448,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 curPathFunctionGroupFaderDimPage.AddFunction(NoFunctionId);
                                 if (PathRegularityConfig.HasTalkbackInject(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPathFunctionGroupFaderDimPage.AddFunction("TalkbackInjectDim", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFaderDimPage.AddFunction("TalkbackInjectDim", null, null, null, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
                                     curPathFunctionGroupFaderDimPage.AddFunction(NoFunctionId);
                                 }
-                                curPathFunctionGroupFaderDimPage.AddFunction("SelectFunctionPanelFaderGainPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                curPathFunctionGroupFaderDimPage.AddFunction("SelectFunctionPanelFaderGainPage", AssignerRegularity.PerConsole, 0, 0);
                                 if (PathRegularityConfig.HasTalkbackInject(curPathGroupSpecifier.Regularity))
                                 {
                                     curPathFunctionGroupFaderDimPage.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupFaderDimPage.AddFunction("MomentaryTalkbackSwitch", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFaderDimPage.AddFunction("MomentaryTalkbackSwitch", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFaderDimPage.AddFunction(NoFunctionId);
                                 }
                                 else
@@ -475,7 +476,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         var curPathSectionAllPassDelayFunctionGroup = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPSection.AllPassDelay"));
                         // The AllPassDelay section starts on the blank subsection, not on the
                         // delay or all-pass page.
-                        curPathSectionAllPassDelayFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSubSection", AssignerRegularity.Blank, 0, 0, "SubSection");
+                        curPathSectionAllPassDelayFunctionGroup.AddFunctionGroup("StripFPBlankFunctionsSubSection", AssignerRegularity.PerConsole, 0, 0, "SubSection");
 
                         // Delay
                         var curSubSectionFunctionGroupDelay = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPSubSection.AllPassDelay.Delay"));
@@ -484,24 +485,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             var curPathFunctionGroupDelay = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.AllPassDelay.Delay.Delay"));
                             curSubSectionFunctionGroupDelay.AddFunctionGroup(curPathFunctionGroupDelay);
                             curPathFunctionGroupDelay.AddFunction(CommonFunctionStore.GetDisplayFunctionId(DelayTitle, LedColourType.Orange));
-                            curPathFunctionGroupDelay.AddFunction("DelayIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDelay.AddFunction("DelayIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDelay.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDelay.AddFunction(DelayTitle, null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDelay.AddFunction(DelayTitle, null, null, null, AssignerFunctionLocation.AudioServer);
                             // The button that jumps to all-pass is offered only if the path has
                             // all-pass. Otherwise it would select a subsection that holds only a
                             // title page.
                             if (PathRegularityConfig.HasAllPass(curPathGroupSpecifier.Regularity))
                             {
-                                curPathFunctionGroupDelay.AddFunction("SelectFunctionPanelAllPassSubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                curPathFunctionGroupDelay.AddFunction("SelectFunctionPanelAllPassSubSection", AssignerRegularity.PerConsole, 0, 0);
                             }
                             else
                             {
                                 curPathFunctionGroupDelay.AddFunction(NoFunctionId);
                             }
                             curPathFunctionGroupDelay.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDelay.AddFunction("DelayModeTime", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDelay.AddFunction("DelayModeTime", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDelay.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDelay.AddFunction("DelayModeDistance", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDelay.AddFunction("DelayModeDistance", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDelay.AddFunction(NoFunctionId);
                         }
                         else
@@ -516,15 +517,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             var curPathFunctionGroupAllPass1 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.AllPassDelay.AllPass.Freq"));
                             curSubSectionFunctionGroupAllPass.AddFunctionGroup(curPathFunctionGroupAllPass1, "Page");
                             curPathFunctionGroupAllPass1.AddFunction(CommonFunctionStore.GetDisplayFunctionId(AllPassTitle, LedColourType.Pink));
-                            curPathFunctionGroupAllPass1.AddFunction("AllPassIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass1.AddFunction("AllPassIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupAllPass1.AddFunction(NoFunctionId);
                             // The 1 in the fourth argument is passed through as the same trailing
                             // index that the filter and EQ pages use for a filter number or band.
                             // The Freq and Q pages differ only in slot 3.
-                            curPathFunctionGroupAllPass1.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass1.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
                             if (PathRegularityConfig.HasDelay(curPathGroupSpecifier.Regularity))
                             {
-                                curPathFunctionGroupAllPass1.AddFunction("SelectFunctionPanelDelaySubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                curPathFunctionGroupAllPass1.AddFunction("SelectFunctionPanelDelaySubSection", AssignerRegularity.PerConsole, 0, 0);
                             }
                             else
                             {
@@ -533,27 +534,27 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             curPathFunctionGroupAllPass1.AddFunction(NoFunctionId);
                             // On both pages, slot 6 selects the freq page. There is no select for
                             // the Q page here.
-                            curPathFunctionGroupAllPass1.AddFunction("SelectFunctionPanelAllPassFreqPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                            curPathFunctionGroupAllPass1.AddFunction("SelectFunctionPanelAllPassFreqPage", AssignerRegularity.PerConsole, 0, 0);
                             curPathFunctionGroupAllPass1.AddFunction(NoFunctionId);
-                            curPathFunctionGroupAllPass1.AddFunction("AllPassPolarity", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass1.AddFunction("AllPassPolarity", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupAllPass1.AddFunction(NoFunctionId);
                             var curPathFunctionGroupAllPass2 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.AllPassDelay.AllPass.Q"));
                             curPathFunctionGroupAllPass2.AddFunction(CommonFunctionStore.GetDisplayFunctionId(AllPassTitle, LedColourType.Pink));
-                            curPathFunctionGroupAllPass2.AddFunction("AllPassIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass2.AddFunction("AllPassIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupAllPass2.AddFunction(NoFunctionId);
-                            curPathFunctionGroupAllPass2.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass2.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.AudioServer);
                             if (PathRegularityConfig.HasDelay(curPathGroupSpecifier.Regularity))
                             {
-                                curPathFunctionGroupAllPass2.AddFunction("SelectFunctionPanelDelaySubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                curPathFunctionGroupAllPass2.AddFunction("SelectFunctionPanelDelaySubSection", AssignerRegularity.PerConsole, 0, 0);
                             }
                             else
                             {
                                 curPathFunctionGroupAllPass2.AddFunction(NoFunctionId);
                             }
                             curPathFunctionGroupAllPass2.AddFunction(NoFunctionId);
-                            curPathFunctionGroupAllPass2.AddFunction("SelectFunctionPanelAllPassFreqPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                            curPathFunctionGroupAllPass2.AddFunction("SelectFunctionPanelAllPassFreqPage", AssignerRegularity.PerConsole, 0, 0);
                             curPathFunctionGroupAllPass2.AddFunction(NoFunctionId);
-                            curPathFunctionGroupAllPass2.AddFunction("AllPassPolarity", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupAllPass2.AddFunction("AllPassPolarity", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupAllPass2.AddFunction(NoFunctionId);
                         }
                         else
@@ -575,19 +576,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             if (PathRegularityConfig.HasEQ(curPathGroupSpecifier.Regularity))
                             {
                                 filtersEqPageTitle = CommonFunctionStore.GetDisplayFunctionId(FiltersTitle, LedColourType.Cyan);
-                                filtersEqPageBand1Button = new FunctionId("SelectFunctionPanelEQBand1SubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                                filtersEqPageHpfButton = new FunctionId("SelectFunctionPanelEQFiltersHPFPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                                filtersEqPageLpfButton = new FunctionId("SelectFunctionPanelEQFiltersLPFPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                filtersEqPageBand1Button = new FunctionId("SelectFunctionPanelEQBand1SubSection", AssignerRegularity.PerConsole, 0, 0);
+                                filtersEqPageHpfButton = new FunctionId("SelectFunctionPanelEQFiltersHPFPage", AssignerRegularity.PerConsole, 0, 0);
+                                filtersEqPageLpfButton = new FunctionId("SelectFunctionPanelEQFiltersLPFPage", AssignerRegularity.PerConsole, 0, 0);
 
                                 var curPathFunctionGroupFilters1 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.EQ.Filters.HPF"));
                                 curSubSectionFunctionGroupFilters.AddFunctionGroup(curPathFunctionGroupFilters1, "Page");
                                 {
                                     curPathFunctionGroupFilters1.AddFunction(filtersEqPageTitle);
-                                    curPathFunctionGroupFilters1.AddFunction("FilterIn", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFilters1.AddFunction("FilterIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFilters1.AddFunction(NoFunctionId);
                                     // 1 selects the HPF and 2 the LPF in the FilterFreq function,
                                     // matching the HPF and LPF page ids.
-                                    curPathFunctionGroupFilters1.AddFunction("FilterFreq", null, null, 1, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFilters1.AddFunction("FilterFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFilters1.AddFunction(filtersEqPageBand1Button);
                                     curPathFunctionGroupFilters1.AddFunction(NoFunctionId);
                                     curPathFunctionGroupFilters1.AddFunction(filtersEqPageHpfButton);
@@ -599,9 +600,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 var curPathFunctionGroupFilters2 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.EQ.Filters.LPF"));
                                 {
                                     curPathFunctionGroupFilters2.AddFunction(filtersEqPageTitle);
-                                    curPathFunctionGroupFilters2.AddFunction("FilterIn", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFilters2.AddFunction("FilterIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFilters2.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupFilters2.AddFunction("FilterFreq", null, null, 2, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupFilters2.AddFunction("FilterFreq", null, null, 2, AssignerFunctionLocation.AudioServer);
                                     curPathFunctionGroupFilters2.AddFunction(filtersEqPageBand1Button);
                                     curPathFunctionGroupFilters2.AddFunction(NoFunctionId);
                                     curPathFunctionGroupFilters2.AddFunction(filtersEqPageHpfButton);
@@ -628,19 +629,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 FunctionGroup curBandEqFunctionGroup;
 
                                 curEqPageTitle = CommonFunctionStore.GetDisplayFunctionId("EQ " + curBandIndex.ToString(), LedColourType.Yellow);
-                                curEqPageBandNButton = new FunctionId((curBandIndex != 4 ? "SelectFunctionPanelEQBand" + (curBandIndex + 1).ToString() : "SelectFunctionPanelEQFilters") + "SubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                                curEqPageBandFreqButton = new FunctionId("SelectFunctionPanelEQBandFreqPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                                curEqPageGainButton = new FunctionId("SelectFunctionPanelEQBandGainPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                curEqPageBandNButton = new FunctionId((curBandIndex != 4 ? "SelectFunctionPanelEQBand" + (curBandIndex + 1).ToString() : "SelectFunctionPanelEQFilters") + "SubSection", AssignerRegularity.PerConsole, 0, 0);
+                                curEqPageBandFreqButton = new FunctionId("SelectFunctionPanelEQBandFreqPage", AssignerRegularity.PerConsole, 0, 0);
+                                curEqPageGainButton = new FunctionId("SelectFunctionPanelEQBandGainPage", AssignerRegularity.PerConsole, 0, 0);
 
                                 curBandEqFunctionGroup = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.EQ.Band" + curBandIndex.ToString() + ".Gain"));
                                 curSubSectionFunctionGroupBand.AddFunctionGroup(curBandEqFunctionGroup, "Page");
                                 {
                                     curBandEqFunctionGroup.AddFunction(curEqPageTitle);
-                                    curBandEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.Remote);
+                                    curBandEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curBandEqFunctionGroup.AddFunction(NoFunctionId);
                                     // The band index is passed to EQGain, EQFreq and EQQ, so page
                                     // "EQ n" controls band n.
-                                    curBandEqFunctionGroup.AddFunction("EQGain", null, null, curBandIndex, AssignerFunctionLocation.Remote);
+                                    curBandEqFunctionGroup.AddFunction("EQGain", null, null, curBandIndex, AssignerFunctionLocation.AudioServer);
                                     curBandEqFunctionGroup.AddFunction(curEqPageBandNButton);
                                     curBandEqFunctionGroup.AddFunction(NoFunctionId);
                                     curBandEqFunctionGroup.AddFunction(curEqPageBandFreqButton);
@@ -652,9 +653,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 var curBandFreqEqFunctionGroup = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.EQ.Band" + curBandIndex.ToString() + ".Freq"));
                                 {
                                     curBandFreqEqFunctionGroup.AddFunction(curEqPageTitle);
-                                    curBandFreqEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.Remote);
+                                    curBandFreqEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curBandFreqEqFunctionGroup.AddFunction(NoFunctionId);
-                                    curBandFreqEqFunctionGroup.AddFunction("EQFreq", null, null, curBandIndex, AssignerFunctionLocation.Remote);
+                                    curBandFreqEqFunctionGroup.AddFunction("EQFreq", null, null, curBandIndex, AssignerFunctionLocation.AudioServer);
                                     curBandFreqEqFunctionGroup.AddFunction(curEqPageBandNButton);
                                     curBandFreqEqFunctionGroup.AddFunction(NoFunctionId);
                                     curBandFreqEqFunctionGroup.AddFunction(curEqPageBandFreqButton);
@@ -666,9 +667,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 var curBandQEqFunctionGroup = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.EQ.Band" + curBandIndex.ToString() + ".Q"));
                                 {
                                     curBandQEqFunctionGroup.AddFunction(curEqPageTitle);
-                                    curBandQEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.Remote);
+                                    curBandQEqFunctionGroup.AddFunction("EQIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     curBandQEqFunctionGroup.AddFunction(NoFunctionId);
-                                    curBandQEqFunctionGroup.AddFunction("EQQ", null, null, curBandIndex, AssignerFunctionLocation.Remote);
+                                    curBandQEqFunctionGroup.AddFunction("EQQ", null, null, curBandIndex, AssignerFunctionLocation.AudioServer);
                                     curBandQEqFunctionGroup.AddFunction(curEqPageBandNButton);
                                     curBandQEqFunctionGroup.AddFunction(NoFunctionId);
                                     curBandQEqFunctionGroup.AddFunction(curEqPageBandFreqButton);
@@ -694,16 +695,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         if (PathRegularityConfig.HasDynamics(curPathGroupSpecifier.Regularity))
                         {
                             var curDynamicsCompPageTitle = CommonFunctionStore.GetDisplayFunctionId(CompTitle, LedColourType.Green);
-                            var curDynamicsGatePageButton = new FunctionId("SelectFunctionPanelDynamicsGateSubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                            var curCompThresholdButton = new FunctionId("SelectFunctionPanelDynamicsCompThresholdPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                            var curCompRatioButton = new FunctionId("SelectFunctionPanelDynamicsCompRatioPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                            var curDynamicsGatePageButton = new FunctionId("SelectFunctionPanelDynamicsGateSubSection", AssignerRegularity.PerConsole, 0, 0);
+                            var curCompThresholdButton = new FunctionId("SelectFunctionPanelDynamicsCompThresholdPage", AssignerRegularity.PerConsole, 0, 0);
+                            var curCompRatioButton = new FunctionId("SelectFunctionPanelDynamicsCompRatioPage", AssignerRegularity.PerConsole, 0, 0);
 
                             var curPathFunctionGroupDynamics1 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Comp.Threshold"));
                             curSubSectionFunctionGroupComp.AddFunctionGroup(curPathFunctionGroupDynamics1, "Page");
                             curPathFunctionGroupDynamics1.AddFunction(curDynamicsCompPageTitle);
-                            curPathFunctionGroupDynamics1.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics1.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics1.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDynamics1.AddFunction("CompThreshold", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics1.AddFunction("CompThreshold", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics1.AddFunction(curDynamicsGatePageButton);
                             curPathFunctionGroupDynamics1.AddFunction(NoFunctionId);
                             curPathFunctionGroupDynamics1.AddFunction(curCompThresholdButton);
@@ -713,9 +714,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                             var curPathFunctionGroupDynamics2 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Comp.Ratio"));
                             curPathFunctionGroupDynamics2.AddFunction(curDynamicsCompPageTitle);
-                            curPathFunctionGroupDynamics2.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics2.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics2.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDynamics2.AddFunction("CompRatio", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics2.AddFunction("CompRatio", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics2.AddFunction(curDynamicsGatePageButton);
                             curPathFunctionGroupDynamics2.AddFunction(NoFunctionId);
                             curPathFunctionGroupDynamics2.AddFunction(curCompThresholdButton);
@@ -725,9 +726,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                             var curPathFunctionGroupDynamics3 = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Comp.MakeUp"));
                             curPathFunctionGroupDynamics3.AddFunction(curDynamicsCompPageTitle);
-                            curPathFunctionGroupDynamics3.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics3.AddFunction("CompIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics3.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDynamics3.AddFunction("CompMakeupGain", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamics3.AddFunction("CompMakeupGain", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamics3.AddFunction(curDynamicsGatePageButton);
                             curPathFunctionGroupDynamics3.AddFunction(NoFunctionId);
                             curPathFunctionGroupDynamics3.AddFunction(curCompThresholdButton);
@@ -747,17 +748,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             FunctionId curDynamicsGatePageTitle, curDynamicsCompPageButton, curGateThresholdButton, curGateRangeButton;
                             FunctionGroup curPathFunctionGroupDynamicsGateThreshold, curPathFunctionGroupDynamicsGateRange;
 
-                            curDynamicsGatePageTitle = CommonFunctionStore.GetDisplayFunctionId(GateTitle, LedColourType.OrangeBlue);
-                            curDynamicsCompPageButton = new FunctionId("SelectFunctionPanelDynamicsCompSubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                            curGateThresholdButton = new FunctionId("SelectFunctionPanelDynamicsGateThresholdPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
-                            curGateRangeButton = new FunctionId("SelectFunctionPanelDynamicsGateRangePage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                            curDynamicsGatePageTitle = CommonFunctionStore.GetDisplayFunctionId(GateTitle, LedColourType.Orange);
+                            curDynamicsCompPageButton = new FunctionId("SelectFunctionPanelDynamicsCompSubSection", AssignerRegularity.PerConsole, 0, 0);
+                            curGateThresholdButton = new FunctionId("SelectFunctionPanelDynamicsGateThresholdPage", AssignerRegularity.PerConsole, 0, 0);
+                            curGateRangeButton = new FunctionId("SelectFunctionPanelDynamicsGateRangePage", AssignerRegularity.PerConsole, 0, 0);
 
                             curPathFunctionGroupDynamicsGateThreshold = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Gate.Threshold"));
                             curSubSectionFunctionGroupGate.AddFunctionGroup(curPathFunctionGroupDynamicsGateThreshold, "Page");
                             curPathFunctionGroupDynamicsGateThreshold.AddFunction(curDynamicsGatePageTitle);
-                            curPathFunctionGroupDynamicsGateThreshold.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamicsGateThreshold.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamicsGateThreshold.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDynamicsGateThreshold.AddFunction("GateThreshold", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamicsGateThreshold.AddFunction("GateThreshold", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamicsGateThreshold.AddFunction(curDynamicsCompPageButton);
                             curPathFunctionGroupDynamicsGateThreshold.AddFunction(NoFunctionId);
                             curPathFunctionGroupDynamicsGateThreshold.AddFunction(curGateThresholdButton);
@@ -767,9 +768,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                             curPathFunctionGroupDynamicsGateRange = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Dynamics.Gate.Range"));
                             curPathFunctionGroupDynamicsGateRange.AddFunction(curDynamicsGatePageTitle);
-                            curPathFunctionGroupDynamicsGateRange.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamicsGateRange.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamicsGateRange.AddFunction(NoFunctionId);
-                            curPathFunctionGroupDynamicsGateRange.AddFunction("GateRange", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupDynamicsGateRange.AddFunction("GateRange", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupDynamicsGateRange.AddFunction(curDynamicsCompPageButton);
                             curPathFunctionGroupDynamicsGateRange.AddFunction(NoFunctionId);
                             curPathFunctionGroupDynamicsGateRange.AddFunction(curGateThresholdButton);
@@ -804,14 +805,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 {
                                     var curPathFunctionGroupPanner = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Panner.Panner." + curGainGroup));
                                     curPathFunctionGroupPanner.AddFunction(curPannerFunctionGroupTitle);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerDivergencePage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerDivergencePage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction(curGainGroup, null, null, null, AssignerFunctionLocation.Remote);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelFrontRearLFESubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction(curGainGroup, null, null, null, AssignerFunctionLocation.AudioServer);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelFrontRearLFESubSection", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerLeftRightPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerLeftRightPage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerWidthPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerWidthPage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
                                 }
                             }
@@ -823,14 +824,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 {
                                     var curPathFunctionGroupPanner = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.Panner.Panner." + curGainGroup));
                                     curPathFunctionGroupPanner.AddFunction(curPannerFunctionGroupTitle);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerLfePage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerLfePage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction(curGainGroup, null, null, null, AssignerFunctionLocation.Remote);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelLeftRightDivSubSection", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction(curGainGroup, null, null, null, AssignerFunctionLocation.AudioServer);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelLeftRightDivSubSection", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerFrontRearPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerFrontRearPage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
-                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerDepthPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                    curPathFunctionGroupPanner.AddFunction("SelectFunctionPanelPannerDepthPage", AssignerRegularity.PerConsole, 0, 0);
                                     curPathFunctionGroupPanner.AddFunction(NoFunctionId);
                                 }
                             }
@@ -853,15 +854,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             var curPathFunctionGroupInsert = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.InsertA.InsertA.InsertA"));
                             curSubSectionFunctionGroupInsertA.AddFunctionGroup(curPathFunctionGroupInsert);
                             curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId(InsertATitle, LedColourType.Red));
-                            curPathFunctionGroupInsert.AddFunction("InsertInA", null, null, null, AssignerFunctionLocation.Remote);
+                            curPathFunctionGroupInsert.AddFunction("InsertInA", null, null, null, AssignerFunctionLocation.AudioServer);
                             curPathFunctionGroupInsert.AddFunction(NoFunctionId);
                             curPathFunctionGroupInsert.AddFunction("ScrollRoutes", null, null, null);
                             curPathFunctionGroupInsert.AddFunction(NoFunctionId);
-                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.Grey));
-                            curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.InternalRouting, 0, 1);
-                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Send", LedColourType.Grey));
-                            curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.InternalRouting, 0, 2);
-                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Return", LedColourType.Grey));
+                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.White));
+                            curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.PerConsole, 0, 1);
+                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Send", LedColourType.White));
+                            curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.PerConsole, 0, 2);
+                            curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Return", LedColourType.White));
                         }
                         else
                         {
@@ -877,16 +878,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             {
                                 var curPathFunctionGroupInsert = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.InsertB.InsertB.InsertB"));
                                 curSubSectionFunctionGroupInsertB.AddFunctionGroup(curPathFunctionGroupInsert);
-                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId(InsertBTitle, LedColourType.YellowGreen));
-                                curPathFunctionGroupInsert.AddFunction("InsertInB", null, null, null, AssignerFunctionLocation.Remote);
+                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId(InsertBTitle, LedColourType.LightGreen));
+                                curPathFunctionGroupInsert.AddFunction("InsertInB", null, null, null, AssignerFunctionLocation.AudioServer);
                                 curPathFunctionGroupInsert.AddFunction(NoFunctionId);
                                 curPathFunctionGroupInsert.AddFunction("ScrollRoutes", null, null, null);
                                 curPathFunctionGroupInsert.AddFunction(NoFunctionId);
-                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.Grey));
-                                curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.InternalRouting, 0, 1);
-                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Send", LedColourType.Grey));
-                                curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.InternalRouting, 0, 2);
-                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Return", LedColourType.Grey));
+                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.White));
+                                curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.PerConsole, 0, 1);
+                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Send", LedColourType.White));
+                                curPathFunctionGroupInsert.AddFunction("SelectInsertRouting", AssignerRegularity.PerConsole, 0, 2);
+                                curPathFunctionGroupInsert.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Return", LedColourType.White));
                             }
                             else
                             {
@@ -932,11 +933,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     curPathFunctionGroupInputN.AddFunction(NoFunctionId);
                                     if (pathHasTrimSingle)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("Trim", null, null, null, AssignerFunctionLocation.Remote);
+                                        curPathFunctionGroupInputN.AddFunction("Trim", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasTrimDual)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("MultiInputTrim", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curPathFunctionGroupInputN.AddFunction("MultiInputTrim", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -947,11 +948,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     // is reached from the line page.
                                     if (pathHasGain)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "A" : "B") + "Gain", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curPathFunctionGroupInputN.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "A" : "B") + "Gain", AssignerRegularity.PerConsole, 0, 0);
                                     }
                                     else if (pathHasRouting)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("SelectFunctionPanelInputRoutesPage" + curTrimIndex, AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curPathFunctionGroupInputN.AddFunction("SelectFunctionPanelInputRoutesPage" + curTrimIndex, AssignerRegularity.PerConsole, 0, 0);
                                     }
                                     else
                                     {
@@ -963,11 +964,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     // each input solos separately.
                                     if (pathHasStandardSolo && pathHasTrimSingle)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("MomentaryPreTrimSolo", null, null, null, AssignerFunctionLocation.Remote);
+                                        curPathFunctionGroupInputN.AddFunction("MomentaryPreTrimSolo", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasStandardSolo && pathHasTrimDual)
                                     {
-                                        curPathFunctionGroupInputN.AddFunction("MomentaryPreTrimSolo", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curPathFunctionGroupInputN.AddFunction("MomentaryPreTrimSolo", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -978,11 +979,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     {
                                         if (pathHasTrimDual)
                                         {
-                                            curPathFunctionGroupInputN.AddFunction("InputPolarity", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                            curPathFunctionGroupInputN.AddFunction("InputPolarity", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                         }
                                         else
                                         {
-                                            curPathFunctionGroupInputN.AddFunction("InputPolarity", null, null, null, AssignerFunctionLocation.Remote);
+                                            curPathFunctionGroupInputN.AddFunction("InputPolarity", null, null, null, AssignerFunctionLocation.AudioServer);
                                         }
                                     }
                                     else
@@ -995,11 +996,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     curSlectionPageFunctionGroupInput.AddFunction(CommonFunctionStore.GetDisplayFunctionId(pathHasTrimDual ? (curTrimIndex == 1 ? InputATitle : InputBTitle) : InputTitle, InputIoSourceControlColour));
                                     if (pathHasTrimMulti)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("PhantomPower", null, null, null, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("PhantomPower", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasTrimDual)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("PhantomPower", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("PhantomPower", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -1008,11 +1009,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     curSlectionPageFunctionGroupInput.AddFunction(NoFunctionId);
                                     if (pathHasTrimMulti)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("ActiveGain", null, null, null, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("ActiveGain", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasTrimDual)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("ActiveGain", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("ActiveGain", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -1020,13 +1021,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     }
                                     if (pathHasRouting)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("SelectFunctionPanelInputRoutesPage" + curTrimIndex, AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curSlectionPageFunctionGroupInput.AddFunction("SelectFunctionPanelInputRoutesPage" + curTrimIndex, AssignerRegularity.PerConsole, 0, 0);
                                     }
                                     else if (pathCanMonitor)
                                     {
                                         // The A page crosses to B's trim and the B page crosses to
                                         // A's: index 1 yields "SelectStripInputBTrim".
-                                        curSlectionPageFunctionGroupInput.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Trim", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                        curSlectionPageFunctionGroupInput.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Trim", AssignerRegularity.PerConsole, 0, 0);
                                     }
                                     else
                                     {
@@ -1035,11 +1036,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     curSlectionPageFunctionGroupInput.AddFunction(NoFunctionId);
                                     if (pathHasTrimMulti)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("HpfIn", null, null, null, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("HpfIn", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasTrimDual)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("HpfIn", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("HpfIn", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -1048,11 +1049,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     curSlectionPageFunctionGroupInput.AddFunction(NoFunctionId);
                                     if (pathHasTrimMulti)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("ActivePad", null, null, null, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("ActivePad", null, null, null, AssignerFunctionLocation.AudioServer);
                                     }
                                     else if (pathHasTrimDual)
                                     {
-                                        curSlectionPageFunctionGroupInput.AddFunction("ActivePad", null, null, curTrimIndex, AssignerFunctionLocation.Remote);
+                                        curSlectionPageFunctionGroupInput.AddFunction("ActivePad", null, null, curTrimIndex, AssignerFunctionLocation.AudioServer);
                                     }
                                     else
                                     {
@@ -1067,8 +1068,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId(RoutesTitle, LedColourType.Yellow));
                                         if (pathHasRoutableInputAB || pathHasRoutableOutput)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.InternalRouting, 0, 3);
-                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Output", LedColourType.Grey));
+                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.PerConsole, 0, 3);
+                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Output", LedColourType.White));
                                         }
                                         else
                                         {
@@ -1085,11 +1086,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         }
                                         if (pathCanMonitor)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Trim", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                            curPathFunctionGroupInputRouting.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Trim", AssignerRegularity.PerConsole, 0, 0);
                                         }
                                         else if (pathHasGain)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Gain", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                            curPathFunctionGroupInputRouting.AddFunction("SelectStripInput" + (curTrimIndex == 1 ? "B" : "A") + "Gain", AssignerRegularity.PerConsole, 0, 0);
                                         }
                                         else
                                         {
@@ -1097,7 +1098,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         }
                                         if (pathHasRoutableInputAB || pathHasRoutableOutput)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.Grey));
+                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Scroll", LedColourType.White));
                                         }
                                         else
                                         {
@@ -1105,8 +1106,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         }
                                         if (pathHasRoutableInputAB)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.InternalRouting, 0, 1);
-                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Ip A", LedColourType.Grey));
+                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.PerConsole, 0, 1);
+                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Ip A", LedColourType.White));
                                         }
                                         else
                                         {
@@ -1115,8 +1116,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         }
                                         if (pathHasRoutableInputAB)
                                         {
-                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.InternalRouting, 0, 2);
-                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Ip B", LedColourType.Grey));
+                                            curPathFunctionGroupInputRouting.AddFunction("SelectRouting", AssignerRegularity.PerConsole, 0, 2);
+                                            curPathFunctionGroupInputRouting.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Ip B", LedColourType.White));
                                         }
                                         else
                                         {
@@ -1140,10 +1141,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 var curPathFunctionGroupVca = new BusPageFunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.VCA.VCA." + (PathRegularityConfig.ControlledByVcas(curPathGroupSpecifier.Regularity) ? "VCA" : "TitleOnly")), GroupSharedFunctions.VcaSinglePagingFunction);
                                 curSubSectionFunctionGroupVca.AddFunctionGroup(curPathFunctionGroupVca);
 
-                                curPathFunctionGroupVca.AddFunction("PathLabel", AssignerRegularity.None, -1, null, AssignerFunctionLocation.Remote);
+                                curPathFunctionGroupVca.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, null, AssignerFunctionLocation.AudioServer);
                                 if (PathRegularityConfig.ControlledByVcas(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPathFunctionGroupVca.AddFunction("FaderGrouping", null, null, -1, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupVca.AddFunction("FaderGrouping", null, null, -1, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -1173,10 +1174,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 curSubSectionFunctionGroupMg.AddFunctionGroup(curPathFunctionGroupMg, "Page");
 
                                 // Slot 0 shows the mute group index format instead of a title.
-                                curPathFunctionGroupMg.AddFunction("MuteGroupIndexFormat", AssignerRegularity.Blank, 0, -1);
+                                curPathFunctionGroupMg.AddFunction("MuteGroupIndexFormat", AssignerRegularity.PerConsole, 0, -1);
                                 if (PathRegularityConfig.ControlledByMuteGroups(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPathFunctionGroupMg.AddFunction("MuteGrouping", null, null, -1, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupMg.AddFunction("MuteGrouping", null, null, -1, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -1188,7 +1189,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 curPathFunctionGroupMg.AddFunction(NoFunctionId);
                                 if (PathRegularityConfig.HasMuteSafe(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPathFunctionGroupMg.AddFunction("FaderSafe", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupMg.AddFunction("FaderSafe", null, null, null, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -1201,7 +1202,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 // The Mute Safe page is built but not attached here. Its FaderSafe
                                 // sits in slot 6, the same slot as on the MG page.
                                 var curPathFunctionGroupMgSafePage = new FunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage.MG.MG.Safe"));
-                                curPathFunctionGroupMgSafePage.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Mute Safe", LedColourType.YellowGreen));
+                                curPathFunctionGroupMgSafePage.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Mute Safe", LedColourType.LightGreen));
                                 curPathFunctionGroupMgSafePage.AddFunction(NoFunctionId);
                                 curPathFunctionGroupMgSafePage.AddFunction(NoFunctionId);
                                 curPathFunctionGroupMgSafePage.AddFunction(NoFunctionId);
@@ -1209,7 +1210,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 curPathFunctionGroupMgSafePage.AddFunction(NoFunctionId);
                                 if (PathRegularityConfig.HasMuteSafe(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPathFunctionGroupMgSafePage.AddFunction("FaderSafe", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPathFunctionGroupMgSafePage.AddFunction("FaderSafe", null, null, null, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -1233,7 +1234,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 // in its name indicates.
                                 if (PathRegularityConfig.HasSnapshotProtect(curPathGroupSpecifier.Regularity))
                                 {
-                                    curPageFunctionGroupConfig.AddFunction("PressHold.PathSnapshotProtect", null, null, null, AssignerFunctionLocation.Remote);
+                                    curPageFunctionGroupConfig.AddFunction("PressHold.PathSnapshotProtect", null, null, null, AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -1304,7 +1305,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                                 var curPathPageTitleBusRegularity = new BusPageFunctionGroup(curPathGroupSpecifier.ToFunctionGroupId("StripFPPage." + routeDestinationAssignerReqString + ".TitleOnly", 0), routeDestinationAssignerRegPagingFunction);
                                 curPathSubSectionTitleBusRegularity.AddFunctionGroup(curPathPageTitleBusRegularity);
-                                curPathPageTitleBusRegularity.AddFunction("PathLabel", AssignerRegularity.None, -1, null, AssignerFunctionLocation.Remote);
+                                curPathPageTitleBusRegularity.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, null, AssignerFunctionLocation.AudioServer);
                                 curPathPageTitleBusRegularity.AddFunction(NoFunctionId);
                                 curPathPageTitleBusRegularity.AddFunction(NoFunctionId);
                                 curPathPageTitleBusRegularity.AddFunction(routeColourId);
@@ -1367,10 +1368,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                 curPathSubSectionBusRegularity.AddFunctionGroup(curPathPageBusRegularityPanGain, "Page");
                                             }
 
-                                            curPathPageBusRegularityPanGain.AddFunction("PathLabel", AssignerRegularity.None, -1, null, AssignerFunctionLocation.Remote);
+                                            curPathPageBusRegularityPanGain.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, null, AssignerFunctionLocation.AudioServer);
                                             if (pathRoutesToBusRegularity)
                                             {
-                                                curPathPageBusRegularityPanGain.AddFunction("RouteIn", null, null, -2, AssignerFunctionLocation.Remote);
+                                                curPathPageBusRegularityPanGain.AddFunction("RouteIn", null, null, -2, AssignerFunctionLocation.AudioServer);
                                             }
                                             else
                                             {
@@ -1386,11 +1387,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             // left blank.
                                             if (showOnLeftEncoderScreen && routeDestinationAssignerRegHasCrosspointGainControl)
                                             {
-                                                curPathPageBusRegularityPanGain.AddFunction("RouteGain", null, null, -2, AssignerFunctionLocation.Remote);
+                                                curPathPageBusRegularityPanGain.AddFunction("RouteGain", null, null, -2, AssignerFunctionLocation.AudioServer);
                                             }
                                             else if (!showOnLeftEncoderScreen && PathRegularityConfig.HasPerBusPanAsBusRoutingDest(routeDestinationAssignerReg) && pathRoutesToBusRegularity)
                                             {
-                                                curPathPageBusRegularityPanGain.AddFunction(curGainGroup, null, null, -2, AssignerFunctionLocation.Remote);
+                                                curPathPageBusRegularityPanGain.AddFunction(curGainGroup, null, null, -2, AssignerFunctionLocation.AudioServer);
                                             }
                                             else
                                             {
@@ -1403,7 +1404,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             // match the page id naming used above.
                                             if (perBusPagerNames.Length > 1)
                                             {
-                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + panelButtonFunctionName + "Page", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + panelButtonFunctionName + "Page", AssignerRegularity.PerConsole, 0, 0);
                                             }
                                             else
                                             {
@@ -1418,9 +1419,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             // slots remain.
                                             if (PathRegularityConfig.HasPerBusPanAsBusRoutingDest(routeDestinationAssignerReg) && PathRegularityConfig.HasPerBusLevelAsBusRoutingDest(routeDestinationAssignerReg))
                                             {
-                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + curGainGroup + "GainPage", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + curGainGroup + "GainPage", AssignerRegularity.PerConsole, 0, 0);
                                                 curPathPageBusRegularityPanGain.AddFunction(NoFunctionId);
-                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + curGainGroup + "Page", AssignerRegularity.InternalFunctionPanel, 0, 0);
+                                                curPathPageBusRegularityPanGain.AddFunction("SelectFunctionPanel" + routeDestinationAssignerReqString + curGainGroup + "Page", AssignerRegularity.PerConsole, 0, 0);
                                                 curPathPageBusRegularityPanGain.AddFunction(NoFunctionId);
                                             }
                                             else
@@ -1443,7 +1444,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildMatrixCrosspointFunctionPanelStripFunctionGroups()
         {
             // One crosspoint page is built for each matrix input, indices 1 to 32.
-            foreach (var curInCrosspointGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.MatrixCrosspoint, null, null, 1, 32))
+            foreach (var curInCrosspointGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerMatrix, null, null, 1, 32))
             {
                 var curInCrosspointFunctionGroup = new FunctionGroup(curInCrosspointGroupSpecifier.ToFunctionGroupId("StripFPMatrixFunctions"));
                 var curInCrosspointFunctionGroupSection = new FunctionGroup(curInCrosspointGroupSpecifier.ToFunctionGroupId("StripFPMatrixFunctionsSection"));
@@ -1456,10 +1457,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     curInCrosspointFunctionGroupSubSection.AddFunctionGroup(curInCrosspointPageFunctionGroup);
                     // The index is padded to two digits, so index 5 shows "IN 05" and index 32
                     // shows "IN 32".
-                    curInCrosspointPageFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(string.Format("IN {0:00}", curInCrosspointGroupSpecifier.Index), LedColourType.Grey));
-                    curInCrosspointPageFunctionGroup.AddFunction("CrosspointIn", null, null, null, AssignerFunctionLocation.Remote);
+                    curInCrosspointPageFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(string.Format("IN {0:00}", curInCrosspointGroupSpecifier.Index), LedColourType.White));
+                    curInCrosspointPageFunctionGroup.AddFunction("CrosspointIn", null, null, null, AssignerFunctionLocation.AudioServer);
                     curInCrosspointPageFunctionGroup.AddFunction(NoFunctionId);
-                    curInCrosspointPageFunctionGroup.AddFunction("CrosspointGain", null, null, null, AssignerFunctionLocation.Remote);
+                    curInCrosspointPageFunctionGroup.AddFunction("CrosspointGain", null, null, null, AssignerFunctionLocation.AudioServer);
                     curInCrosspointPageFunctionGroup.AddFunction(NoFunctionId);
                     curInCrosspointPageFunctionGroup.AddFunction(NoFunctionId);
                     curInCrosspointPageFunctionGroup.AddFunction(NoFunctionId);
@@ -1505,10 +1506,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 }
 
                 var strip_bus_pager = new PagingFunction("StripFunctionPanelPaging." + curBusRegularity.ToString(),
-                                                    AssignerRegularity.Blank, 0, 0,
+                                                    AssignerRegularity.PerConsole, 0, 0,
                                                     busPath,
                                                     curBusRegularity, "StripFunctionPanelPaging." + curBusRegularity.ToString() + ".Range",
-                                                    LedColourType.Grey, 1, false);
+                                                    LedColourType.White, 1, false);
 
                 busSelectFunction.RegisterPagingFunction(strip_bus_pager);
 

@@ -31,7 +31,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// This must stay declared above the blank group fields. Static field initialisers run in
         /// text order, and the fields at 48 and 49 read it; if they came first they would see null.
         /// </summary>
-        public static FunctionGroupSpecifier BlankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.RegularInLineWithOverlay_46RemoteVc4, 0, 0);
+        public static FunctionGroupSpecifier BlankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
         public static string TopLevelGroupName = "BayKnobsFunctions";
         public static string BlankSectionGroupName = "BayKnobsSection.Blank";
@@ -169,11 +169,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         bandSubPageFunctionGroup.AddFunction("EQFreq", null, null, bandNumber, AssignerFunctionLocation.FrontPanel);
                         bandSubPageFunctionGroup.AddFunction("EQQ", null, null, bandNumber, AssignerFunctionLocation.FrontPanel);
                         bandSubPageFunctionGroup.AddFunction("EQGain", null, null, bandNumber, AssignerFunctionLocation.FrontPanel);
-                        // The selection functions use AssignerRegularity.Empty because they are
+                        // The selection functions use AssignerRegularity.NotSet because they are
                         // not bound to a path regularity, unlike the knob parameters above them.
-                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqFreqSubPages", AssignerRegularity.Empty);
-                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqQSubPages", AssignerRegularity.Empty);
-                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqGainSubPages", AssignerRegularity.Empty);
+                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqFreqSubPages", AssignerRegularity.NotSet);
+                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqQSubPages", AssignerRegularity.NotSet);
+                        bandSubPageFunctionGroup.AddFunction("SelectAllBayParamEqGainSubPages", AssignerRegularity.NotSet);
                     }
                 }
                 else
@@ -197,24 +197,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     compMainSubPageFunctionGroup.AddFunction("CompThreshold", null, null, null, AssignerFunctionLocation.FrontPanel);
                     compMainSubPageFunctionGroup.AddFunction("CompRatio", null, null, null, AssignerFunctionLocation.FrontPanel);
                     compMainSubPageFunctionGroup.AddFunction("CompKnee", null, null, null, AssignerFunctionLocation.FrontPanel);
-                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompThreshSubPage", AssignerRegularity.Empty);
-                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompRatioSubPage", AssignerRegularity.Empty);
-                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompKneeSubPage", AssignerRegularity.Empty);
+                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompThreshSubPage", AssignerRegularity.NotSet);
+                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompRatioSubPage", AssignerRegularity.NotSet);
+                    compMainSubPageFunctionGroup.AddFunction("SelectBayParamDynCompKneeSubPage", AssignerRegularity.NotSet);
                     FunctionGroup compTimingSubPageFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId(CompTimingSubPageGroupName));
                     compTimingSubPageFunctionGroup.AddFunction("CompAttackTime", null, null, null, AssignerFunctionLocation.FrontPanel);
                     compTimingSubPageFunctionGroup.AddFunction("CompReleaseTime", null, null, null, AssignerFunctionLocation.FrontPanel);
                     compTimingSubPageFunctionGroup.AddFunction("CompHoldoffTime", null, null, null, AssignerFunctionLocation.FrontPanel);
-                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompAttackSubPage", AssignerRegularity.Empty);
-                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompReleaseSubPage", AssignerRegularity.Empty);
-                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompHoldSubPage", AssignerRegularity.Empty);
+                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompAttackSubPage", AssignerRegularity.NotSet);
+                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompReleaseSubPage", AssignerRegularity.NotSet);
+                    compTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynCompHoldSubPage", AssignerRegularity.NotSet);
                     FunctionGroup compFiltersSubPageFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId(CompFiltersSubPageGroupName));
                     compFiltersSubPageFunctionGroup.AddFunction("CompHPFFrequency", null, null, null, AssignerFunctionLocation.FrontPanel);
                     compFiltersSubPageFunctionGroup.AddFunction("CompLPFFrequency", null, null, null, AssignerFunctionLocation.FrontPanel);
                     // Only two filter parameters exist, so slots 3 and 6 are blanks. This keeps
                     // six entries and keeps each select function under its value knob.
                     compFiltersSubPageFunctionGroup.AddFunction(NoFunctionId);
-                    compFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynCompHpfFreqSubPage", AssignerRegularity.Empty);
-                    compFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynCompLpfFreqSubPage", AssignerRegularity.Empty);
+                    compFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynCompHpfFreqSubPage", AssignerRegularity.NotSet);
+                    compFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynCompLpfFreqSubPage", AssignerRegularity.NotSet);
                     compFiltersSubPageFunctionGroup.AddFunction(NoFunctionId);
 
                     FunctionGroup gatePageFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId(GatePageGroupName));
@@ -225,22 +225,22 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     gateMainSubPageFunctionGroup.AddFunction("GateThreshold", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateMainSubPageFunctionGroup.AddFunction("GateRange", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateMainSubPageFunctionGroup.AddFunction("GateKnee", null, null, null, AssignerFunctionLocation.FrontPanel);
-                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateThreshSubPage", AssignerRegularity.Empty);
-                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateRangeSubPage", AssignerRegularity.Empty);
-                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateKneeSubPage", AssignerRegularity.Empty);
+                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateThreshSubPage", AssignerRegularity.NotSet);
+                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateRangeSubPage", AssignerRegularity.NotSet);
+                    gateMainSubPageFunctionGroup.AddFunction("SelectBayParamDynGateKneeSubPage", AssignerRegularity.NotSet);
                     FunctionGroup gateTimingSubPageFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId(GateTimingSubPageGroupName));
                     gateTimingSubPageFunctionGroup.AddFunction("GateAttackTime", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateTimingSubPageFunctionGroup.AddFunction("GateReleaseTime", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateTimingSubPageFunctionGroup.AddFunction("GateHoldoffTime", null, null, null, AssignerFunctionLocation.FrontPanel);
-                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateAttackSubPage", AssignerRegularity.Empty);
-                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateReleaseSubPage", AssignerRegularity.Empty);
-                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateHoldSubPage", AssignerRegularity.Empty);
+                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateAttackSubPage", AssignerRegularity.NotSet);
+                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateReleaseSubPage", AssignerRegularity.NotSet);
+                    gateTimingSubPageFunctionGroup.AddFunction("SelectBayParamDynGateHoldSubPage", AssignerRegularity.NotSet);
                     FunctionGroup gateFiltersSubPageFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId(GateFiltersSubPageGroupName));
                     gateFiltersSubPageFunctionGroup.AddFunction("GateHPFFrequency", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateFiltersSubPageFunctionGroup.AddFunction("GateLPFFrequency", null, null, null, AssignerFunctionLocation.FrontPanel);
                     gateFiltersSubPageFunctionGroup.AddFunction(NoFunctionId);
-                    gateFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynGateHpfFreqSubPage", AssignerRegularity.Empty);
-                    gateFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynGateLpfFreqSubPage", AssignerRegularity.Empty);
+                    gateFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynGateHpfFreqSubPage", AssignerRegularity.NotSet);
+                    gateFiltersSubPageFunctionGroup.AddFunction("SelectBayParamDynGateLpfFreqSubPage", AssignerRegularity.NotSet);
                     gateFiltersSubPageFunctionGroup.AddFunction(NoFunctionId);
                 }
                 else
@@ -267,8 +267,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     allPassSubPageFunctionGroup.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.FrontPanel);
                     allPassSubPageFunctionGroup.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.FrontPanel);
                     allPassSubPageFunctionGroup.AddFunction(NoFunctionId);
-                    allPassSubPageFunctionGroup.AddFunction("SelectBayParamAllPassFreqSubPage", AssignerRegularity.Empty);
-                    allPassSubPageFunctionGroup.AddFunction("SelectBayParamAllPassQSubPage", AssignerRegularity.Empty);
+                    allPassSubPageFunctionGroup.AddFunction("SelectBayParamAllPassFreqSubPage", AssignerRegularity.NotSet);
+                    allPassSubPageFunctionGroup.AddFunction("SelectBayParamAllPassQSubPage", AssignerRegularity.NotSet);
                 }
                 if (PathRegularityConfig.HasDelay(regularity))
                 {
@@ -322,31 +322,31 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         protected override void BuildSelectionFunctions()
         {
             // All pass+delay pathways
-            new RadioGroupSelectionFunctions(AssignerRegularity.Empty, 0, 0, AllPassDelaySectionGroupName,
+            new RadioGroupSelectionFunctions(AssignerRegularity.NotSet, 0, 0, AllPassDelaySectionGroupName,
                 "Page", s_allPassAndDelayPathGroupSpecifiers,
-                new RadioGroupSelectionFunctions.FunctionDetails("SelectBayKnobsAllPassPage", s_emptyLegends,
+                new[] { new RadioGroupSelectionFunctions.FunctionDetails("SelectBayKnobsAllPassPage", s_emptyLegends,
                                                                  AllPassPageGroupName),
                 new RadioGroupSelectionFunctions.FunctionDetails("SelectBayKnobsDelayPage", s_emptyLegends,
-                                                                 DelayPageGroupName));
+                                                                 DelayPageGroupName) });
 
             // Dynamics pathways only
-            new RadioGroupSelectionFunctions(AssignerRegularity.Empty, 0, 0, CompPageGroupName, "SubPage",
-                s_dynamicsPathGroupSpecifiers, new RadioGroupSelectionFunctions.FunctionDetails(
+            new RadioGroupSelectionFunctions(AssignerRegularity.NotSet, 0, 0, CompPageGroupName, "SubPage",
+                s_dynamicsPathGroupSpecifiers, new[] { new RadioGroupSelectionFunctions.FunctionDetails(
                     "SelectBayKnobsDynCompMainSubPage", s_emptyLegends, CompMainSubPageGroupName),
                 new RadioGroupSelectionFunctions.FunctionDetails(
                     "SelectBayKnobsDynCompTimingSubPage", s_emptyLegends, CompTimingSubPageGroupName),
                 new RadioGroupSelectionFunctions.FunctionDetails(
-                    "SelectBayKnobsDynCompFiltersSubPage", s_emptyLegends, CompFiltersSubPageGroupName));
+                    "SelectBayKnobsDynCompFiltersSubPage", s_emptyLegends, CompFiltersSubPageGroupName) });
 
             // The gate group is registered over the same dynamics paths as the compressor group.
             // Each of its three functions selects one of the gate sub-pages by name.
-            new RadioGroupSelectionFunctions(AssignerRegularity.Empty, 0, 0, GatePageGroupName, "SubPage",
-                s_dynamicsPathGroupSpecifiers, new RadioGroupSelectionFunctions.FunctionDetails(
+            new RadioGroupSelectionFunctions(AssignerRegularity.NotSet, 0, 0, GatePageGroupName, "SubPage",
+                s_dynamicsPathGroupSpecifiers, new[] { new RadioGroupSelectionFunctions.FunctionDetails(
                     "SelectBayKnobsDynGateMainSubPage", s_emptyLegends, GateMainSubPageGroupName),
                 new RadioGroupSelectionFunctions.FunctionDetails(
                     "SelectBayKnobsDynGateTimingSubPage", s_emptyLegends, GateTimingSubPageGroupName),
                 new RadioGroupSelectionFunctions.FunctionDetails(
-                    "SelectBayKnobsDynGateFiltersSubPage", s_emptyLegends, GateFiltersSubPageGroupName));
+                    "SelectBayKnobsDynGateFiltersSubPage", s_emptyLegends, GateFiltersSubPageGroupName) });
         }
     }
 }

@@ -116,7 +116,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private class BayParamSubPageId
         {
-            public BayParamSubPageId(string subPageName, string functionName, FunctionGroupSpecifier subPageSpecifier = null, AssignerRegularity? functionRegularity = null, int? functionRegular = null, int? functionIndex = null, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.SHARC_DSP, PagingFunction pagingFunction = null)
+            public BayParamSubPageId(string subPageName, string functionName, FunctionGroupSpecifier subPageSpecifier = null, AssignerRegularity? functionRegularity = null, int? functionRegular = null, int? functionIndex = null, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.AudioServer, PagingFunction pagingFunction = null)
             {
                 this.SubPageName = subPageName;
                 this.SubPageSpecifier = subPageSpecifier;
@@ -242,7 +242,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private static readonly string[] s_emptyLegends = new string[] { "" };
         
         // bypass is not actually assignable to a bay param section, but it is used as part of blank functiongroups
-        public static FunctionGroupSpecifier BlankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.Bypass, 0, 0);
+        public static FunctionGroupSpecifier BlankGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
         public static string TopLevelGroupName = "BayParamFunctions";
         private const string SectionGroupNameStub = "BayParamSection.";
@@ -619,10 +619,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         new BayParamSubPageId(
                             "BayParamSubPage.Input.Input.Trim",
                             "No Function",
-                            functionRegularity: AssignerRegularity.Bypass,
+                            functionRegularity: AssignerRegularity.PerConsole,
                             functionRegular: 0,
                             functionIndex: 0,
-                            functionLocation: AssignerFunctionLocation.FRONT_PANEL));
+                            functionLocation: AssignerFunctionLocation.FrontPanel));
                 }
                 if (PathRegularityConfig.HasDoubleInput(regularity))
                 {
@@ -650,10 +650,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         new BayParamSubPageId(
                             "BayParamSubPage.Input.Input.Gain",
                             "No Function",
-                            functionRegularity: AssignerRegularity.Bypass,
+                            functionRegularity: AssignerRegularity.PerConsole,
                             functionRegular: 0,
                             functionIndex: 0,
-                            functionLocation: AssignerFunctionLocation.FRONT_PANEL));
+                            functionLocation: AssignerFunctionLocation.FrontPanel));
                 }
                 // Balance exists only in the single input layout. The double input radio group has
                 // no balance entry.
@@ -672,10 +672,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             new BayParamSubPageId(
                                 "BayParamSubPage.Input.Input.Balance",
                                 "No Function",
-                                functionRegularity: AssignerRegularity.Bypass,
+                                functionRegularity: AssignerRegularity.PerConsole,
                                 functionRegular: 0,
                                 functionIndex: 0,
-                                functionLocation: AssignerFunctionLocation.FRONT_PANEL));
+                                functionLocation: AssignerFunctionLocation.FrontPanel));
                     }
                 }
 
@@ -691,7 +691,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
 
                 // bus section
-                var busSections = new[] { AssignerRegularity.BusAux, AssignerRegularity.BusStem, AssignerRegularity.BusMaster };
+                var busSections = new[] { AssignerRegularity.PerAux, AssignerRegularity.PerStem, AssignerRegularity.PerMaster };
                 foreach (var busRegularity in busSections)
                 {
                     // The section name is built from the enum name. For example, BusAux gives
@@ -943,7 +943,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildBayParamPageSelectionFunctions()
         {
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 AllPassDelaySectionGroupName,
@@ -965,24 +965,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // selection as one function.
             new AndSwitchFunction(
                 "SelectBayParamAllPassPage.BayKnobsAllPassPage",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
-                        new NetworkFunctionId("SelectBayParamAllPassPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                        new NetworkFunctionId("SelectBayKnobsAllPassPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                        new NetworkFunctionId("SelectBayParamAllPassPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                        new NetworkFunctionId("SelectBayKnobsAllPassPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                 });
 
             new AndSwitchFunction(
                 "SelectBayParamDelayPage.BayKnobsDelayPage",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
-                        new NetworkFunctionId("SelectBayParamDelayPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                        new NetworkFunctionId("SelectBayKnobsDelayPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                        new NetworkFunctionId("SelectBayParamDelayPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                        new NetworkFunctionId("SelectBayKnobsDelayPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                 });
         }
 
@@ -1001,7 +1001,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 PathRegularityConfig.AllPathRegularities.SelectMany(r => GetFunctionGroupSpecifiers(r)).ToArray();
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Fader.Fader",
@@ -1025,7 +1025,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.AllPassDelay.AllPass",
@@ -1049,7 +1049,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             for (int i = 1; i <= NumStandardEqBands; ++i)
             {
                 new RadioGroupSelectionFunctions(
-                    AssignerRegularity.Bay,
+                    AssignerRegularity.PerBay,
                     0,
                     0,
                     "BayParamPage.EQ.Band" + i.ToString(),
@@ -1074,35 +1074,35 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Each band's bay function panel page selection is combined with each of that
                 // band's three sub-page selections. For example, i = 2 gives
                 // "SelectBayFunctionPanelEQBand2Page.GainParam".
-                var knobsPagePageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelEQBand" + i.ToString() + "Page", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL);
+                var knobsPagePageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelEQBand" + i.ToString() + "Page", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel);
                 new AndSwitchFunction("SelectBayFunctionPanelEQBand" + i.ToString() + "Page.FreqParam",
-                   AssignerRegularity.Bay,
+                   AssignerRegularity.PerBay,
                    0,
                    0,
                    s_emptyLegends,
                    new FunctionId[] {
                             knobsPagePageFunctionId,
-                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "FreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "FreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                    });
 
                 new AndSwitchFunction("SelectBayFunctionPanelEQBand" + i.ToString() + "Page.GainParam",
-                    AssignerRegularity.Bay,
+                    AssignerRegularity.PerBay,
                     0,
                     0,
                     s_emptyLegends,
                     new FunctionId[] {
                             knobsPagePageFunctionId,
-                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "GainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "GainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                     });
 
                 new AndSwitchFunction("SelectBayFunctionPanelEQBand" + i.ToString() + "Page.QParam",
-                    AssignerRegularity.Bay,
+                    AssignerRegularity.PerBay,
                     0,
                     0,
                     s_emptyLegends,
                     new FunctionId[] {
                             knobsPagePageFunctionId,
-                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "QSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                            new NetworkFunctionId("SelectBayParamEqBand" + i.ToString() + "QSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                     });
 
             }
@@ -1110,43 +1110,43 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // These three switches select the same parameter on all four bands at once, one switch
             // each for frequency, gain and Q.
             new AndSwitchFunction("SelectAllBayParamEqFreqSubPages",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
-                    new NetworkFunctionId("SelectBayParamEqBand1FreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand2FreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand3FreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand4FreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                    new NetworkFunctionId("SelectBayParamEqBand1FreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand2FreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand3FreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand4FreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                 });
 
             new AndSwitchFunction("SelectAllBayParamEqGainSubPages",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
-                    new NetworkFunctionId("SelectBayParamEqBand1GainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand2GainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand3GainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand4GainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                    new NetworkFunctionId("SelectBayParamEqBand1GainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand2GainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand3GainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand4GainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                 });
 
             new AndSwitchFunction("SelectAllBayParamEqQSubPages",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
-                    new NetworkFunctionId("SelectBayParamEqBand1QSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand2QSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand3QSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamEqBand4QSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
+                    new NetworkFunctionId("SelectBayParamEqBand1QSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand2QSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand3QSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamEqBand4QSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Dynamics.Comp",
@@ -1192,90 +1192,90 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         "BayParamSubPage.Dynamics.Comp.LPFFreq"),
                 });
 
-            var dynCompPageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelDynCompPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL);
+            var dynCompPageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelDynCompPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel);
 
             // Compressor switches that name a knobs sub-page need the panel page, that knobs
             // sub-page and the parameter sub-page together.
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.MainKnobs.ThreshParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompMainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompThreshSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompMainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompThreshSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.MainKnobs.RatioParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompMainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompRatioSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompMainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompRatioSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             // Make-up gain has no knobs sub-page, so its switch combines only the panel page with
             // the parameter sub-page.
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.MakeUpParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayParamDynCompMakeUpGainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayParamDynCompMakeUpGainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.TimingKnobs.AttackParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompTimingSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompAttackSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompTimingSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompAttackSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.TimingKnobs.ReleaseParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompTimingSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompReleaseSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompTimingSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompReleaseSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.FiltersKnobs.HpfFreqParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompFiltersSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompHpfFreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompFiltersSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompHpfFreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynCompPage.FiltersKnobs.LpfFreqParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynCompPageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynCompFiltersSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynCompLpfFreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynCompFiltersSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynCompLpfFreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Dynamics.Gate",
@@ -1317,76 +1317,76 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         "BayParamSubPage.Dynamics.Gate.LPFFreq"),
                 });
 
-            var dynGatePageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelDynGatePage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL);
+            var dynGatePageFunctionId = new NetworkFunctionId("SelectBayFunctionPanelDynGatePage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel);
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.MainKnobs.ThreshParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateMainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateThreshSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateMainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateThreshSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.MainKnobs.RangeParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateMainSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateRangeSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateMainSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateRangeSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.TimingKnobs.AttackParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateTimingSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateAttackSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateTimingSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateAttackSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.TimingKnobs.ReleaseParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateTimingSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateReleaseSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateTimingSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateReleaseSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.FiltersKnobs.HpfFreqParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateFiltersSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateHpfFreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateFiltersSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateHpfFreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new AndSwitchFunction("SelectBayFunctionPanelDynGatePage.FiltersKnobs.LpfFreqParam",
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 s_emptyLegends,
                 new FunctionId[] {
                     dynGatePageFunctionId,
-                    new NetworkFunctionId("SelectBayKnobsDynGateFiltersSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL),
-                    new NetworkFunctionId("SelectBayParamDynGateLpfFreqSubPage", AssignerRegularity.Bay, 0, 0, AssignerFunctionLocation.FRONT_PANEL)
+                    new NetworkFunctionId("SelectBayKnobsDynGateFiltersSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel),
+                    new NetworkFunctionId("SelectBayParamDynGateLpfFreqSubPage", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.FrontPanel)
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Panner.Panner",
@@ -1425,7 +1425,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // limited to separate path sets so that each sees only the sub-page names its layout
             // builds.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Input.Input",
@@ -1448,7 +1448,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.Input.Input",
@@ -1476,7 +1476,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             // Subpage functions of all 'routing' functiongroups
             // First those per bus to which the path can route
-            foreach (var busRegularity in new[] { AssignerRegularity.BusAux, AssignerRegularity.BusStem, AssignerRegularity.BusMaster })
+            foreach (var busRegularity in new[] { AssignerRegularity.PerAux, AssignerRegularity.PerStem, AssignerRegularity.PerMaster })
             {
                 FunctionGroupSpecifier[] groupsSpecifiers;
                 if (PathRegularityConfig.IsAux(busRegularity))
@@ -1547,7 +1547,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             pageName + ".PanLFE"));
 
                     new RadioGroupSelectionFunctions(
-                        AssignerRegularity.Bay,
+                        AssignerRegularity.PerBay,
                         0,
                         0,
                         "BayParamPage." + busRegularity.ToString() + "." + busRegularity.ToString(),
@@ -1558,7 +1558,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             }
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.ExternalControl.Lisa",
@@ -1609,7 +1609,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.ExternalControl.Spacemap",
@@ -1640,7 +1640,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.ExternalControl.DbSoundscape",
@@ -1667,7 +1667,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 });
 
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Bay,
+                AssignerRegularity.PerBay,
                 0,
                 0,
                 "BayParamPage.ExternalControl.GenericOsc",

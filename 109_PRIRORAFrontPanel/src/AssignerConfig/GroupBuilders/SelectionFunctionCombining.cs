@@ -48,70 +48,70 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // the same panel page function.
                 NetworkFunctionId selectFunction = new NetworkFunctionId( // Mute group select button
                     "SelectFunctionPanelMuteGroupMuteGroupPage",
-                    AssignerRegularity.Global, 0, 0,
-                    AssignerFunctionLocation.FpExpansion);
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.FrontPanel);
                 NetworkFunctionId selectMute = new NetworkFunctionId( // Mute group select
                     prefix + "SelectMG",
-                    AssignerRegularity.Global, 0, 0,
-                    AssignerFunctionLocation.FpExpansion);
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.FrontPanel);
 
                 // Each mute group switch needs the "MG" state; the array is built once per pass
                 // and shared by every switch in the loop.
                 string[] requiredState = new string[] { "MG" };
-                foreach (int muteGroup in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MuteGroup))
+                foreach (int muteGroup in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMuteGroup))
                 {
                     // One switch per mute group index; the name is the same for every index, so
                     // the regularity and index are what tell the switches apart.
                     new AndSwitchFunction("MuteGroupSelect+" + prefix + "SelectMuteGroup",
-                        AssignerRegularity.MuteGroup, muteGroup, 0, requiredState, //Select
+                        AssignerRegularity.PerMuteGroup, muteGroup, 0, requiredState, //Select
                         new NetworkFunctionId[]
                         {
                             new NetworkFunctionId( // Mute group with given index
                                 "MuteGroupSelect",
-                                AssignerRegularity.MuteGroup, muteGroup, 0,
-                                AssignerFunctionLocation.FpExpansion),
+                                AssignerRegularity.PerMuteGroup, muteGroup, 0,
+                                AssignerFunctionLocation.FrontPanel),
                                 selectFunction, // Mute group select function
                                 selectMute, // Mute group select
                         },
-                        false, false, LedColourType.Off);
+                        false, false, LedColourType.NotSet);
                 }
 
                 // Special case for safe
                 new AndSwitchFunction("MuteGroupSafeSelect+" + prefix + "SelectMuteGroup",
-                    AssignerRegularity.Global, 0, 0, // Mute group 0 using Safe state
+                    AssignerRegularity.PerConsole, 0, 0, // Mute group 0 using Safe state
                     new string[] { "Safe" }, //Select
                     new NetworkFunctionId[]
                     {
                         new NetworkFunctionId( // Mute group select button
                             "SelectFunctionPanelMuteGroupSafePage",
-                            AssignerRegularity.Global, 0, 0,
-                            AssignerFunctionLocation.FpExpansion),
+                            AssignerRegularity.PerConsole, 0, 0,
+                            AssignerFunctionLocation.FrontPanel),
                             selectMute, // Mute group select
                     },
-                    false, false, LedColourType.Off);
+                    false, false, LedColourType.NotSet);
 
 
                 // Unlike the mute group case, VCA switches combine only the indexed VCA select and
                 // this button, with no page button.
                 NetworkFunctionId selectVca = new NetworkFunctionId( // VCA Select button
                     prefix + "SelectVCA",
-                    AssignerRegularity.Global, 0, 0,
-                    AssignerFunctionLocation.FpExpansion);
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.FrontPanel);
 
                 string[] vcaRequiredState = new string[] { "VCA" };
-                foreach (int vca in AssignerRegularityHelper.AllRegulars(AssignerRegularity.VCA))
+                foreach (int vca in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerVca))
                 {
                     new AndSwitchFunction("VCASelect+" + prefix + "SelectVCA",
-                        AssignerRegularity.VCA, vca, 0, vcaRequiredState, //Select
+                        AssignerRegularity.PerVca, vca, 0, vcaRequiredState, //Select
                         new NetworkFunctionId[]
                         {
                             new NetworkFunctionId( // VCA Select with given index
                                 "VCASelect",
-                                AssignerRegularity.VCA, vca, 0,
-                                AssignerFunctionLocation.FpExpansion),
+                                AssignerRegularity.PerVca, vca, 0,
+                                AssignerFunctionLocation.FrontPanel),
                                 selectVca, // VCA select button
                         },
-                        false, false, LedColourType.Off);
+                        false, false, LedColourType.NotSet);
                 }
             }
 
@@ -133,56 +133,56 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             new NetworkFunctionId( // Bus Select with given index
                                 "BusSelect",
                                 busRegularity, busSelIndex, 0,
-                                AssignerFunctionLocation.FpExpansion),
+                                AssignerFunctionLocation.FrontPanel),
                             selectSelBusFuncInf
                         },
-                        false, false, LedColourType.Off);
+                        false, false, LedColourType.NotSet);
                 }
             }
 
             // Special function on rake to use select mute group function to choose the page
             new BusSelectAndSwitchPresser("SelectedMuteGroupAndSelectFPMuteGroupPage",
-                AssignerRegularity.SelectedMuteGroup, 0, 0,
+                AssignerRegularity.PerMatrixChan, 0, 0,
                 new NetworkFunctionId(
                     "SelectedMuteGroup",
-                    AssignerRegularity.SelectedMuteGroup, 0, 0,
-                    AssignerFunctionLocation.FpExpansion),
+                    AssignerRegularity.PerMatrixChan, 0, 0,
+                    AssignerFunctionLocation.FrontPanel),
                 new NetworkFunctionId(
                     "SelectFunctionPanelMuteGroupMuteGroupPage",
-                    AssignerRegularity.Global, 0, 0,
-                    AssignerFunctionLocation.FpExpansion));
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.FrontPanel));
 
             // Either "Mic" or "Mic Gain" is given as the required state, pairing input select with
             // the mic gain page switch.
             new AndSwitchFunction("SelectInputAndMicGain",
-                   AssignerRegularity.Global, 0, 0, new string[] { "Mic", "Mic Gain" },
+                   AssignerRegularity.PerConsole, 0, 0, new string[] { "Mic", "Mic Gain" },
                    new NetworkFunctionId[]
                    {
                        new NetworkFunctionId( // Select on channel having input page
                            "SelectInput",
-                           AssignerRegularity.Global, 0, 0,
-                           AssignerFunctionLocation.FpExpansion),
+                           AssignerRegularity.PerConsole, 0, 0,
+                           AssignerFunctionLocation.FrontPanel),
                        new NetworkFunctionId( // mic gain page switch
                            "SelectStripInputAGain",
-                           AssignerRegularity.Global, 0, 0,
-                           AssignerFunctionLocation.FpExpansion),
-                   }, false, false, LedColourType.Off);
+                           AssignerRegularity.PerConsole, 0, 0,
+                           AssignerFunctionLocation.FrontPanel),
+                   }, false, false, LedColourType.NotSet);
 
             // Takes "TB" or "Talkback" as the required state, pairing fader select with the fader
             // dim page.
             new AndSwitchFunction("SelectFaderAndTalkback",
-                   AssignerRegularity.Global, 0, 0, new string[] { "TB" , "Talkback" },
+                   AssignerRegularity.PerConsole, 0, 0, new string[] { "TB" , "Talkback" },
                    new NetworkFunctionId[]
                    {
                        new NetworkFunctionId( // Select on fader which mature talkback
                            "SelectFader",
-                           AssignerRegularity.Global, 0, 0,
-                           AssignerFunctionLocation.FpExpansion),
+                           AssignerRegularity.PerConsole, 0, 0,
+                           AssignerFunctionLocation.FrontPanel),
                        new NetworkFunctionId( // talkback leve dim page
                            "SelectFunctionPanelFaderDimPage",
-                           AssignerRegularity.Global, 0, 0,
-                           AssignerFunctionLocation.FpExpansion),
-                   }, false, false, LedColourType.Off);
+                           AssignerRegularity.PerConsole, 0, 0,
+                           AssignerFunctionLocation.FrontPanel),
+                   }, false, false, LedColourType.NotSet);
         }
     }
 }

@@ -4,6 +4,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.ChannelView.ViewModels.Live.ChannelStrips;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.SoftKeys;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
@@ -281,7 +282,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             surface.AddControl("PresetsSetupControl");
             surface.AddControl("DrivespaceControl");
 
-            var pathLink = new ControlGroup("PathLinkControls");
+            var pathLink = new ControlGroup("PathLinkControls", AssignerRegularity.PerConsole, 0, 0);
 
             pathLink.AddControl("PathLink.LinkMode");
             pathLink.AddControl("PathLink.SelectMode");
@@ -292,7 +293,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             surface.AddControlGroup(pathLink);
 
-            var screenSelection = new ControlGroup("ExternalScreenSelectionControls");
+            var screenSelection = new ControlGroup("ExternalScreenSelectionControls", AssignerRegularity.PerConsole, 0, 0);
 
             screenSelection.AddControl("SelectNoneScreen");
             screenSelection.AddControl("NoneScreenSelection");
@@ -302,7 +303,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             surface.AddControlGroup(screenSelection);
 
-            var timeGroup = new ControlGroup("StatusTimeControls");
+            var timeGroup = new ControlGroup("StatusTimeControls", AssignerRegularity.PerConsole, 0, 0);
             surface.AddControlGroup(timeGroup);
 
             timeGroup.AddControl("TimecodeDisplay");
@@ -311,7 +312,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             surface.AddControl("SpillButton");
             surface.AddControl("ZoomModeFunctionControl");
 
-            var overviewSubviewSelection = new ControlGroup("OverviewRootButtons");
+            var overviewSubviewSelection = new ControlGroup("OverviewRootButtons", AssignerRegularity.PerConsole, 0, 0);
             surface.AddControlGroup(overviewSubviewSelection);
             overviewSubviewSelection.AddControl("OverviewViewNoPaddingSelectedControl");
             overviewSubviewSelection.AddControl("SelectOverviewInputViewControl");
@@ -339,7 +340,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             overviewSubviewSelection.AddControl("RemoteTilePagingMin");
             overviewSubviewSelection.AddControl("RemoteTilePagingMax");
 
-            var zoomOutputTypes = new ControlGroup("OverviewZoomOutputTypeButtons");
+            var zoomOutputTypes = new ControlGroup("OverviewZoomOutputTypeButtons", AssignerRegularity.PerConsole, 0, 0);
             surface.AddControlGroup(zoomOutputTypes);
 
             zoomOutputTypes.AddControl("DisplayOutputAll");
@@ -367,7 +368,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             var busNav = new ControlGroup("BusNavigationControls", AssignerRegularity.PerConsole, 0, 0);
 
-            var panel = new ControlGroup("BusNavigationPanel");
+            var panel = new ControlGroup("BusNavigationPanel", AssignerRegularity.PerConsole, 0, 0);
 
             panel.AddControl("BusNavigationPanel.NavigationLabels");
             panel.AddControl("BusNavigationPanel.LockButton");
@@ -391,7 +392,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             string controlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.Menu);
             for (int index = 1; index <= 10; ++index)
             {
-                buildMenuKeyPadGroup.AddControl(controlName + "_DisplayName", i: index);
+                buildMenuKeyPadGroup.AddControl(controlName + "_DisplayName", index: index);
             }
 
             var userBoardGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.PerConsole, 0, 0);
@@ -402,7 +403,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Each bank is its own subgroup with index set to the bank number, 1 to 10, and
                 // one display-name control.
                 var bankGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.PerConsole, 0, bank);
-                bankGroup.AddControl(userBoardControlName + "_DisplayName", i: bank);
+                bankGroup.AddControl(userBoardControlName + "_DisplayName", index: bank);
                 userBoardGroup.AddControlGroup(bankGroup);
             }
 
@@ -412,7 +413,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             string chanViewControlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.ChannelViewUserKeys);
             for (int index = 1; index <= 16; ++index)
             {
-                buildChannelViewKeyPadGroup.AddControl(chanViewControlName + "_DisplayName", i: index);
+                buildChannelViewKeyPadGroup.AddControl(chanViewControlName + "_DisplayName", index: index);
             }
         }
 
@@ -588,7 +589,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             for (int recorderSlot = 1; recorderSlot <= 8; ++recorderSlot)
             {
                 AddFunction(functionGroup, String.Format("Group{0}RehearseModeName", recorderSlot), functionLocation: AssignerFunctionLocation.AudioServer);
-                AddFunction(functionGroup, "RecorderSlotRehearseEngaged", i: recorderSlot, functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, "RecorderSlotRehearseEngaged", index: recorderSlot, functionLocation: AssignerFunctionLocation.AudioServer);
             }
 
             var dawProtocol = new FunctionGroup("dawControlProtocolSetupFunctions", PerControlledDawRegularity, 0, 0);
@@ -963,27 +964,27 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Maps the ChanTileLcdShowType enum to the LcdShowTypeInfoSwitch function named in the
             // setup group, with the LED on when the value is Info.
             new EnumToSwitch<PathLabelLcd>(
-                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, variableEnumName: "LcdShowTypeInfoSwitch", enumSubtypes: new[] { "Info", "Show Info" },
-                    earlier: new List<PathLabelLcd>
+                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, switchFunctionName: "LcdShowTypeInfoSwitch", switchFunctionLegends: new[] { "Info", "Show Info" },
+                    enumValues: new List<PathLabelLcd>
                             {
                                 PathLabelLcd.ShowInfo
-                            }, now: new Dictionary<PathLabelLcd, LedValueEventArgs>
+                            }, switchLedValues: new Dictionary<PathLabelLcd, LedValueEventArgs>
                                     {
                                         { PathLabelLcd.ShowInfo, LedValueEventArgs.On }
                                     },
-                    onExceptionThrow: true);
+                    allowSwitchOnOff: true);
 
             // The Solo counterpart, backing LcdShowTypeSoloSwitch.
             new EnumToSwitch<PathLabelLcd>(
-                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, variableEnumName: "LcdShowTypeSoloSwitch", enumSubtypes: new[] { "Solo", "Show Solo" },
-                    earlier: new List<PathLabelLcd>
+                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, switchFunctionName: "LcdShowTypeSoloSwitch", switchFunctionLegends: new[] { "Solo", "Show Solo" },
+                    enumValues: new List<PathLabelLcd>
                             {
                                 PathLabelLcd.ShowSolo
-                            }, now: new Dictionary<PathLabelLcd, LedValueEventArgs>
+                            }, switchLedValues: new Dictionary<PathLabelLcd, LedValueEventArgs>
                                     {
                                         { PathLabelLcd.ShowSolo, LedValueEventArgs.On }
                                     },
-                    onExceptionThrow: true);
+                    allowSwitchOnOff: true);
         }
     }
 }
