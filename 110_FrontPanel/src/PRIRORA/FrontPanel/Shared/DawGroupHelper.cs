@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.Shared
             {
                 // Nothing is built when the console has no DAW control, so the groups are never
                 // swapped.
-                NetworkTypes.AssignerRegularity.DawMidiPort.AllRegulars().ForEach(dawNum => AddCommand(dawNum, dawPathGroupSpecifiers));
+                NetworkTypes.AssignerRegularity.PerDawControlMidiPort.AllRegulars().ForEach(dawNum => AddCommand(dawNum, dawPathGroupSpecifiers));
             }
         }
 
@@ -32,8 +32,8 @@ namespace PRIRORA.FrontPanel.Shared
                 "StripFPSection.DawControl.SubSection",
                 "dawFunctionPanelPageSwap",
                 matchingSpecifiers,
-                new AssignerGroups.LedDrivenGroupSwapper.FunctionDetails(null, "StripFPSection.DawControl.Page.Normal", null),
-                new AssignerGroups.LedDrivenGroupSwapper.FunctionDetails(new NetworkTypes.NetworkFunctionId("SendMuteMode", NetworkTypes.AssignerRegularity.DawMidiPort, dawNum), "StripFPSection.DawControl.Page.MuteMode", null));
+                new[] { new AssignerGroups.LedDrivenGroupSwapper.FunctionDetails(null, "StripFPSection.DawControl.Page.Normal", null),
+                new AssignerGroups.LedDrivenGroupSwapper.FunctionDetails(new NetworkTypes.NetworkFunctionId("SendMuteMode", NetworkTypes.AssignerRegularity.PerDawControlMidiPort, dawNum, 0, NetworkTypes.AssignerFunctionLocation.AudioServer), "StripFPSection.DawControl.Page.MuteMode", null) });
         }
     }
 }
