@@ -1034,12 +1034,12 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 		{
 			if (m_storeEnabled)
 			{
-				if (storeMode == GenericFunctionLib.StoreMode.ScenesForRecall)
+				if (storeMode == GenericFunctionLib.StoreMode.StoreChangesFromCurrent)
 				{
 					lock (m_lock)
 					{
 						bool changesPending = false;
-						((ISnapshottable) this).PendingChanges(ref changesPending, filter, PendingChangesMode.Store);
+						((ISnapshottable) this).PendingChanges(ref changesPending, filter, PendingChangesMode.FromCurrentSnapshot);
 						if (changesPending)
 						{
 							MultiAudioProcessingBlockMemento newMem = new MultiAudioProcessingBlockMemento(this);
@@ -1048,13 +1048,13 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 						}
 					}
 				}
-				else if (storeMode == GenericFunctionLib.StoreMode.CheckPendChanges)
+				else if (storeMode == GenericFunctionLib.StoreMode.StoreNewCurrent)
 				{
 					lock (m_lock)
 					{
 						MultiAudioProcessingBlockMemento newTheMemento = null;
 						bool changesPending = false;
-						((ISnapshottable) this).PendingChanges(ref changesPending, filter, PendingChangesMode.Check);
+						((ISnapshottable) this).PendingChanges(ref changesPending, filter, PendingChangesMode.FromDefault);
 						if (changesPending)
 						{
 							snapshot.Add(newTheMemento = new MultiAudioProcessingBlockMemento(this));
@@ -1064,8 +1064,8 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 						m_theMemento = newTheMemento;
 					}
 				}
-				else if (storeMode == GenericFunctionLib.StoreMode.CrossFadeStart ||
-						 storeMode == GenericFunctionLib.StoreMode.ScenesForEdit)
+				else if (storeMode == GenericFunctionLib.StoreMode.StoreNew ||
+						 storeMode == GenericFunctionLib.StoreMode.StoreNewAll)
 				{
 					lock (m_lock)
 					{
@@ -1074,12 +1074,12 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 						StoreMasterAndSlaves(newMem, storeMode, filter);
 					}
 				}
-				else if (storeMode == GenericFunctionLib.StoreMode.CrossfadeEnd)
+				else if (storeMode == GenericFunctionLib.StoreMode.StoreUpdateCurrent)
 				{
 					lock (m_lock)
 					{
 						bool diffState = false;
-						((ISnapshottable) this).PendingChanges(ref diffState, filter, PendingChangesMode.Store);
+						((ISnapshottable) this).PendingChanges(ref diffState, filter, PendingChangesMode.FromCurrentSnapshot);
 
 						if (diffState)
 						{
@@ -1148,15 +1148,15 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 		{
 			BlockCT.TraceEvent(TraceEventType.Information, 0,
 				"FormatAwareMerge for {0}", this);
-			if (storeMode == GenericFunctionLib.StoreMode.CrossfadeMergeStart ||
-			    storeMode == GenericFunctionLib.StoreMode.CrossfadeMergeEnd)
+			if (storeMode == GenericFunctionLib.StoreMode.StoreModifyAbs ||
+			    storeMode == GenericFunctionLib.StoreMode.StoreModifyRel)
 			{
 				if (m_editMemento == null)
 					mergeSnapshot.Add(m_editMemento = new MultiAudioProcessingBlockMemento(this));
 
 				MergeIntoEditMemento(mergeMem, m_editMemento, filter, storeMode);
 			}
-			else if (storeMode == GenericFunctionLib.StoreMode.ScenesMergeForEdit)
+			else if (storeMode == GenericFunctionLib.StoreMode.StoreModifyCurAbs)
 			{
 				if (m_theMemento == null)
 					mergeSnapshot.Add(m_theMemento = new MultiAudioProcessingBlockMemento(this));
