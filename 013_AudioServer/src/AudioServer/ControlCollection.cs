@@ -95,10 +95,10 @@ namespace AudioServer
             }
             switch (carriesSignals.CarriedSignals)
             {
-                case Signals.TriggerFromPort:
-                    return SubHostLookup.Instance.GetSubHost(SubHostID.SyncCardTriggerInputs);
-                case Signals.TriggerToPort:
-                    return SubHostLookup.Instance.GetSubHost(SubHostID.SyncCardTriggerOutputs);
+                case Signals.Gpio:
+                    return SubHostLookup.Instance.GetSubHost(SubHostID.Gpi);
+                case Signals.Midi:
+                    return SubHostLookup.Instance.GetSubHost(SubHostID.Midi);
             }
             return null;
         }

@@ -1458,7 +1458,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         /// </summary>
         void ISnapshottable.StoreInSnapshot(ISnapshot snapshot, StoreMode mode, ISnapshotFilter filter)
         {
-            if (mode == StoreMode.Terminate)
+            if (mode == StoreMode.StoreChangesFromCurrent)
             {
                 bool storeSlot;
                 bool storeData;
@@ -1466,7 +1466,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 lock (this.syncLock)
                 {
                     var pendingChanges = false;
-                    (this as ISnapshottable).PendingChanges(ref pendingChanges, filter, PendingChangesMode.CheckChangesForRecall);
+                    (this as ISnapshottable).PendingChanges(ref pendingChanges, filter, PendingChangesMode.FromCurrentSnapshot);
 
                     // Only store if we have some changes from the terminated snapshot
                     if (pendingChanges)
@@ -1478,7 +1478,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     }
                 }
             }
-            else if (mode == StoreMode.Update)
+            else if (mode == StoreMode.StoreNewCurrent)
             {
                 lock (this.syncLock)
                 {
@@ -1487,7 +1487,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     GetStoreFlags(filter, out storeSlot, out storeData);
                     EffectsRackSlotMemento memento = null;
                     var pendingChanges = false;
-                    (this as ISnapshottable).PendingChanges(ref pendingChanges, filter, PendingChangesMode.CheckChangesForStorage);
+                    (this as ISnapshottable).PendingChanges(ref pendingChanges, filter, PendingChangesMode.FromDefault);
                     if (pendingChanges)
                     {
                         snapshot.Add(memento = new EffectsRackSlotMemento(this, storeSlot, storeData));
@@ -1497,7 +1497,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     this.currentMemento = memento;
                 }
             }
-            else if ((mode == StoreMode.Create) || (mode == StoreMode.Edit))
+            else if ((mode == StoreMode.StoreNew) || (mode == StoreMode.StoreNewAll))
             {
                 lock (this.syncLock)
                 {
@@ -1514,23 +1514,23 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
                         // Create adds the memento only when it holds a real type or format; Edit
                         // adds it always.
-                        if (memento.ExtractControl() || mode == StoreMode.Edit)
+                        if (memento.ExtractControl() || mode == StoreMode.StoreNewAll)
                             snapshot.Add(memento);
                     }
                 }
             }
-            else if (StoreMode.Check == mode)
+            else if (StoreMode.StoreUpdateCurrent == mode)
             {
                 lock (this.syncLock)
                 {
                     if (storeInUse || storeAutomation)
                     {
                         var pendingChanges = false;
-                        (this as ISnapshottable).PendingChanges(ref pendingChanges, null, PendingChangesMode.CheckChangesForRecall);
+                        (this as ISnapshottable).PendingChanges(ref pendingChanges, null, PendingChangesMode.FromCurrentSnapshot);
                         if (pendingChanges)
                         {
                             if (UpdateMemento(ref this.currentMemento, storeInUse, storeAutomation, snapshot))
-                                mode = StoreMode.Update;
+                                mode = StoreMode.StoreNewCurrent;
 
                             if (storeAutomation && currentMemento != null && null != this.multiBlock)
                             {
@@ -1553,7 +1553,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
         {
             snapshotTrace.TraceEvent(TraceEventType.Information, 0, "FormatAwareMerge for {0}", this);
 
-            if ((StoreMode.MergeCreate == mode) || (StoreMode.MergeEdit == mode))
+            if ((StoreMode.StoreModifyAbs == mode) || (StoreMode.StoreModifyRel == mode))
             {
                 this.UpdateMemento(ref this.editMemento, filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType), 
                     filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation), snapshot);
@@ -1566,7 +1566,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     this.editMemento.EditProject.AllClearEditMemento();
                 }
             }
-            else if (StoreMode.MergeCheck == mode)
+            else if (StoreMode.StoreModifyCurAbs == mode)
             {
                 this.UpdateMemento(ref this.currentMemento, storeInUse, storeAutomation, snapshot);
                 if (storeAutomation && null != memento.EditProject && null != this.currentMemento &&
@@ -1626,7 +1626,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     {
                         if (null != multiBlock)
                         {
-                            memento.ShowBitmap(multiBlock, connect);
+                            memento.ShowBitmap((ProcessingBlockLib.MultiAudioProcessingBlock) multiBlock, connect);
                         }
                         else
                         {
@@ -1701,7 +1701,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             }
             if (storeSlot || storeData)
             {
-                if (PendingChangesMode.CheckChangesForRecall == mode)
+                if (PendingChangesMode.FromCurrentSnapshot == mode)
                 {
                     lock (this.syncLock)
                     {
@@ -1744,7 +1744,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                         }
                     }
                 }
-                else if (PendingChangesMode.CheckChangesForStorage == mode)
+                else if (PendingChangesMode.FromDefault == mode)
                 {
                     lock (this.syncLock)
                     {
@@ -2819,7 +2819,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     }
                     else
                     {
-                        this.firstBlockMemento.RemoveResource(blockMemento);
+                        this.firstBlockMemento.AddThisMementosMementos(blockMemento);
                         this.duplicates.Add(blockMemento);
                     }
                 }
