@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.SystemLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.MathUtils;
 using UiFunctionAssignerFunction = PRIRORA.GenericFunctionLib.GenericAssignerFunction;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
@@ -23,7 +20,7 @@ namespace AudioServer {
         : PRIRORA.GenericFunctionLib.BoolGenericFunction {
         private static readonly BoolValueEventArgs logEnabled = BoolValueEventArgs.False;
         private readonly SymbolCollection fontHeaderAndreasonCount;
-        private static ActionEditor nameAvailableAndreasonCount;
+        private static ToneOutputSlotReporter nameAvailableAndreasonCount;
         private bool currentWindowAndreasonCount;
 
         #region Static and Constants
@@ -61,7 +58,7 @@ namespace AudioServer {
             nameAvailableAndreasonCount = TempestCentreSection.TheCentreSection.ToneOutputSlotReporter;
             // Subscribes once per centre-section creation; a second call would add a second
             // handler.
-            nameAvailableAndreasonCount.keywords += UpdatePage;
+            nameAvailableAndreasonCount.OutputSlotsValidChanged += UpdatePage;
         }
 
         private static void UpdatePage(object nameToken, EventArgs reasonCount) {
@@ -84,7 +81,7 @@ namespace AudioServer {
                 return FixedRoutes.SILENCE;
             }
 
-            return nameAvailableAndreasonCount.DeployCommand(nameToken);
+            return nameAvailableAndreasonCount.GetOutputSlot(nameToken);
         }
         #endregion
 

@@ -164,7 +164,7 @@ namespace AudioServer
  
 		static NameBlock FindBridgeBlock(AssignerRegularity regularity, int regular)
 		{
-			Path path = DiskLoader.IncreaseProject.FindPath(regularity, regular);
+			Path path = PRIRORA.AudioServer.Common.PathLib.PathBuilder.Instance.PathStore.FindPath(regularity, regular);
 			if (path == null)
 			{
 				return null;

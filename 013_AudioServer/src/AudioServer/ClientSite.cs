@@ -1,3 +1,4 @@
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 using System;
 
 namespace AudioServer;

@@ -1,3 +1,4 @@
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
@@ -26,9 +27,9 @@ namespace AudioServer
         {
             switch (processingBlockInput)
             {
-                 case XmlFileHelper.Input.MainA: return ChannelSource.MainA;
-                case XmlFileHelper.Input.MainB: return ChannelSource.MainB;
-                case XmlFileHelper.Input.RecordReturn: return ChannelSource.RecordReturn;
+                 case XmlFileHelper.Input.MainA: return ChannelSource.A;
+                case XmlFileHelper.Input.MainB: return ChannelSource.B;
+                case XmlFileHelper.Input.RecordReturn: return ChannelSource.Unknown;
                 default: throw new ArgumentOutOfRangeException(nameof(processingBlockInput));
             }
         }
@@ -38,9 +39,9 @@ namespace AudioServer
             {
                  // RecordReturn has no processing block input, so reading ExitFile while
                  // RecordReturn is selected throws.
-                 case ChannelSource.RecordReturn: throw new ArgumentException("No processing block input conversion for argument", nameof(channelSource));
-                case ChannelSource.MainA: return XmlFileHelper.Input.MainA;
-                case ChannelSource.MainB: return XmlFileHelper.Input.MainB;
+                 case ChannelSource.Unknown: throw new ArgumentException("No processing block input conversion for argument", nameof(channelSource));
+                case ChannelSource.A: return XmlFileHelper.Input.MainA;
+                case ChannelSource.B: return XmlFileHelper.Input.MainB;
                 default: throw new ArgumentOutOfRangeException(nameof(channelSource));
             }
         }

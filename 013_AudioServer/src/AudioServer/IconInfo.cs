@@ -1,6 +1,5 @@
 using System;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
@@ -29,9 +28,9 @@ namespace AudioServer {
                                     double firstId = 1d,
                                     string[] parentData = null)
             : base(activeNames, reasonInstance, keywords, double.NaN, double.NaN, false) {
-            SetFunctions(new ActionLinkableKnobGenericAssignerFunction(new FunctionId(nameToken, reasonCount, syncObjectLength, activeKeywords), DisplayAs.Dial,
+            SetFunctions(new ActionLinkableKnobGenericAssignerFunction(new FunctionId(nameToken, reasonCount, syncObjectLength, activeKeywords), DisplayAs.DisplayAsGain,
                                                                                parentData ?? versionHandleAndreasonCount, this, false, ScaleType.Linear, firstId,
-                                                                             DisplayUnits.DecibelValue), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled.EnableDockingPane.AutoSection),
+                                                                             DisplayUnits.DisplayUnitsUnknown), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled.EnableDockingPane.AutoSection),
                                  new OffsetRelativeMasterSlaveGenericGrouping(this));
             currentPath = colorEnabled;
         }

@@ -8,7 +8,7 @@ namespace AudioServer
 
     using PRIRORA;
     using PRIRORA.AudioEngineLib;
-    using PRIRORA.Utils.Platform;
+    using PRIRORA.UtilsLib.Platform;
     using PRIRORA.AssignerLib;
     using PRIRORA.AssignerLib.Adaptors;
 
@@ -178,9 +178,9 @@ namespace AudioServer
         {
             switch (e.EnumValue)
             {
-                case ChannelSource.Input_A_only:
+                case ChannelSource.A:
                     return 0;
-                case ChannelSource.Input_B_only:
+                case ChannelSource.B:
                     return 1;
                 default:
                     return 2;
@@ -276,22 +276,22 @@ namespace AudioServer
 
             // Create press and hold switches for A and B
             new PressHoldSwitch(new EnumToSwitch<ChannelSource>(sourceSelectSwitch.GenericAssignerFunction.Id,
-                    "SourceAIn", CachedInputAText, ChannelSource.Input_A_only).SwitchAssignerFunction.Id, "PressHold.SourceAIn");
+                    "SourceAIn", CachedInputAText, ChannelSource.A).SwitchAssignerFunction.Id, "PressHold.SourceAIn");
             new PressHoldSwitch(new EnumToSwitch<ChannelSource>(sourceSelectSwitch.GenericAssignerFunction.Id,
-                    "SourceBIn", CachedInputBText, ChannelSource.Input_B_only).SwitchAssignerFunction.Id, "PressHold.SourceBIn");
+                    "SourceBIn", CachedInputBText, ChannelSource.B).SwitchAssignerFunction.Id, "PressHold.SourceBIn");
 
             // Toggle (with release cancelling momentary switch function)
             new EnumToSwitch<ChannelSource>(sourceSelectSwitch.GenericAssignerFunction.Id,
                                         "SourceInToggle",
                                         CachedInputABText,
-                                        new List<ChannelSource> { ChannelSource.Input_A_only, ChannelSource.Input_B_only });
+                                        new List<ChannelSource> { ChannelSource.A, ChannelSource.B });
             FunctionId webLayerID = new EnumToSwitch<ChannelSource>(sourceSelectSwitch.GenericAssignerFunction.Id,
                                         "SourceBInToggle",
                                         CachedInputBText,
-                                        new List<ChannelSource> { ChannelSource.Input_A_only, ChannelSource.Input_B_only },
+                                        new List<ChannelSource> { ChannelSource.A, ChannelSource.B },
                                         new Dictionary<ChannelSource, LedValueEventArgs>
                                             {
-                                                {ChannelSource.Input_B_only,
+                                                {ChannelSource.B,
                                                     LedValueEventArgs.Create(LedStatus.Flashing,
                                                                              LedColourType.Yellow, LedColourType.Off)
                                                 }
@@ -385,7 +385,7 @@ namespace AudioServer
         /// <summary>
         /// The selected main input.
         /// </summary>
-        public Input ActiveInput
+        public Input DisableConnection
         {
             get { return activeInput; }
             internal set
@@ -394,16 +394,16 @@ namespace AudioServer
                 activeInput = value;
 
                 // tell the inputs to turn themselves on/off
-                if (ActiveMainInputChanged != null)
+                if (lockInstanceAndreasonCount != null)
                 {
-                    ActiveMainInputChanged(value);
+                    lockInstanceAndreasonCount(value);
                 }
 
                 ReduceForm();
 
                 preTrimSoloSwitch.PublishConnection(false);
 
-                switch (ActiveInputTrimAndPolarity)
+                switch (ClearActivity)
                 {
                     case Input.MainA:
                     case Input.MainB:
@@ -411,7 +411,7 @@ namespace AudioServer
                         break;
                 }
 
-                switch (ActualInputToDsp)
+                switch (AddPackage)
                 {
                     case Input.MainA:
                     case Input.MainB:
@@ -421,9 +421,9 @@ namespace AudioServer
             }
         }
 
-        public event ActiveMainInputChangedHandler ActiveMainInputChanged;
+        public event MenuItemTable lockInstanceAndreasonCount;
 
-        public Input ActiveInputTrimAndPolarity
+        public Input ClearActivity
         {
             get
             {
@@ -431,11 +431,11 @@ namespace AudioServer
                 {
                     return Input.Tone;
                 }
-                return ActiveInput;
+                return DisableConnection;
             }
         }
 
-        public Input ActualInputToDsp
+        public Input AddPackage
         {
             get
             {
@@ -443,13 +443,13 @@ namespace AudioServer
                 {
                     return Input.RecordReturn;
                 }
-                return ActiveInputTrimAndPolarity;
+                return ClearActivity;
             }
         }
 
-        public int ActualInputChannel
+        public int DeleteDomain
         {
-            get { return GetDspInputNumber(ActualInputToDsp); }
+            get { return GetDspInputNumber(AddPackage); }
         }
 
         public bool IsPartOfStereoPair
@@ -487,22 +487,22 @@ namespace AudioServer
             set { messageList = value; }
         }
 
-        public event InputChangedHandler ActiveInputTrimAndPolarityChanged;
+        public event MethodEditor reasonToken;
 
         private void OnActiveInputTrimAndPolarityChanged()
         {
-            InputChangedHandler routeHandler = ActiveInputTrimAndPolarityChanged;
+            MethodEditor routeHandler = reasonToken;
             if (routeHandler != null)
             {
-                routeHandler(ActiveInputTrimAndPolarity);
+                routeHandler(ClearActivity);
             }
         }
 
-        public event Action ActualInputToDspChanged;
+        public event Action namesCache;
 
         private void OnActualInputToDspChanged()
         {
-            Action dataChangedHandler = ActualInputToDspChanged;
+            Action dataChangedHandler = namesCache;
             if (dataChangedHandler != null)
             {
                 dataChangedHandler();
@@ -754,7 +754,7 @@ namespace AudioServer
         {
             TraceSource.TraceEvent(TraceEventType.Verbose, (int)TraceEventId.Default,
                 "UpdateCoeffs for {0} {1} input.", this, input);
-            if (input == ActiveInput)
+            if (input == DisableConnection)
             {
                 UpdatePairGains();
             }
@@ -788,7 +788,7 @@ namespace AudioServer
 
                 InputProcessingBlock secondIpb = stereoPairInput;
 
-                switch (ActiveInput)
+                switch (DisableConnection)
                 {
                     case Input.MainA:
                         input = inputA;
@@ -980,7 +980,7 @@ namespace AudioServer
         /// <summary>
         /// Republishes the pre trim solo switch and reports the DSP input.
         /// </summary>
-        public void HandleSettingsChanged()
+        public void BatchBuildVector()
         {
             preTrimSoloSwitch.PublishConnection(false);
 
@@ -992,7 +992,7 @@ namespace AudioServer
         /// </summary>
         public void HandleInputInitialised(ProcessingBlock block, int input)
         {
-            if (input == GetDspInputNumber(ActualInputToDsp))
+            if (input == GetDspInputNumber(AddPackage))
             {
                 preTrimSoloSwitch.PublishConnection(false);
             }
@@ -1165,7 +1165,7 @@ namespace AudioServer
             {
                 if (ActiveLine != null)
                 {
-                    inputChannelForThisBlock = ActiveLine.GetInputRoute(GetDspInputNumber(ActualInputToDsp));
+                    inputChannelForThisBlock = ActiveLine.GetInputRoute(GetDspInputNumber(AddPackage));
                 }
             }
 
@@ -1477,13 +1477,13 @@ namespace AudioServer
 
         #region Nested type: ActiveMainInputChangedHandler
 
-        public delegate void ActiveMainInputChangedHandler(Input activeMainInput);
+        public delegate void MenuItemTable(Input activeMainInput);
 
         #endregion
 
         #region Nested type: InputChangedHandler
 
-        public delegate void InputChangedHandler(Input activeInput);
+        public delegate void MethodEditor(Input activeInput);
 
         #endregion
     }

@@ -13,7 +13,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         /// <summary>
         /// constructor
         /// </summary>
-        internal NameDisplayParameters(global::AudioServer.SymbolScope nameGenFunc, NameValueEventArgs value, string defaultLongName, string defaultShortName,
+        internal NameDisplayParameters(NameGenericFunction nameGenFunc, NameValueEventArgs value, string defaultLongName, string defaultShortName,
             string masterLongName, string masterShortName, bool isSlaveRegularity, AssignerRegularity nameFuncRegularity, int nameFuncRegular, List<DomainDisplayNames> inputRouteNames)
         {
             NameGenericFunction = nameGenFunc;
@@ -30,7 +30,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             InputRouteNames = inputRouteNames;
         }
 
-        internal global::AudioServer.SymbolScope NameGenericFunction { get; set; }
+        internal NameGenericFunction NameGenericFunction { get; set; }
 
         internal NameValueEventArgs CurrentDisplayVal { get; set; }
 
