@@ -15,9 +15,9 @@ namespace AudioServer
     {
         private static readonly string[] Legends = { " AB " };
 
-        public ConditionCollection(string functionName, AssignerRegularity regularity, int regular, int instance, XmlFileHelper.Input input, XmlFileHelper owner) : base(new EnumValueEventArgs<ChannelSource>(UpdateMenuItem(input)))
+        public ConditionCollection(string functionName, AssignerRegularity regularity, int regular, int instance, XmlFileHelper.Input input, XmlFileHelper owner) : base(EnumValueEventArgs<ChannelSource>.GetEnumValueEventArgs(UpdateMenuItem(input)))
         {
-            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<ChannelSource>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.Enum), new SnapshotStorageGenericStorage(this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<ChannelSource>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 
             this.owner = owner;
         }

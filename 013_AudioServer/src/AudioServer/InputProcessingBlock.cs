@@ -292,8 +292,8 @@ namespace AudioServer
                                         new Dictionary<ChannelSource, LedValueEventArgs>
                                             {
                                                 {ChannelSource.B,
-                                                    LedValueEventArgs.Create(LedStatus.Flashing,
-                                                                             LedColourType.Yellow, LedColourType.Off)
+                                                    LedValueEventArgs.Create(LedStatus.Flash,
+                                                                             LedColourType.Yellow, LedColourType.NotSet)
                                                 }
                                             }).SwitchAssignerFunction.Id;
             new PressHoldSwitch(webLayerID, "PressHold.SourceBInToggle");
@@ -317,7 +317,7 @@ namespace AudioServer
                                        this,
                                        legends,
                                        null,
-                                       extraAutoPancerSetting), LedColourType.WhiteBlue);
+                                       extraAutoPancerSetting), LedColourType.White);
 
             // These are the functions that this block uses, which don't relate to a particular MainInput
             if (Options.Options.HasInputTone)
@@ -358,7 +358,7 @@ namespace AudioServer
             CreateAggregateWithInputs("InputPolarity", inputA.PolarityInvert, inputB.PolarityInvert);
 
             AutoEventAssignerControl autoControl = new AutoEventAssignerControl("Automatic",
-                                                                            AssignerRegularity.TH4DSPInputBlock);
+                                                                            AssignerRegularity.PerAutomatic);
             autoControl.PrepareChanged += ast_PrepareChanged;
             autoControl.DisplayChanged += ast_DisplayChanged;
             Assigner.TheAssigner.Assign(autoControl, linkSwitch.GenericAssignerFunction);
@@ -585,9 +585,9 @@ namespace AudioServer
             {
                 new FunctionForwardingAssignerFunction<EnumValueEventArgs<ChannelSource>>(name,
                     Regularity, Regular, 0, sourceSelectSwitch.GenericAssignerFunction.Id,
-                    AssignerFunctionLocation.ViaSourceIndexValueBySingle,
+                    AssignerFunctionLocation.Here,
                     GetSourceSelectorIndex,
-                    AssignerFunctionLocation.ViaSourceIndexValueBySingle,
+                    AssignerFunctionLocation.Here,
                     new[]
                         {
                             new FunctionId(name + " A", Regularity, Regular, 0),
@@ -603,38 +603,38 @@ namespace AudioServer
 
             new EnumToSwitch<StereoChannelMonoMode>(monoModeId, Regularity, Regular, 0, "MonoModeLeft" + idSuffix,
                 CachedMonoLText,
-                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoLeft, StereoChannelMonoMode.NoMonoProcessing },
+                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoLeft, StereoChannelMonoMode.MonoOff },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
                         { StereoChannelMonoMode.MonoLeft, LedValueEventArgs.On }
                     });
             new EnumToSwitch<StereoChannelMonoMode>(monoModeId, Regularity, Regular, 0, "MonoModeRight" + idSuffix,
                 CachedMonoRText,
-                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoRight, StereoChannelMonoMode.NoMonoProcessing },
+                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoRight, StereoChannelMonoMode.MonoOff },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
                         { StereoChannelMonoMode.MonoRight, LedValueEventArgs.On }
                     });
             new EnumToSwitch<StereoChannelMonoMode>(monoModeId, Regularity, Regular, 0, "MonoModeLeftAndRight" + idSuffix,
                 CachedMonoLRText,
-                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.NoMonoProcessing },
+                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.MonoOff },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
                         { StereoChannelMonoMode.MonoLeftAndRight, LedValueEventArgs.On }
                     });
             new EnumToSwitch<StereoChannelMonoMode>(monoModeId, Regularity, Regular, 0, "MonoModeLeftRightReverse" + idSuffix,
                 CachedMonoLRReversed,
-                new List<StereoChannelMonoMode> { StereoChannelMonoMode.MonoLeftRightReversed, StereoChannelMonoMode.NoMonoProcessing },
+                new List<StereoChannelMonoMode> { StereoChannelMonoMode.LeftRightReverse, StereoChannelMonoMode.MonoOff },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
-                        { StereoChannelMonoMode.MonoLeftRightReversed, LedValueEventArgs.On }
+                        { StereoChannelMonoMode.LeftRightReverse, LedValueEventArgs.On }
                     });
             new EnumToSwitch<StereoChannelMonoMode>(monoModeId, Regularity, Regular, 0, "CycleMonoMode" + idSuffix,
                 null,
                 new List<StereoChannelMonoMode>
                     {
                         StereoChannelMonoMode.MonoLeft, StereoChannelMonoMode.MonoRight,
-                        StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.NoMonoProcessing
+                        StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.MonoOff
                     },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
@@ -647,15 +647,15 @@ namespace AudioServer
                 new List<StereoChannelMonoMode>
                     {
                         StereoChannelMonoMode.MonoLeft, StereoChannelMonoMode.MonoRight,
-                        StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.MonoLeftRightReversed,
-                        StereoChannelMonoMode.NoMonoProcessing
+                        StereoChannelMonoMode.MonoLeftAndRight, StereoChannelMonoMode.LeftRightReverse,
+                        StereoChannelMonoMode.MonoOff
                     },
                 new Dictionary<StereoChannelMonoMode, LedValueEventArgs>
                     {
                         { StereoChannelMonoMode.MonoLeft, LedValueEventArgs.On },
                         { StereoChannelMonoMode.MonoRight, LedValueEventArgs.On },
                         { StereoChannelMonoMode.MonoLeftAndRight, LedValueEventArgs.On },
-                        { StereoChannelMonoMode.MonoLeftRightReversed, LedValueEventArgs.On }
+                        { StereoChannelMonoMode.LeftRightReverse, LedValueEventArgs.On }
                     });
         }
 
@@ -676,7 +676,7 @@ namespace AudioServer
         {
             TraceSource.TraceEvent(TraceEventType.Verbose, (int)TraceEventId.Default,
                 "{0} got link status prepare from {1}: {2}", this, sender, e);
-            linkStatusValid = e.OutputValid != OutputValidity.Invalid;
+            linkStatusValid = e.OutputValid != OutputValidity.OutputInvalid;
         }
 
         private void ast_DisplayChanged(object sender, ValueEventArgs e)
@@ -702,9 +702,9 @@ namespace AudioServer
             FunctionId[] inputsIds = inputs.Select(p => p.GenericAssignerFunction.Id).ToArray();
             return new FunctionForwardingAssignerFunction<EnumValueEventArgs<ChannelSource>>(id,
                 Regularity, Regular, 0, sourceSelectSwitch.GenericAssignerFunction.Id,
-                AssignerFunctionLocation.ViaValue,
+                AssignerFunctionLocation.Here,
                 e => (int)e.EnumValue - 1,
-                AssignerFunctionLocation.ViaValue, inputsIds);
+                AssignerFunctionLocation.Here, inputsIds);
         }
 
         /// <summary>
@@ -904,7 +904,7 @@ namespace AudioServer
         {
             StereoChannelMonoMode currentMonoMode = monoModeFunction.CurrentEnumValue.EnumValue;
 
-            if (!IsPartOfStereoPair || (currentMonoMode == StereoChannelMonoMode.NoMonoProcessing))
+            if (!IsPartOfStereoPair || (currentMonoMode == StereoChannelMonoMode.MonoOff))
             {
                 leftLeftGain = 1.0;
                 leftRightGain = 0.0;
@@ -936,7 +936,7 @@ namespace AudioServer
                         rightRightGain = OverUnityGainFactorLess;
                         break;
 
-                    case StereoChannelMonoMode.MonoLeftRightReversed:
+                    case StereoChannelMonoMode.LeftRightReverse:
                         leftLeftGain = 0.0;
                         leftRightGain = 1.0;
                         rightLeftGain = 1.0;
@@ -1293,7 +1293,7 @@ namespace AudioServer
                 NetworkType.SoloPriorityLevel? extraAutoPannerSetting = Options.Options.HasSoloPriority
                                                             ? FormType.OrderResource(regularity)
                                                             : default(NetworkType.SoloPriorityLevel?);
-                ownerProcessingBlock.StoreFunction(preTrimSoloSwitch = new PluginDictionary("PreTrimSolo" + idSuffix, regularity, regular, 0, this, activeText, null, extraAutoPannerSetting), LedColourType.WhiteBlue);
+                ownerProcessingBlock.StoreFunction(preTrimSoloSwitch = new PluginDictionary("PreTrimSolo" + idSuffix, regularity, regular, 0, this, activeText, null, extraAutoPannerSetting), LedColourType.White);
 
                 new LatchToMomentarySwitch(preTrimSoloSwitch.GenericAssignerFunction.Id, "MomentaryPreTrimSolo" + idSuffix);
 

@@ -58,7 +58,7 @@ namespace AudioServer
             soloPriorityLevel = keywords;
 
             // Falls back to the single "Solo" legend when no legends are given.
-            SetFunctions(new ResourceContext(nameToken, reasonCount, syncObjectLength, activeKeywords, colorEnabled ?? defaultLegends, this), new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SourceAssigner), new BoolRelativeMasterSlaveGenericGrouping(this));
+            SetFunctions(new ResourceContext(nameToken, reasonCount, syncObjectLength, activeKeywords, colorEnabled ?? defaultLegends, this), new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new BoolRelativeMasterSlaveGenericGrouping(this));
         }
 
         #endregion Public Constructors
