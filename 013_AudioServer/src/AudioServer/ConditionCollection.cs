@@ -1,3 +1,4 @@
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
@@ -14,9 +15,9 @@ namespace AudioServer
     {
         private static readonly string[] Legends = { " AB " };
 
-        public ConditionCollection(string functionName, AssignerRegularity regularity, int regular, int instance, XmlFileHelper.Input input, XmlFileHelper owner) : base(new EnumValueEventArgs<ChannelSource>(UpdateMenuItem(input)))
+        public ConditionCollection(string functionName, AssignerRegularity regularity, int regular, int instance, XmlFileHelper.Input input, XmlFileHelper owner) : base(EnumValueEventArgs<ChannelSource>.GetEnumValueEventArgs(UpdateMenuItem(input)))
         {
-            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<ChannelSource>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.Enum), new SnapshotStorageGenericStorage(this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<ChannelSource>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 
             this.owner = owner;
         }
@@ -26,9 +27,9 @@ namespace AudioServer
         {
             switch (processingBlockInput)
             {
-                 case XmlFileHelper.Input.MainA: return ChannelSource.MainA;
-                case XmlFileHelper.Input.MainB: return ChannelSource.MainB;
-                case XmlFileHelper.Input.RecordReturn: return ChannelSource.RecordReturn;
+                 case XmlFileHelper.Input.MainA: return ChannelSource.A;
+                case XmlFileHelper.Input.MainB: return ChannelSource.B;
+                case XmlFileHelper.Input.RecordReturn: return ChannelSource.Unknown;
                 default: throw new ArgumentOutOfRangeException(nameof(processingBlockInput));
             }
         }
@@ -38,9 +39,9 @@ namespace AudioServer
             {
                  // RecordReturn has no processing block input, so reading ExitFile while
                  // RecordReturn is selected throws.
-                 case ChannelSource.RecordReturn: throw new ArgumentException("No processing block input conversion for argument", nameof(channelSource));
-                case ChannelSource.MainA: return XmlFileHelper.Input.MainA;
-                case ChannelSource.MainB: return XmlFileHelper.Input.MainB;
+                 case ChannelSource.Unknown: throw new ArgumentException("No processing block input conversion for argument", nameof(channelSource));
+                case ChannelSource.A: return XmlFileHelper.Input.MainA;
+                case ChannelSource.B: return XmlFileHelper.Input.MainB;
                 default: throw new ArgumentOutOfRangeException(nameof(channelSource));
             }
         }
