@@ -2,12 +2,9 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.SwonRestApiLib.ProcessingBlocksDtos;
 using PRIRORA.Diagnostics;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DiagnosticInfo;
-using PRIRORA.NetworkTypes.HardwareProperties;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;
@@ -58,11 +55,11 @@ namespace AudioServer
         private static readonly Dictionary<FormatComponent, float> speakerPositionsDegs =
             new Dictionary<FormatComponent, float>
             {
-                { new FormatComponent("", "", "", FormatComponentType.Position, -1.0, 0.0, 0.0),   -30.0f },
-                { new FormatComponent("", "", "", FormatComponentType.Position,  1.0, 0.0, 0.0),   30.0f },
-                { new FormatComponent("", "", "", FormatComponentType.Position,  0.0, 0.0, 0.0),   0.0f },
-                { new FormatComponent("", "", "", FormatComponentType.Position, -1.0, 1.0, 0.0),   -110.0f },
-                { new FormatComponent("", "", "", FormatComponentType.Position,  1.0, 1.0, 0.0),   110.0f }
+                { new FormatComponent("", "", "", FormatComponentType.Xyz, -1.0, 0.0, 0.0),   -30.0f },
+                { new FormatComponent("", "", "", FormatComponentType.Xyz,  1.0, 0.0, 0.0),   30.0f },
+                { new FormatComponent("", "", "", FormatComponentType.Xyz,  0.0, 0.0, 0.0),   0.0f },
+                { new FormatComponent("", "", "", FormatComponentType.Xyz, -1.0, 1.0, 0.0),   -110.0f },
+                { new FormatComponent("", "", "", FormatComponentType.Xyz,  1.0, 1.0, 0.0),   110.0f }
             };
 
         private static readonly string notApplicableLabel = "N/A";
@@ -205,7 +202,7 @@ namespace AudioServer
         {
             // Planar means a position component at height zero; other components are treated as
             // unmapped.
-            return component.ComponentType == FormatComponentType.Position &&
+            return component.ComponentType == FormatComponentType.Xyz &&
                 component.ZPos.Equals(0.0);
         }
 
