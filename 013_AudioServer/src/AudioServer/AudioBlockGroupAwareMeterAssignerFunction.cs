@@ -29,10 +29,10 @@ namespace AudioServer
             AssignerRegularity factoryRegularity,
             int factoryCurrent,
             int funcIndex,
-            ControlInfo meterableControlInfo,
+            BitmapSettings meterableControlInfo,
             MeterFormatBehaviour? meterFormatBehaviour = null,
             int dspOffset = 0,
-            DisplayAs displayAs = DisplayAs.MeterSource1)
+            DisplayAs displayAs = DisplayAs.DisplayAsMeter)
             : base(str, factoryRegularity, factoryCurrent, funcIndex, meterableControlInfo, meterFormatBehaviour, dspOffset, displayAs)
         {
         }
@@ -56,7 +56,7 @@ namespace AudioServer
 
             // Null is returned for every unsupported case, and the error is traced first.
             MeterPrepareEventArgs.SourceInfo sourceInfo = null;
-            ControlInfo controlInfo = meterableProcessingBlock as ControlInfo;
+            BitmapSettings controlInfo = meterableProcessingBlock as BitmapSettings;
             if (controlInfo == null)
             {
                 Severity.TraceEvent(TraceEventType.Error, "GetSourceInfo given unsupported ProcessingBlock {0}", meterableProcessingBlock);
@@ -70,7 +70,7 @@ namespace AudioServer
                 return sourceInfo;
             }
 
-            IMeteredProcessBlock meteredProcessBlock = controlInfo.ExposedProcessingBlock;
+            IMeteredProcessBlock meteredProcessBlock = controlInfo.UnregisterAssembly;
             // A block with no exposed processing block yields a null source info and no error is
             // traced.
             if (meteredProcessBlock != null)

@@ -18,7 +18,7 @@ namespace AudioServer
     ///  <para>Meter assigner function controller that allocates a sample meter
     ///  while it is active and can provide a group-aware meter assigner function.</para>
     /// </summary>
-    internal class BitmapTable : ControlInfo, PackageStack
+    internal class BitmapTable : BitmapSettings, MemoryQueue
     {
         #region Base Class Overrides
 
@@ -50,7 +50,7 @@ namespace AudioServer
         ///  The function number.
         /// </param>
         public BitmapTable(AssignerRegularity regularity, int number)
-            : base(regularity, number, AutoSection.PreFader, LedColourType.White)
+            : base(regularity, number, AutoSection.Metering, LedColourType.White)
         {
             // Called by both constructors, since the four-argument overload chains to this one.
             AddGroupAwareFunction();
@@ -73,7 +73,7 @@ namespace AudioServer
             // Add a group-aware meter assigner function
             GroupAwareMeterAssignerFunction by =
                 groupAwareMeterAssignerFunction =
-                    new GroupService(
+                    new AudioBlockGroupAwareMeterAssignerFunction(
                         id + "Meter",
                         regularity,
                         number,
@@ -81,7 +81,7 @@ namespace AudioServer
                         this,
                         formatBehaviour,
                         0,
-                        DisplayAs.CompressorLedMeter);
+                        DisplayAs.DisplayAsMeter);
 
             // Registers the function with the controller so it takes part in assignment.
             StoreAssignerFunction(by);
@@ -99,11 +99,11 @@ namespace AudioServer
         {
             set
             {
-                wrapperEnabled = value;
+                messageList = value;
             }
             get
             {
-                return wrapperEnabled as SampleMeter;
+                return messageList as SampleMeter;
             }
         }
 
@@ -113,28 +113,28 @@ namespace AudioServer
         /// <summary>
         /// Setups the hardware after the status of generic function is changed.
         /// </summary>
-        protected override void UncheckXmlFile()
+        protected override void DisposeMenu()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 // A sample meter is allocated only while active and is held under the same lock
                 // the release path uses.
-                ExtractProject = DspEngine.FindStore.SampleMeters.Allocate();
+                ExtractProject = DspEngine.AddCommand.SampleMeters.Allocate();
             }
         }
 
         /// <summary>
         /// Breakdown hardware when the status of generic function is changed.
         /// </summary>
-        protected override void ChangeConnection()
+        protected override void SaveFunction()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 // Freed only if allocation succeeded, then cleared so a second release cannot free
                 // it twice.
                 if (ExtractProject != null)
                 {
-                    DspEngine.FindStore.SampleMeters.Free(ExtractProject);
+                    DspEngine.AddCommand.SampleMeters.Free(ExtractProject);
                 }
 
                 ExtractProject = null;
@@ -148,7 +148,7 @@ namespace AudioServer
         /// <summary>
         /// Updates the meter source info of the group-aware meter assigner function.
         /// </summary>
-        void PackageStack.DisableDatabase()
+        void MemoryQueue.RemoveIcon()
         {
             // Null when the two-argument constructor was used, so there is nothing to update in
             // that case.
