@@ -26,7 +26,7 @@ namespace AudioServer
 		/// <summary>
 		/// Parent function used in callbacks.
 		/// </summary>
-		private readonly Deployment userDataDisposed;
+		private readonly BusComp userDataDisposed;
 
 		/// <summary>
 		/// Construct the function
@@ -36,7 +36,7 @@ namespace AudioServer
 		/// <param name="syncObjectLength">Region Id this function is working in.</param>
 		/// <param name="activeKeywords">generic function Id this function is working in.</param>
 		/// <param name="activeNames">Back reference to parent function. Used to call functions it calls.</param>
-		public PluginLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, Deployment activeNames)
+		public PluginLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
 			: base(rootId)
 		{
 			// The parent is stored before SetFunctions so that UpdateHardware has it if any
@@ -56,7 +56,7 @@ namespace AudioServer
 		/// </summary>
 		protected override void UpdateHardware()
 		{
-			((TraceSource)Deployment.sessionPosition).TraceEvent(TraceEventType.Verbose, 0, "BusCompAttackFunction: Update Hardware called with value {0}"
+			((TraceSource)BusComp.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "BusCompAttackFunction: Update Hardware called with value {0}"
 				, CurrentEnumValue.EnumValue);
 
 			// Hardware is pushed through the parent rather than here. Every change of attack mode,
@@ -74,7 +74,7 @@ namespace AudioServer
 		/// <summary>
 		/// Parent function used in callbacks.
 		/// </summary>
-		private readonly Deployment containerHandle;
+		private readonly BusComp containerHandle;
 
 		/// <summary>
 		/// Default mod event rooted to that value.
@@ -90,7 +90,7 @@ namespace AudioServer
 		/// <param name="syncObjectLength">Region Id this function is working in.</param>
 		/// <param name="activeKeywords">generic function Id this function is working in. </param>
 		/// <param name="activeNames">Back reference to parent function. Used to call functions it calls.</param>
-		public StoreToken(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, Deployment activeNames)
+		public StoreToken(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
 			: base(windowCount, -20.0, 20.0, double.NaN, double.NaN, false)
 		{
 			// The parent is stored before SetFunctions so that UpdateHardware has it if any
@@ -100,7 +100,7 @@ namespace AudioServer
 			// The offset storage and relative grouping treat the value as an offset. The range is
 			// -20 to 20, and 0 is the default used when the value group is empty.
 			SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-				DisplayAs.Gain, StandardLegends.DynMakeUpGainLegends, this, false, ScaleType.Linear), 
+				DisplayAs.DisplayAsGain, StandardLegends.DynMakeUpGainLegends, this, false, ScaleType.Linear), 
 				new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this, null));
 		}
@@ -112,7 +112,7 @@ namespace AudioServer
 		/// </summary>
 		protected override void UpdateHardware()
 		{
-			((TraceSource)Deployment.sessionPosition).TraceEvent(TraceEventType.Verbose, 0, "BusCompMakeUpFunction: Update Hardware called with value {0}"
+			((TraceSource)BusComp.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "BusCompMakeUpFunction: Update Hardware called with value {0}"
 				, CurrentRealValue);
 
 			// Make-up gain reaches the hardware only through this parent call. The value pushed is
@@ -129,7 +129,7 @@ namespace AudioServer
 		/// <summary>
 		/// Parent function used in callbacks.
 		/// </summary>
-		private readonly Deployment valuesToken;
+		private readonly BusComp valuesToken;
 
 		/// <summary>
 		/// Default mod event rooted to that value.
@@ -145,7 +145,7 @@ namespace AudioServer
 		/// <param name="syncObjectLength">Region Id this function is working in.</param>
 		/// <param name="activeKeywords">generic function Id this function is working in.</param>
 		/// <param name="activeNames">Back reference to parent function. Used to call functions it calls.</param>
-		public PartitionService(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, Deployment activeNames)
+		public PartitionService(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
 			: base(windowCount, 0.0, 100.0, double.NaN, double.NaN, false)
 		{
 			// The parent is stored before SetFunctions so that UpdateHardware has it if any
@@ -167,7 +167,7 @@ namespace AudioServer
 		/// </summary>
 		protected override void UpdateHardware()
 		{
-			((TraceSource)Deployment.sessionPosition).TraceEvent(TraceEventType.Verbose, 0, "BusCompMixFunction: Update Hardware called with value {0}"
+			((TraceSource)BusComp.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "BusCompMixFunction: Update Hardware called with value {0}"
 				, CurrentRealValue);
 
 			// Mix reaches the hardware only through this parent call. The value is one already

@@ -5,7 +5,7 @@ namespace AudioServer
    using PRIRORA.NetworkTypes;
    using PRIRORA.NetworkTypes.Enums;
    using PRIRORA.Severity;
-   using PRIRORA.RalneRen.Orinoco;
+   using PRIRORA.RalneRen;
    using PRIRORA.UtilsLib;
 
     /// <summary>
@@ -40,7 +40,7 @@ namespace AudioServer
                                                                                  dispatchDepth,
                                                                                  requestedDispatchState,
                                                                                  this,
-                                                                                 DisplayAs.Enum ),
+                                                                                 DisplayAs.DisplayAsEnum ),
                         new SnapshotStorageGenericStorage( this, addContextHelper.AutoSection ),
                         new LinkToMasterSlaveGenericGrouping( this ) );
        }

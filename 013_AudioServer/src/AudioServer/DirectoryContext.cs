@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.PathLib.Path;
+using static PRIRORA.AudioServer.PathLib.Path;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlocks.BusSettings;
 using PRIRORA.DisplayUtils;
@@ -301,7 +301,7 @@ namespace AudioServer
 
         private static LedColourType IncreaseControl(AssignerRegularity nameToken)
         {
-            return DictionaryHelperFunctions.TryGetValueOrDefault((IReadOnlyDictionary<AssignerRegularity, LedColourType>)ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NoColour);
+            return DictionaryHelperFunctions.TryGetValueOrDefault((IReadOnlyDictionary<AssignerRegularity, LedColourType>)ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NotSet);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace AudioServer
                 new KnobGenericAssignerFunction(
                     name, regularity, regular, index, DisplayAs.Small,
                     Legends, this, false,              ScaleType.Linear, double.NaN, double.NaN,
-                    increment: 1.0, displayUnits: DisplayUnits.Decibels),
+                    increment: 1.0, displayUnits: DisplayUnits.DisplayUnitsUnknown),
 
                 new OffsetRealSnapshotStorageGenericStorage (this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this)
@@ -300,9 +300,9 @@ namespace AudioServer
         /// customised: red and yellow.
         /// </summary>
         private static readonly SwitchGenericAssignerFunction.LedValue FirstLedState =
-            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Red, LedColourType.Off);
+            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Red, LedColourType.NotSet);
         private static readonly SwitchGenericAssignerFunction.LedValue ThirdLedState =
-            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Yellow, LedColourType.Off);
+            new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Yellow, LedColourType.NotSet);
 
         public LockableMuteFunction(string name, AssignerRegularity regularity, int regular, int index, BoolValueEventArgs defaultValue, DirectoryInvoker owner)
             : base(defaultValue, false)
@@ -337,7 +337,7 @@ namespace AudioServer
             }
             // When locked, input validity is set to confirmed; when unlocked, it goes back to
             // valid.
-            GenericAssignerFunction.SetInputValidity(locked ? InputValidity.Confirmed : InputValidity.Valid, true);
+            GenericAssignerFunction.SetInputValidity(locked ? InputValidity.InputInvalid : InputValidity.InputValid, true);
         }
     }
 }

@@ -1,6 +1,6 @@
 using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.AudioServer.PathLib.Path;
+using static PRIRORA.AudioServer.PathLib.Path;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ using PRIRORA.AudioServer.Common;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.UtilsLib;
-using AudioServer.Options;
+using Options;
 
 namespace AudioServer
 {

@@ -20,9 +20,9 @@ namespace AudioServer
     {
 
 
-        private Deployment containerHandle;
+        private BusComp containerHandle;
 
-        public EmulatorSerializer(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, Deployment activeNames)
+        public EmulatorSerializer(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
             : base(optionsToken, -20, 20)
         {
             containerHandle = activeNames;
@@ -39,7 +39,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            ((TraceSource)Deployment.sessionPosition).TraceEvent(TraceEventType.Verbose, 0, "BusCompThresholdFunction: Update Hardware called with value {0}", CurrentRealValue);
+            ((TraceSource)BusComp.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "BusCompThresholdFunction: Update Hardware called with value {0}", CurrentRealValue);
             // Each change pushes the value to the hardware at once through the deployment.
             containerHandle.ViewAssistant();
         }
@@ -51,11 +51,11 @@ namespace AudioServer
         /// Minimum frequency, also used as the default value through logEnabled.
         /// </summary>
         private const double messageInitialized = 20;
-        private readonly Deployment currentPath;
+        private readonly BusComp currentPath;
         private static readonly string[] nextUri = { "HPF", "HPF Freq", "HPF Frequency" };
         private static readonly RealValueEventArgs logEnabled = new RealValueEventArgs(20);
 
-        public WindowDesigner(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, Deployment activeNames)
+        public WindowDesigner(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BusComp activeNames)
             : base(logEnabled, messageInitialized, 185, 21)
         {
             currentPath = activeNames;
@@ -75,9 +75,9 @@ namespace AudioServer
     class StreamList : BoolGenericFunction  // Bus Comp, External SideChain Switch
     {
 
-        private readonly Deployment valuesToken;
+        private readonly BusComp valuesToken;
         private static readonly BoolValueEventArgs windowCount = BoolValueEventArgs.False;
-        public StreamList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, Deployment activeNames)
+        public StreamList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BusComp activeNames)
             : base(windowCount, false)
         {
             SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords,
@@ -93,7 +93,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            ((TraceSource)Deployment.sessionPosition).TraceEvent(TraceEventType.Verbose, 0, "BusCompUseExternalKeyFunction: Update Hardware called with value {0}", CurrentBoolValue);
+            ((TraceSource)BusComp.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "BusCompUseExternalKeyFunction: Update Hardware called with value {0}", CurrentBoolValue);
             // Each switch change pushes the value to the hardware at once through the deployment.
             valuesToken.IncreasePartition();
         }
@@ -402,8 +402,8 @@ namespace AudioServer
             // Input is unusable when no format is connected or the assigner input is locked;
             // output depends only on a connected format, so a locked section still shows its
             // value.
-            InputValidity d = !q || AssignerInputLocked ? InputValidity.Unusable : InputValidity.Valid;
-            OutputValidity e = q ? OutputValidity.Valid : OutputValidity.Unusable;
+            InputValidity d = !q || AssignerInputLocked ? InputValidity.InputInvalid : InputValidity.InputValid;
+            OutputValidity e = q ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
 
             foreach (GenericFunction di in PrintProcess)
             { GenericFunctionValidityApplier.SetValidity(di, d, e); }
@@ -430,7 +430,7 @@ namespace AudioServer
         private static readonly string[] nextUri = new string[] { "All", "All In" };
         public ImageType(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssignerRegularity activeNames, StubFactory colorEnabled, LedColourType reasonInstance = default(LedColourType))
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, nextUri,
-            DisplayAs.OffOn, LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, reasonInstance)
+            DisplayAs.OffOn, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, reasonInstance)
         { }
 
         protected override void IncreaseStream(AspectLayout nameToken, ValueEventArgs reasonCount)
@@ -463,7 +463,7 @@ namespace AudioServer
         private static readonly string[] nextUri = new string[] { "All", "All to", "All Gains to" };
         public GroupAttribute(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssignerRegularity activeNames, StubFactory colorEnabled, LedColourType reasonInstance = default(LedColourType))
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, nextUri,
-            DisplayAs.IntegerValueOnlyEditField, null, InputValidity.Valid, OutputValidity.Unusable, reasonInstance)
+            DisplayAs.IntegerValueOnlyEditField, null, InputValidity.InputValid, OutputValidity.OutputInvalid, reasonInstance)
         { }
 
         protected override void IncreaseStream(AspectLayout nameToken, ValueEventArgs reasonCount)
@@ -508,8 +508,8 @@ namespace AudioServer
         private readonly AssignerRegularity colorDisposed;
         private readonly StubFactory syncObjectInstance;
         protected ConditionDictionary(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssignerRegularity activeNames, StubFactory colorEnabled,
-            string[] reasonInstance, DisplayAs keywords, ValueEventArgs firstId = null, InputValidity parentData = InputValidity.Valid, OutputValidity wrapperCache = OutputValidity.Valid, LedColourType handlerAvailable = default(LedColourType))
-            : base(new FunctionId(nameToken, reasonCount, syncObjectLength, activeKeywords), keywords, firstId, parentData, wrapperCache, DisplayUnits.Decibels, handlerAvailable)
+            string[] reasonInstance, DisplayAs keywords, ValueEventArgs firstId = null, InputValidity parentData = InputValidity.InputValid, OutputValidity wrapperCache = OutputValidity.OutputValid, LedColourType handlerAvailable = default(LedColourType))
+            : base(new FunctionId(nameToken, reasonCount, syncObjectLength, activeKeywords), keywords, firstId, parentData, wrapperCache, DisplayUnits.DisplayUnitsUnknown, handlerAvailable)
         {
             colorDisposed = activeNames;
             syncObjectInstance = colorEnabled;

@@ -32,7 +32,7 @@ namespace AudioServer
             { ProcessingOrderElement.PreInputGainAndDelay   , new List<Block> { Block.InputGainAndDelay } },
             { ProcessingOrderElement.PostInsertDelay        , new List<Block> { Block.InsertDelay } },
             { ProcessingOrderElement.PostFaderDelay         , new List<Block> { Block.FaderDelay } },
-            { ProcessingOrderElement.MonitorMuting          , new List<Block> { Block.MonitorMuting } },
+            { ProcessingOrderElement.Fader          , new List<Block> { Block.FaderBlock } },
             { ProcessingOrderElement.PreStagePolarity       , new List<Block> { Block.Polarity } },
             { ProcessingOrderElement.PreRouterSlot          , new List<Block> { Block.RouterSlot } },
             { ProcessingOrderElement.InputEq                , new List<Block> { Block.EqA } },
@@ -86,7 +86,7 @@ namespace AudioServer
 
         private List<Block> pathBlockOrder;
         private static readonly string[] locationFunctionTags = new string[] { "Locn" };
-        private static readonly EnumValueEventArgs<PathProcessingLocation> defaultLocation = new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.PathLine);
+        private static readonly EnumValueEventArgs<PathProcessingLocation> defaultLocation = new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.Path);
         #endregion
 
         #region Construction
@@ -160,7 +160,7 @@ namespace AudioServer
             // out matching the current state.
             if (Options.Options.MuteLocksProcessingOrder)
             {
-                this.monitorMutingBlock = syncObjectLength.GetProcessingBlock(Block.MonitorMuting) as DirectoryInvoker;
+                this.monitorMutingBlock = syncObjectLength.GetProcessingBlock(Block.FaderBlock) as DirectoryInvoker;
                 if (this.monitorMutingBlock != null)
                 {
                     this.monitorMutingBlock.queryHeaderAndreasonCount += this.OnMonitorMutingChanged;
@@ -209,7 +209,7 @@ namespace AudioServer
         public void FormatAspect(PathProcessingLocation nameToken, DialogTree reasonCount)
         {
             // The path line is not a host; its blocks are wired through pathBlockOrder.
-            PriroraAssert.Assert(nameToken != PathProcessingLocation.PathLine);
+            PriroraAssert.Assert(nameToken != PathProcessingLocation.Path);
             processingHosts.Add(nameToken, reasonCount);
         }
 
@@ -433,7 +433,7 @@ namespace AudioServer
                 // muting block it always stays valid.
                 if (this.processingOrderFunction != null)
                 {
-                    this.processingOrderFunction.GenericAssignerFunction.SetInputValidity(inputsKept ? InputValidity.Valid : InputValidity.Invalid, true);
+                    this.processingOrderFunction.GenericAssignerFunction.SetInputValidity(inputsKept ? InputValidity.InputValid : InputValidity.InputInvalid, true);
                 }
             }
         }
@@ -442,7 +442,7 @@ namespace AudioServer
         {
             lock (syncRoot)
             {
-                PathProcessingLocation oldLocation = this.hostedLocations.TryGetValueOrDefault(element, PathProcessingLocation.PathLine);
+                PathProcessingLocation oldLocation = this.hostedLocations.TryGetValueOrDefault(element, PathProcessingLocation.Path);
                 return oldLocation;
             }
         }
@@ -461,13 +461,13 @@ namespace AudioServer
             PathProcessingLocation oldLocation = location.CurrentEnumValue.EnumValue;
 
             // Set the other location functions to PathLine
-            if (oldLocation != PathProcessingLocation.PathLine)
+            if (oldLocation != PathProcessingLocation.Path)
             {
                 foreach (ContextHelper locFunc in this.locationFunctions.Values.Where(func => func != location))
                 {
                     if (locFunc.CurrentEnumValue.EnumValue == oldLocation)
                     {
-                        locFunc.SetValue(new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.PathLine), false);
+                        locFunc.SetValue(new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.Path), false);
                     }
                 }
             }
@@ -483,7 +483,7 @@ namespace AudioServer
                 // is not rewired.
                 if (oldLocation != hostedOldLocation)
                 {
-                    if (oldLocation == PathProcessingLocation.PathLine)
+                    if (oldLocation == PathProcessingLocation.Path)
                     {
                         this.hostedLocations.Remove(nameToken);
                     }
@@ -493,7 +493,7 @@ namespace AudioServer
                     }
 
                     // The element is taken off its previous host before it is put on the new one.
-                    if (hostedOldLocation != PathProcessingLocation.PathLine)
+                    if (hostedOldLocation != PathProcessingLocation.Path)
                     {
                         DialogTree oldHost;
                         if (this.processingHosts.TryGetValue(hostedOldLocation, out oldHost))
@@ -507,7 +507,7 @@ namespace AudioServer
                         }
                     }
 
-                    if (oldLocation != PathProcessingLocation.PathLine)
+                    if (oldLocation != PathProcessingLocation.Path)
                     {
                         DialogTree newHost;
                         if (this.processingHosts.TryGetValue(oldLocation, out newHost))
@@ -533,7 +533,7 @@ namespace AudioServer
 
                     // The path line order only changes when the element leaves or joins the path
                     // line; moving between two hosts keeps the same path order.
-                    if (hostedOldLocation == PathProcessingLocation.PathLine || oldLocation == PathProcessingLocation.PathLine)
+                    if (hostedOldLocation == PathProcessingLocation.Path || oldLocation == PathProcessingLocation.Path)
                     {
                         RebuildBlockOrder();
                         shouldRebuildPath = true;
@@ -718,7 +718,7 @@ namespace AudioServer
         {
             PriroraAssert.Assert(path != null);
 
-            OutlineContext order = path.GetProcessingBlock(Block.ProcessingOrder) as OutlineContext;
+            OutlineContext order = path.GetProcessingBlock(Block.ProcessingOrderBlock) as OutlineContext;
             if (order == null)
             {
                 Console.WriteLine("Path {0} doesn't have a processing order block", path);

@@ -17,7 +17,7 @@ namespace AudioServer
 		/// <summary>
 		/// Query and set the current input gain on the hardware.
 		/// </summary>
-		readonly Deployment hardware;
+		readonly BusComp hardware;
 
 		#endregion
 
@@ -26,7 +26,7 @@ namespace AudioServer
 		/// <summary>
 		/// Instantiate a BusCompInputGainFunction.
 		/// </summary>
-		public VectorTable(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, Deployment activeNames)
+		public VectorTable(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
 			: base(zeroValue, -20.0, 20.0, double.NaN, double.NaN, false)
 		{
 			hardware = activeNames;
@@ -56,7 +56,7 @@ namespace AudioServer
 		protected override void UpdateHardware()
 		{
 			// Verbose level, so this appears only when the trace source passes verbose events.
-			Deployment.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
+			BusComp.TraceSource.TraceEvent(TraceEventType.Verbose, 0,
 				"BusCompInputGainFunction: Update Hardware called with value {0}",
 				CurrentRealValue);
 
