@@ -13,7 +13,7 @@ namespace AudioServer
    internal class EmulatorTree : GenericFunction
    {
       private readonly OutlineContext _implementOutlineContext;
-      private readonly IList<ProcessingOrderElement> _storedTreeData;
+      private readonly IReadOnlyList<ProcessingOrderElement> _storedTreeData;
 
       public EmulatorTree( string contextToken, AssignerRegularity notifyLevel, int dispatchOrder, int dispatchDepth, ProcessingOrderValueEventArgs initialValue, OutlineContext implementOutlineContext )
         : base( initialValue, false )
@@ -75,7 +75,7 @@ namespace AudioServer
                // The requested order of known elements is kept, then the missing ones follow in
                // stored order. With stored [A,B,C] and request [C,X], the result is [C,A,B].
                // Duplicates in the request drop out because Intersect returns distinct elements.
-               result = new ProcessingOrderValueEventArgs( reordered.Concat( _storedTreeData.Except( reordered ) ) );
+               result = new ProcessingOrderValueEventArgs( reordered.Concat( _storedTreeData.Except( reordered ) ).ToList() );
             }
          }
          return result;

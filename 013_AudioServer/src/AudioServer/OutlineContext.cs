@@ -86,7 +86,7 @@ namespace AudioServer
 
         private List<Block> pathBlockOrder;
         private static readonly string[] locationFunctionTags = new string[] { "Locn" };
-        private static readonly EnumValueEventArgs<PathProcessingLocation> defaultLocation = new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.Path);
+        private static readonly EnumValueEventArgs<PathProcessingLocation> defaultLocation = EnumValueEventArgs<PathProcessingLocation>.GetEnumValueEventArgs(PathProcessingLocation.Path);
         #endregion
 
         #region Construction
@@ -216,7 +216,7 @@ namespace AudioServer
         /// <summary>
         /// Replaces the orderable elements and reconnects the path in the new order
         /// </summary>
-        public void NavigateVector(IList<ProcessingOrderElement> nameToken)
+        public void NavigateVector(IReadOnlyList<ProcessingOrderElement> nameToken)
         {
             // The new order replaces the list passed at construction; when no orderable elements
             // were given, this list is null and Clear throws.
@@ -373,7 +373,7 @@ namespace AudioServer
                                     BitmapSettings postBlock = processingBlocks[i];
 
                                     int outputSlot;
-                                    if (!preBlock.EditContext(out outputSlot))
+                                    if (!preBlock.EditContext(out outputSlot, 0))
                                     {
                                         nameToken.TraceEvent(TraceEventType.Error, 0, "Failed to get output slot for block {0} in path {1}", preBlock, ownerPath);
                                     }
@@ -467,7 +467,7 @@ namespace AudioServer
                 {
                     if (locFunc.CurrentEnumValue.EnumValue == oldLocation)
                     {
-                        locFunc.SetValue(new EnumValueEventArgs<PathProcessingLocation>(PathProcessingLocation.Path), false);
+                        locFunc.SetValue(EnumValueEventArgs<PathProcessingLocation>.GetEnumValueEventArgs(PathProcessingLocation.Path), false);
                     }
                 }
             }
@@ -498,7 +498,7 @@ namespace AudioServer
                         DialogTree oldHost;
                         if (this.processingHosts.TryGetValue(hostedOldLocation, out oldHost))
                         {
-                            oldHost.IncreasePackage();
+                            oldHost.IncreasePackage(null);
                         }
                         else
                         {
@@ -682,8 +682,8 @@ namespace AudioServer
                 if (processor != null)
                 {
                     processor.InsertDeployment(out blockNum);
-                    processor.EditContext(out outSlot);
-                    bypassed = processor.JoinForm();
+                    processor.EditContext(out outSlot, 0);
+                    bypassed = processor.JoinForm(0);
                 }
                 else
                 {
