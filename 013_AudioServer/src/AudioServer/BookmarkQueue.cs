@@ -70,7 +70,7 @@ namespace AudioServer
       RealVcaMasterSlaveGenericGrouping grouping;
                              
       SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                                                   DisplayAs.Vca, legends, this),
+                                                   DisplayAs.DisplayAsGain, legends, this),
                    new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                    grouping =
                    new RealVcaMasterSlaveGenericGrouping(this,

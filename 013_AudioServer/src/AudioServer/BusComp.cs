@@ -593,7 +593,7 @@ namespace AudioServer
             #region Meter
 
             // The meter is shown as gain reduction.
-            this.m_GroupAwareMeterAssignerFunction = new SolutionList("BusCompMeter", functionName, level, 0, this, null, 0, DisplayAs.GainReductionMeter);
+            this.m_GroupAwareMeterAssignerFunction = new SolutionList("BusCompMeter", functionName, level, 0, this, null, 0, DisplayAs.DisplayAsMeter);
             base.StoreAssignerFunction(m_GroupAwareMeterAssignerFunction, null);
 
             #endregion

@@ -46,7 +46,7 @@ namespace AudioServer
 			// The knob, the snapshot storage and the grouping all act on this function. The
 			// snapshot storage reads activeNames.AutoSection, so activeNames must not be null.
 			SetFunctions(new EnumGenericAssignerFunction<BusCompAttack>(nameToken, syncObjectLength, reasonCount, activeKeywords, StandardLegends.DynAttackLegends
-				, this, DisplayAs.Defined), new SnapshotStorageGenericStorage(this, activeNames.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+				, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, activeNames.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 		private void DeployAssistant()
 		{
@@ -155,7 +155,7 @@ namespace AudioServer
 			// The range is 0 to 100 percent wet, shown as a linear knob. The relative grouping
 			// moves linked members by offsets within this range.
 			SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-				DisplayAs.PercentageWet, StandardLegends.FxMixLegends, this, false, ScaleType.Linear), 
+				DisplayAs.DisplayAsPercent, StandardLegends.FxMixLegends, this, false, ScaleType.Linear), 
 				new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this, null));
 		}

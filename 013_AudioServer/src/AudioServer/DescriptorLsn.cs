@@ -37,7 +37,7 @@ namespace AudioServer
       
       SetFunctions(new RegistryOptions(name, regularity, regular, index,
                                        StandardLegends.MuteLegends, this),
-                   new SnapshotStorageGenericStorage(this, AutoSection.VcaMonoFaderMuteSetup),
+                   new SnapshotStorageGenericStorage(this, AutoSection.Mute),
                    new BoolRelativeMasterSlaveGenericGrouping(this));
 
       if (safe != null)
@@ -107,8 +107,8 @@ namespace AudioServer
 
         // Inhibiting input follow while safe stops linked inputs from changing this mute.
         LinkingBehaviour = safeOn
-                             ? LinkingInhibits.InhibitInputFollow
-                             : LinkingInhibits.None;
+                             ? LinkingInhibits.InhibitRespond
+                             : LinkingInhibits.NoInhibits;
 
         if (safeOn)
         {
@@ -164,7 +164,7 @@ namespace AudioServer
         {
           // With no surface id the fake input is a plain switch Off rather than a ForcePushL.
           SwitchValueEventArgs forcedInput =
-                (surfaceId != null ? new SwitchValueEventArgs(SwitchEventType.ForcePushL, (short)surfaceId) : SwitchValueEventArgs.Off); 
+                (surfaceId != null ? new SwitchValueEventArgs(SwitchEventType.Off, (short)surfaceId) : SwitchValueEventArgs.Off); 
           // Going through the assigner makes the change look like a surface press, so it passes
           // through assigner handling rather than a direct set.
           safeFunction.GenericAssignerFunction.FakeAssignerInput(forcedInput);
@@ -196,7 +196,7 @@ namespace AudioServer
               new SwitchGenericAssignerFunction(name, regularity, regular, index,
                                                 StandardLegends.MuteLegends, this);
       SnapshotStorageGenericStorage storage =
-          new SnapshotStorageGenericStorage(this, AutoSection.VcaMonoFaderMuteSetup);
+          new SnapshotStorageGenericStorage(this, AutoSection.Mute);
 
       GenericGrouping grouping;
       
@@ -255,32 +255,32 @@ namespace AudioServer
     }
 
     private static readonly SwitchGenericAssignerFunction.LedValue normalLedState2 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On1Flash2,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On,
                                                                        LedColourType.Black,
                                                                        LedColourType.Black);
 
     private static readonly SwitchGenericAssignerFunction.LedValue normalLedState1 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On2Flash3,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash,
                                                                        LedColourType.Yellow,
                                                                        LedColourType.Black);
 
     private static readonly SwitchGenericAssignerFunction.LedValue normalLedState3 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On2Flash3,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash,
                                                                        LedColourType.Magenta,
                                                                        LedColourType.Black);
 
     private static readonly SwitchGenericAssignerFunction.LedValue safeLedState1 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On3Flash4,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.FastFlash,
                                                                        LedColourType.Yellow,
                                                                        LedColourType.Black);
 
     private static readonly SwitchGenericAssignerFunction.LedValue safeLedState2 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On2Flash3,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash,
                                                                        LedColourType.Cyan,
                                                                        LedColourType.Black);
 
     private static readonly SwitchGenericAssignerFunction.LedValue safeLedState3 =
-                            new SwitchGenericAssignerFunction.LedValue(LedStatus.On3Flash4,
+                            new SwitchGenericAssignerFunction.LedValue(LedStatus.FastFlash,
                                                                        LedColourType.Magenta,
                                                                        LedColourType.Black);
 
@@ -317,9 +317,9 @@ namespace AudioServer
         {
           // Only presses and forced pushes are handled here; releases and other inputs go to the
           // base handling.
-          if ((switchValue.SwitchValue == SwitchEventType.PushDown) ||
-              (switchValue.SwitchValue == SwitchEventType.ForcePushL) ||
-              (switchValue.SwitchValue == SwitchEventType.ForcePushH))
+          if ((switchValue.SwitchValue == SwitchEventType.Press) ||
+              (switchValue.SwitchValue == SwitchEventType.Off) ||
+              (switchValue.SwitchValue == SwitchEventType.On))
           {
             if (!muteFunction.InSafeMode)
             {
@@ -337,10 +337,10 @@ namespace AudioServer
               {
                 // A forced push sets the mute directly (H mutes, L unmutes); a plain press toggles
                 // it.
-                case SwitchEventType.ForcePushH:
+                case SwitchEventType.On:
                   hwSetValue = BoolValueEventArgs.True;
                   break;
-                case SwitchEventType.ForcePushL:
+                case SwitchEventType.Off:
                   hwSetValue = BoolValueEventArgs.False;
                   break;
                 default:
@@ -485,8 +485,8 @@ namespace AudioServer
       StoreFunction(new LedEventTriggerSwitchGenericFunction($"FaderToZero{suffix}", regularity,
                                                        regular, 0,
                                                        StandardLegends.ZeroGainLegends, ZeroGain,
-                                                       LedStatus.On2Flash3,
-                                                       LedStatus.On1Flash2));
+                                                       LedStatus.Flash,
+                                                       LedStatus.On));
       
       // Sets the initial DSP gain and the low gain and muted flags from the default values.
       ChangeAssistant();

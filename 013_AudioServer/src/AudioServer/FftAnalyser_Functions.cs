@@ -31,9 +31,9 @@ namespace AudioServer
             SetFunctions(
                 // the gain control
                 new KnobGenericAssignerFunction(
-                    name, regularity, regular, index, DisplayAs.Small,
+                    name, regularity, regular, index, DisplayAs.DisplayAsGain,
                     Legends, this, false,              ScaleType.Linear, double.NaN, double.NaN,
-                    increment: 1.0, displayUnits: DisplayUnits.DisplayUnitsUnknown),
+                    travelMultiplier: 1.0, displayUnits: DisplayUnits.DisplayUnitsUnknown),
 
                 new OffsetRealSnapshotStorageGenericStorage (this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this)
@@ -65,14 +65,14 @@ namespace AudioServer
         private const FftAnalyserSpeed DefaultEnum = FftAnalyserSpeed.Slow;
 
         private static readonly EnumValueEventArgs<FftAnalyserSpeed> EnumValueEventArgsDefault =
-            new EnumValueEventArgs<FftAnalyserSpeed>(DefaultEnum);
+            EnumValueEventArgs<FftAnalyserSpeed>.GetEnumValueEventArgs(DefaultEnum);
 
         public FftAnalyserSpeedFunction(string name, AssignerRegularity regularity, int regular, int index, FftAnalyserBlock owner)
             : base(EnumValueEventArgsDefault, null, false)
         {
             m_owner = owner;
             SetFunctions(
-                new EnumGenericAssignerFunction<FftAnalyserSpeed>(name, regularity, regular, index, StandardLegends.SpeedLegends, this, DisplayAs.InvertingCornerNavigationMeter),
+                new EnumGenericAssignerFunction<FftAnalyserSpeed>(name, regularity, regular, index, StandardLegends.SpeedLegends, this, DisplayAs.DisplayAsSpeed),
                 new SnapshotStorageGenericStorage(this, owner.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -236,7 +236,7 @@ namespace AudioServer
     class FftAnalyserMasterGraphFunction : RegistryTree
     {
         public FftAnalyserMasterGraphFunction(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings owner)
-            : base(name, regularity, regular, index, owner, 0, DisplayAs.Graph)
+            : base(name, regularity, regular, index, owner, 0, DisplayAs.DisplayAsGraph)
         {
             // Only a master block listens for group changes. Slave blocks receive graph data
             // pushed from their master instead.
@@ -282,7 +282,7 @@ namespace AudioServer
                 // Every slave's master graph is given the same PrepareData instance, so all of
                 // them display the master's graph.
                 slave.MasterGraphAssignerFunction.PrepareData = PrepareData;
-                slave.MasterGraphAssignerFunction.PrepareAllControls(AssignableFunction.PrepareDisplayAction.Update);
+                slave.MasterGraphAssignerFunction.PrepareAllControls(AssignableFunction.PrepareDisplayAction.CallDisplay);
             }
         }
     }
@@ -307,9 +307,9 @@ namespace AudioServer
         public LockableMuteFunction(string name, AssignerRegularity regularity, int regular, int index, BoolValueEventArgs defaultValue, DirectoryInvoker owner)
             : base(defaultValue, false)
         {
-            WindowSet switchFunction;
+            SwitchGenericAssignerFunction switchFunction;
             SetFunctions(
-                switchFunction = new WindowSet(name, regularity, regular, index, StandardLegends.MuteLegends, this),
+                switchFunction = new SwitchGenericAssignerFunction(name, regularity, regular, index, StandardLegends.MuteLegends, this),
                 new SnapshotStorageGenericStorage(this, AutoSection.Mute),
                 new BoolRelativeMasterSlaveGenericGrouping(this));
             switchFunction.SetLedStates(FirstLedState, null, ThirdLedState);

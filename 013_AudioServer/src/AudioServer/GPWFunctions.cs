@@ -27,7 +27,7 @@ namespace AudioServer
         {
             containerHandle = activeNames;
 
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.IntegerValueOnlyEditField, StandardLegends.DynThresholdLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsInt, StandardLegends.DynThresholdLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -61,7 +61,7 @@ namespace AudioServer
             currentPath = activeNames;
 
             // The knob uses a logarithmic scale to fit the frequency range.
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.SliderPlusValue, nextUri, this, false, ScaleType.Logarithmic),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, nextUri, this, false, ScaleType.Logarithmic),
                 new FactorRealSnapshotStorageGenericStorage(this, currentPath.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this));
         }
@@ -430,7 +430,7 @@ namespace AudioServer
         private static readonly string[] nextUri = new string[] { "All", "All In" };
         public ImageType(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssignerRegularity activeNames, StubFactory colorEnabled, LedColourType reasonInstance = default(LedColourType))
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, nextUri,
-            DisplayAs.OffOn, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, reasonInstance)
+            DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, reasonInstance)
         { }
 
         protected override void IncreaseStream(AspectLayout nameToken, ValueEventArgs reasonCount)
@@ -438,7 +438,7 @@ namespace AudioServer
             var e = reasonCount as SwitchValueEventArgs;
             if (e != null)
             {
-                bool q = e.SwitchValue == SwitchEventType.High;
+                bool q = e.SwitchValue == SwitchEventType.On;
 
                 // Sends to the displays only on a change of switch state, so repeated High or Low
                 // inputs do not resend the LED value.
@@ -463,7 +463,7 @@ namespace AudioServer
         private static readonly string[] nextUri = new string[] { "All", "All to", "All Gains to" };
         public GroupAttribute(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssignerRegularity activeNames, StubFactory colorEnabled, LedColourType reasonInstance = default(LedColourType))
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, nextUri,
-            DisplayAs.IntegerValueOnlyEditField, null, InputValidity.InputValid, OutputValidity.OutputInvalid, reasonInstance)
+            DisplayAs.DisplayAsInt, null, InputValidity.InputValid, OutputValidity.OutputInvalid, reasonInstance)
         { }
 
         protected override void IncreaseStream(AspectLayout nameToken, ValueEventArgs reasonCount)

@@ -32,7 +32,7 @@ namespace AudioServer
 			hardware = activeNames;
 			// Set before SetFunctions so the hardware reference exists before the knob, snapshot
 			// storage and grouping are attached.
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Real, 
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, 
 				StandardLegends.FxInputGainLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
