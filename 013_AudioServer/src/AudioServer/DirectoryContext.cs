@@ -90,7 +90,7 @@ namespace AudioServer
                 mainPath = syncObjectLength as SelectionResolver;
             }
 
-            if(syncObjectLength.GetProcessingBlock(ProcessingBlockType.Pan) is PanProcessingBlock pan)
+            if(syncObjectLength.GetProcessingBlock(ProcessingBlockType.PanBlock) is PanProcessingBlock pan)
             {
                 mainPan = pan.PanSection;
             }
@@ -234,7 +234,7 @@ namespace AudioServer
                 ((MenuItemEventArgs)ListAssembly).FormatComponentChangedEvent += ChangeToolbar;
             }
 
-            faderBlock = syncObjectLength.GetProcessingBlock(ProcessingBlockType.Fader) as DirectoryInvoker;
+            faderBlock = syncObjectLength.GetProcessingBlock(ProcessingBlockType.FaderBlock) as DirectoryInvoker;
             if(faderBlock != null)
             {
                 // Fader events are only subscribed when some bus needs them, so blocks without
@@ -301,7 +301,7 @@ namespace AudioServer
 
         private static LedColourType IncreaseControl(AssignerRegularity nameToken)
         {
-            return DictionaryHelperFunctions.TryGetValueOrDefault((IReadOnlyDictionary<AssignerRegularity, LedColourType>)ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NotSet);
+            return DictionaryHelperFunctions.TryGetValueOrDefault(ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NotSet);
         }
 
         /// <summary>

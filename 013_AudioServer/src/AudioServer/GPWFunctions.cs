@@ -133,7 +133,7 @@ namespace AudioServer
                 AssignerRegularity q = o.DestMasterRegularity;
                 // An option without its own AutoSection uses the block's AutoSection.
                 AutoSection @as = o.AutoSection ?? AutoSection;
-                LedColourType by = DictionaryHelperFunctions.TryGetValueOrDefault((IReadOnlyDictionary<AssignerRegularity, LedColourType>)ColourConstants.MasterRegularityDefaultColours, q, default(LedColourType));
+                LedColourType by = DictionaryHelperFunctions.TryGetValueOrDefault(ColourConstants.MasterRegularityDefaultColours, q, default(LedColourType));
 
                 var di = new Dictionary<int, DatabaseLayout>();
 
@@ -357,14 +357,14 @@ namespace AudioServer
 
             // Subscribes before the first manual call, so no later format change is missed.
             idHandle.UpdateWindow.FormatChangedEvent += ReduceGroup;
-            ReduceGroup(FormatChangeType.PortCreated);
+            ReduceGroup(FormatChangeType.Init);
         }
 
         private void ReduceGroup(FormatChangeType nameToken)
         {
             // Only a real format change resets values and reloads snapshots; the PortCreated call
             // from DisposePackage skips this block and only refreshes validity.
-            if (nameToken == FormatChangeType.FormatChanged)
+            if (nameToken == FormatChangeType.SetFormat)
             {
                 if (idHandle.UpdateWindow.InUse && parentData.ParentPath.InUse)
                 {

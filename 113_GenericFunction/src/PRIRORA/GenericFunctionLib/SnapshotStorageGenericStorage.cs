@@ -40,6 +40,12 @@ namespace PRIRORA.GenericFunctionLib
         protected bool m_somethingToFire;
 
         private ISnapshotFilter storeFilter;
+
+        /// <summary>
+        /// Set while the function's storage is suspended (a mute in safe): snapshots then do not record its value.
+        /// </summary>
+        private bool m_storageSuspended;
+
         private ISnapshotFilter recallFilter;
         private SnapshotFilterArgs filterArgs;
 
@@ -274,6 +280,11 @@ namespace PRIRORA.GenericFunctionLib
 
         public void StoreInSnapshot(ISnapshot snapShot, StoreMode storeMode, ISnapshotFilter filter)
         {
+            if (m_storageSuspended)
+            {
+                return;
+            }
+
             // StoreNewAll stores every function; the other modes only those the filter lets store.
             if (storeMode != StoreMode.StoreNewAll && !StoreAllowed(filter))
             {
@@ -320,6 +331,14 @@ namespace PRIRORA.GenericFunctionLib
                 }
                 break;
             }
+        }
+
+        /// <summary>
+        /// Suspends or resumes storing the function's value in snapshots (the fader mute while it is safe).
+        /// </summary>
+        public void SetSuspendStorage(bool suspend)
+        {
+            m_storageSuspended = suspend;
         }
 
         /// <summary>
