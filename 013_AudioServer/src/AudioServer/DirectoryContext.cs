@@ -24,7 +24,7 @@ namespace AudioServer
         /// Used when the bus type has no entry in colorEnabled. Its first element becomes the
         /// initial feed point, so any array used here must be non-empty.
         /// </summary>
-        private static readonly BusFeedPoint[] AvailableFeedSources = {BusFeedPoint.Out};
+        private static readonly BusFeedPoint[] AvailableFeedSources = {BusFeedPoint.PostAll};
         /// <summary>
         /// These two values are in dB, since ReplaceStub passes gain values through DBToGain. 0.0
         /// dB gives a linear gain of 1.0, which is unity.
@@ -129,7 +129,7 @@ namespace AudioServer
 
                 var toolbox = options.AutoSection ?? base.AutoSection;
                 // feedArray[0] on the next line throws if the configured array is empty.
-                var feedArray = colorEnabled.TryGetValueOrDefault(destMasterRegularity, AvailableFeedSources);
+                var feedArray = colorEnabled.TryGetValue(destMasterRegularity, out BusFeedPoint[] configuredFeeds) ? configuredFeeds : AvailableFeedSources;
                 var feed = feedArray[0];
 
                 var ledColourType = IncreaseControl(destMasterRegularity);
@@ -928,7 +928,7 @@ namespace AudioServer
                 private set => autoSection = value;
             }
 
-            FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.Updatable;
+            FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.BusRouting;
 
             public DeploymentScope BusFeed
             {
