@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.PathLib.Path;
+using static PRIRORA.AudioServer.PathLib.Path;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlocks.BusSettings;
 using PRIRORA.DisplayUtils;
@@ -24,7 +24,7 @@ namespace AudioServer
         /// Used when the bus type has no entry in colorEnabled. Its first element becomes the
         /// initial feed point, so any array used here must be non-empty.
         /// </summary>
-        private static readonly BusFeedPoint[] AvailableFeedSources = {BusFeedPoint.Out};
+        private static readonly BusFeedPoint[] AvailableFeedSources = {BusFeedPoint.PostAll};
         /// <summary>
         /// These two values are in dB, since ReplaceStub passes gain values through DBToGain. 0.0
         /// dB gives a linear gain of 1.0, which is unity.
@@ -90,7 +90,7 @@ namespace AudioServer
                 mainPath = syncObjectLength as SelectionResolver;
             }
 
-            if(syncObjectLength.GetProcessingBlock(ProcessingBlockType.Pan) is PanProcessingBlock pan)
+            if(syncObjectLength.GetProcessingBlock(ProcessingBlockType.PanBlock) is PanProcessingBlock pan)
             {
                 mainPan = pan.PanSection;
             }
@@ -129,7 +129,7 @@ namespace AudioServer
 
                 var toolbox = options.AutoSection ?? base.AutoSection;
                 // feedArray[0] on the next line throws if the configured array is empty.
-                var feedArray = colorEnabled.TryGetValueOrDefault(destMasterRegularity, AvailableFeedSources);
+                var feedArray = colorEnabled.TryGetValue(destMasterRegularity, out BusFeedPoint[] configuredFeeds) ? configuredFeeds : AvailableFeedSources;
                 var feed = feedArray[0];
 
                 var ledColourType = IncreaseControl(destMasterRegularity);
@@ -234,7 +234,7 @@ namespace AudioServer
                 ((MenuItemEventArgs)ListAssembly).FormatComponentChangedEvent += ChangeToolbar;
             }
 
-            faderBlock = syncObjectLength.GetProcessingBlock(ProcessingBlockType.Fader) as DirectoryInvoker;
+            faderBlock = syncObjectLength.GetProcessingBlock(ProcessingBlockType.FaderBlock) as DirectoryInvoker;
             if(faderBlock != null)
             {
                 // Fader events are only subscribed when some bus needs them, so blocks without
@@ -301,7 +301,7 @@ namespace AudioServer
 
         private static LedColourType IncreaseControl(AssignerRegularity nameToken)
         {
-            return DictionaryHelperFunctions.TryGetValueOrDefault((IReadOnlyDictionary<AssignerRegularity, LedColourType>)ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NoColour);
+            return DictionaryHelperFunctions.TryGetValueOrDefault(ColourConstants.MasterRegularityDefaultColours, nameToken, LedColourType.NotSet);
         }
 
         /// <summary>
@@ -928,7 +928,7 @@ namespace AudioServer
                 private set => autoSection = value;
             }
 
-            FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.Updatable;
+            FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.BusRouting;
 
             public DeploymentScope BusFeed
             {
