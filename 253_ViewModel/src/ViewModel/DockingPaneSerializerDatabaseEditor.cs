@@ -5,13 +5,13 @@ using System.Linq;
 using PRIRORA.UIFramework;
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;
 
-    internal sealed class DockingPaneSerializerDatabaseEditor : PathSettingsDatabaseEditor
+    internal sealed class AddInMenuList : PathSettingsDatabaseEditor
     {
         private readonly object colorLength = new object();
 
         private MenuListNode parentPath;
 
-        public DockingPaneSerializerDatabaseEditor()
+        public AddInMenuList()
         {
         }
 
@@ -48,10 +48,10 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                 SoftKeyFunctionMenuItem push = new SoftKeyFunctionMenuItem(
                     "Error Status",
                     "StatusBarListenerOutput",
-                    AssignerRegularity.ShowFile,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
-                    AssignerFunctionLocation.All,
+                    AssignerFunctionLocation.AudioServer,
                     false,
                     null,
                     null,
@@ -66,10 +66,10 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                     SoftKeyFunctionMenuItem api = new SoftKeyFunctionMenuItem(
                         "T-Engine 1 - PSU A",
                         "MainDspMainPsuOutput",
-                        AssignerRegularity.ShowFile,
+                        AssignerRegularity.PerConsole,
                         0,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         null,
                         null,
@@ -79,10 +79,10 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                     SoftKeyFunctionMenuItem item = new SoftKeyFunctionMenuItem(
                         "T-Engine 1 - PSU B",
                         "MainDspBackupPsuOutput",
-                        AssignerRegularity.ShowFile,
+                        AssignerRegularity.PerConsole,
                         0,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         null,
                         null,
@@ -92,10 +92,10 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                     SoftKeyFunctionMenuItem software = new SoftKeyFunctionMenuItem(
                         "T-Engine 2 - PSU A",
                         "BackupDspMainPsuOutput",
-                        AssignerRegularity.ShowFile,
+                        AssignerRegularity.PerConsole,
                         0,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         null,
                         null,
@@ -105,10 +105,10 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                     SoftKeyFunctionMenuItem single = new SoftKeyFunctionMenuItem(
                         "T-Engine 2 - PSU B",
                         "BackupDspBackupPsuOutput",
-                        AssignerRegularity.ShowFile,
+                        AssignerRegularity.PerConsole,
                         0,
                         0,
-                        AssignerFunctionLocation.All,
+                        AssignerFunctionLocation.AudioServer,
                         false,
                         null,
                         null,

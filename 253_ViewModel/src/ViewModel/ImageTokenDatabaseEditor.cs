@@ -8,12 +8,12 @@ namespace ViewModel
     /// Builds the screen-page navigation menu offered as soft-key functions; every entry is a
     /// single-instance screen-page item with no monitor or index.
     /// </summary>
-    internal class ImageTokenDatabaseEditor : PathSettingsDatabaseEditor
+    internal class FocusMenuList : PathSettingsDatabaseEditor
     {
         private MenuListNode menuSelectBranch;
         private readonly object syncRoot = new object();
 
-        public ImageTokenDatabaseEditor()
+        public FocusMenuList()
         {
         }
 
@@ -47,7 +47,7 @@ namespace ViewModel
             // The root is assigned before children are added; the getter only runs this while
             // holding the lock, so no other reader sees it early.
             menuSelectBranch = IncreaseAssembly("Menu Select");
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View", "ScreenPageMenuRootItemChannelView", AssignerRegularity.Only_1, 0, 0, AssignerFunctionLocation.ScreenPage, false,
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View", "ScreenPageMenuRootItemChannelView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false,
                     null, null, null)));
 
             var setup = IncreaseAssembly("Setup");
@@ -57,53 +57,53 @@ namespace ViewModel
             // ahead of the configuration items added below.
             var options = IncreaseAssembly("Options");
             setup.AddChild(options);
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Console", "ScreenPageFullSetupOptionsItemConsole", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("System", "ScreenPageFullSetupOptionsItemSystem", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Surface", "ScreenPageFullSetupOptionsItemSurface", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("User", "ScreenPageFullSetupOptionsItemUser", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Remote", "ScreenPageFullSetupOptionsItemRemote", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Network", "ScreenPageFullSetupOptionsItemNetwork", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Console", "ScreenPageFullSetupOptionsItemConsole", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("System", "ScreenPageFullSetupOptionsItemSystem", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Surface", "ScreenPageFullSetupOptionsItemSurface", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("User", "ScreenPageFullSetupOptionsItemUser", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Remote", "ScreenPageFullSetupOptionsItemRemote", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            options.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Network", "ScreenPageFullSetupOptionsItemNetwork", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
 
-            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Console Configuration", "ScreenPageFullSetupItemConsoleConfiguration", AssignerRegularity.Only_1, 0,
-                0, AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Layer Manager", "ScreenPageFullSetupItemLayerManager", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("I/O", "ScreenPageFullSetupItemIO", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("XY Routing", "ScreenPageFullSetupItemMelleNor", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Talkback Groups", "ScreenPageFullSetupItemTalkbackGroups", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
+            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Console Configuration", "ScreenPageFullSetupItemConsoleConfiguration", AssignerRegularity.PerConsole, 0,
+                0, AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Layer Manager", "ScreenPageFullSetupItemLayerManager", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("I/O", "ScreenPageFullSetupItemIO", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("XY Routing", "ScreenPageFullSetupItemMelleNor", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            setup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Talkback Groups", "ScreenPageFullSetupItemTalkbackGroups", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
 
             // File Manager is attached as the last child of Setup, after the five direct Setup
             // items.
             var fileManager = IncreaseAssembly("File Manager");
             setup.AddChild(fileManager);
-            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Showfiles", "ScreenPageFullSetupFileManagerItemShowfiles", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Patch Manager", "ScreenPageFullSetupFileManagerItemPatchManager", AssignerRegularity.Only_1, 0,
-                0, AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Presets", "ScreenPageFullSetupFileManagerItemPresets", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
+            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Showfiles", "ScreenPageFullSetupFileManagerItemShowfiles", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Patch Manager", "ScreenPageFullSetupFileManagerItemPatchManager", AssignerRegularity.PerConsole, 0,
+                0, AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            fileManager.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Presets", "ScreenPageFullSetupFileManagerItemPresets", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
 
             // These root items come after Setup, so the root reads Channel View, Setup, then
             // Automation through Screen Query.
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", "ScreenPageMenuRootItemAutomation", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", "ScreenPageMenuRootItemOverview", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Effects", "ScreenPageMenuRootItemEffects", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Matrix", "ScreenPageMenuRootItemMatrix", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
-            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Query", "ScreenPageMenuRootItemScreenQuery", AssignerRegularity.Only_1, 0, 0,
-                AssignerFunctionLocation.ScreenPage, false, null, null, null)));
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", "ScreenPageMenuRootItemAutomation", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", "ScreenPageMenuRootItemOverview", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Effects", "ScreenPageMenuRootItemEffects", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Matrix", "ScreenPageMenuRootItemMatrix", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
+            menuSelectBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Query", "ScreenPageMenuRootItemScreenQuery", AssignerRegularity.PerConsole, 0, 0,
+                AssignerFunctionLocation.FrontPanel, false, null, null, null)));
         }
     }
 }
