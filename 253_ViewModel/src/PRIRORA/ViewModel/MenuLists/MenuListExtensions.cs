@@ -40,7 +40,7 @@ namespace PRIRORA.ViewModel.MenuLists
             {
                 // The new top keeps the original display string so that the visible menu title
                 // does not change.
-                var betterMenu = global::ViewModel.MenuBuilder.CreateFolder(node.DisplayString);
+                var betterMenu = global::ViewModel.PathSettingsDatabaseEditor.IncreaseAssembly(node.DisplayString);
                 MenuListNode child = null;
                 int count = 0;
                 int subCount = 0;
@@ -48,7 +48,7 @@ namespace PRIRORA.ViewModel.MenuLists
                 {
                     if (child == null)
                     {
-                        child = global::ViewModel.MenuBuilder.CreateFolder("Folder");
+                        child = global::ViewModel.PathSettingsDatabaseEditor.IncreaseAssembly("Folder");
                         subCount = 0;
                         betterMenu.AddChild(child);
                     }
@@ -238,7 +238,7 @@ namespace PRIRORA.ViewModel.MenuLists
                     // A null target selects the first item whose regularity is None, such as the
                     // NoneItem placeholder.
                     if (targetFunction == null &&
-                        functionNode.Item.Regularity == AssignerRegularity.None)
+                        functionNode.Item.Regularity == AssignerRegularity.NotSet)
                     {
                         return true;
                     }

@@ -7,17 +7,17 @@ namespace PRIRORA.ViewModel.PathAssignmentMenu
     /// Menu node that carries the destination item it shows, using the item's display name as its
     /// label.
     /// </summary>
-    public class PathAssignmentDestMenuListNode : MenuListNode
+    public class PathAssignmentMenuListNode : MenuListNode
     {
-        readonly PathAssignmentDestMenuItem menuItem;
+        readonly PathAssignmentMenuItem menuItem;
 
-        public PathAssignmentDestMenuListNode(PathAssignmentDestMenuItem item)
+        public PathAssignmentMenuListNode(PathAssignmentMenuItem item)
             : base(item.DisplayName, "")
         {
             menuItem = item;
         }
 
-        public PathAssignmentDestMenuItem Item
+        public PathAssignmentMenuItem Item
         {
             get { return menuItem; }
         }
