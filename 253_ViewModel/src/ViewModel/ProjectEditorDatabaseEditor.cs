@@ -10,9 +10,9 @@ namespace ViewModel
     /// <summary>
     /// Holds menu items for the event select menu. Notifies interested objects (through event) when the menu items are refreshed.
     /// </summary>
-    internal class ProjectEditorDatabaseEditor : PathSettingsDatabaseEditor
+    internal class CueRecallMenuList : PathSettingsDatabaseEditor
     {
-        private readonly CommandManagerDatabaseEditor labelTracker;
+        private readonly DockingPaneTreeActivityService labelTracker;
         private MenuListNode eventSelectNode;
         private readonly object syncRoot = new object();
 
@@ -28,7 +28,7 @@ namespace ViewModel
                 {
                     if (eventSelectNode == null)
                     {
-                        BatchBuildLine();
+                        CloseMenu();
                     }
                     return eventSelectNode;
                 }
@@ -36,12 +36,12 @@ namespace ViewModel
         }
 
         // Constructor.
-        public ProjectEditorDatabaseEditor()
+        public CueRecallMenuList()
         {
-            labelTracker = new CommandManagerDatabaseEditor();
+            labelTracker = new DockingPaneTreeActivityService();
             // A label change drops the cached tree so the next read builds it again from the new
             // labels.
-            labelTracker.timerHandle += OnLabelsChanged;
+            labelTracker.logCount += OnLabelsChanged;
         }
 
         private void OnLabelsChanged(object sender, EventArgs e)
@@ -51,13 +51,13 @@ namespace ViewModel
             OnMenuItemsRefreshed();
         }
 
-        public void RegisterEmulator()
+        public void SetupMenu()
         {
             // This throws InvalidOperationException if called a second time.
-            labelTracker.InsertXmlFile();
+            labelTracker.LoadActivity();
         }
 
-        public void BatchBuildLine()
+        public void CloseMenu()
         {
             Dictionary<int, string> eventInfoMapping = labelTracker.AllLabels;
             // When there are no labels nothing is built, and eventSelectNode stays as it was.
@@ -84,8 +84,8 @@ namespace ViewModel
 
                     if (!bWasFound)
                     {
-                        var childItem = new SoftKeyFunctionMenuItem(pair.Value, "TriggerEvent", AssignerRegularity.Event,
-                                                                    pair.Key, 0, AssignerFunctionLocation.Event, false,
+                        var childItem = new SoftKeyFunctionMenuItem(pair.Value, "TriggerEvent", AssignerRegularity.PerEvent,
+                                                                    pair.Key, 0, AssignerFunctionLocation.AudioServer, false,
                                                                     pair.Value, null, null);
                         eventSelectNode.AddChild(new FunctionMenuListNode(childItem));
                     }
@@ -96,11 +96,11 @@ namespace ViewModel
             }
         }
 
-        public event EventHandler addressAvailable;
+        public event EventHandler MenuChanged;
 
         private void OnMenuItemsRefreshed()
         {
-            EventHandler handler = addressAvailable;
+            EventHandler handler = MenuChanged;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
