@@ -7,18 +7,19 @@ namespace ViewModel
 
 	using PRIRORA.NetworkTypes;
 
-	using PRIRORA.Assigner;
+	using PRIRORA.AssignerLib;
 	using PRIRORA.DisplayUtils;
 	using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 	using PRIRORA.UIConfig;
 	using PRIRORA.ViewModel.MenuLists;
 	using PRIRORA.UIFramework;
+	using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 
 	/// <summary>
 	/// Builds the per-path soft-key menus: tone/ident/talkback, A/B input select, talkback switch
 	/// and path select, filtered by the console's enabled options.
 	/// </summary>
-	internal sealed class MemoryQueueDatabaseEditor : PathSettingsDatabaseEditor
+	internal sealed class ComponentRoutingMenuList : PathSettingsDatabaseEditor
 	{
 		/// <summary>
 		/// Passed to FragmentNodeItems with the visible display numbers, so a path-type node is
@@ -33,42 +34,42 @@ namespace ViewModel
 		/// Lists are fixed once per process from Options, so options are read here only and later
 		/// changes are not picked up.
 		/// </summary>
-		static MemoryQueueDatabaseEditor()
+		static ComponentRoutingMenuList()
 		{
 			var presets = new List<AssignerRegularity>
 							  {
-								  AssignerRegularity.Mon
+								  AssignerRegularity.PerChan
 							  };
 			if (Options.Options.HasDryPaths)
 			{
-				presets.Add(AssignerRegularity.MonJapan);
+				presets.Add(AssignerRegularity.PerDryChan);
 			}
 
 			var globals = new List<AssignerRegularity>
 							  {
-								  AssignerRegularity.Solo
+								  AssignerRegularity.PerSoloBus
 							  };
 			if (Options.Options.HasDryPaths)
 			{
-				globals.Add(AssignerRegularity.SoloIsolate);
+				globals.Add(AssignerRegularity.PerDryStem);
 			}
 
 			var options = new List<AssignerRegularity>
 							  {
-								  AssignerRegularity.Talkback
+								  AssignerRegularity.PerTalkbackChan
 							  };
 			if (Options.Options.HasDryPaths)
 			{
-				options.Add(AssignerRegularity.TalkbackJapan);
+				options.Add(AssignerRegularity.PerDryAux);
 			}
 
 			var timeouts = new List<AssignerRegularity>
 							   {
-								   AssignerRegularity.Ident
+								   AssignerRegularity.PerIdentBus
 							   };
 			if (Options.Options.HasDryPaths)
 			{
-				timeouts.Add(AssignerRegularity.IdentJapan);
+				timeouts.Add(AssignerRegularity.PerDryMaster);
 			}
 
 			// Order sets menu order: monitor, solo, talkback and ident regularities first, then
@@ -79,23 +80,23 @@ namespace ViewModel
 			allHandlers.AddRange(timeouts);
 			if (Options.Options.HasMatrices) 
 			{
-				allHandlers.Add(AssignerRegularity.MatrixRouting);
+				allHandlers.Add(AssignerRegularity.PerMatrixChan);
 			}
 			if (Options.Options.HasTalkbackPaths) 
 			{
-				allHandlers.Add(AssignerRegularity.TalkbackPath);
+				allHandlers.Add(AssignerRegularity.PerTalkbackChan);
 			}
 			if (Options.Options.HasSoloBussesAndChans)
 			{
-				allHandlers.Add(AssignerRegularity.SoloBus);
+				allHandlers.Add(AssignerRegularity.PerSoloBus);
 			}
 			if (Options.Options.HasTrackBusPaths) 
 			{
-				allHandlers.Add(AssignerRegularity.TrackingBus);
+				allHandlers.Add(AssignerRegularity.PerTrackBus);
 			}
 			if (Options.Options.HasMixMinusPaths)
 			{
-				allHandlers.Add(AssignerRegularity.MixMinus);
+				allHandlers.Add(AssignerRegularity.PerMixMinus);
 			}
 
 			parentCaption = allHandlers.ToArray();
@@ -106,11 +107,11 @@ namespace ViewModel
 
 		private readonly object colorLength = new object();
 
-		public MemoryQueueDatabaseEditor()
+		public ComponentRoutingMenuList()
 		{
 		}
 
-		public void RegisterEmulator()
+		public void SetupMenu()
 		{
 			// Union removes duplicates, since presets and talkback regularities appear in both
 			// arrays.
@@ -129,7 +130,7 @@ namespace ViewModel
 		/// Live consoles get three sub-menus; other consoles put tone/ident/talkback groups
 		/// straight under the root, and path select is then never added.
 		/// </summary>
-		public MenuListNode DisableForm()
+		public MenuListNode GetFrontPanelSoftKeyBranch()
 		{
 			var stemAssociations = IncreaseAssembly("Path Functions");
 
@@ -239,13 +240,13 @@ namespace ViewModel
 			{
 				var combinationGroup = IncreaseAssembly(namesInstance);
 
-				var talkbackItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Talkback", "Momentary.Talkback", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var talkbackItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Talkback", "Momentary.Talkback", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(talkbackItem));
 
-				var identItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Ident", "Ident", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var identItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Ident", "Ident", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(identItem));
 
-				var toneItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Tone", "Tone", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var toneItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Tone", "Tone", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(toneItem));
 
 				outputID.AddChild(combinationGroup);
@@ -269,13 +270,13 @@ namespace ViewModel
 			{
 				var combinationGroup = IncreaseAssembly(namesInstance);
 
-				var inputAItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input A", "PressHold.SourceAIn", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var inputAItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input A", "PressHold.SourceAIn", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(inputAItem));
 
-				var inputBItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B", "PressHold.SourceBIn", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var inputBItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B", "PressHold.SourceBIn", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(inputBItem));
 
-				var inputBToggleItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B Toggle", "PressHold.SourceBInToggle", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, null);
+				var inputBToggleItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem("Input B Toggle", "PressHold.SourceBInToggle", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, null);
 				combinationGroup.AddChild(new FunctionMenuListNode(inputBToggleItem));
 
 				outputID.AddChild(combinationGroup);
@@ -296,7 +297,7 @@ namespace ViewModel
 
 			if (outputID != null)
 			{
-				var inputAItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem(namesInstance, "MomentaryTalkbackSwitch", firstLog, timerHandle, 0, AssignerFunctionLocation.CrewComm, true, namesInstance, null, "TB IN");
+				var inputAItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem(namesInstance, "MomentaryTalkbackSwitch", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, "TB IN");
 				outputID.AddChild(new FunctionMenuListNode(inputAItem));
 			}
 
@@ -310,7 +311,7 @@ namespace ViewModel
 		{
 			if (outputID != null)
 			{
-				var combinationGroup = new MiscAssignerArgs.SoftKeyFunctionMenuItem(namesInstance, "Follow.IsMasterSelectedPath", firstLog, timerHandle, 0, AssignerFunctionLocation.PathSelect, true, namesInstance, null, "Select");
+				var combinationGroup = new MiscAssignerArgs.SoftKeyFunctionMenuItem(namesInstance, "Follow.IsMasterSelectedPath", firstLog, timerHandle, 0, AssignerFunctionLocation.AudioServer, true, namesInstance, null, "Select");
 				outputID.AddChild(new FunctionMenuListNode(combinationGroup));
 			}
 
