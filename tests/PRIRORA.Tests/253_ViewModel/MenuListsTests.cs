@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MiscAssignerArgs;
+using PRIRORA.UIFramework;
+using PRIRORA.ViewModel.MenuLists;
+using Xunit;
+
+namespace PRIRORA.Tests.ViewModel
+{
+    /// <summary>
+    /// 253's menu lists (issue 84): the lists the menu lists manager places in the soft key and
+    /// event source menus build their menus, and long menus are split into folders.
+    /// </summary>
+    public class MenuListsTests
+    {
+        private static MenuListNode Branch(string listName, string branchName)
+        {
+            var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel." + listName, true);
+            var list = Activator.CreateInstance(type, true);
+            return (MenuListNode)type.GetProperty(branchName).GetValue(list);
+        }
+
+        [Fact]
+        public void FocusMenuListBuildsTheMenuSelectBranch()
+        {
+            var branch = Branch("FocusMenuList", "MenuSelectBranch");
+
+            Assert.Equal("Menu Select", branch.DisplayString);
+            var channelView = Assert.IsType<FunctionMenuListNode>(branch.ReadOnlyChildren[0]);
+            Assert.Equal("ScreenPageMenuRootItemChannelView", channelView.Item.Name);
+            Assert.Equal(AssignerFunctionLocation.FrontPanel, channelView.Item.Location);
+            Assert.Contains(branch.ReadOnlyChildren, n => n.DisplayString == "Setup" && n.HasSubMenu);
+        }
+
+        [Fact]
+        public void AddInMenuListBuildsTheStatusMessagesBranch()
+        {
+            var branch = Branch("AddInMenuList", "StatusFunctionsBranch");
+
+            Assert.Equal("Status Messages", branch.DisplayString);
+            var errorStatus = Assert.IsType<FunctionMenuListNode>(branch.ReadOnlyChildren[0]);
+            Assert.Equal("StatusBarListenerOutput", errorStatus.Item.Name);
+            Assert.Equal("Error Status Bar Message", errorStatus.Item.DisplayNameWithContext);
+        }
+
+        [Fact]
+        public void FragmentNodeItemsSplitsALongMenuIntoFolders()
+        {
+            var node = new MenuListNode("Events");
+            for (int i = 1; i <= 30; i++)
+            {
+                node.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("E" + i, "TriggerEvent", AssignerRegularity.PerEvent, i, 0, AssignerFunctionLocation.AudioServer, false)));
+            }
+
+            var split = node.FragmentNodeItems(null, 12);
+
+            Assert.Equal("Events", split.DisplayString);
+            Assert.Equal(new[] { 12, 12, 6 }, split.ReadOnlyChildren.Select(f => f.ReadOnlyChildren.Count).ToArray());
+            Assert.Equal("E13", split.ReadOnlyChildren[1].ReadOnlyChildren[0].DisplayString);
+        }
+    }
+}
