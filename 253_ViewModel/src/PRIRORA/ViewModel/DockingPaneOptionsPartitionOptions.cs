@@ -9,7 +9,7 @@ using Options;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UIFramework;
-using PRIRORA.ViewModel.Lists;
+using ViewModel;
 using PRIRORA.ViewModel.MenuLists;
 
 namespace PRIRORA.ViewModel
@@ -18,7 +18,7 @@ namespace PRIRORA.ViewModel
     /// Builds per-path "Fader Gain" menus for each path type that is enabled, split into pages of
     /// valuesPosition entries.
     /// </summary>
-    internal sealed class DockingPaneOptionsPartitionOptions : FileAttributePartitionOptions
+    internal sealed class PathFaderMenuList : FileAttributePartitionOptions
     {
         public const int valuesPosition = 12;
         private Dictionary<AssignerRegularity, MenuListNode> dataEnabled = new Dictionary<AssignerRegularity, MenuListNode>();
@@ -28,67 +28,67 @@ namespace PRIRORA.ViewModel
         /// Decides once per process which path types are offered, based on the option flags at type
         /// initialisation. Bus is always added and always last.
         /// </summary>
-        static DockingPaneOptionsPartitionOptions()
+        static PathFaderMenuList()
         {
             List<AssignerRegularity> list;
             if (!Options.Options.HasDryPaths)
             {
                 List<AssignerRegularity> obj = new List<AssignerRegularity>();
-                obj.Add(AssignerRegularity.Mic);
-                obj.Add(AssignerRegularity.Analog);
-                obj.Add(AssignerRegularity.Madi);
-                obj.Add(AssignerRegularity.OutputPath);
+                obj.Add(AssignerRegularity.PerChan);
+                obj.Add(AssignerRegularity.PerStem);
+                obj.Add(AssignerRegularity.PerAux);
+                obj.Add(AssignerRegularity.PerMaster);
                 list = obj;
             }
             else
             {
                 List<AssignerRegularity> obj2 = new List<AssignerRegularity>();
-                obj2.Add(AssignerRegularity.Mic);
-                obj2.Add(AssignerRegularity.DioInput);
-                obj2.Add(AssignerRegularity.Analog);
-                obj2.Add(AssignerRegularity.AnalogOutput);
-                obj2.Add(AssignerRegularity.Madi);
-                obj2.Add(AssignerRegularity.MadiOutput);
-                obj2.Add(AssignerRegularity.OutputPath);
-                obj2.Add(AssignerRegularity.DioOutput);
+                obj2.Add(AssignerRegularity.PerChan);
+                obj2.Add(AssignerRegularity.PerDryChan);
+                obj2.Add(AssignerRegularity.PerStem);
+                obj2.Add(AssignerRegularity.PerDryStem);
+                obj2.Add(AssignerRegularity.PerAux);
+                obj2.Add(AssignerRegularity.PerDryAux);
+                obj2.Add(AssignerRegularity.PerMaster);
+                obj2.Add(AssignerRegularity.PerDryMaster);
                 list = obj2;
             }
 
             List<AssignerRegularity> list2 = list;
             if (Options.Options.HasMatrices)
             {
-                list2.Add(AssignerRegularity.MatrixInput);
+                list2.Add(AssignerRegularity.PerMatrixChan);
             }
 
             if (Options.Options.HasTalkbackPaths)
             {
-                list2.Add(AssignerRegularity.TalkbackPath);
+                list2.Add(AssignerRegularity.PerTalkbackChan);
             }
 
             if (Options.Options.HasSoloBussesAndChans)
             {
-                list2.Add(AssignerRegularity.SoloChannel);
+                list2.Add(AssignerRegularity.PerSoloChan);
             }
 
             if (Options.Options.HasTrackBusPaths)
             {
-                list2.Add(AssignerRegularity.Track);
+                list2.Add(AssignerRegularity.PerConsole);
             }
 
             if (Options.Options.HasMixMinusPaths)
             {
-                list2.Add(AssignerRegularity.MixMinus);
+                list2.Add(AssignerRegularity.PerMixMinus);
             }
 
-            list2.Add(AssignerRegularity.Bus);
+            list2.Add(AssignerRegularity.PerConsole);
             activeCaption = list2.ToArray();
         }
 
-        public DockingPaneOptionsPartitionOptions()
+        public PathFaderMenuList()
         {
         }
 
-        public void CheckWindow()
+        public void SetupMenu()
         {
             PathLabelsMonitor.MonitorRegularities(activeCaption);
         }
@@ -104,7 +104,7 @@ namespace PRIRORA.ViewModel
         /// Returns only the path types whose menus were built and are non-empty, in the order of
         /// activeCaption.
         /// </summary>
-        public List<MenuListNode> TestBitmap()
+        public List<MenuListNode> FrontPanelSoftKeyMenu()
         {
             List<MenuListNode> list = new List<MenuListNode>();
             AssignerRegularity[] array = activeCaption;
@@ -118,7 +118,7 @@ namespace PRIRORA.ViewModel
             return list;
         }
 
-        public void ProcessPlugin()
+        public void SetupSoftKeyMenu()
         {
             AssignerRegularity[] array = activeCaption;
             foreach (AssignerRegularity activeSession in array)
@@ -165,7 +165,7 @@ namespace PRIRORA.ViewModel
                 {
                     text = GeneratePath(activeSession, parentLock, displayNumber);
                     part = text;
-                    var softKeyFunctionMenuItem = new SoftKeyFunctionMenuItem(text, nameof(FaderGain), activeSession, parentLock, 0, visible: true, name: part);
+                    var softKeyFunctionMenuItem = new SoftKeyFunctionMenuItem(text, "FaderGain", activeSession, parentLock, 0, AssignerFunctionLocation.AudioServer, true, part);
                     context.AddChild(new FunctionMenuListNode(softKeyFunctionMenuItem));
                 }
             }
