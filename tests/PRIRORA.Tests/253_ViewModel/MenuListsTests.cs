@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Events;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.MenuLists;
@@ -14,6 +18,27 @@ namespace PRIRORA.Tests.ViewModel
     /// </summary>
     public class MenuListsTests
     {
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private sealed class UserKeysFunction : AssignerFunction
+        {
+            public UserKeysFunction()
+                : base("EventManagerUserKeys", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid)
+            {
+            }
+
+            public void Show(ValueEventArgs e) => SendToDisplays(e);
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
+        }
+
         private static MenuListNode Branch(string listName, string branchName)
         {
             var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel." + listName, true);
@@ -42,6 +67,46 @@ namespace PRIRORA.Tests.ViewModel
             var errorStatus = Assert.IsType<FunctionMenuListNode>(branch.ReadOnlyChildren[0]);
             Assert.Equal("StatusBarListenerOutput", errorStatus.Item.Name);
             Assert.Equal("Error Status Bar Message", errorStatus.Item.DisplayNameWithContext);
+        }
+
+        [Fact]
+        public void CueRecallMenuListListsTheEventManagersEvents()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var function = new UserKeysFunction();
+                var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.CueRecallMenuList", true);
+                var list = Activator.CreateInstance(type, true);
+                int changes = 0;
+                type.GetEvent("MenuChanged").AddEventHandler(list, new EventHandler((s, e) => changes++));
+                type.GetMethod("SetupMenu").Invoke(list, null);
+                Assert.Null(type.GetProperty("EventSelectBranch").GetValue(list));
+
+                var doors = new EventValueEventArgs(2, 102, "Doors", EventType.Generic, EventTriggerType.Any, true, false, true, true,
+                    new List<EventSourceType>(), new List<EventDestinationType>(), int.MinValue);
+                function.Show(new EventListValueEventArgs(new List<EventValueEventArgs> { doors }));
+
+                Assert.Equal(1, changes);
+                var branch = (MenuListNode)type.GetProperty("EventSelectBranch").GetValue(list);
+                Assert.Equal("Event Select", branch.DisplayString);
+                var item = Assert.IsType<FunctionMenuListNode>(Assert.Single(branch.ReadOnlyChildren)).Item;
+                Assert.Equal("Doors", item.DisplayName);
+                Assert.Equal("TriggerEvent", item.Name);
+                Assert.Equal(doors.RoutingId, item.Regular);
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, assignerBefore);
+                }
+            }
         }
 
         [Fact]
