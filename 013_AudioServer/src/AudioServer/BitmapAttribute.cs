@@ -31,7 +31,7 @@ namespace AudioServer
 			PriroraAssert.Assert(activeNames != null);
 			currentPath = activeNames;
 
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DISPLAY_AS_TIME, StandardLegends.DynAttackLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsTime, StandardLegends.DynAttackLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
 		}
 
 		#endregion Public Constructors

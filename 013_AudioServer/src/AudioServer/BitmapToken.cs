@@ -54,7 +54,7 @@ namespace AudioServer
 			PriroraAssert.Assert (activeNames != null);
 			this.currentPath = activeNames;
 
-			this.SetFunctions(new MappedRangeKnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DISPLAY_AS_NONE, nextUri, this, syncObjectMap, uriCollection, childCaption, true), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
+			this.SetFunctions(new MappedRangeKnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsNothing, nextUri, this, syncObjectMap, uriCollection, childCaption, true), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
 
 			// Extra "Automatic" control on fader master 0, assigned to the same function, that
 			// relays prepare and display events to every registered display.

@@ -31,7 +31,7 @@ namespace AudioServer
 
 			// The snapshot storage is given the section, so the value is kept per automation
 			// section.
-			this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DISPLAY_AS_TIME, StandardLegends.DynReleaseLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
+			this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled), new NoGenericGrouping(this));
 		}
 
 		#endregion Public Constructors

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
@@ -23,13 +23,13 @@ namespace AudioServer
 
 		#region Constructors & Destructors
 
-		public MethodQueue() : base(AssignerRegularity.DOWNMIX_GROUP, 0, DefaultGroup, 
+		public MethodQueue() : base(AssignerRegularity.PerConsole, 0, DefaultGroup, 
 			LedColourType.Orange, true, false)
 		{
 			// Each group allocates a DSP process and registers its functions with this block while
 			// being built.
-			foreach (int group in AssignerRegularityHelper.AllRegulars(AssignerRegularity.AUTOMIX_GROUP))
-				m_data.Add(group, new PackageEventArgs(AssignerRegularity.AUTOMIX_GROUP, group, this));
+			foreach (int group in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAutoMixGroup))
+				m_data.Add(group, new PackageEventArgs(AssignerRegularity.PerAutoMixGroup, group, this));
 		} 
 		#endregion //Constructors & Destructors
 
@@ -132,7 +132,7 @@ namespace AudioServer
 				{
 					bool currentBoolValue = m_automixGroupLegacyMode.CurrentBoolValue.BoolValue;
 					// Legacy mode selects the DB10 sum method; otherwise DB3 is used.
-					m_autoMixGroup.SumMethod = (currentBoolValue ? AutoMixGroupProcess.GroupSumMethod.DB10 : AutoMixGroupProcess.GroupSumMethod.DB3);
+					m_autoMixGroup.SumMethod = (currentBoolValue ? AutoMixGroupProcess.GroupSumMethod.Signal : AutoMixGroupProcess.GroupSumMethod.Envelope);
 
 					m_trace.TraceEvent(TraceEventType.Verbose, 0,
 						$"AutoMix group {m_automixGroupNo}, legacy mode={currentBoolValue}, new DSP value SumMethod={m_autoMixGroup.SumMethod}");

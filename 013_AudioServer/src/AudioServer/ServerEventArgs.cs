@@ -9,7 +9,7 @@ namespace AudioServer
     /// </summary>
     internal class ServerEventArgs:TextGenericFunction
     {
-        private readonly Addin owner;
+        private readonly MethodDesigner owner;
         /// <summary>
         /// Single legend shared by all instances, used for the assigner's display.
         /// </summary>
@@ -24,7 +24,7 @@ namespace AudioServer
                                      int regular, 
                                      int index, 
                                      string initialText, 
-                                     Addin processor, 
+                                     MethodDesigner processor, 
                                      bool textFlag)
             : base(new TextValueEventArgs(initialText), textFlag)
         {
@@ -40,7 +40,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Text changes are forwarded to the owner without tracing.
-            owner.EnableCommand();
+            owner.IncreaseDockingPane();
         }
 
         #endregion

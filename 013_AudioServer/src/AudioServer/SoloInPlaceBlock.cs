@@ -17,13 +17,13 @@ namespace AudioServer
     {
         public event EventHandler previousUrlAndreasonCount;
 
-        private readonly OptionsAttribute nameFunction;
+        private readonly ServerEventArgs nameFunction;
 
         public MethodDesigner(AssignerRegularity regularity, int index, string defaultName, bool editable, AutoSection section = AutoSection.NotSet, bool highlight = false) :
 			base(regularity , index, section, LedColourType.None, highlight )
 		{
 			// The name is stored as an editable or fixed text option at sub-index 0.
-			StoreFunction(nameFunction = new OptionsAttribute("Name", regularity, index, 0, defaultName, this, editable));
+			StoreFunction(nameFunction = new ServerEventArgs("Name", regularity, index, 0, defaultName, this, editable));
 		}
 
         private void RaiseChanged(EventArgs args) {
