@@ -94,13 +94,14 @@ namespace PRIRORA.NetworkTypes
             // and the local MADI buffer cards (a card's index plus one, as their functions are addressed),
             // and the effects racks and rack slots (EffectsRackMap's 1-based slots; 253's FXRackInfo lists Min to Max),
             // and the production automation controller paths (013's ServerService: control = slot + 1),
-            // and the solo buses (SoloFeedHelpers: a solo bus's regular, 1 or 2, is its bus number).
+            // and the solo buses (SoloFeedHelpers: a solo bus's regular, 1 or 2, is its bus number),
+            // and the automix groups (013's automix member: its 1-based group function value is the group's regular).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
                 || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot
                 || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster
-                || regularity == AssignerRegularity.PerSoloBus ? 1 : 0;
+                || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup ? 1 : 0;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace AudioServer
 
 			// Extra "Automatic" control on fader master 0, assigned to the same function, that
 			// relays prepare and display events to every registered display.
-			rootLog = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+			rootLog = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, syncObjectLength, 0);
 
 			rootLog.PrepareChanged += FreeStream;
 			rootLog.DisplayChanged += InsertSolution;
