@@ -23,7 +23,7 @@ namespace AudioServer
             // The mixer-wide block is built first because every source and monitor block below is
             // given it as a parent.
             var pathLiveSettingBlock = new StreamSet(AssignerRegularity.Mixer, 0, new DialogProvider(AssignerRegularity.Mixer, 0),
-                                                    new TeltanexOptions(AssignerRegularity.Mixer, 0), AutoSection.HwControlSpecial, null, true);
+                                                    new TransmissionModeSettingsHandler(AssignerRegularity.Mixer, 0), AutoSection.HwControlSpecial, null, true);
             settingBlocks.Add(pathLiveSettingBlock);
 
             // Source blocks are built only when a provider is passed; one per PathLiveSource

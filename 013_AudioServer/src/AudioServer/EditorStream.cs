@@ -1,12 +1,10 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.ProcessingBlocks.BusSettings;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Buses = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Buses;
 using Path = PRIRORA.AudioServer.PathLib.Path;
 
 namespace AudioServer
@@ -28,12 +26,12 @@ namespace AudioServer
         private readonly double[] cachedGains;
 
         public EditorStream(AssignerRegularity regularity, int regular, AutoSection autoSection, bool useCollator = false)
-            : this(regularity, regular, autoSection, 0, LedColourType.Off, useCollator)
+            : this(regularity, regular, autoSection, 0, LedColourType.NotSet, useCollator)
         {
 
         }
 
-        protected EditorStream(AssignerRegularity regularity, int regular, AutoSection autoSection, int index, LedColourType colourType = LedColourType.Off, bool useCollator = false)
+        protected EditorStream(AssignerRegularity regularity, int regular, AutoSection autoSection, int index, LedColourType colourType = LedColourType.NotSet, bool useCollator = false)
             : base(regularity, regular, autoSection, colourType)
         {
             busIndex = index;
@@ -65,14 +63,14 @@ namespace AudioServer
         {
             lock(cancelList)
             {
-                GenerateAddin = Buses.Allocate();
+                GenerateAddin = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Buses.Allocate();
             }
 
             // The bus-mix count handed out so far, minus one, is the highest input index needed;
             // e.g. 12 counted bus mixes need input 11. A shortfall is only traced, not refused.
-            if(GenerateAddin != null && (Singleton<PathInfo>.Instance.ShowSelection(Path.ProcessingBlockType.BusMixes) - 1) > GenerateAddin.MaxInput())
+            if(GenerateAddin != null && (Singleton<PathInfo>.Instance.ShowSelection(Path.ProcessingBlockType.BusSummerBlock) - 1) > GenerateAddin.MaxInput())
             {
-                nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", GenerateAddin.MaxInput(), (Singleton<PathInfo>.Instance.ShowSelection(Path.ProcessingBlockType.BusMixes) - 1));
+                nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", GenerateAddin.MaxInput(), (Singleton<PathInfo>.Instance.ShowSelection(Path.ProcessingBlockType.BusSummerBlock) - 1));
             }
         }
 
@@ -85,7 +83,7 @@ namespace AudioServer
             {
                 if(GenerateAddin != null)
                 {
-                    Buses.Free(GenerateAddin);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Buses.Free(GenerateAddin);
                 }
 
                 GenerateAddin = null;

@@ -2,6 +2,7 @@ using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.DspIO;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using System;
 
 namespace AudioServer

@@ -136,7 +136,7 @@ namespace AudioServer
         #endregion
 
         public PageLayout(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, Path activeKeywords,
-            LedColourType activeNames = LedColourType.NotSlaved)
+            LedColourType activeNames = LedColourType.NotSet)
             : base(nameToken, reasonCount, syncObjectLength, activeNames, false,
                   false)
         {

@@ -1,8 +1,6 @@
 using System.Linq;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.CommonLib;
-using PRIRORA.AudioServer.NetworkLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
 
@@ -13,7 +11,7 @@ namespace AudioServer
     /// </summary>
     class PathConverter
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.MasterSectionFirstDuplicate;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerMonitorSection;
         /// <summary>
         /// The 5.1 surround format has 6 components; in dual mode it is the widest allowed main
         /// format.
@@ -32,7 +30,7 @@ namespace AudioServer
 
         public PathConverter()
         {
-            _dualModeFunction = new QueueService("MonitorSectionDualMode", AssignerRegularity.MasterSectionXlrMainAndPfl, 0, 0, this);
+            _dualModeFunction = new QueueService("MonitorSectionDualMode", AssignerRegularity.PerConsole, 0, 0, this);
 
             var fileFactory = new TextFileFactory();
 
@@ -68,11 +66,11 @@ namespace AudioServer
         private void UpdateServer()
         {
             // When no selection stack exists for this regularity, nothing is deployed.
-            SelectionStack selection = ProcessProvider.CheckComponent.CleanAspect(Regularity);
+            ConditionFactory selection = ProcessProvider.CheckComponent.CleanAspect(Regularity);
 
             if (selection != null)
             {
-                var indexes = selection.ReplacePage();
+                var indexes = selection.ClearView();
 
                 foreach (NetworkToken token in _networkTokenArray.Where(x => x.CopyCondition))
                 {
@@ -80,7 +78,7 @@ namespace AudioServer
                     indexes[token.Regular] = token.ExitPackage;
                 }
 
-                selection.DeployCommand(indexes);
+                selection.IncreasePlugin(indexes);
             }
         }
 

@@ -70,7 +70,7 @@ namespace AudioServer
         /// <param name="_hasAfvFader"> Create the AFV fader selection</param>
         /// <param name="_colour"> Colour of the button</param>
         public MenuCollection(AssignerRegularity _regularity, int _regular, AutoSection _autoSection, Path _path, bool _hasProdAutoFader, bool _hasAfvFader,
-            LedColourType _colour = LedColourType.Off)
+            LedColourType _colour = LedColourType.NotSet)
             : base(_regularity, _regular, _autoSection, _colour, false, false)
         {
             // None is always allowed; only the faders the path actually has can be selected.

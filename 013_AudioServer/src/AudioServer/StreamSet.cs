@@ -20,10 +20,10 @@ namespace AudioServer
         readonly ReadonlyLedAssignerFunction drag;
         readonly FunctionLayout settings;
 
-        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TeltanexOptions pathRouter, AutoSection autoSection = AutoSection.SourcesAndDestinations, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.AmberFlash1Hz, true, false)
+        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TransmissionModeSettingsHandler pathRouter, AutoSection autoSection = AutoSection.PathLive, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.AmberFlash1Hz, true, false)
         {
             blockManager.DisposeGroup(this);
-            pathRouter.ReplaceResource(this);
+            pathRouter.RegisterPathLiveSystem(this);
 
             drag = new ReadonlyLedAssignerFunction("PathLive", regularity, regular, 0, LedStatus.Off, ledStatus, LedColourType.Green);
             StoreFunction(settings = new FunctionLayout("PathLiveTest", regularity, regular, 0, this), LedColourType.Red);

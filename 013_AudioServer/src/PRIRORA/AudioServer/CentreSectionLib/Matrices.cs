@@ -18,7 +18,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
     {
         public static SeverityTraceSource idInitialized = new SeverityTraceSource("Matrices");
 
-        private readonly global::AudioServer.SelectionStack selectionStack;
+        private readonly global::AudioServer.ConditionFactory selectionStack;
         private readonly Matrix[] matrices = new Matrix[AssignerRegularityHelper.NumRegulars(outputHandle)];
         private readonly HashSet<PathFormatter> freePaths = new HashSet<PathFormatter>();
         private readonly object pathLock = new object();
@@ -75,8 +75,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             return matrices[matrixIndex + AssignerRegularityHelper.Min(outputHandle)];
         }
 
-        public const AssignerRegularity outputHandle = AssignerRegularity.bufferEmitter;
-        public const AssignerRegularity cancelSet = AssignerRegularity.lsar;
+        public const AssignerRegularity outputHandle = AssignerRegularity.PerMatrix;
+        public const AssignerRegularity cancelSet = AssignerRegularity.PerMatrixChan;
 
         public PathFormatter OrderNetwork()
         {
@@ -132,7 +132,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
         public void SaveDisk()
         {
-            var shared = selectionStack.ReplacePage();
+            var shared = selectionStack.ClearView();
             // Output channels are numbered from 1 across all matrices in array order, so matrix
             // 1's channels come first and a resize of one matrix renumbers every later channel.
             foreach (var prepareList in matrices
@@ -143,7 +143,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             }
 
             // The edited page is only applied here, after all channel numbers are written into it.
-            selectionStack.DeployCommand(shared);
+            selectionStack.IncreasePlugin(shared);
         }
 
         private IEnumerable<int> GetOutputOffsets()

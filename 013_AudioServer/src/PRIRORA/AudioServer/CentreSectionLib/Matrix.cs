@@ -15,6 +15,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
     using ConsoleRouting.RemoteClientSupport;
     using DspIO;
     using NetworkTypes;
+    using RoutingAssignerArgs = global::PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using Severity;
     using UtilsLib;
 
