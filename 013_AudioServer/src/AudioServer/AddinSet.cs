@@ -11,13 +11,13 @@ namespace AudioServer
 	/// Forwards the live-path settings' change events to the studio monitor. Settings is null
 	/// unless CloneStub is a DomainSettings.
 	/// </summary>
-	internal class AddinSet : TeltanexOptions
+	internal class AddinSet : TransmissionModeSettingsHandler
 	{
 		private readonly PackageAttribute cutCommand;
 		private readonly PackageAttribute dimCommand;
 		private readonly GroupResolver monitor;
 
-		private DomainSettings Settings { get { return this.CloneStub as DomainSettings; } }
+		private DomainSettings Settings { get { return this.CurrentSettingsBlock as DomainSettings; } }
 
 		/// <summary>
 		/// Each handler reads the current value from the settings rather than from the sender.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 
 namespace AudioServer
 {
-    class ToolbarManager : TeltanexOptions
+    class ToolbarManager : TransmissionModeSettingsHandler
     {
         /// <summary>
         /// Taken from the token once; every action below goes to this one monitor section.
@@ -24,13 +24,13 @@ namespace AudioServer
             this.monitorSection = monitorSectionToken.ListMemory;
 
             // grab children
-            foreach (ComponentDesigner child in SettingSwitcher.CleanAspect)
+            foreach (ComponentDesigner child in SettingSwitcher.SettingsBlocks)
             {
                 ActionFactory processedChild = child as ActionFactory;
                 if (processedChild != null)
                     LinkBlock(processedChild);
                 else
-                    activeNames.TraceEvent(TraceEventType.Error, 0,
+                    TraceLog.TraceEvent(TraceEventType.Error, 0,
                                 "MonitorSectionTransmissionModeActions contains block {0} of invalid type.", child);
             }
         }
@@ -39,7 +39,7 @@ namespace AudioServer
         /// Read on every event, so actions always follow the current block; null if the current
         /// block is not an ActionFactory.
         /// </summary>
-        private ActionFactory ActiveBlock => CloneStub as ActionFactory;
+        private ActionFactory ActiveBlock => CurrentSettingsBlock as ActionFactory;
 
         #region Event handlers
 
