@@ -24,8 +24,8 @@ namespace AudioServer
         {
             this.maxPaths = maxPaths;     //MaxPaths
 
-            maxPathsFunction = new ReadonlyIntAssignerFunction(namePrefix + "MaxPaths", AssignerRegularity.System, 0, 0, maxPaths);
-            numPathsFunction = new ReadonlyIntAssignerFunction(namePrefix + "NumPaths", AssignerRegularity.System, 0, 0, 0);            
+            maxPathsFunction = new ReadonlyIntAssignerFunction(namePrefix + "MaxPaths", AssignerRegularity.PerConsole, 0, 0, maxPaths);
+            numPathsFunction = new ReadonlyIntAssignerFunction(namePrefix + "NumPaths", AssignerRegularity.PerConsole, 0, 0, 0);            
         }
 
         /// <summary>

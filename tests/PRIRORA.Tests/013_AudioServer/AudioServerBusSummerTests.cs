@@ -12,7 +12,7 @@ namespace PRIRORA.Tests.AudioServer
     /// <summary>
     /// The bus summer block (013's EditorStream, issue 82), the solo channels' base: once it holds a DSP
     /// bus from the engine's pool, an input's gain goes to that bus; an input past the bus's last one is
-    /// refused.
+    /// refused. The stream counter (MenuItemToken) takes summers only while they fit its path limit.
     /// </summary>
     public class AudioServerBusSummerTests
     {
@@ -61,6 +61,41 @@ namespace PRIRORA.Tests.AudioServer
             finally
             {
                 s_engine.SetValue(null, engineBefore);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
+
+        [Fact]
+        public void The_stream_counter_takes_summers_only_within_its_path_limit()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            lock (typeof(Assigner))
+            {
+                s_theAssigner.SetValue(null, null);
+                new TestAssigner();
+            }
+            try
+            {
+                var summerType = Server.GetType("AudioServer.EditorStream", true);
+                var list = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(summerType));
+                for (int regular = 1; regular <= 3; regular++)
+                    list.Add(Activator.CreateInstance(summerType, AssignerRegularity.PerSoloChan, regular, AutoSection.Solo, false));
+                var counterType = Server.GetType("AudioServer.MenuItemToken", true);
+                var counter = Activator.CreateInstance(counterType, 2, "T82Solo");
+                Func<int> free = () => (int)counterType.GetMethod("ChangeVector").Invoke(counter, null);
+
+                Assert.False((bool)counterType.GetMethod("DeleteStub").Invoke(counter, new[] { list }));
+                Assert.Equal(2, free());
+                list.RemoveAt(2);
+                Assert.True((bool)counterType.GetMethod("DeleteStub").Invoke(counter, new[] { list }));
+                Assert.Equal(0, free());
+                list.RemoveAt(1);
+                counterType.GetMethod("ClosePartition").Invoke(counter, new[] { list });
+                Assert.Equal(1, free());
+            }
+            finally
+            {
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
