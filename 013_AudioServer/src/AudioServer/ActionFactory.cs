@@ -21,7 +21,7 @@ namespace AudioServer
         /// <summary>
         /// Creates the five monitor section functions and stores each in this block.
         /// </summary>
-        public ActionFactory(TransmissionMode transmissionMode, AssignerRegularity regularity, int regularityInstance, AutoSection autoSection = AutoSection.HwControlSpecial)
+        public ActionFactory(TransmissionMode transmissionMode, AssignerRegularity regularity, int regularityInstance, AutoSection autoSection = AutoSection.PathLive)
             :base(transmissionMode, regularity, regularityInstance, autoSection)
         {
             StoreFunction(MonitorSectionSourceInhibitFunction =

@@ -23,7 +23,7 @@ namespace AudioServer
             // The mixer-wide block is built first because every source and monitor block below is
             // given it as a parent.
             var pathLiveSettingBlock = new StreamSet(AssignerRegularity.Mixer, 0, new DialogProvider(AssignerRegularity.Mixer, 0),
-                                                    new TransmissionModeSettingsHandler(AssignerRegularity.Mixer, 0), AutoSection.HwControlSpecial, null, true);
+                                                    new TransmissionModeSettingsHandler(AssignerRegularity.Mixer, 0), AutoSection.PathLive, null, true);
             settingBlocks.Add(pathLiveSettingBlock);
 
             // Source blocks are built only when a provider is passed; one per PathLiveSource
@@ -33,7 +33,7 @@ namespace AudioServer
                 AssignerRegularity regularity = AssignerRegularity.PathLiveSource;
                 foreach (int regularInstance in AssignerRegularityHelper.AllRegulars(regularity))
                     settingBlocks.Add(new StreamSet(regularity, regularInstance, new DialogProvider(regularity, regularInstance),
-                        new AddinSet(regularity, regularInstance, sourceProvider.SortVector(regularInstance)), AutoSection.HwControlSpecial, pathLiveSettingBlock, false));
+                        new AddinSet(regularity, regularInstance, sourceProvider.SortVector(regularInstance)), AutoSection.PathLive, pathLiveSettingBlock, false));
             }
                    
             // Monitor section blocks likewise need a provider; one per PathLiveMonitorSection
@@ -43,7 +43,7 @@ namespace AudioServer
                 AssignerRegularity regularity = AssignerRegularity.PathLiveMonitorSection;
                 foreach (int regularInstance in AssignerRegularityHelper.AllRegulars(regularity))
                     settingBlocks.Add(new StreamSet(regularity, regularInstance, new DialogProvider(regularity, regularInstance),
-                                    new ToolbarManager(regularity, regularInstance, monitorSectionProvider.DisposeGroup(regularInstance)), AutoSection.HwControlSpecial, pathLiveSettingBlock, false)); 
+                                    new ToolbarManager(regularity, regularInstance, monitorSectionProvider.DisposeGroup(regularInstance)), AutoSection.PathLive, pathLiveSettingBlock, false)); 
             }
         }
 

@@ -32,7 +32,7 @@ namespace AudioServer
 		private readonly static string[] pathInputToneInhibitNames = new string[] { "ITn-", "InhibitIpTn", "Inhibit Path Input Tone" };
 
 
-		public ComponentDesigner(TransmissionMode mode, AssignerRegularity regularity, int index, AutoSection autoSection = AutoSection.StatusBar | AutoSection.PageBox) : base(regularity, index, autoSection, LedColourType.Yellow, true, false)
+		public ComponentDesigner(TransmissionMode mode, AssignerRegularity regularity, int index, AutoSection autoSection = AutoSection.PathLive | AutoSection.PathLive) : base(regularity, index, autoSection, LedColourType.Yellow, true, false)
 		{
 			this.transmissionMode = mode;
 			// The active-mode source comes from the centre section for this regularity and index;

@@ -23,7 +23,7 @@ namespace AudioServer
 		private readonly static string[] dimNames                        = new string[] { "Dim"   , "PathLive Studio Monitor Dim"                                                        };
 		private readonly static string[] tbInhibitNames                  = new string[] { "TB-"   , "TB Inhibit"           , "PathLive Studio Monitor TB Inhibit"                      };
 
-		public DomainSettings(TransmissionMode mode, AssignerRegularity regularity, int index, BookmarkToken studioMonitor, AutoSection autoSection = AutoSection.StatusBar | AutoSection.PageBox) : base(mode, regularity, index, autoSection)
+		public DomainSettings(TransmissionMode mode, AssignerRegularity regularity, int index, BookmarkToken studioMonitor, AutoSection autoSection = AutoSection.PathLive | AutoSection.PathLive) : base(mode, regularity, index, autoSection)
 		{
 			// The monitor's LoadSolution and ClearView are read once here, so they set the default
 			// source select range only as they stand at construction.

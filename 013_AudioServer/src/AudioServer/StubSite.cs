@@ -37,7 +37,7 @@ namespace AudioServer
         /// <summary>
         /// Constructor.
         /// </summary>
-        public StubSite(AssignerRegularity regularity, int regularityInstance, AutoSection autoSection = AutoSection.HwControlSpecial)
+        public StubSite(AssignerRegularity regularity, int regularityInstance, AutoSection autoSection = AutoSection.PathLive)
         { 
             AutoSection = autoSection; 
             // The inhibit function is always child zero, created before any registration so it can

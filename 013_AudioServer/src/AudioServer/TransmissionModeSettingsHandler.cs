@@ -18,10 +18,10 @@ namespace AudioServer
         #region Constructor
 
         /// <summary>
-        /// Uses the default creator that builds a ComponentDesigner with AutoSection.AudioFromBus
+        /// Uses the default creator that builds a ComponentDesigner with AutoSection.PathLive
         /// for each mode.
         /// </summary>
-        public TransmissionModeSettingsHandler(AssignerRegularity regularity, int regular) : this(regularity, regular, (mode, settingsRegularity, settingsRegular) => new ComponentDesigner(mode, settingsRegularity, settingsRegular, AutoSection.AudioFromBus))
+        public TransmissionModeSettingsHandler(AssignerRegularity regularity, int regular) : this(regularity, regular, (mode, settingsRegularity, settingsRegular) => new ComponentDesigner(mode, settingsRegularity, settingsRegular, AutoSection.PathLive))
         {
             // busPaths is static, so the bus path set is found by the first handler built this way
             // and shared by every later one.
