@@ -47,7 +47,7 @@ namespace AudioServer
 
         readonly ReadonlyEnumAssignerFunction<FftOverlayControllerType> firstLine;
         readonly IntercancelSet valuesMap;
-        public ConditionLoader(AssignerRegularity nameToken = AssignerRegularity.FftOverlay, int reasonCount = 0, AutoSection syncObjectLength = AutoSection.Assignable)
+        public ConditionLoader(AssignerRegularity nameToken = AssignerRegularity.PerConsole, int reasonCount = 0, AutoSection syncObjectLength = AutoSection.FftOverlay)
             : base(nameToken, reasonCount, syncObjectLength, LedColourType.WhiteOn, true, false)
             {
             variableAvailable = new object();
