@@ -14,10 +14,10 @@ namespace AudioServer
             namesMap,
         }
 
-        private FunctionFactory.ProcessingBlockType blockType;
+        private PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType blockType;
         private ControlStream controlStream;
 
-        public MenuAttribute(ControlStream controlStream, FunctionFactory.ProcessingBlockType blockType = FunctionFactory.ProcessingBlockType.InvalidBlock )
+        public MenuAttribute(ControlStream controlStream, PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType blockType = PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.InvalidBlock )
         {
             this.controlStream = controlStream;
             this.blockType = blockType;
@@ -25,6 +25,6 @@ namespace AudioServer
 
         public ControlStream ConnectToolbox => controlStream;
 
-        public FunctionFactory.ProcessingBlockType SortStore => blockType;
+        public PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType SortStore => blockType;
     }
 }
