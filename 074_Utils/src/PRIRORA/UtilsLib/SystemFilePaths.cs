@@ -456,5 +456,27 @@ namespace PRIRORA.UtilsLib
         public const string CsvFileSuffix = ".csv";
         public const string HtmlFileSuffix = ".html";
         public const string HtmFileSuffix = ".htm";
+
+        public const string ProjectFileNameIllegalCharsFileName = "ProjectFileNameIllegalChars" + ConfigSuffix;
+
+        /// <summary>
+        /// The characters a project file's name may not hold besides the file system's own (a browser's name
+        /// rules take them in place of their default '@'). No file gives them: they are the first line of the
+        /// settings file ProjectFileNameIllegalChars.cfg in the config folder, else of the copy shipped beside
+        /// this assembly; empty without either.
+        /// </summary>
+        public static string ProjectFileNameIllegalChars
+        {
+            get
+            {
+                var settingsFile = ProductFileStructureKnown ? Path.Combine(ConfigFileDir, ProjectFileNameIllegalCharsFileName) : null;
+                if (settingsFile == null || !File.Exists(settingsFile))
+                    settingsFile = Path.Combine(Path.GetDirectoryName(typeof(SystemFilePaths).Assembly.Location), ProjectFileNameIllegalCharsFileName);
+                if (!File.Exists(settingsFile))
+                    return string.Empty;
+                var lines = File.ReadAllLines(settingsFile);
+                return lines.Length > 0 ? lines[0] : string.Empty;
+            }
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace PRIRORA.Routing.ViewModels
 
             #region auto-event connect
 
-            var autoAssigner = new AutoEventAssignerControl("RecallableRoutingCurrentShowfilePathListener", AssignerRegularity.SlowChange)
+            var autoAssigner = new AutoEventAssignerControl("RecallableRoutingCurrentShowfilePathListener", AssignerRegularity.PerConsole)
             {
             };
 
@@ -75,8 +75,8 @@ namespace PRIRORA.Routing.ViewModels
 
             Assigner.TheAssigner.AssignById(
                 autoAssigner,
-                new FunctionId("CurrentShowfilePath", AssignerRegularity.ConstantIdentity),
-                AssignerFunctionLocation.RemoteFunction);
+                new FunctionId("CurrentShowfilePath", AssignerRegularity.PerConsole),
+                AssignerFunctionLocation.AudioServer);
 
             #endregion //auto-event connect
         }
@@ -220,8 +220,8 @@ namespace PRIRORA.Routing.ViewModels
 
             Assigner.TheAssigner.AssignByName(
                 EventAssignerControl,
-                "RecallableRoutingFileBrowserFunction",
-                AssignerRegularity.ConstantIdentity);
+                "PatchRoutingFileBrowserFunction",
+                AssignerRegularity.PerConsole, 0, 0);
 
 
             #endregion //auto-event connect
@@ -261,7 +261,7 @@ namespace PRIRORA.Routing.ViewModels
             FileBrowser.Update(fileNavigatorValueEventArgs);
 
             var recallableRoutingFileNavigatorAssignerArgs =
-                valueEventArgs as RecallableRoutingArgs.RecallableRoutingFileNavigatorAssignerArgs;
+                valueEventArgs as NetworkTypes.PatchRoutingArgs.PatchRoutingFileNavigatorAssignerArgs;
             if (recallableRoutingFileNavigatorAssignerArgs != null)
             {
                 CurrentPatch = recallableRoutingFileNavigatorAssignerArgs.CurrentPatch;
@@ -357,8 +357,8 @@ namespace PRIRORA.Routing.ViewModels
             // This reads the left pane's highlighted node directly and throws if nothing is
             // highlighted.
             SendAssignerCommand(
-                new RecallableRoutingArgs.RecallableRoutingValueEventArgs(
-                    RecallableRoutingArgs.RecallableRoutingCommand.Load,
+                new NetworkTypes.PatchRoutingArgs.PatchRoutingValueEventArgs(
+                    NetworkTypes.PatchRoutingArgs.PatchRoutingCommand.Load,
                     FileBrowser.LeftFileBrowser.CurrentHighlightedNode.Name, null));
         }
 
@@ -369,8 +369,8 @@ namespace PRIRORA.Routing.ViewModels
         private void SendSaveAsCommand()
         {
             SendAssignerCommand(
-                new RecallableRoutingArgs.RecallableRoutingValueEventArgs(
-                    RecallableRoutingArgs.RecallableRoutingCommand.New, LoadSaveButtons.SaveAsStr, null));
+                new NetworkTypes.PatchRoutingArgs.PatchRoutingValueEventArgs(
+                    NetworkTypes.PatchRoutingArgs.PatchRoutingCommand.SaveAs, LoadSaveButtons.SaveAsStr, null));
         }
 
         #endregion // SendSaveAsCommand
@@ -380,8 +380,8 @@ namespace PRIRORA.Routing.ViewModels
         private void SendSaveCommand()
         {
             SendAssignerCommand(
-                new RecallableRoutingArgs.RecallableRoutingValueEventArgs(
-                    RecallableRoutingArgs.RecallableRoutingCommand.Save, LoadSaveButtons.CurrentSaveTargetNode.Path, null));
+                new NetworkTypes.PatchRoutingArgs.PatchRoutingValueEventArgs(
+                    NetworkTypes.PatchRoutingArgs.PatchRoutingCommand.Save, LoadSaveButtons.CurrentSaveTargetNode.Path, null));
         }
 
         #endregion // SendSaveCommand

@@ -42,5 +42,25 @@ namespace PRIRORA.UIFramework.FileBrowser
 
             return folderName;
         }
+
+        /// <summary>
+        /// A bare file name (no suffix) that, with the suffix, names no item of the folder: the name itself,
+        /// else the first of "name 1", "name 2", .... ignoreCase compares the names as the file system does
+        /// (181's patch browser, whose Save As rule compares without case); otherwise they must match exactly.
+        /// </summary>
+        public static string GetUniqueFileName(IEnumerable<FileSystemNodeViewModel> dirContents, string name,
+            string suffix, bool ignoreCase)
+        {
+            var names = new HashSet<string>((dirContents ?? Enumerable.Empty<FileSystemNodeViewModel>())
+                .Select(node => node.Name).Where(itemName => itemName != null),
+                ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
+            var fileName = name;
+            for (var i = 1; names.Contains(fileName + suffix); i++)
+            {
+                fileName = name + " " + i.ToString(CultureInfo.InvariantCulture);
+            }
+
+            return fileName;
+        }
     }
 }
