@@ -48,7 +48,7 @@ namespace PRIRORA.UIFramework.FileBrowser
         /// else the first of "name 1", "name 2", .... ignoreCase compares the names as the file system does
         /// (181's patch browser, whose Save As rule compares without case); otherwise they must match exactly.
         /// </summary>
-        public static string GetUniqueFileName(IEnumerable<FileSystemNodeViewModel> dirContents, string name,
+        public static string GetUniqueFileName(this IEnumerable<FileSystemNodeViewModel> dirContents, string name,
             string suffix, bool ignoreCase)
         {
             var names = new HashSet<string>((dirContents ?? Enumerable.Empty<FileSystemNodeViewModel>())
