@@ -42,7 +42,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
             // "BaySelectedPath.PrevChan".
             using (AssignerScope assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Irregular,
+                Regularity = AssignerRegularity.NotSet,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "BaySelectedPath."
