@@ -21,7 +21,7 @@ namespace PRIRORA.FrontPanel.Data
         /// <summary>
         /// Level2 regularity; Load builds controls at the lowest regular of this level.
         /// </summary>
-        public const AssignerRegularity Regularity = AssignerRegularity.Level2;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerBay;
         #endregion
 
         #region public constructors
@@ -92,7 +92,7 @@ namespace PRIRORA.FrontPanel.Data
         public AssignerFunctionLocation GetFunctionsLocation(FunctionId functionId)
         {
             // All A16 functions are currently local.
-            return AssignerFunctionLocation.LocalFunction;
+            return AssignerFunctionLocation.Here;
         }
     }
 }
