@@ -76,7 +76,7 @@ namespace AudioServer
             this.receivingValue = true;
             // The flag is reset after SetValue returns. If SetValue throws, the flag stays true
             // and later echoes are suppressed.
-            this.SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.RemoteFunctionUpdate);
+            this.SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
             this.receivingValue = false;
         }
 
@@ -108,7 +108,7 @@ namespace AudioServer
             this.table = table;
             // The function is displayed as an integer and stored in the section the table
             // supplies.
-            SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.Integer, labels, this, false), new SnapshotStorageGenericStorage(this, table.AutoSection), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.DisplayAsInt, labels, this, false), new SnapshotStorageGenericStorage(this, table.AutoSection), new NoGenericGrouping(this));
         }
 
         #region IOscReusableFunction implementation

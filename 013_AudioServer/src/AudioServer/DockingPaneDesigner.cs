@@ -69,7 +69,7 @@ namespace AudioServer
         
         public DockingPaneDesigner(AssignerRegularity assignerRegularity, int assignerIndex,
                                 AutoSection numberOfResources = AutoSection.NotSet)
-            : base(assignerRegularity, assignerIndex, numberOfResources, LedColourType.YellowColour, false, false)
+            : base(assignerRegularity, assignerIndex, numberOfResources, LedColourType.Yellow, false, false)
         {
             deviceIds = Singleton<OscHandlerRegistry>.Instance;
             parameterIdRegistry = new ReadonlyEnumAssignerFunction<OscDeviceType>("OscDeviceType", assignerRegularity, assignerIndex, 0, OscDeviceType.None);
@@ -84,7 +84,7 @@ namespace AudioServer
                 displayNumber = 0;
             }
             channelNumberFunction = new ReadonlyIntAssignerFunction("OscChannelNumber", assignerRegularity, assignerIndex, 0, displayNumber,
-                                                                   LedColourType.Off);
+                                                                   LedColourType.NotSet);
 
             LisaChannelConfigurer.CreateIfApplicable(this);
             ActivityContext.OrderResource(this);
@@ -625,7 +625,7 @@ namespace AudioServer
                 // With no translating device at this index the block falls back to the External
                 // type, so legends and validity states still show something for an unassigned
                 // index.
-                AttachMethod = OscDeviceType.External;
+                AttachMethod = OscDeviceType.None;
 
                 ResolveDisk(AttachMethod);
             }
@@ -820,8 +820,8 @@ namespace AudioServer
                 {
                     // Without a configurer, External devices show half-intensity input and
                     // flashing output, while every other type shows its controls as unavailable.
-                    item.AssignerFunction.SetInputValidity(block.AttachMethod == OscDeviceType.External ? InputValidity.HalfIntensity : InputValidity.NotAvailable, true);
-                    item.AssignerFunction.SetOutputValidity(block.AttachMethod == OscDeviceType.External ? OutputValidity.FullIntensityFlash : OutputValidity.LowIntensityScroll, true);
+                    item.AssignerFunction.SetInputValidity(block.AttachMethod == OscDeviceType.None ? InputValidity.InputValidUnknown : InputValidity.InputInvalid, true);
+                    item.AssignerFunction.SetOutputValidity(block.AttachMethod == OscDeviceType.None ? OutputValidity.OutputValidUnknown : OutputValidity.OutputInvalid, true);
                 }
             }
         }

@@ -26,9 +26,9 @@ namespace AudioServer
 
 		public LineManager(FunctionId functionId, string[] legends, DockingPaneDesigner audioServer)
 			: base(functionId.Name, functionId.Regularity, functionId.Regular, functionId.Index,
-				DisplayAs.Automix | DisplayAs.Fader | DisplayAs.Knob | DisplayAs.Panner | DisplayAs.Parameter | DisplayAs.Shortcut | DisplayAs.ShortcutAssigned, null,
-				InputValidity.Valid, OutputValidity.Dummy, DisplayUnits.None,
-				LedColourType.Grey,
+				DisplayAs.DisplayAsDeltaInput, null,
+				InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown,
+				LedColourType.White,
 				true)
 		{
 			processingBlock = audioServer;
@@ -47,7 +47,7 @@ namespace AudioServer
 		/// </summary>
 		private static readonly Dictionary<OscDeviceType, FileScope> userDataList = new Dictionary<OscDeviceType, FileScope>
 		{
-			{OscDeviceType.MAD, new FileScope(200, (float) 0.008, 1)},
+			{OscDeviceType.Lisa, new FileScope(200, (float) 0.008, 1)},
 			{OscDeviceType.TempestDante, new FileScope(1000, (float) 0.001, 1)}
 		};
 		

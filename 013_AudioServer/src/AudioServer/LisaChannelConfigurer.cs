@@ -68,22 +68,22 @@ namespace AudioServer
 		static LisaChannelConfigurer()
 		{
 			PartitionProvider.QuoteActivity(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetChanPanReal,
 				LisaPanScale);
 
 			PartitionProvider.QuoteActivity(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetChanRightPanReal,
 				LisaPanScale);
 
 			PartitionProvider.QuoteActivity(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetMixPanReal,
 				LisaPanScale);
 
 			PartitionProvider.QuoteActivity(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetMixRightPanReal,
 				LisaPanScale);
 		}
@@ -96,11 +96,11 @@ namespace AudioServer
 			: base(processingBlock)
 		{
 			int leftPanIndex = PartitionProvider.SortVector(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetChanPanReal);
 
 			int rightPanIndex = PartitionProvider.SortVector(
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				LisaOscProtocol.SetChanRightPanReal);
 
 			// ReSharper disable UnusedVariable
@@ -114,8 +114,8 @@ namespace AudioServer
 					leftPanIndex,
 					-PanRange,
 					PanRange,
-					DisplayAs.Width,
-					ScaleType.Integer,
+					DisplayAs.DisplayAsPanWidth,
+					ScaleType.Linear,
 					1.0);
 
 			RealFunctionRangeConverter
@@ -127,8 +127,8 @@ namespace AudioServer
 					rightPanIndex,
 					-PanRange,
 					PanRange,
-					DisplayAs.Width,
-					ScaleType.Integer,
+					DisplayAs.DisplayAsPanWidth,
+					ScaleType.Linear,
 					1.0);
 			// ReSharper restore UnusedVariable
 
@@ -217,7 +217,7 @@ namespace AudioServer
 		protected internal override void HandleDeviceChanged(OscDeviceType deviceType)
 		{
 			// Only Lisa1 changes matter, and only while desk link is on.
-			if (deviceType != OscDeviceType.Lisa1 || !deskLinkFunction.CurrentBoolValue.BoolValue)
+			if (deviceType != OscDeviceType.Lisa || !deskLinkFunction.CurrentBoolValue.BoolValue)
 				return; // We don't care about these device types
 
 			deskLinkFunction.EditDirectory();
@@ -264,14 +264,14 @@ namespace AudioServer
 
 			// Handlers are removed in the order desk link, link mode, lisa function. Removing a
 			// handler that was never registered does nothing.
-			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(deskLinkFunction, OscDeviceType.Lisa1,
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(deskLinkFunction, OscDeviceType.Lisa,
 				oscDevice, oscChannelNumber);
 
-			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(linkModeFunction, OscDeviceType.Lisa1,
+			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(linkModeFunction, OscDeviceType.Lisa,
 				oscDevice, oscChannelNumber);
 
 			Singleton<OscHandlerRegistry>.Instance.DeregisterHandler(lisaFunction,
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				oscDevice,
 				oscChannelNumber);
 		}
@@ -309,19 +309,19 @@ namespace AudioServer
 
 			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(
 				deskLinkFunction,
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				Device,
 				oscChannelNumber);
 
 			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(
 				linkModeFunction,
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				Device,
 				oscChannelNumber);
 
 			Singleton<OscHandlerRegistry>.Instance.RegisterHandler(
 				lisaFunction,
-				OscDeviceType.Lisa1,
+				OscDeviceType.Lisa,
 				Device,
 				oscChannelNumber);
 		}
@@ -332,8 +332,8 @@ namespace AudioServer
 			if (parameterId == null || ProcessingBlock.FormatInfo?.GetFormat() == null)
 			{
 				// ReSharper disable once PossibleNullReferenceException
-				function.SetInputValidity(InputValidity.BothValid, true);
-				function.SetOutputValidity(OutputValidity.BothValid, true);
+				function.SetInputValidity(InputValidity.InputValid, true);
+				function.SetOutputValidity(OutputValidity.OutputValid, true);
 
 				return;
 			}
@@ -349,13 +349,13 @@ namespace AudioServer
 
 			if (isPanSpread)
 			{
-				function.SetOutputValidity(OutputValidity.BothValid, true);
+				function.SetOutputValidity(OutputValidity.OutputValid, true);
 
 				if (isMono)
-					function.SetInputValidity(InputValidity.BothValid, true);
+					function.SetInputValidity(InputValidity.InputValid, true);
 				else
 					function.SetInputValidity(
-						IsLinkMode ? InputValidity.RightInvalid : InputValidity.BothValid,
+						IsLinkMode ? InputValidity.InputValid : InputValidity.InputValid,
 						true);
 			}
 			else
@@ -364,20 +364,20 @@ namespace AudioServer
 				// invalid. Link mode is checked before mono.
 				if (LisaRightParameterIds.Contains(parameterId) && IsLinkMode)
 				{
-					function.SetInputValidity(InputValidity.BothValid, true);
-					function.SetOutputValidity(OutputValidity.RightInvalid, true);
+					function.SetInputValidity(InputValidity.InputValid, true);
+					function.SetOutputValidity(OutputValidity.OutputValid, true);
 				}
 				else if (LisaRightParameterIds.Contains(parameterId) && isMono)
 				{
-					function.SetInputValidity(InputValidity.BothValid, true);
-					function.SetOutputValidity(OutputValidity.BothValid, true);
+					function.SetInputValidity(InputValidity.InputValid, true);
+					function.SetOutputValidity(OutputValidity.OutputValid, true);
 				}
 				else
 				{
 					// Non-right parameters, and right parameters that are neither in link mode nor
 					// mono, get their right side marked invalid for both input and output.
-					function.SetInputValidity(InputValidity.RightInvalid, true);
-					function.SetOutputValidity(OutputValidity.RightInvalid, true);
+					function.SetInputValidity(InputValidity.InputValid, true);
+					function.SetOutputValidity(OutputValidity.OutputValid, true);
 				}
 			}
 		}
@@ -388,7 +388,7 @@ namespace AudioServer
 				regularity = processingBlock.Regularity;
 
 			WindowLayout
-				layout = PartitionProvider.DisposeGroup(OscDeviceType.Lisa1, regularity);
+				layout = PartitionProvider.DisposeGroup(OscDeviceType.Lisa, regularity);
 
 			// Only the syncObjectLength and activeKeywords layouts get a configurer.
 			if (layout != WindowLayout.syncObjectLength && layout != WindowLayout.activeKeywords)
@@ -398,9 +398,9 @@ namespace AudioServer
 			// regularity.
 			if (Singleton<OscDeviceAvailabilityByPathRegularityFunctions>.Instance
 				.DeviceTypeIsValidForPathRegularity(
-					OscDeviceType.Lisa1, regularity))
+					OscDeviceType.Lisa, regularity))
 			{
-				processingBlock.FindSolution(OscDeviceType.Lisa1,
+				processingBlock.FindSolution(OscDeviceType.Lisa,
 					new LisaChannelConfigurer(processingBlock));
 			}
 		}

@@ -77,7 +77,7 @@ namespace AudioServer
 		#region util functions
 		void VerifyAssignedControl()
 		{
-			Assigner.TheAssigner.AssignByName(parentLine, "Format", m_AudioServer.Regularity, m_AudioServer.Regular, 0, AssignerFunctionLocation.Surface);
+			Assigner.TheAssigner.AssignByName(parentLine, "Format", m_AudioServer.Regularity, m_AudioServer.Regular, 0, AssignerFunctionLocation.ControlSurface);
 		}
 		
 		
@@ -95,7 +95,7 @@ namespace AudioServer
 		{
 			// Sends true only for a two-component format, and false while no format has been
 			// received.
-			m_CacheMessage.Invoke (DeviceParameterId, OptionsManager.CleanAspect (CheckSupport()));
+			m_CacheMessage.Invoke (DeviceParameterId, OptionsManager.MeterMaxOptionVal (CheckSupport()));
 		}
 		
 		bool CheckSupport ()

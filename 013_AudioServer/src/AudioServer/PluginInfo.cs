@@ -29,7 +29,7 @@ namespace AudioServer
             m_AudioServer = audioServer;
             m_CacheMessage = cacheMessage;
             var scaf = new SwitchGenericAssignerFunction (new FunctionId (name, regularity, index, 0), legends, this);
-            SetFunctions (scaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.DisplayStationNumber),
+            SetFunctions (scaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.PathProcessing),
                 new NoGenericGrouping(this));
             // Assigns the same audio server a second time; the value is unchanged by the earlier
             // assignment.
@@ -43,7 +43,7 @@ namespace AudioServer
         /// </summary>
         internal void ExitActivity()
         {
-            SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.Controller);
+            SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace AudioServer
         /// </summary>
         internal void EditDirectory()
         {
-            SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Controller);
+            SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
         }
 
         #region ISendsAndReceivesOscMessages Members
@@ -71,7 +71,7 @@ namespace AudioServer
         /// </summary>
         public void ReSendCurrentValue()
         {
-            m_CacheMessage(DeviceParameterId, OptionsManager.CleanAspect(CurrentBoolValue.BoolValue));
+            m_CacheMessage(DeviceParameterId, OptionsManager.MeterMaxOptionVal(CurrentBoolValue.BoolValue));
         }
 
 
@@ -88,11 +88,11 @@ namespace AudioServer
                 if (argument is double)
                 {
                     inPhaseFlag = (double) argument;
-                    bool newValue = OptionsManager.CheckComponent(inPhaseFlag);
+                    bool newValue = OptionsManager.MeterMaxOptionValue(inPhaseFlag);
                     // outputEnabled is raised around SetValue so UpdateHardware does not echo a
                     // device-originated value back to the device, unless QuoteOptions is set.
                     outputEnabled = true;
-                    SetValue(new BoolValueEventArgs(newValue), false, FunctionNewValueOrigin.Controller);
+                    SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newValue), false, FunctionNewValueOrigin.Unknown);
                     outputEnabled = false;
                 }
             }
@@ -109,7 +109,7 @@ namespace AudioServer
                 DeviceParameterId parameterId = DeviceParameterId;
                 if (parameterId != null)
                 {
-                    SendValue(parameterId, OptionsManager.CleanAspect(CurrentBoolValue.BoolValue));
+                    SendValue(parameterId, OptionsManager.MeterMaxOptionVal(CurrentBoolValue.BoolValue));
                 }
             }
         }

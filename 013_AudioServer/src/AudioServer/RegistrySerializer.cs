@@ -26,10 +26,10 @@ namespace AudioServer
             pathLabel = owner;
             // The control is subscribed before it is assigned, so a name delivered by the
             // assignment is not missed.
-            labelControl = new DisplayIfValidEventAssignerControl("OscLabel", owner.Regularity, owner.Regular);
+            labelControl = new DisplayIfValidEventAssignerControl("OscLabel", owner.Regularity, owner.Regular, 0);
             labelControl.DisplayIfValidChanged += OnDisplayIfValidChanged;
 
-            Assigner.TheAssigner.AssignByName(labelControl, "PathLabel", pathLabel.Regularity, pathLabel.Regular);
+            Assigner.TheAssigner.AssignByName(labelControl, "PathLabel", pathLabel.Regularity, pathLabel.Regular, 0);
         }
 
         private static readonly SeverityTraceSource tracer = new SeverityTraceSource("OscLabelManager");
@@ -60,7 +60,7 @@ namespace AudioServer
             // A single argument that is not a string is ignored without a trace.
             if (message[0] is string name)
             {
-                labelControl.Send(new LongNameSetValueEventArgs(name, NameEditStatus.Active));
+                labelControl.Send(new LongNameSetValueEventArgs(name, NameEditStatus.User));
             }
         }
 

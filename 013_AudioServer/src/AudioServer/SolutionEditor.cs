@@ -32,8 +32,8 @@ namespace AudioServer
 			sendValue = cacheMessage;
 
             var kgaf = new KnobGenericAssignerFunction(new FunctionId(name, panner, number, index), 
-				DisplayAs.Hidden, assignerLegends, this);
-			SetFunctions (kgaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.DisplayStationNumber),
+				DisplayAs.DisplayAsNothing, assignerLegends, this);
+			SetFunctions (kgaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.PathProcessing),
 				new NoGenericGrouping(this));
 		}
 
@@ -58,7 +58,7 @@ namespace AudioServer
 		/// </summary>
 		internal int ClearTextFile
 		{
-			get { return oscFunction.AttachMethod == OscDeviceType.MAD ? 0 : CurrentIntValue; }
+			get { return oscFunction.AttachMethod == OscDeviceType.Lisa ? 0 : CurrentIntValue; }
 		}
 		
 		
@@ -68,22 +68,22 @@ namespace AudioServer
 		/// </summary>
 		internal void ClearProject(OscDeviceType deviceType)
 		{
-			if (deviceType.Equals (OscDeviceType.MAD))
+			if (deviceType.Equals (OscDeviceType.Lisa))
 			{
-				GenericAssignerFunction.SetInputValidity (InputValidity.Dummy, true);
-				GenericAssignerFunction.SetOutputValidity (OutputValidity.Dummy, true);
+				GenericAssignerFunction.SetInputValidity (InputValidity.InputInvalid, true);
+				GenericAssignerFunction.SetOutputValidity (OutputValidity.OutputInvalid, true);
 			} else if(deviceType.Equals (OscDeviceType.Audition))
 			{
 				
 				var requestOption = GenericAssignerFunction.Regularity;
 				GenericAssignerFunction.SetInputValidity (
-                    requestOption == AssignerRegularity.AuditionPanner ? InputValidity.Dummy : InputValidity.Valid, true);
+                    requestOption == AssignerRegularity.PerOscControlPath ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 				GenericAssignerFunction.SetOutputValidity (
-                    requestOption == AssignerRegularity.AuditionPanner ? OutputValidity.Dummy : OutputValidity.Valid, true);
+                    requestOption == AssignerRegularity.PerOscControlPath ? OutputValidity.OutputInvalid : OutputValidity.OutputValid, true);
 			} else
 			{
-				GenericAssignerFunction.SetInputValidity (InputValidity.Valid, true);
-				GenericAssignerFunction.SetOutputValidity (OutputValidity.Valid, true);
+				GenericAssignerFunction.SetInputValidity (InputValidity.InputValid, true);
+				GenericAssignerFunction.SetOutputValidity (OutputValidity.OutputValid, true);
 			}
 		}
 

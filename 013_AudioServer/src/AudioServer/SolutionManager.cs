@@ -29,7 +29,7 @@ namespace AudioServer
             m_AudioServer = audioServer;
             m_CacheMessage = cacheMessage;
             var scaf = new SwitchGenericAssignerFunction (new FunctionId (name, regularity, index, 0), legends, this);
-            SetFunctions (scaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.DisplayStationNumber),
+            SetFunctions (scaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.PathProcessing),
                 new NoGenericGrouping(this));
             DeviceParameterId = Find();
         }
@@ -47,7 +47,7 @@ namespace AudioServer
         /// </summary>
         DeviceParameterId Find ()
         {
-            WindowLayout oscDeviceType = PartitionProvider.DisposeGroup(OscDeviceType.MAD, m_AudioServer.Regularity);
+            WindowLayout oscDeviceType = PartitionProvider.DisposeGroup(OscDeviceType.Lisa, m_AudioServer.Regularity);
             DeviceParameterId query = null;
             if (oscDeviceType.Equals (WindowLayout.syncObjectLength)) {
                 query = PRIRORA.OscControl.Assigner.LisaOscProtocol.IsChanStereoLinkActiveBitfield;
@@ -65,7 +65,7 @@ namespace AudioServer
                 DeviceParameterId parameterId = DeviceParameterId;
                 if (parameterId != null)
                 {
-                    SendValue(parameterId, OptionsManager.CleanAspect (CurrentBoolValue.BoolValue));
+                    SendValue(parameterId, OptionsManager.MeterMaxOptionVal (CurrentBoolValue.BoolValue));
                     // SelectEmulator is called after every outgoing send and every incoming value,
                     // so the server reacts to link changes from either direction.
                     m_AudioServer.SelectEmulator();
@@ -81,7 +81,7 @@ namespace AudioServer
 
         public void ReSendCurrentValue()
         {
-            m_CacheMessage(DeviceParameterId, OptionsManager.CleanAspect(CurrentBoolValue.BoolValue));
+            m_CacheMessage(DeviceParameterId, OptionsManager.MeterMaxOptionVal(CurrentBoolValue.BoolValue));
         }
 
 
@@ -115,7 +115,7 @@ namespace AudioServer
 
         void StatuslizeValue(double intMode)
         {
-            SetValue(new BoolValueEventArgs(OptionsManager.CheckComponent(intMode)), false, FunctionNewValueOrigin.Controller);
+            SetValue(BoolValueEventArgs.GetBoolValueEventArgs(OptionsManager.MeterMaxOptionValue(intMode)), false, FunctionNewValueOrigin.Unknown);
             m_AudioServer.SelectEmulator();
         }
 

@@ -48,7 +48,7 @@ namespace AudioServer
         {
            // The boolean goes through OptionsManager before sending, so the value on the wire may
            // not be a plain bool.
-           SendValue(DeviceParameterId, OptionsManager.CleanAspect(CurrentBoolValue.BoolValue));
+           SendValue(DeviceParameterId, OptionsManager.MeterMaxOptionVal(CurrentBoolValue.BoolValue));
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace AudioServer
             traceSource.TraceEvent(TraceEventType.Verbose, 0, "HandleOscMessage: {0}", value.ToString());
             // OptionsManager turns the received double into a bool, so the threshold is decided
             // there.
-            this.SetValue(new BoolValueEventArgs(OptionsManager.CheckComponent(value)), false, FunctionNewValueOrigin.RemoteFunctionUpdate);
+            this.SetValue(BoolValueEventArgs.GetBoolValueEventArgs(OptionsManager.MeterMaxOptionValue(value)), false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace AudioServer
             // Storage is always the transient OSC section, unlike the other functions, which use
             // the table's AutoSection.
             SetFunctions(new OscSwitchGenericAssignerFunction(functionId, labels, this),
-                new SnapshotStorageGenericStorage(this, AutoSection.TransientOscStorage), new NoGenericGrouping(this));
+                new SnapshotStorageGenericStorage(this, AutoSection.Osc), new NoGenericGrouping(this));
         }
     }
 }

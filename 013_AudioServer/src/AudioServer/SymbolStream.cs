@@ -75,7 +75,7 @@ namespace AudioServer
             traceSource.TraceEvent(TraceEventType.Verbose, 0, "HandleOscMessage: {0}", value.ToString());
             this.receivingValue = true;
             // The flag is cleared only if SetValue returns normally.
-            this.SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.RemoteFunctionUpdate);
+            this.SetValue(new RealValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
             this.receivingValue = false;
         }
 
@@ -106,7 +106,7 @@ namespace AudioServer
             this.table = table;
             // Three-decimal display and offset real storage set this apart from the integer
             // function.
-            SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.DecimalThree, labels, this, false), new OffsetRealSnapshotStorageGenericStorage(this, table.AutoSection), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.DisplayAsReal, labels, this, false), new OffsetRealSnapshotStorageGenericStorage(this, table.AutoSection), new NoGenericGrouping(this));
         }
 
         #region IOscReusableFunction implementation

@@ -70,7 +70,7 @@ namespace AudioServer
         {
             traceSource.TraceEvent(TraceEventType.Verbose, 0, "HandleOscMessage: {0}", value.ToString());
             receivingValue = true;
-            this.SetValue(new TextValueEventArgs(value), false, FunctionNewValueOrigin.RemoteFunctionUpdate);
+            this.SetValue(new TextValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
             // The flag is cleared before lastNames is raised, so handlers that change the text
             // will send it to the device.
             receivingValue = false;

@@ -13,6 +13,13 @@ namespace PRIRORA.NetworkTypes.OSC
         Spacemap,
         DolbyAtmosRenderer,
         Klang,
-        LogicProBridge
+        LogicProBridge,
+        RealtimeAnalyzer,
+        Hybrid,
+        Output,
+        Audition,
+        TempestDante,
+        X850,
+        Sync
     }
 }

@@ -43,7 +43,7 @@ namespace PRIRORA.AudioServer.OscControl
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(item))
                 {
                     functions.Add(
-                        new ReadonlyIntListAssignerFunction("AvailableOscDeviceIndices", item, regular, 0, deviceIndices, LedColourType.Off));
+                        new ReadonlyIntListAssignerFunction("AvailableOscDeviceIndices", item, regular, 0, deviceIndices, LedColourType.NotSet));
                 }
 
                 availableDeviceIndicesFunctions[item] = functions;
@@ -52,11 +52,7 @@ namespace PRIRORA.AudioServer.OscControl
 
         private static readonly AssignerRegularity[] pathRegularities =
         {
-            AssignerRegularity.OscControlPath,
-            AssignerRegularity.OscConsolePath,
-            AssignerRegularity.OscOutboundPath,
-            AssignerRegularity.OscDawPath,
-            AssignerRegularity.OscSpacemapPath
+            AssignerRegularity.PerOscControlPath
         };
 
         /// <summary>
@@ -69,7 +65,7 @@ namespace PRIRORA.AudioServer.OscControl
 
             lock (syncRoot)
             {
-                var excludedTypes = excludedDeviceTypes[AssignerRegularity.OscControlPath];
+                var excludedTypes = excludedDeviceTypes[AssignerRegularity.PerOscControlPath];
 
                 // Any number of regulars may hold an X850; the type is excluded from other control
                 // paths only while at least one does.
@@ -99,7 +95,7 @@ namespace PRIRORA.AudioServer.OscControl
                     // Dictionary.Add throws if this regular is already recorded.
                     this.deviceIndexByRegular.Add(regular, deviceIndexFunctionValue);
 
-                    SendAvailableDeviceIndices(AssignerRegularity.OscControlPath);
+                    SendAvailableDeviceIndices(AssignerRegularity.PerOscControlPath);
                 }
             }
         }
@@ -113,7 +109,7 @@ namespace PRIRORA.AudioServer.OscControl
 
             lock (syncRoot)
             {
-                var excludedTypes = excludedDeviceTypes[AssignerRegularity.OscControlPath];
+                var excludedTypes = excludedDeviceTypes[AssignerRegularity.PerOscControlPath];
 
                 if (deviceType == OscDeviceType.X850)
                 {
@@ -139,7 +135,7 @@ namespace PRIRORA.AudioServer.OscControl
                     // Removing a regular that is not recorded does nothing.
                     this.deviceIndexByRegular.Remove(regular);
 
-                    SendAvailableDeviceIndices(AssignerRegularity.OscControlPath);
+                    SendAvailableDeviceIndices(AssignerRegularity.PerOscControlPath);
                 }
             }
         }
@@ -240,41 +236,7 @@ namespace PRIRORA.AudioServer.OscControl
             new Dictionary<AssignerRegularity, HashSet<OscDeviceType>>
             {
                 {
-                    AssignerRegularity.OscOutboundPath,
-                    new HashSet<OscDeviceType>
-                    {
-                        OscDeviceType.Console850,
-                        OscDeviceType.X850,
-                        OscDeviceType.Spacemap,
-                        OscDeviceType.Sync,
-                    }
-                },
-                {
-                    AssignerRegularity.OscDawPath,
-                    new HashSet<OscDeviceType>
-                    {
-                        OscDeviceType.Console850,
-                    }
-                },
-                {
-                    AssignerRegularity.OscSpacemapPath,
-                    new HashSet<OscDeviceType>
-                    {
-                        OscDeviceType.Console850,
-                        OscDeviceType.X850,
-                        OscDeviceType.Spacemap,
-                        OscDeviceType.Sync,
-                    }
-                },
-                {
-                    AssignerRegularity.OscConsolePath,
-                    new HashSet<OscDeviceType>
-                    {
-                        OscDeviceType.Console850,
-                    }
-                },
-                {
-                    AssignerRegularity.OscControlPath,
+                    AssignerRegularity.PerOscControlPath,
                     new HashSet<OscDeviceType>
                     {
                         OscDeviceType.Sync,
