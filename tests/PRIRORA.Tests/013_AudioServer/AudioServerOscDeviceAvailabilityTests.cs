@@ -3,6 +3,8 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;
+using PRIRORA.OscControl;
+using PRIRORA.OscControl.Assigner;
 using PRIRORA.UtilsLib;
 using Xunit;
 
@@ -27,6 +29,14 @@ namespace PRIRORA.Tests.AudioServer
         {
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            // The device singletons the functions read are made on the program's assigner, as the program makes them.
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            }
+            _ = OscDeviceSettingsManager.Instance;
+            _ = OscDevices.Instance;
             object assignerBefore = s_theAssigner.GetValue(null);
             try
             {
