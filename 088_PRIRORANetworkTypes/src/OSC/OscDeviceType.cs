@@ -13,6 +13,11 @@ namespace PRIRORA.NetworkTypes.OSC
         Spacemap,
         DolbyAtmosRenderer,
         Klang,
-        LogicProBridge
+        LogicProBridge,
+        RealtimeAnalyzer,
+        Hybrid,
+        Output,
+        Audition,
+        TempestDante
     }
 }
