@@ -73,5 +73,20 @@ namespace PRIRORA.ViewModel.IO
         /// The port number as passed in, separate from m_portIndex, which selects the primary port.
         /// </summary>
         public int Number => m_number;
+
+        /// <summary>
+        /// The scope of this port's controls: its number and index (0 primary, 1 secondary) among
+        /// the Blacklight cards, named per DSP core rank where redundant DSP is supported.
+        /// </summary>
+        protected AssignerScope GetScope()
+        {
+            return new AssignerScope
+            {
+                Regularity = Regularity,
+                Regular = Number,
+                Index = m_portIndex,
+                NamePrefix = Options.Options.SupportsRedundantDsp ? $"{m_dspCoreRedundancyRank}DspCore." : ""
+            };
+        }
     }
 }

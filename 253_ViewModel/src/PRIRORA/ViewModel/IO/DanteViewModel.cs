@@ -1,13 +1,7 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Recorder;
-using PRIRORA.ViewModel.Utility;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIConfig;
-using PRIRORA.UIConfig.Construct;
-using PRIRORA.UIConfig.FpgaShare;
-using Utils.Settings;
-using PRIRORA.UIFramework.Command;
 
 namespace PRIRORA.ViewModel.IO
 {
@@ -15,12 +9,12 @@ namespace PRIRORA.ViewModel.IO
 	/// Network audio port, a single port numbered 1 with a fitted indicator, a parameter display
 	/// and a recorder host.
 	/// </summary>
-	public class DanteViewModel : BulkIOPortViewModel
+	public class DanteViewModel : MadiPortViewModel
 	{
 		#region Construction
 
 		internal DanteViewModel()
-			: base(AssignerRegularity.DanteLocalFiSettings, 1, 0)
+			: base(AssignerRegularity.PerNetworkIOCard, 1, 0)
 		{
 			PortNumber = 1;
 			AddChildren(new UIFramework.ViewModel[]
@@ -49,9 +43,9 @@ namespace PRIRORA.ViewModel.IO
 		/// The base loads its own controls first, then the extra controls share one assigner scope
 		/// built with an empty name.
 		/// </summary>
-		public override void ConnectToServer()
+		public override void Load()
 		{
-			base.ConnectToServer();
+			base.Load();
 
 			using (var scope = BuildAssignerScope(""))
 			{

@@ -9,7 +9,7 @@ namespace PRIRORA.ViewModel.IO
     /// </summary>
     public class DeviceBulkIOPortViewModel : MadiPortViewModel, IHostsDevices
     {
-        internal DeviceBulkIOPortViewModel(MadiPortRangeViewModel hostCard, short numberOnCard)
+        protected internal DeviceBulkIOPortViewModel(MadiPortRangeViewModel hostCard, short numberOnCard)
             : base(hostCard.Regularity, hostCard.Number, numberOnCard)
         {
             HostCard = hostCard;

@@ -6,11 +6,11 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.IODevice.StageBox;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Versioning;
+using PRIRORA.ViewModel.Versioning;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.IO.Device;
 using PRIRORA.ViewModel.SystemCapabilities;
-using PaneHelperViewOptions = global::ViewModel.PaneHelperViewOptions;
+using PaneHelperViewOptions = global::ViewModel.RouteNamesAssignerSet;
 
 namespace PRIRORA.ViewModel.IO
 {
@@ -438,7 +438,7 @@ namespace PRIRORA.ViewModel.IO
         public override void Load()
         {
             base.Load();
-            using (AssignerScope scope = new AssignerScope { Regularity = AssignerRegularity.InternalIOs, Regular = Index })
+            using (AssignerScope scope = new AssignerScope { Regularity = AssignerRegularity.PerInternalIO, Regular = Index })
             {
                 for (var gainIndex = 0; gainIndex < AdcGains.Length; gainIndex++)
                 {
@@ -462,7 +462,7 @@ namespace PRIRORA.ViewModel.IO
 
                 // Runs inside the same scope, so the route names are tied to this internal I/O's
                 // regular index.
-                RouteNames.QuoteActivity(scope);
+                RouteNames.BuildAssignerControls(scope);
             }
         }
 
@@ -514,7 +514,7 @@ namespace PRIRORA.ViewModel.IO
                 if (adcs.Count <= settingsIndex)
                     throw new ArgumentException("Invalid ADC index", "args");
 
-                return adcs[settingsIndex].ExitOutlineAndAddCommand(settings as AdcSettings);
+                return adcs[settingsIndex].UpdateViews(settings as AdcSettings);
             }
 
             if (settings is DacSettings)
@@ -526,7 +526,7 @@ namespace PRIRORA.ViewModel.IO
                 if (dacs.Count <= settingsIndex)
                     throw new ArgumentException("Invalid DAC index", "args");
 
-                return dacs[settingsIndex].ExitOutlineAndAddCommand(settings as DacSettings);
+                return dacs[settingsIndex].UpdateViews(settings as DacSettings);
             }
 
             if (settings is RensaviaInputPairSettings)
@@ -538,7 +538,7 @@ namespace PRIRORA.ViewModel.IO
                 if (rensaviaInputPairs.Count <= settingsIndex)
                     throw new ArgumentException("Invalid RENSAVIA input pair index", "args");
 
-                return rensaviaInputPairs[settingsIndex].ExitOutlineAndAddCommand(settings as RensaviaInputPairSettings);
+                return rensaviaInputPairs[settingsIndex].UpdateViews(settings as RensaviaInputPairSettings);
             }
 
             if (settings is RensaviaOutputPairSettings)
@@ -550,7 +550,7 @@ namespace PRIRORA.ViewModel.IO
                 if (rensaviaOutputPairs.Count <= settingsIndex)
                     throw new ArgumentException("Invalid RENSAVIA output pair index", "args");
 
-                return rensaviaOutputPairs[settingsIndex].ExitOutlineAndAddCommand(settings as RensaviaOutputPairSettings);
+                return rensaviaOutputPairs[settingsIndex].UpdateViews(settings as RensaviaOutputPairSettings);
             }
 
             return false;

@@ -53,10 +53,10 @@ namespace PRIRORA.ViewModel.IO
 		/// </summary>
 		public void ConnectToServer()
 		{
-			InternalA.ConnectToServer();
-			InternalB.ConnectToServer();
-			FXLoop.ConnectToServer();
-			Dante.ConnectToServer();
+			InternalA.Load();
+			InternalB.Load();
+			FXLoop.Load();
+			Dante.Load();
 		}
 
 		protected override void Dispose(bool disposing)

@@ -17,7 +17,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
 
         private static readonly HashSet<Model> ModelsNumberingPortsContiguously = new HashSet<Model>
         {
-            Model.L20E,
+            Model.L100,
             Model.L100,
             Model.L44,
             Model.L86,
@@ -42,7 +42,6 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         {
             switch (model)
             {
-                case Model.L20E:
                 case Model.L100:
                 case Model.L44:
                 case Model.L86:
@@ -53,9 +52,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                     return LiveBlacklightPortViewModel.GetAllMadiOnBlacklightViewModels().Take(1);
 
                 case Model.L500:
-                case Model.L505:
                 case Model.L550:
-                case Model.L553:
                 case Model.L450:
                 case Model.L650:
                     return LiveBlacklightPortViewModel.GetAllMadiOnBlacklightViewModels();

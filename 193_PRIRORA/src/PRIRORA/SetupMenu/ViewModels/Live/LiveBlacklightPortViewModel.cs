@@ -20,12 +20,12 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// </summary>
         static LiveBlacklightPortViewModel()
         {
-            var min = AssignerRegularityHelper.Min(AssignerRegularity.Channel);
-            var max = AssignerRegularityHelper.Max(AssignerRegularity.Channel);
+            var min = AssignerRegularityHelper.Min(AssignerRegularity.PerChan);
+            var max = AssignerRegularityHelper.Max(AssignerRegularity.PerChan);
             var range = max - min + 1;
 
             SAll = Enumerable.Range(min, range)
-                .Select(n => EnsureCreateInstance(RedundancyRank.Unknown, (short) n, 0))
+                .Select(n => EnsureCreateInstance(RedundancyRank.Main, (short) n, 0))
                 .ToArray();
         }
 
@@ -73,7 +73,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         public BoolListAssignerControlViewModel DevicePsuStatus => _devicePsuStatus;
         public SampleRateAssignerControlViewModel DeviceSampleRate => _deviceSampleRate;
 
-        public string DetectedDeviceTypeDisplayString => (DetectedDeviceType?.Value ?? BlacklightDeviceType.NotSpecified).GetDeviceTypeDisplayString();
+        public string DetectedDeviceTypeDisplayString => (DetectedDeviceType?.Value ?? BlacklightDeviceType.None).GetDeviceTypeDisplayString();
 
         private void DetectedDeviceTypeChanged(object sender, EventArgs e)
         {

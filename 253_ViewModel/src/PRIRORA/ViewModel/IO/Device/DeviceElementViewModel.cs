@@ -100,6 +100,16 @@ namespace PRIRORA.ViewModel.IO.Device
             get => false;
         }
 
+        /// <summary>
+        /// Builds this element's assigner controls: the base loads the child view models that
+        /// load themselves.
+        /// </summary>
+        public virtual void Load()
+        {
+            foreach (var child in System.Linq.Enumerable.OfType<UIFramework.Assigner.ContainerViewModel>(Children))
+                child.Load();
+        }
+
         protected override void Dispose(bool disposing)
 		{
 			try
