@@ -1,5 +1,5 @@
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.IO;
+using PRIRORA.SetupMenu.ViewModels.Live;
 
 namespace PRIRORA.FrontPanel.Data
 {
@@ -15,8 +15,8 @@ namespace PRIRORA.FrontPanel.Data
             // state.
             AddChildren(LocalIO, MadiConfiguration, BlacklightConfiguration);
         }
-        public PRIRORA.ViewModel.IO.Live.LocalIOViewModel LocalIO { get { return PRIRORA.ViewModel.IO.Live.LocalIOViewModel.Instance; } }
+        public PRIRORA.ViewModel.IO.LocalIOViewModel LocalIO { get { return PRIRORA.ViewModel.IO.LocalIOViewModel.Instance; } }
         public MadiConfigurationViewModel MadiConfiguration { get { return MadiConfigurationViewModel.Instance; } }
-        public BlacklightConfigurationViewModel BlacklightConfiguration { get { return BlacklightConfigurationViewModel.Instance; } }
+        public LiveBlacklightConfigurationViewModel BlacklightConfiguration { get { return LiveBlacklightConfigurationViewModel.Instance; } }
     }
 }

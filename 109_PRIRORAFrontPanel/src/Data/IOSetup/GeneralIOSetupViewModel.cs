@@ -1,6 +1,6 @@
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.IO;
+using PRIRORA.SetupMenu.ViewModels.Live;
 
 namespace PRIRORA.FrontPanel.Data.IOSetup
 {
@@ -25,11 +25,11 @@ namespace PRIRORA.FrontPanel.Data.IOSetup
         /// LocalIOViewModel
         /// </summary>
         
-        public ViewModel.IO.Live.LocalIOViewModel LocalIO
+        public ViewModel.IO.LocalIOViewModel LocalIO
         {
             // Returns the shared instance on every read, so no separate state is held for this
             // page.
-            get { return ViewModel.IO.Live.LocalIOViewModel.Instance; }
+            get { return ViewModel.IO.LocalIOViewModel.Instance; }
         }
 
         /// <summary>
@@ -43,9 +43,9 @@ namespace PRIRORA.FrontPanel.Data.IOSetup
         /// <summary>
         /// The BlackLight configuration VM
         /// </summary>
-        public BlacklightConfigurationViewModel BlacklightConfiguration
+        public LiveBlacklightConfigurationViewModel BlacklightConfiguration
         {
-            get { return BlacklightConfigurationViewModel.Instance; }
+            get { return LiveBlacklightConfigurationViewModel.Instance; }
         }
     }
 }

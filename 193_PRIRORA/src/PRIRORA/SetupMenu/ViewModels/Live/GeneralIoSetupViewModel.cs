@@ -4,7 +4,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
     using NetworkTypes;
     using UIFramework.Assigner;
     using UtilsLib;
-    using ViewModel.IO.Live;
+    using ViewModel.IO;
     using ViewModel.SystemCapabilities;
 
     public class GeneralIoSetupViewModel : ContainerViewModel
@@ -35,7 +35,6 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             switch (ModelViewModel.Instance.Current)
             {
                 case Model.L100:
-                case Model.L20E:
                 case Model.L111:
                 case Model.L112:
                 case Model.L44:
@@ -48,11 +47,9 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                     CurrentHardwareConfiguration = HardwareConfiguration.L450OrL650;
                     break;
                 case Model.L550:
-				case Model.L553:
                     CurrentHardwareConfiguration = HardwareConfiguration.L550Variant;
                     break;			
                 case Model.L500:
-                case Model.L505:
                     CurrentHardwareConfiguration = HardwareConfiguration.L500Variant;
                     break;
             }
