@@ -23,7 +23,7 @@ namespace FrontPanel.Shared
         {
             SetFunctions(
                 new SwitchGenericAssignerFunction(functionName, assignerPath, switchId, buttonId, legends, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this)
             );
             followingSetup = switchFollowingSetup;

@@ -150,6 +150,8 @@ namespace PRIRORA.UIConfig
             spacemapOscControlRegularities = set("spacemapOscControlRegularities");
             genericOscControlRegularities = set("genericOscControlRegularities");
             copySendPansFromPathMainPansRegularities = set("copySendPansFromPathMainPansRegularities");
+            SoloRegularity = (AssignerRegularity)Enum.Parse(typeof(AssignerRegularity), Values(settings, "soloRegularity").Single());
+            QueryRegularity = (AssignerRegularity)Enum.Parse(typeof(AssignerRegularity), Values(settings, "queryRegularity").Single());
 
             movableProcessingElements = new Dictionary<AssignerRegularity, HashSet<ProcessingOrderElement>>();
             const string movablePrefix = "movableProcessingElements.";
@@ -159,6 +161,13 @@ namespace PRIRORA.UIConfig
                     new HashSet<ProcessingOrderElement>(settings[key].Select(value => (ProcessingOrderElement)Enum.Parse(typeof(ProcessingOrderElement), value)));
             }
         }
+
+        /// <summary>
+        /// The solo path's and the query path's regularity, each followed as a path of its own by the
+        /// front panel's switch following setup (after the eight main paths).
+        /// </summary>
+        public static AssignerRegularity SoloRegularity { get; private set; }
+        public static AssignerRegularity QueryRegularity { get; private set; }
 
         private static IEnumerable<string> Values(Dictionary<string, string[]> settings, string name)
         {

@@ -34,17 +34,17 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
 			var switchEventType = e.SwitchValue;
 			switch (switchEventType)
 			{
-				case SwitchEventType.UnShiftedPush:
+				case SwitchEventType.Press:
 					// The press handler is given the last LED feedback, so the outcome can depend
 					// on the target's current state; before any feedback this is null.
 					bool currentButton = m_pathSettings.ProcessAdaptorPressInput(m_FollowSwitchType, m_LastFollowValue);
 					m_pathSettings.HandleSwitchInput(m_FollowSwitchType, currentButton, (e as TileSwitchValueEventArgs)?.OriginatingTileInfo);
 					break;
-				case SwitchEventType.ShiftedPush:
-				case SwitchEventType.ShiftedRelease:
+				case SwitchEventType.On:
+				case SwitchEventType.Off:
 					// A shifted push counts as on and a shifted release as off. Other switch
 					// events are ignored here.
-					m_pathSettings.HandleSwitchInput(m_FollowSwitchType, switchEventType == SwitchEventType.ShiftedPush, (e as TileSwitchValueEventArgs)?.OriginatingTileInfo);
+					m_pathSettings.HandleSwitchInput(m_FollowSwitchType, switchEventType == SwitchEventType.On, (e as TileSwitchValueEventArgs)?.OriginatingTileInfo);
 					break;
 			}
 		}
@@ -62,7 +62,7 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
 		{
 			var args = tileInfo == null
 				? (state ? SwitchValueEventArgs.On : SwitchValueEventArgs.Off)
-				: new TileSwitchValueEventArgs(state ? SwitchEventType.ShiftedPush : SwitchEventType.ShiftedRelease, tileInfo.TileId);
+				: new TileSwitchValueEventArgs(state ? SwitchEventType.On : SwitchEventType.Off, tileInfo.TileId);
 
 			m_control.Send(args);
 		}
@@ -109,7 +109,7 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
 			static readonly string[] s_legends = { "SwitchFollow" };
 
 			public SwitchFollowingAdaptorFunction(string objectName, AssignerRegularity projectItemType, int group, int regular, SwitchFollowingAdaptor adaptor)
-				: base(objectName, projectItemType, group, regular, DisplayAs.LedRdf2, null, InputValidity.Available, OutputValidity.Available, DisplayUnits.None, LedColourType.None, true)
+				: base(objectName, projectItemType, group, regular, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 			{
 				m_adaptor = adaptor;
 				AddLegends(s_legends);

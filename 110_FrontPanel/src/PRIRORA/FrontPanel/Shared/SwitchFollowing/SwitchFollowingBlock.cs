@@ -43,7 +43,7 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
             {
                 if (pair.Key != inputSwitchType && followingSetup.FollowActive(inputSwitchType, pair.Key, regularity))
                 {
-                    pair.Value.FollowSwitch(switchingOn, originatingTileInfo);
+                    pair.Value.SendFollowFeedback(switchingOn, originatingTileInfo);
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
             {
                 // Without a handler, the result is on only when an LED value is known and reads
                 // LED_ON. A null value gives false.
-                return lastLedValue != null && lastLedValue.LedStatus == LedStatus.LED_ON;
+                return lastLedValue != null && lastLedValue.LedStatus == LedStatus.On;
             }
 
             return customPressHandler(lastLedValue);

@@ -3,7 +3,7 @@ using System.Linq;
 using FrontPanel.Shared;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.UIConfig;
 
 namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
@@ -22,17 +22,17 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
         /// when those options are on. With all options on, 12 regularities give up to 72 pair
         /// functions.
         /// </summary>
-        static readonly AssignerRegularity[] followRegularities = new AssignerRegularity[] { AssignerRegularity.MAIN_PATH,  AssignerRegularity.TB1_PATH, AssignerRegularity.TB2_PATH, AssignerRegularity.TB3_PATH, AssignerRegularity.TB4_PATH, AssignerRegularity.TB5_PATH, AssignerRegularity.TB6_PATH, AssignerRegularity.TB7_PATH, PathRegularityConfig.SoloRegularity, PathRegularityConfig.QueryRegularity }
-                                                     .Where(type => Options.Options.HasDryPaths || !type.IsDry())
-                                                     .Concat(Options.Options.HasTrackBusPaths ? new[] { AssignerRegularity.TRACK_BUS_PATH } : new AssignerRegularity[0])
-                                                     .Concat(Options.Options.HasMixMinusPaths ? new[] { AssignerRegularity.MIX_MINUS_PATH } : new AssignerRegularity[0]).ToArray();
+        static readonly AssignerRegularity[] followRegularities = new AssignerRegularity[] { AssignerRegularity.PerChan,  AssignerRegularity.PerDryChan, AssignerRegularity.PerAux, AssignerRegularity.PerDryAux, AssignerRegularity.PerStem, AssignerRegularity.PerDryStem, AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster, PathRegularityConfig.SoloRegularity, PathRegularityConfig.QueryRegularity }
+                                                     .Where(type => Options.Options.HasDryPaths || !AssignerRegularityHelper.IsDry(type))
+                                                     .Concat(Options.Options.HasTrackBusPaths ? new[] { AssignerRegularity.PerTrackBus } : new AssignerRegularity[0])
+                                                     .Concat(Options.Options.HasMixMinusPaths ? new[] { AssignerRegularity.PerMixMinus } : new AssignerRegularity[0]).ToArray();
 
         private readonly Dictionary<AssignerRegularity, Dictionary<FollowCombination, SwitchFollowCombinationFunction>> followFunctions = new Dictionary<AssignerRegularity, Dictionary<FollowCombination, SwitchFollowCombinationFunction>>();
         private readonly SwitchFollowingActiveFunction followingActiveFunction;
 
         public SwitchFollowingSetup()
         {
-            followingActiveFunction = new SwitchFollowingActiveFunction("SwitchFollowingActive", AssignerRegularity.RESERVED_PATH, 0, 0, this);
+            followingActiveFunction = new SwitchFollowingActiveFunction("SwitchFollowingActive", AssignerRegularity.PerConsole, 0, 0, this);
 
             // Each pass handles one path regularity, not one switch type.
             foreach (var followingSwitchType in followRegularities)
@@ -59,12 +59,12 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
                                 || ((!PathRegularityConfig.HasQuery(followingSwitchType) && (switchTypePressed == FollowingSwitchType.Query || switchTypeFollowing == FollowingSwitchType.Query))))
                             {
                                 // Not supported just turn it on
-                                new ReadonlyLedAssignerFunction(name, AssignerRegularity.RESERVED_PATH, 0, 0, LedStatus.LED_ON);
+                                new ReadonlyLedAssignerFunction(name, AssignerRegularity.PerConsole, 0, 0, LedStatus.On);
                             }
                             else
                             {
                                 // Construct the new Functions if we have not supressed them
-                                followCombinationFollowNameDictionary.Add(new FollowCombination(switchTypePressed, switchTypeFollowing), new SwitchFollowCombinationFunction(name, AssignerRegularity.RESERVED_PATH, 0, 0, this));
+                                followCombinationFollowNameDictionary.Add(new FollowCombination(switchTypePressed, switchTypeFollowing), new SwitchFollowCombinationFunction(name, AssignerRegularity.PerConsole, 0, 0, this));
                             }
                         }
                     }
