@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.ProjectLib;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
@@ -20,22 +20,22 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <summary>
         /// Switch colour of the current path in source path mode
         /// </summary>
-        private const LedColourType SelectedSourcePathColour = LedColourType.ElementMultiSelect;
+        private const LedColourType SelectedSourcePathColour = LedColourType.Green;
 
         /// <summary>
         /// Switch colour of the paths in source path mode
         /// </summary>
-        private const LedColourType SourcePathColour = LedColourType.ElementSingle;
+        private const LedColourType SourcePathColour = LedColourType.NotSet;
 
         /// <summary>
         /// Switch colour of the current path in the routing modes
         /// </summary>
-        private const LedColourType SelectedRoutePathColour = LedColourType.BankDouble;
+        private const LedColourType SelectedRoutePathColour = LedColourType.Green;
 
         /// <summary>
         /// Switch colour of the paths in the routing modes
         /// </summary>
-        private const LedColourType RoutePathColour = LedColourType.ElementDoubleTertiary;
+        private const LedColourType RoutePathColour = LedColourType.NotSet;
 
         /// <summary>
         /// Number of layers whose bank to screen assignment is tracked
@@ -145,31 +145,31 @@ namespace PRIRORA.GraphicsAssignerLib
         /// Hash-set of path linking modes that suspend link function is active in
         /// </summary>
         private static readonly HashSet<PathLinkMode> s_suspendLinkModes =
-            new HashSet<PathLinkMode>() { PathLinkMode.SourcePath, PathLinkMode.RouteSink, PathLinkMode.RouteSource };
+            new HashSet<PathLinkMode>() { PathLinkMode.Copy, PathLinkMode.QuickLink, PathLinkMode.LinkFastSetup };
 
         /// <summary>
         /// Hash-set of path linking modes that multi-select mode is active in
         /// </summary>
         private static readonly HashSet<PathLinkMode> s_multiSelectModes =
-            new HashSet<PathLinkMode>() { PathLinkMode.SourcePath };
+            new HashSet<PathLinkMode>() { PathLinkMode.Copy };
 
         /// <summary>
         /// Hash-set of path linking modes that copying is active in
         /// </summary>
         private static readonly HashSet<PathLinkMode> s_copyModes =
-            new HashSet<PathLinkMode>() { PathLinkMode.SourcePath };
+            new HashSet<PathLinkMode>() { PathLinkMode.Copy };
 
         /// <summary>
         /// Hash-set of path linking modes that perform routing of a path
         /// </summary>
         private static readonly HashSet<PathLinkMode> s_routeModes =
-            new HashSet<PathLinkMode>() { PathLinkMode.RouteSink, PathLinkMode.RouteSource };
+            new HashSet<PathLinkMode>() { PathLinkMode.QuickLink, PathLinkMode.LinkFastSetup };
 
         /// <summary>
         /// Hash-set of path linking modes that send the current path to the selected path control even when it is cleared
         /// </summary>
         private static readonly HashSet<PathLinkMode> s_visibleRouteModes =
-            new HashSet<PathLinkMode>() { PathLinkMode.RouteSink, PathLinkMode.RouteSource };
+            new HashSet<PathLinkMode>() { PathLinkMode.QuickLink, PathLinkMode.LinkFastSetup };
 
         /// <summary>
         /// Path id that means no path
@@ -179,7 +179,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <summary>
         /// Current path linking mode
         /// </summary>
-        private PathLinkMode m_eLinkMode = PathLinkMode.Off;
+        private PathLinkMode m_eLinkMode = PathLinkMode.Disabled;
 
         /// <summary>
         /// Gets or sets the mode to be used when the GUI list decomposed path list is selected
@@ -204,7 +204,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <summary>
         /// Current path selection mode
         /// </summary>
-        private  PathSelectMode m_eSelectMode = PathSelectMode.Off;
+        private  PathSelectMode m_eSelectMode = PathSelectMode.None;
 
         /// <summary>
         /// Gets or sets whether or not multi-select mode is active
@@ -299,7 +299,7 @@ namespace PRIRORA.GraphicsAssignerLib
             //
 
             _pathLinkMode_func = new EventEnumAssignerFunction<PathLinkMode>(
-                switchFunctionName + ".Mode", AssignerRegularity.All, 0, 0, PathLinkMode.Off, ChangeLinkMode);
+                switchFunctionName + ".Mode", AssignerRegularity.PerConsole, 0, 0, PathLinkMode.Disabled, ChangeLinkMode);
 
 
             //
@@ -307,7 +307,7 @@ namespace PRIRORA.GraphicsAssignerLib
             //
 
             _pathSelectMode_func = new EventEnumAssignerFunction<PathSelectMode>(
-                switchFunctionName + ".Select", AssignerRegularity.All, 0, 0, PathSelectMode.Off, ChangeSelectMode);
+                switchFunctionName + ".Select", AssignerRegularity.PerConsole, 0, 0, PathSelectMode.None, ChangeSelectMode);
 
 
             //
@@ -315,7 +315,7 @@ namespace PRIRORA.GraphicsAssignerLib
             //
 
             _shareLineProperty_func = new ChannelCopyReceiverFunction(
-                new FunctionId(switchFunctionName + ".ChannelCopy", AssignerRegularity.All, 0, 0), CopyAutoSections);
+                new FunctionId(switchFunctionName + ".ChannelCopy", AssignerRegularity.PerConsole, 0, 0), CopyAutoSections);
 
 
             //
@@ -323,15 +323,15 @@ namespace PRIRORA.GraphicsAssignerLib
             //
 
             _shareGroup_func = new BusFeedCopyReceiverFunction(
-                new FunctionId(switchFunctionName + ".BusFeedCopy", AssignerRegularity.All, 0, 0), CopyBusFeeds);
+                new FunctionId(switchFunctionName + ".BusFeedCopy", AssignerRegularity.PerConsole, 0, 0), CopyBusFeeds);
 
 
             //
             // Source path function
             //
 
-            _sourcePath_func = new SelectedRegularityRegularFunction(switchFunctionName + ".SourcePath", AssignerRegularity.All);
-            _sourcePath_func.SetInputValidity(InputValidity.A);
+            _sourcePath_func = new SelectedRegularityRegularFunction(switchFunctionName + ".SourcePath", AssignerRegularity.PerConsole);
+            _sourcePath_func.SetInputValidity(InputValidity.InputValid);
 
 
             //
@@ -339,12 +339,12 @@ namespace PRIRORA.GraphicsAssignerLib
             //
 
             _suspendLink_func = new EventTriggerSwitchAssignerFunction(
-                switchFunctionName + ".SuspendLink", AssignerRegularity.All, 0, 0,
+                switchFunctionName + ".SuspendLink", AssignerRegularity.PerConsole, 0, 0,
                 new[] { "Susp", "Suspend Link" },
                 CommandSuspendLink,
                 null, null, LedStatus.Off);
-            _suspendLink_func.SetInputValidity(InputValidity.A);
-            _suspendLink_func.SetOutputValidity(OutputValidity.A);
+            _suspendLink_func.SetInputValidity(InputValidity.InputValid);
+            _suspendLink_func.SetOutputValidity(OutputValidity.OutputValid);
 
 
             //
@@ -353,31 +353,31 @@ namespace PRIRORA.GraphicsAssignerLib
 
             NetworkFunctionId shareLinegFuncId =
                 new NetworkFunctionId("ChannelCopyFunc",
-                    AssignerRegularity.All, 0, 0, AssignerFunctionLocation.Gfx);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             NetworkFunctionId shareGfuncId =
                 new NetworkFunctionId("BusFeedCopyFunc",
-                    AssignerRegularity.All, 0, 0, AssignerFunctionLocation.Gfx);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             NetworkFunctionId layerMetadataFuncId =
                 new NetworkFunctionId("LayerManager.Metadata", 
-                    AssignerRegularity.All, 0, 0, AssignerFunctionLocation.LayerManager);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             //
             // Controls for above functions
             //
 
-            _selectedPath_ctrl = new EventAssignerControl("PathList.SelectedPathCtrl", AssignerRegularity.All);
+            _selectedPath_ctrl = new EventAssignerControl("PathList.SelectedPathCtrl", AssignerRegularity.PerConsole, 0, 0);
             _selectedPath_ctrl.DisplayChanged += SendSelectedPath;
 
-            _autoSectionCopy_ctrl = new EventAssignerControl("PathList.ChannelCopyCtrl", AssignerRegularity.All);
+            _autoSectionCopy_ctrl = new EventAssignerControl("PathList.ChannelCopyCtrl", AssignerRegularity.PerConsole, 0, 0);
 
-            _busFeedCopy_ctrl = new EventAssignerControl("PathList.BusFeedCopyCtrl", AssignerRegularity.All);
+            _busFeedCopy_ctrl = new EventAssignerControl("PathList.BusFeedCopyCtrl", AssignerRegularity.PerConsole, 0, 0);
 
-            _layerMetadata_ctrl = new EventAssignerControl("PathList.LayerMetadataCtrl", AssignerRegularity.All);
+            _layerMetadata_ctrl = new EventAssignerControl("PathList.LayerMetadataCtrl", AssignerRegularity.PerConsole, 0, 0);
             _layerMetadata_ctrl.DisplayChanged += ProcessLayerMetadata;
 
-            _suspendLink_ctrl = new EventAssignerControl("PathList.SuspendLinkCtrl", AssignerRegularity.All);
+            _suspendLink_ctrl = new EventAssignerControl("PathList.SuspendLinkCtrl", AssignerRegularity.PerConsole, 0, 0);
             _suspendLink_ctrl.PrepareChanged += PrepareSuspendLinkFunctionFromControl;
             _suspendLink_ctrl.DisplayChanged += SendSuspendLinkFunction;
 
@@ -407,10 +407,10 @@ namespace PRIRORA.GraphicsAssignerLib
             for (int iLayer = 1; iLayer <= LayerCount; ++iLayer)
             {
                 NetworkFunctionId assignId = new NetworkFunctionId("AssignBankToScreen",
-                    AssignerRegularity.Screen, 0, iLayer, AssignerFunctionLocation.LayerManager);
+                    AssignerRegularity.PerScreen, 0, iLayer, AssignerFunctionLocation.Here);
 
                 EventAssignerControl assignControl = 
-                    new EventAssignerControl("PathList.AssignBankToScreenCtrl", AssignerRegularity.All, 0, iLayer);
+                    new EventAssignerControl("PathList.AssignBankToScreenCtrl", AssignerRegularity.PerConsole, 0, iLayer);
 
                 _layerScreenAssignMap.Add(assignControl, null);
 
@@ -435,9 +435,9 @@ namespace PRIRORA.GraphicsAssignerLib
         private void ClientCommandModeChanged(object sender, CommandModeChangedEventArgs e)
         {
             // Going online turns linking off, and Off then clears every path.
-            if (e.NewMode == CommandMode.Online)
+            if (e.NewMode == CommandMode.Idle)
             {
-                ChangeLinkMode(PathLinkMode.Off);
+                ChangeLinkMode(PathLinkMode.Disabled);
             }
         }
 
@@ -534,17 +534,17 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // Choosing the active select mode again toggles it off. While linking is Off, select
             // mode is always forced Off.
-            if (SelectMode == eSelectMode || LinkMode == PathLinkMode.Off)
+            if (SelectMode == eSelectMode || LinkMode == PathLinkMode.Disabled)
             {
-                SelectMode = PathSelectMode.Off;
+                SelectMode = PathSelectMode.None;
             }
-            else if (eSelectMode == PathSelectMode.On)
+            else if (eSelectMode == PathSelectMode.Unknown)
             {
                 // Choosing On clears all paths and leaves select mode Off. It is a one-shot clear
                 // and is never held as a mode.
                 ClearPathList();
 
-                SelectMode = PathSelectMode.Off;
+                SelectMode = PathSelectMode.None;
             }
             else
             {
@@ -573,7 +573,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // turns linking off instead of keeping the previous mode.
             if (s_routeModes.Contains(eLinkMode) && !Options.Options.HasFunctionQuickLinks)
             {
-                LinkMode = PathLinkMode.Off;
+                LinkMode = PathLinkMode.Disabled;
             }
             else
             {
@@ -587,7 +587,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 // Re-construct the path list from the other paths and the current path
                 ActionPathListValueEventArgs pathCtrlValue = new ActionPathListValueEventArgs(
-                    ActionPathListValueEventArgs.ValueAction.Replace, _nextCopyIds.Concat(new PathListValueEventArgs.PathId[] { CurrentPathId }));
+                    ActionPathListValueEventArgs.ValueAction.Replace, _nextCopyIds.Concat(new PathListValueEventArgs.PathId[] { CurrentPathId }).ToList());
 
                 m_pathListControl.Send(pathCtrlValue);
             }
@@ -607,17 +607,17 @@ namespace PRIRORA.GraphicsAssignerLib
 
             switch (LinkMode)
             {
-                case PathLinkMode.Off:
+                case PathLinkMode.Disabled:
                     ClearPathList();
                     break;
 
-                case PathLinkMode.SourcePath:
+                case PathLinkMode.Copy:
                     SetSwitchColour(SourcePathColour);
                     SetSwitchColour(SelectedSourcePathColour, CurrentPathId);
                     break;
 
-                case PathLinkMode.RouteSink:
-                case PathLinkMode.RouteSource:
+                case PathLinkMode.QuickLink:
+                case PathLinkMode.LinkFastSetup:
                     // In routing modes the last prepare data is applied again, because
                     // PrepareSwitchesFromControl only stores it while linking is not routing.
                     if (_savedPreparedSwitchStatus != null)
@@ -633,7 +633,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // When linking starts in a copy mode, the path last seen on the selected path control
             // becomes the first path. It becomes current because no current path is set at that
             // point.
-            if (ePreviousMode == PathLinkMode.Off && _controlSelected != null && 
+            if (ePreviousMode == PathLinkMode.Disabled && _controlSelected != null && 
                 s_copyModes.Contains(LinkMode))
             {
                 RequestAddPath(_controlSelected.Regularity, _controlSelected.Regular);
@@ -651,7 +651,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // Page, bank and layer gathering all filter by the current path's regularity, so there
             // is nothing to gather without a current path.
-            if (CurrentPathId.Regularity == AssignerRegularity.Off)
+            if (CurrentPathId.Regularity == AssignerRegularity.NotSet)
             {
                 return;
             }
@@ -659,7 +659,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // Select mode is cleared before gathering, because each gathered path goes through
             // RequestAddPath, which could otherwise rebuild again through ReceivePathId.
             PathSelectMode pathSelect = SelectMode;
-            SelectMode = PathSelectMode.Off;
+            SelectMode = PathSelectMode.None;
 
             // Chaining is switched off while gathering so that every gathered path joins the other
             // paths instead of replacing the current path one after another. The saved value is
@@ -670,17 +670,17 @@ namespace PRIRORA.GraphicsAssignerLib
             switch (pathSelect)
             {
                 // Gather all paths on the page
-                case PathSelectMode.PageLevel:
+                case PathSelectMode.PathsAll:
                     AddPagePaths();
                     break;
 
                 // Gather all paths of the banks on the tile
-                case PathSelectMode.CopyMetadata:
+                case PathSelectMode.BanksLocal:
                     AddBankPaths();
                     break;
 
                 // Gather all paths of the layers on the tile
-                case PathSelectMode.LayerLevel:
+                case PathSelectMode.LayersLocal:
                     AddLayerPaths();
                     break;
             }
@@ -755,7 +755,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // Without a current path there is no source to copy from. Duplicate autosections are
             // dropped before sending.
-            if (CurrentPathId.Regularity == AssignerRegularity.Off)
+            if (CurrentPathId.Regularity == AssignerRegularity.NotSet)
             {
                 return;
             }
@@ -787,7 +787,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private void CopyBusFeeds(IEnumerable<AssignerRegularity> assignerRegularities)
         {
             // Without a current path there is no source for the feeds.
-            if (CurrentPathId.Regularity == AssignerRegularity.Off)
+            if (CurrentPathId.Regularity == AssignerRegularity.NotSet)
             {
                 return;
             }
@@ -801,7 +801,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // Only other paths whose regularity is a bus routing destination receive feeds. The
             // current path is never a target.
-            IEnumerable<PathListValueEventArgs.PathId> valueParams = _nextCopyIds.Where(x => x.Regularity != AssignerRegularity.Off && PathRegularityConfig.IsBusRoutingDest(x.Regularity));
+            IEnumerable<PathListValueEventArgs.PathId> valueParams = _nextCopyIds.Where(x => x.Regularity != AssignerRegularity.NotSet && PathRegularityConfig.IsBusRoutingDest(x.Regularity));
 
             // Issue the bus feed copy command for each of the bus paths we have
             foreach (PathListValueEventArgs.PathId valueParam in valueParams)
@@ -828,13 +828,13 @@ namespace PRIRORA.GraphicsAssignerLib
         protected override void RequestAddPath(AssignerRegularity regularity, int regular)
         {
             // If we are switched off OR
-            if (LinkMode == PathLinkMode.Off ||
+            if (LinkMode == PathLinkMode.Disabled ||
 
                 // OR we are routing
-                (LinkMode == PathLinkMode.RouteSource || LinkMode == PathLinkMode.RouteSink) && 
+                (LinkMode == PathLinkMode.LinkFastSetup || LinkMode == PathLinkMode.QuickLink) && 
 
                 // AND CurrentPathId is valid
-                CurrentPathId.Regularity != AssignerRegularity.Off && 
+                CurrentPathId.Regularity != AssignerRegularity.NotSet && 
                 
                 // AND the CurrentPathId does not match the regularity
                 regularity != CurrentPathId.Regularity)
@@ -858,9 +858,9 @@ namespace PRIRORA.GraphicsAssignerLib
             // and the new one becomes current; with no current path, the first path added simply
             // becomes current. Otherwise the path only joins the other paths, skipping duplicates
             // and the current path itself.
-            if (m_chainSourcesTogether || CurrentPathId.Regularity == AssignerRegularity.Off)
+            if (m_chainSourcesTogether || CurrentPathId.Regularity == AssignerRegularity.NotSet)
             {
-                if (CurrentPathId.Regularity != AssignerRegularity.Off)
+                if (CurrentPathId.Regularity != AssignerRegularity.NotSet)
                 {
                     _nextCopyIds.Add(CurrentPathId);
                 }
@@ -893,7 +893,7 @@ namespace PRIRORA.GraphicsAssignerLib
         protected override void RequestRemovePath(AssignerRegularity regularity, int regular)
         {
             // With linking off the lists are already empty, so there is nothing to remove.
-            if (LinkMode == PathLinkMode.Off)
+            if (LinkMode == PathLinkMode.Disabled)
             {
                 return;
             }
@@ -968,13 +968,13 @@ namespace PRIRORA.GraphicsAssignerLib
         private void ReceivePathId(PathListValueEventArgs.PathId id)
         {
             // First repaint the old path
-            if (LinkMode == PathLinkMode.SourcePath)
+            if (LinkMode == PathLinkMode.Copy)
             {
                 // The old current path is first painted back to the normal colour for the mode,
                 // and only then is the new one highlighted.
                 SetSwitchColour(SourcePathColour, CurrentPathId);
             }
-            else if (LinkMode == PathLinkMode.RouteSink || LinkMode == PathLinkMode.RouteSource)
+            else if (LinkMode == PathLinkMode.QuickLink || LinkMode == PathLinkMode.LinkFastSetup)
             {
                 SetSwitchColour(RoutePathColour, CurrentPathId);
             }
@@ -985,11 +985,11 @@ namespace PRIRORA.GraphicsAssignerLib
             RebuildMultiSelect();
 
             // Temporary feedback of new path
-            if (LinkMode == PathLinkMode.SourcePath)
+            if (LinkMode == PathLinkMode.Copy)
             {
                 SetSwitchColour(SelectedSourcePathColour, CurrentPathId);
             }
-            else if (LinkMode == PathLinkMode.RouteSink || LinkMode == PathLinkMode.RouteSource)
+            else if (LinkMode == PathLinkMode.QuickLink || LinkMode == PathLinkMode.LinkFastSetup)
             {
                 SetSwitchColour(SelectedRoutePathColour, CurrentPathId);
             }
@@ -1019,7 +1019,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private void RefreshState()
         {
             // When linking is off, every switch shows unselected.
-            if (LinkMode == PathLinkMode.Off)
+            if (LinkMode == PathLinkMode.Disabled)
             {
                 SetSwitchState(false);
                 return;
@@ -1072,7 +1072,7 @@ namespace PRIRORA.GraphicsAssignerLib
             /// <param name="copyChannelDelegate"></param>
             public ChannelCopyReceiverFunction(FunctionId functionId, 
                 Action<IEnumerable<AutoSection>> copyChannelDelegate) 
-                : base(functionId, DisplayAs.DataReceiver)
+                : base(functionId, DisplayAs.DisplayAsNothing)
             {
                 m_copyChannelDelegate = copyChannelDelegate;
             }
@@ -1106,7 +1106,7 @@ namespace PRIRORA.GraphicsAssignerLib
             /// <param name="copyFmDelegate"></param>
             public BusFeedCopyReceiverFunction(FunctionId functionId,
                 Action<IEnumerable<AssignerRegularity>> copyFmDelegate)
-                : base(functionId, DisplayAs.DataReceiver)
+                : base(functionId, DisplayAs.DisplayAsNothing)
             {
                 m_copyFmValue = copyFmDelegate;
             }
