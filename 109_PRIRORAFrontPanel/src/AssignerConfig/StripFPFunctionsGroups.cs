@@ -50,6 +50,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private const string InputATitle = "Input A";
         private const string InputBTitle = "Input B";
         private const string RoutesTitle = "Routes";
+        private const LedColourType InputIoSourceControlColour = LedColourType.Blue;
 
         private readonly Dictionary<AssignerRegularity, PagingFunction> m_pagingFunctions = new Dictionary<AssignerRegularity, PagingFunction>();
 

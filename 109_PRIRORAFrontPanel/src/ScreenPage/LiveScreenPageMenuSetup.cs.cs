@@ -3,7 +3,6 @@ using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu;
 using PRIRORA.FrontPanel.Shared.ScreenPageMenu;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.Platform.PhysicalModelInfo;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
 using System;
@@ -59,7 +58,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
             ScreenPageMenuSetupItem.LayerManager,
             ScreenPageMenuSetupItem.IO,
             ScreenPageMenuSetupItem.FileManager,
-            ScreenPageMenuSetupItem.Overview
+            ScreenPageMenuSetupItem.ConsoleConfiguration
         };
         /// <summary>
         /// Remote and ExternalControl are not listed, so the options menu is never empty while
@@ -111,31 +110,31 @@ namespace PRIRORA.FrontPanel.ScreenPage
             // The primaryText arrays hold labels: a short form first where there are two entries,
             // then the full name.
             m_rootItemFunction = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuRootItem>("ScreenPageMenuRootItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "Root" },
+                AssignerRegularity.PerConsole, primaryText: new[] { "Root" },
                 defaultValue: ScreenPageMenuRootItem.ChannelView, model: this);
             this.m_rootItemFunction.AllowedChangedEvent += this.RootAllowedChangedEvent;
             m_menuEnumFunctionIds.Add(m_rootItemFunction.GenericAssignerFunction.Id);
 
             m_setupItemFunction = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuSetupItem>("ScreenPageMenuSetupItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "Stup", "Setup" },
-                defaultValue: ScreenPageMenuSetupItem.Console, model: this);
+                AssignerRegularity.PerConsole, primaryText: new[] { "Stup", "Setup" },
+                defaultValue: ScreenPageMenuSetupItem.Options, model: this);
             this.m_setupItemFunction.AllowedChangedEvent += this.SetupAllowedChangedEvent;
             m_menuEnumFunctionIds.Add(m_setupItemFunction.GenericAssignerFunction.Id);
 
             m_optionsItemFunction = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuSetupOptionsItem>("ScreenPageMenuSetupOptionsItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "StOp", "Setup Options" },
+                AssignerRegularity.PerConsole, primaryText: new[] { "StOp", "Setup Options" },
                 defaultValue: ScreenPageMenuSetupOptionsItem.Console, model: this);
             this.m_optionsItemFunction.AllowedChangedEvent += this.OptionsAllowedChangedEvent;
             m_menuEnumFunctionIds.Add(m_optionsItemFunction.GenericAssignerFunction.Id);
 
             m_fileManagerItemFunction = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuSetupFileManagerItem>("ScreenPageMenuSetupFileManagerItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "FiMa", "File Manager" },
+                AssignerRegularity.PerConsole, primaryText: new[] { "FiMa", "File Manager" },
                 defaultValue: ScreenPageMenuSetupFileManagerItem.PatchManager, model: this);
             this.m_fileManagerItemFunction.AllowedChangedEvent += this.FileManagerAllowedChangedEvent;
             m_menuEnumFunctionIds.Add(m_fileManagerItemFunction.GenericAssignerFunction.Id);
 
             m_toolsItemFunction = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuToolsItem>("ScreenPageMenuToolsItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "Tls", "Tools" },
+                AssignerRegularity.PerConsole, primaryText: new[] { "Tls", "Tools" },
                 defaultValue: ScreenPageMenuToolsItem.TalkbackGroups, model: this);
             this.m_toolsItemFunction.AllowedChangedEvent += this.ToolsAllowedChangedEvent;
             m_menuEnumFunctionIds.Add(m_toolsItemFunction.GenericAssignerFunction.Id);
@@ -143,7 +142,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
             // This function has no AllowedChangedEvent handler. It is kept only through its id in
             // m_menuEnumFunctionIds.
             var functionItem = new ScreenPageMenuEnumGenericFunction<ScreenPageMenuSetupSystemPowerItem>("ScreenPageMenuSetupSystemPowerItem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, primaryText: new[] { "SyPw", "System/Power" },
+                AssignerRegularity.PerConsole, primaryText: new[] { "SyPw", "System/Power" },
                 defaultValue: ScreenPageMenuSetupSystemPowerItem.System, model: this);
             m_menuEnumFunctionIds.Add(functionItem.GenericAssignerFunction.Id);
 
@@ -180,13 +179,13 @@ namespace PRIRORA.FrontPanel.ScreenPage
             // through the handlers and then selects the Remote options page.
             // ConnectionActiveChangedHandler still ignores the call if the active flag has not
             // changed since the last report.
-            if (PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue() == PhysicalModel.HD128)
+            if (PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue() == PhysicalModel.TempestPC)
             {
                 this.ConnectionActiveChangedHandler(Singleton<Connectivity>.Instance.ConnectionActive);
                 this.ConnectionModeChangedHandler(Singleton<Connectivity>.Instance.Mode);
                 // Runs after both handlers, so the Remote page is selected after the allowed sets
                 // have been updated.
-                m_optionsItemFunction.SetValue(new EnumValueEventArgs<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Remote));
+                m_optionsItemFunction.SetValue(EnumValueEventArgs<ScreenPageMenuSetupOptionsItem>.GetEnumValueEventArgs(ScreenPageMenuSetupOptionsItem.Remote));
             }
         }
 
@@ -240,7 +239,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
                 this.m_rootItemFunction.AddAllowedEnumValues(new[] { ScreenPageMenuRootItem.Setup });
             }
 
-            this.m_optionsItemFunction.SetFunctionDisabled(!e.EnumHashSet.Contains(ScreenPageMenuSetupItem.Console));
+            this.m_optionsItemFunction.SetFunctionDisabled(!e.EnumHashSet.Contains(ScreenPageMenuSetupItem.Options));
             this.m_fileManagerItemFunction.SetFunctionDisabled(!e.EnumHashSet.Contains(ScreenPageMenuSetupItem.FileManager));
         }
 
@@ -253,11 +252,11 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             if (e.EnumHashSet.Count == 0)
             {
-                this.m_setupItemFunction.RemoveAllowedEnumValues(new[] { ScreenPageMenuSetupItem.Console });
+                this.m_setupItemFunction.RemoveAllowedEnumValues(new[] { ScreenPageMenuSetupItem.Options });
             }
             else
             {
-                this.m_setupItemFunction.AddAllowedEnumValues(new[] { ScreenPageMenuSetupItem.Console });
+                this.m_setupItemFunction.AddAllowedEnumValues(new[] { ScreenPageMenuSetupItem.Options });
             }
         }
 
@@ -329,9 +328,9 @@ namespace PRIRORA.FrontPanel.ScreenPage
                 // disconnected.
                 if (!this.m_connectionActive)
                 {
-                    this.m_rootItemFunction.SetValue(new EnumValueEventArgs<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup));
-                    this.m_setupItemFunction.SetValue(new EnumValueEventArgs<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Console));
-                    this.m_optionsItemFunction.SetValue(new EnumValueEventArgs<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Remote));
+                    this.m_rootItemFunction.SetValue(EnumValueEventArgs<ScreenPageMenuRootItem>.GetEnumValueEventArgs(ScreenPageMenuRootItem.Setup));
+                    this.m_setupItemFunction.SetValue(EnumValueEventArgs<ScreenPageMenuSetupItem>.GetEnumValueEventArgs(ScreenPageMenuSetupItem.Options));
+                    this.m_optionsItemFunction.SetValue(EnumValueEventArgs<ScreenPageMenuSetupOptionsItem>.GetEnumValueEventArgs(ScreenPageMenuSetupOptionsItem.Remote));
                 }
             }
         }
@@ -348,7 +347,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
             // here before the connection returns.
             if (this.m_connectionActive)
             {
-                if (this.m_curConnectivityMode == ConnectivityMode.Remote)
+                if (this.m_curConnectivityMode == ConnectivityMode.RemoteSurface)
                 {
                     this.m_optionsItemFunction.RemoveAllowedEnumValues(this.m_optionsMenuDisallowedRemoteMode);
                     this.m_setupItemFunction.RemoveAllowedEnumValues(this.m_setupMenuDisallowedRemoteMode);
@@ -393,65 +392,65 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             var channelViewFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemChannelView",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.ChannelView, ScreenPageSoftkeyMenuSelection.None, new[] { "Chan", "Channel View" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemChannelView, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Chan", "Channel View" }, false);
 
             var setupFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemSetup",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Setup, ScreenPageSoftkeyMenuSelection.None, new[] { "Stup", "Setup" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemSetup, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Stup", "Setup" }, false);
 
             var automationFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemAutomation",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Atomation, ScreenPageSoftkeyMenuSelection.None, new[] { "Auto", "Automation" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemAutomation, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Auto", "Automation" }, false);
 
             var overviewFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemOverview",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Overview, ScreenPageSoftkeyMenuSelection.None, new[] { "Over", "Overview" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemOverview, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Over", "Overview" }, false);
 
             var effectsFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemEffects",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Effects, ScreenPageSoftkeyMenuSelection.None, new[] { "FX", "Effects" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemEffects, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "FX", "Effects" }, false);
 
             var matrixFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemMatrix",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Matrix, ScreenPageSoftkeyMenuSelection.None, new[] { "Mtx", "Matrix" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemMatrix, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Mtx", "Matrix" }, false);
 
             var screenQueryFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemScreenQuery",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.ScreenQuery, ScreenPageSoftkeyMenuSelection.None, new[] { "Scrn Qry", "Screen Query" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemScreenQuery, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Scrn Qry", "Screen Query" }, false);
 
             var toolsFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageMenuRootItemTools",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Tools, ScreenPageSoftkeyMenuSelection.None, new[] { "Tls", "Tools" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemTools, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Tls", "Tools" }, false);
 
             // new straight through functions
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.ChannelView",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), channelViewFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), channelViewFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.Setup",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), setupFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), setupFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.Automation",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), automationFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), automationFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.Overview",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), overviewFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), overviewFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.Effects",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), effectsFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), effectsFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.Matrix",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), matrixFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), matrixFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.ScreenQuery",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), screenQueryFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), screenQueryFunction.Id, null, null, true);
         }
 
         /// <summary>
@@ -462,41 +461,41 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             var consoleConfigurationFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupItemConsoleConfiguration",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.ConsoleConfiguration, ScreenPageSoftkeyMenuSelection.None, new[] { "Cfig", "Console Configuration" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemConsoleConfiguration, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Cfig", "Console Configuration" }, false);
 
             var layerManagerFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupItemLayerManager",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.LayerManager, ScreenPageSoftkeyMenuSelection.None, new[] { "LM", "Layer Manager" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemLayerManager, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "LM", "Layer Manager" }, false);
 
             var ioFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupItemIO",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.IO, ScreenPageSoftkeyMenuSelection.None, new[] { "IO", "I/O" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemIO, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "IO", "I/O" }, false);
 
             var melleNorFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupItemMelleNor",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.MelleNor, ScreenPageSoftkeyMenuSelection.None, new[] { "XYRt", "XY Routing" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemMelleNor, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "XYRt", "XY Routing" }, false);
 
             var fileManagerFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupItemFileManager",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.FileManager, ScreenPageSoftkeyMenuSelection.None, new[] { "File", "File Manager" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemFileManager, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "File", "File Manager" }, false);
 
             // new straight through functions
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.ConsoleConfiguration",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), consoleConfigurationFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), consoleConfigurationFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.LayerManager",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), layerManagerFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), layerManagerFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.IO",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), ioFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), ioFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.MelleNor",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), melleNorFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), melleNorFunction.Id, null, null, true);
         }
 
         /// <summary>
@@ -507,67 +506,67 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             var consoleFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemConsole",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Console, ScreenPageSoftkeyMenuSelection.None, new[] { "Cnsl", "Console" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemConsole, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Cnsl", "Console" }, false);
 
             var systemFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemSystem",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.System, ScreenPageSoftkeyMenuSelection.None, new[] { "Syst", "System" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemSystem, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Syst", "System" }, false);
 
             var surfaceFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemSurface",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Surface, ScreenPageSoftkeyMenuSelection.None, new[] { "Srfc", "Surface" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemSurface, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Srfc", "Surface" }, false);
 
             var userFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemUser",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.User, ScreenPageSoftkeyMenuSelection.None, new[] { "User" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemUser, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "User" }, false);
 
             var userKeysFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemUserKeys",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.UserKeys, ScreenPageSoftkeyMenuSelection.None, new[] { "UKey", "User Keys" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemUserKeys, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "UKey", "User Keys" }, false);
 
             var remoteFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemRemote",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Remote, ScreenPageSoftkeyMenuSelection.None, new[] { "Rmte", "Remote" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemRemote, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Rmte", "Remote" }, false);
 
             var networkFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemNetwork",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Network, ScreenPageSoftkeyMenuSelection.None, new[] { "Ntwk", "Network" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemNetwork, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Ntwk", "Network" }, false);
 
             var dawFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemDaw",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Daw, ScreenPageSoftkeyMenuSelection.None, new[] { "DAW" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemDaw, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "DAW" }, false);
 
             var externalControlFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupOptionsItemExternalControl",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.ExternalControl, ScreenPageSoftkeyMenuSelection.None, new[] { "Ext", "External Control" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemExternalControl, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Ext", "External Control" }, false);
 
             // new straight through functions
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.Console",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), consoleFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), consoleFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.System",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), systemFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), systemFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.Surface",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), surfaceFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), surfaceFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.User",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), userFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), userFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.Remote",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), remoteFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), remoteFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupOptionsItem.Network",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), networkFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), networkFunction.Id, null, null, true);
         }
 
         /// <summary>
@@ -578,25 +577,25 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             var patchManagerFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupFileManagerItemPatchManager",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.PatchManager, ScreenPageSoftkeyMenuSelection.None, new[] { "PaMa", "Patch Manager" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemPatchManager, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "PaMa", "Patch Manager" }, false);
 
             var presetsFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupFileManagerItemPresets",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Presets, ScreenPageSoftkeyMenuSelection.None, new[] { "Pre", "Presets" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemPresets, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Pre", "Presets" }, false);
 
             var showfilesFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullSetupFileManagerItemShowfiles",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.Showfiles, ScreenPageSoftkeyMenuSelection.None, new[] { "Show", "Showfiles" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemShowfiles, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Show", "Showfiles" }, false);
 
             // new straight through functions
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.Presets",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), presetsFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), presetsFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.Showfiles",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), showfilesFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), showfilesFunction.Id, null, null, true);
         }
 
         /// <summary>
@@ -607,32 +606,32 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             var talkbackGroupsFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullToolsItemTalkbackGroups",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.TalkbackGroups, ScreenPageSoftkeyMenuSelection.None, new[] { "TB Groups", "Talkback Groups" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemTalkbackGroups, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "TB Groups", "Talkback Groups" }, false);
 
             var signalSwitcherFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullToolsItemSignalSwitcher",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.SignalSwitcher, ScreenPageSoftkeyMenuSelection.None, new[] { "Sgn Sw", "Signal Switcher" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemSignalSwitcher, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Sgn Sw", "Signal Switcher" }, false);
 
             var eventManagerFunction = new ToggleUserMenuSelectionFunction<ScreenPageSoftkeyMenuSelection>(
                 "ScreenPageFullToolsItemEventManager",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0,
-                ScreenPageSoftkeyMenuSelection.EventManager, ScreenPageSoftkeyMenuSelection.None, new[] { "Evt Mgr", "Event Manager" }, false);
+                AssignerRegularity.PerConsole, 0, 0,
+                ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemEventManager, ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection, new[] { "Evt Mgr", "Event Manager" }, false);
 
             new StraightThroughFunction(new FunctionId("ScreenPageSetupItem.TalkbackGroups",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), talkbackGroupsFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), talkbackGroupsFunction.Id, null, null, true);
 
             // Forwards to the same talkbackGroupsFunction as the id above.
             new StraightThroughFunction(new FunctionId("ScreenPageFullSetupItemTalkbackGroups",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), talkbackGroupsFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), talkbackGroupsFunction.Id, null, null, true);
 
             new StraightThroughFunction(new FunctionId("ScreenPageRootItem.SignalSwitcher",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), signalSwitcherFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), signalSwitcherFunction.Id, null, null, true);
 
             // Forwards to the same signalSwitcherFunction as the id above.
             new StraightThroughFunction(new FunctionId("ScreenPageMenuRootItemSignalSwitcher",
-                AssignerRegularity.AssignableOutput_FrontPanelScreenSelect, 0, 0), signalSwitcherFunction.Id, null, null, true);
+                AssignerRegularity.PerConsole, 0, 0), signalSwitcherFunction.Id, null, null, true);
         }
 
         #endregion

@@ -8,7 +8,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
     /// <see cref="Enum"/> value and its <see langword="string"/> representation.
     /// </summary>
     /// <typeparam name="TEnum">The enum type this <see cref="ScreenPageMenuCrossReference{TEnum}"/> is associated with.</typeparam>
-    class ScreenPageMenuCrossReference<TEnum> : ScreenPageMenuCrossReferenceBase where TEnum : struct
+    class ScreenPageMenuCrossReference<TEnum> : ScreenPageMenuCrossReferenceBase where TEnum : struct, System.Enum
     {
         /// <summary>
         /// Constructor for the <see cref="ScreenPageMenuCrossReference{TEnum}"/> class.
@@ -23,7 +23,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             // For a TEnum named Menu with value Audio this gives "Menu.Audio"; an undefined
             // numeric value prints as digits, e.g. "Menu.7".
             ScreenPageMenuEnumFullName = enumType.Name + "." + menuToSelect.ToString();
-            EnumValueEventArgs = new EnumValueEventArgs<TEnum>(menuToSelect);
+            EnumValueEventArgs = EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(menuToSelect);
         }
 
         /// <inheritdoc/>

@@ -25,7 +25,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
         /// <summary>
         /// The current <see cref="ScreenPageMenuRootItem" /> selected.
         /// </summary>
-        private ScreenPageMenuRootItem m_currentScreenPageMenuRootItem = ScreenPageMenuRootItem.CustomHotkeys;
+        private ScreenPageMenuRootItem m_currentScreenPageMenuRootItem = ScreenPageMenuRootItem.ChannelView;
 
         /// <summary>
         /// The current <see cref="ScreenPageMenuSetupItem" /> selected.
@@ -35,12 +35,12 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
         /// <summary>
         /// The current <see cref="ScreenPageMenuSetupOptionsItem" /> selected.
         /// </summary>
-        private ScreenPageMenuSetupOptionsItem m_currentScreenPageMenuSetupOptionsItem = ScreenPageMenuSetupOptionsItem.FrontPanelOptions;
+        private ScreenPageMenuSetupOptionsItem m_currentScreenPageMenuSetupOptionsItem = ScreenPageMenuSetupOptionsItem.Console;
 
         /// <summary>
         /// The current <see cref="ScreenPageMenuSetupFileManagerItem" /> selected.
         /// </summary>
-        private ScreenPageMenuSetupFileManagerItem m_currentScreenPageMenuSetupFileManagerItem = ScreenPageMenuSetupFileManagerItem.FullStore;
+        private ScreenPageMenuSetupFileManagerItem m_currentScreenPageMenuSetupFileManagerItem = ScreenPageMenuSetupFileManagerItem.PatchManager;
 
         /// <summary>
         /// The current <see cref="ScreenPageMenuToolsItem" /> selected.
@@ -60,12 +60,12 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
         /// <summary>
         /// Holds the previously selected menu.
         /// </summary>
-        private ScreenPageSoftkeyMenuSelection m_lastScreenPageMenuSelected = ScreenPageSoftkeyMenuSelection.MenusHotkeys;
+        private ScreenPageSoftkeyMenuSelection m_lastScreenPageMenuSelected = ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemChannelView;
 
         /// <summary>
         /// The current menu selection used to highlight an active softkey button.
         /// </summary>
-        private ScreenPageSoftkeyMenuSelection m_currentScreenPageMenuSelected = ScreenPageSoftkeyMenuSelection.MenusHotkeys;
+        private ScreenPageSoftkeyMenuSelection m_currentScreenPageMenuSelected = ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemChannelView;
         
         /// <summary>
         /// The collection of <see cref="ScreenPageMenuHistoryControl"/> 
@@ -102,15 +102,15 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             this.CreateActivationMenuSelectionList();
 
             // None is passed as the reset value, so an Input of
-            // ScreenPageSoftkeyMenuSelection.None means "go back to the previous menu" rather than
+            // ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection means "go back to the previous menu" rather than
             // "open a menu".
             this.m_historyFunction = new ScreenPageMenuHistoryFunction(
                 "ScreenPageMenuHistory",
-                AssignerRegularity.OneToOne,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                new EnumValueEventArgs<ScreenPageSoftkeyMenuSelection>(this.m_currentScreenPageMenuSelected),
-                ScreenPageSoftkeyMenuSelection.None,
+                EnumValueEventArgs<ScreenPageSoftkeyMenuSelection>.GetEnumValueEventArgs(this.m_currentScreenPageMenuSelected),
+                ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection,
                 this);
 
             // Keys are the plain function names, without the "Control" suffix given to the control
@@ -165,7 +165,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                 {
                     // Reopening Setup shows the deepest remembered selection. For example, Setup
                     // with Options and NetworkAdapter remembered gives
-                    // "ScreenPageMenuSetupOptionsItem.NetworkAdapter".
+                    // "ScreenPageMenuSetupOptionsItem.Network".
                     if (this.m_currentScreenPageMenuSetupItem == ScreenPageMenuSetupItem.Options)
                     {
                         passToSoftkeys = nameof(ScreenPageMenuSetupOptionsItem) + "." + this.m_currentScreenPageMenuSetupOptionsItem;
@@ -181,7 +181,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                     else
                     {
                         // Setup items with no third level, such as Status, use their own symbol,
-                        // for example "ScreenPageMenuSetupItem.Status".
+                        // for example "ScreenPageMenuSetupItem.ConsoleConfiguration".
                         passToSoftkeys = nameof(ScreenPageMenuSetupItem) + "." + this.m_currentScreenPageMenuSetupItem;
                     }
                 }
@@ -194,7 +194,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                 // if selecting any other root menu item then display the root menu item symbol
                 else
                 {
-                    // For example, CustomHotkeys gives "ScreenPageMenuRootItem.CustomHotkeys",
+                    // For example, CustomHotkeys gives "ScreenPageMenuRootItem.ChannelView",
                     // which the lookup below maps to MenusHotkeys.
                     passToSoftkeys = nameof(ScreenPageMenuRootItem) + "." + rootMenuData.EnumValueName;
                 }
@@ -322,7 +322,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             if (!string.IsNullOrWhiteSpace(passToSoftkeys))
             {
                 // ensure the toggle is off - allows a menu item to be launched twice to toggle on/off settings
-                var menuToSend = ScreenPageSoftkeyMenuSelection.None;
+                var menuToSend = ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection;
 
                 // get the current Screen Page MenuSelection Type 
                 foreach (var menuItem in this.m_menuActivationSelection)
@@ -346,7 +346,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                     $"StoreCurrentMenuSelection() toggle {menuToSend}");
 
                 // if the current menu selection has changed and the pass to softkeys isn't none and we're not in the middle of a mutli control activation
-                if (menuToSend != ScreenPageSoftkeyMenuSelection.None  &&  !this.m_multiControlActivation)
+                if (menuToSend != ScreenPageSoftkeyMenuSelection.ScreenPageResetMenuSelection  &&  !this.m_multiControlActivation)
                 {
                     // The last selection only moves on a real change. Selecting the same menu
                     // twice keeps the older entry, so reset still goes back to a different menu.
@@ -368,7 +368,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                 // This is sent even when menuToSend is None or unchanged, so the displays receive
                 // the result of every accepted selection, including one from an intermediate
                 // activation step.
-                this.m_historyFunction.SendToDisplays(new EnumValueEventArgs<ScreenPageSoftkeyMenuSelection>(menuToSend));
+                this.m_historyFunction.SendToDisplays(EnumValueEventArgs<ScreenPageSoftkeyMenuSelection>.GetEnumValueEventArgs(menuToSend));
             }
         }
 
@@ -504,76 +504,76 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             // its softkey menu, so a list must contain the symbol that its menu reports.
             var menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
-                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.CustomHotkeys)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.ChannelView)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusHotkeys, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemChannelView, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
-                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.MelleNor)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Automation)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusMelleNor, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemAutomation, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
-                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.QuadLcd)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Overview)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusQuadLcd, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemOverview, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.ScreenQuery)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusScreenQuery, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemScreenQuery, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
-                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Panner)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Effects)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusPanner, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemEffects, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
-                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Wireless)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Matrix)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusWireless, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageMenuRootItemMatrix, menuItemList);
 
             // Two-level Setup paths. The Setup root must come first, or the Setup item would be
             // rejected.
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Status),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.ConsoleConfiguration),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupStatus, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemConsoleConfiguration, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.MelleNorSetup),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.MelleNor),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupMelleNorSetup, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemMelleNor, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Display),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.LayerManager),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupDisplays, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemLayerManager, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.IOSetup),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.IO),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupIOSetup, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemIO, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.FileManager),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupFileManagerSetup, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupItemFileManager, menuItemList);
 
             // Three-level Options paths must pass through ScreenPageMenuSetupItem.Options so the
             // option level is accepted.
@@ -581,73 +581,73 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.FrontPanelOptions),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Console),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsFrontPanelOptions, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemConsole, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.IPEgAddresses),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.ExternalControl),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsIPEgAddresses, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemExternalControl, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.GrapicAssignment),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.UserKeys),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsGrapicAssignment, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemUserKeys, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.ProductLicensing),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.System),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsProductLicensing, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemSystem, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.SecuritySettings),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.User),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsSecuritySettings, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemUser, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.NetworkAdapter),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Network),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsNetworkAdapter, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemNetwork, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.ConnectivityDiscovery),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Remote),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsConnectivityDiscovery, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemRemote, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.ControlSurfaceInfo),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Surface),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsControlSurfaceInfo, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemSurface, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.Options),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.ScreenConfiguration),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupOptionsItem>(ScreenPageMenuSetupOptionsItem.Daw),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupOptionsScreenConfiguration, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupOptionsItemDaw, menuItemList);
 
             // Three-level FileManager paths pass through ScreenPageMenuSetupItem.FileManager so
             // the file manager level is accepted.
@@ -655,48 +655,48 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.FileManager),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.Default),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.Presets),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupFileManagerDefault, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemPresets, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.FileManager),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.Custom),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.Showfiles),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupFileManagerCustom, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemShowfiles, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Setup),
                  new ScreenPageMenuCrossReference<ScreenPageMenuSetupItem>(ScreenPageMenuSetupItem.FileManager),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.FullStore),
+                 new ScreenPageMenuCrossReference<ScreenPageMenuSetupFileManagerItem>(ScreenPageMenuSetupFileManagerItem.PatchManager),
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusSetupFileManagerFullStore, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullSetupFileManagerItemPatchManager, menuItemList);
 
             // Tools paths need the Tools root before the tool item, because tool selections are
             // only accepted while Tools is the root.
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Tools),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.ProductLicensing)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.TalkbackGroups)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusToolsProductLicensing, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemTalkbackGroups, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Tools),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.NetworkLibrarianSetup)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.SignalSwitcher)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusToolsNetworkLibrarianSetup, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemSignalSwitcher, menuItemList);
 
             menuItemList = new List<ScreenPageMenuCrossReferenceBase>
             {
                  new ScreenPageMenuCrossReference<ScreenPageMenuRootItem>(ScreenPageMenuRootItem.Tools),
-                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.SystemDiagnostics)
+                 new ScreenPageMenuCrossReference<ScreenPageMenuToolsItem>(ScreenPageMenuToolsItem.EventManager)
             };
-            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.MenusToolsSystemDiagnostics, menuItemList);
+            this.m_menuActivationSelection.Add(ScreenPageSoftkeyMenuSelection.ScreenPageFullToolsItemEventManager, menuItemList);
         }
 
         #endregion
@@ -795,7 +795,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
                 EnumValueEventArgs<ScreenPageSoftkeyMenuSelection> initialValue,
                 ScreenPageSoftkeyMenuSelection resetValue,
                 ScreenPageMenuHistory adapter)
-                : base(name, regularity, regular, index, DisplayAs.MenuSelect, initialValue)
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsEnum, initialValue)
             {
                 this.m_adapter = adapter;
                 this.m_resetEnumValue = resetValue;

@@ -12,7 +12,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
   }
 
   public class ToggleUserMenuSelectionFunction<TEnum>: AssignerFunction
-    where TEnum : struct
+    where TEnum : struct, System.Enum
   {
     private bool m_currentState;
     private readonly TEnum m_enumValue;
@@ -21,8 +21,8 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
 
     public ToggleUserMenuSelectionFunction(string name, AssignerRegularity regularity,
                                            int regular, int index, TEnum enumValue, TEnum resetValue, string[] legends = null, bool initialState = false) 
-      : base(name, regularity, regular, index, DisplayAs.Transparent, null, InputValidity.Transparent,
-            OutputValidity.Transparent, DisplayUnits.Unknown, LedColourType.Amber, true)
+      : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid,
+            OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Orange, true)
     {
       if (legends != null)
       {
@@ -37,7 +37,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
       // passed back to this function.
       m_historyControl = new ToggleUserMenuSelectionControl<TEnum>(name + "Control", regularity, regular, index, this);
 
-      Assigner.TheAssigner.AssignByName(m_historyControl.Id, "ScreenPageMenuHistory", AssignerRegularity.Next, 0,
+      Assigner.TheAssigner.AssignByName(m_historyControl.Id, "ScreenPageMenuHistory", AssignerRegularity.PerConsole, 0,
         0);
 
       // Lights the LED from the initial state before any press or history value arrives.
@@ -56,17 +56,17 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
         // Other switch events, such as a release, change nothing, so they neither redraw the LED
         // nor send to the history.
         var dirty = false;
-        if (eventArgs.SwitchValue == SwitchEventType.Switch)
+        if (eventArgs.SwitchValue == SwitchEventType.On)
         {
           m_currentState = !m_currentState;
           dirty = true;
         }
-        else if (eventArgs.SwitchValue == SwitchEventType.SwitchOn)
+        else if (eventArgs.SwitchValue == SwitchEventType.Press)
         {
           m_currentState = true;
           dirty = true;
         }
-        else if (eventArgs.SwitchValue == SwitchEventType.SwitchOff)
+        else if (eventArgs.SwitchValue == SwitchEventType.Release)
         {
           m_currentState = false;
           dirty = true;
@@ -77,7 +77,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
           UpdateDisplays();
           // Turning off reports the reset value rather than this page, so the history leaves this
           // page instead of selecting it again.
-          m_historyControl.Send(new EnumValueEventArgs<TEnum>(m_currentState ? m_enumValue : m_resetValue));
+          m_historyControl.Send(EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(m_currentState ? m_enumValue : m_resetValue));
         }
       }
     }
@@ -93,7 +93,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.ScreenPageMenu
   /// <summary>
   /// Receives page values from the menu history and passes them to the owning function.
   /// </summary>
-  internal class ToggleUserMenuSelectionControl<TConEnum>: AssignerControl where TConEnum : struct
+  internal class ToggleUserMenuSelectionControl<TConEnum>: AssignerControl where TConEnum : struct, System.Enum
   {
     private readonly ToggleUserMenuSelectionFunction<TConEnum> m_adaptor;
 
