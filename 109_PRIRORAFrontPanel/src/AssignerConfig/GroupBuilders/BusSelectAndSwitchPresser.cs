@@ -39,9 +39,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             if (e is SwitchValueEventArgs switchValue)
             {
+                bool turnsOn = switchValue.SwitchValue == SwitchEventType.On ||
+                               (switchValue.SwitchValue == SwitchEventType.Press && !BusSelectOn);
                 m_switchControls[0].SendValueToFunction(switchValue);
-                if (switchValue.SwitchValue == SwitchEventType.On ||
-                    (switchValue.SwitchValue == SwitchEventType.Press && !BusSelectOn))
+                if (turnsOn)
                 {
                     m_switchControls[1].SendValueToFunction(new SwitchValueEventArgs(SwitchEventType.On, switchValue.SurfaceId));
                 }
