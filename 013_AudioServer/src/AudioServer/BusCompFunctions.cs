@@ -1,8 +1,6 @@
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.SettingsManager;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
-using PRIRORA.GenericFunctionLib.OptionsSpec;
 using PRIRORA.DisplayUtils;
 
 namespace AudioServer
@@ -15,7 +13,7 @@ namespace AudioServer
 		/// <summary>
 		/// Default mode for this function
 		/// </summary>
-		private const BusCompAttack currentReason = BusCompAttack.Fast;
+		private const BusCompAttack currentReason = BusCompAttack.PointOneMs;
 
 		/// <summary>
 		/// Default mod event rooted to that value.

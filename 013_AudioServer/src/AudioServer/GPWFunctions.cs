@@ -106,7 +106,7 @@ namespace AudioServer
         /// Only regularities that have at least one regular are kept, so later loops never meet an
         /// empty grouping entry.
         /// </summary>
-        private static readonly IReadOnlyList<AssignerRegularity> activeMessage = new AssignerRegularity[] { AssignerRegularity.Regular10, AssignerRegularity.Regular18, AssignerRegularity.Regular8, AssignerRegularity.Regular16 }
+        private static readonly IReadOnlyList<AssignerRegularity> activeMessage = new AssignerRegularity[] { AssignerRegularity.PerStem, AssignerRegularity.PerDryStem, AssignerRegularity.PerAux, AssignerRegularity.PerDryAux }
                                                     .Where(r => AssignerRegularityHelper.NumRegulars(r) > 0).ToArray();
         /// <summary>
         /// Counts every regular across the filtered regularities; for example, two regularities

@@ -2,7 +2,6 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AssignerLib;
-using PRIRORA.NetworkTypes.Attributes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib.Adaptors;
 using System;
@@ -197,7 +196,7 @@ namespace AudioServer
             : base(logEnabled, 0, colorEnabled)
         {
             firstNameAndreasonCount = reasonInstance;
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.IntBox, nextUri, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, nextUri, this),
                 new SnapshotStorageGenericStorage(this, activeNames), new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -225,7 +224,7 @@ namespace AudioServer
         {
             valuesToken = activeNames;
 
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Percentage, nextUri, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent, nextUri, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -277,7 +276,7 @@ namespace AudioServer
         {
             valuesToken = activeNames;
 
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.IntBox, StandardLegends.DynMakeUpGainLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsInt, StandardLegends.DynMakeUpGainLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -303,7 +302,7 @@ namespace AudioServer
         {
             valuesToken = activeNames;
 
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Percentage, StandardLegends.FxMixLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent, StandardLegends.FxMixLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -585,7 +584,7 @@ namespace AudioServer
     /// <summary>
     /// Passes enum values from the console to subscribers; input of any other type is ignored.
     /// </summary>
-    class ContextFactory<nameToken> : EnumAssignerFunction<nameToken> where nameToken : struct
+    class ContextFactory<nameToken> : EnumAssignerFunction<nameToken> where nameToken : struct, System.Enum
     {
         public ContextFactory(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, nameToken activeNames, string[] colorEnabled)
             : base(d, reasonCount, syncObjectLength, activeKeywords, activeNames)
@@ -613,7 +612,7 @@ namespace AudioServer
     class OptionsService : TriggerSwitchAssignerFunction
     {
         public OptionsService(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, LedStatus.AlwaysOn, LedStatus.AlwaysOff, null)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, LedStatus.On, LedStatus.Off, null)
         {
             AddLegends(activeNames);
         }

@@ -221,7 +221,7 @@ namespace AudioServer {
             // send. We do the sending outside of the lock because we don't want the update to be blocked by comms stalls
             // we don't know that the value gets through anyway
             var prepareEvent = m_PrepareEvent;
-            if (newPosition.HasValue && prepareEvent != null && prepareEvent.InputValid == InputValidity.Valid)
+            if (newPosition.HasValue && prepareEvent != null && prepareEvent.InputValid == InputValidity.InputValid)
             {
                 this.Send(new RealValueEventArgs (newPosition.Value));
             }
@@ -317,14 +317,14 @@ namespace AudioServer {
         public FunctionConverter (string name, AssignerRegularity address, int port, int tag, RealValueEventArgs arg, string[] units, PageLayout owner)
             : base (arg,-10000,10,-85,Double.NaN,false) {
             SetFunctions (new KnobGenericAssignerFunction (name, address, port, tag,
-                DisplayAs.DecibelsLegend, units,
+                DisplayAs.DisplayAsGain, units,
                 this,
                 false, /* changeable */
                 ScaleType.Linear,
                 Double.NaN,  /* Min */
                 Double.NaN,  /* Max */
                 1,
-                DisplayUnits.FaderPosition,
+                DisplayUnits.DisplayUnitsUnknown,
                 KnobGenericAssignerFunction.LinkBehaviour.Independent,
                 false,
                 false,

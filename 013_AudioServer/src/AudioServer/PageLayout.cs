@@ -144,13 +144,13 @@ namespace AudioServer
             PriroraAssert.Assert(!nameToken.IsSlaveRegularity());
             // Either follower may be absent from the path, leaving its GenericFunction null;
             // DetachAddin then assigns no function for that fader type.
-            var firstId = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.AudioFollower) as DirectoryInvoker;
+            var firstId = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
             if (firstId != null)
             {
                 versionCollection = firstId.CleanMemory;
             }
 
-            var receiverId = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.ClockFollower) as DirectoryInvoker;
+            var receiverId = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock2) as DirectoryInvoker;
             if (receiverId != null)
             {
                 wrapperToken = receiverId.CleanMemory;
@@ -335,9 +335,9 @@ namespace AudioServer
             // With AFVEnable off the assignment is always cleared, whatever fader type was last
             // passed to ReduceLine.
             var outputType = this.childPath.CurrentBoolValue.BoolValue ? this.firstAddress : PathFaderType.None;
-            var circleHandler = outputType == PathFaderType.AudioFader
+            var circleHandler = outputType == PathFaderType.PrimaryFader
                 ? this.versionCollection
-                : outputType == PathFaderType.ClockFader
+                : outputType == PathFaderType.SecondaryFader
                     ? this.wrapperToken
                     : null;
             // A missing follower block leaves the handler null, which also results in NoFunctionId
@@ -391,7 +391,7 @@ namespace AudioServer
         {
             // In manual mode the on level becomes read-only on the assigner, otherwise editable.
             this.captionMap.GenericAssignerFunction.SetInputValidity(
-                this.nodeCache.CurrentBoolValue.BoolValue ? InputValidity.Read : InputValidity.Edit, true);
+                this.nodeCache.CurrentBoolValue.BoolValue ? InputValidity.InputInvalid : InputValidity.InputValid, true);
         }
 
         private void LoadPath()
@@ -425,7 +425,7 @@ namespace AudioServer
 
             this.SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords,
-                    DisplayAs.Real, activeNames, this, false),
+                    DisplayAs.DisplayAsReal, activeNames, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, firstId.AutoSection),
                 new NoGenericGrouping(this)
                 );
