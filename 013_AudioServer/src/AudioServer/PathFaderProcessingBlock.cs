@@ -78,12 +78,12 @@ namespace AudioServer
 
             if (_path.GetProcessingBlock(Path.ProcessingBlockType.Fader) != null)
             {
-                _faderTypes.Add(PathFaderType.Fader);
+                _faderTypes.Add(PathFaderType.PrimaryFader);
             }
 
             if (_path.GetProcessingBlock(Path.ProcessingBlockType.Fader2) != null)
             {
-                _faderTypes.Add(PathFaderType.Fader2);
+                _faderTypes.Add(PathFaderType.SecondaryFader);
             }
 
             if (_hasProdAutoFader)
