@@ -54,7 +54,7 @@ namespace AudioServer
         {
             // Each path is sent as its regularity and regular number, so the displays get
             // identifiers rather than objects.
-            var paths = this._queryId.SplitCondition.Select(queryHeader => queryHeader.FindBuilder)
+            var paths = this._queryId.FreeTextFile.Select(queryHeader => queryHeader.UpdateWindow)
                     .Select(queryHeader => new PathListValueEventArgs.PathId(queryHeader.Regularity, queryHeader.Regular));
             this.SendToDisplays(new PathListValueEventArgs(paths));
         }

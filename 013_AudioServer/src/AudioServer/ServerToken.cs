@@ -1,7 +1,6 @@
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.MeterManagerLib;
-using PRIRORA.AudioServer.ObjectSolutionLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {
@@ -9,9 +8,20 @@ namespace AudioServer
     /// Meter list whose source info always comes from the block set by AddDrive, whichever block is
     /// asked for.
     /// </summary>
-    internal class ServerToken: SolutionList
+    internal class ServerToken: AudioBlockGroupAwareMeterAssignerFunction
     {
         private                   BitmapSettings BitmapSettings_Block;
+
+        /// <summary>
+        /// Meter of the block's meter blockMeterIndex, read from sourceBlock until AddDrive sets
+        /// another block (issue 82: written from MenuSettings' calls, which no file held).
+        /// </summary>
+        public ServerToken(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, BitmapSettings sourceBlock, ProcessingBlockGroupingAwareFunction groupingFunction, int blockMeterIndex)
+            : base(name, regularity, regular, index, block, null, blockMeterIndex)
+        {
+            PriroraAssert.Assert(groupingFunction == block.GroupingAwareFunction);
+            BitmapSettings_Block = sourceBlock;
+        }
 
         protected override MeterPrepareEventArgs.SourceInfo GetSourceInfo(ProcessingBlock meterableProcessingBlock, int blockMeterIndex, int legNumberInBlock)
         {

@@ -51,7 +51,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
         // IOActions relating to these settings (read-only)
         private readonly BuilderStack dataCollection;
         private readonly BuilderProvider firstPath;
-        private readonly BitmapTree activeUserData;
+        private readonly ConfigSerializer activeUserData;
 
         private bool versionID;
 
@@ -81,7 +81,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             // Output count is capped by ViewImage, the routing maximum, while the input count is
             // capped at lastPath.
             this.firstPath = new BuilderProvider("NumOutputs", nameToken, reasonCount, 0, this, 0, ViewImage);
-            this.activeUserData = new BitmapTree("OutputChannels", nameToken, reasonCount, 0, this);
+            this.activeUserData = new ConfigSerializer("OutputChannels", nameToken, reasonCount, 0, this);
 
             // Add named sources
             for (int leg = 1; leg <= lastPath; leg++)
@@ -364,7 +364,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
             // (re)build specific Outs.
             this.firstPath.DisposeConfig();
-            this.activeUserData.DisposeConfig();
+            this.activeUserData.DisconnectToolbox();
         }
 
         /// <summary>
