@@ -30,7 +30,7 @@ namespace AudioServer
             Matrix activeNames,
             int colorEnabled,
             int reasonInstance)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, null, colorEnabled, reasonInstance, InputValidity.Range, OutputValidity.Range)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, null, colorEnabled, reasonInstance, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             this.activeVariable = activeNames;
             this.AddLegends(BuilderProvider.nextUri);

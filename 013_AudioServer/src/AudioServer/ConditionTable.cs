@@ -46,9 +46,9 @@ namespace AudioServer
         /// </summary>
         public ConditionTable(string nameToken, AssignerRegularity reasonCount,
             int syncObjectLength, int activeKeywords, ProcessingBlock activeNames,
-            int colorEnabled = 0, DisplayAs reasonInstance = DisplayAs.ValueDisplay)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, reasonInstance, null, InputValidity.NoValidityChecking, OutputValidity.NoValidityChecking,
-                DisplayUnits.Raw, LedColourType.GreenLedOnly)
+            int colorEnabled = 0, DisplayAs reasonInstance = DisplayAs.DisplayAsGraph)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, reasonInstance, null, InputValidity.InputValidUnknown, OutputValidity.OutputValidUnknown,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.Green)
         {
             processingBlock = activeNames;
             rootOutputAndreasonCount = activeNames.GroupingAwareFunction;
@@ -58,7 +58,7 @@ namespace AudioServer
 
             // Ranged validity is set so that range parameters stay hidden for this display-only
             // function.
-            SetInputValidity(InputValidity.Ranged, true); // To hide any range parameters.
+            SetInputValidity(InputValidity.InputValid, true); // To hide any range parameters.
 
             // A slave-regularity function follows the master groups and a master-regularity one
             // follows the slave groups; any other regularity subscribes to neither event, and its
@@ -85,7 +85,7 @@ namespace AudioServer
         {
             // This function only displays meter sources, so any input is logged as an error and
             // otherwise ignored.
-            TeltanexDesigner.nameToken.TraceEvent(TraceEventType.Error, 0,
+            TeltanexDesigner.TraceSource.TraceEvent(TraceEventType.Error, 0,
                 "GraphAssignerFunction.Input called, but doesn't expect input");
         }
 

@@ -20,10 +20,10 @@ namespace AudioServer
 
         public ConfigSerializer(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, Matrix nodeLength)
             : base(queryHeader, currentKeywords, firstUserData, timerMap,
-                DisplayAs.PathList,
+                DisplayAs.DisplayAsPathList,
                 new PathListValueEventArgs(),
-                InputValidity.Path,
-                OutputValidity.Path)
+                InputValidity.InputValid,
+                OutputValidity.OutputValid)
         {
             this._queryId = nodeLength;
 
@@ -43,7 +43,7 @@ namespace AudioServer
         /// </summary>
         protected override void Input(ValueEventArgs e)
         {
-            Matrices.syncObjectPosition.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            Matrices.idInitialized.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                 "MatrixCurrentChansFunction received Input {0}", e);
         }
 
@@ -56,7 +56,7 @@ namespace AudioServer
             // identifiers rather than objects.
             var paths = this._queryId.FreeTextFile.Select(queryHeader => queryHeader.UpdateWindow)
                     .Select(queryHeader => new PathListValueEventArgs.PathId(queryHeader.Regularity, queryHeader.Regular));
-            this.SendToDisplays(new PathListValueEventArgs(paths));
+            this.SendToDisplays(new PathListValueEventArgs(paths.ToList()));
         }
     }
 }

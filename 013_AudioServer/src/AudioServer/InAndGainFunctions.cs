@@ -23,7 +23,7 @@ namespace AudioServer
         /// <summary>
         /// The settings of the bus input this function belongs to.
         /// </summary>
-        private readonly BusInputSettings settings;
+        private readonly TemplateInvoker settings;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MatrixCrosspointInFunction"/> class.
@@ -38,7 +38,7 @@ namespace AudioServer
             AssignerRegularity regularity,
             int current,
             int funcIndex,
-            BusInputSettings settings)
+            TemplateInvoker settings)
             : base(initValue, false)
         {
             // Settings are kept so UpdateHardware can tell the bus input that its in state
@@ -46,7 +46,7 @@ namespace AudioServer
             this.settings = settings;
             this.SetFunctions(
                 new SwitchGenericAssignerFunction(str, regularity, current, funcIndex, legSend, this),
-                new SnapshotStorageGenericStorage(this, settings.ParentBlock.AutoSection),
+                new SnapshotStorageGenericStorage(this, settings.SortVector.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -56,8 +56,8 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            BusSummingBlockSettings.Severity.TraceEvent(TraceEventType.Verbose, 0, "MatrixCrosspointInFunction: Update Hardware called with state {0}", this.CurrentBoolValue);
-            this.settings.OnInChanged();
+            WindowQueue.nameToken.TraceEvent(TraceEventType.Verbose, 0, "MatrixCrosspointInFunction: Update Hardware called with state {0}", this.CurrentBoolValue);
+            this.settings.BatchBuildEmulator();
         }
     }
 
@@ -69,7 +69,7 @@ namespace AudioServer
         /// <summary>
         /// The settings of the bus input this gain belongs to.
         /// </summary>
-        private readonly BusInputSettings destSettings;
+        private readonly TemplateInvoker destSettings;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MatrixCrosspointGainFunction"/> class.
@@ -86,7 +86,7 @@ namespace AudioServer
             int current,
             int funcIndex,
             double initialGain,
-            BusInputSettings settings)
+            TemplateInvoker settings)
             : base(new RealValueEventArgs(initialGain), -10000.0, 10.0, -85.0, double.NaN, false)
         {
             // The gain range is -10000 to +10 dB with a -85 default; settings are stored before
@@ -94,7 +94,7 @@ namespace AudioServer
             this.destSettings = settings;
             this.SetFunctions(
                 new KnobGenericAssignerFunction(str, regularity, current, funcIndex, DisplayAs.Source, StandardLegends.GainLegends, this),
-                new OffsetRealSnapshotStorageGenericStorage(this, this.destSettings.ParentBlock.AutoSection),
+                new OffsetRealSnapshotStorageGenericStorage(this, this.destSettings.SortVector.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -103,8 +103,8 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            BusSummingBlockSettings.Severity.TraceEvent(TraceEventType.Verbose, 0, "MatrixCrosspointGainFunction: Update Hardware called with state {0}", this.CurrentRealValue);
-            this.destSettings.OnGainChanged();
+            WindowQueue.nameToken.TraceEvent(TraceEventType.Verbose, 0, "MatrixCrosspointGainFunction: Update Hardware called with state {0}", this.CurrentRealValue);
+            this.destSettings.DeployCommand();
         }
     }
 }

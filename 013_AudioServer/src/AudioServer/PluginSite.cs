@@ -3,16 +3,11 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.DspIo.Catalogue;
-using PRIRORA.DspIO.Catalogue;
-using PRIRORA.DspIO.Catalogue.AddIns;
-using PRIRORA.DspIO.Catalogue.AddIns.Capabilities;
-using PRIRORA.DspLib.AudioServer.Common.DspEngine.DspParamDescriptions;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -26,7 +21,7 @@ namespace AudioServer
 		/// Builds one crosspoint per input/output pair, plus per-output mute and name functions,
 		/// sized 8x8 or 16x16 by the rack type.
 		/// </summary>
-		public PluginSite(AssignerRegularity regularity, int regular, AutoSection nameLength, EffectsRackType switchSubstitution) : base(regularity, regular, nameLength, LedColourType.LEDColourWhite, generateFormatToken: false, showNumSpeakers: false)
+		public PluginSite(AssignerRegularity regularity, int regular, AutoSection nameLength, EffectsRackType switchSubstitution) : base(regularity, regular, nameLength, LedColourType.White, generateFormatToken: false, showNumSpeakers: false)
 		{
 			PriroraAssert.Assert(switchSubstitution == EffectsRackType.MatrixMixerSbc || switchSubstitution == EffectsRackType.MatrixMixerLbc, "Not a Matrix Mixer type!");
 			if (switchSubstitution == EffectsRackType.MatrixMixerSbc)
@@ -45,7 +40,7 @@ namespace AudioServer
 			// Reports how many legs of the matrix are in use, from 0 up to NumInputs.
 			StoreAssignerFunction(this.usedSizeFunction = new ReadonlyIntAssignerFunction(regName + ".UsedSize", regularity, regular, min: 0, max: NumInputs));
 			crosspointFunctions = new PluginToken[NumInputs, NumOutputs];
-			muteFunctions = new PackageDesigner[NumOutputs];
+			muteFunctions = new MatrixOutputMuteFunction[NumOutputs];
 			inputNameFunctions = new ActivatorSerializer[NumInputs];
 			outputNameFunctions = new ActivatorSerializer[NumOutputs];
 
@@ -62,8 +57,8 @@ namespace AudioServer
 			for (int regLoop = 0; regLoop < NumOutputs; ++regLoop)
 			{
 				StoreFunction(this.outputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".OutputName", regularity, regular, regLoop, nameLength, assignerOnly: false));
-				StoreFunction(this.muteFunctions[regLoop] = new PackageDesigner(regName + ".Mute", regularity, regular, regLoop, this),
-					ledIndex: LedColourType.LEDColourYellow);
+				StoreFunction(this.muteFunctions[regLoop] = new MatrixOutputMuteFunction(regName + ".Mute", regularity, regular, regLoop, this),
+					ledIndex: LedColourType.Yellow);
 			}
 
 			StoreFunction(new NetworkLayout(regName + ".Lock", regularity, regular, 0));
@@ -90,7 +85,7 @@ namespace AudioServer
 		private readonly int dspOutputCount;
 		private readonly ReadonlyIntAssignerFunction usedSizeFunction;
 		private readonly PluginToken[,] crosspointFunctions;
-		private readonly PackageDesigner[] muteFunctions;
+		private readonly MatrixOutputMuteFunction[] muteFunctions;
 		private readonly ActivatorSerializer[] inputNameFunctions;
 		private readonly ActivatorSerializer[] outputNameFunctions;
 
@@ -167,7 +162,7 @@ namespace AudioServer
 				// Unused outputs get a single empty legend so the mute control shows no text;
 				// overrideValidity lets the legend change apply even though the function was just
 				// made invalid.
-				muteFunctions[regLoop].GenericAssignerFunction.ReplaceLegends(lv ? PackageDesigner.valuesSetAndreasonCount : EmptyLegends, overrideValidity: true);
+				muteFunctions[regLoop].GenericAssignerFunction.ReplaceLegends(lv ? MatrixOutputMuteFunction.MuteLegends : EmptyLegends, overrideValidity: true);
 
 				for (int regSubLoop = 0; regSubLoop < NumInputs; ++regSubLoop)
 				{
@@ -298,14 +293,14 @@ namespace AudioServer
 	{
 		private readonly WindowQueue matrix;
 		private readonly int input;
-		private readonly AssistantToken inFunction;
+		private readonly MatrixCrosspointInFunction inFunction;
 		private readonly EditorList gainFunction;
 
 		public TemplateInvoker(AssignerRegularity regularity, int regular, int input, WindowQueue matrix)
 		{
 			this.matrix = matrix;
 			this.input = input;
-			matrix.StoreFunction(this.inFunction = new AssistantToken("CrosspointIn", regularity, regular, input, this));
+			matrix.StoreFunction(this.inFunction = new MatrixCrosspointInFunction("CrosspointIn", regularity, regular, input, this));
 			matrix.StoreFunction(this.gainFunction = new EditorList("CrosspointGain", regularity, regular, input, -10000.0, this));
 		}
 
@@ -358,7 +353,7 @@ namespace AudioServer
 		/// </summary>
 		private readonly TemplateInvoker[] inputs = new TemplateInvoker[33];
 
-		public WindowQueue(AssignerRegularity regularity, int regular, Path path, AutoSection autoSection, LedColourType ledColour = LedColourType.LEDColourOff) : base(regularity, regular, autoSection, ledColour, generateFormatToken: false, showNumSpeakers: false)
+		public WindowQueue(AssignerRegularity regularity, int regular, Path path, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, regular, autoSection, ledColour, generateFormatToken: false, showNumSpeakers: false)
 		{
 			for (int regSubLoop = 1; regSubLoop <= 32; regSubLoop++)
 			{
@@ -433,7 +428,7 @@ namespace AudioServer
 	{
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource("AudioBlockGroupAwareMeterAssignerFunction");
 
-		public SolutionList(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, MeterFormatBehaviour? formatBehaviour = null, int meterOffset = 0, DisplayAs displayAs = DisplayAs.Log10) : base(name, regularity, regular, index, block, formatBehaviour, meterOffset, displayAs)
+		public SolutionList(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, MeterFormatBehaviour? formatBehaviour = null, int meterOffset = 0, DisplayAs displayAs = DisplayAs.DisplayAsMeter) : base(name, regularity, regular, index, block, formatBehaviour, meterOffset, displayAs)
 		{
 		}
 
@@ -482,7 +477,7 @@ namespace AudioServer
 
 	internal class RegistryTree : ConditionTable
 	{
-		public RegistryTree(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, int graphIndex=0, DisplayAs displayAs=DisplayAs.Hz) : base(name, regularity, regular, index, block, graphIndex, displayAs) { }
+		public RegistryTree(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, int graphIndex=0, DisplayAs displayAs=DisplayAs.DisplayAsFreq) : base(name, regularity, regular, index, block, graphIndex, displayAs) { }
 
 		protected override IGraphableProcessBlock GenerateActivity(ProcessingBlock block)
 		{

@@ -72,8 +72,8 @@ namespace AudioServer
             }
             else
             {
-                inFunction.GenericAssignerFunction.ReplaceLegends(PluginSite.rootContainerAndreasonCount);
-                gainFunction.GenericAssignerFunction.ReplaceLegends(PluginSite.rootContainerAndreasonCount);
+                inFunction.GenericAssignerFunction.ReplaceLegends(PluginSite.EmptyLegends);
+                gainFunction.GenericAssignerFunction.ReplaceLegends(PluginSite.EmptyLegends);
             }
         }
     }

@@ -60,7 +60,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             // initial channels.
             SaveDisk();
 
-            Singleton<Project>.Instance.Client.AddProjectItem(this);
+            Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
             Singleton<Project>.Instance.Client.AddDataContractLz4Serialization(this, new List<Type>{typeof(Memento)});
 
             RegisterCommands();

@@ -107,7 +107,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
         {
             get
             {
-                return AssignerRegularityHelper.Max(AssignerRegularity.Routing);
+                return AssignerRegularityHelper.Max(AssignerRegularity.NotSet);
             }
         }
 
@@ -461,7 +461,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             }
 
             IEnumerable<PathLib.PathFormatter> found =
-                nameToken.MatrixChanRegulars.Select(op => DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.Routing, op)).Where(op => op != null);
+                nameToken.MatrixChanRegulars.Select(op => DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.NotSet, op)).Where(op => op != null);
 
             var chans = found as PathLib.PathFormatter[] ?? found.ToArray();
             // Unresolved ids are dropped by the Where, so a mismatch in length means at least one
@@ -545,7 +545,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
         private void BuildDialog()
         {
-            this.ExitTextFile(new LegsConfigChangeEventArgs(((IHasLegs)this).NumLegs(), LegsConfigChangeStyle.NumLegsAltered));
+            this.ExitTextFile(new LegsConfigChangeEventArgs(((IHasLegs)this).NumLegs(), LegsConfigChangeStyle.Rebuilt));
         }
 
         #endregion
@@ -586,7 +586,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
         private void SortStore()
         {
-            AudioSlotIORange range = new AudioSlotIORange(AssignerRegularity.CentreSectionMatrix.ToSubHostId(), this.addressAvailable);
+            AudioSlotIORange range = new AudioSlotIORange(AssignerRegularity.PerMatrix.ToSubHostId(), this.addressAvailable);
             range.SlotName = this.HideAction;
             range.Dests = new IDspDest[] { this };
 
@@ -620,7 +620,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
         {
             // Only the paths whose output peak meter block is a WindowQueue are yielded. Other
             // paths are skipped.
-            return from p in nameToken select p.GetProcessingBlock(PathLib.Path.ProcessingBlockType.OutputPeakMeter) into block where block is WindowQueue select block as WindowQueue;
+            return from p in nameToken select p.GetProcessingBlock(PathLib.Path.ProcessingBlockType.MatrixSummerBlock) into block where block is WindowQueue select block as WindowQueue;
         }
 
         private void OpenProcess(int nameToken)
