@@ -93,7 +93,7 @@ namespace AudioServer
             // SetFunctions so storage can reach the parent block's layout section.
             this.destSettings = settings;
             this.SetFunctions(
-                new KnobGenericAssignerFunction(str, regularity, current, funcIndex, DisplayAs.Source, StandardLegends.GainLegends, this),
+                new KnobGenericAssignerFunction(str, regularity, current, funcIndex, DisplayAs.DisplayAsGain, StandardLegends.GainLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, this.destSettings.SortVector.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -8,6 +8,7 @@ using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
+using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -268,11 +269,11 @@ namespace AudioServer
 		/// <summary>
 		/// Gain range is -10000 to +10 dB; a default of -10000 dB is in effect silence.
 		/// </summary>
-		public EditorList(string name, AssignerRegularity regularity, int regular, int index, double defaultValue, TemplateInvoker crosspoint) : base(new RealValueEventArgs(defaultValue), -10000.0, 10.0, -85.0, double.NaN, allowResetToDefault: false)
+		public EditorList(string name, AssignerRegularity regularity, int regular, int index, double defaultValue, TemplateInvoker crosspoint) : base(new RealValueEventArgs(defaultValue), -10000.0, 10.0, -85.0, double.NaN, false)
 		{
 			this.crosspoint = crosspoint;
 			SetFunctions(
-				new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DbValue, StandardLegends.GainLegends, this, false),
+				new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.GainLegends, this, false),
 				new OffsetRealSnapshotStorageGenericStorage(this, crosspoint.SortVector.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this)
 				);
@@ -353,7 +354,7 @@ namespace AudioServer
 		/// </summary>
 		private readonly TemplateInvoker[] inputs = new TemplateInvoker[33];
 
-		public WindowQueue(AssignerRegularity regularity, int regular, Path path, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, regular, autoSection, ledColour, generateFormatToken: false, showNumSpeakers: false)
+		public WindowQueue(AssignerRegularity regularity, int regular, Path path, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, regular, autoSection, ledColour, false, false)
 		{
 			for (int regSubLoop = 1; regSubLoop <= 32; regSubLoop++)
 			{
