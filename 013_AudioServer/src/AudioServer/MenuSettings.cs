@@ -108,7 +108,7 @@ namespace AudioServer
             if (artist.IsSlaveRegularity())
             {
                 // There is no level metering for an AutoMixMember slave block
-                firstManager.SetOutputValidity(OutputValidity.Invalid);
+                firstManager.SetOutputValidity(OutputValidity.OutputInvalid);
             }
             StoreAssignerFunction(userDataEnabled = new ServerToken("AutoMixMemberAutoGainMeter", artist, numOutput, 0, this, this, GroupingAwareFunction, 1));
             SelectDrive("AutoMixMemberIn", true, PathLoader.OptionsHelper.nameToken, LastTimer);
@@ -126,8 +126,8 @@ namespace AudioServer
             }
 
             // Locate path blocks to listen to events from
-            queryToken = path.GetProcessingBlock(Path.ProcessingBlockType.DigTrim) as DirectoryInvoker;
-            propStoreInitialized = path.GetProcessingBlock(Path.ProcessingBlockType.SecondaryDigTrim) as DirectoryInvoker;
+            queryToken = path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
+            propStoreInitialized = path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock2) as DirectoryInvoker;
             if (queryToken == null || propStoreInitialized == null)
             {
                 Sev.TraceEvent(TraceEventType.Error, 0, "Failed to find fader block(s) for {0} {1}.", artist, numOutput);
@@ -469,7 +469,7 @@ namespace AudioServer
         {
             SplitTemplate();
             // The auto gain meter is valid only while the block's in switch is on.
-            userDataEnabled.SetOutputValidity(windowToken.CurrentBoolValue.BoolValue ? OutputValidity.Valid : OutputValidity.Invalid);
+            userDataEnabled.SetOutputValidity(windowToken.CurrentBoolValue.BoolValue ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
         }
 
         public void CheckQueue()
