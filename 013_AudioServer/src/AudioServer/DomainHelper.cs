@@ -3,7 +3,7 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.Common.Settings;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestUtils;
@@ -19,7 +19,7 @@ namespace AudioServer
 
         public DomainHelper(string name, AssignerRegularity regularity, int channel, int slot, string[] legends, ProcessingBlock processingBlock, BoolValueEventArgs defaultValue, BoolBusSettingFunction dependent)
             : base(name, regularity, channel, slot, legends,
-                processingBlock, defaultValue, SettingsStorageClass.StaticDefault)
+                processingBlock, defaultValue, GenericFunctionStorageClass.NoStorage)
         {
             this.dependent = dependent;
             // Applied at construction so the dependent matches the starting value before any
@@ -42,10 +42,10 @@ namespace AudioServer
             {
                 // Turning the enable off clears the dependent; turning it on leaves the
                 // dependent's value as it was.
-                dependent.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Offline);
+                dependent.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
             }
             // While disabled the dependent only shows its LED and ignores switch presses.
-            dependent.GenericAssignerFunction.SetInputValidity(enabled ? InputValidity.InputJustSwitchValue : InputValidity.InputJustLed, true);
+            dependent.GenericAssignerFunction.SetInputValidity(enabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
         }
     }
 }

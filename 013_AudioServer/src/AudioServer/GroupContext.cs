@@ -16,7 +16,7 @@ namespace AudioServer
             int index, string[] legends, ProcessingBlock block,
             BoolValueEventArgs defaultValue, BoolBusSettingFunction reenable)
             : base(name, regularity, regular, index,
-                legends, block, defaultValue, GenericFunctionStorageClass.LockableIntercancelSet)
+                legends, block, defaultValue, GenericFunctionStorageClass.ShowfileStorage)
         {
             reenableFunction = reenable;
             // Runs at construction so the re-enable switch matches the starting value from the
@@ -43,7 +43,7 @@ namespace AudioServer
                 reenableFunction.SetValue(BoolValueEventArgs.False);
             }
 
-            reenableFunction.GenericAssignerFunction.SetInputValidity(current.BoolValue ? InputValidity.Valid : InputValidity.Invalid, true);
+            reenableFunction.GenericAssignerFunction.SetInputValidity(current.BoolValue ? InputValidity.InputValid : InputValidity.InputInvalid, true);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		/// </summary>
 		public BoolBusSettingFunction(string functionName, AssignerRegularity regularity, int regular, int index,
 			string[] legends, ProcessingBlock parentBlock, BoolValueEventArgs initValue,
-			GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.FileStorage,
+			GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.ShowfileStorage,
 			IntercancelSet intercancelSet = null)
 			: base(initValue, intercancelSet)
 		{
@@ -24,7 +24,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, legends, this),
 				GenericFunctionResources.MakeGenericStorage(
 					storageClass, this, regularity,
-					GenericStorageProjectItemType.Unattributed, FileStorageCategory.Misc, parentBlock.AutoSection),
+					GenericStorageProjectItemType.Misc, FileStorageCategory.Misc, parentBlock.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
 	}
