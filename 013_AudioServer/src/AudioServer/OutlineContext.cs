@@ -608,7 +608,7 @@ namespace AudioServer
                 return;
             }
 
-            List<Path> list = formatter.InsertPath.ToList();
+            List<Path> list = formatter.InsertPath.ToList<Path>();
 
             if (list.Count == 0)
             {
