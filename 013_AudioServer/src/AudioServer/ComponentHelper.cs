@@ -57,7 +57,7 @@ namespace AudioServer
         public ComponentHelper(AssignerRegularity sourceRegularity, int sourceInstance, AssignerRegularity destRegularity, int destInstance,
                                DirectoryContext section, BusFeedPoint? defaultFeedPoint, BusFeedPoint[] validFeedPoints, bool showPan, bool showGain, bool showFeed,
                                bool perBusControlAvailable, bool showBypass, RealValueEventArgs initialGain, AutoSection autoSection,
-                               LedColourType initialColorState = LedColourType.None, InRegularsFunction inRegularNameChanger = null)
+                               LedColourType initialColorState = LedColourType.NotSet, InRegularsFunction inRegularNameChanger = null)
         {
             m_AutoSection = autoSection;
             m_DestRegularity = destRegularity;
@@ -123,7 +123,7 @@ namespace AudioServer
             // does not set m_Path before that.
             DiskLoader.IncreaseProject.CallWhenRegularityCreated(destRegularity, PathChanged);
 
-            if (initialColorState != LedColourType.None)
+            if (initialColorState != LedColourType.NotSet)
             {
                 PublishControl(initialColorState);
             }

@@ -40,7 +40,7 @@ namespace AudioServer
 
 			// A path without a PathRouting block fails the assert, and the feed is then never
 			// registered for routing.
-			if (path.GetProcessingBlock(ProcessingBlockType.PathRouting) is OutlineContext pathRouting)
+			if (path.GetProcessingBlock(ProcessingBlockType.ProcessingOrderBlock) is OutlineContext pathRouting)
 			{
 				pathRouting.FormatAspect(location, this);
 			}
@@ -66,7 +66,7 @@ namespace AudioServer
 
 				if (this.processingBlock is { } pathProcessing)
 				{
-					pathProcessing.EditContext(out slot);
+					pathProcessing.EditContext(out slot, 0);
 				}
 				else
 				{
@@ -170,8 +170,8 @@ namespace AudioServer
 			if (this.processingBlock is { } pathProcessing)
 			{
 				pathProcessing.InsertDeployment(out blockNumber);
-				pathProcessing.EditContext(out outSlot);
-				bypassed = pathProcessing.JoinForm();
+				pathProcessing.EditContext(out outSlot, 0);
+				bypassed = pathProcessing.JoinForm(0);
 			}
 
 			// Example: a type with no block found prints BlockNum -2, OutSlot -2.

@@ -2,7 +2,7 @@
 
 using AudioServer;
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System.Collections.Generic;
