@@ -29,28 +29,28 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<ProcessingOrderElement, List<Block>> blockTypesPerElement = new Dictionary<ProcessingOrderElement, List<Block>>()
         {
-            { ProcessingOrderElement.PreInputGainAndDelay   , new List<Block> { Block.InputGainAndDelay } },
-            { ProcessingOrderElement.PostInsertDelay        , new List<Block> { Block.InsertDelay } },
-            { ProcessingOrderElement.PostFaderDelay         , new List<Block> { Block.FaderDelay } },
+            { ProcessingOrderElement.Input   , new List<Block> { Block.InputBlock } },
+            { ProcessingOrderElement.InsertA        , new List<Block> { Block.InsertBlockA } },
+            { ProcessingOrderElement.Delay         , new List<Block> { Block.DelayBlock } },
             { ProcessingOrderElement.Fader          , new List<Block> { Block.FaderBlock } },
-            { ProcessingOrderElement.PreStagePolarity       , new List<Block> { Block.Polarity } },
-            { ProcessingOrderElement.PreRouterSlot          , new List<Block> { Block.RouterSlot } },
-            { ProcessingOrderElement.InputEq                , new List<Block> { Block.EqA } },
-            { ProcessingOrderElement.InputDelayedEq         , new List<Block> { Block.EqDelayed } },
-            { ProcessingOrderElement.PreFaderToneAndDelay   , new List<Block> { Block.FaderToneGeneratorAndDelay } },
-            { ProcessingOrderElement.PostFaderToneAndDelay  , new List<Block> { Block.PostFaderToneGeneratorAndDelay } },
-            { ProcessingOrderElement.ToneA                  , new List<Block> { Block.ToneGenerator1 } },
-            { ProcessingOrderElement.ToneB                  , new List<Block> { Block.ToneGenerator2 } },
-            { ProcessingOrderElement.OutputEq               , new List<Block> { Block.EqB } },
-            { ProcessingOrderElement.Power                  , new List<Block> { Block.PowerA } },
-            { ProcessingOrderElement.DelayedPower           , new List<Block> { Block.PowerDelayed } },
-            { ProcessingOrderElement.InputDelayedProcessing , new List<Block> { Block.InputGainLimiterAndDelay } },
-            { ProcessingOrderElement.ExpanderGate           , new List<Block> { Block.ExpanderGateA } },
-            { ProcessingOrderElement.DelayedExpanderGate    , new List<Block> { Block.ExpanderGateDelayed } },
-            { ProcessingOrderElement.PreFaderLevel          , new List<Block> { Block.PreFaderLevel } },
-            { ProcessingOrderElement.PreCrossfadePolarity   , new List<Block> { Block.CrossfadePolarity } },
-            { ProcessingOrderElement.PreStereoCrossfader    , new List<Block> { Block.StereoCrossfader } },
-            { ProcessingOrderElement.Crossfader             , new List<Block> { Block.Crossfader } },
+            { ProcessingOrderElement.BusTrim       , new List<Block> { Block.BusTrimBlock } },
+            { ProcessingOrderElement.InsertB          , new List<Block> { Block.InsertBlockB } },
+            { ProcessingOrderElement.EQ                , new List<Block> { Block.EQBlock } },
+            { ProcessingOrderElement.AllPass         , new List<Block> { Block.AllPassBlock } },
+            { ProcessingOrderElement.PreToneIdTb   , new List<Block> { Block.PreToneIdTbBlock } },
+            { ProcessingOrderElement.ToneIdTbInject  , new List<Block> { Block.ToneIdTbInjectBlock } },
+            { ProcessingOrderElement.TalkbackInject                  , new List<Block> { Block.TalkbackInjectBlock } },
+            { ProcessingOrderElement.EmptyPath                  , new List<Block> { Block.EmptyPathBlock } },
+            { ProcessingOrderElement.Filter               , new List<Block> { Block.FilterBlock } },
+            { ProcessingOrderElement.Comp                  , new List<Block> { Block.CompBlock } },
+            { ProcessingOrderElement.Dynamics1           , new List<Block> { Block.Dynamics1Block } },
+            { ProcessingOrderElement.MultiInput , new List<Block> { Block.MultiInputBlock } },
+            { ProcessingOrderElement.Gate           , new List<Block> { Block.GateBlock } },
+            { ProcessingOrderElement.Dynamics2    , new List<Block> { Block.Dynamics2Block } },
+            { ProcessingOrderElement.Fader2          , new List<Block> { Block.FaderBlock2 } },
+            { ProcessingOrderElement.SimpleBusTrim   , new List<Block> { Block.SimpleBusTrimBlock } },
+            { ProcessingOrderElement.MatrixSummer    , new List<Block> { Block.MatrixSummerBlock } },
+            { ProcessingOrderElement.BusSummer             , new List<Block> { Block.BusSummerBlock } },
         };
 
         public static readonly SeverityTraceSource nameToken = new SeverityTraceSource("ProcessingOrderBlock");
@@ -608,7 +608,7 @@ namespace AudioServer
                 return;
             }
 
-            List<Path> list = formatter.InsertPath.ToList();
+            List<Path> list = formatter.InsertPath.ToList<Path>();
 
             if (list.Count == 0)
             {
