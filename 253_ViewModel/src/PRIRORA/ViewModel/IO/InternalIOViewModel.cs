@@ -311,8 +311,8 @@ namespace PRIRORA.ViewModel.IO
             string name = InternalIOLabel;
             // Only these models carry two internal I/O sections that need an "A" or "B" suffix.
             // Every other model shows just "Internal".
-            if (ModelViewModel.Instance.Current == Model.MADI_Extreme || ModelViewModel.Instance.Current == Model.MADI_Extreme_G8
-                || ModelViewModel.Instance.Current == Model.MADI_Extreme_X20 || ModelViewModel.Instance.Current == Model.GMABB)
+            if (ModelViewModel.Instance.Current == Model.L500 || ModelViewModel.Instance.Current == Model.L500Plus
+                || ModelViewModel.Instance.Current == Model.L550 || ModelViewModel.Instance.Current == Model.L550Plus)
             {
                 name = String.Concat(InternalIOLabel, " ", IndexAsAlpha);
             }
@@ -351,7 +351,7 @@ namespace PRIRORA.ViewModel.IO
                 // The prefix is applied to a narrower set of models than the name suffix in
                 // UpdateName. On MADI_Extreme_X20 and GMABB the section name gets a letter, but
                 // the I/O names get no prefix.
-                if (model == Model.MADI_Extreme || model == Model.MADI_Extreme_G8)
+                if (model == Model.L500 || model == Model.L500Plus)
                     return String.Concat(IndexAsAlpha, " ");
                 
                 return String.Empty;
