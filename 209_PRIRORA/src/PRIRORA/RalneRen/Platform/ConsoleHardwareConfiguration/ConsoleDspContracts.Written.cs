@@ -102,6 +102,13 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 			return null;
 		}
 
+		/// <summary>
+		/// The contract of the model the capabilities viewer gives now (the effects rack's type manager reads it).
+		/// </summary>
+		public static DspContract GetCurrentModelDspContract() {
+			return GetDspContract(SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
+		}
+
 		public static bool ModelIsCompatibleWithDsp(Model model, DspHardwareVariant dspHardwareVariant) {
 			// An unknown model, or one with no variant list, reports as not compatible.
 			var dspHardwareVariants = GetDspContract(model)?.HardwareVariants;
