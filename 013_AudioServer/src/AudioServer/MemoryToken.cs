@@ -1,7 +1,7 @@
 namespace AudioServer
 {
     using PRIRORA.NetworkTypes;
-    using PRIRORA.RalneRen.Platform;
+    using ConsoleHardwareConfiguration = PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 
     internal static class MemoryToken
     {

@@ -109,6 +109,23 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 			return GetDspContract(SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
 		}
 
+		/// <summary>
+		/// The current model's total effects resource at the current sample rate (the effects rack's DSP budget); 0 for
+		/// a model with no contract.
+		/// </summary>
+		public static double GetCurrentTotalEffectsResourceCost() {
+			var contract = GetCurrentModelDspContract();
+			return contract != null ? contract.Effects.GetTotalCostResource(SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetValue()) : 0;
+		}
+
+		/// <summary>
+		/// The current model's cost of one effect of the type at the current sample rate; 0 for a model with no contract.
+		/// </summary>
+		public static double GetCurrentDspResourceCost(EffectsRackType type) {
+			var contract = GetCurrentModelDspContract();
+			return contract != null ? contract.Effects.GetCost(type, SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetValue()) : 0;
+		}
+
 		public static bool ModelIsCompatibleWithDsp(Model model, DspHardwareVariant dspHardwareVariant) {
 			// An unknown model, or one with no variant list, reports as not compatible.
 			var dspHardwareVariants = GetDspContract(model)?.HardwareVariants;
