@@ -33,6 +33,27 @@ namespace PRIRORA.NetworkTypes
         Bus,
 
         [Description("Pan")]
-        Pan
+        Pan,
+
+        [Description("Mute")]
+        Mute,
+
+        [Description("VCA")]
+        VCA,
+
+        [Description("Master")]
+        Master,
+
+        [Description("Balance")]
+        Balance,
+
+        [Description("Edge")]
+        Edge,
+
+        [Description("Divergence")]
+        Divergence,
+
+        [Description("Surround")]
+        Surround
     }
 }

@@ -242,6 +242,8 @@ namespace Options
         public static bool SupportsMovablePathProcessing { get; }
 
         public static bool HasLegacyRehearseModeNames { get; }
+        public static bool HasPerRecorderRehearseMode { get; }
+        public static bool HasGlobalRecordReturnInSwitching { get; }
 
         public static bool CanUseAlternativeInputChannelPathNumbering { get; }
 

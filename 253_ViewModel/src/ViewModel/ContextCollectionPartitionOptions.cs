@@ -22,15 +22,15 @@ namespace ViewModel
             // option.
             if (Options.Options.SupportsBackupAudioServer)
             {
-                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Take Active Control", "PressHold.SwitchOn.DspConnectionPermitted", AssignerRegularity.Global)));
-                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Release Active Control", "PressHold.SwitchOff.DspConnectionPermitted", AssignerRegularity.Global)));
+                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Take Active Control", "PressHold.SwitchOn.DspConnectionPermitted", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
+                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Release Active Control", "PressHold.SwitchOff.DspConnectionPermitted", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
             }
 
             // The T-Engine toggle depends on a separate option, so it can appear with or without
             // the pair above.
             if (Options.Options.SupportsRedundantDsp)
             {
-                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Switch T-Engine", "PressHold.ToggleActiveDsp", AssignerRegularity.Global)));
+                redundancySwitching.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Switch T-Engine", "PressHold.ToggleActiveDsp", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
             }
 
             return redundancySwitching;

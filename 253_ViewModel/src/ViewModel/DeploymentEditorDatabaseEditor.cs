@@ -43,8 +43,8 @@ namespace ViewModel
             {
                 var items = new List<AssignerRegularity>
                 {
-                    AssignerRegularity.SourcePath, AssignerRegularity.StemPath,
-                    AssignerRegularity.AuxPath,AssignerRegularity.MasterPath
+                    AssignerRegularity.PerChan, AssignerRegularity.PerStem,
+                    AssignerRegularity.PerAux,AssignerRegularity.PerMaster
                 };
                 childLine = items.ToArray();
             }
@@ -52,8 +52,8 @@ namespace ViewModel
             {
                 var items = new List<AssignerRegularity>
                 {
-                    AssignerRegularity.SourcePath,AssignerRegularity.SourceDryPath,AssignerRegularity.StemPath,AssignerRegularity.StemDryPath,AssignerRegularity.AuxPath,AssignerRegularity.AuxDryPath,
-                    AssignerRegularity.MasterPath,AssignerRegularity.MasterDryPath
+                    AssignerRegularity.PerChan,AssignerRegularity.PerDryChan,AssignerRegularity.PerStem,AssignerRegularity.PerDryStem,AssignerRegularity.PerAux,AssignerRegularity.PerDryAux,
+                    AssignerRegularity.PerMaster,AssignerRegularity.PerDryMaster
                 };
                 childLine = items.ToArray();
             }
@@ -62,27 +62,27 @@ namespace ViewModel
 
             if (Options.Options.HasMatrices)
             {
-                list.Add(AssignerRegularity.MatrixRoute);
+                list.Add(AssignerRegularity.PerMatrixChan);
             }
 
             if (Options.Options.HasTalkbackPaths)
             {
-                list.Add(AssignerRegularity.TalkbackPath);
+                list.Add(AssignerRegularity.PerTalkbackChan);
             }
 
             if (Options.Options.HasSoloBussesAndChans)
             {
-                list.Add(AssignerRegularity.SoloBusPath);
+                list.Add(AssignerRegularity.PerSoloBus);
             }
 
             if (Options.Options.HasTrackBusPaths)
             {
-                list.Add(AssignerRegularity.TrackBusPath);
+                list.Add(AssignerRegularity.PerTrackBus);
             }
 
             if (Options.Options.HasMixMinusPaths)
             {
-                list.Add(AssignerRegularity.MixMinusPath);
+                list.Add(AssignerRegularity.PerMixMinus);
             }
 
             // childLine now holds the main kinds plus any enabled extras. It drives both label
@@ -185,21 +185,21 @@ namespace ViewModel
                     // Every path gets a Mute entry. The other functions depend on what
                     // PathRegularityConfig reports for the path kind.
                     var childItem=new SoftKeyFunctionMenuItem("Mute", "FaderMute",
-                        firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                        firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                     setting.AddChild(new FunctionMenuListNode(childItem));
 
                     if (PathRegularityConfig.HasToneIdTbInject(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Tone",
-                            "Tone", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                            "Tone", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         childItem = new SoftKeyFunctionMenuItem("Ident",
-                            "Ident", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                            "Ident", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         childItem = new SoftKeyFunctionMenuItem("Talkback",
-                            "Talkback", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                            "Talkback", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
                     }
 
@@ -210,24 +210,24 @@ namespace ViewModel
                         if (outputID == MenuListsManager.EventMenuType.EventSource)
                         {
                             childItem = new SoftKeyFunctionMenuItem("Input A",
-                                "SourceAIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation,
+                                "SourceAIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
 
                             childItem = new SoftKeyFunctionMenuItem("Input B",
-                                "SourceBIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation,
+                                "SourceBIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
                         else if (outputID == MenuListsManager.EventMenuType.EventDestination)
                         {
                             childItem = new SoftKeyFunctionMenuItem("Input A/B",
-                                "SourceInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation,
+                                "SourceInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
 
                             childItem = new SoftKeyFunctionMenuItem("Input B",
-                                "SourceBInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation,
+                                "SourceBInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
@@ -236,7 +236,7 @@ namespace ViewModel
                     if (PathRegularityConfig.HasOneOrMoreInserts(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Insert",
-                            "InsertInA", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                            "InsertInA", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         // A second insert entry is offered only when the path kind has two
@@ -244,7 +244,7 @@ namespace ViewModel
                         if (PathRegularityConfig.HasTwoInserts(firstLog))
                         {
                             childItem = new SoftKeyFunctionMenuItem("InsertB",
-                                "InsertInB", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation, true, p);
+                                "InsertInB", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
                     }
@@ -252,7 +252,7 @@ namespace ViewModel
                     if (PathRegularityConfig.HasDirectOutMute(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Output Mute",
-                            "OutputMute", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.OtherLocation,
+                            "OutputMute", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
                             true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
                     }
@@ -264,8 +264,8 @@ namespace ViewModel
                     {
                         var mstrItem = IncreaseAssembly("Master Route In");
 
-                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.MasterPath);
-                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.MasterPath);
+                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerMaster);
+                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerMaster);
 
                         foreach (var i1 in mstrInhibitions)
                         {
@@ -274,7 +274,7 @@ namespace ViewModel
                             // A master never offers a route into itself, so its own regular number
                             // is skipped from its route list. The same self-skip is repeated for
                             // stems, auxes, mix minuses and track busses.
-                            if (AssignerRegularity.MasterPath == firstLog)
+                            if (AssignerRegularity.PerMaster == firstLog)
                             {
                                 if (minimumChildDisplayWidth == lminimumChildWidth)
                                 {
@@ -285,8 +285,8 @@ namespace ViewModel
                             // For route items the destination's regular number goes in the value
                             // slot that is 0 for every other function. This pairs the routed path,
                             // given by firstLog and lminimumChildWidth, with its target.
-                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.MasterPath, minimumChildDisplayWidth, i1), "PerMasterRouteIn", firstLog, lminimumChildWidth,
-                                minimumChildDisplayWidth, AssignerFunctionLocation.OtherLocation, true, p);
+                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.PerMaster, minimumChildDisplayWidth, i1), "PerMasterRouteIn", firstLog, lminimumChildWidth,
+                                minimumChildDisplayWidth, AssignerFunctionLocation.AudioServer, true, p);
                             mstrItem.AddChild(new FunctionMenuListNode(childItem));
 
                         }
@@ -305,14 +305,14 @@ namespace ViewModel
                     {
                         var mstrItem = IncreaseAssembly("Stem Route In");
 
-                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.StemPath);
-                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.StemPath);
+                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerStem);
+                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerStem);
 
                         foreach (var i1 in mstrInhibitions)
                         {
                             var minimumChildDisplayWidth = mstrNumbers[i1];
 
-                            if (AssignerRegularity.StemPath == firstLog)
+                            if (AssignerRegularity.PerStem == firstLog)
                             {
                                 if (minimumChildDisplayWidth == lminimumChildWidth)
                                 {
@@ -320,8 +320,8 @@ namespace ViewModel
                                 }
                             }
 
-                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.StemPath, minimumChildDisplayWidth, i1), "PerStemRouteIn", firstLog, lminimumChildWidth,
-                                minimumChildDisplayWidth, AssignerFunctionLocation.OtherLocation, true, p);
+                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.PerStem, minimumChildDisplayWidth, i1), "PerStemRouteIn", firstLog, lminimumChildWidth,
+                                minimumChildDisplayWidth, AssignerFunctionLocation.AudioServer, true, p);
                             mstrItem.AddChild(new FunctionMenuListNode(childItem));
 
                         }
@@ -337,14 +337,14 @@ namespace ViewModel
                     {
                         var mstrItem = IncreaseAssembly("Aux Route In");
 
-                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.AuxPath);
-                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.AuxPath);
+                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerAux);
+                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerAux);
 
                         foreach (var i1 in mstrInhibitions)
                         {
                             var minimumChildDisplayWidth = mstrNumbers[i1];
 
-                            if (AssignerRegularity.AuxPath == firstLog)
+                            if (AssignerRegularity.PerAux == firstLog)
                             {
                                 if (minimumChildDisplayWidth == lminimumChildWidth)
                                 {
@@ -352,8 +352,8 @@ namespace ViewModel
                                 }
                             }
 
-                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.AuxPath, minimumChildDisplayWidth, i1), "PerAuxRouteIn", firstLog, lminimumChildWidth,
-                                minimumChildDisplayWidth, AssignerFunctionLocation.OtherLocation, true, p);
+                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.PerAux, minimumChildDisplayWidth, i1), "PerAuxRouteIn", firstLog, lminimumChildWidth,
+                                minimumChildDisplayWidth, AssignerFunctionLocation.AudioServer, true, p);
                             mstrItem.AddChild(new FunctionMenuListNode(childItem));
 
                         }
@@ -368,14 +368,14 @@ namespace ViewModel
                     {
                         var mstrItem = IncreaseAssembly("Mix Minus Route In");
 
-                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.MixMinusPath);
-                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.MixMinusPath);
+                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerMixMinus);
+                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerMixMinus);
 
                         foreach (var i1 in mstrInhibitions)
                         {
                             var minimumChildDisplayWidth = mstrNumbers[i1];
 
-                            if (AssignerRegularity.MixMinusPath == firstLog)
+                            if (AssignerRegularity.PerMixMinus == firstLog)
                             {
                                 if (minimumChildDisplayWidth == lminimumChildWidth)
                                 {
@@ -383,12 +383,12 @@ namespace ViewModel
                                 }
                             }
 
-                            string arg1 = BuildRegistry(AssignerRegularity.MixMinusPath, minimumChildDisplayWidth, i1);
+                            string arg1 = BuildRegistry(AssignerRegularity.PerMixMinus, minimumChildDisplayWidth, i1);
                             // Unlike the other route kinds, the mix minus item's final text joins
                             // both names, for example "Src 1: MM 2", rather than using only the
                             // path label.
                             childItem = new SoftKeyFunctionMenuItem(arg1, "PerMixMinusRouteIn", firstLog, lminimumChildWidth,
-                                minimumChildDisplayWidth, AssignerFunctionLocation.OtherLocation, true, $"{p}: {arg1}");
+                                minimumChildDisplayWidth, AssignerFunctionLocation.AudioServer, true, $"{p}: {arg1}");
 
                           
                             mstrItem.AddChild(new FunctionMenuListNode(childItem));
@@ -405,14 +405,14 @@ namespace ViewModel
                     {
                         var mstrItem = IncreaseAssembly("Track Route In");
 
-                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.TrackBusPath);
-                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.TrackBusPath);
+                        var mstrNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerTrackBus);
+                        var mstrInhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerTrackBus);
 
                         foreach (var i1 in mstrInhibitions)
                         {
                             var minimumChildDisplayWidth = mstrNumbers[i1];
 
-                            if (AssignerRegularity.TrackBusPath == firstLog)
+                            if (AssignerRegularity.PerTrackBus == firstLog)
                             {
                                 if (minimumChildDisplayWidth == lminimumChildWidth)
                                 {
@@ -420,8 +420,8 @@ namespace ViewModel
                                 }
                             }
 
-                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.TrackBusPath, minimumChildDisplayWidth, i1), "PerTrackBusRouteIn", firstLog, lminimumChildWidth,
-                                minimumChildDisplayWidth, AssignerFunctionLocation.OtherLocation, true, p);
+                            childItem = new SoftKeyFunctionMenuItem(BuildRegistry(AssignerRegularity.PerTrackBus, minimumChildDisplayWidth, i1), "PerTrackBusRouteIn", firstLog, lminimumChildWidth,
+                                minimumChildDisplayWidth, AssignerFunctionLocation.AudioServer, true, p);
                             mstrItem.AddChild(new FunctionMenuListNode(childItem));
 
                         }

@@ -52,24 +52,24 @@ namespace ViewModel
         /// </summary>
         private MenuListNode BuildAutomationNode(string eventName, int regular)
         {
-            const AssignerRegularity ass = AssignerRegularity.GlobalState;
+            const AssignerRegularity ass = AssignerRegularity.PerConsole;
 
             MenuListNode autoNode = IncreaseAssembly("Automation");
 
             var playCue = new SoftKeyFunctionMenuItem("Fire Cue", "Cue Navigator Fire", ass, regular,
-                0, AssignerFunctionLocation.Event, false, eventName, null, null);
+                0, AssignerFunctionLocation.AudioServer, false, eventName, null, null);
             autoNode.AddChild(new FunctionMenuListNode(playCue));
 
             var playNext = new SoftKeyFunctionMenuItem("Fire Next", "Cue Navigator Fire Next", ass, regular,
-                0, AssignerFunctionLocation.Event, false, eventName, null, null);
+                0, AssignerFunctionLocation.AudioServer, false, eventName, null, null);
             autoNode.AddChild(new FunctionMenuListNode(playNext));
 
             var playPrev = new SoftKeyFunctionMenuItem("Fire Prev", "Cue Navigator Fire Prev", ass, regular,
-                0, AssignerFunctionLocation.Event, false, eventName, null, null);
+                0, AssignerFunctionLocation.AudioServer, false, eventName, null, null);
             autoNode.AddChild(new FunctionMenuListNode(playPrev));
 
             var playUndo = new SoftKeyFunctionMenuItem("Undo Fire", "Cue Navigator Undo Fire", ass, regular,
-                0, AssignerFunctionLocation.Event, false, eventName, null, null);
+                0, AssignerFunctionLocation.AudioServer, false, eventName, null, null);
             autoNode.AddChild(new FunctionMenuListNode(playUndo));
 
             return autoNode;
@@ -89,7 +89,7 @@ namespace ViewModel
                 // Every section below is added once per GlobalState regular, so with two regulars
                 // the tree holds two "Mute Group Masters" nodes, two "Solo Setup" nodes and so on,
                 // side by side.
-                foreach (int consFuncRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.GlobalState))
+                foreach (int consFuncRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerConsole))
                 {
                     string consoleOrEvent = "Console";
 
@@ -100,7 +100,7 @@ namespace ViewModel
                     if (Options.Options.HasPerRecorderRehearseMode)
                     {
                         var GlobalRehModeMiFunc = new SoftKeyFunctionMenuItem("Rehearse Mode", "GlobalRehearseMode",
-                            AssignerRegularity.GlobalState, consFuncRegular, 0, AssignerFunctionLocation.Event, false, null, null,
+                            AssignerRegularity.PerConsole, consFuncRegular, 0, AssignerFunctionLocation.AudioServer, false, null, null,
                             consoleOrEvent + ": Rehearse");
                         consoleNode.AddChild(new FunctionMenuListNode(GlobalRehModeMiFunc));
                     }
@@ -121,8 +121,8 @@ namespace ViewModel
                         {
                             rehGlobalMode.AddChild(new FunctionMenuListNode(
                                 new SoftKeyFunctionMenuItem(rehSetting.DisplayName, rehSetting.FnName,
-                                                            AssignerRegularity.GlobalState, consFuncRegular, 0,
-                                                            AssignerFunctionLocation.Event, false, consoleOrEvent, null, null)));
+                                                            AssignerRegularity.PerConsole, consFuncRegular, 0,
+                                                            AssignerFunctionLocation.AudioServer, false, consoleOrEvent, null, null)));
                         }
                         consoleNode.AddChild(rehGlobalMode);
                     }
@@ -134,7 +134,7 @@ namespace ViewModel
                     if (Options.Options.HasProductionAutomation)
                     {
                         var prodAutoSetup = new SoftKeyFunctionMenuItem("Production Auto Enable", "ProductionAutomationEnable",
-                            AssignerRegularity.GlobalState, consFuncRegular, 0, AssignerFunctionLocation.Event, false, consoleOrEvent, null, null);
+                            AssignerRegularity.PerConsole, consFuncRegular, 0, AssignerFunctionLocation.AudioServer, false, consoleOrEvent, null, null);
                         consoleNode.AddChild(new FunctionMenuListNode(prodAutoSetup));
                     }
 
@@ -148,15 +148,15 @@ namespace ViewModel
                             // The mute group items show the display number, while the function
                             // receives the mapped regular as its subregular.
                             Dictionary<int, int> displayToRegMgMaster =
-                                PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.MuteGrouping);
+                                PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PerMuteGroup);
 
-                            foreach (int mgMasterDisp in PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.MuteGrouping))
+                            foreach (int mgMasterDisp in PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.PerMuteGroup))
                             {
                                 // The indexer throws KeyNotFoundException if a visible display
                                 // number has no regular in the map.
                                 int mgMasterReg = displayToRegMgMaster[mgMasterDisp];
                                 var mgMasterFunc = new SoftKeyFunctionMenuItem("MG Master " + mgMasterDisp, "MuteGroupingMasterSwitch",
-                                    AssignerRegularity.GlobalState, consFuncRegular, mgMasterReg, AssignerFunctionLocation.Event,
+                                    AssignerRegularity.PerConsole, consFuncRegular, mgMasterReg, AssignerFunctionLocation.AudioServer,
                                     false, null, null, consoleOrEvent + ": MG" + mgMasterDisp);
                                 mgMastersNode.AddChild(new FunctionMenuListNode(mgMasterFunc));
                             }
@@ -172,14 +172,14 @@ namespace ViewModel
                     {
                         MenuListNode tempoNode = IncreaseAssembly("Tempo Link");
 
-                        for (int rack = AssignerRegularityHelper.Min(AssignerRegularity.EffectRack);
-                             rack <= AssignerRegularityHelper.Max(AssignerRegularity.EffectRack);
+                        for (int rack = AssignerRegularityHelper.Min(AssignerRegularity.PerRack);
+                             rack <= AssignerRegularityHelper.Max(AssignerRegularity.PerRack);
                              rack++)
                         {
                             // Each rack from Min to Max of EffectRack, inclusive, gets one tap
                             // tempo item.
                             var mgMasterFunc = new SoftKeyFunctionMenuItem("Rack " + rack + " Tap Tempo", "TempoDelay.TapTempo",
-                                AssignerRegularity.EffectRack, rack, 0, AssignerFunctionLocation.Event,
+                                AssignerRegularity.PerRack, rack, 0, AssignerFunctionLocation.AudioServer,
                                 false, consoleOrEvent, null, null);
                             tempoNode.AddChild(new FunctionMenuListNode(mgMasterFunc));
                         }
@@ -204,8 +204,8 @@ namespace ViewModel
                             // outer pass adds identical items.
                             loudnessNode.AddChild(new FunctionMenuListNode(
                                 new SoftKeyFunctionMenuItem(loudnessFunc.DisplayName, loudnessFunc.FnName,
-                                                            AssignerRegularity.GlobalState, 0, 0,
-                                                            AssignerFunctionLocation.Event, false, "Loudness Meters", null, null)));
+                                                            AssignerRegularity.PerConsole, 0, 0,
+                                                            AssignerFunctionLocation.AudioServer, false, "Loudness Meters", null, null)));
                         }
                         consoleNode.AddChild(loudnessNode);
                     }
@@ -222,20 +222,20 @@ namespace ViewModel
                         var soloSettings = new[]
                         {
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "SIP", "SoloInPlaceEnable", AssignerRegularity.GlobalState, 0, AssignerFunctionLocation.Event),
+                                "SIP", "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, AssignerFunctionLocation.AudioServer),
 
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "Additive AFL 1", "AdditiveSolo", AssignerRegularity.SoloAfl, 1, AssignerFunctionLocation.Event),
+                                "Additive AFL 1", "AdditiveSolo", AssignerRegularity.PerAflBus, 1, AssignerFunctionLocation.AudioServer),
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "Additive PFL 1", "AdditiveSolo", AssignerRegularity.SoloPfl, 1, AssignerFunctionLocation.Event),
+                                "Additive PFL 1", "AdditiveSolo", AssignerRegularity.PerPflBus, 1, AssignerFunctionLocation.AudioServer),
 
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "Additive AFL 2", "AdditiveSolo", AssignerRegularity.SoloAfl, 2, AssignerFunctionLocation.Event),
+                                "Additive AFL 2", "AdditiveSolo", AssignerRegularity.PerAflBus, 2, AssignerFunctionLocation.AudioServer),
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "Additive PFL 2", "AdditiveSolo", AssignerRegularity.SoloPfl, 2, AssignerFunctionLocation.Event),
+                                "Additive PFL 2", "AdditiveSolo", AssignerRegularity.PerPflBus, 2, AssignerFunctionLocation.AudioServer),
 
                             new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
-                                "Backstop PFL Enable", "BackstopPflEnable", AssignerRegularity.GlobalState, 0, AssignerFunctionLocation.Event),
+                                "Backstop PFL Enable", "BackstopPflEnable", AssignerRegularity.PerConsole, 0, AssignerFunctionLocation.AudioServer),
                         };
                         foreach (var soloSetting in soloSettings)
                         {

@@ -11,12 +11,12 @@ namespace ViewModel
     /// Builds the Dynamic Automation menu tree, once per event menu type, and hands back the cached
     /// root on later calls.
     /// </summary>
-    sealed class IconTokenDatabaseEditor : PathSettingsDatabaseEditor
+    sealed class MidiAutomationControlMenuList : PathSettingsDatabaseEditor
     {
         private readonly Dictionary<MenuListsManager.EventMenuType, MenuListNode> firstUserData = new Dictionary<MenuListsManager.EventMenuType, MenuListNode>();
         private readonly object idLength = new object();
 
-        public IconTokenDatabaseEditor()
+        public MidiAutomationControlMenuList()
         {
         }
 
@@ -24,7 +24,7 @@ namespace ViewModel
         /// Returns the same node instance for every call with a given type, so callers share one
         /// tree; the lock makes the check-then-build step atomic across threads.
         /// </summary>
-        public MenuListNode ReduceAspect(MenuListsManager.EventMenuType outputID)
+        public MenuListNode AutomationControlMenuBranch(MenuListsManager.EventMenuType outputID)
         {
             MenuListNode e;
             lock (idLength)
@@ -46,28 +46,28 @@ namespace ViewModel
             const string listID = "Automation";
 
             MenuListNode globalAutomation = IncreaseAssembly("Global commands");
-            var autoEnable = new SoftKeyFunctionMenuItem("Auto Enable", "AutomationEnable", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+            var autoEnable = new SoftKeyFunctionMenuItem("Auto Enable", "AutomationEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
             globalAutomation.AddChild(new FunctionMenuListNode(autoEnable));
-            var autoGlide = new SoftKeyFunctionMenuItem("Autoglide", "AutoglideEnabled", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+            var autoGlide = new SoftKeyFunctionMenuItem("Autoglide", "AutoglideEnabled", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
             globalAutomation.AddChild(new FunctionMenuListNode(autoGlide));
             // Only event destinations get New Mix, All Replay, Store Mix and the section start
             // commands; sources see just the enable, autoglide and write-on-touch keys.
             if (outputID == MenuListsManager.EventMenuType.EventDestination)
             {
-                var newMix = new SoftKeyFunctionMenuItem("New Mix", "AutomationNewMix", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+                var newMix = new SoftKeyFunctionMenuItem("New Mix", "AutomationNewMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
                 globalAutomation.AddChild(new FunctionMenuListNode(newMix));
-                var allReplay = new SoftKeyFunctionMenuItem("All Replay", "AllReplay", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+                var allReplay = new SoftKeyFunctionMenuItem("All Replay", "AllReplay", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
                 globalAutomation.AddChild(new FunctionMenuListNode(allReplay));
-                var storeMix = new SoftKeyFunctionMenuItem("Store Mix", "StoreMix", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+                var storeMix = new SoftKeyFunctionMenuItem("Store Mix", "StoreMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
                 globalAutomation.AddChild(new FunctionMenuListNode(storeMix));
-                var setSectionStart = new SoftKeyFunctionMenuItem("Set Section Start", "SetSectionStart", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+                var setSectionStart = new SoftKeyFunctionMenuItem("Set Section Start", "SetSectionStart", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
                 globalAutomation.AddChild(new FunctionMenuListNode(setSectionStart));
-                var clearSectionStart = new SoftKeyFunctionMenuItem("Clear Section Start", "ClearSectionStart", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+                var clearSectionStart = new SoftKeyFunctionMenuItem("Clear Section Start", "ClearSectionStart", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
                 globalAutomation.AddChild(new FunctionMenuListNode(clearSectionStart));
             }
             // Added after the destination-only block, so Write on Touch always ends the global
             // list.
-            var autoWriteOnTouch = new SoftKeyFunctionMenuItem("Write on Touch", "WriteOnTouch", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, listID);
+            var autoWriteOnTouch = new SoftKeyFunctionMenuItem("Write on Touch", "WriteOnTouch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, listID);
             globalAutomation.AddChild(new FunctionMenuListNode(autoWriteOnTouch));
             automationMenu.AddChild(globalAutomation);
 
@@ -75,8 +75,8 @@ namespace ViewModel
 
             // Each section gets one submenu with six modes plus Snap/Rollback, so eight sections
             // give 8 × 7 = 56 mode keys.
-            AutoBlock[] lines = new[] { AutoBlock.Fader, AutoBlock.Balance, AutoBlock.Edge, AutoBlock.Pan, AutoBlock.Divergence, AutoBlock.Mute, AutoBlock.Dynamic, AutoBlock.Surround };
-            AutomationMode[] states = new[] { AutomationMode.Safe, AutomationMode.Glide, AutomationMode.Snap, AutomationMode.Join, AutomationMode.Rollback, AutomationMode.Seek };
+            AutoBlock[] lines = new[] { AutoBlock.Fader, AutoBlock.Balance, AutoBlock.Edge, AutoBlock.Pan, AutoBlock.Divergence, AutoBlock.Mute, AutoBlock.Dynamics, AutoBlock.Surround };
+            AutomationMode[] states = new[] { AutomationMode.Safe, AutomationMode.MixFill, AutomationMode.Snap, AutomationMode.MixEnd, AutomationMode.Rollback, AutomationMode.SectionFill };
             foreach (AutoBlock line in lines)
             {
                 string lineName = line.ToDescription();
@@ -88,12 +88,12 @@ namespace ViewModel
                 {
                     // The function ID joins the enum names, not their descriptions, e.g.
                     // "AutomationMode" + Fader + "." + Safe gives "AutomationModeFader.Safe".
-                    SoftKeyFunctionMenuItem automationMenuItem = new SoftKeyFunctionMenuItem(state.ToDescription(), "AutomationMode" + line + "." + state, AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, null, null, p + state.ToDescription());
+                    SoftKeyFunctionMenuItem automationMenuItem = new SoftKeyFunctionMenuItem(state.ToDescription(), "AutomationMode" + line + "." + state, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null, p + state.ToDescription());
                     automationMenu2.AddChild(new FunctionMenuListNode(automationMenuItem));
                 }
                 // Snap/Rollback is not one of the listed modes, so its ID and label are built by
                 // hand with the same pattern.
-                SoftKeyFunctionMenuItem snapRollbackItem = new SoftKeyFunctionMenuItem("Snap/Rollback", "AutomationMode" + line + ".Snap/Rollback", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.AnyMenu, false, null, null, p + "Snap/Rollback");
+                SoftKeyFunctionMenuItem snapRollbackItem = new SoftKeyFunctionMenuItem("Snap/Rollback", "AutomationMode" + line + ".Snap/Rollback", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null, p + "Snap/Rollback");
                 automationMenu2.AddChild(new FunctionMenuListNode(snapRollbackItem));
                 automationMenus.AddChild(automationMenu2);
             }

@@ -23,7 +23,7 @@ namespace ViewModel
 
                 // StoreLocation repeats the submenu name, e.g. "Signal Switcher 3", so the stored
                 // assignment names the switcher it belongs to.
-                signalSwitcher.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.PerSignalSwitcher, index, StoreLocation: signalSwitcherNumber)));
+                signalSwitcher.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.PerSignalSwitcher, index, 0, AssignerFunctionLocation.AudioServer, false, signalSwitcherNumber)));
 
                 signalSwitchers.AddChild(signalSwitcher);
             }

@@ -19,14 +19,14 @@ namespace ViewModel
         {
             MenuListNode remoteFunctionsMenu = IncreaseAssembly("Signal Switchers");
 
-            foreach (int signalSwitcher in AssignerRegularity.SignalSwitcher.AllRegulars())
+            foreach (int signalSwitcher in AssignerRegularity.PerSignalSwitcher.AllRegulars())
             {
                 string lineName = "Signal Switcher " + signalSwitcher;
                 MenuListNode remoteFunctionsMenu2 = IncreaseAssembly(lineName);
 
                 // The switcher name is passed as the list ID, so each key is grouped under its own
                 // switcher.
-                var remoteFunctionMenuItem = new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.SignalSwitcher, signalSwitcher, 0, AssignerFunctionLocation.AnyMenu, false, lineName);
+                var remoteFunctionMenuItem = new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.PerSignalSwitcher, signalSwitcher, 0, AssignerFunctionLocation.AudioServer, false, lineName);
                 remoteFunctionsMenu2.AddChild(new FunctionMenuListNode(remoteFunctionMenuItem));
 
                 remoteFunctionsMenu.AddChild(remoteFunctionsMenu2);

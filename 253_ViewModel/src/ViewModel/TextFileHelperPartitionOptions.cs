@@ -21,8 +21,8 @@ namespace ViewModel
         /// Shared regularity, location and function name for the per-slot rehearse items built
         /// through CreateFunction.
         /// </summary>
-        private const AssignerRegularity FunctionRegularity = AssignerRegularity.NotMapped;
-        private const AssignerFunctionLocation FunctionLocation = AssignerFunctionLocation.CompleteArgs;
+        private const AssignerRegularity FunctionRegularity = AssignerRegularity.PerConsole;
+        private const AssignerFunctionLocation FunctionLocation = AssignerFunctionLocation.AudioServer;
         private const string RehearseFunctionName = "RecorderSlotRehearseEngaged";
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace ViewModel
             if (Options.Options.HasPerRecorderRehearseMode)
             {
                 // Add a global functions to the path
-                root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Global", "PressHold.GlobalRehearseMode", AssignerRegularity.NotMapped, 0, 0, AssignerFunctionLocation.CompleteArgs, false, null, null)));
+                root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Global", "PressHold.GlobalRehearseMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null)));
 
                 // Add a toggle for rehearse mode to every slot
                 foreach (SoftKeyFunctionMenuItem function in Enumerable.Range(1, RecorderSlotCount).Select(CreateRehearseFunction))
@@ -59,7 +59,7 @@ namespace ViewModel
             if (Options.Options.HasGlobalRecordReturnInSwitching)
             {
                 // Add a global functions to the path
-                root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Global Reh Enabled", "PressHold.RehearseMode", AssignerRegularity.NotMapped, 0, 0, AssignerFunctionLocation.CompleteArgs, false, null, null)));
+                root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Global Reh Enabled", "PressHold.RehearseMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null)));
 
                 // Add toggles for rehearse mode for each rehearse group
                 const int rehearseGroupCount = 4;
@@ -67,7 +67,7 @@ namespace ViewModel
                 // Enabled" and functions "PressHold.RehearseGroup1" to "PressHold.RehearseGroup4".
                 for (int i = 1; i <= rehearseGroupCount; ++i)
                 {
-                    root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem($"Reh Group {i} Enabled", $"PressHold.RehearseGroup{i}", AssignerRegularity.NotMapped, 0, 0, AssignerFunctionLocation.CompleteArgs, false, null, null)));
+                    root.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem($"Reh Group {i} Enabled", $"PressHold.RehearseGroup{i}", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null)));
                 }
             }
             return root;
@@ -105,7 +105,7 @@ namespace ViewModel
         {
             // Path regular is always 0 and the item is not mapped to a path; only the variant
             // tells the slots apart.
-            return new SoftKeyFunctionMenuItem(label, function, AssignerRegularity.NotMapped, 0, variant, AssignerFunctionLocation.CompleteArgs, false, null, null);
+            return new SoftKeyFunctionMenuItem(label, function, AssignerRegularity.PerConsole, 0, variant, AssignerFunctionLocation.AudioServer, false, null, null);
         }
     }
 }

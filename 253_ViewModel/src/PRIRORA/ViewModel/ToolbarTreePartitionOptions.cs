@@ -8,6 +8,7 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
 using static PRIRORA.DisplayUtils.PathLabelsMonitor;
+using ViewModel;
 
 namespace PRIRORA.ViewModel
 {
@@ -15,7 +16,7 @@ namespace PRIRORA.ViewModel
     /// Builds the "Console Functions" soft-key menu tree. Most branches depend on Options.Options
     /// feature flags, so the tree varies by console model and fitted hardware.
     /// </summary>
-    internal class ToolbarTreePartitionOptions : FileAttributePartitionOptions
+    internal class FrontPanelPaneMenuList : FileAttributePartitionOptions
     {
         /// <summary>
         /// Number of scenes per "Fire Scene" sub-branch. With 30 cues this gives "1-12", "13-24"
@@ -32,11 +33,11 @@ namespace PRIRORA.ViewModel
         /// ListPane reads versionAvailable without taking this lock.
         /// </summary>
         private readonly object nameCount = new object();
-        private readonly FunctionId previousOptions = new FunctionId("SurfaceLockSwitch", AssignerRegularity.Global, 0, 0);
-        private readonly FunctionId syncObjectCache = new FunctionId("ShowfileSaveSwitch", AssignerRegularity.Channel, 0, 0);
-        private readonly FunctionId caption = new FunctionId("QueryManager.ClearQuery", AssignerRegularity.Global, 0, 0);
+        private readonly FunctionId previousOptions = new FunctionId("SurfaceLockSwitch", AssignerRegularity.PerConsole, 0, 0);
+        private readonly FunctionId syncObjectCache = new FunctionId("ShowfileSaveSwitch", AssignerRegularity.PerChan, 0, 0);
+        private readonly FunctionId caption = new FunctionId("QueryManager.ClearQuery", AssignerRegularity.PerConsole, 0, 0);
 
-        public ToolbarTreePartitionOptions()
+        public FrontPanelPaneMenuList()
         {
         }
 
@@ -44,7 +45,7 @@ namespace PRIRORA.ViewModel
         /// Registers talkback group labels with PathLabelsMonitor, so ListPane can name groups by
         /// label rather than by number. It does nothing on consoles without talkback groups.
         /// </summary>
-        public void CheckWindow()
+        public void SetupMenu()
         {
             if (Options.Options.HasTalkbackGroups)
             {
@@ -52,7 +53,7 @@ namespace PRIRORA.ViewModel
             }
         }
 
-        internal MenuListNode ListPane()
+        internal MenuListNode GetFrontPanelBranch()
         {
             // functionsBranch
             MenuListNode session = DisposeAssembly("Console Functions");
@@ -61,20 +62,20 @@ namespace PRIRORA.ViewModel
                 MenuListNode visible = DisposeAssembly("Solo Setup");
                 // The entries in Solo Setup are built with visible: false, so they are passed in
                 // hidden rather than shown by default.
-                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("SIP", "SoloInPlaceEnable", AssignerRegularity.Channel, visible: false)));
-                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Additive Solo A", "AdditiveSolo", AssignerRegularity.SoloBus, 1, visible: false)));
-                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Additive Solo B", "AdditiveSolo", AssignerRegularity.SoloBus, 2, visible: false)));
-                foreach (int soloNum in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SoloBus))
+                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("SIP", "SoloInPlaceEnable", AssignerRegularity.PerChan, 0, 0, AssignerFunctionLocation.AudioServer, false)));
+                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Additive Solo A", "AdditiveSolo", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer, false)));
+                visible.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Additive Solo B", "AdditiveSolo", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer, false)));
+                foreach (int soloNum in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSoloBus))
                 {
                     // Maps solo bus 1 to "A", 2 to "B", and so on. The modulo makes bus 27 wrap
                     // back to "A", so above 26 buses the labels repeat.
                     var suffix = ((char) ('A' + ((soloNum - 1) % 26))).ToString();
                     string solo = "Solo " + suffix;
                     MenuListNode soloFeedBranch = DisposeAssembly(solo + " Default Feed Point");
-                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("None", "MainSoloFeedNone", AssignerRegularity.SoloBus, soloNum, visible: false, name: solo)));
-                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Pre Fader", "MainSoloFeedPreFader", AssignerRegularity.SoloBus, soloNum, visible: false, name: solo)));
-                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Post All", "MainSoloFeedPostAll", AssignerRegularity.SoloBus, soloNum, visible: false, name: solo)));
-                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Toggle Pre/Post", "MainSoloFeedTogglePostAll", AssignerRegularity.SoloBus, soloNum, visible: false, name: solo)));
+                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("None", "MainSoloFeedNone", AssignerRegularity.PerSoloBus, soloNum, 0, AssignerFunctionLocation.AudioServer, false, solo)));
+                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Pre Fader", "MainSoloFeedPreFader", AssignerRegularity.PerSoloBus, soloNum, 0, AssignerFunctionLocation.AudioServer, false, solo)));
+                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Post All", "MainSoloFeedPostAll", AssignerRegularity.PerSoloBus, soloNum, 0, AssignerFunctionLocation.AudioServer, false, solo)));
+                    soloFeedBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Toggle Pre/Post", "MainSoloFeedTogglePostAll", AssignerRegularity.PerSoloBus, soloNum, 0, AssignerFunctionLocation.AudioServer, false, solo)));
                     visible.AddChild(soloFeedBranch);
                 }
                 session.AddChild(visible);
@@ -83,13 +84,13 @@ namespace PRIRORA.ViewModel
             // tileBranch
             MenuListNode dryTile = DisposeAssembly("Tile Setup");
             {
-                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
-                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
-                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
-                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Screen Follow Select", "ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Link Channel Control Tile", "FocusLockMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Query To Focus Fader", "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                dryTile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Lock To User Keys", "KeypadLockMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 MenuListNode lcdScreenType = DisposeAssembly("Path Label LCD");
-                lcdScreenType.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
-                lcdScreenType.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                lcdScreenType.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Info", "LcdShowTypeInfoSwitch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                lcdScreenType.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Show Solo", "LcdShowTypeSoloSwitch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 dryTile.AddChild(lcdScreenType);
 
                 session.AddChild(dryTile);
@@ -98,13 +99,13 @@ namespace PRIRORA.ViewModel
             if (Options.Options.HasKvmCard)
             {
                 MenuListNode context = DisposeAssembly("Channel View Options");
-                context.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "AnchorChannelViewFunction", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                context.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Anchor Channel View", "AnchorChannelViewFunction", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 session.AddChild(context);
             }
 
             MenuListNode focusBranch = DisposeAssembly("Follow Setup");
             {
-                focusBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Follow Mode On/Off", "SwitchFollowingActive", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                focusBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Follow Mode On/Off", "SwitchFollowingActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 session.AddChild(focusBranch);
             }
 
@@ -112,8 +113,8 @@ namespace PRIRORA.ViewModel
             {
                 // Live-family consoles use different function names for the same screen
                 // selections. The menu text stays the same either way.
-                exoBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", Options.Options.IsLiveFamily ? "SelectOverview" : "SelectOverviewScreen", location: AssignerFunctionLocation.FrontPanelDisplay)));
-                exoBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", Options.Options.IsLiveFamily ? "SelectAutomation" : "SelectAutomationScreen", location: AssignerFunctionLocation.FrontPanelDisplay)));
+                exoBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Overview", Options.Options.IsLiveFamily ? "SelectOverview" : "SelectOverviewScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                exoBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Automation", Options.Options.IsLiveFamily ? "SelectAutomation" : "SelectAutomationScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 session.AddChild(exoBranch);
             }
 
@@ -127,9 +128,9 @@ namespace PRIRORA.ViewModel
                 MenuListNode racks = DisposeAssembly("Tempo Link");
                 // Walks the full inclusive range from Min to Max, so there is one Tap Tempo entry
                 // per rack number in that range.
-                for (int racknum = AssignerRegularityHelper.Min(AssignerRegularity.Rack); racknum <= AssignerRegularityHelper.Max(AssignerRegularity.Rack); ++racknum)
+                for (int racknum = AssignerRegularityHelper.Min(AssignerRegularity.PerRack); racknum <= AssignerRegularityHelper.Max(AssignerRegularity.PerRack); ++racknum)
                 {
-                    racks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rack " + racknum + " Tap Tempo", "TapTempoFunction.TempoDelay", AssignerRegularity.Rack, racknum, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                    racks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rack " + racknum + " Tap Tempo", "TapTempoFunction.TempoDelay", AssignerRegularity.PerRack, racknum, 0, AssignerFunctionLocation.FrontPanel, false)));
                 }
                 repBranch.AddChild(racks);
 
@@ -139,14 +140,14 @@ namespace PRIRORA.ViewModel
                     MenuListNode pluginParam = DisposeAssembly("Loudness Meters");
                     var option = new List<PluginScopePartitionOptions<string, string>>
                     {
-                        new PluginScopePartitionOptions<string, string>("Global Start", nameof(LoudnessMeterGlobalStart)),
-                        new PluginScopePartitionOptions<string, string>("Global Stop", nameof(LoudnessMeterGlobalStop)),
-                        new PluginScopePartitionOptions<string, string>("Global Reset", nameof(LoudnessMeterGlobalReset) + ".PressHold"),
+                        new PluginScopePartitionOptions<string, string>("Global Start", "LoudnessMeterGlobalStart"),
+                        new PluginScopePartitionOptions<string, string>("Global Stop", "LoudnessMeterGlobalStop"),
+                        new PluginScopePartitionOptions<string, string>("Global Reset", "LoudnessMeterGlobalReset" + ".PressHold"),
                     };
 
                     foreach (var def in option)
                     {
-                        pluginParam.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(def.DisplayName, def.FnName, name: "Loudness Meters")));
+                        pluginParam.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(def.DisplayName, def.FnName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, "Loudness Meters")));
                     }
                     repBranch.AddChild(pluginParam);
                 }
@@ -167,14 +168,14 @@ namespace PRIRORA.ViewModel
                 {
                     movie.AddChild(versionAvailable);
                 }
-                movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", location: AssignerFunctionLocation.FrontPanelDisplay, visible: false)));
-                movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Group Mode", "Cue Navigator Group Mode", visible: false)));
+                movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
+                movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Group Mode", "Cue Navigator Group Mode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
 
                 // showfileBranch
                 MenuListNode showfile = DisposeAssembly("Showfile");
                 session.AddChild(showfile);
                 showfile.AddChild(this.UnregisterServer());
-                showfile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save As", "ShowfileSaveAs", location: AssignerFunctionLocation.FrontPanelDisplay)));
+                showfile.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save As", "ShowfileSaveAs", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
             }
 
             if (Options.Options.HasChannelNameOptionSetting)
@@ -185,16 +186,16 @@ namespace PRIRORA.ViewModel
                 foreach (ChannelNameOption channelNameOption in ChannelNameOptionHelper.PriorityOrder)
                 {
                     // None is a valid option value but has no key of its own, so it is skipped.
-                    if (channelNameOption == ChannelNameOption.None) continue;
+                    if (channelNameOption == ChannelNameOption.PathNumber) continue;
 
-                    channelTypeGain.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(ChannelNameOptionHelper.GetSoftKeyFunctionMenuItemName(channelNameOption), ChannelNameOptionHelper.GetSettingFunctionName(channelNameOption), AssignerRegularity.Global, visible: false, descriptions: channelNameOption.ToDescription())));
+                    channelTypeGain.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(ChannelNameOptionHelper.GetSoftKeyFunctionMenuItemName(channelNameOption), ChannelNameOptionHelper.GetSettingFunctionName(channelNameOption), AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, null, channelNameOption.ToDescription())));
                 }
             }
 
             if (Options.Options.HasMuteSafe)
             {
-                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Auto Mute Safe", nameof(AutoMuteSafe))));
-                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Temporary Auto Mute Safe", nameof(TempAutoMuteSafe))));
+                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Auto Mute Safe", "AutoMuteSafe", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
+                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Temporary Auto Mute Safe", "TempAutoMuteSafe", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
             }
 
             session.AddChild(this.CleanEditor());
@@ -217,41 +218,41 @@ namespace PRIRORA.ViewModel
                     // Uses the path label when one is monitored and falls back to "Group N" when
                     // the label is null.
                     string groupName = PathLabelsMonitor.GetPathLabel(TalkbackGroupWindow.TalkbackGroupRegularity, groupNum) ?? $"Group {groupNum}";
-                    talkbackGroup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem($"{groupName} IN", nameof(Momentary) + ".TalkbackGroupIn", TalkbackGroupWindow.TalkbackGroupRegularity, groupNum, visible: true, name: groupName, shortDescriptions: "TB IN")));
+                    talkbackGroup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem($"{groupName} IN", "Momentary" + ".TalkbackGroupIn", TalkbackGroupWindow.TalkbackGroupRegularity, groupNum, 0, AssignerFunctionLocation.AudioServer, true, groupName, "TB IN")));
                 }
                 session.AddChild(talkbackGroup);
             }
 
             if (Options.Options.HasAutomationRecallProtectMode)
             {
-                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View Edit Safe Mode", nameof(AutomationRecallProtectMode), AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanelDisplay)));
+                session.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel View Edit Safe Mode", "AutomationRecallProtectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
             }
             MenuListNode ioBranch = DisposeAssembly("IO Functions");
-            ioBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Recalibrate All", nameof(RecalibrateAllOwned) + ".PressHold", shortDescriptions: "Recalibrate all owned Mic inputs")));
+            ioBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Recalibrate All", "RecalibrateAllOwned" + ".PressHold", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false, null, "Recalibrate all owned Mic inputs")));
             session.AddChild(ioBranch);
             return session;
         }
 
         private MenuListNode ViewDeployment()
         {
-            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Surface Lock", previousOptions.Name, previousOptions.Regularity, previousOptions.Regular, previousOptions.Index, location: AssignerFunctionLocation.FrontPanelDisplay));
+            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Surface Lock", previousOptions.Name, previousOptions.Regularity, previousOptions.Regular, previousOptions.Index, AssignerFunctionLocation.FrontPanel, false));
         }
 
         private MenuListNode CleanEditor()
         {
-            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Clear Query", caption.Name, caption.Regularity, caption.Regular, caption.Index, location: AssignerFunctionLocation.FrontPanelDisplay));
+            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Clear Query", caption.Name, caption.Regularity, caption.Regular, caption.Index, AssignerFunctionLocation.FrontPanel, false));
         }
 
         private MenuListNode UnregisterServer()
         {
-            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save", syncObjectCache.Name, syncObjectCache.Regularity, syncObjectCache.Regular, syncObjectCache.Index, location: AssignerFunctionLocation.FrontPanelDisplay));
+            return new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save", syncObjectCache.Name, syncObjectCache.Regularity, syncObjectCache.Regular, syncObjectCache.Index, AssignerFunctionLocation.FrontPanel, false));
         }
 
         /// <summary>
         /// Rebuilds the "Fire Scene" branch from the cue list, grouped into chunks of versionMap.
         /// With an empty list the branch is created with no children.
         /// </summary>
-        public void ChangeFunction(CueNavigatorValueEventArgs activeSession)
+        public void RegisterCueList(CueNavigatorValueEventArgs activeSession)
         {
             lock (nameCount)
             {
@@ -281,7 +282,7 @@ namespace PRIRORA.ViewModel
                         string text2 = $"{k}:{text}";
                         // The scene is addressed by its RoutingId rather than its position. The
                         // label keeps the position number so operators see the list order.
-                        menuListNode22.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(text2, "FireScene", AssignerRegularity.Scene, routingId, 0, AssignerFunctionLocation.FrontPanelDisplay, false, text)));
+                        menuListNode22.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(text2, "FireScene", AssignerRegularity.PerAutomationCue, routingId, 0, AssignerFunctionLocation.FrontPanel, false, text)));
                     }
 
                     this.versionAvailable.AddChild(menuListNode22);

@@ -94,85 +94,49 @@ namespace PRIRORA.ViewModel.MenuLists
             if (Options.Options.IsLiveFamily)
             {
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Global", "GlobalRehearseModeSwitch", AssignerRegularity.Global, location: AssignerFunctionLocation.FrontPanel));
+                    "Global", "GlobalRehearseModeSwitch", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Global", "GlobalRehearseMode", AssignerRegularity.Global, location: AssignerFunctionLocation.Any));
+                    "Global", "GlobalRehearseMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false));
 
                 //Documents Mode Menu Items in Live
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Channel View",
-                    "ScreenPageRootItem.ChannelView",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Channel View", "ScreenPageRootItem.ChannelView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Automation",
-                    "ScreenPageRootItem.Automation",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Automation", "ScreenPageRootItem.Automation", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Overview",
-                    "ScreenPageRootItem.Overview",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Overview", "ScreenPageRootItem.Overview", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Effects",
-                    "ScreenPageRootItem.Effects",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Effects", "ScreenPageRootItem.Effects", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Matrix",
-                    "ScreenPageRootItem.Matrix",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Matrix", "ScreenPageRootItem.Matrix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Screen Query",
-                    "ScreenPageRootItem.ScreenQuery",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Screen Query", "ScreenPageRootItem.ScreenQuery", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Console Configuration",
-                    "ScreenPageSetupItem.ConsoleConfiguration",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Console Configuration", "ScreenPageSetupItem.ConsoleConfiguration", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Layer Manager",
-                    "ScreenPageSetupItem.LayerManager",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Layer Manager", "ScreenPageSetupItem.LayerManager", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "I/O",
-                    "ScreenPageSetupItem.IO",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "I/O", "ScreenPageSetupItem.IO", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "XY Routing",
-                    "ScreenPageSetupItem.MelleNor",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "XY Routing", "ScreenPageSetupItem.MelleNor", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
 
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Console",
-                    "ScreenPageSetupOptionsItem.Console",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Console", "ScreenPageSetupOptionsItem.Console", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "System",
-                    "ScreenPageSetupOptionsItem.System",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "System", "ScreenPageSetupOptionsItem.System", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Surface",
-                    "ScreenPageSetupOptionsItem.Surface",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Surface", "ScreenPageSetupOptionsItem.Surface", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "User",
-                    "ScreenPageSetupOptionsItem.User",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "User", "ScreenPageSetupOptionsItem.User", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Remote",
-                    "ScreenPageSetupOptionsItem.Remote",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Remote", "ScreenPageSetupOptionsItem.Remote", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Network",
-                    "ScreenPageSetupOptionsItem.Network",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Network", "ScreenPageSetupOptionsItem.Network", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Presets",
-                    "ScreenPageSetupItem.Presets",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Presets", "ScreenPageSetupItem.Presets", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
                 ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                    "Showfiles",
-                    "ScreenPageSetupItem.Showfiles",
-                   AssignerRegularity.ScreenPage, location: AssignerFunctionLocation.FrontPanel));
+                    "Showfiles", "ScreenPageSetupItem.Showfiles", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false));
             }
 
             if (Options.Options.IsLiveFamily || Options.Options.IsBroadcastFamily)
@@ -181,11 +145,7 @@ namespace PRIRORA.ViewModel.MenuLists
                 for (int group = 1; group <= 4; group++)
                 {
                     ObsoleteSoftKeyMenuItemsToBePreserved.Add(new SoftKeyFunctionMenuItem(
-                        "Input B",
-                        "SignalSwitcherInputB",
-                        AssignerRegularity.SignalSwitcher,
-                        group,
-                        location: AssignerFunctionLocation.Any));
+                        "Input B", "SignalSwitcherInputB", AssignerRegularity.PerSignalSwitcher, group, 0, AssignerFunctionLocation.AudioServer, false));
                 }
             }
         }
@@ -354,7 +314,7 @@ namespace PRIRORA.ViewModel.MenuLists
                 {
                     for (int i = 0; i < cueNavigatorList.CueList.Count; i++)
                     {
-                        var key = Tuple.Create(AssignerRegularity.Cue, cueNavigatorList.CueList[i].RoutingId);
+                        var key = Tuple.Create(AssignerRegularity.PerAutomationCue, cueNavigatorList.CueList[i].RoutingId);
                         this.m_RoutingRegularityWithHourIdToContextName[key] = cueNavigatorList.CueList[i].SceneName;
                     }
                 }
@@ -412,7 +372,7 @@ namespace PRIRORA.ViewModel.MenuLists
                 {
                     for (int i = 0; i < cueNavigatorList.EventList.Count; i++)
                     {
-                        var key = Tuple.Create(AssignerRegularity.EventList, cueNavigatorList.EventList[i].RoutingId);
+                        var key = Tuple.Create(AssignerRegularity.PerEvent, cueNavigatorList.EventList[i].RoutingId);
                         this.m_AutomationRegularityWithHourIdToContextName[key] = cueNavigatorList.EventList[i].Name;
                     }
                 }
@@ -434,9 +394,9 @@ namespace PRIRORA.ViewModel.MenuLists
         /// </summary>
         private void RegisterCueNavigatorControl()
         {
-            var e = new EventAssignerControl("AutomationControl", AssignerRegularity.Global, 0, 0);
+            var e = new EventAssignerControl("AutomationControl", AssignerRegularity.PerConsole, 0, 0);
             e.DisplayChanged += CueNavigatorManager_CueNavigatorChanged;
-            Assigner.TheAssigner.AssignByName(e, "Cue Navigator Display", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.Any);
+            Assigner.TheAssigner.AssignByName(e, "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -445,10 +405,10 @@ namespace PRIRORA.ViewModel.MenuLists
         /// </summary>
         private void RegisterEventListControl()
         {
-            var e = new EventAssignerControl("EventManagerControl", AssignerRegularity.Global, 0, 0);
+            var e = new EventAssignerControl("EventManagerControl", AssignerRegularity.PerConsole, 0, 0);
             e.DisplayChanged += EventListManager_EventListChanged;
 
-            Assigner.TheAssigner.AssignByName(e, "EventManagerList", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.Any);
+            Assigner.TheAssigner.AssignByName(e, "EventManagerList", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         #endregion
