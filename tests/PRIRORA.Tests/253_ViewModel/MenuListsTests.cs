@@ -5,8 +5,11 @@ using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
+using PRIRORA.NetworkTypes.InputActionLib;
+using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UIFramework;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.MenuLists;
 using Xunit;
 
@@ -99,6 +102,63 @@ namespace PRIRORA.Tests.ViewModel
                 Assert.Equal("Doors", item.DisplayName);
                 Assert.Equal("TriggerEvent", item.Name);
                 Assert.Equal(doors.RoutingId, item.Regular);
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, assignerBefore);
+                }
+            }
+        }
+
+        [Fact]
+        public void MidiAutomationRangeMenuListBuildsTheModesOfEachBlock()
+        {
+            var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.MidiAutomationRangeMenuList", true);
+            var list = Activator.CreateInstance(type, true);
+            var branch = (MenuListNode)type.GetMethod("GetMidiAutomationRangeBranch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
+
+            Assert.Equal("Dynamic Automation", branch.DisplayString);
+            var modes = branch.ReadOnlyChildren.Single(n => n.DisplayString == "Modes");
+            Assert.Equal(new[] { "VCA", "Aux", "Fader", "Input", "Master", "Mute", "Pan", "Bus" }, modes.ReadOnlyChildren.Select(n => n.DisplayString));
+            var vca = modes.ReadOnlyChildren[0].ReadOnlyChildren.Cast<FunctionMenuListNode>().Select(n => n.Item).ToList();
+            Assert.Equal(7, vca.Count);
+            Assert.Equal("AutomationModeVCA.Rollback", vca[0].Name);
+            Assert.Equal("AutomationModeVCA.Snap/Rollback", vca[6].Name);
+            Assert.All(vca, i => Assert.Equal("VCA", i.ContextDisplay));
+        }
+
+        [Fact]
+        public void FrontPanelPaneMenuListFiresTheCueListsScenesInFoldersOfTwelve()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                // The solo buses' count comes from the ranges file in the config folder.
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+                var cues = Enumerable.Range(1, 14).Select(id => new CueValueEventArgs(false, id.ToString(), id, 100 + id, null, new InputActionEventArgs[0], new OutputActionEventArgs[0],
+                    "Scene " + id, 0, null, default(CueGroupId), "", false)).ToList();
+                var cueList = new CueNavigatorValueEventArgs(1, 1, null, false, cues, false, false, false, false, new bool[0], false, false,
+                    new bool[0], false, false, new List<bool>(), false, false, default(CueLockMode), 0, 0, false);
+                var type = typeof(MenuListExtensions).Assembly.GetType("PRIRORA.ViewModel.FrontPanelPaneMenuList", true);
+                var list = Activator.CreateInstance(type, true);
+                type.GetMethod("RegisterCueList").Invoke(list, new object[] { cueList });
+                var root = (MenuListNode)type.GetMethod("GetFrontPanelBranch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
+
+                Assert.Equal("Console Functions", root.DisplayString);
+                var fire = root.ReadOnlyChildren.Single(n => n.DisplayString == "Automation").ReadOnlyChildren[0];
+                Assert.Equal("Fire Scene", fire.DisplayString);
+                Assert.Equal(new[] { "1-12", "13-24" }, fire.ReadOnlyChildren.Select(n => n.DisplayString));
+                var last = Assert.IsType<FunctionMenuListNode>(fire.ReadOnlyChildren[1].ReadOnlyChildren.Last()).Item;
+                Assert.Equal("14:Scene 14", last.DisplayName);
+                Assert.Equal("FireScene", last.Name);
+                Assert.Equal(114, last.Regular);
             }
             finally
             {
