@@ -671,7 +671,9 @@ namespace PRIRORA.NetworkTypes
     public enum FormatComponentType
     {
         Xyz,
-        Sub
+        Sub,
+        Transmission,
+        Reception
     }
 
     /// <summary>
