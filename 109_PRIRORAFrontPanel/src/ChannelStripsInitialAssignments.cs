@@ -60,25 +60,25 @@ namespace PRIRORA.FrontPanel
 			GuiStripSelectSwitchManager.Instance.AddBank(1, selectFunctions, stripAssigner);
 
 			// The 12 and 1 here must agree with the strip count and bank number used above.
-			Singleton<ChannelViewSpillManager>.Instance.CreateReportingFunctionsForBank(stripAssigner, "StripFunctions.SpillSwitch", 12, 1);
+			Singleton<SpillManager>.Instance.CreateReportingFunctionsForBank(stripAssigner, "StripFunctions.SpillSwitch", 12);
 
 			// Groups of controls that are not regular specific that will be assigned once only on startup. Switching path will send the correct regular downstairs to be setup.
 			new SelectedPathGroupAssigner("BayPopup", AssignerRegularity.PerChan, 1, "BayPopupFunctions", "Overview", masterSelectedPath);
 
 			// Path regular 1 is assigned once; switching path sends the correct regular downstream
 			// instead of reassigning.
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalBayControls", AssignerRegularity.PerChan, 1), new FunctionGroupId("GlobalBayFunctions", AssignerRegularity.PerChan, 1));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalBayControls", AssignerRegularity.PerChan, 1, 0), new FunctionGroupId("GlobalBayFunctions", AssignerRegularity.PerChan, 1, 0));
 
 			// One fixed assignment per strip, 1 to 12 inclusive.
 			for (var i = 1; i <= 12; ++i)
 			{
-				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalStripControls", AssignerRegularity.PerStrip, i), new FunctionGroupId("GlobalStripFunctions", AssignerRegularity.PerStrip, i));
+				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalStripControls", AssignerRegularity.PerStrip, i, 0), new FunctionGroupId("GlobalStripFunctions", AssignerRegularity.PerStrip, i, 0));
 			}
 
 			// Both label groups fall back to the same blank bay label function group when a slot
 			// has nothing to show.
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("BayLabels", AssignerRegularity.PerChan, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("EffectsFXBayLabels", AssignerRegularity.PerChan, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("BayLabels", AssignerRegularity.PerChan, 1, 0), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("EffectsFXBayLabels", AssignerRegularity.PerChan, 1, 0), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.UIBase;
 using PRIRORA.AssignerGroups;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.FrontPanel.Shared.AssignerConfig;
@@ -13,7 +12,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
     /// Builds the per-strip control-group tree: one "StripControls" root per strip, with child
     /// groups for each panel of the strip's controls.
     /// </summary>
-    internal sealed class StripGroups : GroupBuilder
+    internal sealed partial class StripGroups : GroupBuilder
     {
         /// <summary>
         /// Runs once per specifier from GetControlGroupSpecifiers for the SingleStrip regularity
@@ -24,7 +23,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // Every group id below that goes through ToControlGroupId is derived from this
             // specifier, so the same name string yields a distinct id on each strip.
-            foreach (ControlGroupSpecifier controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.SingleStrip, 1, 12))
+            foreach (ControlGroupSpecifier controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, 1, 12))
             {
                 // The visibility group is built before the strip's own root and is not attached to
                 // it, so it stays outside the "StripControls" tree.

@@ -24,7 +24,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildGlobalStripControlGroups()
         {
-            foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.Regular, new int?(1), new int?(12)))
+            foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerConsole, new int?(1), new int?(12)))
             {
                 // The group id combines the specifier with a fixed name, so every strip group gets
                 // a distinct id while sharing one control layout.
@@ -83,62 +83,62 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildGlobalStripFunctionGroups()
         {
-            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.Regular, new int?(1), new int?(12)))
+            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole, new int?(1), new int?(12)))
             {
                 // The second argument of ToFunctionGroupId is always 0 here, so group ids differ
                 // only by their specifier.
                 var functionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("GlobalStripFunctions", 0));
                 // Path link mode is Untimed with index 0, so every strip group binds the same
                 // single instance.
-                functionGroup.AddFunction("PathLink.Mode", new AssignerRegularity?(AssignerRegularity.Untimed), new int?(0), new int?(0));
+                functionGroup.AddFunction("PathLink.Mode", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
                 // Regular functions take the specifier's Regular index, so each strip group binds
                 // its own instance. For example, the specifier with Regular 5 binds select switch
                 // 5.
-                functionGroup.AddFunction("StripFunctions.SelectSwitch", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("StripFunctions.SpillSwitch", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInput", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectMG", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectVCA", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectMaster", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectFader", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectStem", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectAux", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("StripFunctions.SelectSwitch", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("StripFunctions.SpillSwitch", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInput", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectMG", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectVCA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectMaster", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectFader", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectStem", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectAux", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
                 // Upper panel selects are Timed with index 0, so they are shared by all strip
                 // groups rather than indexed per strip group.
-                functionGroup.AddFunction("UpperPanel.SelectMG", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("UpperPanel.SelectVCA", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("UpperPanel.SelectMaster", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("UpperPanel.SelectFader", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("UpperPanel.SelectStem", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("UpperPanel.SelectAux", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectMG", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectVCA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectMaster", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectFader", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectStem", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("UpperPanel.SelectAux", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
                 // The processor and insert select-or-protect functions are per strip group like
                 // the panel ones. SelectOrProtectConfig has no matching control among the
                 // processor and insert selections.
-                functionGroup.AddFunction("SelectOrProtectEQ", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectDynamics", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectPanner", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectAllPassDelay", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInsertA", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInsertB", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectConfig", new AssignerRegularity?(AssignerRegularity.Regular), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectEQ", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectDynamics", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectPanner", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectAllPassDelay", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInsertA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInsertB", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectConfig", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
                 // Recall protect mode is one Timed instance at index 0 shared by all strip groups.
-                functionGroup.AddFunction("AutomationRecallProtectMode", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
+                functionGroup.AddFunction("AutomationRecallProtectMode", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
                 // The plain Select functions are Timed at index 0 and come after the per-group
                 // SelectOrProtect functions. They cover the input, the six panels, the four
                 // processors and both inserts.
-                functionGroup.AddFunction("SelectInput", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectMG", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectVCA", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectMaster", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectFader", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectStem", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectAux", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectEQ", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectDynamics", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectPanner", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectAllPassDelay", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectInsertA", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
-                functionGroup.AddFunction("SelectInsertB", new AssignerRegularity?(AssignerRegularity.Timed), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectInput", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectMG", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectVCA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectMaster", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectFader", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectStem", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectAux", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectEQ", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectDynamics", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectPanner", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectAllPassDelay", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectInsertA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
+                functionGroup.AddFunction("SelectInsertB", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
             }
         }
     }

@@ -1,6 +1,5 @@
 using PRIRORA.AssignerGroups;
 using System.Linq;
-using static PRIRORA.AssignerLib.GroupIdHelper;
 using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.UIConfig;
 using PRIRORA.GraphicsAssignerLib;
@@ -173,16 +172,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // entry grows both branches below by one, because both loop over its length.
                 AssignerRegularity[] assignerRegularities = new AssignerRegularity[]
                                                             {
-                                                                AssignerRegularity.InputChannel,
-                                                                AssignerRegularity.MuteGroup,
-                                                                AssignerRegularity.AuxChannel,
-                                                                AssignerRegularity.MasterMuteGroup,
-                                                                AssignerRegularity.StemChannel,
-                                                                AssignerRegularity.VcaChannel,
-                                                                AssignerRegularity.MasterChannel,
-                                                                AssignerRegularity.Macro1,
-                                                                AssignerRegularity.TalkbackChannel,
-                                                                AssignerRegularity.Macro2
+                                                                AssignerRegularity.PerChan,
+                                                                AssignerRegularity.PerMuteGroup,
+                                                                AssignerRegularity.PerAux,
+                                                                AssignerRegularity.PerDryAux,
+                                                                AssignerRegularity.PerStem,
+                                                                AssignerRegularity.PerVca,
+                                                                AssignerRegularity.PerMaster,
+                                                                AssignerRegularity.PerDryMaster,
+                                                                AssignerRegularity.PerTalkbackChan,
+                                                                AssignerRegularity.PerMatrixChan
                                                             };
 
                 // Only VCA paths list their members per regularity and light the LED. Other paths
@@ -205,16 +204,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     for (int i = 0; i < assignerRegularities.Length; i++)
                     {
-                        vcaInRegulars_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                        vcaInRegulars_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                     }
 
                     vcaInRegulars_g.AddFunction(LedOffId);
                 }
 
                 // Meter Expand Widget state
-                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.None, 0, 0);
+                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.NotSet, 0, 0);
 
-                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.None, 0, 0);
+                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.NotSet, 0, 0);
 
                 // The fader panel always holds 11 slots: 2 texts, 2 gains, 1 blank, fader-to-zero,
                 // 3 talkback slots, solo, mute.
@@ -410,7 +409,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasAllPass(functionRegularity))
                 {
-                    allPassDelay_g.AddFunction("AllPassGraph", 1);
+                    allPassDelay_g.AddFunction("AllPassGraph", index: 1);
                 }
                 else
                 {
@@ -428,8 +427,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Otherwise both show the dashed filler.
                 if (PathRegularityConfig.HasConfigurableSolo(functionRegularity))
                 {
-                    faderContext_g.AddFunction("ActiveMainSoloFeed", 1);
-                    faderContext_g.AddFunction("ActiveMainSoloFeed", 2);
+                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 1);
+                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 2);
                 }
                 else
                 {
@@ -473,7 +472,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // The regular is displayed padded to three digits with the "{0:000}" format.
                 // Example: regular 7 shows "007".
                 FunctionId trimDisplayFormatFunctionId = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(
-                    functionRegularity, currentRegular, "{0:000}");
+                    functionRegularity, currentRegular, "{0:000}", functionRegularity.IsMaster());
 
                 // This builds four input groups per specifier, in the order Trim1, Gain1, Trim2,
                 // Gain2. The index i selects input 1 or 2 on double-input paths.
@@ -494,8 +493,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         // The first LED lights only for the talkback and virtual talkback
                         // channels. The second lights only for DAW control paths.
-                        inputPanel_g.AddFunction(functionRegularity == AssignerRegularity.TalkbackChannel ||
-                                                 functionRegularity == AssignerRegularity.VirtualTalkbackChannel
+                        inputPanel_g.AddFunction(functionRegularity == AssignerRegularity.PerTalkbackChan ||
+                                                 functionRegularity == AssignerRegularity.PerProcessingTalkbackChan
                                                      ? LedOnId
                                                      : LedOffId);
 
@@ -514,7 +513,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         }
                         else if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("PhantomPower", 1);
+                            inputPanel_g.AddFunction("PhantomPower", index: 1);
                         }
                         else
                         {
@@ -528,7 +527,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         {
                             if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("InputPolarity", 1);
+                                inputPanel_g.AddFunction("InputPolarity", index: 1);
                             }
                             else
                             {
@@ -542,7 +541,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("PhantomPower", 2);
+                            inputPanel_g.AddFunction("PhantomPower", index: 2);
                         }
                         else
                         {
@@ -551,7 +550,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (polarityInvert && doubleInput)
                         {
-                            inputPanel_g.AddFunction("InputPolarity", 2);
+                            inputPanel_g.AddFunction("InputPolarity", index: 2);
                         }
                         else
                         {
@@ -571,8 +570,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         // Otherwise both slots are blank, keeping the count fixed.
                         if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("MultiInputIn", 1);
-                            inputPanel_g.AddFunction("MultiInputIn", 2);
+                            inputPanel_g.AddFunction("MultiInputIn", index: 1);
+                            inputPanel_g.AddFunction("MultiInputIn", index: 2);
                         }
                         else
                         {
@@ -593,7 +592,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             }
                             else if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("MultiInputTrim", i);
+                                inputPanel_g.AddFunction("MultiInputTrim", index: i);
                             }
                             else
                             {
@@ -608,7 +607,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             }
                             else if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("ActiveGain", i);
+                                inputPanel_g.AddFunction("ActiveGain", index: i);
                             }
                             else
                             {
@@ -709,10 +708,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("StripFunctions.InputOutputRoutes"));
                 stripFpFunction.AddFunctionGroup(pipes_g);
                 // The talkback routing selectors use the last argument to address entries 1 to 3.
-                pipes_g.AddFunction("SelectFunctionPanelInputRoutes", AssignerRegularity.Input, 0, 0);
-                pipes_g.AddFunction("SelectRouting", AssignerRegularity.Talkback, 0, 1);
-                pipes_g.AddFunction("SelectRouting", AssignerRegularity.Talkback, 0, 2);
-                pipes_g.AddFunction("SelectRouting", AssignerRegularity.Talkback, 0, 3);
+                pipes_g.AddFunction("SelectFunctionPanelInputRoutes", AssignerRegularity.PerConsole, 0, 0);
+                pipes_g.AddFunction("SelectRouting", AssignerRegularity.PerTalkbackChan, 0, 1);
+                pipes_g.AddFunction("SelectRouting", AssignerRegularity.PerTalkbackChan, 0, 2);
+                pipes_g.AddFunction("SelectRouting", AssignerRegularity.PerTalkbackChan, 0, 3);
 
                 //pipes (Insert Routing)
                 FunctionGroup pipes_insert_routing_g =
@@ -749,7 +748,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 if (m_blankAssignedItemsFunctionGroup == null)
                 {
                     m_blankAssignedItemsFunctionGroup = new FunctionGroup("AssignedGroup.Blank",
-                        AssignerRegularity.None, 0, 0);
+                        AssignerRegularity.NotSet, 0, 0);
                     m_blankAssignedItemsFunctionGroup.AddFunction(NoFunctionId);
                     m_blankAssignedItemsFunctionGroup.AddFunction(NoFunctionId);
                 }
@@ -766,13 +765,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // gets two zero lists instead.
                 if (PathRegularityConfig.RoutesToAuxes(functionRegularity))
                 {
-                    assignedGroupPerAux_g.AddFunction("PerAuxRouteInRegulars", 0);
-                    assignedGroupPerAux_g.AddFunction("PerDryAuxRouteInRegulars", 0);
+                    assignedGroupPerAux_g.AddFunction("PerAuxRouteInRegulars", index: 0);
+                    assignedGroupPerAux_g.AddFunction("PerDryAuxRouteInRegulars", index: 0);
                 }
                 else
                 {
-                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
-                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
 
                 // PerStem page
@@ -780,13 +779,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("AssignedGroup.PerStem"));
                 if (PathRegularityConfig.RoutesToStems(functionRegularity))
                 {
-                    assignedGroupPerStem_g.AddFunction("PerStemRouteInRegulars", 0);
-                    assignedGroupPerStem_g.AddFunction("PerDryStemRouteInRegulars", 0);
+                    assignedGroupPerStem_g.AddFunction("PerStemRouteInRegulars", index: 0);
+                    assignedGroupPerStem_g.AddFunction("PerDryStemRouteInRegulars", index: 0);
                 }
                 else
                 {
-                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
-                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
 
                 // PerMaster page
@@ -794,13 +793,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("AssignedGroup.PerMaster"));
                 if (PathRegularityConfig.RoutesToMasters(functionRegularity))
                 {
-                    assignedGroupPerMaster_g.AddFunction("PerMasterRouteInRegulars", 0);
-                    assignedGroupPerMaster_g.AddFunction("PerDryMasterRouteInRegulars", 0);
+                    assignedGroupPerMaster_g.AddFunction("PerMasterRouteInRegulars", index: 0);
+                    assignedGroupPerMaster_g.AddFunction("PerDryMasterRouteInRegulars", index: 0);
                 }
                 else
                 {
-                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
-                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
 
                 // PerVCA page
@@ -810,13 +809,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // second slot to match the two-slot shape of the other pages.
                 if (PathRegularityConfig.ControlledByVcas(functionRegularity))
                 {
-                    assignedGroupPerVca_g.AddFunction("VcaInRegulars", 0);
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("VcaInRegulars", index: 0);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
                 else
                 {
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
 
                 // PerMG page
@@ -824,22 +823,22 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("AssignedGroup.PerMG"));
                 if (PathRegularityConfig.ControlledByMuteGroups(functionRegularity))
                 {
-                    assignedGroupPerMg_g.AddFunction("MuteGroupInRegulars", 0);
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("MuteGroupInRegulars", index: 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
                 else
                 {
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.None, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
                 }
 
                 // The three arrays below are matched by index: aux, stem, master. Reordering one
                 // without the others pairs a panel with the wrong paging function and page names.
                 AssignerRegularity[] pathRegorialities = new AssignerRegularity[]
                                                                {
-                                                                   AssignerRegularity.AuxChannel,
-                                                                   AssignerRegularity.StemChannel,
-                                                                   AssignerRegularity.MasterChannel
+                                                                   AssignerRegularity.PerAux,
+                                                                   AssignerRegularity.PerStem,
+                                                                   AssignerRegularity.PerMaster
                                                                };
                 string[] upperPanelPagues = new string[] { "AuxPanel", "StemPanel", "MasterPanel" };
                 string[] upperPerPagues = new string[] { "PerAux", "PerStem", "PerMaster" };
@@ -887,7 +886,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             // instead of the route switch.
                             if (routesToAux)
                             {
-                                auxPage.AddFunction("RouteIn", -2);
+                                auxPage.AddFunction("RouteIn", index: -2);
                             }
                             else
                             {
@@ -907,9 +906,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                                 if (routesToAux)
                                 {
-                                    auxPage.AddFunction("RouteFeed", -2);
-                                    auxPage.AddFunction("PanWidth", -2);
-                                    auxPage.AddFunction("PanLeftRight", -2);
+                                    auxPage.AddFunction("RouteFeed", index: -2);
+                                    auxPage.AddFunction("PanWidth", index: -2);
+                                    auxPage.AddFunction("PanLeftRight", index: -2);
                                 }
                                 else
                                 {
@@ -920,7 +919,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                                 if (hasCrosspointGainControl)
                                 {
-                                    auxPage.AddFunction("RouteGain", -2);
+                                    auxPage.AddFunction("RouteGain", index: -2);
                                 }
                                 else
                                 {
@@ -959,9 +958,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             muteGroupUpperPanel_g.AddFunctionGroup(muteGroupFunctions);
                             muteGroupFunctions.AddFunction("MuteGroupSelect+SelectMuteGroup", default(AssignerRegularity), -1, 0);
                             muteGroupFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
-                            muteGroupFunctions.AddFunction("MuteGrouping", -1);
-                            muteGroupFunctions.AddFunction("MGIndexFormat", AssignerRegularity.None, 0, -1,
-                                AssignerFunctionLocation.Local);
+                            muteGroupFunctions.AddFunction("MuteGrouping", index: -1);
+                            muteGroupFunctions.AddFunction("MGIndexFormat", AssignerRegularity.NotSet, 0, -1,
+                                AssignerFunctionLocation.Here);
                         }
                         else
                         {
@@ -974,7 +973,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         FunctionGroup muteGroupUpperPanelMuteSafe_g = new FunctionGroup(
                             regularRegularity.ToFunctionGroupId("MGSafeFunctions"));
                         muteGroupUpperPanel_g.AddFunctionGroup(muteGroupUpperPanelMuteSafe_g);
-                        muteGroupUpperPanelMuteSafe_g.AddFunction("MuteGroupSafeSelect+SelectMuteGroup", AssignerRegularity.Input,
+                        muteGroupUpperPanelMuteSafe_g.AddFunction("MuteGroupSafeSelect+SelectMuteGroup", AssignerRegularity.PerConsole,
                             0, 0);
                         muteGroupUpperPanelMuteSafe_g.AddFunction(CommonFunctionStore.GetDisplayFunctionId(""));
                         muteGroupUpperPanelMuteSafe_g.AddFunction("FaderSafe");
@@ -1005,9 +1004,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             vcaAssignedFunctionGroup.AddFunctionGroup(vcaFunctions);
                             vcaFunctions.AddFunction("VCASelect+SelectVCA", default(AssignerRegularity), -1, 0);
                             vcaFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1, 0);
-                            vcaFunctions.AddFunction("FaderGrouping", -1);
-                            vcaFunctions.AddFunction("VCAIndexFormat", AssignerRegularity.None, 0, -1,
-                                AssignerFunctionLocation.Local);
+                            vcaFunctions.AddFunction("FaderGrouping", index: -1);
+                            vcaFunctions.AddFunction("VCAIndexFormat", AssignerRegularity.NotSet, 0, -1,
+                                AssignerFunctionLocation.Here);
                         }
                         else
                         {
@@ -1023,12 +1022,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasEQ(functionRegularity))
                     {
-                        lowerpanel_fg.AddFunction("FilterGraph", 1);
-                        lowerpanel_fg.AddFunction("FilterGraph", 2);
-                        lowerpanel_fg.AddFunction("EQGraph", 1);
-                        lowerpanel_fg.AddFunction("EQGraph", 2);
-                        lowerpanel_fg.AddFunction("EQGraph", 3);
-                        lowerpanel_fg.AddFunction("EQGraph", 4);
+                        lowerpanel_fg.AddFunction("FilterGraph", index: 1);
+                        lowerpanel_fg.AddFunction("FilterGraph", index: 2);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 1);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 2);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 3);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 4);
                     }
                     else
                     {
@@ -1083,8 +1082,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // because the prefix is empty. Other paths get a blank.
                 if (doubleInput)
                 {
-                    string prefix = functionRegularity == AssignerRegularity.TalkbackChannel ||
-                                    functionRegularity == AssignerRegularity.VirtualTalkbackChannel
+                    string prefix = functionRegularity == AssignerRegularity.PerTalkbackChan ||
+                                    functionRegularity == AssignerRegularity.PerProcessingTalkbackChan
                                         ? "TB"
                                         : "";
 
@@ -1105,7 +1104,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("ActiveGain", 1);
+                    inputA_g.AddFunction("ActiveGain", index: 1);
                 }
                 else
                 {
@@ -1118,7 +1117,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("MultiInputTrim", 1);
+                    inputA_g.AddFunction("MultiInputTrim", index: 1);
                 }
                 else
                 {
@@ -1135,8 +1134,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     inputA_g.AddFunction(pipeFIdSpace);
                 }
 
-                inputA_g.AddFunction(functionRegularity == AssignerRegularity.TalkbackChannel ||
-                                     functionRegularity == AssignerRegularity.VirtualTalkbackChannel
+                inputA_g.AddFunction(functionRegularity == AssignerRegularity.PerTalkbackChan ||
+                                     functionRegularity == AssignerRegularity.PerProcessingTalkbackChan
                     ? LedOnId
                     : LedOffId);
                 if(singleInput)
@@ -1145,7 +1144,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if(doubleInput)
                 {
-                    inputA_g.AddFunction("ActivePad", 1);
+                    inputA_g.AddFunction("ActivePad", index: 1);
                 }
                 else
                 {
@@ -1159,7 +1158,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("Mute", 1);
+                    inputA_g.AddFunction("Mute", index: 1);
                 }
                 else
                 {
@@ -1172,7 +1171,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("HighSensitivity", 1);
+                    inputA_g.AddFunction("HighSensitivity", index: 1);
                 }
                 else
                 {
@@ -1185,7 +1184,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("PhantomPower", 1);
+                    inputA_g.AddFunction("PhantomPower", index: 1);
                 }
                 else
                 {
@@ -1200,7 +1199,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (hasSolo && doubleInput)
                 {
-                    inputA_g.AddFunction("MomentaryPreTrimSolo", 1);
+                    inputA_g.AddFunction("MomentaryPreTrimSolo", index: 1);
                 }
                 else
                 {
@@ -1211,7 +1210,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     if (doubleInput)
                     {
-                        inputA_g.AddFunction("InputPolarity", 1);
+                        inputA_g.AddFunction("InputPolarity", index: 1);
                     }
                     else
                     {
@@ -1229,7 +1228,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("HpfIn", 1);
+                    inputA_g.AddFunction("HpfIn", index: 1);
                 }
                 else
                 {
@@ -1238,7 +1237,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (doubleInput)
                 {
-                    inputA_g.AddFunction("MultiInputIn", 1);
+                    inputA_g.AddFunction("MultiInputIn", index: 1);
                 }
                 else
                 {
@@ -1274,7 +1273,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("Family", 1);
+                    inputA_g.AddFunction("Family", index: 1);
                 }
                 else
                 {
@@ -1287,7 +1286,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoAnalogueMicInputMode", 1);
+                    inputA_g.AddFunction("NetIoAnalogueMicInputMode", index: 1);
                 }
                 else
                 {
@@ -1300,7 +1299,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoMicGain", 1);
+                    inputA_g.AddFunction("NetIoMicGain", index: 1);
                 }
                 else
                 {
@@ -1313,7 +1312,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoLineGain", 1);
+                    inputA_g.AddFunction("NetIoLineGain", index: 1);
                 }
                 else
                 {
@@ -1329,8 +1328,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     // Section B mirrors section A slot for slot, with index 2 in place of index 1
                     // on double-input paths. Single-input paths use the same unindexed functions
                     // in both sections.
-                    string prefix = functionRegularity == AssignerRegularity.TalkbackChannel ||
-                                    functionRegularity == AssignerRegularity.VirtualTalkbackChannel
+                    string prefix = functionRegularity == AssignerRegularity.PerTalkbackChan ||
+                                    functionRegularity == AssignerRegularity.PerProcessingTalkbackChan
                                         ? "TB"
                                         : "";
 
@@ -1349,7 +1348,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("ActiveGain", 2);
+                    inputB_g.AddFunction("ActiveGain", index: 2);
                 }
                 else
                 {
@@ -1362,7 +1361,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("MultiInputTrim", 2);
+                    inputB_g.AddFunction("MultiInputTrim", index: 2);
                 }
                 else
                 {
@@ -1378,8 +1377,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     inputB_g.AddFunction(pipeFIdSpace);
                 }
 
-                inputB_g.AddFunction(functionRegularity == AssignerRegularity.TalkbackChannel ||
-                                     functionRegularity == AssignerRegularity.VirtualTalkbackChannel
+                inputB_g.AddFunction(functionRegularity == AssignerRegularity.PerTalkbackChan ||
+                                     functionRegularity == AssignerRegularity.PerProcessingTalkbackChan
                     ? LedOnId
                     : LedOffId);
 
@@ -1389,7 +1388,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("ActivePad", 2);
+                    inputB_g.AddFunction("ActivePad", index: 2);
                 }
                 else
                 {
@@ -1402,7 +1401,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("Mute", 2);
+                    inputB_g.AddFunction("Mute", index: 2);
                 }
                 else
                 {
@@ -1415,7 +1414,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("HighSensitivity", 2);
+                    inputB_g.AddFunction("HighSensitivity", index: 2);
                 }
                 else
                 {
@@ -1428,7 +1427,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("PhantomPower", 2);
+                    inputB_g.AddFunction("PhantomPower", index: 2);
                 }
                 else
                 {
@@ -1441,7 +1440,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (hasSolo && doubleInput)
                 {
-                    inputB_g.AddFunction("MomentaryPreTrimSolo", 2);
+                    inputB_g.AddFunction("MomentaryPreTrimSolo", index: 2);
                 }
                 else
                 {
@@ -1452,7 +1451,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     if (doubleInput)
                     {
-                        inputB_g.AddFunction("InputPolarity", 2);
+                        inputB_g.AddFunction("InputPolarity", index: 2);
                     }
                     else
                     {
@@ -1470,7 +1469,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("HpfIn", 2);
+                    inputB_g.AddFunction("HpfIn", index: 2);
                 }
                 else
                 {
@@ -1479,7 +1478,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (doubleInput)
                 {
-                    inputB_g.AddFunction("MultiInputIn", 2);
+                    inputB_g.AddFunction("MultiInputIn", index: 2);
                 }
                 else
                 {
@@ -1505,7 +1504,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("Family", 2);
+                    inputB_g.AddFunction("Family", index: 2);
                 }
                 else
                 {
@@ -1518,7 +1517,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoAnalogueMicInputMode", 2);
+                    inputB_g.AddFunction("NetIoAnalogueMicInputMode", index: 2);
                 }
                 else
                 {
@@ -1531,7 +1530,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoMicGain", 2);
+                    inputB_g.AddFunction("NetIoMicGain", index: 2);
                 }
                 else
                 {
@@ -1544,7 +1543,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoLineGain", 2);
+                    inputB_g.AddFunction("NetIoLineGain", index: 2);
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private FunctionId CreatePathRegularRegularityFunctionId(string name, FunctionGroupSpecifier specifier)
         {
-            return new RegularityRegularDisplayFunction(name, specifier.Regularity, specifier.Regular).Id;
+            return new RegularityRegularDisplayFunction(name, specifier.Regularity, specifier.Regular, specifier.Index).Id;
         }
 
         /// <summary>
@@ -48,29 +48,29 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             for (int index = 1; index <= 12; index++)
             {
                 FunctionPanelLabelAdaptor strip = ScreenStripFunctionPanelLabelAdaptors.GetLabelAdapter(index);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionName", AssignerRegularity.FunctionPanel, index, 0), strip.TitleFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionName", AssignerRegularity.PerStrip, index, 0), strip.TitleFunctionId);
 
                 // The last ControlId argument numbers controls of one kind within a strip, so
                 // buttons use 1 to 3 and labels 1 to 4. Reusing a pair would assign a second
                 // function to the same control.
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.FunctionPanel, index, 1), strip.TopLeftSwitchFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.PerStrip, index, 1), strip.TopLeftSwitchFunctionId);
                 // Each button and its label share the same strip but not the same number, since
                 // label 1 is the top-left button's label and labels run one ahead of buttons after
                 // the encoder label.
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.FunctionPanel, index, 1), strip.TopLeftLabelFunctionId);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionKnob", AssignerRegularity.FunctionPanel, index, 0), strip.EncoderFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.PerStrip, index, 1), strip.TopLeftLabelFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionKnob", AssignerRegularity.PerStrip, index, 0), strip.EncoderFunctionId);
 
                 // The encoder press goes to FunctionSwitch and the touch to FunctionPress, so the
                 // names do not line up one to one.
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionSwitch", AssignerRegularity.FunctionPanel, index, 0), strip.EncoderPressFunctionId);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionPress", AssignerRegularity.FunctionPanel, index, 0), strip.EncoderTouchFunctionId);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.FunctionPanel, index, 2), strip.EncoderLabelFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionSwitch", AssignerRegularity.PerStrip, index, 0), strip.EncoderPressFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionPress", AssignerRegularity.PerStrip, index, 0), strip.EncoderTouchFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.PerStrip, index, 2), strip.EncoderLabelFunctionId);
 
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.FunctionPanel, index, 2), strip.BottomLeftSwitchFunctionId);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.FunctionPanel, index, 3), strip.BottomLeftLabelFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.PerStrip, index, 2), strip.BottomLeftSwitchFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.PerStrip, index, 3), strip.BottomLeftLabelFunctionId);
 
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.FunctionPanel, index, 3), strip.BottomRightSwitchFunctionId);
-                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.FunctionPanel, index, 4), strip.BottomRightLabelFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionButton", AssignerRegularity.PerStrip, index, 3), strip.BottomRightSwitchFunctionId);
+                Assigner.TheAssigner.AssignById(new ControlId("StripFP.FunctionLabel", AssignerRegularity.PerStrip, index, 4), strip.BottomRightLabelFunctionId);
             }
         }
     }
