@@ -66,11 +66,11 @@ namespace PRIRORA.FrontPanel.Shared.Routing
                         continue;
                     }
 
-                    var selectFunction = new GroupSelectionFunction(SelectRoutingPointFunctionName, regularity, 0,
-                        ConvertRoutingPointToIndex(routingPoint) + 1,
-                        new[] { GetRouteNamesFunctionNamePrefix(routingPoint, regularity) }, intercancelSet,
-                        LedColourType.Red, routingPoint.Equals(DefaultSelectedRoutingPoint), AllowNoSelection);
-                    routingPointSelectionFunctionIds.Add((NetworkFunctionId)selectFunction.Id);
+                    var selectFunctionId = new NetworkFunctionId(SelectRoutingPointFunctionName, regularity, 0,
+                        ConvertRoutingPointToIndex(routingPoint) + 1, AssignerFunctionLocation.Here);
+                    new GroupSelectionFunction(selectFunctionId, new[] { GetRouteNamesFunctionNamePrefix(routingPoint, regularity) },
+                        intercancelSet, routingPoint.Equals(DefaultSelectedRoutingPoint), AllowNoSelection);
+                    routingPointSelectionFunctionIds.Add(selectFunctionId);
                 }
             }
         }
