@@ -5,18 +5,18 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 	public static class ScreenTypeHelpers
 	{
 		/// <summary>
-		/// Only Main and Overview have a screen ID. Every other type maps to Unknown.
+		/// Only Main and Overview have a screen ID. Every other type maps to NotDefined.
 		/// </summary>
 		public static ScreenID ToScreenId(this ScreenType screenType)
 		{
 			switch (screenType)
 			{
 				case ScreenType.Main:
-					return ScreenID.MainScreen;
+					return ScreenID.Internal1;
 				case ScreenType.Overview:
-					return ScreenID.OverviewScreen;
+					return ScreenID.External;
 				default:
-					return ScreenID.Unknown;
+					return ScreenID.NotDefined;
 			}
 		}
 
@@ -24,9 +24,9 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		{
 			switch (screenId)
 			{
-				case ScreenID.MainScreen:
+				case ScreenID.Internal1:
 					return new ScreenType?(ScreenType.Main);
-				case ScreenID.OverviewScreen:
+				case ScreenID.External:
 					return new ScreenType?(ScreenType.Overview);
 				default:
 					return new ScreenType?();
