@@ -31,7 +31,7 @@ namespace AudioServer
         /// <summary>
         /// The only master regularity this block assigns paths to.
         /// </summary>
-        private const AssignerRegularity VcaRegularity = AssignerRegularity.Vca; //!< The AssignerRegularity of the masters - in this case VCA
+        private const AssignerRegularity VcaRegularity = AssignerRegularity.PerVca; //!< The AssignerRegularity of the masters - in this case VCA
         
         private readonly EmulatorCollection[] _groupFunctions;
 
@@ -175,10 +175,10 @@ namespace AudioServer
                             string _slaveName = AssignerRegularityNamesHelper.FullDisplayName( _path.Regularity ) + " " + _path.Regular.ToString();
 
                             ((AssignableFunction)_groupFunctions[ _vcaNum].GenericAssignerFunction).SendMessage( new MsgEventArgs("Setting "  + _masterName +   " as a Master of " +_slaveName + " creates a circular reference", 
-                                MsgAssignerArgs.StatusMessageDuration.AutoLong));
+                                PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                             
                             // put the function back to the off state
-                            _groupFunctions[_vcaNum].SetValue(BoolValueEventArgs.False, true, FunctionNewValueOrigin.FromInterface);
+                            _groupFunctions[_vcaNum].SetValue(BoolValueEventArgs.False, true, FunctionNewValueOrigin.Unknown);
                         }
                     }
                 }
@@ -224,7 +224,7 @@ namespace AudioServer
                     if ( _m != _state && _m.CurrentBoolValue.BoolValue)
                     {
                         // Clearing a switch runs its own update, which disconnects that VCA.
-                        _m.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.FromInterface);
+                        _m.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                     }
                 }
             }
@@ -289,7 +289,7 @@ namespace AudioServer
             IsMastered = false;
             // True only for a VCA path's function for its own VCA; that assignment is always kept
             // disabled.
-            _isOwnVca = regularity == AssignerRegularity.Vca && number == vcaNum;
+            _isOwnVca = regularity == AssignerRegularity.PerVca && number == vcaNum;
         }
 
         public ComponentQueue CleanAddin
@@ -345,7 +345,7 @@ namespace AudioServer
             {
                 // Forces the assignment off; that change disconnects it through the block's
                 // update.
-                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.FromInterface);
+                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                 return;
             }
 
@@ -358,7 +358,7 @@ namespace AudioServer
         /// </summary>
         public void ShowResource()
         {
-            Path vcaPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.Vca, _vcaNum);
+            Path vcaPath = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerVca, _vcaNum);
             // Not unsubscribed here; calling this again would add a second handler.
             vcaPath.InUseChanged += PathInUseChanged;
             UpdateInUse(vcaPath);
