@@ -4,6 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.Common;
 using System.Collections.Generic;
+using DialogService = AudioServer.BitmapTable;
 
 namespace AudioServer
 {

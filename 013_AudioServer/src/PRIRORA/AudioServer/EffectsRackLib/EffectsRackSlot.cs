@@ -28,6 +28,7 @@ using CommandResolver = AudioServer.CommandResolver;
 using Snapshot = PRIRORA.AudioServer.Snapshots.Snapshot;
 using MenuItemType = AudioServer.MenuItemType;
 using WindowCollection = AudioServer.WindowCollection;
+using DialogService = AudioServer.BitmapTable;
 
 namespace PRIRORA.AudioServer.EffectsRackLib
 {
@@ -168,10 +169,10 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             // A rename refreshes the rack's view of this slot through UpdateRack.
             nameBlock.previousUrlAndreasonCount += new EventHandler(OnNameChanged);
 
-            inputMeterMaster = new DialogService("Input", regularity, regular);
+            inputMeterMaster = new DialogService("Input", regularity, regular, MeterFormatBehaviour.MasterMeter);
             inputMeterMaster.FormatInfo = this;
 
-            outputMeterMaster = new DialogService("Output", regularity, regular);
+            outputMeterMaster = new DialogService("Output", regularity, regular, MeterFormatBehaviour.MasterMeter);
             outputMeterMaster.FormatInfo = this;
 
             dspDeallocatedStatus = new PaneInvoker("DSPDeallocated", regularity, regular, 0, this);
