@@ -47,13 +47,13 @@ namespace AudioServer
         static BookmarkTable()
         {
             // Solo buses come first and AFL/PFL buses after, so the order of the choices is fixed.
-            IEnumerable<SoloBusToFeed> soloBusPaths = Options.Options.HasSoloBussesAndChans ? new SoloBusToFeed[] { SoloBusToFeed.Solo1, SoloBusToFeed.Solo2, SoloBusToFeed.Solo3, SoloBusToFeed.Solo4 } : Enumerable.Empty<SoloBusToFeed>();
-            IEnumerable<SoloBusToFeed> aflPflBuses = Options.Options.HasAflPflBusPaths ? new SoloBusToFeed[] { SoloBusToFeed.Afl1, SoloBusToFeed.Afl2, SoloBusToFeed.Pfl1, SoloBusToFeed.Pfl2 } : Enumerable.Empty<SoloBusToFeed>();
+            IEnumerable<SoloBusToFeed> soloBusPaths = Options.Options.HasSoloBussesAndChans ? new SoloBusToFeed[] { SoloBusToFeed.SoloBus1, SoloBusToFeed.SoloBus2, SoloBusToFeed.Solo3, SoloBusToFeed.Solo4 } : Enumerable.Empty<SoloBusToFeed>();
+            IEnumerable<SoloBusToFeed> aflPflBuses = Options.Options.HasAflPflBusPaths ? new SoloBusToFeed[] { SoloBusToFeed.AflBus1, SoloBusToFeed.AflBus2, SoloBusToFeed.PflBus1, SoloBusToFeed.PflBus2 } : Enumerable.Empty<SoloBusToFeed>();
             dataLengthAndreasonCount = soloBusPaths.Concat(aflPflBuses).ToArray();
 
             // Default bus is Afl1 when AFL/PFL paths exist, otherwise Solo1, even if solo buses
             // are disabled.
-            messageIDAndreasonCount = Options.Options.HasAflPflBusPaths ? SoloBusToFeed.Afl1 : SoloBusToFeed.Solo1;
+            messageIDAndreasonCount = Options.Options.HasAflPflBusPaths ? SoloBusToFeed.AflBus1 : SoloBusToFeed.SoloBus1;
         }
 
         #endregion Static Constructor
