@@ -183,5 +183,14 @@ namespace PRIRORA.NetworkTypes
         /// from the fader groups (PerVca); no file gives its number.
         /// </summary>
         PerDryVca,
+        /// <summary>
+        /// The path types of 013's path configuration (FunctionContext) that its tables key apart from
+        /// every other regularity and that no built member stands for: the sidechain array path, the GPI
+        /// array, the video clock and the word clock; no file gives their numbers.
+        /// </summary>
+        SidechainArray,
+        GpiArray,
+        VideoClock,
+        WordClock,
    }
 }

@@ -56,7 +56,7 @@ namespace PRIRORA.NetworkTypes
         /// The master regularity of a DSP-side one (PerDspChan gives PerChan, see IsMasterRegularity);
         /// NotSet for any other regularity.
         /// </summary>
-        public static AssignerRegularity GetMasterRegularity(AssignerRegularity regularity)
+        public static AssignerRegularity GetMasterRegularity(this AssignerRegularity regularity)
         {
             var name = regularity.ToString();
             AssignerRegularity master;
@@ -345,7 +345,7 @@ namespace PRIRORA.NetworkTypes
         /// Whether the regularity is a dry (direct output) path one: PerDryChan ... PerDryVca and
         /// their DSP-side regularities.
         /// </summary>
-        public static bool IsDry(AssignerRegularity regularity)
+        public static bool IsDry(this AssignerRegularity regularity)
         {
             var name = regularity.ToString();
             return name.StartsWith("PerDry") || name.StartsWith("PerDspDry");

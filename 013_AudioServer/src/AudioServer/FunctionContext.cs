@@ -30,344 +30,344 @@ namespace AudioServer
 		static readonly Dictionary<AssignerRegularity, List<ProcessingBlockType>> processingBlocksByRegularity = new Dictionary<AssignerRegularity, List<ProcessingBlockType>>
 		{
 			{
-				AssignerRegularity.FarOmniIn,
+				AssignerRegularity.PerDspChan,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DelayElement,
-					ProcessingBlockType.IndicationGenerator,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.IndicationCrossPointGenerator,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter,
-					ProcessingBlockType.Shading
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.PreToneIdTbBlock,
+					ProcessingBlockType.ToneIdTbInjectBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.TalkbackInjectBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock,
+					ProcessingBlockType.ColourBlock
 				}
 			},
 			{
-				AssignerRegularity.PathOmniOut,
+				AssignerRegularity.PerDspStem,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock
 				}
 			},
 			{
-				AssignerRegularity.MakeupOmniOut,
+				AssignerRegularity.PerDspAux,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter,
-					ProcessingBlockType.Shading
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock,
+					ProcessingBlockType.ColourBlock
 				}
 			},
 			{
-				AssignerRegularity.PathPortOut,
+				AssignerRegularity.PerDspMaster,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock
 				}
 			},
 			{
-				AssignerRegularity.SidechainInsert,
+				AssignerRegularity.PerDspDryChan,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DelayElement,
-					ProcessingBlockType.IndicationGenerator,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.IndicationCrossPointGenerator,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.Shading
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.PreToneIdTbBlock,
+					ProcessingBlockType.ToneIdTbInjectBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.TalkbackInjectBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.ColourBlock
 				}
 			},
 			{
-				AssignerRegularity.SidechainOut,
+				AssignerRegularity.PerDspDryStem,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock
 				}
 			},
 			{
-				AssignerRegularity.OMM,
+				AssignerRegularity.PerDspDryAux,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.Shading
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.ColourBlock
 				}
 			},
 			{
-				AssignerRegularity.FarPortOut,
+				AssignerRegularity.PerDspDryMaster,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.Sidechains,
-					ProcessingBlockType.Expander,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.Path_ForwardError_Suppression_Extended,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.Dynamics2Block,
+					ProcessingBlockType.GateBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.DirectOutSignalFlowBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock
 				}
 			},
 			{
-				AssignerRegularity.ChannelStrip,
+				AssignerRegularity.PerStrip,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.WordclockMeter,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SidechainsDspModuleSide,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.MeterBridge
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.MonitorBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InputReorderSlaveBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.MeterBlock
 				}
 			},
 			{
-				AssignerRegularity.ChannelArray,
+				AssignerRegularity.PerProcessingChan,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.Mono,
-					ProcessingBlockType.ArrayDelayElement,
-					ProcessingBlockType.ArrayIndicationGenerator,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.IndicationAudioMeter,
-					ProcessingBlockType.Polarity,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.IndicationCrossPointGenerator,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.MonoBlock,
+					ProcessingBlockType.PreToneIdTbBlock,
+					ProcessingBlockType.ToneIdTbInjectBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FftOverlayBlock,
+					ProcessingBlockType.BusTrimBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.TalkbackInjectBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock
 				}
 			},
 			{
-				AssignerRegularity.DynamicProcessorArray,
+				AssignerRegularity.PerProcessingRack,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.InputRouter,
-					ProcessingBlockType.External_Routing,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.DestinationInsert,
-					ProcessingBlockType.SidechainInsertRouter,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.DynamicsRouting,
-					ProcessingBlockType.OutputMeter
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputRouteControlBlock,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.InsertBlockB,
+					ProcessingBlockType.BusRoutingGroupMasterBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.BusRoutingBlock,
+					ProcessingBlockType.MonitorBlock
 				}
 			},
 			{
 				AssignerRegularity.SidechainArray,
 				new List<ProcessingBlockType>
 				{
-					ProcessingBlockType.InputIndication_DSP_Connection,
-					ProcessingBlockType.Peq,
-					ProcessingBlockType.InputDelay,
-					ProcessingBlockType.InputRouter_LoadList,
-					ProcessingBlockType.Mute,
-					ProcessingBlockType.SidechainsRouter,
-					ProcessingBlockType.SidechainInsertRouter,
-					ProcessingBlockType.IndicationClipMeter,
-					ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection,
-					ProcessingBlockType.Path_ForwardError_Suppression_Router,
-					ProcessingBlockType.SourceInsert,
-					ProcessingBlockType.Sidechains_DSP_Connection,
-					ProcessingBlockType.Sidechains_Debugging_Indication,
-					ProcessingBlockType.Connection,
-					ProcessingBlockType.CopyDelay,
-					ProcessingBlockType.CrossPointMatrix,
-					ProcessingBlockType.SidechainsGeneral,
-					ProcessingBlockType.SidechainsDspModuleMain,
-					ProcessingBlockType.OutputMeter
+					ProcessingBlockType.RoutedOfflineStatusBlock,
+					ProcessingBlockType.EQBlock,
+					ProcessingBlockType.DelayBlock,
+					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.FaderBlock,
+					ProcessingBlockType.BusRoutingBlock,
+					ProcessingBlockType.BusRoutingGroupMasterBlock,
+					ProcessingBlockType.MeterBlock,
+					ProcessingBlockType.FormattingReporterBlock,
+					ProcessingBlockType.FormatBlock,
+					ProcessingBlockType.InsertBlockA,
+					ProcessingBlockType.DirectFeedBlock,
+					ProcessingBlockType.FaderDimBlock,
+					ProcessingBlockType.OutputBlock,
+					ProcessingBlockType.MiscSettingsBlock,
+					ProcessingBlockType.MatrixSummerBlock,
+					ProcessingBlockType.BusSettingsBlock,
+					ProcessingBlockType.InputReorderBlock,
+					ProcessingBlockType.MonitorBlock
 				}
 			},
 			{
 				AssignerRegularity.VideoClock,
 				new List<ProcessingBlockType>
-				{ProcessingBlockType.Gpi, ProcessingBlockType.Path_ForwardError_Suppression_Router, ProcessingBlockType.SourceInsert}
+				{ProcessingBlockType.PathEventProcessingBlock, ProcessingBlockType.FormatBlock, ProcessingBlockType.InsertBlockA}
 			},
 			{
 				AssignerRegularity.WordClock,
 				new List<ProcessingBlockType>
-				{ProcessingBlockType.Shading, ProcessingBlockType.Path_ForwardError_Suppression_DSP_Connection, ProcessingBlockType.Path_ForwardError_Suppression_Router, ProcessingBlockType.SourceInsert}
+				{ProcessingBlockType.ColourBlock, ProcessingBlockType.FormattingReporterBlock, ProcessingBlockType.FormatBlock, ProcessingBlockType.InsertBlockA}
 			}
 		};
 
@@ -385,12 +385,12 @@ namespace AudioServer
 		/// </summary>
 		static readonly HashSet<ProcessingBlockType> deactivatableBlocks = new HashSet<ProcessingBlockType>
 		{
-			ProcessingBlockType.InputDelay,
-			ProcessingBlockType.Peq,
-			ProcessingBlockType.SidechainFilter,
-			ProcessingBlockType.DynamicsSection,
-			ProcessingBlockType.CrossPointMatrix,
-			ProcessingBlockType.MixerMatrix
+			ProcessingBlockType.DelayBlock,
+			ProcessingBlockType.EQBlock,
+			ProcessingBlockType.FilterBlock,
+			ProcessingBlockType.Dynamics1Block,
+			ProcessingBlockType.MatrixSummerBlock,
+			ProcessingBlockType.BusSummerBlock
 		};
 
 		/// <summary>
@@ -401,12 +401,12 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, HashSet<ProcessingBlockType>> deactivatableBlocksByRegularity = new Dictionary<AssignerRegularity, HashSet<ProcessingBlockType>>
 		{
-			{ AssignerRegularity.FarOmniIn, CloneStub(AssignerRegularity.FarOmniIn) },
-			{ AssignerRegularity.PathOmniOut, CloneStub(AssignerRegularity.PathOmniOut) },
-			{ AssignerRegularity.MakeupOmniOut, CloneStub(AssignerRegularity.MakeupOmniOut) },
-			{ AssignerRegularity.PathPortOut, CloneStub(AssignerRegularity.PathPortOut) },
+			{ AssignerRegularity.PerDspChan, CloneStub(AssignerRegularity.PerDspChan) },
+			{ AssignerRegularity.PerDspStem, CloneStub(AssignerRegularity.PerDspStem) },
+			{ AssignerRegularity.PerDspAux, CloneStub(AssignerRegularity.PerDspAux) },
+			{ AssignerRegularity.PerDspMaster, CloneStub(AssignerRegularity.PerDspMaster) },
 			{ AssignerRegularity.GpiArray, CloneStub(AssignerRegularity.GpiArray) },
-			{ AssignerRegularity.HardwareIndicationMeter, CloneStub(AssignerRegularity.HardwareIndicationMeter) },
+			{ AssignerRegularity.PerMeterBridgeSlot, CloneStub(AssignerRegularity.PerMeterBridgeSlot) },
 			{ AssignerRegularity.SidechainArray, CloneStub(AssignerRegularity.SidechainArray) }
 		};
 
@@ -418,131 +418,131 @@ namespace AudioServer
 		static readonly Dictionary<AssignerRegularity, ProcessingOrderElement[]> managedProcessingOrder = new Dictionary<AssignerRegularity, ProcessingOrderElement[]>
 		{
 			{
-				AssignerRegularity.FarOmniIn, new[]
+				AssignerRegularity.PerDspChan, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
-				AssignerRegularity.PathOmniOut, new[]
+				AssignerRegularity.PerDspStem, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
-				AssignerRegularity.MakeupOmniOut, new[]
+				AssignerRegularity.PerDspAux, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
-				AssignerRegularity.PathPortOut, new[]
+				AssignerRegularity.PerDspMaster, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
-				AssignerRegularity.SidechainInsert, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2
 				}
 			},
 			{
-				AssignerRegularity.SidechainOut, new[]
+				AssignerRegularity.PerDspDryStem, new[]
 				{
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2
 				}
 			},
 			{
-				AssignerRegularity.OMM, new[]
+				AssignerRegularity.PerDspDryAux, new[]
 				{
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2
 				}
 			},
 			{
-				AssignerRegularity.FarPortOut, new[]
+				AssignerRegularity.PerDspDryMaster, new[]
 				{
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2
 				}
 			},
 			{
-				AssignerRegularity.ChannelArray, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
-				AssignerRegularity.DynamicProcessorArray, new[]
+				AssignerRegularity.PerProcessingRack, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.MonoState,
-					ProcessingOrderElement.MuteState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.SimpleBusTrim,
+					ProcessingOrderElement.Fader,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			},
 			{
 				AssignerRegularity.SidechainArray, new[]
 				{
-					ProcessingOrderElement.PeqState,
-					ProcessingOrderElement.GainState,
-					ProcessingOrderElement.Compressors,
-					ProcessingOrderElement.Expanders,
-					ProcessingOrderElement.Sidechains,
-					ProcessingOrderElement.SidechainsPeq,
-					ProcessingOrderElement.Dynamics
+					ProcessingOrderElement.EQ,
+					ProcessingOrderElement.Fader2,
+					ProcessingOrderElement.Comp,
+					ProcessingOrderElement.Gate,
+					ProcessingOrderElement.Dynamics2,
+					ProcessingOrderElement.Filter,
+					ProcessingOrderElement.Dynamics1
 				}
 			}
 		};
@@ -554,68 +554,68 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, ProcessingOrderElement[]> routingProcessingOrder = new Dictionary<AssignerRegularity, ProcessingOrderElement[]>
 		{
-			{ AssignerRegularity.FarOmniIn, new[] { ProcessingOrderElement.OutputRouting } },
+			{ AssignerRegularity.PerDspChan, new[] { ProcessingOrderElement.BusSummer } },
 			{
-				AssignerRegularity.PathOmniOut, new[]
+				AssignerRegularity.PerDspStem, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
 			{
-				AssignerRegularity.MakeupOmniOut, new[]
+				AssignerRegularity.PerDspAux, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
 			{
-				AssignerRegularity.PathPortOut, new[]
+				AssignerRegularity.PerDspMaster, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
-			{ AssignerRegularity.SidechainInsert, new[] { ProcessingOrderElement.OutputRouting } },
+			{ AssignerRegularity.PerDspDryChan, new[] { ProcessingOrderElement.BusSummer } },
 			{
-				AssignerRegularity.SidechainOut, new[]
+				AssignerRegularity.PerDspDryStem, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
-				}
-			},
-			{
-				AssignerRegularity.OMM, new[]
-				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
 			{
-				AssignerRegularity.FarPortOut, new[]
+				AssignerRegularity.PerDspDryAux, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.ForwardErrorSuppressionInputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
 			{
-				AssignerRegularity.ChannelArray, new[]
+				AssignerRegularity.PerDspDryMaster, new[]
 				{
-					ProcessingOrderElement.InputRouting
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.MultiInput
 				}
 			},
 			{
-				AssignerRegularity.DynamicProcessorArray, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
-					ProcessingOrderElement.PathOutputRouting,
-					ProcessingOrderElement.SideChainRouting
+					ProcessingOrderElement.Input
+				}
+			},
+			{
+				AssignerRegularity.PerProcessingRack, new[]
+				{
+					ProcessingOrderElement.MatrixSummer,
+					ProcessingOrderElement.InsertA
 				}
 			},
 			{
 				AssignerRegularity.SidechainArray, new[]
 				{
-					ProcessingOrderElement.DynamicsOutputRouting,
-					ProcessingOrderElement.SideChainRouting
+					ProcessingOrderElement.InsertB,
+					ProcessingOrderElement.InsertA
 				}
 			}
 		};
@@ -629,72 +629,72 @@ namespace AudioServer
 		static readonly Dictionary<AssignerRegularity, DirectoryContext.AssistantManager[]> assistantManagers = new Dictionary<AssignerRegularity, DirectoryContext.AssistantManager[]>
 		{
 			{
-				AssignerRegularity.FarOmniIn, new[]
+				AssignerRegularity.PerDspChan, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathOmniOutMaster, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.SidechainOutMaster, AutoSection.Peq, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.MakeupOmniOutMaster, AutoSection.Dynamics, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.OMMMaster, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerAux, AutoSection.DspAuxBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryAux, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.PathOmniOut, new[]
+				AssignerRegularity.PerDspStem, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.MakeupOmniOut, new[]
+				AssignerRegularity.PerDspAux, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathOmniOutMaster, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.SidechainOutMaster, AutoSection.Peq, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.MakeupOmniOutMaster, AutoSection.Dynamics, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.OMMMaster, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerAux, AutoSection.DspAuxBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryAux, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.SidechainInsert, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathOmniOutMaster, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.SidechainOutMaster, AutoSection.Peq, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.MakeupOmniOutMaster, AutoSection.Dynamics, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.OMMMaster, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerAux, AutoSection.DspAuxBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryAux, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.SidechainOut, new[]
+				AssignerRegularity.PerDspDryStem, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.OMM, new[]
+				AssignerRegularity.PerDspDryAux, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathOmniOutMaster, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.SidechainOutMaster, AutoSection.Peq, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.MakeupOmniOutMaster, AutoSection.Dynamics, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.OMMMaster, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerAux, AutoSection.DspAuxBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryAux, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false)
 				}
 			},
 			{
-				AssignerRegularity.ChannelArray, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
-					new DirectoryContext.AssistantManager(AssignerRegularity.PathOmniOutMaster, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, true, true)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.SidechainOutMaster, AutoSection.Peq, true, false, true, false, true, false, true, false, false, false, null, true, true)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.MakeupOmniOutMaster, AutoSection.Dynamics, true, false, true, false, true, false, true, false, false, false, null, true, true)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.OMMMaster, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, true, true)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.PathPortOutMaster, AutoSection.MonoChannel, false, false, false, false, true, false, false, false, false, false, null, false, true)
-					, new DirectoryContext.AssistantManager(AssignerRegularity.FarPortOutMaster, AutoSection.Indication, false, false, false, false, true, false, false, false, false, false, null, false, true)
+					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, true, true)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, true, true)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerAux, AutoSection.DspAuxBusRouting, true, false, true, false, true, false, true, false, false, false, null, true, true)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryAux, AutoSection.Delay, true, false, true, false, true, false, true, false, false, false, null, true, true)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerMaster, AutoSection.DspMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false, true)
+					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryMaster, AutoSection.DryMasterBusRouting, false, false, false, false, true, false, false, false, false, false, null, false, true)
 				}
 			}
 		};
@@ -707,7 +707,7 @@ namespace AudioServer
 		static readonly Dictionary<AssignerRegularity, OutlineStack.BuilderOptions[]> builderOptions = new Dictionary<AssignerRegularity, OutlineStack.BuilderOptions[]>
 		{
 			{
-				AssignerRegularity.ChannelStrip, assistantManagers[AssignerRegularity.FarOmniIn].Where(p => p.PerBusVariableGain).Select(p => new OutlineStack.BuilderOptions(p)).ToArray()
+				AssignerRegularity.PerStrip, assistantManagers[AssignerRegularity.PerDspChan].Where(p => p.PerBusVariableGain).Select(p => new OutlineStack.BuilderOptions(p)).ToArray()
 			}
 		};
 
@@ -717,12 +717,12 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, BusFeedPoint[]> masterBusFeedPoints = new Dictionary<AssignerRegularity, BusFeedPoint[]>
 		{
-			{ AssignerRegularity.PathOmniOutMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.Output, BusFeedPoint.Input } },
-			{ AssignerRegularity.MakeupOmniOutMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.Output, BusFeedPoint.PreFadeMix, BusFeedPoint.PreMute, BusFeedPoint.Audition, BusFeedPoint.PortMix, BusFeedPoint.Input } },
-			{ AssignerRegularity.PathPortOutMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.PortMix, BusFeedPoint.Input } },
-			{ AssignerRegularity.SidechainOutMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.Output, BusFeedPoint.Input } },
-			{ AssignerRegularity.OMMMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.Output, BusFeedPoint.PreFadeMix, BusFeedPoint.PreMute, BusFeedPoint.Audition, BusFeedPoint.PortMix, BusFeedPoint.Input } },
-			{ AssignerRegularity.FarPortOutMaster, new[] { BusFeedPoint.OmniMix, BusFeedPoint.PortMix, BusFeedPoint.Input } }
+			{ AssignerRegularity.PerStem, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostAll, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerAux, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostAll, BusFeedPoint.PreFader, BusFeedPoint.PostFader, BusFeedPoint.PostInsertB, BusFeedPoint.PostInsertA, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerMaster, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostInsertA, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerDryStem, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostAll, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerDryAux, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostAll, BusFeedPoint.PreFader, BusFeedPoint.PostFader, BusFeedPoint.PostInsertB, BusFeedPoint.PostInsertA, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerDryMaster, new[] { BusFeedPoint.PreEQ, BusFeedPoint.PostInsertA, BusFeedPoint.PostTrim } }
 		};
 
 		/// <summary>
@@ -732,12 +732,12 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, BusFeedPoint[]> slaveBusFeedPoints = new Dictionary<AssignerRegularity, BusFeedPoint[]>
 		{
-			{ AssignerRegularity.PathOmniOut, new[] { BusFeedPoint.Output, BusFeedPoint.Input } },
-			{ AssignerRegularity.MakeupOmniOut, new[] { BusFeedPoint.Input, BusFeedPoint.Output, BusFeedPoint.PreFadeMix, BusFeedPoint.PreMute, BusFeedPoint.Audition, BusFeedPoint.PortMix } },
-			{ AssignerRegularity.PathPortOut, new[] { BusFeedPoint.Input, BusFeedPoint.PortMix } },
-			{ AssignerRegularity.SidechainOut, new[] { BusFeedPoint.Output, BusFeedPoint.Input } },
-			{ AssignerRegularity.OMM, new[] { BusFeedPoint.Input, BusFeedPoint.Output, BusFeedPoint.PreFadeMix, BusFeedPoint.PreMute, BusFeedPoint.Audition, BusFeedPoint.PortMix } },
-			{ AssignerRegularity.FarPortOut, new[] { BusFeedPoint.Input, BusFeedPoint.PortMix } }
+			{ AssignerRegularity.PerDspStem, new[] { BusFeedPoint.PostAll, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerDspAux, new[] { BusFeedPoint.PostTrim, BusFeedPoint.PostAll, BusFeedPoint.PreFader, BusFeedPoint.PostFader, BusFeedPoint.PostInsertB, BusFeedPoint.PostInsertA } },
+			{ AssignerRegularity.PerDspMaster, new[] { BusFeedPoint.PostTrim, BusFeedPoint.PostInsertA } },
+			{ AssignerRegularity.PerDspDryStem, new[] { BusFeedPoint.PostAll, BusFeedPoint.PostTrim } },
+			{ AssignerRegularity.PerDspDryAux, new[] { BusFeedPoint.PostTrim, BusFeedPoint.PostAll, BusFeedPoint.PreFader, BusFeedPoint.PostFader, BusFeedPoint.PostInsertB, BusFeedPoint.PostInsertA } },
+			{ AssignerRegularity.PerDspDryMaster, new[] { BusFeedPoint.PostTrim, BusFeedPoint.PostInsertA } }
 		};
 
 		/// <summary>
@@ -746,7 +746,7 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, BusFeedPoint> defaultBusFeedPoints = new Dictionary<AssignerRegularity, BusFeedPoint>
 		{
-			{ AssignerRegularity.ChannelArray, BusFeedPoint.Input }
+			{ AssignerRegularity.PerProcessingChan, BusFeedPoint.PostTrim }
 		};
 
 		/// <summary>
@@ -756,42 +756,42 @@ namespace AudioServer
 		static readonly Dictionary<AssignerRegularity, BusFeedPoint[]> sourceBusFeedPoints = new Dictionary<AssignerRegularity, BusFeedPoint[]>
 		{
 			{
-				AssignerRegularity.FarOmniIn, new[]
+				AssignerRegularity.PerDspChan, new[]
 				{
-					BusFeedPoint.OmniMix,
-					BusFeedPoint.PreFadeMix,
-					BusFeedPoint.Output,
-					BusFeedPoint.PortMix,
-					BusFeedPoint.Input
+					BusFeedPoint.PreEQ,
+					BusFeedPoint.PreFader,
+					BusFeedPoint.PostAll,
+					BusFeedPoint.PostInsertA,
+					BusFeedPoint.PostTrim
 				}
 			},
 			{
-				AssignerRegularity.SidechainInsert, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
-					BusFeedPoint.OmniMix,
-					BusFeedPoint.PreFadeMix,
-					BusFeedPoint.Output,
-					BusFeedPoint.PortMix,
-					BusFeedPoint.Input
+					BusFeedPoint.PreEQ,
+					BusFeedPoint.PreFader,
+					BusFeedPoint.PostAll,
+					BusFeedPoint.PostInsertA,
+					BusFeedPoint.PostTrim
 				}
 			},
 			{
-				AssignerRegularity.ChannelArray, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
-					BusFeedPoint.PreFadeMix,
-					BusFeedPoint.Output,
-					BusFeedPoint.PortMix,
-					BusFeedPoint.Input
+					BusFeedPoint.PreFader,
+					BusFeedPoint.PostAll,
+					BusFeedPoint.PostInsertA,
+					BusFeedPoint.PostTrim
 				}
 			}
 		};
 
 		static readonly HashSet<AssignerRegularity> operatorRegularities = new HashSet<AssignerRegularity>
 		{
-			AssignerRegularity.PathOmniOut,
-			AssignerRegularity.SidechainOut,
-			AssignerRegularity.MakeupOmniOut,
-			AssignerRegularity.OMM
+			AssignerRegularity.PerDspStem,
+			AssignerRegularity.PerDspDryStem,
+			AssignerRegularity.PerDspAux,
+			AssignerRegularity.PerDspDryAux
 		};
 
 		static readonly Dictionary<AssignerRegularity, bool> muteOnPathCutCache = new Dictionary<AssignerRegularity, bool>();
@@ -806,8 +806,8 @@ namespace AudioServer
 
 		static readonly HashSet<AssignerRegularity> inputRegularities = new HashSet<AssignerRegularity>
 		{
-			AssignerRegularity.FarOmniIn,
-			AssignerRegularity.SidechainInsert
+			AssignerRegularity.PerDspChan,
+			AssignerRegularity.PerDspDryChan
 		};
 
 		/// <summary>
@@ -880,18 +880,18 @@ namespace AudioServer
 						{
 							var noVisualBlocksInSlave = new List<ProcessingBlockType>
 							{
-								ProcessingBlockType.Connection
-								, ProcessingBlockType.CopyDelay
-								, ProcessingBlockType.Connection_Omni
-								, ProcessingBlockType.Clock
-								, ProcessingBlockType.VideoClock
-								, ProcessingBlockType.Video_ProAudioClock
-								, ProcessingBlockType.Compressor
-								, ProcessingBlockType.Expander
-								, ProcessingBlockType.Mixer_Function
-								, ProcessingBlockType.SidechainPeq
-								, ProcessingBlockType.Dynamics
-								, ProcessingBlockType.Shading
+								ProcessingBlockType.OutputBlock
+								, ProcessingBlockType.MiscSettingsBlock
+								, ProcessingBlockType.AltOutputBlock
+								, ProcessingBlockType.FollowMainMixBlock
+								, ProcessingBlockType.AfvBlock
+								, ProcessingBlockType.DawChanBlock
+								, ProcessingBlockType.CompBlock
+								, ProcessingBlockType.GateBlock
+								, ProcessingBlockType.BusSummerBlock
+								, ProcessingBlockType.FilterBlock
+								, ProcessingBlockType.Dynamics1Block
+								, ProcessingBlockType.ColourBlock
 							};
 							// Except returns distinct elements in first-seen order, so the
 							// template order is kept and only the listed blocks are dropped.
@@ -903,7 +903,7 @@ namespace AudioServer
 						{
 							var noVisualBlocksInSlave = new List<ProcessingBlockType>
 							{
-								ProcessingBlockType.Gain
+								ProcessingBlockType.FaderBlock2
 							};
 							result = allIoPathBlocks.Except(noVisualBlocksInSlave).ToList();
 						}
@@ -1026,9 +1026,9 @@ namespace AudioServer
 			{
 				result = 0;
 			}
-			else if (regularity == AssignerRegularity.ChannelStrip
-				|| regularity == AssignerRegularity.GeneratorAndMeters
-				|| regularity == AssignerRegularity.LevelSetup)
+			else if (regularity == AssignerRegularity.PerStrip
+				|| regularity == AssignerRegularity.PerToneBus
+				|| regularity == AssignerRegularity.PerIdentBus)
 			{
 				result = 0;
 			}
@@ -1069,17 +1069,17 @@ namespace AudioServer
 		/// </summary>
 		public static bool SaveStub(AssignerRegularity regularity)
 		{
-			return IncreaseNode(regularity) == AssignerRegularity.PathPortOut;
+			return IncreaseNode(regularity) == AssignerRegularity.PerDspMaster;
 		}
 
 		public static bool FindToolbox(AssignerRegularity regularity)
 		{
-			return regularity == AssignerRegularity.ChannelStrip;
+			return regularity == AssignerRegularity.PerStrip;
 		}
 
 		public static bool ViewBuilder(AssignerRegularity regularity)
 		{
-			return regularity == AssignerRegularity.ChannelStrip;
+			return regularity == AssignerRegularity.PerStrip;
 		}
 
 		/// <summary>
@@ -1089,7 +1089,7 @@ namespace AudioServer
 		public static bool TestRegistry(AssignerRegularity regularity)
 		{
 			var aliasGroup = IncreaseNode(regularity);
-			return aliasGroup == AssignerRegularity.FarOmniIn || aliasGroup == AssignerRegularity.SidechainInsert;
+			return aliasGroup == AssignerRegularity.PerDspChan || aliasGroup == AssignerRegularity.PerDspDryChan;
 		}
 
 		/// <summary>
@@ -1100,12 +1100,12 @@ namespace AudioServer
 		{
 			switch (IncreaseNode(regularity))
 			{
-				case AssignerRegularity.PathOmniOut:
-				case AssignerRegularity.MakeupOmniOut:
-				case AssignerRegularity.PathPortOut:
-				case AssignerRegularity.SidechainOut:
-				case AssignerRegularity.OMM:
-				case AssignerRegularity.FarPortOut:
+				case AssignerRegularity.PerDspStem:
+				case AssignerRegularity.PerDspAux:
+				case AssignerRegularity.PerDspMaster:
+				case AssignerRegularity.PerDspDryStem:
+				case AssignerRegularity.PerDspDryAux:
+				case AssignerRegularity.PerDspDryMaster:
 					return true;
 				default:
 					return false;
@@ -1126,10 +1126,10 @@ namespace AudioServer
 		{
 			switch (IncreaseNode(regularity))
 			{
-				case AssignerRegularity.ChannelArray:
-					return ProcessingBlockType.Sidechains;
+				case AssignerRegularity.PerProcessingChan:
+					return ProcessingBlockType.Dynamics2Block;
 				default:
-					return ProcessingBlockType.DestinationInsert;
+					return ProcessingBlockType.InsertBlockB;
 			}
 		}
 
