@@ -2,7 +2,7 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
-using PRIRORA.GUIUtils.HelperClasses;
+using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.Severity;
@@ -99,35 +99,35 @@ namespace PRIRORA.ViewModel.Licence
             });
 
             const string exportFuncName = "ExportLicence";
-            var exportFuncId = new NetworkFunctionId(exportFuncName, AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
+            var exportFuncId = new NetworkFunctionId(exportFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             // Local control names carry the scope's NamePrefix, so the same view in different
             // scopes gets distinct control ids.
-            exportEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{exportFuncName}", AssignerRegularity.DeviceManager, 0, 0);
+            exportEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{exportFuncName}", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(exportEventAssignerControl.Id, exportFuncId);
 
             const string importFuncName = "ImportLicence";
-            var importFuncId = new NetworkFunctionId(importFuncName, AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
-            importEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{importFuncName}", AssignerRegularity.DeviceManager, 0, 0);
+            var importFuncId = new NetworkFunctionId(importFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            importEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{importFuncName}", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(importEventAssignerControl.Id, importFuncId);
 
-            var displayFuncId = new NetworkFunctionId(displayFuncName, AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
+            var displayFuncId = new NetworkFunctionId(displayFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             Assigner.TheAssigner.AssignById(LicenceDetailsListDisplayViewModel.ControlId, displayFuncId);
 
             // The local control name and the remote function name differ here. The control is
             // "ExportConsoleId" and the remote function is "ExportConsoleIdForLicence".
             const string exCoIdFuncName = "ExportConsoleId";
-            var exCoIdFuncId = new NetworkFunctionId("ExportConsoleIdForLicence", AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
-            exportConsoleIdEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{exCoIdFuncName}", AssignerRegularity.DeviceManager, 0, 0);
+            var exCoIdFuncId = new NetworkFunctionId("ExportConsoleIdForLicence", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            exportConsoleIdEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{exCoIdFuncName}", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(exportConsoleIdEventAssignerControl.Id, exCoIdFuncId);
 
             const string deleteExpFuncName = "DeleteExpiredLicences";
-            var deleteExpFuncId = new NetworkFunctionId(deleteExpFuncName, AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
-            deleteExpiredEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{deleteExpFuncName}", AssignerRegularity.DeviceManager, 0, 0);
+            var deleteExpFuncId = new NetworkFunctionId(deleteExpFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            deleteExpiredEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{deleteExpFuncName}", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(deleteExpiredEventAssignerControl.Id, deleteExpFuncId);
 
             const string deleteInvalidFuncName = "DeleteInvalidLicences";
-            var deleteInvalidFuncId = new NetworkFunctionId(deleteInvalidFuncName, AssignerRegularity.DeviceManager, 0, 0, AssignerFunctionLocation.Remote);
-            deleteInvalidLicenceEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{deleteInvalidFuncName}", AssignerRegularity.DeviceManager, 0, 0);
+            var deleteInvalidFuncId = new NetworkFunctionId(deleteInvalidFuncName, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            deleteInvalidLicenceEventAssignerControl = new EventAssignerControl($"{assignerScope.NamePrefix}{deleteInvalidFuncName}", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(deleteInvalidLicenceEventAssignerControl.Id, deleteInvalidFuncId);
         }
     }
