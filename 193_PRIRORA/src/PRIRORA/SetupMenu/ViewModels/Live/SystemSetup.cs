@@ -38,7 +38,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// This is required for hosting - SystemSetup needs to be registered from
         /// within the context of an individual console.
         /// </summary>
-        public const AssignerRegularity Regularity = AssignerRegularity.Console;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         /// <summary>
         /// Created in Load, not the constructor, so BackupData throws a NullReferenceException if
@@ -576,8 +576,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                 // has Logs regularity and is located on the surface. Sending a press to it then
                 // triggers the log backup.
                 Assigner.TheAssigner.AssignById(_dataSetId.Id,
-                    new NetworkFunctionId("BackupLogs", AssignerRegularity.Logs, 0, 0,
-                        AssignerFunctionLocation.Surface));
+                    new NetworkFunctionId("BackupLogs", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface));
             }
         }
 
@@ -659,7 +659,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             var lanMac = unknown;
             // Only the TempestLan adapter is read. Other adapters are never included in the
             // export.
-            var lanAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.TempestLan);
+            var lanAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.Lan);
             if (lanAdapter != null && lanAdapter.AvailableForUse)
                 lanMac = lanAdapter.MacAddress;
             var uniqueString = "LAN Adapter MAC Address," + lanMac + ",\n";
