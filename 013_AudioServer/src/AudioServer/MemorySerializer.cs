@@ -11,7 +11,7 @@ namespace AudioServer
         #region Constructors
 
         public MemorySerializer(NetworkTypes.AssignerRegularity nameToken, int reasonCount)
-            : base(nameToken, reasonCount, NetworkTypes.AutoSection.Default, NetworkTypes.LedColourType.Off, false, false)
+            : base(nameToken, reasonCount, NetworkTypes.AutoSection.NotSet, NetworkTypes.LedColourType.NotSet, false, false)
         {
         }
 
