@@ -43,7 +43,7 @@ namespace AudioServer
                 nameToken,
                 reasonCount,
                 activeKeywords,
-                /* colourType */ LedColourType.Standard,
+                /* colourType */ LedColourType.NotSet,
                 false,
                 false
             )
@@ -92,7 +92,7 @@ namespace AudioServer
 
             if (hasFaderOptions)
             {
-                pathFader = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.Fader) as DirectoryInvoker;
+                pathFader = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
 
                 // Without the fader block, none of the fader-driven mute functions are created,
                 // and the output never mutes from fader state.
@@ -129,7 +129,7 @@ namespace AudioServer
                     // Adds a "None" choice only when both options exist, to clear the pair.
                     if (muteOnFaderOff != null && muteOnFaderOn != null)
                     {
-                        StoreAssignerFunction(new ViewContext ("NoOutputMuteFromFader", nameToken, reasonCount, 0, noMuteFromFaderLegends, muteOnFaderOff, muteOnFaderOn));
+                        StoreAssignerFunction(new ViewContext ("NoOutputMuteFromFader", nameToken, reasonCount, 0, noMuteFromFaderLegends, new[] { muteOnFaderOff, muteOnFaderOn }));
                     }
 
                     // Fader on/off and pre/post-fader changes matter only to the mute-on-fader
@@ -186,7 +186,7 @@ namespace AudioServer
         private readonly DirectoryInvoker pathFader;
         private int currentFeedSlot;
         private const int outputFeedLocation = 0;
-        private const LedColourType standardColour = LedColourType.Standard;
+        private const LedColourType standardColour = LedColourType.NotSet;
 
         /// <summary>
         /// True when either fader-driven cause holds; either one forces zero gain.
@@ -222,7 +222,7 @@ namespace AudioServer
 
         AutoSection IHasConfigurableFeed.AutoSection => HostProcessingBlock.AutoSection;
 
-        FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.OutputFeedPoint;
+        FileStorageCategory IHasConfigurableFeed.FileStorageCategory => FileStorageCategory.Output;
 
         /// <summary>
         /// Allocation and release run under the same lock as the gain update, so the gain is never
@@ -351,7 +351,7 @@ namespace AudioServer
                 // The level LED shows triggered while any mute, manual or fader-driven, holds gain
                 // at zero.
                 var muteActive = outputMute != null && outputMute.CurrentBoolValue.BoolValue || IsMutedByFader;
-                outputLevel.GenericAssignerFunction.SetBaseColour(muteActive ? LedColourType.Triggered :  LedColourType.Standard , true);
+                outputLevel.GenericAssignerFunction.SetBaseColour(muteActive ? LedColourType.Red :  LedColourType.NotSet , true);
             }
         }
 

@@ -12,7 +12,7 @@ namespace AudioServer
 
             : base(initialValue, -10000, 10, -85)
         {
-            SetFunctions(  new KnobGenericAssignerFunction ( name , regularity , firstIndex , secondIndex , DisplayAs.Numeric , StandardLegends.LevelLegends , this )
+            SetFunctions(  new KnobGenericAssignerFunction ( name , regularity , firstIndex , secondIndex , DisplayAs.DisplayAsReal , StandardLegends.LevelLegends , this )
                          , new OffsetRealSnapshotStorageGenericStorage ( this , site.AutoSection )
                          , new OffsetRelativeMasterSlaveGenericGrouping ( this ) ) ;
 

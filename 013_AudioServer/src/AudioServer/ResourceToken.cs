@@ -16,7 +16,7 @@ namespace AudioServer
    internal class ResourceToken : GenericAssignerFunction
    {
       public ResourceToken( string functionToken, AssignerRegularity notifyLevel, int dispatchOrder, int dispatchDepth, string[] requestWithoutControlTokenHandling, EmulatorTree parentFunc ) 
-         : base( functionToken, notifyLevel, dispatchOrder, dispatchDepth, DisplayAs.ProcessingOrder, requestWithoutControlTokenHandling, parentFunc, DisplayUnits.NotApplicable )
+         : base( functionToken, notifyLevel, dispatchOrder, dispatchDepth, DisplayAs.DisplayAsProcessingOrder, requestWithoutControlTokenHandling, parentFunc, DisplayUnits.DisplayUnitsUnknown )
       {
       }
       static readonly SeverityTraceSource _restrictedLog = new SeverityTraceSource( "ProcessingOrderGenericAssignerFunction" );
@@ -125,7 +125,7 @@ namespace AudioServer
             {
                // The display value pairs the order with the context's unchecked emulators, so
                // clients see both in one value.
-               outVal = new ProcessingOrderDisplayValueEventArgs( display.ProcessingOrder, contourAssembly.DisposeContext.UncheckEmulator );
+               outVal = new ProcessingOrderDisplayValueEventArgs( display, new HashSet<ProcessingOrderElement>( contourAssembly.DisposeContext.UncheckEmulator ) );
             }
          }
          return outVal;

@@ -11,14 +11,14 @@ namespace AudioServer
         private static readonly string[] legends = { "Mute", "Out Mute", "Output Mute" };
         private readonly DeploymentSite owner;
         private readonly SwitchGenericAssignerFunction switchFunction;
-        private static readonly SwitchGenericAssignerFunction.LedValue greenOnLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.GreenOn, LedColourType.Green, LedColourType.Transparent);
+        private static readonly SwitchGenericAssignerFunction.LedValue greenOnLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         /// <summary>
         /// All three public LED values share the GreenOn status and differ only in colour, for use
         /// with ReplaceActivity.
         /// </summary>
-        public static readonly SwitchGenericAssignerFunction.LedValue queryHandleAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.GreenOn, LedColourType.Yellow, LedColourType.Transparent);
-        public static readonly SwitchGenericAssignerFunction.LedValue filterAvailableAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.GreenOn, LedColourType.Red, LedColourType.Transparent);
-        public static readonly SwitchGenericAssignerFunction.LedValue currentOutputAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.RedOn, LedColourType.Transparent, LedColourType.Transparent);
+        public static readonly SwitchGenericAssignerFunction.LedValue queryHandleAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Yellow, LedColourType.NotSet);
+        public static readonly SwitchGenericAssignerFunction.LedValue filterAvailableAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Red, LedColourType.NotSet);
+        public static readonly SwitchGenericAssignerFunction.LedValue currentOutputAndreasonCount = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
 
 
         public TemplateTable(string name, AssignerRegularity regularity, int firstIndex, int secondIndex, BoolValueEventArgs initialValue, DeploymentSite site)
