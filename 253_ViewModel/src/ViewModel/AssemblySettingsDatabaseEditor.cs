@@ -7,12 +7,12 @@ namespace ViewModel
     /// <summary>
     /// Generates the console menu tree to access effect slots.
     /// </summary>
-    internal class AssemblySettingsDatabaseEditor : PathSettingsDatabaseEditor
+    internal class FunctionGeneratorMenuList : PathSettingsDatabaseEditor
     {
         private int nRacks;
         private int nSlotsPerRack;
 
-        public AssemblySettingsDatabaseEditor()
+        public FunctionGeneratorMenuList()
         {
             InitRackLayout();
         }
@@ -39,13 +39,13 @@ namespace ViewModel
             }
         }
 
-        public MenuListNode AttachDirectory()
+        public MenuListNode GetFunctionGeneratorBranch()
         {
             MenuListNode fxNode = IncreaseAssembly("FX Slot Select");
 
             // Go to the rack on console
-            for (int rack = AssignerRegularityHelper.Min(AssignerRegularity.EffectRack);
-                 rack <= AssignerRegularityHelper.Max(AssignerRegularity.EffectRack);
+            for (int rack = AssignerRegularityHelper.Min(AssignerRegularity.PerRack);
+                 rack <= AssignerRegularityHelper.Max(AssignerRegularity.PerRack);
                  rack++)
             {
                 MenuListNode rackNode = IncreaseAssembly("Rack " + rack);
@@ -58,7 +58,7 @@ namespace ViewModel
                     // gives 2 + 6 * 2 = 14.
                     int slotToBring = rack + NRacks * (slot - 1);
                     rackNode.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Slot " + slot, "GoToEffectRacksAndSelectSlot",
-                                                                                           AssignerRegularity.EffectSlot, slotToBring, 0, AssignerFunctionLocation.RackDisplay, false,
+                                                                                           AssignerRegularity.PerRackSlot, slotToBring, 0, AssignerFunctionLocation.FrontPanel, false,
                                                                                            "Rack " + rack, null, null)));
                 }
                 fxNode.AddChild(rackNode);

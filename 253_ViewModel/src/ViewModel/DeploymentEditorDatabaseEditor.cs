@@ -15,7 +15,7 @@ namespace ViewModel
     /// <summary>
     /// Builds the per-path function menus for source/destination event settings
     /// </summary>
-    internal sealed class DeploymentEditorDatabaseEditor:PathSettingsDatabaseEditor
+    internal sealed class PatchCabinetMenuList:PathSettingsDatabaseEditor
     {
         private static readonly AssignerRegularity[] childLine;
 
@@ -36,7 +36,7 @@ namespace ViewModel
         /// each dry path after its main path, and optional kinds are then appended in a fixed
         /// order. Changing options at runtime has no effect on it.
         /// </summary>
-        static DeploymentEditorDatabaseEditor()
+        static PatchCabinetMenuList()
         {
          
             if (!Options.Options.HasDryPaths)
@@ -91,7 +91,7 @@ namespace ViewModel
 
         }
 
-        public void RegisterEmulator()
+        public void SetupMenu()
         {
             // Label monitoring covers every path kind that can appear in the menus, so
             // BuildRegistry can resolve names for them.
@@ -110,7 +110,7 @@ namespace ViewModel
         /// </summary>
         /// <param name="outputID"></param>
         /// <returns></returns>
-        public MenuListNode GenerateView(MenuListsManager.EventMenuType outputID)
+        public MenuListNode PatchPlacementMenu(MenuListsManager.EventMenuType outputID)
         {
             var result = IncreaseAssembly("Path Functions");
 
@@ -134,7 +134,7 @@ namespace ViewModel
         /// Build the per-path menu entries for the given event menu type
         /// </summary>
         /// <param name="outputID"></param>
-        public void DetachDockingPane(MenuListsManager.EventMenuType outputID)
+        public void SetFilterWords(MenuListsManager.EventMenuType outputID)
         {
             foreach (var i in childLine)
             {
@@ -185,21 +185,21 @@ namespace ViewModel
                     // Every path gets a Mute entry. The other functions depend on what
                     // PathRegularityConfig reports for the path kind.
                     var childItem=new SoftKeyFunctionMenuItem("Mute", "FaderMute",
-                        firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                        firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                     setting.AddChild(new FunctionMenuListNode(childItem));
 
                     if (PathRegularityConfig.HasToneIdTbInject(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Tone",
-                            "Tone", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                            "Tone", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         childItem = new SoftKeyFunctionMenuItem("Ident",
-                            "Ident", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                            "Ident", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         childItem = new SoftKeyFunctionMenuItem("Talkback",
-                            "Talkback", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                            "Talkback", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
                     }
 
@@ -210,24 +210,24 @@ namespace ViewModel
                         if (outputID == MenuListsManager.EventMenuType.EventSource)
                         {
                             childItem = new SoftKeyFunctionMenuItem("Input A",
-                                "SourceAIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
+                                "SourceAIn", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
 
                             childItem = new SoftKeyFunctionMenuItem("Input B",
-                                "SourceBIn", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
+                                "SourceBIn", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
                         else if (outputID == MenuListsManager.EventMenuType.EventDestination)
                         {
                             childItem = new SoftKeyFunctionMenuItem("Input A/B",
-                                "SourceInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
+                                "SourceInToggle", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
 
                             childItem = new SoftKeyFunctionMenuItem("Input B",
-                                "SourceBInToggle", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
+                                "SourceBInToggle", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer,
                                 true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
@@ -236,7 +236,7 @@ namespace ViewModel
                     if (PathRegularityConfig.HasOneOrMoreInserts(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Insert",
-                            "InsertInA", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                            "InsertInA", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
 
                         // A second insert entry is offered only when the path kind has two
@@ -244,7 +244,7 @@ namespace ViewModel
                         if (PathRegularityConfig.HasTwoInserts(firstLog))
                         {
                             childItem = new SoftKeyFunctionMenuItem("InsertB",
-                                "InsertInB", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer, true, p);
+                                "InsertInB", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer, true, p);
                             setting.AddChild(new FunctionMenuListNode(childItem));
                         }
                     }
@@ -252,7 +252,7 @@ namespace ViewModel
                     if (PathRegularityConfig.HasDirectOutMute(firstLog))
                     {
                         childItem = new SoftKeyFunctionMenuItem("Output Mute",
-                            "OutputMute", firstLog, lminimumChildWidth, defaultValue:0, AssignerFunctionLocation.AudioServer,
+                            "OutputMute", firstLog, lminimumChildWidth, index:0, AssignerFunctionLocation.AudioServer,
                             true, p);
                         setting.AddChild(new FunctionMenuListNode(childItem));
                     }

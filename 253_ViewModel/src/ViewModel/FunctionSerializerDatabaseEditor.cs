@@ -10,7 +10,7 @@ namespace ViewModel
     /// <summary>
     /// Console functions menu listing. Shared between Editor and Event Manager.
     /// </summary>
-    internal sealed class FunctionSerializerDatabaseEditor : PathSettingsDatabaseEditor
+    internal sealed class PictureRecallMenuList : PathSettingsDatabaseEditor
     {
         /// <summary>
         /// One tree per menu type, built on first request and kept for the life of this object;
@@ -22,7 +22,7 @@ namespace ViewModel
         /// <summary>
         /// Constructor
         /// </summary>
-        public FunctionSerializerDatabaseEditor()
+        public PictureRecallMenuList()
         {
         }
 
@@ -31,7 +31,7 @@ namespace ViewModel
         /// </summary>
         /// <param name="menuType">Console or Event Manager</param>
         /// <returns>The node of the console functions menu</returns>
-        public MenuListNode CheckNode(MenuListsManager.EventMenuType menuType)
+        public MenuListNode RecallMenu(MenuListsManager.EventMenuType menuType)
         {
             // The check and the build run under one lock so two callers cannot both build a tree
             // for the same menu type.
@@ -111,11 +111,11 @@ namespace ViewModel
                         MenuListNode rehGlobalMode = IncreaseAssembly("Rehearse Mode");
                         var rehSettings = new[]
                         {
-                            new FunctionInfoDatabaseEditor<string, string>("Global Reh Enabled", "RehearseMode"),
-                            new FunctionInfoDatabaseEditor<string, string>("Reh Group 1 Enabled", "Group1RehearseMode"),
-                            new FunctionInfoDatabaseEditor<string, string>("Reh Group 2 Enabled", "Group2RehearseMode"),
-                            new FunctionInfoDatabaseEditor<string, string>("Reh Group 3 Enabled", "Group3RehearseMode"),
-                            new FunctionInfoDatabaseEditor<string, string>("Reh Group 4 Enabled", "Group4RehearseMode"),
+                            new PageProviderStubLoader<string, string>("Global Reh Enabled", "RehearseMode"),
+                            new PageProviderStubLoader<string, string>("Reh Group 1 Enabled", "Group1RehearseMode"),
+                            new PageProviderStubLoader<string, string>("Reh Group 2 Enabled", "Group2RehearseMode"),
+                            new PageProviderStubLoader<string, string>("Reh Group 3 Enabled", "Group3RehearseMode"),
+                            new PageProviderStubLoader<string, string>("Reh Group 4 Enabled", "Group4RehearseMode"),
                         };
                         foreach (var rehSetting in rehSettings)
                         {
@@ -194,9 +194,9 @@ namespace ViewModel
                         MenuListNode loudnessNode = IncreaseAssembly("Loudness Meters");
                         var loudnessFuncs = new[]
                         {
-                            new FunctionInfoDatabaseEditor<string, string>("Global Start", "LoudnessMeterGlobalStart"),
-                            new FunctionInfoDatabaseEditor<string, string>("Global Stop", "LoudnessMeterGlobalStop"),
-                            new FunctionInfoDatabaseEditor<string, string>("Global Reset", "LoudnessMeterGlobalReset"),
+                            new PageProviderStubLoader<string, string>("Global Start", "LoudnessMeterGlobalStart"),
+                            new PageProviderStubLoader<string, string>("Global Stop", "LoudnessMeterGlobalStop"),
+                            new PageProviderStubLoader<string, string>("Global Reset", "LoudnessMeterGlobalReset"),
                         };
                         foreach (var loudnessFunc in loudnessFuncs)
                         {
@@ -221,20 +221,20 @@ namespace ViewModel
                         // regular 0. The outer regular is not used here.
                         var soloSettings = new[]
                         {
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "SIP", "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, AssignerFunctionLocation.AudioServer),
 
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "Additive AFL 1", "AdditiveSolo", AssignerRegularity.PerAflBus, 1, AssignerFunctionLocation.AudioServer),
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "Additive PFL 1", "AdditiveSolo", AssignerRegularity.PerPflBus, 1, AssignerFunctionLocation.AudioServer),
 
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "Additive AFL 2", "AdditiveSolo", AssignerRegularity.PerAflBus, 2, AssignerFunctionLocation.AudioServer),
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "Additive PFL 2", "AdditiveSolo", AssignerRegularity.PerPflBus, 2, AssignerFunctionLocation.AudioServer),
 
-                            new ActivatorSettingsDatabaseEditor<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
+                            new SymbolTokenViewOptions<string, string, AssignerRegularity, int, AssignerFunctionLocation>(
                                 "Backstop PFL Enable", "BackstopPflEnable", AssignerRegularity.PerConsole, 0, AssignerFunctionLocation.AudioServer),
                         };
                         foreach (var soloSetting in soloSettings)

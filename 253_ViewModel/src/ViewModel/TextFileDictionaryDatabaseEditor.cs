@@ -4,20 +4,22 @@ using PRIRORA.UIFramework;
 using PRIRORA.NetworkTypes;
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;
 
-    internal class TextFileDictionaryDatabaseEditor : PathSettingsDatabaseEditor
+    internal class AutomationRangeMenuList : PathSettingsDatabaseEditor
     {
         /// <summary>
         /// Returns a new node on every call.
         /// </summary>
-        public MenuListNode EditView()
+        public MenuListNode GetAutomationRangeBranch()
         {
             return new FunctionMenuListNode(
                 new SoftKeyFunctionMenuItem(
                     "MIDI Event Reset",
                     "MidiReset",
-                    AssignerRegularity.ShowFile,
+                    AssignerRegularity.PerConsole,
                     0,
-                    0));
+                    0,
+                    AssignerFunctionLocation.AudioServer,
+                    false));
         }
     }
 }

@@ -11,12 +11,12 @@ namespace ViewModel
     /// Holds the Quick Controls tree, built once under a lock and then shared; every item is global
     /// and soft-key only.
     /// </summary>
-    internal sealed class ToolbarListPartitionOptions : FileAttributePartitionOptions
+    internal sealed class GlobalControlMenuList : FileAttributePartitionOptions
     {
         private readonly Object nameCount = new object();
         private MenuListNode sessionMap;
 
-        public ToolbarListPartitionOptions()
+        public GlobalControlMenuList()
             : base()
         {
         }
@@ -83,7 +83,7 @@ namespace ViewModel
 
         #endregion
 
-        public MenuListNode PublishAspect()
+        public MenuListNode GetFrontPanelBranch()
         {            
             // The lock makes the null check and the build atomic, so concurrent callers always get
             // the same single tree.
@@ -116,7 +116,7 @@ namespace ViewModel
                         MenuListNode routingSubMenu = DisposeAssembly( entryRouting.Key );
                         foreach ( KeyValuePair<String, String> routingEntry in entryRouting.Value )
                         {
-                            routingSubMenu.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( routingEntry.Key, routingEntry.Value, AssignerRegularity.GlobalOnly, 0, 0, AssignerFunctionLocation.SoftKeyOnly )));
+                            routingSubMenu.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( routingEntry.Key, routingEntry.Value, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false )));
                         }
 
                         routingMenuItem.AddChild( routingSubMenu );
@@ -124,7 +124,7 @@ namespace ViewModel
                     
                     foreach ( KeyValuePair<String, String> entryFirst in firstKeywords )
                     {
-                        routingMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( entryFirst.Key, entryFirst.Value, AssignerRegularity.GlobalOnly, 0, 0, AssignerFunctionLocation.SoftKeyOnly )));
+                        routingMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( entryFirst.Key, entryFirst.Value, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false )));
                     }
 
                     quickControlsMenuItem.AddChild( routingMenuItem );
@@ -138,14 +138,14 @@ namespace ViewModel
                         MenuListNode subMenu = DisposeAssembly( entry.Key );
                         foreach ( KeyValuePair<String, String> processingEntry in entry.Value )
                         {
-                            subMenu.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( processingEntry.Key, processingEntry.Value, AssignerRegularity.GlobalOnly, 0, 0, AssignerFunctionLocation.SoftKeyOnly )));
+                            subMenu.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( processingEntry.Key, processingEntry.Value, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false )));
                         }
                         processingMenuItem.AddChild( subMenu );
                     }
                     
                     foreach ( KeyValuePair<String, String> entryCurrent in currentHandler )
                     {
-                        processingMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( entryCurrent.Key, entryCurrent.Value, AssignerRegularity.GlobalOnly, 0, 0, AssignerFunctionLocation.SoftKeyOnly )));
+                        processingMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( entryCurrent.Key, entryCurrent.Value, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false )));
                     }
                     quickControlsMenuItem.AddChild( processingMenuItem );
                 }
@@ -154,7 +154,7 @@ namespace ViewModel
                 // moment the tree is first built.
                 if ( Options.Options.HasPathEvents )
                 {
-                    quickControlsMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Path Event Controls", "SelectPathEvents", AssignerRegularity.GlobalOnly, 0, 0, AssignerFunctionLocation.SoftKeyOnly ) ) );
+                    quickControlsMenuItem.AddChild( new FunctionMenuListNode( new SoftKeyFunctionMenuItem( "Path Event Controls", "SelectPathEvents", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false ) ) );
                 }
                 
                 return quickControlsMenuItem;

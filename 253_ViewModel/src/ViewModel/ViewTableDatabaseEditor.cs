@@ -10,9 +10,9 @@ using static PRIRORA.NetworkTypes.AssignerFunctionLocation;
 
 namespace ViewModel
 {
-    internal class ViewTableDatabaseEditor : PathSettingsDatabaseEditor
+    internal class PageConfigMenuList : PathSettingsDatabaseEditor
     {
-        public ViewTableDatabaseEditor()
+        public PageConfigMenuList()
         {
         }
 
@@ -25,7 +25,7 @@ namespace ViewModel
         /// same cached instance on later calls, so callers share one tree per type and must not
         /// modify it.
         /// </summary>
-        public MenuListNode DetachProcess(EventMenuType outputID)
+        public MenuListNode PageEventActionMenuBranch(EventMenuType outputID)
         {
             // The lock covers both the lookup and the build, so two threads asking for the same
             // type cannot each build a tree and overwrite one another's cache entry. Each tree is
@@ -52,7 +52,7 @@ namespace ViewModel
         {
             var root = IncreaseAssembly("DAW");
 
-            foreach (var i in AssignerRegularityHelper.AllRegulars(DAW_Mixer))
+            foreach (var i in AssignerRegularityHelper.AllRegulars(PerStudioMonitor))
             {
                 // The label is passed to every item in this instance's subtree, so items with the
                 // same function name in different DAW nodes still carry distinct labels. For
@@ -66,19 +66,19 @@ namespace ViewModel
                 // Every item here passes 0, ShowInTooltip, false and two nulls, so the items
                 // differ only by display text, function name, regularity, instance and label.
                 var selectAssign = IncreaseAssembly("Select - Assign");
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send A", "SendA", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send B", "SendB", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send C", "SendC", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send D", "SendD", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send E", "SendE", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Pan", "Pan", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mute", "Mute", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Flip", "Flip", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send A", "SendA", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send B", "SendB", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send C", "SendC", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send D", "SendD", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Send E", "SendE", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Pan", "Pan", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mute", "Mute", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                selectAssign.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Flip", "Flip", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 stripMasterSwitches.AddChild(selectAssign);
 
                 var global = IncreaseAssembly("Global");
-                global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Suspend", "AutoSuspend", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rec/Rdy All", "AllRecord", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Suspend", "AutoSuspend", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                global.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rec/Rdy All", "AllRecord", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 stripMasterSwitches.AddChild(global);
 
                 // Only the EventDestination menu gets bank and channel navigation. The order of
@@ -87,19 +87,19 @@ namespace ViewModel
                 if (menuType == EventMenuType.EventDestination)
                 {
                     var faderBanks = IncreaseAssembly("Fader Banks");
-                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Bank Down", "BankDown", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Bank Up", "BankUp", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel Down", "ChanDown", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel Up", "ChanUp", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Bank Down", "BankDown", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Bank Up", "BankUp", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel Down", "ChanDown", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    faderBanks.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Channel Up", "ChanUp", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                     stripMasterSwitches.AddChild(faderBanks);
                 }
 
                 var window = IncreaseAssembly("Window");
-                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Transport", "TransportWindow", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Edit", "EditWindow", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mix", "MixWindow", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Alt", "AltWindow", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mem-Loc", "MemWindow", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Transport", "TransportWindow", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Edit", "EditWindow", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mix", "MixWindow", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Alt", "AltWindow", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                window.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Mem-Loc", "MemWindow", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 stripMasterSwitches.AddChild(window);
 
                 dawNode.AddChild(stripMasterSwitches);
@@ -107,8 +107,8 @@ namespace ViewModel
                 var masterSection = IncreaseAssembly("Master Section");
 
                 var keyboardShortcuts = IncreaseAssembly("Keyboard Shortcuts");
-                keyboardShortcuts.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Undo", "EdUndo", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                keyboardShortcuts.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save", "EdSave", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                keyboardShortcuts.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Undo", "EdUndo", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                keyboardShortcuts.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Save", "EdSave", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 masterSection.AddChild(keyboardShortcuts);
 
                 // Function Keys, when present, sits between Keyboard Shortcuts and Status/Group
@@ -116,34 +116,34 @@ namespace ViewModel
                 if (menuType == EventMenuType.EventDestination)
                 {
                     var functionKeys = IncreaseAssembly("Function Keys");
-                    functionKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("F1", "F1", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    functionKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("F8/ESC", "F8", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                    functionKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("F1", "F1", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    functionKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("F8/ESC", "F8", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                     masterSection.AddChild(functionKeys);
                 }
 
                 var statusGroup = IncreaseAssembly("Status/Group");
-                statusGroup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Suspend", "GroupSuspend", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                statusGroup.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Suspend", "GroupSuspend", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 masterSection.AddChild(statusGroup);
 
                 // This is the same helper the master node uses, called here with DAW_Mixer and
                 // this instance, so a change to the transport list affects both the per-DAW and
                 // master menus.
-                AddTransportKeys(menuType, masterSection, DAW_Mixer, i, label);
+                AddTransportKeys(menuType, masterSection, PerStudioMonitor, i, label);
 
                 var automationWriteEnable = IncreaseAssembly("Automation Write Enable");
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Plugin", "AutoEnablePlugin", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Vol", "AutoEnableFader", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE S Vol", "AutoEnableSend", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Pan", "AutoEnablePan", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Mute", "AutoEnableMute", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE S Mute", "AutoEnableSendMute", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Plugin", "AutoEnablePlugin", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Vol", "AutoEnableFader", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE S Vol", "AutoEnableSend", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Pan", "AutoEnablePan", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE Mute", "AutoEnableMute", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                automationWriteEnable.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("AE S Mute", "AutoEnableSendMute", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                 masterSection.AddChild(automationWriteEnable);
 
                 if (menuType == EventMenuType.EventDestination)
                 {
                     var keypad = IncreaseAssembly("Keypad");
-                    keypad.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("+", "KeypadPlus", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    keypad.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("-", "KeypadMinus", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                    keypad.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("+", "KeypadPlus", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    keypad.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("-", "KeypadMinus", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                     masterSection.AddChild(keypad);
                 }
 
@@ -154,14 +154,14 @@ namespace ViewModel
                 if (menuType == EventMenuType.EventDestination)
                 {
                     var misc = IncreaseAssembly("Misc");
-                    misc.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Foot Switch Stop/Play", "FootStopPlay", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
-                    misc.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Foot Switch Record", "FootRec", DAW_Mixer, i, 0, ShowInTooltip, false, label, null, null)));
+                    misc.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Foot Switch Stop/Play", "FootStopPlay", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
+                    misc.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Foot Switch Record", "FootRec", PerStudioMonitor, i, 0, AudioServer, false, label, null, null)));
                     dawNode.AddChild(misc);
                 }
 
                 // This call adds a child only for EventDestination. For any other type it does
                 // nothing, so it is always safe to call.
-                AddNestedFunctions(menuType, dawNode, DAW_Mixer, i, label);
+                AddNestedFunctions(menuType, dawNode, PerStudioMonitor, i, label);
 
                 root.AddChild(dawNode);
             }
@@ -175,12 +175,12 @@ namespace ViewModel
 
                 // The master section holds only transport keys. None of the per-DAW groups are
                 // repeated here.
-                AddTransportKeys(menuType, masterDawSection, DAW_Master, 0, "DAW");
+                AddTransportKeys(menuType, masterDawSection, PerConsole, 0, "DAW");
 
                 masterDaw.AddChild(masterDawSection);
             }
 
-            AddNestedFunctions(menuType, masterDaw, DAW_Master, 0, "DAW");
+            AddNestedFunctions(menuType, masterDaw, PerConsole, 0, "DAW");
 
             root.AddChild(masterDaw);
 
@@ -199,22 +199,22 @@ namespace ViewModel
             // menu.
             if (menuType == EventMenuType.EventDestination)
             {
-                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("RTZ", "Rtz", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("END", "End", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
+                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("RTZ", "Rtz", regularity, instance, 0, AudioServer, false, label, null, null)));
+                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("END", "End", regularity, instance, 0, AudioServer, false, label, null, null)));
             }
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("On-Line", "Online", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Loop", "Loop", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Quick Punch", "QuickPunch", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rewind", "Rw", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Fast Forward", "Fw", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Stop", "Stop", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Play", "Play", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rec", "Rec", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("On-Line", "Online", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Loop", "Loop", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Quick Punch", "QuickPunch", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rewind", "Rw", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Fast Forward", "Fw", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Stop", "Stop", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Play", "Play", regularity, instance, 0, AudioServer, false, label, null, null)));
+            transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Rec", "Rec", regularity, instance, 0, AudioServer, false, label, null, null)));
             // The nudge keys are added after Rec so that they end the list in the full menu.
             if (menuType == EventMenuType.EventDestination)
             {
-                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("<", "NudgeDown", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(">", "NudgeUp", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
+                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("<", "NudgeDown", regularity, instance, 0, AudioServer, false, label, null, null)));
+                transportKeys.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(">", "NudgeUp", regularity, instance, 0, AudioServer, false, label, null, null)));
             }
 
             // The group is attached to the parent even in the reduced menu, because the core keys
@@ -231,8 +231,8 @@ namespace ViewModel
             if (menuType == EventMenuType.EventDestination)
             {
                 var nestedFunctions = IncreaseAssembly("PRIRORA Nested Functions");
-                nestedFunctions.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Prev", "Prev", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
-                nestedFunctions.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Next", "Next", regularity, instance, 0, ShowInTooltip, false, label, null, null)));
+                nestedFunctions.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Prev", "Prev", regularity, instance, 0, AudioServer, false, label, null, null)));
+                nestedFunctions.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Next", "Next", regularity, instance, 0, AudioServer, false, label, null, null)));
                 parent.AddChild(nestedFunctions);
             }
         }

@@ -426,7 +426,7 @@ namespace PRIRORA.ViewModel.MenuLists
             // Create the menu for the bank soft-keys
             var softKeyMenu=new List<MenuListNode>
                 {
-                    EmulatorMenuList.InfoOnlyBranch,
+                    PathSettingsDatabaseEditor.nextContainer,
                     m_FocusMenuList.MenuSelectBranch,
                     m_FrontPanelPaneMenuList.GetFrontPanelBranch(),
                     m_ComponentRoutingMenuList.GetFrontPanelSoftKeyBranch(),
@@ -465,7 +465,7 @@ namespace PRIRORA.ViewModel.MenuLists
             // Create the menu for the Source/Destination soft-keys
             var sourceDestinationMenu=new List<MenuListNode>
                 {
-                    EmulatorMenuList.InfoOnlyBranch,
+                    PathSettingsDatabaseEditor.nextContainer,
                     m_PictureRecallMenuList.RecallMenu(eventMenuType),
                     m_PatchCabinetMenuList.PatchPlacementMenu(eventMenuType),
                 };
@@ -550,14 +550,14 @@ namespace PRIRORA.ViewModel.MenuLists
                 managerList,
                 this.NotifyListChanged,
                 BatchUpdatesMilliseconds);
-            PathNumMapViewModel.Instance.MapChanged+=(sender, args) => batcher.AddData(args.Regularity);
+            PathNumMapViewModel.Instance.MapChanged+=(sender, args) => batcher.Add(args.Regularity);
         }
 
         private void RegisterPathLabelChanges()
         {
             // Register for path-label changes, to refresh the emulator
             // soft-key menu lists when path labels of visible paths are altered.
-            var batcher=new Batcher<PathSpecifierEventArgs>(
+            var batcher=new Batcher<DisplayUtils.PathSpecifierEventArgs>(
                 GetType().Name + ".PathLabelChange",
                 managerList,
                 this.RefreshEmulatorList,
@@ -568,7 +568,7 @@ namespace PRIRORA.ViewModel.MenuLists
             {
                 if (PathNumMapViewModel.Instance.GetVisibleDisplayNumbers(args.Regularity).Contains(args.Regular))
                 {
-                    batcher.AddData(args);
+                    batcher.Add(args);
                 }
             };
         }
@@ -606,7 +606,7 @@ namespace PRIRORA.ViewModel.MenuLists
         /// <summary>
         /// One refresh is sent per batch, however many label changes it contains.
         /// </summary>
-        private void RefreshEmulatorList(PathSpecifierEventArgs[] pathArgs)
+        private void RefreshEmulatorList(DisplayUtils.PathSpecifierEventArgs[] pathArgs)
         {
             managerList.TraceEvent(
                 TraceEventType.Information,

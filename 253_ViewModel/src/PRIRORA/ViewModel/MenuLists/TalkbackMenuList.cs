@@ -1,0 +1,13 @@
+namespace PRIRORA.ViewModel.MenuLists
+{
+    /// <summary>
+    /// The menu lists manager's talkback menu list: the manager constructs it and holds it, and calls
+    /// nothing on it.
+    /// </summary>
+    internal sealed class TalkbackMenuList
+    {
+        public TalkbackMenuList()
+        {
+        }
+    }
+}
