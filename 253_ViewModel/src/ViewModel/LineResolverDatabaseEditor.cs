@@ -44,9 +44,9 @@ namespace ViewModel
             // Dictionary order sets the menu order here: Global, then Studio, then Control
             // Monitor.
             var regulars = new Dictionary<AssignerRegularity, string>();
-            regulars.Add(AssignerRegularity.Global, "Path Live Global");
-            regulars.Add(AssignerRegularity.Studio, "Studio");
-            regulars.Add(AssignerRegularity.ControlMonitor, "Control Monitor");
+            regulars.Add(AssignerRegularity.PerConsole, "Path Live Global");
+            regulars.Add(AssignerRegularity.PerStudioMonitor, "Studio");
+            regulars.Add(AssignerRegularity.PerMonitorSection, "Control Monitor");
 
             foreach (var numberLive in regulars)
             {
@@ -63,11 +63,11 @@ namespace ViewModel
 
                     MenuListNode txModeMenu = IncreaseAssembly("Tx Mode");
                     string t = pathName + ": Tx Mode ";
-                    var txModeOffMenuItem = new SoftKeyFunctionMenuItem("Off", "TransmissionModeOff", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, t + "Off");
+                    var txModeOffMenuItem = new SoftKeyFunctionMenuItem("Off", "TransmissionModeOff", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, t + "Off");
                     txModeMenu.AddChild(new FunctionMenuListNode(txModeOffMenuItem));
-                    var txModeRehearsalMenuItem = new SoftKeyFunctionMenuItem("Rehearsal", "TransmissionModeRehearsal", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, t + "Rehearsal");
+                    var txModeRehearsalMenuItem = new SoftKeyFunctionMenuItem("Rehearsal", "TransmissionModeRehearsal", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, t + "Rehearsal");
                     txModeMenu.AddChild(new FunctionMenuListNode(txModeRehearsalMenuItem));
-                    var txModeOnAirMenuItem = new SoftKeyFunctionMenuItem("On Air", "TransmissionModeOnAir", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, t + "On Air");
+                    var txModeOnAirMenuItem = new SoftKeyFunctionMenuItem("On Air", "TransmissionModeOnAir", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, t + "On Air");
                     txModeMenu.AddChild(new FunctionMenuListNode(txModeOnAirMenuItem));
                     channelMenu.AddChild(txModeMenu);
 
@@ -76,16 +76,16 @@ namespace ViewModel
                     if (outputID == MenuListsManager.EventMenuType.EventSource)
                     {
                         MenuListNode pathLiveLoadMenu = IncreaseAssembly("Mic Live");
-                        var pathLiveMenuItem = new SoftKeyFunctionMenuItem("Mic Live", "PathLive", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, pathName + ": Mic Live");
+                        var pathLiveMenuItem = new SoftKeyFunctionMenuItem("Mic Live", "PathLive", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, pathName + ": Mic Live");
                         pathLiveLoadMenu.AddChild(new FunctionMenuListNode(pathLiveMenuItem));
 
                         // Long labels read like "Studio 2: Live&Tx Mode On Air".
                         string l = pathName + ": Live&Tx Mode ";
-                        var liveOffTxModeOffMenuItem = new SoftKeyFunctionMenuItem("Live & Off", "PathLiveAndTransmissionModeOff", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, l + "Off");
+                        var liveOffTxModeOffMenuItem = new SoftKeyFunctionMenuItem("Live & Off", "PathLiveAndTransmissionModeOff", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, l + "Off");
                         pathLiveLoadMenu.AddChild(new FunctionMenuListNode(liveOffTxModeOffMenuItem));
-                        var liveRehearsalTxModeRehearsalMenuItem = new SoftKeyFunctionMenuItem("Live & Rehearsal", "PathLiveAndTransmissionModeRehearsal", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, l + "Rehearsal");
+                        var liveRehearsalTxModeRehearsalMenuItem = new SoftKeyFunctionMenuItem("Live & Rehearsal", "PathLiveAndTransmissionModeRehearsal", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, l + "Rehearsal");
                         pathLiveLoadMenu.AddChild(new FunctionMenuListNode(liveRehearsalTxModeRehearsalMenuItem));
-                        var liveOnAirTxModeOnAirMenuItem = new SoftKeyFunctionMenuItem("Live & On Air", "PathLiveAndTransmissionModeOnAir", regularity, channel, 0, AssignerFunctionLocation.AnyMenu, false, null, null, l + "On Air");
+                        var liveOnAirTxModeOnAirMenuItem = new SoftKeyFunctionMenuItem("Live & On Air", "PathLiveAndTransmissionModeOnAir", regularity, channel, 0, AssignerFunctionLocation.AudioServer, false, null, null, l + "On Air");
                         pathLiveLoadMenu.AddChild(new FunctionMenuListNode(liveOnAirTxModeOnAirMenuItem));
                         channelMenu.AddChild(pathLiveLoadMenu);
                     }
