@@ -51,7 +51,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // Each switch is both stored in its field and registered as a child in one expression;
             // the readonly fields can only be assigned here.
             AddChildren(
-                eqControlVm = new EqControlViewModel(EffectsRackType.Input),
+                eqControlVm = new EqControlViewModel(EffectsRackType.Parametric6EQ),
                 eqIn = new LedSwitchAssignerControlViewModel(),
                 eqReset = new LedSwitchAssignerControlViewModel(),
                 filterIn = new LedSwitchAssignerControlViewModel(),
@@ -112,7 +112,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
         private void OnSelectedChanged(object sender, System.EventArgs e)
         {
             if (Selected.BoolLedState)
-                presetsViewModel.SetAvailableSection(PresetUISection.EQSettings, "EQ");
+                presetsViewModel.SetAvailableSection(PresetUISection.Equaliser, "EQ");
         }
 
         #endregion
@@ -128,7 +128,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             base.Load();
             // All bindings below share this scope; disposing it ends the scope once every group is
             // built.
-            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.Verbose, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Verbose) })
+            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) })
             {
                 // The EQ control loads under its own extended scope, disposed as soon as it is
                 // done, so its names sit under "BayFullEq." only.

@@ -1,5 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Presets;
 using System;
 using System.Collections.Generic;
@@ -45,7 +46,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
         /// One talkback group switch per regular of the Talkback regularity, keyed by that regular;
         /// Load walks the same sequence, so each key has exactly one control bound to it.
         /// </summary>
-        readonly Dictionary<int, LedSwitchAssignerControlViewModel> _tbGroupsIn = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Talkback).ToDictionary(i => i, _ => new LedSwitchAssignerControlViewModel());
+        readonly Dictionary<int, LedSwitchAssignerControlViewModel> _tbGroupsIn = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerTalkbackChan).ToDictionary(i => i, _ => new LedSwitchAssignerControlViewModel());
 
         public LedSwitchAssignerControlViewModel SoloInPlaceISO { get { return _soloInPlaceIso; } }
         readonly LedSwitchAssignerControlViewModel _soloInPlaceIso = new LedSwitchAssignerControlViewModel();
@@ -151,7 +152,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // button is bound under its bare name outside the FaderControl. group.
             var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Channel,
+                Regularity = AssignerRegularity.PerChan,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = ""
@@ -203,7 +204,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
                 // by the scope's Index, which is set to the regular before each build. Index is
                 // left at the last regular afterwards, so nothing built later in this scope should
                 // depend on it being 0.
-                foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Talkback))
+                foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerTalkbackChan))
                 {
                     bayTrimScope.Index = i;
                     bayTrimScope.BuildAssignerControl(TbGroupsIn[i], "TBGroupIn");

@@ -53,7 +53,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
                 return;
 
             // Clear selection hilights
-            m_PathPresets.SetAvailableSection(PresetUISection.All, "");
+            m_PathPresets.SetAvailableSection(PresetUISection.WholePath, "");
         }
 
         public override void Load()
@@ -64,7 +64,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // names.
             using (var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Controls,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "",

@@ -84,7 +84,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
 
             // Unlike the other panels, this one sets Monitoring as the available preset section
             // instead of clearing the highlights.
-            m_PathPresets.SetAvailableSection(PresetUISection.Monitoring, PresetUISectionEx.FullDisplayName(PresetUISection.Monitoring));
+            m_PathPresets.SetAvailableSection(PresetUISection.Panner, PresetUISectionEx.FullDisplayName(PresetUISection.Panner));
         }
 
         public override void Load()
@@ -94,7 +94,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // All the scopes extended below come from this one and end when it is disposed.
             using (var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Controls,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0
             })

@@ -33,7 +33,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.Presets
 		public override void Load()
 		{
 			// The scope is disposed once both preset lists have loaded in it.
-			using (AssignerScope scope = new AssignerScope { Regularity = AssignerRegularity.Global })
+			using (AssignerScope scope = new AssignerScope { Regularity = AssignerRegularity.PerConsole })
 			{
 				PathPresets.LoadInScope(scope);
 				// Effects presets load under a "DetailsWindow." prefix; path presets use the bare
