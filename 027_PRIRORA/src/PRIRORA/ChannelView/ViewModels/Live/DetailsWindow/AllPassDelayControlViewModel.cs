@@ -83,7 +83,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
 
 			// Every control below is named relative to this channel-details scope, whose name
 			// prefix is empty.
-			using ( AssignerScope nextScope = new AssignerScope { Regularity = AssignerRegularity.ChannelDetails, Regular = 1, Index = 0, NamePrefix = "" } )
+			using ( AssignerScope nextScope = new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = 1, Index = 0, NamePrefix = "" } )
 			{
 				// Each sub-view model loads under its own extended prefix so its control names do
 				// not clash with the others.
@@ -132,7 +132,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
 			// The section is set only when the switch turns on.
 			if (Selected.BoolLedState)
 			{
-				presets.SetAvailableSection(PresetUISection.Delay, "Delay");
+				presets.SetAvailableSection(PresetUISection.DelayTime, "Delay");
 			}
 		}
 	}
