@@ -11,14 +11,14 @@ namespace AudioServer
     /// Main level with a floor of -10000, a ceiling of 0 and an -85 value passed to the base; the
     /// default sits at the floor.
     /// </summary>
-    class ActivityConverter : StubEventArgs
+    class ActivityConverter : ActivatorService
     {
         private static readonly string[] categorySet = new string[]
         {
 			"Main", "Main Level"
         };
 
-        private BitmapQueue idEnabled;
+        private BitmapInfo idEnabled;
 
 		/// <summary>
 		/// These constants feed the base constructor and both overrides below, so a change here
@@ -37,7 +37,7 @@ namespace AudioServer
             AssignerRegularity lastLog,
             int userDataMap, 
             int parentPath, 
-            BitmapQueue currentTimer)
+            BitmapInfo currentTimer)
             : base(keywordsEnabled, versionMapAndlastLog, userDataHandleAndlastLog, logIDAndlastLog)
         {
             idEnabled = currentTimer;
@@ -88,9 +88,9 @@ namespace AudioServer
 
         #region Override Methods
 
-		public override double AllocateNetwork => versionMapAndlastLog;
+		public override double ConnectAddin => versionMapAndlastLog;
 		
-		public override double EditConfig => userDataHandleAndlastLog;
+		public override double SelectOptions => userDataHandleAndlastLog;
 
         #endregion Override Methods
 
@@ -100,7 +100,7 @@ namespace AudioServer
         {
             // No trace output here, unlike the other controls; every change goes straight to the
             // BitmapQueue.
-            idEnabled.DisposeServer();
+            idEnabled.ViewOptions();
         }
 
         #endregion Overrides

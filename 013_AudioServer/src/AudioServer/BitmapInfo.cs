@@ -89,14 +89,14 @@ namespace AudioServer
 		private readonly TeltanexType alt2Active;
 		private readonly AssistantSite alt2Enable;
 		private readonly TreeNodeLayout altAflSource;
-		private readonly TreeNodeSettings[] alt1CalibrateEnable = new TreeNodeSettings[kMaxNumAuxMonitorSectionLegs];
-		private readonly TreeNodeSettings[] alt2CalibrateEnable = new TreeNodeSettings[kMaxNumAuxMonitorSectionLegs];
+		private readonly VectorFactory[] alt1CalibrateEnable = new VectorFactory[kMaxNumAuxMonitorSectionLegs];
+		private readonly VectorFactory[] alt2CalibrateEnable = new VectorFactory[kMaxNumAuxMonitorSectionLegs];
 		private readonly OptionsContext altDMix;
 		private readonly TextFileCollection altFlip;
 		private readonly OutlineLoader altIsolateMainLevel;
 		private readonly DirectorySerializer altIsolateMainMute;
-		private readonly MethodSite[] alt1LevelTrim = new MethodSite[kMaxNumAuxMonitorSectionLegs];
-		private readonly MethodSite[] alt2LevelTrim = new MethodSite[kMaxNumAuxMonitorSectionLegs];
+		private readonly ShowAfmFaderAssignerFunction[] alt1LevelTrim = new ShowAfmFaderAssignerFunction[kMaxNumAuxMonitorSectionLegs];
+		private readonly ShowAfmFaderAssignerFunction[] alt2LevelTrim = new ShowAfmFaderAssignerFunction[kMaxNumAuxMonitorSectionLegs];
 		private readonly MethodSerializer altMonitor;
 		private readonly DeviceList altMono;
 		private readonly ToolboxResolver[] altMute = new ToolboxResolver[kMaxNumAuxMonitorSectionLegs];
@@ -121,7 +121,7 @@ namespace AudioServer
 		private readonly NetworkSite mainInsertA;
 		private readonly DriveSet mainInsertB;
 		private readonly MenuEditor mainLeftInvert;
-		private readonly ConfigSet mainLevel;
+		private readonly ActivityConverter mainLevel;
 		private readonly FileProvider[] main1LevelTrim = new FileProvider[kMaxNumPhysicalMonitorSectionLegs];
 		private readonly FileProvider[] main2LevelTrim = new FileProvider[kMaxNumPhysicalMonitorSectionLegs];
 		private readonly ToolboxTree mainLRReverse;
@@ -183,10 +183,10 @@ namespace AudioServer
 
 			for (var leg = 0; leg < kMaxNumAuxMonitorSectionLegs; leg++)
 			{
-				StoreFunction(alt1CalibrateEnable[leg] = new TreeNodeSettings("MonitorSectionAlt1CalibrateEnable", regularity, regular, leg, this, 0));
-				StoreFunction(alt2CalibrateEnable[leg] = new TreeNodeSettings("MonitorSectionAlt2CalibrateEnable", regularity, regular, leg, this, 1));
-				StoreFunction(alt1LevelTrim[leg] = new MethodSite("MonitorSectionAlt1LevelTrim", regularity, regular, leg, this, 0));
-				StoreFunction(alt2LevelTrim[leg] = new MethodSite("MonitorSectionAlt2LevelTrim", regularity, regular, leg, this, 1));
+				StoreFunction(alt1CalibrateEnable[leg] = new VectorFactory("MonitorSectionAlt1CalibrateEnable", regularity, regular, leg, this, 0));
+				StoreFunction(alt2CalibrateEnable[leg] = new VectorFactory("MonitorSectionAlt2CalibrateEnable", regularity, regular, leg, this, 1));
+				StoreFunction(alt1LevelTrim[leg] = new ShowAfmFaderAssignerFunction("MonitorSectionAlt1LevelTrim", regularity, regular, leg, this, 0));
+				StoreFunction(alt2LevelTrim[leg] = new ShowAfmFaderAssignerFunction("MonitorSectionAlt2LevelTrim", regularity, regular, leg, this, 1));
 				StoreFunction(altMute[leg] = new ToolboxResolver("MonitorSectionAltMute", regularity, regular, leg, this), LedColourType.Amber);
 			}
 
@@ -233,7 +233,7 @@ namespace AudioServer
 			StoreFunction(mainInsertA = new NetworkSite("MonitorSectionMainInsertA", regularity, regular, 0, this));
 			StoreFunction(mainInsertB = new DriveSet("MonitorSectionMainInsertB", regularity, regular, 0, this));
 			StoreFunction(mainLeftInvert = new MenuEditor("MonitorSectionMainLeftInvert", regularity, regular, 0, this));
-			StoreFunction(mainLevel = new ConfigSet("MonitorSectionMainLevel", regularity, regular, 0, this));
+			StoreFunction(mainLevel = new ActivityConverter("MonitorSectionMainLevel", regularity, regular, 0, this));
 			var MainLevelPreset = new ReferenceLayout("MonitorSectionMainLevel.PresetLevel", regularity, regular, 0, mainLevel, -20.0, new[] { "MPre", "Main Level Preset" });
 			StoreFunction(MainLevelPreset);
 			StoreAssignerFunction(new TreeNodeHelper("MonitorSectionMainLevel.StorePresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "SMLP", "Store Main Level Preset" }));

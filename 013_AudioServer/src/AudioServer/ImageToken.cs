@@ -20,7 +20,7 @@ namespace AudioServer
 
         public ImageToken()
         {
-            AssignerRegularity regularity = AssignerRegularity.DawPort;
+            AssignerRegularity regularity = AssignerRegularity.PerDawControlMidiPort;
             configBlock = ServerTable.InsertEmulator.DawControlConfigBlock;
             XmlFileTree fileTree = new XmlFileTree(configBlock);
 

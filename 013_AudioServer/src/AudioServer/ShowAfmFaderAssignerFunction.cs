@@ -25,7 +25,7 @@ namespace AudioServer
 
         private static readonly RealValueEventArgs s_defaultValue = new RealValueEventArgs(0);
 
-        private readonly AltMonitorSection altMonitorSection;
+        private readonly BitmapInfo altMonitorSection;
 
         private readonly int member;
 
@@ -66,7 +66,7 @@ namespace AudioServer
             AssignerRegularity surface,
             int backGroup,
             int member,
-            AltMonitorSection altMonitorSection,
+            BitmapInfo altMonitorSection,
             int index)
             : base(s_defaultValue, minValue, maxValue, double.NaN, double.NaN, false)
         {
@@ -107,7 +107,7 @@ namespace AudioServer
         /// <param name="sourceName">
         /// The source name, or null for no source.
         /// </param>
-        public void SetSourceLegend(string sourceName)
+        public void UnregisterPackage(string sourceName)
         {
             ((AssignerFunction)this.GenericAssignerFunction).ReplaceLegends(s_legendCache.GetLegends(sourceName ?? s_noSource), true);
         }
@@ -118,7 +118,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // The section reads this trim's value from its index and member.
-            this.altMonitorSection.UpdateAltTrim(this.index, this.member);
+            this.altMonitorSection.CloseComponent(this.index, this.member);
         }
         #endregion Methods
     }

@@ -32,7 +32,7 @@ namespace AudioServer
         private static readonly string defaultLegendText = "-";
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
 
-        public void ReplaceBookmark(string legendText)
+        public void UnregisterPackage(string legendText)
         {
             // A null legend text falls back to "-", the same text shown at construction.
             GenericAssignerFunction.ReplaceLegends(legendCache.GetLegends(legendText ?? defaultLegendText), true);
@@ -48,7 +48,7 @@ namespace AudioServer
             AssignerRegularity regularity,
             int firstIndex,
             int secondIndex,
-            VectorType controller,
+            BitmapInfo controller,
             int contextNumber) : base(
             defaultValue,
             false)
@@ -77,7 +77,7 @@ namespace AudioServer
         /// <summary>
         /// Controller notified when the hardware is updated.
         /// </summary>
-        private readonly VectorType controller;
+        private readonly BitmapInfo controller;
 
         private readonly int secondIndex;
         private readonly int contextNumber;
@@ -94,7 +94,7 @@ namespace AudioServer
         {
             // Passes both the context number and the second index so the controller knows which
             // slot changed.
-            controller.InsertContext(contextNumber, secondIndex);
+            controller.UncheckStub(contextNumber, secondIndex);
         }
 
         #endregion

@@ -107,7 +107,7 @@ namespace AudioServer
                 ControlId controlId = function.ControlId;
                 // Keeps name and index but swaps the path regular for the DAW part numbered by the
                 // chosen DAW, e.g. path 2 with DAW 5 maps to part 5.
-                FunctionId functionId = daw.HasValue ? new FunctionId(function.FunctionId.Name, AssignerRegularity.Dawpart, daw.Value, function.FunctionId.Index) : none;
+                FunctionId functionId = daw.HasValue ? new FunctionId(function.FunctionId.Name, AssignerRegularity.PerControlledDaw, daw.Value, function.FunctionId.Index) : none;
                 Assigner.TheAssigner.AssignById(controlId, functionId);
             }
         }
