@@ -50,7 +50,7 @@ namespace AudioServer
                     lastLog, 
                     userDataMap, 
                     parentPath,
-                    DisplayAs.SignedGain1dBSteps,
+                    DisplayAs.DisplayAsGain,
                     categorySet, 
                     this,
                     false,
@@ -58,10 +58,10 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1.0,
-                    DisplayUnits.dB), 
+                    DisplayUnits.DisplayUnitsUnknown), 
                 new ShowfileStorageGenericStorage(
                     this,
-                    GenericStorageProjectItemType.ConsoleShowfileValues), 
+                    GenericStorageProjectItemType.Monitoring), 
                 new NoGenericGrouping(this));
 
             return;

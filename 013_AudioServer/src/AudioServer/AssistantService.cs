@@ -27,7 +27,7 @@ namespace AudioServer
 			valuesToken = activeNames;
 			// Stored in the show file, unlike the console-stored enable switch.
 			SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 

@@ -16,6 +16,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
 using InputSelect = PRIRORA.AudioEngineLib.MonitorSectionProcess.InputSelect;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -55,9 +56,9 @@ namespace AudioServer
 		private static readonly Dictionary<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode, string[]> switchModeLegends =
 			new Dictionary<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode, string[]>
 			{
-				{ AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Normal, new[] { "Mute" } },
+				{ AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute, new[] { "Mute" } },
 				{ AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Solo, new[] { "Solo" } },
-				{ AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Invert, new[] { "Ø", "Ø Invert" } }
+				{ AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.PhaseInvert, new[] { "Ø", "Ø Invert" } }
 			};
 
 		/// <summary>Source of the external monitor inputs.</summary>
@@ -175,7 +176,7 @@ namespace AudioServer
 				StoreFunction(main2Delay[leg] = new ConditionLayout("MonitorSectionMain2Delay", regularity, regular, leg, this, 1));
 				StoreFunction(main1LevelTrim[leg] = new FileProvider("MonitorSectionMain1LevelTrim", regularity, regular, leg, this, 0));
 				StoreFunction(main2LevelTrim[leg] = new FileProvider("MonitorSectionMain2LevelTrim", regularity, regular, leg, this, 1));
-				StoreFunction(mainMute[leg] = new OutlineList("MonitorSectionMainMute", regularity, regular, leg, this), LedColourType.Amber);
+				StoreFunction(mainMute[leg] = new OutlineList("MonitorSectionMainMute", regularity, regular, leg, this), LedColourType.Orange);
 				StoreFunction(mainPhase[leg] = new SolutionCollection("MonitorSectionMainPhase", regularity, regular, leg, this));
 				StoreFunction(mainSolo[leg] = new RegistryConverter("MonitorSectionMainSolo", regularity, regular, leg, this));
 				mainFormatXyzPos[leg] = new ConditionInfo("MonitorSectionMainFormatXyzPos", regularity, regular, leg);
@@ -187,7 +188,7 @@ namespace AudioServer
 				StoreFunction(alt2CalibrateEnable[leg] = new VectorFactory("MonitorSectionAlt2CalibrateEnable", regularity, regular, leg, this, 1));
 				StoreFunction(alt1LevelTrim[leg] = new ShowAfmFaderAssignerFunction("MonitorSectionAlt1LevelTrim", regularity, regular, leg, this, 0));
 				StoreFunction(alt2LevelTrim[leg] = new ShowAfmFaderAssignerFunction("MonitorSectionAlt2LevelTrim", regularity, regular, leg, this, 1));
-				StoreFunction(altMute[leg] = new ToolboxResolver("MonitorSectionAltMute", regularity, regular, leg, this), LedColourType.Amber);
+				StoreFunction(altMute[leg] = new ToolboxResolver("MonitorSectionAltMute", regularity, regular, leg, this), LedColourType.Orange);
 			}
 
 			StoreFunction(aflInputGain = new ProcessTree("MonitorSectionAFLInputGain", regularity, regular, 0, this));
@@ -215,7 +216,7 @@ namespace AudioServer
 			StoreFunction(main2Active = new Database("MonitorSectionMain2Active", regularity, regular, 0, this));
 			StoreFunction(main2Enable = new AssistantSite("MonitorSectionMain2Enable", regularity, regular, 0, main2Active));
 			StoreFunction(mainAflSource = new ContextStream("MonitorSectionMainAFLSource", regularity, regular, 0, this));
-			StoreFunction(mainCutState = new EditorEditor("MonitorSectionMainCutState", regularity, regular, 0, this), LedColourType.Amber);
+			StoreFunction(mainCutState = new EditorEditor("MonitorSectionMainCutState", regularity, regular, 0, this), LedColourType.Orange);
 			StoreFunction(mainDimLevel = new SymbolList("MonitorSectionMainDimLevel", regularity, regular, 0, this));
 			StoreFunction(mainDimState = new MenuList("MonitorSectionMainDimState", regularity, regular, 0, this));
 			StoreFunction(external1Select = new StoreSerializer("MonitorSectionExternal1Select", regularity, regular, 0, this));
@@ -546,16 +547,16 @@ namespace AudioServer
 		/// </summary>
 		private MonitorSelection FindMonitorSelection()
 		{
-			var aflToMain = mainAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus1
-							|| mainAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus2;
-			var pflToMain = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1
-							|| mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2;
-			var aflToAlt = altAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus1
-						   || altAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus2;
-			var pflToAlt = altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1
-						   || altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2;
-			var pflToPfl = pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1
-						   || pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2;
+			var aflToMain = mainAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL1
+							|| mainAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL2;
+			var pflToMain = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1
+							|| mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2;
+			var aflToAlt = altAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL1
+						   || altAflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL2;
+			var pflToAlt = altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1
+						   || altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2;
+			var pflToPfl = pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1
+						   || pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2;
 
 			if (aflToMain)
 			{
@@ -596,7 +597,7 @@ namespace AudioServer
 		{
 			// Alt listens to its monitor input only when Alt Monitor is on. Otherwise it is Off in
 			// every case that does not route AFL or PFL to it.
-			var altDefault = altMonitorOn ? InputSelect.Monitor : InputSelect.Off;
+			var altDefault = altMonitorOn ? InputSelect.MonIp : InputSelect.NoIp;
 
 			// Each case maps a combination of AFL and PFL destinations, plus the flip, monitor and
 			// activity flags, to the three DSP input selects. In most paths PFL with PFL-to-main
@@ -607,15 +608,15 @@ namespace AudioServer
 				case MonitorSelection.AflNonePflNone:
 					// With PFL routed nowhere, an active PFL still reaches main only when PFL to
 					// main is on.
-					mainSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
+					mainSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
 					altSelect = altDefault;
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflNonePflMain:
-					mainSelect = pflActive ? InputSelect.Pfl : InputSelect.Monitor;
+					mainSelect = pflActive ? InputSelect.PflIp : InputSelect.MonIp;
 					altSelect = altDefault;
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflNonePflAlt:
@@ -623,44 +624,44 @@ namespace AudioServer
 					{
 						// When flipped, alt carries the PFL. Main is switched Off rather than left
 						// on Monitor when PFL to main is also on.
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Off : InputSelect.Monitor;
-						altSelect = pflActive ? InputSelect.Pfl : altDefault;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.NoIp : InputSelect.MonIp;
+						altSelect = pflActive ? InputSelect.PflIp : altDefault;
 					}
 					else
 					{
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
 						// When not flipped, PFL to main moves the PFL from alt onto main and turns
 						// alt Off, so PFL is heard in only one place.
-						altSelect = !pflActive ? altDefault : pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+						altSelect = !pflActive ? altDefault : pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 					}
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflNonePflPfl:
-					mainSelect = !altFlipOn & pflActive & pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
-					altSelect = altFlipOn & pflActive & pflMonitorOn ? InputSelect.Pfl : altDefault;
+					mainSelect = !altFlipOn & pflActive & pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
+					altSelect = altFlipOn & pflActive & pflMonitorOn ? InputSelect.PflIp : altDefault;
 					// The PFL output goes Off when its signal has been moved to main by PFL to
 					// main, and stays on its monitor feed while PFL is inactive.
-					pflSelect = !pflActive ? InputSelect.Monitor : pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+					pflSelect = !pflActive ? InputSelect.MonIp : pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 					break;
 
 				case MonitorSelection.AflMainPflNone:
 					if (altFlipOn)
 					{
-						mainSelect = aflActive ? InputSelect.Afl : InputSelect.Monitor;
+						mainSelect = aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 					}
 					else
 					{
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : aflActive ? InputSelect.Afl : InputSelect.Monitor;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 					}
-					altSelect = altFlipOn & pflActive & pflMonitorOn ? InputSelect.Pfl : altDefault;
-					pflSelect = InputSelect.Monitor;
+					altSelect = altFlipOn & pflActive & pflMonitorOn ? InputSelect.PflIp : altDefault;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflMainPflMain:
-					mainSelect = pflActive ? InputSelect.Pfl : aflActive ? InputSelect.Afl : InputSelect.Monitor;
+					mainSelect = pflActive ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 					altSelect = altDefault;
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflMainPflAlt:
@@ -668,21 +669,21 @@ namespace AudioServer
 					{
 						if (altFlipOn)
 						{
-							mainSelect = pflMonitorOn ? InputSelect.Off : aflActive ? InputSelect.Afl : InputSelect.Monitor;
-							altSelect = InputSelect.Pfl;
+							mainSelect = pflMonitorOn ? InputSelect.NoIp : aflActive ? InputSelect.AflIp : InputSelect.MonIp;
+							altSelect = InputSelect.PflIp;
 						}
 						else
 						{
-							mainSelect = pflMonitorOn ? InputSelect.Pfl : aflActive ? InputSelect.Afl : InputSelect.Monitor;
-							altSelect = pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+							mainSelect = pflMonitorOn ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : InputSelect.MonIp;
+							altSelect = pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 						}
 					}
 					else
 					{
-						mainSelect = aflActive ? InputSelect.Afl : InputSelect.Monitor;
+						mainSelect = aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 						altSelect = altDefault;
 					}
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflMainPflPfl:
@@ -690,12 +691,12 @@ namespace AudioServer
 					{
 						if (pflActive)
 						{
-							mainSelect = aflActive ? InputSelect.Afl : InputSelect.Monitor;
-							altSelect = pflMonitorOn ? InputSelect.Pfl : altDefault;
+							mainSelect = aflActive ? InputSelect.AflIp : InputSelect.MonIp;
+							altSelect = pflMonitorOn ? InputSelect.PflIp : altDefault;
 						}
 						else
 						{
-							mainSelect = aflActive ? InputSelect.Afl : InputSelect.Monitor;
+							mainSelect = aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 							altSelect = altDefault;
 						}
 					}
@@ -703,95 +704,95 @@ namespace AudioServer
 					{
 						if (pflActive)
 						{
-							mainSelect = pflMonitorOn ? InputSelect.Pfl : aflActive ? InputSelect.Afl : InputSelect.Monitor;
+							mainSelect = pflMonitorOn ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 						}
 						else
 						{
-							mainSelect = aflActive ? InputSelect.Afl : InputSelect.Monitor;
+							mainSelect = aflActive ? InputSelect.AflIp : InputSelect.MonIp;
 						}
 						altSelect = altDefault;
 					}
 					if (pflActive)
 					{
-						pflSelect = pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+						pflSelect = pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 					}
 					else
 					{
-						pflSelect = InputSelect.Monitor;
+						pflSelect = InputSelect.MonIp;
 					}
 					break;
 
 				case MonitorSelection.AflAltPflNone:
 					if (altFlipOn)
 					{
-						mainSelect = InputSelect.Monitor;
-						altSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : aflActive ? InputSelect.Afl : altDefault;
+						mainSelect = InputSelect.MonIp;
+						altSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : altDefault;
 					}
 					else
 					{
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
-						altSelect = aflActive ? InputSelect.Afl : altDefault;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
+						altSelect = aflActive ? InputSelect.AflIp : altDefault;
 					}
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflAltPflMain:
-					mainSelect = pflActive ? InputSelect.Pfl : InputSelect.Monitor;
-					altSelect = aflActive ? InputSelect.Afl : altDefault;
-					pflSelect = InputSelect.Monitor;
+					mainSelect = pflActive ? InputSelect.PflIp : InputSelect.MonIp;
+					altSelect = aflActive ? InputSelect.AflIp : altDefault;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflAltPflAlt:
 					if (altFlipOn)
 					{
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Off : InputSelect.Monitor;
-						altSelect = pflActive ? InputSelect.Pfl : aflActive ? InputSelect.Afl : altDefault;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.NoIp : InputSelect.MonIp;
+						altSelect = pflActive ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : altDefault;
 					}
 					else
 					{
-						mainSelect = pflActive & pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
+						mainSelect = pflActive & pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
 						if (pflActive)
 						{
-							altSelect = pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+							altSelect = pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 						}
 						else
 						{
-							altSelect = aflActive ? InputSelect.Afl : altDefault;
+							altSelect = aflActive ? InputSelect.AflIp : altDefault;
 						}
 					}
-					pflSelect = InputSelect.Monitor;
+					pflSelect = InputSelect.MonIp;
 					break;
 
 				case MonitorSelection.AflAltPflPfl:
 					if (altFlipOn)
 					{
-						mainSelect = InputSelect.Monitor;
+						mainSelect = InputSelect.MonIp;
 						if (pflActive)
 						{
-							altSelect = pflMonitorOn ? InputSelect.Pfl : aflActive ? InputSelect.Afl : altDefault;
+							altSelect = pflMonitorOn ? InputSelect.PflIp : aflActive ? InputSelect.AflIp : altDefault;
 						}
 						else
 						{
-							altSelect = aflActive ? InputSelect.Afl : altDefault;
+							altSelect = aflActive ? InputSelect.AflIp : altDefault;
 						}
 					}
 					else if (pflActive)
 					{
-						mainSelect = pflMonitorOn ? InputSelect.Pfl : InputSelect.Monitor;
-						altSelect = aflActive ? InputSelect.Afl : altDefault;
+						mainSelect = pflMonitorOn ? InputSelect.PflIp : InputSelect.MonIp;
+						altSelect = aflActive ? InputSelect.AflIp : altDefault;
 					}
 					else
 					{
-						mainSelect = InputSelect.Monitor;
-						altSelect = aflActive ? InputSelect.Afl : altDefault;
+						mainSelect = InputSelect.MonIp;
+						altSelect = aflActive ? InputSelect.AflIp : altDefault;
 					}
 					if (pflActive)
 					{
-						pflSelect = pflMonitorOn ? InputSelect.Off : InputSelect.Pfl;
+						pflSelect = pflMonitorOn ? InputSelect.NoIp : InputSelect.PflIp;
 					}
 					else
 					{
-						pflSelect = InputSelect.Monitor;
+						pflSelect = InputSelect.MonIp;
 					}
 					break;
 
@@ -799,9 +800,9 @@ namespace AudioServer
 				// previous state.
 				default:
 					traceSource.TraceEvent(TraceEventType.Error, 0, "FindInputSelections [{0}] - mon sel : {1}", Regular, selection);
-					mainSelect = InputSelect.Off;
-					altSelect = InputSelect.Off;
-					pflSelect = InputSelect.Off;
+					mainSelect = InputSelect.NoIp;
+					altSelect = InputSelect.NoIp;
+					pflSelect = InputSelect.NoIp;
 					break;
 			}
 
@@ -817,10 +818,10 @@ namespace AudioServer
 			var aflSource = FindSelectedAflBus();
 			var pflSource = FindSelectedPflBus();
 
-			var afl1Active = aflSource == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus1 && aflPanners[0].GenerateDeployment;
-			var afl2Active = aflSource == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AflFromBus2 && aflPanners[1].GenerateDeployment;
-			var pfl1Active = pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1 && pflPanners[0].GenerateDeployment;
-			var pfl2Active = pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2 && pflPanners[1].GenerateDeployment;
+			var afl1Active = aflSource == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL1 && aflPanners[0].GenerateDeployment;
+			var afl2Active = aflSource == AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL2 && aflPanners[1].GenerateDeployment;
+			var pfl1Active = pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1 && pflPanners[0].GenerateDeployment;
+			var pfl2Active = pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2 && pflPanners[1].GenerateDeployment;
 
 			var aflActive = afl1Active | afl2Active;
 			var pflActive = pfl1Active | pfl2Active;
@@ -836,20 +837,20 @@ namespace AudioServer
 
 			// Main counts as soloing only when its input is AFL or PFL. The setter then
 			// re-evaluates the solo-cancel inserts and the alt stereo return.
-			MainSoloActive = mainSelect == InputSelect.Afl || mainSelect == InputSelect.Pfl;
+			MainSoloActive = mainSelect == InputSelect.AflIp || mainSelect == InputSelect.PflIp;
 		}
 
 		private void OnCentreSectionFullyCreated(object sender, EventArgs e)
 		{
 			// The AFL and PFL bus panners do not exist until the centre section is complete, so
 			// they are fetched and subscribed here rather than in the constructor.
-			aflPanners[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AflBus, AssignerRegularityHelper.Min(AssignerRegularity.AflBus));
+			aflPanners[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus));
 			aflPanners[0].outputPosition += Afl1ActiveChanged;
-			aflPanners[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AflBus, AssignerRegularityHelper.Min(AssignerRegularity.AflBus) + 1);
+			aflPanners[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1);
 			aflPanners[1].outputPosition += Afl2ActiveChanged;
-			pflPanners[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PflBus, AssignerRegularityHelper.Min(AssignerRegularity.PflBus));
+			pflPanners[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus));
 			pflPanners[0].outputPosition += Pfl1ActiveChanged;
-			pflPanners[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PflBus, AssignerRegularityHelper.Min(AssignerRegularity.PflBus) + 1);
+			pflPanners[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1);
 			pflPanners[1].outputPosition += Pfl2ActiveChanged;
 
 			// Input selections are recomputed once the panners exist, because until then AFL and
@@ -905,7 +906,7 @@ namespace AudioServer
 										new List<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>
 									 {
 										 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.Mono,
-										 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.StereoToMono
+										 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.FiveOne
 									 },
 										new Dictionary<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode, LedValueEventArgs> { { AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.Mono, LedValueEventArgs.On } });
 
@@ -915,7 +916,7 @@ namespace AudioServer
 																			new List<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>
 																		 {
 																			 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.Stereo,
-																			 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.StereoToMono
+																			 AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.FiveOne
 																		 },
 																			new Dictionary<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode, LedValueEventArgs> { { AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.Stereo, LedValueEventArgs.On } });
 		}
@@ -929,12 +930,12 @@ namespace AudioServer
 													 ext1Legends,
 													 new List<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>
 																							{
-																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal1,
-																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionPrimaryInput
+																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext1,
+																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary
 																							},
 													 new Dictionary<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource, LedValueEventArgs>
 													 {
-														 { AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal1, LedValueEventArgs.On }
+														 { AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext1, LedValueEventArgs.On }
 													 });
 
 			new EnumToSwitch<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>(mainMonitorSource.GenericAssignerFunction.Id,
@@ -942,12 +943,12 @@ namespace AudioServer
 													ext2Legends,
 													new List<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>
 																							{
-																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal2,
-																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionPrimaryInput
+																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext2,
+																								AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary
 																							},
 													new Dictionary<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource, LedValueEventArgs>
 													{
-														{ AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal2, LedValueEventArgs.On }
+														{ AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext2, LedValueEventArgs.On }
 													});
 		}
 
@@ -966,7 +967,7 @@ namespace AudioServer
 			new EnumToSwitch<StereoMonitoringLegChoice>(monoFrom.GenericAssignerFunction.Id,
 																 monoFrom.GenericAssignerFunction.Id.Name + ".LeftAndRight",
 																 monoFromLeftRightLegends,
-																 StereoMonitoringLegChoice.LeftPlusRight);
+																 StereoMonitoringLegChoice.LeftAndRight);
 
 			new EnumToSwitch<StereoMonitoringLegChoice>(monoFrom.GenericAssignerFunction.Id,
 												 monoFrom.GenericAssignerFunction.Id.Name + ".Cycle",
@@ -990,7 +991,7 @@ namespace AudioServer
 			new EnumToSwitch<StereoMonitoringLegChoice>(monoTo.GenericAssignerFunction.Id,
 																 monoTo.GenericAssignerFunction.Id.Name + ".LeftAndRight",
 																 monoToLeftRightLegends,
-																 StereoMonitoringLegChoice.LeftPlusRight);
+																 StereoMonitoringLegChoice.LeftAndRight);
 
 			new EnumToSwitch<StereoMonitoringLegChoice>(monoTo.GenericAssignerFunction.Id,
 																 monoTo.GenericAssignerFunction.Id.Name + ".Cycle",
@@ -1005,9 +1006,9 @@ namespace AudioServer
 			{
 				new EnumToSwitch<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>(mainFormatComponentSwitchMode.GenericAssignerFunction.Id,
 					mainFormatComponentSwitchMode.GenericAssignerFunction.Name + "." + switchMode, switchModeLegends[switchMode],
-					switchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Normal
+					switchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute
 						? new List<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode> { switchMode }
-						: new List<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode> { switchMode, AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Normal },
+						: new List<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode> { switchMode, AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute },
 					new Dictionary<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode, LedValueEventArgs> { { switchMode, LedValueEventArgs.On } });
 			}
 		}
@@ -1303,14 +1304,14 @@ namespace AudioServer
 				{
 					switch (mainMonitorSource.CurrentEnumValue.EnumValue)
 					{
-						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionPrimaryInput:
+						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary:
 							slot = primaryInputSlots[leg];
 							break;
-						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal1:
+						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext1:
 							// The Ext 1 route picks the summed slot when summing is on.
 							SortToolbox(1, leg, out slot);
 							break;
-						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal2:
+						case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext2:
 							SortToolbox(2, leg, out slot);
 							break;
 						default:
@@ -1750,8 +1751,8 @@ namespace AudioServer
 			var formatCompSwitchMode = mainFormatComponentSwitchMode.CurrentEnumValue.EnumValue;
 
 			var soloAny = formatCompSwitchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Solo;
-			var mute = formatCompSwitchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Normal;
-			var phase = formatCompSwitchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Invert;
+			var mute = formatCompSwitchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute;
+			var phase = formatCompSwitchMode == AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.PhaseInvert;
 
 			foreach (var component in mainMute)
 			{
@@ -1762,7 +1763,7 @@ namespace AudioServer
 					component.SetValue(BoolValueEventArgs.False, false);
 				}
 
-				component.GenericAssignerFunction.SetInputValidity(mute ? InputValidity.ConstrainedByPair : InputValidity.Constrained, true);
+				component.GenericAssignerFunction.SetInputValidity(mute ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			}
 
 			foreach (var componentSolo in mainSolo)
@@ -1772,7 +1773,7 @@ namespace AudioServer
 					componentSolo.SetValue(BoolValueEventArgs.False, false);
 				}
 
-				componentSolo.GenericAssignerFunction.SetInputValidity(soloAny ? InputValidity.ConstrainedByPair : InputValidity.Constrained, true);
+				componentSolo.GenericAssignerFunction.SetInputValidity(soloAny ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			}
 
 			foreach (var phaseFlip in mainPhase)
@@ -1782,7 +1783,7 @@ namespace AudioServer
 					phaseFlip.SetValue(BoolValueEventArgs.False, false);
 				}
 
-				phaseFlip.GenericAssignerFunction.SetInputValidity(phase ? InputValidity.ConstrainedByPair : InputValidity.Constrained, true);
+				phaseFlip.GenericAssignerFunction.SetInputValidity(phase ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			}
 
 			UpdateMainOutputTrims();
@@ -1959,8 +1960,8 @@ namespace AudioServer
 			// the relative trim restarts at 0 dB.
 			var textTrim = isolateMainLevel ? mainTrim + altTrimLevel : 0;
 			var legends = isolateMainLevel
-									? GroupStream.cancelIDAndreasonCount
-									: GroupStream.versionHandleAndreasonCount;
+									? GroupStream.Alts
+									: GroupStream.Legends;
 			altTrim.SetGroupedMinMax(isoMin, isoMax, isoOff);
 			altTrim.GenericAssignerFunction.ReplaceLegends(legends, true);
 			// The new value is set only after the range is changed, so it is not clamped against
@@ -2013,12 +2014,12 @@ namespace AudioServer
 
 			// Check combinations that play to main
 			var altPflPlaysToMain =
-				(altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1 && pf1PlaysToMain) ||
-				(altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2 && pf2PlaysToMain);
+				(altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1 && pf1PlaysToMain) ||
+				(altPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2 && pf2PlaysToMain);
 
 			var pflPflPlaysToMain =
-				(pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1 && pf1PlaysToMain) ||
-				(pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2 && pf2PlaysToMain);
+				(pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1 && pf1PlaysToMain) ||
+				(pflPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2 && pf2PlaysToMain);
 
 			var anyBusPlaysToMain = altPflPlaysToMain || pflPflPlaysToMain;
 
@@ -2082,7 +2083,7 @@ namespace AudioServer
 			var pflPlaysToMain = pf1PlaysToMain || pf2PlaysToMain;
 
 			// PFL to main can only be operated while an active PFL is playing to main.
-			pflToMain.ToggleAssembly(pflPlaysToMain, pflPlaysToMain ? InputValidity.ConstrainedByPair : InputValidity.Constrained);
+			pflToMain.ToggleAssembly(pflPlaysToMain, pflPlaysToMain ? InputValidity.InputValid : InputValidity.InputInvalid);
 		}
 
 		private void UpdatePflToMainAlternateAction()
@@ -2108,10 +2109,10 @@ namespace AudioServer
 			// The panners are null until the centre section has been fully created, and a null
 			// panner counts as not playing.
 			pf1PlaysToMain = pflPanners[0] != null
-							 && pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1
+							 && pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1
 							 && pflPanners[0].GenerateDeployment;
 			pf2PlaysToMain = pflPanners[1] != null
-							 && pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2
+							 && pflSource == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2
 							 && pflPanners[1].GenerateDeployment;
 		}
 
@@ -2119,8 +2120,8 @@ namespace AudioServer
 		{
 			FindPflPlaysToMain(out var pflFromBus1, out var pflFromBus2);
 
-			var activeToPflBus1 = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus1;
-			var activeToPflBus2 = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PflFromBus2;
+			var activeToPflBus1 = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1;
+			var activeToPflBus2 = mainPflSource.CurrentEnumValue.EnumValue == AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2;
 
 			pflComp1 = pflFromBus1 && activeToPflBus1;
 			pflComp2 = pflFromBus2 && activeToPflBus2;
@@ -2158,7 +2159,7 @@ namespace AudioServer
 		{
 			traceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdatePFLToMainAlternate() called for \"{0} {1}\". swVal = {2}", Regularity, Regular, switchValue);
 			// Only the release acts. Press and other events are ignored.
-			if (switchValue.SwitchValue == SwitchEventType.Released)
+			if (switchValue.SwitchValue == SwitchEventType.Release)
 			{
 				OnPflToMainAlternateReleased();
 			}
@@ -2236,13 +2237,13 @@ namespace AudioServer
 			switch (monoFrom.CurrentEnumValue.EnumValue)
 			{
 				case StereoMonitoringLegChoice.Left:
-					monoFromVal = MonitorSectionProcess.StereoLegChoice.Left;
+					monoFromVal = MonitorSectionProcess.StereoLegChoice.L;
 					break;
 				case StereoMonitoringLegChoice.Right:
-					monoFromVal = MonitorSectionProcess.StereoLegChoice.Right;
+					monoFromVal = MonitorSectionProcess.StereoLegChoice.R;
 					break;
-				case StereoMonitoringLegChoice.LeftPlusRight:
-					monoFromVal = MonitorSectionProcess.StereoLegChoice.Sum;
+				case StereoMonitoringLegChoice.LeftAndRight:
+					monoFromVal = MonitorSectionProcess.StereoLegChoice.LR;
 					break;
 
 				default:
@@ -2264,13 +2265,13 @@ namespace AudioServer
 			switch (monoTo.CurrentEnumValue.EnumValue)
 			{
 				case StereoMonitoringLegChoice.Left:
-					monoToVal = MonitorSectionProcess.StereoLegChoice.Left;
+					monoToVal = MonitorSectionProcess.StereoLegChoice.L;
 					break;
 				case StereoMonitoringLegChoice.Right:
-					monoToVal = MonitorSectionProcess.StereoLegChoice.Right;
+					monoToVal = MonitorSectionProcess.StereoLegChoice.R;
 					break;
-				case StereoMonitoringLegChoice.LeftPlusRight:
-					monoToVal = MonitorSectionProcess.StereoLegChoice.Sum;
+				case StereoMonitoringLegChoice.LeftAndRight:
+					monoToVal = MonitorSectionProcess.StereoLegChoice.LR;
 					break;
 
 				default:
@@ -2345,13 +2346,13 @@ namespace AudioServer
 		private void ClearMainAflSource()
 		{
 			if (mainAflSource.CurrentEnumValue.EnumValue != AudioProcessingAssignerArgs.MonitorSectionAFLSource.None)
-				mainAflSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None), false);
+				mainAflSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None), false);
 		}
 
 		private void ClearAltAflSource()
 		{
 			if (altAflSource.CurrentEnumValue.EnumValue != AudioProcessingAssignerArgs.MonitorSectionAFLSource.None)
-				altAflSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None), false);
+				altAflSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None), false);
 		}
 
 		/// <summary>
@@ -2468,19 +2469,19 @@ namespace AudioServer
 		private void ClearMainPflSource()
 		{
 			if (mainPflSource.CurrentEnumValue.EnumValue != AudioProcessingAssignerArgs.MonitorSectionPFLSource.None)
-				mainPflSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
+				mainPflSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
 		}
 
 		private void ClearAltPflSource()
 		{
 			if (altPflSource.CurrentEnumValue.EnumValue != AudioProcessingAssignerArgs.MonitorSectionPFLSource.None)
-				altPflSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
+				altPflSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
 		}
 
 		private void ClearPflPflSource()
 		{
 			if (pflPflSource.CurrentEnumValue.EnumValue != AudioProcessingAssignerArgs.MonitorSectionPFLSource.None)
-				pflPflSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
+				pflPflSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None), false);
 		}
 
 		private void UpdatePflToMain()
@@ -2587,7 +2588,7 @@ namespace AudioServer
 			var mode = mainMonitorSource.CurrentEnumValue.EnumValue;
 			string str = null;
 
-			if (mode == AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionPrimaryInput)
+			if (mode == AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary)
 			{
 				str = "Primary Input";
 			}
@@ -2633,11 +2634,11 @@ namespace AudioServer
 		{
 			switch (source)
 			{
-				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionPrimaryInput:
+				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary:
 					return null;
-				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal1:
+				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext1:
 					return 1;
-				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.MonitorSectionExternal2:
+				case AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Ext2:
 					return 2;
 				default:
 					PriroraAssert.Assert(false);
@@ -2688,7 +2689,7 @@ namespace AudioServer
 
 				// Constrained gives InputValidity.Constrained; unconstrained gives
 				// ConstrainedByPair.
-				mainMonitorSource.GenericAssignerFunction.SetInputValidity(monitorSourceConstrained ? InputValidity.Constrained : InputValidity.ConstrainedByPair, true);
+				mainMonitorSource.GenericAssignerFunction.SetInputValidity(monitorSourceConstrained ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 			}
 		}
 
@@ -2714,7 +2715,7 @@ namespace AudioServer
 
 		public void ShowRegistry(AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource source)
 		{
-			mainMonitorSource.SetValue(new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>(source), false);
+			mainMonitorSource.SetValue(EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>.GetEnumValueEventArgs(source), false);
 		}
 
 		private enum MonitorSelection

@@ -16,7 +16,7 @@ namespace AudioServer
 		/// Default is MonoAndMonoZ; shared by all instances as the initial value passed to the
 		/// base.
 		/// </summary>
-		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> windowList = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.MonoAndMonoZ);
+		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> windowList = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.LeftAndRight);
 
 		/// <summary>
 		/// The StereoMonitoringLegChoice functions names.
@@ -35,8 +35,8 @@ namespace AudioServer
 			valuesToken = activeNames;
 			// Enum assigner shows LongText, persisted in the show file as a large item and never
 			// grouped.
-			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.LongText),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsString),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 

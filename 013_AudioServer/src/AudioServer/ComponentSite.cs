@@ -51,7 +51,7 @@ namespace AudioServer
             _mainMonitorSection = mainMonitorSection;
             _insertReturn = insertReturn;
             SetFunctions(new SwitchGenericAssignerFunction(fullName, regularity, assignerId, componentId, _legendFormats[insertReturn], this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                          new NoGenericGrouping(this));
         }
 

@@ -2,6 +2,7 @@ using AudioServer;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using DisplayAs = PRIRORA.NetworkTypes.DisplayAs;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -11,13 +12,13 @@ namespace AudioServer
     internal class ConditionEditor : EnumGenericFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>
     {
         private readonly BitmapInfo processing;
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> defaultArgs = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(AudioProcessingAssignerArgs.MonitorSectionPFLSource.MainLeft);
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> defaultArgs = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None);
 
         public ConditionEditor(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, null)
         {
             processing = target;
             // Grouping is disabled, so changing this selection never affects other instances.
-            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.EnumStringPrompt), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"MPFL", "Main PFL"};

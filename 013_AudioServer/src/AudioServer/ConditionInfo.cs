@@ -20,7 +20,7 @@ namespace AudioServer
         /// <param name="functionAssignerId">The function assigner id.</param>
         /// <param name="componentId">The mix engine index.</param>
         public ConditionInfo(string fullName, AssignerRegularity regularity, int functionAssignerId, int componentId)
-            : base(fullName, regularity, functionAssignerId, componentId, DisplayAs.Position, _doubleListValueEventArgs, InputValidity.NotUsed, OutputValidity.NotUsed, DisplayUnits.NoUnits, LedColourType.NoLed, true)
+            : base(fullName, regularity, functionAssignerId, componentId, DisplayAs.DisplayAsDoubleList, _doubleListValueEventArgs, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -39,7 +39,7 @@ namespace AudioServer
         {
             // Missing results and components that are not console components both clear the
             // display to the shared empty list instead of sending a stale position.
-            if (searchResult == null || searchResult.ComponentType != FormatComponentType.ConsoleComponent)
+            if (searchResult == null || searchResult.ComponentType != FormatComponentType.Xyz)
             {
                 SendToDisplays(_doubleListValueEventArgs);
                 return;

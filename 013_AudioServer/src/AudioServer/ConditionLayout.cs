@@ -38,7 +38,7 @@ namespace AudioServer
             // becomes the monitor section index.
             _calEnableIndex = componentId;
             _monitorSectionIndex = calEnableIndex;
-            SetFunctions(new KnobGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, DisplayAs.TimeDelay, _lineFormattedLegendCaches.GetLegends(UnknownConsole), this),
+            SetFunctions(new KnobGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, DisplayAs.DisplayAsDelay, _lineFormattedLegendCaches.GetLegends(UnknownConsole), this),
                          new ConsoleStorageGenericStorage(this),
                          new NoGenericGrouping(this));
         }

@@ -35,7 +35,7 @@ namespace AudioServer
 
             _mainMonitorSection = mainMonitorSection;
             SetFunctions(new SwitchGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, _lineFormattedLegendCaches.GetLegends(componentId), this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                          new NoGenericGrouping(this));
         }
 

@@ -3,6 +3,7 @@
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 #endregion
 
@@ -13,7 +14,7 @@ namespace AudioServer
         /// <summary>
         /// The AFL source starts as None.
         /// </summary>
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource> _valueEventArgs = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None);
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource> _valueEventArgs = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None);
         private static readonly string[] _legendFormats = { "MAFL", "Main AFL" };
         private readonly BitmapInfo _mainMonitorSection;
 
@@ -29,8 +30,8 @@ namespace AudioServer
             : base(_valueEventArgs, null, false)
         {
             _mainMonitorSection = mainMonitorSection;
-            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(fullName, regularity, functionAssignerId, componentId, _legendFormats, this, DisplayAs.MonitorAfl),
-                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(fullName, regularity, functionAssignerId, componentId, _legendFormats, this, DisplayAs.DisplayAsEnum),
+                        new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                         new NoGenericGrouping(this));
         }
 

@@ -16,7 +16,7 @@ namespace AudioServer
         public DriveSet(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, false)
         {
             processing = target;
-            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"InsB", "Insert B IN"};

@@ -26,7 +26,7 @@ namespace AudioServer
             slot = slotIndex;
             // The legend starts as "-" until a name is supplied, so the display reads "-" and
             // "Main Trim -".
-            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.RealDbSlideWithLevel, legendCache.GetLegends(new object[] { noLegend }), this, false), new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.DisplayAsGain, legendCache.GetLegends(new object[] { noLegend }), this, false), new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
         }
 
         /// <summary>

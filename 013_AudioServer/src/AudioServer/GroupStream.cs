@@ -37,8 +37,8 @@ namespace AudioServer
             this.target = target;
 
             SetFunctions(
-                 new KnobGenericAssignerFunction(name, assignerType, index, inputId, DisplayAs.KnobControl, Legends, this),
-                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Optics),
+                 new KnobGenericAssignerFunction(name, assignerType, index, inputId, DisplayAs.DisplayAsGain, Legends, this),
+                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                  new NoGenericGrouping(this));
         }
 

@@ -27,7 +27,7 @@ namespace AudioServer
 			valuesToken = activeNames;
 			// Off by default and saved with the show file.
 			SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 

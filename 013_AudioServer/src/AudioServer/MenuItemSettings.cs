@@ -25,8 +25,8 @@ namespace AudioServer
 		public MenuItemSettings(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BitmapInfo activeNames) : base(windowCount, -10000.0, 0.0, -85.0, double.NaN, false)
 		{
 			valuesToken = activeNames;
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Numeric, nextUri, this, false, ScaleType.LinearVoltage, double.NaN, double.NaN, 1, DisplayUnits.dB),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 
 		}

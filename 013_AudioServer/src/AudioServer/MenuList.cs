@@ -19,11 +19,11 @@ namespace AudioServer
         /// The names look reversed: offValue is a steady green LED and is used when ReplaceActivity
         /// gets true.
         /// </summary>
-        private static readonly SwitchGenericAssignerFunction.LedValue offValue = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Green, LedColourType.NoLed);
+        private static readonly SwitchGenericAssignerFunction.LedValue offValue = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         /// <summary>
         /// onValue flashes slowly with no colour and is used when ReplaceActivity gets false.
         /// </summary>
-        private static readonly SwitchGenericAssignerFunction.LedValue onValue = new SwitchGenericAssignerFunction.LedValue(LedStatus.SlowFlash, LedColourType.NoLed, LedColourType.NoLed);
+        private static readonly SwitchGenericAssignerFunction.LedValue onValue = new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash, LedColourType.NotSet, LedColourType.NotSet);
         private readonly BitmapInfo _mainMonitorSection;
         private readonly SwitchGenericAssignerFunction _switchGenericAssignerFunction;
 

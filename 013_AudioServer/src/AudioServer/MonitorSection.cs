@@ -46,7 +46,7 @@ namespace AudioServer
         {
             this.regularity = regularity;
             this.regular = regular;
-            functions = new BitmapInfo(regularity, regular, AutoSection.MonitorSection, this, textFileFactory, sortMenu,
+            functions = new BitmapInfo(regularity, regular, AutoSection.Monitor, this, textFileFactory, sortMenu,
                 LedColourType.AqmLedColour);
 
             // Enable state is applied before any routable is built, so functions start Disabled
@@ -62,7 +62,7 @@ namespace AudioServer
             RegisterAudioIO();
 
             var sections =
-                new PluginTree(regularity, regular, AutoSection.MonitorSection, this, 1);
+                new PluginTree(regularity, regular, AutoSection.Monitor, this, 1);
 
             if (sortMenu)
                 sections.SortMenu();
@@ -292,7 +292,7 @@ namespace AudioServer
         /// Disabled sections show functions as Disabled; enabled ones as Idle.
         /// </summary>
         private void UpdateFunctionEnableState() =>
-            functions.SetAssignerFunctionEnableState(CopyCondition ? FunctionEnableState.Idle : FunctionEnableState.Disabled);
+            functions.SetAssignerFunctionEnableState(CopyCondition ? FunctionEnableState.Enabled : FunctionEnableState.Disabled);
     }
 
     internal class DiskCollection : QueueSerializer
@@ -598,7 +598,7 @@ namespace AudioServer
             new FormatIdValueEventArgs(FormatId.NoFormatId);
 
         private static readonly FormatIdValueEventArgs defaultFormatArgs =
-            new FormatIdValueEventArgs(PathConverter.activeNames);
+            new FormatIdValueEventArgs(PathConverter.SurroundFormatId);
 
         private static readonly Dictionary<MonitorSectionFormatCategory, Format> fixedFormats =
             new Dictionary<MonitorSectionFormatCategory, Format>
@@ -628,13 +628,13 @@ namespace AudioServer
         {
             if (!MonitorSection.CopyCondition)
             {
-                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.AssignerNotRequired, true);
+                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 formatFunction.GenericAssignerFunction.ForceDisplay(noFormatArgs);
             }
             else
             {
                 formatFunction.GenericAssignerFunction.ForceDisplay(null);
-                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.Valid, true);
+                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             }
 
             DeployCommand();

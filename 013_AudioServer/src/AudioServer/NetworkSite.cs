@@ -17,7 +17,7 @@ namespace AudioServer
             processing = target;
             // Grouping is disabled, so toggling this switch never changes the insert on other
             // instances.
-            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legends, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"Ins", "Insert A IN"};

@@ -25,7 +25,7 @@ namespace AudioServer
 
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, assignerType, index, inputId, Legends, this), 
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Optics),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                 new NoGenericGrouping(this));
         }
 

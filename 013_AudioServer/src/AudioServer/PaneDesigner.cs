@@ -2,6 +2,7 @@ using AudioServer;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using DisplayAs = PRIRORA.NetworkTypes.DisplayAs;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -12,12 +13,12 @@ namespace AudioServer
     internal class PaneDesigner: EnumGenericFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>
     {
         private readonly BitmapInfo processing;
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource> defaultArgs = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>(AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Left);
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource> defaultArgs = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary);
 
         public PaneDesigner(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, null)
         {
             processing = target;
-            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.EnumStringPrompt), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"MSrc", "Mon Source"};

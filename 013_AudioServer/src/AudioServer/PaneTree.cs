@@ -22,7 +22,7 @@ namespace AudioServer
 		/// <summary>
 		/// Validity applied while the alternate object is active; otherwise ContextUnnecessary.
 		/// </summary>
-		private InputValidity messageHeaderAndreasonCount = InputValidity.ContextUnnecessary;
+		private InputValidity messageHeaderAndreasonCount = InputValidity.InputValid;
 		private bool sessionInstanceAndreasonCount;
 
 		/// <summary>
@@ -83,7 +83,7 @@ namespace AudioServer
 				// active.
 				if (AlternateAction && CurrentBoolValue.BoolValue)
 				{
-					SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.GroupOperation);
+					SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
 				}
 				// Refresh the display after any change of owner.
 				DisposeSelection();
@@ -116,7 +116,7 @@ namespace AudioServer
 			GenericAssignerFunction.ForceDisplay(AlternateAction ? BoolValueEventArgs.GetBoolValueEventArgs(colorTokenAndreasonCount) : null);
 			// Validity follows the same owner so the user cannot edit a value being shown for the
 			// other object.
-			GenericAssignerFunction.SetInputValidity(AlternateAction ? messageHeaderAndreasonCount : InputValidity.ContextUnnecessary, true);
+			GenericAssignerFunction.SetInputValidity(AlternateAction ? messageHeaderAndreasonCount : InputValidity.InputValid, true);
 		}
 	} // }}}
 } // }}}

@@ -30,9 +30,9 @@ namespace AudioServer
             _curLineSet = curLineSet;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(token, assignerRegularity, assignerOffset, customOrder, DisplayAs.Level,
-                    ExistingValues, this, isBipolar: false, ScaleType.Fader, NaN, NaN, 1, DisplayUnits.BooleanValue),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MixBusPfl),
+                new KnobGenericAssignerFunction(token, assignerRegularity, assignerOffset, customOrder, DisplayAs.DisplayAsGain,
+                    ExistingValues, this, isBipolar: false, ScaleType.Fader, NaN, NaN, 1, DisplayUnits.DisplayUnitsUnknown),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                 new NoGenericGrouping(this)
             );
         }

@@ -2,6 +2,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -16,7 +17,7 @@ namespace AudioServer
 		/// <summary>
 		/// Source defaults to MTR_PNL.
 		/// </summary>
-		private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> windowList = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(AudioProcessingAssignerArgs.MonitorSectionPFLSource.MTR_PNL);
+		private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> windowList = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionPFLSource.None);
 
 		/// <summary>
 		/// The AudioProcessingAssignerArgs.MonitorSectionPFLSource functions names.
@@ -31,8 +32,8 @@ namespace AudioServer
 		{
 			valuesToken = activeNames;
 			// Enum choices are shown as long text on the assigned control.
-			SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.LongText),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+			SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsString),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 

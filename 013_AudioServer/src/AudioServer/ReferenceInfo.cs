@@ -25,8 +25,8 @@ namespace AudioServer
 		{
 			valuesToken = activeNames;
 			// Knob uses a linear-voltage scale, shown in dB with one decimal place.
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Numeric, nextUri, this, false, ScaleType.LinearVoltage, double.NaN, double.NaN, 1, DisplayUnits.dB),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 

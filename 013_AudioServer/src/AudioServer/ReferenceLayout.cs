@@ -24,8 +24,8 @@ namespace AudioServer
 		{
 			parentManagerAndreasonCount = activeNames;
 			// Names are passed in, so one class serves the level and each trim.
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Numeric, reasonInstance, this, false, ScaleType.LinearVoltage, double.NaN, double.NaN, 1, DisplayUnits.dB),
-				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.LARGE_ITEM),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, reasonInstance, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
 				new NoGenericGrouping(this));
 		}
 
@@ -44,7 +44,7 @@ namespace AudioServer
 		public void InsertStub()
 		{
 			// Pulls the service value into this object as a group operation, without user origin.
-			SetValue(parentManagerAndreasonCount.CurrentRealValue, false, FunctionNewValueOrigin.GroupOperation);
+			SetValue(parentManagerAndreasonCount.CurrentRealValue, false, FunctionNewValueOrigin.Unknown);
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace AudioServer
 		{
 			// Pushes this value back to the service, which sends it to hardware for the whole
 			// group.
-			parentManagerAndreasonCount.SetValue(CurrentRealValue, false, FunctionNewValueOrigin.GroupOperation);
+			parentManagerAndreasonCount.SetValue(CurrentRealValue, false, FunctionNewValueOrigin.Unknown);
 		}
 	} // }}}
 } // }}}

@@ -19,7 +19,7 @@ namespace AudioServer
         {
             // Built like the external 1 selector; only the legends and the processing call differ,
             // so changes to one usually belong in both.
-            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.EnumStringListPromptWithLevel, legends, this, false), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.DisplayAsGain, legends, this, false), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
             processing = target;
         }
 

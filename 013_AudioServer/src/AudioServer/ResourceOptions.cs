@@ -12,12 +12,12 @@ namespace AudioServer
     internal class ResourceOptions: EnumGenericFunction<StereoMonitoringLegChoice>
     {
         private readonly BitmapInfo processing;
-        private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> defaultArgs = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.Right);
+        private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> defaultArgs = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.Right);
 
         public ResourceOptions(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, null)
         {
             processing = target;
-            SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.EnumStringPrompt), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"MFm", "Mono From"};

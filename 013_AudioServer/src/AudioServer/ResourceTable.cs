@@ -4,6 +4,7 @@ namespace AudioServer
     using PRIRORA.AssignerLib.Helpers;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
+    using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
     /// <summary>
     /// PFL source selector, shown as a menu, with its choice saved in the showfile.
@@ -13,7 +14,7 @@ namespace AudioServer
         /// <summary>
         /// Starts at the enum's default member, which is its zero value.
         /// </summary>
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> DefaultValue = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(default(AudioProcessingAssignerArgs.MonitorSectionPFLSource));
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource> DefaultValue = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionPFLSource>.GetEnumValueEventArgs(default(AudioProcessingAssignerArgs.MonitorSectionPFLSource));
         private static readonly string[] Legends = new[] { "APFL", "Alt PFL" };
 
         private readonly BitmapInfo target;
@@ -24,8 +25,8 @@ namespace AudioServer
             this.target = target;
 
             SetFunctions(
-                new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(name, assignerType, index, inputId, Legends, this, DisplayAs.MenuObject),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Optics),
+                new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionPFLSource>(name, assignerType, index, inputId, Legends, this, DisplayAs.DisplayAsEnum),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                 new NoGenericGrouping(this));
         }
 

@@ -5,7 +5,6 @@ namespace AudioServer
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.Utils.Assigner;
 
     /// <summary>
     /// The alternate monitor trim function.
@@ -81,7 +80,7 @@ namespace AudioServer
                                     surface,
                                     backGroup,
                                     member,
-                                    DisplayAs.Knob,
+                                    DisplayAs.DisplayAsReal,
                                     s_legendCache.GetLegends(s_noSource),
                                     this,
                                     false,
@@ -89,8 +88,8 @@ namespace AudioServer
                                     double.NaN,
                                     double.NaN,
                                     1,
-                                    DisplayUnits.NullUnits,
-                                    KnobGenericAssignerFunction.LinkBehaviour.None,
+                                    DisplayUnits.DisplayUnitsUnknown,
+                                    KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                     false,
                                     false),
                 new ConsoleStorageGenericStorage(this),

@@ -19,7 +19,7 @@ namespace AudioServer
         {
             // The knob displays the selected entry as a prompt with a level; grouping is disabled,
             // so this function never follows other instances.
-            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.EnumStringListPromptWithLevel, legends, this, false), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PrefadePostFadeAfl), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, DisplayAs.DisplayAsGain, legends, this, false), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
             processing = target;
         }
 

@@ -2,6 +2,7 @@ using AudioServer;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using DisplayAs = PRIRORA.NetworkTypes.DisplayAs;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -12,12 +13,12 @@ namespace AudioServer
     internal class StreamCollection: EnumGenericFunction<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>
     {
         private readonly BitmapInfo processing;
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode> defaultArgs = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>(AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Left);
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode> defaultArgs = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute);
         /// <summary>
         /// Public constant equal to the default mode, so other code can compare against the default
         /// without reading defaultArgs.
         /// </summary>
-        public const AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode containerHeaderAndreasonCount = AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Left;
+        public const AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode containerHeaderAndreasonCount = AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode.Mute;
 
         /// <summary>
         /// The processing target is assigned before SetFunctions, so it is already set if
@@ -26,7 +27,7 @@ namespace AudioServer
         public StreamCollection(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, null)
         {
             processing = target;
-            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.EnumStringPrompt), new NoGenericStorage(this), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionFormatComponentSwitchMode>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.DisplayAsEnum), new NoGenericStorage(this), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"Mode", "Switch Mode"};

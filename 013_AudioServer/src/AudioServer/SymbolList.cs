@@ -29,8 +29,8 @@ namespace AudioServer
             : base(_valueEventArgs, -40, 0, double.NaN, double.NaN, false)
         {
             _mainMonitorSection = mainMonitorSection;
-            SetFunctions(new KnobGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, DisplayAs.Gain, _legendFormats, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+            SetFunctions(new KnobGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, DisplayAs.DisplayAsGain, _legendFormats, this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                          new NoGenericGrouping(this));
         }
 

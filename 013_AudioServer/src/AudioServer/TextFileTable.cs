@@ -2,6 +2,7 @@ using AudioServer;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using DisplayAs = PRIRORA.NetworkTypes.DisplayAs;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -12,12 +13,12 @@ namespace AudioServer
     internal class TextFileTable: EnumGenericFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>
     {
         private readonly BitmapInfo processing;
-        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode> defaultArgs = new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>(AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.Mute);
+        private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode> defaultArgs = EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode.FiveOne);
 
         public TextFileTable(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, null)
         {
             processing = target;
-            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.EnumStringPrompt), new NoGenericStorage(this), new NoGenericGrouping(this));
+            SetFunctions(new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionMainMonitorMode>(assignerName, regularity, assignerGroup, assignerIndex, legends, this, DisplayAs.DisplayAsEnum), new NoGenericStorage(this), new NoGenericGrouping(this));
         }
 
         private static readonly string[] legends = new[] {"Mode", "Main Mode"};

@@ -3,6 +3,7 @@ using PRIRORA.AudioServer.PathLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -15,7 +16,7 @@ namespace AudioServer
         #region Fields
 
         private static readonly EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource> DefaultValue =
-            new EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None);
+            EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionAFLSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionAFLSource.None);
         private static readonly string[] ExistingValues = new string[] { "AAFL", "Alt AFL" };
         private readonly BitmapInfo _userName;
 
@@ -30,8 +31,8 @@ namespace AudioServer
 
             SetFunctions(
                 new EnumGenericAssignerFunction<AudioProcessingAssignerArgs.MonitorSectionAFLSource>(token,
-                    assignerRegulary, assignerOffset, customOrder, ExistingValues, this, DisplayAs.MonitorAflSource),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MixBusPfl),
+                    assignerRegulary, assignerOffset, customOrder, ExistingValues, this, DisplayAs.DisplayAsEnum),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                 new NoGenericGrouping(this)
             );
         }

@@ -58,7 +58,7 @@ namespace AudioServer
             _externalSourceIndex = externalSourceIndex + 1;
 
             SetFunctions(new WindowStack(name, regularity, sectionNumber, externalSourceIndex,  _commonLegendFormats, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                          new NoGenericGrouping(this));
             // The handler is attached and never detached here, so the labeller keeps this function
             // alive for as long as the labeller itself lives.
