@@ -96,9 +96,9 @@ namespace AudioServer
         {
             get
             {
-                yield return TransmissionMode.IpVivo;
-                yield return TransmissionMode.IpProd;
-                yield return TransmissionMode.Dante;
+                yield return TransmissionMode.Off;
+                yield return TransmissionMode.Rehearsal;
+                yield return TransmissionMode.OnAir;
             }
         }
 
