@@ -12,6 +12,16 @@ namespace AudioServer
     {
         private readonly ReferenceLayout layout;
 
+        /// <summary>
+        /// Written from BitmapInfo's calls (issue 82): a momentary recall switch for one preset level.
+        /// </summary>
+        public DialogResolver(string name, AssignerRegularity regularity, int regular, int index, ReferenceLayout layout, string[] legends)
+            : base(name, regularity, regular, index)
+        {
+            this.layout = layout;
+            AddLegends(legends);
+        }
+
         protected override void TriggerInput()
         {
             this.layout.UncheckProcess();

@@ -29,7 +29,7 @@ namespace AudioServer
             // The legend number is one-based: component 0 shows as "1" and "Sum 1".
             int legend = componentId + 1;
             SetFunctions(new SwitchGenericAssignerFunction(fullName, regularity, functionAssignerId, componentId, _lineFormattedLegendCaches.GetLegends(legend), this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.TEXT_GENFUNC_FUNCTION_EXT_SUM_LVL_CANCEL),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                          new NoGenericGrouping(this));
         }
 

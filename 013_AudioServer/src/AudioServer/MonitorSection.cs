@@ -210,7 +210,7 @@ namespace AudioServer
             var monitorSectionMainSource = new DomainScope(functions) { Index = id++ };
             var monitorSectionMainDest = new TeltanexInfo(functions) { Index = id++ };
 
-            activeMonitoringSources[1] = new MemoryManager(1, functions) { Index = id++ };
+            activeMonitoringSources[1] = new ServerFactory(1, functions) { Index = id++ };
             activeMonitoringDests[1] = new DriveTable(1, functions) { Index = id++ };
 
             var monitorSectionMainAltSource = new ConnectionSerializer(functions) { Index = id++ };
@@ -218,7 +218,7 @@ namespace AudioServer
             for (int mainSectionNum = 1; mainSectionNum <= reasonCount; mainSectionNum++)
                 monitorSectionAltDests[mainSectionNum] = new DiskCollection(mainSectionNum, functions) { Index = id++ };
             
-            activeMonitoringSources[2] = new MemoryManager(2, functions) { Index = id++ };
+            activeMonitoringSources[2] = new ServerFactory(2, functions) { Index = id++ };
             activeMonitoringDests[2] = new DriveTable(2, functions) { Index = id };
             
             // Sequence order differs from Index order: the alt dests were numbered before the
@@ -277,9 +277,9 @@ namespace AudioServer
 
             // One range covers all three sub-host types, keyed by this section's Regular number.
             var rensavia3 =
-                new AudioSlotIORange((AssignerRegularity.Control10Sof1 |
-                                      AssignerRegularity.Control20Net1 |
-                                      AssignerRegularity.Control20Net2).ToSubHostId(), Regular);
+                new AudioSlotIORange((AssignerRegularity.PerMonitorSection |
+                                      AssignerRegularity.PerMonitorSection |
+                                      AssignerRegularity.PerMonitorSection).ToSubHostId(), Regular);
 
             rensavia3.SlotName = InsertControl;
             rensavia3.Dests = dests;

@@ -190,7 +190,7 @@ namespace AudioServer {
                 // Selected inputs stay valid so they can always be turned off again.
                 bool enabled = parameter.CurrentBoolValue.BoolValue || (this.NumberInputsAssigned < SummedInputs);
                 parameter.GenericAssignerFunction.SetInputValidity(
-                    enabled ? InputValidity.Valid : InputValidity.InvalidGreyout, true);
+                    enabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             }
         }
     }

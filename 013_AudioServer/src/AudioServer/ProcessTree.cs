@@ -31,7 +31,7 @@ namespace AudioServer
 
             SetFunctions(
                 new KnobGenericAssignerFunction(token, assignerRegularity, assignerOffset, customOrder, DisplayAs.DisplayAsGain,
-                    ExistingValues, this, isBipolar: false, ScaleType.Fader, NaN, NaN, 1, DisplayUnits.DisplayUnitsUnknown),
+                    ExistingValues, this, inverted: false, ScaleType.Linear, NaN, NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring),
                 new NoGenericGrouping(this)
             );

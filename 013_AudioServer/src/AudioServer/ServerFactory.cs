@@ -8,13 +8,13 @@ namespace AudioServer
     /// Source for main output 1 or 2. It re-raises slot changes from the matching BitmapQueue
     /// event.
     /// </summary>
-    internal class ServerFactory : ContextConverter
+    internal class ServerFactory : QueueSerializer
     {
-        private readonly BitmapQueue managerCache;
+        private readonly BitmapInfo managerCache;
         private readonly int childCaption;
         private readonly string optionsInstance;
 
-        public ServerFactory(int lockCache, BitmapQueue lastLog) : base(MonitorSectionFormatCategory.Main)
+        public ServerFactory(int lockCache, BitmapInfo lastLog) : base(MonitorSectionFormatCategory.Main)
         {
             optionsInstance = "Main " + lockCache;
             childCaption = lockCache;
@@ -24,10 +24,10 @@ namespace AudioServer
             switch (lockCache)
             {
                 case 1:
-                    lastLog.versionHandleAndlastLog +=  ListTextFile;
+                    lastLog.valuesListAndreasonCount +=  ListTextFile;
                     break;
                 case 2:
-                    lastLog.firstDataAndlastLog += ListTextFile;
+                    lastLog.firstColorAndreasonCount += ListTextFile;
                     break;
                 default:
                     PriroraAssert.Assert(false, "MonitorSectionMainOutputSource given invalid main section number " + lockCache);
@@ -37,14 +37,14 @@ namespace AudioServer
 
         public override bool GetDspOutputSlot(out int outputSlot, int leg)
         {
-            return managerCache.FreeDatabase(childCaption, out outputSlot, leg);
+            return managerCache.DisposeDrive(childCaption, out outputSlot, leg);
         }
 
         public override string RouteName => optionsInstance;
 
         private void ListTextFile(object lockCache, DspSlotEventArgs lastLog)
         {
-            this.CheckRegistry(lastLog);
+            this.PrintPane(lastLog);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace AudioServer
         /// <summary>
         /// Each format takes a name token, e.g. with "-" the short legend is "Cut-".
         /// </summary>
-        private static readonly FormattedLegendCache legends = new FormattedLegendCache("Cut{0}", "Cut {0}", "Alt Mute {0}");
+        private static readonly FormattedLegendCache legends = new FormattedLegendCache(new[] { "Cut{0}", "Cut {0}", "Alt Mute {0}" });
         private static readonly string Dash = "-";
         private static readonly BoolValueEventArgs DefaultValue = BoolValueEventArgs.False;
 

@@ -5,6 +5,16 @@ namespace AudioServer
         readonly ReferenceLayout rootLineAndreasonCount;
 
         /// <summary>
+        /// Written from BitmapInfo's calls (issue 82): a momentary store switch for one preset level.
+        /// </summary>
+        public TreeNodeHelper(string name, PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, int index, ReferenceLayout preset, string[] legends)
+            : base(name, regularity, regular, index)
+        {
+            rootLineAndreasonCount = preset;
+            AddLegends(legends);
+        }
+
+        /// <summary>
         /// Each trigger firing inserts exactly one stub, with no deduplication.
         /// </summary>
         protected override void TriggerInput()

@@ -1,0 +1,33 @@
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// The PFL to main switch's assigner function (written from PaneTree's call, issue 82). While the
+    /// alternate object is doing PFL the switch shows that object's state, so a press or release is
+    /// handed to the switch for the alternate instead of changing this switch's own value.
+    /// </summary>
+    internal class FileResolver : SwitchGenericAssignerFunction
+    {
+        private readonly PaneTree owner;
+
+        public FileResolver(string name, AssignerRegularity regularity, int regular, int index, string[] legends, PaneTree owner)
+            : base(name, regularity, regular, index, legends, owner)
+        {
+            this.owner = owner;
+        }
+
+        public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
+        {
+            SwitchValueEventArgs switchValue = linkedRawInputVal as SwitchValueEventArgs;
+            if (owner.AlternateAction && switchValue != null)
+            {
+                owner.EnableTemplate(switchValue);
+                ignoreAction = true;
+                return currentDisplayValue;
+            }
+            return base.AssignerAction(currentDisplayValue, currentUngroupedValue, linkedRawInputVal, out ignoreAction);
+        }
+    }
+}
