@@ -46,7 +46,7 @@ namespace AudioServer
         {
             this.regularity = regularity;
             this.regular = regular;
-            functions = new BitmapInfo(regularity, regular, AutoSection.MonitorSection, this, textFileFactory, sortMenu,
+            functions = new BitmapInfo(regularity, regular, AutoSection.Monitor, this, textFileFactory, sortMenu,
                 LedColourType.AqmLedColour);
 
             // Enable state is applied before any routable is built, so functions start Disabled
@@ -62,7 +62,7 @@ namespace AudioServer
             RegisterAudioIO();
 
             var sections =
-                new PluginTree(regularity, regular, AutoSection.MonitorSection, this, 1);
+                new PluginTree(regularity, regular, AutoSection.Monitor, this, 1);
 
             if (sortMenu)
                 sections.SortMenu();
@@ -210,7 +210,7 @@ namespace AudioServer
             var monitorSectionMainSource = new DomainScope(functions) { Index = id++ };
             var monitorSectionMainDest = new TeltanexInfo(functions) { Index = id++ };
 
-            activeMonitoringSources[1] = new MemoryManager(1, functions) { Index = id++ };
+            activeMonitoringSources[1] = new ServerFactory(1, functions) { Index = id++ };
             activeMonitoringDests[1] = new DriveTable(1, functions) { Index = id++ };
 
             var monitorSectionMainAltSource = new ConnectionSerializer(functions) { Index = id++ };
@@ -218,7 +218,7 @@ namespace AudioServer
             for (int mainSectionNum = 1; mainSectionNum <= reasonCount; mainSectionNum++)
                 monitorSectionAltDests[mainSectionNum] = new DiskCollection(mainSectionNum, functions) { Index = id++ };
             
-            activeMonitoringSources[2] = new MemoryManager(2, functions) { Index = id++ };
+            activeMonitoringSources[2] = new ServerFactory(2, functions) { Index = id++ };
             activeMonitoringDests[2] = new DriveTable(2, functions) { Index = id };
             
             // Sequence order differs from Index order: the alt dests were numbered before the
@@ -277,9 +277,9 @@ namespace AudioServer
 
             // One range covers all three sub-host types, keyed by this section's Regular number.
             var rensavia3 =
-                new AudioSlotIORange((AssignerRegularity.Control10Sof1 |
-                                      AssignerRegularity.Control20Net1 |
-                                      AssignerRegularity.Control20Net2).ToSubHostId(), Regular);
+                new AudioSlotIORange((AssignerRegularity.PerMonitorSection |
+                                      AssignerRegularity.PerMonitorSection |
+                                      AssignerRegularity.PerMonitorSection).ToSubHostId(), Regular);
 
             rensavia3.SlotName = InsertControl;
             rensavia3.Dests = dests;
@@ -292,7 +292,7 @@ namespace AudioServer
         /// Disabled sections show functions as Disabled; enabled ones as Idle.
         /// </summary>
         private void UpdateFunctionEnableState() =>
-            functions.SetAssignerFunctionEnableState(CopyCondition ? FunctionEnableState.Idle : FunctionEnableState.Disabled);
+            functions.SetAssignerFunctionEnableState(CopyCondition ? FunctionEnableState.Enabled : FunctionEnableState.Disabled);
     }
 
     internal class DiskCollection : QueueSerializer
@@ -598,7 +598,7 @@ namespace AudioServer
             new FormatIdValueEventArgs(FormatId.NoFormatId);
 
         private static readonly FormatIdValueEventArgs defaultFormatArgs =
-            new FormatIdValueEventArgs(PathConverter.activeNames);
+            new FormatIdValueEventArgs(PathConverter.SurroundFormatId);
 
         private static readonly Dictionary<MonitorSectionFormatCategory, Format> fixedFormats =
             new Dictionary<MonitorSectionFormatCategory, Format>
@@ -628,13 +628,13 @@ namespace AudioServer
         {
             if (!MonitorSection.CopyCondition)
             {
-                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.AssignerNotRequired, true);
+                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 formatFunction.GenericAssignerFunction.ForceDisplay(noFormatArgs);
             }
             else
             {
                 formatFunction.GenericAssignerFunction.ForceDisplay(null);
-                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.Valid, true);
+                formatFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             }
 
             DeployCommand();

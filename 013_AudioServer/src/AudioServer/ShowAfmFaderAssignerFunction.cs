@@ -5,7 +5,6 @@ namespace AudioServer
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.Utils.Assigner;
 
     /// <summary>
     /// The alternate monitor trim function.
@@ -25,7 +24,7 @@ namespace AudioServer
 
         private static readonly RealValueEventArgs s_defaultValue = new RealValueEventArgs(0);
 
-        private readonly AltMonitorSection altMonitorSection;
+        private readonly BitmapInfo altMonitorSection;
 
         private readonly int member;
 
@@ -66,7 +65,7 @@ namespace AudioServer
             AssignerRegularity surface,
             int backGroup,
             int member,
-            AltMonitorSection altMonitorSection,
+            BitmapInfo altMonitorSection,
             int index)
             : base(s_defaultValue, minValue, maxValue, double.NaN, double.NaN, false)
         {
@@ -81,7 +80,7 @@ namespace AudioServer
                                     surface,
                                     backGroup,
                                     member,
-                                    DisplayAs.Knob,
+                                    DisplayAs.DisplayAsReal,
                                     s_legendCache.GetLegends(s_noSource),
                                     this,
                                     false,
@@ -89,8 +88,8 @@ namespace AudioServer
                                     double.NaN,
                                     double.NaN,
                                     1,
-                                    DisplayUnits.NullUnits,
-                                    KnobGenericAssignerFunction.LinkBehaviour.None,
+                                    DisplayUnits.DisplayUnitsUnknown,
+                                    KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                     false,
                                     false),
                 new ConsoleStorageGenericStorage(this),
@@ -107,7 +106,7 @@ namespace AudioServer
         /// <param name="sourceName">
         /// The source name, or null for no source.
         /// </param>
-        public void SetSourceLegend(string sourceName)
+        public void UnregisterPackage(string sourceName)
         {
             ((AssignerFunction)this.GenericAssignerFunction).ReplaceLegends(s_legendCache.GetLegends(sourceName ?? s_noSource), true);
         }
@@ -118,7 +117,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // The section reads this trim's value from its index and member.
-            this.altMonitorSection.UpdateAltTrim(this.index, this.member);
+            this.altMonitorSection.CloseComponent(this.index, this.member);
         }
         #endregion Methods
     }
