@@ -106,6 +106,14 @@ namespace PRIRORA.SolraLor
             get { return m_hostId; }
         }
 
+        /// <summary>
+        /// The number of the host id.
+        /// </summary>
+        public uint Host
+        {
+            get { return m_hostId.Value; }
+        }
+
         public ushort SubHost
         {
             get { return m_subHost; }

@@ -101,6 +101,14 @@ namespace PRIRORA.SolraLor
             get { return GetDomainFieldAsString(DomainField.IO); }
         }
 
+        /// <summary>
+        /// The component part of the name (empty when the name does not hold it).
+        /// </summary>
+        public string Component
+        {
+            get { return GetDomainFieldAsString(DomainField.Component); }
+        }
+
         private static string[] Split(string text)
         {
             return text.Length == 0 ? new string[0] : text.Split(Separator);

@@ -11,7 +11,7 @@ namespace PRIRORA.SolraLor.Domains
     /// A node of the network: the top of a tree of domains, addressed by its <see cref="HostID"/>.
     /// </summary>
     [DataContract(Name = "Host")]
-    public sealed class Host : Domain, Groups.IGroupable
+    public sealed class Host : Domain, Groups.IGroupable, IHasSubDomains
     {
         [DataMember(Name = "GroupingID")]
         private GroupingID m_groupingId = GroupingID.None;
@@ -92,6 +92,14 @@ namespace PRIRORA.SolraLor.Domains
             return address.HostID != Address.HostID
                 ? null
                 : SelfAndDescendants().FirstOrDefault(domain => domain.Address == address);
+        }
+
+        /// <summary>
+        /// How the domains under this one are arranged.
+        /// </summary>
+        public PRIRORA.NetworkTypes.IODevice.Arrangement ArrangementOfSubDomains
+        {
+            get { return Arrangement; }
         }
     }
 }

@@ -7,7 +7,7 @@ namespace PRIRORA.SolraLor.Domains
     /// An input or output of a slot: a source or a destination of routes, made of components.
     /// </summary>
     [DataContract(Name = "Io")]
-    public sealed class Io : Domain, ICarriesSignals, ISumsSignals
+    public sealed class Io : Domain, ICarriesSignals, ISumsSignals, IHasSubDomains
     {
         [DataMember(Name = "CarriedSignals")]
         private Signals m_carriedSignals;
@@ -55,6 +55,14 @@ namespace PRIRORA.SolraLor.Domains
         public uint SummingCount
         {
             get { return m_summingCount; }
+        }
+
+        /// <summary>
+        /// How the domains under this one are arranged.
+        /// </summary>
+        public PRIRORA.NetworkTypes.IODevice.Arrangement ArrangementOfSubDomains
+        {
+            get { return Arrangement; }
         }
     }
 }

@@ -7,7 +7,7 @@ namespace PRIRORA.SolraLor.Domains
     /// A device (a card, a unit, a logical device) within a sub-host, holding its I/Os.
     /// </summary>
     [DataContract(Name = "Slot")]
-    public sealed class Slot : Domain
+    public sealed class Slot : Domain, IHasSubDomains
     {
         public Slot(SubHost subHost, ushort index, string name, Arrangement arrangement = Arrangement.Unspecified)
             : base(subHost, new Address(subHost.Address.HostID, subHost.Address.SubHost, index), name)

@@ -7,7 +7,7 @@ namespace PRIRORA.SolraLor.Domains
     /// A part of a host that holds slots, numbered within the host.
     /// </summary>
     [DataContract(Name = "SubHost")]
-    public sealed class SubHost : Domain
+    public sealed class SubHost : Domain, IHasSubDomains
     {
         public SubHost(Host host, ushort index, string name)
             : base(host, new Address(host.Address.HostID, index), name)
@@ -20,6 +20,14 @@ namespace PRIRORA.SolraLor.Domains
         public Domain Get(Address address)
         {
             return SelfAndDescendants().FirstOrDefault(domain => domain.Address == address);
+        }
+
+        /// <summary>
+        /// How the domains under this one are arranged.
+        /// </summary>
+        public PRIRORA.NetworkTypes.IODevice.Arrangement ArrangementOfSubDomains
+        {
+            get { return Arrangement; }
         }
     }
 }

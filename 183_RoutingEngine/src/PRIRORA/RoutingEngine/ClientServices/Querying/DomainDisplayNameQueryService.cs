@@ -8,6 +8,7 @@ using PRIRORA.ConsoleIO;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Routing.Remote.Querying;
@@ -216,7 +217,7 @@ public sealed class DomainDisplayNameQueryService :
         // domain without sub-domains is reached first.
         while (domain is IHasSubDomains hasSubDomains)
         {
-            if (hasSubDomains.ArrangementOfSubDomains.Equals(IODevice.Arrangement.Row))
+            if (hasSubDomains.ArrangementOfSubDomains.Equals(PRIRORA.NetworkTypes.IODevice.Arrangement.Contiguous))
             {
                 enumerable = hasSubDomains.SubDomains;
                 break;
