@@ -9,7 +9,9 @@ using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.ViewModels.MVW_ViewModel;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.Routing.ViewModels
 {
@@ -97,7 +99,7 @@ namespace PRIRORA.Routing.ViewModels
 
 		internal override void CheckBitmapAndAddCommand()
 		{
-			SetResultsGroupingMode(GroupingMode.None);
+			SetResultsGroupingMode(GroupingMode.Physical);
 		}
 
 		public void Run(RoutingQueryResultViewModel queryArgument, RoutingAssignerArgs.IoStyle subjectIoStyle)
@@ -110,7 +112,7 @@ namespace PRIRORA.Routing.ViewModels
 			RoutingQueryResult argument = queryArgument.MostNestedWrappedQueryResult;
 			if (argument == null) return;
 
-			AddressedSubject subject = new AddressedSubject(argument.Address);
+			AddressedSubject subject = new AddressedSubject(argument.AddressString);
 			Run(new SubjectCollection(subject, subjectIoStyle, 0));
 		}
 
@@ -268,7 +270,7 @@ namespace PRIRORA.Routing.ViewModels
 
 			// Display names come from the deepest nested children; a null from the lookup becomes
 			// an empty sequence.
-			return GetDisplayNames(root.Nested.GetMostNestedChildren(r => r.Nested).Select(r => r.Address)) ?? new string[0];
+			return GetDisplayNames(root.Nested.GetMostNestedChildren(r => r.Nested).Select(r => r.GetAddress())) ?? new string[0];
 		}
 
 		private void NotifyResultsChanged()
@@ -310,8 +312,8 @@ namespace PRIRORA.Routing.ViewModels
 		private Dictionary<Subject, ObservableCollection<String>> m_resultsStrings = s_emptyStringsCollection;
 
 		private static readonly ReadOnlyObservableCollection<ObservableCollection<RoutingQueryResultViewModel>> s_emptyDomainsCollection = Enumerable.Empty<ObservableCollection<RoutingQueryResultViewModel>>().BuildReadOnlyObservableCollection();
-		private static readonly Dictionary<Subject, ObservableCollection<RoutingQueryResultViewModel>> s_emptySubjectToQueryResultCollectionMap = new Dictionary<Subject, ObservableCollection<RoutingQueryResultViewModel>> { { Subject.None, new ObservableCollection<RoutingQueryResultViewModel>() } };
-		private static readonly Dictionary<Subject, ObservableCollection<String>> s_emptyStringsCollection = new Dictionary<Subject, ObservableCollection<string>> { { Subject.None, new ObservableCollection<String>() } };
+		private static readonly Dictionary<Subject, ObservableCollection<RoutingQueryResultViewModel>> s_emptySubjectToQueryResultCollectionMap = new Dictionary<Subject, ObservableCollection<RoutingQueryResultViewModel>> { { RoutingSubject.None, new ObservableCollection<RoutingQueryResultViewModel>() } };
+		private static readonly Dictionary<Subject, ObservableCollection<String>> s_emptyStringsCollection = new Dictionary<Subject, ObservableCollection<string>> { { RoutingSubject.None, new ObservableCollection<String>() } };
 
 		protected TraceSource Trace
 		{
