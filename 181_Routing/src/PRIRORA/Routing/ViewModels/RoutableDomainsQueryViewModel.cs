@@ -72,6 +72,14 @@ namespace PRIRORA.Routing.ViewModels
 		}
 
 		/// <summary>
+		/// Sets the grouping mode of the next session's results; false when the service is not available.
+		/// </summary>
+		public bool SetResultsGroupingMode(GroupingMode groupingMode)
+		{
+			return AccessService(service => service.SetResultsGroupingMode(groupingMode));
+		}
+
+		/// <summary>
 		/// Ends the session.
 		/// </summary>
 		public void Stop()

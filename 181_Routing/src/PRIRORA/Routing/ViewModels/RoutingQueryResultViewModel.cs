@@ -67,6 +67,14 @@ namespace PRIRORA.Routing.ViewModels
 		/// <summary>
 		/// True when one of the wrapped results has the address of the given result.
 		/// </summary>
+		/// <summary>
+		/// The chain of results the node stands for, from the first to the most nested.
+		/// </summary>
+		internal IEnumerable<RoutingQueryResult> WrappedQueryResults
+		{
+			get { return queryResults; }
+		}
+
 		internal bool Wraps(RoutingQueryResult queryResult)
 		{
 			return queryResults.Any(wrapped => wrapped.AddressString == queryResult.AddressString);

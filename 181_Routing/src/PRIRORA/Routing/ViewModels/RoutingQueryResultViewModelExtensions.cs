@@ -53,6 +53,57 @@ namespace PRIRORA.Routing.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// The most nested result each view model wraps.
+		/// </summary>
+		public static IEnumerable<RoutingQueryResult> GetMostNestedQueryResults(this IEnumerable<RoutingQueryResultViewModel> viewModels)
+		{
+			return viewModels.Select(viewModel => viewModel.MostNestedWrappedQueryResult);
+		}
+
+		/// <summary>
+		/// Every result of the view models' trees, depth first: the results each node wraps, then
+		/// those of its children.
+		/// </summary>
+		public static IEnumerable<RoutingQueryResult> AllWrappedQueryResults(this IEnumerable<RoutingQueryResultViewModel> viewModels)
+		{
+			return viewModels.SelectMany(viewModel => viewModel.WrappedQueryResults.Concat(viewModel.AllWrappedQueryResults()));
+		}
+
+		/// <summary>
+		/// The last result when the subjects can be routed with it, otherwise null.
+		/// </summary>
+		public static RoutingQueryResult GetLastIfRoutableToSubject(this IEnumerable<RoutingQueryResult> queryResults)
+		{
+			var last = queryResults.LastOrDefault();
+			return last != null && last.SubjectIsRoutable ? last : null;
+		}
+
+		/// <summary>
+		/// The first result when the subjects can be routed with it, otherwise null.
+		/// </summary>
+		public static RoutingQueryResult GetFirstIfRoutableToSubject(this IEnumerable<RoutingQueryResult> queryResults)
+		{
+			var first = queryResults.FirstOrDefault();
+			return first != null && first.SubjectIsRoutable ? first : null;
+		}
+
+		/// <summary>
+		/// The results from the start on that share its parent (its siblings after it), each once.
+		/// </summary>
+		public static IEnumerable<RoutingQueryResult> PickExhaustiveRangeStartingFrom(this IEnumerable<RoutingQueryResult> queryResults, RoutingQueryResult start)
+		{
+			var parent = ParentAddress(start);
+			return queryResults.SkipWhile(queryResult => !queryResult.Equals(start)).Where(queryResult => ParentAddress(queryResult) == parent).Distinct();
+		}
+
+		private static string ParentAddress(RoutingQueryResult queryResult)
+		{
+			var address = queryResult.AddressString ?? string.Empty;
+			var separator = address.LastIndexOf('.');
+			return separator < 0 ? string.Empty : address.Substring(0, separator);
+		}
+
 		private static bool Holds(RoutingQueryResultViewModel node, RoutingQueryResult queryResult)
 		{
 			return node.Wraps(queryResult) || node.Any(child => Holds(child, queryResult));

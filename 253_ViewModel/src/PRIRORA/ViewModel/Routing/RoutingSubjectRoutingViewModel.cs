@@ -18,7 +18,7 @@ namespace PRIRORA.ViewModel.Routing
         private string _routingPointLabel = string.Empty;
 
 
-        protected RoutingSubjectRoutingViewModel(QueryResultsViewModel queryResults, IServiceClientContextProvider contextProvider, GroupingMode subjectsGroupingMode = GroupingMode.DisplayByAdapterChannel, IProvidesRoutingPointLabel routingPointLabelProvider = null)
+        protected RoutingSubjectRoutingViewModel(QueryResultsViewModel queryResults, IServiceClientContextProvider contextProvider, GroupingMode subjectsGroupingMode = GroupingMode.Physical, IProvidesRoutingPointLabel routingPointLabelProvider = null)
             : base(queryResults, contextProvider, subjectsGroupingMode)
         {
             PriroraAssert.Assert(queryResults != null, nameof(queryResults) + " is null");

@@ -1,4 +1,7 @@
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Routing.ViewModels;
@@ -17,7 +20,7 @@ namespace PRIRORA.ViewModel.Routing
         private readonly RegularityDisplayNumberViewModel valuesAndactiveNames = new RegularityDisplayNumberViewModel();
 
         public SingleSubjectRoutingViewModel(PRIRORA.Routing.ViewModels.IServiceClientContextProvider contextProvider,
-                                            GroupingMode subjectsGroupingMode = GroupingMode.None,
+                                            GroupingMode subjectsGroupingMode = GroupingMode.Physical,
                                             IProvidesRoutingPointLabel routingPointLabelProvider = null
                                             )
             : base(new QueryResultsTreeViewModel(RoutingAssignerArgs.IoStyle.None), contextProvider, subjectsGroupingMode, routingPointLabelProvider)

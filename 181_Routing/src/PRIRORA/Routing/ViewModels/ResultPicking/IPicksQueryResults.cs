@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.Routing.ViewModels.ResultPicking
 {

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
+using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.Routing.ViewModels.ResultPicking
 {
@@ -34,7 +36,7 @@ namespace PRIRORA.Routing.ViewModels.ResultPicking
             
             // Only an IO address with nested routes is narrowed, to its first nested route; if
             // none qualifies, lastResult becomes null and is yielded as null.
-            if (options.SingleRouteOnly && lastResult.Address is var address && address.IsIO && lastResult.HasAnyNested)
+            if (options.SingleRouteOnly && lastResult.GetAddress() is var address && address.IsIO && lastResult.HasAnyNested)
             {
                 lastResult = (options.Routable) ? lastResult.Nested.GetFirstIfRoutableToSubject() : lastResult.Nested.FirstOrDefault();
             }
