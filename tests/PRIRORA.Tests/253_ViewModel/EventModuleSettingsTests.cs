@@ -109,9 +109,9 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Contains("Cue", changed);
             Assert.False(display.EventIgnoresSourceStatus);
 
-            // The GPI source's settings class is not built, so its name resolves to nothing.
+            // The MIDI source's settings class is in no file, so its name resolves to nothing.
             display.EventAssignerControl.Display(new EventSourceValueEventArgs(41, EventSourceType.AutomationOutput, true, false, true,
-                new GpiEventSourceSettingsValueEventArgs(7, 3, true, false, default(GpiInputAction), false, false, false)));
+                new MidiEventSourceSettingsValueEventArgs(7, 3, true, null, false, false)));
 
             Assert.Null(display.EventSource.Settings);
             Assert.False(display.EventIgnoresSourceStatus);
@@ -180,6 +180,49 @@ namespace PRIRORA.Tests.ViewModel
             display.EventAssignerControl.Display(new EventSourceValueEventArgs());
 
             Assert.Null(display.EventDestination);
+        }
+
+        [Fact]
+        public void AShownGpiSourcePointsTheRoutingPanelItIsHandedAtItsModuleAndSendsANewAction()
+        {
+            var display = new EventSourceDisplayViewModel(new Dictionary<int, EventSource>());
+            Build(display, "SelectedEventSourceDisplay");
+            display.EventAssignerControl.Display(new EventSourceValueEventArgs(43, EventSourceType.GpiInput, true, false, true,
+                new GpiEventSourceSettingsValueEventArgs(7, 3, true, false, GpiInputAction.Latching, true, false, false)));
+            var settings = Assert.IsType<GpiEventSourceSettings>(display.EventSource.Settings);
+            Assert.Equal(GpiInputAction.Latching, settings.Action);
+            Assert.True(settings.Inverted);
+
+            // A path number map viewer of this test's own (this build's options map no regularity), put back after.
+            var theViewer = typeof(PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer).GetField("s_theViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object oldViewer = theViewer.GetValue(null);
+            theViewer.SetValue(null, null);
+            try
+            {
+                new PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer();
+                var routing = new PRIRORA.ViewModel.Routing.SingleSubjectRoutingViewModel(new PRIRORA.Routing.ViewModels.ServiceClientContextProvider("EventModuleSettingsTests"));
+                routing.SubjectRoutingPoint = new PRIRORA.NetworkTypes.RoutingAssignerArgs.IoRoutingPoint { RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint.Default, IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination };
+
+                settings.Routing = routing;
+
+                var subject = Assert.IsType<PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingSubject>(Assert.Single(routing.Subjects));
+                Assert.Equal(AssignerRegularity.PerEvent, subject.Regularity);
+                Assert.Equal(7, subject.DisplayNumber);
+                Assert.True(routing.Enabled);
+            }
+            finally
+            {
+                theViewer.SetValue(null, oldViewer);
+            }
+
+            var committer = new Committer();
+            settings.SetModuleSettingsCommitter(committer);
+            settings.SendNewSettingsFromNewAction(GpiInputAction.Unknown);
+
+            var sent = Assert.IsType<GpiEventSourceSettingsValueEventArgs>(Assert.Single(committer.Committed));
+            Assert.Equal(GpiInputAction.Unknown, sent.Action);
+            Assert.True(sent.Inverted);
+            Assert.Equal(GpiInputAction.Latching, settings.Action);
         }
     }
 }

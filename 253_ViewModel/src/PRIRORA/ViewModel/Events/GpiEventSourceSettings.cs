@@ -1,5 +1,8 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Routing.ViewModels;
@@ -29,7 +32,7 @@ namespace PRIRORA.ViewModel.Events
             set
             {
                 routing = value;
-                routing?.SetRoutingProperties(AssignerRegularity.Subscription, EventRoutingId, ModuleRoutingId);
+                routing?.SetRoutingProperties(AssignerRegularity.PerEvent, EventRoutingId, ModuleRoutingId);
             }
         }
         
@@ -54,13 +57,13 @@ namespace PRIRORA.ViewModel.Events
             // destination at its default routing point.
             routedDomainsQueryViewModel?.Run(new SubjectCollection(new[]
             {
-                new RoutingSubject(AssignerRegularity.Subscription, EventRoutingId, ModuleRoutingId,
+                new RoutingSubject(AssignerRegularity.PerEvent, EventRoutingId, ModuleRoutingId,
                     new RoutingAssignerArgs.IoRoutingPoint()
                     {
                         IoStyle = RoutingAssignerArgs.IoStyle.Destination,
                         RoutingPoint = RoutingAssignerArgs.RoutingPoint.Default
                     })
-            }, RoutingAssignerArgs.IoStyle.Destination, SubjectStyle.Regular, 0, false));
+            }, RoutingAssignerArgs.IoStyle.Destination, SubjectStyle.Single, 0));
         }
 
         void IRoutableEventModuleSettings.StopQuery()
