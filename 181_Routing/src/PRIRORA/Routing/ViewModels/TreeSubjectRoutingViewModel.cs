@@ -16,7 +16,18 @@ namespace PRIRORA.Routing.ViewModels
 		protected TreeSubjectRoutingViewModel(QueryResultsViewModel queryResults, IServiceClientContextProvider contextProvider, GroupingMode subjectsGroupingMode)
 			: base(queryResults, contextProvider, new TreeRefresher())
 		{
+			defaultGroupingMode = subjectsGroupingMode;
 			ResultsGroupingMode = subjectsGroupingMode;
+		}
+
+		private readonly GroupingMode defaultGroupingMode;
+
+		/// <summary>
+		/// The results of the next query have the grouping mode the panel was made with.
+		/// </summary>
+		public void SetDefaultDomainGroupingMode()
+		{
+			ResultsGroupingMode = defaultGroupingMode;
 		}
 
 		private sealed class TreeRefresher : RoutableQueryRefresher

@@ -1,6 +1,7 @@
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.ViewModel.Routing;
 using System.Windows;
 
