@@ -3,6 +3,8 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
+using PRIRORA.NetworkTypes.InputActionLib;
+using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Events;
 using Xunit;
@@ -223,6 +225,54 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Equal(GpiInputAction.Unknown, sent.Action);
             Assert.True(sent.Inverted);
             Assert.Equal(GpiInputAction.Latching, settings.Action);
+        }
+
+        private sealed class ReportedCues : PRIRORA.ViewModel.CueAutomation.IReportsCueList
+        {
+            public List<CueValueEventArgs> CueList { get; } = new List<CueValueEventArgs>();
+
+            public event System.EventHandler CueListChanged;
+
+            public void Change() => CueListChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        [Fact]
+        public void AShownCueDestinationReadsItsCueFromTheReportedListAndCommitsWhenDisabled()
+        {
+            var cues = new ReportedCues();
+            var formerReporter = CueEventDestinationSettings.CueListReporter;
+            CueEventDestinationSettings.CueListReporter = cues;
+            try
+            {
+                var display = new EventDestinationDisplayViewModel(new Dictionary<int, EventDestination>());
+                Build(display, "SelectedEventDestinationDisplay");
+                display.EventAssignerControl.Display(new EventDestinationValueEventArgs(52, EventDestinationType.AutomationInput, true,
+                    new CueEventDestinationSettingsValueEventArgs(7, 4, true, false, 12, 1)));
+                var settings = Assert.IsType<CueEventDestinationSettings>(display.EventDestination.Settings);
+                Assert.Null(settings.Cue);
+
+                var changed = new List<string>();
+                settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                var cue = new CueValueEventArgs(false, "12", 12, 12, null, new InputActionEventArgs[0], new OutputActionEventArgs[0],
+                    "Scene 12", 0, null, default(CueGroupId), "", false);
+                cues.CueList.Add(cue);
+                cues.Change();
+                Assert.Same(cue, settings.Cue);
+                Assert.Contains("Cue", changed);
+                Assert.Null(settings.InputAction);
+
+                var committer = new Committer();
+                settings.SetModuleSettingsCommitter(committer);
+                display.SetEventDestinationDisabled(true);
+                var sent = Assert.IsType<CueEventDestinationSettingsValueEventArgs>(Assert.Single(committer.Committed));
+                Assert.False(sent.IsEnabled);
+                Assert.Equal(12, sent.CueUniqueId);
+                Assert.Equal(1, sent.InputActionIndex);
+            }
+            finally
+            {
+                CueEventDestinationSettings.CueListReporter = formerReporter;
+            }
         }
     }
 }
