@@ -80,12 +80,16 @@ namespace PRIRORA.Tests.RoutingViewModels
             // The display-name service reads the local host's sub-hosts once, when its type is first used.
             var hosts = Singleton<LocalHostProviderManager>.Instance;
             var formerProvider = hosts.LocalHostProvider;
-            if (formerProvider == null || formerProvider.LocalHost == null)
+            var replaced = formerProvider == null || formerProvider.LocalHost == null;
+            if (replaced)
             {
                 hosts.RegisterLocalHostProvider(new TestLocalHost { LocalHost = rack });
             }
             RuntimeHelpers.RunClassConstructor(typeof(DomainDisplayNameQueryService).TypeHandle);
-            hosts.RegisterLocalHostProvider(formerProvider);
+            if (replaced && formerProvider != null)
+            {
+                hosts.RegisterLocalHostProvider(formerProvider);
+            }
 
             Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
             var container = new CompositionContainer(new AssemblyCatalog(typeof(RoutesQueryService).Assembly));

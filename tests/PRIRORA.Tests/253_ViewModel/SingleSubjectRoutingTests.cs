@@ -96,13 +96,12 @@ namespace PRIRORA.Tests.ViewModel.Routing
             var theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             object oldViewer = theViewer.GetValue(null);
             theViewer.SetValue(null, null);
-            new PathNumMapViewer();
-
-            var routing = new SingleSubjectRoutingViewModel(new ServiceClientContextProvider("SingleSubjectRoutingTests"), GroupingMode.Physical);
-            var changes = new BlockingCollection<string>();
-            routing.QueryResults.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
             try
             {
+                new PathNumMapViewer();
+                var routing = new SingleSubjectRoutingViewModel(new ServiceClientContextProvider("SingleSubjectRoutingTests"), GroupingMode.Physical);
+                var changes = new BlockingCollection<string>();
+                routing.QueryResults.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
                 routing.Load();
                 routing.SubjectRoutingPoint = new IoRoutingPoint { RoutingPoint = RoutingPoint.Source, IoStyle = IoStyle.Source };
                 routing.SetRoutingProperties(AssignerRegularity.PerChan, 1, 0);
