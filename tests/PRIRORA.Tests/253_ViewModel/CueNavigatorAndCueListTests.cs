@@ -128,5 +128,42 @@ namespace PRIRORA.Tests.ViewModel
             cueList.ResetEditCell();
             Assert.False(cueList.CueList[0].IsEditing);
         }
+
+        [Fact]
+        public void TheCueListDisplayReportsTheCueListItIsShownToTheCueSourceSettings()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            var reporterBefore = PRIRORA.ViewModel.Events.CueEventSourceSettings.CueListReporter;
+            try
+            {
+                // A fresh assigner, so the controls made here do not clash with other tests' ones.
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var display = new CueListDisplayViewModel();
+                display.BuildAssignerControl(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = "CueList.253." }, "AutomationCueListDisplay");
+                var function = new NavigatorFunction("Cue Navigator List (test)");
+                Assigner.TheAssigner.AssignById(display.ControlId, function.Id);
+                PRIRORA.ViewModel.Events.CueEventSourceSettings.CueListReporter = display;
+                var settings = new PRIRORA.ViewModel.Events.CueEventSourceSettings();
+                settings.UpdateFromEventArgs(new PRIRORA.NetworkTypes.Events.CueEventSourceSettingsValueEventArgs(7, 3, true, false, 12, 0, false));
+                var changed = new List<string>();
+                settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+                function.Show(new CueListValueEventArgs(new List<CueValueEventArgs> { Cue(11, false, false), Cue(12, false, false) }));
+
+                Assert.Equal(new[] { 11, 12 }, display.CueList.Select(cue => cue.UniqueId));
+                Assert.Contains("Cue", changed);
+                Assert.Equal(12, settings.Cue.UniqueId);
+            }
+            finally
+            {
+                PRIRORA.ViewModel.Events.CueEventSourceSettings.CueListReporter = reporterBefore;
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
     }
 }
