@@ -3,6 +3,8 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
+using PRIRORA.NetworkTypes.InputActionLib;
+using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Events;
 using Xunit;
@@ -109,9 +111,9 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Contains("Cue", changed);
             Assert.False(display.EventIgnoresSourceStatus);
 
-            // The GPI source's settings class is not built, so its name resolves to nothing.
+            // The MIDI source's settings class is in no file, so its name resolves to nothing.
             display.EventAssignerControl.Display(new EventSourceValueEventArgs(41, EventSourceType.AutomationOutput, true, false, true,
-                new GpiEventSourceSettingsValueEventArgs(7, 3, true, false, default(GpiInputAction), false, false, false)));
+                new MidiEventSourceSettingsValueEventArgs(7, 3, true, null, false, false)));
 
             Assert.Null(display.EventSource.Settings);
             Assert.False(display.EventIgnoresSourceStatus);
@@ -180,6 +182,97 @@ namespace PRIRORA.Tests.ViewModel
             display.EventAssignerControl.Display(new EventSourceValueEventArgs());
 
             Assert.Null(display.EventDestination);
+        }
+
+        [Fact]
+        public void AShownGpiSourcePointsTheRoutingPanelItIsHandedAtItsModuleAndSendsANewAction()
+        {
+            var display = new EventSourceDisplayViewModel(new Dictionary<int, EventSource>());
+            Build(display, "SelectedEventSourceDisplay");
+            display.EventAssignerControl.Display(new EventSourceValueEventArgs(43, EventSourceType.GpiInput, true, false, true,
+                new GpiEventSourceSettingsValueEventArgs(7, 3, true, false, GpiInputAction.Latching, true, false, false)));
+            var settings = Assert.IsType<GpiEventSourceSettings>(display.EventSource.Settings);
+            Assert.Equal(GpiInputAction.Latching, settings.Action);
+            Assert.True(settings.Inverted);
+
+            // A path number map viewer of this test's own (this build's options map no regularity), put back after.
+            var theViewer = typeof(PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer).GetField("s_theViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object oldViewer = theViewer.GetValue(null);
+            theViewer.SetValue(null, null);
+            try
+            {
+                new PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer();
+                var routing = new PRIRORA.ViewModel.Routing.SingleSubjectRoutingViewModel(new PRIRORA.Routing.ViewModels.ServiceClientContextProvider("EventModuleSettingsTests"));
+                routing.SubjectRoutingPoint = new PRIRORA.NetworkTypes.RoutingAssignerArgs.IoRoutingPoint { RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint.Default, IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination };
+
+                settings.Routing = routing;
+
+                var subject = Assert.IsType<PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingSubject>(Assert.Single(routing.Subjects));
+                Assert.Equal(AssignerRegularity.PerEvent, subject.Regularity);
+                Assert.Equal(7, subject.DisplayNumber);
+                Assert.True(routing.Enabled);
+            }
+            finally
+            {
+                theViewer.SetValue(null, oldViewer);
+            }
+
+            var committer = new Committer();
+            settings.SetModuleSettingsCommitter(committer);
+            settings.SendNewSettingsFromNewAction(GpiInputAction.Unknown);
+
+            var sent = Assert.IsType<GpiEventSourceSettingsValueEventArgs>(Assert.Single(committer.Committed));
+            Assert.Equal(GpiInputAction.Unknown, sent.Action);
+            Assert.True(sent.Inverted);
+            Assert.Equal(GpiInputAction.Latching, settings.Action);
+        }
+
+        private sealed class ReportedCues : PRIRORA.ViewModel.CueAutomation.IReportsCueList
+        {
+            public List<CueValueEventArgs> CueList { get; } = new List<CueValueEventArgs>();
+
+            public event System.EventHandler CueListChanged;
+
+            public void Change() => CueListChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        [Fact]
+        public void AShownCueDestinationReadsItsCueFromTheReportedListAndCommitsWhenDisabled()
+        {
+            var cues = new ReportedCues();
+            var formerReporter = CueEventDestinationSettings.CueListReporter;
+            CueEventDestinationSettings.CueListReporter = cues;
+            try
+            {
+                var display = new EventDestinationDisplayViewModel(new Dictionary<int, EventDestination>());
+                Build(display, "SelectedEventDestinationDisplay");
+                display.EventAssignerControl.Display(new EventDestinationValueEventArgs(52, EventDestinationType.AutomationInput, true,
+                    new CueEventDestinationSettingsValueEventArgs(7, 4, true, false, 12, 1)));
+                var settings = Assert.IsType<CueEventDestinationSettings>(display.EventDestination.Settings);
+                Assert.Null(settings.Cue);
+
+                var changed = new List<string>();
+                settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                var cue = new CueValueEventArgs(false, "12", 12, 12, null, new InputActionEventArgs[0], new OutputActionEventArgs[0],
+                    "Scene 12", 0, null, default(CueGroupId), "", false);
+                cues.CueList.Add(cue);
+                cues.Change();
+                Assert.Same(cue, settings.Cue);
+                Assert.Contains("Cue", changed);
+                Assert.Null(settings.InputAction);
+
+                var committer = new Committer();
+                settings.SetModuleSettingsCommitter(committer);
+                display.SetEventDestinationDisabled(true);
+                var sent = Assert.IsType<CueEventDestinationSettingsValueEventArgs>(Assert.Single(committer.Committed));
+                Assert.False(sent.IsEnabled);
+                Assert.Equal(12, sent.CueUniqueId);
+                Assert.Equal(1, sent.InputActionIndex);
+            }
+            finally
+            {
+                CueEventDestinationSettings.CueListReporter = formerReporter;
+            }
         }
     }
 }
