@@ -27,6 +27,12 @@ namespace PRIRORA.FrontPanel.Shared.SwitchFollowing
                                                      .Concat(Options.Options.HasTrackBusPaths ? new[] { AssignerRegularity.PerTrackBus } : new AssignerRegularity[0])
                                                      .Concat(Options.Options.HasMixMinusPaths ? new[] { AssignerRegularity.PerMixMinus } : new AssignerRegularity[0]).ToArray();
 
+        /// <summary>The switch types that follow each other (the setup page's rows and columns).</summary>
+        public static IReadOnlyList<FollowingSwitchType> FollowingSwitchTypes => followingSwitchTypes;
+
+        /// <summary>The path regularities whose following pairs have functions (the setup page's path types).</summary>
+        public static IReadOnlyList<AssignerRegularity> FollowRegularities => followRegularities;
+
         private readonly Dictionary<AssignerRegularity, Dictionary<FollowCombination, SwitchFollowCombinationFunction>> followFunctions = new Dictionary<AssignerRegularity, Dictionary<FollowCombination, SwitchFollowCombinationFunction>>();
         private readonly SwitchFollowingActiveFunction followingActiveFunction;
 
