@@ -131,7 +131,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
         public override void Load()
         {
             base.Load();
-            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.Verbose, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Verbose) })
+            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) })
             {
                 topScope.BuildAssignerControls(
                     new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>()

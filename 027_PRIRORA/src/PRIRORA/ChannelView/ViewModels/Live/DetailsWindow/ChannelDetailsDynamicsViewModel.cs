@@ -188,7 +188,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             {
                 // The section key is Dynamics, but the display name comes from ChannelDynamics;
                 // these are two separate enum members.
-                _presets.SetAvailableSection(PresetUISection.Dynamics, PresetUISection.ChannelDynamics.FullDisplayName());
+                _presets.SetAvailableSection(PresetUISection.Dynamics, PresetUISection.Dynamics.FullDisplayName());
             }
         }
 
@@ -201,7 +201,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // prefixes.
             using (var assignerScope = new AssignerScope
                 {
-                    Regularity = AssignerRegularity.Channel,
+                    Regularity = AssignerRegularity.PerChan,
                     Regular = 1,
                     Index = 0,
                 })
@@ -223,7 +223,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // "BayDynamicsSection." prefix, while the bypass buttons above do not.
             using (var bayDynamicsScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Channel,
+                Regularity = AssignerRegularity.PerChan,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "BayDynamicsSection."
