@@ -1,11 +1,9 @@
 using PRIRORA.DanteStageBoxGUI.ViewModels;
-using PRIRORA.GUIUtils.DynamicGridFilter;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Resources;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.Routing;
 using System;
@@ -228,7 +226,7 @@ namespace PRIRORA.ViewModel.Channel
         /// </summary>
         private void UpdateDisplay()
         {
-            if (RecordReturnActive.OutputValid == OutputValidity.Invalid)
+            if (RecordReturnActive.OutputValid == OutputValidity.OutputInvalid)
             {
                 RecordReturnSourceString = string.Empty;
                 return;

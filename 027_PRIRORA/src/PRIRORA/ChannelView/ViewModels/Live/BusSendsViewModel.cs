@@ -1,6 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Presets;
 using System;
 using System.Collections.Generic;
@@ -204,7 +205,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             {
                 m_presets.SetAvailableSection(PresetUISection.None, string.Empty);
                 PanShortcuts.SetFunctionBaseColours(ColourConstants
-                    .GetRegularityColour(AssignerRegularity.Aux));
+                    .GetRegularityColour(AssignerRegularity.PerAux));
             }
         }
 
@@ -216,7 +217,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             {
                 m_presets.SetAvailableSection(PresetUISection.None, string.Empty);
                 PanShortcuts.SetFunctionBaseColours(ColourConstants
-                    .GetRegularityColour(AssignerRegularity.Stem));
+                    .GetRegularityColour(AssignerRegularity.PerStem));
             }
         }
 
@@ -228,7 +229,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             {
                 m_presets.SetAvailableSection(PresetUISection.None, string.Empty);
                 PanShortcuts.SetFunctionBaseColours(ColourConstants
-                    .GetRegularityColour(AssignerRegularity.Master));
+                    .GetRegularityColour(AssignerRegularity.PerMaster));
             }
         }
 
@@ -240,15 +241,15 @@ namespace PRIRORA.ChannelView.ViewModels.Live
         /// </summary>
         private void AssignSelectedSourcePathAssignerControl()
         {
-            m_selectedSourcePathName = new EventAssignerControl("AuxDetailsSourcePathName", AssignerRegularity.Aux, 1);
+            m_selectedSourcePathName = new EventAssignerControl("AuxDetailsSourcePathName", AssignerRegularity.PerAux, 1, 0);
             m_selectedSourcePathName.PrepareChanged += ProcessSourcePrepareChangedEvent;
             m_selectedSourcePathName.DisplayChanged += ProcessSourceDisplayValueChangedEvent;
 
-            m_selectedDestPathName = new EventAssignerControl("AuxDetailsDestPathName", AssignerRegularity.Aux, 1);
+            m_selectedDestPathName = new EventAssignerControl("AuxDetailsDestPathName", AssignerRegularity.PerAux, 1, 0);
             m_selectedDestPathName.PrepareChanged += ProcessDestinationPrepareChangedEvent;
             m_selectedDestPathName.DisplayChanged += ProcessDestinationDisplayValueChangedEvent;
 
-            m_selectedFeedPoint = new AutoEventAssignerControl("AuxDetailsFeedPoint", AssignerRegularity.Aux, 1);
+            m_selectedFeedPoint = new AutoEventAssignerControl("AuxDetailsFeedPoint", AssignerRegularity.PerAux, 1);
             m_selectedFeedPoint.PrepareChanged += FeedPointPrepared;
             m_selectedFeedPoint.DisplayChanged += ValueSetInControl;
         }
@@ -299,7 +300,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
 
             // An invalid prepare clears the source name at once, so the summary never shows a path
             // that is no longer valid.
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 m_selectedSourcePathNominal = null;
                 UpdateSelection();
@@ -311,7 +312,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             // The display event carries no validity of its own, so it is judged by the last
             // prepare event; an invalid prepare has already cleared the source name and a late
             // display must not restore it.
-            if (m_lastSourcePrepare.OutputValid != OutputValidity.Valid)
+            if (m_lastSourcePrepare.OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -333,7 +334,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
 
             // An invalid destination clears its name and also refreshes the copy-pan legend,
             // because the legend names the destination.
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 UpdatePaths(null);
             }
@@ -343,7 +344,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
         {
             // Same rule as the source: a destination name only counts when the most recent prepare
             // for the destination control was valid.
-            if (m_lastDestPrepare.OutputValid != OutputValidity.Valid)
+            if (m_lastDestPrepare.OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -378,7 +379,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             m_lastFeedPrepare = e;
             // An invalid feed prepare clears the feed point so the summary falls back to source
             // and destination only.
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 m_effectiveFeedInfo = null;
                 UpdateSelection();
@@ -388,7 +389,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
         private void ValueSetInControl(object sender, ValueEventArgs e)
         {
             // Do nothing if the value we've been given isn't valid 
-            if (m_lastFeedPrepare.OutputValid != OutputValidity.Valid)
+            if (m_lastFeedPrepare.OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -407,7 +408,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
             // controls are built under the "BusSend." extension of that scope.
             using (var uiScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Aux,
+                Regularity = AssignerRegularity.PerAux,
                 Regular = 1,
                 Index = 0
             })

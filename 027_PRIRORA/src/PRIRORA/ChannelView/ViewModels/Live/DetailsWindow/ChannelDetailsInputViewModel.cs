@@ -96,7 +96,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
         {
             base.Load();
             // Verbose scope shared by every binding below and disposed once they are built.
-            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.Verbose, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Verbose) })
+            using (var topScope = new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) })
             {
 
                 // Each child loads under its own prefix, so the input and talkback details can
