@@ -271,7 +271,7 @@ namespace PRIRORA.Tests.RemotingFramework
         internal static ManagedService OpenedTcpService<TContract>()
         {
             return NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
-                .Single(service => service.ServiceTypeName == typeof(TContract).ToString() && service.ProvidesTcpIpEndpoint());
+                .Single(service => service.ServiceTypeName == typeof(TContract).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceOpen);
         }
 
         private static void CloseAll<TContract>()
