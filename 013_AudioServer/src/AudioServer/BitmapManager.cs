@@ -1,4 +1,5 @@
 using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor;

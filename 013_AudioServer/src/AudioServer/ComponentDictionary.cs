@@ -1,5 +1,4 @@
 using PRIRORA.AudioServer.CentreSectionLib;
-using PRIRORA.AudioServer.Common.SystemLib;
 using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

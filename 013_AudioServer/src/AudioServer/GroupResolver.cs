@@ -67,7 +67,7 @@ namespace AudioServer
 
         public GroupResolver(AssignerRegularity regularity, int regular, AutoSection autoSection,
             BookmarkToken sources, WindowManager slots,
-            LedColourType ledColour = LedColourType.LED_RED) : base(regularity, regular, autoSection,
+            LedColourType ledColour = LedColourType.Red) : base(regularity, regular, autoSection,
             ledColour, false, false)
         {
             studioMonitors = new StudioMonitorProcess[queryPositionAndreasonCount];

@@ -1,23 +1,16 @@
 using System.Linq;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.Severity;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.DanteLib;
-using PRIRORA.DanteLib.Enumerations;
 using PRIRORA.MidiUtilsLib;
-using PRIRORA.MidiUtilsLib.Vector;
-using PRIRORA.MidiUtilsLib.Vector.Interfaces;
 using PRIRORA.DisplayUtils;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.UtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.RoutingEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.GainCommand;
 
 
 namespace AudioServer

@@ -1,8 +1,6 @@
-using PRIRORA.AudioServer.PathLib.OutputDest;
 using PRIRORA.DspIO;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
-using PRIRORA.RoutingEngine.Legacy;
 using System;
 using System.Linq;
 

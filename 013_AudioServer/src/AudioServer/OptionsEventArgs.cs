@@ -8,9 +8,7 @@ namespace AudioServer
     using PRIRORA.AudioServer.Common.AudioUtils;
     using PRIRORA.AudioServer.Common.ProcessingBlockLib;
     using PRIRORA.AudioServer.PathLib;
-    using PRIRORA.AudioServer.PathLib.Path;
-    using PRIRORA.AudioServer.PathLib.Path.Editor;
-    using PRIRORA.AudioServer.PathLib.Path.Summing;
+    using static PRIRORA.AudioServer.PathLib.Path;
     using PRIRORA.AssignerLib;
     using PRIRORA.DisplayUtils;
     using PRIRORA.UtilsLib;

@@ -1,5 +1,4 @@
     using PRIRORA.AudioEngineLib;
-    using PRIRORA.AudioEngineLib.ApiLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

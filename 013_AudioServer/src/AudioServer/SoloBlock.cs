@@ -158,8 +158,8 @@ namespace AudioServer
     internal class StubDictionary : StoreStack
     {   
         public StubDictionary(AssignerRegularity regularity, int regular, BuilderInvoker path, 
-                            AutoSection autoSection, LedColourType ledColour = LedColourType.Mixergreen, bool useMeterSolo = false, 
-                            PathMainSoloFeedPoint aflFeedPoint = PathMainSoloFeedPoint.InsertSession)
+                            AutoSection autoSection, LedColourType ledColour = LedColourType.Green, bool useMeterSolo = false, 
+                            PathMainSoloFeedPoint aflFeedPoint = PathMainSoloFeedPoint.PostAll)
             : base(regularity, regular, path, autoSection, ledColour, useMeterSolo)
         {
             this.aflFeedPoint = aflFeedPoint;
@@ -355,7 +355,7 @@ namespace AudioServer
     internal abstract class StoreStack : ProcessingBlock, IPanningDest
     {
         protected StoreStack(AssignerRegularity regularity, int regular, BuilderInvoker path, 
-                            AutoSection autoSection, LedColourType ledColour = LedColourType.Mixergreen,
+                            AutoSection autoSection, LedColourType ledColour = LedColourType.Green,
                             bool useMeterSolo = false)
             : base(regularity, regular, autoSection, ledColour, false, false)
         {

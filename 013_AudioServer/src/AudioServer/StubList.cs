@@ -1,6 +1,4 @@
 using System;
-using PRIRORA.AudioServer.Common.FunctionLib;
-using PRIRORA.AudioServer.Common.SsqmLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;

@@ -1,6 +1,7 @@
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using System;
 using System.Collections.Generic;

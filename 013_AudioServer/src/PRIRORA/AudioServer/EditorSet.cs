@@ -1,5 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes;
+using AudioServer;
 
 namespace PRIRORA.AudioServer
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
+using AudioServer;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
+using AudioServer;
 
 namespace PRIRORA.AudioServer
 {

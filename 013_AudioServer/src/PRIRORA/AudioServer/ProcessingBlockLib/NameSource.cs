@@ -16,7 +16,6 @@ using PRIRORA.NetworkTypes;
 
 using PRIRORA.AudioServer.PathLib;
 
-using PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay;
 
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
