@@ -20,7 +20,7 @@ namespace AudioServer
                     reasonCount,
                     syncObjectLength,
                     activeKeywords,
-                    LedStatus.FlashFast,
+                    LedStatus.FastFlash,
                     LedStatus.Dim,
                     null,
                     LedColourType.Black)

@@ -16,7 +16,7 @@ namespace AudioServer
             // grouping.
             GenericGrouping grouping = AssignerRegularityHelper.IsSlaveRegularity(reasonCount) ? (GenericGrouping)new LinkToMasterSlaveGenericGrouping(this) : new NoGroupingMasterSlaveGenericGrouping(this);
             // When reasonInstance is true, the value is not stored in the showfile.
-            GenericStorage storage = reasonInstance ? (GenericStorage)new NoGenericStorage(this) : new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SourceAssigner);
+            GenericStorage storage = reasonInstance ? (GenericStorage)new NoGenericStorage(this) : new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo);
             SetFunctions(enumAssignerFunction, storage, grouping);
 
             if (reasonInstance)

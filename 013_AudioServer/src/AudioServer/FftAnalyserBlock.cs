@@ -89,13 +89,13 @@ namespace AudioServer
             SelectDrive("FFTAnalyserIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             // The input source is marked confirmed straight after it is selected, so it is not
             // left in a pending state.
-            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.Confirmed, true);
+            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
             AddResetFunction("FFTAnalyserReset");
             AddGroupAwareFunction();
 
             // add two graphs
             StoreAssignerFunction(m_graph = new RegistryTree(
-                "FFTAnalyserGraph", regularity, regular, 0, this, 0, DisplayAs.Graph));
+                "FFTAnalyserGraph", regularity, regular, 0, this, 0, DisplayAs.DisplayAsGraph));
             // The master graph is built after the ordinary graph. It is only wired to slave-group
             // changes when this block has a master regularity.
             StoreAssignerFunction(m_masterGraph = new FftAnalyserMasterGraphFunction(

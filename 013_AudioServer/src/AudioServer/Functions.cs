@@ -5,9 +5,6 @@ using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilityLibrary;
-using PRIRORA.UtilityLibrary.NativeInterop;
-using PRIRORA.UtilityLibrary.Serialisation;
 
 // ReSharper disable CheckNamespace
 namespace AudioServer // ReSharper restore CheckNamespace
@@ -194,7 +191,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			currentPath = activeNames;
 
 			// The legends get activeKeywords + 1, so band index 0 is labelled as band 1.
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Frequency, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this, currentPath.AutoSection ),
 							new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 		}

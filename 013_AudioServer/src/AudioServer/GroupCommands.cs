@@ -39,7 +39,7 @@ namespace AudioServer {
 		{
 				this.monitor = monitor;
 				// Storage uses the MonLevel item type, the same as the level control.
-				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.Integer, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MonLevel), new NoGenericGrouping(this));
+				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DisplayAsInt, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MonLevel), new NoGenericGrouping(this));
 		}
 
 		private static readonly RealValueEventArgs defaultSource = new RealValueEventArgs(defaultSourceNumber);

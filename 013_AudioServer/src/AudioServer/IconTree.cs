@@ -30,7 +30,7 @@ namespace AudioServer
             SetFunctions(new KnobGenericAssignerFunction(name, regularity,
                     regular, index, DisplayAs.REALVAL_DB, DefaultLegends, this,
                     false,
-                    ScaleType.LINEAR, double.NaN, double.NaN, 1.0, DisplayUnits.NORMAL,
+                    ScaleType.LINEAR, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
                     KnobGenericAssignerFunction.LinkBehaviour.ADJUST),
                 new OffsetRealSnapshotStorageGenericStorage(this, this.crosspoint.ParentBlock.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)

@@ -18,7 +18,7 @@ namespace AudioServer
             base(BoolValueEventArgs.False, false)
         {
             SetFunctions(new SwitchGenericAssignerFunction("MuteGroupingMasterSwitch",
-                AssignerRegularity.MasterSectionXlrMainAndPfl, 0, regular, StandardLegends.MuteLegends, this),
+                AssignerRegularity.PerConsole, 0, regular, StandardLegends.MuteLegends, this),
                 new SnapshotStorageGenericStorage(this, parent.AutoSection),
                 new BoolRelativeMasterSlaveGenericGrouping(this));
 

@@ -99,12 +99,12 @@ namespace AudioServer
 			{
 				// Any input state other than Valid, including its other named states, counts as
 				// invalid.
-				this.inputValid = inputValidity == InputValidity.Valid;
+				this.inputValid = inputValidity == InputValidity.InputValid;
 			}
 
 			if (outputValidity.HasValue)
 			{
-				this.outputValid = outputValidity == OutputValidity.Valid;
+				this.outputValid = outputValidity == OutputValidity.OutputValid;
 			}
 
 			this.UpdateValidity();
@@ -164,8 +164,8 @@ namespace AudioServer
 			// Invalid output is shown as Unassigned, not as an invalid state.
 			var validOut = this.outputValid;
 
-			((AssignerFunction)this.GenericAssignerFunction).SetInputValidity(validIn ? InputValidity.Valid : InputValidity.Invalid, true);
-			((AssignerFunction)this.GenericAssignerFunction).SetOutputValidity(validOut ? OutputValidity.Valid : OutputValidity.Unassigned, true);
+			((AssignerFunction)this.GenericAssignerFunction).SetInputValidity(validIn ? InputValidity.InputValid : InputValidity.InputInvalid, true);
+			((AssignerFunction)this.GenericAssignerFunction).SetOutputValidity(validOut ? OutputValidity.OutputValid : OutputValidity.Unassigned, true);
 		}
 		#endregion
 	}

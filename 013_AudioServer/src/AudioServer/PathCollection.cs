@@ -41,13 +41,13 @@ namespace AudioServer
         public PathCollection(AssignerRegularity regularity, int regular, AutoSection autoSection,
             BusFeedPoint? defaultFeedPoint = null, BusFeedPoint[] feedPoints = null,
             bool panFollow = false, bool muteFollow = false, bool muteOnFaderOff = false, bool muteOnFaderOn = false, bool perBusControl = false, bool pflCancel = false)
-            : base(regularity, regular, autoSection, LedColourType.Off)
+            : base(regularity, regular, autoSection, LedColourType.NotSet)
         {
             if(panFollow)
             {
                 StoreFunction(PanFollowFunction = new BoolBusSettingFunction("PanFollow",
                     regularity, regular, 0, panFollowLegends, this, panFollowDefault,
-                    GenericFunctionStorageClass.LockableIntercancelSet));
+                    GenericFunctionStorageClass.ShowfileStorage));
 
                 // The copy-pan trigger is only offered on non-slave regularities.
                 if(!regularity.IsSlaveRegularity())
@@ -61,7 +61,7 @@ namespace AudioServer
             {
                 StoreFunction(MuteOnPathCutFunction = new BoolBusSettingFunction("MuteFollow",
                     regularity, regular, 0, muteFollowLegends, this, muteFollowDefault,
-                    GenericFunctionStorageClass.LockableIntercancelSet));
+                    GenericFunctionStorageClass.ShowfileStorage));
             }
 
             // With both fader mute modes present they share an intercancel set, so at most one can
@@ -72,14 +72,14 @@ namespace AudioServer
             {
                 StoreFunction(PreFadeMuteOnFaderOffFunction = new BoolBusSettingFunction("MuteOnFaderOff", regularity,
                     regular, 0, muteOnFaderOffLegends, this, muteOnFaderOffDefault,
-                    GenericFunctionStorageClass.LockableIntercancelSet, muteIntercancel));
+                    GenericFunctionStorageClass.ShowfileStorage, muteIntercancel));
             }
 
             if(muteOnFaderOn)
             {
                 StoreFunction(PreFadeMuteOnFaderOnFunction = new BoolBusSettingFunction("MuteOnFaderOn", regularity,
                     regular, 0, muteOnFaderOnLegends, this, muteOnFaderOnDefault,
-                    GenericFunctionStorageClass.LockableIntercancelSet, muteIntercancel));
+                    GenericFunctionStorageClass.ShowfileStorage, muteIntercancel));
             }
 
             if(perBusControl)
@@ -87,8 +87,8 @@ namespace AudioServer
                 // The Path regularity shows the Send Stem legend. The setting is volatile, so it
                 // is not kept in snapshots.
                 StoreFunction(perBusControlEnableFunction = new BoolBusSettingFunction("PerBusControlEnabled", regularity, regular, 0,
-                    regularity == AssignerRegularity.Path ? sendStemLegends : perBusControlLegends, this, perBusControlDefault,
-                    GenericFunctionStorageClass.SimpleVolatile));
+                    regularity == AssignerRegularity.PerChan ? sendStemLegends : perBusControlLegends, this, perBusControlDefault,
+                    GenericFunctionStorageClass.NoStorage));
             }
 
             // A "None" choice is offered only when both fader mute modes exist to be cleared.
@@ -112,7 +112,7 @@ namespace AudioServer
             {
                 StoreFunction(PflReenableOnFaderOffFunction = new BoolBusSettingFunction("PflReenableOnFaderOff",
                     regularity, regular, 0, pflReenableLegends, this, BoolValueEventArgs.False,
-                    GenericFunctionStorageClass.LockableIntercancelSet), colourType: LedColourType.Green);
+                    GenericFunctionStorageClass.ShowfileStorage), colourType: LedColourType.Green);
 
                 GroupContext cancelFunction;
 

@@ -32,15 +32,15 @@ namespace AudioServer
         /// </summary>
         public static void SearchVector()
         {
-            foreach (var regular in AllRegulars(AssignerRegularity.EffectsRackSlot))
+            foreach (var regular in AllRegulars(AssignerRegularity.PerRackSlot))
             {
-                var ev = new EventAssignerControl("SignalSwitcher.FxRackSlotName", AssignerRegularity.EffectsRackSlot, regular, 0);
+                var ev = new EventAssignerControl("SignalSwitcher.FxRackSlotName", AssignerRegularity.PerRackSlot, regular, 0);
                 ev.DisplayChanged += OnRackSlotNameDisplayChanged;
-                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("Name", AssignerRegularity.EffectsRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
+                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("Name", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
 
-                ev = new EventAssignerControl("SignalSwitcher.FxRackSlotContent", AssignerRegularity.EffectsRackSlot, regular, 0);
+                ev = new EventAssignerControl("SignalSwitcher.FxRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0);
                 ev.DisplayChanged += OnRackSlotContentDisplayChanged;
-                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("FXRackSlotContent", AssignerRegularity.EffectsRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
+                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("FXRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
             }
         }
 
@@ -50,7 +50,7 @@ namespace AudioServer
         /// </summary>
         static void OnRackSlotNameDisplayChanged(object sender, ValueEventArgs e)
         {
-            if (!(sender is EventAssignerControl ev) || ev.Regularity != AssignerRegularity.EffectsRackSlot)
+            if (!(sender is EventAssignerControl ev) || ev.Regularity != AssignerRegularity.PerRackSlot)
             {
                 return;
             }
@@ -87,7 +87,7 @@ namespace AudioServer
         /// </summary>
         static void OnRackSlotContentDisplayChanged(object sender, ValueEventArgs e)
         {
-            if (!(sender is EventAssignerControl ev) || ev.Regularity != AssignerRegularity.EffectsRackSlot)
+            if (!(sender is EventAssignerControl ev) || ev.Regularity != AssignerRegularity.PerRackSlot)
             {
                 return;
             }
@@ -151,7 +151,7 @@ namespace AudioServer
             this.node.StoreFunction(bidirectional = new DatabaseInvoker(this.node.Regular), null);
             // Builds one switch per possible rack slot plus the childCancel "none" entry. This
             // lets the selector be shown as a set of switches, one per choice.
-            foreach(var regular in AllRegulars(AssignerRegularity.EffectsRackSlot).Concat(new[] { ComponentEditor.childCancel }))
+            foreach(var regular in AllRegulars(AssignerRegularity.PerRackSlot).Concat(new[] { ComponentEditor.childCancel }))
             {
                 switchFunctions[regular] = new RealToSwitch(
                     rackSlotSelector.GenericAssignerFunction.Id,
@@ -256,8 +256,8 @@ namespace AudioServer
 
                     // The false argument defers the update. PrepareAgain is then run once, only if
                     // either validity actually changed.
-                    bool inputValidityChanged = switchFn.SetInputValidity(enabled ? InputValidity.Available : InputValidity.Unavailable, false);
-                    bool outputValidityChanged = switchFn.SetOutputValidity(available ? OutputValidity.Available : OutputValidity.Unavailable, false);
+                    bool inputValidityChanged = switchFn.SetInputValidity(enabled ? InputValidity.InputValid : InputValidity.InputInvalid, false);
+                    bool outputValidityChanged = switchFn.SetOutputValidity(available ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, false);
                     if (inputValidityChanged || outputValidityChanged)
                     {
                         switchFn.PrepareAgain();
@@ -500,14 +500,14 @@ namespace AudioServer
         /// One below the lowest rack slot regular. This gives the selector a "none" value that can
         /// never match a real slot, and it is also the default.
         /// </summary>
-        public static readonly int childCancel = AssignerRegularityHelper.Min(AssignerRegularity.EffectsRackSlot) - 1;
+        public static readonly int childCancel = AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot) - 1;
         static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(childCancel);
 
         readonly EmulatorService autoSwitch;
 
         public ComponentEditor(int regular, AutoSection autoSection, EmulatorService autoSwitch)
             : base(defaultValue,
-                  childCancel, AssignerRegularityHelper.Max(AssignerRegularity.EffectsRackSlot), double.NaN, double.NaN,
+                  childCancel, AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot), double.NaN, double.NaN,
                   false)
         {
             this.autoSwitch = autoSwitch;
@@ -515,7 +515,7 @@ namespace AudioServer
                                 AssignerRegularity.SignalProcessing, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
-                                DisplayUnits.None, KnobGenericAssignerFunction.LinkBehaviour.None,
+                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.None,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
                     GenericStorageProjectItemType.Setting), 
@@ -695,7 +695,7 @@ namespace AudioServer
                                 AssignerRegularity.SignalProcessing, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
-                                DisplayUnits.None, KnobGenericAssignerFunction.LinkBehaviour.None,
+                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.None,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
                     GenericStorageProjectItemType.Setting), 

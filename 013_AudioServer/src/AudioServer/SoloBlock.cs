@@ -25,7 +25,7 @@ namespace AudioServer
                                 string[] legends, ResourceContext context)
 
             :base(name, regularity, regular, instance, DisplayAs.Latching, 
-                 offValue, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Onoff, LedColourType.Togglegrn)
+                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Onoff, LedColourType.Togglegrn)
         {
             AddLegends(legends);
             resourceContext = context;
@@ -64,11 +64,11 @@ namespace AudioServer
                 if (switchE != null)
                 {
                     bool? value = null;
-                    if (switchE.SwitchValue == SwitchEventType.SwitchOn)
+                    if (switchE.SwitchValue == SwitchEventType.Press)
                     {
                         value = true;
                     }
-                    else if (switchE.SwitchValue == SwitchEventType.SwitchOff)
+                    else if (switchE.SwitchValue == SwitchEventType.Release)
                     {
                         value = false;
                     }
@@ -95,7 +95,7 @@ namespace AudioServer
 
         private void UpdateEnabled(bool enabled)
         {
-            SetInputValidity(enabled ? InputValidity.Valid : InputValidity.Invalid, true);
+            SetInputValidity(enabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             // Turning the option off also forces a latched-on switch to off, so the state sent out
             // does not stay on while input is refused.
             if (isOn && !enabled)
@@ -166,7 +166,7 @@ namespace AudioServer
             
             aflSource = new FunctionManager("AFL", this, aflRegularities, aflLegends,
                                                         aflSoloBuses, this.aflFeedPoint,
-                                                        ContextManager.PartitionLayout.syncObjectLength, useMeterSolo, null, LedColourType.Mixergreen);
+                                                        ContextManager.PartitionLayout.syncObjectLength, useMeterSolo, null, LedColourType.Green);
             pflSource = new DatabaseToken("PFL", this, pflRegularities, pflLegends,
                                                         pflSoloBuses, PathMainSoloFeedPoint.InsertAssembly, 
                                                         ContextManager.PartitionLayout.activeKeywords, useMeterSolo,
@@ -226,7 +226,7 @@ namespace AudioServer
         {
             // AFL reacts to page processing only when its feed point is InsertSession and the AFL
             // switch is on; other feed points are handled in SearchXmlFile.
-            if (aflFeedPoint == PathMainSoloFeedPoint.InsertSession && aflSource.RemoveDirectory)
+            if (aflFeedPoint == PathMainSoloFeedPoint.PostAll && aflSource.RemoveDirectory)
             {
                 aflSource.SaveOptions();
             }
@@ -529,7 +529,7 @@ namespace AudioServer
                             c = reg;
                         }
                     }
-                    else if (soloTo == PathMainSoloFeedPoint.InsertSession && assigner.RebuildAddin().EditContext(out reg))
+                    else if (soloTo == PathMainSoloFeedPoint.PostAll && assigner.RebuildAddin().EditContext(out reg))
                     {
                         c = reg;
                     }
@@ -587,7 +587,7 @@ namespace AudioServer
         /// </summary>
         public void SaveOptions()
         {
-            if (UnregisterTextFile() == PathMainSoloFeedPoint.InsertSession)
+            if (UnregisterTextFile() == PathMainSoloFeedPoint.PostAll)
             {
                 DisposeEmulator();
             }

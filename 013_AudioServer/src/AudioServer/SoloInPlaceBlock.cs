@@ -20,7 +20,7 @@ namespace AudioServer
         private readonly ServerEventArgs nameFunction;
 
         public MethodDesigner(AssignerRegularity regularity, int index, string defaultName, bool editable, AutoSection section = AutoSection.NotSet, bool highlight = false) :
-			base(regularity , index, section, LedColourType.None, highlight )
+			base(regularity , index, section, LedColourType.NotSet, highlight )
 		{
 			// The name is stored as an editable or fixed text option at sub-index 0.
 			StoreFunction(nameFunction = new ServerEventArgs("Name", regularity, index, 0, defaultName, this, editable));
@@ -191,7 +191,7 @@ namespace AudioServer
 		private void UpdateDirectInputSelectValidity()
 		{
 			// Input select is valid only while Sum Both is on.
-			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.Valid : InputValidity.Invalid;
+			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.InputValid : InputValidity.InputInvalid;
 			directInputSelect.GenericAssignerFunction.SetInputValidity(validity,true);
 		}
 
@@ -311,7 +311,7 @@ namespace AudioServer
 		/// <summary>
 		/// Flash or steady is fixed once per process from the options, at type initialisation.
 		/// </summary>
-		private static readonly SwitchGenericAssignerFunction.LedValue ActiveLed = new SwitchGenericAssignerFunction.LedValue(Options.Options.SoloInPlaceFlashes? LedStatus.Flash : LedStatus.On, LedColourType.None, LedColourType.None);
+		private static readonly SwitchGenericAssignerFunction.LedValue ActiveLed = new SwitchGenericAssignerFunction.LedValue(Options.Options.SoloInPlaceFlashes? LedStatus.Flash : LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
 
 		private readonly ImageScope block;
 

@@ -35,7 +35,7 @@ namespace AudioServer
         /// </summary>
         private static readonly SwitchGenericAssignerFunction.LedValue queryInstance = new SwitchGenericAssignerFunction.LedValue(
             Options.Options.SoloInPlaceFlashes ?
-                LedStatus.MediumFlashFast : LedStatus.Solid, LedColourType.Black, LedColourType.Black);
+                LedStatus.MediumFlashFast : LedStatus.On, LedColourType.Black, LedColourType.Black);
 
         /// <summary>
         /// Each value change re-attaches all solo buttons and recomputes the solo-in-place state.

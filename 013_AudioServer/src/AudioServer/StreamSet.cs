@@ -14,7 +14,7 @@ namespace AudioServer
     /// </summary>
     class StreamSet : ProcessingBlock, DeviceDictionary
     {
-        static readonly LedValueEventArgs activeView = LedValueEventArgs.Create(LedStatus.Continuous, LedColourType.Red, LedColourType.Green);
+        static readonly LedValueEventArgs activeView = LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.Green);
         static readonly LedValueEventArgs timespan = LedValueEventArgs.Off;
         static readonly string[] ledStatus = new string[] { "Live", "Mic Live" };
         readonly ReadonlyLedAssignerFunction drag;

@@ -72,7 +72,7 @@ namespace AudioServer
                     processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.DiskPanelPedal, FunctionContext.RebuildBookmark(regularity), true, !AssignerRegularityHelper.IsSlaveRegularity(regularity), null, LedColourType.Black, FunctionContext.SaveStub(regularity), Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
                 case ProcessingBlockType.Automation:
-                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.Grey, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
 				case ProcessingBlockType.Aspect:
 			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.MediumGreen);
@@ -111,19 +111,19 @@ namespace AudioServer
 					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
                     break;
                 case ProcessingBlockType.Directory:
-					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.LogicSwitch:
-					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.IconBuilder:
-					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.ViewBuilder:
 	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
                     break;
                 case ProcessingBlockType.Function:
-	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.Architecture:
 					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
@@ -156,13 +156,13 @@ namespace AudioServer
 		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
                     break;
                 case ProcessingBlockType.Package:
-                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
                 case ProcessingBlockType.SortVector:
                     processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.ActivityConnectPedal);
                     break;
                 case ProcessingBlockType.IconSettings:
-                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.Grey);
+                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.White);
                     break;
                 case ProcessingBlockType.PanBuilder:
                     processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.OutgoingRoutingAssistant, true, Options.Options.SupportsThetaPan, false, false);
@@ -236,13 +236,13 @@ namespace AudioServer
                     processingBlock = new MethodDictionary(regularity, regular);
                     break;
                 case ProcessingBlockType.ModeBuilder:
-                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.ContextPage:
                     processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.BrightGreen);
                     break;
                 case ProcessingBlockType.ContextAssistant:
-                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.Grey);
+                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.White);
                     break;
                 case ProcessingBlockType.SelectorCollection:
                     processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
@@ -319,15 +319,15 @@ namespace AudioServer
             {
                 // RemoveXmlFile is checked before flag2 and flag3, so it wins even when either of
                 // them is also set.
-                result = new ProcessCollection(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+                result = new ProcessCollection(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.White);
             }
             else if (flag2 || flag3)
             {
-                result = new ContextTree(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+                result = new ContextTree(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.White);
             }
             else
             {
-                result = new IconSettings(regularity, regular, autoSection, flag, true, false, LedColourType.Grey);
+                result = new IconSettings(regularity, regular, autoSection, flag, true, false, LedColourType.White);
             }
             return result;
         }

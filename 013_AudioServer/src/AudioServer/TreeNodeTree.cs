@@ -43,7 +43,7 @@ namespace AudioServer
 		{
 			PriroraAssert.Assert(follower != null);
 			cueFollower = follower;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.FollowButtonWithOption, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Decibels,
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.FollowButtonWithOption, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
 			             KnobGenericAssignerFunction.LinkBehaviour.IncrementDecrementButtons),
 			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.IntegerCue),
 			             new LinkToMasterSlaveGenericGrouping(this));

@@ -25,7 +25,7 @@ namespace PRIRORA.AudioServer
         /// treated as no path.
         /// </summary>
         static public readonly RegularityRegularValueEventArgs manager =
-            new RegularityRegularValueEventArgs(AssignerRegularity.None, 0);
+            new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
         /// <summary>
         /// Guards the swap of the tracked path and its event subscription.

@@ -140,9 +140,9 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 		/// precedence over solo busses. When neither option is set, the list is empty.
 		/// </summary>
 		private static readonly AssignerRegularity[] allSoloDestRegularities = Options.HasAflPflBusPaths
-			? new[] { AssignerRegularity.AflPflPath, AssignerRegularity.PflOnlyAutoAflPath }
+			? new[] { AssignerRegularity.PerAflBus, AssignerRegularity.PerPflBus }
 			: Options.HasSoloBussesAndChans
-				? new[] { AssignerRegularity.SoloInputChannel }
+				? new[] { AssignerRegularity.PerSoloChan }
 				: Array.Empty<AssignerRegularity>();
 
 		public static IEnumerable<AssignerRegularity> AllSoloDestRegularities => allSoloDestRegularities;
@@ -310,7 +310,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
 			if (Options.HasFftOverlay)
 			{
-				conditionLoader = new ConditionLoader(AssignerRegularity.Project, 0, AutoSection.SumBus);
+				conditionLoader = new ConditionLoader(AssignerRegularity.PerConsole, 0, AutoSection.FftOverlay);
 			}
 
 			if (Options.HasFaderGroupingServoModeOption)
@@ -455,8 +455,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				miscProcessingBlock.StoreFunction(defaultFeedPoint);
 				// A single function serves both ChannelOutput and StereoLeft. AllocateToolbar maps
 				// slave regularities to their master before looking one up.
-				this.defaultFeedPointFunctions.Add(AssignerRegularity.ChannelOutput, defaultFeedPoint);
-				this.defaultFeedPointFunctions.Add(AssignerRegularity.StereoLeft, defaultFeedPoint);
+				this.defaultFeedPointFunctions.Add(AssignerRegularity.PerChan, defaultFeedPoint);
+				this.defaultFeedPointFunctions.Add(AssignerRegularity.PerMaster, defaultFeedPoint);
 			}
 
 			DspRedundancyController = new ProcessSite();
@@ -464,12 +464,12 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 			if (Options.HasSoloBussesAndChans)
 			{
 				var table = new Dictionary<int, OptionsEventArgs>();
-				foreach (var regular in AssignerRegularity.SoloInputChannel.AllRegulars())
+				foreach (var regular in AssignerRegularity.PerSoloChan.AllRegulars())
 				{
-					table.Add(regular, new XmlFileInfo(AssignerRegularity.SoloInputChannel, regular));
+					table.Add(regular, new XmlFileInfo(AssignerRegularity.PerSoloChan, regular));
 				}
 
-				this.soloConnectivityTable.Add(AssignerRegularity.SoloInputChannel, table);
+				this.soloConnectivityTable.Add(AssignerRegularity.PerSoloChan, table);
 
 				miscProcessingBlock.StoreFunction(preFaderSoloFollowsPanFunction = new BoolOptionFunction(
 						"PreFaderSoloFollowsPan",
@@ -507,7 +507,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "ASf", "Auto Safe", "Auto Mute Safe"},
 						BoolValueEventArgs.False,
-						GenericFunctionStorageClass.ShowfileStorage), LedColourType.SaffronOrange);
+						GenericFunctionStorageClass.ShowfileStorage), LedColourType.Orange);
 
 				miscProcessingBlock.StoreFunction(tempAutoMuteSafeFunction = new EditorLayout(
 						"TempAutoMuteSafe",
@@ -516,7 +516,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						0,
 						new[] { "TASf", "Temp Auto Mute Safe", "Temporary Auto Mute Safe" },
 						BoolValueEventArgs.False,
-						GenericFunctionStorageClass.ShowfileStorage), LedColourType.SaffronOrange);
+						GenericFunctionStorageClass.ShowfileStorage), LedColourType.Orange);
 			}
 
 			// Create a Dummy Daw Control Concurrent Reader Action type, this is required to create its states etc.
@@ -539,14 +539,14 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				// The AFL/PFL connectivity entries are built here, after paths exist, rather than
 				// in EarlyInit. Each regularity gets one entry per regular, and only AflPflPath
 				// entries are flagged as the AFL path.
-				foreach (var theRegularity in new[] { AssignerRegularity.AflPflPath, AssignerRegularity.PflOnlyAutoAflPath })
+				foreach (var theRegularity in new[] { AssignerRegularity.PerAflBus, AssignerRegularity.PerPflBus })
 				{
 					var table = new Dictionary<int, OptionsEventArgs>();
 					foreach (var regular in theRegularity.AllRegulars())
 					{
 						table.Add(
 							regular,
-							new DatabaseTree(theRegularity, regular, isTheAflPath: theRegularity == AssignerRegularity.AflPflPath));
+							new DatabaseTree(theRegularity, regular, isTheAflPath: theRegularity == AssignerRegularity.PerAflBus));
 					}
 
 					this.soloConnectivityTable.Add(theRegularity, table);
@@ -566,17 +566,17 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
 			if (Options.HasTalkbackPaths)
 			{
-				this.TalkbackOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.TalkbackSource, 1);
+				this.TalkbackOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.PerTalkbackChan, 1);
 			}
 
 			if (Options.HasIdentPaths)
 			{
-				this.IdentOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.IdentGenerator, 1);
+				this.IdentOutputSlotReporter = new MonoSignalOutputSlotReporter(AssignerRegularity.PerIdentBus, 1);
 			}
 
 			if (Options.HasTonePaths)
 			{
-				this.ToneOutputSlotReporter = new ToneOutputSlotReporter(AssignerRegularity.ToneGenerator);
+				this.ToneOutputSlotReporter = new ToneOutputSlotReporter(AssignerRegularity.PerToneBus);
 			}
 
 			// Create Studio Monitors Section Object
@@ -636,7 +636,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				.Concat(extraSwitchInputStates)
 				.ToArray();
 
-			new OrSwitchFunction("SoloClear", AssignerRegularity.Project, 0, 0, lineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
+			new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, 0, lineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
 
 			// Individual group switches
 			int[] groupNumbersToSupport = { 1, 2 };
@@ -652,7 +652,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 					.Concat(extraSwitchInputStates)
 					.ToArray();
 
-				new OrSwitchFunction("SoloClear", AssignerRegularity.Project, 0, groupNumber, soloLineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
+				new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, groupNumber, soloLineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
 			}
 		}
 
@@ -792,7 +792,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 			/// </summary>
 			internal XmlFileInfo FormatStream(int regular)
 			{
-				return Section.DisableIcon(AssignerRegularity.SoloInputChannel, regular) as XmlFileInfo;
+				return Section.DisableIcon(AssignerRegularity.PerSoloChan, regular) as XmlFileInfo;
 			}
 
 			internal BusDefaultFeedPointFunction ExtractControl(AssignerRegularity regularity)

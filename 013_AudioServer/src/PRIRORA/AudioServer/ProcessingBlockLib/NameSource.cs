@@ -21,6 +21,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 using PRIRORA.UtilsLib;
+using AudioServer;
 
 #pragma warning disable CA1000
 
@@ -121,7 +122,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             NameGenericAssignerFunction assignerFunction;
             // Matrix and matrix slave paths take their label from the map viewer; every other
             // regularity uses the long-name-capable serializer instead.
-            if (regularity == AssignerRegularity.Matrix || regularity == AssignerRegularity.MatrixSlave)
+            if (regularity == AssignerRegularity.PerMatrix || regularity == AssignerRegularity.MatrixSlave)
             {
                 assignerFunction = new MappedNameAssignerFunction(name, regularity, regular, numberRegulars, "Name", this);
             }
@@ -180,7 +181,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         protected abstract string GetShortLabelName();
 
         internal NameGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int numberRegulars, string initialName, NameGenericFunction containingNameFunction, bool longNameCapable = false)
-            : base(name, regularity, regular, numberRegulars, DisplayAs.Name, new[] { initialName }, containingNameFunction, DisplayUnits.None)
+            : base(name, regularity, regular, numberRegulars, DisplayAs.DisplayAsInt, new[] { initialName }, containingNameFunction, DisplayUnits.DisplayUnitsUnknown)
         {
             this.containingNameFunction = containingNameFunction;
             isLongNameCapable = longNameCapable;
