@@ -22,8 +22,8 @@ namespace AudioServer
         {
             // The mixer-wide block is built first because every source and monitor block below is
             // given it as a parent.
-            var pathLiveSettingBlock = new StreamSet(AssignerRegularity.Mixer, 0, new DialogProvider(AssignerRegularity.Mixer, 0),
-                                                    new TransmissionModeSettingsHandler(AssignerRegularity.Mixer, 0), AutoSection.PathLive, null, true);
+            var pathLiveSettingBlock = new StreamSet(AssignerRegularity.PerConsole, 0, new DialogProvider(AssignerRegularity.PerConsole, 0),
+                                                    new TransmissionModeSettingsHandler(AssignerRegularity.PerConsole, 0), AutoSection.PathLive, null, true);
             settingBlocks.Add(pathLiveSettingBlock);
 
             // Source blocks are built only when a provider is passed; one per PathLiveSource

@@ -202,16 +202,16 @@ namespace AudioServer
         /// </summary>
         private void OnCentreSectionFullyCreated(object sender, EventArgs e)
         {
-            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.AREGULAR_AFL) == 2, "AFL mismatch");
-            aflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL));
+            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerAflBus) == 2, "AFL mismatch");
+            aflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus));
             aflSoloBuses[0].outputPosition += OnSoloActiveChanged;
-            aflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL) + 1);
+            aflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1);
             aflSoloBuses[1].outputPosition += OnSoloActiveChanged;
 
-            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.AREGULAR_PFL) == 2, "PFL mismatch");
-            pflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL));
+            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerPflBus) == 2, "PFL mismatch");
+            pflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus));
             pflSoloBuses[0].outputPosition += OnSoloActiveChanged;
-            pflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL) + 1);
+            pflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1);
             pflSoloBuses[1].outputPosition += OnSoloActiveChanged;
         }
 
@@ -262,16 +262,16 @@ namespace AudioServer
                     return null;
 
                 case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo1Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL))).SearchDatabase();
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus))).SearchDatabase();
 
                 case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo2Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL) + 1)).SearchDatabase();
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1)).SearchDatabase();
 
                 case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo3Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL))).SearchDatabase();
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus))).SearchDatabase();
 
                 case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo4Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL) + 1)).SearchDatabase();
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1)).SearchDatabase();
                 default:
                     throw new ArgumentOutOfRangeException();
             }

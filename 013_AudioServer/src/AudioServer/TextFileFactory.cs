@@ -33,18 +33,18 @@ namespace AudioServer
 
             // The list is built in regular order, so list index = regular - min regular. The path
             // handlers index on that rule.
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceAudioSource))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAflBus))
             {
                 Format format;
-                _aflRoutingNames.Add(CreateDspSlots(AssignerRegularity.MixSourceAudioSource, regular, MaxDspSlotsInAManual, out format));
+                _aflRoutingNames.Add(CreateDspSlots(AssignerRegularity.PerAflBus, regular, MaxDspSlotsInAManual, out format));
                 _aflFormats.Add(format);
                 
             }
 
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceContext))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerPflBus))
             {
                 Format format;
-                _pflRoutingNames.Add(CreateDspSlots(AssignerRegularity.MixSourceContext, regular, 2, out format));
+                _pflRoutingNames.Add(CreateDspSlots(AssignerRegularity.PerPflBus, regular, 2, out format));
                 _pflFormats.Add(format);
 
             }
@@ -139,14 +139,14 @@ namespace AudioServer
         {
             PriroraAssert.Assert(path != null);
             
-            var min = AssignerRegularityHelper.Min(AssignerRegularity.MixSourceAudioSource);
+            var min = AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus);
 
             // The changed path's regular is mapped to a list index by subtracting the minimum
             // regular for AFL sources.
             var i = path.UpdateWindow.Regular - min;
 
             Format format;
-            _aflRoutingNames[i] = CreateDspSlots(AssignerRegularity.MixSourceAudioSource, path.UpdateWindow.Regular, MaxDspSlotsInAManual, out format);
+            _aflRoutingNames[i] = CreateDspSlots(AssignerRegularity.PerAflBus, path.UpdateWindow.Regular, MaxDspSlotsInAManual, out format);
             _aflFormats[i] = format;
 
             NotifyAflSlotsChanged();
@@ -155,11 +155,11 @@ namespace AudioServer
         {
             PriroraAssert.Assert(path != null);
 
-            var min = AssignerRegularityHelper.Min(AssignerRegularity.MixSourceContext);
+            var min = AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus);
             var i = path.UpdateWindow.Regular - min;
 
             Format format;
-            _pflRoutingNames[i] = CreateDspSlots(AssignerRegularity.MixSourceContext, path.UpdateWindow.Regular, 2, out format);
+            _pflRoutingNames[i] = CreateDspSlots(AssignerRegularity.PerPflBus, path.UpdateWindow.Regular, 2, out format);
             _pflFormats[i] = format;
             NotifyPflSlotsChanged();
         }
@@ -240,9 +240,9 @@ namespace AudioServer
         /// </summary>
         private void InitialiseConnectionPipeMaps()
         {
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceAudioSource))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAflBus))
             {
-                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.MixSourceAudioSource, regular).valuesSet += OnAflPathChanged;
+                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, regular).valuesSet += OnAflPathChanged;
             }
 
             foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceAudioSourceOutput))
@@ -251,9 +251,9 @@ namespace AudioServer
             }
 
 
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceContext))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerPflBus))
             {
-                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.MixSourceContext, regular).valuesSet += OnPflPathChanged;
+                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, regular).valuesSet += OnPflPathChanged;
             }
 
             foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceContextOutput))
