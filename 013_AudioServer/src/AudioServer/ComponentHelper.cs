@@ -390,7 +390,7 @@ namespace AudioServer
             if (result == null)
             {
                 string feed_function_message = $"BusRoutingSection.GetBusFeedToUse() Failed to find feed point for {m_Section.Regularity} {m_Section.Regular} onto {m_DestRegularity}";
-                ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0, feed_function_message);
+                ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0, feed_function_message);
                 PriroraAssert.Assert(false);
             }
 
@@ -468,7 +468,7 @@ namespace AudioServer
                 return send_feed_function.PublishVector.GetFeedRelativeToFader() == BusFeedRelativeToFader.PreFader;
             }
 
-            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0,
+            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0,
             $"BusRoutingSection.SectionIsPreFader() Failed to get bus feed for {m_Section.Regularity} {m_Section.Regular} onto {m_DestRegularity}");
             // With no feed function the route is treated as post fader, so the fader based mutes
             // are not applied.
@@ -591,7 +591,7 @@ namespace AudioServer
                             m_BusFeedFunction.PublishVector.SetDefaultFeedPointFunction(defaultFeedFunc);
                         }
                         else
-                            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0, $"BusRoutingSection.DestPathCreated() failed to find BusDefaultFeedPointFunction for {m_DestRegularity} {m_DestInstance}.");
+                            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0, $"BusRoutingSection.DestPathCreated() failed to find BusDefaultFeedPointFunction for {m_DestRegularity} {m_DestInstance}.");
                     }
                 }
             }
@@ -632,7 +632,7 @@ namespace AudioServer
                         var summer = pathInputLine.GetProcessingBlock(m_Section.ResolveCondition) as ControlInvoker;
                         if (summer == null)
                         {
-                            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0, $"Failed to obtain the summing block to feed (required type {m_Section.ResolveCondition})");
+                            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0, $"Failed to obtain the summing block to feed (required type {m_Section.ResolveCondition})");
                         }
                         else
                         {
@@ -720,15 +720,15 @@ namespace AudioServer
 
                             gain *= multiplier;
                         }
-                        if (((TraceSource)DirectoryContext.nameToken).Switch.ShouldTrace(TraceEventType.Verbose))
+                        if (((TraceSource)DirectoryContext.TraceSource).Switch.ShouldTrace(TraceEventType.Verbose))
                         {
-                            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Verbose, 0, "About to set bus gain to {0} for {1} {2} onto {3} {4} ({5})", gain, FindStore.Regularity, FindStore.Regular, m_DestRegularity, m_DestInstance, item.Value);
+                            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Verbose, 0, "About to set bus gain to {0} for {1} {2} onto {3} {4} ({5})", gain, FindStore.Regularity, FindStore.Regular, m_DestRegularity, m_DestInstance, item.Value);
                         }
                         // Each summer is fed on input AllocateConfig plus its own AttachFile
                         // offset, so several sections can share one summer without colliding.
                         if (!summer.ViewEditor(AllocateConfig + summer.AttachFile, gain))
                         {
-                            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0, $"Failed to set gain for input {AllocateConfig + summer.AttachFile} from {m_Section.Regularity} {m_Section.Regular}");
+                            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0, $"Failed to set gain for input {AllocateConfig + summer.AttachFile} from {m_Section.Regularity} {m_Section.Regular}");
                         }
                     }
                 }
@@ -761,7 +761,7 @@ namespace AudioServer
                         int destInput = AllocateConfig + controlSummer.AttachFile;
                         if (controlSummer.NumInputs == 0)
                         {
-                            ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Verbose, 0, $"Summer has no inputs routing slot {m_InRegular} to input {destInput} from {m_Section.Regularity} {m_Section.Regular}");
+                            ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Verbose, 0, $"Summer has no inputs routing slot {m_InRegular} to input {destInput} from {m_Section.Regularity} {m_Section.Regular}");
                         }
                         else
                         {
@@ -774,11 +774,11 @@ namespace AudioServer
                             }
                             if (connected)
                             {
-                                ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Verbose, 0, $"Summer for Path {m_Section.ListAssembly} set route for input {destInput} to {m_InRegular}");
+                                ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Verbose, 0, $"Summer for Path {m_Section.ListAssembly} set route for input {destInput} to {m_InRegular}");
                             }
                             else
                             {
-                                ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0, $"Failed to set input slot {m_InRegular} for input {destInput} (NumInputs {controlSummer.NumInputs}) from {m_Section.Regularity} {m_Section.Regular}");
+                                ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0, $"Failed to set input slot {m_InRegular} for input {destInput} (NumInputs {controlSummer.NumInputs}) from {m_Section.Regularity} {m_Section.Regular}");
                             }
                         }
                     }
@@ -965,7 +965,7 @@ namespace AudioServer
             }
             else
             {
-                ((TraceSource)DirectoryContext.nameToken).TraceEvent(TraceEventType.Error, 0,
+                ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0,
                 $"BusRoutingSection.UpdateFeedSlot() Failed to get bus feed for {m_Section.Regularity} {m_Section.Regular} onto {m_DestRegularity}");
             }
         }
