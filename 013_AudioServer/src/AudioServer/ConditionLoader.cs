@@ -48,7 +48,7 @@ namespace AudioServer
         readonly ReadonlyEnumAssignerFunction<FftOverlayControllerType> firstLine;
         readonly IntercancelSet valuesMap;
         public ConditionLoader(AssignerRegularity nameToken = AssignerRegularity.PerConsole, int reasonCount = 0, AutoSection syncObjectLength = AutoSection.FftOverlay)
-            : base(nameToken, reasonCount, syncObjectLength, LedColourType.WhiteOn, true, false)
+            : base(nameToken, reasonCount, syncObjectLength, LedColourType.White, true, false)
             {
             variableAvailable = new object();
             dataID = new object();

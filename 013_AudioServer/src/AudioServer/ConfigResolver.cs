@@ -108,7 +108,7 @@ namespace AudioServer
             // while this lock is on.
             processingBlock.StoreFunction(lockToRehearsalFunction = new ComponentDictionary("LockToRehearsalInput", regularity, regular, 0, this), ColourConstants.GetRehearsalModeColour(0));
             processingBlock.StoreFunction(lockToLiveFunction = new PaneTable("LockToLiveInput", regularity, regular, 0, this), default(LedColourType));
-            processingBlock.StoreAssignerFunction(recordReturnActiveFunction = new ReadonlyLedAssignerFunction("RecordReturnActive", regularity, regular, 0, LedStatus.Bright, RecordReturnLegends, default), ColourConstants.GetRehearsalModeColour(0));
+            processingBlock.StoreAssignerFunction(recordReturnActiveFunction = new ReadonlyLedAssignerFunction("RecordReturnActive", regularity, regular, 0, LedStatus.On, RecordReturnLegends, default), ColourConstants.GetRehearsalModeColour(0));
 
             //Set up follow group rehearsal mode record return switch.
             processingBlock.StoreFunction(followGroupFunction = new TreeNodeTree("FollowGroupRehearseModeFunction", regularity, regular, 0, 8, defaultFollowGroup, this));

@@ -42,7 +42,7 @@ namespace AudioServer
         /// </summary>
         public void PublishDisk()
         {
-            this.SetReleasedLedStatus(this.windowInstance.SortActivity ? LedStatus.MediumFlashFast : LedStatus.Dim);
+            this.SetReleasedLedStatus(this.windowInstance.SortActivity ? LedStatus.FastFlash : LedStatus.Dim);
         }
     }
 }

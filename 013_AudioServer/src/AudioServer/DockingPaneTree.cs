@@ -35,10 +35,10 @@ namespace AudioServer
       regularity,
       line,
       letter,
-      LedStatus.RedFlash,
-      LedStatus.RedDim,
+      LedStatus.Flash,
+      LedStatus.Dim,
       null,
-      LedColourType.Disabled,
+      LedColourType.NotSet,
       null)
     {
       // Two legends are given, a short and a long one, presumably for displays of differing width.
@@ -66,7 +66,7 @@ namespace AudioServer
       // Flashing red marks a solo that can be cleared and dim red one that cannot; this must be
       // called again whenever GenerateDeployment changes, because the LED is not updated by
       // itself.
-      this.SetReleasedLedStatus(this.soloBus.GenerateDeployment ? LedStatus.RedFlash : LedStatus.RedDim);
+      this.SetReleasedLedStatus(this.soloBus.GenerateDeployment ? LedStatus.Flash : LedStatus.Dim);
     }
   }
 }

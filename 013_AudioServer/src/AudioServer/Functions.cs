@@ -28,7 +28,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			wrapper = activeNames;
 
 			// The level is stored per channel in the show file and is never grouped.
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 		}
@@ -110,7 +110,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 		{
 			valuesToken = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 		}
@@ -136,7 +136,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 		{
 			valuesToken = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 
@@ -224,7 +224,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			// given.
 			versionAndreasonCount = new FormattedLegendCache( "Gn" + ( activeKeywords + 1 ), "{0}", "Gain {0}" );
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, versionAndreasonCount.GetLegends( string.Empty ), this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, versionAndreasonCount.GetLegends( string.Empty ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this,
 							                                             currentPath.AutoSection ),
 							new OffsetRelativeMasterSlaveGenericGrouping( this ) );

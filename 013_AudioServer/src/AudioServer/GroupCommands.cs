@@ -16,7 +16,7 @@ namespace AudioServer {
 		public QueueEventArgs(string name, AssignerRegularity regularity, int index, int subIndex, GroupResolver monitor) : base(defaultLevel, -10000.0, 0.0, -85.0)
 		{
 				this.monitor = monitor;
-				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DecibelWithSwitchableLowerLimit, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MonLevel), new NoGenericGrouping(this));
+				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DisplayAsGain, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
 		}
 
 		private static readonly RealValueEventArgs defaultLevel = new RealValueEventArgs(0.0);
@@ -39,7 +39,7 @@ namespace AudioServer {
 		{
 				this.monitor = monitor;
 				// Storage uses the MonLevel item type, the same as the level control.
-				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DisplayAsInt, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MonLevel), new NoGenericGrouping(this));
+				this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DisplayAsInt, labels, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new NoGenericGrouping(this));
 		}
 
 		private static readonly RealValueEventArgs defaultSource = new RealValueEventArgs(defaultSourceNumber);

@@ -100,7 +100,7 @@ namespace AudioServer
             AllocateStudioMonitors();
 
             StoreFunction(cutFunction = new PageSite("StudioMonitorCutState", regularity, regular, 0,
-                this), LedColourType.LED_GREEN);
+                this), LedColourType.Green);
             StoreFunction(dimLevelFunction =
                 new OptionsTree("StudioMonitorDimLevel", regularity, regular, 0, this));
             StoreFunction(dimStateFunction =
@@ -885,7 +885,7 @@ namespace AudioServer
                 monitorSourceSelectValid = valid;
 
                 monitorSourceSelectFunction.GenericAssignerFunction.SetInputValidity(
-                    monitorSourceSelectValid ? InputValidity.VALID : InputValidity.INVALID, true);
+                    monitorSourceSelectValid ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             }
         }
 

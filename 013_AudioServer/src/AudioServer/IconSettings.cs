@@ -102,7 +102,7 @@ namespace AudioServer
                     StandardLegends.PreTrimSoloLegends,
                     null,
                     Options.Options.HasSoloPriority ? FormType.OrderResource(regularity) : default(NetworkType.SoloPriorityLevel?)),
-                    LedColourType.Myrtle);
+                    LedColourType.Green);
 
                 // momentary version
                 new LatchToMomentarySwitch("PreTrimSolo", regularity, index, 0,

@@ -28,9 +28,9 @@ namespace AudioServer
             defaultLegends = legendCache.GetLegends(crosspoint.InputIndex + 1,
                 crosspoint.OutputIndex + 1);
             SetFunctions(new KnobGenericAssignerFunction(name, regularity,
-                    regular, index, DisplayAs.REALVAL_DB, DefaultLegends, this,
+                    regular, index, DisplayAs.DisplayAsGain, DefaultLegends, this,
                     false,
-                    ScaleType.LINEAR, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
+                    ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
                     KnobGenericAssignerFunction.LinkBehaviour.ADJUST),
                 new OffsetRealSnapshotStorageGenericStorage(this, this.crosspoint.ParentBlock.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)

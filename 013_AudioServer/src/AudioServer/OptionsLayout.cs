@@ -165,7 +165,7 @@ namespace AudioServer
 			var validOut = this.outputValid;
 
 			((AssignerFunction)this.GenericAssignerFunction).SetInputValidity(validIn ? InputValidity.InputValid : InputValidity.InputInvalid, true);
-			((AssignerFunction)this.GenericAssignerFunction).SetOutputValidity(validOut ? OutputValidity.OutputValid : OutputValidity.Unassigned, true);
+			((AssignerFunction)this.GenericAssignerFunction).SetOutputValidity(validOut ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 		}
 		#endregion
 	}

@@ -24,8 +24,8 @@ namespace AudioServer
         public SymbolDesigner(string name, AssignerRegularity regularity, int regular, int instance, 
                                 string[] legends, ResourceContext context)
 
-            :base(name, regularity, regular, instance, DisplayAs.Latching, 
-                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Onoff, LedColourType.Togglegrn)
+            :base(name, regularity, regular, instance, DisplayAs.DisplayAsSwitch, 
+                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Onoff, LedColourType.Green)
         {
             AddLegends(legends);
             resourceContext = context;

@@ -22,7 +22,7 @@ namespace AudioServer
             SwitchGenericAssignerFunction catCodec;
             this.SetFunctions(
                 catCodec=new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, new[] { "SIP", "SIP Enable" }, this),
-                new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SoloBus),
+                new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo),
                 new NoGenericGrouping(this));
             catCodec.SetLedStates(queryInstance, null, null);
 
@@ -35,7 +35,7 @@ namespace AudioServer
         /// </summary>
         private static readonly SwitchGenericAssignerFunction.LedValue queryInstance = new SwitchGenericAssignerFunction.LedValue(
             Options.Options.SoloInPlaceFlashes ?
-                LedStatus.MediumFlashFast : LedStatus.On, LedColourType.Black, LedColourType.Black);
+                LedStatus.FastFlash : LedStatus.On, LedColourType.Black, LedColourType.Black);
 
         /// <summary>
         /// Each value change re-attaches all solo buttons and recomputes the solo-in-place state.

@@ -20,7 +20,7 @@ namespace AudioServer
         readonly ReadonlyLedAssignerFunction drag;
         readonly FunctionLayout settings;
 
-        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TransmissionModeSettingsHandler pathRouter, AutoSection autoSection = AutoSection.PathLive, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.AmberFlash1Hz, true, false)
+        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TransmissionModeSettingsHandler pathRouter, AutoSection autoSection = AutoSection.PathLive, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.Orange, true, false)
         {
             blockManager.DisposeGroup(this);
             pathRouter.RegisterPathLiveSystem(this);

@@ -75,20 +75,20 @@ namespace AudioServer
                     processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
 				case ProcessingBlockType.Aspect:
-			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.MediumGreen);
+			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
 					break;
                 case ProcessingBlockType.Vector:
-					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.BrightMagenta);
+					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
 					break;
 					
                 case ProcessingBlockType.BusFeed:
-                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.BrightYellow, false);
+                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.Yellow, false);
                     break;
                 case ProcessingBlockType.ComponentOptions:
-                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.SkyBlue);
+                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.LightBlue);
                     break;
                 case ProcessingBlockType.BusMaster:
-                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.BrightRed);
+                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.Red);
                     break;
                 case ProcessingBlockType.ComponentQueue:
 	                processingBlock = new ViewType(regularity, regular, AutoSection.AudioBayPedal, FunctionContext.RemoveResource(regularity, blockType));
@@ -138,19 +138,19 @@ namespace AudioServer
 					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.LogicLiftPedal);
                     break;
                 case ProcessingBlockType.MainPath:
-	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.BrightGreen);
+	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.Green);
 		            break;
                 case ProcessingBlockType.SidePath:
-                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.BrightCyan);
+                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.Cyan);
                     break;
                 case ProcessingBlockType.MainSoloFeed:
-                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.BrightBlue);
+                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.Blue);
                     break;
                 case ProcessingBlockType.BuildQueue:
-	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.MediumGreen);
+	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.Green);
                     break;
                 case ProcessingBlockType.OutputBlock:
-                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.BrightCyan);
+                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.Cyan);
                     break;
                 case ProcessingBlockType.LogicSplit:
 		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
@@ -215,7 +215,7 @@ namespace AudioServer
                     processingBlock = new MemorySerializer(regularity, regular);
                     break;
                 case ProcessingBlockType.MainMenu:
-                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.SkyBlue);
+                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.LightBlue);
 					break;
                 case ProcessingBlockType.MediaBuilder:
                     processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
@@ -239,7 +239,7 @@ namespace AudioServer
                     processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.ContextPage:
-                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.BrightGreen);
+                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
                     break;
                 case ProcessingBlockType.ContextAssistant:
                     processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.White);
@@ -434,11 +434,11 @@ namespace AudioServer
                 {
                     flag = true;
                 }
-                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
+                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
             }
             else
             {
-                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity));
+                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity));
             }
             return result;
         }
