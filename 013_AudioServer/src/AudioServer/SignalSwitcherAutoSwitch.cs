@@ -32,7 +32,7 @@ namespace AudioServer
         /// </summary>
         public static void SearchVector()
         {
-            foreach (var regular in AllRegulars(AssignerRegularity.PerRackSlot))
+            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot))
             {
                 var ev = new EventAssignerControl("SignalSwitcher.FxRackSlotName", AssignerRegularity.PerRackSlot, regular, 0);
                 ev.DisplayChanged += OnRackSlotNameDisplayChanged;
@@ -151,7 +151,7 @@ namespace AudioServer
             this.node.StoreFunction(bidirectional = new DatabaseInvoker(this.node.Regular), null);
             // Builds one switch per possible rack slot plus the childCancel "none" entry. This
             // lets the selector be shown as a set of switches, one per choice.
-            foreach(var regular in AllRegulars(AssignerRegularity.PerRackSlot).Concat(new[] { ComponentEditor.childCancel }))
+            foreach(var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot).Concat(new[] { ComponentEditor.childCancel }))
             {
                 switchFunctions[regular] = new RealToSwitch(
                     rackSlotSelector.GenericAssignerFunction.Id,

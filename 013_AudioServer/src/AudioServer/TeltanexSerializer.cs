@@ -9,6 +9,8 @@ using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.UtilsLib;
+using XmlFileHelper = AudioServer.InputProcessingBlock;
+using TextFileSettings = PRIRORA.AudioServer.ProcessingBlockLib.NameBlock;
 
 namespace AudioServer
 {
