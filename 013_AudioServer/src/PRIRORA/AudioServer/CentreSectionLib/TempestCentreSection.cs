@@ -347,7 +347,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						new[] { "BPFL", "Backstop PFL Enable" },
 						BoolValueEventArgs.True,
 						GenericFunctionStorageClass.ShowfileStorage,
-						defaultFileStorageCategory: FileStorageCategory.Misc), LedColourType.Cyan);
+						mementoFileStorageCategory: FileStorageCategory.Misc), LedColourType.Cyan);
 			}
 
 			if (Options.HasLegacyRehearseModeNames)
@@ -546,7 +546,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 					{
 						table.Add(
 							regular,
-							new DatabaseTree(theRegularity, regular, isTheAflPath: theRegularity == AssignerRegularity.PerAflBus));
+							new DatabaseTree(theRegularity, regular, flag: theRegularity == AssignerRegularity.PerAflBus));
 					}
 
 					this.soloConnectivityTable.Add(theRegularity, table);
@@ -669,9 +669,9 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				var pathLiveId = soloMode.OpenFunction;
 				var parentRegularity = soloMode.Regularity;
 				var parentRegular = soloMode.Regular;
-				new AndSwitchFunction("PathLiveAndTransmissionModeOff", parentRegularity, parentRegular, 0, new[] { "PathLive/Off" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeOff", parentRegularity, parentRegular, 0) });
-				new AndSwitchFunction("PathLiveAndTransmissionModeRehearsal", parentRegularity, parentRegular, 0, new[] { "PathLive/Rehearsal" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeRehearsal", parentRegularity, parentRegular, 0) });
-				new AndSwitchFunction("PathLiveAndTransmissionModeOnAir", parentRegularity, parentRegular, 0, new[] { "PathLive/OnAir" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeOnAir", parentRegularity, parentRegular, 0) });
+				new AndSwitchFunction("PathLiveAndTransmissionModeOff", parentRegularity, parentRegular, 0, new[] { "PathLive/Off" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeOff", parentRegularity, parentRegular, 0, AssignerFunctionLocation.Here) });
+				new AndSwitchFunction("PathLiveAndTransmissionModeRehearsal", parentRegularity, parentRegular, 0, new[] { "PathLive/Rehearsal" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeRehearsal", parentRegularity, parentRegular, 0, AssignerFunctionLocation.Here) });
+				new AndSwitchFunction("PathLiveAndTransmissionModeOnAir", parentRegularity, parentRegular, 0, new[] { "PathLive/OnAir" }, new NetworkFunctionId[] { new NetworkFunctionId(pathLiveId, null), new NetworkFunctionId("TransmissionModeOnAir", parentRegularity, parentRegular, 0, AssignerFunctionLocation.Here) });
 			}
 		}
 
