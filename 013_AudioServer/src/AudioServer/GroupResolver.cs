@@ -258,19 +258,19 @@ namespace AudioServer
         {
             switch (soloSourceFunction.CurrentEnumValue.EnumValue)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSoloNone:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     return null;
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo1Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus1:
                     return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus))).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo2Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus2:
                     return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1)).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo3Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus1:
                     return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus))).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo4Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus2:
                     return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1)).SearchDatabase();
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -566,15 +566,15 @@ namespace AudioServer
         {
             switch (soloSourceFunction.CurrentEnumValue.EnumValue)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSoloNone:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     return false;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo1Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus1:
                     return aflSoloBuses[0].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo2Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus2:
                     return aflSoloBuses[1].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo3Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus1:
                     return pflSoloBuses[0].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo4Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus2:
                     return pflSoloBuses[1].GenerateDeployment;
                 default:
                     throw new ArgumentOutOfRangeException();

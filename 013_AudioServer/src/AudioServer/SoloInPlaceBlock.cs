@@ -75,7 +75,7 @@ namespace AudioServer
 	internal class TextFileService : EnumGenericFunction<SoloChannelDirectInput>
     {
 		private readonly BookmarkInvoker block;
-		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = new EnumValueEventArgs<SoloChannelDirectInput>(SoloChannelDirectInput.Default);
+		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = new EnumValueEventArgs<SoloChannelDirectInput>(SoloChannelDirectInput.DefaultInput);
 
 		public TextFileService(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue)
 		{
@@ -167,8 +167,8 @@ namespace AudioServer
 			}
 
 			// These switches are created only for their registration, so no reference is kept.
-			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "DefaultInputSelect", new[] {"Def", "Default", "Default Input"}, SoloChannelDirectInput.Default);	// Single Assignable Interface SOLO DIS Defaults selector
-			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "ExtInputSelect", new[] {"Ext", "Ext Input"}, SoloChannelDirectInput.External);					// Single Assignable Interface SOLO DIS External selector
+			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "DefaultInputSelect", new[] {"Def", "Default", "Default Input"}, SoloChannelDirectInput.DefaultInput);	// Single Assignable Interface SOLO DIS Defaults selector
+			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "ExtInputSelect", new[] {"Ext", "Ext Input"}, SoloChannelDirectInput.ExternalInput);					// Single Assignable Interface SOLO DIS External selector
 
 			if (soloChannel != null) {
 				soloChannel.FormatComponentChangedEvent += ReplaceOptions;
@@ -245,7 +245,7 @@ namespace AudioServer
 					double gain = 0;
 					// The default input is fed when Default is selected or when Sum Both is on;
 					// otherwise its gain is set to 0 rather than left unchanged.
-					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.Default || directInputSum.CurrentBoolValue.BoolValue) {
+					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.DefaultInput || directInputSum.CurrentBoolValue.BoolValue) {
 						gain = CalculateSourceGain();
 					}
 					// Input 0 is the default input, and inputs 1 to 6 are the external ones. This
@@ -263,7 +263,7 @@ namespace AudioServer
 					double gain = 0;
 					// An external input only gets gain if its own Ext switch is on. Because the
 					// switches intercancel, at most one external input is normally live.
-					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.External || directInputSum.CurrentBoolValue.BoolValue) {
+					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.ExternalInput || directInputSum.CurrentBoolValue.BoolValue) {
 						QueueTree function;
 						if (externalInputs.TryGetValue(input, out function) && function.CurrentBoolValue.BoolValue) {
 							gain = CalculateSourceGain();

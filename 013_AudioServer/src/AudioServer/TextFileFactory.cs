@@ -68,7 +68,7 @@ namespace AudioServer
 
             switch (regular)
             {
-                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.MonitorSectionNone:
+                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.None:
                     return _afl;
                 case AudioProcessingAssignerArgs.MonitorSectionAFLSource.MonitorSectionLocalInput:
                     // This case and the next assume the first two regulars are the local input and
@@ -89,7 +89,7 @@ namespace AudioServer
 
             switch (regular)
             {
-                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.MonitorSectionNone:
+                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.None:
                     return _pfl;
                 case AudioProcessingAssignerArgs.MonitorSectionPFLSource.MonitorSectionLocalInput:
                     format = _pflFormats[0];

@@ -53,7 +53,7 @@ namespace AudioServer
         { 
             switch(soloSource)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.NONE:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     // The shared silentSlots array is returned, not a copy, so callers must not
                     // change it.
                     return silentSlots;
