@@ -1,5 +1,4 @@
 using System;
-using PRIRORA.GenericFunctionLib.Binding;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
