@@ -2,7 +2,6 @@ namespace AudioServer
 {
     using PRIRORA.AssignerLib;
     using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-    using PRIRORA.AssignerLib.EventHandlers;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 
