@@ -5,9 +5,6 @@ using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilityLibrary;
-using PRIRORA.UtilityLibrary.NativeInterop;
-using PRIRORA.UtilityLibrary.Serialisation;
 
 // ReSharper disable CheckNamespace
 namespace AudioServer // ReSharper restore CheckNamespace
@@ -31,7 +28,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			wrapper = activeNames;
 
 			// The level is stored per channel in the show file and is never grouped.
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 		}
@@ -113,7 +110,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 		{
 			valuesToken = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 		}
@@ -139,7 +136,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 		{
 			valuesToken = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, Names, this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
 			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
 			              new NoGenericGrouping( this ) );
 
@@ -194,7 +191,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			currentPath = activeNames;
 
 			// The legends get activeKeywords + 1, so band index 0 is labelled as band 1.
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Frequency, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this, currentPath.AutoSection ),
 							new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 		}
@@ -227,7 +224,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			// given.
 			versionAndreasonCount = new FormattedLegendCache( "Gn" + ( activeKeywords + 1 ), "{0}", "Gain {0}" );
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.LevelDecibels, versionAndreasonCount.GetLegends( string.Empty ), this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, versionAndreasonCount.GetLegends( string.Empty ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this,
 							                                             currentPath.AutoSection ),
 							new OffsetRelativeMasterSlaveGenericGrouping( this ) );

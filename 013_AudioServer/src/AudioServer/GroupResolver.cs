@@ -13,6 +13,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Format = PRIRORA.AudioServer.Common.AudioUtils.Format;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 
 namespace AudioServer
 {
@@ -67,7 +68,7 @@ namespace AudioServer
 
         public GroupResolver(AssignerRegularity regularity, int regular, AutoSection autoSection,
             BookmarkToken sources, WindowManager slots,
-            LedColourType ledColour = LedColourType.LED_RED) : base(regularity, regular, autoSection,
+            LedColourType ledColour = LedColourType.Red) : base(regularity, regular, autoSection,
             ledColour, false, false)
         {
             studioMonitors = new StudioMonitorProcess[queryPositionAndreasonCount];
@@ -99,7 +100,7 @@ namespace AudioServer
             AllocateStudioMonitors();
 
             StoreFunction(cutFunction = new PageSite("StudioMonitorCutState", regularity, regular, 0,
-                this), LedColourType.LED_GREEN);
+                this), LedColourType.Green);
             StoreFunction(dimLevelFunction =
                 new OptionsTree("StudioMonitorDimLevel", regularity, regular, 0, this));
             StoreFunction(dimStateFunction =
@@ -201,16 +202,16 @@ namespace AudioServer
         /// </summary>
         private void OnCentreSectionFullyCreated(object sender, EventArgs e)
         {
-            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.AREGULAR_AFL) == 2, "AFL mismatch");
-            aflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL));
+            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerAflBus) == 2, "AFL mismatch");
+            aflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus));
             aflSoloBuses[0].outputPosition += OnSoloActiveChanged;
-            aflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL) + 1);
+            aflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1);
             aflSoloBuses[1].outputPosition += OnSoloActiveChanged;
 
-            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.AREGULAR_PFL) == 2, "PFL mismatch");
-            pflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL));
+            PriroraAssert.Assert(AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerPflBus) == 2, "PFL mismatch");
+            pflSoloBuses[0] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus));
             pflSoloBuses[0].outputPosition += OnSoloActiveChanged;
-            pflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL) + 1);
+            pflSoloBuses[1] = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1);
             pflSoloBuses[1].outputPosition += OnSoloActiveChanged;
         }
 
@@ -257,20 +258,20 @@ namespace AudioServer
         {
             switch (soloSourceFunction.CurrentEnumValue.EnumValue)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSoloNone:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     return null;
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo1Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL))).SearchDatabase();
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus1:
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus))).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo2Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_AFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_AFL) + 1)).SearchDatabase();
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus2:
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus) + 1)).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo3Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL))).SearchDatabase();
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus1:
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus))).SearchDatabase();
 
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo4Source:
-                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.AREGULAR_PFL, AssignerRegularityHelper.Min(AssignerRegularity.AREGULAR_PFL) + 1)).SearchDatabase();
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus2:
+                    return (DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus) + 1)).SearchDatabase();
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -565,15 +566,15 @@ namespace AudioServer
         {
             switch (soloSourceFunction.CurrentEnumValue.EnumValue)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSoloNone:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     return false;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo1Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus1:
                     return aflSoloBuses[0].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo2Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus2:
                     return aflSoloBuses[1].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo3Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus1:
                     return pflSoloBuses[0].GenerateDeployment;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.StudioMonitorSolo4Source:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus2:
                     return pflSoloBuses[1].GenerateDeployment;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -884,7 +885,7 @@ namespace AudioServer
                 monitorSourceSelectValid = valid;
 
                 monitorSourceSelectFunction.GenericAssignerFunction.SetInputValidity(
-                    monitorSourceSelectValid ? InputValidity.VALID : InputValidity.INVALID, true);
+                    monitorSourceSelectValid ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             }
         }
 

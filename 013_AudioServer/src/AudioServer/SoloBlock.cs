@@ -24,8 +24,8 @@ namespace AudioServer
         public SymbolDesigner(string name, AssignerRegularity regularity, int regular, int instance, 
                                 string[] legends, ResourceContext context)
 
-            :base(name, regularity, regular, instance, DisplayAs.Latching, 
-                 offValue, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Onoff, LedColourType.Togglegrn)
+            :base(name, regularity, regular, instance, DisplayAs.DisplayAsSwitch, 
+                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Onoff, LedColourType.Green)
         {
             AddLegends(legends);
             resourceContext = context;
@@ -64,11 +64,11 @@ namespace AudioServer
                 if (switchE != null)
                 {
                     bool? value = null;
-                    if (switchE.SwitchValue == SwitchEventType.SwitchOn)
+                    if (switchE.SwitchValue == SwitchEventType.Press)
                     {
                         value = true;
                     }
-                    else if (switchE.SwitchValue == SwitchEventType.SwitchOff)
+                    else if (switchE.SwitchValue == SwitchEventType.Release)
                     {
                         value = false;
                     }
@@ -95,7 +95,7 @@ namespace AudioServer
 
         private void UpdateEnabled(bool enabled)
         {
-            SetInputValidity(enabled ? InputValidity.Valid : InputValidity.Invalid, true);
+            SetInputValidity(enabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             // Turning the option off also forces a latched-on switch to off, so the state sent out
             // does not stay on while input is refused.
             if (isOn && !enabled)
@@ -158,15 +158,15 @@ namespace AudioServer
     internal class StubDictionary : StoreStack
     {   
         public StubDictionary(AssignerRegularity regularity, int regular, BuilderInvoker path, 
-                            AutoSection autoSection, LedColourType ledColour = LedColourType.Mixergreen, bool useMeterSolo = false, 
-                            PathMainSoloFeedPoint aflFeedPoint = PathMainSoloFeedPoint.InsertSession)
+                            AutoSection autoSection, LedColourType ledColour = LedColourType.Green, bool useMeterSolo = false, 
+                            PathMainSoloFeedPoint aflFeedPoint = PathMainSoloFeedPoint.PostAll)
             : base(regularity, regular, path, autoSection, ledColour, useMeterSolo)
         {
             this.aflFeedPoint = aflFeedPoint;
             
             aflSource = new FunctionManager("AFL", this, aflRegularities, aflLegends,
                                                         aflSoloBuses, this.aflFeedPoint,
-                                                        ContextManager.PartitionLayout.syncObjectLength, useMeterSolo, null, LedColourType.Mixergreen);
+                                                        ContextManager.PartitionLayout.syncObjectLength, useMeterSolo, null, LedColourType.Green);
             pflSource = new DatabaseToken("PFL", this, pflRegularities, pflLegends,
                                                         pflSoloBuses, PathMainSoloFeedPoint.InsertAssembly, 
                                                         ContextManager.PartitionLayout.activeKeywords, useMeterSolo,
@@ -226,7 +226,7 @@ namespace AudioServer
         {
             // AFL reacts to page processing only when its feed point is InsertSession and the AFL
             // switch is on; other feed points are handled in SearchXmlFile.
-            if (aflFeedPoint == PathMainSoloFeedPoint.InsertSession && aflSource.RemoveDirectory)
+            if (aflFeedPoint == PathMainSoloFeedPoint.PostAll && aflSource.RemoveDirectory)
             {
                 aflSource.SaveOptions();
             }
@@ -355,7 +355,7 @@ namespace AudioServer
     internal abstract class StoreStack : ProcessingBlock, IPanningDest
     {
         protected StoreStack(AssignerRegularity regularity, int regular, BuilderInvoker path, 
-                            AutoSection autoSection, LedColourType ledColour = LedColourType.Mixergreen,
+                            AutoSection autoSection, LedColourType ledColour = LedColourType.Green,
                             bool useMeterSolo = false)
             : base(regularity, regular, autoSection, ledColour, false, false)
         {
@@ -529,7 +529,7 @@ namespace AudioServer
                             c = reg;
                         }
                     }
-                    else if (soloTo == PathMainSoloFeedPoint.InsertSession && assigner.RebuildAddin().EditContext(out reg))
+                    else if (soloTo == PathMainSoloFeedPoint.PostAll && assigner.RebuildAddin().EditContext(out reg))
                     {
                         c = reg;
                     }
@@ -587,7 +587,7 @@ namespace AudioServer
         /// </summary>
         public void SaveOptions()
         {
-            if (UnregisterTextFile() == PathMainSoloFeedPoint.InsertSession)
+            if (UnregisterTextFile() == PathMainSoloFeedPoint.PostAll)
             {
                 DisposeEmulator();
             }

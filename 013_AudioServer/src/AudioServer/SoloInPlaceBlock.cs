@@ -20,7 +20,7 @@ namespace AudioServer
         private readonly ServerEventArgs nameFunction;
 
         public MethodDesigner(AssignerRegularity regularity, int index, string defaultName, bool editable, AutoSection section = AutoSection.NotSet, bool highlight = false) :
-			base(regularity , index, section, LedColourType.None, highlight )
+			base(regularity , index, section, LedColourType.NotSet, highlight )
 		{
 			// The name is stored as an editable or fixed text option at sub-index 0.
 			StoreFunction(nameFunction = new ServerEventArgs("Name", regularity, index, 0, defaultName, this, editable));
@@ -75,7 +75,7 @@ namespace AudioServer
 	internal class TextFileService : EnumGenericFunction<SoloChannelDirectInput>
     {
 		private readonly BookmarkInvoker block;
-		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = new EnumValueEventArgs<SoloChannelDirectInput>(SoloChannelDirectInput.Default);
+		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = new EnumValueEventArgs<SoloChannelDirectInput>(SoloChannelDirectInput.DefaultInput);
 
 		public TextFileService(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue)
 		{
@@ -167,8 +167,8 @@ namespace AudioServer
 			}
 
 			// These switches are created only for their registration, so no reference is kept.
-			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "DefaultInputSelect", new[] {"Def", "Default", "Default Input"}, SoloChannelDirectInput.Default);	// Single Assignable Interface SOLO DIS Defaults selector
-			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "ExtInputSelect", new[] {"Ext", "Ext Input"}, SoloChannelDirectInput.External);					// Single Assignable Interface SOLO DIS External selector
+			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "DefaultInputSelect", new[] {"Def", "Default", "Default Input"}, SoloChannelDirectInput.DefaultInput);	// Single Assignable Interface SOLO DIS Defaults selector
+			new EnumToSwitch<SoloChannelDirectInput>("DirectInputSelect", regularity, index, 0, "ExtInputSelect", new[] {"Ext", "Ext Input"}, SoloChannelDirectInput.ExternalInput);					// Single Assignable Interface SOLO DIS External selector
 
 			if (soloChannel != null) {
 				soloChannel.FormatComponentChangedEvent += ReplaceOptions;
@@ -191,7 +191,7 @@ namespace AudioServer
 		private void UpdateDirectInputSelectValidity()
 		{
 			// Input select is valid only while Sum Both is on.
-			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.Valid : InputValidity.Invalid;
+			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.InputValid : InputValidity.InputInvalid;
 			directInputSelect.GenericAssignerFunction.SetInputValidity(validity,true);
 		}
 
@@ -245,7 +245,7 @@ namespace AudioServer
 					double gain = 0;
 					// The default input is fed when Default is selected or when Sum Both is on;
 					// otherwise its gain is set to 0 rather than left unchanged.
-					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.Default || directInputSum.CurrentBoolValue.BoolValue) {
+					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.DefaultInput || directInputSum.CurrentBoolValue.BoolValue) {
 						gain = CalculateSourceGain();
 					}
 					// Input 0 is the default input, and inputs 1 to 6 are the external ones. This
@@ -263,7 +263,7 @@ namespace AudioServer
 					double gain = 0;
 					// An external input only gets gain if its own Ext switch is on. Because the
 					// switches intercancel, at most one external input is normally live.
-					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.External || directInputSum.CurrentBoolValue.BoolValue) {
+					if (directInputSelect.CurrentEnumValue.EnumValue == SoloChannelDirectInput.ExternalInput || directInputSum.CurrentBoolValue.BoolValue) {
 						QueueTree function;
 						if (externalInputs.TryGetValue(input, out function) && function.CurrentBoolValue.BoolValue) {
 							gain = CalculateSourceGain();
@@ -311,7 +311,7 @@ namespace AudioServer
 		/// <summary>
 		/// Flash or steady is fixed once per process from the options, at type initialisation.
 		/// </summary>
-		private static readonly SwitchGenericAssignerFunction.LedValue ActiveLed = new SwitchGenericAssignerFunction.LedValue(Options.Options.SoloInPlaceFlashes? LedStatus.Flash : LedStatus.On, LedColourType.None, LedColourType.None);
+		private static readonly SwitchGenericAssignerFunction.LedValue ActiveLed = new SwitchGenericAssignerFunction.LedValue(Options.Options.SoloInPlaceFlashes? LedStatus.Flash : LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
 
 		private readonly ImageScope block;
 

@@ -14,13 +14,13 @@ namespace AudioServer
     /// </summary>
     class StreamSet : ProcessingBlock, DeviceDictionary
     {
-        static readonly LedValueEventArgs activeView = LedValueEventArgs.Create(LedStatus.Continuous, LedColourType.Red, LedColourType.Green);
+        static readonly LedValueEventArgs activeView = LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.Green);
         static readonly LedValueEventArgs timespan = LedValueEventArgs.Off;
         static readonly string[] ledStatus = new string[] { "Live", "Mic Live" };
         readonly ReadonlyLedAssignerFunction drag;
         readonly FunctionLayout settings;
 
-        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TransmissionModeSettingsHandler pathRouter, AutoSection autoSection = AutoSection.PathLive, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.AmberFlash1Hz, true, false)
+        public StreamSet(AssignerRegularity regularity, int regular, DialogProvider blockManager, TransmissionModeSettingsHandler pathRouter, AutoSection autoSection = AutoSection.PathLive, StreamSet partnerBlock = null, bool asMaster = false) : base(regularity, regular, autoSection, LedColourType.Orange, true, false)
         {
             blockManager.DisposeGroup(this);
             pathRouter.RegisterPathLiveSystem(this);

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.Xml;
-using PRIRORA.AudioServer.PathLib.Path;
+using PRIRORA.AudioServer.PathLib;
+using static PRIRORA.AudioServer.PathLib.Path;
 using PRIRORA.AudioServer.ProcessingBlockLib;
-using PRIRORA.Common.Serialization;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.UtilsLib;
+using XmlFileHelper = AudioServer.InputProcessingBlock;
+using TextFileSettings = PRIRORA.AudioServer.ProcessingBlockLib.NameBlock;
 
 namespace AudioServer
 {
@@ -73,23 +74,23 @@ namespace AudioServer
                     processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.DiskPanelPedal, FunctionContext.RebuildBookmark(regularity), true, !AssignerRegularityHelper.IsSlaveRegularity(regularity), null, LedColourType.Black, FunctionContext.SaveStub(regularity), Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
                 case ProcessingBlockType.Automation:
-                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.Grey, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
 				case ProcessingBlockType.Aspect:
-			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.MediumGreen);
+			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
 					break;
                 case ProcessingBlockType.Vector:
-					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.BrightMagenta);
+					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
 					break;
 					
                 case ProcessingBlockType.BusFeed:
-                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.BrightYellow, false);
+                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.Yellow, false);
                     break;
                 case ProcessingBlockType.ComponentOptions:
-                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.SkyBlue);
+                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.LightBlue);
                     break;
                 case ProcessingBlockType.BusMaster:
-                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.BrightRed);
+                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.Red);
                     break;
                 case ProcessingBlockType.ComponentQueue:
 	                processingBlock = new ViewType(regularity, regular, AutoSection.AudioBayPedal, FunctionContext.RemoveResource(regularity, blockType));
@@ -112,19 +113,19 @@ namespace AudioServer
 					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
                     break;
                 case ProcessingBlockType.Directory:
-					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.LogicSwitch:
-					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.IconBuilder:
-					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.ViewBuilder:
 	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
                     break;
                 case ProcessingBlockType.Function:
-	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
 				case ProcessingBlockType.Architecture:
 					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
@@ -139,31 +140,31 @@ namespace AudioServer
 					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.LogicLiftPedal);
                     break;
                 case ProcessingBlockType.MainPath:
-	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.BrightGreen);
+	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.Green);
 		            break;
                 case ProcessingBlockType.SidePath:
-                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.BrightCyan);
+                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.Cyan);
                     break;
                 case ProcessingBlockType.MainSoloFeed:
-                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.BrightBlue);
+                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.Blue);
                     break;
                 case ProcessingBlockType.BuildQueue:
-	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.MediumGreen);
+	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.Green);
                     break;
                 case ProcessingBlockType.OutputBlock:
-                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.BrightCyan);
+                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.Cyan);
                     break;
                 case ProcessingBlockType.LogicSplit:
 		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
                     break;
                 case ProcessingBlockType.Package:
-                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
                     break;
                 case ProcessingBlockType.SortVector:
                     processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.ActivityConnectPedal);
                     break;
                 case ProcessingBlockType.IconSettings:
-                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.Grey);
+                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.White);
                     break;
                 case ProcessingBlockType.PanBuilder:
                     processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.OutgoingRoutingAssistant, true, Options.Options.SupportsThetaPan, false, false);
@@ -216,7 +217,7 @@ namespace AudioServer
                     processingBlock = new MemorySerializer(regularity, regular);
                     break;
                 case ProcessingBlockType.MainMenu:
-                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.SkyBlue);
+                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.LightBlue);
 					break;
                 case ProcessingBlockType.MediaBuilder:
                     processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
@@ -237,13 +238,13 @@ namespace AudioServer
                     processingBlock = new MethodDictionary(regularity, regular);
                     break;
                 case ProcessingBlockType.ModeBuilder:
-                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.ContextPage:
-                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.BrightGreen);
+                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
                     break;
                 case ProcessingBlockType.ContextAssistant:
-                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.Grey);
+                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.White);
                     break;
                 case ProcessingBlockType.SelectorCollection:
                     processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
@@ -320,15 +321,15 @@ namespace AudioServer
             {
                 // RemoveXmlFile is checked before flag2 and flag3, so it wins even when either of
                 // them is also set.
-                result = new ProcessCollection(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+                result = new ProcessCollection(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.White);
             }
             else if (flag2 || flag3)
             {
-                result = new ContextTree(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+                result = new ContextTree(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.White);
             }
             else
             {
-                result = new IconSettings(regularity, regular, autoSection, flag, true, false, LedColourType.Grey);
+                result = new IconSettings(regularity, regular, autoSection, flag, true, false, LedColourType.White);
             }
             return result;
         }
@@ -406,7 +407,7 @@ namespace AudioServer
 
                 // MediaPaths takes the first flag set; otherwise TestRegistry picks the all-false
                 // set, and every other regularity gets the third set.
-                result = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MediaPaths ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: true, queueOutputPoints: false, trackPaths: true, trackUiOnOutputPoints: true, queueUiOnOutputPoints: false, allocateNoVisualMemory: false, centerTextualMemory: false, zoomBackgroundMemory: false, dimOperationLocation: dimOperationLocation) : (FunctionContext.TestRegistry(regularity) ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: false, queueOutputPoints: false, trackPaths: false, trackUiOnOutputPoints: false, queueUiOnOutputPoints: false, allocateNoVisualMemory: false, centerTextualMemory: false, zoomBackgroundMemory: false, dimOperationLocation: dimOperationLocation) : new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: true, queueOutputPoints: true, trackPaths: false, trackUiOnOutputPoints: false, queueUiOnOutputPoints: true, allocateNoVisualMemory: true, centerTextualMemory: true, zoomBackgroundMemory: true, dimOperationLocation: dimOperationLocation));
+                result = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MediaPaths ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: false, keywords: true, firstId: true, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : (FunctionContext.TestRegistry(regularity) ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: false, reasonInstance: false, keywords: false, firstId: false, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: true, keywords: false, firstId: false, parentData: true, wrapperCache: true, handlerAvailable: true, wrapperLength: true, optionsCache: dimOperationLocation));
             }
             else
             {
@@ -435,11 +436,11 @@ namespace AudioServer
                 {
                     flag = true;
                 }
-                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
+                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
             }
             else
             {
-                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity));
+                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity));
             }
             return result;
         }

@@ -1,6 +1,7 @@
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
+using AudioProcessingAssignerArgs = PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using System;
 using System.Collections.Generic;
@@ -52,7 +53,7 @@ namespace AudioServer
         { 
             switch(soloSource)
             {
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.NONE:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.None:
                     // The shared silentSlots array is returned, not a copy, so callers must not
                     // change it.
                     return silentSlots;
