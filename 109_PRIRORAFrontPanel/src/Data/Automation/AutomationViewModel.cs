@@ -26,9 +26,9 @@ namespace PRIRORA.FrontPanel.Data.Automation
         /// </summary>
         public static readonly IEnumerable<FilterUpdateMode> FilterUpdateModeValues = new List<FilterUpdateMode>
         {
-            FilterUpdateMode.Default,
-            FilterUpdateMode.FirstClosest,
-            FilterUpdateMode.Furthest
+            FilterUpdateMode.EditSingle,
+            FilterUpdateMode.EditGroup,
+            FilterUpdateMode.EditAll
         };
 
         public enum CueListEditMode
@@ -584,32 +584,32 @@ namespace PRIRORA.FrontPanel.Data.Automation
         {
             if (FadeTimers.Selected.BoolLedState)
             {
-                if (FadeTimers.ActiveFilter.FilterUpdateMode == FilterUpdateMode.Default)
+                if (FadeTimers.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditSingle)
                 {
-                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.FirstClosest;
+                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.EditGroup;
                 }
-                else if (FadeTimers.ActiveFilter.FilterUpdateMode == FilterUpdateMode.FirstClosest)
+                else if (FadeTimers.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditGroup)
                 {
-                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.Furthest;
+                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.EditAll;
                 }
                 else
                 {
-                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.Default;
+                    FadeTimers.ActiveFilter.FilterUpdateMode = FilterUpdateMode.EditSingle;
                 }
             }
             else
             {
-                if (StoreRecallFilter.FilterViewModel.FilterUpdateMode == FilterUpdateMode.Default)
+                if (StoreRecallFilter.FilterViewModel.FilterUpdateMode == FilterUpdateMode.EditSingle)
                 {
-                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.FirstClosest;
+                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.EditGroup;
                 }
-                else if (StoreRecallFilter.FilterViewModel.FilterUpdateMode == FilterUpdateMode.FirstClosest)
+                else if (StoreRecallFilter.FilterViewModel.FilterUpdateMode == FilterUpdateMode.EditGroup)
                 {
-                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.Furthest;
+                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.EditAll;
                 }
                 else
                 {
-                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.Default;
+                    StoreRecallFilter.FilterViewModel.FilterUpdateMode = FilterUpdateMode.EditSingle;
                 }
             }
         }

@@ -101,11 +101,11 @@ namespace PRIRORA.ViewModel.CueAutomation
             get
             {
                 // In Default mode the group is always valid, whatever cue is selected.
-                if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.Default)
+                if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditSingle)
                 {
                     return true;
                 }
-                else if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.FilterUpdateWithGroupMenu)
+                else if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditGroup)
                 {
                     // With no reporter or no selected cue the group counts as not valid, not as an
                     // error.
@@ -131,11 +131,11 @@ namespace PRIRORA.ViewModel.CueAutomation
             {
                 // The branches must follow GroupValid: Green where that is always true, Off where
                 // it is false.
-                if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.Default)
+                if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditSingle)
                 {
                     return LedColourType.Green;
                 }
-                else if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.FilterUpdateWithGroupMenu)
+                else if (this.ActiveFilter.FilterUpdateMode == FilterUpdateMode.EditGroup)
                 {
                     // With no cue to read a group from, the LED is off.
                     if (this.SelectedCueReporter?.SelectedCue == null)
