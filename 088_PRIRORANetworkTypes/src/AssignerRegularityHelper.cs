@@ -97,13 +97,15 @@ namespace PRIRORA.NetworkTypes
             // and the solo buses (SoloFeedHelpers: a solo bus's regular, 1 or 2, is its bus number),
             // and the automix groups (013's automix member: its 1-based group function value is the group's regular).
             // and the signal switchers (253's menu lists manager keeps an Input B item for each of groups 1 to 4).
+            // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
                 || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot
                 || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster
                 || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup
-                || regularity == AssignerRegularity.PerSignalSwitcher ? 1 : 0;
+                || regularity == AssignerRegularity.PerSignalSwitcher
+                || regularity == AssignerRegularity.PerNetworkIOCard ? 1 : 0;
         }
 
         /// <summary>

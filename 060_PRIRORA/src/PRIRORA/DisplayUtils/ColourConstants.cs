@@ -71,6 +71,46 @@ namespace PRIRORA.DisplayUtils
         }
 
         /// <summary>
+        /// The settings file that gives the colours of the setup pages' object rows (the DAW control setup
+        /// page's DAW rows; no file of the code gives them): one colour a line, rows 0, 1, ... in order,
+        /// '#' starting a comment.
+        /// </summary>
+        public const string SetupObjectRowColoursFileName = "SetupObjectRowColours.cfg";
+
+        /// <summary>
+        /// The setup pages' object row colours, indexed by row. Read from the config folder
+        /// (SystemFilePaths.ConfigFileDir), else from the copy beside this assembly.
+        /// </summary>
+        public static IReadOnlyList<LedColourType> SetupObjectRowColourTypes
+        {
+            get { return s_setupObjectRowColourTypes.Value; }
+        }
+
+        private static readonly System.Lazy<IReadOnlyList<LedColourType>> s_setupObjectRowColourTypes =
+            new System.Lazy<IReadOnlyList<LedColourType>>(ReadSetupObjectRowColourTypes);
+
+        private static IReadOnlyList<LedColourType> ReadSetupObjectRowColourTypes()
+        {
+            string path = PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown
+                ? System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, SetupObjectRowColoursFileName)
+                : null;
+            if (path == null || !System.IO.File.Exists(path))
+            {
+                path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ColourConstants).Assembly.Location), SetupObjectRowColoursFileName);
+            }
+            var colours = new List<LedColourType>();
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string name = line.Split('#')[0].Trim();
+                if (name.Length > 0)
+                {
+                    colours.Add((LedColourType)System.Enum.Parse(typeof(LedColourType), name));
+                }
+            }
+            return colours;
+        }
+
+        /// <summary>
         /// The colour the paths of a regularity are shown in (its master regularity's default colour);
         /// NotSet, the displays' own default, for a regularity with none.
         /// </summary>

@@ -34,7 +34,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
             // Input compares against this text to route a press to the timecode port instead of to
             // a DAW number.
             mtcTag = "MTC";
-            selectedDaw = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Dante).ToDictionary(indexer => indexer, _ => false);
+            selectedDaw = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerNetworkIOCard).ToDictionary(indexer => indexer, _ => false);
             // Setup pipe child view models as we need to subscribe to when an item is selected
             AddChildren(DawNumber = new RealAsIntAssignerControlViewModel(), MidiTimecodePort = new RealAsIntAssignerControlViewModel());
             DawNumber.RealAsIntValueChanged += DawNumber_RealAsIntValueChanged;
@@ -154,7 +154,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
         {
             // Iterates the regular list, not the dictionary keys, so keys added by SelectDaw
             // outside that list are not reset.
-            int[] allMods = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Dante).ToArray();
+            int[] allMods = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerNetworkIOCard).ToArray();
             allMods.ForEach(DeselectDaw);
         }
 
@@ -191,7 +191,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
                 Regular = assignerScope.Regular,
                 Regularity = assignerScope.Regularity
             }.BuildAssignerControl(this.MidiTimecodePort, nameof(MidiTimecodePort));
-            MidiTimecodePort.AssignControlToFunction(new NetworkFunctionId(new FunctionId("MidiTimecodePort", AssignerRegularity.IpMidiPort), nodeLocation: AssignerFunctionLocation.FrontPartition));
+            MidiTimecodePort.AssignControlToFunction(new NetworkFunctionId(new FunctionId("MidiTimecodePort", AssignerRegularity.PerIpMidiPort), location: AssignerFunctionLocation.FrontPanel));
         }
 
         /// <summary>

@@ -18,9 +18,9 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
     /// </summary>
     public class ProtocolAndIpMidiPortsSetupViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
-        private const AssignerRegularity DawID = AssignerRegularity.Regular73;
+        private const AssignerRegularity DawID = AssignerRegularity.PerControlledDaw;
 
-        private const AssignerRegularity McuPortId = AssignerRegularity.Regular74;
+        private const AssignerRegularity McuPortId = AssignerRegularity.PerDawControlMidiPort;
 
         private Dictionary<int, DawControlProtocolSelectionViewModel> dawProtocolSetupVm;
 
@@ -38,29 +38,29 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
         /// One below the lowest DAW index, so it matches no selector button; requesting it clears
         /// the transport master.
         /// </summary>
-        private readonly int previousDawIndex = AssignerRegularityHelper.Min(AssignerRegularity.Regular73) - 1;
+        private readonly int previousDawIndex = AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw) - 1;
 
         public ProtocolAndIpMidiPortsSetupViewModel()
         {
-            DawProtocolSetupVm = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular73).ToDictionary(t => t, t => new DawControlProtocolSelectionViewModel());
+            DawProtocolSetupVm = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw).ToDictionary(t => t, t => new DawControlProtocolSelectionViewModel());
 
             DawProtocolSetupVm.ForEach(AddProtocolChild);
 
-            DescriptionsAndColours = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular73).ToDictionary(t => t, t => new DawControlSetupDisplayDetails { Description = "DAW " + t, DawColour = ColourConstants.SetupObjectRowColourTypes[t] });
+            DescriptionsAndColours = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw).ToDictionary(t => t, t => new DawControlSetupDisplayDetails { Description = "DAW " + t, DawColour = ColourConstants.SetupObjectRowColourTypes[t] });
 
             DawControlSetupDisplayDetails x = new DawControlSetupDisplayDetails { Description = "MTC", DawColour = LedColourType.Green };
 
             // The MTC entry sits one past the highest DAW key, so it never overwrites a DAW entry
             // and only exists in the descriptions table.
-            DescriptionsAndColours[AssignerRegularityHelper.Max(AssignerRegularity.Regular73) + 1] = x;
+            DescriptionsAndColours[AssignerRegularityHelper.Max(AssignerRegularity.PerControlledDaw) + 1] = x;
 
-            PortToDawSetupVm = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular74).ToDictionary(t => t, t => new DawControlPortToDawSelectionViewModel());
+            PortToDawSetupVm = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort).ToDictionary(t => t, t => new DawControlPortToDawSelectionViewModel());
 
             PortToDawSetupVm.ForEach(AddPortChild);
 
-            PortDescription = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular74).ToDictionary(t => t, t => t.ToString());
+            PortDescription = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort).ToDictionary(t => t, t => t.ToString());
 
-            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular73))
+            foreach (int daw in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
             {
                 IndexedButtonViewModel evm = new IndexedButtonViewModel(daw);
 
