@@ -46,7 +46,7 @@ namespace AudioServer
             // processing.
             new MeterSourceSelectorEntry("ChanMeterSourceInput", InLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.Input, Path.ProcessingBlockType.None), false);
             new MeterSourceSelectorEntry("ChanMeterSourcePostProc", PostProcLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PostProc, Path.ProcessingBlockType.None), false);
-            new MeterSourceSelectorEntry("ChanMeterSourcePreFader", PreFaderLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PreFader, Path.ProcessingBlockType.Fader), false);
+            new MeterSourceSelectorEntry("ChanMeterSourcePreFader", PreFaderLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PreFader, Path.ProcessingBlockType.FaderBlock), false);
             new MeterSourceSelectorEntry("ChanMeterSourcePostTrim", PostTrimLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PostTrim, Path.ProcessingBlockType.InputTrim), true);
 
             this.auxSelectors = this.CreateSelectors("Aux");
@@ -120,7 +120,7 @@ namespace AudioServer
             MeterSourceSelectorSet selectors = new MeterSourceSelectorSet();
             new MeterSourceSelectorEntry(name + "MeterSourceInput", InLegends, selectors, new MeterTapPoint(MeterTapPoint.Tap.Input, Path.ProcessingBlockType.None), false);
             new MeterSourceSelectorEntry(name + "MeterSourcePostProc", PostProcLegends, selectors, new MeterTapPoint(MeterTapPoint.Tap.PostProc, Path.ProcessingBlockType.None), true);
-            new MeterSourceSelectorEntry(name + "MeterSourcePreFader", PreFaderLegends, selectors, new MeterTapPoint(MeterTapPoint.Tap.PreFader, Path.ProcessingBlockType.Fader), false);
+            new MeterSourceSelectorEntry(name + "MeterSourcePreFader", PreFaderLegends, selectors, new MeterTapPoint(MeterTapPoint.Tap.PreFader, Path.ProcessingBlockType.FaderBlock), false);
             // Buses take their post trim tap from the output trim, where channels use the input
             // trim.
             new MeterSourceSelectorEntry(name + "MeterSourcePostTrim", PostTrimLegends, selectors, new MeterTapPoint(MeterTapPoint.Tap.PostTrim, Path.ProcessingBlockType.OutputTrim), false);

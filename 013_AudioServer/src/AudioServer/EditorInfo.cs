@@ -105,7 +105,7 @@ namespace AudioServer
                 "AuxMeterSourcePostTrim",
                 postTrimLegends,
                 auxStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.timerMap, Path.ProcessingBlockType.Fader),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.timerMap, Path.ProcessingBlockType.FaderBlock),
                 false);
 
             busStore = new ResourceFactory();
@@ -135,7 +135,7 @@ namespace AudioServer
                 "BusMeterSourcePostTrim",
                 postTrimLegends,
                 busStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.timerMap, Path.ProcessingBlockType.Fader),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.timerMap, Path.ProcessingBlockType.FaderBlock),
                 false);
 
             soloStore = new ResourceFactory();

@@ -92,7 +92,7 @@ namespace AudioServer
         {
             _fader = _isMixFader;
             _masterPlaneMOnly = _isMixFader;
-            _fadersDimmedByme = _path.GetProcessingBlock(Path.ProcessingBlockType.Fader) as DirectoryInvoker; 
+            _fadersDimmedByme = _path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker; 
             AddGroupAwareFunction();
 
             StoreFunction(_autoDimAutoEnableFunction = new ImageDictionary("FaderDim", _regularity, _regular, 0, this));

@@ -33,7 +33,7 @@ namespace AudioServer
                 return;
             }
 
-            var fader = path.GetProcessingBlock(Path.ProcessingBlockType.Fader) as DirectoryInvoker;
+            var fader = path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
             if (fader == null)
             {
                 TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to find FaderProcessingBlock for Path {0}.", path);

@@ -76,12 +76,12 @@ namespace AudioServer
             // None is always allowed; only the faders the path actually has can be selected.
             List<PathFaderType> _faderTypes = new List<PathFaderType> { PathFaderType.None };
 
-            if (_path.GetProcessingBlock(Path.ProcessingBlockType.Fader) != null)
+            if (_path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) != null)
             {
                 _faderTypes.Add(PathFaderType.PrimaryFader);
             }
 
-            if (_path.GetProcessingBlock(Path.ProcessingBlockType.Fader2) != null)
+            if (_path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock2) != null)
             {
                 _faderTypes.Add(PathFaderType.SecondaryFader);
             }
@@ -97,7 +97,7 @@ namespace AudioServer
 
             if (_hasAfvFader)
             {
-                _afvBlock = _path.GetProcessingBlock(Path.ProcessingBlockType.AfvFader) as PageLayout;
+                _afvBlock = _path.GetProcessingBlock(Path.ProcessingBlockType.AfvBlock) as PageLayout;
                 StoreFunction(_afvFaderFunction = new ClientContext("AFVFader", _regularity, _regular, 0, AfvFaderLegends,
                     AfvFaderChanged, NoFader, _faderTypes, GenericStorageProjectItemType.AfvFader));
             }

@@ -232,7 +232,7 @@ namespace AudioServer
 				((EditorStream)this.DisposeResource).FormatComponentChangedEvent += this.AttachResources;
 			}
 
-			this.faderBlock = path.GetProcessingBlock(ProcessingBlockType.Fader) as TemplateLoader;
+			this.faderBlock = path.GetProcessingBlock(ProcessingBlockType.FaderBlock) as TemplateLoader;
 
 			if (this.faderBlock != null)
 			{

@@ -258,7 +258,7 @@ namespace AudioServer
             FftOverlayPathFeedPoint overlayPoint = propStoreDisposed.CurrentEnumValue.EnumValue;
             // PreEQ and PostEQ tap the equaliser; the two filter points tap the filter. The flag
             // is true for the two pre points.
-            nameToken = (overlayPoint == FftOverlayPathFeedPoint.PreEQ || overlayPoint == FftOverlayPathFeedPoint.PostEQ) ? Path.ProcessingBlockType.Equaliser : Path.ProcessingBlockType.Filter;
+            nameToken = (overlayPoint == FftOverlayPathFeedPoint.PreEQ || overlayPoint == FftOverlayPathFeedPoint.PostEQ) ? Path.ProcessingBlockType.EQBlock : Path.ProcessingBlockType.FilterBlock;
             reasonCount = (overlayPoint == FftOverlayPathFeedPoint.PreEQ || overlayPoint == FftOverlayPathFeedPoint.PreFilter);
         }
 

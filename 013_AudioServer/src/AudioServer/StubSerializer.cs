@@ -32,7 +32,7 @@ namespace AudioServer
                 return;
             }
 
-            var originalFader = optionsCache.GetProcessingBlock(Path.ProcessingBlockType.Fader) as TeltanexSet;
+            var originalFader = optionsCache.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as TeltanexSet;
             if (originalFader == null)
             {
                 _bookmarkResolveSeverity.TraceEvent(TraceEventType.Error, 0, "Failed to find FaderProcessingBlock for Path {0}.", optionsCache);

@@ -68,13 +68,13 @@ namespace AudioServer
 
             switch (blockType)
             {
-                case ProcessingBlockType.Path:
+                case ProcessingBlockType.FaderBlock:
                     // Slave regularities get the opposite value of the sixth argument to every
                     // other regularity.
-                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.DiskPanelPedal, FunctionContext.RebuildBookmark(regularity), true, !AssignerRegularityHelper.IsSlaveRegularity(regularity), null, LedColourType.Black, FunctionContext.SaveStub(regularity), Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.Fader, FunctionContext.RebuildBookmark(regularity), true, !AssignerRegularityHelper.IsSlaveRegularity(regularity), null, LedColourType.Black, FunctionContext.SaveStub(regularity), Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
-                case ProcessingBlockType.Automation:
-                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                case ProcessingBlockType.FaderBlock2:
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.Fader2, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
 				case ProcessingBlockType.Aspect:
 			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
@@ -98,15 +98,15 @@ namespace AudioServer
                 case ProcessingBlockType.Serverboard:
 	                processingBlock = new NetworkTree(regularity, regular, AutoSection.FrameBufferPedal, FunctionContext.RemoveResource(regularity, blockType));
                     break;
-                case ProcessingBlockType.Feed:
+                case ProcessingBlockType.BusSummerBlock:
                     // Channels whose base regularity is MiscPaths get a BookmarkInvoker on
                     // WorkingCommandPanel; all others get an EditorStream on DpAcroReplyPedal.
-                    processingBlock = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths ? new BookmarkInvoker(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, Options.Options.CollatesAndSortsPathFlowDspWrites) : (ProcessingBlock)new EditorStream(regularity, regular, AutoSection.DpAcroReplyPedal, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    processingBlock = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths ? new BookmarkInvoker(regularity, regular, parentPath, AutoSection.Solo, Options.Options.CollatesAndSortsPathFlowDspWrites) : (ProcessingBlock)new EditorStream(regularity, regular, AutoSection.DpAcroReplyPedal, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
-                case ProcessingBlockType.Outline:
+                case ProcessingBlockType.BusRoutingBlock:
                     processingBlock = MakeRoutingBlock(regularity, regular, serverPath);
                     break;
-				case ProcessingBlockType.TeltanexCollection:
+				case ProcessingBlockType.BusRoutingGroupMasterBlock:
 					processingBlock = MakeBusRoutingGroupMaster(regularity, regular, parentPath);
 					break;
 				case ProcessingBlockType.ProcessCollection:
@@ -130,7 +130,7 @@ namespace AudioServer
 				case ProcessingBlockType.Architecture:
 					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
 					break;
-				case ProcessingBlockType.EditorFeed:
+				case ProcessingBlockType.ProcessingOrderBlock:
 					processingBlock = MakeOutlineContext(regularity, regular, serverPath);
                     break;
                 case ProcessingBlockType.ModalPath:
@@ -139,14 +139,14 @@ namespace AudioServer
                 case ProcessingBlockType.PathQueue:
 					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.LogicLiftPedal);
                     break;
-                case ProcessingBlockType.MainPath:
-	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.Green);
+                case ProcessingBlockType.InsertBlockA:
+	                processingBlock = new WindowEditor(regularity, regular, AutoSection.Inserts, "A", LedColourType.Green);
 		            break;
-                case ProcessingBlockType.SidePath:
-                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.Cyan);
+                case ProcessingBlockType.InsertBlockB:
+                    processingBlock = new WindowEditor(regularity, regular, AutoSection.Inserts, "B", LedColourType.Cyan);
                     break;
-                case ProcessingBlockType.MainSoloFeed:
-                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.Blue);
+                case ProcessingBlockType.DelayBlock:
+                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.Delay, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.Blue);
                     break;
                 case ProcessingBlockType.BuildQueue:
 	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.Green);
@@ -166,13 +166,13 @@ namespace AudioServer
                 case ProcessingBlockType.IconSettings:
                     processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.White);
                     break;
-                case ProcessingBlockType.PanBuilder:
-                    processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.OutgoingRoutingAssistant, true, Options.Options.SupportsThetaPan, false, false);
+                case ProcessingBlockType.PanBlock:
+                    processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.Panning, true, Options.Options.SupportsThetaPan, false, false);
                     break;
                 case ProcessingBlockType.EmulatorCollection:
                     // The indexer throws if AddTemplate has no entry for the base regularity; the
                     // flag is true only when that entry lists a PanBuilder block.
-                    processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBuilder));
+                    processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBlock));
                     break;
                 case ProcessingBlockType.Settings:
                     processingBlock = new ComponentOptions(regularity, regular, AutoSection.LogicLiftPedal);
@@ -191,17 +191,17 @@ namespace AudioServer
 	                // ProcessScope.OrderStub().
 	                processingBlock = FunctionContext.CloseXmlFile(regularity) ? new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity), ProcessScope.OrderStub()) : new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity));
 	                break;
-                case ProcessingBlockType.UiOptions:
-					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, FunctionContext.FindToolbox(regularity));
+                case ProcessingBlockType.SoloInPlaceBlock:
+					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.Solo, FunctionContext.FindToolbox(regularity));
 		            break;
                 case ProcessingBlockType.ArrayAssignment:
-                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.DiskPanelPedal, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths);
+                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths);
                     break;
                 case ProcessingBlockType.Project:
                     processingBlock = new ProjectTree(regularity, regular, AutoSection.ArrayImportPedal, parentPath);
 		            break;
-				case ProcessingBlockType.RegularityScope:
-					processingBlock = new MenuSettings(regularity, regular, AutoSection.RootFormatPedal, parentPath);
+				case ProcessingBlockType.AutoMixMemberBlock:
+					processingBlock = new MenuSettings(regularity, regular, AutoSection.AutoMix, parentPath);
 					break;
 				case ProcessingBlockType.BookmarkContext:
                     processingBlock = new BuilderCollection(regularity, regular, AutoSection.EqEntryAssistant);
@@ -216,8 +216,8 @@ namespace AudioServer
                 case ProcessingBlockType.ComponentDesigner:
                     processingBlock = new MemorySerializer(regularity, regular);
                     break;
-                case ProcessingBlockType.MainMenu:
-                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.LightBlue);
+                case ProcessingBlockType.AfvBlock:
+                    processingBlock = new PageLayout(regularity, regular, AutoSection.Afv, parentPath, LedColourType.LightBlue);
 					break;
                 case ProcessingBlockType.MediaBuilder:
                     processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
@@ -246,7 +246,7 @@ namespace AudioServer
                 case ProcessingBlockType.ContextAssistant:
                     processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.White);
                     break;
-                case ProcessingBlockType.SelectorCollection:
+                case ProcessingBlockType.FftOverlayBlock:
                     processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
                     break;
                 case ProcessingBlockType.LayoutDesigner:
@@ -385,7 +385,7 @@ namespace AudioServer
             Config.ExtractSolution.TryGetValue(assignerRegularity, out ProcessingOrderElement[] headphoneRegularities);
             Config.ViewControl.TryGetValue(assignerRegularity, out ProcessingOrderElement[] additionalRegularities);
             Config.EditProject.TryGetValue(assignerRegularity, out Dictionary<ProcessingOrderElement, PathProcessingLocation[]> routeLocationsByPointType);
-            return new OutlineContext(regularity, regular, parentPath, AutoSection.EqGreyPanelPedal, commonRegularities, headphoneRegularities, additionalRegularities, routeLocationsByPointType);
+            return new OutlineContext(regularity, regular, parentPath, AutoSection.ProcessingOrder, commonRegularities, headphoneRegularities, additionalRegularities, routeLocationsByPointType);
         }
 
         /// <summary>
@@ -436,11 +436,11 @@ namespace AudioServer
                 {
                     flag = true;
                 }
-                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
+                result = new StubDictionary(regularity, regular, parentPath, AutoSection.Solo, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
             }
             else
             {
-                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.Green, FunctionContext.ViewBuilder(regularity));
+                result = new FormLayout(regularity, regular, parentPath, AutoSection.Solo, LedColourType.Green, FunctionContext.ViewBuilder(regularity));
             }
             return result;
         }
