@@ -47,7 +47,7 @@ namespace AudioServer
             new MeterSourceSelectorEntry("ChanMeterSourceInput", InLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.Input, Path.ProcessingBlockType.None), false);
             new MeterSourceSelectorEntry("ChanMeterSourcePostProc", PostProcLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PostProc, Path.ProcessingBlockType.None), false);
             new MeterSourceSelectorEntry("ChanMeterSourcePreFader", PreFaderLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PreFader, Path.ProcessingBlockType.FaderBlock), false);
-            new MeterSourceSelectorEntry("ChanMeterSourcePostTrim", PostTrimLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PostTrim, Path.ProcessingBlockType.InputTrim), true);
+            new MeterSourceSelectorEntry("ChanMeterSourcePostTrim", PostTrimLegends, this.channelSelectors, new MeterTapPoint(MeterTapPoint.Tap.PostTrim, Path.ProcessingBlockType.InputBlock), true);
 
             this.auxSelectors = this.CreateSelectors("Aux");
             this.stemSelectors = this.CreateSelectors("Stem");

@@ -518,7 +518,7 @@ namespace AudioServer
             // is skipped here.
             PathChaged(FormatChangeType.All); // do the first fill
 
-            PathCollection collection = m_Path.UpdateWindow.GetProcessingBlock(Path.ProcessingBlockType.Summer) as PathCollection;
+            PathCollection collection = m_Path.UpdateWindow.GetProcessingBlock(Path.ProcessingBlockType.BusSummerBlock) as PathCollection;
 
             if (collection != null)
             {

@@ -45,7 +45,7 @@ namespace AudioServer
 
         public DatabaseToken(string nameToken, StubDictionary reasonCount, AssignerRegularity[] syncObjectLength, string[] activeKeywords, SoloBusToFeed[] activeNames, PathMainSoloFeedPoint colorEnabled, ContextManager.PartitionLayout reasonInstance, bool keywords, string firstId = null, LedColourType? parentData = null, bool wrapperCache = false) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords, firstId, parentData, wrapperCache)
         {
-            soloBlock = reasonCount.ListAssembly.GetProcessingBlock(Path.ProcessingBlockType.Solo) as DirectoryInvoker;
+            soloBlock = reasonCount.ListAssembly.GetProcessingBlock(Path.ProcessingBlockType.SoloBlock) as DirectoryInvoker;
             soloBlock.namesLengthAndreasonCount += OnSoloBlockChanged;
             captionEnabled.urlInitializedAndreasonCount += OnMasterChanged;
 

@@ -62,7 +62,7 @@ namespace AudioServer
                 "ChanMeterSourcePreFader",
                 preFaderLegends,
                 channelStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             // Post-trim is the only channel source marked as default, so it is applied to the
@@ -96,7 +96,7 @@ namespace AudioServer
                 "AuxMeterSourcePreFader",
                 preFaderLegends,
                 auxStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             // Here the post-trim source reads from the fader block, whereas channel reads from
@@ -128,7 +128,7 @@ namespace AudioServer
                 "BusMeterSourcePreFader",
                 preFaderLegends,
                 busStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             new ActivatorCollection(
@@ -158,7 +158,7 @@ namespace AudioServer
                 "SoloChanMeterSourcePreFader",
                 preFaderLegends,
                 soloStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             new ActivatorCollection(
@@ -185,7 +185,7 @@ namespace AudioServer
                 "TalkbackMeterSourcePreFader",
                 preFaderLegends,
                 talkbackStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             new ActivatorCollection(
@@ -215,7 +215,7 @@ namespace AudioServer
                 "MatrixMeterSourcePreFader",
                 preFaderLegends,
                 matrixStore,
-                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputTrim),
+                new TextFileCollection(TextFileCollection.EmulatorSerializer.firstUserData, Path.ProcessingBlockType.InputBlock),
                 false);
 
             new ActivatorCollection(

@@ -81,7 +81,7 @@ namespace AudioServer
         {
             // Partitions are reopened only for the first Solo block, at index 0, and only while
             // solo is on.
-            if (soloMaster.CurrentBoolValue.BoolValue && reasonCount == Path.ProcessingBlockType.Solo && syncObjectLength == 0)
+            if (soloMaster.CurrentBoolValue.BoolValue && reasonCount == Path.ProcessingBlockType.SoloBlock && syncObjectLength == 0)
             {
                 foreach (MethodAttribute smp in partitions)
                 {

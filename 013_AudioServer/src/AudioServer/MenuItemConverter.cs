@@ -240,7 +240,7 @@ namespace AudioServer
         {
             var feedPoint = feedPointFunction.CurrentEnumValue.EnumValue;
             blockType =
-                (feedPoint == FftOverlayPathFeedPoint.PreE || feedPoint == FftOverlayPathFeedPoint.PosE) ? ProcessingBlockType.Eq : ProcessingBlockType.PreFilter;
+                (feedPoint == FftOverlayPathFeedPoint.PreE || feedPoint == FftOverlayPathFeedPoint.PosE) ? ProcessingBlockType.EQBlock : ProcessingBlockType.FilterBlock;
             isPre = (feedPoint == FftOverlayPathFeedPoint.PreE || feedPoint == FftOverlayPathFeedPoint.PreF) ;
         }
         

@@ -582,7 +582,7 @@ namespace AudioServer
                 }
 
                 Path path = paths[leg];
-                MenuSettings member = path.GetProcessingBlock(Path.ProcessingBlockType.AutoMixMember) as MenuSettings;
+                MenuSettings member = path.GetProcessingBlock(Path.ProcessingBlockType.AutoMixMemberBlock) as MenuSettings;
                 Console.WriteLine();
                 if (member == null)
                 {

@@ -354,7 +354,7 @@ namespace AudioServer
         /// </summary>
         protected IEnumerable<Tuple<EditorStream, FormatComponent>> DetachCommand(PathFormatter soloPath)
         {
-            return soloPath.InsertPath.Select(p => Tuple.Create(p.GetProcessingBlock(ProcessingBlockType.Summing) as EditorStream, p.GetFormatComponent()));
+            return soloPath.InsertPath.Select(p => Tuple.Create(p.GetProcessingBlock(ProcessingBlockType.BusSummerBlock) as EditorStream, p.GetFormatComponent()));
         }
 
         private void MakeSoloChanInputRoutes(SoloRouting[] routings, bool clearGains, PathFormatter soloPath = null)

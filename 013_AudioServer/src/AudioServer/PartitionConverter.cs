@@ -272,7 +272,7 @@ namespace AudioServer
 		/// </summary>
 		private static void ReduceProject(PRIRORA.AudioServer.PathLib.Path lockCache, bool lastLog)
 		{
-			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTb);
+			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock);
 			var toneBlock = processingChange as TemplateDictionary;
 			if (toneBlock != null)
 			{
@@ -284,7 +284,7 @@ namespace AudioServer
 
 		private static void SaveMenu(PRIRORA.AudioServer.PathLib.Path lockCache, bool lastLog)
 		{
-			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTb);
+			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock);
 			var toneBlock = processingChange as TemplateDictionary;
 			if (toneBlock != null)
 			{
@@ -296,7 +296,7 @@ namespace AudioServer
 
 		private static void SplitContext(PRIRORA.AudioServer.PathLib.Path lockCache, bool lastLog)
 		{
-			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTb);
+			var processingChange = lockCache.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock);
 			var toneBlock = processingChange as TemplateDictionary;
 			if (toneBlock != null)
 			{

@@ -156,8 +156,8 @@ namespace AudioServer
 
       // Logs an error when the talkback inject block needs more adder inputs than the three
       // NumInputs allows. Allocation still goes ahead.
-      if (DetachEmulator != null && Singleton<AspectAttribute>.Instance.CloneForm(ProcessingBlockType.TalkbackInject) - 1 > NumInputs)
-        queryHeader.TraceEvent(TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", NumInputs, Singleton<AspectAttribute>.Instance.CloneForm(ProcessingBlockType.TalkbackInject) - 1);
+      if (DetachEmulator != null && Singleton<AspectAttribute>.Instance.CloneForm(ProcessingBlockType.BusSummerBlock) - 1 > NumInputs)
+        queryHeader.TraceEvent(TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", NumInputs, Singleton<AspectAttribute>.Instance.CloneForm(ProcessingBlockType.BusSummerBlock) - 1);
     }
 
     /// <summary>

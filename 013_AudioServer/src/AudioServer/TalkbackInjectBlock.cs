@@ -91,9 +91,9 @@ namespace AudioServer
             // The path needs one fewer input than ShowSelection reports. For example, 4 gives 3
             // needed inputs, which fits NumInputs of 3. A value of 5 needs 4 inputs and is logged
             // as an error, but allocation still goes ahead.
-            if (Adder != null && Singleton<PathInfo>.Instance.ShowSelection(ProcessingBlockType.BusSummer) - 1 > NumInputs)
+            if (Adder != null && Singleton<PathInfo>.Instance.ShowSelection(ProcessingBlockType.BusSummerBlock) - 1 > NumInputs)
             {
-                TraceSource.TraceEvent(TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", NumInputs, Singleton<PathInfo>.Instance.ShowSelection(ProcessingBlockType.BusSummer) - 1);
+                TraceSource.TraceEvent(TraceEventType.Error, 0, "Allocated Bus Summing DSP Block supports max input {0}, we need {1}", NumInputs, Singleton<PathInfo>.Instance.ShowSelection(ProcessingBlockType.BusSummerBlock) - 1);
             }
         }
         protected override void SaveFunction()

@@ -163,7 +163,7 @@ namespace AudioServer
                 case ProcessingBlockType.SortVector:
                     processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.ActivityConnectPedal);
                     break;
-                case ProcessingBlockType.IconSettings:
+                case ProcessingBlockType.InputBlock:
                     processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.White);
                     break;
                 case ProcessingBlockType.PanBlock:
@@ -203,7 +203,7 @@ namespace AudioServer
 				case ProcessingBlockType.AutoMixMemberBlock:
 					processingBlock = new MenuSettings(regularity, regular, AutoSection.AutoMix, parentPath);
 					break;
-				case ProcessingBlockType.BookmarkContext:
+				case ProcessingBlockType.ToneIdTbInjectBlock:
                     processingBlock = new BuilderCollection(regularity, regular, AutoSection.EqEntryAssistant);
 					break;
                 case ProcessingBlockType.TreeNodeDesigner:

@@ -270,7 +270,7 @@ namespace AudioServer
         /// </summary>
         private static void ApplyBusToneInhibit(Path path, bool inhibit)
         {
-            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbProcessing) as BuilderCollection;
+            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock) as BuilderCollection;
             if (toneIDTbProcessingBlock != null)
             {
                 toneIDTbProcessingBlock.GenerateContext(inhibit);
@@ -283,7 +283,7 @@ namespace AudioServer
 
         private static void ApplyBusIdentInhibit(Path path, bool inhibit)
         {
-            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbProcessing) as BuilderCollection;
+            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock) as BuilderCollection;
             if (toneIDTbProcessingBlock != null)
             {
                 toneIDTbProcessingBlock.AttachTreeNode(inhibit);
@@ -296,7 +296,7 @@ namespace AudioServer
 
         private static void ApplyBusTalkbackInhibit(Path path, bool inhibit)
         {
-            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbProcessing) as BuilderCollection;
+            BuilderCollection toneIDTbProcessingBlock = path.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock) as BuilderCollection;
             if (toneIDTbProcessingBlock != null)
             {
                 toneIDTbProcessingBlock.ClearTeltanex(inhibit);
