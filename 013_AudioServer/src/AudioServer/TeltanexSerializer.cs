@@ -113,22 +113,22 @@ namespace AudioServer
 					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
                     break;
                 case ProcessingBlockType.Directory:
-					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
+					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.LogicSwitch:
-					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
+					processingBlock = new BookmarkManager(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.IconBuilder:
-					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
+					processingBlock = new BuilderLoader(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.ViewBuilder:
-	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
+	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.Input, parentPath);
                     break;
                 case ProcessingBlockType.Function:
-	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
+	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.Architecture:
-					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
+					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.Input, parentPath);
 					break;
 				case ProcessingBlockType.ProcessingOrderBlock:
 					processingBlock = MakeOutlineContext(regularity, regular, serverPath);
@@ -158,13 +158,13 @@ namespace AudioServer
 		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
                     break;
                 case ProcessingBlockType.Package:
-                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.White);
+                    processingBlock = new PackageResolver(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
                 case ProcessingBlockType.SortVector:
-                    processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.ActivityConnectPedal);
+                    processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.Input);
                     break;
                 case ProcessingBlockType.InputBlock:
-                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.White);
+                    processingBlock = new IconSettings(regularity, regular, AutoSection.Input, false, false, true, LedColourType.White);
                     break;
                 case ProcessingBlockType.PanBlock:
                     processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.Panning, true, Options.Options.SupportsThetaPan, false, false);
@@ -238,7 +238,7 @@ namespace AudioServer
                     processingBlock = new MethodDictionary(regularity, regular);
                     break;
                 case ProcessingBlockType.ModeBuilder:
-                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.White);
+                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.ContextPage:
                     processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
