@@ -93,9 +93,9 @@ namespace ViewModel
         public LiveVersionDataCache()
         {
             AddOperatingSystemVersion();
-            PRIRORA.ViewModel.IO.Live.LocalIOViewModel.Instance.InternalA.Firmware.ReceivedVersions +=
+            PRIRORA.ViewModel.IO.LocalIOViewModel.Instance.InternalA.Firmware.ReceivedVersions +=
                 OnInternalAVersionsReceived;
-            PRIRORA.ViewModel.IO.Live.LocalIOViewModel.Instance.InternalB.Firmware.ReceivedVersions +=
+            PRIRORA.ViewModel.IO.LocalIOViewModel.Instance.InternalB.Firmware.ReceivedVersions +=
                 OnInternalBVersionsReceived;
 
             foreach (var port in PRIRORA.ViewModel.IO.MadiBufferCardViewModel.All.SelectMany(card => card.BulkIOPorts)
@@ -128,9 +128,9 @@ namespace ViewModel
         /// </summary>
         private void AddOperatingSystemVersion()
         {
-            if (PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+            if (PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
             {
-                var version = PRIRORA.TempestUtils.ProcessUtil.WindowsEmbeddedVersion(Tracer).ToString();
+                var version = PRIRORA.UtilsLib.ProcessUtil.WindowsEmbeddedVersion(Tracer).ToString();
                 var versionData = new PRIRORA.NetworkTypes.VersionData(
                     "Operating System",
                     version,
@@ -236,7 +236,7 @@ namespace ViewModel
         private void OnExternalIOVersionsReceived(
             object sender, PRIRORA.NetworkTypes.VersionListValueEventArgs args)
         {
-            var control = sender as PRIRORA.UIFramework.Assigner.Versioning.VersionListAssignerControlViewModel;
+            var control = sender as PRIRORA.ViewModel.Versioning.VersionListAssignerControlViewModel;
             if (control == null)
             {
                 return;
@@ -274,7 +274,7 @@ namespace ViewModel
         private void OnBlacklight1VersionsReceived(
             object sender, PRIRORA.NetworkTypes.VersionListValueEventArgs args)
         {
-            var control = sender as PRIRORA.UIFramework.Assigner.Versioning.VersionListAssignerControlViewModel;
+            var control = sender as PRIRORA.ViewModel.Versioning.VersionListAssignerControlViewModel;
             if (control == null)
             {
                 return;
@@ -309,7 +309,7 @@ namespace ViewModel
         private void OnBlacklight2VersionsReceived(
             object sender, PRIRORA.NetworkTypes.VersionListValueEventArgs args)
         {
-            var control = sender as PRIRORA.UIFramework.Assigner.Versioning.VersionListAssignerControlViewModel;
+            var control = sender as PRIRORA.ViewModel.Versioning.VersionListAssignerControlViewModel;
             if (control == null)
             {
                 return;

@@ -74,6 +74,28 @@ namespace PRIRORA.ViewModel.IO
         /// </summary>
         public int Number => m_number;
 
+        // The MADI cards of the Blacklight ports, in the order the ports made them.
+        private static readonly System.Collections.Generic.List<MadiPortRangeViewModel> madiOnBlacklightViewModels =
+            new System.Collections.Generic.List<MadiPortRangeViewModel>();
+
+        /// <summary>
+        /// Keeps a Blacklight port's MADI card, which the port makes, for GetAllMadiOnBlacklightViewModels.
+        /// </summary>
+        public static void AddMadiOnBlacklightViewModel(MadiPortRangeViewModel madiOnBlacklight)
+        {
+            lock (madiOnBlacklightViewModels)
+                madiOnBlacklightViewModels.Add(madiOnBlacklight);
+        }
+
+        /// <summary>
+        /// The MADI cards of every Blacklight port made so far, in the order they were made.
+        /// </summary>
+        public static MadiPortRangeViewModel[] GetAllMadiOnBlacklightViewModels()
+        {
+            lock (madiOnBlacklightViewModels)
+                return madiOnBlacklightViewModels.ToArray();
+        }
+
         /// <summary>
         /// The scope of this port's controls: its number and index (0 primary, 1 secondary) among
         /// the Blacklight cards, named per DSP core rank where redundant DSP is supported.

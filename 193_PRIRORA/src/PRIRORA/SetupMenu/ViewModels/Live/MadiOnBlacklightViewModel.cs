@@ -24,6 +24,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             HostBlacklightPort = hostBlacklightPort;
             _rank = rank;
             BuildRedundantPortPairs(MadiPortCount);
+            BlacklightPortViewModel.AddMadiOnBlacklightViewModel(this);
             UpdateConfiguredModeDisplayString();
             HandlePhysicalModeChanged();
         }
