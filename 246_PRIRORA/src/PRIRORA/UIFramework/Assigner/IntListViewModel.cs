@@ -19,16 +19,21 @@ namespace PRIRORA.UIFramework.Assigner
             {
                 intListDisplayList = value;
                 OnPropertyChanged(nameof(IntListDisplayList));
-                IntListDisplayListChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler IntListDisplayListChanged;
+        /// <summary>
+        /// Raised after a displayed list is taken, with the display that carried it.
+        /// </summary>
+        public event EventHandler<ValueEventArgs> IntListDisplayListChanged;
 
         protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             if (valueEventArgs is IntListValueEventArgs intListArgs)
+            {
                 IntListDisplayList = intListArgs.IntListValueAsList;
+                IntListDisplayListChanged?.Invoke(this, intListArgs);
+            }
         }
     }
 }

@@ -52,6 +52,17 @@ namespace PRIRORA.UIFramework.Assigner
             EventAssignerControl.Send(new TextValueEventArgs(InputText ?? string.Empty));
         }
 
+        /// <summary>
+        /// Gives the function back its default text: sends an empty name in the Default edit state, so a
+        /// name function shows the name it makes itself again (the sound object name, "OSC Channel n").
+        /// </summary>
+        public void ResetTextToDefault()
+        {
+            if (EventAssignerControl == null)
+                return;
+            EventAssignerControl.Send(new NameValueEventArgs(NameEditStatus.Default, string.Empty));
+        }
+
         protected override void HandlePrepare(PrepareEventArgs prepareEventArgs)
         {
             lastPrepare = prepareEventArgs;

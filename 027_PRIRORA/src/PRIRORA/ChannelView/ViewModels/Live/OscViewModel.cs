@@ -10,8 +10,6 @@ using PRIRORA.NetworkTypes.OSC;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel;
-using PRIRORA.NetworkTypes.Meta;
-using PRIRORA.ViewModel.Base;
 using PRIRORA.ViewModel.Presets;
 
 namespace PRIRORA.ChannelView.ViewModels.Live
@@ -107,7 +105,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
 			// section as it was.
 			if (Selected.BoolLedState)
 			{
-				presets.SetAvailableSection(PresetUISection.OSCRemote, string.Empty);
+				presets.SetAvailableSection(PresetUISection.Path, string.Empty);
 			}
 		}
 
@@ -245,7 +243,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live
 			// Build Assigner Controls
 			AssignerScope scope = new AssignerScope
 			{
-				Regularity = AssignerRegularity.ChannelDetails,
+				Regularity = AssignerRegularity.PerConsole,
 				Regular = 1,
 				Index = 0
 			};

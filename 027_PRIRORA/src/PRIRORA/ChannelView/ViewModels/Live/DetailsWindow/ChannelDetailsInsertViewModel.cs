@@ -1,18 +1,17 @@
 using System;
 using System.Linq;
-using PRIRORA.ChannelView.ViewModels.Common.Detail;
 using PRIRORA.ChannelView.ViewModels.Live.Presets;
-using PRIRORA.Effects.Analysers.UI;
 using PRIRORA.Effects.ViewModels;
 using PRIRORA.Effects.ViewModels.Common;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Channel;
 using PRIRORA.ViewModel.Routing;
-using PRIRORA.ViewModel.Utils;
+using PRIRORA.ViewModel.Effects;
 using System.Collections.Generic;
 
 namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
@@ -54,7 +53,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             m_PathPresets = presets.PathPresets;
             // The routing point handed to auto routing when this panel is selected; it is fixed
             // per slot at construction.
-            m_InsertIn = new RoutingAssignerArgs.IoRoutingPoint{ IoStyle = IoStyle.Fx, RoutingPoint = insertSlot == InsertSlot.InsertSlotA ? RoutingAssignerArgs.RoutingPoint.InsertInA : RoutingAssignerArgs.RoutingPoint.InsertInB };
+            m_InsertIn = new RoutingAssignerArgs.IoRoutingPoint{ IoStyle = IoStyle.Output, RoutingPoint = insertSlot == InsertSlot.InsertSlotA ? RoutingAssignerArgs.RoutingPoint.InsertInA : RoutingAssignerArgs.RoutingPoint.InsertInB };
 
             // The selection switch is named "InsertASelected" or "InsertBSelected", so each slot's
             // panel answers to its own hardware select control.
@@ -142,7 +141,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
                 return;
 
             // Clear selection hilights
-            m_PathPresets.SetAvailableSection(PresetUISection.All, "");
+            m_PathPresets.SetAvailableSection(PresetUISection.WholePath, "");
             // Points auto routing at this slot's insert input, so later routing actions apply to
             // this insert.
             PathAutoRouting.Context.RoutingPoint = m_InsertIn;
@@ -156,8 +155,8 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
             // built inside it.
             using (var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Controls,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.Controls)
+                Regularity = AssignerRegularity.PerConsole,
+                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)
             })
             {
                 // The insert point's controls are loaded under the "InsertA." or "InsertB."
