@@ -27,6 +27,17 @@ namespace PRIRORA.Tests.ViewModel
         [Fact]
         public void ManagerBuildsItsMenus()
         {
+            // The manager reads the rehearse mode group names, whose monitor assigns its controls once, to the
+            // assigner of its first use: make that the process's own (made here if there is none yet), not this
+            // test's fresh one.
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                {
+                    new TestAssigner();
+                }
+            }
+            PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(1);
             object assignerBefore = s_theAssigner.GetValue(null);
             object viewerBefore = s_theViewer.GetValue(null);
             try

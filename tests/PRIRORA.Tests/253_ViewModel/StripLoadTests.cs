@@ -65,6 +65,8 @@ namespace PRIRORA.Tests.ViewModel
             {
                 function.SendText("Drums and Bass");
 
+                // The name reaches the monitor's control on the assigner's own time: wait for it.
+                System.Threading.SpinWait.SpinUntil(() => PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3).Length > 0, TimeSpan.FromSeconds(10));
                 Assert.Equal("Drums and Bass", PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3));
                 Assert.True(PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3, 10).Length < "Drums and Bass".Length);
             }
