@@ -59,10 +59,24 @@ namespace PRIRORA.Tests.ViewModel
         [Fact]
         public void ARehearseModeGroupNameFollowsItsFunctionAndIsCompactedOnlyWhenAsked()
         {
-            var function = new NameFunction("Group3RehearseModeName");
-            Assert.Equal(string.Empty, PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3));
+            // The monitor assigns its controls once, to the assigner of its first use, which another test may have
+            // replaced since: once the runtime has run its initialiser, it is run again on a fresh assigner of this
+            // test's own (put back after), once the name function it is assigned to is there.
+            var monitor = typeof(PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(monitor.TypeHandle);
+            var theAssigner = typeof(TheAssigner).GetField("_theAssigner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object assignerBefore = theAssigner.GetValue(null);
             try
             {
+                lock (typeof(TheAssigner))
+                {
+                    theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var function = new NameFunction("Group3RehearseModeName");
+                monitor.TypeInitializer.Invoke(null, null);
+                Assert.Equal(string.Empty, PRIRORA.ViewModel.Routing.RehearseModeGroupNamesMonitor.GetRehearseModeGroupName(3));
+
                 function.SendText("Drums and Bass");
 
                 // The name reaches the monitor's control on the assigner's own time: wait for it.
@@ -72,7 +86,8 @@ namespace PRIRORA.Tests.ViewModel
             }
             finally
             {
-                function.SendText(string.Empty);
+                lock (typeof(TheAssigner))
+                    theAssigner.SetValue(null, assignerBefore);
             }
         }
     }
