@@ -40,10 +40,10 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                 string serverName = $"{serverData.Name} {serverData.IpAddress}";
 
                 RequestData requestData = new RequestData(
-                    DialogType.AskToContinue,
+                    DialogType.PasswordPrompt,
                     RemoteLoginDialogName,
                     $"Enter password for {serverName}",
-                    NetworkDisplayScope.ThisDisplay,
+                    NetworkDisplayScope.LocalMachine,
                     RequestData.SetupMenuAppComponents());
                 // The handler is attached before ShowDialog so a response cannot arrive unhandled.
                 requestData.OnResponseReceived += this.OnDialogResponse;
@@ -67,7 +67,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             {
                 try
                 {
-                    if (dialogResponseData.Type == ResponseType.Continue)
+                    if (dialogResponseData.Type == ResponseType.Ok)
                     {
                         this.remoteConnectionsViewModel.SetPasswordForRemoteServer(dialogResponseData.ResponseString);
                     }
