@@ -207,7 +207,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // index under FncSingleVariant, so the fourth label group gets the id
                 // ("AutomationLabelGroup", FncSingleVariant, 4, 0). The child control names are
                 // the same in every group, and only the group id tells the encoders apart.
-                var labelControlGroup = new ControlGroup(new ControlGroupId("AutomationLabelGroup", AssignerRegularity.PerConsole, labelIndex, 0));
+                var labelControlGroup = new ControlGroup(new ControlGroupId("AutomationLabelGroup", AssignerRegularity.PerStrip, labelIndex, 0));
                 topLevelControlGroup.AddControlGroup(labelControlGroup);
 
                 labelControlGroup.AddControl("AutomationLabel.ExtendedLabelBorder");

@@ -7,6 +7,7 @@ using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Routing.ViewModels;
 using PRIRORA.UIConfig;
@@ -41,8 +42,8 @@ namespace PRIRORA.FrontPanel.Data.EventManagement {
                 SelectedEventDestinationViewModel = new EventDestinationDisplayViewModel(new Dictionary<int, EventDestination>()),
                 StatesViewModel = new EventStatesDisplayViewModel(ListViewModel, SelectedEventViewModel, SelectedEventSourceViewModel, SelectedEventDestinationViewModel),
 
-                SourceRouting = new SingleSubjectRoutingViewModel(serviceClientQueryProvider, GroupingMode.Grouped),
-                DestinationRouting = new SingleSubjectRoutingViewModel(serviceClientQueryProvider, GroupingMode.Grouped),
+                SourceRouting = new SingleSubjectRoutingViewModel(serviceClientQueryProvider, GroupingMode.Logical),
+                DestinationRouting = new SingleSubjectRoutingViewModel(serviceClientQueryProvider, GroupingMode.Logical),
                 SourceRoutedQueryViewModel = new RoutedDomainsQueryViewModel(serviceClientQueryProvider),
                 DestRoutedQueryViewModel = new RoutedDomainsQueryViewModel(serviceClientQueryProvider),
                 
@@ -350,7 +351,7 @@ namespace PRIRORA.FrontPanel.Data.EventManagement {
 
             // All controls bind to event list 1, index 0.
             using (var scope = new AssignerScope() {
-                Regularity = AssignerRegularity.EventList,
+                Regularity = AssignerRegularity.PerEvent,
                 Regular = 1,
                 Index = 0
             }) {
