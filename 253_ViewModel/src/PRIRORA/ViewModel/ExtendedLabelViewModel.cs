@@ -12,13 +12,13 @@ namespace PRIRORA.ViewModel
         public ExtendedLabelViewModel()
         {
             AddChildren(
-                Border = new RealAssignerControlViewModel(),
+                Border = new LabelDisplayViewModel(),
                 LabelName = new LabelDisplayViewModel(),
                 LabelValue1 = new LabelDisplayViewModel(),
                 LabelValue2 = new LabelDisplayViewModel());
         }
 
-        public RealAssignerControlViewModel Border { get; }
+        public LabelDisplayViewModel Border { get; }
 
         public LabelDisplayViewModel LabelName { get; }
 
