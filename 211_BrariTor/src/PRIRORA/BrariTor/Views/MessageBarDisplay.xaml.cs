@@ -5,7 +5,7 @@ namespace PRIRORA.BrariTor.Views
     using PRIRORA.GUIFramework.Assigner;
     using PRIRORA.ViewModel.StatusBar;
     using System.Timers;
-    using PRIRORA.DisplayUtils.Severity;
+    using PRIRORA.Severity;
     using System.Windows.Input;
 
     /// <summary>
