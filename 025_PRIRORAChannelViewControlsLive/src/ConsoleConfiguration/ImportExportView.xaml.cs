@@ -24,7 +24,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ConsoleConfiguration
             }
             // The keyboard edits the ExportName text box directly and positions itself relative to
             // the window.
-            KeyboardWindow.ShowKeyboard(ExportName, null, KeyboardWindow.VirtualKeyboardPositioningMode.AutomaticBasedOnWindowPosition, prompt, false);
+            KeyboardWindow.ShowKeyboard(ExportName, null, KeyboardWindow.VirtualKeyboardPositioningMode.AttachToControl, prompt, false);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using PRIRORA.ChannelView.ViewModels.Live.ConsoleConfiguration;
+using PRIRORA.ViewModel.ConsoleConfig;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.Utils;
 

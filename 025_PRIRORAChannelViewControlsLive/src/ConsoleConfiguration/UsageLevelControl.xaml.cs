@@ -1,4 +1,4 @@
-using Effects.ViewModels.Common;
+using PRIRORA.Effects.ViewModels.Common;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using System.Windows;
 using System.Windows.Controls;
