@@ -22,33 +22,33 @@ namespace ViewModel
         /// </summary>
         private static readonly IReadOnlyList<AssignerRegularity> DefaultLabelsLiveMode = new List<AssignerRegularity>
         {
-            AssignerRegularity.ControlNull,
+            AssignerRegularity.PerChan,
 
             // The order here matters. It must match the UI ordering.
-            AssignerRegularity.ControlPan,
-            AssignerRegularity.ControlWidth,
-            AssignerRegularity.SrcControlPan,
-            AssignerRegularity.SrcControlWidth,
-            AssignerRegularity.ControlHfdamp,
-            AssignerRegularity.ControlDuckHPF,
-            AssignerRegularity.SrcControlHfdamp,
-            AssignerRegularity.SrcControlDuckHPF,
-            AssignerRegularity.ControlFader,
-            AssignerRegularity.ControlMute,
-            AssignerRegularity.SrcControlFader,
-            AssignerRegularity.SrcControlMute,
-            AssignerRegularity.ControlOnMix,
-            AssignerRegularity.FirstControlPreset,
-            AssignerRegularity.SrcControlOnMix,
-            AssignerRegularity.SrcControlReverbSend,
-            AssignerRegularity.BusHighPass,
-            AssignerRegularity.BusAssignment,
-            AssignerRegularity.GainTag,
-            AssignerRegularity.VcaDial,
-            AssignerRegularity.REMC2RemoteLevel,
-            AssignerRegularity.REMC2RemotePan,
-            AssignerRegularity.TalkbackMicrophoneGain,
-            AssignerRegularity.InputGain
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerVca,
+            AssignerRegularity.PerRemoteIODevice,
+            AssignerRegularity.PerRemoteIODevice,
+            AssignerRegularity.PerTalkbackChan,
+            AssignerRegularity.PerChan
         };
 
         /// <summary>
@@ -56,35 +56,35 @@ namespace ViewModel
         /// </summary>
         private static readonly IReadOnlyList<AssignerRegularity> DefaultLabelsBroadcastMode = new List<AssignerRegularity>
         {
-            AssignerRegularity.ControlNull,
+            AssignerRegularity.PerChan,
 
             // The order here matters. It must match the UI ordering.
-            AssignerRegularity.ControlPan,
-            AssignerRegularity.ControlWidth,
-            AssignerRegularity.ControlHfdamp,
-            AssignerRegularity.ControlDuckHPF,
-            AssignerRegularity.ControlFader,
-            AssignerRegularity.ControlMute,
-            AssignerRegularity.ControlOnMix,
-            AssignerRegularity.FirstControlPreset,
-            AssignerRegularity.GainTag,
-            AssignerRegularity.VcaDial,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerVca,
 
             // The order here matters. It must match the UI ordering.
-            AssignerRegularity.VirtualBackFaderAdd,
-            AssignerRegularity.VirtualBackFaderSubtract,
-            AssignerRegularity.VirtualBackFaderStereoAdd,
-            AssignerRegularity.VirtualBackFaderStereoSubtract,
-            AssignerRegularity.VirtualBackFaderGainAdd,
-            AssignerRegularity.VirtualBackFaderGainSubtract,
-            AssignerRegularity.VirtualBackFaderStereoGainAdd,
-            AssignerRegularity.VirtualBackFaderStereoGainSubtract,
-            AssignerRegularity.VirtualStudioAdd,
-            AssignerRegularity.VirtualStudioSubtract,
-            AssignerRegularity.VirtualStudioGainAdd,
-            AssignerRegularity.VirtualStudioGainSubtract,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerStem,
 
-            AssignerRegularity.TalkbackMicrophoneGain
+            AssignerRegularity.PerTalkbackChan
         };
 
         /// <summary>
@@ -94,79 +94,79 @@ namespace ViewModel
             new Dictionary<AutoSection, FilterValidity>
             {
                 // Strip controls
-                {AutoSection.Null, new FilterValidity(false, false, true)},
-                {AutoSection.TrackDelay, new FilterValidity(false, false, true)},
-                {AutoSection.Angular, new FilterValidity(false, false, true)},
+                {AutoSection.NotSet, new FilterValidity(false, false, true)},
+                {AutoSection.Delay, new FilterValidity(false, false, true)},
+                {AutoSection.Format, new FilterValidity(false, false, true)},
 
                 // All of these controls have times
-                {AutoSection.BackMute, new FilterValidity(true, true, true)},
-                {AutoSection.EmxMute, new FilterValidity(true, true, true)},
+                {AutoSection.PathMute, new FilterValidity(true, true, true)},
+                {AutoSection.MuteGroup, new FilterValidity(true, true, true)},
                 {AutoSection.Mute, new FilterValidity(true, true, true)},
-                {AutoSection.BackFader, new FilterValidity(true, true, true)},
-                {AutoSection.EmxFader, new FilterValidity(true, true, true)},
+                {AutoSection.Fader2, new FilterValidity(true, true, true)},
+                {AutoSection.FaderRemote, new FilterValidity(true, true, true)},
 
                 // Level on Mix: times, yes, but no "switch at"
-                {AutoSection.OnMix, new FilterValidity(true, true, false)},
-                {AutoSection.AngularGain, new FilterValidity(false, false, true)},
+                {AutoSection.AutoMix, new FilterValidity(true, true, false)},
+                {AutoSection.Input2, new FilterValidity(false, false, true)},
 
                 // "Duck HP" control
-                {AutoSection.Hpf, new FilterValidity(true, true, true)},
+                {AutoSection.Filter, new FilterValidity(true, true, true)},
 
                 // HFDamp
-                {AutoSection.HfDamp, new FilterValidity(true, true, true)},
+                {AutoSection.AllPassFilter, new FilterValidity(true, true, true)},
 
-                {AutoSection.VirtualStudio, new FilterValidity(true, true, true)},
-                {AutoSection.VirtualStudioGain, new FilterValidity(true, true, true)},
-                {AutoSection.VirtualBackFaderStereo, new FilterValidity(true, true, true)},
-                {AutoSection.VirtualBackFaderStereoGain, new FilterValidity(true, true, true)},
-                {AutoSection.VirtualBackFader, new FilterValidity(false, false, true)},
-                {AutoSection.VirtualBackFaderGain, new FilterValidity(false, false, true)},
+                {AutoSection.DspMasterBusRouting, new FilterValidity(true, true, true)},
+                {AutoSection.DspStemBusRouting, new FilterValidity(true, true, true)},
+                {AutoSection.DryMasterBusRouting, new FilterValidity(true, true, true)},
+                {AutoSection.DryStemBusRouting, new FilterValidity(true, true, true)},
+                {AutoSection.DryAuxBusRouting, new FilterValidity(false, false, true)},
+                {AutoSection.MixMinusBusRouting, new FilterValidity(false, false, true)},
 
                 // Presets
-                {AutoSection.FirstPreset, new FilterValidity(false, false, true)},
+                {AutoSection.Layers, new FilterValidity(false, false, true)},
 
                 {AutoSection.Fader, new FilterValidity(true, true, true)},
-                {AutoSection.AngularTrackDelay, new FilterValidity(false, false, true)},
+                {AutoSection.ProcessingOrder, new FilterValidity(false, false, true)},
 
                 // VCAs - Labelled "Control Assign"
-                {AutoSection.VcaAssignStart, new FilterValidity(false, false, true)},
+                {AutoSection.VcaGrouping, new FilterValidity(false, false, true)},
 
                 // VCA Follow
-                {AutoSection.VcaFollowStart, new FilterValidity(true, true, true)},
+                {AutoSection.LargeFader, new FilterValidity(true, true, true)},
 
-                {AutoSection.BusAngularFader, new FilterValidity(false, false, true)},
+                {AutoSection.SmallFader, new FilterValidity(false, false, true)},
 
                 // Auto source selects
-                {AutoSection.Source, new FilterValidity(false, false, true)},
+                {AutoSection.InputRoute, new FilterValidity(false, false, true)},
 
                 // Src(x) Controls
-                {AutoSection.SourceControl, new FilterValidity(true, true, true)},
+                {AutoSection.Input, new FilterValidity(true, true, true)},
 
                 // Gain tags
-                {AutoSection.GainTag, new FilterValidity(true, true, true)},
+                {AutoSection.Labels, new FilterValidity(true, true, true)},
 
-                {AutoSection.Pan, new FilterValidity(true, true, true)},
-                {AutoSection.Width, new FilterValidity(true, true, true)},
+                {AutoSection.Panning, new FilterValidity(true, true, true)},
+                {AutoSection.LargeFaderPanning, new FilterValidity(true, true, true)},
 
                 // No "switch at" for SOURCE_LINK
-                {AutoSection.SourceLink, new FilterValidity(true, true, false)},
+                {AutoSection.PathLink, new FilterValidity(true, true, false)},
 
-                {AutoSection.SourceSwitchLink, new FilterValidity(true, true, true)},
+                {AutoSection.SignalSwitcher, new FilterValidity(true, true, true)},
 
                 // Standard - Vca
-                {AutoSection.VcaDial, new FilterValidity(true, true, true)},
+                {AutoSection.BusSettings, new FilterValidity(true, true, true)},
 
                 // No validity for angular DPP
-                {AutoSection.AngularDpp, new FilterValidity(false, false, true)},
+                {AutoSection.MSDecoder, new FilterValidity(false, false, true)},
 
-                {AutoSection.VirtualStudioStereo, new FilterValidity(true, true, true)},
+                {AutoSection.LargeFaderOutput, new FilterValidity(true, true, true)},
 
-                {AutoSection.REMC2RemoteLevel, new FilterValidity(false, false, true)},
+                {AutoSection.Output, new FilterValidity(false, false, true)},
 
                 // Talkback control
-                {AutoSection.TalkbackMicGain, new FilterValidity(true, true, true)},
+                {AutoSection.Talkback, new FilterValidity(true, true, true)},
 
-                {AutoSection.REMC2RemotePan, new FilterValidity(false, false, true)}
+                {AutoSection.OutputRouting, new FilterValidity(false, false, true)}
             };
 
         /// <summary>
@@ -176,78 +176,78 @@ namespace ViewModel
             new List<AssignerRegularity>
             {
                 // Strip controls
-                AssignerRegularity.ControlPan,
-                AssignerRegularity.ControlWidth,
-                AssignerRegularity.ControlFader,
-                AssignerRegularity.ControlMute,
-                AssignerRegularity.ControlHfdamp,
-                AssignerRegularity.ControlDuckHPF,
-                AssignerRegularity.ControlOnMix,
-                AssignerRegularity.FirstControlPreset,
-                AssignerRegularity.VirtualBackFaderAdd,
-                AssignerRegularity.VirtualBackFaderSubtract,
-                AssignerRegularity.VirtualBackFaderStereoAdd,
-                AssignerRegularity.VirtualBackFaderStereoSubtract,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
 
                 // Src(x) controls
-                AssignerRegularity.SrcControlPan,
-                AssignerRegularity.SrcControlWidth,
-                AssignerRegularity.SrcControlFader,
-                AssignerRegularity.SrcControlMute,
-                AssignerRegularity.SrcControlHfdamp,
-                AssignerRegularity.SrcControlDuckHPF,
-                AssignerRegularity.SrcControlOnMix,
-                AssignerRegularity.SrcControlReverbSend,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
 
-                AssignerRegularity.ControlNull,
-                AssignerRegularity.InputGain,
-                AssignerRegularity.REMC2RemoteLevel,
-                AssignerRegularity.REMC2RemotePan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerRemoteIODevice,
+                AssignerRegularity.PerRemoteIODevice,
 
                 // Bus controls
-                AssignerRegularity.BusMute,
-                AssignerRegularity.BusHighPass,
-                AssignerRegularity.BusAssignment,
+                AssignerRegularity.PerAux,
+                AssignerRegularity.PerAux,
+                AssignerRegularity.PerAux,
 
-                AssignerRegularity.VirtualBackFaderGainAdd,
-                AssignerRegularity.VirtualBackFaderGainSubtract,
-                AssignerRegularity.VirtualBackFaderStereoGainAdd,
-                AssignerRegularity.VirtualBackFaderStereoGainSubtract,
-                AssignerRegularity.GainTag,
-                AssignerRegularity.VcaDial,
-                AssignerRegularity.VirtualStudioAdd,
-                AssignerRegularity.VirtualStudioSubtract,
-                AssignerRegularity.VirtualStudioGainAdd,
-                AssignerRegularity.VirtualStudioGainSubtract,
-                AssignerRegularity.TalkbackMicrophoneGain,
-                AssignerRegularity.VcaFollowSubtractRelative,
-                AssignerRegularity.VcaFollowAdd,
-                AssignerRegularity.VcaFollowSubtract,
-                AssignerRegularity.VcaFollowAddRelative,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerVca,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerTalkbackChan,
+                AssignerRegularity.PerVca,
+                AssignerRegularity.PerVca,
+                AssignerRegularity.PerVca,
+                AssignerRegularity.PerVca,
 
                 // Base regularities
                 AssignerRegularity.NotSet,
-                AssignerRegularity.FaderReturn,
-                AssignerRegularity.Null,
+                AssignerRegularity.PerReturn,
+                AssignerRegularity.NotSet,
                 AssignerRegularity.PerConsole,
-                AssignerRegularity.Width,
+                AssignerRegularity.PerChan,
                 AssignerRegularity.PerSoftKey,
-                AssignerRegularity.OnMix,
-                AssignerRegularity.DuckHighPassFrequency,
-                AssignerRegularity.HfDamp,
-                AssignerRegularity.FirstPreset,
-                AssignerRegularity.ControlAssignAdd,
-                AssignerRegularity.ControlAssignSubtract,
-                AssignerRegularity.SrcLink,
-                AssignerRegularity.SrcSwitchLink,
-                AssignerRegularity.BusFader,
-                AssignerRegularity.DynInputDuckRelease,
-                AssignerRegularity.TrackDelay,
-                AssignerRegularity.AngularDpp,
-                AssignerRegularity.VirtualStudioStereoSubtract,
-                AssignerRegularity.VirtualStudioStereoAdd,
-                AssignerRegularity.REMC2RemoteLevelAssign,
-                AssignerRegularity.REMC2RemotePanAssign
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerAux,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerChan,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerStem,
+                AssignerRegularity.PerRemoteIODevice,
+                AssignerRegularity.PerRemoteIODevice
             };
 
         /// <summary>
@@ -261,56 +261,56 @@ namespace ViewModel
         /// </summary>
         public static readonly List<AutoSection> SectionOrder = new List<AutoSection>
         {
-            AutoSection.HfDamp,
-            AutoSection.FirstPreset,
-            AutoSection.OnMix,
-            AutoSection.SourceLink,
-            AutoSection.AngularGain,
-            AutoSection.Hpf,
-            AutoSection.AngularDpp,
-            AutoSection.EmxMute,
-            AutoSection.BackMute,
-            AutoSection.Pan,
-            AutoSection.Width,
-            AutoSection.EmxFader,
-            AutoSection.BackFader,
+            AutoSection.AllPassFilter,
+            AutoSection.Layers,
+            AutoSection.AutoMix,
+            AutoSection.PathLink,
+            AutoSection.Input2,
+            AutoSection.Filter,
+            AutoSection.MSDecoder,
+            AutoSection.MuteGroup,
+            AutoSection.PathMute,
+            AutoSection.Panning,
+            AutoSection.LargeFaderPanning,
+            AutoSection.FaderRemote,
+            AutoSection.Fader2,
             AutoSection.Mute,
             AutoSection.Fader,
-            AutoSection.VcaAssignStart,
-            AutoSection.VirtualBackFaderStereo,
-            AutoSection.VirtualStudio,
-            AutoSection.VirtualBackFader,
-            AutoSection.VirtualBackFaderStereoGain,
-            AutoSection.VirtualStudioGain,
-            AutoSection.VirtualBackFaderGain,
-            AutoSection.SourceSwitchLink,
-            AutoSection.VcaDial,
-            AutoSection.VcaFollowStart,
-            AutoSection.Angular,
-            AutoSection.TrackDelay,
-            AutoSection.VcaFollowEnd,
-            AutoSection.SourceControl,
-            AutoSection.BusAngularFader,
-            AutoSection.Null,
+            AutoSection.VcaGrouping,
+            AutoSection.DryMasterBusRouting,
+            AutoSection.DspMasterBusRouting,
+            AutoSection.DryAuxBusRouting,
+            AutoSection.DryStemBusRouting,
+            AutoSection.DspStemBusRouting,
+            AutoSection.MixMinusBusRouting,
+            AutoSection.SignalSwitcher,
+            AutoSection.BusSettings,
+            AutoSection.LargeFader,
+            AutoSection.Format,
+            AutoSection.Delay,
+            AutoSection.SmallFaderLabels,
+            AutoSection.Input,
+            AutoSection.SmallFader,
+            AutoSection.NotSet,
             AutoSection.Solo,
-            AutoSection.Absolute,
-            AutoSection.BusMute,
-            AutoSection.BusFader,
-            AutoSection.BusAssignment,
-            AutoSection.SourceConfig,
-            AutoSection.Eq,
-            AutoSection.AngularTrackDelay,
-            AutoSection.Dynamics,
-            AutoSection.AuxSend,
-            AutoSection.Source,
-            AutoSection.Insert,
-            AutoSection.Phase,
-            AutoSection.InputGain,
-            AutoSection.GainTag,
-            AutoSection.VirtualStudioStereo,
-            AutoSection.REMC2RemotePan,
-            AutoSection.REMC2RemoteLevel,
-            AutoSection.TalkbackMicGain
+            AutoSection.DynamicAutomation,
+            AutoSection.LargeFaderPathMute,
+            AutoSection.SmallFaderPathMute,
+            AutoSection.BusRouting,
+            AutoSection.AudioConfiguration,
+            AutoSection.EQ,
+            AutoSection.ProcessingOrder,
+            AutoSection.DspAuxBusRouting,
+            AutoSection.AuxSends,
+            AutoSection.InputRoute,
+            AutoSection.Inserts,
+            AutoSection.LargeFaderInsert,
+            AutoSection.SmallFaderOutput,
+            AutoSection.Labels,
+            AutoSection.LargeFaderOutput,
+            AutoSection.OutputRouting,
+            AutoSection.Output,
+            AutoSection.Talkback
         };
 
         /// <summary>

@@ -206,26 +206,26 @@ namespace PRIRORA.ViewModel.CueAutomation
 
                 activeNames.Add(name, viewOptions);
 
-                if (nameToken == AssignerRegularity.EffectsRackElement)
+                if (nameToken == AssignerRegularity.PerRackObject)
                 {
                     // The default "Rack N" stays until the rack's Name control reports a value
                     // through CopyCondition.
                     viewOptions.CleanAspect(string.Format("Rack {0}", regular));
 
-                    var mainNameControl = new AutoEventAssignerControl(name, AssignerRegularity.EffectsRackElement, regular);
+                    var mainNameControl = new AutoEventAssignerControl(name, AssignerRegularity.PerRackObject, regular);
 
                     mainNameControl.DisplayChanged += CopyCondition;
 
-                    Assigner.TheAssigner.AssignByName(mainNameControl, "Name", AssignerRegularity.EffectsRackElement, regular);
+                    Assigner.TheAssigner.AssignByName(mainNameControl, "Name", AssignerRegularity.PerRackObject, regular, 0);
                 }
 
-                else if (nameToken == AssignerRegularity.EffectsRackSlot)
+                else if (nameToken == AssignerRegularity.PerRackSlot)
                 {
                     EffectsRackMap.GetRackAndRackElement(regular, out var rack, out var rackElement);
 
                     viewOptions.CleanAspect(string.Format("Rack{0} Slot{1}", rack, rackElement));
 
-                    var rackControlName = MakeControlName(AssignerRegularity.EffectsRackElement, rack);
+                    var rackControlName = MakeControlName(AssignerRegularity.PerRackObject, rack);
 
                     // Each rack keeps a list of its slot control names, so a rack rename can reach
                     // all of them.
@@ -238,19 +238,19 @@ namespace PRIRORA.ViewModel.CueAutomation
                         colorEnabled.Add(rackControlName, new List<string> { name });
                     }
 
-                    var mainNameControl = new AutoEventAssignerControl(name, AssignerRegularity.EffectsRackSlot, regular);
+                    var mainNameControl = new AutoEventAssignerControl(name, AssignerRegularity.PerRackSlot, regular);
                     
                     mainNameControl.DisplayChanged += IncreaseProject;
 
-                    Assigner.TheAssigner.AssignByName(mainNameControl, "Name", AssignerRegularity.EffectsRackSlot, regular);
+                    Assigner.TheAssigner.AssignByName(mainNameControl, "Name", AssignerRegularity.PerRackSlot, regular, 0);
 
-                    var contentsNameControl = new AutoEventAssignerControl(name + "Content", AssignerRegularity.EffectsRackSlot, regular);
+                    var contentsNameControl = new AutoEventAssignerControl(name + "Content", AssignerRegularity.PerRackSlot, regular);
                    
                     contentsNameControl.DisplayChanged += ListMemory;
 
-                    Assigner.TheAssigner.AssignByName(contentsNameControl, "FXRackSlotContent", AssignerRegularity.EffectsRackSlot, regular);
+                    Assigner.TheAssigner.AssignByName(contentsNameControl, "FXRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0);
                 }
-                else if (nameToken == AssignerRegularity.BayElement)
+                else if (nameToken == AssignerRegularity.PerBay)
                 {
                     // Bays take the tile name from the hardware setup. If there is no tile, or its
                     // name is empty, the family display name is used.
@@ -261,7 +261,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                     viewOptions.CleanAspect(tileName.Length > 0 ? tileName : nameToken.FullDisplayName());
                 }
 
-                else if (nameToken == AssignerRegularity.Garb)
+                else if (nameToken == AssignerRegularity.PerMonitorSection)
                 {
                     // Only regulars 1 and 2 get a name here. Any other regular keeps a null name.
                     switch (regular)
@@ -365,7 +365,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         /// </summary>
         private void ExitPackage(int nameToken)
         {
-            string rackControlName = MakeControlName(AssignerRegularity.EffectsRackElement, nameToken);
+            string rackControlName = MakeControlName(AssignerRegularity.PerRackObject, nameToken);
 
             lock (reasonCount)
             {
@@ -395,7 +395,7 @@ namespace PRIRORA.ViewModel.CueAutomation
 
             // Raised outside the lock, so subscribers can call back into the store without holding
             // it. The event reports the rack, not each slot.
-            PathNameChanged?.Invoke(this, new PathSpecifierEventArgs(AssignerRegularity.EffectsRackElement, nameToken));
+            PathNameChanged?.Invoke(this, new PathSpecifierEventArgs(AssignerRegularity.PerRackObject, nameToken));
         }
 
         /// <summary>

@@ -60,8 +60,8 @@ namespace PRIRORA.ViewModel.CueAutomation
         {
             // The outputs are set first because out parameters must be assigned before the early
             // false return.
-            section = AutoSection.FIRST;
-            regularity = AssignerRegularity.FIRST;
+            section = AutoSection.NotSet;
+            regularity = AssignerRegularity.NotSet;
             // Expects exactly "section regularity" separated by one space, the form MakeColumnName
             // produces; any other number of parts, including the empty part a double space
             // creates, returns false. A null infoStr throws.
@@ -94,14 +94,14 @@ namespace PRIRORA.ViewModel.CueAutomation
             var table = new ObservableDataTable();
             table.Columns.Add("Type", typeof(string));
             table.Columns.Add("Parameter", typeof(string));
-            foreach (var section in global::ViewModel.AssistantTreeViewOptions.AutoSections)
+            foreach (var section in global::ViewModel.AssistantTreeViewOptions.SectionOrder)
             {
                 if (serverData.AutoSectionIsEnabled(section))
                 {
-                    // Path-type columns are always keyed with AssignerRegularity.FIRST whatever
+                    // Path-type columns are always keyed with AssignerRegularity.NotSet whatever
                     // the row's type; UpdatePathTypeDataTable builds the same name to find them.
-                    table.Columns.Add(MakeColumnName(section, AssignerRegularity.FIRST), typeof(CrossfadeFilterCellData));
-                    m_rowColumnSelectionViewModelStore.FindOrCreateColumnSelectionViewModel(section, AssignerRegularity.FIRST);
+                    table.Columns.Add(MakeColumnName(section, AssignerRegularity.NotSet), typeof(CrossfadeFilterCellData));
+                    m_rowColumnSelectionViewModelStore.FindOrCreateColumnSelectionViewModel(section, AssignerRegularity.NotSet);
                 }
             }
 
@@ -160,7 +160,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                             CrossfadeFilterCellData cell = m_pathTypeCrossfadeFilterCellDataStore.CreateFilterCellData(
                                 
                                 rowKvp.Key, null, outer.Key, startTime, duration, switchAt, enabled);
-                            row[MakeColumnName(outer.Key, AssignerRegularity.FIRST)] = cell;
+                            row[MakeColumnName(outer.Key, AssignerRegularity.NotSet)] = cell;
                             row["View"] = AssignerRegularityNamesHelper.FullDisplayName(rowKvp.Key);
                             // Rows.Count is read before this row is added, so the first row gets
                             // 0, the second 1, the third 0. It is the same value for every
@@ -199,7 +199,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             table.Columns.Add("RegularType", typeof(string));
             table.Columns.Add("Type", typeof(string));
             table.Columns.Add("Parameter", typeof(string));
-            foreach (var section in global::ViewModel.AssistantTreeViewOptions.AutoSections)
+            foreach (var section in global::ViewModel.AssistantTreeViewOptions.SectionOrder)
             {
                 if (serverData.AutoSectionIsEnabled(section))
                 {
@@ -220,7 +220,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 {
                     foreach (KeyValuePair<int, CrossfadeSettings> data in outer.Value)
                     {
-                        if (regularity == AssignerRegularity.BAY_PATH)
+                        if (regularity == AssignerRegularity.PerBay)
                         {
                             int? tileId = ConsoleHardwareConfigStore.GetTileIdFromBayRegular(data.Key);
                             // A bay path with no tile ID is treated as tile type 0 and then goes
@@ -292,7 +292,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 } // end foreach (KeyValuePair<AutoSection, Dictionary<int, CrossfadeSettings>> outer in rowKvp.Value)
 
                 // Now sort the list into display order
-                if (regularity == AssignerRegularity.CORE)
+                if (regularity == AssignerRegularity.PerConsole)
                 {
                     // CORE rows follow rack position; every other type follows display number.
                     tupleList.Sort(CompareByRackPosition);
@@ -364,7 +364,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 {
                     AutoSection section = outerArg.Key;
                     // This must match the name used at creation, which is section plus FIRST.
-                    string columnName = MakeColumnName(section, AssignerRegularity.FIRST);
+                    string columnName = MakeColumnName(section, AssignerRegularity.NotSet);
                     if (!row.Table.Columns.Contains(columnName))
                     {
                         m_tctsRef.TraceEvent(TraceEventType.Verbose, 0,

@@ -1,11 +1,14 @@
-namespace PRIRORA.ViewModel.CueAutomation;
+namespace PRIRORA.ViewModel.CueAutomation
+{
+using System;
+using System.Collections.Generic;
+using System.Linq;
 
 using System.Diagnostics;
 using NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform;
 using UtilsLib;
-using UtilsLib.Collections;
 
 public class FadeTimersCellSelectionStateManager
 {
@@ -37,7 +40,7 @@ public class FadeTimersCellSelectionStateManager
 				foreach (AssignerRegularity regularity in regularities)
 				{
 					IReadOnlyList<int> visibleNumbers =
-						PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleRegulars(regularity);
+						RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleRegulars(regularity);
 					dictionary.Add(regularity, new RegularityStorage(section, regularity, visibleNumbers));
 				}
 
@@ -68,7 +71,7 @@ public class FadeTimersCellSelectionStateManager
 						// because the count check above drops it first.
 						if (storage.AllSelected)
 						{
-							list.Add(new FilterUpdateItem(regularity: storage.Regularity,
+							list.Add(new FilterUpdateItem(regular: null, regularity: storage.Regularity,
 								section: storage.Section));
 							if (!rollUpSelections)
 							{
@@ -181,7 +184,7 @@ public class FadeTimersCellSelectionStateManager
 				foreach (RegularityStorage value2 in item.Value.Values)
 				{
 					EditSectionRegularsForRegularity(
-						new FilterUpdateItem(regularity: value2.Regularity, section: value2.Section), value2, cmdType,
+						new FilterUpdateItem(regular: null, regularity: value2.Regularity, section: value2.Section), value2, cmdType,
 						dictionary);
 				}
 			}
@@ -336,7 +339,7 @@ public class FadeTimersCellSelectionStateManager
 			if (!isNullRegular && flag2 != allSelected)
 			{
 				AddActivity(dict,
-					new FilterUpdateItem(regularity: item.Regularity, section: item.Section),
+					new FilterUpdateItem(regular: null, regularity: item.Regularity, section: item.Section),
 					flag2 ? EditType.Set : EditType.Clear);
 			}
 		}
@@ -454,4 +457,5 @@ public class FadeTimersCellSelectionStateManager
 			return stringBuilder.ToString();
 		}
 	}
+}
 }

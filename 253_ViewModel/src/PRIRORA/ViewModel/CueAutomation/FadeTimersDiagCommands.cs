@@ -1,4 +1,6 @@
-namespace PRIRORA.ViewModel.CueAutomation;
+namespace PRIRORA.ViewModel.CueAutomation
+{
+using System;
 
 using PRIRORA.CmdInterp;
 using NetworkTypes;
@@ -59,7 +61,7 @@ public class FadeTimersDiagCommands
 			FilterUpdateItem itemData = new(reg, regular, section);
 			// Only the path-type store is searched. The flag is set on the cell data directly
 			// rather than through the manager.
-			CrossfadeFilterCellData? crossfadeFilterCellData = pathTypeStore.QuoteActivity(itemData);
+			CrossfadeFilterCellData? crossfadeFilterCellData = pathTypeStore.TryGetGeneratorForFilter(itemData);
 			if (crossfadeFilterCellData != null)
 			{
 				crossfadeFilterCellData.IsSelectedForEdit = true;
@@ -140,4 +142,5 @@ public class FadeTimersDiagCommands
 		editor.ToggleMode(null);
 		Console.WriteLine("Editor mode now " + editor.Mode);
 	}
+}
 }

@@ -246,14 +246,14 @@ namespace PRIRORA.ViewModel.CueAutomation
 
             // Only cells whose path-type quote exists and is enabled, and whose regularity has at
             // least one visible regular, join the edit list.
-            foreach (var item in _selectionStateManager.GetAllCurrentSelectedFilterCellItems(selected: true))
+            foreach (var item in _selectionStateManager.GetAllCurrentSelectedFilterCellItems(rollUpSelections: true))
             {
                 // Take only the regular item entry even if the filter type is a change
                 var regularItem = item.RawRegular.HasValue
                     ? new FilterUpdateItem(null, item.Regularity, item.Section)
                     : item;
 
-                var validQuote = PathTypeCellStore.QuoteActivity(regularItem);
+                var validQuote = PathTypeCellStore.TryGetGeneratorForFilter(regularItem);
                 if (validQuote != null && validQuote.Enabled
                     && RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleRegulars(item.Regularity).Count > 0)
                     _multiCellEditSelectedItemList.Add(item);
@@ -487,7 +487,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 {
                     // Validity is checked per section, so one entered time can be applied to some
                     // selected cells and skipped for others.
-                    var crossfadeTimesValidity = global::ViewModel.AssistantTreeViewOptions.CheckValidCrossfadeTimes(cfToServerList.Item.Section);
+                    var crossfadeTimesValidity = global::ViewModel.AssistantTreeViewOptions.IsSectionValid(cfToServerList.Item.Section);
 
                     var start = myStartTime.HasValue && crossfadeTimesValidity.StartTimeValid ? myStartTime.Value : cfToServerList.Settings.StartTime;
                     var dur = myDuration.HasValue && crossfadeTimesValidity.DurationValid ? myDuration.Value : cfToServerList.Settings.Duration;

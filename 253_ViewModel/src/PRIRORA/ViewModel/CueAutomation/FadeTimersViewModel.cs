@@ -140,7 +140,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                     // With no cue to read a group from, the LED is off.
                     if (this.SelectedCueReporter?.SelectedCue == null)
                     {
-                        return LedColourType.Off;
+                        return LedColourType.NotSet;
                     }
 
                     // The cue's group id is used directly as an index into the colour table.
@@ -148,7 +148,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 }
                 else
                 {
-                    return LedColourType.Off;
+                    return LedColourType.NotSet;
                 }
             }
         }

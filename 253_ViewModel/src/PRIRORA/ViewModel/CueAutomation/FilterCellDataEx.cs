@@ -53,7 +53,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         /// <summary>Values the match within a tolerance.</summary>
         /// <param name="value1">The value1.</param>
         /// <param name="value2">The value2.</param>
-        public static bool ValuesMatchWithinTolerance(double value1, double value2)
+        public static bool ValuesMatchWithinTolerance(this double value1, double value2)
         {
             // The tolerance is strict, so values exactly the tolerance apart do not match.
             return Math.Abs(value1 - value2) < StateChangeTolerance;
@@ -84,7 +84,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         /// <summary>Valids the time value.</summary>
         /// <param name="newValue">The new value.</param>
         /// <returns><c>true</c> if the value is within the allowed range, <c>false</c> otherwise.</returns>
-        public static bool ValidTimeValue(double newValue)
+        public static bool ValidTimeValue(this double newValue)
         {
             // Both ends are inclusive: 0 and 60 are allowed.
             return newValue <= MaxValue && newValue >= MinValue;

@@ -31,9 +31,9 @@ namespace PRIRORA.ViewModel.CueAutomation
             lock (_syncObject)
             {
                 // This key must match the key used by FindOrCreateRowSelectionViewModel: row
-                // number, regularity and AutoSection.All. A view model that is not in the store is
+                // number, regularity and AutoSection.NotSet. A view model that is not in the store is
                 // left unchanged and raises no event.
-                var key = new FilterUpdateItem(vm.Regular, vm.Regularity, AutoSection.All);
+                var key = new FilterUpdateItem(vm.Regular, vm.Regularity, AutoSection.NotSet);
                 if (_rowVmsByRegularityAndRegularAssigner.TryGetValue(key, out var value))
                 {
                     vm.IsSelectedForEdit = !vm.IsSelectedForEdit;
@@ -87,7 +87,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         {
             lock (_syncObject)
             {
-                var key = new FilterUpdateItem(regular, regularity, AutoSection.All);
+                var key = new FilterUpdateItem(regular, regularity, AutoSection.NotSet);
                 Trace.TraceEvent(TraceEventType.Verbose, _contextStr + " FindOrCreateRowSelectionViewModel " + key);
                 if (!_rowVmsByRegularityAndRegularAssigner.TryGetValue(key, out var rowSelectionViewModel))
                 {
