@@ -489,7 +489,7 @@ namespace PRIRORA.FrontPanel.Data.Automation
         /// <summary>
         /// Locking is reported as disabled until cue list params arrive.
         /// </summary>
-        public CueLockMode LockMode => NavigatorViewModel.CueListParams?.LockMode ?? CueLockMode.Disabled;
+        public CueLockMode LockMode => NavigatorViewModel.CueListParams?.LockMode ?? CueLockMode.AllUnlocked;
 
         #endregion
 
