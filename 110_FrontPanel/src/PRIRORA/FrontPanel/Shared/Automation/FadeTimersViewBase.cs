@@ -150,7 +150,7 @@ namespace PRIRORA.FrontPanel.Shared.Automation
         {
             if(CrossFaderFilterDataContext != null)
             {
-                Editor.ToggleAllColumnsSelectState(IsDetailsView ? CrossFaderFilterDataContext.ExpandedRowRegularity : AssignerRegularity.Undefined);
+                Editor.ToggleAllColumnsSelectState(IsDetailsView ? CrossFaderFilterDataContext.ExpandedRowRegularity : AssignerRegularity.NotSet);
             }
         }
 
@@ -158,7 +158,7 @@ namespace PRIRORA.FrontPanel.Shared.Automation
         {
             if (CrossFaderFilterDataContext != null)
             {
-                Editor.ToggleAllRowsSelectState(IsDetailsView ? CrossFaderFilterDataContext.ExpandedRowRegularity : AssignerRegularity.Undefined);
+                Editor.ToggleAllRowsSelectState(IsDetailsView ? CrossFaderFilterDataContext.ExpandedRowRegularity : AssignerRegularity.NotSet);
             }
         }
 
