@@ -7,7 +7,6 @@ using PRIRORA.FrontPanel.AssignerConfig;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Numerics;
 using PRIRORA.UIConfig;
 using PRIRORA.Utils;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.AssignerLib.GroupDisplayRenamers;
 using PRIRORA.DisplayUtils;
 using PRIRORA.FrontPanel.AssignerConfig.GroupBuilders;
 using PRIRORA.NetworkTypes;
@@ -51,7 +50,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSection.AllPassDelay",
@@ -80,7 +79,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSection.EQ",
@@ -127,7 +126,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSection.Dynamics",
@@ -171,7 +170,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// sections use the full swappable set.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSection.Panner",
@@ -207,7 +206,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.Fader.Fader",
@@ -249,7 +248,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// Restricted to regularities that have an all-pass stage. The Q page is preselected.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.AllPassDelay.AllPass",
@@ -268,7 +267,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 						"SelectFunctionPanelAllPassQPage",
 						new[] { "Q" },
 						"StripFPPage.AllPassDelay.AllPass.Q",
-						curIsDefaultSelected: true
+						isDefaultSelected: true
 					)
 				},
 				LedColourType.Orange
@@ -297,7 +296,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.EQ.Filters",
@@ -327,7 +326,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[]
@@ -370,7 +369,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 							"StripFPPage.EQ.Band3.Q",
 							"StripFPPage.EQ.Band4.Q",
 						},
-						curIsDefaultSelected: true
+						isDefaultSelected: true
 					),
 					new RadioGroupSelectionFunctions.FunctionDetails
 					(
@@ -408,7 +407,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// Comp and Gate share one specifier set, filtered to regularities with dynamics.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.Dynamics.Comp",
@@ -427,7 +426,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 						"SelectFunctionPanelDynamicsCompMakeUpPage",
 						new[] { "Make-Up" },
 						"StripFPPage.Dynamics.Comp.MakeUp",
-						curIsDefaultSelected: true
+						isDefaultSelected: true
 					),
 					new RadioGroupSelectionFunctions.FunctionDetails
 					(
@@ -441,7 +440,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.Dynamics.Gate",
@@ -484,7 +483,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.Panner.LeftRightDiv",
@@ -516,7 +515,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.Panner.FrontRearLFE",
@@ -558,7 +557,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// entries with InputB.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[]
@@ -643,28 +642,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			new OrSwitchFunction
 			(
 				"SelectFunctionPanelInputRoutes",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "Routes" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("SelectFunctionPanelInputRoutesPage1", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("SelectFunctionPanelInputRoutesPage2", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("SelectFunctionPanelInputRoutesPage1", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("SelectFunctionPanelInputRoutesPage2", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
 			new OrSwitchFunction
 			(
 				"Bay.SelectInsert",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "BaySelectInsert" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("Bay.SelectInsertA", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("Bay.SelectInsertB", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("Bay.SelectInsertA", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("Bay.SelectInsertB", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
@@ -674,7 +673,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFunctions",
@@ -715,28 +714,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			new AndSwitchFunction
 			(
 				"SelectStripInputATrim",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "Trim" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("SelectFunctionPanelInputTrimPage1", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("SelectStripInputTrimPage1", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("SelectFunctionPanelInputTrimPage1", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("SelectStripInputTrimPage1", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
 			new AndSwitchFunction
 			(
 				"SelectStripInputBTrim",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "Trim" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("SelectFunctionPanelInputTrimPage2", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("SelectStripInputTrimPage2", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("SelectFunctionPanelInputTrimPage2", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("SelectStripInputTrimPage2", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
@@ -744,28 +743,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			new AndSwitchFunction
 			(
 				"SelectStripInputAGain",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "Gain" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("SelectFunctionPanelInputLinePage1", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("SelectStripInputGainPage1", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("SelectFunctionPanelInputLinePage1", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("SelectStripInputGainPage1", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
 			new AndSwitchFunction
 			(
 				"SelectStripInputBGain",
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[] { "Gain" },
 				new NetworkFunctionId[]
 				{
-					new NetworkFunctionId("SelectFunctionPanelInputLinePage2", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-					new NetworkFunctionId("SelectStripInputGainPage2", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+					new NetworkFunctionId("SelectFunctionPanelInputLinePage2", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+					new NetworkFunctionId("SelectStripInputGainPage2", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 				}
 			);
 			
@@ -779,7 +778,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// Safe therefore also selects SafeVCA on the bay.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[]
@@ -911,7 +910,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 				// regularity rather than a fixed colour.
 				new RadioGroupSelectionFunctions
 				(
-					AssignerRegularity.Stereo,
+					AssignerRegularity.PerStrip,
 					0,
 					0,
 					"StripFPSubSection." + curBusRegularity + "." + curBusRegularity,
@@ -971,7 +970,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				"StripFPSubSection.QueryEncoder",
@@ -998,7 +997,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 					new BaseColourChangeSwitch
 					(
 						panFunctionId,
-						AssignerRegularity.Stereo,
+						AssignerRegularity.PerStrip,
 						0,
 						0,
 						colourId,
@@ -1008,7 +1007,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 					new BaseColourChangeSwitch
 					(
 						gainFunctionId,
-						AssignerRegularity.Stereo,
+						AssignerRegularity.PerStrip,
 						0,
 						0,
 						colourGainId,
@@ -1032,7 +1031,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 				// the same length and order as the group-name and sub-name arrays above.
 				new RadioGroupSelectionFunctions
 				(
-					AssignerRegularity.Stereo,
+					AssignerRegularity.PerStrip,
 					0,
 					0,
 					new[]
@@ -1066,7 +1065,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 								"BayFullEQLabelFunctions.HPF",
 								"FilterTypePickerFunctions.HPF"
 							},
-							curLedColourType: LedColourType.Red
+							baseColour: LedColourType.Red
 						),
 						new RadioGroupSelectionFunctions.FunctionDetails
 						(
@@ -1080,7 +1079,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 								"BayFullEQLabelFunctions.LPF",
 								"FilterTypePickerFunctions.LPF"
 							},
-							curLedColourType: LedColourType.Red
+							baseColour: LedColourType.Red
 						),
 						new RadioGroupSelectionFunctions.FunctionDetails
 						(
@@ -1155,7 +1154,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 								FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(FunctionGroup.BlankFunctionGroupId),
 								FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(FunctionGroup.BlankFunctionGroupId),
 							},
-							curLedColourType: LedColourType.Red
+							baseColour: LedColourType.Red
 						)
 					},
 					LedColourType.Green
@@ -1164,28 +1163,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 				((AssignerFunction)new OrSwitchFunction
 				(
 					"SelectBayFunctionPanelEQFiltersPage.HpfOrLpf",
-					AssignerRegularity.Stereo,
+					AssignerRegularity.PerStrip,
 					0,
 					0,
 					new[] { "Filters" },
 					new NetworkFunctionId[]
 					{
-						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.HPF", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.LPF", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.HPF", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.LPF", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 					}
 				)).SetBaseColour(LedColourType.Red, true);
 				
 				((AssignerFunction)new OrSwitchFunction
 				(
 					"SelectBayFunctionPanelEQFiltersPage.LpfOrHpf",
-					AssignerRegularity.Stereo,
+					AssignerRegularity.PerStrip,
 					0,
 					0,
 					new[] { "Filters" },
 					new NetworkFunctionId[]
 					{
-						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.LPF", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
-						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.HPF", AssignerRegularity.Stereo, 0, 0, AssignerFunctionLocation.Network),
+						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.LPF", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
+						new NetworkFunctionId("SelectBayFunctionPanelEQFiltersPage.HPF", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.AudioServer),
 					}
 				)).SetBaseColour(LedColourType.Red, true);
 			}
@@ -1202,7 +1201,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// index.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[]
@@ -1263,7 +1262,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			// with nothing selected no external-control parameter page is shown.
 			new RadioGroupSelectionFunctions
 			(
-				AssignerRegularity.Stereo,
+				AssignerRegularity.PerStrip,
 				0,
 				0,
 				new[]
@@ -1293,7 +1292,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 							null,
 							FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(FunctionGroup.BlankFunctionGroupId),
 						},
-						curIsDefaultSelected: true
+						isDefaultSelected: true
 					),
 					new RadioGroupSelectionFunctions.FunctionDetails
 					(

@@ -24,13 +24,15 @@ namespace PRIRORA.AssignerGroups
             // True when any entry selects on switch-off; every other entry is then told so through
             // the constructor argument.
             var hasFunctionSelectedChanged = functionDetails.Any(fd => fd.SelectOnSwitchOff);
+            // An entry marked default-selected is selected at start instead of the first one.
+            var hasDefaultSelected = functionDetails.Any(fd => fd.IsDefaultSelected);
 
             intercancelSet = new GroupSelectionFunctionIntercancelSet();
             var isFirst = true;
             foreach (var details in functionDetails)
             {
                 // Create the sub-function
-                var function = new GroupSelectionFunction(details.Name, selFunctionRegularity, selFunctionRegular, selFunctionIndex, details.Legends, intercancelSet, details.BaseColour == LedColourType.NotSet ? baseColour : details.BaseColour, isFirst, hasFunctionSelectedChanged && !details.SelectOnSwitchOff, details.SelectedLedValue);
+                var function = new GroupSelectionFunction(details.Name, selFunctionRegularity, selFunctionRegular, selFunctionIndex, details.Legends, intercancelSet, details.BaseColour == LedColourType.NotSet ? baseColour : details.BaseColour, hasDefaultSelected ? details.IsDefaultSelected : isFirst, hasFunctionSelectedChanged && !details.SelectOnSwitchOff, details.SelectedLedValue);
 
                 // Each FunctionDetails needs at least swapPoints.Length contained names and
                 // specifiers, and parentGroupNames must be no shorter than swapPoints.
@@ -90,12 +92,13 @@ namespace PRIRORA.AssignerGroups
             private readonly bool selectOnSwitchOff;
             private readonly LedValueEventArgs selectedLedValue;
             private readonly FunctionGroupSpecifier[] groupSpecifiers;
+            private readonly bool isDefaultSelected;
 
-            public FunctionDetails(string name, string[] legends, string newContainedGroupName, FunctionGroupSpecifier groupSpecifier = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
-                : this(name, legends, new[] { newContainedGroupName }, new[] { groupSpecifier }, baseColour, selectOnSwitchOff, selectedLedValue)
+            public FunctionDetails(string name, string[] legends, string newContainedGroupName, FunctionGroupSpecifier groupSpecifier = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null, bool isDefaultSelected = false)
+                : this(name, legends, new[] { newContainedGroupName }, new[] { groupSpecifier }, baseColour, selectOnSwitchOff, selectedLedValue, isDefaultSelected)
             {
             }
-            public FunctionDetails(string name, string[] legends, string[] newContainedGroupNames, FunctionGroupSpecifier[] groupSpecifiers = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
+            public FunctionDetails(string name, string[] legends, string[] newContainedGroupNames, FunctionGroupSpecifier[] groupSpecifiers = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null, bool isDefaultSelected = false)
             {
                 this.name = name;
                 this.legends = legends;
@@ -103,6 +106,7 @@ namespace PRIRORA.AssignerGroups
                 this.baseColour = baseColour;
                 this.selectOnSwitchOff = selectOnSwitchOff;
                 this.selectedLedValue = selectedLedValue;
+                this.isDefaultSelected = isDefaultSelected;
                 // A null specifier array becomes one null per contained group name, so every entry
                 // falls back to the parent specifier.
                 this.groupSpecifiers = groupSpecifiers ?? Enumerable.Repeat((FunctionGroupSpecifier)null, newContainedGroupNames.Length).ToArray();
@@ -135,6 +139,10 @@ namespace PRIRORA.AssignerGroups
             public FunctionGroupSpecifier[] GroupSpecifiers
             {
                 get { return groupSpecifiers; }
+            }
+            public bool IsDefaultSelected
+            {
+                get { return isDefaultSelected; }
             }
         }
 

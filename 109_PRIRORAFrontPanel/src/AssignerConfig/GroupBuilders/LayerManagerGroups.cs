@@ -32,16 +32,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private static readonly FunctionGroupSpecifier[] s_allPathGroupSpecifiers = PathRegularityConfig.AllPathRegularities
             .SelectMany(r => GetFunctionGroupSpecifiers(r)).ToArray();
 
-        public static ControlGroupId SelectedSourceLayerControlGroupId = new ControlGroupId("LayerManagerSelectedSourceLayerControls", AssignerRegularity.Master, 1, 0);
-        public static ControlGroupId SelectedDestLayerControlGroupId = new ControlGroupId("LayerManagerSelectedDestLayerControls", AssignerRegularity.Master, 1, 0);
-        public static ControlGroupId SelectedSourceBankControlGroupId = new ControlGroupId("LayerManagerSelectedSourceBankControls", AssignerRegularity.Master, 1, 0);
-        public static ControlGroupId SelectedDestBankControlGroupId = new ControlGroupId("LayerManagerSelectedDestBankControls", AssignerRegularity.Master, 1, 0);
+        public static ControlGroupId SelectedSourceLayerControlGroupId = new ControlGroupId("LayerManagerSelectedSourceLayerControls", AssignerRegularity.PerMaster, 1, 0);
+        public static ControlGroupId SelectedDestLayerControlGroupId = new ControlGroupId("LayerManagerSelectedDestLayerControls", AssignerRegularity.PerMaster, 1, 0);
+        public static ControlGroupId SelectedSourceBankControlGroupId = new ControlGroupId("LayerManagerSelectedSourceBankControls", AssignerRegularity.PerMaster, 1, 0);
+        public static ControlGroupId SelectedDestBankControlGroupId = new ControlGroupId("LayerManagerSelectedDestBankControls", AssignerRegularity.PerMaster, 1, 0);
                 
-        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_surfaceGroupIds = MakeGroupIds("LayerManagerSurfaceControls", "LayerManagerSurfaceFunctions", AssignerRegularity.MasterMono);
-        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_sourceLayersGroupIds = MakeGroupIds("LayerManagerSourceLayersControls", "LayerManagerSourceLayersFunctions", AssignerRegularity.MasterAux);
-        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_destLayersGroupIds = MakeGroupIds("LayerManagerDestLayersControls", "LayerManagerDestLayersFunctions", AssignerRegularity.MasterAux);
-        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_sourceBanksGroupIds = MakeGroupIds("LayerManagerSourceBanksControls", "LayerManagerSourceBanksFunctions", AssignerRegularity.MasterAux2);
-        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_destBanksGroupIds = MakeGroupIds("LayerManagerDestBanksControls", "LayerManagerDestBanksFunctions", AssignerRegularity.MasterAux2);
+        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_surfaceGroupIds = MakeGroupIds("LayerManagerSurfaceControls", "LayerManagerSurfaceFunctions", AssignerRegularity.PerSurface);
+        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_sourceLayersGroupIds = MakeGroupIds("LayerManagerSourceLayersControls", "LayerManagerSourceLayersFunctions", AssignerRegularity.PerLayer);
+        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_destLayersGroupIds = MakeGroupIds("LayerManagerDestLayersControls", "LayerManagerDestLayersFunctions", AssignerRegularity.PerLayer);
+        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_sourceBanksGroupIds = MakeGroupIds("LayerManagerSourceBanksControls", "LayerManagerSourceBanksFunctions", AssignerRegularity.PerBank);
+        private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_destBanksGroupIds = MakeGroupIds("LayerManagerDestBanksControls", "LayerManagerDestBanksFunctions", AssignerRegularity.PerBank);
         /// <summary>
         /// Concat and MakeGroupIds are both deferred. Each enumeration of this sequence runs
         /// MakeGroupIds' Select again and creates new Tuple and id objects. It also reads Min() and
@@ -154,9 +154,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private static void BuildPathControlGroups()
         {
             // Max() is inclusive, so one source paths group is created for every Regular regular.
-            for (int regular = AssignerRegularity.Regular.Min(); regular <= AssignerRegularity.Regular.Max(); regular++)
+            for (int regular = AssignerRegularity.PerConsole.Min(); regular <= AssignerRegularity.PerConsole.Max(); regular++)
             {
-                var sourcePathsControlGroup = new ControlGroup(SourcePathsControlGroupName, AssignerRegularity.Regular, regular, 0);
+                var sourcePathsControlGroup = new ControlGroup(SourcePathsControlGroupName, AssignerRegularity.PerConsole, regular, 0);
                 sourcePathsControlGroup.AddControl("Source.PathPanel.PathVisibility");
                 sourcePathsControlGroup.AddControl("Source.PathPanel.PathNumber");
                 sourcePathsControlGroup.AddControl("Source.PathPanel.PathType");
@@ -166,9 +166,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 sourcePathsControlGroup.AddControl("Source.PathPanel.InfoPanel.PathColour");
             }
 
-            for (int regular = AssignerRegularity.Regular.Min(); regular <= AssignerRegularity.Regular.Max(); regular++)
+            for (int regular = AssignerRegularity.PerConsole.Min(); regular <= AssignerRegularity.PerConsole.Max(); regular++)
             {
-                var destPathsControlGroup = new ControlGroup(DestPathsControlGroupName, AssignerRegularity.Regular, regular, 0);
+                var destPathsControlGroup = new ControlGroup(DestPathsControlGroupName, AssignerRegularity.PerConsole, regular, 0);
                 destPathsControlGroup.AddControl("Destination.PathPanel.PathVisibility");
                 destPathsControlGroup.AddControl("Destination.PathPanel.PathNumber");
                 destPathsControlGroup.AddControl("Destination.PathPanel.PathType");
@@ -188,13 +188,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // This tile list function is always pinned to the TileMap regularity with regular
                 // 0. It does not follow the regular of the surface group it sits in, so every
                 // surface group points at the same tile map.
-                functionGroup.AddFunction("Source.ChannelTileIDsAndNames", AssignerRegularity.TileMap, 0, 0);
+                functionGroup.AddFunction("Source.ChannelTileIDsAndNames", AssignerRegularity.PerConsole, 0, 0);
 
                 functionGroup.AddFunction("Dest.SelectUserLayerType");
                 functionGroup.AddFunction("Dest.SelectTile");
                 // Like the source tile list, this is pinned to TileMap regular 0 for every surface
                 // group.
-                functionGroup.AddFunction("Dest.ChannelTileIDsAndNames", AssignerRegularity.TileMap, 0, 0);
+                functionGroup.AddFunction("Dest.ChannelTileIDsAndNames", AssignerRegularity.PerConsole, 0, 0);
 
                 functionGroup.AddFunction("Source.BankEdit");
                 functionGroup.AddFunction("Dest.BankArrange");
@@ -227,9 +227,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // A separate function group is built for each MasterAux regular, unlike the control
             // side, which builds one Master group. Its two functions line up with the two
             // selected-layer controls.
-            for (int regular = AssignerRegularity.MasterAux.Min(); regular <= AssignerRegularity.MasterAux.Max(); regular++)
+            for (int regular = AssignerRegularity.PerLayer.Min(); regular <= AssignerRegularity.PerLayer.Max(); regular++)
             {
-                var selectedDestLayerFunctionGroup = new FunctionGroup(SelectedDestLayerFunctionGroupName, AssignerRegularity.MasterAux, regular, 0);
+                var selectedDestLayerFunctionGroup = new FunctionGroup(SelectedDestLayerFunctionGroupName, AssignerRegularity.PerLayer, regular, 0);
                 selectedDestLayerFunctionGroup.AddFunction("Dest.LayerColour");
                 selectedDestLayerFunctionGroup.AddFunction("Dest.LayerName");                
             }
@@ -254,9 +254,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // As with layers, this builds one selected destination bank function group per
             // MasterAux2 regular. Its colour and name functions line up with the two selected-bank
             // controls.
-            for (int regular = AssignerRegularity.MasterAux2.Min(); regular <= AssignerRegularity.MasterAux2.Max(); regular++)
+            for (int regular = AssignerRegularity.PerBank.Min(); regular <= AssignerRegularity.PerBank.Max(); regular++)
             {
-                var selectedDestBankFunctionGroup = new FunctionGroup(SelectedDestBankFunctionGroupName, AssignerRegularity.MasterAux2, regular, 0);
+                var selectedDestBankFunctionGroup = new FunctionGroup(SelectedDestBankFunctionGroupName, AssignerRegularity.PerBank, regular, 0);
                 selectedDestBankFunctionGroup.AddFunction("Dest.BankColour");
                 selectedDestBankFunctionGroup.AddFunction("Dest.BankName");
             }            
@@ -275,7 +275,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // The numeric display uses the specifier's own regularity and regular, so slave
                 // paths still show their own number even though they share the master's label.
                 var numericDisplayFunctionId = CommonTempestFunctionStore.GetRegularFormatDisplayFunction(
-                    functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular);
+                    functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, "{0}", false);
 
                 // Each path function group has exactly seven functions, in the same order as the
                 // seven PathPanel controls. That order is: visibility (LED), number, type, format,
@@ -287,7 +287,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Only formatted path regularities have a network Format function.
                 if (PathRegularityConfig.IsFormattedPath(functionGroupSpecifier.Regularity))
                 {
-                    GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "Format", null, null, null, AssignerFunctionLocation.Network);
+                    GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "Format", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -298,9 +298,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
                 // Name, ralvodor and colour are network-located for every path regularity, whether
                 // or not it is formatted.
-                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathLabel", null, null, null, AssignerFunctionLocation.Network);
-                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathRalvodor", null, null, null, AssignerFunctionLocation.Network);
-                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathColour", null, null, null, AssignerFunctionLocation.Network);
+                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
+                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathRalvodor", null, null, null, AssignerFunctionLocation.AudioServer);
+                GroupBuilderNetworkLocationHelpers.AddFunction(pathGroup, "PathColour", null, null, null, AssignerFunctionLocation.AudioServer);
             }
         }
     }

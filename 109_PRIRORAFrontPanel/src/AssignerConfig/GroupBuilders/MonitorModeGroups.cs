@@ -42,7 +42,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             {
                 // Group names embed the regularity, so with regularity Aux the control group is
                 // named "MonitorMode.AuxControls".
-                ControlGroup controlGroup = new ControlGroup( "MonitorMode." + regularity + "Controls", AssignerRegularity.AbsoluteValue );
+                ControlGroup controlGroup = new ControlGroup( "MonitorMode." + regularity + "Controls", AssignerRegularity.PerConsole, 0, 0 );
                 controlGroup.AddControl( "MonitorMode.Select" + regularity + "Regularity" );
                 controlGroup.AddControl( "MonitorMode.Select" + regularity + "Regular" );
             }
@@ -75,9 +75,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 // Select is an absolute value while Selected is a free value; both get the same
                 // parameter, for example "SelectAux" and "SelectedAux".
-                FunctionId selectX     = new FunctionId( "Select" + parameter, AssignerRegularity.AbsoluteValue );
-                FunctionId selectedX   = new FunctionId( "Selected" + parameter, AssignerRegularity.FreeValue );
-                FunctionGroup functionGroup = new FunctionGroup( "MonitorMode." + regularity + "Functions", AssignerRegularity.AbsoluteValue );
+                FunctionId selectX     = new FunctionId( "Select" + parameter, AssignerRegularity.PerConsole );
+                FunctionId selectedX   = new FunctionId( "Selected" + parameter, AssignerRegularity.PerConsole );
+                FunctionGroup functionGroup = new FunctionGroup( "MonitorMode." + regularity + "Functions", AssignerRegularity.PerConsole, 0, 0 );
                 functionGroup.AddFunction( selectX );
                 functionGroup.AddFunction( selectedX );
             }
