@@ -4,6 +4,7 @@ using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
 
@@ -82,7 +83,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         ControlGroupId GetControlGroupId(string controlGroupName, int index = 0)
         {
-            return new ControlGroupId(controlGroupName, AssignerRegularity.Groups, NumGroup.One, index);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerConsole, NumGroup.One, index);
         }
 
         protected override void BuildControlGroups()
@@ -93,11 +94,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             // The five select buttons are added in the same order as the ScreenQuery_Select…
             // functions in BuildFunctionGroups, pairing each button with its function.
-            screenQueryControlGroup.AddControl(controlsPrefix + "SelectAux", AssignerRegularity.StaticControls, 0, 0);
-            screenQueryControlGroup.AddControl(controlsPrefix + "SelectStem", AssignerRegularity.StaticControls, 0, 0);
-            screenQueryControlGroup.AddControl(controlsPrefix + "SelectMaster", AssignerRegularity.StaticControls, 0, 0);
-            screenQueryControlGroup.AddControl(controlsPrefix + "SelectChannel", AssignerRegularity.StaticControls, 0, 0);
-            screenQueryControlGroup.AddControl(controlsPrefix + "SelectVca", AssignerRegularity.StaticControls, 0, 0);
+            screenQueryControlGroup.AddControl(controlsPrefix + "SelectAux", AssignerRegularity.PerConsole, 0, 0);
+            screenQueryControlGroup.AddControl(controlsPrefix + "SelectStem", AssignerRegularity.PerConsole, 0, 0);
+            screenQueryControlGroup.AddControl(controlsPrefix + "SelectMaster", AssignerRegularity.PerConsole, 0, 0);
+            screenQueryControlGroup.AddControl(controlsPrefix + "SelectChannel", AssignerRegularity.PerConsole, 0, 0);
+            screenQueryControlGroup.AddControl(controlsPrefix + "SelectVca", AssignerRegularity.PerConsole, 0, 0);
 
             var lQueriesSwapGroup = new ControlGroup(GetControlGroupId("FPScreenQueryControlsSwap"));
             screenQueryControlGroup.AddControlGroup(lQueriesSwapGroup);
@@ -110,7 +111,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             lQueriesSwapGroup.AddControl(navigationName + ".DryNumRegulars");
             lQueriesSwapGroup.AddControl(navigationName + ".NavigationLabels");
 
-            var lQuerySwapPointGroup = new ControlGroup(new ControlGroupId("ScreenQueryControlsSwapPoint", AssignerRegularity.StaticControls, NumGroup.None, 0));
+            var lQuerySwapPointGroup = new ControlGroup(new ControlGroupId("ScreenQueryControlsSwapPoint", AssignerRegularity.PerConsole, NumGroup.None, 0));
             lQueriesSwapGroup.AddControlGroup(lQuerySwapPointGroup);
 
             for (int i = 0; i < c_numScreenQueryControls; i++)
@@ -118,16 +119,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 string groupName = "ScreenQueryControls";
                 // All 60 groups share one name and differ only by index i, which pairs them with
                 // the "BDFunctions." group of the same index.
-                var lQueryGroup = new ControlGroup(new ControlGroupId(groupName, AssignerRegularity.StaticControls, NumGroup.None, i));
+                var lQueryGroup = new ControlGroup(new ControlGroupId(groupName, AssignerRegularity.PerConsole, NumGroup.None, i));
 
                 // Add controls to each group
-                lQueryGroup.AddControl(controlsPrefix + "Query", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "QueryHold", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "Name", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "Colour", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "Ralvodor", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "RegularNo", AssignerRegularity.StaticControls);
-                lQueryGroup.AddControl(controlsPrefix + "DspDeallocated", AssignerRegularity.StaticControls);
+                lQueryGroup.AddControl(controlsPrefix + "Query", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "QueryHold", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "Name", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "Colour", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "Ralvodor", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "RegularNo", AssignerRegularity.PerConsole);
+                lQueryGroup.AddControl(controlsPrefix + "DspDeallocated", AssignerRegularity.PerConsole);
 
                 lQuerySwapPointGroup.AddControlGroup(lQueryGroup);
             }
@@ -142,16 +143,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             {
                 s_functionsCreated = true;
 
-                var fpScreenQueryFunctionsGroup = new FunctionGroup(new FunctionGroupId(ScreenQueryFunctionGroupName, AssignerRegularity.Groups, NumGroup.One, 0));
+                var fpScreenQueryFunctionsGroup = new FunctionGroup(new FunctionGroupId(ScreenQueryFunctionGroupName, AssignerRegularity.PerConsole, NumGroup.One, 0));
 
-                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectAux", AssignerRegularity.StaticControls, 0, 0));
-                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectStem", AssignerRegularity.StaticControls, 0, 0));
-                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectMaster", AssignerRegularity.StaticControls, 0, 0));
-                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectChannel", AssignerRegularity.StaticControls, 0, 0));
-                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectVca", AssignerRegularity.StaticControls, 0, 0));
+                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectAux", AssignerRegularity.PerConsole, 0, 0));
+                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectStem", AssignerRegularity.PerConsole, 0, 0));
+                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectMaster", AssignerRegularity.PerConsole, 0, 0));
+                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectChannel", AssignerRegularity.PerConsole, 0, 0));
+                fpScreenQueryFunctionsGroup.AddFunction(new FunctionId("ScreenQuery_SelectVca", AssignerRegularity.PerConsole, 0, 0));
 
                 // Swap point for actual screen query functions
-                var lScreenQuerySwapPoint = new FunctionGroup(new FunctionGroupId("ScreenQueryFuncs", AssignerRegularity.StaticControls, NumGroup.None, 0));
+                var lScreenQuerySwapPoint = new FunctionGroup(new FunctionGroupId("ScreenQueryFuncs", AssignerRegularity.PerConsole, NumGroup.None, 0));
                 // The name "ScreenQuerySwapPoint" is what BuildBusRoutingFunctions passes as the
                 // swap-point name, so the two strings must stay identical.
                 fpScreenQueryFunctionsGroup.AddFunctionGroup(lScreenQuerySwapPoint, "ScreenQuerySwapPoint");
@@ -170,7 +171,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // create a group that will be used to set custom function that per bus details buttons will call
                 // this will only contain 60 places, regardless how many elements we will have on the screen query tabe s
                 var lScreenQueryBusDetailsFunctionsGroup = new FunctionGroup(
-                    new FunctionGroupId("ScreenQuery" + AssignerRegularity.StaticControls + "BusDetailsFunctions", AssignerRegularity.StaticControls, NumGroup.One));
+                    new FunctionGroupId("ScreenQuery" + AssignerRegularity.PerConsole + "BusDetailsFunctions", AssignerRegularity.PerConsole, NumGroup.One, 0));
                 lScreenQuerySwapPoint.AddFunctionGroup(lScreenQueryBusDetailsFunctionsGroup);
                 // One blank group per bus slot, so the swap point starts with the same 60-slot
                 // shape the per-regularity groups later swapped in have.
@@ -195,8 +196,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The group name becomes, for example, "ScreenQueryFunctionsPerAux" or
             // "ScreenQueryFunctionsPerChan". These must match the target names listed in
             // BuildBusRoutingFunctions, which use the enum spelling "PerChan", not "Channel".
-            var functionGroup = new FunctionGroup(new FunctionGroupId("ScreenQueryFunctions" + reg, AssignerRegularity.Groups, NumGroup.One, 0));
-            functionGroup.AddFunction("TabletScreenQuery" + reg + "Paging", AssignerRegularity.StaticControls, 0, 0);
+            var functionGroup = new FunctionGroup(new FunctionGroupId("ScreenQueryFunctions" + reg, AssignerRegularity.PerConsole, NumGroup.One, 0));
+            functionGroup.AddFunction("TabletScreenQuery" + reg + "Paging", AssignerRegularity.PerConsole, 0, 0);
 
             // Reads the BusPagesFunction fields set in BuildPerAssignerHelpers, so that helper
             // must have run on this instance before this method.
@@ -212,7 +213,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // create a group that will be used to set a custom bus details 
             // functions that per bus details buttons will call
             // this will only contain 60 places, regardless how many elements we will have on the screen query tabe s
-            var lScreenQueryBusDetailsFunctionsGroup = new FunctionGroup(new FunctionGroupId("ScreenQuery" + reg + "BusDetailsFunctions", reg, NumGroup.One));
+            var lScreenQueryBusDetailsFunctionsGroup = new FunctionGroup(new FunctionGroupId("ScreenQuery" + reg + "BusDetailsFunctions", reg, NumGroup.One, 0));
             // Exactly NumberOfBusesPerPage slots, matching the c_numScreenQueryControls control
             // groups. Slot i here drives control group i, so both counts must stay equal.
             for (int i = 0; i < NumberOfBusesPerPage; ++i)
@@ -223,8 +224,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Add this assigner network's path name label as a function, very useful for vertical layout as we dont show labels for those controls
                 if (PathRegularityConfig.HasQuery(reg))
                 {
-                    busPageFunctions.AddFunction("Follow.Query", AssignerRegularity.Channels, -1);
-                    busPageFunctions.AddFunction("QueryHold", AssignerRegularity.Channels, -1);
+                    busPageFunctions.AddFunction("Follow.Query", AssignerRegularity.PerConsole, -1);
+                    busPageFunctions.AddFunction("QueryHold", AssignerRegularity.PerConsole, -1);
                 }
                 else
                 {
@@ -232,19 +233,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     busPageFunctions.AddFunction(NoFunctionId);
                 }
 
-                busPageFunctions.AddFunction("PathLabel", AssignerRegularity.Channels, -1, 0, AssignerFunctionLocation.Second);
+                busPageFunctions.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
 
-                busPageFunctions.AddFunction("PathColourLed", AssignerRegularity.Channels, -1, 0, AssignerFunctionLocation.Second);
+                busPageFunctions.AddFunction("PathColourLed", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
 
-                busPageFunctions.AddFunction("PathRalvodor", AssignerRegularity.Channels, -1, 0, AssignerFunctionLocation.Second);
+                busPageFunctions.AddFunction("PathRalvodor", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
 
                 // Add this assigner network's bus index label  as a function
-                busPageFunctions.AddFunction("IndexFormat", AssignerRegularity.StaticControls, 0, -2, AssignerFunctionLocation.First);
+                busPageFunctions.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Unknown);
 
                 // The else branch still adds one entry so the slot keeps its seventh position.
                 if (PathRegularityConfig.HasDspInterop(reg))
                 {
-                    busPageFunctions.AddFunction("DSPDeallocated", AssignerRegularity.Channels, -1, 0, AssignerFunctionLocation.Second);
+                    busPageFunctions.AddFunction("DSPDeallocated", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -328,141 +329,141 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             AuxPagingFunction = new PagingFunction(
                 name: "TabletScreenQueryPerAuxPaging",
-                regularity: AssignerRegularity.StaticControls,
-                index0: 0,
-                index1: 0,
-                contextString: "Aux",
-                type: AssignerRegularity.PerAux,
-                rangeStorageName: "TabletScreenQueryPerAuxPaging.Range",
-                ledColourType: LedColourType.Cyan,
-                rangeSize: s_fullBusPageSize,
-                isVertical: false);
+                regularity: AssignerRegularity.PerConsole,
+                regular: 0,
+                index: 0,
+                label: "Aux",
+                busRegularity: AssignerRegularity.PerAux,
+                rangeFunctionName: "TabletScreenQueryPerAuxPaging.Range",
+                funcColour: LedColourType.Cyan,
+                pageSize: s_fullBusPageSize,
+                fixedRegularity: false);
 
             StemPagingFunction = new PagingFunction(
                 name: "TabletScreenQueryPerStemPaging",
-                regularity: AssignerRegularity.StaticControls,
-                index0: 0,
-                index1: 0,
-                contextString: "Stem",
-                type: AssignerRegularity.PerStem,
-                rangeStorageName: "TabletScreenQueryPerStemPaging.Range",
-                ledColourType: LedColourType.Yellow,
-                rangeSize: s_fullBusPageSize,
-                isVertical: false);
+                regularity: AssignerRegularity.PerConsole,
+                regular: 0,
+                index: 0,
+                label: "Stem",
+                busRegularity: AssignerRegularity.PerStem,
+                rangeFunctionName: "TabletScreenQueryPerStemPaging.Range",
+                funcColour: LedColourType.Yellow,
+                pageSize: s_fullBusPageSize,
+                fixedRegularity: false);
 
             MasterPagingFunction = new PagingFunction(
                 name: "TabletScreenQueryPerMasterPaging",
-                regularity: AssignerRegularity.StaticControls,
-                index0: 0,
-                index1: 0,
-                contextString: "Master",
-                type: AssignerRegularity.PerMaster,
-                rangeStorageName: "TabletScreenQueryPerMasterPaging.Range",
-                ledColourType: LedColourType.Red,
-                rangeSize: s_fullBusPageSize,
-                isVertical: false);
+                regularity: AssignerRegularity.PerConsole,
+                regular: 0,
+                index: 0,
+                label: "Master",
+                busRegularity: AssignerRegularity.PerMaster,
+                rangeFunctionName: "TabletScreenQueryPerMasterPaging.Range",
+                funcColour: LedColourType.Red,
+                pageSize: s_fullBusPageSize,
+                fixedRegularity: false);
 
             ChannelPagingFunction = new PagingFunction(
                 name: "TabletScreenQueryPerChanPaging",
-                regularity: AssignerRegularity.StaticControls,
-                index0: 0,
-                index1: 0,
-                contextString: "Channel",
-                type: AssignerRegularity.PerChan,
-                rangeStorageName: "TabletScreenQueryPerChanPaging.Range",
-                ledColourType: LedColourType.Red,
-                rangeSize: s_fullBusPageSize,
-                isVertical: false);
+                regularity: AssignerRegularity.PerConsole,
+                regular: 0,
+                index: 0,
+                label: "Channel",
+                busRegularity: AssignerRegularity.PerChan,
+                rangeFunctionName: "TabletScreenQueryPerChanPaging.Range",
+                funcColour: LedColourType.Red,
+                pageSize: s_fullBusPageSize,
+                fixedRegularity: false);
 
             // VCA is the only paging function built with isVertical true.
             VcaPagingFunction = new PagingFunction(
                 name: "TabletScreenQueryPerVcaPaging",
-                regularity: AssignerRegularity.StaticControls,
-                index0: 0,
-                index1: 0,
-                contextString: "Vca",
-                type: AssignerRegularity.PerVca,
-                rangeStorageName: "TabletScreenQueryPerVcaPaging.Range",
-                ledColourType: LedColourType.White,
-                rangeSize: s_fullBusPageSize,
-                isVertical: true);
+                regularity: AssignerRegularity.PerConsole,
+                regular: 0,
+                index: 0,
+                label: "Vca",
+                busRegularity: AssignerRegularity.PerVca,
+                rangeFunctionName: "TabletScreenQueryPerVcaPaging.Range",
+                funcColour: LedColourType.White,
+                pageSize: s_fullBusPageSize,
+                fixedRegularity: true);
         }
 
         private void BuildPerAssignerHelpers()
         {
-            m_auxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Aux", AssignerRegularity.StaticControls, 0, 0, AssignerRegularity.PerAux, s_fullBusPageSize, LedColourType.Default);
+            m_auxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Aux", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerAux, s_fullBusPageSize, LedColourType.NotSet);
 
             m_dryAuxBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.DryAux",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerDryAux,
-                s_dryBusPageSize, LedColourType.Default);
+                s_dryBusPageSize, LedColourType.NotSet);
 
-            m_stemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Stem", AssignerRegularity.StaticControls, 0, 0, AssignerRegularity.PerStem, s_fullBusPageSize, LedColourType.Default);
+            m_stemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Stem", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerStem, s_fullBusPageSize, LedColourType.NotSet);
 
             m_dryStemBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.DryStem",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerDryStem,
-                s_dryBusPageSize, LedColourType.Default);
+                s_dryBusPageSize, LedColourType.NotSet);
 
             m_masterBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.Master",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerMaster,
-                s_fullBusPageSize, LedColourType.Default);
+                s_fullBusPageSize, LedColourType.NotSet);
 
             m_dryMasterBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.DryMaster",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerDryMaster,
-                s_dryBusPageSize, LedColourType.Default);
+                s_dryBusPageSize, LedColourType.NotSet);
 
             m_channelBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.Chan",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerChan,
-                s_fullBusPageSize, LedColourType.Default);
+                s_fullBusPageSize, LedColourType.NotSet);
 
             m_dryChannelBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.DryChan",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerDryChan,
-                s_dryBusPageSize, LedColourType.Default);
+                s_dryBusPageSize, LedColourType.NotSet);
 
             m_vcaBusPagesFunction = new BusPagesFunction(
                 "ScreenQueryBusPages.Vca",
-                AssignerRegularity.StaticControls,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 AssignerRegularity.PerVca,
-                s_fullBusPageSize, LedColourType.Default);
+                s_fullBusPageSize, LedColourType.NotSet);
         }
 
         private void BuildBusRoutingFunctions()
         {
             var groupSpecifiers = new[]
             {
-                new FunctionGroupSpecifier(AssignerRegularity.Groups, NumGroup.One, (int) 0)
+                new FunctionGroupSpecifier(AssignerRegularity.PerConsole, NumGroup.One, (int) 0)
             };
 
             // The group name, swap-point name and target group names here must match the strings
             // used in BuildFunctionGroups and CreateScreenQuerySwapFunctions. Selecting a bus type
             // swaps the matching ScreenQueryFunctionsPer… group into the swap point.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.StaticControls, 0, 0,
+                AssignerRegularity.PerConsole, 0, 0,
                 new[] { ScreenQueryFunctionGroupName },
                 new[] { "ScreenQuerySwapPoint" },
                 groupSpecifiers,
@@ -491,7 +492,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     // "007".
                     new IndexFormatDisplayFunction(
                         regularity + "IndexFormat",
-                        AssignerRegularity.StaticControls,
+                        AssignerRegularity.PerConsole,
                         0,
                         index,
                         regularity.Label() + " {0:000}",
