@@ -166,7 +166,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // active, and it is passed a defaultValue of 2.
                     if (PathRegularityConfig.HasFaderAutoSoloDim(c.Regularity))
                     {
-                        fgBayPageFader.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Fader.11"), "Fader", "SoloBusActiveAutoFaderDim", defaultValue: 2), null);
+                        fgBayPageFader.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Fader.11"), "Fader", "SoloBusActiveAutoFaderDim", switchFunctionIndex: 2), null);
                     }
                     else
                     {
@@ -214,9 +214,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // + 1 = 3 blanks.
                         if (PathRegularityConfig.HasAllPass(c.Regularity))
                         {
-                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.7"), "All Pass", "AllPassTypeSecondOrder", defaultValue: 1), null);
-                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.8"), "All Pass", "AllPassFreq", defaultValue: 1), null);
-                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.9"), "All Pass", "AllPassQ", defaultValue: 1), null);
+                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.7"), "All Pass", "AllPassTypeSecondOrder", switchFunctionIndex: 1), null);
+                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.8"), "All Pass", "AllPassFreq", encoderFunctionIndex: 1), null);
+                            fgBayPageAllPassDelay.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.AllPassDelay.9"), "All Pass", "AllPassQ", encoderFunctionIndex: 1), null);
                         }
                         else
                         {
@@ -318,9 +318,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // 1 and strip 9 is the LPF frequency with defaultValue 2. The only
                             // thing that changes between the two pages is the "HPF" or "LPF" part
                             // of the id.
-                            fgBayPageEQ_Filter.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".7"), "HPF", "FilterFreq", defaultValue: 1), null);
+                            fgBayPageEQ_Filter.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".7"), "HPF", "FilterFreq", encoderFunctionIndex: 1), null);
                             fgBayPageEQ_Filter.AddBlankFunctionGroup(null);
-                            fgBayPageEQ_Filter.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".9"), "LPF", "FilterFreq", defaultValue: 2), null);
+                            fgBayPageEQ_Filter.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".9"), "LPF", "FilterFreq", encoderFunctionIndex: 2), null);
                             fgBayPageEQ_Filter.AddBlankFunctionGroup(null);
                             fgBayPageEQ_Filter.AddFunctionGroup(fgBayPageEQ_FilterPageHpfIn, null);
                             fgBayPageEQ_Filter.AddFunctionGroup(fgBayPageEQ_EQPageEQIn, null);
@@ -345,9 +345,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             fgBayPageEQ_EQBand.AddFunctionGroup(fgBayPageEQ_ResetAndLpfIn, null);
                             fgBayPageEQ_EQBand.AddBlankFunctionGroup(null);
 
-                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".7"), "EQ " + eqBand, "EQFreq", defaultValue: eqBand), null);
-                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".8"), "EQ " + eqBand, "EQQ", defaultValue: eqBand), null);
-                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".9"), "EQ " + eqBand, "EQGain", defaultValue: eqBand), null);
+                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".7"), "EQ " + eqBand, "EQFreq", encoderFunctionIndex: eqBand), null);
+                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".8"), "EQ " + eqBand, "EQQ", encoderFunctionIndex: eqBand), null);
+                            fgBayPageEQ_EQBand.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.Band" + eqBand + ".9"), "EQ " + eqBand, "EQGain", encoderFunctionIndex: eqBand), null);
 
                             fgBayPageEQ_EQBand.AddBlankFunctionGroup(null);
                             fgBayPageEQ_EQBand.AddFunctionGroup(fgBayPageEQ_FilterPageHpfIn, null);
@@ -540,9 +540,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         for (int whichInput = 1; whichInput <= 2; whichInput++)
                         {
                             string label = topRow + " Input " + (whichInput == 1 ? "A" : "B");
-                            fgBayPageInput.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "4" : "8")), label, "MultiInputIn", defaultValue: whichInput), null);
-                            fgBayPageInput.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "5" : "9")), label, "ActiveGain", defaultValue: whichInput), null);
-                            fgBayPageInput.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "6" : "10")), label, "MultiInputTrim", defaultValue: whichInput), null);
+                            fgBayPageInput.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "4" : "8")), label, "MultiInputIn", switchFunctionIndex: whichInput), null);
+                            fgBayPageInput.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "5" : "9")), label, "ActiveGain", encoderFunctionIndex: whichInput), null);
+                            fgBayPageInput.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Input.Input." + (whichInput == 1 ? "6" : "10")), label, "MultiInputTrim", encoderFunctionIndex: whichInput), null);
                             fgBayPageInput.AddBlankFunctionGroup(null);
                         }
                         // Strip 12 is the output-on switch, which brings the double-input layout
@@ -658,7 +658,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             -1,
                                             AssignerFunctionLocation.WorksheetOnly),
                                             "MuteGrouping",
-                                            defaultValue: -1,
+                                            switchFunctionIndex: -1,
                                             pagingFunction: GroupSharedFunctions.MuteGroupSinglePagingFunction), null);
 
                             }
@@ -673,7 +673,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             0,
                                             AssignerFunctionLocation.BridgeClosestNormal),
                                             "FaderGrouping",
-                                            defaultValue: -1,
+                                            switchFunctionIndex: -1,
                                             pagingFunction: GroupSharedFunctions.VcaSinglePagingFunction), null);
                             }
                             else
@@ -720,21 +720,21 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // followed by a blank. The loop then adds indices 0 to 9, with 0 and 5
                             // using the left and right pan range converters. That gives 2 + 10 =
                             // 12 entries, and the id suffix equals the defaultValue.
-                            lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + 10), externalControlLabel, "RealOscFunction", defaultValue: 10), null);
+                            lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + 10), externalControlLabel, "RealOscFunction", encoderFunctionIndex: 10), null);
                             lisaFaderGroup.AddBlankFunctionGroup(null);
                             for (int i = 0; i < 10; i++)
                             {
                                 if (i == 0)
                                 {
-                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "LeftLisaPanRangeConverter", defaultValue: i), null);
+                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "LeftLisaPanRangeConverter", encoderFunctionIndex: i), null);
                                 }
                                 else if (i == 5)
                                 {
-                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "RightLisaPanRangeConverter", defaultValue: i), null);
+                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "RightLisaPanRangeConverter", encoderFunctionIndex: i), null);
                                 }
                                 else
                                 {
-                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "RealOscFunction", defaultValue: i), null);
+                                    lisaFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Lisa" + i), externalControlLabel, "RealOscFunction", encoderFunctionIndex: i), null);
                                 }
                             }
                         }
@@ -755,14 +755,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             {
                                 spaceMapFaderGroup.AddBlankFunctionGroup(null);
                             }
-                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 0), externalControlLabel, "RealOscFunction", defaultValue: 0), null);
-                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 1), externalControlLabel, "RealOscFunction", defaultValue: 1), null);
+                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 0), externalControlLabel, "RealOscFunction", encoderFunctionIndex: 0), null);
+                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 1), externalControlLabel, "RealOscFunction", encoderFunctionIndex: 1), null);
                             spaceMapFaderGroup.AddBlankFunctionGroup(null);
-                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 2), externalControlLabel, "RealOscFunction", defaultValue: 2), null);
-                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 3), externalControlLabel, "SpacemapSpreadConverter", defaultValue: 3), null);
+                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 2), externalControlLabel, "RealOscFunction", encoderFunctionIndex: 2), null);
+                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 3), externalControlLabel, "SpacemapSpreadConverter", encoderFunctionIndex: 3), null);
                             spaceMapFaderGroup.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 4), externalControlLabel, "SpacemapTrajectoryManager.Play"),null);
                             spaceMapFaderGroup.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 5), externalControlLabel, "SpacemapTrajectoryManager.Stop"), null);
-                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 6), externalControlLabel, "SpacemapRateConverter", defaultValue: 4), null);
+                            spaceMapFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.Spacemap" + 6), externalControlLabel, "SpacemapRateConverter", encoderFunctionIndex: 4), null);
                             spaceMapFaderGroup.AddBlankFunctionGroup(null);
                         }
                         else
@@ -783,7 +783,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             }
                             for(int i = 0; i < 8; i++)
                             {
-                                genericOscFaderGroup.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.GenericOsc" + i), externalControlLabel, "SwitchOscFunction", "RealOscFunction", defaultValue: i), null);
+                                genericOscFaderGroup.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.GenericOsc" + i), externalControlLabel, "SwitchOscFunction", "RealOscFunction", functionIndex: i), null);
                             }
                             for (int i = 0; i < 2; i++)
                             {
@@ -808,11 +808,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             {
                                 dbSoundscapeFaderGroup.AddBlankFunctionGroup(null);
                             }
-                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 3), externalControlLabel, "DbSoundscapeObjectXPositionRouter", defaultValue: 0), null);
-                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 4), externalControlLabel, "DbSoundscapeObjectYPositionRouter", defaultValue: 0), null);
-                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 5), externalControlLabel, "DbSoundscapeObjectSpreadRangeConverter", defaultValue: 8), null);
-                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 6), externalControlLabel, "DbSoundscapeObjectEnspaceSendRangeConverter", defaultValue: 9), null);
-                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 7), externalControlLabel, "DbSoundscapeDelayModeCycle", defaultValue: 0), null);
+                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 3), externalControlLabel, "DbSoundscapeObjectXPositionRouter", encoderFunctionIndex: 0), null);
+                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 4), externalControlLabel, "DbSoundscapeObjectYPositionRouter", encoderFunctionIndex: 0), null);
+                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 5), externalControlLabel, "DbSoundscapeObjectSpreadRangeConverter", encoderFunctionIndex: 8), null);
+                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 6), externalControlLabel, "DbSoundscapeObjectEnspaceSendRangeConverter", encoderFunctionIndex: 9), null);
+                            dbSoundscapeFaderGroup.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPSection.ExternalControl.DbSoundscape" + 7), externalControlLabel, "DbSoundscapeDelayModeCycle", switchFunctionIndex: 0), null);
                             for (int i = 0; i < 4; i++)
                             {
                                 dbSoundscapeFaderGroup.AddBlankFunctionGroup(null);
@@ -872,7 +872,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".3"),
                                     pathLabel,
                                     "RouteIn",
-                                    defaultValue: -2,
+                                    switchFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                         }
                         else
@@ -888,7 +888,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".4"),
                                     pathLabel,
                                     "RouteGain",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                         }
                         else
@@ -905,7 +905,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".5"),
                                     pathLabel,
                                     "PanLeftRight",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                             fgBayPageBus.AddFunctionGroup
                                 (
@@ -913,7 +913,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".6"),
                                     pathLabel,
                                     "PanWidth",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                             fgBayPageBus.AddFunctionGroup
                                 (
@@ -921,7 +921,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".7"),
                                     pathLabel,
                                     "PanDivergence",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                             fgBayPageBus.AddFunctionGroup
                                 (
@@ -929,7 +929,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".8"),
                                     pathLabel,
                                     "PanFrontRear",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                             fgBayPageBus.AddFunctionGroup
                                 (
@@ -937,7 +937,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".9"),
                                     pathLabel,
                                     "PanDepth",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                             fgBayPageBus.AddFunctionGroup
                                 (
@@ -945,7 +945,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     c.ToFunctionGroupId("BayFPStrip." + busRegStr + ".10"),
                                     pathLabel,
                                     "PanLFEGain",
-                                    defaultValue: -2,
+                                    encoderFunctionIndex: -2,
                                     pagingFunction: busPagingFunction), null);
                         }
                         else
