@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerGroups;
+using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Data.Automation.CueDetails;
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.UtilsLib;
+using Xunit;
+using TheAssigner = PRIRORA.AssignerLib.Assigner;
+
+namespace PRIRORA.Tests.FrontPanel.AssignerConfig
+{
+    /// <summary>
+    /// Builders the group creator runs that came in with issue 84 (h-s8bld): each is made by name, as the creator
+    /// makes it, once a process, and its groups are read from the group manager.
+    /// </summary>
+    public class FrontPanelCreatorBuildersTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private static readonly Assembly Part = typeof(CueOptionsViewModel).Assembly;
+
+        private static readonly object BuildLock = new object();
+
+        private static readonly HashSet<string> Built = new HashSet<string>();
+
+        static FrontPanelCreatorBuildersTests()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+        }
+
+        private static void Build(string builder)
+        {
+            lock (typeof(TheAssigner))
+                if (TheAssigner.TheAssigner == null)
+                    new TestAssigner();
+            // The path number and index displays read the process's one path number map viewer (another test may
+            // have made it already).
+            lock (typeof(PathNumMapViewer))
+                if (typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+                    new PathNumMapViewer();
+            lock (BuildLock)
+            {
+                if (Built.Add(builder))
+                {
+                    var type = Part.GetType("PRIRORA.FrontPanel.AssignerConfig." + builder, true);
+                    ((GroupBuilder)Activator.CreateInstance(type, true)).BuildGroups();
+                }
+            }
+        }
+
+        private static List<FunctionId> Functions(string group, AssignerRegularity regularity, int regular)
+        {
+            return Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId(group, regularity, regular, 0)).GetFunctionIds().ToList();
+        }
+
+        /// <summary>
+        /// The all-pass page selection starts on its Q page, the entry marked default-selected, not on its first.
+        /// </summary>
+        [Fact]
+        public void FrontPanelPageSelectionStartsOnTheEntryMarkedDefaultSelected()
+        {
+            Build("FPGroupSharedFunctions");
+
+            var initial = ((IEnumerable<GroupSelectionFunction>)typeof(GroupSelectionFunction)
+                .GetField("initialSelections", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Select(f => f.Id.Name).ToList();
+            Assert.Contains("SelectFunctionPanelAllPassQPage", initial);
+            Assert.DoesNotContain("SelectFunctionPanelAllPassFreqPage", initial);
+        }
+
+        /// <summary>The monitor mode's aux group pairs the aux select with its selected value.</summary>
+        [Fact]
+        public void MonitorModeGroupSelectsTheBusTypesDestination()
+        {
+            Build("GroupBuilders.MonitorModeGroups");
+
+            var functions = Functions("MonitorMode.PerAuxFunctions", AssignerRegularity.PerConsole, 0);
+            Assert.Equal(new[] { "SelectAux", "SelectedAux" }, functions.Select(f => f.Name));
+        }
+
+        /// <summary>
+        /// A bus type's screen query functions page its buses and hold a bus details group of sixty slots, one per
+        /// query control.
+        /// </summary>
+        [Fact]
+        public void ScreenQueryFunctionsPageTheBusTypeOverSixtySlots()
+        {
+            Build("GroupBuilders.ScreenQueryGroups");
+
+            var group = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ScreenQueryFunctionsPerAux", AssignerRegularity.PerConsole, 1, 0));
+            Assert.Equal("TabletScreenQueryPerAuxPaging", group.GetFunctionIds().First().Name);
+            var details = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ScreenQueryPerAuxBusDetailsFunctions", AssignerRegularity.PerAux, 1, 0));
+            Assert.Equal(60, details.NumFunctionGroups);
+        }
+    }
+}
