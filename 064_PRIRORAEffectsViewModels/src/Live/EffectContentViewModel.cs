@@ -8,6 +8,8 @@ namespace PRIRORA.Effects.ViewModels.Live
     using System.Collections.ObjectModel;
     using Broadcast;
     using ViewModel;
+    using PRIRORA.ViewModel.Effects;
+    using PRIRORA.FrontPanel.Data;
     
     /// <summary>
     /// View model for one effects section of the console; every child control is created once in
@@ -37,7 +39,7 @@ namespace PRIRORA.Effects.ViewModels.Live
             _parentKeywords = prefix;
             base.AddChildren(
                 _selectedFxSlot = new FxSlotViewModel(1),
-                _effects = new EffectsContainer(EffectsPresets),
+                _effects = new EffectsContainer(),
                 _extendedLabels = new ExtendedLabelGroupViewModel((uint)ExtendedLabelIndex.Effect, _parentKeywords + "FXLabel."),
                 _fxMultiParamsVisible = new LedAssignerControlViewModel(),
                 _fxParamDisplay = new ValueDisplayStringViewModel(),
@@ -49,9 +51,9 @@ namespace PRIRORA.Effects.ViewModels.Live
             );
             
             _racksMiscSoloCollection = new ObservableCollection<RacksMiscSoloViewModel>();
-            // Creates one solo control per value of AssignerRegularity.Regularity26.Max(),
+            // Creates one solo control per value of AssignerRegularity.PerRack.Max(),
             // numbered from 1 up to and including that maximum, so each rack index is one-based.
-            for(var i = 1; i <= (int)AssignerRegularity.Regularity26.Max(); i++)
+            for(var i = 1; i <= (int)AssignerRegularity.PerRack.Max(); i++)
             {
                 RacksMiscSoloCollection.Add(new RacksMiscSoloViewModel(i));
             }

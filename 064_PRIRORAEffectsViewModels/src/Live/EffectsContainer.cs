@@ -1,6 +1,6 @@
 using PRIRORA.Effects.ViewModels;
-using PRIRORA.Effects.ViewModels.AutoMix;
-using PRIRORA.Effects.ViewModels.Delay.MultiTapDelay;
+using PRIRORA.ViewModel.Effects.AutoMix;
+using PRIRORA.ViewModel.Effects.Delay.MultiTapDelay;
 using PRIRORA.Effects.ViewModels.Delay.PingPongDelay;
 using PRIRORA.Effects.ViewModels.Delay.SimpleDelay;
 using PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay;
@@ -14,11 +14,21 @@ using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
 using PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Extensions;
-using PRIRORA.UIFramework.Assigner.Primitives;
 using PRIRORA.ViewModel;
-using PRIRORA.ViewModel.Interfaces;
 using System.Collections.Generic;
+using PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ;
+using DrawEQViewModel = PRIRORA.ViewModel.Effects.EQ.DrawEQViewModel;
+using GraphicEQViewModel = PRIRORA.ViewModel.Effects.EQ.GraphicEQViewModel;
+using MEQViewModel = PRIRORA.ViewModel.Effects.EQ.MEQViewModel;
+using SelectedEffectViewModel = PRIRORA.ViewModel.Effects.SelectedEffectViewModel;
+using PerEffectTypeDspUsageAssignerControl = PRIRORA.ViewModel.Effects.PerEffectTypeDspUsageAssignerControl;
+using FftAnalyserViewModel = PRIRORA.ViewModel.Effects.Tools.FftAnalyserViewModel;
+using AutoBpmViewModel = PRIRORA.ViewModel.Effects.Tools.AutoBpmViewModel;
+using FunctionGeneratorViewModel = PRIRORA.ViewModel.Effects.Tools.FunctionGeneratorViewModel;
+using LmcViewModel = PRIRORA.ViewModel.Effects.Dynamics.LmcViewModel;
+using FlangerPanningViewModel = PRIRORA.ViewModel.Effects.Modulation.FlangerPanningViewModel;
+using VoicedChorusViewModel = PRIRORA.ViewModel.Effects.Modulation.VoicedChorusViewModel;
+using PhaserClassicViewModel = PRIRORA.ViewModel.Effects.Modulation.PhaserClassicViewModel;
 
 namespace PRIRORA.FrontPanel.Data
 {
@@ -40,8 +50,8 @@ namespace PRIRORA.FrontPanel.Data
             // same class built with 6, 4 and 2 taps. Passing the wrong rack type makes one
             // instance behave as another effect.
             this.AddChildren(
-                Parametric6EQControlGraph = new EqControlViewModel(EffectsRackType.EffectsRack_6BandParametricEQ),
-                Parametric10EQControlGraph = new EqControlViewModel(EffectsRackType.EffectsRack_10BandParametricEQ),
+                Parametric6EQControlGraph = new EqControlViewModel(EffectsRackType.Parametric6EQ),
+                Parametric10EQControlGraph = new EqControlViewModel(EffectsRackType.ParametricEQ),
 
                 SelectedEffect = new SelectedEffectViewModel(),
                 RackDspUsage = new RackDspUsageAssignerControlViewModel(),
@@ -51,11 +61,11 @@ namespace PRIRORA.FrontPanel.Data
 
                 PingPongDelay = new PingPongDelayViewModel(),
                 TapeEchoDelay = new TapeEchoDelayViewModel(),
-                Multi6TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.EffectsRack_MultiTapDelay6, 6),
-                Multi4TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.EffectsRack_MultiTapDelay4, 4),
-                Multi2TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.EffectsRack_MultiTapDelay2, 2),
-                LongSimpleDelay = new SimpleDelayViewModel(EffectsRackType.EffectsRack_SimpleDelayLong),
-                ShortSimpleDelay = new SimpleDelayViewModel(EffectsRackType.EffectsRack_SimpleDelayShort),
+                Multi6TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.MultiTapDelay, 6),
+                Multi4TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.Multi4TapDelay, 4),
+                Multi2TapDelay = new MultiTapDelayMainViewVm(EffectsRackType.Multi2TapDelay, 2),
+                LongSimpleDelay = new SimpleDelayViewModel(EffectsRackType.SimpleDelay),
+                ShortSimpleDelay = new SimpleDelayViewModel(EffectsRackType.ShortSimpleDelay),
 
                 #endregion
 
@@ -70,10 +80,10 @@ namespace PRIRORA.FrontPanel.Data
                 #region EQ
 
                 DrawEq = new DrawEQViewModel(),
-                ThirtyTwoBandGraphicEq = new GraphicEQViewModel(EffectsRackType.EffectsRack_GraphicEQ, 32),
-                EightBandMEq = new MEQViewModel(EffectsRackType.EffectsRack_MEQ8Band, 8),
-                SixteenBandMEq = new MEQViewModel(EffectsRackType.EffectsRack_MEQ16Band, 16),
-                TwentyFourBandMEq = new MEQViewModel(EffectsRackType.EffectsRack_MEQ24Band, 24),
+                ThirtyTwoBandGraphicEq = new GraphicEQViewModel(EffectsRackType.GraphicEQ, 32),
+                EightBandMEq = new MEQViewModel(EffectsRackType.MEQ8, 8),
+                SixteenBandMEq = new MEQViewModel(EffectsRackType.MEQ16, 16),
+                TwentyFourBandMEq = new MEQViewModel(EffectsRackType.MEQ24, 24),
 
                 #endregion
 
@@ -91,8 +101,8 @@ namespace PRIRORA.FrontPanel.Data
 
                 #region Modulation
 
-                ChorusVocal = new VoicedChorusViewModel(EffectsRackType.EffectsRack_VoicedChorus),
-                ChorusStereo = new VoicedChorusViewModel(EffectsRackType.EffectsRack_StereoChorus),
+                ChorusVocal = new VoicedChorusViewModel(EffectsRackType.ChorusVocal),
+                ChorusStereo = new VoicedChorusViewModel(EffectsRackType.ChorusStereo),
                 ChorusGuitar = new ChorusGuitarViewModel(),
                 ChorusBandSplit = new ChorusBandSplitViewModel(),
                 PhaserClassic = new PhaserClassicViewModel(),
@@ -105,17 +115,17 @@ namespace PRIRORA.FrontPanel.Data
 
                 #region Dynamc EQ
 
-                DynamicEq4 = new DynamicEQViewModel(EffectsRackType.EffectsRack_DynamicEQ),
-                DynamicEq2 = new DynamicEQViewModel(EffectsRackType.EffectsRack_DynamicEQ_2),
-                DynamicEq1 = new DynamicEQViewModel(EffectsRackType.EffectsRack_DynamicEQ_1),
+                DynamicEq4 = new DynamicEQViewModel(EffectsRackType.DynamicEQ),
+                DynamicEq2 = new DynamicEQViewModel(EffectsRackType.DynamicEQ2),
+                DynamicEq1 = new DynamicEQViewModel(EffectsRackType.DynamicEQ1),
 
                 #endregion
 
                 #region Tools
 
 
-                LissajousPhaseScope = new PhaseScopeFrontPanelViewModel(EffectsRackType.EffectsRack_PhaseScopeLissajous),
-                JellyfishPhaseScope = new PhaseScopeFrontPanelViewModel(EffectsRackType.EffectsRack_PhaseScopeJellyfish),
+                LissajousPhaseScope = new PhaseScopeFrontPanelViewModel(EffectsRackType.LissajousPhaseScope),
+                JellyfishPhaseScope = new PhaseScopeFrontPanelViewModel(EffectsRackType.JellyfishPhaseScope),
 
                 #endregion
 
@@ -126,15 +136,15 @@ namespace PRIRORA.FrontPanel.Data
                 MultiBandComp = new MultiBandCompViewModel(),
                 ReverbGated = new ReverbGatedViewModel(),
                 ReverbPlate = new ReverbPlateViewModel(),
-                ReverbHallAmbient = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallAmbient),
-                ReverbHallCathedral = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallCathedral),
-                ReverbHallOriginal = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallOriginal),
-                ReverbHallRecordingRoom = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallRecordingRoom),
-                ReverbHallStadium = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallStadium),
-                ReverbHallTight = new ReverbHallViewModel(EffectsRackType.EffectsRack_ReverbHallTight),
+                ReverbHallAmbient = new ReverbHallViewModel(EffectsRackType.ReverbHallAmbient),
+                ReverbHallCathedral = new ReverbHallViewModel(EffectsRackType.ReverbHallCathedral),
+                ReverbHallOriginal = new ReverbHallViewModel(EffectsRackType.ReverbHall),
+                ReverbHallRecordingRoom = new ReverbHallViewModel(EffectsRackType.ReverbHallRecordingRoom),
+                ReverbHallStadium = new ReverbHallViewModel(EffectsRackType.ReverbHallStadium),
+                ReverbHallTight = new ReverbHallViewModel(EffectsRackType.ReverbHallTight),
                 DeNoiser = new DeNoiserViewModel(),
                 ListenMicCompressor = new LmcViewModel(),
-                PitchShifter = new PitchShifterViewModel(trackOutput: false),
+                PitchShifter = new PitchShifterViewModel(),
                 Vhd = new VhdViewModel(),
                 TransientShaper = new TransientShaperViewModel(),
                 Enhancer = new EnhancerViewModel(),
@@ -142,16 +152,16 @@ namespace PRIRORA.FrontPanel.Data
                 FftAnalyser = new FftAnalyserViewModel(),
                 StereoMonitoring = new StereoMonitoringViewModel(),
                 MultiFormatMonitoring = new MultiFormatMonitoringViewModel(),
-                AutoBpm = new AutoBpmViewModel(supportsBpmDividerAssignment: false, supportsPlatinumModeSelection: true),
+                AutoBpm = new AutoBpmViewModel(),
                 FenledexMeter = new FenledexMeterViewModel(),
                 SubSynth = new SubSynthViewModel(),
-                AutoPan = new AutoPanViewModel(hasExpressionSupport: false, trackOutput: false)
+                AutoPan = new AutoPanViewModel()
 
                 #endregion
             );
             // TfAnalyser is assigned outside AddChildren, so it is not registered as a child like
             // the others. It is still loaded in LoadInScope under "FxTfAnalyser.".
-            this.TfAnalyser = new TfAnalyserViewModel(hasStimulusVariant: true, trackOutput: false, isFWMax: true);
+            this.TfAnalyser = new TfAnalyserViewModel();
         }
 
         /// <summary>
