@@ -7,6 +7,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
     using PRIRORA.Effects.ViewModels.Common;
     using PRIRORA.Effects.ViewModels.Live;
     using PRIRORA.NetworkTypes;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.Routing.Remote.Querying;
     using PRIRORA.Routing.ViewModels;
     using PRIRORA.UIFramework.Assigner;
@@ -91,7 +92,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
                 this.RoutePointAvailability = new RoutePointAvailabilityViewModel(),
                 this.PathRouting = new SingleSubjectRoutingViewModel(
                     new ServiceClientContextProvider(this.GetType().ToString()),
-                    GroupingMode.RegularityGroupingMode,
+                    GroupingMode.Logical,
                     new ConditionConverter(this.RoutePointAvailability)),
                 this.EQ = new EQDisplayViewModel(50, 6),
                 this.FeedPoints = new RouteFeedListViewModel(),
@@ -791,7 +792,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
             base.Load();
             // The outer scope starts with unknown regularity and is disposed when Load ends, after
             // every nested scope.
-            using (var assignerScope = new AssignerScope { Regularity = AssignerRegularity.Unknown, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Unknown) })
+            using (var assignerScope = new AssignerScope { Regularity = AssignerRegularity.NotSet, Regular = AssignerRegularityHelper.Min(AssignerRegularity.NotSet) })
             {
                 // Effects content and route point availability are loaded directly on the outer
                 // scope, without a prefix.
