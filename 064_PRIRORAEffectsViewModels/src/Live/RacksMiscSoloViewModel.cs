@@ -1,11 +1,11 @@
-using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.Effects.ViewModels.Live
 {
     /// <summary>
-    /// The misc solo switch of one effects rack (its regular, from 1). Written from its caller,
-    /// 064's effect content, which makes one per rack and loads them in its scope.
+    /// The misc solo switch of one effects rack (its number, from 1). Written from its caller,
+    /// 064's effect content, which makes one per rack and loads them in its scope; 109's FX strip
+    /// controls name the switch "MiscFXSolo" and the rack number.
     /// </summary>
     public class RacksMiscSoloViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
@@ -20,15 +20,9 @@ namespace PRIRORA.Effects.ViewModels.Live
 
         public LedSwitchAssignerControlViewModel MiscSolo { get { return miscSolo; } }
 
-        /// <summary>
-        /// Builds the rack's switch ("RacksMiscSolo") at its own rack regular under the caller's name prefix.
-        /// </summary>
         public void LoadInScope(AssignerScope assignerScope)
         {
-            var rackScope = (AssignerScope)assignerScope.Clone();
-            rackScope.Regularity = AssignerRegularity.PerRack;
-            rackScope.Regular = rack;
-            rackScope.BuildAssignerControl(miscSolo, "RacksMiscSolo");
+            assignerScope.BuildAssignerControl(miscSolo, "MiscFXSolo" + rack);
         }
     }
 }
