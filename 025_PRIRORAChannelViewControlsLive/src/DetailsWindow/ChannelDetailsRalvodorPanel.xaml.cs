@@ -6,6 +6,7 @@ using System.Windows.Input;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestUtils;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.UtilsLib;
 using PRIRORA.WpfCustomControls;
 using ChannelView.ViewModels.Live.DetailsWindow;
 
@@ -74,7 +75,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 
                 // Ticks are set only when the output is valid; otherwise every item stays
                 // unchecked.
-                if (assignerCtrl.OutputValid == OutputValidity.IsValid)
+                if (assignerCtrl.OutputValid == OutputValidity.OutputValid)
                 {
                     string selectedValue = assignerCtrl.ValueName;
 
@@ -101,7 +102,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
                 GenericEnumValueNameAssignerControlViewModel assignerCtrl = vm.MiscSoloFeed;
                 
                 // Either valid input or valid output is enough to list the choices.
-                if (assignerCtrl.InputValid == InputValidity.IsValid || assignerCtrl.OutputValid == OutputValidity.IsValid)
+                if (assignerCtrl.InputValid == InputValidity.InputValid || assignerCtrl.OutputValid == OutputValidity.OutputValid)
                 {
                     foreach (string valueName in assignerCtrl.ValidValueNames)
                     {
