@@ -9,7 +9,7 @@ namespace ViewModel
     /// Version cache for the live console. It adds the local and remote I/O card version lists to
     /// the component versions kept by the base cache.
     /// </summary>
-    internal sealed class LiveVersionDataCache : PRIRORA.ViewModel.Versioning.ConsoleVersionDataCache
+    public sealed class LiveVersionDataCache : PRIRORA.ViewModel.Versioning.ConsoleVersionDataCache
     {
         private bool allowUpdateOfRemoteComponents;
 

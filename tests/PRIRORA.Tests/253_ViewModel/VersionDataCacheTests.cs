@@ -19,6 +19,10 @@ namespace PRIRORA.Tests.ViewModel
             public ConsoleComponentsUpdater(VersionDataCache cache) : base(cache) { }
 
             public override Type VersionedComponentType => typeof(VersionedComponent);
+
+            protected override void ConfigureAssignerControls() { }
+
+            public override void DoUpdate(VersionedComponentSpecifier specifier) { }
         }
 
         private static VersionData Version(string name, string current, bool updateRequired = false, int card = 0)

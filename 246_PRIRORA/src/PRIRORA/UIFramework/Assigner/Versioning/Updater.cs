@@ -12,6 +12,8 @@ namespace PRIRORA.UIFramework.Assigner.Versioning
 
         private VersionDataTable versionDataTable;
 
+        private bool connected;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="Updater"/> class.
         /// </summary>
@@ -60,12 +62,48 @@ namespace PRIRORA.UIFramework.Assigner.Versioning
             }
         }
 
+        /// <summary>
+        /// Raised when the cache changed, so the table is built again when next read.
+        /// </summary>
+        public event EventHandler VersionDataTableChanged;
+
+        /// <summary>
+        /// Builds the assigner controls that receive the components' versions and send their
+        /// updates, and assigns them to their functions; only the first call builds them.
+        /// </summary>
+        public void ConnectToServers()
+        {
+            lock (tableLock)
+            {
+                if (connected)
+                {
+                    return;
+                }
+
+                connected = true;
+            }
+
+            ConfigureAssignerControls();
+        }
+
+        /// <summary>
+        /// Builds and assigns the updater's assigner controls.
+        /// </summary>
+        protected abstract void ConfigureAssignerControls();
+
+        /// <summary>
+        /// Starts the update of the component the specifier names.
+        /// </summary>
+        public abstract void DoUpdate(VersionedComponentSpecifier specifier);
+
         private void OnVersionDataChanged(object sender, EventArgs e)
         {
             lock (tableLock)
             {
                 versionDataTable = null;
             }
+
+            VersionDataTableChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -45,5 +45,42 @@ namespace PRIRORA.UIFramework.Assigner.Versioning
         {
             return Rows[rowIndex];
         }
+
+        /// <summary>
+        /// The component (of the table's component type) whose version the specifier's row shows.
+        /// </summary>
+        public T GetComponent<T>(VersionedComponentSpecifier specifier)
+        {
+            return (T)specifier.Row[ComponentColumn];
+        }
+
+        /// <summary>
+        /// The version data the specifier's row shows; false when the row is not one of this
+        /// table's (a row of a table built before the cache changed).
+        /// </summary>
+        public bool TryGetVersionData(VersionedComponentSpecifier specifier, out VersionData versionData)
+        {
+            DataRow row = specifier.Row;
+            if (row.Table != this || row.RowState == DataRowState.Detached)
+            {
+                versionData = null;
+                return false;
+            }
+
+            versionData = new VersionData(row[NameColumn] as string, row[CurrentColumn] as string,
+                row[RequiredColumn] as string, row[StatusColumn] as string, (bool)row[UpdateColumn],
+                connector: (int)row[ConnectorColumn], daisyChainIndex: (int)row[DaisyChainIndexColumn],
+                card: (int)row[CardColumn]);
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the specifier's row offers an update: its version asks for one and the cache
+        /// allows it (remote components only while their update input is valid).
+        /// </summary>
+        public bool IsUpdateAllowed(VersionedComponentSpecifier specifier)
+        {
+            return (bool)specifier.Row[UpdateColumn];
+        }
     }
 }

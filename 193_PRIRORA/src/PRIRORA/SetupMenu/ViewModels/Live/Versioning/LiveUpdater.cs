@@ -9,6 +9,8 @@ using PRIRORA.ViewModel.Versioning;
 using PRIRORA.UIFramework.Assigner.Versioning;
 using PRIRORA.UtilsLib;
 using VersionData = PRIRORA.NetworkTypes.VersionData;
+using ControlQueueDriveConverter = global::ViewModel.LiveVersionDataCache;
+using VersionDataListAssignerControl = global::ViewModel.ControlDictionaryMemoryResolver;
 
 namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
 {
@@ -74,149 +76,149 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
                 {
                     new VersionDataListAssignerControl (VersionedComponent.ControlSoftware,
                         "ControlSoftwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("ControlSoftwareVersionData", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Control)
+                    BuildNetworkFunctionId ("ControlSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.Here)
                 },
                 {
                     ControlSoftwareUpdateControl = BuildDoUpdateControl ("ControlSoftwareUpdate"),
-                    BuildNetworkFunctionId ("ControlSoftwareUpdate", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Control)
+                    BuildNetworkFunctionId ("ControlSoftwareUpdate", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.Here)
                 },
                 {
                     new VersionDataListAssignerControl (VersionedComponent.MainDspSoftware,
                         "MainDspSoftwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("MainDspSoftwareVersionData", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("MainDspSoftwareVersionData", AssignerRegularity.PerConsole)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.MainDsp020CardSoftware,
+                    new VersionDataListAssignerControl (VersionedComponent.MainDsp020CardFirmware,
                         "MainDsp020CardVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("MainDsp020CardVersionData", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("MainDsp020CardVersionData", AssignerRegularity.PerConsole)
                 },
                 {
                     MainDsp020CardFirmwareUpdateControl = BuildDoUpdateControl ("MainDsp020CardFirmwareUpdate"),
-                    BuildNetworkFunctionId ("MainDsp020CardFirmwareUpdate", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("MainDsp020CardFirmwareUpdate", AssignerRegularity.PerConsole)
                 },
                 {
                     new VersionDataListAssignerControl (VersionedComponent.MainDspBrooklynSoftware,
                         "MainDspBrooklynSoftwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("MainDspBrooklynSoftwareVersionData", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("MainDspBrooklynSoftwareVersionData", AssignerRegularity.PerConsole)
                 },
                 {
                     MainDspBrooklynSoftwareUpdateControl = BuildDoUpdateControl ("MainDspBrooklynSoftwareExport"),
-                    BuildNetworkFunctionId ("MainDspBrooklynSoftwareExport", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("MainDspBrooklynSoftwareExport", AssignerRegularity.PerConsole)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External051_Card1,
+                    new VersionDataListAssignerControl (VersionedComponent.External051Card1Firmware,
                         "External051CardVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.CardRange, 1, 1)
+                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.PerBlacklightCard, 1, 1)
                 },
                 {
                     External051Card1FirmwareUpdateControl =
                         BuildDoUpdateControl ("External051CardFirmwareUpdate"),
-                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.CardRange, 1, 1)
+                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, 1, 1)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External051_Card2,
+                    new VersionDataListAssignerControl (VersionedComponent.External051Card2Firmware,
                         "External051CardVersionData", LiveVersionDataCache, 1),
-                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.CardRange, 1, 2)
+                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.PerBlacklightCard, 1, 2)
                 },
                 {
                     External051Card2FirmwareUpdateControl =
                         BuildDoUpdateControl ("External051CardFirmwareUpdate", 1),
-                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.CardRange, 1, 2)
+                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, 1, 2)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External051_Card3,
+                    new VersionDataListAssignerControl (VersionedComponent.External051Card3Firmware,
                         "External051CardVersionData", LiveVersionDataCache, 2),
-                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.CardRange, 2, 1)
+                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.PerBlacklightCard, 2, 1)
                 },
                 {
                     External051Card3FirmwareUpdateControl =
                         BuildDoUpdateControl ("External051CardFirmwareUpdate", 2),
-                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.CardRange, 2, 1)
+                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, 2, 1)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External051_Card4,
+                    new VersionDataListAssignerControl (VersionedComponent.External051Card4Firmware,
                         "External051CardVersionData", LiveVersionDataCache, 3),
-                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.CardRange, 2, 2)
+                    BuildNetworkFunctionId ("External051CardVersionData", AssignerRegularity.PerBlacklightCard, 2, 2)
                 },
                 {
                     External051Card4FirmwareUpdateControl =
                         BuildDoUpdateControl ("External051CardFirmwareUpdate", 3),
-                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.CardRange, 2, 2)
+                    BuildNetworkFunctionId ("External051CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, 2, 2)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.Internal051_Card1,
+                    new VersionDataListAssignerControl (VersionedComponent.Internal051Card1Firmware,
                         "Internal051CardFirmwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("Internal051CardFirmwareVersionData", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("Internal051CardFirmwareVersionData", AssignerRegularity.PerConsole)
                 },
                 {
                     Internal051Card1FirmwareUpdateControl =
                         BuildDoUpdateControl ("Internal051CardFirmwareUpdate"),
-                    BuildNetworkFunctionId ("Internal051CardFirmwareUpdate", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("Internal051CardFirmwareUpdate", AssignerRegularity.PerConsole)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.Internal051_Card2,
+                    new VersionDataListAssignerControl (VersionedComponent.Internal051Card2Firmware,
                         "Internal051CardFirmwareVersionData", LiveVersionDataCache, 1),
-                    BuildNetworkFunctionId ("Internal051CardFirmwareVersionData", AssignerRegularity.Live, 0, 1)
+                    BuildNetworkFunctionId ("Internal051CardFirmwareVersionData", AssignerRegularity.PerConsole, 0, 1)
                 },
                 {
                     Internal051Card2FirmwareUpdateControl =
                         BuildDoUpdateControl ("Internal051CardFirmwareUpdate", 1),
-                    BuildNetworkFunctionId ("Internal051CardFirmwareUpdate", AssignerRegularity.Live, 0, 1)
+                    BuildNetworkFunctionId ("Internal051CardFirmwareUpdate", AssignerRegularity.PerConsole, 0, 1)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External151_Card1,
+                    new VersionDataListAssignerControl (VersionedComponent.External151Card1Firmware,
                         "External151Card1VersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("External151CardVersionData", AssignerRegularity.CardRange,
-                        AssignerRegularityHelper.ToRegular (AssignerRegularity.CardRange, 0))
+                    BuildNetworkFunctionId ("External151CardVersionData", AssignerRegularity.PerBlacklightCard,
+                        AssignerRegularityHelper.ToRegular (AssignerRegularity.PerBlacklightCard, 0))
                 },
                 {
                     External151Card1FirmwareUpdateControl =
                         BuildDoUpdateControl ("External151Card1FirmwareUpdate"),
-                    BuildNetworkFunctionId ("External151CardFirmwareUpdate", AssignerRegularity.CardRange, AssignerRegularityHelper.ToRegular(AssignerRegularity.CardRange, 0))
+                    BuildNetworkFunctionId ("External151CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, 0))
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.External151_Card2,
+                    new VersionDataListAssignerControl (VersionedComponent.External151Card2Firmware,
                         "External151Card2VersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("External151CardVersionData", AssignerRegularity.CardRange, AssignerRegularityHelper.ToRegular(AssignerRegularity.CardRange, 1))
+                    BuildNetworkFunctionId ("External151CardVersionData", AssignerRegularity.PerBlacklightCard, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, 1))
                 },
                 {
                     External151Card2FirmwareUpdateControl =
                         BuildDoUpdateControl ("External151Card2FirmwareUpdate"),
-                    BuildNetworkFunctionId ("External151CardFirmwareUpdate", AssignerRegularity.CardRange, AssignerRegularityHelper.ToRegular(AssignerRegularity.CardRange, 1))
+                    BuildNetworkFunctionId ("External151CardFirmwareUpdate", AssignerRegularity.PerBlacklightCard, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, 1))
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.SynchroniserCardFirmware,
+                    new VersionDataListAssignerControl (VersionedComponent.SyncCardFirmware,
                         "SyncCardFirmwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("SyncCardFirmwareVersionData", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Sync)
+                    BuildNetworkFunctionId ("SyncCardFirmwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface)
                 },
                 {
                     SyncCardFirmwareUpdateControl = BuildDoUpdateControl ("SyncCardFirmwareUpdate"),
-                    BuildNetworkFunctionId ("SyncCardFirmwareUpdate", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Sync)
+                    BuildNetworkFunctionId ("SyncCardFirmwareUpdate", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface)
                 },
                 {
-                    new VersionDataListAssignerControl (VersionedComponent.SynchroniserCoreFirmware,
+                    new VersionDataListAssignerControl (VersionedComponent.SyncCardCoreFirmware,
                         "SyncCardCoreFirmwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("SyncCardCoreFirmwareVersionData", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Sync)
+                    BuildNetworkFunctionId ("SyncCardCoreFirmwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface)
                 },
                 {
                     new VersionDataListAssignerControl (VersionedComponent.TileFirmware,
                         "TileFirmwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("TileFirmwareVersionData", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Sync)
+                    BuildNetworkFunctionId ("TileFirmwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface)
                 },
                 {
                     TileFirmwareUpdateControl = BuildDoUpdateControl ("TileFirmwareUpdate"),
-                    BuildNetworkFunctionId ("TileFirmwareUpdate", AssignerRegularity.Live, 0, 0,
-                        AssignerFunctionLocation.Sync)
+                    BuildNetworkFunctionId ("TileFirmwareUpdate", AssignerRegularity.PerConsole, 0, 0,
+                        AssignerFunctionLocation.ControlSurface)
                 },
                 {
                     IOUpdateControl = BuildDoUpdateControl ("IODoUpdate", 0, OnIOUpdateInputValidityChanged),
-                    BuildNetworkFunctionId ("IODoUpdate", AssignerRegularity.Live)
+                    BuildNetworkFunctionId ("IODoUpdate", AssignerRegularity.PerConsole)
                 }
             };
 
@@ -228,27 +230,27 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
                 controlDictionary.Add (
                     new VersionDataListAssignerControl (VersionedComponent.BackupDspSoftware,
                         "BackupDspSoftwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("BackupDspSoftwareVersionData", AssignerRegularity.Live));
+                    BuildNetworkFunctionId ("BackupDspSoftwareVersionData", AssignerRegularity.PerConsole));
 
                 controlDictionary.Add (
                     new VersionDataListAssignerControl (VersionedComponent.BackupDspBrooklynSoftware,
                         "BackupDspBrooklynSoftwareVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("BackupDspBrooklynSoftwareVersionData", AssignerRegularity.Live));
+                    BuildNetworkFunctionId ("BackupDspBrooklynSoftwareVersionData", AssignerRegularity.PerConsole));
 
                 controlDictionary.Add (
                     BackupDspBrooklynSoftwareUpdateControl =
                         BuildDoUpdateControl ("BackupDspBrooklynSoftwareExport"),
-                    BuildNetworkFunctionId ("BackupDspBrooklynSoftwareExport", AssignerRegularity.Live));
+                    BuildNetworkFunctionId ("BackupDspBrooklynSoftwareExport", AssignerRegularity.PerConsole));
 
                 controlDictionary.Add (
-                    new VersionDataListAssignerControl (VersionedComponent.BackupDsp020CardSoftware,
+                    new VersionDataListAssignerControl (VersionedComponent.BackupDsp020CardFirmware,
                         "BackupDsp020CardVersionData", LiveVersionDataCache),
-                    BuildNetworkFunctionId ("BackupDsp020CardVersionData", AssignerRegularity.Live));
+                    BuildNetworkFunctionId ("BackupDsp020CardVersionData", AssignerRegularity.PerConsole));
 
                 controlDictionary.Add (
                     BackupDsp020CardFirmwareUpdateControl =
                         BuildDoUpdateControl ("BackupDsp020CardFirmwareUpdate"),
-                    BuildNetworkFunctionId ("BackupDsp020CardFirmwareUpdate", AssignerRegularity.Live));
+                    BuildNetworkFunctionId ("BackupDsp020CardFirmwareUpdate", AssignerRegularity.PerConsole));
             }
 
             // Each control is assigned to its network function only after the whole dictionary is
@@ -276,7 +278,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
                 // SynchronousInputIsValid; any other validity state, including a later change away
                 // from valid, turns the permission off again.
                 LiveVersionDataCache.AllowUpdateOfRemoteComponents = control.InputValidity ==
-                                                                     InputValidity.SynchronousInputIsValid;
+                                                                     InputValidity.InputValid;
             }
         }
 
@@ -296,51 +298,51 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
                 case VersionedComponent.ControlSoftware:
                     // Control software is the only update sent with a bool payload, here false;
                     // the other single-component updates send an empty value.
-                    ControlSoftwareUpdateControl.Send (new BoolValueEventArgs (false));
+                    ControlSoftwareUpdateControl.Send (BoolValueEventArgs.GetBoolValueEventArgs (false));
                     break;
-                case VersionedComponent.MainDsp020CardSoftware:
+                case VersionedComponent.MainDsp020CardFirmware:
                     MainDsp020CardFirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
                 case VersionedComponent.MainDspBrooklynSoftware:
                     MainDspBrooklynSoftwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External051_Card1:
+                case VersionedComponent.External051Card1Firmware:
                     External051Card1FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External051_Card2:
+                case VersionedComponent.External051Card2Firmware:
                     External051Card2FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External051_Card3:
+                case VersionedComponent.External051Card3Firmware:
                     External051Card3FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External051_Card4:
+                case VersionedComponent.External051Card4Firmware:
                     External051Card4FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
                 // Card firmware and card FPGA firmware go through the same I/O update and differ
                 // only in the data held for the specifier.
-                case VersionedComponent.IOCardFirmware:
-                case VersionedComponent.IOCardFpgaFirmware:
+                case VersionedComponent.InternalA:
+                case VersionedComponent.InternalB:
                     UpdateIODevice (specifier, true);
                     break;
-                case VersionedComponent.IOBoxFirmware:
+                case VersionedComponent.RemoteIO:
                     UpdateIODevice (specifier, false);
                     break;
-                case VersionedComponent.SynchroniserCardFirmware:
+                case VersionedComponent.SyncCardFirmware:
                     SyncCardFirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
                 case VersionedComponent.TileFirmware:
                     UpdateTileFirmware (specifier);
                     break;
-                case VersionedComponent.Internal051_Card1:
+                case VersionedComponent.Internal051Card1Firmware:
                     Internal051Card1FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.Internal051_Card2:
+                case VersionedComponent.Internal051Card2Firmware:
                     Internal051Card2FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External151_Card1:
+                case VersionedComponent.External151Card1Firmware:
                     External151Card1FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
-                case VersionedComponent.External151_Card2:
+                case VersionedComponent.External151Card2Firmware:
                     External151Card2FirmwareUpdateControl.Send (new ValueEventArgs ());
                     break;
             }
