@@ -25,6 +25,9 @@ using PRIRORA.ViewModel.Metering;
 using Assigner = PRIRORA.AssignerLib.Assigner;
 using PRIRORA.NetworkTypes;
 using ConsoleNameViewModel = PRIRORA.UIFramework.Assigner.ConsoleNameViewModel;
+using PRIRORA.FrontPanel.Data;
+using PRIRORA.GUIUtils;
+using HardwareInformation = PRIRORA.TalbeVik.HardwareInformation;
 
 namespace PRIRORA.SetupMenu.ViewModels.Live
 {
