@@ -1,4 +1,6 @@
 using PRIRORA.AssignerGroups;
+using PRIRORA.FrontPanel.Shared.FlipToFader;
+using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
@@ -9,12 +11,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // Local wrapper that sends every call to the network-location helper. Unless a
             // location is given, functions are placed at AssignerFunctionLocation.Config.
-            static void AddFunction(FunctionGroup group, string functionName, AssignerRegularity? assigner = null, int? index = null, int? assignerRegular = null, AssignerFunctionLocation location = AssignerFunctionLocation.Config)
+            static void AddFunction(FunctionGroup group, string functionName, AssignerRegularity? assigner = null, int? index = null, int? assignerRegular = null, AssignerFunctionLocation location = AssignerFunctionLocation.Here)
                 => GroupBuilderNetworkLocationHelpers.AddFunction(group, functionName, assigner, index, assignerRegular, location);
 
             // One top-level group is built for each regular specifier. The regular number of that
             // specifier also sets the strip indices further down.
-            var A32Assigners = GetFunctionGroupSpecifiers(AssignerRegularity.Regular);
+            var A32Assigners = GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole);
             // Top level strips group
             foreach (var a32Regular in A32Assigners)
             {
@@ -25,20 +27,20 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 stripsGlobalFilled.AddFunction(NoFunctionId);
                 stripsGlobalFilled.AddFunction(NoFunctionId);
 
-                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipToFaderFunc)}", location: AssignerFunctionLocation.Group);
-                AddFunction(stripsGlobalFilled, "TileShowFollowDetailFn", location: AssignerFunctionLocation.Config);
-                AddFunction(stripsGlobalFilled, "QueryManager.QueriedPathLabelFunc", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
-                AddFunction(stripsGlobalFilled, "QueryManager.QueryState.Bay", location: AssignerFunctionLocation.Config);
+                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipToFaderFunc)}", location: AssignerFunctionLocation.Here);
+                AddFunction(stripsGlobalFilled, "TileShowFollowDetailFn", location: AssignerFunctionLocation.Here);
+                AddFunction(stripsGlobalFilled, "QueryManager.QueriedPathLabelFunc", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                AddFunction(stripsGlobalFilled, "QueryManager.QueryState.Bay", location: AssignerFunctionLocation.Here);
 
-                var QuickScroll = new FunctionGroup("QuickScrollSelectorGroup.Default", AssignerRegularity.Regular, a32Regular.Regular);
+                var QuickScroll = new FunctionGroup("QuickScrollSelectorGroup.Default", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
                 stripsGlobalFilled.AddFunctionGroup(QuickScroll, "QuickScrollSelector");
-                AddFunction(QuickScroll, "QuickScrollerPrev", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
-                AddFunction(QuickScroll, "QuickScrollerNext", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
-                AddFunction(QuickScroll, "QuickScrollerPrevHold", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
-                AddFunction(QuickScroll, "QuickScrollerNextHold", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
-                AddFunction(QuickScroll, "QuickScrollerEnter", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
+                AddFunction(QuickScroll, "QuickScrollerPrev", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                AddFunction(QuickScroll, "QuickScrollerNext", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                AddFunction(QuickScroll, "QuickScrollerPrevHold", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                AddFunction(QuickScroll, "QuickScrollerNextHold", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                AddFunction(QuickScroll, "QuickScrollerEnter", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-                var QuickScrollQueried = new FunctionGroup("QuickScrollSelectorGroup.Queried", AssignerRegularity.Regular, a32Regular.Regular);
+                var QuickScrollQueried = new FunctionGroup("QuickScrollSelectorGroup.Queried", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
                 // The queried group gets five empty slots, one for each function added to the
                 // default quick-scroll group, so the two groups keep the same shape. It is never
                 // added to the bay group here.
@@ -55,42 +57,42 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 // FlipToFaderFunc is added a second time on purpose; because functions are placed
                 // by position, this entry fills a separate slot from the one above.
-                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipToFaderFunc)}", location: AssignerFunctionLocation.Group);
-                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipAllFadersFunc)}", location: AssignerFunctionLocation.Group);
+                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipToFaderFunc)}", location: AssignerFunctionLocation.Here);
+                AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipAllFadersFunc)}", location: AssignerFunctionLocation.Here);
                 AddFunction(stripsGlobalFilled, "LayerColor");
                 AddFunction(stripsGlobalFilled, "LayerCue");
-                AddFunction(stripsGlobalFilled, $"PrevLayer", AssignerRegularity.Regular);
-                AddFunction(stripsGlobalFilled, $"NextLayer", AssignerRegularity.Regular);
-                AddFunction(stripsGlobalFilled, $"ActualTileBankToScreen", AssignerRegularity.Regular);
-                AddFunction(stripsGlobalFilled, "Mapped.ScreenFollowSelectMode", AssignerRegularity.Config, 0, 0, AssignerFunctionLocation.Config);
+                AddFunction(stripsGlobalFilled, $"PrevLayer", AssignerRegularity.PerConsole);
+                AddFunction(stripsGlobalFilled, $"NextLayer", AssignerRegularity.PerConsole);
+                AddFunction(stripsGlobalFilled, $"ActualTileBankToScreen", AssignerRegularity.PerConsole);
+                AddFunction(stripsGlobalFilled, "Mapped.ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 // Each bank takes four slots in a fixed order: color, an empty slot, name, then
                 // call. The total grows with the number of banks returned for
                 // AssignerRegularity.Bank.
-                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bank))
+                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {
-                    AddFunction(stripsGlobalFilled, "BankColor", AssignerRegularity.Regular, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankColor", AssignerRegularity.PerConsole, assignerRegular: regular);
                     stripsGlobalFilled.AddFunction(NoFunctionId);
-                    AddFunction(stripsGlobalFilled, "BankName", AssignerRegularity.Regular, assignerRegular: regular);
-                    AddFunction(stripsGlobalFilled, "BankCall", AssignerRegularity.Regular, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankName", AssignerRegularity.PerConsole, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankCall", AssignerRegularity.PerConsole, assignerRegular: regular);
                 }
                 // The bank swap group has two fixed calls, then one assign slot for each bank, so
                 // its length follows the bank count.
-                var swapswitchBank = new FunctionGroup("SwapSwitchGroup.Bank", AssignerRegularity.Regular, a32Regular.Regular);
+                var swapswitchBank = new FunctionGroup("SwapSwitchGroup.Bank", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
                 stripsGlobalFilled.AddFunctionGroup(swapswitchBank, "SwapSwitchSwapPoint");
-                AddFunction(swapswitchBank, "CallSwapBank", AssignerRegularity.Regular);
-                AddFunction(swapswitchBank, "CallSwapAllTiles", AssignerRegularity.Regular);
-                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bank))
+                AddFunction(swapswitchBank, "CallSwapBank", AssignerRegularity.PerConsole);
+                AddFunction(swapswitchBank, "CallSwapAllTiles", AssignerRegularity.PerConsole);
+                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {
-                    AddFunction(swapswitchBank, "AssignSwapBank", AssignerRegularity.Regular, assignerRegular: regular);
+                    AddFunction(swapswitchBank, "AssignSwapBank", AssignerRegularity.PerConsole, assignerRegular: regular);
                 }
 
                 // The tile swap group matches the bank swap group's layout: one press function, an
                 // empty slot where the second call would be, then one empty slot per bank. It is
                 // never attached to the bay group here.
-                var swapswitchTile = new FunctionGroup("SwapSwitchGroup.Tile", AssignerRegularity.Regular, a32Regular.Regular);
-                AddFunction(swapswitchTile, "SwapPressTile", AssignerRegularity.Regular);
+                var swapswitchTile = new FunctionGroup("SwapSwitchGroup.Tile", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
+                AddFunction(swapswitchTile, "SwapPressTile", AssignerRegularity.PerConsole);
                 swapswitchTile.AddFunction(NoFunctionId);
-                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bank))
+                foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {
                     swapswitchTile.AddFunction(NoFunctionId);
                 }
@@ -109,24 +111,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // AssignerRegularity.Standard. Per-strip functions are added in panel order:
                     // the two flip functions, then the panel label adaptors, then the fader
                     // encoder adaptors.
-                    var strip = new FunctionGroup("ChanTileBayFunctions.Strip", AssignerRegularity.Standard, index);
+                    var strip = new FunctionGroup("ChanTileBayFunctions.Strip", AssignerRegularity.PerRackObject, index, 0);
                     strips.AddFunctionGroup(strip);
                     strip.AddFunction($"{nameof(FlipAndFollowGroupAssigner)}.{nameof(FlipAndFollowGroupAssigner.FlipToFader)}");
                     strip.AddFunction($"{nameof(FlipAndFollowGroupAssigner)}.QueryShowFadersFunc");
                     // Label adaptor functions are placed at TileLabel and not the Config default,
                     // because the name prefix only builds the function name.
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Title", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.TopLeftSwitch", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.TopLeftLabel", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Encoder", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.EncoderPress", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Encoder.Touch", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomLeftSwitch", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomLeftLabel", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomRightSwitch", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomRightLabel", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_faderFunctionPanelLabelAdaptorPrefix}FPAdaptor.Encoder", location: AssignerFunctionLocation.TileLabel);
-                    AddFunction(strip, $"{s_faderFunctionPanelLabelAdaptorPrefix}FPAdaptor.Encoder.Touch", location: AssignerFunctionLocation.TileLabel);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Title", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.TopLeftSwitch", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.TopLeftLabel", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Encoder", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.EncoderPress", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.Encoder.Touch", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomLeftSwitch", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomLeftLabel", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomRightSwitch", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_functionPanelLabelAdaptorPrefix}FPAdaptor.BottomRightLabel", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_faderFunctionPanelLabelAdaptorPrefix}FPAdaptor.Encoder", location: AssignerFunctionLocation.ControlSurface);
+                    AddFunction(strip, $"{s_faderFunctionPanelLabelAdaptorPrefix}FPAdaptor.Encoder.Touch", location: AssignerFunctionLocation.ControlSurface);
                 }
             }
         }

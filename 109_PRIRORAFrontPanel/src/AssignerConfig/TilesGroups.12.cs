@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using PRIRORA.AssignerEnums;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AssignerLib.Helpers;
-using PRIRORA.CommonNetLib.Adapters;
-using PRIRORA.CommonNetLib.NetFunctions.Adapters;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.FrontPanel.Shared.Functions;
 using PRIRORA.FrontPanel.Shared.Query;
@@ -48,11 +45,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             // Each audio-layer slot gets two switches that share the "DawQueryAction" id, so both
             // drive the same state.
-            foreach (var slot in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Matrix_AudioLayer))
+            foreach (var slot in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort))
             {
                 // Pressing this switch moves between Rec and NotActive; only Rec lights the LED.
                 new EnumToSwitch<DawQueryGroupSwapper.DawQueryAction>("DawQueryAction",
-                                    AssignerRegularity.Matrix_AudioLayer,
+                                    AssignerRegularity.PerDawControlMidiPort,
                                     slot,
                                     0,
                                     "DawQueryAction.Rec",
@@ -60,22 +57,21 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     new List<DawQueryGroupSwapper.DawQueryAction>()
                                     {
                                       DawQueryGroupSwapper.DawQueryAction.Rec,
-                                      DawQueryGroupSwapper.DawQueryAction.NotActive
+                                      DawQueryGroupSwapper.DawQueryAction.Sel
                                     },
                                     new Dictionary<DawQueryGroupSwapper.DawQueryAction, LedValueEventArgs>()
                                     {
                                       { DawQueryGroupSwapper.DawQueryAction.Rec, LedValueEventArgs.On },
                                     },
-                                    LedColourType.Two,
+                                    AssignerFunctionLocation.Here, LedColourType.Red,
                                     null,
                                     null,
-                                    true,
-                                    false);
+                                    true);
 
                 // Same pattern as the Rec switch, moving between Auto and NotActive, with colour
                 // Three so the two are told apart.
                 new EnumToSwitch<DawQueryGroupSwapper.DawQueryAction>("DawQueryAction",
-                    AssignerRegularity.Matrix_AudioLayer,
+                    AssignerRegularity.PerDawControlMidiPort,
                     slot,
                     0,
                     "DawQueryAction.Auto",
@@ -83,17 +79,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     new List<DawQueryGroupSwapper.DawQueryAction>()
                     {
                       DawQueryGroupSwapper.DawQueryAction.Auto,
-                      DawQueryGroupSwapper.DawQueryAction.NotActive
+                      DawQueryGroupSwapper.DawQueryAction.Sel
                     },
                     new Dictionary<DawQueryGroupSwapper.DawQueryAction, LedValueEventArgs>()
                     {
                       { DawQueryGroupSwapper.DawQueryAction.Auto, LedValueEventArgs.On },
                     },
-                    LedColourType.Three,
+                    AssignerFunctionLocation.Here, LedColourType.Green,
                     null,
                     null,
-                    true,
-                    false);
+                    true);
             }
         }
 
@@ -101,35 +96,35 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // Both path labels use the FocusFaderPath location; they differ only by name, which
             // keeps focus and master call paths apart.
-            var focusFaderPathLabel = new NetworkFunctionId("FocusFaderPath", AssignerRegularity.Matrix, 0, 0, AssignerFunctionLocation.FocusFaderPath);
-            var masterPathLabel = new NetworkFunctionId("MasterFaderPath", AssignerRegularity.Matrix, 0, 0, AssignerFunctionLocation.FocusFaderPath);
+            var focusFaderPathLabel = new NetworkFunctionId("FocusFaderPath", AssignerRegularity.PerMatrix, 0, 0, AssignerFunctionLocation.ControlSurface);
+            var masterPathLabel = new NetworkFunctionId("MasterFaderPath", AssignerRegularity.PerMatrix, 0, 0, AssignerFunctionLocation.ControlSurface);
             // The lock state reads the focus fader path label, so that label has to exist before
             // the lock is built.
-            new FocusFaderLockStateFunction("FocusFaderLockState", AssignerRegularity.Matrix, 0, 0, focusFaderPathLabel, Singleton<QueryManager>.Instance);
-            new FaderPathCallAssignerFunction("FocusFaderCallPath", AssignerRegularity.Matrix, 0, 0, focusFaderPathLabel);
-            new FaderPathCallAssignerFunction("MasterFaderCallPath", AssignerRegularity.Matrix, 0, 0, masterPathLabel);
+            new FocusFaderLockStateFunction("FocusFaderLockState", AssignerRegularity.PerMatrix, 0, 0, focusFaderPathLabel, Singleton<QueryManager>.Instance);
+            new FaderPathCallAssignerFunction("FocusFaderCallPath", AssignerRegularity.PerMatrix, 0, 0, focusFaderPathLabel);
+            new FaderPathCallAssignerFunction("MasterFaderCallPath", AssignerRegularity.PerMatrix, 0, 0, masterPathLabel);
 
             //////
             // Creation of the ScreenFollowSelect function.
             ////
             var currentScreenFollowSelectFunction = new NetworkFunctionId("FocusFaderCallPath",
-                                            AssignerRegularity.Matrix,
+                                            AssignerRegularity.PerMatrix,
                                             0,
                                             0,
-                                            AssignerFunctionLocation.Knob);
+                                            AssignerFunctionLocation.Here);
 
             // These ids point at the call-path and lock functions built above, at the Knob
             // location, so the rotary combines existing functions.
             var currentScreenFollowLockFunction = new NetworkFunctionId("FocusFaderLockState",
-                                                                        AssignerRegularity.Matrix,
+                                                                        AssignerRegularity.PerMatrix,
                                                                         0,
                                                                         0,
-                                                                        AssignerFunctionLocation.Knob);
+                                                                        AssignerFunctionLocation.Here);
 
-            var allScreenFollowSelectFunction = new FunctionId("CombinedFocusCallFunction", AssignerRegularity.Matrix, 0, 0);
+            var allScreenFollowSelectFunction = new FunctionId("CombinedFocusCallFunction", AssignerRegularity.PerMatrix, 0, 0);
 
             // The silk entry reuses the lock-state id, so the label follows the lock function.
-            var silkFunction = new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.Matrix, 0, 0, AssignerFunctionLocation.Knob);
+            var silkFunction = new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.PerMatrix, 0, 0, AssignerFunctionLocation.Here);
 
             // Joins the select and lock functions into the combined focus call function, run as a
             // rotary control.
@@ -140,7 +135,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 null,
                 null,
                 null,
-                TwoToOneSwitchBase.FunctionType.Rotary,
+                TwoToOneSwitchBase.FunctionType.OffFunction,
                 null)
             {
             };
@@ -149,10 +144,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // this map has no LED value set.
             var screenFollowSelectMode = new Dictionary<LedStatus, LedValueEventArgs>()
             {
-                { LedStatus.Flashing, LedValueEventArgs.Create(LedStatus.Flashing, LedColourType.Three, LedColourType.NotActive) },
+                { LedStatus.Flash, LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Green, LedColourType.NotSet) },
                 { LedStatus.On,       LedValueEventArgs.On },
             };
-            new MappedLedValueSwitch("ScreenFollowSelectMode", AssignerRegularity.Matrix, 0, 0, "Mapped.ScreenFollowSelectMode", screenFollowSelectMode);
+            new MappedLedValueSwitch("ScreenFollowSelectMode", AssignerRegularity.PerMatrix, 0, 0, "Mapped.ScreenFollowSelectMode", screenFollowSelectMode);
         }
         #endregion
     }

@@ -14,7 +14,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildControlTileControlGroups()
         {
             // Top-level surface controls
-            ControlGroup surfaceControlsGroup = new ControlGroup("ControlTile.SurfaceControls", AssignerRegularity.PerSurface);
+            ControlGroup surfaceControlsGroup = new ControlGroup("ControlTile.SurfaceControls", AssignerRegularity.PerSurface, 0, 0);
 
             // Each brightness target (screen, surface, lights) has a Switch, a Switch.PH and a
             // Touch control; adding a target means adding all three to keep the set uniform.
@@ -33,21 +33,21 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             #region Control Tile Self Contained Function Panels
             // Per-context controls
-            ControlGroup contextControlsGroup = new ControlGroup("ControlTileContextControls.PerSurface", AssignerRegularity.PerSurface);
+            ControlGroup contextControlsGroup = new ControlGroup("ControlTileContextControls.PerSurface", AssignerRegularity.PerSurface, 0, 0);
 
             // For each section
-            ControlGroup sectionGroup = new ControlGroup("ControlTileContextControlsSection", AssignerRegularity.PerSurface);
+            ControlGroup sectionGroup = new ControlGroup("ControlTileContextControlsSection", AssignerRegularity.PerSurface, 0, 0);
             // Nesting goes section, then page, then group, and only the innermost group holds
             // controls, so the function panel adaptor controls sit three levels below the
             // per-surface context group.
             contextControlsGroup.AddControlGroup(sectionGroup);
 
             // For each page
-            ControlGroup pageGroup = new ControlGroup("ControlTileContextControlsPage", AssignerRegularity.PerSurface);
+            ControlGroup pageGroup = new ControlGroup("ControlTileContextControlsPage", AssignerRegularity.PerSurface, 0, 0);
             sectionGroup.AddControlGroup(pageGroup);
 
             // For each group
-            ControlGroup groupGroup = new ControlGroup("ControlTileContextControlsGroup", AssignerRegularity.PerSurface);
+            ControlGroup groupGroup = new ControlGroup("ControlTileContextControlsGroup", AssignerRegularity.PerSurface, 0, 0);
             pageGroup.AddControlGroup(groupGroup);
 
             // Every adaptor control name starts with s_controlTileFunctionPanelLabelAdaptorPrefix,
@@ -67,7 +67,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             //////////////////
             // Context controls
-            ControlGroup controlTileContextControlsGroup = new ControlGroup("ControlTile.ContextControls", AssignerRegularity.PerSurface);
+            ControlGroup controlTileContextControlsGroup = new ControlGroup("ControlTile.ContextControls", AssignerRegularity.PerSurface, 0, 0);
 
             // Only these six context controls pass an explicit regularity and two zero arguments
             // to AddControl; the other calls rely on the overload without them.
@@ -90,7 +90,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // One full set of query and strip groups is built for each specifier that
             // GetControlGroupSpecifiers returns for PerChannel, so an empty result leaves the
             // channel tiles with no groups at all.
-            foreach (ControlGroupSpecifier specifier in GetControlGroupSpecifiers(AssignerRegularity.PerChannel))
+            foreach (ControlGroupSpecifier specifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip))
             {
                 // Channel tile query controls, one instance of this for every column in the assigner table
                 ControlGroup chanTileStripQueryControlsGroup = new ControlGroup(specifier.ToControlGroupId("ChanTile.QueryControls"));

@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Text;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RuntimeConfigFormats;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
 {
@@ -32,7 +31,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // The quick-scroll group takes its regularity and regular from the bay rather than
                 // from a derived id. Its name is therefore shared across bays, and it is told
                 // apart only by the bay's regular.
-                ControlGroup cg_quickscroll = new ControlGroup("QuickScrollSelectorGroup", cgs.Regularity, cgs.Regular);
+                ControlGroup cg_quickscroll = new ControlGroup("QuickScrollSelectorGroup", cgs.Regularity, cgs.Regular, 0);
                 cg_chantilebay.AddControlGroup(cg_quickscroll);
 
                 cg_quickscroll.AddControl("ChanTile.Side.AssignableModeUpSwitch", null, null, null, AssignerControlLocation.FrontPanel);
@@ -55,24 +54,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 
                 // Each of the sixteen banks gets its own flag, display, name and call switch, told
                 // apart by bankIndex.
-                foreach (int bankIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SixteenItems))
+                foreach (int bankIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
                 {
-                    cg_chantilebay.AddControl("ChanTile.Side.Bank.Flag", regulars: bankIndex, loc: AssignerControlLocation.FrontPanel);
-                    cg_chantilebay.AddControl("ChanTile.Side.Bank.BitmapDisplay", regulars: bankIndex, loc: AssignerControlLocation.FrontPanel);
-                    cg_chantilebay.AddControl("ChanTile.Side.Bank.BitmapDisplay.Name", regulars: bankIndex, loc: AssignerControlLocation.FrontPanel);
-                    cg_chantilebay.AddControl("ChanTile.Side.CallSwitch", regulars: bankIndex, loc: AssignerControlLocation.FrontPanel);
+                    cg_chantilebay.AddControl("ChanTile.Side.Bank.Flag", regular: bankIndex, location: AssignerControlLocation.FrontPanel);
+                    cg_chantilebay.AddControl("ChanTile.Side.Bank.BitmapDisplay", regular: bankIndex, location: AssignerControlLocation.FrontPanel);
+                    cg_chantilebay.AddControl("ChanTile.Side.Bank.BitmapDisplay.Name", regular: bankIndex, location: AssignerControlLocation.FrontPanel);
+                    cg_chantilebay.AddControl("ChanTile.Side.CallSwitch", regular: bankIndex, location: AssignerControlLocation.FrontPanel);
                 }
 
                 // The swap switches and the sixteen bank call-switch PH controls form their own
                 // subgroup. They can then be assigned apart from the plain call switches added
                 // above.
-                var swapswitchgrp = new ControlGroup("SwapSwitchGroup", cgs.Regularity, cgs.Regular);
+                var swapswitchgrp = new ControlGroup("SwapSwitchGroup", cgs.Regularity, cgs.Regular, 0);
                 cg_chantilebay.AddControlGroup(swapswitchgrp);
                 swapswitchgrp.AddControl("ChanTile.Side.SwapSwitch", null, null, null, AssignerControlLocation.FrontPanel);
                 swapswitchgrp.AddControl("ChanTile.Side.SwapSwitch.PH", null, null, null, AssignerControlLocation.FrontPanel);
-                foreach (int bankIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SixteenItems))
+                foreach (int bankIndex in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
                 {
-                    swapswitchgrp.AddControl("ChanTile.Side.CallSwitch.PH", regulars: bankIndex, loc: AssignerControlLocation.FrontPanel);
+                    swapswitchgrp.AddControl("ChanTile.Side.CallSwitch.PH", regular: bankIndex, location: AssignerControlLocation.FrontPanel);
                 }
 
                 #region Strips
@@ -93,14 +92,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // Each strip group is a single item carrying its absolute strip number
                         // rather than its position within the bay. Two bays therefore never
                         // produce the same strip regular.
-                        var cg_strip = new ControlGroup("ChanTileBayControls.Strip", AssignerRegularity.OneItem, stripIndex);
+                        var cg_strip = new ControlGroup("ChanTileBayControls.Strip", AssignerRegularity.PerStrip, stripIndex, 0);
                         cg_chantilebay_strips.AddControlGroup(cg_strip);
 
                         // These two display controls are added with regulars set to 0, while the
                         // rest of the strip's controls use nulls. That difference is kept exactly
                         // as the code has it.
-                        cg_strip.AddControl("ChanTile.Strip.BitmapDisplay.FlipToFader", regulars: 0, loc: AssignerControlLocation.FrontPanel);
-                        cg_strip.AddControl("ChanTile.Strip.BitmapDisplay.QueryFaders", regulars: 0, loc: AssignerControlLocation.FrontPanel);
+                        cg_strip.AddControl("ChanTile.Strip.BitmapDisplay.FlipToFader", regular: 0, location: AssignerControlLocation.FrontPanel);
+                        cg_strip.AddControl("ChanTile.Strip.BitmapDisplay.QueryFaders", regular: 0, location: AssignerControlLocation.FrontPanel);
                         cg_strip.AddControl("ChanTile.Strip.FPLabel", null, null, null, AssignerControlLocation.FrontPanel);
                         cg_strip.AddControl("ChanTile.Strip.TopLeftFPSwitch", null, null, null, AssignerControlLocation.FrontPanel);
                         cg_strip.AddControl("ChanTile.Strip.TopLeftFPSwitch.Label", null, null, null, AssignerControlLocation.FrontPanel);

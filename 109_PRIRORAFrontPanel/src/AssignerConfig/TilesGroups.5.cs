@@ -15,7 +15,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // Every group id below is derived from this one specifier (active surface, column 0, row
         // 0), so the group names only need to be unique within it.
         FunctionGroupSpecifier functionGroupSpecifier = new FunctionGroupSpecifier(
-            AssignerRegularity.ActiveSurface,
+            AssignerRegularity.PerConsole,
             0,
             0
         );
@@ -31,84 +31,84 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyTwo",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyThree",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyFour",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyFive",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeySix",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeySeven",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyEight",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyNine",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyHash",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyZero",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
         masterTileKeypadFunctionGroup.AddFunction(
             "MasterTile.KeyEnter",
             null,
             null,
             null,
-            AssignerFunctionLocation.Fader
+            AssignerFunctionLocation.ControlSurface
         );
 
         // This soft-key group must line up slot for slot with the twelve keypad functions above.
@@ -132,7 +132,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // The user-key group is reached through the soft-key manager under the keypad pane user
         // key id, not through the master tile group.
         SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(
-            SoftKeyGroupId.KeypadPaneUserKey,
+            SoftKeyGroupId.MasterUser,
             userKeysKeypadFunctionGroup
         );
 
@@ -144,17 +144,17 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // every later function onto the wrong control.
         masterTileFunctionGroup.AddFunction(
             "FaderGain",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         ); // out set volume 0
         masterTileFunctionGroup.AddFunction(
             "FaderMute",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         ); // out toggle mute 1
         // The empty slot keeps the second mute in the fourth position.
         masterTileFunctionGroup.AddFunction(NoFunctionId); // out toggle mute 2
@@ -162,106 +162,106 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // output.
         masterTileFunctionGroup.AddFunction(
             "FaderMute",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "FaderGain",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "FaderMute",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(NoFunctionId);
         masterTileFunctionGroup.AddFunction(
             "FaderMute",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         // Solo functions use the solo regularity. Column 1 or 2 selects the solo output, just as
         // it selects the fader for the gain and mute functions above.
         masterTileFunctionGroup.AddFunction(
             "SoloGain",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "SoloMute",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         ); // out toggle solo 1
         masterTileFunctionGroup.AddFunction(NoFunctionId); // out toggle solo 2
         masterTileFunctionGroup.AddFunction(
             "SoloMute",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "SoloGain",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "SoloMute",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(NoFunctionId);
         masterTileFunctionGroup.AddFunction(
             "SoloMute",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         // These are momentary, one per output column, and come after the 16 gain and mute slots.
         masterTileFunctionGroup.AddFunction(
             "MomentaryOutputOn",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             1,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         ); // out momentary mute 1
         masterTileFunctionGroup.AddFunction(
             "MomentaryOutputOn",
-            AssignerRegularity.MasterTileFunction,
+            AssignerRegularity.PerMaster,
             2,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         ); // out momentary mute 2
         // Clearing solo acts at the source location, unlike the output-located gain and mute
         // functions.
         masterTileFunctionGroup.AddFunction(
             "SoloSIPClear",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             1,
             0,
             AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "SoloSIPClear",
-            AssignerRegularity.MasterTileSoloFunction,
+            AssignerRegularity.PerSoloBus,
             2,
             0,
             AssignerFunctionLocation.AudioServer
@@ -295,7 +295,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             FunctionGroup masterTileSoloOutputSelectorsFunctionGroup =
                 new FunctionGroup(
                     "MasterTile.SoloOutputFunctions",
-                    AssignerRegularity.MasterTileSoloFunction,
+                    AssignerRegularity.PerSoloBus,
                     column,
                     0
                 );
@@ -316,10 +316,10 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             {
                 masterTileSoloOutputSelectorsFunctionGroup.AddFunction(
                     "OutputSelect",
-                    AssignerRegularity.MasterTileSoloFunction,
+                    AssignerRegularity.PerSoloBus,
                     column,
                     row,
-                    AssignerFunctionLocation.Output
+                    AssignerFunctionLocation.AudioServer
                 );
             }
         }
@@ -327,90 +327,90 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         //Cue Navigator
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Group Edit From Press",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Group Edit",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Abs",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Rel",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
 
         // Press and hold produces a separate hold function, and only its id goes into the group.
         // This one is normally open and can't be repressed.
         PressHoldSwitch cueNavigatorPreview = new(
             "Cue Navigator Preview",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output,
+            AssignerFunctionLocation.AudioServer,
             "Cue Navigator Preview.PH",
-            normallyOpen: true,
-            allowRepress: false)
+            shortPressOn: true,
+            shortPressOff: false)
 ;
         // This adds the hold function's id, not the switch object.
         masterTileFunctionGroup.AddFunction(cueNavigatorPreview.HoldAssignerFunction.Id);
 
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator New",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
 
         // Unlike preview, this switch is not normally open. It also can't be repressed.
         PressHoldSwitch cueNavigatorStore = new(
             "Cue Navigator Auto Store",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output,
+            AssignerFunctionLocation.AudioServer,
             "Cue Navigator Auto Store.PH",
-            normallyOpen: false,
-            allowRepress: false);
+            shortPressOn: false,
+            shortPressOff: false);
         masterTileFunctionGroup.AddFunction(
             cueNavigatorStore.HoldAssignerFunction.Id);
 
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Home",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
 
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Store",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Undo Fire",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
 
         // Up, down and fire live in their own group so the set can be swapped as one unit.
@@ -419,24 +419,24 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         );
         cueNavigatorWhenEnabledFunctionGroup.AddFunction(
             "Cue Navigator Up",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         cueNavigatorWhenEnabledFunctionGroup.AddFunction(
             "Cue Navigator Down",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         cueNavigatorWhenEnabledFunctionGroup.AddFunction(
             "Cue Navigator Fire",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         // Only the enabled set is attached here, under "CueNavEnabledSwap".
         masterTileFunctionGroup.AddFunctionGroup(
@@ -458,17 +458,17 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // These follow the swap group. Their positions don't depend on which set is shown.
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Group",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "Cue Navigator Display",
-            AssignerRegularity.MasterSurfaceFunction,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            AssignerFunctionLocation.Output
+            AssignerFunctionLocation.AudioServer
         );
 
         // The three mode functions are cycle, mute and user, in that order, at the source
@@ -480,21 +480,21 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         );
         muteUserFunctionGroup.AddFunction(
             "MasterTile.MuteUserMode.Cycle",
-            AssignerRegularity.ActiveSurface,
+            AssignerRegularity.PerConsole,
             0,
             0,
             AssignerFunctionLocation.AudioServer
         );
         muteUserFunctionGroup.AddFunction(
             "MasterTile.MuteUserMode.Mute",
-            AssignerRegularity.ActiveSurface,
+            AssignerRegularity.PerConsole,
             0,
             0,
             AssignerFunctionLocation.AudioServer
         );
         muteUserFunctionGroup.AddFunction(
             "MasterTile.MuteUserMode.User",
-            AssignerRegularity.ActiveSurface,
+            AssignerRegularity.PerConsole,
             0,
             0,
             AssignerFunctionLocation.AudioServer
@@ -514,7 +514,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         {
             FunctionGroup switchFunctionGroup = new(
                         "MasterTile.MuteUserSwitchFunctions",
-                        AssignerRegularity.ActiveSurface,
+                        AssignerRegularity.PerConsole,
                         0,
                         switchNumber);
 

@@ -15,14 +15,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildMasterTileMuteUserSwitchFunctionGroups()
         {
             // Create the Function Group to house the set of 10 mute buttons
-            FunctionGroup functionGroup = new FunctionGroup("MasterTile.MuteSwitchesFunctions", AssignerRegularity.MasterControl);
+            FunctionGroup functionGroup = new FunctionGroup("MasterTile.MuteSwitchesFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             // Create the 10 mute indexed FunctionGroups.
             for (int index = 1; index <= NumMuteUserSwitches; ++index)
             {
                 // Each mute switch gets its own indexed group, from 1 to NumMuteUserSwitches
                 // inclusive. With a count of zero, the master group stays empty.
-                FunctionGroup muteFunctionGroup = new FunctionGroup("MuteGroupMasterFunctionGroup", AssignerRegularity.MasterMuteUserSwitch, index, 0);
+                FunctionGroup muteFunctionGroup = new FunctionGroup("MuteGroupMasterFunctionGroup", AssignerRegularity.PerMuteGroup, index, 0);
                 // The child key combines the name with the 1-based index, for example
                 // "MuteSwitch3" for the third switch.
                 functionGroup.AddFunctionGroup(muteFunctionGroup, "MuteSwitch" + index);
@@ -30,26 +30,26 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // The surface switch and its setup-menu twin share the index, so both address the
                 // same mute group.
                 GroupBuilderNetworkLocationHelpers.AddFunction(muteFunctionGroup,
-                    "MuteGroupingMasterSwitch", AssignerRegularity.MultipleLocation, 0, index,
+                    "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, index,
                     AssignerFunctionLocation.ControlSurface);
                 GroupBuilderNetworkLocationHelpers.AddFunction(muteFunctionGroup,
-                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.MasterControl, 0, index,
+                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, index,
                     AssignerFunctionLocation.SetupMenu);
 
                 // Two Groups of functions but with the same ids. The earlier one is for Assigner functions and the later for the Setup menu,
                 // with the second taking precedence in the KeyMap
                 FunctionGroup setupMuteFunctionGroup = new FunctionGroup("MuteGroupMasterFunctionGroup.Setup",
-                    AssignerRegularity.MasterMuteUserSwitch, index, 0);
+                    AssignerRegularity.PerMuteGroup, index, 0);
                 GroupBuilderNetworkLocationHelpers.AddFunction(setupMuteFunctionGroup,
-                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.MasterControl, 0, index,
+                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, index,
                     AssignerFunctionLocation.SetupMenu);
                 GroupBuilderNetworkLocationHelpers.AddFunction(setupMuteFunctionGroup,
-                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.MasterControl, 0, index,
+                    "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, index,
                     AssignerFunctionLocation.SetupMenu);
             }
 
             // Create User tiles FunctionGroups. The functions inside it will be populated dynamically from the soft keys
-            FunctionGroup userTilesFunctionGroup = new FunctionGroup("MasterTile.UserSwitchesFunctions", AssignerRegularity.MasterControl);
+            FunctionGroup userTilesFunctionGroup = new FunctionGroup("MasterTile.UserSwitchesFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             // Create the indexed FunctionGroup containing only Placeholders, to be 
             // replaced by the soft keys
@@ -58,7 +58,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // The user switches use the same count and 1-based indexing as the mute switches,
                 // so user switch N sits beside mute switch N.
                 SoftKeyFunctionGroup userTileFunctionGroup = new SoftKeyFunctionGroup("UserSwitchFunctionGroup",
-                    AssignerRegularity.MasterControl, 0, index);
+                    AssignerRegularity.PerConsole, 0, index);
 
                 userTilesFunctionGroup.AddFunctionGroup(userTileFunctionGroup,
                     "UserSwitch" + index);
@@ -71,7 +71,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 // Registering under UserSwitches lets the soft-key manager find these groups when
                 // it fills in the placeholders.
-                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.UserSwitches, userTileFunctionGroup);
+                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.MuteUser, userTileFunctionGroup);
             }
         }
 

@@ -17,7 +17,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // All group ids below come from this one specifier, so two groups given the same name
             // string here would get the same id.
-            FunctionGroupSpecifier masterTileTestFunctionGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.Master, 0, 0);
+            FunctionGroupSpecifier masterTileTestFunctionGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerMaster, 0, 0);
 
             // The Keypad test functions - trigger for Keypad LED ring colour cycle test.
             FunctionGroup keypadTestFunctionGroup = new FunctionGroup(
@@ -27,7 +27,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // master tile push switch indices for the other sections start at 12, straight after
             // these.
             for (int i = 0; i < 12; ++i)
-                AddFunction(keypadTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: i);
+                AddFunction(keypadTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: i);
 
             // The SoloSelector Functions.
             FunctionGroup masterTileTestFunctionGroup = new FunctionGroup(
@@ -44,29 +44,29 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch");
             // From here the encoder index steps 1, 2, 3 for the selectors that follow. The extra
             // Switch entry before each block is tied to the block that ends just above it.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", idRangeIndex: 1);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 1);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", idRangeIndex: 1);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", index: 1);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 1);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", index: 1);
             // Solo Selector Listen Functions.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 1);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", idRangeIndex: 2);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 2);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", idRangeIndex: 2);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 1);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", index: 2);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 2);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", index: 2);
             // Solo Selector Break Functions.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 2);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", idRangeIndex: 3);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 3);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", idRangeIndex: 3);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 2);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction", index: 3);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 3);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Touch", index: 3);
             // Solo Selector Solo Functions.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", idRangeIndex: 3);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestEncoderFunction.Switch", index: 3);
             // Move onto next set of colour funcitons for SoloSelectors.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 12);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 12);
             // Then re-trigger the SSC states to reinit all the firmware colour settings
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 13);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 13);
             // Indices 13 to 15 run in sequence straight after 12. This group relies on list order
             // to step through colour states.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 14);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 15);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 14);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 15);
 
             // "Solo" colours.
             FunctionGroup soloTestFunctionGroup = new FunctionGroup(
@@ -75,8 +75,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // The solo colour group is nested as a child of the main group rather than standing
             // alone.
             masterTileTestFunctionGroup.AddFunctionGroup(soloTestFunctionGroup);
-            AddFunction(soloTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 16);
-            AddFunction(soloTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 17);
+            AddFunction(soloTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 16);
+            AddFunction(soloTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 17);
             // Move to solo overlay colors.
             FunctionGroup soloGreenTestFunctionGroup = new FunctionGroup(
                 masterTileTestFunctionGroupSpecifier.ToFunctionGroupId(
@@ -85,31 +85,31 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // steps, indices 18 to 20 inclusive, follow those steps.
             masterTileTestFunctionGroup.AddFunctionGroup(soloGreenTestFunctionGroup);
             for (int i = 18; i <= 20; ++i)
-                AddFunction(soloGreenTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: i);
+                AddFunction(soloGreenTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: i);
 
             // Now reapply the solo ssc states so that the SoloSelector colors go back to normal.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 21);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 21);
             // Index 21 is added twice on purpose, matching the comment above that asks to reapply
             // the states. Removing one entry would drop a step from the sequence.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 21);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 21);
             // Restart the grey test routine.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 22);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 23);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 24);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 25);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 26);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 27);
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 28);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 22);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 23);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 24);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 25);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 26);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 27);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 28);
             // Indices 22 to 29 follow 21 in sequence. The cue nav section below continues at 30
             // and 31, then the mute switches start at 32.
-            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 29);
+            AddFunction(masterTileTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 29);
 
             // The Cue nav test functions.
             FunctionGroup cueNavTestFunctionGroup = new FunctionGroup(masterTileTestFunctionGroupSpecifier.ToFunctionGroupId("MasterTileTestFunctions.CueNavEnabled"));
             // The mute group select button.
-            AddFunction(cueNavTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 30);
+            AddFunction(cueNavTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 30);
             // The mute display button.
-            AddFunction(cueNavTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 31);
+            AddFunction(cueNavTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 31);
             // The display functions.
             AddFunction(cueNavTestFunctionGroup, "MasterTile.TestPushSwitchFunctionWithDisplay");
             // The cue nav group is attached only after its own functions are added. The LED1 and
@@ -146,16 +146,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // index, not from the shared specifier.
                 FunctionGroup muteUserSwitchTestFunctionGroup = new FunctionGroup(
                     "MuteGroupMasterTestFunction",
-                    AssignerRegularity.Master,
+                    AssignerRegularity.PerMaster,
                     0,
                     i);
                 // The same uxMuteSwitchIndex is added twice below, once for each purpose named in
                 // the comments.
                 muteUserSwitchesTestFunctionGroup.AddFunctionGroup(muteUserSwitchTestFunctionGroup);
                 // The switch colour and push functions.
-                AddFunction(muteUserSwitchTestFunctionGroup, "MasterTile.TestPushSwitchFunction", AssignerRegularity.Master, 0, uxMuteSwitchIndex);
+                AddFunction(muteUserSwitchTestFunctionGroup, "MasterTile.TestPushSwitchFunction", AssignerRegularity.PerMaster, 0, uxMuteSwitchIndex);
                 // The input connected and hold status indicator colour and flash functions.
-                AddFunction(muteUserSwitchTestFunctionGroup, "MasterTile.TestPushSwitchFunction", AssignerRegularity.Master, 0, uxMuteSwitchIndex);
+                AddFunction(muteUserSwitchTestFunctionGroup, "MasterTile.TestPushSwitchFunction", AssignerRegularity.PerMaster, 0, uxMuteSwitchIndex);
             }
 
             // Master channel group test functions.
@@ -170,9 +170,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     "MasterTile.MasterFaderSetupTestPerModeFunctions"));
             masterFaderSetupTestFunctionGroup.AddFunctionGroup(masterFaderSetupTestPerModeFunctionGroup);
             // The Master channel setup button.
-            AddFunction(masterFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 42);
+            AddFunction(masterFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 42);
             // Index 42 is listed twice, giving two entries for the one setup button.
-            AddFunction(masterFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 42);
+            AddFunction(masterFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 42);
 
             // Focus to a Master channel setup test functions.
             FunctionGroup focusFaderSetupTestFunctionGroup = new FunctionGroup(
@@ -185,16 +185,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     "MasterTile.FocusFaderSetupTestPerModeFunctions"));
             focusFaderSetupTestFunctionGroup.AddFunctionGroup(focusFaderSetupTestPerModeFunctionGroup);
             // The Master channel setup button.
-            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 46); // Focus button.
+            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 46); // Focus button.
             // The same index 46 is used for the Focus, Setup and Listen entries. The three differ
             // only in their position in the list.
-            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 46); // Setup button.
-            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 46); // Listen button.
+            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 46); // Setup button.
+            AddFunction(focusFaderSetupTestPerModeFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 46); // Listen button.
 
             // Master fader control test functions.
             FunctionGroup masterFaderTestFunctionGroup = new FunctionGroup(masterTileTestFunctionGroupSpecifier.ToFunctionGroupId("MasterTile.MasterFaderTestFunctions"));
             // Selection switch.
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 43);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 43);
             // Content.
             FunctionGroup queryFunctionGroup = new FunctionGroup(
                 masterTileTestFunctionGroupSpecifier.ToFunctionGroupId(
@@ -205,19 +205,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 masterTileTestFunctionGroupSpecifier.ToFunctionGroupId(
                     "MasterTile.MasterFaderTestFunctions.Query.Content"));
             queryFunctionGroup.AddFunctionGroup(queryContentFunctionGroup);
-            AddFunction(queryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 44);
-            AddFunction(queryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 44);
+            AddFunction(queryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 44);
+            AddFunction(queryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 44);
             // Index 45 is added after the nested query group, so the order of entries follows the
             // order of these calls.
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 45);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 45);
             // Gain fader.
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction", idRangeIndex: 1);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction", index: 1);
             // Fader function index 1 belongs to the master fader. The focus fader below uses index
             // 0.
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction", idRangeIndex: 1);
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Signal", idRangeIndex: 1);
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Gate", idRangeIndex: 1);
-            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Comp", idRangeIndex: 1);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction", index: 1);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Signal", index: 1);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Gate", index: 1);
+            AddFunction(masterFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Comp", index: 1);
 
             // Focus to a Master channel fader control test functions.
             FunctionGroup focusFaderTestFunctionGroup = new FunctionGroup(
@@ -225,7 +225,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     "MasterTile.FocusFaderTestFunctions"));
             // The focus fader uses push switch indices 47 to 49, following the master fader's 43
             // to 45 and the setup buttons at 42 and 46.
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 47);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 47);
             FunctionGroup focusFaderQueryFunctionGroup = new FunctionGroup(
                 masterTileTestFunctionGroupSpecifier.ToFunctionGroupId(
                     "MasterTile.FocusFaderTestFunctions.Query"));
@@ -234,16 +234,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 masterTileTestFunctionGroupSpecifier.ToFunctionGroupId(
                     "MasterTile.FocusFaderTestFunctions.Query.Content"));
             focusFaderQueryFunctionGroup.AddFunctionGroup(focusFaderQueryContentFunctionGroup);
-            AddFunction(focusFaderQueryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 48);
-            AddFunction(focusFaderQueryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 48);
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", idRangeIndex: 49);
+            AddFunction(focusFaderQueryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 48);
+            AddFunction(focusFaderQueryContentFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 48);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestPushSwitchFunction", index: 49);
             // This call leaves out idRangeIndex, unlike the next line, which passes 0 explicitly.
             // Both entries are added to the group.
             AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction");
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction", idRangeIndex: 0);
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Signal", idRangeIndex: 0);
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Gate", idRangeIndex: 0);
-            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Comp", idRangeIndex: 0);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction", index: 0);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Signal", index: 0);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Gate", index: 0);
+            AddFunction(focusFaderTestFunctionGroup, "MasterTile.TestFaderFunction.Comp", index: 0);
         }
         #endregion
     }

@@ -20,7 +20,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildControlTileGlobalFunctionGroups()
         {
             FunctionGroup aSurfaceFunctions = new FunctionGroup("ControlTile.SurfaceFunctions",
-                AssignerRegularity.ControlTile);
+                AssignerRegularity.PerConsole, 0, 0);
             aSurfaceFunctions.AddFunction("RecallDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
             aSurfaceFunctions.AddFunction("StoreDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
             // Each recall/store pair is followed by an empty slot, so every brightness kind takes
@@ -34,7 +34,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             aSurfaceFunctions.AddFunction(NoFunctionId);
 
             FunctionGroup aSurfaceTestFunctions = new FunctionGroup("ControlTile.SurfaceTestFunctions",
-                AssignerRegularity.ControlTile);
+                AssignerRegularity.PerConsole, 0, 0);
             // Fill Up Default Function Range
             for (int i = 1; i <= 9; i++)
             {
@@ -45,42 +45,42 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             FunctionGroup aContextFunctions =
                 new FunctionGroup("ControlTile.ContextFunctions",
-                    AssignerRegularity.ControlTile);
+                    AssignerRegularity.PerConsole, 0, 0);
             // Every context id is built from the same label-adaptor prefix. Changing the prefix
             // renames all six functions together.
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftSwitch",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.EncoderPress",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder.Touch",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftSwitch",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
             aContextFunctions.AddFunction(s_controlTileFunctionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightSwitch",
-                null, null, null, AssignerFunctionLocation.ControlTile);
+                null, null, null, AssignerFunctionLocation.ControlSurface);
 
             // The six test entries follow the same order as the six context entries above:
             // top-left switch, encoder, encoder press, encoder touch, bottom-left switch,
             // bottom-right switch. Reordering one group without the other misaligns them.
             FunctionGroup aContextTestFunctions =
                 new FunctionGroup("ControlTile.TestContextFunctions",
-                    AssignerRegularity.ControlTile);
+                    AssignerRegularity.PerConsole, 0, 0);
             // The three push-switch entries share one id and differ only in the fourth argument
             // (30, 31, 32). The three encoder entries all use 17.
             aContextTestFunctions.AddFunction("ControlTile.TestPushSwitchFunction", null, null, 30,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
             aContextTestFunctions.AddFunction("ControlTile.TestEncoderFunction", null, null, 17,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
             aContextTestFunctions.AddFunction("ControlTile.TestEncoderFunction.Switch", null, null, 17,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
             aContextTestFunctions.AddFunction("ControlTile.TestEncoderFunction.Touch", null, null, 17,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
             aContextTestFunctions.AddFunction("ControlTile.TestPushSwitchFunction", null, null, 31,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
             aContextTestFunctions.AddFunction("ControlTile.TestPushSwitchFunction", null, null, 32,
-                AssignerFunctionLocation.ControlTile);
+                AssignerFunctionLocation.ControlSurface);
         }
 
         private void BuildChanTileStripFunctionGroups()
@@ -120,19 +120,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // Only the select group is attached under the "DawQuerySwitch" key. It holds
                     // DawSel followed by an empty slot.
                     dawQueryFunctionGroup.AddFunctionGroup(dawSelFunctionGroup, "DawQuerySwitch");
-                    dawSelFunctionGroup.AddFunction("DawSel", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    dawSelFunctionGroup.AddFunction("DawSel", null, null, null, AssignerFunctionLocation.AudioServer);
                     dawSelFunctionGroup.AddFunction(NoFunctionId);
 
                     FunctionGroup dawRecFunctionGroup =
                         new FunctionGroup(
                             aRegularFgSpecifier.ToFunctionGroupId("Chan/MasterTile.QueryFunctions.DAW.Rec"));
-                    dawRecFunctionGroup.AddFunction("RecArm", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    dawRecFunctionGroup.AddFunction("RecArm", null, null, null, AssignerFunctionLocation.AudioServer);
                     dawRecFunctionGroup.AddFunction(NoFunctionId);
 
                     FunctionGroup dawAutoFunctionGroup =
                         new FunctionGroup(
                             aRegularFgSpecifier.ToFunctionGroupId("Chan/MasterTile.QueryFunctions.DAW.Auto"));
-                    dawAutoFunctionGroup.AddFunction("AutoSw", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    dawAutoFunctionGroup.AddFunction("AutoSw", null, null, null, AssignerFunctionLocation.AudioServer);
                     dawAutoFunctionGroup.AddFunction(NoFunctionId);
                 }
                 else
@@ -151,8 +151,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // slot positions do not depend on the regularity.
                     if (PathRegularityConfig.HasQuery(aRegularity))
                     {
-                        queryFunction2FunctionGroup.AddFunction("Follow.Query", null, null, null, AssignerFunctionLocation.FadeLegPanel);
-                        queryFunction2FunctionGroup.AddFunction("QueryHold", null, null, null, AssignerFunctionLocation.FadeLegPanel);
+                        queryFunction2FunctionGroup.AddFunction("Follow.Query", null, null, null, AssignerFunctionLocation.Here);
+                        queryFunction2FunctionGroup.AddFunction("QueryHold", null, null, null, AssignerFunctionLocation.Here);
                     }
                     else
                     {
@@ -183,9 +183,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     new FunctionGroup(aRegularFgSpecifier.ToFunctionGroupId("BitmapDisplayGroup"));
                 chanTileStripFunctionGroup.AddFunctionGroup(bitmapDisplayFunctionGroup);
 
-                bitmapDisplayFunctionGroup.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                bitmapDisplayFunctionGroup.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.AudioServer);
 
-                bitmapDisplayFunctionGroup.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                bitmapDisplayFunctionGroup.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
 
                 // A slave regularity takes the label of its master, so a slave strip shows the
                 // master's channel number label. Non-slave regularities use their own label.
@@ -196,8 +196,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // Unlike the label above, the formatted number uses the regularity as given,
                 // together with the specifier's regular number.
                 FunctionId aFormattedPathCharNumberId =
-                    CommonTempestFunctionStore.GetRegularFormatDisplayFunction(oRegularity: aRegularity,
-                        oRegularNumber: aRegular);
+                    CommonTempestFunctionStore.GetRegularFormatDisplayFunction(aRegularity,
+                        aRegular, "{0:000}", aRegularity.IsMaster());
 
                 // Display order: fader gain, path label, channel number, formatted number, short
                 // name slot, show type, two solo feed slots, DSP slot, snapshot-protect slot. Each
@@ -209,7 +209,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 if (PathRegularityConfig.IsFormattedPath(aRegularity) &&
                     !AssignerRegularityHelper.IsSlaveRegularity(aRegularity))
                 {
-                    bitmapDisplayFunctionGroup.AddFunction("FormatShortName", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    bitmapDisplayFunctionGroup.AddFunction("FormatShortName", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -219,15 +219,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // This entry is pinned to the ControlTile regularity with fixed zero arguments.
                 // Every strip therefore refers to the same single setting rather than one of its
                 // own.
-                bitmapDisplayFunctionGroup.AddFunction("ChanTileLcdShowType", AssignerRegularity.ControlTile, 0, 0,
+                bitmapDisplayFunctionGroup.AddFunction("ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0,
                     AssignerFunctionLocation.ControlSurface);
 
                 if (PathRegularityConfig.HasConfigurableSolo(aRegularity))
                 {
                     // The two entries differ only in the fourth argument (1 and 2). Both are
                     // padded together when solo is not configurable.
-                    bitmapDisplayFunctionGroup.AddFunction("ActiveMainSoloFeed", null, null, 1, AssignerFunctionLocation.ChanTileStrip);
-                    bitmapDisplayFunctionGroup.AddFunction("ActiveMainSoloFeed", null, null, 2, AssignerFunctionLocation.ChanTileStrip);
+                    bitmapDisplayFunctionGroup.AddFunction("ActiveMainSoloFeed", null, null, 1, AssignerFunctionLocation.AudioServer);
+                    bitmapDisplayFunctionGroup.AddFunction("ActiveMainSoloFeed", null, null, 2, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -237,7 +237,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 if (PathRegularityConfig.HasDspInterop(aRegularity))
                 {
-                    bitmapDisplayFunctionGroup.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    bitmapDisplayFunctionGroup.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -246,7 +246,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 if (PathRegularityConfig.HasSnapshotProtect(aRegularity))
                 {
-                    bitmapDisplayFunctionGroup.AddFunction("PathSnapshotProtect", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    bitmapDisplayFunctionGroup.AddFunction("PathSnapshotProtect", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -279,7 +279,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 }
                 else if (PathRegularityConfig.HasFaderDim(aRegularity))
                 {
-                    soloFunctionGroup.AddFunction("FaderDim", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    soloFunctionGroup.AddFunction("FaderDim", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -290,7 +290,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 // Mute is added unconditionally and directly to the strip group, between the solo
                 // and meter subgroups. This keeps it at the same position in every strip.
-                chanTileStripFunctionGroup.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                chanTileStripFunctionGroup.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.AudioServer);
 
                 FunctionGroup meterFunctionGroup =
                     new FunctionGroup(
@@ -301,7 +301,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // has no meter.
                 if (PathRegularityConfig.HasMeter(aRegularity, true))
                 {
-                    meterFunctionGroup.AddFunction("Meter", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    meterFunctionGroup.AddFunction("Meter", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -312,8 +312,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // keep the meter group at three entries.
                 if (PathRegularityConfig.HasDynamics(aRegularity))
                 {
-                    meterFunctionGroup.AddFunction("GateMeter", null, null, null, AssignerFunctionLocation.ChanTileStrip);
-                    meterFunctionGroup.AddFunction("CompMeter", null, null, null, AssignerFunctionLocation.ChanTileStrip);
+                    meterFunctionGroup.AddFunction("GateMeter", null, null, null, AssignerFunctionLocation.AudioServer);
+                    meterFunctionGroup.AddFunction("CompMeter", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {

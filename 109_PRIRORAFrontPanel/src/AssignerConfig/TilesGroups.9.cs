@@ -13,7 +13,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 		/// </summary>
 		private void BuildChanTileStripTestFunctionGroups()
 		{
-			var iRegularity = AssignerRegularity.AT_Source;
+			var iRegularity = AssignerRegularity.PerStrip;
 			// Each specifier for the AT_Source regularity yields its own complete set of groups,
 			// so every group id below is built from the current specifier.
 			foreach (var groupSpec in GetFunctionGroupSpecifiers(iRegularity))
@@ -26,13 +26,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 				FunctionGroup contentAndPins = new FunctionGroup(groupSpec.ToFunctionGroupId(@"ChanTile.QueryTestFunctions.Query.Content"));
 				query.AddFunctionGroup(contentAndPins);
 
-				contentAndPins.AddFunction(@"ChanTile.TestPushSwitchFunction", physSourceId: 4);
-				contentAndPins.AddFunction(@"ChanTile.TestPushSwitchFunction", physSourceId: 4);
+				contentAndPins.AddFunction(@"ChanTile.TestPushSwitchFunction", index: 4);
+				contentAndPins.AddFunction(@"ChanTile.TestPushSwitchFunction", index: 4);
 
 				FunctionGroup chanTileStripTestFunctions = new FunctionGroup(groupSpec.ToFunctionGroupId(@"ChanTileStripTestFunctions"));
 				FunctionGroup testBitmap = new FunctionGroup(groupSpec.ToFunctionGroupId(@"ChanTile.TestBitmapDisplayGroup"));
 				chanTileStripTestFunctions.AddFunctionGroup(testBitmap);
-				testBitmap.AddFunction(@"ChanTile.TestSelectSwitchFunction.LED1", physSourceId: 0);
+				testBitmap.AddFunction(@"ChanTile.TestSelectSwitchFunction.LED1", index: 0);
 				// Nine empty slots follow the LED1 function, so the display group always holds ten
 				// entries with LED1 first.
 				testBitmap.AddFunction(NoFunctionId);
@@ -47,19 +47,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
 				FunctionGroup soloTestFunctions = new FunctionGroup(groupSpec.ToFunctionGroupId(@"ChanTile.SoloTestFunctions"));
 				chanTileStripTestFunctions.AddFunctionGroup(soloTestFunctions);
-				soloTestFunctions.AddFunction(@"ChanTile.TestPushSwitchFunction", physSourceId: 3);
+				soloTestFunctions.AddFunction(@"ChanTile.TestPushSwitchFunction", index: 3);
 
 				// This function is added directly to the strip group, between the solo and meter
 				// subgroups; the order of the adds sets its position.
-				chanTileStripTestFunctions.AddFunction(@"ChanTile.TestPushSwitchFunction", physSourceId: 5);
+				chanTileStripTestFunctions.AddFunction(@"ChanTile.TestPushSwitchFunction", index: 5);
 
 				FunctionGroup meterTestFunctions = new FunctionGroup(groupSpec.ToFunctionGroupId(@"ChanTile.MeterTestFunctions"));
 				chanTileStripTestFunctions.AddFunctionGroup(meterTestFunctions);
 				// All three meter functions share physical source 0 and differ only by their
 				// function name.
-				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Signal", physSourceId: 0);
-				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Gate", physSourceId: 0);
-				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Comp", physSourceId: 0);
+				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Signal", index: 0);
+				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Gate", index: 0);
+				meterTestFunctions.AddFunction(@"ChanTile.TestFaderFunction.Comp", index: 0);
 			}
 		}
 	}

@@ -76,7 +76,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // The outer loop is over bays and the inner loop over mapping types, so each bay gets
             // a separate hierarchy for every mapping type. Group ids differ only by the mapping
             // type suffix.
-            foreach (var id in GetControlGroupSpecifiers(AssignerRegularity.Primary))
+            foreach (var id in GetControlGroupSpecifiers(AssignerRegularity.PerConsole))
             {
                 foreach (FunctionPanelControlGroupType mappingType in Enum.GetValues(typeof(FunctionPanelControlGroupType)))
                 {
@@ -89,7 +89,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // Bay n covers strips (n-1)*12+1 through n*12, so bay 1 gets strips 1-12 and
                     // bay 3 gets strips 25-36. The bay specifiers are assumed to start at 1.
                     var startStripIndex = (id.Regular - 1) * 12 + 1;
-                    foreach (var strip in GetControlGroupSpecifiers(AssignerRegularity.Tertiary, startStripIndex,
+                    foreach (var strip in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, startStripIndex,
                         startStripIndex + 12 - 1))
                     {
                         var fpStrip = new ControlGroup(strip.ToControlGroupId("BayFPControlsStrip." + mappingType));
@@ -99,21 +99,21 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // placeholders, and a given position means the same hardware spot in every
                         // layout. Adding, removing or reordering an entry moves every later
                         // control off its spot.
-                        if (mappingType == FunctionPanelControlGroupType.Title)
+                        if (mappingType == FunctionPanelControlGroupType.Switches)
                         {
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Title", null, null, null, AssignerControlLocation.FunctionPanel);
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftLabel", null, null, null, AssignerControlLocation.FunctionPanel);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Title", null, null, null, AssignerControlLocation.ControlSurface);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftLabel", null, null, null, AssignerControlLocation.ControlSurface);
                             // This placeholder holds the position taken by the encoder in the
                             // Encoder and Fader layouts, so EncoderPress stays at the same index
                             // in every layout.
                             fpStrip.AddDummyControl();
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.EncoderPress", null, null, null, AssignerControlLocation.FunctionPanel);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.EncoderPress", null, null, null, AssignerControlLocation.ControlSurface);
                             fpStrip.AddDummyControl();
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftLabel", null, null, null, AssignerControlLocation.FunctionPanel);
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightLabel", null, null, null, AssignerControlLocation.FunctionPanel);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftLabel", null, null, null, AssignerControlLocation.ControlSurface);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightLabel", null, null, null, AssignerControlLocation.ControlSurface);
                             // Each handled type ends with continue, so the assert after the last
                             // block only runs for an enum value that has no layout here.
                             continue;
@@ -127,7 +127,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.FunctionPanel);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.ControlSurface);
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
@@ -146,7 +146,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
 
-                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_faderFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.FunctionPanel);
+                            GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_faderFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.ControlSurface);
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
                             fpStrip.AddDummyControl();
@@ -189,7 +189,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// </summary>
         private void BuildFunctionPanelStripControlGroups()
         {
-            foreach (var id in GetControlGroupSpecifiers(AssignerRegularity.Tertiary))
+            foreach (var id in GetControlGroupSpecifiers(AssignerRegularity.PerStrip))
             {
                 foreach (FunctionPanelControlGroupType mappingType in Enum.GetValues(typeof(FunctionPanelControlGroupType)))
                 {
@@ -204,18 +204,18 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // The per-strip layouts must stay identical to the bay layouts, entry for
                     // entry. Both map the same strip hardware through the same label adaptors, so
                     // a change to one should be made in the other.
-                    if (mappingType == FunctionPanelControlGroupType.Title)
+                    if (mappingType == FunctionPanelControlGroupType.Switches)
                     {
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Title", null, null, null, AssignerControlLocation.FunctionPanel);
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftLabel", null, null, null, AssignerControlLocation.FunctionPanel);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Title", null, null, null, AssignerControlLocation.ControlSurface);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.TopLeftLabel", null, null, null, AssignerControlLocation.ControlSurface);
                         fpStrip.AddDummyControl();
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.EncoderPress", null, null, null, AssignerControlLocation.FunctionPanel);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.EncoderPress", null, null, null, AssignerControlLocation.ControlSurface);
                         fpStrip.AddDummyControl();
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftLabel", null, null, null, AssignerControlLocation.FunctionPanel);
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightSwitch", null, null, null, AssignerControlLocation.FunctionPanel);
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightLabel", null, null, null, AssignerControlLocation.FunctionPanel);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomLeftLabel", null, null, null, AssignerControlLocation.ControlSurface);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightSwitch", null, null, null, AssignerControlLocation.ControlSurface);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.BottomRightLabel", null, null, null, AssignerControlLocation.ControlSurface);
                         continue;
                     }
 
@@ -224,7 +224,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.FunctionPanel);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_functionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.ControlSurface);
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
@@ -240,7 +240,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
 
-                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_faderFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.FunctionPanel);
+                        GroupBuilderNetworkLocationHelpers.AddControl(fpStrip, s_faderFunctionPanelLabelAdaptorPrefix + "FPAdaptor.Encoder", null, null, null, AssignerControlLocation.ControlSurface);
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();
                         fpStrip.AddDummyControl();

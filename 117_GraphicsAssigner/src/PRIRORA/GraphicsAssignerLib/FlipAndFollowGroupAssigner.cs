@@ -42,6 +42,11 @@ namespace PRIRORA.GraphicsAssignerLib
         private readonly ReadonlyLedAssignerFunction[] m_queryShowFadersFunc = new ReadonlyLedAssignerFunction[StripCount];
         private readonly ReadonlyLedAssignerFunction[] m_flipToFaderFunc = new ReadonlyLedAssignerFunction[StripCount];
 
+        /// <summary>
+        /// The per-strip flip-to-fader LED functions; the tile groups name them by this member.
+        /// </summary>
+        public ReadonlyLedAssignerFunction[] FlipToFader => m_flipToFaderFunc;
+
         private readonly ReadonlyLedAssignerFunction m_tileShowFollowDetailFn;
 
         private readonly AutoEventAssignerControl m_queryPanPageCtl;

@@ -65,18 +65,18 @@ public class DawQueryGroupSwapper
 
         // Every port is seeded with null before any display handler runs, so the lookups by port
         // in the update methods cannot miss.
-        foreach (var port in AssignerRegularity.DawMidiPort.AllRegulars())
+        foreach (var port in AssignerRegularity.PerDawControlMidiPort.AllRegulars())
         {
             portToDawNum.Add(port, null);
 
-            var id = new NetworkFunctionId("PortDawAssignment",AssignerRegularity.DawMidiPort, port);
-            var ac = new EventAssignerControl("DawQueryGroupSwapper.PortAssignmentMonitor", AssignerRegularity.DawMidiPort, port);
+            var id = new NetworkFunctionId("PortDawAssignment",AssignerRegularity.PerDawControlMidiPort, port, 0, AssignerFunctionLocation.AudioServer);
+            var ac = new EventAssignerControl("DawQueryGroupSwapper.PortAssignmentMonitor", AssignerRegularity.PerDawControlMidiPort, port, 0);
             ac.DisplayChanged += UpdateStub;
             Assigner.TheAssigner.AssignById(ac, id);
         }
         // Monitors exist for every DAW number, so any valid dawNum stored in portToDawNum has an
         // entry here.
-        foreach (int dawNum in AssignerRegularity.Daw.AllRegulars())
+        foreach (int dawNum in AssignerRegularity.PerDawControlMidiPort.AllRegulars())
         {
             dawQueryActionChangeMonitors.Add(dawNum, new DawQueryActionChangeMonitor(dawQueryActionFunctionName, dawNum, this));
         }
@@ -117,18 +117,18 @@ public class DawQueryGroupSwapper
             private readonly DawQueryActionChangeMonitor parent;
 
             public DawQueryActionEvent(string dawQueryActionFunctionName, int dawNum, DawQueryActionChangeMonitor parent, DawQueryAction defaultAction)
-                :base(new EnumValueEventArgs<DawQueryAction>(defaultAction))
+                :base(EnumValueEventArgs<DawQueryAction>.GetEnumValueEventArgs(defaultAction))
             {
                 this.parent = parent;
                 // Show-file storage here is clear-only and the function takes no grouping.
                 SetFunctions(new EnumGenericAssignerFunction<DawQueryAction>(dawQueryActionFunctionName,
-                                                                                AssignerRegularity.Daw,
+                                                                                AssignerRegularity.PerDawControlMidiPort,
                                                                                 dawNum,
                                                                                 0,
                                                                                 new[] { "QAct", "DawQueryAction" },
                                                                                 this,
-                                                                                DisplayAs.Enum),
-                             new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.None),
+                                                                                DisplayAs.DisplayAsEnum),
+                             new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                              new NoGenericGrouping(this)
                 );
             }
@@ -160,7 +160,7 @@ public class DawQueryGroupSwapper
         }
         var portNumber = source.Regular;
         PriroraAssert.Assert(
-            portNumber >= AssignerRegularity.DawMidiPort.Min() && portNumber <= AssignerRegularity.DawMidiPort.Max(),
+            portNumber >= AssignerRegularity.PerDawControlMidiPort.Min() && portNumber <= AssignerRegularity.PerDawControlMidiPort.Max(),
             "HandlePortAssignmentDisplay: invalid portNumber."
         );
 
@@ -172,7 +172,7 @@ public class DawQueryGroupSwapper
         // Any value outside the DAW range, as given by an unassigned port, is stored as null
         // rather than as a DAW number.
         var dawNum = param.RealValueAsInt;  // Will be invalid if AssignmentInfo is unassigned.
-        var validAssignmentInfo = dawNum >= AssignerRegularity.Daw.Min() && dawNum <= AssignerRegularity.Daw.Max();
+        var validAssignmentInfo = dawNum >= AssignerRegularity.PerDawControlMidiPort.Min() && dawNum <= AssignerRegularity.PerDawControlMidiPort.Max();
         portToDawNum[portNumber] = validAssignmentInfo ? (int?)dawNum : null;
 
         // Re-evaluates at once so a port moving to another DAW, or to none, takes up that DAW's
@@ -183,11 +183,11 @@ public class DawQueryGroupSwapper
     private void UpdateDawQueryAction(int dawNum)
     {
         PriroraAssert.Assert(
-            dawNum >= AssignerRegularity.Daw.Min() && dawNum <= AssignerRegularity.Daw.Max(),
+            dawNum >= AssignerRegularity.PerDawControlMidiPort.Min() && dawNum <= AssignerRegularity.PerDawControlMidiPort.Max(),
             "UpdateDawQueryAction given invalid dawNum."
         );
         // Several ports may map to the same DAW; each one is updated.
-        foreach (var p in AssignerRegularity.DawMidiPort.AllRegulars())
+        foreach (var p in AssignerRegularity.PerDawControlMidiPort.AllRegulars())
         {
             var portForDawNum = portToDawNum[p];
             if (portForDawNum.HasValue && portForDawNum.Value == dawNum)
@@ -200,7 +200,7 @@ public class DawQueryGroupSwapper
     private void UpdateDawPortQueryAction(int dawMidiPort)
     {
         PriroraAssert.Assert(
-            dawMidiPort >= AssignerRegularity.DawMidiPort.Min() && dawMidiPort <= AssignerRegularity.DawMidiPort.Max(),
+            dawMidiPort >= AssignerRegularity.PerDawControlMidiPort.Min() && dawMidiPort <= AssignerRegularity.PerDawControlMidiPort.Max(),
             "UpdateDawPortQueryAction given invalid dawMidiPort."
         );
 
@@ -251,7 +251,7 @@ public class DawQueryGroupSwapper
             var groupManager = Singleton<GroupManager>.Instance;
             for (var dawChan = dawChanLo; dawChan <= dawChanHi; ++dawChan)
             {
-                var parentGroupId = new NetworkTypes.FunctionGroupId(parentGroupName, AssignerRegularity.DawChan, dawChan);
+                var parentGroupId = new NetworkTypes.FunctionGroupId(parentGroupName, AssignerRegularity.PerDawChan, dawChan, 0);
                 var parentGroup = groupManager.FindFunctionGroup(parentGroupId);
                 if (parentGroup == null)
                 {
@@ -261,7 +261,7 @@ public class DawQueryGroupSwapper
                 }
                 else if (!string.IsNullOrEmpty(groupToSwapIn))
                 {
-                    parentGroup.Swap(swapPoint, new NetworkTypes.FunctionGroupId(groupToSwapIn, AssignerRegularity.DawChan, dawChan));
+                    parentGroup.Swap(swapPoint, new NetworkTypes.FunctionGroupId(groupToSwapIn, AssignerRegularity.PerDawChan, dawChan, 0));
                 }
             }
         }

@@ -59,6 +59,12 @@ namespace PRIRORA.FrontPanel.Shared.FlipToFader
 
         #region Public API
 
+        /// <summary>
+        /// The bay's Flip and Flip All functions; the tile groups name them by these members.
+        /// </summary>
+        public EventTriggerSwitchAssignerFunction FlipToFaderFunc => m_flipToFaderFunction;
+        public EventTriggerSwitchAssignerFunction FlipAllFadersFunc => m_flipAllFadersFunction;
+
         public void SetFlip(bool flipState)
         {
             m_flipState = flipState;
