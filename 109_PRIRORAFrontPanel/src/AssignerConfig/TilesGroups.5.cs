@@ -132,7 +132,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
         // The user-key group is reached through the soft-key manager under the keypad pane user
         // key id, not through the master tile group.
         SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(
-            SoftKeyGroupId.MasterUser,
+            SoftKeyGroupId.Menu,
             userKeysKeypadFunctionGroup
         );
 
