@@ -103,7 +103,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         {
             get
             {
-                if (!HasFeedPoint) { return BusFeedPoint.NotSupported; }
+                if (!HasFeedPoint) { return BusFeedPoint.NoFeedPoint; }
                 var busFeedPointValue = Enum.Parse(typeof(BusFeedPoint), busFeedPointName);
                 if (busFeedPointValue == null) { throw new Exception("PathTypeViewModel: BusFeedPoint name is null."); }
                 return AvailableFeedPoints.FirstOrDefault(busFeedPoint => busFeedPoint == (BusFeedPoint)busFeedPointValue);
@@ -162,7 +162,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             // each, but the change events for followers do not fire here.
             if (Name == PathTypeName.VCA)
             {
-                MaximumInUsePathSlavesAllowed = MaximumPathSlavesAllowed = AssignerRegularityHelper.Max(AssignerRegularity.VoiceCard);
+                MaximumInUsePathSlavesAllowed = MaximumPathSlavesAllowed = AssignerRegularityHelper.Max(AssignerRegularity.PerVca);
             }
             else
             {
