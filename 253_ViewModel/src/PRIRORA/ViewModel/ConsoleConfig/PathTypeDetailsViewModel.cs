@@ -50,7 +50,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             // The largest regular number is the starting limit for masters and for both slave
             // counts below.
             MaximumFormattedMastersAllowed = Regularity.Max();
-            HasFormat = CheckComponent(Regularity);
+            HasFormat = Regularity.IsFormattedPath();
             HasFeedPoint = PathRegularityConfig.IsBusRoutingDest(Regularity) && PathRegularityConfig.HasDefaultFeedPointAsRoutingDest(Regularity);
             IsDspApplicable = TypesDspIsApplicable.Contains(typeName) || typeName.Equals(PathTypeName.VCA);
             MakeRestrictedFormatsForType();
@@ -137,19 +137,19 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             {
                 if (!HasFeedPoint)
                 {
-                    return BusFeedPoint.NO_BUS_SPECIFIED;
+                    return BusFeedPoint.NoFeedPoint;
                 }
 
                 object busFeedPoint = Enum.Parse(typeof(BusFeedPoint), busFeedPointName);
 
                 if (busFeedPoint == null)
                 {
-                    return BusFeedPoint.NO_BUS_SPECIFIED;
+                    return BusFeedPoint.NoFeedPoint;
                 }
 
                 if (AvailableFeedPoints == null || AvailableFeedPoints?.Count == 0)
                 {
-                    return BusFeedPoint.NO_BUS_SPECIFIED;
+                    return BusFeedPoint.NoFeedPoint;
                 }
 
                 // Locks on the collection itself, so any other code changing it must take the same

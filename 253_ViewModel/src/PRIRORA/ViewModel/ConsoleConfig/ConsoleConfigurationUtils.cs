@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.ViewModel.ConsoleConfig
+{
+    /// <summary>
+    /// The console configuration's tables of path types. The regularity of each type is the one
+    /// its name gives; the standard configurable regularities are those whose slave limits 109's
+    /// console configuration groups register. What no file gives (which types can lose their DSP,
+    /// which are edited path by path, the formats a type is restricted to or barred from) is read
+    /// from the settings file ConsolePathTypes.cfg. Written from its callers
+    /// (PathTypeDetailsViewModel), issue 84.
+    /// </summary>
+    public static class ConsoleConfigurationUtils
+    {
+        /// <summary>
+        /// "Key = value, value" a line, '#' starting a comment: "DspApplicable" and
+        /// "EditSeparatePaths" list PathTypeName members, "Restricted.type" and "Blacklisted.type"
+        /// list FormatName members.
+        /// </summary>
+        public const string PathTypesFileName = "ConsolePathTypes.cfg";
+
+        private static readonly Lazy<Dictionary<string, string[]>> s_pathTypeSettings =
+            new Lazy<Dictionary<string, string[]>>(ReadPathTypeSettings);
+
+        public static readonly Dictionary<PathTypeName, AssignerRegularity> PathTypeRegularityByName =
+            new Dictionary<PathTypeName, AssignerRegularity>
+            {
+                { PathTypeName.Channel, AssignerRegularity.PerChan },
+                { PathTypeName.Stem, AssignerRegularity.PerStem },
+                { PathTypeName.Aux, AssignerRegularity.PerAux },
+                { PathTypeName.Master, AssignerRegularity.PerMaster },
+                { PathTypeName.DryChannel, AssignerRegularity.PerDryChan },
+                { PathTypeName.DryStem, AssignerRegularity.PerDryStem },
+                { PathTypeName.DryAux, AssignerRegularity.PerDryAux },
+                { PathTypeName.DryMaster, AssignerRegularity.PerDryMaster },
+                { PathTypeName.VCA, AssignerRegularity.PerVca },
+                { PathTypeName.SoloChannel, AssignerRegularity.PerSoloChan },
+            };
+
+        public static readonly AssignerRegularity[] StandardConfigurablePaths =
+        {
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerDryChan,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerDryAux,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerDryStem,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerDryMaster,
+            AssignerRegularity.PerRack,
+            AssignerRegularity.PerMatrix
+        };
+
+        public static IEnumerable<PathTypeName> TypesDspIsApplicable
+        {
+            get { return Setting<PathTypeName>("DspApplicable"); }
+        }
+
+        public static IEnumerable<PathTypeName> TypeCollectionsCanEditSeparatePaths
+        {
+            get { return Setting<PathTypeName>("EditSeparatePaths"); }
+        }
+
+        public static IEnumerable<FormatName> GetRestrictedFormatsForPathTypeName(PathTypeName pathTypeName)
+        {
+            return Setting<FormatName>("Restricted." + pathTypeName);
+        }
+
+        public static IEnumerable<FormatName> GetBlacklistedFormatsForPathTypeName(PathTypeName pathTypeName)
+        {
+            return Setting<FormatName>("Blacklisted." + pathTypeName);
+        }
+
+        /// <summary>
+        /// The settings file in the config folder (SystemFilePaths.ConfigFileDir), else the copy that
+        /// ships beside this assembly.
+        /// </summary>
+        private static string PathTypesFilePath
+        {
+            get
+            {
+                if (SystemFilePaths.ProductFileStructureKnown)
+                {
+                    string configured = Path.Combine(SystemFilePaths.ConfigFileDir, PathTypesFileName);
+                    if (File.Exists(configured)) return configured;
+                }
+                return Path.Combine(Path.GetDirectoryName(typeof(ConsoleConfigurationUtils).Assembly.Location), PathTypesFileName);
+            }
+        }
+
+        private static IEnumerable<T> Setting<T>(string key) where T : struct
+        {
+            string[] values;
+            return s_pathTypeSettings.Value.TryGetValue(key, out values)
+                ? values.Select(value => (T)Enum.Parse(typeof(T), value)).ToArray()
+                : new T[0];
+        }
+
+        private static Dictionary<string, string[]> ReadPathTypeSettings()
+        {
+            var settings = new Dictionary<string, string[]>();
+            foreach (string line in File.ReadAllLines(PathTypesFilePath))
+            {
+                string[] setting = line.Split('#')[0].Split('=');
+                if (setting.Length != 2) continue;
+                settings[setting[0].Trim()] = setting[1].Split(',').Select(value => value.Trim()).Where(value => value.Length > 0).ToArray();
+            }
+            return settings;
+        }
+    }
+}
