@@ -11,18 +11,18 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// The console configuration's tables of path types. The regularity of each type is the one
     /// its name gives; the standard configurable regularities are those whose slave limits 109's
     /// console configuration groups register. What no file gives (which types can lose their DSP,
-    /// which are edited path by path, the formats a type is restricted to or barred from) is read
-    /// from the settings file ConsolePathTypes.cfg. Written from its callers
+    /// which are edited path by path, which take new paths, the formats a type is restricted to or barred from) is read
+    /// from the settings file ConsoleConfiguration.cfg. Written from its callers
     /// (PathTypeDetailsViewModel), issue 84.
     /// </summary>
     public static class ConsoleConfigurationUtils
     {
         /// <summary>
-        /// "Key = value, value" a line, '#' starting a comment: "DspApplicable" and
+        /// "Key = value, value" a line, '#' starting a comment: "DspApplicable", "CreatePaths" and
         /// "EditSeparatePaths" list PathTypeName members, "Restricted.type" and "Blacklisted.type"
-        /// list FormatName members.
+        /// list FormatName members, "FormatsPageSize" is FormatUtilities' page size.
         /// </summary>
-        public const string PathTypesFileName = "ConsolePathTypes.cfg";
+        public const string PathTypesFileName = "ConsoleConfiguration.cfg";
 
         private static readonly Lazy<Dictionary<string, string[]>> s_pathTypeSettings =
             new Lazy<Dictionary<string, string[]>>(ReadPathTypeSettings);
@@ -61,6 +61,11 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             get { return Setting<PathTypeName>("DspApplicable"); }
         }
 
+        public static IEnumerable<PathTypeName> TypeCollectionsCanCreatePaths
+        {
+            get { return Setting<PathTypeName>("CreatePaths"); }
+        }
+
         public static IEnumerable<PathTypeName> TypeCollectionsCanEditSeparatePaths
         {
             get { return Setting<PathTypeName>("EditSeparatePaths"); }
@@ -95,10 +100,13 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 
         private static IEnumerable<T> Setting<T>(string key) where T : struct
         {
+            return SettingValues(key).Select(value => (T)Enum.Parse(typeof(T), value)).ToArray();
+        }
+
+        internal static string[] SettingValues(string key)
+        {
             string[] values;
-            return s_pathTypeSettings.Value.TryGetValue(key, out values)
-                ? values.Select(value => (T)Enum.Parse(typeof(T), value)).ToArray()
-                : new T[0];
+            return s_pathTypeSettings.Value.TryGetValue(key, out values) ? values : new string[0];
         }
 
         private static Dictionary<string, string[]> ReadPathTypeSettings()

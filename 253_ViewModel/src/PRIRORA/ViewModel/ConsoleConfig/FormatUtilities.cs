@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
@@ -6,10 +7,19 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
     /// The formats of the console configuration. Written from its callers
-    /// (PathTypeDetailsViewModel), issue 84.
+    /// (PathTypeDetailsViewModel, PathInstanceViewModel), issue 84.
     /// </summary>
     public static class FormatUtilities
     {
+        /// <summary>
+        /// How many format selectors a path shows at once: "FormatsPageSize" of the console
+        /// configuration's settings file (ConsoleConfigurationUtils), which no other file gives.
+        /// </summary>
+        public static int PathFormatsPageSize
+        {
+            get { return int.Parse(ConsoleConfigurationUtils.SettingValues("FormatsPageSize").Single()); }
+        }
+
         /// <summary>
         /// The assigner's format of a format name: DisplayUtils' channel mode of the same name gives
         /// it (Mono "Mono" 1 ... FiveOne "5.1" 6); null for a name no channel mode has.

@@ -150,7 +150,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 assignerControl.DisplayChanged += OnAssignerDisplayChanged;
                 StorageFormat = new ValueStorage<FormatId>(assignerControl, viewModelInstanceId, feedback);
                 Assigner.TheAssigner.AssignByName(assignerControl, "Format",
-                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.PathsConfigureView);
+                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.AudioServer);
             }
             else
             {
@@ -164,7 +164,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 assignerControl.DisplayChanged += OnAssignerDisplayChanged;
                 StorageFeedType = new ValueStorage<BusFeedPoint>(assignerControl, viewModelInstanceId, feedback);
                 Assigner.TheAssigner.AssignByName(assignerControl, "DefaultRouteFeed",
-                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.PathsConfigureView);
+                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.AudioServer);
             }
             else
             {
@@ -178,7 +178,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 assignerControl.DisplayChanged += OnAssignerDisplayChanged;
                 StorageName = new ValueStorage<string>(assignerControl, viewModelInstanceId, feedback);
                 Assigner.TheAssigner.AssignByName(assignerControl, "PathLabel",
-                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.PathsConfigureView);
+                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.AudioServer);
                 // Only paths that use channel-name options refresh their name display when any
                 // option changes. _nameControl stays null otherwise, and
                 // OnChannelNameOptionChanged is only subscribed in this case.
@@ -204,7 +204,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 assignerControl.DisplayChanged += OnHasNoDspDisplayChanged;
                 StorageHasNoDsp = new ValueStorage<bool>(assignerControl, viewModelInstanceId, feedback);
                 Assigner.TheAssigner.AssignByName(assignerControl, "DSPDeallocated",
-                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.PathsConfigureView);
+                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.AudioServer);
             }
             else
             {
@@ -218,7 +218,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 StorageBusControlAsRoutingDestEnabled =
                     new ValueStorage<bool>(assignerControl, viewModelInstanceId, feedback);
                 Assigner.TheAssigner.AssignByName(assignerControl, "PerBusControlEnabled",
-                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.PathsConfigureView);
+                    PathInstanceType.Regularity, regular, 0, AssignerFunctionLocation.AudioServer);
             }
             else
             {
@@ -603,7 +603,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         /// </summary>
         private static bool IsSelectableFeedPoint(BusFeedPoint feedPoint)
         {
-            return feedPoint != default(BusFeedPoint) && feedPoint != BusFeedPoint.Unknown;
+            return feedPoint != default(BusFeedPoint) && feedPoint != BusFeedPoint.NoFeedPoint;
         }
         private void OnNamePrepareChanged(object sender,
             PrepareEventArgs prepareEventArgs)
@@ -632,7 +632,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 }
                 else if (re is ChannelNameOptionDisplayValueEventArgs nova)
                 {
-                    string derivedChannelName = DisplayStrings.ChannelNameOptionPriorityStack
+                    string derivedChannelName = DisplayUtils.DisplayStrings.ChannelNameOptionPriorityStack
                         .GetChannelNameOptionDerivedString(nova);
                     // The name shown follows the channel-name option priority stack. It is blanked
                     // when the last prepare marked the name output not valid.
@@ -689,12 +689,12 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         /// </summary>
         public void RequestUpdateName(string newName, bool forceUpdate = false)
         {
-            NameEditStatus nameEditStatus = NameEditStatus.SendNameToAssigner;
+            NameEditStatus nameEditStatus = NameEditStatus.User;
             if (newName == NewPathDefaultName ||
                 newName == NewVcaDefaultName)
             {
                 newName = "";
-                nameEditStatus = NameEditStatus.NoUpdateToAssigner;
+                nameEditStatus = NameEditStatus.Default;
             }
             // StorageName.StoredValue must be non-null here. The display handlers only ever store
             // a name or an empty string.
@@ -812,7 +812,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             if (string.IsNullOrWhiteSpace(newLocalName))
             {
                 newLocalName =
-                    PathInstanceType.TypeName == ConsoleConfigurationUtils.PathTypeName.VCA
+                    PathInstanceType.TypeName == PathTypeName.VCA
                     ? PathInstanceViewModel.NewVcaDefaultName
                     : PathInstanceViewModel.NewPathDefaultName;
             }
