@@ -13,14 +13,22 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// console configuration groups register. What no file gives (which types can lose their DSP,
     /// which are edited path by path, which take new paths, the formats a type is restricted to or barred from) is read
     /// from the settings file ConsoleConfiguration.cfg. Written from its callers
-    /// (PathTypeDetailsViewModel), issue 84.
+    /// (PathTypeDetailsViewModel, PathInstanceViewModel, BackingDataPathPoolViewModel), issue 84.
     /// </summary>
     public static class ConsoleConfigurationUtils
     {
+        /// <summary>The console's DSP path pools (the names their callers use).</summary>
+        public enum PathPoolName
+        {
+            DSP,
+            Full
+        }
+
         /// <summary>
         /// "Key = value, value" a line, '#' starting a comment: "DspApplicable", "CreatePaths" and
         /// "EditSeparatePaths" list PathTypeName members, "Restricted.type" and "Blacklisted.type"
-        /// list FormatName members, "FormatsPageSize" is FormatUtilities' page size.
+        /// list FormatName members, "FormatsPageSize" is FormatUtilities' page size, "PoolControls.pool"
+        /// is the name prefix of a path pool's count controls.
         /// </summary>
         public const string PathTypesFileName = "ConsoleConfiguration.cfg";
 
