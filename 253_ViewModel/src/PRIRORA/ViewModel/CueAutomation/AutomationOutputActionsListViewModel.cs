@@ -20,7 +20,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         private readonly AutoEventAssignerControl m_selectedCueOutputActionsControl;
 
         public const int MaxGpos = 12;
-        public const Gpo.State DefaultGpiMode = Gpo.State.High;
+        public const Gpo.State DefaultGpiMode = Gpo.State.On;
  
         private readonly AutoEventAssignerControl m_allPortsGpoStatesControl;
         private readonly object m_cueActionsLock = new object();
@@ -36,13 +36,13 @@ namespace PRIRORA.ViewModel.CueAutomation
         {
             ResetSelectedActionProperties();
 
-            m_selectedCueOutputActionsControl = new AutoEventAssignerControl("SelectedCueOutputActions", AssignerRegularity.Regular);
+            m_selectedCueOutputActionsControl = new AutoEventAssignerControl("SelectedCueOutputActions", AssignerRegularity.PerConsole);
             m_selectedCueOutputActionsControl.DisplayChanged += OnSelectedCueOutputActions;
-            Assigner.TheAssigner.AssignByName(m_selectedCueOutputActionsControl, "Selected Cue Output Actions");
+            Assigner.TheAssigner.AssignByName(m_selectedCueOutputActionsControl, "Selected Cue Output Actions", AssignerRegularity.PerConsole, 0, 0);
 
-            m_allPortsGpoStatesControl = new AutoEventAssignerControl("All Ports GPO States", AssignerRegularity.Regular);
+            m_allPortsGpoStatesControl = new AutoEventAssignerControl("All Ports GPO States", AssignerRegularity.PerConsole);
             m_allPortsGpoStatesControl.DisplayChanged += OnAllPortsGpoStates;
-            Assigner.TheAssigner.AssignByName(m_allPortsGpoStatesControl, "All Ports GPO States");
+            Assigner.TheAssigner.AssignByName(m_allPortsGpoStatesControl, "All Ports GPO States", AssignerRegularity.PerConsole, 0, 0);
         }
 
         private static readonly Lazy<AutomationOutputActionsListViewModel> s_instance =
@@ -97,7 +97,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 int index = SelectedActionIndex;
                 if (index == 0)
                 {
-                    return CueOutputActionFirePoint.OnCueApplyStarting;
+                    return CueOutputActionFirePoint.BeforeSceneRecall;
                 }
 
                 OutputActionsListValueEventArgs cueActions;
@@ -111,7 +111,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                     s_trace.TraceEvent(TraceEventType.Information, 0,
                         "SelectedActionFirePoint: Selected Cue's action settings were null.");
 
-                    return CueOutputActionFirePoint.OnCueApplyStarting;
+                    return CueOutputActionFirePoint.BeforeSceneRecall;
                 }
 
                 // Unlike SelectedActionSettings, this indexes directly rather than using
@@ -435,7 +435,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 var gpoList = gpos.Message.GpoList;
                 // Every GPO defaults to High and unselected. Only GPOs listed in the stored action
                 // are marked as outputs and given their stored state.
-                var gposStates = Enumerable.Repeat(Gpo.State.High, MaxGpos).ToList();
+                var gposStates = Enumerable.Repeat(Gpo.State.On, MaxGpos).ToList();
                 var gpiInOutList = Enumerable.Repeat(false, MaxGpos).ToList();
                 foreach (var gpo in gpoList)
                 {
@@ -496,7 +496,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             base.ResetSelectedActionGpiProperties();
             // Matches the High default that RefreshGpiProperties uses for GPOs that are not
             // listed.
-            SelectedActionGpoMode = Enumerable.Repeat(Gpo.State.High, MaxGpos).ToList();
+            SelectedActionGpoMode = Enumerable.Repeat(Gpo.State.On, MaxGpos).ToList();
         }
 
         public override void ArmOneShot(bool arm, bool oneShot)
