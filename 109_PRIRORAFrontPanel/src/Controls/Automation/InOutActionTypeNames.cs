@@ -1,5 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.ViewModel.CueAutomation;
+using InputActionType = PRIRORA.IOActionManagement.InputActionManager.InputActionType;
 
 namespace PRIRORA.FrontPanel.Controls.Automation
 {
@@ -19,9 +20,9 @@ namespace PRIRORA.FrontPanel.Controls.Automation
                     return "NONE";
                 // The input and output GP members both show "GP I/O", so the panel labels them the
                 // same in either direction.
-                case InputActionType.GpOut:
+                case InputActionType.GpiInputAction:
                     return "GP I/O";
-                case InputActionType.Midi:
+                case InputActionType.MidiInputAction:
                     return "MIDI";
                 default:
                     // Members without a case show their enum identifier. A value the enum does not
@@ -37,7 +38,7 @@ namespace PRIRORA.FrontPanel.Controls.Automation
                     return "UNKNOWN";
                 case OutputActionType.None:
                     return "NONE";
-                case OutputActionType.GpIn:
+                case OutputActionType.Gpo:
                     return "GP I/O";
                 case OutputActionType.Midi:
                     return "MIDI";
@@ -49,9 +50,9 @@ namespace PRIRORA.FrontPanel.Controls.Automation
         {
             switch (firepoint)
             {
-                case CueOutputActionFirePoint.Start:
+                case CueOutputActionFirePoint.BeforeSceneRecall:
                     return "Start";
-                case CueOutputActionFirePoint.End:
+                case CueOutputActionFirePoint.SceneEnd:
                     return "End";
                 default:
                     return firepoint.ToString();

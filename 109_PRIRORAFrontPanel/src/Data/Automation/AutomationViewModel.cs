@@ -71,7 +71,7 @@ namespace PRIRORA.FrontPanel.Data.Automation
                     SceneMode = new LedSwitchAssignerControlViewModel(), 
                     ShowDetails = new LedSwitchAssignerControlViewModel(),
                     PreviewModeEnabled = new BoolAssignerControlViewModel(),
-                    Routing            = new SingleSubjectRoutingViewModel(new ServiceClientContextProvider(GetType().ToString()), GroupingMode.Single, null),
+                    Routing            = new SingleSubjectRoutingViewModel(new ServiceClientContextProvider(GetType().ToString()), PRIRORA.NetworkTypes.RoutingAssignerArgs.GroupingMode.Physical, null),
                     CueDetails         = new CueDetailsViewModel(this, NavigatorViewModel, NavigatorViewModel, NavigatorViewModel, NavigatorViewModel, Routing),
 
                     // new set of switches
@@ -209,7 +209,7 @@ namespace PRIRORA.FrontPanel.Data.Automation
             // below split it into root buttons and navigator buttons.
             using (var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Irregular,
+                Regularity = AssignerRegularity.NotSet,
                 Regular = 1,
                 Index = 0
             })

@@ -1,9 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Settings;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.SettingsControls;
 using PRIRORA.Utils;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.CueAutomation;
@@ -21,7 +19,7 @@ namespace PRIRORA.FrontPanel.Data.Automation
     /// </summary>
     public class CueDetailsViewModel : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Regular;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         public CueDetailsViewModel(
             IReportsCueListSelected cueSelectedReporter,

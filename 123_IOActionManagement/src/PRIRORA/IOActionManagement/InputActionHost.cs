@@ -159,13 +159,14 @@ namespace PRIRORA.IOActionManagement
     /// </summary>
     public static class InputActionManager
     {
-        private enum InputActionType
+        public enum InputActionType
         {
             Unknown,
             TimecodeInputAction,
             MidiInputAction,
             GpiInputAction,
-            EventInputAction
+            EventInputAction,
+            None
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
     using PRIRORA.ViewModel.CueAutomation;
     using PRIRORA.ViewModel.Events;
     using PRIRORA.ViewModel.Routing;
+    using InputActionType = PRIRORA.IOActionManagement.InputActionManager.InputActionType;
 
     /// <summary>
     /// Base for a cue's input or output actions; TActionType picks the direction, and only
@@ -69,7 +70,7 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
         {
             if (Selected.BoolLedState)
             {
-                Routing.SetRoutingProperties(AssignerRegularity.CueAutomation, BaseViewModel.SelectedCueId, BaseViewModel.SelectedActionIndex);
+                Routing.SetRoutingProperties(AssignerRegularity.PerAutomationCue, BaseViewModel.SelectedCueId, BaseViewModel.SelectedActionIndex);
             }
         }
 

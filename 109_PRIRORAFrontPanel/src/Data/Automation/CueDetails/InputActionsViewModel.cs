@@ -5,6 +5,7 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
     using PRIRORA.ViewModel.CueAutomation;
     using PRIRORA.ViewModel.Events;
     using PRIRORA.ViewModel.Routing;
+    using InputActionType = PRIRORA.IOActionManagement.InputActionManager.InputActionType;
 
     /// <inheritdoc />
     public class InputActionsViewModel : ActionsViewModel<InputActionType>, ILoadsInAssignerScope
@@ -49,11 +50,11 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
                 // is why ApplySettings calls them with the null-conditional.
                 switch (CurrentActionType)
                 {
-                    case InputActionType.Gpio:
+                    case InputActionType.GpiInputAction:
                         return GpIo;
-                    case InputActionType.Midi:
+                    case InputActionType.MidiInputAction:
                         return Midi;
-                    case InputActionType.EventAction:
+                    case InputActionType.EventInputAction:
                         return Event;
                     default:
                         return null;
@@ -63,7 +64,7 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
 
         /// <inheritdoc />
         public override bool IsRoutable =>
-            CurrentActionType == InputActionType.Gpio || CurrentActionType == InputActionType.Midi;
+            CurrentActionType == InputActionType.GpiInputAction || CurrentActionType == InputActionType.MidiInputAction;
 
         private void InViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -14,7 +14,7 @@ namespace PRIRORA.ViewModel.CueAutomation
     /// delete, copy, move, rename, renumber, group, notes, auto transition, trigger time) to the function.
     /// </summary>
     public class CueNavigatorDisplayViewModel : AssignerControlViewModel, IUpdatesCueInformation, IUpdatesCueAutoTransition, IReportsCueList,
-                                               IUpdatesCueTriggerTime
+                                               IUpdatesCueTriggerTime, IUpdatesCueInputOutputAction
     {
         private CueNavigatorValueEventArgs m_cueListParams;
         private int m_currentProgressCueId;
@@ -204,6 +204,18 @@ namespace PRIRORA.ViewModel.CueAutomation
         {
             if (SelectedCueId.HasValue)
                 Send(new InputActionCmdEventArgs(SelectedCueId.Value, TriggerTimeInputActionIndex, new InputActionCmdDataSetEnabled(enable)));
+        }
+
+        public void SetInputActionEnable(bool enable, int inputActionIndex)
+        {
+            if (SelectedCueId.HasValue)
+                Send(new InputActionCmdEventArgs(SelectedCueId.Value, inputActionIndex, new InputActionCmdDataSetEnabled(enable)));
+        }
+
+        public void SetInputActionOneShot(bool oneShot, int inputActionIndex)
+        {
+            if (SelectedCueId.HasValue)
+                Send(new InputActionCmdEventArgs(SelectedCueId.Value, inputActionIndex, new InputActionCmdDataSetOneShot(oneShot)));
         }
     }
 }
