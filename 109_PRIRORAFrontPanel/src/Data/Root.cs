@@ -24,6 +24,8 @@ using PRIRORA.ViewModel.StatusMessage;
 using PRIRORA.ViewModel.StatusBar;
 using static PRIRORA.GUIUtils.OverviewGuiUtils;
 using PRIRORA.MelleNor.ViewModels.Live;
+using PRIRORA.ViewModel.SoloMeters;
+using PRIRORA.FrontPanel.Data.LayerManager;
 
 namespace PRIRORA.FrontPanel.Data
 {
@@ -348,7 +350,7 @@ namespace PRIRORA.FrontPanel.Data
 			base.Load();
 			// Every control built inside this scope gets the private regularity. The scope is
 			// disposed only after the group lights are built as well.
-			using (var surfaceScope = new AssignerScope() { Regularity = AssignerRegularity.Private, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Private) })
+			using (var surfaceScope = new AssignerScope() { Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) })
 			{
 				// Children load into the scope before their own controls are built, so they exist
 				// when the surface names below are bound.
@@ -450,19 +452,19 @@ namespace PRIRORA.FrontPanel.Data
             }
             else if (InputView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Input);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Inputs);
             }
             else if (OutputView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Output);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Outputs);
             }
             else if (TileView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Tile);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Tiles);
             }
             else if (RemoteTileView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.RemoteTile);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.RemoteTiles);
             }
         }
 
@@ -472,13 +474,13 @@ namespace PRIRORA.FrontPanel.Data
         /// </summary>
         private void OverviewNoPaddingPaging_IntValueChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.OverviewNoPadding, OverviewNoPaddingPaging, OverviewNoPaddingPagingMin, OverviewNoPaddingPagingMax, OverviewScreenPageFormat.Full);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.OverviewNoPadding, OverviewNoPaddingPaging, OverviewNoPaddingPagingMin, OverviewNoPaddingPagingMax, OverviewScreenPageFormat.Page);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
         
         private void InputPaging_IntValueChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Input, InputPaging, InputPagingMin, InputPagingMax, OverviewScreenPageFormat.OverviewUnitSpecific, m_stripsPerPage);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Inputs, InputPaging, InputPagingMin, InputPagingMax, OverviewScreenPageFormat.Item, m_stripsPerPage);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
         
@@ -487,22 +489,22 @@ namespace PRIRORA.FrontPanel.Data
             // The output view uses unit-specific pages only while zoom is on and the "all outputs"
             // selection is off. Otherwise it pages the full set, like the tile views.
             var pageType = ZoomModeButton.BoolLedState && !OutputAll.BoolLedState
-                ? OverviewScreenPageFormat.OverviewUnitSpecific
-                : OverviewScreenPageFormat.Full;
+                ? OverviewScreenPageFormat.Item
+                : OverviewScreenPageFormat.Page;
             
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Output, OutputPaging, OutputPagingMin, OutputPagingMax, pageType, m_stripsPerPage);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Outputs, OutputPaging, OutputPagingMin, OutputPagingMax, pageType, m_stripsPerPage);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 
         private void TilePaging_IntValueChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Tile, TilePaging, TilePagingMin, TilePagingMax, OverviewScreenPageFormat.Full);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Tiles, TilePaging, TilePagingMin, TilePagingMax, OverviewScreenPageFormat.Page);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
         
         private void RemoteTilePaging_IntValueChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.RemoteTile, RemoteTilePaging, RemoteTilePagingMin, RemoteTilePagingMax, OverviewScreenPageFormat.Full);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.RemoteTiles, RemoteTilePaging, RemoteTilePagingMin, RemoteTilePagingMax, OverviewScreenPageFormat.Page);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 

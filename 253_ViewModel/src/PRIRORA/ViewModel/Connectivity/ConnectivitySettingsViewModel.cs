@@ -50,15 +50,15 @@ namespace PRIRORA.ViewModel.Connectivity
                 throw new InvalidOperationException(GetType() + " has already been loaded");
             }
 
-            _connectivityModeControl = new EventAssignerControl("UiConnModeCtrl", AssignerRegularity.GLOBAL, 0, 0);
+            _connectivityModeControl = new EventAssignerControl("UiConnModeCtrl", AssignerRegularity.PerConsole, 0, 0);
             _connectivityModeControl.DisplayChanged += OnConnectivityModeDisplayChanged;
             Assigner.TheAssigner.AssignByName(_connectivityModeControl,
-                                              "ConnectivityMode");
+                                              "ConnectivityMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
 
-            _connectionActiveControl = new EventAssignerControl("UiConnActiveCtrl", AssignerRegularity.GLOBAL, 0, 0);
+            _connectionActiveControl = new EventAssignerControl("UiConnActiveCtrl", AssignerRegularity.PerConsole, 0, 0);
             _connectionActiveControl.DisplayChanged += OnConnectionActiveDisplayChanged;
             Assigner.TheAssigner.AssignByName(_connectionActiveControl,
-                                              "ConnectionActive");
+                                              "ConnectionActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
 
 
             PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.
@@ -78,7 +78,7 @@ namespace PRIRORA.ViewModel.Connectivity
         {
             LiveExpanderConnectivityMode = PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.
                                                                       GetValue() ==
-                                           PhysicalModel.SRC_4096x2160;
+                                           PhysicalModel.LiveExpander;
             OnPropertyChanged("LiveExpanderConnectivityMode");
         }
 
@@ -106,7 +106,7 @@ namespace PRIRORA.ViewModel.Connectivity
             if (e is EnumValueEventArgs<ConnectivityMode>)
             {
                 MainSurfaceMode = (e as EnumValueEventArgs<ConnectivityMode>).EnumValue
-                                                                             .Equals(ConnectivityMode.MAIN_SURFACE);
+                                                                             .Equals(ConnectivityMode.MainSurface);
                 OnPropertyChanged("MainSurfaceMode");
                 OnPropertyChanged("ConnectedAsMainSurface");
                 OnPropertyChanged("ConnectedAsRemoteSurface");
