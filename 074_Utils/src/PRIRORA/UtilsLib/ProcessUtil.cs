@@ -217,6 +217,12 @@ namespace PRIRORA.UtilsLib
 		public static bool PretendOnAConsole => DevelopmentSettings?.PretendOnAConsole ?? false;
 
 		/// <summary>
+		/// Whether the embedded console's setup menus are shown: the development switch where there is a
+		/// settings file, else on a console.
+		/// </summary>
+		public static bool ShowEmbeddedSetupMenus => DevelopmentSettings?.ShowEmbeddedSetupMenus ?? IsOnAConsole;
+
+		/// <summary>
 		/// Whether the process talks to the DSP: the development switch where there is a settings file,
 		/// else on a console.
 		/// </summary>

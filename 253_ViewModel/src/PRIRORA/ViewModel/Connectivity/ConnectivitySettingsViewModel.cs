@@ -138,9 +138,9 @@ namespace PRIRORA.ViewModel.Connectivity
         /// <summary>
         /// A laptop is neither a development run nor an embedded console.
         /// </summary>
-        public bool IsLaptop => !UtilsLib.ProcessUtil.IsInDevelopmentMode && !TempestUtils.ProcessUtil.ShowEmbeddedSetupMenus;
+        public bool IsLaptop => !UtilsLib.ProcessUtil.IsInDevelopmentMode && !UtilsLib.ProcessUtil.ShowEmbeddedSetupMenus;
 
-        public bool IsEmbeddedConsole => TempestUtils.ProcessUtil.ShowEmbeddedSetupMenus;
+        public bool IsEmbeddedConsole => UtilsLib.ProcessUtil.ShowEmbeddedSetupMenus;
 
         public bool LiveExpanderConnectivityMode
         {
