@@ -16,6 +16,7 @@ using PRIRORA.Utils.NativeInterop.Win32;
 using System.Text;
 using PRIRORA.GUICommon;
 using PRIRORA.WpfCustomControls;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.FrontPanel
 {

@@ -41,10 +41,9 @@ namespace PRIRORA.FrontPanel
     using PRIRORA.FrontPanel.Controls.EventManagement;
     using PRIRORA.FrontPanel.Controls.TalkbackGroups;
     using PRIRORA.FrontPanel.Controls.SignalSwitcher;
-    using PRIRORA.Matrix.Controls.Live;
     using PRIRORA.ScreenQuery.Controls.Live;
     using PRIRORA.WpfCustomControls;
-    using ProcessUtil = PRIRORA.TempestUtils.ProcessUtil;
+    using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
     using StatusBar = PRIRORA.StatusBarLib.StatusBar;
 
     /// <summary>

@@ -403,6 +403,16 @@ namespace PRIRORA.GUICommon
         }
 
         /// <summary>
+        /// Whether the window is a satellite window; a front panel window is none unless it says
+        /// so (written for 109's ExternalWindow, which overrides it; issue 84)
+        /// </summary>
+        /// <returns>false</returns>
+        protected virtual bool IsSatelliteWindow()
+        {
+            return false;
+        }
+
+        /// <summary>
         /// The screen with that id has been removed
         /// </summary>
         /// <param name="screenId">Id of the removed screen</param>
