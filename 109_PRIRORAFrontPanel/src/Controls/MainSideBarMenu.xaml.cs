@@ -2,6 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SetupMenu.Controls.Live;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,7 +27,7 @@ namespace PRIRORA.FrontPanel.Controls
             // handler must not run in design mode.
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                m_masterMeterVisible = new AssignerVariable<bool>("MasterMeterVisible", AssignerFunctionLocation.Local);
+                m_masterMeterVisible = new AssignerVariable<bool>("MasterMeterVisible", AssignerFunctionLocation.Here);
                 m_masterMeterVisible.Value = true;
             }            
         }

@@ -48,7 +48,7 @@ namespace PRIRORA.FrontPanel.Controls
 			InitializeComponent();
 			// The handler is attached to a static event and never removed here, so the event keeps
 			// this panel reachable for as long as the event source lives.
-			LayerManager.ActualTileCalledToScreen += SelectChannelView;
+			GraphicsAssignerLib.LayerManager.ActualTileCalledToScreen += SelectChannelView;
 		}
 
 		private static void OnMenuExpandedPropertyChanged(object source, DependencyPropertyChangedEventArgs e)
@@ -94,7 +94,7 @@ namespace PRIRORA.FrontPanel.Controls
 				}
 				else
 				{
-					User32.ShowWindow(User32.FindWindow(null, "HelpWindow"), User32.ShowWindowCommand.SW_SHOWNORMAL);
+					User32.ShowWindow(User32.FindWindow(null, "HelpWindow"), User32.ShowWindowCommand.SW_NORMAL);
 				}
 			}
 			catch (Exception ex)

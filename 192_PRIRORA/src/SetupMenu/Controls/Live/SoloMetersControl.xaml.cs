@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using PRIRORA.ViewModel.Solo;
+using PRIRORA.ViewModel.SoloMeters;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls.Primitives;
 using PRIRORA.ViewModel;
