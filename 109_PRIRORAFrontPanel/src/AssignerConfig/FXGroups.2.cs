@@ -17,7 +17,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // 6.
             for (int i = 1; i <= 12; ++i)
             {
-                ControlGroup fxRackLabelGroup = new ControlGroup(new ControlGroupId(prefix + "FXLabelGroup", AssignerRegularity.RACK, i));
+                ControlGroup fxRackLabelGroup = new ControlGroup(new ControlGroupId(prefix + "FXLabelGroup", AssignerRegularity.PerStrip, i, 0));
                 fxBayLabelsGroup.AddControlGroup(fxRackLabelGroup);
 
                 fxRackLabelGroup.AddControl(prefix + "FXLabel.ExtendedLabelBorder");
@@ -59,9 +59,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             ControlGroup fxSlotsGroup = new ControlGroup(GetControlGroupId("FXSlots"));
             // Walks the full SLOT range, ends included, as given by the helper, so slot numbers
             // track that range and not a fixed count.
-            for (int i = AssignerRegularityHelper.Min(AssignerRegularity.SLOT); i <= AssignerRegularityHelper.Max(AssignerRegularity.SLOT); ++i)
+            for (int i = AssignerRegularityHelper.Min(AssignerRegularity.PerRackSlot); i <= AssignerRegularityHelper.Max(AssignerRegularity.PerRackSlot); ++i)
             {
-                ControlGroup fxSlotGroup = new ControlGroup("FXSlot", AssignerRegularity.SLOT, i);
+                ControlGroup fxSlotGroup = new ControlGroup("FXSlot", AssignerRegularity.PerRackSlot, i, 0);
                 fxSlotsGroup.AddControlGroup(fxSlotGroup);
 
                 // Common FX Slot items.
@@ -72,25 +72,25 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 fxSlotGroup.AddControl("DSPDeallocated");
 
                 // FXImage groups.
-                ControlGroup fxSlotImageGroup = new ControlGroup("FXImage", AssignerRegularity.SLOT, i);
+                ControlGroup fxSlotImageGroup = new ControlGroup("FXImage", AssignerRegularity.PerRackSlot, i, 0);
                 fxSlotGroup.AddControlGroup(fxSlotImageGroup);
                 fxSlotImageGroup.AddControl("FXImage.SelectedFX");
                 fxSlotImageGroup.AddControl("FXImage.FxOnOff");
 
                 // InButton groups.
-                ControlGroup inButtonGroup = new ControlGroup("InButton", AssignerRegularity.SLOT, i);
+                ControlGroup inButtonGroup = new ControlGroup("InButton", AssignerRegularity.PerRackSlot, i, 0);
                 fxSlotGroup.AddControlGroup(inButtonGroup);
                 inButtonGroup.AddControl("InButton.OnOffLedLabel");
                 inButtonGroup.AddControl("InButton.ButtonName");
 
                 // OutButton groups.
-                ControlGroup outButtonGroup = new ControlGroup("OutButton", AssignerRegularity.SLOT, i);
+                ControlGroup outButtonGroup = new ControlGroup("OutButton", AssignerRegularity.PerRackSlot, i, 0);
                 fxSlotGroup.AddControlGroup(outButtonGroup);
                 outButtonGroup.AddControl("OutButton.OnOffLedLabel");
                 outButtonGroup.AddControl("OutButton.ButtonName");
 
                 // KeyButton groups.
-                ControlGroup keyButtonGroup = new ControlGroup("KeyButton", AssignerRegularity.SLOT, i);
+                ControlGroup keyButtonGroup = new ControlGroup("KeyButton", AssignerRegularity.PerRackSlot, i, 0);
                 fxSlotGroup.AddControlGroup(keyButtonGroup);
                 keyButtonGroup.AddControl("KeyButton.OnOffLedLabel");
                 keyButtonGroup.AddControl("KeyButton.ButtonName");
@@ -101,13 +101,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // These readouts are DEVICE-wide, so each takes regular and index 0 and belongs to no
             // single slot or rack.
-            FunctionGroup overallDspFunctionsGroup = new FunctionGroup("FXOverallDspFunctions", AssignerRegularity.DEVICE);
+            FunctionGroup overallDspFunctionsGroup = new FunctionGroup("FXOverallDspFunctions", AssignerRegularity.PerConsole, 0, 0);
 
-            overallDspFunctionsGroup.AddFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.DEVICE, 0, 0, AssignerFunctionLocation.NC);
-            overallDspFunctionsGroup.AddFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.DEVICE, 0, 0, AssignerFunctionLocation.NC);
-            overallDspFunctionsGroup.AddFunction("FXRackNumSlotsInUse", AssignerRegularity.DEVICE, 0, 0, AssignerFunctionLocation.NC);
-            overallDspFunctionsGroup.AddFunction("FXRackNumSlotsWithDsp", AssignerRegularity.DEVICE, 0, 0, AssignerFunctionLocation.NC);
-            overallDspFunctionsGroup.AddFunction("FXRackDspUsed", AssignerRegularity.DEVICE, 0, 0, AssignerFunctionLocation.NC);
+            overallDspFunctionsGroup.AddFunction("FXRackMaxSlotsAllowedInUse", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            overallDspFunctionsGroup.AddFunction("FXRackMaxSlotsAllowedDsp", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            overallDspFunctionsGroup.AddFunction("FXRackNumSlotsInUse", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            overallDspFunctionsGroup.AddFunction("FXRackNumSlotsWithDsp", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            overallDspFunctionsGroup.AddFunction("FXRackDspUsed", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>

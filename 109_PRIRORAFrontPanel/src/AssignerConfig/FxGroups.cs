@@ -1,8 +1,7 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.GraphicsAssignerLib;
-using PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
-using PRIRORA.GraphicsAssignerLib.EffectHelperFunction;
+using static PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
 using PRIRORA.GraphicsAssignerLib.GroupHelpers;
 using PRIRORA.NetworkTypes;
 using System.Collections;
@@ -87,9 +86,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
 		private ControlGroupId GetControlGroupId(string controlGroupName, int index = 0)
 		{
-			// Every group id built through this helper has AssignerRegularity.Constant and a count
+			// Every group id built through this helper has AssignerRegularity.PerChan and a count
 			// of 1; only the name and index vary.
-			return new ControlGroupId(controlGroupName, AssignerRegularity.Constant, 1, index);
+			return new ControlGroupId(controlGroupName, AssignerRegularity.PerChan, 1, index);
 		}
 
 		private void BuildOverallDspControlGroups(string prefix)
@@ -113,9 +112,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 		{
 			get
 			{
-				yield return EffectsRackType.MultiElementParametricEQ8;
-				yield return EffectsRackType.MultiElementParametricEQ16;
-				yield return EffectsRackType.MultiElementParametricEQ24;
+				yield return EffectsRackType.MEQ8;
+				yield return EffectsRackType.MEQ16;
+				yield return EffectsRackType.MEQ24;
 			}
 		}
 
@@ -127,11 +126,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 		{
 			switch (meqType)
 			{
-				case EffectsRackType.MultiElementParametricEQ8:
+				case EffectsRackType.MEQ8:
 					return "MEQ8";
-				case EffectsRackType.MultiElementParametricEQ16:
+				case EffectsRackType.MEQ16:
 					return "MEQ16";
-				case EffectsRackType.MultiElementParametricEQ24:
+				case EffectsRackType.MEQ24:
 					return "MEQ24";
 				default:
 					return string.Empty;
@@ -145,11 +144,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 		{
 			switch (meqType)
 			{
-				case EffectsRackType.MultiElementParametricEQ8:
+				case EffectsRackType.MEQ8:
 					return 8;
-				case EffectsRackType.MultiElementParametricEQ16:
+				case EffectsRackType.MEQ16:
 					return 16;
-				case EffectsRackType.MultiElementParametricEQ24:
+				case EffectsRackType.MEQ24:
 					return 24;
 				default:
 					return 0;
