@@ -10,7 +10,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
     /// Adds the assignable effect functions for one control group, picking the set by the type of
     /// connected rack.
     /// </summary>
-    partial class FxGroups : PRIRORA.AssignerGroups.GroupBuilder
+    class FxGroups : PRIRORA.AssignerGroups.GroupBuilder
     {
         /// <summary>
         /// Rack types without a case here get an empty sequence, so AddAllFxs then adds nothing for
