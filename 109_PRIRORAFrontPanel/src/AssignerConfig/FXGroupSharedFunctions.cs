@@ -28,7 +28,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // Every selector below is built once per front-panel page group, keyed by that group's
             // Regular value, so ids only need to be unique within one page instance.
             foreach (var fxPageGroupSpecifier in
-                     GetFunctionGroupSpecifiers(AssignerRegularity.FrontPanel))
+                     GetFunctionGroupSpecifiers(AssignerRegularity.PerRackSlot))
             {
                 // pageRegular becomes the regular instance of every function built in this pass,
                 // keeping each page's selectors apart.
@@ -57,7 +57,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 $"FXBayFPPage.GraphicEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
-                        AssignerRegularity.FrontPanel,
+                        AssignerRegularity.PerRackSlot,
                         pageRegular,
                         0,
                         "FXBayFPSection.GraphicEQ",
@@ -81,7 +81,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     $"FXBayFPPage.{curMEQTypeName}.{curBand}"));
                         }
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.{curMEQTypeName}",
@@ -105,7 +105,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 $"FXBayFPPage.DrawEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
-                        AssignerRegularity.FrontPanel,
+                        AssignerRegularity.PerRackSlot,
                         pageRegular,
                         0,
                         "FXBayFPSection.DrawEQ",
@@ -136,7 +136,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // Screen group names and area names are paired by position; each tap's two
                         // targets follow that same order, panel first, then page.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { curScreenGroupName2, curPageIdName },
@@ -170,7 +170,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                         $"FXBayFPPage.{curPEQNamePrefix}.FFTOverlay"))
                             .ToArray();
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { "FXFunctions", "FXFunctions", $"FXBayFPSection.{curPEQNamePrefix}" },
@@ -202,14 +202,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // radio group above.
                             new AndSwitchFunction(
                                 id: $"Select{curPEQNamePrefix}Band{b}",
-                                regular: AssignerRegularity.FrontPanel,
+                                regular: AssignerRegularity.PerRackSlot,
                                 regularInstance: pageRegular,
                                 instance: 0,
                                 name: bandLabel,
                                 inputs: new[]
                                         {
                                             new NetworkFunctionId($"Select{curPEQNamePrefix}Main{b}",
-                                                                  AssignerRegularity.FrontPanel,
+                                                                  AssignerRegularity.PerRackSlot,
                                                                   pageRegular,
                                                                   0),
                                             new NetworkFunctionId(curBandParamsSelectFunction)
@@ -221,14 +221,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // is not available.
                         new AndSwitchFunction(
                             id: $"Select{curPEQNamePrefix}FFTOverlay",
-                            regular: AssignerRegularity.FrontPanel,
+                            regular: AssignerRegularity.PerRackSlot,
                             regularInstance: pageRegular,
                             instance: 0,
                             name: "FFT Ovrl",
                             inputs: new[]
                                     {
                                         new NetworkFunctionId($"Select{curPEQNamePrefix}MainFFTOverlay",
-                                                              AssignerRegularity.FrontPanel,
+                                                              AssignerRegularity.PerRackSlot,
                                                               pageRegular,
                                                               0),
                                         new NetworkFunctionId(FxGroups.MakeParamsSelectFunction(fxPageGroupSpecifier,
@@ -239,30 +239,30 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // Both filter switches combine the first and last bands; they differ only
                         // in input order, giving two ids over the same pair.
                         new OrSwitchFunction(id: $"Select{curPEQNamePrefix}HPF/LPF",
-                                             regular: AssignerRegularity.FrontPanel,
+                                             regular: AssignerRegularity.PerRackSlot,
                                              regularInstance: pageRegular,
                                              instance: 0,
                                              name: "Filters",
                                              inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
                                                                                               0),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
                                                                                               0) });
 
                         new OrSwitchFunction(id: $"Select{curPEQNamePrefix}LPF/HPF",
-                                             regular: AssignerRegularity.FrontPanel,
+                                             regular: AssignerRegularity.PerRackSlot,
                                              regularInstance: pageRegular,
                                              instance: 0,
                                              name: "Filters",
                                              inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
                                                                                               0),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
                                                                                               0) });
                     }
@@ -285,7 +285,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {
                             var typeName = FxGroups.GetDynamicEQTypeName(curDynamicEQEffectsRackType);
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 new[] { "Fx" + typeName, $"FXBayFPSection.{typeName}" },
@@ -350,7 +350,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // follow the same order, so for n = 3 and ten strips every band lists
                             // 11 targets.
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 $"Fx{typeName}.BandView".Yield()
@@ -406,7 +406,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     })
                             .ToArray();
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"Fx{curPageName}Functions.Panel", $"FXBayFPSection.{curPageName}" },
@@ -424,7 +424,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // ids and page names for both come from that one name.
                             var curVerbERTypeName = curReverbHallTypeName;
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 $"FXBayFPSection.{curVerbERTypeName}",
@@ -449,7 +449,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // default is none.
                         var anchorsColour = Colours.BURGUNDY_NORMAL;
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             "FXBayFPSection.MultiFormatMonitoring",
@@ -472,7 +472,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             Colours.NONE);
                         
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.SubSynth",
@@ -496,7 +496,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // frequency, bandwidth and gain; the four screen names line up by position
                         // with each band's four targets.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FxSubSynth", "FXBayFPPage.SubSynth.Freq", "FXBayFPPage.SubSynth.Freq", "FXBayFPPage.SubSynth.Freq" },
@@ -516,7 +516,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             Colours.YELLOW_NORMAL);
 
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.TfAnalyser",
@@ -539,7 +539,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // One choice switches strips 3, 4 and 5 together, so each option lists
                         // three targets in the same strip order as the area names.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FXBayFPPage.TfAnalyser.Graphs", 
@@ -587,7 +587,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                            $"FXBayFPPage.{curAutoMixTypeName}.{curPage}"))
                                     .ToArray();
                                 new RadioGroupSelectionFunctions(
-                                    AssignerRegularity.FrontPanel,
+                                    AssignerRegularity.PerRackSlot,
                                     pageRegular,
                                     0,
                                     curPageIdName,
@@ -601,7 +601,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // strip 12, so its target list carries its own group specifiers, one per
                         // target, instead of the shared page specifier.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FXBayFPPage.FftAnalyser", $"FXBayFPPage.FftAnalyser" },
@@ -626,7 +626,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             Colours.BURGUNDY_NORMAL);
                         
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.Blitzer",
