@@ -53,7 +53,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         functionDetails.Add(
                             new RadioGroupSelectionFunctions.FunctionDetails(
                                 $"SelectGraphicEQ{curBand}",
-                                $"GEQ{curBand}",
+                                new[] { $"GEQ{curBand}" },
                                 $"FXBayFPPage.GraphicEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
@@ -77,7 +77,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             functionDetails.Add(
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     $"Select{curMEQTypeName}{curBand}",
-                                    $"MEQ{curBand}",
+                                    new[] { $"MEQ{curBand}" },
                                     $"FXBayFPPage.{curMEQTypeName}.{curBand}"));
                         }
                         new RadioGroupSelectionFunctions(
@@ -101,7 +101,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         functionDetails.Add(
                             new RadioGroupSelectionFunctions.FunctionDetails(
                                 $"SelectDrawEQ{curBand}",
-                                $"CEQ{curBand}",
+                                new[] { $"CEQ{curBand}" },
                                 $"FXBayFPPage.DrawEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
@@ -131,7 +131,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                   new[] { $"Tap{curTap}" },
                                                   new[] { $"{curScreenGroupName2}.Panel.{curTap}",
                                                           $"FXBayFPPage.{curMTDNamePrefix}.{curTap}" },
-                                                  colour: Colours.YELLOW_DARK))
+                                                  baseColour: Colours.YELLOW_DARK))
                             .ToArray();
                         // Screen group names and area names are paired by position; each tap's two
                         // targets follow that same order, panel first, then page.
@@ -158,16 +158,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                    count: numBands)
                             .Select(curBand => new RadioGroupSelectionFunctions.FunctionDetails(
                                                    $"Select{curPEQNamePrefix}Main{curBand}",
-                                                   $"Band{curBand}",
-                                                   $"FilterPickerFunctions{curPEQNamePrefix}.{curBand}",
+                                                   new[] { $"Band{curBand}" },
+                                                   new[] { $"FilterPickerFunctions{curPEQNamePrefix}.{curBand}",
                                                    $"{curPEQNamePrefix}KnobsFunctions.{curBand}",
-                                                   $"FXBayFPPage.{curPEQNamePrefix}.{curBand}"))
+                                                   $"FXBayFPPage.{curPEQNamePrefix}.{curBand}" }))
                             .Append(new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"Select{curPEQNamePrefix}MainFFTOverlay",
-                                        "Analyser",
-                                        $"FilterPickerFunctions{curPEQNamePrefix}.FFTOverlay",
+                                        new[] { "Analyser" },
+                                        new[] { $"FilterPickerFunctions{curPEQNamePrefix}.FFTOverlay",
                                         $"{curPEQNamePrefix}KnobsFunctions.FFTOverlay",
-                                        $"FXBayFPPage.{curPEQNamePrefix}.FFTOverlay"))
+                                        $"FXBayFPPage.{curPEQNamePrefix}.FFTOverlay" }))
                             .ToArray();
                         new RadioGroupSelectionFunctions(
                             AssignerRegularity.PerRackSlot,
@@ -201,17 +201,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // input ids must match the Select{prefix}Main{b} ids created by the
                             // radio group above.
                             new AndSwitchFunction(
-                                id: $"Select{curPEQNamePrefix}Band{b}",
-                                regular: AssignerRegularity.PerRackSlot,
-                                regularInstance: pageRegular,
-                                instance: 0,
-                                name: bandLabel,
-                                inputs: new[]
+                                name: $"Select{curPEQNamePrefix}Band{b}",
+                                regularity: AssignerRegularity.PerRackSlot,
+                                regular: pageRegular,
+                                index: 0,
+                                legends: new[] { bandLabel },
+                                functionIdsToCombine: new[]
                                         {
                                             new NetworkFunctionId($"Select{curPEQNamePrefix}Main{b}",
                                                                   AssignerRegularity.PerRackSlot,
                                                                   pageRegular,
-                                                                  0),
+                                                                  0, AssignerFunctionLocation.Here),
                                             new NetworkFunctionId(curBandParamsSelectFunction)
                                         });
                         }
@@ -220,51 +220,51 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // buttons, falling back to the blank parameter page when the preferred one
                         // is not available.
                         new AndSwitchFunction(
-                            id: $"Select{curPEQNamePrefix}FFTOverlay",
-                            regular: AssignerRegularity.PerRackSlot,
-                            regularInstance: pageRegular,
-                            instance: 0,
-                            name: "FFT Ovrl",
-                            inputs: new[]
+                            name: $"Select{curPEQNamePrefix}FFTOverlay",
+                            regularity: AssignerRegularity.PerRackSlot,
+                            regular: pageRegular,
+                            index: 0,
+                            legends: new[] { "FFT Ovrl" },
+                            functionIdsToCombine: new[]
                                     {
                                         new NetworkFunctionId($"Select{curPEQNamePrefix}MainFFTOverlay",
                                                               AssignerRegularity.PerRackSlot,
                                                               pageRegular,
-                                                              0),
+                                                              0, AssignerFunctionLocation.Here),
                                         new NetworkFunctionId(FxGroups.MakeParamsSelectFunction(fxPageGroupSpecifier,
-                                                                                                fallbackFunctionId: "FXParamsFunctions.Blank",
-                                                                                                preferredFunctionId: $"FXMultiParamsFunctions.{curPEQNamePrefix}.FFTOverlay"))
+                                                                                                fxParamsGroupName: "FXParamsFunctions.Blank",
+                                                                                                fxMultiParamsGroupName: $"FXMultiParamsFunctions.{curPEQNamePrefix}.FFTOverlay"))
                                     });
                         
                         // Both filter switches combine the first and last bands; they differ only
                         // in input order, giving two ids over the same pair.
-                        new OrSwitchFunction(id: $"Select{curPEQNamePrefix}HPF/LPF",
-                                             regular: AssignerRegularity.PerRackSlot,
-                                             regularInstance: pageRegular,
-                                             instance: 0,
-                                             name: "Filters",
-                                             inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
+                        new OrSwitchFunction(name: $"Select{curPEQNamePrefix}HPF/LPF",
+                                             regularity: AssignerRegularity.PerRackSlot,
+                                             regular: pageRegular,
+                                             index: 0,
+                                             legends: new[] { "Filters" },
+                                             functionIdsToCombine: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
                                                                                               AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0),
+                                                                                              0, AssignerFunctionLocation.Here),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
                                                                                               AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0) });
+                                                                                              0, AssignerFunctionLocation.Here) });
 
-                        new OrSwitchFunction(id: $"Select{curPEQNamePrefix}LPF/HPF",
-                                             regular: AssignerRegularity.PerRackSlot,
-                                             regularInstance: pageRegular,
-                                             instance: 0,
-                                             name: "Filters",
-                                             inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
+                        new OrSwitchFunction(name: $"Select{curPEQNamePrefix}LPF/HPF",
+                                             regularity: AssignerRegularity.PerRackSlot,
+                                             regular: pageRegular,
+                                             index: 0,
+                                             legends: new[] { "Filters" },
+                                             functionIdsToCombine: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
                                                                                               AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0),
+                                                                                              0, AssignerFunctionLocation.Here),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
                                                                                               AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0) });
+                                                                                              0, AssignerFunctionLocation.Here) });
                     }
                     
                     // Dynamic EQ...
@@ -365,14 +365,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                        count: n)
                                 .Select(band => new RadioGroupSelectionFunctions.FunctionDetails(
                                                     $"Select{typeName}Band{band}",
-                                                    $"{band}",
+                                                    new[] { $"{band}",
                                                     $"B{band}",
-                                                    $"Band {band}",
+                                                    $"Band {band}" },
                                                     new[] { $"Fx{typeName}.BandView.{band}" }
                                                        .Concat(swappedStrips.Select(
                                                                s => $"FXBayFPPage.{typeName}.Band.{s}.Band{band}"))
                                                        .ToArray(),
-                                                    dynEQFunctionColours[band-1]))
+                                                    baseColour: dynEQFunctionColours[band-1]))
                                 .ToArray());
                         }
                     }
@@ -402,7 +402,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                    new[] { bandNames[curBand-1] },
                                                    new[] { $"Fx{curPageName}Functions.PerBandPanel.{curBand}",
                                                            $"FXBayFPPage.{curPageName}.{curBand}" },
-                                                   colour: Colours.BLUE_NORMAL);
+                                                   baseColour: Colours.BLUE_NORMAL);
                                     })
                             .ToArray();
                         new RadioGroupSelectionFunctions(
@@ -434,12 +434,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 {
                                     new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"{curVerbERTypeName}SelectVerb",
-                                        "Verb",
+                                        new[] { "Verb" },
                                         $"FXBayFPPage.{curVerbERTypeName}.Verb",
-                                        isInitialGroup: true),
+                                        isDefaultSelected: true),
                                     new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"{curVerbERTypeName}SelectER",
-                                        "ER",
+                                        new[] { "ER" },
                                         $"FXBayFPPage.{curVerbERTypeName}.ER"),
                                 },
                                 Colours.GREEN_NORMAL);
@@ -461,13 +461,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "MultiFormatMonitoringSelectMain",
                                     new[] { "Main" },
                                     "FXBayFPPage.MultiFormatMonitoring.Main",
-                                    colour: anchorsColour,
-                                    isInitialGroup: true),
+                                    baseColour: anchorsColour,
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "MultiFormatMonitoringSelectBass",
                                     new[] { "Bass", "Bass Mgmt", "Bass Management" },
                                     "FXBayFPPage.MultiFormatMonitoring.Bass",
-                                    colour: Colours.GREEN_NORMAL),
+                                    baseColour: Colours.GREEN_NORMAL),
                             },
                             Colours.NONE);
                         
@@ -484,7 +484,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "SelectSubSynthGainsPage",
                                     new[] { "Gains" },
                                     "FXBayFPPage.SubSynth.Gains",
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectSubSynthFreqPage",
                                     new[] { "Frequency" },
@@ -528,7 +528,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "TfAnalyser.SelectGraphsView",
                                     new[] { "Grph", "Graphs View" },
                                     "FXBayFPPage.TfAnalyser.Graphs",
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "TfAnalyser.SelectSettingsView",
                                     new[] { "Set", "Settings View" },
@@ -555,7 +555,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     new[] { "FXBayFPPage.TfAnalyser.Graphs.3.Main",
                                             "FXBayFPPage.TfAnalyser.Graphs.4.Main",
                                             "FXBayFPPage.TfAnalyser.Graphs.5.Main" },
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "TfAnalyser.SelectAltView",
                                     new[] { "Alt", "Alt View" },
@@ -569,8 +569,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {
                             // These two auto-gate rack types are skipped here, so no page
                             // selectors are built for them in this method.
-                            if (curAutoMixEffectsRackType != EffectsRackType.FXBAY_RACK_TYPE_AUTO_GATE_TFCTRL &&
-                                curAutoMixEffectsRackType != EffectsRackType.FXBAY_RACK_TYPE_AUTO_GATE_SIDECHAIN)
+                            if (curAutoMixEffectsRackType != EffectsRackType.Automix &&
+                                curAutoMixEffectsRackType != EffectsRackType.AutomixExpander)
                             {
                                 var curAutoMixTypeName = FxGroups.GetAutoGainTypeName(curAutoMixEffectsRackType);
                                 var curPageIdName = "FXBayFPSection." + curAutoMixTypeName;
@@ -583,7 +583,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                            count: p)
                                     .Select(curPage => new RadioGroupSelectionFunctions.FunctionDetails(
                                                            $"Select{curAutoMixTypeName}Page{curPage}",
-                                                           $"Page{curPage}",
+                                                           new[] { $"Page{curPage}" },
                                                            $"FXBayFPPage.{curAutoMixTypeName}.{curPage}"))
                                     .ToArray();
                                 new RadioGroupSelectionFunctions(
@@ -616,7 +616,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             FunctionGroup.BlankFunctionGroupId.Name },
                                     new[] { fxPageGroupSpecifier, 
                                             FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(FunctionGroup.BlankFunctionGroupId) },
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectFftAnalyserSpecgramPage",
                                     new[] { "Spec", "Spectrogram" },
@@ -638,13 +638,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "SelectBlitzerMainView",
                                     new[] { "Main" },
                                     "FXBayFPPage.Blitzer.Main",
-                                    isInitialGroup: true,
-                                    colour: Colours.NONE),
+                                    isDefaultSelected: true,
+                                    baseColour: Colours.NONE),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectBlitzerSidechainView",
                                     new[] { "s/c", "Sidechain" },
                                     "FXBayFPPage.Blitzer.Sidechain",
-                                    colour: Colours.NONE),
+                                    baseColour: Colours.NONE),
                             },
                             Colours.BLUE_NORMAL);
                     }

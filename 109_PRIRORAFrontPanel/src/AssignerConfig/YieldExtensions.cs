@@ -1,0 +1,14 @@
+// Written for issue 84 (h-s8fxb): the one-item sequence FXGroupSharedFunctions calls (`"Band".Yield()`) and no
+// file holds.
+using System.Collections.Generic;
+
+namespace PRIRORA.FrontPanel.AssignerConfig
+{
+    internal static class YieldExtensions
+    {
+        public static IEnumerable<T> Yield<T>(this T item)
+        {
+            yield return item;
+        }
+    }
+}
