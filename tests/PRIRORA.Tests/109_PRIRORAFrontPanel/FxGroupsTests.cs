@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PRIRORA.AssignerGroups;
@@ -50,7 +51,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                         s_theAssigner.SetValue(null, null);
                         new TestAssigner();
                     }
-                    foreach (var builder in new[] { "FxParamsFunctionGroups", "FxGroups" })
+                    foreach (var builder in new[] { "FxParamsFunctionGroups", "FxGroups", "FXGroupSharedFunctions" })
                         ((GroupBuilder)Activator.CreateInstance(Part.GetType("PRIRORA.FrontPanel.AssignerConfig." + builder, true), true)).BuildGroups();
                 }
                 finally
@@ -84,6 +85,21 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             var knob = band.GetFunctionIds().Single();
             Assert.Equal("GraphicEQGain", knob.Name);
             Assert.Equal(3, knob.Index);
+        }
+
+        /// <summary>
+        /// A reverb hall's function panel page selection starts on its reverb page, the entry marked default-selected,
+        /// not on its early reflections page.
+        /// </summary>
+        [Fact]
+        public void ReverbHallPageSelectionStartsOnTheVerbPage()
+        {
+            BuildEffectsBuilders();
+
+            var initial = ((IEnumerable<GroupSelectionFunction>)typeof(GroupSelectionFunction)
+                .GetField("initialSelections", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Select(f => f.Id.Name).ToList();
+            Assert.Contains("ReverbHallSelectVerb", initial);
+            Assert.DoesNotContain("ReverbHallSelectER", initial);
         }
     }
 }
