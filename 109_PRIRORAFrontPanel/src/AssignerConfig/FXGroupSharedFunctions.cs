@@ -28,7 +28,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // Every selector below is built once per front-panel page group, keyed by that group's
             // Regular value, so ids only need to be unique within one page instance.
             foreach (var fxPageGroupSpecifier in
-                     GetFunctionGroupSpecifiers(AssignerRegularity.FrontPanel))
+                     GetFunctionGroupSpecifiers(AssignerRegularity.PerRackSlot))
             {
                 // pageRegular becomes the regular instance of every function built in this pass,
                 // keeping each page's selectors apart.
@@ -53,11 +53,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         functionDetails.Add(
                             new RadioGroupSelectionFunctions.FunctionDetails(
                                 $"SelectGraphicEQ{curBand}",
-                                $"GEQ{curBand}",
+                                new[] { $"GEQ{curBand}" },
                                 $"FXBayFPPage.GraphicEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
-                        AssignerRegularity.FrontPanel,
+                        AssignerRegularity.PerRackSlot,
                         pageRegular,
                         0,
                         "FXBayFPSection.GraphicEQ",
@@ -77,11 +77,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             functionDetails.Add(
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     $"Select{curMEQTypeName}{curBand}",
-                                    $"MEQ{curBand}",
+                                    new[] { $"MEQ{curBand}" },
                                     $"FXBayFPPage.{curMEQTypeName}.{curBand}"));
                         }
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.{curMEQTypeName}",
@@ -101,11 +101,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         functionDetails.Add(
                             new RadioGroupSelectionFunctions.FunctionDetails(
                                 $"SelectDrawEQ{curBand}",
-                                $"CEQ{curBand}",
+                                new[] { $"CEQ{curBand}" },
                                 $"FXBayFPPage.DrawEQ.{curBand}"));
                     }
                     new RadioGroupSelectionFunctions(
-                        AssignerRegularity.FrontPanel,
+                        AssignerRegularity.PerRackSlot,
                         pageRegular,
                         0,
                         "FXBayFPSection.DrawEQ",
@@ -131,12 +131,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                   new[] { $"Tap{curTap}" },
                                                   new[] { $"{curScreenGroupName2}.Panel.{curTap}",
                                                           $"FXBayFPPage.{curMTDNamePrefix}.{curTap}" },
-                                                  colour: Colours.YELLOW_DARK))
+                                                  baseColour: Colours.YELLOW_DARK))
                             .ToArray();
                         // Screen group names and area names are paired by position; each tap's two
                         // targets follow that same order, panel first, then page.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { curScreenGroupName2, curPageIdName },
@@ -158,19 +158,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                    count: numBands)
                             .Select(curBand => new RadioGroupSelectionFunctions.FunctionDetails(
                                                    $"Select{curPEQNamePrefix}Main{curBand}",
-                                                   $"Band{curBand}",
-                                                   $"FilterPickerFunctions{curPEQNamePrefix}.{curBand}",
+                                                   new[] { $"Band{curBand}" },
+                                                   new[] { $"FilterPickerFunctions{curPEQNamePrefix}.{curBand}",
                                                    $"{curPEQNamePrefix}KnobsFunctions.{curBand}",
-                                                   $"FXBayFPPage.{curPEQNamePrefix}.{curBand}"))
+                                                   $"FXBayFPPage.{curPEQNamePrefix}.{curBand}" }))
                             .Append(new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"Select{curPEQNamePrefix}MainFFTOverlay",
-                                        "Analyser",
-                                        $"FilterPickerFunctions{curPEQNamePrefix}.FFTOverlay",
+                                        new[] { "Analyser" },
+                                        new[] { $"FilterPickerFunctions{curPEQNamePrefix}.FFTOverlay",
                                         $"{curPEQNamePrefix}KnobsFunctions.FFTOverlay",
-                                        $"FXBayFPPage.{curPEQNamePrefix}.FFTOverlay"))
+                                        $"FXBayFPPage.{curPEQNamePrefix}.FFTOverlay" }))
                             .ToArray();
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { "FXFunctions", "FXFunctions", $"FXBayFPSection.{curPEQNamePrefix}" },
@@ -201,17 +201,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // input ids must match the Select{prefix}Main{b} ids created by the
                             // radio group above.
                             new AndSwitchFunction(
-                                id: $"Select{curPEQNamePrefix}Band{b}",
-                                regular: AssignerRegularity.FrontPanel,
-                                regularInstance: pageRegular,
-                                instance: 0,
-                                name: bandLabel,
-                                inputs: new[]
+                                name: $"Select{curPEQNamePrefix}Band{b}",
+                                regularity: AssignerRegularity.PerRackSlot,
+                                regular: pageRegular,
+                                index: 0,
+                                legends: new[] { bandLabel },
+                                functionIdsToCombine: new[]
                                         {
                                             new NetworkFunctionId($"Select{curPEQNamePrefix}Main{b}",
-                                                                  AssignerRegularity.FrontPanel,
+                                                                  AssignerRegularity.PerRackSlot,
                                                                   pageRegular,
-                                                                  0),
+                                                                  0, AssignerFunctionLocation.Here),
                                             new NetworkFunctionId(curBandParamsSelectFunction)
                                         });
                         }
@@ -220,51 +220,51 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // buttons, falling back to the blank parameter page when the preferred one
                         // is not available.
                         new AndSwitchFunction(
-                            id: $"Select{curPEQNamePrefix}FFTOverlay",
-                            regular: AssignerRegularity.FrontPanel,
-                            regularInstance: pageRegular,
-                            instance: 0,
-                            name: "FFT Ovrl",
-                            inputs: new[]
+                            name: $"Select{curPEQNamePrefix}FFTOverlay",
+                            regularity: AssignerRegularity.PerRackSlot,
+                            regular: pageRegular,
+                            index: 0,
+                            legends: new[] { "FFT Ovrl" },
+                            functionIdsToCombine: new[]
                                     {
                                         new NetworkFunctionId($"Select{curPEQNamePrefix}MainFFTOverlay",
-                                                              AssignerRegularity.FrontPanel,
+                                                              AssignerRegularity.PerRackSlot,
                                                               pageRegular,
-                                                              0),
+                                                              0, AssignerFunctionLocation.Here),
                                         new NetworkFunctionId(FxGroups.MakeParamsSelectFunction(fxPageGroupSpecifier,
-                                                                                                fallbackFunctionId: "FXParamsFunctions.Blank",
-                                                                                                preferredFunctionId: $"FXMultiParamsFunctions.{curPEQNamePrefix}.FFTOverlay"))
+                                                                                                fxParamsGroupName: "FXParamsFunctions.Blank",
+                                                                                                fxMultiParamsGroupName: $"FXMultiParamsFunctions.{curPEQNamePrefix}.FFTOverlay"))
                                     });
                         
                         // Both filter switches combine the first and last bands; they differ only
                         // in input order, giving two ids over the same pair.
-                        new OrSwitchFunction(id: $"Select{curPEQNamePrefix}HPF/LPF",
-                                             regular: AssignerRegularity.FrontPanel,
-                                             regularInstance: pageRegular,
-                                             instance: 0,
-                                             name: "Filters",
-                                             inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
-                                                                                              AssignerRegularity.FrontPanel,
+                        new OrSwitchFunction(name: $"Select{curPEQNamePrefix}HPF/LPF",
+                                             regularity: AssignerRegularity.PerRackSlot,
+                                             regular: pageRegular,
+                                             index: 0,
+                                             legends: new[] { "Filters" },
+                                             functionIdsToCombine: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0),
+                                                                                              0, AssignerFunctionLocation.Here),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0) });
+                                                                                              0, AssignerFunctionLocation.Here) });
 
-                        new OrSwitchFunction(id: $"Select{curPEQNamePrefix}LPF/HPF",
-                                             regular: AssignerRegularity.FrontPanel,
-                                             regularInstance: pageRegular,
-                                             instance: 0,
-                                             name: "Filters",
-                                             inputs: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
-                                                                                              AssignerRegularity.FrontPanel,
+                        new OrSwitchFunction(name: $"Select{curPEQNamePrefix}LPF/HPF",
+                                             regularity: AssignerRegularity.PerRackSlot,
+                                             regular: pageRegular,
+                                             index: 0,
+                                             legends: new[] { "Filters" },
+                                             functionIdsToCombine: new FunctionId[] { new NetworkFunctionId($"Select{curPEQNamePrefix}Band{numBands}",
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0),
+                                                                                              0, AssignerFunctionLocation.Here),
                                                                         new NetworkFunctionId($"Select{curPEQNamePrefix}Band{1}",
-                                                                                              AssignerRegularity.FrontPanel,
+                                                                                              AssignerRegularity.PerRackSlot,
                                                                                               pageRegular,
-                                                                                              0) });
+                                                                                              0, AssignerFunctionLocation.Here) });
                     }
                     
                     // Dynamic EQ...
@@ -285,7 +285,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {
                             var typeName = FxGroups.GetDynamicEQTypeName(curDynamicEQEffectsRackType);
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 new[] { "Fx" + typeName, $"FXBayFPSection.{typeName}" },
@@ -350,7 +350,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // follow the same order, so for n = 3 and ten strips every band lists
                             // 11 targets.
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 $"Fx{typeName}.BandView".Yield()
@@ -365,14 +365,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                        count: n)
                                 .Select(band => new RadioGroupSelectionFunctions.FunctionDetails(
                                                     $"Select{typeName}Band{band}",
-                                                    $"{band}",
+                                                    new[] { $"{band}",
                                                     $"B{band}",
-                                                    $"Band {band}",
+                                                    $"Band {band}" },
                                                     new[] { $"Fx{typeName}.BandView.{band}" }
                                                        .Concat(swappedStrips.Select(
                                                                s => $"FXBayFPPage.{typeName}.Band.{s}.Band{band}"))
                                                        .ToArray(),
-                                                    dynEQFunctionColours[band-1]))
+                                                    baseColour: dynEQFunctionColours[band-1]))
                                 .ToArray());
                         }
                     }
@@ -402,11 +402,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                                    new[] { bandNames[curBand-1] },
                                                    new[] { $"Fx{curPageName}Functions.PerBandPanel.{curBand}",
                                                            $"FXBayFPPage.{curPageName}.{curBand}" },
-                                                   colour: Colours.BLUE_NORMAL);
+                                                   baseColour: Colours.BLUE_NORMAL);
                                     })
                             .ToArray();
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"Fx{curPageName}Functions.Panel", $"FXBayFPSection.{curPageName}" },
@@ -424,7 +424,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             // ids and page names for both come from that one name.
                             var curVerbERTypeName = curReverbHallTypeName;
                             new RadioGroupSelectionFunctions(
-                                AssignerRegularity.FrontPanel,
+                                AssignerRegularity.PerRackSlot,
                                 pageRegular,
                                 0,
                                 $"FXBayFPSection.{curVerbERTypeName}",
@@ -434,12 +434,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                 {
                                     new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"{curVerbERTypeName}SelectVerb",
-                                        "Verb",
+                                        new[] { "Verb" },
                                         $"FXBayFPPage.{curVerbERTypeName}.Verb",
-                                        isInitialGroup: true),
+                                        isDefaultSelected: true),
                                     new RadioGroupSelectionFunctions.FunctionDetails(
                                         $"{curVerbERTypeName}SelectER",
-                                        "ER",
+                                        new[] { "ER" },
                                         $"FXBayFPPage.{curVerbERTypeName}.ER"),
                                 },
                                 Colours.GREEN_NORMAL);
@@ -449,7 +449,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // default is none.
                         var anchorsColour = Colours.BURGUNDY_NORMAL;
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             "FXBayFPSection.MultiFormatMonitoring",
@@ -461,18 +461,18 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "MultiFormatMonitoringSelectMain",
                                     new[] { "Main" },
                                     "FXBayFPPage.MultiFormatMonitoring.Main",
-                                    colour: anchorsColour,
-                                    isInitialGroup: true),
+                                    baseColour: anchorsColour,
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "MultiFormatMonitoringSelectBass",
                                     new[] { "Bass", "Bass Mgmt", "Bass Management" },
                                     "FXBayFPPage.MultiFormatMonitoring.Bass",
-                                    colour: Colours.GREEN_NORMAL),
+                                    baseColour: Colours.GREEN_NORMAL),
                             },
                             Colours.NONE);
                         
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.SubSynth",
@@ -484,7 +484,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "SelectSubSynthGainsPage",
                                     new[] { "Gains" },
                                     "FXBayFPPage.SubSynth.Gains",
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectSubSynthFreqPage",
                                     new[] { "Frequency" },
@@ -496,7 +496,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // frequency, bandwidth and gain; the four screen names line up by position
                         // with each band's four targets.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FxSubSynth", "FXBayFPPage.SubSynth.Freq", "FXBayFPPage.SubSynth.Freq", "FXBayFPPage.SubSynth.Freq" },
@@ -516,7 +516,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             Colours.YELLOW_NORMAL);
 
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.TfAnalyser",
@@ -528,7 +528,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "TfAnalyser.SelectGraphsView",
                                     new[] { "Grph", "Graphs View" },
                                     "FXBayFPPage.TfAnalyser.Graphs",
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "TfAnalyser.SelectSettingsView",
                                     new[] { "Set", "Settings View" },
@@ -539,7 +539,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // One choice switches strips 3, 4 and 5 together, so each option lists
                         // three targets in the same strip order as the area names.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FXBayFPPage.TfAnalyser.Graphs", 
@@ -555,7 +555,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     new[] { "FXBayFPPage.TfAnalyser.Graphs.3.Main",
                                             "FXBayFPPage.TfAnalyser.Graphs.4.Main",
                                             "FXBayFPPage.TfAnalyser.Graphs.5.Main" },
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "TfAnalyser.SelectAltView",
                                     new[] { "Alt", "Alt View" },
@@ -569,8 +569,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {
                             // These two auto-gate rack types are skipped here, so no page
                             // selectors are built for them in this method.
-                            if (curAutoMixEffectsRackType != EffectsRackType.FXBAY_RACK_TYPE_AUTO_GATE_TFCTRL &&
-                                curAutoMixEffectsRackType != EffectsRackType.FXBAY_RACK_TYPE_AUTO_GATE_SIDECHAIN)
+                            if (curAutoMixEffectsRackType != EffectsRackType.Automix &&
+                                curAutoMixEffectsRackType != EffectsRackType.AutomixExpander)
                             {
                                 var curAutoMixTypeName = FxGroups.GetAutoGainTypeName(curAutoMixEffectsRackType);
                                 var curPageIdName = "FXBayFPSection." + curAutoMixTypeName;
@@ -583,11 +583,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                            count: p)
                                     .Select(curPage => new RadioGroupSelectionFunctions.FunctionDetails(
                                                            $"Select{curAutoMixTypeName}Page{curPage}",
-                                                           $"Page{curPage}",
+                                                           new[] { $"Page{curPage}" },
                                                            $"FXBayFPPage.{curAutoMixTypeName}.{curPage}"))
                                     .ToArray();
                                 new RadioGroupSelectionFunctions(
-                                    AssignerRegularity.FrontPanel,
+                                    AssignerRegularity.PerRackSlot,
                                     pageRegular,
                                     0,
                                     curPageIdName,
@@ -601,7 +601,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // strip 12, so its target list carries its own group specifiers, one per
                         // target, instead of the shared page specifier.
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             new[] { $"FXBayFPPage.FftAnalyser", $"FXBayFPPage.FftAnalyser" },
@@ -616,7 +616,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                             FunctionGroup.BlankFunctionGroupId.Name },
                                     new[] { fxPageGroupSpecifier, 
                                             FunctionGroupSpecifierHelpers.GetFunctionGroupSpecifier(FunctionGroup.BlankFunctionGroupId) },
-                                    isInitialGroup: true),
+                                    isDefaultSelected: true),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectFftAnalyserSpecgramPage",
                                     new[] { "Spec", "Spectrogram" },
@@ -626,7 +626,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             Colours.BURGUNDY_NORMAL);
                         
                         new RadioGroupSelectionFunctions(
-                            AssignerRegularity.FrontPanel,
+                            AssignerRegularity.PerRackSlot,
                             pageRegular,
                             0,
                             $"FXBayFPSection.Blitzer",
@@ -638,13 +638,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     "SelectBlitzerMainView",
                                     new[] { "Main" },
                                     "FXBayFPPage.Blitzer.Main",
-                                    isInitialGroup: true,
-                                    colour: Colours.NONE),
+                                    isDefaultSelected: true,
+                                    baseColour: Colours.NONE),
                                 new RadioGroupSelectionFunctions.FunctionDetails(
                                     "SelectBlitzerSidechainView",
                                     new[] { "s/c", "Sidechain" },
                                     "FXBayFPPage.Blitzer.Sidechain",
-                                    colour: Colours.NONE),
+                                    baseColour: Colours.NONE),
                             },
                             Colours.BLUE_NORMAL);
                     }
