@@ -1,7 +1,6 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using static PRIRORA.DisplayUtils.StandardLegends;
-using static PRIRORA.AssignerLib.Helpers.DisplayMask;
 
 namespace AudioServer
 {
@@ -50,7 +49,7 @@ namespace AudioServer
                     legends: legends,
                     function: this,
                     handleLinkedValues: false,
-                    scaleType: ScaleType.Log,
+                    scaleType: ScaleType.Logarithmic,
                     highValueOverride: double.NaN,
                     displayValueFactor: double.NaN,
                     interactiveChangeFactor: 1.0,

@@ -62,14 +62,14 @@ namespace AudioServer
 
             AddToolbox();
 
-            StoreAssignerFunction(firstLine = new ReadonlyEnumAssignerFunction<FftOverlayControllerType>("FFTOverlayControllerType", nameToken, reasonCount, 0, FftOverlayControllerType.Off));
+            StoreAssignerFunction(firstLine = new ReadonlyEnumAssignerFunction<FftOverlayControllerType>("FFTOverlayControllerType", nameToken, reasonCount, 0, FftOverlayControllerType.None));
             StoreFunction(colorInitialized = new ComponentList("FftOverlayAllSwitchesOff", nameToken, reasonCount, 0, this.FftOverlayContendersSet, this));
             FftOverlayContendersSet.SetDefaultFunction(colorInitialized);
             new StreamHelper("FFTOverlaySlotFreqs", nameToken, reasonCount, 0);
             StoreAssignerFunction(new XmlFileScope("FftOverlaySelectController", nameToken, reasonCount, 0, this));
             AddResetFunction("FFTOverlayReset");
 
-            foreach (var enumItem in Enum.GetValues(typeof(FftOverlayControllerType)).Cast<FftOverlayControllerType>().Where(x => x != FftOverlayControllerType.Off))
+            foreach (var enumItem in Enum.GetValues(typeof(FftOverlayControllerType)).Cast<FftOverlayControllerType>().Where(x => x != FftOverlayControllerType.None))
             {
                 urlHeader.Add(enumItem, new Dictionary<RegularAndRegularity, ActionSite>());
             }
@@ -86,7 +86,7 @@ namespace AudioServer
                     values += 1;
                     nameToken.Id = values;
 
-                    if (nameToken.Type != FftOverlayControllerType.Off)
+                    if (nameToken.Type != FftOverlayControllerType.None)
                     {
                         ActionSite fftOverlaySelect = nameToken.SelectIntercancellingFunction;
 
@@ -286,7 +286,7 @@ namespace AudioServer
                         lastUserData.nameInstance -= SaveEmulator;
                     }
                     lastUserData = null;
-                    firstLine.SendEnumValueToDisplays(FftOverlayControllerType.Off);
+                    firstLine.SendEnumValueToDisplays(FftOverlayControllerType.None);
 
                 }
                 FftOverlayProcess tempDspFftOverlayObject;

@@ -17,11 +17,11 @@ namespace AudioServer
         /// </summary>
         public static readonly Dictionary<FftOverlayPathFeedPoint, string[]> uriCount = new Dictionary<FftOverlayPathFeedPoint, string[]> {
             { 
-                FftOverlayPathFeedPoint.PreEQ,
+                FftOverlayPathFeedPoint.PreEq,
                 new[] { "PreE", "Pre EQ" }
             },
             { 
-                FftOverlayPathFeedPoint.PostEQ,
+                FftOverlayPathFeedPoint.PostEq,
                 new[] { "PosE", "Post EQ" }
             },
             { 

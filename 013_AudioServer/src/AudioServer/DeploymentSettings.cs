@@ -24,7 +24,7 @@ namespace AudioServer
         /// Gain stages that are linked one-to-one between a slave and its master, matched by block
         /// type.
         /// </summary>
-        private static readonly Path.ProcessingBlockType[] GroupedBlockTypes = new[] { Path.ProcessingBlockType.InputGain, Path.ProcessingBlockType.DestinationGain, Path.ProcessingBlockType.FocusRmGain };
+        private static readonly Path.ProcessingBlockType[] GroupedBlockTypes = new[] { Path.ProcessingBlockType.ProcessingOrderBlock, Path.ProcessingBlockType.DestinationGain, Path.ProcessingBlockType.FocusRmGain };
 
         /// <summary>
         /// Bus send pairs as master type and slave type. When the option is off, this is empty and

@@ -60,12 +60,12 @@ namespace AudioServer
             {
                 PathMainSoloFeedPoint evt = CurrentEnumValue.EnumValue;
 
-                if (evt == PathMainSoloFeedPoint.Default)
+                if (evt == PathMainSoloFeedPoint.UseBusDefault)
                 {
                     if (defaultFeedPointFunction == null)
                     {
                         trace.TraceEvent(TraceEventType.Error, 0, "FeedPointToUse can't find default feed point function but feed is set to use default.");
-                        return PathMainSoloFeedPoint.Pre;
+                        return PathMainSoloFeedPoint.PreFader;
                     }
                     return defaultFeedPointFunction.CurrentEnumValue.EnumValue;
                 }
@@ -93,7 +93,7 @@ namespace AudioServer
         {
             // A change to the default matters only while this function follows Default. An
             // explicit feed point ignores it.
-            if (CurrentEnumValue.EnumValue == PathMainSoloFeedPoint.Default)
+            if (CurrentEnumValue.EnumValue == PathMainSoloFeedPoint.UseBusDefault)
             {
                 UpdateFeedPoint();
             }

@@ -15,7 +15,7 @@ namespace AudioServer
         public Editor(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, Matrix nodeLength,
             int nextReason, int parentQuery)
             : base(queryHeader, currentKeywords, firstUserData, timerMap,
-                DisplayAs.Number,
+                DisplayAs.DisplayAsRegularityAndRegular,
                 null,
                 nextReason,
                 parentQuery,

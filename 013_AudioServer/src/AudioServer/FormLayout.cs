@@ -15,7 +15,7 @@ namespace AudioServer
         /// Solo sections belong to the output regularity, which is the same value the partition
         /// loop below iterates.
         /// </summary>
-        public const AssignerRegularity windowTokenAndreasonCount = AssignerRegularity.Output;
+        public const AssignerRegularity windowTokenAndreasonCount = AssignerRegularity.PerRackObject;
 
         private readonly PluginDictionary soloMaster;
         /// <summary>
@@ -38,7 +38,7 @@ namespace AudioServer
         {
             partitions = new HashSet<MethodAttribute>();
 
-            foreach (int reg in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Output))
+            foreach (int reg in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackObject))
             {
                 ContextManager.PartitionLayout type = partitionLayouts[reg];
 

@@ -18,7 +18,7 @@ namespace AudioServer
 		/// <summary>
 		/// A new function starts in Stereo mode, not Mono.
 		/// </summary>
-		private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = new EnumValueEventArgs<StereoChannelMonoMode>(StereoChannelMonoMode.Stereo);
+		private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = new EnumValueEventArgs<StereoChannelMonoMode>(StereoChannelMonoMode.MonoOff);
 
 
 
@@ -26,7 +26,7 @@ namespace AudioServer
 			: base( DefaultValue, firstColorAndcurrentKeywords, false)
 		{
 			SetFunctions(
-				new ActionLinkableEnumGenericAssignerFunction< StereoChannelMonoMode >( new FunctionId( header, regularity, regular, baseIndex ), Labels, this, DisplayAs.Enum ),
+				new ActionLinkableEnumGenericAssignerFunction< StereoChannelMonoMode >( new FunctionId( header, regularity, regular, baseIndex ), Labels, this, DisplayAs.DisplayAsEnum ),
 				new SnapshotStorageGenericStorage( this, channel.FreeBookmark.AutoSection, null ),
 				new LinkToMasterSlaveGenericGrouping( this )
 				);

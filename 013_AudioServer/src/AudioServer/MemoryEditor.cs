@@ -1,15 +1,8 @@
 using System;
-using PRIRORA.AudioEngine.LevelTrim;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Project;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericSettingsLib;
-using PRIRORA.Network;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
-using PRIRORA.RoutingEngine.Source;
-using PRIRORA.RoutingEngineLib;
-using PRIRORA.RoutingEngineLib.AudioRouting;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer

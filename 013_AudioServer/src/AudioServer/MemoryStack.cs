@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.FunctionalBlockLib;
-using PRIRORA.AudioServer.IOBlockLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

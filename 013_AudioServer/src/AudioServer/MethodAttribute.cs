@@ -67,7 +67,7 @@ namespace AudioServer
             }
             else
             {
-                e = PathMainSoloFeedPoint.Nothing;
+                e = PathMainSoloFeedPoint.NoFeed;
             }
 
             // The feed function is stored in url before DisposeSelection runs, since that method
@@ -75,7 +75,7 @@ namespace AudioServer
             nameToken.StoreFunction(url = new DiskResolver("MainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, this, e, syncObjectLength ? reasonAvailableAndreasonCount : nodeInitializedAndreasonCount, syncObjectLength, d));
             // The read-only display function starts at Nothing and is brought in line with the
             // feed function by the DisposeSelection call below.
-            nameToken.StoreAssignerFunction(rootCaptionAndreasonCount = new ReadonlyEnumAssignerFunction<PathMainSoloFeedPoint>("ActiveMainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, PathMainSoloFeedPoint.Nothing));
+            nameToken.StoreAssignerFunction(rootCaptionAndreasonCount = new ReadonlyEnumAssignerFunction<PathMainSoloFeedPoint>("ActiveMainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, PathMainSoloFeedPoint.NoFeed));
 
             // Must run after both url and rootCaptionAndreasonCount are assigned, or it would
             // dereference a null field.
@@ -92,7 +92,7 @@ namespace AudioServer
                 new List<PathMainSoloFeedPoint>
                 {
                   PathMainSoloFeedPoint.Scheduled,
-                  PathMainSoloFeedPoint.Nothing,
+                  PathMainSoloFeedPoint.NoFeed,
                   PathMainSoloFeedPoint.SoloFollowsPanner,
                   PathMainSoloFeedPoint.SoloAtUnityGain,
                 });
@@ -124,7 +124,7 @@ namespace AudioServer
             get
             {
                 // Yields exactly one entry, the solo bus options for this bus number.
-                yield return TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.SoloBus, this.lastDataAndreasonCount);
+                yield return TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerSoloBus, this.lastDataAndreasonCount);
             }
         }
         #endregion
@@ -143,7 +143,7 @@ namespace AudioServer
         {
             // Adds a check by the owning FormLayout on top of the bus type and number match that
             // InsertOutline does alone.
-            return nameToken == AssignerRegularity.SoloBus && reasonCount == this.lastDataAndreasonCount && this.EnableTemplate.OrderDeployment(SoloSourceImplemented, nameToken, reasonCount);
+            return nameToken == AssignerRegularity.PerSoloBus && reasonCount == this.lastDataAndreasonCount && this.EnableTemplate.OrderDeployment(SoloSourceImplemented, nameToken, reasonCount);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace AudioServer
         /// </returns>
         public override bool InsertOutline(AssignerRegularity nameToken, int reasonCount)
         {
-            return nameToken == AssignerRegularity.SoloBus && reasonCount == this.lastDataAndreasonCount;
+            return nameToken == AssignerRegularity.PerSoloBus && reasonCount == this.lastDataAndreasonCount;
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace AudioServer
             bool d = true;
             PathMainSoloFeedPoint e = this.UnregisterTextFile();
 
-            if (e != PathMainSoloFeedPoint.Nothing)
+            if (e != PathMainSoloFeedPoint.NoFeed)
             {
                 // Pre-fader feed points read CheckComponent and post-fader ones read CleanAspect;
                 // any other classification leaves q null.
@@ -192,10 +192,10 @@ namespace AudioServer
 
                 switch (o)
                 {
-                    case BusFeedRelativeToFader.PreFader:
+                    case BusFeedRelativeToFader.BeforeFader:
                         q = TempestCentreSection.EarlyAccess.CheckComponent;
                         break;
-                    case BusFeedRelativeToFader.PostFader:
+                    case BusFeedRelativeToFader.AfterFader:
                         q = TempestCentreSection.EarlyAccess.CleanAspect;
                         break;
                 }

@@ -5,11 +5,9 @@ namespace AudioServer
     using System.Linq;
     using PRIRORA.AssignerLib;
     using PRIRORA.AssignerLib.Helpers;
-    using PRIRORA.AudioServer.Proxies.DspEngineLib;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.Routing.ClientServices.SoundCardModel;
 
     /// <summary>
     /// On/off state of every band as one bool list of length WindowStream.previousVersion. The
@@ -39,7 +37,7 @@ namespace AudioServer
         public void AttachAspect(int nameToken, SwitchValueEventArgs reasonCount)
         {
 			//only do somethig for a high so that it's effectivly a momentary push switch (unlike Desk bands which are toggles)
-			if (reasonCount.SwitchValue != SwitchEventType.High)
+			if (reasonCount.SwitchValue != SwitchEventType.On)
 			{
 				return;
 			}
@@ -108,7 +106,7 @@ namespace AudioServer
 		public ClientScope(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, int activeNames, ServerStream colorEnabled,
 			LedValueEventArgs reasonInstance)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ButtonToggle, reasonInstance,
-                InputValidity.InputAllowed, OutputValidity.Output, DisplayUnits.Default, LedColourType.None)
+                InputValidity.InputAllowed, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             parentOptions = activeNames;
             logMap = colorEnabled;
@@ -188,7 +186,7 @@ namespace AudioServer
 
         public AssistantResolver(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, DisplayAs activeNames,
             string[] colorEnabled, WindowSite reasonInstance, bool keywords = false, ScaleType firstId = ScaleType.Linear,
-            double parentData = 1, DisplayUnits wrapperCache = DisplayUnits.Default)
+            double parentData = 1, DisplayUnits wrapperCache = DisplayUnits.DisplayUnitsUnknown)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords, firstId,
                 double.NaN, double.NaN, parentData, wrapperCache)
         {

@@ -45,7 +45,7 @@ namespace AudioServer
                 requiredState = true;
             else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Alt)
                 requiredState = false;
-            else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Toggle)
+            else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Press)
                 requiredState = !site.CloseAspect;
 
 		    if (requiredState.HasValue)

@@ -1,9 +1,7 @@
 using System;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.AudioServer.PathLib.ControlConfiguration;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.RalneRen.ValueTypeExtensions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen;
 using PRIRORA.Severity;

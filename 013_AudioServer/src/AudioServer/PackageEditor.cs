@@ -1,6 +1,4 @@
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.ProcessPackageLib;
-using PRIRORA.AudioServerProtocol;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

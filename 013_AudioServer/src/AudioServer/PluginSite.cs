@@ -24,15 +24,15 @@ namespace AudioServer
 		/// </summary>
 		public PluginSite(AssignerRegularity regularity, int regular, AutoSection nameLength, EffectsRackType switchSubstitution) : base(regularity, regular, nameLength, LedColourType.White, generateFormatToken: false, showNumSpeakers: false)
 		{
-			PriroraAssert.Assert(switchSubstitution == EffectsRackType.MatrixMixerSbc || switchSubstitution == EffectsRackType.MatrixMixerLbc, "Not a Matrix Mixer type!");
-			if (switchSubstitution == EffectsRackType.MatrixMixerSbc)
+			PriroraAssert.Assert(switchSubstitution == EffectsRackType.MatrixMixerSmall || switchSubstitution == EffectsRackType.MatrixMixerLarge, "Not a Matrix Mixer type!");
+			if (switchSubstitution == EffectsRackType.MatrixMixerSmall)
 			{
-				dspMatrixSize = MatrixMixerSize.Mx8_8;
+				dspMatrixSize = MatrixMixerSize.Small;
 				dspInputCount = dspOutputCount = 8;
 			}
 			else
 			{
-				dspMatrixSize = MatrixMixerSize.Mx16_16;
+				dspMatrixSize = MatrixMixerSize.Large;
 				dspInputCount = dspOutputCount = 16;
 			}
 

@@ -13,7 +13,7 @@ namespace AudioServer
         /// <summary>
         /// A new instance starts at the 12 dB range.
         /// </summary>
-        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.TwelveDb);
+        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.dB12);
         private static readonly string[] nextUri = {"GRng", "GainRnge", "Gain Range"};
 
         public ReferenceInvoker(string nameToken, AssignerRegularity reasonCount,
@@ -23,7 +23,7 @@ namespace AudioServer
             valuesToken = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<GraphicEQGainRange>(nameToken, reasonCount, syncObjectLength,
-                activeKeywords, nextUri, this, DisplayAs.Button),
+                activeKeywords, nextUri, this, DisplayAs.DisplayAsSwitch),
                 new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

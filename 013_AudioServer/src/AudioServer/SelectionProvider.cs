@@ -10,7 +10,6 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 
 using PRIRORA.AudioServer.PathLib;
-using PRIRORA.AudioServer.PathLib.Serialization;
 
 namespace AudioServer
 {
@@ -85,7 +84,7 @@ namespace AudioServer
 
             // Created after LoadVector, which may already have set Id, so the shown value is the
             // assigned one.
-            StoreAssignerFunction(firstId = new ReadonlyIntAssignerFunction("FFTOverlayId", nameToken, reasonCount, 0, Id, LedColourType.Off));
+            StoreAssignerFunction(firstId = new ReadonlyIntAssignerFunction("FFTOverlayId", nameToken, reasonCount, 0, Id, LedColourType.NotSet));
 
             GroupingAwareFunction.SlaveGroupsChangedEvent += ToggleDevice;
         }
@@ -258,8 +257,8 @@ namespace AudioServer
             FftOverlayPathFeedPoint overlayPoint = propStoreDisposed.CurrentEnumValue.EnumValue;
             // PreEQ and PostEQ tap the equaliser; the two filter points tap the filter. The flag
             // is true for the two pre points.
-            nameToken = (overlayPoint == FftOverlayPathFeedPoint.PreEQ || overlayPoint == FftOverlayPathFeedPoint.PostEQ) ? Path.ProcessingBlockType.EQBlock : Path.ProcessingBlockType.FilterBlock;
-            reasonCount = (overlayPoint == FftOverlayPathFeedPoint.PreEQ || overlayPoint == FftOverlayPathFeedPoint.PreFilter);
+            nameToken = (overlayPoint == FftOverlayPathFeedPoint.PreEq || overlayPoint == FftOverlayPathFeedPoint.PostEq) ? Path.ProcessingBlockType.EQBlock : Path.ProcessingBlockType.FilterBlock;
+            reasonCount = (overlayPoint == FftOverlayPathFeedPoint.PreEq || overlayPoint == FftOverlayPathFeedPoint.PreFilter);
         }
 
         private void OrderPackage()

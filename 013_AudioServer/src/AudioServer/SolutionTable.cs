@@ -243,7 +243,7 @@ namespace AudioServer
 		public MementoSerializationScheme NavigatePartition( int loadDataVersion )
 		{
 			// Protobuf is used for every load version.
-			return MementoSerializationScheme.UseProtoBuf;
+			return MementoSerializationScheme.ProtocolBuffers;
 		}
 
       [ProtoContract]

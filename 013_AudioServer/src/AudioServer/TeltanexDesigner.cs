@@ -32,7 +32,7 @@ namespace AudioServer
 // ReSharper disable SuggestBaseTypeForParameter - Assignable functions should always be instantiated with their implementing class type 
         public TeltanexDesigner(AssignerRegularity assignerRegularity, int assignerRegular, BuilderInvoker parentPath,
             AutoSection autoSection)
-            : base(assignerRegularity, assignerRegular, autoSection, LedColourType.Grayscale, false, false)
+            : base(assignerRegularity, assignerRegular, autoSection, LedColourType.NotSet, false, false)
 // ReSharper restore SuggestBaseTypeForParameter 
         {
             // Cached once, because SelectDirectory skips all feed routing for master regularities.
@@ -46,7 +46,7 @@ namespace AudioServer
             // Create meter assigner function
             var meterAssigner =
                 _gAssigner = new SolutionList("Meter", assignerRegularity, assignerRegular, 0, this, null,
-                    0, DisplayAs.AudioProcessing);
+                    0, DisplayAs.DisplayAsNothing);
             StoreAssignerFunction(meterAssigner);
 
             // The assigner processor holds the current assignment mode. A slave rebuild

@@ -26,7 +26,7 @@ namespace AudioServer
         private static readonly LoudnessMeterSettingsValueEventArgs defaultUserSettings = new LoudnessMeterSettingsValueEventArgs
         {
             DisplayMode               = LoudnessDisplayMode.Relative,
-            UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+            UnitsStyle                = LoudnessUnitsStyle.K,
             AbsoluteTarget            = -23.0d,
             RelativeTargetVariance    = 1.0d,
             ScaleMinRelativeToTarget  = -38,
@@ -40,7 +40,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuPlayback] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Lu,
+                UnitsStyle                = LoudnessUnitsStyle.U,
                 AbsoluteTarget            = -23.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -52,7 +52,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuStreaming] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Lu,
+                UnitsStyle                = LoudnessUnitsStyle.U,
                 AbsoluteTarget            = -23.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -64,7 +64,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscPlayback] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Lu,
+                UnitsStyle                = LoudnessUnitsStyle.U,
                 AbsoluteTarget            = -23.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -76,7 +76,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscStreaming] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Lu,
+                UnitsStyle                = LoudnessUnitsStyle.U,
                 AbsoluteTarget            = -23.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -88,7 +88,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuPlaybackDbfs] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 2.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -100,7 +100,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuStreamingDbfs] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 2.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -112,7 +112,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscPlaybackDbfs] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 2.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -124,7 +124,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscStreamingDbfs] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 2.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -136,7 +136,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuPlaybackDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -148,7 +148,7 @@ namespace AudioServer
             [LoudnessMeterMode.EbuStreamingDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -160,7 +160,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscPlaybackDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -45,
@@ -172,7 +172,7 @@ namespace AudioServer
             [LoudnessMeterMode.AtscStreamingDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
-                UnitsStyle                = LoudnessUnitsStyle.Dbfs,
+                UnitsStyle                = LoudnessUnitsStyle.K,
                 AbsoluteTarget            = -24.0d,
                 RelativeTargetVariance    = 1.0d,
                 ScaleMinRelativeToTarget  = -38,
@@ -192,25 +192,25 @@ namespace AudioServer
             { new FormatComponent("", "", "", FormatComponentType.FC, -1, 0, 0), 1.0f },
             { new FormatComponent("", "", "", FormatComponentType.FC, +1, 0, 0), 1.0f },
             { new FormatComponent("", "", "", FormatComponentType.FC,  0, 0, 0), 1.0f },
-            { new FormatComponent("", "", "", FormatComponentType.LFE, 0, 0, 0), 0.0f },
+            { new FormatComponent("", "", "", FormatComponentType.Sub, 0, 0, 0), 0.0f },
             { new FormatComponent("", "", "", FormatComponentType.FC, -1, 1, 0), 1.41f },
             { new FormatComponent("", "", "", FormatComponentType.FC, +1, 1, 0), 1.41f },
         };
 
-        private static readonly WindowOptions momentaryHistoryOptions = new WindowOptions(string.Format(sMeterAssignerDisplayNameFormat, LoudnessMeterProcess.MeteredValue.MomentaryLoudness), SelectAssembly(LoudnessMeterProcess.MeteredValue.MomentaryLoudness));
-        private static readonly WindowOptions shortTermHistoryOptions = new WindowOptions(string.Format(sMeterAssignerDisplayNameFormat, LoudnessMeterProcess.MeteredValue.ShortTermLoudness), SelectAssembly(LoudnessMeterProcess.MeteredValue.ShortTermLoudness));
+        private static readonly WindowOptions momentaryHistoryOptions = new WindowOptions(string.Format(sMeterAssignerDisplayNameFormat, LoudnessMeterProcess.MeteredValue.MomentaryPower), SelectAssembly(LoudnessMeterProcess.MeteredValue.MomentaryPower));
+        private static readonly WindowOptions shortTermHistoryOptions = new WindowOptions(string.Format(sMeterAssignerDisplayNameFormat, LoudnessMeterProcess.MeteredValue.ShortTermPower), SelectAssembly(LoudnessMeterProcess.MeteredValue.ShortTermPower));
 
         private static LedColourType SelectAssembly(LoudnessMeterProcess.MeteredValue meteredValue)
         {
             switch (meteredValue)
             {
-                case LoudnessMeterProcess.MeteredValue.MomentaryLoudness: /* Fall Through */
-                case LoudnessMeterProcess.MeteredValue.MomentaryMaxLoudness:
+                case LoudnessMeterProcess.MeteredValue.MomentaryPower: /* Fall Through */
+                case LoudnessMeterProcess.MeteredValue.PeakMomentaryPower:
                     {
                         return LedColourType.Pink;
                     }
-                case LoudnessMeterProcess.MeteredValue.ShortTermLoudness: /* Fall Through */
-                case LoudnessMeterProcess.MeteredValue.ShortTermMaxLoudness:
+                case LoudnessMeterProcess.MeteredValue.ShortTermPower: /* Fall Through */
+                case LoudnessMeterProcess.MeteredValue.PeakShortTermPower:
                     {
                         return LedColourType.Cyan;
                     }
@@ -222,7 +222,7 @@ namespace AudioServer
                     }
                 default:
                     {
-                        return LedColourType.LedOff;
+                        return LedColourType.NotSet;
                     }
             }
         }
@@ -256,7 +256,7 @@ namespace AudioServer
         private static OptionsService globalStopAssigner;
         private static OptionsService globalResetAssigner;
 
-        public TreeNodeDesigner(AssignerRegularity assignerRegularity, int assignerRegular, AutoSection autoSection) : base(assignerRegularity, assignerRegular, autoSection, LedColourType.LedOff, false, false)
+        public TreeNodeDesigner(AssignerRegularity assignerRegularity, int assignerRegular, AutoSection autoSection) : base(assignerRegularity, assignerRegular, autoSection, LedColourType.NotSet, false, false)
         {
             meterValueParameterAssigners = new Dictionary<LoudnessMeterProcess.MeteredValue, GroupAwareMeterAssignerFunction>();
             assignersInSettingsCategory = new List<DisableableAssignerFunction>();
@@ -270,7 +270,7 @@ namespace AudioServer
             this.StoreFunction(loudnessMeterEditModeAssigner     = new DriveType           ("LoudnessMeterEdit",                       assignerRegularity, assignerRegular, 0, this), LedColourType.Orange);
             this.StoreFunction(userSettingsAssigner      = new ViewInfo("LoudnessMeterUserSettings",           assignerRegularity, assignerRegular, 0, this, defaultUserSettings));
 
-            ((GenericFunction)windowToken).GenericAssignerFunction.SetInputValidity(InputValidity.Valid);
+            ((GenericFunction)windowToken).GenericAssignerFunction.SetInputValidity(InputValidity.InputValid);
 
             // The history indices are created on the master block only.
             if (AssignerRegularityHelper.IsMasterRegularity(Regularity))
@@ -280,8 +280,8 @@ namespace AudioServer
                 momentaryHistoryIndex = momentaryHistoryOptions.BatchBuildEmulator(this);
                 shortTermHistoryIndex = shortTermHistoryOptions.BatchBuildEmulator(this);
 
-                new ReadonlyIntAssignerFunction("LoudnessMeterMomentaryHistoryIndex", assignerRegularity, assignerRegular, 0, momentaryHistoryIndex.Value, LedColourType.LedOff);
-                new ReadonlyIntAssignerFunction("LoudnessMeterShortTermHistoryIndex", assignerRegularity, assignerRegular, 0, shortTermHistoryIndex.Value, LedColourType.LedOff);
+                new ReadonlyIntAssignerFunction("LoudnessMeterMomentaryHistoryIndex", assignerRegularity, assignerRegular, 0, momentaryHistoryIndex.Value, LedColourType.NotSet);
+                new ReadonlyIntAssignerFunction("LoudnessMeterShortTermHistoryIndex", assignerRegularity, assignerRegular, 0, shortTermHistoryIndex.Value, LedColourType.NotSet);
             }
 
             foreach (var meteredValue in Enum.GetValues(typeof(LoudnessMeterProcess.MeteredValue)).Cast<LoudnessMeterProcess.MeteredValue>())
@@ -314,7 +314,7 @@ namespace AudioServer
 
             // Custom mode starts from the user defaults. Every other mode must have an entry in
             // modeToSettingsMap, or this indexer throws.
-            var initialSettingsValue = PartitionSite.optionsToken.EnumValue == LoudnessMeterMode.Custom ? defaultUserSettings : modeToSettingsMap[PartitionSite.optionsToken.EnumValue];
+            var initialSettingsValue = PartitionSite.optionsToken.EnumValue == LoudnessMeterMode.User ? defaultUserSettings : modeToSettingsMap[PartitionSite.optionsToken.EnumValue];
 
             this.StoreAssignerFunction(loudnessMeterSettingsAssigner = new QueueFactory("LoudnessMeterSettings", assignerRegularity, assignerRegular, 0, initialSettingsValue));
             this.StoreAssignerFunction(targetLoudnessOffsetAssigner = new FunctionAttribute("LoudnessMeterTargetLoudness", assignerRegularity, assignerRegular, 0, initialSettingsValue.AbsoluteTarget, -48, 0, new[] {"Tar", "Target"}));
@@ -322,7 +322,7 @@ namespace AudioServer
             this.StoreAssignerFunction(currentUnitsAssigner = new FunctionAttribute("LoudnessMeterLIRelativeThresh", assignerRegularity, assignerRegular, 0, initialSettingsValue.LiRelativeThreshold, -40, -1, new[] {"IGte", "Int Gate", "Integrated Gate", "Integrated Loudness Gate Relative Threshold"}));
             this.StoreAssignerFunction(loudnessRangeAssigner = new FunctionAttribute("LoudnessMeterLRARelativeThresh", assignerRegularity, assignerRegular, 0, initialSettingsValue.LraRelativeThreshold, -40, -1, new[] {"RGte", "Rng Gate", "Range Gate", "Loudness Range Gate Relative Threshold"}));
             // Any scale maximum other than 9 maps to Eighteen. Every preset uses either 9 or 18.
-            this.StoreAssignerFunction(max = new ContextFactory<LoudnessMeterScaleMax>("LoudnessMeterScaleMax", assignerRegularity, assignerRegular, 0, initialSettingsValue.ScaleMaxRelativeToTarget == 9 ? LoudnessMeterScaleMax.Nine : LoudnessMeterScaleMax.Eighteen, new[] {"Max", "Scale Max"}));
+            this.StoreAssignerFunction(max = new ContextFactory<LoudnessMeterScaleMax>("LoudnessMeterScaleMax", assignerRegularity, assignerRegular, 0, initialSettingsValue.ScaleMaxRelativeToTarget == 9 ? LoudnessMeterScaleMax.Plus9 : LoudnessMeterScaleMax.Plus18, new[] {"Max", "Scale Max"}));
             this.StoreAssignerFunction(displayModeAssigner = new ContextFactory<LoudnessDisplayMode>("LoudnessMeterDisplayMode", assignerRegularity, assignerRegular, 0, initialSettingsValue.DisplayMode, new[] { "Disp", "Display" }));
             this.StoreAssignerFunction(loudnessUnitsScaleEnumAssigner = new ContextFactory<LoudnessUnitsStyle>("LoudnessMeterUnitsStyle", assignerRegularity, assignerRegular, 0, initialSettingsValue.UnitsStyle, new[] { "Unts", "Units" }));
 
@@ -383,17 +383,17 @@ namespace AudioServer
         /// </summary>
         private WindowOptions GetParentParameterValue(LoudnessMeterProcess.MeteredValue meteredValue)
         {
-            return meteredValue == LoudnessMeterProcess.MeteredValue.MomentaryLoudness && momentaryHistoryIndex != null ? momentaryHistoryOptions : meteredValue == LoudnessMeterProcess.MeteredValue.ShortTermLoudness && shortTermHistoryIndex != null ? shortTermHistoryOptions : null;
+            return meteredValue == LoudnessMeterProcess.MeteredValue.MomentaryPower && momentaryHistoryIndex != null ? momentaryHistoryOptions : meteredValue == LoudnessMeterProcess.MeteredValue.ShortTermPower && shortTermHistoryIndex != null ? shortTermHistoryOptions : null;
         }
         private int? GetGroupAwareMeterValue(LoudnessMeterProcess.MeteredValue meteredValue)
         {
             switch (meteredValue)
             {
-                case LoudnessMeterProcess.MeteredValue.ShortTermLoudness:
+                case LoudnessMeterProcess.MeteredValue.ShortTermPower:
                 {
                     return shortTermHistoryIndex;
                 }
-                case LoudnessMeterProcess.MeteredValue.MomentaryLoudness:
+                case LoudnessMeterProcess.MeteredValue.MomentaryPower:
                 {
                     return momentaryHistoryIndex;
                 }
@@ -682,10 +682,10 @@ namespace AudioServer
                 return;
             }
 
-            if (this.meterValueParameterAssigners.ContainsKey(LoudnessMeterProcess.MeteredValue.IntegratedLoudness))
+            if (this.meterValueParameterAssigners.ContainsKey(LoudnessMeterProcess.MeteredValue.IntegratedPower))
             {
                 var unitsLabel = "(" + this.lastSettingsValue.GetLoudnessUnitsLabel() + ")";
-                this.meterValueParameterAssigners[LoudnessMeterProcess.MeteredValue.IntegratedLoudness].ReplaceLegends(new[] { "Int " + unitsLabel, "Integrated " + unitsLabel }, true);
+                this.meterValueParameterAssigners[LoudnessMeterProcess.MeteredValue.IntegratedPower].ReplaceLegends(new[] { "Int " + unitsLabel, "Integrated " + unitsLabel }, true);
             }
 
             if (this.meterValueParameterAssigners.ContainsKey(LoudnessMeterProcess.MeteredValue.LoudnessRange))
@@ -705,7 +705,7 @@ namespace AudioServer
         {
             var mode = this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue;
 
-            if (mode == LoudnessMeterMode.Custom)
+            if (mode == LoudnessMeterMode.User)
             {
                 this.lastSettingsValue = this.userSettingsAssigner.ReplaceOptions;
             }
@@ -738,7 +738,7 @@ namespace AudioServer
         /// </summary>
         public void CloseFile()
         {
-            if (this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.Custom)
+            if (this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.User)
             {
                 this.AddLine();
             }
@@ -752,7 +752,7 @@ namespace AudioServer
         {
             // While edit is on, the mode selector is marked ValidProvided; otherwise it is marked
             // Valid.
-            var modeInputValidity = loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue ? InputValidity.ValidProvided : InputValidity.Valid;
+            var modeInputValidity = loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue ? InputValidity.ValidProvided : InputValidity.InputValid;
 
             this.loudnessMeterModeAssigner.GenericAssignerFunction.SetInputValidity(modeInputValidity);
         }
@@ -760,7 +760,7 @@ namespace AudioServer
         {
             // The settings controls are marked ValidProvided only while edit is on and the mode is
             // Custom.
-            var userInputValidity = this.loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue && this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.Custom ? InputValidity.ValidProvided : InputValidity.Valid;
+            var userInputValidity = this.loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue && this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.User ? InputValidity.ValidProvided : InputValidity.InputValid;
 
             foreach (var disableableAssignerFunction in this.assignersInSettingsCategory)
             {
@@ -775,10 +775,10 @@ namespace AudioServer
         {
             if (loudnessDisplayMode == LoudnessDisplayMode.Relative)
             {
-                return loudnessUnitsStyle == LoudnessUnitsStyle.Lu ? DisplayUnits.Lu : DisplayUnits.Db;
+                return loudnessUnitsStyle == LoudnessUnitsStyle.U ? DisplayUnits.DisplayUnitsRelativeLoudnessU : DisplayUnits.DisplayUnitsUnknown;
             }
 
-            return loudnessUnitsStyle == LoudnessUnitsStyle.Lu ? DisplayUnits.Lufs : DisplayUnits.Dbfs;
+            return loudnessUnitsStyle == LoudnessUnitsStyle.U ? DisplayUnits.DisplayUnitsAbsoluteLoudnessU : DisplayUnits.DisplayUnitsAbsoluteLoudnessK;
         }
         private void UpdateUnitsLabel()
         {

@@ -1,8 +1,5 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DiagnosticInfo;
-using PRIRORA.NetworkTypes.HardwareProperties;
-using PRIRORA.NetworkTypes.TraceAwareness;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.StatusBarLib;
@@ -149,7 +149,7 @@ namespace AudioServer
 
             StoreFunction((keywordsAvailableAndreasonCount = new FormStream(activeNames + "InputGain", nameToken, reasonCount, 0, this)));
 
-            StoreAssignerFunction((userDataDisposed = new ReadonlyRealAssignerFunction(activeNames + "BiquadUsage", nameToken, reasonCount, 0, DisplayAs.Fader, 0.0, 0.0, 100.0,
+            StoreAssignerFunction((userDataDisposed = new ReadonlyRealAssignerFunction(activeNames + "BiquadUsage", nameToken, reasonCount, 0, DisplayAs.DisplayAsGain, 0.0, 0.0, 100.0,
                 dataMap, false)));
 
             // Creates the three switches that each select one gain range value on the shared
@@ -170,11 +170,11 @@ namespace AudioServer
         private void SplitDisk(AssignerRegularity nameToken, int reasonCount, string syncObjectLength)
         {
             new EnumToSwitch<GraphicEQGainRange>(syncObjectLength + "GainRange", nameToken, reasonCount, 0, syncObjectLength + "GainRange6dB", namesListAndreasonCount,
-                GraphicEQGainRange.SixDb);
+                GraphicEQGainRange.dB6);
             new EnumToSwitch<GraphicEQGainRange>(syncObjectLength + "GainRange", nameToken, reasonCount, 0, syncObjectLength + "GainRange12dB", parentVariableAndreasonCount,
-                GraphicEQGainRange.TwelveDb);
+                GraphicEQGainRange.dB12);
             new EnumToSwitch<GraphicEQGainRange>(syncObjectLength + "GainRange", nameToken, reasonCount, 0, syncObjectLength + "GainRange18dB", rootNamesAndreasonCount,
-                GraphicEQGainRange.EightTeenDb);
+                GraphicEQGainRange.dB18);
         }
 
         /// <summary>
@@ -271,17 +271,17 @@ namespace AudioServer
 
             switch (gainRange)
             {
-                case GraphicEQGainRange.SixDb:
+                case GraphicEQGainRange.dB6:
                     minGainDbToken = -6.0;
                     maxGainDbToken = 6.0;
                     break;
 
-                case GraphicEQGainRange.TwelveDb:
+                case GraphicEQGainRange.dB12:
                     minGainDbToken = -12.0;
                     maxGainDbToken = 12.0;
                     break;
 
-                case GraphicEQGainRange.EightTeenDb:
+                case GraphicEQGainRange.dB18:
                     minGainDbToken = -18.0;
                     maxGainDbToken = 18.0;
                     break;

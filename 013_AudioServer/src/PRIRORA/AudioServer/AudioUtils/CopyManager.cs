@@ -1,5 +1,4 @@
 using AudioServer;
-using PRIRORA.AppLib;
 using PRIRORA.NetworkTypes;
 using Project;
 using PRIRORA.AudioServer.PathLib;

@@ -636,7 +636,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 				.Concat(extraSwitchInputStates)
 				.ToArray();
 
-			new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, 0, lineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
+			new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, 0, lineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.InputToAllFunctions, ColourConstants.SoloClearColour);
 
 			// Individual group switches
 			int[] groupNumbersToSupport = { 1, 2 };
@@ -652,7 +652,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 					.Concat(extraSwitchInputStates)
 					.ToArray();
 
-				new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, groupNumber, soloLineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.AddColour, ColourConstants.SoloClearColour);
+				new OrSwitchFunction("SoloClear", AssignerRegularity.PerConsole, 0, groupNumber, soloLineNames, switchInputIds, OrSwitchFunction.SwitchInputBehaviour.InputToAllFunctions, ColourConstants.SoloClearColour);
 			}
 		}
 

@@ -1316,7 +1316,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 autoSectionName[i] = autoSectionName[i].PadLeft (maxNameLen);
                 }
             Int32 noDataCols = 1;
-            if (regularity != AssignerRegularity.Scene)
+            if (regularity != AssignerRegularity.PerAutomationCue)
                 {
                 // 11 matches the width of " {1,3} [{2, 3}] " after the label: 1 + 3 + 2 + 3 + 2 =
                 // 11.
@@ -1346,7 +1346,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         }
                     }
                 }
-            if (regularity == AssignerRegularity.Scene)
+            if (regularity == AssignerRegularity.PerAutomationCue)
                 {
                 for (var regularityIndex = 0; regularityIndex < NumFilterableRegularities; regularityIndex++)
                     {
