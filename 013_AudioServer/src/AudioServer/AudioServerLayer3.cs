@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using PRIRORA.AssignerLib;
-using PRIRORA.DawControlLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.IpMidiLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.PatchRouting;
-using PRIRORA.RoutingEngineLib;
-using PRIRORA.PriroraRugOscLib;
 
 namespace AudioServer
 {
@@ -21,11 +17,11 @@ namespace AudioServer
         private readonly List<bool> colorEnabled = new List<bool>();
         private readonly List<int> keywords = new List<int>();
 
-        public WindowOptions(string nameToken, LedColourType reasonCount = LedColourType.Off)
+        public WindowOptions(string nameToken, LedColourType reasonCount = LedColourType.NotSet)
         {
-            this.syncObjectLength = new ToolboxSerializer(nameToken + "History.CombinedMeters", AssignerRegularity.Regular, 0, 0, this, reasonCount);
-            this.activeNames = new TeltanexLoader(nameToken + "History.CombinedActive", AssignerRegularity.Regular, 0, 0);
-            this.reasonInstance = new StreamEditor(nameToken + "History.CombinedResetCount", AssignerRegularity.Regular, 0, 0);
+            this.syncObjectLength = new ToolboxSerializer(nameToken + "History.CombinedMeters", AssignerRegularity.PerConsole, 0, 0, this, reasonCount);
+            this.activeNames = new TeltanexLoader(nameToken + "History.CombinedActive", AssignerRegularity.PerConsole, 0, 0);
+            this.reasonInstance = new StreamEditor(nameToken + "History.CombinedResetCount", AssignerRegularity.PerConsole, 0, 0);
         }
 
         private static readonly MeterPrepareEventArgs.SourceInfo reasonCount = new MeterPrepareEventArgs.SourceInfo();
@@ -101,7 +97,7 @@ namespace AudioServer
     class TeltanexLoader : AssignerFunction
     {
         public TeltanexLoader(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ListBox) { }
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsStringList) { }
 
         protected override void Input(ValueEventArgs e) { }
     }
@@ -110,8 +106,8 @@ namespace AudioServer
     {
         private readonly WindowOptions namesInstanceAndreasonCount;
 
-        public ToolboxSerializer(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, WindowOptions activeNames, LedColourType colorEnabled = LedColourType.Off)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Numeric, null, colourType: colorEnabled)
+        public ToolboxSerializer(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, WindowOptions activeNames, LedColourType colorEnabled = LedColourType.NotSet)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, null, colourType: colorEnabled)
         {
             namesInstanceAndreasonCount = activeNames;
         }

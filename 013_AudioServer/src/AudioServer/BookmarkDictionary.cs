@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngineLib.LoudnessMeterProcess;
+using static PRIRORA.AudioEngineLib.LoudnessMeterProcess;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer
@@ -10,7 +10,7 @@ namespace AudioServer
     internal class BookmarkDictionary : DisableableAssignerFunction
     {
         public BookmarkDictionary(string name, AssignerRegularity regularity, int regular, int subIndex, TreeNodeDesigner meter)
-            : base(name, regularity, regular, subIndex, DisplayAs.SwitchUnits, null, InputValidity.Never, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
+            : base(name, regularity, regular, subIndex, DisplayAs.SwitchUnits, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(legends);
             meterBlock = meter;
@@ -28,7 +28,7 @@ namespace AudioServer
             {
                 // Activated or Down both send the pause trigger; other switch events do nothing.
                 if (sw.SwitchValue == SwitchEventType.Activated || 
-                    sw.SwitchValue == SwitchEventType.Down)
+                    sw.SwitchValue == SwitchEventType.Press)
                 {
                     meterBlock.ReduceOptions(DspTrigger.Pause);
                 }

@@ -465,7 +465,7 @@ namespace AudioServer
             DeploymentScope send_feed_function = ShowPackage();
             if (send_feed_function != null)
             {
-                return send_feed_function.PublishVector.GetFeedRelativeToFader() == BusFeedRelativeToFader.PreFader;
+                return send_feed_function.PublishVector.GetFeedRelativeToFader() == BusFeedRelativeToFader.BeforeFader;
             }
 
             ((TraceSource)DirectoryContext.TraceSource).TraceEvent(TraceEventType.Error, 0,
