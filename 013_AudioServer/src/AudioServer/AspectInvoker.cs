@@ -53,7 +53,7 @@ namespace AudioServer
                     highValueOverride: double.NaN,
                     displayValueFactor: double.NaN,
                     interactiveChangeFactor: 1.0,
-                    displayUnits: DisplayUnits.rtNone,
+                    displayUnits: DisplayUnits.DisplayUnitsUnknown,
                     linkBehaviour: KnobGenericAssignerFunction.LinkBehaviour.RelativeLinkedUnit,
                     offsetRelativeMasterSlaveActive: false,
                     forceIntegerValues: false,

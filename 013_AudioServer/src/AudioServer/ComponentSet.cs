@@ -91,7 +91,7 @@ namespace AudioServer
             if (check != this.keywordsDisposed)
             {
                 this.keywordsDisposed = check;
-                this.pathInstance.SetValue(this.keywordsDisposed ? filterInstance : categoryAvailable, false, FunctionNewValueOrigin.SwInternal);
+                this.pathInstance.SetValue(this.keywordsDisposed ? filterInstance : categoryAvailable, false, FunctionNewValueOrigin.Unknown);
                 this.containerCollection.PublishDisk();
             }
         }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace AudioServer
 {
-    internal abstract class EditorManager<T> : EnumGenericFunction<T> where T : struct
+    internal abstract class EditorManager<T> : EnumGenericFunction<T> where T : struct, System.Enum
     {
         #region Protected Constructors
 

@@ -47,7 +47,7 @@ namespace AudioServer
             SetFunctions
             (
                 new KnobGenericAssignerFunction(name, regularity, regular,
-                    index, DisplayAs.DecibelsCurve, StandardLegends.GainsLegends, this, false),
+                    index, DisplayAs.DisplayAsGain, StandardLegends.GainsLegends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, autoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, groupLockout)
             );

@@ -105,8 +105,8 @@ namespace AudioServer
 
 		public ClientScope(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, int activeNames, ServerStream colorEnabled,
 			LedValueEventArgs reasonInstance)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ButtonToggle, reasonInstance,
-                InputValidity.InputAllowed, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsSwitch, reasonInstance,
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             parentOptions = activeNames;
             logMap = colorEnabled;
@@ -147,7 +147,7 @@ namespace AudioServer
             valuesToken = reasonInstance;
             keywordsCollection = activeNames;
             string[] legends = string.IsNullOrEmpty(colorEnabled) ? cancelToken : rootAddress.GetLegends(colorEnabled);
-            SetFunctions(new AssistantResolver(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume,
+            SetFunctions(new AssistantResolver(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain,
                 legends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, reasonInstance.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));

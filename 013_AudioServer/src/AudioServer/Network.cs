@@ -9,7 +9,7 @@ namespace AudioServer
         private readonly WindowSite site;
 
         public Network(string name, AssignerRegularity regularity, int channel, int index, WindowSite windowSite)
-			: base(name, regularity, channel, index, DisplayAs.OnOff)
+			: base(name, regularity, channel, index, DisplayAs.DisplayAsSwitch)
 		{
             site = windowSite;
             // The static legends field is already initialised at this point because static

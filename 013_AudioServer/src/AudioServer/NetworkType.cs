@@ -144,7 +144,7 @@ namespace AudioServer
             {
                 foreach (PluginDictionary function in functions)
                 {
-                    function.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.SwInternal);
+                    function.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                     function.ConnectBuilder(previousAddress);
                 }
             }
@@ -184,7 +184,7 @@ namespace AudioServer
                 foreach (PluginDictionary function in functions)
                 {
                     if (nameToken)
-                        function.SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.SwInternal);
+                        function.SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.Unknown);
 
                     function.ConnectBuilder(null);
                 }
@@ -194,7 +194,7 @@ namespace AudioServer
             if (ledOverridingFunctions != null && reasonCount)
             {
                 foreach (PluginDictionary outputSelectFlash in ledOverridingFunctions)
-                    outputSelectFlash.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.SwInternal);
+                    outputSelectFlash.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
             }
         }
 

@@ -54,7 +54,7 @@ namespace AudioServer
                     GenericAssignerFunction.SetInputValidity(InputValidity.Fixed, true);
                     // The value is reset before the mementos are cleared, so no stored cue can
                     // bring back a standalone master.
-                    SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.PanelEvent);
+                    SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
 
                     var storage = GenericStorage as SnapshotStorageGenericStorage;
                     if (storage != null)

@@ -20,7 +20,7 @@ namespace AudioServer
     readonly Matrix matrix;
 
     public OptionsQueue(string name, AssignerRegularity regularity, int regular, int instance, Matrix matrix, int minValue, int maxValue)
-      : base(name, regularity, regular, instance, DisplayAs.DisplayAsString, null, minValue, maxValue, InputValidity.Default, OutputValidity.Default)
+      : base(name, regularity, regular, instance, DisplayAs.DisplayAsString, null, minValue, maxValue, InputValidity.InputValidUnknown, OutputValidity.OutputValidUnknown)
     {
       this.matrix = matrix;
       AddLegends(legends);

@@ -22,7 +22,7 @@ namespace AudioServer
         {
             this.soloBus = soloBus;
 
-            this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DecibelArc, PRIRORA.DisplayUtils.StandardLegends.GainLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, default(KnobGenericAssignerFunction.LinkBehaviour), false, false, 1d), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new NoGenericGrouping(this));
+            this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, subIndex, DisplayAs.DisplayAsGain, PRIRORA.DisplayUtils.StandardLegends.GainLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, default(KnobGenericAssignerFunction.LinkBehaviour), false, false, 1d), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new NoGenericGrouping(this));
         }
 
         #region Properties

@@ -12,7 +12,7 @@ namespace AudioServer
     /// </summary>
     /// <typeparam name="TEnum">The enum type being used.</typeparam>
     /// <seealso cref="EnumGenericFunction{TEnum}" />
-    internal class ResourceSettings<TEnum> : EnumGenericFunction<TEnum>, StoreEditor where TEnum : struct
+    internal class ResourceSettings<TEnum> : EnumGenericFunction<TEnum>, StoreEditor where TEnum : struct, Enum
     {
         protected readonly AspectInvoker nextLine;
 

@@ -436,7 +436,7 @@ namespace AudioServer
             if (wantNextInput != inputB.CurrentBoolValue.BoolValue)
             {
                 inputB.SetValue(wantNextInput ? BoolValueEventArgs.True : BoolValueEventArgs.False,
-                    false, FunctionNewValueOrigin.HardwareOutput);
+                    false, FunctionNewValueOrigin.Unknown);
                 trace.TraceEvent(TraceEventType.Verbose, 0,
                     node.Regularity + " " + node.Regular +
                     ": Routes changed to input " + (wantNextInput ? "B" : "A"));

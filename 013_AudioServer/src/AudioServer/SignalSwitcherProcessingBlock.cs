@@ -392,7 +392,7 @@ namespace AudioServer
 			             new NoGenericStorage(this),
 			             new BoolRelativeMasterSlaveGenericGrouping(this));
 
-			((AssignerFunction)assigner).SetInputValidity(InputValidity.LockedNonAdjustable, true);
+			((AssignerFunction)assigner).SetInputValidity(InputValidity.InputInvalid, true);
 
 			// The value is seeded from the current solo state so the function is correct from
 			// construction on.

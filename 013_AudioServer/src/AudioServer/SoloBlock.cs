@@ -25,7 +25,7 @@ namespace AudioServer
                                 string[] legends, ResourceContext context)
 
             :base(name, regularity, regular, instance, DisplayAs.DisplayAsSwitch, 
-                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Onoff, LedColourType.Green)
+                 offValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green)
         {
             AddLegends(legends);
             resourceContext = context;

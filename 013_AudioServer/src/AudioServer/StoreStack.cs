@@ -14,7 +14,7 @@ namespace AudioServer
     /// </para>
     /// </summary>
     /// <typeparam name="TEnum">The type of underlying enumeration.</typeparam>
-    internal class StoreStack<TEnum> : EnumAssignerFunction<TEnum> where TEnum : struct
+    internal class StoreStack<TEnum> : EnumAssignerFunction<TEnum> where TEnum : struct, Enum
     {
         public StoreStack(string sourceType, AssignerRegularity iconStart, int targetSetter, int parentUrl, TEnum blockID, string[] sourceFeedID) :
             base(sourceType, iconStart, targetSetter, parentUrl, blockID, null)

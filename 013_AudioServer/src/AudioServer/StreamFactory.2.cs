@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 
 namespace AudioServer
 {
-	internal class StreamFactory<TyEnumFunction> : EnumGenericFunction<TyEnumFunction>, SymbolLoader where TyEnumFunction : struct
+	internal class StreamFactory<TyEnumFunction> : EnumGenericFunction<TyEnumFunction>, SymbolLoader where TyEnumFunction : struct, Enum
 	{
 		protected readonly QueueLoader valuesEnabled;
 

@@ -86,7 +86,7 @@ namespace AudioServer
                     ResetLegends.GetLegends( i ) ) );
                 StoreAssignerFunction( bandMeters[bandIndex]
                     = new SolutionList( "SubSynthBandMeter", regularity, regular, bandIndex, this, null,
-                        bandIndex, DisplayAs.PostFxDb ) );
+                        bandIndex, DisplayAs.DisplayAsGain ) );
                 // The validity and edge-frequency display are set here from the defaults, before
                 // any DSP element exists, so the controls read correctly from the start.
                 UpdateBandGainValidity( bandIndex );
@@ -146,7 +146,7 @@ namespace AudioServer
                 // While OFF, the gain slider rejects input and is shown at the OffGainValue
                 // position, so the band's real gain is left unchanged until it is switched back
                 // ON.
-                bandGains[bandIndex].GenericAssignerFunction.SetInputValidity( InputValidity.Unacceptable, true );
+                bandGains[bandIndex].GenericAssignerFunction.SetInputValidity( InputValidity.InputInvalid, true );
                 bandGains[bandIndex].GenericAssignerFunction.ForceDisplay( OffGainValue ); // Move the virtual position down to -10000
             }
         }
@@ -285,7 +285,7 @@ namespace AudioServer
         {
             currentPath = owner;
 
-            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.Db1dp, AssignLegends, this ),
+            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.DisplayAsGain, AssignLegends, this ),
                 new OffsetRealSnapshotStorageGenericStorage( this, currentPath.AutoSection ),
                 new OffsetRelativeMasterSlaveGenericGrouping( this ) );
         }

@@ -752,7 +752,7 @@ namespace AudioServer
         {
             // While edit is on, the mode selector is marked ValidProvided; otherwise it is marked
             // Valid.
-            var modeInputValidity = loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue ? InputValidity.ValidProvided : InputValidity.InputValid;
+            var modeInputValidity = loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue ? InputValidity.InputValid : InputValidity.InputValid;
 
             this.loudnessMeterModeAssigner.GenericAssignerFunction.SetInputValidity(modeInputValidity);
         }
@@ -760,7 +760,7 @@ namespace AudioServer
         {
             // The settings controls are marked ValidProvided only while edit is on and the mode is
             // Custom.
-            var userInputValidity = this.loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue && this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.User ? InputValidity.ValidProvided : InputValidity.InputValid;
+            var userInputValidity = this.loudnessMeterEditModeAssigner.CurrentBoolValue.BoolValue && this.loudnessMeterModeAssigner.CurrentEnumValue.EnumValue == LoudnessMeterMode.User ? InputValidity.InputValid : InputValidity.InputValid;
 
             foreach (var disableableAssignerFunction in this.assignersInSettingsCategory)
             {

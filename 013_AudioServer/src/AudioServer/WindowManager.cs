@@ -57,15 +57,15 @@ namespace AudioServer
                     // The shared silentSlots array is returned, not a copy, so callers must not
                     // change it.
                     return silentSlots;
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.GROUP_1:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus1:
                     // GROUP_1 and GROUP_2 map to the first two fixed paths, and TALENT_1 and
                     // TALENT_2 map to the first two sources. Fewer regulars than that would throw.
                     return fixedPathSlots[0];
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.GROUP_2:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.AflBus2:
                     return fixedPathSlots[1];
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.TALENT_1:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus1:
                     return sourceSlots[0];
-                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.TALENT_2:
+                case AudioProcessingAssignerArgs.StudioMonitorSoloSource.PflBus2:
                     return sourceSlots[1];
                 default:
                     return silentSlots;

@@ -12,9 +12,9 @@ namespace PRIRORA.AudioServer.SystemTime.AssignerFunctions
 		/// every update.
 		/// </summary>
 		public CurrentTimeFunction(FunctionId functionId)
-			: base(functionId, DisplayAs.Decimal,
-				null, InputValidity.AllInputs, OutputValidity.AllOutputs,
-				DisplayUnits.Blank, LedColourType.White)
+			: base(functionId, DisplayAs.DisplayAsReal,
+				null, InputValidity.InputValid, OutputValidity.OutputValid,
+				DisplayUnits.DisplayUnitsUnknown, LedColourType.White)
 		{
 			// legends
 			AddLegends(legends);
