@@ -157,7 +157,7 @@ namespace AudioServer
 
     class PartitionSite : EnumGenericFunction<LoudnessMeterMode>
     {
-        public static readonly EnumValueEventArgs<LoudnessMeterMode> optionsToken = new EnumValueEventArgs<LoudnessMeterMode>(default(LoudnessMeterMode));
+        public static readonly EnumValueEventArgs<LoudnessMeterMode> optionsToken = EnumValueEventArgs<LoudnessMeterMode>.GetEnumValueEventArgs(default(LoudnessMeterMode));
 
         private static readonly string[] nextUri = { "Mode" };
 

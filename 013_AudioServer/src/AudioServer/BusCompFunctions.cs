@@ -19,7 +19,7 @@ namespace AudioServer
 		/// Default mod event rooted to that value.
 		/// Used in the case of a value group that has no values
 		/// </summary>
-		static readonly EnumValueEventArgs<BusCompAttack> rootId = new EnumValueEventArgs<BusCompAttack>(currentReason);
+		static readonly EnumValueEventArgs<BusCompAttack> rootId = EnumValueEventArgs<BusCompAttack>.GetEnumValueEventArgs(currentReason);
 
 		/// <summary>
 		/// Parent function used in callbacks.

@@ -16,7 +16,7 @@ namespace AudioServer
         /// This event-args object is static and shared by every instance, and it holds the initial
         /// value.
         /// </summary>
-        private static readonly EnumValueEventArgs<BusCompRatio> eventArgs = new EnumValueEventArgs<BusCompRatio>(m_InitialValue);
+        private static readonly EnumValueEventArgs<BusCompRatio> eventArgs = EnumValueEventArgs<BusCompRatio>.GetEnumValueEventArgs(m_InitialValue);
 
         public BusCompRatioFunction(string functionName, int _level, AssignerRegularity libraryId, int slotId, BusComp owner)
             : base(eventArgs, null, false)

@@ -16,7 +16,7 @@ namespace AudioServer
         /// This event-args object is static and shared by every instance, and it holds the initial
         /// value.
         /// </summary>
-        private static readonly EnumValueEventArgs<BusCompRelease> eventArgs = new EnumValueEventArgs<BusCompRelease>(m_InitialValue);
+        private static readonly EnumValueEventArgs<BusCompRelease> eventArgs = EnumValueEventArgs<BusCompRelease>.GetEnumValueEventArgs(m_InitialValue);
 
         public BusCompReleaseFunction(string functionName, int _level, AssignerRegularity libraryId, int slotId, BusComp owner) : base(eventArgs, null, false)
         {

@@ -39,7 +39,7 @@ namespace AudioServer
         /// the overlay from before the filter.
         /// </summary>
         private static readonly EnumValueEventArgs<FftOverlayPathFeedPoint> syncObjectEnabled =
-            new EnumValueEventArgs<FftOverlayPathFeedPoint>(FftOverlayPathFeedPoint.PreFilter);
+            EnumValueEventArgs<FftOverlayPathFeedPoint>.GetEnumValueEventArgs(FftOverlayPathFeedPoint.PreFilter);
         public DatabaseContext(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ImageConverter activeNames) : base(syncObjectEnabled, null, false)
         {
             valuesToken = activeNames;

@@ -26,7 +26,7 @@ namespace AudioServer {
                           new LinkToMasterSlaveGenericGrouping (this));
         }
 
-        private static readonly EnumValueEventArgs<FftOverlaySectionFeedPoint> outputInitialized = new EnumValueEventArgs<FftOverlaySectionFeedPoint> (DefaultValue);
+        private static readonly EnumValueEventArgs<FftOverlaySectionFeedPoint> outputInitialized = EnumValueEventArgs<FftOverlaySectionFeedPoint>.GetEnumValueEventArgs(DefaultValue);
 
         /// <summary>
         /// Each feed point maps to its short and long legend text.
@@ -109,7 +109,7 @@ namespace AudioServer {
 
         private readonly ConditionLoader _owner;
 
-        private static readonly EnumValueEventArgs<FftAnalyserSpeed> outputInitialized = new EnumValueEventArgs<FftAnalyserSpeed> (DefaultValue);
+        private static readonly EnumValueEventArgs<FftAnalyserSpeed> outputInitialized = EnumValueEventArgs<FftAnalyserSpeed>.GetEnumValueEventArgs(DefaultValue);
 
         public XmlFileProvider (string name, AssignerRegularity address, int port, int tag, ConditionLoader owner)
             : base (outputInitialized, null, false) {

@@ -9,7 +9,7 @@ namespace AudioServer
     {
         #region Protected Constructors
 
-        protected EditorManager(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames, T colorEnabled, bool reasonInstance, IEnumerable<T> keywords = null) : base(new EnumValueEventArgs<T>(colorEnabled), keywords)
+        protected EditorManager(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames, T colorEnabled, bool reasonInstance, IEnumerable<T> keywords = null) : base(EnumValueEventArgs<T>.GetEnumValueEventArgs(colorEnabled), keywords)
         {
             EnumGenericAssignerFunction<T> enumAssignerFunction = new EnumGenericAssignerFunction<T>(d, reasonCount, syncObjectLength, activeKeywords, activeNames, this, DisplayAs.AssignToNameVariable);
             // A slave regularity links its value to its master. Any other regularity has no

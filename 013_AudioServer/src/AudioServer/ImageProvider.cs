@@ -18,7 +18,7 @@ namespace AudioServer
 		/// <summary>
 		/// A new function starts in Stereo mode, not Mono.
 		/// </summary>
-		private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = new EnumValueEventArgs<StereoChannelMonoMode>(StereoChannelMonoMode.MonoOff);
+		private static readonly EnumValueEventArgs<StereoChannelMonoMode> DefaultValue = EnumValueEventArgs<StereoChannelMonoMode>.GetEnumValueEventArgs(StereoChannelMonoMode.MonoOff);
 
 
 

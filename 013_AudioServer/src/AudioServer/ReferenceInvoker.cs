@@ -13,7 +13,7 @@ namespace AudioServer
         /// <summary>
         /// A new instance starts at the 12 dB range.
         /// </summary>
-        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.dB12);
+        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = EnumValueEventArgs<GraphicEQGainRange>.GetEnumValueEventArgs(GraphicEQGainRange.dB12);
         private static readonly string[] nextUri = {"GRng", "GainRnge", "Gain Range"};
 
         public ReferenceInvoker(string nameToken, AssignerRegularity reasonCount,

@@ -75,7 +75,7 @@ namespace AudioServer
 	internal class TextFileService : EnumGenericFunction<SoloChannelDirectInput>
     {
 		private readonly BookmarkInvoker block;
-		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = new EnumValueEventArgs<SoloChannelDirectInput>(SoloChannelDirectInput.DefaultInput);
+		private static readonly EnumValueEventArgs<SoloChannelDirectInput> DefaultValue = EnumValueEventArgs<SoloChannelDirectInput>.GetEnumValueEventArgs(SoloChannelDirectInput.DefaultInput);
 
 		public TextFileService(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue)
 		{
