@@ -40,7 +40,7 @@ namespace AudioServer
             // instance.
             if (monitorSectionProvider != null)
             {
-                AssignerRegularity regularity = AssignerRegularity.PathLiveMonitorSection;
+                AssignerRegularity regularity = AssignerRegularity.PerMonitorSection;
                 foreach (int regularInstance in AssignerRegularityHelper.AllRegulars(regularity))
                     settingBlocks.Add(new StreamSet(regularity, regularInstance, new DialogProvider(regularity, regularInstance),
                                     new ToolbarManager(regularity, regularInstance, monitorSectionProvider.DisposeGroup(regularInstance)), AutoSection.PathLive, pathLiveSettingBlock, false)); 

@@ -39,7 +39,7 @@ namespace AudioServer
         private bool keywordsDisposed;
 
         public ComponentSet()
-            : base(containerEnabled, lastCategory, AutoSection.SoloBus, LedColourType.White, true, false)
+            : base(containerEnabled, lastCategory, AutoSection.Solo, LedColourType.White, true, false)
         {
             this.childSyncObject = new List<ImageScope>();
             this.StoreFunction(this.optionsPosition = new StoreManager("SoloInPlaceEnable", containerEnabled, lastCategory, 0, this));

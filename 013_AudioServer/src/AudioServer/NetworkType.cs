@@ -37,7 +37,7 @@ namespace AudioServer
             new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.NotSet, LedColourType.Black);
 
         public NetworkType(AssignerRegularity nameToken, int reasonCount)
-            : base(nameToken, reasonCount, AutoSection.SoloBus, LedColourType.Black, true, false)
+            : base(nameToken, reasonCount, AutoSection.Solo, LedColourType.Black, true, false)
         {
             this.managerSet = new Dictionary<SoloPriorityLevel, HashSet<PluginDictionary>>();
             this.variableCount = new object();
