@@ -15,7 +15,7 @@ namespace AudioServer
         private readonly DirectoryContext owner;
         private readonly AssignerRegularity targetRegularity;
 
-        private static readonly FormattedLegendCache legends = new FormattedLegendCache("Pan", "Local Pan", "{0} Local Pan");
+        private static readonly FormattedLegendCache legends = new FormattedLegendCache(new[] { "Pan", "Local Pan", "{0} Local Pan" });
 
         public AssemblyToken(string name, AssignerRegularity regularity, int regular,
             int index, AssignerRegularity target,

@@ -181,7 +181,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 
 	internal class ClientSettings : RealGenericFunction
 	{
-		private static readonly FormattedLegendCache lineAvailable = new FormattedLegendCache( "Frq{0}", "Freq {0}", "Frequency {0}" );
+		private static readonly FormattedLegendCache lineAvailable = new FormattedLegendCache( new[] { "Frq{0}", "Freq {0}", "Frequency {0}" } );
 		private readonly BuilderContext currentPath;
 
 		// ReSharper disable once UnusedParameter.Local
@@ -222,7 +222,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			// The short legend has the one-based band number built in when the object is created.
 			// The other two forms keep a {0} slot that ChangeConnection fills with the name it is
 			// given.
-			versionAndreasonCount = new FormattedLegendCache( "Gn" + ( activeKeywords + 1 ), "{0}", "Gain {0}" );
+			versionAndreasonCount = new FormattedLegendCache( new[] { "Gn" + ( activeKeywords + 1 ), "{0}", "Gain {0}" } );
 
 			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, versionAndreasonCount.GetLegends( string.Empty ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this,
@@ -247,7 +247,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 	internal class MenuInfo : BoolGenericFunction
 	{
 		private readonly BuilderContext currentPath;
-		private static readonly FormattedLegendCache lineAvailable = new FormattedLegendCache( "IN", "IN {0}" );
+		private static readonly FormattedLegendCache lineAvailable = new FormattedLegendCache( new[] { "IN", "IN {0}" } );
 		private readonly int keywordsCollection;
 
 		// ReSharper disable once UnusedParameter.Local

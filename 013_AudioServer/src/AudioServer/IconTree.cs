@@ -9,7 +9,7 @@ namespace AudioServer
     internal class IconTree : RealGenericFunction
     {
         private static readonly FormattedLegendCache legendCache =
-            new FormattedLegendCache("Gain", "Gain I{0} O{1}");
+            new FormattedLegendCache(new[] { "Gain", "Gain I{0} O{1}" });
 
         /// <summary>
         /// Defaults to -10000, which is also the lower bound of the range passed to the base

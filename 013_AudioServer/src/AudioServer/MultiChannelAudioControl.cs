@@ -99,7 +99,7 @@ namespace AudioServer
         /// <summary>
         /// Band button legends are one-based, so parentOptions 0 shows as "Band 1".
         /// </summary>
-        static readonly FormattedLegendCache lastNode = new FormattedLegendCache("{0}", "B{0}", "Band {0}");
+        static readonly FormattedLegendCache lastNode = new FormattedLegendCache(new[] { "{0}", "B{0}", "Band {0}" });
         private readonly ServerStream logMap;
         private readonly int parentOptions;
 
@@ -131,7 +131,7 @@ namespace AudioServer
     {
         private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(0);
         static readonly string[] cancelToken = { "Gain" };
-        static readonly FormattedLegendCache rootAddress = new FormattedLegendCache("Gain", "Gn {0}", "Gain {0}");
+        static readonly FormattedLegendCache rootAddress = new FormattedLegendCache(new[] { "Gain", "Gn {0}", "Gain {0}" });
         public int ConnectImage
         {
             get { return keywordsCollection; }

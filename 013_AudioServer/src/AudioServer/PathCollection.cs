@@ -112,13 +112,13 @@ namespace AudioServer
             {
                 StoreFunction(PflReenableOnFaderOffFunction = new BoolBusSettingFunction("PflReenableOnFaderOff",
                     regularity, regular, 0, pflReenableLegends, this, BoolValueEventArgs.False,
-                    GenericFunctionStorageClass.ShowfileStorage), colourType: LedColourType.Green);
+                    GenericFunctionStorageClass.ShowfileStorage), baseColour: LedColourType.Green);
 
                 GroupContext cancelFunction;
 
                 StoreFunction(PflCancelOnFaderOnFunction = cancelFunction = new GroupContext("PflCancelOnFaderOn",
                     regularity, regular, 0, pflCancelLegends, this, BoolValueEventArgs.False, PflReenableOnFaderOffFunction),
-                    colourType: LedColourType.Green);
+                    baseColour: LedColourType.Green);
             }
         }
 

@@ -59,7 +59,7 @@ namespace AudioServer
 			{
 				StoreFunction(this.outputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".OutputName", regularity, regular, regLoop, nameLength, assignerOnly: false));
 				StoreFunction(this.muteFunctions[regLoop] = new MatrixOutputMuteFunction(regName + ".Mute", regularity, regular, regLoop, this),
-					ledIndex: LedColourType.Yellow);
+					baseColour: LedColourType.Yellow);
 			}
 
 			StoreFunction(new NetworkLayout(regName + ".Lock", regularity, regular, 0));

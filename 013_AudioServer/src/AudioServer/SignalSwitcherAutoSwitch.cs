@@ -130,8 +130,8 @@ namespace AudioServer
         /// The short legend here is what the name-length comparison in updateSwitchLegends measures
         /// against.
         /// </summary>
-        static readonly FormattedLegendCache loadedSlotLegends = new FormattedLegendCache("R{0}:S{1}", "Rack {0}, Slot {1}");
-        static readonly FormattedLegendCache noDetectorSlotLegends = new FormattedLegendCache("{0}:{1}X", "Rack {0}, Slot {1}\n" + NO_SIGNAL_DETECTOR_SLOT_NAME);
+        static readonly FormattedLegendCache loadedSlotLegends = new FormattedLegendCache(new[] { "R{0}:S{1}", "Rack {0}, Slot {1}" });
+        static readonly FormattedLegendCache noDetectorSlotLegends = new FormattedLegendCache(new[] { "{0}:{1}X", "Rack {0}, Slot {1}\n" + NO_SIGNAL_DETECTOR_SLOT_NAME });
         static readonly string[] noneLegends = { "None" };
         static readonly string[] unavailableLegends = { "N/A" };
         /// <summary>
