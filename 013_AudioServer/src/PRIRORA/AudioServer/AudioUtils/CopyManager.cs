@@ -1,6 +1,5 @@
 using AudioServer;
 using PRIRORA.NetworkTypes;
-using Project;
 using PRIRORA.AudioServer.PathLib;
 using System.Collections.Generic;
 using System.Linq;
