@@ -39,7 +39,7 @@ namespace AudioServer
         private bool keywordsDisposed;
 
         public ComponentSet()
-            : base(containerEnabled, lastCategory, AutoSection.SoloBus, LedColourType.White, true, false)
+            : base(containerEnabled, lastCategory, AutoSection.Solo, LedColourType.White, true, false)
         {
             this.childSyncObject = new List<ImageScope>();
             this.StoreFunction(this.optionsPosition = new StoreManager("SoloInPlaceEnable", containerEnabled, lastCategory, 0, this));
@@ -91,7 +91,7 @@ namespace AudioServer
             if (check != this.keywordsDisposed)
             {
                 this.keywordsDisposed = check;
-                this.pathInstance.SetValue(this.keywordsDisposed ? filterInstance : categoryAvailable, false, FunctionNewValueOrigin.SwInternal);
+                this.pathInstance.SetValue(this.keywordsDisposed ? filterInstance : categoryAvailable, false, FunctionNewValueOrigin.Unknown);
                 this.containerCollection.PublishDisk();
             }
         }

@@ -17,11 +17,11 @@ namespace AudioServer
         /// </summary>
         public static readonly Dictionary<FftOverlayPathFeedPoint, string[]> uriCount = new Dictionary<FftOverlayPathFeedPoint, string[]> {
             { 
-                FftOverlayPathFeedPoint.PreEQ,
+                FftOverlayPathFeedPoint.PreEq,
                 new[] { "PreE", "Pre EQ" }
             },
             { 
-                FftOverlayPathFeedPoint.PostEQ,
+                FftOverlayPathFeedPoint.PostEq,
                 new[] { "PosE", "Post EQ" }
             },
             { 
@@ -39,7 +39,7 @@ namespace AudioServer
         /// the overlay from before the filter.
         /// </summary>
         private static readonly EnumValueEventArgs<FftOverlayPathFeedPoint> syncObjectEnabled =
-            new EnumValueEventArgs<FftOverlayPathFeedPoint>(FftOverlayPathFeedPoint.PreFilter);
+            EnumValueEventArgs<FftOverlayPathFeedPoint>.GetEnumValueEventArgs(FftOverlayPathFeedPoint.PreFilter);
         public DatabaseContext(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ImageConverter activeNames) : base(syncObjectEnabled, null, false)
         {
             valuesToken = activeNames;

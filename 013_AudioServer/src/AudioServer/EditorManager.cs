@@ -5,11 +5,11 @@ using System.Collections.Generic;
 
 namespace AudioServer
 {
-    internal abstract class EditorManager<T> : EnumGenericFunction<T> where T : struct
+    internal abstract class EditorManager<T> : EnumGenericFunction<T> where T : struct, System.Enum
     {
         #region Protected Constructors
 
-        protected EditorManager(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames, T colorEnabled, bool reasonInstance, IEnumerable<T> keywords = null) : base(new EnumValueEventArgs<T>(colorEnabled), keywords)
+        protected EditorManager(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames, T colorEnabled, bool reasonInstance, IEnumerable<T> keywords = null) : base(EnumValueEventArgs<T>.GetEnumValueEventArgs(colorEnabled), keywords)
         {
             EnumGenericAssignerFunction<T> enumAssignerFunction = new EnumGenericAssignerFunction<T>(d, reasonCount, syncObjectLength, activeKeywords, activeNames, this, DisplayAs.AssignToNameVariable);
             // A slave regularity links its value to its master. Any other regularity has no

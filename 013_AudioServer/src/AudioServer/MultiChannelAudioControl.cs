@@ -5,11 +5,9 @@ namespace AudioServer
     using System.Linq;
     using PRIRORA.AssignerLib;
     using PRIRORA.AssignerLib.Helpers;
-    using PRIRORA.AudioServer.Proxies.DspEngineLib;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.Routing.ClientServices.SoundCardModel;
 
     /// <summary>
     /// On/off state of every band as one bool list of length WindowStream.previousVersion. The
@@ -39,7 +37,7 @@ namespace AudioServer
         public void AttachAspect(int nameToken, SwitchValueEventArgs reasonCount)
         {
 			//only do somethig for a high so that it's effectivly a momentary push switch (unlike Desk bands which are toggles)
-			if (reasonCount.SwitchValue != SwitchEventType.High)
+			if (reasonCount.SwitchValue != SwitchEventType.On)
 			{
 				return;
 			}
@@ -101,14 +99,14 @@ namespace AudioServer
         /// <summary>
         /// Band button legends are one-based, so parentOptions 0 shows as "Band 1".
         /// </summary>
-        static readonly FormattedLegendCache lastNode = new FormattedLegendCache("{0}", "B{0}", "Band {0}");
+        static readonly FormattedLegendCache lastNode = new FormattedLegendCache(new[] { "{0}", "B{0}", "Band {0}" });
         private readonly ServerStream logMap;
         private readonly int parentOptions;
 
 		public ClientScope(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, int activeNames, ServerStream colorEnabled,
 			LedValueEventArgs reasonInstance)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ButtonToggle, reasonInstance,
-                InputValidity.InputAllowed, OutputValidity.Output, DisplayUnits.Default, LedColourType.None)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsSwitch, reasonInstance,
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             parentOptions = activeNames;
             logMap = colorEnabled;
@@ -133,7 +131,7 @@ namespace AudioServer
     {
         private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(0);
         static readonly string[] cancelToken = { "Gain" };
-        static readonly FormattedLegendCache rootAddress = new FormattedLegendCache("Gain", "Gn {0}", "Gain {0}");
+        static readonly FormattedLegendCache rootAddress = new FormattedLegendCache(new[] { "Gain", "Gn {0}", "Gain {0}" });
         public int ConnectImage
         {
             get { return keywordsCollection; }
@@ -149,7 +147,7 @@ namespace AudioServer
             valuesToken = reasonInstance;
             keywordsCollection = activeNames;
             string[] legends = string.IsNullOrEmpty(colorEnabled) ? cancelToken : rootAddress.GetLegends(colorEnabled);
-            SetFunctions(new AssistantResolver(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume,
+            SetFunctions(new AssistantResolver(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain,
                 legends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, reasonInstance.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -188,7 +186,7 @@ namespace AudioServer
 
         public AssistantResolver(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, DisplayAs activeNames,
             string[] colorEnabled, WindowSite reasonInstance, bool keywords = false, ScaleType firstId = ScaleType.Linear,
-            double parentData = 1, DisplayUnits wrapperCache = DisplayUnits.Default)
+            double parentData = 1, DisplayUnits wrapperCache = DisplayUnits.DisplayUnitsUnknown)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords, firstId,
                 double.NaN, double.NaN, parentData, wrapperCache)
         {

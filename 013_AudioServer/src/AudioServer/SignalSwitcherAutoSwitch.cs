@@ -130,8 +130,8 @@ namespace AudioServer
         /// The short legend here is what the name-length comparison in updateSwitchLegends measures
         /// against.
         /// </summary>
-        static readonly FormattedLegendCache loadedSlotLegends = new FormattedLegendCache("R{0}:S{1}", "Rack {0}, Slot {1}");
-        static readonly FormattedLegendCache noDetectorSlotLegends = new FormattedLegendCache("{0}:{1}X", "Rack {0}, Slot {1}\n" + NO_SIGNAL_DETECTOR_SLOT_NAME);
+        static readonly FormattedLegendCache loadedSlotLegends = new FormattedLegendCache(new[] { "R{0}:S{1}", "Rack {0}, Slot {1}" });
+        static readonly FormattedLegendCache noDetectorSlotLegends = new FormattedLegendCache(new[] { "{0}:{1}X", "Rack {0}, Slot {1}\n" + NO_SIGNAL_DETECTOR_SLOT_NAME });
         static readonly string[] noneLegends = { "None" };
         static readonly string[] unavailableLegends = { "N/A" };
         /// <summary>
@@ -436,7 +436,7 @@ namespace AudioServer
             if (wantNextInput != inputB.CurrentBoolValue.BoolValue)
             {
                 inputB.SetValue(wantNextInput ? BoolValueEventArgs.True : BoolValueEventArgs.False,
-                    false, FunctionNewValueOrigin.HardwareOutput);
+                    false, FunctionNewValueOrigin.Unknown);
                 trace.TraceEvent(TraceEventType.Verbose, 0,
                     node.Regularity + " " + node.Regular +
                     ": Routes changed to input " + (wantNextInput ? "B" : "A"));
@@ -515,7 +515,7 @@ namespace AudioServer
                                 AssignerRegularity.SignalProcessing, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
-                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.None,
+                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
                     GenericStorageProjectItemType.Setting), 
@@ -695,7 +695,7 @@ namespace AudioServer
                                 AssignerRegularity.SignalProcessing, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
-                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.None,
+                                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
                     GenericStorageProjectItemType.Setting), 
