@@ -181,6 +181,19 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The dry counterpart of a path regularity, or the path regularity of a dry one (PerAux and
+        /// PerDryAux give each other); null for a regularity with neither (109's bay groups page the
+        /// full and dry busses by it).
+        /// </summary>
+        public static AssignerRegularity? ToOrFromDry(this AssignerRegularity regularity)
+        {
+            AssignerRegularity other = regularity.ToDry();
+            if (other == regularity)
+                other = regularity.FromDry();
+            return other == regularity ? (AssignerRegularity?)null : other;
+        }
+
+        /// <summary>
         /// Whether the regular lies in the regularity's range (see Min); a regularity whose range
         /// no file gives takes any regular.
         /// </summary>

@@ -10,7 +10,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig {
 		/// </summary>
 		private FunctionGroupId GetGlobalBayFunctionGroupId(string groupName)
 		{
-			return new FunctionGroupId(groupName, AssignerRegularity.StandardFunctionRegularity, 1, 0);
+			return new FunctionGroupId(groupName, AssignerRegularity.PerChan, 1, 0);
 		}
 
 		private void BuildGlobalFunctionGroups()
@@ -19,11 +19,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig {
 			var globalBayFunctionGroup = new AssignerGroups.FunctionGroup(globalBayFunctionGroupId);
 
 			// All selected-path functions share this local location.
-			var globalInternalFunctionLocation = AssignerFunctionLocation.LocalNCPFunctions;
+			var globalInternalFunctionLocation = AssignerFunctionLocation.Here;
 
 			// The selected-path subgroup uses internal regularity with 0, unlike its
 			// standard-regularity parent, and is nested rather than registered on its own.
-			var selectedPathFunctions = new AssignerGroups.FunctionGroup("BaySelectedPathFunctions", AssignerRegularity.InternalRegularity, 0);
+			var selectedPathFunctions = new AssignerGroups.FunctionGroup("BaySelectedPathFunctions", AssignerRegularity.PerConsole, 0, 0);
 			globalBayFunctionGroup.AddFunctionGroup(selectedPathFunctions);
 
 			selectedPathFunctions.AddFunction("MasterSelectedPath", location: globalInternalFunctionLocation);

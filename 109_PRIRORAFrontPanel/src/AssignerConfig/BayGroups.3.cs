@@ -9,6 +9,8 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
 
 using AssignerRegularity = PRIRORA.NetworkTypes.AssignerRegularity;
+using FeatureNode = PRIRORA.NetworkTypes.AssignerRegularity;
+using ToggleSwitchFunction = PRIRORA.AssignerLib.ToggleSwitchFunction;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
 {
@@ -66,9 +68,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         // Name and range id both derive from the regularity, so each regularity gives a distinct
         // pair of ids; s_numBusControls must hold an entry for every regularity reaching here.
         PagingFunction pagingFunction = new PagingFunction(
-          "BayPaging." + r, FeatureNode.Bay, 0, 0,
+          "BayPaging." + r, FeatureNode.PerBay, 0, 0,
           busName, r, "BayPaging." + r + ".Range",
-          PRIRORA.NetworkTypes.LedColourType.Grey, s_numBusControls[r], registerWithBusSelectFunction);
+          PRIRORA.NetworkTypes.LedColourType.White, s_numBusControls[r], registerWithBusSelectFunction);
 
         // Registration happens for every built paging function; the flag passed above decides how
         // the bus select function treats it.
@@ -86,8 +88,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
       foreach (AssignerRegularity r in s_allSelectableBusRegularities)
       {
         m_busPagesFunctions[r] = new BusPagesFunction(
-          "BayBusPages." + r, FeatureNode.Bay, 0, 0,
-          r, s_numBusControls[r], PRIRORA.NetworkTypes.LedColourType.Grey);
+          "BayBusPages." + r, FeatureNode.PerBay, 0, 0,
+          r, s_numBusControls[r], PRIRORA.NetworkTypes.LedColourType.White);
       }
     }
 
@@ -97,17 +99,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
       // this should run only once per process.
       for (int i = 1; i <= 12; i++)
       {
-        s_bayLabelDetailFunctionPanelLabelAdaptors.Add(i, new FunctionPanelLabelAdaptor("BayLabelDetail.", FeatureNode.Bay1, i));
+        s_bayLabelDetailFunctionPanelLabelAdaptors.Add(i, new FunctionPanelLabelAdaptor("BayLabelDetail.", FeatureNode.PerStrip, i));
       }
     }
 
     void BuildMiscHelperFunctions()
     {
-      m_bayBusLockFunctionId = new ToggleSwitchFunction("BayBusLock", FeatureNode.Bay, 0, 0, new[] { "Lock", "Bus Lock" }).Id;
-      m_zeroFunctionId = new FunctionId("Zero", FeatureNode.Bay, 0, 0);
+      m_bayBusLockFunctionId = new ToggleSwitchFunction("BayBusLock", FeatureNode.PerBay, 0, 0, new[] { "Lock", "Bus Lock" }).Id;
+      m_zeroFunctionId = new FunctionId("Zero", FeatureNode.PerBay, 0, 0);
 
       // Used to convert from the bay-local rack slot ID to a regularity for processing the generic GUI's message response
-      new EffectsRackSlotIdToRegularityRegularHelper("BayInsertedRackSlotHelper", FeatureNode.Bay2, 1, 0);
+      new EffectsRackSlotIdToRegularityRegularHelper("BayInsertedRackSlotHelper", FeatureNode.PerChan, 1, 0);
     }
 
     /// <summary>
@@ -123,7 +125,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
        (curRegularity) => GetFunctionGroupSpecifiers(curRegularity)).ToArray();
 
       new RadioGroupSelectionFunctions(
-        FeatureNode.Bay3, 0, 0,
+        FeatureNode.PerConsole, 0, 0,
         "DynamicsSetupFunctions",
         "DynamicsEQFunctions",
         dynamicsFunctionSpecifiers,
@@ -140,7 +142,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         (curRegularity) => GetFunctionGroupSpecifiers(curRegularity)).ToArray();
 
       new RadioGroupSelectionFunctions(
-        FeatureNode.Bay3, 0, 0,
+        FeatureNode.PerConsole, 0, 0,
         "PathLinkFastSetupFunctions",
         "PathLinkFastSetupBusFunctions",
         fastSetupNonSlaveFunctionSpecifiers,

@@ -43,12 +43,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// Bus types that can take routes, in the order later code will see them when it iterates.
         /// </summary>
         static readonly AssignerRegularity[] s_routeableBusRegularities = {
-            AssignerRegularity.AuxBus,
-            AssignerRegularity.FullStemMasterBus,
-            AssignerRegularity.FullVCABus,
-            AssignerRegularity.AuxBusReturn,
-            AssignerRegularity.DryStemMasterBus,
-            AssignerRegularity.DryVCABus
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerDryAux,
+            AssignerRegularity.PerDryStem,
+            AssignerRegularity.PerDryMaster
         };
 
         /// <summary>
@@ -56,14 +56,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// s_numBusControls is the aux page size, 48, the same as AuxBus.
         /// </summary>
         static readonly HashSet<AssignerRegularity> s_routeableBusRegularitiesWithoutDedicatedPage = new HashSet<AssignerRegularity>(){
-            AssignerRegularity.AuxBusReturn
+            AssignerRegularity.PerDryAux
         };
 
         /// <summary>
         /// GroupVCABus can be selected but never takes routes. It appears only in the union below.
         /// </summary>
         static readonly AssignerRegularity[] s_nonRoutableBusRegularities = {
-            AssignerRegularity.GroupVCABus
+            AssignerRegularity.PerVca
         };
 
         /// <summary>
@@ -79,13 +79,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// size, which is also 36.
         /// </summary>
         static readonly Dictionary<AssignerRegularity, int> s_numBusControls = new Dictionary<AssignerRegularity, int> {
-            { AssignerRegularity.AuxBus, s_auxBusPageSize },
-            { AssignerRegularity.AuxBusReturn, s_auxBusPageSize },
-            { AssignerRegularity.FullStemMasterBus, s_fullStemMasterBusPageSize },
-            { AssignerRegularity.DryStemMasterBus, s_dryStemMasterBusPageSize },
-            { AssignerRegularity.FullVCABus, s_fullStemMasterBusPageSize},
-            { AssignerRegularity.DryVCABus, s_dryStemMasterBusPageSize},
-            { AssignerRegularity.GroupVCABus, s_fullVcaBusPageSize}
+            { AssignerRegularity.PerAux, s_auxBusPageSize },
+            { AssignerRegularity.PerDryAux, s_auxBusPageSize },
+            { AssignerRegularity.PerStem, s_fullStemMasterBusPageSize },
+            { AssignerRegularity.PerDryStem, s_dryStemMasterBusPageSize },
+            { AssignerRegularity.PerMaster, s_fullStemMasterBusPageSize},
+            { AssignerRegularity.PerDryMaster, s_dryStemMasterBusPageSize},
+            { AssignerRegularity.PerVca, s_fullVcaBusPageSize}
         };
 
         static FunctionGroup s_blankFullEQFunctionGroup;
@@ -152,7 +152,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // Every id built here uses the BayChannel regularity with instance 1. Only the name
             // and index vary between groups.
-            return new ControlGroupId(controlGroupName, AssignerRegularity.BayChannel, 1, index);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerChan, 1, index);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // number and index 0, under the BayLabel regularity rather than BayChannel.
             for (int i = 1; i <= 12; ++i)
             {
-                ControlGroup labelDetailGroup = new ControlGroup(new ControlGroupId("LabelGroup", AssignerRegularity.BayLabel, i, 0));
+                ControlGroup labelDetailGroup = new ControlGroup(new ControlGroupId("LabelGroup", AssignerRegularity.PerStrip, i, 0));
                 bayLabelParent.AddControlGroup(labelDetailGroup);
 
                 // The same four label controls are added for every bay, so each bay's group has an
