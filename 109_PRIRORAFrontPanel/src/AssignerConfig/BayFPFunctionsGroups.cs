@@ -29,7 +29,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// the order in which those bus sections are built for every path, and
         /// BuildBusPagingFunctions registers paging for exactly these entries.
         /// </summary>
-        private static readonly AssignerRegularity[] s_fullBusRegularities = { AssignerRegularity.Aux, AssignerRegularity.Stem, AssignerRegularity.Master };
+        private static readonly AssignerRegularity[] s_fullBusRegularities = { AssignerRegularity.PerAux, AssignerRegularity.PerStem, AssignerRegularity.PerMaster };
         
         /// <summary>
         /// Filled by BuildBusPagingFunctions and read while building the bus sections, keyed by bus
@@ -126,7 +126,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             null,
                             null,
                             null,
-                            soloFunctionLocation = isMomentary ? AssignerFunctionLocation.WorksheetOnly : AssignerFunctionLocation.BridgeClosestNormal), null);
+                            soloFunctionLocation = isMomentary ? AssignerFunctionLocation.Here : AssignerFunctionLocation.AudioServer), null);
                     }
                     else
                     {
@@ -266,10 +266,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     {
                         // These four band-select switches always use AssignerRegularity.Input,
                         // whatever the path regularity, and they are worksheet-only.
-                        FunctionGroup fgBayPageEQ_FrequencyAndEqIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.2"), "", "SelectBayFunctionPanelEQBand1Page", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly);
-                        FunctionGroup fgBayPageEQ_QAndFftIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.3"), "", "SelectBayFunctionPanelEQBand2Page", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly);
-                        FunctionGroup fgBayPageEQ_GainAndHpfIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.4"), "", "SelectBayFunctionPanelEQBand3Page", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly);
-                        FunctionGroup fgBayPageEQ_ResetAndLpfIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.5"), "", "SelectBayFunctionPanelEQBand4Page", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly);
+                        FunctionGroup fgBayPageEQ_FrequencyAndEqIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.2"), "", "SelectBayFunctionPanelEQBand1Page", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here);
+                        FunctionGroup fgBayPageEQ_QAndFftIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.3"), "", "SelectBayFunctionPanelEQBand2Page", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here);
+                        FunctionGroup fgBayPageEQ_GainAndHpfIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.4"), "", "SelectBayFunctionPanelEQBand3Page", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here);
+                        FunctionGroup fgBayPageEQ_ResetAndLpfIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.5"), "", "SelectBayFunctionPanelEQBand4Page", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here);
                         FunctionGroup fgBayPageEQ_FilterPageHpfIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.11"), "Filters", "FilterIn");
                         FunctionGroup fgBayPageEQ_EQPageEQIn = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.12"), "EQ", "EQIn");
 
@@ -277,7 +277,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // fgBaySectionEQ, even though its child groups are shared with the pages
                         // that are added.
                         FunctionGroup fgBayPageEQ_Frontpage = new FunctionGroup(c.ToFunctionGroupId("BayFPPage.EQ.FFT"));
-                        fgBayPageEQ_Frontpage.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.1"), "", "SelectBayFunctionPanelEQFiltersPage.LpfOrHpf", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly), null);
+                        fgBayPageEQ_Frontpage.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.AllPages.1"), "", "SelectBayFunctionPanelEQFiltersPage.LpfOrHpf", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here), null);
                         fgBayPageEQ_Frontpage.AddFunctionGroup(fgBayPageEQ_FrequencyAndEqIn, null);
                         fgBayPageEQ_Frontpage.AddFunctionGroup(fgBayPageEQ_QAndFftIn, null);
                         fgBayPageEQ_Frontpage.AddFunctionGroup(fgBayPageEQ_GainAndHpfIn, null);
@@ -303,11 +303,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                             {
                                 fgBaySectionEQ.AddFunctionGroup(fgBayPageEQ_Filter, "Page");
 
-                                fgBayPageEQ_Filter.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".1"), "", "SelectBayFunctionPanelEQFiltersPage.LpfOrHpf", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly), null);
+                                fgBayPageEQ_Filter.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".1"), "", "SelectBayFunctionPanelEQFiltersPage.LpfOrHpf", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here), null);
                             }
                             else
                             {
-                                fgBayPageEQ_Filter.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".1"), "", "SelectBayFunctionPanelEQFiltersPage.HpfOrLpf", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly), null);
+                                fgBayPageEQ_Filter.AddFunctionGroup(CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ." + filterPage + ".1"), "", "SelectBayFunctionPanelEQFiltersPage.HpfOrLpf", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here), null);
                             }
                             fgBayPageEQ_Filter.AddFunctionGroup(fgBayPageEQ_FrequencyAndEqIn, null);
                             fgBayPageEQ_Filter.AddFunctionGroup(fgBayPageEQ_QAndFftIn, null);
@@ -327,7 +327,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         }
                         // This one switch object is shared by all four band pages, so they all
                         // refer to the same strip 1 group.
-                        var lpfOrHpf = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.FFT.1"), "", "SelectBayFunctionPanelEQFiltersPage.HpfOrLpf", AssignerRegularity.Input, 0, 0, AssignerFunctionLocation.WorksheetOnly);
+                        var lpfOrHpf = CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId("BayFPStrip.EQ.FFT.1"), "", "SelectBayFunctionPanelEQFiltersPage.HpfOrLpf", AssignerRegularity.PerStrip, 0, 0, AssignerFunctionLocation.Here);
 
                         // Builds four band pages. On each, strips 7, 8 and 9 carry the frequency,
                         // Q and gain encoders, and each is passed the band number as its
@@ -372,51 +372,51 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     {
                         NetworkFunctionId NFIDynGatePage = new NetworkFunctionId(
                             "SelectBayFunctionPanelDynGatePage",
-                            AssignerRegularity.Input,
+                            AssignerRegularity.PerStrip,
                             0,
                             0,
-                            AssignerFunctionLocation.WorksheetOnly);
+                            AssignerFunctionLocation.Here);
                         NetworkFunctionId NFIDynCompPage = new NetworkFunctionId(
                             "SelectBayFunctionPanelDynCompPage",
-                            AssignerRegularity.Input,
+                            AssignerRegularity.PerStrip,
                             0,
                             0,
-                            AssignerFunctionLocation.WorksheetOnly);
+                            AssignerFunctionLocation.Here);
 
                         #region Comp
                         FunctionGroup fgBayPageDynamics_Comp = new FunctionGroup(c.ToFunctionGroupId("BayFPPage.Dynamics.Comp"));
                         // Only the comp page is added to the section, under the name "Page". The
                         // gate page is built below but never attached to it.
                         fgBaySectionDynamics.AddFunctionGroup(fgBayPageDynamics_Comp, "Page");
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.1"), "Comp", "CompMomentaryKeySolo", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.2"), "Comp HPF", "CompHPFFrequency", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.3"), "Comp LPF", "CompLPFFrequency", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.4"), "Comp", "CompThreshold", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.5"), "Comp", "CompRatio", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.6"), "Comp", "CompKnee", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.7"), "Comp", "CompMakeupGain", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.8"), "Comp", "CompAttackTime", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.9"), "Comp", "CompReleaseTime", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.10"), "Comp", "CompHoldoffTime", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.11"), "Comp Filters", "CompFiltIn", offPageFunctionId: NFIDynGatePage), null);
-                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.12"), "Comp", "CompIn", offPageFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.1"), "Comp", "CompMomentaryKeySolo", null, encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.2"), "Comp HPF", "CompHPFFrequency", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.3"), "Comp LPF", "CompLPFFrequency", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.4"), "Comp", "CompThreshold", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.5"), "Comp", "CompRatio", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.6"), "Comp", "CompKnee", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.7"), "Comp", "CompMakeupGain", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.8"), "Comp", "CompAttackTime", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.9"), "Comp", "CompReleaseTime", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.10"), "Comp", "CompHoldoffTime", encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.11"), "Comp Filters", "CompFiltIn", null, encoderPressFunctionId: NFIDynGatePage), null);
+                        fgBayPageDynamics_Comp.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Comp.12"), "Comp", "CompIn", null, encoderPressFunctionId: NFIDynGatePage), null);
                         #endregion
                         #region Gate
                         FunctionGroup fgBayPageDynamics_Gate = new FunctionGroup(c.ToFunctionGroupId("BayFPPage.Dynamics.Gate"));
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.1"), "Gate", "GateMomentaryKeySolo", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.2"), "Gate HPF", "GateHPFFrequency", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.3"), "Gate LPF", "GateLPFFrequency", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.4"), "Gate", "GateThreshold", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.5"), "Gate", "GateRange", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.6"), "Gate", "GateKnee", offPageFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.1"), "Gate", "GateMomentaryKeySolo", null, encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.2"), "Gate HPF", "GateHPFFrequency", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.3"), "Gate LPF", "GateLPFFrequency", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.4"), "Gate", "GateThreshold", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.5"), "Gate", "GateRange", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.6"), "Gate", "GateKnee", encoderPressFunctionId: NFIDynCompPage), null);
                         // Strip 7 on the gate page has no function name and is worksheet-only, but
                         // it still carries the off-page link to the comp page.
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.7"), "", null, null, null, null, AssignerFunctionLocation.WorksheetOnly, offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.8"), "Gate", "GateAttackTime", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.9"), "Gate", "GateReleaseTime", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.10"), "Gate", "GateHoldoffTime", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.11"), "Gate Filters", "GateFiltIn", offPageFunctionId: NFIDynCompPage), null);
-                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.12"), "Gate", "GateIn", offPageFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.7"), "", null, null, null, null, AssignerFunctionLocation.Here, encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.8"), "Gate", "GateAttackTime", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.9"), "Gate", "GateReleaseTime", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.10"), "Gate", "GateHoldoffTime", encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.11"), "Gate Filters", "GateFiltIn", null, encoderPressFunctionId: NFIDynCompPage), null);
+                        fgBayPageDynamics_Gate.AddFunctionGroup(CreateStripTopSwitchAndEncoderFunctionGroup(c.ToFunctionGroupId("BayFPStrip.Dynamics.Gate.12"), "Gate", "GateIn", null, encoderPressFunctionId: NFIDynCompPage), null);
                         #endregion
                     }
                     else
@@ -534,8 +534,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     if (PathRegularityConfig.HasDoubleInput(c.Regularity))
                     {
                         // 4
-                        string topRow = (e == AssignerRegularity.TwoWay
-                                || e == AssignerRegularity.TwoWayPanned)
+                        string topRow = (e == AssignerRegularity.PerTalkbackChan
+                                || e == AssignerRegularity.PerTalkbackChan)
                                 ? "TB" : "";
                         for (int whichInput = 1; whichInput <= 2; whichInput++)
                         {
@@ -653,10 +653,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                      : CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId(strRelPrefix + ".3"),
                                         new NetworkFunctionId(
                                             "MuteGroupIndexFormat",
-                                            AssignerRegularity.MuteGroup,
+                                            AssignerRegularity.PerMuteGroup,
                                             0,
                                             -1,
-                                            AssignerFunctionLocation.WorksheetOnly),
+                                            AssignerFunctionLocation.Here),
                                             "MuteGrouping",
                                             switchFunctionIndex: -1,
                                             pagingFunction: GroupSharedFunctions.MuteGroupSinglePagingFunction), null);
@@ -668,10 +668,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     CreateStripTopSwitchFunctionGroup(c.ToFunctionGroupId(strRelPrefix + ".7"),
                                         new NetworkFunctionId(
                                             "PathLabel",
-                                            AssignerRegularity.InputPath,
+                                            AssignerRegularity.NotSet,
                                             -1,
                                             0,
-                                            AssignerFunctionLocation.BridgeClosestNormal),
+                                            AssignerFunctionLocation.AudioServer),
                                             "FaderGrouping",
                                             switchFunctionIndex: -1,
                                             pagingFunction: GroupSharedFunctions.VcaSinglePagingFunction), null);
@@ -856,10 +856,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         // defaultValue -2 together with the bus paging function.
                         NetworkFunctionId pathLabel = new NetworkFunctionId(
                                     "PathLabel",
-                                    AssignerRegularity.InputPath,
+                                    AssignerRegularity.NotSet,
                                     -1,
                                     0,
-                                    AssignerFunctionLocation.BridgeClosestNormal);
+                                    AssignerFunctionLocation.AudioServer);
 
                         fgBayPageBus.AddBlankFunctionGroup(null);
                         fgBayPageBus.AddBlankFunctionGroup(null);
@@ -1002,7 +1002,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // the bus, and the last argument is 1.
                 PagingFunction pf = new PagingFunction(
                     "BayFunctionPanelPaging." + r.ToString(),
-                    AssignerRegularity.MuteGroup,
+                    AssignerRegularity.PerMuteGroup,
                     0,
                     0,
                     busType,
