@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerGroups;
+using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Data.Automation.CueDetails;
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.UtilsLib;
+using Xunit;
+
+namespace PRIRORA.Tests.FrontPanel.AssignerConfig
+{
+    /// <summary>
+    /// The bays' group builder, run after the shared functions as the group creator runs it (issue 84, h-s8baygrp).
+    /// </summary>
+    [Collection("ConsoleHardwareConfig")]
+    public class BayGroupsTests
+    {
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_theSettingsViewer = typeof(PRIRORA.RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer).GetField("sm_TheSettingsViewer", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        static BayGroupsTests()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+        }
+
+        /// <summary>
+        /// The bay popup's control group stands where the selected path assigner looks it up, with the lock button the
+        /// channel details view model builds, and a channel's bay popup functions put the bus lock in its slot.
+        /// </summary>
+        [Fact]
+        public void TheBayPopupGroupsHoldTheChannelDetailsControlsAndTheBusLock()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            object viewerBefore = s_theViewer.GetValue(null);
+            object settingsViewerBefore = s_theSettingsViewer.GetValue(null);
+            var busSelects = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true)
+                .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction")).ToList();
+            var busSelectsBefore = busSelects.Select(p => p.GetValue(null)).ToList();
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                s_theViewer.SetValue(null, null);
+                new PathNumMapViewer();
+                // The shared functions' screen page menus read the console's physical model.
+                s_theSettingsViewer.SetValue(null, null);
+                new PRIRORA.RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer();
+                // The program registers the showfile storage items with its project client at start.
+                if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
+                {
+                    var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+                    client.SetAllowedLoadOrderedProjectItemNames(new System.Collections.Generic.List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
+                    new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
+                }
+                // The shared functions' query manager reads the console's tiles: a console of one, as the program loads it.
+                var tiles = new[] { new TileConfig(TileType.LiveChannel, "0171", 0, 2, AssignerRegularity.PerBay, 0, "Fader Tile 1") };
+                ConsoleHardwareConfigStore.GenerateHardwareConfigurationFile(PhysicalModel.L100, tiles, new[] { new ScreenConfig(ScreenType.Main, 0, 2) }, 0x0171);
+                ConsoleHardwareConfigStore.LoadHardwareConfigFile();
+                var part = typeof(CueOptionsViewModel).Assembly;
+                // The bays page the buses through the shared functions' bus selections, which the creator builds first:
+                // made as the shared functions make them, over the buses' own regularities (this build's ranges give
+                // the DSP buses none).
+                var shared = part.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true);
+                foreach (var bus in new[] { Tuple.Create("Aux", AssignerRegularity.PerAux), Tuple.Create("Stem", AssignerRegularity.PerStem), Tuple.Create("Master", AssignerRegularity.PerMaster), Tuple.Create("Vca", AssignerRegularity.PerVca) })
+                    shared.GetProperty(bus.Item1 + "BusSelectFunction").SetValue(null, new PRIRORA.GraphicsAssignerLib.BusSelectFunction(
+                        "Selected" + bus.Item1, AssignerRegularity.PerMatrixChan, 0, 0, new[] { bus.Item1 }, new[] { bus.Item2 }, "BusSelect"));
+                ((GroupBuilder)Activator.CreateInstance(part.GetType("PRIRORA.FrontPanel.AssignerConfig.BayGroups", true), true)).BuildGroups();
+
+                var groups = Singleton<GroupManager>.Instance;
+                ControlGroup popup = groups.FindControlGroup(new ControlGroupId("BayPopup", AssignerRegularity.PerChan, 1, 0));
+                Assert.Equal("BayLockButton", popup.GetControlIds().First().Name);
+                Assert.Equal(2, popup.NumControlGroups);
+                FunctionGroup functions = groups.FindFunctionGroup(new FunctionGroupId("BayPopupFunctions", AssignerRegularity.PerChan, 1, 0));
+                Assert.Equal("BayBusLock", functions.GetFunctionIds().First().Name);
+                Assert.Equal(2, functions.NumFunctionGroups);
+            }
+            finally
+            {
+                s_theViewer.SetValue(null, viewerBefore);
+                s_theSettingsViewer.SetValue(null, settingsViewerBefore);
+                for (int i = 0; i < busSelects.Count; i++)
+                    busSelects[i].SetValue(null, busSelectsBefore[i]);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
+    }
+}
