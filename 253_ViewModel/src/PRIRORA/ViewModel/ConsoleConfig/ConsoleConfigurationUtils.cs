@@ -12,8 +12,10 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// its name gives; the standard configurable regularities are those whose slave limits 109's
     /// console configuration groups register. What no file gives (which types can lose their DSP,
     /// which are edited path by path, which take new paths, the formats a type is restricted to or barred from) is read
-    /// from the settings file ConsoleConfiguration.cfg. Written from its callers
-    /// (PathTypeDetailsViewModel, PathInstanceViewModel, BackingDataPathPoolViewModel), issue 84.
+    /// from the settings file ConsoleConfiguration.cfg, as are the pools' path types, the pools
+    /// displayed and the collection blocks per product family. Written from its callers
+    /// (PathTypeDetailsViewModel, PathInstanceViewModel, BackingDataPathPoolViewModel,
+    /// ConsoleConfigBackingData, ConsoleConfigurationViewModel, PathCollectionBlockViewModel), issue 84.
     /// </summary>
     public static class ConsoleConfigurationUtils
     {
@@ -22,6 +24,14 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         {
             DSP,
             Full
+        }
+
+        /// <summary>The blocks the console configuration screen shows its path collections in.</summary>
+        public enum PathCollectionsBlockName
+        {
+            Standard,
+            Other,
+            Matrices
         }
 
         /// <summary>
@@ -48,6 +58,8 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 { PathTypeName.DryMaster, AssignerRegularity.PerDryMaster },
                 { PathTypeName.VCA, AssignerRegularity.PerVca },
                 { PathTypeName.SoloChannel, AssignerRegularity.PerSoloChan },
+                { PathTypeName.Osc, AssignerRegularity.PerOscControlPath },
+                { PathTypeName.MatrixOutputs, AssignerRegularity.PerMatrixChan },
             };
 
         public static readonly AssignerRegularity[] StandardConfigurablePaths =
@@ -77,6 +89,55 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         public static IEnumerable<PathTypeName> TypeCollectionsCanEditSeparatePaths
         {
             get { return Setting<PathTypeName>("EditSeparatePaths"); }
+        }
+
+        /// <summary>"LiveDisplayedPools": the pools the Live family's screen shows.</summary>
+        public static IEnumerable<PathPoolName> LiveDisplayedPathPools
+        {
+            get { return Setting<PathPoolName>("LiveDisplayedPools"); }
+        }
+
+        /// <summary>"BroadcastDisplayedPools": the pools the broadcast family's screen shows.</summary>
+        public static IEnumerable<PathPoolName> BroadcastDisplayedPathPools
+        {
+            get { return Setting<PathPoolName>("BroadcastDisplayedPools"); }
+        }
+
+        /// <summary>"LiveBlock.block": the path types of each collection block of the Live family.</summary>
+        public static Dictionary<PathCollectionsBlockName, PathTypeName[]> LivePathTypesToCollectionBlockMap
+        {
+            get { return BlockMap("LiveBlock."); }
+        }
+
+        /// <summary>"BroadcastBlock.block": the path types of each collection block of the broadcast family.</summary>
+        public static Dictionary<PathCollectionsBlockName, PathTypeName[]> BroadcastPathTypesToCollectionBlockMap
+        {
+            get { return BlockMap("BroadcastBlock."); }
+        }
+
+        /// <summary>"Pool.pool": the path types that draw on each path pool.</summary>
+        public static Dictionary<PathPoolName, PathTypeName[]> PathTypesToPathPoolMap()
+        {
+            return Enum.GetValues(typeof(PathPoolName)).Cast<PathPoolName>()
+                .ToDictionary(pool => pool, pool => Setting<PathTypeName>("Pool." + pool).ToArray());
+        }
+
+        /// <summary>
+        /// The console's path types: OSC control paths only where the console supports OSC control,
+        /// matrix outputs only where it has matrices.
+        /// </summary>
+        public static IEnumerable<PathTypeName> AllPathTypeNames()
+        {
+            return Enum.GetValues(typeof(PathTypeName)).Cast<PathTypeName>()
+                .Where(name => (name != PathTypeName.Osc || global::Options.Options.SupportsOscControl)
+                    && (name != PathTypeName.MatrixOutputs || global::Options.Options.HasMatrices));
+        }
+
+        private static Dictionary<PathCollectionsBlockName, PathTypeName[]> BlockMap(string keyPrefix)
+        {
+            return Enum.GetValues(typeof(PathCollectionsBlockName)).Cast<PathCollectionsBlockName>()
+                .Where(block => SettingValues(keyPrefix + block).Length > 0)
+                .ToDictionary(block => block, block => Setting<PathTypeName>(keyPrefix + block).ToArray());
         }
 
         public static IEnumerable<FormatName> GetRestrictedFormatsForPathTypeName(PathTypeName pathTypeName)

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ViewModel.ConsoleConfig
 {
-    using Options = PRIRORA.Options.Options;
+    using Options = global::Options.Options;
 
     /// <summary>
     /// View model for the console configuration screen. It holds clones of the backing pools and
@@ -38,8 +38,8 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         private readonly RangeEnabledObservableCollection<PathCollectionBlockViewModel> pathCollectionsBlocks;
         private readonly PathNumberingViewModel pathNumberingConfig;
         private readonly FormatsPagingViewModel formatsPaging;
-        private Dictionary<ConsoleConfigurationUtils.PathTypeName, PathCollectionViewModel> pathCollections
-                    = new Dictionary<ConsoleConfigurationUtils.PathTypeName, PathCollectionViewModel>();
+        private Dictionary<PathTypeName, PathCollectionViewModel> pathCollections
+                    = new Dictionary<PathTypeName, PathCollectionViewModel>();
         private bool currentlyApplyingOrRefreshing;
         private readonly ApplyProgress consoleApplySyncProgress = new ApplyProgress();
         private PathCollectionViewModel previousSelection;
@@ -315,7 +315,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             if (Options.HasMatrices)
             {
                 // Matrices depends on PathCollections, so we create/initialize it after all the other pathCollections.
-                Matrices.InitPathCollection(pathCollections[ConsoleConfigurationUtils.PathTypeName.MatrixOutputs]);
+                Matrices.InitPathCollection(pathCollections[PathTypeName.MatrixOutputs]);
                 Matrices.InitFromGlobalMemberBackingData(consoleConfigBackingData.Matrices);
             }
         }
@@ -475,13 +475,13 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         public void MakeInitialAssignments()
         {
             Singleton<GroupManager>.Instance.Assign(
-                new PRIRORA.NetworkTypes.ControlGroupId("ConsoleConfigurationControls", PRIRORA.NetworkTypes.AssignerRegularity.Console, 0, 0),
-                new PRIRORA.NetworkTypes.FunctionGroupId("ConsoleConfigurationFunctions", PRIRORA.NetworkTypes.AssignerRegularity.Function, 0, 0));
+                new PRIRORA.NetworkTypes.ControlGroupId("ConsoleConfigurationControls", PRIRORA.NetworkTypes.AssignerRegularity.PerConsole, 0, 0),
+                new PRIRORA.NetworkTypes.FunctionGroupId("ConsoleConfigurationFunctions", PRIRORA.NetworkTypes.AssignerRegularity.PerConsole, 0, 0));
 
             RefreshPathPoolsUsageStatistics();
         }
 
-        private ConsoleConfigurationUtils.PathTypeName? GetPathTypeForRegularity(PRIRORA.NetworkTypes.AssignerRegularity assignerRegularity)
+        private PathTypeName? GetPathTypeForRegularity(PRIRORA.NetworkTypes.AssignerRegularity assignerRegularity)
         {
             var block =
                 ConsoleConfigurationUtils.PathTypeRegularityByName.FirstOrDefault(
@@ -528,12 +528,12 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             var pathType = GetPathTypeForRegularity(regularity);
             if (pathType != null)
             {
-                var pathPool = AllPathPools.FirstOrDefault(poolEntry => poolEntry.BelongingPathTypesByName.Contains((ConsoleConfigurationUtils.PathTypeName)pathType));
+                var pathPool = AllPathPools.FirstOrDefault(poolEntry => poolEntry.BelongingPathTypesByName.Contains((PathTypeName)pathType));
                 if (pathPool != null)
                 {
                     pathPool.PathsUsageStatisticsViewModel.NumOfEngagedInUsePathsChanged += handler;
                     TotalDspUsageChanged += handler;
-                    pathCollections[(ConsoleConfigurationUtils.PathTypeName) pathType].PathsType.MaximumPathSlavesAllowedChanged += handler;
+                    pathCollections[(PathTypeName) pathType].PathsType.MaximumPathSlavesAllowedChanged += handler;
 
                     if (handler != null)
                     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
@@ -7,7 +8,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
     /// The formats of the console configuration. Written from its callers
-    /// (PathTypeDetailsViewModel, PathInstanceViewModel), issue 84.
+    /// (PathTypeDetailsViewModel, PathInstanceViewModel, ConsoleConfigurationViewModel), issue 84.
     /// </summary>
     public static class FormatUtilities
     {
@@ -18,6 +19,12 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         public static int PathFormatsPageSize
         {
             get { return int.Parse(ConsoleConfigurationUtils.SettingValues("FormatsPageSize").Single()); }
+        }
+
+        /// <summary>Every format name, in declaration order (the format pages' formats).</summary>
+        public static IEnumerable<FormatName> FormatNamesList
+        {
+            get { return Enum.GetValues(typeof(FormatName)).Cast<FormatName>(); }
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 			private set
 			{
 				idLabel = value;
-				RebuildFunction("IdLabel");
+				OnPropertyChanged("IdLabel");
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 			private set
 			{
 				maxInputs = value;
-				RebuildFunction("MaxInputs");
+				OnPropertyChanged("MaxInputs");
 			}
 		}
 
@@ -76,13 +76,13 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 		internal void SetInputs(int value)
 		{
 			inputs = value;
-			RebuildFunction("Inputs");
+			OnPropertyChanged("Inputs");
 		}
 
 		internal void SetOutputs(int value)
 		{
 			outputs = value;
-			RebuildFunction("Outputs");
+			OnPropertyChanged("Outputs");
 		}
 
 		protected virtual void OnRequestSetOutputs(int value)
@@ -93,7 +93,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 
 		private void OnChangesMade()
 		{
-			parent.HasPendingChanges = true;
+			parent.SetPathConfigPendingChanges();
 		}
 	}
 }

@@ -1,6 +1,6 @@
 namespace PRIRORA.ViewModel.ConsoleConfig
 {
-    using PRIRORA.ConsoleConfigurationUtils;
+    using static PRIRORA.ViewModel.ConsoleConfig.ConsoleConfigurationUtils;
     using PRIRORA.UIFramework;
     using System.Collections.Generic;
 

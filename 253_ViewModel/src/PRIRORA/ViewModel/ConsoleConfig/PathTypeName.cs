@@ -66,5 +66,17 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 		/// </summary>
 		[Description("Solo/Monitor Channels")]
 		SoloChannel,
+
+		/// <summary>
+		/// OSC control paths (issue 84: the count-driven type the OSC console loads, as VCAs)
+		/// </summary>
+		[Description("OSC Paths")]
+		Osc,
+
+		/// <summary>
+		/// Matrix outputs (issue 84: the paths the matrices draw their outputs from)
+		/// </summary>
+		[Description("Matrix Outputs")]
+		MatrixOutputs,
 	}
 }

@@ -1,0 +1,13 @@
+namespace PRIRORA.ViewModel.ConsoleConfig
+{
+    /// <summary>
+    /// Makes the path type a stored console configuration holds for a path type name, where a
+    /// caller gives its own (ConsoleConfigBackingData makes PathTypeDetailsViewModel itself
+    /// otherwise). Written from its callers (ConsoleConfigBackingData, ConsoleConfigurationViewModel),
+    /// issue 84.
+    /// </summary>
+    public interface ICreatesPathTypeDetailsViewModel
+    {
+        PathTypeDetailsViewModel CreatePathTypeDetailsViewModel(PathTypeName pathTypeName);
+    }
+}
