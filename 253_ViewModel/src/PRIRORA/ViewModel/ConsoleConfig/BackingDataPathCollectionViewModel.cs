@@ -9,7 +9,7 @@ using PRIRORA.UIFramework.Assigner;
 namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
-    /// The stored paths of one path type: a path instance per regular of its regularity, their
+    /// The stored paths of one path type: a path instance per regular (1 to Max) of its regularity, their
     /// display numbering (NumMap, the audio server's "regularityPathDisplayNumMap" function: index
     /// the regular, -1 a path not in use) and the statistics of the type. Written from its callers
     /// (ConsoleConfigBackingData, PathCollectionViewModel, ConsoleConfigurationViewModel), issue 84.
@@ -48,12 +48,13 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         /// </summary>
         public void ConfigurePaths(IValueStorageSendStatusFeedback feedback)
         {
-            foreach (int regular in PathsType.Regularity.AllRegulars())
+            // The paths are regulars 1 to Max, as the numbering map indexes them (its entry 0 is none).
+            for (int regular = 1; regular <= PathsType.Regularity.Max(); regular++)
             {
                 PathsList.Add(new PathInstanceViewModel(PathsType, regular, feedback));
             }
 
-            numMapControl = new EventAssignerControl("PathCollection_NumMapControl", AssignerRegularity.PerConsole, 0, 0);
+            numMapControl = new EventAssignerControl(PathsType.Regularity + "PathCollection_NumMapControl", AssignerRegularity.PerConsole, 0, 0);
             numMapControl.DisplayChanged += OnNumMapDisplayChanged;
             Assigner.TheAssigner.AssignByName(numMapControl, PathsType.Regularity + "PathDisplayNumMap",
                 AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
