@@ -6,6 +6,8 @@ using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Routing.ViewModels;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RemotingFramework;
 using PRIRORA.ConfigImportExport;
 
@@ -139,27 +141,27 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                 // Do nothing with the message
             }
 
-            public void HandleQueryResults(SubjectCollection subjects, SubjectAndQueryResults[] queryResults, int sessionId)
+            public void HandleQueryResults(SubjectCollection subjects, SubjectAndQueryResults[] queryResults)
             {
                 // Do nothing with the message
             }
 
-            public void HandleRefreshedResults(SubjectAndQueryResults[] refreshedResults, int sessionId)
+            public void HandleRefreshedResults(SubjectAndQueryResults[] refreshedResults)
             {
                 // Do nothing with the message
             }
 
-            public void HandleRemovedResults(SubjectAndQueryResults[] removedResults, int sessionId)
+            public void HandleRemovedResults(SubjectAndQueryResults[] removedResults)
             {
                 // Do nothing with the message
             }
 
-            public void HandleRefreshedSubjects(SubjectCollection subjects, int sessionId)
+            public void HandleRefreshedSubjects(SubjectCollection subjects)
             {
                 // Do nothing with the message
             }
 
-            public void HandleIsSessionBusyChanged(bool isSessionBusy, int sessionId)
+            public void HandleIsSessionBusyChanged(bool isSessionBusy)
             {
                 // Do nothing with the message
             }

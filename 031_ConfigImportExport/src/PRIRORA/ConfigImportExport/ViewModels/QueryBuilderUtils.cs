@@ -8,6 +8,8 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;
 using SolraLor = PRIRORA.SolraLor;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.ConfigImportExport.ViewModels
 {
@@ -23,7 +25,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             return new RoutingSubject(info.InputRegularRegularity.Regularity,
                                                      info.InputRegularRegularity.Regular,
                                                      info.InputRoutingPoint,
-                                                     RoutingAssignerArgs.IoStyle.Inputs);
+                                                     RoutingAssignerArgs.IoStyle.Input);
         }
 
 
@@ -54,9 +56,9 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                               ioAddressOfPathInput.SubHost,
                               ioAddressOfPathInput.Slot,
                               ioAddressOfPathInput.IOStyle,
-                              ioAddressOfPathInput.IoIndexZeroBased,
+                              ioAddressOfPathInput.IO,
                               (ushort)info.LegNumber);
-            return new AddressedSubject(pathInputAddress);
+            return new AddressedSubject(pathInputAddress.ToString());
         }
 
         public static IEnumerable<AddressedSubject> MakeAddressedSubjectsForAllPathInputIdentifiers(
@@ -102,7 +104,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
         {
             return new RoutingSubject(
                 pathExportData.Regularity, pathExportData.DisplayRegular,
-                rPoint, RoutingAssignerArgs.IoStyle.Inputs);
+                rPoint, RoutingAssignerArgs.IoStyle.Input);
         }
 
     }

@@ -1,4 +1,4 @@
-using QueryResult = PRIRORA.Routing.Remote.Querying.RoutingQueryResult;
+using QueryResult = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingQueryResult;
 
 using PRIRORA.NetworkTypes;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
@@ -108,8 +109,8 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             // a component.
             if (currentPath.Length >= s_maxRecursionDepth)
             {
-                RoutingQueryResult io = currentPath.FirstOrDefault((result) => result.Address.IsIO);
-                RoutingQueryResult stream = currentPath.FirstOrDefault((result) => result.Address.IsComponent);
+                RoutingQueryResult io = currentPath.FirstOrDefault((result) => result.GetAddress().IsIO);
+                RoutingQueryResult stream = currentPath.FirstOrDefault((result) => result.GetAddress().IsComponent);
 
                 if (io == null || stream == null)
                     return "";
@@ -131,7 +132,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             var ioCheck = new IoSubDomainCheck();
             ioCheck.addressedSubject = addressedSubject;
             ioCheck.ioIsTrueMultiple = false;
-            if (ioCheck.addressedSubject.Address.IsIO)
+            if (ioCheck.addressedSubject.GetAddress().IsIO)
                 ImportsExtensions.UseComponent<DomainsCache>((PRIRORA.RemotingFramework.Imports) PRIRORA.SolraLor.ViewModels.Imports.Instance, ioCheck.CheckComponent);
 
             return ioCheck.ioIsTrueMultiple;
@@ -178,7 +179,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             foreach (var currentAddressedSubject in addressedSubjects)
             {
                 // don't include the hardware name in the name
-                Address nextAddress = currentAddressedSubject.Address;
+                Address nextAddress = currentAddressedSubject.GetAddress();
                 // Entries naming the local host are skipped, so exported names never contain this
                 // machine's name.
                 if (nextAddress.IsHostID && nextAddress.HostID == m_localHostId)
@@ -225,7 +226,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             public bool ioIsTrueMultiple;
 
             public void CheckComponent(DomainsCache domainsCache) {
-                var domain = domainsCache.GetDomain(addressedSubject.Address);
+                var domain = domainsCache.GetDomain(addressedSubject.GetAddress());
                 if (domain is Io)
                 {
                     ioIsTrueMultiple = (domain as Io).SubDomains.Count() > 1;

@@ -1,9 +1,9 @@
 using PRIRORA.Routing.ViewModels;
 using PRIRORA.Severity;
-using RoutingQueryResult = PRIRORA.Routing.Remote.Querying.RoutingQueryResult;
-using SubjectStyle = PRIRORA.Routing.Remote.SubjectStyle;
+using RoutingQueryResult = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingQueryResult;
+using SubjectStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.SubjectStyle;
 using System.Collections.Generic;
-using QueryResult = PRIRORA.Routing.Remote.Querying.RoutingQueryResult;
+using QueryResult = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingQueryResult;
 using AssignStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 using System;
 using System.Diagnostics;
@@ -12,7 +12,8 @@ using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.Remote;
 using System.Linq;
-using PRIRORA.Routing.Remote.QueryBuilding;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.ConfigImportExport.ViewModels
 {
@@ -80,7 +81,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                         throw new ArgumentException("Invalid query parameter", "pathLegAddressedSubjects");
 
                 // build the query
-                Run(new SubjectCollection(pathLegAddressedSubjects, AssignStyle.Default, SubjectStyle.PathSegments, 0, false));
+                Run(new SubjectCollection(pathLegAddressedSubjects, AssignStyle.None, SubjectStyle.Selection, 0));
 
                 // Runs after Run returns, so a null subject list throws here and the catch handles
                 // it.
