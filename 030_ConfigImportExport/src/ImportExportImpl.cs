@@ -26,7 +26,7 @@ namespace ConfigImportExport
     {
         AssignerRegularity Regularity { get; }
 
-        void PublishDeployment(List<ActionLayout> pathData, bool clearExisting);
+        void PublishDeployment(List<PathData> pathData, bool clearExisting);
 
         int GetFreeDspPathCount();
         int GetUsedDspPathCount();
@@ -38,11 +38,11 @@ namespace ConfigImportExport
     {
         event EventHandler FormattedPathCountChanged;
         int ExitNetwork();
-        List<OptionsHelper> FormatProject();
+        List<ConfiguredPathData> FormatProject();
     }
 
 
-    public class ActionLayout
+    public class PathData
     {
         public String Name { get; set; }
 
@@ -56,7 +56,7 @@ namespace ConfigImportExport
         }
     }
 
-    public class OptionsHelper : ActionLayout
+    public class ConfiguredPathData : PathData
     {
         public int DisplayIndex { get; set; }
     }

@@ -5,6 +5,9 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using FormatName = PRIRORA.DisplayUtils.ChannelModes;
+using FormatUtilities = PRIRORA.DisplayUtils.ChannelModesUtilities;
+using ConfigImportExport;
 
 namespace PRIRORA.ConfigImportExport.ViewModels
 {
@@ -118,25 +121,25 @@ namespace PRIRORA.ConfigImportExport.ViewModels
       /// </summary>
       private static readonly List<SuffixPattern> s_suffixList = new List<SuffixPattern>
                                                                    {
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "R", "C", "Sub", "Ls", "Rs" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "R", "C", "LFE", "Ls", "Rs" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "R", "C", "LF", "Ls", "Rs" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "C", "R", "Ls", "Rs", "Sub" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "C", "R", "Ls", "Rs", "LFE" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format7_1), new[] { "L", "C", "R", "Ls", "Rs", "LF" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1), new[] { "L", "R", "Ls", "Rs" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "S/L", "C", "S/R" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "S/R", "C", "S/L" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "SR", "C", "SL" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "SL", "C", "SR" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "L", "C", "R" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format5_1ProLogicC), new[] { "R", "C", "L" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "S/L", "S/R" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "S/R", "S/L" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "SL", "SR" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "SR", "SL" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "R", "L" }),
-                                                                      new SuffixPattern(LookupFormatId(FormatName.Format2_1ProLogic), new[] { "L", "R" })
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "R", "C", "Sub", "Ls", "Rs" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "R", "C", "LFE", "Ls", "Rs" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "R", "C", "LF", "Ls", "Rs" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "C", "R", "Ls", "Rs", "Sub" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "C", "R", "Ls", "Rs", "LFE" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FiveOne), new[] { "L", "C", "R", "Ls", "Rs", "LF" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.FourNought), new[] { "L", "R", "Ls", "Rs" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "S/L", "C", "S/R" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "S/R", "C", "S/L" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "SR", "C", "SL" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "SL", "C", "SR" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "L", "C", "R" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.LCR), new[] { "R", "C", "L" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "S/L", "S/R" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "S/R", "S/L" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "SL", "SR" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "SR", "SL" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "R", "L" }),
+                                                                      new SuffixPattern(LookupFormatId(FormatName.Stereo), new[] { "L", "R" })
                                                                    };
 
       /// <summary>
@@ -186,7 +189,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                             fullPathList[startPos]);
          return new PathData
                    {
-                                        FormatIdData = FormatNameExtensions.BuildFormatId(FormatName.Format1_1),
+                                        FormatIdData = FormatUtilities.GetFormatId(FormatName.Mono),
                                         Name = fullPathList[startPos]
                                      };
       }
