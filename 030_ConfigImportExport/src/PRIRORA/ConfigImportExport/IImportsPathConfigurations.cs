@@ -1,10 +1,20 @@
+using System.Collections.Generic;
+using ConfigImportExport;
+
 namespace PRIRORA.ConfigImportExport
 {
     /// <summary>
     /// A path collection that configuration import writes to (253's PathCollectionViewModel, the
-    /// edited copy). Written from its callers (IManagesPathConfigurations), issue 84.
+    /// edited copy). Written from its callers (IManagesPathConfigurations; 031's import target), issue 84.
     /// </summary>
     public interface IImportsPathConfigurations
     {
+        void ImportPathConfigurations(List<PathData> paths, bool overwrite);
+
+        int GetFreeDspPathCount();
+
+        int GetUsedDspPathCount();
+
+        DspStats GetDspCounts();
     }
 }

@@ -7,6 +7,10 @@ using System.Windows.Input;
 using AttachedCommandBehavior;
 
 using PRIRORA.ConfigImportExport;
+using ConfigImportExport;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
+using FormatName = PRIRORA.DisplayUtils.ChannelModes;
+using FormatNameExtensions = PRIRORA.DisplayUtils.ChannelModesUtilities;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
@@ -59,7 +63,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
         {
             _configurator = configurator;
             _dspStats = new DspStats();
-            RegularityToImport = AssignerRegularity.All;
+            RegularityToImport = AssignerRegularity.PerConsole;
 
             _configurator.AddDspUsageChangedEventHandler(RegularityToImport, OnDspUsageChanged);
 
@@ -196,7 +200,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             return pathNamesList
                 .Select(name => new PathData
                 {
-                    FormatIdData = FormatNameExtensions.BuildFormatId(FormatName.Mono),
+                    FormatIdData = FormatNameExtensions.GetFormatId(FormatName.Mono),
                     Name = name
                 })
                 .ToList();

@@ -478,5 +478,27 @@ namespace PRIRORA.UtilsLib
                 return lines.Length > 0 ? lines[0] : string.Empty;
             }
         }
+
+        public const string FilePathIllegalCharsFileName = "FilePathIllegalChars" + ConfigSuffix;
+
+        /// <summary>
+        /// The characters a file path's name may not hold besides the file system's own (031's import/export
+        /// browser gives them to its panes' name rules). No file gives them: they are the first line of the
+        /// settings file FilePathIllegalChars.cfg in the config folder, else of the copy shipped beside this
+        /// assembly; empty without either.
+        /// </summary>
+        public static string FilePathIllegalChars
+        {
+            get
+            {
+                var settingsFile = ProductFileStructureKnown ? Path.Combine(ConfigFileDir, FilePathIllegalCharsFileName) : null;
+                if (settingsFile == null || !File.Exists(settingsFile))
+                    settingsFile = Path.Combine(Path.GetDirectoryName(typeof(SystemFilePaths).Assembly.Location), FilePathIllegalCharsFileName);
+                if (!File.Exists(settingsFile))
+                    return string.Empty;
+                var lines = File.ReadAllLines(settingsFile);
+                return lines.Length > 0 ? lines[0] : string.Empty;
+            }
+        }
     }
 }

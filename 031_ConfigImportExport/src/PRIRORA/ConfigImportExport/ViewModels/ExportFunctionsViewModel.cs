@@ -6,6 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;
+using ConfigImportExport;
 using System.Diagnostics;
 
 namespace PRIRORA.ConfigImportExport.ViewModels
@@ -29,7 +30,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
         {
             // Must be set before the export configurator is requested, because that lookup is
             // keyed by this regularity.
-            Regularity = AssignerRegularity.ModelProgrammed;
+            Regularity = AssignerRegularity.PerChan;
             browser = bvm;
             pathConfigurator = configurator;
             AddChildren(
@@ -157,10 +158,10 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             // validity check.
             if (pathData.FormatIdData != null)
             {
-                if (Regularity == AssignerRegularity.ModelProgrammed)
+                if (Regularity == AssignerRegularity.PerChan)
                 {
                     var suffixStrings = pathData.FormatIdData
-                                                .GetSuffixStrings()
+                                                .DetachBookmark()
                                                 .ToArray();
                     result.Add(new DualInputPathExportData(Regularity, pathData.DisplayIndex, pathData.Name, suffixStrings));
                 }

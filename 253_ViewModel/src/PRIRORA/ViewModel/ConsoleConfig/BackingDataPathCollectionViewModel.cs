@@ -5,6 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.ConfigImportExport;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using ConfiguredPathData = ConfigImportExport.ConfiguredPathData;
 
 namespace PRIRORA.ViewModel.ConsoleConfig
 {
@@ -30,6 +31,8 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         /// <summary>Raised as the console's numbering of the paths changes.</summary>
         public event EventHandler NumMapChanged;
 
+        public event EventHandler FormattedPathCountChanged;
+
         public PathTypeDetailsViewModel PathsType { get; private set; }
 
         /// <summary>The paths in regular order: PathsList[i] is regular i + 1.</summary>
@@ -50,7 +53,10 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         {
             foreach (int regular in PathsType.Regularity.AllRegulars())
             {
-                PathsList.Add(new PathInstanceViewModel(PathsType, regular, feedback));
+                var path = new PathInstanceViewModel(PathsType, regular, feedback);
+                path.FormatChanged += OnPathFormatChanged;
+                path.DisplayNumberChanged += OnPathFormatChanged;
+                PathsList.Add(path);
             }
 
             numMapControl = new EventAssignerControl("PathCollection_NumMapControl", AssignerRegularity.PerConsole, 0, 0);
@@ -65,6 +71,31 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             {
                 numMapControl.Send(numMapValue);
             }
+        }
+
+        /// <summary>
+        /// Configuration export (IExportsPathConfigurations): the formatted paths in use.
+        /// </summary>
+        public int GetFormattedPathCount()
+        {
+            return PathsList.Count(path => path.IsDisplayable && path.IsFormatted);
+        }
+
+        /// <summary>
+        /// The formatted paths in use, by display number, with their names and formats.
+        /// </summary>
+        public List<ConfiguredPathData> GetConfiguredPathDataList()
+        {
+            return PathsList.Where(path => path.IsDisplayable && path.IsFormatted)
+                .OrderBy(path => path.DisplayNumber)
+                .Select(path => new ConfiguredPathData { Name = path.Name, FormatIdData = path.Format, DisplayIndex = path.DisplayNumber })
+                .ToList();
+        }
+
+        private void OnPathFormatChanged(object sender, EventArgs e)
+        {
+            var handler = FormattedPathCountChanged;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         private void OnNumMapDisplayChanged(object sender, ValueEventArgs e)

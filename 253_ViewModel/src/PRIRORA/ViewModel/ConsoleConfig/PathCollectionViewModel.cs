@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.ConfigImportExport;
+using PathData = ConfigImportExport.PathData;
 
 namespace PRIRORA.ViewModel.ConsoleConfig
 {
@@ -261,6 +262,52 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         private void OnPathToEditChanged(object sender, EventArgs e)
         {
             UpdateCanCopy();
+        }
+
+        /// <summary>
+        /// Configuration import (IImportsPathConfigurations): overwriting frees the paths in use
+        /// first; each imported path then takes the next free path, with its format and name,
+        /// numbered after the paths in use. Paths beyond the free ones are not imported.
+        /// </summary>
+        public void ImportPathConfigurations(List<PathData> paths, bool overwrite)
+        {
+            if (overwrite)
+            {
+                foreach (var path in PathsList.Where(path => path.IsDisplayable).ToList())
+                {
+                    path.ConfigureForFreeing();
+                }
+            }
+            var freePaths = FreePaths.ToList();
+            int nextDisplayNumber = PathsList.Select(path => path.DisplayNumber).DefaultIfEmpty(0).Max() + 1;
+            for (int i = 0; i < paths.Count && i < freePaths.Count; i++)
+            {
+                freePaths[i].ConfigureForUse(paths[i].FormatIdData, null, nextDisplayNumber++, false, paths[i].Name);
+            }
+            OnChangesMade();
+        }
+
+        /// <summary>
+        /// The DSP path legs the collection's paths in use take: each formatted path in use with
+        /// DSP counts its format's components.
+        /// </summary>
+        public int GetUsedDspPathCount()
+        {
+            return PathsList.Where(path => path.IsDisplayable && path.IsFormatted && path.HasNoDsp != true)
+                .Sum(path => path.Format.NumComponents);
+        }
+
+        /// <summary>
+        /// The DSP path legs still free: the path type's limit of legs in use less those used.
+        /// </summary>
+        public int GetFreeDspPathCount()
+        {
+            return Math.Max(0, PathsType.MaximumInUsePathSlavesAllowed - GetUsedDspPathCount());
+        }
+
+        public DspStats GetDspCounts()
+        {
+            return new DspStats { FreeDspCount = GetFreeDspPathCount(), UsedDspCount = GetUsedDspPathCount() };
         }
 
         private void OnChangesMade()
