@@ -137,8 +137,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // The scope is disposed right after the children load, so it only covers this load.
             using (AssignerScope liveConsoleConfigAssignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.LoadedWithMainPage,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.LoadedWithMainPage)
+                Regularity = AssignerRegularity.PerConsole,
+                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)
             })
             {
                 LoadAllScopedChildren(liveConsoleConfigAssignerScope);
@@ -178,7 +178,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
 
             // Any progress report with no dialog open shows one, even if it already reports
             // completion; that dialog then waits for a further complete report.
-            blockingDialogId = Singleton<ModalDialogLib.ModalDialog>.Instance.DialogManager.ShowDialog(new ModalDialogLib.RequestData(ModalDialogLib.DialogType.BlockingWithMessage, "CONFIGURING CONSOLE", "Please Wait", ModalDialogLib.NetworkDisplayScope.Local, ModalDialogLib.RequestData.AllAppComponents()));
+            blockingDialogId = Singleton<ModalDialogLib.ModalDialog>.Instance.DialogManager.ShowDialog(new ModalDialogLib.RequestData(ModalDialogLib.DialogType.BlockingOperation, "CONFIGURING CONSOLE", "Please Wait", ModalDialogLib.NetworkDisplayScope.LocalMachine, ModalDialogLib.RequestData.AllAppComponents()));
         }
 
         #endregion
