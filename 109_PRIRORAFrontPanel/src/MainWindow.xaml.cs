@@ -24,6 +24,7 @@ namespace PRIRORA.FrontPanel
     using PRIRORA.GUIUtils.HelperClasses;
     using PRIRORA.MultiTouchDrivers;
     using PRIRORA.NetworkTypes;
+    using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
     using PRIRORA.ScreenConfigurationLib;
     using PRIRORA.UIFramework.Assigner;
     using PRIRORA.UtilsLib;
@@ -102,8 +103,8 @@ namespace PRIRORA.FrontPanel
             // and ContentRendered is not subscribed.
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                this.m_fpLoaded = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.Device);
-                this.m_overviewHandle = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.Device);
+                this.m_fpLoaded = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.Here);
+                this.m_overviewHandle = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.Here);
                 this.m_overviewHandle.OnValueChanged += this.OverviewHandle_OnValueChanged;
                 this.ContentRendered += this.MainWindow_ContentRendered;
             }
@@ -124,7 +125,7 @@ namespace PRIRORA.FrontPanel
             {
                 // This selection function is created only at run time, so in the designer it stays
                 // null.
-                this.m_detailsVisibleSelectionFunction = new SelectionFunction("ChannelPopup.Visible", 0, AssignerRegularity.Path, 0, false, CreateDefaultValueForReset: true, LedColourType.SingleColour);
+                this.m_detailsVisibleSelectionFunction = new SelectionFunction("ChannelPopup.Visible", 0, AssignerRegularity.PerChan, 0, false, toggleSelect: true, LedColourType.NotSet);
             }
 
             this.DataContextChanged += this.SetDataContext;
@@ -156,12 +157,12 @@ namespace PRIRORA.FrontPanel
                 // The four selection handlers below act only when their LED state is on, so the
                 // one selection switched off is ignored and only the one switched on moves the
                 // external screen.
-                m_dataContext.NoneScreenSelection.BoolStateChanged += new EventHandler(ExternalScreenSelection_None);
-                m_dataContext.OverviewScreenSelection.BoolStateChanged += new EventHandler(ExternalScreenSelection_Overview);
-                m_dataContext.AutomationScreenSelection.BoolStateChanged += new EventHandler(ExternalScreenSelection_Automation);
-                m_dataContext.EffectsScreenSelection.BoolStateChanged += new EventHandler(ExternalScreenSelection_Effects);
+                m_dataContext.NoneScreenSelection.BoolLedStateChanged += new EventHandler(ExternalScreenSelection_None);
+                m_dataContext.OverviewScreenSelection.BoolLedStateChanged += new EventHandler(ExternalScreenSelection_Overview);
+                m_dataContext.AutomationScreenSelection.BoolLedStateChanged += new EventHandler(ExternalScreenSelection_Automation);
+                m_dataContext.EffectsScreenSelection.BoolLedStateChanged += new EventHandler(ExternalScreenSelection_Effects);
                 m_dataContext.ScreenPageMenu.SelectScreenQuery.BoolLedStateChanged += OnScreenQueryOrTalkbackGroupsVisibilityChanged;
-                m_dataContext.TalkbackGroups.UiOnScreen.BoolStateChanged += OnScreenQueryOrTalkbackGroupsVisibilityChanged;
+                m_dataContext.TalkbackGroups.UiOnScreen.BoolLedStateChanged += OnScreenQueryOrTalkbackGroupsVisibilityChanged;
             }
         }
 
@@ -247,7 +248,7 @@ namespace PRIRORA.FrontPanel
             // Off a console and not pretending to be one, the external window is always shown; on
             // a console it is shown only when Screen5 exists, and otherwise
             // Instance_OnScreenChanged shows it when Screen5 connects.
-            if ((!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole) || ScreenConfiguration.Instance.HasScreenType(ScreenID.Screen5))
+            if ((!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole) || ScreenConfiguration.Instance.HasScreenType(ScreenID.External))
             {
                 this.m_externalWindow.Show();
             }
@@ -280,7 +281,7 @@ namespace PRIRORA.FrontPanel
                 return;
             }
 
-            if (data.Type == DialogType.Lockout)
+            if (data.Type == DialogType.SurfaceLock)
             {
                 this.m_externalWindow.ShowLockScreen(true);
             }
@@ -540,21 +541,21 @@ namespace PRIRORA.FrontPanel
             App.MakeInitialAssignments -= this.MakeInitialAssignmentsEventHandler;
             // The effects screen of the channel details is linked through this helper function,
             // while the effects screen below uses the selected effects slot.
-            NetworkFunctionId bayInsertedRackSlotHelperFuncId = new NetworkFunctionId("BayInsertedRackSlotHelper.Fn", AssignerRegularity.Control, 1, 0, AssignerFunctionLocation.Device);
+            NetworkFunctionId bayInsertedRackSlotHelperFuncId = new NetworkFunctionId("BayInsertedRackSlotHelper.Fn", AssignerRegularity.PerConsole, 1, 0, AssignerFunctionLocation.Here);
 
             // FX Screen
             new RegularityRegularGroupAssigner(
                 "EffectsFXScreen",
-                AssignerRegularity.Control,
+                AssignerRegularity.PerConsole,
                 1,
                 "FXFunctions",
-                new NetworkFunctionId("FXSlots.SelectedRegular", AssignerRegularity.RegularGroup, 0, 0, AssignerFunctionLocation.Device),
+                new NetworkFunctionId("FXSlots.SelectedRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                 null,
                 null,
                 true);
             new RegularityRegularGroupAssigner(
                 "ChannelDetailsFXScreen",
-                AssignerRegularity.Control,
+                AssignerRegularity.PerConsole,
                 1,
                 "FXFunctions",
                 bayInsertedRackSlotHelperFuncId,
@@ -563,64 +564,64 @@ namespace PRIRORA.FrontPanel
                 true);
 
             // FX strip control group
-            GroupManager.Instance.Assign(new ControlGroupId("FXStripControls", AssignerRegularity.Control, 1), new FunctionGroupId("FXStripFunctions", AssignerRegularity.Path, 1));
+            GroupManager.Instance.Assign(new ControlGroupId("FXStripControls", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FXStripFunctions", AssignerRegularity.PerChan, 1, 0));
 
             // FX slots
-            GroupManager.Instance.Assign(new ControlGroupId("FXSlots", AssignerRegularity.Control, 1), new FunctionGroupId("FXSlotsFunctions", AssignerRegularity.Path, 1));
+            GroupManager.Instance.Assign(new ControlGroupId("FXSlots", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FXSlotsFunctions", AssignerRegularity.PerChan, 1, 0));
 
             // Connectivity controls
             GroupManager.Instance.Assign(
-                new ControlGroupId("ConnectivityControls", AssignerRegularity.RegularGroup),
-                new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.Device));
+                new ControlGroupId("ConnectivityControls", AssignerRegularity.PerConsole, 0, 0),
+                new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Metering/status labels
             new ContextGroupAssigner(
                 "ContextLabels",
-                AssignerRegularity.Control,
+                AssignerRegularity.PerConsole,
                 1,
                 0,
                 "SelectedPathLabelsFunctions",
                 "MatrixSelectedCrosspointLabelsFunctions",
-                AssignerRegularity.RegularGroup,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
 
             // Context Legend: Front Panel Controls
             new ContextGroupAssigner(
                 "ContextLegendFP.PerSurface",
-                AssignerRegularity.RegularGroup,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 "StripFPFunctions.Path",
                 "StripFPMatrixFunctions",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 0);
             GroupManager.Instance.Assign(
-                new ControlGroupId("ContextLegendFP", AssignerRegularity.Control, 1),
+                new ControlGroupId("ContextLegendFP", AssignerRegularity.PerConsole, 1, 0),
                 new FunctionGroupId(
                     "FPFunctions",
-                    AssignerRegularity.RegularGroup,
+                    AssignerRegularity.PerConsole,
                     0,
                     0));
             // The effects screen and the channel details both link to the same device-level
             // effects DSP functions.
             GroupManager.Instance.Assign(
-                new ControlGroupId("EffectsFXOverallDsp", AssignerRegularity.Control, 1),
-                new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.Device));
+                new ControlGroupId("EffectsFXOverallDsp", AssignerRegularity.PerConsole, 1, 0),
+                new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.PerConsole, 0, 0));
             GroupManager.Instance.Assign(
-                new ControlGroupId("ChannelDetailsFXOverallDsp", AssignerRegularity.Control, 1),
-                new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.Device));
+                new ControlGroupId("ChannelDetailsFXOverallDsp", AssignerRegularity.PerConsole, 1, 0),
+                new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Metering
             GroupManager.Instance.Assign(
-                new ControlGroupId("SoloMeters", AssignerRegularity.Control, 1),
-                new FunctionGroupId("SoloMetersFunctions", AssignerRegularity.Control, 1));
+                new ControlGroupId("SoloMeters", AssignerRegularity.PerConsole, 1, 0),
+                new FunctionGroupId("SoloMetersFunctions", AssignerRegularity.PerConsole, 1, 0));
 
             // Rehearse Mode
             GroupManager.Instance.Assign(
-                new ControlGroupId("GlobalRehearseModeControls", AssignerRegularity.RegularGroup),
-                new FunctionGroupId("GlobalRehearseModeFunctions", AssignerRegularity.Device));
+                new ControlGroupId("GlobalRehearseModeControls", AssignerRegularity.PerConsole, 0, 0),
+                new FunctionGroupId("GlobalRehearseModeFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // IO Versioning Screen Link
             GroupManager.Instance.Assign(IOVersioningGroups.RootControlGroupId, IOVersioningGroups.RootFunctionGroupId);
@@ -629,13 +630,13 @@ namespace PRIRORA.FrontPanel
             GroupManager.Instance.Assign(ScreenPageMenuGroups.RootControlGroupId, ScreenPageMenuGroups.RootFunctionGroupId);
 
             // Surface Controls
-            GroupManager.Instance.Assign(new ControlGroupId("SurfaceControls", AssignerRegularity.RegularGroup), new FunctionGroupId("StatusFunctions", AssignerRegularity.RegularGroup));
+            GroupManager.Instance.Assign(new ControlGroupId("SurfaceControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("StatusFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Bus navigation
-            GroupManager.Instance.Assign(new ControlGroupId("BusNavigationControls", AssignerRegularity.RegularGroup), new FunctionGroupId("BusNavigationFunctions", AssignerRegularity.Path));
+            GroupManager.Instance.Assign(new ControlGroupId("BusNavigationControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("BusNavigationFunctions", AssignerRegularity.PerChan, 0, 0));
 
             // FP Screen query
-            GroupManager.Instance.Assign(new ControlGroupId("FPScreenQueryControls", AssignerRegularity.Control, 1), new FunctionGroupId("FPScreenQueryFunctions", AssignerRegularity.Control, 1));
+            GroupManager.Instance.Assign(new ControlGroupId("FPScreenQueryControls", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FPScreenQueryFunctions", AssignerRegularity.PerConsole, 1, 0));
 
             // IO Setup
             GroupManager.Instance.Assign(IOSetupGroups.RootControlGroupId, IOSetupGroups.RootFunctionGroupId);
@@ -644,10 +645,10 @@ namespace PRIRORA.FrontPanel
             GroupManager.Instance.Assign(DanteIoSetupGroups.RootControlGroupId, DanteIoSetupGroups.RootFunctionGroupId);
 
             // Talkback Groups
-            GroupManager.Instance.Assign(new ControlGroupId("TalkbackGroupsControls", AssignerRegularity.Device), new FunctionGroupId("TalkbackGroupsFunctions", AssignerRegularity.Device));
+            GroupManager.Instance.Assign(new ControlGroupId("TalkbackGroupsControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("TalkbackGroupsFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Signal switcher
-            GroupManager.Instance.Assign(new ControlGroupId("SignalSwitcherControls", AssignerRegularity.RegularGroup), new FunctionGroupId("SignalSwitcherFunctions", AssignerRegularity.RegularGroup));
+            GroupManager.Instance.Assign(new ControlGroupId("SignalSwitcherControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("SignalSwitcherFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Event Management
             GroupManager.Instance.Assign(EventManagementGroups.TopLevelControlGroupId, EventManagementGroups.TopLevelFunctionGroupId);
@@ -667,18 +668,18 @@ namespace PRIRORA.FrontPanel
 
         private void Instance_OnScreenChanged(ScreenSettings screen, ScreenOperation operation)
         {
-            if (operation == ScreenOperation.Connected)
+            if (operation == ScreenOperation.Add)
             {
                 StatusBar.SendMessage(new StatusMsgEventArgs($"Screen {screen.Name} connected.", MsgAssignerArgs.StatusMessageDuration.Long));
             }
-            else if (operation == ScreenOperation.Disconnected)
+            else if (operation == ScreenOperation.Remove)
             {
                 StatusBar.SendMessage(new WarningMsgEventArgs($"Screen {screen.Name} disconnected.", MsgAssignerArgs.StatusMessageDuration.Long));
             }
 
             // Only Screen5 hosts the external window, and it is only shown or hidden when
             // HideWindowWhenScreenNotFound is set; other screens just post a status message.
-            if (screen.Id != ScreenID.Screen5 || !ProcessUtil.HideWindowWhenScreenNotFound)
+            if (screen.Id != ScreenID.External || !ProcessUtil.HideWindowWhenScreenNotFound)
             {
                 return;
             }
@@ -686,7 +687,7 @@ namespace PRIRORA.FrontPanel
             var action = TopLevelExceptionHandling.Wrap(
                 delegate
                 {
-                    if (operation == ScreenOperation.Connected)
+                    if (operation == ScreenOperation.Add)
                     {
                         // When the reconnected external screen shows the page that is currently
                         // selected on the main screen, the main screen is switched to channel view
@@ -712,7 +713,7 @@ namespace PRIRORA.FrontPanel
                         this.MoveToExternalWindow(this.m_externalScreen);
                         this.m_externalWindow.Show();
                     }
-                    else if (operation == ScreenOperation.Disconnected)
+                    else if (operation == ScreenOperation.Remove)
                     {
                         // Everything is brought back internally before hiding, so no panel or
                         // overview window is lost on a screen that has gone.

@@ -27,6 +27,7 @@ namespace PRIRORA.FrontPanel.Data
                   SelectEffects = new LedSwitchAssignerControlViewModel(),
                   SelectMatrix = new LedSwitchAssignerControlViewModel(),
                   SelectMixSelect = new LedSwitchAssignerControlViewModel(),
+                  SelectScreenQuery = new LedSwitchAssignerControlViewModel(),
                   SelectSetup = new LedSwitchAssignerControlViewModel(),
                   SelectSetupOptions = new LedSwitchAssignerControlViewModel(),
                   SelectSetupConsoleConfig = new LedSwitchAssignerControlViewModel(),
@@ -72,6 +73,12 @@ namespace PRIRORA.FrontPanel.Data
     }
 
     public LedSwitchAssignerControlViewModel SelectMixSelect
+    {
+      get;
+      private set;
+    }
+
+    public LedSwitchAssignerControlViewModel SelectScreenQuery
     {
       get;
       private set;
@@ -169,6 +176,7 @@ namespace PRIRORA.FrontPanel.Data
             { SelectEffects, "SelectEffects" },
             { SelectMatrix, "SelectMatrix" },
             { SelectMixSelect, "SelectMixSelect" },
+            { SelectScreenQuery, "SelectScreenQuery" },
             { SelectSetup, "SelectSetup" },
             { SelectSetupOptions, "SelectSetupOptions" },
             { SelectSetupConsoleConfig, "SelectSetupConsoleConfig" },
@@ -182,6 +190,14 @@ namespace PRIRORA.FrontPanel.Data
             { SelectedRootItem, "SelectScreenPageMenuRootItem" },
             { SelectedSetupOption, "ScreenPageSetupOptionsItemCtrl" },
           });
+    }
+
+    /// <summary>
+    /// Asks for the channel view as the menu's root item, as the channel view switch does.
+    /// </summary>
+    public void SwitchToChannelView()
+    {
+      SelectedRootItem.RequestSetValue(ScreenPageMenu.ScreenPageMenuRootItem.ChannelView);
     }
   }
 }
