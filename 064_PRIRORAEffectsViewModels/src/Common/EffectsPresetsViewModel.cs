@@ -1,3 +1,4 @@
+using System;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.Effects.ViewModels.Common
@@ -9,6 +10,11 @@ namespace PRIRORA.Effects.ViewModels.Common
 	public class EffectsPresetsViewModel : ContainerViewModel, ILoadsInAssignerScope
 	{
 		private int effectSlotRegular;
+
+		/// <summary>
+		/// Raised when the presets browser's close button is clicked: the views that place the browser go back to their own content.
+		/// </summary>
+		public event EventHandler CloseButtonClicked;
 
 		public int EffectSlotRegular
 		{
@@ -24,6 +30,14 @@ namespace PRIRORA.Effects.ViewModels.Common
 				return;
 			effectSlotRegular = regular;
 			OnPropertyChanged("EffectSlotRegular");
+		}
+
+		/// <summary>
+		/// Closes the presets browser (its close button).
+		/// </summary>
+		public void Close()
+		{
+			CloseButtonClicked?.Invoke(this, EventArgs.Empty);
 		}
 
 		public void LoadInScope(AssignerScope assignerScope)
