@@ -19,7 +19,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // One swapper is made per board slot. Each swapper picks the panel section that
             // matches the effect type currently loaded in that slot.
-            foreach (int curRackSlot in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BoardSlot))
+            foreach (int curRackSlot in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot))
             {
                 // Several rack types share one section name, so the map is many-to-one. NoEffect
                 // and NoEffectMobilePanel both show the NoEffect section. A section name need not
@@ -31,16 +31,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 new EffectSlotGroupSwapper("BayFPFunctions.FX", "FXSection", curRackSlot, BayBlankFPSectionFunctionGroup.Id,
                     new Dictionary<EffectsRackType, string>
                     {
-                        {EffectsRackType.NoEffect, "FXBayFPSection.NoEffect"},
-                        {EffectsRackType.NoEffectMobilePanel, "FXBayFPSection.NoEffect"},
+                        {EffectsRackType.NoType, "FXBayFPSection.NoEffect"},
+                        {EffectsRackType.Blank, "FXBayFPSection.NoEffect"},
                         {EffectsRackType.GraphicEQ, "FXBayFPSection.GraphicEQ"},
-                        {EffectsRackType.Meq8, "FXBayFPSection.MEQ8"},
-                        {EffectsRackType.Meq16, "FXBayFPSection.MEQ16" },
-                        {EffectsRackType.Meq24, "FXBayFPSection.MEQ24" },
+                        {EffectsRackType.MEQ8, "FXBayFPSection.MEQ8"},
+                        {EffectsRackType.MEQ16, "FXBayFPSection.MEQ16" },
+                        {EffectsRackType.MEQ24, "FXBayFPSection.MEQ24" },
                         {EffectsRackType.DrawEQ, "FXBayFPSection.DrawEQ"},
                         {EffectsRackType.ParametricEQ, "FXBayFPSection.ParametricEQ"},
-                        {EffectsRackType.Parm6EQ, "FXBayFPSection.Parametric6EQ"},
-                        {EffectsRackType.LeVerb, "FXBayFPSection.LeVerb"},
+                        {EffectsRackType.Parametric6EQ, "FXBayFPSection.Parametric6EQ"},
+                        {EffectsRackType.Reverb, "FXBayFPSection.LeVerb"},
                         {EffectsRackType.SimpleDelay, "FXBayFPSection.SimpleDelay"},
                         {EffectsRackType.ShortSimpleDelay, "FXBayFPSection.ShortSimpleDelay"},
                         {EffectsRackType.Multi2TapDelay, "FXBayFPSection.Multi2TapDelay"},
@@ -54,11 +54,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {EffectsRackType.DynamicEQ2, "FXBayFPSection.DynamicEQ2"},
                         {EffectsRackType.FuncGen, "FXBayFPSection.FuncGen"},
                         {EffectsRackType.ReverbPlate, "FXBayFPSection.ReverbHall"},
-                        {EffectsRackType.RecordingRoom, "FXBayFPSection.ReverbHallRecordingRoom"},
-                        {EffectsRackType.Stadium, "FXBayFPSection.ReverbHallStadium"},
-                        {EffectsRackType.Cathedral, "FXBayFPSection.ReverbHallCathedral"},
-                        {EffectsRackType.Tight, "FXBayFPSection.ReverbHallTight"},
-                        {EffectsRackType.Ambient, "FXBayFPSection.ReverbHallAmbient"},
+                        {EffectsRackType.ReverbHallRecordingRoom, "FXBayFPSection.ReverbHallRecordingRoom"},
+                        {EffectsRackType.ReverbHallStadium, "FXBayFPSection.ReverbHallStadium"},
+                        {EffectsRackType.ReverbHallCathedral, "FXBayFPSection.ReverbHallCathedral"},
+                        {EffectsRackType.ReverbHallTight, "FXBayFPSection.ReverbHallTight"},
+                        {EffectsRackType.ReverbHallAmbient, "FXBayFPSection.ReverbHallAmbient"},
                         {EffectsRackType.AutoGain4, "FXBayFPSection.AutoGain4"},
                         {EffectsRackType.AutoGain8, "FXBayFPSection.AutoGain8"},
                         {EffectsRackType.AutoGain12, "FXBayFPSection.AutoGain12"},
@@ -70,36 +70,36 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {EffectsRackType.ChorusBandSplit, "FXBayFPSection.ChorusBandSplit"},
                         {EffectsRackType.PhaserClassic, "FXBayFPSection.PhaserClassic"},
                         {EffectsRackType.FlangerClassic, "FXBayFPSection.FlangerClassic"},
-                        {EffectsRackType.FlangerEnv, "FXBayFPSection.FlangerEnvelope"},
-                        {EffectsRackType.FlangerBandSplit, "FXBayFPSection.FlangerBandSplit"},
+                        {EffectsRackType.FlangerEnvelope, "FXBayFPSection.FlangerEnvelope"},
+                        {EffectsRackType.FlangerBandsplit, "FXBayFPSection.FlangerBandSplit"},
                         {EffectsRackType.FlangerPanning, "FXBayFPSection.FlangerPanning"},
-                        {EffectsRackType.TapeDriveUnit, "FXBayFPSection.TShaper"},
-                        {EffectsRackType.FftAnalyser, "FXBayFPSection.FftAnalyser"},
+                        {EffectsRackType.TransientShaper, "FXBayFPSection.TShaper"},
+                        {EffectsRackType.FFTAnalyser, "FXBayFPSection.FftAnalyser"},
                         {EffectsRackType.ReverbGated, "FXBayFPSection.ReverbGated"},
-                        {EffectsRackType.DreamHall, "FXBayFPSection.ReverbPlate"},
-                        {EffectsRackType.FenledexMeter, "FXBayFPSection.FenledexMeter"},
-                        {EffectsRackType.VoiceGate, "FXBayFPSection.RackGate"},
+                        {EffectsRackType.ReverbHall, "FXBayFPSection.ReverbPlate"},
+                        {EffectsRackType.FENLEDEXMeter, "FXBayFPSection.FenledexMeter"},
+                        {EffectsRackType.RackGate, "FXBayFPSection.RackGate"},
                         {EffectsRackType.ReverbDegen, "FXBayFPSection.ReverbDegen"},
-                        {EffectsRackType.LissajousPhaseScopeMono, "FXBayFPSection.LissajousPhaseScope"},
-                        {EffectsRackType.JellyFishPhaseScopeStereo, "FXBayFPSection.JellyfishPhaseScope"},
+                        {EffectsRackType.LissajousPhaseScope, "FXBayFPSection.LissajousPhaseScope"},
+                        {EffectsRackType.JellyfishPhaseScope, "FXBayFPSection.JellyfishPhaseScope"},
                         {EffectsRackType.AmpCab, "FXBayFPSection.AmpCab"},
-                        {EffectsRackType.GuitarMultiFx, "FXBayFPSection.BassAmp"},
+                        {EffectsRackType.BassAmp, "FXBayFPSection.BassAmp"},
                         {EffectsRackType.TapeEcho, "FXBayFPSection.TapeEcho"},
                         {EffectsRackType.PingPongDelay, "FXBayFPSection.PingPongDelay"},
-                        {EffectsRackType.Pitch, "FXBayFPSection.PitchShifter"},
-                        {EffectsRackType.Vhd, "FXBayFPSection.Vhd"},
+                        {EffectsRackType.PitchShifter, "FXBayFPSection.PitchShifter"},
+                        {EffectsRackType.VHD, "FXBayFPSection.Vhd"},
                         {EffectsRackType.Enhancer, "FXBayFPSection.Enhancer"},
-                        {EffectsRackType.NoiseReductionBvm, "FXBayFPSection.DeNoiser"},
+                        {EffectsRackType.DeNoiser, "FXBayFPSection.DeNoiser"},
                         {EffectsRackType.ListenMicComp, "FXBayFPSection.ListenMicComp"},
                         {EffectsRackType.StereoMonitoring, "FXBayFPSection.StereoMonitoring"},
-                        {EffectsRackType.MultiFormat, "FXBayFPSection.MultiFormatMonitoring"},
+                        {EffectsRackType.MultiFormatMonitoring, "FXBayFPSection.MultiFormatMonitoring"},
                         {EffectsRackType.AutoBpm, "FXBayFPSection.AutoBPM"},
                         {EffectsRackType.SubSynth, "FXBayFPSection.SubSynth"},
                         {EffectsRackType.AutoPan, "FXBayFPSection.AutoPan" },
-                        {EffectsRackType.TfAnalyser, "FXBayFPSection.TfAnalyser"},
+                        {EffectsRackType.TransferFunctionAnalyser, "FXBayFPSection.TfAnalyser"},
                         {EffectsRackType.SignalDetector, "FXBayFPSection.SignalDetector"},
                         {EffectsRackType.Blitzer, "FXBayFPSection.Blitzer"},
-                        {EffectsRackType.PhaseShiftEffector, "FXBayFPSection.PSE" }
+                        {EffectsRackType.AllPass, "FXBayFPSection.PSE" }
                     });
             }
         }
@@ -130,7 +130,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     // auto-gain type name, so each auto-gain size gets its own set of functions.
                     new FormattedLegendFunction(autoGainTypeName + "GainLegendWithBand",
                         eventArgs.Regularity, eventArgs.Regular, autoGainPage - 1, autoGainTypeName +
-                        "PreGain", AssignerFunctionLocation.FunctionPanel, "{0} " + autoGainPage);
+                        "PreGain", AssignerFunctionLocation.FrontPanel, "{0} " + autoGainPage);
                 }
             }
 
@@ -141,14 +141,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             {
                 // latch on a momentary
                 new LatchToMomentarySwitch("StereoMonitoringInvertLeft", eventArgs.Regularity, eventArgs.Regular, 0,
-                    "Momentary.StereoMonitoringInvertLeft", AssignerFunctionLocation.FunctionPanel, true, null);
+                    "Momentary.StereoMonitoringInvertLeft", AssignerFunctionLocation.FrontPanel, true, null);
             }
 
-            if (eventArgs.RackType == EffectsRackType.MultiFormat)
+            if (eventArgs.RackType == EffectsRackType.MultiFormatMonitoring)
             {
                 // latch on a momentary
                 new LatchToMomentarySwitch("MultiFormatMonitoringInvertLeft", eventArgs.Regularity, eventArgs.Regular, 0,
-                    "Momentary.MultiFormatMonitoringInvertLeft", AssignerFunctionLocation.FunctionPanel, true, null);
+                    "Momentary.MultiFormatMonitoringInvertLeft", AssignerFunctionLocation.FrontPanel, true, null);
             }
         }
     }

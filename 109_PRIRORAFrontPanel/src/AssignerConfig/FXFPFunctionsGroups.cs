@@ -1,16 +1,10 @@
 using NetworkTypes = PRIRORA.NetworkTypes;
 using GraphicsAssignerLib = PRIRORA.GraphicsAssignerLib;
-using PRIRORA.Assigner;
-using PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
-using PRIRORA.FrontPanel.Shared.FPVButton;
-using PRIRORA.FrontPanel.Shared.SelectionFunctionPanel;
+using static PRIRORA.GraphicsAssignerLib.EffectFunctionGroup;
 using System.Windows;
 using System.Windows.Controls;
 using PRIRORA.FrontPanel.Shared;
-using PRIRORA.FrontPanel.AssignerConfig.HelpFile;
-using PRIRORA.FrontPanel.Shared.FunctionPanelButton;
-using PRIRORA.GraphicsAssignerLib.TempestSlot;
-using PRIRORA.GraphicsAssignerLib.GroupHelpers.InsertRackObjectBuilder;
+using static PRIRORA.GraphicsAssignerLib.GroupHelpers.InsertRackObjectBuilder;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
@@ -72,12 +66,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             string reverbHallTitle;
             switch (reverbHallType)
             {
-                case (EffectsRackType.Hall): reverbHallTitle = "Hall Reverb"; break;
-                case (EffectsRackType.Rec): reverbHallTitle = "RecRoom"; break;
-                case (EffectsRackType.Stadium): reverbHallTitle = "Stadium"; break;
-                case (EffectsRackType.Cathedral): reverbHallTitle = "Cathedral"; break;
-                case (EffectsRackType.Tight): reverbHallTitle = "Tight"; break;
-                case (EffectsRackType.Ambient): reverbHallTitle = "Ambient"; break;
+                case (EffectsRackType.ReverbHall): reverbHallTitle = "Hall Reverb"; break;
+                case (EffectsRackType.ReverbHallRecordingRoom): reverbHallTitle = "RecRoom"; break;
+                case (EffectsRackType.ReverbHallStadium): reverbHallTitle = "Stadium"; break;
+                case (EffectsRackType.ReverbHallCathedral): reverbHallTitle = "Cathedral"; break;
+                case (EffectsRackType.ReverbHallTight): reverbHallTitle = "Tight"; break;
+                case (EffectsRackType.ReverbHallAmbient): reverbHallTitle = "Ambient"; break;
                 default: reverbHallTitle = string.Empty; break;
             }
             return reverbHallTitle;
