@@ -1,11 +1,9 @@
 using GUIFramework;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerGroups.GenericFunction;
-using PRIRORA.FrontPanel.Assigner.GroupBuilders;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.FrontPanel.AssignerConfig.GroupBuilders;
-using PRIRORA.FrontPanel.ViewModel;
 using ViewModel;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
