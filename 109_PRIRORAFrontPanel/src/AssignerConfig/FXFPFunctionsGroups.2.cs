@@ -99,7 +99,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                         {EffectsRackType.TransferFunctionAnalyser, "FXBayFPSection.TfAnalyser"},
                         {EffectsRackType.SignalDetector, "FXBayFPSection.SignalDetector"},
                         {EffectsRackType.Blitzer, "FXBayFPSection.Blitzer"},
-                        {EffectsRackType.AllPass, "FXBayFPSection.PSE" }
+                        {EffectsRackType.PrimarySourceExpander, "FXBayFPSection.PSE" }
                     });
             }
         }
