@@ -22,7 +22,7 @@ namespace AudioServer
             valuesToken = activeNames;
             // Stored in the showfile as an Fx item rather than in snapshots, and not grouped, so
             // linked blocks do not follow this switch.
-            SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, HeaderList, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Fx), new NoGenericGrouping(this));
+            SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, HeaderList, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
         #endregion
         #region Private Methods
@@ -113,7 +113,7 @@ namespace AudioServer
             valuesToken = activeNames;
             // Bar graph knob with a step of 1.0; linked knobs follow by rotation rather than by
             // absolute value.
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, NetworkTypes.DisplayAs.DisplayAsMeter, HeaderList, this, false, NetworkTypes.ScaleType.Default, double.NaN, double.NaN, 1.0, NetworkTypes.DisplayUnits.User, KnobGenericAssignerFunction.LinkBehaviour.LinkByRotation), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Fx), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, NetworkTypes.DisplayAs.DisplayAsMeter, HeaderList, this, false, NetworkTypes.ScaleType.Default, double.NaN, double.NaN, 1.0, NetworkTypes.DisplayUnits.User, KnobGenericAssignerFunction.LinkBehaviour.LinkByRotation), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
         #endregion
         #region Private Methods
@@ -173,7 +173,7 @@ namespace AudioServer
             : base(activeNames)
         {
             valuesToken = colorEnabled;
-            SetFunctions(new PackageList(nameToken, reasonCount, syncObjectLength, activeKeywords, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Fx), new NoGenericGrouping(this));
+            SetFunctions(new PackageList(nameToken, reasonCount, syncObjectLength, activeKeywords, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
         #endregion
         public NetworkTypes.FormatIdValueEventArgs ExitSolution

@@ -13,8 +13,8 @@ namespace AudioServer
             : base(AssignerRegularity.PerConsole, 0, AutoSection.MuteGroupMasters, 
             StandardLedColours.MuteMaster, true, false)
         {
-            _min = AssignerRegularityHelper.Min(AssignerRegularity.MuteGroupMasterSwitchMuteGroup);
-            _max = AssignerRegularityHelper.Max(AssignerRegularity.MuteGroupMasterSwitchMuteGroup);
+            _min = AssignerRegularityHelper.Min(AssignerRegularity.PerMuteGroup);
+            _max = AssignerRegularityHelper.Max(AssignerRegularity.PerMuteGroup);
 
             // The array is sized by the maximum regular and indexed by the raw regular. Slots
             // below the minimum stay null, so NavigateStream or ExitCondition with such a regular

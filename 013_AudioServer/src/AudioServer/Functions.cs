@@ -29,7 +29,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 
 			// The level is stored per channel in the show file and is never grouped.
 			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
-			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
+			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
 			              new NoGenericGrouping( this ) );
 		}
 
@@ -85,7 +85,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			SetFunctions( new SwitchGenericAssignerFunction(
 					nameToken, reasonCount, syncObjectLength, activeKeywords,
 					Names, this ),
-				new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
+				new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
 				new NoGenericGrouping( this ) );
 		}
 
@@ -111,7 +111,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			valuesToken = activeNames;
 
 			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
-			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
+			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
 			              new NoGenericGrouping( this ) );
 		}
 
@@ -137,7 +137,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 			valuesToken = activeNames;
 
 			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, Names, this ),
-			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Channel ),
+			              new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
 			              new NoGenericGrouping( this ) );
 
 		}

@@ -512,13 +512,13 @@ namespace AudioServer
         {
             this.autoSwitch = autoSwitch;
             SetFunctions(new KnobGenericAssignerFunction("SignalSwitcherAutoSwitch.RackSlotRegular",
-                                AssignerRegularity.SignalProcessing, regular, 0,
+                                AssignerRegularity.PerSignalSwitcher, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
                                 DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
-                    GenericStorageProjectItemType.Setting), 
+                    GenericStorageProjectItemType.Misc), 
                 new NoGenericGrouping(this));
         }
 
@@ -545,10 +545,10 @@ namespace AudioServer
                 false)
         {
             SetFunctions(new SwitchGenericAssignerFunction("SignalSwitcherBidirectional",
-                    AssignerRegularity.SignalProcessing, regular, 0,
+                    AssignerRegularity.PerSignalSwitcher, regular, 0,
                     legends, this), 
                 new ShowfileStorageGenericStorage(this,
-                    GenericStorageProjectItemType.Setting), 
+                    GenericStorageProjectItemType.Misc), 
                 new NoGenericGrouping(this));
         }
         /// <summary>
@@ -623,10 +623,10 @@ namespace AudioServer
             inputHandler = dspHandler;
 
             SetFunctions(new SwitchGenericAssignerFunction("SignalSwitcherInputB",
-                    AssignerRegularity.SignalProcessing, regular, 0,
+                    AssignerRegularity.PerSignalSwitcher, regular, 0,
                     legends, this), 
                 new ShowfileStorageGenericStorage(this,
-                    GenericStorageProjectItemType.Setting), 
+                    GenericStorageProjectItemType.Misc), 
                 new NoGenericGrouping(this));
         }
 
@@ -692,13 +692,13 @@ namespace AudioServer
             inputHandler = dspHandler;
 
             SetFunctions(new KnobGenericAssignerFunction("SignalSwitcherNumLegs",
-                                AssignerRegularity.SignalProcessing, regular, 0,
+                                AssignerRegularity.PerSignalSwitcher, regular, 0,
                                 DisplayAs.RearPanelKnob, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
                                 DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 
                 new ShowfileStorageGenericStorage(this,
-                    GenericStorageProjectItemType.Setting), 
+                    GenericStorageProjectItemType.Misc), 
                 new NoGenericGrouping(this));
         }
 

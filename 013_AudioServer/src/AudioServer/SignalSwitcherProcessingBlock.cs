@@ -51,7 +51,7 @@ namespace AudioServer
 		/// <param name="processingBlockNumber"></param>
 		public NodeStream(int processingBlockNumber)
 			: base(
-				AssignerRegularity.SignalSwitch,
+				AssignerRegularity.PerSignalSwitcher,
 				processingBlockNumber,
 				AutoSection.SignalSwitch,
 				LedColourType.NotSet,
@@ -124,7 +124,7 @@ namespace AudioServer
 		{
 			// Each instance registers itself in its constructor, so the created objects are not
 			// kept here.
-			foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SignalSwitch))
+			foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSignalSwitcher))
 			{
 				new NodeStream(regular);
 			}
@@ -327,7 +327,7 @@ namespace AudioServer
 																"Add", "Additive Solo" + ((regular >= 1 && regular <= 2) ? channelSuffixes[regular - 1] : "")
 															}, 
 														this),
-					new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ExtraSaveData),
+					new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo),
 					new NoGenericGrouping(this));
 		}
 
@@ -443,7 +443,7 @@ namespace AudioServer
 			// Path handlers are attached only once the regularity exists, because GetPaths returns
 			// nothing before its paths can be found.
 			DiskLoader.IncreaseProject.CallWhenRegularityCreated(
-                AssignerRegularity.AServerAudioMixAETrue, OnRegularityCreated);
+                AssignerRegularity.PerSoloBus, OnRegularityCreated);
 		}
 
 		private static void OnRegularityCreated(
@@ -562,7 +562,7 @@ namespace AudioServer
 			const int index = 0;
 			// One entry is made for each solo regular from Min to Max inclusive, so any path's
 			// IncreaseServer in that range can be looked up in BuildBuilder.
-			for (int soloRegular = AssignerRegularityHelper.Min(AssignerRegularity.AServerAudioMixAETrue); soloRegular <= AssignerRegularityHelper.Max(AssignerRegularity.AServerAudioMixAETrue); soloRegular++)
+			for (int soloRegular = AssignerRegularityHelper.Min(AssignerRegularity.PerSoloBus); soloRegular <= AssignerRegularityHelper.Max(AssignerRegularity.PerSoloBus); soloRegular++)
 			{
 				soloChannels.Add(soloRegular, new TemplateSerializer(soloRegular, this));
 			}
@@ -644,7 +644,7 @@ namespace AudioServer
 		private static PathFormatter GetPath(int regular)
 		{
 			return DiskLoader.IncreaseProject.ConnectPath(
-				AssignerRegularity.AServerAudioMixAETrue, regular);
+				AssignerRegularity.PerSoloBus, regular);
 		}
 
 		private static IEnumerable<PathFormatter> GetPaths(int? regular)
@@ -655,8 +655,8 @@ namespace AudioServer
 				// With no regular given, every solo regular is covered, starting at Min and
 				// running for NumRegulars.
 				regulars =
-					Enumerable.Range(AssignerRegularityHelper.Min(AssignerRegularity.AServerAudioMixAETrue),
-					                 AssignerRegularityHelper.NumRegulars(AssignerRegularity.AServerAudioMixAETrue));
+					Enumerable.Range(AssignerRegularityHelper.Min(AssignerRegularity.PerSoloBus),
+					                 AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerSoloBus));
 			}
 			else
 			{

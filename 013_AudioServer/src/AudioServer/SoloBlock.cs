@@ -168,7 +168,7 @@ namespace AudioServer
                                                         aflSoloBuses, this.aflFeedPoint,
                                                         ContextManager.PartitionLayout.syncObjectLength, useMeterSolo, null, LedColourType.Green);
             pflSource = new DatabaseToken("PFL", this, pflRegularities, pflLegends,
-                                                        pflSoloBuses, PathMainSoloFeedPoint.InsertAssembly, 
+                                                        pflSoloBuses, PathMainSoloFeedPoint.PreFader, 
                                                         ContextManager.PartitionLayout.activeKeywords, useMeterSolo,
                                                         (Options.Options.HasBackstopPfl ? "BackstopPFL" : null),
                                                         LedColourType.Yellow, true);
@@ -244,7 +244,7 @@ namespace AudioServer
 
             // AFL with an InsertBypass feed point is refreshed only for the first BypassPathBitmap
             // block, and only while AFL is on.
-            if (aflFeedPoint==PathMainSoloFeedPoint.InsertBypass && aflSource.RemoveDirectory &&
+            if (aflFeedPoint==PathMainSoloFeedPoint.PreToneTbInject && aflSource.RemoveDirectory &&
                 blockType == Path.ProcessingBlockType.BypassPathBitmap && index == 0)
             {
                 aflSource.ProcessXmlFile();
@@ -472,7 +472,7 @@ namespace AudioServer
             {
                 // A source set to feed at the backstop point never counts as feeding the bus, even
                 // when its selected solo bus matches.
-                soloConfigured = soloSource.InsertOutline(regularity, regular) && soloSource.UnregisterTextFile() != PathMainSoloFeedPoint.InsertBackstop;
+                soloConfigured = soloSource.InsertOutline(regularity, regular) && soloSource.UnregisterTextFile() != PathMainSoloFeedPoint.NoFeed;
             }
             
             // Slave blocks in the same group are asked too, so a bus counts as fed if this block
@@ -521,7 +521,7 @@ namespace AudioServer
                 {
                     var soloTo = UnregisterTextFile();
                     int reg;
-                    if (soloTo == PathMainSoloFeedPoint.InsertAssembly)
+                    if (soloTo == PathMainSoloFeedPoint.PreFader)
                     {
                         var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.MetroMeterInputGain) as BitmapSettings;
                         if (control != null && control.ExitComponent(out reg))
@@ -535,7 +535,7 @@ namespace AudioServer
                     }
                     // This is a separate if, so the InsertBypass check runs even after the earlier
                     // branches.
-                    if(soloTo == PathMainSoloFeedPoint.InsertBypass)
+                    if(soloTo == PathMainSoloFeedPoint.PreToneTbInject)
                     {
                         var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.BypassPathBitmap) as BitmapSettings;
                         if (control != null && control.ExitComponent(out reg))
@@ -595,7 +595,7 @@ namespace AudioServer
 
         public void OpenAssembly()
         {
-            if (UnregisterTextFile() == PathMainSoloFeedPoint.InsertAssembly)
+            if (UnregisterTextFile() == PathMainSoloFeedPoint.PreFader)
             {
                 DisposeEmulator();
             }
@@ -603,7 +603,7 @@ namespace AudioServer
 
         public void ProcessXmlFile()
         {
-            if (UnregisterTextFile() == PathMainSoloFeedPoint.InsertBypass)
+            if (UnregisterTextFile() == PathMainSoloFeedPoint.PreToneTbInject)
             {
                 DisposeEmulator();
             }

@@ -38,7 +38,7 @@ namespace AudioServer
 			}
 			else
 			{
-				property = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Control);
+				property = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
 			}
 
 			// Master-slave grouping, so linked channels follow this offset.

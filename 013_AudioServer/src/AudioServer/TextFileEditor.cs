@@ -873,8 +873,8 @@ new SeverityTraceSource("EffectsRack");
             // System capabilities report the leg limits in channels, so they are divided by
             // channelsPerLeg to match the leg counts used in BuildAvailableEffects. For example, a
             // limit of 24 channels gives 12 legs.
-            MaxLegsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.NumberOfFxRackLegs)/channelsPerLeg;
-            MaxLegsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.NumberOfFxRackLegs)/channelsPerLeg;
+            MaxLegsAllowedInUse = Singleton<SystemCapabilitiesManager>.Instance.LimitedNumRegulars(AssignerRegularity.PerRackObject)/channelsPerLeg;
+            MaxLegsAllowedDsp = Singleton<SystemCapabilitiesManager>.Instance.DspLimitedNumRegulars(AssignerRegularity.PerRackObject)/channelsPerLeg;
         }
 
         private void OnLimitedNumRegularsChanged(object sender, AssignerRegularityEventArgs e)

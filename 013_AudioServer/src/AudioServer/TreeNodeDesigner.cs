@@ -37,7 +37,7 @@ namespace AudioServer
 
         private static readonly Dictionary<LoudnessMeterMode, LoudnessMeterSettingsValueEventArgs> modeToSettingsMap = new Dictionary<LoudnessMeterMode, LoudnessMeterSettingsValueEventArgs>
         {
-            [LoudnessMeterMode.EbuPlayback] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.EbuPlus9Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.U,
@@ -49,7 +49,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.EbuStreaming] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.EbuPlus18Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.U,
@@ -61,7 +61,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscPlayback] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.EbuPlus9Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.U,
@@ -73,7 +73,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscStreaming] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.EbuPlus18Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.U,
@@ -85,7 +85,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.EbuPlaybackDbfs] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AtscPlus9Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -97,7 +97,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.EbuStreamingDbfs] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AtscPlus18Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -109,7 +109,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscPlaybackDbfs] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AtscPlus9Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -121,7 +121,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscStreamingDbfs] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AtscPlus18Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -133,7 +133,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.EbuPlaybackDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AribPlus9Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -145,7 +145,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.EbuStreamingDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AribPlus18Relative] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Relative,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -157,7 +157,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscPlaybackDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AribPlus9Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -169,7 +169,7 @@ namespace AudioServer
                 LraRelativeThreshold      = -20.0d,
             },
 
-            [LoudnessMeterMode.AtscStreamingDbfsRelativeToTarget] = new LoudnessMeterSettingsValueEventArgs
+            [LoudnessMeterMode.AribPlus18Absolute] = new LoudnessMeterSettingsValueEventArgs
             {
                 DisplayMode               = LoudnessDisplayMode.Absolute,
                 UnitsStyle                = LoudnessUnitsStyle.K,
@@ -355,9 +355,9 @@ namespace AudioServer
         {
             // Creates the three console-wide switches that every block listens to. Each block's
             // handlers act only while its LoudnessMeterGlobalControl switch is on.
-            globalStartAssigner = new OptionsService("LoudnessMeterGlobalStart", AssignerRegularity.GlobalSwitches, 0, 0, "GlSt", "Glbl Strt", "Global Start" );
-            globalStopAssigner = new OptionsService("LoudnessMeterGlobalStop", AssignerRegularity.GlobalSwitches, 0, 0, "GlPs", "Glbl Paus", "Global Pause" );
-            globalResetAssigner = new OptionsService("LoudnessMeterGlobalReset", AssignerRegularity.GlobalSwitches, 0, 0, "GlRt", "Glbl Rst", "Global Reset" );
+            globalStartAssigner = new OptionsService("LoudnessMeterGlobalStart", AssignerRegularity.PerConsole, 0, 0, "GlSt", "Glbl Strt", "Global Start" );
+            globalStopAssigner = new OptionsService("LoudnessMeterGlobalStop", AssignerRegularity.PerConsole, 0, 0, "GlPs", "Glbl Paus", "Global Pause" );
+            globalResetAssigner = new OptionsService("LoudnessMeterGlobalReset", AssignerRegularity.PerConsole, 0, 0, "GlRt", "Glbl Rst", "Global Reset" );
             CreatePressHoldSwitch( globalResetAssigner );
         }
         private static void CreatePressHoldSwitch(AssignerFunction header)

@@ -45,7 +45,7 @@ namespace AudioServer
 			cueFollower = follower;
 			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.FollowButtonWithOption, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
 			             KnobGenericAssignerFunction.LinkBehaviour.IncrementDecrementButtons),
-			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.IntegerCue),
+			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ProductionAutomation),
 			             new LinkToMasterSlaveGenericGrouping(this));
 		}
 
