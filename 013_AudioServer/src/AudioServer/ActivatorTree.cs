@@ -18,7 +18,7 @@ namespace AudioServer {
             // Offset storage and offset-relative grouping, unlike the factor-based pair used for
             // frequency.
             SetFunctions(new GenericFunctionLib.KnobGenericAssignerFunction(name, id,
-                            flags, options, NetworkTypes.DisplayAs.Bandwidth,
+                            flags, options, NetworkTypes.DisplayAs.DisplayAsQ,
                                    DisplayUtils.StandardLegends.BandwidthLegends, this),
                                    new GenericFunctionLib.OffsetRealSnapshotStorageGenericStorage(
                                                this, owner.AutoSection),

@@ -131,7 +131,7 @@ namespace AudioServer
     class StreamEditor : AssignerFunction
     {
         public StreamEditor(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Gauge) { }
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsMeter) { }
 
         protected override void Input(ValueEventArgs e) { }
     }
@@ -170,7 +170,7 @@ namespace AudioServer
 
             // Mode changes go through the assigner function, are stored with snapshots in the auto
             // section, and are shared through master/slave linking.
-            SetFunctions(new EnumGenericAssignerFunction<LoudnessMeterMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.NumericEnum),
+            SetFunctions(new EnumGenericAssignerFunction<LoudnessMeterMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

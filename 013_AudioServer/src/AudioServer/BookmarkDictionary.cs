@@ -10,7 +10,7 @@ namespace AudioServer
     internal class BookmarkDictionary : DisableableAssignerFunction
     {
         public BookmarkDictionary(string name, AssignerRegularity regularity, int regular, int subIndex, TreeNodeDesigner meter)
-            : base(name, regularity, regular, subIndex, DisplayAs.SwitchUnits, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
+            : base(name, regularity, regular, subIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(legends);
             meterBlock = meter;

@@ -23,7 +23,7 @@ namespace AudioServer
         {
             this.m_OwningGenericFunction = owner;
 
-            this.SetFunctions(new EnumGenericAssignerFunction<BusCompRatio>(functionName, libraryId, _level, slotId, StandardLegends.DynRatioLegends, this, DisplayAs.SwitchGridSelectColumn),
+            this.SetFunctions(new EnumGenericAssignerFunction<BusCompRatio>(functionName, libraryId, _level, slotId, StandardLegends.DynRatioLegends, this, DisplayAs.DisplayAsEnum),
                               new SnapshotStorageGenericStorage(this, owner.AutoSection, null),
                               new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -22,7 +22,7 @@ namespace AudioServer
         {
             this.m_OwningGenericFunction = owner;
 
-            this.SetFunctions(new EnumGenericAssignerFunction<BusCompRelease>(functionName, libraryId, _level, slotId, StandardLegends.DynReleaseLegends, this, DisplayAs.SwitchGridSelectColumn),
+            this.SetFunctions(new EnumGenericAssignerFunction<BusCompRelease>(functionName, libraryId, _level, slotId, StandardLegends.DynReleaseLegends, this, DisplayAs.DisplayAsEnum),
                               new SnapshotStorageGenericStorage(this, owner.AutoSection, null),
                               new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -44,7 +44,7 @@ namespace AudioServer
 			// it must exist before SetFunctions; passing null labels falls back to the "Trim" and
 			// "Digital Trim" labels.
 			SetFunctions(
-				new ActionLinkableKnobGenericAssignerFunction( new FunctionId( header, regularity, regular, baseIndex ), DisplayAs.Digital, labels ?? nodeEnabledAndcurrentKeywords, this, false, ScaleType.Linear, increment ),
+				new ActionLinkableKnobGenericAssignerFunction( new FunctionId( header, regularity, regular, baseIndex ), DisplayAs.DisplayAsGain, labels ?? nodeEnabledAndcurrentKeywords, this, false, ScaleType.Linear, increment ),
 				new OffsetRealSnapshotStorageGenericStorage( this, channel.FreeBookmark.AutoSection, null ),
 				new OffsetRelativeMasterSlaveGenericGrouping( this )
 				);

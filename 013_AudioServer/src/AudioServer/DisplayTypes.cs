@@ -75,7 +75,7 @@ namespace AudioServer {
             SetFunctions (new SwitchGenericAssignerFunction (name, address, port, tag,
                new[] {"Sl", "Sel", "Select"},
                this),
-                          new SnapshotStorageGenericStorage (this, AutoSection.AlwaysOn, null),
+                          new SnapshotStorageGenericStorage (this, AutoSection.NotSet, null),
                           new LinkToMasterSlaveGenericGrouping (this));
         }
 

@@ -10,7 +10,7 @@ namespace AudioServer
     class DockingPaneLoader : ProcessingBlock
     {
         public DockingPaneLoader()
-            : base(AssignerRegularity.PerConsole, 0, AutoSection.MuteGroupMasters, 
+            : base(AssignerRegularity.PerConsole, 0, AutoSection.MuteGroup, 
             StandardLedColours.MuteMaster, true, false)
         {
             _min = AssignerRegularityHelper.Min(AssignerRegularity.PerMuteGroup);

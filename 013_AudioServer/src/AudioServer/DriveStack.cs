@@ -10,7 +10,7 @@ namespace AudioServer
     internal class DriveStack : DisableableAssignerFunction
     {
         public DriveStack(string name, AssignerRegularity regularity, int regular, int subIndex, TreeNodeDesigner meter)
-            : base(name, regularity, regular, subIndex, DisplayAs.SwitchUnits, null, InputValidity.Never, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
+            : base(name, regularity, regular, subIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.Never, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
         {
             AddLegends(legends);
             meterBlock = meter;

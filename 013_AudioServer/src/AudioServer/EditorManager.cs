@@ -11,7 +11,7 @@ namespace AudioServer
 
         protected EditorManager(string d, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames, T colorEnabled, bool reasonInstance, IEnumerable<T> keywords = null) : base(EnumValueEventArgs<T>.GetEnumValueEventArgs(colorEnabled), keywords)
         {
-            EnumGenericAssignerFunction<T> enumAssignerFunction = new EnumGenericAssignerFunction<T>(d, reasonCount, syncObjectLength, activeKeywords, activeNames, this, DisplayAs.AssignToNameVariable);
+            EnumGenericAssignerFunction<T> enumAssignerFunction = new EnumGenericAssignerFunction<T>(d, reasonCount, syncObjectLength, activeKeywords, activeNames, this, DisplayAs.DisplayAsEnum);
             // A slave regularity links its value to its master. Any other regularity has no
             // grouping.
             GenericGrouping grouping = AssignerRegularityHelper.IsSlaveRegularity(reasonCount) ? (GenericGrouping)new LinkToMasterSlaveGenericGrouping(this) : new NoGroupingMasterSlaveGenericGrouping(this);

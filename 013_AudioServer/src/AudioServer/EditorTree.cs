@@ -56,7 +56,7 @@ namespace AudioServer
 				? (GenericGrouping)new OffsetRelativeMasterSlaveGenericGrouping(this, MasterLevelGroupLockout)
 				: new RealVcaMasterSlaveGenericGrouping(this, false, MasterLevelGroupLockout);
 
-			this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, column, row, DisplayAs.Nominal, GainLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, autoSection), group);
+			this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, column, row, DisplayAs.DisplayAsGain, GainLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, autoSection), group);
 		}
 
 		/// <summary>

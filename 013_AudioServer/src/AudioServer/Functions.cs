@@ -284,7 +284,7 @@ namespace AudioServer // ReSharper restore CheckNamespace
 		{
 			currentPath = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Bandwidth, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsQ, lineAvailable.GetLegends( activeKeywords + 1 ), this ),
 							new OffsetRealSnapshotStorageGenericStorage( this, currentPath.AutoSection ),
 							new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 		}

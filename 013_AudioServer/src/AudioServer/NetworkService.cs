@@ -33,7 +33,7 @@ namespace AudioServer
 			this.groupResolver = groupResolver;
 
 			SetFunctions(
-				new KnobGenericAssignerFunction( header, regularity, regular, baseIndex, DisplayAs.Digital, new[] { "TrkG" }, this ),
+				new KnobGenericAssignerFunction( header, regularity, regular, baseIndex, DisplayAs.DisplayAsGain, new[] { "TrkG" }, this ),
 				new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.TrackGroupBehaviour ),
 				new LinkToMasterSlaveGenericGrouping( this )
 				);

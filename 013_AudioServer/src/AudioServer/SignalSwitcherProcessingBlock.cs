@@ -53,7 +53,7 @@ namespace AudioServer
 			: base(
 				AssignerRegularity.PerSignalSwitcher,
 				processingBlockNumber,
-				AutoSection.SignalSwitch,
+				AutoSection.SignalSwitcher,
 				LedColourType.NotSet,
 				true,
 				false)

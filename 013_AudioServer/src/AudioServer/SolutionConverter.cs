@@ -26,7 +26,7 @@ namespace AudioServer
 
 		public SolutionConverter(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ImageConverter activeNames, FftOverlayControllerType colorEnabled, AutoSection reasonInstance = default(AutoSection)) : base(windowCount, -45.0, 45.0)
 		{
-			KnobGenericAssignerFunction hiddenStart =	new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DISPLAY_AS_RAW, nextUri, this);
+			KnobGenericAssignerFunction hiddenStart =	new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, nextUri, this);
 
 			GenericStorage property;
 

@@ -12,7 +12,7 @@ namespace AudioServer
 		public StreamFactory(string name, AssignerRegularity regularity, int regular, int functionIndex, string[] labels, QueueLoader settings, EnumValueEventArgs<TyEnumFunction> value, IEnumerable<TyEnumFunction> allowedValues = null) : base(value, allowedValues, false)
 		{
 			valuesEnabled = settings;
-			SetFunctions(new EnumGenericAssignerFunction<TyEnumFunction>(name, regularity, regular, functionIndex, labels, this, DisplayAs.IPControlState), new SnapshotStorageGenericStorage(this, settings.AutoSection), new NoGenericGrouping(this));
+			SetFunctions(new EnumGenericAssignerFunction<TyEnumFunction>(name, regularity, regular, functionIndex, labels, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, settings.AutoSection), new NoGenericGrouping(this));
 		}
 
 		#region PathLive support

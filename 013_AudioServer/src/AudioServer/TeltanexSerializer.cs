@@ -76,11 +76,11 @@ namespace AudioServer
                 case ProcessingBlockType.FaderBlock2:
                     processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.Fader2, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
-				case ProcessingBlockType.Aspect:
+				case ProcessingBlockType.EQBlock:
 			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
 					break;
-                case ProcessingBlockType.Vector:
-					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
+                case ProcessingBlockType.FilterBlock:
+					processingBlock = new VectorInfo(regularity, regular, AutoSection.Filter, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
 					break;
 					
                 case ProcessingBlockType.BusFeed:
@@ -89,11 +89,11 @@ namespace AudioServer
                 case ProcessingBlockType.ComponentOptions:
                     processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.LightBlue);
                     break;
-                case ProcessingBlockType.BusMaster:
-                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.Red);
+                case ProcessingBlockType.GateBlock:
+                    processingBlock = new ContextList(regularity, regular, AutoSection.Gate, LedColourType.Red);
                     break;
-                case ProcessingBlockType.ComponentQueue:
-	                processingBlock = new ViewType(regularity, regular, AutoSection.AudioBayPedal, FunctionContext.RemoveResource(regularity, blockType));
+                case ProcessingBlockType.Dynamics1Block:
+	                processingBlock = new ViewType(regularity, regular, AutoSection.Dynamics1, FunctionContext.RemoveResource(regularity, blockType));
                     break;
                 case ProcessingBlockType.Serverboard:
 	                processingBlock = new NetworkTree(regularity, regular, AutoSection.FrameBufferPedal, FunctionContext.RemoveResource(regularity, blockType));
@@ -109,22 +109,22 @@ namespace AudioServer
 				case ProcessingBlockType.BusRoutingGroupMasterBlock:
 					processingBlock = MakeBusRoutingGroupMaster(regularity, regular, parentPath);
 					break;
-				case ProcessingBlockType.ProcessCollection:
+				case ProcessingBlockType.MeterBlock:
 					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
                     break;
                 case ProcessingBlockType.Directory:
 					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
-				case ProcessingBlockType.LogicSwitch:
+				case ProcessingBlockType.InputReorderBlock:
 					processingBlock = new BookmarkManager(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
-                case ProcessingBlockType.IconBuilder:
+                case ProcessingBlockType.InputReorderSlaveBlock:
 					processingBlock = new BuilderLoader(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.ViewBuilder:
 	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.Input, parentPath);
                     break;
-                case ProcessingBlockType.Function:
+                case ProcessingBlockType.MultiInputBlock:
 	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.Architecture:
@@ -174,7 +174,7 @@ namespace AudioServer
                     // flag is true only when that entry lists a PanBuilder block.
                     processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBlock));
                     break;
-                case ProcessingBlockType.Settings:
+                case ProcessingBlockType.RalvodorBlock:
                     processingBlock = new ComponentOptions(regularity, regular, AutoSection.LogicLiftPedal);
                     break;
                 case ProcessingBlockType.Accessor:
@@ -183,10 +183,10 @@ namespace AudioServer
                 case ProcessingBlockType.Deployment:
                     processingBlock = MakeDeploymentBlock(regularity, regular, serverPath);
                     break;
-                case ProcessingBlockType.FormBuilder:
+                case ProcessingBlockType.MatrixSummerBlock:
                     processingBlock = new WindowQueue(regularity, regular, parentPath, AutoSection.BatchBuildPanel, LedColourType.Black);
                     break;
-                case ProcessingBlockType.FeedDispatch:
+                case ProcessingBlockType.RouteNames:
 	                // CloseXmlFile picks the constructor overload that also takes
 	                // ProcessScope.OrderStub().
 	                processingBlock = FunctionContext.CloseXmlFile(regularity) ? new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity), ProcessScope.OrderStub()) : new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity));
@@ -194,10 +194,10 @@ namespace AudioServer
                 case ProcessingBlockType.SoloInPlaceBlock:
 					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.Solo, FunctionContext.FindToolbox(regularity));
 		            break;
-                case ProcessingBlockType.ArrayAssignment:
+                case ProcessingBlockType.FaderDimBlock:
                     processingBlock = new MenuItemTree(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths);
                     break;
-                case ProcessingBlockType.Project:
+                case ProcessingBlockType.AutoMixMinusRemoveBlock:
                     processingBlock = new ProjectTree(regularity, regular, AutoSection.ArrayImportPedal, parentPath);
 		            break;
 				case ProcessingBlockType.AutoMixMemberBlock:
@@ -206,7 +206,7 @@ namespace AudioServer
 				case ProcessingBlockType.ToneIdTbInjectBlock:
                     processingBlock = new BuilderCollection(regularity, regular, AutoSection.EqEntryAssistant);
 					break;
-                case ProcessingBlockType.TreeNodeDesigner:
+                case ProcessingBlockType.DirectOutSignalFlowBlock:
                     processingBlock = new MemoryStack(regularity, regular, parentPath);
                     break;
                 case ProcessingBlockType.OutputBlockDesigner:
@@ -222,22 +222,22 @@ namespace AudioServer
                 case ProcessingBlockType.MediaBuilder:
                     processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
                     break;
-                case ProcessingBlockType.Condition:
+                case ProcessingBlockType.RoutedOfflineStatusBlock:
                     processingBlock = new Condition(regularity, regular, ProcessScope.CleanTemplate());
                     break;
-				case ProcessingBlockType.DecisionElement:
+				case ProcessingBlockType.VcaDisableProcessingBlock:
 					processingBlock = new NodeDesigner(regularity, regular, parentPath);
                     break;
-                case ProcessingBlockType.RecordState:
+                case ProcessingBlockType.InputRouteControlBlock:
                     processingBlock = new DatabaseEventArgs(regularity, regular, parentPath);
                     break;
-                case ProcessingBlockType.IconDesigner:
+                case ProcessingBlockType.DawChanBlock:
                     processingBlock = new ImageEditor(regularity, regular);
                     break;
                 case ProcessingBlockType.ProtocolDesigner:
                     processingBlock = new MethodDictionary(regularity, regular);
                     break;
-                case ProcessingBlockType.ModeBuilder:
+                case ProcessingBlockType.TalkbackGroupingBlock:
                     processingBlock = new VectorDictionary(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.ContextPage:
@@ -249,7 +249,7 @@ namespace AudioServer
                 case ProcessingBlockType.FftOverlayBlock:
                     processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
                     break;
-                case ProcessingBlockType.LayoutDesigner:
+                case ProcessingBlockType.PathEventProcessingBlock:
                     processingBlock = new StoreTable(regularity, regular);
                     break;
                 case ProcessingBlockType.DockingPage:

@@ -43,7 +43,7 @@ namespace AudioServer
 		{
 			PriroraAssert.Assert(follower != null);
 			cueFollower = follower;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.FollowButtonWithOption, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.DisplayAsInt, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
 			             KnobGenericAssignerFunction.LinkBehaviour.IncrementDecrementButtons),
 			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ProductionAutomation),
 			             new LinkToMasterSlaveGenericGrouping(this));
