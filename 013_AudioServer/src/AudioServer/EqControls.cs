@@ -33,7 +33,7 @@ namespace AudioServer
             // With no band name the plain "Gain" legend is used; otherwise the name is formatted
             // into short and long legends, e.g. "1k25" gives "Gn 1k25" and "Gain 1k25".
             string[] legends = string.IsNullOrEmpty(activeNames) ? cancelToken : rootAddress.GetLegends(activeNames);
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume, legends, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, legends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, reasonInstance),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -100,7 +100,7 @@ namespace AudioServer
             : base(optionsToken, -10, 10, double.NaN, double.NaN)
         {
             variableMap = activeNames;
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume, PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -395,7 +395,7 @@ namespace AudioServer
 		static readonly string[] typeLegends = new[] { "Type" };
 
 		public OptionsLoader(string name, AssignerRegularity regularity, int identifier, int number, ProjectSet type) :
-			base(name, regularity, identifier, number, DisplayAs.TextBox, null, InputValidity.ForceUpdate,
+			base(name, regularity, identifier, number, DisplayAs.DisplayAsStringList, null, InputValidity.ForceUpdate,
 				 OutputValidity.ForceUpdate, DisplayUnits.None, LedColourType.Unknown)
 		{
 			SetInputValidity(InputValidity.Valid, true);

@@ -148,8 +148,8 @@ namespace AudioServer
                 case ProcessingBlockType.DelayBlock:
                     processingBlock = new TeltanexCollection(regularity, regular, AutoSection.Delay, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.Blue);
                     break;
-                case ProcessingBlockType.BuildQueue:
-	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.Green);
+                case ProcessingBlockType.FaderGroupingBlock:
+	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.VcaGrouping, LedColourType.Green);
                     break;
                 case ProcessingBlockType.OutputBlock:
                     processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.Cyan);
@@ -160,7 +160,7 @@ namespace AudioServer
                 case ProcessingBlockType.Package:
                     processingBlock = new PackageResolver(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
-                case ProcessingBlockType.SortVector:
+                case ProcessingBlockType.BusTrimBlock:
                     processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.Input);
                     break;
                 case ProcessingBlockType.InputBlock:
@@ -180,7 +180,7 @@ namespace AudioServer
                 case ProcessingBlockType.Accessor:
                     processingBlock = MakePathCollection(regularity, regular);
                     break;
-                case ProcessingBlockType.Deployment:
+                case ProcessingBlockType.SoloBlock:
                     processingBlock = MakeDeploymentBlock(regularity, regular, serverPath);
                     break;
                 case ProcessingBlockType.MatrixSummerBlock:
