@@ -105,7 +105,7 @@ namespace PRIRORA.ChannelView.Controls.Common
             {
                 var labelValue = isPage1 ? viewModel.LabelValue1 : viewModel.LabelValue2;
                 var inputValidity = labelValue.LabelledFunctionInputValidity;
-                LabelValueMouseOverBoarder.IsEnabled = inputValidity == InputValidity.Valid;
+                LabelValueMouseOverBoarder.IsEnabled = inputValidity == InputValidity.InputValid;
             }
         }
 

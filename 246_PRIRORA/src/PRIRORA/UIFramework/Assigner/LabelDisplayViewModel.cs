@@ -17,6 +17,7 @@ namespace PRIRORA.UIFramework.Assigner
         private ValueEventArgs lastValue;
         private string value = string.Empty;
         private int? maxLabelLength;
+        private InputValidity labelledFunctionInputValidity = InputValidity.InputValidUnknown;
 
         /// <summary>The text shown.</summary>
         public string Value
@@ -33,6 +34,31 @@ namespace PRIRORA.UIFramework.Assigner
         }
 
         public event EventHandler ValueChanged;
+
+        /// <summary>The text the label shows (024's extended label reads it).</summary>
+        public string LabelDisplayText
+        {
+            get { return Value; }
+        }
+
+        /// <summary>
+        /// Whether the labelled function takes input, as the last function-label value shows it
+        /// (unknown until one arrives).
+        /// </summary>
+        public InputValidity LabelledFunctionInputValidity
+        {
+            get { return labelledFunctionInputValidity; }
+            private set
+            {
+                if (value == labelledFunctionInputValidity)
+                    return;
+                labelledFunctionInputValidity = value;
+                OnPropertyChanged(nameof(LabelledFunctionInputValidity));
+                LabelledFunctionInputValidityChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler LabelledFunctionInputValidityChanged;
 
         /// <summary>The most characters the text may take; the shown text is formatted again.</summary>
         public int MaxLabelLength
@@ -54,6 +80,9 @@ namespace PRIRORA.UIFramework.Assigner
         protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             lastValue = valueEventArgs;
+            var functionLabel = valueEventArgs as FunctionLabelStringListValueEventArgs;
+            if (functionLabel != null)
+                LabelledFunctionInputValidity = functionLabel.LabelledFunctionInputValidity;
             UpdateValue();
         }
 
