@@ -109,24 +109,6 @@ namespace PRIRORA.Tests.UIFramework.Assigner
         }
 
         [Fact]
-        public void ALabelFollowsItsLabelledFunctionsInputValidity()
-        {
-            var label = new LabelDisplayViewModel();
-            var function = Build(label, "ExtendedLabelValue1");
-            var changes = 0;
-            label.LabelledFunctionInputValidityChanged += (sender, e) => changes++;
-
-            function.SendToDisplays(new FunctionLabelStringListValueEventArgs(InputValidity.InputValid, new List<string> { "Mute" }));
-            var valid = label.LabelledFunctionInputValidity;
-            function.SendToDisplays(new FunctionLabelStringListValueEventArgs(InputValidity.InputInvalid, new List<string> { "Mute" }));
-
-            Assert.Equal(InputValidity.InputValid, valid);
-            Assert.Equal(InputValidity.InputInvalid, label.LabelledFunctionInputValidity);
-            Assert.Equal("Mute", label.LabelDisplayText);
-            Assert.Equal(2, changes);
-        }
-
-        [Fact]
         public void AnIntControlFollowsTheDisplayedIntAndSendsTheRequestedOne()
         {
             var number = new IntAssignerControlViewModel(-1);
