@@ -1,6 +1,4 @@
-using PRIRORA.ChannelView.Controls.Live.DatagridBehaviors;
 using System.Windows.Controls;
-using MelleNor.ViewModels.Live.Extensions;
 
 namespace PRIRORA.MelleNor.Controls.Live
 {
