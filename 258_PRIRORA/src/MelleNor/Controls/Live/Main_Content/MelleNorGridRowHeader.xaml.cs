@@ -26,14 +26,14 @@ namespace PRIRORA.MelleNor.Controls.Live.Main_Content
         /// </summary>
         public static readonly DependencyProperty DestinationRoutedOrPendingProperty =
             DependencyProperty.Register("DestinationRoutedOrPending", typeof(bool),
-                typeof(MelleNorGridColumnHeader), new PropertyMetadata(false));
+                typeof(MelleNorGridRowHeader), new PropertyMetadata(false));
 
         /// <summary>
         /// Dependency property for when row alternation accomplished.
         /// </summary>
         public static readonly DependencyProperty RowAlternationIndexProperty =
             DependencyProperty.Register("RowAlternationIndex", typeof(int),
-                typeof(MelleNorGridColumnHeader), new PropertyMetadata(0));
+                typeof(MelleNorGridRowHeader), new PropertyMetadata(0));
 
         /// <summary>
         /// Wrapper property for DestinationRoutedOrPendingProperty.
