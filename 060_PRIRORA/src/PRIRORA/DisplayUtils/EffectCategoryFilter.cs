@@ -72,8 +72,8 @@ namespace PRIRORA.DisplayUtils
                                 {
                                     new EffectCategoryMenuItemContainer(EffectCategory.EchoDelay), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.MultiTapDelay),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.TapeDelayM),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SoundColourDelay)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.TapeEcho),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.SimpleDelay)
                                 }
                         },
                         {
@@ -81,21 +81,21 @@ namespace PRIRORA.DisplayUtils
                             new List<EffectMenuItemContainer>
                                 {
                                     new EffectCategoryMenuItemContainer(EffectCategory.Compressor), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SoundColourCompressorType), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BusComp), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.DynamicEQ),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G5Comp),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Gatesidechaincompressor),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SoundColourGateType)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MultiBandComp),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BusCompSidechain),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.RackGate)
                                 }
                         },
                         {
                             EffectCategory.EQ,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SoundColourEQType), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ParametricEQ), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.GFlexEQ),
                                     new EffectCategoryMenuItemContainer(EffectCategory.ParametricEQ),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G4Eq)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Parametric6EQ)
                                 }
                         },
                         {
@@ -103,7 +103,7 @@ namespace PRIRORA.DisplayUtils
                             new List<EffectMenuItemContainer>
                                 {
                                     new EffectCategoryMenuItemContainer(EffectCategory.Chorus),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.S9000Chorus), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ChorusStereo), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.Flanger)
                                 }
                         },
@@ -111,47 +111,47 @@ namespace PRIRORA.DisplayUtils
                             EffectCategory.Reverb,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Plate), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SoundColourReverb), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbPlate), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Reverb), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.ErReverb),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.BasicDelay), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Phaser)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.LongBasicDelay), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.PhaserClassic)
                                 }
                         },
                         {
                             EffectCategory.Other,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SaturationM),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.CabDoctor), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G6Imager), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.VHD),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AmpCab), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Acoustifier), 
                                     new EffectCategoryMenuItemContainer(EffectCategory.GuitarAmp),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.GuitarPedalM),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.GuitarMultiFxType),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G5Imager)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Blitzer),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.PitchShifter),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AutoPan)
                                 }
                         },
                         {
                             EffectCategory.Tools,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.GainTrimM), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.InverterM), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.TalkbackLimiter), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.FilterM),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Delivery), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.De_EsserM),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.EnhanceM), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.StereoWidth), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsGate), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsLimiterType),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsCompressorType),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.TolsLowerBandSplitter),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.TolsHigherBandSplitter),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.FilterFreqEQ),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsMidSide),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsGainVca),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ToolsUtilityGain)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AutoGain4), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AllPass), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ListenMicComp), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.DrawEQ),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.LoudnessMeter), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.DeEsser),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Enhancer), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.UpMixer), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.RackGate), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.TransientShaper),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BusComp),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.SubSynth),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Fusion),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.GraphicEQ),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.LtRtDecoder),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AutoGain8),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Summer)
                                 }
                         }
                     },
@@ -161,93 +161,93 @@ namespace PRIRORA.DisplayUtils
                             EffectCategory.EchoDelay,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMEchoCross), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMEchoStereo)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.PingPongDelay), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ShortSimpleDelay)
                                 }
                         },
                         {
                             EffectCategory.MultiTapDelay,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.MultitapMono), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.MultitapStereo),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.MultitapMS)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Multi2TapDelay), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MultiTapDelay),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Multi4TapDelay)
                                 }
                         },
                         {
                             EffectCategory.Compressor,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.B6Compressor), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMDynamicsCompressor),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G5CompX2),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DiffComp)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BusCompDecode), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MultiBandComp),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MultiBandComp),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BusCompSidechain)
                                 }
                         },
                         {
                             EffectCategory.DynamicEQ,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEq), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEqXover),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEqSplit)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEQ), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEQ2),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.DynamicEQ1)
                                 }
                         },
                         {
                             EffectCategory.GFlexEQ,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMHugEQ), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMGFlexEQ),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMGFlexEQDepth), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.GFlexEQ)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MEQ8), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MEQ16),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.MEQ24), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AdaptiveEQ)
                                 }
                         },
                         {
                             EffectCategory.ParametricEQ,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G5ParametricEQ),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.G5ParametricEqX2)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ParametricEQ),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.Parametric6EQ)
                                 }
                         },
                         {
                             EffectCategory.Chorus,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.ModulationChorus), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Multichorus),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.B7MultiChorus),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.U73VibrtatoChorus)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ChorusVocal), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ChorusBandSplit),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ChorusGuitar),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ChorusStereo)
                                 }
                         },
                         {
                             EffectCategory.Flanger,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.MultiflangerModel), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.Flanger), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.M20Flanging),
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SigFlang)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.FlangerBandsplit), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.FlangerEnvelope), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.FlangerClassic),
+                                    new EffectTypeMenuItemContainer(EffectsRackType.FlangerPanning)
                                 }
                         },
                         {
                             EffectCategory.ErReverb,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SuperErVerb), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.SuperEr), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.MultitapReverb), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMMulti), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.DMReverb)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbHall), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbHallRecordingRoom), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbHallTight), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbHallAmbient), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.ReverbGated)
                                 }
                         },
                         {
                             EffectCategory.GuitarAmp,
                             new List<EffectMenuItemContainer>
                                 {
-                                    new EffectTypeMenuItemContainer(EffectsRackType.GuitarAmpModel), 
-                                    new EffectTypeMenuItemContainer(EffectsRackType.M10GuitarAmp)
+                                    new EffectTypeMenuItemContainer(EffectsRackType.BassAmp), 
+                                    new EffectTypeMenuItemContainer(EffectsRackType.AmpCab)
                                 }
                         }
                     }
@@ -267,11 +267,11 @@ namespace PRIRORA.DisplayUtils
                                                                                          new EffectCategoryMenuItemContainer(EffectCategory.Reverb),
                                                                                          new EffectCategoryMenuItemContainer(EffectCategory.Other),
                                                                                          new EffectCategoryMenuItemContainer(EffectCategory.Tools),
-                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.HugGainComp), 
-                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.AiCompressor), 
-                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.Gatesidechain), 
-                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.SimpleComp), 
-                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.StereoBus)
+                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.AutoGain12), 
+                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.BusComp), 
+                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.RackGate), 
+                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.BusComp), 
+                                                                                         new EffectTypeMenuItemContainer(EffectsRackType.BusComp)
                                                                                      };
 
         /// <summary>
