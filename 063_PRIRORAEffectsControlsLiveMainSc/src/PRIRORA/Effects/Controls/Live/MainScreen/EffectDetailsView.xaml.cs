@@ -1,10 +1,7 @@
 using PRIRORA.WpfCustomControls;
 using System.Windows.Media.Animation;
-using Effects.Controls.Live;
-using Effects.Controls.Live.MainScreen.ConnectionArrow;
 using Effects.ViewModels;
 using PRIRORA.Effects.ViewModels;
-using PRIRORA.ScreenAssignerContracts;
 using System.Windows;
 using System.Windows.Controls;
 
