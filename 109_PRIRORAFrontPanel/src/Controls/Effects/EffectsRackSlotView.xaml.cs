@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using PRIRORA.Effects.ViewModels;
+using PRIRORA.ViewModel.Effects;
 using PRIRORA.BrariTor.Views;
 
 namespace PRIRORA.FrontPanel.Controls.Effects

@@ -46,7 +46,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
         public static readonly DependencyProperty TypeProperty =
                             DependencyProperty.Register("Type", typeof(NetworkTypes.ProcessingOrderElement),
                                                         typeof(ModuleStyle),
-                                                        new FrameworkPropertyMetadata(NetworkTypes.ProcessingOrderElement.GenericProcessor));
+                                                        new FrameworkPropertyMetadata(NetworkTypes.ProcessingOrderElement.Invalid));
 
         /// <summary>
         /// Binds one-way by default, unlike the pressed flags, so setting it from the control does
