@@ -1,5 +1,6 @@
 using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow;
 using PRIRORA.Effects.ViewModels;
+using PRIRORA.ViewModel.Effects;
 using PRIRORA.NetworkTypes;
 using System.Windows;
 using System.Windows.Controls;
@@ -107,7 +108,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 			ChannelDetailsInsertViewModel viewModel = this.DataContext as ChannelDetailsInsertViewModel;
 			if (viewModel.InsertIn.BoolLedState || viewModel.InsertOut.BoolLedState)
 			{
-				this.ManualRouteDisplayVisibility = (viewModel.RackSlotContent.RackEffectType.RackType == EffectsRackType.RACK_TYPE_NONE)
+				this.ManualRouteDisplayVisibility = (viewModel.RackSlotContent.RackEffectType.RackType == EffectsRackType.NoType)
 					? Visibility.Visible
 					: Visibility.Collapsed;
 			}

@@ -17,7 +17,6 @@ using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.BrariTor.Views;
 using PRIRORA.TempestUtils;
-using PRIRORA.ViewModel.Effects;
 using PRIRORA.WpfCustomControls;
 
 namespace PRIRORA.FrontPanel.Controls.Effects
