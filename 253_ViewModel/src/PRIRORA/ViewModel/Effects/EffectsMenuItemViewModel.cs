@@ -56,7 +56,7 @@ namespace PRIRORA.ViewModel.Effects
 			set
 			{
 				displayString = value;
-				RebuildFunction("DisplayString");
+				OnPropertyChanged("DisplayString");
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace PRIRORA.ViewModel.Effects
 			private set
 			{
 				hasSubMenu = value;
-				RebuildFunction("HasSubMenu");
+				OnPropertyChanged("HasSubMenu");
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace PRIRORA.ViewModel.Effects
 			set
 			{
 				isEnabled = value;
-				RebuildFunction("IsEnabled");
+				OnPropertyChanged("IsEnabled");
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace PRIRORA.ViewModel.Effects
 			set
 			{
 				isSelected = value;
-				RebuildFunction("IsSelected");
+				OnPropertyChanged("IsSelected");
 			}
 		}
 
