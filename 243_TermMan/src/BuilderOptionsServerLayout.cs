@@ -28,7 +28,11 @@ namespace PRIRORA.TermMan
         public void Push(char ch)
         {
             // After slot 255 the index wraps to 0, so the 257th push writes cb[0].
-            cb[idxTop++] = ch;
+            // The combining threads of several sources push at once: one at a time, or two take one slot.
+            lock (cb)
+            {
+                cb[idxTop++] = ch;
+            }
             sem.Release(1);
         }
         #endregion // "producer" methods called by MRTR's combing thread

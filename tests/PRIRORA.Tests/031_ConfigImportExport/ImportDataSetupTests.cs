@@ -12,6 +12,9 @@ namespace PRIRORA.Tests.ConfigImportExportViewModels
     /// setup's own checks before it builds one run: metadata without CSV data (a file the reader
     /// could not read) or with a header row only is shown as nothing to import.
     /// </summary>
+    // One collection: the import target loads this part, whose CSV view model holds a WPF type that a type scan
+    // (EarlyStaticConstruction) run between them would leave unloadable under Mono.
+    [Collection("ConfigImportExport")]
     public class ImportDataSetupTests
     {
         [Fact]

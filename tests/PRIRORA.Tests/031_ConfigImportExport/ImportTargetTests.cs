@@ -13,6 +13,9 @@ namespace PRIRORA.Tests.ConfigImportExportViewModels
     /// names are joined into formatted paths and handed to the console's collection, overwriting by
     /// default.
     /// </summary>
+    // One collection: the import target loads this part, whose CSV view model holds a WPF type that a type scan
+    // (EarlyStaticConstruction) run between them would leave unloadable under Mono.
+    [Collection("ConfigImportExport")]
     public class ImportTargetTests
     {
         private class Collection : IManagesPathConfigurations, IImportsPathConfigurations
