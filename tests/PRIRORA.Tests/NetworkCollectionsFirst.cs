@@ -12,11 +12,13 @@ namespace PRIRORA.Tests
     /// The suite's collections run one after another in one process, and the network tests share
     /// the process's network database: the authentication login (which expects this machine's own
     /// services at 127.0.0.1) runs first, then the remote services (which add an audio server peer
-    /// at 127.0.0.1), then the rest in xunit's own order.
+    /// at 127.0.0.1), then the import/export tests (before any type scan of the loaded parts, which
+    /// leaves their CSV view model, holding a WPF type, unloadable under Mono), then the rest in
+    /// xunit's own order.
     /// </summary>
     public sealed class NetworkCollectionsFirst : ITestCollectionOrderer
     {
-        private static readonly string[] First = { "Authentication network", "Remote services" };
+        private static readonly string[] First = { "Authentication network", "Remote services", "ConfigImportExport" };
 
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
         {

@@ -12,8 +12,8 @@ namespace PRIRORA.Tests.ConfigImportExportViewModels
     /// setup's own checks before it builds one run: metadata without CSV data (a file the reader
     /// could not read) or with a header row only is shown as nothing to import.
     /// </summary>
-    // One collection: the import target loads this part, whose CSV view model holds a WPF type that a type scan
-    // (EarlyStaticConstruction) run between them would leave unloadable under Mono.
+    // Run early (NetworkCollectionsFirst): a type scan of the loaded parts (EarlyStaticConstruction) leaves the CSV
+    // view model, which holds a WPF type, unloadable under Mono.
     [Collection("ConfigImportExport")]
     public class ImportDataSetupTests
     {

@@ -13,8 +13,8 @@ namespace PRIRORA.Tests.ConfigImportExportViewModels
     /// names are joined into formatted paths and handed to the console's collection, overwriting by
     /// default.
     /// </summary>
-    // One collection: the import target loads this part, whose CSV view model holds a WPF type that a type scan
-    // (EarlyStaticConstruction) run between them would leave unloadable under Mono.
+    // Run early (NetworkCollectionsFirst): a type scan of the loaded parts (EarlyStaticConstruction) leaves the CSV
+    // view model, which holds a WPF type, unloadable under Mono.
     [Collection("ConfigImportExport")]
     public class ImportTargetTests
     {
