@@ -250,7 +250,11 @@ namespace PRIRORA.Tests.RalneRenPlatform
             var provider = Provider();
             var machine = provider.Encrypt("secret", "pass", ProtectionScope.PerProductPerMachine);
 
-            Assert.ThrowsAny<CryptographicException>(() => provider.Decrypt(machine, "other", ProtectionScope.PerProductPerMachine));
+            // a wrong key passes the padding check now and then: it must still not give the secret back
+            string opened = null;
+            try { opened = provider.Decrypt(machine, "other", ProtectionScope.PerProductPerMachine); }
+            catch (CryptographicException) { }
+            Assert.NotEqual("secret", opened);
         }
     }
 }
