@@ -231,7 +231,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 		{
 			// SOLO strips toggle selection directly through the switch; other modes go through the
 			// shared selection manager so it can coordinate with the other strips.
-			if (this._currentStrip.SwitchCombiner.LinkMode.Value == PathLinkMode.SOLO)
+			if (this._currentStrip.SwitchCombiner.LinkMode.Value == PathLinkMode.Disabled)
 			{
 				this._currentStrip.SwitchCombiner.PerformSelect();
 			}
@@ -265,7 +265,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 				// ControlsPanel preview handlers, so a further tap on an already selected strip
 				// presses the Ralvodor switch instead.
 				if (this._currentStrip != null &&
-				    this._currentStrip.SwitchCombiner.LinkMode.Value != PathLinkMode.SOLO)
+				    this._currentStrip.SwitchCombiner.LinkMode.Value != PathLinkMode.Disabled)
 				{
 					SelectStrip();
 				}
@@ -290,7 +290,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 		{
 			if (this._currentStrip.ChannelBarVisibility.IsVisible)
 			{
-				if (this._currentStrip.SwitchCombiner.LinkMode.Value == PathLinkMode.SOLO)
+				if (this._currentStrip.SwitchCombiner.LinkMode.Value == PathLinkMode.Disabled)
 				{
 					this.SelectStrip();
 				}
