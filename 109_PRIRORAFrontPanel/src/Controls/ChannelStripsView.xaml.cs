@@ -58,12 +58,12 @@ namespace PRIRORA.FrontPanel.Controls
             // Assigner, spill manager and select-switch setup are skipped in the designer.
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                m_metersPanelHandle = new AssignerVariable<IntPtr>("MetersPanelHandle", AssignerFunctionLocation.ScreenConfiguration);
+                m_metersPanelHandle = new AssignerVariable<IntPtr>("MetersPanelHandle", AssignerFunctionLocation.Here);
                 m_metersPanelHandle.OnValueChanged += MetersPanelHandle_OnValueChanged;
 
-                Singleton<ChannelViewSpillManager>.Instance.Initialise(12, 1);
+                Singleton<SpillManager>.Instance.Initialise(SpillManager.DefaultScreenNumber, 12);
 
-                GuiStripSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0, true, SelectSwitchManager.SelectSwitchMode.Normal, AssignerFunctionLocation.StripControls);
+                GuiStripSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0, true, SelectSwitchManager.SelectSwitchMode.SingleSelect, AssignerFunctionLocation.ControlSurface);
             }
 
             SelectionManagerExtensions.ConfigureManagedStrips(this);
@@ -140,7 +140,7 @@ namespace PRIRORA.FrontPanel.Controls
         {
             var root = DataContext as Root;
             // Turning link mode off forgets the last selected strip. Other modes keep it.
-            if (root != null && root.Strips.SideBar.PathListLinking.LinkMode.Value == PathLinkMode.Link_Off)
+            if (root != null && root.Strips.SideBar.PathListLinking.LinkMode.Value == PathLinkMode.Disabled)
                 ((ISelectionManager)this).LastSelectedStrip = null;
         }
 
@@ -223,7 +223,7 @@ namespace PRIRORA.FrontPanel.Controls
             // Only a change to hidden requests Link_Off. Becoming visible leaves link mode
             // unchanged.
             if (e.NewValue is bool && ! ((bool) e.NewValue))
-                root.Strips.SideBar.PathListLinking.LinkMode.RequestSetValue(PathLinkMode.Link_Off);
+                root.Strips.SideBar.PathListLinking.LinkMode.RequestSetValue(PathLinkMode.Disabled);
         }
         #endregion Private Methods
 
