@@ -53,6 +53,24 @@ namespace PRIRORA.Routing.ViewModels
 			get { return parentIsHidden || queryResults.Any(queryResult => queryResult.IsHidden); }
 		}
 
+		/// <summary>
+		/// True when any of the wrapped results is routed to anything (written for 258's XY grid,
+		/// which lights a destination's row header by it).
+		/// </summary>
+		public bool AnyIsRouted
+		{
+			get { return queryResults.Any(queryResult => queryResult.AnyIsRouted); }
+		}
+
+		/// <summary>
+		/// True when the query's subject cannot be routed to the node (the XY grid's restricted
+		/// destination: NetworkTypes' result carries no other restriction).
+		/// </summary>
+		public bool IsRestricted
+		{
+			get { return !MostNestedWrappedQueryResult.SubjectIsRoutable; }
+		}
+
 		public bool IsSelected
 		{
 			get { return isSelected; }
