@@ -20,6 +20,7 @@ using DataGridColumnHeader = System.Windows.Controls.Primitives.DataGridColumnHe
 using UserControl = System.Windows.Controls.UserControl;
 using Grid = System.Windows.Controls.Grid;
 using BitmapCache = System.Windows.Media.BitmapCache;
+using PageDirection = PRIRORA.MelleNor.ViewModels.Live.PageDirection;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.MelleNor.ViewModels.Live;
 using PRIRORA.MelleNor.Controls.Live.Main_Content;
