@@ -564,7 +564,13 @@ namespace PRIRORA.NetworkTypes
         PflBus1,
 
         [Description("PFL Bus 2")]
-        PflBus2
+        PflBus2,
+
+        [Description("Solo C")]
+        SoloBus3,
+
+        [Description("Solo D")]
+        SoloBus4
     }
 
     /// <summary>

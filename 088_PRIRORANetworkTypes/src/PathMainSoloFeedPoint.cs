@@ -17,5 +17,7 @@ namespace PRIRORA.NetworkTypes
         PreToneTbInject,
         [Description("Bus Default")]
         UseBusDefault,
+        [Description("Input")]
+        Input,
     };
 }

@@ -48,7 +48,7 @@ namespace AudioServer
         private readonly SceneOffsetGenericFunction sceneOffsetGenericFunction;
         private readonly SceneWidthGenericFunction sceneWidthGenericFunction;
         private readonly SceneSmoothingGenericFunction sceneSmoothingGenericFunction;
-        private readonly SceneShapeGenericFunction sceneShapeGenericFunction;
+        private readonly EditorManager sceneShapeGenericFunction;
         private readonly SceneStepsGenericFunction sceneStepsGenericFunction;
         private readonly DspOutMeterPauseAssignerFunction panMeter;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetLFunction;
@@ -81,7 +81,7 @@ namespace AudioServer
             StoreFunction(sceneOffsetGenericFunction = new SceneOffsetGenericFunction("AutoPanOffset", type, realNum, 0, this));
             StoreFunction(sceneWidthGenericFunction = new SceneWidthGenericFunction("AutoPanWidth", type, realNum, 0, this));
             StoreFunction(sceneSmoothingGenericFunction = new SceneSmoothingGenericFunction("AutoPanSmoothing", type, realNum, 0, this));
-            StoreFunction(sceneShapeGenericFunction = new SceneShapeGenericFunction("AutoPanLfoShape", type, realNum, 0, this));
+            StoreFunction(sceneShapeGenericFunction = new EditorManager("AutoPanLfoShape", type, realNum, 0, this));
             StoreFunction(sceneStepsGenericFunction = new SceneStepsGenericFunction("AutoPanSteps", type, realNum, 0, this));
 
             // Reset

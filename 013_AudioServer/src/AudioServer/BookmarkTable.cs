@@ -47,7 +47,7 @@ namespace AudioServer
         static BookmarkTable()
         {
             // Solo buses come first and AFL/PFL buses after, so the order of the choices is fixed.
-            IEnumerable<SoloBusToFeed> soloBusPaths = Options.Options.HasSoloBussesAndChans ? new SoloBusToFeed[] { SoloBusToFeed.SoloBus1, SoloBusToFeed.SoloBus2, SoloBusToFeed.Solo3, SoloBusToFeed.Solo4 } : Enumerable.Empty<SoloBusToFeed>();
+            IEnumerable<SoloBusToFeed> soloBusPaths = Options.Options.HasSoloBussesAndChans ? new SoloBusToFeed[] { SoloBusToFeed.SoloBus1, SoloBusToFeed.SoloBus2, SoloBusToFeed.SoloBus3, SoloBusToFeed.SoloBus4 } : Enumerable.Empty<SoloBusToFeed>();
             IEnumerable<SoloBusToFeed> aflPflBuses = Options.Options.HasAflPflBusPaths ? new SoloBusToFeed[] { SoloBusToFeed.AflBus1, SoloBusToFeed.AflBus2, SoloBusToFeed.PflBus1, SoloBusToFeed.PflBus2 } : Enumerable.Empty<SoloBusToFeed>();
             dataLengthAndreasonCount = soloBusPaths.Concat(aflPflBuses).ToArray();
 

@@ -112,7 +112,7 @@ namespace AudioServer
         {
             // Paths without a DailyIo block, or whose block is of another type, are skipped
             // silently.
-            var dailyIoObject = path.GetProcessingBlock(Path.ProcessingBlockType.DailyIo) as DatabaseEventArgs;
+            var dailyIoObject = path.GetProcessingBlock(Path.ProcessingBlockType.InputRouteControlBlock) as DatabaseEventArgs;
             dailyIoObject?.QuotePath(inhibit);
         }
 

@@ -21,7 +21,7 @@ namespace AudioServer {
 
             SetFunctions (new EnumGenericAssignerFunction<FftOverlaySectionFeedPoint> (name, address, port, tag,
                 StandardLegends.InLegends,
-                this,DisplayAs.DefaultLegend),
+                this,DisplayAs.DisplayAsEnum),
                           new SnapshotStorageGenericStorage (this, autoSection, null),
                           new LinkToMasterSlaveGenericGrouping (this));
         }
@@ -44,7 +44,7 @@ namespace AudioServer {
         private readonly ConditionLoader _owner;
 
         public XmlFileScope (string name, AssignerRegularity address, int port, int tag, ConditionLoader owner) :
-            base (name, address, port, tag, DisplayAs.DefaultLegend, null, InputValidity.InputValid,
+            base (name, address, port, tag, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid,
                   OutputValidity.OutputValid, DisplayUnits.ChoiceUnit) {
             _owner = owner;
         }

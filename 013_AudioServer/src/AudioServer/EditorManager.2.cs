@@ -12,7 +12,7 @@ namespace AudioServer {
     // Summary:
     //     Constructor..
     public EditorManager(string name, NetworkTypes.AssignerRegularity id, Int32 flags,
-        Int32 options, PaneDictionary owner)
+        Int32 options, AutoPanServer owner)
       : base(defaultValue) {
       // Must be assigned before SetFunctions, because the storage argument reads
       // target.AutoSection and would throw on a null target.
@@ -37,9 +37,9 @@ namespace AudioServer {
     /// itself.
     /// </summary>
     protected override void UpdateHardware() {
-      target.ClearPage();
+      target.UpdateLfoShape();
     }
 
-    private readonly PaneDictionary target;
+    private readonly AutoPanServer target;
   }
 }

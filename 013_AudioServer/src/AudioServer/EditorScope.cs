@@ -32,7 +32,7 @@ namespace AudioServer
                                                          regularity,
                                                          group,
                                                          block,
-                                                         DisplayAs.DA_GainDisplay,
+                                                         DisplayAs.DisplayAsGain,
                                                          domainCaptionFormat,
                                                          this,
                                                          false,

@@ -5,7 +5,6 @@ namespace AudioServer
 	using PRIRORA.DisplayUtils;
 	using PRIRORA.GenericFunctionLib;
 	using PRIRORA.NetworkTypes;
-	using PRIRORA.Routing.ClientServices.SoundCardModel;
 	using PRIRORA.AudioServer.AudioUtilsLib;
 	using PRIRORA.AudioServer.ProcessingBlockLib;
 	using PRIRORA.AudioEngineLib;
@@ -72,7 +71,7 @@ namespace AudioServer
         public MemoryList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MenuInvoker activeNames) : base(lockMap)
         {
             variableMap = activeNames;
-            SetFunctions(new EnumGenericAssignerFunction<GraphicEQGainRange>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.FrequencyRangeIsoRange),
+            SetFunctions(new EnumGenericAssignerFunction<GraphicEQGainRange>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

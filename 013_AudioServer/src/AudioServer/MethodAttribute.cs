@@ -63,7 +63,7 @@ namespace AudioServer
             // was, Nothing otherwise.
             if (d != null)
             {
-                e = PathMainSoloFeedPoint.Scheduled;
+                e = PathMainSoloFeedPoint.UseBusDefault;
             }
             else
             {
@@ -91,10 +91,10 @@ namespace AudioServer
                 null,
                 new List<PathMainSoloFeedPoint>
                 {
-                  PathMainSoloFeedPoint.Scheduled,
+                  PathMainSoloFeedPoint.UseBusDefault,
                   PathMainSoloFeedPoint.NoFeed,
-                  PathMainSoloFeedPoint.SoloFollowsPanner,
-                  PathMainSoloFeedPoint.SoloAtUnityGain,
+                  PathMainSoloFeedPoint.PreFader,
+                  PathMainSoloFeedPoint.PostAll,
                 });
 
             // Either "solo follows pan" option changing triggers PublishPlugin, because ExitMemory

@@ -30,7 +30,7 @@ namespace AudioServer
                                                          regularity,
                                                          group,
                                                          block,
-                                                         DisplayAs.DA_FilterEQQInv,
+                                                         DisplayAs.DisplayAsQ,
                                                          domainCaptionFormat,
                                                          this,
                                                          false,

@@ -667,7 +667,7 @@ namespace AudioServer
             }
             else
             {
-                var outputDestinationTag = path.GetProcessingBlock(Path.ProcessingBlockType.InputDestination) as DirectoryInvoker;
+                var outputDestinationTag = path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
                 if (outputDestinationTag != null)
                 {
                     ignored = outputDestinationTag.SelectPartition || outputDestinationTag.DeployBitmap;
@@ -675,7 +675,7 @@ namespace AudioServer
 
                 if (!ignored)
                 {
-                    var inputDestinationTag = path.GetProcessingBlock(Path.ProcessingBlockType.OutputDestination) as DirectoryInvoker;
+                    var inputDestinationTag = path.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock2) as DirectoryInvoker;
                     if (inputDestinationTag != null)
                     {
                         ignored = inputDestinationTag.SelectPartition || inputDestinationTag.DeployBitmap;
@@ -695,7 +695,7 @@ namespace AudioServer
         private static bool IsSourceOf(Path path, Path other)
         {
             var result = false;
-            var routingSource = path.GetProcessingBlock(Path.ProcessingBlockType.InputSource) as DirectoryContext;
+            var routingSource = path.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) as DirectoryContext;
             // A path without this block asserts and is treated as not routed.
             if (routingSource == null)
             {
@@ -720,7 +720,7 @@ namespace AudioServer
         {
             HashSet<int> result;
 
-            var tagSource = path.GetProcessingBlock(Path.ProcessingBlockType.DestinationTagging) as DatabaseEventArgs;
+            var tagSource = path.GetProcessingBlock(Path.ProcessingBlockType.InputRouteControlBlock) as DatabaseEventArgs;
             // A missing tagging block yields an empty set, so the path never overlaps the queue
             // and drops out of the tagged sources.
             if (tagSource == null)

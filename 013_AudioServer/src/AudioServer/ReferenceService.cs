@@ -37,7 +37,7 @@ namespace AudioServer
         /// <param name="colorEnabled"></param>
         /// <param name="reasonInstance"></param>
         public ReferenceService(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, double activeNames, double colorEnabled, double reasonInstance)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NumericDigitUpdown, activeNames, colorEnabled, reasonInstance, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsSeconds, LedColourType.Yellow, false)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, activeNames, colorEnabled, reasonInstance, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsSeconds, LedColourType.Yellow, false)
         {
             // The legends are added once, at construction, so the displays can label the delay
             // values.

@@ -60,7 +60,7 @@ namespace AudioServer
             AddGroupAwareFunction();               
 
             StoreAssignerFunction(keywords = new CommandDesigner("FFTOverlayMeterGraph", nameToken, reasonCount, 0,
-                                                    this, 0, DisplayAs.FftOverlayBlock));
+                                                    this, 0, DisplayAs.DisplayAsGraph));
 
             // Needs propStoreDisposed to exist already, because the switches are keyed on its
             // function Id.

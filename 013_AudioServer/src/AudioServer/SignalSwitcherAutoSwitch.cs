@@ -513,7 +513,7 @@ namespace AudioServer
             this.autoSwitch = autoSwitch;
             SetFunctions(new KnobGenericAssignerFunction("SignalSwitcherAutoSwitch.RackSlotRegular",
                                 AssignerRegularity.PerSignalSwitcher, regular, 0,
-                                DisplayAs.RearPanelKnob, legends, this, false,
+                                DisplayAs.DisplayAsInt, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
                                 DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 
@@ -693,7 +693,7 @@ namespace AudioServer
 
             SetFunctions(new KnobGenericAssignerFunction("SignalSwitcherNumLegs",
                                 AssignerRegularity.PerSignalSwitcher, regular, 0,
-                                DisplayAs.RearPanelKnob, legends, this, false,
+                                DisplayAs.DisplayAsInt, legends, this, false,
                                 ScaleType.Linear, double.NaN, double.NaN, 1,
                                 DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                 false, false), 

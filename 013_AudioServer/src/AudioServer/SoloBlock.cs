@@ -181,10 +181,10 @@ namespace AudioServer
         private static readonly  string[] aflLegends  = {"AFL"};
         private static readonly string[] pflLegends = { "PFL" };
 
-        private static readonly SoloBusToFeed[] aflSoloBuses = { SoloBusToFeed.SessionSolo, SoloBusToFeed.ImageSolo };
+        private static readonly SoloBusToFeed[] aflSoloBuses = { SoloBusToFeed.AflBus1, SoloBusToFeed.AflBus2 };
         private static readonly AssignerRegularity[] aflRegularities;
 
-        private static readonly SoloBusToFeed[] pflSoloBuses = { SoloBusToFeed.SpreadSolo, SoloBusToFeed.OutgoingSolo, SoloBusToFeed.SessionSolo, SoloBusToFeed.ImageSolo };
+        private static readonly SoloBusToFeed[] pflSoloBuses = { SoloBusToFeed.PflBus1, SoloBusToFeed.PflBus2, SoloBusToFeed.AflBus1, SoloBusToFeed.AflBus2 };
         private static readonly AssignerRegularity[] pflRegularities;
 
         #endregion
@@ -245,7 +245,7 @@ namespace AudioServer
             // AFL with an InsertBypass feed point is refreshed only for the first BypassPathBitmap
             // block, and only while AFL is on.
             if (aflFeedPoint==PathMainSoloFeedPoint.PreToneTbInject && aflSource.RemoveDirectory &&
-                blockType == Path.ProcessingBlockType.BypassPathBitmap && index == 0)
+                blockType == Path.ProcessingBlockType.PreToneIdTbBlock && index == 0)
             {
                 aflSource.ProcessXmlFile();
             }
@@ -360,7 +360,7 @@ namespace AudioServer
             : base(regularity, regular, autoSection, ledColour, false, false)
         {
             soloPath = path;
-            var panBlock = soloPath.GetProcessingBlock(Path.ProcessingBlockType.OutputBalanceFader) as PanProcessingBlock;
+            var panBlock = soloPath.GetProcessingBlock(Path.ProcessingBlockType.PanBlock) as PanProcessingBlock;
             if (panBlock != null)
             {
                 panSection = panBlock.PanSection;
@@ -537,7 +537,7 @@ namespace AudioServer
                     // branches.
                     if(soloTo == PathMainSoloFeedPoint.PreToneTbInject)
                     {
-                        var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.BypassPathBitmap) as BitmapSettings;
+                        var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.PreToneIdTbBlock) as BitmapSettings;
                         if (control != null && control.ExitComponent(out reg))
                         {
                             c = reg;

@@ -430,7 +430,7 @@ namespace AudioServer
 			// Only a non-slave channel takes the mute of its Bookmark block. The cast result is
 			// used without a null check, so that block must be a DirectoryInvoker.
 			if (!isSlave) {
-				DirectoryInvoker muteBlock = channelPath.GetProcessingBlock(Path.ProcessingBlockType.Bookmark) as DirectoryInvoker;
+				DirectoryInvoker muteBlock = channelPath.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as DirectoryInvoker;
 				muteFunction = muteBlock.LoadClient;
 			}
 

@@ -19,7 +19,7 @@ namespace AudioServer
 		#region Private Fields
 
 		private static readonly string[] nextUri = new [] { "Feed" };
-		private static readonly PathMainSoloFeedPoint[] categoryPosition = new[] { PathMainSoloFeedPoint.Input, PathMainSoloFeedPoint.PreFader, PathMainSoloFeedPoint.Output };
+		private static readonly PathMainSoloFeedPoint[] categoryPosition = new[] { PathMainSoloFeedPoint.Input, PathMainSoloFeedPoint.PreFader, PathMainSoloFeedPoint.PostAll };
 
 		#endregion Private Fields
 

@@ -46,7 +46,7 @@ namespace AudioServer
                                                          regularity,
                                                          group,
                                                          block,
-                                                         DisplayAs.DA_KnobFreqDisplay,
+                                                         DisplayAs.DisplayAsFreq,
                                                          domainCaptionFormat,
                                                          this,
                                                          false, 

@@ -77,7 +77,7 @@ namespace AudioServer
                     processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.Fader2, 0.0, false, false, "2", LedColourType.White, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
 				case ProcessingBlockType.EQBlock:
-			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
+			        processingBlock = new AspectOptions(regularity, regular, AutoSection.EQ, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Green);
 					break;
                 case ProcessingBlockType.FilterBlock:
 					processingBlock = new VectorInfo(regularity, regular, AutoSection.Filter, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
@@ -95,13 +95,13 @@ namespace AudioServer
                 case ProcessingBlockType.Dynamics1Block:
 	                processingBlock = new ViewType(regularity, regular, AutoSection.Dynamics1, FunctionContext.RemoveResource(regularity, blockType));
                     break;
-                case ProcessingBlockType.Serverboard:
-	                processingBlock = new NetworkTree(regularity, regular, AutoSection.FrameBufferPedal, FunctionContext.RemoveResource(regularity, blockType));
+                case ProcessingBlockType.Dynamics2Block:
+	                processingBlock = new NetworkTree(regularity, regular, AutoSection.Dynamics2, FunctionContext.RemoveResource(regularity, blockType));
                     break;
                 case ProcessingBlockType.BusSummerBlock:
                     // Channels whose base regularity is MiscPaths get a BookmarkInvoker on
                     // WorkingCommandPanel; all others get an EditorStream on DpAcroReplyPedal.
-                    processingBlock = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths ? new BookmarkInvoker(regularity, regular, parentPath, AutoSection.Solo, Options.Options.CollatesAndSortsPathFlowDspWrites) : (ProcessingBlock)new EditorStream(regularity, regular, AutoSection.DpAcroReplyPedal, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    processingBlock = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.PerSoloBus ? new BookmarkInvoker(regularity, regular, parentPath, AutoSection.Solo, Options.Options.CollatesAndSortsPathFlowDspWrites) : (ProcessingBlock)new EditorStream(regularity, regular, AutoSection.BusRouting, Options.Options.CollatesAndSortsPathFlowDspWrites);
                     break;
                 case ProcessingBlockType.BusRoutingBlock:
                     processingBlock = MakeRoutingBlock(regularity, regular, serverPath);
@@ -110,7 +110,7 @@ namespace AudioServer
 					processingBlock = MakeBusRoutingGroupMaster(regularity, regular, parentPath);
 					break;
 				case ProcessingBlockType.MeterBlock:
-					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
+					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.Metering);
                     break;
                 case ProcessingBlockType.Directory:
 					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.Input, LedColourType.White);
@@ -121,23 +121,23 @@ namespace AudioServer
                 case ProcessingBlockType.InputReorderSlaveBlock:
 					processingBlock = new BuilderLoader(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
-				case ProcessingBlockType.ViewBuilder:
+				case ProcessingBlockType.InputIoSourceControl:
 	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.Input, parentPath);
                     break;
                 case ProcessingBlockType.MultiInputBlock:
 	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
-				case ProcessingBlockType.Architecture:
+				case ProcessingBlockType.MultiInputIoSourceControl:
 					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.Input, parentPath);
 					break;
 				case ProcessingBlockType.ProcessingOrderBlock:
 					processingBlock = MakeOutlineContext(regularity, regular, serverPath);
                     break;
-                case ProcessingBlockType.ModalPath:
-					processingBlock = new TextFileSettings(regularity, regular, AutoSection.LogicLiftPedal, FunctionContext.CloseXmlFile(regularity));
+                case ProcessingBlockType.NameBlock:
+					processingBlock = new TextFileSettings(regularity, regular, AutoSection.Labels, FunctionContext.CloseXmlFile(regularity));
                     break;
-                case ProcessingBlockType.PathQueue:
-					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.LogicLiftPedal);
+                case ProcessingBlockType.ColourBlock:
+					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.Labels);
                     break;
                 case ProcessingBlockType.InsertBlockA:
 	                processingBlock = new WindowEditor(regularity, regular, AutoSection.Inserts, "A", LedColourType.Green);
@@ -152,10 +152,10 @@ namespace AudioServer
 	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.VcaGrouping, LedColourType.Green);
                     break;
                 case ProcessingBlockType.OutputBlock:
-                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.Cyan);
+                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.Output, LedColourType.Cyan);
                     break;
-                case ProcessingBlockType.LogicSplit:
-		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
+                case ProcessingBlockType.AltOutputBlock:
+		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.Output);
                     break;
                 case ProcessingBlockType.Package:
                     processingBlock = new PackageResolver(regularity, regular, AutoSection.Input, LedColourType.White);
@@ -175,16 +175,16 @@ namespace AudioServer
                     processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBlock));
                     break;
                 case ProcessingBlockType.RalvodorBlock:
-                    processingBlock = new ComponentOptions(regularity, regular, AutoSection.LogicLiftPedal);
+                    processingBlock = new ComponentOptions(regularity, regular, AutoSection.Labels);
                     break;
-                case ProcessingBlockType.Accessor:
+                case ProcessingBlockType.BusSettingsBlock:
                     processingBlock = MakePathCollection(regularity, regular);
                     break;
                 case ProcessingBlockType.SoloBlock:
                     processingBlock = MakeDeploymentBlock(regularity, regular, serverPath);
                     break;
                 case ProcessingBlockType.MatrixSummerBlock:
-                    processingBlock = new WindowQueue(regularity, regular, parentPath, AutoSection.BatchBuildPanel, LedColourType.Black);
+                    processingBlock = new WindowQueue(regularity, regular, parentPath, AutoSection.Matrix, LedColourType.Black);
                     break;
                 case ProcessingBlockType.RouteNames:
 	                // CloseXmlFile picks the constructor overload that also takes
@@ -195,16 +195,16 @@ namespace AudioServer
 					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.Solo, FunctionContext.FindToolbox(regularity));
 		            break;
                 case ProcessingBlockType.FaderDimBlock:
-                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths);
+                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.PerSoloBus);
                     break;
                 case ProcessingBlockType.AutoMixMinusRemoveBlock:
-                    processingBlock = new ProjectTree(regularity, regular, AutoSection.ArrayImportPedal, parentPath);
+                    processingBlock = new ProjectTree(regularity, regular, AutoSection.MixMinusBusRouting, parentPath);
 		            break;
 				case ProcessingBlockType.AutoMixMemberBlock:
 					processingBlock = new MenuSettings(regularity, regular, AutoSection.AutoMix, parentPath);
 					break;
 				case ProcessingBlockType.ToneIdTbInjectBlock:
-                    processingBlock = new BuilderCollection(regularity, regular, AutoSection.EqEntryAssistant);
+                    processingBlock = new BuilderCollection(regularity, regular, AutoSection.Output);
 					break;
                 case ProcessingBlockType.DirectOutSignalFlowBlock:
                     processingBlock = new MemoryStack(regularity, regular, parentPath);
@@ -219,8 +219,8 @@ namespace AudioServer
                 case ProcessingBlockType.AfvBlock:
                     processingBlock = new PageLayout(regularity, regular, AutoSection.Afv, parentPath, LedColourType.LightBlue);
 					break;
-                case ProcessingBlockType.MediaBuilder:
-                    processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
+                case ProcessingBlockType.DynamicAutomationBlock:
+                    processingBlock = new MenuCollection(regularity, regular, AutoSection.DynamicAutomation, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
                     break;
                 case ProcessingBlockType.RoutedOfflineStatusBlock:
                     processingBlock = new Condition(regularity, regular, ProcessScope.CleanTemplate());
@@ -240,19 +240,19 @@ namespace AudioServer
                 case ProcessingBlockType.TalkbackGroupingBlock:
                     processingBlock = new VectorDictionary(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
-                case ProcessingBlockType.ContextPage:
-                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
+                case ProcessingBlockType.BackfeedBlock:
+                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BackfeedControl, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
                     break;
-                case ProcessingBlockType.ContextAssistant:
-                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.White);
+                case ProcessingBlockType.BackfeedBusBlock:
+                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BackfeedControl, LedColourType.White);
                     break;
                 case ProcessingBlockType.FftOverlayBlock:
-                    processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
+                    processingBlock = new SelectionProvider(regularity, regular, AutoSection.EQ, serverPath);
                     break;
                 case ProcessingBlockType.PathEventProcessingBlock:
                     processingBlock = new StoreTable(regularity, regular);
                     break;
-                case ProcessingBlockType.DockingPage:
+                case ProcessingBlockType.OscControlBlock:
                     processingBlock = MakeDockingPage(regularity, regular);
                     break;
                 default:
@@ -300,7 +300,7 @@ namespace AudioServer
                     // routings name the same DestMasterRegularity.
                     dictionary = routings.ToDictionary(routing => routing.DestMasterRegularity, routing => busFeedPoints);
                 }
-                result = new DirectoryContext(regularity, regular, parentPath, AutoSection.DpAcroReplyPedal, routings, dictionary, FunctionContext.DisableIcon(regularity));
+                result = new DirectoryContext(regularity, regular, parentPath, AutoSection.BusRouting, routings, dictionary, FunctionContext.DisableIcon(regularity));
             }
             return result;
         }
@@ -314,7 +314,7 @@ namespace AudioServer
         {
             IconSettings result;
             // False only for channels whose base regularity is MiscPaths.
-            var flag = FunctionContext.IncreaseNode(regularity) != AssignerRegularity.MiscPaths;
+            var flag = FunctionContext.IncreaseNode(regularity) != AssignerRegularity.PerSoloBus;
             var flag2 = FunctionContext.ReduceProcess(FunctionContext.IncreaseNode(regularity));
             var flag3 = FunctionContext.BatchBuildGroup(FunctionContext.IncreaseNode(regularity));
             if (FunctionContext.RemoveXmlFile(FunctionContext.IncreaseNode(regularity)))
@@ -350,7 +350,7 @@ namespace AudioServer
             else
             {
 
-                result = new OutlineStack(regularity, regular, parentPath, AutoSection.DpAcroReplyPedal, routings);
+                result = new OutlineStack(regularity, regular, parentPath, AutoSection.BusRouting, routings);
             }
             return result;
         }
@@ -371,7 +371,7 @@ namespace AudioServer
                 busFeedPoint = busFeedPoints[0];
             }
             // The last argument is true only for the Siders base regularity.
-            return new PathCollection(regularity, regular, AutoSection.ConnectIndicatorPedal, busFeedPoint, busFeedPoints, bypassPointAndRange, FunctionContext.AllocateMemory(regularity), FunctionContext.AllocateToolbar(regularity), FunctionContext.FreeNode(regularity), FunctionContext.ReplaceProcess(regularity), assignerRegularity == AssignerRegularity.Siders);
+            return new PathCollection(regularity, regular, AutoSection.BusSettings, busFeedPoint, busFeedPoints, bypassPointAndRange, FunctionContext.AllocateMemory(regularity), FunctionContext.AllocateToolbar(regularity), FunctionContext.FreeNode(regularity), FunctionContext.ReplaceProcess(regularity), assignerRegularity == AssignerRegularity.Siders);
         }
 
         /// <summary>
@@ -436,7 +436,7 @@ namespace AudioServer
                 {
                     flag = true;
                 }
-                result = new StubDictionary(regularity, regular, parentPath, AutoSection.Solo, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
+                result = new StubDictionary(regularity, regular, parentPath, AutoSection.Solo, LedColourType.Green, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PreToneTbInject : PathMainSoloFeedPoint.PostAll);
             }
             else
             {
@@ -455,7 +455,7 @@ namespace AudioServer
             {
                 return new SelectionTable(regularity, regular);
             }
-            return new DockingPaneDesigner(regularity, regular, AutoSection.AssignersFlag);
+            return new DockingPaneDesigner(regularity, regular, AutoSection.Osc);
         }
     }
 }

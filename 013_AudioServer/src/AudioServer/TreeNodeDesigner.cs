@@ -301,7 +301,7 @@ namespace AudioServer
                 this.StoreAssignerFunction(meterAssigners, SelectAssembly(meteredValue));
             }
 
-            this.StoreAssignerFunction(shortTermLoudnessAssigner = new RegistryTree("LoudnessMeterLRAHistogram", assignerRegularity, assignerRegular, 0, this, 0, DisplayAs.MonoStrip));
+            this.StoreAssignerFunction(shortTermLoudnessAssigner = new RegistryTree("LoudnessMeterLRAHistogram", assignerRegularity, assignerRegular, 0, this, 0, DisplayAs.DisplayAsGraph));
             shortTermLoudnessAssigner.SetBaseColour(SelectAssembly(LoudnessMeterProcess.MeteredValue.LoudnessRange));
             shortTermLoudnessAssigner.AddLegends("LRA", "LRA Histogram");
 

@@ -18,8 +18,8 @@ namespace PRIRORA.AudioServer.AudioUtils
         public CopyManager()
         {
             // The objects are not stored here; each keeps a reference back to this manager.
-            new PathCopyAssignerFunction("ChannelCopyFunc", AssignerRegularity.Audio1, 0, 0, this);
-            new BusFeedCopyAssignerFunction("BusFeedCopyFunc", AssignerRegularity.Audio1, 0, 0, this);
+            new PathCopyAssignerFunction("ChannelCopyFunc", AssignerRegularity.PerConsole, 0, 0, this);
+            new BusFeedCopyAssignerFunction("BusFeedCopyFunc", AssignerRegularity.PerConsole, 0, 0, this);
         }
 
         static readonly SeverityTraceSource SourceLogger = new SeverityTraceSource("CopyManager");

@@ -20,7 +20,6 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using MultiAudioProcessingBlockMemento = PRIRORA.AudioServer.ProcessingBlockLib.MultiAudioProcessingBlock.MultiAudioProcessingBlockMemento;
-using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
 using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using ConfigHelper = AudioServer.ConfigHelper;
 using VectorList = AudioServer.VectorList;
@@ -32,6 +31,7 @@ using DialogService = AudioServer.BitmapTable;
 
 namespace PRIRORA.AudioServer.EffectsRackLib
 {
+    using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
     class EffectsRackSlot : ISnapshottable, ILabelsFormat, GroupSettings, AudioUtils.IFormatAware
     {
         private readonly TextFileEditor effectsRack;

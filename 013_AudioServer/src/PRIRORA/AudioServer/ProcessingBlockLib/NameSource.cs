@@ -477,7 +477,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
         private static void SetPathLongName(Path path, string longName)
         {
-            var nameBlock = path.GetProcessingBlock(Path.ProcessingBlockType.Name) as NameBlock;
+            var nameBlock = path.GetProcessingBlock(Path.ProcessingBlockType.NameBlock) as NameBlock;
             if (nameBlock == null)
             {
                 Console.WriteLine("Path {0} doesn't have a name block to set", path);
@@ -493,7 +493,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         private static void ShowPathNames(Path path)
         {
 
-            var nameBlock = path.GetProcessingBlock(Path.ProcessingBlockType.Name) as NameBlock;
+            var nameBlock = path.GetProcessingBlock(Path.ProcessingBlockType.NameBlock) as NameBlock;
             if (nameBlock == null)
             {
                 Console.WriteLine("Path {0} doesn't have a name block to show", path);
