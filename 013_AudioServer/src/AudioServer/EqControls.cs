@@ -63,10 +63,10 @@ namespace AudioServer
     /// </summary>
     class MemoryList : EnumGenericFunction<GraphicEQGainRange>
     {
-        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.twelveDb);
+        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.dB12);
 		static readonly string[] nextUri = { "GRng", "GainRnge", "Gain Range" };
         private readonly MenuInvoker variableMap;
-        private const GraphicEQGainRange parentReason = GraphicEQGainRange.twelveDb;
+        private const GraphicEQGainRange parentReason = GraphicEQGainRange.dB12;
 
         public MemoryList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MenuInvoker activeNames) : base(lockMap)
         {
@@ -199,9 +199,9 @@ namespace AudioServer
 
         private void SplitDisk(AssignerRegularity nameToken, int reasonCount)
         {
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange6dB", namesListAndreasonCount, GraphicEQGainRange.sixDb);
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange12dB", parentVariableAndreasonCount, GraphicEQGainRange.twelveDb);
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange18dB", rootNamesAndreasonCount, GraphicEQGainRange.eighteenDb);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange6dB", namesListAndreasonCount, GraphicEQGainRange.dB6);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange12dB", parentVariableAndreasonCount, GraphicEQGainRange.dB12);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange18dB", rootNamesAndreasonCount, GraphicEQGainRange.dB18);
         }
 
         /// <summary>
@@ -256,15 +256,15 @@ namespace AudioServer
             // logged as an error rather than thrown.
             switch (graphicEQGainRange)
             {
-                case GraphicEQGainRange.sixDb:
+                case GraphicEQGainRange.dB6:
                     minGain = -6;
                     maxGain = 6;
                     break;
-                case GraphicEQGainRange.twelveDb:
+                case GraphicEQGainRange.dB12:
                     minGain = -12;
                     maxGain = 12;
                     break;
-                case GraphicEQGainRange.eighteenDb:
+                case GraphicEQGainRange.dB18:
                     minGain = -18;
                     maxGain = 18;
                     break;
