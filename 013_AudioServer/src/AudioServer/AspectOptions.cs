@@ -15,36 +15,36 @@ namespace AudioServer
         /// <summary>
         /// One for each EQ.
         /// </summary>
-        private static readonly List<ProjectSet>[] sectionTypes = {
+        private static readonly List<TeltanexService>[] sectionTypes = {
             // EQ1 - Low shelf and parametric modes
-            new List<ProjectSet>
+            new List<TeltanexService>
                 {
                     // Each entry gives a band type's short and long legends, its biquad mode and
                     // its Q range. The shelf types are capped at ShelfMaxQ (1.5) rather than 20.4.
-                    new ProjectSet("LowShelve", new[] {"LShf", "Low Shelf"}, new List<BiquadMode> { BiquadMode.LowShelve }, 0.5, ShelfMaxQ),
-                    new ProjectSet("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
-                    new ProjectSet("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4)
+                    new TeltanexService("LowShelve", new[] {"LShf", "Low Shelf"}, new List<BiquadMode> { BiquadMode.LowShelve }, 0.5, ShelfMaxQ),
+                    new TeltanexService("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
+                    new TeltanexService("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4)
                 },
             // EQ2 - Parametric and Notch modes only
-            new List<ProjectSet>
+            new List<TeltanexService>
                 {
-                    new ProjectSet("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
-                    new ProjectSet("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4),
-                    new ProjectSet("Notch", new[] {"Ntch", "Notch"}, new List<BiquadMode> { BiquadMode.Notch }, 0.1, 20.4, null, null, true)
+                    new TeltanexService("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
+                    new TeltanexService("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4),
+                    new TeltanexService("Notch", new[] {"Ntch", "Notch"}, new List<BiquadMode> { BiquadMode.Notch }, 0.1, 20.4, null, null, true)
                 },
             // EQ3 - Parametric and Notch modes only
-            new List<ProjectSet>
+            new List<TeltanexService>
                 {
-                    new ProjectSet("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
-                    new ProjectSet("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4),
-                    new ProjectSet("Notch", new[] {"Ntch", "Notch"}, new List<BiquadMode> { BiquadMode.Notch }, 0.1, 20.4, null, null, true)
+                    new TeltanexService("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
+                    new TeltanexService("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4),
+                    new TeltanexService("Notch", new[] {"Ntch", "Notch"}, new List<BiquadMode> { BiquadMode.Notch }, 0.1, 20.4, null, null, true)
                 },
             // EQ4 - High shelf and parametric modes
-            new List<ProjectSet>
+            new List<TeltanexService>
                 {
-                    new ProjectSet("HighShelve", new[] {"HShf", "High Shelf"}, new List<BiquadMode> { BiquadMode.HighShelve }, 0.5, ShelfMaxQ),
-                    new ProjectSet("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
-                    new ProjectSet("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4)
+                    new TeltanexService("HighShelve", new[] {"HShf", "High Shelf"}, new List<BiquadMode> { BiquadMode.HighShelve }, 0.5, ShelfMaxQ),
+                    new TeltanexService("ConstantQ", new[] {"ConQ", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4, 20.4),
+                    new TeltanexService("Parametric", new[] {"Leg", "Legacy"}, new List<BiquadMode> { BiquadMode.Parametric }, 0.4, 20.4)
                 },
         };
 

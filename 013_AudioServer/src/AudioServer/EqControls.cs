@@ -121,7 +121,7 @@ namespace AudioServer
         private readonly ImageContext nodeID;
         private readonly MemoryList generatorEnabled;
 
-		static readonly List<ProjectSet> firstKeywordsAndreasonCount = new List<ProjectSet> { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
+		static readonly List<TeltanexService> firstKeywordsAndreasonCount = new List<TeltanexService> { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
 		static readonly string[] sessionPositionAndreasonCount = new string[] { "CntQ", "Cnst Q", "Const Q", "Constant Q" };
 		static readonly string[] categoryCollectionAndreasonCount = new string[] { "PrpQ", "Prop Q", "Proportional Q" };
 		static readonly string[] namesListAndreasonCount = new string[] { "6dB" };
@@ -298,7 +298,7 @@ namespace AudioServer
         private readonly ActionToken currentGenerator;
 
         public SymbolEventArgs(int nameToken, MenuInvoker reasonCount, AssignerRegularity syncObjectLength, int activeKeywords,
-            string activeNames, string colorEnabled, double reasonInstance, List<ProjectSet> keywords, List<ToolbarTable> firstId)
+            string activeNames, string colorEnabled, double reasonInstance, List<TeltanexService> keywords, List<ToolbarTable> firstId)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords,
                 0, 0, 1, 1, false, false, false, false, false, false, false, firstId)
         {
@@ -354,7 +354,7 @@ namespace AudioServer
         /// the same position.
         /// </summary>
         private const double nameToken = 6.8;
-        public static readonly ProjectSet reasonCount = new ProjectSet("ConstantQ", new [] { "Cnst", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0, 0, null, nameToken);
-        public static readonly ProjectSet syncObjectLength = new ProjectSet("ProportionalQ", new [] { "Prop", "Proportional Q"}, new List<BiquadMode> { BiquadMode.KlarkTeknikParametric }, 0, 0, null, null);
+        public static readonly TeltanexService reasonCount = new TeltanexService("ConstantQ", new [] { "Cnst", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0, 0, null, nameToken);
+        public static readonly TeltanexService syncObjectLength = new TeltanexService("ProportionalQ", new [] { "Prop", "Proportional Q"}, new List<BiquadMode> { BiquadMode.KlarkTeknikParametric }, 0, 0, null, null);
     }
 }

@@ -48,12 +48,12 @@ namespace AudioServer
 		protected readonly double generatorList;
 		readonly List<BiquadCoeffs> coeffs;
 		bool invertFirstStage;
-		ProjectSet currentType;
+		TeltanexService currentType;
 
 		#region Class Construction
 
 		public TemplateHelper(int index, PluginProvider owner, AssignerRegularity regularity, int identifier, string namePrefix, string legend,
-							  double defaultFreq, List<ProjectSet> types, double minFreq = 0, double maxFreq = 0,
+							  double defaultFreq, List<TeltanexService> types, double minFreq = 0, double maxFreq = 0,
 							  double qValue = 1, double defaultQ = 1,
 							  bool createGain = true, bool createFreq = true,
 							  bool createQ = true, bool createGraph = true,
@@ -92,8 +92,8 @@ namespace AudioServer
 			// Create Q function.
 			if (createQ)
 				qFunction = new OptionsList(namePrefix + "Q", regularity, identifier, number, legend,
-										   new RealValueEventArgs(defaultQ), currentType.InsertEmulator,
-										   currentType.CopyCondition, this);
+										   new RealValueEventArgs(defaultQ), currentType.CloneView,
+										   currentType.AllocateImage, this);
 
 			// Create Graph function.
 			if (createGraph)
@@ -118,7 +118,7 @@ namespace AudioServer
 					bool isDefault = true;
 					foreach (var item in indexedTypes)
 					{
-						string functionName = namePrefix + "Type" + item.curTypeInfo.ReplacePage;
+						string functionName = namePrefix + "Type" + item.curTypeInfo.ClearView;
 						BoolValueEventArgs initialValue = item.curListIndex == defaultTypeIndex ? trueValue : falseValue;
 						this.owner.StoreFunction(new ActivityOptions(functionName, regularity, identifier, number, initialValue, item.curTypeInfo, this, typeSet, isDefault));
 						isDefault = false;
@@ -131,7 +131,7 @@ namespace AudioServer
 					for (int i = 0; i < types.Count; i++)
 					{
 						ToolbarTable typeSwitch = typeSwitches.ElementAt(i);
-						ProjectSet type = types.ElementAt(i);
+						TeltanexService type = types.ElementAt(i);
 						typeSwitch.ToggleXmlFile(index, type);
 					}
 				}
@@ -207,7 +207,7 @@ namespace AudioServer
 		{
 			// A type with a fixed gain overrides the Gain control. With neither, the gain is 0.
 			lock (syncLock)
-				return (currentType.IncreaseProject.HasValue) ? currentType.IncreaseProject.Value :
+				return (currentType.SelectQueue.HasValue) ? currentType.SelectQueue.Value :
 					   ((gainFunction == null) ? 0 : gainFunction.CurrentRealValue.RealValue);
 
 		}
@@ -216,7 +216,7 @@ namespace AudioServer
 		{
 			// A type with a fixed Q overrides the Q control. With no Q function, defaultQ is used.
 			lock (syncLock)
-				return (currentType.ListMemory.HasValue) ? currentType.ListMemory.Value :
+				return (currentType.DeleteNetwork.HasValue) ? currentType.DeleteNetwork.Value :
 					   ((qFunction == null) ? generatorList : qFunction.CurrentRealValue.RealValue);
 		}
 
@@ -259,7 +259,7 @@ namespace AudioServer
 					if (flat)
 						mode = BiquadMode.Flat;
 					else
-						mode = currentType.ExitPackage[i];
+						mode = currentType.AddAspect[i];
 					// Each stage gets the same frequency, gain and Q. Only the mode differs per
 					// stage, e.g. HighPass18dB gives FirstOrderHpf then SecondOrderHpf.
 					coeffs[i] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(mode, ToggleDirectory(), AddTemplate(), ViewActivator()), lowSampleRateCoeffs);
@@ -296,20 +296,20 @@ namespace AudioServer
 		/// Only the swap of currentType is locked. The control enable states and the label are
 		/// updated afterwards, and then the coefficients are rebuilt for the new slope.
 		/// </summary>
-		public void RebuildBookmark(ProjectSet type)
+		public void RebuildBookmark(TeltanexService type)
 		{
 			lock (syncLock)
 				currentType = type;
 
 			if (gainFunction != null)
 			{
-				SetDisabled(gainFunction, type.InsertControl);
+				SetDisabled(gainFunction, type.PublishView);
 			}
 
 			if (qFunction != null)
 			{
-				SetDisabled(qFunction, type.FormatStream);
-				qFunction.FindImage(type.InsertEmulator, type.CopyCondition);
+				SetDisabled(qFunction, type.OpenFile);
+				qFunction.FindImage(type.CloneView, type.AllocateImage);
 			}
 
 			if (typeLabelFunction != null)
@@ -358,14 +358,14 @@ namespace AudioServer
 	class ActivityOptions : IntercancellingBoolGenericFunction
 	{
 		readonly TemplateHelper section;
-		readonly ProjectSet type;
+		readonly TeltanexService type;
 
-		public ActivityOptions(string name, AssignerRegularity regularity, int identifier, int number, BoolValueEventArgs initialValue, ProjectSet type, TemplateHelper section, IntercancelSet typeSet, bool isDefault) :
+		public ActivityOptions(string name, AssignerRegularity regularity, int identifier, int number, BoolValueEventArgs initialValue, TeltanexService type, TemplateHelper section, IntercancelSet typeSet, bool isDefault) :
 			base(typeSet, initialValue)
 		{
 			// Create Type function
 			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, identifier, number,
-														  type.UpdateStub, this),
+														  type.ClearStore, this),
 						new SnapshotStorageGenericStorage(this, section.ExtractSolution.AutoSection),
 						new LinkToMasterSlaveGenericGrouping(this));
 
@@ -394,7 +394,7 @@ namespace AudioServer
 	{
 		static readonly string[] typeLegends = new[] { "Type" };
 
-		public OptionsLoader(string name, AssignerRegularity regularity, int identifier, int number, ProjectSet type) :
+		public OptionsLoader(string name, AssignerRegularity regularity, int identifier, int number, TeltanexService type) :
 			base(name, regularity, identifier, number, DisplayAs.DisplayAsStringList, null, InputValidity.ForceUpdate,
 				 OutputValidity.ForceUpdate, DisplayUnits.None, LedColourType.Unknown)
 		{
@@ -410,9 +410,9 @@ namespace AudioServer
 		{
 		}
 
-		public void TestDirectory(ProjectSet type)
+		public void TestDirectory(TeltanexService type)
 		{
-			SendToDisplays(new StringListValueEventArgs(type.UpdateStub.ToList()));
+			SendToDisplays(new StringListValueEventArgs(type.ClearStore.ToList()));
 		}
 
 	}
@@ -428,7 +428,7 @@ namespace AudioServer
 
 		#region Bands Definitions
 		static readonly string[] bandLegends;
-		static readonly List<ProjectSet>[] bandTypes;
+		static readonly List<TeltanexService>[] bandTypes;
 		static readonly double[] minFrequencies;
 		static readonly double[] maxFrequencies;
 		#endregion Bands Definitions
@@ -489,22 +489,22 @@ namespace AudioServer
 			bandLegends = new string[] { "HPF", "LPF" };
 			bandTypes = new[]
 			{
-				new List<ProjectSet>()
+				new List<TeltanexService>()
 				{
-					new ProjectSet("HighPass24dB", new[] {"HP24", "HPF 24dB", "High Pass 24dB/oct"},
+					new TeltanexService("HighPass24dB", new[] {"HP24", "HPF 24dB", "High Pass 24dB/oct"},
 						new List<BiquadMode>() {BiquadMode.SecondOrderHpf, BiquadMode.SecondOrderHpf}),
-					new ProjectSet("HighPass18dB", new[] {"HP18", "HPF 18dB", "High Pass 18dB/oct"},
+					new TeltanexService("HighPass18dB", new[] {"HP18", "HPF 18dB", "High Pass 18dB/oct"},
 						new List<BiquadMode>() {BiquadMode.FirstOrderHpf, BiquadMode.SecondOrderHpf}),
-					new ProjectSet("HighPass12dB", new[] {"HP12", "HPF 12dB", "High Pass 12dB/oct"},
+					new TeltanexService("HighPass12dB", new[] {"HP12", "HPF 12dB", "High Pass 12dB/oct"},
 						new List<BiquadMode>() { BiquadMode.FirstOrderHpf, BiquadMode.FirstOrderHpf }),
 				},
-				new List<ProjectSet>()
+				new List<TeltanexService>()
 				{
-					new ProjectSet("LowPass24dB", new[] {"LP24", "LPF 24dB", "Low Pass 24dB/oct"},
+					new TeltanexService("LowPass24dB", new[] {"LP24", "LPF 24dB", "Low Pass 24dB/oct"},
 						new List<BiquadMode>() {BiquadMode.SecondOrderLpf, BiquadMode.SecondOrderLpf}),
-					new ProjectSet("LowPass18dB", new[] {"LP18", "LPF 18dB", "Low Pass 18dB/oct"},
+					new TeltanexService("LowPass18dB", new[] {"LP18", "LPF 18dB", "Low Pass 18dB/oct"},
 						new List<BiquadMode>() {BiquadMode.FirstOrderLpf, BiquadMode.SecondOrderLpf}),
-					new ProjectSet("LowPass12dB", new[] {"LP12", "LPF 12dB", "Low Pass 12dB/oct"},
+					new TeltanexService("LowPass12dB", new[] {"LP12", "LPF 12dB", "Low Pass 12dB/oct"},
 						new List<BiquadMode>() { BiquadMode.FirstOrderLpf, BiquadMode.FirstOrderLpf }),
 				},
 			};

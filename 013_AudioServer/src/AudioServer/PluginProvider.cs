@@ -86,7 +86,7 @@ namespace AudioServer
         }
 
 
-        public void ExtractAssembly(List<ProjectSet> sectionTypes)
+        public void ExtractAssembly(List<TeltanexService> sectionTypes)
         {
             for (var i = 0; i < PublishPage; i++)
             {

@@ -12,9 +12,9 @@ namespace AudioServer
     /// </summary>
     /// <typeparam name="TEnum">The enum type being used.</typeparam>
     /// <seealso cref="EnumGenericFunction{TEnum}" />
-    internal class ResourceSettings<TEnum> : EnumGenericFunction<TEnum>, StoreEditor where TEnum : struct, Enum
+    internal class ResourceSettings<TEnum> : EnumGenericFunction<TEnum>, TeltanexContext where TEnum : struct, Enum
     {
-        protected readonly AspectInvoker nextLine;
+        protected readonly ComponentDesigner nextLine;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ResourceSettings{TEnum}" /> class.
@@ -27,7 +27,7 @@ namespace AudioServer
         /// <param name="settings">The settings block that owns this function.</param>
         /// <param name="defaultValue">The default value to use for this function.</param>
         /// <param name="allowedValues">The enum value selector.</param>
-        public ResourceSettings(string functionId, AssignerRegularity assignerGroup, int xPosition, int yPosition, string[] assignerNames, AspectInvoker settings, EnumValueEventArgs<TEnum> defaultValue, IEnumerable<TEnum> allowedValues = null) : base(defaultValue, allowedValues, false)
+        public ResourceSettings(string functionId, AssignerRegularity assignerGroup, int xPosition, int yPosition, string[] assignerNames, ComponentDesigner settings, EnumValueEventArgs<TEnum> defaultValue, IEnumerable<TEnum> allowedValues = null) : base(defaultValue, allowedValues, false)
         {
             nextLine = settings;
             // The settings block must be stored first; its AutoSection picks the snapshot storage.
@@ -64,7 +64,7 @@ namespace AudioServer
 
         #region Public Functions
 
-        void StoreEditor.GenerateConnection()
+        void TeltanexContext.FindDevice()
         {
             // Raises the change even when the settings block is not active, so a mode switch can
             // push its value out.
@@ -79,7 +79,7 @@ namespace AudioServer
         {
             // Hardware changes are reported only while the owning settings block is active, so
             // inactive modes stay silent.
-            if (nextLine.RebuildProject)
+            if (nextLine.ReduceClient)
             {
                 RaiseValueChanged();
             }

@@ -5,11 +5,11 @@ using PRIRORA.NetworkTypes;
 
 namespace AudioServer
 {
-	internal class StreamFactory<TyEnumFunction> : EnumGenericFunction<TyEnumFunction>, SymbolLoader where TyEnumFunction : struct, Enum
+	internal class StreamFactory<TyEnumFunction> : EnumGenericFunction<TyEnumFunction>, TeltanexContext where TyEnumFunction : struct, Enum
 	{
-		protected readonly QueueLoader valuesEnabled;
+		protected readonly ComponentDesigner valuesEnabled;
 
-		public StreamFactory(string name, AssignerRegularity regularity, int regular, int functionIndex, string[] labels, QueueLoader settings, EnumValueEventArgs<TyEnumFunction> value, IEnumerable<TyEnumFunction> allowedValues = null) : base(value, allowedValues, false)
+		public StreamFactory(string name, AssignerRegularity regularity, int regular, int functionIndex, string[] labels, ComponentDesigner settings, EnumValueEventArgs<TyEnumFunction> value, IEnumerable<TyEnumFunction> allowedValues = null) : base(value, allowedValues, false)
 		{
 			valuesEnabled = settings;
 			SetFunctions(new EnumGenericAssignerFunction<TyEnumFunction>(name, regularity, regular, functionIndex, labels, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, settings.AutoSection), new NoGenericGrouping(this));
@@ -41,10 +41,10 @@ namespace AudioServer
 		/// The explicit interface call raises the event unconditionally, whereas UpdateHardware
 		/// only raises it when ProcessDeployment is set.
 		/// </summary>
-		void SymbolLoader.PublishDrive() => RaisePathLiveSettingsChanged();
+		void TeltanexContext.FindDevice() => RaisePathLiveSettingsChanged();
 		protected override void UpdateHardware()
 		{
-			if (valuesEnabled.ProcessDeployment)
+			if (valuesEnabled.ReduceClient)
 				RaisePathLiveSettingsChanged();
 		}
 	}

@@ -13,7 +13,7 @@ namespace AudioServer
         /// The block whose EQs are retyped when this switch is turned on.
         /// </summary>
         private readonly PluginProvider block;
-        private readonly List<ProjectSet> sectionTypes;
+        private readonly List<TeltanexService> sectionTypes;
 
         public ToolbarTable(string name, string[] legends, AssignerRegularity regularity, int group, int blockIndex, BoolValueEventArgs defaultValue, PluginProvider owner, IntercancelSet intercancelSet)
             : base(intercancelSet, defaultValue)
@@ -31,10 +31,10 @@ namespace AudioServer
             block = owner;
             // Starts as a list with one null per EQ (PublishPage of them). Null entries leave that
             // EQ's type unchanged.
-            sectionTypes = new List<ProjectSet>(owner.PublishPage);
+            sectionTypes = new List<TeltanexService>(owner.PublishPage);
         }
 
-        public void ToggleXmlFile(int index, ProjectSet sectionType)
+        public void ToggleXmlFile(int index, TeltanexService sectionType)
         {
             // Insert shifts the later entries instead of replacing index, so the list grows. Only
             // the first PublishPage entries are read.

@@ -34,7 +34,7 @@ namespace AudioServer
         /// </summary>
         private const double currentSessionAndreasonCount = 1000.0;
 
-        private static readonly List<ProjectSet> activeReasonAndreasonCount = new List<ProjectSet>() { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
+        private static readonly List<TeltanexService> activeReasonAndreasonCount = new List<TeltanexService>() { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
 
         private readonly PathEventArgs[] versionInitializedAndreasonCount;
         private readonly WindowSite[] nextReason;

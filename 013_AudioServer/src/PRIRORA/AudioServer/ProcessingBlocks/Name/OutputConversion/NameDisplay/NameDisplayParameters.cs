@@ -3,6 +3,7 @@ using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 
 using AudioServer;
+using PRIRORA.AudioServer.ProcessingBlockLib;
 
 namespace PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay
 {
@@ -14,7 +15,7 @@ namespace PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay
         /// <summary>
         /// Values are stored as passed, with no null checks.
         /// </summary>
-        internal NameDisplayParameters(CommandTree nameFunction, NameValueEventArgs currentDisplayVal,
+        internal NameDisplayParameters(NameGenericFunction nameFunction, NameValueEventArgs currentDisplayVal,
             string defaultLongName, string defaultShortName, string masterLongName,
             string masterShortName, bool isSlaveRegularity, AssignerRegularity nameFuncRegularity, int nameFuncRegular,
             List<DomainDisplayNames> inputRouteNames)
@@ -35,7 +36,7 @@ namespace PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay
             this.inputRouteNames = inputRouteNames;
         }
 
-        internal CommandTree NameGenericFunction
+        internal NameGenericFunction NameGenericFunction
         {
             get { return nameFunction; }
         }
@@ -89,7 +90,7 @@ namespace PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay
             get { return inputRouteNames; }
         }
 
-        private readonly CommandTree nameFunction;
+        private readonly NameGenericFunction nameFunction;
 
         private readonly NameValueEventArgs currentDisplayVal;
 
