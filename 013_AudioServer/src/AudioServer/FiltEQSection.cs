@@ -64,7 +64,7 @@ namespace AudioServer
 			int number = (index + 1);
 			// The stage count comes from the first type only. Every type in the list must have the
 			// same number of modes, or ExitPackage[i] in UpdateCoefficients goes out of range.
-			biquadCount = types[0].ExitPackage.Count();
+			biquadCount = types[0].AddAspect.Count();
 			coeffs = new List<BiquadCoeffs>(biquadCount);
 			for (int i = 0; i < biquadCount; i++)
 				coeffs.Add(null);
