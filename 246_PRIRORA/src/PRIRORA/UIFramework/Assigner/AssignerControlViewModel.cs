@@ -1,6 +1,7 @@
 using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
 
 namespace PRIRORA.UIFramework.Assigner
 {
@@ -13,6 +14,9 @@ namespace PRIRORA.UIFramework.Assigner
     /// </summary>
     public abstract class AssignerControlViewModel : ViewModel, IBuildsAssignerControl
     {
+        /// <summary>The trace of the view models' controls (a function's value of a type they do not take).</summary>
+        public static readonly SeverityTraceSource Trace = new SeverityTraceSource("AssignerControlViewModel");
+
         private static IProvidesSurfaceId surfaceIdProvider;
 
         private OutputValidity outputValid;
@@ -22,6 +26,12 @@ namespace PRIRORA.UIFramework.Assigner
 
         /// <summary>The control, or null while none is built.</summary>
         public EventAssignerControl EventAssignerControl { get; private set; }
+
+        /// <summary>
+        /// The update hints its owner shares with the view model (a strip's: whether the strip is
+        /// shown, so that hidden strips' views may update at low priority); null when none is set.
+        /// </summary>
+        public IViewModelUpdateParams PrepareDisplayUpdateParams { get; set; }
 
         public bool HasBuiltControl
         {

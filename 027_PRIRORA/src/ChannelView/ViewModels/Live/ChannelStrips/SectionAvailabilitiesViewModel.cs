@@ -3,6 +3,7 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIConfig;
 using System;
 using System.Diagnostics;
+using AssignerControlBuilderViewModel = PRIRORA.UIFramework.Assigner.AssignerControlViewModel;
 
 namespace ChannelView.ViewModels.Live.ChannelStrips
 {
@@ -244,9 +245,9 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
 
                 // enabledOnly: true means a path whose routing to masters, stems or auxes exists
                 // but is disabled shows that section as unavailable.
-                var newMasterAvailable = PathRegularityConfig.RoutesToMasters(regularity, enabledOnly: true);
-                var newStemsAvailable = PathRegularityConfig.RoutesToStems(regularity, enabledOnly: true);
-                var newAuxAvailable = PathRegularityConfig.RoutesToAuxes(regularity, enabledOnly: true);
+                var newMasterAvailable = PathRegularityConfig.RoutesToMasters(regularity, includeGroupingMasters: true);
+                var newStemsAvailable = PathRegularityConfig.RoutesToStems(regularity, includeGroupingMasters: true);
+                var newAuxAvailable = PathRegularityConfig.RoutesToAuxes(regularity, includeGroupingMasters: true);
 
                 var newPanAvailable = PathRegularityConfig.HasPan(regularity);
                 var newEQAvailable = PathRegularityConfig.HasEQ(regularity);

@@ -12,6 +12,8 @@ using PRIRORA.ViewModel.Auxes;
 using PRIRORA.ViewModel.Channel;
 using PRIRORA.ViewModel.Helper;
 using PRIRORA.ViewModels.DetailsWindow;
+using InsertPointViewModel = ChannelView.ViewModels.Live.Common.InsertPointViewModel;
+using AssignerControlBuilderViewModel = PRIRORA.UIFramework.Assigner.AssignerControlViewModel;
 
 namespace ChannelView.ViewModels.Live.ChannelStrips
 {
@@ -121,18 +123,18 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
                 this.mgInList = new IntListViewModel(),
                 this.safeOn = new BoolLedStateViewModel(),
                 this.vcaButton = new LedSwitchAssignerControlViewModel(),
-                this.vcaRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.VCA, LedColourType.Red),
+                this.vcaRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerVca, LedColourType.Red),
                 this.faderButton = new LedSwitchAssignerControlViewModel(),
                 this.faderMute = new LedAssignerControlViewModel(),
                 this.masterButton = new LedSwitchAssignerControlViewModel(),
-                this.masterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Master, LedColourType.Red),
-                this.dryMasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryMaster, LedColourType.Red),
+                this.masterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerMaster, LedColourType.Red),
+                this.dryMasterRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryMaster, LedColourType.Red),
                 this.stemButton = new LedSwitchAssignerControlViewModel(),
-                this.stemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Stem, LedColourType.Red),
-                this.dryStemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryStem, LedColourType.Red),
+                this.stemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerStem, LedColourType.Red),
+                this.dryStemRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryStem, LedColourType.Red),
                 this.auxButton = new LedSwitchAssignerControlViewModel(),
-                this.auxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.Aux, LedColourType.Red),
-                this.dryAuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.DryAux, LedColourType.Red),
+                this.auxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerAux, LedColourType.Red),
+                this.dryAuxRoutesIndicator = new BusRoutesIndicatorViewModel(AssignerRegularity.PerDryAux, LedColourType.Red),
                 this.eqButton = new LedSwitchAssignerControlViewModel(),
                 this.eqGraph = new EQDisplayViewModel(50, 6),
                 this.panner = new PannerViewModel(false , true),
@@ -141,7 +143,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
                 this.auxesViewModel = new AuxNumPanelViewModel("AuxPanel."),
                 this.stemViewModel = new AuxNumPanelViewModel("StemPanel."),
                 this.masterViewModel = new MasterNumPanelViewModel("MasterPanel."),
-                this.switchCombiner = new StripSwitchCombinerViewModel(LedColourType.Amber),
+                this.switchCombiner = new StripSwitchCombinerViewModel(LedColourType.Orange),
                 this.snapshotProtect = new LedAssignerControlViewModel(),
                 this.vcaList = new VcaListViewModel(),
                 this.vcasVm = new ChannelStripVcasViewModel(8),
@@ -180,7 +182,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
 
         	// The tally is built after AddChildren, so it is not one of the strip's children. That
         	// keeps it out of PerformTreeAction and out of Load.
-        	this.channelBarVisibility = new VisibilityTally("ChannelBarVisibility", AssignerRegularity.Channel, this.Number, 0);
+        	this.channelBarVisibility = new VisibilityTally("ChannelBarVisibility", AssignerRegularity.PerChan, this.Number, 0);
             // When the channel bar is hidden, UiIsVisible becomes false and the children are asked
             // to use low-priority dispatcher updates. Until this event fires, UiIsVisible keeps
             // its default of false, so updates start at low priority.
@@ -189,7 +191,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
         	// Every IUnlockable in the tree follows the AllowSetIn LED. It is re-evaluated
         	// whenever that LED changes.
         	EventHandler unlockableChildren = (sender, args) => PerformTreeAction<IUnlockable>(action => action.SetUnlockState(this.AllowSetIn.BoolLedState));
-            this.AllowSetIn.BoolStateChanged += unlockableChildren;
+            this.AllowSetIn.BoolLedStateChanged += unlockableChildren;
             // This is called once by hand so the children get an initial lock state before any
             // change event arrives.
             unlockableChildren(this, EventArgs.Empty);
@@ -558,7 +560,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
             // stay inside this block.
             using (var stripScope = new AssignerScope
 			                        	{
-			                        		Regularity = AssignerRegularity.Channel,
+			                        		Regularity = AssignerRegularity.PerChan,
 			                        		Regular = this.Number,
 			                        	})
             {
