@@ -14,6 +14,7 @@ using PRIRORA.Utils.NativeInterop.Win32;
 using PRIRORA.ViewModel.Channel;
 using PRIRORA.WpfCustomControls;
 using static PRIRORA.GUIUtils.LedColourToFillBrushConverter;
+using StripViewModel = ChannelView.ViewModels.Live.ChannelStrips.StripViewModel;
 
 namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 {

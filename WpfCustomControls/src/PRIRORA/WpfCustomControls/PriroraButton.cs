@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.WpfCustomControls
@@ -17,6 +18,15 @@ namespace PRIRORA.WpfCustomControls
 
         public static readonly RoutedEvent CheckedChangedEvent =
             EventManager.RegisterRoutedEvent(nameof(CheckedChanged), RoutingStrategy.Bubble,
+                                             typeof(RoutedEventHandler), typeof(PriroraButton));
+
+        /// <summary>
+        /// Raised by a second press that follows the first within the system's double click time
+        /// (a touch's promoted press counts); the screens that place the buttons handle it as a
+        /// double tap.
+        /// </summary>
+        public static readonly RoutedEvent DoubleTapEvent =
+            EventManager.RegisterRoutedEvent(nameof(DoubleTap), RoutingStrategy.Bubble,
                                              typeof(RoutedEventHandler), typeof(PriroraButton));
 
         public bool Checked
@@ -45,6 +55,21 @@ namespace PRIRORA.WpfCustomControls
         {
             add { AddHandler(CheckedChangedEvent, value); }
             remove { RemoveHandler(CheckedChangedEvent, value); }
+        }
+
+        public event RoutedEventHandler DoubleTap
+        {
+            add { AddHandler(DoubleTapEvent, value); }
+            remove { RemoveHandler(DoubleTapEvent, value); }
+        }
+
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            if (e.ClickCount == 2)
+            {
+                RaiseEvent(new RoutedEventArgs(DoubleTapEvent, this));
+            }
         }
 
         /// <summary>
