@@ -20,6 +20,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.Channel;
 using PRIRORA.WpfCustomControls;
 using WindowHost = PRIRORA.WpfCustomControls.WindowHost;
+using StripViewModel = ChannelView.ViewModels.Live.ChannelStrips.StripViewModel;
 
 namespace PRIRORA.FrontPanel.Controls
 {
