@@ -245,9 +245,9 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
 
                 // enabledOnly: true means a path whose routing to masters, stems or auxes exists
                 // but is disabled shows that section as unavailable.
-                var newMasterAvailable = PathRegularityConfig.RoutesToMasters(regularity, includeGroupingMasters: true);
-                var newStemsAvailable = PathRegularityConfig.RoutesToStems(regularity, includeGroupingMasters: true);
-                var newAuxAvailable = PathRegularityConfig.RoutesToAuxes(regularity, includeGroupingMasters: true);
+                var newMasterAvailable = PathRegularityConfig.RoutesToMasters(regularity);
+                var newStemsAvailable = PathRegularityConfig.RoutesToStems(regularity);
+                var newAuxAvailable = PathRegularityConfig.RoutesToAuxes(regularity);
 
                 var newPanAvailable = PathRegularityConfig.HasPan(regularity);
                 var newEQAvailable = PathRegularityConfig.HasEQ(regularity);
