@@ -162,6 +162,9 @@ namespace PRIRORA.FrontPanel.Data
             // TfAnalyser is assigned outside AddChildren, so it is not registered as a child like
             // the others. It is still loaded in LoadInScope under "FxTfAnalyser.".
             this.TfAnalyser = new TfAnalyserViewModel();
+            // The source view follows the selected effect's slaves, as in the broadcast effects container.
+            this.AddChildren(this.SourceView = new EffectsViewSourceViewModel());
+            this.SelectedEffect.InstanceData.RackSlavesAndLabelsChanged += this.SourceView.RackSlavesAndLabelsChanged;
         }
 
         /// <summary>
@@ -169,6 +172,7 @@ namespace PRIRORA.FrontPanel.Data
         /// once that provider is in place.
         /// </summary>
         public SelectedEffectViewModel SelectedEffect { get; private set; }
+        public EffectsViewSourceViewModel SourceView { get; private set; }
         public RackDspUsageAssignerControlViewModel RackDspUsage { get; private set; }
         public OverallSlotsUsageViewModel SlotsUsage { get; private set; }
 
@@ -267,7 +271,8 @@ namespace PRIRORA.FrontPanel.Data
 
             assignerScope.Load(
                 this.SlotsUsage,
-                this.SelectedEffect);
+                this.SelectedEffect,
+                this.SourceView);
 
             assignerScope.BuildAssignerControl(
                 this.RackDspUsage, "OverallDspUsage");

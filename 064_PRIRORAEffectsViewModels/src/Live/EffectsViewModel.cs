@@ -7,8 +7,8 @@ namespace PRIRORA.Effects.ViewModels.Live
 {
     /// <summary>
     /// The bay's effects page: its effect content (made under the given prefix), the effects presets,
-    /// the racks' configuration and the page's open flag (the FX list its view
-    /// also reads is 253's FxListDisplayViewModel, left out there). Written from its callers, 109's
+    /// the racks' configuration, the page's open flag and the FX list (253's FxListDisplayViewModel: the effects
+    /// the rack's available blocks allow per channel mode, control "FXList"). Written from its callers, 109's
     /// bay (which makes it with a prefix) and its effects view (which reads these members).
     /// </summary>
     public class EffectsViewModel : ContainerViewModel
@@ -19,7 +19,8 @@ namespace PRIRORA.Effects.ViewModels.Live
                 EffectsPresets = new EffectsPresetsViewModel(),
                 EffectContentViewModel = new EffectContentViewModel(prefix, EffectsPresets),
                 EffectRacksConfiguration = new EffectRacksConfigurationViewModel(EffectContentViewModel.SelectedFxSlot),
-                IsEffectsPageOpen = new LedAssignerControlViewModel());
+                IsEffectsPageOpen = new LedAssignerControlViewModel(),
+                FxList = new FxListDisplayViewModel());
         }
 
         public EffectContentViewModel EffectContentViewModel { get; private set; }
@@ -31,9 +32,12 @@ namespace PRIRORA.Effects.ViewModels.Live
         /// <summary>Lit while the effects page is open (109's selected menu pages control "IsEffectsPageOpen").</summary>
         public LedAssignerControlViewModel IsEffectsPageOpen { get; private set; }
 
+        /// <summary>The effects the rack's available blocks allow per channel mode (109's strip controls' "FXList").</summary>
+        public FxListDisplayViewModel FxList { get; private set; }
+
         /// <summary>
         /// Loads the content and the racks' headers in the page's scope (as the channel details load theirs),
-        /// then builds the open flag.
+        /// then builds the open flag and the FX list.
         /// </summary>
         public override void Load()
         {
@@ -42,6 +46,7 @@ namespace PRIRORA.Effects.ViewModels.Live
             {
                 assignerScope.Load(EffectContentViewModel, EffectRacksConfiguration);
                 assignerScope.BuildAssignerControl(IsEffectsPageOpen, "IsEffectsPageOpen");
+                assignerScope.BuildAssignerControl(FxList, "FXList");
             }
         }
     }

@@ -25,7 +25,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 			this.bannerImageName = bannerImageName;
 			this.diagramImageName = diagramImageName;
 
-			AddChildren(new ViewModel[]
+			AddChildren(new UIFramework.ViewModel[]
 			{
 				Solo = new LedSwitchAssignerControlViewModel()
 			});

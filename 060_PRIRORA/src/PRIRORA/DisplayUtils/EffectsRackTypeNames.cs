@@ -22,5 +22,14 @@ namespace PRIRORA.DisplayUtils
         {
             return s_wordBreaks.Replace( rackType.ToString(), " " );
         }
+
+        /// <summary>
+        /// Returns the name an effects rack type shows under in the effects context menu (109's EffectsView): the
+        /// menu lists the types under their categories, so an item shows the type's full display name.
+        /// </summary>
+        public static string MenuContextDisplayName( this EffectsRackType rackType )
+        {
+            return rackType.FullDisplayName();
+        }
     }
 }

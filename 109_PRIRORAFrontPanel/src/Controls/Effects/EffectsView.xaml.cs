@@ -17,6 +17,8 @@ using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.BrariTor.Views;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
+using PRIRORA.ViewModel.Effects;
 using PRIRORA.WpfCustomControls;
 
 namespace PRIRORA.FrontPanel.Controls.Effects
@@ -55,7 +57,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 		/// </summary>
 		private static readonly SendOnlyAssignerControl s_detailsActiveControl = 
 			new SendOnlyAssignerControl("EffectsView.FXPopup.Visible",
-			                       AssignerRegularity.InterProcess);
+			                       AssignerRegularity.PerConsole, 0, 0);
 
 		public EffectsView()
 		{
@@ -71,7 +73,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 				m_effectSourceContextMenu = new TouchContextMenu { StaysOpen = false };
 				m_effectSourceContextMenu.Closed += m_sourceContextMenu_Closed;
 
-				Assigner.TheAssigner.AssignByName(s_detailsActiveControl, "FXPopup.Visible");
+				Assigner.TheAssigner.AssignByName(s_detailsActiveControl, "FXPopup.Visible", AssignerRegularity.PerConsole, 0, 0);
 
 				m_fxListMenuItemStyle = Application.Current.FindResource("DynamicMenuItemStyle") as Style;
 
@@ -123,7 +125,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 					closeButton.Click += CloseButtonClicked;
 				}
 				
-				effectsViewModel.IsEffectsPageOpen.BoolStateChanged += EffectsPageOpenedOrClosed;
+				effectsViewModel.IsEffectsPageOpen.BoolLedStateChanged += EffectsPageOpenedOrClosed;
 				
 				effectsViewModel.FxList.FxListDisplayListChanged += FxList_FxListChanged;
 				
@@ -154,7 +156,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 					closeButton.Click -= CloseButtonClicked;
 				}
 				
-				m_subscribedEffectsViewModel.IsEffectsPageOpen.BoolStateChanged -= EffectsPageOpenedOrClosed;
+				m_subscribedEffectsViewModel.IsEffectsPageOpen.BoolLedStateChanged -= EffectsPageOpenedOrClosed;
 				
 				m_subscribedEffectsViewModel.FxList.FxListDisplayListChanged -= FxList_FxListChanged;
 
@@ -331,7 +333,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 					FormatId = ChannelModesUtilities.GetFormatId(mode)
 				},
 				Header = EffectsRackTypeNames.MenuContextDisplayName(data.Item1),
-				IsEnabled = data.Item2 == EffectStatus.Ok,
+				IsEnabled = data.Item2 == EffectStatus.Available,
 				Style = m_fxListMenuItemStyle
 			};
 
@@ -472,7 +474,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 							
 							if (matchEffect != null)
 							{
-								recentItem.IsEnabled = matchEffect.Item2 == EffectStatus.Ok;
+								recentItem.IsEnabled = matchEffect.Item2 == EffectStatus.Available;
 								isEnabled = true;
 								break;
 							}
@@ -617,7 +619,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 			m_effectContextMenu.IsOpen = false;
 			
 			// Off is never recorded as a recent effect.
-			if (rackEffect.RackType != EffectsRackType.Off)
+			if (rackEffect.RackType != EffectsRackType.NoType)
 			{
 				m_recentEffectsMenuItem.IsEnabled = true;
 
@@ -668,7 +670,7 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 		{
 			// A null or Off effect disables the routing and preset column and returns to the
 			// effect controls.
-			if (rackType != null && rackType.RackType != EffectsRackType.Off)
+			if (rackType != null && rackType.RackType != EffectsRackType.NoType)
 			{
 				KeyButtonsGrid.IsEnabled = true;
 			}

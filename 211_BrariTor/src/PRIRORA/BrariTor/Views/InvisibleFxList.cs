@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using PRIRORA.DisplayUtils;
-using PRIRORA.Effects.ViewModels;
+using PRIRORA.ViewModel.Effects;
 using PRIRORA.GUIFramework.Assigner;
 
 namespace PRIRORA.BrariTor.Views

@@ -155,6 +155,21 @@ namespace PRIRORA.ViewModel.Effects
 
                 this.m_numSecondaryInputElements = value;
                 this.OnPropertyChanged("NumSecondaryInputElements");
+                this.InvokeNumSecondaryInputElementsChanged();
+            }
+        }
+
+        /// <summary>
+        /// Raised after NumSecondaryInputElements changes (written from its caller, 109's EffectsView, issue 84).
+        /// </summary>
+        public event EventHandler NumSecondaryInputElementsChanged;
+
+        private void InvokeNumSecondaryInputElementsChanged()
+        {
+            var handler = this.NumSecondaryInputElementsChanged;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
             }
         }
 

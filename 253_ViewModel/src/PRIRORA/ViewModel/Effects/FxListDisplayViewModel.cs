@@ -64,7 +64,7 @@ namespace PRIRORA.ViewModel.Effects
                     else 
                     {
                         // The last argument is true when the mode has a format id.
-                        var effects = EffectsRackAvailableEffects.GetEffects(availableEffectsArgs, channelMode.GetNumLegs(), channelMode.GetFormatId() != null);
+                        var effects = EffectsRackAvailableEffects.GetEffects(availableEffectsArgs, ChannelModesUtilities.GetNumLegs(channelMode), ChannelModesUtilities.GetFormatId(channelMode) != null);
                         fxChannelEffectsList.Add(new ChannelEffects { ChannelMode = channelMode, Effects = effects });
                     }
                 }
