@@ -5,12 +5,15 @@ using System.Diagnostics;
 using System.ServiceModel;
 
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.ClientServices.Routing;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RoutingEngine.ClientServices.Subjects;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -33,7 +36,7 @@ namespace RoutingEngine.ClientServices
         /// Routing made by this service skips IOs whose destinations are restricted and never
         /// routes to restricted destinations.
         /// </summary>
-        private const FailurePolicy defaultFailurePolicy = FailurePolicy.SkipIOsWithRestrictedDestinations;
+        private const FailurePolicy defaultFailurePolicy = FailurePolicy.Abort;
         private const bool allowRoutesToRestrictedDestinations = false;
 
         /// <summary>
@@ -51,9 +54,9 @@ namespace RoutingEngine.ClientServices
         /// Each session gets a RoutingSession whose subject-to-domain mapper is built from the
         /// subject style.
         /// </summary>
-        protected override RoutingSession CloseToolbar(SubjectStyle subjectStyle, int sessionId)
+        protected override RoutingSession CreateSession(SubjectStyle subjectStyle, int sessionId)
         {
-            return new RoutingSession(this, sessionId, OutlineFactoryDriveConverter.OrderResource(subjectStyle, this));
+            return new RoutingSession(this, sessionId, subjectStyle.CreateMapper(this));
         }
 
         #region IRoutingService interface
@@ -68,11 +71,11 @@ namespace RoutingEngine.ClientServices
             {
                 ThreadManager.AddAndSetDebugName("ManualRoutingService.MakeRoutes");
 
-                if (RebuildToolbox(sessionId, out RoutingSession context))
+                if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     // With replace set, existing routes are replaced; otherwise the new routes are
                     // added alongside them.
-                    var routingBehaviour = new RoutingBehaviour(defaultFailurePolicy, replace ? ReplaceMode.ReplaceAll : ReplaceMode.None, allowRoutesToRestrictedDestinations);
+                    var routingBehaviour = new RoutingBehaviour(defaultFailurePolicy, replace ? ReplaceMode.All : ReplaceMode.None, allowRoutesToRestrictedDestinations);
                     bool success = context.MakeRoutes(addresses, routingBehaviour);
                     if (success)
                     {
@@ -108,10 +111,10 @@ namespace RoutingEngine.ClientServices
             {
                 ThreadManager.AddAndSetDebugName("ManualRoutingService.MakeRoutesToMostRecentAddresses");
 
-                if (RebuildToolbox(sessionId, out RoutingSession context))
+                if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     // With no subject selected there is no domain to read a signal type from.
-                    if (context.OrderPackageAndAddCommand.Count == 0)
+                    if (context.MappedSubjects.Count == 0)
                     {
                         // No subjects selected.
                         return false;
@@ -119,8 +122,8 @@ namespace RoutingEngine.ClientServices
 
                     // Only the first selected subject decides which signal type's remembered
                     // addresses are used.
-                    var subject = QueueDictionaryDriveConverter.DisposeGroup<Subject>(context.OrderPackageAndAddCommand)[0];
-                    var domain = ProcessDictionaryDriveConverter.Instance.OrderResourceAndAddCommand(subject);
+                    var subject = context.MappedSubjects.Subjects[0];
+                    var domain = ConvertSubjectToDomain(subject);
                     if (domain == null)
                     {
                         return false;
@@ -157,7 +160,7 @@ namespace RoutingEngine.ClientServices
             {
                 ThreadManager.AddAndSetDebugName("ManualRoutingService.UnmakeAllSubjectRoutes");
 
-                if (RebuildToolbox(sessionId, out RoutingSession context))
+                if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     context.UnmakeAllSubjectRoutes();
                 }
@@ -178,7 +181,7 @@ namespace RoutingEngine.ClientServices
             {
                 ThreadManager.AddAndSetDebugName("ManualRoutingService.UnmakeSubjectRoutes");
 
-                if (RebuildToolbox(sessionId, out RoutingSession context))
+                if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     context.UnmakeSubjectRoutes(addresses);
                 }
@@ -199,7 +202,7 @@ namespace RoutingEngine.ClientServices
             {
                 ThreadManager.AddAndSetDebugName("ManualRoutingService.UnmakeRoutes");
 
-                if (RebuildToolbox(sessionId, out RoutingSession context))
+                if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     context.UnmakeRoutes(addresses);
                 }

@@ -8,7 +8,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base class which implements all the common methods that all <see cref="IRoutingService"/> implementations use.
     /// </summary>
-    internal abstract class RoutingServiceBase : BitmapOptionsDriveConverter<RoutingSession, IRoutingServiceCallback>
+    internal abstract class RoutingServiceBase : MultipleSessionServiceBase<RoutingSession, IRoutingServiceCallback>
     {
         protected RoutingServiceBase(string serviceName, SeverityTraceSource traceSource)
             : base(serviceName, traceSource)

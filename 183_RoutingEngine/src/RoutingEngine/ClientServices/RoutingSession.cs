@@ -11,25 +11,26 @@ using PRIRORA.RoutingEngine.ClientServices.Querying;
 using PRIRORA.RoutingEngine.ClientServices.Routing;
 using PRIRORA.RoutingEngine.ClientServices.Subjects;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Extensions;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.SolraLor.Querying;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace RoutingEngine.ClientServices
 {
     /// <summary>
     /// Per-session handler for the <see cref="ManualRoutingService"/> class, this one focuses down on more specific support functions.
     /// </summary>
-    internal sealed class RoutingSession : ResourceSetDriveConverter
+    internal sealed class RoutingSession : Session
     {
         private const string makeRoutesFailed = "Failed to make route(s)";
         private const string unmakeRoutesFailed = "Failed to unmake route(s)";
 
         internal RoutingSession(ISessionContext sessionContext, int sessionId, SubjectsToDomainsMapper subjectsMapper)
-            :base(sessionContext, sessionId, subjectsMapper)
+            :base(sessionContext, subjectsMapper)
         {
             
         }
@@ -42,11 +43,11 @@ namespace RoutingEngine.ClientServices
 
             // Session state is read under the lock, but the routing work runs after the lock is
             // released so it does not hold the lock while routing.
-            lock (syncObjectMapAndsyncObjectLength)
+            lock (m_dataLock)
             {
                 // Later checks of this flag under the lock stop errors being reported once the
                 // session has been switched off.
-                if (!ToggleAssistantAndAddCommand)
+                if (!CanGetData)
                 {
                     return false;
                 }
@@ -70,7 +71,7 @@ namespace RoutingEngine.ClientServices
                     domains.Add(d.Address);
                 }
 
-                routingContext = Context.RoutingContext;
+                routingContext = (Router)Context.RoutingContext;
             } // lock (syncObjectMap)
 
             var results = new List<PRIRORA.RoutingEngine.Result>();
@@ -86,11 +87,11 @@ namespace RoutingEngine.ClientServices
 
             if (anyErrors)
             {
-                lock (syncObjectMapAndsyncObjectLength)
+                lock (m_dataLock)
                 {
                     // The flag is checked again because it may have changed while routing ran
                     // outside the lock.
-                    if (ToggleAssistantAndAddCommand)
+                    if (CanGetData)
                         ReportErrors(makeRoutesFailed, results);
                 }
             }
@@ -101,9 +102,9 @@ namespace RoutingEngine.ClientServices
         {
             Router routingContext;
 
-            lock (syncObjectMapAndsyncObjectLength)
+            lock (m_dataLock)
             {
-                if (!ToggleAssistantAndAddCommand)
+                if (!CanGetData)
                 {
                     return;
                 }
@@ -113,7 +114,7 @@ namespace RoutingEngine.ClientServices
                     return;
                 }
 
-                routingContext = Context.RoutingContext;
+                routingContext = (Router)Context.RoutingContext;
             }
 
             var results = new List<Result>();
@@ -136,9 +137,9 @@ namespace RoutingEngine.ClientServices
 
             if (isSuccess)
             {
-                lock (syncObjectMapAndsyncObjectLength)
+                lock (m_dataLock)
                 {
-                    if (ToggleAssistantAndAddCommand)
+                    if (CanGetData)
                         ReportErrors(unmakeRoutesFailed, results);
                 }
             }
@@ -150,9 +151,9 @@ namespace RoutingEngine.ClientServices
             Address[] domains;
             Router routingContext;
 
-            lock (syncObjectMapAndsyncObjectLength)
+            lock (m_dataLock)
             {
-                if (!ToggleAssistantAndAddCommand)
+                if (!CanGetData)
                 {
                     return;
                 }
@@ -175,7 +176,7 @@ namespace RoutingEngine.ClientServices
                     domains[i] = subject.Domains[i].Address;
                 }
 
-                routingContext = Context.RoutingContext;
+                routingContext = (Router)Context.RoutingContext;
             }
 
             var results = new List<Result>();
@@ -189,9 +190,9 @@ namespace RoutingEngine.ClientServices
 
             if (isSuccess)
             {
-                lock (syncObjectMapAndsyncObjectLength)
+                lock (m_dataLock)
                 {
-                    if (ToggleAssistantAndAddCommand)
+                    if (CanGetData)
                         ReportErrors(unmakeRoutesFailed, results);
                 }
             }
@@ -203,9 +204,9 @@ namespace RoutingEngine.ClientServices
             IList<RoutingQueryResult> querieResult;
             Router routingContext;
 
-            lock (syncObjectMapAndsyncObjectLength)
+            lock (m_dataLock)
             {
-                if (!ToggleAssistantAndAddCommand)
+                if (!CanGetData)
                 {
                     return;
                 }
@@ -218,13 +219,13 @@ namespace RoutingEngine.ClientServices
 
                 // The query is built from the subject's domains, and its nested results are walked
                 // parent first so routed children are also found.
-                using (var query = new RoutesQuery(QuerySubjects.BuildFromDomains(domainsResult), Context.RoutingContext))
+                using (var query = new RoutesQuery(QuerySubjects.BuildFromDomains(domainsResult, Context.RoutingContext), Context.RoutingContext))
                 {
                     querieResult = query.Run();
                 }
 
                 var routedQueryResults = new List<RoutingQueryResult>();
-                foreach (var item in querieResult.DeepTraverseParentToChild(r => r.SafeEnumerableOfNested))
+                foreach (var item in querieResult.DeepTraverseParentToChild(r => r.Nested))
                 {
                     if (item.SubjectIsRouted)
                     {
@@ -246,7 +247,7 @@ namespace RoutingEngine.ClientServices
                 {
                     addrs[i] = domainsResult[i].Address;
                 }
-                routingContext = Context.RoutingContext;
+                routingContext = (Router)Context.RoutingContext;
             }
 
             var results = new List<Result>();
@@ -262,9 +263,9 @@ namespace RoutingEngine.ClientServices
 
             if (isSuccess)
             {
-                lock (syncObjectMapAndsyncObjectLength)
+                lock (m_dataLock)
                 {
-                    if (ToggleAssistantAndAddCommand)
+                    if (CanGetData)
                     {
                         ReportErrors(unmakeRoutesFailed, results);
                     }
