@@ -10,6 +10,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.ClientServices.Querying;
 using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.Routing.Remote.Routing;
 using PRIRORA.Routing.ViewModels;
 using PRIRORA.Routing.ViewModels.MelleNor;
 using PRIRORA.SolraLor;
@@ -36,11 +37,13 @@ namespace PRIRORA.Tests.MelleNor
         {
             public void Dispose()
             {
-                var contract = typeof(IRoutingQueryService).ToString();
-                AudioServerPeerInformation.Withdraw(contract);
-                foreach (var service in NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList().Where(service => service.ServiceTypeName == contract))
+                foreach (var contract in new[] { typeof(IRoutingQueryService).ToString(), typeof(IManualRoutingService).ToString() })
                 {
-                    service.CloseService();
+                    AudioServerPeerInformation.Withdraw(contract);
+                    foreach (var service in NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList().Where(service => service.ServiceTypeName == contract))
+                    {
+                        service.CloseService();
+                    }
                 }
             }
         }
@@ -81,8 +84,11 @@ namespace PRIRORA.Tests.MelleNor
             var container = new CompositionContainer(new AssemblyCatalog(typeof(RoutingQueryService).Assembly));
             container.ComposeExportedValue(NetManager.Instance.Domains);
             container.GetExportedValues<IServerBootstrapComponent>().ToArray();
-            container.GetExportedValues<IDescribesService>().Single(descriptor => descriptor.ServiceContractType == typeof(IRoutingQueryService)).BuildAndOpenManagedService();
+            var descriptors = container.GetExportedValues<IDescribesService>().ToArray();
+            descriptors.Single(descriptor => descriptor.ServiceContractType == typeof(IRoutingQueryService)).BuildAndOpenManagedService();
+            descriptors.Single(descriptor => descriptor.ServiceContractType == typeof(IManualRoutingService)).BuildAndOpenManagedService();
             AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IRoutingQueryService>());
+            AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IManualRoutingService>());
 
             var viewModel = new MelleNorViewModel(new ServiceClientContextProvider("MelleNorViewModelTests"));
             viewModel.Load();
@@ -111,6 +117,22 @@ namespace PRIRORA.Tests.MelleNor
             viewModel.ClearPending();
 
             Assert.DoesNotContain(grid.Cells.Take(2).SelectMany(column => column.Take(2)), cell => cell.IsChangeRequested);
+
+            // Applied, the diagonal's routes are made by the router (the manual routing service's
+            // session per source); cleared from the sources, they are gone.
+            Assert.True(DiscoverableNetworkDatabase.WaitFor(() =>
+            {
+                viewModel.DoOneToOneRouting(grid.Cells[0][0]);
+                viewModel.ApplyRouting();
+                return RoutingFixture.Find(in1, out1) != null && RoutingFixture.Find(in2, out2) != null;
+            }, Timeout));
+            Assert.Null(RoutingFixture.Find(in1, out2));
+            Assert.Null(RoutingFixture.Find(in2, out1));
+
+            viewModel.ClearRoutesFromSourceType();
+
+            Assert.Null(RoutingFixture.Find(in1, out1));
+            Assert.Null(RoutingFixture.Find(in2, out2));
             viewModel.AllowRefresh(false);
         }
     }
