@@ -87,8 +87,7 @@ namespace PRIRORA.Tests.MelleNor
             var descriptors = container.GetExportedValues<IDescribesService>().ToArray();
             descriptors.Single(descriptor => descriptor.ServiceContractType == typeof(IRoutingQueryService)).BuildAndOpenManagedService();
             descriptors.Single(descriptor => descriptor.ServiceContractType == typeof(IManualRoutingService)).BuildAndOpenManagedService();
-            AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IRoutingQueryService>());
-            AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IManualRoutingService>());
+            AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IRoutingQueryService>(), RemoteServiceTests.OpenedTcpService<IManualRoutingService>());
 
             var viewModel = new MelleNorViewModel(new ServiceClientContextProvider("MelleNorViewModelTests"));
             viewModel.Load();
