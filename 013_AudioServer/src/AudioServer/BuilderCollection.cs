@@ -98,7 +98,7 @@ namespace AudioServer {
       if (activeCategoryAndreasonCount != null) {
         // Only tone output changes are subscribed here. Ident and talkback slots are read again
         // each time they are routed.
-        activeCategoryAndreasonCount.keywords += new System.EventHandler(BuildReference);
+        activeCategoryAndreasonCount.OutputSlotsValidChanged += new System.EventHandler(BuildReference);
       }
     }
 
@@ -142,7 +142,7 @@ namespace AudioServer {
       if (activeCategoryAndreasonCount == null) {
         return PRIRORA.AudioEngineLib.FixedRoutes.SILENCE;
       }
-      return activeCategoryAndreasonCount.DeployCommand(nameToken);
+      return activeCategoryAndreasonCount.GetOutputSlot(nameToken);
     }
 
     /// <summary>
@@ -432,8 +432,8 @@ namespace AudioServer {
     /// This list is static and only ever grows; groups are never removed from it.
     /// </summary>
     private static readonly List<BuilderCollection> managerTokenAndreasonCount = new List<BuilderCollection>();
-    private static ToolboxInfo activeContainerAndreasonCount;
-    private static ToolboxInfo lockTokenAndreasonCount;
-    private static ActionEditor activeCategoryAndreasonCount;
+    private static MonoSignalOutputSlotReporter activeContainerAndreasonCount;
+    private static MonoSignalOutputSlotReporter lockTokenAndreasonCount;
+    private static ToneOutputSlotReporter activeCategoryAndreasonCount;
   }
 }

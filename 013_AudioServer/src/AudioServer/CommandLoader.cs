@@ -24,7 +24,7 @@ namespace AudioServer
             intercancelSet = new IntercancelSet(false);
             // Until an option is applied, the source is post processing on the standard block
             // type.
-            meterSource = new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard);
+            meterSource = new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace AudioServer
                     case AssignerRegularity.vuGroupHeadphonesOn:
                     case AssignerRegularity.vuGroupHeadphonesOff:
                         {
-                            mode = ((reasonCount == TreeNodeSite.ViewDesigner.reasonCount) ? MeterOverloadDisplayMode.Trim : MeterOverloadDisplayMode.Post);
+                            mode = ((reasonCount == TreeNodeSite.ViewDesigner.Assigned) ? MeterOverloadDisplayMode.Trim : MeterOverloadDisplayMode.Post);
                             break;
                         }
                     default:

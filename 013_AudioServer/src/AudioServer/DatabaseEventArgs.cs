@@ -21,6 +21,8 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using XmlFileHelper = AudioServer.InputProcessingBlock;
+using Path = PRIRORA.AudioServer.PathLib.Path;
 
 namespace AudioServer
 {

@@ -295,7 +295,7 @@ namespace AudioServer
             Singleton<Interp>.Instance.GetInt(out chan);
             // Channel numbers resolve to paths of the TransientStream regularity only. A null
             // means the number names no such channel.
-            var path = ProcessStack.SelectQueue.FindPath(AssignerRegularity.PerChan, chan);
+            var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, chan);
             if (path == null)
             {
                 Console.WriteLine("Chan {0} not valid", chan);
@@ -335,8 +335,8 @@ namespace AudioServer
             Singleton<Interp>.Instance.GetInt(out masterChan);
             // Both channels are looked up before either one is checked, so a bad slave number is
             // reported first even if both are bad.
-            var slave = ProcessStack.SelectQueue.FindPath(AssignerRegularity.PerChan, slaveChan);
-            var master = ProcessStack.SelectQueue.FindPath(AssignerRegularity.PerChan, masterChan);
+            var slave = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
+            var master = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slave == null)
             {
                 Console.WriteLine("Slave chan {0} not valid", slaveChan);
@@ -361,8 +361,8 @@ namespace AudioServer
             Singleton<Interp>.Instance.GetInt(out slaveChan);
             int masterChan;
             Singleton<Interp>.Instance.GetInt(out masterChan);
-            var slave = ProcessStack.SelectQueue.FindPath(AssignerRegularity.PerChan, slaveChan);
-            var master = ProcessStack.SelectQueue.FindPath(AssignerRegularity.PerChan, masterChan);
+            var slave = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, slaveChan);
+            var master = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerChan, masterChan);
             if (slave == null)
             {
                 Console.WriteLine("Slave chan {0} not valid", slaveChan);

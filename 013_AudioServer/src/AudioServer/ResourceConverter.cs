@@ -33,63 +33,63 @@ namespace AudioServer
         {
             channelSelector = new CommandLoader();
             new ConfigTree("ChanMeterSourceInput", inputNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("ChanMeterSourcePostProc", postNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("ChanMeterSourcePreFader", preNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("ChanMeterSourcePostTrim", trimNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimMeterable), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimMeterable), true);
 
             auxSelector = new CommandLoader();
             new ConfigTree("AuxMeterSourceInput", inputNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("AuxMeterSourcePostProc", postNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree("AuxMeterSourcePreFader", preNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("AuxMeterSourcePostTrim", trimNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PlainMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PlainMeterable));
 
             busSelector = new CommandLoader();
             new ConfigTree("BusMeterSourceInput", inputNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("BusMeterSourcePostProc", postNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree("BusMeterSourcePreFader", preNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("BusMeterSourcePostTrim", trimNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PlainMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PlainMeterable));
 
             soloSelector = new CommandLoader();
             new ConfigTree("SoloChanMeterSourceInput", inputNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("SoloChanMeterSourcePostProc", postNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree("SoloChanMeterSourcePreFader", preNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("SoloChanMeterSourcePostTrim", trimNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
 
             // Talkback has no input option, and its post-trim option uses the post meterable block
             // type.
             talkbackSelector = new CommandLoader();
             new ConfigTree("TalkbackMeterSourcePostProc", postNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree("TalkbackMeterSourcePreFader", preNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("TalkbackMeterSourcePostTrim", trimNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostMeterable));
 
             matrixSelector = new CommandLoader();
             new ConfigTree("MatrixMeterSourceInput", inputNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("MatrixMeterSourcePostProc", postNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree("MatrixMeterSourcePreFader", preNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             new ConfigTree("MatrixMeterSourcePostTrim", trimNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
         }
 
         /// <summary>

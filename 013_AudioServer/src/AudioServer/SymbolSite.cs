@@ -38,15 +38,15 @@ namespace AudioServer
         {
             channelSelector = new CommandLoader();
             new ConfigTree("ChanMeterSourceInput", inputNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("ChanMeterSourcePostProc", postNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard));
             new ConfigTree("ChanMeterSourcePreFader", preNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             // The final true makes post trim the default for channels, which publishes this source
             // while the selector is being built.
             new ConfigTree("ChanMeterSourcePostTrim", trimNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimMeterable), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimMeterable), true);
 
             auxSelector = CreateSelector("Aux");
             stemSelector = CreateSelector("Stem");
@@ -65,14 +65,14 @@ namespace AudioServer
             // constructor, so the new objects need no field.
             var selector = new CommandLoader();
             new ConfigTree($"{prefix}MeterSourceInput", inputNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
             new ConfigTree($"{prefix}MeterSourcePostProc", postNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             new ConfigTree($"{prefix}MeterSourcePreFader", preNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
             // Post trim uses a hidden block type here, unlike the channel's meterable post trim.
             new ConfigTree($"{prefix}MeterSourcePostTrim", trimNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
             return selector;
         }
 
@@ -83,7 +83,7 @@ namespace AudioServer
         {
             var selector = new CommandLoader();
             new ConfigTree("PostProcOnlyMeterSource", postNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
             return selector;
         }
 
