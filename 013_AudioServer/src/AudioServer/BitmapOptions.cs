@@ -13,7 +13,6 @@ using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Eventing;
 
 
 namespace AudioServer
@@ -66,7 +65,7 @@ namespace AudioServer
         /// <summary>
         /// The bass function.
         /// </summary>
-        private readonly ComponentInvoker nameHeader;
+        private readonly TapeEchoBassFunction nameHeader;
         /// <summary>
         /// The treble function.
         /// </summary>
@@ -74,7 +73,7 @@ namespace AudioServer
         /// <summary>
         /// The mix function.
         /// </summary>
-        private readonly Teltanex optionsInstanceAndreasonCount;
+        private readonly TapeEchoMixFunction optionsInstanceAndreasonCount;
         /// <summary>
         /// The wow and flutter function.
         /// </summary>
@@ -82,11 +81,11 @@ namespace AudioServer
         /// <summary>
         /// The drive function.
         /// </summary>
-        private readonly ActivityType windowHandle;
+        private readonly TapeEchoDriveFunction windowHandle;
         /// <summary>
         /// The output gain function.
         /// </summary>
-        private readonly QueueDictionary queryCache;
+        private readonly TapeEchoOutputGainFunction queryCache;
 
         /// <summary>
         /// Initializes a new instance of the BitmapOptions class.
@@ -101,12 +100,12 @@ namespace AudioServer
             // ConnectSelection. Its time runs from 1 to 2500 ms, with 500 ms as the default.
             this.parentSession = new ConfigQueue(nameToken, reasonCount, 0, this, this, "TapeEchoTime", 500d, 1d, 2500d, "TapeEchoTempoLink", false, "TapeEchoDspDelayTime", "TapeEchoNoteValue", NoteValueUtilities.DefaultNoteValue, true, null);
             this.StoreFunction(this.lineInstanceAndreasonCount = new ResourceSet("TapeEchoRepeats", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.nameHeader = new ComponentInvoker("TapeEchoBass", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.nameHeader = new TapeEchoBassFunction("TapeEchoBass", nameToken, reasonCount, 0, this));
             this.StoreFunction(this.versionList = new ComponentContext("TapeEchoTreble", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.optionsInstanceAndreasonCount = new Teltanex("TapeEchoMix", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.optionsInstanceAndreasonCount = new TapeEchoMixFunction("TapeEchoMix", nameToken, reasonCount, 0, this));
             this.StoreFunction(this.nameDisposedAndreasonCount = new MenuItemCollection("TapeEchoWowAndFlutter", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.windowHandle = new ActivityType("TapeEchoDrive", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.queryCache = new QueueDictionary("TapeEchoOutputGain", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.windowHandle = new TapeEchoDriveFunction("TapeEchoDrive", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.queryCache = new TapeEchoOutputGainFunction("TapeEchoOutputGain", nameToken, reasonCount, 0, this));
             // The in switch for the block uses the standard effect-in legends.
             this.SelectDrive("TapeEchoIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             // Registers the reset function for the block.

@@ -11,8 +11,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using System.Collections.Generic;
 using System;
-using PathLoader;
-using ChannelLoader;
 
 namespace AudioServer
 {

@@ -52,14 +52,14 @@ namespace AudioServer
             // The assigner processor holds the current assignment mode. A slave rebuild
             // re-resolves both the feed and the overload display.
             _assignerProcessor = CommandLoader.BatchBuildEmulator().ExitPackage(assignerRegularity);
-            _assignerProcessor.RebuildSlaveAssigner += ResolvePage;
+            _assignerProcessor.activeNames += ResolvePage;
 
             // Both the bulk and the per-block add and remove events are hooked. Each overload only
             // reacts in the assignment modes whose target block could have changed.
             parentPath.ProcessingBlocksAdded += OnProcessingBlockAdded;
             parentPath.ProcessingBlocksRemoved += OnProcessingBlockRemoved;
-            parentPath.ProcessingBlockAdded += OnProcessingBlockAdded;
-            parentPath.ProcessingBlockRemoved += OnProcessingBlockRemoved;
+            parentPath.addressCount += OnProcessingBlockAdded;
+            parentPath.lastReason += OnProcessingBlockRemoved;
 
             // If the path's listed block already exists, a change in its meter feed re-resolves
             // the feed as though a block had been added.
@@ -78,8 +78,8 @@ namespace AudioServer
 
         private SampleMeter ConnectAssembly
         {
-            get => AudioMeterBlock as SampleMeter;
-            set => AudioMeterBlock = value;
+            get => messageList as SampleMeter;
+            set => messageList = value;
         }
 
         public override int NumOutputs
@@ -169,7 +169,7 @@ namespace AudioServer
         /// </summary>
         protected override void DisposeMenu()
         {
-            lock (_audioMeterBlockLock)
+            lock (cancelList)
             {
                 ConnectAssembly = DspEngine.AddCommand.SampleMeters.Allocate();
             }
@@ -181,7 +181,7 @@ namespace AudioServer
         /// </summary>
         protected override void SaveFunction()
         {
-            lock (_audioMeterBlockLock)
+            lock (cancelList)
             {
                 //This may be called in some situations where we did not call DisposeMenu. So Check...
                 if (ConnectAssembly != null)

@@ -119,5 +119,46 @@ namespace PRIRORA.DisplayUtils
             LedColourType colour;
             return MasterRegularityDefaultColours.TryGetValue(regularity, out colour) ? colour : LedColourType.NotSet;
         }
+
+        /// <summary>
+        /// The settings file that gives the rehearse modes' colours (no file of the code gives them): one colour a
+        /// line, the console's rehearse mode (0) first, then rehearse groups 1, 2, ... in order, '#' starting a comment.
+        /// </summary>
+        public const string RehearsalModeColoursFileName = "RehearsalModeColours.cfg";
+
+        /// <summary>
+        /// The colour of a rehearse mode's functions: 0 the console's, 1 to 8 the rehearse groups'; NotSet for one
+        /// the settings file does not list. Read from the config folder (SystemFilePaths.ConfigFileDir), else from
+        /// the copy beside this assembly.
+        /// </summary>
+        public static LedColourType GetRehearsalModeColour(int group)
+        {
+            IReadOnlyList<LedColourType> colours = s_rehearsalModeColours.Value;
+            return group >= 0 && group < colours.Count ? colours[group] : LedColourType.NotSet;
+        }
+
+        private static readonly System.Lazy<IReadOnlyList<LedColourType>> s_rehearsalModeColours =
+            new System.Lazy<IReadOnlyList<LedColourType>>(ReadRehearsalModeColours);
+
+        private static IReadOnlyList<LedColourType> ReadRehearsalModeColours()
+        {
+            string path = PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown
+                ? System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, RehearsalModeColoursFileName)
+                : null;
+            if (path == null || !System.IO.File.Exists(path))
+            {
+                path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ColourConstants).Assembly.Location), RehearsalModeColoursFileName);
+            }
+            var colours = new List<LedColourType>();
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string name = line.Split('#')[0].Trim();
+                if (name.Length > 0)
+                {
+                    colours.Add((LedColourType)System.Enum.Parse(typeof(LedColourType), name));
+                }
+            }
+            return colours;
+        }
     }
 }
