@@ -32,6 +32,52 @@ namespace PRIRORA.DisplayUtils
         public static readonly LedColourType DawControlMcuColour = LedColourType.NotSet;
 
         /// <summary>
+        /// The colour of the solo clear functions (the console's solo clear switch, a solo block's clear): no file
+        /// gives it, so it takes the displays' own default.
+        /// </summary>
+        public static readonly LedColourType SoloClearColour = LedColourType.NotSet;
+
+        /// <summary>
+        /// The settings file that gives the solo modes' colours (no file of the code gives them): one mode a line,
+        /// its SoloMode name and a LedColourType name, '#' starting a comment.
+        /// </summary>
+        public const string SoloModeColoursFileName = "SoloModeColours.cfg";
+
+        /// <summary>
+        /// The colour of a solo mode's functions; NotSet for a mode the settings file does not list. Read from the
+        /// config folder (SystemFilePaths.ConfigFileDir), else from the copy beside this assembly.
+        /// </summary>
+        public static LedColourType GetSoloModeColour(SoloMode mode)
+        {
+            LedColourType colour;
+            return s_soloModeColours.Value.TryGetValue(mode, out colour) ? colour : LedColourType.NotSet;
+        }
+
+        private static readonly System.Lazy<IDictionary<SoloMode, LedColourType>> s_soloModeColours =
+            new System.Lazy<IDictionary<SoloMode, LedColourType>>(ReadSoloModeColours);
+
+        private static IDictionary<SoloMode, LedColourType> ReadSoloModeColours()
+        {
+            string path = PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown
+                ? System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, SoloModeColoursFileName)
+                : null;
+            if (path == null || !System.IO.File.Exists(path))
+            {
+                path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ColourConstants).Assembly.Location), SoloModeColoursFileName);
+            }
+            var colours = new Dictionary<SoloMode, LedColourType>();
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string[] fields = line.Split('#')[0].Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length == 2)
+                {
+                    colours[(SoloMode)System.Enum.Parse(typeof(SoloMode), fields[0])] = (LedColourType)System.Enum.Parse(typeof(LedColourType), fields[1]);
+                }
+            }
+            return colours;
+        }
+
+        /// <summary>
         /// The settings file that gives the cue edit groups' colours (no file of the code gives them): one
         /// colour a line, groups 1, 2, ... in order, '#' starting a comment.
         /// </summary>
