@@ -147,7 +147,7 @@ namespace AudioServer
             }
             else
             {
-                TeltanexDesigner.nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "LiveMeterSourceSelectorStore.GetMeterSourceSelector() doesn't support regularity {0}", nameToken);
+                TeltanexDesigner.TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "LiveMeterSourceSelectorStore.GetMeterSourceSelector() doesn't support regularity {0}", nameToken);
                 // Unsupported regularities are logged and get the base store's default selector,
                 // so the caller never receives null.
                 selector = nameInstance;

@@ -127,7 +127,7 @@ namespace AudioServer
                     selector = postProcOnlySelector;
                     break;
                 default:
-                    TeltanexDesigner.nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "BroadcastMeterSourceSelectorStore.GetMeterSourceSelector() doesn't support regularity {0}", nameToken);
+                    TeltanexDesigner.TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "BroadcastMeterSourceSelectorStore.GetMeterSourceSelector() doesn't support regularity {0}", nameToken);
                     // Unsupported regularities are logged and get the base store's default
                     // selector, so the caller never receives null.
                     selector = nameInstance;

@@ -66,7 +66,7 @@ namespace AudioServer
             var blockIfExists = _parentPath.GetProcessingBlock(_parentPath.ListNode()) as FileEditor;
             if (blockIfExists != null)
             {
-                blockIfExists.MeterFeedChanged += BuildStream;
+                blockIfExists.namesCache += BuildStream;
             }
 
             // The feed is resolved now, because blocks already on the path raise no added event.
