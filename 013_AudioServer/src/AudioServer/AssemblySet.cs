@@ -30,7 +30,7 @@ namespace AudioServer
             // instance.
             if (sourceProvider != null)
             {
-                AssignerRegularity regularity = AssignerRegularity.PathLiveSource;
+                AssignerRegularity regularity = AssignerRegularity.PerChan;
                 foreach (int regularInstance in AssignerRegularityHelper.AllRegulars(regularity))
                     settingBlocks.Add(new StreamSet(regularity, regularInstance, new DialogProvider(regularity, regularInstance),
                         new AddinSet(regularity, regularInstance, sourceProvider.SortVector(regularInstance)), AutoSection.PathLive, pathLiveSettingBlock, false));

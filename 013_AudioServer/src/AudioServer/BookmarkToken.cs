@@ -84,7 +84,7 @@ namespace AudioServer
             IconManager[] sources = new[] { this.keywords=new IconManager(this.activeKeywords) };
 
             var rangeRegistry = LocalAudioIORegistry.Instance;
-            var io = new AudioSlotIORange(AssignerRegularity.WaveformData.ToSubHostId(), this.reasonCount)
+            var io = new AudioSlotIORange(AssignerRegularity.PerStudioMonitor.ToSubHostId(), this.reasonCount)
             {
                 SlotName = ReplacePage,
                 Dests = dests,

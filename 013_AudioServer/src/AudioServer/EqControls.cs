@@ -158,7 +158,7 @@ namespace AudioServer
         }
 
         //\brief Constructor
-        public MenuInvoker(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, LedColourType activeKeywords = LedColourType.Colours5)
+        public MenuInvoker(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, LedColourType activeKeywords = LedColourType.NotSet)
             : base(generator.Length, nameToken, reasonCount, syncObjectLength, activeKeywords)
         {
             //Remove the q modes we're not using

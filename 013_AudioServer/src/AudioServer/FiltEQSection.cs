@@ -461,7 +461,7 @@ namespace AudioServer
 		readonly static bool[] frequencyConstrained;
 		#endregion Frequency Constrained
 
-		public VectorInfo(AssignerRegularity regularity, int identifier, AutoSection autoSection, bool isDefaulted, LedColourType muteColour = LedColourType.Pfl) :
+		public VectorInfo(AssignerRegularity regularity, int identifier, AutoSection autoSection, bool isDefaulted, LedColourType muteColour = LedColourType.NotSet) :
 			// AssignerRegularity, identifier, AutoSection, is defaulted, initial parameter mute value.
 			base(pathHandleAndreasonCount, regularity, identifier, autoSection, muteColour, true)
 		{

@@ -49,10 +49,10 @@ namespace AudioServer
             threadPriority = ThreadPriority.BelowNormal;
             emptyPathSet = new HashSet<Path>();
             emptyPathArray = new Path[0];
-            readerSourceTypes = new[] { AssignerRegularity.CompactFlashReader, AssignerRegularity.FourPins };
-            twelvePinSourceTypes = new[] { AssignerRegularity.TwelvePins, AssignerRegularity.FourPins };
-            tagSourceTypes = new[] { AssignerRegularity.CompactFlashReader };
-            intermediateSourceTypes = new[] { AssignerRegularity.FourPins };
+            readerSourceTypes = new[] { AssignerRegularity.PerChan, AssignerRegularity.PerStem };
+            twelvePinSourceTypes = new[] { AssignerRegularity.PerMaster, AssignerRegularity.PerStem };
+            tagSourceTypes = new[] { AssignerRegularity.PerChan };
+            intermediateSourceTypes = new[] { AssignerRegularity.PerStem };
             // Duplicates are removed: FourPins is in three of the arrays, so only three distinct
             // types remain: CompactFlashReader, TwelvePins and FourPins.
             allSourceTypes = new HashSet<AssignerRegularity>(readerSourceTypes.Concat(twelvePinSourceTypes).Concat(intermediateSourceTypes)).ToArray();

@@ -79,7 +79,7 @@ namespace AudioServer
             this.maxProcessingBlocks                   = maxProcessingBlocks;
             // Each deployed effect takes one input block, so the pool never needs more of them
             // than ProcessingBlocks, nor more than the EffectsRackType regulars allow.
-            maxInputBlocks            = Math.Min(maxProcessingBlocks, AssignerRegularityHelper.NumRegulars(AssignerRegularity.EffectsRackType));
+            maxInputBlocks            = Math.Min(maxProcessingBlocks, AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerRackSlot));
         }
 
         /// <summary>

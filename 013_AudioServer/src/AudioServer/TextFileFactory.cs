@@ -245,9 +245,9 @@ namespace AudioServer
                 DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, regular).valuesSet += OnAflPathChanged;
             }
 
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceAudioSourceOutput))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAflBus))
             {
-                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.MixSourceAudioSourceOutput, regular).fontSet += CopyCondition;
+                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.PerAflBus, regular).fontSet += CopyCondition;
             }
 
 
@@ -256,9 +256,9 @@ namespace AudioServer
                 DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, regular).valuesSet += OnPflPathChanged;
             }
 
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixSourceContextOutput))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerPflBus))
             {
-                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.MixSourceContextOutput, regular).fontSet += IncreaseProject;
+                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.PerPflBus, regular).fontSet += IncreaseProject;
             }
 
         }

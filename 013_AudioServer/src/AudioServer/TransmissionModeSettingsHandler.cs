@@ -354,10 +354,10 @@ namespace AudioServer
 
         private static readonly AssignerRegularity[] BusRegularities = new[]
         {
-            AssignerRegularity.PrimaryBus,
-            AssignerRegularity.AlternateBus,
-            AssignerRegularity.HeadphoneBus,
-            AssignerRegularity.PhoneBus
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerMixMinus
         };
         
         #endregion

@@ -7,7 +7,7 @@ namespace AudioServer
 
   internal class WindowFactory<T>
     : EnumAssignerFunction<T>
-    where T : struct
+    where T : struct, System.Enum
   {
     #region Constructors and Destructors
 

@@ -35,13 +35,13 @@ namespace AudioServer
 
             // The lists are filled in regular order, so list index equals regular minus the lowest
             // regular, as the change handlers assume.
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.FIXEDPATH))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAflBus))
             {
-                fixedPathSlots.Add(GetPathSlots(AssignerRegularity.FIXEDPATH, regular));
+                fixedPathSlots.Add(GetPathSlots(AssignerRegularity.PerAflBus, regular));
             }
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SOURCE))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerPflBus))
             {
-                sourceSlots.Add(GetPathSlots(AssignerRegularity.SOURCE, regular));
+                sourceSlots.Add(GetPathSlots(AssignerRegularity.PerPflBus, regular));
             }
 
             // Subscribing comes after the lists are filled, so a handler never indexes an empty
@@ -97,16 +97,16 @@ namespace AudioServer
 
         private void OnFixedPathChanged(PathFormatter path)
         {
-            fixedPathSlots[path.UpdateWindow.Regular - AssignerRegularityHelper.Min(AssignerRegularity.FIXEDPATH)]
-                = GetPathSlots(AssignerRegularity.FIXEDPATH, path.UpdateWindow.Regular);
+            fixedPathSlots[path.UpdateWindow.Regular - AssignerRegularityHelper.Min(AssignerRegularity.PerAflBus)]
+                = GetPathSlots(AssignerRegularity.PerAflBus, path.UpdateWindow.Regular);
 
             NotifyChange();
         }
 
         private void OnSourcePathChanged(PathFormatter path)
         {
-            sourceSlots[path.UpdateWindow.Regular - AssignerRegularityHelper.Min(AssignerRegularity.SOURCE)]
-                = GetPathSlots(AssignerRegularity.SOURCE, path.UpdateWindow.Regular);
+            sourceSlots[path.UpdateWindow.Regular - AssignerRegularityHelper.Min(AssignerRegularity.PerPflBus)]
+                = GetPathSlots(AssignerRegularity.PerPflBus, path.UpdateWindow.Regular);
             NotifyChange();
         }
 
@@ -115,7 +115,7 @@ namespace AudioServer
             // The index is taken from the scope's own regularity, but the slots are rebuilt from
             // FIXEDPATH, so the two must agree.
             fixedPathSlots[scope.Regular - AssignerRegularityHelper.Min(scope.Regularity)]
-                = GetPathSlots(AssignerRegularity.FIXEDPATH, scope.Regular);
+                = GetPathSlots(AssignerRegularity.PerAflBus, scope.Regular);
 
             // change path assignment signal.
             NotifyChange();
@@ -124,7 +124,7 @@ namespace AudioServer
         protected void OnSourceAssigned(BuilderInvoker scope)
         {
             sourceSlots[scope.Regular - AssignerRegularityHelper.Min(scope.Regularity)]
-                = GetPathSlots(AssignerRegularity.SOURCE, scope.Regular);
+                = GetPathSlots(AssignerRegularity.PerPflBus, scope.Regular);
 
             // change path assignment signal.
             NotifyChange();
@@ -137,16 +137,16 @@ namespace AudioServer
         private void SubscribeToPaths()
         {
             // All TBGroups maybe used to route audio to the studio monitor
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.FIXEDPATH))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerAflBus))
             {
-                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.FIXEDPATH, regular).valuesSet += OnFixedPathChanged;
-                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.FIXEDPATH, regular).fontSet += OnFixedPathAssigned;
+                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerAflBus, regular).valuesSet += OnFixedPathChanged;
+                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.PerAflBus, regular).fontSet += OnFixedPathAssigned;
             }
 
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SOURCE))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerPflBus))
             {
-                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.SOURCE, regular).fontSet += OnSourceAssigned;
-                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.SOURCE, regular).valuesSet += OnSourcePathChanged;
+                DiskLoader.IncreaseProject.EditSymbol(AssignerRegularity.PerPflBus, regular).fontSet += OnSourceAssigned;
+                DiskLoader.IncreaseProject.ConnectPath(AssignerRegularity.PerPflBus, regular).valuesSet += OnSourcePathChanged;
             }
         }
 

@@ -122,7 +122,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             NameGenericAssignerFunction assignerFunction;
             // Matrix and matrix slave paths take their label from the map viewer; every other
             // regularity uses the long-name-capable serializer instead.
-            if (regularity == AssignerRegularity.PerMatrix || regularity == AssignerRegularity.MatrixSlave)
+            if (regularity == AssignerRegularity.PerMatrix || regularity == AssignerRegularity.PerMatrixChan)
             {
                 assignerFunction = new MappedNameAssignerFunction(name, regularity, regular, numberRegulars, "Name", this);
             }
