@@ -36,7 +36,7 @@ namespace AudioServer
         {
             this.reasonCount = reasonCount;
             this.syncObjectLength = 1;
-            this.activeKeywords = new GroupResolver(nameToken, reasonCount, AutoSection.Page, this, syncObjectLength, LedColourType.Orange);
+            this.activeKeywords = new GroupResolver(nameToken, reasonCount, AutoSection.Monitor, this, syncObjectLength, LedColourType.Orange);
             // This must run after activeKeywords exists, which it passes to each widget. It must
             // also run before the loop below, which reads the sources it creates.
             this.UpdateStub();

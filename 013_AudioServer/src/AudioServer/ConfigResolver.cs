@@ -164,7 +164,7 @@ namespace AudioServer
             // and reachable, for the process lifetime, because nothing here unsubscribes.
             FollowGroupLegendsChanged += FollowRehearseGroupSwitchLegendsCacheChangedEventHandler;
 
-            processingBlock.StoreFunction(preTrimSoloFunction = new PluginDictionary("PreTrimSoloRecordReturn", regularity, regular, 0, this, PreTrimSoloLegends, default, default, false), ColourConstants.GetSoloModeColour(SoloMode.PreTrimRecordReturn));
+            processingBlock.StoreFunction(preTrimSoloFunction = new PluginDictionary("PreTrimSoloRecordReturn", regularity, regular, 0, this, PreTrimSoloLegends, default, default, false), ColourConstants.GetSoloModeColour(SoloMode.Pfl));
             // Adds a momentary variant driving the same latching pre-trim solo function.
             new LatchToMomentarySwitch(preTrimSoloFunction.GenericAssignerFunction.Id, "MomentaryPreTrimSoloRecordReturn", true);
 

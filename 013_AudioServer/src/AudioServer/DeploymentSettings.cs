@@ -24,13 +24,13 @@ namespace AudioServer
         /// Gain stages that are linked one-to-one between a slave and its master, matched by block
         /// type.
         /// </summary>
-        private static readonly Path.ProcessingBlockType[] GroupedBlockTypes = new[] { Path.ProcessingBlockType.ProcessingOrderBlock, Path.ProcessingBlockType.DestinationGain, Path.ProcessingBlockType.FocusRmGain };
+        private static readonly Path.ProcessingBlockType[] GroupedBlockTypes = new[] { Path.ProcessingBlockType.ProcessingOrderBlock, Path.ProcessingBlockType.FaderBlock, Path.ProcessingBlockType.FaderBlock2 };
 
         /// <summary>
         /// Bus send pairs as master type and slave type. When the option is off, this is empty and
         /// no function-level grouping happens.
         /// </summary>
-        private static readonly BlockTypePair[] GroupedFunctionBlockTypes = Options.Options.HasBusSendGainGrouping ? new[] { new BlockTypePair(Path.ProcessingBlockType.BusSendTrim, Path.ProcessingBlockType.BusSendTrim), new BlockTypePair(Path.ProcessingBlockType.BusSendTrim, Path.ProcessingBlockType.InputOutput) } : new BlockTypePair[0];
+        private static readonly BlockTypePair[] GroupedFunctionBlockTypes = Options.Options.HasBusSendGainGrouping ? new[] { new BlockTypePair(Path.ProcessingBlockType.BusTrimBlock, Path.ProcessingBlockType.BusTrimBlock), new BlockTypePair(Path.ProcessingBlockType.BusTrimBlock, Path.ProcessingBlockType.SimpleBusTrimBlock) } : new BlockTypePair[0];
 
         /// <summary>
         /// Invariant: no list here is ever empty, because removing the last slave also removes the

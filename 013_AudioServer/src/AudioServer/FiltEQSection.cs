@@ -396,7 +396,7 @@ namespace AudioServer
 
 		public OptionsLoader(string name, AssignerRegularity regularity, int identifier, int number, TeltanexService type) :
 			base(name, regularity, identifier, number, DisplayAs.DisplayAsStringList, null, InputValidity.ForceUpdate,
-				 OutputValidity.ForceUpdate, DisplayUnits.None, LedColourType.Unknown)
+				 OutputValidity.ForceUpdate, DisplayUnits.None, LedColourType.NotSet)
 		{
 			SetInputValidity(InputValidity.Valid, true);
 			AddLegends(typeLegends);

@@ -20,7 +20,7 @@ namespace AudioServer
         /// fields stay null for them.
         /// </summary>
         public MemoryStack(AssignerRegularity nameToken, int reasonCount, Path syncObjectLength)
-            : base(nameToken, reasonCount, AutoSection.PostFaderMPS, 0, false, false)
+            : base(nameToken, reasonCount, AutoSection.Output, 0, false, false)
         {
             if (!AssignerRegularityHelper.IsMasterRegularity(nameToken))
             {
@@ -28,8 +28,8 @@ namespace AudioServer
 
                 // Both blocks must already exist on the path when this constructor runs; a missing
                 // one is only traced, and the slot event is then not wired.
-                valuesToken = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.DoNotUse) as BitmapSettings;
-                rootFilter = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.DynamicDirectOut) as BitmapSettings;
+                valuesToken = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.OutputBlock) as BitmapSettings;
+                rootFilter = syncObjectLength.GetProcessingBlock(Path.ProcessingBlockType.ToneIdTbInjectBlock) as BitmapSettings;
 
                 if (null == valuesToken || null == rootFilter)
                 {

@@ -35,7 +35,7 @@ namespace AudioServer
         private readonly FftOverlayControllerType wrapperLength;
         
         public SelectionProvider(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, BuilderInvoker activeKeywords)
-            :base(nameToken, reasonCount, syncObjectLength, LedColourType.ForestGreenOn, false, false)
+            :base(nameToken, reasonCount, syncObjectLength, LedColourType.Green, false, false)
         {
             // Start on silence so no audio reaches the engine until OrderPackage has read a real
             // route.

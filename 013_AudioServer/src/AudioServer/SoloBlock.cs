@@ -236,7 +236,7 @@ namespace AudioServer
         {
             // PFL is refreshed only for the first MetroMeterInputGain block (index 0) and only
             // while PFL is on.
-            if (pflSource.RemoveDirectory && blockType == Path.ProcessingBlockType.MetroMeterInputGain
+            if (pflSource.RemoveDirectory && blockType == Path.ProcessingBlockType.FaderBlock
                 && index == 0)
             {
                 pflSource.OpenAssembly();
@@ -523,7 +523,7 @@ namespace AudioServer
                     int reg;
                     if (soloTo == PathMainSoloFeedPoint.PreFader)
                     {
-                        var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.MetroMeterInputGain) as BitmapSettings;
+                        var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as BitmapSettings;
                         if (control != null && control.ExitComponent(out reg))
                         {
                             c = reg;

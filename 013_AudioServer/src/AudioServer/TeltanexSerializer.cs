@@ -169,7 +169,7 @@ namespace AudioServer
                 case ProcessingBlockType.PanBlock:
                     processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.Panning, true, Options.Options.SupportsThetaPan, false, false);
                     break;
-                case ProcessingBlockType.EmulatorCollection:
+                case ProcessingBlockType.MiscSettingsBlock:
                     // The indexer throws if AddTemplate has no entry for the base regularity; the
                     // flag is true only when that entry lists a PanBuilder block.
                     processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBlock));
@@ -209,11 +209,11 @@ namespace AudioServer
                 case ProcessingBlockType.DirectOutSignalFlowBlock:
                     processingBlock = new MemoryStack(regularity, regular, parentPath);
                     break;
-                case ProcessingBlockType.OutputBlockDesigner:
+                case ProcessingBlockType.PreToneIdTbBlock:
 					processingBlock = new MemorySerializer(regularity, regular);
                     break;
                 // Built the same way as OutputBlockDesigner.
-                case ProcessingBlockType.ComponentDesigner:
+                case ProcessingBlockType.EmptyPathBlock:
                     processingBlock = new MemorySerializer(regularity, regular);
                     break;
                 case ProcessingBlockType.AfvBlock:

@@ -111,6 +111,70 @@ namespace PRIRORA.DisplayUtils
         }
 
         /// <summary>
+        /// The colour of the solo clear switches: no file gives it, so it takes the displays' own default.
+        /// </summary>
+        public static readonly LedColourType SoloClearColour = LedColourType.NotSet;
+
+        /// <summary>
+        /// The settings file that gives the rehearse mode colours (no file of the code gives them): one
+        /// colour a line, the local rehearse mode (0) then rehearse groups 1, 2, ... in order, '#' starting a comment.
+        /// </summary>
+        public const string RehearsalModeColoursFileName = "RehearsalModeColours.cfg";
+
+        /// <summary>
+        /// The settings file that gives the solo modes' colours (no file of the code gives them): one
+        /// colour a line, in the order of <see cref="SoloMode"/>, '#' starting a comment.
+        /// </summary>
+        public const string SoloModeColoursFileName = "SoloModeColours.cfg";
+
+        private static readonly System.Lazy<IReadOnlyList<LedColourType>> s_rehearsalModeColours =
+            new System.Lazy<IReadOnlyList<LedColourType>>(() => ReadColourTable(RehearsalModeColoursFileName));
+
+        private static readonly System.Lazy<IReadOnlyList<LedColourType>> s_soloModeColours =
+            new System.Lazy<IReadOnlyList<LedColourType>>(() => ReadColourTable(SoloModeColoursFileName));
+
+        /// <summary>
+        /// The colour of a rehearse mode switch: group 0 is the local rehearse mode, 1, 2, ... the rehearse
+        /// groups; NotSet for a group the settings file has no line for.
+        /// </summary>
+        public static LedColourType GetRehearsalModeColour(int group)
+        {
+            IReadOnlyList<LedColourType> colours = s_rehearsalModeColours.Value;
+            return group >= 0 && group < colours.Count ? colours[group] : LedColourType.NotSet;
+        }
+
+        /// <summary>
+        /// The colour of a solo mode's switches; NotSet for a mode the settings file has no line for.
+        /// </summary>
+        public static LedColourType GetSoloModeColour(SoloMode mode)
+        {
+            IReadOnlyList<LedColourType> colours = s_soloModeColours.Value;
+            int index = (int)mode;
+            return index >= 0 && index < colours.Count ? colours[index] : LedColourType.NotSet;
+        }
+
+        private static IReadOnlyList<LedColourType> ReadColourTable(string fileName)
+        {
+            string path = PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown
+                ? System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, fileName)
+                : null;
+            if (path == null || !System.IO.File.Exists(path))
+            {
+                path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ColourConstants).Assembly.Location), fileName);
+            }
+            var colours = new List<LedColourType>();
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string name = line.Split('#')[0].Trim();
+                if (name.Length > 0)
+                {
+                    colours.Add((LedColourType)System.Enum.Parse(typeof(LedColourType), name));
+                }
+            }
+            return colours;
+        }
+
+        /// <summary>
         /// The colour the paths of a regularity are shown in (its master regularity's default colour);
         /// NotSet, the displays' own default, for a regularity with none.
         /// </summary>

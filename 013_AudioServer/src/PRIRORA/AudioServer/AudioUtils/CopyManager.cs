@@ -66,9 +66,9 @@ namespace PRIRORA.AudioServer.AudioUtils
                 foreach (Path path in paths)
                 {
                     // find the Hide & Rename Processing Block
-                    PartitionToken partToken = path.GetProcessingBlock(Path.ProcessingBlockType.HideAndRename) as PartitionToken;
+                    PartitionToken partToken = path.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingGroupMasterBlock) as PartitionToken;
                     // Falls back to the router block when no Hide & Rename block is present.
-                    if (partToken == null) partToken = path.GetProcessingBlock(Path.ProcessingBlockType.RouterBlock) as PartitionToken;
+                    if (partToken == null) partToken = path.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) as PartitionToken;
                     if (partToken == null)
                     {
                         SourceLogger.TraceEvent(TraceEventType.Error, 0, "BusFeedCopy() failed to find Routing Block for path {0}", path);
