@@ -27,7 +27,7 @@ namespace AudioServer
             if (sw != null)
             {
                 // Activated or Down both send the pause trigger; other switch events do nothing.
-                if (sw.SwitchValue == SwitchEventType.Activated || 
+                if (sw.SwitchValue == SwitchEventType.On || 
                     sw.SwitchValue == SwitchEventType.Press)
                 {
                     meterBlock.ReduceOptions(DspTrigger.Pause);

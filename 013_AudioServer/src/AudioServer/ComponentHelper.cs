@@ -225,7 +225,7 @@ namespace AudioServer
         /// </summary>
         FileStorageCategory IHasConfigurableFeed.FileStorageCategory
         {
-            get { return FileStorageCategory.Routing; }
+            get { return FileStorageCategory.BusRouting; }
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace AudioServer {
 
         public XmlFileScope (string name, AssignerRegularity address, int port, int tag, ConditionLoader owner) :
             base (name, address, port, tag, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid,
-                  OutputValidity.OutputValid, DisplayUnits.ChoiceUnit) {
+                  OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown) {
             _owner = owner;
         }
 

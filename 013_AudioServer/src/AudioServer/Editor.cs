@@ -19,8 +19,8 @@ namespace AudioServer
                 null,
                 nextReason,
                 parentQuery,
-                InputValidity.Integer,
-                OutputValidity.Integer)
+                InputValidity.InputValid,
+                OutputValidity.OutputValid)
         {
             this._queryId = nodeLength;
             

@@ -22,7 +22,7 @@ namespace AudioServer
             if (reasonInstance)
             {
                 // With no storage, input is also limited to the showfile-only validity.
-                enumAssignerFunction.SetInputValidity(InputValidity.ShowfileOnly, true);
+                enumAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             }
         }
 

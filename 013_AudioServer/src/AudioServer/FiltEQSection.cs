@@ -395,10 +395,10 @@ namespace AudioServer
 		static readonly string[] typeLegends = new[] { "Type" };
 
 		public OptionsLoader(string name, AssignerRegularity regularity, int identifier, int number, TeltanexService type) :
-			base(name, regularity, identifier, number, DisplayAs.DisplayAsStringList, null, InputValidity.ForceUpdate,
-				 OutputValidity.ForceUpdate, DisplayUnits.None, LedColourType.NotSet)
+			base(name, regularity, identifier, number, DisplayAs.DisplayAsStringList, null, InputValidity.InputValid,
+				 OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
 		{
-			SetInputValidity(InputValidity.Valid, true);
+			SetInputValidity(InputValidity.InputValid, true);
 			AddLegends(typeLegends);
 			TestDirectory(type);
 		}
@@ -620,7 +620,7 @@ namespace AudioServer
 			SwitchValueEventArgs switchValue = linkedRawInputVal as SwitchValueEventArgs;
 			// Only Pressed and DoublePress are accepted. Releases and non-switch inputs are
 			// ignored, so one press maps to one action.
-			ignoreAction = switchValue == null || (switchValue.SwitchValue != SwitchEventType.Pressed && switchValue.SwitchValue != SwitchEventType.DoublePress);
+			ignoreAction = switchValue == null || (switchValue.SwitchValue != SwitchEventType.Press && switchValue.SwitchValue != SwitchEventType.Press);
 
 			return BoolValueEventArgs.False;
 		}

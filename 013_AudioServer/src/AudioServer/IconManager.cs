@@ -137,7 +137,7 @@ namespace AudioServer
         /// </summary>
         public void valuesSet()
         {
-            OnNumLegsChanged(new PRIRORA.RoutingEngine.IO.LegsConfigChangeEventArgs(NumLegs(), PRIRORA.RoutingEngine.IO.LegsConfigChangeStyle.PatchChanged));
+            OnNumLegsChanged(new PRIRORA.RoutingEngine.IO.LegsConfigChangeEventArgs(NumLegs(), PRIRORA.RoutingEngine.IO.LegsConfigChangeStyle.Rebuilt));
             // NumLegs is read again on each pass, so a format change during the loop changes how
             // many legs are reported.
             for (int leg = 0; leg < NumLegs(); leg++)

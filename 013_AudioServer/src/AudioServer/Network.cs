@@ -41,9 +41,9 @@ namespace AudioServer
 		    // The value stays null for any other switch event type, and in that case the site is
 		    // left unchanged.
 		    var requiredState = default(bool?);
-		    if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.State)
+		    if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.On)
                 requiredState = true;
-            else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Alt)
+            else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Off)
                 requiredState = false;
             else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Press)
                 requiredState = !site.CloseAspect;

@@ -50,7 +50,7 @@ namespace AudioServer
 
             this.StoreFunction(this.namesEnabled = new PRIRORA.AudioServer.Common.CentreSectionLib.BoolOptionFunction(
                 "InputSoloPriority", nameToken, reasonCount, 0, new[] { "IPri", "Input Solo Priority" }, BoolValueEventArgs.False,
-                GenericFunctionStorageClass.ProjectItem, GenericStorageProjectItemType.Misc, FileStorageCategory.MixerShowConfiguration,
+                GenericFunctionStorageClass.ShowfileStorage, GenericStorageProjectItemType.Misc, FileStorageCategory.Misc,
                 AutoSection.NotSet));
 
             // Turning the option off while the override holds ends it without restoring the bus

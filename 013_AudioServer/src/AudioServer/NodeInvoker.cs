@@ -182,7 +182,7 @@ namespace AudioServer
         {
             // Listeners are told the leg count after the format changes; the event carries the
             // count at the time it is raised.
-            OnNumLegsChanged(new PRIRORA.RoutingEngine.IO.LegsConfigChangeEventArgs(NumLegs(), PRIRORA.RoutingEngine.IO.LegsConfigChangeStyle.PatchChanged));
+            OnNumLegsChanged(new PRIRORA.RoutingEngine.IO.LegsConfigChangeEventArgs(NumLegs(), PRIRORA.RoutingEngine.IO.LegsConfigChangeStyle.Rebuilt));
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace AudioServer
             _regular = regular;
             _parent = parent;
             // Input starts fixed, so the switch cannot be changed until a group gives it members.
-            GenericAssignerFunction.SetInputValidity(InputValidity.Fixed, true);
+            GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
         }
         #endregion
 
@@ -51,7 +51,7 @@ namespace AudioServer
             {
                 if (grouping.GetSlaveFunctions().Count <= 0) // i.e. standalone
                 {
-                    GenericAssignerFunction.SetInputValidity(InputValidity.Fixed, true);
+                    GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                     // The value is reset before the mementos are cleared, so no stored cue can
                     // bring back a standalone master.
                     SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);

@@ -438,7 +438,7 @@ namespace AudioServer
                         }
                         else
                         {
-                            PRIRORA.StatusBarLib.StatusBar.SendMessage(new PRIRORA.NetworkTypes.WarningMsgEventArgs("Solo failed to route audio - Too many Solos active", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.DurationHigh));
+                            PRIRORA.StatusBarLib.StatusBar.SendMessage(new PRIRORA.NetworkTypes.WarningMsgEventArgs("Solo failed to route audio - Too many Solos active", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                         }
                     }
                 }

@@ -36,11 +36,11 @@ namespace AudioServer
             {
                 var ev = new EventAssignerControl("SignalSwitcher.FxRackSlotName", AssignerRegularity.PerRackSlot, regular, 0);
                 ev.DisplayChanged += OnRackSlotNameDisplayChanged;
-                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("Name", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
+                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("Name", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.Here));
 
                 ev = new EventAssignerControl("SignalSwitcher.FxRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0);
                 ev.DisplayChanged += OnRackSlotContentDisplayChanged;
-                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("FXRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.PreAssigned));
+                Assigner.TheAssigner.AssignById(ev.Id, new NetworkFunctionId("FXRackSlotContent", AssignerRegularity.PerRackSlot, regular, 0, AssignerFunctionLocation.Here));
             }
         }
 

@@ -289,7 +289,7 @@ namespace AudioServer
 
 				if (NumLegsChanged != null)
 				{
-					NumLegsChanged(this, new LegsConfigChangeEventArgs(numLegsInUse, LegsConfigChangeStyle.RoutingChanged));
+					NumLegsChanged(this, new LegsConfigChangeEventArgs(numLegsInUse, LegsConfigChangeStyle.Rebuilt));
 				}
 
 				// Legs beyond the new count are forced back to silence so a later increase in legs

@@ -34,7 +34,7 @@ namespace PRIRORA.AudioServer.OscControl
 
             // Assigning to the matching RealOscFunction routes its prepare and display changes
             // into the handlers above.
-            Assigner.TheAssigner.AssignById(_assignableControl, new FunctionId("RealOscFunction", regularity, regular, index), AssignerFunctionLocation.ToSelf);
+            Assigner.TheAssigner.AssignById(_assignableControl, new FunctionId("RealOscFunction", regularity, regular, index), AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace PRIRORA.AudioServer.OscControl
                               AssignerRegularity regularity,
                               int regular,
                               int index)
-                : base(name, regularity, regular, index, DisplayAs.DisplayAsMeter, -100.0, -100.0, 100.0, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.Decimal, LedColourType.NotSet, false)
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsMeter, -100.0, -100.0, 100.0, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, false)
             {
             }
 

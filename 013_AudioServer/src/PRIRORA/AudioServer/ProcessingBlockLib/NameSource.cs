@@ -486,7 +486,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
             var currentValue = nameBlock.nameFunction.CurrentName;
             // The long name is applied with the Set edit status on top of the current name value.
-            var newValue = new NameValueEventArgs(currentValue, NameEditStatus.Set, longName);
+            var newValue = new NameValueEventArgs(currentValue, NameEditStatus.User, longName);
             nameBlock.nameFunction.GenericAssignerFunction.GenericFunction.SetValue(newValue, false);
         }
 
