@@ -113,7 +113,7 @@ namespace AudioServer
             valuesToken = activeNames;
             // Bar graph knob with a step of 1.0; linked knobs follow by rotation rather than by
             // absolute value.
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, NetworkTypes.DisplayAs.DisplayAsMeter, HeaderList, this, false, NetworkTypes.ScaleType.Default, double.NaN, double.NaN, 1.0, NetworkTypes.DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.LinkByRotation), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, NetworkTypes.DisplayAs.DisplayAsMeter, HeaderList, this, false, NetworkTypes.ScaleType.Linear, double.NaN, double.NaN, 1.0, NetworkTypes.DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
         #endregion
         #region Private Methods

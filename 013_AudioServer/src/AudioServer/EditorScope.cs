@@ -41,7 +41,7 @@ namespace AudioServer
                                                          double.NaN,
                                                          1.0,
                                                          DisplayUnits.DisplayUnitsUnknown,
-                                                         KnobGenericAssignerFunction.LinkBehaviour.LB_SCALED,
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Factor,
                                                          false,
                                                          false,
                                                          1.0),

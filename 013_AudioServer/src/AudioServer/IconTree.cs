@@ -31,7 +31,7 @@ namespace AudioServer
                     regular, index, DisplayAs.DisplayAsGain, DefaultLegends, this,
                     false,
                     ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
-                    KnobGenericAssignerFunction.LinkBehaviour.ADJUST),
+                    KnobGenericAssignerFunction.LinkBehaviour.Offset),
                 new OffsetRealSnapshotStorageGenericStorage(this, this.crosspoint.ParentBlock.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)
             );

@@ -55,7 +55,7 @@ namespace AudioServer
                                                          double.NaN, 
                                                          stepFactor, 
                                                          DisplayUnits.DisplayUnitsUnknown, 
-                                                         KnobGenericAssignerFunction.LinkBehaviour.LB_SCALED,
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Factor,
                                                          false,
                                                          false,
                                                          1.0),

@@ -44,7 +44,7 @@ namespace AudioServer
 			PriroraAssert.Assert(follower != null);
 			cueFollower = follower;
 			SetFunctions(new KnobGenericAssignerFunction(name, regularity, row, column, DisplayAs.DisplayAsInt, nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown,
-			             KnobGenericAssignerFunction.LinkBehaviour.IncrementDecrementButtons),
+			             KnobGenericAssignerFunction.LinkBehaviour.Offset),
 			             new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ProductionAutomation),
 			             new LinkToMasterSlaveGenericGrouping(this));
 		}
