@@ -32,24 +32,24 @@ namespace PRIRORA.FrontPanel.Controls
       InitializeComponent();
 
       // The context is identified by this control's type name.
-      var contextProvider = new ServiceClientContextProvider(() => GetType().ToString());
-      m_routingMenu.DataContext = new SingleSubjectRoutingViewModel(contextProvider, GroupingMode.ByDestination);
+      var contextProvider = new ServiceClientContextProvider(GetType().ToString());
+      m_routingMenu.DataContext = new SingleSubjectRoutingViewModel(contextProvider, PRIRORA.NetworkTypes.RoutingAssignerArgs.GroupingMode.Logical);
 
       // The assigner is not available in the designer, so the function stays null there and
       // visibility changes skip it.
       if (!DesignerProperties.GetIsInDesignMode(this))
       {
-        m_matrixVisibleFunction = Assigner.TheAssigner.FindFunctionLocally("Matrix.Visible", AssignerRegularity.Functional) as SelectionFunction;
+        m_matrixVisibleFunction = ((IAssignerInternals)Assigner.TheAssigner).FindFunctionLocally("Matrix.Visible", AssignerRegularity.PerConsole, 0, 0) as SelectionFunction;
       }
 
-      App.OnMakeInitialAssignments += MakeInitialAssignments;
+      App.MakeInitialAssignments += MakeInitialAssignments;
     }
 
     private void MakeInitialAssignments(object sender, EventArgs eventArgs)
     {
       // Unsubscribes first so the assignments run only once, even if the startup event fires
       // again.
-      App.OnMakeInitialAssignments -= MakeInitialAssignments;
+      App.MakeInitialAssignments -= MakeInitialAssignments;
 
       new MatrixCrosspointBankGroupAssigner("CrosspointControls", "CrosspointFunctions");
 
@@ -57,19 +57,19 @@ namespace PRIRORA.FrontPanel.Controls
       // row of the panel.
       for (int crosspointIndex = 1; crosspointIndex <= 12; ++crosspointIndex)
       {
-        Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.Stateful, crosspointIndex),
-          new FunctionGroupId("CrosspointSelectFunctions", AssignerRegularity.Stateful, crosspointIndex));
+        Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.PerStrip, crosspointIndex, 0),
+          new FunctionGroupId("CrosspointSelectFunctions", AssignerRegularity.PerStrip, crosspointIndex, 0));
       }
 
       Singleton<GroupManager>.Instance.Assign(
-        new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.Informative), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.Informative));
+        new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.PerConsole, 0, 0));
 
       new MatrixCrosspointInputBankGroupAssigner("InputRouteNameControls", "InputRouteNameFunctions");
-      new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0, new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.Informative));
+      new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0, new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.PerConsole, 0, 0));
 
       // The Encoders\ChanTileFunctionPanelLabels labels assigner can't do this because it deals with a bank of 12 encoder panels
       // instead of 12 panels. It also coordinates with the Virtual Encoders.
-      new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.Informative),
+      new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.PerConsole, 0, 0),
         "ChanTileFunctionPanelLabelFunctions", AssignerConfig.GroupBuilders.ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
 
       // Matrix menu buttons
