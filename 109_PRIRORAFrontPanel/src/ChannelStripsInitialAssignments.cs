@@ -38,7 +38,7 @@ namespace PRIRORA.FrontPanel
 		{
 			// Regular and index 0 with the master channel location mark this as the single master
 			// path source shared by the bay popup assigner below.
-			var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerRackSlot, 0, 0, AssignerFunctionLocation.Here);
+			var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 			// Strip groups must have their controls created before any strip assignment that
 			// follows.
 			StripGroups.MakeInitialAssignmentsOnceControlsCreated();

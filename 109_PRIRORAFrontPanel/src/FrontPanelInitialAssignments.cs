@@ -75,18 +75,18 @@ namespace PRIRORA.FrontPanel
 			{
 				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.PerStrip, route, 0), new FunctionGroupId("CrosspointSelectFunctions", AssignerRegularity.PerStrip, route, 0));
 			}
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.PerRackSlot, 0, 0), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.PerRackSlot, 0, 0));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("CrosspointRowSelectControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("CrosspointRowSelectFunctions", AssignerRegularity.PerConsole, 0, 0));
 
 			new MatrixCrosspointInputBankGroupAssigner("InputRouteNameControls", "InputRouteNameFunctions");
 
 			// When an output slot has no function, the Module-level "Empty" function group is
 			// shown in its place.
-			new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0,new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.PerRackSlot, 0, 0));
+			new MatrixOutputBankGroupAssigner("MatrixOutputControls", "MatrixOutputFunctions", 0,new FunctionGroupId("MatrixOutputFunctions.Empty", AssignerRegularity.PerConsole, 0, 0));
 
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.PerRackSlot, 0, 0), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.PerConsole, 0, 0), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
 			Singleton<GroupManager>.Instance.Assign(MatrixMenuGroups.MatrixMenuControlGroupId, MatrixMenuGroups.MatrixMenuFunctionGroupId);
 			// A single direct control-to-function assignment rather than a group assignment.
-			AssignerLib.Assigner.TheAssigner.AssignById(new ControlId("StatusBarListReceivingControl", AssignerRegularity.PerRackSlot), new FunctionId("Combined Status", AssignerRegularity.PerRackSlot));
+			AssignerLib.Assigner.TheAssigner.AssignById(new ControlId("StatusBarListReceivingControl", AssignerRegularity.PerConsole), new FunctionId("Combined Status", AssignerRegularity.PerConsole));
 		}
 
 		public static void MakeInitialBaySectionSelectorAssignments()
@@ -119,7 +119,7 @@ namespace PRIRORA.FrontPanel
 		private static void MakeInitialUserKeysAssignments()
 		{
 			// Module-level user keys are assigned once here and never reassigned.
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("ChannelViewUserButtonsControls", AssignerRegularity.PerRackSlot, 0, 0), new FunctionGroupId("ChannelViewUserButtonsFunctions", AssignerRegularity.PerRackSlot, 0, 0));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("ChannelViewUserButtonsControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("ChannelViewUserButtonsFunctions", AssignerRegularity.PerConsole, 0, 0));
 		}
 	}
 }
