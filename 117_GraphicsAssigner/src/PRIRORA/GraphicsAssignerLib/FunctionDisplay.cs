@@ -193,9 +193,9 @@ namespace PRIRORA.GraphicsAssignerLib
 			// its base state.
 			if (string.IsNullOrEmpty(insert))
 				return;
-			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			displayHelper.DisplayChanged += InsertSlotId;
-			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			rackHelper.DisplayChanged += RackContents;
 			var functionName = "InsertRackSlot" + insert;
 			// This is a two-stage lookup. The insert slot function reports which rack slot is
@@ -273,9 +273,9 @@ namespace PRIRORA.GraphicsAssignerLib
 			// slot's DSP-deallocated status as an LED.
 			if (string.IsNullOrEmpty(insert))
 				return;
-			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			displayHelper.DisplayChanged += InsertSlotId;
-			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			rackHelper.DisplayChanged += RackContents;
 			var functionName = "InsertRackSlot" + insert;
 			Assigner.TheAssigner.AssignById(displayHelper,
@@ -503,9 +503,9 @@ namespace PRIRORA.GraphicsAssignerLib
 			// The connect helper follows which path the master function points at. The second
 			// helper is reassigned to the named function on that path, and its prepare and display
 			// changes are forwarded.
-			connectHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			connectHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			connectHelper.DisplayChanged += MasterPathDisplayChanged;
-			actuallHelper = new AutoEventAssignerControl(name + "_Meter_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			actuallHelper = new AutoEventAssignerControl(name + "_Meter_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			actuallHelper.PrepareChanged += PrepareHelperOnPrepareChanged;
 			actuallHelper.DisplayChanged += ForwardDisplayToHelper;
 			// ReSharper disable once UnusedVariable -- variable name chosen to indicate type of task

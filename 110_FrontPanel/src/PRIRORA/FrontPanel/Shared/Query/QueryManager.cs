@@ -26,7 +26,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             SetEnable(FunctionEnableState.Disabled);
 
             // Then the helper control that hides the pane.
-            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryFunction_HelperCtrl", AssignerRegularity.PerSurface);
+            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryFunction_HelperCtrl", AssignerRegularity.PerAutomatic);
             // The button is enabled only while the PathInUse LED for this channel is on, so the
             // button lights only while its path is in use.
             aeac.DisplayChanged += HidePane;
@@ -142,7 +142,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             SetEnable(FunctionEnableState.Disabled);
 
             // Then the helper control that hides the pane.
-            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryPHFunction_HelperCtrl", AssignerRegularity.PerSurface);
+            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryPHFunction_HelperCtrl", AssignerRegularity.PerAutomatic);
             // Same PathInUse gating as QueryFunction, through its own helper control.
             aeac.DisplayChanged += HidePane;
             Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);

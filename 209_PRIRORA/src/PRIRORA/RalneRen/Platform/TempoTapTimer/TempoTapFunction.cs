@@ -19,7 +19,7 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
             // The helper control is assigned to the original function by name. Its prepare data
             // feeds the tap timer and base colour, and tapped tempo values are sent out through
             // it.
-            helperControl = new AutoEventAssignerControl(string.Concat(name,"_HelperCtrl"), regularity, regular, index);
+            helperControl = new AutoEventAssignerControl(string.Concat(name,"_HelperCtrl"), AssignerRegularity.PerAutomatic, 0, 0);
 
             helperControl.PrepareChanged += OnHelperPrepareChanged;
 
