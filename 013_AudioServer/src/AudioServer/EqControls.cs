@@ -5,7 +5,6 @@ namespace AudioServer
 	using PRIRORA.DisplayUtils;
 	using PRIRORA.GenericFunctionLib;
 	using PRIRORA.NetworkTypes;
-	using PRIRORA.Routing.ClientServices.SoundCardModel;
 	using PRIRORA.AudioServer.AudioUtilsLib;
 	using PRIRORA.AudioServer.ProcessingBlockLib;
 	using PRIRORA.AudioEngineLib;
@@ -64,15 +63,15 @@ namespace AudioServer
     /// </summary>
     class MemoryList : EnumGenericFunction<GraphicEQGainRange>
     {
-        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.twelveDb);
+        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.dB12);
 		static readonly string[] nextUri = { "GRng", "GainRnge", "Gain Range" };
         private readonly MenuInvoker variableMap;
-        private const GraphicEQGainRange parentReason = GraphicEQGainRange.twelveDb;
+        private const GraphicEQGainRange parentReason = GraphicEQGainRange.dB12;
 
         public MemoryList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MenuInvoker activeNames) : base(lockMap)
         {
             variableMap = activeNames;
-            SetFunctions(new EnumGenericAssignerFunction<GraphicEQGainRange>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.FrequencyRangeIsoRange),
+            SetFunctions(new EnumGenericAssignerFunction<GraphicEQGainRange>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -121,7 +120,7 @@ namespace AudioServer
         private readonly ImageContext nodeID;
         private readonly MemoryList generatorEnabled;
 
-		static readonly List<ProjectSet> firstKeywordsAndreasonCount = new List<ProjectSet> { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
+		static readonly List<TeltanexService> firstKeywordsAndreasonCount = new List<TeltanexService> { DeploymentHelper.reasonCount, DeploymentHelper.syncObjectLength };
 		static readonly string[] sessionPositionAndreasonCount = new string[] { "CntQ", "Cnst Q", "Const Q", "Constant Q" };
 		static readonly string[] categoryCollectionAndreasonCount = new string[] { "PrpQ", "Prop Q", "Proportional Q" };
 		static readonly string[] namesListAndreasonCount = new string[] { "6dB" };
@@ -200,9 +199,9 @@ namespace AudioServer
 
         private void SplitDisk(AssignerRegularity nameToken, int reasonCount)
         {
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange6dB", namesListAndreasonCount, GraphicEQGainRange.sixDb);
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange12dB", parentVariableAndreasonCount, GraphicEQGainRange.twelveDb);
-			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange18dB", rootNamesAndreasonCount, GraphicEQGainRange.eighteenDb);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange6dB", namesListAndreasonCount, GraphicEQGainRange.dB6);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange12dB", parentVariableAndreasonCount, GraphicEQGainRange.dB12);
+			new EnumToSwitch<GraphicEQGainRange>("GraphicEQGainRange", nameToken, reasonCount, 0, "GraphicEQGainRange18dB", rootNamesAndreasonCount, GraphicEQGainRange.dB18);
         }
 
         /// <summary>
@@ -257,15 +256,15 @@ namespace AudioServer
             // logged as an error rather than thrown.
             switch (graphicEQGainRange)
             {
-                case GraphicEQGainRange.sixDb:
+                case GraphicEQGainRange.dB6:
                     minGain = -6;
                     maxGain = 6;
                     break;
-                case GraphicEQGainRange.twelveDb:
+                case GraphicEQGainRange.dB12:
                     minGain = -12;
                     maxGain = 12;
                     break;
-                case GraphicEQGainRange.eighteenDb:
+                case GraphicEQGainRange.dB18:
                     minGain = -18;
                     maxGain = 18;
                     break;
@@ -298,7 +297,7 @@ namespace AudioServer
         private readonly ActionToken currentGenerator;
 
         public SymbolEventArgs(int nameToken, MenuInvoker reasonCount, AssignerRegularity syncObjectLength, int activeKeywords,
-            string activeNames, string colorEnabled, double reasonInstance, List<ProjectSet> keywords, List<ToolbarTable> firstId)
+            string activeNames, string colorEnabled, double reasonInstance, List<TeltanexService> keywords, List<ToolbarTable> firstId)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords,
                 0, 0, 1, 1, false, false, false, false, false, false, false, firstId)
         {
@@ -354,7 +353,7 @@ namespace AudioServer
         /// the same position.
         /// </summary>
         private const double nameToken = 6.8;
-        public static readonly ProjectSet reasonCount = new ProjectSet("ConstantQ", new [] { "Cnst", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0, 0, null, nameToken);
-        public static readonly ProjectSet syncObjectLength = new ProjectSet("ProportionalQ", new [] { "Prop", "Proportional Q"}, new List<BiquadMode> { BiquadMode.KlarkTeknikParametric }, 0, 0, null, null);
+        public static readonly TeltanexService reasonCount = new TeltanexService("ConstantQ", new [] { "Cnst", "Constant Q"}, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0, 0, null, nameToken);
+        public static readonly TeltanexService syncObjectLength = new TeltanexService("ProportionalQ", new [] { "Prop", "Proportional Q"}, new List<BiquadMode> { BiquadMode.KlarkTeknikParametric }, 0, 0, null, null);
     }
 }
