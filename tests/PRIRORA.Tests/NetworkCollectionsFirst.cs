@@ -13,12 +13,13 @@ namespace PRIRORA.Tests
     /// the process's network database: the authentication login (which expects this machine's own
     /// services at 127.0.0.1) runs first, then the remote services (which add an audio server peer
     /// at 127.0.0.1), then the import/export tests (before any type scan of the loaded parts, which
-    /// leaves their CSV view model, holding a WPF type, unloadable under Mono), then the rest in
-    /// xunit's own order.
+    /// leaves their CSV view model, holding a WPF type, unloadable under Mono), then the tests whose
+    /// view models an earlier start's type scan and path building leave unloadable under Mono (the
+    /// FFT analyser's controls), then the rest in xunit's own order.
     /// </summary>
     public sealed class NetworkCollectionsFirst : ITestCollectionOrderer
     {
-        private static readonly string[] First = { "Authentication network", "Remote services", "ConfigImportExport" };
+        private static readonly string[] First = { "Authentication network", "Remote services", "ConfigImportExport", "Before type scans" };
 
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
         {

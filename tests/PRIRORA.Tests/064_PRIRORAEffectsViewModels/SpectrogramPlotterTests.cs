@@ -9,6 +9,7 @@ namespace PRIRORA.Tests.Effects.ViewModels
     /// The spectrogram plotter draws the FFT analyser's history as rows, one per time resolution
     /// step, and draws it all again in another display's values.
     /// </summary>
+    [Collection("Before type scans")]
     public class SpectrogramPlotterTests
     {
         private sealed class RecordingPlot : IPlotsSpectrogram
