@@ -107,7 +107,7 @@ namespace AudioServer
         private readonly WindowOptions namesInstanceAndreasonCount;
 
         public ToolboxSerializer(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, WindowOptions activeNames, LedColourType colorEnabled = LedColourType.NotSet)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, null, colourType: colorEnabled)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, null, baseColour: colorEnabled)
         {
             namesInstanceAndreasonCount = activeNames;
         }

@@ -532,7 +532,7 @@ namespace AudioServer
             this.timerHeaderAndreasonCount = reasonInstance;
             // The switch state is not carried in snapshots; it is cleared on showfile load, and
             // grouping links it to the master.
-            this.SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, this), new ClearOnlyShowfileStorageGenericStorage(this), new LinkToMasterSlaveGenericGrouping(this));
+            this.SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, this), new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing), new LinkToMasterSlaveGenericGrouping(this));
         }
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace AudioServer
         {
             // The dim level runs from -10000 dB (-85 - 9915), which works as silence, up to 0 dB.
             this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Level75c, QueueEditor.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.Decibel, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1d),
-                new ShowfileStorageGenericStorage(this), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing), new OffsetRelativeMasterSlaveGenericGrouping(this));
             this.wrapperAvailableAndreasonCount = colorEnabled;
         }
 

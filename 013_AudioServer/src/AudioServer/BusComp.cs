@@ -77,13 +77,13 @@ namespace AudioServer
         {
             // One switch per attack value, followed by a cycle switch built from every enum value,
             // so a value added to the enum joins the cycle without a code change here.
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackPointOneMs", new[] { "0.1" }, BusCompAttack.PointOneMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackPointThreeMs", new[] { "0.3" }, BusCompAttack.PointThreeMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackOneMs", new[] { "1" }, BusCompAttack.OneMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackThreeMs", new[] { "3" }, BusCompAttack.ThreeMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackTenMs", new[] { "10" }, BusCompAttack.TenMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackThirtyMs", new[] { "30" }, BusCompAttack.ThirtyMs, null, null, true);
-            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompCycleAttack", null, Enum.GetValues(typeof(BusCompAttack)).Cast<BusCompAttack>().ToList(), null, null, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackPointOneMs", new[] { "0.1" }, BusCompAttack.PointOneMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackPointThreeMs", new[] { "0.3" }, BusCompAttack.PointThreeMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackOneMs", new[] { "1" }, BusCompAttack.OneMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackThreeMs", new[] { "3" }, BusCompAttack.ThreeMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackTenMs", new[] { "10" }, BusCompAttack.TenMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompAttackThirtyMs", new[] { "30" }, BusCompAttack.ThirtyMs, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompAttack>("BusCompAttack", functionName, level, 0, "BusCompCycleAttack", null, Enum.GetValues(typeof(BusCompAttack)).Cast<BusCompAttack>().ToList(), null, AssignerFunctionLocation.Here, null, null, null, true);
         }
 
         ///<summary>Creates the assigners for the comp's release settings.</summary>
@@ -91,22 +91,22 @@ namespace AudioServer
         {
             // The cycle switch includes Auto, because it takes every enum value, not only the
             // timed ones.
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointOneSec", new[] { "0.1" }, BusCompRelease.PointOneSec, null, null, true);
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointThreeSec", new[] { "0.3" }, BusCompRelease.PointThreeSec, null, null, true);
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointSixSec", new[] { "0.6" }, BusCompRelease.PointSixSec, null, null, true);
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleaseOnePointTwoSec", new[] { "1.2" }, BusCompRelease.OnePointTwoSec, null, null, true);
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleaseAuto", new[] { "Auto" }, BusCompRelease.Auto, null, null, true);
-            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompCycleRelease", null, Enum.GetValues(typeof(BusCompRelease)).Cast<BusCompRelease>().ToList(), null, null, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointOneSec", new[] { "0.1" }, BusCompRelease.PointOneSec, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointThreeSec", new[] { "0.3" }, BusCompRelease.PointThreeSec, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleasePointSixSec", new[] { "0.6" }, BusCompRelease.PointSixSec, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleaseOnePointTwoSec", new[] { "1.2" }, BusCompRelease.OnePointTwoSec, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompReleaseAuto", new[] { "Auto" }, BusCompRelease.Auto, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRelease>("BusCompRelease", functionName, level, 0, "BusCompCycleRelease", null, Enum.GetValues(typeof(BusCompRelease)).Cast<BusCompRelease>().ToList(), null, AssignerFunctionLocation.Here, null, null, null, true);
         }
 
         ///<summary>Creates the assigners for the comp's ratio settings.</summary>
         private void CreateCompRatio(AssignerRegularity functionName, int level)
         {
             // The cycle switch steps through Two, Four and Twenty in enum order.
-            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioTwo", new[] { "2" }, BusCompRatio.Two, null, null, true);
-            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioFour", new[] { "4" }, BusCompRatio.Four, null, null, true);
-            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioTwenty", new[] { "20" }, BusCompRatio.Twenty, null, null, true);
-            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompCycleRatio", null, Enum.GetValues(typeof(BusCompRatio)).Cast<BusCompRatio>().ToList(), null, null, null, null, true);
+            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioTwo", new[] { "2" }, BusCompRatio.Two, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioFour", new[] { "4" }, BusCompRatio.Four, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompRatioTwenty", new[] { "20" }, BusCompRatio.Twenty, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BusCompRatio>("BusCompRatio", functionName, level, 0, "BusCompCycleRatio", null, Enum.GetValues(typeof(BusCompRatio)).Cast<BusCompRatio>().ToList(), null, AssignerFunctionLocation.Here, null, null, null, true);
         }
 
         #region Over-ridden Methods

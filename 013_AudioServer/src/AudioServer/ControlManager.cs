@@ -22,10 +22,10 @@ namespace AudioServer
                     activeKeywords,
                     LedStatus.FastFlash,
                     LedStatus.Dim,
-                    null,
-                    LedColourType.Black)
+                    null)
         {
-            this.AddLegends("Clr", "SIPClear", "SIP Clear");
+            this.SetBaseColour(LedColourType.Black, false);
+            this.AddLegends(new[] { "Clr", "SIPClear", "SIP Clear" });
             this.windowInstance = activeNames;
         }
 

@@ -116,7 +116,7 @@ namespace AudioServer {
             _owner = owner;
             SetFunctions (
                new EnumGenericAssignerFunction<FftAnalyserSpeed> (name, address, port, tag, StandardLegends.SpeedLegends, this),
-               new ShowfileStorageGenericStorage (this),
+               new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.PathProcessing),
                new LinkToMasterSlaveGenericGrouping (this));
         }
 

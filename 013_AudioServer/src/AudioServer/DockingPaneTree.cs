@@ -37,8 +37,6 @@ namespace AudioServer
       letter,
       LedStatus.Flash,
       LedStatus.Dim,
-      null,
-      LedColourType.NotSet,
       null)
     {
       // Two legends are given, a short and a long one, presumably for displays of differing width.

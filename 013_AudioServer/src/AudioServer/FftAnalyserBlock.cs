@@ -152,13 +152,13 @@ namespace AudioServer
             // one enum value, so together they act as a radio group.
             new EnumToSwitch<FftAnalyserSpeed>(
                 "FFTAnalyserSpeed", regularity, regular, 0, "FFTAnalyserSpeedSlow", 
-                new [] { "Slow" }, FftAnalyserSpeed.Slow, null, null, true, false);
+                new [] { "Slow" }, FftAnalyserSpeed.Slow, AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<FftAnalyserSpeed>(
                 "FFTAnalyserSpeed", regularity, regular, 0, "FFTAnalyserSpeedFast", 
-                new [] { "Fast" }, FftAnalyserSpeed.Fast, null, null, true, false);
+                new [] { "Fast" }, FftAnalyserSpeed.Fast, AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<FftAnalyserSpeed>(
                 "FFTAnalyserSpeed", regularity, regular, 0, "FFTAnalyserSpeedImpulse", 
-                new[] {"Imp"}, FftAnalyserSpeed.Impulse, null, null, true, false );
+                new[] {"Imp"}, FftAnalyserSpeed.Impulse, AssignerFunctionLocation.Here, null, null, true);
         }
 
         /// <summary>

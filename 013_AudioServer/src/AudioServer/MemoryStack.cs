@@ -66,7 +66,7 @@ namespace AudioServer
             int leadIdLeft_dsp;
             // When no DSP output slot is reported, the connection is left as it was and an error
             // is traced.
-            if (valuesToken.EditContext(out leadIdLeft_dsp))
+            if (valuesToken.EditContext(out leadIdLeft_dsp, 0))
             {
                 rootFilter.ToggleConnection(leadIdLeft_dsp);
             }
@@ -94,15 +94,15 @@ namespace AudioServer
             if (null != valuesToken)
             {
                 valuesToken.InsertDeployment(out backgroundPause_output);
-                valuesToken.ExitComponent(out pixelPoints_output);
-                valuesToken.EditContext(out leadIdLeft_dsp);
+                valuesToken.ExitComponent(out pixelPoints_output, 0);
+                valuesToken.EditContext(out leadIdLeft_dsp, 0);
             }
 
             if (null != rootFilter)
             {
                 rootFilter.InsertDeployment(out backgroundPause_toneidtb);
-                rootFilter.ExitComponent(out leadIdRight_toneidtb);
-                rootFilter.EditContext(out finalCatchIndex_toneidtb);
+                rootFilter.ExitComponent(out leadIdRight_toneidtb, 0);
+                rootFilter.EditContext(out finalCatchIndex_toneidtb, 0);
             }
 
             // An output block that is a DeploymentSite prints its own view in place of the three

@@ -22,7 +22,7 @@ namespace AudioServer
 		/// Builds one crosspoint per input/output pair, plus per-output mute and name functions,
 		/// sized 8x8 or 16x16 by the rack type.
 		/// </summary>
-		public PluginSite(AssignerRegularity regularity, int regular, AutoSection nameLength, EffectsRackType switchSubstitution) : base(regularity, regular, nameLength, LedColourType.White, generateFormatToken: false, showNumSpeakers: false)
+		public PluginSite(AssignerRegularity regularity, int regular, AutoSection nameLength, EffectsRackType switchSubstitution) : base(regularity, regular, nameLength, LedColourType.White, allocateDsp: false, isInOutSwitchable: false)
 		{
 			PriroraAssert.Assert(switchSubstitution == EffectsRackType.MatrixMixerSmall || switchSubstitution == EffectsRackType.MatrixMixerLarge, "Not a Matrix Mixer type!");
 			if (switchSubstitution == EffectsRackType.MatrixMixerSmall)
@@ -39,7 +39,7 @@ namespace AudioServer
 			string regName = switchSubstitution.ToString();
 
 			// Reports how many legs of the matrix are in use, from 0 up to NumInputs.
-			StoreAssignerFunction(this.usedSizeFunction = new ReadonlyIntAssignerFunction(regName + ".UsedSize", regularity, regular, min: 0, max: NumInputs));
+			StoreAssignerFunction(this.usedSizeFunction = new ReadonlyIntAssignerFunction(regName + ".UsedSize", regularity, regular, index: 0, initialValue: NumInputs));
 			crosspointFunctions = new PluginToken[NumInputs, NumOutputs];
 			muteFunctions = new MatrixOutputMuteFunction[NumOutputs];
 			inputNameFunctions = new ActivatorSerializer[NumInputs];
@@ -47,7 +47,7 @@ namespace AudioServer
 
 			for (int regLoop = 0; regLoop < NumInputs; ++regLoop)
 			{
-				StoreFunction(this.inputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".InputName", regularity, regular, regLoop, nameLength, assignerOnly: true));
+				StoreFunction(this.inputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".InputName", regularity, regular, regLoop, nameLength, isInput: true));
 
 				for (int regSubLoop = 0; regSubLoop < NumOutputs; ++regSubLoop)
 				{
@@ -57,7 +57,7 @@ namespace AudioServer
 
 			for (int regLoop = 0; regLoop < NumOutputs; ++regLoop)
 			{
-				StoreFunction(this.outputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".OutputName", regularity, regular, regLoop, nameLength, assignerOnly: false));
+				StoreFunction(this.outputNameFunctions[regLoop] = new ActivatorSerializer(regName + ".OutputName", regularity, regular, regLoop, nameLength, isInput: false));
 				StoreFunction(this.muteFunctions[regLoop] = new MatrixOutputMuteFunction(regName + ".Mute", regularity, regular, regLoop, this),
 					baseColour: LedColourType.Yellow);
 			}
@@ -163,7 +163,7 @@ namespace AudioServer
 				// Unused outputs get a single empty legend so the mute control shows no text;
 				// overrideValidity lets the legend change apply even though the function was just
 				// made invalid.
-				muteFunctions[regLoop].GenericAssignerFunction.ReplaceLegends(lv ? MatrixOutputMuteFunction.MuteLegends : EmptyLegends, overrideValidity: true);
+				muteFunctions[regLoop].GenericAssignerFunction.ReplaceLegends(lv ? MatrixOutputMuteFunction.MuteLegends : EmptyLegends, prepareAgain: true);
 
 				for (int regSubLoop = 0; regSubLoop < NumInputs; ++regSubLoop)
 				{

@@ -524,12 +524,12 @@ namespace AudioServer
                     if (soloTo == PathMainSoloFeedPoint.PreFader)
                     {
                         var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.FaderBlock) as BitmapSettings;
-                        if (control != null && control.ExitComponent(out reg))
+                        if (control != null && control.ExitComponent(out reg, 0))
                         {
                             c = reg;
                         }
                     }
-                    else if (soloTo == PathMainSoloFeedPoint.PostAll && assigner.RebuildAddin().EditContext(out reg))
+                    else if (soloTo == PathMainSoloFeedPoint.PostAll && assigner.RebuildAddin().EditContext(out reg, 0))
                     {
                         c = reg;
                     }
@@ -538,7 +538,7 @@ namespace AudioServer
                     if(soloTo == PathMainSoloFeedPoint.PreToneTbInject)
                     {
                         var control = assigner.GetProcessingBlock(Path.ProcessingBlockType.PreToneIdTbBlock) as BitmapSettings;
-                        if (control != null && control.ExitComponent(out reg))
+                        if (control != null && control.ExitComponent(out reg, 0))
                         {
                             c = reg;
                         }

@@ -62,7 +62,7 @@ namespace AudioServer
 
 		public EmulatorLoader(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue, false)
 		{
-			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, "EAct", "Ext/Default Input Always Active", this), new ShowfileStorageGenericStorage(this), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, new[] { "EAct", "Ext/Default Input Always Active" }, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
 			block = owner;
 		}
 
@@ -79,7 +79,7 @@ namespace AudioServer
 
 		public TextFileService(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue)
 		{
-			SetFunctions(new EnumGenericAssignerFunction<SoloChannelDirectInput>(name, regularity, index, subIndex, "ISel", "Direct Input Select", this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new EnumGenericAssignerFunction<SoloChannelDirectInput>(name, regularity, index, subIndex, "ISel", "Direct Input Select", this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
 			block = owner;
 		}
 
@@ -96,7 +96,7 @@ namespace AudioServer
 
 		public AssemblyManager(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue, false)
 		{
-			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, "Sum", "Sum Both", this), new ShowfileStorageGenericStorage(this), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, new[] { "Sum", "Sum Both" }, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
 			block = owner;
 		}
 
@@ -118,7 +118,7 @@ namespace AudioServer
 		public QueueTree(string name, AssignerRegularity regularity, int index, int input, BookmarkInvoker owner, IntercancelSet set, bool selected) : base(set, selected ? SelectedDefault : UnselectedDefault)
 		{
 			inputIndex = input;
-			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, input, "Ext" + inputIndex, "Ext " + inputIndex, this), new ShowfileStorageGenericStorage(this), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, input, new[] { "Ext" + inputIndex, "Ext " + inputIndex }, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
 			block = owner;
 		}
 
@@ -355,7 +355,7 @@ namespace AudioServer
 		{
 			MasterSlaveGenericGrouping grouping = AssignerRegularityHelper.IsSlaveRegularity(regularity) ? (MasterSlaveGenericGrouping)new LinkToMasterSlaveGenericGrouping(this) : new BoolRelativeMasterSlaveGenericGrouping(this);
 
-			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, "Iso","SIP Iso","SIP Isolate", this), new ShowfileStorageGenericStorage(this), grouping);
+			SetFunctions(new SwitchGenericAssignerFunction(name, regularity, index, subIndex, new[] { "Iso","SIP Iso","SIP Isolate" }, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), grouping);
 
 			block = owner;
 		}

@@ -147,9 +147,9 @@ namespace AudioServer
 
             // All three switches drive the same Mode control; each cycles only through the modes
             // in its own list, so the distance switch offers just manual time, tempo and feet.
-            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeTime", new[] { "Time" }, managerCount, childGenerator, masterLens: true);
-            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeDistance", new[] { "Dist", "Distance" }, queryID, parentHandler, masterLens: true);
-            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeAll", new[] { "DlyM" }, syncObjectMap, uriCollection, masterLens: true);
+            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeTime", new[] { "Time" }, managerCount, childGenerator, allowSwitchOnOff: true);
+            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeDistance", new[] { "Dist", "Distance" }, queryID, parentHandler, allowSwitchOnOff: true);
+            new EnumToSwitch<DelayMode>(prefix + "Mode", nameToken, reasonCount, 0, prefix + "ModeAll", new[] { "DlyM" }, syncObjectMap, uriCollection, allowSwitchOnOff: true);
 
             // Display format and gearing are set from the current mode before the first push, so
             // the first sample count sent uses the right units.

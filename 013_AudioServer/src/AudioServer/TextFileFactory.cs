@@ -124,7 +124,7 @@ namespace AudioServer
                 if(i < builders.Count)
                 {
                     int dspSlot;
-                    var connected = builders[i].RebuildAddin().EditContext(out dspSlot);
+                    var connected = builders[i].RebuildAddin().EditContext(out dspSlot, 0);
                     routingNames[i] = connected ? dspSlot : FixedRoutes.SILENCE;
                 }
                 else

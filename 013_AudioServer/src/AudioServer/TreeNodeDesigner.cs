@@ -303,7 +303,7 @@ namespace AudioServer
 
             this.StoreAssignerFunction(shortTermLoudnessAssigner = new RegistryTree("LoudnessMeterLRAHistogram", assignerRegularity, assignerRegular, 0, this, 0, DisplayAs.DisplayAsGraph));
             shortTermLoudnessAssigner.SetBaseColour(SelectAssembly(LoudnessMeterProcess.MeteredValue.LoudnessRange));
-            shortTermLoudnessAssigner.AddLegends("LRA", "LRA Histogram");
+            shortTermLoudnessAssigner.AddLegends(new[] { "LRA", "LRA Histogram" });
 
             this.StoreAssignerFunction(startAssigner = new FileHelper("LoudnessMeterStart", assignerRegularity, assignerRegular, 0, this));
             this.StoreAssignerFunction(stopAssigner  = new BookmarkDictionary("LoudnessMeterStop", assignerRegularity, assignerRegular, 0, this));
@@ -355,9 +355,9 @@ namespace AudioServer
         {
             // Creates the three console-wide switches that every block listens to. Each block's
             // handlers act only while its LoudnessMeterGlobalControl switch is on.
-            globalStartAssigner = new OptionsService("LoudnessMeterGlobalStart", AssignerRegularity.PerConsole, 0, 0, "GlSt", "Glbl Strt", "Global Start" );
-            globalStopAssigner = new OptionsService("LoudnessMeterGlobalStop", AssignerRegularity.PerConsole, 0, 0, "GlPs", "Glbl Paus", "Global Pause" );
-            globalResetAssigner = new OptionsService("LoudnessMeterGlobalReset", AssignerRegularity.PerConsole, 0, 0, "GlRt", "Glbl Rst", "Global Reset" );
+            globalStartAssigner = new OptionsService("LoudnessMeterGlobalStart", AssignerRegularity.PerConsole, 0, 0, new[] { "GlSt", "Glbl Strt", "Global Start" } );
+            globalStopAssigner = new OptionsService("LoudnessMeterGlobalStop", AssignerRegularity.PerConsole, 0, 0, new[] { "GlPs", "Glbl Paus", "Global Pause" } );
+            globalResetAssigner = new OptionsService("LoudnessMeterGlobalReset", AssignerRegularity.PerConsole, 0, 0, new[] { "GlRt", "Glbl Rst", "Global Reset" } );
             CreatePressHoldSwitch( globalResetAssigner );
         }
         private static void CreatePressHoldSwitch(AssignerFunction header)

@@ -83,7 +83,7 @@ namespace AudioServer
                 if (leg < scopes.Count)
                 {
                     int slot;
-                    bool validResult = scopes[leg].RebuildAddin().EditContext(out slot);
+                    bool validResult = scopes[leg].RebuildAddin().EditContext(out slot, 0);
                     result[leg] = validResult ? slot : FixedRoutes.SILENCE;
                 }
                 else

@@ -30,7 +30,7 @@ namespace PRIRORA.AudioServer.ProcessingBlocks.BusSettings
 			int regular,
 			int index)
 			: base(name, regularity, regular, index,
-			LedStatus.Flash, LedStatus.On, null, default(LedColourType), null)
+			LedStatus.Flash, LedStatus.On, null)
 		{
 			// The regularity and regular given to the base are kept as the target bus for the
 			// copy.
