@@ -141,6 +141,13 @@ namespace AudioServer
         private readonly WindowOptions namesInstanceAndreasonCount;
         private readonly int? messageLengthAndreasonCount;
 
+        public TextFileList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BitmapSettings activeNames, WindowOptions colorEnabled, int? keywords, int meterOffset)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, null, meterOffset)
+        {
+            this.namesInstanceAndreasonCount = colorEnabled;
+            this.messageLengthAndreasonCount = keywords;
+        }
+
         // Overridden to update Combination if necessary.
         protected sealed override void CollatePrepareData()
         {

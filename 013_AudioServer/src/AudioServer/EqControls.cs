@@ -63,7 +63,7 @@ namespace AudioServer
     /// </summary>
     class MemoryList : EnumGenericFunction<GraphicEQGainRange>
     {
-        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = new EnumValueEventArgs<GraphicEQGainRange>(GraphicEQGainRange.dB12);
+        private static readonly EnumValueEventArgs<GraphicEQGainRange> lockMap = EnumValueEventArgs<GraphicEQGainRange>.GetEnumValueEventArgs(GraphicEQGainRange.dB12);
 		static readonly string[] nextUri = { "GRng", "GainRnge", "Gain Range" };
         private readonly MenuInvoker variableMap;
         private const GraphicEQGainRange parentReason = GraphicEQGainRange.dB12;

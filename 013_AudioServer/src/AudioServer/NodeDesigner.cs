@@ -20,7 +20,7 @@ namespace AudioServer
 
         #region Constructors
         public NodeDesigner(AssignerRegularity regularity, int regular, Path path)
-            : base(regularity, regular)
+            : base(regularity, regular, default(AutoSection))
         {
             // Only paths of this configuration type carry the setting. For other paths the block
             // stays inert and the handler is never hooked.

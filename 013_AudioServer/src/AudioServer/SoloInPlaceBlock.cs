@@ -79,7 +79,7 @@ namespace AudioServer
 
 		public TextFileService(string name, AssignerRegularity regularity, int index, int subIndex, BookmarkInvoker owner) : base(DefaultValue)
 		{
-			SetFunctions(new EnumGenericAssignerFunction<SoloChannelDirectInput>(name, regularity, index, subIndex, "ISel", "Direct Input Select", this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new EnumGenericAssignerFunction<SoloChannelDirectInput>(name, regularity, index, subIndex, new[] { "ISel", "Direct Input Select" }, this, DisplayAs.DisplayAsEnum), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Solo), new LinkToMasterSlaveGenericGrouping(this));
 			block = owner;
 		}
 

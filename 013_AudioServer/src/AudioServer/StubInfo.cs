@@ -12,7 +12,7 @@ namespace AudioServer
         EnumGenericFunction<NoteValue>
     {
         public StubInfo(string name, AssignerRegularity regularity, int regular, int instance, ConfigQueue queue, NoteValue defaultNote)
-            : base(new EnumValueEventArgs<NoteValue>(defaultNote))
+            : base(EnumValueEventArgs<NoteValue>.GetEnumValueEventArgs(defaultNote))
         {
             this.queue = queue;
             // Shown as an integer; snapshot storage uses the auto section of the queue's device.

@@ -12,7 +12,7 @@ namespace AudioServer
         /// The default mode is Meter, the first entry in the list.
         /// </summary>
         const DelayMode defaultMode = DelayMode.Meter;
-        static readonly EnumValueEventArgs<DelayMode> defaultValue = new EnumValueEventArgs<DelayMode>(defaultMode);
+        static readonly EnumValueEventArgs<DelayMode> defaultValue = EnumValueEventArgs<DelayMode>.GetEnumValueEventArgs(defaultMode);
         /// <summary>
         /// List of selectable modes. VariableTubeDelay is included only on broadcast-family
         /// systems, and it sits between Milliseconds and Fixed, so this order defines the dropdown

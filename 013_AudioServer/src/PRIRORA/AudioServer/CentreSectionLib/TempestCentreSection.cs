@@ -427,7 +427,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 						projectRegularity,
 						0,
 						0,
-						new[] { $"Reh{i}", $"Rehearse{i}", $"Rehearse Group {i}" });
+						new[] { $"Reh{i}", $"Rehearse{i}", $"Rehearse Group {i}" }, BoolValueEventArgs.False);
 
 					miscProcessingBlock.StoreFunction(groupRehearseModeName);
 					miscProcessingBlock.StoreFunction(groupRehearseModeLocal, ColourConstants.GetRehearsalModeColour(i));
@@ -451,7 +451,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 			{
 				// PrePanProcessed is the default, and the feed point is limited to the four points
 				// listed.
-				var defaultFeedPoint = new BusDefaultFeedPointFunction("ChanOutputDefaultFeedPoint", projectRegularity, 0, 0, new[] { "Feed", "Ch OP Feed", "Channel Output Feed" }, BusFeedPoint.PrePanProcessed, new[] { BusFeedPoint.DawBus, BusFeedPoint.InSysBus, BusFeedPoint.TriBus, BusFeedPoint.PrePanProcessed });
+				var defaultFeedPoint = new BusDefaultFeedPointFunction("ChanOutputDefaultFeedPoint", projectRegularity, 0, 0, new[] { "Feed", "Ch OP Feed", "Channel Output Feed" }, BusFeedPoint.PrePanProcessed, new[] { BusFeedPoint.DawBus, BusFeedPoint.InSysBus, BusFeedPoint.TriBus, BusFeedPoint.PrePanProcessed }, miscProcessingBlock.AutoSection);
 				miscProcessingBlock.StoreFunction(defaultFeedPoint);
 				// A single function serves both ChannelOutput and StereoLeft. AllocateToolbar maps
 				// slave regularities to their master before looking one up.
