@@ -63,7 +63,7 @@ namespace AudioServer {
 
       // Only non-master groups follow main-bus changes and receive tone-output refreshes. Master
       // groups are never added to the static list used by BuildReference.
-      if (!nameToken.IsMasterRegularity()) {
+      if (!NetworkTypes.AssignerRegularityHelper.IsMasterRegularity(nameToken)) {
         nodeInitialized += new BitmapSettings.StoreEditor(this.DisconnectIcon);
         managerTokenAndreasonCount.Add(this);
       }

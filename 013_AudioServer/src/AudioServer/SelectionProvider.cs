@@ -165,7 +165,7 @@ namespace AudioServer
         {
             // Offset is kept in dB but the engine takes linear gain, so for example 0 dB sends
             // 1.0.
-            return (float)reasonInstance.CurrentRealValue.RealValue.DBToGain();
+            return (float)ProcessingBlockUtils.DBToGain(reasonInstance.CurrentRealValue.RealValue);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace AudioServer
 
         private static int[] GetPathSlots(AssignerRegularity regularity, int regular)
         {
-            List<BuilderInvoker> scopes = DiskLoader.IncreaseProject.ConnectPath(regularity, regular).InsertPath.ToList();
+            List<BuilderInvoker> scopes = DiskLoader.IncreaseProject.ConnectPath(regularity, regular).InsertPath.ToList<BuilderInvoker>();
             // The result always has six legs. Legs the path does not have, or whose slot lookup
             // fails, are set to silence; a stereo path, for example, gives 2 slots and 4 silences.
             int[] result = new int[6];

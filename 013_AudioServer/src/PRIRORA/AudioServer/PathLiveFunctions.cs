@@ -136,7 +136,7 @@ namespace PRIRORA.AudioServer
         static readonly IntHashSetValueEventArgs logEnabled =
             new IntHashSetValueEventArgs(new HashSet<Int32>());
 
-        public HashSet<Int32> ShowRegistry => CurrentValue.IntHashSetValue;
+        public HashSet<Int32> ShowRegistry => ((IntHashSetValueEventArgs)CurrentValue).IntHashSetValue;
 
         public SymbolType(string nameToken, AssignerRegularity reasonCount, Int32 syncObjectLength, Int32 activeKeywords,
             BitmapManager activeNames)

@@ -108,7 +108,7 @@ namespace PRIRORA.AudioServer.OscControl
                               AssignerRegularity regularity,
                               int regular,
                               int index)
-                : base(name, regularity, regular, index, DisplayAs.DisplayAsMeter, -100.0, -100.0, 100.0, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, false)
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsMeter, -100.0, -100.0, 100.0, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, false)
             {
             }
 
