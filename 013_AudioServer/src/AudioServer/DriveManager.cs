@@ -10,8 +10,8 @@ namespace AudioServer
     {
         internal static NameDisplayValueEventArgs OrderResource ( NameDisplayParameters parameters )
         {
-            var connection = parameters.IsSlaveRegularity ? parameters.NameGenericFunction.AllocateConnection ( ) : null ;
-            var nameEventArgs = connection?.AttachConnection ;
+            var connection = parameters.IsSlaveRegularity ? parameters.NameGenericFunction.GetSingleMaster ( ) : null ;
+            var nameEventArgs = connection?.CurrentName ;
             string longName ;
             string funcShortName ;
 
@@ -58,9 +58,9 @@ namespace AudioServer
 
             // Mirrors DomainProvider.AddCommand: "" when there is no format info, "-" when it has
             // no component.
-            if ( parameters.IsSlaveRegularity && parameters.NameGenericFunction.DisposeContext.FormatComponentInfo != null )
+            if ( parameters.IsSlaveRegularity && parameters.NameGenericFunction.ContainingNameBlock.FormatComponentInfo != null )
             {
-                var formatComponent = parameters.NameGenericFunction.DisposeContext.FormatComponentInfo.GetFormatComponent ( ) ;
+                var formatComponent = parameters.NameGenericFunction.ContainingNameBlock.FormatComponentInfo.GetFormatComponent ( ) ;
                 formatComponentString = formatComponent != null ? formatComponent.Label : "-";
             }
 

@@ -53,7 +53,7 @@ namespace AudioServer
     {
         private static readonly string[] ProdAutoFaderLegends = new string[] { "Fade", "Prod Auto Fader" };
         private static readonly string[] AfvFaderLegends = new string[] { "Fade", "AFV Fader" };
-        private static readonly EnumValueEventArgs<PathFaderType> NoFader = new EnumValueEventArgs<PathFaderType>(PathFaderType.None);
+        private static readonly EnumValueEventArgs<PathFaderType> NoFader = EnumValueEventArgs<PathFaderType>.GetEnumValueEventArgs(PathFaderType.None);
 
         private readonly ClientContext _prodAutoFaderFunction;
         private readonly ClientContext _afvFaderFunction;

@@ -15,8 +15,8 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         {
             // Master lookup happens only for slave regularity; otherwise there is no master and
             // the defaults or the current value apply.
-            var nameDisplayMaster = dispParams.IsSlaveRegularity ? dispParams.NameGenericFunction.FreeResourceAndClonePane() : null;
-            var controlMaster = (nameDisplayMaster == null) ? null : nameDisplayMaster.ChangeControlAndClonePane;
+            var nameDisplayMaster = dispParams.IsSlaveRegularity ? dispParams.NameGenericFunction.GetSingleMaster() : null;
+            var controlMaster = (nameDisplayMaster == null) ? null : nameDisplayMaster.CurrentName;
             string longName;
             string shortName;
             // An uneditable current name falls back, in order, to the defaults (no master), the
@@ -50,10 +50,10 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             var status = dispParams.CurrentDisplayVal.LongNameEditStatus;
             NameDisplayValueEventArgs nameDisplay = new NameDisplayValueEventArgs(status, longName, status, shortName);
             String formatCompString = "";
-            if (dispParams.IsSlaveRegularity && dispParams.NameGenericFunction.DeployStubAndClonePane.ToggleToolbar != null)
+            if (dispParams.IsSlaveRegularity && dispParams.NameGenericFunction.ContainingNameBlock.FormatComponentInfo != null)
             {
                 var dockingPaneAttribute =
-                    dispParams.NameGenericFunction.DeployStubAndClonePane.ToggleToolbar.AttachNode();
+                    dispParams.NameGenericFunction.ContainingNameBlock.FormatComponentInfo.GetFormatComponent();
                 // "-" marks an attached toolbar with no node; empty means no toolbar or not a
                 // slave.
                 formatCompString = (dockingPaneAttribute != null) ? dockingPaneAttribute.Label : "-";
