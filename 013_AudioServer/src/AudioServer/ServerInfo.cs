@@ -39,7 +39,7 @@ namespace AudioServer
 			{
 				// Pending data is closed before the mix-pass data is discarded; a
 				// non-AutomatedEntity result skips both.
-				AutomationSystem.TheAutomationSystem.PendingDataManager.CloseAssistant(automatedEntity);
+				AutomationSystem.TheAutomationSystem.PendingDataManager.InsertEmulator(automatedEntity);
 				automatedEntity.DiscardMixPassAutomationData();
 			}
 		}

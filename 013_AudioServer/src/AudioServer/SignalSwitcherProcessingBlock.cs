@@ -66,7 +66,7 @@ namespace AudioServer
 			foreach (SignalSwitcherInputType type in ClientToken.nameToken)
 			{
 				ReferenceStack source = new ReferenceStack(type);
-				source.childMessage +=
+				source.InputSlotChanged +=
 					OnSlotChanged;
 
 				inputSources.Add(type, source);

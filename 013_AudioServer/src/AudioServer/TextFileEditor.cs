@@ -859,7 +859,7 @@ new SeverityTraceSource("EffectsRack");
             // constructor, so an event fired in that window arrives while it is still null.
             if (availableProcessingFunction != null)
             {
-                availableProcessingFunction.DisposeConfig(AvailableEffectsValueEventArgs);
+                availableProcessingFunction.SendAvailableBlocks(AvailableEffectsValueEventArgs);
             }
         }
 
