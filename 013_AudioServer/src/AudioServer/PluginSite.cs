@@ -64,7 +64,7 @@ namespace AudioServer
 
 			StoreFunction(new NetworkLayout(regName + ".Lock", regularity, regular, 0));
 
-			int groupId = PathLoader.OptionsHelper.reasonCount;
+			var groupId = PathLoader.OptionsHelper.reasonCount;
 			SelectDrive(regName + "In", true, groupId, StandardLegends.FxInLegends);
 
 			AddResetFunction(regName + "Reset");

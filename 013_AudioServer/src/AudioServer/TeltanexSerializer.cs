@@ -363,7 +363,7 @@ namespace AudioServer
         {
             var assignerRegularity = FunctionContext.IncreaseNode(regularity);
             var bypassPointAndRange = Config.NavigateTextFile.Contains(assignerRegularity);
-            var busFeedPoints = Config.HideTreeNode.TryGetValueOrDefault(assignerRegularity, null);
+            Config.HideTreeNode.TryGetValue(assignerRegularity, out BusFeedPoint[] busFeedPoints);
             BusFeedPoint? busFeedPoint = null;
             // The first feed point is the default; an empty non-null array would throw here.
             if (busFeedPoints != null)

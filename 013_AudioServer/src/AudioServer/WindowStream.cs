@@ -325,7 +325,7 @@ namespace AudioServer
         /// </summary>
         public void QuoteForm()
         {
-            ReadOnlyCollection<bool> enablesToken = propStoreHandleAndreasonCount.LoadDatabase.BoolListValue;
+            IReadOnlyList<bool> enablesToken = propStoreHandleAndreasonCount.LoadDatabase.BoolListValue;
             foreach (ResourceCollection bandTmp in rootQueryAndreasonCount)
             {
                 // All mappings are cleared first so bands that were disabled do not keep a stale
