@@ -832,7 +832,7 @@ new SeverityTraceSource("EffectsRack");
                     int inUse = BuildProject(effectsRackType);
                     EffectTypeFormatConstraint formatConstraint = OpenStub(effectsRackType);
 
-                    availableEffects.Add(new AvailableEffectsRackBlocksValueEventArgs.TypeData(effectsRackType, available, availableDsp, inUse, dspLegs, legs, blockCount, groupSize, groupLimit, MemoryToken.AddCommand(effectsRackType), formatConstraint));
+                    availableEffects.Add(new AvailableEffectsRackBlocksValueEventArgs.TypeData(effectsRackType, available, availableDsp, inUse, dspLegs, legs, blockCount, groupSize, groupLimit, MemoryToken.AddCommand(effectsRackType), formatConstraint, null));
                 }
             }
 
