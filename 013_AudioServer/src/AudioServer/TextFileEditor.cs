@@ -832,7 +832,7 @@ new SeverityTraceSource("EffectsRack");
                     int inUse = BuildProject(effectsRackType);
                     EffectTypeFormatConstraint formatConstraint = OpenStub(effectsRackType);
 
-                    availableEffects.Add(new AvailableEffectsRackBlocksValueEventArgs.TypeData(effectsRackType, available, availableDsp, inUse, dspLegs, legs, blockCount, groupSize, groupLimit, MemoryToken.AddCommand(effectsRackType), formatConstraint));
+                    availableEffects.Add(new AvailableEffectsRackBlocksValueEventArgs.TypeData(effectsRackType, available, availableDsp, inUse, dspLegs, legs, blockCount, groupSize, groupLimit, MemoryToken.AddCommand(effectsRackType), formatConstraint, null));
                 }
             }
 
@@ -859,7 +859,7 @@ new SeverityTraceSource("EffectsRack");
             // constructor, so an event fired in that window arrives while it is still null.
             if (availableProcessingFunction != null)
             {
-                availableProcessingFunction.DisposeConfig(AvailableEffectsValueEventArgs);
+                availableProcessingFunction.SendAvailableBlocks(AvailableEffectsValueEventArgs);
             }
         }
 
