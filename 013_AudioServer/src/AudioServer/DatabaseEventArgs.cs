@@ -23,6 +23,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using XmlFileHelper = AudioServer.InputProcessingBlock;
 using Path = PRIRORA.AudioServer.PathLib.Path;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace AudioServer
 {

@@ -108,7 +108,7 @@ namespace AudioServer
             { DelayMode.TimeCode, 48000 / 10.0 }
         };
 
-        public TeltanexCollection(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, bool activeKeywords, DelayProcessingBlockType activeNames, LedColourType colorEnabled = LedColourType.Warning)
+        public TeltanexCollection(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, bool activeKeywords, DelayProcessingBlockType activeNames, LedColourType colorEnabled = LedColourType.Orange)
             : base(nameToken, reasonCount, syncObjectLength, colorEnabled)
         {  
             currentVariable = activeNames;

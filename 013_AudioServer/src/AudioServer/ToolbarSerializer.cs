@@ -11,7 +11,7 @@ namespace AudioServer
         /// <summary>
         /// The default mode is Meter, the first entry in the list.
         /// </summary>
-        const DelayMode defaultMode = DelayMode.Meter;
+        const DelayMode defaultMode = DelayMode.DelayInDistance;
         static readonly EnumValueEventArgs<DelayMode> defaultValue = new EnumValueEventArgs<DelayMode>(defaultMode);
         /// <summary>
         /// List of selectable modes. VariableTubeDelay is included only on broadcast-family
@@ -20,7 +20,7 @@ namespace AudioServer
         /// </summary>
         public static readonly DelayMode[] currentValues = new[]
         {
-            DelayMode.Meter, DelayMode.Samples, DelayMode.Milliseconds
+            DelayMode.DelayInDistance, DelayMode.Samples, DelayMode.Milliseconds
         }
         .Concat(Options.Options.IsBroadcastFamily ? new[] { DelayMode.VariableTubeDelay } : new DelayMode[0])
         .Concat(new[] { DelayMode.Fixed, DelayMode.Delta })
