@@ -9,7 +9,7 @@ namespace AudioServer
 	/// <summary>
 	/// Enum version of ActivatorStack with the same active-mode gating; TEnum must be a value type.
 	/// </summary>
-	internal class ReferenceList<TEnum> : EnumGenericFunction<TEnum>, TeltanexContext where TEnum : struct
+	internal class ReferenceList<TEnum> : EnumGenericFunction<TEnum>, TeltanexContext where TEnum : struct, System.Enum
 	{
 		protected readonly ComponentDesigner previousColor;
 
