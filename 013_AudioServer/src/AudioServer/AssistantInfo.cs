@@ -43,12 +43,12 @@ namespace AudioServer
             // Must be filled before defaultValue, because NearestFreq reads toneSlots; if no entry
             // falls in range, toneSlots[0] and First() throw.
             toneSlots = new List<ToneSlot>();
-            for (int i = 0; i < IconContext.captionTokenAndreasonCount.Count; i++)
+            for (int i = 0; i < FftAnalyserBlock.FreqBinCenters.Count; i++)
             {
-                if (IconContext.captionTokenAndreasonCount[i] >= MinFreq
-                    && IconContext.captionTokenAndreasonCount[i] <= MaxFreq)
+                if (FftAnalyserBlock.FreqBinCenters[i] >= MinFreq
+                    && FftAnalyserBlock.FreqBinCenters[i] <= MaxFreq)
                 {
-                    toneSlots.Add(new ToneSlot { SlotIndex = i, Freq = IconContext.captionTokenAndreasonCount[i] });
+                    toneSlots.Add(new ToneSlot { SlotIndex = i, Freq = FftAnalyserBlock.FreqBinCenters[i] });
                 }
             }
 
@@ -62,7 +62,7 @@ namespace AudioServer
         /// assuming the source list is in ascending order.
         /// </summary>
         public AssistantInfo(string name, AssignerRegularity regularity, int regular, int subIndex,
-            IconContext block)
+            FftAnalyserBlock block)
             : base(defaultValue, toneSlots.First().Freq, toneSlots.Last().Freq,
                 double.NaN, double.NaN, false)
         {
@@ -149,7 +149,7 @@ namespace AudioServer
             int slotIndex = FindSlotIndex(CurrentRealValue.RealValue);
             if (slotIndex == -1)
             {
-                IconContext.nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                FftAnalyserBlock.Sd.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     "No slot index found for freq {0}", CurrentRealValue.RealValue);
             }
             else

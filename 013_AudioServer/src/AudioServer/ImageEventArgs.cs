@@ -17,7 +17,7 @@ namespace AudioServer
     internal class ImageEventArgs : RealGenericFunction
     {
         public ImageEventArgs(string name, AssignerRegularity regularity, int regular, int subIndex,
-            IconContext block)
+            FftAnalyserBlock block)
             : base(defaultValue, 0, 100, double.NaN, double.NaN, false)
         {
             SetFunctions(
