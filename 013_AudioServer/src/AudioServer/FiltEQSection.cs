@@ -155,7 +155,7 @@ namespace AudioServer
 			// Coefficients depend on the sample rate, so a rate change recomputes them. The
 			// handler is attached to a static settings object and is never removed here, which
 			// keeps this section alive as long as that object.
-			SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += OnSampleRateChanged;
+			PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += OnSampleRateChanged;
 
 			// Create Coeff values.
 			UpdateCoefficients();
