@@ -234,12 +234,12 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                 channelNameOptionValue = new ChannelNameOptionDisplayValueEventArgs(namedValue);
                 foreach (ChannelNameOption channelNameOption in ChannelNameOptionHelper.PriorityOrder)
                 {
-                    var nameGenerator = DomainProvider.OrderResource(channelNameOption);
+                    var nameGenerator = NameDisplayFactory.GetDisplayOption(channelNameOption);
                     // Options with no registered generator are skipped.
                     nameGenerator?.GenerateNameDisplay(nameDisplayParams, channelNameOptionValue);
                 }
 
-                channelNameOptionValue.FormatCompString = DomainProvider.AddCommand(nameDisplayParams);
+                channelNameOptionValue.FormatCompString = NameDisplayFactory.GetFormatCompString(nameDisplayParams);
             }
 
             Logger.TraceEvent(TraceEventType.Verbose, 0,
