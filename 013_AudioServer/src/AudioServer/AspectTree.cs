@@ -16,7 +16,7 @@ namespace AudioServer
         /// unchanged in milliseconds, with no dB conversion. The two int arguments are swapped in
         /// the call below on purpose, to match the order that knob expects.
         /// </summary>
-        public AspectTree(string queryHeader, int currentKeywords, PRIRORA.NetworkTypes.AssignerRegularity firstUserData, int timerMap, EmulatorDictionary nodeLength) : base(wrapperID, 0.3, 100, double.NaN, double.NaN)
+        public AspectTree(string queryHeader, int currentKeywords, PRIRORA.NetworkTypes.AssignerRegularity firstUserData, int timerMap, AutoGainProcessingBlock nodeLength) : base(wrapperID, 0.3, 100, double.NaN, double.NaN)
         {
             captionDisposed = nodeLength;
             SetFunctions(new GenericAssignerFunction[] { new KnobGenericAssignerFunction(queryHeader, firstUserData, currentKeywords, timerMap, DisplayAs.Milliseconds, StandardLegends.DynAttackLegends, this) }, new PRIRORA.GenericFunctionLib.GenericStorage[] { new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection) }, new PRIRORA.GenericFunctionLib.GenericGrouping[] { new LinkToMasterSlaveGenericGrouping(this) });
@@ -25,9 +25,9 @@ namespace AudioServer
         {
             // The block reads the current attack value itself and only writes it once a DSP object
             // exists.
-            captionDisposed.DeployDevice();
+            captionDisposed.UpdateAttack();
         }
         private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(1);
-        private readonly EmulatorDictionary captionDisposed;
+        private readonly AutoGainProcessingBlock captionDisposed;
     }
 }

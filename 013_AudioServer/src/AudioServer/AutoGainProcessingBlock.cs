@@ -156,7 +156,7 @@ namespace AudioServer
             }
             // Post-gain, attack and release are single controls and all use index 0.
             StoreFunction(_postGainFunction = new AutoGainPostGainFunction(prefix + "PostGain", regular, regularity, 0, this));
-            StoreFunction(_attackFunction = new ControlFactory(prefix + "Attack", regular, regularity, 0, this));
+            StoreFunction(_attackFunction = new AspectTree(prefix + "Attack", regular, regularity, 0, this));
             StoreFunction(_releaseFunction = new AutoGainReleaseFunction(prefix + "Release", regular, regularity, 0, this));
             // The block-wide In switch is added apart from the per-channel In switches stored
             // above.
@@ -181,7 +181,7 @@ namespace AudioServer
         private readonly AutoGainChannelInStateFunction[] _channelInFunctions;
         private readonly AutoGainChannelMuteFunction[] _channelMuteFunctions;
         private readonly AutoGainPostGainFunction _postGainFunction;
-        private readonly ControlFactory _attackFunction;
+        private readonly AspectTree _attackFunction;
         private readonly AutoGainReleaseFunction _releaseFunction;
         private readonly GroupAwareMeterAssignerFunction[] _meterFunctions;
         public override int NumOutputs { get { return _numChannels; } }
