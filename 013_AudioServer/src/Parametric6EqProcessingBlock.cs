@@ -261,7 +261,7 @@ using PRIRORA.AudioServer.AudioUtilsLib;namespace AudioServer
             // cannot see a half-initialised process.
             lock (m_hardwareLock)
             {
-                this.m_biquadProcess = DspEngine.Pools.Parametric6Eqs.Allocate();
+                this.m_biquadProcess = DspEngine.AddCommand.Parametric6Eqs.Allocate();
 
                 InitializeBiquadParameters();
             }
@@ -280,7 +280,7 @@ using PRIRORA.AudioServer.AudioUtilsLib;namespace AudioServer
                     // of being returned to the pool, and the reference is still cleared.
                     if (this.m_biquadProcess is Parametric6EqProcess parametric6EqProcess)
                     {
-                        DspEngine.Pools.Parametric6Eqs.Free(parametric6EqProcess);
+                        DspEngine.AddCommand.Parametric6Eqs.Free(parametric6EqProcess);
                     }
                     else
                     {

@@ -14,7 +14,7 @@ using PRIRORA.Severity;
 using PRIRORA.DisplayUtils;
 
 using PRIRORA.AudioServer.Common.ComponentComms;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
@@ -153,7 +153,7 @@ namespace AudioServer
             lock (lastCaptionAndparentLock)
             {
                 // Allocate may return null, which leaves every update method doing nothing.
-                BusComp = SaveStream.BusComps.Allocate();
+                BusComp = AddCommand.BusComps.Allocate();
             }
         }
 
@@ -164,7 +164,7 @@ namespace AudioServer
                 // Free is called only when a block is held; BusComp is cleared either way so later
                 // updates skip the DSP writes.
                 if (BusComp != null)
-                    SaveStream.BusComps.Free(BusComp);
+                    AddCommand.BusComps.Free(BusComp);
                 BusComp = null;
             }
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.DisplayUtilsLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
@@ -108,7 +108,7 @@ namespace AudioServer
             {
                 // Done under the same lock as CoeffsChanged, so coefficients are never written to
                 // a half-assigned process.
-                BiquadProcess = FindStore.AllPasses.Allocate();
+                BiquadProcess = AddCommand.AllPasses.Allocate();
 
                 
 
@@ -131,7 +131,7 @@ namespace AudioServer
                 {
                     // Only an AllPassProcess came from this pool, so nothing of any other type is
                     // handed back to it.
-                    FindStore.AllPasses.Free((AllPassProcess)BiquadProcess);
+                    AddCommand.AllPasses.Free((AllPassProcess)BiquadProcess);
                 }
 
                 // Cleared even when nothing was freed, so later coefficient updates skip the

@@ -293,7 +293,7 @@ namespace AudioServer
         {
             lock (previousSyncObjectAndfirstAddress)
             {
-                ChangeOutline = DspEngine.ReplaceDomain.Parametric10Eqs.Allocate();
+                ChangeOutline = DspEngine.AddCommand.Parametric10Eqs.Allocate();
                 DeployActivity();
             }
         }
@@ -311,7 +311,7 @@ namespace AudioServer
                     var biquadProcess = ChangeOutline as Parametric10EqProcess;
                     if (biquadProcess != null)
                     {
-                        DspEngine.ReplaceDomain.Parametric10Eqs.Free(biquadProcess);
+                        DspEngine.AddCommand.Parametric10Eqs.Free(biquadProcess);
                     }
                     else
                     {

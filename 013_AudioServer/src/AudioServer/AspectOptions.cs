@@ -108,7 +108,7 @@ namespace AudioServer
             lock (cancelList)
             {
                 /* Allocate a new DSP EQ object */
-                QuoteImage = Eqs.Allocate();
+                QuoteImage = DspEngine.AddCommand.Eqs.Allocate();
 
                 NavigateOptions();
             }
@@ -126,7 +126,7 @@ namespace AudioServer
             {
                 if (QuoteImage is EqProcess)
                 {
-                    Eqs.Free((EqProcess)QuoteImage);
+                    DspEngine.AddCommand.Eqs.Free((EqProcess)QuoteImage);
                 }
 
                 QuoteImage = null;

@@ -9,7 +9,7 @@ using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using System.Diagnostics.CodeAnalysis;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.Severity;
 

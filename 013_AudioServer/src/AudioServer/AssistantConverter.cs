@@ -150,7 +150,7 @@ namespace AudioServer
             lock (previousSession)
             {
                 // Allocate a LtRtDecoderProcess if we are a master
-                DecoderProcess = DspEngine.FindStore.LtRtDecoders.Allocate();
+                DecoderProcess = DspEngine.AddCommand.LtRtDecoders.Allocate();
             }
         }
 
@@ -166,7 +166,7 @@ namespace AudioServer
                 if (DecoderProcess != null)
                 {
                     // Free our DSP resource
-                    DspEngine.FindStore.LtRtDecoders.Free(DecoderProcess);
+                    DspEngine.AddCommand.LtRtDecoders.Free(DecoderProcess);
                     // Clearing the reference makes later SendFormatInfoToDsp calls skip the DSP
                     // until a new process is allocated.
                     DecoderProcess = null;

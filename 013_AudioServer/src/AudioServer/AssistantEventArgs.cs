@@ -61,7 +61,7 @@ namespace AudioServer
 		{
 			lock (lastCaptionAndparentLock)
 			{
-				DisconnectSolution = DspEngine.SaveStream.Buses.Allocate();
+				DisconnectSolution = DspEngine.AddCommand.Buses.Allocate();
 			}
 			// The category count minus one is the highest input index needed. A block that is too
 			// small is only logged and is still kept.
@@ -80,7 +80,7 @@ namespace AudioServer
 				{
 					// The bus goes back to the shared pool before the reference is cleared, both
 					// inside the lock.
-					DspEngine.SaveStream.Buses.Free(DisconnectSolution);
+					DspEngine.AddCommand.Buses.Free(DisconnectSolution);
 				}
 				DisconnectSolution = null;
 			}

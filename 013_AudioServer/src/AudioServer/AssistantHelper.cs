@@ -180,7 +180,7 @@ namespace AudioServer
         {
             lock (previousSession)
             {
-                DownMixer = DspEngine.FindStore.DownMixers.Allocate();
+                DownMixer = DspEngine.AddCommand.DownMixers.Allocate();
             }
         }
 
@@ -192,7 +192,7 @@ namespace AudioServer
                 // ends with DownMixer cleared.
                 if (DownMixer != null)
                 {
-                    DspEngine.FindStore.DownMixers.Free(DownMixer);
+                    DspEngine.AddCommand.DownMixers.Free(DownMixer);
                 }
                 DownMixer = null;
             }

@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib.FunctionViewer;
 
 using PRIRORA.Severity;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.AudioUtilsLib;
 
 using PRIRORA.DisplayUtils;
@@ -78,7 +78,7 @@ namespace AudioServer
             // never writes to a processor that is being freed.
             lock (previousSession)
             {
-                Processor = FindStore.ReverbsDegen.Allocate();
+                Processor = AddCommand.ReverbsDegen.Allocate();
             }
         }
 
@@ -93,7 +93,7 @@ namespace AudioServer
                 {
                     // Processor is cleared after the free so that later updates see null and skip
                     // the write.
-                    FindStore.ReverbsDegen.Free(Processor);
+                    AddCommand.ReverbsDegen.Free(Processor);
                 }
                 Processor = null;
             }

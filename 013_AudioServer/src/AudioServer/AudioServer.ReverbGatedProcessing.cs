@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioEngineLib;
 
 using PRIRORA.DisplayUtils;

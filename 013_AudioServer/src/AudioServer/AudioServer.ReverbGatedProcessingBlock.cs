@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib.FunctionViewer;
 
 using PRIRORA.Severity;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.AudioUtilsLib;
 
 using PRIRORA.DisplayUtils;
@@ -66,7 +66,7 @@ namespace AudioServer
         {
             lock (previousSession)
             {
-                Processor = FindStore.ReverbsGated.Allocate();
+                Processor = AddCommand.ReverbsGated.Allocate();
             }
         }
 
@@ -79,7 +79,7 @@ namespace AudioServer
             {
                 if (Processor != null)
                 {
-                    FindStore.ReverbsGated.Free(Processor);
+                    AddCommand.ReverbsGated.Free(Processor);
                 }
                 Processor = null;
             }

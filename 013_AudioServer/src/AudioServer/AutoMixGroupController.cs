@@ -138,7 +138,7 @@ namespace AudioServer
             public DomainLoader(AssignerRegularity queryHeader, int currentKeywords, ControlAttribute firstUserData)
             {
                 outputID = currentKeywords;
-                namesSet = DspEngine.FindStore.AutoMixGroups.Allocate();
+                namesSet = DspEngine.AddCommand.AutoMixGroups.Allocate();
                 // On failure this only logs and asserts, and goes on with a null block, so any
                 // later processor write on this group will throw.
                 if (namesSet == null)

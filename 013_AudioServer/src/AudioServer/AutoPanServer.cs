@@ -6,7 +6,7 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.UctControl;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes.Enums;

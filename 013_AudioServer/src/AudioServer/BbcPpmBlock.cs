@@ -92,7 +92,7 @@ namespace AudioServer
             // reaches a process that has just been freed.
             lock (previousSession)
             {
-                DetachClient = DspEngine.FindStore.BbcPpms.Allocate();
+                DetachClient = DspEngine.AddCommand.BbcPpms.Allocate();
             }
         }
 
@@ -104,7 +104,7 @@ namespace AudioServer
                 // the field stops the write methods from using it afterwards.
                 if (DetachClient != null)
                 {
-                    DspEngine.FindStore.BbcPpms.Free(DetachClient);
+                    DspEngine.AddCommand.BbcPpms.Free(DetachClient);
                     DetachClient = null;
                 }
             }

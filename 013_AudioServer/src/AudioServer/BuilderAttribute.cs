@@ -166,7 +166,7 @@ namespace AudioServer
 							bool firstIncGainChangeThisTime = dsmv.GainChangeFactor > 1.0;
 							if (writtenDecGainChanges && firstIncGainChangeThisTime)
 							{
-								DspEngine.FindStore.InsertLevelInterpolatorBarrier();
+								DspEngine.AddCommand.InsertLevelInterpolatorBarrier();
 								trace.TraceEvent(TraceEventType.Verbose, 0,
 									"Applied DSP interpolate sync point");
 							}

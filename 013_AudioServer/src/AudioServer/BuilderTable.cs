@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioEngineLib;
@@ -61,7 +61,7 @@ namespace AudioServer
         {
             lock (lastCaptionAndparentLock)
             {
-                this.ListenMicCompDsp = SaveStream.ListenMicComps.Allocate();
+                this.ListenMicCompDsp = AddCommand.ListenMicComps.Allocate();
             }
         }
 
@@ -87,7 +87,7 @@ namespace AudioServer
             {
                 if (this.ListenMicCompDsp != null)
                 {
-                    SaveStream.ListenMicComps.Free(this.ListenMicCompDsp);
+                    AddCommand.ListenMicComps.Free(this.ListenMicCompDsp);
                 }
 
                 this.ListenMicCompDsp = null;

@@ -51,7 +51,7 @@ namespace AudioServer
         {
             lock (this.DspStore)
             {
-                this.busProcess = DspEngine.FindStore.Buses.Allocate();
+                this.busProcess = DspEngine.AddCommand.Buses.Allocate();
             }
 
             // A DSP bus with fewer inputs than needed is only traced, not rejected; MaxInput is
@@ -73,7 +73,7 @@ namespace AudioServer
             {
                 if (this.busProcess != null)
                 {
-                    DspEngine.FindStore.Buses.Free(this.busProcess);
+                    DspEngine.AddCommand.Buses.Free(this.busProcess);
                 }
 
                 // The reference is cleared even when nothing was allocated, so later gain writes

@@ -124,7 +124,7 @@ namespace AudioServer
             // so no update can write to a processor while it is being replaced or freed.
             lock (previousSession)
             {
-                CopyGroup = DspEngine.FindStore.DeNoisers.Allocate();
+                CopyGroup = DspEngine.AddCommand.DeNoisers.Allocate();
             }
         }
         protected override void ChangeConnection()
@@ -133,7 +133,7 @@ namespace AudioServer
             {
                 if (CopyGroup != null)
                 {
-                    DspEngine.FindStore.DeNoisers.Free(CopyGroup);
+                    DspEngine.AddCommand.DeNoisers.Free(CopyGroup);
                 }
                 // Cleared after freeing so later updates see null and skip the write, rather than
                 // writing to a processor that has already been returned.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.Severity;
 using System.Diagnostics;
@@ -387,7 +387,7 @@ namespace AudioServer
             // allocation from overlapping a parameter write or a free.
             lock (RawCaption)
             {
-                CopyBuilder = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.ChorusesStereo.Allocate();
+                CopyBuilder = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ChorusesStereo.Allocate();
             }
         }
 
@@ -399,7 +399,7 @@ namespace AudioServer
                 // a second SelectPath frees nothing twice.
                 if (null != CopyBuilder)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.ChorusesStereo.Free(CopyBuilder);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ChorusesStereo.Free(CopyBuilder);
                 }
                 CopyBuilder = null;
             }

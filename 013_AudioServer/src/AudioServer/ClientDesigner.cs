@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.AudioUtilsLib.RoutingEngine.Signals;
 using PRIRORA.AudioServer.AudioUtilsLib.RoutingEngine.Signals.SignalTypes;
 using PRIRORA.AudioServer.Common.AudioUtils;
@@ -172,7 +172,7 @@ namespace AudioServer
             // to it, so a write never reaches a freed process.
             lock (lastCaptionAndparentLock)
             {
-                FreeOutline = BinauralRenderers.Allocate();
+                FreeOutline = AddCommand.BinauralRenderers.Allocate();
             }
         }
 
@@ -182,7 +182,7 @@ namespace AudioServer
             {
                 if (FreeOutline != null)
                 {
-                    BinauralRenderers.Free(FreeOutline);
+                    AddCommand.BinauralRenderers.Free(FreeOutline);
                     FreeOutline = null;
                 }
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -62,7 +62,7 @@ namespace AudioServer
             lock (cancelList)
             {
                 // A freshly allocated processor does not receive the current knob values here.
-                PlateProcess = ReverbsPlate.Allocate();
+                PlateProcess = AddCommand.ReverbsPlate.Allocate();
             }
         }
 
@@ -74,7 +74,7 @@ namespace AudioServer
                 // that later updates skip it instead of touching freed memory.
                 if (PlateProcess != null)
                 {
-                    ReverbsPlate.Free(PlateProcess);
+                    AddCommand.ReverbsPlate.Free(PlateProcess);
                 }
                 PlateProcess = null;
             }

@@ -7,7 +7,7 @@ using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioEngineLib.DynamicEqProcess;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;

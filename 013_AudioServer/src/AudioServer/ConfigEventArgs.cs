@@ -169,7 +169,7 @@ namespace AudioServer
             {
                 // Called when the block is allocated. Any state written earlier was skipped
                 // because the process was null.
-                Process = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.StereoIdentGenerators.Allocate();
+                Process = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.StereoIdentGenerators.Allocate();
             }
         }
 
@@ -179,7 +179,7 @@ namespace AudioServer
             {
                 if (Process != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.StereoIdentGenerators.Free(Process);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.StereoIdentGenerators.Free(Process);
                     Process = null;
                 }
             }

@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.GainCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.AudioUtilsLib.DspGeneric.DelayCommand;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.DisplayUtils;

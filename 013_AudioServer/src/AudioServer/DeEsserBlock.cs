@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
@@ -115,7 +115,7 @@ namespace AudioServer
             // half-assigned process.
             lock (cancelList)
             {
-                AudioEngine = DeEssers.Allocate();
+                AudioEngine = AddCommand.DeEssers.Allocate();
             }
         }
 
@@ -127,7 +127,7 @@ namespace AudioServer
                 // later writes become no-ops.
                 if (AudioEngine != null)
                 {
-                    DeEssers.Free(AudioEngine);
+                    AddCommand.DeEssers.Free(AudioEngine);
                 }
 
                 AudioEngine = null;

@@ -15,7 +15,7 @@ using PRIRORA.EventManagement.Platform;
 using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Settings;
 
 
@@ -89,7 +89,7 @@ namespace AudioServer
   {
    // Reset the processing block back to default values.
    lock (previousSyncObjectAndfirstAddress)
-    GenerateView = ReplaceDomain.BassAmps.Allocate();
+    GenerateView = AddCommand.BassAmps.Allocate();
   }
 
   /// <summary>
@@ -103,7 +103,7 @@ namespace AudioServer
     // Release back to the heap.
     if (GenerateView != null)
     {
-     ReplaceDomain.BassAmps.Free(GenerateView);
+     AddCommand.BassAmps.Free(GenerateView);
     }
 
     GenerateView = null;

@@ -331,7 +331,7 @@ namespace AudioServer
             // a half-assigned process.
             lock (previousSession)
             {
-                DecoderProcess = DspEngine.FindStore.AmbisonicsDecoders.Allocate();
+                DecoderProcess = DspEngine.AddCommand.AmbisonicsDecoders.Allocate();
             }
         }
 
@@ -344,7 +344,7 @@ namespace AudioServer
                 // that has been returned to the pool.
                 if (DecoderProcess != null)
                 {
-                    DspEngine.FindStore.AmbisonicsDecoders.Free(DecoderProcess);
+                    DspEngine.AddCommand.AmbisonicsDecoders.Free(DecoderProcess);
                     DecoderProcess = null;
                 }
             }

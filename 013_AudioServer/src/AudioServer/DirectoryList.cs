@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SetCommand;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.UpdateCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AssignerLib.NetworkAssigner;
@@ -108,7 +106,7 @@ namespace AudioServer
         {
             lock (cancelList)
             {
-                this.QuoteImage = Parametric6Eqs.Allocate();
+                this.QuoteImage = AddCommand.Parametric6Eqs.Allocate();
                 NavigateOptions();
             }
         }
@@ -125,7 +123,7 @@ namespace AudioServer
                 {
                     if (this.QuoteImage is Parametric6EqProcess biquadProcess)
                     {
-                        Parametric6Eqs.Free(biquadProcess);
+                        AddCommand.Parametric6Eqs.Free(biquadProcess);
                     }
                     else
                     {

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes.Enums;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform;
@@ -92,14 +92,14 @@ namespace AudioServer {
             // Allocation and freeing both take cancelList, the same lock every writer uses, so no
             // write can reach an object that is being freed.
             lock (this.cancelList) {
-                this.TestDomain = PingPongDelays.Allocate();
+                this.TestDomain = AddCommand.PingPongDelays.Allocate();
             }
         }
 
         protected override void SaveFunction() {
             lock (this.cancelList) {
                 if (this.TestDomain != null) {
-                    PingPongDelays.Free(this.TestDomain);
+                    AddCommand.PingPongDelays.Free(this.TestDomain);
                 }
 
                 // The reference is cleared after Free, so every update method skips its write

@@ -65,7 +65,7 @@ namespace AudioServer {
       // All allocation, freeing and DSP writes share this lock, so a write never meets a block
       // being freed.
       lock (logIDAndlastLog) {
-        PlusProcess = AudioUtilsLib.DspEngine.ReplacePage.FunctionGeneratorPluses.Allocate();
+        PlusProcess = AudioUtilsLib.DspEngine.AddCommand.FunctionGeneratorPluses.Allocate();
       }
     }
 
@@ -74,7 +74,7 @@ namespace AudioServer {
         // Skips Free when nothing was allocated; clearing afterwards stops later writes reaching a
         // freed block.
         if (PlusProcess != null) {
-          AudioUtilsLib.DspEngine.ReplacePage.FunctionGeneratorPluses.Free(PlusProcess);
+          AudioUtilsLib.DspEngine.AddCommand.FunctionGeneratorPluses.Free(PlusProcess);
         }
         PlusProcess = null;
       }

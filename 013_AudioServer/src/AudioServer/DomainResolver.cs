@@ -200,7 +200,7 @@ namespace AudioServer
                 // Allocation can fail and return null. Every setter checks for null, so parameter
                 // changes made before allocation are dropped rather than sent.
                 EncoderProcess = PRIRORA.AudioServer
-                    .AudioUtilsLib.DspEngine.FindStore.AmbisonicsEncoders.Allocate();
+                    .AudioUtilsLib.DspEngine.AddCommand.AmbisonicsEncoders.Allocate();
             }
         }
 
@@ -213,7 +213,7 @@ namespace AudioServer
                 if (EncoderProcess != null)
                 {
                     PRIRORA.AudioServer
-                        .AudioUtilsLib.DspEngine.FindStore.AmbisonicsEncoders.Free(EncoderProcess);
+                        .AudioUtilsLib.DspEngine.AddCommand.AmbisonicsEncoders.Free(EncoderProcess);
                     EncoderProcess = null;
                 }
             }

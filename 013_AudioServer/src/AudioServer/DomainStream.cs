@@ -127,7 +127,7 @@ namespace AudioServer
             // base update still runs.
             if(syncSource == SyncSource.Madi)
             {
-                DspEngine.FindStore.ClockControl.
+                DspEngine.AddCommand.ClockControl.
                     SetClockSelect(
                         clockLevel,
                         actualMadiPort: adjustedValue);

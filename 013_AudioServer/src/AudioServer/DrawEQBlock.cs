@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using static PRIRORA.AudioServer.Common.ProcessingBlockLib.ProcessingBlockUtils;
@@ -122,7 +122,7 @@ namespace AudioServer
             lock (previousSession)
             {
                 IncreaseIcon =
-                    FindStore.Eqs.Allocate();
+                    AddCommand.Eqs.Allocate();
                 PublishBuilder();
             }
         }
@@ -138,7 +138,7 @@ namespace AudioServer
                 var filter = IncreaseIcon as EqProcess;
                 if (filter != null)
                 {
-                    FindStore.Eqs.Free(filter);
+                    AddCommand.Eqs.Free(filter);
                 }
 
                 IncreaseIcon = null;

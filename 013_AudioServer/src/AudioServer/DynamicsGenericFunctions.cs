@@ -532,7 +532,7 @@ namespace AudioServer
         {
             // Processes come from the shared Dynamics1 pool and have to be returned through
             // UpdateDirectory.
-            return AudioUtilsLib.DspEngine.FindStore.Dynamics1.Allocate();
+            return AudioUtilsLib.DspEngine.AddCommand.Dynamics1.Allocate();
         }
 
         protected override void UpdateDirectory( DynamicsProcess process )
@@ -540,7 +540,7 @@ namespace AudioServer
             // Only a Dynamics1Process can go back to this pool. Any other type is logged and is
             // not freed.
             if (process is Dynamics1Process)
-                AudioUtilsLib.DspEngine.FindStore.Dynamics1.Free(process as Dynamics1Process);
+                AudioUtilsLib.DspEngine.AddCommand.Dynamics1.Free(process as Dynamics1Process);
             else
                 trace.TraceEvent( TraceEventType.Error, 0, "Unexpected DynamicsProcess type");
         }

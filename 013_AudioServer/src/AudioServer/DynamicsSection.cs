@@ -91,7 +91,7 @@ namespace AudioServer
             // against a half-assigned processor.
             lock (ProcessingLock)
             {
-                CompProcess = DspEngine.Instance.Comps.Allocate();
+                CompProcess = DspEngine.AddCommand.Comps.Allocate();
             }
         }
         protected override void FreeProcessor()
@@ -102,7 +102,7 @@ namespace AudioServer
                 // called twice. The reference is cleared in either case.
                 if (CompProcess != null)
                 {
-                    DspEngine.Instance.Comps.Free(CompProcess);
+                    DspEngine.AddCommand.Comps.Free(CompProcess);
                 }
                 CompProcess = null;
             }

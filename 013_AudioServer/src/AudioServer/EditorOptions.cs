@@ -120,25 +120,25 @@ namespace AudioServer
 					switch ( erTypeValue.GetValueOrDefault() )
 					{
 						case ReverbHallERType.RecordingRoom:
-							ReverbProcess = DspEngine.FindStore.ReverbsHallRecordingRoom.Allocate();
+							ReverbProcess = DspEngine.AddCommand.ReverbsHallRecordingRoom.Allocate();
 							return;
 						case ReverbHallERType.Stadium:
-							ReverbProcess = DspEngine.FindStore.ReverbsHallStadium.Allocate();
+							ReverbProcess = DspEngine.AddCommand.ReverbsHallStadium.Allocate();
 							return;
 						case ReverbHallERType.Cathedral:
-							ReverbProcess = DspEngine.FindStore.ReverbsHallCathedral.Allocate();
+							ReverbProcess = DspEngine.AddCommand.ReverbsHallCathedral.Allocate();
 							return;
 						case ReverbHallERType.Tight:
-							ReverbProcess = DspEngine.FindStore.ReverbsHallTight.Allocate();
+							ReverbProcess = DspEngine.AddCommand.ReverbsHallTight.Allocate();
 							return;
 						case ReverbHallERType.Ambient:
-							ReverbProcess = DspEngine.FindStore.ReverbsHallAmbient.Allocate();
+							ReverbProcess = DspEngine.AddCommand.ReverbsHallAmbient.Allocate();
 							return;
 					}
 				}
 				else
 				{
-					ReverbProcess = DspEngine.FindStore.ReverbsHallOriginal.Allocate();
+					ReverbProcess = DspEngine.AddCommand.ReverbsHallOriginal.Allocate();
 					return;
 				}
 				rootFont.TraceEvent( System.Diagnostics.TraceEventType.Error, 0, "ReverbHallProcessingBlock.AllocateDspBlock(): Failed to allocate DSP, unknown ERType {0}", ( object )fixedERType );
@@ -157,27 +157,27 @@ namespace AudioServer
 				{
 					if ( ReverbProcess is ReverbHallOriginalProcess )
 					{
-						DspEngine.FindStore.ReverbsHallOriginal.Free( ReverbProcess as ReverbHallOriginalProcess );
+						DspEngine.AddCommand.ReverbsHallOriginal.Free( ReverbProcess as ReverbHallOriginalProcess );
 					}
 					else if ( ReverbProcess is ReverbHallRecordingRoomProcess )
 					{
-						DspEngine.FindStore.ReverbsHallRecordingRoom.Free( ReverbProcess as ReverbHallRecordingRoomProcess );
+						DspEngine.AddCommand.ReverbsHallRecordingRoom.Free( ReverbProcess as ReverbHallRecordingRoomProcess );
 					}
 					else if ( ReverbProcess is ReverbHallStadiumProcess )
 					{
-						DspEngine.FindStore.ReverbsHallStadium.Free( ReverbProcess as ReverbHallStadiumProcess );
+						DspEngine.AddCommand.ReverbsHallStadium.Free( ReverbProcess as ReverbHallStadiumProcess );
 					}
 					else if ( ReverbProcess is ReverbHallCathedralProcess )
 					{
-						DspEngine.FindStore.ReverbsHallCathedral.Free( ReverbProcess as ReverbHallCathedralProcess );
+						DspEngine.AddCommand.ReverbsHallCathedral.Free( ReverbProcess as ReverbHallCathedralProcess );
 					}
 					else if ( ReverbProcess is ReverbHallTightProcess )
 					{
-						DspEngine.FindStore.ReverbsHallTight.Free( ReverbProcess as ReverbHallTightProcess );
+						DspEngine.AddCommand.ReverbsHallTight.Free( ReverbProcess as ReverbHallTightProcess );
 					}
 					else if ( ReverbProcess is ReverbHallAmbientProcess )
 					{
-						DspEngine.FindStore.ReverbsHallAmbient.Free( ReverbProcess as ReverbHallAmbientProcess );
+						DspEngine.AddCommand.ReverbsHallAmbient.Free( ReverbProcess as ReverbHallAmbientProcess );
 					}
 					else
 					{

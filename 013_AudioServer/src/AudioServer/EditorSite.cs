@@ -325,7 +325,7 @@ namespace AudioServer
         {
             lock (previousSession)
             {
-                SignalDetectorProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.SignalDetectors.Allocate();
+                SignalDetectorProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.SignalDetectors.Allocate();
             }
         }
 
@@ -336,7 +336,7 @@ namespace AudioServer
             {
                 if (SignalDetectorProcess != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.SignalDetectors.Free(SignalDetectorProcess);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.SignalDetectors.Free(SignalDetectorProcess);
                     // The field is only cleared when something was freed.
                     SignalDetectorProcess = null;
                 }

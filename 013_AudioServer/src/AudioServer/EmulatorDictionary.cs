@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -54,7 +54,7 @@ namespace AudioServer
             {
                 // EditBookmark is called right after allocation while the lock is still held, so
                 // the new object gets its channel count before any other write can reach it.
-                ProcessNode = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.AutoGains.Allocate();
+                ProcessNode = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.AutoGains.Allocate();
                 EditBookmark();
             }
         }
@@ -69,7 +69,7 @@ namespace AudioServer
                 // Free is only called for an allocated object, so destroying twice is harmless.
                 // After that, every writer sees null and skips.
                 if (ProcessNode != null)
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.AutoGains.Free(ProcessNode);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.AutoGains.Free(ProcessNode);
                 ProcessNode = null;
             }
         }

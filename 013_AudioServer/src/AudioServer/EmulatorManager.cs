@@ -73,7 +73,7 @@ namespace AudioServer
 			// never reaches a freed object.
 			lock (previousSession)
 			{
-				This = DspEngine.FindStore.FunctionGeneratorPluses.Allocate();
+				This = DspEngine.AddCommand.FunctionGeneratorPluses.Allocate();
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace AudioServer
 				// Guarded so that freeing twice, or freeing before any allocation, does nothing.
 				if (This != null)
 				{
-					DspEngine.FindStore.FunctionGeneratorPluses.Free(This);
+					DspEngine.AddCommand.FunctionGeneratorPluses.Free(This);
 				}
 				This = null;
 			}

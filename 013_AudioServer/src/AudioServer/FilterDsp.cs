@@ -4,7 +4,7 @@ using System.Linq;
 using NlmLib = PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.Common.UtilsLib;
 using PRIRORA.AudioServer.DisplayUtilsLib;

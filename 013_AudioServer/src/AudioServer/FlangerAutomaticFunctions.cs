@@ -3,7 +3,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;

@@ -3,7 +3,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;

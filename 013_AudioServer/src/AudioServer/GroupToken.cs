@@ -80,7 +80,7 @@ namespace AudioServer
             lock (this.previousSession)
             {
                 // Request DSP process
-                this.ReverbPlateDsp = DspEngine.FindStore.ReverbsPlate.Allocate();
+                this.ReverbPlateDsp = DspEngine.AddCommand.ReverbsPlate.Allocate();
             }
         }
 
@@ -95,7 +95,7 @@ namespace AudioServer
             {
                 if (this.ReverbPlateDsp != null)
                 {
-                    DspEngine.FindStore.ReverbsPlate.Free(this.ReverbPlateDsp);
+                    DspEngine.AddCommand.ReverbsPlate.Free(this.ReverbPlateDsp);
                 }
                 this.ReverbPlateDsp = null;
             }

@@ -168,7 +168,7 @@ namespace AudioServer
             // see a block that is half allocated or freed.
             lock (cancelList)
             {
-                BuildAssistant = Adders.Allocate();
+                BuildAssistant = AddCommand.Adders.Allocate();
             }
         }
 
@@ -178,7 +178,7 @@ namespace AudioServer
             {
                 // Only adder blocks are returned to the pool. Any other block is just dropped.
                 if (BuildAssistant is AdderProcess adder)
-                    Adders.Free(adder);
+                    AddCommand.Adders.Free(adder);
 
                 BuildAssistant = null;
             }

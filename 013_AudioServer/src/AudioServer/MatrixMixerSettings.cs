@@ -326,7 +326,7 @@ namespace AudioServer
             {
                 // Allocate can return null when no matrix mixer block is free; every DSP write
                 // checks for null.
-                this.matrixMixerProcess = DspEngine.FindStore.MatrixMixers.Allocate();
+                this.matrixMixerProcess = DspEngine.AddCommand.MatrixMixers.Allocate();
                 if (this.matrixMixerProcess != null)
                 {
                     // The block is sized to the full matrix type; the smaller used size is
@@ -345,7 +345,7 @@ namespace AudioServer
             {
                 if (this.matrixMixerProcess != null)
                 {
-                    DspEngine.FindStore.MatrixMixers.Free(this.matrixMixerProcess);
+                    DspEngine.AddCommand.MatrixMixers.Free(this.matrixMixerProcess);
                     // Clearing the reference makes later crosspoint updates skip the DSP until a
                     // new block is allocated.
                     this.matrixMixerProcess = null;

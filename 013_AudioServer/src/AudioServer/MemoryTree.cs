@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
@@ -233,12 +233,12 @@ namespace AudioServer
         {
             if (sendMeter != null)
             {
-                SampleMeters.Free(sendMeter);
+                AddCommand.SampleMeters.Free(sendMeter);
                 sendMeter = null;
             }
             if (returnMeter != null)
             {
-                SampleMeters.Free(returnMeter);
+                AddCommand.SampleMeters.Free(returnMeter);
                 returnMeter = null;
             }
             m_used = false;
@@ -258,8 +258,8 @@ namespace AudioServer
             // Only attempt to meter if hardware supports it
             if (valuesAvailable)
             {
-                input = SampleMeters.Allocate();
-                output = SampleMeters.Allocate();
+                input = AddCommand.SampleMeters.Allocate();
+                output = AddCommand.SampleMeters.Allocate();
                 // If only one meter was allocated it is not freed here, and the block is still not
                 // created.
                 if (input == null || output == null)

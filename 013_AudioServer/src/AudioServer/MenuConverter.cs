@@ -120,7 +120,7 @@ namespace AudioServer
             // see a half-swapped process.
             lock (previousSession)
             {
-                RtaDsp = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.Rtas.Allocate();
+                RtaDsp = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Rtas.Allocate();
             }
         }
 
@@ -138,7 +138,7 @@ namespace AudioServer
                 // cleared either way.
                 if (RtaDsp != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.Rtas.Free(RtaDsp);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Rtas.Free(RtaDsp);
                 }
 
                 RtaDsp = null;

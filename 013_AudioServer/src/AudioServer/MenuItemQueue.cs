@@ -231,7 +231,7 @@ namespace AudioServer
             {
                 if (currentSyncObjectAndcurrentKeywords)
                 {
-                    ExitPackage = DspEngine.FindStore.Faders.Allocate();
+                    ExitPackage = DspEngine.AddCommand.Faders.Allocate();
                     return;
                 }
                 ExitPackage = AspectDictionary.EditActivity(new AspectDictionary.SymbolTable(FindDirectory));
@@ -248,7 +248,7 @@ namespace AudioServer
             {
                 if (ChangeAssistant != null)
                 {
-                    DspEngine.FindStore.Faders.Free(ChangeAssistant);
+                    DspEngine.AddCommand.Faders.Free(ChangeAssistant);
                 }
                 else if (SearchDeployment != null)
                 {

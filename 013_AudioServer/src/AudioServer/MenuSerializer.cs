@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -150,7 +150,7 @@ namespace AudioServer
         {
             lock (previousSession)
             {
-                OverlayProcess = FindStore.FftOverlays.Allocate();
+                OverlayProcess = AddCommand.FftOverlays.Allocate();
             }
         }
 
@@ -158,7 +158,7 @@ namespace AudioServer
         {
             lock (previousSession)
             {
-                if (OverlayProcess != null) FindStore.FftOverlays.Free(OverlayProcess);
+                if (OverlayProcess != null) AddCommand.FftOverlays.Free(OverlayProcess);
                 OverlayProcess = null;
             }
         }

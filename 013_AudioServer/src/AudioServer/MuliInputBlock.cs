@@ -51,7 +51,7 @@ namespace AudioServer
             // never see a half-assigned Adder.
             lock (base.previousSession)
             {
-                Adder = DspEngine.FindStore.Adders.Allocate();
+                Adder = DspEngine.AddCommand.Adders.Allocate();
             }
         }
 
@@ -63,7 +63,7 @@ namespace AudioServer
                 // Adder is cleared in every case, and later gain updates then skip the hardware.
                 if (Adder != null)
                 {
-                    DspEngine.FindStore.Adders.Free(Adder);
+                    DspEngine.AddCommand.Adders.Free(Adder);
                 }
                 Adder = null;
             }

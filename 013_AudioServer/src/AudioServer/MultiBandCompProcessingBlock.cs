@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -16,7 +16,7 @@ using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.Severity;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 
 namespace AudioServer
@@ -303,7 +303,7 @@ namespace AudioServer
             // update cannot interleave with allocation or freeing of the process.
             lock (cancelList)
             {
-                Process = MultiBandComps.Allocate();
+                Process = AddCommand.MultiBandComps.Allocate();
             }
         }
 
@@ -316,7 +316,7 @@ namespace AudioServer
                 // written. They are not queued.
                 if (Process != null)
                 {
-                    MultiBandComps.Free(Process);
+                    AddCommand.MultiBandComps.Free(Process);
                 }
 
                 Process = null;

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.DisplayUtils;
@@ -83,7 +83,7 @@ namespace AudioServer
             // swapped.
             lock (lastCaptionAndparentLock)
             {
-                FlangerProcess = SaveStream.FlangersClassic.Allocate();
+                FlangerProcess = AddCommand.FlangersClassic.Allocate();
             }
         }
 
@@ -95,7 +95,7 @@ namespace AudioServer
                 // the write.
                 if (FlangerProcess != null)
                 {
-                    SaveStream.FlangersClassic.Free(FlangerProcess);
+                    AddCommand.FlangersClassic.Free(FlangerProcess);
                 }
 
                 FlangerProcess = null;

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib.AssignerDatabase;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Dtos.ProcControllerDtos;
 using PRIRORA.AssignerLib.Function;
@@ -171,7 +171,7 @@ namespace AudioServer
             // race allocation or release.
             lock (previousSession)
             {
-                RackGate = DspEngine.FindStore.RackGates.Allocate();
+                RackGate = DspEngine.AddCommand.RackGates.Allocate();
             }
         }
 
@@ -185,7 +185,7 @@ namespace AudioServer
             {
                 if (RackGate != null)
                 {
-                    DspEngine.FindStore.RackGates.Free(RackGate);
+                    DspEngine.AddCommand.RackGates.Free(RackGate);
                 }
 
                 RackGate = null;

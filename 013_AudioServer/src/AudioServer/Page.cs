@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
@@ -126,7 +126,7 @@ namespace AudioServer
       // allocation or after freeing finds BusComp null and writes nothing.
       lock (previousSyncObjectAndfirstAddress)
       {
-        BusComp = ReplaceDomain.BusComps.Allocate();
+        BusComp = AddCommand.BusComps.Allocate();
       }
     }
 
@@ -136,7 +136,7 @@ namespace AudioServer
       {
         if(BusComp != null)
         {
-          ReplaceDomain.BusComps.Free(BusComp);
+          AddCommand.BusComps.Free(BusComp);
         }
 
         // BusComp is cleared even when it was already null, so a repeated call never frees twice.

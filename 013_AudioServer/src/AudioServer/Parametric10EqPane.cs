@@ -361,7 +361,7 @@ namespace AudioServer
             // other holder of ChannelMonitor sees a new block with no attributes yet.
             lock (ChannelMonitor)
             {
-                BiquadProcess = DspEngine.FindStore.Parametric10Eqs.Allocate();
+                BiquadProcess = DspEngine.AddCommand.Parametric10Eqs.Allocate();
                 DoUpdateAttributesSafely();
             }
         }
@@ -376,7 +376,7 @@ namespace AudioServer
                 {
                     var biquadProcess = BiquadProcess as Parametric10EqProcess;
                     if (biquadProcess != null)
-                        DspEngine.FindStore.Parametric10Eqs.Free(biquadProcess);
+                        DspEngine.AddCommand.Parametric10Eqs.Free(biquadProcess);
                     else
                         Tracer.TraceEvent(TraceEventType.Error, 0,
                                           "Parametric10EqProcessingBlock: Incorrect type of BiquadProcess {0}",

@@ -346,7 +346,7 @@ namespace AudioServer
             // holder of ChannelMonitor sees a block with no attributes yet.
             lock (ChannelMonitor)
             {
-                BiquadProcess = DspEngine.FindStore.Parametric6Eqs.Allocate();
+                BiquadProcess = DspEngine.AddCommand.Parametric6Eqs.Allocate();
                 DoUpdateAttributesSafely();
             }
         }
@@ -361,7 +361,7 @@ namespace AudioServer
                 {
                     var biquadProcess = BiquadProcess as Parametric6EqProcess;
                     if (biquadProcess != null)
-                        DspEngine.FindStore.Parametric6Eqs.Free(biquadProcess);
+                        DspEngine.AddCommand.Parametric6Eqs.Free(biquadProcess);
                     else
                         Tracer.TraceEvent(TraceEventType.Error, 0,
                                           "Parametric6EqProcessingBlock: Incorrect type of BiquadProcess {0}",

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.ReplaceDomain;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -139,7 +139,7 @@ namespace AudioServer
             // see a half-allocated or freed process.
             lock (this.previousSyncObjectAndfirstAddress)
             {
-                this.DspProcess = AutoPans.Allocate();
+                this.DspProcess = AddCommand.AutoPans.Allocate();
             }
         }
 
@@ -151,7 +151,7 @@ namespace AudioServer
                 // happened; the field is nulled so later setters skip the DSP.
                 if (this.DspProcess != null)
                 {
-                    AutoPans.Free(this.DspProcess);
+                    AddCommand.AutoPans.Free(this.DspProcess);
                     this.DspProcess = null;
                 }
             }

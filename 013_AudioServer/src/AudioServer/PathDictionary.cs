@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.DisplayUtils;
@@ -171,13 +171,13 @@ namespace AudioServer
 				switch (ConnectAddin)
 				{
 					case 8:
-						BatchBuildActivator = FindStore.MEq8s.Allocate();
+						BatchBuildActivator = AddCommand.MEq8s.Allocate();
 						break;
 					case 16:
-						BatchBuildActivator = FindStore.MEq16s.Allocate();
+						BatchBuildActivator = AddCommand.MEq16s.Allocate();
 						break;
 					case 24:
-						BatchBuildActivator = FindStore.MEq24s.Allocate();
+						BatchBuildActivator = AddCommand.MEq24s.Allocate();
 						break;
 					default:
 						queryHeader.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "MEQProcessingBlock.AllocateDspBlock(): failed to allocate DSP, invalid number of bands {0}", ConnectAddin);
@@ -198,15 +198,15 @@ namespace AudioServer
 				{
 					if (BatchBuildActivator is MEq8Process)
 					{
-						FindStore.MEq8s.Free((MEq8Process)BatchBuildActivator);
+						AddCommand.MEq8s.Free((MEq8Process)BatchBuildActivator);
 					}
 					else if (BatchBuildActivator is MEq16Process)
 					{
-						FindStore.MEq16s.Free((MEq16Process)BatchBuildActivator);
+						AddCommand.MEq16s.Free((MEq16Process)BatchBuildActivator);
 					}
 					else if (BatchBuildActivator is MEq24Process)
 					{
-						FindStore.MEq24s.Free((MEq24Process)BatchBuildActivator);
+						AddCommand.MEq24s.Free((MEq24Process)BatchBuildActivator);
 					}
 					else
 					{

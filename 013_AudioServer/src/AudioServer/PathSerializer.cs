@@ -151,7 +151,7 @@ namespace AudioServer
       {
         // Allocate can return null when no adder is free; every later DSP access checks for null
         // first.
-        DetachEmulator = DspEngine.FindStore.Adders.Allocate();
+        DetachEmulator = DspEngine.AddCommand.Adders.Allocate();
       }
 
       // Logs an error when the talkback inject block needs more adder inputs than the three
@@ -169,7 +169,7 @@ namespace AudioServer
       {
         if (DetachEmulator != null)
         {
-          DspEngine.FindStore.Adders.Free(DetachEmulator);
+          DspEngine.AddCommand.Adders.Free(DetachEmulator);
         }
         // Cleared inside the lock so coefficient updates on other threads see either a live adder
         // or null.

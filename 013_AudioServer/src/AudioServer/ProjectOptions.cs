@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -146,7 +146,7 @@ namespace AudioServer
             // this same lock.
             lock (previousSession)
             {
-                QuoteDirectory = FindStore.MultiFormatMonitorings.Allocate();
+                QuoteDirectory = AddCommand.MultiFormatMonitorings.Allocate();
             }
         }
 
@@ -156,7 +156,7 @@ namespace AudioServer
             {
                 if (QuoteDirectory != null)
                 {
-                    FindStore.MultiFormatMonitorings.Free(QuoteDirectory);
+                    AddCommand.MultiFormatMonitorings.Free(QuoteDirectory);
                 }
                 // Cleared after free so that later writes see no process object.
                 QuoteDirectory = null;

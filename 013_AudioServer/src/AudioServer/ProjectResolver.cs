@@ -1,7 +1,7 @@
 using System;
 
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.Assigner;
 using PRIRORA.GenericFunctionLib;

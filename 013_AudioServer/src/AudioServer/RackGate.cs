@@ -6,7 +6,7 @@ using NetworkType;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.Severity;

@@ -24,7 +24,7 @@ namespace AudioServer
 
         void Reclock()
         {
-            PRIRORA.AudioServer.AudioUtilsLib.DspEngine.ReplaceDomain.ClockControl.Reclock();
+            PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ClockControl.Reclock();
         }
 
         void OnReclockCmd(UserArgumentValues args)

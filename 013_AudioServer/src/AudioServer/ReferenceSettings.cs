@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.DawControlLib;
@@ -141,7 +141,7 @@ namespace AudioServer
             {
                 // Allocate may return null. Every update below checks for null and writes nothing
                 // when no compressor is held.
-                this.PublishFunction = FindStore.BusComps.Allocate();
+                this.PublishFunction = AddCommand.BusComps.Allocate();
             }
         }
 
@@ -153,7 +153,7 @@ namespace AudioServer
                 // is cleared in either case, so later updates do nothing.
                 if (this.PublishFunction != null)
                 {
-                    FindStore.BusComps.Free(this.PublishFunction);
+                    AddCommand.BusComps.Free(this.PublishFunction);
                 }
                 this.PublishFunction = null;
             }

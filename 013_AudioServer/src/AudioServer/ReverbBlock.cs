@@ -82,7 +82,7 @@ namespace AudioServer
             {
                 // Allocation replaces the held process under the same lock the update methods use,
                 // so none of them sees a half-set reference.
-                Reverb = DspEngine.ReplaceDomain.Reverbs.Allocate();
+                Reverb = DspEngine.AddCommand.Reverbs.Allocate();
             }
         }
 
@@ -93,7 +93,7 @@ namespace AudioServer
                 // Release is skipped when nothing is held, and the reference is cleared either
                 // way, so a second clean-up frees nothing twice.
                 if (Reverb != null)
-                    DspEngine.ReplaceDomain.Reverbs.Free(Reverb);
+                    DspEngine.AddCommand.Reverbs.Free(Reverb);
                 Reverb = null;
             }
         }

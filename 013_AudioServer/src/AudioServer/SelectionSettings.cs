@@ -76,7 +76,7 @@ namespace AudioServer
         {
             lock (lastCaptionAndparentLock)
             {
-                UnregisterContext = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.ReverbsGated.Allocate();
+                UnregisterContext = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ReverbsGated.Allocate();
             }
         }
 
@@ -90,7 +90,7 @@ namespace AudioServer
             {
                 if (UnregisterContext != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.ReverbsGated.Free(UnregisterContext);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ReverbsGated.Free(UnregisterContext);
                 }
 
                 UnregisterContext = null;

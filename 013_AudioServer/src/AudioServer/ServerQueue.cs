@@ -145,7 +145,7 @@ namespace AudioServer
       // under the same lock.
       lock (LockObject)
       {
-        Clock = AudioUtilsLib.DspEngine.SaveStream.AutoBpms.Allocate();
+        Clock = AudioUtilsLib.DspEngine.AddCommand.AutoBpms.Allocate();
         // A newly allocated process gives a slave a new process number, so this slave and its
         // masters must re-resolve.
         OrderLine();
@@ -158,7 +158,7 @@ namespace AudioServer
       {
         if (Clock != null)
         {
-          AudioUtilsLib.DspEngine.SaveStream.AutoBpms.Free(Clock);
+          AudioUtilsLib.DspEngine.AddCommand.AutoBpms.Free(Clock);
           Clock = null;
         }
         OrderLine();
@@ -189,10 +189,10 @@ namespace AudioServer
         if (stop)
         {
           // The handler is removed before it is added, so it is never subscribed twice.
-          AudioUtilsLib.DspEngine.SaveStream.AutoBpmDataPushReceiver.DataReceived -= InsertControl;
+          AudioUtilsLib.DspEngine.AddCommand.AutoBpmDataPushReceiver.DataReceived -= InsertControl;
           if (valuesCollection.HasValue)
           {
-            AudioUtilsLib.DspEngine.SaveStream.AutoBpmDataPushReceiver.DataReceived += InsertControl;
+            AudioUtilsLib.DspEngine.AddCommand.AutoBpmDataPushReceiver.DataReceived += InsertControl;
           }
         }
       }

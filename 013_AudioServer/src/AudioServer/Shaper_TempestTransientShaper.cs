@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerLib.SettingsObject;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.DelegationLib;
 using PRIRORA.AudioServer.Common.PluginLib.GenericPluginLib;

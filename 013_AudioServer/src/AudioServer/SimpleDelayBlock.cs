@@ -7,7 +7,7 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.NetworkTypes.Enums;
 
@@ -170,11 +170,11 @@ namespace AudioServer
                 // so every Update method then writes nothing.
                 if (maxDelayTime <= 1250.0f)
                 {
-                    DelayProcess = ShortSimpleDelays.Allocate();
+                    DelayProcess = AddCommand.ShortSimpleDelays.Allocate();
                 }
                 else if (maxDelayTime <= 2500.0f)
                 {
-                    DelayProcess = LongSimpleDelays.Allocate();
+                    DelayProcess = AddCommand.LongSimpleDelays.Allocate();
                 }
                 else
                 {
@@ -194,11 +194,11 @@ namespace AudioServer
                 {
                     if (DelayProcess is ShortSimpleDelayProcess)
                     {
-                        ShortSimpleDelays.Free(DelayProcess as ShortSimpleDelayProcess);
+                        AddCommand.ShortSimpleDelays.Free(DelayProcess as ShortSimpleDelayProcess);
                     }
                     else if (DelayProcess is LongSimpleDelayProcess)
                     {
-                        LongSimpleDelays.Free(DelayProcess as LongSimpleDelayProcess);
+                        AddCommand.LongSimpleDelays.Free(DelayProcess as LongSimpleDelayProcess);
                     }
                     else
                     {

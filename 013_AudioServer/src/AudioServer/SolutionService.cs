@@ -105,7 +105,7 @@ namespace AudioServer
     {
       lock (this.logIDAndlastLog)
       {
-        this.Processing = DspEngine.ReplacePage.FlangersPanning.Allocate();
+        this.Processing = DspEngine.AddCommand.FlangersPanning.Allocate();
       }
     }
 
@@ -121,7 +121,7 @@ namespace AudioServer
       {
         if (this.Processing != null)
         {
-          DspEngine.ReplacePage.FlangersPanning.Free(this.Processing);
+          DspEngine.AddCommand.FlangersPanning.Free(this.Processing);
         }
 
         this.Processing = null;

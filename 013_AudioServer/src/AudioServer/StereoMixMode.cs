@@ -246,7 +246,7 @@ namespace AudioServer
             // Allocation and release of the DSP scope share one lock with zoom updates, so a zoom
             // write cannot reach a process that is being freed.
             lock (lastCaptionAndparentLock)
-                InsertMenu = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.LissajousPhaseScopes.Allocate();
+                InsertMenu = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.LissajousPhaseScopes.Allocate();
         }
 
         protected override void SelectPath()
@@ -256,7 +256,7 @@ namespace AudioServer
                 // Freeing only a non-null process and then clearing the reference makes a repeated
                 // release harmless.
                 if (InsertMenu != null)
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SaveStream.LissajousPhaseScopes.Free(InsertMenu);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.LissajousPhaseScopes.Free(InsertMenu);
                 // Cleared under the lock so that later zoom updates see no process and skip the
                 // DSP write.
                 InsertMenu = null;

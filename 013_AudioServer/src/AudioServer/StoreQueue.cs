@@ -71,7 +71,7 @@ namespace AudioServer
 		{
 			// Adders come from a shared pool; when none are free this returns null, and callers
 			// must allow for the block having no process.
-			var addersFindConnection = DspEngine.FindStore.Adders.Allocate();
+			var addersFindConnection = DspEngine.AddCommand.Adders.Allocate();
 			if (addersFindConnection == null)
 			{
 				return null;
@@ -90,7 +90,7 @@ namespace AudioServer
 		public void Dispose()
 		{
 			// free adders
-			DspEngine.FindStore.Adders.Free(this.syncObjectToken);
+			DspEngine.AddCommand.Adders.Free(this.syncObjectToken);
 			this.Used = false;
 		}
 

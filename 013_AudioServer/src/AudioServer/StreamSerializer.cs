@@ -42,7 +42,7 @@ namespace AudioServer
 
             // Registering in the constructor means clock select pushes can reach this display as
             // soon as construction finishes, at the given redundancy rank.
-            DspEngine.FindStore.ClockControl.AddClockSelectListener(this, rank);
+            DspEngine.AddCommand.ClockControl.AddClockSelectListener(this, rank);
         }
 
         void IClockSelectListener.PushedClockSelectHandler(ClockSelectData clockSelect)

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Diagnostics;
 using PRIRORA.AudioEngineLib;
-using ReplaceBuilder = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.ReplaceBuilder;
+using ReplaceBuilder = PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AssignerLib;
@@ -95,7 +95,7 @@ namespace AudioServer
         {
             lock (variableAndcancelAvailable)
             {
-                ChangeActivator = ReplaceBuilder.FenledexMeters.Allocate();
+                ChangeActivator = ReplaceBuilder.AddCommand.FenledexMeters.Allocate();
             }
         }
         /// <summary>
@@ -108,7 +108,7 @@ namespace AudioServer
             {
                 if (ChangeActivator != null)
                 {
-                    ReplaceBuilder.FenledexMeters.Free(ChangeActivator);
+                    ReplaceBuilder.AddCommand.FenledexMeters.Free(ChangeActivator);
                 }
                 ChangeActivator = null;
             }

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.SetCommand;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.UpdateCommand;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AssignerLib.NetworkAssigner;
@@ -124,7 +122,7 @@ namespace AudioServer
         {
             lock (cancelList)
             {
-                this.QuoteImage = Parametric10Eqs.Allocate();
+                this.QuoteImage = AddCommand.Parametric10Eqs.Allocate();
                 NavigateOptions();
             }
         }
@@ -142,7 +140,7 @@ namespace AudioServer
                 {
                     if (this.QuoteImage is Parametric10EqProcess biquadProcess)
                     {
-                        Parametric10Eqs.Free(biquadProcess);
+                        AddCommand.Parametric10Eqs.Free(biquadProcess);
                     }
                     else
                     {

@@ -86,7 +86,7 @@ namespace AudioServer
             {
                 // Allocate may return null when no summing slot is free. Every later use of Adder
                 // checks for null.
-                Adder = Adders.Allocate();
+                Adder = DspEngine.AddCommand.Adders.Allocate();
             }
             // The path needs one fewer input than ShowSelection reports. For example, 4 gives 3
             // needed inputs, which fits NumInputs of 3. A value of 5 needs 4 inputs and is logged
@@ -105,7 +105,7 @@ namespace AudioServer
                 // already null, so a second release does nothing.
                 if (Adder != null)
                 {
-                    Adders.Free(Adder);
+                    DspEngine.AddCommand.Adders.Free(Adder);
                 }
                 Adder = null;
             }

@@ -94,7 +94,7 @@ namespace AudioServer
     {
       lock (previousSession)
       {
-        DisposeServer = DspEngine.FindStore.TapeEchos.Allocate();
+        DisposeServer = DspEngine.AddCommand.TapeEchos.Allocate();
       }
     }
 
@@ -104,7 +104,7 @@ namespace AudioServer
       {
         if (DisposeServer != null)
         {
-          DspEngine.FindStore.TapeEchos.Free(DisposeServer);
+          DspEngine.AddCommand.TapeEchos.Free(DisposeServer);
         }
         DisposeServer = null;
       }

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -477,7 +477,7 @@ namespace AudioServer
         {
             lock (lastCaptionAndparentLock)
             {
-                DecoderProcess = SaveStream.AmbisonicsDecoders.Allocate();
+                DecoderProcess = AddCommand.AmbisonicsDecoders.Allocate();
             }
         }
 
@@ -491,7 +491,7 @@ namespace AudioServer
                 if (DecoderProcess != null)
                 {
                     // Release the decoder process.
-                    SaveStream.AmbisonicsDecoders.Free(DecoderProcess);
+                    AddCommand.AmbisonicsDecoders.Free(DecoderProcess);
                     DecoderProcess = null;
                 }
             }

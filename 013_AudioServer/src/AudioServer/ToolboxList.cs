@@ -43,7 +43,7 @@ namespace AudioServer
         {
             // The enum value goes through its integer form as the audio select, so the VideoFormat
             // numbering must match what the clock control expects.
-            DspEngine.FindStore.ClockControl.
+            DspEngine.AddCommand.ClockControl.
                 SetClockSelect(
                     clockLevel,
                     audioSelect: ((EnumValueEventArgs)CurrentEnumValue).EnumValueAsInt);

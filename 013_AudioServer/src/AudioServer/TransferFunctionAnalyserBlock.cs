@@ -314,7 +314,7 @@ namespace AudioServer
             // because RemoveDsp may free the process at any time.
             lock (Session)
             {
-                TfAnalyserProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TfAnalysers.Allocate();
+                TfAnalyserProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TfAnalysers.Allocate();
             }
         }
 
@@ -324,7 +324,7 @@ namespace AudioServer
             {
                 if (TfAnalyserProcess != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TfAnalysers.Free(TfAnalyserProcess);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TfAnalysers.Free(TfAnalyserProcess);
                     // Cleared after freeing so later updates skip the DSP instead of writing to a
                     // released process.
                     TfAnalyserProcess = null;

@@ -106,7 +106,7 @@ namespace AudioServer
             {
                 // The allocated process comes from the shared store and must be handed back
                 // through Free in OnDspDestroy.
-                this.TransientShaperProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TransientShapers.Allocate();
+                this.TransientShaperProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TransientShapers.Allocate();
             }
         }
 
@@ -117,7 +117,7 @@ namespace AudioServer
                 // The null check makes a second destroy, or a destroy without a create, a no-op.
                 if (this.TransientShaperProcess != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TransientShapers.Free(this.TransientShaperProcess);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TransientShapers.Free(this.TransientShaperProcess);
                     this.TransientShaperProcess = null;
                 }
             }

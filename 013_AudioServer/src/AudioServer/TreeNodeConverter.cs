@@ -85,7 +85,7 @@ namespace AudioServer
             lock (this.previousSession)
             {
                 // Request DSP process
-                this.ReverbDsp = DspEngine.FindStore.Reverbs.Allocate();
+                this.ReverbDsp = DspEngine.AddCommand.Reverbs.Allocate();
             }
         }
 
@@ -100,7 +100,7 @@ namespace AudioServer
             {
                 if (this.ReverbDsp != null)
                 {
-                    DspEngine.FindStore.Reverbs.Free(this.ReverbDsp);
+                    DspEngine.AddCommand.Reverbs.Free(this.ReverbDsp);
                 }
                 this.ReverbDsp = null;
             }

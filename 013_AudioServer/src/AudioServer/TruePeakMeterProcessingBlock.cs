@@ -155,7 +155,7 @@ namespace AudioServer
         {
             lock (this.stateLock)
             {
-                this.TruePeakMeterProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TruePeakMeters.Allocate();
+                this.TruePeakMeterProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TruePeakMeters.Allocate();
             }
         }
 
@@ -165,7 +165,7 @@ namespace AudioServer
             {
                 if (this.TruePeakMeterProcess != null)
                 {
-                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.FindStore.TruePeakMeters.Free(this.TruePeakMeterProcess);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TruePeakMeters.Free(this.TruePeakMeterProcess);
                     this.TruePeakMeterProcess = null;
                 }
             }

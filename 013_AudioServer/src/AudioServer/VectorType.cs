@@ -172,7 +172,7 @@ namespace AudioServer
       this.externalSlots = externalSlots;
       // A DSP monitor section is allocated for each block, and every dsp call below addresses that
       // one instance.
-      this.dsp = DspEngine.FindStore.MonitorSections.Allocate();
+      this.dsp = DspEngine.AddCommand.MonitorSections.Allocate();
       MemoryAttribute altTrimPreset, mainLevelPreset;
 
       for (int i = 0; i < NumMains; ++i)

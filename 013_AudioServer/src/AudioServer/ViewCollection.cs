@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;

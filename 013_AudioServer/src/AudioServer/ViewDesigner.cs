@@ -49,7 +49,7 @@ namespace AudioServer
         {
             lock (previousSyncObjectAndfirstAddress)
             {
-                Adder = DspEngine.ReplaceDomain.Adders.Allocate();
+                Adder = DspEngine.AddCommand.Adders.Allocate();
             }
         }
 
@@ -59,7 +59,7 @@ namespace AudioServer
             {
                 if (Adder != null)
                 {
-                    DspEngine.ReplaceDomain.Adders.Free(Adder);
+                    DspEngine.AddCommand.Adders.Free(Adder);
                 }
 
                 Adder = null;

@@ -188,15 +188,15 @@ namespace AudioServer
                 switch (this.PublishPage)
                 {
                     case 8:
-                        ViewServer = MEq8s.Allocate();
+                        ViewServer = AddCommand.MEq8s.Allocate();
                         break;
 
                     case 16:
-                        ViewServer = MEq16s.Allocate();
+                        ViewServer = AddCommand.MEq16s.Allocate();
                         break;
 
                     case 24:
-                        ViewServer = MEq24s.Allocate();
+                        ViewServer = AddCommand.MEq24s.Allocate();
                         break;
                     default:
                         nameToken.TraceEvent
@@ -222,11 +222,11 @@ namespace AudioServer
                 if (ViewServer != null)
                 {
                     if (ViewServer is MEq8Process)
-                        MEq8s.Free((MEq8Process)ViewServer);
+                        AddCommand.MEq8s.Free((MEq8Process)ViewServer);
                     else if (ViewServer is MEq16Process)
-                        MEq16s.Free((MEq16Process)ViewServer);
+                        AddCommand.MEq16s.Free((MEq16Process)ViewServer);
                     else if (ViewServer is MEq24Process)
-                        MEq24s.Free((MEq24Process)ViewServer);
+                        AddCommand.MEq24s.Free((MEq24Process)ViewServer);
                     else
                     {
                         nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,

@@ -1,10 +1,10 @@
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using DspUtils = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using DspUtils = PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 
 namespace PRIRORA.AudioServer {
 	/// <summary>
@@ -48,14 +48,14 @@ namespace PRIRORA.AudioServer {
 		protected override void DisposeProcess() {
 			lock (ThreadLock) {
 				// Allocates the DSP process from the pool, despite the method name.
-				JellyfishPhaseScopeProcessSlot = DspUtils.JellyfishPhaseScopes.Allocate();
+				JellyfishPhaseScopeProcessSlot = DspUtils.AddCommand.JellyfishPhaseScopes.Allocate();
 			}
 		}
 
 		protected override void FreeProcess() {
 			lock (ThreadLock) {
 				if (JellyfishPhaseScopeProcessSlot != null) {
-					DspUtils.JellyfishPhaseScopes.Free(JellyfishPhaseScopeProcessSlot);
+					DspUtils.AddCommand.JellyfishPhaseScopes.Free(JellyfishPhaseScopeProcessSlot);
 				}
 				JellyfishPhaseScopeProcessSlot = null;
 			}

@@ -47,7 +47,7 @@ namespace PRIRORA.AudioServer
         {
             // Resends the main clock settings to the DSP. Both the button and the command end up
             // here, so they behave the same.
-            AudioUtilsLib.DspEngine.SaveStream.ClockControl.Reclock();
+            AudioUtilsLib.DspEngine.AddCommand.ClockControl.Reclock();
         }
 
         #region Commands

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -10,7 +10,7 @@ using PRIRORA.ModalDialog;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
-using DspUtils = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
+using DspUtils = PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 
 namespace PRIRORA.AudioServer {
 	/// <summary>
@@ -68,14 +68,14 @@ namespace PRIRORA.AudioServer {
 			lock (ThreadLock) {
 				// The process is allocated from the DSP pool here, despite the method name.
 				// FreeProcess hands it back.
-				Phaser = DspUtils.PhasersClassic.Allocate();
+				Phaser = DspUtils.AddCommand.PhasersClassic.Allocate();
 			}
 		}
 
 		protected override void FreeProcess() {
 			lock (ThreadLock) {
 				if (Phaser != null) {
-					DspUtils.PhasersClassic.Free(Phaser);
+					DspUtils.AddCommand.PhasersClassic.Free(Phaser);
 				}
 				// Cleared even when already null, so later updates see no process and skip.
 				Phaser = null;
