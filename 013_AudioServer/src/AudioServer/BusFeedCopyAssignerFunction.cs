@@ -13,7 +13,7 @@ namespace AudioServer
     /// </summary>
     class BusFeedCopyAssignerFunction : AssignerFunction
     {
-        public BusFeedCopyAssignerFunction(string valueName, AssignerRegularity paramId, int syncObjLen, int syncTime, CopyManager serverApp) : base(valueName, paramId, syncObjLen, syncTime) { m_serverApp = serverApp; }
+        public BusFeedCopyAssignerFunction(string valueName, AssignerRegularity paramId, int syncObjLen, int syncTime, CopyManager serverApp) : base(valueName, paramId, syncObjLen, syncTime, DisplayAs.DisplayAsNothing) { m_serverApp = serverApp; }
         #region Private Data
         private readonly CopyManager m_serverApp;
         private static readonly SeverityTraceSource SourceLogger = new SeverityTraceSource("BusFeedCopyAssignerFunction", SourceLevels.Information);

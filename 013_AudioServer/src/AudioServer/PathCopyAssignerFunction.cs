@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using PRIRORA.AudioServer.AudioUtils;
 using PRIRORA.AssignerLib;
@@ -12,7 +13,7 @@ namespace AudioServer
     /// </summary>
     class PathCopyAssignerFunction : AssignerFunction
     {
-        public PathCopyAssignerFunction(string valueName, AssignerRegularity paramId, int syncObjLen, int syncTime, CopyManager serverApp) : base(valueName, paramId, syncObjLen, syncTime) { m_serverApp = serverApp; }
+        public PathCopyAssignerFunction(string valueName, AssignerRegularity paramId, int syncObjLen, int syncTime, CopyManager serverApp) : base(valueName, paramId, syncObjLen, syncTime, DisplayAs.DisplayAsNothing) { m_serverApp = serverApp; }
 
         #region Private Data
         private readonly CopyManager m_serverApp;
@@ -35,14 +36,14 @@ namespace AudioServer
                 if (channelCopyCmdArg != null)
                 {
                     SourceLogger.TraceEvent(TraceEventType.Verbose, 0, "Path Copy src[{0}] dst[{1}] AutoSections[{2}]", channelCopyCmdArg.SourcePathArgument, channelCopyCmdArg.DestPathArgument, channelCopyCmdArg.Params.AutoSections);
-                    m_serverApp.Copy(channelCopyCmdArg.SourcePathArgument, channelCopyCmdArg.DestPathArgument, channelCopyCmdArg.Params.AutoSections);
+                    m_serverApp.Copy(channelCopyCmdArg.SourcePathArgument, channelCopyCmdArg.DestPathArgument, channelCopyCmdArg.Params.AutoSections?.ToList());
                 }
 
                 var channelCopyBatchCmdArg = valEvArg as ChannelCopyBatchCmdAssignerArgs;
                 if (channelCopyBatchCmdArg != null)
                 {
                     SourceLogger.TraceEvent(TraceEventType.Verbose, 0, "Path Copy src[{0}] dsts[{1}] AutoSections[{2}]", channelCopyBatchCmdArg.SourcePathArgument, channelCopyBatchCmdArg.DestPathsArgument, channelCopyBatchCmdArg.Params.AutoSections);
-                    m_serverApp.Copy(channelCopyBatchCmdArg.SourcePathArgument, channelCopyBatchCmdArg.DestPathsArgument, channelCopyBatchCmdArg.Params.AutoSections);
+                    m_serverApp.Copy(channelCopyBatchCmdArg.SourcePathArgument, channelCopyBatchCmdArg.DestPathsArgument.ToList(), channelCopyBatchCmdArg.Params.AutoSections?.ToList());
                 }
             }
             catch (Exception e)
