@@ -219,7 +219,7 @@ namespace AudioServer
 							GlobalTagReference reference = tag as GlobalTagReference;
 							if (reference != null)
 							{
-								GlobalTag globalTag = reference.ReferencedTag;
+								GlobalTag globalTag = reference.GlobalTag;
 								if (globalTag == null)
 								{
 									PriroraAssert.Assert(false, "Failed to resolve GlobalTagReference into GlobalTag");

@@ -59,7 +59,7 @@ namespace AudioServer
                     var storage = GenericStorage as SnapshotStorageGenericStorage;
                     if (storage != null)
                     {
-                        Singleton<CueManager>.Instance.RemoveAllMementosWhichMatchThisMementosIdentity(storage.GetMemento());
+                        Singleton<CueManager>.Instance.RemoveAllMementosWhichMatchThisMementosIdentity(new SnapshotStorageGenericStorage.SnapshotGenericStorageMemento(storage, BoolValueEventArgs.False));
                     }
                 }
                 else            // in a group

@@ -56,8 +56,8 @@ namespace AudioServer
 
             // Both the bulk and the per-block add and remove events are hooked. Each overload only
             // reacts in the assignment modes whose target block could have changed.
-            parentPath.ProcessingBlocksAdded += OnProcessingBlockAdded;
-            parentPath.ProcessingBlocksRemoved += OnProcessingBlockRemoved;
+            parentPath.lineSet += OnProcessingBlockAdded;
+            parentPath.fontSet += OnProcessingBlockRemoved;
             parentPath.addressCount += OnProcessingBlockAdded;
             parentPath.lastReason += OnProcessingBlockRemoved;
 

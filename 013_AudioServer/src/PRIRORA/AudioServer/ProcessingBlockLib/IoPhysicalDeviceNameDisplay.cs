@@ -77,7 +77,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             if ( domainNames.Physical.MetaData.IsLocal 
                 && count == 1 
                 && ! nameDisplayParams.IsSlaveRegularity 
-                && domainNames.Physical.DomainName.IsComponent )
+                && domainNames.Physical.DomainName.QualifiedTo == DomainField.Component )
             {
                 var strbuf = new StringBuilder ( ) ;
                 strbuf.Append ( channelName.IoPhysicalDevice ) ;
@@ -107,13 +107,13 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
         private static string FormatHost( DomainName domainName )
         {
-            return domainName.Host ;
+            return domainName.GetDomainFieldAsString(DomainField.HostName) ;
         }
 
         private static string FormatHostSlotIndex( DomainName domainName )
         {
             StringBuilder retVal = new StringBuilder  ( ) ;
-            retVal.Append  ( domainName.Host  ) ;
+            retVal.Append  ( domainName.GetDomainFieldAsString(DomainField.HostName)  ) ;
             retVal.Append  ( " " ) ;
             retVal.Append  ( domainName.Slot ) ;
             retVal.Append  ( " " ) ;

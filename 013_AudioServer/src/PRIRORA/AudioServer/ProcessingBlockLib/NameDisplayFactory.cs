@@ -39,10 +39,10 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
         public static string GetFormatCompString(NameDisplayParameters dispParams)
         {
             String formatCompString =String.Empty;
-            if (dispParams.IsSlaveRegularity && dispParams.NameGenericFunction.DeployStubAndClonePane.ToggleToolbar != null)
+            if (dispParams.IsSlaveRegularity && dispParams.NameGenericFunction.ContainingNameBlock.FormatComponentInfo != null)
             {
                 var dockingPaneAttribute =
-                    dispParams.NameGenericFunction.DeployStubAndClonePane.ToggleToolbar.AttachNode();
+                    dispParams.NameGenericFunction.ContainingNameBlock.FormatComponentInfo.GetFormatComponent();
                 formatCompString = (dockingPaneAttribute != null) ? dockingPaneAttribute.Label : "-";
             }
             return formatCompString;

@@ -11,8 +11,8 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
     {
         public void GenerateNameDisplay(NameDisplayParameters dispParams, ChannelNameOptionDisplayValueEventArgs channelName)
         {
-            var connection = dispParams.IsSlaveRegularity ? dispParams.NameGenericFunction.AllocateConnection ( ) : null ;
-            NameValueEventArgs myNameEventArgs = connection?.AttachConnection ;
+            var connection = dispParams.IsSlaveRegularity ? dispParams.NameGenericFunction.GetSingleMaster ( ) : null ;
+            NameValueEventArgs myNameEventArgs = connection?.CurrentName ;
             channelName.PathNumber = myNameEventArgs == null 
                                                            ? dispParams.DefaultLongName 
                                                            : dispParams.MasterLongName ;
