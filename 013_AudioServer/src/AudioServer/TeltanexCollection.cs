@@ -16,7 +16,7 @@ namespace AudioServer
 {
     internal class TeltanexCollection : BitmapSettings
     {
-        public static readonly SeverityTraceSource nameToken = new SeverityTraceSource(OptionsHelper.utilities, "DelayProcessingBlock");
+        public static readonly SeverityTraceSource nameToken = new SeverityTraceSource("DelayProcessingBlock");
 
         private readonly DelayProcessingBlockType currentVariable;
 
@@ -48,51 +48,51 @@ namespace AudioServer
         private readonly ToolbarSerializer lockID;
 
         private static readonly List<DelayMode> managerCount = new List<DelayMode> {
-            DelayMode.TimeManual,
-            DelayMode.TimeTempo,
-            DelayMode.DistanceMeters,
-            DelayMode.DistanceFeet,
-            DelayMode.FramesDuration,
-            DelayMode.TimeCode
+            DelayMode.DelayInSamples,
+            DelayMode.DelayInMilliseconds,
+            DelayMode.DelayInDistance,
+            DelayMode.DelayInSmallDistance,
+            DelayMode.DelayInFrames,
+            DelayMode.DelayInSeconds
         };
 
         private static readonly Dictionary<DelayMode, LedValueEventArgs> childGenerator = new Dictionary<DelayMode, LedValueEventArgs> {
-            { DelayMode.TimeManual, LedValueEventArgs.On },
-            { DelayMode.TimeTempo, LedValueEventArgs.On },
-            { DelayMode.DistanceMeters, LedValueEventArgs.On },
-            { DelayMode.DistanceFeet, LedValueEventArgs.On },
-            { DelayMode.FramesDuration, LedValueEventArgs.On },
-            { DelayMode.TimeCode, LedValueEventArgs.On }
+            { DelayMode.DelayInSamples, LedValueEventArgs.On },
+            { DelayMode.DelayInMilliseconds, LedValueEventArgs.On },
+            { DelayMode.DelayInDistance, LedValueEventArgs.On },
+            { DelayMode.DelayInSmallDistance, LedValueEventArgs.On },
+            { DelayMode.DelayInFrames, LedValueEventArgs.On },
+            { DelayMode.DelayInSeconds, LedValueEventArgs.On }
         };
 
         private static readonly List<DelayMode> queryID = new List<DelayMode> {
-            DelayMode.TimeManual,
-            DelayMode.TimeTempo,
-            DelayMode.DistanceFeet
+            DelayMode.DelayInSamples,
+            DelayMode.DelayInMilliseconds,
+            DelayMode.DelayInSmallDistance
         };
 
         private static readonly Dictionary<DelayMode, LedValueEventArgs> parentHandler = new Dictionary<DelayMode, LedValueEventArgs> {
-            { DelayMode.TimeManual, LedValueEventArgs.On },
-            { DelayMode.TimeTempo, LedValueEventArgs.On },
-            { DelayMode.DistanceFeet, LedValueEventArgs.On }
+            { DelayMode.DelayInSamples, LedValueEventArgs.On },
+            { DelayMode.DelayInMilliseconds, LedValueEventArgs.On },
+            { DelayMode.DelayInSmallDistance, LedValueEventArgs.On }
         };
 
         private static readonly List<DelayMode> syncObjectMap = new List<DelayMode> {
-            DelayMode.TimeManual,
-            DelayMode.TimeTempo,
-            DelayMode.DistanceMeters,
-            DelayMode.DistanceFeet,
-            DelayMode.FramesDuration,
-            DelayMode.TimeCode
+            DelayMode.DelayInSamples,
+            DelayMode.DelayInMilliseconds,
+            DelayMode.DelayInDistance,
+            DelayMode.DelayInSmallDistance,
+            DelayMode.DelayInFrames,
+            DelayMode.DelayInSeconds
         };
 
         private static readonly Dictionary<DelayMode, LedValueEventArgs> uriCollection = new Dictionary<DelayMode, LedValueEventArgs> {
-            { DelayMode.TimeManual, LedValueEventArgs.On },
-            { DelayMode.TimeTempo, LedValueEventArgs.On },
-            { DelayMode.DistanceMeters, LedValueEventArgs.On },
-            { DelayMode.DistanceFeet, LedValueEventArgs.On },
-            { DelayMode.FramesDuration, LedValueEventArgs.On },
-            { DelayMode.TimeCode, LedValueEventArgs.On }
+            { DelayMode.DelayInSamples, LedValueEventArgs.On },
+            { DelayMode.DelayInMilliseconds, LedValueEventArgs.On },
+            { DelayMode.DelayInDistance, LedValueEventArgs.On },
+            { DelayMode.DelayInSmallDistance, LedValueEventArgs.On },
+            { DelayMode.DelayInFrames, LedValueEventArgs.On },
+            { DelayMode.DelayInSeconds, LedValueEventArgs.On }
         };
 
         /// <summary>
@@ -100,12 +100,12 @@ namespace AudioServer
         /// timecode, 28 for metres, 91.4 for feet, 2.3976 for frames.
         /// </summary>
         private static readonly Dictionary<DelayMode, double> childCaption = new Dictionary<DelayMode, double> {
-            { DelayMode.TimeManual, 48000 / 10.0 },
-            { DelayMode.TimeTempo, 48000 / 10.0 },
-            { DelayMode.DistanceMeters, 280.0 / 10.0 },
-            { DelayMode.DistanceFeet, 914.0 / 10.0 },
-            { DelayMode.FramesDuration, 23.976 / 10.0 },
-            { DelayMode.TimeCode, 48000 / 10.0 }
+            { DelayMode.DelayInSamples, 48000 / 10.0 },
+            { DelayMode.DelayInMilliseconds, 48000 / 10.0 },
+            { DelayMode.DelayInDistance, 280.0 / 10.0 },
+            { DelayMode.DelayInSmallDistance, 914.0 / 10.0 },
+            { DelayMode.DelayInFrames, 23.976 / 10.0 },
+            { DelayMode.DelayInSeconds, 48000 / 10.0 }
         };
 
         public TeltanexCollection(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, bool activeKeywords, DelayProcessingBlockType activeNames, LedColourType colorEnabled = LedColourType.Orange)
@@ -251,16 +251,16 @@ namespace AudioServer
 
             switch (currentMode)
             {
-                case DelayMode.TimeManual: targetFormat = DisplayUnits.Samples48k; break;
-                case DelayMode.TimeTempo: targetFormat = DisplayUnits.Ticks; break;
-                case DelayMode.DistanceMeters: targetFormat = DisplayUnits.Metres; break;
+                case DelayMode.DelayInSamples: targetFormat = DisplayUnits.DisplayUnitsFrames; break;
+                case DelayMode.DelayInMilliseconds: targetFormat = DisplayUnits.DisplayUnitsMilliseconds; break;
+                case DelayMode.DelayInDistance: targetFormat = DisplayUnits.DisplayUnitsMeters; break;
                 // Metric systems show this mode in feet and other systems in inches, the reverse
                 // of what the names suggest; the code is kept as written.
-                case DelayMode.DistanceFeet: targetFormat = SystemSettingsViewer.TheSettingsViewer.CurrentUnitsSystem.GetValue() == UnitsSystem.Metric ? DisplayUnits.Feet : DisplayUnits.Inches; break;
+                case DelayMode.DelayInSmallDistance: targetFormat = SystemSettingsViewer.TheSettingsViewer.CurrentUnitsSystem.GetValue() == UnitsSystem.Metric ? DisplayUnits.DisplayUnitsFeet : DisplayUnits.DisplayUnitsInches; break;
                 // Metric selects 24 fps frames and other systems 29.97 fps.
-                case DelayMode.FramesDuration: targetFormat = SystemSettingsViewer.TheSettingsViewer.CurrentUnitsSystem.GetValue() == UnitsSystem.Metric ? DisplayUnits.Frames24 : DisplayUnits.Frames2997; break;
-                case DelayMode.TimeCode: targetFormat = DisplayUnits.ssFF24; break;
-                default: targetFormat = DisplayUnits.Samples48k; nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "DelayProcessingBlock asked to use unknown mode {0}", currentMode); break;
+                case DelayMode.DelayInFrames: targetFormat = SystemSettingsViewer.TheSettingsViewer.CurrentUnitsSystem.GetValue() == UnitsSystem.Metric ? DisplayUnits.DisplayUnitsFrames : DisplayUnits.DisplayUnitsFrames; break;
+                case DelayMode.DelayInSeconds: targetFormat = DisplayUnits.DisplayUnitsSeconds; break;
+                default: targetFormat = DisplayUnits.DisplayUnitsFrames; nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "DelayProcessingBlock asked to use unknown mode {0}", currentMode); break;
             }
 
             double rangeLimitjump;
@@ -281,7 +281,7 @@ namespace AudioServer
         /// </summary>
         private void ChangeMethod(object nameToken, EventArgs reasonCount)
         {
-            if (lockID.CurrentEnumValue.EnumValue == DelayMode.DistanceFeet || lockID.CurrentEnumValue.EnumValue == DelayMode.FramesDuration)
+            if (lockID.CurrentEnumValue.EnumValue == DelayMode.DelayInSmallDistance || lockID.CurrentEnumValue.EnumValue == DelayMode.DelayInFrames)
             {
                 CloseDrive();
             }
