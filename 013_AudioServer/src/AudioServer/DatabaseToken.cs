@@ -16,12 +16,12 @@ namespace AudioServer
         /// Green steady LED shows that PFL was cancelled by the fader and will be restored when the
         /// fader closes.
         /// </summary>
-        private static readonly SwitchGenericAssignerFunction.LedValue reenablePendingLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Green, LedColourType.Off);
+        private static readonly SwitchGenericAssignerFunction.LedValue reenablePendingLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         /// <summary>
         /// Slow-flashing LED with both colours off marks the idle state, when no re-enable is
         /// pending.
         /// </summary>
-        private static readonly SwitchGenericAssignerFunction.LedValue idleLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.Slow, LedColourType.Off, LedColourType.Off);
+        private static readonly SwitchGenericAssignerFunction.LedValue idleLed = new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash, LedColourType.NotSet, LedColourType.NotSet);
 
         #endregion Private & Protected Static Fields
 
@@ -51,7 +51,7 @@ namespace AudioServer
 
             // The input path for the selected PFL bus may not exist yet, so the collection is
             // looked up again each time an input regularity is created.
-            DiskLoader.IncreaseProject.CallWhenRegularityCreated(AssignerRegularity.Input, OnRegularityCreated);
+            DiskLoader.IncreaseProject.CallWhenRegularityCreated(AssignerRegularity.PerConsole, OnRegularityCreated);
         }
 
         #endregion Public Constructors
@@ -132,10 +132,10 @@ namespace AudioServer
 
             switch (versionHeaderAndreasonCount.CurrentEnumValue.EnumValue)
             {
-                case SoloBusToFeed.Pfl1:
+                case SoloBusToFeed.PflBus1:
                     soloCollectionFromSelectPfl = getSoloCollectionFromSelectPfl(1);
                     break;
-                case SoloBusToFeed.Pfl2:
+                case SoloBusToFeed.PflBus2:
                     soloCollectionFromSelectPfl = getSoloCollectionFromSelectPfl(2);
                     break;
             }
@@ -149,11 +149,11 @@ namespace AudioServer
         {
             // The PFL bus number is used directly as the input regular, so Pfl1 maps to input 1
             // and Pfl2 to input 2.
-            Path path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.Input, regular);
+            Path path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerConsole, regular);
 
             if (path != null)
             {
-                return path.GetProcessingBlock(Path.ProcessingBlockType.SoloCollection) as PathCollection;
+                return path.GetProcessingBlock(Path.ProcessingBlockType.BusSettingsBlock) as PathCollection;
             }
 
             return null;

@@ -20,16 +20,16 @@ namespace AudioServer
 
             switch (parentInstance)
             {
-                case AssignerRegularity.VirtualMono:
-                case AssignerRegularity.PhysicalMono:
+                case AssignerRegularity.PerDryChan:
+                case AssignerRegularity.PerChan:
                     return NetworkType.SoloPriorityLevel.Input;
-                case AssignerRegularity.CentreSection:
-                case AssignerRegularity.Matrix1:
-                case AssignerRegularity.Matrix2:
-                case AssignerRegularity.Matrix3:
-                case AssignerRegularity.Matrix4:
-                case AssignerRegularity.AUX:
-                case AssignerRegularity.CONTROL_ROOM:
+                case AssignerRegularity.PerMaster:
+                case AssignerRegularity.PerMatrixChan:
+                case AssignerRegularity.PerDryAux:
+                case AssignerRegularity.PerDryStem:
+                case AssignerRegularity.PerDryMaster:
+                case AssignerRegularity.PerAux:
+                case AssignerRegularity.PerStem:
                     return NetworkType.SoloPriorityLevel.Bus;
             }
             return null;

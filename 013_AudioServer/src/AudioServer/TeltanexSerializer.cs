@@ -40,7 +40,7 @@ namespace AudioServer
                 var processingOrderElement = array[0];
                 // Solo and Fader at the head of the list are passed over for the second entry;
                 // with only one entry the element becomes 0 and the result stays 0.
-                if (processingOrderElement == ProcessingOrderElement.Solo || processingOrderElement == ProcessingOrderElement.Fader)
+                if (processingOrderElement == ProcessingOrderElement.Input || processingOrderElement == ProcessingOrderElement.Fader)
                 {
                     processingOrderElement = ((array.Length <= 1) ? ((ProcessingOrderElement)0) : array[1]);
                 }
@@ -83,11 +83,11 @@ namespace AudioServer
 					processingBlock = new VectorInfo(regularity, regular, AutoSection.Filter, FunctionContext.RemoveResource(regularity, blockType), LedColourType.Magenta);
 					break;
 					
-                case ProcessingBlockType.BusFeed:
-                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.Yellow, false);
+                case ProcessingBlockType.AllPassBlock:
+                    processingBlock = new AllPass(regularity, regular, AutoSection.AllPassFilter, LedColourType.Yellow, false);
                     break;
-                case ProcessingBlockType.ComponentOptions:
-                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.LightBlue);
+                case ProcessingBlockType.CompBlock:
+                    processingBlock = new DynamicsProcessingBlock(regularity, regular, AutoSection.Compressor, FunctionContext.ListXmlFile(regularity), LedColourType.LightBlue);
                     break;
                 case ProcessingBlockType.GateBlock:
                     processingBlock = new ContextList(regularity, regular, AutoSection.Gate, LedColourType.Red);
@@ -112,7 +112,7 @@ namespace AudioServer
 				case ProcessingBlockType.MeterBlock:
 					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.Metering);
                     break;
-                case ProcessingBlockType.Directory:
+                case ProcessingBlockType.MonitorBlock:
 					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
 				case ProcessingBlockType.InputReorderBlock:
@@ -157,8 +157,8 @@ namespace AudioServer
                 case ProcessingBlockType.AltOutputBlock:
 		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.Output);
                     break;
-                case ProcessingBlockType.Package:
-                    processingBlock = new PackageResolver(regularity, regular, AutoSection.Input, LedColourType.White);
+                case ProcessingBlockType.TalkbackInjectBlock:
+                    processingBlock = new TalkbackInjectBlock(regularity, regular, AutoSection.Input, LedColourType.White);
                     break;
                 case ProcessingBlockType.BusTrimBlock:
                     processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.Input);
@@ -234,14 +234,14 @@ namespace AudioServer
                 case ProcessingBlockType.DawChanBlock:
                     processingBlock = new ImageEditor(regularity, regular);
                     break;
-                case ProcessingBlockType.ProtocolDesigner:
+                case ProcessingBlockType.FaderRemoteBlock:
                     processingBlock = new MethodDictionary(regularity, regular);
                     break;
                 case ProcessingBlockType.TalkbackGroupingBlock:
                     processingBlock = new VectorDictionary(regularity, regular, AutoSection.Input, parentPath, LedColourType.White);
                     break;
                 case ProcessingBlockType.BackfeedBlock:
-                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BackfeedControl, new[] { AssignerRegularity.BookmarkSections }, LedColourType.Green);
+                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BackfeedControl, new[] { AssignerRegularity.PerMixMinus }, LedColourType.Green);
                     break;
                 case ProcessingBlockType.BackfeedBusBlock:
                     processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BackfeedControl, LedColourType.White);
@@ -371,7 +371,7 @@ namespace AudioServer
                 busFeedPoint = busFeedPoints[0];
             }
             // The last argument is true only for the Siders base regularity.
-            return new PathCollection(regularity, regular, AutoSection.BusSettings, busFeedPoint, busFeedPoints, bypassPointAndRange, FunctionContext.AllocateMemory(regularity), FunctionContext.AllocateToolbar(regularity), FunctionContext.FreeNode(regularity), FunctionContext.ReplaceProcess(regularity), assignerRegularity == AssignerRegularity.Siders);
+            return new PathCollection(regularity, regular, AutoSection.BusSettings, busFeedPoint, busFeedPoints, bypassPointAndRange, FunctionContext.AllocateMemory(regularity), FunctionContext.AllocateToolbar(regularity), FunctionContext.FreeNode(regularity), FunctionContext.ReplaceProcess(regularity), assignerRegularity == AssignerRegularity.PerDspChan);
         }
 
         /// <summary>
@@ -400,14 +400,14 @@ namespace AudioServer
                 // DiskTextFilter is used as the dim location only when EditProject has an entry
                 // for the base regularity and CloseReference holds DiskTextFilter; otherwise it
                 // stays null.
-                if (Config.EditProject.ContainsKey(FunctionContext.IncreaseNode(regularity)) && Config.CloseReference.Contains(PathProcessingLocation.DiskTextFilter))
+                if (Config.EditProject.ContainsKey(FunctionContext.IncreaseNode(regularity)) && Config.CloseReference.Contains(PathProcessingLocation.Output))
                 {
-                    dimOperationLocation = PathProcessingLocation.DiskTextFilter;
+                    dimOperationLocation = PathProcessingLocation.Output;
                 }
 
                 // MediaPaths takes the first flag set; otherwise TestRegistry picks the all-false
                 // set, and every other regularity gets the third set.
-                result = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MediaPaths ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: false, keywords: true, firstId: true, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : (FunctionContext.TestRegistry(regularity) ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: false, reasonInstance: false, keywords: false, firstId: false, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: true, keywords: false, firstId: false, parentData: true, wrapperCache: true, handlerAvailable: true, wrapperLength: true, optionsCache: dimOperationLocation));
+                result = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.PerProcessingChan ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: false, keywords: true, firstId: true, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : (FunctionContext.TestRegistry(regularity) ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: false, reasonInstance: false, keywords: false, firstId: false, parentData: false, wrapperCache: false, handlerAvailable: false, wrapperLength: false, optionsCache: dimOperationLocation) : new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, colorEnabled: true, reasonInstance: true, keywords: false, firstId: false, parentData: true, wrapperCache: true, handlerAvailable: true, wrapperLength: true, optionsCache: dimOperationLocation));
             }
             else
             {
@@ -432,7 +432,7 @@ namespace AudioServer
                 var flag = false;
                 // A Mute entry in ViewControl for the base regularity selects PflSolo as the solo
                 // feed point; otherwise FaderOn.
-                if (Config.ViewControl.TryGetValue(FunctionContext.IncreaseNode(regularity), out ProcessingOrderElement[] regularityProcessingOrders) && regularityProcessingOrders.Contains(ProcessingOrderElement.Mute))
+                if (Config.ViewControl.TryGetValue(FunctionContext.IncreaseNode(regularity), out ProcessingOrderElement[] regularityProcessingOrders) && regularityProcessingOrders.Contains(ProcessingOrderElement.ToneIdTbInject))
                 {
                     flag = true;
                 }
@@ -451,7 +451,7 @@ namespace AudioServer
         /// </summary>
         private static DockingPaneDesigner MakeDockingPage(AssignerRegularity regularity, int regular)
         {
-            if (regularity.Equals(AssignerRegularity.BookmarkSelection))
+            if (regularity.Equals(AssignerRegularity.PerOscLogicProTrack))
             {
                 return new SelectionTable(regularity, regular);
             }
