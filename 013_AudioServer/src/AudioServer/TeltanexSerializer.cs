@@ -451,7 +451,7 @@ namespace AudioServer
         /// </summary>
         private static DockingPaneDesigner MakeDockingPage(AssignerRegularity regularity, int regular)
         {
-            if (regularity.Equals(AssignerRegularity.PerOscLogicProTrack))
+            if (regularity.Equals(AssignerRegularity.PerOscControlPath))
             {
                 return new SelectionTable(regularity, regular);
             }
