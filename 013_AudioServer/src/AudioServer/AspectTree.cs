@@ -19,7 +19,7 @@ namespace AudioServer
         public AspectTree(string queryHeader, int currentKeywords, PRIRORA.NetworkTypes.AssignerRegularity firstUserData, int timerMap, AutoGainProcessingBlock nodeLength) : base(wrapperID, 0.3, 100, double.NaN, double.NaN)
         {
             captionDisposed = nodeLength;
-            SetFunctions(new GenericAssignerFunction[] { new KnobGenericAssignerFunction(queryHeader, firstUserData, currentKeywords, timerMap, DisplayAs.Milliseconds, StandardLegends.DynAttackLegends, this) }, new PRIRORA.GenericFunctionLib.GenericStorage[] { new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection) }, new PRIRORA.GenericFunctionLib.GenericGrouping[] { new LinkToMasterSlaveGenericGrouping(this) });
+            SetFunctions(new KnobGenericAssignerFunction(queryHeader, firstUserData, currentKeywords, timerMap, DisplayAs.DisplayAsTime, StandardLegends.DynAttackLegends, this), new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {

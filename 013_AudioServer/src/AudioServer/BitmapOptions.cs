@@ -367,7 +367,7 @@ namespace AudioServer
         {
             this.valuesToken = activeNames;
             // Unlike the other knobs here, this one is given -6 in place of NaN.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Level75c, ResourceSet.nextUri, this, false, ScaleType.Linear, -6, double.NaN, 1d, DisplayUnits.Decibel, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1d),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, ResourceSet.nextUri, this, false, ScaleType.Linear, -6, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -421,7 +421,7 @@ namespace AudioServer
             : base(ComponentContext.optionsToken, -12.0, 12.0)
         {
             this.valuesToken = activeNames;
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Level75c, ComponentContext.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.Decibel, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1d),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, ComponentContext.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -476,7 +476,7 @@ namespace AudioServer
             : base(MenuItemCollection.optionsToken, 0.0, 100.0)
         {
             this.valuesToken = activeNames;
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Percent, MenuItemCollection.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.Decibel, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1d),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsPercent, MenuItemCollection.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -577,7 +577,7 @@ namespace AudioServer
             : base(activeNames, -85.0 - 9915.0, 0.0, -85.0)
         {
             // The dim level runs from -10000 dB (-85 - 9915), which works as silence, up to 0 dB.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Level75c, QueueEditor.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.Decibel, KnobGenericAssignerFunction.LinkBehaviour.None, false, false, 1d),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, QueueEditor.nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1d, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing), new OffsetRelativeMasterSlaveGenericGrouping(this));
             this.wrapperAvailableAndreasonCount = colorEnabled;
         }

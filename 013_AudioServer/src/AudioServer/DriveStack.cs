@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioEngineLib.LoudnessMeterProcess;
+using static PRIRORA.AudioEngineLib.LoudnessMeterProcess;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer
@@ -10,7 +10,7 @@ namespace AudioServer
     internal class DriveStack : DisableableAssignerFunction
     {
         public DriveStack(string name, AssignerRegularity regularity, int regular, int subIndex, TreeNodeDesigner meter)
-            : base(name, regularity, regular, subIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.Never, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
+            : base(name, regularity, regular, subIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(legends);
             meterBlock = meter;
@@ -28,8 +28,8 @@ namespace AudioServer
             {
                 // Both Activated and Down trigger the reset, so either switch event style resets
                 // once per press.
-                if (sw.SwitchValue == SwitchEventType.Activated || 
-                    sw.SwitchValue == SwitchEventType.Down)
+                if (sw.SwitchValue == SwitchEventType.On || 
+                    sw.SwitchValue == SwitchEventType.Press)
                 {
                     meterBlock.ReduceOptions(DspTrigger.Reset);
                     // TestSolution runs only after the reset trigger has been sent to the meter.

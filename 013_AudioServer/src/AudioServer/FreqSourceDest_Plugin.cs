@@ -33,7 +33,7 @@ namespace AudioServer
 		/// takes a value.
 		/// </summary>
 		public EmulatorSet(String name, AssignerRegularity regularity, Int32 number, Int32 subNumber)
-			: base(name, regularity, number, subNumber, DisplayAs.strDisplayList, new StringListValueEventArgs(BinFrequencyLabels), InputValidity.Invalid, OutputValidity.Valid, DisplayUnits.Hz, LedColourType.screenColourType0, true)
+			: base(name, regularity, number, subNumber, DisplayAs.DisplayAsStringList, new StringListValueEventArgs(BinFrequencyLabels), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsHz, LedColourType.NotSet, true)
 		{
 
 		}
@@ -60,7 +60,7 @@ namespace AudioServer
 		/// used by EmulatorSet.
 		/// </summary>
 		public StreamHelper(String name, AssignerRegularity regularity, Int32 number, Int32 subNumber)
-			: base(name, regularity, number, subNumber, DisplayAs.strReflectionquerySourceDest, new DoubleListValueEventArgs(FppoFftFrequencies.BinFreqs), InputValidity.Invalid, OutputValidity.Valid, DisplayUnits.Hz, LedColourType.screenColourType0, true)
+			: base(name, regularity, number, subNumber, DisplayAs.DisplayAsDoubleList, new DoubleListValueEventArgs(FppoFftFrequencies.BinFreqs), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsHz, LedColourType.NotSet, true)
 		{
 
 		}

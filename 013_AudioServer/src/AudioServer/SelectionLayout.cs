@@ -17,7 +17,7 @@ namespace AudioServer
         public SelectionLayout(string functionName, AssignerRegularity regularity, int oscPort, int assignerId, TeltanexCollection owner)
             : base(defaultValue, 0.0, owner.BuildActivator)
         {
-            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.SmallKnob,
+            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.DisplayAsDelay,
                                                          StandardLegends.DelayLegends, this, false),
                          new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));

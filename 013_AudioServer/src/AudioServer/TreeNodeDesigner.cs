@@ -189,12 +189,12 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<FormatComponent, float> formatComponentToGainMap = new Dictionary<FormatComponent, float>
         {
-            { new FormatComponent("", "", "", FormatComponentType.FC, -1, 0, 0), 1.0f },
-            { new FormatComponent("", "", "", FormatComponentType.FC, +1, 0, 0), 1.0f },
-            { new FormatComponent("", "", "", FormatComponentType.FC,  0, 0, 0), 1.0f },
+            { new FormatComponent("", "", "", FormatComponentType.Xyz, -1, 0, 0), 1.0f },
+            { new FormatComponent("", "", "", FormatComponentType.Xyz, +1, 0, 0), 1.0f },
+            { new FormatComponent("", "", "", FormatComponentType.Xyz,  0, 0, 0), 1.0f },
             { new FormatComponent("", "", "", FormatComponentType.Sub, 0, 0, 0), 0.0f },
-            { new FormatComponent("", "", "", FormatComponentType.FC, -1, 1, 0), 1.41f },
-            { new FormatComponent("", "", "", FormatComponentType.FC, +1, 1, 0), 1.41f },
+            { new FormatComponent("", "", "", FormatComponentType.Xyz, -1, 1, 0), 1.41f },
+            { new FormatComponent("", "", "", FormatComponentType.Xyz, +1, 1, 0), 1.41f },
         };
 
         private static readonly WindowOptions momentaryHistoryOptions = new WindowOptions(string.Format(sMeterAssignerDisplayNameFormat, LoudnessMeterProcess.MeteredValue.MomentaryPower), SelectAssembly(LoudnessMeterProcess.MeteredValue.MomentaryPower));
@@ -215,8 +215,8 @@ namespace AudioServer
                         return LedColourType.Cyan;
                     }
                 case LoudnessMeterProcess.MeteredValue.LoudnessRange: /* Fall Through */
-                case LoudnessMeterProcess.MeteredValue.TruePeakLevel: /* Fall Through */
-                case LoudnessMeterProcess.MeteredValue.TruePeakMaxLevel:
+                case LoudnessMeterProcess.MeteredValue.LoudnessRangeMin: /* Fall Through */
+                case LoudnessMeterProcess.MeteredValue.LoudnessRangeMax:
                     {
                         return LedColourType.Green;
                     }
