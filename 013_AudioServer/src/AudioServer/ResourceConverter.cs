@@ -33,63 +33,63 @@ namespace AudioServer
         {
             channelSelector = new CommandLoader();
             new ConfigTree("ChanMeterSourceInput", inputNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("ChanMeterSourcePostProc", postNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("ChanMeterSourcePreFader", preNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("ChanMeterSourcePostTrim", trimNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimMeterable), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.InputBlock), true);
 
             auxSelector = new CommandLoader();
             new ConfigTree("AuxMeterSourceInput", inputNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("AuxMeterSourcePostProc", postNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree("AuxMeterSourcePreFader", preNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("AuxMeterSourcePostTrim", trimNames, auxSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PlainMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.SimpleBusTrimBlock));
 
             busSelector = new CommandLoader();
             new ConfigTree("BusMeterSourceInput", inputNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("BusMeterSourcePostProc", postNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree("BusMeterSourcePreFader", preNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("BusMeterSourcePostTrim", trimNames, busSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PlainMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.SimpleBusTrimBlock));
 
             soloSelector = new CommandLoader();
             new ConfigTree("SoloChanMeterSourceInput", inputNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("SoloChanMeterSourcePostProc", postNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree("SoloChanMeterSourcePreFader", preNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("SoloChanMeterSourcePostTrim", trimNames, soloSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.BusTrimBlock));
 
             // Talkback has no input option, and its post-trim option uses the post meterable block
             // type.
             talkbackSelector = new CommandLoader();
             new ConfigTree("TalkbackMeterSourcePostProc", postNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree("TalkbackMeterSourcePreFader", preNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("TalkbackMeterSourcePostTrim", trimNames, talkbackSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.TalkbackInjectBlock));
 
             matrixSelector = new CommandLoader();
             new ConfigTree("MatrixMeterSourceInput", inputNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("MatrixMeterSourcePostProc", postNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree("MatrixMeterSourcePreFader", preNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             new ConfigTree("MatrixMeterSourcePostTrim", trimNames, matrixSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.BusTrimBlock));
         }
 
         /// <summary>
@@ -101,47 +101,47 @@ namespace AudioServer
         {
             CommandLoader selector;
             // Studio VU master meters share the channel selector with group master meters.
-            if (nameToken == AssignerRegularity.vuGroupMasterOn ||
-                nameToken == AssignerRegularity.vuGroupMasterOff ||
-                nameToken == AssignerRegularity.vuDisplayStudioVUMasterOn ||
-                nameToken == AssignerRegularity.vuDisplayStudioVUMasterOff)
+            if (nameToken == AssignerRegularity.PerChan ||
+                nameToken == AssignerRegularity.PerDspChan ||
+                nameToken == AssignerRegularity.PerDryChan ||
+                nameToken == AssignerRegularity.PerDspDryChan)
             {
                 selector = channelSelector;
             }
-            else if (nameToken == AssignerRegularity.vuGroupSlaveOn ||
-                     nameToken == AssignerRegularity.vuGroupSlaveOff ||
-                     nameToken == AssignerRegularity.vuDisplayStudioVUSlaveOn ||
-                     nameToken == AssignerRegularity.vuDisplayStudioVUSlaveOff)
+            else if (nameToken == AssignerRegularity.PerAux ||
+                     nameToken == AssignerRegularity.PerDspAux ||
+                     nameToken == AssignerRegularity.PerDryAux ||
+                     nameToken == AssignerRegularity.PerDspDryAux)
             {
                 selector = auxSelector;
             }
-            else if (nameToken == AssignerRegularity.vuDisplayMasterOn ||
-                     nameToken == AssignerRegularity.vuDisplayMasterOff ||
-                     nameToken == AssignerRegularity.vuDisplaySlaveOn ||
-                     nameToken == AssignerRegularity.vuDisplaySlaveOff ||
-                     nameToken == AssignerRegularity.vuDisplayStudioDisplayMasterOn ||
-                     nameToken == AssignerRegularity.vuDisplayStudioDisplayMasterOff ||
-                     nameToken == AssignerRegularity.vuDisplayStudioDisplaySlaveOn ||
-                     nameToken == AssignerRegularity.vuDisplayStudioDisplaySlaveOff ||
-                     nameToken == AssignerRegularity.vuGroupControlRoomOn ||
-                     nameToken == AssignerRegularity.vuGroupControlRoomOff ||
-                     nameToken == AssignerRegularity.vuDisplayControlRoomOn ||
-                     nameToken == AssignerRegularity.vuDisplayControlRoomOff)
+            else if (nameToken == AssignerRegularity.PerStem ||
+                     nameToken == AssignerRegularity.PerDspStem ||
+                     nameToken == AssignerRegularity.PerMaster ||
+                     nameToken == AssignerRegularity.PerDspMaster ||
+                     nameToken == AssignerRegularity.PerDryStem ||
+                     nameToken == AssignerRegularity.PerDspDryStem ||
+                     nameToken == AssignerRegularity.PerDryMaster ||
+                     nameToken == AssignerRegularity.PerDspDryMaster ||
+                     nameToken == AssignerRegularity.PerTrackBus ||
+                     nameToken == AssignerRegularity.PerDspTrackBus ||
+                     nameToken == AssignerRegularity.PerMixMinus ||
+                     nameToken == AssignerRegularity.PerDspMixMinus)
             {
                 selector = busSelector;
             }
-            else if (nameToken == AssignerRegularity.vuDisplayTalkbackOn ||
-                     nameToken == AssignerRegularity.vuDisplayTalkbackOff)
+            else if (nameToken == AssignerRegularity.PerTalkbackChan ||
+                     nameToken == AssignerRegularity.PerDspTalkbackChan)
             {
                 selector = talkbackSelector;
             }
-            else if (nameToken == AssignerRegularity.vuDisplaySoloOn ||
-                     nameToken == AssignerRegularity.vuDisplaySoloOff)
+            else if (nameToken == AssignerRegularity.PerSoloChan ||
+                     nameToken == AssignerRegularity.PerDspSoloChan)
             {
                 selector = soloSelector;
             }
-            else if (nameToken == AssignerRegularity.vuGroupHeadphonesOn ||
-                     nameToken == AssignerRegularity.vuGroupHeadphonesOff)
+            else if (nameToken == AssignerRegularity.PerMatrixChan ||
+                     nameToken == AssignerRegularity.PerDspMatrixChan)
             {
                 selector = matrixSelector;
             }

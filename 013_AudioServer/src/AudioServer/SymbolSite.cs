@@ -38,15 +38,15 @@ namespace AudioServer
         {
             channelSelector = new CommandLoader();
             new ConfigTree("ChanMeterSourceInput", inputNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("ChanMeterSourcePostProc", postNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree("ChanMeterSourcePreFader", preNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             // The final true makes post trim the default for channels, which publishes this source
             // while the selector is being built.
             new ConfigTree("ChanMeterSourcePostTrim", trimNames, channelSelector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimMeterable), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.InputBlock), true);
 
             auxSelector = CreateSelector("Aux");
             stemSelector = CreateSelector("Stem");
@@ -65,14 +65,14 @@ namespace AudioServer
             // constructor, so the new objects need no field.
             var selector = new CommandLoader();
             new ConfigTree($"{prefix}MeterSourceInput", inputNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.Standard));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Unassigned, Path.ProcessingBlockType.InvalidBlock));
             new ConfigTree($"{prefix}MeterSourcePostProc", postNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             new ConfigTree($"{prefix}MeterSourcePreFader", preNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.StandardMeterable));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssginedIndependntly, Path.ProcessingBlockType.FaderBlock));
             // Post trim uses a hidden block type here, unlike the channel's meterable post trim.
             new ConfigTree($"{prefix}MeterSourcePostTrim", trimNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.PostTrimHidden));
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.AssignedIndependentlyReversed, Path.ProcessingBlockType.BusTrimBlock));
             return selector;
         }
 
@@ -83,7 +83,7 @@ namespace AudioServer
         {
             var selector = new CommandLoader();
             new ConfigTree("PostProcOnlyMeterSource", postNames, selector,
-                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard), true);
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock), true);
             return selector;
         }
 
@@ -96,34 +96,34 @@ namespace AudioServer
             CommandLoader selector;
             switch (nameToken)
             {
-                case AssignerRegularity.vuGroupMasterOn:
-                case AssignerRegularity.vuGroupMasterOff:
+                case AssignerRegularity.PerChan:
+                case AssignerRegularity.PerDspChan:
                     selector = channelSelector;
                     break;
-                case AssignerRegularity.vuGroupSlaveOn:
-                case AssignerRegularity.vuGroupSlaveOff:
+                case AssignerRegularity.PerAux:
+                case AssignerRegularity.PerDspAux:
                     selector = auxSelector;
                     break;
-                case AssignerRegularity.vuDisplayMasterOn:
-                case AssignerRegularity.vuDisplayMasterOff:
+                case AssignerRegularity.PerStem:
+                case AssignerRegularity.PerDspStem:
                     selector = stemSelector;
                     break;
-                case AssignerRegularity.vuDisplaySlaveOn:
-                case AssignerRegularity.vuDisplaySlaveOff:
+                case AssignerRegularity.PerMaster:
+                case AssignerRegularity.PerDspMaster:
                     selector = masterSelector;
                     break;
-                case AssignerRegularity.vuGroupControlRoomOn:
-                case AssignerRegularity.vuGroupControlRoomOff:
+                case AssignerRegularity.PerTrackBus:
+                case AssignerRegularity.PerDspTrackBus:
                     selector = trackBusSelector;
                     break;
-                case AssignerRegularity.vuDisplayControlRoomOn:
-                case AssignerRegularity.vuDisplayControlRoomOff:
+                case AssignerRegularity.PerMixMinus:
+                case AssignerRegularity.PerDspMixMinus:
                     selector = mixMinusSelector;
                     break;
-                case AssignerRegularity.vuDisplayStudioPPLeftOn:
-                case AssignerRegularity.vuDisplayStudioPPLeftOff:
-                case AssignerRegularity.vuDisplayStudioPPRightOn:
-                case AssignerRegularity.vuDisplayStudioPPRightOff:
+                case AssignerRegularity.PerPflBus:
+                case AssignerRegularity.PerDspPflBus:
+                case AssignerRegularity.PerAflBus:
+                case AssignerRegularity.PerDspAflBus:
                     selector = postProcOnlySelector;
                     break;
                 default:
