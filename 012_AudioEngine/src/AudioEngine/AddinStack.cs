@@ -5,7 +5,7 @@ namespace PRIRORA.AudioEngineLib
     /// <summary>
     /// Graphic EQ Module
     /// </summary>
-    public sealed class GraphicProcess : CrossfadingEqFxProcess
+    public sealed class GraphicProcess : CrossfadingEqWithGainFxProcess
     {
 
         /// <summary>

@@ -42,6 +42,7 @@ namespace PRIRORA.AudioEngineLib
         private double            fastRelease;
         private double            slowAttRel;
         private bool              sideChainEnabled;
+        private double            scHpfFreqHz;
 
 
         /// <summary>
@@ -64,6 +65,10 @@ namespace PRIRORA.AudioEngineLib
         private readonly int mixOffset                   =   1734; 
         private readonly int inputGainOffset             =   1732; 
         private readonly int slowAttRelOffset            =   1730; 
+        /// <summary>
+        /// The side-chain high pass frequency takes the command table's next set code after the mix (1736, StoreSerializer.cs), which no other member uses.
+        /// </summary>
+        private readonly int scHpfFreqOffset             =   1736; 
 
         private readonly int scWriteGroupOffset     =   1708; 
         private readonly int scReadGroupOffset      =   1710;
@@ -457,6 +462,28 @@ namespace PRIRORA.AudioEngineLib
                 {
                     inputGain = value;
                     SendFloatMessage(inputGainOffset, (float)inputGain);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Side-chain high pass frequency in Hz, sent as it is.
+        /// </summary>
+        public double ScHpfFreqHz
+        {
+            get
+            {
+                lock (m_lock)
+                {
+                    return scHpfFreqHz;
+                }
+            }
+            set
+            {
+                lock (m_lock)
+                {
+                    scHpfFreqHz = value;
+                    SendFloatMessage(scHpfFreqOffset, (float)scHpfFreqHz);
                 }
             }
         }

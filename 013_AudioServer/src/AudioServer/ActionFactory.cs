@@ -35,7 +35,7 @@ namespace AudioServer
             // The default source starts at None, so applying it before one is chosen selects None.
             StoreFunction(MonitorSectionDefaultSourceFunction =
                 new ReferenceList<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>("PathLiveMonitorSectionDefaultSource", regularity, regularityInstance, DeployDeployment,
-                    timer, this, EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.None), null));
+                    timer, this, EnumValueEventArgs<AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource>.GetEnumValueEventArgs(AudioProcessingAssignerArgs.MonitorSectionMainMonitorSource.Primary), null));
 
             // Cut and Dim use AddinQueue so their effective value also depends on the system being
             // live.

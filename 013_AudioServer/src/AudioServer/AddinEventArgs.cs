@@ -15,13 +15,13 @@ namespace AudioServer
     {
         private AddinEventArgs()
         {
-            Singleton<DatabaseTree>.Instance.timerHeader += HandleInteropModeChanged;
+            Singleton<AssistantDesigner>.Instance.firstTimer += HandleInteropModeChanged;
         }
 
         /// <summary>
         /// Read live on each access, not cached.
         /// </summary>
-        bool IProvidesInteropMode.InInteropMode => Singleton<DatabaseTree>.Instance.AttachControl;
+        bool IProvidesInteropMode.InInteropMode => Singleton<AssistantDesigner>.Instance.ViewStore;
 
         public event EventHandler InteropModeChanged;
 

@@ -19,6 +19,25 @@ namespace AudioServer
 		private DomainSettings Settings { get { return this.CurrentSettingsBlock as DomainSettings; } }
 
 		/// <summary>
+		/// As AssemblySet calls it: the path live source's settings blocks act on its studio monitor.
+		/// </summary>
+		public AddinSet(AssignerRegularity regularity, int regular, BookmarkToken studioMonitor)
+			: base(regularity, regular, (mode, blockRegularity, blockInstance) => new DomainSettings(mode, blockRegularity, blockInstance, studioMonitor))
+		{
+			this.monitor = studioMonitor.DeployCommand;
+			this.cutCommand = new PackageAttribute();
+			this.dimCommand = new PackageAttribute();
+			foreach (ComponentDesigner child in this.SettingSwitcher.SettingsBlocks)
+			{
+				DomainSettings settings = child as DomainSettings;
+				if (settings != null)
+				{
+					this.Subscribe(settings);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Each handler reads the current value from the settings rather than from the sender.
 		/// </summary>
 		private void Subscribe(DomainSettings settings)

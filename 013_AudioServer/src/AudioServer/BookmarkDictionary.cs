@@ -30,7 +30,7 @@ namespace AudioServer
                 if (sw.SwitchValue == SwitchEventType.On || 
                     sw.SwitchValue == SwitchEventType.Press)
                 {
-                    meterBlock.ReduceOptions(DspTrigger.Pause);
+                    meterBlock.ReduceOptions(DspTrigger.Stop);
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace AudioServer {
     /// <param name="reasonCount">Index of the group</param>
     /// <param name="syncObjectLength">Automation section of the group</param>
     public BuilderCollection(NetworkTypes.AssignerRegularity nameToken, int reasonCount, NetworkTypes.AutoSection syncObjectLength): 
-        base(nameToken, reasonCount, syncObjectLength, /* levelColour */ NetworkTypes.LedColourType.OFF, /* hasCutAllFunction */ false, /* mitemuteMitemCutApplyToMainBus */ false) {
+        base(nameToken, reasonCount, syncObjectLength, /* levelColour */ NetworkTypes.LedColourType.NotSet, /* hasCutAllFunction */ false, /* mitemuteMitemCutApplyToMainBus */ false) {
       // The inject dim level starts at -10000 dB, which DBToGain turns into a gain of effectively
       // zero.
       this.currentIdAndreasonCount = new QueueEditor("TalkbackInjectDim", nameToken, reasonCount, 0, currentTimerAndreasonCount, this);
@@ -59,7 +59,7 @@ namespace AudioServer {
 
       StoreFunction(captionEnabled = new PluginDictionary("OutputSolo", nameToken, reasonCount, 0, 
           /* muteGroup */ this, /* aliases */ null, /* highPriorityKeyNames */ null, /* preferredOn */ null, /* mitemuteMitemCutApplyToMainBus */ false), 
-          NetworkTypes.LedColourType.ORANGE);
+          NetworkTypes.LedColourType.Orange);
 
       // Only non-master groups follow main-bus changes and receive tone-output refreshes. Master
       // groups are never added to the static list used by BuildReference.
@@ -409,7 +409,7 @@ namespace AudioServer {
     /// <summary>
     /// The solo-bus feed defaults to rule-based until FormatPath sets it.
     /// </summary>
-    private NetworkTypes.SoloBusToFeed lineToken = NetworkTypes.SoloBusToFeed.RULE_BASED;
+    private NetworkTypes.SoloBusToFeed lineToken = NetworkTypes.SoloBusToFeed.SoloBusNone;
 
     private static readonly PRIRORA.NetworkTypes.RealValueEventArgs currentTimerAndreasonCount = new PRIRORA.NetworkTypes.RealValueEventArgs(-10000.0);
     private static readonly string[] nextUserDataAndreasonCount = new string[]{

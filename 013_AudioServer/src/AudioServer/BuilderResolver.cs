@@ -9,6 +9,18 @@ namespace AudioServer
         private readonly ConfigQueue tempoDelayBlock;
         private string legendSuffix;
 
+        /// <summary>
+        /// The DSP delay's assigner, as its owner ConfigQueue calls it: the value and range in ms,
+        /// the legend suffix, and the travel acceleration below and above the given values.
+        /// </summary>
+        public BuilderResolver(string name, AssignerRegularity regularity, int regular, int index, double initialValue, double minValue, double maxValue,
+            ConfigQueue owner, string legendSuffix, double accelerateBelow, double accelerateAbove)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsTime, initialValue, minValue, maxValue, accelerateBelow, accelerateAbove)
+        {
+            this.tempoDelayBlock = owner;
+            this.legendSuffix = legendSuffix;
+        }
+
         private string[] BuildLegends(DisplayUnits units)
         {
             string[] baseLegends = units == DisplayUnits.Tempo ||

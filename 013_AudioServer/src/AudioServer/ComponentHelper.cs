@@ -516,7 +516,7 @@ namespace AudioServer
 
             // The first fill uses FormatChangeType.All, so the Connection-only reset of functions
             // is skipped here.
-            PathChaged(FormatChangeType.All); // do the first fill
+            PathChaged(FormatChangeType.Init); // do the first fill
 
             PathCollection collection = m_Path.UpdateWindow.GetProcessingBlock(Path.ProcessingBlockType.BusSummerBlock) as PathCollection;
 
@@ -840,7 +840,7 @@ namespace AudioServer
 
         private void PathChaged(FormatChangeType formatChangeType)
         {
-            if (formatChangeType == FormatChangeType.Connection)
+            if (formatChangeType == FormatChangeType.ReFormat)
             {
                 // On a connection change, every function, pan functions included, is reset when
                 // both ends are in use. Snapshot storage is registered again, and the side chain

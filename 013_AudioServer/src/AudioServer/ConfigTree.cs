@@ -18,8 +18,8 @@ namespace AudioServer
             meterSource = activeKeywords;
             selector = syncObjectLength;
 
-            SetFunctions(new SwitchGenericAssignerFunction(nameToken, AssignerRegularity.vuDisplaySwitch, 0, 0, reasonCount, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.KeepFilesProject),
+            SetFunctions(new SwitchGenericAssignerFunction(nameToken, AssignerRegularity.PerConsole, 0, 0, reasonCount, this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Meter),
                          new NoGenericGrouping(this));
 
             // The default pushes its source straight away, because UpdateHardware is not relied on

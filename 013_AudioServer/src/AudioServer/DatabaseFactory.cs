@@ -19,7 +19,7 @@ namespace AudioServer
 		/// </summary>
 		/// <param name="streamFactory">The factory that receives loaded cues.</param>
 		/// <param name="cueNumber">The cue number.</param>
-        public DatabaseFactory( StreamFactory streamFactory, int cueNumber )
+        public DatabaseFactory( ResourceSettings streamFactory, int cueNumber )
         {
             // Loaded cues are handed to this factory in Load.
             _streamFactory = streamFactory;
@@ -220,7 +220,7 @@ namespace AudioServer
 				if(sn != null)
 				{
 					// The cue number is taken from the stored data, not from this item's UniqueId.
-					_streamFactory.FormatDirectory(sn.CueNumber, sn.CueProjectMemento);
+					_streamFactory.InsertGroup(sn.CueNumber, sn.CueProjectMemento);
 				}
 				else
 				{
@@ -288,7 +288,7 @@ namespace AudioServer
 		#region Data
 		private readonly int UniqueId;
 		private const int fileFormatVersion = 1;
-		private StreamFactory _streamFactory;
+		private ResourceSettings _streamFactory;
 
 		#endregion
     }

@@ -1,4 +1,4 @@
-using PRIRORA.AudioServer.ProcessingBlocks.Name.OutputConversion.NameDisplay;
+using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer
@@ -18,7 +18,7 @@ namespace AudioServer
             // An unedited name follows the attached master's non-empty edit first, then the master
             // names, and finally the defaults when there is no connection. An edited name always
             // wins, and its short form repeats the long name.
-            if ( parameters.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.EditMemberNo )
+            if ( parameters.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.Default )
             {
                 if ( nameEventArgs == null )
                 {
@@ -27,7 +27,7 @@ namespace AudioServer
                 }
                 else
                 {
-                    if ( nameEventArgs.LongNameEditStatus == NameEditStatus.EditYesNonEmpty )
+                    if ( nameEventArgs.LongNameEditStatus == NameEditStatus.User )
                     {
                         longName = nameEventArgs.LongName ;
                         funcShortName = longName ;

@@ -33,12 +33,12 @@ namespace AudioServer
         {
             // The integer from the control is passed straight to the matrix; range limits come
             // from the bounds given to the base class.
-            _queryId.PrintOutline(e.IntValue);
+            _queryId.LoadPage(e.IntValue);
         }
 
         public void DisconnectToolbox()
         {
-            this.SendToDisplays(new IntValueEventArgs(_queryId.EditControl));
+            this.SendToDisplays(new IntValueEventArgs(_queryId.RemoveDisk));
         }
 
         private static readonly string[] ChildSession = { "Out" };

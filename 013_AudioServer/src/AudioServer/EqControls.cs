@@ -21,7 +21,7 @@ namespace AudioServer
     {
 		static readonly RealValueEventArgs windowCount = new RealValueEventArgs(0);
 		static readonly string[] cancelToken = { "Gain" };
-		static readonly FormattedLegendCache rootAddress = new FormattedLegendCache("Gain", "Gn {0}", "Gain {0}");
+		static readonly FormattedLegendCache rootAddress = new FormattedLegendCache(new[] { "Gain", "Gn {0}", "Gain {0}" });
         private readonly SymbolEventArgs nodeHeader;
 
         public NodeCollection(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string activeNames, SymbolEventArgs colorEnabled,

@@ -41,7 +41,7 @@ namespace AudioServer
 
 		static readonly BoolValueEventArgs falseValue = BoolValueEventArgs.False;
 		static readonly BoolValueEventArgs trueValue = BoolValueEventArgs.True;
-		static readonly FormattedLegendCache resetLegends = new FormattedLegendCache("Rset", "Reset", "Reset {0}");
+		static readonly FormattedLegendCache resetLegends = new FormattedLegendCache(new[] { "Rset", "Reset", "Reset {0}" });
 		readonly AssignerRegularity regularity;
 
 		protected readonly double windowCollection;
@@ -579,7 +579,7 @@ namespace AudioServer
 	class ActionToken : BoolGenericFunction
 	{
 		static readonly BoolValueEventArgs falseValue = BoolValueEventArgs.False;
-		static readonly FormattedLegendCache bandLegends = new FormattedLegendCache("{0}", "B{0}", "Band {0}");
+		static readonly FormattedLegendCache bandLegends = new FormattedLegendCache(new[] { "{0}", "B{0}", "Band {0}" });
 
 		readonly SymbolEventArgs owner;
 

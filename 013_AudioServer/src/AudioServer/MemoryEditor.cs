@@ -16,7 +16,7 @@ namespace AudioServer
 
     public MemoryEditor()
     {
-      this.nameEnabledAndparentLock = new DefaultXyPannerLogic(Singleton<ControlEditor>.Instance.ExtractDatabase(PannerDownmix.PanLawGainCompensated));
+      this.nameEnabledAndparentLock = new DefaultXyPannerLogic(Singleton<TemplateScope>.Instance.UncheckStore(PannerDownmix.Alternate));
     }
 
     /// <summary>

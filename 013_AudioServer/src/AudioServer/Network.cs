@@ -6,9 +6,9 @@ namespace AudioServer
 {
 	internal class Network : DisableableAssignerFunction
 	{
-        private readonly WindowSite site;
+        private readonly ReferenceLoader site;
 
-        public Network(string name, AssignerRegularity regularity, int channel, int index, WindowSite windowSite)
+        public Network(string name, AssignerRegularity regularity, int channel, int index, ReferenceLoader windowSite)
 			: base(name, regularity, channel, index, DisplayAs.DisplayAsSwitch)
 		{
             site = windowSite;
@@ -34,7 +34,7 @@ namespace AudioServer
             if (incomingEventAsSwitchValue == null)
             {
                 // An input that is not a switch event is logged as an error and ignored.
-                WindowSite.activeManager.TraceEvent(TraceEventType.Error, 0, "GainCompensateAssignerFunction received input of unknown type {0}", e.GetType());
+                ReferenceLoader.nameToken.TraceEvent(TraceEventType.Error, 0, "GainCompensateAssignerFunction received input of unknown type {0}", e.GetType());
                 return;
             }
 
@@ -46,10 +46,10 @@ namespace AudioServer
             else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Off)
                 requiredState = false;
             else if (incomingEventAsSwitchValue.SwitchValue == SwitchEventType.Press)
-                requiredState = !site.CloseAspect;
+                requiredState = !site.ReplacePage;
 
 		    if (requiredState.HasValue)
-		        site.NavigateCondition(requiredState.Value);
+		        site.IncreaseProject(requiredState.Value);
 		}
 
         /// <summary>

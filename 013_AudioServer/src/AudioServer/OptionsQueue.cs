@@ -31,12 +31,12 @@ namespace AudioServer
 
     protected override void IntInput(IntValueEventArgs e)
     {
-      matrix.AddDirectory(e.IntValue);
+      matrix.LoadPage(e.IntValue);
     }
 
     public void DisconnectReference()
     {
-      SendToDisplays(new IntValueEventArgs(matrix.JoinServer));
+      SendToDisplays(new IntValueEventArgs(matrix.RemoveDisk));
     }
   }
 }

@@ -202,7 +202,7 @@ namespace AudioServer
 
         private bool EditSymbol(int count, ref int nextId, int maxId, LinkedList<BitmapSettings> queue, bool isInputBlock)
         {
-            AssignerRegularity regularity = isInputBlock ? AssignerRegularity.InputBlock : AssignerRegularity.FormattedProcessingBlock;
+            AssignerRegularity regularity = isInputBlock ? AssignerRegularity.PerRackSlot : AssignerRegularity.PerRackObject;
 
             int firstCreate, lastCreate, numToCreate;
             List<BitmapSettings> newBlocks;

@@ -46,7 +46,7 @@ namespace AudioServer
             // zero.
             Id = 0;
 
-            wrapperLength = FftOverlayControllerType.Master;
+            wrapperLength = FftOverlayControllerType.Path;
 
 
             StoreFunction(reasonInstance = new SolutionConverter("FFTOverlayOffset", nameToken, reasonCount, 0, this, Type, default(AutoSection)));

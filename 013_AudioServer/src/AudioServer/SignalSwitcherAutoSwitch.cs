@@ -100,7 +100,7 @@ namespace AudioServer
             var regular = ev.Regular;
             // Only the rack type is checked here. The DSP owner is taken from the event args when
             // the deployment is built.
-            bool isRoomAudioRack = nv.EffectsRackType == EffectsRackType.RoomAudioRack;
+            bool isRoomAudioRack = nv.EffectsRackType == EffectsRackType.SignalDetector;
             bool changed = false;
             lock (rackSlotLock)
             {

@@ -305,7 +305,7 @@ namespace AudioServer
         // ReSharper disable once InconsistentNaming
         public bool RemoveDirectory { get { return captionEnabled.CurrentBoolValue.BoolValue; } }
 
-        private static readonly SoloBusToFeed[] meterSoloBuses = {SoloBusToFeed.MeterAvailsolo};
+        private static readonly SoloBusToFeed[] meterSoloBuses = {SoloBusToFeed.SoloBusNone};
 
         protected override IEnumerable<OptionsEventArgs> FormatTemplate
         {
@@ -368,7 +368,7 @@ namespace AudioServer
             AddGroupAwareFunction();          
             // Without meter solo the bus assignment uses the class default and no bus list.
             StoreFunction(miscSoloBusAssignment = new BookmarkTable("MiscSoloBusAssignment", regularity, regular, 0, path,
-                                                                        useMeterSolo? SoloBusToFeed.MeterAvailsolo: BookmarkTable.messageIDAndreasonCount, 
+                                                                        useMeterSolo? SoloBusToFeed.SoloBusNone: BookmarkTable.messageIDAndreasonCount, 
                                                                         useMeterSolo? meterSoloBuses : null, useMeterSolo));
             miscSoloBusAssignment.RefreshHardware();
             if (panSection != null)
@@ -454,7 +454,7 @@ namespace AudioServer
         private readonly PanSection panSection;
         private readonly BookmarkTable miscSoloBusAssignment;
         private readonly Dictionary<ContextManager.PartitionLayout, ContextManager> soloSources = new Dictionary<ContextManager.PartitionLayout, ContextManager>();
-        private static readonly SoloBusToFeed[] meterSoloBuses = {SoloBusToFeed.MeterAvailsolo};
+        private static readonly SoloBusToFeed[] meterSoloBuses = {SoloBusToFeed.SoloBusNone};
         protected abstract void ProcessPage(BuilderInvoker path);
         protected abstract void SearchXmlFile(BuilderInvoker path, Path.ProcessingBlockType blockType, int index);
         protected abstract void ViewIcon();

@@ -341,7 +341,7 @@ namespace AudioServer
 		private static BoolValueEventArgs GetDefaultValue(AssignerRegularity regularity)
 		{
 			// These two regularities start isolated; every other regularity starts unisolated.
-			if (regularity == AssignerRegularity.Effect6Labelling || regularity == AssignerRegularity.Effect7Labelling)
+			if (regularity == AssignerRegularity.PerMaster || regularity == AssignerRegularity.PerDspMaster)
 			{
 				return IsolatedDefault;
 			}

@@ -32,7 +32,7 @@ namespace AudioServer
 
 			// Control-type overlays keep the offset in the showfile; all other types keep it in
 			// snapshots for the given section.
-			if (colorEnabled != FftOverlayControllerType.Control)
+			if (colorEnabled != FftOverlayControllerType.Path)
 			{
 				property = new SnapshotStorageGenericStorage(this, reasonInstance);
 			}

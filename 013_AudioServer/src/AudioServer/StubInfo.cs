@@ -16,7 +16,7 @@ namespace AudioServer
         {
             this.queue = queue;
             // Shown as an integer; snapshot storage uses the auto section of the queue's device.
-            SetFunctions(new EnumGenericAssignerFunction<NoteValue>(name, regularity, regular, instance, noteAssignerNames, this, DisplayAs.IntegerValue),
+            SetFunctions(new EnumGenericAssignerFunction<NoteValue>(name, regularity, regular, instance, noteAssignerNames, this, DisplayAs.DisplayAsInt),
                          new SnapshotStorageGenericStorage(this, queue.HideDevice.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }

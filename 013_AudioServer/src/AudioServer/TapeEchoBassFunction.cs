@@ -21,7 +21,7 @@ namespace AudioServer
         {
             _assigner = assigner;
 
-            const DisplayAs MapForGIC = DisplayAs.Decibels;
+            const DisplayAs MapForGIC = DisplayAs.DisplayAsGain;
 
 
             // Offset snapshot storage and offset relative grouping let snapshots and groups move

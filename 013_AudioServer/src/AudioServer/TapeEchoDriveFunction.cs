@@ -28,7 +28,7 @@ namespace AudioServer
         {
             _assigner = assigner;
 
-            const DisplayAs MapForGIC = DisplayAs.Percent;
+            const DisplayAs MapForGIC = DisplayAs.DisplayAsPercent;
 
 
             // Offset snapshot storage and offset relative grouping let snapshots and groups move

@@ -24,7 +24,7 @@ namespace AudioServer
         {
             _assigner = assigner;
 
-            const DisplayAs MapForGIC = DisplayAs.Percent;
+            const DisplayAs MapForGIC = DisplayAs.DisplayAsPercent;
 
 
             // Legends come from the shared FX mix set, not from a local list.

@@ -25,7 +25,7 @@ namespace AudioServer
         {
             _assigner = assigner;
 
-            const DisplayAs MapForGIC = DisplayAs.Decibels;
+            const DisplayAs MapForGIC = DisplayAs.DisplayAsGain;
 
 
             // Legends come from the shared FX output gain set, with offset snapshot storage and

@@ -20,7 +20,7 @@ namespace AudioServer
 		public Template(string name, AssignerRegularity regularity, int index, int mode, string[] names, RealValueEventArgs defaultValue, ComponentDesigner block, double minimum, double maximum) : base(defaultValue, minimum, maximum, double.NaN, double.NaN, false)
 		{
 			this.previousColor = block;
-			this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, mode, DisplayAs.DisplayAsRegularityAndRegular, names, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.OneWay, false, false, 1.0), new SnapshotStorageGenericStorage(this, block.AutoSection), new NoGenericGrouping(this));
+			this.SetFunctions(new KnobGenericAssignerFunction(name, regularity, index, mode, DisplayAs.DisplayAsRegularityAndRegular, names, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1.0), new SnapshotStorageGenericStorage(this, block.AutoSection), new NoGenericGrouping(this));
 		}
 
 		public event EventHandler containerInstance;

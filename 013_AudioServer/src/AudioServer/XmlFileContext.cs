@@ -18,7 +18,7 @@ namespace AudioServer
 
         public XmlFileContext(string name, AssignerRegularity regularity, int regular,
             int index, ComponentHelper owner)
-            : base(name, regularity, regular, index, legends, LedStatus.Yellow, LedStatus.Off)
+            : base(name, regularity, regular, index, legends, LedStatus.On, LedStatus.Off)
         {
             block = owner;
         }

@@ -11,7 +11,30 @@ namespace PRIRORA.AudioEngineLib
         {
         }
 
+        private MatrixMixerSize m_size;
+        private readonly float[,] m_crosspointGain = new float[16, 16];
+
         public override int NumOutputs => 16;
+
+        /// <summary>
+        /// The size (rack type) the block allocated this mixer for; no file shows its DSP message, so it is kept here.
+        /// </summary>
+        public MatrixMixerSize Size
+        {
+            get { lock (m_lock) { return m_size; } }
+            set { lock (m_lock) { m_size = value; } }
+        }
+
+        /// <summary>
+        /// Linear gain from one input leg to one output leg; kept, as the mixer's DSP message code is in no file.
+        /// </summary>
+        public void SetCrosspointGain(int input, int output, float gain)
+        {
+            lock (m_lock)
+            {
+                m_crosspointGain[input, output] = gain;
+            }
+        }
 
         public override int GetOutputSlot(int output)
         {

@@ -21,14 +21,14 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             string shortName;
             // An uneditable current name falls back, in order, to the defaults (no master), the
             // master's editable long name, or the master names passed in.
-            if (dispParams.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.UnEditable)
+            if (dispParams.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.Default)
             {
                 if (controlMaster == null)
                 {
                     longName = dispParams.DefaultLongName;
                     shortName = dispParams.DefaultShortName;
                 }
-                else if (controlMaster.LongNameEditStatus == NameEditStatus.Editable)
+                else if (controlMaster.LongNameEditStatus == NameEditStatus.User)
                 {
                     longName = controlMaster.LongName;
                     // With an editable name the short name always equals the long name.

@@ -14,11 +14,11 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             var connection = dispParams.IsSlaveRegularity ? dispParams.NameGenericFunction.GetSingleMaster ( ) : null ;
             NameValueEventArgs myNameEventArgs = connection?.CurrentName ;
             string userLabel = null ;
-            if ( dispParams.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.EditMemberNo )
+            if ( dispParams.CurrentDisplayVal.LongNameEditStatus == NameEditStatus.Default )
             {
                 if ( myNameEventArgs != null )
                 {
-                    if ( myNameEventArgs. LongNameEditStatus == NameEditStatus.EditYesNonEmpty )
+                    if ( myNameEventArgs. LongNameEditStatus == NameEditStatus.User )
                     {
                         userLabel = myNameEventArgs.LongName ;
                     }
