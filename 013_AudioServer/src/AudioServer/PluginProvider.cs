@@ -66,7 +66,7 @@ namespace AudioServer
 
         public void ChangeSelection(string name, string[] legends = null)
         {
-            base.StoreFunction(new ResourceStack(name, Regularity, Regular, 0, this, legends));
+            base.StoreFunction(new PathLoader(name, Regularity, Regular, 0, false, this, PathLoader.OptionsHelper.nameToken, legends));
         }
 
         /// <summary>

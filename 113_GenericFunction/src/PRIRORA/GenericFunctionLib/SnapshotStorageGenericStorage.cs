@@ -46,6 +46,11 @@ namespace PRIRORA.GenericFunctionLib
         /// </summary>
         private bool m_storageSuspended;
 
+        /// <summary>
+        /// Set while playout is blocked: recalled and automation values are then not driven into the function.
+        /// </summary>
+        private bool m_playoutBlocked;
+
         private ISnapshotFilter recallFilter;
         private SnapshotFilterArgs filterArgs;
 
@@ -199,6 +204,10 @@ namespace PRIRORA.GenericFunctionLib
         /// </summary>
         protected void PlayoutValue(ValueEventArgs ungroupedValue, FunctionNewValueOrigin valueOrigin)
         {
+            if (m_playoutBlocked)
+            {
+                return;
+            }
             GenericFunction.DisconnectDrive(ungroupedValue, true, valueOrigin);
         }
 
@@ -339,6 +348,14 @@ namespace PRIRORA.GenericFunctionLib
         public void SetSuspendStorage(bool suspend)
         {
             m_storageSuspended = suspend;
+        }
+
+        /// <summary>
+        /// Blocks or unblocks the playout of recalled and automation values into the function.
+        /// </summary>
+        public void SetBlockPlayout(bool block)
+        {
+            m_playoutBlocked = block;
         }
 
         /// <summary>
