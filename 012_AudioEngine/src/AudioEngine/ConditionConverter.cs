@@ -26,6 +26,8 @@ namespace PRIRORA.AudioEngineLib
 		bool[] uriList;
 		float[] pathCount;
 		float firstNode;
+		float attackMs;
+		float releaseMs;
 
 		public AutoGainProcess(ISendsToConnections urlList, int cancelInitialized)
 			: base(urlList, cancelInitialized, DetachStore(cancelInitialized))
@@ -216,6 +218,34 @@ namespace PRIRORA.AudioEngineLib
 				{
 					firstNode = value;
 					SendFloatMessage(4218 /*PropIDs.Instrument_GainSimp_PostGain*/, firstNode);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Attack and release, in milliseconds, take the two set codes of the command table's auto gain
+		/// run (4200 to 4223, StoreSerializer.cs) that no member above uses, in the block's order.
+		/// </summary>
+		public float AttackMs
+		{
+			set
+			{
+				lock(m_lock)
+				{
+					attackMs = value;
+					SendFloatMessage(4220, attackMs);
+				}
+			}
+		}
+
+		public float ReleaseMs
+		{
+			set
+			{
+				lock(m_lock)
+				{
+					releaseMs = value;
+					SendFloatMessage(4222, releaseMs);
 				}
 			}
 		}

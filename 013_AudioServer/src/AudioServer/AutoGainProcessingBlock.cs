@@ -88,7 +88,7 @@ namespace AudioServer
             : base(DefaultValue, -24.0, 24.0, Double.NaN, Double.NaN, false)
         {
             _block = block;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Nudge, StandardLegends.FxOutputGainLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.FxOutputGainLegends, this),
                          new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection, null),
                          new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -115,7 +115,7 @@ namespace AudioServer
         {
             _block = block;
             _channel = channel;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Nudge, StandardLegends.FxWeightLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.FxWeightLegends, this),
                         new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection, null),
             new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -167,7 +167,7 @@ namespace AudioServer
             // follows those.
             for (int i = 0; i < 24; i++)
             {
-                StoreAssignerFunction(_meterFunctions[i] = new SolutionList(prefix + "Meter", regularity, regular, i, this, null, i, DisplayAs.ChannelMeterBlock));
+                StoreAssignerFunction(_meterFunctions[i] = new SolutionList(prefix + "Meter", regularity, regular, i, this, null, i, DisplayAs.DisplayAsMeter));
             }
             ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += this.OnSampleRateChanged;
         }
@@ -365,7 +365,7 @@ namespace AudioServer
             : base(DefaultValue, 10.0, 1200.0, Double.NaN, Double.NaN, false)
         {
             _block = block;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Milliseconds, StandardLegends.DynReleaseLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this),
                          new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection, null),
                          new LinkToMasterSlaveGenericGrouping(this));
         }

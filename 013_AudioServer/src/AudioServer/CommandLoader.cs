@@ -24,7 +24,7 @@ namespace AudioServer
             intercancelSet = new IntercancelSet(false);
             // Until an option is applied, the source is post processing on the standard block
             // type.
-            meterSource = new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.Standard);
+            meterSource = new TreeNodeSite(TreeNodeSite.ViewDesigner.Assigned, Path.ProcessingBlockType.InvalidBlock);
         }
 
         /// <summary>
@@ -60,36 +60,36 @@ namespace AudioServer
             {
                 switch (nameToken)
                 {
-                    case AssignerRegularity.vuGroupMasterOn:
-                    case AssignerRegularity.vuGroupMasterOff:
-                    case AssignerRegularity.vuDisplayStudioVUMasterOn:
-                    case AssignerRegularity.vuDisplayStudioVUMasterOff:
-                        mode = (reasonCount == default(TreeNodeSite.ViewDesigner)) ? MeterOverloadDisplayMode.Trim : MeterOverloadDisplayMode.Post;
+                    case AssignerRegularity.PerChan:
+                    case AssignerRegularity.PerDspChan:
+                    case AssignerRegularity.PerDryChan:
+                    case AssignerRegularity.PerDspDryChan:
+                        mode = (reasonCount == default(TreeNodeSite.ViewDesigner)) ? MeterOverloadDisplayMode.OverloadDisplay : MeterOverloadDisplayMode.NoOverloadDisplay;
                         break;
-                    case AssignerRegularity.vuDisplaySlaveOn:
-                    case AssignerRegularity.vuDisplaySlaveOff:
-                    case AssignerRegularity.vuDisplayStudioDisplaySlaveOn:
-                    case AssignerRegularity.vuDisplayStudioDisplaySlaveOff:
-                    case AssignerRegularity.vuDisplaySoloOn:
-                    case AssignerRegularity.vuDisplaySoloOff:
-                    case AssignerRegularity.vuGroupHeadphonesOn:
-                    case AssignerRegularity.vuGroupHeadphonesOff:
+                    case AssignerRegularity.PerMaster:
+                    case AssignerRegularity.PerDspMaster:
+                    case AssignerRegularity.PerDryMaster:
+                    case AssignerRegularity.PerDspDryMaster:
+                    case AssignerRegularity.PerSoloChan:
+                    case AssignerRegularity.PerDspSoloChan:
+                    case AssignerRegularity.PerMatrixChan:
+                    case AssignerRegularity.PerDspMatrixChan:
                         {
-                            mode = ((reasonCount == TreeNodeSite.ViewDesigner.Assigned) ? MeterOverloadDisplayMode.Trim : MeterOverloadDisplayMode.Post);
+                            mode = ((reasonCount == TreeNodeSite.ViewDesigner.Assigned) ? MeterOverloadDisplayMode.OverloadDisplay : MeterOverloadDisplayMode.NoOverloadDisplay);
                             break;
                         }
                     default:
-                        mode = MeterOverloadDisplayMode.Post;
+                        mode = MeterOverloadDisplayMode.NoOverloadDisplay;
                         break;
                 }
             }
             else if (Options.Options.IsBroadcastFamily)
             {
-                mode = MeterOverloadDisplayMode.Trim;
+                mode = MeterOverloadDisplayMode.OverloadDisplay;
             }
             else
             {
-                mode = MeterOverloadDisplayMode.Trim;
+                mode = MeterOverloadDisplayMode.OverloadDisplay;
                 PriroraAssert.Assert(false, "MeterSourceSelector.GetMeterOverloadDisplayMode(): Add case for current product family");
             }
             return mode;

@@ -12,8 +12,8 @@ namespace AudioServer
 		private readonly ConfigQueue owner;
 		public FileToken(string name, AssignerRegularity regularity, int blockNumber, int subIndex,
 			string[] legends, RealGenericFunction function, ConfigQueue owner, ScaleType scaleType = ScaleType.Linear, double stepSize = 1.0) 
-			: base(name, regularity, blockNumber, subIndex, DisplayAs.Fader, legends, function, false, scaleType, 
-			double.NaN, double.NaN, stepSize, DisplayUnits.Samples)
+			: base(name, regularity, blockNumber, subIndex, DisplayAs.DisplayAsGain, legends, function, false, scaleType, 
+			double.NaN, double.NaN, stepSize, DisplayUnits.DisplayUnitsFrames)
 		{
 			this.owner = owner;
 		}
