@@ -169,6 +169,81 @@ namespace PRIRORA.NetworkTypes
 
         #region Public Instance Methods
 
+        /// <summary>
+        /// A slot of numLegs legs of this type, with or without a format, fits the free slots, the type's
+        /// blocks and the legs left (no DSP counted).
+        /// </summary>
+        public bool EffectInUseIsAvailable(EffectsRackType effectsRackType, int numLegs, bool isFormatted)
+        {
+            TypeData typeData;
+            int numBlocks;
+            if (!FindBlocks(effectsRackType, numLegs, out typeData, out numBlocks) ||
+                (typeData.FormatConstraint == EffectTypeFormatConstraint.Formatted && !isFormatted) ||
+                (typeData.FormatConstraint == EffectTypeFormatConstraint.Unformatted && isFormatted))
+            {
+                return false;
+            }
+
+            return m_inUseAvailableSlots > 0 && numBlocks <= typeData.NumInUseBlocksAvailable &&
+                   numLegs <= m_totalInUseAvailableLegs;
+        }
+
+        /// <summary>
+        /// The blocks beyond the spare ones of the type's DSP batches take new batches, which need a DSP
+        /// slot, the type's DSP blocks, the DSP legs and the DSP left.
+        /// </summary>
+        public bool EffectDspIsAvailable(EffectsRackType effectsRackType, int numLegs)
+        {
+            TypeData typeData;
+            int numBlocks;
+            if (!FindBlocks(effectsRackType, numLegs, out typeData, out numBlocks))
+            {
+                return false;
+            }
+
+            var newDspBlocks = numBlocks - typeData.NumDspBatchSpareBlocks;
+            if (newDspBlocks <= 0)
+            {
+                return true;
+            }
+
+            var batchSize = Math.Max(1, typeData.DspBatchSize);
+            var numBatches = (newDspBlocks + batchSize - 1) / batchSize;
+            return m_dspAvailableSlots > 0 && newDspBlocks <= typeData.NumDspBlocksAvailable &&
+                   numLegs <= m_totalDspAvailableLegs &&
+                   numBatches * batchSize * typeData.BlockDspUsage <= m_totalAvailableDsp;
+        }
+
+        /// <summary>
+        /// The type's data and the fewest blocks (at least its blocks per slot) that split numLegs evenly
+        /// into blocks of its size; false when the type is not listed or no such count exists.
+        /// </summary>
+        private bool FindBlocks(EffectsRackType effectsRackType, int numLegs, out TypeData typeData, out int numBlocks)
+        {
+            numBlocks = 0;
+            typeData = default(TypeData);
+            var index = m_typeDataList == null ? -1 : m_typeDataList.FindIndex(t => t.EffectsRackType == effectsRackType);
+            if (index < 0 || numLegs <= 0)
+            {
+                return false;
+            }
+
+            typeData = m_typeDataList[index];
+
+            var maxBlocks = typeData.MaxBlocksPerSlot.HasValue ? Math.Min(typeData.MaxBlocksPerSlot.Value, numLegs) : numLegs;
+            for (var blocks = Math.Max(1, typeData.MinBlocksPerSlot); blocks <= maxBlocks; blocks++)
+            {
+                var legsPerBlock = numLegs / blocks;
+                if (numLegs % blocks == 0 && legsPerBlock >= typeData.MinBlockSize && legsPerBlock <= typeData.MaxBlockSize)
+                {
+                    numBlocks = blocks;
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
         #endregion
 
         #region Type-level data class

@@ -67,8 +67,8 @@ namespace AudioServer
                 double.NaN, double.NaN, false)
         {
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, subIndex,
-                             DisplayAs.Freq, legends, this, false, ScaleType.Log, double.NaN, double.NaN, 1.0,
-                             DisplayUnits.RealUnits, KnobGenericAssignerFunction.LinkBehaviour.Immediate, false,
+                             DisplayAs.DisplayAsFreq, legends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1.0,
+                             DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false,
                              false, 1.0d),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
@@ -76,7 +76,7 @@ namespace AudioServer
             // Read-only mirror of the slot index, stored on the block so it can be sent to
             // displays; its range runs from the first to the last kept index.
             slotIndexFunction = new ReadonlyRealAssignerFunction((name + ".SlotIndex"), regularity,
-                regular, subIndex, DisplayAs.SlotIndex, FindSlotIndex(defaultValue.RealValue),
+                regular, subIndex, DisplayAs.DisplayAsInt, FindSlotIndex(defaultValue.RealValue),
                 toneSlots.First().SlotIndex, toneSlots.Last().SlotIndex, null);
             block.StoreAssignerFunction(slotIndexFunction);
         }

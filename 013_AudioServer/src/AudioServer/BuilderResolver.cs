@@ -9,10 +9,20 @@ namespace AudioServer
         private readonly ConfigQueue tempoDelayBlock;
         private string legendSuffix;
 
+        public BuilderResolver(string name, AssignerRegularity regularity, int regular, int index, double initialValue,
+            double minValue, double maxValue, ConfigQueue tempoDelayBlock, string legendSuffix,
+            double accelerateBelow, double accelerateAbove)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsDelay, initialValue, minValue, maxValue,
+                accelerateBelow, accelerateAbove)
+        {
+            this.tempoDelayBlock = tempoDelayBlock;
+            this.legendSuffix = legendSuffix;
+        }
+
         private string[] BuildLegends(DisplayUnits units)
         {
-            string[] baseLegends = units == DisplayUnits.Tempo ||
-                units == DisplayUnits.NoteValue ? StandardLegends.RateLegends : StandardLegends.FxDelayLegends;
+            string[] baseLegends = units == DisplayUnits.DisplayUnitsBpm ||
+                units == DisplayUnits.DisplayUnitsBpm ? StandardLegends.RateLegends : StandardLegends.FxDelayLegends;
 
             string[] legends;
             if (this.legendSuffix == null)
@@ -41,7 +51,7 @@ namespace AudioServer
             base.ReplaceLegends(BuildLegends(units));
             // The display is inverted for tempo and note-value units, because delay is the
             // reciprocal of tempo there.
-            base.SetInverted(units == DisplayUnits.Tempo || units == DisplayUnits.NoteValue);
+            base.SetInverted(units == DisplayUnits.DisplayUnitsBpm || units == DisplayUnits.DisplayUnitsBpm);
             base.PrepareAgain();
         }
 

@@ -46,9 +46,9 @@ namespace AudioServer
 		/// otherwise it traces an error, asserts and never subscribes to mapping changes.
 		/// </summary>
 		public DatabaseEventArgs(AssignerRegularity regularity, int instance, Path owningPath)
-			: base(regularity, instance, AutoSection.Audio)
+			: base(regularity, instance, AutoSection.InputRoute)
 		{
-			inputSelectBlock = owningPath.GetProcessingBlock(Path.ProcessingBlockType.InputSourceSelectMapping) as XmlFileHelper;
+			inputSelectBlock = owningPath.GetProcessingBlock(Path.ProcessingBlockType.InputBlock) as XmlFileHelper;
 			inputPath = owningPath as SelectionResolver;
 			if (inputSelectBlock == null || inputPath == null)
 			{
@@ -169,7 +169,7 @@ namespace AudioServer
 					// Collects the aliasing domains of every source routed into the active
 					// destination, normalised to host, sub-host and slot so duplicates collapse;
 					// sources with no alias are dropped.
-					sourceDomains = RouteDatabase.Instance.GetRoutesWithinDomain(destinationDomain.Address, RoutingAssignerArgs.IoStyle.IoSplit)
+					sourceDomains = RouteDatabase.Instance.GetRoutesWithinDomain(destinationDomain.Address, RoutingAssignerArgs.IoStyle.Destination)
 					                             .Select(r => r.Source.Address)
 					                             .Select(addr => GetMultipleEndpointDomainsForAddress(NetManager.Instance.Domains, addr))
 					                             .SelectMany(x => x)

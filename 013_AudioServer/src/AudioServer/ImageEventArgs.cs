@@ -22,8 +22,8 @@ namespace AudioServer
         {
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, regular, subIndex,
-                    DisplayAs.Fdbk, legends, this, false, ScaleType.Lineair, double.NaN, double.NaN, 1.0,
-                    DisplayUnits.RealUnits, KnobGenericAssignerFunction.LinkBehaviour.Immediate, false, false, 1d),
+                    DisplayAs.DisplayAsPercent, legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0,
+                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

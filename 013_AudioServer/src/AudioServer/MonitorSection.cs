@@ -47,7 +47,7 @@ namespace AudioServer
             this.regularity = regularity;
             this.regular = regular;
             functions = new BitmapInfo(regularity, regular, AutoSection.Monitor, this, textFileFactory, sortMenu,
-                LedColourType.AqmLedColour);
+                LedColourType.Green);
 
             // Enable state is applied before any routable is built, so functions start Disabled
             // while the section is not yet enabled.
@@ -93,7 +93,7 @@ namespace AudioServer
                     routedSourceLabellersAllDsps[externalNum - 1][externalDest] = externalDest.ShowGroup();
 
                     sourceNameLabels[externalNum - 1][row] =
-                        new TreeNodeQueue(routedSourceLabelKeyName, 24, 2, row,
+                        new TreeNodeQueue(routedSourceLabelKeyName, regularity, regular, row,
                             routedSourceLabellersAllDsps[externalNum - 1][externalDest], functions, externalNum);
 
                     row++;
@@ -492,7 +492,7 @@ namespace AudioServer
                 new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));
 
-            GenericAssignerFunction.SetBaseColour(LedColourType.AqmLedColour, true);
+            GenericAssignerFunction.SetBaseColour(LedColourType.Green, true);
         }
 
         protected override void UpdateHardware()

@@ -164,12 +164,12 @@ namespace AudioServer
       // later checks.
       if (model.TargetsT80() || model.TargetsTE2())
       {
-        if (sampleRate == SampleRate.Wideband)
+        if (sampleRate == SampleRate.Rate48000)
         {
           return 320;
         }
 
-        if (sampleRate == SampleRate.Spectral)
+        if (sampleRate == SampleRate.Rate96000)
         {
           return 192;
         }
@@ -177,12 +177,12 @@ namespace AudioServer
 
       if (model.TargetsT25() || model.TargetsTE1())
       {
-        if (sampleRate == SampleRate.Wideband)
+        if (sampleRate == SampleRate.Rate48000)
         {
           return 200;
         }
 
-        if (sampleRate == SampleRate.Spectral)
+        if (sampleRate == SampleRate.Rate96000)
         {
           return 80;
         }

@@ -14,11 +14,11 @@ namespace AudioServer
         /// Constructor
         /// </summary>
         public PackageEditor(AssignerRegularity componentsHasChanged, int drivePart)
-            : base(componentsHasChanged, drivePart, AutoSection.UndoSection, LedColourType.NotSet, false, false)
+            : base(componentsHasChanged, drivePart, AutoSection.DynamicAutomation, LedColourType.NotSet, false, false)
         {
             // The new instance is not stored here; it is built with this block as an argument, so
             // any link between the two is made by its constructor.
-            new DriveDictionary(componentsHasChanged, drivePart, this);
+            new TextFileResolver(componentsHasChanged, drivePart, this);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace AudioServer
             : base(defaultValue, allowedValues, false)
         {
             _valueChanged = valueChanged;
-            SetFunctions(new EnumGenericAssignerFunction<PathFaderType>(name, regularity, number, index, legends, this, DisplayAs.PathFaderSelect),
+            SetFunctions(new EnumGenericAssignerFunction<PathFaderType>(name, regularity, number, index, legends, this, DisplayAs.DisplayAsEnum),
                 new ShowfileStorageGenericStorage(this, storageType),
                 new NoGenericGrouping(this));
         }
@@ -92,14 +92,14 @@ namespace AudioServer
                 // function exists.
                 ProdAutoSystem.TheSystem.Groups.QuoteActivity(_regularity, _regular, _faderTypes.ToArray());
                 StoreFunction(_prodAutoFaderFunction = new ClientContext("ProductionAutoFader", _regularity, _regular, 0, ProdAutoFaderLegends,
-                    ProdAutoFaderChanged, NoFader, _faderTypes, GenericStorageProjectItemType.ProductionAutoFader));
+                    ProdAutoFaderChanged, NoFader, _faderTypes, GenericStorageProjectItemType.ProductionAutomation));
             }
 
             if (_hasAfvFader)
             {
                 _afvBlock = _path.GetProcessingBlock(Path.ProcessingBlockType.AfvBlock) as PageLayout;
                 StoreFunction(_afvFaderFunction = new ClientContext("AFVFader", _regularity, _regular, 0, AfvFaderLegends,
-                    AfvFaderChanged, NoFader, _faderTypes, GenericStorageProjectItemType.AfvFader));
+                    AfvFaderChanged, NoFader, _faderTypes, GenericStorageProjectItemType.AfvControl));
             }
         }
 
@@ -119,7 +119,7 @@ namespace AudioServer
                 {
                     // The AFV selection is cleared before production automation is told the new
                     // fader.
-                    _afvFaderFunction.SetValue(NoFader, false, FunctionNewValueOrigin.FromInterface);
+                    _afvFaderFunction.SetValue(NoFader, false, FunctionNewValueOrigin.Unknown);
                 }
             }
 
@@ -138,7 +138,7 @@ namespace AudioServer
 
                 if (_prodAutoFader != PathFaderType.None && _afvFader == _prodAutoFader)
                 {
-                    _prodAutoFaderFunction.SetValue(NoFader, false, FunctionNewValueOrigin.FromInterface);
+                    _prodAutoFaderFunction.SetValue(NoFader, false, FunctionNewValueOrigin.Unknown);
                 }
             }
 

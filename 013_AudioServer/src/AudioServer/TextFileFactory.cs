@@ -70,12 +70,12 @@ namespace AudioServer
             {
                 case AudioProcessingAssignerArgs.MonitorSectionAFLSource.None:
                     return _afl;
-                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.MonitorSectionLocalInput:
+                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL1:
                     // This case and the next assume the first two regulars are the local input and
                     // the DAW.
                     format = _aflFormats[0];
                     return _aflRoutingNames[0];
-                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.MonitorSectionDaw:
+                case AudioProcessingAssignerArgs.MonitorSectionAFLSource.AFL2:
                     format = _aflFormats[1];
                     return _aflRoutingNames[1];
                 default:
@@ -91,10 +91,10 @@ namespace AudioServer
             {
                 case AudioProcessingAssignerArgs.MonitorSectionPFLSource.None:
                     return _pfl;
-                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.MonitorSectionLocalInput:
+                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL1:
                     format = _pflFormats[0];
                     return _pflRoutingNames[0];
-                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.MonitorSectionDaw:
+                case AudioProcessingAssignerArgs.MonitorSectionPFLSource.PFL2:
                     format = _pflFormats[1];
                     return _pflRoutingNames[1];
                 default:

@@ -20,10 +20,10 @@ namespace AudioServer
         /// </summary>
         public static readonly DelayMode[] currentValues = new[]
         {
-            DelayMode.DelayInDistance, DelayMode.Samples, DelayMode.Milliseconds
+            DelayMode.DelayInDistance, DelayMode.DelayInSamples, DelayMode.DelayInMilliseconds
         }
-        .Concat(Options.Options.IsBroadcastFamily ? new[] { DelayMode.VariableTubeDelay } : new DelayMode[0])
-        .Concat(new[] { DelayMode.Fixed, DelayMode.Delta })
+        .Concat(Options.Options.IsBroadcastFamily ? new[] { DelayMode.DelayInFrames } : new DelayMode[0])
+        .Concat(new[] { DelayMode.DelayInSeconds, DelayMode.DelayInSmallDistance })
         .ToArray();
         readonly TeltanexCollection delayBlock;
         static readonly string[] legends = new string[]
@@ -34,7 +34,7 @@ namespace AudioServer
         public ToolbarSerializer(string functionName, AssignerRegularity regularity, int oscPort, int assignerId, TeltanexCollection owner)
             : base(defaultValue, currentValues, false)
         {
-            SetFunctions(new EnumGenericAssignerFunction<DelayMode>(functionName, regularity, oscPort, assignerId, legends, this, DisplayAs.Dropdown),
+            SetFunctions(new EnumGenericAssignerFunction<DelayMode>(functionName, regularity, oscPort, assignerId, legends, this, DisplayAs.DisplayAsEnum),
                          new SnapshotStorageGenericStorage(this, owner.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
 

@@ -6,9 +6,48 @@ namespace PRIRORA.AudioEngineLib
     /// </summary>
     public sealed class FftOverlayProcess : UncodedProcessBlock
     {
+        private int m_id;
+        private int m_speed;
+        private float m_offset;
+
         public FftOverlayProcess(ISendsToConnections connections, int num)
             : base(connections, num, 2)
         {
+        }
+
+        /// <summary>
+        /// The id of the controller feeding the overlay, with its left and right input routes.
+        /// </summary>
+        public void SetInputAndId(int id, int inputRouteL, int inputRouteR)
+        {
+            lock (m_lock)
+            {
+                m_id = id;
+                SetInputRoute(0, inputRouteL);
+                SetInputRoute(1, inputRouteR);
+            }
+        }
+
+        public int Speed
+        {
+            set
+            {
+                lock (m_lock)
+                {
+                    m_speed = value;
+                }
+            }
+        }
+
+        public float Offset
+        {
+            set
+            {
+                lock (m_lock)
+                {
+                    m_offset = value;
+                }
+            }
         }
 
         public override int NumOutputs => 0;

@@ -451,7 +451,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 			{
 				// PrePanProcessed is the default, and the feed point is limited to the four points
 				// listed.
-				var defaultFeedPoint = new BusDefaultFeedPointFunction("ChanOutputDefaultFeedPoint", projectRegularity, 0, 0, new[] { "Feed", "Ch OP Feed", "Channel Output Feed" }, BusFeedPoint.PrePanProcessed, new[] { BusFeedPoint.DawBus, BusFeedPoint.InSysBus, BusFeedPoint.TriBus, BusFeedPoint.PrePanProcessed }, miscProcessingBlock.AutoSection);
+				var defaultFeedPoint = new BusDefaultFeedPointFunction("ChanOutputDefaultFeedPoint", projectRegularity, 0, 0, new[] { "Feed", "Ch OP Feed", "Channel Output Feed" }, BusFeedPoint.PostAll, new[] { BusFeedPoint.PostTrim, BusFeedPoint.PreEQ, BusFeedPoint.PreFader, BusFeedPoint.PostAll }, miscProcessingBlock.AutoSection);
 				miscProcessingBlock.StoreFunction(defaultFeedPoint);
 				// A single function serves both ChannelOutput and StereoLeft. AllocateToolbar maps
 				// slave regularities to their master before looking one up.

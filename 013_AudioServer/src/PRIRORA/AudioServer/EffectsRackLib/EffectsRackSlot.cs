@@ -2745,8 +2745,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     // from the multisnap.
                     if (snapshotGenericStorageMemento != null &&
                         snapshotGenericStorageMemento.Regularity !=
-                        AssignerRegularity.AudioStagingPostHpfEnable &&
-                        snapshotGenericStorageMemento.Regularity != AssignerRegularity.AudioStagingPostHpfFreq)
+                        AssignerRegularity.PerRackObject &&
+                        snapshotGenericStorageMemento.Regularity != AssignerRegularity.PerDspRackObject)
                     {
                         return;
                     }
