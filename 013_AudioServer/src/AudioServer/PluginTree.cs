@@ -53,7 +53,7 @@ namespace AudioServer {
                 new FunctionStream[24];
 
         public PluginTree(AssignerRegularity assignerType, int index, AutoSection section, NetworkToken network, int senderToMonitorBlock)
-                : base(assignerType, index, section, LedColourType.EpsDspBlock, true, false) {
+                : base(assignerType, index, section, LedColourType.NotSet, true, false) {
             this.senderToMonitorBlock = senderToMonitorBlock;
             // There is one input for each element returned here, and the sum selects are built per
             // input.
