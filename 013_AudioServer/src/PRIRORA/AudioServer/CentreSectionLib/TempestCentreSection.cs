@@ -522,7 +522,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 			// Create a Dummy Daw Control Concurrent Reader Action type, this is required to create its states etc.
 			if (Options.HasDawControl)
 			{
-				new ImageToken();
+				new global::AudioServer.ImageToken();
 			}
 
 			if (Options.HasBusSendGainGrouping)
