@@ -87,8 +87,8 @@ namespace AudioServer
                                                                    LedColourType.NotSet);
 
             LisaChannelConfigurer.CreateIfApplicable(this);
-            ActivityContext.OrderResource(this);
-            MenuDictionary.UncheckBitmap(this);
+            DriveSite.CreateIfApplicable(this);
+            TextFileHelper.QuoteDockingPane(this);
 
             parameterIdSyncer = new RegistrySerializer(this);
 

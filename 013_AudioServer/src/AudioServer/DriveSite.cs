@@ -7,7 +7,6 @@ using PRIRORA.AudioServer.OscControl;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;
-using PRIRORA.Options;
 using PRIRORA.OscControl;
 using PRIRORA.OscControl.Assigner;
 using PRIRORA.OscControl.Assigner.Spacemap;
@@ -50,53 +49,53 @@ namespace AudioServer
 		/// </summary>
 		private const string UnassignedName = "(unassigned)";
 
-		private readonly ActionLoader xyTouch;
+		private readonly ToolboxProvider xyTouch;
 
-		private readonly ActionLoader crossfadeTouch;
+		private readonly ToolboxProvider crossfadeTouch;
 
-		private readonly ActionLoader spreadTouch;
+		private readonly ToolboxProvider spreadTouch;
 
-		private readonly ActionLoader rateTouch;
+		private readonly ToolboxProvider rateTouch;
 
 		/// <summary>
 		/// Parameters whose on-screen control is currently being touched; their inputs are disabled.
 		/// </summary>
 		private readonly HashSet<DeviceParameterId> disabledParameters = new HashSet<DeviceParameterId>(5);
 
-		private readonly AssemblySet assemblySet;
+		private readonly SpacemapTrajectoryStatusAssigner assemblySet;
 
 		/// <summary>
 		/// Constructor.
 		/// </summary>
 		/// <param name="console">Console configuration.</param>
-		public DriveSite(ComponentInvoker console) : base(console)
+		public DriveSite(DockingPaneDesigner console) : base(console)
 		{
 			// RATE:
 			// Actuator that scales from Spacemap exploding range to 0-100% linear range.
-			int rateFunctionNumber = DeploymentQueue.ConnectEmulator(OscDeviceType.Spacemap, SpacemapOscProtocol.RateParameterId);
+			int rateFunctionNumber = PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.RateParameterId);
 			// Rate uses a piecewise-linear map across four breakpoints. Normalised 0, 1/3, 2/3 and
 			// 1 display as -10, -1, 1 and 10, so the middle third covers only -1 to 1 and each
 			// outer third covers nine units. The two arrays must stay the same length and in
 			// ascending order.
-			new RealFunctionRangeConverter("SpacemapRateConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, rateFunctionNumber, DisplayAs.SpacemapRate, rateNormalizedRange, rateDisplayRange, false, false, false);
+			new RealFunctionRangeConverter("SpacemapRateConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, rateFunctionNumber, DisplayAs.DisplayAsReal, rateNormalizedRange, rateDisplayRange, false, false, false);
 
 			// SPREAD:
 			// Actuator that scales from Spacemap exploding range to 0-100% logarithmic range.
-			int spreadFunctionNumber = DeploymentQueue.ConnectEmulator(OscDeviceType.Spacemap, SpacemapOscProtocol.SpreadParameterId);
+			int spreadFunctionNumber = PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.SpreadParameterId);
 			// Spread is shown as 0 to 100 percent on a logarithmic scale rather than linearly.
-			new RealFunctionRangeConverter("SpacemapSpreadConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, spreadFunctionNumber, 0.0, 100.0, DisplayAs.Percentage, ScaleType.Logarithmic);
+			new RealFunctionRangeConverter("SpacemapSpreadConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, spreadFunctionNumber, 0.0, 100.0, DisplayAs.DisplayAsPercent, ScaleType.Logarithmic);
 
 			// Actuator for Spacemap commands.
-			xyTouch = new ActionLoader(SpacemapOscProtocol.XyTouchParameterId);
-			crossfadeTouch = new ActionLoader(SpacemapOscProtocol.CrossfadeTouchParameterId);
-			spreadTouch = new ActionLoader(SpacemapOscProtocol.SpreadTouchParameterId);
-			rateTouch = new ActionLoader(SpacemapOscProtocol.RateTouchParameterId);
+			xyTouch = new ToolboxProvider(SpacemapOscProtocol.XyTouchParameterId);
+			crossfadeTouch = new ToolboxProvider(SpacemapOscProtocol.CrossfadeTouchParameterId);
+			spreadTouch = new ToolboxProvider(SpacemapOscProtocol.SpreadTouchParameterId);
+			rateTouch = new ToolboxProvider(SpacemapOscProtocol.RateTouchParameterId);
 			// All four touch actuators share one handler, which tells them apart by the
 			// DeviceParameterId of the sender.
-			xyTouch.urlID += OnTouchChanged;
-			crossfadeTouch.urlID += OnTouchChanged;
-			spreadTouch.urlID += OnTouchChanged;
-			rateTouch.urlID += OnTouchChanged;
+			xyTouch.currentNames += OnTouchChanged;
+			crossfadeTouch.currentNames += OnTouchChanged;
+			spreadTouch.currentNames += OnTouchChanged;
+			rateTouch.currentNames += OnTouchChanged;
 
 			Singleton<SpacemapInstanceManager>.Instance.SpacemapDeviceAdded += OnSpacemapDeviceAdded;
 
@@ -104,20 +103,20 @@ namespace AudioServer
 			// subscribed. Any added later will not trigger a redraw.
 			foreach (GenericFunction genericFunction in console.AllGenericFunctions)
 			{
-				if (genericFunction is SolutionLayout path)
+				if (genericFunction is ToolbarDesigner path)
 				{
-					path.handlerLength += OnPathReceived;
+					path.lastNames += OnPathReceived;
 				}
 			}
 
-			assemblySet = new AssemblySet(console.Regularity, console.Regular);
+			assemblySet = new SpacemapTrajectoryStatusAssigner(console.Regularity, console.Regular);
 		}
 
 		private void OnSpacemapDeviceAdded(object sender, EventArgs e)
 		{
 			// A channel number of 0 means there is no valid OSC channel, so registration is
 			// skipped in both calls below.
-			ProcessingBlock.OpenOutline(out int oscChannelNumber);
+			ProcessingBlock.PublishAction(out int oscChannelNumber);
 
 			if (Device != null && oscChannelNumber != 0)
 			{
@@ -138,7 +137,7 @@ namespace AudioServer
 		{
 			// Senders that are not in touchedParameters are ignored, and no redraw happens for
 			// them.
-			if (sender is ActionLoader touch && touchedParameters.TryGetValue(touch.DeviceParameterId, out var parameters))
+			if (sender is ToolboxProvider touch && touchedParameters.TryGetValue(touch.DeviceParameterId, out var parameters))
 			{
 				if (touch.CurrentBoolValue)
 				{
@@ -160,13 +159,31 @@ namespace AudioServer
 
 				// A redraw is requested so that ToggleControl is run again with the updated
 				// disabled set.
-				ProcessingBlock.GenerateBitmap();
+				ProcessingBlock.SelectEmulator();
 			}
 		}
 
 		private void OnPathReceived(object sender, EventArgs e)
 		{
-			ProcessingBlock.GenerateBitmap();
+			ProcessingBlock.SelectEmulator();
+		}
+
+		/// <summary>
+		/// Creates the Spacemap configurer for the block and registers it, when the block's regularity uses the Spacemap channel layout and Spacemap is valid for it.
+		/// </summary>
+		/// <param name="processingBlock">The OSC processing block.</param>
+		internal static void CreateIfApplicable(DockingPaneDesigner processingBlock)
+		{
+			AssignerRegularity regularity = processingBlock.Regularity;
+
+			// Only the channel layout gets this configurer.
+			if (PartitionProvider.DisposeGroup(OscDeviceType.Spacemap, regularity) != WindowLayout.keywords)
+				return;
+
+			if (Singleton<OscDeviceAvailabilityByPathRegularityFunctions>.Instance.DeviceTypeIsValidForPathRegularity(OscDeviceType.Spacemap, regularity))
+			{
+				processingBlock.FindSolution(OscDeviceType.Spacemap, new DriveSite(processingBlock));
+			}
 		}
 
 		/// <summary>
@@ -174,41 +191,41 @@ namespace AudioServer
 		/// </summary>
 		/// <param name="assignerFunction">Assigner function to be disabled/enabled.</param>
 		/// <param name="parameterId">OSC parameter ID being handled.</param>
-		internal override void ToggleControl(AssignerFunction assignerFunction, DeviceParameterId parameterId)
+		internal override void ExtractSolution(AssignerFunction assignerFunction, DeviceParameterId parameterId)
 		{
 			// A null parameter means the control has no mapping. Both its input and output are
 			// disabled, and the space checks below are skipped.
 			if (parameterId == null)
 			{
-				assignerFunction.SetInputValidity(InputValidity.Disabled);
-				assignerFunction.SetOutputValidity(OutputValidity.Disabled);
+				assignerFunction.SetInputValidity(InputValidity.InputInvalid);
+				assignerFunction.SetOutputValidity(OutputValidity.OutputInvalid);
 				return;
 			}
 			
 			// A name counts as available when it differs from UnassignedName. An empty or other
 			// placeholder string still counts as available.
-			var pathAvailable = !ProcessingBlock.DisableCommand(DeploymentQueue.ConnectEmulator(OscDeviceType.Spacemap, SpacemapOscProtocol.TrajectoryNameParameterId)).Equals(UnassignedName);
-			var aAvailable = !ProcessingBlock.DisableCommand(DeploymentQueue.ConnectEmulator(OscDeviceType.Spacemap, SpacemapOscProtocol.SpacemapANameParameterId)).Equals(UnassignedName);
-			var bAvailable = !ProcessingBlock.DisableCommand(DeploymentQueue.ConnectEmulator(OscDeviceType.Spacemap, SpacemapOscProtocol.SpacemapBNameParameterId)).Equals(UnassignedName);
+			var pathAvailable = !ProcessingBlock.FindProject(PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.TrajectoryNameParameterId)).Equals(UnassignedName);
+			var aAvailable = !ProcessingBlock.FindProject(PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.SpacemapANameParameterId)).Equals(UnassignedName);
+			var bAvailable = !ProcessingBlock.FindProject(PartitionProvider.SortVector(OscDeviceType.Spacemap, SpacemapOscProtocol.SpacemapBNameParameterId)).Equals(UnassignedName);
 
 			// This is true when exactly one of A or B is assigned. When neither is assigned,
 			// noSpace is true instead, and that case disables every parameter first.
 			var onlyOneSpace = aAvailable != bAvailable;
 			var noSpace = !aAvailable && !bAvailable;
 
-			var inputValidity = InputValidity.Normal;
+			var inputValidity = InputValidity.InputValid;
 			
 			// Disable parameters whose corresponding on-screen control are disabled.
 			if (noSpace || disabledParameters.Contains(parameterId))
 			{
-				inputValidity = InputValidity.Disabled;
+				inputValidity = InputValidity.InputInvalid;
 			}
 			else
 			{
 				// Crossfade needs both spaces A and B.
 				if (onlyOneSpace && parameterId.Equals(SpacemapOscProtocol.CrossFadeParameterId))
 				{
-					inputValidity = InputValidity.Disabled;
+					inputValidity = InputValidity.InputInvalid;
 				}
 
 				// Disable trajectory status if a path is not available.
@@ -218,7 +235,7 @@ namespace AudioServer
 					// trajectory status when no path is assigned.
 					if (parameterId.Equals(SpacemapOscProtocol.TrajectoryStatusParameterId) || parameterId.Equals(SpacemapOscProtocol.RateParameterId))
 					{
-						inputValidity = InputValidity.Disabled;
+						inputValidity = InputValidity.InputInvalid;
 					}
 				}
 			}
@@ -226,7 +243,7 @@ namespace AudioServer
 			assignerFunction.SetInputValidity(inputValidity);
 			// Output validity always stays Normal on this path, so feedback to the displays
 			// continues even while input is disabled.
-			assignerFunction.SetOutputValidity(OutputValidity.Normal);
+			assignerFunction.SetOutputValidity(OutputValidity.OutputValid);
 		}
 
 		/// <summary>

@@ -16,7 +16,7 @@ namespace AudioServer
 		/// <summary>
 		/// When nothing has been chosen or recalled, the mode is ListenerRelative.
 		/// </summary>
-		private static readonly EnumValueEventArgs<DbSoundscapeMappingArea> DefaultEnumValueEventArgs = new EnumValueEventArgs<DbSoundscapeMappingArea>(DbSoundscapeMappingArea.ListenerRelative);
+		private static readonly EnumValueEventArgs<DbSoundscapeMappingArea> DefaultEnumValueEventArgs = EnumValueEventArgs<DbSoundscapeMappingArea>.GetEnumValueEventArgs(DbSoundscapeMappingArea.Area1);
 		/// <summary>
 		/// Its keys are the mapping areas that get a direct switch. Areas not in the map are
 		/// skipped.
@@ -28,7 +28,7 @@ namespace AudioServer
 		public MemoryDesigner(string name, AssignerRegularity regularity, int regular, string[] keywords, DockingPaneDesigner owner)
 			: base(DefaultEnumValueEventArgs, null, false)
 		{
-			SetFunctions(new EnumGenericAssignerFunction<DbSoundscapeMappingArea>(name, regularity, regular, 0, keywords, this, DisplayAs.BlackActiveBottom),
+			SetFunctions(new EnumGenericAssignerFunction<DbSoundscapeMappingArea>(name, regularity, regular, 0, keywords, this, DisplayAs.DisplayAsEnum),
 			             new SnapshotStorageGenericStorage(this, owner.AutoSection, null),
 			             new NoGenericGrouping(this));
 			// This has to run after SetFunctions, because CreateSwitches reads

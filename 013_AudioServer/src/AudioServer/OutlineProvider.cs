@@ -47,7 +47,7 @@ namespace AudioServer
 
 			// The control has to be assigned before the switches are built. This ties it to the
 			// integer OSC function for the delay parameter.
-			Assigner.TheAssigner.AssignById(_delayModeControl, new NetworkFunctionId("IntOscFunction", owner.Regularity, owner.Regular, displayId, AssignerFunctionLocation.Network));
+			Assigner.TheAssigner.AssignById(_delayModeControl, new NetworkFunctionId("IntOscFunction", owner.Regularity, owner.Regular, displayId, AssignerFunctionLocation.AudioServer));
 			BuildFunctions();
 		}
 

@@ -38,7 +38,7 @@ namespace AudioServer
 			// Processor values that do not map to a DbSoundscapeDelay are skipped, so the displays
 			// keep their last valid mode.
 			if(Enum.IsDefined(typeof(DbSoundscapeDelay), val))
-			SendToDisplays(new EnumValueEventArgs<DbSoundscapeDelay>((DbSoundscapeDelay)val));
+			SendToDisplays(EnumValueEventArgs<DbSoundscapeDelay>.GetEnumValueEventArgs((DbSoundscapeDelay)val));
 		}
 
 		internal void UpdatePrepareData(RealPrepareEventArgs prepareEventArgs)

@@ -9,7 +9,7 @@ namespace AudioServer
 		/// Shared static default with a Fixed edit status and an empty name, so a new function
 		/// follows the generated channel name until it is edited.
 		/// </summary>
-		public static NameValueEventArgs DefaultValue = new NameValueEventArgs(NameEditStatus.Fixed, string.Empty);
+		public static NameValueEventArgs DefaultValue = new NameValueEventArgs(NameEditStatus.Default, string.Empty);
 		private readonly DockingPaneDesigner
 			processingBlock;
 
@@ -35,7 +35,7 @@ namespace AudioServer
 				),
 				new ShowfileStorageGenericStorage(
 					this,
-					GenericStorageProjectItemType.Logical
+					GenericStorageProjectItemType.PathProcessing
 				),
 				new NoGenericGrouping(this));
 
@@ -57,7 +57,7 @@ namespace AudioServer
 
 				// The assigner is refreshed only while the name is Fixed; a name the user has
 				// edited is left alone.
-				if (CurrentValue is NameValueEventArgs nameValue && nameValue.LongNameEditStatus == NameEditStatus.Fixed)
+				if (CurrentValue is NameValueEventArgs nameValue && nameValue.LongNameEditStatus == NameEditStatus.Default)
 					RefreshAssignerFunction();
 			}
 		}

@@ -24,15 +24,15 @@ namespace AudioServer
     {
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("DbSoundscapeChannelConfigurer", System.Diagnostics.SourceLevels.Warning);
 
-        private readonly ImageDesigner soundscapeEnable;
-        private readonly DialogFactory mappingArea;
+        private readonly NodeList soundscapeEnable;
+        private readonly MemoryDesigner mappingArea;
         private readonly DbSoundscapeObjectPositionRouter xPositionRouter;
 
         private readonly DbSoundscapeObjectPositionRouter yPositionRouter;
 
-        private readonly PathLoader delayFunction;
+        private readonly OutlineProvider delayFunction;
 
-        private readonly PaneOptions paneOptions;
+        private readonly SoundObjectNameFunction paneOptions;
 
         /// <summary>
         /// Spread is sent as 0.0 to 1.0 and shown as a percentage, so 0.5 reads as 50%.
@@ -49,24 +49,24 @@ namespace AudioServer
         /// Private: instances are created only through QuoteDockingPane, after its type and
         /// regularity checks pass.
         /// </summary>
-        private TextFileHelper(ComponentInvoker processingBlock)
+        private TextFileHelper(DockingPaneDesigner processingBlock)
             : base(processingBlock)
         {
-            paneOptions = new PaneOptions(ProcessingBlock);
-            int spreadId = DeploymentQueue.ConnectEmulator(OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread);
-            new RealFunctionRangeConverter("DbSoundscapeObjectSpreadRangeConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, spreadId, SpreadMinimum, SpreadMaximum, DisplayAs.Percentage, ScaleType.Linear, 1.0);
-            int enspaceSendId = DeploymentQueue.ConnectEmulator(OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.EnspaceSend);
-            new RealFunctionRangeConverter("DbSoundscapeObjectEnspaceSendRangeConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, enspaceSendId, EnspaceSendMinimumDb, EnspaceSendMaximumDb, DisplayAs.Decibel, ScaleType.Linear, 1.0);
-            soundscapeEnable = new ImageDesigner("DbSoundscapeObjectEnable", ProcessingBlock.Regularity, ProcessingBlock.Regular, new[] { "SsEn", "Soundscape enabled" }, ProcessingBlock);
+            paneOptions = new SoundObjectNameFunction(ProcessingBlock);
+            int spreadId = PartitionProvider.SortVector(OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread);
+            new RealFunctionRangeConverter("DbSoundscapeObjectSpreadRangeConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, spreadId, SpreadMinimum, SpreadMaximum, DisplayAs.DisplayAsPercent, ScaleType.Linear, 1.0);
+            int enspaceSendId = PartitionProvider.SortVector(OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.EnspaceSend);
+            new RealFunctionRangeConverter("DbSoundscapeObjectEnspaceSendRangeConverter", "RealOscFunction", ProcessingBlock.Regularity, ProcessingBlock.Regular, enspaceSendId, EnspaceSendMinimumDb, EnspaceSendMaximumDb, DisplayAs.DisplayAsGain, ScaleType.Linear, 1.0);
+            soundscapeEnable = new NodeList("DbSoundscapeObjectEnable", ProcessingBlock.Regularity, ProcessingBlock.Regular, new[] { "SsEn", "Soundscape enabled" }, ProcessingBlock);
             ProcessingBlock.StoreFunction(soundscapeEnable, LedColourType.LightBlue);
-            mappingArea = new DialogFactory("DbSoundscapeMappingArea", ProcessingBlock.Regularity, ProcessingBlock.Regular, new[] { "MpgA", "Mapping Area" }, ProcessingBlock);
+            mappingArea = new MemoryDesigner("DbSoundscapeMappingArea", ProcessingBlock.Regularity, ProcessingBlock.Regular, new[] { "MpgA", "Mapping Area" }, ProcessingBlock);
             ProcessingBlock.StoreFunction(mappingArea, LedColourType.LightBlue);
             xPositionRouter = new DbSoundscapeObjectPositionRouter("DbSoundscapeObjectXPositionRouter", ProcessingBlock.Regularity, ProcessingBlock.Regular, DbSoundscapeAxis.X);
             yPositionRouter = new DbSoundscapeObjectPositionRouter("DbSoundscapeObjectYPositionRouter", ProcessingBlock.Regularity, ProcessingBlock.Regular, DbSoundscapeAxis.Y);
-            delayFunction = new PathLoader("DbSoundscapeDelayFunction", ProcessingBlock);
+            delayFunction = new OutlineProvider("DbSoundscapeDelayFunction", ProcessingBlock);
             // Both position routers follow the selected mapping area, so they are re-routed each
             // time the area changes.
-            mappingArea.parentPath += ProcessValues;
+            mappingArea.MappingAreaModeModified += ProcessValues;
             Singleton<DbSoundscapeInstanceManager>.Instance.DbSoundscapeDeviceAdded += DbSoundscapeInstanceManagerOnDbSoundscapeDeviceAdded;
             // Routes the position routers once now, because the change event does not fire for the
             // initial area.
@@ -88,7 +88,7 @@ namespace AudioServer
         {
             // An OSC channel number of zero means the channel has none, and then nothing is
             // registered or removed.
-            ProcessingBlock.OpenOutline(out int oscChannelNumber);
+            ProcessingBlock.PublishAction(out int oscChannelNumber);
             if (Device != null && oscChannelNumber != default(int))
             {
                 // Deregistration uses the previous Device, so it has to come before Device is
@@ -156,30 +156,30 @@ namespace AudioServer
         /// With the link disabled, or when no parameter is given, the control is left valid; with
         /// the link enabled and a parameter present, input and output are both marked unavailable.
         /// </summary>
-        internal override void ToggleControl(AssignerFunction function, DeviceParameterId parameterId)
+        internal override void ExtractSolution(AssignerFunction function, DeviceParameterId parameterId)
         {
             if (parameterId == null || !soundscapeEnable.CurrentBoolValue.BoolValue)
             {
-                function.SetInputValidity(InputValidity.Valid, true);
-                function.SetOutputValidity(OutputValidity.Valid, true);
+                function.SetInputValidity(InputValidity.InputValid, true);
+                function.SetOutputValidity(OutputValidity.OutputValid, true);
                 return;
             }
 
-            function.SetInputValidity(InputValidity.InvalidUnavailable, true);
-            function.SetOutputValidity(OutputValidity.InvalidUnavailable, true);
+            function.SetInputValidity(InputValidity.InputInvalid, true);
+            function.SetOutputValidity(OutputValidity.OutputInvalid, true);
         }
 
-        internal static void QuoteDockingPane(ComponentInvoker processingBlock)
+        internal static void QuoteDockingPane(DockingPaneDesigner processingBlock)
         {
             AssignerRegularity regularity = processingBlock.Regularity;
-            OscDeviceType currentType = DeploymentQueue.JoinCommand(OscDeviceType.DbSoundscape, regularity);
+            WindowLayout currentType = PartitionProvider.DisposeGroup(OscDeviceType.DbSoundscape, regularity);
             // The configurer is attached only when the type resolved for this regularity matches
             // and the device type is valid for the path regularity.
-            if (currentType == BuilderLoader.previousOutput &&
+            if (currentType == WindowLayout.reasonCount &&
                 Singleton<OscDeviceAvailabilityByPathRegularityFunctions>.Instance
                     .DeviceTypeIsValidForPathRegularity(OscDeviceType.DbSoundscape, regularity))
             {
-                processingBlock.ClearDisk(OscDeviceType.DbSoundscape, new TextFileHelper(processingBlock));
+                processingBlock.FindSolution(OscDeviceType.DbSoundscape, new TextFileHelper(processingBlock));
             }
         }
 
@@ -187,15 +187,15 @@ namespace AudioServer
         /// The mapping area is left valid only while the link is disabled and is marked unavailable
         /// once it is enabled.
         /// </summary>
-        internal override void NavigateForm()
+        internal override void ViewControl(InputValidity? inputValidity = null, OutputValidity? outputValidity = null)
         {
             if (!soundscapeEnable.CurrentBoolValue.BoolValue)
             {
-                GenericFunctionValidityApplier.SetValidity(mappingArea, InputValidity.Valid, OutputValidity.Valid);
+                GenericFunctionValidityApplier.SetValidity(mappingArea, InputValidity.InputValid, OutputValidity.OutputValid);
                 return;
             }
 
-            GenericFunctionValidityApplier.SetValidity(mappingArea, InputValidity.InvalidUnavailable, OutputValidity.InvalidUnavailable);
+            GenericFunctionValidityApplier.SetValidity(mappingArea, InputValidity.InputInvalid, OutputValidity.OutputInvalid);
         }
     }
 }

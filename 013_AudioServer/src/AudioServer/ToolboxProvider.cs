@@ -63,7 +63,7 @@ namespace AudioServer
         void ConnectResource(double value)
         {
             // Subscribers are notified on every valid message, even when the value is unchanged.
-            CurrentBoolValue = ActivityFactory.ShowNetwork(value);
+            CurrentBoolValue = OptionsManager.MeterMaxOptionValue(value);
             currentNames?.Invoke(this, EventArgs.Empty);
         }
     }
