@@ -17,7 +17,7 @@ namespace AudioServer
         private readonly XmlFileTree addressLength;
 
         public VectorSerializer(PRIRORA.NetworkTypes.AssignerRegularity nameToken, int reasonCount, XmlFileTree syncObjectLength)
-            : base(nameToken, reasonCount, PRIRORA.NetworkTypes.AutoSection.DawHardwareSwitchLightTableCategory, PRIRORA.NetworkTypes.LedColourType.Yellow, true)
+            : base(nameToken, reasonCount, PRIRORA.NetworkTypes.AutoSection.DawControl, PRIRORA.NetworkTypes.LedColourType.Yellow, true)
         {
             // Kept for HideGroup, which disposes groups in this tree.
             addressLength = syncObjectLength;
@@ -26,33 +26,33 @@ namespace AudioServer
             // constructor combine. Everything else reuses `function`.
             SwitchLedDawAssignerFunction function, sendA, sendB, sendC, sendD, sendE, mute, defaultLatch;
 
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Pan", nameToken, reasonCount), lastHandler, DawControlMessage.DAW_PANFADER_PAN, true, true), PRIRORA.NetworkTypes.LedColourType.Orange);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Pan", nameToken, reasonCount), lastHandler, DawControlMessage.CsPan, true, true), PRIRORA.NetworkTypes.LedColourType.Orange);
             // Each function is stored before HideGroup because HideGroup reads its Id.
             HideGroup(function.Id);
             // Sends A–E are kept in locals so AnySendSelected can combine them after they are
             // stored.
-            StoreAssignerFunction(sendA = new SwitchLedDawAssignerFunction(new FunctionId("SendA", nameToken, reasonCount), variableHeader, DawControlMessage.DAW_PANFADER_SENDA, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
+            StoreAssignerFunction(sendA = new SwitchLedDawAssignerFunction(new FunctionId("SendA", nameToken, reasonCount), variableHeader, DawControlMessage.CsSendA, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
             HideGroup(sendA.Id);
-            StoreAssignerFunction(sendB = new SwitchLedDawAssignerFunction(new FunctionId("SendB", nameToken, reasonCount), version, DawControlMessage.DAW_PANFADER_SENDB, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
+            StoreAssignerFunction(sendB = new SwitchLedDawAssignerFunction(new FunctionId("SendB", nameToken, reasonCount), version, DawControlMessage.CsSendB, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
             HideGroup(sendB.Id);
-            StoreAssignerFunction(sendC = new SwitchLedDawAssignerFunction(new FunctionId("SendC", nameToken, reasonCount), rootPropStore, DawControlMessage.DAW_PANFADER_SENDC, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
+            StoreAssignerFunction(sendC = new SwitchLedDawAssignerFunction(new FunctionId("SendC", nameToken, reasonCount), rootPropStore, DawControlMessage.CsSendC, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
             HideGroup(sendC.Id);
-            StoreAssignerFunction(sendD = new SwitchLedDawAssignerFunction(new FunctionId("SendD", nameToken, reasonCount), pathDisposed, DawControlMessage.DAW_PANFADER_SENDD, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
+            StoreAssignerFunction(sendD = new SwitchLedDawAssignerFunction(new FunctionId("SendD", nameToken, reasonCount), pathDisposed, DawControlMessage.CsSendD, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
             HideGroup(sendD.Id);
-            StoreAssignerFunction(sendE = new SwitchLedDawAssignerFunction(new FunctionId("SendE", nameToken, reasonCount), namesHandle, DawControlMessage.DAW_PANFADER_SENDE, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
+            StoreAssignerFunction(sendE = new SwitchLedDawAssignerFunction(new FunctionId("SendE", nameToken, reasonCount), namesHandle, DawControlMessage.CsSendE, true, true), PRIRORA.NetworkTypes.LedColourType.Blue);
             HideGroup(sendE.Id);
             // Mute is kept in a local because SendMuteMode uses it as an input.
-            StoreAssignerFunction(mute = new SwitchLedDawAssignerFunction(new FunctionId("Mute", nameToken, reasonCount), childWrapper, DawControlMessage.DAW_PANFADER_MUTE, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
+            StoreAssignerFunction(mute = new SwitchLedDawAssignerFunction(new FunctionId("Mute", nameToken, reasonCount), childWrapper, DawControlMessage.CsMute, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
             HideGroup(mute.Id);
 
             // Flip passes null as its colour.
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Flip", nameToken, reasonCount), activeValues, DawControlMessage.DAW_BANK_FLIP, true, true), null);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Flip", nameToken, reasonCount), activeValues, DawControlMessage.CsFlip, true, true), null);
             HideGroup(function.Id);
 
             // No colour argument is passed, so these use the overload's default.
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("F1", nameToken, reasonCount), nextUrl, DawControlMessage.DAW_MENU_F1, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("F1", nameToken, reasonCount), nextUrl, DawControlMessage.F1, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("F8", nameToken, reasonCount), containerPosition, DawControlMessage.DAW_MENU_F8, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("F8", nameToken, reasonCount), containerPosition, DawControlMessage.F8, true, true));
             HideGroup(function.Id);
 
             // One intercancel set for the six automation-mode switches below.
@@ -60,149 +60,149 @@ namespace AudioServer
 
             // The six automation modes share momentaryStore, so selecting one cancels the others.
             // All six must use this same instance.
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoOff", nameToken, reasonCount), wrapperAvailable, DawControlMessage.MAIN_DAW_HOLD_LED_OFF, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoOff", nameToken, reasonCount), wrapperAvailable, DawControlMessage.AmOff, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             // Each automation mode can latch under its own "HoldLatch." key. The object registers
             // itself, so the reference is not kept.
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoOff", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoRead", nameToken, reasonCount), timerHeader, DawControlMessage.MAIN_DAW_HOLD_LED_READ, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoRead", nameToken, reasonCount), timerHeader, DawControlMessage.AmRead, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoRead", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoWrite", nameToken, reasonCount), optionsCount, DawControlMessage.MAIN_DAW_HOLD_LED_WRITE, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoWrite", nameToken, reasonCount), optionsCount, DawControlMessage.AmWrite, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoWrite", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoLatch", nameToken, reasonCount), activeLine, DawControlMessage.MAIN_DAW_HOLD_LED_LATCH, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoLatch", nameToken, reasonCount), activeLine, DawControlMessage.AmLatch, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoLatch", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoTouch", nameToken, reasonCount), urlLength, DawControlMessage.MAIN_DAW_HOLD_LED_TOUCH, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoTouch", nameToken, reasonCount), urlLength, DawControlMessage.AmTouch, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoTouch", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoTrim", nameToken, reasonCount), containerLength, DawControlMessage.MAIN_DAW_HOLD_LED_TRIM, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new IntercancellingSwitchLedDawAssignerFunction(new FunctionId("AutoTrim", nameToken, reasonCount), containerLength, DawControlMessage.AmTrim, momentaryStore, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             new MomentaryToLatchSwitch(function.Id, "HoldLatch.AutoTrim", true);
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Play", nameToken, reasonCount), uriHeader, DawControlMessage.DAW_TRANSPORT_PLAY, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Play", nameToken, reasonCount), uriHeader, DawControlMessage.TcPlay, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             // The true flag also forwards these transport keys to per-strip functions in
             // ChannelStripGoToPackageMode.
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Stop", nameToken, reasonCount), timerCount, DawControlMessage.DAW_TRANSPORT_STOP, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Stop", nameToken, reasonCount), timerCount, DawControlMessage.TcStop, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rec", nameToken, reasonCount), logCount, DawControlMessage.DAW_TRANSPORT_REC, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rec", nameToken, reasonCount), logCount, DawControlMessage.TcRec, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rw", nameToken, reasonCount), syncObjectToken, DawControlMessage.DAW_TRANSPORT_REWIND, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rw", nameToken, reasonCount), syncObjectToken, DawControlMessage.TcRw, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Fw", nameToken, reasonCount), activeId, DawControlMessage.DAW_TRANSPORT_FORWARD, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Fw", nameToken, reasonCount), activeId, DawControlMessage.TcFw, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
             // The nudges pass false as the last flag, as the keypad +/- keys do, where every other
             // switch here passes true.
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("NudgeUp", nameToken, reasonCount), categoryInitialized, DawControlMessage.DAW_TRANSPORT_NUDGE_FW, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("NudgeUp", nameToken, reasonCount), categoryInitialized, DawControlMessage.TcNudgeRight, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("NudgeDown", nameToken, reasonCount), optionsAvailable, DawControlMessage.DAW_TRANSPORT_NUDGE_REW, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("NudgeDown", nameToken, reasonCount), optionsAvailable, DawControlMessage.TcNudgeLeft, true, false), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rtz", nameToken, reasonCount), lastKeywords, DawControlMessage.DAW_TRANSPORT_RETURN_TO_ZERO, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Rtz", nameToken, reasonCount), lastKeywords, DawControlMessage.TcRtz, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("End", nameToken, reasonCount), uriInstance, DawControlMessage.DAW_TRANSPORT_END, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("End", nameToken, reasonCount), uriInstance, DawControlMessage.TcEnd, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Loop", nameToken, reasonCount), childNode, DawControlMessage.DAW_TRANSPORT_LOOP, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Loop", nameToken, reasonCount), childNode, DawControlMessage.TcLoop, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Online", nameToken, reasonCount), timerToken, DawControlMessage.MAIN_DAW_ONLINE, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Online", nameToken, reasonCount), timerToken, DawControlMessage.TcOnLine, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("QuickPunch", nameToken, reasonCount), nameID, DawControlMessage.DAW_TRANSPORT_QUICKPUNCH, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("QuickPunch", nameToken, reasonCount), nameID, DawControlMessage.TcPunch, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id, true);
 
             // ToStart, ToEnd and Fill get no group disposal or per-strip forwarding, unlike the
             // other transport keys.
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("ToStart", nameToken, reasonCount), lastUrl, DawControlMessage.DAW_TRANSPORT_GOTO_START, true, true));
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("ToEnd", nameToken, reasonCount), nextOutput, DawControlMessage.DAW_TRANSPORT_GOTO_END, true, true));
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Fill", nameToken, reasonCount), activeCaption, DawControlMessage.DAW_TRANSPORT_LOOP_FILL, true, true));
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Prev", nameToken, reasonCount), parentWrapper, DawControlMessage.DAW_TRANSPORT_LOCATE_BACK, true, true));
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("ToStart", nameToken, reasonCount), lastUrl, DawControlMessage.ToStart, true, true));
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("ToEnd", nameToken, reasonCount), nextOutput, DawControlMessage.ToEnd, true, true));
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Fill", nameToken, reasonCount), activeCaption, DawControlMessage.Fill, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Prev", nameToken, reasonCount), parentWrapper, DawControlMessage.Prev, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Next", nameToken, reasonCount), lineList, DawControlMessage.DAW_TRANSPORT_LOCATE_FWD, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("Next", nameToken, reasonCount), lineList, DawControlMessage.Next, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GotoMarker1", nameToken, reasonCount), fontCount, DawControlMessage.DAW_TRANSPORT_LOCATE_TO_MARKER_1, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GotoMarker1", nameToken, reasonCount), fontCount, DawControlMessage.GotoMarker1, true, true));
             HideGroup(function.Id, true);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdShift", nameToken, reasonCount), namesDisposed, DawControlMessage.XMT_KEYBOARD_SHIFT, true, true), PRIRORA.NetworkTypes.LedColourType.White);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdShift", nameToken, reasonCount), namesDisposed, DawControlMessage.EdShift, true, true), PRIRORA.NetworkTypes.LedColourType.White);
             // The edit modifiers act like held keyboard keys and can latch. They pass false where
             // the automation modes pass true.
             new MomentaryToLatchSwitch(function.Id, "Latch.EdShift", false);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdOption", nameToken, reasonCount), cancel, DawControlMessage.XMT_KEYBOARD_SELECT, true, true), PRIRORA.NetworkTypes.LedColourType.White);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdOption", nameToken, reasonCount), cancel, DawControlMessage.EdOption, true, true), PRIRORA.NetworkTypes.LedColourType.White);
             new MomentaryToLatchSwitch(function.Id, "Latch.EdOption", false);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdAlt", nameToken, reasonCount), currentName, DawControlMessage.XMT_KEYBOARD_ALT, true, true), PRIRORA.NetworkTypes.LedColourType.White);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdAlt", nameToken, reasonCount), currentName, DawControlMessage.EdAlt, true, true), PRIRORA.NetworkTypes.LedColourType.White);
             new MomentaryToLatchSwitch(function.Id, "Latch.EdAlt", false);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdControl", nameToken, reasonCount), optionsList, DawControlMessage.XMT_KEYBOARD_CONTROL, true, true), PRIRORA.NetworkTypes.LedColourType.White);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdControl", nameToken, reasonCount), optionsList, DawControlMessage.EdCtrl, true, true), PRIRORA.NetworkTypes.LedColourType.White);
             new MomentaryToLatchSwitch(function.Id, "Latch.EdControl", false);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdUndo", nameToken, reasonCount), parentFont, DawControlMessage.DAW_TRANSPORT_EDITOR_UNDO, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdUndo", nameToken, reasonCount), parentFont, DawControlMessage.EdUndo, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdSave", nameToken, reasonCount), wrapperPosition, DawControlMessage.DAW_TRANSPORT_EDITOR_SAVE, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EdSave", nameToken, reasonCount), wrapperPosition, DawControlMessage.EdSave, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("KeypadPlus", nameToken, reasonCount), parentUrl, DawControlMessage.DAW_KEYPAD_H_INCR, true, false));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("KeypadPlus", nameToken, reasonCount), parentUrl, DawControlMessage.KpPlus, true, false));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("KeypadMinus", nameToken, reasonCount), line, DawControlMessage.DAW_KEYPAD_H_DECR, true, false));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("KeypadMinus", nameToken, reasonCount), line, DawControlMessage.KpMinus, true, false));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("ChanDown", nameToken, reasonCount), logHeader, DawControlMessage.DAW_BANK_CHAN_DEC, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("ChanDown", nameToken, reasonCount), logHeader, DawControlMessage.BanksChanLeft, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("ChanUp", nameToken, reasonCount), sessionLength, DawControlMessage.DAW_BANK_CHAN_INC, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("ChanUp", nameToken, reasonCount), sessionLength, DawControlMessage.BanksChanRight, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("BankDown", nameToken, reasonCount), fontHandle, DawControlMessage.DAW_BANK_BANK_DEC, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("BankDown", nameToken, reasonCount), fontHandle, DawControlMessage.BanksBankLeft, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("BankUp", nameToken, reasonCount), filterHeader, DawControlMessage.DAW_BANK_BANK_INC, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("BankUp", nameToken, reasonCount), filterHeader, DawControlMessage.BanksBankRight, true, true));
             HideGroup(function.Id);
 
-            StoreAssignerFunction(defaultLatch = new SwitchLedDawAssignerFunction(new FunctionId("Default", nameToken, reasonCount), optionsEnabled, DawControlMessage.DAW_BANK_DEFAULT, true, true));
+            StoreAssignerFunction(defaultLatch = new SwitchLedDawAssignerFunction(new FunctionId("Default", nameToken, reasonCount), optionsEnabled, DawControlMessage.CsDefault, true, true));
             // Default latches (false flag) like the edit modifiers. It is captured in defaultLatch
             // because SendMuteMode reads its state.
             new MomentaryToLatchSwitch(defaultLatch.Id, "Latch.Default",false);
             HideGroup(defaultLatch.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoSuspend", nameToken, reasonCount), filterLength, DawControlMessage.DAW_BANK_AUTO, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoSuspend", nameToken, reasonCount), filterLength, DawControlMessage.CsSuspend, true, true), PRIRORA.NetworkTypes.LedColourType.Purple);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AllRecord", nameToken, reasonCount), wrapperCollection, DawControlMessage.DAW_BANK_GLOB_RECORD, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AllRecord", nameToken, reasonCount), wrapperCollection, DawControlMessage.CsRdyAll, true, true), PRIRORA.NetworkTypes.LedColourType.Red);
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoStatus", nameToken, reasonCount), optionsID, DawControlMessage.DAW_BANK_STATUS, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoStatus", nameToken, reasonCount), optionsID, DawControlMessage.StAuto, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GroupStatus", nameToken, reasonCount), pathSet, DawControlMessage.DAW_BANK_GROUP_STATUS, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GroupStatus", nameToken, reasonCount), pathSet, DawControlMessage.StGroup, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GroupSuspend", nameToken, reasonCount), managerCollection, DawControlMessage.DAW_BANK_SUSPEND, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("GroupSuspend", nameToken, reasonCount), managerCollection, DawControlMessage.StSuspend, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnablePlugin", nameToken, reasonCount), addressList, DawControlMessage.MIXASSIGN_BANK_PLUGIN, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnablePlugin", nameToken, reasonCount), addressList, DawControlMessage.AePlugin, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableFader", nameToken, reasonCount), idCount, DawControlMessage.MIXASSIGN_BANK_VOL, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableFader", nameToken, reasonCount), idCount, DawControlMessage.AeFader, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableSend", nameToken, reasonCount), parentWindow, DawControlMessage.MIXASSIGN_BANK_SVOL, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableSend", nameToken, reasonCount), parentWindow, DawControlMessage.AeSend, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnablePan", nameToken, reasonCount), cancelAvailable, DawControlMessage.MIXASSIGN_BANK_PAN, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnablePan", nameToken, reasonCount), cancelAvailable, DawControlMessage.AePan, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableMute", nameToken, reasonCount), managerInstance, DawControlMessage.MIXASSIGN_BANK_MUTE, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableMute", nameToken, reasonCount), managerInstance, DawControlMessage.AeMute, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableSendMute", nameToken, reasonCount), nodeHandle, DawControlMessage.MIXASSIGN_BANK_SMUTE, true, true));
-            HideGroup(function.Id);
-
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("TransportWindow", nameToken, reasonCount), keywordsCache, DawControlMessage.DAW_MENU_TRANSPORT, true, true));
-            HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EditWindow", nameToken, reasonCount), namesCollection, DawControlMessage.DAW_MENU_EDIT, true, true));
-            HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("MixWindow", nameToken, reasonCount), nameSet, DawControlMessage.DAW_MENU_MIX, true, true));
-            HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AltWindow", nameToken, reasonCount), rootContainer, DawControlMessage.DAW_MENU_ALT, true, true));
-            HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("MemWindow", nameToken, reasonCount), fontInitialized, DawControlMessage.DAW_MENU_MEM_LOCATION, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AutoEnableSendMute", nameToken, reasonCount), nodeHandle, DawControlMessage.AeSendMute, true, true));
             HideGroup(function.Id);
 
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("FootStopPlay", nameToken, reasonCount), nameLength, DawControlMessage.DAW_TRANSPORT_FOOTSWITCH, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("TransportWindow", nameToken, reasonCount), keywordsCache, DawControlMessage.WsTrans, true, true));
             HideGroup(function.Id);
-            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("FootRec", nameToken, reasonCount), lastWindow, DawControlMessage.DAW_TRANSPORT_FOOTSWITCH_2, true, true));
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("EditWindow", nameToken, reasonCount), namesCollection, DawControlMessage.WsEdit, true, true));
+            HideGroup(function.Id);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("MixWindow", nameToken, reasonCount), nameSet, DawControlMessage.WsMix, true, true));
+            HideGroup(function.Id);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("AltWindow", nameToken, reasonCount), rootContainer, DawControlMessage.WsAlt, true, true));
+            HideGroup(function.Id);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("MemWindow", nameToken, reasonCount), fontInitialized, DawControlMessage.WsMem, true, true));
+            HideGroup(function.Id);
+
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("FootStopPlay", nameToken, reasonCount), nameLength, DawControlMessage.FootPlay, true, true));
+            HideGroup(function.Id);
+            StoreAssignerFunction(function = new SwitchLedDawAssignerFunction(new FunctionId("FootRec", nameToken, reasonCount), lastWindow, DawControlMessage.FootRec, true, true));
             HideGroup(function.Id);
 
             // The 0x08 is passed through to the label function unchanged.
-            StoreAssignerFunction(new LabelDawAssignerFunction(new FunctionId("CentreScrib", nameToken, reasonCount), messageDisposed, DawControlMessage.DAW_USER_C_OPERATION, 0x08, PRIRORA.NetworkTypes.DisplayAs.DisplayAsString, true));
+            StoreAssignerFunction(new LabelDawAssignerFunction(new FunctionId("CentreScrib", nameToken, reasonCount), messageDisposed, DawControlMessage.CentreScribble, 0x08, PRIRORA.NetworkTypes.DisplayAs.DisplayAsString, true));
 
             // True when any of SendA–SendE is selected. The ids are taken from the stored
             // functions so this stays tied to the same instances.
@@ -307,7 +307,7 @@ namespace AudioServer
                 {
                     // Regular is 0 here because this id only carries the name and index on to
                     // TestProject, which builds the per-strip targets itself.
-                    TestProject(new FunctionId(nameToken.Name, AssignerRegularity.ChannelStripGoToPackageMode, 0, nameToken.Index));
+                    TestProject(new FunctionId(nameToken.Name, AssignerRegularity.PerControlledDaw, 0, nameToken.Index));
                 }
             }
         }
@@ -325,12 +325,12 @@ namespace AudioServer
             // Index 0 is NoFunctionId, so the forwarding lambda can return 0 to reach no target.
             // Entries 1..n follow AllRegulars(ChannelStripGoToPackageMode) in order, and the
             // lambda's offset arithmetic relies on that order.
-            var currentProp = new FunctionId[] { CommonFunctionIds.NoFunctionId }.Concat(AssignerRegularityHelper.AllRegulars(AssignerRegularity.ChannelStripGoToPackageMode).Select(regular => new FunctionId(nameToken.Name, AssignerRegularity.ChannelStripGoToPackageMode, regular, nameToken.Index))).ToArray();
+            var currentProp = new FunctionId[] { CommonFunctionIds.NoFunctionId }.Concat(AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw).Select(regular => new FunctionId(nameToken.Name, AssignerRegularity.PerControlledDaw, regular, nameToken.Index))).ToArray();
             // Forwards the selector's integer value to one of the per-strip targets. Any value
             // other than LineSerializer.childNames maps to value -
             // Min(ChannelStripGoToPackageMode) + 1, so the lowest regular picks index 1. That
             // sentinel maps to 0, which selects NoFunctionId.
-            new FunctionForwardingAssignerFunction<RealValueEventArgs>(altProp, QueueDesigner.activeLog, AssignerFunctionLocation.FullFunctionId, args => args.RealValueAsInt != LineSerializer.childNames ? args.RealValueAsInt - AssignerRegularityHelper.Min(AssignerRegularity.ChannelStripGoToPackageMode) + 1 : 0, AssignerFunctionLocation.FullFunctionId, currentProp);
+            new FunctionForwardingAssignerFunction<RealValueEventArgs>(altProp, StubScope.reasonHeader, AssignerFunctionLocation.AudioServer, args => args.RealValueAsInt != LineSerializer.childNames ? args.RealValueAsInt - AssignerRegularityHelper.Min(AssignerRegularity.PerControlledDaw) + 1 : 0, AssignerFunctionLocation.AudioServer, currentProp);
         }
     }
 }

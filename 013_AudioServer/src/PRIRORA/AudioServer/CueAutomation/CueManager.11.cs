@@ -824,7 +824,7 @@ namespace PRIRORA.AudioServer.CueAutomation {
         public static void AddSpecialTypesToModel(RuntimeTypeModel model) {
             model[typeof(ISnapshotMemento)].AddSubType(100, typeof(SnapshotStorageGenericStorage.SnapshotGenericStorageMemento));
             model[typeof(ISnapshotMemento)].AddSubType(101, typeof(PathFormatter.PathFormatterMemento));
-            model[typeof(ISnapshotMemento)].AddSubType(102, typeof(EffectsRackSlot.EffectsRackSlotMemento));
+            model[typeof(ISnapshotMemento)].AddSubType(102, typeof(EffectsRackLib.EffectsRackSlot.EffectsRackSlotMemento));
             model[typeof(ISnapshotMemento)].AddSubType(103, typeof(MultiAudioProcessingBlock.MultiAudioProcessingBlockMemento));
         }
 
