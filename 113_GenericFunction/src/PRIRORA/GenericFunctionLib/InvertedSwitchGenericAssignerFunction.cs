@@ -37,9 +37,9 @@ namespace PRIRORA.GenericFunctionLib {
 			// if input event has On/Off where the meaning is reversed, convert to a proper On/Off
 			ValueEventArgs filteredVal = linkedRawInputVal;
 			if (linkedRawInputVal is SwitchValueEventArgs switchVal) {
-				if (switchVal.SwitchValue == SwitchEventType.OnFalse) {
+				if (switchVal.SwitchValue == SwitchEventType.Off) {
 					filteredVal = SwitchValueEventArgs.Off;
-				} else if (switchVal.SwitchValue == SwitchEventType.OffFalse) {
+				} else if (switchVal.SwitchValue == SwitchEventType.On) {
 					filteredVal = SwitchValueEventArgs.On;
 				}
 			}
@@ -59,9 +59,9 @@ namespace PRIRORA.GenericFunctionLib {
 				// The base conversion may itself yield a reversed value, which is mapped the same
 				// way: OffFalse to On, OnFalse to Off.
 				if (filteredVal is SwitchValueEventArgs fixSwitchVal) {
-					if (fixSwitchVal.SwitchValue == SwitchEventType.OffFalse) {
+					if (fixSwitchVal.SwitchValue == SwitchEventType.On) {
 						filteredVal = SwitchValueEventArgs.On;
-					} else if (fixSwitchVal.SwitchValue == SwitchEventType.OnFalse) {
+					} else if (fixSwitchVal.SwitchValue == SwitchEventType.Off) {
 						filteredVal = SwitchValueEventArgs.Off;
 					}
 				}
