@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using PRIRORA.AudioServer.AudioUtilsLib.Configs;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
@@ -18,7 +17,7 @@ namespace AudioServer
     /// Auto-pan effect unit: two inputs, two outputs, and every control setting is pushed to the
     /// DSP process while one is allocated.
     /// </summary>
-    class AutoPanServer : FxServer, IAutoPanDelaysHost, IDelaysUpdatable, IDelayGroupingProvider
+    class AutoPanServer : BitmapSettings, MemoryQueue, OutlineQueue, MethodService
     {
         private static readonly SeverityTraceSource ModuleTraceSource =
             new SeverityTraceSource("AutoPanBlock");
@@ -44,20 +43,20 @@ namespace AudioServer
         private static readonly string[] LRSawLegends = { "SwLR", "Saw L->R" };
         private static readonly string[] RLSawLegends = { "SwRL", "Saw R->L" };
 
-        private readonly AutoPanDelaysGenericGrouping delaysGenericGrouping;
+        private readonly ConfigQueue delaysGenericGrouping;
         private readonly SceneOffsetGenericFunction sceneOffsetGenericFunction;
         private readonly SceneWidthGenericFunction sceneWidthGenericFunction;
         private readonly SceneSmoothingGenericFunction sceneSmoothingGenericFunction;
         private readonly EditorManager sceneShapeGenericFunction;
         private readonly SceneStepsGenericFunction sceneStepsGenericFunction;
-        private readonly DspOutMeterPauseAssignerFunction panMeter;
+        private readonly SolutionList panMeter;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetLFunction;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetCLFunction;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetCRFunction;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetRFunction;
 
         public AutoPanServer(AssignerRegularity type, int realNum, AutoSection channelType)
-            : base(type, realNum, channelType, LedColourType.Normal, false, false)
+            : base(type, realNum, channelType, LedColourType.NotSet, false, false)
         {
 			// This comes first because OtherGroupMembers reads GroupingAwareFunction when a reset
 			// fires across the group.
@@ -65,19 +64,19 @@ namespace AudioServer
 
             // panner graphic
             StoreAssignerFunction(
-                panMeter = new DspOutMeterPauseAssignerFunction("AutoPanMeter", type,
+                panMeter = new SolutionList("AutoPanMeter", type,
                     realNum, 0,
-                    this, 0, DisplayAs.AutoPanMeter));
+                    this, null, 0, DisplayAs.DisplayAsMeter));
 
             // delay time control & delay time sync to tempo
-            delaysGenericGrouping = new AutoPanDelaysGenericGrouping(type,
+            delaysGenericGrouping = new ConfigQueue(type,
                 realNum, 0, this, this, "AutoPanDelayTime",
                 1000.0, 100.0, 10000.0, "AutoPanTempoLink", false,
                 "AutoPanDspDelayTime", "AutoPanNoteValue",
                 NoteValueUtilities.DefaultNoteValue, false);
             // The delay grouping is built with 1000 ms by default, in a range of 100 to 10000 ms,
             // and its tempo link starts off.
-            delaysGenericGrouping.DeployNetwork(DisplayUnits.Milliseconds);
+            delaysGenericGrouping.DeployNetwork(DisplayUnits.DisplayUnitsMilliseconds);
             StoreFunction(sceneOffsetGenericFunction = new SceneOffsetGenericFunction("AutoPanOffset", type, realNum, 0, this));
             StoreFunction(sceneWidthGenericFunction = new SceneWidthGenericFunction("AutoPanWidth", type, realNum, 0, this));
             StoreFunction(sceneSmoothingGenericFunction = new SceneSmoothingGenericFunction("AutoPanSmoothing", type, realNum, 0, this));
@@ -87,22 +86,22 @@ namespace AudioServer
             // Reset
             StoreAssignerFunction(
                 AutoPanResetLFunction = new EventTriggerSwitchAssignerFunction("AutoPanResetL", type, realNum, 0, ResetLargeLegends,
-                    AutoPanResetLRecall, LedStatus.ActiveRed, LedStatus.Off, LedStatus.Off));
+                    AutoPanResetLRecall, LedStatus.On, LedStatus.Off, LedStatus.Off));
             StoreAssignerFunction(
                 AutoPanResetCLFunction = new EventTriggerSwitchAssignerFunction("AutoPanResetCL", type, realNum, 0, ResetPushCentreLegends,
-                    AutoPanResetCLRecall, LedStatus.ActiveRed, LedStatus.Off, LedStatus.Off));
+                    AutoPanResetCLRecall, LedStatus.On, LedStatus.Off, LedStatus.Off));
             StoreAssignerFunction(
                 AutoPanResetCRFunction = new EventTriggerSwitchAssignerFunction("AutoPanResetCR", type, realNum, 0, ResetPullCentreLegends,
-                    AutoPanResetCRRecall, LedStatus.ActiveRed, LedStatus.Off, LedStatus.Off));
+                    AutoPanResetCRRecall, LedStatus.On, LedStatus.Off, LedStatus.Off));
             StoreAssignerFunction(
                 AutoPanResetRFunction = new EventTriggerSwitchAssignerFunction("AutoPanResetR", type, realNum, 0, ResetRightLegends,
-                    AutoPanResetRRecall, LedStatus.ActiveRed, LedStatus.Off, LedStatus.Off));
+                    AutoPanResetRRecall, LedStatus.On, LedStatus.Off, LedStatus.Off));
 
             // Builds one selector switch per LFO shape, plus a "Cycle" switch that has no legends
             // and no fixed shape.
             ConfigureShapeSelectorSwitches(type, realNum, "AutoPanLfoShape");
             AddResetFunction("AutoPanReset");
-            IODeviceName("AutoPanIn", true, FxInputs.Defaults.NumInputChannels, StandardLegends.FxInLegends);
+            SelectDrive("AutoPanIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
             // These two calls set the smoothing and reset validity from the stored values, because
             // their own update paths only run when a value changes.
@@ -115,10 +114,10 @@ namespace AudioServer
 
         private void ConfigureShapeSelectorSwitches(AssignerRegularity type, int realNum, string controlName)
         {
-            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "Sin", SineLegends, AutoPanLfoShape.Sine);
-            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "Tri", TriangleLegends, AutoPanLfoShape.Triangle);
-            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "SwLR", LRSawLegends, AutoPanLfoShape.SawLeftToRight);
-            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "SwRL", RLSawLegends, AutoPanLfoShape.SawRightToLeft);
+            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "Sin", SineLegends, AutoPanLfoShape.Sin);
+            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "Tri", TriangleLegends, AutoPanLfoShape.Tri);
+            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "SwLR", LRSawLegends, AutoPanLfoShape.SwLR);
+            new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "SwRL", RLSawLegends, AutoPanLfoShape.SwRL);
             new EnumToSwitch<AutoPanLfoShape>(controlName, type, realNum, 0, controlName + "Cycle", null, null, null);
         }
 
@@ -134,7 +133,7 @@ namespace AudioServer
             }
         }
 
-        IEnumerable<IDelayGrouping> IDelayGroupingProvider.DelayGroupings
+        IEnumerable<FormResolver> MethodService.ConnectSelection
         {
             get
             {
@@ -148,24 +147,24 @@ namespace AudioServer
         /// </summary>
         private AutoPanProcess AutoPanProcess
         {
-            get { return DspProcess as AutoPanProcess; }
-            set { DspProcess = value; }
+            get { return messageList as AutoPanProcess; }
+            set { messageList = value; }
         }
 
         /// <summary>
         /// Allocation and freeing take ConfigLock so that the Update methods never see a process
         /// that is only half set up.
         /// </summary>
-        protected override void AllocateDspData()
+        protected override void DisposeMenu()
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 AutoPanProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.AutoPans.Allocate();
             }
         }
-        protected override void FreeDspData()
+        protected override void SaveFunction()
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -175,23 +174,23 @@ namespace AudioServer
             }
         }
 
-        public void InitiateFxMeter()
+        public void RemoveIcon()
         {
-            panMeter.InitiateDspOutput();
+            panMeter.UpdateMeterSourceInfo();
         }
 
         /// <summary>
         /// The axis argument is not used; the rate is always taken from the delay grouping.
         /// </summary>
-        void IDelaysUpdatable.UpdateDelays(int axis)
+        void OutlineQueue.ExitPlugin(int axis)
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
                     // Converts a period in ms to a frequency in Hz, e.g. 1000 ms gives 1 Hz and
                     // 250 ms gives 4 Hz. A zero period would give infinity.
-                    float frequency = 1000.0f / (float)delaysGenericGrouping.RateHertzInMilliseconds;
+                    float frequency = 1000.0f / (float)delaysGenericGrouping.SearchNode;
                     AutoPanProcess.SetFrequency(frequency);
                     ModuleTraceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateDelayTime called for \"{0} {1}\". Set DSP value frequency={2}",
                         Regularity, Regular, frequency);
@@ -201,7 +200,7 @@ namespace AudioServer
 
         public void UpdateWidth()
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -215,7 +214,7 @@ namespace AudioServer
 
         public void UpdateOffset()
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -229,7 +228,7 @@ namespace AudioServer
 
         public void UpdateSmoothing()
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -247,7 +246,7 @@ namespace AudioServer
             // exists.
             HandleSceneShapeParameterRecall();
 
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -279,7 +278,7 @@ namespace AudioServer
             // leaves validity as it was.
             switch (shape)
             {
-                case AutoPanLfoShape.Triangle:
+                case AutoPanLfoShape.Tri:
                     {
                         AutoPanResetLFunction.SetValidity(true);
                         AutoPanResetCLFunction.SetValidity(true);
@@ -287,7 +286,7 @@ namespace AudioServer
                         AutoPanResetRFunction.SetValidity(true);
                         break;
                     }
-                case AutoPanLfoShape.Sine:
+                case AutoPanLfoShape.Sin:
                     {
                         AutoPanResetLFunction.SetValidity(true);
                         AutoPanResetCLFunction.SetValidity(true);
@@ -295,7 +294,7 @@ namespace AudioServer
                         AutoPanResetRFunction.SetValidity(true);
                         break;
                     }
-                case AutoPanLfoShape.SawLeftToRight:
+                case AutoPanLfoShape.SwLR:
                     {
                         AutoPanResetLFunction.SetValidity(true);
                         AutoPanResetCLFunction.SetValidity(false);
@@ -303,7 +302,7 @@ namespace AudioServer
                         AutoPanResetRFunction.SetValidity(false);
                         break;
                     }
-                case AutoPanLfoShape.SawRightToLeft:
+                case AutoPanLfoShape.SwRL:
                     {
                         AutoPanResetLFunction.SetValidity(false);
                         AutoPanResetCLFunction.SetValidity(stepsNumber != 2);
@@ -324,7 +323,7 @@ namespace AudioServer
 
             HandleSceneShapeParameterRecall();
 
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {
@@ -341,7 +340,7 @@ namespace AudioServer
         /// </summary>
         public void FeedPhaseResetToDsp(AutoPanProcess.LfoPhaseReset lfoPhaseReset)
         {
-            lock (ConfigLock)
+            lock (cancelList)
             {
                 if (AutoPanProcess != null)
                 {

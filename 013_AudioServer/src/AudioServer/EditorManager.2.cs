@@ -30,7 +30,7 @@ namespace AudioServer {
     /// Off is the initial shape for a new function.
     /// </summary>
     private static readonly NetworkTypes.EnumValueEventArgs<NetworkTypes.AutoPanLfoShape> defaultValue
-        = new NetworkTypes.EnumValueEventArgs<NetworkTypes.AutoPanLfoShape>(NetworkTypes.AutoPanLfoShape.Off);
+        = NetworkTypes.EnumValueEventArgs<NetworkTypes.AutoPanLfoShape>.GetEnumValueEventArgs(NetworkTypes.AutoPanLfoShape.Sin);
 
     /// <summary>
     /// Every shape change is handed to the owning PaneDictionary; this class holds no DSP state

@@ -3,6 +3,7 @@ using System.Text;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.AudioServer.ProcessingBlockLib;
 
 namespace AudioServer
 {
@@ -10,13 +11,13 @@ namespace AudioServer
     /// Path-number label that shows the number remapped through the path number map, when one
     /// exists for the regularity.
     /// </summary>
-    internal class FunctionSerializer : PathToken
+    internal class FunctionSerializer : NameGenericAssignerFunction
     {
         private readonly PathNumMapViewerControl mapViewerControl;
 
         private int displayNumber;
 
-        internal FunctionSerializer(string name, AssignerRegularity regularity, int firstIndex, int secondIndex, string legend, CommandTree owner, bool option)
+        internal FunctionSerializer(string name, AssignerRegularity regularity, int firstIndex, int secondIndex, string legend, NameGenericFunction owner, bool option)
             : base(name, regularity, firstIndex, secondIndex, legend, owner, option)
         {
             mapViewerControl = PathNumMapViewer.TheViewer.GetMapViewerControl(regularity);
@@ -58,11 +59,11 @@ namespace AudioServer
             if (d != displayNumber)
             {
                 displayNumber = d;
-                userDataAndreasonCount.RefreshOutputs();
+                containingNameFunction.RefreshOutputs();
             }
         }
 
-        protected override string UncheckFile()
+        protected override string GetLabelName()
         {
             StringBuilder d = new StringBuilder();
             // Long form has a space between label and number; the short form below has none.
@@ -70,7 +71,7 @@ namespace AudioServer
             return d.ToString();
         }
 
-        protected override string SearchDialog()
+        protected override string GetShortLabelName()
         {
             StringBuilder d = new StringBuilder();
             d.Append(AssignerRegularityPathNameHelper.PathNameShortLabel(Regularity)).Append(FormatNumber(displayNumber));

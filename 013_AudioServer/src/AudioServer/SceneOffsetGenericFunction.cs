@@ -24,7 +24,7 @@ namespace AudioServer
 		{
 			this._autoPanServer = autoPanServer;
 			SetFunctions(new KnobGenericAssignerFunction(controlName, regularity, regular, regularity2,
-														 DisplayAs.AutoPanOffset, Legends,
+														 DisplayAs.DisplayAsPanLeftRight, Legends,
 														 this),
 						 new OffsetRealSnapshotStorageGenericStorage(this, autoPanServer.AutoSection),
 						 new LinkToMasterSlaveGenericGrouping(this));

@@ -24,7 +24,7 @@ namespace AudioServer
 		{
 			this._autoPanServer = autoPanServer;
 			SetFunctions(new KnobGenericAssignerFunction(controlName, regularity, regular, regularity2,
-														 DisplayAs.Percent, Legends,
+														 DisplayAs.DisplayAsPercent, Legends,
 														 this),
 						 new OffsetRealSnapshotStorageGenericStorage(this, autoPanServer.AutoSection),
 						 new LinkToMasterSlaveGenericGrouping(this));

@@ -23,7 +23,7 @@ namespace AudioServer
 		{
 			this._autoPanServer = autoPanServer;
 			SetFunctions(new KnobGenericAssignerFunction(controlName, regularity, regular, regularity2,
-														 DisplayAs.IntegerReal, Legends,
+														 DisplayAs.DisplayAsAutoPanNumberOfSteps, Legends,
 														 this),
 						 new OffsetRealSnapshotStorageGenericStorage(this, autoPanServer.AutoSection),
 						 new LinkToMasterSlaveGenericGrouping(this));

@@ -23,7 +23,7 @@ namespace AudioServer
 		{
 			this._autoPanServer = autoPanServer;
 			SetFunctions(new KnobGenericAssignerFunction(controlName, regularity, regular, regularity2,
-														 DisplayAs.Percent, StandardLegends.FxWidthLegends,
+														 DisplayAs.DisplayAsPercent, StandardLegends.FxWidthLegends,
 														 this),
 						 new OffsetRealSnapshotStorageGenericStorage(this, autoPanServer.AutoSection),
 						 new LinkToMasterSlaveGenericGrouping(this));

@@ -152,7 +152,7 @@ key.Regularity, key.Regular);
 		                            PRIRORA.NetworkTypes.AutoSection autoSection) : base(regularity, 
 		                                                                                                     regular, 
 		                                                                                                     autoSection,
-		                                                                                                     PRIRORA.NetworkTypes.LedColourType.BluePalette4,
+		                                                                                                     PRIRORA.NetworkTypes.LedColourType.Blue,
 		                                                                                                     false,
 		                                                                                                     false)
 		{
@@ -161,14 +161,14 @@ key.Regularity, key.Regular);
 			ownKey = new BlockKey(this);
 			
 AddGroupAwareFunction();
-			StoreAssignerFunction(meterFunction = new SolutionList("SignalDetectorMeter", regularity, regular, 0, this, null, 0, PRIRORA.NetworkTypes.DisplayAs.DsdWaveformYellow));
+			StoreAssignerFunction(meterFunction = new SolutionList("SignalDetectorMeter", regularity, regular, 0, this, null, 0, PRIRORA.NetworkTypes.DisplayAs.DisplayAsMeter));
 			
 StoreFunction(thresholdFunction = new SymbolLayout("SignalDetectorThreshold", regularity, regular, 0, this));
 StoreFunction(bypassFunction = new SolutionScope("SignalDetectorBypass", regularity, regular, 0, this));
-StoreAssignerFunction(signalPresentLed = new PRIRORA.AssignerLib.ReadonlyLedAssignerFunction("SignalDetectorSignalIsPresentLed", regularity, regular, 0, PRIRORA.NetworkTypes.LedStatus.Constant));
+StoreAssignerFunction(signalPresentLed = new PRIRORA.AssignerLib.ReadonlyLedAssignerFunction("SignalDetectorSignalIsPresentLed", regularity, regular, 0, PRIRORA.NetworkTypes.LedStatus.On));
 			SelectDrive("SignalDetectorIn", true, PathLoader.OptionsHelper.reasonCount, PRIRORA.DisplayUtils.StandardLegends.FxInLegends);
 			
-			windowToken.GenericAssignerFunction.SetInputValidity(PRIRORA.NetworkTypes.InputValidity.Valid, true);
+			windowToken.GenericAssignerFunction.SetInputValidity(PRIRORA.NetworkTypes.InputValidity.InputValid, true);
 			AddResetFunction("SignalDetectorReset");
 						// Only slave blocks subscribe to the engine's signal-present events.
 						if (PRIRORA.NetworkTypes.AssignerRegularityHelper.IsSlaveRegularity(regularity))

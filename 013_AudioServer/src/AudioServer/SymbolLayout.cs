@@ -20,7 +20,7 @@ namespace AudioServer
 		                     PRIRORA.NetworkTypes.AssignerRegularity regularity,
 		                     int regular,
 		                     int index,
-		                     StoreService block) : base(DefaultValue, MinThresholdDb)
+		                     StoreService block) : base(DefaultValue, MinThresholdDb, PRIRORA.MeterSlotsLib.MeterTableScale.MaxScaleVal(PRIRORA.MeterSlotsLib.MeterDisplayType.SignalLarge, PRIRORA.NetworkTypes.Enums.Displays.MeterScale.LiveSignalMinus42Sensitivity))
 		{
 			signalDetector = block;
 			
@@ -30,16 +30,16 @@ namespace AudioServer
 			                                                     regularity,
 			                                                     regular,
 			                                                     index,
-			                                                     PRIRORA.NetworkTypes.DisplayAs.DynThresh,
+			                                                     PRIRORA.NetworkTypes.DisplayAs.DisplayAsGateThreshold,
 			                                                     PRIRORA.DisplayUtils.StandardLegends.DynThresholdLegends,
 			                                                     this,
 			                                                     false,
-			                                                     PRIRORA.NetworkTypes.ScaleType.Neither,
+			                                                     PRIRORA.NetworkTypes.ScaleType.Linear,
 			                                                     double.NaN,
 			                                                     double.NaN,
 			                                                     1,
-			                                                     PRIRORA.NetworkTypes.DisplayUnits.Db,
-			                                                     PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Disallow),
+			                                                     PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+			                                                     PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent),
 			             new PRIRORA.GenericFunctionLib.OffsetRealSnapshotStorageGenericStorage(this, signalDetector.AutoSection),
 			             new PRIRORA.GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
 		}

@@ -128,7 +128,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             }
             else
             {
-                assignerFunction = new FunctionSerializer(name, regularity, regular, numberRegulars, "Name", this, longNameCapable);
+                assignerFunction = new global::AudioServer.FunctionSerializer(name, regularity, regular, numberRegulars, "Name", this, longNameCapable);
             }
 
             SetFunctions(assignerFunction,
