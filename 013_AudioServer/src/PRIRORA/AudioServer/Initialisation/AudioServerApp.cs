@@ -195,13 +195,13 @@ namespace PRIRORA.AudioServer.Initialisation {
       initSection.AddLast(CreateInitElement("Post Path Centre Section"
                                                  , new InitElementImpl(nameToken => TempestCentreSection.CompletePostPathInit())));
       initSection.AddLast(CreateInitElement("Effects Rack"
-                                                 , new InitElementImpl(nameToken => { _ = Singleton<WindowCollection>.Instance; })));
+                                                 , new InitElementImpl(nameToken => { _ = Singleton<global::AudioServer.WindowCollection>.Instance; })));
       if (Options.HasSignalSwitchers) {
         initSection.AddLast(CreateInitElement("Signal Switcher Assignments"
-                                                 , new InitElementImpl(nameToken => EmulatorService.SearchVector())));
+                                                 , new InitElementImpl(nameToken => global::AudioServer.EmulatorService.SearchVector())));
       }
       initSection.AddLast(CreateInitElement("Fader Group Manager"
-                                                 , new InitElementImpl(nameToken => { _ = Singleton<ConditionStack>.Instance; })));
+                                                 , new InitElementImpl(nameToken => { _ = Singleton<global::AudioServer.ConditionStack>.Instance; })));
       if (Options.HasFunctionQuickLinks) {
         initSection.AddLast(CreateInitElement("Quick Links"
                                                  , new InitElementImpl(nameToken => { _ = Singleton<ConditionStream>.Instance; })));
