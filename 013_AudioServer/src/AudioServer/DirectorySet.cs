@@ -13,30 +13,30 @@ using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {
-    internal abstract class DirectorySet
+    internal abstract class PageInvoker
     {
-        protected static readonly SeverityTraceSource addressHeader = new SeverityTraceSource("PresetCommandManager");
+        protected static readonly SeverityTraceSource uriInitialized = new SeverityTraceSource("PresetCommandManager");
         public const string lockPosition = "metadata.xml";
 
         /// <summary>
         /// Builds the preset in a temporary folder and zips it to filePath; nothing is written
-        /// unless CleanTemplate and ExtractControl both succeed.
+        /// unless CheckEmulator and DetachAction both succeed.
         /// </summary>
-        public void SplitPackage(string filePath, PresetCommandArg commandArg, string zipArgument)
+        public void ShowBitmap(string filePath, PresetCommandArg commandArg, string zipArgument)
         {
-            // A false CleanTemplate cancels the save before any temporary folder is made.
-            if (!CleanTemplate())
+            // A false CheckEmulator cancels the save before any temporary folder is made.
+            if (!CheckEmulator())
                 return;
 
             string tempDir = FileSystemFuncs.CreateTempDirectory();
             try
             {
-                EditPartition(filePath, tempDir);
-                if (ExtractControl(tempDir, commandArg, out var automationVersion))
+                AddTemplate(filePath, tempDir);
+                if (DetachAction(tempDir, commandArg, out var automationVersion))
                 {
-                    SaveConnection(tempDir, commandArg);
+                    SearchVector(tempDir, commandArg);
                     // Metadata is written last, after the subclass content, and holds the version
-                    // ExtractControl returned.
+                    // DetachAction returned.
                     SaveMetadata(tempDir, automationVersion);
                     FileSystemFuncs.Zip(filePath, tempDir, zipArgument);
                 }
@@ -49,20 +49,20 @@ namespace AudioServer
             }
         }
 
-        protected abstract bool ExtractControl(string tempDir, PresetCommandArg commandArg, out int automationVersion);
+        protected abstract bool DetachAction(string tempDir, PresetCommandArg commandArg, out int automationVersion);
 
         /// <summary>
         /// Loads the preset; metadata is read and checked before the subclass applies any content.
         /// </summary>
-        public void SaveEditor(string filePath, PresetCommandArg commandArg, int? targetIndex)
+        public void RemoveResource(string filePath, PresetCommandArg commandArg, int? targetIndex)
         {
             string tempDir = FileSystemFuncs.CreateTempDirectory();
             try
             {
-                InsertTextFile(filePath, tempDir);
+                DeploySymbol(filePath, tempDir);
                 PresetMetadata metadata = ResolveTreeNode(tempDir);
-                PresetTypeMetadata presetTypeMetadata = ToggleWindow(tempDir, metadata);
-                ReplaceAddin(tempDir, commandArg, metadata, presetTypeMetadata, targetIndex);
+                PresetTypeMetadata presetTypeMetadata = EditSymbol(tempDir, metadata);
+                DisconnectFunction(tempDir, commandArg, metadata, presetTypeMetadata, targetIndex);
             }
             finally
             {
@@ -70,29 +70,29 @@ namespace AudioServer
             }
         }
 
-        protected abstract void ReplaceAddin(string tempDir, PresetCommandArg commandArg,
+        protected abstract void DisconnectFunction(string tempDir, PresetCommandArg commandArg,
             PresetMetadata metadata, PresetTypeMetadata typeMetadata, int? targetIndex);
 
-        protected virtual void InsertTextFile(string filePath, string tempDir)
+        protected virtual void DeploySymbol(string filePath, string tempDir)
         {
             FileSystemFuncs.UnZip(filePath, tempDir);
         }
 
-        protected abstract void SaveConnection(string tempDir, PresetCommandArg commandArg);
+        protected abstract void SearchVector(string tempDir, PresetCommandArg commandArg);
 
-        protected abstract PresetTypeMetadata ToggleWindow(string tempDir, PresetMetadata metadata);
+        protected abstract PresetTypeMetadata EditSymbol(string tempDir, PresetMetadata metadata);
 
-        protected virtual void EditPartition(string filePath, string tempDir)
+        protected virtual void AddTemplate(string filePath, string tempDir)
         {
         }
 
-        protected virtual bool CleanTemplate()
+        protected virtual bool CheckEmulator()
         {
             return true;
         }
 
 
-        public virtual void ExitConfig(ValueEventArgs args)
+        public virtual void ToggleDirectory(ValueEventArgs args)
         {
         }
 
@@ -106,7 +106,7 @@ namespace AudioServer
             }
             catch (Exception e)
             {
-                addressHeader.TraceEvent(TraceEventType.Error, 0, $"Failed to save preset metadata: {e}");
+                uriInitialized.TraceEvent(TraceEventType.Error, 0, $"Failed to save preset metadata: {e}");
                 throw;
             }
         }
@@ -138,7 +138,7 @@ namespace AudioServer
             }
             catch (Exception ex)
             {
-                addressHeader.TraceEvent(TraceEventType.Error, 0,
+                uriInitialized.TraceEvent(TraceEventType.Error, 0,
                     $"GetMetadataFromTempDir: exception {ex}");
             }
 
@@ -160,7 +160,7 @@ namespace AudioServer
         /// <summary>
         /// Overwrites any existing file at path.
         /// </summary>
-        internal static void ProcessSymbol<T>(string path, T value)
+        internal static void ReduceProcess<T>(string path, T value)
         {
             using (Stream stream = File.Create(path))
             {
@@ -173,7 +173,7 @@ namespace AudioServer
         /// Returns the default of T (null for reference types) when the file is absent or cannot be
         /// read; read errors are logged, not thrown.
         /// </summary>
-        internal static T IncreaseStream<T>(string path)
+        internal static T BatchBuildGroup<T>(string path)
         {
             if (File.Exists(path))
             {
@@ -187,7 +187,7 @@ namespace AudioServer
                 }
                 catch (Exception exception)
                 {
-                    addressHeader.TraceEvent(TraceEventType.Error, 0,
+                    uriInitialized.TraceEvent(TraceEventType.Error, 0,
                         $"Unable to de-serialize file {path}: exception {exception}");
                 }
             }

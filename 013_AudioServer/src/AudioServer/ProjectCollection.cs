@@ -1,13 +1,9 @@
 #region Using Directives
 
-using PRIRORA.AudioEngine;
-using PRIRORA.AudioEngine.Presets;
 using PRIRORA.AudioServer.Presets;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Data.Core;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
-using PRIRORA.TalbeVik.Common;
 using System.Diagnostics;
 using System.IO;
 

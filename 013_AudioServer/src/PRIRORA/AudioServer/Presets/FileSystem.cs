@@ -17,14 +17,14 @@ namespace PRIRORA.AudioServer.Presets
     public class PresetNavigatorAssignerFunction : AssignerFunction, IFileBrowserDisplayHandler
     {
         private readonly PresetBrowserCommandHandler valuesMap;
-        public PresetNavigatorAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
-            DisplayNameCreator dnc, bool sendBothLeftAndRight, IEnumerable<string> fileExtensionFilter)
-            : base(name, regularity, regular, index, DisplayAs.PRESET_FILE_SYSTEM, null, InputValidity.VALID, OutputValidity.VALID,
+        public PresetNavigatorAssignerFunction(string name, AssignerRegularity regularity, int syncObjectLength, int activeKeywords,
+            DisplayNameCreator nameCreator, bool includeDirPicker, IEnumerable<string> fileExtensionsFilter)
+            : base(name, regularity, syncObjectLength, activeKeywords, DisplayAs.PRESET_FILE_SYSTEM, null, InputValidity.VALID, OutputValidity.VALID,
             DisplayUnits.NONE, LedColourType.OFF, true)
         {
             // The handler is created once and receives this instance, so it can call
             // SendBrowseData and ReportError back.
-            valuesMap = new PresetBrowserCommandHandler(this, dnc, sendBothLeftAndRight, fileExtensionFilter);
+            valuesMap = new PresetBrowserCommandHandler(this, nameCreator, includeDirPicker, fileExtensionsFilter);
         }
 
         public PresetBrowserCommandHandler BrowserCommandHandler => valuesMap;

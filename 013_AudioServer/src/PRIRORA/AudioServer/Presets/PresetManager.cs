@@ -10,6 +10,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
+using ToolboxLoader = AudioServer.ToolboxLoader;
 
 namespace PRIRORA.AudioServer.Presets
 {
