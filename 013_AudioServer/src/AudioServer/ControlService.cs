@@ -25,7 +25,7 @@ namespace AudioServer
             // The assigner only passes on filter value objects, storage records the filter in the
             // showfile, and grouping is turned off so the value is never shared with other paths.
             SetFunctions(new PathPresetFilterAssignerFunction(fullName, regularity, minValue, maxValue, new[] { "PPFl" }, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.SequenceEntry),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
             #endregion
         }
@@ -48,7 +48,7 @@ namespace AudioServer
         private static readonly SeverityTraceSource s_Trace = new SeverityTraceSource("PathPresetStoreRecallFilterAssignerFunction");
 
         public PathPresetFilterAssignerFunction(string fullName, AssignerRegularity regularity, int minValue, int maxValue, string[] displayNames, PathPresetFilterFunction owner)
-            : base(fullName, regularity, minValue, maxValue, DisplayAs.String, displayNames, owner, DisplayUnits.NoUnits)
+            : base(fullName, regularity, minValue, maxValue, DisplayAs.DisplayAsString, displayNames, owner, DisplayUnits.DisplayUnitsUnknown)
         {
             #region Constructor
             s_Trace.TraceEvent(TraceEventType.Verbose, 0, "Creating PathPresetStoreRecallFilterAssignerFunction");

@@ -63,7 +63,7 @@ namespace AudioServer
 				out presetDataMajorVersion,
 				args.PresetRegularity,
 				args.PresetRegular,
-				new AutoSection[] { AutoSection.FxRackSlot });
+				new AutoSection[] { AutoSection.FxParams });
 
 			ReduceProcess(Path.Combine(buffername, PresetFxSlotPath), containedOperation);
 			return true;
@@ -77,7 +77,7 @@ namespace AudioServer
 				throw new InvalidDataException("Cannot load preset - incomplete data.");
 			}
 
-			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, containedOperation, new AutoSection[] { AutoSection.FxRackSlot });
+			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, containedOperation, new AutoSection[] { AutoSection.FxParams });
 			// The snapshot is applied to the slot given in the arguments, not the one it was saved
 			// from, so a slot preset can load into any slot.
 			containedOperation.AllReconnectToThis(args.PresetRegular, args.PresetRegularity, true);

@@ -7,6 +7,7 @@ using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.AudioServer.EffectsRackLib;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MsgAssignerArgs;
 using PRIRORA.RalneRen.Platform.ModelCompatibility;
 using PRIRORA.AudioServer.Presets;
 using PRIRORA.RalneRen;
@@ -130,7 +131,7 @@ namespace AudioServer
 				out presetDataMajorVersion,
 				args.PresetRegularity,
 				null,
-				new AutoSection[] { AutoSection.FxRackSlot, AutoSection.FxRackSlotFormat });
+				new AutoSection[] { AutoSection.FxParams, AutoSection.FxType });
 
 			ReduceProcess(Path.Combine(buffername, PresetFxSlotPath), slotContainer);
 
@@ -138,9 +139,9 @@ namespace AudioServer
 
 			Snapshot rackContainer = Singleton<CueManager>.Instance.TakeNewDowngradedVersionedPartialSnapshot(
 				out presetDataMajorVersion,
-				AssignerRegularity.FxRack,
+				AssignerRegularity.PerRack,
 				null,
-				new AutoSection[] { AutoSection.FxRack });
+				new AutoSection[] { AutoSection.FxType });
 
 			ReduceProcess(Path.Combine(buffername, RackPresetPath), rackContainer);
 			return true;
@@ -170,11 +171,11 @@ namespace AudioServer
 
             // In compatibility mode the rack slot selection is unregistered and the user is
             // warned, since some slots may be disabled.
-            if (Options.Options.SupportsInteropMode && Singleton<AssistantDesigner>.Instance.ViewStore && Singleton<AssistantDesigner>.Instance.UpdateConfig().Contains(AssignerRegularity.FxRackSlot))
+            if (Options.Options.SupportsInteropMode && Singleton<AssistantDesigner>.Instance.ViewStore && Singleton<AssistantDesigner>.Instance.UpdateConfig().Contains(AssignerRegularity.PerRackSlot))
             {
-                Singleton<AssistantDesigner>.Instance.UnregisterSelection(AssignerRegularity.FxRackSlot);
+                Singleton<AssistantDesigner>.Instance.UnregisterSelection(AssignerRegularity.PerRackSlot);
 
-                StatusBar.SendMessage(new WarningMsgEventArgs("Compatibility mode is on. Some rack slots may be disabled.", MsgAssignerArgs.StatusMessageDuration.Default, Guid.Empty));
+                StatusBar.SendMessage(new WarningMsgEventArgs("Compatibility mode is on. Some rack slots may be disabled.", StatusMessageDuration.Standard, Guid.Empty));
             }
 
 			Dictionary<int, EffectsRackType> newSlotTypes = GetBaseSlotTypes();
@@ -227,7 +228,7 @@ namespace AudioServer
 						{
 							uriInitialized.TraceEvent(TraceEventType.Information, 0, "    Set slot to be blank");
 
-							slot.DisconnectGroup(EffectsRackType.Disabled, 0, 0, null, true, false, false, false, FormatChangeType.NotTracked, true);
+							slot.DisconnectGroup(EffectsRackType.NoType, 0, 0, null, true, false, false, false, FormatChangeType.Load, true);
 
 						}
 						else
@@ -237,12 +238,12 @@ namespace AudioServer
 					}
 				}
 
-				Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(presetmetadata.AutomationVersion, item, new AutoSection[] { AutoSection.FxRackSlot, AutoSection.FxRackSlotFormat });
+				Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(presetmetadata.AutomationVersion, item, new AutoSection[] { AutoSection.FxParams, AutoSection.FxType });
 
 				// The snapshot is applied to the slot at the same position in the arguments, so
 				// the file order preset1, preset2, ... must match FxRackSlotRegulars. Having fewer
 				// entries than files throws.
-				item.AllReconnectToThis(args.FxRackSlotRegulars[trackIndex], AssignerRegularity.FxRackSlot, true);
+				item.AllReconnectToThis(args.FxRackSlotRegulars[trackIndex], AssignerRegularity.PerRackSlot, true);
 
 				Singleton<CueManager>.Instance.FirePartialSnapshot(item);
 
@@ -254,7 +255,7 @@ namespace AudioServer
 			trackIndex = 0;
 			foreach (Snapshot item in LoadProjectContainers(buffername))
 			{
-				Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(presetmetadata.AutomationVersion, item, new AutoSection[] { AutoSection.FxRack });
+				Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(presetmetadata.AutomationVersion, item, new AutoSection[] { AutoSection.FxType });
 
 				// PRESET_V1_LOAD
 				// Because in Calisto/v1.2.0 saved racks can also include FX slot assignments
@@ -271,7 +272,7 @@ namespace AudioServer
 				// that was never saved in the preset anyway. Sounds a bit twisty turny but
 				// actually nothing special.
 
-				item.AllReconnectToThis(args.FxRackRegulars[trackIndex], AssignerRegularity.FxRack, true);
+				item.AllReconnectToThis(args.FxRackRegulars[trackIndex], AssignerRegularity.PerRack, true);
 
 				Singleton<CueManager>.Instance.FirePartialSnapshot(item);
 				trackIndex++;
@@ -290,7 +291,7 @@ namespace AudioServer
 				throw new InvalidDataException("Cannot load preset - incomplete data.");
 			}
 
-			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, rackSlotContainer, new AutoSection[] { AutoSection.FxRackSlot, AutoSection.FxRackSlotFormat });
+			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, rackSlotContainer, new AutoSection[] { AutoSection.FxParams, AutoSection.FxType });
 			rackSlotContainer.AllReconnect(true);
 			Singleton<CueManager>.Instance.FirePartialSnapshot(rackSlotContainer);
 
@@ -300,14 +301,14 @@ namespace AudioServer
 				throw new InvalidDataException("Cannot load preset - incomplete data.");
 			}
 
-			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, rackContainer, new AutoSection[] { AutoSection.FxRack });
+			Singleton<CueManager>.Instance.UpgradeVersionedPartialSnapshot(metadata.AutomationVersion, rackContainer, new AutoSection[] { AutoSection.FxType });
 			rackContainer.AllReconnect(true);
 			Singleton<CueManager>.Instance.FirePartialSnapshot(rackContainer);
 		}
 
 		private void MemoryAllLegs()
 		{
-			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.FxRackSlot))
+			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot))
 			{
 				EffectsRackSlot slot = Singleton<WindowCollection>.Instance.QuoteDockingPane(slotId);
 				if (slot != null)
@@ -323,7 +324,7 @@ namespace AudioServer
 
 					// Only slots that are not disabled are replaced. A failure is logged and does
 					// not stop the load, so other slots still reset.
-					if ((oldType != EffectsRackType.Disabled) && (!slot.DisconnectGroup(EffectsRackType.CRACK_MODERN, oldNumLegs, 1, oldLegs, false, false, false, false, FormatChangeType.NotifyOnlyIfUnsupported, false)))
+					if ((oldType != EffectsRackType.NoType) && (!slot.DisconnectGroup(EffectsRackType.Blank, oldNumLegs, 1, oldLegs, false, false, false, false, FormatChangeType.Load, false)))
 					{
 						uriInitialized.TraceEvent(TraceEventType.Error, 0, string.Format("ReplaceAllSlotsWithBlankEffects failed to set slot {0} to {1} leg(s) {2}.", slotId, oldNumLegs, oldLegs));
 					}
@@ -337,9 +338,9 @@ namespace AudioServer
 		/// </summary>
 		private Dictionary<int, EffectsRackType> GetBaseSlotTypes()
 		{
-			Dictionary<int, EffectsRackType> slotTypes = new Dictionary<int, EffectsRackType>(AssignerRegularityHelper.AllRegulars(AssignerRegularity.FxRackSlot).Count());
+			Dictionary<int, EffectsRackType> slotTypes = new Dictionary<int, EffectsRackType>(AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot).Count());
 
-			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.FxRackSlot))
+			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot))
 			{
 				EffectsRackSlot slot = Singleton<WindowCollection>.Instance.QuoteDockingPane(slotId);
 				if (slot != null)
@@ -353,7 +354,7 @@ namespace AudioServer
 				}
 				else
 				{
-					slotTypes.Add(slotId, EffectsRackType.Disabled);
+					slotTypes.Add(slotId, EffectsRackType.NoType);
 				}
 			}
 
@@ -363,7 +364,7 @@ namespace AudioServer
 		// To fix DSP errors when old presets are loaded, replace the automation data of any racks that have changed type with the default values.
 		private void ProcessSlotTypes(Dictionary<int, EffectsRackType> oldSlotTypess, Dictionary<int, EffectsRackType> newSlotTypes)
 		{
-			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.FxRackSlot))
+			foreach (int slotId in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerRackSlot))
 			{
 				// Clearing a slot whose type changed avoids applying automation data meant for a
 				// different effect type.

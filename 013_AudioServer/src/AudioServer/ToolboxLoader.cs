@@ -7,6 +7,7 @@ using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.AudioServer.Presets;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.PresetAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer
@@ -99,9 +100,9 @@ namespace AudioServer
                 // 3 lists as per-section names only.
                 if (_pathPresetMetadata.DeployCommand == 2)
                 {
-                    if (_pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.All.ToString()))
+                    if (_pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.WholePath.ToString()))
                     {
-                        _pathPresetMetadata.SavedPresetUISectionStrList.Remove(PresetUISection.All.ToString());
+                        _pathPresetMetadata.SavedPresetUISectionStrList.Remove(PresetUISection.WholePath.ToString());
                     }
                     if (_pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Multiple.ToString()))
                     {
@@ -320,28 +321,28 @@ namespace AudioServer
                     if (transformToType == PresetUISection.WholePath)
                     {
                         // do pseudo transform
-                        if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.IntraPath_SL_DYN.ToString()))
+                        if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Dynamics1.ToString()))
                         {
                             // we save the IntraPath dyns, we keep the stored PresetUISection as the transform from and FB as the to
-                            if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.IntraPath_FB_DYN.ToString()))
+                            if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Dynamics2.ToString()))
                             {
                                 // if we have both throw up
                                 throw new InvalidDataException(
                                     "Cannot load preset - cross load dynamics requested but both dynamic sections are available");
                             }
-                            transformFromType = PresetUISection.IntraPath_SL_DYN;
-                            transformToType = PresetUISection.IntraPath_FB_DYN;
+                            transformFromType = PresetUISection.Dynamics1;
+                            transformToType = PresetUISection.Dynamics2;
                         }
-                        else if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.IntraPath_FB_DYN.ToString()))
+                        else if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Dynamics2.ToString()))
                         {
                             // if we have both throw up
-                            if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.IntraPath_SL_DYN.ToString()))
+                            if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Dynamics1.ToString()))
                             {
                                 throw new InvalidDataException(
                                     "Cannot load preset - cross load dynamics requested but both dynamic sections are available");
                             }
-                            transformFromType = PresetUISection.IntraPath_FB_DYN;
-                            transformToType = PresetUISection.IntraPath_SL_DYN;
+                            transformFromType = PresetUISection.Dynamics2;
+                            transformToType = PresetUISection.Dynamics1;
                         }
                         else
                         {
@@ -367,13 +368,13 @@ namespace AudioServer
                             }
                         }
                     }
-                    else if (transformToType == PresetUISection.IntraPath_SL_DYN)
+                    else if (transformToType == PresetUISection.Dynamics1)
                     {
-                        transformFromType = PresetUISection.IntraPath_FB_DYN;
+                        transformFromType = PresetUISection.Dynamics2;
                     }
-                    else if (transformToType == PresetUISection.IntraPath_FB_DYN)
+                    else if (transformToType == PresetUISection.Dynamics2)
                     {
-                        transformFromType = PresetUISection.IntraPath_SL_DYN;
+                        transformFromType = PresetUISection.Dynamics1;
                     }
 
                     // This indexer throws KeyNotFoundException if the recall filters have no entry
@@ -415,7 +416,7 @@ namespace AudioServer
                     // dynamics sections were handled by the cross-load block above. They are
                     // skipped here so they are not recalled a second time untransformed.
                     if (Options.Options.IsBroadcastFamily && transaction.TransformPreset &&
-                        (kvp.Key == PresetUISection.IntraPath_SL_DYN || kvp.Key == PresetUISection.IntraPath_FB_DYN))
+                        (kvp.Key == PresetUISection.Dynamics1 || kvp.Key == PresetUISection.Dynamics2))
                     {
                         continue;
                     }
@@ -524,13 +525,13 @@ namespace AudioServer
                 AutoSection[] sections;
                 XmlFileType tfr = null;
 
-                if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.All.ToString()))
+                if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.WholePath.ToString()))
                 {
                     uriInitialized.TraceEvent(TraceEventType.Information, 0,
                         "LoadCheckAndFireSnapshotData: Loading WholePath preset");
 
-                    filenameAlne = PresetCategory + PresetUISection.All.GetFileExtension() + SnapshotExtension;
-                    sections = PresetUISection.All.GetAutoSections();
+                    filenameAlne = PresetCategory + PresetUISection.WholePath.GetFileExtension() + SnapshotExtension;
+                    sections = PresetUISection.WholePath.GetAutoSections();
                 }
                 else if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Multiple.ToString()))
                 {
@@ -619,30 +620,30 @@ namespace AudioServer
 
             var transformFrom = transaction.PathSectionType;
 
-            if (transformTo == PresetUISection.IntraPath_SL_DYN ||
-                transformTo == PresetUISection.IntraPath_FB_DYN)
+            if (transformTo == PresetUISection.Dynamics1 ||
+                transformTo == PresetUISection.Dynamics2)
             {
                 // For a whole-path recall, the source is the opposite dynamics section, and it is
                 // used only if its recall filter is set.
                 if (transformFrom == PresetUISection.WholePath)
                 {
                     // we need to specify the Dynamics IntraPath recall, we can use the same WholePath metadata as the source
-                    transformFrom = transformTo == PresetUISection.IntraPath_SL_DYN
-                        ? PresetUISection.IntraPath_FB_DYN
-                        : PresetUISection.IntraPath_SL_DYN;
+                    transformFrom = transformTo == PresetUISection.Dynamics1
+                        ? PresetUISection.Dynamics2
+                        : PresetUISection.Dynamics1;
 
                     if (!_loadFilters[transformFrom])
                     {
                         return null;
                     }
                 }
-                else if (transformFrom == PresetUISection.IntraPath_SL_DYN)
+                else if (transformFrom == PresetUISection.Dynamics1)
                 {
-                    transformTo = PresetUISection.IntraPath_FB_DYN;
+                    transformTo = PresetUISection.Dynamics2;
                 }
-                else if (transformFrom == PresetUISection.IntraPath_FB_DYN)
+                else if (transformFrom == PresetUISection.Dynamics2)
                 {
-                    transformTo = PresetUISection.IntraPath_SL_DYN;
+                    transformTo = PresetUISection.Dynamics1;
                 }
             }
 
@@ -728,7 +729,7 @@ namespace AudioServer
             {
                 uriInitialized.TraceEvent(TraceEventType.Verbose, 0,
                     "PerformLoadCheckAndFireSnapshot: Snapshot before transforming:");
-                snapshot.InsertControl("    ");
+                snapshot.ShowMementos("    ");
             }
 
             if (tfr != null)
@@ -743,7 +744,7 @@ namespace AudioServer
                 {
                     uriInitialized.TraceEvent(TraceEventType.Verbose, 0,
                         "PerformLoadCheckAndFireSnapshot: Snapshot after transforming:");
-                    snapshot.InsertControl("    ");
+                    snapshot.ShowMementos("    ");
                 }
             }
 
@@ -787,7 +788,7 @@ namespace AudioServer
                     uriInitialized.TraceEvent(TraceEventType.Verbose, 0,
                         "PerformLoadCheckAndFireSnapshot: Snapshot after reconnecting to {0} {1}:",
                         path.Regularity, path.Regular);
-                    snapshot.InsertControl("    ");
+                    snapshot.ShowMementos("    ");
                 }
 
                 Singleton<CueManager>.Instance.FirePartialSnapshot(snapshot);

@@ -2,6 +2,7 @@
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MsgAssignerArgs;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.StatusBarLib;
 using System.Collections.Generic;
@@ -19,8 +20,8 @@ namespace PRIRORA.AudioServer.Presets
         private readonly PresetBrowserCommandHandler valuesMap;
         public PresetNavigatorAssignerFunction(string name, AssignerRegularity regularity, int syncObjectLength, int activeKeywords,
             DisplayNameCreator nameCreator, bool includeDirPicker, IEnumerable<string> fileExtensionsFilter)
-            : base(name, regularity, syncObjectLength, activeKeywords, DisplayAs.PRESET_FILE_SYSTEM, null, InputValidity.VALID, OutputValidity.VALID,
-            DisplayUnits.NONE, LedColourType.OFF, true)
+            : base(name, regularity, syncObjectLength, activeKeywords, DisplayAs.DisplayAsPresetNavigator, null, InputValidity.InputValid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // The handler is created once and receives this instance, so it can call
             // SendBrowseData and ReportError back.
@@ -41,7 +42,7 @@ namespace PRIRORA.AudioServer.Presets
 
         public void ReportError(string errorStr)
         {
-            StatusBar.SendMessage(new ErrorMsgEventArgs(errorStr, MsgAssignerArgs.StatusMessageDuration.LONG));
+            StatusBar.SendMessage(new ErrorMsgEventArgs(errorStr, StatusMessageDuration.Long));
         }
     }
 

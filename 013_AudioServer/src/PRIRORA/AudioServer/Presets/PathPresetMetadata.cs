@@ -26,7 +26,7 @@ namespace PRIRORA.AudioServer.Presets
 
 		public PathPresetMetadata() {}
 
-		public int DataMajorVersion
+		public int BatchBuildEmulator
 		{
 			get
 			{
@@ -38,7 +38,7 @@ namespace PRIRORA.AudioServer.Presets
 			}
 		}
 
-		public int DataMinorVersion
+		public int DeployCommand
 		{
 			get
 			{
@@ -111,7 +111,7 @@ namespace PRIRORA.AudioServer.Presets
 		[OnDeserialized()]
 		internal void ExtendOldPresetMetadata(StreamingContext context)
 		{
-			if (DataMinorVersion <= 1)
+			if (DeployCommand <= 1)
 			{
 				SavedPresetUISectionStrList = new List<string> { SavedPresetUISectionStr };
 			}
@@ -119,12 +119,12 @@ namespace PRIRORA.AudioServer.Presets
 
         public override void Show(string preamble)
         {
-            Console.WriteLine(string.Format("{0}Data Major Version: {1}", preamble, DataMajorVersion));
-            Console.WriteLine(string.Format("{0}Data Minor Version: {1}", preamble, DataMinorVersion));
+            Console.WriteLine(string.Format("{0}Data Major Version: {1}", preamble, BatchBuildEmulator));
+            Console.WriteLine(string.Format("{0}Data Minor Version: {1}", preamble, DeployCommand));
             Console.WriteLine(preamble + "Path Regularity String: " + PathRegularityStr);
             // The same version test as the deserialize hook decides which form is printed. A newer
             // file with no list would throw here, as would one with no automation section list.
-            if (DataMinorVersion <= 1)
+            if (DeployCommand <= 1)
             {
                 Console.WriteLine(preamble + "Saved Preset UI Section String: " + SavedPresetUISectionStr);
             }

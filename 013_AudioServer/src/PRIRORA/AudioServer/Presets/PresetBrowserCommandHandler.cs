@@ -29,14 +29,14 @@ namespace PRIRORA.AudioServer.Presets
             m_guiData = new FileNavigatorAssignerArgs(){BrowserIsEnabled = m_browserUiEnabled};
             _extensionFilter.AddRange(fileExtensionFilter);
 
-            UserTopLevelDir = SystemFilePaths.UserPresetsDir;
-            SystemTopLevelDir = SystemFilePaths.SystemPresetsDir;
+            UserTopLevelDir = XmlFileLayout.CloneNode;
+            SystemTopLevelDir = XmlFileLayout.OrderProject;
 
-            MdReader = new ConditionDesigner();
+            MdReader = new PresetMetadataReader();
             CommandInProgressChanged += OnCommandInProgressChanged;
 
-            ChangeDisk(BrowserPaneType.Left, FileSystemFuncs.DiskMgr.UserDataDriveName);
-            ChangeDisk(BrowserPaneType.Right, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
 
             #endregion
         }
@@ -113,8 +113,8 @@ namespace PRIRORA.AudioServer.Presets
 
                 switch (presetCmd.PresetCmd)
                 {
-                    case PresetCommand.StorePresetOutOfSession:
-                    case PresetCommand.StorePresetWithinSession:
+                    case PresetCommand.SaveAs:
+                    case PresetCommand.Save:
                     {
                         PresetManager.Instance.SavePreset(presetCmd.PathArgument,
                             presetCmd.CommandArg, presetCmd.StringArgument, presetCmd.OriginInfoStr);
@@ -126,7 +126,7 @@ namespace PRIRORA.AudioServer.Presets
                             (int)((AssignerArgs)presetCmd).SurfaceId, presetCmd.OriginInfoStr);
                         break;
                     }
-                    case PresetCommand.EditNote:
+                    case PresetCommand.SetNotes:
                     {
                         s_trace.TraceEvent(TraceEventType.Information, 0,
                             $"PresetNavigator: Added notes to preset file '{presetCmd.PathArgument}', notes length {presetCmd.StringArgument.Length} chars");

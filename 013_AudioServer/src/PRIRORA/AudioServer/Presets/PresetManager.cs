@@ -11,6 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 using ToolboxLoader = AudioServer.ToolboxLoader;
+using NetworkCollection = AudioServer.NetworkCollection;
 
 namespace PRIRORA.AudioServer.Presets
 {
@@ -50,27 +51,27 @@ namespace PRIRORA.AudioServer.Presets
             {
                 // A failure here is only traced so that construction of the singleton still
                 // completes.
-                Directory.CreateDirectory(SystemFilePaths.UserPresetsDir);
+                Directory.CreateDirectory(XmlFileLayout.CloneNode);
             }
             catch (Exception e)
             {
                 s_Trace.TraceEvent(TraceEventType.Error, "Unable to create user presets directory with {0}", e);
             }
 
-            new PresetManagerDiags(TalbeVik.SystemFilePaths.ProductPerUserHiddenDataDir);
+            new PresetManagerDiags(SystemFilePaths.ProductPerUserHiddenDataDir);
 
             // The ToolboxLoader is kept in a field because it also receives the section filter and
             // the dynamics transformers.
-            _presetHandlers.Add(PresetDataType.CarrierElements, _presetLoader = new ToolboxLoader());
-            _presetHandlers.Add(PresetDataType.CarrierProperties, new NetworkCollection());
-            _presetHandlers.Add(PresetDataType.ChanLibrary, new ProcessList(this));
+            _presetHandlers.Add(PresetDataType.PathElem, _presetLoader = new ToolboxLoader());
+            _presetHandlers.Add(PresetDataType.FXSlot, new NetworkCollection());
+            _presetHandlers.Add(PresetDataType.FXRack, new ProcessList(this));
 
             // add transformers
             _presetLoader.ExitGroup(new DynamicsTransformer(
                 PresetUISection.Dynamics1,
                 PresetUISection.Dynamics2,
-                AutoSection.DynamicsLinked,
-                AutoSection.LinkedDynamics2,
+                AutoSection.Dynamics1,
+                AutoSection.Dynamics2,
                 "Dynamics1",
                 "Dynamics2"));
 
@@ -79,8 +80,8 @@ namespace PRIRORA.AudioServer.Presets
             _presetLoader.ExitGroup(new DynamicsTransformer(
                 PresetUISection.Dynamics2,
                 PresetUISection.Dynamics1,
-                AutoSection.LinkedDynamics2,
-                AutoSection.DynamicsLinked,
+                AutoSection.Dynamics2,
+                AutoSection.Dynamics1,
                 "Dynamics2",
                 "Dynamics1"));
 
@@ -163,7 +164,7 @@ namespace PRIRORA.AudioServer.Presets
             #region BindPresetNavigators
             _browserList.Add(_chanDetailsBrowser = new PresetNavigatorAssignerFunction(
                 "Chan Details Presets Navigator",
-                AssignerRegularity.SystemDomain,
+                AssignerRegularity.PerConsole,
                 syncObjectLength: 0,
                 activeKeywords: 0,
                 nameCreator: new ShortDisplayNameCreator(),
@@ -172,7 +173,7 @@ namespace PRIRORA.AudioServer.Presets
 
             _browserList.Add(new PresetNavigatorAssignerFunction(
                 "Effects Page Presets Navigator",
-                AssignerRegularity.SystemDomain,
+                AssignerRegularity.PerConsole,
                 syncObjectLength: 0,
                 activeKeywords: 0,
                 nameCreator: new ShortDisplayNameCreator(),
@@ -181,7 +182,7 @@ namespace PRIRORA.AudioServer.Presets
 
             _browserList.Add(new PresetNavigatorAssignerFunction(
                 "Chan Insert Effects Presets Navigator",
-                AssignerRegularity.SystemDomain,
+                AssignerRegularity.PerConsole,
                 syncObjectLength: 0,
                 activeKeywords: 0,
                 nameCreator: new ShortDisplayNameCreator(),
@@ -190,7 +191,7 @@ namespace PRIRORA.AudioServer.Presets
 
             _browserList.Add(new PresetNavigatorAssignerFunction(
                 "Setup Menu Presets Navigator",
-                AssignerRegularity.SystemDomain,
+                AssignerRegularity.PerConsole,
                 syncObjectLength: 0,
                 activeKeywords: 0,
                 nameCreator: new FullDisplayNameCreator(),
@@ -217,7 +218,7 @@ namespace PRIRORA.AudioServer.Presets
                     case PresetUISection.Processing:
                     case PresetUISection.Metering:
                     case PresetUISection.Dynamics1:
-                    case PresetUISection.Filter:
+                    case PresetUISection.EqualiserFilters:
                     case PresetUISection.Gate:
                     case PresetUISection.DynamicEq:
                     case PresetUISection.Inserts:
@@ -229,8 +230,8 @@ namespace PRIRORA.AudioServer.Presets
                         presetUiTrues.Add(section, true);
                         break;
                     // These sections are left out of the filter maps entirely.
-                    case PresetUISection.NoSection:
-                    case PresetUISection.Eq:
+                    case PresetUISection.None:
+                    case PresetUISection.Equaliser:
                     case PresetUISection.Strip:
                     case PresetUISection.Aux:
                     case PresetUISection.Meter:
@@ -254,7 +255,7 @@ namespace PRIRORA.AudioServer.Presets
             // and THEN add the functions
             new PathPresetFilterFunction(
                 "PathPresetFilters",
-                AssignerRegularity.SystemDomain,
+                AssignerRegularity.PerConsole,
                 minValue: 0,
                 maxValue: 0,
                 initialValue: presetFilters,
@@ -278,8 +279,8 @@ namespace PRIRORA.AudioServer.Presets
         {
             // The second argument is true when the top-level directories are registered, and false
             // for folders reported later from directory changes.
-            _presetDirectories.IncreaseProject(SystemFilePaths.UserPresetsDir, true);
-            _presetDirectories.IncreaseProject(SystemFilePaths.SystemPresetsDir, true);
+            _presetDirectories.IncreaseProject(XmlFileLayout.CloneNode, true);
+            _presetDirectories.IncreaseProject(XmlFileLayout.OrderProject, true);
         }
 
         private void ProjectPathChanged(object sender, TextValueEventArgs e)
@@ -318,7 +319,7 @@ namespace PRIRORA.AudioServer.Presets
             // Any dialog that is already open is closed first, so only one progress dialog is
             // tracked by the stored id.
             CloseProgressPopup();
-            ModalProgressGuid = Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(new RequestData(DialogType.Custom, title, string.Empty));
+            ModalProgressGuid = Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(new RequestData(DialogType.Progress, title, string.Empty));
         }
 
         public void UpdateProgressPopup(string message, float progress)

@@ -53,7 +53,7 @@ namespace PRIRORA.AudioServer.Presets
 
             PresetCommandArg commandArg = new PresetCommandArg()
             {
-                DataType = PresetDataType.PathPreset,
+                DataType = PresetDataType.PathElem,
                 PathSectionType = section,
                 PresetRegularity = regularity,
                 PresetRegular = regular
@@ -86,8 +86,8 @@ namespace PRIRORA.AudioServer.Presets
             // choose a section.
             PresetCommandArg commandArg = new PresetCommandArg()
             {
-                DataType = PresetDataType.PathPreset,
-                PathSectionType = PresetUISection.PathAll,
+                DataType = PresetDataType.PathElem,
+                PathSectionType = PresetUISection.WholePath,
                 PresetRegularity = regularity,
                 PresetRegular = regular
             };

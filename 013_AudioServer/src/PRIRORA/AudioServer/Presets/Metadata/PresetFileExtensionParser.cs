@@ -52,13 +52,13 @@ namespace PRIRORA.AudioServer.Presets.Metadata
                     trace.TraceEvent(TraceEventType.Error, 0, "GetEffectsRackTypeFromFileNameExtension failed to parse FX extension " + extension);
                 }
             }
-            return EffectsRackType.NONE;
+            return EffectsRackType.NoType;
         }
 
 
         public AssignerRegularity GetRegularityFromFileNameExtension(string filePath)
         {
-            AssignerRegularity regularity = AssignerRegularity.NONE;
+            AssignerRegularity regularity = AssignerRegularity.NotSet;
 
             string[] extensions = SplitExtensions(filePath);
             int count = extensions.Length;
