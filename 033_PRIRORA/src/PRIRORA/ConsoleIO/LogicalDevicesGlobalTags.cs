@@ -22,7 +22,7 @@ namespace PRIRORA.ConsoleIO
 		private LogicalDevicesGlobalTags()
 		{
 			ChangesReporter =
-				new GlobalTagChangesReporter(CoreComponentsImporter.DomainsManager, LogicalDomainsProviders.Instance.HostProvider.LogicalsHost.Address);
+				new GlobalTagChangesReporter(CoreComponentsImporter.DomainsManager, new Address(PRIRORA.UtilsLib.Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.Address.HostID, LogicalDevicesRegistry.LogicalsSubHostIndex));
 		}
 
 	  public static GlobalTagChangesReporter ChangesReporter { get; private set; }
