@@ -11,7 +11,7 @@ namespace AudioServer
     /// </summary>
     internal class ActivatorScope : RealGenericFunction
     {
-        public ActivatorScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PackageContext activeNames)
+        public ActivatorScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PRIRORA.AudioServer.PhaserClassicProcessingBlock activeNames)
             : base(defaultValue, /* lowLimit */ 0.0, /* highLimit */ 100.0, /* startLimit */ double.NaN, /* endLimit */ double.NaN)
         {
             phaserBlock = activeNames;
@@ -30,7 +30,7 @@ namespace AudioServer
                     ,
                     /* vectorIndex */ activeKeywords
                     ,
-                    /* displayAs */ DisplayAs.Custom
+                    /* displayAs */ DisplayAs.DisplayAsIODeviceSettings
                     ,
                     /* legends */ StandardLegends.ModDepthLegends
                     ,
@@ -46,9 +46,9 @@ namespace AudioServer
                     ,
                     /* displayResolution */ 1
                     ,
-                    /* displayUnits */ DisplayUnits.Percent
+                    /* displayUnits */ DisplayUnits.DisplayUnitsUnknown
                     ,
-                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Bidirectional
+                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Auto
                     ,
                     /* steppedDisplay */ false
                 ),
@@ -57,7 +57,7 @@ namespace AudioServer
             );
         }
 
-        private PackageContext phaserBlock;
+        private PRIRORA.AudioServer.PhaserClassicProcessingBlock phaserBlock;
 
 		/// <summary>
 		/// Defaults to the top of the range, 100.
@@ -70,9 +70,9 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            PackageContext.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicModDepthFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
+            PRIRORA.AudioServer.PhaserClassicProcessingBlock.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicModDepthFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
             // Pushes only the depth parameter to the shared phaser block.
-            phaserBlock.InsertAction();
+            phaserBlock.UpdateModDepth();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace AudioServer
             { DeNoiserRange.High, new double[] { 4534, 5826, 7486, 9618, 12359, 15880} }
         };
 
-        public AssistantSettings(AssignerRegularity sectionID, int partnerControl, AutoSection eventValues, LedColourType deserializeAny = LedColourType.Units)
+        public AssistantSettings(AssignerRegularity sectionID, int partnerControl, AutoSection eventValues, LedColourType deserializeAny = LedColourType.NotSet)
             : base(sectionID, partnerControl, eventValues, deserializeAny, false, false)
         {
             // The gain array is created before the loop fills it, because StoreFunction is handed

@@ -29,7 +29,7 @@ namespace AudioServer
 												syncObjectLength,
 												reasonCount,
 												activeKeywords,
-												PRIRORA.NetworkTypes.DisplayAs.RackGateReleaseStyle,
+												PRIRORA.NetworkTypes.DisplayAs.DisplayAsTime,
 												DisplayUtils.DynHoldLegends,
 												this,
 												false),

@@ -52,7 +52,7 @@ namespace AudioServer
 
         #region Constructors
 
-        public ContextInvoker(AssignerRegularity regularity, int number, AutoSection autoSection, LedColourType ledColour = LedColourType.LEDEnabled) : base(regularity, number, autoSection, ledColour)
+        public ContextInvoker(AssignerRegularity regularity, int number, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, number, autoSection, ledColour)
         {
             StoreFunction(mixFunction = new AssistantScope("ReverbDegenMixFunction", number, regularity, 0, this));
 

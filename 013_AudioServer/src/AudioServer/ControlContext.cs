@@ -28,7 +28,7 @@ namespace AudioServer
 												syncObjectLength,
 												reasonCount,
 												activeKeywords,
-												PRIRORA.NetworkTypes.DisplayAs.RackGateReleaseStyle,
+												PRIRORA.NetworkTypes.DisplayAs.DisplayAsTime,
 												DisplayUtils.DynAttackLegends,
 												this,
 												false),

@@ -28,7 +28,7 @@ namespace AudioServer
 												syncObjectLength,
 												reasonCount,
 												activeKeywords,
-												PRIRORA.NetworkTypes.DisplayAs.RackGateHpfLpfStyle,
+												PRIRORA.NetworkTypes.DisplayAs.DisplayAsFreq,
 												PRIRORA.DisplayUtils.StandardLegends.HpfFreqLegends,
 												this,
 												false),

@@ -12,7 +12,7 @@ namespace AudioServer
     /// </summary>
     internal class DomainLoader : RealGenericFunction
     {
-        public DomainLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PackageContext activeNames)
+        public DomainLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PRIRORA.AudioServer.PhaserClassicProcessingBlock activeNames)
             : base(defaultValue, /* lowLimit */ 500.0, /* highLimit */ 5000.0, /* startLimit */ double.NaN, /* endLimit */ double.NaN)
         {
             phaserBlock = activeNames;
@@ -31,7 +31,7 @@ namespace AudioServer
                     ,
                     /* vectorIndex */ activeKeywords
                     ,
-                    /* displayAs */ DisplayAs.Frequency
+                    /* displayAs */ DisplayAs.DisplayAsFreq
                     ,
                     /* legends */ StandardLegends.FreqLegends
                     ,
@@ -39,7 +39,7 @@ namespace AudioServer
                     ,
                     /* bypassable */ false
                     ,
-                    /* scaleType */ ScaleType.Log
+                    /* scaleType */ ScaleType.Logarithmic
                     ,
                     /* customDisplayScaleMin */ double.NaN
                     ,
@@ -47,9 +47,9 @@ namespace AudioServer
                     ,
                     /* displayResolution */ 0.4
                     ,
-                    /* displayUnits */ DisplayUnits.Percent
+                    /* displayUnits */ DisplayUnits.DisplayUnitsUnknown
                     ,
-                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Bidirectional
+                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Auto
                     ,
                     /* steppedDisplay */ false
                 ),
@@ -58,7 +58,7 @@ namespace AudioServer
             );
         }
 
-        private PackageContext phaserBlock;
+        private PRIRORA.AudioServer.PhaserClassicProcessingBlock phaserBlock;
 
 		private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(/* value */ 2000.0);
 
@@ -68,9 +68,9 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            PackageContext.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicFrequencyFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
+            PRIRORA.AudioServer.PhaserClassicProcessingBlock.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicFrequencyFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
             // Pushes only the frequency parameter to the phaser block.
-            phaserBlock.BuildPartition();
+            phaserBlock.UpdateFrequency();
         }
     }
 }

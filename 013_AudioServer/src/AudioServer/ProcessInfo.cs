@@ -11,7 +11,7 @@ namespace AudioServer
     /// </summary>
     internal class ProcessInfo : RealGenericFunction
     {
-        public ProcessInfo(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PackageContext activeNames)
+        public ProcessInfo(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PRIRORA.AudioServer.PhaserClassicProcessingBlock activeNames)
             : base(defaultValue, /* lowLimit */ -90.0, /* highLimit */ 90.0, /* startLimit */ double.NaN, /* endLimit */ double.NaN)
         {
             phaserBlock = activeNames;
@@ -30,7 +30,7 @@ namespace AudioServer
                     ,
                     /* vectorIndex */ activeKeywords
                     ,
-                    /* displayAs */ DisplayAs.Custom
+                    /* displayAs */ DisplayAs.DisplayAsIODeviceSettings
                     ,
                     /* legends */ StandardLegends.FeedbackLegends
                     ,
@@ -46,9 +46,9 @@ namespace AudioServer
                     ,
                     /* displayResolution */ 1
                     ,
-                    /* displayUnits */ DisplayUnits.Percent
+                    /* displayUnits */ DisplayUnits.DisplayUnitsUnknown
                     ,
-                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Bidirectional
+                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Auto
                     ,
                     /* steppedDisplay */ false
                 ),
@@ -57,7 +57,7 @@ namespace AudioServer
             );
         }
 
-        private PackageContext phaserBlock;
+        private PRIRORA.AudioServer.PhaserClassicProcessingBlock phaserBlock;
 
 		private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(/* value */ -70.0);
 
@@ -67,10 +67,10 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            PackageContext.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicFeedbackFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
+            PRIRORA.AudioServer.PhaserClassicProcessingBlock.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicFeedbackFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
             // Each knob drives its own update on the shared phaser block, so other parameters are
             // not rewritten.
-            phaserBlock.IncreaseProcess();
+            phaserBlock.UpdateFeedback();
         }
     }
 }

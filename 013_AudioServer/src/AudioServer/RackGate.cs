@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using NetworkType;
+using static AudioServer.NetworkType;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerLib.Adaptors;
@@ -65,7 +65,7 @@ namespace AudioServer
             CreateLevelModeSwitches(regularity, regular);
             // The sidechain solo control passes this object as its helper, so the solo routing
             // queries (OrderDeployment, QuoteConfig) land on the explicit interface members below.
-            this.StoreFunction(this.scSoloFunction = new PluginDictionary("RackGateScSolo", regularity, regular, 0, (TeltanexHelper)this, (string[])null, (AssignerRegularity[])null, default(SoloPriorityLevel?), false), LedColourType.Custom7);
+            this.StoreFunction(this.scSoloFunction = new PluginDictionary("RackGateScSolo", regularity, regular, 0, (TeltanexHelper)this, (string[])null, (AssignerRegularity[])null, default(SoloPriorityLevel?), false), LedColourType.Yellow);
             // The momentary switch is not stored. It is created for the effect of its constructor,
             // which ties it to the RackGateScSolo function by name.
             new LatchToMomentarySwitch("RackGateScSolo", base.Regularity, base.Regular, 0, "RackGateMomentaryScSolo", true, (string[])null);
@@ -73,19 +73,19 @@ namespace AudioServer
             base.AddResetFunction("RackGateReset");
             // The status meter is registered with StoreAssignerFunction, not StoreFunction, and is
             // kept in a field so that RemoveIcon can refresh its source info.
-            GroupAwareMeterAssignerFunction statusMeterFunction = (this.statusMeter = new SolutionList("RackGateStatusMeter", regularity, regular, 0, this, (MeterFormatBehaviour?)null, 0, DisplayAs.Meter4096on0VU));
+            GroupAwareMeterAssignerFunction statusMeterFunction = (this.statusMeter = new SolutionList("RackGateStatusMeter", regularity, regular, 0, this, (MeterFormatBehaviour?)null, 0, DisplayAs.DisplayAsMeter));
             StoreAssignerFunction(statusMeterFunction);
             ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += OnSampleRateChanged;
         }
         private void CreateLevelModeSwitches(AssignerRegularity regularity, int regular)
         {
-            new EnumToSwitch<RackGateLevelMode>("RackGateLevelMode", regularity, regular, 0, "RackGateLevelModePeak", new string[] { "Peak" }, RackGateLevelMode.Peak, (LedColourType?)null, (RackGateLevelMode?)null, true, false);
-            new EnumToSwitch<RackGateLevelMode>("RackGateLevelMode", regularity, regular, 0, "RackGateLevelModeRMS", new string[] { "RMS" }, RackGateLevelMode.RMS, (LedColourType?)null, (RackGateLevelMode?)null, true, false);
+            new EnumToSwitch<RackGateLevelMode>("RackGateLevelMode", regularity, regular, 0, "RackGateLevelModePeak", new string[] { "Peak" }, RackGateLevelMode.Peak, AssignerFunctionLocation.Here, (LedColourType?)null, (RackGateLevelMode?)null, true);
+            new EnumToSwitch<RackGateLevelMode>("RackGateLevelMode", regularity, regular, 0, "RackGateLevelModeRMS", new string[] { "RMS" }, RackGateLevelMode.RMS, AssignerFunctionLocation.Here, (LedColourType?)null, (RackGateLevelMode?)null, true);
             // The cycling switch steps through every value of RackGateLevelMode, so it picks up
             // new enum members without any change here.
             new EnumToSwitch<RackGateLevelMode>("RackGateLevelMode", regularity, regular, 0, "RackGateCycleLevelMode", (string[])null,
                 Enum.GetValues(typeof(RackGateLevelMode)).Cast<RackGateLevelMode>().ToList(),
-                (Dictionary<RackGateLevelMode, LedValueEventArgs>)null, (LedColourType?)null, (RackGateLevelMode?)null, (RackGateLevelMode?)null, true, false);
+                (Dictionary<RackGateLevelMode, LedValueEventArgs>)null, AssignerFunctionLocation.Here, (LedColourType?)null, (RackGateLevelMode?)null, (RackGateLevelMode?)null, true);
         }
         protected override void DisposeMenu()
         {
@@ -359,7 +359,7 @@ namespace AudioServer
         {
             owner = gate;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.Percent, StandardLegends.DynRangeLegends, this, true, default(ScaleType), double.NaN, double.NaN, 1.0, DisplayUnits.Show, default(KnobGenericAssignerFunction.LinkBehaviour), false, true, 1.0), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsPercent, StandardLegends.DynRangeLegends, this, true, default(ScaleType), double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsAuto, default(KnobGenericAssignerFunction.LinkBehaviour), false, true, 1.0), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {
@@ -380,7 +380,7 @@ namespace AudioServer
         {
             owner = gate;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.Ms, StandardLegends.DynReleaseLegends, this, false, ScaleType.Logarithmic), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this, false, ScaleType.Logarithmic), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {
@@ -401,7 +401,7 @@ namespace AudioServer
         {
             owner = gate;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.Percent, StandardLegends.DynThresholdLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsPercent, StandardLegends.DynThresholdLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, gate.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {
@@ -422,7 +422,7 @@ namespace AudioServer
         public ReverbDegenAmountFunction(string name, int regular, AssignerRegularity regularity, int index, ContextInvoker reverb) : base(DefaultValue, 0, 100, double.NaN, double.NaN)
         {
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.PercentDeg, StandardLegends.FxAmountLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsPercent, StandardLegends.FxAmountLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
             // Here the owner is set after SetFunctions, unlike the other reverb controls.
             owner = reverb;
         }
@@ -446,7 +446,7 @@ namespace AudioServer
         {
             owner = reverb;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.PercentDeg, StandardLegends.ReverbDampingLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsPercent, StandardLegends.ReverbDampingLegends, this, false), new OffsetRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {
@@ -469,7 +469,7 @@ namespace AudioServer
         {
             owner = reverb;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.Hz, StandardLegends.HpfFreqLegends, this, false), new FactorRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsFreq, StandardLegends.HpfFreqLegends, this, false), new FactorRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {
@@ -491,7 +491,7 @@ namespace AudioServer
         {
             owner = reverb;
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                DisplayAs.Hz, StandardLegends.LpfFreqLegends, this, false), new FactorRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
+                DisplayAs.DisplayAsFreq, StandardLegends.LpfFreqLegends, this, false), new FactorRealSnapshotStorageGenericStorage(this, reverb.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
         protected override void UpdateHardware()
         {

@@ -11,7 +11,7 @@ namespace AudioServer
 	internal class TeltanexInvoker : EnumGenericFunction<RackGateLevelMode>
 	{
 		private RackGate valuesToken;
-		private static readonly EnumValueEventArgs<RackGateLevelMode> currentReason = new EnumValueEventArgs<RackGateLevelMode>(RackGateLevelMode.Expand);
+		private static readonly EnumValueEventArgs<RackGateLevelMode> currentReason = EnumValueEventArgs<RackGateLevelMode>.GetEnumValueEventArgs(RackGateLevelMode.Peak);
 		/// <summary>
 		/// These legends run from shortest to longest, so the assigner can choose one that fits the
 		/// display width.
@@ -35,7 +35,7 @@ namespace AudioServer
 																	activeKeywords,
 																	nextUri,
 																	this,
-																	DisplayAs.RackGateLevelModeStyle),
+																	DisplayAs.DisplayAsEnum),
 				new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 			valuesToken = activeNames;

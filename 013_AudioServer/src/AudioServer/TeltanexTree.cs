@@ -12,7 +12,7 @@ namespace AudioServer
     /// </summary>
     internal class TeltanexTree : RealGenericFunction
     {
-        public TeltanexTree(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PackageContext activeNames)
+        public TeltanexTree(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PRIRORA.AudioServer.PhaserClassicProcessingBlock activeNames)
             : base(defaultValue, /* lowLimit */ 0.01, /* highLimit */ 10.0, /* startLimit */ double.NaN, /* endLimit */ double.NaN)
         {
             phaserBlock = activeNames;
@@ -31,7 +31,7 @@ namespace AudioServer
                     ,
                     /* vectorIndex */ activeKeywords
                     ,
-                    /* displayAs */ DisplayAs.Frequency
+                    /* displayAs */ DisplayAs.DisplayAsFreq
                     ,
                     /* legends */ StandardLegends.ModRateLegends
                     ,
@@ -39,7 +39,7 @@ namespace AudioServer
                     ,
                     /* bypassable */ false
                     ,
-                    /* scaleType */ ScaleType.Log
+                    /* scaleType */ ScaleType.Logarithmic
                     ,
                     /* customDisplayScaleMin */ double.NaN
                     ,
@@ -47,9 +47,9 @@ namespace AudioServer
                     ,
                     /* displayResolution */ 1
                     ,
-                    /* displayUnits */ DisplayUnits.Percent
+                    /* displayUnits */ DisplayUnits.DisplayUnitsUnknown
                     ,
-                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Bidirectional
+                    /* behaviour */ KnobGenericAssignerFunction.LinkBehaviour.Auto
                     ,
                     /* steppedDisplay */ false
                 ),
@@ -58,7 +58,7 @@ namespace AudioServer
             );
         }
 
-        private readonly PackageContext phaserBlock;
+        private readonly PRIRORA.AudioServer.PhaserClassicProcessingBlock phaserBlock;
 
 		private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(/* value */ 0.15);
 
@@ -68,9 +68,9 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            PackageContext.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicModRateFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
+            PRIRORA.AudioServer.PhaserClassicProcessingBlock.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaserClassicModRateFunction: Update Hardware called with value {0}", /* v0 */ CurrentRealValue);
             // Pushes only the rate parameter to the shared phaser block.
-            phaserBlock.AttachToolbox();
+            phaserBlock.UpdateModRate();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace AudioServer
 												syncObjectLength,
 												reasonCount,
 												activeKeywords,
-												PRIRORA.NetworkTypes.DisplayAs.RackGateHpfLpfStyle,
+												PRIRORA.NetworkTypes.DisplayAs.DisplayAsFreq,
 												PRIRORA.DisplayUtils.StandardLegends.LpfFreqLegends,
 												this,
 												false),

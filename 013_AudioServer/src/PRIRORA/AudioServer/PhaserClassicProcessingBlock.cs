@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics;
+using AudioServer;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.ModalDialog;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
@@ -23,27 +23,27 @@ namespace PRIRORA.AudioServer {
 		private ConnectionResolver MixGenericFunction;
 		private Partition PolesGenericFunction;
 		private DomainLoader FrequencyGenericFunction;
-		private ProcessInfo FeedbackGenericFunction;
+		private global::AudioServer.ProcessInfo FeedbackGenericFunction;
 		private TeltanexTree ModRateGenericFunction;
 		private ActivatorScope ModDepthGenericFunction;
 
 		private PhaserClassicProcess Phaser {
-			get { return BlockProcess as PhaserClassicProcess; }
-			set { BlockProcess = value; }
+			get { return messageList as PhaserClassicProcess; }
+			set { messageList = value; }
 		}
 
 		public PhaserClassicProcessingBlock(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength,
-			LedColourType activeKeywords = LedColourType.Processing)
+			LedColourType activeKeywords = LedColourType.NotSet)
 			: base(nameToken, reasonCount, syncObjectLength, activeKeywords) {
 
-			AddFunction(MixGenericFunction = new ConnectionResolver(	"PhaserClassicMix",			reasonCount, nameToken, 0, this));
-			AddFunction(PolesGenericFunction = new Partition(			"PhaserClassicPoles", 		reasonCount, nameToken, 0, this));
-			AddFunction(FrequencyGenericFunction = new DomainLoader(	"PhaserClassicFrequency",	reasonCount, nameToken, 0, this));
-			AddFunction(FeedbackGenericFunction = new ProcessInfo(		"PhaserClassicFeedback",	reasonCount, nameToken, 0, this));
-			AddFunction(ModRateGenericFunction = new TeltanexTree(		"PhaserClassicModRate",		reasonCount, nameToken, 0, this));
-			AddFunction(ModDepthGenericFunction = new ActivatorScope(	"PhaserClassicModDepth",	reasonCount, nameToken, 0, this));
+			StoreFunction(MixGenericFunction = new ConnectionResolver(	"PhaserClassicMix",			reasonCount, nameToken, 0, this));
+			StoreFunction(PolesGenericFunction = new Partition(			"PhaserClassicPoles", 		reasonCount, nameToken, 0, this));
+			StoreFunction(FrequencyGenericFunction = new DomainLoader(	"PhaserClassicFrequency",	reasonCount, nameToken, 0, this));
+			StoreFunction(FeedbackGenericFunction = new global::AudioServer.ProcessInfo(		"PhaserClassicFeedback",	reasonCount, nameToken, 0, this));
+			StoreFunction(ModRateGenericFunction = new TeltanexTree(		"PhaserClassicModRate",		reasonCount, nameToken, 0, this));
+			StoreFunction(ModDepthGenericFunction = new ActivatorScope(	"PhaserClassicModDepth",	reasonCount, nameToken, 0, this));
 
-			AddInputButton("PhaserClassicIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
+			SelectDrive("PhaserClassicIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 			AddResetFunction("PhaserClassicReset");
 
 			// Every sample-rate change reruns all six updates, because the dezip coefficients,
@@ -64,16 +64,16 @@ namespace PRIRORA.AudioServer {
 			UpdateModDepth();
 		}
 
-		protected override void DisposeProcess() {
-			lock (ThreadLock) {
+		protected override void DisposeMenu() {
+			lock (cancelList) {
 				// The process is allocated from the DSP pool here, despite the method name.
 				// FreeProcess hands it back.
 				Phaser = DspUtils.AddCommand.PhasersClassic.Allocate();
 			}
 		}
 
-		protected override void FreeProcess() {
-			lock (ThreadLock) {
+		protected override void SaveFunction() {
+			lock (cancelList) {
 				if (Phaser != null) {
 					DspUtils.AddCommand.PhasersClassic.Free(Phaser);
 				}
@@ -89,7 +89,7 @@ namespace PRIRORA.AudioServer {
 
 
 		public void UpdateMix() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null) {
 					double guivalue = MixGenericFunction.CurrentRealValue.RealValue;
 					// The GUI value is taken as a percentage, so 50 becomes 0.5.
@@ -106,7 +106,7 @@ namespace PRIRORA.AudioServer {
 			}
 		}
 		public void UpdatePoles() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null) {
 					int guivalue = PolesGenericFunction.CurrentRealValue.RealValueAsInt;
 					int dspvalue = guivalue;
@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer {
 			}
 		}
 		public void UpdateFrequency() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null && Phaser != null) {
 					double guivalue = FrequencyGenericFunction.CurrentRealValue.RealValue;
 					float dspvalue = (float)guivalue;
@@ -128,13 +128,13 @@ namespace PRIRORA.AudioServer {
 					Phaser.CenterFreq = dspvalue;
 					// The sample rate goes to the DSP alongside the centre frequency, which stays
 					// in Hz.
-					Phaser.SampleRate   = fs;
+					((ISampleRateAwareProcess)Phaser).SampleRate   = fs;
 					TraceSource.TraceEvent( TraceEventType.Verbose, 0, "PhaserClassicProcessingBlock.UpdateFrequency() called for \"{0} {1}\". GUI value {2}, written DSP values CenterFreq={3}, SampleRate={4}", Regularity, Regular, guivalue, dspvalue, fs ) ;
 				}
 			}
 		}
 		public void UpdateFeedback() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null) {
 					double guivalue = FeedbackGenericFunction.CurrentRealValue.RealValue;
 					double dspvalue = guivalue/100;
@@ -146,7 +146,7 @@ namespace PRIRORA.AudioServer {
 			}
 		}
 		public void UpdateModRate() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null) {
 					double guivalue = ModRateGenericFunction.CurrentRealValue.RealValue;
 					// Cycles per sample. For example, 1 Hz at 48 kHz gives about 2.08e-5.
@@ -157,7 +157,7 @@ namespace PRIRORA.AudioServer {
 			}
 		}
 		public void UpdateModDepth() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (Phaser != null) {
 					double guivalue = ModDepthGenericFunction.CurrentRealValue.RealValue;
 					double dspvalue = guivalue/100;
