@@ -13,7 +13,7 @@ namespace AudioServer
         private static readonly string[] Paths = { "Mode", "Detector Mode" };
 
         public static readonly EnumValueEventArgs<PrimarySourceExpanderDetectorMode> optionsToken =
-            new EnumValueEventArgs<PrimarySourceExpanderDetectorMode>(PrimarySourceExpanderDetectorMode.Peak);
+            EnumValueEventArgs<PrimarySourceExpanderDetectorMode>.GetEnumValueEventArgs(PrimarySourceExpanderDetectorMode.Peak);
 
         private readonly ToolbarDictionary _parent;
 

@@ -35,7 +35,7 @@ namespace AudioServer
                     regularity, 
                     regular,
                     instance,
-                    DisplayAs.IntegersIn10And2DecimalSteps,
+                    DisplayAs.DisplayAsDelay,
                     Paths,
                     this,
                     false,
@@ -43,13 +43,13 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1.0,
-                    DisplayUnits.Decibels,
-                    KnobGenericAssignerFunction.LinkBehaviour.OffWithoutHold,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Offset,
                     false,
                     false,
                     1.0);
             // The knob is built with decibel units and then switched to milliseconds here.
-            knobGenericAssignerFunction.SetDisplayUnits(DisplayUnits.Milliseconds, true);
+            knobGenericAssignerFunction.SetDisplayUnits(DisplayUnits.DisplayUnitsMilliseconds, true);
             SetFunctions(
                 knobGenericAssignerFunction,
                 new OffsetRealSnapshotStorageGenericStorage(this, _parent.AutoSection),

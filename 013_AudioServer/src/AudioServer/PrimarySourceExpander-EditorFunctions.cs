@@ -15,11 +15,11 @@ namespace AudioServer
 		readonly ToolbarDictionary block;
 
 		public IconDesigner( string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ToolbarDictionary activeNames )
-			: base( defaultValue, -42d, 0d, double.NaN, double.NaN, isTwinUnit: false )
+			: base( defaultValue, -42d, 0d, double.NaN, double.NaN, excludeFromLinking: false )
 		{
 			block = activeNames;
 
-			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Log, StandardLegends.DynThresholdLegends, this, false, ScaleType.Log2, double.NaN, double.NaN, 1D, DisplayUnits.dBFs ),
+			SetFunctions( new KnobGenericAssignerFunction( nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsDbFS, StandardLegends.DynThresholdLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1D, DisplayUnits.DisplayUnitsUnknown ),
 				new OffsetRealSnapshotStorageGenericStorage( this, block.AutoSection ),
 				new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 		}
@@ -38,7 +38,7 @@ namespace AudioServer
 	/// </summary>
 	internal class AssemblyStack : EnumGenericFunction<PrimarySourceExpanderTimeConstant>
 	{
-		public static readonly EnumValueEventArgs<PrimarySourceExpanderTimeConstant> optionsToken = new EnumValueEventArgs<PrimarySourceExpanderTimeConstant>( PrimarySourceExpanderTimeConstant.Medium );
+		public static readonly EnumValueEventArgs<PrimarySourceExpanderTimeConstant> optionsToken = EnumValueEventArgs<PrimarySourceExpanderTimeConstant>.GetEnumValueEventArgs( PrimarySourceExpanderTimeConstant.Medium );
 
 		readonly ToolbarDictionary block;
 
@@ -49,7 +49,7 @@ namespace AudioServer
 		{
 			block = activeNames;
 
-			SetFunctions( new EnumGenericAssignerFunction<PrimarySourceExpanderTimeConstant>( nameToken, reasonCount, syncObjectLength, activeKeywords, legends, this, DisplayAs.List ),
+			SetFunctions( new EnumGenericAssignerFunction<PrimarySourceExpanderTimeConstant>( nameToken, reasonCount, syncObjectLength, activeKeywords, legends, this, DisplayAs.DisplayAsEnum ),
 				new SnapshotStorageGenericStorage( this, block.AutoSection ),
 				new LinkToMasterSlaveGenericGrouping( this ) );
 		}

@@ -22,15 +22,15 @@ namespace AudioServer
 	internal class ToolbarDictionary : BitmapSettings, MemoryQueue, GroupInfo
 	{
 		public ToolbarDictionary( AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength )
-			: base( nameToken, reasonCount, syncObjectLength, LedColourType.PrimarySource, isUnitary: false, hasFxSidechainInput: false )
+			: base( nameToken, reasonCount, syncObjectLength, LedColourType.Orange, allocateDsp: false, isInOutSwitchable: false )
 		{
 			this.meterFunctions = new List<GroupAwareMeterAssignerFunction>();
 			// Each function is passed this block so its hardware update can call back into the
 			// matching push method below.
-			base.StoreFunction( thresholdFn = new IconDesigner( "PSEThresh", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc2 );
+			base.StoreFunction( thresholdFn = new IconDesigner( "PSEThresh", nameToken, reasonCount, 0, this ), LedColourType.Yellow );
 			base.StoreFunction( timeConstFn = new AssemblyStack( "PSETimeConst", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( detectModeFn = new DuckingDetectorModeFunction( "PSEDetectMode", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc4 );
-			base.StoreFunction( depthFn = new DuckingSecondaryDepthFunction( "PSEDepth", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc3 );
+			base.StoreFunction( detectModeFn = new DuckingDetectorModeFunction( "PSEDetectMode", nameToken, reasonCount, 0, this ), LedColourType.Cyan );
+			base.StoreFunction( depthFn = new DuckingSecondaryDepthFunction( "PSEDepth", nameToken, reasonCount, 0, this ), LedColourType.Red );
 			base.StoreFunction( lpfFreqFn = new DuckingLowPassFrequencyFunction( "PSELpfFreq", nameToken, reasonCount, 0, this ) );
 			base.StoreFunction( hpfFreqFn = new DuckingHighPassFrequencyFunction( "PSEHpfFreq", nameToken, reasonCount, 0, this ) );
 			base.StoreFunction( duckOnFn = new DuckingOnFunction( "PSEDuckOn", nameToken, reasonCount, 0, this ) );
@@ -54,21 +54,21 @@ namespace AudioServer
 
 			// Registers a cycle switch that steps through the time constants; the per-value
 			// switches below select one directly.
-			new EnumToSwitch<PrimarySourceExpanderTimeConstant>( timeConstFn.GenericAssignerFunction.Id, timeConstFn.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, null, null, null, true );
+			new EnumToSwitch<PrimarySourceExpanderTimeConstant>( timeConstFn.GenericAssignerFunction.Id, timeConstFn.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true );
 
 			// One switch per enum value, so every time constant needs an entry in
 			// timeConstantLegends or the dictionary lookup throws.
 			foreach ( var tc in typeof( PrimarySourceExpanderTimeConstant ).GetEnumValues().Cast<PrimarySourceExpanderTimeConstant>() )
 			{
-				new EnumToSwitch<PrimarySourceExpanderTimeConstant>( timeConstFn.GenericAssignerFunction.Id, timeConstFn.GenericAssignerFunction.Name + "." + tc, timeConstantLegends[tc], tc, GetTimeConstantColour( tc ), null, true );
+				new EnumToSwitch<PrimarySourceExpanderTimeConstant>( timeConstFn.GenericAssignerFunction.Id, timeConstFn.GenericAssignerFunction.Name + "." + tc, timeConstantLegends[tc], tc, AssignerFunctionLocation.Here, GetTimeConstantColour( tc ), null, true );
 			}
 
-			new EnumToSwitch<PrimarySourceExpanderDetectorMode>( detectModeFn.GenericAssignerFunction.Id, detectModeFn.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, null, null, null, true );
+			new EnumToSwitch<PrimarySourceExpanderDetectorMode>( detectModeFn.GenericAssignerFunction.Id, detectModeFn.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true );
 
 			// Every detector mode needs an entry in detectorModeLegends for the same reason.
 			foreach ( var dm in typeof( PrimarySourceExpanderDetectorMode ).GetEnumValues().Cast<PrimarySourceExpanderDetectorMode>() )
 			{
-				new EnumToSwitch<PrimarySourceExpanderDetectorMode>( detectModeFn.GenericAssignerFunction.Id, detectModeFn.GenericAssignerFunction.Name + "." + dm, detectorModeLegends[dm], dm, null, null, true );
+				new EnumToSwitch<PrimarySourceExpanderDetectorMode>( detectModeFn.GenericAssignerFunction.Id, detectModeFn.GenericAssignerFunction.Name + "." + dm, detectorModeLegends[dm], dm, AssignerFunctionLocation.Here, null, null, true );
 			}
 
 
@@ -80,7 +80,7 @@ namespace AudioServer
 			// PrimarySourceExpanderProcess maps it to.
 			foreach ( PrimarySourceExpanderProcess.MeterType mt in typeof( PrimarySourceExpanderProcess.MeterType ).GetEnumValues())
 			{
-				SolutionList meterfn = new SolutionList( "PSEMeter." + mt.ToString(), nameToken, reasonCount, 0, this, null, PrimarySourceExpanderProcess.GetMeterIndex( mt ), DisplayAs.Meter );
+				SolutionList meterfn = new SolutionList( "PSEMeter." + mt.ToString(), nameToken, reasonCount, 0, this, null, PrimarySourceExpanderProcess.GetMeterIndex( mt ), DisplayAs.DisplayAsMeter );
 				this.meterFunctions.Add( meterfn );
 				base.StoreAssignerFunction( meterfn, GetMeterColour( mt ) );
 			}
@@ -116,14 +116,14 @@ namespace AudioServer
 			switch ( tc )
 			{
 				case PrimarySourceExpanderTimeConstant.Medium:
-					return LedColourType.NamedFxProc4;
+					return LedColourType.Cyan;
 
 				case PrimarySourceExpanderTimeConstant.Fast:
 				case PrimarySourceExpanderTimeConstant.Fastest:
-					return LedColourType.NamedFxProc5;
+					return LedColourType.Magenta;
 			}
 
-			return LedColourType.NamedFxProc1;
+			return LedColourType.Green;
 		}
 
 		/// <summary>
@@ -134,12 +134,12 @@ namespace AudioServer
 		{
 			switch ( mt )
 			{
-				case PrimarySourceExpanderProcess.MeterType.DuckGain:
-					return LedColourType.NamedFxProc3;
+				case PrimarySourceExpanderProcess.MeterType.DuckerGainLn:
+					return LedColourType.Red;
 				case PrimarySourceExpanderProcess.MeterType.ExpanderGain:
-					return LedColourType.NamedFxProc2;
+					return LedColourType.Yellow;
 			}
-			return LedColourType.PrimarySource;
+			return LedColourType.Orange;
 		}
 
 		/// <summary>
@@ -369,7 +369,7 @@ namespace AudioServer
 				block = owner;
 				this.outputIndex = outputIndex;
 				block.StoreFunction( soloFn = new PluginDictionary( name, block.Regularity, block.Regular, 0, this,
-					legends, null, null, false ), LedColourType.NamedFxProc4 );
+					legends, null, null, false ), LedColourType.Cyan );
 				// Adds a momentary variant of the latching solo switch.
 				new LatchToMomentarySwitch( SoloFn.GenericAssignerFunction.Id, SoloFn.GenericAssignerFunction.Name + ".Momentary", true, null );
 			}
