@@ -18,7 +18,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Frac0, StandardLegends.ReverbSizeLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, StandardLegends.ReverbSizeLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -41,11 +41,11 @@ namespace AudioServer
         /// The pre-delay knob defaults to 1000 (milliseconds, by the block's divide by 1000). The
         /// base call here passes only a default, with no range.
         /// </summary>
-        public SelectionLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount)
+        public SelectionLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount, MinPreDelay, MaxPreDelay)
         {
             controlArgument = activeNames;
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Frac0, StandardLegends.ReverbPreDelayLegends, this),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, StandardLegends.ReverbPreDelayLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -71,7 +71,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Frac0, StandardLegends.FxMixLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, StandardLegends.FxMixLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -90,11 +90,11 @@ namespace AudioServer
         /// <summary>
         /// Damping knob with a default of 100, which the block writes as 1.0.
         /// </summary>
-        public ConnectionLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount)
+        public ConnectionLoader(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount, 0, 100)
         {
             controlArgument = activeNames;
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Frac0, StandardLegends.ReverbDampingLegends, this),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, StandardLegends.ReverbDampingLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -119,7 +119,7 @@ namespace AudioServer
         public TeltanexLayout(string name, int number, AssignerRegularity regularity, int index, ContextInvoker owner) : base(DefaultValue, 0, 100)
         {
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Frac0, StandardLegends.FxTextureLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, StandardLegends.FxTextureLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
             // The owner is stored after SetFunctions, so block is null during that call.
@@ -140,11 +140,11 @@ namespace AudioServer
         /// <summary>
         /// Amount knob with a default of 100. It is cubed in the block, so 100 writes 1.0.
         /// </summary>
-        public StubInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount)
+        public StubInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount, 0, 100)
         {
             controlArgument = activeNames;
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Frac0, StandardLegends.FxAmountLegends, this),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, StandardLegends.FxAmountLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -164,11 +164,11 @@ namespace AudioServer
         /// High-pass frequency knob in Hz, defaulting to 500. It is converted to radians per sample
         /// in the block.
         /// </summary>
-        public MenuItemOptions(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount)
+        public MenuItemOptions(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount, 20, 500)
         {
             controlArgument = activeNames;
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Frac0, StandardLegends.FreqLegends, this),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, StandardLegends.FreqLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -188,11 +188,11 @@ namespace AudioServer
         /// Low-pass frequency knob in Hz, defaulting to 10000. It uses the same conversion as the
         /// high-pass knob.
         /// </summary>
-        public OutlineService(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount)
+        public OutlineService(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ContextInvoker activeNames) : base(windowCount, 500, 22000)
         {
             controlArgument = activeNames;
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Frac0, StandardLegends.FreqLegends, this),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsReal, StandardLegends.FreqLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
