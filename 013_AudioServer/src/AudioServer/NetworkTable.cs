@@ -375,7 +375,7 @@ namespace AudioServer
 
     #region Function event handlers
 
-    public void UpdateInputOrder()
+    public void TestToolbar()
     {
       // Each handler takes the lock on cancelList, because allocation and freeing change
       // DecoderProcess under the same lock. Without it, a handler could write to a decoder that
@@ -498,7 +498,7 @@ namespace AudioServer
       }
     }
 
-    public void UpdateInputNormalisation()
+    public void SelectIcon()
     {
       lock (cancelList)
       {
