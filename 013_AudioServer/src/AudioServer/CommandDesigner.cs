@@ -3,9 +3,6 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.CentreSectionLib;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.Common.FunctionLib;
-using PRIRORA.AudioServer.Common.SsqmLib;
-using PRIRORA.DataProcessorLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -21,7 +18,7 @@ namespace AudioServer
 	internal class CommandDesigner : ConditionTable
 	{
 
-		public CommandDesigner(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ProcessingBlock activeNames, int colorEnabled = 0, DisplayAs reasonInstance = DisplayAs.DISPLAY_AS_METER) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance)
+		public CommandDesigner(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ProcessingBlock activeNames, int colorEnabled = 0, DisplayAs reasonInstance = DisplayAs.DisplayAsMeter) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance)
 		{
 		}
 

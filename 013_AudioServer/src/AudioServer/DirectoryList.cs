@@ -5,27 +5,25 @@ using PRIRORA.AudioServer.AudioUtilsLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
-using PRIRORA.AssignerLib.NetworkAssigner;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
-using PRIRORA.NativeCommon;
 
 namespace AudioServer
 {
     internal class DirectoryList : PluginProvider, IconAttribute
     {
         public const int firstNameAndreasonCount = 6;
-        private static readonly List<ProjectSet> midBandModes = new List<ProjectSet> { new ProjectSet("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new ProjectSet("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false), new ProjectSet("Notch", new string[] { "Ntch", "Notch" }, new List<BiquadMode> { BiquadMode.Notch }, 0.1d, 20.4d, null, null, true, false) };
-        private static readonly List<ProjectSet> lowBandModes = new List<ProjectSet> { new ProjectSet("LowShelve", new string[] { "LShf", "Low Shelf" }, new List<BiquadMode> { BiquadMode.LowShelve }, 0.5d, 1.5d, null, null, false, false), new ProjectSet("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new ProjectSet("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false) };
-        private static readonly List<ProjectSet> highBandModes = new List<ProjectSet> { new ProjectSet("HighShelve", new string[] { "HShf", "High Shelf" }, new List<BiquadMode> { BiquadMode.HighShelve }, 0.5d, 1.5d, null, null, false, false), new ProjectSet("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new ProjectSet("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false) };
-        private static readonly List<ProjectSet> highPassModes = new List<ProjectSet> { new ProjectSet("HighPass12dB", new string[] { "HP12", "HPF 12dB", "High Pass 12dB/oct" }, new List<BiquadMode> { BiquadMode.SecondOrderHpf }, 0, 0, null, null, false, false), new ProjectSet("HighPass6dB", new string[] { "HP6", "HPF 6dB", "High Pass 6dB/oct" }, new List<BiquadMode> { BiquadMode.FirstOrderHpf }, 0, 0, null, null, false, false) };
-        private static readonly List<ProjectSet> lowPassModes = new List<ProjectSet> { new ProjectSet("LowPass12dB", new string[] { "LP12", "LPF 12dB", "Low Pass 12dB/oct" }, new List<BiquadMode> { BiquadMode.SecondOrderLpf }, 0, 0, null, null, false, false), new ProjectSet("LowPass6dB", new string[] { "LP6", "LPF 6dB", "Low Pass 6dB/oct" }, new List<BiquadMode> { BiquadMode.FirstOrderLpf }, 0, 0, null, null, false, false) };
+        private static readonly List<TeltanexService> midBandModes = new List<TeltanexService> { new TeltanexService("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new TeltanexService("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false), new TeltanexService("Notch", new string[] { "Ntch", "Notch" }, new List<BiquadMode> { BiquadMode.Notch }, 0.1d, 20.4d, null, null, true, false) };
+        private static readonly List<TeltanexService> lowBandModes = new List<TeltanexService> { new TeltanexService("LowShelve", new string[] { "LShf", "Low Shelf" }, new List<BiquadMode> { BiquadMode.LowShelve }, 0.5d, 1.5d, null, null, false, false), new TeltanexService("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new TeltanexService("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false) };
+        private static readonly List<TeltanexService> highBandModes = new List<TeltanexService> { new TeltanexService("HighShelve", new string[] { "HShf", "High Shelf" }, new List<BiquadMode> { BiquadMode.HighShelve }, 0.5d, 1.5d, null, null, false, false), new TeltanexService("ConstantQ", new string[] { "ConQ", "Constant Q" }, new List<BiquadMode> { BiquadMode.ConstQParametric }, 0.4d, 20.4d, null, null, false, false), new TeltanexService("Parametric", new string[] { "Leg", "Legacy" }, new List<BiquadMode> { BiquadMode.Parametric }, 0.4d, 20.4d, null, null, false, false) };
+        private static readonly List<TeltanexService> highPassModes = new List<TeltanexService> { new TeltanexService("HighPass12dB", new string[] { "HP12", "HPF 12dB", "High Pass 12dB/oct" }, new List<BiquadMode> { BiquadMode.SecondOrderHpf }, 0, 0, null, null, false, false), new TeltanexService("HighPass6dB", new string[] { "HP6", "HPF 6dB", "High Pass 6dB/oct" }, new List<BiquadMode> { BiquadMode.FirstOrderHpf }, 0, 0, null, null, false, false) };
+        private static readonly List<TeltanexService> lowPassModes = new List<TeltanexService> { new TeltanexService("LowPass12dB", new string[] { "LP12", "LPF 12dB", "Low Pass 12dB/oct" }, new List<BiquadMode> { BiquadMode.SecondOrderLpf }, 0, 0, null, null, false, false), new TeltanexService("LowPass6dB", new string[] { "LP6", "LPF 6dB", "Low Pass 6dB/oct" }, new List<BiquadMode> { BiquadMode.FirstOrderLpf }, 0, 0, null, null, false, false) };
         /// <summary>
         /// Indexed by band number and must match the length and order of bandNames; bands 2 and 3
         /// share the mid-band modes.
         /// </summary>
-        private static readonly List<ProjectSet>[] bandModes = new List<ProjectSet>[]
+        private static readonly List<TeltanexService>[] bandModes = new List<TeltanexService>[]
         {
             highPassModes,
             lowBandModes,
@@ -81,7 +79,7 @@ namespace AudioServer
             // This block uses the ProcAudioMono FFT overlay, where the ten-band block uses
             // ProcAudioGroup.
             this.eqFunction = new FunctionEventArgs("Parametric6EQ", regularity, regular, this,
-                GroupingAwareFunction, FftOverlayControllerType.ProcAudioMono, autoSection);
+                GroupingAwareFunction, FftOverlayControllerType.Eq6, autoSection);
 
             SelectDrive("Parametric6EQIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             // eqFunction must be built before this reset can reference its intercancelling

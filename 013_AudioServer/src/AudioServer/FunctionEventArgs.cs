@@ -51,7 +51,7 @@ namespace AudioServer
 
             settings.StoreAssignerFunction(
                 meterGraphFunction = new CommandDesigner(prefix + "FFTOverlayMeterGraph", regularity, regular, 0, settings, 0,
-                                        DisplayAs.NameTicks));
+                                        DisplayAs.DisplayAsGraph));
 
             // Only master sections register with the centre section and receive the contenders set
             // for selection.
@@ -150,7 +150,7 @@ namespace AudioServer
         {
             // The offset is held in dB and returned as linear gain, e.g. 0 dB gives 1.0 and about
             // -6 dB gives about 0.5.
-            return (float) offsetFunction.CurrentRealValue.RealValue.DBToGain();
+            return (float) ProcessingBlockUtils.DBToGain(offsetFunction.CurrentRealValue.RealValue);
         }
 
         /// <summary>
@@ -234,13 +234,13 @@ namespace AudioServer
         {
             // NoFeedPoint and every other value use different toolbox calls, each of which writes
             // the route into feedRoute.
-            if (feedPoint == FftOverlaySectionFeedPoint.NoFeedPoint)
+            if (feedPoint == FftOverlaySectionFeedPoint.Pre)
             {
-                section.CheckToolbox().ExitComponent(out feedRoute);
+                section.CheckToolbox().ExitComponent(out feedRoute, 0);
             }
             else
             {
-                section.CheckToolbox().EditContext(out feedRoute);
+                section.CheckToolbox().EditContext(out feedRoute, 0);
             }
         }
 

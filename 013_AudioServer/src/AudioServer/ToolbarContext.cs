@@ -1,9 +1,8 @@
 using System;
-using PRIRORA.AudioServer.DataNetworkPacket.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.DisplayUtils;
-using DisplayUtils = PRIRORA.DisplayUtils.DisplayUtils;
+using DisplayUtils = PRIRORA.DisplayUtils.StandardLegends;
 
 namespace AudioServer
 {
@@ -24,7 +23,7 @@ namespace AudioServer
             : base(DefaultValue, -6.0, 6.0, Double.NaN, Double.NaN, false) 
         {
             _upMixerBlock = upMixerBlock;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Percentage, _alternateLegend, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPercent, _alternateLegend, this, false),
                 new SnapshotStorageGenericStorage(this, _upMixerBlock.AutoSection), 
                 new LinkToMasterSlaveGenericGrouping(this) 
             );

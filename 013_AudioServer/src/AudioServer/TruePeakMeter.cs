@@ -87,7 +87,7 @@ namespace AudioServer
             SelectDrive("TruePeakMeterIn", true, PathLoader.OptionsHelper.nameToken, StandardLegends.FxInLegends);
             // The input is marked not available from the start; nothing shown in this class sets
             // it back.
-            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.NotAvailable, true);
+            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
 
             // Configure is deferred until the format info exists, because the meters cannot be
             // given format components before then.
@@ -208,7 +208,7 @@ namespace AudioServer
             for (int i = 0; i < NumChannels; ++i)
             {
                 FormatComponent formatInfoComponent = null;
-                OutputValidity newOutputValidity = OutputValidity.NotAvailable;
+                OutputValidity newOutputValidity = OutputValidity.OutputInvalid;
 
                 // Channels beyond the format's component count are marked not available. For
                 // example, a stereo format with 2 components enables channels 0 and 1 and disables
@@ -216,7 +216,7 @@ namespace AudioServer
                 if (formatInfoComponents != null && i < formatInfoComponents.Length)
                 {
                     formatInfoComponent = formatInfoComponents[i];
-                    newOutputValidity = OutputValidity.Available;
+                    newOutputValidity = OutputValidity.OutputValid;
                 }
 
                 // Signal and peak-hold meters for the same channel always get the same validity
@@ -301,7 +301,7 @@ namespace AudioServer
         /// Construct the function
         /// </summary>
         public TruePeakMeterResetFunction(string name, AssignerRegularity regularity, int number, int index, TruePeakMeter parent)
-            : base(name, regularity, number, index, DisplayAs.Button, null, InputValidity.Available, OutputValidity.Available, DisplayUnits.None, LedColourType.Off)
+            : base(name, regularity, number, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(legends);
             meterBlock = parent;
@@ -313,7 +313,7 @@ namespace AudioServer
             // ignored.
             if ( n is SwitchValueEventArgs e)
             {
-                if (e.SwitchValue == SwitchEventType.Pressed || e.SwitchValue == SwitchEventType.On)
+                if (e.SwitchValue == SwitchEventType.Press || e.SwitchValue == SwitchEventType.On)
                 {
                     // Tell the BL to perform a reset and get it processed in the audio thread
                     meterBlock.ResetPeakHold();
@@ -370,12 +370,12 @@ namespace AudioServer
         /// </summary>
         static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0.25);
 
-        private readonly ReferenceTree referenceTree;
+        private readonly UpMixerBlock referenceTree;
 
         /// <summary>
         /// Construct the function
         /// </summary>
-        public Bias(string name, AssignerRegularity regularity, int number, int index, ReferenceTree tree)
+        public Bias(string name, AssignerRegularity regularity, int number, int index, UpMixerBlock tree)
             : base(
                   defaultValue,
                   0,
@@ -408,12 +408,12 @@ namespace AudioServer
         static readonly string[] legends = { "Cntr", "Centre", "Centre Level" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        private readonly ReferenceTree referenceTree;
+        private readonly UpMixerBlock referenceTree;
 
         /// <summary>
         /// Construct the function
         /// </summary>
-        public CentreLevel(string name, AssignerRegularity regularity, int number, int index, ReferenceTree tree)
+        public CentreLevel(string name, AssignerRegularity regularity, int number, int index, UpMixerBlock tree)
             : base(
                   defaultValue,
                   -6,
@@ -425,7 +425,7 @@ namespace AudioServer
             referenceTree = tree;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Decibels, legends, this, false),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsGain, legends, this, false),
                 new SnapshotStorageGenericStorage(this, referenceTree.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -444,12 +444,12 @@ namespace AudioServer
         /// </summary>
         static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(75);
 
-        private readonly ReferenceTree referenceTree;
+        private readonly UpMixerBlock referenceTree;
 
         /// <summary>
         /// Construct the function
         /// </summary>
-        public StereoPanDivergence(string name, AssignerRegularity regularity, int number, int index, ReferenceTree tree)
+        public StereoPanDivergence(string name, AssignerRegularity regularity, int number, int index, UpMixerBlock tree)
             : base(
                   defaultValue,
                   0,
@@ -477,12 +477,12 @@ namespace AudioServer
         static readonly string[] legends = new string[] { "LFE", "LFE Level" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        private readonly ReferenceTree referenceTree;
+        private readonly UpMixerBlock referenceTree;
 
         /// <summary>
         /// Construct the function
         /// </summary>
-        public SubwooferLevel(string name, AssignerRegularity regularity, int number, int index, ReferenceTree tree)
+        public SubwooferLevel(string name, AssignerRegularity regularity, int number, int index, UpMixerBlock tree)
             : base(
                   defaultValue,
                   -10000,
@@ -494,7 +494,7 @@ namespace AudioServer
             referenceTree = tree;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Decibels, legends, this, false),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsGain, legends, this, false),
                 new SnapshotStorageGenericStorage(this, referenceTree.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

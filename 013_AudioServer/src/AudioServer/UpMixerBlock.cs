@@ -2,16 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.IdentifierLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.DataNetworkPacket.Parameters;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.ValueTypeExtensions;
-using DisplayUtils = PRIRORA.DisplayUtils.DisplayUtils;
+using DisplayUtils = PRIRORA.DisplayUtils.StandardLegends;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
 namespace AudioServer
@@ -29,11 +26,11 @@ namespace AudioServer
 
         #region Fields
 
-        private readonly DatabaseSettings _bias;
-        private readonly Package _divergence;
-        private readonly DeploymentLoader _centreLevel;
+        private readonly Bias _bias;
+        private readonly StereoPanDivergence _divergence;
+        private readonly CentreLevel _centreLevel;
         private readonly ToolbarContext _surroundLevel;
-        private readonly ServerInvoker _lfeLevel;
+        private readonly SubwooferLevel _lfeLevel;
 
         #endregion
 
@@ -56,13 +53,13 @@ namespace AudioServer
         public UpMixerBlock(AssignerRegularity regularity, int regular, AutoSection autoSection)
             : base(regularity, regular, autoSection)
         {
-            StoreFunction(_bias = new DatabaseSettings("UpMixerBias", regularity, regular, 0, this), null);
-            StoreFunction(_divergence = new Package("UpMixerDivergence", regularity, regular, 0, this), null);
-            StoreFunction(_centreLevel = new DeploymentLoader("UpMixerCentreLevel", regularity, regular, 0, this), null);
+            StoreFunction(_bias = new Bias("UpMixerBias", regularity, regular, 0, this), null);
+            StoreFunction(_divergence = new StereoPanDivergence("UpMixerDivergence", regularity, regular, 0, this), null);
+            StoreFunction(_centreLevel = new CentreLevel("UpMixerCentreLevel", regularity, regular, 0, this), null);
             StoreFunction(_surroundLevel = new ToolbarContext("UpMixerSurroundLevel", regularity, regular, 0, this), null);
-            StoreFunction(_lfeLevel = new ServerInvoker("UpMixerLfeLevel", regularity, regular, 0, this), null);
+            StoreFunction(_lfeLevel = new SubwooferLevel("UpMixerLfeLevel", regularity, regular, 0, this), null);
 
-            SelectDrive("UpMixerIn", true, PathLoader.OptionsHelper.Regularity, StandardLegends.FxInLegends);
+            SelectDrive("UpMixerIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
             AddResetFunction("UpMixerReset");
             AddGroupAwareFunction();
@@ -91,12 +88,12 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<UpMixerProcess.DspLeg, FormatComponent> DspLeg2FormatComponentMap = new Dictionary<UpMixerProcess.DspLeg, FormatComponent>()
         {
-	        { UpMixerProcess.DspLeg.LeftFront, new FormatComponent("","","", FormatComponentType.Mono,  -1, 0 , 0)},
-	        { UpMixerProcess.DspLeg.RightFront, new FormatComponent("","","", FormatComponentType.Mono,  1, 0 , 0)},
-	        { UpMixerProcess.DspLeg.Centre, new FormatComponent("","","", FormatComponentType.Mono,  0, 0 , 0)},
-	        { UpMixerProcess.DspLeg.Lfe, new FormatComponent("","","", FormatComponentType.Lfe,  0, 0 , 0)},
-	        { UpMixerProcess.DspLeg.LeftRear, new FormatComponent("","","", FormatComponentType.Mono,  -1, 1 , 0)},
-	        { UpMixerProcess.DspLeg.RightRear, new FormatComponent("","","", FormatComponentType.Mono,  1, 1 , 0)},
+	        { UpMixerProcess.DspLeg.Left, new FormatComponent("","","", FormatComponentType.Xyz,  -1, 0 , 0)},
+	        { UpMixerProcess.DspLeg.Right, new FormatComponent("","","", FormatComponentType.Xyz,  1, 0 , 0)},
+	        { UpMixerProcess.DspLeg.Centre, new FormatComponent("","","", FormatComponentType.Xyz,  0, 0 , 0)},
+	        { UpMixerProcess.DspLeg.Lfe, new FormatComponent("","","", FormatComponentType.Sub,  0, 0 , 0)},
+	        { UpMixerProcess.DspLeg.LeftSurround, new FormatComponent("","","", FormatComponentType.Xyz,  -1, 1 , 0)},
+	        { UpMixerProcess.DspLeg.RightSurround, new FormatComponent("","","", FormatComponentType.Xyz,  1, 1 , 0)},
         };
         #endregion
         protected override void DisposeMenu()
