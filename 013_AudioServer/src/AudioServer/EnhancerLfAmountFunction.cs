@@ -1,11 +1,9 @@
 using System.Diagnostics;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.Diagnostics;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.AudioServer.DisplayUtilsLib;
 
 namespace AudioServer
 {
@@ -18,7 +16,7 @@ namespace AudioServer
         /// Enhancer DSP that receives this knob's value; held so UpdateHardware can push changes to
         /// it.
         /// </summary>
-        private AspectList enhancerDsp;
+        private PRIRORA.AudioServer.AudioUtilsLib.EnhancerProcessingBlock enhancerDsp;
 
         /// <summary>
         /// Constructs an EnhancerLfAmountFunction.
@@ -28,7 +26,7 @@ namespace AudioServer
         /// <param name="functionDataRegion">The function data region.</param>
         /// <param name="pageIndex">The page index.</param>
         /// <param name="dsp">The Enhancer DSP.</param>
-        public EnhancerLfAmountFunction(string genericFunctionIdentifier, int assignableFunctionIndex, AssignerRegularity functionDataRegion, int pageIndex, AspectList dsp) : 
+        public EnhancerLfAmountFunction(string genericFunctionIdentifier, int assignableFunctionIndex, AssignerRegularity functionDataRegion, int pageIndex, PRIRORA.AudioServer.AudioUtilsLib.EnhancerProcessingBlock dsp) : 
             base(initialValue, 0, 100, double.NaN, double.NaN, false)
         {
             // Must be set before SetFunctions, because the storage and grouping created there may
@@ -42,15 +40,15 @@ namespace AudioServer
                     genericFunctionIdentifier,
                     functionDataRegion, assignableFunctionIndex,
                     pageIndex,
-                    DisplayAs.Percentage,
+                    DisplayAs.DisplayAsPercent,
                     new [] { "LFAm", "LF Amnt", "LF Amount" },
                     this,
                     false,
                     ScaleType.Linear,
                     double.NaN,
                     double.NaN,
-                    1, DisplayUnits.None,
-                    KnobGenericAssignerFunction.LinkBehaviour.None, false,
+                    1, DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent, false,
                     false,
                     1),
                 new OffsetRealSnapshotStorageGenericStorage(this, dsp.AutoSection),
@@ -68,11 +66,11 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Verbose trace only; the value itself is read by the DSP from this function.
-            AspectList.rootFont.TraceEvent(TraceEventType.Verbose, 0,
+            PRIRORA.AudioServer.AudioUtilsLib.EnhancerProcessingBlock.traceSource.TraceEvent(TraceEventType.Verbose, 0,
                                            "EnhancerLfAmountFunction: Update Hardware called with value {0}",
                                            CurrentRealValue);
             // LF amount changes are applied through a different DSP call from the HF knob.
-            enhancerDsp.NavigatePackage();
+            enhancerDsp.UpdateLfAmount();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.PercentageDplDisplay,
+                                                         DisplayAs.DisplayAsPercent,
                                                          StandardLegends.ModDepthLegends,
                                                          this, false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -59,7 +59,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.PercentageDplDisplay,
+                                                         DisplayAs.DisplayAsPercent,
                                                          StandardLegends.FxMixLegends,
                                                          this, false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -89,7 +89,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.PercentageDplDisplay,
+                                                         DisplayAs.DisplayAsPercent,
                                                          StandardLegends.FeedbackLegends,
                                                          this,
                                                          false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
@@ -119,7 +119,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.DecibelDisplay,
+                                                         DisplayAs.DisplayAsGain,
                                                          StandardLegends.DynThresholdLegends,
                                                          this,
                                                          false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
@@ -150,7 +150,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.PercentageDplDisplay,
+                                                         DisplayAs.DisplayAsPercent,
                                                          StandardLegends.SensitivityLegends,
                                                          this,
                                                          false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));

@@ -22,15 +22,15 @@ namespace AudioServer
             : base(regularity, regular, autoSection, BlockName)
         {
             // One invert switch per input, so the inputIndex passed to each ClientSet matches its
-            // position in ShowSelection, which UpdateInputLegends relies on.
+            // position in InputPhaseInvertedGn, which UpdateInputLegends relies on.
             for (int i = 0; i < NumInputs; ++i)
             {
                 var t = new ClientSet("LissajousPhaseScopePhaseInvert", regularity, regular, i, i, this);
-                ShowSelection.Add(t);
+                InputPhaseInvertedGn.Add(t);
                 StoreFunction(t, LedColourType.White);
             }
 
-            StoreAssignerFunction(graphFunction = new VectorLoader("LissajousPhaseScopeGraph", regularity, regular, 0, this, GroupingAwareFunction, 0, DisplayAs.BigAndMediumMarrowNumeric), null);
+            StoreAssignerFunction(graphFunction = new PRIRORA.AudioServer.LissajousGraphAssignerFunction("LissajousPhaseScopeGraph", regularity, regular, 0, this, GroupingAwareFunction, 0, DisplayAs.DisplayAsGraph), null);
 
             // Only the master registers for format notifications, so slaves keep their default
             // legends until something else updates them.
@@ -77,11 +77,11 @@ namespace AudioServer
             // Any null along the chain leaves labels null, and every switch then gets an empty
             // prefix.
             var labels = FormatInfo?.GetFormat()?.FormatComponents?.ToArray();
-            for (var i = 0; i < ShowSelection.Count; ++i)
+            for (var i = 0; i < InputPhaseInvertedGn.Count; ++i)
             {
                 // A trailing space keeps the channel label apart from the legend, e.g. label "L"
                 // gives "L Invert"; inputs beyond the format's component count get no prefix.
-                ShowSelection[i].AttachCommand((labels != null && i < labels.Length ? labels[i].Label + " " : string.Empty));
+                InputPhaseInvertedGn[i].AttachCommand((labels != null && i < labels.Length ? labels[i].Label + " " : string.Empty));
             }
         }
         #endregion
@@ -136,20 +136,20 @@ namespace AudioServer
                 {
                     // The GUI value is sent to the DSP unchanged apart from narrowing to float,
                     // e.g. 10.0 becomes 10f.
-                    var GUIVal = ClearFile.CurrentRealValue.RealValue;
+                    var GUIVal = ZoomGn.CurrentRealValue.RealValue;
 
                     var zoom = (float)GUIVal;
 
                     EditDrive.Zoom = zoom;
 
-                    nameToken.TraceEvent(TraceEventType.Verbose, 0, "LissajousPhaseScopeProcessingBlock.UpdateZoom called for \"{0} {1}\". GUI val {2}, written DSP val {3}", Regularity, Regular, GUIVal, zoom);
+                    TraceSource.TraceEvent(TraceEventType.Verbose, 0, "LissajousPhaseScopeProcessingBlock.UpdateZoom called for \"{0} {1}\". GUI val {2}, written DSP val {3}", Regularity, Regular, GUIVal, zoom);
                 }
             }
         }
         #endregion
 
         #region Private Data Members
-        private readonly VectorLoader graphFunction;
+        private readonly PRIRORA.AudioServer.LissajousGraphAssignerFunction graphFunction;
         private const string BlockName = "LissajousPhaseScope";
         #endregion
     }
@@ -168,9 +168,9 @@ namespace AudioServer
             this.block = block;
 
             SetFunctions(
-                assignerFunction: new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.LargeBezelMeter, StandardLegends.MeterAttackLegends, this),
-                storage: new SnapshotStorageGenericStorage(this, block.AutoSection, null),
-                grouping: new LinkToMasterSlaveGenericGrouping(this));
+                genericAssignerFunction: new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsReal, StandardLegends.MeterAttackLegends, this),
+                genericStorage: new SnapshotStorageGenericStorage(this, block.AutoSection, null),
+                genericGrouping: new LinkToMasterSlaveGenericGrouping(this));
         }
         #endregion
 
@@ -202,7 +202,7 @@ namespace AudioServer
             this.block = block;
 
             SetFunctions(
-                new EnumGenericAssignerFunction<PhaseScopeLeqIntegration>(name, regularity, regular, index, Legends, this, DisplayAs.MediumMarrow),
+                new EnumGenericAssignerFunction<PhaseScopeLeqIntegration>(name, regularity, regular, index, Legends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -218,13 +218,13 @@ namespace AudioServer
         #region GenericFunctionBase Overrides
         protected override void UpdateHardware()
         {
-            VectorAttribute.nameToken.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopeLeqIntegrationFunction: Update Hardware called with value {0}", CurrentEnumValue);
-            block.EnableConfig();
+            VectorAttribute.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopeLeqIntegrationFunction: Update Hardware called with value {0}", CurrentEnumValue);
+            block.UpdateLeqIntegration();
         }
         #endregion
 
         #region PrivateData Members
-        private static readonly EnumValueEventArgs<PhaseScopeLeqIntegration> DefaultValue = new EnumValueEventArgs<PhaseScopeLeqIntegration>(PhaseScopeLeqIntegration.Two_hundred_milli_secs);
+        private static readonly EnumValueEventArgs<PhaseScopeLeqIntegration> DefaultValue = EnumValueEventArgs<PhaseScopeLeqIntegration>.GetEnumValueEventArgs(PhaseScopeLeqIntegration.OneSec);
         private readonly VectorAttribute block;
         #endregion
     }
@@ -238,7 +238,7 @@ namespace AudioServer
     {
         #region Constructor
         public TextFileContext(string name, AssignerRegularity regularity, int regular, int index, VectorAttribute block, ProcessingBlockGroupingAwareFunction groupingAwareFunction)
-            : base(name, regularity, regular, index, LedStatus.BlinkingFast, LedStatus.Constant, LedStatus.Constant, LedColourType.Off)
+            : base(name, regularity, regular, index, LedStatus.FastFlash, LedStatus.On, LedStatus.On)
         {
             this.block = block;
             this.groupingAwareFunction = groupingAwareFunction;
@@ -249,21 +249,21 @@ namespace AudioServer
         #region CommandLEDFunctionBase Overrides
         protected override void TriggerInput()
         {
-            block.SearchPage();
+            block.ResetLeq();
 
             // A block that is neither master nor slave only acts on itself.
             if (AssignerRegularityHelper.IsSlaveRegularity(Regularity))
             {
                 foreach (var master in groupingAwareFunction.GetMasterBlocks().OfType<VectorAttribute>())
                 {
-                    master.SearchPage();
+                    master.ResetLeq();
                 }
             }
             else if (AssignerRegularityHelper.IsMasterRegularity(Regularity))
             {
                 foreach (var slave in groupingAwareFunction.GetSlaveBlocks().OfType<VectorAttribute>())
                 {
-                    slave.SearchPage();
+                    slave.ResetLeq();
                 }
             }
         }
@@ -287,8 +287,8 @@ namespace AudioServer
         private readonly List<MeterPrepareEventArgs.DspPeakSourceInfo> sourceInfos = new List<MeterPrepareEventArgs.DspPeakSourceInfo>();
         private readonly object sourceInfoLock = new object();
 
-        public BuilderToken(string name, AssignerRegularity regularity, int regular, int index, VectorAttribute block, ProcessingBlockGroupingAwareFunction groupingAwareFunction, DisplayAs displayAs = DisplayAs.SmallMarrow)
-            : base(name, regularity, regular, index, displayAs, null, InputValidity.Disconnected, OutputValidity.Disconnected, DisplayUnits.meters)
+        public BuilderToken(string name, AssignerRegularity regularity, int regular, int index, VectorAttribute block, ProcessingBlockGroupingAwareFunction groupingAwareFunction, DisplayAs displayAs = DisplayAs.DisplayAsMeter)
+            : base(name, regularity, regular, index, displayAs, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown)
         {
             this.block = block;
             this.groupingAwareFunction = groupingAwareFunction;
@@ -301,7 +301,7 @@ namespace AudioServer
             }
 
             // Input is set to Off at construction because this function only drives meters.
-            SetInputValidity(InputValidity.Off, true);
+            SetInputValidity(InputValidity.InputInvalid, true);
         }
 
         private void OnFormatInfoReady()
@@ -327,7 +327,7 @@ namespace AudioServer
                 // the list stays empty.
                 if (slaveBlocks.Count == 1)
                 {
-                    var updateAspect = slaveBlocks[0].UpdateAspect;
+                    var updateAspect = slaveBlocks[0].PhaseScopeProcess;
                     if (updateAspect != null)
                     {
                         List<FormatComponent> inputFormats = null;
@@ -402,7 +402,7 @@ namespace AudioServer
         /// </summary>
         protected override void Input(ValueEventArgs e)
         {
-            VectorAttribute.nameToken.TraceEvent(TraceEventType.Error, 0, "PhaseScopeMeterAssignerFunction.Input() called, but doesn't expect input");
+            VectorAttribute.TraceSource.TraceEvent(TraceEventType.Error, 0, "PhaseScopeMeterAssignerFunction.Input() called, but doesn't expect input");
         }
     }
     #endregion
@@ -420,7 +420,7 @@ namespace AudioServer
             this.block = block;
 
             SetFunctions(
-                new EnumGenericAssignerFunction<PhaseScopeMeterType>(name, regularity, regular, index, StandardLegends.MeterTypeLegends, this, DisplayAs.MediumMarrow),
+                new EnumGenericAssignerFunction<PhaseScopeMeterType>(name, regularity, regular, index, StandardLegends.MeterTypeLegends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -429,13 +429,13 @@ namespace AudioServer
         #region GenericFunctionBase Overrides
         protected override void UpdateHardware()
         {
-            VectorAttribute.nameToken.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopeMeterTypeFunction: Update Hardware called with value {0}", CurrentEnumValue);
-            block.ListAspect();
+            VectorAttribute.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopeMeterTypeFunction: Update Hardware called with value {0}", CurrentEnumValue);
+            block.UpdateMeterType();
         }
         #endregion
 
         #region PrivateData Members
-        private static readonly EnumValueEventArgs<PhaseScopeMeterType> DefaultValue = new EnumValueEventArgs<PhaseScopeMeterType>(PhaseScopeMeterType.Peak);
+        private static readonly EnumValueEventArgs<PhaseScopeMeterType> DefaultValue = EnumValueEventArgs<PhaseScopeMeterType>.GetEnumValueEventArgs(PhaseScopeMeterType.Peak);
         private readonly VectorAttribute block;
         #endregion
     }
@@ -449,7 +449,7 @@ namespace AudioServer
     {
         #region Constructor
         public VectorScope(string name, AssignerRegularity regularity, int regular, int index, VectorAttribute block, ProcessingBlockGroupingAwareFunction groupingAwareFunction)
-            : base(name, regularity, regular, index, LedStatus.BlinkingFast, LedStatus.Constant, LedStatus.Constant, LedColourType.Off)
+            : base(name, regularity, regular, index, LedStatus.FastFlash, LedStatus.On, LedStatus.On)
         {
             this.block = block;
             this.groupingAwareFunction = groupingAwareFunction;
@@ -459,20 +459,20 @@ namespace AudioServer
         #region CommandLEDFunctionBase Overrides
         protected override void TriggerInput()
         {
-            block.ShowMethod();
+            block.ResetPeakHold();
 
             if (AssignerRegularityHelper.IsSlaveRegularity(Regularity))
             {
                 foreach (var master in groupingAwareFunction.GetMasterBlocks().OfType<VectorAttribute>())
                 {
-                    master.ShowMethod();
+                    master.ResetPeakHold();
                 }
             }
             else if (AssignerRegularityHelper.IsMasterRegularity(Regularity))
             {
                 foreach (var slave in groupingAwareFunction.GetSlaveBlocks().OfType<VectorAttribute>())
                 {
-                    slave.ShowMethod();
+                    slave.ResetPeakHold();
                 }
             }
         }
@@ -497,7 +497,7 @@ namespace AudioServer
             this.block = block;
 
             SetFunctions(
-                new EnumGenericAssignerFunction<PhaseScopePeakHoldTime>(name, regularity, regular, index, StandardLegends.MeterPeakHoldTimeLegends, this, DisplayAs.MediumMarrow),
+                new EnumGenericAssignerFunction<PhaseScopePeakHoldTime>(name, regularity, regular, index, StandardLegends.MeterPeakHoldTimeLegends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -506,13 +506,13 @@ namespace AudioServer
         #region GenericFunctionBase Overrides
         protected override void UpdateHardware()
         {
-            VectorAttribute.nameToken.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopePeakHoldTimeFunction: Update Hardware called with value {0}", CurrentEnumValue);
-            block.Deploy();
+            VectorAttribute.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "PhaseScopePeakHoldTimeFunction: Update Hardware called with value {0}", CurrentEnumValue);
+            block.UpdatePeakHoldTime();
         }
         #endregion
 
         #region PrivateData Members
-        private static readonly EnumValueEventArgs<PhaseScopePeakHoldTime> DefaultValue = new EnumValueEventArgs<PhaseScopePeakHoldTime>(PhaseScopePeakHoldTime.SevenHundredMs);
+        private static readonly EnumValueEventArgs<PhaseScopePeakHoldTime> DefaultValue = EnumValueEventArgs<PhaseScopePeakHoldTime>.GetEnumValueEventArgs(PhaseScopePeakHoldTime.ThreeSec);
         private readonly VectorAttribute block;
         #endregion
     }
@@ -552,7 +552,7 @@ namespace AudioServer
         #region GenericFunctionBase Overrides
         protected override void UpdateHardware()
         {
-            block.ExitMenuItem(inputIndex);
+            block.UpdatePhaseInvert(inputIndex);
         }
         #endregion
 

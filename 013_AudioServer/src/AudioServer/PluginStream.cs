@@ -8,34 +8,25 @@ namespace AudioServer
     using System.Diagnostics;
     using System.Linq;
 
-    using AudioEngineLib;
+    using PRIRORA.AudioEngineLib;
 
-    using AudioServer.AudioUtilsLib;
-    using AudioServer.CentreSectionLib;
+    using PRIRORA.AudioServer.AudioUtilsLib;
+    using PRIRORA.AudioServer.CentreSectionLib;
     using AudioServer.Common;
-    using AudioServer.Common.AudioUtils;
-    using AudioServer.Common.AudioUtils.EnumDefinitions;
-    using AudioServer.Common.ProcessingBlockLib;
-    using AudioServer.ConsoleUtils;
-    using AudioServer.ConsoleUtils.Comms;
-    using AudioServer.CqcUtils.CqcDefinitions;
-    using AudioServer.DualDomainRouting;
-    using AudioServer.DualDomainRouting.Common;
+    using PRIRORA.AudioServer.Common.AudioUtils;
+    using PRIRORA.AudioServer.Common.ProcessingBlockLib;
+    using PRIRORA.DualDomainRouting;
 
-    using AssignerLib;
-    using AssignerLib.Adaptors;
+    using PRIRORA.AssignerLib;
+    using PRIRORA.AssignerLib.Adaptors;
 
     using PRIRORA.DisplayUtils;
 
-    using GenericFunctionLib;
+    using PRIRORA.GenericFunctionLib;
 
-    using NetworkTypes;
-    using NetworkTypes.Enums;
-    using NetworkTypes.Exceptions;
-    using NetworkTypes.InterprocessMessages;
+    using PRIRORA.NetworkTypes;
+    using PRIRORA.NetworkTypes.Enums;
 
-    using Routing.Node;
-    using Routing.Remote.Connection;
 
     using PRIRORA.Severity;
 

@@ -22,9 +22,9 @@ namespace AudioServer
             new SeverityTraceSource("PhaseScope");
 
         protected const LedColourType PeakColour = LedColourType.Cyan;
-        protected const LedColourType LeqColour = LedColourType.Navy;
+        protected const LedColourType LeqColour = LedColourType.Blue;
         protected const LedColourType ReferenceColour = LedColourType.Yellow;
-        protected const LedColourType CorrelationColour = LedColourType.Navy;
+        protected const LedColourType CorrelationColour = LedColourType.Blue;
 
         readonly PluginSerializer meterTypeGn;
         readonly AssemblyTable peakHoldTimeGn;
@@ -57,8 +57,8 @@ namespace AudioServer
             StoreFunction(attackRateGn = new TemplateTree(paramName + "AttackRate", assignerRegularity, assignerRegular, 0, this));
             StoreFunction(releaseRateGn = new SymbolContext(paramName + "ReleaseRate", assignerRegularity, assignerRegular, 0, this));
             StoreFunction(referenceGn = new RegistryQueue(paramName +  "Reference", assignerRegularity, assignerRegular, 0, this), ReferenceColour);
-            StoreFunction(leqIntegrationGn = new GroupTree(paramName + "LeqIntegration", assignerRegularity, assignerRegular, 0, this), LedColourType.Navy);
-            StoreFunction(zoomGn = new QueueType(paramName + "Zoom", assignerRegularity, assignerRegular, 0, this), LedColourType.Navy);
+            StoreFunction(leqIntegrationGn = new GroupTree(paramName + "LeqIntegration", assignerRegularity, assignerRegular, 0, this), LedColourType.Blue);
+            StoreFunction(zoomGn = new QueueType(paramName + "Zoom", assignerRegularity, assignerRegular, 0, this), LedColourType.Blue);
             
             // The reset function is registered after the value functions are stored and before the
             // input and group-aware functions are added, so the registration order of assigner
@@ -68,14 +68,14 @@ namespace AudioServer
             SelectDrive(paramName + "In", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             // The block's input accepts only stereo sources, since a phase scope compares two
             // channels.
-            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.Stereo, true);
+            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
             // The group-aware function has to exist before the reset and signal meter functions
             // below, because each of them is handed GroupingAwareFunction when it is constructed.
             AddGroupAwareFunction();
 
             leqResetAssignerFunction = new TextFileContext(paramName + "LeqReset", assignerRegularity, assignerRegular, 0, this, GroupingAwareFunction);
-            StoreAssignerFunction(leqResetAssignerFunction, LedColourType.Navy);
+            StoreAssignerFunction(leqResetAssignerFunction, LedColourType.Blue);
             leqResetAssignerFunction.AddLegends(LeqResetRefNameHints);
 
             peakHoldResetAssignerFunction = new VectorScope(paramName + "PeakHoldReset", assignerRegularity, assignerRegular, 0, this, GroupingAwareFunction);
@@ -84,19 +84,19 @@ namespace AudioServer
 
             // Correlation meter
             var correlationMeterUntyped = new SolutionList(paramName + "CorrelationMeter", assignerRegularity,
-                assignerRegular, 0, this, null, 0, DisplayAs.Meter);
+                assignerRegular, 0, this, null, 0, DisplayAs.DisplayAsMeter);
             var correlationMeter = correlationMeterUntyped;
             correlationMeterAssignerFunction = correlationMeter;
-            StoreAssignerFunction(correlationMeter, LedColourType.Navy);
+            StoreAssignerFunction(correlationMeter, LedColourType.Blue);
 
             // Leq Meter
             var leqMeterUntyped = new SolutionList(paramName + "LeqMeter", assignerRegularity, assignerRegular, 0, this,
-                null, 1, DisplayAs.Meter);
+                null, 1, DisplayAs.DisplayAsMeter);
             var leqMeter = leqMeterUntyped;
             leqMeterAssignerFunction = leqMeter;
-            StoreAssignerFunction(leqMeter, LedColourType.Navy);
+            StoreAssignerFunction(leqMeter, LedColourType.Blue);
 
-            signalMeterAssignerFunction = new BuilderToken(paramName + "SignalMeter", assignerRegularity, assignerRegular, 0, this, GroupingAwareFunction, DisplayAs.Meter);
+            signalMeterAssignerFunction = new BuilderToken(paramName + "SignalMeter", assignerRegularity, assignerRegular, 0, this, GroupingAwareFunction, DisplayAs.DisplayAsMeter);
             StoreAssignerFunction(signalMeterAssignerFunction, LedColourType.Cyan);
 
             // This builds the cycling switch mappings for peak hold time, meter type and Leq
@@ -105,7 +105,7 @@ namespace AudioServer
 
             // This subscribes to a system-wide event, so the settings viewer keeps this instance
             // reachable for as long as the subscription stands.
-            SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += OnSampleRateChanged;
+            PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += OnSampleRateChanged;
         }
 
         #endregion Constructor
@@ -202,7 +202,7 @@ namespace AudioServer
         /// </summary>
         protected double GetSampleRate()
         {
-            return SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetRate();
+            return PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetRate();
         }
 
         void OnSampleRateChanged(object sender, EventArgs e)
@@ -233,11 +233,11 @@ namespace AudioServer
                     uint meterTypeFromGuiEnum;
                     switch (meterTypeBasedOnGuiEnum)
                     {
-                        case PhaseScopeMeterType.PkLvl:
+                        case PhaseScopeMeterType.Peak:
                             meterTypeFromGuiEnum = 0u;
                             break;
 
-                        case PhaseScopeMeterType.LUFS:
+                        case PhaseScopeMeterType.RMS:
                             meterTypeFromGuiEnum = 1u;
                             break;
 
@@ -267,17 +267,17 @@ namespace AudioServer
                     float peakHoldTimeFromGuiEnum;
                     switch (peakHoldTimeBasedOnGuiEnum)
                     {
-                        case PhaseScopePeakHoldTime.Three:
+                        case PhaseScopePeakHoldTime.ThreeSec:
                             peakHoldTimeFromGuiEnum = 3;
                             break;
 
-                        case PhaseScopePeakHoldTime.Ten:
+                        case PhaseScopePeakHoldTime.TenSec:
                             peakHoldTimeFromGuiEnum = 10;
                             break;
 
                         // The large finite number stands in for an endless hold, which keeps the
                         // value an ordinary float for the DSP.
-                        case PhaseScopePeakHoldTime.Infinity:
+                        case PhaseScopePeakHoldTime.Infinite:
                             peakHoldTimeFromGuiEnum = 999999;
                             break;
 
@@ -312,33 +312,33 @@ namespace AudioServer
                     float leqIntegrationFromGuiEnum;
                     switch (leqIntegrationBasedOnGuiEnum)
                     {
-                        case PhaseScopeLeqIntegration.One:
+                        case PhaseScopeLeqIntegration.OneSec:
                             leqIntegrationFromGuiEnum = 1;
                             break;
 
-                        case PhaseScopeLeqIntegration.Two:
+                        case PhaseScopeLeqIntegration.TwoSec:
                             leqIntegrationFromGuiEnum = 2;
                             break;
 
-                        case PhaseScopeLeqIntegration.Ten:
+                        case PhaseScopeLeqIntegration.TenSec:
                             leqIntegrationFromGuiEnum = 10;
                             break;
 
-                        case PhaseScopeLeqIntegration.Thirty:
+                        case PhaseScopeLeqIntegration.ThirtySec:
                             leqIntegrationFromGuiEnum = 30;
                             break;
 
-                        case PhaseScopeLeqIntegration.Sixty:
+                        case PhaseScopeLeqIntegration.OneMin:
                             leqIntegrationFromGuiEnum = 60;
                             break;
 
-                        case PhaseScopeLeqIntegration.OneTwenty:
+                        case PhaseScopeLeqIntegration.TwoMin:
                             leqIntegrationFromGuiEnum = 120;
                             break;
 
                         // As with peak hold, the large finite value stands in for an integration
                         // period that never ends.
-                        case PhaseScopeLeqIntegration.Infinity:
+                        case PhaseScopeLeqIntegration.Infinite:
                             leqIntegrationFromGuiEnum = 999999;
                             break;
 
@@ -444,7 +444,7 @@ namespace AudioServer
             phaseScopeAssignerFunction = phaseScopeAssignerFunctionIn;
 
             SetFunctions(new KnobGenericAssignerFunction(nameIn, assignerRegularityIn, assignerRegularIn, instanceIn,
-                DisplayAs.LinearValue, RefNameHints, this),
+                DisplayAs.DisplayAsReal, RefNameHints, this),
                          new SnapshotStorageGenericStorage(this, phaseScopeAssignerFunctionIn.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -482,7 +482,7 @@ namespace AudioServer
             phaseScopeAssignerFunction = phaseScopeAssignerFunctionIn;
 
             SetFunctions(new KnobGenericAssignerFunction(nameIn, assignerRegularityIn, assignerRegularIn, instanceIn,
-                DisplayAs.MeterReleaseLegends, StandardLegends.MeterReleaseLegends, this),
+                DisplayAs.DisplayAsReal, StandardLegends.MeterReleaseLegends, this),
                          new SnapshotStorageGenericStorage(this, phaseScopeAssignerFunctionIn.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -520,7 +520,7 @@ namespace AudioServer
             phaseScopeAssignerFunction = phaseScopeAssignerFunctionIn;
 
             SetFunctions(new KnobGenericAssignerFunction(nameIn, assignerRegularityIn, assignerRegularIn, instanceIn,
-                DisplayAs.MeterReleaseLegends, RefNameHints, this, false, ScaleType.Log10),
+                DisplayAs.DisplayAsReal, RefNameHints, this, false, ScaleType.Logarithmic),
                          new SnapshotStorageGenericStorage(this, phaseScopeAssignerFunctionIn.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -563,7 +563,7 @@ namespace AudioServer
             phaseScopeAssignerFunction = phaseScopeAssignerFunctionIn;
 
             SetFunctions(new KnobGenericAssignerFunction(nameIn, assignerRegularityIn, assignerRegularIn, instanceIn,
-                DisplayAs.Percent, RefNameHints, this),
+                DisplayAs.DisplayAsPercent, RefNameHints, this),
                          new SnapshotStorageGenericStorage(this, phaseScopeAssignerFunctionIn.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }

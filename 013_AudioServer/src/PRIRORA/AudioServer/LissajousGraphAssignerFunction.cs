@@ -8,6 +8,7 @@ using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
+using AudioServer;
 
 namespace PRIRORA.AudioServer {
 	/// <summary>
@@ -15,7 +16,7 @@ namespace PRIRORA.AudioServer {
 	/// </summary>
 	internal class LissajousGraphAssignerFunction : DisableableAssignerFunction
 	{
-		private readonly LissajousPhaseScopeProcessingBlock parentBlock;
+		private readonly GroupSerializer parentBlock;
 		private readonly ProcessingBlockGroupingAwareFunction parentGroup;
 		private readonly int meterIndex; // meterindex to get from id list (index 0 means first meter entry in first id item etc - will most likely be 0 but also 2 of set of 4 for back2back scopes)
 
@@ -25,7 +26,7 @@ namespace PRIRORA.AudioServer {
 		private int numGraphPoints;
 		private readonly object preparePropertySettingsLock = new object();
 
-		public LissajousGraphAssignerFunction(string SSName, AssignerRegularity Superctrl, int Ctrl, int Unit, LissajousPhaseScopeProcessingBlock Parent, ProcessingBlockGroupingAwareFunction attachedGroupingAwareFunction, int meterIdx = 0, DisplayAs Hdisplay=DisplayAs.WideGraphDisplay) 
+		public LissajousGraphAssignerFunction(string SSName, AssignerRegularity Superctrl, int Ctrl, int Unit, GroupSerializer Parent, ProcessingBlockGroupingAwareFunction attachedGroupingAwareFunction, int meterIdx = 0, DisplayAs Hdisplay=DisplayAs.DisplayAsGraph) 
 			: base(SSName, Superctrl,Ctrl,Unit, Hdisplay) 
 		{
 			parentBlock = Parent;
@@ -36,11 +37,11 @@ namespace PRIRORA.AudioServer {
 				parentBlock.CallWhenFormatInfoReady(ProcessMasterFormatChange);
 			}
 
-			SetInputValidity(InputValidity.Optional, true); // accepts nothing, but this prevents assignment of graphs straight from inputs
+			SetInputValidity(InputValidity.InputValid, true); // accepts nothing, but this prevents assignment of graphs straight from inputs
 		}
 
 		private void ProcessMasterFormatChange() {
-			ProcessFormatInfo(FormatChangeType.Full);
+			ProcessFormatInfo(FormatChangeType.SetFormat);
 			if (parentBlock.FormatInfo != null) {
 				parentBlock.FormatInfo.FormatChangedEvent += ProcessFormatInfo;
 			}
@@ -54,10 +55,10 @@ namespace PRIRORA.AudioServer {
 				yLabel             = string.Empty;
 				numGraphPoints =  0;		// important that this is initialised to 0 so if other meter entry graph finds no components we don't draw anything
 
-				List<LissajousPhaseScopeProcessingBlock> masterOfSlaveFunctions = parentGroup.GetSlaveBlocks().OfType<LissajousPhaseScopeProcessingBlock>().ToList();
+				List<GroupSerializer> masterOfSlaveFunctions = parentGroup.GetSlaveBlocks().OfType<GroupSerializer>().ToList();
 				// Data is built only when exactly one Lissajous block is a slave.
 				if (masterOfSlaveFunctions.Count == 1) {
-					LissajousPhaseScopeProcess proc = masterOfSlaveFunctions[0].LissajousPhaseScopeProcessSlot;
+					LissajousPhaseScopeProcess proc = masterOfSlaveFunctions[0].EditDrive;
 					if (proc != null) {
 						List<FormatComponent> componentList = null;
 						if (parentBlock.FormatInfo != null && parentBlock.FormatInfo.GetFormat() != null) {

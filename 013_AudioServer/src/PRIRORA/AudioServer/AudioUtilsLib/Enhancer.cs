@@ -2,32 +2,13 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioUtilsLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.Buttons;
-using PRIRORA.DebugLogging;
 using PRIRORA.DisplayUtils;
-using PRIRORA.Faders;
-using PRIRORA.FaderUtils;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.FunctionFocusTracker;
-using PRIRORA.GigPerf;
-using PRIRORA.Knobs;
-using PRIRORA.LedUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
 using PRIRORA.Severity;
-using PRIRORA.VisualComponents;
-using PRIRORA.IO.BulkControlBlock;
-using PRIRORA.IO.BulkStore;
-using PRIRORA.IO.BulkControlBlock.Events;
-using PRIRORA.Buttons.Virtual;
-using PRIRORA.PRIRORACommand;
-using PRIRORA.GenericFunctionLib.GrabbedResetTools;
-using PRIRORA.GenericFunctionLib.SnapshotControllers;
-using PRIRORA.Encoders;
-using PRIRORA.Encoders.Events;
+using AudioServer;
 
 namespace PRIRORA.AudioServer.AudioUtilsLib
 {
@@ -58,11 +39,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 			// scale, where moves are kept as differences rather than ratios.
 			SetFunctions(
 				new KnobGenericAssignerFunction( name, regularity, index, instance,
-											DisplayAs.NumberWithPercent,
+											DisplayAs.DisplayAsPercent,
 											new String[]{ "HFDr", "HF Drv", "HF Drive" },
 											this,
 											false, ScaleType.Linear, double.NaN, double.NaN, 1,
-											DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1d ),
+											DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d ),
 				new OffsetRealSnapshotStorageGenericStorage( this, parentProcessingBlock.AutoSection ),
 				new OffsetRelativeMasterSlaveGenericGrouping( this )
 			) ;
@@ -112,11 +93,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
             // rather than the same number of hertz.
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, index, instance,
-                    DisplayAs.NumberWithKHz,
+                    DisplayAs.DisplayAsFreqKHz,
                     new String[] { "HFCO", "HF CtOff", "HF Cutoff" },
                     this,
                     false, ScaleType.Logarithmic, double.NaN, double.NaN, 0.4,
-                    DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1),
+                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1),
                 new FactorRealSnapshotStorageGenericStorage(this, parentProcessingBlock.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this)
             );
@@ -167,11 +148,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 			// Linear percentage knob with Offset storage, like the drive knobs.
 			SetFunctions(
 				new KnobGenericAssignerFunction( name, regularity, index, instance,
-											DisplayAs.NumberWithPercent,
+											DisplayAs.DisplayAsPercent,
 											new String[]{ "HFAm", "HF Amnt", "HF Amount" },
 											this,
 											false, ScaleType.Linear, double.NaN, double.NaN, 1,
-											DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1d ),
+											DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d ),
 				new OffsetRealSnapshotStorageGenericStorage( this, parentProcessingBlock.AutoSection ),
 				new OffsetRelativeMasterSlaveGenericGrouping( this )
 			) ;
@@ -223,11 +204,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
             // Same layout as the HF drive knob: linear, percentage, Offset storage and grouping.
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, index, instance,
-                    DisplayAs.NumberWithPercent,
+                    DisplayAs.DisplayAsPercent,
                     new String[] { "LFDr", "LF Drv", "LF Drive" },
                     this,
                     false, ScaleType.Linear, double.NaN, double.NaN, 1,
-                    DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1d),
+                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, parentProcessingBlock.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this)
             );
@@ -279,11 +260,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
             // Logarithmic frequency knob with Factor storage, the same pattern as the HF cut-off.
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, index, instance,
-                    DisplayAs.NumberWithKHz,
+                    DisplayAs.DisplayAsFreqKHz,
                     new String[] { "LFTv", "LF TOver", "LF Turnover" },
                     this,
                     false, ScaleType.Logarithmic, double.NaN, double.NaN, 0.4,
-                    DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1),
+                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1),
                 new FactorRealSnapshotStorageGenericStorage(this, parentProcessingBlock.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this)
             );
@@ -335,11 +316,11 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 			// Centre-zero dB display, because gain is symmetric around unity.
 			SetFunctions(
 				new KnobGenericAssignerFunction( name, regularity, index, instance,
-											DisplayAs.NumberWithDBCentreZero,
+											DisplayAs.DisplayAsGain,
 											StandardLegends.FxInputGainLegends,
 											this,
 											false, ScaleType.Linear, double.NaN, double.NaN, 1,
-											DisplayUnits.DB, KnobGenericAssignerFunction.LinkBehaviour.NoLink, false, false, 1d ),
+											DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d ),
 				new OffsetRealSnapshotStorageGenericStorage( this, parentProcessingBlock.AutoSection ),
 				new OffsetRelativeMasterSlaveGenericGrouping( this )
 			) ;
@@ -365,7 +346,7 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 	}
 	
 	//=============================================================================
-	internal class EnhancerProcessingBlock : BasicAudioProcessingBlock
+	internal class EnhancerProcessingBlock : BitmapSettings
     //=============================================================================
 	{
 		/// <summary>
@@ -398,9 +379,9 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 		private EnhancerProcess audioEngineBlock
 		{
 			get
-			{ return audioEngineFactory as EnhancerProcess ; }
+			{ return messageList as EnhancerProcess ; }
 			set
-			{ audioEngineFactory = value ; }
+			{ messageList = value ; }
 		}
 		#endregion
 
@@ -426,7 +407,7 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
 			StoreFunction( hfAmountFunction = new EnhancerHfAmountFunction( "EnhancerHfAmount", index, regularity, 0, this ) ) ;
 
 			// Bypass switch for the block, enabled here.
-			SelectDrive( "EnhancerIn", true, OptionsHelper.reasonCount, StandardLegends.FxInLegends ) ;
+			SelectDrive( "EnhancerIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends ) ;
 			// Reset function for the block's knobs.
 			AddResetFunction( "EnhancerReset" ) ;
 
