@@ -23,7 +23,7 @@ namespace AudioServer
         {
             _pluginStream = pluginStream;
             SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerSection
-                , assignerPart, DisplayAs.Knob, StandardLegends.FxOutputGainLegends, this)
+                , assignerPart, DisplayAs.DisplayAsReal, StandardLegends.FxOutputGainLegends, this)
                 , new SnapshotStorageGenericStorage(this, pluginStream.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)
             );
@@ -36,7 +36,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            _pluginStream.UpdateOutputLevel();
+            _pluginStream.UpdatePackage();
         }
     }
 
@@ -51,7 +51,7 @@ namespace AudioServer
         /// Initial value
         /// </summary>
         static readonly EnumValueEventArgs<DownMixerAttenuation> DefaultAttenuation =
-            new EnumValueEventArgs<DownMixerAttenuation>(DownMixerAttenuation.zero);
+            EnumValueEventArgs<DownMixerAttenuation>.GetEnumValueEventArgs(DownMixerAttenuation.ZerodB);
 
         /// <summary>
         /// Maps values to strings
@@ -59,7 +59,7 @@ namespace AudioServer
         static readonly string[] AttenuationNames = { "Mono", "Mono Attenuation" };
 
         /// <summary>
-        /// The default is DownMixerAttenuation.zero. AttenuationNames lists the option labels by
+        /// The default is DownMixerAttenuation.ZerodB. AttenuationNames lists the option labels by
         /// index, so its order must follow the enum's value order.
         /// </summary>
         public DownMixAttenuationGenericFunction(string name, AssignerRegularity assignerRegularity,
@@ -69,7 +69,7 @@ namespace AudioServer
         {
             _pluginStream = pluginStream;
             SetFunctions(new EnumGenericAssignerFunction<DownMixerAttenuation>(name, assignerRegularity,
-                    assignerSection, assignerPart, AttenuationNames, this, DisplayAs.Option)
+                    assignerSection, assignerPart, AttenuationNames, this, DisplayAs.DisplayAsEnum)
                 , new SnapshotStorageGenericStorage(this, pluginStream.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)
             );
@@ -81,7 +81,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            _pluginStream.SendConfigurationToAudioEngine();
+            _pluginStream.ListProcess();
         }
     }
 
@@ -103,7 +103,7 @@ namespace AudioServer
         {
             _pluginStream = pluginStream;
             SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerSection
-                , assignerPart, DisplayAs.Knob, LsRsLegends, this)
+                , assignerPart, DisplayAs.DisplayAsReal, LsRsLegends, this)
                 , new SnapshotStorageGenericStorage(this, pluginStream.AutoSection)
                 , new LinkToMasterSlaveGenericGrouping(this)
             );
@@ -118,7 +118,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            _pluginStream.UpdateLsRsLevel();
+            _pluginStream.FreeAction();
         }
     }
 }

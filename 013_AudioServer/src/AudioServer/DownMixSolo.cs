@@ -8,7 +8,7 @@ namespace AudioServer
     /// <summary>
     /// Translates calls by a DownMix to handle a Solo Bus
     /// </summary>
-    internal class DownMixSolo : ISoloHelperCallback
+    internal class DownMixSolo : TeltanexHelper
     {
         readonly PluginStream _pluginStream;
         readonly int _index;
@@ -29,9 +29,9 @@ namespace AudioServer
         /// Unlike the other callbacks, this check ignores the index and only asks whether the solo
         /// bus uses the given destination.
         /// </summary>
-        bool ISoloHelperCallback.IsConfiguredToUseBus(AssignerRegularity dest, int destIndex)
+        bool TeltanexHelper.OrderDeployment(AssignerRegularity dest, int destIndex)
         {
-            bool result = _pluginStream.IsSoloBusConfiguredToUseThisBus(dest, destIndex);
+            bool result = _pluginStream.FindConfig(dest, destIndex);
             Debug.TraceEvent(TraceEventType.Verbose, 0,
                 "IsConfiguredToUseBus called for index \"{0}\", dest {1} {2}. result {3}", _index, dest, destIndex,
                 result);
@@ -41,30 +41,30 @@ namespace AudioServer
         /// <summary>
         /// The result is null when the plugin stream reports no solo feed slot for this index.
         /// </summary>
-        int? ISoloHelperCallback.GetFeedSlot()
+        int? TeltanexHelper.QuoteConfig()
         {
-            int? result = _pluginStream.GetSoloBusFeedSlot(_index);
+            int? result = _pluginStream.BatchBuildClient(_index);
             Debug.TraceEvent(TraceEventType.Verbose, 0, "GetFeedSlot called for \"{0}. slot {1}\"", _index,
                 result);
             return result;
         }
 
-        void ISoloHelperCallback.ClearSolo()
+        void TeltanexHelper.AllocateBuilder()
         {
             Debug.TraceEvent(TraceEventType.Verbose, 0, "ClearSolo called for \"{0}\"", _index);
-            _pluginStream.ClearSoloBus();
+            _pluginStream.AllocateBuilder();
         }
 
         /// <summary>
         /// The down-mix supplies no panner to the solo helper, so this always returns null. Callers
         /// must be able to handle a null panner.
         /// </summary>
-        IPannerGains ISoloHelperCallback.GetPanner()
+        IPannerGains TeltanexHelper.NavigateMemory()
         {
             Debug.TraceEvent(TraceEventType.Verbose, 0, "GetPanner called for \"{0}\"", _index);
             return null;
         }
 
-        FormatComponent ISoloHelperCallback.LocalFormat => _pluginStream.GetSoloFormat(_index);
+        FormatComponent TeltanexHelper.CleanEditor => _pluginStream.QuoteDirectory(_index);
     }
 }

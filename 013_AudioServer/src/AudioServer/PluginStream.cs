@@ -41,19 +41,19 @@ namespace AudioServer
     internal class PluginStream : BitmapSettings, MemoryQueue, GroupInfo
     {
         internal readonly bool uriCount;
-        private readonly AssistantCollection cancelHandle;
+        private readonly DownMixAttenuationGenericFunction cancelHandle;
         private readonly ProjectInvoker addressCache;
         private readonly EditorType timerList;
-        private readonly ViewProvider outputInitialized;
-        private readonly ConditionSet cancelCount;
-        private readonly PaneFactory parentCategory;
+        private readonly DownMixLevelGenericFunction outputInitialized;
+        private readonly DownMixLsRsLevelGenericFunction cancelCount;
+        private readonly AssemblyDesigner parentCategory;
         private readonly EditorLoader logPosition;
         private readonly ControlInfo userDataInstance;
         private readonly GroupAwareMeterAssignerFunction nextCaption;
         private readonly PluginDictionary captionEnabled;
         private SoloBusToFeed lineToken;
 
-        public PluginStream(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, bool activeKeywords, LedColourType activeNames = LedColourType.Unclear)
+        public PluginStream(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, bool activeKeywords, LedColourType activeNames = LedColourType.NotSet)
             : base(nameToken, reasonCount, syncObjectLength, activeNames)
         {
             this.uriCount = activeKeywords;
@@ -63,38 +63,38 @@ namespace AudioServer
             int outputCount = activeKeywords ? 2 : 1;
             string folderPath = activeKeywords ? @"DownMixerStereo" : @"DownMixerMono";
 
-            this.StoreFunction(this.cancelHandle = new AssistantCollection($"{folderPath}MonoAttenuation", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.cancelHandle = new DownMixAttenuationGenericFunction($"{folderPath}MonoAttenuation", nameToken, reasonCount, 0, this));
             // This must follow the assignment on the line above, because the switches read the
             // attenuation function's Id.
             this.BatchBuildMethod();
             this.StoreFunction(this.addressCache = new ProjectInvoker($"{folderPath}CentreTrim", nameToken, reasonCount, 0, this));
             this.StoreFunction(this.timerList = new EditorType($"{folderPath}FrontTrim", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.outputInitialized = new ViewProvider($"{folderPath}OutputLevel", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.cancelCount = new ConditionSet($"{folderPath}SurroundTrim", nameToken, reasonCount, 0, this));
-            this.StoreFunction(this.parentCategory = new PaneFactory($"{folderPath}TalkbackDim", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.outputInitialized = new DownMixLevelGenericFunction($"{folderPath}OutputLevel", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.cancelCount = new DownMixLsRsLevelGenericFunction($"{folderPath}SurroundTrim", nameToken, reasonCount, 0, this));
+            this.StoreFunction(this.parentCategory = new AssemblyDesigner($"{folderPath}TalkbackDim", nameToken, reasonCount, 0, this));
             this.StoreFunction(this.logPosition = new EditorLoader($"{folderPath}TalkbackEnable", nameToken, reasonCount, 0, this));
             this.StoreFunction(this.userDataInstance = new ControlInfo($"{folderPath}ToneEnable", nameToken, reasonCount, 0, this));
 
-            var soloFunctions = new List<SolutionLoader>();
+            var soloFunctions = new List<DownMixSolo>();
 
             for (int outputIndex = 0; outputIndex < outputCount; ++outputIndex)
             {
-                soloFunctions.Add(new SolutionLoader(this, outputIndex));
+                soloFunctions.Add(new DownMixSolo(this, outputIndex));
             }
 
             this.StoreFunction(this.captionEnabled = new PluginDictionary($"{folderPath}SoloEnable", nameToken, reasonCount, 0, soloFunctions, null, null, null, false), (LedColourType)7);
 
             this.SelectDrive(folderPath + "In", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
-            ((GenericFunction)this.windowToken).GenericAssignerFunction.SetInputValidity(InputValidity.RawOutput, true);
+            ((GenericFunction)this.windowToken).GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
             this.AddResetFunction(folderPath + "Reset");
 
             this.AddGroupAwareFunction();
 
-            this.StoreAssignerFunction(new GroupProvider(folderPath + "DefaultFolddown", nameToken, reasonCount, 0, this.UpdateVector, ReasonCollection));
+            this.StoreAssignerFunction(new DownMixLsRsGenericAssignerFunction(folderPath + "DefaultFolddown", nameToken, reasonCount, 0, this.UpdateVector, ReasonCollection));
             this.RebuildVector(folderPath + "DefaultFolddown", nameToken, reasonCount);
 
-            this.StoreAssignerFunction(new GroupProvider(folderPath + "AlternateFolddown", nameToken, reasonCount, 0, this.HideEditor, DataAvailable));
+            this.StoreAssignerFunction(new DownMixLsRsGenericAssignerFunction(folderPath + "AlternateFolddown", nameToken, reasonCount, 0, this.HideEditor, DataAvailable));
             this.RebuildVector(folderPath + "AlternateFolddown", nameToken, reasonCount);
 
             for (int channelIndex = 0; channelIndex < outputCount; channelIndex++)
@@ -146,7 +146,7 @@ namespace AudioServer
                 new List<DownMixerAttenuation>
                     {
                         DownMixerAttenuation.Minus3dB,
-                        DownMixerAttenuation.Unity,
+                        DownMixerAttenuation.ZerodB,
                     },
                 new Dictionary<DownMixerAttenuation, LedValueEventArgs>
                     {
@@ -161,7 +161,7 @@ namespace AudioServer
                 new List<DownMixerAttenuation>
                     {
                         DownMixerAttenuation.Minus6dB,
-                        DownMixerAttenuation.Unity,
+                        DownMixerAttenuation.ZerodB,
                     },
                 new Dictionary<DownMixerAttenuation, LedValueEventArgs>
                     {
@@ -173,7 +173,7 @@ namespace AudioServer
         {
             // Adds a press-and-hold variant of the named folddown function, named "PressHold."
             // followed by that name.
-            new PressHoldSwitch(nameToken, reasonCount, syncObjectLength, 0, AssignerFunctionLocation.Buttons, "PressHold." + nameToken);
+            new PressHoldSwitch(nameToken, reasonCount, syncObjectLength, 0, AssignerFunctionLocation.AudioServer, "PressHold." + nameToken);
         }
 
         protected override void DisposeMenu()
@@ -216,7 +216,7 @@ namespace AudioServer
         {
             switch (this.cancelHandle.CurrentEnumValue.EnumValue)
             {
-                case DownMixerAttenuation.Unity:
+                case DownMixerAttenuation.ZerodB:
                     return 1.0f;
                 case DownMixerAttenuation.Minus3dB:
                     return FirstNames;
@@ -319,10 +319,10 @@ namespace AudioServer
             {
                 // Loading a preset always resets the front trim to 0 dB. The other levels come
                 // from the preset.
-                this.timerList.SetValue(new RealValueEventArgs(0.0), false, FunctionNewValueOrigin.Remote);
-                this.addressCache.SetValue(new RealValueEventArgs(currentVolumeData.ReduceConfig), false, FunctionNewValueOrigin.Remote);
-                this.cancelCount.SetValue(new RealValueEventArgs(currentVolumeData.EnablePartition), false, FunctionNewValueOrigin.Remote);
-                this.outputInitialized.SetValue(new RealValueEventArgs(currentVolumeData.UpdateCondition), false, FunctionNewValueOrigin.Remote);
+                this.timerList.SetValue(new RealValueEventArgs(0.0), false, FunctionNewValueOrigin.Unknown);
+                this.addressCache.SetValue(new RealValueEventArgs(currentVolumeData.ReduceConfig), false, FunctionNewValueOrigin.Unknown);
+                this.cancelCount.SetValue(new RealValueEventArgs(currentVolumeData.EnablePartition), false, FunctionNewValueOrigin.Unknown);
+                this.outputInitialized.SetValue(new RealValueEventArgs(currentVolumeData.UpdateCondition), false, FunctionNewValueOrigin.Unknown);
 
                 double volumeData = currentVolumeData.BatchBuildPane;
 
@@ -330,15 +330,15 @@ namespace AudioServer
                 // including a near miss, falls back to Unity.
                 if (Math.Abs(volumeData - -3.0) < double.Epsilon)
                 {
-                    this.cancelHandle.SetValue(new EnumValueEventArgs<DownMixerAttenuation>(DownMixerAttenuation.Minus3dB), false, FunctionNewValueOrigin.Remote);
+                    this.cancelHandle.SetValue(EnumValueEventArgs<DownMixerAttenuation>.GetEnumValueEventArgs(DownMixerAttenuation.Minus3dB), false, FunctionNewValueOrigin.Unknown);
                 }
                 else if (Math.Abs(volumeData - -6.0) < double.Epsilon)
                 {
-                    this.cancelHandle.SetValue(new EnumValueEventArgs<DownMixerAttenuation>(DownMixerAttenuation.Minus6dB), false, FunctionNewValueOrigin.Remote);
+                    this.cancelHandle.SetValue(EnumValueEventArgs<DownMixerAttenuation>.GetEnumValueEventArgs(DownMixerAttenuation.Minus6dB), false, FunctionNewValueOrigin.Unknown);
                 }
                 else
                 {
-                    this.cancelHandle.SetValue(new EnumValueEventArgs<DownMixerAttenuation>(DownMixerAttenuation.Unity), false, FunctionNewValueOrigin.Remote);
+                    this.cancelHandle.SetValue(EnumValueEventArgs<DownMixerAttenuation>.GetEnumValueEventArgs(DownMixerAttenuation.ZerodB), false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }
@@ -346,13 +346,13 @@ namespace AudioServer
         private void UpdateVector()
         {
             syncObjectEnabled.TraceEvent(TraceEventType.Verbose, 0, "SetDefaultFolddown called for \"{0} {1}\"", this.Regularity, this.Regular);
-            this.DisconnectMenuItem(PannerDownmix.DefaultFolddown);
+            this.DisconnectMenuItem(PannerDownmix.SystemDefault);
         }
 
         private void HideEditor()
         {
             syncObjectEnabled.TraceEvent(TraceEventType.Verbose, 0, "SetAlternateFolddown called for \"{0} {1}\"", this.Regularity, this.Regular);
-            this.DisconnectMenuItem(PannerDownmix.AlternateFolddown);
+            this.DisconnectMenuItem(PannerDownmix.Alternate);
         }
 
         internal void ListProcess()

@@ -1,4 +1,3 @@
-using PRIRORA.AudioServer.FunctionalBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
@@ -17,7 +16,7 @@ namespace AudioServer
             valuesToken = activeNames;
 
             // The legend array gives the short and long knob labels "C" and "C Level".
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DynRealDb, nextUri, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, nextUri, this),
                                                             new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
                                                             new LinkToMasterSlaveGenericGrouping(this));
         }
