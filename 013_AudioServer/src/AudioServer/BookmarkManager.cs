@@ -9,7 +9,6 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.DestinationList;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.Utils;

@@ -1,23 +1,18 @@
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.DanteLib;
-using PRIRORA.DanteLib.Enumerations;
 using PRIRORA.MidiUtilsLib;
-using PRIRORA.MidiUtilsLib.Vector;
-using PRIRORA.MidiUtilsLib.Vector.Interfaces;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
-using PRIRORA.AudioServer.AudioUtilsLib.DspGeneric.DelayCommand;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
-using PRIRORA.AudioServer.Common.AudioUtils.Panner;
+using static PRIRORA.AudioServer.Common.AudioUtils.Panner;
 
 
 
@@ -210,7 +205,7 @@ namespace AudioServer
         }
         public int DeleteDomain
         {
-            get { return XmlFileHelper.UncheckBuilder(AddPackage); }
+            get { return XmlFileHelper.GetDspInputNumber(AddPackage); }
         }
 
         /// <summary>
@@ -289,7 +284,7 @@ namespace AudioServer
             {
                 // Moves the tone input to the route set by the current format component.
                 int route = toneFunction.RemoveLine(FormatComponent);
-                ToggleConnection(route, XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.Tone));
+                ToggleConnection(route, XmlFileHelper.GetDspInputNumber(XmlFileHelper.Input.Tone));
             }
         }
 

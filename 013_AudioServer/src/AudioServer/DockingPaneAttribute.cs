@@ -5,18 +5,10 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
-using PRIRORA.AudioServer.Assigner;
-using PRIRORA.AudioServer.Common.AssignerGroupList;
-using PRIRORA.AudioServer.Common.DataStore;
-using PRIRORA.AudioServer.Common.LevelLib;
-using PRIRORA.AudioServer.CommonLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.XmlLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace AudioServer {
     /// <summary>

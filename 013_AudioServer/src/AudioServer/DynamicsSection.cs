@@ -39,7 +39,7 @@ namespace AudioServer
             int channelNumber,
             AutoSection autoSection,
             bool peakModeDefault,
-            LedColourType ledColour = LedColourType.LedColourTypeAmberAndGreen
+            LedColourType ledColour = LedColourType.NotSet
         )
             : base(regularity, channelNumber, autoSection, ledColour)
         {

@@ -1,8 +1,5 @@
 using System;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Common.NetworkAssigner;
-using PRIRORA.AssignerLib.NetworkAssigner;
-using PRIRORA.FunctionalObject;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;

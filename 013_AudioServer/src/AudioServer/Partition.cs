@@ -5,7 +5,7 @@ namespace AudioServer
 	using System.Diagnostics;
 	using PRIRORA.AssignerLib;
 	using PRIRORA.AudioEngineLib;
-	using PRIRORA.AudioEngineLib.DynamicEqProcess;
+	using static PRIRORA.AudioEngineLib.DynamicEqProcess;
 	using PRIRORA.GenericFunctionLib;
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.Severity;

@@ -1,21 +1,15 @@
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 using System;
 using System.Linq;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.AudioServer.RoutingEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
-using PRIRORA.AudioServer.AudioUtilsLib.DspGeneric.DelayCommand;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.AudioUtils.Panner;
+using static PRIRORA.AudioServer.Common.AudioUtils.Panner;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.DanteLib;
 using PRIRORA.MidiUtilsLib;
-using PRIRORA.MidiUtilsLib.Vector;
-using PRIRORA.MidiUtilsLib.Vector.Interfaces;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.Severity;
-using PRIRORA.SniLibrary.ActiveRouting;
 using PRIRORA.UtilsLib;
 
 
@@ -116,7 +110,7 @@ namespace AudioServer
                 {
                     // Always queries the record return input, whatever input is currently
                     // selected.
-                    route = ExitEmulator.GetInputRoute(XmlFileHelper.UncheckBuilder(XmlFileHelper.Input.RecordReturn));
+                    route = ExitEmulator.GetInputRoute(XmlFileHelper.GetDspInputNumber(XmlFileHelper.Input.RecordReturn));
                 }
             }
 

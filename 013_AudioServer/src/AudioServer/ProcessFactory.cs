@@ -1,5 +1,4 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.GenericFunctionLib;
 
 

@@ -63,7 +63,7 @@ namespace AudioServer
 
     class VectorDictionary : ProcessingBlock
     {
-        public VectorDictionary( AssignerRegularity regularity, int regular, AutoSection autoSection, Path path, LedColourType ledColour = LedColourType.Amber )
+        public VectorDictionary( AssignerRegularity regularity, int regular, AutoSection autoSection, Path path, LedColourType ledColour = LedColourType.Orange )
             : base( regularity, regular, autoSection, ledColour, false, false )
         {
             EmulatorInfo talkbackGroups = TempestCentreSection.EarlyAccess.ConnectPath;
@@ -82,7 +82,7 @@ namespace AudioServer
 
     class TextFileStream : RealGenericFunction
     {
-        public TextFileStream( string name, int regular, AssignerRegularity regularity, int index, RealValueEventArgs initialValue, PackageResolver owner )
+        public TextFileStream( string name, int regular, AssignerRegularity regularity, int index, RealValueEventArgs initialValue, TalkbackInjectBlock owner )
             : base( initialValue, -60, 0, double.NaN, double.NaN, false )
         {
             SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.Db1dp, new[] { "Dim", "TB Dim" }, this ),
@@ -98,6 +98,6 @@ namespace AudioServer
             owner.ReduceForm();
         }
 
-        private readonly PackageResolver owner;
+        private readonly TalkbackInjectBlock owner;
     }
 }

@@ -8,11 +8,10 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.PathLib.Path;
+using static PRIRORA.AudioServer.PathLib.Path;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.MasterConsole;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -2,7 +2,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.MasterConsole;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer

@@ -55,7 +55,7 @@ namespace AudioServer
             AssignerRegularity regularity,
             int instanceCount,
             AutoSection blockType,
-            LedColourType sharedMonitorColour = LedColourType.NONE)
+            LedColourType sharedMonitorColour = LedColourType.NotSet)
             : base(regularity, instanceCount, blockType, sharedMonitorColour, false, false)
         {
             // The family is required because its InUseChanged event drives the section reset

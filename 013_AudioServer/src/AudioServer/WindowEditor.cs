@@ -3,7 +3,6 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DspIO;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
 using PRIRORA.Severity;
 
 namespace AudioServer
