@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Path = PRIRORA.AudioServer.PathLib.Path;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;

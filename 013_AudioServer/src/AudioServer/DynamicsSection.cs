@@ -21,7 +21,7 @@ namespace AudioServer
 
         #region Functions
 
-        private readonly DynCompAttack compAttack;
+        private readonly DynAttackGenericFunction compAttack;
         private readonly DynCompHoldoff compHoldoff;
         private readonly DynCompMakeupGain compMakeupGain;
         private readonly DynCompRatio compRatio;
@@ -46,7 +46,7 @@ namespace AudioServer
             // Create and store agent functions
 
             #region Agent function creation
-            StoreFunction(compAttack = new DynCompAttack("CompAttackTime", regularity, channelNumber, 0, this), null);
+            StoreFunction(compAttack = new DynAttackGenericFunction("CompAttackTime", channelNumber, regularity, 0, this), null);
             StoreFunction(compHoldoff = new DynCompHoldoff("CompHoldoffTime", regularity, channelNumber, 0, this), null);
             StoreFunction(compMakeupGain = new DynCompMakeupGain("CompMakeupGain", regularity, channelNumber, 0, this), null);
             StoreFunction(compRatio = new DynCompRatio("CompRatio", regularity, channelNumber, 0, this), null);
@@ -85,7 +85,7 @@ namespace AudioServer
         /// CompProcess, this returns null, and every update method then skips the hardware write.
         /// </summary>
         private CompProcess CompProcess { get { return Processor as CompProcess; } set { Processor = value; } }
-        protected override void CreateProcessor()
+        protected override void DisposeMenu()
         {
             // Allocation happens under the same lock as the update methods, so no update can run
             // against a half-assigned processor.
@@ -94,7 +94,7 @@ namespace AudioServer
                 CompProcess = DspEngine.AddCommand.Comps.Allocate();
             }
         }
-        protected override void FreeProcessor()
+        protected override void SaveFunction()
         {
             lock (ProcessingLock)
             {
@@ -107,9 +107,9 @@ namespace AudioServer
                 CompProcess = null;
             }
         }
-        public override void MatchCalibrationLevel()
+        public override void RemoveIcon()
         {
-            base.MatchCalibrationLevel();
+            base.RemoveIcon();
             // After a calibration change, the meter source information is refreshed so the meter
             // matches the new level.
             compMeter.UpdateMeterSourceInfo();
@@ -544,10 +544,10 @@ namespace AudioServer
         }
         protected override void UpdateHardware()
         {
-            SelectionType.traceSource.TraceEvent(TraceEventType.Verbose, 0, "DynExternalSidechainFunction: Update Hardware called with value {0}", CurrentBoolValue);
+            SelectionType.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DynExternalSidechainFunction: Update Hardware called with value {0}", CurrentBoolValue);
             // An external sidechain change alters the meter source, so the parent is asked to
             // refresh its input metering.
-            parentSelectionType.AudioInputMeterChangeHapenedHandler();
+            parentSelectionType.JoinReference();
         }
     }
     internal class DynFiltersIn : BoolGenericFunction
@@ -566,7 +566,7 @@ namespace AudioServer
         }
         protected override void UpdateHardware()
         {
-            parentSelectionType.SidechainHasHPFPostInsertOrChange();
+            parentSelectionType.FindDirectory();
         }
     }
     internal class DynSidechainFrequency : RealGenericFunction
@@ -589,7 +589,7 @@ namespace AudioServer
         }
         protected override void UpdateHardware()
         {
-            parentSelectionType.SidechainHasCorrectFilterApplied();
+            parentSelectionType.ToggleView();
         }
     }
     internal class DynCompMakeupGain : RealGenericFunction

@@ -32,12 +32,12 @@ namespace AudioServer
 		private static readonly int                                       addressDisposed     = 1;
 		private                 PluginDictionary timerInstance;
 		private                 SoloBusToFeed                             lineToken;
-		private                 GroupOptions                        childOptions;
+		private                 DynFiltersIn                        childOptions;
 		private                 SymbolConverter                       lastUri;
-		private                 PaneDictionary                      handlerCollection;
+		private                 DynSidechainFrequency                      handlerCollection;
 		private                 SymbolSerializer                   syncObjectDisposed;
 		private                 SymbolSerializer                   rootCancel;
-		protected               ProjectConverter versionInstance;
+		protected               DynExternalSidechainFunction versionInstance;
 
 
 		private DynProcessBlock CloneDrive => messageList as DynProcessBlock;
@@ -80,7 +80,7 @@ namespace AudioServer
 		protected void CloneSelection(string nameToken)
 		{
 			StoreFunction(childOptions
-							= new GroupOptions(nameToken + "FiltIn"
+							= new DynFiltersIn(nameToken + "FiltIn"
 											 , Regularity
 											 , Regular
 											 , 0
@@ -95,7 +95,7 @@ namespace AudioServer
 											 , this));
 
 			StoreFunction(handlerCollection
-							= new PaneDictionary(nameToken + "LPFFrequency"
+							= new DynSidechainFrequency(nameToken + "LPFFrequency"
 											 , Regularity
 											 , Regular
 											 , 0
@@ -147,7 +147,7 @@ namespace AudioServer
 
 		protected void SearchLine(string nameToken)
 		{
-			StoreFunction(versionInstance = new ProjectConverter(nameToken + "ExternalSidechain"
+			StoreFunction(versionInstance = new DynExternalSidechainFunction(nameToken + "ExternalSidechain"
 														 , Regularity
 														 , Regular
 														 , 0

@@ -1,18 +1,9 @@
 using PRIRORA.AudioEngineLib;
 using AudioServer.Common;
 using PRIRORA.MidiUtilsLib;
-using NativeInterop.Win32;
-using Lfsr;
-using PRIRORA.Assigner;
-using Console.IO.AudioEngineCommunication;
 using PRIRORA.CmdInterp;
-using PRIRORA.SystemHealth;
-using Console.Routing.ClientConnection;
-using Project;
 using PRIRORA.ModalDialogLib;
 using BulkIO.GenericControl;
-using PRIRORA.Core.NetworkTypes;
-using PRIRORA.Logger;
 
 namespace AudioServer
 {
