@@ -22,7 +22,7 @@ namespace AudioServer
 
 			SetFunctions
 			(
-				new RegularityRegularGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.AutoSection),
+				new RegularityRegularGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsRegularityAndRegular),
 				new SnapshotStorageGenericStorage(this, colorEnabled.AutoSection),
 				new NoGenericGrouping(this)
 			);

@@ -19,7 +19,7 @@ namespace AudioServer
 			this.owner = owner;
 
 			SetFunctions(new KnobGenericAssignerFunction(name, 
-				regularity, blockNumber, subIndex, DisplayAs.ListScaleSwitch, Legends,
+				regularity, blockNumber, subIndex, DisplayAs.DisplayAsIntReal, Legends,
 				this),
 				new SnapshotStorageGenericStorage(this, autoSection),
 				new NoGenericGrouping(this));

@@ -11,7 +11,7 @@ namespace AudioServer
     {
         #region Constructor
         public EmulatorQueue(AssignerRegularity assignerRegulary, int assignerRegular, Path curCanvas, bool isMasterBus)
-            : base(assignerRegulary, assignerRegular, AutoSection.None, LedColourType.Grayscale, false, false)
+            : base(assignerRegulary, assignerRegular, AutoSection.NotSet, LedColourType.NotSet, false, false)
         {
             if (isMasterBus)
             {

@@ -41,7 +41,7 @@ namespace AudioServer
             // The fader is kept in a field so that CopyView can recolour it later. Its LED colour
             // is stored as Off.
             faderFunction = fader = new FaderDawAssignerFunction(new FunctionId("FaderGain", regularity, regular), s_faderGainNames, DawControlMessage.FaderPosition, true, true);
-            StoreAssignerFunction(fader, LedColourType.Off);
+            StoreAssignerFunction(fader, LedColourType.NotSet);
 
             StoreAssignerFunction(new DeploymentInvoker(new FunctionId("Meter", regularity, regular), s_meterNames));
 
@@ -64,7 +64,7 @@ namespace AudioServer
             // Function to set the auto mode being used.
             StoreAssignerFunction(new EnumDawAssignerFunction<DawAutoMode>(new FunctionId("AutoMode", regularity, regular), s_autoModeNames, DawControlMessage.DawAutoMode, false, true));
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Solo", regularity, regular), s_soloNames, DawControlMessage.SoloSwitchState, true, true), LedColourType.CoolWhite);
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Solo", regularity, regular), s_soloNames, DawControlMessage.SoloSwitchState, true, true), LedColourType.White);
 
             StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("FaderToZero", regularity, regular), s_faderToZeroNames, DawControlMessage.FaderToZeroSwitchState, true, true));
 

@@ -18,7 +18,7 @@ namespace AudioServer
 			: base(logEnabled, false)
 		{
 			// A null legend array falls back to the default "ACue"/"Auto Cue" pair.
-			SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, colorEnabled ?? nextUri, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Normal), new NoGenericGrouping(this));
+			SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, colorEnabled ?? nextUri, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
 
 			rootUserData = activeNames;
 		}

@@ -234,7 +234,7 @@ namespace AudioServer
 
                     // Scans every solo bus regular; true if any one of them is soloed, this path
                     // included.
-                    bool _anySoloed = AssignerRegularityHelper.AllRegulars(AssignerRegularity.SoloBus).Any(_soloBusBlock.CloseDatabase);
+                    bool _anySoloed = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSoloBus).Any(_soloBusBlock.CloseDatabase);
 
                     // Dims only when something other than this path is soloed; a path soloed on
                     // its own stays at full level.

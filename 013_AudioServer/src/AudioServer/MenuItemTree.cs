@@ -18,7 +18,7 @@ namespace AudioServer
             // This switch is stored in the showfile as a DualDomainRoutingInput item.
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, subIndex,
                 new[] { "Auto", "Auto Dim" }, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DualDomainRoutingInput),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                 new BoolRelativeMasterSlaveGenericGrouping(this));
             this.owner = tree;
         }

@@ -95,7 +95,7 @@ namespace AudioServer
         }
 
         public MenuSettings(AssignerRegularity artist, int numOutput, AutoSection autoSection, Path path)
-            : base(artist, numOutput, autoSection, LedColourType.None, false, false)
+            : base(artist, numOutput, autoSection, LedColourType.NotSet, false, false)
         {
             StoreFunction(caption = new ActionOptions("AutoMixMemberWeight", artist, numOutput, 0, this));
             StoreFunction(reasonCache = new ProcessLoader("AutoMixMemberIsSlave", artist, numOutput, 0, this));
@@ -647,7 +647,7 @@ namespace AudioServer
                     reasonCount,           // Regularity
                     syncObjectLength,           // Regular
                     activeKeywords,           // GainIndex
-                    DisplayAs.Decibels,
+                    DisplayAs.DisplayAsGain,
                     nextUri,                   // Captions
                     this               // Function
                     ),
@@ -699,7 +699,7 @@ namespace AudioServer
     class DatabaseList : EnumGenericFunction<AutoPanLfoShape>
     {
         private readonly ClientTable currentPath;
-        private static readonly EnumValueEventArgs<AutoPanLfoShape> windowCount = new EnumValueEventArgs<AutoPanLfoShape>(AutoPanLfoShape.Sine);
+        private static readonly EnumValueEventArgs<AutoPanLfoShape> windowCount = new EnumValueEventArgs<AutoPanLfoShape>(AutoPanLfoShape.Sin);
         private static readonly string[] nextUri = { "Shp", "Shape" };
 
         public DatabaseList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ClientTable activeNames)
@@ -714,7 +714,7 @@ namespace AudioServer
                     activeKeywords,                     // GainIndex (ie Generic Assigner Index)
                     nextUri,                      // Captions
                     this,                          // Function
-                    DisplayAs.Enumerical               // How value is displayed
+                    DisplayAs.DisplayAsEnum               // How value is displayed
                 ),
                 new SnapshotStorageGenericStorage(       // Cached Storage type
                     this,                           // Function

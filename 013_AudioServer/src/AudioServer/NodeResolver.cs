@@ -14,7 +14,7 @@ namespace AudioServer
 			: base(new RealValueEventArgs(initialValue), 0, 5)
 		{
 			SetFunctions(new KnobGenericAssignerFunction(name,
-				regularity, blockNumber, subIndex, DisplayAs.ListScaleSwitch, Legends,
+				regularity, blockNumber, subIndex, DisplayAs.DisplayAsIntReal, Legends,
 				this),
 				new ShowfileStorageGenericStorage(this),
 				new NoGenericGrouping(this));

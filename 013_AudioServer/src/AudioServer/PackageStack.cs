@@ -11,15 +11,15 @@ namespace AudioServer
     {
         private readonly MenuSettings                      rootUserData;
         private static readonly   string[]                 nextUri   = { "Grp", "Group"};
-        private static readonly   RealValueEventArgs       windowCount    = new RealValueEventArgs((double)AssignerRegularity.Group.Min());
+        private static readonly   RealValueEventArgs       windowCount    = new RealValueEventArgs((double)AssignerRegularity.PerConsole.Min());
 
         public       PackageStack(string                  nameToken,
                                   AssignerRegularity reasonCount, int syncObjectLength,
                                   int        activeKeywords,
                                   MenuSettings activeNames) :
                         base(windowCount,
-                             (double)AssignerRegularity.Group.Min(),
-                             (double)AssignerRegularity.Group.Max(),
+                             (double)AssignerRegularity.PerConsole.Min(),
+                             (double)AssignerRegularity.PerConsole.Max(),
                              double.NaN, double.NaN, false)
         {
             rootUserData = activeNames;
@@ -27,7 +27,7 @@ namespace AudioServer
             // Stored in snapshots under the owner's section and linked between master and slave.
             SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount,
                                                          syncObjectLength, activeKeywords,
-                                                         DisplayAs.NumberOnly,
+                                                         DisplayAs.DisplayAsInt,
                                                          nextUri,
                                                          this),
                          new SnapshotStorageGenericStorage(this, rootUserData.AutoSection),

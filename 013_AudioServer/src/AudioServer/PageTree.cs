@@ -25,9 +25,9 @@ namespace AudioServer
         public PageTree( string name, AssignerRegularity regularity, int number, int index, RealValueEventArgs defaultValue, MenuItemTree dimBlock)
             : base(defaultValue, -40.0, 0.0, Double.NaN, Double.NaN, false)
         {
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.PathLevelValue,
-                StandardLegends.DimLevelLegends, this, false, ScaleType.NonLinearPfl, Double.NaN, Double.NaN, 1.0, DisplayUnits.dB,
-                KnobGenericAssignerFunction.LinkBehaviour.Follow, false, false, 1.0), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.AutoDim), new OffsetRelativeMasterSlaveGenericGrouping(this, null) );
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsGain,
+                StandardLegends.DimLevelLegends, this, false, ScaleType.Skew, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
+                KnobGenericAssignerFunction.LinkBehaviour.Auto, false, false, 1.0), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Monitoring), new OffsetRelativeMasterSlaveGenericGrouping(this, null) );
             _dimBlock = dimBlock;
         }
 

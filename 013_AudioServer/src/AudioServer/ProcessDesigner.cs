@@ -337,7 +337,7 @@ namespace AudioServer
                     // The grouped range is refreshed from the slave ranges before the new value is
                     // set, so the limits used for the master reflect the current slaves.
                     gainGroup.Key.RefreshGroupedMinMaxFromSlaveGainRanges();
-                    gainGroup.Key.SetValue(new RealValueEventArgs(newValue), false, FunctionNewValueOrigin.Local);
+                    gainGroup.Key.SetValue(new RealValueEventArgs(newValue), false, FunctionNewValueOrigin.Unknown);
 
                     gainGroup.Value.ForEach(slaveFunction => slaveFunction.AutoNullToCancelMasterChanges = false);
                 }

@@ -46,7 +46,7 @@ namespace AudioServer
         /// While cue is driven externally the LED flashes red at medium speed on an off background.
         /// </summary>
         private static readonly SwitchGenericAssignerFunction.LedValue cueActiveLedValue =
-            new SwitchGenericAssignerFunction.LedValue(LedStatus.FlashMedium, LedColourType.WarningRed, LedColourType.Off);
+            new SwitchGenericAssignerFunction.LedValue(LedStatus.Flash, LedColourType.Red, LedColourType.NotSet);
 
         /// <summary>
         /// Hardware here means the bus input selection, which is recomputed from tone and cue

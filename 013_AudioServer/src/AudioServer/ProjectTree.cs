@@ -39,7 +39,7 @@ namespace AudioServer
         private readonly          Path                                namesInitialized;
 
         public ProjectTree(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength, Path activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, LedColourType.Off, false, false)
+            : base(nameToken, reasonCount, syncObjectLength, LedColourType.NotSet, false, false)
         {
             managerInitialized = new Dictionary<AssignerRegularity, HashSet<int>>
                                  {

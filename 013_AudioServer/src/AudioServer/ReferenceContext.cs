@@ -31,7 +31,7 @@ namespace AudioServer
 			colorHeader = syncObjectLength.QuoteNetwork() as OptionsProvider;
 			PriroraAssert.Assert(colorHeader != null);
 
-			StoreAssignerFunction(colorList = new ReadonlyRegularityRegularAssignerFunction("BackfeedOwner", nameToken, reasonCount, 0, RegularityRegularValueEventArgs.NotSet, LedColourType.Off, filterSet));
+			StoreAssignerFunction(colorList = new ReadonlyRegularityRegularAssignerFunction("BackfeedOwner", nameToken, reasonCount, 0, RegularityRegularValueEventArgs.NotSet, LedColourType.NotSet, filterSet));
 			// Subscribed for the lifetime of this block; the handler forces the current owner to
 			// release when the parent path leaves use.
 			syncObjectLength.InUseChanged += ClearPackage;

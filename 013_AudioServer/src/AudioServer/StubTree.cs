@@ -19,7 +19,7 @@ namespace AudioServer
             RealValueEventArgs defaultValue)
             : base(defaultValue, -60, 60, double.NaN, double.NaN, false)
         {
-            var functionSelect = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Scaled6, IconInfo.versionHandleAndreasonCount, this, false, ScaleType.Linear, double.NaN, double.NaN, 0.2, DisplayUnits.Absolute, KnobGenericAssignerFunction.LinkBehaviour.BehaveLikeControl, false, false);
+            var functionSelect = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, IconInfo.versionHandleAndreasonCount, this, false, ScaleType.Linear, double.NaN, double.NaN, 0.2, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Auto, false, false);
             var storageFunctionSelect = new OffsetRealSnapshotStorageGenericStorage(this, input.EnableDockingPane.AutoSection);
             var masterSlaveFunctionSelect = new OffsetRelativeMasterSlaveGenericGrouping(this);
             SetFunctions(functionSelect, storageFunctionSelect, masterSlaveFunctionSelect);

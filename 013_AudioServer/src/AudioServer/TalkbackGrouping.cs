@@ -35,7 +35,7 @@ namespace AudioServer
             SetFunctions( new SwitchGenericAssignerFunction( name, regularity, regular, groupIndex,
                 GroupLegends.GetLegends( groupIndex ),
                 this ),
-                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Exclusive ),
+                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
                 new NoGenericGrouping( this ) );
         }
 
@@ -85,8 +85,8 @@ namespace AudioServer
         public TextFileStream( string name, int regular, AssignerRegularity regularity, int index, RealValueEventArgs initialValue, TalkbackInjectBlock owner )
             : base( initialValue, -60, 0, double.NaN, double.NaN, false )
         {
-            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.Db1dp, new[] { "Dim", "TB Dim" }, this ),
-                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Exclusive ),
+            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.DisplayAsGain, new[] { "Dim", "TB Dim" }, this ),
+                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
                 new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 
             this.owner = owner;

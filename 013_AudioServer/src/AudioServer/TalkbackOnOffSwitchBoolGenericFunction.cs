@@ -41,7 +41,7 @@ namespace AudioServer
         {
             // External changes are tagged as External and go through SetValue with false, so they
             // pass through the normal function value path.
-            SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newBoolValue), false, FunctionNewValueOrigin.External);
+            SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newBoolValue), false, FunctionNewValueOrigin.Unknown);
         }
 
         #endregion

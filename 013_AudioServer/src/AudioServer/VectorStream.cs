@@ -16,7 +16,7 @@ namespace AudioServer
         private static readonly PRIRORA.NetworkTypes.EffectsRackSlotIdValueEventArgs invalidValue = new PRIRORA.NetworkTypes.EffectsRackSlotIdValueEventArgs();
 
         public VectorStream(string nameToken, PRIRORA.NetworkTypes.AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.FancyEntity, invalidValue, PRIRORA.NetworkTypes.InputValidity.ReadOnly, PRIRORA.NetworkTypes.OutputValidity.ReadOnly, PRIRORA.NetworkTypes.DisplayUnits.Dimensionless, PRIRORA.NetworkTypes.LedColourType.Off)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.FancyEntity, invalidValue, PRIRORA.NetworkTypes.InputValidity.InputInvalid, PRIRORA.NetworkTypes.OutputValidity.OutputValid, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet)
         {
             SetInputValidity(PRIRORA.NetworkTypes.InputValidity.WriteOnly, true);
         }

@@ -71,12 +71,12 @@ namespace AudioServer
 
                 // Add InsertSendMeter
                 var sendMeterFunction = sendMeter = new SolutionList("InsertSendMeter" + suffix, regularity, index, 0, this,
-                    null, 0, DisplayAs.LevelBar);
+                    null, 0, DisplayAs.DisplayAsMeter);
                 StoreAssignerFunction(sendMeterFunction);
 
                 // Add InsertReturnMeter
                 var returnMeterFunction = returnMeter = new SolutionList("InsertReturnMeter" + suffix, regularity, index, 0, this,
-                    null, 1, DisplayAs.LevelBar);
+                    null, 1, DisplayAs.DisplayAsMeter);
                 StoreAssignerFunction(returnMeterFunction);
             }
 
