@@ -21,7 +21,7 @@ namespace AudioServer
             SetFunctions(new SwitchGenericAssignerFunction(nameToken, reasonCount, 
                                                            syncObjectLength, activeKeywords,
                                                            nextUri, this),
-                         new ShowfileStorageGenericStorage(this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                          new LinkToMasterSlaveGenericGrouping(this));
         }
 

@@ -16,7 +16,7 @@ namespace AudioServer
 			SetFunctions(new KnobGenericAssignerFunction(name,
 				regularity, blockNumber, subIndex, DisplayAs.DisplayAsIntReal, Legends,
 				this),
-				new ShowfileStorageGenericStorage(this),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
 				new NoGenericGrouping(this));
 		}
 		private static readonly string[] Legends = { "IP#", "IP# Preset" };

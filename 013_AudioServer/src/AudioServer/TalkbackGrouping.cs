@@ -69,10 +69,10 @@ namespace AudioServer
             EmulatorInfo talkbackGroups = TempestCentreSection.EarlyAccess.ConnectPath;
             // The source is null when the path has no VU meter source block of the expected type,
             // and the assertion in LineTable then fails.
-            ClientDictionary source = (path.GetProcessingBlock( Path.ProcessingBlockType.VUMeterSource ) as PackageResolver)?.CleanResource;
+            ClientDictionary source = (path.GetProcessingBlock( Path.ProcessingBlockType.TalkbackInjectBlock ) as TalkbackInjectBlock)?.TalkbackOnOffSwitchFunction;
             // One grouping switch is created for each talkback grouping regular, each paired with
             // the centre-section group of the same index.
-            foreach ( int index in AssignerRegularityHelper.AllRegulars( AssignerRegularity.TalkbackGroupingFunction ) )
+            foreach ( int index in AssignerRegularityHelper.AllRegulars( AssignerRegularity.PerTalkbackGroup ) )
             {
                 DriveQueue talkbackGroup = talkbackGroups.CheckComponent( index );
                 StoreFunction( new LineTable( "TalkbackGrouping", regularity, regular, index, source, talkbackGroup ) );

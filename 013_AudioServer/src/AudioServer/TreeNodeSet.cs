@@ -32,7 +32,7 @@ namespace AudioServer
             // the same time never sees a half-set adder.
             lock (this.cancelList)
             {
-                this.Adder = AudioUtilsLib.DspEngine.AddCommand.Adders.Allocate();
+                this.Adder = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Adders.Allocate();
             }
         }
 
@@ -44,7 +44,7 @@ namespace AudioServer
                 // Clearing it afterwards makes later gain updates do nothing.
                 if (this.Adder != null)
                 {
-                    AudioUtilsLib.DspEngine.AddCommand.Adders.Free(this.Adder);
+                    PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.Adders.Free(this.Adder);
                 }
                 this.Adder = null;
             }
