@@ -16,9 +16,9 @@ namespace AudioServer
         private static readonly PRIRORA.NetworkTypes.EffectsRackSlotIdValueEventArgs invalidValue = new PRIRORA.NetworkTypes.EffectsRackSlotIdValueEventArgs();
 
         public VectorStream(string nameToken, PRIRORA.NetworkTypes.AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.FancyEntity, invalidValue, PRIRORA.NetworkTypes.InputValidity.InputInvalid, PRIRORA.NetworkTypes.OutputValidity.OutputValid, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.DisplayAsEffectsRackSlotId, invalidValue, PRIRORA.NetworkTypes.InputValidity.InputInvalid, PRIRORA.NetworkTypes.OutputValidity.OutputValid, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet)
         {
-            SetInputValidity(PRIRORA.NetworkTypes.InputValidity.WriteOnly, true);
+            SetInputValidity(PRIRORA.NetworkTypes.InputValidity.InputValid, true);
         }
 
         protected override void Input(PRIRORA.NetworkTypes.ValueEventArgs value)
@@ -50,7 +50,7 @@ namespace AudioServer
                     PRIRORA.SolraLor.Address sourceAddress = routes[0].Source.Address;
 
                     // the effects matrix sub host
-                    PRIRORA.SolraLor.Domains.SubHost effectsMatrix = PRIRORA.ConsoleIO.SubHostLookup.Instance.GetSubHost(PRIRORA.ConsoleIO.SubHostID.EFFECTS_MATRIX0);
+                    PRIRORA.SolraLor.Domains.SubHost effectsMatrix = PRIRORA.ConsoleIO.SubHostLookup.Instance.GetSubHost(PRIRORA.ConsoleIO.SubHostID.EffectsRack);
                     PRIRORA.SolraLor.Address effectsMatrixAddress = effectsMatrix.Address;
 
                     // Every incoming route must sit under the effects matrix and share the first
