@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Path = PRIRORA.AudioServer.PathLib.Path;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
@@ -9,7 +11,6 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.DestinationList;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.Utils;

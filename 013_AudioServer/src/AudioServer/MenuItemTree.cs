@@ -1,8 +1,5 @@
 using System;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Common.NetworkAssigner;
-using PRIRORA.AssignerLib.NetworkAssigner;
-using PRIRORA.FunctionalObject;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
@@ -21,7 +18,7 @@ namespace AudioServer
             // This switch is stored in the showfile as a DualDomainRoutingInput item.
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, subIndex,
                 new[] { "Auto", "Auto Dim" }, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DualDomainRoutingInput),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
                 new BoolRelativeMasterSlaveGenericGrouping(this));
             this.owner = tree;
         }

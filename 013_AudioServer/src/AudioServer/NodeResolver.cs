@@ -14,9 +14,9 @@ namespace AudioServer
 			: base(new RealValueEventArgs(initialValue), 0, 5)
 		{
 			SetFunctions(new KnobGenericAssignerFunction(name,
-				regularity, blockNumber, subIndex, DisplayAs.ListScaleSwitch, Legends,
+				regularity, blockNumber, subIndex, DisplayAs.DisplayAsIntReal, Legends,
 				this),
-				new ShowfileStorageGenericStorage(this),
+				new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PathProcessing),
 				new NoGenericGrouping(this));
 		}
 		private static readonly string[] Legends = { "IP#", "IP# Preset" };

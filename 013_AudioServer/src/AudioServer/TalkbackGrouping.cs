@@ -35,7 +35,7 @@ namespace AudioServer
             SetFunctions( new SwitchGenericAssignerFunction( name, regularity, regular, groupIndex,
                 GroupLegends.GetLegends( groupIndex ),
                 this ),
-                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Exclusive ),
+                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
                 new NoGenericGrouping( this ) );
         }
 
@@ -63,16 +63,16 @@ namespace AudioServer
 
     class VectorDictionary : ProcessingBlock
     {
-        public VectorDictionary( AssignerRegularity regularity, int regular, AutoSection autoSection, Path path, LedColourType ledColour = LedColourType.Amber )
+        public VectorDictionary( AssignerRegularity regularity, int regular, AutoSection autoSection, Path path, LedColourType ledColour = LedColourType.Orange )
             : base( regularity, regular, autoSection, ledColour, false, false )
         {
             EmulatorInfo talkbackGroups = TempestCentreSection.EarlyAccess.ConnectPath;
             // The source is null when the path has no VU meter source block of the expected type,
             // and the assertion in LineTable then fails.
-            ClientDictionary source = (path.GetProcessingBlock( Path.ProcessingBlockType.VUMeterSource ) as PackageResolver)?.CleanResource;
+            ClientDictionary source = (path.GetProcessingBlock( Path.ProcessingBlockType.TalkbackInjectBlock ) as TalkbackInjectBlock)?.TalkbackOnOffSwitchFunction;
             // One grouping switch is created for each talkback grouping regular, each paired with
             // the centre-section group of the same index.
-            foreach ( int index in AssignerRegularityHelper.AllRegulars( AssignerRegularity.TalkbackGroupingFunction ) )
+            foreach ( int index in AssignerRegularityHelper.AllRegulars( AssignerRegularity.PerTalkbackGroup ) )
             {
                 DriveQueue talkbackGroup = talkbackGroups.CheckComponent( index );
                 StoreFunction( new LineTable( "TalkbackGrouping", regularity, regular, index, source, talkbackGroup ) );
@@ -82,11 +82,11 @@ namespace AudioServer
 
     class TextFileStream : RealGenericFunction
     {
-        public TextFileStream( string name, int regular, AssignerRegularity regularity, int index, RealValueEventArgs initialValue, PackageResolver owner )
+        public TextFileStream( string name, int regular, AssignerRegularity regularity, int index, RealValueEventArgs initialValue, TalkbackInjectBlock owner )
             : base( initialValue, -60, 0, double.NaN, double.NaN, false )
         {
-            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.Db1dp, new[] { "Dim", "TB Dim" }, this ),
-                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Exclusive ),
+            SetFunctions( new KnobGenericAssignerFunction( name, regularity, regular, index, DisplayAs.DisplayAsGain, new[] { "Dim", "TB Dim" }, this ),
+                new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.PathProcessing ),
                 new OffsetRelativeMasterSlaveGenericGrouping( this ) );
 
             this.owner = owner;
@@ -98,6 +98,6 @@ namespace AudioServer
             owner.ReduceForm();
         }
 
-        private readonly PackageResolver owner;
+        private readonly TalkbackInjectBlock owner;
     }
 }

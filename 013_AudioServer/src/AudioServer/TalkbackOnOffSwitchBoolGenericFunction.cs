@@ -2,7 +2,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.MasterConsole;
 using PRIRORA.UtilsLib;
 
 namespace AudioServer
@@ -42,7 +41,7 @@ namespace AudioServer
         {
             // External changes are tagged as External and go through SetValue with false, so they
             // pass through the normal function value path.
-            SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newBoolValue), false, FunctionNewValueOrigin.External);
+            SetValue(BoolValueEventArgs.GetBoolValueEventArgs(newBoolValue), false, FunctionNewValueOrigin.Unknown);
         }
 
         #endregion
