@@ -5,13 +5,11 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.DisplayUtilsLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.PriroraRugOscLib;
 using PRIRORA.Diagnostics;
-using PRIRORA.DisplayUtilsLib;
+using PRIRORA.DisplayUtils;
 
 namespace AudioServer
 {
@@ -50,7 +48,7 @@ namespace AudioServer
         /// <param name="region">The config data section range.</param>
         /// <param name="ledColour">The LED colour.</param>
         /// <param name="useFxInLegends">True to use the FX In legends for the In switch.</param>
-        public AllPass(AssignerRegularity functionDataRegion, int assignableFunctionIndex, AutoSection region, LedColourType ledColour = LedColourType.Default, bool useFxInLegends = false) : base(allPassSectionCount, functionDataRegion, assignableFunctionIndex, region, ledColour, false)
+        public AllPass(AssignerRegularity functionDataRegion, int assignableFunctionIndex, AutoSection region, LedColourType ledColour = LedColourType.NotSet, bool useFxInLegends = false) : base(allPassSectionCount, functionDataRegion, assignableFunctionIndex, region, ledColour, false)
         {
             // The base constructor has already created the one-slot sections array, so index 0
             // must be filled here before any function refers to it.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.Assigner;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
@@ -249,7 +248,7 @@ namespace AudioServer
 	class TeltanexAttribute : AspectToken
 	{
 		#region Construction
-		public TeltanexAttribute(AssignerRegularity regularity, Int32 number, AutoSection autoSection, LedColourType colour = LedColourType.screenColourType1) : base(regularity, number, autoSection, colour, "Plus")
+		public TeltanexAttribute(AssignerRegularity regularity, Int32 number, AutoSection autoSection, LedColourType colour = LedColourType.NotSet) : base(regularity, number, autoSection, colour, "Plus")
 		{
             // The band pass functions sit alongside the base generator functions, but only on the
             // Plus block.
@@ -416,7 +415,7 @@ namespace AudioServer
 	class AspectToken : BitmapSettings
 	{
 		#region Construction
-		public AspectToken( AssignerRegularity regularity, Int32 number, AutoSection autoSection, LedColourType colour = LedColourType.screenColourType1, String prefix = "")
+		public AspectToken( AssignerRegularity regularity, Int32 number, AutoSection autoSection, LedColourType colour = LedColourType.NotSet, String prefix = "")
 			: base(regularity, number, autoSection, colour, false, false)
 		{
 			base.StoreFunction(functionTypeFunction = new ToolboxSettings("Generator" + prefix + "Function", number, regularity, 0, this));

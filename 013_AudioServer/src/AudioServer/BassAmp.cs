@@ -88,7 +88,7 @@ namespace AudioServer
     class MethodType : BitmapSettings
     {
         public MethodType(AssignerRegularity regularity, int regular, AutoSection autoSection,
-                                         LedColourType ledColour = LedColourType.RedGreen | LedColourType.Yellow)
+                                         LedColourType ledColour = LedColourType.NotSet | LedColourType.Yellow)
             : base(regularity, regular, autoSection, ledColour,false)
         {
             StoreFunction(driveFunction = new BitmapCollection("BassAmpDrive", regularity, regular, 0, this));

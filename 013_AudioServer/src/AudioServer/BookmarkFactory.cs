@@ -3,7 +3,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
-using DisplayUtils = PRIRORA.DisplayUtils.DisplayUtils;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
 namespace AudioServer

@@ -14,7 +14,6 @@ using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
-using PRIRORA.GenericAssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -187,7 +186,7 @@ namespace AudioServer
             }
         }
 
-        public DrawEQBlock(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType ledColour = LedColourType.Bool2) : base(regularity, regular, autoSection, ledColour, false, false)
+        public DrawEQBlock(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, regular, autoSection, ledColour, false, false)
         {
             //Gain levels ect
             for (int i = 0; i < NumBands; i++)

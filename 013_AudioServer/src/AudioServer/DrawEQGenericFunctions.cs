@@ -2,7 +2,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
-using PRIRORA.GenericAssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

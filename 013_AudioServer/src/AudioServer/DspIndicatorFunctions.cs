@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer;
-using PRIRORA.CmdInterpLib;
+using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;

@@ -33,7 +33,7 @@ namespace AudioServer
 		/// </summary>
 		public FenledexMeterBlock(AssignerRegularity procBlockName, int procBlockIndex,
 			AutoSection section,
-			LedColourType ledMakeBreakColour = LedColourType.Enable)
+			LedColourType ledMakeBreakColour = LedColourType.NotSet)
 			: base(procBlockName, procBlockIndex, section, ledMakeBreakColour, false, false)
 		{
 			// StoreFunction registers each control with the base block. The constructor passes

@@ -17,7 +17,7 @@ namespace AudioServer
         /// Gated reverb block with threshold, release, hold and mix. No sample-rate subscription is
         /// made here, because none of its values are computed from the rate.
         /// </summary>
-        public OutlineEditor(AssignerRegularity regularity, int number, AutoSection autoSection, LedColourType ledColour = LedColourType.LEDEnabled) : base(regularity, number, autoSection, ledColour)
+        public OutlineEditor(AssignerRegularity regularity, int number, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet) : base(regularity, number, autoSection, ledColour)
         {
             StoreFunction(conditionAvailable = new TeltanexSet("ReverbGatedGateThresholdFunction", number, regularity, 0, this));
             StoreFunction(hideContext = new TeltanexToken("ReverbGatedGateReleaseTimeFunction", number, regularity, 0, this));

@@ -3,7 +3,7 @@ using System;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;

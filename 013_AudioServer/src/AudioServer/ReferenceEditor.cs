@@ -77,7 +77,7 @@ namespace AudioServer
 			AssignerRegularity nameToken,
 			int reasonCount,
 			AutoSection syncObjectLength,
-			LedColourType activeKeywords = LedColourType.All24)
+			LedColourType activeKeywords = LedColourType.NotSet)
 			: base(nameToken, reasonCount, syncObjectLength, activeKeywords, false, false)
 		{
 			// Each control is registered with the same instance number and the same offset 0, so

@@ -33,7 +33,7 @@ namespace AudioServer
                                 float minDelayTime,
                                 float maxDelayTime,
                                 string namePrefix,
-                                LedColourType ledColour = LedColourType.Off)
+                                LedColourType ledColour = LedColourType.NotSet)
             : base(regularity, number, autoSection, ledColour, false, false)
         {
             this.maxDelayTime = maxDelayTime;

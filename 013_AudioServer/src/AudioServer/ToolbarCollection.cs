@@ -45,7 +45,7 @@ namespace AudioServer
 
 		public ToolbarCollection(PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular,
 PRIRORA.NetworkTypes.AutoSection autoSection,
-PRIRORA.NetworkTypes.LedColourType ledColour = PRIRORA.NetworkTypes.LedColourType.BluePalette4) : base(regularity, regular, autoSection, ledColour, false, false)
+PRIRORA.NetworkTypes.LedColourType ledColour = PRIRORA.NetworkTypes.LedColourType.Blue) : base(regularity, regular, autoSection, ledColour, false, false)
 		{
 			meterFunctions = new PRIRORA.AudioServer.Common.ProcessingBlockLib.GroupAwareMeterAssignerFunction[MaxBands];
 // Each setting function is created with a back reference to this block, so its UpdateHardware can
