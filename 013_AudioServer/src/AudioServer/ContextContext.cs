@@ -18,7 +18,7 @@ namespace AudioServer
     {
         private AddinContext block;
 
-        private const FlangerClassicCurve DefaultCurve = FlangerClassicCurve.FilterAtFb;
+        private const FlangerClassicCurve DefaultCurve = FlangerClassicCurve.Triangle;
         private static readonly EnumValueEventArgs<FlangerClassicCurve> defaultValue = new EnumValueEventArgs<FlangerClassicCurve>(DefaultCurve);
         private static readonly string[] legends = { "Crv", "Curve" };
 

@@ -29,7 +29,7 @@ namespace AudioServer
             { StereoIdentGeneratorProcess.DspLeg.Right, new FormatComponent("", "", "", FormatComponentType.Alignment,  1.0, 0.0, 0.0)}
         };
         private readonly ToolboxConverter m_levelFunction;
-        private readonly GroupFactory m_gainFunction;
+        private readonly RmsGainOptionGenericFunction m_gainFunction;
         private readonly ConnectionLayout m_generateFunction;
         private readonly AddinHelper m_typeFunction;
 		#endregion
@@ -44,7 +44,7 @@ namespace AudioServer
         {
 
             StoreFunction(m_levelFunction = new ToolboxConverter("StereoIdentGeneratorAlignLevel", nameToken, reasonCount, 0, this));
-            StoreFunction(m_gainFunction = new GroupFactory("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, this));
+            StoreFunction(m_gainFunction = new RmsGainOptionGenericFunction("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, this));
             StoreFunction(m_generateFunction = new ConnectionLayout("StereoIdentGeneratorGenerate", nameToken, reasonCount, 0, this));
             StoreFunction(m_typeFunction = new AddinHelper("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, this));
             // Cycle switch for the ident type; the null value means it steps through the types

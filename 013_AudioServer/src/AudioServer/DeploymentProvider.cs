@@ -6,6 +6,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common;
+using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

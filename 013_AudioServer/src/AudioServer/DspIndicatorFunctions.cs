@@ -142,7 +142,7 @@ namespace AudioServer
         private bool currentSession;
 
         public DialogStream(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength,
-                            GenericStorageProjectItemType nextReason = GenericStorageProjectItemType.None)
+                            GenericStorageProjectItemType nextReason = GenericStorageProjectItemType.Misc)
             : base(wrapperID)
         {
             // Seeded from the start value, so the first hardware update sends nothing unless the

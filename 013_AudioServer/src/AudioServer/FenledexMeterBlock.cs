@@ -21,7 +21,7 @@ namespace AudioServer
 		private readonly MethodOptions fWeight;
 		private readonly ImageManager calibrationMode;
 		private readonly LineHelper autoCalib;
-		private readonly TextFileSet autoCalibLevel;
+		private readonly SolutionFactory autoCalibLevel;
 		private readonly PackageInfo micSensitivity;
 		private readonly SensitivityCalibrationGainGenericFunction sensitivityCalibrationGain;
 
@@ -42,7 +42,7 @@ namespace AudioServer
 			base.StoreFunction(fWeight = new MethodOptions("FENLEDEXMeterFWeight", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(calibrationMode = new ImageManager("FENLEDEXMeterCalibMode", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(autoCalib = new LineHelper("FENLEDEXMeterAutoCalib", procBlockIndex, procBlockName, 0, this));
-			base.StoreFunction(autoCalibLevel = new TextFileSet("FENLEDEXMeterAutoCalibLevel", procBlockIndex, procBlockName, 0, this));
+			base.StoreFunction(autoCalibLevel = new SolutionFactory("FENLEDEXMeterAutoCalibLevel", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(micSensitivity = new PackageInfo("FENLEDEXMeterMicSensitivity", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(sensitivityCalibrationGain = new SensitivityCalibrationGainGenericFunction("FENLEDEXSensitivityCalibGain", procBlockIndex, procBlockName, 0, this));
 			this.SetupTWeightSwitches(procBlockName, procBlockIndex);

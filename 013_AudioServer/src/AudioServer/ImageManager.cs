@@ -12,8 +12,8 @@ namespace AudioServer
         /// <summary>
         /// Default mode Z, also held in currentReason.
         /// </summary>
-        private static readonly EnumValueEventArgs<FenledexMeterCalibrationMode> rootId = new EnumValueEventArgs<FenledexMeterCalibrationMode>(FenledexMeterCalibrationMode.Z);
-        private const FenledexMeterCalibrationMode currentReason = FenledexMeterCalibrationMode.Z;
+        private static readonly EnumValueEventArgs<FenledexMeterCalibrationMode> rootId = new EnumValueEventArgs<FenledexMeterCalibrationMode>(FenledexMeterCalibrationMode.Uncalibrated);
+        private const FenledexMeterCalibrationMode currentReason = FenledexMeterCalibrationMode.Uncalibrated;
 
         /// <summary>
         /// Display names for the mode, short and long.
@@ -23,7 +23,7 @@ namespace AudioServer
             "CbMd", "Calib Mode",
         };
 
-        private readonly SolutionDesigner valuesToken;
+        private readonly FenledexMeterBlock valuesToken;
 
         #region Constructors
 
@@ -32,7 +32,7 @@ namespace AudioServer
           int reasonCount,
           AssignerRegularity syncObjectLength,
           int activeKeywords,
-          SolutionDesigner activeNames)
+          FenledexMeterBlock activeNames)
           : base(rootId)
         {
             this.valuesToken = activeNames;
@@ -51,16 +51,16 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SolutionDesigner.sessionPosition.TraceEvent(
+            FenledexMeterBlock.TraceSource.TraceEvent(
                 TraceEventType.Verbose,
                 0,
                 "FenledexMeterCalibrationModeFunction: Update Hardware called with value {0}",
                 this.CurrentEnumValue.EnumValue);
             // The mode change runs ReducePage and then QuoteFile, and finishes with CopyMemory, as
             // the trigger function also does.
-            this.valuesToken.ReducePage();
-            this.valuesToken.QuoteFile();
-            this.valuesToken.CopyMemory();
+            this.valuesToken.UpdateCalibrationMode();
+            this.valuesToken.UpdateAutoCibrationLevelEditability();
+            this.valuesToken.UpdateAutoCalibrationEnabledStatus();
         }
         #endregion
     }

@@ -21,7 +21,7 @@ namespace AudioServer
         {
             "Clb", "Calib", "Calibrate", "Calibrate (Z, Fast)",
         };
-        private readonly SolutionDesigner valuesToken;
+        private readonly FenledexMeterBlock valuesToken;
 
         #region Constructors
 
@@ -30,7 +30,7 @@ namespace AudioServer
           int reasonCount,
           AssignerRegularity syncObjectLength,
           int activeKeywords,
-          SolutionDesigner activeNames)
+          FenledexMeterBlock activeNames)
           : base(optionsToken, false)
         {
             this.valuesToken = activeNames;
@@ -51,14 +51,14 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SolutionDesigner.sessionPosition.TraceEvent(
+            FenledexMeterBlock.TraceSource.TraceEvent(
                 TraceEventType.Verbose,
                 0,
                 "FenledexMeterAutoCalibrationFunction: Update Hardware called with value {0}",
                 this.CurrentBoolValue);
             // BuildPane must come before CopyMemory, which is always called last.
-            this.valuesToken.BuildPane();
-            this.valuesToken.CopyMemory();
+            this.valuesToken.UpdateAutoCalibration();
+            this.valuesToken.UpdateAutoCalibrationEnabledStatus();
         }
         #endregion
     }

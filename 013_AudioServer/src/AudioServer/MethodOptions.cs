@@ -22,7 +22,7 @@ namespace AudioServer
         {
             "FWgt", "FreqWght", "Freq Weight",
         };
-        private readonly SolutionDesigner valuesToken;
+        private readonly FenledexMeterBlock valuesToken;
 
         #region Constructors
 
@@ -31,7 +31,7 @@ namespace AudioServer
           int reasonCount,
           AssignerRegularity syncObjectLength,
           int activeKeywords,
-          SolutionDesigner activeNames)
+          FenledexMeterBlock activeNames)
           : base(rootId)
         {
             // Unlike the sibling functions, valuesToken is assigned after SetFunctions, so it
@@ -51,14 +51,14 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SolutionDesigner.sessionPosition.TraceEvent(
+            FenledexMeterBlock.TraceSource.TraceEvent(
                 TraceEventType.Verbose,
                 0,
                 "FenledexMeterFWeightFunction: Update Hardware called with value {0}",
                 this.CurrentEnumValue.EnumValue);
 
             // A weighting change calls only FindMemory and not CopyMemory.
-            valuesToken.FindMemory();
+            valuesToken.UpdateFWeight();
         }
         #endregion
     }

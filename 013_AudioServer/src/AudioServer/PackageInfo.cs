@@ -19,7 +19,7 @@ namespace AudioServer
             "MicS", "Mic Sens", "Mic Sensitivity",
         };
 
-        private readonly SolutionDesigner valuesToken;
+        private readonly FenledexMeterBlock valuesToken;
 
         #region Constructors
 
@@ -28,7 +28,7 @@ namespace AudioServer
           int reasonCount,
           AssignerRegularity syncObjectLength,
           int activeKeywords,
-          SolutionDesigner activeNames)
+          FenledexMeterBlock activeNames)
           : base(
             optionsToken,
             1e-3,
@@ -61,13 +61,13 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SolutionDesigner.sessionPosition.TraceEvent(
+            FenledexMeterBlock.TraceSource.TraceEvent(
                 TraceEventType.Verbose,
                 0,
                 "FenledexMeterMicSensitivityFunction: Update Hardware called with value {0}",
                 this.CurrentRealValue.RealValue);
             // Every sensitivity change results in one AttachCommand call.
-            this.valuesToken.AttachCommand();
+            this.valuesToken.UpdateMicSensitivity();
         }
         #endregion
     }

@@ -28,10 +28,10 @@ namespace AudioServer
                 "Calib Lvl",
                 "Calib Level"
             };
-        private readonly DirectoryProvider provider;
+        private readonly FenledexMeterBlock provider;
 
         public SolutionFactory(string functionName, int ownerIndex, AssignerRegularity regularity,
-            int ownerId, DirectoryProvider directoryProvider)
+            int ownerId, FenledexMeterBlock directoryProvider)
             : base(defaultValue, 0.0, 140.0)
         {
             this.provider = directoryProvider;
@@ -41,7 +41,7 @@ namespace AudioServer
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, ownerIndex,
                 ownerId, DisplayAs.FenledexMeterAutoCalibrationLevel, legends, this,
                 scaleType: ScaleType.Discrete, legendPrecision: 1.0, disposition: DisplayUnits.Absolute),
-                new OffsetRealSnapshotStorageGenericStorage(this, directoryProvider.ResolveDeployment), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                new OffsetRealSnapshotStorageGenericStorage(this, directoryProvider.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         private void CloseIcon()
@@ -54,10 +54,10 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            DirectoryProvider.logSet.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
+            FenledexMeterBlock.TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
                 "FenledexMeterAutoCalibrationLevelFunction: Update Hardware called with value {0}",
                 CurrentRealValue.RealValue);
-            provider.SearchEmulator();
+            provider.UpdateAutoCalibrationLevel();
         }
     }
 
@@ -72,7 +72,7 @@ namespace AudioServer
             };
 
         public DomainConverter(string functionName, AssignerRegularity regularity,
-            int ownerIndex, int ownerId, ConnectionSite site)
+            int ownerIndex, int ownerId, QueueStream site)
             : base(functionName, regularity, ownerIndex, ownerId, DisplayAs.StringReadout, null, InputValidity.StringType,
                 OutputValidity.StringType)
         {
@@ -90,7 +90,7 @@ namespace AudioServer
         /// <summary>
         /// Sends the full and short type names together as one list; site must not be null.
         /// </summary>
-        public void RebuildPane(ConnectionSite site)
+        public void RebuildPane(QueueStream site)
         {
             var list = new System.Collections.Generic.List<string> {site.TypeName, site.ShortTypeName};
             SendToDisplays(new StringListValueEventArgs(list));

@@ -21,7 +21,7 @@ namespace PRIRORA.AudioServer {
 		private List<JellyfishGraphPrepareEventArgs.NodeInfo> nodeList = new List<JellyfishGraphPrepareEventArgs.NodeInfo>();
 		private readonly object nodeListLock = new object();
 
-		public JellyfishGraphAssignerFunction( string SSName, AssignerRegularity Superctrl, int Ctrl, int Unit, JellyfishPhaseScopeProcessingBlock Parent, ProcessingBlockGroupingAwareFunction attachedGroupingAwareFunction, int meterIdx = 0, DisplayAs Hdisplay=DisplayAs.WideGraphDisplay)
+		public JellyfishGraphAssignerFunction( string SSName, AssignerRegularity Superctrl, int Ctrl, int Unit, JellyfishPhaseScopeProcessingBlock Parent, ProcessingBlockGroupingAwareFunction attachedGroupingAwareFunction, int meterIdx = 0, DisplayAs Hdisplay=DisplayAs.DisplayAsGraph)
 			: base(SSName, Superctrl, Ctrl, Unit, Hdisplay)
 		{
 			parentBlock = Parent;
