@@ -18,7 +18,7 @@ namespace AudioServer
         {
             this.parentBlock = parent;
             this.SetFunctions(
-                new EnumGenericAssignerFunction<StereoIdentType>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.Default),
+                new EnumGenericAssignerFunction<StereoIdentType>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parentBlock.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -28,7 +28,7 @@ namespace AudioServer
         /// <summary>
         /// The control defaults to the first ident type, GLITS.
         /// </summary>
-        private static readonly EnumValueEventArgs<StereoIdentType> defaultValue = new EnumValueEventArgs<StereoIdentType>(StereoIdentType.Glits);
+        private static readonly EnumValueEventArgs<StereoIdentType> defaultValue = EnumValueEventArgs<StereoIdentType>.GetEnumValueEventArgs(StereoIdentType.Glits);
 
         protected override void UpdateHardware()
         {

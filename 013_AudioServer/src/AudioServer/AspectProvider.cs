@@ -67,9 +67,9 @@ namespace AudioServer
 		private static string[] DisableResource(AmbisonicsComponentOrdering rootUserData)
 		{
 			switch (rootUserData) {
-				case AmbisonicsComponentOrdering.Fdn:
+				case AmbisonicsComponentOrdering.FurseMalham:
 					return AspectProvider.keywordsPosition;
-				case AmbisonicsComponentOrdering.Acn:
+				case AmbisonicsComponentOrdering.AmbisonicChannelNumber:
 					return AspectProvider.childPropStore;
 				default:
 					return null;
@@ -83,11 +83,11 @@ namespace AudioServer
 		private static string[] DisableResource(AmbisonicsNormalisation rootUserData)
 		{
 			switch (rootUserData) {
-				case AmbisonicsNormalisation.N3d:
+				case AmbisonicsNormalisation.Normalised3D:
 					return AspectProvider.childUrl;
-				case AmbisonicsNormalisation.N4d:
+				case AmbisonicsNormalisation.FurseMalham:
 					return AspectProvider.firstSession;
-				case AmbisonicsNormalisation.Tasmei:
+				case AmbisonicsNormalisation.SemiNormalised3D:
 					return AspectProvider.dataInstance;
 				default:
 					return null;
@@ -122,15 +122,15 @@ namespace AudioServer
 		/// <summary>
 		/// Each of these legend arrays has a single entry, taken from the enum's description text.
 		/// </summary>
-		static private readonly string[] keywordsPosition = {(AmbisonicsComponentOrdering.Fdn).ToDescription()};
+		static private readonly string[] keywordsPosition = {(AmbisonicsComponentOrdering.FurseMalham).ToDescription()};
 
-		static private readonly string[] childPropStore = {(AmbisonicsComponentOrdering.Acn).ToDescription()};
+		static private readonly string[] childPropStore = {(AmbisonicsComponentOrdering.AmbisonicChannelNumber).ToDescription()};
 
-		static private readonly string[] childUrl = {(AmbisonicsNormalisation.N3d).ToDescription()};
+		static private readonly string[] childUrl = {(AmbisonicsNormalisation.Normalised3D).ToDescription()};
 
-		static private readonly string[] firstSession = {(AmbisonicsNormalisation.N4d).ToDescription()};
+		static private readonly string[] firstSession = {(AmbisonicsNormalisation.FurseMalham).ToDescription()};
 
-		static private readonly string[] dataInstance = {(AmbisonicsNormalisation.Tasmei).ToDescription()};
+		static private readonly string[] dataInstance = {(AmbisonicsNormalisation.SemiNormalised3D).ToDescription()};
 
 		/// <summary>
 		/// Builds a Cycle switch for each selector, then one switch per enum value that selects
@@ -138,19 +138,19 @@ namespace AudioServer
 		/// </summary>
 		private void DeleteView()
 		{
-			new EnumToSwitch<AmbisonicsComponentOrdering>(outputOrder.GenericAssignerFunction.Id, outputOrder.GenericAssignerFunction.Id.Name + ".Cycle", StreamSettings.nextCategory, null, null, null, null, null, true, false);
+			new EnumToSwitch<AmbisonicsComponentOrdering>(outputOrder.GenericAssignerFunction.Id, outputOrder.GenericAssignerFunction.Id.Name + ".Cycle", StreamSettings.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
 			
 
 			// Enum.GetValues brings in every member, so a newly added enum value also gets a
 			// switch. Its legend stays null until DisableResource maps it.
 			foreach (AmbisonicsComponentOrdering rootUserData in (AmbisonicsComponentOrdering[])System.Enum.GetValues(typeof(AmbisonicsComponentOrdering))) {
-                new EnumToSwitch<AmbisonicsComponentOrdering>(outputOrder.GenericAssignerFunction.Id, outputOrder.GenericAssignerFunction.Name + "." + rootUserData.ToString(), AspectProvider.DisableResource(rootUserData), rootUserData, null, null, true, false);
+                new EnumToSwitch<AmbisonicsComponentOrdering>(outputOrder.GenericAssignerFunction.Id, outputOrder.GenericAssignerFunction.Name + "." + rootUserData.ToString(), AspectProvider.DisableResource(rootUserData), rootUserData, AssignerFunctionLocation.Here, null, null, true);
 			}
 
-			new EnumToSwitch<AmbisonicsNormalisation>(outputNormalisation.GenericAssignerFunction.Id, outputNormalisation.GenericAssignerFunction.Name + ".Cycle", SymbolTree.nextCategory, null, null, null, null, null, true, false);
+			new EnumToSwitch<AmbisonicsNormalisation>(outputNormalisation.GenericAssignerFunction.Id, outputNormalisation.GenericAssignerFunction.Name + ".Cycle", SymbolTree.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
 
 			foreach (AmbisonicsNormalisation rootUserData in (AmbisonicsNormalisation[])System.Enum.GetValues(typeof(AmbisonicsNormalisation))) {
-                new EnumToSwitch<AmbisonicsNormalisation>(outputNormalisation.GenericAssignerFunction.Id, outputNormalisation.GenericAssignerFunction.Name + "." + rootUserData.ToString(), AspectProvider.DisableResource(rootUserData), rootUserData, null, null, true, false);
+                new EnumToSwitch<AmbisonicsNormalisation>(outputNormalisation.GenericAssignerFunction.Id, outputNormalisation.GenericAssignerFunction.Name + "." + rootUserData.ToString(), AspectProvider.DisableResource(rootUserData), rootUserData, AssignerFunctionLocation.Here, null, null, true);
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace AudioServer
         /// Layer is the starting format for new instances.
         /// </summary>
         public static readonly EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat> optionsToken
-            = new EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat>(AmbisonicsDecoderMultiSpeakerFormat.Layer);
+            = EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat>.GetEnumValueEventArgs(AmbisonicsDecoderMultiSpeakerFormat.Layer);
         
         private readonly MenuItemContext parent;
 

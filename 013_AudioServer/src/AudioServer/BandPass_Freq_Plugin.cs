@@ -83,7 +83,7 @@ namespace AudioServer
 		/// <summary>
 		/// Default Function Generator Type is the 1kHz tone
 		/// </summary>
-		private static readonly EnumValueEventArgs<GeneratorFunction> DefaultFunction = new EnumValueEventArgs<GeneratorFunction>(GeneratorFunction.Generate1kTone);
+		private static readonly EnumValueEventArgs<GeneratorFunction> DefaultFunction = EnumValueEventArgs<GeneratorFunction>.GetEnumValueEventArgs(GeneratorFunction.Generate1kTone);
 		#endregion
 
 		#region Legends

@@ -23,8 +23,8 @@ namespace AudioServer
             owner = bassAmp;
 
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                                                                         DisplayAs.Db, StandardLegends.FxOutputGainLegends, this,
-                                                                         false, ScaleType.Normal),
+                                                                         DisplayAs.DisplayAsGain, StandardLegends.FxOutputGainLegends, this,
+                                                                         false, ScaleType.Linear),
                                    new OffsetRealSnapshotStorageGenericStorage(this, bassAmp.AutoSection),
                                    new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -58,8 +58,8 @@ namespace AudioServer
             owner = bassAmp;
 
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                                                                        DisplayAs.Degrees, Legends, this,
-                                                                         false, ScaleType.Normal),
+                                                                        DisplayAs.DisplayAsIntReal, Legends, this,
+                                                                         false, ScaleType.Linear),
                                    new OffsetRealSnapshotStorageGenericStorage(this, bassAmp.AutoSection),
                                    new OffsetRelativeMasterSlaveGenericGrouping(this)
                     );
@@ -356,8 +356,8 @@ namespace AudioServer
             owner = bassAmp;
 
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index,
-                                                                        DisplayAs.Db, Legends, this,
-                                                                         false, ScaleType.Normal),
+                                                                        DisplayAs.DisplayAsGain, Legends, this,
+                                                                         false, ScaleType.Linear),
                                    new OffsetRealSnapshotStorageGenericStorage(this, bassAmp.AutoSection),
                                    new OffsetRelativeMasterSlaveGenericGrouping(this)
                     );

@@ -24,7 +24,7 @@ namespace AudioServer
     {
         public AddinTable(AssignerRegularity regularity, int regular, AutoSection autoSection)
             :
-            base(regularity, regular, autoSection, LedColourType.RedGreen | LedColourType.Yellow,
+            base(regularity, regular, autoSection, LedColourType.NotSet | LedColourType.Yellow,
                false, false)
         {
             this.meterFunctions = new List<StubStack>();
@@ -55,9 +55,9 @@ namespace AudioServer
             // The small-screen S+20 control is routed through the same switch as the small-screen
             // M/S view.
             new TwoToOneSwitch(new NetworkFunctionId(CommonFunctionIds.NoFunctionId),
-                               new NetworkFunctionId("BbcPpmS20", regularity, regular, 0),
+                               new NetworkFunctionId("BbcPpmS20", regularity, regular, 0, AssignerFunctionLocation.Here),
                                new FunctionId("BbcPpmS20.SmallScreen", regularity, regular, 0),
-                               new NetworkFunctionId("BbcPpmSmallScreenShowMS", regularity, regular, 0));
+                               new NetworkFunctionId("BbcPpmSmallScreenShowMS", regularity, regular, 0, AssignerFunctionLocation.Here));
 
             Singleton<DefaultFolddownDefaultXyPanner>.Instance.DefaultGainsChanged += OnDefaultGainsChanged;
             // The M3 gain is read once here and then again on every default gains change. No
@@ -69,7 +69,7 @@ namespace AudioServer
 
             SelectDrive("BbcPpmIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
-            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.NonBalanced);
+            windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid);
 
             // The format can be missing at construction time, so subscribing to format changes is
             // deferred until it is ready.
@@ -221,7 +221,7 @@ namespace AudioServer
             // execution continues it is treated as stereo.
             PriroraAssert.Assert(numLegs == 2 || numLegs == 1);
 
-            OutputValidity outputValidity = numLegs == 1 ? OutputValidity.Mono : OutputValidity.Stereo;
+            OutputValidity outputValidity = numLegs == 1 ? OutputValidity.OutputValid : OutputValidity.OutputValid;
             s20Function.GenericAssignerFunction.SetOutputValidity(outputValidity);
             meterBridgeShowMsFunction.GenericAssignerFunction.SetOutputValidity(outputValidity);
             smallScreenShowMsFunction.GenericAssignerFunction.SetOutputValidity(outputValidity);
@@ -306,7 +306,7 @@ namespace AudioServer
             owner = block;
 
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular,
-                                         index, DisplayAs.Db, Legends, this, false), new OffsetRealSnapshotStorageGenericStorage(
+                                         index, DisplayAs.DisplayAsGain, Legends, this, false), new OffsetRealSnapshotStorageGenericStorage(
                                                       this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -337,7 +337,7 @@ namespace AudioServer
                                          index, Legends, this), new SnapshotStorageGenericStorage(this, owner.AutoSection),
                                                         new LinkToMasterSlaveGenericGrouping(this));
 
-            (GenericAssignerFunction).SetBaseColour(LedColourType.RedGreen);
+            (GenericAssignerFunction).SetBaseColour(LedColourType.NotSet);
         }
 
         protected override void UpdateHardware()

@@ -144,7 +144,7 @@ namespace AudioServer
         /// </summary>
         private class BlitzerRatioGenericFunction : EnumGenericFunction<BlitzerNominalRatio>
         {
-            public static readonly EnumValueEventArgs<BlitzerNominalRatio> Default = new EnumValueEventArgs<BlitzerNominalRatio>(BlitzerNominalRatio.R6_0);
+            public static readonly EnumValueEventArgs<BlitzerNominalRatio> Default = EnumValueEventArgs<BlitzerNominalRatio>.GetEnumValueEventArgs(BlitzerNominalRatio.R6_0);
             public readonly BlitzerBlock MasterBlock;
             public BlitzerRatioGenericFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular, int innerAssigner, BlitzerBlock masterBlock)
                 : base(Default)

@@ -27,9 +27,9 @@ namespace AudioServer
             // Set before SetFunctions so UpdateHardware can reach the owner.
             block = owner;
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, subIndex,
-                             DisplayAs.MixPcnt, StandardLegends.FxMixLegends, this, false, ScaleType.Lineair,
-                             double.NaN, double.NaN, 1.0, DisplayUnits.RealUnits,
-                             KnobGenericAssignerFunction.LinkBehaviour.Immediate, false, false, 1d),
+                             DisplayAs.DisplayAsPercent, StandardLegends.FxMixLegends, this, false, ScaleType.Linear,
+                             double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
+                             KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -19,7 +19,7 @@ namespace AudioServer
         private AddinContext block;
 
         private const FlangerClassicCurve DefaultCurve = FlangerClassicCurve.Triangle;
-        private static readonly EnumValueEventArgs<FlangerClassicCurve> defaultValue = new EnumValueEventArgs<FlangerClassicCurve>(DefaultCurve);
+        private static readonly EnumValueEventArgs<FlangerClassicCurve> defaultValue = EnumValueEventArgs<FlangerClassicCurve>.GetEnumValueEventArgs(DefaultCurve);
         private static readonly string[] legends = { "Crv", "Curve" };
 
         public ContextContext(string name, int regular, AssignerRegularity regularity,
@@ -29,7 +29,7 @@ namespace AudioServer
             // Set before SetFunctions because UpdateHardware calls block.UpdateConfig.
             block = owner;
             SetFunctions(new EnumGenericAssignerFunction<FlangerClassicCurve>(name, regularity, regular,
-                             subIndex, legends, this, DisplayAs.ClassicCurve),
+                             subIndex, legends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, owner.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

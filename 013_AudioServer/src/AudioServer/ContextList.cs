@@ -559,7 +559,7 @@ namespace AudioServer
         
         #region Private Statics
 
-        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = new EnumValueEventArgs<DeEsserFilterType>(DeEsserFilterType.Bell);
+        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = EnumValueEventArgs<DeEsserFilterType>.GetEnumValueEventArgs(DeEsserFilterType.Bell);
 
         #endregion
 

@@ -25,8 +25,8 @@ namespace AudioServer
         /// </summary>
         private static readonly Dictionary<StereoIdentGeneratorProcess.DspLeg, FormatComponent> ShowList = new Dictionary<StereoIdentGeneratorProcess.DspLeg, FormatComponent> 
         {
-            { StereoIdentGeneratorProcess.DspLeg.Left,  new FormatComponent("", "", "", FormatComponentType.Alignment, -1.0, 0.0, 0.0)},
-            { StereoIdentGeneratorProcess.DspLeg.Right, new FormatComponent("", "", "", FormatComponentType.Alignment,  1.0, 0.0, 0.0)}
+            { StereoIdentGeneratorProcess.DspLeg.Left,  new FormatComponent("", "", "", FormatComponentType.Xyz, -1.0, 0.0, 0.0)},
+            { StereoIdentGeneratorProcess.DspLeg.Right, new FormatComponent("", "", "", FormatComponentType.Xyz,  1.0, 0.0, 0.0)}
         };
         private readonly ToolboxConverter m_levelFunction;
         private readonly RmsGainOptionGenericFunction m_gainFunction;
@@ -49,15 +49,15 @@ namespace AudioServer
             StoreFunction(m_typeFunction = new AddinHelper("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, this));
             // Cycle switch for the ident type; the null value means it steps through the types
             // rather than selecting one.
-            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.Cycle", new []{"Type"}/* The name to display*/, null, null, null, null, null, true,false);
-            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.GLITS", new[] { "GLTS", "GLITS" }/* The name to display*/, StereoIdentType.GLITS, null, null, true,false);
-            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.EBU", new[] { "EBU" }, StereoIdentType.EBU, null, null, true,false);
+            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.Cycle", new []{"Type"}/* The name to display*/, null, null, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.GLITS", new[] { "GLTS", "GLITS" }/* The name to display*/, StereoIdentType.Glits, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.EBU", new[] { "EBU" }, StereoIdentType.Ebu, AssignerFunctionLocation.Here, null, null, true);
 
-            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.Cycle", new[]{"Gain"}, null, null, null, null, null, true, false);
+            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.Cycle", new[]{"Gain"}, null, null, AssignerFunctionLocation.Here, null, null, null, true);
             // The MS switch toggles between MS_Level_minus_12dB and Maximum_Level, and its LED is
             // on only at the MS level. The PMS switch below follows the same pattern at +9 dB.
-            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.MS", new[] { "MS", "MS (-12dB)", "Measurement Signal (-12dB)" }, new List<StereoIdentGainOption> { StereoIdentGainOption.MS_Level_minus_12dB, StereoIdentGainOption.Maximum_Level }, new Dictionary<StereoIdentGainOption, LedValueEventArgs> { { StereoIdentGainOption.MS_Level_minus_12dB, LedValueEventArgs.On } }, null, null, null, true,false);
-            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.PMS", new[] { "PMS", "PMS (+9dB)", "Permitted Maximum Signal (+9dB)" }, new List<StereoIdentGainOption> { StereoIdentGainOption.PMS_Level_plus_9dB, StereoIdentGainOption.Maximum_Level }, new Dictionary<StereoIdentGainOption, LedValueEventArgs> { { StereoIdentGainOption.PMS_Level_plus_9dB,  LedValueEventArgs.On } }, null, null, null, true,false);
+            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.MS", new[] { "MS", "MS (-12dB)", "Measurement Signal (-12dB)" }, new List<StereoIdentGainOption> { StereoIdentGainOption.MeasurementSignal, StereoIdentGainOption.AlignmentSignal }, new Dictionary<StereoIdentGainOption, LedValueEventArgs> { { StereoIdentGainOption.MeasurementSignal, LedValueEventArgs.On } }, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<StereoIdentGainOption>("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, "StereoIdentGeneratorGainOption.PMS", new[] { "PMS", "PMS (+9dB)", "Permitted Maximum Signal (+9dB)" }, new List<StereoIdentGainOption> { StereoIdentGainOption.PermittedMaxSignal, StereoIdentGainOption.AlignmentSignal }, new Dictionary<StereoIdentGainOption, LedValueEventArgs> { { StereoIdentGainOption.PermittedMaxSignal,  LedValueEventArgs.On } }, AssignerFunctionLocation.Here, null, null, null, true);
 
             SelectDrive("StereoIdentGeneratorIn", true, PathLoader.OptionsHelper.nameToken, StandardLegends.FxInLegends);
 
@@ -66,7 +66,7 @@ namespace AudioServer
             // is disabled when the console has no tone generator reset button.
             if (!Options.Options.HasToneGeneratorResetButton)
             {
-                m_resetFunction.GenericAssignerFunction.SetInputValidity(InputValidity.Disabled, true);
+                m_resetFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
             }
             AddGroupAwareFunction();
             // ConnectAspect subscribes to format changes, so it needs FormatInfo to be available
@@ -101,7 +101,7 @@ namespace AudioServer
                 {
                     // Two entries, matching NumInputs and NumOutputs. A format with more than two
                     // components would index past this array if a match is found beyond index 1.
-                    StereoIdentGeneratorProcess.DspLeg[] formatComponentToDspLeg = new[] { StereoIdentGeneratorProcess.DspLeg.Off, StereoIdentGeneratorProcess.DspLeg.Off };
+                    StereoIdentGeneratorProcess.DspLeg[] formatComponentToDspLeg = new[] { StereoIdentGeneratorProcess.DspLeg.NoLeg, StereoIdentGeneratorProcess.DspLeg.NoLeg };
 
                     Format format = SearchDatabase();
                     if (format != null)
@@ -165,9 +165,9 @@ namespace AudioServer
             {
                 if (Process != null)
                 {
-                    double gainDb = m_gainFunction.CurrentEnumValue.EnumValue == StereoIdentGainOption.MS_Level_minus_12dB
+                    double gainDb = m_gainFunction.CurrentEnumValue.EnumValue == StereoIdentGainOption.MeasurementSignal
                         ? -12
-                        : m_gainFunction.CurrentEnumValue.EnumValue == StereoIdentGainOption.PMS_Level_plus_9dB
+                        : m_gainFunction.CurrentEnumValue.EnumValue == StereoIdentGainOption.PermittedMaxSignal
                             ? 9
                             : 0;
 

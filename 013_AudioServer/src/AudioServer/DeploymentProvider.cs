@@ -23,19 +23,19 @@ namespace AudioServer
         // Format Component to incomming leg mapping, remains static in all instantiations
         private static readonly Dictionary<LtRtDownMixerProcess.Leg, AudioUtils.FormatComponent> legToFormatComponent = new Dictionary<LtRtDownMixerProcess.Leg, AudioUtils.FormatComponent>
         {
-            {LtRtDownMixerProcess.Leg.LEG1, new AudioUtils.FormatComponent("", "", "", FormatComponentType.UNSPECIFIED,  -1.0, 0, 0)},
-            {LtRtDownMixerProcess.Leg.LEG2, new AudioUtils.FormatComponent("", "", "", FormatComponentType.UNSPECIFIED,  1.0, 0, 0)},
-            {LtRtDownMixerProcess.Leg.LEG3, new AudioUtils.FormatComponent("", "", "", FormatComponentType.UNSPECIFIED,  0.0, 0.0, 0.0)},
-            {LtRtDownMixerProcess.Leg.LEG4, new AudioUtils.FormatComponent("", "", "", FormatComponentType.LFE,  0.0, 0.0, 0.0)}, 
-            {LtRtDownMixerProcess.Leg.LEG5, new AudioUtils.FormatComponent("", "", "", FormatComponentType.UNSPECIFIED,  -1.0, 1, 0)},
-            {LtRtDownMixerProcess.Leg.LEG6, new AudioUtils.FormatComponent("", "", "", FormatComponentType.UNSPECIFIED,  1.0, 1, 0)}
+            {LtRtDownMixerProcess.Leg.LeftLeftTotal, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Xyz,  -1.0, 0, 0)},
+            {LtRtDownMixerProcess.Leg.RightRightTotal, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Xyz,  1.0, 0, 0)},
+            {LtRtDownMixerProcess.Leg.Centre, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Xyz,  0.0, 0.0, 0.0)},
+            {LtRtDownMixerProcess.Leg.Lfe, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Sub,  0.0, 0.0, 0.0)}, 
+            {LtRtDownMixerProcess.Leg.LeftSurround, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Xyz,  -1.0, 1, 0)},
+            {LtRtDownMixerProcess.Leg.RightSurround, new AudioUtils.FormatComponent("", "", "", FormatComponentType.Xyz,  1.0, 1, 0)}
         };
 
         // Target Format Components, which is supported by standard levels and pans
         private static readonly List<AudioUtils.FormatComponent> outputFormatComponents = new List<AudioUtils.FormatComponent>
         {
-            new AudioUtils.FormatComponent("Lt", "Lt", "Left Total", FormatComponentType.UNSPECIFIED, -1.0, 0, 0),
-            new AudioUtils.FormatComponent("Rt", "Rt", "Right Total", FormatComponentType.UNSPECIFIED,  1.0, 0, 0),
+            new AudioUtils.FormatComponent("Lt", "Lt", "Left Total", FormatComponentType.Xyz, -1.0, 0, 0),
+            new AudioUtils.FormatComponent("Rt", "Rt", "Right Total", FormatComponentType.Xyz,  1.0, 0, 0),
         };
 
         // Output leg labels; only the first two outputs carry a signal
@@ -52,7 +52,7 @@ namespace AudioServer
 
         public DeploymentProvider(PRIRORA.NetworkTypes.AssignerRegularity regularity,
             int regular, PRIRORA.NetworkTypes.AutoSection section) : base(regularity, regular, section,
-            LedColourType.BlockColour, false, false)
+            LedColourType.NotSet, false, false)
         {
             // The output meter covers only the two signal-carrying outputs (Lt and Rt), hence the
             // count of 2.
@@ -258,7 +258,7 @@ namespace AudioServer
                         {
                             // Start with no leg assigned to any component
                             var formatComponentToLeg =
-                                Enumerable.Range(0, format.NumComponents).Select(c => LtRtDownMixerProcess.Leg.NONE)
+                                Enumerable.Range(0, format.NumComponents).Select(c => LtRtDownMixerProcess.Leg.NoLeg)
                                     .ToArray();
                             // For each of the formats in the parent
                             for (var componentIndex = 0; componentIndex < format.NumComponents; ++componentIndex)

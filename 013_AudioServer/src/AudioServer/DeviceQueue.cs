@@ -33,12 +33,12 @@ namespace AudioServer
 					nextUri,				//	string [] legends,
 					this,					//	GenericFunction implementingFunction,
 					false,					//	bool logarithmicReference
-					ScaleType.Absolute,		//	ScaleType defaultScaleType = ScaleType.Absolute,
+					ScaleType.Linear,		//	ScaleType defaultScaleType = ScaleType.Linear,
 					double.NaN,				//	double defaultMin = double.NaN,
 					double.NaN,				//	double defaultMax = double.NaN,
 					1.0,				    //	stepSize,
-					DisplayUnits.Decibels,	//	DisplayUnits defaultDisplayUnits = DisplayUnits.AutoSection;
-					KnobGenericAssignerFunction.LinkBehaviour.NotLinkable // overrideRelLinkBehaviour = RelLinkBehaviour.NotLinkable,
+					DisplayUnits.DisplayUnitsUnknown,	//	DisplayUnits defaultDisplayUnits = DisplayUnits.AutoSection;
+					KnobGenericAssignerFunction.LinkBehaviour.Independent // overrideRelLinkBehaviour = RelLinkBehaviour.Independent,
 				),
 				new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this)

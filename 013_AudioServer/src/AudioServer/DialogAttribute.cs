@@ -10,7 +10,7 @@ namespace AudioServer
         /// </summary>
         internal static readonly string[] nextCategory = { "Mode" };
         public static readonly EnumValueEventArgs<AmbisonicsDecoderMode> optionsToken
-            = new EnumValueEventArgs<AmbisonicsDecoderMode>(AmbisonicsDecoderMode.SphericalHarmonics);
+            = EnumValueEventArgs<AmbisonicsDecoderMode>.GetEnumValueEventArgs(AmbisonicsDecoderMode.SphericalHarmonics);
 
         private readonly MenuItemContext parent;
 

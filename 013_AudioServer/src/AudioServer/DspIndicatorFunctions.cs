@@ -17,7 +17,7 @@ namespace AudioServer
     internal class BitmapLoader : EnumGenericFunction<RedundancyRank>
     {
         private static readonly SeverityTraceSource parentReason = new SeverityTraceSource("ActiveDspFunction", SourceLevels.Information);
-        private static readonly EnumValueEventArgs<RedundancyRank> activeSession = new EnumValueEventArgs<RedundancyRank>(RedundancyRank.Main);
+        private static readonly EnumValueEventArgs<RedundancyRank> activeSession = EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs(RedundancyRank.Main);
         /// <summary>
         /// With redundant processors both Main and Standby may be chosen. Without them the array
         /// holds one default value of the enum.

@@ -51,14 +51,14 @@ namespace AudioServer
 			// This adds the meter's input drive.
 			this.SelectDrive("FENLEDEXMeterIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 			// The input accepts a single mixer input.
-			windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.SingleInput, true); // Connect to a Single Input "Mixer Input"
+			windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true); // Connect to a Single Input "Mixer Input"
 			base.AddResetFunction("FENLEDEXMeterReset");
 			base.AddGroupAwareFunction(); // Enable Group Control for Mono Source
 			// The meter source and meter data assigners share one name pattern and differ only in
 			// index: 0 is the source and 1 is the FENLEDEX data.
-			GroupAwareMeterAssignerFunction meterSourceFunction = meterSource = new SolutionList("FENLEDEXMeterFs", procBlockName, procBlockIndex, 0, this, null, 0, DisplayAs.Hidden);
+			GroupAwareMeterAssignerFunction meterSourceFunction = meterSource = new SolutionList("FENLEDEXMeterFs", procBlockName, procBlockIndex, 0, this, null, 0, DisplayAs.DisplayAsNothing);
 			base.StoreAssignerFunction(meterSourceFunction);
-			GroupAwareMeterAssignerFunction meterDataFunction = meterData = new SolutionList("FENLEDEXMeterFenledex", procBlockName, procBlockIndex, 0, this, null, 1, DisplayAs.Hidden);
+			GroupAwareMeterAssignerFunction meterDataFunction = meterData = new SolutionList("FENLEDEXMeterFenledex", procBlockName, procBlockIndex, 0, this, null, 1, DisplayAs.DisplayAsNothing);
 			base.StoreAssignerFunction(meterDataFunction);
 
 			// Subscribe to Hardware Sample Rate Changes so that we can update the DSP when this happens
@@ -299,19 +299,19 @@ namespace AudioServer
 			// grouping is swapped the other way round.
 			if (AutoCalibratEnabled())
 			{
-				fWeight.GenericAssignerFunction.SetInputValidity(InputValidity.SingleInput, true);
-				tWeight.GenericAssignerFunction.SetInputValidity(InputValidity.SingleInput, true);
+				fWeight.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+				tWeight.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
-				autoCalibLevel.GenericAssignerFunction.SetInputValidity(InputValidity.MasterSlave, true);
-				meterSource.SetOutputValidity(OutputValidity.MasterSlave, true);
+				autoCalibLevel.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+				meterSource.SetOutputValidity(OutputValidity.OutputValid, true);
 			}
 			else
 			{
-				fWeight.GenericAssignerFunction.SetInputValidity(InputValidity.MasterSlave, true);
-				tWeight.GenericAssignerFunction.SetInputValidity(InputValidity.MasterSlave, true);
+				fWeight.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+				tWeight.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
-				autoCalibLevel.GenericAssignerFunction.SetInputValidity(InputValidity.SingleInput, true);
-				meterSource.SetOutputValidity(OutputValidity.SingleOutput, true);
+				autoCalibLevel.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+				meterSource.SetOutputValidity(OutputValidity.OutputValid, true);
 			}
 		}
 
@@ -386,8 +386,8 @@ namespace AudioServer
 					{
 						// if we have turned auto calibration on then we need to ensure that the weightings are correct
 						// because  they may have previously be set to non default values so we are resetting them here.
-						tWeight.SetValue(new EnumValueEventArgs<FenledexMeterTWeight>(FenledexMeterTWeight.Fast), false);
-						fWeight.SetValue(new EnumValueEventArgs<FenledexMeterFWeight>(FenledexMeterFWeight.Z), false);
+						tWeight.SetValue(EnumValueEventArgs<FenledexMeterTWeight>.GetEnumValueEventArgs(FenledexMeterTWeight.Fast), false);
+						fWeight.SetValue(EnumValueEventArgs<FenledexMeterFWeight>.GetEnumValueEventArgs(FenledexMeterFWeight.Z), false);
 					}
 				}
 			}
@@ -478,12 +478,12 @@ namespace AudioServer
 		{
 			parentBlock = parent;
 			SetFunctions(
-				new EnumGenericAssignerFunction<FenledexMeterTWeight>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.Default),
+				new EnumGenericAssignerFunction<FenledexMeterTWeight>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.DisplayAsEnum),
 				new SnapshotStorageGenericStorage(this, parent.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
 
-		static readonly EnumValueEventArgs<FenledexMeterTWeight> defaultValue = new EnumValueEventArgs<FenledexMeterTWeight>(FenledexMeterTWeight.Fast);
+		static readonly EnumValueEventArgs<FenledexMeterTWeight> defaultValue = EnumValueEventArgs<FenledexMeterTWeight>.GetEnumValueEventArgs(FenledexMeterTWeight.Fast);
 		static readonly string[] urls = new string[] { "TWgt", "TimeWght", "Time Weight" };
 
 		protected override void UpdateHardware()
@@ -511,7 +511,7 @@ namespace AudioServer
 		{
 			parentBlock = parent;
 			SetFunctions(
-				new KnobGenericAssignerFunction(controlId, parentBlockName, parentBlockNumber, numParams, DisplayAs.DialAnalogue, urls, this, false),
+				new KnobGenericAssignerFunction(controlId, parentBlockName, parentBlockNumber, numParams, DisplayAs.DisplayAsGain, urls, this, false),
 				new SnapshotStorageGenericStorage(this, parent.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}

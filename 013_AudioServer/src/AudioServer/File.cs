@@ -10,7 +10,7 @@ namespace AudioServer
         /// Second is the starting order for new instances.
         /// </summary>
         public static readonly EnumValueEventArgs<AmbisonicsOrder> optionsToken
-            = new EnumValueEventArgs<AmbisonicsOrder>(AmbisonicsOrder.Second);
+            = EnumValueEventArgs<AmbisonicsOrder>.GetEnumValueEventArgs(AmbisonicsOrder.Second);
         private readonly MenuItemContext parent;
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.PercentageDplDisplay,
+                                                         DisplayAs.DisplayAsPercent,
                                                          StandardLegends.ModDepthLegends,
                                                          this, false), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -61,7 +61,7 @@ namespace AudioServer
         {
             processingBlock = block;
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, regular, index,
-                                                         DisplayAs.RateDplDisplay,
+                                                         DisplayAs.DisplayAsFreq,
                                                          StandardLegends.ModRateLegends,
                                                          this,
                                                          false,
@@ -134,7 +134,7 @@ namespace AudioServer
             #region Curve
 
             new EnumToSwitch<FlangerClassicCurve>("FlangerClassicCurve", regularity, regular, 0, "FlangerClassicCurveTriangle", new string[]{"Tri", "Triangle"}, FlangerClassicCurve.Triangle);
-            new EnumToSwitch<FlangerClassicCurve>("FlangerClassicCurve", regularity, regular, 0, "FlangerClassicCurveSine", new string[]{"Sine"}, FlangerClassicCurve.Sin);
+            new EnumToSwitch<FlangerClassicCurve>("FlangerClassicCurve", regularity, regular, 0, "FlangerClassicCurveSine", new string[]{"Sine"}, FlangerClassicCurve.Sine);
             // This switch is given null values, unlike the two switches that name a specific curve
             // value.
             new EnumToSwitch<FlangerClassicCurve>("FlangerClassicCurve", regularity, regular, 0, "FlangerClassicCurveCycle", new string[] { "Curv", "Curve" }, null, null);
@@ -266,7 +266,7 @@ namespace AudioServer
                     // Only Sin maps to 1. Triangle, and any other enum value, writes 0.
                     FlangerClassicCurve curve = curveFunction.CurrentEnumValue.EnumValue;
                     int dspCurve = 0;
-                    if (curve == FlangerClassicCurve.Sin)
+                    if (curve == FlangerClassicCurve.Sine)
                     {
                         dspCurve = 1;
                     }

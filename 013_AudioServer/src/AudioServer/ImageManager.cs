@@ -12,7 +12,7 @@ namespace AudioServer
         /// <summary>
         /// Default mode Z, also held in currentReason.
         /// </summary>
-        private static readonly EnumValueEventArgs<FenledexMeterCalibrationMode> rootId = new EnumValueEventArgs<FenledexMeterCalibrationMode>(FenledexMeterCalibrationMode.Uncalibrated);
+        private static readonly EnumValueEventArgs<FenledexMeterCalibrationMode> rootId = EnumValueEventArgs<FenledexMeterCalibrationMode>.GetEnumValueEventArgs(FenledexMeterCalibrationMode.Uncalibrated);
         private const FenledexMeterCalibrationMode currentReason = FenledexMeterCalibrationMode.Uncalibrated;
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace AudioServer
             this.valuesToken = activeNames;
             // Shown on controllers as a flashing enum.
             this.SetFunctions(
-              new EnumGenericAssignerFunction<FenledexMeterCalibrationMode>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.ControllerFlashEnum),
+              new EnumGenericAssignerFunction<FenledexMeterCalibrationMode>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this));
         }

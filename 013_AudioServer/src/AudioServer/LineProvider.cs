@@ -28,8 +28,8 @@ namespace AudioServer
             // call.
             block = owner;
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, subIndex,
-                             DisplayAs.MixPcnt, StandardLegends.FeedbackLegends, this, false, ScaleType.Lineair, double.NaN,
-                             double.NaN, 1.0, DisplayUnits.RealUnits, KnobGenericAssignerFunction.LinkBehaviour.Immediate,
+                             DisplayAs.DisplayAsPercent, StandardLegends.FeedbackLegends, this, false, ScaleType.Linear, double.NaN,
+                             double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent,
                              false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));

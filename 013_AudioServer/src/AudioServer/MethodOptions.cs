@@ -12,7 +12,7 @@ namespace AudioServer
         /// <summary>
         /// Default weighting A, also held in currentReason.
         /// </summary>
-        private static readonly EnumValueEventArgs<FenledexMeterFWeight> rootId = new EnumValueEventArgs<FenledexMeterFWeight>(FenledexMeterFWeight.A);
+        private static readonly EnumValueEventArgs<FenledexMeterFWeight> rootId = EnumValueEventArgs<FenledexMeterFWeight>.GetEnumValueEventArgs(FenledexMeterFWeight.A);
         private const FenledexMeterFWeight currentReason = FenledexMeterFWeight.A;
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace AudioServer
             // Unlike the sibling functions, valuesToken is assigned after SetFunctions, so it
             // stays null if anything in SetFunctions leads to UpdateHardware.
             this.SetFunctions(
-              new EnumGenericAssignerFunction<FenledexMeterFWeight>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.ControllerFlashEnum),
+              new EnumGenericAssignerFunction<FenledexMeterFWeight>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this));
             this.valuesToken = activeNames;

@@ -11,6 +11,18 @@ namespace AudioServer
 {
     partial class OutlineEditor : OptionsDesigner
     {
+        #region Fields
+
+        // The trace source and the four controls that the constructor stores and the updaters read
+        // (issue 82: no other part of this partial class holds them).
+        internal static readonly SeverityTraceSource sessionPosition = new SeverityTraceSource("ReverbGatedProcessingBlock");
+        private readonly TeltanexSet conditionAvailable;
+        private readonly TeltanexToken hideContext;
+        private readonly BuilderInfo conditionAndreasonCount;
+        private readonly WindowSerializer requestContext;
+
+        #endregion
+
         #region Constructors
 
         /// <summary>
@@ -117,7 +129,7 @@ namespace AudioServer
                     // Same mapping for hold time (10 to 2000). The default 120 gives about 15.85,
                     // and the top of the range gives 10^20, which still fits in a float.
                     double addValue = Math.Pow(10.0, valueOf / 100.0);
-                    BuildPage.HoldTime = (float)addValue;
+                    BuildPage.GateTime = (float)addValue;
                     sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "ReverbGatedProcessingBlock.UpdateHoldTime() called for \"{0} {1}\". GUI value {2}, written DSP value HoldTime={3}", Regularity, Regular, valueOf, addValue);
                 }
             }

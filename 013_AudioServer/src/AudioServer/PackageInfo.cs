@@ -45,7 +45,7 @@ namespace AudioServer
                 syncObjectLength,
                 reasonCount,
                 activeKeywords,
-                DisplayAs.ControllerLegacyLevel,
+                DisplayAs.DisplayAsGain,
                 nextUri,
                 this,
                 false),

@@ -259,7 +259,7 @@ namespace AudioServer
 		/// Both filter-order functions default to Order2. High pass and low pass differ only in
 		/// their legends and in the EditorHelper method they call.
 		/// </summary>
-		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = new EnumValueEventArgs<BassManagementFilterOrder>(BassManagementFilterOrder.Order2);
+		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = EnumValueEventArgs<BassManagementFilterOrder>.GetEnumValueEventArgs(BassManagementFilterOrder.Order2);
 		private static readonly String[] lockHeader = new String[] { "HPO", "HP Order", "High Pass Order" };
 
 		public NetworkQueue(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, EditorHelper activeNames)
@@ -344,7 +344,7 @@ namespace AudioServer
 	internal class ControlDictionary : EnumGenericFunction<BassManagementFilterOrder>
 	{
 		private readonly EditorHelper valuesToken;
-		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = new EnumValueEventArgs<BassManagementFilterOrder>(BassManagementFilterOrder.Order2);
+		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = EnumValueEventArgs<BassManagementFilterOrder>.GetEnumValueEventArgs(BassManagementFilterOrder.Order2);
 		private static readonly String[] lockHeader = new String[] { "LPO", "LP Order", "Low Pass Order" };
 
 		public ControlDictionary(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, EditorHelper activeNames)
@@ -406,7 +406,7 @@ namespace AudioServer
 		/// <summary>
 		/// Mono From and Mono To both default to LeftAndRight.
 		/// </summary>
-		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.LeftAndRight);
+		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.LeftAndRight);
 
 		public TreeNodeManager(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PluginTable activeNames)
 			: base(userDataInitialized, null, false)
@@ -430,7 +430,7 @@ namespace AudioServer
 	{
 		private readonly PluginTable valuesToken;
 		private static readonly String[] nextUri = new String[] { "To", "Mono To" };
-		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.LeftAndRight);
+		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.LeftAndRight);
 
 		public ReferenceQueue(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PluginTable activeNames)
 			: base(userDataInitialized, null, false)

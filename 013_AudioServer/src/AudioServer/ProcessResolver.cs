@@ -32,18 +32,18 @@ namespace AudioServer
         }
 
         public ProcessResolver(AssignerRegularity regularity, int port, AutoSection section, EffectsRackType rackType)
-            : base(regularity, port, section, LedColourType.BlockOrange, false, false)
+            : base(regularity, port, section, LedColourType.Orange, false, false)
         { 
 			// Any rack type that passes the assert but is not 2 or 8 channel falls through to the
 			// 12 channel layout.
-			PriroraAssert.Assert(rackType == EffectsRackType.RendererType_2_ch || rackType == EffectsRackType.RendererType_8_ch || rackType == EffectsRackType.RendererType_12_ch);
+			PriroraAssert.Assert(rackType == EffectsRackType.BinauralRendererSmall || rackType == EffectsRackType.BinauralRendererMedium || rackType == EffectsRackType.BinauralRendererLarge);
 			switch (rackType)
             {
-                case EffectsRackType.RendererType_2_ch:
+                case EffectsRackType.BinauralRendererSmall:
                     // The 2 channel type still gets four inputs and four outputs.
                     outputCount = 4;
                     break;
-                case EffectsRackType.RendererType_8_ch:
+                case EffectsRackType.BinauralRendererMedium:
                     outputCount = 8;
                     break;
                 default:
@@ -131,28 +131,28 @@ namespace AudioServer
 				switch (format.DisplayName)
 				{
 	                case "4.0":
-	                    inputFormat = BinauralRendererInputFormat._4_0;
+	                    inputFormat = BinauralRendererInputFormat.Standard40;
 	                    break;
 	                case "4.0.4":
-	                    inputFormat = BinauralRendererInputFormat._4_0_4;
+	                    inputFormat = BinauralRendererInputFormat.Standard404;
 	                    break;
 	                case "5.1":
-	                    inputFormat = BinauralRendererInputFormat._5_1;
+	                    inputFormat = BinauralRendererInputFormat.Standard51;
 	                    break;
 	                case "5.1.2":
-	                    inputFormat = BinauralRendererInputFormat._5_1_2;
+	                    inputFormat = BinauralRendererInputFormat.Standard512;
 	                    break;
 	                case "5.1.4":
-	                    inputFormat = BinauralRendererInputFormat._5_1_4;
+	                    inputFormat = BinauralRendererInputFormat.Standard514;
 	                    break;
 	                case "7.1":
-	                    inputFormat = BinauralRendererInputFormat._7_1;
+	                    inputFormat = BinauralRendererInputFormat.Standard71;
 	                    break;
 	                case "7.1.2":
-	                    inputFormat = BinauralRendererInputFormat._7_1_2;
+	                    inputFormat = BinauralRendererInputFormat.Standard712;
 	                    break;
 	                case "7.1.4":
-	                    inputFormat = BinauralRendererInputFormat._7_1_4;
+	                    inputFormat = BinauralRendererInputFormat.Standard714;
 	                    break;
 				}
 	
@@ -223,7 +223,7 @@ namespace AudioServer
         {
             // LFE controls are valid only when the layout has an LFE component; a null format
             // counts as having none.
-            bool lfeFlag = format != null && format.FormatComponents.Any(component => component.ComponentType == FormatComponentType.Lfe);
+            bool lfeFlag = format != null && format.FormatComponents.Any(component => component.ComponentType == FormatComponentType.Sub);
 
             lfeGain.GenericAssignerFunction.SetValidity(lfeFlag);
             lfeMute.GenericAssignerFunction.SetValidity(lfeFlag);

@@ -18,7 +18,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Millisecs, StandardLegends.ReverbGateTimeLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsTime, StandardLegends.ReverbGateTimeLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -42,7 +42,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Millisecs, StandardLegends.DynReleaseLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -66,7 +66,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Db_60to0int1, StandardLegends.DynThresholdLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsGain, StandardLegends.DynThresholdLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -92,7 +92,7 @@ namespace AudioServer
         {
             block = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.Frac0, StandardLegends.FxMixLegends, this),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, StandardLegends.FxMixLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -20,7 +20,7 @@ namespace AudioServer
         {
             this.parentBlock = parent;
             this.SetFunctions(
-                new EnumGenericAssignerFunction<StereoIdentGainOption>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.Default),
+                new EnumGenericAssignerFunction<StereoIdentGainOption>(controlId, parentBlockName, parentBlockNumber, numParams, urls, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parentBlock.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -32,7 +32,7 @@ namespace AudioServer
         /// <summary>
         /// The control defaults to ZeroGain.
         /// </summary>
-        private static readonly EnumValueEventArgs<StereoIdentGainOption> defaultValue = new EnumValueEventArgs<StereoIdentGainOption>(StereoIdentGainOption.ZeroGain);
+        private static readonly EnumValueEventArgs<StereoIdentGainOption> defaultValue = EnumValueEventArgs<StereoIdentGainOption>.GetEnumValueEventArgs(StereoIdentGainOption.AlignmentSignal);
         #endregion ValuesThatAreSetOnlyOnceByConstructors
 
         protected override void UpdateHardware()

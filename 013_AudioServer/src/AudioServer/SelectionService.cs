@@ -21,7 +21,7 @@ namespace AudioServer
 		{
 			this.currentPath = activeNames;
 			
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Gain3dB20dB, PRIRORA.DisplayUtils.StandardLegends.GainLegends, this, false),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, PRIRORA.DisplayUtils.StandardLegends.GainLegends, this, false),
 			             new OffsetRealSnapshotStorageGenericStorage(this, this.currentPath.AutoSection, null),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this, null));
 			

@@ -29,16 +29,16 @@ namespace AudioServer
 					reasonCount,			//	AssignerRegularity regularity,	// opposite of GenericFunction below
 					syncObjectLength,		//	int regular,					// opposite of GenericFunction below
 					activeKeywords,			//	int assignerChannelCount,
-					DisplayAs.Percentage, //	ViewControlType paramTypeForControlRegister
+					DisplayAs.DisplayAsPercent, //	ViewControlType paramTypeForControlRegister
 					nextUri,				//	string [] legends,
 					this,					//	GenericFunction implementingFunction,
 					false,					//	bool logarithmicReference
-					ScaleType.Absolute,		//	ScaleType defaultScaleType = ScaleType.Absolute,
+					ScaleType.Linear,		//	ScaleType defaultScaleType = ScaleType.Linear,
 					double.NaN,				//	double defaultMin = double.NaN,
 					double.NaN,				//	double defaultMax = double.NaN,
 					1.0,				    //	stepSize,
-					DisplayUnits.Decibels,	//	DisplayUnits defaultDisplayUnits = DisplayUnits.AutoSection;
-					KnobGenericAssignerFunction.LinkBehaviour.NotLinkable // overrideRelLinkBehaviour = RelLinkBehaviour.NotLinkable,
+					DisplayUnits.DisplayUnitsUnknown,	//	DisplayUnits defaultDisplayUnits = DisplayUnits.AutoSection;
+					KnobGenericAssignerFunction.LinkBehaviour.Independent // overrideRelLinkBehaviour = RelLinkBehaviour.Independent,
 				),
 				new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this)

@@ -35,7 +35,7 @@ namespace AudioServer
                                                         regularity,
                                                         number,
                                                         subIndex,
-                                                        DisplayAs.PercentFeedback,
+                                                        DisplayAs.DisplayAsPercent,
                                                         StandardLegends.FeedbackLegends,
                                                         this,
                                                         false,
@@ -43,7 +43,7 @@ namespace AudioServer
                                                         -25.0,
                                                         25.0,
                                                         1.0,
-                                                        DisplayUnits.None),
+                                                        DisplayUnits.DisplayUnitsUnknown),
                          new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -27,16 +27,16 @@ namespace AudioServer
                 DefaultFrequency, 22);
             SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
                 "SimpleDelayHighPass",
-                AssignerRegularity.FirSimpleDelayBlock);
+                AssignerRegularity.PerRackObject);
             SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
                 "SimpleDelayHighPass",
-                AssignerRegularity.DualDomainSimpleDelayBlock);
+                AssignerRegularity.PerDspRackObject);
             SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
                 "ShortSimpleDelayHighPass",
-                AssignerRegularity.FirSimpleDelayBlock);
+                AssignerRegularity.PerRackObject);
             SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
                 "ShortSimpleDelayHighPass",
-                AssignerRegularity.DualDomainSimpleDelayBlock);
+                AssignerRegularity.PerDspRackObject);
         }
 
         /// <summary>
@@ -58,15 +58,15 @@ namespace AudioServer
                                                         regularity,
                                                         number,
                                                         subIndex,
-                                                        DisplayAs.Hertz,
+                                                        DisplayAs.DisplayAsFreq,
                                                         StandardLegends.HpfFreqLegends,
                                                         this,
                                                         false,
-                                                        ScaleType.Log,
+                                                        ScaleType.Logarithmic,
                                                         Double.NaN,
                                                         Double.NaN,
                                                         0.4,
-                                                        DisplayUnits.None),
+                                                        DisplayUnits.DisplayUnitsUnknown),
                          new FactorRealSnapshotStorageGenericStorage(this, block.AutoSection),
                          new FactorRelativeMasterSlaveGenericGrouping(this));
         }

@@ -26,16 +26,16 @@ namespace AudioServer
     DefaultFrequency, 22);
    SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
     "SimpleDelayLowPass",
-    AssignerRegularity.FirSimpleDelayBlock);
+    AssignerRegularity.PerRackObject);
    SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
     "SimpleDelayLowPass",
-    AssignerRegularity.DualDomainSimpleDelayBlock);
+    AssignerRegularity.PerDspRackObject);
    SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
     "ShortSimpleDelayLowPass",
-    AssignerRegularity.FirSimpleDelayBlock);
+    AssignerRegularity.PerRackObject);
    SnapshotStorageGenericStorage.RegisterUpgrader(upgrader,
     "ShortSimpleDelayLowPass",
-    AssignerRegularity.DualDomainSimpleDelayBlock);
+    AssignerRegularity.PerDspRackObject);
   }
 
   /// <summary>
@@ -57,15 +57,15 @@ namespace AudioServer
          regularity,
          number,
          subIndex,
-         DisplayAs.Hertz,
+         DisplayAs.DisplayAsFreq,
          StandardLegends.LpfFreqLegends,
          this,
          false,
-         ScaleType.Log,
+         ScaleType.Logarithmic,
          Double.NaN,
          Double.NaN,
          0.4,
-         DisplayUnits.None),
+         DisplayUnits.DisplayUnitsUnknown),
      new FactorRealSnapshotStorageGenericStorage(this, block.AutoSection),
      new FactorRelativeMasterSlaveGenericGrouping(this));
   }

@@ -30,7 +30,7 @@ namespace AudioServer
                                                         regularity,
                                                         number,
                                                         subIndex,
-                                                        DisplayAs.PercentFeedback,
+                                                        DisplayAs.DisplayAsPercent,
                                                         StandardLegends.FxMixLegends,
                                                         this,
                                                         false,
@@ -38,7 +38,7 @@ namespace AudioServer
                                                         Double.NaN,
                                                         Double.NaN,
                                                         1.0,
-                                                        DisplayUnits.None),
+                                                        DisplayUnits.DisplayUnitsUnknown),
                          new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -30,15 +30,15 @@ namespace AudioServer
                                  regularity,
                                  number,
                                  subIndex,
-                                 DisplayAs.Hertz,
+                                 DisplayAs.DisplayAsFreq,
                                  StandardLegends.ModRateLegends,
                                  this,
                                  false,
-                                 ScaleType.Log,
+                                 ScaleType.Logarithmic,
                                  Double.NaN,
                                  Double.NaN,
                                  0.4,
-                                 DisplayUnits.None),
+                                 DisplayUnits.DisplayUnitsUnknown),
                new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                new LinkToMasterSlaveGenericGrouping(this));
         }

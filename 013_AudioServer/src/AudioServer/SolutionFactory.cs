@@ -39,8 +39,8 @@ namespace AudioServer
             // Offset storage and offset grouping treat the value additively, so a grouped slave
             // follows the master by a fixed difference rather than a ratio.
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, ownerIndex,
-                ownerId, DisplayAs.FenledexMeterAutoCalibrationLevel, legends, this,
-                scaleType: ScaleType.Discrete, legendPrecision: 1.0, disposition: DisplayUnits.Absolute),
+                ownerId, DisplayAs.DisplayAsFenledex, legends, this,
+                scale: ScaleType.Linear, travelMultiplier: 1.0, displayUnits: DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, directoryProvider.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -73,12 +73,12 @@ namespace AudioServer
 
         public DomainConverter(string functionName, AssignerRegularity regularity,
             int ownerIndex, int ownerId, QueueStream site)
-            : base(functionName, regularity, ownerIndex, ownerId, DisplayAs.StringReadout, null, InputValidity.StringType,
-                OutputValidity.StringType)
+            : base(functionName, regularity, ownerIndex, ownerId, DisplayAs.DisplayAsString, null, InputValidity.InputValid,
+                OutputValidity.OutputValid)
         {
             // Accepts generic input, but Input ignores everything, so the readout changes only
             // through RebuildPane.
-            SetInputValidity(InputValidity.GenericType, true);
+            SetInputValidity(InputValidity.InputValid, true);
             AddLegends(legends);
             RebuildPane(site);
         }

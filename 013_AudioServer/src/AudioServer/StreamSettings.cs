@@ -30,7 +30,7 @@ namespace AudioServer
 			"Output Order"
 		};
 		
-		public static readonly EnumValueEventArgs<AmbisonicsComponentOrdering> optionsToken = new EnumValueEventArgs<AmbisonicsComponentOrdering>(AmbisonicsComponentOrdering.Acn);
+		public static readonly EnumValueEventArgs<AmbisonicsComponentOrdering> optionsToken = EnumValueEventArgs<AmbisonicsComponentOrdering>.GetEnumValueEventArgs(AmbisonicsComponentOrdering.AmbisonicChannelNumber);
 		public StreamSettings(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AspectProvider activeNames)
 			: base(optionsToken)
 		{
@@ -38,7 +38,7 @@ namespace AudioServer
 			
 			// Link-to grouping makes every linked block take exactly the master's order; there is
 			// no relative offset for an enum.
-			SetFunctions(new EnumGenericAssignerFunction<AmbisonicsComponentOrdering>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.MinuatesSecondsAndHundSec),
+			SetFunctions(new EnumGenericAssignerFunction<AmbisonicsComponentOrdering>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
 			             new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection, null),
 			             new LinkToMasterSlaveGenericGrouping(this));
 			

@@ -18,6 +18,20 @@ namespace AudioServer
             SourceLevels.Information);
         private FormatComponent _formatComponent;
 
+        #region Constructors
+
+        /// <summary>
+        /// Meter for one leg of the block (issue 82: the callers' form, which no file held). The
+        /// grouping-aware function passed is the block's own, which the base reads from the block.
+        /// </summary>
+        public StubStack(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block,
+            ProcessingBlockGroupingAwareFunction groupingAwareFunction, int meterIndex)
+            : base(name, regularity, regular, index, block, null, meterIndex)
+        {
+        }
+
+        #endregion
+
         #region Properties
 
         public FormatComponent FormatComponent

@@ -30,7 +30,7 @@ namespace AudioServer
 			"Output Norm"
 		};
 		
-		public static readonly EnumValueEventArgs<AmbisonicsNormalisation> optionsToken = new EnumValueEventArgs<AmbisonicsNormalisation>(AmbisonicsNormalisation.Tasmei);
+		public static readonly EnumValueEventArgs<AmbisonicsNormalisation> optionsToken = EnumValueEventArgs<AmbisonicsNormalisation>.GetEnumValueEventArgs(AmbisonicsNormalisation.SemiNormalised3D);
 		public SymbolTree(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AspectProvider activeNames)
 			: base(optionsToken)
 		{
@@ -38,7 +38,7 @@ namespace AudioServer
 			
 			// Unlike the real-valued knobs, this uses link-to grouping, so linked blocks all take
 			// the master's setting directly.
-			SetFunctions(new EnumGenericAssignerFunction<AmbisonicsNormalisation>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.MinuatesSecondsAndHundSec),
+			SetFunctions(new EnumGenericAssignerFunction<AmbisonicsNormalisation>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
 			             new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection, null),
 			             new LinkToMasterSlaveGenericGrouping(this));
 			

@@ -19,7 +19,7 @@ namespace AudioServer
 
             // Snapshot storage writes to the database's AutoSection.
             SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, DisplayAs.AlignmentLevel, displayNames, this, false),
+                syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, displayNames, this, false),
                 new SnapshotStorageGenericStorage(this, database.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

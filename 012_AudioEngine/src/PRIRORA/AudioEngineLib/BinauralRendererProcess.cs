@@ -6,9 +6,51 @@ namespace PRIRORA.AudioEngineLib
     /// </summary>
     public sealed class BinauralRendererProcess : UncodedProcessBlock
     {
+        private BinauralRendererInputFormat m_inputFormat;
+        private float m_lfeGain;
+
         public BinauralRendererProcess(ISendsToConnections connections, int num)
             : base(connections, num, 12)
         {
+        }
+
+        /// <summary>
+        /// The renderer settings are kept here as the block sets them; no message is sent (see UncodedProcessBlock).
+        /// </summary>
+        public BinauralRendererInputFormat InputFormat
+        {
+            get
+            {
+                lock (m_lock)
+                {
+                    return m_inputFormat;
+                }
+            }
+            set
+            {
+                lock (m_lock)
+                {
+                    m_inputFormat = value;
+                }
+            }
+        }
+
+        public float LfeGain
+        {
+            get
+            {
+                lock (m_lock)
+                {
+                    return m_lfeGain;
+                }
+            }
+            set
+            {
+                lock (m_lock)
+                {
+                    m_lfeGain = value;
+                }
+            }
         }
 
         public override int NumOutputs => 12;

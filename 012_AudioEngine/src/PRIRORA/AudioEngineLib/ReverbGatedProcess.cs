@@ -157,6 +157,21 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
+        /// <summary>
+        /// The gate's release time as the gated reverb block sets it. No file gives its DSP message
+        /// code, so it is kept here and sent nothing (as UncodedProcessBlock does).
+        /// </summary>
+        public float ReleaseTime
+        {
+            set
+            {
+                lock (m_lock)
+                {
+                    m_releaseTime = value;
+                }
+            }
+        }
+
         public float Threshold
         {
             set
@@ -209,6 +224,7 @@ namespace PRIRORA.AudioEngineLib
         float m_gateTime;
         float[] m_tapsGate = new float[5];
         float m_threshold;
+        float m_releaseTime;
         double m_dischargeK;
     }
 }
