@@ -10,7 +10,7 @@ namespace AudioServer
         /// Layer is the starting format for new instances.
         /// </summary>
         public static readonly EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat> optionsToken
-            = EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat>.GetEnumValueEventArgs(AmbisonicsDecoderMultiSpeakerFormat.Layer);
+            = EnumValueEventArgs<AmbisonicsDecoderMultiSpeakerFormat>.GetEnumValueEventArgs(AmbisonicsDecoderMultiSpeakerFormat.Standard404);
         
         private readonly MenuItemContext parent;
 
@@ -25,7 +25,7 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsDecoderMultiSpeakerFormat>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parent.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 

@@ -18,7 +18,7 @@ namespace AudioServer
         public BookmarkFactory(string name, int regular, AssignerRegularity regularity, int index, ReferenceEditor vhdBlock)
             : base(DefaultValue, -24.0, 0.0, Double.NaN, Double.NaN, false) 
         { 
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Percentage, StandardLegends.FxOutputGainLegends, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPercent, StandardLegends.FxOutputGainLegends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, vhdBlock.AutoSection), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this) 
             );

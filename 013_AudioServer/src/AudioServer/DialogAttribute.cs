@@ -10,7 +10,7 @@ namespace AudioServer
         /// </summary>
         internal static readonly string[] nextCategory = { "Mode" };
         public static readonly EnumValueEventArgs<AmbisonicsDecoderMode> optionsToken
-            = EnumValueEventArgs<AmbisonicsDecoderMode>.GetEnumValueEventArgs(AmbisonicsDecoderMode.SphericalHarmonics);
+            = EnumValueEventArgs<AmbisonicsDecoderMode>.GetEnumValueEventArgs(AmbisonicsDecoderMode.InPhase);
 
         private readonly MenuItemContext parent;
 
@@ -25,7 +25,7 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsDecoderMode>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parent.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 

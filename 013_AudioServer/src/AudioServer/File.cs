@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 
 namespace AudioServer
 {
-    class File : EnumGenericFunction<AmbisonicsOrder>
+    class AmbisonicsDecoder2OrderFunction : EnumGenericFunction<AmbisonicsOrder>
     {
         internal static readonly string[] nextCategory = { "Ord", "Order" };
         /// <summary>
@@ -16,14 +16,14 @@ namespace AudioServer
         /// <summary>
         /// The owner's AutoSection is read here, so the owner must already have it set.
         /// </summary>
-        public File(string nameToken, AssignerRegularity reasonCount,
+        public AmbisonicsDecoder2OrderFunction(string nameToken, AssignerRegularity reasonCount,
             int syncObjectLength, int activeKeywords, MenuItemContext activeNames)
             : base(optionsToken)
         {
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsOrder>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parent.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 

@@ -25,9 +25,9 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, DisplayAs.SignedUnit, names,
-                this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DC,
-                KnobGenericAssignerFunction.LinkBehaviour.Toggle, false, false, 1.0),
+                syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, names,
+                this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
+                KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, parent.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 

@@ -20,7 +20,7 @@ namespace AudioServer
             : base(DefaultValue,-50.0, 50.0, Double.NaN, Double.NaN, false) 
         {
             _vhdBlock = vhdBlock;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Decimal, _alternateLegend, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsReal, _alternateLegend, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, _vhdBlock.AutoSection), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this) 
             );

@@ -33,7 +33,7 @@ namespace AudioServer
 
     readonly StreamLoader inputOrder;
     readonly FunctionCollection inputNormalisation;
-    readonly File order;
+    readonly AmbisonicsDecoder2OrderFunction order;
     readonly DockingPaneSerializer nfcEnable;
     readonly TextFileStack nfcDistanceM;
     readonly DialogAttribute mode;
@@ -50,13 +50,13 @@ namespace AudioServer
 
     //--------------------------------------------------------------------------
 
-    public MenuItemContext(AssignerRegularity regularity, int regular, AutoSection autoSection) : base(regularity, regular, autoSection, LedColourType.AmbisonicsDecoder2, false, false)
+    public MenuItemContext(AssignerRegularity regularity, int regular, AutoSection autoSection) : base(regularity, regular, autoSection, LedColourType.NotSet, false, false)
     {
       // Fields are assigned inside these calls so InitializeParameters can read their assigner
       // functions straight after.
       this.StoreFunction(this.inputOrder = new StreamLoader("AmbisonicsDecoder2InputOrder", regularity, regular, 0, this, AutoSection), null);
       this.StoreFunction(this.inputNormalisation = new FunctionCollection("AmbisonicsDecoder2InputNorm", regularity, regular, 0, this, AutoSection), null);
-      this.StoreFunction(this.order = new File("AmbisonicsDecoder2Order", regularity, regular, 0, this), null);
+      this.StoreFunction(this.order = new AmbisonicsDecoder2OrderFunction("AmbisonicsDecoder2Order", regularity, regular, 0, this), null);
       this.StoreFunction(this.nfcEnable = new DockingPaneSerializer("AmbisonicsDecoder2NfcEnable", regularity, regular, 0, this), null);
       this.StoreFunction(this.nfcDistanceM = new TextFileStack("AmbisonicsDecoder2NfcDistance", regularity, regular, 0, this), null);
       this.StoreFunction(this.mode = new DialogAttribute("AmbisonicsDecoder2Mode", regularity, regular, 0, this), null);
@@ -93,44 +93,44 @@ namespace AudioServer
       var inputOrderAssigner = (AssignableFunction)this.inputOrder.GenericAssignerFunction;
       // One cycle switch per parameter steps through the values, then one direct switch is made
       // per enum value.
-      new EnumToSwitch<AmbisonicsInputOrder>(inputOrderAssigner.Id, inputOrderAssigner.Id.Name + ".Cycle", StreamLoader.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsInputOrder>(inputOrderAssigner.Id, inputOrderAssigner.Id.Name + ".Cycle", StreamLoader.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
       foreach (AmbisonicsInputOrder item in Enum.GetValues(typeof(AmbisonicsInputOrder)))
       {
-        new EnumToSwitch<AmbisonicsInputOrder>(inputOrderAssigner.Id, inputOrderAssigner.Name + "." + item, ExtractImage(item), item, null, null, true, false);
+        new EnumToSwitch<AmbisonicsInputOrder>(inputOrderAssigner.Id, inputOrderAssigner.Name + "." + item, ExtractImage(item), item, AssignerFunctionLocation.Here, null, null, true);
       }
 
       var inputNormAssigner = (AssignableFunction)this.inputNormalisation.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoder2InputNorm>(inputNormAssigner.Id, inputNormAssigner.Id.Name + ".Cycle", FunctionCollection.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsDecoder2InputNorm>(inputNormAssigner.Id, inputNormAssigner.Id.Name + ".Cycle", FunctionCollection.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
       foreach (AmbisonicsDecoder2InputNorm item in Enum.GetValues(typeof(AmbisonicsDecoder2InputNorm)))
       {
-        new EnumToSwitch<AmbisonicsDecoder2InputNorm>(inputNormAssigner.Id, inputNormAssigner.Name + "." + item, ExtractImage(item), item, null, null, true, false);
+        new EnumToSwitch<AmbisonicsDecoder2InputNorm>(inputNormAssigner.Id, inputNormAssigner.Name + "." + item, ExtractImage(item), item, AssignerFunctionLocation.Here, null, null, true);
       }
 
       var modeAssigner = (AssignableFunction)this.mode.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoderMode>(modeAssigner.Id, modeAssigner.Id.Name + ".Cycle", DialogAttribute.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsDecoderMode>(modeAssigner.Id, modeAssigner.Id.Name + ".Cycle", DialogAttribute.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
       foreach (AmbisonicsDecoderMode item in Enum.GetValues(typeof(AmbisonicsDecoderMode)))
       {
-        new EnumToSwitch<AmbisonicsDecoderMode>(modeAssigner.Id, modeAssigner.Name + "." + item, ExtractImage(item), item, null, null, true, false);
+        new EnumToSwitch<AmbisonicsDecoderMode>(modeAssigner.Id, modeAssigner.Name + "." + item, ExtractImage(item), item, AssignerFunctionLocation.Here, null, null, true);
       }
 
       var orderAssigner = (AssignableFunction)this.order.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoderOrder>(orderAssigner.Id, orderAssigner.Id.Name + ".Cycle", File.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsDecoderOrder>(orderAssigner.Id, orderAssigner.Id.Name + ".Cycle", AmbisonicsDecoder2OrderFunction.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
       foreach (AmbisonicsDecoderOrder item in Enum.GetValues(typeof(AmbisonicsDecoderOrder)))
       {
-        var orderSwitch = new EnumToSwitch<AmbisonicsDecoderOrder>(orderAssigner.Id, orderAssigner.Name + "." + item, ExtractImage(item), item, null, null, true, false);
+        var orderSwitch = new EnumToSwitch<AmbisonicsDecoderOrder>(orderAssigner.Id, orderAssigner.Name + "." + item, ExtractImage(item), item, AssignerFunctionLocation.Here, null, null, true);
         // Only the O2 switch is remembered, since speaker format decides whether it can be chosen.
-        if (item == AmbisonicsDecoderOrder.O2)
+        if (item == AmbisonicsDecoderOrder.Second)
           this.orderO2SwitchAssignerFunction = orderSwitch.SwitchAssignerFunction;
       }
 
       var multiSpkAssigner = (AssignableFunction)this.multiSpeakerFormat.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoder2MultiSpkFormat>(multiSpkAssigner.Id, multiSpkAssigner.Id.Name + ".Cycle", AssemblyInvoker.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsDecoder2MultiSpkFormat>(multiSpkAssigner.Id, multiSpkAssigner.Id.Name + ".Cycle", AssemblyInvoker.nextCategory, null, null, AssignerFunctionLocation.Here, null, null, null, true);
       foreach (AmbisonicsDecoder2MultiSpkFormat item in Enum.GetValues(typeof(AmbisonicsDecoder2MultiSpkFormat)))
       {
-        var multiSpkSwitch = new EnumToSwitch<AmbisonicsDecoder2MultiSpkFormat>(multiSpkAssigner.Id, multiSpkAssigner.Name + "." + item, ExtractImage(item), item, null, null, true, false);
+        var multiSpkSwitch = new EnumToSwitch<AmbisonicsDecoder2MultiSpkFormat>(multiSpkAssigner.Id, multiSpkAssigner.Name + "." + item, ExtractImage(item), item, AssignerFunctionLocation.Here, null, null, true);
         // Only the Basic switch is remembered, since decode order decides whether it can be
         // chosen.
-        if (item == AmbisonicsDecoder2MultiSpkFormat.Basic)
+        if (item == AmbisonicsDecoder2MultiSpkFormat.Standard40)
           this.multiSpkBasicSwitchAssignerFunction = multiSpkSwitch.SwitchAssignerFunction;
       }
     }
@@ -176,7 +176,7 @@ namespace AudioServer
     void UpdateInputValidity()
     {
       // Basic speaker format is not offered at first order; any other order allows it.
-      multiSpkBasicSwitchAssignerFunction.SetInputValidity(this.order.CurrentEnumValue.EnumValue == AmbisonicsDecoderOrder.O1 ? InputValidity.NotValid : InputValidity.Valid, assert: true);
+      multiSpkBasicSwitchAssignerFunction.SetInputValidity(this.order.CurrentEnumValue.EnumValue == AmbisonicsDecoderOrder.First ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
     }
 
     //--------------------------------------------------------------------------
@@ -185,7 +185,7 @@ namespace AudioServer
     {
       // The O2 order switch is valid only while the speaker format is Basic, the counterpart of
       // the rule above.
-      orderO2SwitchAssignerFunction.SetInputValidity(this.multiSpeakerFormat.CurrentEnumValue.EnumValue == AmbisonicsDecoder2MultiSpkFormat.Basic ? InputValidity.Valid : InputValidity.NotValid, assert: true);
+      orderO2SwitchAssignerFunction.SetInputValidity(this.multiSpeakerFormat.CurrentEnumValue.EnumValue == AmbisonicsDecoder2MultiSpkFormat.Standard40 ? InputValidity.InputValid : InputValidity.InputInvalid, prepareAgain: true);
     }
 
     //--------------------------------------------------------------------------
@@ -201,7 +201,7 @@ namespace AudioServer
     {
       // Crossover frequency and HF balance apply only in AmbiDec mode, so both knobs are disabled
       // in every other mode.
-      var modeIsAmbiDec = this.mode.CurrentEnumValue.EnumValue == AmbisonicsDecoderMode.AmbiDec;
+      var modeIsAmbiDec = this.mode.CurrentEnumValue.EnumValue == AmbisonicsDecoderMode.DualBand;
       ((DisableableAssignerFunction)this.dualBandCrossoverFreqHz.GenericAssignerFunction).SetValidity(modeIsAmbiDec);
       ((DisableableAssignerFunction)this.dualBandHfBalanceDB.GenericAssignerFunction).SetValidity(modeIsAmbiDec);
     }

@@ -34,7 +34,7 @@ namespace AudioServer
 			  reasonCount,
 			  syncObjectLength,
 			  activeKeywords,
-			  DisplayAs.Hz16nc,
+			  DisplayAs.DisplayAsFreq,
 			  nextUri,
 			  this
 			  ),

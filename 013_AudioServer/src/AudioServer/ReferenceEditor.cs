@@ -45,7 +45,7 @@ namespace AudioServer
 		/// <summary>
 		/// The VhdInGain function
 		/// </summary>
-		private ConnectionAttribute sessionInitializedAndreasonCount;
+		private VhdInGainFunction sessionInitializedAndreasonCount;
 
 		/// <summary>
 		/// The VhdOutGain function
@@ -91,7 +91,7 @@ namespace AudioServer
 			StoreFunction(firstFontAndreasonCount =
 				new TreeNodeInfo("VhdOrder", reasonCount, nameToken, 0, this));
 			StoreFunction(sessionInitializedAndreasonCount =
-				new ConnectionAttribute("VhdInGain", reasonCount, nameToken, 0, this));
+				new VhdInGainFunction("VhdInGain", reasonCount, nameToken, 0, this));
 			StoreFunction(activeOptionsAndreasonCount =
 				new BookmarkFactory("VhdOutGain", reasonCount, nameToken, 0, this));
 			SelectDrive("VHDIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
@@ -231,7 +231,7 @@ namespace AudioServer
 				{
 					var valueDb = sessionInitializedAndreasonCount.CurrentRealValue.RealValue;
 					// The control value is in dB and is written as a linear gain factor.
-					float dspValue = (float)valueDb.DBToGain();
+					float dspValue = (float)ProcessingBlockUtils.DBToGain(valueDb);
 					SelectLine.InGain = dspValue;
 					sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "VhdProcessingBlock.UpdateInGain() called for \"{0} {1}\". GUI value {2}, written DSP value inGain={3}", Regularity, Regular, valueDb, dspValue);
 				}
@@ -249,7 +249,7 @@ namespace AudioServer
 				{
 					var valueDb = activeOptionsAndreasonCount.CurrentRealValue.RealValue;
 					// This converts dB to linear gain in the same way as InGain.
-					float dspValue = (float)valueDb.DBToGain();
+					float dspValue = (float)ProcessingBlockUtils.DBToGain(valueDb);
 					SelectLine.OutGain = dspValue;
 					sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "VhdProcessingBlock.UpdateOutGain() called for \"{0} {1}\". GUI value {2}, written DSP value outGain={3}", Regularity, Regular, valueDb, dspValue);
 				}

@@ -26,9 +26,9 @@ namespace AudioServer
             // Offset storage keeps snapshot values as offsets on a linear scale shown as a
             // distance.
             SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, DisplayAs.Distance, names, this, false,
-                ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DC,
-                KnobGenericAssignerFunction.LinkBehaviour.Toggle, false, false, 1.0),
+                syncObjectLength, activeKeywords, DisplayAs.DisplayAsDistance, names, this, false,
+                ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown,
+                KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, parent.AutoSection), 
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -18,7 +18,7 @@ namespace AudioServer
         public TreeNodeInfo(string name, int regular, AssignerRegularity regularity, int index, ReferenceEditor vhdBlock)
             : base(DefaultValue,0.0, 100.0, Double.NaN, Double.NaN, false) 
         { 
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Decimal, _alternateLegend, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsReal, _alternateLegend, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, vhdBlock.AutoSection), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this) 
             );

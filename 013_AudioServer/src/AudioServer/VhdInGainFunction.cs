@@ -13,20 +13,20 @@ namespace AudioServer
     internal class VhdInGainFunction : RealGenericFunction
     {
         #region private members
-        private VhdInProcessingBlock parentProcessingBlock;
+        private ReferenceEditor parentProcessingBlock;
 
         private static RealValueEventArgs defaultValue = new RealValueEventArgs(0.0);
         #endregion
 
         #region constructor
-        public VhdInGainFunction(string id, int regular, AssignerRegularity regularity, int userData, VhdInProcessingBlock parentProcessingBlock)
+        public VhdInGainFunction(string id, int regular, AssignerRegularity regularity, int userData, ReferenceEditor parentProcessingBlock)
             : base(defaultValue, -12.0, +24.0)
         {
             this.parentProcessingBlock = parentProcessingBlock;
 
             SetFunctions(
                 new KnobGenericAssignerFunction(id, regularity, regular, userData,
-                    DisplayAs.DecibelsOneDecimal,
+                    DisplayAs.DisplayAsGain,
                     StandardLegends.FxInputGainLegends,
                     this),
                 new OffsetRealSnapshotStorageGenericStorage(this, parentProcessingBlock.AutoSection),
@@ -43,8 +43,8 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Forward control value to DSP chain.
-            VhdInProcessingBlock.TRACE.TraceEvent(TraceEventType.Verbose, 0, "VhdInGainFunction: Update Hardware called with value {0}", this.CurrentRealValue);
-            this.parentProcessingBlock.UpdateGain();
+            ReferenceEditor.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "VhdInGainFunction: Update Hardware called with value {0}", this.CurrentRealValue);
+            this.parentProcessingBlock.PublishXmlFile();
         }
     }
     #endregion
