@@ -22,7 +22,7 @@ namespace AudioServer
     /// <summary>
     /// The Blitzer processing block
     /// </summary>
-    internal class BlitzerBlock : ProcessingBlockOptions
+    internal class BlitzerBlock : BitmapSettings
     {
         #region BlitzerNominalRatio enum
 
@@ -485,12 +485,12 @@ namespace AudioServer
 
         #region Meters
 
-        private class BlitzerMeterAssignerFunction : GroupAwareMeterAssignerFunction
+        private class BlitzerMeterAssignerFunction : AudioBlockGroupAwareMeterAssignerFunction
         {
             public BlitzerMeterAssignerFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular, int innerAssigner,
-                                                ProcessingBlockOptions masterBlock, MeterFormatBehaviour? meterFormatBehaviour, int meterIndex, DisplayAs overrideMeterType)
+                                                BitmapSettings masterBlock, MeterFormatBehaviour? meterFormatBehaviour, int meterIndex, DisplayAs overrideMeterType)
                 : base(name, assignerRegularity, assignerRegular, innerAssigner, masterBlock, meterFormatBehaviour: meterFormatBehaviour,
-                       meterIndex: meterIndex, overrideMeterType: overrideMeterType) { }
+                       dspOffset: meterIndex, displayAs: overrideMeterType) { }
         }
 
 #endregion
@@ -590,14 +590,14 @@ namespace AudioServer
         /// </summary>
         public bool DryWetMode { get { return blitzerAutoOutputGainEnableBoolGenericFunction.CurrentBoolValue.BoolValue; } }
 
-        protected override void AllocateDspBlock()
+        protected override void DisposeMenu()
         {
             // Allocation and freeing happen under baseLockObj, so no updater writes to a block
             // that is being swapped out.
             lock (baseLockObj)
                 BlitzerProcess = DspEngine.AddCommand.Blitzers.Allocate();
         }
-        protected override void FreeDspBlock()
+        protected override void SaveFunction()
         {
             lock (baseLockObj)
             {
