@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.Assigner;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
@@ -560,7 +559,7 @@ namespace AudioServer
         
         #region Private Statics
 
-        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = new EnumValueEventArgs<DeEsserFilterType>(DeEsserFilterType.Bell);
+        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = EnumValueEventArgs<DeEsserFilterType>.GetEnumValueEventArgs(DeEsserFilterType.Bell);
 
         #endregion
 

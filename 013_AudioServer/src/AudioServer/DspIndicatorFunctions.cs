@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer;
-using PRIRORA.CmdInterpLib;
+using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
@@ -17,7 +17,7 @@ namespace AudioServer
     internal class BitmapLoader : EnumGenericFunction<RedundancyRank>
     {
         private static readonly SeverityTraceSource parentReason = new SeverityTraceSource("ActiveDspFunction", SourceLevels.Information);
-        private static readonly EnumValueEventArgs<RedundancyRank> activeSession = new EnumValueEventArgs<RedundancyRank>(RedundancyRank.Main);
+        private static readonly EnumValueEventArgs<RedundancyRank> activeSession = EnumValueEventArgs<RedundancyRank>.GetEnumValueEventArgs(RedundancyRank.Main);
         /// <summary>
         /// With redundant processors both Main and Standby may be chosen. Without them the array
         /// holds one default value of the enum.
@@ -142,7 +142,7 @@ namespace AudioServer
         private bool currentSession;
 
         public DialogStream(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength,
-                            GenericStorageProjectItemType nextReason = GenericStorageProjectItemType.None)
+                            GenericStorageProjectItemType nextReason = GenericStorageProjectItemType.Misc)
             : base(wrapperID)
         {
             // Seeded from the start value, so the first hardware update sends nothing unless the

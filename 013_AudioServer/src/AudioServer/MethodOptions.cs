@@ -12,7 +12,7 @@ namespace AudioServer
         /// <summary>
         /// Default weighting A, also held in currentReason.
         /// </summary>
-        private static readonly EnumValueEventArgs<FenledexMeterFWeight> rootId = new EnumValueEventArgs<FenledexMeterFWeight>(FenledexMeterFWeight.A);
+        private static readonly EnumValueEventArgs<FenledexMeterFWeight> rootId = EnumValueEventArgs<FenledexMeterFWeight>.GetEnumValueEventArgs(FenledexMeterFWeight.A);
         private const FenledexMeterFWeight currentReason = FenledexMeterFWeight.A;
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace AudioServer
         {
             "FWgt", "FreqWght", "Freq Weight",
         };
-        private readonly SolutionDesigner valuesToken;
+        private readonly FenledexMeterBlock valuesToken;
 
         #region Constructors
 
@@ -31,13 +31,13 @@ namespace AudioServer
           int reasonCount,
           AssignerRegularity syncObjectLength,
           int activeKeywords,
-          SolutionDesigner activeNames)
+          FenledexMeterBlock activeNames)
           : base(rootId)
         {
             // Unlike the sibling functions, valuesToken is assigned after SetFunctions, so it
             // stays null if anything in SetFunctions leads to UpdateHardware.
             this.SetFunctions(
-              new EnumGenericAssignerFunction<FenledexMeterFWeight>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.ControllerFlashEnum),
+              new EnumGenericAssignerFunction<FenledexMeterFWeight>(nameToken, syncObjectLength, reasonCount, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this));
             this.valuesToken = activeNames;
@@ -51,14 +51,14 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            SolutionDesigner.sessionPosition.TraceEvent(
+            FenledexMeterBlock.TraceSource.TraceEvent(
                 TraceEventType.Verbose,
                 0,
                 "FenledexMeterFWeightFunction: Update Hardware called with value {0}",
                 this.CurrentEnumValue.EnumValue);
 
             // A weighting change calls only FindMemory and not CopyMemory.
-            valuesToken.FindMemory();
+            valuesToken.UpdateFWeight();
         }
         #endregion
     }

@@ -28,10 +28,10 @@ namespace AudioServer
                 "Calib Lvl",
                 "Calib Level"
             };
-        private readonly DirectoryProvider provider;
+        private readonly FenledexMeterBlock provider;
 
         public SolutionFactory(string functionName, int ownerIndex, AssignerRegularity regularity,
-            int ownerId, DirectoryProvider directoryProvider)
+            int ownerId, FenledexMeterBlock directoryProvider)
             : base(defaultValue, 0.0, 140.0)
         {
             this.provider = directoryProvider;
@@ -39,9 +39,9 @@ namespace AudioServer
             // Offset storage and offset grouping treat the value additively, so a grouped slave
             // follows the master by a fixed difference rather than a ratio.
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, ownerIndex,
-                ownerId, DisplayAs.FenledexMeterAutoCalibrationLevel, legends, this,
-                scaleType: ScaleType.Discrete, legendPrecision: 1.0, disposition: DisplayUnits.Absolute),
-                new OffsetRealSnapshotStorageGenericStorage(this, directoryProvider.ResolveDeployment), new OffsetRelativeMasterSlaveGenericGrouping(this));
+                ownerId, DisplayAs.DisplayAsFenledex, legends, this,
+                scale: ScaleType.Linear, travelMultiplier: 1.0, displayUnits: DisplayUnits.DisplayUnitsUnknown),
+                new OffsetRealSnapshotStorageGenericStorage(this, directoryProvider.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         private void CloseIcon()
@@ -54,10 +54,10 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            DirectoryProvider.logSet.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
+            FenledexMeterBlock.TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
                 "FenledexMeterAutoCalibrationLevelFunction: Update Hardware called with value {0}",
                 CurrentRealValue.RealValue);
-            provider.SearchEmulator();
+            provider.UpdateAutoCalibrationLevel();
         }
     }
 
@@ -72,13 +72,13 @@ namespace AudioServer
             };
 
         public DomainConverter(string functionName, AssignerRegularity regularity,
-            int ownerIndex, int ownerId, ConnectionSite site)
-            : base(functionName, regularity, ownerIndex, ownerId, DisplayAs.StringReadout, null, InputValidity.StringType,
-                OutputValidity.StringType)
+            int ownerIndex, int ownerId, QueueStream site)
+            : base(functionName, regularity, ownerIndex, ownerId, DisplayAs.DisplayAsString, null, InputValidity.InputValid,
+                OutputValidity.OutputValid)
         {
             // Accepts generic input, but Input ignores everything, so the readout changes only
             // through RebuildPane.
-            SetInputValidity(InputValidity.GenericType, true);
+            SetInputValidity(InputValidity.InputValid, true);
             AddLegends(legends);
             RebuildPane(site);
         }
@@ -90,7 +90,7 @@ namespace AudioServer
         /// <summary>
         /// Sends the full and short type names together as one list; site must not be null.
         /// </summary>
-        public void RebuildPane(ConnectionSite site)
+        public void RebuildPane(QueueStream site)
         {
             var list = new System.Collections.Generic.List<string> {site.TypeName, site.ShortTypeName};
             SendToDisplays(new StringListValueEventArgs(list));
