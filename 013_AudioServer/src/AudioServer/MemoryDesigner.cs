@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -21,7 +22,7 @@ namespace AudioServer
 		/// Its keys are the mapping areas that get a direct switch. Areas not in the map are
 		/// skipped.
 		/// </summary>
-		private readonly Dictionary<DbSoundscapeMappingArea, string[]> _keywordsMap;
+		private readonly Dictionary<DbSoundscapeMappingArea, string[]> _keywordsMap = AllValidDbSoundscapeMappingArea.MappingAreas.ToDictionary(area => area, area => new[] { area.ToDescription() });
 
 		public event EventHandler MappingAreaModeModified;
 
@@ -53,7 +54,7 @@ namespace AudioServer
 					// The switch id is the function name plus "Switch", with the mapping area's
 					// int value as its display number, so each area gets its own id.
 					new EnumToSwitch<DbSoundscapeMappingArea>(GenericAssignerFunction.Id,
-						                                          new FunctionId(GenericAssignerFunction.Name + "Switch", GenericAssignerFunction.Regularity, GenericAssignerFunction.Regular, (int) mappingArea), 
+						                                          GenericAssignerFunction.Name + "Switch" + (int) mappingArea, 
 						                                          strings, mappingArea);
 				}
 			}

@@ -43,7 +43,7 @@ namespace PRIRORA.AudioServer.OscControl
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(item))
                 {
                     functions.Add(
-                        new ReadonlyIntListAssignerFunction("AvailableOscDeviceIndices", item, regular, 0, deviceIndices, LedColourType.Off));
+                        new ReadonlyIntListAssignerFunction("AvailableOscDeviceIndices", item, regular, 0, deviceIndices, LedColourType.NotSet));
                 }
 
                 availableDeviceIndicesFunctions[item] = functions;
@@ -52,11 +52,11 @@ namespace PRIRORA.AudioServer.OscControl
 
         private static readonly AssignerRegularity[] pathRegularities =
         {
-            AssignerRegularity.OscControlPath,
-            AssignerRegularity.OscConsolePath,
-            AssignerRegularity.OscOutboundPath,
-            AssignerRegularity.OscDawPath,
-            AssignerRegularity.OscSpacemapPath
+            AssignerRegularity.PerOscControlPath,
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerDawChan,
+            AssignerRegularity.PerStem
         };
 
         /// <summary>
@@ -69,17 +69,17 @@ namespace PRIRORA.AudioServer.OscControl
 
             lock (syncRoot)
             {
-                var excludedTypes = excludedDeviceTypes[AssignerRegularity.OscControlPath];
+                var excludedTypes = excludedDeviceTypes[AssignerRegularity.PerOscControlPath];
 
                 // Any number of regulars may hold an X850; the type is excluded from other control
                 // paths only while at least one does.
-                if (deviceType == OscDeviceType.X850)
+                if (deviceType == OscDeviceType.Sigma)
                 {
                     x850Regulars.Add(regular);
 
                     // Only the first X850 assignment changes the exclusions, so only then is the
                     // regular recorded and the list resent.
-                    if (excludedTypes.Add(OscDeviceType.X850))
+                    if (excludedTypes.Add(OscDeviceType.Sigma))
                     {
                         changed = true;
                     }
@@ -99,7 +99,7 @@ namespace PRIRORA.AudioServer.OscControl
                     // Dictionary.Add throws if this regular is already recorded.
                     this.deviceIndexByRegular.Add(regular, deviceIndexFunctionValue);
 
-                    SendAvailableDeviceIndices(AssignerRegularity.OscControlPath);
+                    SendAvailableDeviceIndices(AssignerRegularity.PerOscControlPath);
                 }
             }
         }
@@ -113,16 +113,16 @@ namespace PRIRORA.AudioServer.OscControl
 
             lock (syncRoot)
             {
-                var excludedTypes = excludedDeviceTypes[AssignerRegularity.OscControlPath];
+                var excludedTypes = excludedDeviceTypes[AssignerRegularity.PerOscControlPath];
 
-                if (deviceType == OscDeviceType.X850)
+                if (deviceType == OscDeviceType.Sigma)
                 {
                     x850Regulars.Remove(regular);
 
                     // X850 stays excluded until the last regular holding one is released.
                     if (!x850Regulars.Any())
                     {
-                        excludedTypes.Remove(OscDeviceType.X850);
+                        excludedTypes.Remove(OscDeviceType.Sigma);
                         changed = true;
                     }
                 }
@@ -139,7 +139,7 @@ namespace PRIRORA.AudioServer.OscControl
                     // Removing a regular that is not recorded does nothing.
                     this.deviceIndexByRegular.Remove(regular);
 
-                    SendAvailableDeviceIndices(AssignerRegularity.OscControlPath);
+                    SendAvailableDeviceIndices(AssignerRegularity.PerOscControlPath);
                 }
             }
         }
@@ -240,44 +240,44 @@ namespace PRIRORA.AudioServer.OscControl
             new Dictionary<AssignerRegularity, HashSet<OscDeviceType>>
             {
                 {
-                    AssignerRegularity.OscOutboundPath,
+                    AssignerRegularity.PerMaster,
                     new HashSet<OscDeviceType>
                     {
-                        OscDeviceType.Console850,
-                        OscDeviceType.X850,
+                        OscDeviceType.Sigma,
+                        OscDeviceType.Sigma,
                         OscDeviceType.Spacemap,
-                        OscDeviceType.Sync,
+                        OscDeviceType.LogicProBridge,
                     }
                 },
                 {
-                    AssignerRegularity.OscDawPath,
+                    AssignerRegularity.PerDawChan,
                     new HashSet<OscDeviceType>
                     {
-                        OscDeviceType.Console850,
+                        OscDeviceType.Sigma,
                     }
                 },
                 {
-                    AssignerRegularity.OscSpacemapPath,
+                    AssignerRegularity.PerStem,
                     new HashSet<OscDeviceType>
                     {
-                        OscDeviceType.Console850,
-                        OscDeviceType.X850,
+                        OscDeviceType.Sigma,
+                        OscDeviceType.Sigma,
                         OscDeviceType.Spacemap,
-                        OscDeviceType.Sync,
+                        OscDeviceType.LogicProBridge,
                     }
                 },
                 {
-                    AssignerRegularity.OscConsolePath,
+                    AssignerRegularity.PerChan,
                     new HashSet<OscDeviceType>
                     {
-                        OscDeviceType.Console850,
+                        OscDeviceType.Sigma,
                     }
                 },
                 {
-                    AssignerRegularity.OscControlPath,
+                    AssignerRegularity.PerOscControlPath,
                     new HashSet<OscDeviceType>
                     {
-                        OscDeviceType.Sync,
+                        OscDeviceType.LogicProBridge,
                     }
                 }
             };
