@@ -21,7 +21,7 @@ namespace AudioServer
         /// Creates a new SelectionTable of the specified Regularity and path
         /// </summary>
         public SelectionTable(AssignerRegularity regularity, int path)
-            : base(regularity, path, AutoSection.TransientOscStorage)
+            : base(regularity, path, AutoSection.Osc)
         {
             // The straight-through functions are created before the master tracker control and
             // before this constructor subscribes to anything.
@@ -42,7 +42,7 @@ namespace AudioServer
             {
                 // An audio engine state device has no send level function, so callers must allow
                 // for null here.
-                if (this.AttachMethod == OscDeviceType.AudioEngineState)
+                if (this.AttachMethod == OscDeviceType.Generic)
                 {
                     return null;
                 }
@@ -63,15 +63,15 @@ namespace AudioServer
 
             // Fader gain
             StraightThroughFunction faderGainFunction = new StraightThroughFunction(new FunctionId("FaderGain", this.Regularity, Regular, 0), new ControlId("FaderGainControl", this.Regularity, Regular, 0));
-            faderGainFunction.AssignToFunction(this.ReduceTextFile(ParameterType.FaderGain, 0));
+            faderGainFunction.AssignToFunction(this.ReduceTextFile(ParameterType.Real, 0));
 
             // Fader mute
             StraightThroughFunction faderMuteFunction = new StraightThroughFunction(new FunctionId("FaderMute", this.Regularity, Regular, 0), new ControlId("FaderMuteControl", this.Regularity, Regular, 0));
-            faderMuteFunction.AssignToFunction(this.ReduceTextFile(ParameterType.FaderMute, 0));
+            faderMuteFunction.AssignToFunction(this.ReduceTextFile(ParameterType.ToggleSwitch, 0));
 
             // Solo, on the second fader mute instance
             StraightThroughFunction soloFunction = new StraightThroughFunction(new FunctionId("Solo", this.Regularity, Regular, 0), new ControlId("SoloControl", this.Regularity, Regular, 1));
-            soloFunction.AssignToFunction(this.ReduceTextFile(ParameterType.FaderMute, 1));
+            soloFunction.AssignToFunction(this.ReduceTextFile(ParameterType.ToggleSwitch, 1));
 
             this.straightThroughFunctions[0] = faderGainFunction;
             this.straightThroughFunctions[1] = faderMuteFunction;
@@ -99,7 +99,7 @@ namespace AudioServer
                 && e.DeviceType != default(OscDeviceType))
             {
                 // If the previous device was a DAW, assign the master tracker function.
-                if (oldModel == OscDeviceType.Daw)
+                if (oldModel == OscDeviceType.Lisa)
                 {
                     this.AssignMasterTracker();
                 }
@@ -134,7 +134,7 @@ namespace AudioServer
                 if (oldDeviceType != default(OscDeviceType))
                 {
                     // If the device is a DAW, assign the master tracker function.
-                    if (oldDeviceType == OscDeviceType.Daw)
+                    if (oldDeviceType == OscDeviceType.Lisa)
                     {
                         this.AssignMasterTracker();
                     }
@@ -155,7 +155,7 @@ namespace AudioServer
         {
             // The tracker is always bound at index 0 of the MasterTracker regularity, whatever
             // this table's path is.
-            Assigner.TheAssigner.AssignById(this.masterTrackerControl, new NetworkFunctionId("LisaMasterTracker", AssignerRegularity.MasterTracker, 0, 0, AssignerFunctionLocation.ExternalOsc));
+            Assigner.TheAssigner.AssignById(this.masterTrackerControl, new NetworkFunctionId("LisaMasterTracker", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
         }
         #endregion
 
@@ -169,7 +169,7 @@ namespace AudioServer
             // Only real values are forwarded. Any other kind of value is asserted as an error and
             // is not applied.
             if (value is RealValueEventArgs realValueEventArgs)
-                this.RealOscFunctions[0].SetValue(realValueEventArgs, false, FunctionNewValueOrigin.RemoteFunctionUpdate);
+                this.RealOscFunctions[0].SetValue(realValueEventArgs, false, FunctionNewValueOrigin.Unknown);
             else
                 PriroraAssert.Fail("Incorrect ValueEventArgs");
             // The control is unassigned after every change, so the tracker hands over at most one
