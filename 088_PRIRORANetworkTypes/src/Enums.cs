@@ -940,7 +940,8 @@ namespace PRIRORA.NetworkTypes
     {
         InputValidUnknown,
         InputInvalid,
-        InputValid
+        InputValid,
+        HalfIntensity
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace PRIRORA.NetworkTypes
     {
         OutputValidUnknown = 0,
         OutputInvalid,
-        OutputValid
+        OutputValid,
+        FullIntensityFlash
     };
 }

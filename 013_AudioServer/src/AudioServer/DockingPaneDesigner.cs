@@ -820,8 +820,8 @@ namespace AudioServer
                 {
                     // Without a configurer, External devices show half-intensity input and
                     // flashing output, while every other type shows its controls as unavailable.
-                    item.AssignerFunction.SetInputValidity(block.AttachMethod == OscDeviceType.None ? InputValidity.InputValidUnknown : InputValidity.InputInvalid, true);
-                    item.AssignerFunction.SetOutputValidity(block.AttachMethod == OscDeviceType.None ? OutputValidity.OutputValidUnknown : OutputValidity.OutputInvalid, true);
+                    item.AssignerFunction.SetInputValidity(block.AttachMethod == OscDeviceType.None ? InputValidity.HalfIntensity : InputValidity.InputInvalid, true);
+                    item.AssignerFunction.SetOutputValidity(block.AttachMethod == OscDeviceType.None ? OutputValidity.FullIntensityFlash : OutputValidity.OutputInvalid, true);
                 }
             }
         }
