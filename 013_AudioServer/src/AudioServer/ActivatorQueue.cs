@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 
-using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
@@ -9,9 +8,7 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ProjectListLib;
 using PRIRORA.ProjectLib;
-using PRIRORA.PatchRoutingLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 
@@ -39,7 +36,7 @@ namespace AudioServer
         /// <summary>
         /// Every child function gets reset id 0.
         /// </summary>
-        public ActivatorQueue(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType wheelId = LedColourType.Grey)
+        public ActivatorQueue(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType wheelId = LedColourType.White)
             : base(regularity, regular, autoSection, wheelId, false, false)
         {
             // Create the child functions

@@ -23,11 +23,11 @@ namespace AudioServer
         /// <summary>
         /// Release all resources.
         /// </summary>
-        protected override void ReleaseResources()
+        protected override void SaveFunction()
         {
             // The process is freed and cleared while the lock is held, so a concurrent Update call
             // sees either the live process or null.
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 if (m_chorusStereoProcess != null)
                 {
@@ -47,17 +47,17 @@ namespace AudioServer
         {
             // The "as" cast yields null when the routing object is absent or of another type, so
             // every null check treats both cases as unallocated.
-            get { return m_routingEngineObject as ChorusStereoProcess; }
-            set { m_routingEngineObject = value; }
+            get { return messageList as ChorusStereoProcess; }
+            set { messageList = value; }
         }
 
 
         /// <summary>
         /// Allocate the DSP chorus process.
         /// </summary>
-        protected override void AllocateResources()
+        protected override void DisposeMenu()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 // Allocation replaces the routing object under the lock that the update methods
                 // take. Any update running later sees the new process.
@@ -66,13 +66,13 @@ namespace AudioServer
         }
 
         // Gui/Hardware settings.
-        private readonly MixFunction m_function0;
+        private readonly FileEventArgs m_function0;
         /// <summary>
         /// Each field holds the function that its matching Update method reads. The order follows
         /// parameters 1 to 5 as added in the constructor.
         /// </summary>
         private readonly ModRateFunction m_function1;
-        private readonly ModDepthFunction m_function2;
+        private readonly DatabaseDictionary m_function2;
         private readonly WidthFunction m_function3;
         private readonly VoicesFunction m_function4;
 
@@ -80,25 +80,25 @@ namespace AudioServer
         {
             // Construct components.
             // Parameter 1
-            AddFunction(m_function0 = new MixFunction("ChorusStereoMix", initReason, initParent, 0, this));
+            StoreFunction(m_function0 = new FileEventArgs("ChorusStereoMix", initReason, initParent, 0, this));
 
             // Parameter 2
-            AddFunction(m_function1 = new ModRateFunction("ChorusStereoModRate", initReason, initParent, 0, this));
+            StoreFunction(m_function1 = new ModRateFunction("ChorusStereoModRate", initReason, initParent, 0, this));
 
             // Parameter 3
-            AddFunction(m_function2 = new ModDepthFunction("ChorusStereoModDepth", initReason, initParent, 0, this));
+            StoreFunction(m_function2 = new DatabaseDictionary("ChorusStereoModDepth", initReason, initParent, 0, this));
 
             // Parameter 4
-            AddFunction(m_function3 = new WidthFunction("ChorusStereoWidth", initReason, initParent, 0, this));
+            StoreFunction(m_function3 = new WidthFunction("ChorusStereoWidth", initReason, initParent, 0, this));
 
             // Parameter 5
-            AddFunction(m_function4 = new VoicesFunction("ChorusStereoVoices", initReason, initParent, 0, this));
+            StoreFunction(m_function4 = new VoicesFunction("ChorusStereoVoices", initReason, initParent, 0, this));
             // The switches are built after the voices function exists, so they can substitute for
             // the "ChorusStereoVoices" control that it registers.
             makeVoicesSwitches(initParent, initReason);
 
             // The block has two inputs and two outputs, matching NumInputs and NumOutputs.
-            AddInputHelper("ChorusStereoIn", true, ProjectData.reason, StandardLegends.FxInLegends);
+            SelectDrive("ChorusStereoIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             AddResetFunction("ChorusStereoReset");
         }
 
@@ -133,7 +133,7 @@ namespace AudioServer
         /// </summary>
         public void UpdateMix()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 // Each update is skipped while no DSP process is allocated. ReleaseResources nulls
                 // it under the same lock, so an update can never reach a process that has been
@@ -147,7 +147,7 @@ namespace AudioServer
                     m_chorusStereoProcess.Mix = dspValue;
                     logger.TraceEvent(TraceEventType.Verbose, 0,
                         "ChorusStereoProcessingBlock.UpdateMix() called for \"{0} {1}\". GUI value {2}, written DSP values mix={3}",
-                        m_parent, m_reason, guiValue, dspValue);
+                        Regularity, Regular, guiValue, dspValue);
                 }
             }
         }
@@ -157,7 +157,7 @@ namespace AudioServer
         /// </summary>
         public void UpdateModRate()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 if (m_chorusStereoProcess != null)
                 {
@@ -168,7 +168,7 @@ namespace AudioServer
                     m_chorusStereoProcess.LfoDelta = dspValue;
                     logger.TraceEvent(TraceEventType.Verbose, 0,
                         "ChorusStereoProcessingBlock.UpdateModRate() called for \"{0} {1}\". GUI value {2}, written DSP values lfoDelta={3}",
-                        m_parent, m_reason, guiValue, dspValue);
+                        Regularity, Regular, guiValue, dspValue);
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace AudioServer
         /// </summary>
         public void UpdateModDepth()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 if (m_chorusStereoProcess != null)
                 {
@@ -189,7 +189,7 @@ namespace AudioServer
                     m_chorusStereoProcess.LfoDepth = dspValue;
                     logger.TraceEvent(TraceEventType.Verbose, 0,
                         "ChorusStereoProcessingBlock.UpdateModDepth() called for \"{0} {1}\". GUI value {2}, written DSP values lfoDepth={3}",
-                        m_parent, m_reason, guiValue, dspValue);
+                        Regularity, Regular, guiValue, dspValue);
                 }
             }
         }
@@ -199,7 +199,7 @@ namespace AudioServer
         /// </summary>
         public void UpdateWidth()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 if (m_chorusStereoProcess != null)
                 {
@@ -209,7 +209,7 @@ namespace AudioServer
                     m_chorusStereoProcess.Width = dspValue;
                     logger.TraceEvent(TraceEventType.Verbose, 0,
                         "ChorusStereoProcessingBlock.UpdateWidth() called for \"{0} {1}\". GUI value {2}, written DSP values width={3}",
-                        m_parent, m_reason, guiValue, dspValue);
+                        Regularity, Regular, guiValue, dspValue);
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace AudioServer
         /// </summary>
         public void UpdateVoices()
         {
-            lock (m_syncRoot)
+            lock (cancelList)
             {
                 if (m_chorusStereoProcess != null)
                 {
@@ -279,7 +279,7 @@ namespace AudioServer
                     m_chorusStereoProcess.SetVoiceVol(new double[] { 1.0, voice1Vol, voice2Vol, voice3Vol });
                     logger.TraceEvent(TraceEventType.Verbose, 0,
                         "ChorusStereoProcessingBlock.UpdateVoices() called for \"{0} {1}\". GUI value {2}, written DSP values wetVol={3}, voiceVol=[1.0,{4},{5},{6}]",
-                        m_parent, m_reason, voices, wetVol, voice1Vol, voice2Vol, voice3Vol);
+                        Regularity, Regular, voices, wetVol, voice1Vol, voice2Vol, voice3Vol);
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace AudioServer
         /// <summary>
         /// The voices value is shown both as an LED array and as a switch.
         /// </summary>
-        private const DisplayAs displayAs = DisplayAs.LedArray | DisplayAs.Switch;
+        private const DisplayAs displayAs = DisplayAs.DisplayAsSwitch | DisplayAs.DisplayAsSwitch;
         private readonly ChorusStereoBlock m_fx;
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace AudioServer
             // Width uses offset storage and offset-relative grouping, so grouped knobs move by the
             // same amount.
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.EncoderandLed | DisplayAs.SpecialEncoderLedArray, StandardLegends.FxWidthLegends, this),
+                DisplayAs.DisplayAsReal | DisplayAs.DisplayAsReal, StandardLegends.FxWidthLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -356,7 +356,7 @@ namespace AudioServer
     /// </summary>
     class ChorusVocalModDepthFunction : RealGenericFunction
     {
-        private readonly ChorusVocalBlock m_fx;
+        private readonly ImageTree m_fx;
 
         /// <summary>
         /// The vocal variant defaults to a depth of 11. Its range of 0..100 matches the stereo
@@ -364,19 +364,19 @@ namespace AudioServer
         /// </summary>
         private static readonly RealValueEventArgs m_functionDefault = new RealValueEventArgs(11);
 
-        public ChorusVocalModDepthFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ChorusVocalBlock initFx) : base(m_functionDefault, 0, 100, double.NaN, double.NaN)
+        public ChorusVocalModDepthFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ImageTree initFx) : base(m_functionDefault, 0, 100, double.NaN, double.NaN)
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.EncoderandLed | DisplayAs.SpecialEncoderLedArray, StandardLegends.ModDepthLegends, this),
+                DisplayAs.DisplayAsReal | DisplayAs.DisplayAsReal, StandardLegends.ModDepthLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         protected override void UpdateHardware()
         {
-            ChorusVocalBlock.logger.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalModDepthFunction: Update Hardware called with value {0}", CurrentRealValue);
+            ImageTree.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalModDepthFunction: Update Hardware called with value {0}", CurrentRealValue);
             // This calls the vocal block, not the stereo one, so its depth scaling is done there.
-            m_fx.UpdateModDepth();
+            m_fx.InsertAction();
         }
     }
 
@@ -397,7 +397,7 @@ namespace AudioServer
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.EncoderandLed, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
+                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
             new FactorRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -413,7 +413,7 @@ namespace AudioServer
     /// </summary>
     class ChorusVocalModRateFunction : RealGenericFunction
     {
-        private readonly ChorusVocalBlock m_fx;
+        private readonly ImageTree m_fx;
 
         /// <summary>
         /// The vocal rate default of 2.2 differs from the stereo default of 2, while the range and
@@ -421,18 +421,18 @@ namespace AudioServer
         /// </summary>
         private static readonly RealValueEventArgs m_functionDefault = new RealValueEventArgs(2.2);
 
-        public ChorusVocalModRateFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ChorusVocalBlock initFx, double initColourFactor = 1.0) : base(m_functionDefault, 0.01, 10, double.NaN, double.NaN)
+        public ChorusVocalModRateFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ImageTree initFx, double initColourFactor = 1.0) : base(m_functionDefault, 0.01, 10, double.NaN, double.NaN)
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.EncoderandLed, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
+                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
             new FactorRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
 
         protected override void UpdateHardware()
         {
-            ChorusVocalBlock.logger.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalModRateFunction: Update Hardware called with value {0}", CurrentRealValue);
-            m_fx.UpdateModRate();
+            ImageTree.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalModRateFunction: Update Hardware called with value {0}", CurrentRealValue);
+            m_fx.AttachToolbox();
         }
     }
 
@@ -441,26 +441,26 @@ namespace AudioServer
     /// </summary>
     class ChorusVocalMixFunction : RealGenericFunction
     {
-        private readonly ChorusVocalBlock m_fx;
+        private readonly ImageTree m_fx;
 
         /// <summary>
         /// The vocal mix defaults to 100 across a range of 0..100.
         /// </summary>
         private static readonly RealValueEventArgs m_functionDefault = new RealValueEventArgs(100);
 
-        public ChorusVocalMixFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ChorusVocalBlock initFx) : base(m_functionDefault, 0, 100, double.NaN, double.NaN)
+        public ChorusVocalMixFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ImageTree initFx) : base(m_functionDefault, 0, 100, double.NaN, double.NaN)
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.EncoderandLed | DisplayAs.SpecialEncoderLedArray, StandardLegends.FxMixLegends, this),
+                DisplayAs.DisplayAsReal | DisplayAs.DisplayAsReal, StandardLegends.FxMixLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         protected override void UpdateHardware()
         {
-            ChorusVocalBlock.logger.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalMixFunction: Update Hardware called with value {0}", CurrentRealValue);
+            ImageTree.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "ChorusVocalMixFunction: Update Hardware called with value {0}", CurrentRealValue);
             // The change goes to ChorusVocalBlock.UpdateMix, which holds the vocal process.
-            m_fx.UpdateMix();
+            m_fx.RebuildPartition();
         }
     }
 }

@@ -28,19 +28,19 @@ namespace AudioServer
     /// </summary>
     private const double GainComp = 0.5011872336272722;
 
-    private readonly StoreTree rateFunction;
-    private readonly PageEventArgs modRateFunction;
-    private readonly SelectionSerializer depthFunction;
+    private readonly ChorusVocalMixFunction rateFunction;
+    private readonly ChorusVocalModRateFunction modRateFunction;
+    private readonly ChorusVocalModDepthFunction depthFunction;
     private readonly DiskInfo widthFunction;
     private readonly DialogLoader voicesFunction;
 
     public ImageTree(AssignerRegularity regularity, int regular, AutoSection section,
-      LedColourType backgroundLed = LedColourType.ParamsHighlight)
+      LedColourType backgroundLed = LedColourType.NotSet)
       : base(regularity, regular, section, backgroundLed, false, false)
     {
-      StoreFunction(rateFunction = new StoreTree("ChorusVocalMix", regular, regularity, 0, this));
-      StoreFunction(modRateFunction = new PageEventArgs("ChorusVocalModRate", regular, regularity, 0, this, DefaultModRate));
-      StoreFunction(depthFunction = new SelectionSerializer("ChorusVocalModDepth", regular, regularity, 0, this));
+      StoreFunction(rateFunction = new ChorusVocalMixFunction("ChorusVocalMix", regular, regularity, 0, this));
+      StoreFunction(modRateFunction = new ChorusVocalModRateFunction("ChorusVocalModRate", regular, regularity, 0, this, DefaultModRate));
+      StoreFunction(depthFunction = new ChorusVocalModDepthFunction("ChorusVocalModDepth", regular, regularity, 0, this));
       StoreFunction(widthFunction = new DiskInfo("ChorusVocalWidth", regular, regularity, 0, this));
       StoreFunction(voicesFunction = new DialogLoader("ChorusVocalVoices", regular, regularity, 0, this));
       AddVoiceSwitches(regularity, regular);
@@ -73,25 +73,25 @@ namespace AudioServer
         "ChorusVocalVoices",
         regularity, regular, 0,
         "ChorusVocalVoicesTwo",
-        new[] { "2" }, ChorusVoices.TwoVoices);
+        new[] { "2" }, ChorusVoices.Two);
       new EnumToSwitch<ChorusVoices>(
         // This has to match buttonid
         "ChorusVocalVoices",
         regularity, regular, 0,
         "ChorusVocalVoicesFour",
-        new[] { "4" }, ChorusVoices.FourVoices);
+        new[] { "4" }, ChorusVoices.Four);
       new EnumToSwitch<ChorusVoices>(
         // This has to match buttonid
         "ChorusVocalVoices",
         regularity, regular, 0,
         "ChorusVocalVoicesSix",
-        new[] { "6" }, ChorusVoices.SixVoices);
+        new[] { "6" }, ChorusVoices.Six);
       new EnumToSwitch<ChorusVoices>(
         // This has to match buttonid
         "ChorusVocalVoices",
         regularity, regular, 0,
         "ChorusVocalVoicesEight",
-        new[] { "8" }, ChorusVoices.EightVoices);
+        new[] { "8" }, ChorusVoices.Eight);
       new EnumToSwitch<ChorusVoices>(
         // This has to match buttonid
         "ChorusVocalVoices",
@@ -240,28 +240,28 @@ namespace AudioServer
           // only and eight voices means all four slots.
           switch (guiVoices)
           {
-            case ChorusVoices.TwoVoices:
+            case ChorusVoices.Two:
               wetVol = TwoVoiceWetVol;
               v2Vol = 0.0;
               v3Vol = 0.0;
               v4Vol = 0.0;
               break;
 
-            case ChorusVoices.FourVoices:
+            case ChorusVoices.Four:
               wetVol = FourVoiceWetVol;
               v2Vol = 1.0;
               v3Vol = 0.0;
               v4Vol = 0.0;
               break;
 
-            case ChorusVoices.SixVoices:
+            case ChorusVoices.Six:
               wetVol = SixVoiceWetVol;
               v2Vol = 1.0;
               v3Vol = 1.0;
               v4Vol = 0.0;
               break;
 
-            case ChorusVoices.EightVoices:
+            case ChorusVoices.Eight:
               wetVol = EightVoiceWetVol;
               v2Vol = 1.0;
               v3Vol = 1.0;
@@ -340,7 +340,7 @@ namespace AudioServer
     /// The default is eight voices, which gives the lowest wet level.
     /// </summary>
     private static readonly EnumValueEventArgs<ChorusVoices> defaultVoices = new EnumValueEventArgs<ChorusVoices>(
-        ChorusVoices.EightVoices);
+        ChorusVoices.Eight);
   }
 
   internal class DiskInfo : RealGenericFunction

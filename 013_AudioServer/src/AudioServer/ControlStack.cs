@@ -1,5 +1,3 @@
-using PRIRORA.Assigner;
-using PRIRORA.AssignerLib.GenericFunctionModels;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
@@ -22,7 +20,7 @@ namespace AudioServer
             this.ampCab = ampCab;
             SetFunctions(
                 // assigner function
-                new KnobGenericAssignerFunction(id, regularity, regular, resetId, DisplayAs.Number0, legends,
+                new KnobGenericAssignerFunction(id, regularity, regular, resetId, DisplayAs.DisplayAsInt, legends,
                     this),
                 // storage
                 new OffsetRealSnapshotStorageGenericStorage(this, ampCab.AutoSection),

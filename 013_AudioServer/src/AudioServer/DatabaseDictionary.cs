@@ -1,16 +1,13 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.Common.Interfaces;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using PRIRORA.System;
 using PRIRORA.SystemHealthMonitor;
-using IIndependentConsole = PRIRORA.AudioServer.Common.Interfaces.IIndependentConsole;
 using RealValueEventArgs = PRIRORA.NetworkTypes.RealValueEventArgs;
 
 namespace AudioServer
@@ -25,7 +22,7 @@ namespace AudioServer
 		/// to 0–100.
 		/// </summary>
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(8);
-		private PageFactory nodeEnabled;
+		private ChorusStereoBlock nodeEnabled;
 
 		/// <summary>
 		/// Creates the modulation depth control.
@@ -35,7 +32,7 @@ namespace AudioServer
 		/// <param name="syncObjectLength"></param>
 		/// <param name="activeKeywords"></param>
 		/// <param name="activeNames"></param>
-		public DatabaseDictionary(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PageFactory activeNames) :
+		public DatabaseDictionary(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, ChorusStereoBlock activeNames) :
 			base(optionsToken, 0, 100, double.NaN, double.NaN, false)
 		{
 			// Kept for UpdateHardware, which sends each change on through this page.
@@ -44,7 +41,7 @@ namespace AudioServer
 			// Add the funcions based on the Core Class Type of this instance.
 			//
 			SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-								DisplayAs.ModDepthTailor, StandardLegends.ModDepthLegends, this, false), 
+								DisplayAs.DisplayAsPercent, StandardLegends.ModDepthLegends, this, false), 
 						 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
 
 						//Grouping
@@ -63,13 +60,13 @@ namespace AudioServer
 		{
 			// Logged at Verbose level, so it appears only when the trace source lets verbose
 			// events through.
-			PageFactory.sessionPosition.TraceEvent(TraceEventType.Verbose, 
+			ChorusStereoBlock.logger.TraceEvent(TraceEventType.Verbose, 
 			               0,
 			               "ChorusStereoModDepthFunction: Update Hardware called with value {0}", CurrentRealValue);
 
 			// Every value change reaches the hardware only through the owning page; logging comes
 			// first so the value is recorded even if forwarding fails.
-			nodeEnabled.InsertAction();
+			nodeEnabled.UpdateModDepth();
 
 		}
 	}

@@ -12,17 +12,17 @@ namespace AudioServer
     {
         private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(100.0);
 
-        private PageFactory nodeEnabled;
+        private ChorusStereoBlock nodeEnabled;
 
         public FileEventArgs(string nameToken, int reasonCount,
-            AssignerRegularity syncObjectLength, int activeKeywords, PageFactory activeNames)
+            AssignerRegularity syncObjectLength, int activeKeywords, ChorusStereoBlock activeNames)
             : base(optionsToken, 0.0, 100.0, double.NaN, double.NaN, false)
         {
             // The owner is stored before SetFunctions, so an update fired during setup already has
             // a block to call.
             this.nodeEnabled = activeNames;
             this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.RealDashboardKnob,
+                    DisplayAs.DisplayAsReal,
                     PRIRORA.DisplayUtils.StandardLegends.FxMixLegends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -34,11 +34,11 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            PageFactory.sessionPosition.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
+            ChorusStereoBlock.logger.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
                 "ChorusStereoMixFunction: Update Hardware called with value {0}", this.CurrentRealValue);
 
             // The owner rewrites the mix from this knob's current value.
-            this.nodeEnabled.RebuildPartition();
+            this.nodeEnabled.UpdateMix();
         }
     }
 }

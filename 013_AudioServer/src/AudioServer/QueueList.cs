@@ -18,7 +18,7 @@ namespace AudioServer
         public QueueList(string name, AssignerRegularity regularity, int regular, int instance, ActivatorQueue activatorQueue) : base(defaultValue, -50.0, 50.0, double.NaN, double.NaN)
         {
             owner = activatorQueue;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.Db, legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.Centi),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.DisplayAsGain, legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown),
                          new OffsetRealSnapshotStorageGenericStorage(this, activatorQueue.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
