@@ -300,7 +300,7 @@ namespace AudioServer
         /// Four voices is the default, which selects a wet gain of 1 and enables one extra voice.
         /// </summary>
         private static readonly EnumValueEventArgs<ChorusVoices> m_functionDefault
-            = new EnumValueEventArgs<ChorusVoices>(ChorusVoices.Four);
+            = EnumValueEventArgs<ChorusVoices>.GetEnumValueEventArgs(ChorusVoices.Four);
 
         public VoicesFunction(string initBaseName, int initReason, AssignerRegularity initParent, int initIndex, ChorusStereoBlock initFx): base(m_functionDefault)
         {
@@ -397,7 +397,7 @@ namespace AudioServer
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
+                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, initColourFactor),
             new FactorRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
 
@@ -425,7 +425,7 @@ namespace AudioServer
         {
             m_fx = initFx;
             SetFunctions(new KnobGenericAssignerFunction(initBaseName, initParent, initReason, initIndex,//
-                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Log, double.NaN, double.NaN, initColourFactor),
+                DisplayAs.DisplayAsReal, StandardLegends.ModRateLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, initColourFactor),
             new FactorRealSnapshotStorageGenericStorage(this, initFx.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
         }
 

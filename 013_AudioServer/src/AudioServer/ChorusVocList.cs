@@ -316,7 +316,7 @@ namespace AudioServer
               index,
               StandardLegends.ChorusVoicesLegends,
               this,
-              DisplayAs.Text),
+              DisplayAs.DisplayAsString),
           new SnapshotStorageGenericStorage(this, block.AutoSection),
           new LinkToMasterSlaveGenericGrouping(this));
     }
@@ -339,7 +339,7 @@ namespace AudioServer
     /// <summary>
     /// The default is eight voices, which gives the lowest wet level.
     /// </summary>
-    private static readonly EnumValueEventArgs<ChorusVoices> defaultVoices = new EnumValueEventArgs<ChorusVoices>(
+    private static readonly EnumValueEventArgs<ChorusVoices> defaultVoices = EnumValueEventArgs<ChorusVoices>.GetEnumValueEventArgs(
         ChorusVoices.Eight);
   }
 
@@ -355,7 +355,7 @@ namespace AudioServer
 
       SetFunctions(
           new KnobGenericAssignerFunction(
-              id, regularity, regular, index, DisplayAs.Off,
+              id, regularity, regular, index, DisplayAs.DisplayAsNothing,
               StandardLegends.FxWidthLegends, this),
           new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
           new OffsetRelativeMasterSlaveGenericGrouping(this, null));
@@ -385,7 +385,7 @@ namespace AudioServer
     /// </summary>
     public ResourceType(string id, AssignerRegularity regularity, int regular, int index,
       LedColourType backgroundLed, ComponentSettings colourBlock)
-        : base(new EnumValueEventArgs<LedColourType>(backgroundLed), validColours, false)
+        : base(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(backgroundLed), validColours, false)
     {
       SetFunctions(
           new EnumGenericAssignerFunction<LedColourType>(
@@ -395,7 +395,7 @@ namespace AudioServer
               index,
               ColourTags,
               this,
-              DisplayAs.Text),
+              DisplayAs.DisplayAsString),
           new SnapshotStorageGenericStorage(this, colourBlock.AutoSection),
           new LinkToMasterSlaveGenericGrouping(this)
       );
@@ -423,13 +423,13 @@ namespace AudioServer
       LedColourType.Magenta,
       LedColourType.Cyan,
       LedColourType.LightBlue,
-      LedColourType.DarkBlue,
+      LedColourType.Blue,
       LedColourType.Green,
       LedColourType.Orange,
-      LedColourType.ParamsHighlight,
-      LedColourType.HighlightGreen,
-      LedColourType.HighlightRed,
-      LedColourType.Params,
+      LedColourType.NotSet,
+      LedColourType.LightGreen,
+      LedColourType.Red,
+      LedColourType.Yellow,
       LedColourType.White
     };
     private readonly ComponentSettings colourBlock;
@@ -444,14 +444,14 @@ namespace AudioServer
     public NetworkOptions(string id, AssignerRegularity regularity, int regular, int index,
       LedColourType backgroundLed)
         : base(
-            id, regularity, regular, index, DisplayAs.AltController,
-            CreateLedValue(backgroundLed), InputValidity.None, OutputValidity.Strict,
-            DisplayUnits.DeviceDefault, LedColourType.Off)
+            id, regularity, regular, index, DisplayAs.DisplayAsSwitch,
+            CreateLedValue(backgroundLed), InputValidity.InputInvalid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
     {
       // Soft input is allowed so that the LED can sit on controls that send input, but Input
       // ignores it.
-      SetInputValidity(InputValidity.SoftAllowed, true);
-      AddLegends("Col", "Colour");
+      SetInputValidity(InputValidity.InputValid, true);
+      AddLegends(new[] { "Col", "Colour" });
     }
 
     protected override void Input(ValueEventArgs e)
@@ -465,7 +465,7 @@ namespace AudioServer
     private static LedValueEventArgs CreateLedValue(LedColourType colour)
     {
       // The LED is solid in the chosen colour, with Off as its second colour.
-      return LedValueEventArgs.Create(LedStatus.Solid, colour, LedColourType.Off);
+      return LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.NotSet);
     }
 
     public void Deploy(LedColourType nameToken)
@@ -478,7 +478,7 @@ namespace AudioServer
   {
     public ComponentSettings(AssignerRegularity regularity, int regular, PRIRORA.AudioServer.PathLib.Path parentPath,
       AutoSection section)
-        : base(regularity, regular, section, LedColourType.Off, false, false)
+        : base(regularity, regular, section, LedColourType.NotSet, false, false)
     {
       path = parentPath;
 
@@ -492,12 +492,12 @@ namespace AudioServer
         DictionaryHelperFunctions.TryGetValueOrDefault(
           ColourConstants.MasterRegularityDefaultColours,
           unprocName,
-          LedColourType.Off);
+          LedColourType.NotSet);
 
       // Both sidechain split filter regularities are overridden to Magenta, whatever the table
       // holds.
-      if ((unprocName == AssignerRegularity.SidechainSplitFilterList) ||
-          (unprocName == AssignerRegularity.SidechainSplitFilterList2))
+      if ((unprocName == AssignerRegularity.PerDspDryChan) ||
+          (unprocName == AssignerRegularity.PerDspDryStem))
       {
         guiDefaultColour = LedColourType.Magenta;
       }
@@ -525,16 +525,16 @@ namespace AudioServer
 
       // Only the first block found gets the colour, searched in this order: Ducker, then
       // DynAutoMakeUp, then FxInDelay. If none exists, only the LED changes.
-      var nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.Ducker) as ReferenceSite;
+      var nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.FaderBlock) as ReferenceSite;
 
       if (nextItem == null)
       {
-        nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.DynAutoMakeUp) as ReferenceSite;
+        nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.DawChanBlock) as ReferenceSite;
       }
 
       if (nextItem == null)
       {
-        nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.FxInDelay) as ReferenceSite;
+        nextItem = path.GetProcessingBlock(PRIRORA.AudioServer.PathLib.Path.ProcessingBlockType.OscControlBlock) as ReferenceSite;
       }
 
       // If found, update colour
@@ -589,11 +589,11 @@ namespace AudioServer
               regularity,
               regular,
               index,
-              DisplayAs.BarGraphMiddle,
+              DisplayAs.DisplayAsTime,
               StandardLegends.DynAttackLegends,
               this,
               false,
-              ScaleType.LogTenth),
+              ScaleType.Logarithmic),
           new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
           new OffsetRelativeMasterSlaveGenericGrouping(this, null));
     }
@@ -651,11 +651,11 @@ namespace AudioServer
               regularity,
               regular,
               index,
-              DisplayAs.BarGraphMiddle,
+              DisplayAs.DisplayAsTime,
               StandardLegends.DynHoldLegends,
               this,
               false,
-              ScaleType.LogTenth),
+              ScaleType.Logarithmic),
           new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
           new OffsetRelativeMasterSlaveGenericGrouping(this, null));
     }
@@ -684,7 +684,7 @@ namespace AudioServer
               regularity,
               regular,
               index,
-              DisplayAs.DotPan,
+              DisplayAs.DisplayAsGain,
               StandardLegends.DynKneeLegends,
               this,
               false,

@@ -4,14 +4,10 @@ using System.Linq;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.RoutingKit;
 using PRIRORA.DisplayUtils;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.GenericLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.Config;
-using PRIRORA.AudioServer.AudioSource;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.Severity;
@@ -212,15 +208,15 @@ namespace AudioServer
         private SoloBusToFeed soloBusToFeed;
         private readonly PluginDictionary scSoloFunction;
 
-        private readonly ActivityToken lowFreqFunction;
-        private readonly ViewStream highFreqFunction;
+        private readonly MultiBandCompLowFreqFunction lowFreqFunction;
+        private readonly MultiBandCompHighFreqFunction highFreqFunction;
         private readonly FileSet[] thresholdFunctions = new FileSet[BandCount];
         private readonly DirectoryProvider[] ratioFunctions = new DirectoryProvider[BandCount];
-        private readonly AssistantSet[] attackFunctions = new AssistantSet[BandCount];
+        private readonly MultiBandCompAttackFunction[] attackFunctions = new MultiBandCompAttackFunction[BandCount];
         private readonly ViewSerializer[] releaseFunctions = new ViewSerializer[BandCount];
-        private readonly StreamScope[] kneeFunctions = new StreamScope[BandCount];
-        private readonly SolutionInvoker[] maxGrFunctions = new SolutionInvoker[BandCount];
-        private readonly MenuItemInfo[] makeUpFunctions = new MenuItemInfo[BandCount];
+        private readonly MultiBandCompKneeFunction[] kneeFunctions = new MultiBandCompKneeFunction[BandCount];
+        private readonly MultiBandCompMaxGRFunction[] maxGrFunctions = new MultiBandCompMaxGRFunction[BandCount];
+        private readonly MultiBandCompMakeUpFunction[] makeUpFunctions = new MultiBandCompMakeUpFunction[BandCount];
         private readonly ActionManager useExternalKeyFunction;
         private readonly TeltanexConverter soloSourceFunction;
 
@@ -230,12 +226,12 @@ namespace AudioServer
 
         // constructor ----------------------------------------------------------
         public OutlineHelper(AssignerRegularity regularity, int regular, AutoSection autoSection,
-            LedColourType ledColour = LedColourType.green)
+            LedColourType ledColour = LedColourType.Green)
             : base(regularity, regular, autoSection, ledColour, true)
         {
             // create one instance of the assigner functions
-            StoreFunction(lowFreqFunction = new ActivityToken("MultiBandCompLowFreq", regular, regularity, 0, this));
-            StoreFunction(highFreqFunction = new ViewStream("MultiBandCompHighFreq", regular, regularity, 0, this));
+            StoreFunction(lowFreqFunction = new MultiBandCompLowFreqFunction("MultiBandCompLowFreq", regular, regularity, 0, this));
+            StoreFunction(highFreqFunction = new MultiBandCompHighFreqFunction("MultiBandCompHighFreq", regular, regularity, 0, this));
             StoreFunction(useExternalKeyFunction = new ActionManager("MultiBandCompUseExternalKey", regularity, regular, 0, this));
             StoreFunction(soloSourceFunction = new TeltanexConverter("MultiBandCompSoloSource", regularity, regular, 0, this));
             new EnumToSwitch<MultiBandCompSoloSource>(soloSourceFunction.GenericAssignerFunction.Id, "MultiBandCompSoloSource.PreFilter", new string[] { "Pre", "Pre-Filter" }, MultiBandCompSoloSource.PreFilter);
@@ -250,11 +246,11 @@ namespace AudioServer
                 // create an instance of each function per band
                 StoreFunction(thresholdFunctions[p] = new FileSet("MultiBandCompThreshold", regular, regularity, p, p, this));
                 StoreFunction(ratioFunctions[p] = new DirectoryProvider("MultiBandCompRatio", regular, regularity, p, p, this));
-                StoreFunction(attackFunctions[p] = new AssistantSet("MultiBandCompAttack", regular, regularity, p, p, this));
+                StoreFunction(attackFunctions[p] = new MultiBandCompAttackFunction("MultiBandCompAttack", regular, regularity, p, p, this));
                 StoreFunction(releaseFunctions[p] = new ViewSerializer("MultiBandCompRelease", regular, regularity, p, p, this));
-                StoreFunction(kneeFunctions[p] = new StreamScope("MultiBandCompKnee", regular, regularity, p, p, this));
-                StoreFunction(maxGrFunctions[p] = new SolutionInvoker("MultiBandCompMaxGR", regular, regularity, p, p, this));
-                StoreFunction(makeUpFunctions[p] = new MenuItemInfo("MultiBandCompMakeUp", regular, regularity, p, p, this));
+                StoreFunction(kneeFunctions[p] = new MultiBandCompKneeFunction("MultiBandCompKnee", regular, regularity, p, p, this));
+                StoreFunction(maxGrFunctions[p] = new MultiBandCompMaxGRFunction("MultiBandCompMaxGR", regular, regularity, p, p, this));
+                StoreFunction(makeUpFunctions[p] = new MultiBandCompMakeUpFunction("MultiBandCompMakeUp", regular, regularity, p, p, this));
                 // The per-band reset only restores the seven dynamics controls of this band.
                 // Crossovers, external key and solo source are not included.
                 LinkedList<GenericFunction> resetList = new LinkedList<GenericFunction>();

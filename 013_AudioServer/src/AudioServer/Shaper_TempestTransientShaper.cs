@@ -4,21 +4,13 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AssignerLib.FunctionViewer;
-using PRIRORA.AssignerLib.SettingsObject;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
-using PRIRORA.AudioServer.Common.DelegationLib;
-using PRIRORA.AudioServer.Common.PluginLib.GenericPluginLib;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.SettingsLib;
-using PRIRORA.AudioServer.Common.SourceFunctionMapLib;
-using PRIRORA.AudioServer.Common.StateManagementLib;
-using PRIRORA.AudioServer.Common.StereoProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 
@@ -53,10 +45,10 @@ namespace AudioServer
             currentPath = activeNames;
             KnobGenericAssignerFunction knob =
                 new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords,
-                    DisplayAs.Centred2DPInteger,
-                    nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 0.2, DisplayUnits.None);
+                    DisplayAs.DisplayAsInt,
+                    nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 0.2, DisplayUnits.DisplayUnitsUnknown);
             // The knob is built with no units, then switched to show samples.
-            knob.SetDisplayUnits(DisplayUnits.Samples, true);
+            knob.SetDisplayUnits(DisplayUnits.DisplayUnitsFrames, true);
             SetFunctions(
                 knob,
                 new OffsetRealSnapshotStorageGenericStorage(this, currentPath.AutoSection),
@@ -102,8 +94,8 @@ namespace AudioServer
             currentPath = activeNames;
             SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords,
-                    DisplayAs.Centred2DPFloat,
-                    nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.None),
+                    DisplayAs.DisplayAsReal,
+                    nextUri, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, currentPath.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -142,8 +134,8 @@ namespace AudioServer
         {
             SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.Centred2DPInteger,
-                    StandardLegends.FxAmountLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.None),
+                    DisplayAs.DisplayAsInt,
+                    StandardLegends.FxAmountLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
             // The owning block is stored only after SetFunctions, so a hardware update triggered
@@ -199,8 +191,8 @@ namespace AudioServer
             valuesToken = activeNames;
             SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.Centred2DPFloat,
-                    StandardLegends.FxInputGainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.None),
+                    DisplayAs.DisplayAsReal,
+                    StandardLegends.FxInputGainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -246,8 +238,8 @@ namespace AudioServer
         {
             SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.Integer,
-                    StandardLegends.FxSpeedLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.None),
+                    DisplayAs.DisplayAsInt,
+                    StandardLegends.FxSpeedLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
             // Same ordering as the amount function: the owner is assigned after SetFunctions.
@@ -340,8 +332,8 @@ namespace AudioServer
             valuesToken = activeNames;
             SetFunctions(
                 new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords,
-                    DisplayAs.Centred2DPFloat,
-                    StandardLegends.FxOutputGainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.None),
+                    DisplayAs.DisplayAsReal,
+                    StandardLegends.FxOutputGainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -379,7 +371,7 @@ namespace AudioServer
         /// TransientShaperProcessingBlock constructor.
         /// </summary>
         public TeltanexManager(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength,
-            LedColourType activeKeywords = LedColourType.Primary0)
+            LedColourType activeKeywords = LedColourType.NotSet)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, false)
         {
             
@@ -654,12 +646,12 @@ namespace AudioServer
         /// <summary>
         /// This block supplies no panner gains and always returns null.
         /// </summary>
-        AudioUtils.IPannerGains TeltanexHelper.NavigateMemory()
+        PRIRORA.AudioServer.Common.AudioUtils.IPannerGains TeltanexHelper.NavigateMemory()
         {
             return null;
         }
 
-        AudioUtils.FormatComponent TeltanexHelper.CleanEditor
+        PRIRORA.AudioServer.Common.AudioUtils.FormatComponent TeltanexHelper.CleanEditor
         {
             get { return FormatComponent; }
         }
