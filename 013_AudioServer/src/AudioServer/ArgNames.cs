@@ -52,7 +52,7 @@ namespace AudioServer
                                                          s,       // Return channel identifier.
                                                          r,       // Processor channel that this function will interact with.
                                                          c,       // How to display the unit.
-                                                         DisplayAs.Decibels,
+                                                         DisplayAs.DisplayAsGain,
                                                          PRIRORA.DisplayUtils.StandardLegends.DynMakeUpGainLegends,
 
                                                          // Underlying custom function.
@@ -62,8 +62,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          1.0,            // No display values are scaled.
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),
@@ -134,7 +134,7 @@ namespace AudioServer
                                                          dataLocation,  // Return channel identifier.
                                                          returnChannel,  // Processor channel that this function will interact with.
                                                          channel,  // How to display the unit.
-                                                         DisplayAs.Decibels,
+                                                         DisplayAs.DisplayAsGain,
                                                          new[] { "MxGR", "Max GR" },
 
                                                          // Underlying custom function.
@@ -144,8 +144,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          1.0,            // No display values are scaled.
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),
@@ -207,7 +207,7 @@ namespace AudioServer
                                                          dataLocation,       // Return channel identifier.
                                                          returnChannel,       // Processor channel that this function will interact with.
                                                          channel,       // How to display the unit.
-                                                         DisplayAs.TimeDomain,
+                                                         DisplayAs.DisplayAsTime,
                                                          PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends,
 
                                                          // Underlying custom function.
@@ -217,8 +217,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          1.0,            // No display values are scaled.
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),
@@ -271,7 +271,7 @@ namespace AudioServer
                                                          dataLocation,       // Return channel identifier.
                                                          returnChannel,       // Processor channel that this function will interact with.
                                                          channel,       // How to display the unit.
-                                                         DisplayAs.Decibels,
+                                                         DisplayAs.DisplayAsGain,
                                                          PRIRORA.DisplayUtils.StandardLegends.DynKneeLegends,
 
                                                          // Underlying custom function.
@@ -281,8 +281,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          1.0,            // No display values are scaled.
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),
@@ -333,7 +333,7 @@ namespace AudioServer
                                                          dataLocation,       // Return channel identifier.
                                                          returnChannel,       // Processor channel that this function will interact with.
                                                          channel,       // How to display the unit.
-                                                         DisplayAs.Frequency,
+                                                         DisplayAs.DisplayAsFreq,
                                                          new[] { "LoF", "LoFreq", "Lo Freq" },
 
                                                          // Underlying custom function.
@@ -343,8 +343,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          0.4,
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),
@@ -401,7 +401,7 @@ namespace AudioServer
                                                          dataLocation,       // Return channel identifier.
                                                          returnChannel,       // Processor channel that this function will interact with.
                                                          channel,       // How to display the unit.
-                                                         DisplayAs.Frequency,
+                                                         DisplayAs.DisplayAsFreq,
                                                          new[] { "HiF", "HiFreq", "Hi Freq" },
 
                                                          // Underlying custom function.
@@ -411,8 +411,8 @@ namespace AudioServer
                                                          double.NaN,
                                                          double.NaN,
                                                          0.4,
-                                                         DisplayUnits.Standard, // No map table.
-                                                         KnobGenericAssignerFunction.LinkBehaviour.None,  // No fixed point digits for legend.
+                                                         DisplayUnits.DisplayUnitsUnknown, // No map table.
+                                                         KnobGenericAssignerFunction.LinkBehaviour.Independent,  // No fixed point digits for legend.
                                                          false,             // Scribble strip is not picked when faders are assigned.
                                                          false,             // Canonical resolution value.
                                                          1.0),

@@ -3,7 +3,6 @@ namespace AudioServer
     using System;
     using System.Diagnostics;
 
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -30,7 +29,7 @@ namespace AudioServer
             // Linear knob with one decimal place; legends "ERSz" and "ER Size" run from short to
             // long.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.Decimal, new[] { "ERSz", "ER Size" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Specified, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
+                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.DisplayAsReal, new[] { "ERSz", "ER Size" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

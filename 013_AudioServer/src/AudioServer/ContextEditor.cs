@@ -35,7 +35,7 @@ namespace AudioServer
             this.reverbBlock = block;
 
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel,
-                offset, DisplayAs.TimeMs, PRIRORA.DisplayUtils.StandardLegends.ReverbPreDelayLegends,
+                offset, DisplayAs.DisplayAsTime, PRIRORA.DisplayUtils.StandardLegends.ReverbPreDelayLegends,
                 this, false, default(ScaleType), double.NaN, 55.0), new OffsetRealSnapshotStorageGenericStorage(this, reverbBlock.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

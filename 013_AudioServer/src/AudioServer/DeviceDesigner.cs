@@ -2,7 +2,6 @@ namespace AudioServer
 {
     using System;
 
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -30,7 +29,7 @@ namespace AudioServer
             // Three legends, shortest first, "DmpL", "Damp Lo" and "ER Damp Lo", chosen by display
             // width.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.Decimal, new[] { "DmpL", "Damp Lo", "ER Damp Lo" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Specified, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
+                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.DisplayAsReal, new[] { "DmpL", "Damp Lo", "ER Damp Lo" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

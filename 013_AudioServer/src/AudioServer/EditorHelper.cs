@@ -44,31 +44,31 @@ namespace AudioServer
 
             StoreFunction(folddownIn = new TreeNodeDictionary(DriverHandle + "FolddownIn", regularity, regular, 0, this), LedColourType.Blue);
             StoreFunction(folddownSource = new ToolbarList(DriverHandle + "Folddown", regularity, regular, 0, this), LedColourType.Blue);
-            StoreFunction(bassMgmtIn = new ProcessQueue(DriverHandle + "BassMgmtIn", regularity, regular, 0, this), LedColourType.Violet);
-            StoreFunction(bassMgmtCrossover = new ActivityStack(DriverHandle + "BassMgmtCrossover", regularity, regular, 0, this), LedColourType.Violet);
-            StoreFunction(bassMgmtLevel = new SelectionDictionary(DriverHandle + "BassMgmtLevel", regularity, regular, 0, this), LedColourType.Violet); bassMgmtFunctions.Add(bassMgmtLevel);
+            StoreFunction(bassMgmtIn = new ProcessQueue(DriverHandle + "BassMgmtIn", regularity, regular, 0, this), LedColourType.Purple);
+            StoreFunction(bassMgmtCrossover = new ActivityStack(DriverHandle + "BassMgmtCrossover", regularity, regular, 0, this), LedColourType.Purple);
+            StoreFunction(bassMgmtLevel = new SelectionDictionary(DriverHandle + "BassMgmtLevel", regularity, regular, 0, this), LedColourType.Purple); bassMgmtFunctions.Add(bassMgmtLevel);
             for (var index = 0; index < mutes.Length; index++)
                 StoreFunction(mutes[index]  = new NetworkEditor(DriverHandle + "Mute",        regularity, regular, index, this), LedColourType.Red); 
-            StoreFunction(bassMgmtHpOrder = new NetworkQueue(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, this), LedColourType.Violet);
-            StoreFunction(bassMgmtLpOrder = new ControlDictionary(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, this), LedColourType.Violet); bassMgmtFunctions.Add(bassMgmtLpOrder);
+            StoreFunction(bassMgmtHpOrder = new NetworkQueue(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, this), LedColourType.Purple);
+            StoreFunction(bassMgmtLpOrder = new ControlDictionary(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, this), LedColourType.Purple); bassMgmtFunctions.Add(bassMgmtLpOrder);
             StoreFunction(muteSolo = new MemoryService(DriverHandle + "MuteSolo", regularity, regular, 0, this));
    
             // Each group binds a cycle switch and a direct-select switch per enum value to the
             // named function.
-            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "FolddownCycle",   null           , null, null, null, null, null, true, false);
-            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "MainFolddown",     new[] { "Mn", "Main"        }, PannerDownmix.Main               , null, null, true, false);
-            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "AlternateFolddown",new[] { "Alt", "Alternate"  }, PannerDownmix.Dedicated            , null, null, true, false);
-            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteSoloCycle", null           , null, null, null, null, null, true, false);
-            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteMode",      new[] { "Mute"  }, FormatMonitoringMuteSoloMode.Mute , null, null, true, false);
-            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "SoloMode",      new[] { "Solo"  }, FormatMonitoringMuteSoloMode.Solo , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderCycle", null, null, null, null, null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderTwo",  new[] { "12", "12dB/oct" }, BassManagementFilterOrder.TwoPole   , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderThree",new[] { "18", "18dB/oct" }, BassManagementFilterOrder.ThreePole , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderFour", new[] { "24", "24dB/oct" }, BassManagementFilterOrder.FourPole  , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderCycle", null, null, null, null, null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderTwo",  new[] { "12", "12dB/oct" }, BassManagementFilterOrder.TwoPole   , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderThree",new[] { "18", "18dB/oct" }, BassManagementFilterOrder.ThreePole , null, null, true, false);
-            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderFour", new[] { "24", "24dB/oct" }, BassManagementFilterOrder.FourPole  , null, null, true, false);
+            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "FolddownCycle",   null           , null, null, null, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "MainFolddown",     new[] { "Mn", "Main"        }, PannerDownmix.SystemDefault               , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "AlternateFolddown",new[] { "Alt", "Alternate"  }, PannerDownmix.Alternate            , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteSoloCycle", null           , null, null, null, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteMode",      new[] { "Mute"  }, FormatMonitoringMuteSoloMode.Mute , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "SoloMode",      new[] { "Solo"  }, FormatMonitoringMuteSoloMode.Solo , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderCycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderTwo",  new[] { "12", "12dB/oct" }, BassManagementFilterOrder.Two   , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderThree",new[] { "18", "18dB/oct" }, BassManagementFilterOrder.Three , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderFour", new[] { "24", "24dB/oct" }, BassManagementFilterOrder.Four  , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderCycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderTwo",  new[] { "12", "12dB/oct" }, BassManagementFilterOrder.Two   , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderThree",new[] { "18", "18dB/oct" }, BassManagementFilterOrder.Three , AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, DriverHandle + "BassMgmtLPOrderFour", new[] { "24", "24dB/oct" }, BassManagementFilterOrder.Four  , AssignerFunctionLocation.Here, null, null, true);
 
             SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += SampleRateChanged;
 
@@ -223,14 +223,14 @@ namespace AudioServer
         {
             // Only the Main source depends on the default panner, so a change there is ignored
             // while Dedicated is selected.
-            if (folddownSource.CurrentEnumValue.EnumValue == PannerDownmix.Main)
+            if (folddownSource.CurrentEnumValue.EnumValue == PannerDownmix.SystemDefault)
                 UpdateView(SearchDatabase());
         }
 
         private void MonitoringFolddownDefaultGainsChanged(object sender, EventArgs e)
         {
             // Only the Dedicated source depends on BuilderManager gains.
-            if (folddownSource.CurrentEnumValue.EnumValue == PannerDownmix.Dedicated)
+            if (folddownSource.CurrentEnumValue.EnumValue == PannerDownmix.Alternate)
                 UpdateView(SearchDatabase());
         }
 
@@ -319,7 +319,7 @@ namespace AudioServer
                 rightLegIndex = SearchCollection(format, StandardFormats.StereoFormat.FormatComponents.ElementAt(1));
 
                 for (var component = 0; component < format.NumComponents; component++)
-                    if (format.FormatComponents.ElementAt(component).ComponentType == FormatComponentType.LowFrequencyEffects)
+                    if (format.FormatComponents.ElementAt(component).ComponentType == FormatComponentType.Sub)
                         lfeLegIndices.Add((uint)component);
 
                 if (lfeLegIndices.Count == 0) // No LFE found in format - format is referred to as non-LFE format
@@ -392,11 +392,11 @@ namespace AudioServer
                                 // Dedicated takes its gains from BuilderManager, Main and any
                                 // other value from the default panner; the two DefaultGainsChanged
                                 // handlers must follow this same split.
-                                case PannerDownmix.Dedicated:
+                                case PannerDownmix.Alternate:
                                     toLGains[index] = (float)Singleton<BuilderManager>.Instance.GetGain(toComponent, fromL);
                                     toRGains[index] = (float)Singleton<BuilderManager>.Instance.GetGain(toComponent, fromR);
                                     break;
-                                case PannerDownmix.Main:
+                                case PannerDownmix.SystemDefault:
                                 default:
                                     toLGains[index] = (float)Singleton<DefaultFolddownDefaultXyPanner>.Instance.GetGain(toComponent, fromL);
                                     toRGains[index] = (float)Singleton<DefaultFolddownDefaultXyPanner>.Instance.GetGain(toComponent, fromR);
@@ -546,7 +546,7 @@ namespace AudioServer
         public void ReduceVector()
         {
             foreach (var mute in activeMutes)
-                mute.SetValue(muteOffValue, false, FunctionNewValueOrigin.Clerk);
+                mute.SetValue(muteOffValue, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>
@@ -557,7 +557,7 @@ namespace AudioServer
         {
             foreach (var mute in activeMutes)
                 if (mute.GenericAssignerFunction.Index != index)
-                    mute.SetValue(muteOnValue, false, FunctionNewValueOrigin.Clerk);
+                    mute.SetValue(muteOnValue, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace AudioServer
             this.reverbBlock = block;
 
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel,
-                offset, DisplayAs.ReverbMix, new string[] { "DmpH", "Damp Hi", "Rev Damp Hi" },
+                offset, DisplayAs.DisplayAsPercent, new string[] { "DmpH", "Damp Hi", "Rev Damp Hi" },
                 this), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -9,7 +9,7 @@ namespace AudioServer
   class MemoryService: EnumGenericFunction<FormatMonitoringMuteSoloMode>
     {
         static readonly EnumValueEventArgs<FormatMonitoringMuteSoloMode> onValueWhenMultiFormatFormatMonitorMuteModeOn =
-            new EnumValueEventArgs<FormatMonitoringMuteSoloMode>(FormatMonitoringMuteSoloMode.Mute);
+            EnumValueEventArgs<FormatMonitoringMuteSoloMode>.GetEnumValueEventArgs(FormatMonitoringMuteSoloMode.Mute);
         
         readonly EditorHelper mNVAudioBroadcast;
         static readonly string[] cInitialComponentCaptions = { "MtSl", "Mute/Solo" };

@@ -39,7 +39,7 @@ namespace AudioServer
             this.reverbBlock = block;
 
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel,
-                offset, DisplayAs.ReverbERVerbMix, PRIRORA.DisplayUtils.StandardLegends.ReverbERVerbMixLegends,
+                offset, DisplayAs.DisplayAsPercent, PRIRORA.DisplayUtils.StandardLegends.ReverbERVerbMixLegends,
                 this), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -37,9 +37,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.MultibandRatio, StandardLegends.DynRatioLegends,
-                this, false, ScaleType.RealLog, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsRatio, StandardLegends.DynRatioLegends,
+                this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -75,9 +75,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.MultibandTime, StandardLegends.DynReleaseLegends,
-                this, false, ScaleType.RealLog, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends,
+                this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -100,7 +100,7 @@ namespace AudioServer
         /// <summary>
         /// The solo source defaults to the signal before the band split filters.
         /// </summary>
-        private static readonly EnumValueEventArgs<MultiBandCompSoloSource> s_initialValue = new EnumValueEventArgs<MultiBandCompSoloSource>(MultiBandCompSoloSource.PreFilter);
+        private static readonly EnumValueEventArgs<MultiBandCompSoloSource> s_initialValue = EnumValueEventArgs<MultiBandCompSoloSource>.GetEnumValueEventArgs(MultiBandCompSoloSource.PreFilter);
 
         private readonly OutlineHelper m_processingBlock;
 
@@ -112,7 +112,7 @@ namespace AudioServer
 
             EnumGenericAssignerFunction<MultiBandCompSoloSource> assigner = new EnumGenericAssignerFunction<MultiBandCompSoloSource>(
                 name, regularity, regular, index,
-                g_legends, this, DisplayAs.MultibandSoloSource);
+                g_legends, this, DisplayAs.DisplayAsEnum);
 
             // Unlike the per-band controls, this uses plain snapshot storage and link-to-master
             // grouping, not offset-relative storage or grouping.
@@ -148,9 +148,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.Level, StandardLegends.DynThresholdLegends,
-                this, false, ScaleType.RealLinear, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsGain, StandardLegends.DynThresholdLegends,
+                this, false, ScaleType.Linear, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -267,12 +267,12 @@ namespace AudioServer
                 // create a meter function
                 StoreAssignerFunction(meterFunctions[p] = new SolutionList("MultiBandCompMeter",
                     regularity, regular, p, this, null, p,
-                    DisplayAs.SinglePeakHold)
+                    DisplayAs.DisplayAsMeter)
                     );
             }
 
             StoreFunction(scSoloFunction = new PluginDictionary("MultiBandCompScSolo",
-                    regularity, regular, 0, this, null, null, null, false), LedColourType.cyan | LedColourType.green);
+                    regularity, regular, 0, this, null, null, null, false), LedColourType.Cyan | LedColourType.Green);
             // Adds a momentary switch that drives the latched sidechain solo control.
             new LatchToMomentarySwitch("MultiBandCompScSolo", Regularity, Regular, 0, "MultiBandCompMomentaryScSolo");
 

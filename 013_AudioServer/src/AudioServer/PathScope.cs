@@ -39,7 +39,7 @@ namespace AudioServer
             this.reverbBlock = block;
 
             base.SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel,
-                offset, DisplayAs.ReverbMix, PRIRORA.DisplayUtils.StandardLegends.FxMixLegends,
+                offset, DisplayAs.DisplayAsPercent, PRIRORA.DisplayUtils.StandardLegends.FxMixLegends,
                 this), new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

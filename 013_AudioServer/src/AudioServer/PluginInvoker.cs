@@ -1,7 +1,6 @@
 namespace AudioServer
 {
     using System.Diagnostics;
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -12,8 +11,8 @@ namespace AudioServer
         /// <summary>
         /// The initial value is Small, matching defaultType below; change both together.
         /// </summary>
-        private static readonly EnumValueEventArgs<ReverbHallERType> defaultValue = new EnumValueEventArgs<ReverbHallERType>(ReverbHallERType.Small); // Hard Coded DefaultMagic Number
-        private const ReverbHallERType defaultType = ReverbHallERType.Small;
+        private static readonly EnumValueEventArgs<ReverbHallERType> defaultValue = EnumValueEventArgs<ReverbHallERType>.GetEnumValueEventArgs(ReverbHallERType.RecordingRoom); // Hard Coded DefaultMagic Number
+        private const ReverbHallERType defaultType = ReverbHallERType.RecordingRoom;
         private static readonly string[] legends = new[] { "Type" };
 
         public PluginInvoker(string name, int channel, AssignerRegularity regularity, int index, Stub processor)
@@ -22,7 +21,7 @@ namespace AudioServer
             this.owner = processor;
             // Shown as a combo list with the single legend "Type"; grouping links slaves to the
             // master's choice rather than applying an offset as the numeric controls do.
-            this.SetFunctions(new EnumGenericAssignerFunction<ReverbHallERType>(name, regularity, channel, index, legends, this, DisplayAs.Combo),
+            this.SetFunctions(new EnumGenericAssignerFunction<ReverbHallERType>(name, regularity, channel, index, legends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
-using Routing;
 using PRIRORA.DisplayUtils;
 
 namespace AudioServer
@@ -233,7 +232,7 @@ namespace AudioServer
 			// Factor-based storage and grouping are used here, whereas the level function uses
 			// offset-based ones. Linked values on this knob therefore change in proportion, not by
 			// adding a fixed amount.
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Numeric, nextUri, this),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, nextUri, this),
 						 new FactorRealSnapshotStorageGenericStorage(this, valuesToken.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this));
 		}
 
@@ -259,14 +258,14 @@ namespace AudioServer
 		/// Both filter-order functions default to Order2. High pass and low pass differ only in
 		/// their legends and in the EditorHelper method they call.
 		/// </summary>
-		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = new EnumValueEventArgs<BassManagementFilterOrder>(BassManagementFilterOrder.Order2);
+		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = EnumValueEventArgs<BassManagementFilterOrder>.GetEnumValueEventArgs(BassManagementFilterOrder.Two);
 		private static readonly String[] lockHeader = new String[] { "HPO", "HP Order", "High Pass Order" };
 
 		public NetworkQueue(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, EditorHelper activeNames)
 			: base(logEnabled, null, false)
 		{
 			valuesToken = activeNames;
-			SetFunctions(new EnumGenericAssignerFunction<BassManagementFilterOrder>(nameToken, reasonCount, syncObjectLength, activeKeywords, lockHeader, this, DisplayAs.ValueAndAssignerDraw),
+			SetFunctions(new EnumGenericAssignerFunction<BassManagementFilterOrder>(nameToken, reasonCount, syncObjectLength, activeKeywords, lockHeader, this, DisplayAs.DisplayAsEnum),
 						 new SnapshotStorageGenericStorage(this, valuesToken.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 
@@ -326,7 +325,7 @@ namespace AudioServer
 		{
 			valuesToken = activeNames;
 			// DualBand display suits a range that is centred on zero.
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DualBand, nextUri, this),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, nextUri, this),
 						 new OffsetRealSnapshotStorageGenericStorage(this, valuesToken.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
 
@@ -344,14 +343,14 @@ namespace AudioServer
 	internal class ControlDictionary : EnumGenericFunction<BassManagementFilterOrder>
 	{
 		private readonly EditorHelper valuesToken;
-		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = new EnumValueEventArgs<BassManagementFilterOrder>(BassManagementFilterOrder.Order2);
+		private static readonly EnumValueEventArgs<BassManagementFilterOrder> logEnabled = EnumValueEventArgs<BassManagementFilterOrder>.GetEnumValueEventArgs(BassManagementFilterOrder.Two);
 		private static readonly String[] lockHeader = new String[] { "LPO", "LP Order", "Low Pass Order" };
 
 		public ControlDictionary(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, EditorHelper activeNames)
 			: base(logEnabled, null, false)
 		{
 			valuesToken = activeNames;
-			SetFunctions(new EnumGenericAssignerFunction<BassManagementFilterOrder>(nameToken, reasonCount, syncObjectLength, activeKeywords, lockHeader, this, DisplayAs.ValueAndAssignerDraw),
+			SetFunctions(new EnumGenericAssignerFunction<BassManagementFilterOrder>(nameToken, reasonCount, syncObjectLength, activeKeywords, lockHeader, this, DisplayAs.DisplayAsEnum),
 						 new SnapshotStorageGenericStorage(this, valuesToken.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 
@@ -406,13 +405,13 @@ namespace AudioServer
 		/// <summary>
 		/// Mono From and Mono To both default to LeftAndRight.
 		/// </summary>
-		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.LeftAndRight);
+		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.LeftAndRight);
 
 		public TreeNodeManager(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PluginTable activeNames)
 			: base(userDataInitialized, null, false)
 		{
 			valuesToken = activeNames;
-			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.ValueAndAssignerDraw),
+			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
 						 new SnapshotStorageGenericStorage(this, valuesToken.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 
@@ -430,13 +429,13 @@ namespace AudioServer
 	{
 		private readonly PluginTable valuesToken;
 		private static readonly String[] nextUri = new String[] { "To", "Mono To" };
-		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = new EnumValueEventArgs<StereoMonitoringLegChoice>(StereoMonitoringLegChoice.LeftAndRight);
+		private static readonly EnumValueEventArgs<StereoMonitoringLegChoice> userDataInitialized = EnumValueEventArgs<StereoMonitoringLegChoice>.GetEnumValueEventArgs(StereoMonitoringLegChoice.LeftAndRight);
 
 		public ReferenceQueue(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PluginTable activeNames)
 			: base(userDataInitialized, null, false)
 		{
 			valuesToken = activeNames;
-			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.ValueAndAssignerDraw),
+			SetFunctions(new EnumGenericAssignerFunction<StereoMonitoringLegChoice>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum),
 						 new SnapshotStorageGenericStorage(this, valuesToken.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 

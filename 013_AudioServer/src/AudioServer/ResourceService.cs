@@ -2,7 +2,6 @@ namespace AudioServer
 {
     using System;
 
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -30,7 +29,7 @@ namespace AudioServer
             // Three legends, shortest first, let the console pick "DmpH", "Damp Hi" or "ER Damp
             // Hi" by available space.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.Decimal, new[] { "DmpH", "Damp Hi", "ER Damp Hi" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Specified, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
+                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.DisplayAsReal, new[] { "DmpH", "Damp Hi", "ER Damp Hi" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

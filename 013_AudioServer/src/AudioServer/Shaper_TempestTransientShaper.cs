@@ -461,7 +461,7 @@ namespace AudioServer
                         // The rate is read at the time of writing rather than taken from the
                         // event, so whatever the settings viewer reports now is what the block
                         // receives.
-                        BatchBuildBitmap.SampleRate = rate;
+                        ((ISampleRateAwareProcess)BatchBuildBitmap).SampleRate = rate;
                         // Format trace and flush to output device
                         sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
                             "TransientShaperProcessingBlock.UpdateSampleRate() called for \"{0} {1}\". Written DSP value SampleRate={2}",

@@ -3,7 +3,6 @@ namespace AudioServer
     using System;
     using System.Diagnostics;
 
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -31,7 +30,7 @@ namespace AudioServer
             // Legends go from the four-character "ERLn" to "ER Length"; grouped channels move by
             // relative offset through the grouping below.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.Decimal, new[] { "ERLn", "ERLength", "ER Length" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Specified, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
+                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.DisplayAsReal, new[] { "ERLn", "ERLength", "ER Length" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -26,7 +26,7 @@ namespace AudioServer
         /// Constructor
         /// </summary>
         public Stub(AssignerRegularity regularity, int channel, AutoSection autoSection,
-            string name, ReverbHallERType? erType = null, LedColourType ledColour = LedColourType.Amber)
+            string name, ReverbHallERType? erType = null, LedColourType ledColour = LedColourType.Orange)
             : base(regularity, channel, autoSection, ledColour, false, false)
         {
             // A null ER type means the ER type is chosen at run time through a selector function,
@@ -150,15 +150,15 @@ namespace AudioServer
             // passes null lists and steps through the types instead of selecting a fixed one.
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
                 0, name + "ERTypeRecordingRoom", new string[] { "Rec", "Rec Room", "Recording Room" },
-                ReverbHallERType.recordingRoom);
+                ReverbHallERType.RecordingRoom);
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
-                0, name + "ERTypeStadium", new string[] { "Stdm", "Stadium" }, ReverbHallERType.stadium);
+                0, name + "ERTypeStadium", new string[] { "Stdm", "Stadium" }, ReverbHallERType.Stadium);
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
-                0, name + "ERTypeCathedral", new string[] { "Cdrl", "Cathdrl", "Cathedral" }, ReverbHallERType.cathedral);
+                0, name + "ERTypeCathedral", new string[] { "Cdrl", "Cathdrl", "Cathedral" }, ReverbHallERType.Cathedral);
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
-                0, name + "ERTypeTight", new string[] { "Tght", "Tight" }, ReverbHallERType.tight);
+                0, name + "ERTypeTight", new string[] { "Tght", "Tight" }, ReverbHallERType.Tight);
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
-                0, name + "ERTypeAmbience", new string[] { "Ambt", "Ambient" }, ReverbHallERType.ambient);
+                0, name + "ERTypeAmbience", new string[] { "Ambt", "Ambient" }, ReverbHallERType.Ambience);
             new EnumToSwitch<ReverbHallERType>(name + "ERType", regularity, channel,
                 0, name + "ERTypeCycle", new string[] { "ER", "ER Type" },
                  null as List<ReverbHallERType>, null as Dictionary<ReverbHallERType, LedValueEventArgs>);
@@ -187,23 +187,23 @@ namespace AudioServer
 
                 switch (this.erType.Value)
                 {
-                    case ReverbHallERType.recordingRoom:
+                    case ReverbHallERType.RecordingRoom:
                         this.ReverbProcess = DspEngine.AddCommand.ReverbsHallRecordingRoom.Allocate();
                         break;
 
-                    case ReverbHallERType.stadium :
+                    case ReverbHallERType.Stadium :
                         this.ReverbProcess = DspEngine.AddCommand.ReverbsHallStadium.Allocate();
                         break;
                     
-                    case ReverbHallERType.cathedral:
+                    case ReverbHallERType.Cathedral:
                         this.ReverbProcess = DspEngine.AddCommand.ReverbsHallCathedral.Allocate();
                         break;
                 
-                    case ReverbHallERType.tight:
+                    case ReverbHallERType.Tight:
                         this.ReverbProcess = DspEngine.AddCommand.ReverbsHallTight.Allocate();
                         break;
                 
-                    case ReverbHallERType.ambient:
+                    case ReverbHallERType.Ambience:
                         this.ReverbProcess = DspEngine.AddCommand.ReverbsHallAmbient.Allocate();
                         break;
 

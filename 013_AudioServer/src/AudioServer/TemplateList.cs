@@ -3,7 +3,6 @@ namespace AudioServer
     using System;
     using System.Diagnostics;
 
-    using PRIRORA.Common;
     using PRIRORA.DisplayUtils;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
@@ -33,7 +32,7 @@ namespace AudioServer
             // Legends run from shortest to longest, "ERCv" then "ER Curve", so a display can
             // choose the one that fits its width.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.Decimal, new[] { "ERCv", "ER Curve" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.Specified, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
+                new KnobGenericAssignerFunction(name, regularity, channel, index, DisplayAs.DisplayAsReal, new[] { "ERCv", "ER Curve" }, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, processor.AutoSection, null), 
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

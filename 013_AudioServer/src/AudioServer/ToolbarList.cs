@@ -30,7 +30,7 @@ namespace AudioServer
         /// Fold is the value used until a snapshot or linked group sets another.
         /// </summary>
         static readonly EnumValueEventArgs<PannerDownmix> defaultValue =
-            new EnumValueEventArgs<PannerDownmix>(PannerDownmix.Fold);
+            EnumValueEventArgs<PannerDownmix>.GetEnumValueEventArgs(PannerDownmix.SystemDefault);
 
         public ToolbarList(string name, AssignerRegularity controlType, int assignerNumber, int subAssignerNumber,
             EditorHelper editorHelper)
@@ -42,7 +42,7 @@ namespace AudioServer
             // auto section, and master/slave group linking.
             SetFunctions(
                 new EnumGenericAssignerFunction<PannerDownmix>(name, controlType, assignerNumber, subAssignerNumber,
-                    MfmFolddownTypes, this, DisplayAs.LargeStepSlider),
+                    MfmFolddownTypes, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, editorHelper.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this)
                 );
