@@ -55,10 +55,10 @@ namespace AudioServer
    
             // Each group binds a cycle switch and a direct-select switch per enum value to the
             // named function.
-            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "FolddownCycle",   null           , null, null, null, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "FolddownCycle",   null           , null, null, AssignerFunctionLocation.Here, null, null, null, true);
             new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "MainFolddown",     new[] { "Mn", "Main"        }, PannerDownmix.SystemDefault               , AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<PannerDownmix>(DriverHandle + "Folddown",      regularity, regular, 0, DriverHandle + "AlternateFolddown",new[] { "Alt", "Alternate"  }, PannerDownmix.Alternate            , AssignerFunctionLocation.Here, null, null, true);
-            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteSoloCycle", null           , null, null, null, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteSoloCycle", null           , null, null, AssignerFunctionLocation.Here, null, null, null, true);
             new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "MuteMode",      new[] { "Mute"  }, FormatMonitoringMuteSoloMode.Mute , AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<FormatMonitoringMuteSoloMode>(DriverHandle + "MuteSolo", regularity, regular, 0, DriverHandle + "SoloMode",      new[] { "Solo"  }, FormatMonitoringMuteSoloMode.Solo , AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<BassManagementFilterOrder>(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, DriverHandle + "BassMgmtHPOrderCycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);

@@ -1,10 +1,8 @@
 #region Using Directives
 
-using PRIRORA.AudioEngine;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel.Composition;
 using System.Xml.XPath;
@@ -24,7 +22,7 @@ namespace AudioServer
 		public ServerHelper(string name, AssignerRegularity regularity,
 			int regular, int index, string[] activeNames, MemoryService genericFunction)
 			: base(name, regularity,
-			regular, index, activeNames, genericFunction, DisplayAs.Dropdown)
+			regular, index, activeNames, genericFunction, DisplayAs.DisplayAsEnum)
 		{
 		}
 		#endregion // Constructors
