@@ -4,14 +4,10 @@ using System.Linq;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.RoutingKit;
 using PRIRORA.DisplayUtils;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.GenericLib;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.Config;
-using PRIRORA.AudioServer.AudioSource;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.Severity;
@@ -41,9 +37,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.MultibandRatio, StandardLegends.DynRatioLegends,
-                this, false, ScaleType.RealLog, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsRatio, StandardLegends.DynRatioLegends,
+                this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -79,9 +75,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.MultibandTime, StandardLegends.DynReleaseLegends,
-                this, false, ScaleType.RealLog, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends,
+                this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -104,7 +100,7 @@ namespace AudioServer
         /// <summary>
         /// The solo source defaults to the signal before the band split filters.
         /// </summary>
-        private static readonly EnumValueEventArgs<MultiBandCompSoloSource> s_initialValue = new EnumValueEventArgs<MultiBandCompSoloSource>(MultiBandCompSoloSource.PreFilter);
+        private static readonly EnumValueEventArgs<MultiBandCompSoloSource> s_initialValue = EnumValueEventArgs<MultiBandCompSoloSource>.GetEnumValueEventArgs(MultiBandCompSoloSource.PreFilter);
 
         private readonly OutlineHelper m_processingBlock;
 
@@ -116,7 +112,7 @@ namespace AudioServer
 
             EnumGenericAssignerFunction<MultiBandCompSoloSource> assigner = new EnumGenericAssignerFunction<MultiBandCompSoloSource>(
                 name, regularity, regular, index,
-                g_legends, this, DisplayAs.MultibandSoloSource);
+                g_legends, this, DisplayAs.DisplayAsEnum);
 
             // Unlike the per-band controls, this uses plain snapshot storage and link-to-master
             // grouping, not offset-relative storage or grouping.
@@ -152,9 +148,9 @@ namespace AudioServer
 
             KnobGenericAssignerFunction assigner = new KnobGenericAssignerFunction(
                 name, regularity, regular, index,
-                DisplayAs.Level, StandardLegends.DynThresholdLegends,
-                this, false, ScaleType.RealLinear, double.NaN, double.NaN, 1,
-                DisplayUnits.absolute, KnobGenericAssignerFunction.LinkBehaviour.unlinked, false, false,
+                DisplayAs.DisplayAsGain, StandardLegends.DynThresholdLegends,
+                this, false, ScaleType.Linear, double.NaN, double.NaN, 1,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false,
                 1);
             GenericStorage storage = new OffsetRealSnapshotStorageGenericStorage(this,
                 block.AutoSection, null /* use globalStoreOverride */);
@@ -212,15 +208,15 @@ namespace AudioServer
         private SoloBusToFeed soloBusToFeed;
         private readonly PluginDictionary scSoloFunction;
 
-        private readonly ActivityToken lowFreqFunction;
-        private readonly ViewStream highFreqFunction;
+        private readonly MultiBandCompLowFreqFunction lowFreqFunction;
+        private readonly MultiBandCompHighFreqFunction highFreqFunction;
         private readonly FileSet[] thresholdFunctions = new FileSet[BandCount];
         private readonly DirectoryProvider[] ratioFunctions = new DirectoryProvider[BandCount];
-        private readonly AssistantSet[] attackFunctions = new AssistantSet[BandCount];
+        private readonly MultiBandCompAttackFunction[] attackFunctions = new MultiBandCompAttackFunction[BandCount];
         private readonly ViewSerializer[] releaseFunctions = new ViewSerializer[BandCount];
-        private readonly StreamScope[] kneeFunctions = new StreamScope[BandCount];
-        private readonly SolutionInvoker[] maxGrFunctions = new SolutionInvoker[BandCount];
-        private readonly MenuItemInfo[] makeUpFunctions = new MenuItemInfo[BandCount];
+        private readonly MultiBandCompKneeFunction[] kneeFunctions = new MultiBandCompKneeFunction[BandCount];
+        private readonly MultiBandCompMaxGRFunction[] maxGrFunctions = new MultiBandCompMaxGRFunction[BandCount];
+        private readonly MultiBandCompMakeUpFunction[] makeUpFunctions = new MultiBandCompMakeUpFunction[BandCount];
         private readonly ActionManager useExternalKeyFunction;
         private readonly TeltanexConverter soloSourceFunction;
 
@@ -230,12 +226,12 @@ namespace AudioServer
 
         // constructor ----------------------------------------------------------
         public OutlineHelper(AssignerRegularity regularity, int regular, AutoSection autoSection,
-            LedColourType ledColour = LedColourType.green)
+            LedColourType ledColour = LedColourType.Green)
             : base(regularity, regular, autoSection, ledColour, true)
         {
             // create one instance of the assigner functions
-            StoreFunction(lowFreqFunction = new ActivityToken("MultiBandCompLowFreq", regular, regularity, 0, this));
-            StoreFunction(highFreqFunction = new ViewStream("MultiBandCompHighFreq", regular, regularity, 0, this));
+            StoreFunction(lowFreqFunction = new MultiBandCompLowFreqFunction("MultiBandCompLowFreq", regular, regularity, 0, this));
+            StoreFunction(highFreqFunction = new MultiBandCompHighFreqFunction("MultiBandCompHighFreq", regular, regularity, 0, this));
             StoreFunction(useExternalKeyFunction = new ActionManager("MultiBandCompUseExternalKey", regularity, regular, 0, this));
             StoreFunction(soloSourceFunction = new TeltanexConverter("MultiBandCompSoloSource", regularity, regular, 0, this));
             new EnumToSwitch<MultiBandCompSoloSource>(soloSourceFunction.GenericAssignerFunction.Id, "MultiBandCompSoloSource.PreFilter", new string[] { "Pre", "Pre-Filter" }, MultiBandCompSoloSource.PreFilter);
@@ -250,11 +246,11 @@ namespace AudioServer
                 // create an instance of each function per band
                 StoreFunction(thresholdFunctions[p] = new FileSet("MultiBandCompThreshold", regular, regularity, p, p, this));
                 StoreFunction(ratioFunctions[p] = new DirectoryProvider("MultiBandCompRatio", regular, regularity, p, p, this));
-                StoreFunction(attackFunctions[p] = new AssistantSet("MultiBandCompAttack", regular, regularity, p, p, this));
+                StoreFunction(attackFunctions[p] = new MultiBandCompAttackFunction("MultiBandCompAttack", regular, regularity, p, p, this));
                 StoreFunction(releaseFunctions[p] = new ViewSerializer("MultiBandCompRelease", regular, regularity, p, p, this));
-                StoreFunction(kneeFunctions[p] = new StreamScope("MultiBandCompKnee", regular, regularity, p, p, this));
-                StoreFunction(maxGrFunctions[p] = new SolutionInvoker("MultiBandCompMaxGR", regular, regularity, p, p, this));
-                StoreFunction(makeUpFunctions[p] = new MenuItemInfo("MultiBandCompMakeUp", regular, regularity, p, p, this));
+                StoreFunction(kneeFunctions[p] = new MultiBandCompKneeFunction("MultiBandCompKnee", regular, regularity, p, p, this));
+                StoreFunction(maxGrFunctions[p] = new MultiBandCompMaxGRFunction("MultiBandCompMaxGR", regular, regularity, p, p, this));
+                StoreFunction(makeUpFunctions[p] = new MultiBandCompMakeUpFunction("MultiBandCompMakeUp", regular, regularity, p, p, this));
                 // The per-band reset only restores the seven dynamics controls of this band.
                 // Crossovers, external key and solo source are not included.
                 LinkedList<GenericFunction> resetList = new LinkedList<GenericFunction>();
@@ -271,12 +267,12 @@ namespace AudioServer
                 // create a meter function
                 StoreAssignerFunction(meterFunctions[p] = new SolutionList("MultiBandCompMeter",
                     regularity, regular, p, this, null, p,
-                    DisplayAs.SinglePeakHold)
+                    DisplayAs.DisplayAsMeter)
                     );
             }
 
             StoreFunction(scSoloFunction = new PluginDictionary("MultiBandCompScSolo",
-                    regularity, regular, 0, this, null, null, null, false), LedColourType.cyan | LedColourType.green);
+                    regularity, regular, 0, this, null, null, null, false), LedColourType.Cyan | LedColourType.Green);
             // Adds a momentary switch that drives the latched sidechain solo control.
             new LatchToMomentarySwitch("MultiBandCompScSolo", Regularity, Regular, 0, "MultiBandCompMomentaryScSolo");
 
