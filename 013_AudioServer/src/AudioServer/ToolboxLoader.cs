@@ -104,9 +104,9 @@ namespace AudioServer
                     {
                         _pathPresetMetadata.SavedPresetUISectionStrList.Remove(PresetUISection.WholePath.ToString());
                     }
-                    if (_pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Multiple.ToString()))
+                    if (_pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Equaliser.ToString()))
                     {
-                        _pathPresetMetadata.SavedPresetUISectionStrList.Remove(PresetUISection.Multiple.ToString());
+                        _pathPresetMetadata.SavedPresetUISectionStrList.Remove(PresetUISection.Equaliser.ToString());
                     }
                 }
                 _pathPresetMetadata.BatchBuildEmulator = 1;
@@ -133,9 +133,9 @@ namespace AudioServer
                     // matches both legs, and the inter-path dynamics requests match their path
                     // dynamics counterparts.
                     if ((kvp.Key == transaction.PathSectionType) || (transaction.PathSectionType == PresetUISection.WholePath) || 
-                        (transaction.PathSectionType == PresetUISection.Multiple && (kvp.Key == PresetUISection.LegA || kvp.Key == PresetUISection.LegB)) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsSL && kvp.Key == PresetUISection.PathDynamicsSL) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsFB && kvp.Key == PresetUISection.PathDynamicsFB) )
+                        (transaction.PathSectionType == PresetUISection.Equaliser && (kvp.Key == PresetUISection.EqualiserBands || kvp.Key == PresetUISection.EqualiserFilters)) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics1 && kvp.Key == PresetUISection.Dynamics1) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics2 && kvp.Key == PresetUISection.Dynamics2) )
                     {
                         // On a whole-path save, sections the regularity cannot use are left out of
                         // the metadata, mirroring the skip in DetachAction so the listed sections
@@ -217,9 +217,9 @@ namespace AudioServer
                 if (kvp.Value)
                 {
                     if ((kvp.Key == transaction.PathSectionType) || (transaction.PathSectionType == PresetUISection.WholePath) ||
-                        (transaction.PathSectionType == PresetUISection.Multiple && (kvp.Key == PresetUISection.LegA || kvp.Key == PresetUISection.LegB)) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsSL && kvp.Key == PresetUISection.PathDynamicsSL) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsFB && kvp.Key == PresetUISection.PathDynamicsFB))
+                        (transaction.PathSectionType == PresetUISection.Equaliser && (kvp.Key == PresetUISection.EqualiserBands || kvp.Key == PresetUISection.EqualiserFilters)) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics1 && kvp.Key == PresetUISection.Dynamics1) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics2 && kvp.Key == PresetUISection.Dynamics2))
                     {
                         var pathType = transaction.PresetRegularity;
 
@@ -430,9 +430,9 @@ namespace AudioServer
                     // not necessarily that they're the ones we're expecting though with a patch
                     // load
                     if ((kvp.Key == transaction.PathSectionType) || (transaction.PathSectionType == PresetUISection.WholePath) ||
-                        (transaction.PathSectionType == PresetUISection.Multiple && (kvp.Key == PresetUISection.LegA || kvp.Key == PresetUISection.LegB)) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsSL && kvp.Key == PresetUISection.PathDynamicsSL) ||
-                        (transaction.PathSectionType == PresetUISection.InterPathDynamicsFB && kvp.Key == PresetUISection.PathDynamicsFB))
+                        (transaction.PathSectionType == PresetUISection.Equaliser && (kvp.Key == PresetUISection.EqualiserBands || kvp.Key == PresetUISection.EqualiserFilters)) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics1 && kvp.Key == PresetUISection.Dynamics1) ||
+                        (transaction.PathSectionType == PresetUISection.Dynamics2 && kvp.Key == PresetUISection.Dynamics2))
                     {
                         if (transaction.PathSectionType == PresetUISection.WholePath)
                         {
@@ -533,13 +533,13 @@ namespace AudioServer
                     filenameAlne = PresetCategory + PresetUISection.WholePath.GetFileExtension() + SnapshotExtension;
                     sections = PresetUISection.WholePath.GetAutoSections();
                 }
-                else if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Multiple.ToString()))
+                else if (pathPresetMetadata.SavedPresetUISectionStrList.Contains(PresetUISection.Equaliser.ToString()))
                 {
                     uriInitialized.TraceEvent(TraceEventType.Information, 0,
                         "LoadCheckAndFireSnapshotData: Loading preset with more than 1 section: " +
                         string.Join(",", pathPresetMetadata.SavedPresetUISectionStrList));
-                    filenameAlne = PresetCategory + PresetUISection.Multiple.GetFileExtension() + SnapshotExtension;
-                    sections = PresetUISection.Multiple.GetAutoSections();
+                    filenameAlne = PresetCategory + PresetUISection.Equaliser.GetFileExtension() + SnapshotExtension;
+                    sections = PresetUISection.Equaliser.GetAutoSections();
                 }
                 else
                 {

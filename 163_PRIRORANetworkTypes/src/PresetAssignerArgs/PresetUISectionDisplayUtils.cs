@@ -84,6 +84,33 @@ namespace PRIRORA.NetworkTypes.PresetAssignerArgs
             return s_sectionToDataMap[theData.SavedPresetUISection].SpecificRegularitiesHan(theData.SavedPresetPathRegularity).Contains(targetRegularity);
         }
 
+        /// <summary>
+        /// Whether a section of a whole-path preset can be stored or recalled for a path of this
+        /// regularity: the section must have an entry in the map, and a section with specific
+        /// regularities must list the regularity itself.
+        /// </summary>
+        public static bool IsPresetFilterAvailableForRegularity(AssignerRegularity regularity, PresetUISection section)
+        {
+            return PresetSectionIsCompatible(section, regularity, regularity);
+        }
+
+        /// <summary>
+        /// As PresetDataIsCompatible, for a section saved with sourceRegularity and loaded into a
+        /// path of targetRegularity, without the cross-loading test.
+        /// </summary>
+        public static bool PresetSectionIsCompatible(PresetUISection section, AssignerRegularity sourceRegularity, AssignerRegularity targetRegularity)
+        {
+            if (!s_sectionToDataMap.ContainsKey(section))
+            {
+                return false;
+            }
+            if (!s_sectionToDataMap[section].HasSpecificRegularities)
+            {
+                return true;
+            }
+            return s_sectionToDataMap[section].SpecificRegularitiesHan(sourceRegularity).Contains(targetRegularity);
+        }
+
         private class PresetUISectionRegMapData
         {
             public PresetUISectionRegMapData(RegularitiesForSavedRegularityHandler han)

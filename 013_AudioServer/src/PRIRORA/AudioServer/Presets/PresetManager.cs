@@ -209,33 +209,33 @@ namespace PRIRORA.AudioServer.Presets
                 {
                     // These sections are present in the filter but start off excluded.
                     case PresetUISection.Dynamics2:
-                    case PresetUISection.SideReference:
+                    case PresetUISection.Labels:
                         presetUiFalses.Add(section, false);
                         presetUiTrues.Add(section, false);
                         break;
-                    case PresetUISection.DigitalConsoleIO:
-                    case PresetUISection.Routing:
-                    case PresetUISection.Processing:
-                    case PresetUISection.Metering:
+                    case PresetUISection.Input:
+                    case PresetUISection.Flow:
+                    case PresetUISection.Compressor:
+                    case PresetUISection.DelayTime:
                     case PresetUISection.Dynamics1:
                     case PresetUISection.EqualiserFilters:
                     case PresetUISection.Gate:
-                    case PresetUISection.DynamicEq:
+                    case PresetUISection.EqualiserBands:
                     case PresetUISection.Inserts:
-                    case PresetUISection.AuxSendsPostFader:
-                    case PresetUISection.AuxSendsPreFader:
-                    case PresetUISection.Configuration:
-                    case PresetUISection.InsertsToAux:
+                    case PresetUISection.Fader:
+                    case PresetUISection.DelayFilter:
+                    case PresetUISection.Panner:
+                    case PresetUISection.VcaGrouping:
                         presetUiFalses.Add(section, true);
                         presetUiTrues.Add(section, true);
                         break;
                     // These sections are left out of the filter maps entirely.
                     case PresetUISection.None:
                     case PresetUISection.Equaliser:
-                    case PresetUISection.Strip:
-                    case PresetUISection.Aux:
-                    case PresetUISection.Meter:
-                    case PresetUISection.LinkGroup:
+                    case PresetUISection.WholePath:
+                    case PresetUISection.Dynamics:
+                    case PresetUISection.Path:
+                    case PresetUISection.MuteGroupVca:
                         //do nothing
                         break;
                     default:
