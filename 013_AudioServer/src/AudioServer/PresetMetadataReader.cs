@@ -93,7 +93,7 @@ namespace AudioServer
 
                 // Marking it as a system template depends only on the path prefix, not on the
                 // archive contents.
-                if( filePath.StartsWith(PRIRORA.TempestUtils.SystemFilePaths.SystemPresetsDir) ) 
+                if( filePath.StartsWith(PRIRORA.UtilsLib.SystemFilePaths.SystemPresetsDir) ) 
                 {
                     metadata.IsSystemTemplateItem = true;
                 }
@@ -127,7 +127,7 @@ namespace AudioServer
 
         protected override string GetSystemTemplatesDirPath()
         {
-            return PRIRORA.TempestUtils.SystemFilePaths.SystemPresetsDir;
+            return PRIRORA.UtilsLib.SystemFilePaths.SystemPresetsDir;
         }
         private FileMetadata GetBaseFileMetadata(DirItem item)
         {
@@ -177,14 +177,14 @@ namespace AudioServer
 
         private FxRackSlotPresetFileMetadata MakeFxRackMetadata(PRIRORA.AudioServer.Presets.FxRackPresetMetadata presetMetadata, string filePath)
         {
-            trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, string.Format("MakeFxRackMetadata called for {0} ({1},{2})", filePath, presetMetadata.UpdateStub, presetMetadata.ReplacePage));
+            trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, string.Format("MakeFxRackMetadata called for {0} ({1},{2})", filePath, presetMetadata.NumFxRackPresets, presetMetadata.NumFxSlotPresets));
 
             // The counts are copied across field for field: UpdateStub becomes NumSavedRackPresets
             // and ReplacePage becomes NumSavedSlotPresets.
             return new FxRackSlotPresetFileMetadata()
             {
-                NumSavedRackPresets = presetMetadata.UpdateStub,
-                NumSavedSlotPresets = presetMetadata.ReplacePage,
+                NumSavedRackPresets = presetMetadata.NumFxRackPresets,
+                NumSavedSlotPresets = presetMetadata.NumFxSlotPresets,
             };
         }
 
@@ -202,15 +202,15 @@ namespace AudioServer
                 metadata.SystemVersionInfo = presetMetadata.SystemSoftwareVersion;
                 // Broadcast family takes precedence over Live; a model in neither is reported as
                 // Undefined.
-                metadata.Product = presetMetadata.Model.IsInBroadcastFamily() ? FileMetadata.ProductFamily.Tempest : 
-                    presetMetadata.Model.IsInLiveFamily() ? FileMetadata.ProductFamily.Live : FileMetadata.ProductFamily.Undefined;
+                metadata.Product = presetMetadata.Model.IsInBroadcastFamily() ? FileMetadata.ProductFamily.Broadcast : 
+                    presetMetadata.Model.IsInLiveFamily() ? FileMetadata.ProductFamily.Live : FileMetadata.ProductFamily.Unknown;
 
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "ReadGenericMetadata called for " + filePath);
             }
             else
             {
                 // This has happened, maybe because of a high amount of nesting levels on the zip file
-                metadata.ModelStr = Model.Undefined.ToString();
+                metadata.ModelStr = Model.Unknown.ToString();
             }
         }
 

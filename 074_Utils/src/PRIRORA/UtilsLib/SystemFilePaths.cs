@@ -407,6 +407,7 @@ namespace PRIRORA.UtilsLib
         public static string ProjectTempDir => Path.Combine(ProjectDir, "Temp");
         public static string ProjectBackgroundDir => Path.Combine(ProjectDir, "Background");
         public static string SystemProjectsDir => Path.Combine(ProductApplicationDataDir, "SystemShowfiles");
+        public static string SystemPresetsDir => Path.Combine(ProductApplicationDataDir, "SystemPresets");
         public static string UserProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Showfiles");
         public static string UserTemplateProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Templates");
         public static string PatchingImportExportDir => Path.Combine(ProductPerUserVisibleDataDir, "Patching");

@@ -36,7 +36,7 @@ namespace PRIRORA.RalneRen.Platform.ModelCompatibility
 		{
 			get
 			{
-				return global::PRIRORA.RalneRen.Platform.IconHelperDriveConverter.OrderResource(mappings);
+				return global::PRIRORA.RalneRen.Platform.ModelAliasResolver.GetValidModels(mappings);
 			}
 		}
 	}
@@ -67,7 +67,7 @@ namespace PRIRORA.RalneRen.Platform.ModelCompatibility
 		{
 			get
 			{
-				return global::PRIRORA.RalneRen.Platform.IconHelperDriveConverter.OrderResource(mappings);
+				return global::PRIRORA.RalneRen.Platform.ModelAliasResolver.GetValidModels(mappings);
 			}
 		}
 	}
