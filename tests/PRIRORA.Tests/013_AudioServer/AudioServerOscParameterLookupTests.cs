@@ -31,7 +31,7 @@ namespace PRIRORA.Tests.AudioServer
             Assert.Equal("Pan", arguments[5]);
             Assert.Equal(LedColourType.Purple, arguments[6]);
             Assert.Equal(0, lookup.GetMethod("SortVector").Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Delay }));
-            Assert.Equal(2, lookup.GetMethod("SortVector").Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread }));
+            Assert.Equal(8, lookup.GetMethod("SortVector").Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread }));
         }
     }
 }
