@@ -15,7 +15,7 @@ namespace AudioServer {
 
 		public VectorSettings(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, StandardLegends.ReverbColourLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.ReverbColourLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -37,7 +37,7 @@ namespace AudioServer {
 
 		public DriveTree(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, StandardLegends.ReverbDampingHighLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.ReverbDampingHighLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -59,7 +59,7 @@ namespace AudioServer {
 
 		public ServerResolver(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, StandardLegends.ReverbDampingLowLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.ReverbDampingLowLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -82,7 +82,7 @@ namespace AudioServer {
 
 		public TextFileDesigner(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 100, 30000, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.Time, StandardLegends.ReverbDecayLegends, this, false, ScaleType.Linear, Double.NaN, 4000, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsTime, StandardLegends.ReverbDecayLegends, this, false, ScaleType.Linear, Double.NaN, 4000, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -104,7 +104,7 @@ namespace AudioServer {
 
 		public BitmapHelper(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, StandardLegends.ReverbDiffusionLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.ReverbDiffusionLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}

@@ -18,7 +18,7 @@ namespace AudioServer {
 		/// </summary>
 		public FormService(string name, int channel, AssignerRegularity regularity, int position, Stub block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, new string[] { "DmpL", "Damp Lo", "Rev Damp Lo" }, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, new string[] { "DmpL", "Damp Lo", "Rev Damp Lo" }, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -41,7 +41,7 @@ namespace AudioServer {
 			this.block = block;
 			// The 4000 here sits in the same argument slot where the other knobs pass NaN; the
 			// value itself is clamped to 100..30000 by the base call.
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.Time, new string[] { "RvDc", "RevDecay", "Rev Decay" }, this, false, ScaleType.Linear, Double.NaN, 4000, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsTime, new string[] { "RvDc", "RevDecay", "Rev Decay" }, this, false, ScaleType.Linear, Double.NaN, 4000, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -63,7 +63,7 @@ namespace AudioServer {
 
 		public NodeManager(string name, int channel, AssignerRegularity regularity, int position, Stub block) : base(defaultValue, 1, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, new string[] { "RvSz", "Rev Size" }, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, new string[] { "RvSz", "Rev Size" }, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -86,7 +86,7 @@ namespace AudioServer {
 
 		public SolutionSet(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealTrim, StandardLegends.ReverbERVerbMixLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.ReverbERVerbMixLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -109,7 +109,7 @@ namespace AudioServer {
 
 		public SolutionProvider(string name, int channel, AssignerRegularity regularity, int position, ConditionAttribute block) : base(defaultValue, 0, 100, double.NaN, double.NaN, false) {
 			this.block = block;
-			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.RealSplitTrim, StandardLegends.FxMixLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.Generic),
+			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, position, DisplayAs.DisplayAsReal, StandardLegends.FxMixLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
 			             new OffsetRealSnapshotStorageGenericStorage(this,  block.AutoSection),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}

@@ -35,7 +35,7 @@ namespace AudioServer
             // Knob display, snapshot storage and master/slave grouping. The Offset variants suit
             // the linear percentage scale.
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.LimiterPercentage,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                                                PRIRORA.DisplayUtils.StandardLegends.ReverbSizeLegends, this,
                                                false, ScaleType.Linear),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -74,7 +74,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.LimiterPercentage,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                                                PRIRORA.DisplayUtils.StandardLegends.ReverbDampingLegends, this,
                                                false, ScaleType.Linear),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -111,7 +111,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.LimiterPercentage,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                                                PRIRORA.DisplayUtils.StandardLegends.FxMixLegends, this,
                                                false, ScaleType.Linear),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -149,7 +149,7 @@ namespace AudioServer
             // Factor storage and grouping pair with the logarithmic scale: relative moves are
             // ratios rather than fixed offsets.
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.FrequencyHertz,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsFreq,
                                                PRIRORA.DisplayUtils.StandardLegends.HpfFreqLegends, this,
                                                false, ScaleType.Logarithmic),
                 new FactorRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -186,7 +186,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Decibels,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsGain,
                                                PRIRORA.DisplayUtils.StandardLegends.FxInputGainLegends, this,
                                                false, ScaleType.Linear),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -224,7 +224,7 @@ namespace AudioServer
             // Factor storage and grouping, as with the high-pass knob, because the scale is
             // logarithmic.
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.FrequencyHertz,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsFreq,
                                                PRIRORA.DisplayUtils.StandardLegends.LpfFreqLegends, this,
                                                false, ScaleType.Logarithmic),
                 new FactorRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -260,7 +260,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Decibels,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsGain,
                                                PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this,
                                                false, ScaleType.Linear),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
@@ -297,7 +297,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.Milliseconds,
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsTime,
                                                PRIRORA.DisplayUtils.StandardLegends.ReverbPreDelayLegends, this,
                                                false, ScaleType.Linear, double.NaN, 55),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),

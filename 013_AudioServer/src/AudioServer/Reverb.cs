@@ -258,7 +258,7 @@ namespace AudioServer
             activeColor = activeNames;
 
             SetFunctions(
-            new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.LimiterPercentage,
+            new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                               PRIRORA.DisplayUtils.StandardLegends.ReverbSizeLegends, this,
                               false, ScaleType.Linear),
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),

@@ -63,7 +63,7 @@ AddSpeedSwitches(regularity, regular);
 			{
 				// Meter index is one-based (band + 1) while the band argument stays zero-based, so
 				// band 0 shows as meter 1.
-				meterFunctions[band] = new SolutionList("RtaMeters", regularity, regular, band + 1, this, null, band, PRIRORA.NetworkTypes.DisplayAs.DsdWaveformYellow);
+				meterFunctions[band] = new SolutionList("RtaMeters", regularity, regular, band + 1, this, null, band, PRIRORA.NetworkTypes.DisplayAs.DisplayAsMeter);
 StoreAssignerFunction(meterFunctions[band]);
 			}
 // Subscribes to the global sample-rate source; the handler pushes the new rate to the DSP process
@@ -245,7 +245,7 @@ DspProcess.PeakMode = peakMode;
 					if (DspProcess != null)
 					{
 						double sampleRate = TestProcess();
-DspProcess.SampleRate = sampleRate;
+((PRIRORA.AudioEngineLib.ISampleRateAwareProcess)DspProcess).SampleRate = sampleRate;
 						sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RtaProcessingBlock.UpdateSampleRate() called for \"{0} {1}\". Written DSP value SampleRate={2}", Regularity, Regular, sampleRate);
 					}
 				}

@@ -7,7 +7,7 @@ namespace AudioServer
 		/// <summary>
 		/// Default scale is third-octave, the only scale that yields a nonzero band count.
 		/// </summary>
-		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaScale> DefaultValue = new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaScale>(PRIRORA.NetworkTypes.RtaScale.ThirdOctave);
+		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaScale> DefaultValue = PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaScale>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.RtaScale.ThirdOctave);
 
 		private ToolbarCollection rtaBlock;
 

@@ -7,7 +7,7 @@ namespace AudioServer
 		/// <summary>
 		/// Default speed is Slow, which maps to DSP speed code 0.
 		/// </summary>
-		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaSpeed> DefaultValue = new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaSpeed>(PRIRORA.NetworkTypes.RtaSpeed.Slow);
+		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaSpeed> DefaultValue = PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.RtaSpeed>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.RtaSpeed.Slow);
 		
 		private ToolbarCollection rtaBlock;
 
