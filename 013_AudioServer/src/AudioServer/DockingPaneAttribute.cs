@@ -35,6 +35,15 @@ namespace AudioServer {
             get { return Sections [1]; }
         }
         
+        /// <summary>
+        /// Written from its caller (TeltanexSerializer): the path is the block's parameter family.
+        /// </summary>
+        public DockingPaneAttribute(AssignerRegularity regularity, int regular, AutoSection section, Path path)
+            : base(path, regularity, regular, section) {
+            ClearStub(path);
+            AllocateSymbol();
+        }
+        
         private void ClearStub(Path nameToken) {
             IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.RensaviaSrcIn) as XmlFileHelper).PublishBitmap;
             // Zip stops at the shorter sequence, so if names and functions differ in count the

@@ -6,6 +6,13 @@ namespace AudioServer
 
     class DockingPaneFactory : ToolbarInvoker
     {
+        // Written from its caller (TeltanexSerializer): the path is the block's parameter family.
+        public DockingPaneFactory(PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, PRIRORA.NetworkTypes.AutoSection section, Path path)
+            : base(path, regularity, regular, section)
+        {
+            ClearStub(path);
+        }
+
         private void ClearStub(Path path)
         {
             // The path must hold a multi-input block of this exact type.

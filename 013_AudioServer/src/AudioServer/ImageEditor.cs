@@ -40,36 +40,36 @@ namespace AudioServer
 
             // The fader is kept in a field so that CopyView can recolour it later. Its LED colour
             // is stored as Off.
-            faderFunction = fader = new FaderDawAssignerFunction(new FunctionId("FaderGain", regularity, regular), s_faderGainNames, DawControlMessage.FaderPosition, true, true);
+            faderFunction = fader = new FaderDawAssignerFunction(new FunctionId("FaderGain", regularity, regular), s_faderGainNames, DawControlMessage.Fader, true, true);
             StoreAssignerFunction(fader, LedColourType.NotSet);
 
             StoreAssignerFunction(new DeploymentInvoker(new FunctionId("Meter", regularity, regular), s_meterNames));
 
-            StoreAssignerFunction(new EncoderDawAssignerFunction(new FunctionId("VPot", regularity, regular), s_vPotNames, DawControlMessage.VPotDelta));
+            StoreAssignerFunction(new EncoderDawAssignerFunction(new FunctionId("VPot", regularity, regular), s_vPotNames, DawControlMessage.ChVPot));
 
-            LedDawAssignerFunction vPotLed = new LedDawAssignerFunction(new FunctionId("VPotLed", regularity, regular), s_vPotNames, DawControlMessage.VPotText);
+            LedDawAssignerFunction vPotLed = new LedDawAssignerFunction(new FunctionId("VPotLed", regularity, regular), s_vPotNames, DawControlMessage.ChVPotLed);
             StoreAssignerFunction(vPotLed);
 
             SwitchLedDawAssignerFunction vSelSwitch;
-            StoreAssignerFunction(vSelSwitch = new SwitchLedDawAssignerFunction(new FunctionId("VSel", regularity, regular), s_vSelNames, DawControlMessage.VSelectSwitchState, true, true));
+            StoreAssignerFunction(vSelSwitch = new SwitchLedDawAssignerFunction(new FunctionId("VSel", regularity, regular), s_vSelNames, DawControlMessage.ChVSel, true, true));
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("FaderMute", regularity, regular), s_muteNames, DawControlMessage.MuteSwitchState, true, true), LedColourType.Red);
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("FaderMute", regularity, regular), s_muteNames, DawControlMessage.Cut, true, true), LedColourType.Red);
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("DawSel", regularity, regular), s_selectNames, DawControlMessage.SelectSwitchState, true, true));
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("DawSel", regularity, regular), s_selectNames, DawControlMessage.Select, true, true));
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("RecArm", regularity, regular), s_recArmNames, DawControlMessage.ArmSwitchState, true, true), LedColourType.Red);
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("RecArm", regularity, regular), s_recArmNames, DawControlMessage.RecReady, true, true), LedColourType.Red);
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("AutoSw", regularity, regular), s_autoNames, DawControlMessage.AutoSwitchState, true, true), LedColourType.Green);
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("AutoSw", regularity, regular), s_autoNames, DawControlMessage.AutoSw, true, true), LedColourType.Green);
 
             // Function to set the auto mode being used.
-            StoreAssignerFunction(new EnumDawAssignerFunction<DawAutoMode>(new FunctionId("AutoMode", regularity, regular), s_autoModeNames, DawControlMessage.DawAutoMode, false, true));
+            StoreAssignerFunction(new EnumDawAssignerFunction<DawAutoMode>(new FunctionId("AutoMode", regularity, regular), s_autoModeNames, DawControlMessage.AutoMode, false, true));
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Solo", regularity, regular), s_soloNames, DawControlMessage.SoloSwitchState, true, true), LedColourType.White);
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("Solo", regularity, regular), s_soloNames, DawControlMessage.Solo, true, true), LedColourType.White);
 
-            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("FaderToZero", regularity, regular), s_faderToZeroNames, DawControlMessage.FaderToZeroSwitchState, true, true));
+            StoreAssignerFunction(new SwitchLedDawAssignerFunction(new FunctionId("FaderToZero", regularity, regular), s_faderToZeroNames, DawControlMessage.FaderToZero, true, true));
 
             // The path label. Only 0-7 should go here - if an 8 meter port is added, this should be changed to not going to 8 meter port phys connections.
-            StoreAssignerFunction(new IconOptions(new FunctionId("PathLabel", regularity, regular), s_pathLabelNames, DawControlMessage.PathLabel, 8, true));
+            StoreAssignerFunction(new IconOptions(new FunctionId("PathLabel", regularity, regular), s_pathLabelNames, DawControlMessage.ChName, 8, true));
 
             // Path colours.
             new BaseColourChangeSwitch(vSelSwitch.Name, vSelSwitch.Regularity, vSelSwitch.Regular, vSelSwitch.Index, "MuteColour.VSel", LedColourType.Red);
