@@ -45,7 +45,7 @@ namespace AudioServer {
         }
         
         private void ClearStub(Path nameToken) {
-            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.RensaviaSrcIn) as XmlFileHelper).PublishBitmap;
+            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.MonitorBlock) as XmlFileHelper).PublishBitmap;
             // Zip stops at the shorter sequence, so if names and functions differ in count the
             // extra items are dropped without error.
             ProcessDesigner[] sections = Enumerable.ToArray (Enumerable.Zip (XmlFileHelper.LoadQueue, functions, CloneDockingPane));
@@ -83,7 +83,7 @@ namespace AudioServer {
             
             // Only a prepare that is not still waiting for input format lets later display events
             // change linking.
-            lastMessageAndreasonCount = reasonCount.OutputValid != OutputValidity.WaitingForInputFormat;
+            lastMessageAndreasonCount = reasonCount.OutputValid != OutputValidity.OutputValidUnknown;
         }
         
         

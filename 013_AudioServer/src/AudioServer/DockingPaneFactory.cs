@@ -16,7 +16,7 @@ namespace AudioServer
         private void ClearStub(Path path)
         {
             // The path must hold a multi-input block of this exact type.
-            var multiInputBlock = path.GetProcessingBlock(Path.ProcessingBlockType.MultiInput) as TreeNodeSet;
+            var multiInputBlock = path.GetProcessingBlock(Path.ProcessingBlockType.MultiInputBlock) as TreeNodeSet;
 
             PriroraAssert.Assert(multiInputBlock != null, "multiInputBlock is null.");
 

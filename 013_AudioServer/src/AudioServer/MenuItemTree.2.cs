@@ -134,7 +134,7 @@ namespace AudioServer
         {
             if ( _fader )
             {
-                _soloBusBlock = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.Everything, SoloBusForAutoDim) as XmlFileInfo;
+                _soloBusBlock = TempestCentreSection.TheCentreSection.DisableIcon(AssignerRegularity.PerSoloBus, SoloBusForAutoDim) as XmlFileInfo;
                 _soloActiveFunction = _soloBusBlock.ConnectDisk;
                 // Re-evaluates auto dim whenever the solo bus block changes.
                 _soloBusBlock.timerDisposed +=  SoloBusBlockChanged;

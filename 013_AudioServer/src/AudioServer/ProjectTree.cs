@@ -55,7 +55,7 @@ namespace AudioServer
             // the routing block stays null for them.
             if (!nameToken.IsSlaveRegularity())
             {
-                firstVariable = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.Routing) as DirectoryContext;
+                firstVariable = activeKeywords.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) as DirectoryContext;
                 PriroraAssert.Assert(firstVariable != null);
             }
 
@@ -147,7 +147,7 @@ namespace AudioServer
                     }
                     else if (reasonCount.SourceRegularity == Regularity &&
                              reasonCount.SourceRegular == Regular &&
-                             reasonCount.DestRegularity == AssignerRegularity.MixMinusLocalTx)
+                             reasonCount.DestRegularity == AssignerRegularity.PerMixMinus)
                     {
                         if (reasonCount.RouteState)
                             reasonHeader.Add(reasonCount.DestRegular);
@@ -216,7 +216,7 @@ namespace AudioServer
             var aspectProvider = currentId.Where(nameToken1 => nameToken1.OpenOptions()).ToArray();
 
             IEnumerable<int> fd = syncObjectLength.HasValue? new [] {syncObjectLength.Value} : 
-                                                              AssignerRegularityHelper.AllRegulars(AssignerRegularity.MixMinusLocalTx);
+                                                              AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMixMinus);
 
             var fe = nameToken.HasValue? new [] {nameToken.Value} : managerInitialized.Keys.ToArray();
             
@@ -247,7 +247,7 @@ namespace AudioServer
                                                     a.nameToken);
                     else
                     {
-                        if (!(path.GetProcessingBlock(Path.ProcessingBlockType.Routing) is DirectoryContext value6))
+                        if (!(path.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) is DirectoryContext value6))
                             sessionPosition.TraceEvent(TraceEventType.Error,
                                                         0,
                                                         "UpdateMixMinusRemove Failed to find routing block for {0} {1}.",
@@ -264,7 +264,7 @@ namespace AudioServer
                                     nameToken    = i
                                 };
                                 var anyAllowed = aspectProvider.Any(c.CheckComponent);
-                                value.CloseAction(AssignerRegularity.MixMinusLocalTx, c.nameToken, anyAllowed? false: (bool?)null, anyAllowed? true: (bool?)null);
+                                value.CloseAction(AssignerRegularity.PerMixMinus, c.nameToken, anyAllowed? false: (bool?)null, anyAllowed? true: (bool?)null);
                             }
                         }
                     }
@@ -306,7 +306,7 @@ namespace AudioServer
                                                         key1);
                         else if (path.InUse)
                         {
-                            var routing = path.GetProcessingBlock(Path.ProcessingBlockType.Routing) as
+                            var routing = path.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) as
                                               DirectoryContext;
 
                             if (routing == null)
@@ -332,9 +332,9 @@ namespace AudioServer
 
                 if (firstVariable != null)
                 {
-                    foreach (var key in AssignerRegularity.MixMinusLocalTx.AllRegulars())
+                    foreach (var key in AssignerRegularity.PerMixMinus.AllRegulars())
                     {
-                        var num = firstVariable.FreeDialog(AssignerRegularity.MixMinusLocalTx, key);
+                        var num = firstVariable.FreeDialog(AssignerRegularity.PerMixMinus, key);
 
                         if (!num.HasValue)
                             sessionPosition.TraceEvent(TraceEventType.Error, 0,
@@ -354,14 +354,14 @@ namespace AudioServer
         {
             PriroraAssert.Assert(firstVariable != null);
 
-            foreach (var num in AssignerRegularity.MixMinusLocalTx.AllRegulars())
+            foreach (var num in AssignerRegularity.PerMixMinus.AllRegulars())
             {
-                var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.MixMinusLocalTx, num);
+                var path = DiskLoader.IncreaseProject.FindPath(AssignerRegularity.PerMixMinus, num);
                 if (path == null)
                     sessionPosition.TraceEvent(TraceEventType.Error, 0, "Failed to find path for Mix Minus {0}.", num);
                 else if (path.InUse)
                 {
-                    if (!firstVariable.DisposeWindow(AssignerRegularity.MixMinusLocalTx, num, true))
+                    if (!firstVariable.DisposeWindow(AssignerRegularity.PerMixMinus, num, true))
                         sessionPosition.TraceEvent(TraceEventType.Error, 0,
                                                     "Failed to make route from {0} {1} to Mix Minus {2}.", Regularity,
                                                     Regular,

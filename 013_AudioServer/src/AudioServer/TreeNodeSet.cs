@@ -155,6 +155,20 @@ namespace AudioServer
         private SoloBusToFeed soloBusToFeed;
         private readonly List<ToolbarHelper> inputs;
 
+        /// <summary>
+        /// Written from its caller (TeltanexSerializer): one input for each number of
+        /// PublishEmulator, each input's functions stored on the block.
+        /// </summary>
+        public TreeNodeSet(AssignerRegularity regularity, int regular, AutoSection section, LedColourType colour)
+            : base(regularity, regular, section, colour, false, false)
+        {
+            this.inputs = PublishEmulator.Select(index => new ToolbarHelper(index, this, regularity, regular)).ToList();
+            foreach (GenericFunction function in this.inputs.SelectMany(input => input.Functions))
+            {
+                StoreFunction(function);
+            }
+        }
+
 
         /// <summary>
         /// One input of the block. It owns the trim, in, polarity and pre-trim solo controls, and
