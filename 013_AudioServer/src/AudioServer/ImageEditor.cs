@@ -34,7 +34,7 @@ namespace AudioServer
         private const LedColourType DefaultLedColour = LedColourType.White;
 
         public ImageEditor(AssignerRegularity regularity, int regular)
-            : base(regularity, regular, AutoSection.Rear, LedColourType.White)
+            : base(regularity, regular, AutoSection.DawControl, LedColourType.White)
         {
             FaderDawAssignerFunction fader;
 
