@@ -35,8 +35,17 @@ namespace AudioServer {
             get { return Sections [1]; }
         }
         
+        /// <summary>
+        /// Written from its caller (TeltanexSerializer): the path is the block's parameter family.
+        /// </summary>
+        public DockingPaneAttribute(AssignerRegularity regularity, int regular, AutoSection section, Path path)
+            : base(path, regularity, regular, section) {
+            ClearStub(path);
+            AllocateSymbol();
+        }
+        
         private void ClearStub(Path nameToken) {
-            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.RensaviaSrcIn) as XmlFileHelper).PublishBitmap;
+            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.MonitorBlock) as XmlFileHelper).PublishBitmap;
             // Zip stops at the shorter sequence, so if names and functions differ in count the
             // extra items are dropped without error.
             ProcessDesigner[] sections = Enumerable.ToArray (Enumerable.Zip (XmlFileHelper.LoadQueue, functions, CloneDockingPane));
@@ -74,7 +83,7 @@ namespace AudioServer {
             
             // Only a prepare that is not still waiting for input format lets later display events
             // change linking.
-            lastMessageAndreasonCount = reasonCount.OutputValid != OutputValidity.WaitingForInputFormat;
+            lastMessageAndreasonCount = reasonCount.OutputValid != OutputValidity.OutputValidUnknown;
         }
         
         
