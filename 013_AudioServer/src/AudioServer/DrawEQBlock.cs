@@ -89,7 +89,7 @@ namespace AudioServer
                            LedColourType.Yellow,
                            LedColourType.Black);
 
-        private readonly List<DrawEQTreeNode> sections = new List<DrawEQTreeNode>();
+        private readonly List<DomainTree> sections = new List<DomainTree>();
 
         private readonly BiquadCoeffs[] biquadCoeffs = new BiquadCoeffs[MaxBiquads];
 
@@ -97,13 +97,13 @@ namespace AudioServer
 
         private double biquadsUsed;
 
-        private readonly DrawEQBandGainSelector[] bandGainSelectors = new DrawEQBandGainSelector[NumBands];
+        private readonly PathSet[] bandGainSelectors = new PathSet[NumBands];
 
-        private readonly DrawEQBandIsNodeGenericFunction[] bandIsNodeFunctions = new DrawEQBandIsNodeGenericFunction[NumBands];
+        private readonly OptionsScope[] bandIsNodeFunctions = new OptionsScope[NumBands];
 
         private readonly DrawEQStateGenericFunction stateFunction;
 
-        private readonly DrawEQGainSelector outputGainSelector;
+        private readonly PaneResolver outputGainSelector;
 
         private readonly ReadonlyRealAssignerFunction biquadUsageFunction;
 
@@ -194,14 +194,14 @@ namespace AudioServer
                 string labelText = bandLabels[i];
 
                 StoreAssignerFunction(new DrawEQFreqLabelReadonlyRealAssignerFunction("DrawEQFreqLabel", regularity, regular, i, bandFrequencies[i]));
-                StoreFunction(bandGainSelectors[i] = new DrawEQBandGainSelector("DrawEQGain", regular, regularity, i, i, labelText, this));
+                StoreFunction(bandGainSelectors[i] = new PathSet("DrawEQGain", regular, regularity, i, i, labelText, this));
 
-                StoreFunction(bandIsNodeFunctions[i] = new DrawEQBandIsNodeGenericFunction("DrawEQBandIsNode", regular, regularity, i, i, this));
+                StoreFunction(bandIsNodeFunctions[i] = new OptionsScope("DrawEQBandIsNode", regular, regularity, i, i, this));
                 bandIsNodeFunctions[i].DetachImage(nodeFlashLed);
                 bandIsNodeFunctions[i].ToggleDisk(nodeMatchedLed);
             }
 
-            StoreFunction(outputGainSelector = new DrawEQGainSelector("DrawEQOutputGain", regular, regularity, 0, this));
+            StoreFunction(outputGainSelector = new PaneResolver("DrawEQOutputGain", regular, regularity, 0, this));
 
             // DSP Usage - indicated as a percentage of the available biquads.
             StoreAssignerFunction(biquadUsageFunction = new ReadonlyRealAssignerFunction("DrawEQBiquadUsage", regularity, regular, 0, DisplayAs.CurveMeter, 0, 0, 100, usageLegends, false));
@@ -253,7 +253,7 @@ namespace AudioServer
         {
             // Node flags and per-band gains are left out of the reset; the band state is driven by
             // the state function, which the reset still covers.
-            return this.AllGenericFunctions.Where(function => !(function is DrawEQBandIsNodeGenericFunction) && !(function is DrawEQBandGainSelector)).ToList();
+            return this.AllGenericFunctions.Where(function => !(function is OptionsScope) && !(function is PathSet)).ToList();
         }
 
         protected override void DisposeMenu()
@@ -344,7 +344,7 @@ namespace AudioServer
                             int lowerBandNum = Math.Max(bandNum - 3, 0);
                             currentState.AddNode(lowerBandNum, new DrawEQNodeInfo(0, true));
 
-                            DrawEQBandGainSelector template = bandGainSelectors[lowerBandNum];
+                            PathSet template = bandGainSelectors[lowerBandNum];
                             double gain = template.CurrentRealValue.RealValue;
 
                             if (!gain.Equals(0))
@@ -357,7 +357,7 @@ namespace AudioServer
                             int higherBandNum = Math.Min(bandNum + 3, NumBands - 1);
                             currentState.AddNode(higherBandNum, new DrawEQNodeInfo(0, true));
 
-                            DrawEQBandGainSelector template = bandGainSelectors[higherBandNum];
+                            PathSet template = bandGainSelectors[higherBandNum];
                             double gain = template.CurrentRealValue.RealValue;
 
                             if (!gain.Equals(0))
@@ -632,7 +632,7 @@ namespace AudioServer
 
             int knobBiquadNum = 0;
 
-            foreach (DrawEQTreeNode drawEqSection in this.sections)
+            foreach (DomainTree drawEqSection in this.sections)
             {
                 // ReplacePage is how many biquads the section uses; they are packed one after
                 // another from slot 0.
@@ -727,7 +727,7 @@ namespace AudioServer
 
                         double yCutValueSpecification = nodeGainList[bandIndex + 1] - nodeGainList[bandIndex];
 
-                        DrawEQTreeNode node = new DrawEQTreeNode(xCutEdge, xCutTypeD, yCutValueSpecification);
+                        DomainTree node = new DomainTree(xCutEdge, xCutTypeD, yCutValueSpecification);
                         biquadCount += node.ReplacePage;
                         if (biquadCount > MaxBiquads)
                         {
@@ -785,7 +785,7 @@ namespace AudioServer
             double frequencyRatio = this.bandSinSquared[bandNum];
             double dbVal = 0.0;
 
-            foreach (DrawEQTreeNode drawSection in this.sections)
+            foreach (DomainTree drawSection in this.sections)
             {
                 for (int drawEqObjNum = 0; drawEqObjNum < drawSection.ReplacePage; drawEqObjNum++)
                 {

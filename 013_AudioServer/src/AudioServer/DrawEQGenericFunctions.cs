@@ -44,12 +44,12 @@ namespace AudioServer
         #endregion
     }
 
-    class DrawEQReleaseSelector : RealGenericFunction
+    class EmulatorStack : RealGenericFunction
     {
         private readonly int bandIndex;
         private readonly ConfigCollection owner;
 
-        public DrawEQReleaseSelector(string name, AssignerRegularity regularity, int regular, int index, ConfigCollection owner) :
+        public EmulatorStack(string name, AssignerRegularity regularity, int regular, int index, ConfigCollection owner) :
             base(defaultValue, 0.03, 100, double.NaN, double.NaN, false)
         {
             this.owner = owner;
@@ -68,12 +68,12 @@ namespace AudioServer
         }
     }
 
-    class DrawEQFreqSelector : RealGenericFunction
+    class Symbol : RealGenericFunction
     {
         private readonly int bandIndex;
         private readonly ConfigCollection owner;
 
-        public DrawEQFreqSelector(string name, AssignerRegularity regularity, int regular, int index, double defaultFrequency, ConfigCollection owner, double sensitivity = 1.0) :
+        public Symbol(string name, AssignerRegularity regularity, int regular, int index, double defaultFrequency, ConfigCollection owner, double sensitivity = 1.0) :
             base(new RealValueEventArgs(defaultFrequency), 20, 20000, double.NaN, double.NaN, false)
         {
             this.owner = owner;
