@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioEngineLib;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;

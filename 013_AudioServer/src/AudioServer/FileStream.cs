@@ -1,4 +1,4 @@
-using PRIRORA.AudioServer.AudioEngineLib;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -7,7 +7,7 @@ using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.TalbeVik;
 using PRIRORA.TempestDante.IODevice.Generic;
 using PRIRORA.Utils.HwInterface;
-using PRIRORA.Utils.Platform;
+using PRIRORA.UtilsLib.Platform;
 
 namespace AudioServer
 {
