@@ -552,7 +552,7 @@ namespace AudioServer
   internal class AssistantLayout : BoolGenericFunction
   {
     public AssistantLayout(string id, AssignerRegularity regularity, int regular, int index,
-      TeltanexTable block)
+      DynamicsProcessingBlock block)
         : base(defaultValue, false)
     {
       this.block = block;
@@ -566,10 +566,10 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.BatchBuildImage();
+      block.UpdateAutoMakeupGain();
     }
 
-    private readonly TeltanexTable block;
+    private readonly DynamicsProcessingBlock block;
 
     private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
   }
@@ -577,7 +577,7 @@ namespace AudioServer
   internal class FormList : RealGenericFunction
   {
     public FormList(string id, AssignerRegularity regularity, int regular, int index,
-      TeltanexTable block)
+      DynamicsProcessingBlock block)
         : base(defaultAttack, 0.03, 100.0, double.NaN, double.NaN, false)
     {
       this.block = block;
@@ -600,10 +600,10 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.DeleteGroup();
+      block.UpdateAttack();
     }
 
-    private readonly TeltanexTable block;
+    private readonly DynamicsProcessingBlock block;
 
     private static readonly RealValueEventArgs defaultAttack = new RealValueEventArgs(1);
   }
@@ -611,7 +611,7 @@ namespace AudioServer
   internal class TemplateLoader : BoolGenericFunction
   {
     public TemplateLoader(string id, AssignerRegularity regularity, int regular, int index,
-      TeltanexTable block)
+      DynamicsProcessingBlock block)
       : base(defaultTube, false)
     {
       SetFunctions(
@@ -624,10 +624,10 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.RebuildStub();
+      block.UpdateEnableWarmth();
     }
 
-    private readonly TeltanexTable block;
+    private readonly DynamicsProcessingBlock block;
 
     private static readonly BoolValueEventArgs defaultTube = BoolValueEventArgs.False;
 
@@ -640,7 +640,7 @@ namespace AudioServer
   internal class DomainService : RealGenericFunction
   {
     public DomainService(string id, AssignerRegularity regularity, int regular, int index,
-      TeltanexTable block)
+      DynamicsProcessingBlock block)
         : base(defaultHold, 0.0, 1000.0, 1.0, double.NaN, false)
     {
       this.block = block;
@@ -662,10 +662,10 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.ShowPane();
+      block.UpdateHoldoff();
     }
 
-    private readonly TeltanexTable block;
+    private readonly DynamicsProcessingBlock block;
 
     private static readonly RealValueEventArgs defaultHold = new RealValueEventArgs(0.0);
   }
@@ -673,7 +673,7 @@ namespace AudioServer
   internal class ToolboxCollection : RealGenericFunction
   {
     public ToolboxCollection(string id, AssignerRegularity regularity, int regular, int index,
-      TeltanexTable block)
+      DynamicsProcessingBlock block)
         : base(defaultKnee, 0.0, 24.0, double.NaN, double.NaN, false)
     {
       this.block = block;
@@ -695,10 +695,10 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.BatchBuildReference();
+      block.UpdateKnee();
     }
 
-    private readonly TeltanexTable block;
+    private readonly DynamicsProcessingBlock block;
 
     private static readonly RealValueEventArgs defaultKnee = new RealValueEventArgs(0);
   }

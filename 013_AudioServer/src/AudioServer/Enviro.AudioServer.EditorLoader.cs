@@ -86,11 +86,11 @@ namespace AudioServer
     {
         private static readonly BoolValueEventArgs DefaultValue=BoolValueEventArgs.False;
         static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache("Node","Node {0}");
-        readonly DomainAttribute processingBlock;
+        readonly DrawEQBlock processingBlock;
         readonly PaneProvider switchFunction;
         readonly int nodeId;
 
-        public OptionsScope(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DomainAttribute processingBlock)
+        public OptionsScope(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DrawEQBlock processingBlock)
             : base(DefaultValue,false)
         {
             this.processingBlock=processingBlock;
@@ -149,10 +149,10 @@ namespace AudioServer
         private static readonly RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
         static readonly string[] DefaultGainLegends={"Gain"};
         static readonly FormattedLegendCache GainLegendCache=new FormattedLegendCache("Gain","Gn {0}","Gain {0}");
-        readonly DomainAttribute processingBlock;
+        readonly DrawEQBlock processingBlock;
         readonly int nodeId;
 
-        public PathSet(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DomainAttribute processingBlock)
+        public PathSet(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
@@ -430,8 +430,8 @@ namespace AudioServer
     class PaneResolver : RealGenericFunction
     {
         static RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
-        readonly DomainAttribute processingBlock;
-        public PaneResolver(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DomainAttribute processingBlock)
+        readonly DrawEQBlock processingBlock;
+        public PaneResolver(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
@@ -447,7 +447,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Logged at Verbose level to trace each hardware update with its value.
-            DomainAttribute.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "DrawEQOutputGainFunction: Update Hardware called with value {0}", CurrentRealValue);
+            DrawEQBlock.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "DrawEQOutputGainFunction: Update Hardware called with value {0}", CurrentRealValue);
             processingBlock.DisposeMemory();
         }
     }
