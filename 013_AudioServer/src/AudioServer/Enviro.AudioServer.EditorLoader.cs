@@ -64,9 +64,9 @@ namespace AudioServer
 
     class PaneProvider : SwitchGenericAssignerFunction
     {
-        public PaneProvider(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons, string[] defaultLegends, OptionsScope function)
+        public PaneProvider(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons, string[] defaultLegends, DrawEQBandIsNodeGenericFunction function)
             : base(knobFunctionName, bankNumber, sortingOrder, numButtons, defaultLegends, function) { }
-        public OptionsScope SavePackage { get { return GenericFunction as OptionsScope; } }
+        public DrawEQBandIsNodeGenericFunction SavePackage { get { return GenericFunction as DrawEQBandIsNodeGenericFunction; } }
 
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
         {
@@ -82,7 +82,7 @@ namespace AudioServer
     /// <summary>
     /// Boolean Function for a node select switch.
     /// </summary>
-    class OptionsScope : BoolGenericFunction
+    class DrawEQBandIsNodeGenericFunction : BoolGenericFunction
     {
         private static readonly BoolValueEventArgs DefaultValue=BoolValueEventArgs.False;
         static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache("Node","Node {0}");
@@ -90,7 +90,7 @@ namespace AudioServer
         readonly PaneProvider switchFunction;
         readonly int nodeId;
 
-        public OptionsScope(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DrawEQBlock processingBlock)
+        public DrawEQBandIsNodeGenericFunction(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DrawEQBlock processingBlock)
             : base(DefaultValue,false)
         {
             this.processingBlock=processingBlock;
@@ -144,7 +144,7 @@ namespace AudioServer
     /// <summary>
     /// Real generic function used to adjust a gain in dB.
     /// </summary>
-    class PathSet : RealGenericFunction
+    class DrawEQBandGainSelector : RealGenericFunction
     {
         private static readonly RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
         static readonly string[] DefaultGainLegends={"Gain"};
@@ -152,7 +152,7 @@ namespace AudioServer
         readonly DrawEQBlock processingBlock;
         readonly int nodeId;
 
-        public PathSet(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DrawEQBlock processingBlock)
+        public DrawEQBandGainSelector(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
@@ -185,7 +185,7 @@ namespace AudioServer
         }
     }
 
-    class DomainTree
+    class DrawEQTreeNode
     {
         //Order 2 band pass filter variables
         private List<BiquadPoleZero> poleZeros;
@@ -197,7 +197,7 @@ namespace AudioServer
         /// </summary>
         private double lowFrequency = 16; //Low Freq -3-dB frequency
         private double highFrequency = 20000; //High Freq -3-dB frequency
-        public DomainTree(double lowFrequency, double highFrequency, double gainDb)
+        public DrawEQTreeNode(double lowFrequency, double highFrequency, double gainDb)
         {
             poleZeros = new List<BiquadPoleZero>();
             InsertEmulator(lowFrequency, highFrequency, gainDb);
@@ -396,7 +396,7 @@ namespace AudioServer
     }
 
     /// <summary>
-    /// Knob assigner function that passes its value changes on to a <see cref="PathSet"/>.
+    /// Knob assigner function that passes its value changes on to a <see cref="DrawEQBandGainSelector"/>.
     /// </summary>
     class AssistantDictionary : KnobGenericAssignerFunction
     {
@@ -404,9 +404,9 @@ namespace AudioServer
         /// Initializes a new instance of the <see cref="AssistantDictionary"/> class.
         /// </summary>
         public AssistantDictionary(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons,
-            DisplayAs displayAs, string[] defaultLegends, PathSet master,
+            DisplayAs displayAs, string[] defaultLegends, DrawEQBandGainSelector master,
             bool reverseSense = false, ScaleType scale = ScaleType.Linear,
-            double resolution = 1.0, DisplayUnits units = DisplayUnits.Db,
+            double resolution = 1.0, DisplayUnits units = DisplayUnits.DisplayUnitsUnknown,
             LinkBehaviour linkType = LinkBehaviour.Offset)
             :base(knobFunctionName, bankNumber,sortingOrder,numButtons,displayAs,defaultLegends,master,reverseSense,scale,double.NaN,double.NaN,resolution,units,linkType)
         {}
@@ -414,9 +414,9 @@ namespace AudioServer
         /// <summary>
         /// Gets the gain function.
         /// </summary>
-        public PathSet SplitConnection
+        public DrawEQBandGainSelector SplitConnection
         {
-            get { return GenericFunction as PathSet; }
+            get { return GenericFunction as DrawEQBandGainSelector; }
         }
 
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
@@ -427,11 +427,11 @@ namespace AudioServer
             return ret;
         }
     }
-    class PaneResolver : RealGenericFunction
+    class DrawEQGainSelector : RealGenericFunction
     {
         static RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
         readonly DrawEQBlock processingBlock;
-        public PaneResolver(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DrawEQBlock processingBlock)
+        public DrawEQGainSelector(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
