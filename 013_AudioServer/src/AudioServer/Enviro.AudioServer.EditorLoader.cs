@@ -85,7 +85,7 @@ namespace AudioServer
     class DrawEQBandIsNodeGenericFunction : BoolGenericFunction
     {
         private static readonly BoolValueEventArgs DefaultValue=BoolValueEventArgs.False;
-        static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache("Node","Node {0}");
+        static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache(new[] {"Node","Node {0}"});
         readonly DrawEQBlock processingBlock;
         readonly PaneProvider switchFunction;
         readonly int nodeId;
@@ -148,7 +148,7 @@ namespace AudioServer
     {
         private static readonly RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
         static readonly string[] DefaultGainLegends={"Gain"};
-        static readonly FormattedLegendCache GainLegendCache=new FormattedLegendCache("Gain","Gn {0}","Gain {0}");
+        static readonly FormattedLegendCache GainLegendCache=new FormattedLegendCache(new[] {"Gain","Gn {0}","Gain {0}"});
         readonly DrawEQBlock processingBlock;
         readonly int nodeId;
 
@@ -161,9 +161,9 @@ namespace AudioServer
             // formatted into the gain legend set.
             var legend=string.IsNullOrEmpty(defaultLegend) ? DefaultGainLegends : GainLegendCache.GetLegends(new object[] {defaultLegend});
             SetFunctions(
-                new AssistantDictionary(knobFunctionName, sortingOrder, bankNumber, numButtons, DisplayAs.Fader, legend,
-                    this, false, ScaleType.Linear, 1D, DisplayUnits.Db,
-                    KnobGenericAssignerFunction.LinkBehaviour.Absolute),
+                new AssistantDictionary(knobFunctionName, sortingOrder, bankNumber, numButtons, DisplayAs.DisplayAsGain, legend,
+                    this, false, ScaleType.Linear, 1D, DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent),
                 new NoGenericStorage(this),
                 new NoGenericGrouping(this));
         }
@@ -437,9 +437,9 @@ namespace AudioServer
             this.processingBlock=processingBlock;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(knobFunctionName,sortingOrder,bankNumber,numButtons,DisplayAs.Fader,
+                new KnobGenericAssignerFunction(knobFunctionName,sortingOrder,bankNumber,numButtons,DisplayAs.DisplayAsGain,
                     PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this, false, ScaleType.Linear, double.NaN,
-                    double.NaN, 1, DisplayUnits.Db, KnobGenericAssignerFunction.LinkBehaviour.Offset),
+                    double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset),
                 new OffsetRealSnapshotStorageGenericStorage(this, processingBlock.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
