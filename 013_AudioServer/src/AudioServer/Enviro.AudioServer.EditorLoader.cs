@@ -64,9 +64,9 @@ namespace AudioServer
 
     class PaneProvider : SwitchGenericAssignerFunction
     {
-        public PaneProvider(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons, string[] defaultLegends, OptionsScope function)
+        public PaneProvider(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons, string[] defaultLegends, DrawEQBandIsNodeGenericFunction function)
             : base(knobFunctionName, bankNumber, sortingOrder, numButtons, defaultLegends, function) { }
-        public OptionsScope SavePackage { get { return GenericFunction as OptionsScope; } }
+        public DrawEQBandIsNodeGenericFunction SavePackage { get { return GenericFunction as DrawEQBandIsNodeGenericFunction; } }
 
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
         {
@@ -82,15 +82,15 @@ namespace AudioServer
     /// <summary>
     /// Boolean Function for a node select switch.
     /// </summary>
-    class OptionsScope : BoolGenericFunction
+    class DrawEQBandIsNodeGenericFunction : BoolGenericFunction
     {
         private static readonly BoolValueEventArgs DefaultValue=BoolValueEventArgs.False;
-        static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache("Node","Node {0}");
-        readonly DomainAttribute processingBlock;
+        static readonly FormattedLegendCache NodeLegendCache=new FormattedLegendCache(new[] {"Node","Node {0}"});
+        readonly DrawEQBlock processingBlock;
         readonly PaneProvider switchFunction;
         readonly int nodeId;
 
-        public OptionsScope(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DomainAttribute processingBlock)
+        public DrawEQBandIsNodeGenericFunction(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, DrawEQBlock processingBlock)
             : base(DefaultValue,false)
         {
             this.processingBlock=processingBlock;
@@ -144,15 +144,15 @@ namespace AudioServer
     /// <summary>
     /// Real generic function used to adjust a gain in dB.
     /// </summary>
-    class PathSet : RealGenericFunction
+    class DrawEQBandGainSelector : RealGenericFunction
     {
         private static readonly RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
         static readonly string[] DefaultGainLegends={"Gain"};
-        static readonly FormattedLegendCache GainLegendCache=new FormattedLegendCache("Gain","Gn {0}","Gain {0}");
-        readonly DomainAttribute processingBlock;
+        static readonly FormattedLegendCache GainLegendCache=new FormattedLegendCache(new[] {"Gain","Gn {0}","Gain {0}"});
+        readonly DrawEQBlock processingBlock;
         readonly int nodeId;
 
-        public PathSet(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DomainAttribute processingBlock)
+        public DrawEQBandGainSelector(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, int firstId, string defaultLegend, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
@@ -161,9 +161,9 @@ namespace AudioServer
             // formatted into the gain legend set.
             var legend=string.IsNullOrEmpty(defaultLegend) ? DefaultGainLegends : GainLegendCache.GetLegends(new object[] {defaultLegend});
             SetFunctions(
-                new AssistantDictionary(knobFunctionName, sortingOrder, bankNumber, numButtons, DisplayAs.Fader, legend,
-                    this, false, ScaleType.Linear, 1D, DisplayUnits.Db,
-                    KnobGenericAssignerFunction.LinkBehaviour.Absolute),
+                new AssistantDictionary(knobFunctionName, sortingOrder, bankNumber, numButtons, DisplayAs.DisplayAsGain, legend,
+                    this, false, ScaleType.Linear, 1D, DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent),
                 new NoGenericStorage(this),
                 new NoGenericGrouping(this));
         }
@@ -185,7 +185,7 @@ namespace AudioServer
         }
     }
 
-    class DomainTree
+    class DrawEQTreeNode
     {
         //Order 2 band pass filter variables
         private List<BiquadPoleZero> poleZeros;
@@ -197,7 +197,7 @@ namespace AudioServer
         /// </summary>
         private double lowFrequency = 16; //Low Freq -3-dB frequency
         private double highFrequency = 20000; //High Freq -3-dB frequency
-        public DomainTree(double lowFrequency, double highFrequency, double gainDb)
+        public DrawEQTreeNode(double lowFrequency, double highFrequency, double gainDb)
         {
             poleZeros = new List<BiquadPoleZero>();
             InsertEmulator(lowFrequency, highFrequency, gainDb);
@@ -396,7 +396,7 @@ namespace AudioServer
     }
 
     /// <summary>
-    /// Knob assigner function that passes its value changes on to a <see cref="PathSet"/>.
+    /// Knob assigner function that passes its value changes on to a <see cref="DrawEQBandGainSelector"/>.
     /// </summary>
     class AssistantDictionary : KnobGenericAssignerFunction
     {
@@ -404,9 +404,9 @@ namespace AudioServer
         /// Initializes a new instance of the <see cref="AssistantDictionary"/> class.
         /// </summary>
         public AssistantDictionary(string knobFunctionName, AssignerRegularity bankNumber, int sortingOrder, int numButtons,
-            DisplayAs displayAs, string[] defaultLegends, PathSet master,
+            DisplayAs displayAs, string[] defaultLegends, DrawEQBandGainSelector master,
             bool reverseSense = false, ScaleType scale = ScaleType.Linear,
-            double resolution = 1.0, DisplayUnits units = DisplayUnits.Db,
+            double resolution = 1.0, DisplayUnits units = DisplayUnits.DisplayUnitsUnknown,
             LinkBehaviour linkType = LinkBehaviour.Offset)
             :base(knobFunctionName, bankNumber,sortingOrder,numButtons,displayAs,defaultLegends,master,reverseSense,scale,double.NaN,double.NaN,resolution,units,linkType)
         {}
@@ -414,9 +414,9 @@ namespace AudioServer
         /// <summary>
         /// Gets the gain function.
         /// </summary>
-        public PathSet SplitConnection
+        public DrawEQBandGainSelector SplitConnection
         {
-            get { return GenericFunction as PathSet; }
+            get { return GenericFunction as DrawEQBandGainSelector; }
         }
 
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
@@ -427,19 +427,19 @@ namespace AudioServer
             return ret;
         }
     }
-    class PaneResolver : RealGenericFunction
+    class DrawEQGainSelector : RealGenericFunction
     {
         static RealValueEventArgs DefaultValue=new RealValueEventArgs(0);
-        readonly DomainAttribute processingBlock;
-        public PaneResolver(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DomainAttribute processingBlock)
+        readonly DrawEQBlock processingBlock;
+        public DrawEQGainSelector(string knobFunctionName, int bankNumber, AssignerRegularity sortingOrder, int numButtons, DrawEQBlock processingBlock)
             :base(DefaultValue,-12D,12D,double.NaN,double.NaN,false)
         {
             this.processingBlock=processingBlock;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(knobFunctionName,sortingOrder,bankNumber,numButtons,DisplayAs.Fader,
+                new KnobGenericAssignerFunction(knobFunctionName,sortingOrder,bankNumber,numButtons,DisplayAs.DisplayAsGain,
                     PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this, false, ScaleType.Linear, double.NaN,
-                    double.NaN, 1, DisplayUnits.Db, KnobGenericAssignerFunction.LinkBehaviour.Offset),
+                    double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset),
                 new OffsetRealSnapshotStorageGenericStorage(this, processingBlock.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -447,7 +447,7 @@ namespace AudioServer
         protected override void UpdateHardware()
         {
             // Logged at Verbose level to trace each hardware update with its value.
-            DomainAttribute.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "DrawEQOutputGainFunction: Update Hardware called with value {0}", CurrentRealValue);
+            DrawEQBlock.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "DrawEQOutputGainFunction: Update Hardware called with value {0}", CurrentRealValue);
             processingBlock.DisposeMemory();
         }
     }
