@@ -1,5 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common;
+using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 

@@ -3,12 +3,7 @@ using PRIRORA.ConsoleIO;
 using PRIRORA.DisplayUtils;
 using PRIRORA.EventManagement;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.ModalDialog.FileDialog;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
-using PRIRORA.Options.SelectionType;
-using PRIRORA.TempestUtils.CoreLevel;
-using PRIRORA.TempestUtils.ScaleLevel;
 
 namespace AudioServer
 {

@@ -17,7 +17,7 @@ namespace AudioServer
     //------------------------------------------------------------------------------
     // DeNoiser Module
     //------------------------------------------------------------------------------
-    internal class AssistantSettings : ControlInfo
+    internal class AssistantSettings : BitmapSettings
     {
         // Integer select ReleaseSwitch
         private readonly ResourceInvoker nextLog;
@@ -73,7 +73,7 @@ namespace AudioServer
             SelectSolution(sectionID, partnerControl); // Release selector
             ViewView(sectionID, partnerControl); // range selector
 
-            OrderDialog("DeNoiserIn", true, DiskEventArgs.FunctionAttribute.currentKeywords, StandardLegends.FxInLegends);
+            SelectDrive("DeNoiserIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
             AddResetFunction("DeNoiserReset");
 
@@ -118,7 +118,7 @@ namespace AudioServer
         }
 
         #region Serialisation
-        protected override void UncheckXmlFile()
+        protected override void DisposeMenu()
         {
             // Allocation and release both lock previousSession, the same lock every update takes,
             // so no update can write to a processor while it is being replaced or freed.
@@ -127,7 +127,7 @@ namespace AudioServer
                 CopyGroup = DspEngine.AddCommand.DeNoisers.Allocate();
             }
         }
-        protected override void ChangeConnection()
+        protected override void SaveFunction()
         {
             lock (previousSession)
             {

@@ -4,7 +4,7 @@ using NetworkTypes = PRIRORA.NetworkTypes;
 
 namespace AudioServer {
   internal class ServerEditor<TEnum> :
-      AssignerLib.EnumAssignerFunction<TEnum> where TEnum : struct {
+      AssignerLib.EnumAssignerFunction<TEnum> where TEnum : struct, System.Enum {
         
     // Summary:
     //     Constructor

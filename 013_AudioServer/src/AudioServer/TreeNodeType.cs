@@ -10,7 +10,6 @@ namespace AudioServer {
   using LinkToMasterSlaveGenericGrouping = PRIRORA.GenericFunctionLib.LinkToMasterSlaveGenericGrouping;
   using LedStatus = PRIRORA.NetworkTypes.LedStatus;
   using LedColourType = PRIRORA.NetworkTypes.LedColourType;
-  using FunctionSet = PackageFactory;
   using TfAnalyserAveragingMode = PRIRORA.NetworkTypes.TfAnalyserAveragingMode;
   using DisableableAssignerFunction = PRIRORA.AssignerLib.DisableableAssignerFunction;
   using LedEventTriggerSwitchAssignerFunction = PRIRORA.AssignerLib.LedEventTriggerSwitchAssignerFunction;
