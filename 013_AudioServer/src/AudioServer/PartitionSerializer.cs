@@ -10,7 +10,7 @@ namespace AudioServer
 {
     /// <summary>
     /// The de-noiser's range selector (DeNoiserRange). It starts at Full (0), as the de-noiser process starts
-    /// at range 0; legends and display as the built range function BitmapSet's.
+    /// at range 0; range legends as the de-noiser copy BitmapSet.
     /// </summary>
     internal class PartitionSerializer : EnumGenericFunction<DeNoiserRange>
     {
@@ -21,7 +21,7 @@ namespace AudioServer
             : base(defaultValue, null, false)
         {
             this.block = block;
-            SetFunctions(new EnumGenericAssignerFunction<DeNoiserRange>(nameToken, regularity, regular, subIndex, StandardLegends.DynRangeLegends, this, DisplayAs.DynRangeEnum15),
+            SetFunctions(new EnumGenericAssignerFunction<DeNoiserRange>(nameToken, regularity, regular, subIndex, StandardLegends.DynRangeLegends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, block.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

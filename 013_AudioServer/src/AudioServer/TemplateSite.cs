@@ -21,7 +21,8 @@ namespace AudioServer
             : base(defaultValue, -80.0, 0.0, double.NaN, double.NaN, false)
         {
             this.analyser = analyser;
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, regularity, regular, subIndex, DisplayAs.DecibelsDb, StandardLegends.DynThresholdLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, regularity, regular, subIndex, DisplayAs.DisplayAsReal,
+                    StandardLegends.DynThresholdLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown),
                 new OffsetRealSnapshotStorageGenericStorage(this, analyser.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
