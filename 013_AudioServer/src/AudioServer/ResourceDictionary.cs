@@ -67,7 +67,7 @@ namespace AudioServer {
 			return fftLengthCachedCaptions[key];
 		}
 
-		public static void BatchBuildProcess() => new StreamHelper("TfAnalyser.MeterSlotFreqs", AssignerRegularity.Global, 0, 0);
+		public static void BatchBuildProcess() => new StreamHelper("TfAnalyser.MeterSlotFreqs", AssignerRegularity.PerConsole, 0, 0);
 
 		private readonly ReadonlyRealAssignerFunction blankThreshFn;
 
@@ -186,8 +186,8 @@ namespace AudioServer {
 			StoreAssignerFunction(irMeterCentreSampleFn.ScrollMeterValuesAssFn);
 			new FormSet("TfAnalyser.GraphSelect.Main", regularity, index, 0, this, false);
 			new FormSet("TfAnalyser.GraphSelect.Alt", regularity, index, 0, this, true);
-			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetTf", regularity, index, 0, resetTfCaptions, ResetTransferFunction, LedStatus.Active, LedStatus.Inactive, LedColourType.None));
-			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetIr", regularity, index, 0, resetIrCaptions, ResetImpulseResponse, LedStatus.Active, LedStatus.Inactive, LedColourType.None));
+			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetTf", regularity, index, 0, resetTfCaptions, ResetTransferFunction, LedStatus.Active, LedStatus.Inactive, LedColourType.NotSet));
+			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetIr", regularity, index, 0, resetIrCaptions, ResetImpulseResponse, LedStatus.Active, LedStatus.Inactive, LedColourType.NotSet));
 
 			/* Add the TfAnalyser meters */
 			foreach (TfAnalyserProcess.MeterType meterType in Enum.GetValues(typeof(TfAnalyserProcess.MeterType)).Cast<TfAnalyserProcess.MeterType>()) {
