@@ -64,7 +64,7 @@ namespace AudioServer
 
             // With useFxInLegends false, no legend override is passed and the In switch keeps its
             // default legends.
-            OrderDialog("AllPassIn",
+            SelectDrive("AllPassIn",
                         useFxInLegends,
                         DiskEventArgs.FunctionAttribute.currentKeywords,
                         useFxInLegends ? PRIRORA.DisplayUtils.StandardLegends.FxInLegends : null);
@@ -100,9 +100,9 @@ namespace AudioServer
         /// Takes a biquad process from the shared all-pass pool, then checks it has enough biquads
         /// for what the sections reserved.
         /// </summary>
-        protected override void UncheckXmlFile() // Allocate
+        protected override void DisposeMenu() // Allocate
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 // Done under the same lock as CoeffsChanged, so coefficients are never written to
                 // a half-assigned process.
@@ -119,9 +119,9 @@ namespace AudioServer
         /// <summary>
         /// Returns the process to the pool and clears the reference; calling it again is harmless.
         /// </summary>
-        protected override void ChangeConnection() // Free
+        protected override void SaveFunction() // Free
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 // Free any resources if we have any.
                 // if we're not allocated then this will be a null operation

@@ -524,7 +524,7 @@ namespace AudioServer
         /// comes second and the AssignerRegularity third, and they are passed on in the order the
         /// assigner expects.
         /// </summary>
-        public QueueHelper(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DriveAttribute activeNames) :
+        public QueueHelper(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DeEsserBlock activeNames) :
             base(defaultValue, null, false)
         {
             SetFunctions
@@ -542,12 +542,12 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            DriveAttribute.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", CurrentEnumValue);
+            DeEsserBlock.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", CurrentEnumValue);
 
             owner.RegisterMenu();
         }
 
-        private readonly DriveAttribute owner;
+        private readonly DeEsserBlock owner;
 
     };
 
@@ -565,7 +565,7 @@ namespace AudioServer
 
         #region Constructor
 
-        public Window(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DriveAttribute activeNames) :
+        public Window(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DeEsserBlock activeNames) :
             base(defaultValue, null, false)
         {
             owner = activeNames;
@@ -590,12 +590,12 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            DriveAttribute.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", CurrentEnumValue);
+            DeEsserBlock.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", CurrentEnumValue);
 
             owner.DisconnectDialog();
         }
 
-        private readonly DriveAttribute owner;
+        private readonly DeEsserBlock owner;
     }
 
     /// <summary>
@@ -612,7 +612,7 @@ namespace AudioServer
 
         #region Constructor
 
-        public DeviceSite(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DriveAttribute activeNames) :
+        public DeviceSite(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, DeEsserBlock activeNames) :
             base(defaultValue, 800, 15000, double.NaN, double.NaN)
 
         {
@@ -635,6 +635,6 @@ namespace AudioServer
             owner.InsertDockingPane();
         }
 
-        private readonly DriveAttribute owner;
+        private readonly DeEsserBlock owner;
     }
 }

@@ -6,15 +6,10 @@ using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.UtilsLib;
-using PRIRORA.AudioServer.DisplayUtilsLib;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.OperationLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.AudioServer.Common.NetworkTypes;
-using PRIRORA.AudioServer.Common.DisplayUtilsLib;
 
 using PRIRORA.Severity;
 
@@ -23,7 +18,7 @@ namespace AudioServer
     /// <summary>
     /// Base class for filter-based Dsps:  has some common characteristics.
     /// </summary>
-    internal abstract class FilterDsp : ControlInfo
+    internal abstract class FilterDsp : BitmapSettings
     {
         /// <summary>
         /// The number of biquads needed.
@@ -79,8 +74,8 @@ namespace AudioServer
         /// </summary>
         protected IBiquadProcess BiquadProcess
         {
-            get { return wrapperEnabled as IBiquadProcess; }
-            set { wrapperEnabled = (ProcessBlock)value; }
+            get { return messageList as IBiquadProcess; }
+            set { messageList = (ProcessBlock)value; }
         }
 
         public void AddToggleFunction(string identifier, string[] legends = null)
@@ -178,7 +173,7 @@ namespace AudioServer
 
             // The same lock guards allocate and free, so BiquadProcess cannot change partway
             // through an update.
-            lock (previousSession)
+            lock (cancelList)
             {
                 // When no process is allocated, the new coefficients are calculated but not sent.
                 if (BiquadProcess != null)
@@ -232,10 +227,10 @@ namespace AudioServer
         /// access to a random number generator, it could save the seed, so that it can reinitialise 
         /// to the same state later.  Only intended to be used by the snapshot manager.
         /// </summary>
-        public override void CloneStore()
+        public override void UpdateActivator()
         {
             // Base state is stored before the per-section state.
-            base.CloneStore();
+            base.UpdateActivator();
 
             // Tell Bqc stuff to store its data
             for (int q = 0; q < SectionCount; q++)
@@ -260,7 +255,7 @@ namespace AudioServer
         /// </summary>
         public void CheckBiquadCount()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (BiquadProcess != null && BiquadProcess.NumBiquads < requiredBiquads)
                 {
@@ -269,7 +264,7 @@ namespace AudioServer
                                 BiquadProcess, requiredBiquads, BiquadProcess.NumBiquads);
 
                     // The user won't be able to control anything for this block
-                    ChangeConnection();
+                    SaveFunction();
                 }
             }
         }

@@ -58,10 +58,10 @@ namespace AudioServer {
     /// </summary>
     internal class AspectStack : RealGenericFunction {
         private static RealValueEventArgs optionsToken = new RealValueEventArgs(0);
-        private SelectionEditor valuesToken;
+        private PitchShifterProcessingBlock valuesToken;
         private double activeVersionAndreasonCount;
 
-        public AspectStack(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, SelectionEditor activeNames, double colorEnabled=1.0)
+        public AspectStack(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PitchShifterProcessingBlock activeNames, double colorEnabled=1.0)
             : base(optionsToken,
                    0, 200, colorEnabled, double.NaN, false) {
 
@@ -80,7 +80,7 @@ namespace AudioServer {
         }
 
         protected override void UpdateHardware() {
-            SelectionEditor.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
+            PitchShifterProcessingBlock.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
                                 "PitchShifterDelayFunction: Update Hardware called with value {0}",
                                 this.CurrentRealValue);
 
@@ -104,9 +104,9 @@ namespace AudioServer {
     /// </summary>
     internal class MenuStream : RealGenericFunction {
         private static RealValueEventArgs optionsToken = new RealValueEventArgs(0);
-        private SelectionEditor valuesToken;
+        private PitchShifterProcessingBlock valuesToken;
 
-        public MenuStream(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, SelectionEditor activeNames)
+        public MenuStream(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PitchShifterProcessingBlock activeNames)
             : base(optionsToken,
                    -90, 90, double.NaN, double.NaN, false) {
 
@@ -123,7 +123,7 @@ namespace AudioServer {
 
 
         protected override void UpdateHardware() {
-            SelectionEditor.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
+            PitchShifterProcessingBlock.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
                                 "PitchShifterFeedbackFunction: Update Hardware called with value {0}",
                                 this.CurrentRealValue);
 
@@ -140,9 +140,9 @@ namespace AudioServer {
     /// </summary>
     internal class TreeNodeResolver : RealGenericFunction {
         private static RealValueEventArgs optionsToken = new RealValueEventArgs(100);
-        private SelectionEditor valuesToken;
+        private PitchShifterProcessingBlock valuesToken;
 
-        public TreeNodeResolver(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, SelectionEditor activeNames)
+        public TreeNodeResolver(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, PitchShifterProcessingBlock activeNames)
             : base(optionsToken,
                    0, 100, double.NaN, double.NaN, false) {
 
@@ -159,7 +159,7 @@ namespace AudioServer {
 
 
         protected override void UpdateHardware() {
-            SelectionEditor.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
+            PitchShifterProcessingBlock.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
                                 "PitchShifterMixFunction: Update Hardware called with value {0}",
                                 this.CurrentRealValue);
 
@@ -180,9 +180,9 @@ namespace AudioServer {
     internal class IconType : RealAssignerFunction {
         public const double lastLogAndreasonCount = -0.499;
         public const double timerPositionAndreasonCount = 0.499;
-        private readonly PluginSet lineHeaderAndreasonCount;
+        private readonly PitchShifterPitchFunction lineHeaderAndreasonCount;
 
-        public IconType(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PluginSet activeNames)
+        public IconType(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PitchShifterPitchFunction activeNames)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NudgelessKnob, 0, lastLogAndreasonCount, timerPositionAndreasonCount, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.OutOfRangeAccepted, DisplayUnits.Generic, LedColourType.White, false, 1.0, ScaleType.Linear, 1) {
             this.lineHeaderAndreasonCount = activeNames;
         }
