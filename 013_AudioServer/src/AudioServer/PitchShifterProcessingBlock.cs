@@ -48,8 +48,8 @@ namespace AudioServer
             SelectDrive("PitchShifterIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
             AddResetFunction("PitchShifterReset");
 
-            StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("PitchShifterSemiToneInc", regularity, regular, 0, new[] { "+", "+ semitone" }, _pitchShifterPitchFunction.LoadAspect, LedStatus.LedYellow, LedStatus.LedOn));
-            StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("PitchShifterSemiToneDec", regularity, regular, 0, new[] { "-", "- semitone" }, _pitchShifterPitchFunction.DetachStore, LedStatus.LedYellow, LedStatus.LedOn));
+            StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("PitchShifterSemiToneInc", regularity, regular, 0, new[] { "+", "+ semitone" }, _pitchShifterPitchFunction.LoadAspect, LedStatus.On, LedStatus.On));
+            StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("PitchShifterSemiToneDec", regularity, regular, 0, new[] { "-", "- semitone" }, _pitchShifterPitchFunction.DetachStore, LedStatus.On, LedStatus.On));
 
             // Delay is written in samples, so a sample-rate change must rewrite it. The handler is
             // never removed here, so the settings viewer keeps this block referenced.
