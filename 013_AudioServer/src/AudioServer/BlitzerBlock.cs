@@ -22,7 +22,7 @@ namespace AudioServer
     /// <summary>
     /// The Blitzer processing block
     /// </summary>
-    internal class BlitzerBlock : BitmapSettings
+    internal class BlitzerBlock : BitmapSettings, MemoryQueue
     {
         #region BlitzerNominalRatio enum
 
@@ -610,9 +610,8 @@ namespace AudioServer
                 }
             }
         }
-        public override void RemoveFromMaster()
+        public void RemoveIcon()
         {
-            base.RemoveFromMaster();
             // After detaching from a master, each meter refreshes its source so it follows this
             // block again.
             foreach (GroupAwareMeterAssignerFunction gameAssignerFunction in meterAssignerFunctions)

@@ -83,6 +83,16 @@ namespace AudioServer
                          new LinkToMasterSlaveGenericGrouping(this));
         }
 
+        /// <summary>
+        /// The output gain the block last calculated from its input gain and ratio; it is recorded
+        /// whether or not auto output gain is on.
+        /// </summary>
+        public double AutoOutputGainValue { get; private set; }
+
+        public void SetAutoOutputGainValue(double outputGainDb)
+        {
+            AutoOutputGainValue = outputGainDb;
+        }
 
         protected override void UpdateHardware()
         {

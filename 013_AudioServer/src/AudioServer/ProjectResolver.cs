@@ -17,7 +17,7 @@ namespace AudioServer
 	{
 		#region Construction
 		public ProjectResolver(AssignerRegularity regularity, int number, AutoSection autoSection)
-			: base(regularity, number, autoSection, "StereoMonitoring", LedColourType.screenColourType1)
+			: base(regularity, number, autoSection, "StereoMonitoring", LedColourType.NotSet)
 		{
 		}
 		#endregion
