@@ -20,8 +20,8 @@ namespace AudioServer
             MasterBlock = masterBlock;
 
             SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsTime,
-                                                         StandardLegends.DynAttackLegends, this, false, ScaleType.Default,
-                                                         Double.NaN, Double.NaN, 1, DisplayUnits.Time, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                         StandardLegends.DynAttackLegends, this, false, ScaleType.Linear,
+                                                         Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                          new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

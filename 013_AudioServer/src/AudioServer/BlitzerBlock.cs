@@ -34,15 +34,15 @@ namespace AudioServer
         private static readonly Dictionary<BlitzerNominalRatio, string[]> NOMINAL_RATIO_CACHE =
             new Dictionary<BlitzerNominalRatio, string[]>
                 {
-                    {BlitzerNominalRatio.R1_0, new[] {"1", "1:1"}},
-                    {BlitzerNominalRatio.R3_2, new[] {"1.5", "1.5:1"}},
-                    {BlitzerNominalRatio.R2_0, new[] {"2", "2:1"}},
-                    {BlitzerNominalRatio.R3_0, new[] {"3", "3:1"}},
-                    {BlitzerNominalRatio.R4_0, new[] {"4", "4:1"}},
-                    {BlitzerNominalRatio.R6_0, new[] {"6", "6:1"}},
-                    {BlitzerNominalRatio.R8_0, new[] {"8", "8:1"}},
-                    {BlitzerNominalRatio.R10_0, new[] {"10", "10:1"}},
-                    {BlitzerNominalRatio.R20_0, new[] {"20", "20:1"}},
+                    {BlitzerNominalRatio.One, new[] {"1", "1:1"}},
+                    {BlitzerNominalRatio.OneFive, new[] {"1.5", "1.5:1"}},
+                    {BlitzerNominalRatio.Two, new[] {"2", "2:1"}},
+                    {BlitzerNominalRatio.Three, new[] {"3", "3:1"}},
+                    {BlitzerNominalRatio.Four, new[] {"4", "4:1"}},
+                    {BlitzerNominalRatio.Six, new[] {"6", "6:1"}},
+                    {BlitzerNominalRatio.Eight, new[] {"8", "8:1"}},
+                    {BlitzerNominalRatio.Ten, new[] {"10", "10:1"}},
+                    {BlitzerNominalRatio.Twenty, new[] {"20", "20:1"}},
                     {BlitzerNominalRatio.Blitz, new[] {"BLTZ", "BLITZ!"}}
                 };
 
@@ -66,47 +66,47 @@ namespace AudioServer
         private static readonly Dictionary<BlitzerNominalRatio, double[]> OUTPUT_PER_RATIO =
             new Dictionary<BlitzerNominalRatio, double[]>
                 {
-                    {BlitzerNominalRatio.R1_0, 
+                    {BlitzerNominalRatio.One, 
                         new[] {39.800, 29.900, 19.800, 9.800, 7.400, 4.900,
                                2.300, -0.100, -2.600, -5.100, -7.600, -10.100,
                                -18.900, -21.400, -21.400}},
 
-                    {BlitzerNominalRatio.R3_2, 
+                    {BlitzerNominalRatio.OneFive, 
                         new[] {39.800, 29.800, 19.900, 10.000, 7.800, 5.600,
                                3.700, 2.000, 0.500, -0.900, -2.200, -3.300,
                                -6.700, -9.100, -11.000}},
 
-                    {BlitzerNominalRatio.R2_0, 
+                    {BlitzerNominalRatio.Two, 
                         new[] {39.800, 29.800, 19.800, 10.800, 8.800, 7.200,
                                5.700, 4.400, 3.300, 2.200, 1.400, 0.600,
                                -2.100, -4.000, -5.700}},
 
-                    {BlitzerNominalRatio.R3_0, 
+                    {BlitzerNominalRatio.Three, 
                         new[] {39.800, 29.800, 20.000, 11.200, 9.400, 8.000,
                                6.700, 5.500, 4.600, 3.700, 2.900, 2.200,
                                -0.100, -2.000, -3.600}},
 
-                    {BlitzerNominalRatio.R4_0, 
+                    {BlitzerNominalRatio.Four, 
                         new[] {39.800, 29.900, 19.900, 10.100, 8.300, 6.900,
                                5.900, 5.000, 4.200, 3.600, 3.100, 2.600,
                                0.900, -0.500, -1.600}},
 
-                    {BlitzerNominalRatio.R6_0, 
+                    {BlitzerNominalRatio.Six, 
                         new[] {39.800, 29.800, 19.800, 10.000, 8.400, 7.200,
                                6.300, 5.600, 5.000, 4.600, 4.100, 3.700,
                                2.400, 1.200, 0.200}},
 
-                    {BlitzerNominalRatio.R8_0, 
+                    {BlitzerNominalRatio.Eight, 
                         new[] {39.800, 29.900, 19.900, 9.900, 7.400, 6.100,
                                5.300, 4.700, 4.300, 4.000, 3.700, 3.400,
                                2.600, 1.800, 1.200}},
 
-                    {BlitzerNominalRatio.R10_0, 
+                    {BlitzerNominalRatio.Ten, 
                         new[] {39.800, 29.900, 19.800, 9.800, 7.400, 5.300,
                                4.600, 4.100, 3.700, 3.400, 3.200, 3.000,
                                2.300, 1.800, 1.400}},
 
-                    {BlitzerNominalRatio.R20_0, 
+                    {BlitzerNominalRatio.Twenty, 
                         new[] {39.900, 29.800, 19.800, 9.800, 7.400, 4.800,
                                3.700, 3.200, 3.000, 2.800, 2.500, 2.400,
                                1.900, 1.500, 1.200}},
@@ -125,10 +125,10 @@ namespace AudioServer
         /// </summary>
         public static LedColourType GetColourForNominalRatio(BlitzerNominalRatio nominalRatio)
         {
-            return nominalRatio <= BlitzerNominalRatio.R3_0
+            return nominalRatio <= BlitzerNominalRatio.Three
                        ? LedColourType.Orange
-                       : nominalRatio <= BlitzerNominalRatio.R8_0
-                             ? LedColourType.Amber
+                       : nominalRatio <= BlitzerNominalRatio.Eight
+                             ? LedColourType.Orange
                              : LedColourType.Red;
         }
 
@@ -144,7 +144,7 @@ namespace AudioServer
         /// </summary>
         private class BlitzerRatioGenericFunction : EnumGenericFunction<BlitzerNominalRatio>
         {
-            public static readonly EnumValueEventArgs<BlitzerNominalRatio> Default = EnumValueEventArgs<BlitzerNominalRatio>.GetEnumValueEventArgs(BlitzerNominalRatio.R6_0);
+            public static readonly EnumValueEventArgs<BlitzerNominalRatio> Default = EnumValueEventArgs<BlitzerNominalRatio>.GetEnumValueEventArgs(BlitzerNominalRatio.Six);
             public readonly BlitzerBlock MasterBlock;
             public BlitzerRatioGenericFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular, int innerAssigner, BlitzerBlock masterBlock)
                 : base(Default)
@@ -190,8 +190,8 @@ namespace AudioServer
 
                 SetFunctions(
                     new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.ReleaseKnob,
-                                                    StandardLegends.DynReleaseLegends, this, false, ScaleType.Default, Double.NaN, 500, 1,
-                                                    DisplayUnits.Time, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                    StandardLegends.DynReleaseLegends, this, false, ScaleType.Linear, Double.NaN, 500, 1,
+                                                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                     new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                     new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -222,8 +222,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.AttackModeKnob,
-                                                                    FxEyecandyLegends, this, false, ScaleType.Default, Double.NaN, Double.NaN, 1,
-                                                                    DisplayUnits.Bars, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                                    FxEyecandyLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1,
+                                                                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -264,8 +264,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.SaturationKnob,
-                                                             SaturationLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.Percent, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             SaturationLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -310,8 +310,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.HpfFreqKnob,
-                                                             StandardLegends.DynHpfFreqLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.Frequency, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.DynHpfFreqLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsHz, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -341,8 +341,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellFreqKnob,
-                                                             StandardLegends.BellFreqLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.Frequency, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.BellFreqLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsHz, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -372,8 +372,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellQKnob,
-                                                             StandardLegends.BellQLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.NoUnits, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.BellQLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -403,8 +403,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellGainKnob,
-                                                             StandardLegends.BellGainLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 0.1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.BellGainLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -434,8 +434,8 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.FxDryTrimKnob,
-                                                             StandardLegends.FxDryTrimLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.FxDryTrimLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }
@@ -465,8 +465,8 @@ namespace AudioServer
                 mMasterBlock = masterBlock;
 
                 SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.FxBypassKnob,
-                                                             StandardLegends.FxMixLegends, this, false, ScaleType.Default,
-                                                             Double.NaN, Double.NaN, 1, DisplayUnits.Percent, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                             StandardLegends.FxMixLegends, this, false, ScaleType.Linear,
+                                                             Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
             }

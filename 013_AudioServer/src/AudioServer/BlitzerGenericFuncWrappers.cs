@@ -21,8 +21,8 @@ namespace AudioServer
             _mMasterBlock = masterBlock;
 
             SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.InGainKnob,
-                                                         StandardLegends.FxInGainLegends, this, false, ScaleType.Default, Double.NaN, Double.NaN,
-                                                         0.1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                         StandardLegends.FxInGainLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN,
+                                                         0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                          new OffsetRealSnapshotStorageGenericStorage(this, _mMasterBlock.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -50,8 +50,8 @@ namespace AudioServer
 
             SetFunctions(new BlitzerOutputGainKnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
                                                             DisplayAs.BlitzerOutputKnob, StandardLegends.FxBlitzerOutputLegends,
-                                                            this, false, ScaleType.Default, Double.NaN, Double.NaN,
-                                                            0.1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                                                            this, false, ScaleType.Linear, Double.NaN, Double.NaN,
+                                                            0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                          new OffsetRealSnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
