@@ -581,8 +581,8 @@ namespace AudioServer
         /// </summary>
         private BlitzerProcess BlitzerProcess
         {
-            get { return dspProcess as BlitzerProcess; }
-            set { dspProcess = value; }
+            get { return messageList as BlitzerProcess; }
+            set { messageList = value; }
         }
 
         /// <summary>
@@ -594,12 +594,12 @@ namespace AudioServer
         {
             // Allocation and freeing happen under baseLockObj, so no updater writes to a block
             // that is being swapped out.
-            lock (baseLockObj)
+            lock (cancelList)
                 BlitzerProcess = DspEngine.AddCommand.Blitzers.Allocate();
         }
         protected override void SaveFunction()
         {
-            lock (baseLockObj)
+            lock (cancelList)
             {
                 if (BlitzerProcess != null)
                 {
@@ -628,7 +628,7 @@ namespace AudioServer
             // Input gain feeds the auto output gain curve, so the auto value is recomputed before
             // the new gain is sent.
             DisableBlitzerProcessing();
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.InputGainDb = (float)blitzerInGainRealGenericFunction.CurrentRealValue.RealValue;
@@ -640,7 +640,7 @@ namespace AudioServer
         {
             // The ratio selects the output curve, so the auto output gain is recomputed as well.
             DisableBlitzerProcessing();
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.Ratio = blitzerRatioEnumGenericFunction.CurrentEnumValue.EnumValue;
@@ -650,7 +650,7 @@ namespace AudioServer
         }
         public void UpdateAttack()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.AttackMs = (float)blitzerAttackRealGenericFunction.CurrentRealValue.RealValue;
@@ -660,7 +660,7 @@ namespace AudioServer
         }
         public void UpdateRelease()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.ReleaseMs = (float)blitzerReleaseRealGenericFunction.CurrentRealValue.RealValue;
@@ -670,7 +670,7 @@ namespace AudioServer
         }
         public void UpdateAttackModification()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     // Sends the 0–100 percent form, not the raw 1–11 knob value.
@@ -681,7 +681,7 @@ namespace AudioServer
         }
         public void UpdateSaturation()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     // Sends the 0–100 percent form, not the raw 1–11 knob value.
@@ -692,7 +692,7 @@ namespace AudioServer
         }
         public void UpdateHpfFreq()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.HpfFreqHz = (float)blitzerHpfFreqRealGenericFunction.CurrentRealValue.RealValue;
@@ -702,7 +702,7 @@ namespace AudioServer
         }
         public void UpdateBellFreq()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.BellFreqHz = (float)blitzerBellFreqRealGenericFunction.CurrentRealValue.RealValue;
@@ -712,7 +712,7 @@ namespace AudioServer
         }
         public void UpdateBellQ()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.BellQ = (float)blitzerBellQRealGenericFunction.CurrentRealValue.RealValue;
@@ -722,7 +722,7 @@ namespace AudioServer
         }
         public void UpdateBellGain()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.BellGainDb = (float)blitzerBellGainRealGenericFunction.CurrentRealValue.RealValue;
@@ -732,7 +732,7 @@ namespace AudioServer
         }
         public void UpdateDryTrimGain()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.DryTrimDb = (float)blitzerDryTrimRealGenericFunction.CurrentRealValue.RealValue;
@@ -742,7 +742,7 @@ namespace AudioServer
         }
         public void UpdateWetMix()
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.WetMixPercent = (float)blitzerWetMixRealGenericFunction.CurrentRealValue.RealValue;
@@ -851,7 +851,7 @@ namespace AudioServer
         /// </summary>
         private void UpdateSavedOutputGain(double outputGainDb)
         {
-            lock (baseLockObj)
+            lock (cancelList)
                 if (BlitzerProcess != null)
                 {
                     BlitzerProcess.OutputGainDb = (float)outputGainDb;
