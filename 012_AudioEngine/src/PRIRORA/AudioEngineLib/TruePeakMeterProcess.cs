@@ -6,12 +6,34 @@ namespace PRIRORA.AudioEngineLib
     /// </summary>
     public sealed class TruePeakMeterProcess : UncodedProcessBlock
     {
+        private const int NumChannels = 6;
+
         public TruePeakMeterProcess(ISendsToConnections connections, int num)
-            : base(connections, num, 6)
+            : base(connections, num, NumChannels)
         {
         }
 
-        public override int NumOutputs => 6;
+        /// <summary>
+        /// The block's meters: the six signal meters first, then the six peak-hold meters.
+        /// </summary>
+        public static int GetSignalMeterIndex(int channel)
+        {
+            return channel;
+        }
+
+        public static int GetPeakHoldMeterIndex(int channel)
+        {
+            return NumChannels + channel;
+        }
+
+        /// <summary>
+        /// No message is sent for the reset (see UncodedProcessBlock).
+        /// </summary>
+        public void ResetPeakHold()
+        {
+        }
+
+        public override int NumOutputs => NumChannels;
 
         public override int GetOutputSlot(int output)
         {

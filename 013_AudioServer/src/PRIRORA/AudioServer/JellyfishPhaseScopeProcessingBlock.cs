@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using AudioServer;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
@@ -23,37 +24,37 @@ namespace PRIRORA.AudioServer {
 
 			legSelectFunctions = new JellyfishSelectionAssignerFunction[NumLegSelectButtons];
 			// Created before the buttons, because UpdateLegSelectDisplays reads its CurrentValue.
-			AddFunction(selectedLegsFunction = new JellyfishPhaseScopeProcessingBlock_SelectedLegsGF("JellyfishPhaseScopeSelectedLegs", nameToken, reasonCount, 0, this));
+			StoreFunction(selectedLegsFunction = new JellyfishPhaseScopeProcessingBlock_SelectedLegsGF("JellyfishPhaseScopeSelectedLegs", nameToken, reasonCount, 0, this));
 			for (int leg = 0; leg < NumLegSelectButtons; leg++) {
 				// All buttons share one name and differ only by Ctrl, which is the leg index 0..7.
 				JellyfishSelectionAssignerFunction legSelect = new JellyfishSelectionAssignerFunction("JellyfishPhaseScopeLegSelect", nameToken, reasonCount, leg, this);
 				legSelectFunctions[leg] = legSelect;
-				AddAssignerFunction(legSelect, (LedColourType)3);
+				StoreAssignerFunction(legSelect, (LedColourType)3);
 			}
 			UpdateLegSelectDisplays();
 			// GroupingAwareFunction is passed in so the graph can find the slave block's meter
 			// IDs.
-			AddAssignerFunction(graphFunction = new JellyfishGraphAssignerFunction("JellyfishPhaseScopeGraph", nameToken, reasonCount, 0, this, GroupingAwareFunction, 0, DisplayAs.WideGraphDisplay));
+			StoreAssignerFunction(graphFunction = new JellyfishGraphAssignerFunction("JellyfishPhaseScopeGraph", nameToken, reasonCount, 0, this, GroupingAwareFunction, 0, DisplayAs.WideGraphDisplay));
 		}
 
 		public JellyfishPhaseScopeProcess JellyfishPhaseScopeProcessSlot {
-			get { return BlockProcess as JellyfishPhaseScopeProcess; }
-			set { BlockProcess = value; }
+			get { return messageList as JellyfishPhaseScopeProcess; }
+			set { messageList = value; }
 		}
 
 		public override int NumInputs { get { return 3; } }
 
 		public override int NumOutputs { get { return 3; } }
 
-		protected override void DisposeProcess() {
-			lock (ThreadLock) {
+		protected override void DisposeMenu() {
+			lock (cancelList) {
 				// Allocates the DSP process from the pool, despite the method name.
 				JellyfishPhaseScopeProcessSlot = DspUtils.AddCommand.JellyfishPhaseScopes.Allocate();
 			}
 		}
 
-		protected override void FreeProcess() {
-			lock (ThreadLock) {
+		protected override void SaveFunction() {
+			lock (cancelList) {
 				if (JellyfishPhaseScopeProcessSlot != null) {
 					DspUtils.AddCommand.JellyfishPhaseScopes.Free(JellyfishPhaseScopeProcessSlot);
 				}
@@ -80,7 +81,7 @@ namespace PRIRORA.AudioServer {
 		}
 
 		public void DoUpdateLegSelect() {
-			lock (ThreadLock) {
+			lock (cancelList) {
 				if (JellyfishPhaseScopeProcessSlot != null) {
 					// The DSP takes the newest and then the oldest selected leg.
 					int newestLeg = selectedLegsFunction.CurrentValue.NewestSelectedLegNum;
