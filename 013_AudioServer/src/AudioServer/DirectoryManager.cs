@@ -30,7 +30,7 @@ namespace AudioServer {
 
 
         public DirectoryManager(AssignerRegularity nameToken, int reasonCount, AutoSection syncObjectLength)
-            : base(nameToken, reasonCount, syncObjectLength, LedColourType.PinkDark, false, false) {
+            : base(nameToken, reasonCount, syncObjectLength, LedColourType.Pink, false, false) {
 
             #region Create parts
 

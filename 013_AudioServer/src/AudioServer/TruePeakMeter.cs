@@ -347,7 +347,7 @@ namespace AudioServer
                   false)
         {
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.BitmapGraph, legends, this, false),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsDbFS, legends, this, false),
                 new SnapshotStorageGenericStorage(this, autoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -387,7 +387,7 @@ namespace AudioServer
             referenceTree = tree;
             
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.LeftText, legends, this, false, ScaleType.Linear, enableFineAdjust: true),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, legends, this, false, ScaleType.Linear, enableFineAdjust: true),
                 new SnapshotStorageGenericStorage(this, referenceTree.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -461,7 +461,7 @@ namespace AudioServer
             referenceTree = tree;
 
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.RightBitmapGraph, StandardLegends.PanDivergenceLegends, this, false),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsPanDivergence, StandardLegends.PanDivergenceLegends, this, false),
                 new SnapshotStorageGenericStorage(this, referenceTree.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using AudioServer;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
@@ -34,11 +35,11 @@ namespace PRIRORA.AudioServer {
 				parentBlock.CallWhenFormatInfoReady(ProcessMasterFormatChange);
 			}
 
-			SetInputValidity(InputValidity.Optional, true); // accepts nothing, but this prevents assignment of graphs straight from inputs
+			SetInputValidity(InputValidity.InputValid, true); // accepts nothing, but this prevents assignment of graphs straight from inputs
 		}
 
 		private void ProcessMasterFormatChange() {
-			ProcessFormatInfo(FormatChangeType.Full);
+			ProcessFormatInfo(FormatChangeType.SetFormat);
 			if (parentBlock.FormatInfo != null) {
 				parentBlock.FormatInfo.FormatChangedEvent += ProcessFormatInfo;
 			}
@@ -66,7 +67,7 @@ namespace PRIRORA.AudioServer {
 									LegNum		 = c,
 									Label        = String.Empty,
 									DisplayAngle = 0,
-									ComponentType= FormatComponentType.Default,
+									ComponentType= FormatComponentType.Xyz,
 									MeterEntry   = new MeterEntry((Int16)id.MeterType, first + c)
 								});
 							}
@@ -101,7 +102,7 @@ namespace PRIRORA.AudioServer {
 						nodeList = nodeList.OrderBy(nli => nli.DisplayAngle).ToList();
 
 						// calculate (meaningful) angles
-						int numNormals = comps == null ? parentBlock.NumInputs : nodeList.Count(nli => nli.ComponentType == FormatComponentType.Default);
+						int numNormals = comps == null ? parentBlock.NumInputs : nodeList.Count(nli => nli.ComponentType == FormatComponentType.Xyz);
 						// Skips the step computation when there are no normal components, which
 						// would otherwise divide by zero.
 						if (numNormals != 0) {
@@ -110,7 +111,7 @@ namespace PRIRORA.AudioServer {
 							// 0, 120 and 240. Non-default components are pinned at 0.
 							double angleStep = 360.0 / numNormals;
 							foreach (JellyfishGraphPrepareEventArgs.NodeInfo nli in nodeList) {
-								if (nli.ComponentType != FormatComponentType.Default) {
+								if (nli.ComponentType != FormatComponentType.Xyz) {
 									nli.DisplayAngle = 0;
 								} else {
 									nli.DisplayAngle = currAngle;

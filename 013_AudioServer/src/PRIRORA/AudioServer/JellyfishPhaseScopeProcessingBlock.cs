@@ -34,7 +34,7 @@ namespace PRIRORA.AudioServer {
 			UpdateLegSelectDisplays();
 			// GroupingAwareFunction is passed in so the graph can find the slave block's meter
 			// IDs.
-			StoreAssignerFunction(graphFunction = new JellyfishGraphAssignerFunction("JellyfishPhaseScopeGraph", nameToken, reasonCount, 0, this, GroupingAwareFunction, 0, DisplayAs.WideGraphDisplay));
+			StoreAssignerFunction(graphFunction = new JellyfishGraphAssignerFunction("JellyfishPhaseScopeGraph", nameToken, reasonCount, 0, this, GroupingAwareFunction, 0, DisplayAs.DisplayAsGraph));
 		}
 
 		public JellyfishPhaseScopeProcess JellyfishPhaseScopeProcessSlot {
