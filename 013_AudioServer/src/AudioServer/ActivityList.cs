@@ -5,14 +5,9 @@ using System.ComponentModel.Composition;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.NetworkMessages.ControlRequests.ExclusiveRequests;
-using PRIRORA.NetworkTypes.NetworkMessages.ControlRequests.LatchedRequests;
-using PRIRORA.NetworkTypes.NetworkMessages.ControlRequests.ListRequests;
-using PRIRORA.NetworkTypes.NetworkMessages.GlobalRequests.ModalRequests;
-using PRIRORA.NetworkTypes.NetworkMessages.ShortRequests.RadioRequests.MeterRequests;
 
 using AudioServer.Common;
-using PRIRORA.AudioEngine;
+using PRIRORA.AudioEngineLib;
 #endregion
 
 namespace AudioServer
@@ -53,7 +48,7 @@ namespace AudioServer
                     reasonCount,
                     syncObjectLength,
                     activeKeywords,
-                    DisplayAs.Delay,
+                    DisplayAs.DisplayAsDelay,
                     StandardLegends.DelayLegends, this),                    
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));

@@ -34,7 +34,7 @@ namespace AudioServer
         /// and 24 dB/oct curves.
         /// </summary>
         private static readonly double sessionEnabled = 1d / Math.Sqrt(2);
-        private static readonly DynamicsCompSidechainType uriAvailable = DynamicsCompSidechainType.kLinkSidechain;
+        private static readonly DynamicsCompSidechainType uriAvailable = DynamicsCompSidechainType.FeedForwardTruePeak;
         private static readonly bool timerInitialized;
         private const float currentValues = 1e12f;
         private const float propStoreID = 0f;
@@ -170,8 +170,8 @@ namespace AudioServer
         {
             timerInitialized = false;
             AssignerFunction dynamicsLimiterPeakMode = new ReadonlyLedAssignerFunction("DynamicsLimiterPeakMode",
-                AssignerRegularity.GroupRegModifiable, 0, 0,
-                uriAvailable == DynamicsCompSidechainType.kInternalSidechain ? LedStatus.Off : LedStatus.On,
+                AssignerRegularity.PerConsole, 0, 0,
+                uriAvailable == DynamicsCompSidechainType.FeedForwardRms ? LedStatus.Off : LedStatus.On,
                 null,
                 default(LedColourType));
 
@@ -179,51 +179,51 @@ namespace AudioServer
             dynamicsLimiterPeakMode.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterRatio = new ReadonlyRealAssignerFunction("DynamicsLimiterRatio",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Ratio, currentValues, currentValues, currentValues,
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsPercentRatio, currentValues, currentValues, currentValues,
                 null, false);
 
             dynLimiterRatio.AddLegends(StandardLegends.DynRatioLegends);
             dynLimiterRatio.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterKnee = new ReadonlyRealAssignerFunction("DynamicsLimiterKnee",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Float3, 0.0, 0.0, 0.0, null, false);
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsReal, 0.0, 0.0, 0.0, null, false);
 
             dynLimiterKnee.AddLegends(StandardLegends.DynKneeLegends);
             dynLimiterKnee.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterAttack = new ReadonlyRealAssignerFunction("DynamicsLimiterAttack",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Milliseconds, 0.0, 0.0, 100.0, null, false);
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsTime, 0.0, 0.0, 100.0, null, false);
 
             dynLimiterAttack.AddLegends(StandardLegends.DynAttackLegends);
             dynLimiterAttack.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterHold = new ReadonlyRealAssignerFunction("DynamicsLimiterHold",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Milliseconds, 0.0, 0.0, 1000.0, null, false);
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsTime, 0.0, 0.0, 1000.0, null, false);
 
             dynLimiterHold.AddLegends(StandardLegends.DynHoldLegends);
             dynLimiterHold.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterAutoMakeup = new ReadonlyLedAssignerFunction("DynamicsLimiterAutoMakeUp",
-                AssignerRegularity.GroupRegModifiable, 0, 0,
+                AssignerRegularity.PerConsole, 0, 0,
                 LedStatus.Off, null, default(LedColourType));
 
             dynLimiterAutoMakeup.AddLegends(StandardLegends.DynAutoMakeUpGainLegends);
             dynLimiterAutoMakeup.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynLimiterLookaheadDelay = new ReadonlyRealAssignerFunction("DynamicsLimiterLookaheadDelay",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Milliseconds, 0.0, 0.0, 10.0, null, false);
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsTime, 0.0, 0.0, 10.0, null, false);
 
             dynLimiterLookaheadDelay.AddLegends(StandardLegends.DelayLegends);
             dynLimiterLookaheadDelay.SetBaseColour(LedColourType.Red, true);
 
             AssignerFunction dynDeEsserKnee = new ReadonlyRealAssignerFunction("DynamicsDeEsserKnee",
-                AssignerRegularity.GroupRegModifiable, 0, 0, DisplayAs.Float3, 3, 3, 3, null, false);
+                AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsReal, 3, 3, 3, null, false);
 
             dynDeEsserKnee.AddLegends(StandardLegends.DynKneeLegends);
             dynDeEsserKnee.SetBaseColour(LedColourType.Orange, true);
 
             AssignerFunction dynDeEsserFilterIn = new ReadonlyLedAssignerFunction("DynamicsDeEsserFilterIn",
-                AssignerRegularity.GroupRegModifiable, 0, 0,
+                AssignerRegularity.PerConsole, 0, 0,
                 LedStatus.On, null, default(LedColourType));
 
             dynDeEsserFilterIn.AddLegends(StandardLegends.DynFiltersInLegends);
@@ -307,7 +307,7 @@ namespace AudioServer
             #endregion
 
             var peakGainMeterAssignerFunction = new SolutionList($"{prefix}DeEsserGainMeter",
-                regulariy, regular, 0, this, null, 0, DisplayAs.Decibels20);
+                regulariy, regular, 0, this, null, 0, DisplayAs.DisplayAsGain);
             base.StoreAssignerFunction(parentDataAndreasonCount = peakGainMeterAssignerFunction, LedColourType.Red);
 
             base.StoreAssignerFunction(handlerAvailableAndreasonCount = new SymbolSerializer($"{prefix}FilterGraph",
@@ -380,7 +380,7 @@ namespace AudioServer
                 regulariy, regular, 0, this), LedColourType.Orange);
 
             new PressHoldSwitch($"{prefix}Mode",
-                regulariy, regular, 0, AssignerFunctionLocation.Base, $"PressHold.{prefix}Mode");
+                regulariy, regular, 0, AssignerFunctionLocation.Here, $"PressHold.{prefix}Mode");
 
             userDataLength.UncheckEmulator(LedColourType.Orange);
             DeployAssistant(userDataLength, FormDesigner.nextQuery);
@@ -429,7 +429,7 @@ namespace AudioServer
                 regulariy, regular, 0, this), LedColourType.Yellow);
 
             base.StoreAssignerFunction(firstIdAndreasonCount = new ReadonlyRealAssignerFunction($"{prefix}Ratio",
-                regulariy, regular, 0, DisplayAs.Integer, 20, Math.Min(2f, parentPropStore), Math.Max(2f, parentPropStore)), LedColourType.Yellow);
+                regulariy, regular, 0, DisplayAs.DisplayAsInt, 20, Math.Min(2f, parentPropStore), Math.Max(2f, parentPropStore)), LedColourType.Yellow);
             firstFilter.UncheckEmulator(LedColourType.Yellow);
             DeployAssistant(firstFilter, ImageInvoker.nextQuery);
 
@@ -449,12 +449,12 @@ namespace AudioServer
             new LatchToMomentarySwitch($"{prefix}KeySolo", Regularity, Regular, 0, $"{prefix}MomentaryKeySolo");
 
             var peakLevelAssignerFunction = new SolutionList($"{prefix}GainMeter",
-                regulariy, regular, 0, this, null, 1, DisplayAs.Decibels20);
+                regulariy, regular, 0, this, null, 1, DisplayAs.DisplayAsGain);
             firstManager = peakLevelAssignerFunction;
             base.StoreAssignerFunction(peakLevelAssignerFunction, LedColourType.Yellow);
 
             var gateMeter = new SolutionList($"{prefix}StatusMeter",
-                regulariy, regular, 0, this, null, 2, DisplayAs.Decibels20);
+                regulariy, regular, 0, this, null, 2, DisplayAs.DisplayAsGain);
             wrapperCacheAndreasonCount = gateMeter;
             base.StoreAssignerFunction(gateMeter, LedColourType.Yellow);
             base.StoreAssignerFunction(nextKeywordsAndreasonCount = new SymbolSerializer($"{prefix}FilterGraph",
@@ -545,15 +545,15 @@ namespace AudioServer
         {
             new FunctionForwardingAssignerFunction<LedValueEventArgs>($"{nameToken}CompLimiterThreshold",
                 reasonCount, syncObjectLength, 0, managerHandle.GenericAssignerFunction.Id,
-                AssignerFunctionLocation.Base,
+                AssignerFunctionLocation.Here,
                 value => value.LedStatus == LedStatus.On ? 1 : 0,
-                AssignerFunctionLocation.Base,
+                AssignerFunctionLocation.Here,
                 childManager.GenericAssignerFunction.Id, variableMap.GenericAssignerFunction.Id);
             new FunctionForwardingAssignerFunction<LedValueEventArgs>($"{nameToken}CompLimiterMakeUp",
                 reasonCount, syncObjectLength, 0, managerHandle.GenericAssignerFunction.Id,
-                AssignerFunctionLocation.Base,
+                AssignerFunctionLocation.Here,
                 value => value.LedStatus == LedStatus.On ? 1 : 0,
-                AssignerFunctionLocation.Base,
+                AssignerFunctionLocation.Here,
                 childId.GenericAssignerFunction.Id, lockMap.GenericAssignerFunction.Id);
         }
 
@@ -569,7 +569,7 @@ namespace AudioServer
         /// Because the static flag is always false, this is never true as written, so the
         /// sidechains are not muted and link-bus projection stays enabled.
         /// </summary>
-        private bool UncheckClient => timerInitialized && base.FormatComponent is not null && base.FormatComponent.ComponentType == FormatComponentType.kAnalog;
+        private bool UncheckClient => timerInitialized && base.FormatComponent is not null && base.FormatComponent.ComponentType == FormatComponentType.Xyz;
         private void PrintAssistant()
         {
             // Link-bus projection is disabled whenever the sidechain-mute condition holds. Either
@@ -645,9 +645,9 @@ namespace AudioServer
 
         private void ResolveRegistry(GenericFunction nameToken, ValueEventArgs reasonCount)
         {
-            nameToken.GenericAssignerFunction.SetInputValidity(InputValidity.Available, true);
+            nameToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             nameToken.GenericAssignerFunction.ForceDisplay(reasonCount);
-            nameToken.GenericAssignerFunction.SetOutputValidity(OutputValidity.Connected, true);
+            nameToken.GenericAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
         }
         private void HideAssistant(GenericFunction nameToken)
         {
@@ -671,74 +671,74 @@ namespace AudioServer
             var dnl = new BiquadCoeffs[2];
             switch (reasonCount)
             {
-                case DynamicsDspFilterType.kLowPass12:
+                case DynamicsDspFilterType.Lp12:
                     // Both stages use the same first-order section, so the 12 dB slope comes from
                     // two 6 dB/oct stages in cascade.
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.FirstOrderLpf, syncObjectLength, 0, 0), true);
                     break;
-                case DynamicsDspFilterType.kLowPass18:
+                case DynamicsDspFilterType.Lp18:
                     // For the 18 dB slope a 6 dB first-order stage is followed by a 12 dB
                     // second-order stage.
                     dnl[0] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.FirstOrderLpf, syncObjectLength, 0, 0), true);
                     dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderLpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kLowPass24:
+                case DynamicsDspFilterType.Lp24:
                     // For the 24 dB slope two identical second-order Butterworth stages are
                     // cascaded.
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderLpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kHighPass12:
+                case DynamicsDspFilterType.Hp12:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.FirstOrderHpf, syncObjectLength, 0, 0), true);
                     break;
-                case DynamicsDspFilterType.kHighPass18:
+                case DynamicsDspFilterType.Hp18:
                     dnl[0] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.FirstOrderHpf, syncObjectLength, 0, 0), true);
                     dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderHpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kHighPass24:
+                case DynamicsDspFilterType.Hp24:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderHpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kBandPass:
+                case DynamicsDspFilterType.Bp:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderBandPass, syncObjectLength, 0, InsertTreeNode(activeKeywords)), true);
                     break;
-                case DynamicsDspFilterType.kBandStop:
+                case DynamicsDspFilterType.Bs:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderBandStop, syncObjectLength, 0, InsertTreeNode(activeKeywords)), true);
                     break;
-                case DynamicsDspFilterType.kKeyFilterPassThrough:
+                case DynamicsDspFilterType.LpLr2:
                     // The pass-through key filter is drawn as one low-pass stage at Q 0.5, with
                     // the second stage left flat.
                     dnl[0] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderLpf, syncObjectLength, 0, 0.5), false);
                     dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.Flat, 0, 0, 0), false);
                     break;
-                case DynamicsDspFilterType.kKeyFilterInverseClean:
+                case DynamicsDspFilterType.HpLr2:
                     dnl[0] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderHpf, syncObjectLength, 0, 0.5), false);
                     dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.Flat, 0, 0, 0), false);
                     // Negating CoeffE on the flat stage flips the sign of that stage's output,
                     // which draws the inverse curve.
                     dnl[1].CoeffE = -dnl[1].CoeffE;
                     break;
-                case DynamicsDspFilterType.kKeyFilterLowPassButterWorth18:
+                case DynamicsDspFilterType.LpBw3:
                     var c0 = BiquadCoeffCalculator.CalcLowPassButterworthCoeffs(3, syncObjectLength);
                     dnl[0] = c0[0];
                     dnl[1] = c0[1];
                     break;
-                case DynamicsDspFilterType.kKeyFilterHighPassButterWorth18:
+                case DynamicsDspFilterType.HpBw3:
                     var c1 = BiquadCoeffCalculator.CalcHighPassButterworthCoeffs(3, syncObjectLength);
                     dnl[0] = c1[0];
                     dnl[1] = c1[1];
                     break;
-                case DynamicsDspFilterType.kKeyFilterLowPass24:
+                case DynamicsDspFilterType.LpLr4:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderLpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kKeyFilterHighPass24:
+                case DynamicsDspFilterType.HpLr4:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderHpf, syncObjectLength, 0, sessionEnabled), false);
                     break;
-                case DynamicsDspFilterType.kKeyFilterInverseBandPass:
+                case DynamicsDspFilterType.BpCmpltry:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderBandPass, syncObjectLength, 0, InsertTreeNode(activeKeywords)), false);
                     // Both stages are computed as the same band-pass, then stage 1 alone is
                     // sign-flipped so that the pair draws an inverse response.
                     dnl[1].CoeffE = -dnl[1].CoeffE;
                     break;
-                case DynamicsDspFilterType.kKeyFilterInverseBandStop:
+                case DynamicsDspFilterType.BsCmpltry:
                     dnl[0] = dnl[1] = BiquadCoeffCalculator.GetCoeffs(new BiquadParams(BiquadMode.SecondOrderBandStop, syncObjectLength, 0, InsertTreeNode(activeKeywords)), false);
                     break;
                 default:
@@ -1031,7 +1031,7 @@ namespace AudioServer
                     // In limiter mode the sidechain type is fixed to the static link-sidechain
                     // value. Otherwise the peak-mode switch picks between peak and internal
                     // detection.
-                    DisableSymbol.Comp.SidechainType = DetachMemory ? uriAvailable : (cancelInstance.CurrentBoolValue.BoolValue ? DynamicsCompSidechainType.kPeakSidechain : DynamicsCompSidechainType.kInternalSidechain);
+                    DisableSymbol.Comp.SidechainType = DetachMemory ? uriAvailable : (cancelInstance.CurrentBoolValue.BoolValue ? DynamicsCompSidechainType.FeedForwardPeak : DynamicsCompSidechainType.FeedForwardRms);
                     ViewAction().TraceEvent(TraceEventType.Verbose, 0, "\"{0} {1}\" written DSP value Comp.SidechainType={2}", Regularity, Regular, DisableSymbol.Comp.SidechainType);
                 }
         }
@@ -1158,10 +1158,10 @@ namespace AudioServer
             if (DeployDialog) ((DisableableAssignerFunction)childId.GenericAssignerFunction).SetValidity(false);
             else
             {
-                childId.GenericAssignerFunction.SetOutputValidity(OutputValidity.Connected, true);
+                childId.GenericAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
                 // While auto make-up is active the make-up control's input is only available, not
                 // connected, so user input does not override the computed gain.
-                childId.GenericAssignerFunction.SetInputValidity(RemoveToolbox() ? InputValidity.Available : InputValidity.Connected, true);
+                childId.GenericAssignerFunction.SetInputValidity(RemoveToolbox() ? InputValidity.InputValid : InputValidity.InputValid, true);
             }
         }
         private bool DeployDialog => logMap.CurrentBoolValue.BoolValue;
@@ -1293,7 +1293,7 @@ namespace AudioServer
         {
             // The gate status meter output is connected only while the gate is in and the de-esser
             // mode is off.
-            wrapperCacheAndreasonCount.SetOutputValidity(outputLength.CurrentBoolValue.BoolValue && !DeployDialog ? OutputValidity.Connected : OutputValidity.Available, true);
+            wrapperCacheAndreasonCount.SetOutputValidity(outputLength.CurrentBoolValue.BoolValue && !DeployDialog ? OutputValidity.OutputValid : OutputValidity.OutputValid, true);
         }
         public void ListPackage()
         {

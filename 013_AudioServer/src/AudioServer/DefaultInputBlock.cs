@@ -84,16 +84,16 @@ namespace AudioServer
         /// </summary>
         private static readonly FunctionLoader[] currentKeywords = new[]
         {
-            new FunctionLoader("FaderGain", LedColourType.GREEN, new[] { "Gain", "Bus Gain" }),
-            new FunctionLoader("FaderToZero", LedColourType.GREEN, null),
-            new FunctionLoader("Cue", LedColourType.GREEN, null),
-            new FunctionLoader("Tone", LedColourType.GREEN, null),
-            new FunctionLoader("Talkback", LedColourType.GREEN, null),
-            new FunctionLoader("LocalTalkback", LedColourType.GREEN, null),
-            new FunctionLoader("Ident", LedColourType.GREEN, null),
-            new FunctionLoader("OutputSolo", LedColourType.GREEN, null),
-            new FunctionLoader("Momentary.Talkback", LedColourType.GREEN, null),
-            new FunctionLoader("Momentary.LocalTalkback", LedColourType.GREEN, null),
+            new FunctionLoader("FaderGain", LedColourType.Green, new[] { "Gain", "Bus Gain" }),
+            new FunctionLoader("FaderToZero", LedColourType.Green, null),
+            new FunctionLoader("Cue", LedColourType.Green, null),
+            new FunctionLoader("Tone", LedColourType.Green, null),
+            new FunctionLoader("Talkback", LedColourType.Green, null),
+            new FunctionLoader("LocalTalkback", LedColourType.Green, null),
+            new FunctionLoader("Ident", LedColourType.Green, null),
+            new FunctionLoader("OutputSolo", LedColourType.Green, null),
+            new FunctionLoader("Momentary.Talkback", LedColourType.Green, null),
+            new FunctionLoader("Momentary.LocalTalkback", LedColourType.Green, null),
         };
         /// <summary>
         /// Points each wrapper at the function of the same name on the given regularity and index.
@@ -177,7 +177,7 @@ namespace AudioServer
             this.captionDisposed = nodeLength;
             SetFunctions(new KnobGenericAssignerFunction(queryHeader, currentKeywords,
                 firstUserData, timerMap,
-                DisplayAs.AUTO_SWITCHING_DISPLAY, childSession,
+                DisplayAs.DisplayAsGain, childSession,
                 this), new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -210,7 +210,7 @@ namespace AudioServer
             this.captionDisposed = nodeLength;
             SetFunctions(new KnobGenericAssignerFunction(queryHeader, currentKeywords,
                 firstUserData, timerMap,
-                DisplayAs.AUTO_SWITCHING_DISPLAY, childSession,
+                DisplayAs.DisplayAsGain, childSession,
                 this), new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -240,7 +240,7 @@ namespace AudioServer
             this.captionDisposed = nodeLength;
             SetFunctions(new KnobGenericAssignerFunction(queryHeader, currentKeywords,
                 firstUserData, timerMap,
-                DisplayAs.AUTO_SWITCHING_DISPLAY, StandardLegends.FxOutputGainLegends,
+                DisplayAs.DisplayAsGain, StandardLegends.FxOutputGainLegends,
                 this), new OffsetRealSnapshotStorageGenericStorage(this, nodeLength.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }

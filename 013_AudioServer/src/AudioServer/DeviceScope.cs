@@ -14,7 +14,7 @@ namespace AudioServer
     /// </summary>
     /// <typeparam name="TEnum">The enum type defining the selectable values.</typeparam>
     internal abstract class DeviceScope<TEnum> : EnumGenericFunction<TEnum>
-        where TEnum : struct
+        where TEnum : struct, System.Enum
     {
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace AudioServer
             : base(new EnumValueEventArgs<TEnum>(initialValue), validValues)
         {
             EnumGenericAssignerFunction<TEnum> assignerFunction = new EnumGenericAssignerFunction<TEnum>(name, regularity,
-                 regular, index, legends, this, DisplayAs.DirectSelection);
+                 regular, index, legends, this, DisplayAs.DisplayAsEnum);
             GenericGrouping grouping;
             // Non-slave assigners get no master/slave grouping; only slave regularities link to a
             // master.
@@ -48,7 +48,7 @@ namespace AudioServer
             // ones are never stored.
             if (!isUnsupported)
             {
-                storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.InputButton);
+                storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
 
             }
             else
@@ -59,7 +59,7 @@ namespace AudioServer
             SetFunctions(assignerFunction, storage, grouping);
             if (isUnsupported)
             {
-                assignerFunction.SetInputValidity(InputValidity.UnsupportedInputAllowed);
+                assignerFunction.SetInputValidity(InputValidity.InputValid);
             }
         }
 

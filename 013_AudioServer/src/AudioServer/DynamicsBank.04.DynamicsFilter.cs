@@ -4,7 +4,7 @@ namespace AudioServer
     using System.Collections.Generic;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace AudioServer
         public ImageInvoker(String nameToken, AssignerRegularity reasonCount, Int32 syncObjectLength, Int32 activeKeywords, AssistantStream activeNames)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, windowCount, activeNames, nextQuery)
         {
-            base.SetFunctions(new EnumGenericAssignerFunction<DynamicsFilterType>(nameToken, reasonCount, syncObjectLength, activeKeywords, StandardLegends.FilterTypeLegends, this, DisplayAs.ListCustomIndex | DisplayAs.KnobList),
+            base.SetFunctions(new EnumGenericAssignerFunction<DynamicsFilterType>(nameToken, reasonCount, syncObjectLength, activeKeywords, StandardLegends.FilterTypeLegends, this, DisplayAs.DisplayAsEnum | DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, DisconnectDockingPane.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -30,16 +30,16 @@ namespace AudioServer
         /// </summary>
         public static readonly List<DynamicsFilterType> nextQuery = new List<DynamicsFilterType>
         {
-            DynamicsFilterType.None,
-            DynamicsFilterType.PreHPF,
-            DynamicsFilterType.HPF,
-            DynamicsFilterType.LPF,
-            DynamicsFilterType.PostLPF,
-            DynamicsFilterType.INF,
-            DynamicsFilterType.OUTF,
+            DynamicsFilterType.LowPass12,
+            DynamicsFilterType.LowPass18,
+            DynamicsFilterType.LowPass24,
+            DynamicsFilterType.HighPass12,
+            DynamicsFilterType.HighPass18,
+            DynamicsFilterType.HighPass24,
+            DynamicsFilterType.BandPass,
         };
 
-        private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount = new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.None);
+        private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount = new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.LowPass12);
 
 
         /// <summary>

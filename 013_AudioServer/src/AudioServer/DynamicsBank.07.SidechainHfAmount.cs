@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -27,7 +27,7 @@ namespace AudioServer
 
             // Symmetrical log scale and integer display. Offset storage and grouping move linked
             // controls by the same amount they change.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobInteger, StandardLegends.DynHoldLegends, this, false, ScaleType.SymmetricalLog, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, StandardLegends.DynHoldLegends, this, false, ScaleType.SkewedLogarithmic, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0),
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

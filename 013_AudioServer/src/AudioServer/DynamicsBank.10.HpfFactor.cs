@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -23,7 +23,7 @@ namespace AudioServer
 
             // The knob shows a real value and the slab shows an integer. Offset grouping adds the
             // same delta to every linked knee.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobReal|DisplayAs.SlabInteger, StandardLegends.DynKneeLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal|DisplayAs.DisplayAsReal, StandardLegends.DynKneeLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0),
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

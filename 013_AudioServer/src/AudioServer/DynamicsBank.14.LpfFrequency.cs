@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -23,7 +23,7 @@ namespace AudioServer
 
             // The two extra trailing flags set this knob apart from the other dynamics knobs. The
             // true flag after this also differs from theirs.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobReal | DisplayAs.SlabInteger, nextUri, this, true, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0, false, true),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal | DisplayAs.DisplayAsReal, nextUri, this, true, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0, false, true),
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

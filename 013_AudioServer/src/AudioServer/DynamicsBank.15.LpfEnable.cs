@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace AudioServer
         {
             this.rootUserData = activeNames;
 
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobInteger, StandardLegends.DynReleaseLegends, this, false, ScaleType.SymmetricalLog, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, StandardLegends.DynReleaseLegends, this, false, ScaleType.SkewedLogarithmic, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0),
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -23,7 +23,7 @@ namespace AudioServer
 
             // Factor storage and grouping scale linked values by a ratio instead of an offset. For
             // example, doubling 1000 to 2000 also doubles a linked 500 to 1000.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobFrequency, StandardLegends.FreqLegends, this, false, ScaleType.SymmetricalLog, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends, this, false, ScaleType.SkewedLogarithmic, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0),
                 new FactorRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this));
         }

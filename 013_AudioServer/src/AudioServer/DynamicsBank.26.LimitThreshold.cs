@@ -3,7 +3,7 @@ namespace AudioServer
     using System;
     using PRIRORA.NetworkTypes;
     using PRIRORA.GenericFunctionLib;
-    using PRIRORA.ModalDialog;
+    using PRIRORA.ModalDialogLib;
     using PRIRORA.DisplayUtils;
 
     /// <summary>
@@ -22,7 +22,7 @@ namespace AudioServer
             this.rootUserData = activeNames;
 
             // Reuses the threshold legends, so the label matches the threshold control above.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.KnobReal|DisplayAs.SlabInteger, StandardLegends.DynThresholdLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.None, 0),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal|DisplayAs.DisplayAsReal, StandardLegends.DynThresholdLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 0),
                 new OffsetRealSnapshotStorageGenericStorage(this, rootUserData.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

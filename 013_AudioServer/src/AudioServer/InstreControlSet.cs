@@ -353,7 +353,7 @@ namespace AudioServer
             shapeFunction.SendEnumValueToDisplays(currentShape);
             bool flag = (currentShape == DynamicsFilterShape.BandPass || currentShape == DynamicsFilterShape.BandStop);
             slopeFunction.SendEnumValueToDisplays(currentSlope);
-            ((AssignerFunction)slopeFunction).SetInputValidity(flag ? InputValidity.Invalid : InputValidity.Normal);
+            ((AssignerFunction)slopeFunction).SetInputValidity(flag ? InputValidity.InputInvalid : InputValidity.InputValid);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace AudioServer
             AutoEventAssignerControl actrl = new AutoEventAssignerControl("Automatic", AssignerRegularity.ProcessingBlock, 0, 0);
             actrl.PrepareChanged += this.OnLinkPrepareChanged;
             actrl.DisplayChanged += this.OnLinkDisplayChanged;
-            Assigner.TheAssigner.AssignByName(actrl, "LinkAB", regularity, regular, 0, AssignerFunctionLocation.Inside);
+            Assigner.TheAssigner.AssignByName(actrl, "LinkAB", regularity, regular, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -75,9 +75,9 @@ namespace AudioServer
                     forwarding.ForwardingFunctionRegular,
                     0,
                     sendFunctionId,
-                    AssignerFunctionLocation.Inside,
+                    AssignerFunctionLocation.Here,
                     val => (int)val.EnumValue - 1,
-                    AssignerFunctionLocation.Inside,
+                    AssignerFunctionLocation.Here,
                     forwarding.ForwardedFunctionIDs);
             }
         }
@@ -89,7 +89,7 @@ namespace AudioServer
                                                      "{0} got link status prepare from {1}: {2}", this, sender, e);
             // Only an explicit Invalid marks the output invalid; any other validity counts as
             // valid.
-            m_linkOutputValid = !(e.OutputValid == OutputValidity.Invalid);
+            m_linkOutputValid = !(e.OutputValid == OutputValidity.OutputInvalid);
         }
 
         void OnLinkDisplayChanged(object sender, ValueEventArgs e)
