@@ -588,11 +588,11 @@ namespace AudioServer
         private void DeployAssistant(EnumGenericFunction<DynamicsFilterType> nameToken, List<DynamicsFilterType> reasonCount)
         {
             new EnumToSwitch<DynamicsFilterType>(nameToken.GenericAssignerFunction.Id, nameToken.GenericAssignerFunction.Name + "Cycle",
-                StandardLegends.FilterTypeLegends, reasonCount, null, null, null, null, true, false);
+                StandardLegends.FilterTypeLegends, reasonCount, null, AssignerFunctionLocation.Here, null, null, null, true);
 
             foreach (var t in reasonCount)
                 new EnumToSwitch<DynamicsFilterType>(nameToken.GenericAssignerFunction.Id, nameToken.GenericAssignerFunction.Name + syncObjectList[t].Item1,
-                    syncObjectList[t].Item2, t, null, null, true, false);
+                    syncObjectList[t].Item2, t, AssignerFunctionLocation.Here, null, null, true);
         }
 
         private void UnregisterImage(SymbolLoader nameToken, int reasonCount)

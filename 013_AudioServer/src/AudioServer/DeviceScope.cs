@@ -28,7 +28,7 @@ namespace AudioServer
                               TEnum initialValue,
                               bool isUnsupported,
                               IEnumerable<TEnum> validValues = null)
-            : base(new EnumValueEventArgs<TEnum>(initialValue), validValues)
+            : base(EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(initialValue), validValues)
         {
             EnumGenericAssignerFunction<TEnum> assignerFunction = new EnumGenericAssignerFunction<TEnum>(name, regularity,
                  regular, index, legends, this, DisplayAs.DisplayAsEnum);
@@ -37,7 +37,7 @@ namespace AudioServer
             // master.
             if (!AssignerRegularityHelper.IsSlaveRegularity(regularity))
             {
-                grouping = new PRIRORA.GenericFunctionLib.GenericFunctionLib.NoGroupingMasterSlaveGenericGrouping(this);
+                grouping = new PRIRORA.GenericFunctionLib.NoGroupingMasterSlaveGenericGrouping(this);
             }
             else
             {

@@ -39,7 +39,7 @@ namespace AudioServer
             DynamicsFilterType.BandPass,
         };
 
-        private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount = new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.LowPass12);
+        private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount = EnumValueEventArgs<DynamicsFilterType>.GetEnumValueEventArgs(DynamicsFilterType.LowPass12);
 
 
         /// <summary>

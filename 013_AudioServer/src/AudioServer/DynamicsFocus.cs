@@ -58,7 +58,7 @@ namespace AudioServer
         /// The starting value is None, which is the first entry of nextQuery.
         /// </summary>
         private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount =
-            new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.LowPass12);
+            EnumValueEventArgs<DynamicsFilterType>.GetEnumValueEventArgs(DynamicsFilterType.LowPass12);
 
         /// <summary>
         /// The base update runs first. The two DisconnectDockingPane calls then run in a fixed
@@ -639,7 +639,7 @@ namespace AudioServer
         /// Starts at the first entry of the list. None is not offered here.
         /// </summary>
         private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount =
-            new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.HighPass12);
+            EnumValueEventArgs<DynamicsFilterType>.GetEnumValueEventArgs(DynamicsFilterType.HighPass12);
 
         /// <summary>
         /// The base update runs first, then PublishCommand, then LoadAddin.

@@ -158,7 +158,7 @@ namespace AudioServer
             EnumValueEventArgs<DynamicsFilterType> value;
             if (!valueArgsCache.TryGetValue(nameToken, out value))
             {
-                value = new EnumValueEventArgs<DynamicsFilterType>(nameToken);
+                value = EnumValueEventArgs<DynamicsFilterType>.GetEnumValueEventArgs(nameToken);
                 valueArgsCache.Add(nameToken, value);
             }
             return value;
