@@ -16,7 +16,7 @@ namespace AudioServer
     /// <summary>
     /// A class to implement the DSP function block allpass.
     /// </summary>
-    internal class AllPass : FilterDsp
+    internal class AllPass : PluginProvider
     {
         /// <summary>
         /// Limits passed to the single ViewCollection and to each mode; they are fixed per block
@@ -52,7 +52,7 @@ namespace AudioServer
         {
             // The base constructor has already created the one-slot sections array, so index 0
             // must be filled here before any function refers to it.
-            sections[0] = new ViewCollection(0, this, functionDataRegion, assignableFunctionIndex,
+            logInstanceAndreasonCount[0] = new TemplateHelper(0, this, functionDataRegion, assignableFunctionIndex,
                                              "AllPass", null,
                                              freqMaxLimitAt100Percent,
                                              allPassModes,
@@ -66,10 +66,10 @@ namespace AudioServer
             // default legends.
             SelectDrive("AllPassIn",
                         useFxInLegends,
-                        DiskEventArgs.FunctionAttribute.currentKeywords,
+                        PathLoader.OptionsHelper.reasonCount,
                         useFxInLegends ? PRIRORA.DisplayUtils.StandardLegends.FxInLegends : null);
             AddResetFunction("AllPassReset");
-            AddToggleFunction("AllPassPolarity", PRIRORA.DisplayUtils.StandardLegends.AllPassPolarityLegends);
+            ChangeSelection("AllPassPolarity", PRIRORA.DisplayUtils.StandardLegends.AllPassPolarityLegends);
         }
 
         /// <summary>
@@ -106,13 +106,13 @@ namespace AudioServer
             {
                 // Done under the same lock as CoeffsChanged, so coefficients are never written to
                 // a half-assigned process.
-                BiquadProcess = AddCommand.AllPasses.Allocate();
+                QuoteImage = AddCommand.AllPasses.Allocate();
 
                 
 
                 // If the process is too small, this frees it again, leaving the block without a
                 // process.
-                CheckBiquadCount();
+                NavigateOptions();
             }
         }
 
@@ -125,16 +125,16 @@ namespace AudioServer
             {
                 // Free any resources if we have any.
                 // if we're not allocated then this will be a null operation
-                if (BiquadProcess as AllPassProcess != null)
+                if (QuoteImage as AllPassProcess != null)
                 {
                     // Only an AllPassProcess came from this pool, so nothing of any other type is
                     // handed back to it.
-                    AddCommand.AllPasses.Free((AllPassProcess)BiquadProcess);
+                    AddCommand.AllPasses.Free((AllPassProcess)QuoteImage);
                 }
 
                 // Cleared even when nothing was freed, so later coefficient updates skip the
                 // hardware.
-                BiquadProcess = null;
+                QuoteImage = null;
             }
         }
     }

@@ -134,11 +134,11 @@ namespace AudioServer
         /// <summary>
         /// Related Boss processing block
         /// </summary>
-        protected SolutionStream ExitEmulator
+        protected LineCollection ExitEmulator
         {
             get
             {
-                return messageList as SolutionStream;
+                return messageList as LineCollection;
             }
         }
 
@@ -238,7 +238,7 @@ namespace AudioServer
         {
             lock (cancelList)
             {
-                BuildAssistant = SolutionStream.PublishActivity(this);
+                BuildAssistant = LineCollection.PublishActivity(this);
             }
         }
 
@@ -248,7 +248,7 @@ namespace AudioServer
             {
                 if (ExitEmulator != null)
                 {
-                    SolutionStream.InsertMethod(ExitEmulator);
+                    LineCollection.InsertMethod(ExitEmulator);
 
                     BuildAssistant = null;
                 }

@@ -75,7 +75,7 @@ namespace AudioServer
             {
                 // Overrides the base allocation so this bus uses a SolutionStream block, not an
                 // adder.
-                BuildAssistant = SolutionStream.PublishActivity(this);
+                BuildAssistant = LineCollection.PublishActivity(this);
             }
         }
 
@@ -86,7 +86,7 @@ namespace AudioServer
                 // Nothing is freed if no block of this type is attached.
                 if (ExitEmulator != null)
                 {
-                    SolutionStream.InsertMethod(ExitEmulator);
+                    LineCollection.InsertMethod(ExitEmulator);
 
                     BuildAssistant = null;
                 }
