@@ -26,7 +26,7 @@ namespace AudioServer
             // ParentBlock.AutoSection.
             ParentBlock = activeNames;
 
-            base.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsQ, StandardLegends.BandwidthLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.NoUnits, KnobGenericAssignerFunction.LinkBehaviour.AbsoluteDiff, false, false, 1.0), new OffsetRealSnapshotStorageGenericStorage(this, ParentBlock.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
+            base.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsQ, StandardLegends.BandwidthLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset, false, false, 1.0), new OffsetRealSnapshotStorageGenericStorage(this, ParentBlock.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
 
         protected AssistantStream ParentBlock
