@@ -163,7 +163,7 @@ namespace AudioServer
             StoreFunction(new ActivityTree(activeNames + "ScListen", nameToken, reasonCount, 0, BoolValueEventArgs.True, 0, this, listenIntercancelSet));
             base.AddGroupAwareFunction();
 
-            LedColourType[] bandColours = { LedColourType.GreenRed, LedColourType.GreenBlue, LedColourType.GreenYellow, LedColourType.Green };
+            LedColourType[] bandColours = { LedColourType.Red, LedColourType.Blue, LedColourType.Yellow, LedColourType.Green };
             for (int band = 0; band < urlList; band++)
             {
                 // A single-band block is always red. Otherwise each band takes its colour by
@@ -220,14 +220,14 @@ namespace AudioServer
 
                 StoreFunction(colorHandle[band] = new ActivatorTable(activeNames + "TriggerMode", nameToken, reasonCount, bandNumber, this), colour);
                 // Set up functions for the trigger mode legend switches
-                new EnumToSwitch<DynamicEqTriggerMode>(colorHandle[band].GenericAssignerFunction.Id, colorHandle[band].GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, null, null, null, true, false);
+                new EnumToSwitch<DynamicEqTriggerMode>(colorHandle[band].GenericAssignerFunction.Id, colorHandle[band].GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);
                 // Creates one legend switch per trigger mode. Only the Auto switch is kept,
                 // because its legends change with the sign of the gain range.
                 foreach (DynamicEqTriggerMode mode in Enum.GetValues(typeof(DynamicEqTriggerMode)).Cast<DynamicEqTriggerMode>())
                 {
                     EnumToSwitch<DynamicEqTriggerMode> modeSwitch = new EnumToSwitch<DynamicEqTriggerMode>(
                         colorHandle[band].GenericAssignerFunction.Id, colorHandle[band].GenericAssignerFunction.Name + "." + mode.ToString(),
-                        nextLog[mode], mode, null, null, true, false);
+                        nextLog[mode], mode, AssignerFunctionLocation.Here, null, null, true);
                     if (mode == DynamicEqTriggerMode.Auto)
                     {
                         namesMap[band] = modeSwitch.SwitchAssignerFunction;
@@ -262,11 +262,11 @@ namespace AudioServer
                 #endregion
 
                 #region Meters and output level graphs.
-                GroupAwareMeterAssignerFunction meter = new SolutionList(activeNames + "Meter", nameToken, reasonCount, bandNumber, this, null, band, DisplayAs.MeterAndFormatButton);
+                GroupAwareMeterAssignerFunction meter = new SolutionList(activeNames + "Meter", nameToken, reasonCount, bandNumber, this, null, band, DisplayAs.DisplayAsMeter);
                 idEnabled[band] = meter;
                 StoreAssignerFunction(meter, colour);
 
-                StoreAssignerFunction(colorID[band] = new RegistryTree(activeNames + "BiqCoeffsMeter", nameToken, reasonCount, bandNumber, this, band, DisplayAs.MomentarySwitch), colour);
+                StoreAssignerFunction(colorID[band] = new RegistryTree(activeNames + "BiqCoeffsMeter", nameToken, reasonCount, bandNumber, this, band, DisplayAs.DisplayAsGraph), colour);
 
                 StoreAssignerFunction(namesID[band] = new AddinList(activeNames + "BelowThreshGraph", nameToken, reasonCount, bandNumber), colour);
                 StoreAssignerFunction(urlCount[band] = new AddinList(activeNames + "AboveThreshGraph", nameToken, reasonCount, bandNumber), colour);
@@ -283,11 +283,11 @@ namespace AudioServer
             #region per block switch assigner functions
 
             //ScListen cycle switch, not index before because the Listen switch for this block acts as 'Select All'
-            new CycleSwitchesFunction(activeNames + "ScListenCycle", nameToken, reasonCount, 0, versionPosition, listenIntercancelSet.IntercancellingFunctions.Select(function => new NetworkFunctionId(function.GenericAssignerFunction.Id, null, null, null, null, null)).ToArray(), LedColourType.RedGreen);
+            new CycleSwitchesFunction(activeNames + "ScListenCycle", nameToken, reasonCount, 0, versionPosition, listenIntercancelSet.IntercancellingFunctions.Select(function => new NetworkFunctionId(function.GenericAssignerFunction.Id, null, null, null, null, null)).ToArray(), LedColourType.NotSet);
 
             // The switches for whether the input comes from the main input or the Solo feed
             StoreFunction(propStoreEnabled = new DiskDictionary(activeNames + "UseExternalKey", nameToken, reasonCount, 0, this));
-            StoreFunction(nextFont = new PluginDictionary(activeNames + "ScSolo", nameToken, reasonCount, 0, this), LedColourType.RedGreen);
+            StoreFunction(nextFont = new PluginDictionary(activeNames + "ScSolo", nameToken, reasonCount, 0, this), LedColourType.NotSet);
             new LatchToMomentarySwitch(activeNames + "ScSolo", base.Regularity, base.Regular, 0, activeNames + "MomentaryScSolo");
 
             // Set up the block's In switch

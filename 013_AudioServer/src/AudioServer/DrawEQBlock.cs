@@ -73,7 +73,7 @@ namespace AudioServer
 
         private static readonly SwitchGenericAssignerFunction.LedValue nodeFlashLed = 
                        new SwitchGenericAssignerFunction.LedValue(
-                           LedStatus.FlashingFast,
+                           LedStatus.FastFlash,
                            LedColourType.Red,
                            LedColourType.Black);
 
@@ -89,7 +89,7 @@ namespace AudioServer
                            LedColourType.Yellow,
                            LedColourType.Black);
 
-        private readonly List<DomainTree> sections = new List<DomainTree>();
+        private readonly List<DrawEQTreeNode> sections = new List<DrawEQTreeNode>();
 
         private readonly BiquadCoeffs[] biquadCoeffs = new BiquadCoeffs[MaxBiquads];
 
@@ -97,13 +97,13 @@ namespace AudioServer
 
         private double biquadsUsed;
 
-        private readonly PathSet[] bandGainSelectors = new PathSet[NumBands];
+        private readonly DrawEQBandGainSelector[] bandGainSelectors = new DrawEQBandGainSelector[NumBands];
 
-        private readonly OptionsScope[] bandIsNodeFunctions = new OptionsScope[NumBands];
+        private readonly DrawEQBandIsNodeGenericFunction[] bandIsNodeFunctions = new DrawEQBandIsNodeGenericFunction[NumBands];
 
         private readonly DrawEQStateGenericFunction stateFunction;
 
-        private readonly PaneResolver outputGainSelector;
+        private readonly DrawEQGainSelector outputGainSelector;
 
         private readonly ReadonlyRealAssignerFunction biquadUsageFunction;
 
@@ -194,17 +194,17 @@ namespace AudioServer
                 string labelText = bandLabels[i];
 
                 StoreAssignerFunction(new DrawEQFreqLabelReadonlyRealAssignerFunction("DrawEQFreqLabel", regularity, regular, i, bandFrequencies[i]));
-                StoreFunction(bandGainSelectors[i] = new PathSet("DrawEQGain", regular, regularity, i, i, labelText, this));
+                StoreFunction(bandGainSelectors[i] = new DrawEQBandGainSelector("DrawEQGain", regular, regularity, i, i, labelText, this));
 
-                StoreFunction(bandIsNodeFunctions[i] = new OptionsScope("DrawEQBandIsNode", regular, regularity, i, i, this));
+                StoreFunction(bandIsNodeFunctions[i] = new DrawEQBandIsNodeGenericFunction("DrawEQBandIsNode", regular, regularity, i, i, this));
                 bandIsNodeFunctions[i].DetachImage(nodeFlashLed);
                 bandIsNodeFunctions[i].ToggleDisk(nodeMatchedLed);
             }
 
-            StoreFunction(outputGainSelector = new PaneResolver("DrawEQOutputGain", regular, regularity, 0, this));
+            StoreFunction(outputGainSelector = new DrawEQGainSelector("DrawEQOutputGain", regular, regularity, 0, this));
 
             // DSP Usage - indicated as a percentage of the available biquads.
-            StoreAssignerFunction(biquadUsageFunction = new ReadonlyRealAssignerFunction("DrawEQBiquadUsage", regularity, regular, 0, DisplayAs.CurveMeter, 0, 0, 100, usageLegends, false));
+            StoreAssignerFunction(biquadUsageFunction = new ReadonlyRealAssignerFunction("DrawEQBiquadUsage", regularity, regular, 0, DisplayAs.DisplayAsPercent, 0, 0, 100, usageLegends, false));
 
             StoreFunction(stateFunction = new DrawEQStateGenericFunction("DrawEQState", regular, regularity, 0, this));
             SelectDrive("DrawEQIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
@@ -253,7 +253,7 @@ namespace AudioServer
         {
             // Node flags and per-band gains are left out of the reset; the band state is driven by
             // the state function, which the reset still covers.
-            return this.AllGenericFunctions.Where(function => !(function is OptionsScope) && !(function is PathSet)).ToList();
+            return this.AllGenericFunctions.Where(function => !(function is DrawEQBandIsNodeGenericFunction) && !(function is DrawEQBandGainSelector)).ToList();
         }
 
         protected override void DisposeMenu()
@@ -344,12 +344,12 @@ namespace AudioServer
                             int lowerBandNum = Math.Max(bandNum - 3, 0);
                             currentState.AddNode(lowerBandNum, new DrawEQNodeInfo(0, true));
 
-                            PathSet template = bandGainSelectors[lowerBandNum];
+                            DrawEQBandGainSelector template = bandGainSelectors[lowerBandNum];
                             double gain = template.CurrentRealValue.RealValue;
 
                             if (!gain.Equals(0))
                             {
-                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.FromDsp);
+                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
                             }
                         }
                         if (createHigher)
@@ -357,12 +357,12 @@ namespace AudioServer
                             int higherBandNum = Math.Min(bandNum + 3, NumBands - 1);
                             currentState.AddNode(higherBandNum, new DrawEQNodeInfo(0, true));
 
-                            PathSet template = bandGainSelectors[higherBandNum];
+                            DrawEQBandGainSelector template = bandGainSelectors[higherBandNum];
                             double gain = template.CurrentRealValue.RealValue;
 
                             if (!gain.Equals(0))
                             {
-                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.FromDsp);
+                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
                             }
                         }
                     }
@@ -377,7 +377,7 @@ namespace AudioServer
                 state = (DrawEQState)currentState.Clone();
             }
 
-            stateFunction.SetValue(new DrawEQStateValueEventArgs(state), false, FunctionNewValueOrigin.FromDsp);
+            stateFunction.SetValue(new DrawEQStateValueEventArgs(state), false, FunctionNewValueOrigin.Unknown);
 
             RequestFilterCalc();
         }
@@ -411,7 +411,7 @@ namespace AudioServer
                 bandIsNodeFunctions[bandNum].ToggleDisk(nodeMatchedLed);
             }
 
-            stateFunction.SetValue(new DrawEQStateValueEventArgs(state), false, FunctionNewValueOrigin.FromDsp);
+            stateFunction.SetValue(new DrawEQStateValueEventArgs(state), false, FunctionNewValueOrigin.Unknown);
 
             RequestFilterCalc();
         }
@@ -447,7 +447,7 @@ namespace AudioServer
 
                 if (!cachedGain.Equals(newState.Nodes[bandNum].Gain))
                 {
-                    bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(newState.Nodes[bandNum].Gain), false, FunctionNewValueOrigin.FromDsp);
+                    bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(newState.Nodes[bandNum].Gain), false, FunctionNewValueOrigin.Unknown);
                 }
             }
 
@@ -473,7 +473,7 @@ namespace AudioServer
 
                 if (bandIsNodeFunctions[bandNum].CurrentBoolValue.BoolValue != hasNode)
                 {
-                    bandIsNodeFunctions[bandNum].SetValue(new BoolValueEventArgs(hasNode), false, FunctionNewValueOrigin.FromDsp);
+                    bandIsNodeFunctions[bandNum].SetValue(BoolValueEventArgs.GetBoolValueEventArgs(hasNode), false, FunctionNewValueOrigin.Unknown);
                 }
 
                 // Non-node selectors follow the applied curve, but node selectors keep the
@@ -484,7 +484,7 @@ namespace AudioServer
 
                     if (!cachedGain.Equals(dspGainAtBand))
                     {
-                        bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(dspGainAtBand), false, FunctionNewValueOrigin.FromDsp);
+                        bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(dspGainAtBand), false, FunctionNewValueOrigin.Unknown);
                     }
                 }
             }
@@ -607,7 +607,7 @@ namespace AudioServer
                     currentState = (DrawEQState)state.Clone();
                 }
 
-                this.stateFunction.SetValue(new DrawEQStateValueEventArgs((DrawEQState)currentState.Clone()), false, FunctionNewValueOrigin.FromDsp);
+                this.stateFunction.SetValue(new DrawEQStateValueEventArgs((DrawEQState)currentState.Clone()), false, FunctionNewValueOrigin.Unknown);
             }
             catch (Exception exception)
             {
@@ -632,7 +632,7 @@ namespace AudioServer
 
             int knobBiquadNum = 0;
 
-            foreach (DomainTree drawEqSection in this.sections)
+            foreach (DrawEQTreeNode drawEqSection in this.sections)
             {
                 // ReplacePage is how many biquads the section uses; they are packed one after
                 // another from slot 0.
@@ -727,7 +727,7 @@ namespace AudioServer
 
                         double yCutValueSpecification = nodeGainList[bandIndex + 1] - nodeGainList[bandIndex];
 
-                        DomainTree node = new DomainTree(xCutEdge, xCutTypeD, yCutValueSpecification);
+                        DrawEQTreeNode node = new DrawEQTreeNode(xCutEdge, xCutTypeD, yCutValueSpecification);
                         biquadCount += node.ReplacePage;
                         if (biquadCount > MaxBiquads)
                         {
@@ -785,7 +785,7 @@ namespace AudioServer
             double frequencyRatio = this.bandSinSquared[bandNum];
             double dbVal = 0.0;
 
-            foreach (DomainTree drawSection in this.sections)
+            foreach (DrawEQTreeNode drawSection in this.sections)
             {
                 for (int drawEqObjNum = 0; drawEqObjNum < drawSection.ReplacePage; drawEqObjNum++)
                 {

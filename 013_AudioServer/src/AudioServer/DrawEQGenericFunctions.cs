@@ -56,7 +56,7 @@ namespace AudioServer
             // The stored band index is zero-based, while the assigner index is one-based.
             this.bandIndex = index - 1;
 
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Tick, StandardLegends.DynAttackLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.sec),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsTime, StandardLegends.DynAttackLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsSeconds),
                          new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection, null), 
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -80,7 +80,7 @@ namespace AudioServer
             // The stored band index is zero-based, while the assigner index is one-based.
             this.bandIndex = index - 1;
 
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.CurveAccurate, StandardLegends.EQFreqLegends, this, false, ScaleType.Log10, double.NaN, double.NaN, sensitivity),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsFreq, StandardLegends.EQFreqLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, sensitivity),
                          new FactorRealSnapshotStorageGenericStorage(this, owner.AutoSection, null),
                          new FactorRelativeMasterSlaveGenericGrouping(this));
         }

@@ -22,7 +22,7 @@ namespace AudioServer
             this.owner = owner;
             // The band number is one-based, while the block's band index is zero-based.
             this.bandIndex = number - 1;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, number, DisplayAs.Tick, StandardLegends.DynReleaseLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.sec), new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection, null), new OffsetRelativeMasterSlaveGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, number, DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsSeconds), new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection, null), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         /// <summary>Sends the new release time to the block's DSP process.</summary>

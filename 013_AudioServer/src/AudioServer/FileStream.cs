@@ -5,8 +5,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.TalbeVik;
-using PRIRORA.TempestDante.IODevice.Generic;
-using PRIRORA.Utils.HwInterface;
 using PRIRORA.UtilsLib.Platform;
 
 namespace AudioServer
@@ -21,7 +19,7 @@ namespace AudioServer
         /// Level setting with a fixed range of -20 to +20 dB that defaults to 0 dB and stays out of
         /// config apps.
         /// </summary>
-        public FileStream(string name, AssignerRegularity regularity, int id, int number, ConfigCollection collection) : base(defaultValue, -20.0, 20.0, double.NaN, double.NaN, addToConfigApps: false)
+        public FileStream(string name, AssignerRegularity regularity, int id, int number, ConfigCollection collection) : base(defaultValue, -20.0, 20.0, double.NaN, double.NaN, false)
         {
             configCollection = collection;
             // The number argument is one-based, while the settings entry index is zero-based, so
@@ -29,7 +27,7 @@ namespace AudioServer
             functionIndex = number - 1;
             // The knob only reads group links and stays out of gangs, while snapshot storage and
             // master/slave grouping both work as offsets.
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, id, number, DisplayAs.Decibels, StandardLegends.DynRangeLegends, this, addToGangs: false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.Default, KnobGenericAssignerFunction.LinkBehaviour.Read), new OffsetRealSnapshotStorageGenericStorage(this, collection.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, id, number, DisplayAs.DisplayAsGain, StandardLegends.DynRangeLegends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset), new OffsetRealSnapshotStorageGenericStorage(this, collection.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0.0);

@@ -28,7 +28,7 @@ namespace AudioServer
 			// The port is 1-based but the processor is indexed from zero, so knob 1 drives engine
 			// slot 0.
 			this.parentOptions = activeKeywords - 1;
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Knob, PRIRORA.DisplayUtils.StandardLegends.EQQLegends, this, false, ScaleType.LinearFaderType, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsReal, PRIRORA.DisplayUtils.StandardLegends.EQQLegends, this, false, ScaleType.Linear, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, colorEnabled.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
 
 		#region Public Methods
@@ -84,7 +84,7 @@ namespace AudioServer
 		{
 			this.syncObjectSet = activeNames;
 			this.parentOptions = activeKeywords - 1;
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.EqRatioLog, PRIRORA.DisplayUtils.StandardLegends.DynRatioLegends, this, false, ScaleType.LogFaderType, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsRatio, PRIRORA.DisplayUtils.StandardLegends.DynRatioLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
 
 		#endregion
@@ -174,7 +174,7 @@ namespace AudioServer
 		{
 			this.syncObjectSet = activeNames;
 			this.parentOptions = activeKeywords - 1;
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Level3Digit, PRIRORA.DisplayUtils.StandardLegends.DynThresholdLegends, this, false, ScaleType.LinearFaderType, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, PRIRORA.DisplayUtils.StandardLegends.DynThresholdLegends, this, false, ScaleType.Linear, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
 
 		#endregion
@@ -198,7 +198,7 @@ namespace AudioServer
 		/// <summary>
 		/// The default trigger mode is public so other code can read the same initial value.
 		/// </summary>
-		public static readonly EnumValueEventArgs<DynamicEqTriggerMode> optionsToken = new EnumValueEventArgs<DynamicEqTriggerMode>(DynamicEqTriggerMode.FilterSmoothedMode);
+		public static readonly EnumValueEventArgs<DynamicEqTriggerMode> optionsToken = EnumValueEventArgs<DynamicEqTriggerMode>.GetEnumValueEventArgs(DynamicEqTriggerMode.Above);
 
 		private static readonly string[] nextUri = { "Trig", "Trigger", "Trigger Mode" };
 
@@ -218,7 +218,7 @@ namespace AudioServer
 		{
 			this.currentPath = activeNames;
 			this.parentOptions = activeKeywords - 1;
-			SetFunctions(new EnumGenericAssignerFunction<DynamicEqTriggerMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.Wheel), new SnapshotStorageGenericStorage(this, activeNames.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+			SetFunctions(new EnumGenericAssignerFunction<DynamicEqTriggerMode>(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this, DisplayAs.DisplayAsEnum), new SnapshotStorageGenericStorage(this, activeNames.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 		}
 
 		#endregion
@@ -249,7 +249,7 @@ namespace AudioServer
 
 		#region Constructors and Destructors
 
-		public ToolbarProvider(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, bool activeNames, BookmarkService colorEnabled, ConfigCollection reasonInstance, IntercancelSet keywords) : base(keywords, new BoolValueEventArgs(activeNames))
+		public ToolbarProvider(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, bool activeNames, BookmarkService colorEnabled, ConfigCollection reasonInstance, IntercancelSet keywords) : base(keywords, BoolValueEventArgs.GetBoolValueEventArgs(activeNames))
 		{
 			// The switch legends come from the type service, so each type button shows its own
 			// short and long name.
@@ -367,9 +367,9 @@ namespace AudioServer
 		/// The function is display-only: it accepts soft-key input but ignores it, and only sends
 		/// the type names to the displays.
 		/// </summary>
-		public PackageInvoker(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BookmarkService activeNames) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NotAssigned, null, InputValidity.DefaultValue, OutputValidity.CalculatedValue)
+		public PackageInvoker(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BookmarkService activeNames) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsStringList, null, InputValidity.InputValidUnknown, OutputValidity.OutputValid)
 		{
-			this.SetInputValidity(InputValidity.SoftKey, true);
+			this.SetInputValidity(InputValidity.InputValid, true);
 			this.AddLegends(nextUri);
 			this.ConnectComponent(activeNames);
 		}
@@ -593,7 +593,7 @@ namespace AudioServer
 		public DiskEditor(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AssistantStream activeNames) : base(windowCount, childContainer, filterHandle, double.NaN, double.NaN, false)
 		{
 			this.rootUserData = activeNames;
-			this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.TimeConstantAnalog, PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends, this, false, ScaleType.LogFaderType, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, this.rootUserData.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+			this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsTime, PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, this.rootUserData.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
 
 		#endregion
@@ -671,11 +671,11 @@ namespace AudioServer
 					reasonCount,
 					syncObjectLength,
 					activeKeywords,
-					DisplayAs.Frequency,
+					DisplayAs.DisplayAsFreq,
 					PRIRORA.DisplayUtils.StandardLegends.FreqLegends,
 					this,
 					false,
-					ScaleType.LogFaderType,
+					ScaleType.Logarithmic,
 					double.NaN,
 					double.NaN),
 				new FactorRealSnapshotStorageGenericStorage(this, this.rootUserData.AutoSection),

@@ -22,7 +22,7 @@ namespace AudioServer
             this.owner = owner;
             // The band number is one-based, while the block's band index is zero-based.
             this.bandIndex = number - 1;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, number, DisplayAs.Decibels, StandardLegends.GainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, number, DisplayAs.DisplayAsGain, StandardLegends.GainLegends, this, false, ScaleType.Linear, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
 
         /// <summary>Sends the new static gain to the block's DSP process.</summary>
