@@ -150,7 +150,7 @@ namespace AudioServer
                 : base(Default)
             {
                 MasterBlock = masterBlock;
-                SetFunctions(new EnumGenericAssignerFunction<BlitzerNominalRatio>(name, assignerRegularity, assignerRegular, innerAssigner, StandardLegends.DynRatioLegends, this, DisplayAs.RatioMode),
+                SetFunctions(new EnumGenericAssignerFunction<BlitzerNominalRatio>(name, assignerRegularity, assignerRegular, innerAssigner, StandardLegends.DynRatioLegends, this, DisplayAs.DisplayAsEnum),
                              new SnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new LinkToMasterSlaveGenericGrouping(this));
                 // Must follow SetFunctions, because GenericAssignerFunction is only available once
@@ -189,7 +189,7 @@ namespace AudioServer
                 MasterBlock = masterBlock;
 
                 SetFunctions(
-                    new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.ReleaseKnob,
+                    new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsTime,
                                                     StandardLegends.DynReleaseLegends, this, false, ScaleType.Linear, Double.NaN, 500, 1,
                                                     DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                     new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
@@ -221,7 +221,7 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.AttackModeKnob,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsReal,
                                                                     FxEyecandyLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN, 1,
                                                                     DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
@@ -263,7 +263,7 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.SaturationKnob,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsReal,
                                                              SaturationLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
@@ -309,8 +309,8 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.HpfFreqKnob,
-                                                             StandardLegends.DynHpfFreqLegends, this, false, ScaleType.Linear,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsHpfFreq,
+                                                             StandardLegends.HpfFreqLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsHz, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -340,8 +340,8 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellFreqKnob,
-                                                             StandardLegends.BellFreqLegends, this, false, ScaleType.Linear,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsFreq,
+                                                             StandardLegends.EQFreqLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsHz, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -371,8 +371,8 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellQKnob,
-                                                             StandardLegends.BellQLegends, this, false, ScaleType.Linear,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsQ,
+                                                             StandardLegends.EQQLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -402,8 +402,8 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.BellGainKnob,
-                                                             StandardLegends.BellGainLegends, this, false, ScaleType.Linear,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsGainWithoutOff,
+                                                             StandardLegends.EQGainLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
                              new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -433,7 +433,7 @@ namespace AudioServer
             {
                 MasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.FxDryTrimKnob,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsGain,
                                                              StandardLegends.FxDryTrimLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, MasterBlock.AutoSection),
@@ -464,7 +464,7 @@ namespace AudioServer
             {
                 mMasterBlock = masterBlock;
 
-                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.FxBypassKnob,
+                SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsPercent,
                                                              StandardLegends.FxMixLegends, this, false, ScaleType.Linear,
                                                              Double.NaN, Double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                              new OffsetRealSnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
@@ -524,18 +524,18 @@ namespace AudioServer
             StoreFunction(blitzerDryTrimRealGenericFunction = new BlitzerDryTrimGenericFunction("BlitzerDryTrim", assignerRegularity, assignerRegular, 0, this));
             StoreFunction(blitzerWetMixRealGenericFunction = new BlitzerWetMixGenericFunction("BlitzerWetMix", assignerRegularity, assignerRegular, 0, this));
 
-            MakeStoredValueToggleableInIn("BlitzerIn", true, InSwitchBehaviour.Mode.Toggle, StandardLegends.FxInLegends);
+            SelectDrive("BlitzerIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
             AddResetFunction("BlitzerReset");
 
             // Adds a cycle action that steps through the ratio values.
-            new EnumToSwitch<BlitzerNominalRatio>(blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id, blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, null, null, null, true);
+            new EnumToSwitch<BlitzerNominalRatio>(blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id, blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);
 
             // Sets up the GA's that send "BlitzerRatio.<ratio>" action with a boolValue to this grouping
             foreach (BlitzerNominalRatio nominalRatio in Enum.GetValues(typeof(BlitzerNominalRatio)).Cast<BlitzerNominalRatio>())
                 new EnumToSwitch<BlitzerNominalRatio>(blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id,
                                                          blitzerRatioEnumGenericFunction.GenericAssignerFunction.Name + "." + nominalRatio,
-                                                         NOMINAL_RATIO_CACHE[nominalRatio], nominalRatio, GetColourForNominalRatio(nominalRatio), null, true);
+                                                         NOMINAL_RATIO_CACHE[nominalRatio], nominalRatio, AssignerFunctionLocation.Here, GetColourForNominalRatio(nominalRatio), null, true);
 
             // Creates one meter assigner per DSP meter type, each mapped to that type's meter
             // index.
@@ -543,7 +543,7 @@ namespace AudioServer
             {
                 GroupAwareMeterAssignerFunction meterAssignerFunction = new BlitzerMeterAssignerFunction("BlitzerMeter." + meterType.ToString(), assignerRegularity,
                                                                                                          assignerRegular, 0, this, null,
-                                                                                                         BlitzerProcess.GetMeterIndex(meterType), DisplayAs.FxBlitzerMeterType);
+                                                                                                         BlitzerProcess.GetMeterIndex(meterType), DisplayAs.DisplayAsMeter);
                 meterAssignerFunctions.Add(meterAssignerFunction);
                 StoreAssignerFunction(meterAssignerFunction);
             }

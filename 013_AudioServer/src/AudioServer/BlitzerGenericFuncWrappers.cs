@@ -20,8 +20,8 @@ namespace AudioServer
         {
             _mMasterBlock = masterBlock;
 
-            SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.InGainKnob,
-                                                         StandardLegends.FxInGainLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN,
+            SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.DisplayAsGain,
+                                                         StandardLegends.FxInputGainLegends, this, false, ScaleType.Linear, Double.NaN, Double.NaN,
                                                          0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                          new OffsetRealSnapshotStorageGenericStorage(this, _mMasterBlock.AutoSection),
                          new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -48,8 +48,8 @@ namespace AudioServer
         {
             mMasterBlock = masterBlock;
 
-            SetFunctions(new BlitzerOutputGainKnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
-                                                            DisplayAs.BlitzerOutputKnob, StandardLegends.FxBlitzerOutputLegends,
+            SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
+                                                            DisplayAs.DisplayAsGain, StandardLegends.FxOutputGainLegends,
                                                             this, false, ScaleType.Linear, Double.NaN, Double.NaN,
                                                             0.1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
                          new OffsetRealSnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
@@ -77,8 +77,8 @@ namespace AudioServer
         {
             mMasterBlock = masterBlock;
 
-            SetFunctions(new ToggleBoolGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
-                                                               StandardLegends.FxBypassModeLegends, this),
+            SetFunctions(new SwitchGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
+                                                               StandardLegends.DynAutoMakeUpGainLegends, this),
                          new SnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -117,6 +117,7 @@ namespace PRIRORA.DisplayUtils
 
         public static readonly string[] FxInLegends = { "IN", "FX IN" };
         public static readonly string[] FxMixLegends = { "Mix" };
+        public static readonly string[] FxDryTrimLegends = { "Dry", "Dry Trim" };
         
         /// <summary>
         /// The shortest entry is "Gain", identical to GainLegends, while the output gain starts
