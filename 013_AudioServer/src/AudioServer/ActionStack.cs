@@ -12,8 +12,8 @@ namespace AudioServer
         /// <summary>
         /// New instances start at the DefaultValue member of the virtual speaker array enum.
         /// </summary>
-        public static readonly EnumValueEventArgs<AmbisonicsBinauralVirtualSpeakerArray> optionsToken = new EnumValueEventArgs<AmbisonicsBinauralVirtualSpeakerArray>(
-          AmbisonicsBinauralVirtualSpeakerArray.DefaultValue
+        public static readonly EnumValueEventArgs<AmbisonicsBinauralVirtualSpeakerArray> optionsToken = EnumValueEventArgs<AmbisonicsBinauralVirtualSpeakerArray>.GetEnumValueEventArgs(
+          AmbisonicsBinauralVirtualSpeakerArray.TwoDimRegular4
                                                                      );
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace AudioServer
               activeKeywords,
               nextCategory,
               this,
-              PRIRORA.NetworkTypes.DisplayAs.DontChange),
+              PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this)
               );
@@ -49,7 +49,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            this.rootUserData.CloseRegistry();
+            this.rootUserData.UpdateBinauralVirtualSpeakerArray();
         }
     }
 }

@@ -20,8 +20,8 @@ namespace AudioServer
             // by the same amount rather than taking the same value, and null is passed as the
             // second argument.
             SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords,
-                DisplayAs.Divider, names, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0,
-                DisplayUnits.DC, KnobGenericAssignerFunction.LinkBehaviour.Toggle, false, false, 1.0),
+                DisplayAs.DisplayAsAngle, names, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0,
+                DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, false, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, parent.AutoSection), new
                 OffsetRelativeMasterSlaveGenericGrouping(this, null));
         }
@@ -31,7 +31,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            parent.OrderDrive();
+            parent.UpdatePitch();
         }
     }
 }

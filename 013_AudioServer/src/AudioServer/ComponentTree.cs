@@ -10,7 +10,7 @@ namespace AudioServer
         /// </summary>
         internal static readonly string[] nextCategory = { "Type", "Decoder Type", "Multi-Speaker Decoder Type" };
         public static readonly EnumValueEventArgs<AmbisonicsMultiSpeakerDecoderType> optionsToken
-            = new EnumValueEventArgs<AmbisonicsMultiSpeakerDecoderType>(AmbisonicsMultiSpeakerDecoderType.SamplingEnergyVector);
+            = EnumValueEventArgs<AmbisonicsMultiSpeakerDecoderType>.GetEnumValueEventArgs(AmbisonicsMultiSpeakerDecoderType.Emigrator);
         
         private readonly NetworkTable parent;
 
@@ -25,7 +25,7 @@ namespace AudioServer
             parent = activeNames;
 
             SetFunctions(new EnumGenericAssignerFunction<AmbisonicsMultiSpeakerDecoderType>(nameToken, reasonCount,
-                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.Enum),
+                syncObjectLength, activeKeywords, nextCategory, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, parent.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -34,7 +34,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            parent.SearchForm();
+            parent.UpdateMultiSpeakerDecoderType();
         }
     }
 }

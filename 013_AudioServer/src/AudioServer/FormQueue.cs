@@ -12,8 +12,8 @@ namespace AudioServer
         /// <summary>
         /// Default shared by all instances; the new function starts from DefaultValue.
         /// </summary>
-        public static readonly EnumValueEventArgs<AmbisonicsBinauralHrtfData> optionsToken = new EnumValueEventArgs<AmbisonicsBinauralHrtfData>(
-          AmbisonicsBinauralHrtfData.DefaultValue
+        public static readonly EnumValueEventArgs<AmbisonicsBinauralHrtfData> optionsToken = EnumValueEventArgs<AmbisonicsBinauralHrtfData>.GetEnumValueEventArgs(
+          AmbisonicsBinauralHrtfData.MitCompact
                                                                      );
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace AudioServer
               activeKeywords,
               nextCategory,
               this,
-              PRIRORA.NetworkTypes.DisplayAs.DontChange),
+              PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this)
               );
@@ -48,7 +48,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            this.rootUserData.EnableBitmap();
+            this.rootUserData.UpdateBinauralHrtfData();
         }
     }
 }

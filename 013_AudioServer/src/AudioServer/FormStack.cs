@@ -30,7 +30,7 @@ namespace AudioServer
 		{
 			this.currentPath = activeNames;
 			
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DistPatArcSpread360, nextUri, this, false),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsAngle, nextUri, this, false),
 			             new OffsetRealSnapshotStorageGenericStorage(this, this.currentPath.AutoSection, null),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this, null));
 			
@@ -40,7 +40,7 @@ namespace AudioServer
 		
 		protected override void UpdateHardware()
 		{
-			this.currentPath.CheckLine();
+			this.currentPath.UpdateYaw();
 		}
 		
 		#endregion

@@ -12,8 +12,8 @@ namespace AudioServer
         /// <summary>
         /// The shelf frequency starts at the _4kHz member.
         /// </summary>
-        public static readonly EnumValueEventArgs<AmbisonicsRegularArrayShelfFreq> optionsToken = new EnumValueEventArgs<AmbisonicsRegularArrayShelfFreq>(
-          AmbisonicsRegularArrayShelfFreq._4kHz
+        public static readonly EnumValueEventArgs<AmbisonicsRegularArrayShelfFreq> optionsToken = EnumValueEventArgs<AmbisonicsRegularArrayShelfFreq>.GetEnumValueEventArgs(
+          AmbisonicsRegularArrayShelfFreq.Centre400Hz
                                                                      );
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace AudioServer
               activeKeywords,
               nextCategory,
               this,
-              PRIRORA.NetworkTypes.DisplayAs.DontChange),
+              PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum),
               new SnapshotStorageGenericStorage(this, this.rootUserData.AutoSection),
               new LinkToMasterSlaveGenericGrouping(this)
               );
@@ -49,7 +49,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            this.rootUserData.EditEmulator();
+            this.rootUserData.UpdateBinauralShelfFreq();
         }
     }
 }

@@ -41,11 +41,11 @@ namespace AudioServer
 
     private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("AmbisonicsDecBlock");
 
-    private static readonly string[] acnLegends = { AmbisonicsComponentOrdering.Acn.ToDescription() };
-    private static readonly string[] fumaLegends = { AmbisonicsComponentOrdering.Fuma.ToDescription() };
-    private static readonly string[] sn3dLegends = { AmbisonicsNormalisation.Sn3D.ToDescription() };
-    private static readonly string[] n3dLegends = { AmbisonicsNormalisation.N3D.ToDescription() };
-    private static readonly string[] maxNLegends = { AmbisonicsNormalisation.MaxN.ToDescription() };
+    private static readonly string[] acnLegends = { AmbisonicsComponentOrdering.AmbisonicChannelNumber.ToDescription() };
+    private static readonly string[] fumaLegends = { AmbisonicsComponentOrdering.FurseMalham.ToDescription() };
+    private static readonly string[] sn3dLegends = { AmbisonicsNormalisation.SemiNormalised3D.ToDescription() };
+    private static readonly string[] n3dLegends = { AmbisonicsNormalisation.Normalised3D.ToDescription() };
+    private static readonly string[] maxNLegends = { AmbisonicsNormalisation.FurseMalham.ToDescription() };
     /// <summary>
     /// Legends run from shortest to longest, so a display can pick the longest one that fits.
     /// </summary>
@@ -130,9 +130,9 @@ namespace AudioServer
     {
       switch (nameToken)
       {
-        case AmbisonicsComponentOrdering.Acn:
+        case AmbisonicsComponentOrdering.AmbisonicChannelNumber:
           return acnLegends;
-        case AmbisonicsComponentOrdering.Fuma:
+        case AmbisonicsComponentOrdering.FurseMalham:
           return fumaLegends;
         default:
           return null;
@@ -143,11 +143,11 @@ namespace AudioServer
     {
       switch (nameToken)
       {
-        case AmbisonicsNormalisation.Sn3D:
+        case AmbisonicsNormalisation.SemiNormalised3D:
           return sn3dLegends;
-        case AmbisonicsNormalisation.N3D:
+        case AmbisonicsNormalisation.Normalised3D:
           return n3dLegends;
-        case AmbisonicsNormalisation.MaxN:
+        case AmbisonicsNormalisation.FurseMalham:
           return maxNLegends;
         default:
           return null;
@@ -173,7 +173,7 @@ namespace AudioServer
       {
         case AmbisonicsMultiSpeakerDecoderType.Emigrator:
           return emigratorLegends;
-        case AmbisonicsMultiSpeakerDecoderType.Decoder:
+        case AmbisonicsMultiSpeakerDecoderType.Decopro:
           return decoproLegends;
         case AmbisonicsMultiSpeakerDecoderType.Wigware:
           return wigwareLegends;
@@ -186,19 +186,19 @@ namespace AudioServer
     {
       switch (nameToken)
       {
-        case AmbisonicsBinauralVirtualSpeakerArray.Horizontal4:
+        case AmbisonicsBinauralVirtualSpeakerArray.TwoDimRegular4:
           return horizontal4Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Horizontal8:
+        case AmbisonicsBinauralVirtualSpeakerArray.TwoDimRegular8:
           return horizontal8Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Horizontal12:
+        case AmbisonicsBinauralVirtualSpeakerArray.TwoDimRegular12:
           return horizontal12Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Horizontal24:
+        case AmbisonicsBinauralVirtualSpeakerArray.TwoDimRegular24:
           return horizontal24Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Regular3Dof6:
+        case AmbisonicsBinauralVirtualSpeakerArray.ThreeDimRegular6:
           return regular3D6Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Regular3Dof8:
+        case AmbisonicsBinauralVirtualSpeakerArray.ThreeDimRegular8:
           return regular3D8Legends;
-        case AmbisonicsBinauralVirtualSpeakerArray.Regular3Dof12:
+        case AmbisonicsBinauralVirtualSpeakerArray.ThreeDimRegular12:
           return regular3D12Legends;
         default:
           return null;
@@ -222,15 +222,15 @@ namespace AudioServer
     {
       switch (nameToken)
       {
-        case AmbisonicsRegularArrayShelfFreq.Hz400:
+        case AmbisonicsRegularArrayShelfFreq.Centre400Hz:
           // The numeric argument must match the enum member, because it becomes the displayed
           // legend.
           return shelfFreqLegends.GetLegends(400);
-        case AmbisonicsRegularArrayShelfFreq.Hz500:
+        case AmbisonicsRegularArrayShelfFreq.Centre500Hz:
           return shelfFreqLegends.GetLegends(500);
-        case AmbisonicsRegularArrayShelfFreq.Hz600:
+        case AmbisonicsRegularArrayShelfFreq.Centre600Hz:
           return shelfFreqLegends.GetLegends(600);
-        case AmbisonicsRegularArrayShelfFreq.Hz700:
+        case AmbisonicsRegularArrayShelfFreq.Centre700Hz:
           return shelfFreqLegends.GetLegends(700);
         default:
           return null;
@@ -244,39 +244,39 @@ namespace AudioServer
     private void CreateSwitches()
     {
       var inputOrder = inputOrderFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsComponentOrdering>(inputOrder.Id, inputOrder.Id.Name + ".Cycle", StreamLoader.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsComponentOrdering>(inputOrder.Id, inputOrder.Id.Name + ".Cycle", StreamLoader.nextCategory);
       foreach (AmbisonicsComponentOrdering order in Enum.GetValues(typeof(AmbisonicsComponentOrdering)))
       {
-        new EnumToSwitch<AmbisonicsComponentOrdering>(inputOrder.Id, inputOrder.Name + "." + order, LegendsFor(order), order, null, null, true, false);
+        new EnumToSwitch<AmbisonicsComponentOrdering>(inputOrder.Id, inputOrder.Name + "." + order, LegendsFor(order), order);
       }
 
       var inputNorm = inputNormFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsNormalisation>(inputNorm.Id, inputNorm.Id.Name + ".Cycle", FunctionCollection.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsNormalisation>(inputNorm.Id, inputNorm.Id.Name + ".Cycle", FunctionCollection.nextCategory);
       foreach (AmbisonicsNormalisation normalisation in Enum.GetValues(typeof(AmbisonicsNormalisation)))
       {
-        new EnumToSwitch<AmbisonicsNormalisation>(inputNorm.Id, inputNorm.Name + "." + normalisation, LegendsFor(normalisation), normalisation, null, null, true, false);
+        new EnumToSwitch<AmbisonicsNormalisation>(inputNorm.Id, inputNorm.Name + "." + normalisation, LegendsFor(normalisation), normalisation);
       }
 
       var outputTarget = outputTargetFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Id.Name + ".Cycle", DriveProvider.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Id.Name + ".Cycle", DriveProvider.nextCategory);
       // Only the targets in DriveProvider.categorySet get a switch, not every member of the enum.
       foreach (AmbisonicsDecoderOutputTarget target in DriveProvider.categorySet)
       {
-        new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Name + "." + target, LegendsFor(target), target, null, null, true, false);
+        new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Name + "." + target, LegendsFor(target), target);
       }
 
       var decoderType = multiSpeakerDecTypeFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsMultiSpeakerDecoderType>(decoderType.Id, decoderType.Id.Name + ".Cycle", ComponentTree.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsMultiSpeakerDecoderType>(decoderType.Id, decoderType.Id.Name + ".Cycle", ComponentTree.nextCategory);
       foreach (AmbisonicsMultiSpeakerDecoderType type in Enum.GetValues(typeof(AmbisonicsMultiSpeakerDecoderType)))
       {
-        new EnumToSwitch<AmbisonicsMultiSpeakerDecoderType>(decoderType.Id, decoderType.Name + "." + type, LegendsFor(type), type, null, null, true, false);
+        new EnumToSwitch<AmbisonicsMultiSpeakerDecoderType>(decoderType.Id, decoderType.Name + "." + type, LegendsFor(type), type);
       }
 
       var speakerArray = virtualSpeakerArrayFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsBinauralVirtualSpeakerArray>(speakerArray.Id, speakerArray.Id.Name + ".Cycle", ActionStack.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsBinauralVirtualSpeakerArray>(speakerArray.Id, speakerArray.Id.Name + ".Cycle", ActionStack.nextCategory);
       foreach (AmbisonicsBinauralVirtualSpeakerArray array in Enum.GetValues(typeof(AmbisonicsBinauralVirtualSpeakerArray)))
       {
-        var arraySwitch = new EnumToSwitch<AmbisonicsBinauralVirtualSpeakerArray>(speakerArray.Id, speakerArray.Name + "." + array, LegendsFor(array), array, null, null, true, false);
+        var arraySwitch = new EnumToSwitch<AmbisonicsBinauralVirtualSpeakerArray>(speakerArray.Id, speakerArray.Name + "." + array, LegendsFor(array), array);
         // These switches are remembered so that UpdateHrtfVM can enable or disable them when the
         // HRTF set changes.
         if (array.IsThreeDimensional())
@@ -286,10 +286,10 @@ namespace AudioServer
       }
 
       var hrtfData = hrtfDataFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfData.Id, hrtfData.Id.Name + ".Cycle", FormQueue.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfData.Id, hrtfData.Id.Name + ".Cycle", FormQueue.nextCategory);
       foreach (AmbisonicsBinauralHrtfData data in Enum.GetValues(typeof(AmbisonicsBinauralHrtfData)))
       {
-        var dataSwitch = new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfData.Id, hrtfData.Name + "." + data, LegendsFor(data), data, null, null, true, false);
+        var dataSwitch = new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfData.Id, hrtfData.Name + "." + data, LegendsFor(data), data);
         // This switch is kept so that UpdateStereoVM can gate it on the selected speaker array.
         if (data == AmbisonicsBinauralHrtfData.MitCompact)
         {
@@ -298,10 +298,10 @@ namespace AudioServer
       }
 
       var shelfFreq = shelfFreqFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsRegularArrayShelfFreq>(shelfFreq.Id, shelfFreq.Id.Name + ".Cycle", MemoryInvoker.nextCategory, null, null, null, null, null, true, false);
+      new EnumToSwitch<AmbisonicsRegularArrayShelfFreq>(shelfFreq.Id, shelfFreq.Id.Name + ".Cycle", MemoryInvoker.nextCategory);
       foreach (AmbisonicsRegularArrayShelfFreq freq in Enum.GetValues(typeof(AmbisonicsRegularArrayShelfFreq)))
       {
-        new EnumToSwitch<AmbisonicsRegularArrayShelfFreq>(shelfFreq.Id, shelfFreq.Name + "." + freq, LegendsFor(freq), freq, null, null, true, false);
+        new EnumToSwitch<AmbisonicsRegularArrayShelfFreq>(shelfFreq.Id, shelfFreq.Name + "." + freq, LegendsFor(freq), freq);
       }
     }
 
@@ -357,7 +357,7 @@ namespace AudioServer
     /// <summary>
     /// The MIT Compact HRTF switch is valid only while a 3D virtual speaker array is selected.
     /// </summary>
-    private void UpdateStereoVM() { mitCompactSwitch.SetInputValidity(virtualSpeakerArrayFunction.CurrentEnumValue.EnumValue.IsThreeDimensional() ? InputValidity.Yes : InputValidity.No, true); }
+    private void UpdateStereoVM() { mitCompactSwitch.SetInputValidity(virtualSpeakerArrayFunction.CurrentEnumValue.EnumValue.IsThreeDimensional() ? InputValidity.InputValid : InputValidity.InputInvalid, true); }
 
     /// <summary>
     /// This is the mirror rule: the 3D array switches are valid only while MIT Compact is the
@@ -366,7 +366,7 @@ namespace AudioServer
     /// </summary>
     private void UpdateHrtfVM()
     {
-      InputValidity inputValidity = hrtfDataFunction.CurrentEnumValue.EnumValue == AmbisonicsBinauralHrtfData.MitCompact ? InputValidity.Yes : InputValidity.No;
+      InputValidity inputValidity = hrtfDataFunction.CurrentEnumValue.EnumValue == AmbisonicsBinauralHrtfData.MitCompact ? InputValidity.InputValid : InputValidity.InputInvalid;
       foreach (AssignerFunction item in threeDimensionalSwitches)
       {
         item.SetInputValidity(inputValidity, true);
