@@ -62,7 +62,7 @@ namespace AudioServer
             AddGroupAwareFunction();
 
             // The meter is created last, after all the other controls have been stored.
-            StoreAssignerFunction(meterFunction = new SolutionList("DeEsserMeter", regularity, regular, 0, this, null, 0, DisplayAs.MeterChNarrow));
+            StoreAssignerFunction(meterFunction = new SolutionList("DeEsserMeter", regularity, regular, 0, this, null, 0, DisplayAs.DisplayAsMeter));
         }
 
         public static readonly SeverityTraceSource nameToken = new SeverityTraceSource("DeEsserBlock");
@@ -80,25 +80,25 @@ namespace AudioServer
         private void AddAssignerFunctions(AssignerRegularity attrRegularity, int attrDomainName)
         {
             // Filter type
-            new EnumToSwitch<DeEsserFilterType>("DeEsserFilterType", attrRegularity, attrDomainName, 0, "DeEsserFilterTypeHighPass", new string[] { "HP", "High Pass" }, DeEsserFilterType.HighPass, null, null, true, false);
-            new EnumToSwitch<DeEsserFilterType>("DeEsserFilterType", attrRegularity, attrDomainName, 0, "DeEsserFilterTypeBandPass", new string[] { "BP", "Band Pass" }, DeEsserFilterType.BandPass, null, null, true, false);
+            new EnumToSwitch<DeEsserFilterType>("DeEsserFilterType", attrRegularity, attrDomainName, 0, "DeEsserFilterTypeHighPass", new string[] { "HP", "High Pass" }, DeEsserFilterType.HighPass, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<DeEsserFilterType>("DeEsserFilterType", attrRegularity, attrDomainName, 0, "DeEsserFilterTypeBandPass", new string[] { "BP", "Band Pass" }, DeEsserFilterType.BandPass, AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<DeEsserFilterType>("DeEsserFilterType", attrRegularity, attrDomainName, 0, "DeEsserCycleFilterType", new string[] { "Type", "Filter Type" }, new List<DeEsserFilterType>()
             {
                 DeEsserFilterType.HighPass,
                 DeEsserFilterType.BandPass
-            }, null, null, null, null, true, false);
+            }, null, AssignerFunctionLocation.Here, null, null, null, true);
         }
 
         private void AddToolbarFunctions(AssignerRegularity attrRegularity, int attrDomainName)
         {
             // Comp mode
-            new EnumToSwitch<DeEsserCompressionMode>("DeEsserCompMode", attrRegularity, attrDomainName, 0, "DeEsserCompModeBandSplit", new string[] { "Splt", "Split", "Band Split" }, DeEsserCompressionMode.Split, null, null, true, false);
-            new EnumToSwitch<DeEsserCompressionMode>("DeEsserCompMode", attrRegularity, attrDomainName, 0, "DeEsserCompModeBroadBand", new string[] { "Brd", "Broad", "Broad Band" }, DeEsserCompressionMode.BroadBand, null, null, true, false);
+            new EnumToSwitch<DeEsserCompressionMode>("DeEsserCompMode", attrRegularity, attrDomainName, 0, "DeEsserCompModeBandSplit", new string[] { "Splt", "Split", "Band Split" }, DeEsserCompressionMode.BandSplit, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<DeEsserCompressionMode>("DeEsserCompMode", attrRegularity, attrDomainName, 0, "DeEsserCompModeBroadBand", new string[] { "Brd", "Broad", "Broad Band" }, DeEsserCompressionMode.BroadBand, AssignerFunctionLocation.Here, null, null, true);
             new EnumToSwitch<DeEsserCompressionMode>("DeEsserCompMode", attrRegularity, attrDomainName, 0, "DeEsserCycleCompMode", new string[] { "Mode", "Comp Mode" }, new List<DeEsserCompressionMode>()
             {
-                DeEsserCompressionMode.Split,
+                DeEsserCompressionMode.BandSplit,
                 DeEsserCompressionMode.BroadBand
-            }, null, null, null, null, true, false);
+            }, null, AssignerFunctionLocation.Here, null, null, null, true);
         }
 
         private void OnSampleRateChanged(object sender, EventArgs e)
@@ -154,7 +154,7 @@ namespace AudioServer
         {
             lock (cancelList)
             {
-                var sampleRateAwareProcess = this.AudioEngine;
+                ISampleRateAwareProcess sampleRateAwareProcess = this.AudioEngine;
                 if (sampleRateAwareProcess != null)
                 {
                     var current = this.GetSampleRate();
@@ -239,7 +239,7 @@ namespace AudioServer
                     var compressionMode = this.compressionModeFunction.CurrentEnumValue.EnumValue;
                     // Only Split sets the split flag; any other mode, including BroadBand, writes
                     // false.
-                    var splitState = compressionMode == DeEsserCompressionMode.Split;
+                    var splitState = compressionMode == DeEsserCompressionMode.BandSplit;
                     AudioEngine.SplitState = splitState;
                     ((TraceSource)nameToken).TraceEvent(TraceEventType.Verbose, 0, "UpdateCompressionMode() called for \"{0} {1}\". GUI value {2}, written DSP value SplitState={3}", (object)base.Regularity, (object)base.Regular, (object)compressionMode, (object)splitState);
                 }

@@ -26,14 +26,14 @@ namespace AudioServer
             SetFunctions(
                 new KnobGenericAssignerFunction(
                     name, regularity, regular, index,
-                    DisplayAs.Milliseconds,
+                    DisplayAs.DisplayAsTime,
                     PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends,
                     this,
                     false,
                     ScaleType.Linear,
                     double.NaN, double.NaN, 1d,
-                    DisplayUnits.Standard,
-                    KnobGenericAssignerFunction.LinkBehaviour.Normal,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto,
                     false, false, 1d),
                 new OffsetRealSnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));

@@ -15,7 +15,7 @@ namespace AudioServer
             : base(new RealValueEventArgs(0), 0, 1000, 1, double.NaN, false)
         {
             this.owner = owner;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.AbsoluteValue, StandardLegends.DynHoldLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsTime, StandardLegends.DynHoldLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

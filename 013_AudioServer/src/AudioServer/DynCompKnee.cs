@@ -15,7 +15,7 @@ namespace AudioServer
             : base(new RealValueEventArgs(0.0), 0.0, 40.0, double.NaN, double.NaN, false)
         {
             this.owner = owner;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Decibels, StandardLegends.DynKneeLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.DynKneeLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

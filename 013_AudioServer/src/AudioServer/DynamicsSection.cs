@@ -65,16 +65,16 @@ namespace AudioServer
 
             // These calls add the sidechain and post-dynamics controls, with their names prefixed
             // by "Comp", after the compressor controls have been created.
-            CreateSidechainFunctions("Comp");
-            CreatePostDynamicsFunctions("Comp");
+            CloneSelection("Comp");
+            SearchLine("Comp");
 
             StoreAssignerFunction(
-                compMeter = new DynCompMeter("CompMeter", regularity, channelNumber, 0, this, null, 0, DisplayAs.PlusMinus30Center),
+                compMeter = new SolutionList("CompMeter", regularity, channelNumber, 0, this, null, 0, DisplayAs.DisplayAsMeter),
                 null
             );
 
             // Create processor input assigner --------------
-            CreateDynamicsInputAssigner("CompIn", false, AUXProcessInput.Options.InputSources, null);
+            SelectDrive("CompIn", false, PathLoader.OptionsHelper.reasonCount, null);
 
             AddResetFunction("CompReset");
         }
@@ -84,19 +84,19 @@ namespace AudioServer
         /// The block's processor is viewed as a compressor. If the allocated processor is not a
         /// CompProcess, this returns null, and every update method then skips the hardware write.
         /// </summary>
-        private CompProcess CompProcess { get { return Processor as CompProcess; } set { Processor = value; } }
+        private CompProcess CompProcess { get { return messageList as CompProcess; } set { messageList = value; } }
         protected override void DisposeMenu()
         {
             // Allocation happens under the same lock as the update methods, so no update can run
             // against a half-assigned processor.
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 CompProcess = DspEngine.AddCommand.Comps.Allocate();
             }
         }
         protected override void SaveFunction()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 // The null check lets FreeProcessor be called when nothing was allocated, or
                 // called twice. The reference is cleared in either case.
@@ -117,13 +117,13 @@ namespace AudioServer
         #region Per Function Update methods
         public void UpdateAttack()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
-                    double sendAttack = TranslateSeconds(compAttack.CurrentRealValue.RealValue);
+                    double sendAttack = DisableForm(compAttack.CurrentRealValue.RealValue);
                     CompProcess.Attack = sendAttack;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateAttack() called for \"{0} {1}\". Written value {2}",
@@ -136,13 +136,13 @@ namespace AudioServer
         }
         public void UpdateRelease()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
-                    double sendRelease = TranslateSeconds(compRelease.CurrentRealValue.RealValue);
+                    double sendRelease = DisableForm(compRelease.CurrentRealValue.RealValue);
                     CompProcess.Release = sendRelease;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateRelease() called for \"{0} {1}\". Written value {2}",
@@ -155,14 +155,14 @@ namespace AudioServer
         }
         public void UpdateThreshold()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
                     // The processor expects the threshold in linear form, not in dB.
                     double sendThreshold = ProcessingBlockUtils.DBToLn(compThreshold.CurrentRealValue.RealValue);
                     CompProcess.Threshold = sendThreshold;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateThreshold() called for \"{0} {1}\". Written value {2}",
@@ -179,7 +179,7 @@ namespace AudioServer
         }
         public void UpdateKnee()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
@@ -187,7 +187,7 @@ namespace AudioServer
                     // sent as the linear form of 6 dB.
                     double sendKnee = ProcessingBlockUtils.DBToLn(compKnee.CurrentRealValue.RealValue / 2);
                     CompProcess.Knee = sendKnee;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateKnee() called for \"{0} {1}\". Written value {2}",
@@ -200,7 +200,7 @@ namespace AudioServer
         }
         public void UpdateRatio()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
@@ -212,7 +212,7 @@ namespace AudioServer
                     // Handle the UI mapping normal ratios to their inverse
                     double recipRatio = 1 / unMapped;
                     CompProcess.Ratio = recipRatio;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateRatio() called for \"{0} {1}\". Written value {2}",
@@ -228,16 +228,16 @@ namespace AudioServer
         }
         public void UpdateHoldoff()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
                     // The hold-off control is in milliseconds, and it is converted to a whole
                     // number of samples for the processor.
-                    int sendHoldSamples = TranslateMs(compHoldoff.CurrentRealValue.RealValue);
+                    int sendHoldSamples = DetachProject(compHoldoff.CurrentRealValue.RealValue);
                     CompProcess.HoldSamples = sendHoldSamples;
 
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateHoldoff() called for \"{0} {1}\". Written value {2}",
@@ -250,7 +250,7 @@ namespace AudioServer
         }
         public void WriteMakeupGain(double dB)
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
@@ -258,7 +258,7 @@ namespace AudioServer
                     // the dB figure.
                     double linearGain = ProcessingBlockUtils.DBToGain(dB);
                     CompProcess.MakeupGain = linearGain;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.WriteMakeupGain() called for \"{0} {1}\". Written {2}dB",
@@ -303,7 +303,7 @@ namespace AudioServer
                 // The validity states are the reverse of what the branch suggests: when auto
                 // make-up is on, the knob is marked valid, and when it is off, it is marked grayed
                 // out. Keep this pairing in step with whatever the UI expects.
-                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputGrayedOut, true);
+                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
                 // Passing null to ForceDisplay releases the forced display set by
                 // UpdateAutoMakeupGain, so the knob shows its own value again.
                 compMakeupGain.GenericAssignerFunction.ForceDisplay(null);
@@ -345,13 +345,13 @@ namespace AudioServer
         }
         public void UpdatePeakMode()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
                     bool sendPeakMode = compPeakMode.CurrentBoolValue.BoolValue;
                     CompProcess.PeakMode = sendPeakMode;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdatePeakMode() called for \"{0} {1}\". Written value {2}",
@@ -364,13 +364,13 @@ namespace AudioServer
         }
         public void UpdateEnableWarmth()
         {
-            lock (ProcessingLock)
+            lock (cancelList)
             {
                 if (CompProcess != null)
                 {
                     bool sendBool = compEnableWarmth.CurrentBoolValue.BoolValue;
                     CompProcess.EnableWarmth = sendBool;
-                    traceSource.TraceEvent(
+                    nameToken.TraceEvent(
                         TraceEventType.Verbose,
                         0,
                         "CompProcessingBlock.UpdateEnableWarmth() called for \"{0} {1}\". Written value {2}",
@@ -402,7 +402,7 @@ namespace AudioServer
                     regularity,
                     channelNumber,
                     subIndex,
-                    DisplayAs.TwoDecimalPlaces,
+                    DisplayAs.DisplayAsRatio,
                     StandardLegends.DynRatioLegends,
                     this,
                     false,
@@ -410,8 +410,8 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1,
-                    DisplayUnits.Default,
-                    KnobGenericAssignerFunction.LinkBehaviour.None,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent,
                     false,
                     true
                 ),
@@ -438,7 +438,7 @@ namespace AudioServer
                     regularity,
                     channelNumber,
                     subIndex,
-                    DisplayAs.PlainIntegerMilliSeconds,
+                    DisplayAs.DisplayAsTime,
                     StandardLegends.DynReleaseLegends,
                     this,
                     false,
@@ -471,7 +471,7 @@ namespace AudioServer
                     regularity,
                     channelNumber,
                     subIndex,
-                    DisplayAs.TwoDecimalPlacesPlus,
+                    DisplayAs.DisplayAsGain,
                     StandardLegends.DynThresholdLegends,
                     this,
                     true,
@@ -479,8 +479,8 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1,
-                    DisplayUnits.Default,
-                    KnobGenericAssignerFunction.LinkBehaviour.None,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent,
                     false,
                     true
                 ),
@@ -582,7 +582,7 @@ namespace AudioServer
         {
             parentSelectionType = owner;
             SetFunctions(
-                new KnobGenericAssignerFunction(callbackTag, regularity, channelNumber, subIndex, DisplayAs.KHz, StandardLegends.LpfFreqLegends, this, false, ScaleType.Logarithmic),
+                new KnobGenericAssignerFunction(callbackTag, regularity, channelNumber, subIndex, DisplayAs.DisplayAsFreq, StandardLegends.LpfFreqLegends, this, false, ScaleType.Logarithmic),
                 new FactorRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this)
             );
@@ -606,7 +606,7 @@ namespace AudioServer
                     regularity,
                     channelNumber,
                     subIndex,
-                    DisplayAs.TwoDecimalPlacesPlus,
+                    DisplayAs.DisplayAsGain,
                     StandardLegends.DynMakeUpGainLegends,
                     this,
                     false

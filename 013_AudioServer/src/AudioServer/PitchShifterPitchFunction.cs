@@ -40,7 +40,7 @@ namespace AudioServer
                     regularity,
                     regular,
                     instance,
-                    DisplayAs.Semitones,
+                    DisplayAs.DisplayAsSemitonePitchInterval,
                     Paths,
                     this,
                     false,
@@ -48,8 +48,8 @@ namespace AudioServer
                     double.NaN,
                     double.NaN,
                     1.0,
-                    DisplayUnits.Decibels,
-                    KnobGenericAssignerFunction.LinkBehaviour.OffWithoutHold,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Offset,
                     false,
                     false,
                     1.0),
@@ -142,9 +142,9 @@ namespace AudioServer
             // One converter instance serves both Aux1 and Aux2 regularities.
             SnapshotStorageGenericStorageUpgrader<DatabaseConverter> databaseConverter = new SnapshotStorageGenericStorageUpgrader<DatabaseConverter>();
             SnapshotStorageGenericStorage.RegisterUpgrader(
-               databaseConverter, "PitchShifterPitch", AssignerRegularity.Aux1);
+               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerAux);
             SnapshotStorageGenericStorage.RegisterUpgrader(
-               databaseConverter, "PitchShifterPitch", AssignerRegularity.Aux2);
+               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerDspAux);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace AudioServer
                 if (_pitchShifter != null && _pitchShifter != null)
                 {
                     double sampleRate = GetMasterSampleRate();
-                    _pitchShifter.SampleRate = sampleRate;
+                    ((ISampleRateAwareProcess)_pitchShifter).SampleRate = sampleRate;
                     sessionPosition.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
                         "PitchShifterProcessingBlock.UpdateSampleRate() called for \"{0} {1}\". Written DSP value SampleRate={2}",
                         Regularity, Regular, sampleRate);

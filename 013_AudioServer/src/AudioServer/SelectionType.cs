@@ -126,7 +126,7 @@ namespace AudioServer
 								= new SymbolSerializer(nameToken + "FilterGraph"
 												   , Regularity
 												   , Regular
-												   , previousColor));
+												   , previousColor, 1));
 
 			// Both graph functions share the "FilterGraph" name and are told apart only by the
 			// index: 1 carries the high-pass curve, 2 the low-pass curve.
@@ -134,7 +134,7 @@ namespace AudioServer
 								= new SymbolSerializer(nameToken + "FilterGraph"
 												   , Regularity
 												   , Regular
-												   , childCancel));
+												   , childCancel, 1));
 
 			// Filter state is pushed to the block once all functions exist: high-pass, then
 			// low-pass, then filter-in, so the graphs receive coefficients before their enable
@@ -187,12 +187,12 @@ namespace AudioServer
 
 			if (syncObjectDisposed != null)
 			{
-				syncObjectDisposed.EditPlugin(currentBoolValue, useSilence: true);
+				syncObjectDisposed.EditPlugin(currentBoolValue, update: true);
 			}
 
 			if (rootCancel != null)
 			{
-				rootCancel.EditPlugin(currentBoolValue, useSilence: true);
+				rootCancel.EditPlugin(currentBoolValue, update: true);
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace AudioServer
 													   , reasonCount
 													   , syncObjectLength
 													   , activeKeywords
-													   , DisplayAs.K20Cal18Range88
+													   , DisplayAs.DisplayAsTime
 													   , StandardLegends.DynAttackLegends
 													   , this
 													   , false
@@ -506,7 +506,7 @@ namespace AudioServer
 													   , reasonCount
 													   , syncObjectLength
 													   , activeKeywords
-													   , DisplayAs.K20Cal18Range88
+													   , DisplayAs.DisplayAsTime
 													   , StandardLegends.DynHoldLegends
 													   , this
 													   , false
@@ -558,7 +558,7 @@ namespace AudioServer
 													   , reasonCount
 													   , syncObjectLength
 													   , activeKeywords
-													   , DisplayAs.KneeDb
+													   , DisplayAs.DisplayAsGain
 													   , StandardLegends.DynKneeLegends
 													   , this
 													   , false
