@@ -142,9 +142,9 @@ namespace AudioServer
             // One converter instance serves both Aux1 and Aux2 regularities.
             SnapshotStorageGenericStorageUpgrader<DatabaseConverter> databaseConverter = new SnapshotStorageGenericStorageUpgrader<DatabaseConverter>();
             SnapshotStorageGenericStorage.RegisterUpgrader(
-               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerAux);
+               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerRackObject);
             SnapshotStorageGenericStorage.RegisterUpgrader(
-               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerDspAux);
+               databaseConverter, "PitchShifterPitch", AssignerRegularity.PerDspRackObject);
         }
     }
 }
