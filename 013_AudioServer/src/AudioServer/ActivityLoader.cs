@@ -17,8 +17,8 @@ namespace AudioServer
         #region Constructors
 
         public ActivityLoader(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ButtonRows, windowCount, 
-                InputValidity.Any, OutputValidity.Sequence, DisplayUnits.Int, 0)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsStringList, windowCount, 
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0)
         {
         }
 

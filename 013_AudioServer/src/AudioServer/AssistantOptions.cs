@@ -42,10 +42,10 @@ namespace AudioServer
             SetFunctions(
                 /* Knob Function */
                 new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, 
-                                                      activeKeywords, DisplayAs.Level, StandardLegends.BandwidthLegends, this, false,
-                                                      ScaleType.TransferNormal, double.NaN, double.NaN, 
-                                                      1.0, DisplayUnits.Kilohertz,
-                                                      KnobGenericAssignerFunction.LinkBehaviour.DoNotLink,
+                                                      activeKeywords, DisplayAs.DisplayAsGain, StandardLegends.BandwidthLegends, this, false,
+                                                      ScaleType.Linear, double.NaN, double.NaN, 
+                                                      1.0, DisplayUnits.DisplayUnitsHz,
+                                                      KnobGenericAssignerFunction.LinkBehaviour.Independent,
                                                       false, false, 1.0  ),
 
                 /* Storage */

@@ -19,7 +19,7 @@ namespace AudioServer
 			this.analyser = analyser;
 
 			SetFunctions(new KnobGenericAssignerFunction(name, regularity,
-				channel, slot, DisplayAs.EncoderNoRing, legends, this,
+				channel, slot, DisplayAs.DisplayAsIntReal, legends, this,
 				false, ScaleType.Linear, double.NaN, double.NaN), new OffsetRealSnapshotStorageGenericStorage(this,
 				this.analyser.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 
@@ -105,9 +105,9 @@ namespace AudioServer
 
 			// A button is disabled when the centre sits on that end of the range.
 			ScrollLeftAssFn.SetInputValidity(
-				value <= GroupedMin ? InputValidity.ExplicitInvalid : InputValidity.Valid, true);
+				value <= GroupedMin ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 			ScrollRightAssFn.SetInputValidity(
-				value >= GroupedMax ? InputValidity.ExplicitInvalid : InputValidity.Valid, true);
+				value >= GroupedMax ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 		}
 		protected override void UpdateHardware()
 		{
@@ -123,7 +123,7 @@ namespace AudioServer
 			public PackageType(string name, AssignerRegularity regularity,
 				int channel, int slot, string[] legends,
 				ComponentResolver owner) : base(name, regularity, channel, slot,
-				DisplayAs.AbsoluteWithLegends, null)
+				DisplayAs.DisplayAsDeltaInput, null)
 			{
 				this.owner = owner;
 				AddLegends(legends);

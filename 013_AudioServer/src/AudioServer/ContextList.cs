@@ -37,11 +37,11 @@ namespace AudioServer
 
             // The gate meter and the status meter share one SolutionList type and differ only in
             // meter index, 0 and 1.
-            GroupAwareMeterAssignerFunction gv = meterAssignerFunction = new SolutionList("GateMeter", nameToken, reasonCount, 0, this, null, 0, DisplayAs.ShowStandardMeter);
+            GroupAwareMeterAssignerFunction gv = meterAssignerFunction = new SolutionList("GateMeter", nameToken, reasonCount, 0, this, null, 0, DisplayAs.DisplayAsMeter);
 
             StoreAssignerFunction(gv);
 
-            GroupAwareMeterAssignerFunction he = gmlMeterAssignerFunction = new SolutionList("GateStatusMeter", nameToken, reasonCount, 0, this, null, 1, DisplayAs.ShowStandardMeter);
+            GroupAwareMeterAssignerFunction he = gmlMeterAssignerFunction = new SolutionList("GateStatusMeter", nameToken, reasonCount, 0, this, null, 1, DisplayAs.DisplayAsMeter);
 
             StoreAssignerFunction(he);
 
@@ -258,7 +258,7 @@ namespace AudioServer
                     slopeToUse = 20.0;
                     // In gate mode the knee knob is disabled and shows 0. This matches
                     // BatchBuildReference, which writes a 0 dB knee when expand is off.
-                    kneeAssignerFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputDisabled, true);
+                    kneeAssignerFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
                     kneeAssignerFunction.GenericAssignerFunction.ForceDisplay(new RealValueEventArgs(0.0));
                 }
 
@@ -330,7 +330,7 @@ namespace AudioServer
             
             SetFunctions
             (
-                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ShowDynRangeValue, StandardLegends.DynRangeLegends, this , true, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.Amplitude, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, true, 1.0),
+                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGain, StandardLegends.DynRangeLegends, this , true, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, true, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null)
             );
@@ -373,7 +373,7 @@ namespace AudioServer
 
             SetFunctions
             (
-                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ShowDynReleaseValue, StandardLegends.DynReleaseLegends, this, false, (ScaleType) 1, double.NaN, double.NaN, 1, DisplayUnits.Amplitude, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, false, 1.0),
+                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsTime, StandardLegends.DynReleaseLegends, this, false, (ScaleType) 1, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, false, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null)
             );
@@ -399,9 +399,9 @@ namespace AudioServer
         /// Starts with input disabled. The ratio can only be changed through EnableConfig.
         /// </summary>
         public FormTable(string nameToken, AssignerRegularity reasonCount, int syncObjectLength,int activeKeywords)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ShowGateSlopeValue, new RealValueEventArgs(1), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.Amplitude, LedColourType.Off)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsSlope, new RealValueEventArgs(1), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {            
-            SetInputValidity(InputValidity.InputDisabled, true);
+            SetInputValidity(InputValidity.InputInvalid, true);
             AddLegends(slopeLegends);
         }
         #endregion
@@ -488,7 +488,7 @@ namespace AudioServer
             
             SetFunctions
             (
-                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.ShowDynThresholdValue, StandardLegends.DynThresholdLegends, this, true, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.Amplitude, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, true, 1.0),
+                new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsGateThreshold, StandardLegends.DynThresholdLegends, this, true, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, (KnobGenericAssignerFunction.LinkBehaviour) 0, false, true, 1.0),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, null),
                 new OffsetRelativeMasterSlaveGenericGrouping(this, null)
             );            
@@ -512,7 +512,7 @@ namespace AudioServer
 
         #region Private Statics
 
-        private static readonly EnumValueEventArgs<DeEsserCompressionMode> defaultValue = new EnumValueEventArgs <DeEsserCompressionMode>(DeEsserCompressionMode.B);
+        private static readonly EnumValueEventArgs<DeEsserCompressionMode> defaultValue = EnumValueEventArgs<DeEsserCompressionMode>.GetEnumValueEventArgs(DeEsserCompressionMode.BroadBand);
         private static readonly string[] compressionModeLegends = new string[] { "CmMd", "CompMode", "Compression Mode" };
 
         #endregion
@@ -529,7 +529,7 @@ namespace AudioServer
         {
             SetFunctions
             ( 
-                new EnumGenericAssignerFunction<DeEsserCompressionMode>(nameToken, syncObjectLength, reasonCount, activeKeywords, compressionModeLegends, this, DisplayAs.ShowDeEsserCompMode),
+                new EnumGenericAssignerFunction<DeEsserCompressionMode>(nameToken, syncObjectLength, reasonCount, activeKeywords, compressionModeLegends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, activeNames.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this)
             );
@@ -559,7 +559,7 @@ namespace AudioServer
         
         #region Private Statics
 
-        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = EnumValueEventArgs<DeEsserFilterType>.GetEnumValueEventArgs(DeEsserFilterType.Bell);
+        private static readonly EnumValueEventArgs<DeEsserFilterType> defaultValue = EnumValueEventArgs<DeEsserFilterType>.GetEnumValueEventArgs(DeEsserFilterType.BandPass);
 
         #endregion
 
@@ -579,7 +579,7 @@ namespace AudioServer
                     activeKeywords,                     
                     StandardLegends.FilterTypeLegends,
                     this, 
-                    DisplayAs.ShowDeEsserCompMode),
+                    DisplayAs.DisplayAsEnum),
 
                 new SnapshotStorageGenericStorage(this, activeNames.AutoSection, null), 
                 new LinkToMasterSlaveGenericGrouping(this)
@@ -620,7 +620,7 @@ namespace AudioServer
 
             SetFunctions
             (
-                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.ShowFrequencyValue, StandardLegends.FreqLegends , this , false, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.Amplitude, (KnobGenericAssignerFunction.LinkBehaviour) 0, false,false, 1.0),
+                new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends , this , false, (ScaleType) 0, double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, (KnobGenericAssignerFunction.LinkBehaviour) 0, false,false, 1.0),
                 new FactorRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, null),
                 new FactorRelativeMasterSlaveGenericGrouping(this, null)
             );

@@ -10,7 +10,7 @@ namespace AudioServer
 	/// prepare data (JoinFunction) and values (SendToDisplays), and takes the values this
 	/// display's own controls send (firstValues) on to the knob.
 	/// </summary>
-	internal class DiskContext : AssignerFunction
+	internal class DiskContext : DisableableAssignerFunction
 	{
 		private PrepareEventArgs joinedPrepareData;
 

@@ -32,9 +32,9 @@ namespace AudioServer {
       this.currentPath = activeNames;
       // The knob scale step is capped: with a maximum of 64 it is 16/64 = 0.25, while any maximum
       // of 16 or less gives 1.
-      SetFunctions(new PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.TFA_AVERAGING, 
-          DiskSettings.nextUri, this, /* hasParameterBounds */ false, PRIRORA.NetworkTypes.ScaleType.Logarithmic, double.NaN, double.NaN, colorEnabled > 16? 16.0 / colorEnabled: 1, PRIRORA.NetworkTypes.DisplayUnits.Decimal, 
-          LinkBehaviour.PERCENTAGE),
+      SetFunctions(new PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, PRIRORA.NetworkTypes.DisplayAs.DisplayAsTfAnalyserAveraging, 
+          DiskSettings.nextUri, this, /* hasParameterBounds */ false, PRIRORA.NetworkTypes.ScaleType.Logarithmic, double.NaN, double.NaN, colorEnabled > 16? 16.0 / colorEnabled: 1, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, 
+          LinkBehaviour.Factor),
           new PRIRORA.GenericFunctionLib.OffsetRealSnapshotStorageGenericStorage(this, currentPath.AutoSection, null),
           new PRIRORA.GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
     }

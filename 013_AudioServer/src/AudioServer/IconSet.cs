@@ -20,7 +20,7 @@ namespace AudioServer
 			this.centre = centre;
 
 			SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, slot,
-				DisplayAs.EditableIntValue, legends, this, false, ScaleType.Linear, double.NaN, double.NaN),
+				DisplayAs.DisplayAsIntReal, legends, this, false, ScaleType.Linear, double.NaN, double.NaN),
 				new OffsetRealSnapshotStorageGenericStorage(this,
 				this.analyser.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
 
@@ -91,14 +91,14 @@ namespace AudioServer
 			// Plus and minus are disabled at their limits. The plus limit follows the grouped
 			// maximum, while the minus limit always uses minZoom.
 			InputValidity zoomInValidity = value >= GroupedMax
-					? InputValidity.ExplicitInvalid
-					: InputValidity.Valid;
+					? InputValidity.InputInvalid
+					: InputValidity.InputValid;
 			ZoomInAssFn.SetInputValidity(zoomInValidity, true);
 			ZoomInAndScrollMeterValsAssFn.SetInputValidity(zoomInValidity, true);
 
 			InputValidity zoomOutValidity = value <= minZoom
-					? InputValidity.ExplicitInvalid
-					: InputValidity.Valid;
+					? InputValidity.InputInvalid
+					: InputValidity.InputValid;
 			ZoomOutAssFn.SetInputValidity(zoomOutValidity, true);
 			ZoomOutAndScrollMeterValsAssFn.SetInputValidity(zoomOutValidity, true);
 
@@ -106,8 +106,8 @@ namespace AudioServer
 			// near 1 still allows it.
 			ZoomResetAssFn.SetInputValidity(
 				value.Equals(defaultValue.RealValue)
-					? InputValidity.ExplicitInvalid
-					: InputValidity.Valid, true);
+					? InputValidity.InputInvalid
+					: InputValidity.InputValid, true);
 		}
 		protected override void UpdateHardware()
 		{
@@ -126,7 +126,7 @@ namespace AudioServer
 			public ViewCollection(string name, AssignerRegularity regularity,
 				int channel, int slot, string[] legends,
 				IconSet owner, double factor) : base(name, regularity,
-				channel, slot, DisplayAs.AbsoluteWithLegends, null)
+				channel, slot, DisplayAs.DisplayAsDeltaInput, null)
 			{
 				this.owner = owner;
 				this.factor = factor;

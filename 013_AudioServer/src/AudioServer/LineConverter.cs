@@ -19,7 +19,7 @@ namespace AudioServer
             : base(defaultValue, 1, 1e+12, double.NaN, 30)
         {
             block = owner;
-            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.Knob,
+            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.DisplayAsReal,
                                                          StandardLegends.DynRatioLegends, this, false, ScaleType.Linear),
                          new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -344,7 +344,7 @@ namespace AudioServer
                     // A leg on a CsPath format component, or a selected fader block with no usable
                     // output on 0, is routed to silence instead.
                     if (FormatComponent != null &&
-                    FormatComponentInfo.GetFormatComponent().ComponentType == FormatComponentType.CsPath ||
+                    FormatComponentInfo.GetFormatComponent().ComponentType == FormatComponentType.Sub ||
                     !sender.ExitComponent(out usedOutput, 0))
                     {
                         usedOutput = FixedRoutes.SILENCE;
@@ -374,15 +374,15 @@ namespace AudioServer
                         // sequential when every slave is isolated or the block is not in use,
                         // otherwise parallel.
                         ExtractMenu.ReadWrite = AllSlavesAreIsolated || !BatchBuildDialog() ?
-                            AutoMixMemberProcess.ReadWriteState.Sequential :
-                            AutoMixMemberProcess.ReadWriteState.Parallel;
+                            AutoMixMemberProcess.ReadWriteState.WriteOnly :
+                            AutoMixMemberProcess.ReadWriteState.ReadAndWrite;
                     }
                     else
                     {
                         // A slave that does not own the DSP block still holds one from allocation;
                         // it is forced to sequential so only the first slave's block decides the
                         // mode.
-                        ExtractMenu.ReadWrite = AutoMixMemberProcess.ReadWriteState.Sequential;
+                        ExtractMenu.ReadWrite = AutoMixMemberProcess.ReadWriteState.WriteOnly;
                     }
                 }
             }
@@ -443,14 +443,14 @@ namespace AudioServer
             // leaves two handlers or two slave depth links.
             if (currentAddress != null)
             {
-                currentAddress.wrapperCache -= ReplaceSymbol;
+                currentAddress.UsageUpdatedCallback -= ReplaceSymbol;
                 currentAddress.SlaveDepthFunction.ConnectStream(nameCache);
             }
 
             currentAddress = TempestCentreSection.EarlyAccess.ExitPackage.ViewTemplate(nextPropStore.CurrentIntValue);
             if (currentAddress != null)
             {
-                currentAddress.wrapperCache += ReplaceSymbol;
+                currentAddress.UsageUpdatedCallback += ReplaceSymbol;
                 currentAddress.SlaveDepthFunction.FormatWindow(nameCache);
             }
 
@@ -552,7 +552,7 @@ namespace AudioServer
                 return;
             }
 
-            List<Path> paths = format.InsertPath.ToList();
+            List<Path> paths = format.InsertPath.ToList<Path>();
             if (paths.Count == 0)
             {
                 Console.WriteLine("{0} {1} doesn't have a format, so doesn't have any slaves to show", regularity, nextNumber);
@@ -698,11 +698,11 @@ namespace AudioServer
 
     class DatabaseList : EnumGenericFunction<AutoPanLfoShape>
     {
-        private readonly ClientTable currentPath;
-        private static readonly EnumValueEventArgs<AutoPanLfoShape> windowCount = new EnumValueEventArgs<AutoPanLfoShape>(AutoPanLfoShape.Sin);
+        private readonly AutoPanServer currentPath;
+        private static readonly EnumValueEventArgs<AutoPanLfoShape> windowCount = EnumValueEventArgs<AutoPanLfoShape>.GetEnumValueEventArgs(AutoPanLfoShape.Sin);
         private static readonly string[] nextUri = { "Shp", "Shape" };
 
-        public DatabaseList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, ClientTable activeNames)
+        public DatabaseList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, AutoPanServer activeNames)
             : base(windowCount)
         {
             currentPath = activeNames;
@@ -725,7 +725,7 @@ namespace AudioServer
         }
         protected override void UpdateHardware()
         {
-            currentPath.CheckClient();
+            currentPath.UpdateLfoShape();
         }
     }
 }

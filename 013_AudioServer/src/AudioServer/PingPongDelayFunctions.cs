@@ -28,7 +28,7 @@ namespace AudioServer {
 
             // The knob, offset snapshot storage and relative grouping all act on this function, so
             // recall and group moves travel through the same UpdateHardware path as a panel turn.
-            this.SetFunctions( new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NoValue,StandardLegends.FeedbackLegends, this), 
+            this.SetFunctions( new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsPercent,StandardLegends.FeedbackLegends, this), 
                               (GenericStorage) new OffsetRealSnapshotStorageGenericStorage( this, activeNames.AutoSection, default(bool?)), 
                              (GenericGrouping) new OffsetRelativeMasterSlaveGenericGrouping( this));
              
@@ -85,7 +85,7 @@ namespace AudioServer {
             this.valuesToken = activeNames;
 
 
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NoValue, StandardLegends.FxWidthLegends,this), 
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsPercent, StandardLegends.FxWidthLegends,this), 
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, default(bool?)), 
                               new OffsetRelativeMasterSlaveGenericGrouping(this));
             

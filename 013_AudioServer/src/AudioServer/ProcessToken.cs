@@ -15,7 +15,7 @@ namespace AudioServer
 			this.analyser = analyser;
 
 			SetFunctions(new EnumGenericAssignerFunction<TfAnalyserIrDisplayMode>(name, regularity,
-				channel, slot, legends, this, DisplayAs.EnumComboBox),
+				channel, slot, legends, this, DisplayAs.DisplayAsEnum),
 				new SnapshotStorageGenericStorage(this, this.analyser.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
@@ -24,7 +24,7 @@ namespace AudioServer
 		/// Legends run from short to long, presumably for displays of differing width.
 		/// </summary>
 		private static readonly string[] legends = { "Disp", "IR Disp", "IR Display" };
-		public static readonly EnumValueEventArgs<TfAnalyserIrDisplayMode> optionsToken = new EnumValueEventArgs<TfAnalyserIrDisplayMode>(default(TfAnalyserIrDisplayMode));
+		public static readonly EnumValueEventArgs<TfAnalyserIrDisplayMode> optionsToken = EnumValueEventArgs<TfAnalyserIrDisplayMode>.GetEnumValueEventArgs(default(TfAnalyserIrDisplayMode));
 		readonly ResourceDictionary analyser;
 
 		protected override void UpdateHardware()

@@ -27,7 +27,7 @@ namespace AudioServer {
 
             this.valuesToken = activeNames;
 
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NoValue, StandardLegends.FxMixLegends, this),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsPercent, StandardLegends.FxMixLegends, this),
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, default(bool?)),
                               new OffsetRelativeMasterSlaveGenericGrouping(this));
 
@@ -70,7 +70,7 @@ namespace AudioServer {
 
             // The regularity and int arguments are swapped compared with this constructor's own
             // parameters, to suit the assigner's parameter order.
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.FeedbackPositive, StandardLegends.FxDelayLegends, this),
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsDelay, StandardLegends.FxDelayLegends, this),
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, default(bool?)), 
                               new OffsetRelativeMasterSlaveGenericGrouping(this));
 
@@ -112,7 +112,7 @@ namespace AudioServer {
 
             this.valuesToken = activeNames;
 
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.NoValue,
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                               StandardLegends.FeedbackLegends, this),
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, default(bool?)), 
                               new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -148,7 +148,7 @@ namespace AudioServer {
 
             this.valuesToken = activeNames;
 
-            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.NoValue,
+            this.SetFunctions(new KnobGenericAssignerFunction(nameToken, syncObjectLength, reasonCount, activeKeywords, DisplayAs.DisplayAsPercent,
                               StandardLegends.FxMixLegends, this), 
                               new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection, default(bool?)),
                               new OffsetRelativeMasterSlaveGenericGrouping(this));
@@ -183,7 +183,7 @@ namespace AudioServer {
         private readonly PitchShifterPitchFunction lineHeaderAndreasonCount;
 
         public IconType(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PitchShifterPitchFunction activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.NudgelessKnob, 0, lastLogAndreasonCount, timerPositionAndreasonCount, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.OutOfRangeAccepted, DisplayUnits.Generic, LedColourType.White, false, 1.0, ScaleType.Linear, 1) {
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsSemitonePitchInterval, 0, lastLogAndreasonCount, timerPositionAndreasonCount, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.White, false, 1.0, ScaleType.Linear, 1) {
             this.lineHeaderAndreasonCount = activeNames;
         }
 

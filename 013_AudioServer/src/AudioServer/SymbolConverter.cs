@@ -18,7 +18,7 @@ namespace AudioServer
             : base(defaultValue, 20.0, 20000.0)
         {
             this.owner = owner;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Frequency, StandardLegends.HpfFreqLegends, this, false, ScaleType.Logarithmic),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsFreq, StandardLegends.HpfFreqLegends, this, false, ScaleType.Logarithmic),
                 new FactorRealSnapshotStorageGenericStorage(this, owner.AutoSection),
                 new FactorRelativeMasterSlaveGenericGrouping(this));
         }

@@ -18,7 +18,7 @@ namespace AudioServer
             : base(defaultValue, -48, 0)
         {
             block = owner;
-            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.Narrower,
+            SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.DisplayAsCompThreshold,
                                                          StandardLegends.DynThresholdLegends, this, false),
                          new OffsetRealSnapshotStorageGenericStorage(this, owner.AutoSection), new OffsetRelativeMasterSlaveGenericGrouping(this));
         }

@@ -19,7 +19,7 @@ namespace AudioServer
 			this.analyser = analyser;
 
 			SetFunctions(new EnumGenericAssignerFunction<TfAnalyserFftLength>(name, regularity,
-				channel, slot, legends, this, DisplayAs.EnumComboBox),
+				channel, slot, legends, this, DisplayAs.DisplayAsEnum),
 				new SnapshotStorageGenericStorage(this, this.analyser.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
@@ -31,7 +31,7 @@ namespace AudioServer
 		public static readonly IEnumerable<TfAnalyserFftLength> categorySet =
 			Enum.GetValues(typeof(TfAnalyserFftLength)).Cast<TfAnalyserFftLength>().Where(fftLength =>
 				TfAnalyserEx.IsPermittedIrFftLength(fftLength));
-		public static readonly EnumValueEventArgs<TfAnalyserFftLength> optionsToken = new EnumValueEventArgs<TfAnalyserFftLength>(TfAnalyserFftLength.FftLen256);
+		public static readonly EnumValueEventArgs<TfAnalyserFftLength> optionsToken = EnumValueEventArgs<TfAnalyserFftLength>.GetEnumValueEventArgs(TfAnalyserFftLength.Fft256K);
 		readonly ResourceDictionary analyser;
 
 		protected override void UpdateHardware()

@@ -36,7 +36,7 @@ namespace AudioServer {
       this.currentPath = activeNames;
       // The alias names are the short-to-long labels used for display.
       SetFunctions(new PRIRORA.GenericFunctionLib.EnumGenericAssignerFunction<PRIRORA.NetworkTypes.TfAnalyserAveragingMode>(
-          nameToken, reasonCount, syncObjectLength, activeKeywords, TreeNodeType.nextUri, this, PRIRORA.NetworkTypes.DisplayAs.TFA_AVERAGING_MODE),
+          nameToken, reasonCount, syncObjectLength, activeKeywords, TreeNodeType.nextUri, this, PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum),
           new PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage(this, currentPath.AutoSection, null),
           new PRIRORA.GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
     }
@@ -45,7 +45,7 @@ namespace AudioServer {
         "Mode", "Ave Mode", "Averaging Mode"
       };
     public static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.TfAnalyserAveragingMode> optionsToken 
-      = new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.TfAnalyserAveragingMode>(PRIRORA.NetworkTypes.TfAnalyserAveragingMode.Exponential);
+      = PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.TfAnalyserAveragingMode>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.TfAnalyserAveragingMode.Complex);
     protected override void UpdateHardware() {
       // Any change of mode makes the owner reapply its analyser settings.
       currentPath.ReplaceDatabase();

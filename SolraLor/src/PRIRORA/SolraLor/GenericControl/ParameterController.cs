@@ -208,6 +208,22 @@ namespace PRIRORA.SolraLor.GenericControl
             }
         }
 
+        /// <summary>
+        /// For a master section's controller, whose own parameter is of no interest to the server:
+        /// its function shows and takes values when any of its grouping slaves' controllers does.
+        /// </summary>
+        public void RefreshEnabledStatesAsMaster()
+        {
+            var slaveControllers = GroupingSlaveFunctions.OfType<IParameterControllerFunction>()
+                .Select(slave => slave.ParameterController).Where(controller => controller != null).ToList();
+            var visible = slaveControllers.Any(controller => controller.OutputEnabled);
+            var controlled = slaveControllers.Any(controller => controller.HasControl);
+
+            GenericFunction.GenericAssignerFunction.SetValidity(
+                controlled ? InputValidity.InputValid : InputValidity.InputInvalid,
+                visible ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
+        }
+
         private void UpdateValidity()
         {
             var visible = m_parameter != null && m_controlLevel != ControlLevel.None;

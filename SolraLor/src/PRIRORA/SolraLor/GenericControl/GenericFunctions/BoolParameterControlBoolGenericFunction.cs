@@ -51,10 +51,17 @@ namespace PRIRORA.SolraLor.GenericControl.GenericFunctions
         }
 
         /// <summary>
+        /// Raised each time the function applies a value, before the controller requests it on the
+        /// parameter (ProcessDesigner re-applies its grouped gains on a pad change).
+        /// </summary>
+        public event EventHandler UpdatingHardware;
+
+        /// <summary>
         /// Hands the applied value to the controller, which requests it on the parameter.
         /// </summary>
         protected override void UpdateHardware()
         {
+            UpdatingHardware?.Invoke(this, EventArgs.Empty);
             m_updateHardwareHandler?.Invoke(CurrentBoolValue.BoolValue);
         }
 
