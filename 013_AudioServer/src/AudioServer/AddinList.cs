@@ -43,7 +43,7 @@ namespace AudioServer
             else
             {
                 // Any type other than Bell or LowPass is treated as high-pass.
-                biquadCoeffs = BiquadCoeffCalculator.GetCoeffs(new BiquadParams((eqType == DynamicEqProcess.EqType.LowShelf) ? BiquadMode.LowShelve : BiquadMode.HighShelve, frequency, gain, q), isOld: false);
+                biquadCoeffs = BiquadCoeffCalculator.GetCoeffs(new BiquadParams((eqType == DynamicEqProcess.EqType.LowShelf) ? BiquadMode.LowShelve : BiquadMode.HighShelve, frequency, gain, q), useLowSampleRateBiquadCoeffCalculator: false);
             }
             InsertBitmap(0, biquadCoeffs, frequency, apply);
         }

@@ -11,7 +11,7 @@ namespace AudioServer
     {
         private readonly MenuSettings     rootUserData;
         private static readonly   string[] nextUri   = {"Slv", "Slave"};
-        private static readonly   BoolValueEventArgs       windowCount    = new BoolValueEventArgs(false);
+        private static readonly   BoolValueEventArgs       windowCount    = BoolValueEventArgs.GetBoolValueEventArgs(false);
 
         public ProcessLoader(string nameToken,
                              AssignerRegularity reasonCount, int syncObjectLength,
