@@ -9,6 +9,7 @@ using PRIRORA.AudioServer.PathLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using XmlFileHelper = AudioServer.InputProcessingBlock;
 
 namespace AudioServer {
     /// <summary>
@@ -45,17 +46,17 @@ namespace AudioServer {
         }
         
         private void ClearStub(Path nameToken) {
-            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.MonitorBlock) as XmlFileHelper).PublishBitmap;
+            IEnumerable<RealGenericFunction> functions = (nameToken.GetProcessingBlock(Path.ProcessingBlockType.MonitorBlock) as XmlFileHelper).TrimFunctions;
             // Zip stops at the shorter sequence, so if names and functions differ in count the
             // extra items are dropped without error.
-            ProcessDesigner[] sections = Enumerable.ToArray (Enumerable.Zip (XmlFileHelper.LoadQueue, functions, CloneDockingPane));
+            ProcessDesigner[] sections = Enumerable.ToArray (Enumerable.Zip (XmlFileHelper.InputSuffixes, functions, CloneDockingPane));
             AllocateImage (sections);
         }
         
         private void AllocateSymbol() {
             var outline = new OutlineStream();
             outline.nameToken = this;
-            outline.reasonCount = Enumerable.ToArray (XmlFileHelper.LoadQueue);
+            outline.reasonCount = Enumerable.ToArray (XmlFileHelper.InputSuffixes);
             var sourceSelectId = new FunctionId("SourceABSelect", Regularity, Regular, 0);
             
             // The store-context factory is cached on first use so every context in the flattened
@@ -68,16 +69,16 @@ namespace AudioServer {
                                                                                          context.ForwardingFunctionRegularity,
                                                                                          context.ForwardingFunctionRegular, 0,
                                                                                          sourceSelectId,
-                                                                                         AssignerFunctionLocation.Routing,
+                                                                                         AssignerFunctionLocation.Here,
                                                                                          IndexConverter.reasonCount ?? (IndexConverter.reasonCount = new FunctionForwardingAssignerFunction<EnumValueEventArgs<ChannelSource>>.ValueEventArgsToIndex(IndexConverter.nameToken.CheckComponent)),
-                                                                                         AssignerFunctionLocation.Routing,
+                                                                                         AssignerFunctionLocation.Here,
                                                                                          context.ForwardedFunctionIDs);
             }
         }
         
         #region Event Handlers
         private void SearchDisk(object nameToken, PrepareEventArgs reasonCount) {
-            XmlFileHelper.nameToken.TraceEvent(TraceEventType.Verbose, 0,
+            XmlFileHelper.TraceSource.TraceEvent(TraceEventType.Verbose, 0,
                                                          "{0} got link status prepare from {1}: {2}",
                                                          this, nameToken, reasonCount);
             
@@ -88,7 +89,7 @@ namespace AudioServer {
         
         
         private void CheckMenu(object nameToken, ValueEventArgs reasonCount) {
-            XmlFileHelper.nameToken.TraceEvent(TraceEventType.Verbose, 0,
+            XmlFileHelper.TraceSource.TraceEvent(TraceEventType.Verbose, 0,
                                                          "{0} got link status display from {1}: {2}",
                                                          this, nameToken, reasonCount);
             

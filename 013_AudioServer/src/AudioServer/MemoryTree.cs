@@ -43,6 +43,28 @@ namespace AudioServer
 
         private static readonly int traceEventId = 0;
 
+        /// <summary>
+        /// Written from its caller (ConnectQueue): the insert has no DSP block of its own, so, like the
+        /// written MenuItemEditor, it sends nothing; its meters are those of the send and return sample
+        /// meters it routes (none where the hardware has no insert meters).
+        /// </summary>
+        public MemoryTree(WindowEditor block, SampleMeter input, SampleMeter output)
+            : base(WindowEventArgs.RebuildBookmark, 0, MeterIds(input, output))
+        {
+            owner = block;
+            sendMeter = input;
+            returnMeter = output;
+            m_used = true;
+        }
+
+        private static System.Collections.Generic.List<MeterID> MeterIds(SampleMeter input, SampleMeter output)
+        {
+            var ids = new System.Collections.Generic.List<MeterID>();
+            if (input != null) ids.AddRange(input.MeterIDList);
+            if (output != null) ids.AddRange(output.MeterIDList);
+            return ids;
+        }
+
         public override void Init()
         {
         }
