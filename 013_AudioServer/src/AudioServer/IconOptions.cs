@@ -16,12 +16,12 @@ namespace AudioServer
     internal class IconOptions : LabelDawAssignerFunction
     {
         public IconOptions(FunctionId functionId, string[] names, DawControlMessage message, int count, bool flag = false)
-            : base(functionId, names, message, count, DisplayAs.InvalidDisplay, flag)
+            : base(functionId, names, message, count, DisplayAs.DisplayAsPathLabel, flag)
         {
             // We need to monitor the DAW ports, in case one of the DAW meter ports is unassigned,
             // in which case we need to notify the client of this change to the path label.
             // We cannot rely on the assigner to do this, as we are disabled if the DAW meter port goes away.
-            ServerTable.InsertEmulator.DawControlConfigBlock.uriToken += DawPortAssignmentChanged;
+            ServerTable.InsertEmulator.DawControlConfigBlock.activeColor += DawPortAssignmentChanged;
         }
 
         private void DawPortAssignmentChanged(object sender, EventArgs e)
@@ -54,7 +54,7 @@ namespace AudioServer
             int startPort, startChannel;
             string displayString;
 
-            if (ServerTable.InsertEmulator.DawControlConfigBlock.DeleteBuilder(Regular, out startPort, out startChannel))
+            if (ServerTable.InsertEmulator.DawControlConfigBlock.FormatBuilder(Regular, out startPort, out startChannel))
             {
                 displayString = String.Format("DAW{0},{1}", startPort, startChannel);
             }
@@ -68,7 +68,7 @@ namespace AudioServer
 
         protected override ValueEventArgs GetDisplayValue(string displayString)
         {
-            return new NameDisplayValueEventArgs(NameEditStatus.NotEditable, displayString, NameEditStatus.NotEditable, displayString);
+            return new NameDisplayValueEventArgs(NameEditStatus.Default, displayString, NameEditStatus.Default, displayString);
         }
     }
 }

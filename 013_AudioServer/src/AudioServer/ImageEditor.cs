@@ -6,6 +6,7 @@ namespace AudioServer
     using PRIRORA.DawControl;
     using PRIRORA.DawControl.Assigner;
     using PRIRORA.DawControl.Assigner.DawAssignerFunctions;
+    using PRIRORA.AudioServer.DawControl.DawAssignerFunctions;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
 

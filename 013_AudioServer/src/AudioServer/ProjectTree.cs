@@ -43,8 +43,8 @@ namespace AudioServer
         {
             managerInitialized = new Dictionary<AssignerRegularity, HashSet<int>>
                                  {
-                                     {AssignerRegularity.MadiLocalRx, new HashSet<int>()},
-                                     {AssignerRegularity.MadiLocalTx, new HashSet<int>()}
+                                     {AssignerRegularity.PerDryChan, new HashSet<int>()},
+                                     {AssignerRegularity.PerDryMaster, new HashSet<int>()}
                                  };
             reasonHeader = new HashSet<int>();
             nameHandle = new object();

@@ -1,5 +1,6 @@
 using PRIRORA.AudioServer;
-using PRIRORA.IpMidi.Daw;
+using PRIRORA.DawControl;
+using PRIRORA.DawControl.Assigner.DawAssignerFunctions;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.AudioServer.DawControl.DawAssignerFunctions
