@@ -25,9 +25,9 @@ namespace AudioServer
             // A log scale suits the 20 Hz to 20 kHz range. Snapshots and grouping treat the
             // frequency as a factor, so relative changes scale the value rather than offset it.
             base.SetFunctions(new KnobGenericAssignerFunction(
-                    name, regularity, number, subNumber, DisplayAs.floatPromptReadouttype2, StandardLegends.FreqLegends
-					, this, false, ScaleType.ModeLogarithmic, double.NaN, double.NaN, 0.4, DisplayUnits.Hz
-					, KnobGenericAssignerFunction.LinkBehaviour.SliderEnableCurrent),
+                    name, regularity, number, subNumber, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends
+					, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 0.4, DisplayUnits.DisplayUnitsHz
+					, KnobGenericAssignerFunction.LinkBehaviour.Independent),
 				new FactorRealSnapshotStorageGenericStorage(this, generatorBlock.AutoSection), 
 				new FactorRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -73,7 +73,7 @@ namespace AudioServer
 			// The type is stored in snapshots and linked between master and slave by value, not
 			// relatively.
 			base.SetFunctions(
-				new EnumGenericAssignerFunction<GeneratorFunction>(name, regularity, number, subNumber, nextCategory, this, DisplayAs.objEnumadjustment),
+				new EnumGenericAssignerFunction<GeneratorFunction>(name, regularity, number, subNumber, nextCategory, this, DisplayAs.DisplayAsEnum),
 				new SnapshotStorageGenericStorage(this, generatorBlock.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
@@ -83,7 +83,7 @@ namespace AudioServer
 		/// <summary>
 		/// Default Function Generator Type is the 1kHz tone
 		/// </summary>
-		private static readonly EnumValueEventArgs<GeneratorFunction> DefaultFunction = EnumValueEventArgs<GeneratorFunction>.GetEnumValueEventArgs(GeneratorFunction.Generate1kTone);
+		private static readonly EnumValueEventArgs<GeneratorFunction> DefaultFunction = EnumValueEventArgs<GeneratorFunction>.GetEnumValueEventArgs(GeneratorFunction.Generate1KTone);
 		#endregion
 
 		#region Legends
@@ -123,8 +123,8 @@ namespace AudioServer
 			generatorBlock = block;
 
 			base.SetFunctions(
-				new KnobGenericAssignerFunction(name, regularity, number, subNumber, DisplayAs.floatPromptReadouttype5, StandardLegends.GainLegends, this, false,
-					ScaleType.ModeLinear, double.NaN, double.NaN, 1.0, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.SliderEnableCurrent),
+				new KnobGenericAssignerFunction(name, regularity, number, subNumber, DisplayAs.DisplayAsGain, StandardLegends.GainLegends, this, false,
+					ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent),
 				new OffsetRealSnapshotStorageGenericStorage(this, generatorBlock.AutoSection),
 				new OffsetRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -163,9 +163,9 @@ namespace AudioServer
 			generatorBlock = block;
 
             base.SetFunctions(new KnobGenericAssignerFunction(
-                    name, regularity, number, subNumber, DisplayAs.floatPromptReadouttype2, StandardLegends.FreqLegends, this, false,
-                    ScaleType.ModeLogarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.Hz,
-                    KnobGenericAssignerFunction.LinkBehaviour.SliderEnableCurrent),
+                    name, regularity, number, subNumber, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends, this, false,
+                    ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsHz,
+                    KnobGenericAssignerFunction.LinkBehaviour.Independent),
 				new FactorRealSnapshotStorageGenericStorage(this, generatorBlock.AutoSection),
 				new FactorRelativeMasterSlaveGenericGrouping(this));
 		}
@@ -428,7 +428,7 @@ namespace AudioServer
 			CreateFunctionSwitches(regularity, number, prefix);
 
 			//Add Function Button Accelerators
-			AddInputToggleAssistant("FuncGen" + prefix + "In");
+			SelectDrive("FuncGen" + prefix + "In");
 
 			//Add Function Resetter
 			AddResetFunction("FuncGen" + prefix + "Reset");
@@ -437,7 +437,7 @@ namespace AudioServer
             if (!Options.Options.HasToneGeneratorResetButton)
 			{
 				// Read options to determine whether to disable this reset.
-				m_resetFunction.GenericAssignerFunction.SetInputValidity(InputValidity.Invalid, true);
+				m_resetFunction.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
 			}
 		}
 		#endregion
@@ -494,7 +494,7 @@ namespace AudioServer
 		private void CreateFunctionSwitches( AssignerRegularity regularity, Int32 number, String prefix)
 		{
 			new EnumToSwitch<GeneratorFunction>("Generator" + prefix + "Function", regularity, number, 0,
-				 "Generator" + prefix + "FunctionGenerate1KTone", new String[] { "1K", "1kHz Tone" }, GeneratorFunction.Generate1kTone);
+				 "Generator" + prefix + "FunctionGenerate1KTone", new String[] { "1K", "1kHz Tone" }, GeneratorFunction.Generate1KTone);
 
 			new EnumToSwitch<GeneratorFunction>("Generator" + prefix + "Function", regularity, number, 0,
 				"Generator" + prefix + "FunctionGenerateVariableTone", new String[] { "Osc", "Oscillator" }, GeneratorFunction.GenerateVariableTone);
@@ -507,7 +507,7 @@ namespace AudioServer
 
 			// This switch steps through the four types in this order.
 			new EnumToSwitch<GeneratorFunction>("Generator" + prefix + "Function", regularity, number, 0,
-				"Generator" + prefix + "FunctionCycle", ToolboxSettings.nextCategory, new List<GeneratorFunction>() { GeneratorFunction.Generate1kTone,
+				"Generator" + prefix + "FunctionCycle", ToolboxSettings.nextCategory, new List<GeneratorFunction>() { GeneratorFunction.Generate1KTone,
 				GeneratorFunction.GenerateVariableTone, GeneratorFunction.GeneratePinkNoise, GeneratorFunction.GenerateWhiteNoise });
 		}
 
@@ -622,13 +622,13 @@ namespace AudioServer
 		{
 			GeneratorFunction newGeneratorFunction = functionTypeFunction.CurrentEnumValue.EnumValue;
 
-			InputValidity newInputType = newGeneratorFunction == GeneratorFunction.GenerateVariableTone ? InputValidity.Valid : InputValidity.Invalid;
+			InputValidity newInputType = newGeneratorFunction == GeneratorFunction.GenerateVariableTone ? InputValidity.InputValid : InputValidity.InputInvalid;
 			// A fixed 1kHz tone still shows a frequency, but only the variable tone accepts input.
 			// Noise types neither accept nor show one.
-			OutputValidity newOutputValitity = (newGeneratorFunction == GeneratorFunction.GenerateVariableTone || newGeneratorFunction == GeneratorFunction.Generate1kTone) ? OutputValidity.Valid : OutputValidity.Invalid;
+			OutputValidity newOutputValitity = (newGeneratorFunction == GeneratorFunction.GenerateVariableTone || newGeneratorFunction == GeneratorFunction.Generate1KTone) ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
 			// A null value removes any forced display, so the knob goes back to showing its own
 			// stored value.
-			RealValueEventArgs forceDisplay = newGeneratorFunction == GeneratorFunction.Generate1kTone ? ToneFrequencyDisplay : null;
+			RealValueEventArgs forceDisplay = newGeneratorFunction == GeneratorFunction.Generate1KTone ? ToneFrequencyDisplay : null;
 
 			GenericAssignerFunction fnFreqAssigner = frequencyFunction.GenericAssignerFunction;
 			fnFreqAssigner.SetInputValidity(newInputType, true);

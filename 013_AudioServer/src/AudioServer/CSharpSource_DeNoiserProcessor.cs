@@ -10,6 +10,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform;
+using SettingsViewer = PRIRORA.RalneRen.Platform.SettingsViewer;
 
 namespace AudioServer
 {
@@ -32,7 +33,7 @@ namespace AudioServer
         private readonly BuilderEventArgs keywordsHeader;
 
         // Channel Assigner Source Knobs for gains
-        private readonly ServerEditor[] captionDisposed;
+        private readonly DeNoiserGainFunction[] captionDisposed;
 
         static public readonly SeverityTraceSource rootFont = new SeverityTraceSource("DeNoiserBlock");
         /// <summary>
@@ -55,13 +56,13 @@ namespace AudioServer
         {
             // The gain array is created before the loop fills it, because StoreFunction is handed
             // each element as it is created.
-            captionDisposed = new ServerEditor[6];  // Six bands are constant, so it's OK to build fixed-length array
+            captionDisposed = new DeNoiserGainFunction[6];  // Six bands are constant, so it's OK to build fixed-length array
             StoreFunction(logEnabled = new ComponentCollection("DeNoiserAttack", partnerControl, sectionID, 0, this));
             StoreFunction(nextLog = new ResourceInvoker("DeNoiserRelease", partnerControl, sectionID, 0, this));
             StoreFunction(keywordsHeader = new BuilderEventArgs("DeNoiserThreshold", partnerControl, sectionID, 0, this));
             for (int i = 0; i < 6; i++)
             {
-                StoreFunction(captionDisposed[i] = new ServerEditor("DeNoiserGain", partnerControl, sectionID, i, this));
+                StoreFunction(captionDisposed[i] = new DeNoiserGainFunction("DeNoiserGain", partnerControl, sectionID, i, this));
             }
             StoreFunction(messageCache = new PartitionSerializer("DeNoiserRange", partnerControl, sectionID, 0, this));
             // The gain labels are set once here from the range control's starting value. It must
@@ -85,8 +86,8 @@ namespace AudioServer
         {
             // The "as" cast yields null when the stored processor is not a DeNoiserProcess. Every
             // caller then takes that to mean nothing is allocated.
-            get { return wrapperEnabled as DeNoiserProcess; }
-            set { wrapperEnabled = value; }
+            get { return messageList as DeNoiserProcess; }
+            set { messageList = value; }
         }
 
         private void ToggleLine(AssignerRegularity sectionID, int partnerControl)
@@ -122,14 +123,14 @@ namespace AudioServer
         {
             // Allocation and release both lock previousSession, the same lock every update takes,
             // so no update can write to a processor while it is being replaced or freed.
-            lock (previousSession)
+            lock (cancelList)
             {
                 CopyGroup = DspEngine.AddCommand.DeNoisers.Allocate();
             }
         }
         protected override void SaveFunction()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -155,7 +156,7 @@ namespace AudioServer
 
         public void FindProject()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 // Applies only when the processor is allocated and supports a sample rate; in
                 // every other case this does nothing.
@@ -179,7 +180,7 @@ namespace AudioServer
             // band frequencies shown follow the range selector even when no processor is
             // allocated.
             BatchBuildAssembly();
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -200,7 +201,7 @@ namespace AudioServer
         /// </summary>
         public void EnableAspect()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -222,7 +223,7 @@ namespace AudioServer
         /// <param name="partnerControl">The band number, where 0 refers to the Low band of the filter.</param>
         public void RegisterStream(int partnerControl)
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -244,7 +245,7 @@ namespace AudioServer
         /// </summary>
         public void DeployDevice()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -264,7 +265,7 @@ namespace AudioServer
         /// </summary>
         public void ReduceDeployment()
         {
-            lock (previousSession)
+            lock (cancelList)
             {
                 if (CopyGroup != null)
                 {
@@ -332,7 +333,7 @@ namespace AudioServer
         /// <summary>
         /// The release control starts at Fast.
         /// </summary>
-        static private readonly EnumValueEventArgs<DeNoiserRelease> currentCancel = new EnumValueEventArgs<DeNoiserRelease>(DeNoiserRelease.Fast);
+        static private readonly EnumValueEventArgs<DeNoiserRelease> currentCancel = EnumValueEventArgs<DeNoiserRelease>.GetEnumValueEventArgs(DeNoiserRelease.Fast);
 
         private AssistantSettings currentName;
 
@@ -367,7 +368,7 @@ namespace AudioServer
             : base(currentCancel, -80.0, 0.0, double.NaN, double.NaN, false)
         {
             currentName = prevWarn;
-            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DecibelsDb, StandardLegends.DynThresholdLegends, this),
+            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DisplayAsGain, StandardLegends.DynThresholdLegends, this),
                 new OffsetRealSnapshotStorageGenericStorage(this, prevWarn.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -384,20 +385,20 @@ namespace AudioServer
         static private readonly RealValueEventArgs wrapperID = new RealValueEventArgs(0.0);
         static private readonly string[] childSession = { "C", "C Level" };
 
-        private readonly AssistantHelper captionDisposed;
+        private readonly PluginStream captionDisposed;
 
-        public BuilderEditor(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, AssistantHelper prevWarn)
+        public BuilderEditor(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, PluginStream prevWarn)
             : base(wrapperID, -10000.0, 10.0, -85.0, double.NaN, false)
         {
             captionDisposed = prevWarn;
-            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DecibelsDb, childSession, this),
+            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DisplayAsGain, childSession, this),
                 new SnapshotStorageGenericStorage(this, prevWarn.AutoSection), // push single values
                 new LinkToMasterSlaveGenericGrouping(this)); // link with other duals
         }
 
         protected override void UpdateHardware()
         {
-            captionDisposed.ExitNode();
+            captionDisposed.ResolveLine();
         }
     }
 
@@ -406,20 +407,20 @@ namespace AudioServer
         static private readonly RealValueEventArgs wrapperID = new RealValueEventArgs(0.0);
         static private readonly string[] childSession = { "L R", "L R Level" };
 
-        private readonly AssistantHelper captionDisposed;
+        private readonly PluginStream captionDisposed;
 
-        public AspectSet(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, AssistantHelper prevWarn)
+        public AspectSet(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, PluginStream prevWarn)
             : base(wrapperID, -10000.0, 10.0, -85.0, double.NaN, false)
         {
             captionDisposed = prevWarn;
-            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DecibelsDb, childSession, this),
+            SetFunctions(new KnobGenericAssignerFunction(sectionID, eventValues, partnerControl, rightConcat, DisplayAs.DisplayAsGain, childSession, this),
                 new SnapshotStorageGenericStorage(this, prevWarn.AutoSection), // push single values
                 new LinkToMasterSlaveGenericGrouping(this)); // link with other duals
         }
 
         protected override void UpdateHardware()
         {
-            captionDisposed.CloneTextFile();
+            captionDisposed.DisconnectAssistant();
         }
 
     }
@@ -429,12 +430,12 @@ namespace AudioServer
         /// <summary>
         /// The mono attenuation starts at 0 dB.
         /// </summary>
-        private static readonly EnumValueEventArgs<DownMixerAttenuation> wrapperCount = new EnumValueEventArgs<DownMixerAttenuation>(DownMixerAttenuation.Attenuation0dB);
+        private static readonly EnumValueEventArgs<DownMixerAttenuation> wrapperCount = EnumValueEventArgs<DownMixerAttenuation>.GetEnumValueEventArgs(DownMixerAttenuation.ZerodB);
         private static readonly string[] childSession = { "Mono", "Mono Attenuation" };
 
-        private readonly AssistantHelper captionDisposed;
+        private readonly PluginStream captionDisposed;
 
-        public ClientAttribute(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, AssistantHelper prevWarn)
+        public ClientAttribute(string sectionID, AssignerRegularity eventValues, int partnerControl, int rightConcat, PluginStream prevWarn)
             : base(wrapperCount, null, false)
         {
             captionDisposed = prevWarn;
@@ -445,7 +446,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            captionDisposed.JoinMenuItem();
+            captionDisposed.ListProcess();
         }
     }
 

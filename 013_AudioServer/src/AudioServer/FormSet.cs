@@ -32,38 +32,38 @@ namespace AudioServer {
       ResourceDictionary fh;
       ResourceDictionary fu;
       PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction o;
-      this.syncObjectLength[PRIRORA.NetworkTypes.TfAnalyserGraph.Magnitude] = o = new PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction(
-          nameToken+ ".Mag", reasonCount, syncObjectLength, activeKeywords, FormSet.activeKeywords[PRIRORA.NetworkTypes.TfAnalyserGraph.Magnitude],
-          this.DisposeGroup, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.OFF);
+      this.syncObjectLength[PRIRORA.NetworkTypes.TfAnalyserGraph.Mag] = o = new PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction(
+          nameToken+ ".Mag", reasonCount, syncObjectLength, activeKeywords, FormSet.activeKeywords[PRIRORA.NetworkTypes.TfAnalyserGraph.Mag],
+          this.DisposeGroup, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.NotSet);
       eu.StoreAssignerFunction(o);
       fh = activeNames;
       this.syncObjectLength[PRIRORA.NetworkTypes.TfAnalyserGraph.Phase] = o = new PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction(
           nameToken+ ".Phase", reasonCount, syncObjectLength, activeKeywords, FormSet.activeKeywords[PRIRORA.NetworkTypes.TfAnalyserGraph.Phase],
-          this.QuoteActivity, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.OFF);
+          this.QuoteActivity, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.NotSet);
       fh.StoreAssignerFunction(o);
       fu = activeNames;
-      this.syncObjectLength[PRIRORA.NetworkTypes.TfAnalyserGraph.ImpulseResponse] = o = new PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction(
-          nameToken+ ".Ir", reasonCount, syncObjectLength, activeKeywords, FormSet.activeKeywords[PRIRORA.NetworkTypes.TfAnalyserGraph.ImpulseResponse],
-          this.DisposeStream, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.OFF);
+      this.syncObjectLength[PRIRORA.NetworkTypes.TfAnalyserGraph.Ir] = o = new PRIRORA.AssignerLib.EventTriggerSwitchAssignerFunction(
+          nameToken+ ".Ir", reasonCount, syncObjectLength, activeKeywords, FormSet.activeKeywords[PRIRORA.NetworkTypes.TfAnalyserGraph.Ir],
+          this.DisposeStream, new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), new PRIRORA.NetworkTypes.LedStatus?(), PRIRORA.NetworkTypes.LedColourType.NotSet);
       fu.StoreAssignerFunction(o);
       // Cycle flashes while held and steps through the graphs through the package.
       activeNames.StoreAssignerFunction(new PRIRORA.AssignerLib.LedEventTriggerSwitchAssignerFunction(nameToken+ ".Cycle", reasonCount, syncObjectLength, activeKeywords, FormSet.activeNames, new Action(this.nameToken.IncreaseDeployment),
-          PRIRORA.NetworkTypes.LedStatus.FLASH, PRIRORA.NetworkTypes.LedStatus.OFF, PRIRORA.NetworkTypes.LedColourType.OFF));
+          PRIRORA.NetworkTypes.LedStatus.Flash, PRIRORA.NetworkTypes.LedStatus.Off, PRIRORA.NetworkTypes.LedColourType.NotSet));
       // The initial LED state is synced with the package's stored selection.
       DeployCommand();
     }
     private static readonly PRIRORA.NetworkTypes.TfAnalyserGraph[] reasonCount = new PRIRORA.NetworkTypes.TfAnalyserGraph[]{
-        PRIRORA.NetworkTypes.TfAnalyserGraph.Magnitude, PRIRORA.NetworkTypes.TfAnalyserGraph.Phase, PRIRORA.NetworkTypes.TfAnalyserGraph.ImpulseResponse
+        PRIRORA.NetworkTypes.TfAnalyserGraph.Mag, PRIRORA.NetworkTypes.TfAnalyserGraph.Phase, PRIRORA.NetworkTypes.TfAnalyserGraph.Ir
       };
     private static readonly Dictionary<PRIRORA.NetworkTypes.TfAnalyserGraph, string[]> activeKeywords = new Dictionary<PRIRORA.NetworkTypes.TfAnalyserGraph, string[]>{
          {
-            PRIRORA.NetworkTypes.TfAnalyserGraph.Magnitude, new string[]{
+            PRIRORA.NetworkTypes.TfAnalyserGraph.Mag, new string[]{
                 "M", "TF Magnitude"}
           }, {
             PRIRORA.NetworkTypes.TfAnalyserGraph.Phase, new string[]{
                 "P", "TF Phase"}
           }, {
-            PRIRORA.NetworkTypes.TfAnalyserGraph.ImpulseResponse, new string[]{"IR"}
+            PRIRORA.NetworkTypes.TfAnalyserGraph.Ir, new string[]{"IR"}
           }
       };
 
@@ -72,7 +72,7 @@ namespace AudioServer {
       ;
 
     private void DisposeGroup() {
-      BatchBuildEmulator(PRIRORA.NetworkTypes.TfAnalyserGraph.Magnitude);
+      BatchBuildEmulator(PRIRORA.NetworkTypes.TfAnalyserGraph.Mag);
     }
 
     private void QuoteActivity() {
@@ -80,7 +80,7 @@ namespace AudioServer {
     }
 
     private void DisposeStream() {
-      BatchBuildEmulator(PRIRORA.NetworkTypes.TfAnalyserGraph.ImpulseResponse);
+      BatchBuildEmulator(PRIRORA.NetworkTypes.TfAnalyserGraph.Ir);
     }
 
     private void BatchBuildEmulator(PRIRORA.NetworkTypes.TfAnalyserGraph nameToken) {

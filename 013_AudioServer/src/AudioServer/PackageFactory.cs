@@ -38,7 +38,7 @@ namespace AudioServer
 				IntListValueEventArgs current = CurrentValue as IntListValueEventArgs;
 				return current?.IntListValue == null || current.IntListValue.Count != 2
 					? new List<int> { 0, 0 }
-					: current.IntListValue;
+					: current.IntListValue.ToList();
 			}
 		}
 		
@@ -112,7 +112,7 @@ namespace AudioServer
 			{
 				for (int index = 0; index < presets.Length; index++)
 				{
-					List<int> preset = presets[index].IntListValue;
+					List<int> preset = presets[index].IntListValue.ToList();
 					if ((graphs[0] == preset[0] && graphs[1] == preset[1]) ||
 						(graphs[0] == preset[1] && graphs[1] == preset[0]))
 					{

@@ -14,7 +14,7 @@ namespace AudioServer
     /// </summary>
     internal class PartitionSerializer : EnumGenericFunction<DeNoiserRange>
     {
-        private static readonly EnumValueEventArgs<DeNoiserRange> defaultValue = new EnumValueEventArgs<DeNoiserRange>(DeNoiserRange.Full);
+        private static readonly EnumValueEventArgs<DeNoiserRange> defaultValue = EnumValueEventArgs<DeNoiserRange>.GetEnumValueEventArgs(DeNoiserRange.Full);
         private readonly AssistantSettings block;
 
         public PartitionSerializer(string nameToken, int regular, AssignerRegularity regularity, int subIndex, AssistantSettings block)

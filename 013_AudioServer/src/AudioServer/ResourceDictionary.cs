@@ -18,14 +18,14 @@ namespace AudioServer {
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource("TfAnalyserBlock");
 
 		private static readonly Dictionary<TfAnalyserAveragingMode, string[]> captions = new Dictionary<TfAnalyserAveragingMode, string[]> {
-			{ TfAnalyserAveragingMode.Magnitude,      new[] { "Mag", "Magnitude"         } },
-			{ TfAnalyserAveragingMode.MagAndPhase,    new[] { "M&P", "Mag & Pha", "Magnitude & Phase" } },
+			{ TfAnalyserAveragingMode.Polar,      new[] { "Mag", "Magnitude"         } },
+			{ TfAnalyserAveragingMode.Complex,    new[] { "M&P", "Mag & Pha", "Magnitude & Phase" } },
 		};
 
 		private static readonly Dictionary<TfAnalyserIrDisplayMode, string[]> irCaptions = new Dictionary<TfAnalyserIrDisplayMode, string[]> {
 			{ TfAnalyserIrDisplayMode.Linear,                        new[] { "Lin", "Linear"             } },
-			{ TfAnalyserIrDisplayMode.LogMagnitude,                  new[] { "Log"                       } },
-			{ TfAnalyserIrDisplayMode.EnergyTimeCurve,               new[] { "ETC", "Energy Time Curve"  } },
+			{ TfAnalyserIrDisplayMode.Log,                  new[] { "Log"                       } },
+			{ TfAnalyserIrDisplayMode.Etc,               new[] { "ETC", "Energy Time Curve"  } },
 		};
 
 		private static readonly string[] resetTfCaptions = { "TF",  "Reset TF" };
@@ -142,7 +142,7 @@ namespace AudioServer {
 		}
 
 		public ResourceDictionary(AssignerRegularity regularity, int index, AutoSection autoSection) : base(regularity, index, autoSection,
-			LedColourType.Process, false, false) {
+			LedColourType.NotSet, false, false) {
 			groupAwareMeterAssignerFunctions = new List<GroupAwareMeterAssignerFunction>();
 			graphMeterFunctions = new List<RegistryTree>();
 			fftLengthSwitchFunctions = new Dictionary<TfAnalyserFftLength, AssignerFunction>();
@@ -150,7 +150,7 @@ namespace AudioServer {
 			AddGroupAwareFunction();
 
 			SelectDrive("TransferFunctionAnalyserIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
-			windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.Numeric, true);
+			windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 			AddResetFunction("TransferFunctionAnalyserReset");
 
 			// Starts at 1.0 so SplitCondition has a usable value before the first FFT length or
@@ -175,7 +175,7 @@ namespace AudioServer {
 			StoreFunction(fftLengthFn);
 			StoreFunction(zoomAndScrollAssignerFunctions);
 			StoreFunction(irMeterCentreSampleFn);
-			StoreAssignerFunction(blankThreshFn = new ReadonlyRealAssignerFunction("TfAnalyser.CohBlankThresh", regularity, index, 0, DisplayAs.VFader, 1.0, 0.0, 1.0));
+			StoreAssignerFunction(blankThreshFn = new ReadonlyRealAssignerFunction("TfAnalyser.CohBlankThresh", regularity, index, 0, DisplayAs.DisplayAsPercent, 1.0, 0.0, 1.0));
 			StoreAssignerFunction(zoomAndScrollAssignerFunctions.ZoomInAssFn);
 			StoreAssignerFunction(zoomAndScrollAssignerFunctions.ZoomInAndScrollMeterValsAssFn);
 			StoreAssignerFunction(zoomAndScrollAssignerFunctions.ZoomOutAssFn);
@@ -186,13 +186,13 @@ namespace AudioServer {
 			StoreAssignerFunction(irMeterCentreSampleFn.ScrollMeterValuesAssFn);
 			new FormSet("TfAnalyser.GraphSelect.Main", regularity, index, 0, this, false);
 			new FormSet("TfAnalyser.GraphSelect.Alt", regularity, index, 0, this, true);
-			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetTf", regularity, index, 0, resetTfCaptions, ResetTransferFunction, LedStatus.Active, LedStatus.Inactive, LedColourType.NotSet));
-			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetIr", regularity, index, 0, resetIrCaptions, ResetImpulseResponse, LedStatus.Active, LedStatus.Inactive, LedColourType.NotSet));
+			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetTf", regularity, index, 0, resetTfCaptions, ResetTransferFunction, LedStatus.On, LedStatus.Off, LedColourType.NotSet));
+			StoreAssignerFunction(new LedEventTriggerSwitchAssignerFunction("TfAnalyser.ResetIr", regularity, index, 0, resetIrCaptions, ResetImpulseResponse, LedStatus.On, LedStatus.Off, LedColourType.NotSet));
 
 			/* Add the TfAnalyser meters */
 			foreach (TfAnalyserProcess.MeterType meterType in Enum.GetValues(typeof(TfAnalyserProcess.MeterType)).Cast<TfAnalyserProcess.MeterType>()) {
 				var id = $"TfAnalyser.Meter.{meterType}";
-				var assignerFunction = new SolutionList(id, regularity, index, 0, this, null, meterType.ToMeterIndex(), DisplayAs.TfMeter);
+				var assignerFunction = new SolutionList(id, regularity, index, 0, this, null, meterType.ToMeterIndex(), DisplayAs.DisplayAsMeter);
 				groupAwareMeterAssignerFunctions.Add(assignerFunction);
 				StoreAssignerFunction(assignerFunction);
 			}
@@ -200,10 +200,10 @@ namespace AudioServer {
 			/* Register individual graph meter source functions */
 			foreach (TfAnalyserProcess.GraphType graphType in Enum.GetValues(typeof(TfAnalyserProcess.GraphType)).Cast<TfAnalyserProcess.GraphType>()) {
 				var id = $"TfAnalyser.Graph.{graphType}";
-				var assignerFunction = new RegistryTree(id, regularity, index, 0, this, graphType.ToGraphIndex(), DisplayAs.TfGraph);
+				var assignerFunction = new RegistryTree(id, regularity, index, 0, this, graphType.ToGraphIndex(), DisplayAs.DisplayAsGraph);
 				graphMeterFunctions.Add(assignerFunction);
 				StoreAssignerFunction(assignerFunction);
-				if (graphType == TfAnalyserProcess.GraphType.Mag)
+				if (graphType == TfAnalyserProcess.GraphType.TfMagDb)
 					magGraphFunction = assignerFunction;
 			}
 
@@ -339,7 +339,7 @@ namespace AudioServer {
 				if (AnalyserProcess != null) {
 					// TfUsePolarAve is set true only for Magnitude mode. Every other averaging
 					// mode sets it false.
-					AnalyserProcess.TfUsePolarAve = (averagingModeFn.CurrentEnumValue.EnumValue == TfAnalyserAveragingMode.Magnitude);
+					AnalyserProcess.TfUsePolarAve = (averagingModeFn.CurrentEnumValue.EnumValue == TfAnalyserAveragingMode.Polar);
 					trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0,
 						$"UpdateAveraging called for \"{Regularity} {Regular}\"." +
 										 $"Set DSP value TfUsePolarAve={AnalyserProcess.TfUsePolarAve}");
@@ -437,7 +437,7 @@ namespace AudioServer {
 		/// The magnitude graph is shown grey when more than one TF average is taken, and red when
 		/// the average length is 1 or less.
 		/// </summary>
-		private void UpdateMagGraphValidity() => magGraphFunction?.SetOutputValidity(tfAveLengthFn.CurrentIntValue > 1 ? OutputValidity.Grey : OutputValidity.Red, true);
+		private void UpdateMagGraphValidity() => magGraphFunction?.SetOutputValidity(tfAveLengthFn.CurrentIntValue > 1 ? OutputValidity.OutputValid : OutputValidity.OutputValid, true);
 
 		/// <summary>
 		/// The coherence blanking threshold falls with the number of TF averages, piecewise linear

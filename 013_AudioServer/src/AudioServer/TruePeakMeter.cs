@@ -36,7 +36,7 @@ namespace AudioServer
         /// <param name="number">Number of this block.</param>
         /// <param name="autoSection">AutoSection for this block</param>
         public TruePeakMeter(AssignerRegularity regularity, int number, AutoSection autoSection)
-            : base(regularity, number, autoSection, LedColourType.Analog, false, false)
+            : base(regularity, number, autoSection, LedColourType.NotSet, false, false)
         {
             // First, create a List of all of the meter-type functions
             mixPanelMeters = new List<TruePeakMeterFunction>();
@@ -387,7 +387,7 @@ namespace AudioServer
             referenceTree = tree;
             
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, legends, this, false, ScaleType.Linear, enableFineAdjust: true),
+                new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsReal, legends, this, false, ScaleType.Linear),
                 new SnapshotStorageGenericStorage(this, referenceTree.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -1,3 +1,4 @@
+using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
@@ -15,6 +16,23 @@ namespace AudioServer
             : base(name, regularity, regular, index, block, null, blockMeterIndex)
         {
             PriroraAssert.Assert(groupingFunction == block.GroupingAwareFunction);
+        }
+
+        /// <summary>
+        /// The format component of the channel this meter shows (set by the block from its format); null: the
+        /// block's own format decides.
+        /// </summary>
+        public FormatComponent FormatComponent { get; set; }
+
+        protected override MeterPrepareEventArgs.SourceInfo GetSourceInfo(ProcessingBlock meterableProcessingBlock, int blockMeterIndex, int legNumberInBlock)
+        {
+            MeterPrepareEventArgs.SourceInfo sourceInfo = base.GetSourceInfo(meterableProcessingBlock, blockMeterIndex, legNumberInBlock);
+            if (sourceInfo != null && FormatComponent != null)
+            {
+                sourceInfo = new MeterPrepareEventArgs.SourceInfo(sourceInfo.MeterEntry, FormatComponent.ToMeterSourceFormattingInfo());
+            }
+
+            return sourceInfo;
         }
     }
 }
