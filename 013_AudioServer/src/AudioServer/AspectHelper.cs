@@ -10,9 +10,9 @@ namespace AudioServer
     {
         private static readonly string[] legends = { "Filt", "Filt IN", "Filters IN" };
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
-        private readonly DockingPaneHelper owner;
+        private readonly ServerQueue owner;
 
-        public AspectHelper(string name, AssignerRegularity regularity, int regular, int instance, DockingPaneHelper pane) : base(defaultValue)
+        public AspectHelper(string name, AssignerRegularity regularity, int regular, int instance, ServerQueue pane) : base(defaultValue)
         {
             owner = pane;
             // Grouping is relative master/slave, so linked switches follow this one's changes.
@@ -27,7 +27,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            owner.UpdateDeployment();
+            owner.CopyDrive();
         }
     }
 }

@@ -10,9 +10,9 @@ namespace AudioServer
     {
         private static readonly string[] legends = { "Ps", "Pause", "Pause Tempo Link" };
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
-        private readonly DockingPaneHelper owner;
+        private readonly ServerQueue owner;
 
-        public AspectType(string name, AssignerRegularity regularity, int regular, int instance, DockingPaneHelper pane) : base(defaultValue)
+        public AspectType(string name, AssignerRegularity regularity, int regular, int instance, ServerQueue pane) : base(defaultValue)
         {
             owner = pane;
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, instance, legends, this),
@@ -26,7 +26,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            owner.BuildEmulator();
+            owner.AllocateVector();
         }
     }
 }

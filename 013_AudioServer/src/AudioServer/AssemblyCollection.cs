@@ -15,8 +15,8 @@ namespace AudioServer
 
         public AssemblyCollection(string name, AssignerRegularity regularity, int channel, int slot,
                  double initialValue, double minimum, double maximum, ServerQueue owner)
-            : base(name, regularity, channel, slot, DisplayAs.BpmDisplay, initialValue,
-            minimum, maximum, double.NaN, double.NaN, InputValidity.InputJustSwitchValue, DisplayUnits.Bpm,LedColourType.LedDirect)
+            : base(name, regularity, channel, slot, DisplayAs.DisplayAsBpm, initialValue,
+            minimum, maximum, double.NaN, double.NaN, double.NaN, double.NaN, InputValidity.InputValid, DisplayUnits.DisplayUnitsBpm,LedColourType.NotSet)
         {
             this.owner = owner;
         }

@@ -13,23 +13,23 @@ namespace AudioServer
     {
         private static readonly RealValueEventArgs DefaultValue = new RealValueEventArgs(50d);
 
-        private readonly AutoBpmProcessingBlock block;
+        private readonly ServerQueue block;
 
-        public SensitivityGenericFunction(string name, AssignerRegularity regularity, int regular, int index, AutoBpmProcessingBlock block)
+        public SensitivityGenericFunction(string name, AssignerRegularity regularity, int regular, int index, ServerQueue block)
             : base(DefaultValue, 0d, 100d, double.NaN, double.NaN, false)
         {
             this.block = block;
             SetFunctions(
                 new KnobGenericAssignerFunction(
                     name, regularity, regular, index,
-                    DisplayAs.Percentage,
+                    DisplayAs.DisplayAsPercent,
                     PRIRORA.DisplayUtils.StandardLegends.SensitivityLegends,
                     this,
                     false,
                     ScaleType.Linear,
                     double.NaN, double.NaN, 1d,
-                    DisplayUnits.Standard,
-                    KnobGenericAssignerFunction.LinkBehaviour.Normal,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto,
                     false, false, 1d),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
@@ -40,7 +40,7 @@ namespace AudioServer
         /// </summary>
         protected override void UpdateHardware()
         {
-            block.UpdateSensitivity();
+            block.UnregisterPane();
         }
     }
 
@@ -52,23 +52,23 @@ namespace AudioServer
     {
         private static readonly string[] Legends = { "Type", "Signal Type" };
         private static readonly EnumValueEventArgs<AutoBpmSignalType> DefaultValue =
-            new EnumValueEventArgs<AutoBpmSignalType>(AutoBpmSignalType.SIMPLE_PERCUSSIVE);
+            EnumValueEventArgs<AutoBpmSignalType>.GetEnumValueEventArgs(AutoBpmSignalType.SimplePercussive);
 
-        private readonly AutoBpmProcessingBlock block;
+        private readonly ServerQueue block;
 
-        public SignalTypeEnumGenericFunction(string name, AssignerRegularity regularity, int regular, int index, AutoBpmProcessingBlock block)
+        public SignalTypeEnumGenericFunction(string name, AssignerRegularity regularity, int regular, int index, ServerQueue block)
             : base(DefaultValue, null, false)
         {
             this.block = block;
             SetFunctions(
-                new EnumGenericAssignerFunction<AutoBpmSignalType>(name, regularity, regular, index, Legends, this, DisplayAs.EnumList),
+                new EnumGenericAssignerFunction<AutoBpmSignalType>(name, regularity, regular, index, Legends, this, DisplayAs.DisplayAsEnum),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
 
         protected override void UpdateHardware()
         {
-            block.UpdateUseFreqDomain();
+            block.SortTeltanex();
         }
     }
 
@@ -80,23 +80,23 @@ namespace AudioServer
         private static readonly string[] Legends = { "Smth", "Smooth", "Smoothing" };
         private static readonly RealValueEventArgs DefaultValue = new RealValueEventArgs(50d);
 
-        private readonly AutoBpmProcessingBlock block;
+        private readonly ServerQueue block;
 
-        public SmoothingGenericFunction(string name, AssignerRegularity regularity, int regular, int index, AutoBpmProcessingBlock block)
+        public SmoothingGenericFunction(string name, AssignerRegularity regularity, int regular, int index, ServerQueue block)
             : base(DefaultValue, 0d, 100d, double.NaN, double.NaN, false)
         {
             this.block = block;
             SetFunctions(
                 new KnobGenericAssignerFunction(
                     name, regularity, regular, index,
-                    DisplayAs.Percentage,
+                    DisplayAs.DisplayAsPercent,
                     Legends,
                     this,
                     false,
                     ScaleType.Linear,
                     double.NaN, double.NaN, 1d,
-                    DisplayUnits.Standard,
-                    KnobGenericAssignerFunction.LinkBehaviour.Normal,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto,
                     false, false, 1d),
                 new SnapshotStorageGenericStorage(this, block.AutoSection, null),
                 new LinkToMasterSlaveGenericGrouping(this));
@@ -104,7 +104,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            block.UpdateSmoothing();
+            block.OpenServer();
         }
     }
 }

@@ -10,13 +10,13 @@ namespace AudioServer
     {
         private static readonly string[] legends = new[] { "Min", "Min BPM" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(30.0);
-        private readonly DockingPaneHelper owner;
+        private readonly ServerQueue owner;
 
-        public ConnectionSet(string name, AssignerRegularity regularity, int regular, int instance, DockingPaneHelper pane, double minValue, double maxValue)
+        public ConnectionSet(string name, AssignerRegularity regularity, int regular, int instance, ServerQueue pane, double minValue, double maxValue)
             : base(defaultValue, minValue, maxValue, double.NaN, double.NaN)
         {
             owner = pane;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.Int, legends, this) { IsScaleLog = false },
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.DisplayAsInt, legends, this),
                          new SnapshotStorageGenericStorage(this, pane.AutoSection),
                          new LinkToMasterSlaveGenericGrouping(this));
         }
@@ -25,7 +25,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            owner.FindPartition();
+            owner.LoadOutline();
         }
     }
 }

@@ -10,13 +10,13 @@ namespace AudioServer
     internal class ConnectionTree : RealGenericFunction
     {
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(20000.0);
-        private readonly DockingPaneHelper owner;
+        private readonly ServerQueue owner;
 
-        public ConnectionTree(string name, AssignerRegularity regularity, int regular, int instance, DockingPaneHelper pane) : base(defaultValue, 20.0, 20000.0, double.NaN, double.NaN)
+        public ConnectionTree(string name, AssignerRegularity regularity, int regular, int instance, ServerQueue pane) : base(defaultValue, 20.0, 20000.0, double.NaN, double.NaN)
         {
             owner = pane;
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.Hz, StandardLegends.LpfFreqLegends, this, false,
-                                                         ScaleType.SemiLog, double.NaN, double.NaN, 1.0, DisplayUnits.Centi),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, instance, DisplayAs.DisplayAsFreq, StandardLegends.LpfFreqLegends, this, false,
+                                                         ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown),
                          new FactorRealSnapshotStorageGenericStorage(this, pane.AutoSection),
                          new FactorRelativeMasterSlaveGenericGrouping(this));
         }
@@ -25,7 +25,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            owner.ToggleView();
+            owner.CloneClient();
         }
     }
 }

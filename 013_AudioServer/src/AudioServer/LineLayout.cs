@@ -25,8 +25,8 @@ namespace AudioServer
         {
             this.owner = owner;
 
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, slot, DisplayAs.KnobGeneric_500_no2, legends, this, false, ScaleType.Linear,
-                double.NaN, double.NaN, 1, DisplayUnits.Db, KnobGenericAssignerFunction.LinkBehaviour.LinkOnMultiChFunction, false),
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, channel, slot, DisplayAs.DisplayAsInt, legends, this, false, ScaleType.Linear,
+                double.NaN, double.NaN, 1, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Auto, false),
                 new SnapshotStorageGenericStorage(this,owner.AutoSection),
                 new LinkToMasterSlaveGenericGrouping(this));
         }

@@ -12,6 +12,8 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Ranges;
 using AudioUtilsLib = PRIRORA.AudioServer.AudioUtilsLib;
+using PRIRORA.NetworkTypes.Enums;
+using AutoBpmDataPushReceiver = global::AudioEngine.AutoBpmDataPushReceiver;
 
 namespace AudioServer
 {
@@ -19,7 +21,7 @@ namespace AudioServer
   /// Tempo-detection block with one input and two outputs. Output 1 carries the DSP process's slot.
   /// On a master, it mirrors the detected tempo from the first slave block that has a DSP process.
   /// </summary>
-  internal class ServerQueue : SymbolFactory, CommandAttribute, DomainResolver, MenuHelper, SymbolManager
+  internal class ServerQueue : BitmapSettings, OutlineQueue, MethodService, GroupInfo, TeltanexHelper, MemoryQueue
   {
     /// <summary>
     /// Bounds for the tempo value as handled throughout this class (detected value, delay link,
@@ -32,23 +34,23 @@ namespace AudioServer
 
     private AutoBpmProcess Clock
     {
-      get { return Manager as AutoBpmProcess; }
-      set { Manager = value; }
+      get { return messageList as AutoBpmProcess; }
+      set { messageList = value; }
     }
 
     private readonly OutlineAttribute nextLock;
-    private readonly BitmapStack variable;
-    private readonly ContextLayout activeLock;
-    private readonly ReferenceSerializer syncObjectInitialized;
-    private readonly BookmarkStack captionMap;
-    private readonly LineProvider firstId;
-    private readonly OptionsHelper userDataCount;
-    private readonly SolutionType rootHandler;
+    private readonly AspectType variable;
+    private readonly HpfFreqGenericFunction activeLock;
+    private readonly ConnectionTree syncObjectInitialized;
+    private readonly AspectHelper captionMap;
+    private readonly SensitivityGenericFunction firstId;
+    private readonly SmoothingGenericFunction userDataCount;
+    private readonly ConnectionSet rootHandler;
     private readonly LineLayout previousUri;
-    private readonly AssemblyContext containerEnabled;
+    private readonly PluginDictionary containerEnabled;
     private readonly AssemblyCollection previousSession;
-    private readonly DriveScope rootCancel;
-    private readonly StubSet urlPosition;
+    private readonly AudioBlockGroupAwareMeterAssignerFunction rootCancel;
+    private readonly ConfigQueue urlPosition;
 
     /// <summary>
     /// Latest detected value, kept within AutoBpmMinValue..AutoBpmMaxValue. It starts at the
@@ -64,11 +66,11 @@ namespace AudioServer
     private SoloBusToFeed nextReason;
 
     public ServerQueue(AssignerRegularity activeSession, int parentLock, AutoSection optionsCache)
-      : base(activeSession, parentLock, optionsCache, LedColourType.PanPurple, false)
+      : base(activeSession, parentLock, optionsCache, LedColourType.Purple, false)
     {
       // Delay-time link fed by the detected tempo. It uses the same 120..2000 bounds, so clamped
       // values pass through unchanged.
-      urlPosition = new StubSet(activeSession, parentLock, 0,
+      urlPosition = new ConfigQueue(activeSession, parentLock, 0,
            this,
            this,
            "AutoBpmTempoDelayTime",
@@ -78,50 +80,51 @@ namespace AudioServer
            "AutoBpmTempoLink",
            false,
            "AutoBpmDspDelayTime",
-           "AutoBpmNote");
+           "AutoBpmNote", NoteValueUtilities.DefaultNoteValue, false);
 
       StoreFunction(nextLock = new OutlineAttribute("AutoBpmSignalType", activeSession, parentLock, 0, this));
-      StoreFunction(variable = new BitmapStack("AutoBpmPause", activeSession, parentLock, 0, this));
-      StoreFunction(activeLock = new ContextLayout("AutoBpmHpfFreq", activeSession, parentLock, 0, this));
-      StoreFunction(syncObjectInitialized = new ReferenceSerializer("AutoBpmLpfFreq", activeSession, parentLock, 0, this));
-      StoreFunction(firstId = new LineProvider("AutoBpmSensitivity", activeSession, parentLock, 0, this));
-      StoreFunction(userDataCount = new OptionsHelper("AutoBpmSmoothing", activeSession, parentLock, 0, this));
-      StoreFunction(rootHandler = new SolutionType("AutoBpmMinBpm", activeSession, parentLock, 0, this, 30, 500));
+      StoreFunction(variable = new AspectType("AutoBpmPause", activeSession, parentLock, 0, this));
+      StoreFunction(activeLock = new HpfFreqGenericFunction("AutoBpmHpfFreq", activeSession, parentLock, 0, this));
+      StoreFunction(syncObjectInitialized = new ConnectionTree("AutoBpmLpfFreq", activeSession, parentLock, 0, this));
+      StoreFunction(firstId = new SensitivityGenericFunction("AutoBpmSensitivity", activeSession, parentLock, 0, this));
+      StoreFunction(userDataCount = new SmoothingGenericFunction("AutoBpmSmoothing", activeSession, parentLock, 0, this));
+      StoreFunction(rootHandler = new ConnectionSet("AutoBpmMinBpm", activeSession, parentLock, 0, this, 30, 500));
       StoreFunction(previousUri = new LineLayout("AutoBpmMaxBpm", activeSession, parentLock, 0, this, 30, 500));
       
-      StoreFunction(captionMap = new BookmarkStack("AutoBpmFiltIn", activeSession, parentLock, 0, this));
-      StoreFunction(containerEnabled = new AssemblyContext("AutoBpmSolo", activeSession, parentLock, 0, this), LedColourType.SoloYellow);
+      StoreFunction(captionMap = new AspectHelper("AutoBpmFiltIn", activeSession, parentLock, 0, this));
+      StoreFunction(containerEnabled = new PluginDictionary("AutoBpmSolo", activeSession, parentLock, 0, this), LedColourType.Yellow);
       // Adds a momentary variant of the latching solo switch on the recall page.
-      new LatchToMomentarySwitch("AutoBpmSolo", Regularity, Regular, 0, "AutoBpmSolo.Momentary", true, null, AssignerFunctionLocation.RecallPageControl);
+      new LatchToMomentarySwitch("AutoBpmSolo", Regularity, Regular, 0, "AutoBpmSolo.Momentary", true, null);
 
       // Setup auto BPM signal enumeration
-      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmSignalTypeCycle", new[] { "Type", "Signal Type" }, null, null, 
-        AssignerFunctionLocation.RecallPageControl);
+      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmSignalTypeCycle", new[] { "Type", "Signal Type" }, null, null
+        );
 
       // Add in new specific buttons for the different types.
-      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmSimplePercussiveSignal", new[] { "Smpl", "Spml Perc", "Simple Percussive" }, AutoBpmSignalType.SimplePercussive,
-        AssignerFunctionLocation.RecallPageControl);
-      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmComplexSignal", new[] { "Cplx", "Complex" }, AutoBpmSignalType.Complex,
-        AssignerFunctionLocation.RecallPageControl);
+      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmSimplePercussiveSignal", new[] { "Smpl", "Spml Perc", "Simple Percussive" }, AutoBpmSignalType.SimplePercussive
+        );
+      new EnumToSwitch<AutoBpmSignalType>("AutoBpmSignalType", activeSession, parentLock, 0, "AutoBpmComplexSignal", new[] { "Cplx", "Complex" }, AutoBpmSignalType.Complex
+        );
 
       // Read-only display of the detected value. Only InsertControl writes to it, through
       // DeleteEmulator.
       StoreAssignerFunction(previousSession = new AssemblyCollection("AutoBpmDetectedBpm", activeSession, parentLock, 0,
         1000, AutoBpmMinValue, AutoBpmMaxValue, this));
 
-      StoreAssignerFunction(rootCancel = new DriveScope("AutoBpmBeatMeter", activeSession, parentLock, 0, this, m_groupingAwareFunction));
+      StoreAssignerFunction(rootCancel = new AudioBlockGroupAwareMeterAssignerFunction("AutoBpmBeatMeter", activeSession, parentLock, 0, this));
       
-      ReduceToolbar("AutoBpmIn", true, PaneStream.XmlFileInvoker.parentLock, StandardLegends.FxInLegends);
+      SelectDrive("AutoBpmIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
 
       // Set dynamic input validity constraints.
-      Loadbox.GenericAssignerFunction.SetInputValidity(InputValidity.Always, true);
+      windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
       AddResetFunction("AutoBpmReset");
+      AddGroupAwareFunction();
 
       if (Regularity.IsMasterRegularity())
       {
         // Masters re-resolve their data source whenever their set of slave groups changes.
-        m_groupingAwareFunction.SlaveGroupsChangedEvent += InitValueProvider;
+        GroupingAwareFunction.SlaveGroupsChangedEvent += InitValueProvider;
       }
     }
 
@@ -139,11 +142,11 @@ namespace AudioServer
     {
     }
 
-    protected override void HideBookmark()
+    protected override void DisposeMenu()
     {
       // Allocation and release run under LockObject because every DSP write below checks Clock
       // under the same lock.
-      lock (LockObject)
+      lock (cancelList)
       {
         Clock = AudioUtilsLib.DspEngine.AddCommand.AutoBpms.Allocate();
         // A newly allocated process gives a slave a new process number, so this slave and its
@@ -152,9 +155,9 @@ namespace AudioServer
       }
     }
 
-    protected override void SelectPath()
+    protected override void SaveFunction()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -179,7 +182,7 @@ namespace AudioServer
     {
       if (Regularity.IsMasterRegularity())
       {
-        var node = m_groupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>().Where(ct => ct.valuesCollection.HasValue).Select(ct => ct.valuesCollection).FirstOrDefault();
+        var node = GroupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>().Where(ct => ct.valuesCollection.HasValue).Select(ct => ct.valuesCollection).FirstOrDefault();
         // The handler is touched only when the master gains or loses a source. Switching from one
         // slave number to another keeps the existing subscription, and InsertControl reads the new
         // number itself.
@@ -199,7 +202,7 @@ namespace AudioServer
       else if (Regularity.IsSlaveRegularity())
       {
         valuesCollection = Clock != null ? Clock.Num : (int?) null;
-        foreach (var function in m_groupingAwareFunction.GetMasterBlocks().OfType<ServerQueue>())
+        foreach (var function in GroupingAwareFunction.GetMasterBlocks().OfType<ServerQueue>())
         {
           function.OrderLine();
         }
@@ -218,7 +221,7 @@ namespace AudioServer
         timerInitialized = data.RangeLimit(AutoBpmMinValue, AutoBpmMaxValue);
         DeleteEmulator();
 
-        foreach (var inputAutoBpm in m_groupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>())
+        foreach (var inputAutoBpm in GroupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>())
         {
           inputAutoBpm.timerInitialized = timerInitialized;
           inputAutoBpm.DeleteEmulator();
@@ -227,31 +230,31 @@ namespace AudioServer
         // While paused, displays still update, but the linked delay time stays where it is.
         if (!variable.CurrentBoolValue.BoolValue)
         {
-          urlPosition.RebuildFunction(timerInitialized);
+          urlPosition.DeployWindow(timerInitialized);
         }
       }
     }
 
     private void DeleteEmulator()
     {
-      previousSession.SendToDisplays(new RealValueEventArgs(urlPosition.ResolveConfig(timerInitialized)));
+      previousSession.SendToDisplays(new RealValueEventArgs(urlPosition.UnregisterPage(timerInitialized)));
     }
 
-    void MenuHelper.IncreaseTeltanex(SoloBusToFeed activeSession)
+    void GroupInfo.FormatPath(SoloBusToFeed activeSession)
     {
       nextReason = activeSession;
-      containerEnabled.OrderConnection();
+      containerEnabled.NavigateActivator();
     }
 
-    bool SymbolManager.CloneControl(AssignerRegularity activeSession, int parentLock)
+    bool TeltanexHelper.OrderDeployment(AssignerRegularity activeSession, int parentLock)
     {
       return SoloFeedHelpers.FeedsSoloBus(nextReason, activeSession, parentLock);
     }
 
-    int? SymbolManager.SortTextFile()
+    int? TeltanexHelper.QuoteConfig()
     {
       int? number = null;
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -262,21 +265,21 @@ namespace AudioServer
       return number;
     }
 
-    void SymbolManager.RemoveToolbox()
+    void TeltanexHelper.AllocateBuilder()
     {
-      containerEnabled.OrderConnection();
+      containerEnabled.NavigateActivator();
     }
 
-    IPannerGains SymbolManager.Rebuild()
+    IPannerGains TeltanexHelper.NavigateMemory()
     {
       return null;
     }
 
-    void CommandAttribute.JoinClient(int activeSession)
+    void OutlineQueue.ExitPlugin(int activeSession)
     {
     }
 
-    IEnumerable<DatabaseType> DomainResolver.ResolveOutline
+    IEnumerable<FormResolver> MethodService.ConnectSelection
     {
       get
       {
@@ -303,16 +306,16 @@ namespace AudioServer
       {
         previousUri.SetValue(new RealValueEventArgs(val));
       }
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
-          Clock.InjectPulseTime(urlPosition.FormatServer(activeSession));
+          Clock.InjectPulseTime(urlPosition.UnregisterPartition(activeSession));
         }
       }
       if (Regularity.IsMasterRegularity())
       {
-        foreach (var blk in m_groupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>())
+        foreach (var blk in GroupingAwareFunction.GetSlaveBlocks().OfType<ServerQueue>())
         {
           blk.SplitEditor(activeSession);
         }
@@ -321,7 +324,7 @@ namespace AudioServer
 
     public void CloneClient()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -334,7 +337,7 @@ namespace AudioServer
     }
     public void UnregisterQueue()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -347,7 +350,7 @@ namespace AudioServer
     }
     public void CopyDrive()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -359,7 +362,7 @@ namespace AudioServer
     }
     public void UnregisterPane()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -374,7 +377,7 @@ namespace AudioServer
     }
     public void AllocateVector()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -390,9 +393,9 @@ namespace AudioServer
       // enables the beat meter. Simple Percussive does the reverse.
       var useFreqDomain = nextLock.CurrentEnumValue.EnumValue == AutoBpmSignalType.Complex;
       firstId.GenericAssignerFunction.SetValidity(!useFreqDomain);
-      rootCancel.SetOutputValidity(useFreqDomain ? OutputValidity.Always : OutputValidity.Never, true);
+      rootCancel.SetOutputValidity(useFreqDomain ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -403,7 +406,7 @@ namespace AudioServer
     }
     public void OpenServer()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -418,7 +421,7 @@ namespace AudioServer
     }
     public void LoadOutline()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -433,7 +436,7 @@ namespace AudioServer
     }
     public void DisposeNode()
     {
-      lock (LockObject)
+      lock (cancelList)
       {
         if (Clock != null)
         {
@@ -449,16 +452,15 @@ namespace AudioServer
 
     }
 
-    public override void ClearDialog()
+    public void RemoveIcon()
     {
-      base.ClearDialog();
       // Resets the beat meter together with the base-class reset.
-      rootCancel.DeleteProject();
+      rootCancel.UpdateMeterSourceInfo();
     }
 
     #region Fields
 
-    FormatComponent SymbolManager.SaveDrive
+    FormatComponent TeltanexHelper.CleanEditor
     {
       get { return FormatComponent; }
     }
@@ -479,14 +481,14 @@ namespace AudioServer
 
       SetFunctions(new EnumGenericAssignerFunction<PRIRORA.NetworkTypes.AutoBpmSignalType>(activeSession, parentLock, optionsCache, managerCollection,
         Names,
-        this, DisplayAs.EnumNullSelect),
+        this, DisplayAs.DisplayAsEnum),
         new SnapshotStorageGenericStorage(this, valuesPosition.AutoSection),
         new LinkToMasterSlaveGenericGrouping(this)
       );
     }
 
     private static readonly string[] Names = new[] { "Type", "Signal Type" };
-    private static readonly EnumValueEventArgs<PRIRORA.NetworkTypes.AutoBpmSignalType> outputLength = new EnumValueEventArgs<PRIRORA.NetworkTypes.AutoBpmSignalType>(PRIRORA.NetworkTypes.AutoBpmSignalType.SimplePercussive);
+    private static readonly EnumValueEventArgs<PRIRORA.NetworkTypes.AutoBpmSignalType> outputLength = EnumValueEventArgs<PRIRORA.NetworkTypes.AutoBpmSignalType>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.AutoBpmSignalType.SimplePercussive);
 
     private readonly ServerQueue dataInitialized;
 

@@ -660,7 +660,7 @@ new SeverityTraceSource("EffectsRack");
 
         private static BitmapSettings CreateDuplicatorGroup12_24(AssignerRegularity regularity, int index, int subIndex)
         {
-            return new AutoBpmProcessingBlock(regularity, index, AutoSection.FxParams);
+            return new ServerQueue(regularity, index, AutoSection.FxParams);
         }
 
         private static BitmapSettings CreateSmartCompressor(AssignerRegularity regularity, int index, int subIndex)
