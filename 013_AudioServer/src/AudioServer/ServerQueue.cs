@@ -68,6 +68,7 @@ namespace AudioServer
     public ServerQueue(AssignerRegularity activeSession, int parentLock, AutoSection optionsCache)
       : base(activeSession, parentLock, optionsCache, LedColourType.Purple, false)
     {
+      AddGroupAwareFunction();
       // Delay-time link fed by the detected tempo. It uses the same 120..2000 bounds, so clamped
       // values pass through unchanged.
       urlPosition = new ConfigQueue(activeSession, parentLock, 0,
@@ -119,7 +120,6 @@ namespace AudioServer
       windowToken.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
 
       AddResetFunction("AutoBpmReset");
-      AddGroupAwareFunction();
 
       if (Regularity.IsMasterRegularity())
       {
