@@ -15,7 +15,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			SelectionSerializer nodeLength
+			DynamicsProcessingBlock nodeLength
 		)
 		: base(wrapperID, false)
 		{
@@ -45,13 +45,13 @@ namespace AudioServer
 			this.previousManager = nodeLength;
 		}
 
-		private readonly SelectionSerializer previousManager;
+		private readonly DynamicsProcessingBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.BoolValueEventArgs wrapperID = PRIRORA.NetworkTypes.BoolValueEventArgs.False;
 		private static readonly string[] childSession = new string[] { "Tube" };
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.QuoteEmulator();
+			this.previousManager.UpdateEnableWarmth();
 		}
 	}
 	/// <summary>
@@ -65,7 +65,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			SelectionSerializer nodeLength
+			DynamicsProcessingBlock nodeLength
 		)
 		: base(wrapperID, 0, 1000, 1, double.NaN, false)
 		{
@@ -105,12 +105,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly SelectionSerializer previousManager;
+		private readonly DynamicsProcessingBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(0);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.ListRegistry();
+			this.previousManager.UpdateHoldoff();
 		}
 	}
 	internal class EmulatorAttribute : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -121,7 +121,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			SelectionSerializer nodeLength
+			DynamicsProcessingBlock nodeLength
 		)
 		: base(wrapperID, 1, 1000000000000.0, double.NaN, 30.0, false)
 		{
@@ -161,12 +161,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly SelectionSerializer previousManager;
+		private readonly DynamicsProcessingBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(1);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.QuoteActivity();
+			this.previousManager.UpdateRatio();
 		}
 	}
 	internal class AddinFactory : PRIRORA.GenericFunctionLib.RealGenericFunction

@@ -48,12 +48,12 @@ namespace PRIRORA.ProjectLib
             tcpbind.MaxBufferPoolSize = 2147483647;
             tcpbind.MaxBufferSize = int.MaxValue;
             tcpbind.MaxReceivedMessageSize = 2147483647;
-            tcpbind.ReliableSession = new OptionalReliableSession
+            if (tcpbind.ReliableSession != null) // as DefaultBindings: Mono's binding has none
             {
-                Enabled = true,
-                Ordered = true,
-                InactivityTimeout = TimeSpan.FromMinutes(10)
-            };
+                tcpbind.ReliableSession.Enabled = true;
+                tcpbind.ReliableSession.Ordered = true;
+                tcpbind.ReliableSession.InactivityTimeout = TimeSpan.FromMinutes(10);
+            }
             tcpbind.ReaderQuotas = new XmlDictionaryReaderQuotas
                 {
                     MaxArrayLength = Int32.MaxValue,

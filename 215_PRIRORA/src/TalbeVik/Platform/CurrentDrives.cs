@@ -57,7 +57,7 @@ namespace PRIRORA.TalbeVik.Platform
         public void InitializeSystemDrives()
         {
             DriveInfo[] devices = DriveInfo.GetDrives();
-            int index = Array.FindIndex(devices, device => (device.Name == "C:\\"));
+            int index = Array.FindIndex(devices, device => (device.Name == "C:\\" || device.Name == "/"));
             if (index >= 0)
             {
 

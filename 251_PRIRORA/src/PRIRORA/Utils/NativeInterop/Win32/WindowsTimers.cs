@@ -21,7 +21,17 @@ namespace PRIRORA.Utils.NativeInterop.Win32
     /// </summary>
     public static void SetWindowsTimerResolution(uint uMilliseconds)
     {
-      uint setResult = WinMM.NativeMethods.TimeBeginPeriod(uMilliseconds);
+      uint setResult;
+      try
+      {
+        setResult = WinMM.NativeMethods.TimeBeginPeriod(uMilliseconds);
+      }
+      catch (System.DllNotFoundException e)
+      {
+        // No winmm (off Windows): logged like the other failures.
+        TraceSource.TraceEvent(TraceEventType.Error, 0, $"Cannot set winmm timer resolution to {uMilliseconds}ms: {e.Message}");
+        return;
+      }
       if (setResult != (uint) WinMM.TimerResult.TIMERR_NOERROR)
       {
         // TIMERR_NOCANDO means the value is outside the range the device supports.
