@@ -500,7 +500,7 @@ namespace LiveAudioServer
 
         private void InitialiseDataTransferFunctions(InitParameters parameters)
         {
-            Singleton<DataTransferFunctions>.Instance.Init(new DataTransferProgressReporter(),
+            Singleton<PRIRORA.RalneRen.Platform.Backup.DataTransferFunctions>.Instance.Init(new DataTransferProgressReporter(),
                 new DataTransferStackDumper());
         }
 
