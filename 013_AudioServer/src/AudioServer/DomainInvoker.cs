@@ -50,7 +50,7 @@ namespace AudioServer
                 new SwitchGenericAssignerFunction(token, assignerRegularity, assignerOffset, customOrder,
                     _existingValues,
                     this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.RoutingDest),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.PanningSetup),
                 new LinkToMasterSlaveGenericGrouping(this));
         }
 
@@ -74,13 +74,13 @@ namespace AudioServer
             var psList = new List<PanSection>();
             // Collects the controller pan section plus every pan section in the fold block, when
             // present.
-            var ptype = curCanvas.GetProcessingBlock(Path.ProcessingBlockType.Controller) as PanProcessingBlock;
+            var ptype = curCanvas.GetProcessingBlock(Path.ProcessingBlockType.PanBlock) as PanProcessingBlock;
             if (ptype != null)
             {
                 psList.Add(ptype.PanSection);
             }
 
-            var ftype = curCanvas.GetProcessingBlock(Path.ProcessingBlockType.Fold) as DirectoryContext;
+            var ftype = curCanvas.GetProcessingBlock(Path.ProcessingBlockType.BusRoutingBlock) as DirectoryContext;
             if (ftype != null)
             {
                 psList.AddRange(ftype.FormatTeltanex);
@@ -98,9 +98,9 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            var downmixType = CurrentBoolValue.BoolValue ? PannerDownmix.Alt : PannerDownmix.Normal;
+            var downmixType = CurrentBoolValue.BoolValue ? PannerDownmix.Alternate : PannerDownmix.SystemDefault;
             // The params object comes from a shared singleton keyed by downmix type.
-            var curPannerXyFolddownParams = Singleton<AspectEventArgs>.Instance.RebuildAssembly(downmixType);
+            var curPannerXyFolddownParams = Singleton<TemplateScope>.Instance.UncheckStore(downmixType);
 
             //If it returns the same object it wont re-set parameters
             if (curPannerXyFolddownParams != _curPannerXyFolddownParams)
