@@ -78,16 +78,16 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.AbsoluteValue,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsTime,
 					PRIRORA.DisplayUtils.StandardLegends.DynHoldLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -134,16 +134,16 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Ratio,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsPercentRatio,
 					PRIRORA.DisplayUtils.StandardLegends.DynRatioLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					true,
 					1.0
@@ -177,7 +177,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			PackageList nodeLength
+			SelectionType nodeLength
 		)
 		: base(wrapperID, 20, 20000, double.NaN, double.NaN, false)
 		{
@@ -190,16 +190,16 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Frequency,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsFreq,
 					PRIRORA.DisplayUtils.StandardLegends.HpfFreqLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -217,12 +217,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly PackageList previousManager;
+		private readonly SelectionType previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(20);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.EditNode();
+			this.previousManager.ShowView();
 		}
 	}
 	internal class RegistryAttribute : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -233,7 +233,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			QueueEditor nodeLength
+			ContextList nodeLength
 		)
 		: base(wrapperID, 0.03, 100, double.NaN, double.NaN, false)
 		{
@@ -246,16 +246,16 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.AbsoluteValue,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsTime,
 					PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -273,7 +273,7 @@ namespace AudioServer
 			);
 		}
 
-		private readonly QueueEditor previousManager;
+		private readonly ContextList previousManager;
 		/// <summary>
 		/// Default 1 sits inside the 0.03 to 100 range set in the base call; keep the two in step
 		/// if either changes.
@@ -282,7 +282,7 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.DeployDevice();
+			this.previousManager.DeleteGroup();
 		}
 	}
 	/// <summary>
@@ -297,7 +297,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			QueueEditor nodeLength
+			ContextList nodeLength
 		)
 		: base(wrapperID, false)
 		{
@@ -320,13 +320,13 @@ namespace AudioServer
 			this.wrapperLength = nodeLength;
 		}
 
-		private readonly QueueEditor wrapperLength;
+		private readonly ContextList wrapperLength;
 		private static readonly PRIRORA.NetworkTypes.BoolValueEventArgs wrapperID = PRIRORA.NetworkTypes.BoolValueEventArgs.False;
 		private static readonly string[] childSession = new string[] { "Duck" };
 
 		protected override void UpdateHardware()
 		{
-			this.wrapperLength.BuildWindow();
+			this.wrapperLength.BatchBuildDomain();
 		}
 	}
 	/// <summary>
@@ -340,7 +340,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			QueueEditor nodeLength
+			ContextList nodeLength
 		)
 		: base(wrapperID, 0, 1000, 1, double.NaN, false)
 		{
@@ -353,16 +353,16 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.AbsoluteValue,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsTime,
 					PRIRORA.DisplayUtils.StandardLegends.DynHoldLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -380,12 +380,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly QueueEditor previousManager;
+		private readonly ContextList previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(0);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.ListRegistry();
+			this.previousManager.ShowPane();
 		}
 	}
 	/// <summary>
@@ -398,7 +398,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			QueueEditor nodeLength
+			ContextList nodeLength
 		)
 		: base(wrapperID, false)
 		{
@@ -420,13 +420,13 @@ namespace AudioServer
 			this.previousManager = nodeLength;
 		}
 
-		private readonly QueueEditor previousManager;
+		private readonly ContextList previousManager;
 		private static readonly PRIRORA.NetworkTypes.BoolValueEventArgs wrapperID = PRIRORA.NetworkTypes.BoolValueEventArgs.False;
 		private static readonly string[] childSession = new string[] { "Inv" };
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.DetachAssembly();
+			this.previousManager.UnregisterStream();
 		}
 	}
 	internal class EditorSettings : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -437,7 +437,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			QueueEditor nodeLength
+			ContextList nodeLength
 		)
 		: base(wrapperID, -80, -0, double.NaN, double.NaN, false)
 		{
@@ -450,7 +450,7 @@ namespace AudioServer
 					currentKeywords,
 					firstUserData,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Dynamics,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsGain,
 					PRIRORA.DisplayUtils.StandardLegends.DynRangeLegends,
 					(this),
 					true,
@@ -458,8 +458,8 @@ namespace AudioServer
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					true,
 					1.0
@@ -477,7 +477,7 @@ namespace AudioServer
 			);
 		}
 
-		private readonly QueueEditor previousManager;
+		private readonly ContextList previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(0);
 
 		private void QuoteStream()
@@ -486,7 +486,7 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.CloneToolbox();
+			this.previousManager.HidePage();
 		}
 	}
 	/// <summary>
@@ -506,7 +506,7 @@ namespace AudioServer
 			int currentKeywords,
 			PRIRORA.NetworkTypes.AssignerRegularity firstUserData,
 			int timerMap,
-			DockingPaneResolver nodeLength
+			DeEsserBlock nodeLength
 		)
 		: base(
 		  valuesInstance,
@@ -523,7 +523,7 @@ namespace AudioServer
 					timerMap,
 					childSession,
 					(this),
-					PRIRORA.NetworkTypes.DisplayAs.ListValue
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum
 				),
 				new PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage(
 					(this),
@@ -534,8 +534,8 @@ namespace AudioServer
 			this.captionDisposed = nodeLength;
 		}
 
-		private readonly DockingPaneResolver captionDisposed;
-		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeEsserCompressionMode> valuesInstance = new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeEsserCompressionMode>(PRIRORA.NetworkTypes.DeEsserCompressionMode.Hard);
+		private readonly DeEsserBlock captionDisposed;
+		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeEsserCompressionMode> valuesInstance = PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeEsserCompressionMode>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.DeEsserCompressionMode.BroadBand);
 		private static readonly string[] childSession = new string[] { "CmMd", "CompMode", "Compression Mode" };
 
 		protected override void UpdateHardware()
@@ -543,8 +543,8 @@ namespace AudioServer
 			// The trace goes through a static source on DockingPaneResolver, so it logs even if
 			// the instance field below were swapped; the hardware push still depends on the field
 			// set in the constructor.
-			DockingPaneResolver.queryHeader.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", base.CurrentEnumValue);
-			this.captionDisposed.SearchBookmark();
+			DeEsserBlock.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserProcessingBlock: Update Hardware called with value {0}", base.CurrentEnumValue);
+			this.captionDisposed.RegisterMenu();
 		}
 	}
 	internal class RegistryManager : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -555,7 +555,7 @@ namespace AudioServer
 			int currentKeywords,
 			PRIRORA.NetworkTypes.AssignerRegularity firstUserData,
 			int timerMap,
-			DockingPaneResolver nodeLength
+			DeEsserBlock nodeLength
 		)
 		: base(wrapperID, 800, 15000, double.NaN, double.NaN, false)
 		{
@@ -567,7 +567,7 @@ namespace AudioServer
 					firstUserData,
 					currentKeywords,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Frequency,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsFreq,
 					PRIRORA.DisplayUtils.StandardLegends.FreqLegends,
 					(this),
 					false,
@@ -575,8 +575,8 @@ namespace AudioServer
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -594,12 +594,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly DockingPaneResolver previousManager;
+		private readonly DeEsserBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(4000);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.SearchWindow();
+			this.previousManager.InsertDockingPane();
 		}
 	}
 	internal class PathInvoker : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -610,7 +610,7 @@ namespace AudioServer
 			int currentKeywords,
 			PRIRORA.NetworkTypes.AssignerRegularity firstUserData,
 			int timerMap,
-			DockingPaneResolver nodeLength
+			DeEsserBlock nodeLength
 		)
 		: base(wrapperID, 1, 1000000000000.0, double.NaN, 30.0, false)
 		{
@@ -623,16 +623,16 @@ namespace AudioServer
 					firstUserData,
 					currentKeywords,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Ratio,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsPercentRatio,
 					PRIRORA.DisplayUtils.StandardLegends.DynRatioLegends,
 					(this),
 					false,
-					PRIRORA.NetworkTypes.ScaleType.Decimal,
+					PRIRORA.NetworkTypes.ScaleType.Linear,
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -650,12 +650,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly DockingPaneResolver previousManager;
+		private readonly DeEsserBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(1);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.QuoteActivity();
+			this.previousManager.CopyReference();
 		}
 	}
 	internal class DatabaseService : PRIRORA.GenericFunctionLib.RealGenericFunction
@@ -666,7 +666,7 @@ namespace AudioServer
 			int currentKeywords,
 			PRIRORA.NetworkTypes.AssignerRegularity firstUserData,
 			int timerMap,
-			DockingPaneResolver nodeLength
+			DeEsserBlock nodeLength
 		)
 		: base(wrapperID, -48, -0, double.NaN, double.NaN, false)
 		{
@@ -678,7 +678,7 @@ namespace AudioServer
 					firstUserData,
 					currentKeywords,
 					timerMap,
-					PRIRORA.NetworkTypes.DisplayAs.Threshold,
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsCompThreshold,
 					PRIRORA.DisplayUtils.StandardLegends.DynThresholdLegends,
 					(this),
 					false,
@@ -686,8 +686,8 @@ namespace AudioServer
 					double.NaN,
 					double.NaN,
 					1.0,
-					PRIRORA.NetworkTypes.DisplayUnits.DecimalOrArbitrary,
-					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.None,
+					PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
+					PRIRORA.GenericFunctionLib.KnobGenericAssignerFunction.LinkBehaviour.Independent,
 					false,
 					false,
 					1.0
@@ -705,12 +705,12 @@ namespace AudioServer
 			);
 		}
 
-		private readonly DockingPaneResolver previousManager;
+		private readonly DeEsserBlock previousManager;
 		private static readonly PRIRORA.NetworkTypes.RealValueEventArgs wrapperID = new PRIRORA.NetworkTypes.RealValueEventArgs(-24);
 
 		protected override void UpdateHardware()
 		{
-			this.previousManager.EnableAspect();
+			this.previousManager.ViewAssistant();
 		}
 	}
 	internal class ProcessHelper : PRIRORA.GenericFunctionLib.BoolGenericFunction
@@ -724,7 +724,7 @@ namespace AudioServer
 			PRIRORA.NetworkTypes.AssignerRegularity currentKeywords,
 			int firstUserData,
 			int timerMap,
-			DockingPaneResolver nodeLength
+			DeEsserBlock nodeLength
 		)
 		: base(wrapperID, false)
 		{
@@ -746,7 +746,7 @@ namespace AudioServer
 			this.captionDisposed = nodeLength;
 		}
 
-		private readonly DockingPaneResolver captionDisposed;
+		private readonly DeEsserBlock captionDisposed;
 		private static readonly PRIRORA.NetworkTypes.BoolValueEventArgs wrapperID = PRIRORA.NetworkTypes.BoolValueEventArgs.False;
 
 		private void QuoteStream()
@@ -755,8 +755,8 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			DockingPaneResolver.queryHeader.TraceEvent(TraceEventType.Verbose, 0, "DeEsserUseExternalKeyFunction: Update Hardware called with value {0}", base.CurrentBoolValue);
-			this.captionDisposed.BuildClient();
+			DeEsserBlock.nameToken.TraceEvent(TraceEventType.Verbose, 0, "DeEsserUseExternalKeyFunction: Update Hardware called with value {0}", base.CurrentBoolValue);
+			this.captionDisposed.IncreasePartition();
 		}
 	}
 	/// <summary>
@@ -789,7 +789,7 @@ namespace AudioServer
 					timerMap,
 					PRIRORA.DisplayUtils.StandardLegends.DynAttackLegends,
 					(this),
-					PRIRORA.NetworkTypes.DisplayAs.ListValue
+					PRIRORA.NetworkTypes.DisplayAs.DisplayAsEnum
 				),
 				new PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage(
 					(this),
@@ -800,7 +800,7 @@ namespace AudioServer
 		}
 
 		private AssistantSettings currentName;
-		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeNoiserAttack> currentCancel = new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeNoiserAttack>(PRIRORA.NetworkTypes.DeNoiserAttack.Fast);
+		private static readonly PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeNoiserAttack> currentCancel = PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DeNoiserAttack>.GetEnumValueEventArgs(PRIRORA.NetworkTypes.DeNoiserAttack.Fast);
 
 		private void QuoteStream()
 		{
