@@ -528,6 +528,9 @@ namespace AudioServer
 
             AddResetFunction("BlitzerReset");
 
+            // The meters below are group-aware functions, which need the block's own first.
+            AddGroupAwareFunction();
+
             // Adds a cycle action that steps through the ratio values.
             new EnumToSwitch<BlitzerNominalRatio>(blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id, blitzerRatioEnumGenericFunction.GenericAssignerFunction.Id.Name + ".Cycle", null, null, null, AssignerFunctionLocation.Here, null, null, null, true);
 
