@@ -29,7 +29,7 @@ namespace LiveAudioServer
 					AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
 					ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole
 						? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.SustainedLowWhenThingsChange)
-						: null)
+						: null, true, true, true, null)
 		{
 			// Constructed after the base call because it is passed this instance.
 			dictionarySizeManager = new AssignerDictionarySizeManager(this);
