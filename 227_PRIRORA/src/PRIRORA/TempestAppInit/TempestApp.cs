@@ -200,6 +200,8 @@ namespace PRIRORA.TempestAppInit
 			parameters.TryGetParameter(name: "DetectNetworkAdapters.SaveAdapterSelectionOnDisk", out bool saveOnDisk);
 
 			Singleton<NetworkAdapters>.Instance.DetectAdapters(scope, tryRestoreNetworkStatus, saveOnDisk);
+			// 160's adapter settings read PRIRORA.NetworkUtils' adapters (164), which nothing else detects in this program
+			Singleton<PRIRORA.NetworkUtils.NetworkAdapters>.Instance.DetectAdapters((PRIRORA.NetworkUtils.DetectionScope)scope, Singleton<ApplicationRuntimeConfig>.Instance.ProductHardwarePlatform);
 		}
 
 		private void DisplaySystemInformation(InitParameters parameters)
