@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer.Initialisation {
       initSection.AddLast(CreateInitElement("PRIRORA Common"
                                                  , new InitElementImpl(nameToken => RalneRenInit.Init(
                                                         RalneRenInitFlags.HardwareConfigurationStoreMaster
-                                                        | RalneRenInitFlags.PhysicalModelViewer
+                                                        | RalneRenInitFlags.PathNumMapViewer
                                                         | RalneRenInitFlags.ConsoleNameConfiguration
                                                         | RalneRenInitFlags.CapabilitiesViewer
                                                         | RalneRenInitFlags.SettingsViewer
