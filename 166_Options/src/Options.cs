@@ -25,6 +25,7 @@ namespace Options
             // UsesBroadcastDsp is left false, so the live DSP path is the only one selected.
             UsesLiveDsp = true;
             HasDryPaths = true;
+            HasPathNumMappedPaths = true;
             HasTalkbackPaths = true;
             HasTalkbackInject = true;
             HasMuteSafe = true;
