@@ -36,6 +36,8 @@ namespace PRIRORA.Tests.ViewModel
 
         private static readonly FieldInfo s_theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
 
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+
         public RegularityDisplayNumberTests()
         {
             lock (typeof(Assigner))
@@ -43,34 +45,38 @@ namespace PRIRORA.Tests.ViewModel
         }
 
         /// <summary>
-        /// Runs the test on a viewer of its own, which maps the given regularity, if any, as the
-        /// viewer's constructor maps each regularity of a console with mapped paths (this build's
-        /// options map none); the program's viewer is put back after.
+        /// Runs the test on a viewer of its own, whose constructor maps each regularity this build's
+        /// options map (channels, auxes, ...), on a fresh assigner that holds the channels' map, if given;
+        /// the program's viewer and assigner are put back after.
         /// </summary>
-        private static void WithViewer(AssignerRegularity? mapped, Action test)
+        private static void WithViewer(List<int> channelMap, Action<MapFunction> test)
         {
             object old = s_theViewer.GetValue(null);
+            object assignerBefore = s_theAssigner.GetValue(null);
             s_theViewer.SetValue(null, null);
             try
             {
-                var viewer = new PathNumMapViewer();
-                var controls = (Dictionary<AssignerRegularity, PathNumMapViewerControl>)typeof(PathNumMapViewer)
-                    .GetField("m_mapViewerControls", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
-                if (mapped.HasValue)
-                    controls.Add(mapped.Value, new PathNumMapViewerControl(mapped.Value, viewer));
-                test();
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var map = channelMap == null ? null : new MapFunction(AssignerRegularity.PerChan, channelMap);
+                new PathNumMapViewer();
+                test(map);
             }
             finally
             {
                 s_theViewer.SetValue(null, old);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
             }
         }
 
         [Fact]
         public void ItShowsTheMappedDisplayNumberAndFollowsAMapChange()
         {
-            var map = new MapFunction(AssignerRegularity.PerChan, new List<int> { 2, -1, 0 });
-            WithViewer(AssignerRegularity.PerChan, () =>
+            WithViewer(new List<int> { 2, -1, 0 }, map =>
             {
                 var number = new RegularityDisplayNumberViewModel();
                 int changes = 0;
@@ -101,15 +107,15 @@ namespace PRIRORA.Tests.ViewModel
         [Fact]
         public void AnUnmappedRegularityShowsTheRegularItselfAndAcceptsAnyNumber()
         {
-            WithViewer(null, () =>
+            WithViewer(null, map =>
             {
                 var number = new RegularityDisplayNumberViewModel();
                 int changes = 0;
                 number.ArgumentsChanged += (sender, e) => changes++;
                 Assert.False(number.ArgumentsAreValid);
 
-                number.SetArguments(AssignerRegularity.PerAux, 3, 0);
-                number.SetArguments(AssignerRegularity.PerAux, 3, 0);
+                number.SetArguments(AssignerRegularity.PerTrackBus, 3, 0);
+                number.SetArguments(AssignerRegularity.PerTrackBus, 3, 0);
 
                 Assert.True(number.ArgumentsAreValid);
                 Assert.Equal(3, number.DisplayNumber);
