@@ -25,6 +25,20 @@ namespace PRIRORA.Tests.ViewModel
             public TestAssigner() : base(100, 100) { }
         }
 
+        /// <summary>The audio server's display number map function of one regularity.</summary>
+        private sealed class MapFunction : AssignerFunction
+        {
+            public MapFunction(AssignerRegularity regularity, List<int> map)
+                : base(new NetworkFunctionId(regularity + "PathDisplayNumMap", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer),
+                       DisplayAs.DisplayAsPathDisplayNumMap, new PathDisplayNumMapValueEventArgs(map))
+            {
+            }
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
+        }
+
         [Fact]
         public void TheFadeTimersCellSelectionRollsUpAWholeRegularityAndReportsItsChanges()
         {
@@ -37,10 +51,11 @@ namespace PRIRORA.Tests.ViewModel
                     s_theAssigner.SetValue(null, null);
                     new TestAssigner();
                 }
-                // A path number map viewer of this test's own: the VCAs' regulars come from the ranges file.
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+                // A path number map viewer of this test's own: the VCAs are mapped, each regular shown as its number plus one.
+                new MapFunction(AssignerRegularity.PerVca, AssignerRegularity.PerVca.AllRegulars().Select(r => r + 1).ToList());
                 s_theViewer.SetValue(null, null);
                 new PathNumMapViewer();
-                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
                 var vcas = PathNumMapViewer.TheViewer.GetVisibleRegulars(AssignerRegularity.PerVca);
                 var manager = new FadeTimersCellSelectionStateManager("Test.");
                 manager.RebuildSectionDictionary(new[] { AutoSection.Fader }, new[] { AssignerRegularity.PerVca });
