@@ -27,6 +27,20 @@ namespace PRIRORA.Tests.ViewModel
             public TestAssigner() : base(100, 100) { }
         }
 
+        /// <summary>The audio server's display number map function of one regularity.</summary>
+        private sealed class MapFunction : AssignerFunction
+        {
+            public MapFunction(AssignerRegularity regularity, List<int> map)
+                : base(new NetworkFunctionId(regularity + "PathDisplayNumMap", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer),
+                       DisplayAs.DisplayAsPathDisplayNumMap, new PathDisplayNumMapValueEventArgs(map))
+            {
+            }
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
+        }
+
         private sealed class ListFunction : AssignerFunction
         {
             public readonly List<ValueEventArgs> Inputs = new List<ValueEventArgs>();
@@ -98,13 +112,22 @@ namespace PRIRORA.Tests.ViewModel
         [Fact]
         public void TheRoutingContextSendsTheSelectedSubjectOnlyOnceItsRoutingPointIsValid()
         {
-            // A viewer of this test's own (this build's options map no regularity), put back after.
+            // A viewer of this test's own, its maps (channel regular r shown as r + 1) on an assigner of their own; both put back after.
             FieldInfo theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo theAssigner = typeof(TheAssigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
             object old = theViewer.GetValue(null);
+            object oldAssigner = theAssigner.GetValue(null);
             theViewer.SetValue(null, null);
             try
             {
-                new PathNumMapViewer();
+                lock (typeof(TheAssigner))
+                {
+                    theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                    new MapFunction(AssignerRegularity.PerChan, Enumerable.Range(1, 4).ToList());
+                    new PathNumMapViewer();
+                    theAssigner.SetValue(null, oldAssigner);
+                }
                 var context = new RoutingContextAssignerControlViewModel();
                 var function = Build(context, "RoutingContext");
 
@@ -114,11 +137,13 @@ namespace PRIRORA.Tests.ViewModel
                 context.RoutingPoint = new IoRoutingPoint { RoutingPoint = RoutingPoint.Source, IoStyle = IoStyle.Source };
                 var subject = (RoutingSubject)((RoutingConfigValueEventArgs)function.Inputs.Last()).Subjects.Single();
                 Assert.Equal(AssignerRegularity.PerChan, subject.Regularity);
-                Assert.Equal(3, subject.DisplayNumber);
+                Assert.Equal(4, subject.DisplayNumber);
             }
             finally
             {
                 theViewer.SetValue(null, old);
+                lock (typeof(TheAssigner))
+                    theAssigner.SetValue(null, oldAssigner);
             }
         }
     }
