@@ -195,13 +195,21 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Equal(GpiInputAction.Latching, settings.Action);
             Assert.True(settings.Inverted);
 
-            // A path number map viewer of this test's own (this build's options map no regularity), put back after.
+            // A path number map viewer of this test's own, its maps' controls on an assigner of their own; both put back after.
             var theViewer = typeof(PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer).GetField("s_theViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var theAssigner = typeof(TheAssigner).GetField("_theAssigner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             object oldViewer = theViewer.GetValue(null);
+            object oldAssigner = theAssigner.GetValue(null);
             theViewer.SetValue(null, null);
             try
             {
-                new PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer();
+                lock (typeof(TheAssigner))
+                {
+                    theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                    new PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer();
+                    theAssigner.SetValue(null, oldAssigner);
+                }
                 var routing = new PRIRORA.ViewModel.Routing.SingleSubjectRoutingViewModel(new PRIRORA.Routing.ViewModels.ServiceClientContextProvider("EventModuleSettingsTests"));
                 routing.SubjectRoutingPoint = new PRIRORA.NetworkTypes.RoutingAssignerArgs.IoRoutingPoint { RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint.Default, IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination };
 
@@ -215,6 +223,8 @@ namespace PRIRORA.Tests.ViewModel
             finally
             {
                 theViewer.SetValue(null, oldViewer);
+                lock (typeof(TheAssigner))
+                    theAssigner.SetValue(null, oldAssigner);
             }
 
             var committer = new Committer();
