@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
@@ -38,6 +39,25 @@ namespace PRIRORA.Tests.ViewModel.Routing
     public class SingleSubjectRoutingTests
     {
         private static Io s_inputs;
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        /// <summary>The audio server's display number map function of one regularity.</summary>
+        private sealed class MapFunction : AssignerFunction
+        {
+            public MapFunction(AssignerRegularity regularity, System.Collections.Generic.List<int> map)
+                : base(new NetworkFunctionId(regularity + "PathDisplayNumMap", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer),
+                       DisplayAs.DisplayAsPathDisplayNumMap, new PathDisplayNumMapValueEventArgs(map))
+            {
+            }
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
+        }
 
         public sealed class RackChannels : IRegistersSubjectToDomainConverters
         {
@@ -92,19 +112,28 @@ namespace PRIRORA.Tests.ViewModel.Routing
             container.GetExportedValues<IDescribesService>().Single(descriptor => descriptor.ServiceContractType == typeof(IRoutingQueryService)).BuildAndOpenManagedService();
             AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IRoutingQueryService>());
 
-            // A path number map viewer of this test's own (this build's options map no regularity), put back after.
+            // A path number map viewer of this test's own, its maps (channel regular r shown as r + 1) on an assigner of their own; both put back after.
             var theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var theAssigner = typeof(Assigner).GetField("_theAssigner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             object oldViewer = theViewer.GetValue(null);
+            object oldAssigner = theAssigner.GetValue(null);
             theViewer.SetValue(null, null);
             try
             {
-                new PathNumMapViewer();
+                lock (typeof(Assigner))
+                {
+                    theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                    new MapFunction(AssignerRegularity.PerChan, Enumerable.Range(1, 4).ToList());
+                    new PathNumMapViewer();
+                    theAssigner.SetValue(null, oldAssigner);
+                }
                 var routing = new SingleSubjectRoutingViewModel(new ServiceClientContextProvider("SingleSubjectRoutingTests"), GroupingMode.Physical);
                 var changes = new BlockingCollection<string>();
                 routing.QueryResults.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
                 routing.Load();
                 routing.SubjectRoutingPoint = new IoRoutingPoint { RoutingPoint = RoutingPoint.Source, IoStyle = IoStyle.Source };
-                routing.SetRoutingProperties(AssignerRegularity.PerChan, 1, 0);
+                routing.SetRoutingProperties(AssignerRegularity.PerChan, 0, 0);
 
                 var subject = Assert.IsType<RoutingSubject>(Assert.Single(routing.Subjects));
                 Assert.Equal(AssignerRegularity.PerChan, subject.Regularity);
@@ -130,6 +159,8 @@ namespace PRIRORA.Tests.ViewModel.Routing
             finally
             {
                 theViewer.SetValue(null, oldViewer);
+                lock (typeof(Assigner))
+                    theAssigner.SetValue(null, oldAssigner);
                 var contract = typeof(IRoutingQueryService).ToString();
                 AudioServerPeerInformation.Withdraw(contract);
                 foreach (var service in NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList().Where(service => service.ServiceTypeName == contract))
