@@ -6,6 +6,7 @@ using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Layers;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.Tests.RalneRenPlatform;
 using Xunit;
 
 namespace PRIRORA.Tests.GraphicsAssignerLib
@@ -15,25 +16,19 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
     /// names and colours the layer manager gives its factory and query layers. Of the path
     /// regularities only the DAW channels have a range that the code gives, so they are the paths here.
     /// </summary>
-    public class OverviewLayerTests
+    public class OverviewLayerTests : IDisposable
     {
-        /// <summary>The process's one path number map viewer.</summary>
-        private static readonly Lazy<PathNumMapViewer> s_viewer = new Lazy<PathNumMapViewer>(() =>
-        {
-            // Another part's test may have made it already (one per process).
-            lock (typeof(PathNumMapViewer))
-            {
-                var made = (PathNumMapViewer)typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                return made ?? new PathNumMapViewer();
-            }
-        });
+        /// <summary>The path number map viewer, with the DAW channels' map as the audio server publishes it.</summary>
+        private readonly PathNumMapFixture m_maps;
 
         private static RegularAndRegularity Daw(int regular) => new RegularAndRegularity(AssignerRegularity.PerDawChan, regular);
 
         public OverviewLayerTests()
         {
-            Assert.NotNull(s_viewer.Value);
+            m_maps = new PathNumMapFixture(AssignerRegularity.PerDawChan);
         }
+
+        public void Dispose() => m_maps.Dispose();
 
         [Fact]
         public void AnOutputLayerOfOneRegularityListsItsPathsInWholeRowsOfTwelve()
