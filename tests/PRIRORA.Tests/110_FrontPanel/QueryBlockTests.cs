@@ -6,12 +6,13 @@ using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.Tests.RalneRenPlatform;
 using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.FrontPanelShared
 {
-    public class QueryBlockTests
+    public class QueryBlockTests : IDisposable
     {
         private sealed class TestAssigner : LocalAssigner
         {
@@ -26,14 +27,13 @@ namespace PRIRORA.Tests.FrontPanelShared
                 if (Assigner.TheAssigner == null)
                     new TestAssigner();
             }
-            // The program makes the path number map viewer at its start; this build maps no regularity.
-            FieldInfo theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
-            lock (typeof(PathNumMapViewer))
-            {
-                if (theViewer.GetValue(null) == null)
-                    new PathNumMapViewer();
-            }
+            // The program makes the path number map viewer at its start; the audio server publishes the channels' map.
+            m_maps = new PathNumMapFixture(AssignerRegularity.PerChan);
         }
+
+        private readonly PathNumMapFixture m_maps;
+
+        public void Dispose() => m_maps.Dispose();
 
         [Fact]
         public void AQueryIsAnsweredWithThePathsItsCrosspointsShowRoutedAndEndsWithNoResult()
