@@ -51,24 +51,15 @@ namespace PRIRORA.Tests.PatchRouting
         /// <summary>
         /// The program creates the console model and path number viewers at start-up (each may be
         /// made once); the information block reads the one, the channel translation the other. The
-        /// model viewer is the one the tests share; the number viewer is made for the command when no
-        /// test has made it, and let go after it.
+        /// model viewer is the one the tests share; the number viewer is made for the command, with
+        /// the channels' map as the audio server publishes it, and let go after it.
         /// </summary>
         private static string RunWithStartupViewers(string line)
         {
-            const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-            FieldInfo numbers = typeof(PathNumMapViewer).GetField("s_theViewer", Static);
-            object oldNumbers = numbers.GetValue(null);
             Assert.NotNull(ConsoleModelViewer.Made);
-            if (oldNumbers == null)
-                new PathNumMapViewer();
-            try
+            using (new PathNumMapFixture(AssignerRegularity.PerChan))
             {
                 return Run(line);
-            }
-            finally
-            {
-                numbers.SetValue(null, oldNumbers);
             }
         }
 
