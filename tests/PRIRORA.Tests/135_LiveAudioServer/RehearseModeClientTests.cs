@@ -46,12 +46,8 @@ namespace PRIRORA.Tests.LiveAudioServer
                     s_theAssigner.SetValue(null, null);
                     new TestAssigner();
                 }
-                // A console whose channel paths are mapped: the specifier follows their map controls.
-                var viewer = new PathNumMapViewer();
-                var controls = (Dictionary<AssignerRegularity, PathNumMapViewerControl>)typeof(PathNumMapViewer)
-                    .GetField("m_mapViewerControls", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
-                foreach (var regularity in new[] { AssignerRegularity.PerChan, AssignerRegularity.PerDryChan })
-                    controls.Add(regularity, new PathNumMapViewerControl(regularity, viewer));
+                // This console's channel paths are mapped: the specifier follows their map controls.
+                new PathNumMapViewer();
 
                 var client = new global::LiveAudioServer.AssistantStackActivityQueue();
 
