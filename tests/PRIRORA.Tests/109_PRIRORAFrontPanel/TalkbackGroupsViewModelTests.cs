@@ -14,9 +14,10 @@ namespace PRIRORA.Tests.FrontPanel.Data
 {
     /// <summary>
     /// The talkback groups screen's data: hiding the screen switches off each group left in assign mode, and no other.
-    /// Its assigned paths lists follow the path number map of each talkback-assignable bus; this build's options map
-    /// none (166's HasPathNumMappedPaths is off), so the test gives its own viewer those maps, as the viewer's
-    /// constructor makes them on a console with mapped paths, and puts the program's viewer back after.
+    /// Its assigned paths lists follow the path number map of each talkback-assignable bus; 166's HasPathNumMappedPaths
+    /// maps the aux, stem and master buses but not the track and mix-minus buses (their options are off), so the test's
+    /// own viewer, on a fresh assigner (its map controls would clash with the program's viewer's), is given those two,
+    /// and the program's viewer and assigner are put back after.
     /// </summary>
     // Both this and the other test class that builds automatic controls take the next free automatic control id.
     [Collection("Automatic controls")]
@@ -45,6 +46,7 @@ namespace PRIRORA.Tests.FrontPanel.Data
         }
 
         private static readonly FieldInfo s_theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
 
         static TalkbackGroupsViewModelTests()
         {
@@ -54,9 +56,12 @@ namespace PRIRORA.Tests.FrontPanel.Data
         [Fact]
         public void HidingTheScreenSwitchesOffOnlyTheGroupsLeftInAssignMode()
         {
+            object oldAssigner = s_theAssigner.GetValue(null);
             lock (typeof(Assigner))
-                if (Assigner.TheAssigner == null)
-                    new TestAssigner();
+            {
+                s_theAssigner.SetValue(null, null);
+                new TestAssigner();
+            }
             object old = s_theViewer.GetValue(null);
             s_theViewer.SetValue(null, null);
             TalkbackGroupsViewModel screen = null;
@@ -101,6 +106,8 @@ namespace PRIRORA.Tests.FrontPanel.Data
             {
                 screen?.UnloadAllAssignerChildren();
                 s_theViewer.SetValue(null, old);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, oldAssigner);
             }
         }
     }
