@@ -23,11 +23,16 @@ namespace PRIRORA.SolraLor
 
         /// <summary>
         /// Makes the node's core components (its <see cref="NetManager"/>), which the members below
-        /// hand out; the start calls it before it uses them.
+        /// hand out; the start calls it before it uses them. The local host the start registered with
+        /// <see cref="LocalHostProviderManager"/> beforehand is registered among the node's domains, where
+        /// its sub-hosts are looked up.
         /// </summary>
         public static void Initialise()
         {
             _ = NetManager.Instance;
+            IProvidesLocalHost localHostProvider = PRIRORA.UtilsLib.Singleton<LocalHostProviderManager>.Instance.LocalHostProvider;
+            if (localHostProvider != null)
+                NetManager.Instance.Domains.Register(localHostProvider.LocalHost);
         }
 
         /// <summary>
