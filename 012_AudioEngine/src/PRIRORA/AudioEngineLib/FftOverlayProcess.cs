@@ -1,7 +1,8 @@
 namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
-    /// FFT overlay analyser on a stereo pair; it has no outputs.
+    /// FFT overlay analyser on a stereo pair, with one output (013's overlay block takes a block's
+    /// one in/one out and asserts its process has as many).
     /// No file shows its DSP message codes: see UncodedProcessBlock.
     /// </summary>
     public sealed class FftOverlayProcess : UncodedProcessBlock
@@ -50,6 +51,6 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
-        public override int NumOutputs => 0;
+        public override int NumOutputs => 1;
     }
 }
