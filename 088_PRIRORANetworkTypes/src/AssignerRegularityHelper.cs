@@ -100,7 +100,6 @@ namespace PRIRORA.NetworkTypes
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
-                || regularity == AssignerRegularity.PerDawControlMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
                 || regularity == AssignerRegularity.PerRack || regularity == AssignerRegularity.PerRackSlot
                 || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster
