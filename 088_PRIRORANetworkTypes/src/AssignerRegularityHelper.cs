@@ -78,8 +78,8 @@ namespace PRIRORA.NetworkTypes
         /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
-        /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and
-        /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
+        /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and its DAW,
+        /// from 1, one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
         /// the ports of a DSP unit, the ipMIDI ports, the MADI buffer cards, a tile's layers and a layer's banks from 1
         /// (and so do the effects racks and rack slots, whose counts the ranges file gives);
         /// the console's functions and its tiles' bays count from regular 0 too, and the surface's strips
@@ -98,6 +98,7 @@ namespace PRIRORA.NetworkTypes
             // and the automix groups (013's automix member: its 1-based group function value is the group's regular).
             // and the signal switchers (253's menu lists manager keeps an Input B item for each of groups 1 to 4).
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
+            // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
@@ -105,7 +106,8 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster
                 || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup
                 || regularity == AssignerRegularity.PerSignalSwitcher
-                || regularity == AssignerRegularity.PerNetworkIOCard ? 1 : 0;
+                || regularity == AssignerRegularity.PerNetworkIOCard
+                || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw ? 1 : 0;
         }
 
         /// <summary>

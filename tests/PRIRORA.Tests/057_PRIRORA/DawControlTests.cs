@@ -57,7 +57,7 @@ namespace PRIRORA.Tests.DawControl
         {
             Interface = dawInterface;
             Midi = new MidiHandler(Port);
-            Interface.DawProtocolHandler.InstallCallbackDawActionHandler(new DawPorts { SameDaw = new[] { 0 } }.Add(0));
+            Interface.DawProtocolHandler.InstallCallbackDawActionHandler(new DawPorts { SameDaw = new[] { 1 } }.Add(1));
             Midi.InstallMidiInterface(Interface.DawProtocolHandler);
         }
 

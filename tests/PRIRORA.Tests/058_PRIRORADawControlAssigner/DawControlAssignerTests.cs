@@ -27,7 +27,7 @@ namespace PRIRORA.Tests.DawControl.Assigner
 
     /// <summary>
     /// The DAW control manager as the program derives it: a configured port gets a MIDI handler on a
-    /// recording port; ports 0 to 2 belong to one DAW (0 is its master), every other port to a DAW of its own.
+    /// recording port; ports 1 to 3 belong to one DAW (1 is its master), every other port to a DAW of its own.
     /// </summary>
     internal sealed class TestDawControlManager : DawControlManager
     {
@@ -58,7 +58,7 @@ namespace PRIRORA.Tests.DawControl.Assigner
         public override bool GetIsMasterPort(int portNum) => GetAllPortsOnSameDawAsPort(portNum)[0] == portNum;
 
         public override IReadOnlyList<int> GetAllPortsOnSameDawAsPort(int portNum) =>
-            portNum <= 2 ? new[] { 0, 1, 2 } : new[] { portNum };
+            portNum <= 3 ? new[] { 1, 2, 3 } : new[] { portNum };
 
         /// <summary>Puts a DAW on the ports (without handshaking) and clears what their set-up sent.</summary>
         public void Connect(DawType dawType, params int[] ports)
@@ -165,15 +165,15 @@ namespace PRIRORA.Tests.DawControl.Assigner
         public void MessagesGoToTheSourcePortTheDawsFirstPortOrAllItsPorts()
         {
             var manager = Rig.Manager;
-            manager.Connect(DawType.McuCubase, 0, 1, 2);
+            manager.Connect(DawType.McuCubase, 1, 2, 3);
             try
             {
-                manager.SendMessage(1, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _);
-                var straight = new[] { 0, 1, 2 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
-                manager.SendMessage(1, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _, OutgoingMessagePortBehaviour.SendOnFirstPort);
-                var first = new[] { 0, 1, 2 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
-                manager.SendMessage(1, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _, OutgoingMessagePortBehaviour.SendOnAllPorts);
-                var all = new[] { 0, 1, 2 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
+                manager.SendMessage(2, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _);
+                var straight = new[] { 1, 2, 3 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
+                manager.SendMessage(2, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _, OutgoingMessagePortBehaviour.SendOnFirstPort);
+                var first = new[] { 1, 2, 3 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
+                manager.SendMessage(2, 0, DawControlMessage.Solo, SwitchDawControlValue.Press, out _, OutgoingMessagePortBehaviour.SendOnAllPorts);
+                var all = new[] { 1, 2, 3 }.Select(p => manager.Ports[p].Sent.Length).ToArray();
 
                 Assert.Equal(new[] { 0, 1, 0 }, straight);
                 Assert.Equal(new[] { 1, 1, 0 }, first);
@@ -185,7 +185,7 @@ namespace PRIRORA.Tests.DawControl.Assigner
             }
             finally
             {
-                manager.Disconnect(0, 1, 2);
+                manager.Disconnect(1, 2, 3);
             }
         }
 
@@ -212,16 +212,16 @@ namespace PRIRORA.Tests.DawControl.Assigner
             }
 
             Assert.Contains($"Port 9 currently set to protocol {DawType.Hui.ToDescription()} [Master].", output.ToString());
-            Assert.Contains($"Invalid MIDI port number 99, valid range is 0..{AssignerRegularity.PerDawControlMidiPort.Max()}.", output.ToString());
+            Assert.Contains($"Invalid MIDI port number 99, valid range is {AssignerRegularity.PerDawControlMidiPort.Min()}..{AssignerRegularity.PerDawControlMidiPort.Max()}.", output.ToString());
             Assert.Contains($"Port 9 currently using protocol {DawType.Hui.ToDescription()} Master", output.ToString());
         }
 
         [Fact]
         public void ChannelRegularsFillOnePortBeforeTheNext()
         {
-            Assert.Equal(1, DawPortChanMapping.GetPortNum(AssignerRegularity.PerDawChan, 10));
+            Assert.Equal(2, DawPortChanMapping.GetPortNum(AssignerRegularity.PerDawChan, 10));
             Assert.Equal(2, DawPortChanMapping.GetPortChannel(AssignerRegularity.PerDawChan, 10));
-            Assert.Equal(10, DawPortChanMapping.GetRegular(AssignerRegularity.PerDawChan, 1, 2));
+            Assert.Equal(10, DawPortChanMapping.GetRegular(AssignerRegularity.PerDawChan, 2, 2));
             Assert.Equal(3, DawPortChanMapping.GetPortNum(AssignerRegularity.PerDawControlMidiPort, 3));
             Assert.Equal(0, DawPortChanMapping.GetPortChannel(AssignerRegularity.PerDawControlMidiPort, 3));
             Assert.False(AssignerRegularity.PerChan.IsSupportedDawControlConsoleRegularity());
@@ -289,10 +289,10 @@ namespace PRIRORA.Tests.DawControl.Assigner
         public void ASwitchLitWhilstPressedDrivesItsOwnLedAndSendsToTheDawsPorts()
         {
             var manager = Rig.Manager;
-            manager.Connect(DawType.McuCubase, 0, 1, 2);
+            manager.Connect(DawType.McuCubase, 1, 2, 3);
             try
             {
-                var play = new SwitchDawAssignerFunction(Rig.Port("Play", 1), new[] { "Play" }, DawControlMessage.TcPlay, sendOnAllPorts: true);
+                var play = new SwitchDawAssignerFunction(Rig.Port("Play", 2), new[] { "Play" }, DawControlMessage.TcPlay, sendOnAllPorts: true);
                 var (control, displays) = Rig.Control(play.Id);
                 displays.Clear();
 
@@ -300,11 +300,11 @@ namespace PRIRORA.Tests.DawControl.Assigner
                 control.Send(SwitchValueEventArgs.Release);
 
                 Assert.Equal(new[] { "On", "Off" }, displays.Select(Rig.Led).ToArray());
-                Assert.All(new[] { 0, 1, 2 }, p => Assert.Equal(2, manager.Ports[p].Sent.Length));
+                Assert.All(new[] { 1, 2, 3 }, p => Assert.Equal(2, manager.Ports[p].Sent.Length));
             }
             finally
             {
-                manager.Disconnect(0, 1, 2);
+                manager.Disconnect(1, 2, 3);
             }
         }
 
@@ -467,30 +467,30 @@ namespace PRIRORA.Tests.DawControl.Assigner
         public void ASwitchPressIsNotifiedToTheSendersOfEveryPortOnTheSameDaw()
         {
             var manager = Rig.Manager;
-            manager.Connect(DawType.McuCubase, 0, 1, 2);
+            manager.Connect(DawType.McuCubase, 1, 2, 3);
             try
             {
                 var notifier = new DawPortSwitchInputNotifierManager(new[] { SwitchEventType.Press });
                 var shown = new List<string>();
-                foreach (int port in new[] { 0, 2 })
+                foreach (int port in new[] { 1, 3 })
                 {
                     var sender = new SwitchValueSenderAssignerFunction(Rig.Port("Sender", port));
                     notifier.AddInputNotifierFunction(sender);
                     Rig.Control(sender.Id).control.DisplayChanged += (s, e) => shown.Add($"{port} {((SwitchValueEventArgs)e).SwitchValue}");
                 }
-                var select = new InputNotifierSwitchLedDawAssignerFunction(Rig.Port("Select", 1), new[] { "Select" }, DawControlMessage.Select, notifier);
+                var select = new InputNotifierSwitchLedDawAssignerFunction(Rig.Port("Select", 2), new[] { "Select" }, DawControlMessage.Select, notifier);
                 var (control, _) = Rig.Control(select.Id);
 
                 control.Send(SwitchValueEventArgs.Press);
                 control.Send(SwitchValueEventArgs.Release);
 
-                // Port 1 has no sender of its own: it is skipped; the release is not a notifiable event.
-                Assert.Equal(new[] { "0 Press", "2 Press" }, shown);
-                Assert.Equal(2, manager.Ports[1].Sent.Length);
+                // Port 2 has no sender of its own: it is skipped; the release is not a notifiable event.
+                Assert.Equal(new[] { "1 Press", "3 Press" }, shown);
+                Assert.Equal(2, manager.Ports[2].Sent.Length);
             }
             finally
             {
-                manager.Disconnect(0, 1, 2);
+                manager.Disconnect(1, 2, 3);
             }
         }
     }
