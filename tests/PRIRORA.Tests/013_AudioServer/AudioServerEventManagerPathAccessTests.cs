@@ -38,12 +38,7 @@ namespace PRIRORA.Tests.AudioServer
             EarlyStaticConstruction.ConstructThem();
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            var builderField = typeof(Path).GetField("_processingBlockBuilder", BindingFlags.NonPublic | BindingFlags.Static);
-            var instanceField = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            var registeredBlockBuilder = builderField.GetValue(null);
-            var registeredPathBuilder = instanceField.GetValue(null);
-            builderField.SetValue(null, null);
-            instanceField.SetValue(null, null);
+            var pathStore = new PathStoreScope();
             try
             {
                 new PathInitialisation().CreatePaths(new InitTimer());
@@ -58,8 +53,7 @@ namespace PRIRORA.Tests.AudioServer
             }
             finally
             {
-                builderField.SetValue(null, registeredBlockBuilder);
-                instanceField.SetValue(null, registeredPathBuilder);
+                pathStore.Dispose();
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }

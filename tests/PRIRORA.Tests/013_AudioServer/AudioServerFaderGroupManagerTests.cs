@@ -42,14 +42,9 @@ namespace PRIRORA.Tests.AudioServer
             EarlyStaticConstruction.ConstructThem();
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            var builderField = typeof(Path).GetField("_processingBlockBuilder", BindingFlags.NonPublic | BindingFlags.Static);
-            var instanceField = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            var registeredBlockBuilder = builderField.GetValue(null);
-            var registeredPathBuilder = instanceField.GetValue(null);
             var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
             Assert.Null(root.RegisterProcess("GROUPS"));
-            builderField.SetValue(null, null);
-            instanceField.SetValue(null, null);
+            var pathStore = new PathStoreScope();
             try
             {
                 new PathInitialisation().CreatePaths(new InitTimer());
@@ -70,8 +65,7 @@ namespace PRIRORA.Tests.AudioServer
             {
                 var groups = root.RegisterProcess("GROUPS");
                 if (groups != null) root.RemoveCmd(groups);
-                builderField.SetValue(null, registeredBlockBuilder);
-                instanceField.SetValue(null, registeredPathBuilder);
+                pathStore.Dispose();
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }

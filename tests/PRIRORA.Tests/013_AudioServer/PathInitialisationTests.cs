@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.Initialisation;
@@ -13,7 +11,8 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The start's "Paths" step (013's PathInitialisation): the paths of each regularity its settings file lists.
+    /// The start's "Paths" step (013's PathInitialisation): the paths of each regularity its settings file lists,
+    /// handed to the path store.
     /// </summary>
     public class PathInitialisationTests
     {
@@ -23,11 +22,10 @@ namespace PRIRORA.Tests.AudioServer
         }
 
         /// <summary>
-        /// Builds the paths from the shipped settings file; the path builder and block builder, registered once
-        /// per process, are put back as they were.
+        /// Builds the paths from the shipped settings file into the path store the "Path Store" step made.
         /// </summary>
         [Fact]
-        public void CreatePathsBuildsEveryRegularOfTheFilesRegularities()
+        public void CreatePathsHandsEveryRegularOfTheFilesRegularitiesToThePathStore()
         {
             lock (typeof(Assigner))
             {
@@ -36,31 +34,20 @@ namespace PRIRORA.Tests.AudioServer
             EarlyStaticConstruction.ConstructThem();
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            var builderField = typeof(Path).GetField("_processingBlockBuilder", BindingFlags.NonPublic | BindingFlags.Static);
-            var instanceField = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            var registeredBlockBuilder = builderField.GetValue(null);
-            var registeredPathBuilder = instanceField.GetValue(null);
-            builderField.SetValue(null, null);
-            instanceField.SetValue(null, null);
-            try
+            using (var pathStore = new PathStoreScope())
             {
-                var paths = new PathInitialisation();
                 var created = new List<AssignerRegularity>();
-                paths.CallWhenRegularityCreated(AssignerRegularity.PerMatrixChan, created.Add);
+                pathStore.Store.CallWhenRegularityCreated(AssignerRegularity.PerMatrixChan, created.Add);
 
-                paths.CreatePaths(new InitTimer());
+                new PathInitialisation().CreatePaths(new InitTimer());
 
                 Assert.Equal(new List<AssignerRegularity> { AssignerRegularity.PerMatrixChan }, created);
                 IStoresPaths store = PathBuilder.Instance.PathStore;
+                Assert.Same(pathStore.Store, store);
                 Assert.Equal(AssignerRegularity.PerChan, store.FindPath(AssignerRegularity.PerChan, AssignerRegularity.PerChan.Max()).Regularity);
                 Assert.NotNull(store.FindPath(AssignerRegularity.PerSoloChan, AssignerRegularity.PerSoloChan.Min()));
                 Assert.Null(store.FindPath(AssignerRegularity.PerChan, AssignerRegularity.PerChan.Max() + 1));
                 Assert.Null(store.FindPath(AssignerRegularity.PerVca, AssignerRegularity.PerVca.Min()));
-            }
-            finally
-            {
-                builderField.SetValue(null, registeredBlockBuilder);
-                instanceField.SetValue(null, registeredPathBuilder);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AudioServer.Common.PathLib;
+using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik;
@@ -11,11 +12,12 @@ namespace PRIRORA.AudioServer.Initialisation
 {
     /// <summary>
     /// The server's "Paths" step: builds every path of the path regularities that the paths settings file
-    /// lists, each with the processing block types the file gives that regularity, and stores them. No file
+    /// lists, each with the processing block types the file gives that regularity, and hands them to the path
+    /// store, the "Path Store" step's DiskLoader (the one PathBuilder), each regularity as it is built. No file
     /// gives the path layout: it is read from SettingsFileName (the regular counts come from NetworkTypes'
     /// ranges file, AssignerRegularityHelper).
     /// </summary>
-    public class PathInitialisation : SimplePathInitialisation
+    public class PathInitialisation
     {
         /// <summary>
         /// One "regularity = block type, block type, ..." a line, in the order the regularities are built;
@@ -67,7 +69,8 @@ namespace PRIRORA.AudioServer.Initialisation
 
         /// <summary>
         /// Registers the paths' block builder on the file's block lists, then builds the file's regularities
-        /// in its order, each timed under initTimer.
+        /// in its order, each timed under initTimer and handed to DiskLoader once built; formats are applied
+        /// after every regularity is built, as a format can span sibling paths.
         /// </summary>
         public void CreatePaths(InitTimer initTimer)
         {
@@ -87,12 +90,32 @@ namespace PRIRORA.AudioServer.Initialisation
             }
 
             Path.RegisterProcessingBlockBuilder(new FileBlockBuilder(new FilePathConfig(blocks)));
-            BuildPaths(pathRegularities, initTimer);
-        }
+            var pathStore = global::AudioServer.DiskLoader.IncreaseProject;
+            var store = new SimplePathStore();
+            foreach (var regularity in pathRegularities)
+            {
+                InitTimer.Init(initTimer, $"Creating {regularity} Paths", () =>
+                {
+                    foreach (int regular in AssignerRegularityHelper.AllRegulars(regularity))
+                        store.StorePath(new Path(regularity, regular));
+                });
+                pathStore.InsertControl(regularity, store);
+            }
 
-        protected override Path BuildPath(AssignerRegularity regularity, int regular)
-        {
-            return new Path(regularity, regular);
+            InitTimer.Init(initTimer, "Formatting Paths", () =>
+            {
+                foreach (var regularity in pathRegularities)
+                {
+                    foreach (int regular in AssignerRegularityHelper.AllRegulars(regularity))
+                    {
+                        if (store.FindPath(regularity, regular).GetProcessingBlock(Path.ProcessingBlockType.FormatBlock)
+                            is IAppliesPathFormat appliesFormat)
+                        {
+                            appliesFormat.ApplyLatestFormat(Common.AudioUtils.FormatChangeType.Init);
+                        }
+                    }
+                }
+            });
         }
     }
 }
