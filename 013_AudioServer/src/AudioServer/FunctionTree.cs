@@ -30,7 +30,7 @@ namespace AudioServer
 		{
 			this.currentPath = activeNames;
 			
-			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DistPatArcSpread360, nextUri, this, false, ScaleType.Logarithmic),
+			SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsAngle, nextUri, this, false, ScaleType.Logarithmic),
 			             new OffsetRealSnapshotStorageGenericStorage(this, this.currentPath.AutoSection, null),
 			             new OffsetRelativeMasterSlaveGenericGrouping(this, null));
 			

@@ -29,7 +29,7 @@ namespace AudioServer
 
         public IconStream(string name, string[] legends, double initialValue, CmdLevel cmdLevel)
             : base(name, legends, new RealValueEventArgs(initialValue),
-                lastCategory, filterInstance, DisplayAs.ScaledFaderDelta, cmdLevel)
+                lastCategory, filterInstance, DisplayAs.DisplayAsGain, cmdLevel)
         {
         }
 
