@@ -22,8 +22,8 @@ namespace AudioServer
 		{
 			_maxPassive = maxPassive;
 
-			_maxFunction = new ReadonlyIntAssignerFunction(functionTag + "MaxPaths", AssignerRegularity.PathReferences, 0, 0, maxPassive);
-			_numFunction = new ReadonlyIntAssignerFunction(functionTag + "NumPaths", AssignerRegularity.PathReferences, 0, 0, 0);
+			_maxFunction = new ReadonlyIntAssignerFunction(functionTag + "MaxPaths", AssignerRegularity.PerConsole, 0, 0, maxPassive);
+			_numFunction = new ReadonlyIntAssignerFunction(functionTag + "NumPaths", AssignerRegularity.PerConsole, 0, 0, 0);
 		}
 
 		#region Resource Management Interface

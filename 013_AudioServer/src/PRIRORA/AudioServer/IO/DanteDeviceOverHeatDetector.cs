@@ -62,7 +62,7 @@ namespace PRIRORA.AudioServer.IO
                     {
                         StatusBarLib.StatusBar.SendMessage(
                             new WarningMsgEventArgs(eventArgs.DeviceDriver.Name + " is overheating.",
-                                                    MsgAssignerArgs.StatusMessageDuration.UntilCorrected,
+                                                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent,
                                                     Guid.Empty));
                     }
                     else if (_currentOverHeatings[eventArgs.DeviceDriver].Count == 0)
