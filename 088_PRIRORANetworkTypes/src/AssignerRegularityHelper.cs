@@ -99,6 +99,7 @@ namespace PRIRORA.NetworkTypes
             // and the signal switchers (253's menu lists manager keeps an Input B item for each of groups 1 to 4).
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
+            // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
@@ -107,7 +108,8 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup
                 || regularity == AssignerRegularity.PerSignalSwitcher
                 || regularity == AssignerRegularity.PerNetworkIOCard
-                || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw ? 1 : 0;
+                || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
+                || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus ? 1 : 0;
         }
 
         /// <summary>

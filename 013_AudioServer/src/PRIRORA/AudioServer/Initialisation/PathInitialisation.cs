@@ -11,41 +11,19 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.AudioServer.Initialisation
 {
     /// <summary>
-    /// The server's "Paths" step: builds every path of the path regularities that the paths settings file
-    /// lists, each with the processing block types the file gives that regularity, and hands them to the path
-    /// store, the "Path Store" step's DiskLoader (the one PathBuilder), each regularity as it is built. No file
-    /// gives the path layout: it is read from SettingsFileName (the regular counts come from NetworkTypes'
-    /// ranges file, AssignerRegularityHelper).
+    /// The server's "Paths" step: registers the server's block builder (TeltanexSerializer on FunctionContext's
+    /// block lists) and makes the paths of the path regularities that the paths settings file lists, in the path
+    /// store, the "Path Store" step's DiskLoader (the one PathBuilder): a master regularity (one with a DSP-side
+    /// regularity, AssignerRegularityHelper.IsMasterRegularity) gets its formatted paths (DiskLoader.ListMemory),
+    /// any other is built and handed over as a store (DiskLoader.InsertControl). No file gives which regularities
+    /// the server has: they are read from SettingsFileName (the regular counts come from NetworkTypes' ranges file).
     /// </summary>
     public class PathInitialisation
     {
         /// <summary>
-        /// One "regularity = block type, block type, ..." a line, in the order the regularities are built;
-        /// '#' starts a comment.
+        /// One regularity a line, in the order the regularities are made; '#' starts a comment.
         /// </summary>
         public const string SettingsFileName = "PathInitialisation.cfg";
-
-        private sealed class FilePathConfig : PathConfig
-        {
-            private readonly Dictionary<AssignerRegularity, IReadOnlyList<Path.ProcessingBlockType>> m_blocks;
-
-            public FilePathConfig(Dictionary<AssignerRegularity, IReadOnlyList<Path.ProcessingBlockType>> blocks)
-            {
-                m_blocks = blocks;
-            }
-
-            public override IReadOnlyList<Path.ProcessingBlockType> GetProcessingBlockTypesIncluded(AssignerRegularity regularity)
-            {
-                IReadOnlyList<Path.ProcessingBlockType> blocks;
-                m_blocks.TryGetValue(regularity, out blocks);
-                return blocks;
-            }
-        }
-
-        private sealed class FileBlockBuilder : PathProcessingBlockBuilder
-        {
-            public FileBlockBuilder(PathConfig pathConfig) : base(pathConfig) { }
-        }
 
         /// <summary>
         /// The settings file in the config folder (SystemFilePaths.ConfigFileDir), else the copy that ships
@@ -68,32 +46,32 @@ namespace PRIRORA.AudioServer.Initialisation
         }
 
         /// <summary>
-        /// Registers the paths' block builder on the file's block lists, then builds the file's regularities
-        /// in its order, each timed under initTimer and handed to DiskLoader once built; formats are applied
-        /// after every regularity is built, as a format can span sibling paths.
+        /// Registers the paths' block builder, then makes the file's regularities in its order, each timed under
+        /// initTimer and handed to DiskLoader once made; formats are applied after every regularity is made, as a
+        /// format can span sibling paths.
         /// </summary>
         public void CreatePaths(InitTimer initTimer)
         {
-            var blocks = new Dictionary<AssignerRegularity, IReadOnlyList<Path.ProcessingBlockType>>();
             var pathRegularities = new List<AssignerRegularity>();
             foreach (string line in System.IO.File.ReadAllLines(SettingsFilePath))
             {
-                string[] setting = line.Split('#')[0].Split('=');
-                if (setting.Length == 2)
+                string setting = line.Split('#')[0].Trim();
+                if (setting.Length > 0)
                 {
-                    var regularity = (AssignerRegularity)Enum.Parse(typeof(AssignerRegularity), setting[0].Trim());
-                    blocks[regularity] = setting[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                        .Select(name => (Path.ProcessingBlockType)Enum.Parse(typeof(Path.ProcessingBlockType), name.Trim()))
-                        .ToList();
-                    pathRegularities.Add(regularity);
+                    pathRegularities.Add((AssignerRegularity)Enum.Parse(typeof(AssignerRegularity), setting));
                 }
             }
 
-            Path.RegisterProcessingBlockBuilder(new FileBlockBuilder(new FilePathConfig(blocks)));
+            Path.RegisterProcessingBlockBuilder(new global::AudioServer.TeltanexSerializer(new global::AudioServer.FunctionContext()));
             var pathStore = global::AudioServer.DiskLoader.IncreaseProject;
             var store = new SimplePathStore();
             foreach (var regularity in pathRegularities)
             {
+                if (AssignerRegularityHelper.IsMasterRegularity(regularity))
+                {
+                    InitTimer.Init(initTimer, $"Creating {regularity} Formatted Paths", () => pathStore.ListMemory(regularity, null));
+                    continue;
+                }
                 InitTimer.Init(initTimer, $"Creating {regularity} Paths", () =>
                 {
                     foreach (int regular in AssignerRegularityHelper.AllRegulars(regularity))
@@ -108,7 +86,7 @@ namespace PRIRORA.AudioServer.Initialisation
                 {
                     foreach (int regular in AssignerRegularityHelper.AllRegulars(regularity))
                     {
-                        if (store.FindPath(regularity, regular).GetProcessingBlock(Path.ProcessingBlockType.FormatBlock)
+                        if (pathStore.FindPath(regularity, regular)?.GetProcessingBlock(Path.ProcessingBlockType.FormatBlock)
                             is IAppliesPathFormat appliesFormat)
                         {
                             appliesFormat.ApplyLatestFormat(Common.AudioUtils.FormatChangeType.Init);
