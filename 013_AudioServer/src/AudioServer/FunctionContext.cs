@@ -36,7 +36,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -58,7 +58,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.ColourBlock
 				}
 			},
@@ -69,7 +69,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -92,7 +92,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock
+					ProcessingBlockType.InputIoSourceControl
 				}
 			},
 			{
@@ -102,7 +102,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -125,7 +125,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.ColourBlock
 				}
 			},
@@ -136,7 +136,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -157,7 +157,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock
+					ProcessingBlockType.InputIoSourceControl
 				}
 			},
 			{
@@ -285,7 +285,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -306,7 +306,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.TalkbackInjectBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock
+					ProcessingBlockType.InputIoSourceControl
 				}
 			},
 			{
@@ -316,7 +316,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.InputBlock,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
@@ -331,7 +331,7 @@ namespace AudioServer
 					ProcessingBlockType.MatrixSummerBlock,
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.BusRoutingBlock,
-					ProcessingBlockType.MonitorBlock
+					ProcessingBlockType.InputIoSourceControl
 				}
 			},
 			{
@@ -341,7 +341,7 @@ namespace AudioServer
 					ProcessingBlockType.RoutedOfflineStatusBlock,
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.MonitorBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.BusRoutingBlock,
 					ProcessingBlockType.BusRoutingGroupMasterBlock,
@@ -356,7 +356,7 @@ namespace AudioServer
 					ProcessingBlockType.MatrixSummerBlock,
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.MonitorBlock
+					ProcessingBlockType.InputIoSourceControl
 				}
 			},
 			{
