@@ -48,7 +48,7 @@ namespace AudioServer
 		public DatabaseEventArgs(AssignerRegularity regularity, int instance, Path owningPath)
 			: base(regularity, instance, AutoSection.InputRoute)
 		{
-			inputSelectBlock = owningPath.GetProcessingBlock(Path.ProcessingBlockType.InputBlock) as XmlFileHelper;
+			inputSelectBlock = owningPath.GetProcessingBlock(Path.ProcessingBlockType.MonitorBlock) as XmlFileHelper;
 			inputPath = owningPath as SelectionResolver;
 			if (inputSelectBlock == null || inputPath == null)
 			{
