@@ -41,7 +41,7 @@ namespace PRIRORA.Tests.AudioServer
             var pathStore = new PathStoreScope();
             try
             {
-                new PathInitialisation().CreatePaths(new InitTimer());
+                pathStore.InsertPaths(AssignerRegularity.PerChan);
                 IEventManagerPathAccessor access = new EventManagerPathAccess();
                 int last = AssignerRegularity.PerChan.Max();
 

@@ -47,7 +47,7 @@ namespace PRIRORA.Tests.AudioServer
             var pathStore = new PathStoreScope();
             try
             {
-                new PathInitialisation().CreatePaths(new InitTimer());
+                pathStore.InsertPaths(AssignerRegularity.PerChan);
                 var type = typeof(ConsoleOscIpAddressAssignerFunction).Assembly.GetType("AudioServer.ConditionStack");
                 Activator.CreateInstance(type, true);
                 int slave = AssignerRegularity.PerChan.Min();

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.Initialisation;
@@ -12,7 +15,8 @@ namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
     /// The start's "Paths" step (013's PathInitialisation): the paths of each regularity its settings file lists,
-    /// handed to the path store.
+    /// made in the path store with the server's block builder (a master regularity's as formatted paths, which need
+    /// the rest of the server's start: the lead's process test).
     /// </summary>
     public class PathInitialisationTests
     {
@@ -21,33 +25,51 @@ namespace PRIRORA.Tests.AudioServer
             public TestAssigner() : base(100, 100) { }
         }
 
+        private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_blockBuilder = typeof(PRIRORA.AudioServer.PathLib.Path).GetField("_processingBlockBuilder", BindingFlags.NonPublic | BindingFlags.Static);
+
         /// <summary>
-        /// Builds the paths from the shipped settings file into the path store the "Path Store" step made.
+        /// A regularity of the settings file with no DSP-side regularity (here the VCAs) is built with the server's block
+        /// builder and handed to the path store the "Path Store" step made, every regular and none past the last.
         /// </summary>
         [Fact]
-        public void CreatePathsHandsEveryRegularOfTheFilesRegularitiesToThePathStore()
+        public void CreatePathsRegistersTheServersBlockBuilderAndHandsAPlainRegularityToThePathStore()
         {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            // A fresh assigner, so the path functions made here do not clash with other tests' ones.
             lock (typeof(Assigner))
             {
-                if (Assigner.TheAssigner == null) new TestAssigner();
+                s_theAssigner.SetValue(null, null);
+                new TestAssigner();
             }
             EarlyStaticConstruction.ConstructThem();
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            string settings = PathInitialisation.SettingsFilePath;
+            string shipped = File.Exists(settings) ? File.ReadAllText(settings) : null;
             using (var pathStore = new PathStoreScope())
             {
-                var created = new List<AssignerRegularity>();
-                pathStore.Store.CallWhenRegularityCreated(AssignerRegularity.PerMatrixChan, created.Add);
+                try
+                {
+                    File.WriteAllText(settings, "PerVca" + Environment.NewLine);
+                    var created = new List<AssignerRegularity>();
+                    pathStore.Store.CallWhenRegularityCreated(AssignerRegularity.PerVca, created.Add);
+                    int last = AssignerRegularity.PerVca.Max();
 
-                new PathInitialisation().CreatePaths(new InitTimer());
+                    new PathInitialisation().CreatePaths(new InitTimer());
 
-                Assert.Equal(new List<AssignerRegularity> { AssignerRegularity.PerMatrixChan }, created);
-                IStoresPaths store = PathBuilder.Instance.PathStore;
-                Assert.Same(pathStore.Store, store);
-                Assert.Equal(AssignerRegularity.PerChan, store.FindPath(AssignerRegularity.PerChan, AssignerRegularity.PerChan.Max()).Regularity);
-                Assert.NotNull(store.FindPath(AssignerRegularity.PerSoloChan, AssignerRegularity.PerSoloChan.Min()));
-                Assert.Null(store.FindPath(AssignerRegularity.PerChan, AssignerRegularity.PerChan.Max() + 1));
-                Assert.Null(store.FindPath(AssignerRegularity.PerVca, AssignerRegularity.PerVca.Min()));
+                    Assert.Equal("TeltanexSerializer", s_blockBuilder.GetValue(null).GetType().Name);
+                    Assert.Equal(new List<AssignerRegularity> { AssignerRegularity.PerVca }, created);
+                    Assert.Equal(AssignerRegularity.PerVca, PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerVca, last).Regularity);
+                    Assert.Null(PathBuilder.Instance.PathStore.FindPath(AssignerRegularity.PerVca, last + 1));
+                }
+                finally
+                {
+                    if (shipped != null) File.WriteAllText(settings, shipped);
+                    else File.Delete(settings);
+                    lock (typeof(Assigner))
+                        s_theAssigner.SetValue(null, assignerBefore);
+                }
             }
         }
     }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Tests.AudioServer
@@ -32,6 +34,33 @@ namespace PRIRORA.Tests.AudioServer
 
         /// <summary>The path store (a DiskLoader).</summary>
         public PathBuilder Store { get; }
+
+        private sealed class NoBlocks : PathConfig
+        {
+            public override IReadOnlyList<Path.ProcessingBlockType> GetProcessingBlockTypesIncluded(AssignerRegularity regularity)
+            {
+                return new Path.ProcessingBlockType[0];
+            }
+        }
+
+        private sealed class NoBlockBuilder : PathProcessingBlockBuilder
+        {
+            public NoBlockBuilder() : base(new NoBlocks()) { }
+        }
+
+        /// <summary>
+        /// Hands the store every path of the regularity, without blocks, as a store of its own (DiskLoader.InsertControl),
+        /// for tests of what reads paths rather than of the "Paths" step that makes them.
+        /// </summary>
+        public void InsertPaths(AssignerRegularity regularity)
+        {
+            if (s_blockBuilder.GetValue(null) == null)
+                Path.RegisterProcessingBlockBuilder(new NoBlockBuilder());
+            var paths = new SimplePathStore();
+            foreach (int regular in regularity.AllRegulars())
+                paths.StorePath(new Path(regularity, regular));
+            Store.GetType().GetMethod("InsertControl").Invoke(Store, new object[] { regularity, paths });
+        }
 
         public void Dispose()
         {
