@@ -37,7 +37,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.MonoBlock,
@@ -58,7 +58,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.FaderBlock2,
 					ProcessingBlockType.ColourBlock
 				}
 			},
@@ -70,7 +70,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.MonoBlock,
@@ -92,7 +92,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl
+					ProcessingBlockType.FaderBlock2
 				}
 			},
 			{
@@ -103,7 +103,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.MonoBlock,
@@ -125,7 +125,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl,
+					ProcessingBlockType.FaderBlock2,
 					ProcessingBlockType.ColourBlock
 				}
 			},
@@ -137,7 +137,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.InsertBlockB,
@@ -157,7 +157,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderSlaveBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl
+					ProcessingBlockType.FaderBlock2
 				}
 			},
 			{
@@ -286,7 +286,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.MonoBlock,
@@ -306,7 +306,7 @@ namespace AudioServer
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.TalkbackInjectBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl
+					ProcessingBlockType.FaderBlock2
 				}
 			},
 			{
@@ -317,7 +317,7 @@ namespace AudioServer
 					ProcessingBlockType.EQBlock,
 					ProcessingBlockType.DelayBlock,
 					ProcessingBlockType.MonitorBlock,
-					ProcessingBlockType.InputBlock,
+					ProcessingBlockType.InputIoSourceControl,
 					ProcessingBlockType.InputRouteControlBlock,
 					ProcessingBlockType.FaderBlock,
 					ProcessingBlockType.InsertBlockB,
@@ -331,7 +331,7 @@ namespace AudioServer
 					ProcessingBlockType.MatrixSummerBlock,
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.BusRoutingBlock,
-					ProcessingBlockType.InputIoSourceControl
+					ProcessingBlockType.FaderBlock2
 				}
 			},
 			{
@@ -356,7 +356,7 @@ namespace AudioServer
 					ProcessingBlockType.MatrixSummerBlock,
 					ProcessingBlockType.BusSettingsBlock,
 					ProcessingBlockType.InputReorderBlock,
-					ProcessingBlockType.InputIoSourceControl
+					ProcessingBlockType.FaderBlock2
 				}
 			},
 			{
