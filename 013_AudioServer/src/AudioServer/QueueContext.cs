@@ -71,8 +71,8 @@ namespace AudioServer
         /// The last argument is read from Options when this class is initialised, so changing the
         /// option later does not change this entry.
         /// </summary>
-        internal static readonly MethodProvider logAvailable = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock, 0, Options.Options.HasChannelPathInputReorder);
-        internal static readonly MethodProvider colorCache = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, Path.ProcessingBlockType.InputBlock, InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.MainB), Options.Options.HasChannelPathInputReorder);
+        internal static readonly MethodProvider logAvailable = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputIoSourceControl, 0, Options.Options.HasChannelPathInputReorder);
+        internal static readonly MethodProvider colorCache = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, Path.ProcessingBlockType.InputIoSourceControl, InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.MainB), Options.Options.HasChannelPathInputReorder);
         internal static readonly MethodProvider firstGenerator = new MethodProvider("Record Send", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, colorEnabled: 1);
         internal static readonly MethodProvider urlEnabled = new MethodProvider("Record Return", RoutingAssignerArgs.RoutingPoint.CueTalkback, StubScope.reasonCount, Path.ProcessingBlockType.MonitorBlock, colorEnabled: InputProcessingBlock.GetDspInputNumber(InputProcessingBlock.Input.RecordReturn));
         /// <summary>
