@@ -32,12 +32,13 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Whether the regularity only mirrors a master one (of this enum, PerSlaveRackMeter);
+        /// Whether the regularity only mirrors a master one (PerSlaveRackMeter, and the DSP-side regularity of a
+        /// master one, whose paths 013's DiskLoader.FindPath finds in the master's pool: see GetMasterRegularity);
         /// a master's reset passes on to such slaves.
         /// </summary>
         public static bool IsSlaveRegularity(this AssignerRegularity regularity)
         {
-            return regularity == AssignerRegularity.PerSlaveRackMeter;
+            return regularity == AssignerRegularity.PerSlaveRackMeter || GetMasterRegularity(regularity) != AssignerRegularity.NotSet;
         }
 
         /// <summary>
