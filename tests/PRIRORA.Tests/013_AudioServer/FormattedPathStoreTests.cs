@@ -27,5 +27,25 @@ namespace PRIRORA.Tests.AudioServer
                 orderResource.Invoke(null, new object[] { AssignerRegularity.PerDspChan }));
             Assert.NotNull(orderResource.Invoke(null, new object[] { AssignerRegularity.PerDspChan }));
         }
+
+        /// <summary>
+        /// Every master regularity the shipped "Paths" settings list has its sub host on the node's local host, where its
+        /// formatted paths register their routing slots (QueueContext's slot range).
+        /// </summary>
+        [Fact]
+        public void EveryFormattedRegularityOfThePathsStepHasItsSubHost()
+        {
+            if (PRIRORA.UtilsLib.ProcessUtil.SoftwarePlatform == PRIRORA.UtilsLib.SoftwarePlatform.Unset)
+                PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
+            PRIRORA.Tests.ConsoleIO.LocalTriggerIORegistryTests.Registry();
+            var formatted = File.ReadAllLines(PathInitialisation.SettingsFilePath)
+                .Select(line => line.Split('#')[0].Trim()).Where(name => name.Length > 0)
+                .Select(name => (AssignerRegularity)System.Enum.Parse(typeof(AssignerRegularity), name))
+                .Where(AssignerRegularityHelper.IsMasterRegularity).ToList();
+
+            Assert.Contains(AssignerRegularity.PerChan, formatted);
+            foreach (var regularity in formatted)
+                Assert.NotNull(SubHostLookup.Instance.GetSubHost(regularity.ToSubHostId()));
+        }
     }
 }
