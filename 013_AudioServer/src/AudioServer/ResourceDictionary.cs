@@ -437,7 +437,7 @@ namespace AudioServer {
 		/// The magnitude graph is shown grey when more than one TF average is taken, and red when
 		/// the average length is 1 or less.
 		/// </summary>
-		private void UpdateMagGraphValidity() => magGraphFunction?.SetOutputValidity(tfAveLengthFn.CurrentIntValue > 1 ? OutputValidity.OutputValid : OutputValidity.OutputValid, true);
+		private void UpdateMagGraphValidity() => magGraphFunction?.SetOutputValidity(tfAveLengthFn.CurrentIntValue > 1 ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 
 		/// <summary>
 		/// The coherence blanking threshold falls with the number of TF averages, piecewise linear
