@@ -30,6 +30,22 @@ namespace PRIRORA.Tests.AudioServer
         [Fact]
         public void An_overheating_sensor_puts_one_warning_for_its_device_on_the_status_bar()
         {
+            // The status bar keeps its queue only until its first resend (another test may have made one).
+            FieldInfo queueMessages = typeof(StatusBar).GetField("queueMessages", BindingFlags.NonPublic | BindingFlags.Instance);
+            object wasQueueing = queueMessages.GetValue(StatusBar.Instance);
+            queueMessages.SetValue(StatusBar.Instance, true);
+            try
+            {
+                Overheat();
+            }
+            finally
+            {
+                queueMessages.SetValue(StatusBar.Instance, wasQueueing);
+            }
+        }
+
+        private static void Overheat()
+        {
             Activator.CreateInstance(typeof(DanteDeviceOverHeatDetector), true);
             var device = new TestUnitDriver(DanteDevicesHost.Instance, 11);
             var slot = new Slot(new SubHost(new Host(new HostID(0x3C), "Hot"), 1, "Audio"), 2, "Card");
