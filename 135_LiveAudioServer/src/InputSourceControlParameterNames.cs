@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.GenericControl.Annotations;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

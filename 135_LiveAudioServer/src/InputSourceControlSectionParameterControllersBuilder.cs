@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.AudioServer.ProcessingBlockLib;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.ConsoleIO;

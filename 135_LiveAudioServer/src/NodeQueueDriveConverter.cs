@@ -7,7 +7,7 @@ using PRIRORA.ConsoleIO.Control;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Parameters.Annotations;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 using PRIRORA.UtilsLib;

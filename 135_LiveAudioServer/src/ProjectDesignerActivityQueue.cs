@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor.GenericControl.Annotations;
 using PRIRORA.UtilsLib;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

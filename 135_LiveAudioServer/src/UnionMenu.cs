@@ -7,7 +7,7 @@ using PRIRORA.BulkIO.GenericControl.Functions;
 using PRIRORA.ConsoleIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Parameters;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

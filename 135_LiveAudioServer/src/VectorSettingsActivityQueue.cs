@@ -15,7 +15,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.GenericControl.Logic;
 using PRIRORA.SolraLor.GenericControl.Logic.Processing;
 using PRIRORA.SolraLor.GenericControl.Logic.Processing.LedColourMapping;
-using PRIRORA.LiveAudioServer.IO;
+using LiveAudioServer.IO;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
 namespace LiveAudioServer
