@@ -22,19 +22,19 @@ namespace LiveAudioServer
     {
       new ViewTreeDriveConverter(" A", Indices)
       {
-        MementoAutoSection = AutoSection.Talberen
+        MementoAutoSection = AutoSection.Input
       },
       new ViewTreeDriveConverter(" B", Indices)
       {
-        MementoAutoSection = AutoSection.Talberen
+        MementoAutoSection = AutoSection.Input
       }
     };
     private static readonly AssignerRegularity[] Regularities =
     {
-      AssignerRegularity.LineInputA,
-      AssignerRegularity.LineInputB,
-      AssignerRegularity.MicInputA,
-      AssignerRegularity.MicInputB
+      AssignerRegularity.PerChan,
+      AssignerRegularity.PerChan,
+      AssignerRegularity.PerChan,
+      AssignerRegularity.PerChan
     };
 
     /// <summary>

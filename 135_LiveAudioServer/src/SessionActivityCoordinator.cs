@@ -591,7 +591,7 @@ namespace LiveAudioServer
             // If there is no partial-snapshot metadata, the whole snapshot is treated as in scope
             // and the upgrade goes ahead. If partial metadata is present, the upgrade goes ahead
             // only when it includes the Configuration auto section.
-            if (t != null && !t.AutoSections.Contains(AutoSection.Configuration))
+            if (t != null && !t.AutoSections.Contains(AutoSection.AudioConfiguration))
             {
                 return;
             }
@@ -640,7 +640,7 @@ namespace LiveAudioServer
         /// </summary>
         private static readonly ViewTreeDriveConverter reasonCount = new ViewTreeDriveConverter(nameToken)
         {
-            MementoAutoSection = AutoSection.Configuration
+            MementoAutoSection = AutoSection.AudioConfiguration
         };
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace LiveAudioServer
         /// <summary>
         /// Contains the auto regularities that this class operates on.
         /// </summary>
-        private static readonly AssignerRegularity[] activeKeywords = new[] { AssignerRegularity.L16, AssignerRegularity.L64 };
+        private static readonly AssignerRegularity[] activeKeywords = new[] { AssignerRegularity.PerChan, AssignerRegularity.PerChan };
 
         #endregion
 

@@ -214,12 +214,12 @@ namespace LiveAudioServer
         // one is updated in place and not yielded.
         yield return memento.SortVector(
           highSensitivityName,
-          new BoolValueEventArgs(IsHighSensitivity(mode))
+          BoolValueEventArgs.GetBoolValueEventArgs(IsHighSensitivity(mode))
         );
       }
       else
       {
-        currentMementos.HighSensitivityMemento.Value = new BoolValueEventArgs(IsHighSensitivity(mode));
+        currentMementos.HighSensitivityMemento.Value = BoolValueEventArgs.GetBoolValueEventArgs(IsHighSensitivity(mode));
       }
 
       var gainMemento = BuildGainMemento(
