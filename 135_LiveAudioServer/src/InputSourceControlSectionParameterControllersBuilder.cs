@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.AudioServer.ProcessingBlockLib;
+using AudioServer;
 using LiveAudioServer.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
@@ -19,7 +19,7 @@ namespace LiveAudioServer
     sealed class InputSourceControlSectionParameterControllersBuilder : IBuildsInputSourceControlSectionParameterControllers
     {
         static readonly LedValueEventArgs gainCompensatingLed =
-            LedValueEventArgs.Create(LedStatus.On, LedColourType.Yellow, LedColourType.Off);
+            LedValueEventArgs.Create(LedStatus.On, LedColourType.Yellow, LedColourType.NotSet);
         /// <summary>
         /// Ascending threshold map. A trim of exactly 0 shows Off, and anything from 1e-6 up shows
         /// red. For example, 0.5 shows red.
@@ -27,7 +27,7 @@ namespace LiveAudioServer
         static readonly SortedDictionary<Double, LedValueEventArgs> gainCompensatingLedThresholds = new SortedDictionary<double, LedValueEventArgs>
         {
             { 0, LedValueEventArgs.Off },
-            { 1e-6, LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.Off) }
+            { 1e-6, LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.NotSet) }
         };
 
         #region Function Name Stems

@@ -122,7 +122,7 @@ namespace LiveAudioServer
 			// parameter; for example "PressHold." plus that name gives the press-and-hold variant.
 			var functionId = functionIdProvider((string.IsNullOrEmpty(prefix)
 					                                     ? string.Empty
-					                                     : prefix) + FormCollectionDriveConverter.CheckComponent(parameterId));
+					                                     : prefix) + InputSourceControlParameterNames.ToFunctionNameStem(parameterId));
 			// Asserts that the provider resolved the name; unknown names are treated as a
 			// configuration error rather than returned as null.
 			PriroraAssert.Assert(!(functionId is null));

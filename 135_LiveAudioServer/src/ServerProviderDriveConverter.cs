@@ -43,7 +43,7 @@ namespace LiveAudioServer
             // therefore list line first and mic second.
             var toIndex =
                     new FunctionForwardingAssignerFunction<LedValueEventArgs>.ValueEventArgsToIndex(
-                            args => (args.LedStatus == LedStatus.Green) ? 1 : 0);
+                            args => (args.LedStatus == LedStatus.On) ? 1 : 0);
 
             // One forwarding function is produced per entry in the static table, so adding an
             // active parameter means adding a line/mic pair there.
@@ -54,8 +54,8 @@ namespace LiveAudioServer
                 // to resolve all of them.
                 var sourceIds = entry.Value.Select(functionIdLookup).ToArray();
                 var function = new FunctionForwardingAssignerFunction<LedValueEventArgs>(
-                        activeId, micInputModeId, AssignerFunctionLocation.ReceiverCustom, toIndex,
-                        AssignerFunctionLocation.ReceiverCustom, sourceIds);
+                        activeId, micInputModeId, AssignerFunctionLocation.AudioServer, toIndex,
+                        AssignerFunctionLocation.AudioServer, sourceIds);
                 // Functions are yielded lazily, so the lookup runs only as the result is
                 // enumerated, and again on each enumeration.
                 yield return function;
