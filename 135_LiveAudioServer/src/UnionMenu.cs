@@ -90,8 +90,8 @@ namespace LiveAudioServer
         static readonly Dictionary<Families, int> familyDictionaryIndices =
             new Dictionary<Families, int>
             {
-                {Families.Overall, 0},
-                {Families.Networked, 1}
+                {Families.Adc, 0},
+                {Families.PriroraDante, 1}
             };
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace LiveAudioServer
         /// </summary>
         private bool IsAtBaseSampleRate()
         {
-            return this.sampleRate == SampleRate.Sr48K;
+            return this.sampleRate == SampleRate.Rate48000;
         }
 
         /// <summary> Gets the Madi Functionality Controller. </summary>
