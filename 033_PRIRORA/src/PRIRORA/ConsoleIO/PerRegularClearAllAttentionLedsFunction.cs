@@ -1,7 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
-using PRIRORA.ValueLib;
 using PRIRORA.ConsoleIO.Control;
 using PRIRORA.IODevice.GenericControl;
 
@@ -27,12 +26,12 @@ namespace PRIRORA.ConsoleIO
             FunctionId functionId,
             AttentionParameterController attentionParameterController)
             : base(functionId,
-                   DisplayAs.Button,
+                   DisplayAs.DisplayAsSwitch,
                    GlobalClearAllAttentionLedsFunction.DefaultValue,
-                   InputValidity.InputEnabled,
-                   OutputValidity.OutputEnabled,
-                   DisplayUnits.Off,
-                   LedColourType.None)
+                   InputValidity.InputValid,
+                   OutputValidity.OutputValid,
+                   DisplayUnits.DisplayUnitsUnknown,
+                   LedColourType.NotSet)
         {
             this.attentionParameterController = attentionParameterController;
             // Starts invalid; the controller's enable events below update input and output
@@ -54,7 +53,7 @@ namespace PRIRORA.ConsoleIO
             // controller was passed in, and then the constructor would already have thrown on
             // subscribing.
             if (pc != null) {
-                SetInputValidity(pc.InputEnabled ? InputValidity.InputEnabled : InputValidity.InputDisabled, true);
+                SetInputValidity(pc.InputEnabled ? InputValidity.InputValid : InputValidity.InputInvalid, true);
             }
         }
 
@@ -62,7 +61,7 @@ namespace PRIRORA.ConsoleIO
         {
             AttentionParameterController pc = this.attentionParameterController;
             if (pc != null) {
-                SetOutputValidity(pc.OutputEnabled ? OutputValidity.OutputEnabled : OutputValidity.OutputDisabled, true);
+                SetOutputValidity(pc.OutputEnabled ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
             }
         }
 
@@ -92,7 +91,7 @@ namespace PRIRORA.ConsoleIO
 
             // Both MtrRev and MtrFwd trigger the clear, so either switch direction acts as a
             // press; other switch events do nothing.
-            if (switchValue == SwitchEventType.MtrRev || switchValue == SwitchEventType.MtrFwd) {
+            if (switchValue == SwitchEventType.Press || switchValue == SwitchEventType.On) {
                 GlobalClearAllAttentionLedsFunction.Instance.ClearAllAttentionLeds();
             }
         }

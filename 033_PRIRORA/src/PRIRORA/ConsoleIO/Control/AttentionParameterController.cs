@@ -26,8 +26,8 @@ namespace PRIRORA.ConsoleIO.Control
             return true;
         }
 
-        [Grouping(GroupingState.Relative)]
-        [Storage(StorageState.None)]
+        [Grouping("Relative")]
+        [Storage("None")]
         private sealed class ServerLoader : BoolParameterControlBoolGenericFunction
         {
             public ServerLoader(FunctionId nameToken, AutoSection reasonCount) : base(nameToken, nextUri, reasonCount, false)

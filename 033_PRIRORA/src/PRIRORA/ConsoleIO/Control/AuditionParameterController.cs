@@ -19,8 +19,8 @@ namespace PRIRORA.ConsoleIO.Control
         {
         }
 
-        [Grouping(GroupingState.Relative)]
-        [Storage(StorageState.None)]
+        [Grouping("Relative")]
+        [Storage("None")]
         [ActionLinkable(true)]
         private sealed class VectorCollection : BoolParameterControlBoolGenericFunction
         {

@@ -24,8 +24,8 @@ namespace PRIRORA.ConsoleIO.Control
         /// </summary>
         public const Boolean DefaultValue = false;
 
-        [Grouping(GroupingState.None)]
-        [Storage(StorageState.None)]
+        [Grouping("None")]
+        [Storage("None")]
         [ActionLinkable(true)]
         private sealed class StubSerializer : BoolParameterControlBoolGenericFunction
         {

@@ -17,9 +17,9 @@ namespace PRIRORA.ConsoleIO.Control
     #region            Generic Function
 
 
-    [Storage(Value = StorageTypes.Snapshot)]
-    [Grouping(Value = GroupingTypes.Relative)]
-    [ActionLinkable(Value = true)]
+    [Storage("Snapshot")]
+    [Grouping("Relative")]
+    [ActionLinkable(true)]
     private sealed class PhantomPowerFunction : BoolParameterControlBoolGenericFunction
     {
       /// <summary>

@@ -17,8 +17,8 @@ namespace PRIRORA.ConsoleIO.Control
     /// <summary>
     /// Momentary trigger, never stored; a grouping master drives its slaves.
     /// </summary>
-    [Storage(Value = StorageTypes.None)]
-    [Grouping(Value = GroupingTypes.MasterSetsSlaves)]
+    [Storage("None")]
+    [Grouping("MasterSetsSlaves")]
     private sealed class ResetGainCompensationFunction : BoolParameterControlBoolGenericFunction
     {
       private static readonly string[] _keyPath = { "RCmp", "Reset Gain Compensation" };

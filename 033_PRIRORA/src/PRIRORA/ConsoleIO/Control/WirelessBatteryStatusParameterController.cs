@@ -39,9 +39,9 @@ namespace PRIRORA.ConsoleIO.Control
     #region            Generic Function
 
 
-    [Storage(Value = StorageTypes.None)]
-    [Grouping(Value = GroupingTypes.None)]
-    [ActionLinkable(Value = true)]
+    [Storage("None")]
+    [Grouping("None")]
+    [ActionLinkable(true)]
     private sealed class BatteryStatusFunction : ParameterControlIntRealGenericFunction
     {
       private static readonly string[] _keyPath = { "BtSt", "Battery Status" };
@@ -57,7 +57,7 @@ namespace PRIRORA.ConsoleIO.Control
         _isSlaveRegularity = functionId.Regularity.IsSlaveRegularity();
 
         SetFunctions(new KnobGenericAssignerFunction(functionId,
-                                                     DisplayAs.Value,
+                                                     DisplayAs.DisplayAsInt,
                                                      _keyPath,
                                                      this),
                      new NoGenericStorage(this),

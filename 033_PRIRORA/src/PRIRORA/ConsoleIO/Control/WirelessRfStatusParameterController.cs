@@ -38,9 +38,9 @@ namespace PRIRORA.ConsoleIO.Control
     #region            Generic Function
 
 
-    [Storage(Value = StorageTypes.None)]
-    [Grouping(Value = GroupingTypes.None)]
-    [ActionLinkable(Value = true)]
+    [Storage("None")]
+    [Grouping("None")]
+    [ActionLinkable(true)]
     private sealed class RfStatusFunction : ParameterControlIntRealGenericFunction
     {
       private static readonly string[] _keyPath = { "RfSt", "RF Status" };
@@ -54,7 +54,7 @@ namespace PRIRORA.ConsoleIO.Control
         _isSlaveRegularity = functionId.Regularity.IsSlaveRegularity();
 
         SetFunctions(new KnobGenericAssignerFunction(functionId,
-                                                     DisplayAs.Value,
+                                                     DisplayAs.DisplayAsInt,
                                                      _keyPath,
                                                      this),
                      new NoGenericStorage(this),

@@ -20,6 +20,7 @@ namespace PRIRORA.SolraLor.GenericControl
         private readonly IParameterControllerFunction m_function;
         private Parameter m_parameter;
         private ControlLevel m_controlLevel;
+        private bool m_outputEnabled;
 
         protected ParameterController(IParameterControllerFunction function)
         {
@@ -61,6 +62,21 @@ namespace PRIRORA.SolraLor.GenericControl
         }
 
         /// <summary>
+        /// Whether the function takes input: a parameter is attached with control.
+        /// </summary>
+        public bool InputEnabled
+        {
+            get { return HasControl; }
+        }
+
+        private bool m_inputEnabled;
+
+        /// <summary>
+        /// Raised when <see cref="InputEnabled"/> changes.
+        /// </summary>
+        public event EventHandler InputEnabledChanged;
+
+        /// <summary>
         /// The key of the parameter the controller maps to, given by the factory that makes it.
         /// </summary>
         public ParameterMappingKey MappingKey { get; set; }
@@ -79,6 +95,11 @@ namespace PRIRORA.SolraLor.GenericControl
                 }
             }
         }
+
+        /// <summary>
+        /// Raised when <see cref="OutputEnabled"/> changes.
+        /// </summary>
+        public event EventHandler OutputEnabledChanged;
 
         /// <summary>
         /// Whether, attached with control, a controller whose function recalls its value from the
@@ -229,9 +250,21 @@ namespace PRIRORA.SolraLor.GenericControl
             var visible = m_parameter != null && m_controlLevel != ControlLevel.None;
             var controlled = visible && m_controlLevel >= ControlLevel.Limited;
 
+            if (controlled != m_inputEnabled)
+            {
+                m_inputEnabled = controlled;
+                InputEnabledChanged?.Invoke(this, EventArgs.Empty);
+            }
+
             GenericFunction.GenericAssignerFunction.SetValidity(
                 controlled ? InputValidity.InputValid : InputValidity.InputInvalid,
                 visible ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
+
+            if (visible != m_outputEnabled)
+            {
+                m_outputEnabled = visible;
+                OutputEnabledChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -57,6 +57,31 @@ namespace PRIRORA.SolraLor.GenericControl
             return slaves;
         }
 
+        /// <summary>
+        /// The value a grouping master's parameter takes from its slaves: by default, when every
+        /// grouping slave holds one value, that value; false when the slaves differ or there are
+        /// none. A controller may give the master another value.
+        /// </summary>
+        protected virtual bool ApplyParameterValuesToGroupingMasterWhenAllSlavesHaveValue(out T parameterValue)
+        {
+            var slaves = GroupingSlaveFunctions.OfType<IParameterControllerFunction<T>>().ToArray();
+            parameterValue = slaves.Length > 0 ? slaves[0].CurrentValue : default(T);
+            var first = parameterValue;
+            return slaves.Length > 0 && slaves.All(slave => EqualityComparer<T>.Default.Equals(slave.CurrentValue, first));
+        }
+
+        /// <summary>
+        /// As a grouping master, requests on the parameter the value its slaves give it.
+        /// </summary>
+        private void ApplyParameterValuesToGroupingMaster()
+        {
+            T value;
+            if (ApplyParameterValuesToGroupingMasterWhenAllSlavesHaveValue(out value))
+            {
+                RequestOnParameter(value);
+            }
+        }
+
         protected override void OnDetached(Parameter parameter)
         {
             ((Parameter<T>)parameter).ValueUpdated -= OnParameterValueUpdated;
@@ -69,13 +94,21 @@ namespace PRIRORA.SolraLor.GenericControl
 
         private void OnFunctionValueApplied(T value)
         {
-            var parameter = Parameter as Parameter<T>;
-            if (parameter == null || !HasControl)
+            // A slave's new value may settle its grouping masters' parameters.
+            ForAllGroupingMasterFunctions(master => (master.ParameterController as ParameterController<T>)?.ApplyParameterValuesToGroupingMaster());
+
+            if (!AppliesParameterValuesViaGroupingMasterWhenMonoSlave && GroupingMasterFunctions.Count == 1)
             {
                 return;
             }
 
-            if (!AppliesParameterValuesViaGroupingMasterWhenMonoSlave && GroupingMasterFunctions.Count == 1)
+            RequestOnParameter(value);
+        }
+
+        private void RequestOnParameter(T value)
+        {
+            var parameter = Parameter as Parameter<T>;
+            if (parameter == null || !HasControl)
             {
                 return;
             }
