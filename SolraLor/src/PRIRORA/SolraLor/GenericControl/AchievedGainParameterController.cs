@@ -14,11 +14,6 @@ namespace PRIRORA.SolraLor.GenericControl
         {
         }
 
-        protected override bool AppliesParameterValuesViaGroupingMasterWhenMonoSlave
-        {
-            get { return false; }
-        }
-
         private sealed class AchievedGainFunction : ParameterControlRealGenericFunction<double>
         {
             private static readonly string[] s_legends = { "AGn ", "Achieved Gain" };

@@ -44,9 +44,6 @@ namespace PRIRORA.SolraLor.GenericControl
             }
         }
 
-        [Storage("Snapshot")]
-        [Grouping("LinkTo")]
-        [ActionLinkable(true)]
         private sealed class AnalogueGainFunction : ParameterControlRealGenericFunction<double>
         {
             private static readonly string[] s_legends = { "Gain", "Gain" };

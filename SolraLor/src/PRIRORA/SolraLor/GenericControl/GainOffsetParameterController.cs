@@ -25,11 +25,6 @@ namespace PRIRORA.SolraLor.GenericControl
             get { return ((GainOffsetFunction)GenericFunction).GainOffsetter; }
         }
 
-        protected override bool AppliesParameterValuesViaGroupingMasterWhenMonoSlave
-        {
-            get { return false; }
-        }
-
         /// <summary>
         /// The gain offset last shown, and its changes.
         /// </summary>

@@ -25,9 +25,6 @@ namespace PRIRORA.SolraLor.GenericControl
             ((GroupedFunction)GenericFunction).InitialiseMasterDisplay();
         }
 
-        [Storage("Snapshot")]
-        [Grouping("None")]
-        [ActionLinkable(true)]
         private sealed class GroupedFunction : ParameterControlRealGenericFunction<float>
         {
             /// <summary>
