@@ -20,6 +20,7 @@ namespace PRIRORA.SolraLor.GenericControl
         private readonly IParameterControllerFunction m_function;
         private Parameter m_parameter;
         private ControlLevel m_controlLevel;
+        private bool m_outputEnabled;
 
         protected ParameterController(IParameterControllerFunction function)
         {
@@ -79,6 +80,11 @@ namespace PRIRORA.SolraLor.GenericControl
                 }
             }
         }
+
+        /// <summary>
+        /// Raised when <see cref="OutputEnabled"/> changes.
+        /// </summary>
+        public event EventHandler OutputEnabledChanged;
 
         /// <summary>
         /// Whether, attached with control, a controller whose function recalls its value from the
@@ -232,6 +238,12 @@ namespace PRIRORA.SolraLor.GenericControl
             GenericFunction.GenericAssignerFunction.SetValidity(
                 controlled ? InputValidity.InputValid : InputValidity.InputInvalid,
                 visible ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
+
+            if (visible != m_outputEnabled)
+            {
+                m_outputEnabled = visible;
+                OutputEnabledChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -6,5 +6,9 @@ namespace PRIRORA.SolraLor.Parameters
     /// </summary>
     public interface IControlsParameter<T>
     {
+        /// <summary>
+        /// The parameter attached, or null.
+        /// </summary>
+        Parameter Parameter { get; }
     }
 }
