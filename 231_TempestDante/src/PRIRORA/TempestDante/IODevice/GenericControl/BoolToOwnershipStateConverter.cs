@@ -42,11 +42,11 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 			// device claimed by anyone else shows as off.
 			switch (ownershipState)
 			{
-				case OwnershipState.ClaimedLocally:
+				case OwnershipState.LocalHost:
 				{
 					return true;
 				}
-				case OwnershipState.ClaimedRemotely:
+				case OwnershipState.OtherHost:
 				{
 					return false;
 				}
@@ -55,7 +55,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 					// Values lying strictly between ClaimedRemotely and ClaimedLocally are treated
 					// as not claimed locally rather than rejected; this depends on the declared
 					// order of the enum members.
-					if (ownershipState > OwnershipState.ClaimedRemotely && ownershipState < OwnershipState.ClaimedLocally)
+					if (ownershipState >= OwnershipState.Unknown && ownershipState < OwnershipState.LocalHost)
 					{
 						return false;
 					}
@@ -74,7 +74,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			// Only the two end states are produced, so ToEnum(ToBool(x)) returns ClaimedRemotely
 			// for any intermediate state.
-			return status ? OwnershipState.ClaimedLocally : OwnershipState.ClaimedRemotely;
+			return status ? OwnershipState.LocalHost : OwnershipState.OtherHost;
 		}
 
 		#endregion

@@ -18,7 +18,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         /// The master display is computed straight after base construction, so a master shows the
         /// slaves' combined state before any slave reports a change.
         /// </summary>
-        public GroupedLocalOwnershipStateParameterController(FunctionId functionId, AutoSection autoSection = AutoSection.NoSection) : base(new GroupedFunction(functionId, autoSection))
+        public GroupedLocalOwnershipStateParameterController(FunctionId functionId, AutoSection autoSection = AutoSection.NotSet) : base(new GroupedFunction(functionId, autoSection))
         {
             ((GroupedFunction) (object) base.GenericFunction).InitialiseMasterDisplay();
         }
@@ -134,14 +134,14 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
                     {
                         // Origin FromMasterWhileGrouping marks the write as coming from the
                         // master.
-                        groupedFunction.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.FromMasterWhileGrouping);
+                        groupedFunction.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
                     }
                 }
                 else
                 {
                     foreach (GroupedFunction groupedFunction in EnabledSlaves.Where(s => !s.CurrentBoolValue.BoolValue))
                     {
-                        groupedFunction.SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.FromMasterWhileGrouping);
+                        groupedFunction.SetValue(BoolValueEventArgs.True, false, FunctionNewValueOrigin.Unknown);
                     }
                 }
             }
@@ -151,7 +151,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
                 // Empty or unknown slave sets show as off, because AllSlavesOn returns false for
                 // them.
                 var state = AllSlavesOn();
-                GenericAssignerFunction.ForceDisplay(new BoolValueEventArgs(state));
+                GenericAssignerFunction.ForceDisplay(BoolValueEventArgs.GetBoolValueEventArgs(state));
             }
 
             private bool AllSlavesOn()

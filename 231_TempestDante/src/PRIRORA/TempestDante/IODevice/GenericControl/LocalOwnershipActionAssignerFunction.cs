@@ -19,7 +19,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 
         private IProvidesMasterSlaveGrouping masterSlaveGroupingProvider;
         
-        public LocalOwnershipActionAssignerFunction(FunctionId functionId, LocalOwnershipStateParameterController localOwnershipStateParameterController) : base(functionId, DisplayAs.UserControl, null)
+        public LocalOwnershipActionAssignerFunction(FunctionId functionId, LocalOwnershipStateParameterController localOwnershipStateParameterController) : base(functionId, DisplayAs.DisplayAsEnum, null)
         {
             ReplaceLegends(Legends);
             if (IsGroupingMaster)
@@ -82,7 +82,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         {
             get
             {
-                return OutputValid == OutputValidity.YesAllDevices;
+                return OutputValid == OutputValidity.OutputValid;
             }
         }
 
@@ -97,7 +97,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         private void InitialiseAsMaster()
         {
             // A master always counts as valid for all devices.
-            SetOutputValidity(OutputValidity.YesAllDevices);
+            SetOutputValidity(OutputValidity.OutputValid);
         }
 
         private OwnershipState[] ValidSlaveStates
@@ -114,7 +114,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         {
             var s = CombineSlaveStates();
             LastDisplayedState = s;
-            SendToDisplays(new EnumValueEventArgs<OwnershipState>(s));
+            SendToDisplays(EnumValueEventArgs<OwnershipState>.GetEnumValueEventArgs(s));
         }
 
         /// <summary>
@@ -128,15 +128,15 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
             {
                 return OwnershipState.Unknown;
             }
-            if (states.All(s => s == OwnershipState.Other))
+            if (states.All(s => s == OwnershipState.OtherHost))
             {
-                return OwnershipState.Other;
+                return OwnershipState.OtherHost;
             }
-            if (states.Any(s => s == OwnershipState.This))
+            if (states.Any(s => s == OwnershipState.LocalHost))
             {
-                return OwnershipState.This;
+                return OwnershipState.LocalHost;
             }
-            return OwnershipState.None;
+            return OwnershipState.Unknown;
         }
 
         private bool IsGroupingSlave
@@ -166,7 +166,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
             // The state is stored before masters are updated because CombineSlaveStates reads
             // LastDisplayedState from each slave.
             LastDisplayedState = enumValue;
-            SendToDisplays(new EnumValueEventArgs<OwnershipState>(enumValue));
+            SendToDisplays(EnumValueEventArgs<OwnershipState>.GetEnumValueEventArgs(enumValue));
             UpdateMasters();
         }
 
@@ -180,7 +180,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 
         private void SetEnabled(bool enabled)
         {
-            SetOutputValidity(enabled ? OutputValidity.YesAllDevices : OutputValidity.No);
+            SetOutputValidity(enabled ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor;
-using PRIRORA.SolraLor.Components;
-using PRIRORA.SolraLor.Database;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
@@ -19,7 +17,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
     public class LocalOwnershipStateGenericFunction: EnumParameterControlBoolGenericFunction<OwnershipState>
     {
         // Constants
-        private const OwnershipState DefaultEnumValue = OwnershipState.ReadOnly;
+        private const OwnershipState DefaultEnumValue = OwnershipState.Unowned;
 
         #region Construction and Initialization
         public LocalOwnershipStateGenericFunction(
