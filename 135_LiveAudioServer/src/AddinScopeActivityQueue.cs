@@ -22,7 +22,7 @@ namespace LiveAudioServer
 		AudioServerConnectivityFunctions masterConnectivity;
 		
 		public AddinScopeActivityQueue(ComponentType componentType)
-			: base(ServerLocation.Local,
+			: base(ServerLocation.AudioServer,
 					componentType,
 					Singleton<HostNetworkInfo>.Instance,
 					AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
