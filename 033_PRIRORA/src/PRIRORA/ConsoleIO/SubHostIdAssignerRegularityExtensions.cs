@@ -52,7 +52,7 @@ namespace PRIRORA.ConsoleIO
                         SubHostID.DryMaster
                     },
                     {
-                        AssignerRegularity.PerRack,
+                        AssignerRegularity.PerRackSlot,
                         SubHostID.EffectsRack
                     },
                     {
