@@ -12,7 +12,7 @@ namespace PRIRORA.RalneRen.Platform.Telnet
 
 		public TelnetAccessControl(Assigner assigner)
 		{
-			var assignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+			var assignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
 			assignerControl.DisplayChanged += OnDisplayChanged;
 			assigner.AssignByName(assignerControl, "TelnetAccess", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 		}
