@@ -101,6 +101,7 @@ namespace PRIRORA.NetworkTypes
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
+            // and the local and remote automated surfaces (013's quick links make a link per surface from 1, the first local one the default).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
@@ -110,7 +111,8 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerSignalSwitcher
                 || regularity == AssignerRegularity.PerNetworkIOCard
                 || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
-                || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus ? 1 : 0;
+                || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus
+                || regularity == AssignerRegularity.PerLocalAutomatedSurface || regularity == AssignerRegularity.PerRemoteAutomatedSurface ? 1 : 0;
         }
 
         /// <summary>
