@@ -66,7 +66,7 @@ namespace AudioServer
                 Assigner.TheAssigner.AssignByName(controlAssigner, gainControlName, regularity, section, index);
             }
             
-            if (!AssignerRegularityHelper.IsSlaveRegularity(regularity))
+            if (AssignerRegularityHelper.IsSlaveRegularity(regularity))
             {
                 ((MasterSlaveGenericGrouping) this.trackedGain.GenericGrouping).AddMaster(this.compensationGain, true, false);
             }
