@@ -101,6 +101,8 @@ namespace PRIRORA.NetworkTypes
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
+            // and the aux, stem and master buses and their dry paths (013's DirectoryContext routes to every regular of a destination
+            // bus, Min to Max, and asks the path store for its formatted path, which ServerSite makes from 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
@@ -110,7 +112,10 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerSignalSwitcher
                 || regularity == AssignerRegularity.PerNetworkIOCard
                 || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
-                || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus ? 1 : 0;
+                || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus
+                || regularity == AssignerRegularity.PerAux || regularity == AssignerRegularity.PerDryAux
+                || regularity == AssignerRegularity.PerStem || regularity == AssignerRegularity.PerDryStem
+                || regularity == AssignerRegularity.PerMaster || regularity == AssignerRegularity.PerDryMaster ? 1 : 0;
         }
 
         /// <summary>
