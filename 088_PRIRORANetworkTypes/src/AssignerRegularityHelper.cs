@@ -102,6 +102,8 @@ namespace PRIRORA.NetworkTypes
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
             // and the local and remote automated surfaces (013's quick links make a link per surface from 1, the first local one the default).
+            // and the aux, stem and master buses and their dry paths (013's DirectoryContext routes to every regular of a destination
+            // bus, Min to Max, and asks the path store for its formatted path, which ServerSite makes from 1).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
                 || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard
@@ -112,7 +114,10 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerNetworkIOCard
                 || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
                 || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus
-                || regularity == AssignerRegularity.PerLocalAutomatedSurface || regularity == AssignerRegularity.PerRemoteAutomatedSurface ? 1 : 0;
+                || regularity == AssignerRegularity.PerLocalAutomatedSurface || regularity == AssignerRegularity.PerRemoteAutomatedSurface
+                || regularity == AssignerRegularity.PerAux || regularity == AssignerRegularity.PerDryAux
+                || regularity == AssignerRegularity.PerStem || regularity == AssignerRegularity.PerDryStem
+                || regularity == AssignerRegularity.PerMaster || regularity == AssignerRegularity.PerDryMaster ? 1 : 0;
         }
 
         /// <summary>

@@ -55,8 +55,8 @@ namespace AudioServer
 
             block.StoreFunction(this.trackedGain = new DomainQueue("TrackedGainNull" + suffix, regularity, section, index, this));
 
-            // Slaves do not listen to the gain control and do not master the tracked gain; they
-            // follow their master.
+            // Slaves do not listen to the gain control; their tracked gain follows their corrected
+            // gain, which only a master recomputes.
             if (!AssignerRegularityHelper.IsSlaveRegularity(regularity))
             {
                 var controlAssigner = new EventAssignerControl("GainControl" + suffix, regularity, section, index);
@@ -66,7 +66,7 @@ namespace AudioServer
                 Assigner.TheAssigner.AssignByName(controlAssigner, gainControlName, regularity, section, index);
             }
             
-            if (!AssignerRegularityHelper.IsSlaveRegularity(regularity))
+            if (AssignerRegularityHelper.IsSlaveRegularity(regularity))
             {
                 ((MasterSlaveGenericGrouping) this.trackedGain.GenericGrouping).AddMaster(this.compensationGain, true, false);
             }
