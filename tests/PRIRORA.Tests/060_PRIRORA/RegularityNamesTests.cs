@@ -21,7 +21,7 @@ namespace PRIRORA.Tests.DisplayUtils
             Assert.Equal(AssignerRegularity.PerBay, "Fader Tile".GetRegularity());
             Assert.Equal(AssignerRegularity.PerMuteGroup, "PerMuteGroup".GetRegularity());
             // A regularity with no regulars is not looked up, and an unknown name gives NotSet.
-            Assert.Equal(AssignerRegularity.NotSet, "Rack Meter".GetRegularity());
+            Assert.Equal(AssignerRegularity.NotSet, "Monitor Section".GetRegularity());
             Assert.Equal(AssignerRegularity.NotSet, "input channel".GetRegularity());
         }
 
