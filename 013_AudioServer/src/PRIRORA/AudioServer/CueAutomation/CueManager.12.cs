@@ -159,12 +159,12 @@ namespace PRIRORA.AudioServer.CueAutomation
             // colorLength leaves out recall of the scene and crossfade engine sections.
             // parentSession leaves out their storing.
             colorLength = new GlobalFilter(null);
-            colorLength.SetSectionRecall(AutoSection.DynamicAutomation, false);
-            colorLength.SetSectionRecall(AutoSection.DynamicAutomation, false);
+            colorLength.SetSectionRecall(AutoSection.ProcessingOrder, false);
+            colorLength.SetSectionRecall(AutoSection.Inserts, false);
 
             parentSession = new GlobalFilter(null);
-            parentSession.SetSectionStore(AutoSection.DynamicAutomation, false);
-            parentSession.SetSectionStore(AutoSection.DynamicAutomation, false);
+            parentSession.SetSectionStore(AutoSection.ProcessingOrder, false);
+            parentSession.SetSectionStore(AutoSection.Inserts, false);
         }
 
         /// <summary>
@@ -173,25 +173,25 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// </summary>
         private void CleanEmulator()
         {
-            addressHandle.HideSectionFromUser(AutoSection.DynamicAutomation);
-            addressHandle.SetSectionStore(AutoSection.DynamicAutomation, false);
-            addressHandle.SetSectionRecall(AutoSection.DynamicAutomation, false);
+            addressHandle.HideSectionFromUser(AutoSection.ProcessingOrder);
+            addressHandle.SetSectionStore(AutoSection.ProcessingOrder, false);
+            addressHandle.SetSectionRecall(AutoSection.ProcessingOrder, false);
 
-            addressHandle.HideSectionFromUser(AutoSection.DynamicAutomation);
-            addressHandle.SetSectionStore(AutoSection.DynamicAutomation, false);
-            addressHandle.SetSectionRecall(AutoSection.DynamicAutomation, false);
+            addressHandle.HideSectionFromUser(AutoSection.Inserts);
+            addressHandle.SetSectionStore(AutoSection.Inserts, false);
+            addressHandle.SetSectionRecall(AutoSection.Inserts, false);
 
-            addressHandle.HideSectionFromUser(AutoSection.DawControl);
-            addressHandle.SetSectionStore(AutoSection.DawControl, false);
-            addressHandle.SetSectionRecall(AutoSection.DawControl, false);
+            addressHandle.HideSectionFromUser(AutoSection.BusSettings);
+            addressHandle.SetSectionStore(AutoSection.BusSettings, false);
+            addressHandle.SetSectionRecall(AutoSection.BusSettings, false);
 
-            addressHandle.SetSectionStore(AutoSection.UserKeyAssignments, false);
-            addressHandle.SetSectionRecall(AutoSection.UserKeyAssignments, false);
+            addressHandle.SetSectionStore(AutoSection.Labels, false);
+            addressHandle.SetSectionRecall(AutoSection.Labels, false);
 
-            addressHandle.SetSectionStore(AutoSection.AudioConfiguration, false);
-            addressHandle.SetSectionRecall(AutoSection.AudioConfiguration, false);
+            addressHandle.SetSectionStore(AutoSection.Layers, false);
+            addressHandle.SetSectionRecall(AutoSection.Layers, false);
 
-            addressHandle.SetSectionRecall(AutoSection.Test, false);
+            addressHandle.SetSectionRecall(AutoSection.VcaGrouping, false);
 
             addressHandle.HideSectionFromUser(AutoSection.VcaGrouping);
             addressHandle.SetSectionStore(AutoSection.VcaGrouping, false);

@@ -96,7 +96,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         private Snapshot _trackingSuspendedByNewCue;
         private PerSceneFilter pathCollection;
         private PerSceneFilter _recallPan;
-        private CrossfadeFilter _currentCueCrossfadeFilter;
+        private CrossfadeFilter _currentCueCrossfadeFilter => outputInstance;
         private global::AudioServer.ResourceSettings childData;
         private global::AudioServer.ResourceSettings _cueDataChanged;
         private global::AudioServer.ContextLoader nameList;

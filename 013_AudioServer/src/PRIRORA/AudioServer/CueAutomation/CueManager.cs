@@ -556,8 +556,8 @@ namespace PRIRORA.AudioServer.CueAutomation
                         renumberAllSceneFilter, DisconnectVector());
 
             OrderAspect(newCue.EditSymbol.Filter, AutoSection.Labels);
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.LargeFaderLabels);
-            OrderAspect(newCue.EditSymbol.Filter, AutoSection.SmallFaderLabels);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.Labels);
+            OrderAspect(newCue.EditSymbol.Filter, AutoSection.Labels);
             OrderAspect(newCue.EditSymbol.Filter, AutoSection.DisplaySettings);
 
             if (Options.Options.HasPathLive)
