@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -18,13 +19,23 @@ namespace PRIRORA.Tests.AudioServer
             // The surfaces' counts are read from the config folder, which needs a platform.
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            Type linksType = typeof(global::AudioServer.MonitorSectionFormatCategory).Assembly.GetType("AudioServer.ConditionStream", true);
-            object links = Activator.CreateInstance(linksType, true);
+            var root = (CmdLevel)typeof(Interp).GetField("myRootLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Interp>.Instance);
+            try
+            {
+                Type linksType = typeof(global::AudioServer.MonitorSectionFormatCategory).Assembly.GetType("AudioServer.ConditionStream", true);
+                object links = Activator.CreateInstance(linksType, true);
 
-            object current = linksType.GetMethod("IncreaseFunction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(links, null);
+                object current = linksType.GetMethod("IncreaseFunction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(links, null);
 
-            Assert.NotNull(current);
-            Assert.Equal((int)(short)new SurfaceId(ConnectivityMode.MainSurface, 1), (int?)current.GetType().GetProperty("DeployCommand").GetValue(current));
+                Assert.NotNull(current);
+                Assert.Equal((int)(short)new SurfaceId(ConnectivityMode.MainSurface, 1), (int?)current.GetType().GetProperty("DeployCommand").GetValue(current));
+            }
+            finally
+            {
+                // The links register their command level; it is taken away again, as the other quick link test expects none.
+                var link = root.RegisterProcess("LINK");
+                if (link != null) root.RemoveCmd(link);
+            }
         }
     }
 }
