@@ -52,14 +52,14 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 				}
 				default:
 				{
-					// Values lying strictly between ClaimedRemotely and ClaimedLocally are treated
-					// as not claimed locally rather than rejected; this depends on the declared
-					// order of the enum members.
+					// Values from Unknown up to, but not including, LocalHost are treated as not
+					// claimed locally rather than rejected; this depends on the declared order of
+					// the enum members.
 					if (ownershipState >= OwnershipState.Unknown && ownershipState < OwnershipState.LocalHost)
 					{
 						return false;
 					}
-					// Values below ClaimedRemotely or above ClaimedLocally are rejected.
+					// Values below Unknown, and any other value not handled above, are rejected.
 					throw new ArgumentOutOfRangeException("ownershipState");
 				}
 			}
