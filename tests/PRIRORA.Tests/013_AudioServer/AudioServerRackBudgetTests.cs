@@ -25,6 +25,10 @@ namespace PRIRORA.Tests.AudioServer
             try
             {
                 systemModel.SetModel(Model.L500);
+                // The capabilities viewer takes the model through the assigner; wait until it shows the one set.
+                var capabilities = PRIRORA.RalneRen.Platform.SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer;
+                for (int i = 0; i < 100 && capabilities.CurrentModel.GetValue() != Model.L500; i++)
+                    System.Threading.Thread.Sleep(20);
 
                 Type memoryToken = typeof(global::AudioServer.MonitorSectionFormatCategory).Assembly.GetType("AudioServer.MemoryToken", true);
                 Assert.Equal(25.0, (double)memoryToken.GetMethod("CheckComponent").Invoke(null, new object[] { 5.0 }));
