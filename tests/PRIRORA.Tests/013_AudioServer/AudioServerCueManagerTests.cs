@@ -29,6 +29,8 @@ namespace PRIRORA.Tests.AudioServer
         public void MakesItsCueListAndRegistersItsProjectItem()
         {
             const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+            // The model singletons are made on the shared assigner before this test swaps in its own.
+            _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
             var assignerField = typeof(Assigner).GetField("_theAssigner", Static);
             var clientProperty = typeof(Project).GetProperty("Client");
             var serverProperty = typeof(Project).GetProperty("Server");

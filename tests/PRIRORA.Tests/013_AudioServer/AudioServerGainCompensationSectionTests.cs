@@ -47,6 +47,8 @@ namespace PRIRORA.Tests.AudioServer
             var allowed = ((IEnumerable<string>)typeof(PRIRORA.ProjectLib.Client)
                 .GetField("projectItemNames", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).ToList();
             client.SetAllowedLoadOrderedProjectItemNames(allowed.Concat(new[] { GenericStorageProjectItemType.PathProcessing.ToString() }).ToList());
+            // The model singletons are made on the shared assigner before this test swaps in its own.
+            _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
             object assignerBefore = s_theAssigner.GetValue(null);
             lock (typeof(Assigner))
             {

@@ -28,6 +28,8 @@ namespace PRIRORA.Tests.AudioServer
             // The counts are read from the config folder, which needs a platform.
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            // The model singletons are made on the shared assigner before this test swaps in its own.
+            _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
             object assignerBefore = s_theAssigner.GetValue(null);
             try
             {
