@@ -3,16 +3,16 @@ using System.Windows.Controls;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.GUIFramework.Assigner;
 
-namespace FrontPanel.Shared
+namespace PRIRORA.FrontPanel.Shared.Controls
 {
   /// <summary>
   /// Base for controls that switch between numbered groups. Derived types must override SetGroup,
   /// because the base version throws.
   /// </summary>
-  public class VectorSettings : UserControl
+  public class MultiGroupUserControl : UserControl
   {
 
-    public VectorSettings()
+    public MultiGroupUserControl()
     {
 
     }
@@ -21,9 +21,9 @@ namespace FrontPanel.Shared
     /// The default is group 1. WPF invokes the callback only when the value actually changes, so
     /// setting the current group again does nothing.
     /// </summary>
-    public static readonly DependencyProperty SelectedGroupProperty = DependencyProperty.Register("SelectedGroup", typeof(int), typeof(VectorSettings), new PropertyMetadata(1, OnSelectedGroupPropertyChanged));
+    public static readonly DependencyProperty SelectedGroupProperty = DependencyProperty.Register("SelectedGroup", typeof(int), typeof(MultiGroupUserControl), new PropertyMetadata(1, OnSelectedGroupPropertyChanged));
 
-    public static readonly RoutedEvent SelectedGroupChangedEvent = EventManager.RegisterRoutedEvent("SelectedGroupChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(VectorSettings));
+    public static readonly RoutedEvent SelectedGroupChangedEvent = EventManager.RegisterRoutedEvent("SelectedGroupChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MultiGroupUserControl));
 
     public int SelectedGroup
     {
@@ -33,7 +33,7 @@ namespace FrontPanel.Shared
 
     private static void OnSelectedGroupPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
     {
-      VectorSettings thisObj = (VectorSettings)source;
+      MultiGroupUserControl thisObj = (MultiGroupUserControl)source;
 
       thisObj.DisposeMethod(e);
     }
@@ -58,7 +58,7 @@ namespace FrontPanel.Shared
 
     private void SortPage()
     {
-      RoutedEventArgs newEventArgs = new RoutedEventArgs(VectorSettings.SelectedGroupChangedEvent);
+      RoutedEventArgs newEventArgs = new RoutedEventArgs(MultiGroupUserControl.SelectedGroupChangedEvent);
       newEventArgs.Source = this;
       RaiseEvent(newEventArgs);
     }

@@ -140,6 +140,17 @@ namespace PRIRORA.ScreenConfigurationLib
         }
 
         /// <summary>
+        /// The attached screen with this device id, or null when none is attached now.
+        /// </summary>
+        public ScreenSettings GetScreenByDeviceId(string deviceId)
+        {
+            lock (m_lock)
+            {
+                return m_present.FirstOrDefault(screen => screen.DeviceId == deviceId);
+            }
+        }
+
+        /// <summary>
         /// Whether a screen with this id is attached now.
         /// </summary>
         public bool HasScreenType(ScreenID id)

@@ -50,7 +50,7 @@ namespace PRIRORA.FrontPanel.Shared
 		/// screen settings.
 		/// </summary>
 		private ScreenBrightnessAssignerControl(int index)
-			: base("ScreenBrightnessControl", AssignerRegularity.None, 0, index)
+			: base("ScreenBrightnessControl", AssignerRegularity.NotSet, 0, index)
 		{
 			Logger.TraceEvent(TraceEventType.Information, 0, "Creating ScreenBrightnessAssignerControl {0}.", index);
 			maxValue = 160;
