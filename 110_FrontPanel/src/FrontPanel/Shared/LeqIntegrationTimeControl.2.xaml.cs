@@ -8,7 +8,7 @@ using System.Windows.Markup;
 
 using FrontPanel.Shared;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Effects.Tools.PhaseScope;
+using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel;
 using PRIRORA.WpfCustomControls;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
-using PRIRORA.ViewModel.Effects.Tools.PhaseScope;
+using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
 
 namespace FrontPanel.Shared
 {
