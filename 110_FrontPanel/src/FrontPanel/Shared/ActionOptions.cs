@@ -3,6 +3,7 @@ using System.Windows;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ViewModel.Routing;
+using PRIRORA.FrontPanel.Shared.Routing;
 
 namespace FrontPanel.Shared
 {
@@ -10,7 +11,7 @@ namespace FrontPanel.Shared
     /// Routes a tally path to the view model by path regularity and regular, with the third routing
     /// value always 0.
     /// </summary>
-    public class ActionOptions : ResourceTree
+    public class ActionOptions : RoutingTriggerContext
     {
         public static readonly DependencyProperty PathIdProperty = DependencyProperty.Register(
             "PathId",
@@ -36,15 +37,15 @@ namespace FrontPanel.Shared
             {
                 ValidateDisplayState();
             }
-            DisconnectAspect();
+            ApplyContextToViewModel();
         }
 
         /// <summary>
         /// Apply the new context to the view model.
         /// </summary>
-        protected override void DisconnectAspect()
+        protected override void ApplyContextToViewModel()
         {
-            base.DisconnectAspect();
+            base.ApplyContextToViewModel();
 
             var viewModel = RoutingViewModel as SingleSubjectRoutingViewModel;
             if (viewModel == null)

@@ -9,14 +9,15 @@ namespace FrontPanel.Shared
     using PRIRORA.Severity;
 
     using PRIRORA.ViewModel.Routing;
+    using PRIRORA.FrontPanel.Shared.Routing;
 
     /// <summary>
     /// Routing context for an effects rack slot. It sets the rack slot table routing from
     /// RackSlotId and SlaveRegular.
     /// </summary>
-    public class DeviceLoaderRegistryTree : MemoryListRegistryTree
+    public class DeviceLoaderRegistryTree : RoutingTriggerContext
     {
-        public const AssignerRegularity RackSlotRoutingRegularity = AssignerRegularity.RackSlotRoutingTable;
+        public const AssignerRegularity RackSlotRoutingRegularity = AssignerRegularity.PerRackSlot;
         /// <summary>
         /// Stands for the slot master and is used when SlaveRegular is negative.
         /// </summary>
@@ -46,7 +47,7 @@ namespace FrontPanel.Shared
 
         void HandleContextChanged()
         {
-            ApplyContextToViewModel();
+            RefreshContext();
         }
 
         public object SlaveRegular
@@ -63,7 +64,7 @@ namespace FrontPanel.Shared
 
         void HandleActiveSlaveRegularityOnChanged()
         {
-            ApplyContextToViewModel();
+            RefreshContext();
         }
 
         /// <summary>
@@ -74,7 +75,7 @@ namespace FrontPanel.Shared
             return value >= 0;
         }
 
-        void ApplyContextToViewModel()
+        void RefreshContext()
         {
             s_trace.TraceEvent(TraceEventType.Verbose, 0, "HandleContextChanged");
 
@@ -83,16 +84,16 @@ namespace FrontPanel.Shared
             if (!DesignerProperties.GetIsInDesignMode(this))
                 ValidateDisplayState();
 
-            InsertPane();
+            ApplyContextToViewModel();
         }
 
         /// <summary>
         /// The base routing point is applied first. After that the slot routing is set only when
         /// there is a view model, a non-null rack slot ID and a boxed int slave value.
         /// </summary>
-        protected override void InsertPane()
+        protected override void ApplyContextToViewModel()
         {
-            base.InsertPane();
+            base.ApplyContextToViewModel();
 
             var viewModel = RoutingViewModel as SingleSubjectRoutingViewModel;
             if (viewModel == null)

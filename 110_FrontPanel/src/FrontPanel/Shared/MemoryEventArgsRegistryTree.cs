@@ -6,11 +6,12 @@ namespace FrontPanel.Shared
     using PRIRORA.NetworkTypes;
 
     using PRIRORA.ViewModel.Routing;
+    using PRIRORA.FrontPanel.Shared.Routing;
 
     /// <summary>
     /// Routing context for a whole signal path, selected by PathId.
     /// </summary>
-    public class MemoryEventArgsRegistryTree : MemoryListRegistryTree
+    public class MemoryEventArgsRegistryTree : RoutingTriggerContext
     {
         public static readonly DependencyProperty PathIdProperty = DependencyProperty.Register(
             "PathId", typeof(RegularityRegularValueEventArgs), typeof(MemoryEventArgsRegistryTree),
@@ -30,22 +31,22 @@ namespace FrontPanel.Shared
 
         void HandlePathIdChanged()
         {
-            ApplyContextToViewModel();
+            RefreshContext();
         }
 
-        void ApplyContextToViewModel()
+        void RefreshContext()
         {
             if (!DesignerProperties.GetIsInDesignMode(this))
                 ValidateDisplayState();
 
             // Runs whenever PathId changes. The designer check only skips display-state
             // validation.
-            InsertPane();
+            ApplyContextToViewModel();
         }
 
-        protected override void InsertPane()
+        protected override void ApplyContextToViewModel()
         {
-            base.InsertPane();
+            base.ApplyContextToViewModel();
 
             var viewModel = RoutingViewModel as SingleSubjectRoutingViewModel;
             if (viewModel == null)
