@@ -13,6 +13,12 @@ namespace PRIRORA.IODevice
 	{
 		public SnapshottableTypesRegistrar()
 		{
+			TraceConstruction();
+		}
+
+		public void TraceConstruction()
+		{
+			this.TraceConstructionExtension();
 		}
 
 		/// <summary>
