@@ -161,7 +161,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerDspDryChan,
+				AssignerRegularity.PerProcessingChan,
 				new List<ProcessingBlockType>
 				{
 					ProcessingBlockType.RoutedOfflineStatusBlock,
@@ -279,7 +279,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingChan,
+				AssignerRegularity.PerDspDryChan,
 				new List<ProcessingBlockType>
 				{
 					ProcessingBlockType.RoutedOfflineStatusBlock,
@@ -310,7 +310,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingRack,
+				AssignerRegularity.PerDspTalkbackChan,
 				new List<ProcessingBlockType>
 				{
 					ProcessingBlockType.RoutedOfflineStatusBlock,
@@ -474,7 +474,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerDspDryChan, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
 					ProcessingOrderElement.Comp,
 					ProcessingOrderElement.Gate,
@@ -506,7 +506,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingChan, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
 					ProcessingOrderElement.EQ,
 					ProcessingOrderElement.Fader2,
@@ -520,7 +520,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingRack, new[]
+				AssignerRegularity.PerDspTalkbackChan, new[]
 				{
 					ProcessingOrderElement.EQ,
 					ProcessingOrderElement.Fader2,
@@ -576,7 +576,7 @@ namespace AudioServer
 					ProcessingOrderElement.MultiInput
 				}
 			},
-			{ AssignerRegularity.PerDspDryChan, new[] { ProcessingOrderElement.BusSummer } },
+			{ AssignerRegularity.PerProcessingChan, new[] { ProcessingOrderElement.BusSummer } },
 			{
 				AssignerRegularity.PerDspDryStem, new[]
 				{
@@ -599,13 +599,13 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingChan, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
 					ProcessingOrderElement.Input
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingRack, new[]
+				AssignerRegularity.PerDspTalkbackChan, new[]
 				{
 					ProcessingOrderElement.MatrixSummer,
 					ProcessingOrderElement.InsertA
@@ -658,7 +658,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerDspDryChan, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
 					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, false)
 					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, false)
@@ -687,7 +687,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingChan, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
 					new DirectoryContext.AssistantManager(AssignerRegularity.PerStem, AutoSection.Output, true, false, true, false, true, false, true, false, false, false, null, true, true)
 					, new DirectoryContext.AssistantManager(AssignerRegularity.PerDryStem, AutoSection.DryStemBusRouting, true, false, true, false, true, false, true, false, false, false, null, true, true)
@@ -746,7 +746,7 @@ namespace AudioServer
 		/// </summary>
 		static readonly Dictionary<AssignerRegularity, BusFeedPoint> defaultBusFeedPoints = new Dictionary<AssignerRegularity, BusFeedPoint>
 		{
-			{ AssignerRegularity.PerProcessingChan, BusFeedPoint.PostTrim }
+			{ AssignerRegularity.PerDspDryChan, BusFeedPoint.PostTrim }
 		};
 
 		/// <summary>
@@ -766,7 +766,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerDspDryChan, new[]
+				AssignerRegularity.PerProcessingChan, new[]
 				{
 					BusFeedPoint.PreEQ,
 					BusFeedPoint.PreFader,
@@ -776,7 +776,7 @@ namespace AudioServer
 				}
 			},
 			{
-				AssignerRegularity.PerProcessingChan, new[]
+				AssignerRegularity.PerDspDryChan, new[]
 				{
 					BusFeedPoint.PreFader,
 					BusFeedPoint.PostAll,
@@ -807,7 +807,7 @@ namespace AudioServer
 		static readonly HashSet<AssignerRegularity> inputRegularities = new HashSet<AssignerRegularity>
 		{
 			AssignerRegularity.PerDspChan,
-			AssignerRegularity.PerDspDryChan
+			AssignerRegularity.PerProcessingChan
 		};
 
 		/// <summary>
@@ -1089,7 +1089,7 @@ namespace AudioServer
 		public static bool TestRegistry(AssignerRegularity regularity)
 		{
 			var aliasGroup = IncreaseNode(regularity);
-			return aliasGroup == AssignerRegularity.PerDspChan || aliasGroup == AssignerRegularity.PerDspDryChan;
+			return aliasGroup == AssignerRegularity.PerDspChan || aliasGroup == AssignerRegularity.PerProcessingChan;
 		}
 
 		/// <summary>
@@ -1126,7 +1126,7 @@ namespace AudioServer
 		{
 			switch (IncreaseNode(regularity))
 			{
-				case AssignerRegularity.PerProcessingChan:
+				case AssignerRegularity.PerDspDryChan:
 					return ProcessingBlockType.Dynamics2Block;
 				default:
 					return ProcessingBlockType.InsertBlockB;

@@ -90,8 +90,8 @@ namespace AudioServer
         public static readonly MethodProvider[] previousNode = { logAvailable, colorCache };
         public static readonly MethodProvider[] urlID = { logAvailable, colorCache, urlEnabled };
 
-        internal static readonly MethodProvider previousOutput = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock);
-        internal static readonly MethodProvider optionsInitialized = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputBlock, 1);
+        internal static readonly MethodProvider previousOutput = new MethodProvider("Input A", RoutingAssignerArgs.RoutingPoint.Input, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputIoSourceControl);
+        internal static readonly MethodProvider optionsInitialized = new MethodProvider("Input B", RoutingAssignerArgs.RoutingPoint.Input2, StubScope.nameToken, Path.ProcessingBlockType.InvalidBlock, Path.ProcessingBlockType.InputIoSourceControl, 1);
 
         internal static readonly MethodProvider generatorHandle = new MethodProvider("Compressor S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor, StubScope.reasonCount, Path.ProcessingBlockType.CompBlock, colorEnabled: 1);
         internal static readonly MethodProvider categoryHeader = new MethodProvider("Gate S/C", RoutingAssignerArgs.RoutingPoint.DynMonitor2, StubScope.reasonCount, Path.ProcessingBlockType.GateBlock, colorEnabled: 1);

@@ -573,6 +573,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                 // indexing. If conversion fails, the result is false and an error is traced.
                 if (ConvertIfSlaveRegularity(ref regularity, ref regular))
                 {
+                    // A regularity or section the filter has no slot for reads as false, as InquiredOf does.
+                    if (!AssignerRegularityHelper.AutomationFilterable(regularity) || !AutoSectionHelper.AutomationFilterable(autoSection))
+                        return false;
+
                     if (markInquired)
                         MarkInquired(regularity, autoSection);
 
@@ -606,6 +610,10 @@ namespace PRIRORA.AudioServer.CueAutomation
             {
                 if (ConvertIfSlaveRegularity(ref regularity, ref regular))
                 {
+                    // A regularity or section the filter has no slot for reads as false, as InquiredOf does.
+                    if (!AssignerRegularityHelper.AutomationFilterable(regularity) || !AutoSectionHelper.AutomationFilterable(autoSection))
+                        return false;
+
                     if (markInquired)
                         MarkInquired(regularity, autoSection);
 

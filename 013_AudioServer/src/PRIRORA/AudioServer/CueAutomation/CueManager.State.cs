@@ -58,7 +58,22 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         private List<Cue> nextPropStore = new List<Cue>();
         private List<Cue> _cues { get => nextPropStore; set => nextPropStore = value; }
-        private int Uncheck;
+        private int currentCueIndex;
+
+        /// <summary>
+        /// The current cue's index. The pending changes combiner follows the new current cue's scene filter, as 068's
+        /// CurrentCueIndex does, so the change check has a filter from the first cue list on.
+        /// </summary>
+        private int Uncheck
+        {
+            get => currentCueIndex;
+            set
+            {
+                currentCueIndex = value;
+                if (value >= 0 && value < nextPropStore.Count)
+                    childAddress.SetSecondaryFilter(nextPropStore[value].EditSymbol.Filter);
+            }
+        }
         private int CleanServer;
         private int _currentCueIndex { get => Uncheck; set => Uncheck = value; }
         private int _currentLockLessCue;
