@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using AutoEventAssignerControl = PRIRORA.AssignerLib.AutoEventAssignerControl;
@@ -22,8 +22,8 @@ namespace GraphicsAssigner
     /// <summary>
     /// Shared LED and empty-list arguments spare an allocation on every update.
     /// </summary>
-    private static readonly LedValueEventArgs ledOnEventArgs = new LedValueEventArgs(LedStatus.LedOn);
-    private static readonly LedValueEventArgs ledOffEventArgs = new LedValueEventArgs(LedStatus.LedOff);
+    private static readonly LedValueEventArgs ledOnEventArgs = LedValueEventArgs.Create(LedStatus.On);
+    private static readonly LedValueEventArgs ledOffEventArgs = LedValueEventArgs.Create(LedStatus.Off);
     private static readonly List<int> emptyInt = new List<int>();
     private static readonly IntListValueEventArgs emptyEvnArgs = new IntListValueEventArgs(emptyInt);
     private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("OnValuesFunction", true);
@@ -54,15 +54,15 @@ namespace GraphicsAssigner
            , regularity
            , regular
            , index
-           , DisplayAs.OnValues
+           , DisplayAs.DisplayAsIntList
            , emptyEvnArgs
-           , InputValidity.RequireInput
-           , OutputValidity.ValueOnly
+           , InputValidity.InputValid
+           , OutputValidity.OutputValid
            )
     {
       // The companion LED shows whether any mapped value remains; it starts off to match isEnabled
       // being false.
-      ledOn = new ReadonlyLedAssignerFunction(name + ".Led)", regularity, regular, index, LedStatus.LedOff);
+      ledOn = new ReadonlyLedAssignerFunction(name + ".Led)", regularity, regular, index, LedStatus.Off);
       this.pathNumMapRegularity = pathNumMapRegularity;
       // Subscribes before the helper is assigned so no map change between the two is lost.
       PathNumMapViewer.TheViewer.MapChanged += UncheckProcess;
@@ -70,7 +70,7 @@ namespace GraphicsAssigner
       var helperCtrl = new EventAssignerControl("OnValuesHelperCtl_" + function, regularity, regular, index);
       helperCtrl.PrepareChanged += FindPartition;
       helperCtrl.DisplayChanged += AttachMemory;
-      Assigner.TheAssigner.AssignByName(helperCtrl, function, regularity, regular, 0, AssignerFunctionLocation.Engine);
+      Assigner.TheAssigner.AssignByName(helperCtrl, function, regularity, regular, 0, AssignerFunctionLocation.Here);
     }
     #endregion
     public ReadonlyLedAssignerFunction DisableMenu { get { return ledOn; } }
@@ -125,9 +125,9 @@ namespace GraphicsAssigner
     {
       SetOutputValidity(e.OutputValid);
       ledOn.SetOutputValidity(e.OutputValid);
-      // Values are accepted only while the source reports ValueOnly; otherwise the stored input is
+      // Values are accepted only while the source reports OutputValid; otherwise the stored input is
       // cleared so a later remap shows nothing.
-      isCreated = (e.OutputValid == OutputValidity.ValueOnly);
+      isCreated = (e.OutputValid == OutputValidity.OutputValid);
       if (!isCreated)
       {
         inputList = emptyInt;
@@ -144,8 +144,8 @@ namespace GraphicsAssigner
           traceSource.TraceEvent(TraceEventType.Error, 0, "OnValuesFunction received unsupported input {0}", e);
           return;
         }
-        // The incoming list is kept as is and re-read on every map change.
-        inputList = intListEvent.IntListValue;
+        // A copy of the incoming list is kept and re-read on every map change.
+        inputList = intListEvent.IntListValue.ToList();
         CopyTeltanex();
       }
     }
