@@ -18,8 +18,8 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
         /// <summary>A source function whose shown list the test sets.</summary>
         private sealed class ValuesFunction : AssignerFunction
         {
-            public ValuesFunction(string name)
-                : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsIntList, new IntListValueEventArgs(new List<int>()), InputValidity.InputInvalid, OutputValidity.OutputValid)
+            public ValuesFunction(string name, OutputValidity validity = OutputValidity.OutputValid)
+                : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsIntList, new IntListValueEventArgs(new List<int>()), InputValidity.InputInvalid, validity)
             {
             }
 
@@ -47,6 +47,20 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
                 Assert.Equal(LedStatus.On, Assert.IsType<LedValueEventArgs>(onValues.DisableMenu.LastDisplayedValue).LedStatus);
 
                 source.Show(100000);
+                Assert.Empty(Assert.IsType<IntListValueEventArgs>(onValues.LastDisplayedValue).IntListValue);
+                Assert.Equal(LedStatus.Off, Assert.IsType<LedValueEventArgs>(onValues.DisableMenu.LastDisplayedValue).LedStatus);
+            }
+        }
+
+        [Fact]
+        public void ValuesOfAFollowedFunctionWithoutValidOutputAreNotShown()
+        {
+            using (new PathNumMapFixture(AssignerRegularity.PerDawChan))
+            {
+                var source = new ValuesFunction("OnValuesFunctionTests.InvalidValues", OutputValidity.OutputInvalid);
+                var onValues = new ImageToken("OnValuesFunctionTests.InvalidOnValues", AssignerRegularity.PerConsole, 0, 0, "Led", source.Name, AssignerRegularity.PerDawChan);
+
+                source.Show(2, 5);
                 Assert.Empty(Assert.IsType<IntListValueEventArgs>(onValues.LastDisplayedValue).IntListValue);
                 Assert.Equal(LedStatus.Off, Assert.IsType<LedValueEventArgs>(onValues.DisableMenu.LastDisplayedValue).LedStatus);
             }
