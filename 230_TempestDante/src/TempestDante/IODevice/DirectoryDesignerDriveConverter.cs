@@ -14,10 +14,10 @@ namespace PRIRORA.TempestDante.IODevice
     {
         public DirectoryDesignerDriveConverter()
             : base("SdpDeviceList",
-                AssignerRegularity.Unlimited,
-                AssignerRegularityHelper.Min(AssignerRegularity.Unlimited),
+                AssignerRegularity.PerConsole,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
                 0,
-                DisplayAs.SdpDevice,
+                DisplayAs.DisplayAsSdpDeviceList,
                 SdpDeviceListValueEventArgs.Empty)
         {
         }

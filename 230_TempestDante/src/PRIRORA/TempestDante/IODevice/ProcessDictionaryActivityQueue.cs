@@ -4,7 +4,7 @@ namespace PRIRORA.TempestDante.IODevice
     {
         /// <summary>
         /// Reverse of the browsing-to-SolraLor mapping; an unknown value fails an assert and falls
-        /// back to Offline, so the pair round-trips only the three named states.
+        /// back to Offline, so the pair round-trips only the two named states.
         /// </summary>
         public static DanteDotNet.Browsing.NodeNetworkStatus PublishDeployment(this SolraLor.NetworkStatus status)
         {
@@ -14,8 +14,6 @@ namespace PRIRORA.TempestDante.IODevice
                     return DanteDotNet.Browsing.NodeNetworkStatus.Offline;
                 case SolraLor.NetworkStatus.Online:
                     return DanteDotNet.Browsing.NodeNetworkStatus.Online;
-                case SolraLor.NetworkStatus.Beyond:
-                    return DanteDotNet.Browsing.NodeNetworkStatus.Beyond;
                 default:
                     UtilsLib.PriroraAssert.Fail("Unhandled NetworkStatus value.");
                     return DanteDotNet.Browsing.NodeNetworkStatus.Offline;

@@ -7,7 +7,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 using SolteRen.Browsing;
-using PRIRORA.UtilsLib.Log;
 // ReSharper disable UnusedAutoPropertyAccessor.Local
 
 namespace PRIRORA.TempestDante.IODevice
@@ -161,7 +160,7 @@ namespace PRIRORA.TempestDante.IODevice
                         routingIntegrator?.IntegrateIntoRouting(device);
                         // The host's network status is converted into the node status the routing
                         // integrator expects.
-                        routingIntegrator?.UpdateRoutingData(device, global::PRIRORA.TempestDante.IODevice.TextFileEventArgsDriveConverter.OrderResource(host.NetStatus));
+                        routingIntegrator?.UpdateRoutingData(device, ProcessDictionaryActivityQueue.PublishDeployment(host.NetStatus));
                     }
 
                     SdpDeviceListFunction.ConnectDevice(SdpDevicesByIndex);
