@@ -25,7 +25,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
         public static UInt32 Decode(IEnumerator<UInt32> words)
         {
             // Takes exactly one word from the enumerator and returns it.
-            return words.Take(EncodedSize)[0];
+            return words.Next(EncodedSize)[0];
         }
     }
 }
