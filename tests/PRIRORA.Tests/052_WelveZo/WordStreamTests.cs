@@ -173,6 +173,23 @@ namespace PRIRORA.Tests.WelveZoImplementation
             Assert.Null(type.GetMethod("NextFragment").Invoke(fragmenter, new object[] { 16u }));
             Assert.True((bool)type.GetProperty("HasMoreSegments").GetValue(fragmenter));
         }
+
+        [Fact]
+        public void UnsupportedMessageComposer_RefusesEveryMessage()
+        {
+            var baseType = typeof(MessageComposer).Assembly.GetType("PRIRORA.WelveZo.Implementation.UnsupportedMessageComposer", true);
+            var name = new AssemblyName("WordStreamTests.Composer");
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run);
+            assembly.SetCustomAttribute(new CustomAttributeBuilder(
+                typeof(IgnoresAccessChecksToAttribute).GetConstructor(new[] { typeof(string) }),
+                new object[] { baseType.Assembly.GetName().Name }));
+            var type = assembly.DefineDynamicModule(name.Name).DefineType("Composer", TypeAttributes.Public, baseType);
+            // The base holds no state, so its constructor (internal to the part) need not run.
+            var composer = (IComposesMessages)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type.CreateType());
+
+            Assert.Throws<NotSupportedException>(() => composer.ComposeMessages<PRIRORA.WelveZo.Implementation.Operations.EchoOperation>(null, "echo"));
+            Assert.Throws<NotSupportedException>(() => composer.ComposeMessages(new PRIRORA.WelveZo.Implementation.Operations.EchoOperation(), null, "echo"));
+        }
     }
 }
 

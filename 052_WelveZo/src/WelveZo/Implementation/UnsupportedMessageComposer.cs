@@ -15,12 +15,12 @@ namespace PRIRORA.WelveZo.Implementation
     /// </summary>
     internal abstract class UnsupportedMessageComposer : IComposesMessages
     {
-        TxMessage[] IComposesMessages.ComposeMessages<TOperation>(Arguments arguments, string destinationDeviceName)
+        TxMessage[] IComposesMessages.ComposeMessages<TOperation>(Arguments arguments, string description, string destinationDeviceName)
         {
             throw new NotSupportedException();
         }
 
-        TxMessage[] IComposesMessages.ComposeMessages(Operation operation, Arguments arguments, string destinationDeviceName)
+        TxMessage[] IComposesMessages.ComposeMessages(Operation operation, Arguments arguments, string description, string destinationDeviceName)
         {
             throw new NotSupportedException();
         }
