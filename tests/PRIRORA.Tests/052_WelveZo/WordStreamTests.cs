@@ -174,6 +174,30 @@ namespace PRIRORA.Tests.WelveZoImplementation
             Assert.True((bool)type.GetProperty("HasMoreSegments").GetValue(fragmenter));
         }
 
+        private static MessagingPartProfile Profile(uint multiPartTotal, uint multiPartIndex)
+        {
+            var headerType = typeof(MessageComposer).Assembly.GetType("PRIRORA.WelveZo.Implementation.MessageHeader", true);
+            var header = Activator.CreateInstance(headerType, BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new object[] { ProtocolVersions.VersionOneDotFour, ProtocolVersions.VersionOne, 5u, multiPartTotal, multiPartIndex, 4u, false }, null);
+            return (MessagingPartProfile)Activator.CreateInstance(typeof(MessagingPartProfile), BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { header }, null);
+        }
+
+        [Fact]
+        public void MessagingPartProfile_TellsASinglePartFromTheFinalPartOfAMultiPartMessage()
+        {
+            var single = Profile(0u, 0u);
+            Assert.False(single.IsFromMultiPart);
+            Assert.False(single.IsFinalPart);
+
+            var middle = Profile(3u, 1u);
+            Assert.True(middle.IsFromMultiPart);
+            Assert.False(middle.IsFinalPart);
+            Assert.Equal(5u, middle.MultiPartId);
+
+            Assert.True(Profile(3u, 2u).IsFinalPart);
+        }
+
         [Fact]
         public void UnsupportedMessageComposer_RefusesEveryMessage()
         {

@@ -12,7 +12,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
         internal MessagingPartProfile(MessageHeader header)
         {
             this.IsFromMultiPart = header.MultiPartTotal != 0;
-            this.IsFinalPart = this.IsFromMultiPart && header.PartIndex == header.MultiPartTotal - 1;
+            this.IsFinalPart = this.IsFromMultiPart && header.MultiPartIndex == header.MultiPartTotal - 1;
             this.MultiPartId = header.MultiPartId;
         }
     }
