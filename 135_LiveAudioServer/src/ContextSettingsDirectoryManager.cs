@@ -14,7 +14,7 @@ namespace LiveAudioServer
     /// </summary>
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    class ContextSettingsDirectoryManager : GroupTypeDirectoryManager, IServerBootstrapComponent
+    class ContextSettingsDirectoryManager : MadiRedundancyEnforcer, IServerBootstrapComponent
     {
         private readonly BlacklightPortDriversManager portDriversManager;
 
@@ -58,15 +58,15 @@ namespace LiveAudioServer
 
         private void OnDetectedDeviceTypeChanged(object sender, EventArgs e)
         {
-            SaveImage();
+            ApplyForcingRedundancy();
         }
 
         /// <summary>
         /// The base publish runs first, so the ports pick up the newly published value.
         /// </summary>
-        public override void PublishRegistry()
+        public override void UpdateForcingRedundancy()
         {
-            base.PublishRegistry();
+            base.UpdateForcingRedundancy();
             UpdateCompatibilityMode();
         }
 
@@ -77,7 +77,7 @@ namespace LiveAudioServer
             {
                 foreach (PrimaryBlacklightPortDriver portDriver in PrimaryPortDrivers)
                 {
-                    portDriver.IsInLiveToBroadcastCompatibilityMode = AddStore;
+                    portDriver.IsInLiveToBroadcastCompatibilityMode = IsForcingRedundancy;
                 }
             }
         }
