@@ -57,8 +57,8 @@ namespace LiveAudioServer
         {
             // Only Concentrator, Bridge and BridgePassive are expected as targets; Unavailable is
             // expected only as the starting state.
-            PriroraAssert.Assert(portMode == BlacklightPortMode.Concentrator || portMode == BlacklightPortMode.Bridge ||
-                             portMode == BlacklightPortMode.BridgePassive);
+            PriroraAssert.Assert(portMode == BlacklightPortMode.Concentrator || portMode == BlacklightPortMode.BlacklightBridge ||
+                             portMode == BlacklightPortMode.XLightBridge);
             if (currentPortMode == portMode)
             {
                 return;
@@ -76,7 +76,7 @@ namespace LiveAudioServer
             }
             else
             {
-                PriroraAssert.Assert(currentPortMode == BlacklightPortMode.Unavailable);
+                PriroraAssert.Assert(currentPortMode == BlacklightPortMode.None);
             }
             currentPortMode = portMode;
         }
@@ -103,7 +103,7 @@ namespace LiveAudioServer
             }
             Tracer.TraceInformation(String.Format("Starting to unmake {0} dual-domain route(s) in advance of the configured blacklight port mode changing.", routes.Length));
             // A partial failure is only traced; the mode change still goes ahead.
-            if (Router.Instance.RoutingServer.UnmakeRoutes(routes, "RemoveDdrRoutes").Any(result => result.Value != Result.Success))
+            if (Router.Instance.RoutingServer.UnmakeRoutes(routes, "RemoveDdrRoutes").Any(result => result.Value != Result.Ok))
             {
                 Tracer.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
             }
@@ -118,7 +118,7 @@ namespace LiveAudioServer
             PrimaryBlacklightPortDriver driver = portDriversManager.GetMainDspPrimaryBlacklightPortDriver(portNumber);
             PriroraAssert.Assert(driver != null);
             ((MadiPortRangeDriver) driver.MadiOnBlacklight).PrimaryMadiPortDrivers.OfType<MainDspCorePrimaryMadiPortDriver>().Select(madiPortDriver => madiPortDriver.MadiPortNetDomains).ForEach
-                (netDomains => Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(((Domain) netDomains.NetSlot).Address, "RemoveLocalRoutes"));
+                (netDomains => Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(((Domain) netDomains.NetSlot).Address, caller: "RemoveLocalRoutes"));
         }
     }
 }
