@@ -2,6 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.ClientServices.Querying;
