@@ -35,6 +35,10 @@ namespace PRIRORA.Tests.TempestDanteIODevice
         public void OnImportsSatisfied_GivesEachOnlineSdpHostADeviceAndPublishesTheList()
         {
             var sdpHost = new Host("Stream B", new DeviceID("1a2b3c4d5e6f"), SdpDevice.Classification);
+            // Hosts other tests left registered without a classification are taken away while the manager scans.
+            var unclassified = NetManager.Instance.Hosts.AllHosts.Where(host => host.Classification == null).ToArray();
+            foreach (var host in unclassified)
+                NetManager.Instance.Domains.Deregister(host.Address).ToArray();
             NetManager.Instance.Domains.Register(sdpHost);
             SdpDeviceManager previous = SdpDeviceManager.Instance;
             SdpDeviceManager manager = null;
@@ -75,6 +79,8 @@ namespace PRIRORA.Tests.TempestDanteIODevice
                 }
                 typeof(SdpDeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, previous);
                 NetManager.Instance.Domains.Deregister(sdpHost.Address).ToArray();
+                foreach (var host in unclassified)
+                    NetManager.Instance.Domains.Register(host);
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
