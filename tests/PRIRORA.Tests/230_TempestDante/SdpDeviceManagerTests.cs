@@ -35,10 +35,11 @@ namespace PRIRORA.Tests.TempestDanteIODevice
         public void OnImportsSatisfied_GivesEachOnlineSdpHostADeviceAndPublishesTheList()
         {
             var sdpHost = new Host("Stream B", new DeviceID("1a2b3c4d5e6f"), SdpDevice.Classification);
-            // Hosts other tests left registered without a classification are taken away while the manager scans.
+            // Hosts other tests left registered without a classification read as unclassified while the manager scans.
+            PropertyInfo classification = typeof(Host).GetProperty("Classification");
             var unclassified = NetManager.Instance.Hosts.AllHosts.Where(host => host.Classification == null).ToArray();
             foreach (var host in unclassified)
-                NetManager.Instance.Domains.Deregister(host.Address).ToArray();
+                classification.SetValue(host, Classification.None);
             NetManager.Instance.Domains.Register(sdpHost);
             SdpDeviceManager previous = SdpDeviceManager.Instance;
             SdpDeviceManager manager = null;
@@ -80,7 +81,7 @@ namespace PRIRORA.Tests.TempestDanteIODevice
                 typeof(SdpDeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, previous);
                 NetManager.Instance.Domains.Deregister(sdpHost.Address).ToArray();
                 foreach (var host in unclassified)
-                    NetManager.Instance.Domains.Register(host);
+                    classification.SetValue(host, null);
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
