@@ -40,9 +40,12 @@ namespace PRIRORA.Tests.LiveAudioServer
         {
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            // The server keeps its console settings in the config folder, which other tests read: what it adds goes again.
-            string dataDir = SystemFilePaths.ProductApplicationDataDir;
-            var before = Directory.Exists(dataDir) ? Directory.GetFiles(dataDir, "*", SearchOption.AllDirectories) : new string[0];
+            // The server keeps its console settings and hardware configuration in the config folder, which other tests
+            // read: the folder is put back as it was (what it adds goes, what it replaces or removes comes back).
+            string configDir = SystemFilePaths.ConfigFileDir;
+            var before = Directory.Exists(configDir)
+                ? Directory.GetFiles(configDir).ToDictionary(file => file, File.ReadAllBytes)
+                : new System.Collections.Generic.Dictionary<string, byte[]>();
 
             // Its own output folder, as the README starts it: the composition reads every assembly beside it.
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
@@ -86,9 +89,11 @@ namespace PRIRORA.Tests.LiveAudioServer
             }
             finally
             {
-                if (Directory.Exists(dataDir))
-                    foreach (var file in Directory.GetFiles(dataDir, "*", SearchOption.AllDirectories).Except(before))
+                if (Directory.Exists(configDir))
+                    foreach (var file in Directory.GetFiles(configDir).Except(before.Keys))
                         File.Delete(file);
+                foreach (var file in before)
+                    File.WriteAllBytes(file.Key, file.Value);
             }
         }
     }
