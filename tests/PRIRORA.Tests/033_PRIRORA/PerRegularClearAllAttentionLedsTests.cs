@@ -43,6 +43,8 @@ namespace PRIRORA.Tests.ConsoleIO
         [Fact]
         public void APressClearsTheAttentionLedsOnceTheAttentionControllerHasControl()
         {
+            // The global clear-all function is made on the shared assigner before this test swaps in its own.
+            _ = GlobalClearAllAttentionLedsFunction.Instance;
             object assignerBefore = s_theAssigner.GetValue(null);
             try
             {
