@@ -44,6 +44,7 @@ namespace PRIRORA.Tests.ConsoleIO
         public void APressClearsTheAttentionLedsOnceTheAttentionControllerHasControl()
         {
             // The global clear-all function is made on the shared assigner before this test swaps in its own.
+            _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
             _ = GlobalClearAllAttentionLedsFunction.Instance;
             object assignerBefore = s_theAssigner.GetValue(null);
             try
