@@ -18,7 +18,7 @@ namespace PRIRORA.ProjectLib
     internal abstract class MenuItemSettingsDriveConverter : ProjectQueueDriveConverter
     {
         private readonly List<ProxyClient> clients;
-        private StubEditorDriveConverter metadataReader;
+        private ReadMetadataWorkElement metadataReader;
         private string dataDirectoryPath;
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace PRIRORA.ProjectLib
         /// <returns></returns>
         private ProjectMetadata ReadMetadata()
         {
-            metadataReader = new StubEditorDriveConverter(this, DataDirectoryPath);
+            metadataReader = new ReadMetadataWorkElement(this, DataDirectoryPath);
             metadataReader.Run();
             // Only the first XmlMetadataWrapper in the reader output is used, and any later ones
             // are ignored.

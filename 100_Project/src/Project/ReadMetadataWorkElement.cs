@@ -9,7 +9,7 @@ using PRIRORA.RalneRen.Platform.ModelCompatibility;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Reads a show's metadata from a directory, rejects data this console cannot load, and passes
