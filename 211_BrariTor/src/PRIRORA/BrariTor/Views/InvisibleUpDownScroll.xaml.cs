@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 
 namespace PRIRORA.BrariTor.Views
 {
@@ -23,7 +25,7 @@ namespace PRIRORA.BrariTor.Views
         
         // Event for output value
         public static readonly RoutedEvent OutputValueChangedEvent = EventManager.RegisterRoutedEvent(
-            "OutputValueChanged", RoutingStrategy.Direct, typeof(OutputValueChangedEventHandler), typeof(InvisibleUpDownScroll));
+            "OutputValueChanged", RoutingStrategy.Direct, typeof(EventHandler<OutputValueChangedArgs>), typeof(InvisibleUpDownScroll));
 
         // Event function for input 
         private static void OnOutputValueChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
@@ -34,7 +36,7 @@ namespace PRIRORA.BrariTor.Views
         }
 
         // Property changed to receive input
-        public event OutputValueChangedEventHandler OutputValueChanged
+        public event EventHandler<OutputValueChangedArgs> OutputValueChanged
         {
             add { AddHandler(OutputValueChangedEvent, value); }
             remove { RemoveHandler(OutputValueChangedEvent, value); }

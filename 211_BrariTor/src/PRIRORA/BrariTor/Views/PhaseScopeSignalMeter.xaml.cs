@@ -31,7 +31,7 @@ namespace PRIRORA.BrariTor.Views
             }
             // The scope is built on Loaded because the attached Scope values and CtrlName are read
             // from the element after construction. Loaded can fire again after a reload, which
-            // calls LoadCompoundViewModels again.
+            // calls LoadInScope again.
             Loaded += (sender, args) =>
                 {
                     AssignerScope assignerScope = new AssignerScope
@@ -41,7 +41,7 @@ namespace PRIRORA.BrariTor.Views
                         Index = Scope.GetCtrlIndex(this),
                         NamePrefix = Scope.GetCtrlPrefix(this) + Scope.GetCtrlPrefix2(this) + CtrlName
                     };
-                    ((PhaseScopeMeterViewModel)DataContext).LoadCompoundViewModels(assignerScope);
+                    ((PhaseScopeMeterViewModel)DataContext).LoadInScope(assignerScope);
                 };
         }
         #endregion
@@ -52,9 +52,9 @@ namespace PRIRORA.BrariTor.Views
         /// <param name="validity">Whether we are under the scope of 3DJoystick.</param>
         protected override void OnOutputValidChanged(OutputValidity validity)
         {
-            // Any validity other than UnderScope collapses the control, so it shows only while
-            // under scope.
-            Visibility = validity == OutputValidity.UnderScope ?
+            // Any validity other than OutputValid collapses the control, so it shows only while
+            // its output is valid.
+            Visibility = validity == OutputValidity.OutputValid ?
                 Visibility.Visible : Visibility.Collapsed;
         }
         #endregion
