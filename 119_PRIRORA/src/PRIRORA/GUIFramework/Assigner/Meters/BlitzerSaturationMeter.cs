@@ -5,8 +5,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
     public class BlitzerSaturationMeter : BlitzerLedMeter
     {
         public BlitzerSaturationMeter() : base(new MeteredValue {
-            ConversionMethod = MeteredValue.SlotValueConversionMethod.Normal,
-            CombinationMethod = MeteredValue.MultiSlotCombinationMethod.First,
+            ConversionMethod = MeteredValue.SlotValueConversionMethod.None,
+            CombinationMethod = MeteredValue.MultiSlotCombinationMethod.Max,
             NullValue = 0
         })
         { }

@@ -45,7 +45,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         public static readonly DependencyProperty SlotValueConversionMethodProperty
             = DependencyProperty.Register(nameof(SlotValueConversionMethod),
                 typeof(MeteredValue.SlotValueConversionMethod), typeof(GenericNeedleMeter),
-                new PropertyMetadata(MeteredValue.SlotValueConversionMethod.ModulusOfPeaks, (s, e) =>
+                new PropertyMetadata(MeteredValue.SlotValueConversionMethod.LinearToDb, (s, e) =>
                 {
                     ((GenericNeedleMeter)s).UpdateConversionMethod();
                 }));
@@ -53,7 +53,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         public static readonly DependencyProperty MultiSlotCombinationMethodProperty
             = DependencyProperty.Register(nameof(MultiSlotCombinationMethod),
                 typeof(MeteredValue.MultiSlotCombinationMethod), typeof(GenericNeedleMeter),
-                new PropertyMetadata(MeteredValue.MultiSlotCombinationMethod.MaximumOverSlots, (s, e) =>
+                new PropertyMetadata(MeteredValue.MultiSlotCombinationMethod.Max, (s, e) =>
                 {
                     ((GenericNeedleMeter)s).UpdateCombinationMethod();
                 }));
@@ -61,7 +61,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         public static readonly DependencyProperty MeterTypeProperty
             = DependencyProperty.Register(nameof(MeterType),
                 typeof(MeterDisplayType), typeof(GenericNeedleMeter),
-                new PropertyMetadata(MeterDisplayType.Db_v2, (s, e) =>
+                new PropertyMetadata(MeterDisplayType.SignalSmall, (s, e) =>
                 {
                     var meter = (GenericNeedleMeter)s;
                     meter.OnMeterTypeChanged();

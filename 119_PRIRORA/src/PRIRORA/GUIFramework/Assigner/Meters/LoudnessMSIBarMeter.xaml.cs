@@ -1,7 +1,5 @@
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
-using PRIRORA.GUIFramework.Assigner.Meters.GUIUtils;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.MeterSlotsLib.AssignerMeterAppl;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.WpfCustomControls;
@@ -93,7 +91,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         /// </summary>
         public static readonly DependencyProperty ScaleTypeProperty = DependencyProperty.Register(
                 nameof(ScaleType), typeof(MeterDisplayType), typeof(LoudnessMSIBarMeter),
-                new PropertyMetadata(MeterDisplayType.LevelM, (d, e) => ((LoudnessMSIBarMeter)d).UpdateScaleLayout()));
+                new PropertyMetadata(MeterDisplayType.LoudnessPlus9, (d, e) => ((LoudnessMSIBarMeter)d).UpdateScaleLayout()));
         
         public static readonly DependencyProperty ScaleTextLabelValuesProperty = DependencyProperty.Register(
                 nameof(ScaleTextLabelValues), typeof(double[]), typeof(LoudnessMSIBarMeter),
@@ -388,8 +386,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             {
                 NullValue = which == LoudnessValue.RangeMin ? 140d : -140d,
                 ConversionMethod = (which == LoudnessValue.RangeMin || which == LoudnessValue.RangeMax) ?
-                    MeteredValue.SlotValueConversionMethod.PickMostSevere : MeteredValue.SlotValueConversionMethod.UseRawValue,
-                CombinationMethod = which == LoudnessValue.RangeMin ? MeteredValue.MultiSlotCombinationMethod.MinimumValue : MeteredValue.MultiSlotCombinationMethod.MaximumValue
+                    MeteredValue.SlotValueConversionMethod.PickMostSevere : MeteredValue.SlotValueConversionMethod.None,
+                CombinationMethod = which == LoudnessValue.RangeMin ? MeteredValue.MultiSlotCombinationMethod.Min : MeteredValue.MultiSlotCombinationMethod.Max
             };
         }
 

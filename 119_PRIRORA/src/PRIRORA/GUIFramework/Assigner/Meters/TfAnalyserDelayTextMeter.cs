@@ -9,8 +9,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         /// </summary>
         public TfAnalyserDelayTextMeter() : base(new MeteredValue {
             NullValue = -99999.0,
-            ConversionMethod = MeteredValue.SlotValueConversionMethod.UnChanged,
-            CombinationMethod = MeteredValue.MultiSlotCombinationMethod.AddLevelValues
+            ConversionMethod = MeteredValue.SlotValueConversionMethod.None,
+            CombinationMethod = MeteredValue.MultiSlotCombinationMethod.Max
         })
         {
         }

@@ -55,8 +55,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             MeteredValue = new MeteredValue
                                {
                                    NullValue = 0.0,
-                                   ConversionMethod = MeteredValue.SlotValueConversionMethod.UnChanged,
-                                   CombinationMethod = MeteredValue.MultiSlotCombinationMethod.AddLevelValues
+                                   ConversionMethod = MeteredValue.SlotValueConversionMethod.None,
+                                   CombinationMethod = MeteredValue.MultiSlotCombinationMethod.Max
                                };
             // Replaces the base default "---" so null readings show "--".
             NullValueDisplay = BlankDisplay;
