@@ -386,7 +386,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             {
                 NullValue = which == LoudnessValue.RangeMin ? 140d : -140d,
                 ConversionMethod = (which == LoudnessValue.RangeMin || which == LoudnessValue.RangeMax) ?
-                    MeteredValue.SlotValueConversionMethod.PickMostSevere : MeteredValue.SlotValueConversionMethod.None,
+                    MeteredValue.SlotValueConversionMethod.PickMostSevere : MeteredValue.SlotValueConversionMethod.UseRawValue,
                 CombinationMethod = which == LoudnessValue.RangeMin ? MeteredValue.MultiSlotCombinationMethod.Min : MeteredValue.MultiSlotCombinationMethod.Max
             };
         }
