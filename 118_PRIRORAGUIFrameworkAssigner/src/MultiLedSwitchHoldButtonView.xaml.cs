@@ -9,8 +9,9 @@ namespace PRIRORA.GUIFramework.Assigner
     /// <summary>
     /// The view of a set of LED switches on one hold button: on load it builds the control of its
     /// DataContext (the switch a short press presses) in the inherited scope (AssignerControlView);
-    /// a held press opens a menu of MultiSwitchViewModel's switches, built as it opens, each item
-    /// showing its switch's legend and LED and pressing it when chosen.
+    /// a held press opens a menu of MultiSwitchViewModel's switches, built as it opens (styled by
+    /// MultiSwitchContextMenuService's ContextMenuStyle), each item showing its switch's legend and LED
+    /// and pressing it when chosen.
     /// </summary>
     public partial class MultiLedSwitchHoldButtonView : AssignerControlView
     {
@@ -54,6 +55,9 @@ namespace PRIRORA.GUIFramework.Assigner
                 return;
 
             var menu = new ContextMenu { PlacementTarget = this, Placement = PlacementMode.Bottom };
+            var menuStyle = (Style)GetValue(MultiSwitchContextMenuService.ContextMenuStyleProperty);
+            if (menuStyle != null)
+                menu.Style = menuStyle;
             foreach (var ledSwitch in multiSwitch.Switches)
             {
                 menu.Items.Add(new MenuItem

@@ -2,7 +2,7 @@ using System.Windows;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.WpfCustomControls;
-using PRIRORA.Effects.ViewModels.Delay.MultiTapDelay;
+using PRIRORA.ViewModel.Effects.Delay.MultiTapDelay;
 using System.Windows.Controls;
 using System.ComponentModel;
 
