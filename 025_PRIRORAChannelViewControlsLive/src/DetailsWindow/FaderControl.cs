@@ -17,6 +17,7 @@ using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow;
 using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
+using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Channel;
 using PRIRORA.WpfCustomControls;
 
@@ -57,10 +58,10 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 		/// </summary>
 		private static readonly PathMainSoloFeedPoint[] s_validFeedPoints =
 		{
-			PathMainSoloFeedPoint.MONO,
-			PathMainSoloFeedPoint.POST_FADER_L,
-			PathMainSoloFeedPoint.POST_FADER_R,
-			PathMainSoloFeedPoint.PRE_FILT_M_SIDE
+			PathMainSoloFeedPoint.UseBusDefault,
+			PathMainSoloFeedPoint.NoFeed,
+			PathMainSoloFeedPoint.PreFader,
+			PathMainSoloFeedPoint.PostAll
 		};
 
 		public string Solo1Text
