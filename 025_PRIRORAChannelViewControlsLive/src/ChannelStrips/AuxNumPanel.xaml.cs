@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.GUIFramework.Assigner.Meters;
-using PRIRORA.ChannelView.Utils;
 
 namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow.Channel;
 
 namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow.Channel
 {
