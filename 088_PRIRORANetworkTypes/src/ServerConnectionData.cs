@@ -151,14 +151,14 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Relies on enum ordering: every value numerically from ConnectedRequiresPassword to
-        /// ConnectedSuccessfully counts as connected, so reordering or inserting values in that
+        /// Relies on enum ordering: every value numerically from ConnectedSuccessfully to
+        /// ConnectedRequiresPassword counts as connected, so reordering or inserting values in that
         /// enum changes this result.
         /// </summary>
         public static bool IsConnected(this ServerConnectionStatus status)
         {
-            return status >= ServerConnectionStatus.ConnectedRequiresPassword &&
-                   status <= ServerConnectionStatus.ConnectedSuccessfully;
+            return status >= ServerConnectionStatus.ConnectedSuccessfully &&
+                   status <= ServerConnectionStatus.ConnectedRequiresPassword;
         }
     }
 }

@@ -84,6 +84,43 @@ namespace PRIRORA.NetworkUtils
             return string.IsNullOrWhiteSpace(ipAddress) ? IPAddress.Loopback.ToString() : ipAddress;
         }
 
+        /// <summary>
+        /// True when the host names this machine: "localhost", its host name, or one of its addresses.
+        /// </summary>
+        public static bool IsLocalHost(string host)
+        {
+            if (string.IsNullOrWhiteSpace(host))
+            {
+                return false;
+            }
+
+            string hostName = Dns.GetHostName();
+            if (string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase) || string.Equals(host, hostName, StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+
+            IPAddress address;
+            if (!IPAddress.TryParse(host, out address))
+            {
+                return false;
+            }
+
+            if (IPAddress.IsLoopback(address))
+            {
+                return true;
+            }
+
+            try
+            {
+                return Array.IndexOf(Dns.GetHostAddresses(hostName), address) >= 0;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
         private void OnProviderIpAddressChanged(object sender, IpAddressChangeEventArgs e)
         {
             EventHandler<IpAddressChangeEventArgs> handlers;

@@ -225,19 +225,19 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 // over PasswordChallenge.
                 if (passwordClient.PasswordRequired)
                 {
-                    connection.ServerStatus = ServerConnectionStatus.PasswordChallenge;
+                    connection.ServerStatus = ServerConnectionStatus.ConnectedRequiresPassword;
                 }
                 if (passwordClient.GotValidPassword)
                 {
-                    connection.ServerStatus = ServerConnectionStatus.PasswordOk;
+                    connection.ServerStatus = ServerConnectionStatus.ConnectedNegotiating;
                 }
                 if (passwordClient.Key.HasValue)
                 {
-                    connection.ServerStatus = ServerConnectionStatus.Connected;
+                    connection.ServerStatus = ServerConnectionStatus.ConnectedSuccessfully;
                 }
                 if (!passwordClient.OtherEndKnowsAboutUs)
                 {
-                    connection.ServerStatus = ServerConnectionStatus.AwaitingDiscovery;
+                    connection.ServerStatus = ServerConnectionStatus.DoesNotRecogniseUs;
                 }
                 connection.Index = passwordClient.ConnectionIndex;
                 rootTraceSource.TraceEvent(TraceEventType.Information, 0, String.Format("Server status for {0}-{1} is now {2}", passwordClient.IpAddress, passwordClient.ComponentType, connection.ServerStatus));
@@ -261,10 +261,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     {
                         // Leaving remote mode happens only for a remote server that was Connected;
                         // a local or not yet connected server only has its status reset.
-                        if (!connection.IsLocal && connection.ServerStatus == ServerConnectionStatus.Connected)
+                        if (!connection.IsLocal && connection.ServerStatus == ServerConnectionStatus.ConnectedSuccessfully)
                         {
                             rootTraceSource.TraceEvent(TraceEventType.Warning, 0, "Now disconnected from server " + connection.EndPointIpAddress);
-                            Singleton<Connectivity>.Instance.NetworkMode.DisconnectFromRemoteMode();
+                            Singleton<Connectivity>.Instance.NetworkMode.SortForm();
                         }
                         ServerDisplayFilter.CheckForAndSetVersionCompatibilityDisconnecedAndAwaitingDiscovery(connection, GetCurrentComponentType(), true);
                         // Clearing Index means this server will not be set as the remote-mode
@@ -277,12 +277,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                         // mode, so this path never moves a local app to remote.
                         if (connection.Index.HasValue &&
                             !connection.IsLocal &&
-                            Singleton<Connectivity>.Instance.NetworkMode.AppMode != AppNetworkMode.Local)
+                            Singleton<Connectivity>.Instance.NetworkMode.SplitStore != AppNetworkMode.Local)
                         {
                             rootTraceSource.TraceEvent(TraceEventType.Information, 0, string.Format("Marking Server at {0} as remotely connected to with index {1}",
                                                                                                     connection.EndPointIpAddress,
                                                                                                     connection.Index.Value));
-                            Singleton<Connectivity>.Instance.NetworkMode.SetRemoteModeWithIndex(connection.Index);
+                            Singleton<Connectivity>.Instance.NetworkMode.QuoteSymbol(connection.Index);
                         }
                     }
                 }
@@ -396,15 +396,15 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             // Falls back to FullControlSystem, with an error traced, when the local component type
             // is neither ContactIq nor Control.
-            NetworkDatabaseLib.NetworkComponentType cType = NetworkDatabaseLib.NetworkComponentType.FullControlSystem;
+            NetworkDatabaseLib.NetworkComponentType cType = NetworkDatabaseLib.NetworkComponentType.LiveAudioServer;
 
-            if (NetworkDatabase.Instance.ComponentType == NetworkDatabaseLib.NetworkComponentType.ContactIq)
+            if (NetworkDatabase.Instance.ComponentType == NetworkDatabaseLib.NetworkComponentType.BroadcastFrontPanel)
             {
-                cType = NetworkDatabaseLib.NetworkComponentType.ContactIqServer;
+                cType = NetworkDatabaseLib.NetworkComponentType.BroadcastAudioServer;
             }
-            else if (NetworkDatabase.Instance.ComponentType == NetworkDatabaseLib.NetworkComponentType.Control)
+            else if (NetworkDatabase.Instance.ComponentType == NetworkDatabaseLib.NetworkComponentType.LiveFrontPanel)
             {
-                cType = NetworkDatabaseLib.NetworkComponentType.FullControlSystem;
+                cType = NetworkDatabaseLib.NetworkComponentType.LiveAudioServer;
             }
             else
             {
@@ -569,14 +569,14 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     // Only connections still listed as endpoints and marked Failed are picked; a
                     // connection that has timed out is never in this list, since its address
                     // matches no endpoint.
-                    needsRediscovery = potentiallyKeptConnections.Where(conn => endpoints.Exists(endpoint => endpoint.AbsoluteUri == conn.Address && conn.DiscoveryStatus == ServerDiscoveryStatus.Failed)).ToList();
+                    needsRediscovery = potentiallyKeptConnections.Where(conn => endpoints.Exists(endpoint => endpoint.AbsoluteUri == conn.Address && conn.DiscoveryStatus == ServerDiscoveryStatus.Offline)).ToList();
                 }
 
                 // A timed-out server is marked Failed but is kept while it is still connected, so
                 // an active session does not vanish from the list when its discovery entry lapses.
                 foreach (ServerConnectionData endPoint in timedOut)
                 {
-                    endPoint.DiscoveryStatus = ServerDiscoveryStatus.Failed;
+                    endPoint.DiscoveryStatus = ServerDiscoveryStatus.Offline;
                     if (!ServerConnectionDataEx.IsConnected(endPoint.ServerStatus))
                     {
                         rootTraceSource.TraceEvent(TraceEventType.Information, 0, "UpdateConnections: Removing: " + endPoint.Address + ".");
@@ -603,7 +603,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 foreach (ServerConnectionData endPoint in needsRediscovery)
                 {
                     rootTraceSource.TraceEvent(TraceEventType.Information, 0, "UpdateConnections: Rediscovered: " + endPoint.Address + ".");
-                    endPoint.DiscoveryStatus = ServerDiscoveryStatus.AwaitingDiscovery;
+                    endPoint.DiscoveryStatus = ServerDiscoveryStatus.Discovered;
                 }
 
                 if (timedOut.Any() || timedIn.Any() || needsRediscovery.Any())
@@ -679,7 +679,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             ServerConnectionData newConn = new ServerConnectionData(0, NetworkDatabase.Instance.GetMachineName(serSerEndPoint.Host));
             newConn.EndPointIpAddress = serSerEndPoint.Host;
             newConn.Address = serSerEndPoint.AbsoluteUri;
-            newConn.DiscoveryStatus = ServerDiscoveryStatus.AwaitingDiscovery;
+            newConn.DiscoveryStatus = ServerDiscoveryStatus.Discovered;
             newConn.IsLocal = HostNetworkInfo.IsLocalHost(serSerEndPoint.Host);
             ServerConnectionData result = newConn;
             NetworkDatabaseLib.NetworkComponentType? maybeType = NetworkDatabase.Instance.GetNetworkComponentTypeForEndpoint("IServerNameService", serSerEndPoint);

@@ -18,8 +18,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 												    int regular, 
 												    int index, 
 												    Action<ConnectionDataValueEventArgs> connectivityAction)
-			: base(name, regularity, regular, index, DisplayAs.OnOff, new ConnectionDataValueEventArgs(),
-			InputValidity.Bad, OutputValidity.Bad, DisplayUnits.None, default(LedColourType), true)
+			: base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, new ConnectionDataValueEventArgs(),
+			InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
 		{
 			rootLockAndwrapperAvailable = connectivityAction;
 		}

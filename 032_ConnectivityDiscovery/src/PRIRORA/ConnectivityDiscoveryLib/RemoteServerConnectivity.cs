@@ -29,8 +29,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             ConnectivityDiscovery.Instance.ConnectionsChanged += OnDiscoveryConnectionChanged;
             // The command assigner is not stored; it is created for OnConnectionCommandReceive to
             // be called back from the displays.
-            new ConnectivityCommandAssignerFunction(cntServerConnectivityCommand, AssignerRegularity.Singleton, OnConnectionCommandReceive);
-            featuredObject = new ConnectivityAssignerFunction(cntServerListInfo, AssignerRegularity.Singleton);
+            new ConnectivityCommandAssignerFunction(cntServerConnectivityCommand, AssignerRegularity.PerConsole, 0, 0, OnConnectionCommandReceive);
+            featuredObject = new ConnectivityAssignerFunction(cntServerListInfo, AssignerRegularity.PerConsole, 0, 0);
             // Registers the debug console commands; they read the lists, which stay null until the
             // first discovery update arrives.
             PrintPage();
@@ -88,11 +88,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             switch (cmd)
             {
-                case ServerConnectivityCommand.NoConnection:
+                case ServerConnectivityCommand.None:
                     EnableAspect();
                     break;
 
-                case ServerConnectivityCommand.Synchronize:
+                case ServerConnectivityCommand.ClearOfflineServer:
                     DeleteClient(scd);
                     break;
 
@@ -100,7 +100,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     DeleteFunction();
                     break;
 
-                case ServerConnectivityCommand.Connect:
+                case ServerConnectivityCommand.ConnectToRemote:
                     BuildImage(scd);
                     break;
 
@@ -146,22 +146,17 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private RemoteMachineData ConvertConnectionDataToRemoteMachineData(ServerConnectionData connection)
         {
-            var remoteMachine = new RemoteServerData
-            {
-                IpAddress = connection.EndPointIpAddress,
-                NetworkComponentType = connection.EndpointNetworkComponentType,
-                ModelName = connection.ServerModel.ToString(),
-                Statusinfo = ServerConnectionDataEx.ServerStatusDescription(connection.ServerStatus),
-                Name = connection.EndpointUserName
-            };
+            var remoteMachine = new RemoteServerData(connection.ServerModel.ToString(), false, false, connection.EndpointUserName, connection.EndPointIpAddress,
+                connection.EndpointNetworkComponentType, ServerConnectionDataEx.ServerStatusDescription(connection.ServerStatus), null, new List<RemoteMachineCommandData>());
+            bool connected = false;
 
             var commands = new List<RemoteMachineCommandData>();
 
             // An out-of-date entry only offers "Clear", whatever its connection status; the status
             // switch is skipped.
-            if (connection.DiscoveryStatus == ServerDiscoveryStatus.OutOfDate)
+            if (connection.DiscoveryStatus == ServerDiscoveryStatus.Offline)
             {
-                commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.Synchronize, "Clear"));
+                commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.ClearOfflineServer, "Clear"));
             }
             else
             {
@@ -169,29 +164,29 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 // with no action button.
                 switch (connection.ServerStatus)
                 {
-                    case ServerConnectionStatus.ProtocolMismatch:
-                    case ServerConnectionStatus.AuthenticationFailed:
-                    case ServerConnectionStatus.AttemptingToConnect:
+                    case ServerConnectionStatus.IncompatibleVersions:
+                    case ServerConnectionStatus.RejectedConnection:
+                    case ServerConnectionStatus.ConnectedNegotiating:
                     case ServerConnectionStatus.Disconnected:
-                    case ServerConnectionStatus.ServerDisconnected:
-                        commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.Connect, "Connect"));
+                    case ServerConnectionStatus.Disconnecting:
+                        commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.ConnectToRemote, "Connect"));
                         break;
                     case ServerConnectionStatus.Connecting:
-                    case ServerConnectionStatus.Connected:
-                    case ServerConnectionStatus.MessageTimeout:
+                    case ServerConnectionStatus.ConnectedSuccessfully:
+                    case ServerConnectionStatus.InvalidOrError:
                         // Connecting and MessageTimeout count as connected, so the panel offers
                         // "Disconnect" rather than "Connect" while a link is still settling or
                         // stalled.
-                        remoteMachine.Connected = true;
+                        connected = true;
                         // The "Disconnect" button sends NoConnection, which clears the machine and
                         // surface id; the Disconnect command is a different action that only
                         // clears the IP address.
-                        commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.NoConnection, "Disconnect"));
+                        commands.Add(new RemoteServerCommandData(remoteMachine, ServerConnectivityCommand.None, "Disconnect"));
                         break;
                 }
             }
-            remoteMachine.Commands = commands;
-            return remoteMachine;
+            return new RemoteServerData(remoteMachine.ModelName, connected, false, remoteMachine.Name, remoteMachine.IpAddress,
+                remoteMachine.NetworkComponentType, remoteMachine.StatusInfo, null, commands);
         }
 
         private void EnableAspect()

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ConnectivityDiscoveryLib
 {
@@ -59,7 +59,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 		{
 			// Uses non-short-circuit | on bools, so all comparisons run, with the same result as
 			// ||.
-			if ((scd.ServerStatus == ServerConnectionStatus.DISCONNECTED || scd.ServerStatus == ServerConnectionStatus.INCOMPATIBLE_VERSION || scd.ServerStatus == ServerConnectionStatus.INCOMPATIBLE_HARDWARE) | alwaysSet)
+			if ((scd.ServerStatus == ServerConnectionStatus.Disconnected || scd.ServerStatus == ServerConnectionStatus.IncompatibleVersions || scd.ServerStatus == ServerConnectionStatus.DoesNotRecogniseUs) | alwaysSet)
 			{
 				if (VersionsCompatible(scd))
 				{
@@ -70,21 +70,21 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 					{
 						if (flag.Value)
 						{
-							scd.ServerStatus = ServerConnectionStatus.DISCONNECTED;
+							scd.ServerStatus = ServerConnectionStatus.Disconnected;
 						}
 						else
 						{
-							scd.ServerStatus = ServerConnectionStatus.INCOMPATIBLE_HARDWARE;
+							scd.ServerStatus = ServerConnectionStatus.DoesNotRecogniseUs;
 						}
 					}
 					else
 					{
-						scd.ServerStatus = ServerConnectionStatus.DISCONNECTED;
+						scd.ServerStatus = ServerConnectionStatus.Disconnected;
 					}
 				}
 				else
 				{
-					scd.ServerStatus = ServerConnectionStatus.INCOMPATIBLE_VERSION;
+					scd.ServerStatus = ServerConnectionStatus.IncompatibleVersions;
 				}
 			}
 		}
