@@ -45,11 +45,12 @@ namespace PRIRORA.FrontPanel
 
 		/// <summary>
 		/// The front panel's connectivity functions, following this assigner's client of the
-		/// audio server (its local server).
+		/// audio server (its local server), and its list of remote audio servers.
 		/// </summary>
 		public void InitConnectivity()
 		{
 			FrontPanelConnectivity = new FrontPanelConnectivityFunctions(ClientForServerLocation(ServerLocation.AudioServer));
+			new RemoteServerConnectivity();
 		}
 
 		private static void HandleAssignerStatusEvent(object sender, MsgEventArgs e)
