@@ -38,7 +38,7 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         private static readonly Dictionary<LedColourType, ushort> s_rgb565Colours = new Dictionary<LedColourType, ushort>
         {
-            { LedColourType.Off, 0x0000 },
+            { LedColourType.NotSet, 0x0000 },
             { LedColourType.White, 0xffff },
             { LedColourType.Red, 0xF800 },
             { LedColourType.Green, 0x7E0 },
@@ -47,11 +47,11 @@ namespace PRIRORA.NetworkTypes
             { LedColourType.Magenta, 0xF39E },
             { LedColourType.Yellow, 0xF7C2 },
             { LedColourType.Orange, 0xF4EA },
-            { LedColourType.Chartreuse, 0xAB3E },
-            { LedColourType.SpringGreen, 0x9FD9 },
-            { LedColourType.DarkOrange, 0xFC58 },
-            { LedColourType.CornFlowerBlue, 0x9CFF },
-            { LedColourType.HotPink, 0xFE90 },
+            { LedColourType.Purple, 0xAB3E },
+            { LedColourType.LightGreen, 0x9FD9 },
+            { LedColourType.Pink, 0xFC58 },
+            { LedColourType.LightBlue, 0x9CFF },
+            { LedColourType.Lamp, 0xFE90 },
             { LedColourType.Black, 0x0000 },
         };
 
@@ -61,7 +61,7 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         private static readonly Dictionary<LedColourType, BacklightColour> s_ledColourToBacklightColour = new Dictionary<LedColourType, BacklightColour>
         {
-            { LedColourType.Off, BacklightColour.Off },
+            { LedColourType.NotSet, BacklightColour.Off },
             { LedColourType.White, BacklightColour.White },
             { LedColourType.Red, BacklightColour.Red },
             { LedColourType.Green, BacklightColour.Green },
@@ -69,12 +69,12 @@ namespace PRIRORA.NetworkTypes
             { LedColourType.Cyan, BacklightColour.LightBlue },
             { LedColourType.Magenta, BacklightColour.Pink },
             { LedColourType.Yellow, BacklightColour.Yellow },
-            { LedColourType.Orange, BacklightColour.DarkYellow },
-            { LedColourType.Chartreuse, BacklightColour.LightGreen },
-            { LedColourType.SpringGreen, BacklightColour.PalerGreen },
-            { LedColourType.DarkOrange, BacklightColour.LightOrange },
-            { LedColourType.CornFlowerBlue, BacklightColour.PalerBlue },
-            { LedColourType.HotPink, BacklightColour.LightPink },
+            { LedColourType.Orange, BacklightColour.Orange },
+            { LedColourType.Purple, BacklightColour.LightGreen },
+            { LedColourType.LightGreen, BacklightColour.LightGreen },
+            { LedColourType.Pink, BacklightColour.Pink },
+            { LedColourType.LightBlue, BacklightColour.LightBlue },
+            { LedColourType.Lamp, BacklightColour.Lamp },
             { LedColourType.Black, BacklightColour.Off },
         };
     }

@@ -38,6 +38,27 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static Dictionary<string, AssignerRegularity> MakeReverseLookup()
         {
+            return PRIRORA.UtilsLib.DictionaryHelperFunctions.MakeReverseLookup(ReadSuffixes(), false);
+        }
+
+        /// <summary>
+        /// The regularity's preset file suffix, as the settings file gives it.
+        /// </summary>
+        public static string PresetFileSuffix(this AssignerRegularity regularity)
+        {
+            return ReadSuffixes()[regularity];
+        }
+
+        /// <summary>
+        /// The file name filters of a section's presets for the regularity: its suffix followed by the section's.
+        /// </summary>
+        public static List<string> PresetFileSuffix(this AssignerRegularity regularity, string sectionSuffix)
+        {
+            return new List<string> { regularity.PresetFileSuffix() + sectionSuffix };
+        }
+
+        private static Dictionary<AssignerRegularity, string> ReadSuffixes()
+        {
             var suffixes = new Dictionary<AssignerRegularity, string>();
             foreach (string line in System.IO.File.ReadAllLines(SettingsFilePath))
             {
@@ -47,7 +68,7 @@ namespace PRIRORA.NetworkTypes
                     suffixes[(AssignerRegularity)System.Enum.Parse(typeof(AssignerRegularity), setting[0].Trim())] = setting[1].Trim();
                 }
             }
-            return PRIRORA.UtilsLib.DictionaryHelperFunctions.MakeReverseLookup(suffixes, false);
+            return suffixes;
         }
     }
 }
