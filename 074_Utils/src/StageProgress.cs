@@ -24,7 +24,7 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// Rounds up, e.g. 1 of 3 stages is 33.3, reported as 34.
         /// </summary>
-        public int PercentComplete => Toolbar.UnregisterMemory(
+        public int PercentComplete => ComparableExtensions.Clamp(
             (int)Math.Ceiling((float)CompletedStageCount / stageCount * 100), 0, 100);
 
         public bool IsCompleted => StageCount == CompletedStageCount;

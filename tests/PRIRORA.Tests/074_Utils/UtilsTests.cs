@@ -297,4 +297,21 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.Throws<ArgumentException>(() => other.ChangeToolbox(older));
         }
     }
+
+    public class StageProgressTests
+    {
+        [Fact]
+        public void EachCompletedStageRaisesTheRoundedUpPercentUntilAllAreDone()
+        {
+            var progress = new StageProgress(3);
+            var percents = new List<int>();
+            progress.ProgressChanged += (s, e) => percents.Add(progress.PercentComplete);
+            progress.CompleteStage();
+            progress.CompleteStage();
+            progress.CompleteStage();
+            Assert.Equal(new[] { 34, 67, 100 }, percents);
+            Assert.True(progress.IsCompleted);
+            Assert.Throws<InvalidOperationException>(() => progress.CompleteStage());
+        }
+    }
 }
