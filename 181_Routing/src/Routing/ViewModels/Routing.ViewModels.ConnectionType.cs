@@ -2,7 +2,7 @@ namespace Routing.ViewModels
 {
 	using System.Collections.Generic;
 	using System.Linq;
-	using PRIRORA.Routing.Remote.Querying;
+	using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 	using PRIRORA.Routing.ViewModels;
 	using PRIRORA.Routing.ViewModels.ResultPicking;
 	using PRIRORA.UtilsLib;
@@ -33,7 +33,7 @@ namespace Routing.ViewModels
 				if(results[results.Length - 1].WrappedQueryResults.FirstOrDefault(result=>result.SubjectIsRoutable) == null)
 					return Enumerable.Empty<RoutingQueryResult>();
 
-				return results.MostNestedWrappedQueryResults();
+				return results.GetMostNestedQueryResults();
 			}
 		}
 	}
