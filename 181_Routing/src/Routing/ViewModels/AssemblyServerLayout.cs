@@ -19,7 +19,7 @@ namespace Routing.ViewModels
 
 		internal static NetworkComponentType ServiceLocation
 		{
-			get { return NetworkComponentType.Routing; }
+			get { return NetworkComponentType.LiveAudioServer; }
 		}
 
 		/// <summary>
