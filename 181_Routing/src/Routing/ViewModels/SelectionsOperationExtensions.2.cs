@@ -1,5 +1,6 @@
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
+using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.ViewModels;
 using System;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace Routing.ViewModels
               m => m.IsSelected);
             if (selectedParent == null) return false;
 
-            if (selectedParent.MostNestedWrappedQueryResult.ArrangementOfNested != IODevice.Arrangement.AndGate)
+            if (selectedParent.MostNestedWrappedQueryResult.Arrangement != PRIRORA.NetworkTypes.IODevice.Arrangement.Contiguous)
                 return false;
 
             var childDomains = selectedParent.ChildDomains;
@@ -47,7 +48,7 @@ namespace Routing.ViewModels
             // address stay selected. Every other selected item is cleared.
             foreach (RoutingQueryResultViewModel selectedResult in selectionsOperation.TargetList.Where(
                 m => m.IsSelected).Where(m => !selectionsOperation.WasAdded(m)).Where(
-                m => !m.MostNestedWrappedQueryResult.Address.Equals(address)))
+                m => !m.MostNestedWrappedQueryResult.GetAddress().Equals(address)))
             {
                 selectedResult.IsSelected = false;
             }
