@@ -43,6 +43,23 @@ namespace PRIRORA.Routing.ViewModels
 			get { return queryResults[queryResults.Length - 1]; }
 		}
 
+		/// <summary>
+		/// The first result of the chain the node stands for (written from its caller, the XY
+		/// grid's LabelHelpers, as the part's other copies of the node hold it).
+		/// </summary>
+		public RoutingQueryResult LeastNestedWrappedQueryResult
+		{
+			get { return queryResults[0]; }
+		}
+
+		/// <summary>
+		/// The first result's label, else its display name.
+		/// </summary>
+		public string Label
+		{
+			get { return LeastNestedWrappedQueryResult.Label ?? LeastNestedWrappedQueryResult.DisplayName; }
+		}
+
 		public List<RoutingQueryResultViewModel> ChildDomains { get; private set; }
 
 		/// <summary>

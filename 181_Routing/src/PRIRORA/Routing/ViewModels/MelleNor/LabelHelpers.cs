@@ -7,6 +7,7 @@ namespace PRIRORA.Routing.ViewModels.MelleNor
     using System.Linq;
     using System.Text;
     using SolraLor;
+    using Remote;
     using Remote.Querying;
     using Severity;
     using UtilsLib;
@@ -52,13 +53,13 @@ namespace PRIRORA.Routing.ViewModels.MelleNor
 
             /* Determine whether all components belong to the same device */
             bool singleDevice = AllOnSameDevice(
-                results.Select(result => result.LeastNestedWrappedQueryResult.Address));
+                results.Select(result => result.LeastNestedWrappedQueryResult.GetAddress()));
 
             /* Attach components to the corresponding display labels */
             Tuple<ushort, IEnumerable<string>>[] componentsPerDevice = results
                 .GroupBy(result => !singleDevice
-                    ? result.LeastNestedWrappedQueryResult.Address.Slot
-                    : result.LeastNestedWrappedQueryResult.Address.IOIndex)
+                    ? result.LeastNestedWrappedQueryResult.GetAddress().Slot
+                    : result.LeastNestedWrappedQueryResult.GetAddress().IO)
                 .Select(group => new Tuple<ushort, IEnumerable<string>>(
                     group.Key,
                     group.Select(result => result.Label)))
@@ -94,7 +95,7 @@ namespace PRIRORA.Routing.ViewModels.MelleNor
 
             /* Attach the components */
             Tuple<ushort, IEnumerable<string>>[] componentsPerDevice = addresses
-                .GroupBy(address => !singleDevice ? address.Slot : address.IOIndex)
+                .GroupBy(address => !singleDevice ? address.Slot : address.IO)
                 .Select(group => new Tuple<ushort, IEnumerable<string>>(
                     group.Key,
                     labels = group.Select(address => GetComponentName(address, queryResults))))
@@ -141,7 +142,7 @@ namespace PRIRORA.Routing.ViewModels.MelleNor
             // has none; the first match wins on duplicates, and no match yields null.
             return queryResults
                 .Select(result => result.WrappedQueryResults.First())
-                .FirstOrDefault(result => result.Address.Equals(address))?
+                .FirstOrDefault(result => result.GetAddress().Equals(address))?
                 .DisplayName;
         }
 
