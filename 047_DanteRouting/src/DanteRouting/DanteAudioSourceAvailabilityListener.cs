@@ -43,7 +43,7 @@ namespace PRIRORA.DanteRouting {
         /// <summary> Handler for <see cref="AudioSourceLookup.AudioSourceAvailable" /> events. </summary>
         private void OnAudioSourceAvailable(object sender, RegistrationEventArgs<IDanteAudioSource> e) {
             // Queues only; the route work happens later, when the batch is handled.
-            this.sourceBatcher.AddData(e.Item);
+            this.sourceBatcher.Add(e.Item);
         }
     }
 }

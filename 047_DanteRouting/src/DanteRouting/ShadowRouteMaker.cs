@@ -21,8 +21,8 @@ namespace PRIRORA.DanteRouting
         /// One behaviour is shared by every shadow route this class records, so all of them get the
         /// same failure and replace settings.
         /// </summary>
-        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.Everywhere, 
-                                                                                ReplaceMode.Both, true);
+        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.Abort, 
+                                                                                ReplaceMode.All, true);
 
         #endregion
         #region Public methods
@@ -66,9 +66,9 @@ namespace PRIRORA.DanteRouting
         {
             var domain = NetManager.Instance.Domains.GetDomain(address);
             if (domain == null) return false;
-            // A domain counts as local only if it carries the CONTROL_INEQUALITY layer flag. An
+            // A domain counts as local only if it carries the Application layer flag. An
             // address with no domain is never local.
-            return domain.Layers.HasBitFlag(Layers.CONTROL_INEQUALITY);
+            return domain.Layers.HasBitFlag(Layers.Application);
         }
 
 
@@ -101,18 +101,18 @@ namespace PRIRORA.DanteRouting
 
             var specifier = new AddressedRoutesSpecifier(source, destination) { ClientId = clientId, Behaviour = routingBehaviour };
 
-            var result = router.RoutingServer.RecordShadowRoute(specifier, Signals.Shadow, out route);
+            var result = router.RoutingServer.RecordShadowRoute(specifier, Signals.Audio, out route);
 
             switch (result)
             {
                 // Already-existing routes and failed client notification are logged at information
                 // level, not as errors, and their result is still returned to the caller.
-                case Result.ResultAlreadyExists:
+                case Result.DuplicateRoute:
                     trace.TraceEvent(TraceEventType.Information, 0,
                         "{0} Router already has route from {1} to {2}.",
                         "DanteRouting.NetworkTracking.MakeSubscriptionShadowRoute:", source, destination);
                     break;
-                case Result.ResultFailureToNotifyClient:
+                case Result.UnknownClient:
                     trace.TraceEvent(TraceEventType.Information, 0,
                         "{0} made equivalent Route {1} to {2} but Client could not be notified.",
                         "DanteRouting.NetworkTracking.MakeSubscriptionShadowRoute:", source, destination);
@@ -120,7 +120,7 @@ namespace PRIRORA.DanteRouting
                 default:
                     // Success falls into the default branch, so every other unlisted result is
                     // logged as an error.
-                    if (result == Result.ResultSuccess)
+                    if (result == Result.Ok)
                     {
                         trace.TraceEvent(TraceEventType.Verbose, 0,
                             "{0} routed {1} to {2} OK.",

@@ -101,16 +101,16 @@ namespace PRIRORA.DanteRouting
             var addressResult = danteAudioDest.GetAddressesEquivalentToSubscription
                     (Trace, out var source, out var destination);
 
-            if (addressResult != Result.ResultSuccess)
+            if (addressResult != Result.Ok)
             {
-                if (addressResult == Result.ResultFailureCannotFindSubscribedDevice)
+                if (addressResult == Result.UnknownSource)
                 {   // then there may still be a need to make a shadow route from a device that is subscribed
                     // or to a device that is subscribing
                     if (!(destination.IsFullyMasked) && !danteAudioDest.IsSubscribed())
                     {
                         if (!ShadowRouteMaker.IsInLocalDomain(destination))
                         {   // shouldn't be able to deduce an Address and then find a subscription, yet be a switch that isn't yet in the registry
-                            return Result.ResultSuccess;
+                            return Result.Ok;
                         }
                         var hostId = ShadowRouteMaker.GetHostId(destination);
 
@@ -118,7 +118,7 @@ namespace PRIRORA.DanteRouting
                         // routes that host owns there go, not just one.
                         var droppedRoutes = router.RoutingServer.DropAllShadowRoutesWithinDomain(destination, hostId,
                                                                                       "UpdateRouterUsingCurrentSubscription");
-                        if (droppedRoutes.Count == 0) return Result.ResultSuccess;
+                        if (droppedRoutes.Count == 0) return Result.Ok;
                         activityHandler?.HandleRoutesUnmade(droppedRoutes, hostId);
                         // The result of the first dropped route is reported as the overall
                         // outcome.
@@ -134,7 +134,7 @@ namespace PRIRORA.DanteRouting
                 Trace.TraceEvent(TraceEventType.Verbose, 0,
                     "{0} not making a new route ({1} to {2}) to match subscription.",
                     "SubscriptionRouteMatcher.UpdateRouterUsingCurrentSubscription:", source, destination);
-                return Result.ResultSuccess;
+                return Result.Ok;
             }
 
             // make a Route (possibly the same one that already existed)
