@@ -207,6 +207,12 @@ namespace SolteRen
                 if (copy != null)
                     copy(this, System.EventArgs.Empty);
 
+                // The device tells a subscription change as an RX channels change, which refreshes
+                // the channels.
+                System.EventHandler subscriptionCopy = SubscriptionChanged;
+                if (subscriptionCopy != null)
+                    subscriptionCopy(this, System.EventArgs.Empty);
+
                 GC.KeepAlive(this);
             }
 
@@ -233,6 +239,8 @@ namespace SolteRen
             }
 
             public event System.EventHandler NameChanged;
+
+            public event System.EventHandler SubscriptionChanged;
 
             /// <summary>
             /// Gives the channel this name, or back its default name; the device tells the change

@@ -66,9 +66,9 @@ namespace PRIRORA.DanteRouting
         {
             var domain = NetManager.Instance.Domains.GetDomain(address);
             if (domain == null) return false;
-            // A domain counts as local only if it carries the Application layer flag. An
+            // A domain counts as local only if it carries the Io layer flag. An
             // address with no domain is never local.
-            return domain.Layers.HasBitFlag(Layers.Application);
+            return domain.Layers.HasBitFlag(Layers.Io);
         }
 
 

@@ -30,7 +30,7 @@ namespace PRIRORA.DanteRouting
 		/// </summary>
 		[ImportingConstructor]
 		private SubscriptionTracker(
-			BitmapFactoryMethodTree modelUpdater)
+			SubscriptionRouteMatcher modelUpdater)
 		{
 			this.danteSubscriptionTracker = DanteSubscriptionTracker.Instance;
 			this.modelUpdater = modelUpdater;
@@ -146,7 +146,7 @@ namespace PRIRORA.DanteRouting
 					// the rest or kill the polling thread.
 					try
 					{
-						this.modelUpdater.DisconnectBitmap(audioDest);
+						this.modelUpdater.UpdateRouterUsingCurrentSubscription(audioDest);
 					}
 					catch (Exception ex)
 					{
@@ -171,11 +171,11 @@ namespace PRIRORA.DanteRouting
 			IDanteAudioDest audioDest = e.Item;
 			this.StartMonitoringSubscriptionChanges(audioDest);
 
-			// A newly added dest gets an immediate update, not a delayed one, when RebuildServer
-			// says so.
-			if (VectorFactoryMethodTree.RebuildServer(audioDest))
+			// A newly added dest gets an immediate update, not a delayed one, when it is already
+			// subscribed.
+			if (audioDest.IsSubscribed())
 			{
-				this.modelUpdater.DisconnectBitmap(audioDest);
+				this.modelUpdater.UpdateRouterUsingCurrentSubscription(audioDest);
 			}
 		}
 
@@ -207,7 +207,7 @@ namespace PRIRORA.DanteRouting
 		}
 
 		private readonly DanteSubscriptionTracker danteSubscriptionTracker;
-		private readonly BitmapFactoryMethodTree modelUpdater;
+		private readonly SubscriptionRouteMatcher modelUpdater;
 
 		/// <summary>
 		///     List of destinations which have received a change of subscription event to be handled and a deadline for when
