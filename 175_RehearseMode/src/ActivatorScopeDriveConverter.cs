@@ -2,7 +2,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.RecorderOptions.Serialization;
 using PRIRORA.RehearseMode;
 using PRIRORA.RehearseMode.RemoteClientSupport;
 using PRIRORA.RemotingFramework;
@@ -55,19 +54,19 @@ namespace RehearseMode
         }
 
         private void OnSelectedChannelBlockIdsChanged(object sender, EventArgs e) {
-            batcher.AddData(NotificationSource.SelectedChannelBlockIdsChanged);
+            batcher.Add(NotificationSource.SelectedChannelBlockIdsChanged);
         }
 
         private void OnRouteChanged(object sender, RouteEventArgs e) {
-            batcher.AddData(NotificationSource.RouteChanged);
+            batcher.Add(NotificationSource.RouteChanged);
         }
 
         private void OnPerChannelBlockCountChanged(object sender, IntValueEventArgs e) {
-            batcher.AddData(NotificationSource.PerChannelBlockCountChanged);
+            batcher.Add(NotificationSource.PerChannelBlockCountChanged);
         }
 
         private void OnPathsConfigurationChanged(object sender, EventArgs e) {
-            batcher.AddData(NotificationSource.PathsConfigurationChanged);
+            batcher.Add(NotificationSource.PathsConfigurationChanged);
         }
 
         private bool IsRecorderRoute(Route route) {
@@ -104,7 +103,7 @@ namespace RehearseMode
             Recorder recorder;
             if (hostId != RecorderHostId.None)
             {
-                recorder = ClientStreamDriveConverter.CleanAspect
+                recorder = ProjectTypeSymbolSite.DisposeFunction
                     .Where((Recorder candidate) => candidate.RecorderHostId == hostId).FirstOrDefault();
 
                 if (recorder == null)

@@ -247,7 +247,7 @@ namespace RehearseMode
             RecorderHostId recorderHostId;
             // An unset or invalid regularity falls back to RecorderHostId.None, and the index is
             // then ignored.
-            if (recorderRegularity == AssignerRegularity.None ||
+            if (recorderRegularity == AssignerRegularity.NotSet ||
                 !AssignerRegularityHelper.IsRegularValid(recorderRegularity, recorderRegular))
             {
                 recorderHostId = RecorderHostId.None;

@@ -5,6 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RehearseMode;
 using PRIRORA.RemotingFramework;
 using PRIRORA.RoutingEngine;
@@ -51,15 +52,15 @@ namespace RehearseMode
         );
 
         private void OnChannelBlockIdsChanged(object sender, EventArgs e) {
-            batcher.AddData(NotificationSource.ChannelBlockIdsChanged);
+            batcher.Add(NotificationSource.ChannelBlockIdsChanged);
         }
 
         private void OnPathConfigurationChanged(object sender, EventArgs e) {
-            batcher.AddData(NotificationSource.PathConfigurationChanged);
+            batcher.Add(NotificationSource.PathConfigurationChanged);
         }
 
         private void OnRecorderRoutesChanged(object sender, RouteEventArgs e) {
-            batcher.AddData(NotificationSource.RecorderRoutesChanged);
+            batcher.Add(NotificationSource.RecorderRoutesChanged);
         }
 
         /// <summary>
@@ -78,7 +79,7 @@ namespace RehearseMode
             // instead of null.
             if (hostId == RecorderHostId.None) return Array.Empty<string>();
 
-            Recorder recorder = ClientStreamDriveConverter.CleanAspect
+            Recorder recorder = ProjectTypeSymbolSite.DisposeFunction
                 .Where((Recorder candidate) => candidate.RecorderHostId == hostId).FirstOrDefault();
             if (recorder == null) return Array.Empty<string>();
 
@@ -127,7 +128,7 @@ namespace RehearseMode
 
                     var channelBlockNumber =
                         PathNumMapViewer.TheViewer.GetDisplayNumber(
-                            AssignerRegularity.ChannelBlock, channelAddress.Slot);
+                            AssignerRegularity.PerChan, channelAddress.Slot);
 
                     var portName = GetComponentLabel(channelAddress);
 

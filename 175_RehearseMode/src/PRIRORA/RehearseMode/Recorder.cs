@@ -179,6 +179,22 @@ namespace PRIRORA.RehearseMode
         }
 
         /// <summary>
+        /// The recorder's inputs and outputs paired by position.
+        /// </summary>
+        public IEnumerable<PairedIO> ChannelPairs
+        {
+            get { return recorderIO.CheckComponent(); }
+        }
+
+        /// <summary>
+        /// The components registered under a recorder input or output.
+        /// </summary>
+        public static IEnumerable<Domain> ResolveComponents(Address address)
+        {
+            return RehearsalEnvironment.DomainsManager.GetSubDomains(address);
+        }
+
+        /// <summary>
         /// The rehearsal slots of the recorder's channel block, in order (the slot allocator sets them).
         /// </summary>
         internal RecorderSlotAssignment SlotAssignment { get; } = new RecorderSlotAssignment();
@@ -229,6 +245,11 @@ namespace PRIRORA.RehearseMode
         {
             foreach (var address in addresses)
                 Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(address, caller: "Recorder");
+        }
+
+        public Tuple<PairedIO, PairedIO>[] GetRecorderAndChannelBlockPairedIoCollection()
+        {
+            return SlotPairs(false).ToArray();
         }
 
         /// <summary>

@@ -39,6 +39,18 @@ namespace PRIRORA.RehearseMode
         }
 
         /// <summary>
+        /// Raised when a rehearsal slot takes another path's send and return.
+        /// </summary>
+        public static event EventHandler PathsConfigurationChanged;
+
+        internal static void OnPathsConfigurationChanged()
+        {
+            var handler = PathsConfigurationChanged;
+            if (handler != null)
+                handler(null, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Sets rehearse mode up for the program's client. A second call throws.
         /// </summary>
         public static void Init(RehearseModeClient rehearseModeClient)

@@ -87,6 +87,7 @@ namespace PRIRORA.RehearseMode
             // The event is raised outside the lock so handlers can call back into this slot
             // without deadlocking.
             OnPathIOChanged(eventArgs);
+            RehearsalEnvironment.OnPathsConfigurationChanged();
         }
         public event EventHandler<PathIOChangeEventArgs> PathIOChanged;
         private void OnPathIOChanged(PathIOChangeEventArgs eventArgs)
