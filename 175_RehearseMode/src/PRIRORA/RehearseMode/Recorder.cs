@@ -179,19 +179,24 @@ namespace PRIRORA.RehearseMode
         }
 
         /// <summary>
-        /// The recorder's inputs and outputs paired by position.
+        /// The paths' record send and return pairs that the slots of the recorder's channel block hold.
         /// </summary>
         public IEnumerable<PairedIO> ChannelPairs
         {
-            get { return recorderIO.CheckComponent(); }
+            get { return SlotAssignment.Slots.Select(slot => slot.PathSendReturnComponentPair).Where(pair => pair != null); }
         }
 
         /// <summary>
-        /// The components registered under a recorder input or output.
+        /// The components of a recorder input or output: the registered domain at the address when it is a
+        /// component, else the registered components nested under it.
         /// </summary>
         public static IEnumerable<Domain> ResolveComponents(Address address)
         {
-            return RehearsalEnvironment.DomainsManager.GetSubDomains(address);
+            var domains = RehearsalEnvironment.DomainsManager;
+            var domain = domains.GetDomain(address);
+            if (domain == null)
+                return Enumerable.Empty<Domain>();
+            return new[] { domain }.Concat(domains.GetNestedDomains(address)).Where(nested => nested.Address.IsComponent);
         }
 
         /// <summary>
