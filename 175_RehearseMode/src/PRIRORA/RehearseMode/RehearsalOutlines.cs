@@ -113,7 +113,7 @@ namespace PRIRORA.RehearseMode
                 OnNumberOfMappedRegularsChanged();
 
             // Queued even when the total count did not change.
-            regularitiesBatcher.AddData(regularity);
+            regularitiesBatcher.Add(regularity);
         }
 
         public event EventHandler<RegularitiesEventArgs> RegularitiesUpdated;
