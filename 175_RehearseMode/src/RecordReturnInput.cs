@@ -18,8 +18,8 @@ namespace RehearseMode
 		/// </summary>
 		static RecordReturnInput()
 		{
-			var min = AssignerRegularityHelper.Min(AssignerRegularity.Tag_LAST);
-			var count = AssignerRegularityHelper.Max(AssignerRegularity.Tag_LAST) - min + 1;
+			var min = AssignerRegularityHelper.Min(AssignerRegularity.PerRehearsalSlot);
+			var count = AssignerRegularityHelper.Max(AssignerRegularity.PerRehearsalSlot) - min + 1;
 			var numbers = Enumerable.Range(min, count);
 			all = numbers.Select(Create).ToArray();
 		}
@@ -29,7 +29,7 @@ namespace RehearseMode
 			this.number = number;
 			// Number is read after number has been assigned, so the control gets this input's
 			// number.
-			control = new EventAssignerControl(ControlName, AssignerRegularity.Tag_LAST, Number, 0);
+			control = new EventAssignerControl(ControlName, AssignerRegularity.PerRehearsalSlot, Number, 0);
 		}
 
 		/// <summary>
