@@ -16,7 +16,7 @@ namespace PRIRORA.Tests.RehearseMode
     /// <summary>
     /// The rehearsal path monitor (RegularitiesMonitor, "PathMonitor"): when the displayed regulars of a rehearsed
     /// regularity change it counts the record components of the displayed paths, tells a changed count at once and
-    /// tells the changed regularities in a batch.
+    /// tells the changed regularities in a batch; its recorders monitor keeps the numbered recorders.
     /// </summary>
     public class RehearsalPathMonitorTests
     {
@@ -32,6 +32,47 @@ namespace PRIRORA.Tests.RehearseMode
             {
                 Displayed = regulars;
                 DisplayedRegularsChanged?.Invoke(this, new global::RehearseMode.RegularityEventArgs(AssignerRegularity.PerChan));
+            }
+        }
+
+        private sealed class NoChannelsIO : IProvidesRecorderIO
+        {
+            public SubHost AudioSubHost => null;
+            public IEnumerable<Domain> Inputs => new Domain[0];
+            public IEnumerable<Domain> Outputs => new Domain[0];
+            public Domain GetInput(ushort i) => null;
+            public Domain GetOutput(ushort i) => null;
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void The_recorders_monitor_lists_numbered_recorders_and_tells_when_one_loses_its_number()
+        {
+            var monitorType = typeof(Recorder).Assembly.GetType("PRIRORA.RehearseMode.RecordersMonitor", true);
+            var monitor = Activator.CreateInstance(monitorType, true);
+            var recorder = new Recorder.Factory().BuildRecorder(new NoChannelsIO());
+            var emptied = new List<Recorder>();
+            EventHandler<RecorderEventArgs> onEmptied = (sender, e) => emptied.Add(e.Recorder);
+            var evt = monitorType.GetEvent("RecorderEmptied");
+            evt.AddEventHandler(null, onEmptied);
+            try
+            {
+                recorder.RecorderNumber = 7;
+                monitorType.GetMethod("StartMonitoring").Invoke(monitor, new object[] { recorder });
+
+                Assert.Contains(recorder, (Recorder[])monitorType.GetProperty("ExistingRecorders").GetValue(null));
+
+                recorder.RecorderNumber = 0;
+
+                Assert.Equal(new[] { recorder }, emptied);
+                Assert.DoesNotContain(recorder, (Recorder[])monitorType.GetProperty("ExistingRecorders").GetValue(null));
+                Assert.Contains(recorder, (Recorder[])monitorType.GetProperty("AllRecorders").GetValue(null));
+            }
+            finally
+            {
+                monitorType.GetMethod("CancelMonitoring").Invoke(monitor, new object[] { recorder });
+                evt.RemoveEventHandler(null, onEmptied);
+                recorder.Dispose();
             }
         }
 
