@@ -179,6 +179,27 @@ namespace PRIRORA.RehearseMode
         }
 
         /// <summary>
+        /// The paths' record send and return pairs that the slots of the recorder's channel block hold.
+        /// </summary>
+        public IEnumerable<PairedIO> ChannelPairs
+        {
+            get { return SlotAssignment.Slots.Select(slot => slot.PathSendReturnComponentPair).Where(pair => pair != null); }
+        }
+
+        /// <summary>
+        /// The components of a recorder input or output: the registered domain at the address when it is a
+        /// component, else the registered components nested under it.
+        /// </summary>
+        public static IEnumerable<Domain> ResolveComponents(Address address)
+        {
+            var domains = RehearsalEnvironment.DomainsManager;
+            var domain = domains.GetDomain(address);
+            if (domain == null)
+                return Enumerable.Empty<Domain>();
+            return new[] { domain }.Concat(domains.GetNestedDomains(address)).Where(nested => nested.Address.IsComponent);
+        }
+
+        /// <summary>
         /// The rehearsal slots of the recorder's channel block, in order (the slot allocator sets them).
         /// </summary>
         internal RecorderSlotAssignment SlotAssignment { get; } = new RecorderSlotAssignment();
@@ -229,6 +250,11 @@ namespace PRIRORA.RehearseMode
         {
             foreach (var address in addresses)
                 Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(address, caller: "Recorder");
+        }
+
+        public Tuple<PairedIO, PairedIO>[] GetRecorderAndChannelBlockPairedIoCollection()
+        {
+            return SlotPairs(false).ToArray();
         }
 
         /// <summary>
