@@ -105,7 +105,7 @@ namespace PRIRORA.Routing.ViewModels
 		/// <summary>
 		/// The chain of results the node stands for, from the first to the most nested.
 		/// </summary>
-		internal IEnumerable<RoutingQueryResult> WrappedQueryResults
+		public IEnumerable<RoutingQueryResult> WrappedQueryResults
 		{
 			get { return queryResults; }
 		}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.ViewModels;
 using PRIRORA.UtilsLib;
 
@@ -15,25 +16,25 @@ namespace MelleNor.ViewModels.Live
             , ushort host, ushort subHost)
         {
             return results
-                 .Where(e => e.LeastNestedWrappedQueryResult.Address.Host.Equals(host))
-                 .Where(e => e.LeastNestedWrappedQueryResult.Address.SubHost.Equals(subHost));
+                 .Where(e => e.LeastNestedWrappedQueryResult.GetAddress().Host.Equals(host))
+                 .Where(e => e.LeastNestedWrappedQueryResult.GetAddress().SubHost.Equals(subHost));
         }
 
         internal static IEnumerable<RoutingQueryResultViewModel> FilterBySlot(this IEnumerable<RoutingQueryResultViewModel> results, ushort slot)
         {
-            return results.Where(e => e.LeastNestedWrappedQueryResult.Address.Slot.Equals(slot));
+            return results.Where(e => e.LeastNestedWrappedQueryResult.GetAddress().Slot.Equals(slot));
         }
 
         internal static IEnumerable<RoutingQueryResultViewModel> FilterByIOIndex(this IEnumerable<RoutingQueryResultViewModel> results, ushort ioIndex)
         {
-            return results.Where(e => e.LeastNestedWrappedQueryResult.Address.IOIndex.Equals(ioIndex));
+            return results.Where(e => e.LeastNestedWrappedQueryResult.GetAddress().IO.Equals(ioIndex));
         }
 
         internal static IEnumerable<RoutingQueryResultViewModel> Components(this IEnumerable<RoutingQueryResultViewModel> results)
         {
             // Only the first wrapped result's address decides; an element with no wrapped results
             // makes First throw.
-            return results.Where(e => e.WrappedQueryResults.First().Address.IsComponent);
+            return results.Where(e => e.WrappedQueryResults.First().GetAddress().IsComponent);
         }
 
         internal static IEnumerable<RoutingQueryResultViewModel> VisibleDomains(this RoutableDomainsQueryViewModel query)
