@@ -1,9 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using PRIRORA.DanteStageboxGUI;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SetupMenu.ViewModels.Live;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using PRIRORA.WpfCustomControls;
 
 namespace PRIRORA.FrontPanel.Controls
@@ -22,8 +23,8 @@ namespace PRIRORA.FrontPanel.Controls
         /// Both buses are keyed off the same minimum, so bus A is that value and bus B is one above
         /// it; SetSoloBusDefaultFeedPoint tells them apart only by equality with A.
         /// </summary>
-        private static readonly int s_soloBusARegular = AssignerRegularityHelper.Min(AssignerRegularity.Matrix_In_Starting_At_1) + 0;
-        private static readonly int s_soloBusBRegular = AssignerRegularityHelper.Min(AssignerRegularity.Matrix_In_Starting_At_1) + 1;
+        private static readonly int s_soloBusARegular = AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan) + 0;
+        private static readonly int s_soloBusBRegular = AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan) + 1;
 
         private void ButtonWithContextMenu_OpenContext(object sender, RoutedEventArgs e)
         {
@@ -65,7 +66,7 @@ namespace PRIRORA.FrontPanel.Controls
         /// </summary>
         private void SoloFeedSelectMenuItem_OnTouchUp(object sender, int soloBusRegular)
         {
-            var contextMenu = (sender as MenuItem)?.FindVisualParent<ContextMenu>(1);
+            var contextMenu = sender is MenuItem menuItem ? GuiNavigation.FindParent<ContextMenu>(menuItem) : null;
             if (contextMenu != null)
             {
                 contextMenu.IsOpen = false;
