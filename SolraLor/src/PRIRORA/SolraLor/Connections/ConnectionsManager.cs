@@ -12,12 +12,22 @@ namespace PRIRORA.SolraLor.Connections
     {
         private readonly Dictionary<ConnectionID, Connection> m_connections = new Dictionary<ConnectionID, Connection>();
 
+        private readonly DynamicPortsRegistry m_dynamicPortsRegistry = new DynamicPortsRegistry();
+
         public event EventHandler<RegistrationEventArgs<ConnectionID>> ConnectionRegistered;
 
         /// <summary>
         /// Raised for each connection about to go, while it can still be looked up.
         /// </summary>
         public event EventHandler<RegistrationEventArgs<ConnectionID>> ConnectionToBeDeregistered;
+
+        /// <summary>
+        /// The terminals made at run time, with their protocols.
+        /// </summary>
+        public DynamicPortsRegistry DynamicPortsRegistry
+        {
+            get { return m_dynamicPortsRegistry; }
+        }
 
         public Connection[] AllConnections
         {
