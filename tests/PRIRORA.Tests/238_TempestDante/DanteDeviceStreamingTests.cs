@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using PRIRORA.DanteRouting;
@@ -24,30 +25,40 @@ namespace PRIRORA.Tests.TempestDanteIODeviceRouting
         private static Type PartType(string name) =>
             typeof(DanteDeviceAudioSource).Assembly.GetType("PRIRORA.TempestDante.IODevice.Routing." + name, true);
 
-        private static CompositionContainer Compose() =>
-            new CompositionContainer(new TypeCatalog(
+        /// <summary>
+        /// The part's streaming parts on the routing engine's streamer registry (the one the router
+        /// uses) and the Dante audio streamer, composed once: the builders stay subscribed to the
+        /// devices host.
+        /// </summary>
+        private static readonly Lazy<CompositionContainer> container = new Lazy<CompositionContainer>(() =>
+        {
+            PRIRORA.Tests.RoutingEngine.RoutingFixture.Router.ToString();
+            var streamer = DanteAudioSignalStreamer.Instance
+                ?? new CompositionContainer(new TypeCatalog(typeof(DanteAudioSignalStreamer))).GetExportedValue<DanteAudioSignalStreamer>();
+            if (!SignalTypeStreamerRegistry.Instance.SignalStreamers.Contains(streamer))
+                SignalTypeStreamerRegistry.Instance.RegisterSignalStreamer(streamer);
+            var composed = new CompositionContainer(new TypeCatalog(
                 PartType("DanteSignalStreamerProvider"), PartType("SignalStreamerProviderImporter"),
-                PartType("DanteHostStreamerBuilder"), PartType("DantePortBuilder"),
-                typeof(DanteAudioSignalStreamer), typeof(SignalTypeStreamerRegistry)));
+                PartType("DanteHostStreamerBuilder"), PartType("DantePortBuilder")));
+            composed.ComposeExportedValue(SignalTypeStreamerRegistry.Instance);
+            composed.ComposeExportedValue(streamer);
+            return composed;
+        });
 
         [Fact]
         public void TheComposedProviderOffersTheDanteAudioStreamer()
         {
-            using (var container = Compose())
-            {
-                var provider = Assert.Single(container.GetExportedValues<IProvidesDanteDeviceSignalStreamer>());
-                Assert.Same(container.GetExportedValue<DanteAudioSignalStreamer>(), provider.SignalStreamer);
-            }
+            var provider = Assert.Single(container.Value.GetExportedValues<IProvidesDanteDeviceSignalStreamer>());
+            Assert.Same(container.Value.GetExportedValue<DanteAudioSignalStreamer>(), provider.SignalStreamer);
         }
 
         [Fact]
         public void AnIntegratedDeviceHasTheAudioStreamerOnItsHostAndOnItsRegisteredDanteTerminal()
         {
-            using (var container = Compose())
             {
-                Assert.Equal(2, container.GetExportedValues<DeviceComponentBuilder>().Count());
-                var registry = container.GetExportedValue<SignalTypeStreamerRegistry>();
-                var streamer = container.GetExportedValue<DanteAudioSignalStreamer>();
+                Assert.Equal(2, container.Value.GetExportedValues<DeviceComponentBuilder>().Count());
+                var registry = SignalTypeStreamerRegistry.Instance;
+                var streamer = container.Value.GetExportedValue<DanteAudioSignalStreamer>();
 
                 var driver = (DanteDeviceDriver)new DeviceBuilder(DanteDevicesHost.Instance).GetOrBuildDevice(
                     238, GlobalDanteDeviceDriversFactory.Instance,
