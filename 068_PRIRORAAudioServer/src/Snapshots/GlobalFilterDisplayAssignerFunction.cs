@@ -26,7 +26,7 @@ namespace PRIRORA.AudioServer.Snapshots
 		/// <param name="name"></param>
 		/// <param name="trace"></param>
 		public GlobalFilterDisplayAssignerFunction(string name, SeverityTraceSource trace):
-			base(name, AssignerRegularity.GlobalFilter, 0, 0, DisplayAs.Hidden)
+			base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsNothing)
 		{
 		    m_trace = trace;
 		}
