@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils.Collections;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Presets
 {
