@@ -55,12 +55,8 @@ namespace PRIRORA.GUIUtils
 
                 switch ((LedColourType)value)
                 {
-                    // AllOff and Unknown deliberately share the plain glow, so an unlit or
-                    // undetermined path still shows a neutral highlight.
-                    case LedColourType.AllOff:  
-                        brush = Application.Current.TryFindResource("PathGlow");            // White
-                        break;
-                    case LedColourType.Unknown: 
+                    // An unlit or undetermined path still shows a neutral highlight.
+                    case LedColourType.NotSet:  
                         brush = Application.Current.TryFindResource("PathGlow");            // White
                         break;
                     case LedColourType.Red:     
@@ -87,17 +83,15 @@ namespace PRIRORA.GUIUtils
                     case LedColourType.Purple:  
                         brush = Application.Current.TryFindResource("PathPurpleGlow");      // Purple
                         break;
-                    case LedColourType.Lime:    
-                        // Lime maps to the light green glow resource, not a resource named after
-                        // the enum value.
+                    case LedColourType.LightGreen:
+                        // Light green takes the light green glow resource.
                         brush = Application.Current.TryFindResource("PathLightGreenGlow");  // Light Green
                         break;
                     case LedColourType.Pink:    
                         brush = Application.Current.TryFindResource("PathPinkGlow");        // Pink
                         break;
-                    case LedColourType.VSLime:  
-                        // VSLime maps to the light blue glow resource, so changing either the enum
-                        // meaning or the resource name breaks the pairing.
+                    case LedColourType.LightBlue: 
+                        // Light blue takes the light blue glow resource.
                         brush = Application.Current.TryFindResource("PathLightBlueGlow");   // Light Blue
                         break;
                 }
@@ -109,7 +103,7 @@ namespace PRIRORA.GUIUtils
                 }
             }
             // If we've got this far then we don't recognise the color
-            DebugLog.Trace.TraceEvent(TraceEventType.Error, 0, "PathGlowColorConverter: Cannot convert value to a brush.");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "PathGlowColorConverter: Cannot convert value to a brush.");
 
             // UnsetValue makes the binding use its FallbackValue or the property default instead
             // of assigning null.
@@ -122,7 +116,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            DebugLog.Trace.TraceEvent(TraceEventType.Error, 0, "PathGlowColorConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "PathGlowColorConverter: ConvertBack not supported");
 
             return DependencyProperty.UnsetValue;
         }

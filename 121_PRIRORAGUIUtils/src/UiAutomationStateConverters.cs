@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using PRIRORA.Severity;
-using static GUIUtils.DeviceTypeDriveConverter;
+using static GUIUtils.ConverterTrace;
 using DisplayDynamics = PRIRORA.DisplayUtils.DynamicAutomation;
 
 namespace PRIRORA.GUIUtils
@@ -25,7 +25,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         protected static bool ShowReadyAndSafeAsOffAndInReadyOrSafe(object parameter, DisplayDynamics.UiAutomationState state)
         {
-            return (state == DisplayDynamics.UiAutomationState.Ready
+            return (state == DisplayDynamics.UiAutomationState.ReadyToWrite
                 || state == DisplayDynamics.UiAutomationState.Safe)
                 && StringParameterExists(parameter, "ShowReadyAndSafeAsOff");
         }
@@ -36,7 +36,7 @@ namespace PRIRORA.GUIUtils
         protected static bool ShowProtectAsOffAndInProtect(object parameter, DisplayDynamics.UiAutomationState state)
         {
             return (state == DisplayDynamics.UiAutomationState.Protect
-                || state == DisplayDynamics.UiAutomationState.BroadcastRequest)
+                || state == DisplayDynamics.UiAutomationState.ProtectWithBlockedWrites)
                 && StringParameterExists(parameter, "ShowProtectAsOff");
         }
 
@@ -96,11 +96,11 @@ namespace PRIRORA.GUIUtils
         private static readonly Dictionary<DisplayDynamics.UiAutomationState, string> fillBrushKeys =
             new Dictionary<DisplayDynamics.UiAutomationState, string>
         {
-            { DisplayDynamics.UiAutomationState.OffOrNA,            BroadcastFills.TransparentKey },
-            { DisplayDynamics.UiAutomationState.Ready,              BroadcastFills.GrassGreenKey },
-            { DisplayDynamics.UiAutomationState.PreWarn,            BroadcastFills.RedKey },
+            { DisplayDynamics.UiAutomationState.Off,                BroadcastFills.TransparentKey },
+            { DisplayDynamics.UiAutomationState.ReadyToWrite,       BroadcastFills.GrassGreenKey },
+            { DisplayDynamics.UiAutomationState.InWrite,            BroadcastFills.RedKey },
             { DisplayDynamics.UiAutomationState.Protect,            BroadcastFills.PurpleKey },
-            { DisplayDynamics.UiAutomationState.BroadcastRequest,   BroadcastFills.OrangeKey },
+            { DisplayDynamics.UiAutomationState.ProtectWithBlockedWrites, BroadcastFills.OrangeKey },
             { DisplayDynamics.UiAutomationState.Safe,               BroadcastFills.BlueKey },
         };
 
@@ -110,11 +110,11 @@ namespace PRIRORA.GUIUtils
         private static readonly Dictionary<DisplayDynamics.UiAutomationState, string> textBrushKeys =
             new Dictionary<DisplayDynamics.UiAutomationState, string>
         {
-            { DisplayDynamics.UiAutomationState.OffOrNA,            "StandardForegroundTextBrush" },
-            { DisplayDynamics.UiAutomationState.Ready,              "SolidBrush.MediumDarkGrey" },
-            { DisplayDynamics.UiAutomationState.PreWarn,            "SolidBrush.MediumDarkGrey" },
+            { DisplayDynamics.UiAutomationState.Off,                "StandardForegroundTextBrush" },
+            { DisplayDynamics.UiAutomationState.ReadyToWrite,       "SolidBrush.MediumDarkGrey" },
+            { DisplayDynamics.UiAutomationState.InWrite,            "SolidBrush.MediumDarkGrey" },
             { DisplayDynamics.UiAutomationState.Protect,            "SolidBrush.MediumDarkGrey" },
-            { DisplayDynamics.UiAutomationState.BroadcastRequest,   "SolidBrush.MediumDarkGrey" },
+            { DisplayDynamics.UiAutomationState.ProtectWithBlockedWrites, "SolidBrush.MediumDarkGrey" },
             { DisplayDynamics.UiAutomationState.Safe,               "SolidBrush.MediumDarkGrey" },
         };
         /// <summary>
@@ -252,13 +252,13 @@ namespace PRIRORA.GUIUtils
                     // The Protect check runs first and can only produce OffOrNA, which the
                     // Ready/Safe check below never matches. Both checks need different exact
                     // parameter names, so at most one applies.
-                    state = DisplayDynamics.UiAutomationState.OffOrNA;
+                    state = DisplayDynamics.UiAutomationState.Off;
                 }
 
                 // Show Ready and Safe as off when requested.
                 if (ShowReadyAndSafeAsOffAndInReadyOrSafe(parameter, state))
                 {
-                    state = DisplayDynamics.UiAutomationState.OffOrNA;
+                    state = DisplayDynamics.UiAutomationState.Off;
                 }
 
                 // A state that has no entry, because its resource was missing or the state is
@@ -268,13 +268,13 @@ namespace PRIRORA.GUIUtils
                     return result;
                 }
 
-                Logger.TraceEvent(TraceEventType.Error, 0,
+                Source.TraceEvent(TraceEventType.Error, 0,
                     $"UiAutomationStateToBrushConverter: cannot find brush for value {state} in {myType} converter.");
                 return DependencyProperty.UnsetValue;
             }
             else
             {
-                Logger.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToBrushConverter: Cannot convert this input value to a brush.");
+                Source.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToBrushConverter: Cannot convert this input value to a brush.");
                 return DependencyProperty.UnsetValue;
             }
         }
@@ -284,7 +284,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Logger.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToBrushConverter: Cannot convert back.");
+            Source.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToBrushConverter: Cannot convert back.");
             return null;
         }
 
@@ -374,25 +374,25 @@ namespace PRIRORA.GUIUtils
                 {
                     // Only ShowProtectAsOff applies here; ShowReadyAndSafeAsOff has no effect on
                     // the text.
-                    state = DisplayDynamics.UiAutomationState.OffOrNA;
+                    state = DisplayDynamics.UiAutomationState.Off;
                 }
 
                 switch (state)
                 {
-                    case DisplayDynamics.UiAutomationState.OffOrNA:
+                    case DisplayDynamics.UiAutomationState.Off:
                         return "";
-                    case DisplayDynamics.UiAutomationState.Ready:
+                    case DisplayDynamics.UiAutomationState.ReadyToWrite:
                         return ReadySymbol;
                     // PreWarn shares Ready's symbol, so only the brush tells the two states apart.
-                    case DisplayDynamics.UiAutomationState.PreWarn:
+                    case DisplayDynamics.UiAutomationState.InWrite:
                         return ReadySymbol;
                     case DisplayDynamics.UiAutomationState.Protect:
-                    case DisplayDynamics.UiAutomationState.BroadcastRequest:
+                    case DisplayDynamics.UiAutomationState.ProtectWithBlockedWrites:
                         return ProtectSymbol;
                     case DisplayDynamics.UiAutomationState.Safe:
                         return SafeSymbol;
                     default:
-                        Logger.TraceEvent(TraceEventType.Error, 0, $"UiAutomationStateToTextConverter: cannot find text for value {state}.");
+                        Source.TraceEvent(TraceEventType.Error, 0, $"UiAutomationStateToTextConverter: cannot find text for value {state}.");
                         // "?" marks a state value that has no symbol, so the gap is visible rather
                         // than blank.
                         return "?";
@@ -400,7 +400,7 @@ namespace PRIRORA.GUIUtils
             }
             else
             {
-                Logger.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToTextConverter: Cannot convert this input value to a text string.");
+                Source.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToTextConverter: Cannot convert this input value to a text string.");
                 return DependencyProperty.UnsetValue;
             }
         }
@@ -410,7 +410,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Logger.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToTextConverter: Cannot convert back.");
+            Source.TraceEvent(TraceEventType.Error, 0, "UiAutomationStateToTextConverter: Cannot convert back.");
             return null;
         }
 
