@@ -32,17 +32,17 @@ namespace PRIRORA.GUIUtils
       var sd = value as ServerConnectionData;
       if (sd != null)
       {
-        var status = ServerConnectionDataHelper.ServerStatusDescription(sd.ServerStatus);
+        var status = ServerConnectionDataEx.ServerStatusDescription(sd.ServerStatus);
 
         // In STANDBY the helper's description is shown whatever the server status is.
-        if (sd.DiscoveryStatus == ServerDiscoveryStatus.STANDBY)
+        if (sd.DiscoveryStatus == ServerDiscoveryStatus.Discovered)
         {
           return status;
         }
 
         // Outside standby, only Networking, Online and Starting keep their own description; every
         // other status collapses to "Offline".
-        if (sd.ServerStatus == ServerConnectionStatus.Networking || sd.ServerStatus == ServerConnectionStatus.Online || sd.ServerStatus == ServerConnectionStatus.Starting)
+        if (sd.ServerStatus == ServerConnectionStatus.ConnectedNegotiating || sd.ServerStatus == ServerConnectionStatus.ConnectedSuccessfully || sd.ServerStatus == ServerConnectionStatus.Connecting)
         {
           return status;
         }
