@@ -33,7 +33,7 @@ namespace PRIRORA.DanteBulkIO
 		private DanteExpansionMadiDriver(LocalMadiDspIOConfigurer localMadiDspIOConfigurer)
 			: base(
 			MadiPortRangeIndex, new PrimaryMadiPortDriver[] { ConnectConfigAndAddCommand(DanteExpansionMadiResourcesBuilder.Instance()) },
-			PRIRORA.NetworkTypes.Redundancy.RedundancyRank.Primary)
+			PRIRORA.NetworkTypes.Redundancy.RedundancyRank.Main)
 		{
 			// Stored again from the same Instance() call that fed the base constructor, so the
 			// port driver and this property refer to one provider only if Instance() returns a

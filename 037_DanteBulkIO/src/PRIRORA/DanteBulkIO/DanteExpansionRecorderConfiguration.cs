@@ -14,7 +14,7 @@ namespace PRIRORA.DanteBulkIO
 	public class DanteExpansionRecorderConfiguration : IHostsRecorder
 	{
 		/// <summary>Regularity of the Dante expansion recorder.</summary>
-		public const AssignerRegularity Regularity = AssignerRegularity.Regularity_48kHz;
+		public const AssignerRegularity Regularity = AssignerRegularity.PerNetworkIOCard;
 
 		/// <summary>Regular number of the Dante expansion recorder.</summary>
 		public const int Regular = 1;
