@@ -115,5 +115,58 @@ namespace PRIRORA.Tests.DanteBulkIO
             Assert.Null(reporter.NumberOfHighestRoutedLdeVtl);
             Assert.Equal(4, changes);
         }
+        /// <summary>The bridge tie lines of port 1 on the slot of the second remote MADI pair (slot 18), as the audio server provides them.</summary>
+        private sealed class RemotePairVtlAddresses : IProvidesBlacklightBridgeVtlAddresses
+        {
+            public HashSet<Address> this[int index]
+            {
+                get { return index == 0 ? new HashSet<Address> { RemotePairVtl.Value.Item1.Address } : new HashSet<Address>(); }
+            }
+        }
+
+        private static readonly Lazy<Tuple<Slot, Component>> RemotePairVtl = new Lazy<Tuple<Slot, Component>>(() =>
+        {
+            var here = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
+            var slot = new Slot(RoutingFixture.LocalSubHost(here, (ushort)SubHostID.Blacklight, "Bridge VTLs"), 18, "18");
+            var vtl = new Component(new Io(slot, 3, IoStyle.Destination, "VTLs", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(slot);
+            return Tuple.Create(slot, vtl);
+        });
+
+        [Fact]
+        public void HighestRoutedBridgeVtlNumberCountsTheRemoteMadiPairsChannels()
+        {
+            object viewerBefore = PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ProgramSettings();
+            var rate = typeof(PRIRORA.IODevice.SampleRateStatus).GetProperty("SampleRate");
+            var rateBefore = rate.GetValue(ConsoleSampleRateStatus.Instance);
+            rate.SetValue(ConsoleSampleRateStatus.Instance, (SampleRate?)SampleRate.Rate48000);
+            var vtl = RemotePairVtl.Value.Item2;
+            try
+            {
+                var manager = new HighestRoutedBlacklightBridgeVtlNumberReporterManager(new BlacklightBridgeVtlRoutesReporterCollection(new RemotePairVtlAddresses()));
+                var source = manager.GetReporter(1, SignalFlows.Source);
+                var dest = manager.GetReporter(1, SignalFlows.Destination);
+                Assert.Null(source.NumberOfHighestRoutedVtl);
+
+                Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn1, vtl));
+                try
+                {
+                    // The second remote pair's channels follow the first's 64 at 48 kHz.
+                    Assert.Equal((ushort?)(64 + 3), source.NumberOfHighestRoutedVtl);
+                    Assert.Null(dest.NumberOfHighestRoutedVtl);
+                }
+                finally
+                {
+                    RoutingFixture.Router.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn1.Address, vtl.Address, "test");
+                }
+
+                Assert.Null(source.NumberOfHighestRoutedVtl);
+            }
+            finally
+            {
+                rate.SetValue(ConsoleSampleRateStatus.Instance, rateBefore);
+                PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.SetValue(null, viewerBefore);
+            }
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace PRIRORA.DanteBulkIO.Reporting
         {
             // Addresses on any other sub-host are dropped here rather than failing the whole
             // calculation.
-            if (address.SubHost != (int)SubHostID.BlacklightBridgeTieLinesSubHostID)
+            if (address.SubHost != (int)SubHostIdExtensions.HcVirtualTieLinesSubHostID)
             {
                 // Not a Blacklight Bridge VTL.
                 return null;
@@ -96,7 +96,7 @@ namespace PRIRORA.DanteBulkIO.Reporting
 
             // Example: with 64 channels per connection, the third pair (index 2) and zero-based IO
             // index 5 give 2 * 64 + 5 = 133.
-            int vtlNumber = madiPairAbsoluteNumber * MadiChannelCount + address.IoIndexZeroBased;
+            int vtlNumber = madiPairAbsoluteNumber * MadiChannelCount + address.IO;
 
             // Keeps the cast to ushort from wrapping.
             if (vtlNumber < 0 || vtlNumber > UInt16.MaxValue)

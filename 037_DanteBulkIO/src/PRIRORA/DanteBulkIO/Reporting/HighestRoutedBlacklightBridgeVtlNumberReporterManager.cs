@@ -2,6 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using PRIRORA.RoutingEngine.IO;
 
 namespace PRIRORA.DanteBulkIO.Reporting
 {
@@ -24,7 +25,7 @@ namespace PRIRORA.DanteBulkIO.Reporting
 
             // Creates one destination and one source reporter for every bridge port, so
             // GetReporter can serve both directions for any listed port.
-            foreach (var index in AssignerRegularity.EvveRoBridgeLDE.AllRegulars())
+            foreach (var index in AssignerRegularity.PerBlacklightCard.AllRegulars())
             {
                 CheckComponent(index, SignalFlows.Destination);
                 CheckComponent(index, SignalFlows.Source);
@@ -46,7 +47,7 @@ namespace PRIRORA.DanteBulkIO.Reporting
         {
             // The collection is indexed by the converted index, while reporters are stored under
             // the port number itself.
-            var index = AssignerRegularity.EvveRoBridgeLDE.ToIndex(portNumber);
+            var index = AssignerRegularity.PerBlacklightCard.ToIndex(portNumber);
             var blacklightBridgeVtlRoutesReporter = m_blacklightBridgeVtlRoutesReporterCollection[index];
             PriroraAssert.Assert(blacklightBridgeVtlRoutesReporter != null, "VtlRoutesReporter is null.");
 
