@@ -3,10 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
+using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.ControlSurface
 {
+    [Collection("ConsoleHardwareConfig")]
     public class ControlSurfaceTests
     {
         /// <summary>
@@ -26,40 +30,56 @@ namespace PRIRORA.Tests.ControlSurface
                 RedirectStandardError = true,
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
             };
+            // Off a console the tile step writes no hardware configuration (no server gives the model),
+            // so the program starts on the file an installed console holds; one made here is taken back.
+            string configDir = SystemFilePaths.ConfigFileDir;
+            Directory.CreateDirectory(configDir);
+            bool madeConfig = Directory.GetFiles(configDir, "HardwareConfiguration_*.xml").Length == 0;
+            if (madeConfig)
+                ConsoleHardwareConfigStore.EnsureDefaultHardwareConfigFileExists(PhysicalModel.L500L500Plus, false);
             var output = new StringBuilder();
-            using (var process = Process.Start(start))
+            try
             {
-                process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
-                process.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                try
+                using (var process = Process.Start(start))
                 {
-                    for (int i = 0; i < commandsAndAnswers.Length; i += 2)
+                    process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+                    process.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+                    try
                     {
-                        var end = DateTime.UtcNow.AddSeconds(60);
-                        for (; ; )
+                        for (int i = 0; i < commandsAndAnswers.Length; i += 2)
                         {
-                            string seen;
-                            lock (output) seen = output.ToString();
-                            Assert.False(process.HasExited, "The program ended: " + seen);
-                            Assert.True(DateTime.UtcNow < end, "No answer from the program: " + seen);
-                            process.StandardInput.WriteLine(commandsAndAnswers[i]);
-                            Thread.Sleep(2000);
-                            lock (output)
+                            var end = DateTime.UtcNow.AddSeconds(60);
+                            for (; ; )
                             {
-                                if (output.ToString().Contains(commandsAndAnswers[i + 1])) break;
+                                string seen;
+                                lock (output) seen = output.ToString();
+                                Assert.False(process.HasExited, "The program ended: " + seen);
+                                Assert.True(DateTime.UtcNow < end, "No answer from the program: " + seen);
+                                process.StandardInput.WriteLine(commandsAndAnswers[i]);
+                                Thread.Sleep(2000);
+                                lock (output)
+                                {
+                                    if (output.ToString().Contains(commandsAndAnswers[i + 1])) break;
+                                }
                             }
                         }
+                        lock (output) return output.ToString();
                     }
-                    lock (output) return output.ToString();
+                    finally
+                    {
+                        // A program that ended on its own keeps the assertion's message (with its output).
+                        if (!process.HasExited) process.Kill();
+                        process.WaitForExit(10000);
+                    }
                 }
-                finally
-                {
-                    // A program that ended on its own keeps the assertion's message (with its output).
-                    if (!process.HasExited) process.Kill();
-                    process.WaitForExit(10000);
-                }
+            }
+            finally
+            {
+                if (madeConfig)
+                    foreach (var file in Directory.GetFiles(configDir, "HardwareConfiguration_*.xml"))
+                        File.Delete(file);
             }
         }
 

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.LiveAudioServer
 {
+    [Collection("ConsoleHardwareConfig")]
     public class LiveAudioServerProcessTests
     {
         private static string TypeUntil(Process process, StringBuilder output, string command, string until)
