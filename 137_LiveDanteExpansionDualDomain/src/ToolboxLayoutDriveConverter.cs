@@ -18,12 +18,12 @@ namespace LiveDanteExpansion.DualDomain
 
 		private readonly PRIRORA.LiveDanteExpansion.DualDomain.ConfiguredLiveDanteExpansionDetector m_configuredDetector;
 
-		private readonly ClientScopeDriveConverter m_danteDriverConfigurer;
+		private readonly LdeDeviceConfigReapplier m_danteDriverConfigurer;
 
-		private readonly BuilderSetDriveConverter m_routesRemaker;
+		private readonly AutoAdjustment.LdeRoutesRemaker m_routesRemaker;
 
 		[ImportingConstructor]
-		public ToolboxLayoutDriveConverter(ComponentOptionsDriveConverter configurationProvider, DeploymentHelperDriveConverter deploymentHelper, PRIRORA.LiveDanteExpansion.DualDomain.ConfiguredLiveDanteExpansionDetector configuredDetector, ClientScopeDriveConverter danteDriverConfigurer, BuilderSetDriveConverter routesRemaker)
+		public ToolboxLayoutDriveConverter(ComponentOptionsDriveConverter configurationProvider, DeploymentHelperDriveConverter deploymentHelper, PRIRORA.LiveDanteExpansion.DualDomain.ConfiguredLiveDanteExpansionDetector configuredDetector, LdeDeviceConfigReapplier danteDriverConfigurer, AutoAdjustment.LdeRoutesRemaker routesRemaker)
 		{
 			m_deploymentHelper = deploymentHelper;
 			m_configuredDetector = configuredDetector;

@@ -50,7 +50,7 @@ namespace LiveDanteExpansion.DualDomain.AutoAdjustment
         /// Stores the cached <see cref="PRIRORA.RoutingEngine.Route"/>s in the routing plan in order to remake the
         /// <see cref="PRIRORA.RoutingEngine.Route"/>s later.
         /// </summary>
-        internal void SearchClient()
+        internal void CacheRoutes()
         {
             ISet<Route> cachedRoutes = m_Reporter.Routes;
 
@@ -74,7 +74,7 @@ namespace LiveDanteExpansion.DualDomain.AutoAdjustment
         /// <summary>
         /// Remakes LDE-wide <see cref="PRIRORA.RoutingEngine.Route"/>s.
         /// </summary>
-        internal void FreeNode()
+        internal void RemakeCachedRoutes()
         {
             // Without a saved plan there is nothing to remake and nothing is logged.
             if (m_RoutesRemakingPlan == null)
