@@ -32,10 +32,6 @@ namespace PRIRORA.Tests.ControlSurface
             };
             // Off a console the tile step writes no hardware configuration (no server gives the model),
             // so the program starts on the file an installed console holds; one made here is taken back.
-            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
-                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            // The store's tables make assigner controls, so the shared assigner is made first.
-            _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
             string configDir = SystemFilePaths.ConfigFileDir;
             Directory.CreateDirectory(configDir);
             bool madeConfig = Directory.GetFiles(configDir, "HardwareConfiguration_*.xml").Length == 0;
