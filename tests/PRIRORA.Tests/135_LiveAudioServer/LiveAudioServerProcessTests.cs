@@ -14,7 +14,8 @@ namespace PRIRORA.Tests.LiveAudioServer
     {
         private static string TypeUntil(Process process, StringBuilder output, string command, string until)
         {
-            var end = DateTime.UtcNow.AddSeconds(150);
+            // The start waits up to 2 minutes for the showfile client's first restore before it goes on.
+            var end = DateTime.UtcNow.AddSeconds(300);
             for (; ; )
             {
                 lock (output)
