@@ -9,12 +9,16 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 	/// <summary>
-	/// The DSP contracts per console model, with only the members the audio engine and its connection manager call. The
-	/// contracts' figures stand in no file of this version (ConsoleDspContracts.cs beside this is
-	/// another version's), so they are read from the settings file <see cref="ContractsFileName"/>.
+	/// The DSP contracts per console model: the static constructor of ConsoleDspContracts.cs beside this, which gives each
+	/// model's contract, stands in no file, so the contracts are read from the settings file <see cref="ContractsFileName"/>.
 	/// </summary>
-	public static class ConsoleDspContracts {
-		private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("ConsoleDspContracts", SourceLevels.Information);
+	public static partial class ConsoleDspContracts {
+		static ConsoleDspContracts() {
+			traceSource = new SeverityTraceSource("ConsoleDspContracts", SourceLevels.Information);
+			modelContracts = ReadContracts();
+			allContracts = modelContracts.Values.ToArray();
+			maxNumbersDspContract = CreateMaxNumbersDspContract();
+		}
 
 		/// <summary>
 		/// The settings file that gives each model's DSP pools: "model.HardwareVariants = variant, ...",
@@ -22,8 +26,6 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 		/// "model.rate.EffectsTotalCost = cost" a line, '#' starting a comment.
 		/// </summary>
 		public const string ContractsFileName = "DspContracts.cfg";
-
-		private static readonly Lazy<Dictionary<Model, DspContract>> modelContracts = new Lazy<Dictionary<Model, DspContract>>(ReadContracts);
 
 		/// <summary>
 		/// The contracts file in the config folder (SystemFilePaths.ConfigFileDir), else the copy that ships
@@ -74,62 +76,6 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 		private static TValue Entry<TKey, TValue>(Dictionary<TKey, TValue> dictionary, TKey key) where TValue : new() {
 			if (!dictionary.TryGetValue(key, out var value)) dictionary[key] = value = new TValue();
 			return value;
-		}
-
-		/// <summary>
-		/// The largest numbers of the contracts of the models of the DSP family in use (Options), at every
-		/// sample rate; only the numbers are merged, the costs are NaN.
-		/// </summary>
-		public static DspContract MaxNumbersDspContract {
-			get {
-				var contracts = modelContracts.Value.Where(pair => (Options.Options.UsesLiveDsp && pair.Key.IsInLiveFamily()) ||
-					(Options.Options.UsesBroadcastDsp && pair.Key.IsInBroadcastFamily())).Select(pair => pair.Value).ToList();
-				var sampleRates = Enum.GetValues(typeof(SampleRate)).Cast<SampleRate>().ToArray();
-				var fixedProcessing = Enum.GetValues(typeof(DspContract.FixedProcessingType)).Cast<DspContract.FixedProcessingType>().ToDictionary(type => type,
-					type => sampleRates.ToDictionary(rate => rate, rate => contracts.Select(contract => contract.FixedProcessing.GetNum(type, rate)).DefaultIfEmpty(0).Max()));
-				var effects = Enum.GetValues(typeof(EffectsRackType)).Cast<EffectsRackType>().ToDictionary(type => type,
-					type => sampleRates.ToDictionary(rate => rate, rate => new DspContract.EffectsResource.TypeResource {
-						MaxNum = contracts.Select(contract => contract.Effects.GetMaxNum(type, rate)).DefaultIfEmpty(0).Max(), Cost = double.NaN }));
-				return new DspContract(null, new DspContract.FixedProcessingResource(fixedProcessing), new DspContract.EffectsResource(effects));
-			}
-		}
-
-		public static DspContract GetDspContract(Model model) {
-			DspContract contract;
-			// A missing model is logged as an error and yields null rather than throwing.
-			if (modelContracts.Value.TryGetValue(model, out contract)) return contract;
-			traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to find DspContract for model {0}", model);
-			return null;
-		}
-
-		/// <summary>
-		/// The contract of the model the capabilities viewer gives now (the effects rack's type manager reads it).
-		/// </summary>
-		public static DspContract GetCurrentModelDspContract() {
-			return GetDspContract(SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
-		}
-
-		/// <summary>
-		/// The current model's total effects resource at the current sample rate (the effects rack's DSP budget); 0 for
-		/// a model with no contract.
-		/// </summary>
-		public static double GetCurrentTotalEffectsResourceCost() {
-			var contract = GetCurrentModelDspContract();
-			return contract != null ? contract.Effects.GetTotalCostResource(SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetValue()) : 0;
-		}
-
-		/// <summary>
-		/// The current model's cost of one effect of the type at the current sample rate; 0 for a model with no contract.
-		/// </summary>
-		public static double GetCurrentDspResourceCost(EffectsRackType type) {
-			var contract = GetCurrentModelDspContract();
-			return contract != null ? contract.Effects.GetCost(type, SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetValue()) : 0;
-		}
-
-		public static bool ModelIsCompatibleWithDsp(Model model, DspHardwareVariant dspHardwareVariant) {
-			// An unknown model, or one with no variant list, reports as not compatible.
-			var dspHardwareVariants = GetDspContract(model)?.HardwareVariants;
-			return (dspHardwareVariants != null && System.Array.IndexOf(dspHardwareVariants, dspHardwareVariant) >= 0);
 		}
 	}
 }

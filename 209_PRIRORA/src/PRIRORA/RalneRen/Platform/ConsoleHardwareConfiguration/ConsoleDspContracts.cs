@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
-	public static class ConsoleDspContracts {
+	public static partial class ConsoleDspContracts {
 		private static readonly SeverityTraceSource traceSource;
 		
 		private static readonly DspContract.EffectsResource.TypeResource fixedProcessingTypeResource = new DspContract.EffectsResource.TypeResource() { MaxNum = 1000, Cost = 0 };
@@ -20,8 +20,8 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 			this Dictionary<EffectsRackType, DspContract.EffectsResource.TypeResource> resources) {
 			// Dictionary.Add throws on a duplicate key. The target dictionary must not already
 			// hold FixedProcessing or PluginProcessing.
-			resources.Add(EffectsRackType.FixedProcessing, fixedProcessingTypeResource);
-			resources.Add(EffectsRackType.PluginProcessing, pluginProcessingTypeResource);
+			resources.Add(EffectsRackType.NoType, fixedProcessingTypeResource);
+			resources.Add(EffectsRackType.Blank, pluginProcessingTypeResource);
 			return resources;
 		}
 
@@ -31,8 +31,8 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 			if (sampleRates != null) {
 				// Every sample rate maps to the same shared TypeResource instance, so the defaults
 				// are identical at all rates.
-				resources.Add(EffectsRackType.FixedProcessing, sampleRates.ToDictionary(rate => rate, rate => ConsoleDspContracts.fixedProcessingTypeResource));
-				resources.Add(EffectsRackType.PluginProcessing, sampleRates.ToDictionary(rate => rate, rate => ConsoleDspContracts.pluginProcessingTypeResource));
+				resources.Add(EffectsRackType.NoType, sampleRates.ToDictionary(rate => rate, rate => ConsoleDspContracts.fixedProcessingTypeResource));
+				resources.Add(EffectsRackType.Blank, sampleRates.ToDictionary(rate => rate, rate => ConsoleDspContracts.pluginProcessingTypeResource));
 			}
 			return resources;
 		}
@@ -76,13 +76,13 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration {
 			// Each fixed-processing count is the largest seen across all included models and all
 			// sample rates. For example, 4 at one rate in one model and 8 at another rate in a
 			// second model gives 8.
-			var fixedProcessing = new DspContract.FixedProcessingResource(sampleRates, fixedProcessingTypes.ToDictionary(type => type, type =>
-				contracts.Max(contract => sampleRates.Max(rate => contract.FixedProcessing.GetNum(type, rate)))));
+			var fixedProcessing = new DspContract.FixedProcessingResource(fixedProcessingTypes.ToDictionary(type => type, type => sampleRates.ToDictionary(rate => rate, _ =>
+				contracts.Max(contract => sampleRates.Max(rate => contract.FixedProcessing.GetNum(type, rate))))));
 
 			// Only MaxNum is merged. Cost is set to NaN for every rack type and for the total, so
 			// callers must not use this profile for cost calculations.
-			var effects = new DspContract.EffectsResource(sampleRates, effectsRackTypes.ToDictionary(type => type, type => 
-				new DspContract.EffectsResource.TypeResource { MaxNum = contracts.Max(contract => sampleRates.Max(rate => contract.Effects.GetMaxNum(type, rate))), Cost = double.NaN }), double.NaN);
+			var effects = new DspContract.EffectsResource(effectsRackTypes.ToDictionary(type => type, type => sampleRates.ToDictionary(rate => rate, _ =>
+				new DspContract.EffectsResource.TypeResource { MaxNum = contracts.Max(contract => sampleRates.Max(rate => contract.Effects.GetMaxNum(type, rate))), Cost = double.NaN })));
 
 			// The null first argument leaves the merged profile without hardware variants.
 			return new DspContract(null, fixedProcessing, effects);
