@@ -74,7 +74,8 @@ namespace PRIRORA.Tests.LiveAudioServer
                     process.BeginErrorReadLine();
                     try
                     {
-                        var seen = TypeUntil(process, output, "Initialisation.ShowInitOrder", "LoadSpecialBatchFiles");
+                        // The init order lists every step from the first; the PATH level is there once the start is complete.
+                        var seen = TypeUntil(process, output, "Initialisation.ShowInitOrder", "Startup complete in");
                         var main = seen.Substring(seen.IndexOf("TempestConsoleApp.Main:", StringComparison.Ordinal));
                         Assert.Matches(@"^TempestConsoleApp\.Main:\s+Early Static Construction[\s\S]*\s+Paths\s+Post Path Centre Section[\s\S]*\s+Snmp Manager\s+TempestConsoleApp\.End:", main);
 
