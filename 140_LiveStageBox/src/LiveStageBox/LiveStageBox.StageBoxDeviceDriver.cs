@@ -9,6 +9,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.IOCard;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Connections;
 using PRIRORA.Madi;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
@@ -19,6 +20,7 @@ using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.IO;
 using PRIRORA.TalbeVik.IO;
 using PRIRORA.UtilsLib;
+using IBuildsFirmwareVersionData = PRIRORA.RalneRen.Platform.IO.IBuildsFirmwareVersionData;
 
 namespace LiveStageBox
 {
@@ -313,11 +315,11 @@ namespace LiveStageBox
 				var versionedComponentInfo = new VersionedComponentInfo(componentName, cardDriver.FirmwareVersion, hostId, IndexOnHost, false);
 				switch (cardDriver.IOCardConfiguration.Variant)
 				{
-					case Variant.Card023:
+					case Variant.V023:
 						yield return versionDataBuilder.Get023VersionData(versionedComponentInfo, cardIndex);
 
 						break;
-					case Variant.Card053:
+					case Variant.V053:
 						yield return versionDataBuilder.Get053VersionData(versionedComponentInfo, cardIndex);
 
 						break;

@@ -21,7 +21,7 @@ namespace LiveStageBox
         /// </summary>
         protected Card041 IOCards
         {
-            get { return Card; }
+            get { return RouterCard041; }
         }
 
         /// <summary>

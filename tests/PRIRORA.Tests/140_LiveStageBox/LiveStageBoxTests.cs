@@ -14,6 +14,7 @@ using PRIRORA.Tests.IOCard;
 using PRIRORA.Tests.RouterCard;
 using Xunit;
 using static PRIRORA.Tests.BulkIO.BulkIOFixture;
+using IBuildsFirmwareVersionData = PRIRORA.RalneRen.Platform.IO.IBuildsFirmwareVersionData;
 
 namespace PRIRORA.Tests.LiveStageBox
 {

@@ -15,8 +15,6 @@ using PRIRORA.RouterCard;
 using PRIRORA.Madi;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
-using PRIRORA.SolraLor.Connections;
-using Configuration = PRIRORA.RouterCard.Configuration;
 
 namespace PRIRORA.LiveStageBox
 {
@@ -43,11 +41,6 @@ namespace PRIRORA.LiveStageBox
                 {SubHostKind.Gpio, "GPIO"},
                 {SubHostKind.Midi, "MIDI"},
             };
-
-        /// <summary>
-        /// The bulk (audio) I/O sub host takes the Audio index.
-        /// </summary>
-        private const ushort BulkIOHostIndex = (ushort) SubHostKind.Audio;
 
         private readonly Card041 routerCard;
         private bool isDaisyChained;
@@ -82,11 +75,6 @@ namespace PRIRORA.LiveStageBox
         }
 
         public Card041 RouterCard
-        {
-            get { return Card; }
-        }
-
-        public Card041 RouterCard041
         {
             get { return Card; }
         }
@@ -382,10 +370,10 @@ namespace PRIRORA.LiveStageBox
                     false);
                 switch (ioCard.IOCardConfiguration.Variant)
                 {
-                    case Variant.V023:
+                    case Variant.Single:
                         versionData = versions.Get023VersionData(component, i);
                         break;
-                    case Variant.V053:
+                    case Variant.Double:
                         versionData = versions.Get053VersionData(component, i);
                         break;
                     default:
