@@ -2,6 +2,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.CmdInterp;
+using PRIRORA.Diagnostics;
 using static PRIRORA.CmdInterp.ResultOutput;
 
 namespace PRIRORA.AssignerLib {

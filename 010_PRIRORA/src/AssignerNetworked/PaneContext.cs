@@ -10,6 +10,7 @@ namespace PRIRORA.AssignerNetworked
   using PRIRORA.AssignerLib.Diagnostics;
   using PRIRORA.AssignerNetworked;
   using PRIRORA.CmdInterp;
+  using PRIRORA.Diagnostics;
   using PRIRORA.NetworkTypes;
   using PRIRORA.UtilsLib;
 

@@ -8,13 +8,13 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.Assigner
+namespace PRIRORA.AssignerLib.Diagnostics
 {
 	/// <summary>
 	/// Shared base for commands that list assignable functions, mirroring the control listing but
 	/// printing each query on its own.
 	/// </summary>
-	abstract class DeploymentSiteActivityService
+	public abstract class ListFunctionsCommand
 	{
 		protected static readonly Argument
 			managerList = new SwitchValueArgument('n', "name", "Function name enclosed in quotes."),
@@ -26,7 +26,7 @@ namespace PRIRORA.Assigner
 		/// A new array on every read, so callers cannot change the argument list seen by other
 		/// commands.
 		/// </summary>
-		protected static Argument[] ExitTreeNode { get {
+		protected static Argument[] StandardArguments { get {
 			return new Argument[] {
 				managerList,
 				dataInitialized,
@@ -49,7 +49,7 @@ namespace PRIRORA.Assigner
 		private Cmd cmd;
 		public Cmd Cmd { get { return cmd; } protected set { cmd = value; }}
 
-		protected virtual Query<AssignableFunction> QuoteView(UserArgumentValues args, Query<AssignableFunction> query)
+		protected virtual Query<AssignableFunction> AddFiltersToQuery(UserArgumentValues args, Query<AssignableFunction> query)
 		{
 			var filter = new FunctionFilter();	
 			
@@ -63,7 +63,7 @@ namespace PRIRORA.Assigner
 			return query;
 		}
 		
-	   public void UnregisterReference(UserArgumentValues args, params Query<AssignableFunction>[] queries)
+	   public void RunQueries(UserArgumentValues args, params Query<AssignableFunction>[] queries)
 		{
 			// Deferred, so the queries run here only if CSV export is taken; otherwise each query
 			// is run again below.
@@ -94,7 +94,7 @@ namespace PRIRORA.Assigner
 		protected static void ChangeDomain(AssignableFunction function)
 		{
 			System.Console.WriteLine("{0}", function);
-			System.Console.WriteLine("{0}", function.IncreaseConfigAndClonePane("    "));
+			System.Console.WriteLine("{0}", function.DeleteRegistry("    "));
 		}
 
 		sealed class FunctionFilter

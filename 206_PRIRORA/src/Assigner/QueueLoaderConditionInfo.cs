@@ -10,12 +10,12 @@ using PRIRORA.NetworkTypes;
 
 using static PRIRORA.CmdInterp.ResultOutput;
 
-namespace PRIRORA.Assigner {
+namespace PRIRORA.AssignerLib.Diagnostics {
 	/// <summary>
 	/// Base for commands that list assignable controls; subclasses set Cmd and run the filters here
 	/// before printing or exporting.
 	/// </summary>
-	abstract class QueueLoaderConditionInfo {
+	public abstract class ListControlsCommand {
 		private const string nameSwitch = "name";
 		private const string regularitySwitch = "regularity";
 		private const string regularSwitch = "regular";
@@ -39,7 +39,7 @@ namespace PRIRORA.Assigner {
 		/// A fresh array on each read, so a subclass may extend the returned list without touching
 		/// the shared argument objects.
 		/// </summary>
-		protected static Argument[] OrderWindow {
+		protected static Argument[] StandardArguments {
 			get { return new[] { windowHeader, childContainer, linePosition, activeLine, CsvExtensions.FilePathArgument }; }
 		}
 
@@ -52,7 +52,7 @@ namespace PRIRORA.Assigner {
 		/// Each switch that is present adds one filter; absent switches add none, so with no
 		/// switches every control is listed.
 		/// </summary>
-		protected virtual Query<AssignableControl> ToggleContext(UserArgumentValues args, Query<AssignableControl> query) {
+		protected virtual Query<AssignableControl> AddFiltersToQuery(UserArgumentValues args, Query<AssignableControl> query) {
 			// The filter closures capture this one instance, so every value must be read into it
 			// before the query runs.
 			var data = new FilterValues();
@@ -76,7 +76,7 @@ namespace PRIRORA.Assigner {
 		/// Results of all queries are concatenated; CSV export takes priority, and console block
 		/// output happens only when no export was requested.
 		/// </summary>
-		public void BuildActivator(UserArgumentValues args, params Query<AssignableControl>[] queries) {
+		public void RunQueries(UserArgumentValues args, params Query<AssignableControl>[] queries) {
 			var items = queries.SelectMany(i => i.Run());
 
 			if (items.TryExportToCsvFile(args)) return;
@@ -88,10 +88,10 @@ namespace PRIRORA.Assigner {
 
 		protected static void ViewCommand(AssignableControl control) {
 			Console.WriteLine("{0}", control);
-			Console.WriteLine("{0}", control.ReplaceDomainAndDisconnectNetwork());
+			Console.WriteLine("{0}", control.PrintEmulator());
 		}
 
-		protected QueueLoaderConditionInfo() {
+		protected ListControlsCommand() {
 		}
 
 		private sealed class FilterValues {
