@@ -71,7 +71,7 @@ namespace PRIRORA.AssignerLib
             this.assignerRealFunction = new EnumRealFunction<TEnum>(realFunctionName, enumFunctionId.Regularity, enumFunctionId.Regular, enumFunctionId.Index, this, defaultLegends);
             // The control is assigned last, once both halves exist, so any prepare or value
             // arriving through it finds them ready.
-            TheAssigner.AssignById(this.assignerEnumControl, enumFunctionId);
+            Assigner.TheAssigner.AssignById(this.assignerEnumControl, enumFunctionId);
         }
 
         #endregion
@@ -237,7 +237,7 @@ namespace PRIRORA.AssignerLib
                     //Normal case
                     // Calculate the lower point the enum is mapped to. Ideally we'd like to now the realValue is exactly on one of these values 
                     // but unlicky, we're dealing with floating points and so we'll round.
-                    RangeLimitHelper.RangeLimit(realValue, 0, this.realValueRange);
+                    realValue = RangeLimitHelper.RangeLimit(realValue, 0, this.realValueRange);
                     // Rounds to the nearest step. Example: 2.5 becomes 2, because midpoints round
                     // to the even number.
                     int index = Convert.ToInt32(Math.Round(realValue));
@@ -364,7 +364,7 @@ namespace PRIRORA.AssignerLib
             /// <param name="adaptor"></param>
             /// <param name="initialLegends"></param>
             public EnumRealFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, EnumToReal<TFuncEnum> adaptor, string[] initialLegends)
-                : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex)
+                : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsRealUsingCustomString)
             {
                 this.newSynthGeneratorAdaptor = adaptor;
                 this.AddLegends(initialLegends);

@@ -18,7 +18,9 @@ namespace PRIRORA.AssignerLib {
             FunctionId functionId, string[] legends, LedStatus pressedLedStatus = LedStatus.Flash,
             LedStatus releasedLedStatus = LedStatus.On, LedStatus? initialLedStatus = null,
             LedColourType baseColour = LedColourType.Green
-            ) : base(functionId, pressedLedStatus, releasedLedStatus, initialLedStatus, baseColour, legends) {
+            ) : base(functionId, pressedLedStatus, releasedLedStatus, initialLedStatus) {
+            SetBaseColour(baseColour, false);
+            AddLegends(legends);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             var numberOfLeds = ledFunctionsIds.Length;
             // We need an IDD function to tell us which output Control needs to be updated
 
-            selectorFunction = new ReadonlyIntAssignerFunction(functionId.Name + ".SelectedEntry", functionId.Regularity, functionId.Regular, functionId.Index);
+            selectorFunction = new ReadonlyIntAssignerFunction(functionId.Name + ".SelectedEntry", functionId.Regularity, functionId.Regular, functionId.Index, 0);
 
             for (var x = 0; x < numberOfLeds; x++)
                 {
@@ -43,7 +43,7 @@ namespace PRIRORA.AssignerLib.Adaptors
 
             // The index lambda returns 0 for a null value, so an empty selection forwards to the
             // first switched function.
-            new FunctionForwardingAssignerFunction<IntValueEventArgs>(functionId, selectorFunction.Id, (f => f?.IntValue ?? 0), switchedFunctionIds.ToArray());
+            new FunctionForwardingAssignerFunction<IntValueEventArgs>(functionId, selectorFunction.Id, AssignerFunctionLocation.Here, (f => f?.IntValue ?? 0), AssignerFunctionLocation.Here, switchedFunctionIds.ToArray());
             }
 
         private readonly ReadonlyIntAssignerFunction selectorFunction;

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.AssignerLib;
+using PRIRORA.AssignerLib.Adaptors;
+using PRIRORA.NetworkTypes;
+using Xunit;
+
+namespace PRIRORA.Tests.AssignerLib
+{
+    /// <summary>
+    /// The adaptors that came into AssignerLib for issue 79: each joins controls and functions through the
+    /// shared assigner.
+    /// </summary>
+    public class AdaptorsTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private enum Speed { Slow, Medium, Fast }
+
+        private static int s_next;
+
+        private static string Unique(string name) => name + ".005a." + System.Threading.Interlocked.Increment(ref s_next);
+
+        private static Assigner TheAssigner()
+        {
+            lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner();
+        }
+
+        private static List<LedStatus> Leds(EventAssignerControl control)
+        {
+            var leds = new List<LedStatus>();
+            control.DisplayChanged += (s, e) => { if (e is LedValueEventArgs led) leds.Add(led.LedStatus); };
+            return leds;
+        }
+
+        private static void Press(EventAssignerControl control) => control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+
+        [Fact]
+        public void ADoublePressRejectSwitchDropsASecondPressWithinItsThreshold()
+        {
+            var assigner = TheAssigner();
+            var original = new ToggleSwitchFunction(Unique("Toggle"), AssignerRegularity.PerConsole, 0, 0);
+            var watcher = new EventAssignerControl(Unique("Watch"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(watcher, original.Id);
+            var leds = Leds(watcher);
+            var reject = new DoublePressRejectSwitch(original.Id, Unique("Reject"), 60000);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, reject.SwitchFunctionId);
+
+            Press(button);
+            Press(button);
+
+            Assert.Equal(new[] { LedStatus.On }, leds.ToArray());
+        }
+
+        [Fact]
+        public void ALastSelectedFunctionForwarderSendsToTheFunctionWhoseLedLitLast()
+        {
+            var assigner = TheAssigner();
+            var first = new ToggleSwitchFunction(Unique("First"), AssignerRegularity.PerConsole, 0, 0);
+            var second = new ToggleSwitchFunction(Unique("Second"), AssignerRegularity.PerConsole, 0, 0);
+            var firstButton = new EventAssignerControl(Unique("FirstButton"), AssignerRegularity.PerConsole, 0, 0);
+            var secondButton = new EventAssignerControl(Unique("SecondButton"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(firstButton, first.Id);
+            assigner.AssignById(secondButton, second.Id);
+            var forwarderId = new FunctionId(Unique("Forward"), AssignerRegularity.PerConsole, 0, 0);
+            new LastSelectedFunctionForwarder(forwarderId, first.Id, second.Id);
+            var forwardButton = new EventAssignerControl(Unique("ForwardButton"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(forwardButton, forwarderId);
+            var firstLeds = Leds(firstButton);
+            var secondLeds = Leds(secondButton);
+
+            Press(secondButton);
+            Press(forwardButton);
+
+            Assert.Empty(firstLeds);
+            Assert.Equal(new[] { LedStatus.On, LedStatus.Off }, secondLeds.ToArray());
+        }
+
+        [Fact]
+        public void EnumToRealSetsTheEnumFunctionFromARealControl()
+        {
+            var assigner = TheAssigner();
+            var chosen = new List<Speed>();
+            var speed = new EventEnumAssignerFunction<Speed>(Unique("Speed"), AssignerRegularity.PerConsole, 0, 0, Speed.Slow, chosen.Add);
+            var realName = Unique("SpeedReal");
+            new EnumToReal<Speed>(speed.Id, realName);
+            var knob = new EventAssignerControl(Unique("Knob"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(knob, new FunctionId(realName, AssignerRegularity.PerConsole, 0, 0));
+
+            knob.Send(new RealValueEventArgs(2.0));
+
+            Assert.Equal(new[] { Speed.Fast }, chosen.ToArray());
+        }
+
+        [Fact]
+        public void EnumToRealTakesARealBelowItsRangeAsTheFirstEntry()
+        {
+            var assigner = TheAssigner();
+            var chosen = new List<Speed>();
+            var speed = new EventEnumAssignerFunction<Speed>(Unique("Speed"), AssignerRegularity.PerConsole, 0, 0, Speed.Fast, chosen.Add);
+            var realName = Unique("SpeedReal");
+            new EnumToReal<Speed>(speed.Id, realName);
+            var knob = new EventAssignerControl(Unique("Knob"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(knob, new FunctionId(realName, AssignerRegularity.PerConsole, 0, 0));
+
+            knob.Send(new RealValueEventArgs(-3.0));
+
+            Assert.Equal(new[] { Speed.Slow }, chosen.ToArray());
+        }
+
+        [Fact]
+        public void ALightWhilstPressedSwitchLightsOnlyWhileHeld()
+        {
+            var assigner = TheAssigner();
+            var function = new LightWhilstPressedSwitchAssignerFunction(Unique("Lamp"), AssignerRegularity.PerConsole, 0, 0, new[] { "LAMP" });
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, function.Id);
+            var leds = Leds(button);
+
+            Press(button);
+            button.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+
+            Assert.Equal(new[] { LedStatus.Flash, LedStatus.On }, leds.ToArray());
+        }
+    }
+}
