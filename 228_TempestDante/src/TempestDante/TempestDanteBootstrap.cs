@@ -1,25 +1,15 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Security.Policy;
-using PRIRORA.DanteDotNet.Device;
-using PRIRORA.DanteDotNet.DanteAPI;
-using PRIRORA.DanteDotNet.Ownership;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
-using PRIRORA.TempestDante.Extensions;
-using PRIRORA.TempestDante.HealthMonitoring;
-using PRIRORA.TempestDante.HealthMonitoring.Providers;
-using PRIRORA.TempestDante.Initialisation;
-using PRIRORA.TempestDante.Licensing;
 using PRIRORA.TempestDante.Ownership;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
 using PRIRORA.UtilsLib.Platform.Composition;
-using PRIRORA.UtilsLib.ServiceManager;
+using static PRIRORA.UtilsLib.ServiceManager;
 using PRIRORA.DanteDotNet.Routing;
-using PRIRORA.TempestDante.Routes;
-using PRIRORA.TempestDante.Views.Routes;
 namespace PRIRORA.TempestDante
 {
     /// <summary>
@@ -55,10 +45,10 @@ namespace PRIRORA.TempestDante
             // The services are started before the interfaces are configured. Each wait can block
             // the constructor for up to 1000 per service, about 2000 in all.
             RestartDanteServices();
-            NetworkInterfaceManager.ConfigureNetworkInterfaces();
+            NetworkInterfaceManager.Instance.ConfigureNetworkInterfaces();
             // The handler is subscribed after configuration has started. The direct call below
             // covers the case where configuration is already complete by then.
-            NetworkInterfaceManager.NetworkInterfaceConfigurationCompleted += this.OnNetworkInterfaceConfigurationCompleted;
+            NetworkInterfaceManager.Instance.NetworkInterfaceConfigurationCompleted += this.OnNetworkInterfaceConfigurationCompleted;
 
             // If configuration has already completed, browsing starts now. Otherwise it starts
             // from the completion event.
@@ -82,26 +72,26 @@ namespace PRIRORA.TempestDante
         {
             // Restart the Dante services if they are not running
 
-            if (ServiceManagement.GetServiceStatus("DanteDiscovery") != ServiceStatus.Running)
+            if (ServiceManagement.GetServiceStatus("DanteDiscovery") != ServiceStatus.SERVICE_RUNNING)
             {
                 // The restart is asynchronous, so the next line waits for the Running state.
                 ServiceManagement.RestartServiceAsync("DanteDiscovery");
 
-                var discoveryStatus = ServiceManagement.WaitForServiceStatus("DanteDiscovery", ServiceStatus.Running, 1000);
+                var discoveryStatus = ServiceManagement.WaitForServiceStatus("DanteDiscovery", ServiceStatus.SERVICE_RUNNING, 1000);
                 // A failure is only traced. Startup continues without the discovery service.
-                if (discoveryStatus != ServiceStatus.Running)
+                if (discoveryStatus != ServiceStatus.SERVICE_RUNNING)
                 {
                     trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Unable to start Dante discovery service.");
                 }
             }
 
             // conmon is checked and restarted on its own, whatever happened with discovery.
-            if (ServiceManagement.GetServiceStatus("conmon") != ServiceStatus.Running)
+            if (ServiceManagement.GetServiceStatus("conmon") != ServiceStatus.SERVICE_RUNNING)
             {
                 ServiceManagement.RestartServiceAsync("conmon");
 
-                var conmonStatus = ServiceManagement.WaitForServiceStatus("conmon", ServiceStatus.Running, 1000);
-                if (conmonStatus != ServiceStatus.Running)
+                var conmonStatus = ServiceManagement.WaitForServiceStatus("conmon", ServiceStatus.SERVICE_RUNNING, 1000);
+                if (conmonStatus != ServiceStatus.SERVICE_RUNNING)
                 {
                     trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Unable to start Dante ConMon service.");
                 }
@@ -117,7 +107,7 @@ namespace PRIRORA.TempestDante
         {
             lock (this.syncLock)
             {
-                if (!NetworkInterfaceManager.NetworkInterfaceConfigurationIsComplete)
+                if (!NetworkInterfaceManager.Instance.NetworkInterfaceConfigurationIsComplete)
                 {
                     return;
                 }
@@ -126,7 +116,7 @@ namespace PRIRORA.TempestDante
                 // ExtractControl is skipped in that case.
                 this.InitialiseEnvironment();
 
-                if (NetworkInterfaceManager.WillNotConfigureNetworkInterfaces)
+                if (NetworkInterfaceManager.Instance.WillNotConfigureNetworkInterfaces)
                 {
                     trace.TraceInformation("Network interfaces will not configure, so not starting browsing.");
                     return;
@@ -134,7 +124,7 @@ namespace PRIRORA.TempestDante
 
                 // This is reached on every call once configuration is complete, so it can run more
                 // than once if both the constructor and the event get here.
-                this.environment.ExtractControl();
+                this.environment.StartBrowsing();
             }
         }
 
@@ -151,10 +141,10 @@ namespace PRIRORA.TempestDante
             // retry them.
             this.componentsInitialised = true;
 
-            this.environment.UpdateStub();
-            this.environment.CopyCondition();
-            this.environment.ExitPackage();
-            this.environment.SearchVector();
+            this.environment.InitialiseStub();
+            this.environment.InitialiseConMon();
+            this.environment.InitialiseBrowsing();
+            this.environment.InitialiseDevices();
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +12,8 @@ using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.TalbeVik.Platform.Cryptography;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.Tests.DanteDotNet;
 using Xunit;
 
@@ -25,6 +30,7 @@ namespace PRIRORA.Tests.TempestDante
         {
             public readonly ConcurrentQueue<string> Added = new ConcurrentQueue<string>();
             public readonly ConcurrentQueue<string> Removed = new ConcurrentQueue<string>();
+            public int ConMonClientChanges;
 
             public override NodeFilterSpecification NodeFilters => new NodeFilterSpecification();
 
@@ -39,6 +45,11 @@ namespace PRIRORA.Tests.TempestDante
             {
                 Removed.Enqueue(node.Name);
             }
+
+            protected override void HandleConMonClientChanged()
+            {
+                ConMonClientChanges++;
+            }
         }
 
         private sealed class TestAssigner : LocalAssigner
@@ -51,6 +62,68 @@ namespace PRIRORA.Tests.TempestDante
         {
             typeof(TempestDanteEnvironment).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(environment, null);
+        }
+
+        private static RecordingEnvironment bootstrappedEnvironment;
+
+        /// <summary>
+        /// The server's bootstrap composition makes the TempestDante bootstrap component with the
+        /// exported environment, once a process (it starts the Dante domains' functions); browsing,
+        /// which it starts, is stopped again for the other tests.
+        /// </summary>
+        private static RecordingEnvironment Bootstrap()
+        {
+            lock (typeof(TempestDanteEnvironmentTests))
+            {
+                if (bootstrappedEnvironment != null)
+                    return bootstrappedEnvironment;
+                DanteTestBed.Start();
+                // The program sets its platform, cryptography, assigner and service management first.
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+                lock (typeof(Cryptography))
+                {
+                    try { _ = Cryptography.CryptographyProvider; }
+                    catch (PriroraAssert.PriroraAssertionFailureException) { Cryptography.SetCryptographyProvider(new PcCryptography()); }
+                }
+                lock (typeof(Assigner))
+                    if (Assigner.TheAssigner == null)
+                        new TestAssigner();
+                var environment = new RecordingEnvironment();
+                IServiceManagement previous = ServiceManager.ServiceManagement;
+                ServiceManager.SetServiceManagementProvider(new WindowsServiceManager(new TraceSource("Tdn-Bootstrap")));
+                try
+                {
+                    var bootstrapType = typeof(TempestDanteEnvironment).Assembly.GetType("PRIRORA.TempestDante.TempestDanteBootstrap");
+                    var container = new CompositionContainer(new TypeCatalog(bootstrapType));
+                    container.ComposeExportedValue<TempestDanteEnvironment>(environment);
+                    Assert.Single(container.GetExportedValues<IServerBootstrapComponent>());
+                }
+                finally
+                {
+                    ServiceManager.SetServiceManagementProvider(previous);
+                    Call(environment, "StopBrowsing");
+                }
+                return bootstrappedEnvironment = environment;
+            }
+        }
+
+        [Fact]
+        public void TheBootstrapComponentStartsTheEnvironmentsConMonClientAndBrowsing()
+        {
+            var environment = Bootstrap();
+            Assert.Equal(1, environment.ConMonClientChanges);
+            using (DanteTestBed.Browse())
+            {
+                try
+                {
+                    DanteNetwork.AddDevice("Tdn-Boot-1");
+                    DanteTestBed.WaitFor(() => environment.Added.Contains("Tdn-Boot-1"), "Tdn-Boot-1 added");
+                }
+                finally
+                {
+                    DanteNetwork.RemoveDevice("Tdn-Boot-1");
+                }
+            }
         }
 
         [Fact]
@@ -84,18 +157,8 @@ namespace PRIRORA.Tests.TempestDante
         [Fact]
         public void TheStartedDanteDomainsTakeTheDdmAddressFromTheConsole()
         {
-            DanteTestBed.Start();
-            // The program sets its platform, cryptography and assigner before any function.
-            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            lock (typeof(Cryptography))
-            {
-                try { _ = Cryptography.CryptographyProvider; }
-                catch (PriroraAssert.PriroraAssertionFailureException) { Cryptography.SetCryptographyProvider(new PcCryptography()); }
-            }
-            lock (typeof(Assigner))
-                if (Assigner.TheAssigner == null)
-                    new TestAssigner();
-            Call(new RecordingEnvironment(), "InitialiseStub");
+            // The bootstrap component's start initialises the Dante domains (the environment's stub).
+            Bootstrap();
 
             TextWriter oldOut = Console.Out;
             TextReader oldIn = Console.In;
