@@ -1,4 +1,4 @@
-using PRIRORA.DanteDotNet.Browsing;
+using SolteRen.Browsing;
 using PRIRORA.TempestDante;
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace PRIRORA.TempestDante
 {
 	internal static class TempestDanteEnvironmentExtensions
 	{
-		public static IEnumerable<TempestDanteEnvironment> WhereNodeMatches(this IEnumerable<TempestDanteEnvironment> environments, NodeSpecification nodeSpecification)
+		public static IEnumerable<TempestDanteEnvironment> WhereNodeMatches(this IEnumerable<TempestDanteEnvironment> environments, NetworkNode nodeSpecification)
 		{
 			// ToArray takes the matches once, so a filter that changes while handlers run does not
 			// change which environments get this activity.

@@ -52,6 +52,31 @@ namespace PRIRORA.Tests.TempestDante
             }
         }
 
+        private sealed class RecordingHandler : IHandlesNetworkActivity
+        {
+            public readonly ConcurrentQueue<string> Detected = new ConcurrentQueue<string>();
+            public readonly ConcurrentQueue<string> Removed = new ConcurrentQueue<string>();
+
+            public void ProcessNodeDetected(global::SolteRen.Browsing.NetworkNode node) { Detected.Enqueue(node.Name); }
+
+            public void ProcessNodeModified(global::SolteRen.Browsing.NetworkNode node) { }
+
+            public void ProcessNodeRemoved(global::SolteRen.Browsing.NetworkNode node) { Removed.Enqueue(node.Name); }
+
+            public void ProcessDeviceNetworkStatusChanged(global::SolteRen.Browsing.Device device, PRIRORA.DanteDotNet.Browsing.DeviceNetworkStatus deviceNetworkStatus) { }
+        }
+
+        // An environment as 230's: node filters and a network activity handler, no node handlers of its own.
+        private sealed class FilteringEnvironment : TempestDanteEnvironment
+        {
+            public readonly RecordingHandler Handler = new RecordingHandler();
+
+            public override NodeFilterSpecification NodeFilters =>
+                new NodeFilterSpecification(new NodeFilter(node => node.Name.StartsWith("Tdn-Hnd")));
+
+            protected override IHandlesNetworkActivity NetworkActivityHandler => Handler;
+        }
+
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
@@ -151,6 +176,39 @@ namespace PRIRORA.Tests.TempestDante
                     DanteNetwork.RemoveDevice("Tdn-Env-1");
                     DanteNetwork.RemoveDevice("Tdn-Env-2");
                 }
+            }
+        }
+
+        [Fact]
+        public void BrowsedNodesMatchingTheNodeFiltersReachTheNetworkActivityHandler()
+        {
+            DanteTestBed.Start();
+            var environment = new FilteringEnvironment();
+            Call(environment, "InitialiseBrowsing");
+            try
+            {
+                using (DanteTestBed.Browse())
+                {
+                    try
+                    {
+                        DanteNetwork.AddDevice("Tdn-Other-1");
+                        DanteNetwork.AddDevice("Tdn-Hnd-1");
+                        DanteTestBed.WaitFor(() => environment.Handler.Detected.Contains("Tdn-Hnd-1"), "Tdn-Hnd-1 detected");
+                        DanteNetwork.RemoveDevice("Tdn-Hnd-1");
+                        DanteTestBed.WaitFor(() => environment.Handler.Removed.Contains("Tdn-Hnd-1"), "Tdn-Hnd-1 removed");
+                        Assert.NotNull(PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice("Tdn-Other-1"));
+                        Assert.DoesNotContain("Tdn-Other-1", environment.Handler.Detected);
+                    }
+                    finally
+                    {
+                        DanteNetwork.RemoveDevice("Tdn-Hnd-1");
+                        DanteNetwork.RemoveDevice("Tdn-Other-1");
+                    }
+                }
+            }
+            finally
+            {
+                Call(environment, "DeinitialiseBrowsing");
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.ConMon;
@@ -240,30 +241,36 @@ namespace PRIRORA.TempestDante
 		}
 
 		/// <summary> 
-		/// Overridden in derived classes, to process network nodes when added to the network.
+		/// Overridden in derived classes, to process network nodes when added to the network; by default the
+		/// node goes to the <see cref="NetworkActivityHandler"/> when it matches <see cref="NodeFilters"/>.
 		/// </summary>
 		/// <param name="node">The node that was added.</param>
         protected virtual void ProcessNodeAdded(SolteRen.Browsing.NetworkNode node)
 		{
-
+			if (new[] { this }.WhereNodeMatches(node).Any())
+				NetworkActivityHandler.ProcessNodeDetected(node);
 		}
 
 		/// <summary> 
-		/// Overridden in derived classes, to process network nodes when modified.
+		/// Overridden in derived classes, to process network nodes when modified; by default the
+		/// node goes to the <see cref="NetworkActivityHandler"/> when it matches <see cref="NodeFilters"/>.
 		/// </summary>
 		/// <param name="node">The node that was modified.</param>
         protected virtual void ProcessNodeModified(SolteRen.Browsing.NetworkNode node)
 		{
-
+			if (new[] { this }.WhereNodeMatches(node).Any())
+				NetworkActivityHandler.ProcessNodeModified(node);
 		}
 
 		/// <summary> 
-		/// Overridden in derived classes, to process network nodes when removed from the network.
+		/// Overridden in derived classes, to process network nodes when removed from the network; by default the
+		/// node goes to the <see cref="NetworkActivityHandler"/> when it matches <see cref="NodeFilters"/>.
 		/// </summary>
 		/// <param name="node">The node that was removed.</param>
         protected virtual void ProcessNodeRemoved(SolteRen.Browsing.NetworkNode node)
 		{
-
+			if (new[] { this }.WhereNodeMatches(node).Any())
+				NetworkActivityHandler.ProcessNodeRemoved(node);
 		}
 
 		/// <summary>
