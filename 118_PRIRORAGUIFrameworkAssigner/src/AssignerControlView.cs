@@ -231,6 +231,11 @@ namespace PRIRORA.GUIFramework.Assigner
         {
             return SetBinding(dp, new Binding(path) { Mode = BindingMode.TwoWay });
         }
+
+        protected BindingExpressionBase SetOneWayToSourceBinding(DependencyProperty dp, string path)
+        {
+            return SetBinding(dp, new Binding(path) { Mode = BindingMode.OneWayToSource });
+        }
         
         private bool viewModelInjected;
         protected bool ViewModelInjected

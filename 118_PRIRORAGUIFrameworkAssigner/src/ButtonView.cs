@@ -10,7 +10,7 @@ namespace PRIRORA.GUIFramework.Assigner
 	/// A view for the <see cref="ButtonViewModel"/> class.
 	/// </summary>
 	[StyleTypedProperty(Property="ButtonStyle", StyleTargetType=typeof(PriroraButton))]
-	public class ButtonView : UserControl
+	public class ButtonView : AssignerControlView
 	{
 		/// <summary>
 		/// The dependency property for the ButtonStyle.

@@ -43,7 +43,7 @@ namespace PRIRORA.GUIFramework.Assigner
 
         public static readonly DependencyProperty CurrentColourProperty = DependencyProperty.Register(
             "CurrentColour", typeof(LedColourType), typeof(ColourPopupButtonView),
-            new FrameworkPropertyMetadata(LedColourType.None));
+            new FrameworkPropertyMetadata(LedColourType.NotSet));
 
         public LedColourType CurrentColour
         {
@@ -117,12 +117,12 @@ namespace PRIRORA.GUIFramework.Assigner
         }
 
         /// <summary>
-        /// None is the default of CurrentColour and means no colour is chosen, so it is never
+        /// NotSet is the default of CurrentColour and means no colour is chosen, so it is never
         /// offered as a choice.
         /// </summary>
         static bool IsValidColour(LedColourType colour)
         {
-            return colour != LedColourType.None;
+            return colour != LedColourType.NotSet;
         }
     }
 }
