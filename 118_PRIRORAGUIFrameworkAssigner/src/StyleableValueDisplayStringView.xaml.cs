@@ -31,7 +31,7 @@ namespace PRIRORA.GUIFramework.Assigner
             return;
         }
         this.nameToken = true;
-        System.Uri resourceLocater = new System.Uri("/GUIFramework.Assigner;component/styleablevaluedisplaystringview.xaml", System.UriKind.Relative);
+        System.Uri resourceLocater = new System.Uri("/PRIRORA.GUIFramework.Assigner;component/src/styleablevaluedisplaystringview.xaml", System.UriKind.Relative);
         
         System.Windows.Application.LoadComponent(this, resourceLocater);
     }
