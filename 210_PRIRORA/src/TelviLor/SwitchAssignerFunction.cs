@@ -9,7 +9,7 @@ namespace PRIRORA.TelviLor
     /// </summary>
     class SwitchAssignerFunction : AssignerFunction
 	{
-		public SwitchAssignerFunction(string name, AssignerRegularity regularity, int channel, int index) : base(name, regularity, channel, index, DisplayAs.Switch_NC, null, InputValidity.Validated, OutputValidity.Validated, DisplayUnits.CountsPersecond_2dp, LedColourType.Default, true)
+		public SwitchAssignerFunction(string name, AssignerRegularity regularity, int channel, int index) : base(name, regularity, channel, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 		}
 		protected override void Input(ValueEventArgs e)

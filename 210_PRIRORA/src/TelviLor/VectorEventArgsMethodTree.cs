@@ -16,12 +16,12 @@ namespace PRIRORA.TelviLor
         /// </summary>
         public VectorEventArgsMethodTree(string outputCollection, AssignerRegularity childWrapper, int previousLine, int logCollection)
             : base(outputCollection, childWrapper, previousLine, logCollection,
-            DisplayAs.Legend1Value1,
+            DisplayAs.DisplayAsIntReal,
             null,
-            InputValidity.Valid,
-            OutputValidity.Valid,
-            DisplayUnits.GeneralUnits,
-            LedColourType.OrangeGreen,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.Orange,
             true)
         {
 

@@ -76,7 +76,7 @@ namespace PRIRORA.TelviLor.AssignerControls
                 }
                 else
                 {
-                    mDisplayMode = BarValueDisplayModeHelpers.GetBarValueDisplayMode(e);
+                    mDisplayMode = BarValueDisplayModeHelpers.GetBarValueDisplayMode(e, out _);
                     mCurrentLaw = LawBuilder.MakeMeALaw(e, 1.0, 0, 0.25);
                 }
                 mCurrentPrepareEventArgs = e;
@@ -95,9 +95,9 @@ namespace PRIRORA.TelviLor.AssignerControls
             {
                 switch (mDisplayMode)
                 {
-                    case BarValueDisplayMode.None:
+                    case BarValueDisplayMode.Off:
                         break;
-                    case BarValueDisplayMode.BitMask:
+                    case BarValueDisplayMode.Bitfield:
                         if (e is DawLedRingValueEventArgs led)
                         {
                             var individualLedStates = led.GetIndividualLedStates();
@@ -166,7 +166,7 @@ namespace PRIRORA.TelviLor.AssignerControls
 
             switch (displayMode)
             {
-                case BarValueDisplayMode.Bar_LED:
+                case BarValueDisplayMode.SingleDot:
                     // The slightly enlarged step keeps position 1.0 inside the last LED's slot.
                     // With 11 LEDs the last slot is roughly [0.90909, 1.0000001), so exactly one
                     // LED lights across the full range.
@@ -176,7 +176,7 @@ namespace PRIRORA.TelviLor.AssignerControls
                         ledValues[i] = (controlPosition >= i * oneOmNumberOfLeds) && (controlPosition < (i + 1) * oneOmNumberOfLeds) ? 1 : 0;
                     }
                     break;
-                case BarValueDisplayMode.CentredBar_LED:
+                case BarValueDisplayMode.BarFromCentre:
                     {
                         // Distance from the centre, rescaled to 0..1. For example, 0.75 becomes
                         // 0.5 and 0.25 also becomes 0.5.
@@ -198,7 +198,7 @@ namespace PRIRORA.TelviLor.AssignerControls
 
                         break;
                     }
-                case BarValueDisplayMode.FromLeftBar_LED:
+                case BarValueDisplayMode.BarFromLeft:
                     {
                         var valuesFromLeft = GetPartialLedValues(numberOfLeds - 1, controlPosition);
                         ledValues[0] = 1;
@@ -208,7 +208,7 @@ namespace PRIRORA.TelviLor.AssignerControls
                         }
                         break;
                     }
-                case BarValueDisplayMode.FromRightBar_LED:
+                case BarValueDisplayMode.BarFromRight:
                     {
                         // Uses the mirrored position and fills right to left, so position 1.0
                         // lights only the fixed rightmost LED.
@@ -220,13 +220,13 @@ namespace PRIRORA.TelviLor.AssignerControls
                         }
                         break;
                     }
-                case BarValueDisplayMode.CentredTwoWayBar_LED:
-                case BarValueDisplayMode.CentredTwoWayCentrePivot_LED:
+                case BarValueDisplayMode.SpreadFromCentre:
+                case BarValueDisplayMode.InvertibleSpreadFromCentre:
                     {
                         // The two-way bar spreads symmetrically by the raw position. The pivot
                         // variant spreads by distance from the centre, so both extremes give a
                         // full ring.
-                        double linearControlPosition = displayMode == BarValueDisplayMode.CentredTwoWayBar_LED ? controlPosition : Math.Abs((controlPosition - 0.5) * 2);
+                        double linearControlPosition = displayMode == BarValueDisplayMode.SpreadFromCentre ? controlPosition : Math.Abs((controlPosition - 0.5) * 2);
 
                         var partialLedValues = GetPartialLedValues((numberOfLeds - 1) / 2, linearControlPosition);
                         ledValues[(numberOfLeds - 1) / 2] = 1;
