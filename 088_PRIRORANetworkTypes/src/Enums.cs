@@ -841,6 +841,8 @@ namespace PRIRORA.NetworkTypes
     {
         Tile = 0x00,
         Touch = 0x01,
+        FromBack = 0x02,
+        ManualStop = 0x03,
     }
 
     /// <summary>

@@ -115,6 +115,8 @@ namespace PRIRORA.Tests.RalneRen
             public readonly Hibernator Hibernator = new Hibernator();
             public readonly ReadonlyLedAssignerFunction UserEnable;
             public readonly ReadonlyEnumAssignerFunction<HibernationState> Tiles, Touch;
+            /// <summary>The surface's hibernation push button, which RegisterExternalHibernationInputs registers.</summary>
+            public readonly ReadonlyEnumAssignerFunction<HibernationState> PushButton;
             /// <summary>Sets the surface's tile test mode (036's TileTestMode function).</summary>
             public readonly EventAssignerControl TestMode;
 
@@ -132,6 +134,9 @@ namespace PRIRORA.Tests.RalneRen
                 Assigning.TheAssigner.AssignById(new ControlId("InputManager.HibernationState.UserEnabled", AssignerRegularity.PerConsole, 0, 0), UserEnable);
                 Tiles = Source(manager, HibernationSource.Tile);
                 Touch = Source(manager, HibernationSource.Touch);
+                PushButton = new ReadonlyEnumAssignerFunction<HibernationState>("HibernationInputMonitor.ManualStop", AssignerRegularity.PerConsole, 0, 0, HibernationState.Full);
+                new RegisterExternalHibernationInputs(manager);
+                PushButton.SendEnumValueToDisplays(HibernationState.Full);
             }
 
             private static ReadonlyEnumAssignerFunction<HibernationState> Source(SurfaceHibernationManager manager, HibernationSource source)
@@ -167,6 +172,23 @@ namespace PRIRORA.Tests.RalneRen
 
             chain.Touch.SendEnumValueToDisplays(HibernationState.Partial);
             Assert.Equal(HibernationState.Partial, chain.Hibernator.Last);
+        }
+
+        [Fact]
+        public void TheRegisteredPushButtonTakesPartInTheLeastHibernatedState()
+        {
+            var chain = s_chain.Value;
+            try
+            {
+                chain.Tiles.SendEnumValueToDisplays(HibernationState.Full);
+                chain.Touch.SendEnumValueToDisplays(HibernationState.Full);
+                chain.PushButton.SendEnumValueToDisplays(HibernationState.Partial);
+                Assert.Equal(HibernationState.Partial, chain.Hibernator.Last);
+            }
+            finally
+            {
+                chain.PushButton.SendEnumValueToDisplays(HibernationState.Full);
+            }
         }
 
         [Fact]

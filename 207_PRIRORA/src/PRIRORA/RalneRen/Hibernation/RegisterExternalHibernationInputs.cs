@@ -18,17 +18,17 @@ namespace PRIRORA.RalneRen.Hibernation
         {
             // Each source gets its own monitor; the monitor name is built from the source, so
             // every source must appear only once.
-            this.AttachComponent(HibernationSource.FromBack, AssignerFunctionLocation.HibernationViaDigital1, hibernationManager);
+            this.AttachComponent(HibernationSource.FromBack, AssignerFunctionLocation.ControlSurface, hibernationManager);
 
-            this.AttachComponent(HibernationSource.ManualStop, AssignerFunctionLocation.HibernationViaPushbutton, hibernationManager);
+            this.AttachComponent(HibernationSource.ManualStop, AssignerFunctionLocation.ControlSurface, hibernationManager);
         }
 
         private void AttachComponent(HibernationSource source, AssignerFunctionLocation location, SurfaceHibernationManager hibernationManager)
         {
             // Gives a name such as "HibernationInputMonitor.ManualStop", which stays distinct only
             // while each HibernationSource value gives its own text.
-            var uniqueName = new FunctionId("HibernationInputMonitor." + source, AssignerRegularity.Display);
-            hibernationManager.RegisterHibernationInputMonitor(uniqueName, source, location);
+            var uniqueName = new NetworkFunctionId("HibernationInputMonitor." + source, AssignerRegularity.PerConsole, 0, 0, location);
+            hibernationManager.RegisterInputMonitor(uniqueName, source);
         }
     }
 }
