@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using PRIRORA.AssignerLib.Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.GUIUtils;
@@ -77,11 +77,11 @@ namespace PRIRORA.BrariTor.CompoundControls
 
             foreach (LedColourType colour in Enum.GetValues(typeof(LedColourType)))
             {
-                if (colour != LedColourType.Off)
+                if (colour != LedColourType.NotSet)
                 {
                     m_buttonList[itemCount].CurrentColour = colour;
                     itemCount++;
-                    if (itemCount > 13)
+                    if (itemCount >= m_buttonList.Count)
                     {
                         break;
                     }
@@ -98,8 +98,8 @@ namespace PRIRORA.BrariTor.CompoundControls
         {
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                UpDownScrollFunction upDownScroll = TheAssigner.FindFunctionLocally("ScrollColor",
-                    AssignerRegularity.ColourPicker, 0, 0) as UpDownScrollFunction;
+                UpDownScrollFunction upDownScroll = ((IAssignerInternals)Assigner.TheAssigner).FindFunctionLocally("ScrollColor",
+                    AssignerRegularity.PerConsole, 0, 0) as UpDownScrollFunction;
                 if (upDownScroll == null)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "UserControl_Loaded: Failed to find \"ScrollColor\" function.");
