@@ -60,5 +60,50 @@ namespace PRIRORA.Tests.BulkIO.GenericControl
                 Assert.Equal(new[] { "first", "second" }, FirstControls.Seen.Take(2).Select(seen => seen.Split(' ')[0]).OrderBy(name => name));
             }
         }
+
+        [Export(typeof(IControlsIndexedDevice))]
+        public sealed class FirstDeviceControls : IControlsIndexedDevice
+        {
+            public static readonly List<string> Seen = new List<string>();
+
+            public void ProcessDeviceIndexOnPort(PrimaryMadiPortDriver primaryMadiPortDriver, PRIRORA.IODevice.DeviceCollection deviceCollection, int deviceIndex)
+            {
+                Assert.Same(primaryMadiPortDriver.DevicesHost.HostedDevices, deviceCollection);
+                Seen.Add(primaryMadiPortDriver.GlobalIndex + ":" + deviceIndex);
+            }
+        }
+
+        [Export(typeof(IControlsIndexedDevice))]
+        public sealed class SecondDeviceControls : IControlsIndexedDevice
+        {
+            public void ProcessDeviceIndexOnPort(PrimaryMadiPortDriver primaryMadiPortDriver, PRIRORA.IODevice.DeviceCollection deviceCollection, int deviceIndex)
+            {
+                FirstDeviceControls.Seen.Add(primaryMadiPortDriver.GlobalIndex + ":" + deviceIndex);
+            }
+        }
+
+        [Theory]
+        [InlineData("ToolbarLayout", "FormScope", "RemoveDockingPane")]
+        [InlineData("ActivityResolver", "SelectionSerializer", "OrderNode")]
+        public void BothDeviceIndicesOfEveryPortAreHandedToEachIndexedDeviceControlsComponent(string contract, string processor, string method)
+        {
+            Type processorContract = typeof(IControlsMadiPorts).Assembly.GetType("BulkIO.GenericControl." + contract);
+            Type processorType = typeof(IControlsMadiPorts).Assembly.GetType("BulkIO.GenericControl." + processor);
+            var catalog = new AggregateCatalog(new TypeCatalog(processorType),
+                new TypeCatalog(typeof(FirstDeviceControls), typeof(SecondDeviceControls)));
+            using (var container = new CompositionContainer(catalog))
+            {
+                var import = new ContractBasedImportDefinition(AttributedModelServices.GetContractName(processorContract),
+                    null, null, ImportCardinality.ExactlyOne, false, false, CreationPolicy.Any);
+                object exported = container.GetExports(import).Single().Value;
+                MainDspCorePrimaryMadiPortDriver[] ports = { Port(1, 1), Port(1, 2) };
+                FirstDeviceControls.Seen.Clear();
+
+                processorContract.GetMethod(method).Invoke(exported, new object[] { ports });
+
+                Assert.Equal(ports.SelectMany(port => new[] { port.GlobalIndex + ":0", port.GlobalIndex + ":0", port.GlobalIndex + ":1", port.GlobalIndex + ":1" }),
+                    FirstDeviceControls.Seen);
+            }
+        }
     }
 }

@@ -5,7 +5,6 @@ using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.UtilsLib.Composition;
 using Functions = PRIRORA.BulkIO.GenericControl.Functions;
-using PRIRORA.UtilsLib.Extensions;
 using PRIRORA.IODevice;
 
 namespace BulkIO.GenericControl

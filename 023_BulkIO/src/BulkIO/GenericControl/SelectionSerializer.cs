@@ -25,7 +25,7 @@ namespace BulkIO.GenericControl
             {
 	            // The attached devices are read once per port and passed to every control for both
 	            // indices.
-	            var devices = port.DevicesHost.AttachNode;
+	            var devices = port.DevicesHost.HostedDevices;
                 for (int i = 0; i < NumDeviceIndicesPerPort; i++)
                     foreach (var device in ReduceSelection)
                         device.ProcessDeviceIndexOnPort(port, devices, i);

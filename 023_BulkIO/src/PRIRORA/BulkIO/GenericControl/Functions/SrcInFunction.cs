@@ -17,7 +17,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         {
             bridge_to_hardware = srcController;
             SetFunctions(new SwitchGenericAssignerFunction(functionId, lookupPath, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.OverridableValue),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 
