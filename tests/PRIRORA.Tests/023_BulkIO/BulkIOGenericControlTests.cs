@@ -68,7 +68,7 @@ namespace PRIRORA.Tests.BulkIO.GenericControl
 
             public void ProcessDeviceIndexOnPort(PrimaryMadiPortDriver primaryMadiPortDriver, PRIRORA.IODevice.DeviceCollection deviceCollection, int deviceIndex)
             {
-                Assert.Same(primaryMadiPortDriver.DevicesHost.HostedDevices, deviceCollection);
+                Assert.Same(((MainDspCorePrimaryMadiPortDriver)primaryMadiPortDriver).DevicesHost.HostedDevices, deviceCollection);
                 Seen.Add(primaryMadiPortDriver.GlobalIndex + ":" + deviceIndex);
             }
         }

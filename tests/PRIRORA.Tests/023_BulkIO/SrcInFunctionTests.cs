@@ -29,6 +29,13 @@ namespace PRIRORA.Tests.BulkIO.GenericControl
         public void ASetValueIsAppliedToTheHardware()
         {
             _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
+            // The program registers the showfile storage items with its project client at start.
+            if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
+            {
+                var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+                client.SetAllowedLoadOrderedProjectItemNames(new List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
+                new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
+            }
             var src = new Src();
             var function = new SrcInFunction(new FunctionId("SrcIn", AssignerRegularity.PerNetworkIOCard, 7, 0), src);
 
