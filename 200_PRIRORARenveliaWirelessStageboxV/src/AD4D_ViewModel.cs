@@ -11,7 +11,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.ViewModels {
     /// </summary>
     [DeviceClassification("AD4D", false)]
     [ScopeNamePrefix("NetIoAD4D.")]
-    [ScopeRegularity(AssignerRegularity.RenveliaULAD4D)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class AD4D_ViewModel: RenveliaWirelessStagebox_ViewModel, IHasChannels
     { 
         /// <summary>

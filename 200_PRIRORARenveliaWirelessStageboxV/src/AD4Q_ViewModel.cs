@@ -11,7 +11,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.ViewModels {
     /// </summary>
     [DeviceClassification("AD4Q", false)]
     [ScopeNamePrefix("NetIoAD4Q.")]
-    [ScopeRegularity(AssignerRegularity.RenveliaULAD4D)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class AD4Q_ViewModel : RenveliaWirelessStagebox_ViewModel, IHasChannels
     {
         public AD4Q_ViewModel() {

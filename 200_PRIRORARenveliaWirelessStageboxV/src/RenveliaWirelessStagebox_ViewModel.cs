@@ -1,5 +1,6 @@
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces.Device;
+using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;
 using PRIRORA.NetworkTypes;
@@ -50,7 +51,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.ViewModels {
         /// <summary>
         /// Connecting to the receiver requires the network device control licence.
         /// </summary>
-        public LicensedFeature RequiredLicenceForConnection => LicensedFeature.NetworkDeviceControl;
+        public LicensedFeature RequiredLicenceForConnection => LicensedFeature.RenveliaWirelessControl;
         #endregion
 
         #region local members 

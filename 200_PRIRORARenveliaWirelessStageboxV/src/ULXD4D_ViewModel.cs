@@ -7,7 +7,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.ViewModels
 {
     [DeviceClassification ( "ULXD4D", false )]
     [ScopeNamePrefix ( "NetIoULXD4D." )]
-    [ScopeRegularity ( AssignerRegularity.RenveliaULAD4D )]
+    [ScopeRegularity ( AssignerRegularity.PerRemoteIODevice )]
     public class ULXD4D_ViewModel : RenveliaWirelessStagebox_ViewModel, IHasChannels
     {
         public ULXD4D_ViewModel()

@@ -7,7 +7,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.ViewModels
 {
     [DeviceClassification ( "ULXD4Q", false )]
     [ScopeNamePrefix ( "NetIoULXD4Q." )]
-    [ScopeRegularity ( AssignerRegularity.RenveliaULAD4D )]
+    [ScopeRegularity ( AssignerRegularity.PerRemoteIODevice )]
     public class ULXD4Q_ViewModel : RenveliaWirelessStagebox_ViewModel, IHasChannels
     {
         public ULXD4Q_ViewModel() {
