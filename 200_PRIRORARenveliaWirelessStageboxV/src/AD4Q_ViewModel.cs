@@ -6,7 +6,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 
 namespace PRIRORA.RenveliaWirelessStagebox.ViewModels {
     /// <summary>
-    /// AD4Q shares the RenveliaULAD4D regularity with the other three receiver types, so they are
+    /// AD4Q shares the PerRemoteIODevice regularity with the other three receiver types, so they are
     /// numbered in one shared range.
     /// </summary>
     [DeviceClassification("AD4Q", false)]
