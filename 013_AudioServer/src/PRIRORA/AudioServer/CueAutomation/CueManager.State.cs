@@ -96,7 +96,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         private Snapshot sessionID;
         private List<CueValueEventArgs> keywordsMap = new List<CueValueEventArgs>();
         private List<bool> childLog = new List<bool>();
-        private List<bool> windowHeader = new List<bool>();
+        private List<bool> windowHeader = new List<bool>(System.Linq.Enumerable.Repeat(false, CueGroupId.MaxGroupId + 1));
         private List<bool> _groupEditEnabled => windowHeader;
         private HashSet<ItemsToUpdate> timerHandle = new HashSet<ItemsToUpdate>();
         private Snapshot firstCancel;
