@@ -33,7 +33,7 @@ namespace PRIRORA.VelneVio.ViewModels
     /// the other device types.
     /// </summary>
     [DeviceClassification("ANI22", false)]
-    [ScopeRegularity(AssignerRegularity.Both | AssignerRegularity.Irregular | AssignerRegularity.Regular | AssignerRegularity.ChildrenWhereMemberPathNotRegular | AssignerRegularity.ChildrenWhereMemberPathRegular)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoANI22.")]
     public class ANI22_ViewModel : VelneVio_ViewModel
     {

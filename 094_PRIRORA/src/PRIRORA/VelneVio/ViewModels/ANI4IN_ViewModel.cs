@@ -30,7 +30,7 @@ namespace PRIRORA.VelneVio.ViewModels
     /// </summary>
     [DeviceClassification("ANI4IN", false)]
     [ScopeNamePrefix("NetIoANI4IN.")]
-    [ScopeRegularity(AssignerRegularity.Both | AssignerRegularity.Irregular | AssignerRegularity.Regular | AssignerRegularity.ChildrenWhereMemberPathNotRegular | AssignerRegularity.ChildrenWhereMemberPathRegular)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class ANI4IN_ViewModel : VelneVio_ViewModel
     {
 		#region "Construction and setup"

@@ -29,7 +29,7 @@ namespace PRIRORA.VelneVio.ViewModels
     /// types.
     /// </summary>
     [DeviceClassification("ANI4OUT", false)]
-    [ScopeRegularity(AssignerRegularity.Both | AssignerRegularity.Irregular | AssignerRegularity.Regular | AssignerRegularity.ChildrenWhereMemberPathNotRegular | AssignerRegularity.ChildrenWhereMemberPathRegular)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoANI4OUT.")]
     public class ANI4OUT_ViewModel : VelneVio_ViewModel
     {

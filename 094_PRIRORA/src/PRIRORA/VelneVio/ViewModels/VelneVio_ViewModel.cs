@@ -53,11 +53,11 @@ namespace PRIRORA.VelneVio.ViewModels
 
 
         /// <summary>
-        /// Every device type needs the same DeviceConnection feature; no subclass here overrides
+        /// Every device type needs the same stagebox control feature (the one its driver checks); no subclass here overrides
         /// it.
         /// </summary>
         public NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature RequiredLicenceForConnection
-        { get { return NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DeviceConnection; } }
+        { get { return NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.RenveliaStageboxControl; } }
         #endregion "Public Properties"
     }
 }
