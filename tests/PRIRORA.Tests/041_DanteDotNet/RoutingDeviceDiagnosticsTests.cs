@@ -98,5 +98,23 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
                 Assert.Contains("Error: Not accepting requests because initial sample rate status has not been established", output);
             });
         }
+
+        [Fact]
+        public void TheManufacturerVersionsPrinterShowsTheVersionColumnsOnlyWhenVerbose()
+        {
+            WithActiveDevice("Ddn-Diag-Versions", 0, 0, device =>
+            {
+                var print = typeof(TxChannelsPrinter).Assembly.GetType("PRIRORA.DanteDotNet.Diagnostics.ManufacturerVersionsPrinter").GetMethod("Print");
+
+                var brief = Printed(() => print.Invoke(null, new object[] { new[] { device }, false }));
+                var verbose = Printed(() => print.Invoke(null, new object[] { new[] { device }, true }));
+
+                Assert.Contains("Ddn-Diag-Versions", brief);
+                Assert.Contains("MANF", brief);
+                Assert.DoesNotContain("MODEL VER", brief);
+                Assert.Contains("MODEL VER", verbose);
+                Assert.Contains("SERIAL ID", verbose);
+            });
+        }
     }
 }
