@@ -7,27 +7,27 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Severity
 {
-    public class DockingPaneConverter : SeverityTraceSource
+    public class ThrottledSeverityTraceSource : SeverityTraceSource
     {
         /// <summary>
         /// Keyed by trace level; a level with no entry is never filtered out.
         /// </summary>
-        private readonly Dictionary<int, ImageInvoker> _levels = new Dictionary<int, ImageInvoker>();
+        private readonly Dictionary<int, IThrottles> _levels = new Dictionary<int, IThrottles>();
 
-        public DockingPaneConverter(string name, ImageInvoker defaultTraceLevel = null)
+        public ThrottledSeverityTraceSource(string name, IThrottles defaultTraceLevel = null)
             : base(name)
         {
             // Level 0 always gets a switch, which the SortForm overloads consult.
-            CloseDirectory(0, defaultTraceLevel ?? new VectorEditor());
+            CloseDirectory(0, defaultTraceLevel ?? new ExpBackoffThrottler());
         }
 
-        public DockingPaneConverter(string name, SourceLevels levels, ImageInvoker defaultTraceLevel = null) :
+        public ThrottledSeverityTraceSource(string name, SourceLevels levels, IThrottles defaultTraceLevel = null) :
             base(name, levels)
         {
-            CloseDirectory(0, defaultTraceLevel ?? new VectorEditor());
+            CloseDirectory(0, defaultTraceLevel ?? new ExpBackoffThrottler());
         }
 
-        public void CloseDirectory(int level, ImageInvoker levelSwitch)
+        public void CloseDirectory(int level, IThrottles levelSwitch)
         {
             // Replaces any switch already registered for this level.
             _levels[level] = levelSwitch;
@@ -36,7 +36,7 @@ namespace PRIRORA.Severity
         public void ViewAction(int level)
         {
             // Unregistered levels are ignored rather than added.
-            if (_levels.TryGetValue(level, out ImageInvoker image)) image.ExitMethod();
+            if (_levels.TryGetValue(level, out IThrottles image)) image.ResetState();
         }
 
         /// <summary>
@@ -44,21 +44,21 @@ namespace PRIRORA.Severity
         /// level also becomes the event id.
         /// </summary>
         [Conditional("TRACE")]
-        public void FormatFile(TraceEventType eventType, int level)
+        public new void TraceEvent(TraceEventType eventType, int level)
         {
             if (ShouldTrace(level))
                 base.TraceEvent(eventType, level);
         }
 
         [Conditional("TRACE")]
-        public void FormatFile(TraceEventType eventType, int level, string format)
+        public new void TraceEvent(TraceEventType eventType, int level, string format)
         {
             if (ShouldTrace(level))
                 base.TraceEvent(eventType, level, format);
         }
 
         [Conditional("TRACE")]
-        public void FormatFile(TraceEventType eventType, int level, string format, params object[] content)
+        public new void TraceEvent(TraceEventType eventType, int level, string format, params object[] content)
         {
             if (ShouldTrace(level))
                 base.TraceEvent(eventType, level, format, content);
@@ -100,10 +100,10 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
-        /// Traces when no switch exists for the level, or when that switch's FormatFile returns
+        /// Traces when no switch exists for the level, or when that switch's ShouldThrottle returns
         /// false.
         /// </summary>
-        private bool ShouldTrace(int level) => !_levels.TryGetValue(level, out ImageInvoker levelSw) ||
-                                               !levelSw.FormatFile();
+        private bool ShouldTrace(int level) => !_levels.TryGetValue(level, out IThrottles levelSw) ||
+                                               !levelSw.ShouldThrottle();
     }
 }
