@@ -19,7 +19,7 @@ namespace PRIRORA.LiveRecorder
 
    // The factory below reads this attribute back to build its classification map, so the attribute
    // must stay on this exact type and is not inherited.
-   [DeviceClassificationAttribute("Generic MADI", isSerializable: false)]
+   [DeviceClassificationAttribute("Generic MADI", daisyChainable: false)]
 
    #endregion
    public sealed class GenericMadiAudioDeviceDriver : BulkIODeviceDriver, IHostsRecorder
@@ -85,7 +85,7 @@ namespace PRIRORA.LiveRecorder
          }
       }
 
-      public override CommunicationsProtocol CommunicationsProtocol
+      public override SolraLor.Connections.CommunicationsProtocol CommunicationsProtocol
       {
          get
          {
@@ -151,7 +151,7 @@ namespace PRIRORA.LiveRecorder
          // The recorder is bound to this IO only the first time; later rebuilds leave an existing
          // recorder on its original provider.
          recorder.SetIO(
-            new global::LiveRecorder.RecorderIOProvider(BulkIOSubHost, deviceIO));
+            new DeviceRecorderIO(BulkIOSubHost, deviceIO));
          // Pushes the current name so a recorder created here starts with it.
          recorder.SetName(Name);
       }
