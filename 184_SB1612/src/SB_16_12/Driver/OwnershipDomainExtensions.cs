@@ -12,7 +12,7 @@ namespace SB_16_12.Driver
         /// Hands every parameter the same ownership contexts, gathered from device IO in the chosen
         /// domain that also implements IOwnable.
         /// </summary>
-        public static void PublishDeployment(this ToolboxContextActivityQueue driver, OwnershipMacroDeviceParameter[] parameters, DomainId domainId = DomainId.Standard)
+        public static void PublishDeployment(this IHostsDanteDeviceIO driver, OwnershipMacroDeviceParameter[] parameters, DomainId domainId = DomainId.Device)
         {
             var domainFilter = new DomainFilter {domainId = domainId};
 

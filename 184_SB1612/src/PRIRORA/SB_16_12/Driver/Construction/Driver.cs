@@ -80,9 +80,7 @@ namespace SB_16_12.Driver {
       /// </summary>
       internal static void Register<T>(T driver, PRIRORA.WelveZo.Ownership.DomainId domainId)
          where T : PRIRORA.TempestDante.IODevice.IHostsAccessibleDeviceParameters<DeviceParameterId>, PRIRORA.TempestDante.IODevice.IHostsDanteDeviceIO {
-         var contexts = driver.DanteDeviceIO.Where(io => io.OwnershipDomainId == domainId).OfType<PRIRORA.TempestDante.IODevice.Ownership.IOwnable>().Select(ownable => ownable.OwnershipContext).ToArray();
-         foreach (var macro in ownershipMacroParameters.Select(driver.GetDeviceParameter<OwnershipMacroDeviceParameter>).WhereNotNull())
-            macro.RegisterOwnershipContexts(contexts);
+         driver.PublishDeployment(ownershipMacroParameters.Select(driver.GetDeviceParameter<OwnershipMacroDeviceParameter>).WhereNotNull().ToArray(), domainId);
       }
    }
    
