@@ -28,7 +28,7 @@ namespace AudioServer.Common
         {
 	        // While storage is loading, the change is tagged as a router load instead of a user
 	        // action. Receivers of the tag can tell the two apart.
-	        formatApplier.ApplyLatestFormat(GenericStorage.Loading ? FormatChangeType.RouterLoad : FormatChangeType.User);
+	        formatApplier.ApplyLatestFormat(GenericStorage.Loading ? FormatChangeType.Load : FormatChangeType.SetFormat);
         }
 
         private readonly IAppliesPathFormat formatApplier;
