@@ -16,7 +16,8 @@ namespace PRIRORA.Tests.AudioServerCommon
 {
     /// <summary>
     /// The switched format blocks (014): a press on the block's "Stereo" switch sets its path (or its odd/even pair of
-    /// paths) to stereo, the pair block's "Mono" switch back to mono.
+    /// paths) to stereo, the pair block's "Mono" switch back to mono; a consecutive block's "Format" menu sets a format
+    /// over as many paths as it has legs, through the regularity's format list.
     /// </summary>
     public class SwitchedFormatBlockTests
     {
@@ -120,6 +121,58 @@ namespace PRIRORA.Tests.AudioServerCommon
 
                 Press("Mono", 13);
                 Assert.Same(StandardFormats.MonoFormat.FormatComponents[0], info(14).GetFormatComponent());
+            }
+            finally
+            {
+                s_blockBuilder.SetValue(null, registeredBlocks);
+                s_pathBuilder.SetValue(null, registeredPaths);
+                s_storageProvider.SetValue(null, provider);
+            }
+        }
+
+        [Fact]
+        public void TheFormatMenuSpreadsAFormatOverConsecutivePathsFromOddOnesOnly()
+        {
+            Assert.NotNull(s_assigner.Value);
+            EarlyStaticConstruction.ConstructThem();
+            const AssignerRegularity regularity = Regularity;
+            // The regularity's format list is kept in the console's storage, which needs the platform.
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            var registeredBlocks = s_blockBuilder.GetValue(null);
+            var registeredPaths = s_pathBuilder.GetValue(null);
+            var provider = s_storageProvider.GetValue(null);
+            s_storageProvider.SetValue(null, provider ?? new TestStorageProvider());
+            s_blockBuilder.SetValue(null, new NoBlocksBuilder());
+            s_pathBuilder.SetValue(null, null);
+            try
+            {
+                var store = new SimplePathStore();
+                // The paths 15 to 18 of the regularity, each with its block (the other tests hold the lower paths).
+                for (int regular = 15; regular <= 18; regular++)
+                {
+                    store.StorePath(new SiblingFormattedPath(regularity, regular));
+                }
+                var builder = new TestPathBuilder(store);
+                for (int regular = 15; regular <= 18; regular++)
+                {
+                    new SwitchedFormatConsecutiveBlockPathFormatProcessingBlock(regularity, regular, false, true, false);
+                }
+                builder.RegularityCreated(regularity);
+                Func<int, SiblingFormattingInfo> info = r => ((ISiblingFormattedPath)store.FindPath(regularity, r)).SiblingFormattingInfo;
+                Action<int, Format> choose = (regular, format) =>
+                {
+                    var control = new EventAssignerControl("SwitchedFormatBlockTests.Format" + regular, regularity, regular, 0);
+                    s_assigner.Value.AssignById(control, new FunctionId("Format", regularity, regular, 0));
+                    control.Send(new FormatIdValueEventArgs(format.GetFormatId()));
+                };
+
+                choose(15, StandardFormats.StereoFormat);
+                Assert.Same(StandardFormats.StereoFormat.FormatComponents[0], info(15).GetFormatComponent());
+                Assert.Same(StandardFormats.StereoFormat.FormatComponents[1], info(16).GetFormatComponent());
+
+                // A wide format may not start on an even path: the path stays as it was.
+                choose(18, StandardFormats.StereoFormat);
+                Assert.Same(StandardFormats.MonoFormat.FormatComponents[0], info(18).GetFormatComponent());
             }
             finally
             {

@@ -70,6 +70,7 @@ namespace PRIRORA.DisplayUtils
 
         public static readonly string[] MonoLegends = { "M", "Mono" };
         public static readonly string[] StereoLegends = { "St", "Stereo" };
+        public static readonly string[] FormatLegends = { "Fmt", "Format" };
 
         public static readonly string[] DynAttackLegends = { "Atk", "Attack" };
         public static readonly string[] DynReleaseLegends = { "Rel", "Release" };

@@ -303,7 +303,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                         m_regularityFormatsFunction.SetValue(
                             new FormatIdListValueEventArgs(newIds),
                             false,
-                            FunctionNewValueOrigin.Changed);
+                            FunctionNewValueOrigin.Unknown);
 
                         result = true;
                     }
@@ -492,7 +492,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
             SetFunctions(
                 new FormatIdListGenericAssignerFunction(name, regularity, regular, index, s_legends, this),
-                GenericFunctionResources.MakeGenericStorage(GenericFunctionStorageClass.MasterSettings, this, regularity),
+                GenericFunctionResources.MakeGenericStorage(GenericFunctionStorageClass.ConsoleStorage, this, regularity),
                 new NoGenericGrouping(this));
         }
 
@@ -508,7 +508,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
 
             m_regularityFormatManager.ApplyChangedFormats(
-                GenericStorage.Loading ? FormatChangeType.LoadingRelated : FormatChangeType.Changed);
+                GenericStorage.Loading ? FormatChangeType.Load : FormatChangeType.Load);
         }
 
         /// <summary>

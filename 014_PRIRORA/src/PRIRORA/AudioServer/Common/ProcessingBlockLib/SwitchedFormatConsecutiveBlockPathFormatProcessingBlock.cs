@@ -81,14 +81,14 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular, index, StandardLegends.StereoLegends,
                     this),
-                GenericFunctionResources.MakeGenericStorage(GenericFunctionStorageClass.MasterSettings, this, regularity),
+                GenericFunctionResources.MakeGenericStorage(GenericFunctionStorageClass.ConsoleStorage, this, regularity),
                 new NoGenericGrouping(this));
         }
 
         protected override void UpdateHardware()
         {
             m_parentBlock.ApplyLatestFormat(
-                GenericStorage.Loading ? FormatChangeType.LoadingRelated : FormatChangeType.PathChanged);
+                GenericStorage.Loading ? FormatChangeType.Load : FormatChangeType.SetFormat);
         }
     }
 
@@ -154,7 +154,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                 outputValidity = OutputValidity.OutputValid;
             }
 
-            m_formatAssignerFunction.SetValidity(inputValidity, outputValidity);
+            m_formatAssignerFunction.SetInputValidity(inputValidity);
+            m_formatAssignerFunction.SetOutputValidity(outputValidity);
         }
 
         public void SetFormat([NotNull] Format format)
