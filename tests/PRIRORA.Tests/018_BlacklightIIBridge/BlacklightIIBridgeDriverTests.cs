@@ -7,6 +7,7 @@ using PRIRORA.BlacklightIIBridge.Driver;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
+using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
@@ -110,6 +111,17 @@ namespace PRIRORA.Tests.BlacklightIIBridgeDriver
             var components = Assert.IsAssignableFrom<InitComponentImporter<IBlacklightBridgeInitComponent>>(bootstrap).Components;
             Assert.IsType<RecordingInitComponent>(Assert.Single(components));
             Assert.Equal(1, RecordingInitComponent.Created);
+        }
+
+        [Fact]
+        public void ThePartExportsOneSnapshottableTypesProviderOfNoTypes()
+        {
+            var catalog = new AssemblyCatalog(typeof(IBlacklightBridgeInitComponent).Assembly);
+            using (var container = new CompositionContainer(catalog))
+            {
+                var provider = Assert.Single(container.GetExportedValues<SnapshottableTypesProvider>());
+                Assert.Empty(provider.Types);
+            }
         }
     }
 }
