@@ -9,7 +9,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.UtilsLib;
 using BulkGenericControl = PRIRORA.BulkIO.GenericControl;
 
@@ -41,19 +41,19 @@ namespace PRIRORA.ConsoleIO
     /// The madi port indices for a set of madi connectors that comprise a Madi Port Range.
     /// </summary>
     /// <remarks>Note, the order of these values must match a similar collection in the <see cref="AudioEngine"/>.</remarks>
-    private static readonly int[] s_madiConnectorIndices = AudioEngine.FxLoopMadiConnectorIndices.ToArray();
+    private static readonly int[] s_madiConnectorIndices = AudioEngineLib.AudioEngine.FxLoopMadiConnectorIndices.ToArray();
 
     /// <summary>
     /// The lock status indices for a set of madi connectors that comprise a Madi Port Range.
     /// </summary>
     /// <remarks>Note, the order of these values must match a similar collection in the <see cref="AudioEngine"/>.</remarks>
-    private static readonly int[] s_lockStatusIndices = AudioEngine.FxLoopLockStatusIndices.ToArray();
+    private static readonly int[] s_lockStatusIndices = AudioEngineLib.AudioEngine.FxLoopLockStatusIndices.ToArray();
 
     /// <summary>
     ///  The redundancy status indices for a set of madi connectors that comprise a Madi Port Range.
     /// </summary>
     /// <remarks>Note, the order of these values must match a similar collection in the <see cref="AudioEngine"/>.</remarks>
-    private static readonly int[] s_redundancyStatusIndices = AudioEngine.FxLoopRedundancyStatusIndices.ToArray();
+    private static readonly int[] s_redundancyStatusIndices = AudioEngineLib.AudioEngine.FxLoopRedundancyStatusIndices.ToArray();
 
     /// <summary>
     /// Whether this is the root controller.
@@ -82,7 +82,7 @@ namespace PRIRORA.ConsoleIO
     public GlobalFxLoopController()
       : base(
         new MadiIoRange(s_madiConnectorIndices, s_lockStatusIndices, s_redundancyStatusIndices,
-                        ConsoleSampleRateStatus.Instance, BulkIO.TdmScheme.Disabled), SubHostLookup.Instance)
+                        ConsoleSampleRateStatus.Instance, BulkIO.TdmScheme.Block), SubHostLookup.Instance)
     {
       {
         // If no labeller is registered for the effects-loop sub host, the title and short name
@@ -104,24 +104,24 @@ namespace PRIRORA.ConsoleIO
         // removed reaches OnFxLoopCardFittedChanged through DisplayChanged.
         var eventAssignerControl =
           new EventAssignerControl(new ControlId(
-                                     "FxLoopCardFittedFunction", AssignerRegularity.Console, 0, 0));
+                                     "FxLoopCardFittedFunction", AssignerRegularity.PerConsole, 0, 0));
         eventAssignerControl.DisplayChanged += OnFxLoopCardFittedChanged;
         Assigner.TheAssigner.AssignById(
           eventAssignerControl,
           new NetworkFunctionId(
-            "LocalIoFitted", AssignerRegularity.Console, 0, 0, AssignerFunctionLocation.Local));
+            "LocalIoFitted", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
       }
     }
 
     #region Overridden heirarchy methods
 
     /// <summary>
-    /// Fixed at Rps128 whatever the console's regularity, and passed to every range driver this
+    /// Fixed at PerEffectsLoop whatever the console's regularity, and passed to every range driver this
     /// controller creates.
     /// </summary>
     protected override AssignerRegularity Regularity
     {
-      get { return AssignerRegularity.Rps128; }
+      get { return AssignerRegularity.PerEffectsLoop; }
     }
 
     #endregion

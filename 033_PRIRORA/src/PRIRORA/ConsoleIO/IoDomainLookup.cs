@@ -16,8 +16,8 @@ namespace PRIRORA.ConsoleIO
       SubHost subHost = SubHostLookup.Instance.GetSubHost(regularity.ToSubHostId());
       PriroraAssert.Assert(subHost != null, "subHost != null");
       // The IO domain sits under the sub host address, nested by the regular number and
-      // IoStyle.Main; the requested ioStyle only filters the sub domains returned.
-      Address subHostIoDomainAddress =  subHost.Address.CreateNested((ushort)regular, IoStyle.Main);
+      // IoStyle.None; the requested ioStyle only filters the sub domains returned.
+      Address subHostIoDomainAddress =  subHost.Address.CreateNested((ushort)regular, IoStyle.None);
 
       return CoreComponentsImporter.DomainsManager.GetSubDomains(subHostIoDomainAddress, ioStyle, Signals.None);
     }
