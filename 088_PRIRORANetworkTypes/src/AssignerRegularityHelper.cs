@@ -99,6 +99,7 @@ namespace PRIRORA.NetworkTypes
             // and the automix groups (013's automix member: its 1-based group function value is the group's regular).
             // and the signal switchers (253's menu lists manager keeps an Input B item for each of groups 1 to 4).
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
+            // and the effects loop (033's FX loop controller: BulkIOFamilyController names its one range from regular 1).
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
             // and the local and remote automated surfaces (013's quick links make a link per surface from 1, the first local one the default).
@@ -111,7 +112,7 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerControllerChan || regularity == AssignerRegularity.PerControllerMaster
                 || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup
                 || regularity == AssignerRegularity.PerSignalSwitcher
-                || regularity == AssignerRegularity.PerNetworkIOCard
+                || regularity == AssignerRegularity.PerNetworkIOCard || regularity == AssignerRegularity.PerEffectsLoop
                 || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
                 || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus
                 || regularity == AssignerRegularity.PerLocalAutomatedSurface || regularity == AssignerRegularity.PerRemoteAutomatedSurface
