@@ -23,8 +23,8 @@ namespace PRIRORA.Effects.ViewModels.Tools
         {
             // Only the three binaural renderer rack types are accepted; any other type fails the
             // assertion.
-            PriroraAssert.Assert(type == EffectsRackType.FiveDot1BinauralRenderer || type == EffectsRackType.FiveDot1FourBinauralRenderer ||
-                             type == EffectsRackType.FiveDot1ExtendedBinauralRenderer);
+            PriroraAssert.Assert(type == EffectsRackType.BinauralRendererSmall || type == EffectsRackType.BinauralRendererLarge ||
+                             type == EffectsRackType.BinauralRendererMedium);
 
             this.effectType = type;
             this.makeLabelVms = makeLabelVms;

@@ -16,7 +16,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 		/// <summary>
 		/// Initializes a new instance of the <see cref="DownMixerViewModel"/>.
 		/// </summary>
-		public DownMixerViewModel(EffectsRackType effectType = EffectsRackType.UKMicDownMixer)
+		public DownMixerViewModel(EffectsRackType effectType = EffectsRackType.DownMixerMono)
 		{
 			// The effect type picks the routing labels below, so it must be set before they are
 			// built.
@@ -43,7 +43,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 				.BuildReadOnlyObservableCollection());
 
 			// The mic down-mix folds to mono; any other type is treated as a stereo down-mix.
-			var isMicDownMix = effectType == EffectsRackType.UKMicDownMixer;
+			var isMicDownMix = effectType == EffectsRackType.DownMixerMono;
 
 			// Eight input labels in fixed port order; in the mic variant the tone takes one port
 			// with no side suffix and the next port is unused.
