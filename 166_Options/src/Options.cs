@@ -26,6 +26,10 @@ namespace Options
             UsesLiveDsp = true;
             HasDryPaths = true;
             HasPathNumMappedPaths = true;
+            // The server makes an effects rack and a formatter for every path, and their slots and
+            // formatters ask the snapshot filters for the rack and format sections.
+            HasEffectsRack = true;
+            HasSnapshottedPathFormat = true;
             HasTalkbackPaths = true;
             HasTalkbackInject = true;
             HasMuteSafe = true;
@@ -113,7 +117,7 @@ namespace Options
         public static bool IsOracleFamily { get; }
 
         /// <summary>
-        /// Switches that the shared message types read and this build leaves off.
+        /// Switches that the shared message types read.
         /// </summary>
         public static bool IsInlineConsole { get; }
         public static bool HasEffectsRack { get; }

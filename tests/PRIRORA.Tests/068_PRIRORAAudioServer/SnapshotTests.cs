@@ -57,6 +57,9 @@ namespace PRIRORA.Tests.AudioServerSnapshots
             Assert.False(AssignerRegularity.PerConsole.AutomationFilterable());
             Assert.False(filter.InquiredOf(AssignerRegularity.PerConsole, AutoSection.Fader));
             Assert.Throws<ArgumentException>(() => filter.Store(1, AssignerRegularity.PerRackObject, AutoSection.Fader));
+            // The server's path formatters and effects rack slots ask for their own sections.
+            Assert.True(filter.Recall(1, AssignerRegularity.PerChan, AutoSection.Format));
+            Assert.True(filter.Recall(1, AssignerRegularity.PerRackSlot, AutoSection.FxType));
         }
     }
 }
