@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RemotingFramework;
-using PRIRORA.Severity.LogService;
+using PRIRORA.NetworkTypes.Routing;
 using Object = System.Object;
 namespace PRIRORA.Routing.Remote.Querying
 {
@@ -28,6 +28,9 @@ namespace PRIRORA.Routing.Remote.Querying
         {
         }
         public void HandleRefreshedSubjects(SubjectCollection subjects)
+        {
+        }
+        public void HandleIsSessionBusyChanged(bool isSessionBusy)
         {
         }
     }
