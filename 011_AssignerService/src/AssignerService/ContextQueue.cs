@@ -11,13 +11,13 @@ namespace AssignerService
         {
             switch (c)
             {
-                case ComponentType.VDD: return "net.pipe://localhost/Assigner/pipe";
-                case ComponentType.PreviewVDD: return "net.pipe://localhost/Assigner/pipePreview";
-                case ComponentType.CSDisk: return "net.pipe://localhost/Assigner/pipecs";
-                case ComponentType.FullPanel: return "net.pipe://localhost/Assigner/pipefp";
-                case ComponentType.OttoButton: return "net.pipe://localhost/Assigner/pipeos";
-                case ComponentType.ScriptingService: return "net.pipe://localhost/Assigner/pipess";
-                case ComponentType.HspDisk: return "net.pipe://localhost/Assigner/pipeth";
+                case ComponentType.AudioServer: return "net.pipe://localhost/Assigner/pipe";
+                case ComponentType.AudioServerPreview: return "net.pipe://localhost/Assigner/pipePreview";
+                case ComponentType.ControlSurface: return "net.pipe://localhost/Assigner/pipecs";
+                case ComponentType.FrontPanel: return "net.pipe://localhost/Assigner/pipefp";
+                case ComponentType.OverviewScreen: return "net.pipe://localhost/Assigner/pipeos";
+                case ComponentType.SmallScreen: return "net.pipe://localhost/Assigner/pipess";
+                case ComponentType.TestHarness: return "net.pipe://localhost/Assigner/pipeth";
                 default: return null;
             }
         }
@@ -28,8 +28,8 @@ namespace AssignerService
         {
             switch (c)
             {
-                case ComponentType.VDD: return 8001;
-                case ComponentType.PreviewVDD: return 8002;
+                case ComponentType.AudioServer: return 8001;
+                case ComponentType.AudioServerPreview: return 8002;
                 default: return 0;
             }
         }
