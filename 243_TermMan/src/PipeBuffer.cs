@@ -24,7 +24,9 @@ namespace PRIRORA.TermMan
         }
         public void Push(char value)
         {
-            buffer[writeIndex++] = value;
+            // The combining threads of several sources push at once: one at a time, or two take one slot.
+            lock (buffer)
+                buffer[writeIndex++] = value;
             available.Release(1);
         }
 

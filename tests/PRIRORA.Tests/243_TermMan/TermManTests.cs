@@ -209,6 +209,21 @@ namespace PRIRORA.Tests.TermMan
         }
 
         [Fact]
+        public void SourcesPushingAtOnceLoseNoCharacter()
+        {
+            for (int round = 0; round < 20; round++)
+            {
+                var reader = new MultiReader(new StringReader(new string('a', 120)), new StringReader(new string('b', 120)));
+
+                var read = new StringBuilder();
+                for (int i = 0; i < 240; i++) read.Append((char)reader.Read());
+                string merged = read.ToString();
+                Assert.Equal(120, merged.Replace("b", "").Length);
+                Assert.Equal(120, merged.Replace("a", "").Length);
+            }
+        }
+
+        [Fact]
         public void APoolHandsBackTheLastReturnedItemOrANewOne()
         {
             var pool = new ObjectPool<StringBuilder>();
