@@ -208,5 +208,9 @@ namespace PRIRORA.NetworkTypes {
         /// A look-ahead period, where "None" stands for a period of 1 (DisplayUtils' real value parser).
         /// </summary>
         LookaheadPeriod = 172,
+        /// <summary>
+        /// A Spacemap spread, on a logarithmic law of its own (beside the Spacemap rate's).
+        /// </summary>
+        DisplayAsSpacemapSpread = 173,
     }
 }

@@ -82,6 +82,20 @@ namespace PRIRORA.Tests.TalbeVik
         }
 
         [Fact]
+        public void SpacemapSpreadLawIsLogarithmicForASpreadParameter()
+        {
+            var args = Args(0, 99);
+            args.DisplayAs = DisplayAs.DisplayAsSpacemapSpread;
+            ILaw law = LawBuilder.MakeMeALaw(args, 1000, preferredLaw: new SpacemapSpreadLaw(args, 1000, 0));
+
+            Assert.IsType<SpacemapSpreadLaw>(law);
+            Assert.Equal(9, law.ControlToFunction(500), 9);
+            Assert.Equal(500, law.FunctionToControl(9), 9);
+            args.DisplayAs = DisplayAs.DisplayAsSpacemapRate;
+            Assert.IsNotType<SpacemapSpreadLaw>(LawBuilder.MakeMeALaw(args, 1000, preferredLaw: new SpacemapSpreadLaw(args, 1000, 0)));
+        }
+
+        [Fact]
         public void NonRealParameterGetsNoLaw()
         {
             Assert.Null(LawBuilder.MakeMeALaw(new PrepareEventArgs(), 1000));

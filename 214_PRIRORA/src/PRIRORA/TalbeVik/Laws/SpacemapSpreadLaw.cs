@@ -29,7 +29,7 @@ namespace PRIRORA.TalbeVik.Laws
             (Math.Log10(functionValue + 1) / Math.Log10(this.functionRange + 1)) * this.controlRange;
 
         public static bool UseMe(PrepareEventArgs prepareEventArgs) =>
-            prepareEventArgs.DisplayAs == ControlForm.DoubleButtonSpreadSpacemapSpread;
+            prepareEventArgs.DisplayAs == DisplayAs.DisplayAsSpacemapSpread;
 
         bool ILaw.UseMe(PrepareEventArgs prepareEventArgs) => UseMe(prepareEventArgs);
     }
