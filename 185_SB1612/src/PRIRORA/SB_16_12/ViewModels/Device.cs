@@ -1,7 +1,5 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Ethernet;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.IODevice.PeakMeter;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces.Device;
@@ -50,7 +48,7 @@ namespace PRIRORA.SB_16_12.ViewModels
         }
     }
 
-    [ScopeRegularity(AssignerRegularity.InputOutput | AssignerRegularity.PeakMeter)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoSB1612A.")]
     [DeviceClassification("SB 16.12", false)]
     public class SB_16_12_A_ViewModel : SB_16_12_ViewModel, IOwnable, INotifyPropertyChanged, IHasChannels, IHasRensaviaChannels, IHasOperatingLevel, IHasDanteModules, IHasSrcOnSecondDanteModule, IHasRecalibrateAll, IResettable
@@ -153,7 +151,7 @@ namespace PRIRORA.SB_16_12.ViewModels
     /// </summary>
     [DeviceClassification("SB 16.12 B", false)]
     [ScopeNamePrefix("NetIoSB1612B.")]
-    [ScopeRegularity(AssignerRegularity.InputOutput | AssignerRegularity.PeakMeter)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class SB_16_12_B_ViewModel : SB_16_12_ViewModel, IOwnable, INotifyPropertyChanged, IHasChannels, IHasOperatingLevel
     {
         /// <summary>
