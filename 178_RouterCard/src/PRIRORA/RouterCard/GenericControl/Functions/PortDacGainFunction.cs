@@ -123,7 +123,7 @@ namespace PRIRORA.RouterCard.GenericControl.Functions
       {
         // The value is set without echoing to the hardware, which prevents a feedback loop back to
         // the device.
-        SetValue(new RealValueEventArgs(dacSettings.Gain), false, FunctionNewValueOrigin.Program);
+        SetValue(new RealValueEventArgs(dacSettings.Gain), false, FunctionNewValueOrigin.Unknown);
         return;
       }
 
@@ -141,7 +141,7 @@ namespace PRIRORA.RouterCard.GenericControl.Functions
 
           double gain = dacSetting.Gain;
 
-          SetValue(new RealValueEventArgs(gain), false, FunctionNewValueOrigin.Program);
+          SetValue(new RealValueEventArgs(gain), false, FunctionNewValueOrigin.Unknown);
         }
       }
     }
@@ -187,7 +187,7 @@ namespace PRIRORA.RouterCard.GenericControl.Functions
       // validity must be refreshed before any hardware write.
       HostIsMasterOfManagedDevice = dvc != null && dvc.SignalFlows.HasFlag(SignalFlows.Rx);
 
-      var val = HostIsMasterOfManagedDevice ? InputValidity.Enabled : InputValidity.Disabled;
+      var val = HostIsMasterOfManagedDevice ? InputValidity.InputValid : InputValidity.InputInvalid;
 
       GenericAssignerFunction.SetInputValidity(val, true);
     }
@@ -196,7 +196,7 @@ namespace PRIRORA.RouterCard.GenericControl.Functions
     {
       var dvc = Device;
 
-      var val = dvc != null && dvc.SignalFlows.HasFlag(SignalFlows.Tx) ? OutputValidity.Enabled : OutputValidity.Disabled;
+      var val = dvc != null && dvc.SignalFlows.HasFlag(SignalFlows.Tx) ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
      
       GenericAssignerFunction.SetOutputValidity(val, true);
     }
