@@ -8,6 +8,7 @@ using PRIRORA.Tests.CmdInterp;
 using PRIRORA.Tests.DanteDotNet;
 using PRIRORA.UtilsLib;
 using ServiceDiscovery;
+using SolteRen;
 using Xunit;
 using ICommand = PRIRORA.DanteDotNet.Diagnostics.ICommand;
 
@@ -85,6 +86,43 @@ namespace PRIRORA.Tests.TempestDanteDiagnostics
             }
 
             Assert.Equal(new[] { "_netaudio-arc._udp", "_netaudio-cmc._udp" }, await browsed.Task);
+        }
+
+        [Fact]
+        public void BrowsingAllocationsListsEachAllocatedIndexWithItsDevice()
+        {
+            var allocator = BrowsedDeviceIndexAllocator.Instance;
+            DeviceId device = null;
+            using (DanteTestBed.Browse())
+            {
+                try
+                {
+                    DanteNetwork.AddDevice("Tdd-Allocated");
+                    global::SolteRen.Browsing.Device browsed = null;
+                    DanteTestBed.WaitFor(() => (browsed = PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice("Tdd-Allocated")) != null, "Tdd-Allocated browsed");
+                    device = browsed.DanteInstanceId.DanteDeviceId;
+                    int index = allocator.AllocateIndexToDevice(device);
+                    Assert.True(allocator.CommitAllocation(device));
+
+                    var output = TempestDiagnosticsBed.Type("TDIAG.Tempest.BrowsingAllocations");
+
+                    Assert.Contains("Allocated indices (total 1):", output);
+                    Assert.Matches(@"(?m)^" + index + @"\s*\|" + device + @"\s*\|Tdd-Allocated\s*\|", output);
+                }
+                finally
+                {
+                    if (device != null) allocator.DeallocateIndexFromDevice(device);
+                    DanteNetwork.RemoveDevice("Tdd-Allocated");
+                }
+            }
+        }
+
+        [Fact]
+        public void BrowsingAllocationsSaysWhenNoIndexIsAllocated()
+        {
+            var output = TempestDiagnosticsBed.Type("TDIAG.Tempest.BrowsingAllocations");
+
+            Assert.Contains("No allocations have been made.", output);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace PRIRORA.TempestDante.Diagnostics
             new ColumnDefinition<Allocation>("device id", allocation => allocation.DeviceId),
             new ColumnDefinition<Allocation>("name", allocation => allocation.Name));
 
-        public CmdBase CreateCmd()
+        public CmdBase GetCommand()
         {
             return new Cmd("BrowsingAllocations",
                 "Show global index allocations to browsed devices in the TempestDante environment.",
@@ -56,7 +56,7 @@ namespace PRIRORA.TempestDante.Diagnostics
             {
                 // A null device id shows as "<error>" so one bad entry does not stop the whole
                 // table.
-                get { return ReferenceEquals(DeviceId, null) ? "<error>" : DeviceId.ResolveIdToName(); }
+                get { return ReferenceEquals(DeviceId, null) ? "<error>" : DeviceExtensions.ResolveIdToName(DeviceId); }
             }
         }
     }

@@ -39,6 +39,7 @@ namespace PRIRORA.TempestDante.Diagnostics
 		{
 			base.HandleImportsSatisfied();
 			foreach ( var component in Components ) cmdLevel.AddCmd( component.GetCommand() );
+			cmdLevel.AddCmd( new BrowsingAllocationsCommand().GetCommand() );
 			// Service discovery commands are created directly rather than imported, so they always
 			// appear last.
 			cmdLevel.AddCmd( new ServiceDiscoveryCommandLevel().CmdLevel );
