@@ -6,13 +6,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 
 namespace PRIRORA.DanteStageBoxGUI.ViewModels
 {
-	[ScopeRegularity(
-		(
-			AssignerRegularity.Controls |
-			AssignerRegularity.Meta |
-			AssignerRegularity.Supplemental
-		)
-	)]
+	[ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
 	[ScopeNamePrefix("NetIoStageBoxCompEightInOut.")]
 	[DeviceClassification("8 I/O Dante Stage Box (Compensated)", false)]
 	public sealed class CompensatedEightInOutStageBoxViewModel : CompensatedStageBoxVm

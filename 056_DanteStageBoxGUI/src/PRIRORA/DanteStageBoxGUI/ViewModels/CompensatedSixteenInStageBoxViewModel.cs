@@ -8,7 +8,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
     /// <summary>
     /// Regularity and prefix together decide where this device sits in the assigner namespace.
     /// </summary>
-    [ScopeRegularity(AssignerRegularity.DynConfigNetIoStageCompSixteenIn),
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice),
      ScopeNamePrefix("NetIoStageBoxCompSixteenIn.")]
     [DeviceClassification("16 In Dante Stage Box (Compensated)")]
     public sealed class CompensatedSixteenInStageBoxViewModel : CompensatedStageBoxVm {
