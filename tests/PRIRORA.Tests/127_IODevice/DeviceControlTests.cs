@@ -195,19 +195,22 @@ namespace PRIRORA.Tests.IODeviceGenericControl
         public void ClearingAllAttentionLedsPulsesEachRegisteredClearParameter()
         {
             _ = s_monitor.Value;
-            var driver = new TestDriver(new TestHost(), 0, "dev-attention");
-            var clear = new OneBitDeviceParameter(driver, 2, "clear", false);
-            clear.BuildNetParameter();
-            var written = new List<bool>();
-            clear.ValueUpdated += (s, e) => written.Add(e.Value);
-            var controller = new ClearAttentionLedsParameterController("DeviceControlTests.ClearAttentionLeds", AssignerRegularity.PerConsole, 0, 0);
-            clear.NetParameter.Attach(controller, ControlLevel.Control);
-            GlobalClearAllAttentionLedsFunction.Instance.RegisterAttentionLedsClearingFunction((BoolGenericFunction)controller.GenericFunction);
+            GlobalClearAllAttentionLeds.Isolated(TheAssigner(), () =>
+            {
+                var driver = new TestDriver(new TestHost(), 0, "dev-attention");
+                var clear = new OneBitDeviceParameter(driver, 2, "clear", false);
+                clear.BuildNetParameter();
+                var written = new List<bool>();
+                clear.ValueUpdated += (s, e) => written.Add(e.Value);
+                var controller = new ClearAttentionLedsParameterController("DeviceControlTests.ClearAttentionLeds", AssignerRegularity.PerConsole, 0, 0);
+                clear.NetParameter.Attach(controller, ControlLevel.Control);
+                GlobalClearAllAttentionLedsFunction.Instance.RegisterAttentionLedsClearingFunction((BoolGenericFunction)controller.GenericFunction);
 
-            Control(GlobalClearAllAttentionLedsFunction.Instance.Id).Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+                Control(GlobalClearAllAttentionLedsFunction.Instance.Id).Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
 
-            Assert.Equal(new[] { true, false }, written);
-            Assert.False(((BoolGenericFunction)controller.GenericFunction).CurrentBoolValue.BoolValue);
+                Assert.Equal(new[] { true, false }, written);
+                Assert.False(((BoolGenericFunction)controller.GenericFunction).CurrentBoolValue.BoolValue);
+            });
         }
     }
 }

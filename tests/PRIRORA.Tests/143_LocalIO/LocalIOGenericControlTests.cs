@@ -15,6 +15,7 @@ using PRIRORA.RouterCard;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TalbeVik.IO;
+using PRIRORA.Tests.IODeviceGenericControl;
 using PRIRORA.Tests.RouterCard;
 using Xunit;
 using RackConfiguration = PRIRORA.RouterCard.Configuration;
@@ -208,21 +209,24 @@ namespace PRIRORA.Tests.LocalIOGenericControl
         [Fact]
         public void Clearing_all_attention_LEDs_clears_the_attention_of_the_cards_ADC_inputs()
         {
-            using (var host = OnlineRack())
+            GlobalClearAllAttentionLeds.Isolated(TheAssigner(), () =>
             {
-                var card = host.RouterCard;
-                card.AttentionClearAll.BuildNetParameter();
-                Make("ClearAttentionLedsControl", card, 37);
-                Assert.True(card.TryApplyIOSettings(0, new AdcSettings { Attention = true }));
-                Assert.True(card.TryApplyIOSettings(1, new AdcSettings { Attention = true }));
-                Assert.Equal(0x0003, host.Word(30 + 35));
+                using (var host = OnlineRack())
+                {
+                    var card = host.RouterCard;
+                    card.AttentionClearAll.BuildNetParameter();
+                    Make("ClearAttentionLedsControl", card, 37);
+                    Assert.True(card.TryApplyIOSettings(0, new AdcSettings { Attention = true }));
+                    Assert.True(card.TryApplyIOSettings(1, new AdcSettings { Attention = true }));
+                    Assert.Equal(0x0003, host.Word(30 + 35));
 
-                var control = new EventAssignerControl("LocalIOGenericControlTests.ClearAll", AssignerRegularity.PerConsole, 0, 0);
-                TheAssigner().AssignById(control, GlobalClearAllAttentionLedsFunction.Instance.Id);
-                control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+                    var control = new EventAssignerControl("LocalIOGenericControlTests.ClearAll", AssignerRegularity.PerConsole, 0, 0);
+                    TheAssigner().AssignById(control, GlobalClearAllAttentionLedsFunction.Instance.Id);
+                    control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
 
-                Assert.Equal(0, host.Word(30 + 35));
-            }
+                    Assert.Equal(0, host.Word(30 + 35));
+                }
+            });
         }
     }
 }
