@@ -12,7 +12,7 @@ namespace PRIRORA.A16_D16.ViewModels
 {
     [DeviceClassification("A16.D16", false)]
     [ScopeNamePrefix("NetIoA16D16.")]
-    [ScopeRegularity(AssignerRegularity.AssignerType_Enum_Regularity_SixteenInCardAndNoIndices)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class A16_D16_ViewModel : MixedFormatStageBoxViewModel, IOwnable, INotifyPropertyChanged, IHasPsus,
         IHasOperatingLevel, IHasChannels, IHasRensaviaChannels, IHasGpio
     {
