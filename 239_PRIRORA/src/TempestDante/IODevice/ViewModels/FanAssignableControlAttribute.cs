@@ -1,3 +1,4 @@
+using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.JalveVik;
 using PRIRORA.UIFramework.Assigner.Annotations;
 

@@ -34,7 +34,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
 
             var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Both
+                Regularity = AssignerRegularity.PerRackObject
               , Regular = 0
               , Index = 0
             };
@@ -48,7 +48,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
             // Binds the switch to the environment-level RecalibrateAllOwned function at index 0,
             // separate from any per-device function.
             this.RecalibrateAllOwned.AssignControlToFunction(
-                new NetworkFunctionId("RecalibrateAllOwned", AssignerRegularity.Environment, 0, 0, AssignerFunctionsHelper.FunctionsLocation));
+                new NetworkFunctionId("RecalibrateAllOwned", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionsHelper.FunctionsLocation));
         }
     }
 }

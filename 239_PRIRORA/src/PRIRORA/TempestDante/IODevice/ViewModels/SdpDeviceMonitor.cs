@@ -42,10 +42,11 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
       Assigner.TheAssigner.AssignById(
                   eventAssigner,
                   new NetworkFunctionId(
-                    functionName: "SdpDeviceList",
-                    AssignerRegularity.Secondly,
-                    AssignerRegularityHelper.Min(AssignerRegularity.Secondly),
-                    location: AssignerFunctionLocation.RuntimeModules
+                    name: "SdpDeviceList",
+                    AssignerRegularity.PerConsole,
+                    AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
+                    0,
+                    location: AssignerFunctionLocation.AudioServer
                     )
                   );
     }
