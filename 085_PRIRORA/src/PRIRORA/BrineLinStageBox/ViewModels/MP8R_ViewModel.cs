@@ -12,7 +12,7 @@ namespace PRIRORA.BrineLinStageBox.ViewModels
     /// </summary>
     [DeviceClassification("MP8R", false)]
     [ScopeNamePrefix("NetIoBrineLinMP8R.")]
-    [ScopeRegularity(AssignerRegularity.All)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class MP8R_ViewModel : DanteDeviceViewModel, IHasChannels
     {
         readonly IChannelsVm channels;

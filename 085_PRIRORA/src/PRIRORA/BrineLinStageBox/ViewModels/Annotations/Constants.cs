@@ -49,4 +49,12 @@ namespace PRIRORA.BrineLinStageBox.ViewModels.Annotations
         {
         }
     }
+
+    /// <summary>
+    /// The class whose namespace <see cref="AssignableParameterAttribute"/> qualifies its function names with; it
+    /// holds nothing else.
+    /// </summary>
+    public static class Constants
+    {
+    }
 }
