@@ -471,7 +471,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// the resulting GPI destination indices are sent alongside the settings in
 				// matching order.
 				var inputActions = settings.Select((a, index) => selectedCue.AddCommand(a, index))
-					.Select(i => (GpiSignalDest)i).Select(i => i.Index);
+					.Select(i => (GpiSignalDest)i).Select(i => i?.Index ?? -1);
 				var cieData = new InputActionsListValueEventArgs(BuildBookmark, settings, inputActions.ToArray());
 				this.fontToken.SendToDisplays(cieData);
 			}
@@ -486,7 +486,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// Output actions are built the same way using GPI sources, and their fire points
 				// are sent as well.
 				var outputActions = settings.Select((a, index) => selectedCue.AddCommand(a, index))
-					.Select(i => (GpiSelriFen)i).Select(i => i.Index);
+					.Select(i => (GpiSelriFen)i).Select(i => i?.Index ?? -1);
 				var cueData = new OutputActionsListValueEventArgs(BuildBookmark, settings, outputActions.ToArray(), selectedCue.OutputActionFirePoints);
 				this.propStore.SendToDisplays(cueData);
 			}

@@ -1448,7 +1448,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot,
                     AutoSection.FxType);
                 storeData = filter.Store(this.regular, AssignerRegularity.PerRackSlot,
-                    AutoSection.DynamicAutomation);
+                    AutoSection.FxParams);
             }
         }
 
@@ -1505,7 +1505,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     var storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
                     var storeData =
                         filter.Store(this.regular, AssignerRegularity.PerRackSlot,
-                            AutoSection.DynamicAutomation);
+                            AutoSection.FxParams);
                     if (storeSlot || storeData)
                     {
                         var memento = new EffectsRackSlotMemento(this, storeSlot, storeData);
@@ -1557,8 +1557,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             if ((StoreMode.StoreModifyAbs == mode) || (StoreMode.StoreModifyRel == mode))
             {
                 this.UpdateMemento(ref this.editMemento, filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType), 
-                    filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation), snapshot);
-                if (filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation) && 
+                    filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams), snapshot);
+                if (filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams) && 
                     null != this.editMemento &&
                     null != this.editMemento.EditProject && null != memento.EditProject)
                 {
@@ -1698,7 +1698,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             if (null != filter)
             {
                 storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
-                storeData = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
+                storeData = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams);
             }
             if (storeSlot || storeData)
             {
@@ -1784,12 +1784,12 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             if (mode == FilterSetMode.Store || mode == FilterSetMode.Both)
             {
                 this.storeInUse = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
-                this.storeAutomation = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
+                this.storeAutomation = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams);
             }
             if (mode == FilterSetMode.Recall || mode == FilterSetMode.Both)
             {
                 this.recallInUse = filter.Recall(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
-                this.recallAutomation = filter.Recall(this.regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation);
+                this.recallAutomation = filter.Recall(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams);
             }
         }
 
@@ -2590,7 +2590,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                     var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
                         AutoSection.FxType);
                     var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
-                        AutoSection.DynamicAutomation);
+                        AutoSection.FxParams);
                     if (recallSlot)
                     {
                         if (null == memento.ViewControl)
@@ -2644,7 +2644,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 var recallSlot = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
                     AutoSection.FxType);
                 var recallData = snapFilt.Recall(this.m_regular, AssignerRegularity.PerRackSlot,
-                    AutoSection.DynamicAutomation);
+                    AutoSection.FxParams);
                 // A memento is added only when it would carry a slot part or a non-empty data
                 // part.
                 if ((recallSlot && (this.m_typeAndFormatOfSlot != null)) ||
@@ -2692,7 +2692,7 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 {
                     m_typeAndFormatOfSlot = null;
                 }
-                if (snapFilt.Recall(m_regular, AssignerRegularity.PerRackSlot, AutoSection.DynamicAutomation))
+                if (snapFilt.Recall(m_regular, AssignerRegularity.PerRackSlot, AutoSection.FxParams))
                 {
                     m_typeAndFormatOfData = null;
                     m_multiSnap = null;
