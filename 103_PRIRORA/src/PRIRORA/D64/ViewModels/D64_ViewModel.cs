@@ -11,7 +11,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 
 namespace PRIRORA.D64.ViewModels
 {
-    [ScopeRegularity(AssignerRegularity.All)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoD64.")]
     [DeviceClassification("D64", false)]
     public class D64_ViewModel : MixedFormatStageBoxViewModel, IOwnable, INotifyPropertyChanged, IHasPsus, IHasRensaviaChannels
@@ -53,20 +53,20 @@ namespace PRIRORA.D64.ViewModels
         }
         private void FormatActivatorAndAddCommand(object sender, EventArgs e)
         {
-            // Re-evaluated on every sample rate change, so leaving quad re-enables every pair.
+            // Re-evaluated on every sample rate change, so leaving 96 kHz re-enables every pair.
             foreach (var pair in RensaviaChannels.RensaviaInputPairs)
             {
-                // At quad rate only pairs with Index up to half the count stay enabled; e.g. with
+                // At 96 kHz only pairs with Index up to half the count stay enabled; e.g. with
                 // 64 pairs, Index 32 stays on and 33 goes off, assuming indices start at 1.
                 if (pair is DigitalInputChannelPairViewModel channelPair)
-                    channelPair.Enabled = SampleRate.Value != PRIRORA.NetworkTypes.SampleRate.Quad
+                    channelPair.Enabled = SampleRate.Value != PRIRORA.NetworkTypes.SampleRate.Rate96000
                         || channelPair.Index <= RensaviaChannels.RensaviaInputPairs.Count / 2;
             }
 
             foreach (var pair in RensaviaChannels.RensaviaOutputPairs)
             {
                 if (pair is DigitalOutputChannelPairViewModel channelPair)
-                    channelPair.Enabled = SampleRate.Value != PRIRORA.NetworkTypes.SampleRate.Quad
+                    channelPair.Enabled = SampleRate.Value != PRIRORA.NetworkTypes.SampleRate.Rate96000
                         || channelPair.Index <= RensaviaChannels.RensaviaOutputPairs.Count / 2;
             }
         }
