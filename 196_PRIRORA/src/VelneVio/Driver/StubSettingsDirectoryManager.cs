@@ -10,13 +10,13 @@ namespace VelneVio.Driver
     internal class StubSettingsDirectoryManager : ParameterFactoryLookup<DeviceParameterId>
     {
         /// <summary>
-        /// ModelOverride is free text, while the antenna flag is a switch.
+        /// ConnectionAddress is free text, while the connection status is a switch.
         /// </summary>
         private static readonly Dictionary<DeviceParameterId, Type> parameterFactories =
             new Dictionary<DeviceParameterId, Type>
             {
-                {DeviceParameterId.ModelOverride, typeof(StringParameterFactory)},
-                {DeviceParameterId.IsSharkfinAntennaAttached, typeof(SwitchParameterFactory)},
+                {DeviceParameterId.ConnectionAddress, typeof(StringParameterFactory)},
+                {DeviceParameterId.ConnectionStatus, typeof(SwitchParameterFactory)},
             };
         /// <summary>
         /// One static table is shared by every instance and by any subclass that does not override

@@ -14,15 +14,15 @@ namespace VelneVio.Driver
     internal sealed class TemplateQueueDirectoryManager : ParameterFactoryLookup<AnalogueInputParameterId>
     {
         /// <summary>
-        /// CoupledGain is a boolean, while Gain uses its own serial factory.
+        /// PhantomPower is a boolean, while MicGain uses its own serial factory.
         /// </summary>
         private static readonly Dictionary<AnalogueInputParameterId, Type> parameterFactories =
             new Dictionary<AnalogueInputParameterId, Type>
             {
                 {AnalogueInputParameterId.Name, typeof(StringParameterFactory)},
                 {AnalogueInputParameterId.Label, typeof(StringParameterFactory)},
-                {AnalogueInputParameterId.Gain, typeof(GainSerialParameterFactory)},
-                {AnalogueInputParameterId.CoupledGain, typeof(BoolSerialParameterFactory)},
+                {AnalogueInputParameterId.MicGain, typeof(GainSerialParameterFactory)},
+                {AnalogueInputParameterId.PhantomPower, typeof(BoolSerialParameterFactory)},
             };
         protected override Dictionary<AnalogueInputParameterId, Type> ParameterFactories => parameterFactories;
     }
