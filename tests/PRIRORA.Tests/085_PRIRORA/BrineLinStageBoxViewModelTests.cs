@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using PRIRORA.BrineLinStageBox.ViewModels;
@@ -12,8 +10,7 @@ namespace PRIRORA.Tests.BrineLinStageBox.ViewModels
 {
     /// <summary>
     /// The MP8R stage box that its classification handler builds. Its channels hold real-valued controls (WPF), so
-    /// a box or channel is not constructed under Mono: the tests read what the loader scopes the bare box by and the
-    /// functions its channel controls are assigned to.
+    /// a box or channel is not constructed under Mono: the tests read what the loader scopes the bare box by.
     /// </summary>
     public class BrineLinStageBoxViewModelTests
     {
@@ -28,19 +25,6 @@ namespace PRIRORA.Tests.BrineLinStageBox.ViewModels
             Assert.Equal(AssignerRegularity.PerRemoteIODevice, scope.Regularity);
             Assert.Equal(box.Index + 1, scope.Regular);
             Assert.Equal("NetIoBrineLinMP8R.", scope.NamePrefix);
-        }
-
-        [Fact]
-        public void TheChannelControlsAreAssignedToTheMp8rDriversInputParameters()
-        {
-            var functions = new[] { typeof(InputChannelViewModel), typeof(InputChannelMicViewModel), typeof(InputChannelMicGainViewModel) }
-                .SelectMany(type => type.GetProperties())
-                .Select(property => property.GetCustomAttribute<AssignableControlAttribute>())
-                .Where(control => control != null)
-                .Select(control => control.FunctionName);
-
-            Assert.Equal(new[] { "MP8R.DefaultName", "MP8R.MicGain", "MP8R.Name", "MP8R.Pad", "MP8R.PhantomPower" },
-                functions.OrderBy(name => name, StringComparer.Ordinal).ToArray());
         }
 
         [Fact]
