@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Linq;
-using PRIRORA.GUIUtils.ModelData;
 
 namespace PRIRORA.UIFramework
 {
