@@ -70,7 +70,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // classified from the start.
             RegisterClassificationHandlers();
 
-            AddChildren(SolraLorRemoteDevices = new RemoteDevicesViewModel(regenerateContainers: false), m_danteEnvironment = new DanteEnvironmentViewModel(), OfflineDevices = new OfflineDevicesViewModel(),
+            AddChildren(SolraLorRemoteDevices = new RemoteDevicesViewModel(buildLocalDevices: false), m_danteEnvironment = new DanteEnvironmentViewModel(), OfflineDevices = new OfflineDevicesViewModel(),
                         Focus = new DanteFocusViewModel(OfflineDevices), DualDomainRoutingReporting = new DualDomainRoutingReportingViewModel());
 
             // Subscriptions come before the first linking pass so later changes are also picked
@@ -367,12 +367,12 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         public override void Load()
         {
             base.Load();
-            // Reporting assigners get the "DualDomainRoutingReporting." prefix and accept both
-            // single and indexed names.
+            // Reporting assigners get the "DualDomainRoutingReporting." prefix, on the console's
+            // reporting functions.
             using (var assignerScope = new AssignerScope
                                        {
                                            NamePrefix = "DualDomainRoutingReporting.",
-                                           Regularity = (AssignerRegularity.Single | AssignerRegularity.Indexed)
+                                           Regularity = AssignerRegularity.PerConsole
                                        }
             ) DualDomainRoutingReporting.LoadInScope(assignerScope);
         }
