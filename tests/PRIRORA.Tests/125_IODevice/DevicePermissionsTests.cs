@@ -51,12 +51,13 @@ namespace PRIRORA.Tests.IODevice
             Assert.True(configuration.RegisterPermissions(environment));
             Assert.True(configuration.RegisterPermissions(environment));
 
+            // Held in the order registered, and a device of the same address in another test may have left one first.
             Assert.Equal(new[]
                 {
                     new Permission(local, device, OwnerLevel.Owner, Priority.Default, ControlLevel.Limited),
                     new Permission(device, device, OwnerLevel.Guest, Priority.Default, ControlLevel.Limited),
-                },
-                HeldOn(device));
+                }.OrderBy(permission => permission.ToString()),
+                HeldOn(device).OrderBy(permission => permission.ToString()));
             Assert.Equal(local, NetManager.Instance.Permissions.GetOwnerOf(device).Address);
             driver.Dispose();
         }
