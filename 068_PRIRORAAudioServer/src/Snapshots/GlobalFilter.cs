@@ -304,11 +304,11 @@ namespace PRIRORA.AudioServer.Snapshots
 
         /// <summary>
         /// The event fires only on the first inquiry of a cell, so repeated queries do not cause
-        /// redraws.
+        /// redraws. A cell outside the filterable sets has no inquiry slot and is not marked.
         /// </summary>
         protected override void MarkInquired(AssignerRegularity regularity, AutoSection autoSection)
         {
-            if (!InquiredOf(regularity, autoSection))
+            if (regularity.AutomationFilterable() && autoSection.AutomationFilterable() && !InquiredOf(regularity, autoSection))
             {
                 base.MarkInquired(regularity, autoSection);
                 RaiseDisplayChanged();

@@ -60,6 +60,9 @@ namespace PRIRORA.Tests.AudioServerSnapshots
             // The server's path formatters and effects rack slots ask for their own sections.
             Assert.True(filter.Recall(1, AssignerRegularity.PerChan, AutoSection.Format));
             Assert.True(filter.Recall(1, AssignerRegularity.PerRackSlot, AutoSection.FxType));
+            // The mute group masters ask for a cell outside both filterable sets: answered, not marked.
+            Assert.True(filter.Recall(0, AssignerRegularity.PerConsole, AutoSection.MuteGroup));
+            Assert.False(filter.InquiredOf(AssignerRegularity.PerConsole, AutoSection.MuteGroup));
         }
     }
 }

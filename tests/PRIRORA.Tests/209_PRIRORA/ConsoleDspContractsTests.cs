@@ -8,7 +8,7 @@ using Xunit;
 namespace PRIRORA.Tests.RalneRenPlatform
 {
     /// <summary>
-    /// The DSP contracts of the console models, as the shipped DspContracts.cfg gives them (the L500 only).
+    /// The DSP contracts of the console models, as the shipped DspContracts.cfg gives them (the L500 and the L550).
     /// </summary>
     public class ConsoleDspContractsTests
     {

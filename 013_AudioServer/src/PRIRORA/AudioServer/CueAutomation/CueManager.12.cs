@@ -711,8 +711,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
 
         /// <summary>
-        /// Guesses the recall filter: the cue filter when LoadQueue allows it, otherwise the
-        /// protect filter. If Uncheck equals CleanServer, the cue index and id are looked up again
+        /// Guesses the recall filter: the filter a simple fire applies when LoadQueue allows one,
+        /// otherwise the protect filter. If Uncheck equals CleanServer, the cue index and id are looked up again
         /// under a read transaction.
         /// </summary>
         private Assembly CopyPath()
@@ -736,7 +736,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 }
             }
 
-            return new Assembly { FilterType = LoadQueue(Uncheck, index) ? TemplateManager.Recall : TemplateManager.Store, CueIdForScene = cueId };
+            return new Assembly { FilterType = LoadQueue(Uncheck, index) ? TemplateManager.GlobalCrossfade : TemplateManager.Store, CueIdForScene = cueId };
         }
 
         /// <summary>
