@@ -545,6 +545,7 @@ namespace PRIRORA.NetworkTypes
             typeof(PresetAssignerArgs.PathPresetPreviewDataListValueEventArgs),
             typeof(PresetAssignerArgs.ProcessingSectionsValueEventArgs),
             typeof(PresetNavigatorAssignerArgs),
+            typeof(PresetPathFiltersValueEventArgs),
             typeof(ProcessingOrderDisplayValueEventArgs),
             typeof(ProcessingOrderValueEventArgs),
             typeof(ProgressPopupValueEventArgs),

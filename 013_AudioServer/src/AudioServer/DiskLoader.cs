@@ -21,6 +21,8 @@ namespace AudioServer
         public DiskLoader()
         {
             RegisterPathStore(this);
+            // The snapshot filters answer for a slave path as for the master path it is formatted to.
+            PRIRORA.AudioServer.Snapshots.FilterBasics.RegisterSlaveToMasterConverter(ConvertSlaveToMaster);
 
 	        _pathDiagLevel = new CmdLevel("PATH", "Formatted Path diagnostics");
             Singleton<Interp>.Instance.AddCmd(_pathDiagLevel);
@@ -131,6 +133,27 @@ namespace AudioServer
 		{
 			return FindPath(regularity, regular) as BuilderInvoker;
 		}
+
+	    /// <summary>
+	    /// The snapshot filters' slave-to-master conversion: a slave path's regularity and regular become those of
+	    /// the master path it is formatted to; any other regularity stays as it is. False for a slave path that no
+	    /// master path holds.
+	    /// </summary>
+	    private bool ConvertSlaveToMaster(ref AssignerRegularity regularity, ref int regular)
+	    {
+		    if (!AssignerRegularityHelper.IsSlaveRegularity(regularity))
+		    {
+			    return true;
+		    }
+		    PathFormatter master = DeploySymbol(regularity, regular)?.ProcessLine();
+		    if (master == null)
+		    {
+			    return false;
+		    }
+		    regularity = master.DeleteDevice;
+		    regular = master.IncreaseServer;
+		    return true;
+	    }
 
 	    /// <summary>
 	    /// A slave path is resolved through its master regularity's ServerSite. The result is null

@@ -12,7 +12,8 @@ namespace AudioServer
 	/// the route of the block's actual input to the DSP (ResolveStore its gain) and slot 1 the
 	/// route of the same input of the stereo partner, copied in through TestAssembly (ShowAddin
 	/// its gain). Routes are kept per DSP input, so a change of the actual input re-patches the
-	/// adder and reports the new source of output 0 to the block.
+	/// adder and reports the new source of output 0 to the block. The line has the two outputs its
+	/// blocks have: 0 the adder's, 1 the block's actual input as it comes in, before the gains.
 	/// </summary>
 	internal class LineCollection : ProcessBlock
 	{
@@ -82,7 +83,7 @@ namespace AudioServer
 
 		public override int NumInputs => LineCollection.inputCount;
 
-		public override int NumOutputs => 1;
+		public override int NumOutputs => 2;
 
 		public override int GetInputRoute(int input)
 		{
@@ -105,6 +106,7 @@ namespace AudioServer
 		{
 			this.Patch();
 			this.host.PrintPane(0);
+			this.host.PrintPane(1);
 		}
 
 		private void Patch()
@@ -123,7 +125,11 @@ namespace AudioServer
 
 		public override int GetOutputSlot(int output)
 		{
-			return this.adder.GetOutputSlot(output);
+			if (output == 0)
+			{
+				return this.adder.GetOutputSlot(output);
+			}
+			return this.GetInputRoute(XmlFileHelper.GetDspInputNumber(this.host.AddPackage));
 		}
 
 		public override void Init()

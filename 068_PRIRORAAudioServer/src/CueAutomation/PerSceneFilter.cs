@@ -647,6 +647,10 @@ namespace PRIRORA.AudioServer.CueAutomation
         {
             bool changed = false;
 
+            // A regularity or section the filter has no slot for reads as false (GetStore, GetRecall) and is not set.
+            if (!AssignerRegularityHelper.AutomationFilterable(regularity) || !AutoSectionHelper.AutomationFilterable(autoSection))
+                return changed;
+
             lock (m_filterLock)
             {
                 // The current value is read through the getter, so a slave regularity is converted

@@ -314,6 +314,11 @@ namespace PRIRORA.AudioServer.Snapshots
 		{
 			int regularityIndex = RegularityToIndex( regularity );
 			int autoSectionIndex = AutoSectionToIndex( section );
+			// A cell outside the filterable sets has no settings: it starts and switches at once, with no fade.
+			if ( regularityIndex < 0 || autoSectionIndex < 0 )
+			{
+				return 0;
+			}
 
 			lock ( m_settingsLock )
 			{
@@ -373,6 +378,11 @@ namespace PRIRORA.AudioServer.Snapshots
 		{
 			int regularityIndex = RegularityToIndex( regularity );
 			int autoSectionIndex = AutoSectionToIndex( section );
+			// A cell outside the filterable sets has no settings: it starts and switches at once, with no fade.
+			if ( regularityIndex < 0 || autoSectionIndex < 0 )
+			{
+				return 0;
+			}
 
 			lock ( m_settingsLock )
 			{
@@ -426,6 +436,11 @@ namespace PRIRORA.AudioServer.Snapshots
 		{
 			int regularityIndex = RegularityToIndex( regularity );
 			int autoSectionIndex = AutoSectionToIndex( section );
+			// A cell outside the filterable sets has no settings: it starts and switches at once, with no fade.
+			if ( regularityIndex < 0 || autoSectionIndex < 0 )
+			{
+				return 0;
+			}
 
 			lock ( m_settingsLock )
 			{

@@ -9,8 +9,9 @@ namespace PRIRORA.UtilsLib
     /// <summary>
     /// Base of classes saved whole to a file; the static methods write an object to, and read it back
     /// from, a file or stream with the XML serializer, the binary formatter or the data contract
-    /// serializer.
+    /// serializer. Serializable, so that the binary formatter can save its serializable subclasses.
     /// </summary>
+    [Serializable]
     public abstract class FileSerializableObject<T> where T : class
     {
         public static void SerializeViaXmlSerializer(T obj, string filePath, Type[] extraTypes = null)

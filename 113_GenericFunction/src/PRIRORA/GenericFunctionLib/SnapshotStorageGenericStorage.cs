@@ -165,6 +165,38 @@ namespace PRIRORA.GenericFunctionLib
         }
 
         /// <summary>
+        /// A snapshot's upgrade starts: every registered upgrader opens its upgrade of that snapshot, before the
+        /// snapshot's mementos are handed to it (the snapshots' upgrade start event).
+        /// </summary>
+        public static void UpgradeStarts(ISnapshot snapshot)
+        {
+            foreach (var upgrader in RegisteredUpgraders())
+            {
+                upgrader.UpgradeStarts(snapshot);
+            }
+        }
+
+        /// <summary>
+        /// A snapshot's upgrade is complete: every registered upgrader ends its upgrade of that snapshot (the
+        /// snapshots' upgrade complete event).
+        /// </summary>
+        public static void UpgradeEnds(ISnapshot snapshot, int automationVersion, List<UpgradeDowngradeMetadata> upgradeDowngradeMetadata)
+        {
+            foreach (var upgrader in RegisteredUpgraders())
+            {
+                upgrader.UpgradeEnds(snapshot, automationVersion, upgradeDowngradeMetadata);
+            }
+        }
+
+        private static List<ISnapshotStorageGenericStorageUpgrader> RegisteredUpgraders()
+        {
+            lock (s_upgraders)
+            {
+                return s_upgraders.Values.SelectMany(upgraders => upgraders.Select(upgrader => upgrader.Key)).Distinct().ToList();
+            }
+        }
+
+        /// <summary>
         /// Builds the function's automated entity when the function is automated: as the
         /// constructor asked, or else as the automator automates its regularity and section.
         /// </summary>
@@ -428,11 +460,29 @@ namespace PRIRORA.GenericFunctionLib
         {
             lock (s_storages)
             {
-                return s_storages.LastOrDefault(storage => storage.GenericFunction.GenericAssignerFunction is AssignableFunction id &&
-                                                           id.Name == memento.Name && id.Regularity == memento.Regularity &&
-                                                           id.Regular == memento.Regular && id.Index == memento.Index);
+                // The storages are indexed by their function's id, again whenever storages were made since: a
+                // snapshot's fire reconnects each of its mementos, which a search of every storage made too slow.
+                if (s_storageIndexCount != s_storages.Count)
+                {
+                    s_storageIndex.Clear();
+                    foreach (var storage in s_storages)
+                    {
+                        if (storage.GenericFunction.GenericAssignerFunction is AssignableFunction id)
+                        {
+                            s_storageIndex[Tuple.Create(id.Name, id.Regularity, id.Regular, id.Index)] = storage;
+                        }
+                    }
+                    s_storageIndexCount = s_storages.Count;
+                }
+                s_storageIndex.TryGetValue(Tuple.Create(memento.Name, memento.Regularity, memento.Regular, memento.Index), out var found);
+                return found;
             }
         }
+
+        private static readonly Dictionary<Tuple<string, AssignerRegularity, int, int>, SnapshotStorageGenericStorage> s_storageIndex =
+            new Dictionary<Tuple<string, AssignerRegularity, int, int>, SnapshotStorageGenericStorage>();
+
+        private static int s_storageIndexCount = -1;
 
         /// <summary>
         /// One function's value in a snapshot, named by the function's name, regularity, regular

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
@@ -11,7 +12,7 @@ namespace PRIRORA.AudioServer.CueAutomation
     /// The cue manager's constructor, which no file of this version holds: written from its callers (the start's
     /// "Automation" step makes the singleton) and the other version's copy (068's CueManager.cs), on the pieces'
     /// own members: the diagnostics, the filters, the project items, the front panel functions, the new cue list,
-    /// the frame rate handler, the preview items and the project callbacks.
+    /// the frame rate handler, the snapshot upgrade handlers, the preview items and the project callbacks.
     /// </summary>
     public partial class CueManager
     {
@@ -49,6 +50,10 @@ namespace PRIRORA.AudioServer.CueAutomation
             // Displays are held off while the first cue list is made.
             ClearReference();
             QuotePath(false);
+
+            // Each snapshot upgrade is opened and closed on the functions' registered upgraders.
+            Snapshots.Snapshot.SnapshotUpgradeStart += (sender, e) => SnapshotStorageGenericStorage.UpgradeStarts(e.Snapshot);
+            Snapshots.Snapshot.SnapshotUpgradeComplete += (sender, e) => SnapshotStorageGenericStorage.UpgradeEnds(e.Snapshot, e.AutomationVersion, e.UpgradeDowngradeMetadata);
 
             SystemSettingsViewer.TheSettingsViewer.CurrentReceivedTimecodeFrameRate.ValueChanged += CloneBitmap;
             uri = SystemSettingsViewer.TheSettingsViewer.CurrentReceivedTimecodeFrameRate.GetFrameRate();

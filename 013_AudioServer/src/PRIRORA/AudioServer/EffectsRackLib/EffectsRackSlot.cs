@@ -34,6 +34,14 @@ namespace PRIRORA.AudioServer.EffectsRackLib
     using AudioUtils = PRIRORA.AudioServer.Common.AudioUtils;
     class EffectsRackSlot : ISnapshottable, ILabelsFormat, GroupSettings, AudioUtils.IFormatAware
     {
+        /// <summary>
+        /// The slot mementos are known to the snapshots' serializers (presets, show files).
+        /// </summary>
+        static EffectsRackSlot()
+        {
+            Snapshot.RegisterKnownMementoType(typeof(EffectsRackSlotMemento));
+        }
+
         private readonly TextFileEditor effectsRack;
         private readonly DeviceStack rack;
         private readonly AssignerRegularity regularity;
@@ -1454,8 +1462,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
         /// <summary>
         /// Terminate stores only changes against the recalled state; Update stores and becomes the
-        /// current memento even when null; Create and Edit use the filter, which must then be
-        /// non-null; Check updates the current memento in place.
+        /// current memento even when null; Create and Edit use the filter, or without one the
+        /// applied store flags, as the other modes do; Check updates the current memento in place.
         /// </summary>
         void ISnapshottable.StoreInSnapshot(ISnapshot snapshot, StoreMode mode, ISnapshotFilter filter)
         {
@@ -1502,10 +1510,9 @@ namespace PRIRORA.AudioServer.EffectsRackLib
             {
                 lock (this.syncLock)
                 {
-                    var storeSlot = filter.Store(this.regular, AssignerRegularity.PerRackSlot, AutoSection.FxType);
-                    var storeData =
-                        filter.Store(this.regular, AssignerRegularity.PerRackSlot,
-                            AutoSection.FxParams);
+                    bool storeSlot;
+                    bool storeData;
+                    GetStoreFlags(filter, out storeSlot, out storeData);
                     if (storeSlot || storeData)
                     {
                         var memento = new EffectsRackSlotMemento(this, storeSlot, storeData);

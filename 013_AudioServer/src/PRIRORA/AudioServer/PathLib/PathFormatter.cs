@@ -22,6 +22,14 @@ namespace PRIRORA.AudioServer.PathLib
 {
     internal class PathFormatter : ISnapshottable, GroupSettings, MethodCollection
     {
+        /// <summary>
+        /// The path mementos are known to the snapshots' serializers (presets, show files).
+        /// </summary>
+        static PathFormatter()
+        {
+            Snapshot.RegisterKnownMementoType(typeof(PathFormatterMemento));
+        }
+
         [DataContract, ProtoContract]
         public class PathFormatterMemento : ISnapshotMemento, ICloneable
         {

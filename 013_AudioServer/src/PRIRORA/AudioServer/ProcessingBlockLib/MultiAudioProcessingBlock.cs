@@ -23,6 +23,14 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 	/// </summary>
 	internal class MultiAudioProcessingBlock : VectorList, ISnapshottable
 	{
+		/// <summary>
+		/// The block group mementos are known to the snapshots' serializers (presets, show files).
+		/// </summary>
+		static MultiAudioProcessingBlock()
+		{
+			Snapshots.Snapshot.RegisterKnownMementoType(typeof(MultiAudioProcessingBlockMemento));
+		}
+
 		[DataContract]
 		[ProtoContract]
 		public class MultiAudioProcessingBlockMemento : ISnapshotMemento, ICloneable
