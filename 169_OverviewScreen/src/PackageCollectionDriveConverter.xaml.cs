@@ -131,7 +131,7 @@ namespace OverviewScreen
         {
             // This is created here rather than in the constructor, so the window is never shown by
             // the front-panel trigger until this method has been called.
-            _nameVariable = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.Here);
+            _nameVariable = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.FrontPanel);
             _nameVariable.OnValueChanged += FrontPanelLoaded_ValueChanged;
         }
 
