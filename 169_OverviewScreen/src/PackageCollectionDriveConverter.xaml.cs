@@ -107,7 +107,7 @@ namespace OverviewScreen
             // InitializeComponent must run first so that the named elements exist before
             // ConfigureManagedStrips uses the window.
             InitializeComponent();
-            _instanceVariable = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.Here);
+            _instanceVariable = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.FrontPanel);
             // Without these resources the live size fields stay at 0, so the size fallback would
             // produce a width or height of 0.
             if (Application.Current.Resources.Contains("Live.ScreenWidth"))
