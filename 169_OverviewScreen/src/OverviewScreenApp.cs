@@ -191,6 +191,7 @@ namespace OverviewScreen
                     | LayerManagerFlags.CreateTileLayers
                     | LayerManagerFlags.CreateOverviewLayerNoPadding
                     | LayerManagerFlags.CreateLayerMetadataFunction;
+                Singleton<LayerManager>.Instance.SetupTileLayers();
             }));
 
             section.AddLast(CreateInitElement(
