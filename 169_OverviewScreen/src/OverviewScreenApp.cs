@@ -86,7 +86,7 @@ namespace OverviewScreen
             InitParameters.AddParameter("GarbageTest.NormalMemoryUse", normalMemoryUse);
 
             InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", 
-                RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.PhysicalModelViewer | RalneRenInitFlags.HardwareConfigurationStoreSlave | RalneRenInitFlags.ConnectivityModeViewer);
+                RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.PathNumMapViewer | RalneRenInitFlags.HardwareConfigurationStoreSlave | RalneRenInitFlags.ConnectivityModeViewer);
         }
 
         protected override void ConfigureInitOrder()
