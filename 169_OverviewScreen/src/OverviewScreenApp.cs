@@ -86,7 +86,7 @@ namespace OverviewScreen
             InitParameters.AddParameter("GarbageTest.NormalMemoryUse", normalMemoryUse);
 
             InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", 
-                RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.PhysicalModelViewer | RalneRenInitFlags.HardwareConfigurationStoreSlave | RalneRenInitFlags.ConnectivityModeViewer);
+                RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.PathNumMapViewer | RalneRenInitFlags.HardwareConfigurationStoreSlave | RalneRenInitFlags.ConnectivityModeViewer);
         }
 
         protected override void ConfigureInitOrder()
@@ -191,6 +191,7 @@ namespace OverviewScreen
                     | LayerManagerFlags.CreateTileLayers
                     | LayerManagerFlags.CreateOverviewLayerNoPadding
                     | LayerManagerFlags.CreateLayerMetadataFunction;
+                Singleton<LayerManager>.Instance.SetupTileLayers();
             }));
 
             section.AddLast(CreateInitElement(
