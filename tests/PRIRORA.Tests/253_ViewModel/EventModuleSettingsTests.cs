@@ -237,6 +237,31 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Equal(GpiInputAction.Latching, settings.Action);
         }
 
+        [Fact]
+        public void AShownFunctionSourceBuildsItsSettingsAndSendsItsFunctionOnANewRegular()
+        {
+            var display = new EventSourceDisplayViewModel(new Dictionary<int, EventSource>());
+            Build(display, "SelectedEventSourceDisplay");
+            var function = new NetworkFunctionId("Mute", AssignerRegularity.PerAux, 3, 1, AssignerFunctionLocation.AudioServer);
+            display.EventAssignerControl.Display(new EventSourceValueEventArgs(44, EventSourceType.Function, true, false, true,
+                new FunctionEventSourceSettingsValueEventArgs(7, 3, true, false, function, "Aux 3: Mute", true, false, false)));
+            var settings = Assert.IsType<FunctionEventSourceSettings>(display.EventSource.Settings);
+            Assert.Equal(function, settings.FunctionId);
+            Assert.Equal("Aux 3: Mute", settings.DisplayName);
+            Assert.True(settings.IgnoreRegular);
+            // An aux is a path whose number the user may set.
+            Assert.True(settings.CanSpecifyRegular);
+
+            var committer = new Committer();
+            settings.SetModuleSettingsCommitter(committer);
+            settings.SendNewSettingsFromNewRegular(5);
+
+            var sent = Assert.IsType<FunctionEventSourceSettingsValueEventArgs>(Assert.Single(committer.Committed));
+            Assert.Equal(new NetworkFunctionId("Mute", AssignerRegularity.PerAux, 5, 1, AssignerFunctionLocation.AudioServer), sent.FunctionId);
+            Assert.True(sent.IgnoreRegular);
+            Assert.Equal(function, settings.FunctionId);
+        }
+
         private sealed class ReportedCues : PRIRORA.ViewModel.CueAutomation.IReportsCueList
         {
             public List<CueValueEventArgs> CueList { get; } = new List<CueValueEventArgs>();

@@ -115,7 +115,7 @@ namespace PRIRORA.ViewModel.Events
         private void AssignPathNameControl()
         {
             PathName = "";
-            ControlId pathNameControlId = new ControlId("FunctionSourcePathName", AssignerRegularity.Subscription, EventRoutingId, ModuleRoutingId);
+            ControlId pathNameControlId = new ControlId("FunctionSourcePathName", AssignerRegularity.PerEvent, EventRoutingId, ModuleRoutingId);
             if (!s_pathNameControls.ContainsKey(pathNameControlId))
                 s_pathNameControls[pathNameControlId] = new EventAssignerControl(pathNameControlId);
             // The shared control keeps this handler, so it is added only once per object however
@@ -131,7 +131,7 @@ namespace PRIRORA.ViewModel.Events
             if (s_specifiableRegularities.Contains(FunctionId.Regularity) && FunctionId.Regular > 0)
             {
                 Assigner.TheAssigner.AssignById(pathNameControlId, new NetworkFunctionId(
-                    "PathLabel", FunctionId.Regularity, FunctionId.Regular, 0, AssignerFunctionLocation.Background));
+                    "PathLabel", FunctionId.Regularity, FunctionId.Regular, 0, AssignerFunctionLocation.AudioServer));
                 s_pathNameControls[pathNameControlId].RefreshDisplay();
             }
         }
@@ -261,31 +261,31 @@ namespace PRIRORA.ViewModel.Events
         /// </summary>
         private static readonly List<AssignerRegularity> s_specifiableRegularities = new IEnumerable<AssignerRegularity>[]
             {
-                new[] {AssignerRegularity.Fader},
+                new[] {AssignerRegularity.PerChan},
 
-                Options.Options.HasDryPaths ? new[] {AssignerRegularity.ChanDry} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasDryPaths ? new[] {AssignerRegularity.PerDryChan} : Enumerable.Empty<AssignerRegularity>(),
 
-                new[] {AssignerRegularity.MultiFader},
+                new[] {AssignerRegularity.PerAux},
 
-                Options.Options.HasDryPaths ? new[] {AssignerRegularity.MultiChanDry} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasDryPaths ? new[] {AssignerRegularity.PerDryAux} : Enumerable.Empty<AssignerRegularity>(),
 
-                new[] {AssignerRegularity.GpGpo},
+                new[] {AssignerRegularity.PerStem},
 
-                Options.Options.HasDryPaths ? new[] {AssignerRegularity.GpGpoDry} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasDryPaths ? new[] {AssignerRegularity.PerDryStem} : Enumerable.Empty<AssignerRegularity>(),
 
-                new[] {AssignerRegularity.MultiGpGpo},
+                new[] {AssignerRegularity.PerMaster},
 
-                Options.Options.HasDryPaths ? new[] {AssignerRegularity.MultiGpGpoDry} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasDryPaths ? new[] {AssignerRegularity.PerDryMaster} : Enumerable.Empty<AssignerRegularity>(),
 
-                Options.Options.HasMatrices ? new[] {AssignerRegularity.Matrix} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasMatrices ? new[] {AssignerRegularity.PerMatrix} : Enumerable.Empty<AssignerRegularity>(),
 
-                Options.Options.HasTalkbackPaths ? new[] {AssignerRegularity.Talkback} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasTalkbackPaths ? new[] {AssignerRegularity.PerTalkbackChan} : Enumerable.Empty<AssignerRegularity>(),
 
-                Options.Options.HasSoloBussesAndChans ? new[] {AssignerRegularity.Solo} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasSoloBussesAndChans ? new[] {AssignerRegularity.PerSoloBus} : Enumerable.Empty<AssignerRegularity>(),
 
-                Options.Options.HasTrackBusPaths ? new[] {AssignerRegularity.TrackBus} : Enumerable.Empty<AssignerRegularity>(),
+                Options.Options.HasTrackBusPaths ? new[] {AssignerRegularity.PerTrackBus} : Enumerable.Empty<AssignerRegularity>(),
 
-                Options.Options.HasMixMinusPaths ? new[] {AssignerRegularity.MixMinus} : Enumerable.Empty<AssignerRegularity>()
+                Options.Options.HasMixMinusPaths ? new[] {AssignerRegularity.PerMixMinus} : Enumerable.Empty<AssignerRegularity>()
 
             }.SelectMany(a => a).ToList();
 
