@@ -63,13 +63,11 @@ namespace PRIRORA.LiveTabletBridge
 			// Trace deltas are in bytes: 50 MiB is 52428800 and 200 MiB is 209715200.
 			InitParameters.AddParameter("GarbageTest.PhysicalMemoryTraceDelta", 50 * 1024L * 1024L);
 			InitParameters.AddParameter("GarbageTest.GcMemoryTraceDelta", 200 * 1024L * 1024L);
-			// The init flags include DontUseGarbageTest, so the memory thresholds set above may
-			// never be used.
 			InitParameters.AddParameter<RalneRenInitFlags>("InitRalneRen.RalneRenInitFlags",
-			                                                RalneRenInitFlags.None |
-			                                                RalneRenInitFlags.None |
-			                                                RalneRenInitFlags.None |
-			                                                RalneRenInitFlags.None);
+			                                                RalneRenInitFlags.CapabilitiesViewer |
+			                                                RalneRenInitFlags.PathNumMapViewer |
+			                                                RalneRenInitFlags.HardwareConfigurationStoreSlave |
+			                                                RalneRenInitFlags.ConnectivityModeViewer);
 		}
 
 		TaCoDiscoveryBroadcaster TacoDiscoveryBroadcaster { get; } = new TaCoDiscoveryBroadcaster();
@@ -186,7 +184,7 @@ namespace PRIRORA.LiveTabletBridge
 					// the first display change could be missed.
 					m_connectionActiveCtrl = new EventAssignerControl("FrontPanelConnActiveCtrl", AssignerRegularity.PerConsole, 0, 0);
 					m_connectionActiveCtrl.DisplayChanged += ConnActiveDisplayChanged;
-					Assigner.TheAssigner.AssignByName(m_connectionActiveCtrl, "ConnectionActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+					Assigner.TheAssigner.AssignByName(m_connectionActiveCtrl, "ConnectionActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 				}));
 
 			initSection.AddLast(CreateInitElement("Set Project Client Ready For Load",

@@ -146,7 +146,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // point, later calls will not retry, and the function groups stay incomplete.
                 s_functionsCreated = true;
 
-                var screen1GroupSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.PerMuteGroup,
+                var screen1GroupSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.PerRackSlot,
                                                                         null,
                                                                         null,
                                                                         (int)DisplayPurpose.NotSet,
@@ -161,7 +161,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // mirrors the control order above.
                     GroupBuilderNetworkLocationHelpers.AddFunction(fg,
                                              "DSPDeallocated",
-                                             AssignerRegularity.PerMuteGroup,
+                                             AssignerRegularity.PerRackSlot,
                                              null,
                                              0,
                                              AssignerFunctionLocation.AudioServer);

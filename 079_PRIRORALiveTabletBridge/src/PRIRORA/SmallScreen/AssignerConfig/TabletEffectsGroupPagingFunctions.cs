@@ -75,7 +75,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
 		/// </summary>
 		private void BuildPageSwappingSelectionFunctions()
 		{
-			foreach (var functionSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerMuteGroup, null, null, (int)DisplayPurpose.NotSet, null))
+			foreach (var functionSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerRackSlot, null, null, (int)DisplayPurpose.NotSet, null))
 			{
 				var regularity = functionSpecifier.Regularity;
 				var regular = functionSpecifier.Regular;
