@@ -1,9 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PRIRORA.AssignerGroups;
+using PRIRORA.AssignerLib;
+using PRIRORA.LiveTabletBridge;
 using PRIRORA.LiveTabletBridge.AssignerConfig;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.LiveTabletBridge
@@ -15,6 +19,11 @@ namespace PRIRORA.Tests.LiveTabletBridge
     /// </summary>
     public class TabletEffectsGroupsTests
     {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
         [Fact]
         public void RacksBuildTheirControlsUnderTheTabletPrefix()
         {
@@ -44,6 +53,30 @@ namespace PRIRORA.Tests.LiveTabletBridge
                     foreach (var key in store.Keys.Where(k => !before.Contains(k)).ToList())
                         store.Remove(key);
             }
+        }
+
+        [Fact]
+        public void TheEffectsScreensFunctionsStandAtTheRackSlotThePageAssigns()
+        {
+            // the slot range is read from the configuration folder; the spectralyser toggle is an assigner function
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            lock (typeof(Assigner))
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            var type = typeof(LiveTabletBridgeGroupCreator).Assembly.GetType("PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders.TabletFxGroups");
+            var builder = Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.Instance, null, new object[] { "LiveTab9794_" }, null);
+            type.GetMethod("BuildFunctionGroups", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
+
+            // The path processing page assigns "TabletFXFunctions" at the selected slot's PerRackSlot regular.
+            int slot = AssignerRegularity.PerRackSlot.Max();
+            var group = GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerRackSlot, slot, 0));
+            Assert.NotNull(group);
+            var deallocated = (NetworkFunctionId)group.GetFunctionIds().First();
+            Assert.Equal("DSPDeallocated", deallocated.Name);
+            Assert.Equal(AssignerRegularity.PerRackSlot, deallocated.Regularity);
+            Assert.Equal(slot, deallocated.Regular);
+            Assert.Contains(new FunctionGroupId("FxDeEsserFunctions", AssignerRegularity.PerRackSlot, slot, 0), group.GetContainedFunctionGroupIds());
+            Assert.Null(GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerMuteGroup, 1, 0)));
         }
     }
 }
