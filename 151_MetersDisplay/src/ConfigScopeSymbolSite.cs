@@ -131,7 +131,7 @@ namespace MetersDisplay
             }
             else if (!previousPath)
             {
-                GuiStripSelectSwitchManager.Instance.Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.CurrentServer);
+                GuiStripSelectSwitchManager.Instance.Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.FrontPanel);
                 previousPath = true;
             }
         }

@@ -91,14 +91,14 @@ namespace MetersDisplay
         }
 
         /// <summary>
-        /// The surface is master for both endpoints and surface id, so this display follows the
-        /// surface's identity.
+        /// The front panel chooses the surface's machine and gives the surface id, so this display
+        /// follows the front panel's identity.
         /// </summary>
         protected override void ConfigureNetworkGroupSettings(InitParameters parameters)
         {
             var connectionManager = NetworkConnectionManager.Instance;
-            connectionManager.SetEndpointMaster(NetworkComponentType.LiveFrontPanel, NetworkComponentType.LiveControlSurface);
-            connectionManager.SetSurfaceIdMaster(NetworkComponentType.LiveControlSurface);
+            connectionManager.SetEndpointMaster(NetworkComponentType.LiveControlSurface, NetworkComponentType.LiveFrontPanel);
+            connectionManager.SetSurfaceIdMaster(NetworkComponentType.LiveFrontPanel);
 
             AssignerControlViewModel.SetSurfaceIdProvider(Singleton<SurfaceIdProvider>.Instance);
         }

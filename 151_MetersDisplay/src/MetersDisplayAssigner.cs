@@ -32,7 +32,7 @@ namespace MetersDisplay
                      },
                      new ClientCreationInfo
                      {
-                        ServerLocation = ServerLocation.AudioServer,
+                        ServerLocation = ServerLocation.ControlSurface,
                         ServerNetworkComponentType = NetworkComponentType.LiveControlSurface
                      }
                   })

@@ -57,7 +57,7 @@ namespace MetersDisplay
             // Regulars 1 to 12 inclusive. Each strip gets a nested group with the same two
             // controls, LinkMode and SelectSwitch.
             foreach (var fenledex in GetControlGroupSpecifiers(
-                AssignerRegularity.PerConsole, 1, 12))
+                AssignerRegularity.PerConsole, minRegular: 1, maxRegular: 12))
             {
                 var multipleCg = new ControlGroup(
                     fenledex.ToControlGroupId("MetersDisplay.GlobalControls"));
@@ -120,7 +120,7 @@ namespace MetersDisplay
             functionGroup.AddFunction(
                 "PathLink.Mode", 
                 null, 
-                null, null, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                null, null, AssignerFunctionLocation.FrontPanel);
 
             
         }
@@ -132,7 +132,7 @@ namespace MetersDisplay
 
             // The range matches the 1 to 12 strip control groups, so every strip control group has
             // a function group here.
-            foreach (var fenledex in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole, 1, 12))
+            foreach (var fenledex in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole, minRegular: 1, maxRegular: 12))
             {
                 var stripFunctionGroup = new FunctionGroup(
                     fenledex.ToFunctionGroupId("GlobalStripFunctions"));
@@ -142,10 +142,10 @@ namespace MetersDisplay
                 // SelectSwitch instead carries fenledex.Regular and so targets only its own strip.
                 stripFunctionGroup.AddFunction("PathLink.Mode",
                     AssignerRegularity.PerConsole,
-                    0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                    0, 0, AssignerFunctionLocation.FrontPanel);
 
                 stripFunctionGroup.AddFunction("MetersDisplayFunctions.SelectSwitch", AssignerRegularity.PerConsole,
-                    fenledex.Regular, 0, AssignerFunctionLocation.ControlSurface);
+                    fenledex.Regular, 0, AssignerFunctionLocation.Here);
             }
 
             var masterFunctionGroup = new FunctionGroup("GlobalMasterFunctions",

@@ -55,6 +55,16 @@ namespace PRIRORA.Tests.MetersDisplay
         }
 
         [Fact]
+        public void AStripsLinkModeIsTheFrontPanelsAndItsSelectSwitchIsMadeHere()
+        {
+            var strip = Groups.FindFunctionGroup(new FunctionGroupId("GlobalStripFunctions", AssignerRegularity.PerConsole, 3, 0)).GetFunctionIds().Cast<NetworkFunctionId>().ToList();
+            Assert.Equal(new[] { "PathLink.Mode", "MetersDisplayFunctions.SelectSwitch" }, strip.Select(f => f.Name));
+            Assert.Equal(AssignerFunctionLocation.FrontPanel, strip[0].Location);
+            Assert.Equal(AssignerFunctionLocation.Here, strip[1].Location);
+            Assert.Equal(3, strip[1].Regular);
+        }
+
+        [Fact]
         public void APathWithAMeterShowsItAndAVcaKeepsItsSlotsEmpty()
         {
             var channel = Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerChan, 1, 0)).GetFunctionIds().ToList();
