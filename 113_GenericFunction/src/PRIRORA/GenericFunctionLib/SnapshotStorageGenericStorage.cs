@@ -731,11 +731,12 @@ namespace PRIRORA.GenericFunctionLib
             }
 
             /// <summary>
-            /// A memento without a value, or whose function is not there, is invalid.
+            /// A memento without a value, or whose function is not there, is invalid. A loaded memento is purged
+            /// before it is reconnected, so its function is looked up.
             /// </summary>
             public bool IsInvalid()
             {
-                return owner == null || Value == null;
+                return Value == null || (owner ?? FindStorage(this)) == null;
             }
 
             public bool IsDefaultValue()

@@ -110,7 +110,8 @@ namespace PRIRORA.AudioServer.CueAutomation
         private Snapshot firstManager;
         private Snapshot _trackingSuspendedByNewCue;
         private PerSceneFilter pathCollection;
-        private PerSceneFilter _recallPan;
+        // The first fire's filter, which every cue fire merges the changes through (068's copy: m_projectFirstFireFilter).
+        private GlobalFilter _recallPan => colorLength;
         private CrossfadeFilter _currentCueCrossfadeFilter => outputInstance;
         private global::AudioServer.ResourceSettings childData;
         private global::AudioServer.ResourceSettings _cueDataChanged;
