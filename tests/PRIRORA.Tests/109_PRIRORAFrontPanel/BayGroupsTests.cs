@@ -7,13 +7,15 @@ using PRIRORA.FrontPanel.Data.Automation.CueDetails;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 {
     /// <summary>
-    /// The bays' group builder, run after the shared functions as the group creator runs it (issue 84, h-s8baygrp).
+    /// The bays' and the strips' function panel group builders, run after the shared functions as the group creator runs
+    /// them (issue 84, h-s8baygrp; issue 106).
     /// </summary>
     [Collection("ConsoleHardwareConfig")]
     public class BayGroupsTests
@@ -39,11 +41,39 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
         [Fact]
         public void TheBayPopupGroupsHoldTheChannelDetailsControlsAndTheBusLock()
         {
+            BuildAfterTheSharedFunctions("BayGroups", groups =>
+            {
+                ControlGroup popup = groups.FindControlGroup(new ControlGroupId("BayPopup", AssignerRegularity.PerChan, 1, 0));
+                Assert.Equal("BayLockButton", popup.GetControlIds().First().Name);
+                Assert.Equal(2, popup.NumControlGroups);
+                FunctionGroup functions = groups.FindFunctionGroup(new FunctionGroupId("BayPopupFunctions", AssignerRegularity.PerChan, 1, 0));
+                Assert.Equal("BayBusLock", functions.GetFunctionIds().First().Name);
+                Assert.Equal(2, functions.NumFunctionGroups);
+            });
+        }
+
+        /// <summary>
+        /// The strip function panel (issue 106) pages every bus that 244's shipped settings route strips to: each gets a
+        /// section on a channel's panel (a bus kind the panel cannot page would stop the builder on its assert).
+        /// </summary>
+        [Fact]
+        public void TheStripFunctionPanelPagesEveryBusTheSettingsRouteTo()
+        {
+            BuildAfterTheSharedFunctions("StripFPFunctionsGroups", groups =>
+            {
+                Assert.NotEmpty(PathRegularityConfig.AllBusRoutingDestRegularities);
+                foreach (var bus in PathRegularityConfig.AllBusRoutingDestRegularities)
+                    Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("StripFPSection." + bus, AssignerRegularity.PerChan, 1, 0)));
+            });
+        }
+
+        private static void BuildAfterTheSharedFunctions(string builder, Action<GroupManager> check)
+        {
             object assignerBefore = s_theAssigner.GetValue(null);
             object viewerBefore = s_theViewer.GetValue(null);
             object settingsViewerBefore = s_theSettingsViewer.GetValue(null);
             var busSelects = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true)
-                .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction")).ToList();
+                .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction") || p.Name.EndsWith("PagingFunction")).ToList();
             var busSelectsBefore = busSelects.Select(p => p.GetValue(null)).ToList();
             try
             {
@@ -69,22 +99,17 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 ConsoleHardwareConfigStore.GenerateHardwareConfigurationFile(PhysicalModel.L100, tiles, new[] { new ScreenConfig(ScreenType.Main, 0, 2) }, 0x0171);
                 ConsoleHardwareConfigStore.LoadHardwareConfigFile();
                 var part = typeof(CueOptionsViewModel).Assembly;
-                // The bays page the buses through the shared functions' bus selections, which the creator builds first:
-                // made as the shared functions make them, over the buses' own regularities (this build's ranges give
-                // the DSP buses none).
+                // The bays and strips page the buses through the shared functions' bus selections and pagers, which the
+                // creator builds first: the selections made as the shared functions make them, over the buses' own
+                // regularities (this build's ranges give the DSP buses none), then the shared functions' pagers on them.
                 var shared = part.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true);
-                foreach (var bus in new[] { Tuple.Create("Aux", AssignerRegularity.PerAux), Tuple.Create("Stem", AssignerRegularity.PerStem), Tuple.Create("Master", AssignerRegularity.PerMaster), Tuple.Create("Vca", AssignerRegularity.PerVca) })
+                foreach (var bus in new[] { Tuple.Create("Aux", AssignerRegularity.PerAux), Tuple.Create("Stem", AssignerRegularity.PerStem), Tuple.Create("Master", AssignerRegularity.PerMaster), Tuple.Create("Vca", AssignerRegularity.PerVca), Tuple.Create("MuteGroup", AssignerRegularity.PerMuteGroup) })
                     shared.GetProperty(bus.Item1 + "BusSelectFunction").SetValue(null, new PRIRORA.GraphicsAssignerLib.BusSelectFunction(
                         "Selected" + bus.Item1, AssignerRegularity.PerMatrixChan, 0, 0, new[] { bus.Item1 }, new[] { bus.Item2 }, "BusSelect"));
-                ((GroupBuilder)Activator.CreateInstance(part.GetType("PRIRORA.FrontPanel.AssignerConfig.BayGroups", true), true)).BuildGroups();
+                shared.GetMethod("BuildBusPagingFunctions", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                ((GroupBuilder)Activator.CreateInstance(part.GetType("PRIRORA.FrontPanel.AssignerConfig." + builder, true), true)).BuildGroups();
 
-                var groups = Singleton<GroupManager>.Instance;
-                ControlGroup popup = groups.FindControlGroup(new ControlGroupId("BayPopup", AssignerRegularity.PerChan, 1, 0));
-                Assert.Equal("BayLockButton", popup.GetControlIds().First().Name);
-                Assert.Equal(2, popup.NumControlGroups);
-                FunctionGroup functions = groups.FindFunctionGroup(new FunctionGroupId("BayPopupFunctions", AssignerRegularity.PerChan, 1, 0));
-                Assert.Equal("BayBusLock", functions.GetFunctionIds().First().Name);
-                Assert.Equal(2, functions.NumFunctionGroups);
+                check(Singleton<GroupManager>.Instance);
             }
             finally
             {

@@ -5,7 +5,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Data.TalkbackGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
-using PRIRORA.UIConfig;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -14,10 +13,10 @@ namespace PRIRORA.Tests.FrontPanel.Data
 {
     /// <summary>
     /// The talkback groups screen's data: hiding the screen switches off each group left in assign mode, and no other.
-    /// Its assigned paths lists follow the path number map of each talkback-assignable bus; 166's HasPathNumMappedPaths
-    /// maps the aux, stem and master buses but not the track and mix-minus buses (their options are off), so the test's
-    /// own viewer, on a fresh assigner (its map controls would clash with the program's viewer's), is given those two,
-    /// and the program's viewer and assigner are put back after.
+    /// Its assigned paths lists follow the path number map of each talkback-assignable bus routing destination that 244's
+    /// settings list (auxes, stems and masters), each of which 166's HasPathNumMappedPaths maps. The test's own viewer is
+    /// made on a fresh assigner (its map controls would clash with the program's viewer's), and the program's viewer and
+    /// assigner are put back after.
     /// </summary>
     // Both this and the other test class that builds automatic controls take the next free automatic control id.
     [Collection("Automatic controls")]
@@ -67,12 +66,7 @@ namespace PRIRORA.Tests.FrontPanel.Data
             TalkbackGroupsViewModel screen = null;
             try
             {
-                var viewer = new PathNumMapViewer();
-                var controls = (Dictionary<AssignerRegularity, PathNumMapViewerControl>)typeof(PathNumMapViewer)
-                    .GetField("m_mapViewerControls", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
-                foreach (var bus in PathRegularityConfig.AllBusRoutingDestRegularities.Where(r => r.HasTalkbackGroupAssign()))
-                    if (!controls.ContainsKey(bus))
-                        controls.Add(bus, new PathNumMapViewerControl(bus, viewer));
+                new PathNumMapViewer();
 
                 screen = new TalkbackGroupsViewModel();
                 screen.Load();
