@@ -144,7 +144,15 @@ namespace PRIRORA.FrontPanel
             //  New mechanism for setting up RalneRen initialisation flags.
             //  Based on init params rather than #defines, so we don't have to recompile to change them.
             //
-            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.PhysicalModelViewer);
+            //  The viewers the start reads: settings (the cue details' frame rate), capabilities (the window's model),
+            //  path number map (the layer manager's formatted layers), physical model (the screen page menus), the
+            //  hardware configuration the audio server writes (the query manager's tiles) and connectivity mode (its groups).
+            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.SettingsViewer
+                                                                           | RalneRenInitFlags.CapabilitiesViewer
+                                                                           | RalneRenInitFlags.PathNumMapViewer
+                                                                           | RalneRenInitFlags.PhysicalModelViewer
+                                                                           | RalneRenInitFlags.HardwareConfigurationStoreSlave
+                                                                           | RalneRenInitFlags.ConnectivityModeViewer);
         }
 
         protected override void ConfigureInitOrder()

@@ -126,7 +126,6 @@ namespace Options
         public static bool HasPathNumMappedPaths { get; }
         public static bool CrossfadeSingleDotLedRings { get; }
         public static bool SupportsDistributedControlSurface { get; }
-        public static bool SupportsOscControlPaths { get; }
 
         /// <summary>
         /// Which product's folders and file names the program uses; at most one is true.
