@@ -94,7 +94,7 @@ namespace SmallScreen
             // 52428800 bytes, 200 MiB = 209715200 bytes.
             InitParameters.AddParameter("GarbageTest.PhysicalMemoryTraceDelta", 50L * 1024 * 1024);
             InitParameters.AddParameter("GarbageTest.GcMemoryTraceDelta", 200L * 1024 * 1024);
-            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.CapabilitiesViewer | RalneRenInitFlags.PhysicalModelViewer);
+            InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.CapabilitiesViewer | RalneRenInitFlags.PathNumMapViewer);
 
         }
 
