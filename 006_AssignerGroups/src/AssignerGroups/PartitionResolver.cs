@@ -79,10 +79,10 @@ namespace PRIRORA.AssignerGroups
             private readonly PartitionResolver m_Control;
 
             /// <summary>
-            /// The helper's name is the owner's id plus a suffix, and its regularity, regular and
-            /// index come from the watched function's id.
+            /// The helper's name is the owner's id, the watched function's name and a suffix, and its
+            /// regularity, regular and index come from the watched function's id.
             /// </summary>
-            public EmulatorFactory(FunctionId id, PartitionResolver control) : base(control.Id.ToString() + ".LogicalOperatorHelperControl", id.Regularity, id.Regular, id.Index)
+            public EmulatorFactory(FunctionId id, PartitionResolver control) : base(control.Id.ToString() + "." + id.Name + ".LogicalOperatorHelperControl", id.Regularity, id.Regular, id.Index)
             {
                 m_Control = control;
             }

@@ -138,7 +138,7 @@ namespace SmallScreen
             // This id selects the user-function soft keys. The menu page later reassigns the same
             // variable, so the user-button rows must all be built and registered before that
             // reassignment.
-            SoftKeyGroupId softKeyGroupId = SoftKeyGroupId.SmallScreen;
+            SoftKeyGroupId softKeyGroupId = SoftKeyGroupId.MuteUser;
             // This blank occupies slot 1 (L1). Configuration indexes 1 to 5 then map to L2 to L6.
             functionButtons.AddBlankFunctionGroup();
 

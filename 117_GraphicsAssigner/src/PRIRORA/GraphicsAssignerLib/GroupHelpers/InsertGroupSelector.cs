@@ -279,7 +279,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 _pathFunctionGroupSpecifier = pathSpecifier;
                 _owner = owner;
 
-                _rackSlotMonitorControl = new AutoEventAssignerControl("InsertGroupSelectorRackSlotHelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+                _rackSlotMonitorControl = new AutoEventAssignerControl("InsertGroupSelectorRackSlotHelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
                 _rackSlotMonitorControl.DisplayChanged += DisplayChanged;
                 _rackSlotMonitorControl.PrepareChanged += PrepareChanged;
             }

@@ -31,7 +31,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig.GroupBuilders
         }
         private void BuildUserButtonsFunctionGroup()
         {
-            const SoftKeyGroupId id = SoftKeyGroupId.SmallScreen;
+            const SoftKeyGroupId id = SoftKeyGroupId.MuteUser;
             var softKeyGroups = SlaveSoftKeyFunctionGroups.TheInstance;
             var buttonsFunctions = new SoftKeyFunctionGroup("UserButtonsFunctions", AssignerRegularity.PerConsole, 0, 0);
 
