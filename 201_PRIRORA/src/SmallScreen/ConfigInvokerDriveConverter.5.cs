@@ -211,13 +211,13 @@ namespace SmallScreen
             this.lastValues = new BusPagesFunction("BusPages.Vca", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, addressPosition);
             // Per-bus limits are ids on the mastering regularity: one slave limit per bus type and
             // a path limit for VCAs.
-            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
-            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown);
+            this.parentAddress = new NetworkFunctionId("PerAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.currentData = new NetworkFunctionId("PerDryAuxMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.parentGenerator = new NetworkFunctionId("PerStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.uriHandle = new NetworkFunctionId("PerDryStemMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.generatorDisposed = new NetworkFunctionId("PerMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.filterPosition = new NetworkFunctionId("PerDryMasterMaxSlaves", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            this.captionLength = new NetworkFunctionId("PerVcaMaxPaths", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
     }
 }

@@ -37,73 +37,73 @@ namespace SmallScreen
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompThreshold", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompThreshold", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.L2"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompRatio", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompRatio", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.L3"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompKnee", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompKnee", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.L4"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompAttackTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompAttackTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.L5"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompReleaseTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompReleaseTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.L6"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompHoldoffTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompHoldoffTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R1"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateThreshold", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateThreshold", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R2"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateRange", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateRange", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R3"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateKnee", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateKnee", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R4"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateAttackTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateAttackTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R5"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateReleaseTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateReleaseTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.R6"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateHoldoffTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateHoldoffTime", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     // The blank group keeps this slot occupied, so the groups after it stay in
                     // their own positions.
                     functionGroup3.AddBlankFunctionGroup("B1");
@@ -111,29 +111,29 @@ namespace SmallScreen
                     functionGroup4.AddFunction("SelectDynHpf", AssignerRegularity.PerConsole, 0, 0);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompLPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompLPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.CompHPF"));
                     functionGroup4.AddFunction("SelectDynLpf", AssignerRegularity.PerConsole, 0, 0);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompHPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompHPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.B2"));
                     functionGroup3.AddFunctionGroup(functionGroup4);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("CompMakeupGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("CompMakeupGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup3.AddBlankFunctionGroup("B3");
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.GateLPF"));
                     functionGroup4.AddFunction("SelectDynHpf", AssignerRegularity.PerConsole, 0, 0);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateLPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateLPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup4 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Dynamics.GateHPF"));
                     functionGroup4.AddFunction("SelectDynLpf", AssignerRegularity.PerConsole, 0, 0);
                     functionGroup4.AddFunction(NoFunctionId);
                     functionGroup4.AddFunction(NoFunctionId);
-                    functionGroup4.AddFunction("GateHPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup4.AddFunction("GateHPFFrequency", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -153,10 +153,10 @@ namespace SmallScreen
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
-                    functionGroup8.AddFunction("Delay", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("Delay", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup8 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Delay.L2"));
                     functionGroup7.AddFunctionGroup(functionGroup8);
-                    functionGroup8.AddFunction("DelayModeAll", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("DelayModeAll", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
@@ -171,16 +171,16 @@ namespace SmallScreen
                     functionGroup8.AddFunction(NoFunctionId);
                     // The trailing argument 1 is passed the same way as the band numbers on the EQ
                     // page. AllPassFreq, AllPassQ and AllPassTypeSecondOrder all use 1.
-                    functionGroup8.AddFunction("AllPassFreq", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("AllPassFreq", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup8 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Delay.L5"));
                     functionGroup7.AddFunctionGroup(functionGroup8);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
-                    functionGroup8.AddFunction("AllPassQ", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("AllPassQ", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup8 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Delay.L6"));
                     functionGroup7.AddFunctionGroup(functionGroup8);
-                    functionGroup8.AddFunction("AllPassTypeSecondOrder", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("AllPassTypeSecondOrder", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
@@ -192,7 +192,7 @@ namespace SmallScreen
                     }
                     functionGroup8 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Delay.B1"));
                     functionGroup7.AddFunctionGroup(functionGroup8);
-                    functionGroup8.AddFunction("AllPassPolarity", default(AssignerRegularity?), default(int?), default(int?), AssignerFunctionLocation.Unknown);
+                    functionGroup8.AddFunction("AllPassPolarity", default(AssignerRegularity?), default(int?), default(int?), AssignerFunctionLocation.AudioServer);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
                     functionGroup8.AddFunction(NoFunctionId);
@@ -213,7 +213,7 @@ namespace SmallScreen
                     FunctionGroup functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.L1"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanReset", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanReset", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.L2"));
@@ -238,7 +238,7 @@ namespace SmallScreen
                     functionGroup11.AddBlankFunctionGroup();
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.L6"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
-                    functionGroup12.AddFunction("PanFeedLfeOnly", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanFeedLfeOnly", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
@@ -247,37 +247,37 @@ namespace SmallScreen
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanLeftRight", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanLeftRight", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.R2"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanWidth", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanWidth", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.R3"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanDivergence", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanDivergence", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.R4"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanFrontRear", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanFrontRear", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.R5"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanDepth", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanDepth", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup12 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Pan.R6"));
                     functionGroup11.AddFunctionGroup(functionGroup12);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
                     functionGroup12.AddFunction(NoFunctionId);
-                    functionGroup12.AddFunction("PanLFEGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup12.AddFunction("PanLFEGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     // Three blanks fill the bottom row (B1 to B3). With L1 to L6 and R1 to R6 that
                     // makes fifteen slots.
                     for (int n = 1; n <= 3; n++)
@@ -308,19 +308,19 @@ namespace SmallScreen
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
-                        functionGroup16.AddFunction("EQFreq", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.Unknown);
+                        functionGroup16.AddFunction("EQFreq", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.AudioServer);
                         functionGroup16 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.EQ.Band" + n + ".2"));
                         functionGroup15.AddFunctionGroup(functionGroup16);
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
-                        functionGroup16.AddFunction("EQQ", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.Unknown);
+                        functionGroup16.AddFunction("EQQ", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.AudioServer);
                         functionGroup16 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.EQ.Band" + n + ".3"));
                         functionGroup15.AddFunctionGroup(functionGroup16);
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
                         functionGroup16.AddFunction(NoFunctionId);
-                        functionGroup16.AddFunction("EQGain", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.Unknown);
+                        functionGroup16.AddFunction("EQGain", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.AudioServer);
                     }
                     functionGroup16 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.EQ.B1"));
                     functionGroup15.AddFunctionGroup(functionGroup16);
@@ -329,14 +329,14 @@ namespace SmallScreen
                     functionGroup16.AddFunction(NoFunctionId);
                     // The two filter frequency slots differ only by the trailing index, 1 here and
                     // 2 in B3. The blank between them keeps B2 empty.
-                    functionGroup16.AddFunction("FilterFreq", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup16.AddFunction("FilterFreq", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup15.AddBlankFunctionGroup();
                     functionGroup16 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.EQ.B3"));
                     functionGroup15.AddFunctionGroup(functionGroup16);
                     functionGroup16.AddFunction(NoFunctionId);
                     functionGroup16.AddFunction(NoFunctionId);
                     functionGroup16.AddFunction(NoFunctionId);
-                    functionGroup16.AddFunction("FilterFreq", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup16.AddFunction("FilterFreq", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -361,26 +361,26 @@ namespace SmallScreen
                     {
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L" + n));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("ExtSelectInput", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ExtSelectInput", default(AssignerRegularity?), default(int?), n, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                     }
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R1"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ExtInputSelect", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ExtInputSelect", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R2"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("DirectInputSum", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("DirectInputSum", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R3"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("DefaultInputSelect", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("DefaultInputSelect", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
@@ -396,7 +396,7 @@ namespace SmallScreen
                     {
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B2"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("InputPolarity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("InputPolarity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
@@ -413,7 +413,7 @@ namespace SmallScreen
                         // filler otherwise. Either way Trim stays the fourth entry.
                         if (PathRegularityConfig.HasSolo(regularity))
                         {
-                            functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                            functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -421,7 +421,7 @@ namespace SmallScreen
                         }
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("Trim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("Trim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -435,7 +435,7 @@ namespace SmallScreen
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L1"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("SourceAIn", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("SourceAIn", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         // The A-side pre-trim solo needs both solo and a single trim. Without
@@ -444,7 +444,7 @@ namespace SmallScreen
                         {
                             functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L2"));
                             functionGroup19.AddFunctionGroup(functionGroup20);
-                            functionGroup20.AddFunction("MomentaryPreTrimSolo A", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                            functionGroup20.AddFunction("MomentaryPreTrimSolo A", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                             functionGroup20.AddFunction(NoFunctionId);
                             functionGroup20.AddFunction(NoFunctionId);
                             functionGroup20.AddFunction(NoFunctionId);
@@ -455,32 +455,32 @@ namespace SmallScreen
                         }
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L3"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L4"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L5"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L6"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R1"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("SourceBIn", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("SourceBIn", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         // This is the B-side match for L2. It uses the same condition, so the A
@@ -489,7 +489,7 @@ namespace SmallScreen
                         {
                             functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R2"));
                             functionGroup19.AddFunctionGroup(functionGroup20);
-                            functionGroup20.AddFunction("MomentaryPreTrimSolo B", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                            functionGroup20.AddFunction("MomentaryPreTrimSolo B", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                             functionGroup20.AddFunction(NoFunctionId);
                             functionGroup20.AddFunction(NoFunctionId);
                             functionGroup20.AddFunction(NoFunctionId);
@@ -517,10 +517,10 @@ namespace SmallScreen
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("Balance", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("Balance", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R4"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("CycleAllMonoModes", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("CycleAllMonoModes", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
@@ -544,22 +544,22 @@ namespace SmallScreen
                     {
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R5"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("Attention", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("Attention", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R6"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("ClearAllAttentionLeds", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ClearAllAttentionLeds", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B1"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("MomentaryGainAudition", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("MomentaryGainAudition", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     }
                     // B2 and B3 repeat the logic of the external-input branch, so every input
                     // layout keeps polarity and trim in the same bottom slots.
@@ -567,7 +567,7 @@ namespace SmallScreen
                     {
                         functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B2"));
                         functionGroup19.AddFunctionGroup(functionGroup20);
-                        functionGroup20.AddFunction("InputPolarity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("InputPolarity", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
@@ -582,7 +582,7 @@ namespace SmallScreen
                         functionGroup19.AddFunctionGroup(functionGroup20);
                         if (PathRegularityConfig.HasSolo(regularity))
                         {
-                            functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                            functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -590,7 +590,7 @@ namespace SmallScreen
                         }
                         functionGroup20.AddFunction(NoFunctionId);
                         functionGroup20.AddFunction(NoFunctionId);
-                        functionGroup20.AddFunction("Trim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup20.AddFunction("Trim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -604,25 +604,25 @@ namespace SmallScreen
                     // with trailing index 1 or 2.
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L1"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("MultiInputIn", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MultiInputIn", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L2"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L3"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L4"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
@@ -630,7 +630,7 @@ namespace SmallScreen
                     functionGroup19.AddFunctionGroup(functionGroup20);
                     // Unlike the other L-column entries, this one passes null rather than 1 as its
                     // trailing argument.
-                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
@@ -639,34 +639,34 @@ namespace SmallScreen
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
-                    functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R1"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("MultiInputIn", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MultiInputIn", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R2"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("PhantomPower", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R3"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActivePad", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R4"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveLivePressHoldHighGainSensitivity", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R5"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
@@ -675,22 +675,22 @@ namespace SmallScreen
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
-                    functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("ActiveGain", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B1"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
-                    functionGroup20.AddFunction("MultiInputTrim", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MultiInputTrim", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     // B2 stays blank here, and the two B slots hold the per-input pre-trim solo
                     // and trim.
                     functionGroup19.AddBlankFunctionGroup();
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B3"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MomentaryPreTrimSolo", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
-                    functionGroup20.AddFunction("MultiInputTrim", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                    functionGroup20.AddFunction("MultiInputTrim", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                 }
                 // The MG/VCA page is always created as not available, for every path type.
                 new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.MgVcaPage")).AddFunctionGroup(MemoryTypeDriveConverter.nameAvailable);
@@ -709,13 +709,13 @@ namespace SmallScreen
                     {
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L2"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("SIPIsolate", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("SIPIsolate", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L3"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("PressHold.SIP", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("PressHold.SIP", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
@@ -727,7 +727,7 @@ namespace SmallScreen
                         functionGroup23.AddBlankFunctionGroup();
                     }
                     // monoExp picks between the two solo forms. The momentary form is the only
-                    // function on this page placed at LeftFunctionBlock rather than Default.
+                    // function on this page at the control surface rather than the audio server.
                     if (PathRegularityConfig.HasSolo(regularity, out bool monoExp))
                     {
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L4"));
@@ -738,7 +738,7 @@ namespace SmallScreen
                         }
                         else
                         {
-                            functionGroup22.AddFunction("Solo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                            functionGroup22.AddFunction("Solo", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         }
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
@@ -751,7 +751,7 @@ namespace SmallScreen
                     // Fader mute is added for every path, so L5 never needs a blank.
                     functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L5"));
                     functionGroup23.AddFunctionGroup(functionGroup22);
-                    functionGroup22.AddFunction("FaderMute", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup22.AddFunction("FaderMute", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     functionGroup22.AddFunction(NoFunctionId);
                     functionGroup22.AddFunction(NoFunctionId);
                     functionGroup22.AddFunction(NoFunctionId);
@@ -759,7 +759,7 @@ namespace SmallScreen
                     {
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L6"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("FaderSafe", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("FaderSafe", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
@@ -776,13 +776,13 @@ namespace SmallScreen
                         functionGroup23.AddFunctionGroup(functionGroup22);
                         // The two main solo feed selectors differ only by their trailing index, 1
                         // in R2 and 2 in R3.
-                        functionGroup22.AddFunction("MainSoloFeedSelect", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("MainSoloFeedSelect", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.R3"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("MainSoloFeedSelect", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("MainSoloFeedSelect", default(AssignerRegularity?), default(int?), 2, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
@@ -803,7 +803,7 @@ namespace SmallScreen
                     functionGroup22.AddFunction(NoFunctionId);
                     functionGroup22.AddFunction(NoFunctionId);
                     functionGroup22.AddFunction(NoFunctionId);
-                    functionGroup22.AddFunction("FaderGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                    functionGroup22.AddFunction("FaderGain", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     // The talkback inject check comes first, so a path with both talkback inject
                     // and fader dim shows talkback in B2. Each option puts its level or dim
                     // control in the fourth entry.
@@ -811,19 +811,19 @@ namespace SmallScreen
                     {
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.B2"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("MomentaryTalkbackSwitch", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("MomentaryTalkbackSwitch", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
-                        functionGroup22.AddFunction("TalkbackInjectDim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("TalkbackInjectDim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     }
                     else if (PathRegularityConfig.HasFaderDim(regularity))
                     {
                         functionGroup22 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.B2"));
                         functionGroup23.AddFunctionGroup(functionGroup22);
-                        functionGroup22.AddFunction("FaderDim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("FaderDim", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                         functionGroup22.AddFunction(NoFunctionId);
                         functionGroup22.AddFunction(NoFunctionId);
-                        functionGroup22.AddFunction("FaderDimLevel", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.Unknown);
+                        functionGroup22.AddFunction("FaderDimLevel", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {

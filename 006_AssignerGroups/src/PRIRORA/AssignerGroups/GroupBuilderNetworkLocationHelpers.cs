@@ -12,7 +12,7 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         public static FunctionGroup AddFunction(this FunctionGroup functionGroup, string functionName,
                                                 AssignerRegularity? regularity = null, int? regular = null,
-                                                int? index = null, AssignerFunctionLocation location = AssignerFunctionLocation.Unknown)
+                                                int? index = null, AssignerFunctionLocation location = AssignerFunctionLocation.Here)
         {
             functionGroup.AddFunction(new NetworkFunctionId(functionName, regularity ?? functionGroup.Id.Regularity, regular ?? functionGroup.Id.Regular,
                 index ?? functionGroup.Id.Index, location));
@@ -40,7 +40,7 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         public static ControlGroup AddControl(this ControlGroup controlGroup, string controlName,
                                               AssignerRegularity? regularity = null, int? regular = null,
-                                              int? index = null, AssignerControlLocation location = AssignerControlLocation.Unknown)
+                                              int? index = null, AssignerControlLocation location = AssignerControlLocation.Here)
         {
             controlGroup.AddControl(new NetworkControlId(controlName, 
                 regularity ?? controlGroup.Id.Regularity, regular ?? controlGroup.Id.Regular, index ?? controlGroup.Id.Index, location));
