@@ -84,9 +84,6 @@ namespace Options
             HasFftOverlay = true;
 
             SupportsOscControl = true;
-            // The layer manager builds a formatted layer of the OSC control paths, which reads their
-            // display number map.
-            SupportsOscControlPaths = true;
             HasVcaControl = true;
             HasAutomationRecallProtectMode = true;
             // Only the optional flavour is set. AlwaysStoresProtectFilterSettingInShowfile stays
