@@ -64,5 +64,25 @@ namespace PRIRORA.Tests.AudioServerSnapshots
             Assert.True(filter.Recall(0, AssignerRegularity.PerConsole, AutoSection.MuteGroup));
             Assert.False(filter.InquiredOf(AssignerRegularity.PerConsole, AutoSection.MuteGroup));
         }
+
+        [Fact]
+        public void ACellOutsideTheFilterableSetsHasNoCrossfadeAndIsNotSetInASceneFilter()
+        {
+            // A cue fire asks the crossfade filter for every stored cell: one outside the filterable sets (a bay's
+            // layer settings, a console function with no section) switches at once.
+            var crossfade = new CrossfadeFilter();
+            Assert.Equal(0, crossfade.GetSwitchAtMilliseconds(AssignerRegularity.PerBay, 0, AutoSection.Layers));
+            Assert.Equal(0, crossfade.GetStartTimeMilliseconds(AssignerRegularity.PerConsole, 0, AutoSection.NotSet));
+            Assert.Equal(0, crossfade.GetDurationMilliseconds(AssignerRegularity.PerConsole, 0, AutoSection.NotSet));
+
+            // A partial snapshot's filter (the snapshot copy) is given unused sections; only the filterable ones are set.
+            var scene = new PRIRORA.AudioServer.CueAutomation.PerSceneFilter();
+            scene.ClearAllToFalse();
+            scene.SetRegularRegularitySectionStore(1, AssignerRegularity.PerChan, AutoSection.NotSet, true);
+            scene.SetRegularRegularitySectionStore(1, AssignerRegularity.PerChan, AutoSection.Fader, true);
+            Assert.False(scene.Store(1, AssignerRegularity.PerChan, AutoSection.NotSet));
+            Assert.True(scene.Store(1, AssignerRegularity.PerChan, AutoSection.Fader));
+            Assert.False(scene.Store(2, AssignerRegularity.PerChan, AutoSection.Fader));
+        }
     }
 }

@@ -57,6 +57,20 @@ namespace PRIRORA.Tests.NetworkTypes
         }
 
         [Fact]
+        public void A_path_presets_filters_value_stored_with_a_show_is_a_known_type()
+        {
+            var serializer = new DataContractSerializer(typeof(ValueEventArgs));
+            var store = new Dictionary<PresetUISection, bool> { { PresetUISection.Fader, true } };
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, new PresetPathFiltersValueEventArgs(store, new Dictionary<PresetUISection, bool>()));
+                stream.Position = 0;
+                var copy = Assert.IsType<PresetPathFiltersValueEventArgs>(serializer.ReadObject(stream));
+                Assert.True(copy.PresetPathStoreFilters[PresetUISection.Fader]);
+            }
+        }
+
+        [Fact]
         public void Every_subtype_listed_on_ValueEventArgs_is_a_known_type_with_a_distinct_wire_tag()
         {
             var includes = typeof(ValueEventArgs).GetCustomAttributes(typeof(ProtoIncludeAttribute), false).Cast<ProtoIncludeAttribute>().ToList();

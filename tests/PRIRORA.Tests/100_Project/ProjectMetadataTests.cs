@@ -41,6 +41,19 @@ namespace PRIRORA.Tests.ProjectLib
         }
 
         [Fact]
+        public void TheShowsClientsFileIsWrittenByTheBinaryFormatterAndReadBack()
+        {
+            var saved = new LegacyProjectMetadataWrapper { Metadata = new ProjectInfo(root) };
+            var loaded = new LegacyProjectMetadataWrapper();
+
+            ((IPerformsFileSystemOperations)saved).SaveToFileSystem(root);
+            Assert.True(File.Exists(Path.Combine(root, "Clients.dat")));
+            ((IPerformsFileSystemOperations)loaded).LoadFromFileSystem(root);
+
+            Assert.NotNull(loaded.Metadata);
+        }
+
+        [Fact]
         public void CommandDataNamesItsTargetClientsAsParticipants()
         {
             var data = new ServerCommandData();

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -33,17 +34,15 @@ namespace PRIRORA.Tests.LiveAudioServer
         }
 
         /// <summary>
-        /// Starts the server as its own process from its output folder and types commands on its terminal (telnet is
-        /// off while EnableTelnet.cfg is absent): every step of its start runs, the paths' among them, whose command
-        /// level lists every path regularity the server made.
+        /// Starts the server as its own process from its output folder, hands it to the commands typed on its
+        /// terminal (telnet is off while EnableTelnet.cfg is absent) and ends it. The server keeps its console
+        /// settings and hardware configuration in the config folder, which other tests read: the folder is put back
+        /// as it was (what it adds goes, what it replaces or removes comes back).
         /// </summary>
-        [Fact]
-        public void TheServerRunsEveryStepOfItsStartAndAnswersItsPathsCommands()
+        private static void RunServer(Action<Process, StringBuilder> typeCommands)
         {
             if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
                 ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            // The server keeps its console settings and hardware configuration in the config folder, which other tests
-            // read: the folder is put back as it was (what it adds goes, what it replaces or removes comes back).
             string configDir = SystemFilePaths.ConfigFileDir;
             var before = Directory.Exists(configDir)
                 ? Directory.GetFiles(configDir).ToDictionary(file => file, File.ReadAllBytes)
@@ -74,14 +73,7 @@ namespace PRIRORA.Tests.LiveAudioServer
                     process.BeginErrorReadLine();
                     try
                     {
-                        // The init order lists every step from the first; the PATH level is there once the start is complete.
-                        var seen = TypeUntil(process, output, "Initialisation.ShowInitOrder", "Startup complete in");
-                        var main = seen.Substring(seen.IndexOf("TempestConsoleApp.Main:", StringComparison.Ordinal));
-                        Assert.Matches(@"^TempestConsoleApp\.Main:\s+Early Static Construction[\s\S]*\s+Paths\s+Post Path Centre Section[\s\S]*\s+Snmp Manager\s+TempestConsoleApp\.End:", main);
-
-                        process.StandardInput.WriteLine("PATH");
-                        seen = TypeUntil(process, output, "help", "PerTalkbackChan Path diagnostics");
-                        Assert.Matches(@"PerDryChan\s+PerDryChan Path diagnostics", seen);
+                        typeCommands(process, output);
                     }
                     finally
                     {
@@ -97,6 +89,126 @@ namespace PRIRORA.Tests.LiveAudioServer
                         File.Delete(file);
                 foreach (var file in before)
                     File.WriteAllBytes(file.Key, file.Value);
+            }
+        }
+
+        /// <summary>
+        /// Every step of the start runs, the paths' among them, whose command level lists every path regularity
+        /// the server made.
+        /// </summary>
+        [Fact]
+        public void TheServerRunsEveryStepOfItsStartAndAnswersItsPathsCommands()
+        {
+            RunServer((process, output) =>
+            {
+                // The init order lists every step from the first; the PATH level is there once the start is complete.
+                var seen = TypeUntil(process, output, "Initialisation.ShowInitOrder", "Startup complete in");
+                var main = seen.Substring(seen.IndexOf("TempestConsoleApp.Main:", StringComparison.Ordinal));
+                Assert.Matches(@"^TempestConsoleApp\.Main:\s+Early Static Construction[\s\S]*\s+Paths\s+Post Path Centre Section[\s\S]*\s+Snmp Manager\s+TempestConsoleApp\.End:", main);
+
+                process.StandardInput.WriteLine("PATH");
+                seen = TypeUntil(process, output, "help", "PerTalkbackChan Path diagnostics");
+                Assert.Matches(@"PerDryChan\s+PerDryChan Path diagnostics", seen);
+            });
+        }
+
+        /// <summary>
+        /// The output written since the mark, once it holds the text or the wait is over.
+        /// </summary>
+        private static string Answer(Process process, StringBuilder output, int mark, string command, string until, int seconds = 60)
+        {
+            process.StandardInput.WriteLine(command);
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            for (; ; )
+            {
+                Thread.Sleep(1000);
+                lock (output)
+                {
+                    string since = output.ToString().Substring(mark);
+                    if (since.Contains(until) || DateTime.UtcNow > end) return since;
+                }
+            }
+        }
+
+        private static int Mark(StringBuilder output)
+        {
+            lock (output) return output.Length;
+        }
+
+        /// <summary>
+        /// The server's jobs on good input, each once on a wrong one: a stereo channel and a mono bus formatted with
+        /// DSP (the formats the start makes), a reverb in a rack slot, a path preset saved and loaded, a snapshot
+        /// copied, a cue added and fired, a show saved and loaded back.
+        /// </summary>
+        [Fact]
+        public void TheServersJobsAnswerWithTheirResultsAndRefuseAWrongInput()
+        {
+            string name = "ProcessTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var written = new System.Collections.Generic.List<string>();
+            try
+            {
+                RunServer((process, output) =>
+                {
+                    TypeUntil(process, output, "Initialisation.ShowInitOrder", "Startup complete in");
+
+                    Assert.Contains("1: Stereo (2 components)", Answer(process, output, Mark(output), "FXRack.Formats", "5.1"));
+                    Answer(process, output, Mark(output), "PATH.PerChan.FORMAT 1 1", "Result:");
+                    var path = Answer(process, output, Mark(output), "PATH.PerChan.SHOW 1", "Slaves:");
+                    Assert.Contains("Format: Stereo", path);
+                    Assert.Matches(@"PerDspChan \d+ \(DSP allocated\)\s+PerDspChan \d+ \(DSP allocated\)", Answer(process, output, Mark(output), "PATH.PerChan.SHOW 1", "allocated)\n", 10));
+                    Assert.Contains("format 9 invalid.  Valid range is 0..4", Answer(process, output, Mark(output), "PATH.PerChan.FORMAT 2 9", "Valid range"));
+                    Answer(process, output, Mark(output), "PATH.PerAux.FORMAT 1 0", "Result:");
+                    Assert.Contains("Format: Mono", Answer(process, output, Mark(output), "PATH.PerAux.SHOW 1", "allocated)"));
+
+                    Assert.Contains("Succeeded in setting slot 1.1 to type Reverb", Answer(process, output, Mark(output), "FXRack.Set 1 1 2 2 1 1", "slot 1.1"));
+                    Assert.Contains("Currently type Reverb, using 2 block(s), giving 2 signal path(s). Format ID: Stereo", Answer(process, output, Mark(output), "FXRack.SHow 1 1", "Per leg data"));
+                    Assert.Contains("Type 999 is not a valid rack entry type", Answer(process, output, Mark(output), "FXRack.Set 1 2 999 1 1", "rack entry type"));
+
+                    var saved = Answer(process, output, Mark(output), "PRESETS.SAVEAS " + name + " PerChan 1 WholePath", "preset data");
+                    written.Add(Regex.Match(saved, @"preset data for PerChan index 1 to (.*)").Groups[1].Value.Trim());
+                    Assert.Contains(name, Answer(process, output, Mark(output), "PRESETS.LS", name));
+                    Assert.DoesNotContain("Cannot load preset", Answer(process, output, Mark(output), "PRESETS.LOAD " + name + " PerChan 2", "LoadPreset: called", 10));
+                    Assert.Contains("Cannot load preset", Answer(process, output, Mark(output), "PRESETS.LOAD NoSuch" + name + " PerChan 2", "Cannot load preset"));
+
+                    Assert.Contains("Snapshot contains 1 mementos", Answer(process, output, Mark(output), "AUTO.SNAP.Copy PerChan 1 Fader 3", "mementos"));
+
+                    // A cue is added once no fire is running (an add during a fire is refused); the new cue, the one with
+                    // the highest routing id, is fired.
+                    var end = DateTime.UtcNow.AddSeconds(120);
+                    MatchCollection cues;
+                    while ((cues = Regex.Matches(Answer(process, output, Mark(output), "AUTO.Cueman.Cuelist", "AudioServer:", 5), @"\n(\d+)\s+\d+\s+(\d+)\s+\d+\s")).Count < 3)
+                    {
+                        Assert.True(DateTime.UtcNow < end, "No cue was added: " + output);
+                        Answer(process, output, Mark(output), "AUTO.Cueman.Add", "AudioServer:", 5);
+                    }
+                    string added = cues.Cast<Match>().OrderBy(cue => int.Parse(cue.Groups[2].Value)).Last().Groups[1].Value;
+                    var fired = Answer(process, output, Mark(output), "AUTO.Cueman.Fire " + added, "PerChan 1 to Format", 30);
+                    Assert.Contains("Snapshot fire: \"Fire from terminal command\" Idx:" + added, fired);
+                    Assert.DoesNotContain("Exception during Snapshot fire", fired);
+                    Assert.Contains("No such cue", Answer(process, output, Mark(output), "AUTO.Cueman.Fire 99", "No such cue"));
+
+                    var save = Answer(process, output, Mark(output), "PROJECTS.Save " + name, "About to save to");
+                    string show = Regex.Match(save, @"About to save to (.*)").Groups[1].Value.Trim();
+                    written.Add(show);
+                    end = DateTime.UtcNow.AddSeconds(120);
+                    while (!Answer(process, output, Mark(output), "PROJECTS.LS", "AudioServer:", 5).Contains(name))
+                        Assert.True(DateTime.UtcNow < end, "No show file was written: " + output);
+                    Answer(process, output, Mark(output), "PATH.PerChan.CLEARFormat 1", "AudioServer:", 5);
+                    Assert.Contains("No Format", Answer(process, output, Mark(output), "PATH.PerChan.SHOW 1", "Slaves:"));
+                    var load = Answer(process, output, Mark(output), "PROJECTS.Load " + name, "Load from file: '" + name + "' Finished OK", 180);
+                    Assert.Contains("Finished OK", load);
+                    Assert.DoesNotContain("Purged", load);
+                    Assert.Contains("Format: Stereo", Answer(process, output, Mark(output), "PATH.PerChan.SHOW 1", "Slaves:"));
+                    Assert.Contains("Currently type Reverb", Answer(process, output, Mark(output), "FXRack.SHow 1 1", "Per leg data"));
+                });
+            }
+            finally
+            {
+                foreach (var file in written.Where(file => file.Length > 0))
+                {
+                    if (File.Exists(file)) File.Delete(file);
+                    if (Directory.Exists(file)) Directory.Delete(file, true);
+                }
             }
         }
     }

@@ -312,9 +312,9 @@ namespace AudioServer
         /// </summary>
         /// <param name="changeType">Kind of change</param>
         public void UncheckDockingPane(FormatChangeType changeType) {
-            // The Path is reported as not in use only when the change is a removal. Every other
-            // change type counts as in use.
-            OnInUseChanged(changeType == FormatChangeType.SetFormat);
+            // A change of one format for another is reported as a reformat, which leaves the path's
+            // live selection alone while its slaves are reassigned.
+            OnInUseChanged(changeType == FormatChangeType.ReFormat);
 
             // Handlers run before the master display and alert refresh, so blocks requery the new
             // assignment first.
