@@ -58,25 +58,52 @@ namespace PRIRORA.Tests.LiveTabletBridge
         [Fact]
         public void TheEffectsScreensFunctionsStandAtTheRackSlotThePageAssigns()
         {
-            // the slot range is read from the configuration folder; the spectralyser toggle is an assigner function
+            // In a domain of its own: the builder's page selection functions are process-wide, as in the bridge.
+            var domain = AppDomain.CreateDomain("079 tablet effects groups", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var scenario = (TabletFxGroupsScenario)domain.CreateInstanceAndUnwrap(typeof(TabletFxGroupsScenario).Assembly.FullName, typeof(TabletFxGroupsScenario).FullName);
+                int slot = AssignerRegularity.PerRackSlot.Max();
+                // The path processing page assigns "TabletFXFunctions" at the selected slot's PerRackSlot regular.
+                Assert.Equal(new[] { "DSPDeallocated PerRackSlot " + slot, "FxDeEsserFunctions True", "PerMuteGroup False" }, scenario.BuildAndDescribe(slot));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+
+    public sealed class TabletFxGroupsScenario : MarshalByRefObject
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        /// <summary>
+        /// Builds the bridge's effects screen groups and describes the group at the slot: its first function, whether
+        /// it holds the de-esser's group, and whether one stands at the mute groups.
+        /// </summary>
+        public string[] BuildAndDescribe(int slot)
+        {
             ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
-            lock (typeof(Assigner))
-                if (Assigner.TheAssigner == null)
-                    new TestAssigner();
+            if (Assigner.TheAssigner == null)
+                new TestAssigner();
             var type = typeof(LiveTabletBridgeGroupCreator).Assembly.GetType("PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders.TabletFxGroups");
             var builder = Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.Instance, null, new object[] { "LiveTab9794_" }, null);
             type.GetMethod("BuildFunctionGroups", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
 
-            // The path processing page assigns "TabletFXFunctions" at the selected slot's PerRackSlot regular.
-            int slot = AssignerRegularity.PerRackSlot.Max();
             var group = GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerRackSlot, slot, 0));
-            Assert.NotNull(group);
-            var deallocated = (NetworkFunctionId)group.GetFunctionIds().First();
-            Assert.Equal("DSPDeallocated", deallocated.Name);
-            Assert.Equal(AssignerRegularity.PerRackSlot, deallocated.Regularity);
-            Assert.Equal(slot, deallocated.Regular);
-            Assert.Contains(new FunctionGroupId("FxDeEsserFunctions", AssignerRegularity.PerRackSlot, slot, 0), group.GetContainedFunctionGroupIds());
-            Assert.Null(GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerMuteGroup, 1, 0)));
+            var first = (NetworkFunctionId)group.GetFunctionIds().First();
+            return new[]
+            {
+                first.Name + " " + first.Regularity + " " + first.Regular,
+                "FxDeEsserFunctions " + group.GetContainedFunctionGroupIds().Contains(new FunctionGroupId("FxDeEsserFunctions", AssignerRegularity.PerRackSlot, slot, 0)),
+                "PerMuteGroup " + (GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("TabletFXFunctions", AssignerRegularity.PerMuteGroup, 1, 0)) != null),
+            };
         }
+
+        public override object InitializeLifetimeService() => null;
     }
 }

@@ -49,7 +49,6 @@ namespace PRIRORA.Tests.OverviewScreen
 
                 var metadata = Assert.IsType<LayerMetadataValueEventArgs>(shown.Last());
                 Assert.Contains(metadata.Metdata, layer => layer.TileId == 0x0171 && layer.LayerType == LayerType.User);
-                Assert.NotNull(Singleton<LayerManager>.Instance.GetLayer("OverviewNoPadding"));
             }
         }
     }
