@@ -85,7 +85,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 this.switchControl = new AutoEventAssignerControl(
                     "PathSelectScreenSelectCtrl", 
-                    AssignerRegularity.PerConsole, 
+                    AssignerRegularity.PerAutomatic, 
                     0, 
                     0);
                 this.selectedSourceControls.Add(this.switchControl);

@@ -72,8 +72,8 @@ namespace FrontPanel.Shared
             // The suffix must be stored before the controls are assigned, because the
             // "Bay.SelectInsert" name is built from it.
             insertSuffix = suffix;
-            this.switchControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
-            contentControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            this.switchControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
+            contentControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             SwitchControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnSwitchDisplayChanged);
             ContentControl.PrepareChanged += new EventHandler<PrepareEventArgs>(OnContentPrepareChanged);
             ContentControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnContentDisplayChanged);

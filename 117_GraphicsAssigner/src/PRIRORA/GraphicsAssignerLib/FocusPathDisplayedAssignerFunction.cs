@@ -24,15 +24,15 @@ namespace PRIRORA.GraphicsAssignerLib
                         LedValueEventArgs.Off, InputValidity.InputInvalid,
                         OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            optionLinkControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            optionLinkControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             optionLinkControl.DisplayChanged += OptionLinkUpdate;
             Assigner.TheAssigner.AssignById(optionLinkControl, optionLinkFunctionId);
 
-            faderLockedControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            faderLockedControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             faderLockedControl.DisplayChanged += FaderLockedUpdate;
             Assigner.TheAssigner.AssignById(faderLockedControl, focusFaderLockedFunctionId);
 
-            assignModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            assignModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             assignModeControl.DisplayChanged += AssignModeUpdate;
             Assigner.TheAssigner.AssignById(assignModeControl, focusAssignModeFunctionId);
         }

@@ -29,15 +29,15 @@ namespace PRIRORA.GraphicsAssignerLib
         public MultiplePathSelectorFunction(string name, NetworkFunctionId pathAFunctionId, NetworkFunctionId pathBFunctionId, NetworkFunctionId pathSelectorFuntionId)
             : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsRegularityAndRegular,  new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 0), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            pathAControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            pathAControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             pathAControl.DisplayChanged += OnPathAChanged;
             Assigner.TheAssigner.AssignById(pathAControl, pathAFunctionId);
 
-            pathBControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            pathBControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             pathBControl.DisplayChanged += OnPathBChanged;
             Assigner.TheAssigner.AssignById(pathBControl, pathBFunctionId);
 
-            pathSelectorControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            pathSelectorControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             pathSelectorControl.DisplayChanged += OnPathSelectorChanged;
             Assigner.TheAssigner.AssignById(pathSelectorControl, pathSelectorFuntionId);
         }

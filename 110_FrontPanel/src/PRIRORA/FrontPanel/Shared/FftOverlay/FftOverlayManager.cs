@@ -15,7 +15,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
     /// </summary>
     public class FftOverlayManager
     {
-        private readonly AutoEventAssignerControl selectControllerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+        private readonly AutoEventAssignerControl selectControllerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
 
         /// <summary>
         /// Latest content reported for each rack slot, keyed by slot regular; a slot with no report
@@ -78,10 +78,10 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("FftOverlay.SelectedPathListener", AssignerRegularity.PerConsole, 0, 0);
             autoEventAssignerControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectedPathChanged);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl, "MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
-            AutoEventAssignerControl autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl2.DisplayChanged += new EventHandler<ValueEventArgs>(OnControllerTypeChanged);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "FFTOverlayControllerType", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
-            AutoEventAssignerControl autoEventAssignerControl3 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl3 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl3.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectedFxSlotChanged);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl3, "FXSlots.SelectedRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             // One listener for each rack slot in the FxRackSlotContent range, so slotContents
@@ -92,7 +92,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
                 eventAssignerControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnFxSlotContentChanged);
                 Assigner.TheAssigner.AssignByName(eventAssignerControl, "FXRackSlotContent", AssignerRegularity.PerRackSlot, num, 0, AssignerFunctionLocation.AudioServer);
             }
-            AutoEventAssignerControl autoEventAssignerControl4 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl4 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl4.DisplayChanged += new EventHandler<ValueEventArgs>(OnSelectEq);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl4, "Bay.SelectEQ", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             insertA.SwitchedOnWithFxContent += new EventHandler<ValueEventArgs>(OnInsertChanged);
@@ -103,9 +103,9 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
                 insertB.SwitchedOnWithFxContent += new EventHandler<ValueEventArgs>(OnInsertChanged);
                 insertB.ContentChangedWhileOn += new EventHandler<ValueEventArgs>(OnInsertChanged);
             }
-            AutoEventAssignerControl autoEventAssignerControl5 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl5 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl5.DisplayChanged += new EventHandler<ValueEventArgs>(OnEffectsPageSelected);
-            AutoEventAssignerControl autoEventAssignerControl6 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+            AutoEventAssignerControl autoEventAssignerControl6 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl6.DisplayChanged += new EventHandler<ValueEventArgs>(OnChannelViewSelected);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl5, "ScreenPageMenuRootItem.Effects", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             Assigner.TheAssigner.AssignByName(autoEventAssignerControl6, "ScreenPageMenuRootItem.ChannelView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);

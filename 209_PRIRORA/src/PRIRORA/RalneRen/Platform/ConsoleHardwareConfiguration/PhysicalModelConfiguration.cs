@@ -24,7 +24,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 			this._modelStore = modelStore;
 			// The helper control is registered with the assigner so that tile list updates reach
 			// AssignerControl_DisplayChanged.
-			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
+			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 			control.DisplayChanged += new EventHandler<ValueEventArgs>(this.AssignerControl_DisplayChanged);
 			Assigner.TheAssigner.AssignByName(control, "Tile Information", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 		}
