@@ -886,7 +886,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 var individualMasterUserKeyGroup = new SoftKeyFunctionGroup("SwitchFunctionGroup", AssignerRegularity.PerConsole, 0, switchCount);
                 masterUserKeyFunctionGroup.AddFunctionGroup(individualMasterUserKeyGroup, "UserSwitch" + switchCount);
                 individualMasterUserKeyGroup.AddSoftKeyLabelFunction(switchCount);
-                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.MasterUser, individualMasterUserKeyGroup);
+                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.MuteUser, individualMasterUserKeyGroup);
             }
 
             var channelViewUserKeyFunctionGroup = new SoftKeyFunctionGroup("ChannelViewUserKeySoftKeySelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
