@@ -99,6 +99,8 @@ namespace PRIRORA.NetworkTypes
             // and the automix groups (013's automix member: its 1-based group function value is the group's regular).
             // and the signal switchers (253's menu lists manager keeps an Input B item for each of groups 1 to 4).
             // and the network I/O (Dante) cards (109's IOSetupGroups addresses its one card as regular 1).
+            // and the internal I/O units (253's LocalIOViewModel: InternalA is regular 1, InternalB 2).
+            // and the matrices (117's matrix assigners and 109's MatrixManager look up layers "Matrix1" to "MatrixN").
             // and the effects loop (033's FX loop controller: BulkIOFamilyController names its one range from regular 1).
             // and the DAW control MIDI ports and their DAWs (013's ServerTable: DAW control port n is ipMIDI port n).
             // and the AFL and PFL buses (013's GroupResolver and WindowManager take their formatted paths, which ServerSite makes from 1).
@@ -113,6 +115,7 @@ namespace PRIRORA.NetworkTypes
                 || regularity == AssignerRegularity.PerSoloBus || regularity == AssignerRegularity.PerAutoMixGroup
                 || regularity == AssignerRegularity.PerSignalSwitcher
                 || regularity == AssignerRegularity.PerNetworkIOCard || regularity == AssignerRegularity.PerEffectsLoop
+                || regularity == AssignerRegularity.PerInternalIO || regularity == AssignerRegularity.PerMatrix
                 || regularity == AssignerRegularity.PerDawControlMidiPort || regularity == AssignerRegularity.PerControlledDaw
                 || regularity == AssignerRegularity.PerAflBus || regularity == AssignerRegularity.PerPflBus
                 || regularity == AssignerRegularity.PerLocalAutomatedSurface || regularity == AssignerRegularity.PerRemoteAutomatedSurface
