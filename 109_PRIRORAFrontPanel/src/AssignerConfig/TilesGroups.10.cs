@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             // One top-level group is built for each regular specifier. The regular number of that
             // specifier also sets the strip indices further down.
-            var A32Assigners = GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole);
+            var A32Assigners = GetFunctionGroupSpecifiers(AssignerRegularity.PerBay);
             // Top level strips group
             foreach (var a32Regular in A32Assigners)
             {
@@ -32,7 +32,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 AddFunction(stripsGlobalFilled, "QueryManager.QueriedPathLabelFunc", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 AddFunction(stripsGlobalFilled, "QueryManager.QueryState.Bay", location: AssignerFunctionLocation.Here);
 
-                var QuickScroll = new FunctionGroup("QuickScrollSelectorGroup.Default", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
+                var QuickScroll = new FunctionGroup("QuickScrollSelectorGroup.Default", AssignerRegularity.PerBay, a32Regular.Regular, 0);
                 stripsGlobalFilled.AddFunctionGroup(QuickScroll, "QuickScrollSelector");
                 AddFunction(QuickScroll, "QuickScrollerPrev", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 AddFunction(QuickScroll, "QuickScrollerNext", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
@@ -40,7 +40,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 AddFunction(QuickScroll, "QuickScrollerNextHold", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 AddFunction(QuickScroll, "QuickScrollerEnter", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-                var QuickScrollQueried = new FunctionGroup("QuickScrollSelectorGroup.Queried", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
+                var QuickScrollQueried = new FunctionGroup("QuickScrollSelectorGroup.Queried", AssignerRegularity.PerBay, a32Regular.Regular, 0);
                 // The queried group gets five empty slots, one for each function added to the
                 // default quick-scroll group, so the two groups keep the same shape. It is never
                 // added to the bay group here.
@@ -61,36 +61,36 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 AddFunction(stripsGlobalFilled, $"{nameof(FlipToFaderState)}.{nameof(FlipToFaderState.FlipAllFadersFunc)}", location: AssignerFunctionLocation.Here);
                 AddFunction(stripsGlobalFilled, "LayerColor");
                 AddFunction(stripsGlobalFilled, "LayerCue");
-                AddFunction(stripsGlobalFilled, $"PrevLayer", AssignerRegularity.PerConsole);
-                AddFunction(stripsGlobalFilled, $"NextLayer", AssignerRegularity.PerConsole);
-                AddFunction(stripsGlobalFilled, $"ActualTileBankToScreen", AssignerRegularity.PerConsole);
+                AddFunction(stripsGlobalFilled, $"PrevLayer", AssignerRegularity.PerBay);
+                AddFunction(stripsGlobalFilled, $"NextLayer", AssignerRegularity.PerBay);
+                AddFunction(stripsGlobalFilled, $"ActualTileBankToScreen", AssignerRegularity.PerBay);
                 AddFunction(stripsGlobalFilled, "Mapped.ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 // Each bank takes four slots in a fixed order: color, an empty slot, name, then
                 // call. The total grows with the number of banks returned for
                 // AssignerRegularity.Bank.
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {
-                    AddFunction(stripsGlobalFilled, "BankColor", AssignerRegularity.PerConsole, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankColor", AssignerRegularity.PerBay, assignerRegular: regular);
                     stripsGlobalFilled.AddFunction(NoFunctionId);
-                    AddFunction(stripsGlobalFilled, "BankName", AssignerRegularity.PerConsole, assignerRegular: regular);
-                    AddFunction(stripsGlobalFilled, "BankCall", AssignerRegularity.PerConsole, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankName", AssignerRegularity.PerBay, assignerRegular: regular);
+                    AddFunction(stripsGlobalFilled, "BankCall", AssignerRegularity.PerBay, assignerRegular: regular);
                 }
                 // The bank swap group has two fixed calls, then one assign slot for each bank, so
                 // its length follows the bank count.
-                var swapswitchBank = new FunctionGroup("SwapSwitchGroup.Bank", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
+                var swapswitchBank = new FunctionGroup("SwapSwitchGroup.Bank", AssignerRegularity.PerBay, a32Regular.Regular, 0);
                 stripsGlobalFilled.AddFunctionGroup(swapswitchBank, "SwapSwitchSwapPoint");
-                AddFunction(swapswitchBank, "CallSwapBank", AssignerRegularity.PerConsole);
-                AddFunction(swapswitchBank, "CallSwapAllTiles", AssignerRegularity.PerConsole);
+                AddFunction(swapswitchBank, "CallSwapBank", AssignerRegularity.PerBay);
+                AddFunction(swapswitchBank, "CallSwapAllTiles", AssignerRegularity.PerBay);
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {
-                    AddFunction(swapswitchBank, "AssignSwapBank", AssignerRegularity.PerConsole, assignerRegular: regular);
+                    AddFunction(swapswitchBank, "AssignSwapBank", AssignerRegularity.PerBay, assignerRegular: regular);
                 }
 
                 // The tile swap group matches the bank swap group's layout: one press function, an
                 // empty slot where the second call would be, then one empty slot per bank. It is
                 // never attached to the bay group here.
-                var swapswitchTile = new FunctionGroup("SwapSwitchGroup.Tile", AssignerRegularity.PerConsole, a32Regular.Regular, 0);
-                AddFunction(swapswitchTile, "SwapPressTile", AssignerRegularity.PerConsole);
+                var swapswitchTile = new FunctionGroup("SwapSwitchGroup.Tile", AssignerRegularity.PerBay, a32Regular.Regular, 0);
+                AddFunction(swapswitchTile, "SwapPressTile", AssignerRegularity.PerBay);
                 swapswitchTile.AddFunction(NoFunctionId);
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
                 {

@@ -221,9 +221,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             var crosspointOutNamesFunctionGroupSpecifiers
                 = GetFunctionGroupSpecifiers(
-                    AssignerRegularity.PerStrip,
-                    AssignerRegularityHelper.Min(AssignerRegularity.PerStrip),
-                    AssignerRegularityHelper.Max(AssignerRegularity.PerStrip));
+                    AssignerRegularity.PerMatrixChan,
+                    AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
+                    AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan));
 
             foreach (var functionGroupSpecifier in crosspointOutNamesFunctionGroupSpecifiers)
             {
@@ -276,9 +276,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildCrosspointFunctionGroups()
         {
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.PerStrip,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerStrip),
-                AssignerRegularityHelper.Max(AssignerRegularity.PerStrip)))
+                AssignerRegularity.PerMatrixChan,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
+                AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixCrosspointInputRows; rowNumber++)
                 {
@@ -397,8 +397,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Registers the display functions by name. BuildOutputPathLabelsFunctionGroups refers
             // to these names as strings, so the names must stay the same in both places.
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.PerStrip,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerStrip), AssignerRegularityHelper.Max(AssignerRegularity.PerStrip)))
+                AssignerRegularity.PerMatrixChan,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan), AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
             {
                 //Regular display
                 new RegularFormatDisplayFunction("RegularFormatDisplay.OUT {0:00}", functionGroupSpecifier.Regularity,
