@@ -70,11 +70,11 @@ namespace GraphicsAssigner
         public PathSelectToScreenSelectFunction(int tile, int screen, SelectionFunction configFile) : base("PathSelectToScreenSelect", AssignerRegularity.PerBay, tile, 0, DisplayAs.DisplayAsLayerPosition)
         {
             NetworkFunctionId actualTilebankToScreen = new NetworkFunctionId("ActualTileBankToScreen", AssignerRegularity.PerBay, tile, 0, AssignerFunctionLocation.Here);
-            m_actualTiles = new AutoEventAssignerControl("ActualTileBankToScreenTileCtrl", AssignerRegularity.PerConsole);
+            m_actualTiles = new AutoEventAssignerControl("ActualTileBankToScreenTileCtrl", AssignerRegularity.PerAutomatic);
             Assigner.TheAssigner.AssignById(m_actualTiles, actualTilebankToScreen);
 
             NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
-            AutoEventAssignerControl screenFollowSelectMode = new AutoEventAssignerControl("ScreenFollowSelectButtonCtrl", AssignerRegularity.PerConsole);
+            AutoEventAssignerControl screenFollowSelectMode = new AutoEventAssignerControl("ScreenFollowSelectButtonCtrl", AssignerRegularity.PerAutomatic);
             screenFollowSelectMode.DisplayChanged += new EventHandler<ValueEventArgs>(OnFollowSelectMode);
             Assigner.TheAssigner.AssignById(screenFollowSelectMode, screenFollowSelectFunctionId);
 
@@ -121,13 +121,13 @@ namespace GraphicsAssigner
 
         public ActualTileBankToScreenFunction(int screen, LayerManager commandManager) : base("ActualTileBankToScreen", AssignerRegularity.PerBay, screen, 0, DisplayAs.DisplayAsLayerPosition)
         {
-            m_bankToScreen = new AutoEventAssignerControl("BankToScreenctrl", AssignerRegularity.PerConsole);
+            m_bankToScreen = new AutoEventAssignerControl("BankToScreenctrl", AssignerRegularity.PerAutomatic);
             m_bankToScreen.PrepareChanged += new EventHandler<PrepareEventArgs>(OnBankPrepare);
             m_bankToScreen.DisplayChanged += new EventHandler<ValueEventArgs>(OnBankState);
             Assigner.TheAssigner.AssignByName(m_bankToScreen, "BankToScreen", AssignerRegularity.PerBay, screen, 0, AssignerFunctionLocation.Here);
 
             NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
-            m_screenButtonLight = new AutoEventAssignerControl("ScreenButtonLightCtrl", AssignerRegularity.PerConsole);
+            m_screenButtonLight = new AutoEventAssignerControl("ScreenButtonLightCtrl", AssignerRegularity.PerAutomatic);
             m_screenButtonLight.DisplayChanged += new EventHandler<ValueEventArgs>(OnFollowSelectMode);
             Assigner.TheAssigner.AssignById(m_screenButtonLight, screenFollowSelectFunctionId);
 
