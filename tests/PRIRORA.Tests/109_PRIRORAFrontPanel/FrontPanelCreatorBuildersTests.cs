@@ -98,5 +98,30 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             var details = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ScreenQueryPerAuxBusDetailsFunctions", AssignerRegularity.PerAux, 1, 0));
             Assert.Equal(60, details.NumFunctionGroups);
         }
+
+        /// <summary>
+        /// The matrix outputs' groups stand at the matrix channels the matrix layers hold, where the output bank
+        /// assigner assigns them, each headed by its output's number display.
+        /// </summary>
+        [Fact]
+        public void MatrixOutputGroupsStandAtTheMatrixChannels()
+        {
+            Build("GroupBuilders.MatrixGroups");
+
+            FunctionId display = Functions("MatrixOutputFunctions", AssignerRegularity.PerMatrixChan, 2).First();
+            Assert.Equal("RegularFormatDisplay.OUT {0:00}", display.Name);
+            Assert.Equal(AssignerRegularity.PerMatrixChan, display.Regularity);
+            Assert.Equal(2, display.Regular);
+        }
+
+        /// <summary>The I/O setup builds the functions of both internal I/O units, A (regular 1) and B (2).</summary>
+        [Fact]
+        public void IoSetupBuildsBothInternalUnits()
+        {
+            Build("GroupBuilders.IOSetupGroups");
+
+            Assert.NotEmpty(Functions("InternalIOFunctions", AssignerRegularity.PerInternalIO, 1));
+            Assert.NotEmpty(Functions("InternalIOFunctions", AssignerRegularity.PerInternalIO, 2));
+        }
     }
 }

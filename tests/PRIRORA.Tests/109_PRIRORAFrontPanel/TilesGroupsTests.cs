@@ -9,7 +9,7 @@ using PRIRORA.GraphicsAssignerLib.SoftKeys;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
-using PRIRORA.UIConfig;
+using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UtilsLib;
 using Xunit;
 
@@ -36,8 +36,11 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
         }
 
-        [Fact]
-        public void TheTileGroupsStandWhereTheTileAssignmentsLookThemUp()
+        /// <summary>
+        /// Runs the program's start steps the builders need, on a fresh assigner, then the test; the test run's
+        /// assigner, viewer and soft key manager are put back after.
+        /// </summary>
+        private static void InAFreshStart(Action test)
         {
             object assignerBefore = s_theAssigner.GetValue(null);
             object softKeysBefore = s_theSoftKeys.GetValue(null);
@@ -50,15 +53,10 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                     s_theAssigner.SetValue(null, null);
                     new TestAssigner();
                 }
-                // The strips' number displays read the path map viewer: a fresh one with a map per path (this build's
-                // options map none), as its constructor makes them on a console with mapped paths.
+                // The strips' number displays read the path map viewer: a fresh one, with the maps its constructor makes
+                // for the paths the options map, over the shipped path settings (no track bus or mix-minus paths).
                 s_theViewer.SetValue(null, null);
-                var viewer = new PathNumMapViewer();
-                var maps = (Dictionary<AssignerRegularity, PathNumMapViewerControl>)typeof(PathNumMapViewer)
-                    .GetField("m_mapViewerControls", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
-                foreach (var path in PathRegularityConfig.AllPathRegularities.SelectMany(r => new[] { r, AssignerRegularityHelper.GetMasterRegularity(r) }))
-                    if (path != AssignerRegularity.NotSet && !maps.ContainsKey(path))
-                        maps.Add(path, new PathNumMapViewerControl(path, viewer));
+                new PathNumMapViewer();
                 // The program makes the soft key manager before it builds its groups; the builder files its user keys there.
                 new SoftKeyFunctionGroupManager();
                 // The program registers the showfile storage items with its project client at start.
@@ -72,17 +70,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 var tiles = new[] { new TileConfig(TileType.LiveChannel, "0171", 0, 2, AssignerRegularity.PerBay, 0, "Fader Tile 1") };
                 ConsoleHardwareConfigStore.GenerateHardwareConfigurationFile(PhysicalModel.L100, tiles, new[] { new ScreenConfig(ScreenType.Main, 0, 2) }, 0x0171);
                 ConsoleHardwareConfigStore.LoadHardwareConfigFile();
-                var type = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.TilesGroups", true);
-                ((GroupBuilder)Activator.CreateInstance(type, true)).BuildGroups();
-
-                var groups = Singleton<GroupManager>.Instance;
-                FunctionGroup master = groups.FindFunctionGroup(new FunctionGroupId("MasterTileFunctions", AssignerRegularity.PerConsole, 0, 0));
-                Assert.NotNull(master);
-                NetworkFunctionId gain = master.GetFunctionIds().OfType<NetworkFunctionId>().First(f => f.Name == "FaderGain");
-                Assert.Equal(AssignerFunctionLocation.AudioServer, gain.Location);
-                Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("ChanTileBayTestFunctions", AssignerRegularity.PerBay, 1, 0)));
-                Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("ChanTileStripTestFunctions", AssignerRegularity.PerStrip, 1, 0)));
-                Assert.NotNull(groups.FindControlGroup(new ControlGroupId("MasterTile.KeypadControls", AssignerRegularity.PerConsole, 0, 0)));
+                test();
             }
             finally
             {
@@ -91,6 +79,37 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
+        }
+
+        /// <summary>Builds one of the group creator's builders, made by name as the creator makes it.</summary>
+        private static void Build(string builder)
+        {
+            var type = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig." + builder, true);
+            ((GroupBuilder)Activator.CreateInstance(type, true)).BuildGroups();
+        }
+
+        [Fact]
+        public void TheTileGroupsStandWhereTheTileAssignmentsLookThemUp()
+        {
+            InAFreshStart(() =>
+            {
+                Build("TilesGroups");
+
+                var groups = Singleton<GroupManager>.Instance;
+                FunctionGroup master = groups.FindFunctionGroup(new FunctionGroupId("MasterTileFunctions", AssignerRegularity.PerConsole, 0, 0));
+                Assert.NotNull(master);
+                NetworkFunctionId gain = master.GetFunctionIds().OfType<NetworkFunctionId>().First(f => f.Name == "FaderGain");
+                Assert.Equal(AssignerFunctionLocation.AudioServer, gain.Location);
+                Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("ChanTileBayTestFunctions", AssignerRegularity.PerBay, 1, 0)));
+                // The swap manager switches the tile's bay group (bay 0 here) between its bank and tile swap groups.
+                FunctionGroup bay = groups.FindFunctionGroup(new FunctionGroupId("ChanTileBayFunctions", AssignerRegularity.PerBay, 0, 0));
+                Assert.NotNull(bay);
+                Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("SwapSwitchGroup.Tile", AssignerRegularity.PerBay, 0, 0)));
+                Assert.Contains(new NetworkFunctionId("PrevLayer", AssignerRegularity.PerBay, 0, 0, AssignerFunctionLocation.Here),
+                    bay.GetFunctionIds().OfType<NetworkFunctionId>());
+                Assert.NotNull(groups.FindFunctionGroup(new FunctionGroupId("ChanTileStripTestFunctions", AssignerRegularity.PerStrip, 1, 0)));
+                Assert.NotNull(groups.FindControlGroup(new ControlGroupId("MasterTile.KeypadControls", AssignerRegularity.PerConsole, 0, 0)));
+            });
         }
     }
 }

@@ -222,8 +222,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             var crosspointOutNamesFunctionGroupSpecifiers
                 = GetFunctionGroupSpecifiers(
                     AssignerRegularity.PerMatrixChan,
-                    AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
-                    AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan));
+                    minRegular: AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
+                    maxRegular: AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan));
 
             foreach (var functionGroupSpecifier in crosspointOutNamesFunctionGroupSpecifiers)
             {
@@ -277,8 +277,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
                 AssignerRegularity.PerMatrixChan,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
-                AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
+                minRegular: AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan),
+                maxRegular: AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixCrosspointInputRows; rowNumber++)
                 {
@@ -398,7 +398,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // to these names as strings, so the names must stay the same in both places.
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
                 AssignerRegularity.PerMatrixChan,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan), AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
+                minRegular: AssignerRegularityHelper.Min(AssignerRegularity.PerMatrixChan), maxRegular: AssignerRegularityHelper.Max(AssignerRegularity.PerMatrixChan)))
             {
                 //Regular display
                 new RegularFormatDisplayFunction("RegularFormatDisplay.OUT {0:00}", functionGroupSpecifier.Regularity,
