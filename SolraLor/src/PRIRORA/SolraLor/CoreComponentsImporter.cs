@@ -25,14 +25,15 @@ namespace PRIRORA.SolraLor
         /// Makes the node's core components (its <see cref="NetManager"/>), which the members below
         /// hand out; the start calls it before it uses them. The local host the start registered with
         /// <see cref="LocalHostProviderManager"/> beforehand is registered among the node's domains, where
-        /// its sub-hosts are looked up.
+        /// its sub-hosts are looked up: it takes the place of the node's own local host (its id and the domains under it), so the
+        /// node's domains and its local id name one host.
         /// </summary>
         public static void Initialise()
         {
             _ = NetManager.Instance;
             IProvidesLocalHost localHostProvider = PRIRORA.UtilsLib.Singleton<LocalHostProviderManager>.Instance.LocalHostProvider;
             if (localHostProvider != null)
-                NetManager.Instance.Domains.Register(localHostProvider.LocalHost);
+                NetManager.Instance.Domains.ReplaceHost(localHostProvider.LocalHost, NetManager.Instance.LocalId);
         }
 
         /// <summary>

@@ -259,6 +259,18 @@ namespace PRIRORA.SolraLor.Domains
             subDomain.m_parent = this;
         }
 
+        /// <summary>
+        /// Takes the place of the domain: its address and the domains under it.
+        /// </summary>
+        internal void TakePlaceOf(Domain domain)
+        {
+            m_address = domain.m_address;
+            foreach (Domain subDomain in domain.SubDomains)
+            {
+                AddSubDomain(subDomain);
+            }
+        }
+
         internal void RemoveSubDomain(Domain subDomain)
         {
             lock (m_subDomains)

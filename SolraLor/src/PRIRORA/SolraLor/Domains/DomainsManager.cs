@@ -179,6 +179,21 @@ namespace PRIRORA.SolraLor.Domains
             return rejected;
         }
 
+        /// <summary>
+        /// Puts the host in the place of the registered host at the id (its address and the domains
+        /// under it), as the same node: no domain is deregistered or registered.
+        /// </summary>
+        internal void ReplaceHost(Host host, HostID hostId)
+        {
+            lock (m_lock)
+            {
+                Domain former = m_domains[new Address(hostId)];
+                host.TakePlaceOf(former);
+                m_domains[former.Address] = host;
+                host.Manager = this;
+            }
+        }
+
         private bool CanRegister(Domain domain)
         {
             if (domain.Address.IsFullyMasked || m_domains.ContainsKey(domain.Address))
