@@ -171,6 +171,12 @@ namespace PRIRORA.Tests.LiveAudioServer
                     Assert.Contains("Cannot load preset", Answer(process, output, Mark(output), "PRESETS.LOAD NoSuch" + name + " PerChan 2", "Cannot load preset"));
 
                     Assert.Contains("Snapshot contains 1 mementos", Answer(process, output, Mark(output), "AUTO.SNAP.Copy PerChan 1 Fader 3", "mementos"));
+                    string vtl = "\"vm.Bridge Virtual Tie Lines.Card 1 1-32.1.1\"".Replace("vm", Environment.MachineName);
+                    Assert.Contains("returned: Ok", Answer(process, output, Mark(output), "ROUTER.Route.MAKE " + vtl + " \"" + Environment.MachineName + ".FX Loop.1 to 32.1.1\"", "returned:"));
+                    Assert.Contains("1 route(s) found.", Answer(process, output, Mark(output), "ROUTER.Route.LiSt", "found."));
+                    Assert.Contains("Unmake 1 routes?", Answer(process, output, Mark(output), "ROUTER.Route.UNMAKE 1", "preview routes"));
+                    Assert.Contains("Unmade 1 route(s).", Answer(process, output, Mark(output), "y", "route(s)."));
+                    Assert.Contains("returned: UnknownDestination", Answer(process, output, Mark(output), "ROUTER.Route.MAKE " + vtl + " " + Environment.MachineName + ".NoSuch", "returned:"));
 
                     // A cue is added once no fire is running (an add during a fire is refused); the new cue, the one with
                     // the highest routing id, is fired.
