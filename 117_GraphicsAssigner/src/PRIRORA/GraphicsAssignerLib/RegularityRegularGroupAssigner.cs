@@ -50,7 +50,7 @@ namespace PRIRORA.GraphicsAssignerLib
         m_traceSource.TraceEvent(TraceEventType.Error, 0, "Cannot find control group {0}", controlGroupId);
         throw new ArgumentException($"RegularityRegularGroupAssigner: Cannot find control group {controlGroupId}");
       }
-      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
+      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
       m_selectedRegularityRegularControl.PrepareChanged +=
         m_selectedRegularityRegularControl_PrepareChanged;
       m_selectedRegularityRegularControl.DisplayChanged +=
