@@ -15,7 +15,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
     internal partial class BayGroups
     {
         /// <summary>
-        /// Builds the bay popup's control group: the lock button, then the insert meters and the bus details.
+        /// Builds the bay popup's control group: the lock button, then the insert meters and the bus details; and the
+        /// fast setup linking group.
         /// </summary>
         private void BuildPathControlGroups()
         {
@@ -28,6 +29,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             bayPopup.AddControlGroup(insertMeters);
 
             bayPopup.AddControlGroup(new ControlGroup(GetControlGroupId("BayPopup.BusDetails")));
+
+            // FastSetup's whole channel linking (FrontPanelInitialAssignments): no built view places its controls.
+            new ControlGroup(GetControlGroupId("PathLinkFastSetupControls"));
         }
 
         /// <summary>

@@ -41,8 +41,6 @@ namespace PRIRORA.FrontPanel.Controls
       {
         m_matrixVisibleFunction = ((IAssignerInternals)Assigner.TheAssigner).FindFunctionLocally("Matrix.Visible", AssignerRegularity.PerConsole, 0, 0) as SelectionFunction;
       }
-
-      App.MakeInitialAssignments += MakeInitialAssignments;
     }
 
     private void MakeInitialAssignments(object sender, EventArgs eventArgs)
