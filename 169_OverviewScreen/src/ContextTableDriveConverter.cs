@@ -821,7 +821,7 @@ namespace OverviewScreen
                     (BaseOverviewLayer) LayerManager.Instance.GetLayer(currentOutputLayerCode),
                     OutputPaging, OutputPagingMax);
             }
-            else
+            else if (TileView.BoolLedState || RemoteTileView.BoolLedState)
             {
                 // Both tile views recompute their layout from the metadata rather than from a
                 // layer.

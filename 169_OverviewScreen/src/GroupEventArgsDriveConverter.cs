@@ -248,7 +248,7 @@ namespace OverviewScreen
             // controls are built.
             using (AssignerScope scope = assignerScope.Extend(string.Empty))
             {
-                scope.Regularity = AssignerRegularity.PerConsole;
+                scope.Regularity = AssignerRegularity.PerStrip;
                 // Setting Regular to the bar number makes each name below resolve to this channel
                 // bar's instance of the control. BankNumber plays no part in the binding.
                 scope.Regular = ChannelBarNumber;

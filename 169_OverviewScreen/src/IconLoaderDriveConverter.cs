@@ -19,8 +19,8 @@ namespace OverviewScreen
     /// </summary>
     private const int NumBanks = 53;
     /// <summary>
-    /// Upper bound passed with lower bound 1 when asking for per-path specifiers, so each bank gets
-    /// one group per location from 1 to this count.
+    /// Upper bound passed with lower bound 1 when asking for per-strip specifiers, so each bank gets
+    /// one group per strip from 1 to this count.
     /// </summary>
     private const int NavLocationCount = 12;
 
@@ -65,7 +65,7 @@ namespace OverviewScreen
         // "D2" pads to two digits, so bank 1 gives "OverviewBank01" and bank 53 gives
         // "OverviewBank53".
         string bank = "OverviewBank" + path.ToString("D2");
-        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, minRegular: 1, maxRegular: NavLocationCount))
         {
           var channelBay = new ControlGroup(controlSpecifier.ToControlGroupId(bank));
 
@@ -122,7 +122,7 @@ namespace OverviewScreen
       {
         // The group id and the control name both carry the ".GlobalStripControls" suffix.
         string bank = "OverviewBank" + path.ToString("D2") + ".GlobalStripControls";
-        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, minRegular: 1, maxRegular: NavLocationCount))
         {
           var spillChannel = new ControlGroup(controlSpecifier.ToControlGroupId(bank));
           spillChannel.AddControl(bank + ".SelectSwitch");
@@ -375,7 +375,7 @@ namespace OverviewScreen
       for (int path = 1; path <= NumBanks; path++)
       {
         string bank = "OverviewBank" + path.ToString("D2");
-        foreach (var controlSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerStrip, minRegular: 1, maxRegular: NavLocationCount))
         {
           var directionLine = new FunctionGroup(controlSpecifier.ToFunctionGroupId(bank + ".GlobalStripFunctions"));
           directionLine.AddFunction(bank + ".SelectSwitch");

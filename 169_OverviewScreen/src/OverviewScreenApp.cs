@@ -108,9 +108,9 @@ namespace OverviewScreen
 
         protected override void ConfigureNetworkGroupSettings(InitParameters parameters)
         {
-            // The Rcu is made the master both for control-surface endpoints and for surface IDs.
+            // The Rcu is made the master both for audio-server endpoints and for surface IDs.
             // The assigner view models take their surface ID from the shared provider.
-            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveControlSurface, NetworkComponentType.LiveFrontPanel);
+            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveAudioServer, NetworkComponentType.LiveFrontPanel);
             NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.LiveFrontPanel);
             AssignerControlViewModel.SetSurfaceIdProvider(Singleton<SurfaceIdProvider>.Instance);
         }
@@ -363,10 +363,10 @@ namespace OverviewScreen
                        {
                            new ClientCreationInfo
                                {
-                                   // The assigner connects as a client to a control surface on
+                                   // The assigner connects as a client to the audio server on
                                    // another host and to the Rcu on this host.
-                                   ServerLocation = ServerLocation.ControlSurface,
-                                   ServerNetworkComponentType = NetworkComponentType.LiveControlSurface
+                                   ServerLocation = ServerLocation.AudioServer,
+                                   ServerNetworkComponentType = NetworkComponentType.LiveAudioServer
                                }, 
                            new ClientCreationInfo
                                {
