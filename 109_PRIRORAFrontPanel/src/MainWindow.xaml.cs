@@ -546,7 +546,7 @@ namespace PRIRORA.FrontPanel
             // FX Screen
             new RegularityRegularGroupAssigner(
                 "EffectsFXScreen",
-                AssignerRegularity.PerConsole,
+                AssignerRegularity.PerChan,
                 1,
                 "FXFunctions",
                 new NetworkFunctionId("FXSlots.SelectedRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
@@ -555,7 +555,7 @@ namespace PRIRORA.FrontPanel
                 true);
             new RegularityRegularGroupAssigner(
                 "ChannelDetailsFXScreen",
-                AssignerRegularity.PerConsole,
+                AssignerRegularity.PerChan,
                 1,
                 "FXFunctions",
                 bayInsertedRackSlotHelperFuncId,
@@ -564,10 +564,10 @@ namespace PRIRORA.FrontPanel
                 true);
 
             // FX strip control group
-            GroupManager.Instance.Assign(new ControlGroupId("FXStripControls", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FXStripFunctions", AssignerRegularity.PerChan, 1, 0));
+            GroupManager.Instance.Assign(new ControlGroupId("FXStripControls", AssignerRegularity.PerChan, 1, 0), new FunctionGroupId("FXStripFunctions", AssignerRegularity.PerChan, 1, 0));
 
             // FX slots
-            GroupManager.Instance.Assign(new ControlGroupId("FXSlots", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FXSlotsFunctions", AssignerRegularity.PerChan, 1, 0));
+            GroupManager.Instance.Assign(new ControlGroupId("FXSlots", AssignerRegularity.PerChan, 1, 0), new FunctionGroupId("FXSlotsFunctions", AssignerRegularity.PerChan, 1, 0));
 
             // Connectivity controls
             GroupManager.Instance.Assign(
@@ -607,10 +607,10 @@ namespace PRIRORA.FrontPanel
             // The effects screen and the channel details both link to the same device-level
             // effects DSP functions.
             GroupManager.Instance.Assign(
-                new ControlGroupId("EffectsFXOverallDsp", AssignerRegularity.PerConsole, 1, 0),
+                new ControlGroupId("EffectsFXOverallDsp", AssignerRegularity.PerChan, 1, 0),
                 new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.PerConsole, 0, 0));
             GroupManager.Instance.Assign(
-                new ControlGroupId("ChannelDetailsFXOverallDsp", AssignerRegularity.PerConsole, 1, 0),
+                new ControlGroupId("ChannelDetailsFXOverallDsp", AssignerRegularity.PerChan, 1, 0),
                 new FunctionGroupId("FXOverallDspFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Metering

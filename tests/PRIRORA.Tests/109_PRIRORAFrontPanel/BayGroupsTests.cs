@@ -36,7 +36,9 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 
         /// <summary>
         /// The bay popup's control group stands where the selected path assigner looks it up, with the lock button the
-        /// channel details view model builds, and a channel's bay popup functions put the bus lock in its slot.
+        /// channel details view model builds, and a channel's bay popup functions put the bus lock in its slot. The
+        /// start's fast setup linking assignment, made once the window renders, finds the control group built for it
+        /// (issue 110: its assigner throws on a missing group, and every first assignment after it is lost).
         /// </summary>
         [Fact]
         public void TheBayPopupGroupsHoldTheChannelDetailsControlsAndTheBusLock()
@@ -49,6 +51,8 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 FunctionGroup functions = groups.FindFunctionGroup(new FunctionGroupId("BayPopupFunctions", AssignerRegularity.PerChan, 1, 0));
                 Assert.Equal("BayBusLock", functions.GetFunctionIds().First().Name);
                 Assert.Equal(2, functions.NumFunctionGroups);
+                typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.FrontPanelInitialAssignments", true)
+                    .GetMethod("MakeInitialPathLinkFastSetupAssignments", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             });
         }
 
