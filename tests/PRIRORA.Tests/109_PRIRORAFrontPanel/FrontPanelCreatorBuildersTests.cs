@@ -112,6 +112,10 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             Assert.Equal("RegularFormatDisplay.OUT {0:00}", display.Name);
             Assert.Equal(AssignerRegularity.PerMatrixChan, display.Regularity);
             Assert.Equal(2, display.Regular);
+            // The start's matrix assigners ask the GUI's twelve columns at strips 1 to 12.
+            Assert.NotNull(Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("MatrixOutputControls", AssignerRegularity.PerStrip, 12, 0)));
+            Assert.NotNull(Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("CrosspointSelectControls", AssignerRegularity.PerStrip, 12, 0)));
+            Assert.NotEmpty(Functions("CrosspointSelectFunctions", AssignerRegularity.PerStrip, 12));
         }
 
         /// <summary>The I/O setup builds the functions of both internal I/O units, A (regular 1) and B (2).</summary>

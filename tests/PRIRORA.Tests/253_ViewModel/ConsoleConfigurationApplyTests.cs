@@ -73,20 +73,15 @@ namespace PRIRORA.Tests.ViewModel
             object settingsViewerBefore = s_theSettingsViewer.GetValue(null);
             try
             {
-                // A fresh assigner and settings viewer (the named paths follow its channel name
-                // options), both put back after.
+                // A fresh assigner and settings viewer, both put back after.
                 lock (typeof(Assigner))
                 {
                     s_theAssigner.SetValue(null, null);
                     new TestAssigner();
                 }
                 s_theSettingsViewer.SetValue(null, null);
-                var settingsViewer = new SystemSettingsViewer();
-                // This build's options have no channel name option setting, which the named paths
-                // follow: the viewer gets the one the option would make.
-                typeof(SystemSettingsViewer).GetField("m_channelNameOptionSettingViewerCache", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(settingsViewer, ChannelNameOptionHelper.PriorityOrder.Distinct().ToDictionary(option => option,
-                        option => new BoolSettingViewer(new NetworkFunctionId(ChannelNameOptionHelper.GetSettingFunctionName(option), AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), BoolValueEventArgs.True)));
+                // This build's options have no channel name option setting: the named paths follow none.
+                new SystemSettingsViewer();
                 var map = Enumerable.Repeat(-1, AssignerRegularity.PerDryChan.Max() + 1).ToList();
                 map[1] = 1;
                 new NumMapFunction(AssignerRegularity.PerDryChan, map);

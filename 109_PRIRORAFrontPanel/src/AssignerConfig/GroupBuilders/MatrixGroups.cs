@@ -103,7 +103,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The specifiers cover strips 1 to 12. Each group's six controls are matched in order
             // with the six functions of a MatrixOutputFunctions group.
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, minRegular: 1, maxRegular: MaxMatrixGUICrosspointCols))
             {
                 var matrixOutputControlGroup = new ControlGroup(
                     new ControlGroupId("MatrixOutputControls", controlGroupSpecifier.Regularity, controlGroupSpecifier.Regular, controlGroupSpecifier.Index));
@@ -129,7 +129,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // number, and its eight controls line up with the eight functions added in
             // BuildCrosspointFunctionGroups.
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, minRegular: 1, maxRegular: MaxMatrixGUICrosspointCols))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
@@ -158,7 +158,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildCrosspointInputRouteNamesControlGroups()
         {
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, minRegular: 1, maxRegular: MaxMatrixGUICrosspointCols))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
@@ -179,7 +179,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildGUICrosspointSelectorsControlGroups()
         {
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, minRegular: 1, maxRegular: MaxMatrixGUICrosspointCols))
             {
                 // One group per strip holds eight Selected controls, one per row, in the same row
                 // order as the MatrixCrosspointSelector functions.
@@ -364,7 +364,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildGUICrosspointSelectorsFunctionGroups()
         {
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, minRegular: 1, maxRegular: MaxMatrixGUICrosspointCols))
             {
                 var functionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("CrosspointSelectFunctions"));
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)

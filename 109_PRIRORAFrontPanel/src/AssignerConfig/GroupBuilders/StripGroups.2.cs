@@ -23,7 +23,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // Every group id below that goes through ToControlGroupId is derived from this
             // specifier, so the same name string yields a distinct id on each strip.
-            foreach (ControlGroupSpecifier controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, 1, 12))
+            foreach (ControlGroupSpecifier controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, minRegular: 1, maxRegular: 12))
             {
                 // The visibility group is built before the strip's own root and is not attached to
                 // it, so it stays outside the "StripControls" tree.
