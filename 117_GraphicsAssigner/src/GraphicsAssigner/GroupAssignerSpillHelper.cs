@@ -38,7 +38,7 @@ namespace GraphicsAssigner
         {
             this.m_tileId = tileId;
 
-            var spillInfoCtrl = new AutoEventAssignerControl("GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.PerConsole);
+            var spillInfoCtrl = new AutoEventAssignerControl("GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.PerAutomatic);
             spillInfoCtrl.DisplayChanged += SpillInfoDisplayChanged;
             m_spillInfoCtrl = spillInfoCtrl;
 
@@ -47,7 +47,7 @@ namespace GraphicsAssigner
             for (int channelView = 1; channelView <= UISizes.MaxChannelViews; channelView++)
             {
                 var recCtl =
-                    new AutoEventAssignerControl("GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.PerConsole, index: channelView);
+                    new AutoEventAssignerControl("GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.PerAutomatic, index: channelView);
                 recCtl.DisplayChanged += TileCalledToScreenDisplayChanged;
                 Assigner.TheAssigner.AssignByName(recCtl, "TileIdCalledToScreen", AssignerRegularity.PerConsole, 0, channelView, AssignerFunctionLocation.Here);
             }

@@ -13,7 +13,7 @@ namespace PRIRORA.GraphicsAssignerLib {
       channelView = channelViewNumber;
       manager = layerManager;
       bankToScreenControl = new AutoEventAssignerControl("AssignGuiBankToScreenControl",
-        AssignerRegularity.PerConsole, 0, 0);
+        AssignerRegularity.PerAutomatic, 0, 0);
       // Binds the internal control to the driver config's AssignBankToScreen for the same channel
       // view.
       Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignBankToScreen", AssignerRegularity.PerConsole, 0,

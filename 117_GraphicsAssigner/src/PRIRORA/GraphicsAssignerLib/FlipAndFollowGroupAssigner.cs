@@ -169,10 +169,10 @@ namespace PRIRORA.GraphicsAssignerLib
 
             m_tileShowFollowDetailFn = new ReadonlyLedAssignerFunction("TileShowFollowDetailFn", AssignerRegularity.PerBay, bayRegular, 0, LedStatus.Off);
 
-            m_queryPanPageCtl = new AutoEventAssignerControl("QueryPanPage", AssignerRegularity.PerConsole, 0, 0);
+            m_queryPanPageCtl = new AutoEventAssignerControl("QueryPanPage", AssignerRegularity.PerAutomatic, 0, 0);
             Assigner.TheAssigner.AssignById(m_queryPanPageCtl, new NetworkFunctionId("PanPage.QueryPanLeftRightFunction()", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
-            m_queryGainPageCtl = new AutoEventAssignerControl("QueryGainPage", AssignerRegularity.PerConsole, 0, 0);
+            m_queryGainPageCtl = new AutoEventAssignerControl("QueryGainPage", AssignerRegularity.PerAutomatic, 0, 0);
             Assigner.TheAssigner.AssignById(m_queryGainPageCtl, new NetworkFunctionId("GainPage.QueryPanLeftRightFunction()", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
 
             // Instances are added to a static list and never removed.
@@ -189,7 +189,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 m_packageOptionsDriveConverter = new GraphicsAssigner.GroupAssignerSpillHelper(tileId);
             }
 
-            var asssignBankToTileCtl = new AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerConsole, 0, 0);
+            var asssignBankToTileCtl = new AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerAutomatic, 0, 0);
             asssignBankToTileCtl.DisplayChanged += OnAssignBankToTile;
             Assigner.TheAssigner.AssignById(asssignBankToTileCtl, new NetworkFunctionId("AssignBankToTile", AssignerRegularity.PerBay, bayRegular, 0, AssignerFunctionLocation.Here));
 

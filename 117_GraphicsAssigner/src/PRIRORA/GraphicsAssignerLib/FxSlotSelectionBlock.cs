@@ -38,7 +38,7 @@ namespace PRIRORA.GraphicsAssignerLib
             m_iAssignedIndex = index;
             // Each block has its own control, assigned to name plus ".SelectedRegular" at its own
             // index and location.
-            m_FoldOut = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
+            m_FoldOut = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.PerAutomatic, 0, 0);
 
             m_FoldOut.DisplayChanged += OnDisplayChanged;
             m_FoldOut.PrepareChanged += OnPrepareChanged;

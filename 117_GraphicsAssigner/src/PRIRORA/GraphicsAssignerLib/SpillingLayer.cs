@@ -79,9 +79,9 @@ namespace PRIRORA.GraphicsAssignerLib
             PriroraAssert.Assert(layer != null, "Cannot wrap a null layer.");
 
             this.previousLayer = layer;
-            // The helper control starts with AssignerRegularity.NotSet. Its DisplayChanged event is
+            // The helper control is numbered per layer (PerAutomatic). Its DisplayChanged event is
             // the only source of spilled slaves.
-            this.spillHelperControl = new AutoEventAssignerControl("SpillHelperCtl", AssignerRegularity.NotSet);
+            this.spillHelperControl = new AutoEventAssignerControl("SpillHelperCtl", AssignerRegularity.PerAutomatic);
 
             // Init state.
             this.sessionStartIndex = -1;

@@ -81,7 +81,7 @@ namespace PRIRORA.GraphicsAssignerLib
       }
 
       AutoEventAssignerControl selectedLayerPositionControl = new
-        AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerConsole, 0, 0);
+        AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerAutomatic, 0, 0);
       selectedLayerPositionControl.DisplayChanged += selectedLayerPositionControl_DisplayChanged;
 
       Assigner.TheAssigner.AssignByName(selectedLayerPositionControl, "AssignBankToTile", AssignerRegularity.PerBay, tileBayNumber, 0, AssignerFunctionLocation.Unknown);

@@ -117,21 +117,21 @@ namespace PRIRORA.GraphicsAssignerLib
 
             this.groupAssignmentEnabler.EnableStateChanged += OnEnableStateChanged;
 
-            var eventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+            var eventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             eventAssignerControl.DisplayChanged += OnSelectedPathChanged;
             Assigner.TheAssigner.AssignById(eventAssignerControl, selectedPathFunctionId);
 
-            var autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+            var autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl.DisplayChanged += OnAssignedPathChanged;
             Assigner.TheAssigner.AssignById(autoEventAssignerControl, assignedPathFunctionId);
 
-            var autoEventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+            var autoEventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             autoEventAssignerControl1.DisplayChanged += OnInAssignModeChanged;
             Assigner.TheAssigner.AssignById(autoEventAssignerControl1, inAssignModeFunctionId);
 
             if (faderLockStateFunctionId != null)
             {
-                var eventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+                var eventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
                 eventAssignerControl1.DisplayChanged +=OnFaderLockStateChanged;
                 Assigner.TheAssigner.AssignById(eventAssignerControl1, faderLockStateFunctionId);
             }
@@ -141,7 +141,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 queryEvents.OnQueryEvent += OnQuery;
                 queryEvents.OnUnQueryEvent += OnUnQuery;
 
-                var autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
+                var autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
                 autoEventAssignerControl2.DisplayChanged += OnShowQueryOnFocusFaderChanged;
                 Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             }

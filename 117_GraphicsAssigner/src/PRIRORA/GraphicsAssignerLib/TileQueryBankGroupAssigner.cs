@@ -53,7 +53,7 @@ namespace PRIRORA.GraphicsAssignerLib
             Singleton<SwapManager>.Instance.OnSwapEvent += OnSwap;
 
             var queryToFocusControl = new AutoEventAssignerControl("TileQueryBankAssigner.QueryToFocusCtrl",
-                                                     AssignerRegularity.PerMaster, 0, 0);
+                                                     AssignerRegularity.PerAutomatic, 0, 0);
             queryToFocusControl.DisplayChanged += OnShowQueryOnFocusFaderChanged;
             Assigner.TheAssigner.AssignByName(queryToFocusControl, "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0,
                                               AssignerFunctionLocation.Here);

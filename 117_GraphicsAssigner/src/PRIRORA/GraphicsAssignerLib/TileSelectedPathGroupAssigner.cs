@@ -82,7 +82,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // reports one, the current regularity stays at its default and the worker assigns the
             // blank group.
             m_autoEventAssignerControl = new AutoEventAssignerControl("Automatic",
-                AssignerRegularity.PerConsole, 0, 0);
+                AssignerRegularity.PerAutomatic, 0, 0);
 
             m_autoEventAssignerControl.DisplayChanged += OnDisplayChanged;
             Assigner.TheAssigner.AssignById(m_autoEventAssignerControl, selectedPathFunctionId);
