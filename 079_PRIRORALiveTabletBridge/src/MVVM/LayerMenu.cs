@@ -374,7 +374,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 // Created once; later loads reuse the same helper so the handler is not attached
                 // twice.
                 m_layerMetadataControl = new AutoEventAssignerControl("LayerMetadata_HelperCtrl",
-                    AssignerRegularity.PerConsole, 0, 0);
+                    AssignerRegularity.PerAutomatic, 0, 0);
                 m_layerMetadataControl.DisplayChanged += LayerMetadata_OnDisplayChanged;
                 Assigner.TheAssigner.AssignByName(m_layerMetadataControl, "LayerManager.Metadata", AssignerRegularity.PerConsole, 0, 0);
             }
