@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Data;
@@ -37,6 +39,15 @@ namespace PRIRORA.Tests.SmallScreen
         }
 
         private static readonly Lazy<TheAssigner> s_assigner = new Lazy<TheAssigner>(() => { lock (typeof(TheAssigner)) return TheAssigner.TheAssigner ?? new TestAssigner(); });
+
+        // The panel registers its controls with the process's assigner, so it is built and loaded once.
+        private static readonly Lazy<SSVcaMgVm> s_vcaMgPanel = new Lazy<SSVcaMgVm>(() =>
+        {
+            var unused = s_assigner.Value;
+            var panel = new SSVcaMgVm();
+            panel.Load();
+            return panel;
+        });
 
         private static int s_next;
 
@@ -79,8 +90,7 @@ namespace PRIRORA.Tests.SmallScreen
         public void The_vca_and_mute_group_panel_binds_its_vcas_and_groups_at_regular_one_of_its_root_regularity()
         {
             var assigner = s_assigner.Value;
-            var panel = new SSVcaMgVm();
-            panel.Load();
+            var panel = s_vcaMgPanel.Value;
             var fifth = panel.VcasVm.Vcas[4];
             var name = new TextFunction(Unique("Name"));
             assigner.AssignById(fifth.Name.ControlId, name.Id);
@@ -91,11 +101,26 @@ namespace PRIRORA.Tests.SmallScreen
             Assert.Equal("VCADetails.Name", fifth.Name.ControlId.Name);
             Assert.Equal(5, fifth.Name.ControlId.Index);
             Assert.Equal(1, fifth.Name.ControlId.Regular);
-            Assert.Equal(AssignerRegularity.NotSet, fifth.Name.ControlId.Regularity);
+            Assert.Equal(AssignerRegularity.PerConsole, fifth.Name.ControlId.Regularity);
             Assert.Equal("VcaBayPaging", panel.VcasVm.VcaPaging.ControlId.Name);
             Assert.Equal(Enumerable.Range(1, 10), panel.MuteGroupVm.MuteGroups.Select(group => group.Select.ControlId.Index));
             Assert.Equal(1, panel.MuteGroupVm.MuteGroups[0].Select.ControlId.Regular);
             Assert.Equal("Drums", fifth.Name.Value);
+        }
+
+        [Fact]
+        public void The_vca_and_mute_group_panel_built_as_the_data_root_builds_it_stands_in_the_small_screen_groups()
+        {
+            // The small screen's control tree as its group creator builds it (ConfigInvokerDriveConverter),
+            // and the panel as its data root builds it (NetworkInfoDriveConverter: no arguments).
+            Type builderType = typeof(SSVcaMgVm).Assembly.GetType("SmallScreen.ConfigInvokerDriveConverter");
+            builderType.GetMethod("PublishDockingPane", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Activator.CreateInstance(builderType, true), null);
+            var panel = s_vcaMgPanel.Value;
+
+            ControlGroup fifthVca = GroupManager.Instance.GetControlGroupDictionary().Values.Single(group => group.Id.Name == "VCADetailGroup" && group.Id.Index == 5);
+            ControlId name = panel.VcasVm.Vcas[4].Name.ControlId;
+            Assert.Equal(fifthVca.Id.Regularity, name.Regularity);
+            Assert.Contains(fifthVca.GetControlIds(), id => id.Name == name.Name && id.Regularity == name.Regularity && id.Regular == name.Regular && id.Index == name.Index);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace PRIRORA.SmallScreen.Data
     {
         public SSFaderVm()
         {
+            m_rootRegularity = AssignerRegularity.PerConsole;
             // Each control is created, stored in its property and registered as a child in one
             // expression. The set passed here must match the set bound in Load, or a control is
             // either never bound or bound without being a child.

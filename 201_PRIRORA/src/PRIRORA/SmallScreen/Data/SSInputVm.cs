@@ -61,6 +61,7 @@ namespace PRIRORA.SmallScreen.Data
     /// </summary>
     public SSInputVm()
     {
+      m_rootRegularity = AssignerRegularity.PerConsole;
       // Each property is assigned inside the call, so every control exists and is a child before
       // Load looks it up by name. A control left out of this list would be null when Load puts it
       // in a binding map.

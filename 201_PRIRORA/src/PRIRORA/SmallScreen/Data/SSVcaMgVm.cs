@@ -15,6 +15,7 @@ namespace PRIRORA.SmallScreen.Data
 
         public SSVcaMgVm()
         {
+            m_rootRegularity = NetworkTypes.AssignerRegularity.PerConsole;
             SelectableViewControls = new System.Collections.Generic.Dictionary<string, LedSwitchAssignerControlViewModel>
             {
                 {"VcaMgSelected", PanelSelect = new LedSwitchAssignerControlViewModel()}

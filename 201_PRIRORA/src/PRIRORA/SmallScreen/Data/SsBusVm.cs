@@ -29,6 +29,7 @@ namespace PRIRORA.SmallScreen.Data
         public SsBusVm(string regularityPrefix)
         {
             m_regularityPrefix = regularityPrefix;
+            m_rootRegularity = AssignerRegularity.PerConsole;
 
             // The panel select switch is keyed by the prefix plus "Selected" in the selectable
             // controls map rather than added as a child, so SelectablePanelViewModel handles it.
@@ -181,8 +182,8 @@ namespace PRIRORA.SmallScreen.Data
         {
             base.Load();
 
-            // m_rootRegularity comes from the base class, so this page binds at whatever
-            // regularity its container is set up with.
+            // m_rootRegularity is set in the constructor, so this page binds at the console-wide
+            // regularity its groups are built at.
             using(var assignerScope = new AssignerScope
             {
                 Regularity = m_rootRegularity,
