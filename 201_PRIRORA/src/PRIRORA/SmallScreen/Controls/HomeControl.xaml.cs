@@ -256,7 +256,7 @@ namespace PRIRORA.SmallScreen.Controls
 
             // Both SelectedPathGroupAssigner instances below share this id, so they follow the
             // same selected path.
-            PRIRORA.NetworkTypes.NetworkFunctionId selectedPathId = new NetworkTypes.NetworkFunctionId("SmallScreenSelectedPath", NetworkTypes.AssignerRegularity.PerConsole, 0, 0, NetworkTypes.AssignerFunctionLocation.SmallScreen);
+            PRIRORA.NetworkTypes.NetworkFunctionId selectedPathId = new NetworkTypes.NetworkFunctionId("SmallScreenSelectedPath", NetworkTypes.AssignerRegularity.PerConsole, 0, 0, NetworkTypes.AssignerFunctionLocation.FrontPanel);
             new GraphicsAssignerLib.SelectedPathGroupAssigner(
                 "SmallScreen",
                 NetworkTypes.AssignerRegularity.PerConsole,
