@@ -16,10 +16,10 @@ namespace SmallScreen {
       }
 
       /// <summary>
-      /// Uses the master regularity with regular 1 and index 0; the screen specifier below is taken
+      /// Uses the console regularity with regular 1 and index 0; the screen specifier below is taken
       /// from these same three values.
       /// </summary>
-      public readonly static ControlGroupId FxScreenGroupId = new("SSFXScreen", AssignerRegularity.PerMaster, 1, 0);
+      public readonly static ControlGroupId FxScreenGroupId = new("SSFXScreen", AssignerRegularity.PerConsole, 1, 0);
 
       /// <summary>
       /// Rack order here sets the order in which child control and function groups are added, and
