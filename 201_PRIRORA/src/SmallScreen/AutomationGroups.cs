@@ -40,29 +40,29 @@ namespace SmallScreen
             var functions = new FunctionGroup("AutomationFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Selected Cue Text", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Selected Cue Text", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "CurrentTimecode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "CurrentTimecode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "TimecodeSource", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "TimecodeSource", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Theatre", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Operation Mode Theatre", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Concert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Operation Mode Concert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Operation Mode Hybrid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Operation Mode Hybrid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Progress", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
-            // Scene list toggle is the only function placed at the Scribble location; all others
-            // use Image.
+                functions, "Cue Navigator Progress", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+            // Scene list toggle is the only function of this program (the start makes it); all others
+            // are the audio server's cue functions.
             GroupBuilderNetworkLocationHelpers.AddFunction(
                 functions, "SceneListToggle", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             GroupBuilderNetworkLocationHelpers.AddFunction(
-                functions, "Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+                functions, "Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
     }
 }

@@ -7,13 +7,15 @@ namespace PRIRORA.SmallScreen.Data
     /// <summary>
     /// The home page's automation panel: the selected cue's text, the timecode and its source, the
     /// fire and mode switches, the cue list details and progress and, when asked for, the scene
-    /// list toggle and scroll. Its controls are the "AutomationControls" group's (AutomationGroups).
+    /// list toggle and scroll. Its controls are the "AutomationControls" group's (AutomationGroups);
+    /// its select switch is "AutomationSelected", as the page visibility group lists it.
     /// </summary>
-    public class SmallAutomationViewModel : ContainerViewModel
+    public class SmallAutomationViewModel : SelectablePanelViewModel
     {
         public SmallAutomationViewModel(bool hasSceneList)
         {
             HasSceneList = hasSceneList;
+            SelectableViewControls = new Dictionary<string, LedSwitchAssignerControlViewModel> { { "AutomationSelected", PanelSelect = new LedSwitchAssignerControlViewModel() } };
             AddChildren(SelectedCueText = new LabelDisplayViewModel(),
                         TimecodeDisplay = new LabelDisplayViewModel(),
                         TimecodeSource = new LabelDisplayViewModel(),
@@ -27,6 +29,7 @@ namespace PRIRORA.SmallScreen.Data
                         ScrollSceneList = new RealAssignerControlViewModel());
         }
 
+        public LedSwitchAssignerControlViewModel PanelSelect { get; private set; }
         public bool HasSceneList { get; private set; }
         public LabelDisplayViewModel SelectedCueText { get; private set; }
         public LabelDisplayViewModel TimecodeDisplay { get; private set; }
@@ -49,13 +52,7 @@ namespace PRIRORA.SmallScreen.Data
                 {
                     { SelectedCueText, "SelectedCueText" },
                     { TimecodeDisplay, "TimecodeDisplay" },
-                    { TimecodeSource, "TimecodeSource" },
-                    { FireSelectedCue, "FireSelectedCue" },
-                    { TheatreMode, "AutomationTheatreMode" },
-                    { ConcertMode, "AutomationConcertMode" },
-                    { HybridMode, "AutomationHybridMode" },
-                    { CueListDetails, "CueListDetails" },
-                    { CueProgress, "CueProgress" }
+                    { TimecodeSource, "TimecodeSource" }
                 };
                 if (HasSceneList)
                 {
@@ -63,6 +60,18 @@ namespace PRIRORA.SmallScreen.Data
                     controls.Add(ScrollSceneList, "ScrollSceneList");
                 }
                 scope.BuildAssignerControls(controls);
+
+                // Fire, the three modes, cue list details and progress stand at regular 1 in the group.
+                scope.Regular = 1;
+                scope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
+                {
+                    { FireSelectedCue, "FireSelectedCue" },
+                    { TheatreMode, "AutomationTheatreMode" },
+                    { ConcertMode, "AutomationConcertMode" },
+                    { HybridMode, "AutomationHybridMode" },
+                    { CueListDetails, "CueListDetails" },
+                    { CueProgress, "CueProgress" }
+                });
             }
         }
     }
