@@ -172,7 +172,7 @@ namespace SmallScreen
             // Index starts at 1.
             for (int i = 1; i <= outputCollection; i++)
             {
-                GroupBuilderNetworkLocationHelpers.AddFunction(mgview, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, i);
+                GroupBuilderNetworkLocationHelpers.AddFunction(mgview, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, i, AssignerFunctionLocation.AudioServer);
             }
         }
 
