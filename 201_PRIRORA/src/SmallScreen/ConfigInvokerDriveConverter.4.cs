@@ -35,13 +35,13 @@ namespace SmallScreen
                 selector.AddFunction("SmallScreen.DecrementSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 selector.AddFunction("SmallScreenPathShortFormatRegularity", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
                 selector.AddFunction("SmallScreenPathShortFormatRegular", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
-                selector.AddFunction("PathLabel");
+                selector.AddFunction("PathLabel", AssignerFunctionLocation.AudioServer);
                 selector.AddFunction("SmallScreen.IncrementSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
                 // Both branches add exactly one function, so the child groups added after this
                 // keep the same positions on every path type.
                 if (PathRegularityConfig.HasDspInterop(assignerRegularity))
                 {
-                    selector.AddFunction("DSPDeallocated");
+                    selector.AddFunction("DSPDeallocated", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -67,7 +67,7 @@ namespace SmallScreen
                         // regularity, regular number and insert letter, and only its Id is placed
                         // in the slot.
                         insertFxFunctions.AddFunction(new InsertEffectTypeFunction("InsertEffectType." + insert, assignerRegularity, hub, 0, insert).Id);
-                        insertFxFunctions.AddFunction("InsertRackSlot" + insert);
+                        insertFxFunctions.AddFunction("InsertRackSlot" + insert, AssignerFunctionLocation.AudioServer);
                         insertFxFunctions.AddFunction("Insert Send " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Here);
                         insertFxFunctions.AddFunction("Insert Return " + insert + " Route Names", assignerRegularity, hub, 0, AssignerFunctionLocation.Here);
                     }
@@ -93,7 +93,7 @@ namespace SmallScreen
                     // delay
                     if (PathRegularityConfig.HasDelay(assignerRegularity))
                     {
-                        dapFunctions.AddFunction("Delay");
+                        dapFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                         dapFunctions.AddFunction("DelayDec");
                         dapFunctions.AddFunction("DelayInc");
                     }
@@ -118,7 +118,7 @@ namespace SmallScreen
                         dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
                         dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
                         dapFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.NotSet, 1);
-                        dapFunctions.AddFunction("AllPassPolarity");
+                        dapFunctions.AddFunction("AllPassPolarity", AssignerFunctionLocation.AudioServer);
                         // all pass 2
                         for (int i = 5; i <= 6; i++)
                         {
@@ -157,13 +157,13 @@ namespace SmallScreen
                         {
                             // comp threshold, comp ratio, comp knee, compAttackTime, comp holdoffTime
                             // comp release time, comp makeupgain                            
-                            cgFunctions.AddFunction("CompThreshold").AddFunction("CompRatio").AddFunction("CompKnee").AddFunction("CompAttackTime")
-                                .AddFunction("CompHoldoffTime").AddFunction("CompReleaseTime").AddFunction(NoFunctionId).AddFunction("CompMakeupGain");
+                            cgFunctions.AddFunction("CompThreshold", AssignerFunctionLocation.AudioServer).AddFunction("CompRatio", AssignerFunctionLocation.AudioServer).AddFunction("CompKnee", AssignerFunctionLocation.AudioServer).AddFunction("CompAttackTime", AssignerFunctionLocation.AudioServer)
+                                .AddFunction("CompHoldoffTime", AssignerFunctionLocation.AudioServer).AddFunction("CompReleaseTime", AssignerFunctionLocation.AudioServer).AddFunction(NoFunctionId).AddFunction("CompMakeupGain", AssignerFunctionLocation.AudioServer);
                         }
 
                         // comp external sc, autoMakeupGain
                         cgFunctions.AddFunction(NoFunctionId).AddFunction(NoFunctionId).AddFunction(NoFunctionId)
-                            .AddFunction("CompExternalSidechain").AddFunction("CompAutoMakeupGain");
+                            .AddFunction("CompExternalSidechain").AddFunction("CompAutoMakeupGain", AssignerFunctionLocation.AudioServer);
 
                         // The padding rows (8, 8, 5, 5, 5, 3) only hold positions so the gate
                         // controls land at fixed slot indices. Changing any of them moves every
@@ -195,20 +195,20 @@ namespace SmallScreen
                             // gate
                             // gate threshold, gate range, gate knee, gate attackTime, gate holdoffTime
                             // gate releaseTime, justifil
-                            cgFunctions.AddFunction("GateThreshold").AddFunction("GateRange").AddFunction("GateKnee").AddFunction("GateAttackTime")
-                                .AddFunction("GateHoldoffTime").AddFunction("GateReleaseTime").AddFunction(NoFunctionId);
+                            cgFunctions.AddFunction("GateThreshold", AssignerFunctionLocation.AudioServer).AddFunction("GateRange", AssignerFunctionLocation.AudioServer).AddFunction("GateKnee", AssignerFunctionLocation.AudioServer).AddFunction("GateAttackTime", AssignerFunctionLocation.AudioServer)
+                                .AddFunction("GateHoldoffTime", AssignerFunctionLocation.AudioServer).AddFunction("GateReleaseTime", AssignerFunctionLocation.AudioServer).AddFunction(NoFunctionId);
                         }
 
                         // gate externalSc
-                        cgFunctions.AddFunction("GateIn").AddFunction(NoFunctionId).AddFunction(NoFunctionId).AddFunction(NoFunctionId)
-                            .AddFunction(NoFunctionId).AddFunction("GateDuckMode").AddFunction("GateExternalSidechain").AddFunction("GateStatusMeter");
+                        cgFunctions.AddFunction("GateIn", AssignerFunctionLocation.AudioServer).AddFunction(NoFunctionId).AddFunction(NoFunctionId).AddFunction(NoFunctionId)
+                            .AddFunction(NoFunctionId).AddFunction("GateDuckMode", AssignerFunctionLocation.AudioServer).AddFunction("GateExternalSidechain").AddFunction("GateStatusMeter", AssignerFunctionLocation.AudioServer);
 
                         // sc meters
-                        cgFunctions.AddFunction("CompIn").AddFunction(NoFunctionId).AddFunction("CompMeter")
-                            .AddFunction(NoFunctionId).AddFunction(NoFunctionId).AddFunction("CompPeakMode");
+                        cgFunctions.AddFunction("CompIn", AssignerFunctionLocation.AudioServer).AddFunction(NoFunctionId).AddFunction("CompMeter", AssignerFunctionLocation.AudioServer)
+                            .AddFunction(NoFunctionId).AddFunction(NoFunctionId).AddFunction("CompPeakMode", AssignerFunctionLocation.AudioServer);
                         // These two continue the meter row started on the line above, bringing the
                         // group to 85 slots.
-                        cgFunctions.AddFunction("GatePeakMode").AddFunction("GateExpand");
+                        cgFunctions.AddFunction("GatePeakMode", AssignerFunctionLocation.AudioServer).AddFunction("GateExpand", AssignerFunctionLocation.AudioServer);
 
                         // filters
                         cgFunctions.AddFunction("CompFiltIn").AddFunction("GateFiltIn").AddBlankFunctionGroup("SwitchingFilters");
@@ -257,16 +257,16 @@ namespace SmallScreen
                         // gate graph. Thumbs 5 through 12 are used by the delay, all-pass and EQ
                         // groups, so these numbers must not be reused here.
                         compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 1, AssignerFunctionLocation.Here); // compressor thumb 1
-                        compGraphFunctions.AddFunction("CompThreshold").AddFunction("CompKnee");
+                        compGraphFunctions.AddFunction("CompThreshold", AssignerFunctionLocation.AudioServer).AddFunction("CompKnee", AssignerFunctionLocation.AudioServer);
                         compGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 2, AssignerFunctionLocation.Here); // compressor thumb 2
-                        compGraphFunctions.AddFunction("CompRatio").AddFunction("CompMakeupGain");
+                        compGraphFunctions.AddFunction("CompRatio", AssignerFunctionLocation.AudioServer).AddFunction("CompMakeupGain", AssignerFunctionLocation.AudioServer);
 
                         FunctionGroup gateGraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("GateGraphFunctions"));
                         selector.AddFunctionGroup(gateGraphFunctions);
                         gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 3, AssignerFunctionLocation.Here); // gate thumb 3
-                        gateGraphFunctions.AddFunction("GateThreshold").AddFunction("GateKnee");
+                        gateGraphFunctions.AddFunction("GateThreshold", AssignerFunctionLocation.AudioServer).AddFunction("GateKnee", AssignerFunctionLocation.AudioServer);
                         gateGraphFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 4, AssignerFunctionLocation.Here); // gate thumb 4
-                        gateGraphFunctions.AddFunction("GateRange").AddFunction("GateSlope").AddFunction("GateDuckMode");
+                        gateGraphFunctions.AddFunction("GateRange", AssignerFunctionLocation.AudioServer).AddFunction("GateSlope", AssignerFunctionLocation.AudioServer).AddFunction("GateDuckMode", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -283,7 +283,7 @@ namespace SmallScreen
                     FunctionGroup apFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("AllPassFunctions"));
                     selector.AddFunctionGroup(apFunctions);
 
-                    apFunctions.AddFunction("AllPassIn");
+                    apFunctions.AddFunction("AllPassIn", AssignerFunctionLocation.AudioServer);
                     apFunctions.AddFunction("AllPassGraph", AssignerRegularity.NotSet, 1);
                     // Thumb 6 is the same index used for the second thumb selector in the
                     // delay/all-pass group.
@@ -306,14 +306,14 @@ namespace SmallScreen
                     FunctionGroup delayFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("DelayFunctions"));
                     selector.AddFunctionGroup(delayFunctions);
 
-                    delayFunctions.AddFunction("DelayIn");
+                    delayFunctions.AddFunction("DelayIn", AssignerFunctionLocation.AudioServer);
                     // Thumb 5 is the same index used for the first thumb selector in the
                     // delay/all-pass group.
                     delayFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 5, AssignerFunctionLocation.Here);
-                    delayFunctions.AddFunction("Delay");
+                    delayFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                     // "Delay" appears twice and takes two slots. Removing one shifts the group's
                     // later positions.
-                    delayFunctions.AddFunction("Delay");
+                    delayFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -326,8 +326,8 @@ namespace SmallScreen
                     FunctionGroup delayMode = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("DelayTimeFunctions"));
                     selector.AddFunctionGroup(delayMode);
 
-                    delayMode.AddFunction("DelayModeTime");
-                    delayMode.AddFunction("Delay");
+                    delayMode.AddFunction("DelayModeTime", AssignerFunctionLocation.AudioServer);
+                    delayMode.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -340,8 +340,8 @@ namespace SmallScreen
                     FunctionGroup delayMode = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("DelayDistanceFunctions"));
                     selector.AddFunctionGroup(delayMode);
 
-                    delayMode.AddFunction("DelayModeDistance");
-                    delayMode.AddFunction("Delay");
+                    delayMode.AddFunction("DelayModeDistance", AssignerFunctionLocation.AudioServer);
+                    delayMode.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -371,8 +371,8 @@ namespace SmallScreen
                         bayEqFunctions.AddFunction("FilterTypeLowPass12dB", AssignerRegularity.NotSet, 2);
 
                         // in
-                        bayEqFunctions.AddFunction("EQIn");
-                        bayEqFunctions.AddFunction("FilterIn");
+                        bayEqFunctions.AddFunction("EQIn", AssignerFunctionLocation.AudioServer);
+                        bayEqFunctions.AddFunction("FilterIn", AssignerFunctionLocation.AudioServer);
 
                         // graphs
                         for (int i = 1; i <= 2; i++)
@@ -493,7 +493,7 @@ namespace SmallScreen
 
                     if (AssignerRegularityHelper.IsMasterRegularity(assignerRegularity))
                     {
-                        formatNameDetailFunctions.AddFunction("FormatName");
+                        formatNameDetailFunctions.AddFunction("FormatName", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -509,28 +509,28 @@ namespace SmallScreen
                         selector.AddFunctionGroup(formatPanDetailFunctions);
 
                         // left/right
-                        formatPanDetailFunctions.AddFunction("PanLeftRight");
-                        formatPanDetailFunctions.AddFunction("PanWidth");
-                        formatPanDetailFunctions.AddFunction("PanDivergence");
-                        formatPanDetailFunctions.AddFunction("PanFrontRear");
-                        formatPanDetailFunctions.AddFunction("PanDepth");
-                        formatPanDetailFunctions.AddFunction("PanLFEGain");
+                        formatPanDetailFunctions.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanWidth", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanDivergence", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanDepth", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanLFEGain", AssignerFunctionLocation.AudioServer);
 
                         // shortcuts
-                        formatPanDetailFunctions.AddFunction("PanLeftRight");
-                        formatPanDetailFunctions.AddFunction("PanWidth");
-                        formatPanDetailFunctions.AddFunction("PanDivergence");
-                        formatPanDetailFunctions.AddFunction("PanFrontRear");
-                        formatPanDetailFunctions.AddFunction("PanDepth");
-                        formatPanDetailFunctions.AddFunction("PanLFEGain");
-                        formatPanDetailFunctions.AddFunction("PanReset");
-                        formatPanDetailFunctions.AddFunction("PanFeedLfeOnly");
+                        formatPanDetailFunctions.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanWidth", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanDivergence", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanDepth", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanLFEGain", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanReset", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanFeedLfeOnly", AssignerFunctionLocation.AudioServer);
 
                         // two sets required for cursors
-                        formatPanDetailFunctions.AddFunction("PanLeftRight");
-                        formatPanDetailFunctions.AddFunction("PanWidth");
-                        formatPanDetailFunctions.AddFunction("PanFrontRear");
-                        formatPanDetailFunctions.AddFunction("PanDepth");
+                        formatPanDetailFunctions.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanWidth", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer);
+                        formatPanDetailFunctions.AddFunction("PanDepth", AssignerFunctionLocation.AudioServer);
 
                         // shortcuts
                         formatPanDetailFunctions.AddFunction("Pan.PanShortcutLeft", AssignerRegularity.NotSet, 1, 0);
@@ -590,12 +590,12 @@ namespace SmallScreen
                         // the path has solo.
                         if (PathRegularityConfig.HasSingleTrim(assignerRegularity))
                         {
-                            digitalFunctionGroup.AddFunction("Trim");
-                            digitalFunctionGroup.AddFunction("Trim");
+                            digitalFunctionGroup.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
 
                             if (PathRegularityConfig.HasSolo(assignerRegularity))
                             {
-                                digitalFunctionGroup.AddFunction("MomentaryPreTrimSolo");
+                                digitalFunctionGroup.AddFunction("MomentaryPreTrimSolo", AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -612,7 +612,7 @@ namespace SmallScreen
                         // polarity
                         if (PathRegularityConfig.HasSinglePolarityInvert(assignerRegularity))
                         {
-                            digitalFunctionGroup.AddFunction("InputPolarity");
+                            digitalFunctionGroup.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -623,12 +623,12 @@ namespace SmallScreen
                         if (PathRegularityConfig.HasStereoInputFunctions(assignerRegularity))
                         {
                             // new family with mono
-                            digitalFunctionGroup.AddFunction("MonoModeLeft");
-                            digitalFunctionGroup.AddFunction("MonoModeRight");
-                            digitalFunctionGroup.AddFunction("MonoModeLeftAndRight");
-                            digitalFunctionGroup.AddFunction("MonoModeLeftRightReverse");
-                            digitalFunctionGroup.AddFunction("Balance");
-                            digitalFunctionGroup.AddFunction("Balance");
+                            digitalFunctionGroup.AddFunction("MonoModeLeft", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("MonoModeRight", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("MonoModeLeftAndRight", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("MonoModeLeftRightReverse", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("Balance", AssignerFunctionLocation.AudioServer);
+                            digitalFunctionGroup.AddFunction("Balance", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -647,17 +647,17 @@ namespace SmallScreen
                             // input detail per source
                             FunctionGroup inputDetailPerSourceFunctionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("ChannelInputDetails.PerSource"));
                             selector.AddFunctionGroup(inputDetailPerSourceFunctionGroup);
-                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveGain");
-                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveGain");
-                            inputDetailPerSourceFunctionGroup.AddFunction("ActivePad");
-                            inputDetailPerSourceFunctionGroup.AddFunction("PhantomPower");
-                            inputDetailPerSourceFunctionGroup.AddFunction("GainShare");
-                            inputDetailPerSourceFunctionGroup.AddFunction("Attention");
-                            inputDetailPerSourceFunctionGroup.AddFunction("ClearAllAttentionLeds");
+                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("ActivePad", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("PhantomPower", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("GainShare", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("Attention", AssignerFunctionLocation.AudioServer);
+                            inputDetailPerSourceFunctionGroup.AddFunction("ClearAllAttentionLeds", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("Family");
-                            inputDetailPerSourceFunctionGroup.AddFunction("MomentaryGainAudition");
+                            inputDetailPerSourceFunctionGroup.AddFunction("MomentaryGainAudition", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("ActiveHighGainSensitivity");
-                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveHpfLimiterFudgeToGetItWorking");
+                            inputDetailPerSourceFunctionGroup.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -721,12 +721,12 @@ namespace SmallScreen
                         // 3 slots whatever the result.
                         if (PathRegularityConfig.HasSingleTrim(assignerRegularity))
                         {
-                            soloChannelFunctionGroup.AddFunction("Trim");
-                            soloChannelFunctionGroup.AddFunction("Trim");
+                            soloChannelFunctionGroup.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
+                            soloChannelFunctionGroup.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
 
                             if (PathRegularityConfig.HasSolo(assignerRegularity))
                             {
-                                soloChannelFunctionGroup.AddFunction("MomentaryPreTrimSolo");
+                                soloChannelFunctionGroup.AddFunction("MomentaryPreTrimSolo", AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -743,7 +743,7 @@ namespace SmallScreen
                         // polarity invert
                         if (PathRegularityConfig.HasSinglePolarityInvert(assignerRegularity))
                         {
-                            soloChannelFunctionGroup.AddFunction("InputPolarity");
+                            soloChannelFunctionGroup.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -761,9 +761,9 @@ namespace SmallScreen
                                 soloChannelFunctionGroup.AddFunction("ExtSelectInput", AssignerRegularity.NotSet, positionIndex + 1);
                             }
 
-                            soloChannelFunctionGroup.AddFunction("ExtInputSelect");
-                            soloChannelFunctionGroup.AddFunction("DirectInputSum");
-                            soloChannelFunctionGroup.AddFunction("DefaultInputSelect");
+                            soloChannelFunctionGroup.AddFunction("ExtInputSelect", AssignerFunctionLocation.AudioServer);
+                            soloChannelFunctionGroup.AddFunction("DirectInputSum", AssignerFunctionLocation.AudioServer);
+                            soloChannelFunctionGroup.AddFunction("DefaultInputSelect", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -825,7 +825,7 @@ namespace SmallScreen
                         // below.
                         if (PathRegularityConfig.HasMuteSafe(assignerRegularity))
                         {
-                            muteGroupDetailSafeChoice.AddFunction("FaderSafe");
+                            muteGroupDetailSafeChoice.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
                             muteGroupDetailSafeChoice.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MUTE SAFE"));
                         }
                         else
@@ -889,16 +889,16 @@ namespace SmallScreen
                     selector.AddFunctionGroup(faderControlFunctions);
 
                     // fader
-                    faderControlFunctions.AddFunction("FaderGain");
+                    faderControlFunctions.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
                     // FaderGain appears twice and each takes a slot. The empty slot after it is
                     // always present.
-                    faderControlFunctions.AddFunction("FaderGain");
+                    faderControlFunctions.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
                     faderControlFunctions.AddFunction(NoFunctionId);
 
                     // fader to zero
                     if (PathRegularityConfig.HasFaderToZeroFunction(assignerRegularity))
                     {
-                        faderControlFunctions.AddFunction("FaderToZero");
+                        faderControlFunctions.AddFunction("FaderToZero", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -908,18 +908,18 @@ namespace SmallScreen
                     // talkback injection
                     if (PathRegularityConfig.HasTalkbackInject(assignerRegularity))
                     {
-                        faderControlFunctions.AddFunction("TalkbackInjectDim");
-                        faderControlFunctions.AddFunction("TalkbackInjectDim");
-                        faderControlFunctions.AddFunction("TalkbackOnOffSwitch");
+                        faderControlFunctions.AddFunction("TalkbackInjectDim", AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("TalkbackInjectDim", AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("TalkbackOnOffSwitch", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
                         // dim control function
                         if (PathRegularityConfig.HasFaderDim(assignerRegularity))
                         {
-                            faderControlFunctions.AddFunction("FaderDimLevel");
-                            faderControlFunctions.AddFunction("FaderDimLevel");
-                            faderControlFunctions.AddFunction("FaderDim");
+                            faderControlFunctions.AddFunction("FaderDimLevel", AssignerFunctionLocation.AudioServer);
+                            faderControlFunctions.AddFunction("FaderDimLevel", AssignerFunctionLocation.AudioServer);
+                            faderControlFunctions.AddFunction("FaderDim", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -932,8 +932,8 @@ namespace SmallScreen
                     // sip
                     if (PathRegularityConfig.HasSoloInPlace(assignerRegularity))
                     {
-                        faderControlFunctions.AddFunction("SIPIsolate");
-                        faderControlFunctions.AddFunction("PressHold.SIP");
+                        faderControlFunctions.AddFunction("SIPIsolate", AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("PressHold.SIP", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -950,7 +950,7 @@ namespace SmallScreen
                     {
                         if (PathRegularityConfig.HasSolo(assignerRegularity))
                         {
-                            faderControlFunctions.AddFunction("Solo");
+                            faderControlFunctions.AddFunction("Solo", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -959,12 +959,12 @@ namespace SmallScreen
                     }
 
                     // mute
-                    faderControlFunctions.AddFunction("FaderMute");
+                    faderControlFunctions.AddFunction("FaderMute", AssignerFunctionLocation.AudioServer);
 
                     // mute safe
                     if (PathRegularityConfig.HasMuteSafe(assignerRegularity))
                     {
-                        faderControlFunctions.AddFunction("FaderSafe");
+                        faderControlFunctions.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1006,8 +1006,8 @@ namespace SmallScreen
                     // Path config is the same two slots for every path type.
                     FunctionGroup pathConfigFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("ChannelConfigFunctions"));
                     selector.AddFunctionGroup(pathConfigFunctions);
-                    pathConfigFunctions.AddFunction("PathRalvodor");
-                    pathConfigFunctions.AddFunction("PathColour");
+                    pathConfigFunctions.AddFunction("PathRalvodor", AssignerFunctionLocation.AudioServer);
+                    pathConfigFunctions.AddFunction("PathColour", AssignerFunctionLocation.AudioServer);
                 }
 
                 // aux detail functions
