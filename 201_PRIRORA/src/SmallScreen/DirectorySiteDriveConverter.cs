@@ -280,7 +280,7 @@ namespace SmallScreen
             // Wraps sceneListToggle, so the toggle has to be constructed before this modifier.
             var cueListFire = new BaseColourFollowModifier(new[] { sceneListToggle }, "Cue Navigator Fire",
                                                            AssignerRegularity.PerConsole, 0, 0,
-                                                           AssignerFunctionLocation.Here);
+                                                           AssignerFunctionLocation.AudioServer);
 
             var selectControlTileEq = new SelectedSSFavouriteViewFunction("SelectControlTileEQ", AssignerRegularity.PerConsole, 0, 0);
         }

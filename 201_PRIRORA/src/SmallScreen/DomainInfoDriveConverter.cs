@@ -46,7 +46,7 @@ namespace SmallScreen
                 {
                     new PRIRORA.AssignerLib.Adaptors.LatchToMomentarySwitch(
                         "Solo", regularity, regular, 0, "Momentary.Solo",
-                        PRIRORA.NetworkTypes.AssignerFunctionLocation.Here);
+                        PRIRORA.NetworkTypes.AssignerFunctionLocation.AudioServer);
                 }
 
                 // Solo-in-place combining needs both the momentary solo and a press-hold SIP, and
@@ -57,11 +57,11 @@ namespace SmallScreen
                         new NetworkFunctionId("Momentary.Solo", regularity, regular, 0,
                             AssignerFunctionLocation.Here),
                         new NetworkFunctionId("PressHold.SIP",
-                            regularity, regular, 0, AssignerFunctionLocation.Here),
+                            regularity, regular, 0, AssignerFunctionLocation.AudioServer),
                         new FunctionId("CombinedSoloSIP", regularity, regular, 0),
                         new NetworkFunctionId("SoloInPlaceEnable",
                             AssignerRegularity.PerConsole, 0, 0,
-                            AssignerFunctionLocation.Here)
+                            AssignerFunctionLocation.AudioServer)
                     );
                 }
             }

@@ -97,7 +97,7 @@ namespace SmallScreen
                 int row = muteIndex + 1;
                 FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.L" + row, AssignerRegularity.PerConsole, 0, 0);
                 muteGroupsMasterGroup.AddFunctionGroup(muteGroup);
-                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.Here);
+                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.AudioServer);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
@@ -114,7 +114,7 @@ namespace SmallScreen
                 int button = muteIndex - 4;
                 FunctionGroup muteGroup = new FunctionGroup("CTPEFuncs.MuteGroups.R" + button, AssignerRegularity.PerConsole, 0, 0);
                 muteGroupsMasterGroup.AddFunctionGroup(muteGroup);
-                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.Here);
+                muteGroup.AddFunction("MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, muteIndex, AssignerFunctionLocation.AudioServer);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
                 muteGroup.AddFunction(NoFunctionId);
@@ -356,7 +356,7 @@ namespace SmallScreen
             // Slot 1 (L1) holds the cue fire function in the first of the four entries.
             FunctionGroup cueNavigatorGroup = new FunctionGroup("CTPEFuncs.Automation.L1", AssignerRegularity.PerConsole, 0, 0);
             automationGroup.AddFunctionGroup(cueNavigatorGroup);
-            cueNavigatorGroup.AddFunction("Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            cueNavigatorGroup.AddFunction("Cue Navigator Fire", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
@@ -391,7 +391,7 @@ namespace SmallScreen
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
             cueNavigatorGroup.AddFunction(NoFunctionId);
-            cueNavigatorGroup.AddFunction("Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            cueNavigatorGroup.AddFunction("Cue Navigator Scroll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
             // Slot 15 is left blank to close the automation group.
             automationGroup.AddBlankFunctionGroup();
