@@ -77,7 +77,7 @@ namespace SmallScreen
                     AssignerRegularity.PerRack, regular, 0,
                     new[] { "Tempo", "Rack " + regular + " Tap Tempo" },
                     "TempoDelay",
-                    PRIRORA.NetworkTypes.AssignerFunctionLocation.Here);
+                    PRIRORA.NetworkTypes.AssignerFunctionLocation.AudioServer);
             }
         }
 
