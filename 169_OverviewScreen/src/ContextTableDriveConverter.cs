@@ -449,13 +449,13 @@ namespace OverviewScreen
             // Assign all controls on the surface itself
             controlGroupId = new ControlGroupId(
                 "OverviewSurface",
-                AssignerRegularity.PerSurface,
+                AssignerRegularity.PerConsole,
                 0,
                 1);
 
             functionGroupId = new FunctionGroupId(
                 "OverviewSurfaceFunctions",
-                AssignerRegularity.PerSurface,
+                AssignerRegularity.PerConsole,
                 0,
                 1);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
@@ -573,7 +573,10 @@ namespace OverviewScreen
                 this.layerMetadata = new List<LayerMetadata>(metadataValueEventArgs.Metdata);
 
                 // First collect the channel tiles and update the tile paging
-                handleActivePaging();
+                if (TileView.BoolLedState || RemoteTileView.BoolLedState)
+                {
+                    handleActivePaging();
+                }
 
                 if (TileView.BoolLedState)
                 {

@@ -105,7 +105,7 @@ namespace OverviewScreen
       // Holds one AssignGuiBankToScreen control per bank, from bank 01 to bank 53.
       // OverviewSurfaceFunctions adds the same number of functions with the same regularity and
       // indices, so the two stay paired by position.
-      var mainBootController = new ControlGroup(new ControlGroupId("OverviewSurface", AssignerRegularity.PerSurface, 0, 1));
+      var mainBootController = new ControlGroup(new ControlGroupId("OverviewSurface", AssignerRegularity.PerConsole, 0, 1));
       for (int bank = 1; bank <= NumBanks; bank++)
       {
         mainBootController.AddControl("OverviewBank" + bank.ToString("D2") + ".AssignGuiBankToScreen");
@@ -359,10 +359,10 @@ namespace OverviewScreen
       // Pairs by position with the OverviewSurface control group, which has one control per bank.
       // The same function name is repeated for each bank, and the count must stay equal to
       // NumBanks.
-      var mainBootAssign = new FunctionGroup(new FunctionGroupId("OverviewSurfaceFunctions", AssignerRegularity.PerSurface, 0, 1));
+      var mainBootAssign = new FunctionGroup(new FunctionGroupId("OverviewSurfaceFunctions", AssignerRegularity.PerConsole, 0, 1));
       for (int bank = 1; bank <= NumBanks; bank++)
       {
-        mainBootAssign.AddFunction("AssignGuiBankToScreen", null, null, null, AssignerFunctionLocation.Here);
+        mainBootAssign.AddFunction("AssignGuiBankToScreen", null, null, null, AssignerFunctionLocation.FrontPanel);
       }
     }
 
@@ -392,31 +392,31 @@ namespace OverviewScreen
       var drivingFunctions = new FunctionGroup("OverviewRootFunctionGroup",
         AssignerRegularity.PerSurface, 0, 0);
 
-      drivingFunctions.AddFunction("SelectedOverviewViewNoPadding", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("SelectOverviewInputView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("SelectOverviewOutputView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("SelectOverviewTileView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("SelectOverviewRemoteTileView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("SelectedOverviewViewNoPadding", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("SelectOverviewInputView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("SelectOverviewOutputView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("SelectOverviewTileView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("SelectOverviewRemoteTileView", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
-      drivingFunctions.AddFunction("PagingOverviewNoPadding", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewNoPadding.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewNoPadding.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding.Min", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding.Max", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
-      drivingFunctions.AddFunction("PagingOverviewInputs", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewInputs.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewInputs.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewInputs", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewInputs.Min", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewInputs.Max", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
-      drivingFunctions.AddFunction("PagingOverviewOutputs", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewOutputs.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewOutputs.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewOutputs", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewOutputs.Min", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewOutputs.Max", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
-      drivingFunctions.AddFunction("PagingOverviewTiles", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewTiles.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewTiles.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewTiles", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewTiles.Min", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewTiles.Max", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Min", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Max", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
     }
 
     /// <summary>
@@ -429,18 +429,18 @@ namespace OverviewScreen
       //Zoom overview
       new FunctionGroup("ExternalWindowInfoFunctionGroup",
         AssignerRegularity.PerConsole, 0, 0)
-        .AddFunction("SelectOverview", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+        .AddFunction("SelectOverview", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
       var zoomConnections = new FunctionGroup("OverviewZoomFunctionGroup",
         AssignerRegularity.PerSurface, 0, 0);
-      zoomConnections.AddFunction("OverviewZoomModeFunction", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputAll", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerAux", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerMaster", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerStem", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerVca", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerMatrixChan", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
-      zoomConnections.AddFunction("DisplayOutputPerSoloChan", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("OverviewZoomModeFunction", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputAll", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerAux", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerMaster", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerStem", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerVca", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerMatrixChan", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
+      zoomConnections.AddFunction("DisplayOutputPerSoloChan", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
     }
   }
 }
