@@ -12,7 +12,7 @@ namespace MetersDisplay
 {
     /// <summary>
     /// Assigner for this app: dictionary sizes come from the ini file, and it connects as a client
-    /// to the internal front panel manager and the networked surface.
+    /// to the audio server, the internal front panel manager and the networked surface.
     /// </summary>
     public class MetersDisplayAssigner : ConnectedAssigner, IReportsAssignerDictionarySizes
     {
@@ -25,6 +25,11 @@ namespace MetersDisplay
                   ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager() : null,
                   clientInfo: new[]
                   {
+                     new ClientCreationInfo
+                     {
+                        ServerLocation = ServerLocation.AudioServer,
+                        ServerNetworkComponentType = NetworkComponentType.LiveAudioServer
+                     },
                      new ClientCreationInfo
                      {
                         ServerLocation = ServerLocation.FrontPanel,

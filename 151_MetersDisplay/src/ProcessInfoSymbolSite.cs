@@ -191,7 +191,7 @@ namespace MetersDisplay
             if (parentLock)
             {
                 functionGroup.AddFunction("Meter", 
-                    null, null, null, AssignerFunctionLocation.FrontPanel);
+                    null, null, null, AssignerFunctionLocation.AudioServer);
 
                 functionGroup.AddFunction(LedOnId);
 

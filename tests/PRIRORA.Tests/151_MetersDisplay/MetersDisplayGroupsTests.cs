@@ -4,6 +4,7 @@ using MetersDisplay;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using Xunit;
 
@@ -70,12 +71,27 @@ namespace PRIRORA.Tests.MetersDisplay
             var channel = Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerChan, 1, 0)).GetFunctionIds().ToList();
             var meter = Assert.IsType<NetworkFunctionId>(channel[0]);
             Assert.Equal("Meter", meter.Name);
-            Assert.Equal(AssignerFunctionLocation.FrontPanel, meter.Location);
+            Assert.Equal(AssignerFunctionLocation.AudioServer, meter.Location);
             Assert.Equal(GroupBuilder.LedOnId, channel[1]);
 
             var vca = Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerVca, 1, 0)).GetFunctionIds().ToList();
             Assert.Equal(GroupBuilder.NoFunctionId, vca[0]);
             Assert.Equal(GroupBuilder.LedOffId, vca[1]);
+        }
+
+        [Fact]
+        public void EveryPathsMeterIsAskedWhereOneOfTheAssignersClientsServesIt()
+        {
+            // The first slot of each path's function group, where the path has a meter.
+            var meters = PathRegularityConfig.AllPathRegularities.Where(regularity => PathRegularityConfig.HasMeter(regularity, true))
+                .Select(regularity => Assert.IsType<NetworkFunctionId>(Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", regularity, 1, 0)).GetFunctionIds().First()))
+                .ToList();
+            Assert.NotEmpty(meters);
+            Assert.All(meters, meter => Assert.Equal("Meter", meter.Name));
+
+            // The audio server makes every path's "Meter" (013's TeltanexDesigner); the display's assigner reaches it there.
+            Assert.All(meters, meter => Assert.Equal(AssignerFunctionLocation.AudioServer, meter.Location));
+            Assert.True(MetersDisplayAssignerScenarios.Remote.AssignLocalControlToFunctionAt(AssignerFunctionLocation.AudioServer));
         }
     }
 }
