@@ -525,7 +525,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				ThreadManager.AddAndSetDebugName("FunctionConnect");
 				Assigner.TheAssigner.AssignById(connectHelper,
 				                                new NetworkFunctionId(forwardingFunctionName, AssignerRegularity.PerConsole, 0, 0,
-				                                                      AssignerFunctionLocation.UseFunctionAtControlLocation));
+				                                                      AssignerFunctionLocation.FrontPanel));
 			}
 			catch (Exception e)
 			{
@@ -553,7 +553,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					Assigner.TheAssigner.AssignById(actuallHelper,
 					                                new NetworkFunctionId(functionName, regularityRegularValueEventArgs.Regularity,
 					                                                      regularityRegularValueEventArgs.Regular, 0,
-					                                                      AssignerFunctionLocation.Here));
+					                                                      AssignerFunctionLocation.AudioServer));
 				else
 					Assigner.TheAssigner.AssignByName(actuallHelper, "No Function", AssignerRegularity.NotSet, 0, 0);
 			}
@@ -774,7 +774,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			helper.DisplayChanged += MasterFaderPathDisplayChanged;
 			Assigner.TheAssigner.AssignById(helper,
 			                                new NetworkFunctionId("MasterFaderPath", AssignerRegularity.PerConsole, 0, 0,
-			                                                      AssignerFunctionLocation.UseFunctionAtControlLocation));
+			                                                      AssignerFunctionLocation.FrontPanel));
 		}
 
 		private void MasterFaderPathDisplayChanged(object source, ValueEventArgs e)
