@@ -7,7 +7,7 @@ namespace PRIRORA.LiveTabletBridge
     {
         public StripViewModel(int stripIdx, string instPrefix) : base(instPrefix)
         {
-            m_regularity = NetworkTypes.AssignerRegularity.PerChan;
+            m_regularity = NetworkTypes.AssignerRegularity.PerLayer;
             // Strip numbers start at 1; the constructor is given index plus one.
             m_faderRegular = stripIdx;
             m_instancePrefix = instPrefix + "StripControls.";

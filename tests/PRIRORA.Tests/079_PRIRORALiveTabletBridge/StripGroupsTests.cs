@@ -5,6 +5,7 @@ using System.Reflection;
 using PRIRORA.AssignerGroups;
 using PRIRORA.LiveTabletBridge;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.LiveTabletBridge
@@ -16,6 +17,12 @@ namespace PRIRORA.Tests.LiveTabletBridge
     /// </summary>
     public class StripGroupsTests
     {
+        // The builder's regular counts are read from the platform's config folder.
+        static StripGroupsTests()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+        }
+
         [Fact]
         public void StripAuxAndBankControlGroupsMeetTheTabletsAssignments()
         {
@@ -49,6 +56,45 @@ namespace PRIRORA.Tests.LiveTabletBridge
                 Assert.Null(GroupManager.Instance.FindControlGroup(new ControlGroupId("LiveTab9793_BankControls6Fader0", AssignerRegularity.PerLayer, 1, 0)));
                 var automation = GroupManager.Instance.FindControlGroup(new ControlGroupId("LiveTab9793_AutomationControls", AssignerRegularity.PerConsole, 0, 0));
                 Assert.Equal("LiveTab9793_CueListDetails", automation.GetControlIds().Single().Name);
+            }
+            finally
+            {
+                lock (store)
+                    foreach (var key in store.Keys.Where(k => !before.Contains(k)).ToList())
+                        store.Remove(key);
+            }
+        }
+
+        [Fact]
+        public void ATabletStripsBuiltControlsStandInTheGroupItsStripAssignerReads()
+        {
+            // A strip (StripViewModel, one of StripsViewModel's twelve) holds 245's real-valued fader (WPF validation
+            // rules), which is not made under Mono: its constructor is read for the regularity it gives the scope that
+            // PathFader.Load builds its controls in (prefix + "StripControls.", at the strip's number, index 0).
+            var il = typeof(StripViewModel).GetConstructor(new[] { typeof(int), typeof(string) }).GetMethodBody().GetILAsByteArray();
+            var regularityField = typeof(PathFader).GetField("m_regularity", BindingFlags.NonPublic | BindingFlags.Instance);
+            var stored = Enumerable.Range(2, il.Length - 6).Single(i => il[i] == 0x7D && (il[i + 4] == 0x04 || il[i + 4] == 0x0A)
+                && typeof(StripViewModel).Module.ResolveField(BitConverter.ToInt32(il, i + 1)) == regularityField);
+            // The constant loaded just before (ldc.i4.s, ldc.i4.0 to .8, or ldc.i4).
+            var stripRegularity = (AssignerRegularity)(il[stored - 2] == 0x1F ? (sbyte)il[stored - 1]
+                : il[stored - 1] >= 0x16 && il[stored - 1] <= 0x1E ? il[stored - 1] - 0x16
+                : BitConverter.ToInt32(il, stored - 4));
+
+            var store = (Dictionary<ulong, ControlGroup>)typeof(GroupManager).GetField("controlGroupsByHash", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GroupManager.Instance);
+            HashSet<ulong> before;
+            lock (store) before = new HashSet<ulong>(store.Keys);
+            try
+            {
+                var type = typeof(LiveTabletBridgeGroupCreator).Assembly.GetType("PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders.StripGroups");
+                var builder = Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.Instance, null, new object[] { "LiveTab9794_", 12, null }, null);
+                type.GetMethod("BuildControlGroups", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
+
+                // The groups the layer menu's strip assigner (prefix, PerLayer, 12 strips) assigns for strip 4.
+                var strip = GroupManager.Instance.FindControlGroup(new ControlGroupId("LiveTab9794_StripControls", AssignerRegularity.PerLayer, 4, 0));
+                var selection = GroupManager.Instance.FindControlGroup(new ControlGroupId("LiveTab9794_StripSelectionControls", AssignerRegularity.PerLayer, 4, 0));
+                var listed = strip.GetControlIds().Concat(selection.GetControlIds()).Select(id => (id.Name, id.Regularity, id.Regular, id.Index)).ToList();
+                foreach (var name in new[] { "PathName", "Mute", "Solo", "In", "Gain", "PathColour", "Meter", "ChannelType", "ChannelNo", "Format", "SelectedBarButton" })
+                    Assert.Contains(("LiveTab9794_StripControls." + name, stripRegularity, 4, 0), listed);
             }
             finally
             {
