@@ -293,8 +293,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                 // QueryHold, Name, Colour, Ralvodor and RegularNo. Types without
                                 // query still add two placeholders so the later four keep their
                                 // positions.
-                                fgSingle.AddFunction("Follow.Query", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
-                                fgSingle.AddFunction("QueryHold", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
+                                fgSingle.AddFunction("Follow.Query", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.FrontPanel);
+                                fgSingle.AddFunction("QueryHold", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.FrontPanel);
                             }
                             else
                             {
@@ -302,12 +302,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                 fgSingle.AddFunction(NoFunctionId);
                             }
 
-                            fgSingle.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
-                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
-                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
-                            // The index number is shown as a Regular at offset -2 with the Default
-                            // location, unlike the Listened source functions above it.
-                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Unknown);                       
+                            fgSingle.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
+                            // The index number is shown as a Regular at offset -2, made in this bridge
+                            // (BuildIndexingFunctions), unlike the audio server's source functions above it.
+                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Here);                       
                         }
                     }
 
