@@ -78,7 +78,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // functions are bound to the bus.
                         if (PathRegularityConfig.HasSolo(curRegularity))
                         {
-                            functionGroup.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.AudioServer, index: 0);
+                            functionGroup.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.Here, index: 0);
                         }
                         else
                         {

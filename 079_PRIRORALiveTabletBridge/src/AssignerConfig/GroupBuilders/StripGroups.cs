@@ -165,7 +165,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // The cue navigator function is networked and global, so it is added once
                     // inside the shared build rather than once for each tablet.
                     GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup("AutomationFunctions", AssignerRegularity.PerConsole, 0, 0),
-                        "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                        "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
                     s_functionsBuilt = true;
                 }
