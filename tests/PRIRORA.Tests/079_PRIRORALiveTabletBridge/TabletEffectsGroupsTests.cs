@@ -19,6 +19,12 @@ namespace PRIRORA.Tests.LiveTabletBridge
     /// </summary>
     public class TabletEffectsGroupsTests
     {
+        // The builders' regular counts are read from the platform's config folder.
+        static TabletEffectsGroupsTests()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+        }
+
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
