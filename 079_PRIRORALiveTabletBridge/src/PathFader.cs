@@ -44,10 +44,10 @@ namespace PRIRORA.LiveTabletBridge
 
         public PathFader(string instPrefix)
         {
-            // The strip starts fixed on the lowest VCA regular; the fields are protected so
-            // derived strips can change them before Load builds the scope.
-            m_regularity = AssignerRegularity.PerVca;
-            m_faderRegular = AssignerRegularityHelper.Min(m_regularity);
+            // The fader starts at the console's regular 1, where its "PathFader" groups list it; the
+            // fields are protected so derived strips can change them before Load builds the scope.
+            m_regularity = AssignerRegularity.PerConsole;
+            m_faderRegular = 1;
 
             m_instancePrefix = instPrefix + "PathFader.";
 

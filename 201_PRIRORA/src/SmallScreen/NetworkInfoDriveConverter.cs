@@ -210,7 +210,7 @@ namespace SmallScreen
             base.Load();
             // Only Effects and the navigation and name controls load here; the other children rely
             // on base.Load or their own Load overrides.
-            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)})
+            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = 1})
             {
                 scope.Load(Effects);
 

@@ -99,7 +99,7 @@ namespace SmallScreen
         public override void Load()
         {
             base.Load();
-            using (var scope = new AssignerScope { Regularity = Regularity, Regular = AssignerRegularityHelper.Min(Regularity) })
+            using (var scope = new AssignerScope { Regularity = Regularity, Regular = 1 })
             {
                 scope.Load(Home);
 

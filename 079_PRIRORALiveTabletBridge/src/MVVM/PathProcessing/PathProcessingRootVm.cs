@@ -172,12 +172,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
         public override void Load()
         {
             base.Load();
-            // The regular is the minimum SPECIFIC value, while the group assigners below use a
-            // literal 1.
+            // The regular is 1, as the group assigners below use.
             var scope = new AssignerScope
             {
                 Regularity = AssignerRegularity.PerConsole,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
+                Regular = 1,
                 NamePrefix = m_instancePrefix
             };
             scope.Load(Effects);

@@ -44,7 +44,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             new AssignerScope
             {
                 Regularity = Regularity,
-                Regular = Regularity.Min()
+                Regular = 1
             }.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
             {
                 { m_instancePrefix + "AuxNavigation.", AuxNavigation }

@@ -250,7 +250,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             new AssignerScope
             {
                 Regularity = Regularity,
-                Regular = Regularity.Min(),
+                Regular = 1,
                 NamePrefix = m_instancePrefix
             }.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
             {

@@ -78,12 +78,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
         {
             base.Load();
 
-            // All controls sit at the lowest regular of the Bridge regularity, under the instance
+            // All controls sit at regular 1 of the Bridge regularity, under the instance
             // prefix.
             var baseScope = new AssignerScope
             {
                 Regularity = Regularity,
-                Regular = AssignerRegularityHelper.Min(Regularity),
+                Regular = 1,
                 NamePrefix = m_instancePrefix
             };
 

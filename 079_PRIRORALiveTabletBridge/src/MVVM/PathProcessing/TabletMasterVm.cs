@@ -66,7 +66,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             var builder = new AssignerScope
             {
                 Regularity = Regularity,
-                Regular = AssignerRegularityHelper.Min(Regularity)
+                Regular = 1
             }.Extend(m_instancePrefix);
 
             builder.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>

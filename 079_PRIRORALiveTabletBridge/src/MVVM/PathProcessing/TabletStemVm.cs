@@ -48,7 +48,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             new AssignerScope
             {
                 Regularity = Regularity,
-                Regular = AssignerRegularityHelper.Min(Regularity)
+                Regular = 1
             }
             .ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
             {

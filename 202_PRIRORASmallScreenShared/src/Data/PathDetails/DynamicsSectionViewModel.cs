@@ -71,7 +71,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             using (UIFramework.Assigner.AssignerScope assignerScope = new UIFramework.Assigner.AssignerScope()
             {
                 Regularity = m_rootRegularity,
-                Regular = NetworkTypes.AssignerRegularityHelper.Min(m_rootRegularity),
+                Regular = 1,
                 Index = 0,
                 NamePrefix = OptionalInstancePrefix + "Dynamics" + SectionNum + "."
             })

@@ -10,8 +10,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
     public class EqVm : SelectablePanelViewModel
     {
         /// <summary>
-        /// regs sets both the root scope's regularity and its starting Regular value, which is the
-        /// minimum AssignerRegularityHelper finds for it.
+        /// regs sets the root scope's regularity; its Regular is 1.
         /// </summary>
         public EqVm(AssignerRegularity regs)
         {
@@ -59,7 +58,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
                 AssignerScope rootScope = new AssignerScope
                 {
                     Regularity = m_rootRegularity,
-                    Regular = AssignerRegularityHelper.Min(m_rootRegularity),
+                    Regular = 1,
                 })
             {
                 // Create a child scope that subsequent assigner control builders can extend into

@@ -130,9 +130,9 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
             base.Load();
 
             // The scope is disposed as soon as the controls are built, so any binding that needs
-            // the scope has to happen inside this block. Its starting Regular is
-            // m_rootRegularity.Min(), taken from the regularity passed to the constructor.
-            using (AssignerScope scope = new AssignerScope() { Regularity = m_rootRegularity, Regular = m_rootRegularity.Min() })
+            // the scope has to happen inside this block. Its Regular is 1, in the regularity
+            // passed to the constructor.
+            using (AssignerScope scope = new AssignerScope() { Regularity = m_rootRegularity, Regular = 1 })
             {
                 // Each control is paired with the name it is bound under. A control listed twice
                 // makes the dictionary initializer throw ArgumentException before anything is

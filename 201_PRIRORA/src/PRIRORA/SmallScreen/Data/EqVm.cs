@@ -88,9 +88,9 @@ namespace PRIRORA.SmallScreen.Data
         {
             base.Load();
 
-            // Every binding in this panel uses the panel's regularity, starting at its lowest
-            // member; disposing the scope ends the binding pass.
-            using (AssignerScope assignerScope = new AssignerScope() { Regularity = Regularity, Regular = Regularity.Min() })
+            // Every binding in this panel uses the panel's regularity at regular 1, where the small
+            // screen's groups list it; disposing the scope ends the binding pass.
+            using (AssignerScope assignerScope = new AssignerScope() { Regularity = Regularity, Regular = 1 })
             {
                 // The EQ control's parameter names take the "BayFullEq." prefix, while the slope
                 // switches below bind in the unprefixed scope.

@@ -94,7 +94,7 @@ namespace PRIRORA.SmallScreen.Data
 
             // The LEDs and switches bind under a prefix such as "Dynamics1.CompPeak", with the
             // optional instance prefix first. Index is fixed at 0.
-            using (AssignerScope assignerScope = new AssignerScope { Regularity = m_rootRegularity, Regular = m_rootRegularity.Min(), Index = 0,
+            using (AssignerScope assignerScope = new AssignerScope { Regularity = m_rootRegularity, Regular = 1, Index = 0,
                 NamePrefix = $"{OptionalInstancePrefix}Dynamics{SectionNum}." })
             {
                 assignerScope.BuildAssignerControls( new Dictionary<IBuildsAssignerControl, string>() { { CompPeak, "CompPeak" },
@@ -108,7 +108,7 @@ namespace PRIRORA.SmallScreen.Data
             // The transfer functions take a fresh scope with no NamePrefix, so they bind under
             // "DynamicsSection.Comp." and "DynamicsSection.Gate." without the section number or
             // instance prefix.
-            using (AssignerScope assignerScope = new AssignerScope { Regularity = m_rootRegularity, Regular = m_rootRegularity.Min(), Index = 0 })
+            using (AssignerScope assignerScope = new AssignerScope { Regularity = m_rootRegularity, Regular = 1, Index = 0 })
             {
                 assignerScope.Extend("DynamicsSection.Comp.").Load(CompTransfer);
                 assignerScope.Extend("DynamicsSection.Gate.").Load(GateTransfer);

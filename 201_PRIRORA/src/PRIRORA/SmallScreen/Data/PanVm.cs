@@ -44,7 +44,7 @@ namespace PRIRORA.SmallScreen.Data
             base.Load();
             // Panner is loaded in its own scope after base.Load, so its controls bind under this
             // panel's regularity rather than the caller's.
-            using (var scope = new AssignerScope {Regularity = Regularity, Regular = AssignerRegularityHelper.Min(Regularity)})
+            using (var scope = new AssignerScope {Regularity = Regularity, Regular = 1})
             {
                 scope.Load(Panner);
             }

@@ -79,9 +79,9 @@ namespace PRIRORA.SmallScreen.Data
             // The base class loads first, and the bindings below are only built after it returns.
             base.Load();
 
-            // The scope takes the lowest entry of m_rootRegularity as its Regular, so Min() throws
-            // if that sequence is empty. It is disposed as soon as the bindings are built.
-            using (var scope = new AssignerScope() {  Regularity = m_rootRegularity,Regular = m_rootRegularity.Min(),  NamePrefix = "FaderControl." })
+            // The scope takes regular 1, where the small screen's groups list the fader controls.
+            // It is disposed as soon as the bindings are built.
+            using (var scope = new AssignerScope() {  Regularity = m_rootRegularity,Regular = 1,  NamePrefix = "FaderControl." })
             {
                 // Each key is an assigner control and each value is the name it is bound under,
                 // joined to the scope's "FaderControl." prefix, so Mute binds as

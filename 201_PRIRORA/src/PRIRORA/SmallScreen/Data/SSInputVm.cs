@@ -118,7 +118,7 @@ namespace PRIRORA.SmallScreen.Data
       using (var scope = new AssignerScope
       {
         Regularity = m_rootRegularity,
-        Regular = AssignerRegularityHelper.Min(m_rootRegularity)
+        Regular = 1
       })
       {
         // ChannelNetIoInput and TalkbackInputs receive their name prefixes in their constructors

@@ -213,7 +213,7 @@ namespace PRIRORA.SmallScreen.Data
             using(var assignerScope = new AssignerScope
             {
                 Regularity = AssignerRegularity.PerConsole,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
+                Regular = 1,
                 Index = m_controlIndex
             })
             {

@@ -186,7 +186,7 @@ namespace PRIRORA.SmallScreen.Data
             using(var assignerScope = new AssignerScope
             {
                 Regularity = m_rootRegularity,
-                Regular = AssignerRegularityHelper.Min(m_rootRegularity)
+                Regular = 1
             })
             {
                 assignerScope.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>()

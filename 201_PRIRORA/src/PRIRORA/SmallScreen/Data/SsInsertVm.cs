@@ -100,8 +100,8 @@ namespace PRIRORA.SmallScreen.Data
         {
             base.Load();
 
-            // Binds the children at Effect3 regularity, starting from its minimum regular.
-            using (var assigner = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole)})
+            // Binds the children at Effect3 regularity, regular 1, where the insert groups list them.
+            using (var assigner = new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = 1})
             {
                 // Names are the insert prefix plus a suffix; SelectedFX alone takes a leading dot,
                 // e.g. prefix "Ins1" gives "Ins1Slot" and "Ins1.SelectedFX".
