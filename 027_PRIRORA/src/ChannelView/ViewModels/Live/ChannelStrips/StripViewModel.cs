@@ -182,7 +182,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
 
         	// The tally is built after AddChildren, so it is not one of the strip's children. That
         	// keeps it out of PerformTreeAction and out of Load.
-        	this.channelBarVisibility = new VisibilityTally("ChannelBarVisibility", AssignerRegularity.PerChan, this.Number, 0);
+        	this.channelBarVisibility = new VisibilityTally("ChannelBarVisibility", AssignerRegularity.PerStrip, this.Number, 0);
             // When the channel bar is hidden, UiIsVisible becomes false and the children are asked
             // to use low-priority dispatcher updates. Until this event fires, UiIsVisible keeps
             // its default of false, so updates start at low priority.
@@ -560,7 +560,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
             // stay inside this block.
             using (var stripScope = new AssignerScope
 			                        	{
-			                        		Regularity = AssignerRegularity.PerChan,
+			                        		Regularity = AssignerRegularity.PerStrip,
 			                        		Regular = this.Number,
 			                        	})
             {
