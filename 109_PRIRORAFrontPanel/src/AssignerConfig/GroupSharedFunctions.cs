@@ -412,14 +412,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                     new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.Here)
                 );
 
-                // Builds one protect-mode variant per bay, regulars 1 to 12 inclusive, on the
+                // Builds one protect-mode variant per strip, regulars 1 to 12 inclusive, on the
                 // Recallable routed regularity. The second input is null and
                 // AutomationRecallProtectMode is the selector.
                 for (int baySelect = 1; baySelect <= 12; baySelect++)
                 {
                     new TwoToOneSwitch(new NetworkFunctionId(selectCombinedBay.CombinedSwitchFunction.Id),
                         null,
-                        new FunctionId("SelectOrProtect" + selectCVBayFunc.Name, AssignerRegularity.PerBay, baySelect, 0),
+                        new FunctionId("SelectOrProtect" + selectCVBayFunc.Name, AssignerRegularity.PerStrip, baySelect, 0),
                         new NetworkFunctionId("AutomationRecallProtectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                     );
                 }

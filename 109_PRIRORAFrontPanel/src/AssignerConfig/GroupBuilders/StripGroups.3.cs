@@ -24,7 +24,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildGlobalStripControlGroups()
         {
-            foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerConsole, new int?(1), new int?(12)))
+            foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerStrip, new int?(1), new int?(12)))
             {
                 // The group id combines the specifier with a fixed name, so every strip group gets
                 // a distinct id while sharing one control layout.
@@ -83,7 +83,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildGlobalStripFunctionGroups()
         {
-            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole, new int?(1), new int?(12)))
+            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerStrip, new int?(1), new int?(12)))
             {
                 // The second argument of ToFunctionGroupId is always 0 here, so group ids differ
                 // only by their specifier.
@@ -94,15 +94,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Regular functions take the specifier's Regular index, so each strip group binds
                 // its own instance. For example, the specifier with Regular 5 binds select switch
                 // 5.
-                functionGroup.AddFunction("StripFunctions.SelectSwitch", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("StripFunctions.SpillSwitch", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInput", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectMG", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectVCA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectMaster", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectFader", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectStem", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectAux", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("StripFunctions.SelectSwitch", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("StripFunctions.SpillSwitch", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInput", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectMG", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectVCA", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectMaster", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectFader", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectStem", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectAux", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
                 // Upper panel selects are Timed with index 0, so they are shared by all strip
                 // groups rather than indexed per strip group.
                 functionGroup.AddFunction("UpperPanel.SelectMG", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
@@ -114,13 +114,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // The processor and insert select-or-protect functions are per strip group like
                 // the panel ones. SelectOrProtectConfig has no matching control among the
                 // processor and insert selections.
-                functionGroup.AddFunction("SelectOrProtectEQ", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectDynamics", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectPanner", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectAllPassDelay", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInsertA", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectInsertB", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
-                functionGroup.AddFunction("SelectOrProtectConfig", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectEQ", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectDynamics", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectPanner", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectAllPassDelay", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInsertA", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectInsertB", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
+                functionGroup.AddFunction("SelectOrProtectConfig", new AssignerRegularity?(AssignerRegularity.PerStrip), new int?(functionGroupSpecifier.Regular), new int?(0));
                 // Recall protect mode is one Timed instance at index 0 shared by all strip groups.
                 functionGroup.AddFunction("AutomationRecallProtectMode", new AssignerRegularity?(AssignerRegularity.PerConsole), new int?(0), new int?(0));
                 // The plain Select functions are Timed at index 0 and come after the per-group
