@@ -633,7 +633,7 @@ namespace PRIRORA.FrontPanel
             GroupManager.Instance.Assign(new ControlGroupId("SurfaceControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("StatusFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // Bus navigation
-            GroupManager.Instance.Assign(new ControlGroupId("BusNavigationControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("BusNavigationFunctions", AssignerRegularity.PerChan, 0, 0));
+            GroupManager.Instance.Assign(new ControlGroupId("BusNavigationControls", AssignerRegularity.PerConsole, 0, 0), new FunctionGroupId("BusNavigationFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             // FP Screen query
             GroupManager.Instance.Assign(new ControlGroupId("FPScreenQueryControls", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("FPScreenQueryFunctions", AssignerRegularity.PerConsole, 1, 0));

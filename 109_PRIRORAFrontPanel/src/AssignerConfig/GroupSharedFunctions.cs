@@ -238,7 +238,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                                              "BusNavigationFunctions",
                                              "NavPanelFunctions",
-                                             new[] { new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0) },
+                                             new[] { new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0) },
                                              new[] { new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectAux", auxLegends,    "NavPanelFunctions.Aux"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectStem", stemLegends,  "NavPanelFunctions.Stem"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectMaster", masterLegends,"NavPanelFunctions.Master"),
@@ -401,7 +401,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 var selectCombinedBay = new TwoToOneSwitch(new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                     new NetworkFunctionId(switchFucntion.Id),
                     new FunctionId("Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.Here)
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                 );
 
                 // Same selector, but the first input is the bay-only main select, and the result
@@ -409,7 +409,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 var selectSeparateBay = new TwoToOneSwitch(new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                     new NetworkFunctionId(switchFucntion.Id),
                     new FunctionId("Bay.Select" + selectCVBayFunc.Name, AssignerRegularity.PerConsole, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.Here)
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
                 );
 
                 // Builds one protect-mode variant per strip, regulars 1 to 12 inclusive, on the
@@ -554,9 +554,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var dummyInstance2 = QueryManager.Instance;
 
             // Follow Channel Switch.
-            var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                                           new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                                           new FunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0),
+            var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           new FunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole, 0, 0),
                                                            new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            combinedFunctionLegends: null
                                                            );

@@ -107,8 +107,8 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
         {
             base.Load();
 
-            // The children and the two single controls all load under the Strips regularity.
-            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerStrip})
+            // The children and the two single controls all load under the console regularity.
+            using (var scope = new AssignerScope {Regularity = AssignerRegularity.PerConsole})
             {
                 LoadAllScopedChildren(scope);
                 scope.BuildAssignerControls(
