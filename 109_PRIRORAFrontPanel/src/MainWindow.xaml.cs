@@ -594,7 +594,7 @@ namespace PRIRORA.FrontPanel
                 0,
                 "StripFPFunctions.Path",
                 "StripFPMatrixFunctions",
-                AssignerRegularity.PerSurface,
+                AssignerRegularity.NotSet,
                 0,
                 0);
             GroupManager.Instance.Assign(
