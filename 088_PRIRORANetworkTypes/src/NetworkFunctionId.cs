@@ -27,14 +27,15 @@ namespace PRIRORA.NetworkTypes
 
         /// <summary>
         /// A copy of functionId with each given part replaced; a null part keeps functionId's, and
-        /// a null location keeps its location when it has one.
+        /// a null location keeps its location when it has one,
+        /// else names the program's own (Here), as ConnectedAssigner takes a plain id.
         /// </summary>
         public NetworkFunctionId(FunctionId functionId, string name = null, AssignerRegularity? regularity = null,
                                  int? regular = null, int? index = null, AssignerFunctionLocation? location = null)
             :
             base(functionId, name, regularity, regular, index)
         {
-            m_location = location ?? (functionId as NetworkFunctionId)?.Location ?? default(AssignerFunctionLocation);
+            m_location = location ?? (functionId as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Here;
         }
 
         // Parameterless constructor for XmlSerializer
