@@ -136,11 +136,11 @@ namespace PRIRORA.AssignerGroups
 
         /// <summary>
         /// Adds a network function to the group; null arguments take the group's own regularity,
-        /// regular and index.
+        /// regular and index; with no location, the function is the audio server's.
         /// </summary>
         protected static FunctionGroup AddFunction(FunctionGroup functionGroup, string functionName,
                                                    AssignerRegularity? regularity = null, int? regular = null, int? index = null,
-                                                   AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Unknown)
+                                                   AssignerFunctionLocation functionLocation = AssignerFunctionLocation.AudioServer)
         {
             return functionGroup.AddFunction(functionName, regularity, regular, index, functionLocation);
         }
