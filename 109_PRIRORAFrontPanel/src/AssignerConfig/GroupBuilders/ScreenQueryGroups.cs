@@ -224,8 +224,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Add this assigner network's path name label as a function, very useful for vertical layout as we dont show labels for those controls
                 if (PathRegularityConfig.HasQuery(reg))
                 {
-                    busPageFunctions.AddFunction("Follow.Query", AssignerRegularity.PerConsole, -1);
-                    busPageFunctions.AddFunction("QueryHold", AssignerRegularity.PerConsole, -1);
+                    busPageFunctions.AddFunction("Follow.Query", AssignerRegularity.NotSet, -1);
+                    busPageFunctions.AddFunction("QueryHold", AssignerRegularity.NotSet, -1);
                 }
                 else
                 {
@@ -233,19 +233,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     busPageFunctions.AddFunction(NoFunctionId);
                 }
 
-                busPageFunctions.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                busPageFunctions.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
 
-                busPageFunctions.AddFunction("PathColourLed", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                busPageFunctions.AddFunction("PathColourLed", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
 
-                busPageFunctions.AddFunction("PathRalvodor", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                busPageFunctions.AddFunction("PathRalvodor", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
 
                 // Add this assigner network's bus index label  as a function
-                busPageFunctions.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Unknown);
+                busPageFunctions.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Here);
 
                 // The else branch still adds one entry so the slot keeps its seventh position.
                 if (PathRegularityConfig.HasDspInterop(reg))
                 {
-                    busPageFunctions.AddFunction("DSPDeallocated", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.AudioServer);
+                    busPageFunctions.AddFunction("DSPDeallocated", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
