@@ -68,5 +68,45 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                     s_theAssigner.SetValue(null, assignerBefore);
             }
         }
+
+        [Fact]
+        public void AStripsControlsStandInTheStripControlGroupTheStartsBankAssignerAsks()
+        {
+            // 027's StripViewModel needs WPF to be made, so the regularity of the scope its Load builds every strip
+            // control in is read from Load's compiled code: the constant set as AssignerScope.Regularity.
+            MethodInfo load = typeof(global::ChannelView.ViewModels.Live.ChannelStrips.StripViewModel).GetMethod("Load");
+            MethodInfo setRegularity = typeof(PRIRORA.UIFramework.Assigner.AssignerScope).GetProperty("Regularity").GetSetMethod();
+            byte[] il = load.GetMethodBody().GetILAsByteArray();
+            int call = Enumerable.Range(2, il.Length - 6).Single(i => (il[i] == 0x6F || il[i] == 0x28) && il[i + 4] == 0x0A
+                && load.Module.ResolveMethod(System.BitConverter.ToInt32(il, i + 1)) == setRegularity);
+            var stripRegularity = (AssignerRegularity)(il[call - 2] == 0x1F ? (sbyte)il[call - 1]
+                : il[call - 1] >= 0x16 && il[call - 1] <= 0x1E ? il[call - 1] - 0x16 : System.BitConverter.ToInt32(il, call - 4));
+
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                // The strips' label adaptors come first, as in the start's group creator (once a process: they are static).
+                if (PRIRORA.FrontPanel.Shared.AssignerConfig.ScreenStripFunctionPanelLabelAdaptors.AdaptorsCount == 0)
+                    new PRIRORA.FrontPanel.Shared.AssignerConfig.ScreenStripFunctionPanelLabelAdaptors().BuildGroups();
+                var type = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupBuilders.StripGroups", true);
+                object builder = System.Activator.CreateInstance(type, true);
+                type.GetMethod("BuildStripControlGroups", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
+
+                // The bank assigner (ChannelStripsInitialAssignments) assigns "StripControls" at PerStrip 1 to 12; the fifth
+                // strip's Load builds its AllowSetIn at its own scope's regularity, regular 5.
+                ControlGroup strip = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId("StripControls", AssignerRegularity.PerStrip, 5, 0));
+                Assert.Contains(new ControlId("AllowSetIn", stripRegularity, 5, 0), strip.GetControlIds());
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
     }
 }
