@@ -178,7 +178,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // regularity's string form is the prefix, so an Aux regularity gives "AuxMaxPaths"
             // when it prints as "Aux".
             var maxFunctionNamePrefix = AssignerRegularityHelper.IsMasterRegularity(regularity) ? "MaxSlaves" : "MaxPaths";
-            return new NetworkFunctionId(regularity + maxFunctionNamePrefix, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            return new NetworkFunctionId(regularity + maxFunctionNamePrefix, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         private static void BuildPathSectionSelectionFunctions()
@@ -569,10 +569,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // over while solo-in-place clear is active.
             foreach (var regular in AssignerRegularityHelper.AllRegulars(regularity))
             {
-                new TwoToOneSwitch(new NetworkFunctionId("Clear", regularity, regular, 0, AssignerFunctionLocation.Here),
-                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                new TwoToOneSwitch(new NetworkFunctionId("Clear", regularity, regular, 0, AssignerFunctionLocation.AudioServer),
+                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer),
                                    new FunctionId("SoloSIPClear", regularity, regular, 0),
-                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
+                                   new NetworkFunctionId("SoloInPlaceClear", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
             }
 
             // Created before the menu switches are registered. Its CreateSoftKeyFunctions call is
@@ -632,7 +632,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // the rack number, for example "Rack 3 Tap Tempo".
             for (int rack = AssignerRegularityHelper.Min(fxRegularity); rack <= AssignerRegularityHelper.Max(fxRegularity); rack++)
             {
-                new TempoTapFunction("TapTempoFunction.TempoDelay", fxRegularity, rack, 0, new string[] { "Tempo", "Rack " + rack + " Tap Tempo" }, "TempoDelay", AssignerFunctionLocation.Here);
+                new TempoTapFunction("TapTempoFunction.TempoDelay", fxRegularity, rack, 0, new string[] { "Tempo", "Rack " + rack + " Tap Tempo" }, "TempoDelay", AssignerFunctionLocation.AudioServer);
             }
         }
 
@@ -681,7 +681,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity))
                 {
-                    selectedFunctionDictionary.Add(FollowingSwitchType.Solo, new NetworkFunctionId("Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here));
+                    selectedFunctionDictionary.Add(FollowingSwitchType.Solo, new NetworkFunctionId("Solo", routedRegularity, regular, 0, AssignerFunctionLocation.AudioServer));
                 }
 
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasQuery(routedRegularity))
@@ -701,7 +701,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // solo combinations below use these names when a regularity has momentary solo.
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasMomentarySolo(routedRegularity))
                 {
-                    new LatchToCancellableMomentarySwitch("Solo", routedRegularity, regular, 0, "Momentary.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Here);
+                    new LatchToCancellableMomentarySwitch("Solo", routedRegularity, regular, 0, "Momentary.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.AudioServer);
                     new LatchToCancellableMomentarySwitch("Follow.Solo", routedRegularity, regular, 0, "Momentary.Follow.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Here);
                 }
 
@@ -709,17 +709,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // SoloInPlaceEnable then chooses between that solo input and press-hold SIP.
                 if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity, out var haveMomentarySolo) && PRIRORA.UIConfig.PathRegularityConfig.HasSoloInPlace(routedRegularity))
                 {
-                    var soloSwitchBlock = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ) : new NetworkFunctionId( "Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
-                                                             new      NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
+                    var soloSwitchBlock = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ) : new NetworkFunctionId( "Solo", routedRegularity, regular, 0, AssignerFunctionLocation.AudioServer ),
+                                                             new      NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.AudioServer ),
                                                              new      FunctionId       ( "CombinedSoloSIP", routedRegularity, regular, 0),
-                                                             new      NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here ));
+                                                             new      NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer ));
                     
                     // The same combination for the follow path, published as
                     // "CombinedFollowSoloSIP".
                     var soloSwitchBlockController = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ) : new NetworkFunctionId( "Follow.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
-                                                                       new NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Here ),
+                                                                       new NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.AudioServer ),
                                                                        new FunctionId       ( "CombinedFollowSoloSIP", routedRegularity, regular, 0),
-                                                                       new NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here ));
+                                                                       new NetworkFunctionId( "SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer ));
                 }
             }
 

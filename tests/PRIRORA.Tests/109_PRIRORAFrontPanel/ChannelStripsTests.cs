@@ -3,6 +3,7 @@ using System.Reflection;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Data.Automation.CueDetails;
+using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -83,6 +84,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 : il[call - 1] >= 0x16 && il[call - 1] <= 0x1E ? il[call - 1] - 0x16 : System.BitConverter.ToInt32(il, call - 4));
 
             object assignerBefore = s_theAssigner.GetValue(null);
+            bool adaptorsBuilt = false;
             try
             {
                 lock (typeof(Assigner))
@@ -90,9 +92,11 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                     s_theAssigner.SetValue(null, null);
                     new TestAssigner();
                 }
-                // The strips' label adaptors come first, as in the start's group creator (once a process: they are static).
-                if (PRIRORA.FrontPanel.Shared.AssignerConfig.ScreenStripFunctionPanelLabelAdaptors.AdaptorsCount == 0)
-                    new PRIRORA.FrontPanel.Shared.AssignerConfig.ScreenStripFunctionPanelLabelAdaptors().BuildGroups();
+                // The strips' label adaptors come first, as in the start's group creator (static: built once a process,
+                // so those this test builds go again at its end).
+                adaptorsBuilt = ScreenStripFunctionPanelLabelAdaptors.AdaptorsCount == 0;
+                if (adaptorsBuilt)
+                    new ScreenStripFunctionPanelLabelAdaptors().BuildGroups();
                 var type = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupBuilders.StripGroups", true);
                 object builder = System.Activator.CreateInstance(type, true);
                 type.GetMethod("BuildStripControlGroups", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(builder, null);
@@ -104,6 +108,8 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             }
             finally
             {
+                if (adaptorsBuilt)
+                    ((System.Collections.IDictionary)typeof(ScreenStripFunctionPanelLabelAdaptors).GetField("functionPanelLabelAdaptors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
