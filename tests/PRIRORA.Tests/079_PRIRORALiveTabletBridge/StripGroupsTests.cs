@@ -71,14 +71,8 @@ namespace PRIRORA.Tests.LiveTabletBridge
             // A strip (StripViewModel, one of StripsViewModel's twelve) holds 245's real-valued fader (WPF validation
             // rules), which is not made under Mono: its constructor is read for the regularity it gives the scope that
             // PathFader.Load builds its controls in (prefix + "StripControls.", at the strip's number, index 0).
-            var il = typeof(StripViewModel).GetConstructor(new[] { typeof(int), typeof(string) }).GetMethodBody().GetILAsByteArray();
-            var regularityField = typeof(PathFader).GetField("m_regularity", BindingFlags.NonPublic | BindingFlags.Instance);
-            var stored = Enumerable.Range(2, il.Length - 6).Single(i => il[i] == 0x7D && (il[i + 4] == 0x04 || il[i + 4] == 0x0A)
-                && typeof(StripViewModel).Module.ResolveField(BitConverter.ToInt32(il, i + 1)) == regularityField);
-            // The constant loaded just before (ldc.i4.s, ldc.i4.0 to .8, or ldc.i4).
-            var stripRegularity = (AssignerRegularity)(il[stored - 2] == 0x1F ? (sbyte)il[stored - 1]
-                : il[stored - 1] >= 0x16 && il[stored - 1] <= 0x1E ? il[stored - 1] - 0x16
-                : BitConverter.ToInt32(il, stored - 4));
+            var stripRegularity = (AssignerRegularity)CompiledCode.ConstantBefore("PRIRORA.LiveTabletBridge.exe",
+                "PRIRORA.LiveTabletBridge.StripViewModel", ".ctor", "m_regularity");
 
             var store = (Dictionary<ulong, ControlGroup>)typeof(GroupManager).GetField("controlGroupsByHash", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GroupManager.Instance);
             HashSet<ulong> before;

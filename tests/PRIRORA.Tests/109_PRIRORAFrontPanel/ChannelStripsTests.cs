@@ -74,14 +74,9 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
         public void AStripsControlsStandInTheStripControlGroupTheStartsBankAssignerAsks()
         {
             // 027's StripViewModel needs WPF to be made, so the regularity of the scope its Load builds every strip
-            // control in is read from Load's compiled code: the constant set as AssignerScope.Regularity.
-            MethodInfo load = typeof(global::ChannelView.ViewModels.Live.ChannelStrips.StripViewModel).GetMethod("Load");
-            MethodInfo setRegularity = typeof(PRIRORA.UIFramework.Assigner.AssignerScope).GetProperty("Regularity").GetSetMethod();
-            byte[] il = load.GetMethodBody().GetILAsByteArray();
-            int call = Enumerable.Range(2, il.Length - 6).Single(i => (il[i] == 0x6F || il[i] == 0x28) && il[i + 4] == 0x0A
-                && load.Module.ResolveMethod(System.BitConverter.ToInt32(il, i + 1)) == setRegularity);
-            var stripRegularity = (AssignerRegularity)(il[call - 2] == 0x1F ? (sbyte)il[call - 1]
-                : il[call - 1] >= 0x16 && il[call - 1] <= 0x1E ? il[call - 1] - 0x16 : System.BitConverter.ToInt32(il, call - 4));
+            // control in is read from Load's compiled code: the constant set as the AssignerScope's Regularity.
+            var stripRegularity = (AssignerRegularity)CompiledCode.ConstantBefore("PRIRORA.ChannelView.ViewModels.Live.dll",
+                "ChannelView.ViewModels.Live.ChannelStrips.StripViewModel", "Load", "set_Regularity");
 
             object assignerBefore = s_theAssigner.GetValue(null);
             bool adaptorsBuilt = false;

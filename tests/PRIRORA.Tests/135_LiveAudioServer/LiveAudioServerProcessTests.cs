@@ -184,7 +184,7 @@ namespace PRIRORA.Tests.LiveAudioServer
                     MatchCollection cues;
                     while ((cues = Regex.Matches(Answer(process, output, Mark(output), "AUTO.Cueman.Cuelist", "AudioServer:", 5), @"\n(\d+)\s+\d+\s+(\d+)\s+\d+\s")).Count < 3)
                     {
-                        Assert.True(DateTime.UtcNow < end, "No cue was added: " + output);
+                        lock (output) Assert.True(DateTime.UtcNow < end, "No cue was added: " + output);
                         Answer(process, output, Mark(output), "AUTO.Cueman.Add", "AudioServer:", 5);
                     }
                     string added = cues.Cast<Match>().OrderBy(cue => int.Parse(cue.Groups[2].Value)).Last().Groups[1].Value;
@@ -198,7 +198,7 @@ namespace PRIRORA.Tests.LiveAudioServer
                     written.Add(show);
                     end = DateTime.UtcNow.AddSeconds(120);
                     while (!Answer(process, output, Mark(output), "PROJECTS.LS", "AudioServer:", 5).Contains(name))
-                        Assert.True(DateTime.UtcNow < end, "No show file was written: " + output);
+                        lock (output) Assert.True(DateTime.UtcNow < end, "No show file was written: " + output);
                     Answer(process, output, Mark(output), "PATH.PerChan.CLEARFormat 1", "AudioServer:", 5);
                     Assert.Contains("No Format", Answer(process, output, Mark(output), "PATH.PerChan.SHOW 1", "Slaves:"));
                     var load = Answer(process, output, Mark(output), "PROJECTS.Load " + name, "Load from file: '" + name + "' Finished OK", 180);
