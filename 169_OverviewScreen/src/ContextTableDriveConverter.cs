@@ -432,6 +432,14 @@ namespace OverviewScreen
         /// </summary>
         public void MakeInitialAssignments()
         {
+            // The banks make their group assigners first, as Load loads them before the root's own
+            // controls: the tree makes a parent's assignments before its children's, and a view,
+            // page or metadata value that the groups below bring swaps every bank's layer.
+            foreach (var bank in Banks)
+            {
+                bank.MakeInitialAssignments();
+            }
+
             // Assign Overview controls to overview select function group
             var controlGroupId = new ControlGroupId(
                 "OverviewBay",
@@ -835,12 +843,10 @@ namespace OverviewScreen
         private void updateNumberOfPages(IAssignerLayer layer, IntAssignerControlViewModel pagingActive,
             IntAssignerControlViewModel pagingMaximum)
         {
-            // Pages are 1-based, so a page value of 0 means the paging has not been assigned yet,
-            // and nothing is computed.
-            if (layer == null || pagingActive.IntValue < packageCount)
+            if (layer == null)
             {
                 seeverityTraceSource.TraceEvent(TraceEventType.Verbose, 0,
-                    "UpdatePagingAfterViewSelectChanged: layer null or invalid paging value");
+                    "UpdatePagingAfterViewSelectChanged: layer null");
                 return;
             }
 
@@ -852,8 +858,13 @@ namespace OverviewScreen
                 $"UpdatePagingAfterViewSelectChanged: Setting {pagingMaximum.LongFunctionLegend} to {maxPagingValue} numRegulars was {numRegulars}");
             pagingMaximum.RequestSetValue(maxPagingValue);
             // This re-applies the current page, so the banks pick up the new page size even when
-            // the page number itself did not change.
-            overviewPagingCache_IntValueChanged(pagingActive, null);
+            // the page number itself did not change. Pages are 1-based: a page value of 0 has not
+            // been assigned yet (at the start the view's LED comes first), and its handler applies
+            // the page when it comes.
+            if (pagingActive.IntValue >= packageCount)
+            {
+                overviewPagingCache_IntValueChanged(pagingActive, null);
+            }
         }
 
         private void overviewPagingCache_IntValueChanged(object sender, EventArgs e)

@@ -17,7 +17,7 @@ using PRIRORA.AssignerGroups;
 
 namespace OverviewScreen
 {
-    public class MemoryLayoutDriveConverter : ContainerViewModel, IMakesInitialAssignments
+    public class MemoryLayoutDriveConverter : ContainerViewModel
     {
         private static readonly SeverityTraceSource Log = new SeverityTraceSource("OverviewChannelGroupViewModel", SourceLevels.Information);
         Visibility _displayVisibility;

@@ -33,6 +33,23 @@ namespace PRIRORA.Tests
             }
         }
 
+        /// <summary>
+        /// Where a method of the type first calls the named method (call or callvirt): its offset in the compiled code.
+        /// </summary>
+        public static int FirstCallAt(string assemblyFile, string typeFullName, string methodName, string memberName)
+        {
+            using (var pe = new PEReader(File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyFile))))
+            {
+                MetadataReader reader = pe.GetMetadataReader();
+                TypeDefinition type = reader.TypeDefinitions.Select(reader.GetTypeDefinition)
+                    .Single(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name) == typeFullName);
+                MethodDefinition method = type.GetMethods().Select(reader.GetMethodDefinition).Single(m => reader.GetString(m.Name) == methodName);
+                byte[] il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILBytes();
+                return Enumerable.Range(0, il.Length - 4).First(i => (il[i] == 0x28 || il[i] == 0x6F)
+                    && MemberName(reader, BitConverter.ToInt32(il, i + 1)) == memberName);
+            }
+        }
+
         private static string MemberName(MetadataReader reader, int token)
         {
             // Operand bytes of other instructions may look like a token: its row must exist.
