@@ -145,8 +145,8 @@ namespace PRIRORA.LiveTabletBridge
 					  LayerManagerFlags.CreateFormattedLayerForChannels
 					// Save and load pcc files 
 					| LayerManagerFlags.CreateLayerMetadataFunction
-					// Whenever the last layer in the stack changes, automatically save
-					| LayerManagerFlags.CreateLayerSelectionBlocks;
+					// The overview layer, which the selected path and the layer menu's overview read
+					| LayerManagerFlags.CreateOverviewLayer;
 
 				// Flags are set before creation, so the manager starts with this configuration.
 				Singleton<LayerManager>.Instance.EnsureCreation();
