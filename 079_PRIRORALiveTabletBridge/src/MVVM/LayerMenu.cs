@@ -93,15 +93,15 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 new StripGroupAssigner(instancePrefix,
                     AssignerRegularity.PerLayer, 12);
 
-            OverviewSelected = new LayerSelectionControlViewModel("Overview", OnOverviewSelected, AssignerRegularity.PerLayer, OnLayerUpdated);
+            OverviewSelected = new LayerSelectionControlViewModel("Overview", OnOverviewSelected, AssignerRegularity.NotSet, OnLayerUpdated);
             TileSelected = new List<LayerSelectionControlViewModel>();
             // The tile order here must match the order of configured channel tiles, because tile i
             // is paired with the i-th configured tile by position.
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 256 ", OnTileSelected, AssignerRegularity.NotSet, null));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 257 ", OnTileSelected, AssignerRegularity.NotSet, null));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 258 ", OnTileSelected, AssignerRegularity.NotSet, null));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 260 ", OnTileSelected, AssignerRegularity.NotSet, null));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 261 ", OnTileSelected, AssignerRegularity.NotSet, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 256 ", OnTileSelected, AssignerRegularity.PerLayer, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 257 ", OnTileSelected, AssignerRegularity.PerLayer, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 258 ", OnTileSelected, AssignerRegularity.PerLayer, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 260 ", OnTileSelected, AssignerRegularity.PerLayer, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 261 ", OnTileSelected, AssignerRegularity.PerLayer, null));
             foreach (LayerSelectionControlViewModel item in TileSelected)
             {
                 AddChildren(item);
