@@ -45,7 +45,7 @@ namespace PRIRORA.LiveTabletBridge
             Assigner.TheAssigner.AssignByName(
                 m_selectionBlockCtrl,
                 m_instancePrefix + "TabletSelectedPath",
-                AssignerRegularity.PerChan, 
+                AssignerRegularity.PerConsole, 
                 0,
                 0,
                 AssignerFunctionLocation.Here);
@@ -74,15 +74,15 @@ namespace PRIRORA.LiveTabletBridge
                 const int smallScreenRegular = 0;
 
                 assignedFunctionId = new NetworkFunctionId("SmallScreenSelectedPath",
-                                                            AssignerRegularity.PerChan,
+                                                            AssignerRegularity.PerConsole,
                                                             smallScreenRegular,
                                                             0,
-                                                            AssignerFunctionLocation.SmallScreen);
+                                                            AssignerFunctionLocation.FrontPanel);
             }
             else
             {
                 assignedFunctionId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",
-                    AssignerRegularity.PerChan,
+                    AssignerRegularity.PerConsole,
                     assignableFunctionRegular,
                     0,
                     AssignerFunctionLocation.Here);

@@ -72,7 +72,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
         public TabletSelectedPath(string instancePrefix)
         {
-            m_functionId = new FunctionId(instancePrefix + FunctionName, AssignerRegularity.PerLayer);
+            m_functionId = new FunctionId(instancePrefix + FunctionName, AssignerRegularity.PerConsole);
 
             m_tabletSelectedPathFunction = new TabletSelectedPathFunction(m_functionId);
 

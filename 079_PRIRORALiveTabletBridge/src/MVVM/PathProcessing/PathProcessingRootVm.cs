@@ -208,8 +208,8 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
            
             // Both group assigners share the same managed function and FPGA control IDs; they
             // differ only in their control and function group names.
-            var functionId = new NetworkFunctionId("SmallScreenSelectedPath",AssignerRegularity.NotSet,0,0,AssignerFunctionLocation.FrontPanel);
-            var controlId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",AssignerRegularity.NotSet,0,0,AssignerFunctionLocation.Here);
+            var functionId = new NetworkFunctionId("SmallScreenSelectedPath",AssignerRegularity.PerConsole,0,0,AssignerFunctionLocation.FrontPanel);
+            var controlId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",AssignerRegularity.PerConsole,0,0,AssignerFunctionLocation.Here);
             m_tabletSelectedPathGroupAssigner = new TabletSelectedPathGroupAssigner(m_instancePrefix + "TabletPathProcessingControls",
                 AssignerRegularity.PerConsole, 1, "TabletPathProcessingFunctions", "Overview",controlId,functionId);
             m_tabletSelectedPathGroupAssignerForInstancedControls = new TabletSelectedPathGroupAssigner(m_instancePrefix + "TabletPathProcessingControlsWithInstancedFunctions",
