@@ -27,13 +27,13 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 var pathProcessingGroup = new FunctionGroup(specifier.ToFunctionGroupId(PathProcessingFunctionGroupName))
                     .AddFunction(m_tabletLockFunctionId)
                     .AddFunction(custoDisplayText)
-                    .AddFunction(pathRegularExpanding).AddFunction("PathLabel");
+                    .AddFunction(pathRegularExpanding).AddFunction("PathLabel", AssignerFunctionLocation.AudioServer);
 
                 // Only a formatted path that is not a slave gets a short-name control; every other
                 // path takes a blank here so that the following slots keep the same positions.
                 if(PathRegularityConfig.IsFormattedPath(specifier.Regularity) && !specifier.Regularity.IsSlaveRegularity())
                 {
-                    pathProcessingGroup.AddFunction("FormatShortName");
+                    pathProcessingGroup.AddFunction("FormatShortName", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -42,7 +42,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     pathProcessingGroup.AddFunction(NoFunctionId);
                 }
                 
-                pathProcessingGroup.AddFunction("PathColourLed");
+                pathProcessingGroup.AddFunction("PathColourLed", AssignerFunctionLocation.AudioServer);
 
                 // Both insert contexts are always built, so paths with fewer inserts still expose
                 // groups A and B, each with two slots.
@@ -57,7 +57,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     if (PathRegularityConfig.HasTwoInserts(regularity))
                     {
                         insertContextFXGroup.AddFunction(new InsertEffectTypeFunction($"InsertEffectType.{insertContext}", regularity, regular, 0, insertContext).Id);
-                        insertContextFXGroup.AddFunction($"InsertRackSlot{insertContext}");
+                        insertContextFXGroup.AddFunction($"InsertRackSlot{insertContext}", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -74,15 +74,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // rather than dropped.
                 var pathFaderControlFunctions = new FunctionGroup(specifier.ToFunctionGroupId($"PathFaderControlFunctions"));
                 pathProcessingGroup.AddFunctionGroup(pathFaderControlFunctions);
-                pathFaderControlFunctions.AddFunction("PathLabel");
-                pathFaderControlFunctions.AddFunction("FaderGain");
-                pathFaderControlFunctions.AddFunction("PathColourLed");
+                pathFaderControlFunctions.AddFunction("PathLabel", AssignerFunctionLocation.AudioServer);
+                pathFaderControlFunctions.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
+                pathFaderControlFunctions.AddFunction("PathColourLed", AssignerFunctionLocation.AudioServer);
 
                 // The second argument, true, is passed as it stands. When the path has no meter,
                 // the slot is still filled with a blank.
                 if (PathRegularityConfig.HasMeter(specifier.Regularity, true))
                 {
-                    pathFaderControlFunctions.AddFunction("Meter");
+                    pathFaderControlFunctions.AddFunction("Meter", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -91,12 +91,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 pathFaderControlFunctions.AddFunction(custoDisplayText);
                 pathFaderControlFunctions.AddFunction(pathRegularExpanding);
-                pathFaderControlFunctions.AddFunction("FaderMute");
+                pathFaderControlFunctions.AddFunction("FaderMute", AssignerFunctionLocation.AudioServer);
 
                 if (PathRegularityConfig.HasSolo(regularity))
                 {
-                    // Solo is the only control in this group placed at the bay location; the other
-                    // controls use the default location.
+                    // Solo is the only control in this group asked here, where the bridge makes it;
+                    // the other controls are the audio server's.
                     pathFaderControlFunctions.AddFunction("Momentary.Solo", location: AssignerFunctionLocation.Here);
                 }
                 else
@@ -110,7 +110,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.IsFormattedPath(specifier.Regularity) && !specifier.Regularity.IsSlaveRegularity())
                 {
-                    pathFaderControlFunctions.AddFunction("FormatShortName");
+                    pathFaderControlFunctions.AddFunction("FormatShortName", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -125,11 +125,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var eqBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassEQFunctions"));
                     pathProcessingGroup.AddFunctionGroup(eqBypassFunctionGroup);
-                    eqBypassFunctionGroup.AddFunction("EQIn");
+                    eqBypassFunctionGroup.AddFunction("EQIn", AssignerFunctionLocation.AudioServer);
 
                     var filterBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassFilterFunctions"));
                     pathProcessingGroup.AddFunctionGroup(filterBypassFunctionGroup);
-                    filterBypassFunctionGroup.AddFunction("FilterIn");
+                    filterBypassFunctionGroup.AddFunction("FilterIn", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -143,11 +143,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var compBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassCompFunctions"));
                     pathProcessingGroup.AddFunctionGroup(compBypassFunctionGroup);
-                    compBypassFunctionGroup.AddFunction("CompIn");
+                    compBypassFunctionGroup.AddFunction("CompIn", AssignerFunctionLocation.AudioServer);
 
                     var gateBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassGateFunctions"));
                     pathProcessingGroup.AddFunctionGroup(gateBypassFunctionGroup);
-                    gateBypassFunctionGroup.AddFunction("GateIn");
+                    gateBypassFunctionGroup.AddFunction("GateIn", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -159,7 +159,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var delayBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassDelayFunctions"));
                     pathProcessingGroup.AddFunctionGroup(delayBypassFunctionGroup);
-                    delayBypassFunctionGroup.AddFunction("DelayIn");
+                    delayBypassFunctionGroup.AddFunction("DelayIn", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -170,7 +170,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var delayBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassAllPassFunctions"));
                     pathProcessingGroup.AddFunctionGroup(delayBypassFunctionGroup);
-                    delayBypassFunctionGroup.AddFunction("AllPassIn");
+                    delayBypassFunctionGroup.AddFunction("AllPassIn", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -181,10 +181,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var insertABypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassInsertAFunctions"));
                     pathProcessingGroup.AddFunctionGroup(insertABypassFunctionGroup);
-                    insertABypassFunctionGroup.AddFunction("InsertInA");
+                    insertABypassFunctionGroup.AddFunction("InsertInA", AssignerFunctionLocation.AudioServer);
                     var insertBBypassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("BypassInsertBFunctions"));
                     pathProcessingGroup.AddFunctionGroup(insertBBypassFunctionGroup);
-                    insertBBypassFunctionGroup.AddFunction("InsertInB");
+                    insertBBypassFunctionGroup.AddFunction("InsertInB", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -241,7 +241,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                             // When the path has block activate, the ids become "EQIn/Activate" and
                             // "FilterIn/Activate"; otherwise they are "EQIn" and "FilterIn".
-                            fullEQSmallScreenFunctionGroup.AddFunction(eqOrFilterName + (hasActivate ? @"In/Activate" : "In"));
+                            fullEQSmallScreenFunctionGroup.AddFunction(eqOrFilterName + (hasActivate ? @"In/Activate" : "In"), AssignerFunctionLocation.AudioServer);
                     }
 
 
@@ -249,11 +249,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // index is the band number and is 1-based.
                     for (int bandIndex = 1; bandIndex <= 4; bandIndex++)
                     {
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQGraph", index: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQFreq", index: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQGain", index: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQQ", index: bandIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("EQSectionReset", index: bandIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQGraph", index: bandIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQFreq", index: bandIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQGain", index: bandIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQQ", index: bandIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("EQSectionReset", index: bandIndex, location: AssignerFunctionLocation.AudioServer);
                     }
 
                     // There are 4 slots per filter across 2 filter types, which makes 8 slots.
@@ -261,10 +261,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // fourth position.
                     for (int filterTypeIndex = 1; filterTypeIndex <= 2; filterTypeIndex++)
                     {
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterGraph", index: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterSectionReset", index: filterTypeIndex);
-                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterGraph", index: filterTypeIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterSectionReset", index: filterTypeIndex, location: AssignerFunctionLocation.AudioServer);
+                        fullEQSmallScreenFunctionGroup.AddFunction("FilterFreq", index: filterTypeIndex, location: AssignerFunctionLocation.AudioServer);
                     }
 
                     //4 x band function groups (columns of objects in the user var) that will receive the gain, freq, and Q controls for each band
@@ -272,9 +272,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     for (int eqBandIndex = 1; eqBandIndex <= 4; eqBandIndex++)
                     {
                         var oneEQBandLabelFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId($"SmallScreenFullEQLabelFunctions.{eqBandIndex.ToString()}"));
-                        oneEQBandLabelFunctionGroup.AddFunction("EQFreq", index: eqBandIndex);
-                        oneEQBandLabelFunctionGroup.AddFunction("EQGain", index: eqBandIndex);
-                        oneEQBandLabelFunctionGroup.AddFunction("EQQ", index: eqBandIndex);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQFreq", index: eqBandIndex, location: AssignerFunctionLocation.AudioServer);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQGain", index: eqBandIndex, location: AssignerFunctionLocation.AudioServer);
+                        oneEQBandLabelFunctionGroup.AddFunction("EQQ", index: eqBandIndex, location: AssignerFunctionLocation.AudioServer);
                         fullEQSmallScreenFunctionGroup.AddFunctionGroup(oneEQBandLabelFunctionGroup);
                     }
 
@@ -284,27 +284,27 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     var eqTypeFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("FilterTypePickerFunctions"));
                     for (int eqBandIndex = 1; eqBandIndex <= 4; eqBandIndex++)
                     {
-                        eqTypeFunctionGroup.AddFunction("EQTypeLabel", index: eqBandIndex);
+                        eqTypeFunctionGroup.AddFunction("EQTypeLabel", index: eqBandIndex, location: AssignerFunctionLocation.AudioServer);
                     }
-                    eqTypeFunctionGroup.AddFunction("EQTypeLowShelve", index: 1)
-                        .AddFunction("EQTypeConstantQ", index: 1)
-                        .AddFunction("EQTypeParametric", index: 1)
-                        .AddFunction("EQTypeConstantQ", index: 2)
-                        .AddFunction("EQTypeParametric", index: 2)
-                        .AddFunction("EQTypeNotch", index: 2)
-                        .AddFunction("EQTypeConstantQ", index: 3)
-                        .AddFunction("EQTypeParametric", index: 3)
-                        .AddFunction("EQTypeNotch", index: 3)
-                        .AddFunction("EQTypeHighShelve", index: 4)
-                        .AddFunction("EQTypeConstantQ", index: 4)
-                        .AddFunction("EQTypeParametric", index: 4)
+                    eqTypeFunctionGroup.AddFunction("EQTypeLowShelve", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeConstantQ", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeParametric", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeConstantQ", index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeParametric", index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeNotch", index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeConstantQ", index: 3, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeParametric", index: 3, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeNotch", index: 3, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeHighShelve", index: 4, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeConstantQ", index: 4, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("EQTypeParametric", index: 4, location: AssignerFunctionLocation.AudioServer)
 
-                        .AddFunction("FilterTypeHighPass24dB", index: 1)
-                        .AddFunction("FilterTypeHighPass18dB", index: 1)
-                        .AddFunction("FilterTypeHighPass12dB", index: 1)
-                        .AddFunction("FilterTypeLowPass24dB", index: 2)
-                        .AddFunction("FilterTypeLowPass18dB", index: 2)
-                        .AddFunction("FilterTypeLowPass12dB", index: 2);
+                        .AddFunction("FilterTypeHighPass24dB", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("FilterTypeHighPass18dB", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("FilterTypeHighPass12dB", index: 1, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("FilterTypeLowPass24dB", index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("FilterTypeLowPass18dB", index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("FilterTypeLowPass12dB", index: 2, location: AssignerFunctionLocation.AudioServer);
 
 
 
@@ -321,61 +321,61 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var compAndGateFunctions = new FunctionGroup(specifier.ToFunctionGroupId("CompGateFunctions"));
                     pathProcessingGroup.AddFunctionGroup(compAndGateFunctions);
-                    compAndGateFunctions.AddFunction("CompReset");
-                    compAndGateFunctions.AddFunction("GateReset");
-                    compAndGateFunctions.AddFunction("CompAutoMakeupGain");
-                    compAndGateFunctions.AddFunction("CompMeter");
-                    compAndGateFunctions.AddFunction("GateStatusMeter");
-                    compAndGateFunctions.AddFunction("GateIn");
-                    compAndGateFunctions.AddFunction("CompExternalSidechain");
-                    compAndGateFunctions.AddFunction("GateExternalSidechain");
-                    compAndGateFunctions.AddFunction("CompFiltIn");
-                    compAndGateFunctions.AddFunction("GateFiltIn");
-                    compAndGateFunctions.AddFunction("CompAttackTime");
-                    compAndGateFunctions.AddFunction("CompReleaseTime");
-                    compAndGateFunctions.AddFunction("CompHoldoffTime");
-                    compAndGateFunctions.AddFunction("GateAttackTime");
-                    compAndGateFunctions.AddFunction("GateReleaseTime");
-                    compAndGateFunctions.AddFunction("GateHoldoffTime");
-                    compAndGateFunctions.AddFunction("CompThreshold");
-                    compAndGateFunctions.AddFunction("CompKnee");
-                    compAndGateFunctions.AddFunction("CompRatio");
-                    compAndGateFunctions.AddFunction("GateThreshold");
-                    compAndGateFunctions.AddFunction("GateKnee");
-                    compAndGateFunctions.AddFunction("GateRange");
-                    compAndGateFunctions.AddFunction("CompMomentaryKeySolo");
-                    compAndGateFunctions.AddFunction("CompEnableWarmth");
-                    compAndGateFunctions.AddFunction("GateMomentaryKeySolo");
-                    compAndGateFunctions.AddFunction("GateExpand");
+                    compAndGateFunctions.AddFunction("CompReset", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateReset", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompAutoMakeupGain", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompMeter", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateStatusMeter", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateIn", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompExternalSidechain", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateExternalSidechain", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompFiltIn", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateFiltIn", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompAttackTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompReleaseTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompHoldoffTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateAttackTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateReleaseTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateHoldoffTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompThreshold", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompKnee", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompRatio", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateThreshold", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateKnee", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateRange", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompMomentaryKeySolo", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompEnableWarmth", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateMomentaryKeySolo", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateExpand", AssignerFunctionLocation.AudioServer);
                     // Several controls are added twice, such as the times, threshold, knee, ratio
                     // and range, and each filter, makeup and output-mix control. Each occurrence
                     // is a separate slot, so the count and order here must not change.
-                    compAndGateFunctions.AddFunction("CompAttackTime");
-                    compAndGateFunctions.AddFunction("CompReleaseTime");
-                    compAndGateFunctions.AddFunction("CompHoldoffTime");
-                    compAndGateFunctions.AddFunction("GateAttackTime");
-                    compAndGateFunctions.AddFunction("GateReleaseTime");
-                    compAndGateFunctions.AddFunction("GateHoldoffTime");
-                    compAndGateFunctions.AddFunction("CompThreshold");
-                    compAndGateFunctions.AddFunction("CompKnee");
-                    compAndGateFunctions.AddFunction("CompRatio");
-                    compAndGateFunctions.AddFunction("GateThreshold");
-                    compAndGateFunctions.AddFunction("GateKnee");
-                    compAndGateFunctions.AddFunction("GateRange");
-                    compAndGateFunctions.AddFunction("GateSlope");
-                    compAndGateFunctions.AddFunction("CompHPFFrequency");
-                    compAndGateFunctions.AddFunction("CompHPFFrequency");
-                    compAndGateFunctions.AddFunction("CompLPFFrequency");
-                    compAndGateFunctions.AddFunction("CompLPFFrequency");
-                    compAndGateFunctions.AddFunction("GateHPFFrequency");
-                    compAndGateFunctions.AddFunction("GateHPFFrequency");
-                    compAndGateFunctions.AddFunction("GateLPFFrequency");
-                    compAndGateFunctions.AddFunction("GateLPFFrequency");
-                    compAndGateFunctions.AddFunction("CompMakeupGain");
-                    compAndGateFunctions.AddFunction("CompMakeupGain");
-                    compAndGateFunctions.AddFunction("CompOutputMix");
-                    compAndGateFunctions.AddFunction("CompOutputMix");
-                    compAndGateFunctions.AddFunction("GateDuckMode");
+                    compAndGateFunctions.AddFunction("CompAttackTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompReleaseTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompHoldoffTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateAttackTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateReleaseTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateHoldoffTime", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompThreshold", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompKnee", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompRatio", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateThreshold", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateKnee", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateRange", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateSlope", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompHPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompHPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompLPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompLPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateHPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateHPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateLPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateLPFFrequency", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompMakeupGain", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompMakeupGain", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompOutputMix", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("CompOutputMix", AssignerFunctionLocation.AudioServer);
+                    compAndGateFunctions.AddFunction("GateDuckMode", AssignerFunctionLocation.AudioServer);
                 }
 
                 var outputToBusBusDetailFunctionsName = "AuxDetailsFunctions";
@@ -559,10 +559,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             outputToBusBusDetailFunctions.AddFunctionGroup(auxDetailOutputToBusFunctions);
                             // The route takes the paged bus's regularity into its name and the bus
                             // as its index.
-                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", index: BusPageFunctionGroup.ReplaceIndexAndPrefixName);
+                            auxDetailOutputToBusFunctions.AddFunction("RouteIn", index: BusPageFunctionGroup.ReplaceIndexAndPrefixName, location: AssignerFunctionLocation.AudioServer);
                             // The -1 argument is passed to these functions as it stands.
-                            auxDetailOutputToBusFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1);
-                            auxDetailOutputToBusFunctions.AddFunction("FormatName", default(AssignerRegularity), -1);
+                            auxDetailOutputToBusFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1, location: AssignerFunctionLocation.AudioServer);
+                            auxDetailOutputToBusFunctions.AddFunction("FormatName", default(AssignerRegularity), -1, location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -605,19 +605,19 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // AddFunction returns the group, so these variables all refer to
                     // busDetailsPanFunctions. The group ends up with PanReset, then the six pan
                     // controls, then the same six again, which makes 13 slots.
-                    var panResetFunctionGroup = busDetailsPanFunctions.AddFunction("PanReset");
-                    var panLeftRightFunctionGroup = panResetFunctionGroup.AddFunction("PanLeftRight");
-                    var panWidthFunctionGroup = panLeftRightFunctionGroup.AddFunction("PanWidth");
-                    var panDivergenceFunctionGroup = panWidthFunctionGroup.AddFunction("PanDivergence");
-                    var panFrontRearFunctionGroup = panDivergenceFunctionGroup.AddFunction("PanFrontRear");
-                    var panDepthFunctionGroup = panFrontRearFunctionGroup.AddFunction("PanDepth");
-                    var panLFEGainFunctionGroup = panDepthFunctionGroup.AddFunction("PanLFEGain");
-                    var panGroup = panLFEGainFunctionGroup.AddFunction("PanLeftRight").
-                        AddFunction("PanWidth").
-                        AddFunction("PanDivergence").
-                        AddFunction("PanFrontRear").
-                        AddFunction("PanDepth").
-                        AddFunction("PanLFEGain");
+                    var panResetFunctionGroup = busDetailsPanFunctions.AddFunction("PanReset", AssignerFunctionLocation.AudioServer);
+                    var panLeftRightFunctionGroup = panResetFunctionGroup.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer);
+                    var panWidthFunctionGroup = panLeftRightFunctionGroup.AddFunction("PanWidth", AssignerFunctionLocation.AudioServer);
+                    var panDivergenceFunctionGroup = panWidthFunctionGroup.AddFunction("PanDivergence", AssignerFunctionLocation.AudioServer);
+                    var panFrontRearFunctionGroup = panDivergenceFunctionGroup.AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer);
+                    var panDepthFunctionGroup = panFrontRearFunctionGroup.AddFunction("PanDepth", AssignerFunctionLocation.AudioServer);
+                    var panLFEGainFunctionGroup = panDepthFunctionGroup.AddFunction("PanLFEGain", AssignerFunctionLocation.AudioServer);
+                    var panGroup = panLFEGainFunctionGroup.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer).
+                        AddFunction("PanWidth", AssignerFunctionLocation.AudioServer).
+                        AddFunction("PanDivergence", AssignerFunctionLocation.AudioServer).
+                        AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer).
+                        AddFunction("PanDepth", AssignerFunctionLocation.AudioServer).
+                        AddFunction("PanLFEGain", AssignerFunctionLocation.AudioServer);
 
                     pathProcessingGroup.AddFunctionGroup(panGroup);
                 }
@@ -647,8 +647,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // The first slot of each VCA detail group is blank. The three slots after
                         // it receive an index argument of -1.
                         busDFunctions.AddFunction(NoFunctionId);
-                        busDFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1);
-                        busDFunctions.AddFunction("FaderGrouping", index: -1);
+                        busDFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1, location: AssignerFunctionLocation.AudioServer);
+                        busDFunctions.AddFunction("FaderGrouping", index: -1, location: AssignerFunctionLocation.AudioServer);
                         busDFunctions.AddFunction(VcaIndexFormatFuncName, index: -1);
                     }
                 }
@@ -672,7 +672,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         mgDetailFunctionGroup.AddFunction("MuteGroupSelect", default(AssignerRegularity), -1);
                         mgDetailFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
 
-                        mgDetailFunctionGroup.AddFunction("MuteGrouping", index: -1);
+                        mgDetailFunctionGroup.AddFunction("MuteGrouping", index: -1, location: AssignerFunctionLocation.AudioServer);
 
                         // The mute group index format is placed at the console regularity, with
                         // regular 0 and location bay.
@@ -692,8 +692,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     var mgDetailSafeFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("MGDetailsSafeFunctions"));
                     mgDetailFunctions.AddFunctionGroup(mgDetailSafeFunctionGroup);
                     mgDetailSafeFunctionGroup.AddFunction(NoFunctionId);
-                    mgDetailSafeFunctionGroup.AddFunction("FaderSafe");
-                    mgDetailSafeFunctionGroup.AddFunction("FaderSafe");
+                    mgDetailSafeFunctionGroup.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
+                    mgDetailSafeFunctionGroup.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
                     mgDetailSafeFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MUTE SAFE"));
                 }
                 else
@@ -708,10 +708,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Each missing block is padded with blanks of its own size.
                 if(PathRegularityConfig.HasDelay(regularity))
                 {
-                    delayAllPassFunctions.AddFunction("Delay");
-                    delayAllPassFunctions.AddFunction("Delay");
-                    delayAllPassFunctions.AddFunction("DelayDec");
-                    delayAllPassFunctions.AddFunction("DelayInc");
+                    delayAllPassFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("DelayDec", AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("DelayInc", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -723,12 +723,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasAllPass(regularity))
                 {
-                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1);
-                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1);
-                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1);
-                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1);
-                    delayAllPassFunctions.AddFunction("AllPassTypeSecondOrder", index: 1);
-                    delayAllPassFunctions.AddFunction("AllPassPolarity");
+                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("AllPassFreq", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("AllPassQ", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("AllPassTypeSecondOrder", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    delayAllPassFunctions.AddFunction("AllPassPolarity", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -748,8 +748,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var delayTimeFunctions = new FunctionGroup(specifier.ToFunctionGroupId("DelayTimeFunctions"));
                     pathProcessingGroup.AddFunctionGroup(delayTimeFunctions);
-                    delayTimeFunctions.AddFunction("DelayModeTime");
-                    delayTimeFunctions.AddFunction("Delay");
+                    delayTimeFunctions.AddFunction("DelayModeTime", AssignerFunctionLocation.AudioServer);
+                    delayTimeFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
 
                 if(!PathRegularityConfig.HasDelay(regularity))
@@ -760,8 +760,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 {
                     var delayDistanceFunctions = new FunctionGroup(specifier.ToFunctionGroupId("DelayDistanceFunctions"));
                     pathProcessingGroup.AddFunctionGroup(delayDistanceFunctions);
-                    delayDistanceFunctions.AddFunction("DelayModeDistance");
-                    delayDistanceFunctions.AddFunction("Delay");
+                    delayDistanceFunctions.AddFunction("DelayModeDistance", AssignerFunctionLocation.AudioServer);
+                    delayDistanceFunctions.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
 
                 if (!PathRegularityConfig.HasAllPass(regularity))
@@ -773,15 +773,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     var allPassFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("AllPassFunctions"));
                     pathProcessingGroup.AddFunctionGroup(allPassFunctionGroup);
 
-                    allPassFunctionGroup.AddFunction("AllPassIn");
-                    allPassFunctionGroup.AddFunction("AllPassGraph", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassIn", AssignerFunctionLocation.AudioServer);
+                    allPassFunctionGroup.AddFunction("AllPassGraph", index: 1, location: AssignerFunctionLocation.AudioServer);
                     // This blank sits between the graph slot and the frequency slot.
                     allPassFunctionGroup.AddFunction(NoFunctionId);
-                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1);
-                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1);
-                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1);
-                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1);
-                    allPassFunctionGroup.AddFunction("AllPassTypeSecondOrder", index: 1);
+                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    allPassFunctionGroup.AddFunction("AllPassFreq", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    allPassFunctionGroup.AddFunction("AllPassQ", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    allPassFunctionGroup.AddFunction("AllPassTypeSecondOrder", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 var channelInputDetailsFunctions = new FunctionGroup(specifier.ToFunctionGroupId("ChannelInputDetailsFunctions.AB"));
                 pathProcessingGroup.AddFunctionGroup(channelInputDetailsFunctions);
@@ -794,7 +794,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     {
                         var sourcePerAFunctions = new FunctionGroup(specifier.ToFunctionGroupId($"ChannelInputDetailsFunctions.Source{abPair}In"));
                         channelInputDetailsFunctions.AddFunctionGroup(sourcePerAFunctions);
-                        sourcePerAFunctions.AddFunction($"Source{abPair}In");
+                        sourcePerAFunctions.AddFunction($"Source{abPair}In", AssignerFunctionLocation.AudioServer);
 
                         var hasSolo = PathRegularityConfig.HasSolo(regularity);
 
@@ -802,7 +802,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         // both, the slot is blank.
                         if (hasSolo && PathRegularityConfig.HasSingleTrim(regularity))
                         {
-                            sourcePerAFunctions.AddFunction("MomentaryPreTrimSolo " + abPair);
+                            sourcePerAFunctions.AddFunction("MomentaryPreTrimSolo " + abPair, AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -827,14 +827,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 if (PathRegularityConfig.HasSingleTrim(regularity))
                 {
                     // "Trim" is added twice; these are two separate slots.
-                    channelInputDetailsDigitalFunctions.AddFunction("Trim").AddFunction("Trim");
+                    channelInputDetailsDigitalFunctions.AddFunction("Trim", AssignerFunctionLocation.AudioServer).AddFunction("Trim", AssignerFunctionLocation.AudioServer);
 
 
 
 
                     if (PathRegularityConfig.HasSolo(regularity))
                     {
-                        channelInputDetailsDigitalFunctions.AddFunction("MomentaryPreTrimSolo");
+                        channelInputDetailsDigitalFunctions.AddFunction("MomentaryPreTrimSolo", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -851,7 +851,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasSinglePolarityInvert(regularity))
                 {
-                    channelInputDetailsDigitalFunctions.AddFunction("InputPolarity");
+                    channelInputDetailsDigitalFunctions.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -860,12 +860,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasStereoInputFunctions(regularity))
                 {
-                    channelInputDetailsDigitalFunctions.AddFunction("MonoModeLeft")
-                        .AddFunction("MonoModeRight")
-                        .AddFunction("MonoModeLeftAndRight")
-                        .AddFunction("MonoModeLeftRightReverse")
-                        .AddFunction("Balance")
-                        .AddFunction("Balance");
+                    channelInputDetailsDigitalFunctions.AddFunction("MonoModeLeft", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("MonoModeRight", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("MonoModeLeftAndRight", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("MonoModeLeftRightReverse", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Balance", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Balance", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -887,17 +887,17 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     var channelInputDetailsPerSourceFunctions =
                     new FunctionGroup(specifier.ToFunctionGroupId($"ChannelInputDetails.PerSource"));
                     pathProcessingGroup.AddFunctionGroup(channelInputDetailsPerSourceFunctions);
-                    channelInputDetailsPerSourceFunctions.AddFunction("ActiveGain")
-                        .AddFunction("ActiveGain")
-                        .AddFunction("ActivePad")
-                        .AddFunction("ActivePhantomPower")
-                        .AddFunction("GainShare")
-                        .AddFunction("Attention")
-                        .AddFunction("ClearAllAttentionLeds")
-                        .AddFunction("Family")
-                        .AddFunction("GainAudition")
-                        .AddFunction("ActiveHighGainSensitivity")
-                        .AddFunction("ActiveHpfLimiterFudgeToGetItWorking");
+                    channelInputDetailsPerSourceFunctions.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ActivePad", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ActivePhantomPower", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("GainShare", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Attention", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ClearAllAttentionLeds", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Family", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("GainAudition", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ActiveHighGainSensitivity", AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ActiveHpfLimiterFudgeToGetItWorking", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -914,12 +914,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // index is 1-based.
                     var eqBandResetFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId("EQBandResetFunctions"));
                     pathProcessingGroup.AddFunctionGroup(eqBandResetFunctionGroup);
-                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 1);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 1);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 2);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 3);
-                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 4);
-                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 2);
+                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 2, location: AssignerFunctionLocation.AudioServer);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 3, location: AssignerFunctionLocation.AudioServer);
+                    eqBandResetFunctionGroup.AddFunction("EQSectionReset", index: 4, location: AssignerFunctionLocation.AudioServer);
+                    eqBandResetFunctionGroup.AddFunction("FilterSectionReset", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
             }
         }
