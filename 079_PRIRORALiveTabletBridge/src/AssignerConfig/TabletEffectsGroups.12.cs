@@ -102,15 +102,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // The nine entries follow, in order, the nine controls of the listen-mic control
             // group. Mix, Amount and MakeUp appear twice, in the places of a knob and its Display
             // control. Adding or moving an entry shifts this pairing.
-            return fxGroup.AddFunction("ListenMicCompMomentaryScSolo")
-                .AddFunction("ListenMicCompUseExternalKey")
-                .AddFunction("ListenMicCompMix")
-                .AddFunction("ListenMicCompMix")
-                .AddFunction("ListenMicCompAmount")
-                .AddFunction("ListenMicCompAmount")
-                .AddFunction("ListenMicCompMakeUp")
-                .AddFunction("ListenMicCompMakeUp")
-                .AddFunction("ListenMicCompEqIn");
+            return fxGroup.AddFunction("ListenMicCompMomentaryScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompUseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompAmount", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompMakeUp", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompMakeUp", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("ListenMicCompEqIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
         #endregion
 
@@ -125,33 +125,33 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
                 EffectsRackType.LissajousPhaseScope, null);
             // Keep the order and the repeats as listed. The list holds 27 entries, and only the
             // second-to-last PhaseInvert entry passes deltaMultiplier.
-            return fxGroup.AddFunction("LissajousPhaseScopeReference")
-                .AddFunction("LissajousPhaseScopeReference")
-                .AddFunction("LissajousPhaseScopeCorrelationMeter")
-                .AddFunction("LissajousPhaseScopeCorrelationMeter")
-                .AddFunction("LissajousPhaseScopeSignalMeter")
-                .AddFunction("LissajousPhaseScopeMeterType")
-                .AddFunction("LissajousPhaseScopePeakHoldTime")
-                .AddFunction("LissajousPhaseScopeLeqIntegration")
-                .AddFunction("LissajousPhaseScopePeakHoldReset")
-                .AddFunction("LissajousPhaseScopeLeqReset")
-                .AddFunction("LissajousPhaseScopeLeqMeter")
-                .AddFunction("LissajousPhaseScopeLeqIntegration")
-                .AddFunction("LissajousPhaseScopeMeterType")
-                .AddFunction("LissajousPhaseScopePeakHoldTime")
-                .AddFunction("LissajousPhaseScopeLeqIntegration")
-                .AddFunction("LissajousPhaseScopeReference")
-                .AddFunction("LissajousPhaseScopeSignalMeter")
-                .AddFunction("LissajousPhaseScopeAttackRate")
-                .AddFunction("LissajousPhaseScopeReleaseRate")
-                .AddFunction("LissajousPhaseScopeReference")
-                .AddFunction("LissajousPhaseScopeMeterType")
-                .AddFunction("LissajousPhaseScopePeakHoldTime")
-                .AddFunction("LissajousPhaseScopeGraph")
-                .AddFunction("LissajousPhaseScopeZoom")
-                .AddFunction("LissajousPhaseScopePhaseInvert")
-                .AddFunction("LissajousPhaseScopePhaseInvert", index: 1)
-                .AddFunction("LissajousPhaseScopeZoom");
+            return fxGroup.AddFunction("LissajousPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeCorrelationMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeCorrelationMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeSignalMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeMeterType", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePeakHoldTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeLeqIntegration", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePeakHoldReset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeLeqReset", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeLeqMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeLeqIntegration", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeMeterType", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePeakHoldTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeLeqIntegration", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeSignalMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeAttackRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeReleaseRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeReference", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeMeterType", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePeakHoldTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeZoom", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePhaseInvert", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopePhaseInvert", AssignerRegularity.PerRackObject, index: 1, location: AssignerFunctionLocation.AudioServer)
+                .AddFunction("LissajousPhaseScopeZoom", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
         #endregion
     }

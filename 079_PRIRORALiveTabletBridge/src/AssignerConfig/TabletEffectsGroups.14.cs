@@ -8,9 +8,9 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
     public partial class TabletEffectsGroups : GroupBuilder
     {
         /// <summary>
-        /// Every effect function in this class is registered as global and located on the network.
+        /// Every effect function in this class is asked per rack object, at the audio server.
         /// </summary>
-        private const AssignerRegularity EffectRegularity = AssignerRegularity.PerConsole;
+        private const AssignerRegularity EffectRegularity = AssignerRegularity.PerRackObject;
         private const AssignerFunctionLocation EffectLocation = AssignerFunctionLocation.AudioServer;
 
         private static FunctionGroup BuildMultiFormatMonitoringFunctionGroup(FunctionGroupSpecifier groupSpec)

@@ -34,15 +34,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 // The in switch and the graph come before any band control. The graph's outer
                 // bands 1 and 6 are added here, and the inner bands are added in the loop below.
                 group
-                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
-                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
-                    .AddFunction("Parametric6EQGraph", regular: 0, index: 1)
-                    .AddFunction("Parametric6EQGraph", regular: 0, index: 6);
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, regular: 0, index: 6, location: AssignerFunctionLocation.AudioServer);
 
                 // This fills graph indices 2 to 5, between outer bands 1 and 6.
                 for (int ind = 2; ind <= 5; ++ind) {
                     group
-                        .AddFunction("Parametric6EQGraph", regular: 0, index: ind);
+                        .AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 // Each middle band adds its thumb selector, then its frequency, gain and Q
@@ -51,28 +51,28 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 for (int j = 2; j <= 5; ++j) {
                     group
                         .AddFunction("SelectSSFxParametric6EQThumb", index: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
-                        .AddFunction("Parametric6EQIn", regular: 0, index: 0);
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 group
                     .AddFunction("SelectSSFxParametric6EQThumb", index: 1)
-                    .AddFunction("Parametric6EQFreq", regular: 0, index: 1)
-                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
                     .AddFunction("SelectSSFxParametric6EQThumb", index: 6)
-                    .AddFunction("Parametric6EQFreq", regular: 0, index: 6)
-                    .AddFunction("Parametric6EQIn", regular: 0, index: 0)
-                    .AddFunction("Parametric6EQFreq", regular: 0, index: 1)
-                    .AddFunction("Parametric6EQFreq", regular: 0, index: 6)
-                    .AddFunction("Parametric6EQTypeHighPass6dB", regular: 0, index: 1)
-                    .AddFunction("Parametric6EQTypeHighPass12dB", regular: 0, index: 1)
-                    .AddFunction("Parametric6EQTypeLowPass6dB", regular: 0, index: 6)
-                    .AddFunction("Parametric6EQTypeLowPass12dB", regular: 0, index: 6);
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 6, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 6, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeHighPass6dB", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeHighPass12dB", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLowPass6dB", AssignerRegularity.PerRackObject, regular: 0, index: 6, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLowPass12dB", AssignerRegularity.PerRackObject, regular: 0, index: 6, location: AssignerFunctionLocation.AudioServer);
 
                 var page1Group = new GraphicsAssignerLib.EffectFunctionGroup(
                         groupSpec.ToFunctionGroupId("FxParametric6EQFunctions.Page1"),
@@ -94,42 +94,42 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 for (int j = 2; j <= 5; ++j) {
                     page1Group
                         .AddFunction("SelectSSFxParametric6EQThumb", index: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
-                        .AddFunction("Parametric6EQFreq", regular: 0, index: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
-                        .AddFunction("Parametric6EQGain", regular: 0, index: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
-                        .AddFunction("Parametric6EQQ", regular: 0, index: j)
-                        .AddFunction("Parametric6EQIn", regular: 0, index: 0);
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 
                     // Band 2 is the lowest middle band, so it offers a low shelf where bands 3 and
                     // 4 offer a notch. Band 5 mirrors this with a high shelf.
                     page1Group
-                        .AddFunction("Parametric6EQTypeLowShelve", regular: 0, index: 2)
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: 2)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: 2)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: 2)
+                        .AddFunction("Parametric6EQTypeLowShelve", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
                 ;
 
                 // The inner middle bands offer constant-Q, parametric and notch shapes, each with
                 // the shared type label.
                 for (int ind = 3; ind <= 4; ++ind) {
                     page1Group
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: ind)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: ind)
-                        .AddFunction("Parametric6EQTypeNotch", regular: 0, index: ind)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: ind)
+                        .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeNotch", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
                     ;
                 }
 
                     // Band 5 is the top middle band, so it gets a high shelf in place of a notch.
                     page1Group
-                        .AddFunction("Parametric6EQTypeHighShelve", regular: 0, index: 5)
-                        .AddFunction("Parametric6EQTypeConstantQ", regular: 0, index: 5)
-                        .AddFunction("Parametric6EQTypeParametric", regular: 0, index: 5)
-                        .AddFunction("Parametric6EQTypeLabel", regular: 0, index: 5)
+                        .AddFunction("Parametric6EQTypeHighShelve", AssignerRegularity.PerRackObject, regular: 0, index: 5, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: 5, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: 5, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: 5, location: AssignerFunctionLocation.AudioServer)
                     ;
             } else {
                 // Ten thumb selectors, one per band of the ten-band equaliser.
@@ -146,17 +146,17 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 group
                     .AddFunction("SelectSSFxParametricEQ.Page1")
                     .AddFunction("SelectSSFxParametricEQ.Page2")
-                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
-                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
-                    .AddFunction("ParametricEQGraph", regular: 0, index: 1)
-                    .AddFunction("ParametricEQGraph", regular: 0, index: 10)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, regular: 0, index: 10, location: AssignerFunctionLocation.AudioServer)
                 ;
 
                 // This fills graph indices 2 to 9, between the outer bands 1 and 10 added just
                 // above.
                 for (int ind = 2; ind <= 9; ++ind) {
                     group
-                        .AddFunction("ParametricEQGraph", regular: 0, index: ind);
+                        .AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 // Same per-band pattern as the six-band branch, run over the eight middle bands 2
@@ -165,28 +165,28 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 for (int j = 2; j <= 9; ++j) {
                     group
                         .AddFunction("SelectSSFxParametricEQThumb", index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 group
                     .AddFunction("SelectSSFxParametricEQThumb", index: 1)
-                    .AddFunction("ParametricEQFreq", regular: 0, index: 1)
-                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
                     .AddFunction("SelectSSFxParametricEQThumb", index: 10)
-                    .AddFunction("ParametricEQFreq", regular: 0, index: 10)
-                    .AddFunction("ParametricEQIn", regular: 0, index: 0)
-                    .AddFunction("ParametricEQFreq", regular: 0, index: 1)
-                    .AddFunction("ParametricEQFreq", regular: 0, index: 10)
-                    .AddFunction("ParametricEQTypeHighPass6dB", regular: 0, index: 1)
-                    .AddFunction("ParametricEQTypeHighPass12dB", regular: 0, index: 1)
-                    .AddFunction("ParametricEQTypeLowPass6dB", regular: 0, index: 10)
-                    .AddFunction("ParametricEQTypeLowPass12dB", regular: 0, index: 10)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 10, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: 10, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeHighPass6dB", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeHighPass12dB", AssignerRegularity.PerRackObject, regular: 0, index: 1, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLowPass6dB", AssignerRegularity.PerRackObject, regular: 0, index: 10, location: AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLowPass12dB", AssignerRegularity.PerRackObject, regular: 0, index: 10, location: AssignerFunctionLocation.AudioServer)
                     .AddBlankFunctionGroup("PageFunctions")
                 ;
 
@@ -209,32 +209,32 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 for (int j = 2; j <= 5; ++j) {
                     page1Group
                         .AddFunction("SelectSSFxParametricEQThumb", index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
                 
                     // On the ten-band page 1, band 2 takes the low shelf. Bands 3 to 5 below take
                     // notch, because the high shelf belongs to band 9 on page 2.
                     page1Group
-                        .AddFunction("ParametricEQTypeLowShelve", regular: 0, index: 2)
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: 2)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: 2)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: 2)
+                        .AddFunction("ParametricEQTypeLowShelve", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: 2, location: AssignerFunctionLocation.AudioServer)
                 ;
 
                 // Unlike the six-band page, this range runs to 5, since page 1 here covers only
                 // the lower half of the bands.
                 for (int ind = 3; ind <= 5; ++ind) {
                     page1Group
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeNotch", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
                     ;
                 }
                     
@@ -257,31 +257,31 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
                 for (int j = 6; j <= 9; ++j) {
                     page2Group
                         .AddFunction("SelectSSFxParametricEQThumb", index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQFreq", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQGain", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQQ", regular: 0, index: j)
-                        .AddFunction("ParametricEQIn", regular: 0, index: 0);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, regular: 0, index: j, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, regular: 0, index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
 
                 // Bands 6 to 8 take notch. Band 9 is handled separately below.
                 for (int ind = 6; ind <= 8; ++ind) {
                     page2Group
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeNotch", regular: 0, index: ind)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: ind)
+                        .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: ind, location: AssignerFunctionLocation.AudioServer)
                     ;
                 }
                     // Band 9 is the top middle band of the ten-band equaliser, so it gets the high
                     // shelf.
                     page2Group
-                        .AddFunction("ParametricEQTypeHighShelve", regular: 0, index: 9)
-                        .AddFunction("ParametricEQTypeConstantQ", regular: 0, index: 9)
-                        .AddFunction("ParametricEQTypeParametric", regular: 0, index: 9)
-                        .AddFunction("ParametricEQTypeLabel", regular: 0, index: 9)
+                        .AddFunction("ParametricEQTypeHighShelve", AssignerRegularity.PerRackObject, regular: 0, index: 9, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, regular: 0, index: 9, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, regular: 0, index: 9, location: AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, regular: 0, index: 9, location: AssignerFunctionLocation.AudioServer)
                     ;
             }
 

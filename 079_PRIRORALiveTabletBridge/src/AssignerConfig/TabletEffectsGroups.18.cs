@@ -1,3 +1,5 @@
+using PRIRORA.AssignerGroups;
+
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {
     //-------------------------------------------------------------------------
@@ -69,31 +71,31 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("Fx" + prefix + "Functions"), type);
 
             // Add the functions to the group
-            functionGroup.AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject);
+            functionGroup.AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "Mix", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERVerbMix", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "PreDelay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDecay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDampingLow", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "VerbDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer);
 
             // The five early-reflection type functions are single entries, not pairs, because each
             // type control has no label beside it. Only ReverbHallLdESRV gets real type functions.
             // Every other hall type gets five NoFunctionId slots in their place.
             if (type == NetworkTypes.EffectsRackType.ReverbHall)
             {
-                functionGroup.AddFunction(prefix + "ERTypeRecordingRoom", NetworkTypes.AssignerRegularity.PerRackObject)
-                    .AddFunction(prefix + "ERTypeStadium", NetworkTypes.AssignerRegularity.PerRackObject)
-                    .AddFunction(prefix + "ERTypeCathedral", NetworkTypes.AssignerRegularity.PerRackObject)
-                    .AddFunction(prefix + "ERTypeTight", NetworkTypes.AssignerRegularity.PerRackObject)
-                    .AddFunction(prefix + "ERTypeAmbience", NetworkTypes.AssignerRegularity.PerRackObject);
+                functionGroup.AddFunction(prefix + "ERTypeRecordingRoom", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                    .AddFunction(prefix + "ERTypeStadium", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                    .AddFunction(prefix + "ERTypeCathedral", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                    .AddFunction(prefix + "ERTypeTight", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                    .AddFunction(prefix + "ERTypeAmbience", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer);
             }
             else
             {
@@ -110,18 +112,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // These twelve entries fill positions 20 to 31. They match ErSize through
             // ErDampingHighLabel in the control group, so the count before this point must stay at
             // 19.
-            functionGroup.AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject);
+            functionGroup.AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDensity", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERLength", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERCurve", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDampingLow", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction(prefix + "ERDampingHigh", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer);
 
             return functionGroup;
         }
@@ -168,22 +170,22 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             var functionGroup = new GraphicsAssignerLib.EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxLeVerbFunctions"), NetworkTypes.EffectsRackType.Reverb);
 
             // Add the functions to the group
-            functionGroup.AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject)
-                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject);
+            functionGroup.AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbInputGain", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbPreDelay", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbRoomSize", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDamp", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbLPFFreq", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbHPFFreq", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbOutputGain", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer)
+                .AddFunction("ReverbDryWet", NetworkTypes.AssignerRegularity.PerRackObject, location: NetworkTypes.AssignerFunctionLocation.AudioServer);
 
             return functionGroup;
         }

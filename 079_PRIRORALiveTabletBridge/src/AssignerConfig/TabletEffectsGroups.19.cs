@@ -25,24 +25,24 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// readout, which drive the same console function. TempoLink and NoteValue appear once
 			// each. Removing a duplicate shifts every later entry out of line with its tablet
 			// control.
-			functionGroup.AddFunction(tabletInstancePrefix + "SimpleDelayMix")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayMix")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayDspDelayTime")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayDspDelayTime")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayFeedback")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayFeedback")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayLowPass")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayLowPass")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayHighPass")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayHighPass")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayModRate")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayModRate")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayModDepth")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayModDepth")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayTempoLink")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayDelayTime")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayDelayTime")
-						 .AddFunction(tabletInstancePrefix + "SimpleDelayNoteValue");
+			functionGroup.AddFunction(tabletInstancePrefix + "SimpleDelayMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayDspDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayDspDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayLowPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayLowPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayHighPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayHighPass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayTempoLink", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction(tabletInstancePrefix + "SimpleDelayNoteValue", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 			return functionGroup;
 		}
 		#endregion
@@ -90,29 +90,29 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// RackGateStatusMeter is used twice, once for TrafficLightMeter and once for
 			// TabletGateMeter. The gate's on/off switch is TrafficLightMeterIn, which maps to
 			// RackGateIn.
-			functionGroup.AddFunction("RackGateLevelModeRMS")
-						 .AddFunction("RackGateLevelModePeak")
-						 .AddFunction("RackGateStatusMeter")
-						 .AddFunction("RackGateIn")
-						 .AddFunction("RackGateFiltersIn")
-						 .AddFunction("RackGateMomentaryScSolo")
-						 .AddFunction("RackGateExternalSidechain")
-						 .AddFunction("RackGateThreshold")
-						 .AddFunction("RackGateThreshold")
-						 .AddFunction("RackGateRange")
-						 .AddFunction("RackGateRange")
-						 .AddFunction("RackGateHpfFreq")
-						 .AddFunction("RackGateHpfFreq")
-						 .AddFunction("RackGateLpfFreq")
-						 .AddFunction("RackGateLpfFreq")
-						 .AddFunction("RackGateAttack")
-						 .AddFunction("RackGateAttack")
-						 .AddFunction("RackGateRelease")
-						 .AddFunction("RackGateRelease")
-						 .AddFunction("RackGateHold")
-						 .AddFunction("RackGateHold")
-						 .AddFunction("RackGateStatusMeter")
-						 .AddFunction("RackGateDuckMode");
+			functionGroup.AddFunction("RackGateLevelModeRMS", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateLevelModePeak", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateStatusMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateFiltersIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateMomentaryScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateExternalSidechain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateRange", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateRange", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateHpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateHpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateLpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateLpfFreq", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateAttack", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateAttack", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateRelease", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateRelease", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateHold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateHold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateStatusMeter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("RackGateDuckMode", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 			return functionGroup;
 		}
 		#endregion
@@ -153,20 +153,20 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			// GateRelease and Threshold on the tablet correspond to GateReleaseTime and
 			// GateThreshold here. The names differ, so the pairing rests on position, not on
 			// matching names.
-			functionGroup.AddFunction("ReverbGatedMix")
-						 .AddFunction("ReverbGatedMix")
-						 .AddFunction("ReverbGatedVerbSize")
-						 .AddFunction("ReverbGatedVerbSize")
-						 .AddFunction("ReverbGatedVerbDiffusion")
-						 .AddFunction("ReverbGatedVerbDiffusion")
-						 .AddFunction("ReverbGatedVerbColour")
-						 .AddFunction("ReverbGatedVerbColour")
-						 .AddFunction("ReverbGatedGateTime")
-						 .AddFunction("ReverbGatedGateTime")
-						 .AddFunction("ReverbGatedGateReleaseTime")
-						 .AddFunction("ReverbGatedGateReleaseTime")
-						 .AddFunction("ReverbGatedGateThreshold")
-						 .AddFunction("ReverbGatedGateThreshold");
+			functionGroup.AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+						 .AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 			return functionGroup;
 		}
 		#endregion

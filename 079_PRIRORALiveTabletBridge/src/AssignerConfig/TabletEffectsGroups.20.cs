@@ -67,52 +67,52 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // "VerbDampLow"/"VerbDampHigh".
             return funcGrp.AddFunction(
                 "ReverbPlateMix",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateMix",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateERVerbMix",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateERVerbMix",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbSize",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbSize",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDecay",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDecay",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDiffusion",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDiffusion",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDampingLow",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDampingLow",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDampingHigh",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbDampingHigh",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbColour",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbPlateVerbColour",
-                AssignerRegularity.PerRackObject);
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer);
         }
 
         #endregion
@@ -167,52 +167,52 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // giving 16 entries against 16 controls.
             return funcGrp.AddFunction(
                 "ReverbDegenMixFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenMixFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenPreDelayFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenPreDelayFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenRoomSizeFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenRoomSizeFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenDampingFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenDampingFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenTextureFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenTextureFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenAmountFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenAmountFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenHpfFreqFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenHpfFreqFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenLpfFreqFunction",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "ReverbDegenLpfFreqFunction",
-                AssignerRegularity.PerRackObject);
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer);
         }
 
         #endregion
@@ -256,31 +256,31 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 
             return funcGrp.AddFunction(
                 "StereoMonitoringMonoState",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringInvertLeft",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoFromLeft",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoFromRight",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoFromLeftAndRight",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoToLeft",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoToRight",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringMonoToLeftAndRight",
-                AssignerRegularity.PerRackObject).
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer).
                     AddFunction(
                 "StereoMonitoringLeftRightReverse",
-                AssignerRegularity.PerRackObject);
+                AssignerRegularity.PerRackObject, location: AssignerFunctionLocation.AudioServer);
         }
 
         #endregion

@@ -9,24 +9,24 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         private static FunctionGroup BuildFenledexMeterFunctionGroup(FunctionGroupSpecifier groupSpec)
 		{
 			return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFenledexMeterFunctions"), EffectsRackType.FENLEDEXMeter).
-				AddFunction("FENLEDEXMeterCalibModeAuto").
-				AddFunction("FENLEDEXMeterAutoCalib").
-				AddFunction("FENLEDEXMeterAutoCalibLevel").
-				AddFunction("FENLEDEXMeterCalibModeSensitivity").
-				AddFunction("FENLEDEXMeterMicSensitivity").
-				AddFunction("FENLEDEXSensitivityCalibGain").
-				AddFunction("FENLEDEXMeterCalibModeUncalibrated").
-				AddFunction("FENLEDEXMeterTWeightFast").
-				AddFunction("FENLEDEXMeterTWeightSlow").
-				AddFunction("FENLEDEXMeterTWeightImpulse").
-				AddFunction("FENLEDEXMeterFWeightZ").
-				AddFunction("FENLEDEXMeterFWeightA").
-				AddFunction("FENLEDEXMeterFWeightC").
-				AddFunction("FENLEDEXMeterFenledex").
-				AddFunction("FENLEDEXMeterFenledex").
-				AddFunction("FENLEDEXMeterFs").
-				AddFunction("FENLEDEXMeterFenledex").
-				AddFunction("FENLEDEXMeterFenledex");
+				AddFunction("FENLEDEXMeterCalibModeAuto", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterAutoCalib", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterAutoCalibLevel", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterCalibModeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterMicSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXSensitivityCalibGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterCalibModeUncalibrated", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterTWeightFast", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterTWeightSlow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterTWeightImpulse", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFWeightZ", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFWeightA", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFWeightC", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFenledex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFenledex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFs", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFenledex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("FENLEDEXMeterFenledex", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 		}
 
 		/// <summary>
@@ -67,14 +67,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 			var functionGroup = new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxSubSynthFunctions"), EffectsRackType.SubSynth, "SubSynth.Visible");
 
 			foreach (var title in new[] { "SubGain", "SubGain", "LfBoost", "LfBoost" })
-				functionGroup.AddFunction($"SubSynth{title}");
+				functionGroup.AddFunction($"SubSynth{title}", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
 			for (var band = 1; band <= 4; band++)
 			{
 				// Bands are 1-based in control names, but group numbers start at 0. Bands 1 to 4
 				// become 0 to 3.
 				var groupNumber = band - 1;
-				functionGroup.AddFunction($"SubSynthBandMeter", AssignerRegularity.PerRackObject, 0, groupNumber);
+				functionGroup.AddFunction($"SubSynthBandMeter", AssignerRegularity.PerRackObject, 0, groupNumber, AssignerFunctionLocation.AudioServer);
 			}
 
 			for (var band = 1; band <= 4; band++)
@@ -83,7 +83,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 				// Titles that appear twice line up with a control and its label, for example Gain
 				// and GainLabel both use "BandGain".
 				foreach (var title in new[] { "BandInState", "ResetBand", "BandGain", "BandGain", "BandCentreFreq", "BandCentreFreq", "BandWidth", "BandWidth", "BandMeter" })
-					functionGroup.AddFunction($"SubSynth{title}", AssignerRegularity.PerRackObject, 0, groupNumber);
+					functionGroup.AddFunction($"SubSynth{title}", AssignerRegularity.PerRackObject, 0, groupNumber, AssignerFunctionLocation.AudioServer);
 			}
 
 			return functionGroup;
@@ -129,26 +129,26 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
 		private static FunctionGroup BuildTapeEchoFunctionGroup(FunctionGroupSpecifier groupSpec)
 		{
 			return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxTapeEchoFunctions"), EffectsRackType.TapeEcho).
-				AddFunction("TapeEchoTempoLink").
-				AddFunction("TapeEchoTime").
-				AddFunction("TapeEchoMix").
-				AddFunction("TapeEchoMix").
-				AddFunction("TapeEchoDspDelayTime").
-				AddFunction("TapeEchoDspDelayTime").
-				AddFunction("TapeEchoRepeats").
-				AddFunction("TapeEchoRepeats").
-				AddFunction("TapeEchoWowAndFlutter").
-				AddFunction("TapeEchoWowAndFlutter").
-				AddFunction("TapeEchoDrive").
-				AddFunction("TapeEchoDrive").
-				AddFunction("TapeEchoBass").
-				AddFunction("TapeEchoBass").
-				AddFunction("TapeEchoTreble").
-				AddFunction("TapeEchoTreble").
-				AddFunction("TapeEchoOutputGain").
-				AddFunction("TapeEchoOutputGain").
-				AddFunction("TapeEchoTime").
-				AddFunction("TapeEchoNoteValue");
+				AddFunction("TapeEchoTempoLink", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoDspDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoDspDelayTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoRepeats", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoRepeats", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoWowAndFlutter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoWowAndFlutter", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoDrive", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoBass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoBass", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoTreble", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoTreble", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoOutputGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoTime", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer).
+				AddFunction("TapeEchoNoteValue", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>

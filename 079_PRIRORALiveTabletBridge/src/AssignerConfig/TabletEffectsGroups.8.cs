@@ -40,14 +40,14 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // ModRate matches .Mix, .MixDisplay, .ModRate, .ModRateDisplay. Adding or reordering a
             // control means the matching entry has to move here too.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFlangerBandsplitFunctions"), EffectsRackType.FlangerBandsplit, null)
-                .AddFunction("FlangerBandsplitMix")
-                .AddFunction("FlangerBandsplitMix")
-                .AddFunction("FlangerBandsplitModRate")
-                .AddFunction("FlangerBandsplitModRate")
-                .AddFunction("FlangerBandsplitModDepth")
-                .AddFunction("FlangerBandsplitModDepth")
-                .AddFunction("FlangerBandsplitFeedback")
-                .AddFunction("FlangerBandsplitFeedback");
+                .AddFunction("FlangerBandsplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerBandsplitFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         #endregion Flanger Bandsplit
@@ -82,16 +82,16 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // That keeps ten entries in step with the ten controls in
             // BuildFlangerClassicControlGroup.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFlangerClassicFunctions"), EffectsRackType.FlangerClassic, null)
-                .AddFunction("FlangerClassicMix")
-                .AddFunction("FlangerClassicMix")
-                .AddFunction("FlangerClassicModRate")
-                .AddFunction("FlangerClassicModRate")
-                .AddFunction("FlangerClassicModDepth")
-                .AddFunction("FlangerClassicModDepth")
-                .AddFunction("FlangerClassicFeedback")
-                .AddFunction("FlangerClassicFeedback")
-                .AddFunction("FlangerClassicCurveTriangle")
-                .AddFunction("FlangerClassicCurveSine");
+                .AddFunction("FlangerClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicCurveTriangle", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerClassicCurveSine", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         #endregion Flanger Classic
@@ -125,16 +125,16 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // There is no ModRate pair in this variant. The ten entries follow the envelope
             // control order, and Threshold and Sensitivity take the last two pairs.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFlangerEnvelopeFunctions"), EffectsRackType.FlangerEnvelope, null)
-                .AddFunction("FlangerEnvelopeMix")
-                .AddFunction("FlangerEnvelopeMix")
-                .AddFunction("FlangerEnvelopeModDepth")
-                .AddFunction("FlangerEnvelopeModDepth")
-                .AddFunction("FlangerEnvelopeFeedback")
-                .AddFunction("FlangerEnvelopeFeedback")
-                .AddFunction("FlangerEnvelopeThreshold")
-                .AddFunction("FlangerEnvelopeThreshold")
-                .AddFunction("FlangerEnvelopeSensitivity")
-                .AddFunction("FlangerEnvelopeSensitivity");
+                .AddFunction("FlangerEnvelopeMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeThreshold", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         #endregion Flanger Envelope&Triangles
@@ -169,18 +169,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             // Twelve entries, one pair for each parameter. PanRate and PanDepth come last,
             // matching their place in BuildFlangerPanningControlGroup.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFlangerPanningFunctions"), EffectsRackType.FlangerPanning, null)
-                .AddFunction("FlangerPanningMix")
-                .AddFunction("FlangerPanningMix")
-                .AddFunction("FlangerPanningModRate")
-                .AddFunction("FlangerPanningModRate")
-                .AddFunction("FlangerPanningModDepth")
-                .AddFunction("FlangerPanningModDepth")
-                .AddFunction("FlangerPanningFeedback")
-                .AddFunction("FlangerPanningFeedback")
-                .AddFunction("FlangerPanningPanRate")
-                .AddFunction("FlangerPanningPanRate")
-                .AddFunction("FlangerPanningPanDepth")
-                .AddFunction("FlangerPanningPanDepth");
+                .AddFunction("FlangerPanningMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningFeedback", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningPanRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningPanRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningPanDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("FlangerPanningPanDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         #endregion Flanger Panning

@@ -25,20 +25,20 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
             // than once.
             return new EffectFunctionGroup(groupSpec.ToFunctionGroupId("FxFuncGenFunctions"),
                     EffectsRackType.FuncGen)
-                .AddFunction("GeneratorFunctionGenerateWhiteNoise")
-                .AddFunction("GeneratorFunctionGeneratePinkNoise")
-                .AddFunction("GeneratorFunctionGenerateVariableTone")
-                .AddFunction("GeneratorFunctionGenerate1KTone")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorFrequency")
-                .AddFunction("GeneratorFrequency")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain")
-                .AddFunction("GeneratorGain");
+                .AddFunction("GeneratorFunctionGenerateWhiteNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorFunctionGeneratePinkNoise", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorFunctionGenerateVariableTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorFunctionGenerate1KTone", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorFrequency", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
