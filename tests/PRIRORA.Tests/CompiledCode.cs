@@ -15,7 +15,8 @@ namespace PRIRORA.Tests
     {
         /// <summary>
         /// The whole number a method of the type loads just before it stores the named field or calls the named method
-        /// (ldc.i4.s, ldc.i4.0 to ldc.i4.8, or ldc.i4 before stfld, call or callvirt).
+        /// (ldc.i4.s, ldc.i4.0 to ldc.i4.8, or ldc.i4 before stfld, call or callvirt). A nested type is named
+        /// "Outer+Inner"; with no method name, the type's one method that stores or calls the member is read (a lambda).
         /// </summary>
         public static int ConstantBefore(string assemblyFile, string typeFullName, string methodName, string memberName)
         {
@@ -23,14 +24,24 @@ namespace PRIRORA.Tests
             {
                 MetadataReader reader = pe.GetMetadataReader();
                 TypeDefinition type = reader.TypeDefinitions.Select(reader.GetTypeDefinition)
-                    .Single(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name) == typeFullName);
-                MethodDefinition method = type.GetMethods().Select(reader.GetMethodDefinition).Single(m => reader.GetString(m.Name) == methodName);
-                byte[] il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILBytes();
-                int at = Enumerable.Range(5, il.Length - 9).Single(i => (il[i] == 0x7D || il[i] == 0x28 || il[i] == 0x6F)
-                    && MemberName(reader, BitConverter.ToInt32(il, i + 1)) == memberName);
+                    .Single(t => FullName(reader, t) == typeFullName);
+                var found = type.GetMethods().Select(reader.GetMethodDefinition)
+                    .Where(m => (methodName == null || reader.GetString(m.Name) == methodName) && m.RelativeVirtualAddress != 0)
+                    .Select(m => pe.GetMethodBody(m.RelativeVirtualAddress).GetILBytes())
+                    .Select(code => new { code, at = Enumerable.Range(5, Math.Max(0, code.Length - 9)).SingleOrDefault(i => (code[i] == 0x7D || code[i] == 0x28 || code[i] == 0x6F)
+                        && MemberName(reader, BitConverter.ToInt32(code, i + 1)) == memberName) })
+                    .Single(c => c.at != 0);
+                byte[] il = found.code;
+                int at = found.at;
                 return il[at - 2] == 0x1F ? (sbyte)il[at - 1]
                     : il[at - 1] >= 0x16 && il[at - 1] <= 0x1E ? il[at - 1] - 0x16 : BitConverter.ToInt32(il, at - 4);
             }
+        }
+
+        private static string FullName(MetadataReader reader, TypeDefinition type)
+        {
+            return type.GetDeclaringType().IsNil ? reader.GetString(type.Namespace) + "." + reader.GetString(type.Name)
+                : FullName(reader, reader.GetTypeDefinition(type.GetDeclaringType())) + "+" + reader.GetString(type.Name);
         }
 
         private static string MemberName(MetadataReader reader, int token)
