@@ -196,13 +196,13 @@ namespace MetersDisplay
                 functionGroup.AddFunction(LedOnId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
 
                 functionGroup.AddFunction("IsMasterSelectedPath", 
                     null, null, null, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
             }
             else
             {
@@ -215,12 +215,12 @@ namespace MetersDisplay
                 functionGroup.AddFunction(optionsCache ? LedOnId : LedOffId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);              
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);              
 
                 functionGroup.AddFunction(NoFunctionId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
             }
         }
 

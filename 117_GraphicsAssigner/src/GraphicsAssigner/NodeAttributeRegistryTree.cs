@@ -75,7 +75,8 @@ namespace PRIRORA.GraphicsAssignerLib
                 "MasterSelectedPath", 
                 AssignerRegularity.PerConsole, 
                 0, 
-                0);
+                0, 
+                AssignerFunctionLocation.FrontPanel);
 
             TileConfig[] tileConfigs = ConsoleHardwareConfigStore.GetTileConfigs();
 

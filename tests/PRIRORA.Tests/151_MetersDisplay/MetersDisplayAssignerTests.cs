@@ -1,8 +1,13 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using MetersDisplay;
+using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
+using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib;
 using Xunit;
 
@@ -47,6 +52,23 @@ namespace PRIRORA.Tests.MetersDisplay
             Assigner.TheAssigner.AssignById(control, new NetworkFunctionId("Remote.151", AssignerRegularity.PerConsole, 0, 0, location));
             return control.FunctionAssigned;
         }
+
+        /// <summary>
+        /// Builds the groups as the start does; says whether a strip's expansion toggle (its group's fifth slot) and the
+        /// master selected path block, through which the select switches and the master select button press, got their
+        /// functions.
+        /// </summary>
+        public bool ExpansionAndMasterSelectAreAssigned()
+        {
+            MenuTypeSymbolSite.TogglePlugin();
+            var toggle = new EventAssignerControl("MetersDisplay.ToggleExpansion", AssignerRegularity.PerConsole, 1, 0);
+            Assigner.TheAssigner.AssignById(toggle, Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerChan, 1, 0)).GetFunctionIds().ElementAt(4));
+            var tiles = new[] { new TileConfig(TileType.LiveChannel, "0171", 0, 2, AssignerRegularity.PerBay, 0, "Fader Tile 1") };
+            ConsoleHardwareConfigStore.GenerateHardwareConfigurationFile(PhysicalModel.L100, tiles, new[] { new ScreenConfig(ScreenType.Main, 0, 2) }, 0x0171);
+            ConsoleHardwareConfigStore.LoadHardwareConfigFile();
+            var block = (AssignableControl)typeof(MasterSelectedPathBlock).GetField("pathBlockControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MasterSelectedPathBlock.GetBlock());
+            return toggle.FunctionAssigned && block.FunctionAssigned;
+        }
     }
 
     [Collection("HostNetwork")]
@@ -56,6 +78,18 @@ namespace PRIRORA.Tests.MetersDisplay
         public void TheSurfacesFunctionsAreReachedThroughItsClient()
         {
             Assert.True(MetersDisplayAssignerScenarios.Remote.AssignLocalControlToFunctionAt(AssignerFunctionLocation.ControlSurface));
+        }
+    }
+
+    [Collection("ConsoleHardwareConfig")]
+    public class MetersDisplayFrontPanelTests
+    {
+        [Fact]
+        public void TheStripsExpansionAndTheMasterSelectReachTheFrontPanelsFunctions()
+        {
+            // Only the front panel makes "MeterExpanded" (FrontPanelApp) and "MasterSelectedPath" (its start); the display
+            // reaches them through its front panel client.
+            Assert.True(MetersDisplayAssignerScenarios.Remote.ExpansionAndMasterSelectAreAssigned());
         }
     }
 }
