@@ -111,13 +111,13 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasAllPass(assignerRegularity))
                     {
                         // all pass 1
-                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
+                        dapFunctions.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
                         // The repeated frequency and Q entries each take their own slot. Removing
                         // a duplicate moves every later slot in this group.
-                        dapFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
-                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
-                        dapFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
-                        dapFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.NotSet, 1);
+                        dapFunctions.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        dapFunctions.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        dapFunctions.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        dapFunctions.AddFunction("AllPassTypeSecondOrder", null, null, 1, AssignerFunctionLocation.AudioServer);
                         dapFunctions.AddFunction("AllPassPolarity", AssignerFunctionLocation.AudioServer);
                         // all pass 2
                         for (int i = 5; i <= 6; i++)
@@ -284,15 +284,15 @@ namespace SmallScreen
                     selector.AddFunctionGroup(apFunctions);
 
                     apFunctions.AddFunction("AllPassIn", AssignerFunctionLocation.AudioServer);
-                    apFunctions.AddFunction("AllPassGraph", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassGraph", null, null, 1, AssignerFunctionLocation.AudioServer);
                     // Thumb 6 is the same index used for the second thumb selector in the
                     // delay/all-pass group.
                     apFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, 6, AssignerFunctionLocation.Here);
-                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
-                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
-                    apFunctions.AddFunction("AllPassFreq", AssignerRegularity.NotSet, 1);
-                    apFunctions.AddFunction("AllPassQ", AssignerRegularity.NotSet, 1);
-                    apFunctions.AddFunction("AllPassTypeSecondOrder", AssignerRegularity.NotSet, 1);
+                    apFunctions.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
+                    apFunctions.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.AudioServer);
+                    apFunctions.AddFunction("AllPassFreq", null, null, 1, AssignerFunctionLocation.AudioServer);
+                    apFunctions.AddFunction("AllPassQ", null, null, 1, AssignerFunctionLocation.AudioServer);
+                    apFunctions.AddFunction("AllPassTypeSecondOrder", null, null, 1, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -360,15 +360,15 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasEQ(assignerRegularity))
                     {
                         // filter types
-                        bayEqFunctions.AddFunction("FilterTypeHighPass24dB", AssignerRegularity.NotSet, 1);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass24dB", null, null, 1, AssignerFunctionLocation.AudioServer);
                         // High-pass types use index 1 and low-pass types use index 2. These are
                         // the same two filter indices the filter graphs and filter thumbs iterate
                         // over below.
-                        bayEqFunctions.AddFunction("FilterTypeHighPass18dB", AssignerRegularity.NotSet, 1);
-                        bayEqFunctions.AddFunction("FilterTypeHighPass12dB", AssignerRegularity.NotSet, 1);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass24dB", AssignerRegularity.NotSet, 2);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass18dB", AssignerRegularity.NotSet, 2);
-                        bayEqFunctions.AddFunction("FilterTypeLowPass12dB", AssignerRegularity.NotSet, 2);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass18dB", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        bayEqFunctions.AddFunction("FilterTypeHighPass12dB", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass24dB", null, null, 2, AssignerFunctionLocation.AudioServer);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass18dB", null, null, 2, AssignerFunctionLocation.AudioServer);
+                        bayEqFunctions.AddFunction("FilterTypeLowPass12dB", null, null, 2, AssignerFunctionLocation.AudioServer);
 
                         // in
                         bayEqFunctions.AddFunction("EQIn", AssignerFunctionLocation.AudioServer);
@@ -377,14 +377,14 @@ namespace SmallScreen
                         // graphs
                         for (int i = 1; i <= 2; i++)
                         {
-                            bayEqFunctions.AddFunction("FilterGraph", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("FilterGraph", null, null, i, AssignerFunctionLocation.AudioServer);
                         }
 
                         // EQ graphs use band indices 1 to 4, the same numbering the band thumbs
                         // and type pickers use.
                         for (int i = 1; i <= 4; i++)
                         {
-                            bayEqFunctions.AddFunction("EQGraph", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQGraph", null, null, i, AssignerFunctionLocation.AudioServer);
                         }
 
                         // eq thumbs
@@ -397,15 +397,15 @@ namespace SmallScreen
                             // Each band takes 8 slots: a thumb selector, frequency, gain and Q
                             // twice, and the EQ in switch at index 0.
                             bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, thumbIndex, AssignerFunctionLocation.Here);
-                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("EQFreq", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("EQGain", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("EQQ", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("EQFreq", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("EQGain", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("EQQ", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("EQFreq", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("EQGain", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("EQQ", null, null, i, AssignerFunctionLocation.AudioServer);
                             // Index 0 here differs from the band index i passed to the functions
                             // above.
-                            bayEqFunctions.AddFunction("EQIn", AssignerRegularity.NotSet, 0);
+                            bayEqFunctions.AddFunction("EQIn", null, null, 0, AssignerFunctionLocation.AudioServer);
                         }
 
                         // filter thumbs
@@ -416,11 +416,11 @@ namespace SmallScreen
                             int thumbIndex = i + 10;
 
                             bayEqFunctions.AddFunction("SelectThumb", AssignerRegularity.PerConsole, 0, thumbIndex, AssignerFunctionLocation.Here);
-                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.NotSet, i);
-                            bayEqFunctions.AddFunction("FilterFreq", AssignerRegularity.NotSet, i);
+                            bayEqFunctions.AddFunction("FilterFreq", null, null, i, AssignerFunctionLocation.AudioServer);
+                            bayEqFunctions.AddFunction("FilterFreq", null, null, i, AssignerFunctionLocation.AudioServer);
                             // Each filter takes 4 slots: a thumb selector, frequency twice, and
                             // the filter in switch at index 0.
-                            bayEqFunctions.AddFunction("FilterIn", AssignerRegularity.NotSet, 0);
+                            bayEqFunctions.AddFunction("FilterIn", null, null, 0, AssignerFunctionLocation.AudioServer);
                         }
 
                         // filter types
@@ -438,10 +438,10 @@ namespace SmallScreen
                         // offer notch in place of a shelf. Picker 4 offers high shelf in place of
                         // low shelf. All four have four slots, starting with the type label.
                         bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeLowShelve", AssignerRegularity.NotSet, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, 1);
-                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, 1);
+                        filter1GraphFunctions.AddFunction("EQTypeLabel", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeLowShelve", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeParametric", null, null, 1, AssignerFunctionLocation.AudioServer);
 
                         // filters 2-3
                         for (int i = 2; i <= 3; i++)
@@ -451,19 +451,19 @@ namespace SmallScreen
                             // the EQ group.
                             filter1GraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("FilterTypePickerFunctions." + i));
                             bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                            filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, i);
-                            filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, i);
-                            filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, i);
-                            filter1GraphFunctions.AddFunction("EQTypeNotch", AssignerRegularity.NotSet, i);
+                            filter1GraphFunctions.AddFunction("EQTypeLabel", null, null, i, AssignerFunctionLocation.AudioServer);
+                            filter1GraphFunctions.AddFunction("EQTypeConstantQ", null, null, i, AssignerFunctionLocation.AudioServer);
+                            filter1GraphFunctions.AddFunction("EQTypeParametric", null, null, i, AssignerFunctionLocation.AudioServer);
+                            filter1GraphFunctions.AddFunction("EQTypeNotch", null, null, i, AssignerFunctionLocation.AudioServer);
                         }
 
                         // filter 4
                         filter1GraphFunctions = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("FilterTypePickerFunctions.4"));
                         bayEqFunctions.AddFunctionGroup(filter1GraphFunctions);
-                        filter1GraphFunctions.AddFunction("EQTypeLabel", AssignerRegularity.NotSet, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeHighShelve", AssignerRegularity.NotSet, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", AssignerRegularity.NotSet, 4);
-                        filter1GraphFunctions.AddFunction("EQTypeParametric", AssignerRegularity.NotSet, 4);
+                        filter1GraphFunctions.AddFunction("EQTypeLabel", null, null, 4, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeHighShelve", null, null, 4, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeConstantQ", null, null, 4, AssignerFunctionLocation.AudioServer);
+                        filter1GraphFunctions.AddFunction("EQTypeParametric", null, null, 4, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -559,13 +559,13 @@ namespace SmallScreen
                         {
                             FunctionGroup sourceInput = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("ChannelInputDetailsFunctions.Source" + input + "In"));
                             sourceInputDetailFunctions.AddFunctionGroup(sourceInput);
-                            sourceInput.AddFunction("Source" + input + "In");
+                            sourceInput.AddFunction("Source" + input + "In", AssignerFunctionLocation.AudioServer);
 
                             // The per-source solo is offered only when the path has both solo and
                             // a single trim. Failing either check leaves the slot empty.
                             if (PathRegularityConfig.HasSolo(assignerRegularity) && PathRegularityConfig.HasSingleTrim(assignerRegularity))
                             {
-                                sourceInput.AddFunction("MomentaryPreTrimSolo " + input);
+                                sourceInput.AddFunction("MomentaryPreTrimSolo " + input, AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -674,35 +674,35 @@ namespace SmallScreen
                             selector.AddFunctionGroup(talkbackInput);
 
                             // source trim and solo id
-                            talkbackInput.AddFunction("MultiInputIn", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("MultiInputTrim", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("MomentaryPreTrimSolo", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("MultiInputIn", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("MultiInputTrim", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("MultiInputTrim", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("MomentaryPreTrimSolo", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
 
                             // The polarity slot stays in place either way, so the gain and later
                             // slots keep their positions.
                             if (PathRegularityConfig.HasPolarityInvert(assignerRegularity))
                             {
-                                talkbackInput.AddFunction("InputPolarity", AssignerRegularity.NotSet, loHiIndex);
+                                talkbackInput.AddFunction("InputPolarity", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
                                 talkbackInput.AddFunction(NoFunctionId);
                             }
 
-                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("ActiveGain", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("GainShare", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("HighSensitivity", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("ActivePad", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("HpfIn", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("PhantomPower", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("Attention", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("ClearAllAttentionLeds", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("Family", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("MomentaryGainAudition", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("LimiterIn", AssignerRegularity.NotSet, loHiIndex);
-                            talkbackInput.AddFunction("NetIoAnalogueMicInputMode", AssignerRegularity.NotSet, loHiIndex);
+                            talkbackInput.AddFunction("ActiveGain", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("ActiveGain", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("GainShare", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("HighSensitivity", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("ActivePad", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("HpfIn", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("PhantomPower", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("Attention", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("ClearAllAttentionLeds", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("Family", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("MomentaryGainAudition", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("LimiterIn", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
+                            talkbackInput.AddFunction("NetIoAnalogueMicInputMode", null, null, loHiIndex, AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -758,7 +758,7 @@ namespace SmallScreen
                             // below has nine to match.
                             for (int positionIndex = 0; positionIndex < 6; positionIndex++)
                             {
-                                soloChannelFunctionGroup.AddFunction("ExtSelectInput", AssignerRegularity.NotSet, positionIndex + 1);
+                                soloChannelFunctionGroup.AddFunction("ExtSelectInput", null, null, positionIndex + 1, AssignerFunctionLocation.AudioServer);
                             }
 
                             soloChannelFunctionGroup.AddFunction("ExtInputSelect", AssignerFunctionLocation.AudioServer);
@@ -809,7 +809,7 @@ namespace SmallScreen
                             // Here that only happens inside bus-paged groups.
                             busFunctionGroup.AddFunction("SelectMG", AssignerRegularity.PerConsole, 0, -1);
                             busFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
-                            busFunctionGroup.AddFunction("MuteGrouping", AssignerRegularity.NotSet, -1);
+                            busFunctionGroup.AddFunction("MuteGrouping", null, null, -1, AssignerFunctionLocation.AudioServer);
                             busFunctionGroup.AddFunction("SyncObject", AssignerRegularity.PerConsole, 0, -1);
                         }
 
@@ -867,8 +867,8 @@ namespace SmallScreen
 
                             // The label slot passes -1 as the regular argument. Elsewhere the
                             // selector's label slot uses the defaults.
-                            vcaFunctionGroup.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
-                            vcaFunctionGroup.AddFunction("FaderGrouping", AssignerRegularity.NotSet, -1);
+                            vcaFunctionGroup.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
+                            vcaFunctionGroup.AddFunction("FaderGrouping", null, null, -1, AssignerFunctionLocation.AudioServer);
 
                             vcaFunctionGroup.AddFunction("ContainerCache", AssignerRegularity.PerConsole, 0, -1);
                         }
@@ -976,10 +976,10 @@ namespace SmallScreen
                     {
                         // Two solo feeds (1 and 2), each with a feed slot and a select slot,
                         // placed feeds first.
-                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.NotSet, 1);
-                        faderControlFunctions.AddFunction("MainSoloFeed", AssignerRegularity.NotSet, 2);
-                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.NotSet, 1);
-                        faderControlFunctions.AddFunction("MainSoloFeedSelect", AssignerRegularity.NotSet, 2);
+                        faderControlFunctions.AddFunction("MainSoloFeed", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("MainSoloFeed", null, null, 2, AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("MainSoloFeedSelect", null, null, 1, AssignerFunctionLocation.AudioServer);
+                        faderControlFunctions.AddFunction("MainSoloFeedSelect", null, null, 2, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -993,7 +993,7 @@ namespace SmallScreen
                     if (PathRegularityConfig.HasFaderAutoSoloDim(assignerRegularity))
                     {
                         // Auto solo dim uses index 2 only.
-                        faderControlFunctions.AddFunction("SoloBusActiveAutoFaderDim", AssignerRegularity.NotSet, 2);
+                        faderControlFunctions.AddFunction("SoloBusActiveAutoFaderDim", null, null, 2, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1189,11 +1189,11 @@ namespace SmallScreen
                             // Each per-master group has six slots: in-use, route-in, two empty
                             // slots, label and a display slot. The in-use and label slots pass -1
                             // as the regular argument, and route-in passes -2 as the index.
-                            masterBusFunctionGroup.AddFunction("PathInUse", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
-                            masterBusFunctionGroup.AddFunction("RouteIn", AssignerRegularity.PerConsole, 0, -2);
+                            masterBusFunctionGroup.AddFunction("PathInUse", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
+                            masterBusFunctionGroup.AddFunction("RouteIn", null, null, -2, AssignerFunctionLocation.AudioServer);
                             masterBusFunctionGroup.AddFunction(NoFunctionId);
                             masterBusFunctionGroup.AddFunction(NoFunctionId);
-                            masterBusFunctionGroup.AddFunction("PathLabel", AssignerRegularity.PerConsole, -1, 0, AssignerFunctionLocation.Here);
+                            masterBusFunctionGroup.AddFunction("PathLabel", AssignerRegularity.NotSet, -1, 0, AssignerFunctionLocation.AudioServer);
                             masterBusFunctionGroup.AddFunction(CommonFunctionStore.GetDisplayFunctionId(" "));
                         }
                         else

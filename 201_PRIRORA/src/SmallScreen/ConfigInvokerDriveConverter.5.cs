@@ -53,13 +53,13 @@ namespace SmallScreen
                     // gets a distinct id under the shorter "BDFunctions" prefix.
                     var busPage = new BusPageFunctionGroup(specifier.ToFunctionGroupId($"BDFunctions.{regularity}.{name}", m), pagingFunction);
                     bus.AddFunctionGroup(busPage);
-                    GroupBuilderNetworkLocationHelpers.AddFunction(busPage, "PathInUse", default(AssignerRegularity), -1, 0);
+                    GroupBuilderNetworkLocationHelpers.AddFunction(busPage, "PathInUse", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
 
                     // A placeholder takes the route slot when the path cannot route to this bus,
                     // so every page keeps the same function positions.
                     if (routesToBus)
                     {
-                        busPage.AddFunction("RouteIn", index: -2);
+                        busPage.AddFunction("RouteIn", index: -2, location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -70,8 +70,8 @@ namespace SmallScreen
                     // is no control both are filled by placeholders so the layout does not shift.
                     if (hasControlItem)
                     {
-                        busPage.AddFunction(paramName, index: -2);
-                        busPage.AddFunction(paramName, index: -2);
+                        busPage.AddFunction(paramName, index: -2, location: AssignerFunctionLocation.AudioServer);
+                        busPage.AddFunction(paramName, index: -2, location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -79,7 +79,7 @@ namespace SmallScreen
                         busPage.AddFunction(NoFunctionId);
                     }
 
-                    GroupBuilderNetworkLocationHelpers.AddFunction(busPage, "PathLabel", default(AssignerRegularity), -1, 0);
+                    GroupBuilderNetworkLocationHelpers.AddFunction(busPage, "PathLabel", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
                     // The display ending is the last function on every page, after the path label.
                     busPage.AddFunction(CommonFunctionStore.GetDisplayFunctionId(nameEndings[num]));
                 }
