@@ -209,7 +209,7 @@ namespace SmallScreen
                 // Flags are static and set before EnsureCreation so the new instance is created
                 // with them.
                 LayerManager.Flags = LayerManagerFlags.CreateFormattedLayers | LayerManagerFlags.CreateFormattedLayerForChannels |
-                                     LayerManagerFlags.CreateLayerSelectionBlocks;
+                                     LayerManagerFlags.CreateOverviewLayer;
                 Singleton<LayerManager>.Instance.EnsureCreation();
             }));
 
