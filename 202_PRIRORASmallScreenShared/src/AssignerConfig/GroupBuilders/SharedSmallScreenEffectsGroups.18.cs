@@ -28,17 +28,17 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 new SelectionGroup("SelectSSFxParametric6EQThumb", 6, nameToken.Regularity, nameToken.Regular);
 
                 parametricConfiguration
-                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerMuteGroup, 0, 6, AssignerFunctionLocation.Here);
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, 0, 6, AssignerFunctionLocation.AudioServer);
 
                 // Inner bands 2 to 5 get their graph entries here. Bands 1 and 6 were added just
                 // above, so the loop starts at 2 and stops at 5 to avoid adding the edge bands
                 // twice.
                 for (int j = 2; j <= 5; j++)
                 {
-                    parametricConfiguration.AddFunction("Parametric6EQGraph", AssignerRegularity.PerMuteGroup, 0, j, AssignerFunctionLocation.Here);
+                    parametricConfiguration.AddFunction("Parametric6EQGraph", AssignerRegularity.PerRackObject, 0, j, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Every inner band gets its thumb selector, frequency, gain, Q and the shared In
@@ -46,31 +46,31 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (int i = 2; i <= 5; i++)
                 {
                     parametricConfiguration.AddFunction("SelectSSFxParametric6EQThumb", index: i)
-                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here);
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
                 }
 
                 // The edge bands differ from the inner ones. Band 1 and band 6 get only frequency
                 // and In. Their filter type is limited to high-pass on band 1 and low-pass on band
                 // 6, each at 6 or 12 dB.
                 parametricConfiguration.AddFunction("SelectSSFxParametric6EQThumb", index: 1)
-                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
                     .AddFunction("SelectSSFxParametric6EQThumb", index: 6)
-                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, 6, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, 6, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeHighPass6dB", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeHighPass12dB", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeLowPass6dB", AssignerRegularity.PerMuteGroup, 0, 6, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeLowPass12dB", AssignerRegularity.PerMuteGroup, 0, 6, AssignerFunctionLocation.Here);
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, 6, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, 6, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeHighPass6dB", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeHighPass12dB", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLowPass6dB", AssignerRegularity.PerRackObject, 0, 6, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLowPass12dB", AssignerRegularity.PerRackObject, 0, 6, AssignerFunctionLocation.AudioServer);
 
                 // Page 1 holds the per-band controls for bands 2 to 5 together with their
                 // filter-type choices. It is nested inside the main group.
@@ -87,38 +87,38 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (int i = 2; i <= 5; i++)
                 {
                     page1.AddFunction("SelectSSFxParametric6EQThumb", index: i)
-                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here);
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Band 2 is the lowest inner band. Its type choices include a low shelf but no
                 // notch.
-                page1.AddFunction("Parametric6EQTypeLowShelve", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here);
+                page1.AddFunction("Parametric6EQTypeLowShelve", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer);
 
                 // Only the middle bands 3 and 4 offer a notch type. If the band count changes,
                 // this range must be kept between the two shelf bands.
                 for (int i = 3; i <= 4; i++)
                 {
-                    page1.AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQTypeNotch", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here);
+                    page1.AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeNotch", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Band 5 is the highest inner band. Its type choices include a high shelf,
                 // mirroring band 2.
-                page1.AddFunction("Parametric6EQTypeHighShelve", AssignerRegularity.PerMuteGroup, 0, 5, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, 5, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerMuteGroup, 0, 5, AssignerFunctionLocation.Here)
-                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerMuteGroup, 0, 5, AssignerFunctionLocation.Here);
+                page1.AddFunction("Parametric6EQTypeHighShelve", AssignerRegularity.PerRackObject, 0, 5, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.PerRackObject, 0, 5, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.PerRackObject, 0, 5, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.PerRackObject, 0, 5, AssignerFunctionLocation.AudioServer);
 
                 #endregion
             }
@@ -132,10 +132,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 parametricConfiguration
                     .AddFunction("SelectSSFxParametricEQ.Page1")
                     .AddFunction("SelectSSFxParametricEQ.Page2")
-                    .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerMuteGroup, 0, 10, AssignerFunctionLocation.Here)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, 0, 10, AssignerFunctionLocation.AudioServer)
                     ;
 
                 #region AppendParametricEQFunctions
@@ -143,7 +143,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // above.
                 for (int j = 2; j <= 9; j++)
                 {
-                    parametricConfiguration.AddFunction("ParametricEQGraph", AssignerRegularity.PerMuteGroup, 0, j, AssignerFunctionLocation.Here);
+                    parametricConfiguration.AddFunction("ParametricEQGraph", AssignerRegularity.PerRackObject, 0, j, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Each inner band gets the same control set as in the six-band layout: frequency,
@@ -151,30 +151,30 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (int i = 2; i <= 9; i++)
                 {
                     parametricConfiguration.AddFunction("SelectSSFxParametricEQThumb", index: i)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Bands 1 and 10 mirror the six-band edges. They have frequency and In only, with
                 // high-pass types on band 1 and low-pass types on band 10.
                 parametricConfiguration.AddFunction("SelectSSFxParametricEQThumb", index: 1)
-                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 
                     .AddFunction("SelectSSFxParametricEQThumb", index: 10)
-                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, 10, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, 10, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeHighPass6dB", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeHighPass12dB", AssignerRegularity.PerMuteGroup, 0, 1, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeLowPass6dB", AssignerRegularity.PerMuteGroup, 0, 10, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeLowPass12dB", AssignerRegularity.PerMuteGroup, 0, 10, AssignerFunctionLocation.Here)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, 10, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, 10, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeHighPass6dB", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeHighPass12dB", AssignerRegularity.PerRackObject, 0, 1, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLowPass6dB", AssignerRegularity.PerRackObject, 0, 10, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLowPass12dB", AssignerRegularity.PerRackObject, 0, 10, AssignerFunctionLocation.AudioServer)
                     .AddBlankFunctionGroup("PageFunctions");
 
                 // Page 1 covers bands 2 to 5, the lower half of the eight inner bands.
@@ -187,29 +187,29 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (int i = 2; i <= 5; i++)
                 {
                     page1.AddFunction("SelectSSFxParametricEQThumb", index: i)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
                 }
 
                 // On page 1, band 2 takes the low-shelf choice in place of a notch.
-                page1.AddFunction("ParametricEQTypeLowShelve", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerMuteGroup, 0, 2, AssignerFunctionLocation.Here);
+                page1.AddFunction("ParametricEQTypeLowShelve", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, 0, 2, AssignerFunctionLocation.AudioServer);
 
                 // Bands 3 to 5 offer notch. On this layout that is one band more than on the
                 // six-band page 1, because the high shelf moves to band 9 on page 2.
                 for (int i = 3; i <= 5; i++)
                 {
-                    page1.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here);
+                    page1.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Page 2 covers bands 6 to 9. Together with page 1, each inner band appears on
@@ -223,30 +223,30 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 for (int i = 6; i <= 9; i++)
                 {
                     page2.AddFunction("SelectSSFxParametricEQThumb", index: i)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQGain", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQIn", AssignerRegularity.PerMuteGroup, 0, 0, AssignerFunctionLocation.Here);
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Bands 6 to 8 offer notch. Band 9 is left out because it takes the high shelf
                 // below.
                 for (int i = 6; i <= 8; i++)
                 {
-                    page2.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here)
-                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerMuteGroup, 0, i, AssignerFunctionLocation.Here);
+                    page2.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, 0, i, AssignerFunctionLocation.AudioServer);
                 }
 
                 // Band 9 is the highest inner band, so it takes the high-shelf choice.
-                page2.AddFunction("ParametricEQTypeHighShelve", AssignerRegularity.PerMuteGroup, 0, 9, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerMuteGroup, 0, 9, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerMuteGroup, 0, 9, AssignerFunctionLocation.Here)
-                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerMuteGroup, 0, 9, AssignerFunctionLocation.Here);
+                page2.AddFunction("ParametricEQTypeHighShelve", AssignerRegularity.PerRackObject, 0, 9, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.PerRackObject, 0, 9, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.PerRackObject, 0, 9, AssignerFunctionLocation.AudioServer)
+                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.PerRackObject, 0, 9, AssignerFunctionLocation.AudioServer);
                 #endregion
             }
 

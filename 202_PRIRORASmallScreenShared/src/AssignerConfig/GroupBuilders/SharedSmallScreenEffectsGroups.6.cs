@@ -55,22 +55,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModRateHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitModDepthHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusBandSplitBandMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}
@@ -119,21 +119,21 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusGuitarBassMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneLow", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneMid", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarToneHigh", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusGuitarBassMode", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}
@@ -179,18 +179,18 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 				//--------------------------------------
 			  
 				
-				.AddFunction("ChorusStereoMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoMix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoVoicesTwo", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoVoicesFour", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoVoicesSix", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-				.AddFunction("ChorusStereoVoicesEight", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoMix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModRate", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoModDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoWidth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesTwo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesFour", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesSix", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+				.AddFunction("ChorusStereoVoicesEight", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
 				
 				;
 		}

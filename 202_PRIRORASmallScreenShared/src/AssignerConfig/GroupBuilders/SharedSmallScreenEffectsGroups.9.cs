@@ -92,10 +92,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
       }
       FunctionGroup group =
         new EffectFunctionGroup(nameToken.ToFunctionGroupId("Fx" + rackType.ToString()), rackType)
-        .AddFunction(rackType + "ScSolo", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-        .AddFunction(rackType + "UseExternalKey", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-        .AddFunction(rackType + "ScListen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer)
-        .AddFunction(rackType + "ScListenCycle", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
+        .AddFunction(rackType + "ScSolo", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+        .AddFunction(rackType + "UseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+        .AddFunction(rackType + "ScListen", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
+        .AddFunction(rackType + "ScListenCycle", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
       // Each band adds the same number of entries, in the same order, as CloseConfig adds controls
       // for that band, so that the two lists stay in step.
       for (int bandIndex = 1; bandIndex <= bandCount; ++bandIndex)
@@ -110,37 +110,37 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         // Unlike the controls, the functions take the one-based band number as their index, so
         // band 1 passes 1.
         group = group
-          .AddFunction(rackType + "BelowThreshGraph", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "AboveThreshGraph", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "StaticGainGraph", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "MaxDynamicGainGraph", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "BiqCoeffsMeter", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "BelowThreshGraph", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "AboveThreshGraph", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "StaticGainGraph", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "MaxDynamicGainGraph", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "BiqCoeffsMeter", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
 
-          .AddFunction(rackType + "TypeBell", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "TypeLShelf", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "TypeHShelf", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TypeBell", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TypeLShelf", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TypeHShelf", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
 
-          .AddFunction(rackType + "TriggerMode", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "TriggerMode.Below", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "TriggerMode.Above", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "TriggerMode.Auto", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "ResetBand", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
-          .AddFunction(rackType + "ScListen", AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer);
+          .AddFunction(rackType + "TriggerMode", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TriggerMode.Below", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TriggerMode.Above", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "TriggerMode.Auto", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "ResetBand", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+          .AddFunction(rackType + "ScListen", AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer);
         // Each parameter adds three functions to match the value, Select and ".Str" controls. The
         // first and third are the same function, so the value control and its text both follow
         // that function.
         foreach (string controlName in new[] {"StaticGain", "Gain"})
           group = group
-            .AddFunction(rackType + controlName, AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+            .AddFunction(rackType + controlName, AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
             .AddFunction(rackType + ".Band" + bandIndex + ".Select" + controlName)
-            .AddFunction(rackType + controlName, AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer);
+            .AddFunction(rackType + controlName, AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer);
         // These parameters get NoFunctionId in the Select position, so their Select controls are
         // linked to no function while the value and text still are.
         foreach (string controlName in new[] {"Freq", "Q", "Threshold", "Ratio", "Attack", "Release"})
           group = group
-            .AddFunction(rackType + controlName, AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer)
+            .AddFunction(rackType + controlName, AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer)
             .AddFunction(NoFunctionId)
-            .AddFunction(rackType + controlName, AssignerRegularity.PerConsole, 0, bandIndex, AssignerFunctionLocation.AudioServer);
+            .AddFunction(rackType + controlName, AssignerRegularity.PerRackObject, 0, bandIndex, AssignerFunctionLocation.AudioServer);
       }
       return group;
     }
