@@ -4,6 +4,7 @@ using System.Reflection;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.SmallScreen.Data;
 using PRIRORA.UIFramework.Assigner;
 using Xunit;
@@ -121,6 +122,54 @@ namespace PRIRORA.Tests.SmallScreen
             ControlId name = panel.VcasVm.Vcas[4].Name.ControlId;
             Assert.Equal(fifthVca.Id.Regularity, name.Regularity);
             Assert.Contains(fifthVca.GetControlIds(), id => id.Name == name.Name && id.Regularity == name.Regularity && id.Regular == name.Regular && id.Index == name.Index);
+        }
+
+        [Fact]
+        public void The_bus_pages_ask_the_audio_servers_functions_of_the_paged_bus()
+        {
+            // Channel 1's aux send pages as the group builder builds them (EditDockingPane), paged to aux 3,
+            // on a fresh assigner and path number map viewer (the test run's put back after), beside the
+            // aux paths the audio server's own path store makes.
+            if (PRIRORA.UtilsLib.ProcessUtil.SoftwarePlatform == PRIRORA.UtilsLib.SoftwarePlatform.Unset)
+                PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
+            FieldInfo theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo theAssigner = typeof(TheAssigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
+            object viewerBefore = theViewer.GetValue(null), assignerBefore = theAssigner.GetValue(null);
+            try
+            {
+                theViewer.SetValue(null, null);
+                TheAssigner assigner;
+                lock (typeof(TheAssigner))
+                {
+                    theAssigner.SetValue(null, null);
+                    assigner = new TestAssigner();
+                }
+                new PathNumMapViewer();
+                using (var paths = new PRIRORA.Tests.AudioServer.PathStoreScope())
+                    paths.InsertPaths(AssignerRegularity.PerAux);
+
+                Type builderType = typeof(SSVcaMgVm).Assembly.GetType("SmallScreen.ConfigInvokerDriveConverter");
+                var paging = new PRIRORA.GraphicsAssignerLib.PagingFunction(Unique("Paging"), AssignerRegularity.PerConsole, 0, 0, "Aux", AssignerRegularity.PerAux, Unique("Range"));
+                builderType.GetMethod("EditDockingPane", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Activator.CreateInstance(builderType, true),
+                    new object[] { new FunctionGroupSpecifier(AssignerRegularity.PerChan, 1, 0), AssignerRegularity.PerAux, paging });
+                var page = GroupManager.Instance.FindFunctionGroup(new FunctionGroupId("BDFunctions.PerAux.Gain", AssignerRegularity.PerChan, 1, 0));
+                typeof(PRIRORA.GraphicsAssignerLib.BusPageFunctionGroup).GetMethod("OnPageChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { AssignerRegularity.PerAux, 3 });
+                MethodInfo map = typeof(FunctionGroup).GetMethod("MapFunctionId", BindingFlags.NonPublic | BindingFlags.Instance);
+                var asked = page.GetFunctionIds().Take(5).Select(id => (FunctionId)map.Invoke(page, new object[] { id })).ToList();
+
+                // The in-use LED and the title are the paged bus path's own, which the audio server's path makes
+                // (014's Path); the route switch and level are the channel's route to that bus (013's ComponentHelper).
+                Assert.Equal(new[] { "PathInUse PerAux 3 0 AudioServer", "PerAuxRouteIn PerChan 1 3 AudioServer", "PerAuxRouteGain PerChan 1 3 AudioServer",
+                    "PerAuxRouteGain PerChan 1 3 AudioServer", "PathLabel PerAux 3 0 AudioServer" },
+                    asked.Select(id => id.Name + " " + id.Regularity + " " + id.Regular + " " + id.Index + " " + ((id as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Here)));
+                Assert.NotNull(((IAssignerInternals)assigner).FindFunctionLocally("PathInUse", asked[0].Regularity, asked[0].Regular, asked[0].Index));
+            }
+            finally
+            {
+                theViewer.SetValue(null, viewerBefore);
+                lock (typeof(TheAssigner))
+                    theAssigner.SetValue(null, assignerBefore);
+            }
         }
 
         [Fact]
