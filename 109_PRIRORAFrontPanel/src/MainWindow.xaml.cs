@@ -577,7 +577,7 @@ namespace PRIRORA.FrontPanel
             // Metering/status labels
             new ContextGroupAssigner(
                 "ContextLabels",
-                AssignerRegularity.PerConsole,
+                AssignerRegularity.PerSurface,
                 1,
                 0,
                 "SelectedPathLabelsFunctions",
@@ -598,7 +598,7 @@ namespace PRIRORA.FrontPanel
                 0,
                 0);
             GroupManager.Instance.Assign(
-                new ControlGroupId("ContextLegendFP", AssignerRegularity.PerConsole, 1, 0),
+                new ControlGroupId("ContextLegendFP", AssignerRegularity.PerSurface, 1, 0),
                 new FunctionGroupId(
                     "FPFunctions",
                     AssignerRegularity.PerConsole,

@@ -557,7 +557,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            new FunctionId("CombinedFollowChannel", AssignerRegularity.PerConsole, 0, 0),
-                                                           new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            combinedFunctionLegends: null
                                                            );
 

@@ -414,7 +414,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                                     // so slot 7 stays FaderMute.
                                     if (PathRegularityConfig.HasSoloInPlace(curPathGroupSpecifier.Regularity))
                                     {
-                                        curPathFunctionGroupFader.AddFunction("CombinedSoloSIP", null, null, null, AssignerFunctionLocation.AudioServer);
+                                        curPathFunctionGroupFader.AddFunction("CombinedSoloSIP", null, null, null, AssignerFunctionLocation.Here);
                                         curPathFunctionGroupFader.AddFunction(NoFunctionId);
                                     }
                                     else if (PathRegularityConfig.HasSolo(curPathGroupSpecifier.Regularity,

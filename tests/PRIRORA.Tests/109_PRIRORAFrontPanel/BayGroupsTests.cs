@@ -4,6 +4,7 @@ using System.Reflection;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Data.Automation.CueDetails;
+using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
@@ -71,14 +72,37 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             });
         }
 
+        /// <summary>
+        /// A strip's fader panel (issue 124) asks its fader gain and mute at the audio server, at the ids the audio server's
+        /// fader block makes them for the strip's path.
+        /// </summary>
+        [Fact]
+        public void AStripsFaderGainAndMuteAskTheAudioServersFaderBlockFunctions()
+        {
+            BuildAfterTheSharedFunctions("GroupBuilders.StripGroups", groups =>
+            {
+                // Input channel 5's fader block, as the audio server's path builder makes it (013's DirectoryInvoker).
+                Activator.CreateInstance(typeof(PRIRORA.AudioServer.OscControl.ConsoleOscIpAddressAssignerFunction).Assembly.GetType("AudioServer.DirectoryInvoker", true),
+                    AssignerRegularity.PerChan, 5, AutoSection.Fader, 0.0, true, true, null, LedColourType.Black, false, false);
+                FunctionGroup faderPanel = groups.FindFunctionGroup(new FunctionGroupId("StripFunctions.FaderPanel", AssignerRegularity.PerChan, 5, 0));
+                foreach (string name in new[] { "FaderGain", "FaderMute" })
+                {
+                    var id = Assert.IsType<NetworkFunctionId>(faderPanel.GetFunctionIds().First(f => f.Name == name));
+                    Assert.Equal(AssignerFunctionLocation.AudioServer, id.Location);
+                    Assert.NotNull(((IAssignerInternals)Assigner.TheAssigner).FindFunctionLocally(id));
+                }
+            });
+        }
+
         private static void BuildAfterTheSharedFunctions(string builder, Action<GroupManager> check)
         {
             object assignerBefore = s_theAssigner.GetValue(null);
             object viewerBefore = s_theViewer.GetValue(null);
             object settingsViewerBefore = s_theSettingsViewer.GetValue(null);
             var busSelects = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true)
-                .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction") || p.Name.EndsWith("PagingFunction")).ToList();
+                .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction") || p.Name.EndsWith("PagingFunction") || p.Name == "LockDisabledFunction").ToList();
             var busSelectsBefore = busSelects.Select(p => p.GetValue(null)).ToList();
+            bool adaptorsBuilt = false;
             try
             {
                 lock (typeof(Assigner))
@@ -111,12 +135,20 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                     shared.GetProperty(bus.Item1 + "BusSelectFunction").SetValue(null, new PRIRORA.GraphicsAssignerLib.BusSelectFunction(
                         "Selected" + bus.Item1, AssignerRegularity.PerMatrixChan, 0, 0, new[] { bus.Item1 }, new[] { bus.Item2 }, "BusSelect"));
                 shared.GetMethod("BuildBusPagingFunctions", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                // The strips' lock, as the shared functions make it.
+                shared.GetProperty("LockDisabledFunction").SetValue(null, new ToggleSwitchFunction("ToggleSwitch.LockDisabled", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Unlock" }));
+                // The strips' label adaptors, which the creator builds first (static: those built here go again at the end).
+                adaptorsBuilt = ScreenStripFunctionPanelLabelAdaptors.AdaptorsCount == 0;
+                if (adaptorsBuilt)
+                    new ScreenStripFunctionPanelLabelAdaptors().BuildGroups();
                 ((GroupBuilder)Activator.CreateInstance(part.GetType("PRIRORA.FrontPanel.AssignerConfig." + builder, true), true)).BuildGroups();
 
                 check(Singleton<GroupManager>.Instance);
             }
             finally
             {
+                if (adaptorsBuilt)
+                    ((System.Collections.IDictionary)typeof(ScreenStripFunctionPanelLabelAdaptors).GetField("functionPanelLabelAdaptors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
                 s_theViewer.SetValue(null, viewerBefore);
                 s_theSettingsViewer.SetValue(null, settingsViewerBefore);
                 for (int i = 0; i < busSelects.Count; i++)

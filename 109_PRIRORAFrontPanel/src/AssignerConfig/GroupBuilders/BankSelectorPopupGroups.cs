@@ -84,14 +84,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		{
 			foreach (var groupId in s_surfaceGroupIds.Select(pair => new FunctionGroup(pair.Item2)))
 			{
-				groupId.AddFunction("PopupSource1.SelectSystemLayerType");
-				groupId.AddFunction("PopupSource1.SelectUserLayerType");
-				groupId.AddFunction("PopupSource1.SelectTile");
+				groupId.AddFunction("PopupSource1.SelectSystemLayerType", AssignerRegularity.PerConsole, 0, 0);
+				groupId.AddFunction("PopupSource1.SelectUserLayerType", AssignerRegularity.PerConsole, 0, 0);
+				groupId.AddFunction("PopupSource1.SelectTile", AssignerRegularity.PerConsole, 0, 0);
 				// The tile list takes its values from the BankList regularity rather than the
 				// group's own regularity.
 				groupId.AddFunction("PopupSource1.ChannelTileIDsAndNames", AssignerRegularity.PerConsole, 0, 0);
-				groupId.AddFunction("PopupSource1.SendBankToScreen");
-				groupId.AddFunction("AssignBankToScreen", null, null, 1);
+				groupId.AddFunction("PopupSource1.SendBankToScreen", AssignerRegularity.PerConsole, 0, 0);
+				groupId.AddFunction("AssignBankToScreen", AssignerRegularity.PerConsole, 0, 1);
 			}
 
 			foreach (var groupId in s_layerGroupIds.Select(pair => new FunctionGroup(pair.Item2)))

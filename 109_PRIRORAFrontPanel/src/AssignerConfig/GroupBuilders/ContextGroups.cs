@@ -46,7 +46,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildLabelControlGroup()
         {
             ControlGroup contextLabelsControlGroup =
-                new ControlGroup("ContextLabels", AssignerRegularity.PerConsole, 1, 0);
+                new ControlGroup("ContextLabels", AssignerRegularity.PerSurface, 1, 0);
 
             contextLabelsControlGroup.AddControl("ChannelType");
             contextLabelsControlGroup.AddControl("ChannelNo");
@@ -81,7 +81,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             
             // This is a flat legend group, separate from the nested tree. Its controls pair an LED
             // with a label for each position, plus the function name.
-            var contextLegendFPControlGroup = new ControlGroup("ContextLegendFP", AssignerRegularity.PerConsole, 1, 0);
+            var contextLegendFPControlGroup = new ControlGroup("ContextLegendFP", AssignerRegularity.PerSurface, 1, 0);
             contextLegendFPControlGroup.AddControl("ContextLegendFP.FunctionName");
             contextLegendFPControlGroup.AddControl("ContextLegendFP.TopLed");
             contextLegendFPControlGroup.AddControl("ContextLegendFP.TopLabel");

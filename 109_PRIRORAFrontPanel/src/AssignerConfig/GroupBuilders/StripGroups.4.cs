@@ -45,7 +45,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // so the sub-groups that follow keep their place.
                 if (PathRegularityConfig.HasSnapshotProtect(functionRegularity))
                 {
-                    stripFpFunction.AddFunction("PathSnapshotProtect");
+                    stripFpFunction.AddFunction("PathSnapshotProtect", AssignerFunctionLocation.AudioServer);
                 } 
                 else
                 {
@@ -65,10 +65,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     // Input protect is unconditional once the path has snapshot protect. The later
                     // slots each depend on their own feature.
-                    pathProtect_g.AddFunction("PathSnapshotProtectInput", functionRegularity, currentRegular, 0);
+                    pathProtect_g.AddFunction("PathSnapshotProtectInput", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     if (PathRegularityConfig.HasFader(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectFaderPathMute", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectFaderPathMute", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -77,7 +77,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasEQ(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectEQFilters", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectEQFilters", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -86,7 +86,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 
                     if (PathRegularityConfig.HasPan(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectPanning", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectPanning", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -99,15 +99,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     if (PathRegularityConfig.HasDelay(functionRegularity)
                         && PathRegularityConfig.HasAllPass(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectAllPassDelay", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectAllPassDelay", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else if (PathRegularityConfig.HasDelay(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectDelay", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectDelay", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else if (PathRegularityConfig.HasAllPass(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectAllPassFilter", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectAllPassFilter", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -116,7 +116,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                    
                     if (PathRegularityConfig.HasDynamics(functionRegularity))
                     {
-                        pathProtect_g.AddFunction("PathSnapshotProtectDynamics", functionRegularity, currentRegular, 0);
+                        pathProtect_g.AddFunction("PathSnapshotProtectDynamics", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     pathProtect_g.AddFunction(NoFunctionId);
 
                     //display indicator
-                    pathProtect_g.AddFunction("PathSnapshotProtectDisplayIndicator", functionRegularity, currentRegular, 0);
+                    pathProtect_g.AddFunction("PathSnapshotProtectDisplayIndicator", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -204,16 +204,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     for (int i = 0; i < assignerRegularities.Length; i++)
                     {
-                        vcaInRegulars_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                        vcaInRegulars_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                     }
 
                     vcaInRegulars_g.AddFunction(LedOffId);
                 }
 
                 // Meter Expand Widget state
-                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.NotSet, 0, 0);
+                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.PerConsole, 0, 0);
 
-                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.NotSet, 0, 0);
+                vcaInRegulars_g.AddFunction("MeterExpanded", AssignerRegularity.PerConsole, 0, 0);
 
                 // The fader panel always holds 11 slots: 2 texts, 2 gains, 1 blank, fader-to-zero,
                 // 3 talkback slots, solo, mute.
@@ -235,13 +235,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
 
                 // The gain is listed twice, mirroring the two text slots above it.
-                faderPanel_g.AddFunction("FaderGain");
-                faderPanel_g.AddFunction("FaderGain");
+                faderPanel_g.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
+                faderPanel_g.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
                 faderPanel_g.AddFunction(NoFunctionId);
 
                 if (PathRegularityConfig.HasFaderToZeroFunction(functionRegularity))
                 {
-                    faderPanel_g.AddFunction("FaderToZero");
+                    faderPanel_g.AddFunction("FaderToZero", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -252,9 +252,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // three blanks so that solo and mute keep their places.
                 if (PathRegularityConfig.HasTalkbackInject(functionRegularity))
                 {
-                    faderPanel_g.AddFunction("TalkbackInjectDim");
-                    faderPanel_g.AddFunction("TalkbackInjectDim");
-                    faderPanel_g.AddFunction("TalkbackOnOffSwitch");
+                    faderPanel_g.AddFunction("TalkbackInjectDim", AssignerFunctionLocation.AudioServer);
+                    faderPanel_g.AddFunction("TalkbackInjectDim", AssignerFunctionLocation.AudioServer);
+                    faderPanel_g.AddFunction("TalkbackOnOffSwitch", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -277,7 +277,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     }
                     else
                     {
-                        faderPanel_g.AddFunction("Solo");
+                        faderPanel_g.AddFunction("Solo", AssignerFunctionLocation.AudioServer);
                     }
                 }
                 else
@@ -285,7 +285,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     faderPanel_g.AddFunction(NoFunctionId);
                 }
 
-                faderPanel_g.AddFunction("FaderMute");
+                faderPanel_g.AddFunction("FaderMute", AssignerFunctionLocation.AudioServer);
 
                 // The upper-panel LED group always holds 10 slots: mute-group pair, VCA, master
                 // pair, fader mute, stem pair, aux pair. Every feature absent from the path is
@@ -297,7 +297,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 if (PathRegularityConfig.ControlledByMuteGroups(functionRegularity))
                 {
                     upperPanelLeds_g.AddFunction("MuteGroupInRegulars", functionRegularity, currentRegular, 0);
-                    upperPanelLeds_g.AddFunction("FaderSafe");
+                    upperPanelLeds_g.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -307,7 +307,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.ControlledByVcas(functionRegularity))
                 {
-                    upperPanelLeds_g.AddFunction("VcaInRegulars", functionRegularity, currentRegular, 0);
+                    upperPanelLeds_g.AddFunction("VcaInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -316,8 +316,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.RoutesToMasters(functionRegularity))
                 {
-                    upperPanelLeds_g.AddFunction("PerMasterRouteInRegulars", functionRegularity, currentRegular, 0);
-                    upperPanelLeds_g.AddFunction("PerDryMasterRouteInRegulars", functionRegularity, currentRegular, 0);
+                    upperPanelLeds_g.AddFunction("PerMasterRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
+                    upperPanelLeds_g.AddFunction("PerDryMasterRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -327,12 +327,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 // The fader mute sits between the master and stem route pairs and is present for
                 // every path.
-                upperPanelLeds_g.AddFunction("FaderMute");
+                upperPanelLeds_g.AddFunction("FaderMute", AssignerFunctionLocation.AudioServer);
 
                 if (PathRegularityConfig.RoutesToStems(functionRegularity))
                 {
-                    upperPanelLeds_g.AddFunction("PerStemRouteInRegulars", functionRegularity, currentRegular, 0);
-                    upperPanelLeds_g.AddFunction("PerDryStemRouteInRegulars", functionRegularity, currentRegular, 0);
+                    upperPanelLeds_g.AddFunction("PerStemRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
+                    upperPanelLeds_g.AddFunction("PerDryStemRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -342,8 +342,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.RoutesToAuxes(functionRegularity))
                 {
-                    upperPanelLeds_g.AddFunction("PerAuxRouteInRegulars", functionRegularity, currentRegular, 0);
-                    upperPanelLeds_g.AddFunction("PerDryAuxRouteInRegulars", functionRegularity, currentRegular, 0);
+                    upperPanelLeds_g.AddFunction("PerAuxRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
+                    upperPanelLeds_g.AddFunction("PerDryAuxRouteInRegulars", functionRegularity, currentRegular, 0, AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -357,10 +357,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     FunctionGroup pan_g = new FunctionGroup(regularRegularity.ToFunctionGroupId("StripFunctions.Pan"));
                     stripFpFunction.AddFunctionGroup(pan_g);
-                    pan_g.AddFunction("PanLeftRight");
-                    pan_g.AddFunction("PanWidth");
-                    pan_g.AddFunction("PanFrontRear");
-                    pan_g.AddFunction("PanDepth");
+                    pan_g.AddFunction("PanLeftRight", AssignerFunctionLocation.AudioServer);
+                    pan_g.AddFunction("PanWidth", AssignerFunctionLocation.AudioServer);
+                    pan_g.AddFunction("PanFrontRear", AssignerFunctionLocation.AudioServer);
+                    pan_g.AddFunction("PanDepth", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -374,19 +374,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     FunctionGroup dynamics_g = new FunctionGroup(
                         regularRegularity.ToFunctionGroupId("StripFunctions.DynamicsSection"));
                     stripFpFunction.AddFunctionGroup(dynamics_g);
-                    dynamics_g.AddFunction("CompIn");
-                    dynamics_g.AddFunction("CompMeter");
-                    dynamics_g.AddFunction("CompThreshold");
-                    dynamics_g.AddFunction("CompKnee");
-                    dynamics_g.AddFunction("CompRatio");
-                    dynamics_g.AddFunction("CompMakeupGain");
-                    dynamics_g.AddFunction("GateIn");
-                    dynamics_g.AddFunction("GateStatusMeter");
-                    dynamics_g.AddFunction("GateThreshold");
-                    dynamics_g.AddFunction("GateKnee");
-                    dynamics_g.AddFunction("GateRange");
-                    dynamics_g.AddFunction("GateSlope");
-                    dynamics_g.AddFunction("GateDuckMode");
+                    dynamics_g.AddFunction("CompIn", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("CompMeter", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("CompThreshold", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("CompKnee", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("CompRatio", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("CompMakeupGain", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateIn", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateStatusMeter", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateThreshold", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateKnee", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateRange", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateSlope", AssignerFunctionLocation.AudioServer);
+                    dynamics_g.AddFunction("GateDuckMode", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -400,7 +400,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 stripFpFunction.AddFunctionGroup(allPassDelay_g);
                 if (PathRegularityConfig.HasDelay(functionRegularity))
                 {
-                    allPassDelay_g.AddFunction("Delay");
+                    allPassDelay_g.AddFunction("Delay", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -409,7 +409,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasAllPass(functionRegularity))
                 {
-                    allPassDelay_g.AddFunction("AllPassGraph", index: 1);
+                    allPassDelay_g.AddFunction("AllPassGraph", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -427,8 +427,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Otherwise both show the dashed filler.
                 if (PathRegularityConfig.HasConfigurableSolo(functionRegularity))
                 {
-                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 1);
-                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 2);
+                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 1, location: AssignerFunctionLocation.AudioServer);
+                    faderContext_g.AddFunction("ActiveMainSoloFeed", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -436,14 +436,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     faderContext_g.AddFunction(pipeSpaces);
                 }
 
-                faderContext_g.AddFunction("FaderGain");
+                faderContext_g.AddFunction("FaderGain", AssignerFunctionLocation.AudioServer);
 
                 // Without talkback inject, the dim slot shows the dashed filler and the switch
                 // slot is blank, keeping the fader mute in sixth place.
                 if (PathRegularityConfig.HasTalkbackInject(functionRegularity))
                 {
-                    faderContext_g.AddFunction("TalkbackInjectDim");
-                    faderContext_g.AddFunction("TalkbackOnOffSwitch");
+                    faderContext_g.AddFunction("TalkbackInjectDim", AssignerFunctionLocation.AudioServer);
+                    faderContext_g.AddFunction("TalkbackOnOffSwitch", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -451,7 +451,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     faderContext_g.AddFunction(NoFunctionId);
                 }
 
-                faderContext_g.AddFunction("FaderMute");
+                faderContext_g.AddFunction("FaderMute", AssignerFunctionLocation.AudioServer);
 
                 // The path capabilities are read once here and reused by the input panel and by
                 // the lower-panel input sections below.
@@ -509,11 +509,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         // blank in both places.
                         if (singleInput)
                         {
-                            inputPanel_g.AddFunction("PhantomPower");
+                            inputPanel_g.AddFunction("PhantomPower", AssignerFunctionLocation.AudioServer);
                         }
                         else if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("PhantomPower", index: 1);
+                            inputPanel_g.AddFunction("PhantomPower", index: 1, location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -527,11 +527,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         {
                             if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("InputPolarity", index: 1);
+                                inputPanel_g.AddFunction("InputPolarity", index: 1, location: AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
-                                inputPanel_g.AddFunction("InputPolarity");
+                                inputPanel_g.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                             }
                         }
                         else
@@ -541,7 +541,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("PhantomPower", index: 2);
+                            inputPanel_g.AddFunction("PhantomPower", index: 2, location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -550,7 +550,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (polarityInvert && doubleInput)
                         {
-                            inputPanel_g.AddFunction("InputPolarity", index: 2);
+                            inputPanel_g.AddFunction("InputPolarity", index: 2, location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -559,7 +559,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (singleInput)
                         {
-                            inputPanel_g.AddFunction("SourceABSelect");
+                            inputPanel_g.AddFunction("SourceABSelect", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -570,8 +570,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         // Otherwise both slots are blank, keeping the count fixed.
                         if (doubleInput)
                         {
-                            inputPanel_g.AddFunction("MultiInputIn", index: 1);
-                            inputPanel_g.AddFunction("MultiInputIn", index: 2);
+                            inputPanel_g.AddFunction("MultiInputIn", index: 1, location: AssignerFunctionLocation.AudioServer);
+                            inputPanel_g.AddFunction("MultiInputIn", index: 2, location: AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -588,11 +588,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                             if (singleTrim)
                             {
-                                inputPanel_g.AddFunction("Trim");
+                                inputPanel_g.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
                             }
                             else if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("MultiInputTrim", index: i);
+                                inputPanel_g.AddFunction("MultiInputTrim", index: i, location: AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -603,11 +603,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         {
                             if (singleInput)
                             {
-                                inputPanel_g.AddFunction("ActiveGain");
+                                inputPanel_g.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer);
                             }
                             else if (doubleInput)
                             {
-                                inputPanel_g.AddFunction("ActiveGain", index: i);
+                                inputPanel_g.AddFunction("ActiveGain", index: i, location: AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -619,7 +619,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     // trim/gain slot.
                     if(recordReturnInput)
                     {
-                        inputPanel_g.AddFunction("RecordReturnActive");
+                        inputPanel_g.AddFunction("RecordReturnActive", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -627,16 +627,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     }
 
                         // Channel Name & Path Colour Labels
-                        inputPanel_g.AddFunction("PathLabel");
-                        inputPanel_g.AddFunction("PathColour");
+                        inputPanel_g.AddFunction("PathLabel", AssignerFunctionLocation.AudioServer);
+                        inputPanel_g.AddFunction("PathColour", AssignerFunctionLocation.AudioServer);
 
                         // The three DAW functions are added or blanked together, keeping the
                         // wireless stagebox slots last.
                         if (dawControlFunctions)
                         {
-                            inputPanel_g.AddFunction("DawSel");
-                            inputPanel_g.AddFunction("RecArm");
-                            inputPanel_g.AddFunction("AutoMode");
+                            inputPanel_g.AddFunction("DawSel", AssignerFunctionLocation.AudioServer);
+                            inputPanel_g.AddFunction("RecArm", AssignerFunctionLocation.AudioServer);
+                            inputPanel_g.AddFunction("AutoMode", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -647,8 +647,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                         if (singleInput)
                         {
-                            inputPanel_g.AddFunction("WirelessStageboxRFPowerBars");
-                            inputPanel_g.AddFunction("WirelessStageboxBatteryBars");
+                            inputPanel_g.AddFunction("WirelessStageboxRFPowerBars", AssignerFunctionLocation.AudioServer);
+                            inputPanel_g.AddFunction("WirelessStageboxBatteryBars", AssignerFunctionLocation.AudioServer);
                         }
                         else
                         {
@@ -692,7 +692,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         insert_g.AddFunction("Insert Return " + side + " Route Names");
                         insert_g.AddFunction(new InsertEffectTypeFunction($"InsertEffectType.{side}", functionRegularity,
                             currentRegular, 0, side).Id);
-                        insert_g.AddFunction("InsertIn" + side);
+                        insert_g.AddFunction("InsertIn" + side, AssignerFunctionLocation.AudioServer);
                         insert_g.AddFunction(new InsertEffectDspDeallocatedStatusFunction($"InsertEffectDSPDeallocated.{side}", functionRegularity,
                             currentRegular, 0, side).Id);
 
@@ -765,13 +765,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // gets two zero lists instead.
                 if (PathRegularityConfig.RoutesToAuxes(functionRegularity))
                 {
-                    assignedGroupPerAux_g.AddFunction("PerAuxRouteInRegulars", index: 0);
-                    assignedGroupPerAux_g.AddFunction("PerDryAuxRouteInRegulars", index: 0);
+                    assignedGroupPerAux_g.AddFunction("PerAuxRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
+                    assignedGroupPerAux_g.AddFunction("PerDryAuxRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
-                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
-                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
+                    assignedGroupPerAux_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
 
                 // PerStem page
@@ -779,13 +779,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("AssignedGroup.PerStem"));
                 if (PathRegularityConfig.RoutesToStems(functionRegularity))
                 {
-                    assignedGroupPerStem_g.AddFunction("PerStemRouteInRegulars", index: 0);
-                    assignedGroupPerStem_g.AddFunction("PerDryStemRouteInRegulars", index: 0);
+                    assignedGroupPerStem_g.AddFunction("PerStemRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
+                    assignedGroupPerStem_g.AddFunction("PerDryStemRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
-                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
-                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
+                    assignedGroupPerStem_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
 
                 // PerMaster page
@@ -793,13 +793,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     regularRegularity.ToFunctionGroupId("AssignedGroup.PerMaster"));
                 if (PathRegularityConfig.RoutesToMasters(functionRegularity))
                 {
-                    assignedGroupPerMaster_g.AddFunction("PerMasterRouteInRegulars", index: 0);
-                    assignedGroupPerMaster_g.AddFunction("PerDryMasterRouteInRegulars", index: 0);
+                    assignedGroupPerMaster_g.AddFunction("PerMasterRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
+                    assignedGroupPerMaster_g.AddFunction("PerDryMasterRouteInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
-                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
-                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
+                    assignedGroupPerMaster_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
 
                 // PerVCA page
@@ -809,13 +809,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // second slot to match the two-slot shape of the other pages.
                 if (PathRegularityConfig.ControlledByVcas(functionRegularity))
                 {
-                    assignedGroupPerVca_g.AddFunction("VcaInRegulars", index: 0);
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("VcaInRegulars", index: 0, location: AssignerFunctionLocation.AudioServer);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
                 else
                 {
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
-                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
+                    assignedGroupPerVca_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
 
                 // PerMG page
@@ -824,12 +824,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 if (PathRegularityConfig.ControlledByMuteGroups(functionRegularity))
                 {
                     assignedGroupPerMg_g.AddFunction("MuteGroupInRegulars", index: 0);
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
                 else
                 {
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
-                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.NotSet, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
+                    assignedGroupPerMg_g.AddFunction("ZeroIntList", AssignerRegularity.PerConsole, 0, 0);
                 }
 
                 // The three arrays below are matched by index: aux, stem, master. Reordering one
@@ -886,7 +886,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             // instead of the route switch.
                             if (routesToAux)
                             {
-                                auxPage.AddFunction("RouteIn", index: -2);
+                                auxPage.AddFunction("RouteIn", index: -2, location: AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
@@ -898,17 +898,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             // page.
                             if (PathRegularityConfig.IsMaster(panelRegularity))
                             {
-                                auxPage.AddFunction("FormatName", default(AssignerRegularity), -1, 0);
+                                auxPage.AddFunction("FormatName", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
                             }
                             else
                             {
-                                auxPage.AddFunction("PathInUse", default(AssignerRegularity), -1, 0);
+                                auxPage.AddFunction("PathInUse", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
 
                                 if (routesToAux)
                                 {
-                                    auxPage.AddFunction("RouteFeed", index: -2);
-                                    auxPage.AddFunction("PanWidth", index: -2);
-                                    auxPage.AddFunction("PanLeftRight", index: -2);
+                                    auxPage.AddFunction("RouteFeed", index: -2, location: AssignerFunctionLocation.AudioServer);
+                                    auxPage.AddFunction("PanWidth", index: -2, location: AssignerFunctionLocation.AudioServer);
+                                    auxPage.AddFunction("PanLeftRight", index: -2, location: AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -919,7 +919,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                                 if (hasCrosspointGainControl)
                                 {
-                                    auxPage.AddFunction("RouteGain", index: -2);
+                                    auxPage.AddFunction("RouteGain", index: -2, location: AssignerFunctionLocation.AudioServer);
                                 }
                                 else
                                 {
@@ -927,7 +927,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                                 }
                             }
 
-                            auxPage.AddFunction("PathLabel", default(AssignerRegularity), -1, 0);
+                            auxPage.AddFunction("PathLabel", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
                         }
                         else if (PathRegularityConfig.IsMaster(panelRegularity))
                         {
@@ -958,7 +958,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                             muteGroupUpperPanel_g.AddFunctionGroup(muteGroupFunctions);
                             muteGroupFunctions.AddFunction("MuteGroupSelect+SelectMuteGroup", default(AssignerRegularity), -1, 0);
                             muteGroupFunctions.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG"));
-                            muteGroupFunctions.AddFunction("MuteGrouping", index: -1);
+                            muteGroupFunctions.AddFunction("MuteGrouping", index: -1, location: AssignerFunctionLocation.AudioServer);
                             muteGroupFunctions.AddFunction("MGIndexFormat", AssignerRegularity.NotSet, 0, -1,
                                 AssignerFunctionLocation.Here);
                         }
@@ -976,7 +976,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         muteGroupUpperPanelMuteSafe_g.AddFunction("MuteGroupSafeSelect+SelectMuteGroup", AssignerRegularity.PerConsole,
                             0, 0);
                         muteGroupUpperPanelMuteSafe_g.AddFunction(CommonFunctionStore.GetDisplayFunctionId(""));
-                        muteGroupUpperPanelMuteSafe_g.AddFunction("FaderSafe");
+                        muteGroupUpperPanelMuteSafe_g.AddFunction("FaderSafe", AssignerFunctionLocation.AudioServer);
                         muteGroupUpperPanelMuteSafe_g.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MUTE SAFE"));
                     }
                     else
@@ -1003,8 +1003,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                                 GroupSharedFunctions.VcaUpperPanelPagingFunction);
                             vcaAssignedFunctionGroup.AddFunctionGroup(vcaFunctions);
                             vcaFunctions.AddFunction("VCASelect+SelectVCA", default(AssignerRegularity), -1, 0);
-                            vcaFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1, 0);
-                            vcaFunctions.AddFunction("FaderGrouping", index: -1);
+                            vcaFunctions.AddFunction("PathLabel", default(AssignerRegularity), -1, 0, AssignerFunctionLocation.AudioServer);
+                            vcaFunctions.AddFunction("FaderGrouping", index: -1, location: AssignerFunctionLocation.AudioServer);
                             vcaFunctions.AddFunction("VCAIndexFormat", AssignerRegularity.NotSet, 0, -1,
                                 AssignerFunctionLocation.Here);
                         }
@@ -1022,12 +1022,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasEQ(functionRegularity))
                     {
-                        lowerpanel_fg.AddFunction("FilterGraph", index: 1);
-                        lowerpanel_fg.AddFunction("FilterGraph", index: 2);
-                        lowerpanel_fg.AddFunction("EQGraph", index: 1);
-                        lowerpanel_fg.AddFunction("EQGraph", index: 2);
-                        lowerpanel_fg.AddFunction("EQGraph", index: 3);
-                        lowerpanel_fg.AddFunction("EQGraph", index: 4);
+                        lowerpanel_fg.AddFunction("FilterGraph", index: 1, location: AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("FilterGraph", index: 2, location: AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 1, location: AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 2, location: AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 3, location: AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("EQGraph", index: 4, location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1041,7 +1041,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasDelay(functionRegularity))
                     {
-                        lowerpanel_fg.AddFunction("DelayIn");
+                        lowerpanel_fg.AddFunction("DelayIn", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1050,7 +1050,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasAllPass(functionRegularity))
                     {
-                        lowerpanel_fg.AddFunction("AllPassIn");
+                        lowerpanel_fg.AddFunction("AllPassIn", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1059,8 +1059,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     if (PathRegularityConfig.HasTwoInserts(functionRegularity))
                     {
-                        lowerpanel_fg.AddFunction("InsertInA");
-                        lowerpanel_fg.AddFunction("InsertInB");
+                        lowerpanel_fg.AddFunction("InsertInA", AssignerFunctionLocation.AudioServer);
+                        lowerpanel_fg.AddFunction("InsertInB", AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
@@ -1100,11 +1100,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // unlit LED marks a missing switch.
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("ActiveGain");
+                    inputA_g.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("ActiveGain", index: 1);
+                    inputA_g.AddFunction("ActiveGain", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1113,11 +1113,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleTrim)
                 {
-                    inputA_g.AddFunction("Trim");
+                    inputA_g.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("MultiInputTrim", index: 1);
+                    inputA_g.AddFunction("MultiInputTrim", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1127,7 +1127,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Only master regularities show the format in this slot.
                 if (AssignerRegularityHelper.IsMasterRegularity(functionRegularity))
                 {
-                    inputA_g.AddFunction("Format");
+                    inputA_g.AddFunction("Format", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1140,11 +1140,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     : LedOffId);
                 if(singleInput)
                 {
-                    inputA_g.AddFunction("ActivePad");
+                    inputA_g.AddFunction("ActivePad", AssignerFunctionLocation.AudioServer);
                 }
                 else if(doubleInput)
                 {
-                    inputA_g.AddFunction("ActivePad", index: 1);
+                    inputA_g.AddFunction("ActivePad", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1154,11 +1154,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("Mute");
+                    inputA_g.AddFunction("Mute", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("Mute", index: 1);
+                    inputA_g.AddFunction("Mute", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1167,11 +1167,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("HighSensitivity");
+                    inputA_g.AddFunction("HighSensitivity", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("HighSensitivity", index: 1);
+                    inputA_g.AddFunction("HighSensitivity", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1180,11 +1180,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("PhantomPower");
+                    inputA_g.AddFunction("PhantomPower", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("PhantomPower", index: 1);
+                    inputA_g.AddFunction("PhantomPower", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1195,11 +1195,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // checked first and uses the unindexed function.
                 if (hasSolo && singleTrim)
                 {
-                    inputA_g.AddFunction("MomentaryPreTrimSolo");
+                    inputA_g.AddFunction("MomentaryPreTrimSolo", AssignerFunctionLocation.AudioServer);
                 }
                 else if (hasSolo && doubleInput)
                 {
-                    inputA_g.AddFunction("MomentaryPreTrimSolo", index: 1);
+                    inputA_g.AddFunction("MomentaryPreTrimSolo", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1210,11 +1210,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     if (doubleInput)
                     {
-                        inputA_g.AddFunction("InputPolarity", index: 1);
+                        inputA_g.AddFunction("InputPolarity", index: 1, location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
-                        inputA_g.AddFunction("InputPolarity");
+                        inputA_g.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                     }
                 }
                 else
@@ -1224,11 +1224,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("HpfIn");
+                    inputA_g.AddFunction("HpfIn", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("HpfIn", index: 1);
+                    inputA_g.AddFunction("HpfIn", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1237,7 +1237,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (doubleInput)
                 {
-                    inputA_g.AddFunction("MultiInputIn", index: 1);
+                    inputA_g.AddFunction("MultiInputIn", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1269,11 +1269,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("Family");
+                    inputA_g.AddFunction("Family", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("Family", index: 1);
+                    inputA_g.AddFunction("Family", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1282,11 +1282,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("NetIoAnalogueMicInputMode");
+                    inputA_g.AddFunction("NetIoAnalogueMicInputMode", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoAnalogueMicInputMode", index: 1);
+                    inputA_g.AddFunction("NetIoAnalogueMicInputMode", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1295,11 +1295,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("NetIoMicGain");
+                    inputA_g.AddFunction("NetIoMicGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoMicGain", index: 1);
+                    inputA_g.AddFunction("NetIoMicGain", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1308,11 +1308,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputA_g.AddFunction("NetIoLineGain");
+                    inputA_g.AddFunction("NetIoLineGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputA_g.AddFunction("NetIoLineGain", index: 1);
+                    inputA_g.AddFunction("NetIoLineGain", index: 1, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1344,11 +1344,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("ActiveGain");
+                    inputB_g.AddFunction("ActiveGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("ActiveGain", index: 2);
+                    inputB_g.AddFunction("ActiveGain", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1357,11 +1357,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleTrim)
                 {
-                    inputB_g.AddFunction("Trim");
+                    inputB_g.AddFunction("Trim", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("MultiInputTrim", index: 2);
+                    inputB_g.AddFunction("MultiInputTrim", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1370,7 +1370,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (AssignerRegularityHelper.IsMasterRegularity(functionRegularity))
                 {
-                    inputB_g.AddFunction("Format");
+                    inputB_g.AddFunction("Format", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1384,11 +1384,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("ActivePad");
+                    inputB_g.AddFunction("ActivePad", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("ActivePad", index: 2);
+                    inputB_g.AddFunction("ActivePad", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1397,11 +1397,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("Mute");
+                    inputB_g.AddFunction("Mute", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("Mute", index: 2);
+                    inputB_g.AddFunction("Mute", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1410,11 +1410,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("HighSensitivity");
+                    inputB_g.AddFunction("HighSensitivity", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("HighSensitivity", index: 2);
+                    inputB_g.AddFunction("HighSensitivity", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1423,11 +1423,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("PhantomPower");
+                    inputB_g.AddFunction("PhantomPower", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("PhantomPower", index: 2);
+                    inputB_g.AddFunction("PhantomPower", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1436,11 +1436,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (hasSolo && singleTrim)
                 {
-                    inputB_g.AddFunction("MomentaryPreTrimSolo");
+                    inputB_g.AddFunction("MomentaryPreTrimSolo", AssignerFunctionLocation.AudioServer);
                 }
                 else if (hasSolo && doubleInput)
                 {
-                    inputB_g.AddFunction("MomentaryPreTrimSolo", index: 2);
+                    inputB_g.AddFunction("MomentaryPreTrimSolo", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1451,11 +1451,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     if (doubleInput)
                     {
-                        inputB_g.AddFunction("InputPolarity", index: 2);
+                        inputB_g.AddFunction("InputPolarity", index: 2, location: AssignerFunctionLocation.AudioServer);
                     }
                     else
                     {
-                        inputB_g.AddFunction("InputPolarity");
+                        inputB_g.AddFunction("InputPolarity", AssignerFunctionLocation.AudioServer);
                     }
                 }
                 else
@@ -1465,11 +1465,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("HpfIn");
+                    inputB_g.AddFunction("HpfIn", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("HpfIn", index: 2);
+                    inputB_g.AddFunction("HpfIn", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1478,7 +1478,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (doubleInput)
                 {
-                    inputB_g.AddFunction("MultiInputIn", index: 2);
+                    inputB_g.AddFunction("MultiInputIn", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1500,11 +1500,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("Family");
+                    inputB_g.AddFunction("Family", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("Family", index: 2);
+                    inputB_g.AddFunction("Family", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1513,11 +1513,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("NetIoAnalogueMicInputMode");
+                    inputB_g.AddFunction("NetIoAnalogueMicInputMode", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoAnalogueMicInputMode", index: 2);
+                    inputB_g.AddFunction("NetIoAnalogueMicInputMode", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1526,11 +1526,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("NetIoMicGain");
+                    inputB_g.AddFunction("NetIoMicGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoMicGain", index: 2);
+                    inputB_g.AddFunction("NetIoMicGain", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1539,11 +1539,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (singleInput)
                 {
-                    inputB_g.AddFunction("NetIoLineGain");
+                    inputB_g.AddFunction("NetIoLineGain", AssignerFunctionLocation.AudioServer);
                 }
                 else if (doubleInput)
                 {
-                    inputB_g.AddFunction("NetIoLineGain", index: 2);
+                    inputB_g.AddFunction("NetIoLineGain", index: 2, location: AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1552,17 +1552,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 // The path label, ralvodor and colour slots follow the input sections in this
                 // fixed order.
-                lowerpanel_fg.AddFunction("PathLabel");
+                lowerpanel_fg.AddFunction("PathLabel", AssignerFunctionLocation.AudioServer);
 
-                lowerpanel_fg.AddFunction("PathRalvodor");
+                lowerpanel_fg.AddFunction("PathRalvodor", AssignerFunctionLocation.AudioServer);
 
-                lowerpanel_fg.AddFunction("PathColour");
+                lowerpanel_fg.AddFunction("PathColour", AssignerFunctionLocation.AudioServer);
 
                 // The same DSP check fills one slot in the lower panel and one slot directly on
                 // the strip group. Both must be added or blanked together.
                 if (PathRegularityConfig.HasDspInterop(functionRegularity))
                 {
-                    lowerpanel_fg.AddFunction("DSPDeallocated");
+                    lowerpanel_fg.AddFunction("DSPDeallocated", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {
@@ -1571,7 +1571,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 if (PathRegularityConfig.HasDspInterop(functionRegularity))
                 {
-                    stripFpFunction.AddFunction("DSPDeallocated");
+                    stripFpFunction.AddFunction("DSPDeallocated", AssignerFunctionLocation.AudioServer);
                 }
                 else
                 {

@@ -636,12 +636,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 functionGroup.AddFunction(NoFunctionId);
             }
 
-            AddFunction(functionGroup, "Snmp.Enabled", AssignerRegularity.PerConsole, 0, 0);
-            AddFunction(functionGroup, "Snmp.Username", AssignerRegularity.PerConsole, 0, 0);
-            AddFunction(functionGroup, "Snmp.Privacy", AssignerRegularity.PerConsole, 0, 0);
-            AddFunction(functionGroup, "Snmp.Authentication", AssignerRegularity.PerConsole, 0, 0);
-            AddFunction(functionGroup, "Snmp.PrivProtocol", AssignerRegularity.PerConsole, 0, 0);
-            AddFunction(functionGroup, "Snmp.AuthProtocol", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.Enabled", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "Snmp.Username", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "Snmp.Privacy", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "Snmp.Authentication", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "Snmp.PrivProtocol", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "Snmp.AuthProtocol", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             AddFunction(functionGroup, "Snmp.ExportMibFile", AssignerRegularity.PerConsole, 0, 0);
 
             AddFunction(functionGroup, "ChanOutputDefaultFeedPoint");

@@ -24,8 +24,8 @@ namespace PRIRORA.ViewModel.Channel
         {
             assignerScope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
             {
-                { InputViewSelected, nameof(InputViewSelected) },
-                { InputPanelButton, nameof(InputPanelButton) }
+                { InputViewSelected, "LowerContextDisplay.Input.ViewSelected" },
+                { InputPanelButton, "Input.Selected" }
             });
         }
     }
