@@ -654,7 +654,7 @@ namespace SmallScreen
                             inputDetailPerSourceFunctionGroup.AddFunction("GainShare", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("Attention", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("ClearAllAttentionLeds", AssignerFunctionLocation.AudioServer);
-                            inputDetailPerSourceFunctionGroup.AddFunction("Family");
+                            inputDetailPerSourceFunctionGroup.AddFunction("Family", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("MomentaryGainAudition", AssignerFunctionLocation.AudioServer);
                             inputDetailPerSourceFunctionGroup.AddFunction("ActiveHighGainSensitivity");
                             inputDetailPerSourceFunctionGroup.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", AssignerFunctionLocation.AudioServer);
