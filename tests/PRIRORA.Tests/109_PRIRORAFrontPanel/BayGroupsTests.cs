@@ -102,6 +102,11 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
             var busSelects = typeof(CueOptionsViewModel).Assembly.GetType("PRIRORA.FrontPanel.AssignerConfig.GroupSharedFunctions", true)
                 .GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.EndsWith("BusSelectFunction") || p.Name.EndsWith("PagingFunction") || p.Name == "LockDisabledFunction").ToList();
             var busSelectsBefore = busSelects.Select(p => p.GetValue(null)).ToList();
+            // The selection functions register by id for the process (another test may have built the same ones).
+            var selections = (System.Collections.Generic.Dictionary<ulong, GroupSelectionFunction>)typeof(GroupSelectionFunction)
+                .GetField("allFunctions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var selectionsBefore = selections.ToList();
+            selections.Clear();
             bool adaptorsBuilt = false;
             try
             {
@@ -153,6 +158,9 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
                 s_theSettingsViewer.SetValue(null, settingsViewerBefore);
                 for (int i = 0; i < busSelects.Count; i++)
                     busSelects[i].SetValue(null, busSelectsBefore[i]);
+                selections.Clear();
+                foreach (var selection in selectionsBefore)
+                    selections.Add(selection.Key, selection.Value);
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
