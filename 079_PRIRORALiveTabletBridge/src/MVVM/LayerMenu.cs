@@ -376,7 +376,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 m_layerMetadataControl = new AutoEventAssignerControl("LayerMetadata_HelperCtrl",
                     AssignerRegularity.PerAutomatic, 0, 0);
                 m_layerMetadataControl.DisplayChanged += LayerMetadata_OnDisplayChanged;
-                Assigner.TheAssigner.AssignByName(m_layerMetadataControl, "LayerManager.Metadata", AssignerRegularity.PerConsole, 0, 0);
+                Assigner.TheAssigner.AssignByName(m_layerMetadataControl, "LayerManager.Metadata", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
             }
         }
 

@@ -26,9 +26,16 @@ namespace PRIRORA.Tests.LiveTabletBridge
             var oldFlags = LayerManager.Flags;
             using (new PathNumMapFixture())
             {
-                LayerManager.Flags = startFlags;
-                var layerManager = new LayerManager();
-                LayerManager.Flags = oldFlags;
+                LayerManager layerManager;
+                try
+                {
+                    LayerManager.Flags = startFlags;
+                    layerManager = new LayerManager();
+                }
+                finally
+                {
+                    LayerManager.Flags = oldFlags;
+                }
 
                 // TabletSelectedPath (the path processing page, built by the root view model), the page's selected path
                 // assigners and the layer menu's overview (one named layer).

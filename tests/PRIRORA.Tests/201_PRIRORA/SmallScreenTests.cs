@@ -135,6 +135,11 @@ namespace PRIRORA.Tests.SmallScreen
             FieldInfo theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
             FieldInfo theAssigner = typeof(TheAssigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);
             object viewerBefore = theViewer.GetValue(null), assignerBefore = theAssigner.GetValue(null);
+            // The group manager keeps the first group stored under an id (PublishDockingPane builds the same pages).
+            var groups = (System.Collections.Generic.Dictionary<ulong, FunctionGroup>)typeof(GroupManager)
+                .GetField("functionGroupsByHash", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GroupManager.Instance);
+            var groupsBefore = groups.ToList();
+            groups.Clear();
             try
             {
                 theViewer.SetValue(null, null);
@@ -167,6 +172,9 @@ namespace PRIRORA.Tests.SmallScreen
             finally
             {
                 theViewer.SetValue(null, viewerBefore);
+                groups.Clear();
+                foreach (var group in groupsBefore)
+                    groups.Add(group.Key, group.Value);
                 lock (typeof(TheAssigner))
                     theAssigner.SetValue(null, assignerBefore);
             }
