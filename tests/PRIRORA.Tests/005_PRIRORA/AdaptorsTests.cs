@@ -38,6 +38,17 @@ namespace PRIRORA.Tests.AssignerLib
 
         private static void Press(EventAssignerControl control) => control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
 
+        private sealed class RecordingSwitch : ToggleSwitchFunction
+        {
+            public readonly List<SwitchEventType> Inputs = new List<SwitchEventType>();
+            public RecordingSwitch(string name) : base(name, AssignerRegularity.PerConsole, 0, 0) { }
+            protected override void Input(ValueEventArgs e)
+            {
+                if (e is SwitchValueEventArgs swe) Inputs.Add(swe.SwitchValue);
+                base.Input(e);
+            }
+        }
+
         [Fact]
         public void ADoublePressRejectSwitchDropsASecondPressWithinItsThreshold()
         {
@@ -125,6 +136,22 @@ namespace PRIRORA.Tests.AssignerLib
             button.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
 
             Assert.Equal(new[] { LedStatus.Flash, LedStatus.On }, leds.ToArray());
+        }
+
+        [Fact]
+        public void APressReleaseSwitchDropsTheSurfacesReleaseAfterItsOwn()
+        {
+            var assigner = TheAssigner();
+            var original = new RecordingSwitch(Unique("Original"));
+            var name = Unique("PressRelease");
+            new PressReleaseSwitch(original.Id, name);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, new FunctionId(name, AssignerRegularity.PerConsole, 0, 0));
+
+            Press(button);
+            button.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+
+            Assert.Equal(new[] { SwitchEventType.Press, SwitchEventType.Release }, original.Inputs.ToArray());
         }
     }
 }

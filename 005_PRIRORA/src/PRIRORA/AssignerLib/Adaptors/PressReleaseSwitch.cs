@@ -115,7 +115,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                     {
                         this.SendToOriginal(valueEventArgs);
                     }
-                    else
+                    else if (valueEventArgs.SwitchValue != PRIRORA.NetworkTypes.SwitchEventType.Release)
                     {
                         this.SendToOriginal(valueEventArgs);
                     }
