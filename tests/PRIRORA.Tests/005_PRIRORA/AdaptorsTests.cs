@@ -153,5 +153,21 @@ namespace PRIRORA.Tests.AssignerLib
 
             Assert.Equal(new[] { SwitchEventType.Press, SwitchEventType.Release }, original.Inputs.ToArray());
         }
+
+        [Fact]
+        public void ARateLimitedSwitchesToScrollSendsNothingForAZeroScroll()
+        {
+            var assigner = TheAssigner();
+            var up = new RecordingSwitch(Unique("Up"));
+            var down = new RecordingSwitch(Unique("Down"));
+            var scroll = new SwitchesToScroll(up.Id, down.Id, Unique("Scroll"), new[] { "SCRL" }, null, 1);
+            var knob = new EventAssignerControl(Unique("Knob"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(knob, scroll.ScrollFunctionId);
+
+            knob.Send(new ScrollValueEventArgs(0));
+
+            Assert.Empty(up.Inputs);
+            Assert.Empty(down.Inputs);
+        }
     }
 }

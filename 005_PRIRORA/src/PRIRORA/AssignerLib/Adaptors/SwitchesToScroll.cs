@@ -190,7 +190,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                             // after the last step is acted on, but one at 100 ms is dropped.
                             // lastScroll starts at 0, so the first scroll is accepted once the
                             // tick count exceeds the limit.
-                            if (now - lastScroll > minimumInterval)
+                            if (scrollNumberToSend > 0 && now - lastScroll > minimumInterval)
                             {
                                 switchControl.TriggerScrollAction(scrollData.SurfaceId);
 
