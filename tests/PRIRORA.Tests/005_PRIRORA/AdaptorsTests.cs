@@ -169,5 +169,28 @@ namespace PRIRORA.Tests.AssignerLib
             Assert.Empty(up.Inputs);
             Assert.Empty(down.Inputs);
         }
+
+        [Fact]
+        public void ATwoToOneSwitchWithLockedInputReleasesOnlyTheLockedFunction()
+        {
+            var assigner = TheAssigner();
+            var off = new RecordingSwitch(Unique("Off"));
+            var on = new RecordingSwitch(Unique("On"));
+            var changeover = new ToggleSwitchFunction(Unique("Changeover"), AssignerRegularity.PerConsole, 0, 0);
+            var changeoverButton = new EventAssignerControl(Unique("ChangeoverButton"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(changeoverButton, changeover.Id);
+            var combinedId = new FunctionId(Unique("Combined"), AssignerRegularity.PerConsole, 0, 0);
+            new TwoToOneSwitch(off.Id, on.Id, combinedId, changeover.Id, lockInputTo: TwoToOneSwitchBase.FunctionType.OffFunction);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, combinedId);
+
+            Press(changeoverButton);
+            Press(button);
+            Press(changeoverButton);
+            button.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+
+            Assert.Empty(on.Inputs);
+            Assert.Equal(new[] { SwitchEventType.Press, SwitchEventType.Release }, off.Inputs.ToArray());
+        }
     }
 }

@@ -255,8 +255,9 @@ namespace PRIRORA.AssignerLib.Adaptors
             if (m_activeFunctionType != newFuncType)
             {
                 // If changing functions with the switch active, generate
-                // an overriding switch release on the old function
-                if (m_switchactive == true)
+                // an overriding switch release on the old function; with lockInputTo none is
+                // needed, as the real release reaches the locked function that got the press
+                if (m_switchactive == true && !m_functionTypeControlAsInput.HasValue)
                 {
                     m_switchactive = false;
                     m_functionTypesToControls[m_activeFunctionType].Send(SwitchValueEventArgs.Release);
