@@ -273,8 +273,11 @@ namespace PRIRORA.AssignerLib {
         public virtual void Show(string preamble) {
             ShowIdAndType(preamble);
 
-            // The field is read without the lock. A deassign on another thread between the check
-            // and the call can leave it null.
+            // The field is copied under the lock, so the check and the call below use one
+            // consistent reference even if a deassign happens at the same time.
+            AssignableFunction thisFunction;
+            lock (lockable)
+                thisFunction = this.thisFunction;
             if (thisFunction == null) {
                 Console.WriteLine("{0}No function assigned.", preamble);
                 return;
