@@ -187,10 +187,11 @@ namespace PRIRORA.AssignerLib
                 m_value = newValue;
             }
             s_trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "AssignerVariable \"{0}\" SetValue called with {1}", m_name, newValue);
-            if (OnValueChanged != null)
+            AssignerVariableValueChanged<T> handler = OnValueChanged;
+            if (handler != null)
             {
                 s_trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "    - and calling OnValueChanged...");
-                OnValueChanged(m_name, newValue);
+                handler(m_name, newValue);
             }
         }
 
