@@ -176,7 +176,7 @@ namespace PRIRORA.AssignerLib
             // function and not the press.
             if (ledValues == null && displayOnly)
             {
-                ledValues = availableValues.ToDictionary(value => value, value => LedValueEventArgs.On);
+                ledValues = availableValues.Distinct().ToDictionary(value => value, value => LedValueEventArgs.On);
             }
             // what should be selected when the switch on and off functions are pressed
             selectedSwitchOnValue = allowSwitchOnOff ? switchOnValue : null;
