@@ -192,5 +192,33 @@ namespace PRIRORA.Tests.AssignerLib
             Assert.Empty(on.Inputs);
             Assert.Equal(new[] { SwitchEventType.Press, SwitchEventType.Release }, off.Inputs.ToArray());
         }
+
+        private sealed class RecordingReal : RealAssignerFunction
+        {
+            public readonly List<double> Inputs = new List<double>();
+            public RecordingReal(string name, double value) : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsReal, value, 0, 10) { }
+            protected override void Input(ValueEventArgs e)
+            {
+                if (e is RealValueEventArgs real)
+                {
+                    Inputs.Add(real.RealValue);
+                    SendToDisplays(real);
+                }
+            }
+        }
+
+        [Fact]
+        public void ARealToDeltaSwitchAtItsLimitRefusesAPressFromTheStart()
+        {
+            var assigner = TheAssigner();
+            var gain = new RecordingReal(Unique("Gain"), 10);
+            var nudge = new RealToDeltaSwitch(gain.Id, Unique("Nudge"), new[] { "Inc" }, 1.0);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, nudge.SwitchFunction.Id);
+
+            Press(button);
+
+            Assert.Empty(gain.Inputs);
+        }
     }
 }

@@ -14,6 +14,8 @@ namespace PRIRORA.AssignerLib {
 		public RealToDeltaSwitch(FunctionId realFunctionId, string switchFunctionName, string[] switchFunctionLegends, double delta) : base(realFunctionId, switchFunctionName, switchFunctionLegends)
 		{
 			this.Delta = delta;
+			// Data may already have arrived during base construction, so re-check the range now.
+			UpdateInputValidity();
 		}
 
 		/// <summary>
