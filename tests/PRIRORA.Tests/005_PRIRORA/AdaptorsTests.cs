@@ -220,5 +220,21 @@ namespace PRIRORA.Tests.AssignerLib
 
             Assert.Empty(gain.Inputs);
         }
+
+        [Fact]
+        public void ARealToDeltaSwitchKeepsItsLedLitWhileHeld()
+        {
+            var assigner = TheAssigner();
+            var gain = new RecordingReal(Unique("Gain"), 5);
+            var nudge = new RealToDeltaSwitch(gain.Id, Unique("Nudge"), new[] { "Inc" }, 1.0);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, nudge.SwitchFunction.Id);
+            var leds = Leds(button);
+
+            Press(button);
+
+            Assert.Equal(new[] { 6.0 }, gain.Inputs.ToArray());
+            Assert.Equal(new[] { LedStatus.On }, leds.ToArray());
+        }
     }
 }

@@ -201,7 +201,8 @@ namespace PRIRORA.AssignerLib {
 			public override bool SetInputValidity(InputValidity validity, bool prepareAgain = true) {
 				// The LED is cleared before validity changes, so a press in progress is not shown
 				// as active after the input is disabled.
-				SendToDisplays(LedValueEventArgs.Off);
+				if (validity != InputValid)
+					SendToDisplays(LedValueEventArgs.Off);
 				return base.SetInputValidity(validity, prepareAgain);
 			}
 		}
