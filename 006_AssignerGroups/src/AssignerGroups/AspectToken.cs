@@ -279,11 +279,14 @@ namespace PRIRORA.AssignerGroups
 						}
 					}
 					EnsureGroupsResolved();
-					// Entries can be null when an id failed to resolve, and calling a child on
-					// such an entry would throw.
+					// Entries can be null when an id failed to resolve, so such entries are
+					// skipped.
 					foreach( AspectToken group in groups )
 					{
-						group.SaveDialog();
+						if( group != null )
+						{
+							group.SaveDialog();
+						}
 					}
 					// Set only after all children are finalized, so a failure partway leaves the
 					// group to be finalized again on the next call.
@@ -317,7 +320,10 @@ namespace PRIRORA.AssignerGroups
 				// so a child cannot stay enabled under a disabled parent.
 				foreach( AspectToken group in groups )
 				{
-					group.GenerateSelection( queryID );
+					if( group != null )
+					{
+						group.GenerateSelection( queryID );
+					}
 				}
 			}
 		}

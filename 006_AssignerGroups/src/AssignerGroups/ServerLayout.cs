@@ -203,11 +203,13 @@ namespace PRIRORA.AssignerGroups
                     // subsidiaryGroups.
                     ResolveGroups();
 
-                    // A sub-group that could not be found is stored as null, and reaching one here
-                    // throws.
+                    // A sub-group that could not be found is stored as null, and is skipped here.
                     foreach (ControlGroup group in subsidiaryGroups)
                     {
-                        group.EditDrive();
+                        if (group != null)
+                        {
+                            group.EditDrive();
+                        }
                     }
 
                     isActivator = true;
@@ -239,7 +241,10 @@ namespace PRIRORA.AssignerGroups
                 // state changed.
                 foreach (ControlGroup group in subsidiaryGroups)
                 {
-                    group.AttachContext(instanceName);
+                    if (group != null)
+                    {
+                        group.AttachContext(instanceName);
+                    }
                 }
             }
         }

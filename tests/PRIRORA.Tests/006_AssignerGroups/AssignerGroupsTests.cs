@@ -324,6 +324,16 @@ namespace PRIRORA.Tests.AssignerGroups
         }
 
         [Fact]
+        public void AControlGroupWithAMissingSubGroupIsStillClearedAndHidden()
+        {
+            var assigner = s_assigner.Value;
+            var outer = new ControlGroup(Unique("Outer"), AssignerRegularity.PerConsole, 0, 0).AddControlGroup(Unique("Missing"));
+
+            Assert.Null(Record.Exception(() => Singleton<GroupManager>.Instance.AssignNoFunctions(outer)));
+            Assert.Null(Record.Exception(() => outer.AttachContext(true)));
+        }
+
+        [Fact]
         public void FunctionsCannotBeAddedOnceTheGroupIsAssigned()
         {
             var assigner = s_assigner.Value;
