@@ -194,6 +194,7 @@ namespace PRIRORA.AssignerGroups
         private Dictionary<NetworkControlId, PendingAssignment> pending;
         private readonly AutoResetEvent pendingSignal = new AutoResetEvent(false);
         private readonly object pendingLock = new object();
+        private volatile bool disposed;
 
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("GroupContentAssigner");
@@ -241,7 +242,7 @@ namespace PRIRORA.AssignerGroups
             // Shutdown is only checked after a wake-up, so a thread blocked in WaitOne stays there
             // until another signal arrives; it is a background thread and does not keep the
             // process alive.
-            while (!LifetimeManagement.ApplicationHasBegunShuttingDown)
+            while (!disposed && !LifetimeManagement.ApplicationHasBegunShuttingDown)
             {
                 pendingSignal.WaitOne();
                 Dictionary<NetworkControlId, PendingAssignment> work;
@@ -285,6 +286,14 @@ namespace PRIRORA.AssignerGroups
                     }
                 }
             }
+
+            if (disposed)
+            {
+                lock (pendingLock)
+                {
+                    pendingSignal.Dispose();
+                }
+            }
         }
 
         #region IDisposable Members
@@ -294,9 +303,17 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         public void Dispose()
         {
-            // Disposing the event while the worker may still be waiting on it or while LoadMenu
-            // may still set it makes those calls throw ObjectDisposedException.
-            if (pendingSignal != null) pendingSignal.Dispose();
+            // The worker is woken and stops; it releases the event itself once it leaves its loop.
+            // Calling LoadMenu after this point may throw ObjectDisposedException.
+            lock (pendingLock)
+            {
+                if (disposed)
+                {
+                    return;
+                }
+                disposed = true;
+                pendingSignal.Set();
+            }
         }
 
         #endregion
