@@ -88,6 +88,9 @@ namespace PRIRORA.AssignerGroups
         /// <summary> The synchronization object </summary>
         private readonly object syncRoot = new Object();
 
+        /// <summary> Set once the scope has been disposed </summary>
+        private volatile bool disposed;
+
         /// <summary> The requests </summary>
         private Dictionary<NetworkControlId, AssignmentRequest> requests = null;
 
@@ -136,7 +139,7 @@ namespace PRIRORA.AssignerGroups
         private void ProcessRequests()
         {
             ThreadManager.Add((string)null);
-            while (!LifetimeManagement.ApplicationHasBegunShuttingDown)
+            while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !disposed)
             {
                 // The shutdown flag is checked only after a signal arrives, so an idle worker
                 // stays blocked here. The thread is a background thread, so it does not keep the
@@ -177,11 +180,26 @@ namespace PRIRORA.AssignerGroups
                     }
                 }
             }
+            lock (syncRoot)
+            {
+                if (disposed)
+                {
+                    requestSignal.Dispose();
+                }
+            }
         }
 
         public void Dispose()
         {
-            requestSignal?.Dispose();
+            lock (syncRoot)
+            {
+                if (disposed)
+                {
+                    return;
+                }
+                disposed = true;
+                requestSignal.Set();
+            }
         }
 
         /// <summary> An assignment request </summary>
