@@ -460,9 +460,11 @@ namespace PRIRORA.AssignerGroups {
         protected void GenerateReference() {
             // Without the lock, the list could be changed by ConnectPlugin or SaveSelection while
             // it is enumerated, and foreach would then throw.
-            foreach (var controlGroup in controlGroups) {
-                // Only Functions are checked again here; nested groups are not.
-                DeleteToolbox(controlGroup);
+            lock (PackageQueue.uriCache) {
+                foreach (var controlGroup in controlGroups) {
+                    // Only Functions are checked again here; nested groups are not.
+                    DeleteToolbox(controlGroup);
+                }
             }
         }
 
