@@ -146,9 +146,9 @@ namespace PRIRORA.AssignerGroups
         // function; a Toggle still reselects this one.
         if (reselectSelectsSwitchOff && currentValue.LedStatus != LedStatus.Off && switchValue.SwitchValue == SwitchEventType.On)
         {
-          // selectionSettings may be null if none was passed to the constructor, and this line
-          // would then throw.
-          MenuToken switchOffFunction = selectionSettings.SelectOnSwitchOffFunction;
+          // selectionSettings may be null if none was passed to the constructor, and there is
+          // then no SelectOnSwitchOff function.
+          MenuToken switchOffFunction = selectionSettings != null ? selectionSettings.SelectOnSwitchOffFunction : null;
           if (switchOffFunction != null)
           {
             // The target function handles this as its own press: it lights, turns off its siblings
@@ -198,8 +198,8 @@ namespace PRIRORA.AssignerGroups
       {
         function.Input(SwitchValueEventArgs.On);
       }
-      // The list is cleared, so a second call throws because the list is null.
-      selectOnSwitchOn = null;
+      // The list is cleared, so a second call selects only functions created since the first.
+      selectOnSwitchOn.Clear();
     }
 
     private static void RegisterCommands()

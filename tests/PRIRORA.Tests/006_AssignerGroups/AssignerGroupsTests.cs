@@ -164,6 +164,20 @@ namespace PRIRORA.Tests.AssignerGroups
         }
 
         [Fact]
+        public void ADefaultOnSelectionBuiltAfterTheInitialSelectionsIsSelectedByTheNextCall()
+        {
+            var assigner = s_assigner.Value;
+            GroupSelectionFunction.MakeInitialSelections();
+            var late = new GroupSelectionFunction(Unique("Late"), AssignerRegularity.PerConsole, 0, 0, new[] { "L" }, null, defaultOn: true);
+            var button = new Probe("LateButton");
+            assigner.AssignById(button.Control, late.Id);
+
+            GroupSelectionFunction.MakeInitialSelections();
+
+            Assert.Equal(LedValueEventArgs.On.ToDisplayString(), button.WaitFor(LedValueEventArgs.On.ToDisplayString()));
+        }
+
+        [Fact]
         public void PressingALitRadioSelectionAgainSelectsTheSwitchOffEntry()
         {
             var assigner = s_assigner.Value;

@@ -104,8 +104,7 @@ namespace PRIRORA.AssignerGroups
         }
 
         /// <summary>
-        /// Runs once: the list is nulled afterwards, so later calls do nothing. Functions built
-        /// after that point throw on Add to the null list.
+        /// The list is cleared afterwards, so a later call selects only the functions built since.
         /// </summary>
         public static void MakeInitialSelections()
         {
@@ -117,7 +116,7 @@ namespace PRIRORA.AssignerGroups
                 }
             }
 
-            initialSelections = null;
+            initialSelections.Clear();
         }
 
         #endregion Public Methods
