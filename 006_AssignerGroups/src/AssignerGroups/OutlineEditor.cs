@@ -171,6 +171,8 @@ namespace PRIRORA.AssignerGroups
 
         private readonly object syncRoot = new object();
 
+        private volatile bool disposed;
+
         private Dictionary<ControlId, ReferenceFactory> pendingAssignments;
 
         public GroupSerializer()
@@ -212,8 +214,11 @@ namespace PRIRORA.AssignerGroups
                 {
                     pendingAssignments[queryHeader] = val;
                 }
+                if (!disposed)
+                {
+                    assignmentsPending.Set();
+                }
             }
-            assignmentsPending.Set();
         }
 
 
@@ -224,7 +229,7 @@ namespace PRIRORA.AssignerGroups
             PRIRORA.UtilsLib.ThreadManager.Add((string)null);
             // The shutdown flag is read only after a wake-up, so a thread waiting with nothing
             // queued stays blocked until the next Set.
-            while (!PRIRORA.UtilsLib.LifetimeManagement.ApplicationHasBegunShuttingDown)
+            while (!disposed && !PRIRORA.UtilsLib.LifetimeManagement.ApplicationHasBegunShuttingDown)
             {
                 // The event auto-resets, so several Set calls before this wait wake the thread
                 // only once; that is enough because the swap below takes every pending entry
@@ -263,13 +268,24 @@ namespace PRIRORA.AssignerGroups
                     }
                 }
             }
+            lock (syncRoot)
+            {
+                disposed = true;
+                assignmentsPending.Dispose();
+            }
         }
 
         public void Dispose()
         {
-            // Disposing the event while the worker is still waiting makes a later WaitOne or Set
-            // throw; the worker thread itself is not stopped here.
-            assignmentsPending?.Dispose();
+            // Wakes the worker so it leaves its loop; the worker releases the event itself on exit.
+            lock (syncRoot)
+            {
+                if (!disposed)
+                {
+                    disposed = true;
+                    assignmentsPending.Set();
+                }
+            }
         }
 
         /// <summary>
