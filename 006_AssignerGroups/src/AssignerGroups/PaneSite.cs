@@ -369,6 +369,10 @@ namespace PRIRORA.AssignerGroups
             {
                 if (!this.processed)
                 {
+                    // The flag is set before the subtree is walked, so a nested call back into
+                    // this group during the recursion returns early.
+                    this.processed = true;
+
                     this.UnassignFunctionGroup();
 
                     foreach (NetworkControlId ControlId in this.controls.Where(control => !CleanTextFile(control)))
@@ -382,11 +386,6 @@ namespace PRIRORA.AssignerGroups
                     {
                         ControlGroup.OrderTreeNode();
                     }
-
-                    // The flag is set only after the whole subtree is done, so a nested call back
-                    // into this group during the recursion processes it again rather than
-                    // returning early.
-                    this.processed = true;
                 }
             }
         }
@@ -438,7 +437,7 @@ namespace PRIRORA.AssignerGroups
                 {
                     int enumerator = this.pendingSubGroups.Count;
 
-                    this.subGroups = new PaneSite[enumerator];
+                    PaneSite[] resolved = new PaneSite[enumerator];
 
                     for (int i = 0; i < enumerator; i++)
                     {
@@ -460,8 +459,10 @@ namespace PRIRORA.AssignerGroups
                             }
                         }
 
-                        this.subGroups[i] = configfullpath;
+                        resolved[i] = configfullpath;
                     }
+
+                    this.subGroups = resolved;
 
                     // Mark this.pendingSubGroups as null for later.
                     this.pendingSubGroups = null;

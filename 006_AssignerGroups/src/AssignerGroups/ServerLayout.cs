@@ -187,6 +187,10 @@ namespace PRIRORA.AssignerGroups
                 // nothing until UpdateDisk resets it.
                 if (!isActivator)
                 {
+                    // Set before the sub-groups are walked, so a nested call back into this
+                    // group returns early.
+                    isActivator = true;
+
                     PerformDepart();
 
                     foreach (ControlId currentControlId in elements)
@@ -211,8 +215,6 @@ namespace PRIRORA.AssignerGroups
                             group.EditDrive();
                         }
                     }
-
-                    isActivator = true;
                 }
             }
         }
@@ -258,7 +260,7 @@ namespace PRIRORA.AssignerGroups
                 if (groupAwaitedProcessing != null)
                 {
                     int count = groupAwaitedProcessing.Count;
-                    subsidiaryGroups = new ControlGroup[count];
+                    ControlGroup[] resolved = new ControlGroup[count];
 
                     for (int i = 0; i < count; i++)
                     {
@@ -278,8 +280,11 @@ namespace PRIRORA.AssignerGroups
 
                         // A lookup that fails leaves a null slot, keeping each position in step
                         // with the order of the pending list.
-                        subsidiaryGroups[i] = subGroup;
+                        resolved[i] = subGroup;
                     }
+
+                    // Published only once filled, as ResolveGroups reads it without the lock.
+                    subsidiaryGroups = resolved;
 
                     // Setting the list to null marks the group as processed; AddSubGroupNow then
                     // refuses any further sub-groups.

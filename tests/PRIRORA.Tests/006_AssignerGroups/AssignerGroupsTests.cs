@@ -348,6 +348,20 @@ namespace PRIRORA.Tests.AssignerGroups
         }
 
         [Fact]
+        public void ClearingControlGroupsThatContainEachOtherEnds()
+        {
+            var assigner = s_assigner.Value;
+            var nameA = Unique("CycleA");
+            var nameB = Unique("CycleB");
+            var a = new ControlGroup(nameA, AssignerRegularity.PerConsole, 0, 0).AddControlGroup(nameB);
+            new ControlGroup(nameB, AssignerRegularity.PerConsole, 0, 0).AddControlGroup(nameA);
+
+            Singleton<GroupManager>.Instance.AssignNoFunctions(a);
+
+            Assert.Equal(new[] { new ControlGroupId(nameB, AssignerRegularity.PerConsole, 0, 0) }, a.GetContainedControlGroupIds());
+        }
+
+        [Fact]
         public void FunctionsCannotBeAddedOnceTheGroupIsAssigned()
         {
             var assigner = s_assigner.Value;
