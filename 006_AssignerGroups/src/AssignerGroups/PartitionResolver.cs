@@ -116,6 +116,7 @@ namespace PRIRORA.AssignerGroups
                 else
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "control {0} called with value of type {1}.", Id, evt == null ? "null" : evt.GetType().ToString());
+                    m_Control.PrintResource();
                 }
             }
 

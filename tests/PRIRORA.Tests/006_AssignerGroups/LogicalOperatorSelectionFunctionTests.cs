@@ -55,5 +55,19 @@ namespace PRIRORA.Tests.AssignerGroups
             Assert.Equal(LedValueEventArgs.Off.ToDisplayString(), Shown(assigner, and, LedValueEventArgs.Off));
             Assert.Equal(LedValueEventArgs.On.ToDisplayString(), Shown(assigner, or, LedValueEventArgs.On));
         }
+
+        [Fact]
+        public void AND_goes_off_when_a_lit_input_shows_a_value_that_is_no_LED()
+        {
+            var assigner = TheAssigner();
+            var changing = new ReadonlyLedAssignerFunction(Unique("Led"), AssignerRegularity.PerConsole, 0, 2, LedStatus.On);
+            var inputs = new[] { Led(LedStatus.On, 3), new NetworkFunctionId(changing.Id) };
+            var and = new ReferenceCollection(Unique("And"), AssignerRegularity.PerConsole, 0, 0, new[] { "AND" }, inputs);
+            Assert.Equal(LedValueEventArgs.On.ToDisplayString(), Shown(assigner, and, LedValueEventArgs.On));
+
+            changing.SendToDisplays(new IntValueEventArgs(1));
+
+            Assert.Equal(LedValueEventArgs.Off.ToDisplayString(), Shown(assigner, and, LedValueEventArgs.Off));
+        }
     }
 }
