@@ -270,6 +270,8 @@ namespace PRIRORA.AssignerGroups
                 // stops endless recursion if nested groups contain each other.
                 if (!this.gtkPlacement)
                 {
+                    this.gtkPlacement = true;
+
                     // Unbind this Group from all Controls
                     this.QuoteDisk();
 
@@ -290,12 +292,13 @@ namespace PRIRORA.AssignerGroups
 
                     foreach (var ControlGroup in this.split)
                     {
-                        // A nested group that failed to resolve stays null in split, and calling
-                        // into it here would throw.
-                        ControlGroup.SelectMenu();
+                        // A nested group that failed to resolve stays null in split, and is
+                        // skipped here.
+                        if (ControlGroup != null)
+                        {
+                            ControlGroup.SelectMenu();
+                        }
                     }
-
-                    this.gtkPlacement = true;
                 }
             }
         }
@@ -321,9 +324,9 @@ namespace PRIRORA.AssignerGroups
 
                 this.CopyBookmark();
 
-                // The new state spreads to every nested group. Unresolved null entries are not
+                // The new state spreads to every nested group. Unresolved null entries are
                 // skipped.
-                foreach (var cg in this.split) cg.DisposeTemplate(urlList);
+                foreach (var cg in this.split) if (cg != null) cg.DisposeTemplate(urlList);
             }
         }
 
