@@ -160,8 +160,8 @@ namespace PRIRORA.AssignerGroups
                 }
                 else
                 {
-                    int index = 0;
-                    System.Console.WriteLine(" swap <{0}> into <{1}>", selDesc.ResolvedSwaps[index].NewContainedGroup, selDesc.ResolvedSwaps[index].ParentGroup);
+                    for (int index = 0; index < count; index++)
+                        System.Console.WriteLine(" swap <{0}> into <{1}>", selDesc.ResolvedSwaps[index].NewContainedGroup, selDesc.ResolvedSwaps[index].ParentGroup);
                 }
             }
         }

@@ -223,8 +223,8 @@ namespace PRIRORA.AssignerGroups
         }
         else
         {
-          int i = 0;
-          Console.WriteLine(" swap <{0}> into <{1}>", s.Pairs[i].NewContainedGroup, s.Pairs[i].ParentGroup);
+          for (int i = 0; i < count; i++)
+            Console.WriteLine(" swap <{0}> into <{1}>", s.Pairs[i].NewContainedGroup, s.Pairs[i].ParentGroup);
         }
       }
     }
