@@ -72,12 +72,12 @@ namespace PRIRORA.AssignerGroups
             {
                 // With useSwitchOnWhenOff, an open switch while the LED is not off hands selection
                 // to the helper's previous function instead of reselecting this one.
-                // m_selectPrevFn is used without a null check, so this path needs a selection
-                // helper.
+                // Without a selection helper there is no previous function, so the input is
+                // only ignored.
                 if(m_useSwitchOnWhenOff && m_lastValueEvent.LedStatus != LedStatus.Off && switchArgs.SwitchValue == SwitchEventType.SwitchOpen)
                 {
                     // Call select on previous function
-                    var fn = m_selectPrevFn.SelectOnSwitchOffFunction;
+                    var fn = m_selectPrevFn != null ? m_selectPrevFn.SelectOnSwitchOffFunction : null;
                     if (fn != null)
                         fn.Input(SwitchOnEvent);
 
