@@ -16,6 +16,7 @@ namespace PRIRORA.AssignerGroups {
 	internal sealed class WindowContext : IDisposable {
 		private static readonly SeverityTraceSource SeverityTraceSource = new SeverityTraceSource("GroupContentAssigner");
 		private readonly object syncObject = new object();
+		private volatile bool disposed;
 		Dictionary<ControlId, PendingAssignment> pendingAssignments;
 
 		public WindowContext() {
@@ -52,7 +53,7 @@ namespace PRIRORA.AssignerGroups {
 		private void ProcessAssignments() {
 			ThreadManager.Add((string)null);
 
-			while (!LifetimeManagement.ApplicationHasBegunShuttingDown) {
+			while (!disposed && !LifetimeManagement.ApplicationHasBegunShuttingDown) {
 				this.assignmentSignal.WaitOne();
 				Dictionary<ControlId, PendingAssignment> tempDictionary;
 
@@ -83,10 +84,23 @@ namespace PRIRORA.AssignerGroups {
 					}//foreach
 				}//if
 			}//while
+
+			if (disposed) {
+				lock (syncObject) {
+					this.assignmentSignal.Dispose();
+				}
+			}
 		}
 
 		public void Dispose() {
-			this.assignmentSignal?.Dispose();
+			lock (syncObject) {
+				if (disposed) {
+					return;
+				}
+				disposed = true;
+				// Wakes the worker so it leaves its loop and releases the event itself.
+				this.assignmentSignal.Set();
+			}
 		}
 
 		readonly AutoResetEvent assignmentSignal = new AutoResetEvent(false);

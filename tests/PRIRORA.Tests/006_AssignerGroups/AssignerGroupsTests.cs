@@ -362,6 +362,20 @@ namespace PRIRORA.Tests.AssignerGroups
         }
 
         [Fact]
+        public void DisposingTheGroupContentAssignerStopsItsWorker()
+        {
+            Assert.NotNull(Singleton<GroupManager>.Instance);
+            var type = typeof(GroupManager).Assembly.GetType("PRIRORA.AssignerGroups.WindowContext");
+            var before = ThreadManager.GetLiveThreads().Select(entry => entry.Key).ToList();
+            var contentAssigner = (IDisposable)Activator.CreateInstance(type, nonPublic: true);
+            var worker = ThreadManager.GetLiveThreads().Select(entry => entry.Key).Except(before).Single(thread => thread.Name == "Grouping Make Assignment");
+
+            contentAssigner.Dispose();
+
+            Assert.True(worker.Join(5000));
+        }
+
+        [Fact]
         public void FunctionsCannotBeAddedOnceTheGroupIsAssigned()
         {
             var assigner = s_assigner.Value;
