@@ -19,6 +19,7 @@ namespace PRIRORA.AssignerGroups
 
 		private readonly Object syncRoot = new Object();
 		private Dictionary<NetworkControlId, PendingAssignment> pendingAssignments;
+		private bool disposed;
 
 		public BookmarkAttribute()
 		{
@@ -61,6 +62,10 @@ namespace PRIRORA.AssignerGroups
 				// Swap the whole batch out under the lock so new requests start a fresh dictionary
 				// while this one is processed outside it.
 				lock (syncRoot) {
+					if (disposed) {
+						break;
+					}
+
 					dictionary = pendingAssignments;
 					pendingAssignments = null;
 				}
@@ -84,11 +89,24 @@ namespace PRIRORA.AssignerGroups
 						}
 					}
 			}
+
+			lock (syncRoot) {
+				if (disposed) {
+					assignmentRequested.Dispose();
+				}
+			}
 		}
 
 		public void Dispose()
 		{
-			assignmentRequested?.Dispose();
+			lock (syncRoot) {
+				if (disposed) {
+					return;
+				}
+
+				disposed = true;
+				assignmentRequested.Set();
+			}
 		}
 
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource("GroupContentAssigner");
