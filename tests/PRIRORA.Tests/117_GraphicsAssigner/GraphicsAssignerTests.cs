@@ -208,5 +208,17 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
             Assert.Single(mixViewPresses);
             Assert.True(target.Selected);
         }
+
+        [Fact]
+        public void TheDisplayStoreKeepsOneFunctionPerPairOfDisplayAndAlternateStrings()
+        {
+            var text = Unique("Display");
+
+            var split = PRIRORA.GraphicsAssignerLib.Functions.CommonFunctionStore.GetDisplayFunctionId(text, LedColourType.Red, "Alt");
+            var joined = PRIRORA.GraphicsAssignerLib.Functions.CommonFunctionStore.GetDisplayFunctionId(text + "Alt", LedColourType.Red);
+
+            Assert.NotEqual(split, joined);
+            Assert.EndsWith(text + "Alt", joined.Name);
+        }
     }
 }

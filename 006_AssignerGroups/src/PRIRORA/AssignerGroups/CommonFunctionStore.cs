@@ -30,9 +30,9 @@ namespace PRIRORA.AssignerGroups
         public static FunctionId GetDisplayFunctionId(string displayString, LedColourType displayColour = LedColourType.No, string altDisplayString = null)
         {
             DisplayFunction displayFunction;
-            // The key joins both strings, so "AB"+null and "A"+"B" share a key; the function name
-            // uses only displayString.
-            var key = new Tuple<string, LedColourType>((displayString + (altDisplayString ?? string.Empty)), displayColour);
+            // The key prefixes the length of displayString, so "AB"+null and "A"+"B" get different keys;
+            // the function name uses only displayString.
+            var key = new Tuple<string, LedColourType>(((displayString ?? string.Empty).Length + ":" + displayString + (altDisplayString ?? string.Empty)), displayColour);
 
             // Synchronise access to the dictionary
             lock (DisplayFunctionsLock)

@@ -70,9 +70,9 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
         {
             DisplayFunction function;
 
-            // The key joins both strings, so different splits of the same text, such as "AB" with
-            // "C" and "A" with "BC", share one cached function.
-            var key = new Tuple<string, LedColourType>(displayString + (altDisplayString ?? string.Empty), displayColour);
+            // The key prefixes the length of displayString, so different splits of the same text,
+            // such as "AB" with "C" and "A" with "BC", get different keys.
+            var key = new Tuple<string, LedColourType>((displayString ?? string.Empty).Length + ":" + displayString + (altDisplayString ?? string.Empty), displayColour);
 
             lock (displayLock)
             {
