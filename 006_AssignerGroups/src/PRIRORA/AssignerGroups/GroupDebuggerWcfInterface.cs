@@ -30,7 +30,11 @@ namespace PRIRORA.AssignerGroups
             {
                 // The context is kept so later events, raised on the queue thread with no current
                 // context, can still reach this client.
+                if (Subscribed)
+                    return;
                 m_operationContext = OperationContext.Current;
+                m_operationContext.Channel.Closed += OnChannelClosed;
+                m_operationContext.Channel.Faulted += OnChannelClosed;
                 Singleton<DeploymentQueue>.Instance.nextMessage += GroupDebuggerStatusUpdated;
                 Singleton<DeploymentQueue>.Instance.activeOutput += GroupDebuggerNodeDataUpdated;
             }
@@ -44,6 +48,11 @@ namespace PRIRORA.AssignerGroups
                 Singleton<DeploymentQueue>.Instance.nextMessage -= GroupDebuggerStatusUpdated;
                 m_operationContext = null;
             }
+        }
+
+        private void OnChannelClosed(object sender, System.EventArgs e)
+        {
+            Unsubscribe();
         }
 
         public void RequestRootNode(RootNodeType rootNodeType)

@@ -40,6 +40,11 @@ namespace PRIRORA.AssignerGroups
         {
             lock (m_operationContextLock)
             {
+                if (Subscribed)
+                {
+                    return;
+                }
+
                 m_operationContext = OperationContext.Current;
 
                 Singleton<GroupDebugger>.Instance.StatusUpdated +=
