@@ -178,6 +178,20 @@ namespace PRIRORA.Tests.AssignerGroups
         }
 
         [Fact]
+        public void PressingALitSelectionWithoutASetThatMaySwitchOffKeepsItLit()
+        {
+            var assigner = s_assigner.Value;
+            var select = new GroupSelectionFunction(Unique("Alone"), AssignerRegularity.PerConsole, 0, 0, new[] { "A" }, null, allowSwitchOff: true);
+            var button = new Probe("AloneButton");
+            assigner.AssignById(button.Control, select.Id);
+            button.Control.Send(SwitchValueEventArgs.Press);
+            Assert.Equal(LedValueEventArgs.On.ToDisplayString(), button.WaitFor(LedValueEventArgs.On.ToDisplayString()));
+
+            Assert.Null(Record.Exception(() => button.Control.Send(SwitchValueEventArgs.Press)));
+            Assert.Equal(LedValueEventArgs.On.ToDisplayString(), button.Last);
+        }
+
+        [Fact]
         public void PressingALitRadioSelectionAgainSelectsTheSwitchOffEntry()
         {
             var assigner = s_assigner.Value;

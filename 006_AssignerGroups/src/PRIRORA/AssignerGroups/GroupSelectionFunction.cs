@@ -64,7 +64,7 @@ namespace PRIRORA.AssignerGroups
                 {
                     if ((switchValue.SwitchValue == SwitchEventType.Press) || (switchValue.SwitchValue == SwitchEventType.On))
                     {
-                        this.intercancelSet.SelectOnSwitchOffFunction?.Input(SwitchValueEventArgs.On);
+                        this.intercancelSet?.SelectOnSwitchOffFunction?.Input(SwitchValueEventArgs.On);
                         return;
                     }
                 }
