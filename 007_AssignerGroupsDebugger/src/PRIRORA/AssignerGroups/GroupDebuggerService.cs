@@ -46,6 +46,8 @@ namespace PRIRORA.AssignerGroups
                 }
 
                 m_operationContext = OperationContext.Current;
+                m_operationContext.Channel.Closed += (s, e) => Unsubscribe();
+                m_operationContext.Channel.Faulted += (s, e) => Unsubscribe();
 
                 Singleton<GroupDebugger>.Instance.StatusUpdated +=
                     GroupDebuggerStatusUpdated;
@@ -149,13 +151,14 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         private IGroupDebugCallbackService GetCallbackService()
         {
-            if (!Subscribed)
+            var operationContext = m_operationContext;
+            if (operationContext == null)
             {
                 return null;
             }
 
             var callbackService =
-                m_operationContext.GetCallbackChannel<IGroupDebugCallbackService>();
+                operationContext.GetCallbackChannel<IGroupDebugCallbackService>();
             if (callbackService == null)
             {
                 return null;
