@@ -502,6 +502,8 @@ namespace AssignerGroups.Debugger
 					}
 					break;
 			}
+
+			HaveParsedChildren = true;
 		}
 
 		private void OnChildAnomalyChanged( object sender, EventArgs e )
