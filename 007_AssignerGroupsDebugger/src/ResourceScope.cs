@@ -181,9 +181,9 @@ namespace AssignerGroups.Debugger
 
         public void AddTemplate()
         {
-            // Start from false so a disagreement found earlier does not stick. The setter raises a
-            // change only if the final value differs from the previous one.
-            ViewActivator = false;
+            // Start from false so a disagreement found earlier does not stick. The result is
+            // assigned once, so the setter raises a change only if it differs from the previous one.
+            bool mismatch = false;
 
             BuildChildren();
             var children = Children.OfType<ActivityDesigner>().ToList();
@@ -192,10 +192,11 @@ namespace AssignerGroups.Debugger
             if (children.Count > 1)
             {
                 int firstDetachAction = children[0].DetachAction;
-                ViewActivator |= children.Any(child => child.DetachAction != firstDetachAction);
+                mismatch |= children.Any(child => child.DetachAction != firstDetachAction);
                 int firstDisconnectFunction = children[0].DisconnectFunction;
-                ViewActivator |= children.Any(child => child.DisconnectFunction != firstDisconnectFunction);
+                mismatch |= children.Any(child => child.DisconnectFunction != firstDisconnectFunction);
             }
+            ViewActivator = mismatch;
 
             // Recurse so every level of the tree recomputes its own disagreement flag.
             foreach (BookmarkSettings child in Children.OfType<BookmarkSettings>())

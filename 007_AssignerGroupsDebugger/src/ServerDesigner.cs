@@ -146,9 +146,9 @@ namespace AssignerGroups.Debugger
 
         public void AddTemplate()
         {
-            // Cleared first so the two checks below can OR into it. The event may therefore fire
-            // twice in one refresh, once on clearing and once on setting.
-            ViewActivator = false;
+            // The checks below OR into a local that is assigned once, so the event fires only on
+            // a real change.
+            bool mismatch = false;
 
             FunctionGroup group = Singleton<GroupManager>.Instance.FindFunctionGroup(FunctionGroupId);
 
@@ -156,14 +156,15 @@ namespace AssignerGroups.Debugger
             {
                 // A mismatch means any control group whose nested-group count or control count
                 // differs from this function group's counts.
-                ViewActivator |= group.GetControlGroups().Any(cg => cg.NumControlGroups != group.NumFunctionGroups);
-                ViewActivator |= group.GetControlGroups().Any(cg => cg.NumControls != group.NumFunctions);
+                mismatch |= group.GetControlGroups().Any(cg => cg.NumControlGroups != group.NumFunctionGroups);
+                mismatch |= group.GetControlGroups().Any(cg => cg.NumControls != group.NumFunctions);
             }
             else
             {
                 // A missing function group counts as a mismatch.
-                ViewActivator = true;
+                mismatch = true;
             }
+            ViewActivator = mismatch;
 
             // Only children that are already loaded are refreshed, and unexpanded nodes are
             // skipped. Each child's change event then recomputes ExitGroup on this node.

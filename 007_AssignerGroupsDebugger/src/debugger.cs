@@ -503,27 +503,28 @@ namespace AssignerGroups.Debugger
 
         /// <summary>
         /// Recomputes this node's mismatch flag, then recurses into children that are already
-        /// built. Children that have not been expanded are not checked. SplitStub is reset to false
-        /// first, so a mismatch cleared since the last run stops being flagged.
+        /// built. Children that have not been expanded are not checked. The result starts at false
+        /// and is assigned to SplitStub once, so a mismatch cleared since the last run stops being flagged.
         /// </summary>
         public void EditPartition()
         {
-            SplitStub = false;
+            bool mismatch = false;
             FunctionGroup functionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(FunctionGroupId);
             if (functionGroup == null)
             {
                 // A function group that can no longer be found counts as a mismatch.
-                SplitStub = true;
+                mismatch = true;
             }
             else
             {
                 // Each contained control group must have as many control groups as this function
                 // group has function groups, and as many controls as it has functions.
-                SplitStub |= functionGroup.GetControlGroups()
+                mismatch |= functionGroup.GetControlGroups()
                     .Any(cg => cg.NumControlGroups != functionGroup.NumFunctionGroups);
-                SplitStub |= functionGroup.GetControlGroups()
+                mismatch |= functionGroup.GetControlGroups()
                     .Any(cg => cg.NumControls != functionGroup.NumFunctions);
             }
+            SplitStub = mismatch;
 
             foreach(ReferenceService child in this.Children.OfType<ReferenceService>())
             {
