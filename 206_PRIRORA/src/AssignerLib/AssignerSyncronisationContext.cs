@@ -98,12 +98,18 @@ namespace PRIRORA.AssignerLib
 
                 // Work
                 long tickCount = Stopwatch.GetTimestamp();
-                // The completion event is set only after the delegate returns; if the delegate
-                // throws, the event is never set and the Send caller waits forever.
+                // The completion event is set whether the delegate returns or throws, so the Send
+                // caller is always released.
                 if (m_Kind == WorkItemKind.Send)
                 {
-                    m_d(m_state);
-                    m_Done.Set();
+                    try
+                    {
+                        m_d(m_state);
+                    }
+                    finally
+                    {
+                        m_Done.Set();
+                    }
                 }
                 else
                 {
@@ -212,16 +218,15 @@ namespace PRIRORA.AssignerLib
             {
                 ThreadManager.AddAndSetDebugName(m_SendName);
 
-                // The work item is never disposed, so its ManualResetEvent is left for the garbage
-                // collector.
-                WorkItem current = new WorkItem(d, state, WorkItemKind.Send);
+                using (WorkItem current = new WorkItem(d, state, WorkItemKind.Send))
+                {
+                    // Calling Send from the executor thread itself deadlocks, because the item waits
+                    // behind the item that is currently running.
+                    m_TheExecutor.Enqueue(current);
 
-                // Calling Send from the executor thread itself deadlocks, because the item waits
-                // behind the item that is currently running.
-                m_TheExecutor.Enqueue(current);
-
-                // Wait for the work to complete
-                current.WaitForCompletion();
+                    // Wait for the work to complete
+                    current.WaitForCompletion();
+                }
             }
             finally
             {

@@ -50,6 +50,17 @@ namespace PRIRORA.Tests.AssignerInterface
         }
 
         [Fact]
+        public void ASendWhoseCallbackThrowsStillReturns()
+        {
+            using (var context = new AssignerSyncronisationContext("assigner failing send queue"))
+            {
+                var send = System.Threading.Tasks.Task.Run(() => context.Send(_ => throw new InvalidOperationException("broken work"), null));
+
+                Assert.True(send.Wait(TimeSpan.FromSeconds(10)));
+            }
+        }
+
+        [Fact]
         public void ADisposedContextTakesNoMoreWorkAndDisposesOnce()
         {
             var context = new AssignerSyncronisationContext("assigner disposed queue");

@@ -84,10 +84,12 @@ namespace PRIRORA.AssignerInterface
 			{
 				ThreadManager.AddAndSetDebugName( _sendThreadName );
 
-				ReferenceToken message = new ReferenceToken( d, state, LineStream.Done );
-				_messageQueue.Enqueue( message );
-				// Waits on the handle that the worker sets after the callback returns.
-				message.DisposeStream();
+				using( ReferenceToken message = new ReferenceToken( d, state, LineStream.Done ) )
+				{
+					_messageQueue.Enqueue( message );
+					// Waits on the handle that the worker sets after the callback returns.
+					message.DisposeStream();
+				}
 			}
 			finally
 			{
@@ -198,12 +200,18 @@ namespace PRIRORA.AssignerInterface
 				//watch the middle bit not this prologue and this epilogue.
 				long eventStart = Stopwatch.GetTimestamp();
 
-				// The handle is set only if the callback returns; if it throws, a blocked Send is
-				// never released.
+				// The handle is set whether the callback returns or throws, so a blocked Send is
+				// always released.
 				if( _stream == LineStream.Done )
 				{
-					_theCallback( _state );
-					_waitoutHandle.Set();
+					try
+					{
+						_theCallback( _state );
+					}
+					finally
+					{
+						_waitoutHandle.Set();
+					}
 				}
 				else
 				{
