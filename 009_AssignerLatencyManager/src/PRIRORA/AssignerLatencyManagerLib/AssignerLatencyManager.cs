@@ -103,7 +103,7 @@ namespace PRIRORA.AssignerLatencyManagerLib
                     // ten seconds after the last request. Modes that are not AlwaysSustainedLow
                     // are returned to Interactive here.
                     if ( latencyMode != AssignerLatencyMode.AlwaysSustainedLow &&
-                         Environment.TickCount >= lastLowLatencyRequestTicks + 5000      &&
+                         unchecked(Environment.TickCount - (int)lastLowLatencyRequestTicks) >= 5000 &&
                          GCSettings.LatencyMode != GCLatencyMode.Interactive )
                     {
                         SetGCLatencyMode(GCLatencyMode.Interactive);
