@@ -247,9 +247,15 @@ namespace PRIRORA.AssignerNetworked
         {
             try
             {
-                if (data.Elem is ReturnExpiredFunctionHandleBatchElem elem)
-                    this.ListMemory(data.ClientsIdeaOfServerLocation, elem.FunctionHandle, elem.ControlHandle);
-                data.Free();
+                try
+                {
+                    if (data.Elem is ReturnExpiredFunctionHandleBatchElem elem)
+                        this.ListMemory(data.ClientsIdeaOfServerLocation, elem.FunctionHandle, elem.ControlHandle);
+                }
+                finally
+                {
+                    data.Free();
+                }
             }
             catch (Exception e)
             {
