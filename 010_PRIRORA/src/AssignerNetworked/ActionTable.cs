@@ -113,10 +113,10 @@ namespace PRIRORA.AssignerNetworked
                         break;
                     }
                 }
-                // A timeout of -1 waits with no limit. The deadline is measured with
-                // Environment.TickCount, so start 1000 and timeout 500 stop the wait once the tick
-                // count passes 1500.
-                if (millisecondsTimeout != -1 && Environment.TickCount > start + millisecondsTimeout)
+                // A timeout of -1 waits with no limit. The ticks elapsed since start are compared
+                // with the timeout, so start 1000 and timeout 500 stop the wait once the tick
+                // count passes 1500, also across the tick count's wrap.
+                if (millisecondsTimeout != -1 && unchecked(Environment.TickCount - start) > millisecondsTimeout)
                 {
                     ((TraceSource)activeKeywords).TraceEvent(TraceEventType.Information, 0,
                         "Timed out waiting for clients [" +

@@ -110,7 +110,7 @@ namespace PRIRORA.AssignerNetworked
                 // A timeout of -1 means wait with no limit, ending only when every client has
                 // connected or shutdown begins. For example, with timeout 5000 the loop stops on
                 // the first pass after 5000 ms of ticks since the start.
-                if (timeout != -1 && Environment.TickCount > t + timeout)
+                if (timeout != -1 && Environment.TickCount - t > timeout)
                 {
                     traceSource.TraceEvent(TraceEventType.Information, 0,
                         "Timed out waiting for clients [" + list.AsString(false, false, " ") + "] to connect and subscribe");

@@ -594,7 +594,7 @@ namespace PRIRORA.AssignerClientLib
                 m_inputTimeout = value;
             }
 
-            bool Filtering => m_inputTimeout.HasValue && m_inputTimeoutEnabled && Environment.TickCount > m_inputTimeoutEnabledTicks + ActivityTimeout;
+            bool Filtering => m_inputTimeout.HasValue && m_inputTimeoutEnabled && unchecked(Environment.TickCount - m_inputTimeoutEnabledTicks) > ActivityTimeout;
 
             public void Add(AssignerBatchElem param)
             {

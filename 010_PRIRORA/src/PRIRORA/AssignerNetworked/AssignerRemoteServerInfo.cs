@@ -526,10 +526,10 @@ namespace PRIRORA.AssignerNetworked
             int oldUnconnectedCount = 0;   // Number of things still not connected
             int startTicks = Environment.TickCount;    // See how long this takes
 
-            // The deadline is measured in Environment.TickCount milliseconds. For example, with
+            // The ticks elapsed since startTicks are compared with the timeout. For example, with
             // startTicks at 1000 and a timeout of 30000, the loop stops once the count reaches
             // 31000.
-            while ((Environment.TickCount < startTicks + timeout)) // Loop while waiting for everything to connect
+            while (unchecked(Environment.TickCount - startTicks) < timeout) // Loop while waiting for everything to connect
             {
                 // count how many things are still not connected
                 int unconnectedCount = functionList.Count(proxyFunction => (proxyFunction?.DisablePlugin() ?? false)); // Count how many things are still not connected
@@ -786,7 +786,7 @@ namespace PRIRORA.AssignerNetworked
                 foreach (var details in snapshot.OrderBy(entry => entry.AddTicks))
                 {
                     // The order is oldest first, so once we get to the first one which is too new then we can stop
-                    if (details.AddTicks + ExpireDelay >= Environment.TickCount)
+                    if (unchecked(Environment.TickCount - details.AddTicks) <= ExpireDelay)
                     {
                         break;
                     }
@@ -852,7 +852,7 @@ namespace PRIRORA.AssignerNetworked
                         // If the one we want to remove is still too young then don't bother doing any more but break out.
                         if (null != oldestDetails)
                         {
-                            oldestDetails = ((oldestDetails.AddTicks + ExpireDelay) < Environment.TickCount) ? expireQueue.Dequeue() : null; // Get it out and return it, NB into variable oldestDetails.
+                            oldestDetails = (unchecked(Environment.TickCount - oldestDetails.AddTicks) > ExpireDelay) ? expireQueue.Dequeue() : null; // Get it out and return it, NB into variable oldestDetails.
                         }
 
                         result = (null != oldestDetails);
