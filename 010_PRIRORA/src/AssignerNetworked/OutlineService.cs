@@ -126,11 +126,11 @@ namespace PRIRORA.AssignerNetworked
 					}
 				}
 
-				// TickCount is compared against startTime plus the timeout in ms, so with a 5000
+				// The ticks elapsed since startTime are compared against the timeout in ms, so with a 5000
 				// ms timeout started at tick 1000 the loop gives up once the tick passes 6000. A
 				// value of -1 disables the check and only shutdown or all clients subscribing ends
 				// the wait.
-				if (waitTimeout != -1 && Environment.TickCount > startTime + waitTimeout)
+				if (waitTimeout != -1 && unchecked(Environment.TickCount - startTime) > waitTimeout)
 				{
 					log.TraceEvent(TraceEventType.Information, 0, "Timed out waiting for clients [" + remainingClients.AsString(false, false) + "] to connect and subscribe");
 					break;
