@@ -143,10 +143,10 @@ namespace PRIRORA.AssignerNetworked
                     }
                 }
 
-                // TickCount wraps roughly every 24.9 days, and this comparison can then give a
-                // wrong timeout. For example, with timeStarted 1000 and timeLimit 5000, the wait
-                // gives up once TickCount passes 6000.
-                if (timeLimit != -1 && Environment.TickCount > timeStarted + timeLimit)
+                // TickCount wraps roughly every 24.9 days, so the elapsed time is taken as a
+                // difference, which stays correct across the wrap. For example, with timeStarted 1000
+                // and timeLimit 5000, the wait gives up once TickCount passes 6000.
+                if (timeLimit != -1 && unchecked(Environment.TickCount - timeStarted) > timeLimit)
                 {
                     traceSource.TraceEvent(TraceEventType.Information, 0, "Timed out waiting for clients [" +
                                                                  clients.AsString(false, false) + "] to connect and subscribe");
