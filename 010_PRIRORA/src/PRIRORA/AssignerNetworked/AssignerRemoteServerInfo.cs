@@ -59,8 +59,9 @@ namespace PRIRORA.AssignerNetworked
         private readonly Timer expireTimer;     // Periodic scan for expired proxy functions.
         private Thread expireThread;     // Worker thread which runs the scan and expiry.
         /// <summary>
-        /// These two flags are written and read without a lock. They are only checked at the start
-        /// of a scan, and the writers wait for expireThread to become null after setting them.
+        /// These two flags are written without a lock. The timer callback checks them again under
+        /// expireLock before it starts a scan, and the writers wait for expireThread to become null
+        /// after setting them.
         /// </summary>
         private bool recreatingAllProxies;        // Set while RecreateProxyControlsForAllFunctions runs. Checked by the Expire thread.
         private bool clearingControlHandles;      // Set while all control handles are cleared from all proxy functions. Checked by the Expire thread too.
@@ -281,9 +282,20 @@ namespace PRIRORA.AssignerNetworked
                 clearingControlHandles = true; // Stop the Expire thread from expiring while we do this (avoids races)
 
                 // Do not want to start this until the expire thread is inactive. This can loop at the most 100ms*ish which is nothing in the scheme of things.
-                while (null != expireThread)
+                while (IsExpireThreadRunning())
                 {
                     Thread.Sleep(100);
+                }
+
+                // Empty the expire queues
+                lock (considerForExpiry)
+                {
+                    considerForExpiry.Clear();
+                }
+
+                lock (expireQueue)
+                {
+                    expireQueue.Clear();
                 }
 
                 if (purge)
@@ -300,17 +312,6 @@ namespace PRIRORA.AssignerNetworked
                     {
                         proxyFunction?.FormatServer();
                     }
-                }
-
-                // Empty the expire queues
-                lock (considerForExpiry)
-                {
-                    considerForExpiry.Clear();
-                }
-
-                lock (expireQueue)
-                {
-                    expireQueue.Clear();
                 }
             }
             catch (Exception exception)
@@ -412,7 +413,7 @@ namespace PRIRORA.AssignerNetworked
                 // Disable the expire thread first.
                 recreatingAllProxies = true;
 
-                while (null != expireThread)
+                while (IsExpireThreadRunning())
                 {
                     // Do not start this until the expire thread is inactive. This can loop at the most 100ms*ish which is nothing in the scheme of things.
                     Thread.Sleep(100);
@@ -681,7 +682,11 @@ namespace PRIRORA.AssignerNetworked
                     {
                         // Only one expiry thread runs at a time. It clears this field itself when
                         // it finishes, under the same lock.
-                        if (null == expireThread)
+                        if (recreatingAllProxies || clearingControlHandles)
+                        {
+                            expireTimer.Change(ExpireDelay, Timeout.Infinite);
+                        }
+                        else if (null == expireThread)
                         {
                             // Get a thread to deal with it so that we don't block the main timer thread.
                             expireThread = new Thread(CheckExpiry)
@@ -721,6 +726,17 @@ namespace PRIRORA.AssignerNetworked
             finally
             {
                 ThreadManager.ClearDebugName();
+            }
+        }
+
+        /// <summary>
+        /// Reports whether an expiry thread is running, read under expireLock.
+        /// </summary>
+        private bool IsExpireThreadRunning()
+        {
+            lock (expireLock)
+            {
+                return null != expireThread;
             }
         }
 
@@ -945,9 +961,9 @@ namespace PRIRORA.AssignerNetworked
         {
             lock (proxyFunctionLock) // Make all controlHandle changes (fundamental to AF working) protected by proxyFunctionLock. Also synchronises proxyFunctionList access.
             {
-                // functionHandle must be 1-based and within the list. The list is indexed with it
-                // directly.
-                if (null != proxyFunctionList[functionHandle - 1])
+                // functionHandle is 1-based. A handle outside the list is reported like a null
+                // slot.
+                if (functionHandle >= FirstFunctionHandle && functionHandle <= proxyFunctionList.Count && null != proxyFunctionList[functionHandle - 1])
                 {
                     if (proxyFunctionList[functionHandle - 1].AllocateSolution()) // We expect to have removed all controls by now
                     {
