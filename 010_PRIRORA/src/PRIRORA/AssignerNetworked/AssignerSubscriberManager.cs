@@ -582,9 +582,11 @@ namespace PRIRORA.AssignerNetworked
                           // Resynchronise requests are throttled service-wide to at most one per
                           // ResynchroniseRequestIntervalMs. A burst of stale elements therefore
                           // produces many log lines but only one request in each 2000 ms window.
-                          if (Environment.TickCount > (m_lastResynchroniseRequestTicks + ResynchroniseRequestIntervalMs))
+                          long requestTicksNow = (long)EnvironmentEx.TickCount64;
+                          long lastRequestTicks = Interlocked.Read(ref m_lastResynchroniseRequestTicks);
+                          if ((requestTicksNow - lastRequestTicks) > ResynchroniseRequestIntervalMs &&
+                              Interlocked.CompareExchange(ref m_lastResynchroniseRequestTicks, requestTicksNow, lastRequestTicks) == lastRequestTicks)
                           {
-                            m_lastResynchroniseRequestTicks = Environment.TickCount;
                             m_connectedAssigner.Service.BackgroundSpecificPleaseResynchronise(
                               subscriber.ServiceSubscriberInfo);
                             s_trace.TraceEvent
@@ -1096,7 +1098,7 @@ namespace PRIRORA.AssignerNetworked
                 }
 
                 // The result is keyed by endpoint type, which gives one entry per type.
-                return clientsToDisplay.ToDictionary(subscriber => subscriber.ServiceSubscriberInfo.ConnectionData.EndpointType, subscriber => subscriber);
+                return clientsToDisplay.GroupBy(subscriber => subscriber.ServiceSubscriberInfo.ConnectionData.EndpointType).ToDictionary(group => group.Key, group => group.First());
             }
         }
 
