@@ -111,10 +111,13 @@ namespace AssignerService
                         eventAddElemList.Set();
                     }
                 }
-                else if (traceSource.Switch.ShouldTrace(TraceEventType.Error))
+                else
                 {
-                    traceSource.TraceEvent(TraceEventType.Error, 0, "Call to add message to stopped batcher {0}", name);
-                    traceSource.TraceEvent(TraceEventType.Error, 0, "StackTrace:\n{0}", Environment.StackTrace);
+                    if (traceSource.Switch.ShouldTrace(TraceEventType.Error))
+                    {
+                        traceSource.TraceEvent(TraceEventType.Error, 0, "Call to add message to stopped batcher {0}", name);
+                        traceSource.TraceEvent(TraceEventType.Error, 0, "StackTrace:\n{0}", Environment.StackTrace);
+                    }
                     throw new InvalidOperationException("Cannot add message to stopped batcher");
                 }
             }
