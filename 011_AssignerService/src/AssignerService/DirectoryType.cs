@@ -118,6 +118,8 @@ namespace AssignerService
                     // throw. AddToBatch guards against this by checking running first.
                     this.pendingBatches = null;
                 }
+                this.workAvailable.Dispose();
+                this.senderStopped.Dispose();
             }
 
             public void AddToBatch(AssignerBatchElem newBatchElem)
@@ -400,10 +402,13 @@ namespace AssignerService
         /// </summary>
         public void AttachNode()
         {
-            this.active = false;
-            // Now do the shutdown
-            this.batcher.Stop();
-            this.batcher = null;
+            lock (this.batchLock)
+            {
+                this.active = false;
+                // Now do the shutdown
+                this.batcher.Stop();
+                this.batcher = null;
+            }
         }
 
         public bool InsertSymbol { get { return this.active; } }
@@ -591,9 +596,13 @@ namespace AssignerService
         {
             if (this.CheckActive())
             {
-                // Unlike the other add methods, this does not take batchLock or catch exceptions.
+                // Unlike the other add methods, this does not catch exceptions.
                 // An exception from AddToBatch reaches the caller.
-                this.batcher.AddToBatch(new ReturnNewFunctionAddedElem() { FunctionId = new FunctionId(activeFunction) });
+                lock (this.batchLock)
+                {
+                    if (this.active)
+                        this.batcher.AddToBatch(new ReturnNewFunctionAddedElem() { FunctionId = new FunctionId(activeFunction) });
+                }
             }
             else
             {
