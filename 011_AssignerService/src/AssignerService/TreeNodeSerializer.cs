@@ -314,11 +314,12 @@ namespace AssignerService
         //  -------------------------------------------------------------------------------------------
         internal void SplitStub(FunctionId functionId)
         {
-            if (CheckActive())
+            var batcher = _batcher;
+            if (batcher != null && CheckActive())
             {
                 // Unlike the other add methods, this one does not take _sendLock and does not
                 // catch exceptions from AddToBatch.
-                _batcher.AddToBatch(new ReturnNewFunctionAddedElem { FunctionId = new FunctionId(functionId) });
+                batcher.AddToBatch(new ReturnNewFunctionAddedElem { FunctionId = new FunctionId(functionId) });
                 return;
             }
 
@@ -478,7 +479,7 @@ namespace AssignerService
                     // Callers receive a snapshot copy, so they can read it without holding the
                     // batcher's lock. The worker also reads its longest-send baseline through this
                     // copy.
-                    lock (_monitorObject) { return new ViewDesigner(_batchMetrics); }
+                    lock (_monitorObject) { lock (_batchMetrics) { return new ViewDesigner(_batchMetrics); } }
                 }
             }
 
