@@ -24,7 +24,19 @@ namespace PRIRORA.Tests.AssignerServiceTests
         public readonly BlockingCollection<int> Removed = new BlockingCollection<int>();
         public readonly BlockingCollection<Tuple<int, AssignerBatchSend>> Inputs = new BlockingCollection<Tuple<int, AssignerBatchSend>>();
 
-        public void AddSubscriberInstance(AssignerServiceSubscriberInfo assignerServiceSubscriberInfo) => Added.Add(assignerServiceSubscriberInfo);
+        /// <summary>
+        /// A subscriber whose surface has this index is refused, as when the console cannot take it.
+        /// </summary>
+        public const int RefusedIndex = 99;
+
+        public void AddSubscriberInstance(AssignerServiceSubscriberInfo assignerServiceSubscriberInfo)
+        {
+            if (assignerServiceSubscriberInfo.ConnectionData.Index == RefusedIndex)
+            {
+                throw new InvalidOperationException("subscriber refused");
+            }
+            Added.Add(assignerServiceSubscriberInfo);
+        }
         public void RemoveSubscriberInstance(int clientInstanceId) => Removed.Add(clientInstanceId);
         public int CreateProxyControl(int clientInstanceId, int functionHandle, FunctionId functionId) => functionHandle + 1000;
         public void ExpireProxyControl(int clientInstanceId, int controlHandle, int functionHandle, FunctionId functionId) { }
@@ -278,6 +290,18 @@ namespace PRIRORA.Tests.AssignerServiceTests
                 Assert.True(SpinUntil(() => Server.Assigner.Removed.TryTake(out int removed) && removed == clientId));
                 Assert.False(subscriber.Active);
                 Assert.Equal(-1, session.Channel.CreateProxyControl(clientId, 1, new FunctionId()));
+            }
+        }
+
+        [Fact]
+        public void AClientWhoseSubscriberCannotBeMadeIsNotToldItIsConnected()
+        {
+            using (var session = new Session())
+            {
+                var reply = session.Send(ServerConnectionCommand.Connect, index: RecordingAssigner.RefusedIndex);
+
+                Assert.Equal(ServerConnectionStatus.InvalidOrError, reply.ServerStatus);
+                Assert.StartsWith("Exception during server update", reply.ServerMessage);
             }
         }
 

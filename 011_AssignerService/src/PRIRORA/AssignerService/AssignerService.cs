@@ -43,6 +43,7 @@ namespace PRIRORA.AssignerService
         private readonly ComponentType componentType;
         private readonly ServerDiagnostics serverDiagnostics;
         private int clientTimeoutMs;
+        private int initialised; // set to 1 by the first call to Initialise
         private Timer keepAliveTimer;
         private readonly Dictionary<int, ClientConnectionData> clientConnections = new Dictionary<int, ClientConnectionData>(); // The client connections.
         private readonly Dictionary<int, AssignerServiceSubscriberInfo> subscribers = new Dictionary<int, AssignerServiceSubscriberInfo>(); // The subscribers.
@@ -565,10 +566,11 @@ namespace PRIRORA.AssignerService
             catch (Exception exception)
             {
                 Log.TraceEvent(TraceEventType.Error, 0, "AddSubscriber: exception {0}", exception);
-                // If the subscriber cannot be created, the connection is marked Disconnected;
-                // ConnectClient then sets it back to Connected, and the client checker drops it
-                // only after it times out.
+                // If the subscriber cannot be created, the connection is marked Disconnected and
+                // the exception is passed on, so the connect request gets an error reply and the
+                // client checker drops the connection on its next pass.
                 conn.ClientStatus = ClientConnectionStatus.Disconnected;
+                throw;
             }
         }
 
@@ -1046,6 +1048,11 @@ namespace PRIRORA.AssignerService
         {
             // Called once, after the host network info has an IP address. Commands are registered
             // before the keep-alive starts, whose first tick comes 10 s later.
+            if (Interlocked.Exchange(ref this.initialised, 1) != 0)
+            {
+                return;
+            }
+
             this.SubscribeToLanAdapter();
             this.StartClientChecker();
             this.DisconnectMemory();
@@ -1247,7 +1254,7 @@ namespace PRIRORA.AssignerService
             // the duplicate key.
             if (this.GetClientConnection(instanceId) != null)
             {
-                Log.TraceEvent(TraceEventType.Error, 0, "ConnectClient: There is already a client with instance ID {0} - removing...");
+                Log.TraceEvent(TraceEventType.Error, 0, "ConnectClient: There is already a client with instance ID {0} - removing...", instanceId);
                 this.DisconnectClient(instanceId, "Client is connecting with same ID!");
             }
 
