@@ -309,7 +309,7 @@ namespace PRIRORA.AssignerService
       }
 
       // Unlike the other Batch methods this has no try/catch, so a failure reaches the caller.
-      _batcher.AddToBatch(new ReturnNewFunctionAddedElem
+      _batcher?.AddToBatch(new ReturnNewFunctionAddedElem
       {
         FunctionId = new FunctionId(functionId)
       });
@@ -336,7 +336,7 @@ namespace PRIRORA.AssignerService
       if (_active)
       {
         Console.WriteLine("{0}Batcher Metrics:", preamble);
-        _batcher.QueueMetrics.Show(preamble + "  ");
+        _batcher?.QueueMetrics.Show(preamble + "  ");
       }
 
       Console.WriteLine("{0}Information on AssignerService:", preamble);
@@ -430,9 +430,9 @@ namespace PRIRORA.AssignerService
       private string BatcherName => string.Format("{0}|{1}", _batchName, _service.ClientInstanceId);
 
       /// <summary>
-      /// Returns a copy under _lockObj so readers never see a half-updated set of metrics.
+      /// Returns a copy under _lockObj and the _queueMetrics lock so readers never see a half-updated set of metrics.
       /// </summary>
-      public QueueMetrics QueueMetrics { get { lock (_lockObj) { return new QueueMetrics(_queueMetrics); } } }
+      public QueueMetrics QueueMetrics { get { lock (_lockObj) { lock (_queueMetrics) { return new QueueMetrics(_queueMetrics); } } } }
 
       public void End()
       {
@@ -449,6 +449,9 @@ namespace PRIRORA.AssignerService
 
           _batchQueue.Clear();
           _batchQueue = null;
+
+          _queueProcrastinatorMRE.Dispose();
+          _stoppedAutoMRE.Dispose();
         }
       }
 
@@ -462,6 +465,10 @@ namespace PRIRORA.AssignerService
 
         lock (_lockObj)
         {
+          // End may have run since the check above; its queues and events are then gone.
+          if (!_running)
+            return;
+
           // A full batch is moved to the queue rather than sent here; sending happens only on the
           // batcher thread. For example, the 101st element starts a new list.
           if (_batch != null && _batch.Count >= MaxTimeToSendBatchElemList)
