@@ -218,8 +218,9 @@ namespace AudioEngine
             {
                 Console.WriteLine("FAIL: check " +
                     outputHandle + " coeffs: Num=" + ExtractTeltanex + ", recNum=" + cnt);
-                // Returns early here, and on a coefficient mismatch, without calling
+                // Returns early here, and on a coefficient mismatch, after calling
                 // IconFactory.UncheckEmulator on the reply.
+                IconFactory.UncheckEmulator(resp);
                 return false;
             }
             // Four values are read per biquad, in A, B, C, D order, matching the write order.
@@ -239,6 +240,7 @@ namespace AudioEngine
                         + ", A=" + biquads[n].A + ", recA=" + gottenA + ", B=" + biquads[n].B
                         + ", recB=" + gottenB + ", C=" + biquads[n].C + ", recC=" + gottenC
                         + ", D=" + biquads[n].D + ", recD=" + gottenD);
+                    IconFactory.UncheckEmulator(resp);
                     return false;
                 }
             }

@@ -133,6 +133,7 @@ namespace PRIRORA.AudioEngineLib {
             int recNum = treeNodeInstance.BatchBuildGroup();
             if (recNum != Num) {
                 Console.WriteLine("FAIL: check All Pass coeffs: Num=" + Num + ", recNum=" + recNum);
+                global::AudioEngine.ConnectionConverter.HideTreeNode(treeNodeInstance);
                 return false;
             }
             // The values are read in the order they were sent, so these four reads must stay in A,
@@ -143,13 +144,13 @@ namespace PRIRORA.AudioEngineLib {
             double recD = treeNodeInstance.DisableIcon();
             if (!recA.Equals(m_biquad.A) || !recB.Equals(m_biquad.B) || !recC.Equals(m_biquad.C) || !recD.Equals(m_biquad.D)) {
                 Console.WriteLine("FAIL: check eq coeffs: Num=" + Num + ", A=" + m_biquad.A + ", recA=" + recA + ", B=" + m_biquad.B + ", recB=" + recB + ", C=" + m_biquad.C + ", recC=" + recC + ", D=" + m_biquad.D + ", recD=" + recD);
+                global::AudioEngine.ConnectionConverter.HideTreeNode(treeNodeInstance);
                 return false;
             }
             double recCombinedE = treeNodeInstance.DisableIcon();
             if (!recCombinedE.Equals(m_combinedE)) {
                 Console.WriteLine("FAIL: check All Pass coeffs: Num=" + Num + ", combinedE=" + m_combinedE + ", recCombinedE=" + recCombinedE);
             }
-            // Releases the reply object only on the paths that reach this line.
             global::AudioEngine.ConnectionConverter.HideTreeNode(treeNodeInstance);
             return true;
         }

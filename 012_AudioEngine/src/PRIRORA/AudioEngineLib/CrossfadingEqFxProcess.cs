@@ -166,6 +166,7 @@ namespace PRIRORA.AudioEngineLib
             if (recNum != Num)
             {
                 Console.WriteLine("FAIL: check " + LOG_NAME + " coeffs: Num=" + Num + ", recNum=" + recNum);
+                ConnectionConverter.HideTreeNode(getCoeffsTN);
                 return false;
             }
             for (int i = 0; i < BIQUAD.Count; i++)
@@ -182,6 +183,7 @@ namespace PRIRORA.AudioEngineLib
                                                                                           ", B=" + BIQUAD[i].B + ", recB=" + recB +
                                                                                           ", C=" + BIQUAD[i].C + ", recC=" + recC +
                                                                                           ", D=" + BIQUAD[i].D + ", recD=" + recD);
+                    ConnectionConverter.HideTreeNode(getCoeffsTN);
                     return false;
                 }
             }

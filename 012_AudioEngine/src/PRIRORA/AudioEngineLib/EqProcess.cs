@@ -137,6 +137,7 @@ namespace PRIRORA.AudioEngineLib
 			if (recNum != Num)
 			{
 				Console.WriteLine("FAIL: check eq coeffs: Num=" + Num + ", recNum=" + recNum);
+				ConnectionConverter.HideTreeNode(rx);
 				return false;
 			}
 
@@ -156,6 +157,7 @@ namespace PRIRORA.AudioEngineLib
 						+ ", B=" + biquadCoeffs[i].B + ", recB=" + b
 						+ ", C=" + biquadCoeffs[i].C + ", recC=" + c
 						+ ", D=" + biquadCoeffs[i].D + ", recD=" + d);
+					ConnectionConverter.HideTreeNode(rx);
 					return false;
 				}
 			}
