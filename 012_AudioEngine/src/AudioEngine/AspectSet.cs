@@ -22,7 +22,7 @@ namespace AudioEngine
 		}
 
 		/// <summary>
-		/// Exports to the first removable drive found; if there are several, the others are never
+		/// Exports to the first ready removable drive found; if there are several, the others are never
 		/// used.
 		/// </summary>
 		protected override void Input(ValueEventArgs e)
@@ -31,7 +31,7 @@ namespace AudioEngine
 			SendProgress(true, "Beginning D151 firmware export");
 
 			// Locate a removeable drive
-			var directory = DriveInfo.GetDrives().FirstOrDefault(drive => drive.DriveType == DriveType.Removable);
+			var directory = DriveInfo.GetDrives().FirstOrDefault(drive => drive.DriveType == DriveType.Removable && drive.IsReady);
 			if (directory == null)
 			{
 				SendProgress(false, "Could not find a removable drive to export to");

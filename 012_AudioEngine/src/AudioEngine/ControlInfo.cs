@@ -173,8 +173,8 @@ namespace AudioEngine
 
 				DeployControl(true, "Beginning D124 firmware export", 0);
 
-				// Only the first removable drive found is used; others are ignored.
-				var drive = DriveInfo.GetDrives().FirstOrDefault(driveInfo => driveInfo.DriveType == DriveType.Removable);
+				// Only the first ready removable drive found is used; others are ignored.
+				var drive = DriveInfo.GetDrives().FirstOrDefault(driveInfo => driveInfo.DriveType == DriveType.Removable && driveInfo.IsReady);
 
 				if (drive == null)
 				{

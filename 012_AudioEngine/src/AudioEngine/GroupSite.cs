@@ -110,8 +110,8 @@ namespace AudioEngine
             }
 
 
-            // Uses the first removable drive that the system lists, and none other.
-            DriveInfo removableDrive = DriveInfo.GetDrives().FirstOrDefault(x => x.DriveType == DriveType.Removable);
+            // Uses the first ready removable drive that the system lists, and none other.
+            DriveInfo removableDrive = DriveInfo.GetDrives().FirstOrDefault(x => x.DriveType == DriveType.Removable && x.IsReady);
             if (removableDrive == null)
             {
                 SendProgress(false, "Could not find a removable drive to export to", 0);
