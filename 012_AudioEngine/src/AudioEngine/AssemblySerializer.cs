@@ -114,10 +114,12 @@ namespace AudioEngine
         /// <param name="cancelInitialized"></param>
         public override void InsertToolbar(int urlList, int cancelInitialized)
         {
-            // The field is written under the lock, but the send reads it again after the lock is
-            // released, so a racing setter may decide which value goes out.
-            lock (categoryID) this.userDataInitialized = cancelInitialized;
-            OrderDisk(variableCollection, userDataInitialized);
+            // The field is written and sent under the lock, so the value sent is the one stored.
+            lock (categoryID)
+            {
+                this.userDataInitialized = cancelInitialized;
+                OrderDisk(variableCollection, userDataInitialized);
+            }
         }
         /// <summary>
         /// Read back the first-stage filter state
