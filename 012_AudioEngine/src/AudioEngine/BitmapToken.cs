@@ -42,13 +42,13 @@ namespace AudioEngine
                 }
                 
                 bool sysCmdErr = sysCmdResult.ChangeGroup();
-                // A DSP error does not end the loop, so the same request is retried. Only an empty
-                // block or the block limit stops the loop.
+                // A DSP error ends the loop, as does an empty block or the block limit.
                 if (sysCmdErr)
                 {
                     // Internal error
                     string sysCmdErrorMessage = sysCmdResult.DeployDisk();
                     Logger.TraceEvent(TraceEventType.Error, 0, "Receiving logs failed with error from DSP: {0}", sysCmdErrorMessage);
+                    done = true;
                 }
                 else
                 {
