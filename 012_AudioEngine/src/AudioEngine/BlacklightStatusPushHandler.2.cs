@@ -170,9 +170,12 @@ namespace AudioEngine
                 trace.TraceEvent(TraceEventType.Error, 0, "Could not get a HcDeviceStatus for Blacklight port {0}", portNumber);
                 return false;
             }
-            deviceStatus.DanteSampleRateStatus = (SampleRateStatus)hcStatus.SampleRateStatus;
-            deviceStatus.HcType = hcStatus.HcDeviceType;
-            deviceStatus.MacAddress = hcStatus.MacAddress;
+            lock (statusLock)
+            {
+                deviceStatus.DanteSampleRateStatus = (SampleRateStatus)hcStatus.SampleRateStatus;
+                deviceStatus.HcType = hcStatus.HcDeviceType;
+                deviceStatus.MacAddress = hcStatus.MacAddress;
+            }
             return true;
         }
 
