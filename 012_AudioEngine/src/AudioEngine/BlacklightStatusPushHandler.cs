@@ -55,8 +55,8 @@ namespace AudioEngine {
         private readonly HcDeviceStatusSet mHcDeviceStatusSet;
 
         /// <summary>
-        /// Guards only the map, because the device setting push and the query status push can
-        /// arrive on different callbacks.
+        /// Guards the map and the writes to stored status objects, because the device setting push
+        /// and the query status push can arrive on different callbacks.
         /// </summary>
         private readonly object mDeviceStatusLock = new object();
         #endregion
@@ -166,9 +166,11 @@ namespace AudioEngine {
 
             // These writes change the stored status object itself, which is the same instance the
             // status map holds.
-            newDeviceStatus.DanteSampleRateStatus = lHcDeviceStatus.SampleRateStatus;
-            newDeviceStatus.HcType = lHcDeviceStatus.HcDeviceType;
-            newDeviceStatus.MacAddress = lHcDeviceStatus.MacAddress;
+            lock (mDeviceStatusLock) {
+                newDeviceStatus.DanteSampleRateStatus = lHcDeviceStatus.SampleRateStatus;
+                newDeviceStatus.HcType = lHcDeviceStatus.HcDeviceType;
+                newDeviceStatus.MacAddress = lHcDeviceStatus.MacAddress;
+            }
 
 
             return true;
