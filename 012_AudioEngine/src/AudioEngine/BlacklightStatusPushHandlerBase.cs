@@ -116,9 +116,12 @@ namespace AudioEngine
             }
             // The shared status object is assigned, not copied, so later rate updates show
             // through.
-            deviceStatus.DanteSampleRateStatus = hcDeviceStatus.SampleRateStatus;
-            deviceStatus.HcType = hcDeviceStatus.HcDeviceType;
-            deviceStatus.MacAddress = hcDeviceStatus.MacAddress;
+            lock (syncRoot)
+            {
+                deviceStatus.DanteSampleRateStatus = hcDeviceStatus.SampleRateStatus;
+                deviceStatus.HcType = hcDeviceStatus.HcDeviceType;
+                deviceStatus.MacAddress = hcDeviceStatus.MacAddress;
+            }
             return true;
         }
 
