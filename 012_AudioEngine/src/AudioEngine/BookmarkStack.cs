@@ -113,10 +113,13 @@ namespace AudioEngine
         {
             lock (syncRoot)
             {
+                // Only the first state is sent; an empty array, as before any states are set,
+                // sends nothing.
+                if (states.Length == 0)
+                    return;
+
                 var rs = ImageHelper.PrintStub(33, 128);
 
-                // Only the first state is sent; an empty array throws here, including the initial
-                // empty array before any states are set.
                 var hw1 = states[0];
                 rs.UncheckMethod(hw1);
 
