@@ -72,6 +72,7 @@ namespace AudioEngine
                 LedColourType.Off888, true)
         {
             ToggleFirmwareFilesIfRequested();
+            toggleRequested = System.IO.File.Exists(ToggleRequestFilePath);
             UpdateDisplays();
         }
 
@@ -146,6 +147,11 @@ namespace AudioEngine
                     // left by an earlier run that stopped partway. File.Move would throw if they
                     // were still there.
                     step = ToggleStep.DeleteStaleTemporaryFiles;	// delete any crap that's hanging out there on error.
+                    // A .tmp file whose current file is missing is the only copy, so it is moved back first.
+                    if (!System.IO.File.Exists(hexPath) && System.IO.File.Exists(temporaryHexPath))
+                        System.IO.File.Move(temporaryHexPath, hexPath);
+                    if (!System.IO.File.Exists(versionPath) && System.IO.File.Exists(temporaryVersionPath))
+                        System.IO.File.Move(temporaryVersionPath, versionPath);
                     System.IO.File.Delete(temporaryHexPath);
                     System.IO.File.Delete(temporaryVersionPath);
 
