@@ -243,22 +243,30 @@ namespace AudioEngine
             }
 
             // Atomically claims a process-wide busy flag from 0 to 1; a second concurrent request
-            // sees 1 and is refused. Nothing in this class sets the flag back to 0.
+            // sees 1 and is refused. This class sets the flag back to 0 only if starting fails.
             if (Interlocked.CompareExchange(ref DriveAttribute.queryHeader, 1, 0) != 0)
             {
                 IOFirmwareUpdater.Trace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
 
-            // A card with no file mapping throws here, after the busy flag was set.
-            byte[] firmware = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card, local));
+            try
+            {
+                // A card with no file mapping throws here, after the busy flag was set.
+                byte[] firmware = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card, local));
 
-            OnUpdateStarting();
-                
-            SendFirmwareData(firmware);
-            // The mask keeps the low byte, so Lattice cards are sent with their base numbers:
-            // Card023ALattice (257) goes as 1, the same as Card023A.
-            StartUpdate(pid, session, card & (FirmwareCard)0xFF, firmware.Length);
+                OnUpdateStarting();
+
+                SendFirmwareData(firmware);
+                // The mask keeps the low byte, so Lattice cards are sent with their base numbers:
+                // Card023ALattice (257) goes as 1, the same as Card023A.
+                StartUpdate(pid, session, card & (FirmwareCard)0xFF, firmware.Length);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref DriveAttribute.queryHeader, 0);
+                throw;
+            }
 
             return true;
         }
