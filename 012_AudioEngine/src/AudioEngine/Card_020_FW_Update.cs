@@ -130,6 +130,7 @@ namespace AudioEngine
         readonly UpdateListFunction updateList;
         uint currentVersion;
         uint hardwareRevision;
+        int updateRunning;
         #endregion
 
         #region Construction/Destruction
@@ -255,6 +256,11 @@ namespace AudioEngine
         /// </summary>
         internal void SortVector()
         {
+            if (Interlocked.CompareExchange(ref updateRunning, 1, 0) != 0)
+            {
+                return;
+            }
+
 			// A background thread will not keep the process alive if it exits during programming.
 			var thread = new Thread ( RunUpdate ) { IsBackground = true, Name = "020 Card Firmware Update" };
             thread.Start();
@@ -309,6 +315,10 @@ namespace AudioEngine
             {
 				trace.TraceEvent( TraceEventType.Error, 0, "Update of 020 card firmware failed with: {0}", e.Message );
                 StatusBar.VectorEditorAspectToken.UncheckAction ( new ErrorMsgEventArgs ( "Firmware update of 020 card failed.", FirmwareMessageClass ) );
+            }
+            finally
+            {
+                Interlocked.Exchange(ref updateRunning, 0);
             }
         }
 
@@ -368,6 +378,7 @@ namespace AudioEngine
 		private sealed class UpdateListFunction : AssignerFunction
 		{
 		    private readonly OutlineCollection owner;
+		    private volatile bool updateOffered;
 
 		    public UpdateListFunction(OutlineCollection formData)
                 : base ( "DspFirmwareUpdateList", AssignerRegularity.Label)
@@ -383,16 +394,21 @@ namespace AudioEngine
 
             public void ShowVersion(string oldVersion, string newVersion, string message, bool showUpdate)
             {
+                updateOffered = showUpdate;
                 // Just reuse what we have - we always just need one module
                 SendToDisplays(new VersionListValueEventArgs(new VersionData[1] { new VersionData("020 Card", oldVersion, newVersion, message, showUpdate, 0, 0, 0) }));
             }
 
             /// <summary>
-            /// Any input on this function starts an update without checking whether one is already
+            /// Input on this function starts an update when one is offered and none is already
             /// running.
             /// </summary>
             protected override void Input(ValueEventArgs v)
 			{
+				if (!updateOffered)
+				{
+					return;
+				}
 				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent ( TraceEventType.Information, 0, "User requested 020 card firmware update." );
                 owner.SortVector();
 			}
