@@ -34,12 +34,12 @@ namespace AudioEngine
 				{
 					return null;
 				}
-				// An error response is logged and the loop continues with another request, without
-				// counting a block.
+				// An error response is logged and ends the loop, without counting a block.
 				if (response.DeploySelection())
 				{
 					string error = response.JoinTreeNode();
 					trace.TraceEvent(TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", displayName, error);
+					finished = true;
 				}
 				else
 				{
