@@ -60,10 +60,9 @@ namespace AudioEngine {
         }
 
         /// <summary>
-        /// Clears card 0 only, which sends an empty display entry for it; card 1 keeps its last
-        /// reported version.
+        /// Clears both cards, which sends an empty display entry for each.
         /// </summary>
-        public void InsertTeltanex() => SetCurrentVersion(0);
+        public void InsertTeltanex() { SetCurrentVersion(0); SetCurrentVersion(1); }
 
         public uint EnableTeltanex(int card) => currentVersions[card];
 
