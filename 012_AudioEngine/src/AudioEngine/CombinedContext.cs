@@ -109,7 +109,7 @@ namespace AudioEngine
             }
 
             // Takes the shared in-progress flag atomically, so two concurrent requests cannot both
-            // start. Nothing here resets it.
+            // start. It is only reset here if reading or sending fails.
             if (Interlocked.CompareExchange(ref ContextList.categoryHeader, 1, 0) != 0)
             {
                 IOFirmwareUpdater.Trace.TraceEvent(TraceEventType.Warning, 0,
@@ -119,13 +119,21 @@ namespace AudioEngine
 
             // The image is read before any message is sent; an unknown card has already thrown in
             // TraceUpdateRequest.
-            var image = UpdateFileAccess.ReadFileIntoMemory(GetFirmwarePath(card));
+            try
+            {
+                var image = UpdateFileAccess.ReadFileIntoMemory(GetFirmwarePath(card));
 
-            OnUpdateStarted();
-            // The image goes out before the request that refers to it, and both use the active
-            // connection.
-            SendFirmwareImage(image);
-            SendUpdateRequest(credentialsCheckerUtilityPortId, applicationId, card, image.Length);
+                OnUpdateStarted();
+                // The image goes out before the request that refers to it, and both use the active
+                // connection.
+                SendFirmwareImage(image);
+                SendUpdateRequest(credentialsCheckerUtilityPortId, applicationId, card, image.Length);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref ContextList.categoryHeader, 0);
+                throw;
+            }
 
             return true;
         }
