@@ -25,8 +25,7 @@ namespace AudioEngine
             var logsStringBuilder = new StringBuilder();
             var linkLogBlockCount = 0u;
             var linkNoLogs = false;
-            // The loop ends on an empty block or on the block cap. An error reply ends nothing and
-            // the request is simply sent again.
+            // The loop ends on an empty block, on an error reply, or on the block cap.
             while (!linkNoLogs)
             {
                 var txtOpenMessage = TxMessage.Allocate(14, 128);
@@ -46,6 +45,7 @@ namespace AudioEngine
                                                                  0,
                                                                  "Receiving logs failed with error from {0} DSP: {1}", prAsset,
                                                                  dwBootMemory);
+                    linkNoLogs = true;
                 }
                 else
                 {
