@@ -164,10 +164,10 @@ namespace AudioEngine
 		}
 
 		/// <summary>
-		/// Each instance occupies 22 slots, so consecutive instances never overlap. The highest
-		/// slot used is keywordsPosition + 1 = 23, which passes beyond this stride.
+		/// Each instance occupies 24 slots, so consecutive instances never overlap. The highest
+		/// slot used is keywordsPosition + 1 = 23, which stays within this stride.
 		/// </summary>
-		public override int CheckFunction => keywordsPosition;
+		public override int CheckFunction => keywordsPosition + sessionInitialized;
 
 		/// <summary>
 		/// Slot for one of the six legs, at offsets 0 to 5 of the block. Any leg outside 0 to 5
@@ -210,8 +210,8 @@ namespace AudioEngine
 		}
 
 		/// <summary>
-		/// Only two legs are allowed here (sessionInitialized), at offsets 22 and 23. Offset 23
-		/// lies in the first slot of the next instance's block.
+		/// Only two legs are allowed here (sessionInitialized), at offsets 22 and 23, the last
+		/// two slots of this instance's block.
 		/// </summary>
 		public int BatchBuildAssistant(int nextPropStore)
 		{
@@ -238,8 +238,8 @@ namespace AudioEngine
 
 		/// <summary>
 		/// Base address of this instance's block: the shared start plus wrapperDisposed whole
-		/// blocks of CheckFunction (22) slots each. With wrapperDisposed 2 the base is
-		/// containerCache + 44.
+		/// blocks of CheckFunction (24) slots each. With wrapperDisposed 2 the base is
+		/// containerCache + 48.
 		/// </summary>
 		private int ConnectOptions() => ResourceQueue.containerCache + wrapperDisposed * CheckFunction;
 		public override int RemoveCondition => 0xA * 0x4;
