@@ -317,7 +317,7 @@ namespace AudioEngine
 
             /// <summary>
             /// Starts at most one update at a time. The flag moves from 0 to 1 atomically, and
-            /// RunUpdate's finally block moves it back. Any request made while the flag is 1 is
+            /// RunUpdate moves it back on every exit. Any request made while the flag is 1 is
             /// dropped.
             /// </summary>
             protected override void Input(ValueEventArgs e)
@@ -373,6 +373,7 @@ namespace AudioEngine
                 if (qs == null)
                 {
                     ShowProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref ActionSite.captionID);
                     return;
                 }
 
@@ -383,6 +384,7 @@ namespace AudioEngine
                 {
                     ShowProgress(false, "Firmware update of " + hardwareDisplayName + " failed - invalid hardware revision",
                         0);
+                    Interlocked.Decrement(ref ActionSite.captionID);
                     return;
                 }
 
@@ -390,6 +392,7 @@ namespace AudioEngine
                 {
                     ShowProgress(false,
                         "Firmware update of " + hardwareDisplayName + " failed - invalid current or required version", 0);
+                    Interlocked.Decrement(ref ActionSite.captionID);
                     return;
                 }
 
@@ -398,6 +401,7 @@ namespace AudioEngine
                 {
                     ShowProgress(false, "Firmware update of " + hardwareDisplayName + " failed - unknown firmware devices",
                         0);
+                    Interlocked.Decrement(ref ActionSite.captionID);
                     return;
                 }
 
@@ -406,6 +410,7 @@ namespace AudioEngine
                 {
                     ShowProgress(false, "Firmware update of " + hardwareDisplayName + " failed - unknown programmer file",
                         0);
+                    Interlocked.Decrement(ref ActionSite.captionID);
                     return;
                 }
 
