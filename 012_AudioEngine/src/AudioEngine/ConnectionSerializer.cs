@@ -166,8 +166,8 @@ namespace AudioEngine
 				this.SendProgress(true, "Beginning D120 firmware export", 0);
 
 				var driveInfo = DriveInfo.GetDrives();
-				// Only the first removable drive found is used.
-				var destinationDrive = driveInfo.FirstOrDefault(drive => drive.DriveType == DriveType.Removable);
+				// Only the first ready removable drive found is used.
+				var destinationDrive = driveInfo.FirstOrDefault(drive => drive.DriveType == DriveType.Removable && drive.IsReady);
 
 				if (destinationDrive == null)
 				{

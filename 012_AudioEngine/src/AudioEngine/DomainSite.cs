@@ -191,9 +191,9 @@ namespace AudioEngine
                 Tracer.TraceEvent(TraceEventType.Information, 0, "User requested D120 card firmware export.");
                 ShowProgress(true, "Beginning D120 firmware export", 0);
 
-                // Uses the first removable drive GetDrives returns. If several are attached, the
+                // Uses the first ready removable drive GetDrives returns. If several are attached, the
                 // others are ignored.
-                DriveInfo driveInfo = DriveInfo.GetDrives().FirstOrDefault( (DriveInfo drive) => drive.DriveType == DriveType.Removable );
+                DriveInfo driveInfo = DriveInfo.GetDrives().FirstOrDefault( (DriveInfo drive) => drive.DriveType == DriveType.Removable && drive.IsReady );
                 if(driveInfo == null)
                 {
                     ShowProgress(false, "Could not find a removable drive to export to", 0);
