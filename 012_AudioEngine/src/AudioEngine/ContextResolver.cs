@@ -22,7 +22,7 @@ namespace AudioEngine
         /// Requests blocks until an empty block arrives, then acknowledges with the number of
         /// blocks received. Returns null if any reply is missing, and anything gathered so far is
         /// dropped. An error reply is logged and the request is sent again without counting a
-        /// block. If errors keep coming, the loop never ends.
+        /// block. If more than maxBlocks error replies arrive, null is returned.
         /// </summary>
         public static string CheckComponent(Connection connection)
         {
@@ -30,6 +30,7 @@ namespace AudioEngine
             SeveritySrc.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Requesting logs from {0} DSP", dspName);
             string logs = "";
             uint blockCount = 0;
+            uint errorCount = 0;
             bool finished = false;
             while (!finished)
             {
@@ -43,6 +44,7 @@ namespace AudioEngine
                 {
                     string error = reply.LoadTextFile();
                     SeveritySrc.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", dspName, error);
+                    errorCount++;
                 }
                 else
                 {
@@ -59,6 +61,10 @@ namespace AudioEngine
                 }
                 // Called for every reply after use, including error replies.
                 ConnectionConverter.HideTreeNode(reply);
+                if (errorCount > maxBlocks)
+                {
+                    return null;
+                }
                 // Gives up after 644 blocks, with maxBlocks at 643. The partial logs are returned
                 // without an acknowledgement being sent.
                 if (blockCount > maxBlocks)
