@@ -268,7 +268,7 @@ namespace AudioEngine
                     FirmwareUpdater.DspDisplayName, FirmwareUpdater.HardwareVariant.ToDescription());
 
                 // The shared token allows only one firmware update at a time across all updaters.
-                // It is set to 1 here and released in RunUpdate's finally block. If Start throws,
+                // It is set to 1 here and released when RunUpdate ends. If Start throws,
                 // the token is never released.
                 if (Interlocked.CompareExchange(ref AddinSerializer.nameToken, 1, 0) == 0)
                 {
@@ -311,6 +311,7 @@ namespace AudioEngine
                 if (!(state is UpdateRequest updateRequest))
                 {
                     ShowProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref AddinSerializer.nameToken);
                     return;
                 }
 
@@ -319,6 +320,7 @@ namespace AudioEngine
                 if (!DspSoundCardHardwareVariantHelpers.Is020HardwareVariant(updateRequest.HardwareVariant))
                 {
                     ShowProgress(false, "Firmware update of " + dspDisplayName + " failed - invalid hardware revision", 0);
+                    Interlocked.Decrement(ref AddinSerializer.nameToken);
                     return;
                 }
 
@@ -328,18 +330,21 @@ namespace AudioEngine
                 ||  updateRequest.RequiredVersion == 0u)
                 {
                     ShowProgress(false, "Firmware update of " + dspDisplayName + " failed - invalid current or required version", 0);
+                    Interlocked.Decrement(ref AddinSerializer.nameToken);
                     return;
                 }
 
                 if (!RequiredDevices.TryGetValue(updateRequest.HardwareVariant, out List<string[]> cableFilter))
                 {
                     ShowProgress(false, "Firmware update of " + dspDisplayName + " failed - unknown firmware devices", 0);
+                    Interlocked.Decrement(ref AddinSerializer.nameToken);
                     return;
                 }
 
                 if (!ProgrammerFileNames.TryGetValue(updateRequest.HardwareVariant, out string programmerFile))
                 {
                     ShowProgress(false, "Firmware update of " + dspDisplayName + " failed - unknown programmer file", 0);
+                    Interlocked.Decrement(ref AddinSerializer.nameToken);
                     return;
                 }
 

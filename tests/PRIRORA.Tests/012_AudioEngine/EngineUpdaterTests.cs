@@ -203,6 +203,31 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void A020CardUpdateRefusedForMissingVersionsLetsTheNextUpdateStart()
+        {
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            Type type = typeof(Connection).Assembly.GetType("AudioEngine.Dsp020SoundCardFirmwareUpdater");
+            object updater = Activator.CreateInstance(type, "TestRefused020", "Test DSP");
+            var update = (AssignerFunction)type.GetField("firmwareUpdate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(updater);
+            FieldInfo inProgress = typeof(Connection).Assembly.GetType("AudioEngine.AddinSerializer").GetField("nameToken");
+            Func<string> message = () => (update.LastDisplayedValue as ProgressPopupValueEventArgs)?.Message;
+            try
+            {
+                // Not connected: both versions are 0, so the run stops before programming.
+                update.GetType().GetMethod("Input", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(update, new object[] { new ValueEventArgs() });
+                for (int wait = 0; wait < 100 && (message() == null || (int)inProgress.GetValue(null) != 0); wait++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.EndsWith("failed - invalid current or required version", message());
+                Assert.Equal(0, (int)inProgress.GetValue(null));
+            }
+            finally
+            {
+                inProgress.SetValue(null, 0);
+            }
+        }
+
+        [Fact]
         public void TheD124CardsVersionsFromTheDspAreShownPerCard()
         {
             lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
