@@ -157,10 +157,13 @@ namespace AudioEngine
         {
             // Example: source 5 with parentFont still -1 is not sent, since the hardware would get
             // a -1 input.
-            if(propStoreSet != queryID && ((propStoreSet != previousHandler || parentFont != queryID) && (propStoreSet != activePropStore || namesDisposed != queryID)))
-                GenerateSelection();
-            if(reasonEnabled != queryID)
-                ReduceAssembly();
+            lock(cancelCount)
+            {
+                if(propStoreSet != queryID && ((propStoreSet != previousHandler || parentFont != queryID) && (propStoreSet != activePropStore || namesDisposed != queryID)))
+                    GenerateSelection();
+                if(reasonEnabled != queryID)
+                    ReduceAssembly();
+            }
         }
         public interface ToolboxProvider
         {
