@@ -39,6 +39,7 @@ namespace AudioEngine
             var concatenatedLogs = "";
             // The count is needed for the acknowledge message sent after the loop.
             uint blockCount      = 0; // Always need the number of blocks
+            uint errorCount      = 0;
             var moreToRead       = false;
             // The flag name is inverted: the loop runs until an empty block marks the end of the
             // logs.
@@ -57,6 +58,7 @@ namespace AudioEngine
                 if (error)
                 {
                     var errorString = response.DeleteAspect();
+                    errorCount++;
                     trace.TraceEvent(
                         TraceEventType.Error,
                         0,
@@ -84,7 +86,7 @@ namespace AudioEngine
 
                 // The cap stops the loop if the DSP never sends the empty end block; the logs
                 // gathered so far are returned without an acknowledge.
-                if (blockCount > MaxBlockCount)
+                if (blockCount + errorCount > MaxBlockCount)
                 {
                     trace.TraceEvent(
                         TraceEventType.Error,
