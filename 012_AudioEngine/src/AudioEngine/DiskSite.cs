@@ -92,17 +92,18 @@ namespace AudioEngine
 
             var requiredVersion = requiredVersions[HardwareRevision];
 
-            // Processing continues after this and the later status sends, so the final send below
-            // replaces the message shown.
+            // Processing stops after each error send, so the error message stays shown.
             if (requiredVersion == 0)
             {
                 versionFunction.SendVersion("", "", "Error: Missing update file", false);
+                return;
             }
 
             if (CurrentVersion == 0 || CurrentVersion == 1)
             {
                 Log.TraceEvent(TraceEventType.Error, 0, cardName + " 020 card firmware current version is missing: " + CurrentVersion);
                 versionFunction.SendVersion("", "", "Error: No current version", false);
+                return;
             }
 
             var current = CurrentVersion.ToString(System.Globalization.CultureInfo.InvariantCulture);
