@@ -94,13 +94,14 @@ internal sealed class DockingPaneCollection : MenuItemInfo {
         var requiredVersion = requiredVersions[HardwareRevision];
         if (requiredVersion == 0) {
             versionData.ShowVersion("", "", "Error: Missing update file", false);
+            return;
         }
-        // A reported version of 0 or 1 is treated as no usable version from the card. Execution
-        // still continues to the comparison below.
+        // A reported version of 0 or 1 is treated as no usable version from the card.
         if (CurrentVersion == 0 || CurrentVersion == 1) {
             Tracer.TraceEvent(TraceEventType.Error, 0,
                               $"{CheckMenuItem} 020 card firmware current version is missing: {CurrentVersion}");
             versionData.ShowVersion("", "", "Error: No current version", false);
+            return;
         }
         string current = CurrentVersion.ToString(CultureInfo.InvariantCulture);
         string required = requiredVersion.ToString(CultureInfo.InvariantCulture);
