@@ -1446,10 +1446,12 @@ namespace AudioEngine
             try
             {
                 var saveObj = new IpAddressFileMemento(lastWrapper);
-                TextWriter writer = new StreamWriter(path);
-                var xSerial = new XmlSerializer(typeof (IpAddressFileMemento));
-                xSerial.Serialize(writer, saveObj);
-                writer.Close();
+                using (TextWriter writer = new StreamWriter(path))
+                {
+                    var xSerial = new XmlSerializer(typeof (IpAddressFileMemento));
+                    xSerial.Serialize(writer, saveObj);
+                    writer.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -1467,10 +1469,13 @@ namespace AudioEngine
 
             if (File.Exists(ipAddrStringFileName))
             {
-                TextReader tr = new StreamReader(ipAddrStringFileName);
-                var xSer = new XmlSerializer(typeof (IpAddressFileMemento));
-                var loadObj = (IpAddressFileMemento) xSer.Deserialize(tr);
-                tr.Close();
+                IpAddressFileMemento loadObj;
+                using (TextReader tr = new StreamReader(ipAddrStringFileName))
+                {
+                    var xSer = new XmlSerializer(typeof (IpAddressFileMemento));
+                    loadObj = (IpAddressFileMemento) xSer.Deserialize(tr);
+                    tr.Close();
+                }
                 if (loadObj != null)
                 {
                     // Ranks in the file replace the starting entries. Ranks absent from the file
@@ -2838,7 +2843,7 @@ namespace AudioEngine
             public void EditDrive()
             {
                 timerInstance = 0;
-                wrapperDisposed.UncheckMethod(0);
+                activeManager.UncheckMethod(0);
                 filterInitialized.ConnectBitmap();
             }
         }
