@@ -111,6 +111,15 @@ namespace AudioEngine
             {
                 // Blacklight port 0 corresponds to the main data link - the "lower" port;
                 status.BlacklightPortIndex = 0;       // This BL device is connected to the "lower" port.
+                try
+                {
+                    RaiseBlacklightDeviceStatusChanged(new BlacklightDeviceStatusEventArgs(status));
+                }
+                finally
+                {
+                    status.BlacklightPortIndex = 1;   // Keep the stored status on its own port for later lookups.
+                }
+                return;
             }
 
             RaiseBlacklightDeviceStatusChanged(new BlacklightDeviceStatusEventArgs(status));
