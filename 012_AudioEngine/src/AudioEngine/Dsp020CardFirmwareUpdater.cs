@@ -378,6 +378,7 @@ namespace AudioEngine
                 if (updateParameters == null)
                 {
                     this.SendProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref BitmapTable.wrapperLength);
                     return;
                 }
 
@@ -386,6 +387,7 @@ namespace AudioEngine
                 if (!ConsoleHardwareConfiguration.DspSoundCardHardwareVariantHelpers.Is020HardwareVariant(updateParameters.HardwareVariant))
                 {
                     this.SendProgress(false, "Firmware update of " + title + " failed - invalid hardware revision", 0);
+                    Interlocked.Decrement(ref BitmapTable.wrapperLength);
                     return;
                 }
 
@@ -394,6 +396,7 @@ namespace AudioEngine
                 if (updateParameters.CurrentVersion == 0 || updateParameters.RequiredVersion == 0)
                 {
                     this.SendProgress(false, "Firmware update of " + title + " failed - invalid current or required version", 0);
+                    Interlocked.Decrement(ref BitmapTable.wrapperLength);
                     return;
                 }
 
@@ -401,6 +404,7 @@ namespace AudioEngine
                 if (!Programming.TryGetValue(updateParameters.HardwareVariant, out deviceList))
                 {
                     this.SendProgress(false, "Firmware update of " + title + " failed - unknown firmware devices", 0);
+                    Interlocked.Decrement(ref BitmapTable.wrapperLength);
                     return;
                 }
 
@@ -408,6 +412,7 @@ namespace AudioEngine
                 if (!ProgrammerFile.TryGetValue(updateParameters.HardwareVariant, out programmerFile))
                 {
                     this.SendProgress(false, "Firmware update of " + title + " failed - unknown programmer file", 0);
+                    Interlocked.Decrement(ref BitmapTable.wrapperLength);
                     return;
                 }
 
