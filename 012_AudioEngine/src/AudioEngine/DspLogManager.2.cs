@@ -41,12 +41,12 @@ namespace AudioEngine
                     return null;
                 }
 
-                // An error reply adds no text and does not end the loop; the next request is sent
-                // anyway.
+                // An error reply adds no text and ends the loop.
                 if (reply.EnableClient())
                 {
                     string text = reply.FormatMenu();
                     log.TraceEvent(TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", dspName, text);
+                    finished = true;
                 }
                 else
                 {
