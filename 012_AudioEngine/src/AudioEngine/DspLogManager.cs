@@ -38,12 +38,13 @@ namespace AudioEngine
                 {
                     return null;
                 }
-                // A failed reply is logged and the loop asks again; the count is not advanced, so
-                // repeated failures repeat until a reply succeeds.
+                // A failed reply is logged and ends the loop; blocks already collected are still
+                // acknowledged.
                 if (templateSet.InsertGroup())
                 {
                     string text = templateSet.SaveMenu();
                     Log.TraceEvent(TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", dspName, text);
+                    flag = true;
                 }
                 else
                 {
