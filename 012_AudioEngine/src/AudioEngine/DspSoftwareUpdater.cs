@@ -162,10 +162,10 @@ namespace AudioEngine
                     return "";
                 }
 
-                // Reads a fixed 16-byte window after the marker. If fewer than 16 bytes follow it,
-                // GetString throws. The version ends at the first space, so a version of 16 or
+                // Reads a window of up to 16 bytes after the marker. If fewer than 16 bytes follow it,
+                // the window is shortened to what remains. The version ends at the first space, so a version of 16 or
                 // more characters with no space inside the window returns empty.
-                var textFromStart = Encoding.ASCII.GetString(fileContentBytes, index + VersionMarker.Length, 16);
+                var textFromStart = Encoding.ASCII.GetString(fileContentBytes, index + VersionMarker.Length, Math.Min(16, fileContentBytes.Length - (index + VersionMarker.Length)));
                 var firstSpaceIndex = textFromStart.IndexOf(' ');
 
                 if (firstSpaceIndex <= 0)
@@ -253,6 +253,11 @@ namespace AudioEngine
         /// </summary>
         private void UpdateFile(string srcFilePath, string destFileName)
         {
+            if (ReadFile(srcFilePath) == null)
+            {
+                return;
+            }
+
             DeleteFile(destFileName);
             SendFile(srcFilePath, destFileName);
             MakeBootFile(destFileName);
@@ -283,7 +288,7 @@ namespace AudioEngine
             // Sends the file in chunks of at most 1048576 bytes, each with its own message
             // carrying the file name and chunk size. A 2500000-byte file goes as 1048576, 1048576
             // and 402848. The message is allocated at 1049600, which leaves 1024 bytes for the
-            // name and size fields. An unreadable or empty file sends nothing, but the delete and
+            // name and size fields. An empty file sends nothing, but the delete and
             // boot messages are still sent.
             while (length > 0)
             {

@@ -189,9 +189,8 @@ namespace AudioEngine
 				{
 					return "";
 				}
-				// Reads a fixed 16 bytes after the marker, so the file must hold at least that
-				// many bytes past it or GetString throws.
-				string version = Encoding.ASCII.GetString(data, markerIndex + VersionMarker.Length, 16);
+				// Reads up to 16 bytes after the marker, fewer when the file ends sooner.
+				string version = Encoding.ASCII.GetString(data, markerIndex + VersionMarker.Length, Math.Min(16, data.Length - (markerIndex + VersionMarker.Length)));
 				int spaceIndex = version.IndexOf(' ');
 				// A version needs a space terminator within those 16 bytes; a leading space or
 				// none gives an empty version.

@@ -220,12 +220,11 @@ namespace AudioEngine
                     return "";
                 }
 
-                // GetString throws if fewer than 16 bytes follow the tag, and nothing here catches
-                // that.
+                // Up to 16 bytes after the tag are read; fewer when the file ends sooner.
                 string tagStr = System.Text.Encoding.ASCII.GetString(
                     fileData,
                     versionTagLocation + @"This is the software version ".Length,
-                    16);
+                    System.Math.Min(16, fileData.Length - (versionTagLocation + @"This is the software version ".Length)));
                 int lastChar = tagStr.IndexOf(' ');
                 // A version with no space within 16 characters, or starting with a space, gives an
                 // empty string.

@@ -164,9 +164,9 @@ namespace AudioEngine
                     return "";
                 }
 
-                // Reads a fixed 16-byte window after the marker. GetString throws if the marker
+                // Reads a window of up to 16 bytes after the marker, shortened when the marker
                 // sits closer than 16 bytes to the end of the file.
-                var trimmed = System.Text.Encoding.ASCII.GetString(bytes, pos + VersionMarker.Length, 16);
+                var trimmed = System.Text.Encoding.ASCII.GetString(bytes, pos + VersionMarker.Length, Math.Min(16, bytes.Length - (pos + VersionMarker.Length)));
                 // The version must end in a space inside the window. For "1.2.3 build" the result
                 // is "1.2.3", and a version of 16 characters or more gives "".
                 var t = trimmed.IndexOf(' ');

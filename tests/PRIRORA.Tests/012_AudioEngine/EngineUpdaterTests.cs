@@ -70,19 +70,48 @@ namespace PRIRORA.Tests.AudioEngine
                     Assert.Equal(new[] { 21, 8 }, dsp.ReadHeader());
                     Assert.Equal(Name("app.rtb"), dsp.ReadBytes(8));
 
-                    // A variant with no app file sends nothing; a monitor file that cannot be read
-                    // sends no data, only the delete and the boot mark.
+                    // A variant with no app file sends nothing; nor does a monitor file that cannot be
+                    // read, so the DSP's file is neither deleted nor marked bootable: the next
+                    // message is the app file's delete again.
                     updaterType.GetMethod("UpdateApp").Invoke(updater, new object[] { DspHardwareVariant.Unknown });
                     updaterType.GetMethod("UpdateMonitor").Invoke(updater, null);
+                    updaterType.GetMethod("UpdateApp").Invoke(updater, new object[] { DspHardwareVariant.SingleIntelXeonE51650 });
                     Assert.Equal(new[] { 22, 8 }, dsp.ReadHeader());
-                    Assert.Equal(Name("mon.rtb"), dsp.ReadBytes(8));
-                    Assert.Equal(new[] { 21, 8 }, dsp.ReadHeader());
-                    Assert.Equal(Name("mon.rtb"), dsp.ReadBytes(8));
+                    Assert.Equal(Name("app.rtb"), dsp.ReadBytes(8));
                 }
             }
             finally
             {
                 File.Delete(appFile);
+            }
+        }
+
+        [Fact]
+        public void TheRequiredVersionIsReadAfterAMarkerNearTheFileEnd()
+        {
+            string nearEnd = Path.GetTempFileName();
+            File.WriteAllBytes(nearEnd, Encoding.ASCII.GetBytes("app: This is the software version 4.5 "));
+            PRIRORA.UtilsLib.HardwarePlatform platform = PRIRORA.UtilsLib.ProcessUtil.HardwarePlatform;
+            try
+            {
+                // The version function registers with the console's assigner (as the backup DSP's,
+                // the main one being another test's); the app files are read only on a console.
+                lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+                PRIRORA.UtilsLib.ProcessUtil.SetHardwarePlatform(PRIRORA.UtilsLib.HardwarePlatform.TempestConsole);
+                Type updaterType = typeof(Connection).Assembly.GetType("AudioEngine.DspSoftwareUpdater");
+                object updater = Activator.CreateInstance(updaterType, new Connection("Test DSP", RedundancyRank.Backup), "no-monitor-file.rtb",
+                    new Dictionary<DspHardwareVariant, string>
+                    {
+                        { DspHardwareVariant.SingleIntelXeonE52697V2, nearEnd }
+                    });
+                MethodInfo required = updaterType.GetMethod("GetRequiredVersion");
+
+                Assert.Equal("4.5", required.Invoke(updater, new object[] { DspHardwareVariant.SingleIntelXeonE52697V2 }));
+            }
+            finally
+            {
+                PRIRORA.UtilsLib.ProcessUtil.SetHardwarePlatform(platform);
+                File.Delete(nearEnd);
             }
         }
 
