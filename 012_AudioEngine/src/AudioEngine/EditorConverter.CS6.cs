@@ -510,9 +510,9 @@ namespace AudioEngine
 
                 if (this.UpdateStream(configMsg, ignoreIsOn))
                 {
-                    // AutoResetEvent: a reply whose Set came after an earlier timeout stays
-                    // signalled and can be taken by the next request; the code check below catches
-                    // that case.
+                    // AutoResetEvent: a timed-out request stops expecting its reply and releases
+                    // one that raced the timeout, so a later request does not take it; the code
+                    // check below remains as a safeguard.
                     if (this.replyReceived.WaitOne(12000))
                     {
                         if (this.replyMessage.CommandNum == messageCode)
@@ -533,6 +533,12 @@ namespace AudioEngine
                     }
                     else
                     {
+                        this.expectedReplyCode = 0;
+                        if (this.replyReceived.WaitOne(0))
+                        {
+                            OptionsCollection.SplitStub(this.replyMessage);
+                        }
+
                         connectionTrace.TraceEvent(
                              TraceEventType.Error,
                              0,

@@ -204,6 +204,37 @@ namespace PRIRORA.Tests.AudioEngine
             }
         }
         [Fact]
+        public void AReplyThatComesAfterItsWaitTimedOutIsNotTakenAsTheNextRequestsReply()
+        {
+            using (var dsp = new Dsp())
+            {
+                dsp.Connect();
+                MethodInfo sendWaitReply = typeof(Connection).GetMethod("SendMessageWaitReply", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<int, object> request = code => sendWaitReply.Invoke(dsp.Connection, new object[] { TxMessage.Allocate(code, 128), true });
+
+                // The DSP answers the first request only after the wait has timed out.
+                Assert.Null(request(14));
+                Assert.Equal(new[] { 14, 0 }, dsp.ReadHeader());
+                byte[] late = Frame(14, new byte[] { 1, 0, 0, 0 });
+                dsp.Stream.Write(late, 0, late.Length);
+                Thread.Sleep(500);
+
+                // The next request gets its own reply.
+                var answer = new Thread(() =>
+                {
+                    dsp.ReadHeader();
+                    byte[] reply = Frame(15, new byte[] { 2, 0, 0, 0 });
+                    dsp.Stream.Write(reply, 0, reply.Length);
+                });
+                answer.Start();
+                object second = request(15);
+                answer.Join();
+                Assert.NotNull(second);
+                Assert.Equal(15, second.GetType().GetProperty("CommandNum").GetValue(second));
+            }
+        }
+
+        [Fact]
         public void DspCpuTemperaturesReachTheHardwareMonitorBySensorIndex()
         {
             using (var dsp = new Dsp())

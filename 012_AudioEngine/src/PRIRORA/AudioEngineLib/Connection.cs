@@ -410,6 +410,13 @@ namespace PRIRORA.AudioEngineLib
                         return null;
                     }
                     Trace.TraceEvent(TraceEventType.Error, 0, DisplayName + "SendMessageWaitReply timed out waiting for message code: " + expectedMsgId);
+                    // No wait is pending any more: a later reply goes to the handlers, and one that
+                    // raced the timeout is released, so the next request does not take it.
+                    _lastMessagePublished = 0;
+                    if (_receivedReplySignal.WaitOne(0))
+                    {
+                        ConnectionConverter.HideTreeNode(_lastMessageReceived);
+                    }
                 }
             }
             return null;
