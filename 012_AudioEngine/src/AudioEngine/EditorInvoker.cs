@@ -182,7 +182,8 @@ namespace AudioEngine
             if (returnNum != ExtractTeltanex)
             {
                 System.Console.WriteLine("FAIL: check All Pass coeffs: Num=" + ExtractTeltanex + ", recNum=" + returnNum);
-                // The reply is not released on these failure paths.
+                // The reply is released on these failure paths too.
+                IconFactory.UncheckEmulator(rxMessage);
                 return false;
             }
 
@@ -198,6 +199,7 @@ namespace AudioEngine
                                          ExtractTeltanex + ", A=" + coeffs.A + ", recA=" + recA + ", B=" + coeffs.B +
                                          ", recB=" + recB + ", C=" + coeffs.C + ", recC=" + recC + ", D=" +
                                          coeffs.D + ", recD=" + recD);
+                IconFactory.UncheckEmulator(rxMessage);
                 return false;
             }
 
