@@ -271,11 +271,12 @@ namespace AudioEngine
         #endregion Constructors
 
         /// <summary>
-        /// Clears the version shown for the first card.
+        /// Clears the version shown for both cards.
         /// </summary>
         public void UncheckMethod()
         {
             UpdateVersion(0, 0);
+            UpdateVersion(1, 0);
         }
 
         /// <summary>

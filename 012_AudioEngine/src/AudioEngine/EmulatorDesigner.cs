@@ -78,9 +78,9 @@ namespace AudioEngine
 
         public void ViewConnection()
         {
-            // Pushes a "no current version" status for card 0 only; card 1 keeps whatever it shows
-            // until a version report arrives.
+            // Pushes a "no current version" status for both cards until a version report arrives.
             DeleteClient(0, 0);
+            DeleteClient(1, 0);
         }
 
         #endregion
