@@ -206,7 +206,7 @@ namespace AudioEngine.External151
             }
 
             // Atomically claims the shared in-progress flag; only a caller that sees 0 goes on.
-            // Nothing shown here sets the flag back to 0.
+            // Only a failed firmware load here sets the flag back to 0.
             var previous = System.Threading.Interlocked.CompareExchange(ref ConnectionTable.nextPropStore, 1, 0);
 
             if (previous != 0)
@@ -216,9 +216,18 @@ namespace AudioEngine.External151
             }
 
             var path = GetFirmwarePath(cardType);
-            // If loading the file throws at this point, the in-progress flag stays set and no
+            // If loading the file throws at this point, the in-progress flag is cleared and no
             // update started event is raised.
-            var firmware = SymbolLoader.DeployIcon(path);
+            byte[] firmware;
+            try
+            {
+                firmware = SymbolLoader.DeployIcon(path);
+            }
+            catch
+            {
+                System.Threading.Interlocked.Exchange(ref ConnectionTable.nextPropStore, 0);
+                throw;
+            }
             // Listeners are told the update has started before the firmware is sent.
             this.OnUpdateStarted();
             this.SendFirmware(firmware);
