@@ -149,15 +149,24 @@ namespace AudioEngine
                 return false;
             }
             // Atomically sets the shared activeSession flag from 0 to 1. Only one update may
-            // start, and nothing here sets it back to 0.
+            // start, and it is set back to 0 here only if the file read fails.
             if (Interlocked.CompareExchange(ref LineSite.activeSession, 1, 0) != 0)
             {
                 IOFirmwareUpdater.Trace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
             // The file is read before any message is sent or event raised. If the read fails,
-            // nothing reaches the DSP, but the session flag stays set.
-            byte[] array = UpdateFileAccess.ReadFileIntoMemory(GetHexFilePath(card, isLocal));
+            // nothing reaches the DSP, and the session flag is cleared.
+            byte[] array;
+            try
+            {
+                array = UpdateFileAccess.ReadFileIntoMemory(GetHexFilePath(card, isLocal));
+            }
+            catch
+            {
+                Interlocked.Exchange(ref LineSite.activeSession, 0);
+                throw;
+            }
             OnUpdateStarted();
             // The data goes out before the request (message 78), which carries the same length so
             // the DSP can match them.
