@@ -116,16 +116,25 @@ namespace AudioEngine
                 return false;
             }
             
-            // Only one update at a time: the flag goes from 0 to 1 here and is not set back to 0
-            // in this class.
+            // Only one update at a time: the flag goes from 0 to 1 here and is set back to 0
+            // in this class only when the firmware file cannot be read.
             if (Interlocked.CompareExchange(ref MethodOptions.previousKeywords, 1, 0) != 0)
             {
                 ((TraceSource)IOFirmwareUpdater.Trace).TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
 
-            // Any read failure happens after the flag is set, which leaves it at 1.
-            byte[] data = UpdateFileAccess.ReadFileIntoMemory(GetFirmwarePath(card));
+            // Any read failure happens after the flag is set, so the flag is cleared before rethrowing.
+            byte[] data;
+            try
+            {
+                data = UpdateFileAccess.ReadFileIntoMemory(GetFirmwarePath(card));
+            }
+            catch
+            {
+                Interlocked.Exchange(ref MethodOptions.previousKeywords, 0);
+                throw;
+            }
             
             // The progress popup is reset first, then the data is sent, and then the start command
             // follows, so the device holds the image before the start arrives.
