@@ -183,9 +183,9 @@ namespace AudioEngine
 			{
 				byte[] data = ReadFile(path);
 				int markerIndex = IndexOf(data, ToAsciiBytes(VersionMarker));
-				// A marker at offset 0 is treated as not found, as is a missing or unreadable
+				// A missing marker is treated as not found, as is a missing or unreadable
 				// file.
-				if (markerIndex <= 0)
+				if (markerIndex < 0)
 				{
 					return "";
 				}
@@ -275,6 +275,15 @@ namespace AudioEngine
 		/// </summary>
 		private void UpdateFile(string sourcePath, string destinationFileName)
 		{
+			byte[] sourceData = ReadFile(sourcePath);
+			if (sourceData == null || sourceData.Length == 0)
+			{
+				trace.TraceEvent(TraceEventType.Error, 0, "UpdateFile: no data to send from '{0}'", new object[1]
+				{
+					sourcePath
+				});
+				return;
+			}
 			DeleteFile(destinationFileName);
 			SendFile(sourcePath, destinationFileName);
 			MakeBoot(destinationFileName);
@@ -301,8 +310,7 @@ namespace AudioEngine
 		{
 			trace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + sourcePath + ", destFileName=" + destinationFileName);
 			byte[] data = ReadFile(sourcePath);
-			// An unreadable file gives zero bytes, so nothing is sent but the delete and
-			// boot-marking still happen.
+			// An unreadable file gives zero bytes, so nothing is sent.
 			int remaining = ((data != null) ? data.Length : 0);
 			int offset = 0;
 			while (remaining > 0)
