@@ -64,6 +64,7 @@ namespace AudioEngine
             ratio = 0;
             attack = 0;
             release = 0;
+            holdSamples = 0;
             gain = 0;
             logToken = false;
             valuesInitialized = 1.0;

@@ -92,6 +92,25 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void AFreedCompressorComesBackWithNoHoldTime()
+        {
+            var connections = new RecordingConnections();
+            ProcessStore<CompProcess> store = NewStore<CompProcess>(connections, 1);
+
+            CompProcess comp = store.Allocate();
+            comp.HoldSamples = 480;
+            store.Free(comp);
+            connections.Sent.Clear();
+            Assert.Same(comp, store.Allocate());
+
+            // The hold sample count follows the block number, in state, both routes, the two
+            // flags, the sample rate and the four times.
+            KeyValuePair<int, byte[]> resent = connections.Sent.Last();
+            Assert.Equal(700, resent.Key);
+            Assert.Equal(0, BitConverter.ToInt32(resent.Value, 39));
+        }
+
+        [Fact]
         public void CompressorKeyFollowsTheMainInputUntilTheExternalSidechainIsUsed()
         {
             var connections = new RecordingConnections();

@@ -34,6 +34,7 @@ namespace PRIRORA.AudioEngineLib {
             m_ratio = 0.0;
             m_attack = 0.0;
             m_release = 0.0;
+            m_holdSamples = 0;
             m_gain = 0.0;
 
             m_filtIn = false;
