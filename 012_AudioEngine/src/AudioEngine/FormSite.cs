@@ -332,6 +332,7 @@ namespace AudioEngine
                 // The lock on replyLock allows only one waiting request at a time, so
                 // expectedReplyCode and reply belong to that caller.
                 var commandNum = message.CommandNum; //To verify if engine replies were without any delay
+                replyReceived.Reset();
                 expectedReplyCode = commandNum;
                 var sent = SendMessage(message, force);
 
@@ -358,6 +359,7 @@ namespace AudioEngine
                         traceSource.TraceEvent(TraceEventType.Error, 0, DisplayName + "SendMessageWaitReply timed out waiting for message code: " + commandNum);
                     }
                 }
+                expectedReplyCode = 0;
             }
             // Null means not sent, timed out or mismatched; callers must treat all three as
             // failure.
