@@ -155,9 +155,8 @@ namespace AudioEngine
                 var fileContentBytes = ReadFile(filePath);
                 int index = IndexOf(fileContentBytes, GetAsciiBytes(VersionMarker));
 
-                // Zero is treated as not found as well as -1, so a marker at the very start of the
-                // file yields no version. A null file read gives -1 here.
-                if (index <= 0)
+                // -1 means the marker was not found; a null file read gives -1 here.
+                if (index < 0)
                 {
                     return "";
                 }

@@ -214,8 +214,8 @@ namespace AudioEngine
             {
                 byte[] fileData = GroupTable.ReadFile(appRequiredVersionFile);
                 int versionTagLocation = GroupTable.FindTagLocation(fileData, GroupTable.StringToByteArray(@"This is the software version "));
-                // A tag found at offset 0 is also rejected here because of the "<= 0" test.
-                if (versionTagLocation <= 0)
+                // A tag found at offset 0 is accepted; only a missing tag (-1) is rejected.
+                if (versionTagLocation < 0)
                 {
                     return "";
                 }
@@ -325,11 +325,17 @@ namespace AudioEngine
 
         /// <summary>
         /// Order matters: delete the old file on the processor, send the new one, then make it
-        /// bootable. If the source file cannot be read, the delete and make-boot messages are still
-        /// sent with no data in between.
+        /// bootable. If the source file cannot be read or is empty, nothing is sent.
         /// </summary>
         private void DetachAction(string srcFilePath, string destFileName)
         {
+            byte[] srcBytes = GroupTable.ReadFile(srcFilePath);
+            if (srcBytes == null || srcBytes.Length == 0)
+            {
+                GroupTable.Severity.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Source file '{0}' is missing or empty; '{1}' left unchanged.", srcFilePath, destFileName);
+                return;
+            }
+
             this.ToggleDirectory(destFileName);
             this.CheckEmulator(srcFilePath, destFileName);
             this.AddTemplate(destFileName);

@@ -87,9 +87,10 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
-        public void TheRequiredVersionIsReadAfterAMarkerNearTheFileEnd()
+        public void TheRequiredVersionIsReadAfterTheMarkerAtTheFileStartOrNearTheFileEnd()
         {
-            string nearEnd = Path.GetTempFileName();
+            string atStart = Path.GetTempFileName(), nearEnd = Path.GetTempFileName();
+            File.WriteAllBytes(atStart, Encoding.ASCII.GetBytes("This is the software version 1.2.3 of the app"));
             File.WriteAllBytes(nearEnd, Encoding.ASCII.GetBytes("app: This is the software version 4.5 "));
             PRIRORA.UtilsLib.HardwarePlatform platform = PRIRORA.UtilsLib.ProcessUtil.HardwarePlatform;
             try
@@ -102,15 +103,18 @@ namespace PRIRORA.Tests.AudioEngine
                 object updater = Activator.CreateInstance(updaterType, new Connection("Test DSP", RedundancyRank.Backup), "no-monitor-file.rtb",
                     new Dictionary<DspHardwareVariant, string>
                     {
+                        { DspHardwareVariant.SingleIntelXeonE51650, atStart },
                         { DspHardwareVariant.SingleIntelXeonE52697V2, nearEnd }
                     });
                 MethodInfo required = updaterType.GetMethod("GetRequiredVersion");
 
+                Assert.Equal("1.2.3", required.Invoke(updater, new object[] { DspHardwareVariant.SingleIntelXeonE51650 }));
                 Assert.Equal("4.5", required.Invoke(updater, new object[] { DspHardwareVariant.SingleIntelXeonE52697V2 }));
             }
             finally
             {
                 PRIRORA.UtilsLib.ProcessUtil.SetHardwarePlatform(platform);
+                File.Delete(atStart);
                 File.Delete(nearEnd);
             }
         }
