@@ -64,7 +64,7 @@ namespace AudioEngine
                 if (Options.Options.Has020SoundCard)
                 {
                     // Only one sound card type is set up; with neither option the updater stays
-                    // null, and the connection loop and OnDisconnected use it without checks.
+                    // null, and the connection loop and OnDisconnected skip it.
                     this.DspSoundCardFirmwareUpdater = new MemoryEventArgs(this._connection.DspRedundancyRank.ToString(), this._connection.DisplayName);
                 }
                 else if (Options.Options.Has120SoundCard)
@@ -290,9 +290,11 @@ namespace AudioEngine
                                 this.ConnectedDspHardwareVariant = (DspHardwareVariant)dspHardwareVariantAsInt;
                                 this.DspSoftwareUpdater.SortForm(dspSoftwareVersionString, this.ConnectedDspHardwareVariant);
                                 this.DspSoftwareBuildDate = dspSoftwareBuildDate;
-                                // Throws when no sound card updater was created; the catch below
-                                // then logs it and waits 5 seconds.
-                                this.DspSoundCardFirmwareUpdater.ResolveDockingPane(soundCardFirmwareVersion, soundCardHardwareRevision);
+                                // Skipped when no sound card updater was created.
+                                if (this.DspSoundCardFirmwareUpdater != null)
+                                {
+                                    this.DspSoundCardFirmwareUpdater.ResolveDockingPane(soundCardFirmwareVersion, soundCardHardwareRevision);
+                                }
 
                                 this.TraceSource.TraceEvent(
                                     TraceEventType.Information,
@@ -397,7 +399,10 @@ namespace AudioEngine
             {
                 this.DspSoftwareUpdater.SplitStore();
 
-                this.DspSoundCardFirmwareUpdater.CheckMenuItem();
+                if (this.DspSoundCardFirmwareUpdater != null)
+                {
+                    this.DspSoundCardFirmwareUpdater.CheckMenuItem();
+                }
 
                 // Unknown variant also makes the compatibility check in the loop fail until a new
                 // handshake sets it.
