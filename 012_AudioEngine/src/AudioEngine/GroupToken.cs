@@ -1758,6 +1758,12 @@ namespace AudioEngine
             }
 
             // Uses the Blacklight controller, which exists only on live-family consoles.
+            if (this._blacklightController == null)
+            {
+                Console.WriteLine("Error: this system has no Blacklight controller.");
+                return;
+            }
+
             this._blacklightController.UnregisterEditor.RebuildImage(connector, daisyChainIndex, (MemoryOptions)cardIndex);
         }
 
@@ -1774,8 +1780,13 @@ namespace AudioEngine
             midiMessage[0] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
             midiMessage[1] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
             midiMessage[2] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            // The connector index is used without bounds checks, so a value outside 0 to 31 throws
-            // here.
+            // A connector index outside 0 to 31 is reported and nothing is sent.
+            if (connector < 0 || connector >= this._midiControllers.Length)
+            {
+                Console.WriteLine("Error: connector index must be 0 to {0}.", this._midiControllers.Length - 1);
+                return;
+            }
+
             this._midiControllers[connector].SendData(midiMessage, daisyChainIndex);
         }
 
@@ -2109,8 +2120,19 @@ namespace AudioEngine
                 XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
                 // The reader is created with DTD processing prohibited and no resolver, so the XML
                 // cannot load outside content.
-                IpAddressFileMemento memento = (IpAddressFileMemento)new XmlSerializer(typeof(IpAddressFileMemento)).Deserialize(reader);
-                reader.Close();
+                IpAddressFileMemento memento = null;
+                try
+                {
+                    memento = (IpAddressFileMemento)new XmlSerializer(typeof(IpAddressFileMemento)).Deserialize(reader);
+                }
+                catch (Exception exc)
+                {
+                    TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to load IP addresses: {0}", exc.Message);
+                }
+                finally
+                {
+                    reader.Close();
+                }
                 if (memento != null)
                 {
                     foreach (KeyValuePair<RedundancyRank, Dictionary<NetworkRank, string>> entry in memento.ToAddressDictionary())

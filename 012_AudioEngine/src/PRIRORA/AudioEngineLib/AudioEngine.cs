@@ -1098,6 +1098,11 @@ namespace PRIRORA.AudioEngineLib
             {
                 return;
             }
+            if (m_ioFirmwareUpdater == null)
+            {
+                Console.WriteLine("Error: this system has no IO firmware updater.");
+                return;
+            }
             m_ioFirmwareUpdater.DeviceProgrammer.Program(connectorIndex, daisyChainIndex, (FirmwareUpdateTarget)cardIndex, isLocal);
         }
 
@@ -1113,6 +1118,11 @@ namespace PRIRORA.AudioEngineLib
             midiMessage[0] = (byte)Singleton<Interp>.Instance.GetInt();
             midiMessage[1] = (byte)Singleton<Interp>.Instance.GetInt();
             midiMessage[2] = (byte)Singleton<Interp>.Instance.GetInt();
+            if (controllerIndex < 0 || controllerIndex >= m_midiDataControllers.Length)
+            {
+                Console.WriteLine("Error: controller index must be 0 to {0}.", m_midiDataControllers.Length - 1);
+                return;
+            }
             m_midiDataControllers[controllerIndex].SendData(midiMessage, daisyChainIndex);
         }
 
