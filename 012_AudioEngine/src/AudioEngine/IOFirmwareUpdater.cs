@@ -173,16 +173,24 @@ namespace AudioEngine
             // Sends the update data to the DSP with the IO firmware update data message (73).
             // Sends details of the destination of the update with message (78), with
             // information telling the DSP the length of the data and where it is to be sent to.
-            byte[] fileContents = UpdateFileAccess.ReadFileIntoMemory(MapComponentToFileName(gd));
+            try
+            {
+                byte[] fileContents = UpdateFileAccess.ReadFileIntoMemory(MapComponentToFileName(gd));
 
-            // Listeners are told before sending so the progress display is up while the data goes
-            // out.
-            OnUpdatingChanged(); // make sure the 'updating' button pops up
-            // The data message 73 must go before destination message 78, which refers to its
-            // length.
-            this.SendFirmwareFileDataMessage(fileContents);
-            this.SendDestinationFirmareCardMessage(connectorID, card, gd, fileContents.Length);
-            return true;
+                // Listeners are told before sending so the progress display is up while the data goes
+                // out.
+                OnUpdatingChanged(); // make sure the 'updating' button pops up
+                // The data message 73 must go before destination message 78, which refers to its
+                // length.
+                this.SendFirmwareFileDataMessage(fileContents);
+                this.SendDestinationFirmareCardMessage(connectorID, card, gd, fileContents.Length);
+                return true;
+            }
+            catch
+            {
+                System.Threading.Interlocked.Exchange(ref FirmwareUpdateStatus.IsUpdateInProgress, 0);
+                throw;
+            }
         }
 
         private static void LogComponentUpdate(GroupDictionary gd)

@@ -142,21 +142,29 @@ namespace AudioEngine
                 return false;
             }
 
-            // If reading the file throws here, the slot has already been claimed and is not
-            // released in this method.
-            byte[] firmwareData = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card, local));
+            // If reading the file or sending throws here, the slot is released before the
+            // exception goes on.
+            try
+            {
+                byte[] firmwareData = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card, local));
 
-            // The popup is reset before the data is sent, so progress from this update starts at
-            // zero.
-            RaiseUpdateStarting();
+                // The popup is reset before the data is sent, so progress from this update starts at
+                // zero.
+                RaiseUpdateStarting();
 
-            // The firmware data must reach the DSP before the command that refers to its length.
-            SendFirmwareData(firmwareData);
+                // The firmware data must reach the DSP before the command that refers to its length.
+                SendFirmwareData(firmwareData);
 
-            // Only the low 8 bits of the card value go on the wire.
-            SendUpdateCommand(first, second, card & (FirmwareUpdateTarget) 0xFF, firmwareData.Length);
+                // Only the low 8 bits of the card value go on the wire.
+                SendUpdateCommand(first, second, card & (FirmwareUpdateTarget) 0xFF, firmwareData.Length);
 
-            return true;
+                return true;
+            }
+            catch
+            {
+                Interlocked.Exchange(ref AddinSerializer.nameToken, 0);
+                throw;
+            }
         }
 
         private void TraceUpdateRequest(FirmwareUpdateTarget card, bool local)

@@ -66,11 +66,17 @@ namespace PRIRORA.Tests.AudioEngine
                 dsp.Stream.Write(clockFrame, 0, clockFrame.Length);
                 WaitFor(() => (bool)enabled.GetValue(programmer));
 
-                // One update at a time: while one is in progress another is refused, until the DSP
-                // reports an error or the end.
-                inProgress.SetValue(null, 1);
                 try
                 {
+                    // A firmware file that cannot be read gives the slot back, so later requests
+                    // are not refused as another update in progress.
+                    var failed = Assert.Throws<TargetInvocationException>(() => program.Invoke(programmer, new[] { 1, 0, card053A, false }));
+                    Assert.IsAssignableFrom<IOException>(failed.InnerException);
+                    Assert.Equal(0, (int)inProgress.GetValue(null));
+
+                    // One update at a time: while one is in progress another is refused, until the
+                    // DSP reports an error or the end.
+                    inProgress.SetValue(null, 1);
                     Assert.False((bool)program.Invoke(programmer, new[] { 1, 0, card053A, false }));
                     byte[] status = new byte[8];
                     BitConverter.GetBytes((int)IOFirmwareUpdater.UpdateState.EraseError).CopyTo(status, 0);
