@@ -145,8 +145,8 @@ namespace AudioEngine
         }
 
         /// <summary>
-        /// Returns an empty string when neither update-file flag is set, when the marker is missing
-        /// or at offset 0, or when no space follows the version within the 16 bytes after the
+        /// Returns an empty string when neither update-file flag is set, when the marker is missing,
+        /// or when no space follows the version within the 16 bytes after the
         /// marker.
         /// </summary>
         private static string ReadVersion(string fullFileName)
@@ -157,9 +157,8 @@ namespace AudioEngine
                 // version stays empty.
                 var bytes = ReadFile(fullFileName);
                 var pos = FindMarker(bytes, ToAsciiBytes(VersionMarker));
-                // A position of 0 is treated as not found as well as -1, so a file that starts
-                // with the marker yields no version.
-                if (pos <= 0)
+                // A position of -1 means the marker was not found, so no version is read.
+                if (pos < 0)
                 {
                     return "";
                 }
@@ -259,6 +258,10 @@ namespace AudioEngine
         /// </summary>
         private void SendFile(string SrcFilePath, string DestFileName)
         {
+            if (ReadFile(SrcFilePath) == null)
+            {
+                return;
+            }
             DeleteFile(DestFileName);
             WriteFile(SrcFilePath, DestFileName);
             MakeBoot(DestFileName);
@@ -287,8 +290,8 @@ namespace AudioEngine
             const int UDP_MESSAGE_LEN = 1048576;
             const int OPCODE_WRITE_FILE = 20;
             var data = ReadFile(srcFile);
-            // When the source file is unreadable nothing is written, but delete and make boot are
-            // still sent.
+            // When the source file is unreadable nothing is written; SendFile checks this first
+            // and then sends no delete or make boot.
             var totalLen = data != null ? data.Length : 0;
             var offset = 0;
             while (totalLen > 0)
