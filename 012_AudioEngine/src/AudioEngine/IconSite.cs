@@ -263,6 +263,10 @@ namespace AudioEngine
         {
             // The old file is deleted before the upload because SendFile writes it in pieces; the
             // boot command is then issued for the file just written.
+            if (ReadFile(srcFilePath) == null)
+            {
+                return;
+            }
             DeleteFile(destFileName);
             SendFile(srcFilePath, destFileName);
             MakeBoot(destFileName);
