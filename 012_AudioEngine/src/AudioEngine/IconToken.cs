@@ -87,7 +87,7 @@ namespace AudioEngine
                     programmer.StartInfo.FileName = AlteraProgram;
                     // Only the file name is passed; the working directory is set to the file's
                     // folder so the programmer finds it.
-                    programmer.StartInfo.Arguments = "-c \"" + EscapeQuotes(cableName) + "\" " + sofpath;
+                    programmer.StartInfo.Arguments = "-c \"" + EscapeQuotes(cableName) + "\" \"" + EscapeQuotes(sofpath) + "\"";
                     programmer.StartInfo.WorkingDirectory = exedirectory;
                     programmer.StartInfo.UseShellExecute = false;
                     programmer.StartInfo.RedirectStandardOutput = false;
