@@ -363,6 +363,8 @@ namespace AudioEngine
         /// </summary>
         private void SendFiles(string sourceFilePath, string destinationFileName)
         {
+            if (ReadFile(sourceFilePath) == null)
+                return;
             DeleteFile(destinationFileName);
             SendFile(sourceFilePath, destinationFileName);
             MakeBoot(destinationFileName);
@@ -396,8 +398,8 @@ namespace AudioEngine
 
             byte[] bytebuffer = ReadFile(sourceFilePath);
             const int DSP_MESSAGE_MAX_PAYLOAD_SIZE = 1048576;
-            // If the file cannot be read, the length is 0 and no chunk is sent, but SendFiles
-            // still goes on to send the make-boot message.
+            // If the file cannot be read, the length is 0 and no chunk is sent; SendFiles
+            // checks this first and then sends no delete or make-boot message.
             int fileLength = bytebuffer?.Length ?? 0;
             int offset = 0;
             while (fileLength > 0)
