@@ -167,14 +167,23 @@ namespace AudioEngine
                 return false;
             }
 
-            // GetFirmwareFile throws for an unknown card after the flag is already set, which
-            // leaves the flag held.
-            var pofFile = GetFirmwareFile(card);
-            var fileBytes = StreamType.JoinAspect(pofFile);
-            this.OnUpdateStarted();
-            // The file must be sent before the update request, which refers to its length.
-            this.SendFirmwareFile(fileBytes);
-            this.SendUpdateRequest(offset, byteCount, card, fileBytes.Length);
+            // If anything below throws after the flag is set, the flag is released before the
+            // exception propagates.
+            try
+            {
+                var pofFile = GetFirmwareFile(card);
+                var fileBytes = StreamType.JoinAspect(pofFile);
+                this.OnUpdateStarted();
+                // The file must be sent before the update request, which refers to its length.
+                this.SendFirmwareFile(fileBytes);
+                this.SendUpdateRequest(offset, byteCount, card, fileBytes.Length);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref ActivityDictionary.urlList, 0);
+                throw;
+            }
+
             return true;
         }
 
