@@ -214,6 +214,7 @@ namespace AudioEngine
             bool result = true;
             result = result && this.EditQueue(1003, "adder input route", 0, 0, this.previousUserData);
             result = result && this.EditQueue(1003, "adder input route B", 1, 1, this.reasonPosition);
+            result = result && this.EditQueue(1003, "adder input route C", 2, 2, this.idInitialized);
             result = result && this.OrderAddin(1005, "adder gain", 0, 0, (float)this.addressAvailable);
             result = result && this.OrderAddin(1005, "adder gain B", 1, 1, (float)this.urlList);
             result = result && this.OrderAddin(1005, "adder gain C", 2, 2, (float)this.colorInstance);

@@ -128,6 +128,7 @@ namespace PRIRORA.AudioEngineLib {
             return true
             && CheckSIntIntInt(connection, 1003, "adder input route", 0, 0, m_inputRouteA)
             && CheckSIntIntInt(connection, 1003, "adder input route B", 1, 1, m_inputRouteB)
+            && CheckSIntIntInt(connection, 1003, "adder input route C", 2, 2, m_inputRouteC)
             && CheckSIntIntFloat(connection, 1005, "adder gain", 0, 0, (float)m_gainA)
             && CheckSIntIntFloat(connection, 1005, "adder gain B", 1, 1, (float)m_gainB)
             && CheckSIntIntFloat(connection, 1005, "adder gain C", 2, 2, (float)m_gainC);
