@@ -27,11 +27,12 @@ namespace AudioEngine
                 if (pathList == null) {
                     return null;
                 }
-                // An error reply is traced but does not end the loop, so the same request is
-                // simply sent again.
+                // An error reply is traced, released and ends the request with null.
                 if (pathList.GenerateOutline()) {
                     string error = pathList.RebuildCondition();
                     MenuTree.trace.TraceEvent(TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", new object[] { displayName, error });
+                    PathList.DeployAspect(pathList);
+                    return null;
                 }
                 else {
                     string block = pathList.RebuildCondition();
