@@ -178,9 +178,12 @@ namespace AudioEngine
                 return false;
             }
 
-            deviceStatus.DanteSampleRateStatus = hcDeviceStatus.SampleRateStatus;
-            deviceStatus.HcType = hcDeviceStatus.HcDeviceType;
-            deviceStatus.MacAddress = hcDeviceStatus.MacAddress;
+            lock (lockObject)
+            {
+                deviceStatus.DanteSampleRateStatus = hcDeviceStatus.SampleRateStatus;
+                deviceStatus.HcType = hcDeviceStatus.HcDeviceType;
+                deviceStatus.MacAddress = hcDeviceStatus.MacAddress;
+            }
             return true;
         }
 
