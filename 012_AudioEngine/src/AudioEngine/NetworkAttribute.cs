@@ -371,6 +371,7 @@ namespace AudioEngine
             res = res && CopyCommand(compositeSerializer, 831, "gate LPF normalised frequency", (float)rootData);
             res = res && DisposeOptions(compositeSerializer, 833, "gate sidechain write group", sidechainWriteGroup);
             res = res && DisposeOptions(compositeSerializer, 835, "gate sidechain read group", sidechainReadGroup);
+            res = res && CopyCommand(compositeSerializer, 837, "gate sidechain level", (float)sidechainLevel);
 
             return res;
         }
