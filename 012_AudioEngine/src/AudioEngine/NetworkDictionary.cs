@@ -260,9 +260,8 @@ namespace AudioEngine
                 byte[] fileInMemory = FindDrive(filepath);
                 // remote the "This is the software version" text that appears at the start of the file
                 int index = BuildActivator(fileInMemory, SaveStore(VersionMarker));
-                // A marker found at index 0 is also treated as not found, because the test is <=
-                // 0.
-                if (index <= 0)
+                // A negative index means the marker was not found.
+                if (index < 0)
                 {
                     return "";
                 }
@@ -375,6 +374,10 @@ namespace AudioEngine
             // The order matters: the old file is deleted, then the new one is sent, then the DSP
             // boots from it. The sends are made with the true flag and are not checked for
             // success.
+            if (FindDrive(srcFilePath) == null)
+            {
+                return;
+            }
             DeleteFile(destFileName);
             SendFile(srcFilePath, destFileName);
             MakeBoot(destFileName);
@@ -416,8 +419,8 @@ namespace AudioEngine
             // read entire file into memory
             byte[] fileInMemory = FindDrive(srcFilePath);
 
-            // A file that cannot be read sends nothing, but DisconnectEmulator still sends the
-            // delete and the boot.
+            // A file that cannot be read sends nothing; DisconnectEmulator then sends no delete
+            // and no boot either.
             int bytesLeftToSend = (fileInMemory == null) ? 0 : fileInMemory.Length;
             int accessFilePtr = 0;
 
