@@ -2398,6 +2398,11 @@ namespace AudioEngine
             midiData[2] = (byte)Singleton<ControlToken>.Instance.ResolveCondition();
 
             // Send the MIDI data
+            if (midiLinkIndex < 0 || midiLinkIndex >= nextWrapper.Length)
+            {
+                Console.WriteLine("Invalid MIDI link index.");
+                return;
+            }
             nextWrapper[midiLinkIndex].SendData(midiData, midiControllerIndex);
         }
 
