@@ -185,14 +185,14 @@ namespace AudioEngine
             byte[] data = ReadFile(filePath);
             int markerIndex = IndexOf(data, ToAsciiBytes(VersionMarker));
 
-            // A marker at offset 0 is treated the same as no marker.
-            if (markerIndex <= 0)
+            // A negative index means no marker was found.
+            if (markerIndex < 0)
             {
                 return "";
             }
-            // Reads a fixed 16 bytes after the marker, so the version must be shorter than 16
+            // Reads up to 16 bytes after the marker, so the version must be shorter than 16
             // characters and followed by a space within that window.
-            string result = Encoding.ASCII.GetString(data, markerIndex + VersionMarker.Length, 16);
+            string result = Encoding.ASCII.GetString(data, markerIndex + VersionMarker.Length, Math.Min(16, data.Length - markerIndex - VersionMarker.Length));
             int spaceIndex = result.IndexOf(' ');
 
             // No space in the window, or a space right at the start, yields an empty version.
@@ -278,12 +278,17 @@ namespace AudioEngine
         /// </summary>
         private void SendFile(string sourceFilePath, string destinationFileName)
         {
+            if (ReadFile(sourceFilePath) == null)
+            {
+                return;
+            }
+
             this.DeleteFile(destinationFileName);
             this.SendFileContents(sourceFilePath, destinationFileName);
             this.MakeBoot(destinationFileName);
         }
         /// <summary>
-        /// Returns null on any read failure; callers treat null as an empty file.
+        /// Returns null on any read failure.
         /// </summary>
         private static byte[] ReadFile(string filePath)
         {
@@ -302,8 +307,7 @@ namespace AudioEngine
             Trace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + sourceFilePath + ", destFileName=" + destinationFileName);
             byte[] data = ReadFile(sourceFilePath);
 
-            // An unreadable file sends no chunks, but SendFile still deletes the old file and
-            // sends the boot command.
+            // An unreadable file sends no chunks.
             int remaining = data != null ? data.Length : 0;
             int offset = 0;
 
