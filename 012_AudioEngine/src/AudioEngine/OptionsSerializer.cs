@@ -287,6 +287,11 @@ namespace AudioEngine
         /// </summary>
         private void UpdateFile(string sourceFilePath, string destFileName)
         {
+            if (ReadFile(sourceFilePath) == null)
+            {
+                return;
+            }
+
             DeleteFile(destFileName);
             SendFile(sourceFilePath, destFileName);
             MakeBoot(destFileName);
@@ -308,8 +313,8 @@ namespace AudioEngine
 
         /// <summary>
         /// Splits the file into messages of at most 1 MiB of data. For example, 2.5 MiB goes out as
-        /// 1 MiB, 1 MiB, then 0.5 MiB. A file that cannot be read sends nothing, but MakeBoot is
-        /// still requested.
+        /// 1 MiB, 1 MiB, then 0.5 MiB. A file that cannot be read sends nothing; UpdateFile then
+        /// skips the delete and MakeBoot.
         /// </summary>
         private void SendFile(string sourceFilePath, string destFileName)
         {
