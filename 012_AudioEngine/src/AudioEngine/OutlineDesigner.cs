@@ -68,6 +68,7 @@ namespace AudioEngine
     }
 
     private readonly DialogCollection[] _externalCards;
+    private readonly ImageSet _deviceMonitor;
 
     public OutlineDesigner(ImageSet deviceMonitor)
     {
@@ -85,11 +86,13 @@ namespace AudioEngine
         _externalCards[i] = new DialogCollection(i);
       }
       // Subscribe only after the array is filled, so the handler never indexes an empty slot.
+      _deviceMonitor = deviceMonitor;
       deviceMonitor.BlacklightDeviceStatusChanged += PortConnectionStateChange;
     }
 
     internal void Close()
     {
+      _deviceMonitor.BlacklightDeviceStatusChanged -= PortConnectionStateChange;
       foreach (var card in _externalCards)
       {
         card.SortStore();
