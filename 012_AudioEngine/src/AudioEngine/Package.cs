@@ -191,7 +191,8 @@ namespace AudioEngine
             }
 
             // This is a shared flag set atomically from 0 to 1 so that only one update runs at a
-            // time. Nothing in this class resets it to 0, so the reset must happen elsewhere.
+            // time. This class resets it to 0 only when the file read fails, so the reset after a
+            // started update must happen elsewhere.
             if (System.Threading.Interlocked.CompareExchange(ref ActionSite.captionID, 1, 0) != 0)
             {
                 PRIRORA.AudioEngineLib.IO.IOFirmwareUpdater.Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
@@ -199,8 +200,17 @@ namespace AudioEngine
             }
 
             // The file is read before any notification or message is sent. If the read throws, the
-            // busy flag is left set.
-            byte[] region = PRIRORA.AudioEngineLib.UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(chainType, version));
+            // busy flag is cleared before the exception propagates.
+            byte[] region;
+            try
+            {
+                region = PRIRORA.AudioEngineLib.UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(chainType, version));
+            }
+            catch
+            {
+                System.Threading.Interlocked.Exchange(ref ActionSite.captionID, 0);
+                throw;
+            }
 
             OnUpdateRequested();
 
