@@ -359,8 +359,8 @@ namespace AudioEngine
                     FirmwareUpdater.HardwareVariant.ToDescription());
 
 				// The shared flag acts as a one-at-a-time lock across all updaters: only a caller
-				// that moves it from 0 to 1 starts a thread, and RunUpdate's finally block drops
-				// it back, so a second press during an update is ignored.
+				// that moves it from 0 to 1 starts a thread, and RunUpdate drops it back on every
+				// path, so a second press during an update is ignored.
 				if (Interlocked.CompareExchange(ref ProjectStream.outputID, 1, 0) == 0)
 				{
 				    var projectEditor = new Thread(RunUpdate)
@@ -405,6 +405,7 @@ namespace AudioEngine
                 if (request == null)
                 {
                     ShowProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref ProjectStream.outputID);
                     return;
 			    }
 
@@ -413,6 +414,7 @@ namespace AudioEngine
 				if (!request.HardwareVariant.Is020HardwareVariant())
 				{
 				    ShowProgress(false, "Firmware update of " + deviceDescription + " failed - invalid hardware revision", 0);
+				    Interlocked.Decrement(ref ProjectStream.outputID);
 					return;
 				}
 
@@ -421,6 +423,7 @@ namespace AudioEngine
                 if (request.CurrentVersion == 0 || request.RequiredVersion == 0)
 				{
 				    ShowProgress(false, "Firmware update of " + deviceDescription + " failed - invalid current or required version", 0);
+				    Interlocked.Decrement(ref ProjectStream.outputID);
 					return;
 				}
 
@@ -428,6 +431,7 @@ namespace AudioEngine
 				if (!DeviceSearchLists.TryGetValue(request.HardwareVariant, out deviceSearchList))
 				{
 				    ShowProgress(false, "Firmware update of " + deviceDescription + " failed - unknown firmware devices", 0);
+				    Interlocked.Decrement(ref ProjectStream.outputID);
 					return;
 				}
 
@@ -435,6 +439,7 @@ namespace AudioEngine
 				if (!ProgrammerFiles.TryGetValue(request.HardwareVariant, out programmerFilePath))
 				{
 				    ShowProgress(false, "Firmware update of " + deviceDescription + " failed - unknown programmer file", 0);
+				    Interlocked.Decrement(ref ProjectStream.outputID);
 					return;
 				}
 
