@@ -45,7 +45,7 @@ namespace AudioEngine
 
             audibleHandle = 0;
             addressInitialized = 0;
-            sessionInstance = 0;
+            sessionInstance = -20;
             categoryCount = 0;
             audibleConnection = false;
             generatorInitialized = false;
