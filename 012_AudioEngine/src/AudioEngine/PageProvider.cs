@@ -118,6 +118,7 @@ namespace AudioEngine
             if (queryID.PrintWindow.Length == c_headerLength + c_bufferLength)
             {
                 // Large size - add to pool of ready TxMessages
+                queryID.Reset();
                 readyPool.PublishClient(queryID);
             }
             else
