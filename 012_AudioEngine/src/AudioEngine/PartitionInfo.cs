@@ -192,7 +192,7 @@ namespace AudioEngine
 				int markerIndex = FindPattern(fileBytes, ToAsciiBytes(VersionMarker));
 
 				//Extract version string from the byte[]
-				if (markerIndex <= 0)
+				if (markerIndex < 0)
 				{
 					return "";
 				}
