@@ -58,10 +58,13 @@ namespace AudioEngine
 		{
 			HardwareRevision = revision;
 			CurrentVersion = version;
-			// This error is sent but not final: the comparison below always sends again, so the
-			// last status shown is the one that wins.
+			// This error is final: the comparison below is skipped when there is no required
+			// version.
 			if (requiredVersion == 0)
+			{
 				versionData.SetVersionData("", "", "Error: Missing update file", false);
+				return;
+			}
 			// Zero and one are both treated as "no version reported" by the card.
 			if (CurrentVersion == 0 || CurrentVersion == 1)
 			{
@@ -69,6 +72,7 @@ namespace AudioEngine
 					cardName + " 120 card firmware current version is missing: " + CurrentVersion);
 				versionData.SetVersionData("", "",
 														"Error: No current version", false);
+				return;
 			}
 			// set the version data
 			var cc = CultureInfo.InvariantCulture;
