@@ -35,7 +35,7 @@ namespace AudioEngine
 
             /// <summary>
             /// Only one update may run at a time. The shared flag is set from 0 to 1 here and
-            /// decremented in UpdateFirmware's finally block; a request made while it is 1 is
+            /// decremented when UpdateFirmware ends; a request made while it is 1 is
             /// dropped.
             /// </summary>
             protected override void Input(ValueEventArgs e)
@@ -74,17 +74,17 @@ namespace AudioEngine
             }
 
             /// <summary>
-            /// Every return path here hides the progress popup (show is false), and the finally
-            /// block releases the shared update flag taken in Input.
+            /// Every return path here hides the progress popup (show is false) and releases the
+            /// shared update flag taken in Input: an early return itself, else the finally block.
             /// </summary>
             private void UpdateFirmware(object state)
             {
                 var request = state as UpdateRequest;
-                // This early return happens before the try, so the finally block is not reached
-                // and the flag is not released.
+                // This early return happens before the try, so it releases the flag itself.
                 if (request == null)
                 {
                     this.SendProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref SymbolEditor.lockCache);
                     return;
                 }
 
@@ -92,6 +92,7 @@ namespace AudioEngine
                 if (!ConsoleHardwareConfiguration.DspSoundCardHardwareVariantHelpers.Is020HardwareVariant(request.HardwareVariant))
                 {
                     this.SendProgress(false, "Firmware update of " + DspDisplayName + " failed - invalid hardware revision", 0);
+                    Interlocked.Decrement(ref SymbolEditor.lockCache);
                     return;
                 }
 
@@ -99,6 +100,7 @@ namespace AudioEngine
                 if (request.CurrentVersion == 0 || request.RequiredVersion == 0)
                 {
                     this.SendProgress(false, "Firmware update of " + DspDisplayName + " failed - invalid current or required version", 0);
+                    Interlocked.Decrement(ref SymbolEditor.lockCache);
                     return;
                 }
 
@@ -106,6 +108,7 @@ namespace AudioEngine
                 if (!FirmwareDevices.TryGetValue(request.HardwareVariant, out deviceGroups))
                 {
                     this.SendProgress(false, "Firmware update of " + DspDisplayName + " failed - unknown firmware devices", 0);
+                    Interlocked.Decrement(ref SymbolEditor.lockCache);
                     return;
                 }
 
@@ -113,6 +116,7 @@ namespace AudioEngine
                 if (!ProgrammerFiles.TryGetValue(request.HardwareVariant, out programmerFile))
                 {
                     this.SendProgress(false, "Firmware update of " + DspDisplayName + " failed - unknown programmer file", 0);
+                    Interlocked.Decrement(ref SymbolEditor.lockCache);
                     return;
                 }
 
