@@ -40,7 +40,18 @@ namespace AudioEngine
             ConnectionConverter payload = (connection ?? m_dspConnections.ActiveConnection).SendMessageWaitReply(message, true);
             if (payload == null)
                 return null;
+            try
+            {
+                return ReadLoadData(payload);
+            }
+            finally
+            {
+                ConnectionConverter.HideTreeNode(payload);
+            }
+        }
 
+        private static LoadData ReadLoadData(ConnectionConverter payload)
+        {
             LoadData loadData = new LoadData
             {
                 DmaErrors = payload.SaveStub(),

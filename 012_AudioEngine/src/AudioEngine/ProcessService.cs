@@ -70,6 +70,9 @@ namespace AudioEngine
             if (readStream == null)
                 return null;
 
+            try
+            {
+
             // Read start of load data
             LoadData dspLoadData = new LoadData
             {
@@ -176,9 +179,13 @@ namespace AudioEngine
                 dspLoadData.BalancedThreads.Add(balancedThreadData);
             }
 
-            // The stream is released only on the success path, after all fields are read.
-            TextFileScope.ClearTextFile(readStream);
             return dspLoadData;
+            }
+            finally
+            {
+                // The stream is released on every path, including when a read fails partway.
+                TextFileScope.ClearTextFile(readStream);
+            }
         }
 
         /// <summary>
