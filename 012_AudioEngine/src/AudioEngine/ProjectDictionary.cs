@@ -48,9 +48,9 @@ namespace AudioEngine
                     return;
                 }
 
-                // Index and size are each checked against the 256-byte buffer, but not their sum,
-                // so index 200 with size 100 still passes.
-                if (index >= this.rxdData.Length || size > this.rxdData.Length)
+                // Index and size are checked against the 256-byte buffer, each alone and as a sum,
+                // so index 200 with size 100 is rejected.
+                if (index >= this.rxdData.Length || size > this.rxdData.Length || index + size > this.rxdData.Length)
                 {
                     if (!this.errorThrottle.ShouldThrottle())
                     {
