@@ -301,8 +301,8 @@ namespace AudioEngine
                 traceSource.TraceEvent(TraceEventType.Information, 0, "User requested {0} {1} card firmware update.", FirmwareUpdater.DspDisplayName, FirmwareUpdater.HardwareVariant.ToDescription());
 
                 // Claims the shared busy flag by moving it from 0 to 1 in one atomic step, so only
-                // one update thread can run at a time. The flag is released in the finally block
-                // of UpdateFirmware.
+                // one update thread can run at a time. The flag is released by UpdateFirmware on
+                // every exit path.
                 if (Interlocked.CompareExchange(ref DriveAttribute.queryHeader, 1, 0) == 0)
                 {
                     Thread updateThread = new Thread(UpdateFirmware)
@@ -340,7 +340,7 @@ namespace AudioEngine
 
             /// <summary>
             /// Runs on the update thread. Every early return below happens before the try block, so
-            /// the busy flag is released only in its finally block.
+            /// each releases the busy flag itself; otherwise it is released in the finally block.
             /// </summary>
             private void UpdateFirmware(object state)
             {
@@ -349,6 +349,7 @@ namespace AudioEngine
                 if (request == null)
                 {
                     SendProgress(false, "Firmware update failed", 0);
+                    Interlocked.Decrement(ref DriveAttribute.queryHeader);
                     return;
                 }
 
@@ -358,6 +359,7 @@ namespace AudioEngine
                 if (!request.HardwareVariant.Is020HardwareVariant())
                 {
                     SendProgress(false, $"Firmware update of {dspDisplayName} failed - invalid hardware revision", 0);
+                    Interlocked.Decrement(ref DriveAttribute.queryHeader);
                     return;
                 }
                 // The request's version is checked against 0 only. An installed version of 1
@@ -365,16 +367,19 @@ namespace AudioEngine
                 if (request.CurrentVersion == 0 || request.RequiredVersion == 0)
                 {
                     SendProgress(false, $"Firmware update of {dspDisplayName} failed - invalid current or required version", 0);
+                    Interlocked.Decrement(ref DriveAttribute.queryHeader);
                     return;
                 }
                 if (!DeviceSets.TryGetValue(request.HardwareVariant, out List<string[]> deviceSets))
                 {
                     SendProgress(false, $"Firmware update of {dspDisplayName} failed - unknown firmware devices", 0);
+                    Interlocked.Decrement(ref DriveAttribute.queryHeader);
                     return;
                 }
                 if (!ProgrammerFiles.TryGetValue(request.HardwareVariant, out string programmerFile))
                 {
                     SendProgress(false, $"Firmware update of {dspDisplayName} failed - unknown programmer file", 0);
+                    Interlocked.Decrement(ref DriveAttribute.queryHeader);
                     return;
                 }
 				var programmerPath = Path.Combine(ProcessUtil.ExecutableDirectory, FirmwareDirectory, programmerFile);
