@@ -326,9 +326,9 @@ namespace AudioEngine
             protected override void Input(ValueEventArgs e)
             {
                 PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
-                // Any input value starts an update; cardIndex is this row index, so rows 2 and 3
-                // reach the 0/1 checks in RunFirmwareUpdate with values that match neither card.
-                this.owner.StartFirmwareUpdate(this.index);
+                // Any input value starts an update; rows 2 and 3 are the twin halves of cards 1
+                // and 2, so the row index is mapped to its card index 0 or 1.
+                this.owner.StartFirmwareUpdate(this.index % 2);
             }
         }
     }
