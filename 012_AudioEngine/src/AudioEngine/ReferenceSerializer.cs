@@ -37,8 +37,7 @@ namespace AudioEngine
 
             // Log DSP
             string logOutput = "";
-            // Only non-empty blocks are counted; error replies add nothing, so a DSP that only
-            // sends errors keeps this loop running.
+            // Only non-empty blocks are counted; an error reply ends the loop.
             uint numBlocks = 0;
             bool terminate = false;
 
@@ -66,6 +65,7 @@ namespace AudioEngine
                         "Receiving logs failed with error from {0} DSP: {1}",
                         connectionName,
                         error);
+                    terminate = true;
                 }
                 else
                 {
