@@ -218,6 +218,7 @@ namespace AudioEngine
 
             e = e && this.BuildFile(nextPropStore, 1003, "adder input route", 0, 0, this.timerInstance);
             e = e && this.BuildFile(nextPropStore, 1003, "adder input route B", 1, 1, this.queryMap);
+            e = e && this.BuildFile(nextPropStore, 1003, "adder input route C", 2, 2, this.nameID);
 
             e = e && this.QuoteMethod(nextPropStore, 1005, "adder gain", 0, 0, (float)this.userDataInitialized);
             e = e && this.QuoteMethod(nextPropStore, 1005, "adder gain B", 1, 1, (float)this.firstLock);
