@@ -58,10 +58,13 @@ namespace AudioEngine
         /// <param name="urlList">The URL list.</param>
         public void QuoteOptions(BuilderOptions urlList)
         {
-            // This reads the stored value without taking the lock. If the value was never set,
+            // This reads the stored value under the lock. If the value was never set,
             // nothing is applied.
-            if (parentVersion.HasValue)
-                NavigateSolution(urlList, parentVersion.Value);
+            lock (cancelInitialized)
+            {
+                if (parentVersion.HasValue)
+                    NavigateSolution(urlList, parentVersion.Value);
+            }
         }
 
         private void NavigateSolution(BuilderOptions urlList, bool cancelInitialized)

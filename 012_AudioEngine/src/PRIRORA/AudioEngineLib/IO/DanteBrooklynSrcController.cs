@@ -57,9 +57,12 @@ namespace PRIRORA.AudioEngineLib.IO
             PriroraAssert.Assert(connectionsForResend != null, "connectionsForResend != null");
 
             // Nothing is resent until a state has been applied once.
-            if (lastInStateAppliedToHardware.HasValue)
+            lock (lockObject)
             {
-                SendSrcInState(connectionsForResend, lastInStateAppliedToHardware.Value);
+                if (lastInStateAppliedToHardware.HasValue)
+                {
+                    SendSrcInState(connectionsForResend, lastInStateAppliedToHardware.Value);
+                }
             }
         }
 
