@@ -84,6 +84,7 @@ namespace AudioEngine
     /// </summary>
     internal void ResetCurrentVersion()
     {
+      CurrentVersion = 0;
       _comment.CloseReference();
     }
 
