@@ -45,7 +45,7 @@ namespace AudioEngine
             // The count is read once, before the loop starts. Index runs from 0 to count - 1.
             for (Int32 count = urlList.RemoveResource(), index = 0; index < count; index++)
             {
-                if (urlList.DeleteToolbox.DspRedundancyRank == Redundancy.RedundancyRank.Reserved)
+                if (urlList.DeleteToolbox.DspRedundancyRank == Redundancy.RedundancyRank.Reserved && DetachBookmark != null)
                 {
                     DetachBookmark.LoadControl(index, urlList.FormatQueue(), urlList.DeleteToolbox.DspRedundancyRank);
                 }

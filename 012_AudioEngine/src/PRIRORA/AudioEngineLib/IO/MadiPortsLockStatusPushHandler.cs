@@ -62,9 +62,8 @@ namespace PRIRORA.AudioEngineLib.IO
                 s_trace.TraceEvent(TraceEventType.Information, 0,
                     $"Received MADI lock status for connector {i} of DSP rank {rank}: {state}");
 
-                // If no handler has been assigned yet, this throws on the first lock status
-                // message.
-                HardwareRangeSignalLockUpdateHandler.ProcessStatusReportedByHardware(i, state, rank);
+                // If no handler has been assigned yet, the status is not passed on.
+                HardwareRangeSignalLockUpdateHandler?.ProcessStatusReportedByHardware(i, state, rank);
             }
         }
     }
