@@ -110,9 +110,19 @@ namespace AudioEngine
                 && status.DeviceType == BlacklightDeviceType.X64
                 && ModelSplitsDualPortCard())
             {
-                // This changes the stored status object itself, because the dictionary holds the
-                // same instance.
+                // The dictionary holds the same instance, so the port index is restored after
+                // announcing.
                 status.BlacklightPortIndex = 0;
+                try
+                {
+                    RaiseBlacklightDeviceStatusChanged(new BlacklightDeviceStatusEventArgs(status));
+                }
+                finally
+                {
+                    status.BlacklightPortIndex = 1;
+                }
+
+                return;
             }
             ///////////////////////////////////////////////////////////////////////////////////////////////
 
