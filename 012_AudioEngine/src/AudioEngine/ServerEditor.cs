@@ -54,6 +54,7 @@ namespace AudioEngine
 		public override void DisposeSymbol()
 		{
 			nextHeader = false;
+			sessionInitialized = false;
 			sessionBorder = false;
 			// Both leg choices reset to raw value 2, cast to StereoMonitoringLegChoice. Changing
 			// the enum numbering changes the default leg.

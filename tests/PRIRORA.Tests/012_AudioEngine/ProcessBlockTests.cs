@@ -148,6 +148,18 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void MonitorResetTurnsItsInStateOff()
+        {
+            var connections = new RecordingConnections();
+            var monitor = new StereoMonitoringProcess(connections, 1);
+
+            monitor.InState = true;
+            monitor.Init();
+
+            Assert.False(monitor.InState);
+        }
+
+        [Fact]
         public void DownMixerAndLoudnessMeterUseTheirMessageCodes()
         {
             var connections = new RecordingConnections();

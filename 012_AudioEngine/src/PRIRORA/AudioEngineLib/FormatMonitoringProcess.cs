@@ -38,6 +38,7 @@ namespace PRIRORA.AudioEngineLib
 
         public override void Init()
         {
+            m_inState = false;
             m_monoState = false;
             m_invertLeft = false;
             // Both mono legs reset to raw value 2 of StereoMonitoringLegChoice.
