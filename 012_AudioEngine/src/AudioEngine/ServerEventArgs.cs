@@ -136,6 +136,7 @@ namespace AudioEngine
 			if (num != SplitTreeNode)
 			{
 				System.Console.WriteLine("" + ("FAIL: check " + nextName) + " coeffs: Num=" + SplitTreeNode + ", recNum=" + num);
+				TextFileScope.ClearTextFile(file);
 				return false;
 			}
 
@@ -151,6 +152,7 @@ namespace AudioEngine
 				if (!A.Equals(urlSet[i].A) || !B.Equals(urlSet[i].B) || !C.Equals(urlSet[i].C) || !D.Equals(urlSet[i].D))
 				{
 					System.Console.WriteLine("" + ("FAIL: check " + nextName) + " coeffs: Num=" + SplitTreeNode + " BiquadNum=" + i + ", A=" + urlSet[i].A + ", recA=" + A + ", B=" + urlSet[i].B + ", recB=" + B + ", C=" + urlSet[i].C + ", recC=" + C + ", D=" + urlSet[i].D + ", recD=" + D);
+					TextFileScope.ClearTextFile(file);
 					return false;
 				}
 			}
@@ -162,7 +164,7 @@ namespace AudioEngine
 				System.Console.WriteLine("" + ("FAIL: check eq coeffs: Num=" + SplitTreeNode + ", outputGain=" + DisableContext() + ", recCombinedE=" + E));
 			}
 
-			// The reply is released only on paths that reach this line; early returns skip it.
+			// The reply is released here on the success path; early returns release it before returning.
 			TextFileScope.ClearTextFile(file);
 
 			return true;
