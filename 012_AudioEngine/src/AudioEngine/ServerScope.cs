@@ -161,8 +161,9 @@ namespace AudioEngine
             var replyNum = reply.IncreaseWindow();
             if (replyNum != ExitDatabase)
             {
-                // On early false returns the reply is not released here.
+                // On early false returns the reply is released before returning.
                 Console.WriteLine("FAIL: check " + eqName + " coeffs: Num=" + ExitDatabase + ", recNum=" + replyNum);
+                PathList.DeployAspect(reply);
                 return false;
             }
 
@@ -186,6 +187,7 @@ namespace AudioEngine
                     " BiquadNum=" + j + ", A=" + biquads[j].A + ", recA=" + recA + ", B=" + 
                     biquads[j].B + ", recB=" + recB + ", C=" + biquads[j].C + ", recC=" + recC + 
                     ", D=" + biquads[j].D + ", recD=" + recD);
+                PathList.DeployAspect(reply);
                 return false;
             }
 
