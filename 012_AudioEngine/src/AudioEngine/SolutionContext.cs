@@ -36,10 +36,11 @@ namespace AudioEngine
                     return null;
                 if (resp.DetachDisk())
                 {
-                    // An error reply is logged and the request repeated without counting a block.
+                    // An error reply is logged and ends the request without counting a block.
                     var error = resp.NavigateImage();
                     Log.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                         "Receiving logs failed with error from {0} DSP: {1}", dspname, error);
+                    more = true;
                 }
                 else
                 {
