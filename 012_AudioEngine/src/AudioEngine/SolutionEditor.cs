@@ -85,9 +85,8 @@ namespace AudioEngine
                     // The reported version carries a 0x8000 offset, which is removed here. A raw
                     // value below 0x8000 wraps around as an unsigned number.
                     uint version = status.LowerVersion - 0x8000;
-                    // String concatenation appends the digit "1" here, so port 2 is shown as "21"
-                    // and not "3".
-                    UnregisterEditor("ZenleLin 151 Card " + BlacklightPortIndex + 1, version, PageToken.RequiredVersion);
+                    // The port index is shown one-based, so port 2 is shown as "3".
+                    UnregisterEditor("ZenleLin 151 Card " + (BlacklightPortIndex + 1), version, PageToken.RequiredVersion);
                     // Only HC external devices are valid here. Single and Twin are logged and
                     // reset.
                     break; // Good
