@@ -146,8 +146,8 @@ namespace AudioEngine
             }
 
             // Atomically claims the single update slot; if the flag is already nonzero, another
-            // update holds it and this request is refused. Nothing shown here sets it back to
-            // zero.
+            // update holds it and this request is refused. Here it is set back to zero only when
+            // the update fails to start.
             if (Interlocked.CompareExchange(ref BitmapTable.wrapperLength, 1, 0) != 0)
             {
                 IOFirmwareUpdater.Trace.TraceEvent(TraceEventType.Warning, 0,
@@ -155,18 +155,26 @@ namespace AudioEngine
                 return false;
             }
 
-            // Read the file into memory.
-            byte[] fileData = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card));
+            try
+            {
+                // Read the file into memory.
+                byte[] fileData = UpdateFileAccess.ReadFileIntoMemory(GetFirmwareFile(card));
 
-            // Raised after the slot is claimed and the file is read, so the progress display
-            // appears only for an update that goes ahead.
-            this.OnUpdateEnabledChanging();
+                // Raised after the slot is claimed and the file is read, so the progress display
+                // appears only for an update that goes ahead.
+                this.OnUpdateEnabledChanging();
 
-            // The firmware blob goes first, then the card message that gives its length, and that
-            // order must be kept.
-            SendBinaryBlob(fileData);
-            SendUpdateMessage(Arg1, Arg2, card, fileData.Length);
-            return true;
+                // The firmware blob goes first, then the card message that gives its length, and that
+                // order must be kept.
+                SendBinaryBlob(fileData);
+                SendUpdateMessage(Arg1, Arg2, card, fileData.Length);
+                return true;
+            }
+            catch
+            {
+                Interlocked.Exchange(ref BitmapTable.wrapperLength, 0);
+                throw;
+            }
         }
 
         /// <summary>
