@@ -26,10 +26,12 @@ namespace AudioEngine
         /// <returns></returns>
         private static int HexDigitValue ( byte hexDigit )
         {
-            // Only lowercase letters are treated as hex letters; uppercase 'A' to 'F' fall through
-            // to the digit branch.
+            // Both lowercase 'a' to 'f' and uppercase 'A' to 'F' are treated as hex letters.
             if ( hexDigit >= 'a' )
                 return 10 + ( hexDigit - 'a');
+
+            if ( hexDigit >= 'A' )
+                return 10 + ( hexDigit - 'A');
 
             return hexDigit - '0';
         }
