@@ -192,6 +192,7 @@ namespace AudioEngine
             if (receivedNum != SplitTreeNode)
             {
                 Console.WriteLine("FAIL: check eq coeffs: Num=" + SplitTreeNode + ", recNum=" + receivedNum);
+                TextFileScope.ClearTextFile(response);
                 return false;
             }
 
@@ -212,8 +213,8 @@ namespace AudioEngine
                         ", B=" + urlSet[index].B + ", recB=" + receivedB +
                         ", C=" + urlSet[index].C + ", recC=" + receivedC +
                         ", D=" + urlSet[index].D + ", recD=" + receivedD);
-                    // Returning here skips ClearTextFile, so the buffer is not returned to the
-                    // pool.
+                    // The buffer is returned to the pool before returning.
+                    TextFileScope.ClearTextFile(response);
                     return false;
                 }
             }
