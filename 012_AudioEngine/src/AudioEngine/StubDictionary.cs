@@ -23,6 +23,7 @@ namespace AudioEngine
 			Tracer.TraceEvent( TraceEventType.Information, 0, "Requesting logs from {0} DSP", serial );
 			String resultCode = "";
 			uint numBlocks = 0;
+			uint numErrors = 0;
 			bool finished = false;
 			while (!finished)
 			{
@@ -40,6 +41,7 @@ namespace AudioEngine
 				if (reply.ViewPackage())
 				{
 					String error = reply.ClearBitmap();
+					numErrors++;
 					Tracer.TraceEvent( TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", serial, error );
 				}
 				else
@@ -58,7 +60,7 @@ namespace AudioEngine
 				}
 				// Each reply is released before the next request.
 				TemplateEditor.UncheckResource(reply);
-				if (numBlocks > MaxLogBlocks)
+				if (numBlocks + numErrors > MaxLogBlocks)
 				{
 					Tracer.TraceEvent( TraceEventType.Error, 0, "{0} DSP: Number of blocks of logs received exceeded maximum", serial );
 					// Returns the partial logs without acknowledging, so the DSP keeps them.
