@@ -175,18 +175,26 @@ namespace AudioEngine
                 return false;
             }
 
-            var path = CardNumToPath(card);
+            try
+            {
+                var path = CardNumToPath(card);
 
-            var backend = PathFactory.SearchServer(path);
+                var backend = PathFactory.SearchServer(path);
 
-            // Listeners are told before the image is sent.
-            OnUpdateStatusMessage();
+                // Listeners are told before the image is sent.
+                OnUpdateStatusMessage();
 
-            // The image must go before the flags, because the flags message carries the image's
-            // length.
-            UpdateFirmware(backend);
+                // The image must go before the flags, because the flags message carries the image's
+                // length.
+                UpdateFirmware(backend);
 
-            SetDownloadFlags(flags, cpuId, card, backend.Length);
+                SetDownloadFlags(flags, cpuId, card, backend.Length);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref Memory.childHandler, 0);
+                throw;
+            }
 
             return true;
         }
