@@ -69,7 +69,7 @@ namespace AudioEngine {
                 int result;
                 using (Process myProcess = new Process()) {
                     myProcess.StartInfo.FileName = programmerPath;
-                    myProcess.StartInfo.Arguments = "-c " + QuoteArgument(cable) + " " + filename;
+                    myProcess.StartInfo.Arguments = "-c " + QuoteArgument(cable) + " " + QuoteArgument(filename);
                     myProcess.StartInfo.WorkingDirectory = firmwareDirectory;
                     myProcess.StartInfo.UseShellExecute = false;
                     myProcess.StartInfo.RedirectStandardOutput = false;
