@@ -184,6 +184,7 @@ namespace AudioEngine
         /// </summary>
         internal void BatchBuildEmulator()
         {
+            this.CurrentVersion = 0;
             this.assignerVersions.ShowPackage();
         }
 
