@@ -133,8 +133,8 @@ namespace AudioEngine {
             {
                 byte[] version = ReadFile(filePath);
                 int index = FindPattern(version, ToAsciiBytes(versionMarker));
-                if (index > 0) {
-                    string loadVersion = System.Text.Encoding.ASCII.GetString(version, index + versionMarker.Length, 16);
+                if (index >= 0) {
+                    string loadVersion = System.Text.Encoding.ASCII.GetString(version, index + versionMarker.Length, Math.Min(16, version.Length - index - versionMarker.Length));
                     int stopDisplay = loadVersion.IndexOf(' ');
                     // A space at position 0 would mean an empty version, which is treated as not
                     // found.
@@ -223,6 +223,9 @@ namespace AudioEngine {
         /// to boot from that file.
         /// </summary>
         private void UpdateFile(string srcFilePath, string destFileName) {
+            if (ReadFile(srcFilePath) == null) {
+                return;
+            }
             DeleteFile(destFileName);
 
             SendFile(srcFilePath, destFileName);
@@ -242,7 +245,7 @@ namespace AudioEngine {
         /// <summary>
         /// Sends the file in chunks of at most 1 MiB. Each message repeats the destination name and
         /// carries the chunk length. Example: a 2.5 MiB file goes as 1 MiB, 1 MiB, 0.5 MiB. An
-        /// unreadable or empty file sends no chunks, yet UpdateFile still issues the boot.
+        /// empty file sends no chunks, yet UpdateFile still issues the boot.
         /// </summary>
         private void SendFile(string srcFilePath, string destFileName) {
             ((TraceSource)trace).TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
