@@ -121,18 +121,26 @@ namespace AudioEngine
                 return false;
             }
 
-            // Get the Hex File data.
-            byte[] fileData = UpdateFileAccess.ReadFileIntoMemory(File(card, local));
+            try
+            {
+                // Get the Hex File data.
+                byte[] fileData = UpdateFileAccess.ReadFileIntoMemory(File(card, local));
 
-            // Set Update Enabled so that the Update button is set to display 'Updating'.
-            OnRequestUpdate();
+                // Set Update Enabled so that the Update button is set to display 'Updating'.
+                OnRequestUpdate();
 
-            // First Mute the Line Outputs, then do the update.
-            MuteLineOutputs(fileData);
+                // First Mute the Line Outputs, then do the update.
+                MuteLineOutputs(fileData);
 
-            // Sent after the mute message so the DSP already holds the file data when told to
-            // start.
-            SendUpdateMessage(deviceCount, connector, card, fileData.Length);
+                // Sent after the mute message so the DSP already holds the file data when told to
+                // start.
+                SendUpdateMessage(deviceCount, connector, card, fileData.Length);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref ActionAttribute.outputCollection, 0);
+                throw;
+            }
 
             return true;
         }
