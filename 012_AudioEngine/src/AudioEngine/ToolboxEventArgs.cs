@@ -38,12 +38,12 @@ namespace AudioEngine
 					return null;
 				}
 
-				// An error reply is traced and the loop asks again. Repeated errors never raise
-				// blockCount, so the loop does not end on its own.
+				// An error reply is traced and ends the loop, keeping the blocks received so far.
 				if (rxMessage.FormatProject())
 				{
 					string error = rxMessage.TestMemory();
 					trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Receiving logs failed with error from {0} DSP: {1}", name, error);
+					finished = true;
 				}
 				else
 				{
