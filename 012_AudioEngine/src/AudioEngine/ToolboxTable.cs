@@ -208,8 +208,8 @@ namespace AudioEngine
                 // by the check below.
                 int index = IndexOf(fileData, ToBytes(VersionMarker));
 
-                // A marker at offset 0 is also rejected, because of <= rather than < 0.
-                if (index <= 0)
+                // A marker at offset 0 is accepted; only a negative index means not found.
+                if (index < 0)
                 {
                     return ""; // can't find the version string
                 }
@@ -353,6 +353,12 @@ namespace AudioEngine
         {
             // The steps run delete, then write, then make boot. The chunks are written to the name
             // that was just deleted, and only the complete file is made bootable.
+            // A source file that cannot be read leaves the DSP file untouched.
+            if (ReadFile(srcFilePath) == null)
+            {
+                return;
+            }
+
             DeleteFile(destFileName);
             SendFile(srcFilePath, destFileName);
             MakeBoot(destFileName);
@@ -387,8 +393,8 @@ namespace AudioEngine
         {
             SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
             byte[] fullDataArray = ReadFile(srcFilePath);
-            // A file that cannot be read counts as length 0, so no chunks are sent, but UpdateFile
-            // still runs MakeBoot on the deleted name.
+            // A file that cannot be read counts as length 0, so no chunks are sent, and UpdateFile
+            // does not start the delete and make boot steps for it.
             int dataLength = fullDataArray != null ? fullDataArray.Length : 0;
             int sourceIndex = 0;
 
