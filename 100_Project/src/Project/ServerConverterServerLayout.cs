@@ -63,9 +63,12 @@ namespace Project
             args.UncheckMethod("item value", out data);
 
             // This'll set data of all items to the same value
-            foreach (var item in _items)
+            lock (_lockObject)
             {
-                (item.Value as TestProjectIndexItem).SomeTestData(data);
+                foreach (var item in _items)
+                {
+                    (item.Value as TestProjectIndexItem).SomeTestData(data);
+                }
             }
         }
 

@@ -65,14 +65,15 @@ namespace PRIRORA.ProjectLib
 			string str = "";
 			args.GetValueForArgument("item value", out str);
 
-			// Reads the dictionary without itemsLock, so it can run concurrently with add or
-			// remove.
-			foreach (var kvp in indexItems)
+			lock (itemsLock)
 			{
-				var item = kvp.Value as TestProjectIndexItem;
-				if (item != null)
+				foreach (var kvp in indexItems)
 				{
-					item.SetTestString(str);
+					var item = kvp.Value as TestProjectIndexItem;
+					if (item != null)
+					{
+						item.SetTestString(str);
+					}
 				}
 			}
 		}
