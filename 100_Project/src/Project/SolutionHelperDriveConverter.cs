@@ -142,6 +142,8 @@ namespace PRIRORA.ProjectLib
                     items.Remove(syncData.RequestedItem);
                     continue;
                 }
+                // An Add that replaced a pending Remove of an applied child replaces that child.
+                items.RemoveAll(item => item.Name() == syncData.RequestedItem.Name());
                 items.Add(syncData.RequestedItem);
             }
             pendingRequests.Clear();

@@ -122,5 +122,34 @@ namespace PRIRORA.Tests.ProjectLib
             client.LoadProjectItem("Test#3", data);
             Assert.Equal("cue 3", child.Text);
         }
+
+        [Fact]
+        public void IndexedItemRemovedAndAddedAgainIsListedOnceAndLoadsIntoTheNewItem()
+        {
+            var parent = new TextItem("Test#");
+            var server = new global::PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+            server.SetAllowedLoadOrderedProjectItemNames(new List<string> { "Test#" });
+            server.AddProjectItem(parent, MementoSerializationScheme.DataContractLz4);
+            server.SetIndexedItemDefaultSerializationScheme(parent, MementoSerializationScheme.DataContractLz4);
+            server.AddIndexedItemDataContractLz4Serialization(parent, new List<Type> { typeof(TextMemento) });
+            server.SetReadyForLoadOrSave();
+            IProjectClient client = server;
+            var first = new TextItem("Test#3") { Text = "old cue" };
+            var second = new TextItem("Test#3") { Text = "cue 3" };
+            server.RequestAddIndexedProjectItem(first);
+            client.GetAllProjectItemsStatus(true);
+
+            server.RequestRemoveIndexedProjectItem(first);
+            server.RequestAddIndexedProjectItem(second);
+            client.GetAllProjectItemsStatus(true);
+
+            Assert.Single(client.GetAllProjectItemsStatus(false).Where(s => s.ItemName == "Test#3"));
+            client.NotifyCommandModeChange(CommandMode.BusySaving);
+            byte[] data = client.SaveProjectItem("Test#3", SaveRequestDataMode.SaveData);
+            second.Text = "changed";
+            client.NotifyCommandModeChange(CommandMode.BusyLoadingOrClearing);
+            client.LoadProjectItem("Test#3", data);
+            Assert.Equal("cue 3", second.Text);
+        }
     }
 }
