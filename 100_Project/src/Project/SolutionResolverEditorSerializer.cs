@@ -123,6 +123,8 @@ namespace Project
 				}
 				else
 				{
+					// An add that replaced a queued remove of a child replaces that child.
+					items.RemoveAll(proj => proj.Name() == req.RequestedItem.Name());
 					items.Add(req.RequestedItem);
 				}
 			}
