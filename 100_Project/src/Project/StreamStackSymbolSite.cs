@@ -73,6 +73,7 @@ namespace Project
             this.copyWork.InputData.AddRange(this.DataLoadWork.OutputData);
 
             // and the meta-data file
+            this.metadataWork.Run();
             this.copyWork.InputData.AddRange(this.metadataWork.OutputData);
             
             // copy across
