@@ -57,6 +57,7 @@ namespace Project
             loadWork.InputData.AddRange(DataLoadWork.OutputData);
 
             // Load the temp directory metadata then delete it
+            metadataWork.Run();
             loadWork.InputData.AddRange(metadataWork.OutputData);
 
             // Load all client files
