@@ -36,9 +36,9 @@ namespace Project
 		// Client state changes
 		private void ClientOnStateChanged(object sender, EventArgs e)
 		{
-			// Sends the ready status only if the channel is already in the activeFont state;
+			// Sends the ready status only if the client is ready and the channel is already in the activeFont state;
 			// otherwise it is sent when the channel reaches that state.
-			if (commsChannel.ClearPlugin == AspectSerializer.activeFont)
+			if (commsChannel.ClearPlugin == AspectSerializer.activeFont && this.client.ReadyForLoadOrSave)
 			{
 				// Send Client State
 				commsChannel.SortVector(new ClientStatusEventArgs {State = ClientState.ReadyForLoadOrSave});
