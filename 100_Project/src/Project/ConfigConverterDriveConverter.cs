@@ -170,11 +170,12 @@ namespace PRIRORA.ProjectLib
             if (proxyClients.ContainsKey(newClient.UniqueId))
             {
                 // The old client is cancelled and disposed but no disconnect event is raised for
-                // it; its dictionary slot is overwritten below.
+                // it; it leaves the dictionary, so the details check below does not match it.
                 ProxyClient oldClient = proxyClients[newClient.UniqueId];
                 traceSource.TraceEvent(TraceEventType.Information, 0, "AddProxyClient: refreshing already present client {0}", oldClient);
                 oldClient.CancelAnyCurrentRequest();
                 oldClient.Dispose();
+                proxyClients.Remove(newClient.UniqueId);
             }
 
             //is there already a client with the same details as this one?
@@ -238,7 +239,7 @@ namespace PRIRORA.ProjectLib
             }
             catch (Exception ex)
             {
-                traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
     }

@@ -220,6 +220,7 @@ namespace Project
 
                 setValue.CancelAnyCurrentRequest();
                 setValue.Dispose();
+                connections.Remove(guidClientConnectionSearcher.client.UniqueId);
             }
 
 
@@ -272,9 +273,9 @@ namespace Project
             }
             catch (Exception exception)
             {
-                // Handler exceptions are swallowed and logged at Information level, so a failing
+                // Handler exceptions are swallowed and logged at Warning level, so a failing
                 // subscriber never stops add or remove.
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", exception);
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", exception);
             }
         }
 
