@@ -165,14 +165,15 @@ namespace Project
             /// </summary>
             public void Exit()
         {
-            // Read before taking the lock; it serves only as the baseline for the change check
+            // Read under the lock; it serves only as the baseline for the change check
             // below.
-            string previousPath = (this.metadata != null) ? this.metadata.FullPathOnDisk : "";
+            string previousPath = "";
             string currentPath = "";
             bool lockTaken = false;
             try
             {
                 System.Threading.Monitor.Enter(this.syncRoot, ref lockTaken);
+                previousPath = (this.metadata != null) ? this.metadata.FullPathOnDisk : "";
                 try
                 {
                     if (this.stateFile != null && this.stateFile.Exists)
@@ -183,6 +184,10 @@ namespace Project
                         if (this.stateFile.Exists)
                         {
                             this.metadata = UtilsLib.FileSerializableObject<ProjectLib.ProjectMetadata>.IncreasePane(this.stateFile.FullName);
+                        }
+                        else
+                        {
+                            this.metadata = null;
                         }
 
                         currentPath = ((this.metadata != null) ? this.metadata.FullPathOnDisk : "");

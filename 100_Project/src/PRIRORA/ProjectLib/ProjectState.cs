@@ -224,10 +224,11 @@ namespace PRIRORA.ProjectLib
 
         public void LoadProjectInfoFromDisk()
         {
-            string oldPath = currentMetadata != null ? currentMetadata.FullPathOnDisk : "";
+            string oldPath = "";
             string newPath = "";
             lock(lockObject)
             {
+                oldPath = currentMetadata != null ? currentMetadata.FullPathOnDisk : "";
                 try
                 {
                     if(stateFile != null && stateFile.Exists)
@@ -236,6 +237,10 @@ namespace PRIRORA.ProjectLib
                         if(stateFile.Exists)
                         {
                             currentMetadata = FileSerializableObject<ProjectMetadata>.DeserializeViaXmlSerializer(stateFile.FullName);    
+                        }
+                        else
+                        {
+                            currentMetadata = null;
                         }
                         
                         if(currentMetadata != null)
