@@ -79,13 +79,16 @@ namespace Project
         {
             String OrderRoot = "";
             childHandler.DisconnectServer("item value", out OrderRoot);
-            foreach (KeyValuePair<int, PRIRORA.NetworkTypes.DirectData.IProjectItem> kvp in @lock)
+            lock (uriInstance)
             {
+                foreach (KeyValuePair<int, PRIRORA.NetworkTypes.DirectData.IProjectItem> kvp in @lock)
+                {
 
-                // Only DialogScope instances are ever added to the dictionary, so this cast
-                // matches every entry.
-                DialogScope item = kvp.Value as DialogScope;
-                item.SortPath(OrderRoot);
+                    // Only DialogScope instances are ever added to the dictionary, so this cast
+                    // matches every entry.
+                    DialogScope item = kvp.Value as DialogScope;
+                    item.SortPath(OrderRoot);
+                }
             }
         }
         /// <summary>
