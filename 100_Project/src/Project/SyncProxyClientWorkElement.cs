@@ -46,6 +46,7 @@ namespace PRIRORA.ProjectLib
             saveDataWork.InputData.AddRange(DataLoadWork.OutputData);
             // The metadata output is appended after the item data, so the metadata goes with the
             // save input.
+            createMetadataWork.Run();
             saveDataWork.InputData.AddRange(createMetadataWork.OutputData);
 
             ShowForm();
