@@ -122,7 +122,7 @@ namespace Project
 
                     if (Serializers.Any())
                     {
-                        return Serializers;
+                        return Serializers.ToList();
                     }
                 }
 
