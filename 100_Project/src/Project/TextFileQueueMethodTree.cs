@@ -171,8 +171,8 @@ namespace Project
         /// </summary>
         public void ListStream()
         {
-            // Requests are applied in queue order with no further checks; the rules in CleanClient
-            // are what keep an Add from duplicating a child.
+            // Requests are applied in queue order; an Add that replaced a queued Remove of an
+            // applied child replaces that child, so no child is listed twice.
             foreach (ConnectionConverterMethodTree request in this.requests)
             {
                 if (request.ItemRequestType == RequestType.Remove)
@@ -184,6 +184,7 @@ namespace Project
                 }
                 else
                 {
+                    this.children.RemoveAll(child => child.Name() == request.RequestedItem.Name());
                     this.children.Add(request.RequestedItem);
                 }
             }
