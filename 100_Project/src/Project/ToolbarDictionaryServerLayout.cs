@@ -269,15 +269,17 @@ namespace Project
         /// </summary>
         public void CopyEmulator()
         {
-            var oldpath = projectMetadata != null ? projectMetadata.FullPathOnDisk : "";
+            var oldpath = "";
             var path = "";
             var tmp = false;
             object tmp2 = null;
             try
             {
                 Monitor.Enter(tmp2 = syncRoot, ref tmp);
+                oldpath = projectMetadata != null ? projectMetadata.FullPathOnDisk : "";
                 try
                 {
+                    stateFile?.Refresh();
                     if (stateFile != null && stateFile.Exists)
                     {
                         // refresh the FileInfo in member in case something new showed up
