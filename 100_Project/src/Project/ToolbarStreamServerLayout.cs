@@ -125,6 +125,8 @@ namespace Project
                     // the save finishes.
                     line += progressCallback;
                     var entered = false;
+                    try
+                    {
                     // TryEnter with no timeout returns at once; if the checker thread already
                     // holds the lock, a save is in progress and this call just waits for it
                     // instead of queueing a second save.
@@ -147,7 +149,13 @@ namespace Project
                     }
                     PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "DoBackgroundCheckAndSave: background save done!");
-                    line -= progressCallback;
+                    }
+                    finally
+                    {
+                        if (entered)
+                            Monitor.Exit(backgroundSaveLock);
+                        line -= progressCallback;
+                    }
                 }
                 else
                     progressCallback(100);
