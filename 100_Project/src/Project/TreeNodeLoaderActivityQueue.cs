@@ -370,6 +370,9 @@ namespace Project
                     }
                 }
 
+                // Registered items not named in the list keep their relative order after the listed ones.
+                newMap.AddRange(_projectItemMap.Where(entry => !newMap.Contains(entry)).ToList());
+
                 nameListStrings = newMap.ConvertAll(entry => entry.Item.Name());
                 _trace.TraceEvent(TraceEventType.Information, (int) ProjectLibTraceEventId.Default,
                     "ApplyProjectItemOrderList: order list is now: [{0}]", string.Join(",", nameListStrings));
