@@ -142,7 +142,7 @@ namespace Project
                     // empty sequence.
                     if (serializers.Any())
                     {
-                        return serializers;
+                        return serializers.ToList();
                     }
                 }
 
