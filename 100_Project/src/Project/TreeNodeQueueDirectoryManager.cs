@@ -119,7 +119,7 @@ namespace Project
 						: controlLayoutDirectoryManager.Serializers;
 					if (serializers.Any())
 					{
-						return serializers;
+						return serializers.ToList();
 					}
 				}
 
