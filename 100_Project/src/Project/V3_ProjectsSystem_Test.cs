@@ -70,17 +70,20 @@ namespace Project
 		}
 
 		/// <summary>
-		/// Stores the same value on every item in the dictionary. It does not take the lock, so an
-		/// add or remove that runs at the same time can break the enumeration.
+		/// Stores the same value on every item in the dictionary. It holds the lock while it
+		/// enumerates, so an add or remove waits until it is done.
 		/// </summary>
 		private void SetDataCommand(PluginTable cmd)
 		{
 			string sValue = "";
 			cmd.ExitXmlFile("item value", out sValue);
 
-			foreach (KeyValuePair<int, NETWORKTYPES.DirectData.IProjectItem> kvp in d)
+			lock (objSync)
 			{
-				(kvp.Value as TestProjectIndexItem).FormatBitmap(sValue);
+				foreach (KeyValuePair<int, NETWORKTYPES.DirectData.IProjectItem> kvp in d)
+				{
+					(kvp.Value as TestProjectIndexItem).FormatBitmap(sValue);
+				}
 			}
 		}
 
