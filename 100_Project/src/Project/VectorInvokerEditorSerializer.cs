@@ -125,7 +125,7 @@ namespace Project
                     // An empty serializer list is treated the same as an unknown name and throws.
                     if (schemeSerializers.Any())
                     {
-                        return schemeSerializers;
+                        return schemeSerializers.ToList();
                     }
                 }
 
