@@ -229,17 +229,19 @@ namespace Project
                     commsChannel = MakeNewCommsChannel(clientData);
                     project.Exit(new ImageQueue(proxyClientData, commsChannel, ProxyClientTimeout, clientData.InstanceId));
                 } else {
-                    // Same id means the client is rejoining after a suspend. Its old channel is
-                    // reused and registered again instead of being rebuilt.
-                    commsChannel = existingClient.CommsChannel as MenuLayout;
-
+                    // Same id means the client is rejoining after a suspend. Its old channel was
+                    // disposed on suspend, so a new channel and proxy are built for it.
                     traceSource.TraceEvent(TraceEventType.Verbose, 0, 
                         "CreateOrRefreshProxyClient: rejoin after fault for {0}", existingClient);
 
-                    existingClient.CommsChannel.CleanTextFile = ConditionStream.sessionPosition;
-                    // Dictionary.Add throws if the id is still registered. The throw is caught and
-                    // logged in the connection handler.
-                    commsChannels.Add(clientData.InstanceId, commsChannel);
+                    // A null channel means the id is still registered (no suspend came first);
+                    // the proxy and its channel are then kept as they are.
+                    commsChannel = MakeNewCommsChannel(clientData);
+                    if (commsChannel != null)
+                    {
+                        project.ToggleConnection(proxyClientData.TagName);
+                        project.Exit(new ImageQueue(proxyClientData, commsChannel, ProxyClientTimeout, clientData.InstanceId));
+                    }
                 }
             }
             else
