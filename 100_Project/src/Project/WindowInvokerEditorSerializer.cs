@@ -72,18 +72,23 @@ namespace Project
                 {
                     ProgressFeedbackData progressFeedbackData = feedbackData[commandId];
 
-                    if (progressFeedbackData.Handler != null)
+                    try
                     {
-                        progressFeedbackData.Handler(this, new IntValueEventArgs(percentComplete));
+                        if (progressFeedbackData.Handler != null)
+                        {
+                            progressFeedbackData.Handler(this, new IntValueEventArgs(percentComplete));
+                        }
                     }
-
-                    // Command is finished: release CommandInterpreter thread and remove feedback item
-                    if (isFinished)
+                    finally
                     {
-                        // Setting the event releases the thread waiting on this command; the entry
-                        // is then removed so the ID can be registered again.
-                        progressFeedbackData.CompletionResetEvent.Set();
-                        feedbackData.Remove(commandId);
+                        // Command is finished: release CommandInterpreter thread and remove feedback item
+                        if (isFinished)
+                        {
+                            // Setting the event releases the thread waiting on this command; the entry
+                            // is then removed so the ID can be registered again.
+                            progressFeedbackData.CompletionResetEvent.Set();
+                            feedbackData.Remove(commandId);
+                        }
                     }
                 }
             }

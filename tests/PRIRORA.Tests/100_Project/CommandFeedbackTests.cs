@@ -75,6 +75,23 @@ namespace PRIRORA.Tests.ProjectLib
         }
 
         [Fact]
+        public void AFailingProgressHandlerStillReleasesTheWaiterWhenTheCommandFinishes()
+        {
+            var feedback = s_feedback.Value;
+            int id = System.Threading.Interlocked.Increment(ref s_next);
+            int calls = 0;
+            var data = new ProgressFeedbackData { Handler = (s, e) => { calls++; throw new InvalidOperationException("display gone"); } };
+
+            feedback.RegisterCommandIdFeedbackHandler(id, data);
+            feedback.OnCommandStatusChange(this, Status(id, CommandState.CommandFinished, 100));
+            // The entry is gone too: a later status for the id calls no handler.
+            feedback.OnCommandStatusChange(this, Status(id, CommandState.CommandFinished, 100));
+
+            Assert.True(data.CompletionResetEvent.WaitOne(0));
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
         public void CommandDetailsGoToTheDeskOnlyWhenTheyChange()
         {
             var feedback = s_feedback.Value;

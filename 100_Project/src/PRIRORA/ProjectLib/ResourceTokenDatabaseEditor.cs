@@ -61,17 +61,22 @@ namespace PRIRORA.ProjectLib
                     ProgressFeedbackData data = handlers[commandId];
 
                     var handler = data.Handler;
-                    if (handler != null)
+                    try
                     {
-                        handler(this, new IntValueEventArgs(percentComplete));
+                        if (handler != null)
+                        {
+                            handler(this, new IntValueEventArgs(percentComplete));
+                        }
                     }
-
-                    // On completion the waiter is released and the entry dropped, so later updates
-                    // for this ID are ignored.
-                    if (complete)
+                    finally
                     {
-                        data.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        // On completion the waiter is released and the entry dropped, so later updates
+                        // for this ID are ignored, even when the handler throws.
+                        if (complete)
+                        {
+                            data.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
