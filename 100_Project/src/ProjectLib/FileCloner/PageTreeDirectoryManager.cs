@@ -39,8 +39,10 @@ namespace ProjectLib.FileCloner
             }
             // pass the data to the save managers
             saveWork.InputData.AddRange(DataLoadWork.OutputData);
-            // Metadata output is added before GenerateForm runs; metadataWork is not run in this
-            // method.
+            metadataWork.InputData.AddRange(DataLoadWork.OutputData);
+            metadataWork.Run();
+            // Metadata output is added before GenerateForm runs; metadataWork is run just above
+            // this.
             saveWork.InputData.AddRange(metadataWork.OutputData);
 
             GenerateForm();
