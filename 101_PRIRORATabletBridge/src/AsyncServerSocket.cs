@@ -178,6 +178,11 @@ namespace PRIRORA.TabletBridge
 
         public virtual void AcceptCallback(IAsyncResult ar)
 		{
+			// An accept of a listener that Disconnect has closed is stale; listening has already
+			// restarted on a new one.
+			if (ar.AsyncState != m_listener)
+				return;
+
 			m_lastHeartbeatIn = DateTime.Now;
 			// The timeout clock starts at accept, so a client that never logs in is dropped after
 			// the initial period.
@@ -201,6 +206,7 @@ namespace PRIRORA.TabletBridge
 				m_tabletConnectionData.TabletIpAddress = RemoteIpAddress;
 
 				// Bound to the same local address and port as the TCP listener.
+				m_udpSender?.Close();
 				m_udpSender = new UdpClient(m_localEndPoint);	//Client must be listening to this ip and port.
 					
 				IPEndPoint endpoint = new IPEndPoint(IPAddress.Parse(RemoteIpAddress), 8822); //We assume the client is listening for udp on port 8822.  Not ideal but it works for now.
@@ -225,7 +231,7 @@ namespace PRIRORA.TabletBridge
 			// Retrieve the state object and the handler socket from the asynchronous state object.
 			StateObject state = (StateObject) ar.AsyncState;
 			
-			if (state != null)
+			if (state != null && state.m_workSocket == m_tcpSocket)
 			{
 				m_tcpSocket = state.m_workSocket;
 
@@ -930,20 +936,26 @@ namespace PRIRORA.TabletBridge
 				
 			m_heartbeatInTimer?.Dispose();
 			
-			if (m_listener != null && m_listener.Connected)
+			var listener = m_listener;
+			m_listener = null;
+			if (listener != null)
 			{
 				m_trace.TraceEvent(TraceEventType.Verbose, 0,"About to shut down listener");
-				m_listener.Shutdown(SocketShutdown.Both);
-				m_listener.Close();
+				if (listener.Connected)
+					listener.Shutdown(SocketShutdown.Both);
+				listener.Close();
 			}
 
 			ViewModelBridge?.CleanUpRegistrations();
 			
-			if (m_tcpSocket != null && m_tcpSocket.Connected)
+			var tcpSocket = m_tcpSocket;
+			m_tcpSocket = null;
+			if (tcpSocket != null)
 			{
 				m_trace.TraceEvent(TraceEventType.Verbose, 0,"About to shut down tcpSocket");
-				m_tcpSocket.Shutdown(SocketShutdown.Both);
-				m_tcpSocket.Close();
+				if (tcpSocket.Connected)
+					tcpSocket.Shutdown(SocketShutdown.Both);
+				tcpSocket.Close();
 			}
 			
 			CleanUp();
@@ -952,6 +964,7 @@ namespace PRIRORA.TabletBridge
 
 			//Reset this identifier, the tablet will now be taken over by another client.
 			m_authenticationId = 0;
+			UpdatePacketHeader();
 
 			m_pendingShutDown = false;
 
@@ -980,7 +993,7 @@ namespace PRIRORA.TabletBridge
 				if (DateTime.Now.Subtract(m_lastHeartbeatIn).TotalMilliseconds > timeout)
 				{
 					m_heartbeatInTimer.Dispose();
-					m_listener.Close();
+					m_listener?.Close();
 
 					Disconnect(TraceEventType.Error,"Client timed out");
 				}

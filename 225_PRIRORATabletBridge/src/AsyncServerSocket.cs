@@ -242,6 +242,13 @@ namespace PRIRORA.TabletBridge
 
         public virtual void AcceptCallback(IAsyncResult ar)
         {
+            // An accept of a listener that Disconnect has closed is stale; listening has already
+            // restarted on a new one.
+            if (ar.AsyncState != m_listenerSocket)
+            {
+                return;
+            }
+
             m_lastActivity = DateTime.Now;
             // The watchdog starts at accept and fires every 500 ms; OnTimer compares idle time
             // with the timeout.
@@ -261,6 +268,7 @@ namespace PRIRORA.TabletBridge
                 m_tabletConnectionData.TabletIpAddress = RemoteIpAddress;
 
                 // We bind UDP connections to the same ip/port that we are listening on.
+                m_udpClient?.Close();
                 m_udpClient = new UdpClient(m_localEndPoint);
 
                 // Binding this way means we only need to send to an address not an endpoint
@@ -288,7 +296,9 @@ namespace PRIRORA.TabletBridge
             // Read data from the client socket. 
             StateObject state = (StateObject)ar.AsyncState;
 
-            if (state == null)
+            // A read of a socket that Disconnect has closed is stale; it must not disconnect the
+            // next client or restart listening again.
+            if (state == null || state.m_workSocket != m_clientSocket)
             {
                 return;
             }
@@ -1103,11 +1113,16 @@ namespace PRIRORA.TabletBridge
             {
                 m_watchdogTimer.Dispose();
             }
-            if (m_listenerSocket != null && m_listenerSocket.Connected)
+            var listenerSocket = m_listenerSocket;
+            m_listenerSocket = null;
+            if (listenerSocket != null)
             {
                 m_trace.TraceEvent(TraceEventType.Warning, 0, "Shutting down tcpSocket");
-                m_listenerSocket.Shutdown(SocketShutdown.Both);
-                m_listenerSocket.Close();
+                if (listenerSocket.Connected)
+                {
+                    listenerSocket.Shutdown(SocketShutdown.Both);
+                }
+                listenerSocket.Close();
             }
 
             if (m_vmb != null)
@@ -1115,11 +1130,16 @@ namespace PRIRORA.TabletBridge
                 m_vmb.CleanUpRegistrations();
             }
 
-            if (m_clientSocket != null && m_clientSocket.Connected)
+            var clientSocket = m_clientSocket;
+            m_clientSocket = null;
+            if (clientSocket != null)
             {
                 m_trace.TraceEvent(TraceEventType.Warning, 0, "About to shut down tcpSocket");
-                m_clientSocket.Shutdown(SocketShutdown.Both);
-                m_clientSocket.Close();
+                if (clientSocket.Connected)
+                {
+                    clientSocket.Shutdown(SocketShutdown.Both);
+                }
+                clientSocket.Close();
             }
 
             CleanUp();
@@ -1129,6 +1149,7 @@ namespace PRIRORA.TabletBridge
 
             // Ensure our m_authenticationId gets reset so we know we're an unauthorised connection
             m_authenticationId = 0U;
+            BuildPacketHeader();
             m_pendingShutDown = false;
 
             // We don't usually die in LTB so kick us back to life if we don't know we have started up permanently
@@ -1156,7 +1177,7 @@ namespace PRIRORA.TabletBridge
                     m_watchdogTimer.Dispose();
                     // Closing the listener ends any pending accept before Disconnect restarts
                     // listening on a new thread.
-                    m_listenerSocket.Close();
+                    m_listenerSocket?.Close();
                     Disconnect(new Exception("Client Timed Out"));
                 }
             }
