@@ -31,6 +31,8 @@ namespace PRIRORA.TabletBridge
 
         protected ViewModelBridge m_vmBridge;
 
+        private Task m_loadTask;
+
         public AsyncServerSocket GetAsyncServer()
         {
             return m_vmBridge?.GetAsyncServer();
@@ -71,7 +73,7 @@ namespace PRIRORA.TabletBridge
                     if (!debugInstanceCreated)
                     {
                         LoadRootData();
-                        MakeInitialAssignments(null, new EventArgs());
+                        m_loadTask.ContinueWith(t => MakeInitialAssignments(null, new EventArgs()));
                     }
                 }
                 else
@@ -92,7 +94,7 @@ namespace PRIRORA.TabletBridge
         /// </summary>
         public void LoadRootData()
         {
-            Task.Factory.StartNew(() => {
+            m_loadTask = Task.Factory.StartNew(() => {
                 try
                 {
                     Utils.ThreadManager.AddAndSetDebugName("TabletBridge data load");

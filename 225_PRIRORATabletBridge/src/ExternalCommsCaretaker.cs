@@ -28,6 +28,8 @@ namespace PRIRORA.TabletBridge
         public BaseRootViewModel RootViewModel { get; private set; }
         protected ViewModelBridge m_vmBridge;
 
+        private Task m_loadTask;
+
         public int InstanceIdentifier { get; private set; }
 
         protected ExternalCommsCaretaker()
@@ -77,9 +79,9 @@ namespace PRIRORA.TabletBridge
                     {
                         LoadRootData();
 
-                        // The load started above runs on another task, so these assignments can
-                        // run before Load has finished.
-                        MakeInitialAssignments(null, new EventArgs());
+                        // The load started above runs on another task, so these assignments run
+                        // once Load has finished.
+                        m_loadTask.ContinueWith(t => MakeInitialAssignments(null, new EventArgs()));
                     }
                 }
                 else
@@ -97,7 +99,7 @@ namespace PRIRORA.TabletBridge
         public void LoadRootData()
         {
             // Fire and forget: the task is not awaited and LoadData logs its own exceptions.
-            Task.Factory.StartNew(LoadData);
+            m_loadTask = Task.Factory.StartNew(LoadData);
         }
 
         protected virtual void MakeInitialAssignments(object sender, EventArgs e)
