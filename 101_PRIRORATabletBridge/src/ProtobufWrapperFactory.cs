@@ -130,12 +130,17 @@ namespace PRIRORA.TabletBridge
             StreamWriter protoFilePointer = new StreamWriter(SystemFilePaths.BaseLogFileDir + @"\TabletBridge.proto");
 
             bool firstProto = true;
-            // Several value types share the Int32 wrapper, so the same message can be written more
-            // than once.
+            HashSet<Type> writtenTypes = new HashSet<Type>();
+            // Several value types share the Int32 wrapper, so each wrapper type is written only
+            // once.
             foreach (KeyValuePair<Type, Func<object>> pair in s_protobufClasses.ToArray())
             {
                 object obj = s_protobufClasses[pair.Key]();
                 Type type = obj.GetType();
+                if (!writtenTypes.Add(type))
+                {
+                    continue;
+                }
                 string proto = typeof (Serializer).GetMethod("GetProto").MakeGenericMethod(type).Invoke(null, null) as string;
                 if (firstProto)
                 {
