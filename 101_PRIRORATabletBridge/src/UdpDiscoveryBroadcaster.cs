@@ -111,6 +111,7 @@ namespace PRIRORA.TabletBridge
                         if (s_ipChanged)
                         {
                             ip = Singleton<HostNetworkInfo>.Instance.GetMainOrLoopbackIpAddress();
+                            client.Close();
                             client = new UdpClient(new IPEndPoint(IPAddress.Parse(ip), 0))
                                      {MulticastLoopback = true};
                             client.JoinMulticastGroup(multicastAddress);
@@ -183,6 +184,7 @@ namespace PRIRORA.TabletBridge
 
                 }
             }
+            client.Close();
         }
 
         private void OnIpAddressChange(object sender, IpAddressChangeEventArgs e)
@@ -208,6 +210,7 @@ namespace PRIRORA.TabletBridge
         public void StartBroadcasting()
         {
             s_bridgeState = BridgeState.EBS_Ready;
+            s_shouldExit = false;
             
             lock (s_serverInstanceLock)
             {
@@ -293,31 +296,34 @@ namespace PRIRORA.TabletBridge
         /// </summary>
         public static void PrintBridgeDiagnostics()
         {
-            Console.WriteLine("There are currently {0} Live Tablet Bridges", s_availableServers.Count + s_activeServers.Count);
-            Console.WriteLine("Of which {0} {1} connected to a tablet", s_activeServers.Count, s_activeServers.Count == 1 ? "is" : "are");
-            Console.WriteLine("The remaining {0} {1} available for connection", s_availableServers.Count, s_availableServers.Count == 1 ? "is" : "are");
-
-            ushort appMajorVersion, appMinorVersion;
-            s_availableServers.First().GetApplicationVersionNumber(out appMajorVersion, out appMinorVersion);
-
-            // Version is printed as eight hex digits, major then minor; for example 1.2 gives
-            // 0x00010002.
-            string dataString = ProcessUtil.MachineName + ":" + s_availableServers.First().GetTcpAddress() + @":" + s_availableServers.First().GetPort() + @"|0x" + appMajorVersion.ToString("X4") + appMinorVersion.ToString("X4") + @"|" + s_bridgeState;
-            Console.WriteLine("The UDP is currently broadcasting - {0}", dataString);
-
-            Console.WriteLine("~~~");
-            foreach (AsyncServerSocket activeSocket in s_activeServers)
+            lock (s_serverInstanceLock)
             {
-                Console.WriteLine("Bridge {0:00}  - {1} - is CONNECTED", activeSocket.InstanceIdentifier, activeSocket.GetTcpAddress() + @":" + activeSocket.GetPort());
-            }
-            
-            foreach (AsyncServerSocket availableSocket in s_availableServers)
-            {
-                Console.WriteLine("Bridge {0:00}  - {1} - is AVAILABLE", availableSocket.InstanceIdentifier, availableSocket.GetTcpAddress() + @":" + availableSocket.GetPort());
-            }
+                Console.WriteLine("There are currently {0} Live Tablet Bridges", s_availableServers.Count + s_activeServers.Count);
+                Console.WriteLine("Of which {0} {1} connected to a tablet", s_activeServers.Count, s_activeServers.Count == 1 ? "is" : "are");
+                Console.WriteLine("The remaining {0} {1} available for connection", s_availableServers.Count, s_availableServers.Count == 1 ? "is" : "are");
+
+                ushort appMajorVersion, appMinorVersion;
+                s_availableServers.First().GetApplicationVersionNumber(out appMajorVersion, out appMinorVersion);
+
+                // Version is printed as eight hex digits, major then minor; for example 1.2 gives
+                // 0x00010002.
+                string dataString = ProcessUtil.MachineName + ":" + s_availableServers.First().GetTcpAddress() + @":" + s_availableServers.First().GetPort() + @"|0x" + appMajorVersion.ToString("X4") + appMinorVersion.ToString("X4") + @"|" + s_bridgeState;
+                Console.WriteLine("The UDP is currently broadcasting - {0}", dataString);
+
+                Console.WriteLine("~~~");
+                foreach (AsyncServerSocket activeSocket in s_activeServers)
+                {
+                    Console.WriteLine("Bridge {0:00}  - {1} - is CONNECTED", activeSocket.InstanceIdentifier, activeSocket.GetTcpAddress() + @":" + activeSocket.GetPort());
+                }
+                
+                foreach (AsyncServerSocket availableSocket in s_availableServers)
+                {
+                    Console.WriteLine("Bridge {0:00}  - {1} - is AVAILABLE", availableSocket.InstanceIdentifier, availableSocket.GetTcpAddress() + @":" + availableSocket.GetPort());
+                }
 
 
-            Console.WriteLine("~~~");
+                Console.WriteLine("~~~");
+            }
 
         }
 

@@ -79,6 +79,7 @@ namespace PRIRORA.TabletBridge
                         if (m_newIpAddress)  // new ip address so clients can connect with it
                         {
                             ipAddress = UtilsLib.Singleton<HostNetworkInfo>.Instance.GetMainOrLoopbackIpAddress();
+                            udpClient.Close();
                             udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(ipAddress), 0)) { MulticastLoopback = true };
                             udpClient.JoinMulticastGroup(addr);
                             m_log.TraceEvent(TraceEventType.Warning, 0, "IP Address changed");
@@ -153,6 +154,7 @@ namespace PRIRORA.TabletBridge
                     m_log.TraceEvent(TraceEventType.Error, 0, "UdpDiscoveryBroadcaster encountered an error {0}", e);
                 }
             }
+            udpClient.Close();
         }
 
         /// <summary>
@@ -184,6 +186,7 @@ namespace PRIRORA.TabletBridge
         public void StartBroadcasting()
         {
             m_state = DiscoveryState.Running;
+            m_exitThread = false;
             lock (m_replicaLockInstance)
             {
                 for (int i = 0; i < NUM_BRIDGES_PER_PC; i++)
@@ -272,40 +275,43 @@ namespace PRIRORA.TabletBridge
         }
 
         /// <summary>
-        /// Reads both lists without the lock. First() throws when no bridge is listening.
+        /// Reads both lists under the lock. First() throws when no bridge is listening.
         /// </summary>
         public static void PrintBridgeDiagnostics()
         {
-            Console.WriteLine("There are currently {0} Live Tablet Bridges",
-                m_serversListening.Count + m_serversConnected.Count);
-            Console.WriteLine("Of which {0} {1} connected to a tablet", m_serversConnected.Count,
-                m_serversConnected.Count == 1 ? "is" : "are");
-            Console.WriteLine("The remaining {0} {1} available for connection", m_serversListening.Count,
-                m_serversListening.Count == 1 ? "is" : "are");
-
-
-            ushort vMajor, vMinor;
-            m_serversListening.First().GetApplicationVersionNumber(out vMajor, out vMinor);
-
-            string udpbroadcastmsg = ProcessUtil.MachineName + ":" +
-                                     m_serversListening.First().GetTcpAddress() + ":" +
-                                     m_serversListening.First().GetPort()
-                                     + "|0x" + vMajor.ToString("X4") + vMinor.ToString("X4") +
-                                     "|" + m_state.ToString();
-            Console.WriteLine("The UDP is currently broadcasting - {0}", udpbroadcastmsg);
-
-            Console.WriteLine("~~~");
-            foreach (var servInst in m_serversConnected)
+            lock (m_replicaLockInstance)
             {
-                Console.WriteLine("Bridge {0:00}  - {1} - is CONNECTED", servInst.InstanceIdentifier, servInst.GetTcpAddress() + ":" + servInst.GetPort());
-            }
+                Console.WriteLine("There are currently {0} Live Tablet Bridges",
+                    m_serversListening.Count + m_serversConnected.Count);
+                Console.WriteLine("Of which {0} {1} connected to a tablet", m_serversConnected.Count,
+                    m_serversConnected.Count == 1 ? "is" : "are");
+                Console.WriteLine("The remaining {0} {1} available for connection", m_serversListening.Count,
+                    m_serversListening.Count == 1 ? "is" : "are");
 
-            foreach (var servInst in m_serversListening)
-            {
-                Console.WriteLine("Bridge {0:00}  - {1} - is AVAILABLE", servInst.InstanceIdentifier, servInst.GetTcpAddress() + ":" + servInst.GetPort());
-            }
 
-            Console.WriteLine("~~~");
+                ushort vMajor, vMinor;
+                m_serversListening.First().GetApplicationVersionNumber(out vMajor, out vMinor);
+
+                string udpbroadcastmsg = ProcessUtil.MachineName + ":" +
+                                         m_serversListening.First().GetTcpAddress() + ":" +
+                                         m_serversListening.First().GetPort()
+                                         + "|0x" + vMajor.ToString("X4") + vMinor.ToString("X4") +
+                                         "|" + m_state.ToString();
+                Console.WriteLine("The UDP is currently broadcasting - {0}", udpbroadcastmsg);
+
+                Console.WriteLine("~~~");
+                foreach (var servInst in m_serversConnected)
+                {
+                    Console.WriteLine("Bridge {0:00}  - {1} - is CONNECTED", servInst.InstanceIdentifier, servInst.GetTcpAddress() + ":" + servInst.GetPort());
+                }
+
+                foreach (var servInst in m_serversListening)
+                {
+                    Console.WriteLine("Bridge {0:00}  - {1} - is AVAILABLE", servInst.InstanceIdentifier, servInst.GetTcpAddress() + ":" + servInst.GetPort());
+                }
+
+                Console.WriteLine("~~~");
+            }
         }
 
         /// <summary>
