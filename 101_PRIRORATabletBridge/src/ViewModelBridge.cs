@@ -483,7 +483,10 @@ namespace PRIRORA.TabletBridge
 
             lock (m_cleanLock)
             {
-                m_cleaning = false;
+                if (clean)
+                {
+                    m_cleaning = false;
+                }
             }
         }
 
@@ -572,6 +575,7 @@ namespace PRIRORA.TabletBridge
                     { 
                         pw.DeregisterForNotifications(clientIdentifier);
                         m_propertyWrappersByClientIdentifier.Remove(clientIdentifier);
+                        TryDeactivateValueUpdater(pw.TargetPropertyPath);
                     }
                     else
                     {
@@ -592,10 +596,9 @@ namespace PRIRORA.TabletBridge
                     newPropertyWrapper.RegisterForNotifications(clientIdentifier);
                 }
 
-                TryActivateValueUpdater(targetPropertyPath);
-
                 if (!found)
                 {
+                    TryActivateValueUpdater(targetPropertyPath);
                     m_propertyWrappersByClientIdentifier.Add(clientIdentifier, newPropertyWrapper);
                 }
             }
@@ -612,6 +615,8 @@ namespace PRIRORA.TabletBridge
             {
                 if (m_propertyWrappersByClientIdentifier.TryGetValue(clientIdentifier, out PropertyWrapper pw))
                 {
+                    pw.DeregisterForNotifications(clientIdentifier);
+                    m_propertyWrappersByClientIdentifier.Remove(clientIdentifier);
                     TryDeactivateValueUpdater(pw.TargetPropertyPath);
                 }
             }

@@ -129,7 +129,10 @@ namespace PRIRORA.TabletBridge
 
 			lock (m_registrationDeregistrationLockObject)
 			{
-				m_bBatchDeferringRegModifications = false;
+				if (wasBatchDeferring)
+				{
+					m_bBatchDeferringRegModifications = false;
+				}
 			}
 		}
 
@@ -238,6 +241,7 @@ namespace PRIRORA.TabletBridge
                     {                        
                         info.RemoveClient(clientIdentifier);
                         m_activeClientRegs.Remove(clientIdentifier);
+                        ReleaseUdpUpdaterReference(info.TargetPropertyPath);
                     }   
                     else
                     {
@@ -258,10 +262,9 @@ namespace PRIRORA.TabletBridge
                     info.AddClient(clientIdentifier);
                 }
 
-                AddUdpUpdaterReference(targetPropertyPath);
-
                 if (wasUpdatingRegistration == false)
                 {
+                    AddUdpUpdaterReference(targetPropertyPath);
                     m_activeClientRegs.Add(clientIdentifier, info);
                 }
             }
@@ -272,7 +275,7 @@ namespace PRIRORA.TabletBridge
         }
 
 		/// <summary>
-		/// Releases the udp updater reference held for the property the given client is registered to.
+		/// Removes the client from the property it is registered to and releases the udp updater reference held for it.
 		/// </summary>
 		/// <param name="clientIdentifier">Unique Identifier - use Client Address or similar.</param>
 		public void UnregisterForNotifications(string clientIdentifier)
@@ -282,6 +285,8 @@ namespace PRIRORA.TabletBridge
                 ClientProeprtyRegInfo info;
                 if (m_activeClientRegs.TryGetValue(clientIdentifier, out info))
                 {
+                    info.RemoveClient(clientIdentifier);
+                    m_activeClientRegs.Remove(clientIdentifier);
                     ReleaseUdpUpdaterReference(info.TargetPropertyPath);
                 }
             }
