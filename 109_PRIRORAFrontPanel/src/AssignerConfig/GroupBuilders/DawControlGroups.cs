@@ -64,7 +64,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 			FunctionGroupId portGroupId = portNumber.HasValue ? new FunctionGroupId(PerPortFunctionGroupName, AssignerRegularity.PerDawControlMidiPort, portNumber.Value, 0) : FunctionGroup.BlankFunctionGroupId;
 			FunctionGroup portFunctionGroup = GroupManager.Instance.FindFunctionGroup(portGroupId);
 
-			if (dawFunctionGroup == null || portGroupId == null)
+			if (dawFunctionGroup == null || portFunctionGroup == null)
 				PriroraAssert.Assert(false, "DawControlGroups.SwapInPort failed to find group(s) for daw " + dawNumber + ", port " + portNumber);
 			else
 				dawFunctionGroup.Swap(PerPortSwapPoint, portFunctionGroup);
