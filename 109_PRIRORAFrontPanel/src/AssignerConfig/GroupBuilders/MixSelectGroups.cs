@@ -206,7 +206,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 for (int i = 0; i < c_numMixSelectControls; i++)
                 {
-                    nullBusDetails.AddFunctionGroup(GetNoFunctionGroup(7));
+                    nullBusDetails.AddFunctionGroup(GetNoFunctionGroup(6));
                 }
 
                 // These read the paging properties that BuildBusPagingFunctions sets. They stay
