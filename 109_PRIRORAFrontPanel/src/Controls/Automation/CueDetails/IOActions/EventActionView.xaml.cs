@@ -35,7 +35,7 @@ public partial class EventActionView : UserControl
             eventAndEventModule = null;
         }
 
-        if (DataContext is EventActionViewModel eventActionViewModel && eventAndEventModule != null)
+        if (DataContext is EventActionViewModel eventActionViewModel && eventAndEventModule?.EventModule != null)
         {
             eventActionViewModel.SetEventAndEventModuleUniqueId(eventAndEventModule.Event.UniqueId, eventAndEventModule.EventModule.UniqueId);
         }
