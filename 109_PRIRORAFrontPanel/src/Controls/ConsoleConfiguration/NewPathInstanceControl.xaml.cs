@@ -40,7 +40,7 @@ namespace PRIRORA.FrontPanel.Controls.ConsoleConfiguration
         /// <summary>
         /// Called from both DataContextChanged and Loaded. The stored reference makes the second
         /// call do nothing. The handler is attached only while no feed points exist yet; otherwise
-        /// the first one is chosen straight away.
+        /// the first one is chosen straight away unless a listed one is already chosen.
         /// </summary>
         private void SubscribeToDataContextIfNotSubscribed()
         {
@@ -51,7 +51,7 @@ namespace PRIRORA.FrontPanel.Controls.ConsoleConfiguration
                 {
                     pathCollectionViewModel.PathsType.AvailableFeedPointsChanged += PathsType_AvailableFeedPointsChanged;
                 }
-                else
+                else if (pathCollectionViewModel.PathsType.AvailableFeedPoints.IndexOf(ChosenFeedPoint) < 0)
                 {
                     ChosenFeedPoint = pathCollectionViewModel.PathsType.AvailableFeedPoints[0];
                 }
