@@ -113,7 +113,10 @@ namespace PRIRORA.FrontPanel.Controls.Effects
 				}
 				// Brings the Key button in line with the current slot right away, without waiting
 				// for a change event.
-				OnNumSecondaryInputElementsChanged(this, EventArgs.Empty);
+				if (effectsViewModel.EffectContentViewModel.SelectedFxSlot != null)
+				{
+					OnNumSecondaryInputElementsChanged(this, EventArgs.Empty);
+				}
 
 				effectsViewModel.EffectRacksConfiguration.SelectedRackChanged += EffectRacksConfiguration_SelectedRackChanged;
 				effectsViewModel.EffectsPresets.CloseButtonClicked += CloseButtonClicked;
