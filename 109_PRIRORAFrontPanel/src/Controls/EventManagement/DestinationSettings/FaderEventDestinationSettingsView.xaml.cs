@@ -133,7 +133,7 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.DestinationSettings
             var textBox = sender as PriroraTextBox;
             double newGain = -1;
             // Text that does not parse is dropped and nothing is sent.
-            if (textBox != null && !Double.TryParse(textBox.Text, out newGain))
+            if (textBox != null && !Double.TryParse(textBox.Text, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out newGain))
             {
                 return;
             }
