@@ -168,8 +168,8 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
             foreach (MenuItem subMenu in item.Items)
             {
                 RemoveChildren(subMenu);
-                item.PreviewMouseLeftButtonUp -= FunctionTypeItem_MouseLeftButtonUp;
-                item.TouchUp -= FunctionTypeItem_TouchUp;
+                subMenu.PreviewMouseLeftButtonUp -= FunctionTypeItem_MouseLeftButtonUp;
+                subMenu.TouchUp -= FunctionTypeItem_TouchUp;
             }
             item.Items.Clear();
         }
@@ -260,7 +260,7 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
             // click, not from any later DataContext change.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (menuItemViewModels != null)
+                if (menuItemViewModels != null && dataContext != null)
                 {
                     bool found = false;
                     foreach (MenuListNode menuItemViewModel in menuItemViewModels)
@@ -278,8 +278,8 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
                                     NetworkFunctionId functionId = functionNode.Item.GetFunctionId();
 
                                     // A function matches when its regularity and regular both
-                                    // equal the view model's current values. dataContext is read
-                                    // here without a null check.
+                                    // equal the view model's current values. dataContext was
+                                    // checked for null above.
                                     if (functionId.Regularity == dataContext.Regularity && functionId.Regular == dataContext.Regular)
                                     {
                                         return true;

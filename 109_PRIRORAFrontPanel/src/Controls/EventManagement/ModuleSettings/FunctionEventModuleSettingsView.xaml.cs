@@ -144,8 +144,8 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
             foreach (MenuItem childNode in item.Items)
             {
                 RemoveChildren(childNode);
-                item.PreviewMouseLeftButtonUp -= FunctionTypeItem_MouseLeftButtonUp;
-                item.TouchUp -= FunctionTypeItem_TouchUp;
+                childNode.PreviewMouseLeftButtonUp -= FunctionTypeItem_MouseLeftButtonUp;
+                childNode.TouchUp -= FunctionTypeItem_TouchUp;
             }
 
             item.Items.Clear();
@@ -231,7 +231,7 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
             // current function stops at the first match.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (menuItemViewModels != null)
+                if (menuItemViewModels != null && dataContext != null)
                 {
                     bool foundFunction = false;
                     foreach (var item in menuItemViewModels)
@@ -240,9 +240,8 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
 
                         if (!foundFunction)
                         {
-                            // dataContext is read from DataContext when the click is handled; if
-                            // that is not an IFunctionEventModuleSettings, this line throws inside
-                            // the dispatcher callback.
+                            // dataContext is read from DataContext when the click is handled and
+                            // was checked for null above.
                             foundFunction |= item.FindAndSelectFunction(dataContext.FunctionId);
                         }
                     }
