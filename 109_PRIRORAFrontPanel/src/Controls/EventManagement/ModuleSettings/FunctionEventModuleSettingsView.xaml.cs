@@ -215,10 +215,13 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.ModuleSettings
             // again.
             if (contextMenu.IsOpen)
             {
+                CloseContextMenus();
                 DestroyContextMenu(sender as PriroraButton);
                 return;
             }
 
+            // Menus left over from a session dismissed without picking a leaf are released here.
+            CloseContextMenus();
             PopulateContextMenu(sender as PriroraButton);
 
             PriroraAssert.Assert((sender as PriroraButton)?.ContextMenu != null);
