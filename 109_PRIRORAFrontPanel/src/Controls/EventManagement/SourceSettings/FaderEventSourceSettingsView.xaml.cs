@@ -151,10 +151,12 @@ namespace PRIRORA.FrontPanel.Controls.EventManagement.SourceSettings
 
             var dataContext = DataContext as FaderEventSourceSettings;
             var textBox = sender as PriroraTextBox;
-            // Every text change is parsed and sent. The text must be an invariant-culture number
-            // such as "-12.5", or double.Parse throws. -1.0 is sent only when the sender is not a
+            // Every text change is parsed and sent. Text that is not an invariant-culture number
+            // such as "-12.5" is not sent. -1.0 is sent only when the sender is not a
             // PriroraTextBox.
-            var gainValue = textBox != null ? double.Parse(textBox.Text, CultureInfo.InvariantCulture) : -1.0;
+            var gainValue = -1.0;
+            if (textBox != null && !double.TryParse(textBox.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gainValue))
+                return;
             dataContext?.SendNewSettingsFromNewTriggerGain(gainValue);
         }
 
