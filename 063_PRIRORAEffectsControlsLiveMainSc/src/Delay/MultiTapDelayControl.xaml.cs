@@ -32,6 +32,8 @@ namespace PRIRORA.Effects.Controls.Live.MainScreen.FX.Delay
 			if (viewModel == null)
 				return;
 			_vm = viewModel as MultiTapDelayMainViewVm;
+			if (_vm == null)
+				return;
 			_numTaps = _vm.NumTaps;
 			SetUpTabs();
 		}

@@ -59,7 +59,13 @@ namespace PRIRORA.FrontPanel.Controls
                 return;
             }
 
-            m_dataContext = o as MultiTapDelayMainViewVm;
+            var vm = o as MultiTapDelayMainViewVm;
+            if (vm == null)
+            {
+                return;
+            }
+
+            m_dataContext = vm;
             NumTaps = m_dataContext.NumTaps;
 
             ConfigureTapControls();
