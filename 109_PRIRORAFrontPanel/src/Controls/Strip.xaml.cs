@@ -63,6 +63,7 @@ namespace PRIRORA.FrontPanel.Controls
         }
         #endregion
         private long m_lastMouseOrTouch;
+        private StripViewModel m_subscribedVm;
         private bool m_selected;
         public bool Selected
         {
@@ -123,6 +124,7 @@ namespace PRIRORA.FrontPanel.Controls
         {
             InitializeComponent();
             this.Loaded += new RoutedEventHandler(OnLoaded);
+            this.Unloaded += new RoutedEventHandler(OnUnloaded);
         }
 
 
@@ -139,7 +141,8 @@ namespace PRIRORA.FrontPanel.Controls
                 // it again.
                 ControlsPanel.Visibility = Visibility.Hidden;        //HACK touchscreen is double pressing first strip
 
-                // Handlers are attached on every Loaded, and this file never detaches them.
+                // Handlers are attached on every Loaded and detached on Unloaded.
+                DetachViewModelHandlers();
                 Scope.SetCtrlRegular(this, vm.Number);
                 vm.MuteGroupsVisible.BoolStateChanged += new EventHandler(MuteGroupsVisible_BoolStateChanged);
                 vm.MuteGroupsVisible.OutputValidityChanged += new EventHandler(MuteGroupsVisible_OutputValidChanged);
@@ -165,7 +168,47 @@ namespace PRIRORA.FrontPanel.Controls
                 vm.VcaPanelVisible.OutputValidityChanged += new EventHandler(VcaPanelVisible_OutputValidChanged);
                 vm.FaderPanelVisible.BoolStateChanged += new EventHandler(FaderPanelVisible_BoolStateChanged);
                 vm.FaderPanelVisible.OutputValidityChanged += new EventHandler(FaderPanelVisible_OutputValidChanged);
+                m_subscribedVm = vm;
             }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            DetachViewModelHandlers();
+        }
+
+        private void DetachViewModelHandlers()
+        {
+            var v = m_subscribedVm;
+            if (v == null)
+            {
+                return;
+            }
+            v.MuteGroupsVisible.BoolStateChanged -= MuteGroupsVisible_BoolStateChanged;
+            v.MuteGroupsVisible.OutputValidityChanged -= MuteGroupsVisible_OutputValidChanged;
+            v.VcaVisible.BoolStateChanged -= VcaVisible_BoolStateChanged;
+            v.VcaVisible.OutputValidityChanged -= VcaVisible_OutputValidChanged;
+            v.FaderVisible.BoolStateChanged -= FaderVisible_BoolStateChanged;
+            v.FaderVisible.OutputValidityChanged -= FaderVisible_OutputValidChanged;
+            v.MasterVisible.BoolStateChanged -= MasterVisible_BoolStateChanged;
+            v.MasterVisible.OutputValidityChanged -= MasterVisible_OutputValidChanged;
+            v.StemVisible.BoolStateChanged -= StemVisible_BoolStateChanged;
+            v.StemVisible.OutputValidityChanged -= StemVisible_OutputValidChanged;
+            v.AuxVisible.BoolStateChanged -= AuxVisible_BoolStateChanged;
+            v.AuxVisible.OutputValidityChanged -= AuxVisible_OutputValidChanged;
+            v.AuxPanelVisible.BoolStateChanged -= AuxPanelVisible_BoolStateChanged;
+            v.AuxPanelVisible.OutputValidityChanged -= AuxPanelVisible_OutputValidChanged;
+            v.StemPanelVisible.BoolStateChanged -= StemPanelVisible_BoolStateChanged;
+            v.StemPanelVisible.OutputValidityChanged -= StemPanelVisible_OutputValidChanged;
+            v.MasterPanelVisible.BoolStateChanged -= MasterPanelVisible_BoolStateChanged;
+            v.MasterPanelVisible.OutputValidityChanged -= MasterPanelVisible_OutputValidChanged;
+            v.MuteGroupsPanelVisible.BoolStateChanged -= MuteGroupsPanelVisible_BoolStateChanged;
+            v.MuteGroupsPanelVisible.OutputValidityChanged -= MuteGroupsPanelVisible_OutputValidChanged;
+            v.VcaPanelVisible.BoolStateChanged -= VcaPanelVisible_BoolStateChanged;
+            v.VcaPanelVisible.OutputValidityChanged -= VcaPanelVisible_OutputValidChanged;
+            v.FaderPanelVisible.BoolStateChanged -= FaderPanelVisible_BoolStateChanged;
+            v.FaderPanelVisible.OutputValidityChanged -= FaderPanelVisible_OutputValidChanged;
+            m_subscribedVm = null;
         }
 
         private void MuteGroupsPanelVisible_BoolStateChanged(object sender, EventArgs e)
