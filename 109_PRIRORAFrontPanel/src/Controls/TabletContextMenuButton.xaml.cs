@@ -216,6 +216,7 @@ namespace PRIRORA.FrontPanel.Controls
 
         private void FunctionTypeItem_TouchUp(object sender, TouchEventArgs e)
         {
+            e.Handled = true;
             HandleMenuSelection(sender as MenuItem);
         }
 
