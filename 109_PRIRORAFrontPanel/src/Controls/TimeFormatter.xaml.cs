@@ -167,8 +167,18 @@ namespace PRIRORA.FrontPanel.Controls
                 DropFrame = m_frameRate.IsDropFrame;
                 FrameRate = m_frameRate.FrameRate;
 
+                ((FunctionViewerControl)m_frameRateViewer).ValueChanged -= m_frameRateViewer_ValueChanged;
                 ((FunctionViewerControl)m_frameRateViewer).ValueChanged += new EventHandler(m_frameRateViewer_ValueChanged);
+                Unloaded -= TimeFormatter_Unloaded;
+                Unloaded += TimeFormatter_Unloaded;
             }
+        }
+
+        private void TimeFormatter_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Unloaded -= TimeFormatter_Unloaded;
+            if (m_frameRateViewer != null)
+                ((FunctionViewerControl)m_frameRateViewer).ValueChanged -= m_frameRateViewer_ValueChanged;
         }
 
         /// <summary>
