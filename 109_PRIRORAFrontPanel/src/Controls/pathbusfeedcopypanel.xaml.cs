@@ -111,10 +111,14 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs args)
 		{
+			if (args.OldValue is PathListLinkingAndCopyingViewModel oldViewModel)
+				oldViewModel.BusFeedCopySourceRegularitiesChanged -= ViewModel_BusFeedCopySourceRegularitiesChanged;
+
 			// Refresh at once so the buttons match the new view model before it raises its first
 			// event.
 			if (ViewModel is PathListLinkingAndCopyingViewModel viewModel)
 			{
+				viewModel.BusFeedCopySourceRegularitiesChanged -= ViewModel_BusFeedCopySourceRegularitiesChanged;
 				viewModel.BusFeedCopySourceRegularitiesChanged += ViewModel_BusFeedCopySourceRegularitiesChanged;
 				ViewModel_BusFeedCopySourceRegularitiesChanged(this, EventArgs.Empty);
 			}
