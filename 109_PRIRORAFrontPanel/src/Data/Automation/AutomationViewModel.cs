@@ -309,9 +309,10 @@ namespace PRIRORA.FrontPanel.Data.Automation
                 {
                     m_mainContentViewModel = value;
                     OnPropertyChanged(nameof(MainContentViewModel));
-                    // StoreRecallFilterSelected is derived from this value, so its change is
-                    // raised too. FadeTimersFilterSelected is not raised here.
+                    // StoreRecallFilterSelected and FadeTimersFilterSelected are derived from this
+                    // value, so their changes are raised too.
                     OnPropertyChanged(nameof(StoreRecallFilterSelected));
+                    OnPropertyChanged(nameof(FadeTimersFilterSelected));
                 }
             }
         }
