@@ -68,6 +68,10 @@ namespace PRIRORA.FrontPanel.Data.EventManagement {
             SelectedEventSourceViewModel.EventSourceSettingsChanged += SelectedEventSource_SettingsChanged;
             SelectedEventDestinationViewModel.EventDestinationSettingsChanged += SelectedEventDestination_SettingsChanged;
             // On losing the connection, every displayed event, source and destination is cleared.
+            if (s_connectionSubscriber != null) {
+                Singleton<Connectivity>.Instance.ActiveConnectionChanged -= s_connectionSubscriber.OnActiveConnectionChanged;
+            }
+            s_connectionSubscriber = this;
             Singleton<Connectivity>.Instance.ActiveConnectionChanged += OnActiveConnectionChanged;
         }
 
@@ -408,6 +412,7 @@ namespace PRIRORA.FrontPanel.Data.EventManagement {
             }
         }
 
+        private static EventManagerViewModel s_connectionSubscriber;
         private readonly CueListDisplayViewModel m_cueListViewModel;
         private bool m_routingAllowed;
 
