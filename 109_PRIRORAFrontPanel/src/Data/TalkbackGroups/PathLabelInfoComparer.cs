@@ -15,7 +15,11 @@ namespace PRIRORA.FrontPanel.Data.TalkbackGroups {
                 return -1;
             }
 
-            // Reached only when x is non-null, so y may still be null here and is passed on to
+            if (y == null) {
+                return 1;
+            }
+
+            // Reached only when both x and y are non-null, so y is passed on to
             // CompareTo.
             return x.CompareTo(y);
         }
