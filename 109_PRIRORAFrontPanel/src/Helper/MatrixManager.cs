@@ -136,8 +136,8 @@ namespace PRIRORA.FrontPanel.Helper
                 if (m_matrixLayer[iMatrix] == null)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "Matrix layer {0} doesn't exist", matrixNum);
-                    // A missing layer is left null in m_matrixLayer. Later methods index into it
-                    // without a null check.
+                    // A missing layer is left null in m_matrixLayer. Most later methods index into
+                    // it without a null check.
                     continue;
                 }
 
@@ -215,9 +215,8 @@ namespace PRIRORA.FrontPanel.Helper
                     int newMatrixOnScreen = 0;
                     for (int i = 0; i < s_numMatrices; i++)
                     {
-                        // This dereferences every layer. It assumes Init found a layer for every
-                        // matrix number, because a null entry would throw here.
-                        if (!m_matrixLayer[i].IsEmpty)
+                        // A matrix whose layer Init did not find is skipped.
+                        if (m_matrixLayer[i] != null && !m_matrixLayer[i].IsEmpty)
                         {
                             newMatrixOnScreen = i + 1;
                             break;
@@ -260,6 +259,12 @@ namespace PRIRORA.FrontPanel.Helper
             if (matrixNum < 1 || matrixNum > s_numMatrices)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Can't call matrix {0}, number out of range.", matrixNum);
+                return;
+            }
+
+            if (m_matrixLayer[matrixNum - 1] == null)
+            {
+                s_trace.TraceEvent(TraceEventType.Error, 0, "Can't call matrix {0}, layer doesn't exist.", matrixNum);
                 return;
             }
 
