@@ -56,7 +56,7 @@ namespace PRIRORA.FrontPanel
     {
       // Hides only while the details window is visible. Touching the effects window alone leaves
       // this pop-out open.
-      if (App.DetailsWindow.IsVisible && IsVisible)
+      if (App.DetailsWindow != null && App.DetailsWindow.IsVisible && IsVisible)
       {
         // Hidden keeps the layout space, unlike Collapsed.
         Visibility = Visibility.Hidden;
