@@ -52,10 +52,27 @@ As research and development is a continual process, Vellmark Audio reserves the 
       InsertSymbol();
 
       // The casts throw InvalidCastException if either value is not a FunctionViewerControl. The
-      // handlers are never removed, so the shared viewers hold a reference to this window.
+      // handlers are removed on Unloaded and attached again on Loaded.
       var capViewer = SystemCapabilitiesViewer.TheCapabilitiesViewer;
       ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel).ValueChanged += CurrentPhysModelChanged;
       ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)capViewer.ControlSoftwareVersion).ValueChanged += ControlSoftwareVersionChanged;
+      Loaded += OnLoadedAttachViewers;
+      Unloaded += OnUnloadedDetachViewers;
+    }
+
+    private void OnUnloadedDetachViewers(object sender, RoutedEventArgs e)
+    {
+      ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel).ValueChanged -= CurrentPhysModelChanged;
+      ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemCapabilitiesViewer.TheCapabilitiesViewer.ControlSoftwareVersion).ValueChanged -= ControlSoftwareVersionChanged;
+    }
+
+    private void OnLoadedAttachViewers(object sender, RoutedEventArgs e)
+    {
+      OnUnloadedDetachViewers(sender, e);
+      ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel).ValueChanged += CurrentPhysModelChanged;
+      ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemCapabilitiesViewer.TheCapabilitiesViewer.ControlSoftwareVersion).ValueChanged += ControlSoftwareVersionChanged;
+      AttachNode();
+      InsertSymbol();
     }
 
     private void CurrentPhysModelChanged(object sender, EventArgs e)
