@@ -29,10 +29,27 @@ namespace FrontPanel.Shared
 
             var systemCapabilitiesViewer = SystemCapabilitiesViewer.TheCapabilitiesViewer;
 
-            // Both handlers are attached to long-lived singletons and are never detached. The
-            // window therefore stays referenced after it closes.
+            // Both handlers are attached to long-lived singletons. They are detached when the
+            // window unloads and attached again if it loads again.
             PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel.ValueChanged += CurrentPhysModelChanged;
             systemCapabilitiesViewer.ControlSoftwareVersion.ValueChanged += ControlSoftwareVersionChanged;
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            OnUnloaded(sender, e);
+            PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel.ValueChanged += CurrentPhysModelChanged;
+            SystemCapabilitiesViewer.TheCapabilitiesViewer.ControlSoftwareVersion.ValueChanged += ControlSoftwareVersionChanged;
+            UpdateModelLabel();
+            UpdateVersionLabel();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel.ValueChanged -= CurrentPhysModelChanged;
+            SystemCapabilitiesViewer.TheCapabilitiesViewer.ControlSoftwareVersion.ValueChanged -= ControlSoftwareVersionChanged;
         }
 
         private const string LiveAboutText = @"
