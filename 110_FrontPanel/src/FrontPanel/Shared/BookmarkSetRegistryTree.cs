@@ -75,7 +75,8 @@ namespace FrontPanel.Shared
             networkContext.cancelInitialized += OnContextRangeChanged;
 
             // Strips are numbered from 1 for the bank, while stripFunctions is indexed from 0.
-            // Strip functions are only appended, so calling this twice adds a second set.
+            // Any strip functions from an earlier context are dropped before the new set is built.
+            stripFunctions.Clear();
             for ( int strip = 1; strip <= stripCount; strip += 1 )
             {
                CommandStreamRegistryTree stripFunction = new CommandStreamRegistryTree( functionName, strip, AssignerRegularity.BankStrip, 0, false, false, LedColourType.X0A07 );
@@ -166,10 +167,9 @@ namespace FrontPanel.Shared
 
             selectedPath = new RegularAndRegularity(ev.Regularity, ev.Regular);
 
-            if (spillActive)
+            if (spillActive && layer != null)
             {
-                // This dereferences layer without a null check, so it relies on spillActive only
-                // being true while a layer is set.
+                // layer can still be null while spillActive is true, so it is checked as well.
                 selectedInLayer = layer.DisconnectImage.ContainsValue(selectedPath);
             }
 
