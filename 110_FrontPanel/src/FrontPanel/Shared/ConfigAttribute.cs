@@ -183,8 +183,8 @@ namespace FrontPanel.Shared
       {
         brightness = this.BuildStore;
       }
-      // Skips the write when the screen already has this brightness.
-      if (brightness != this.currentBrightness)
+      // Skips the write when the screen already has this brightness and no other write is pending.
+      if (brightness != this.currentBrightness || this.brightnessTimer.IsEnabled)
       {
         this.brightnessTimer.Tag = brightness;
         this.brightnessTimer.Start();
