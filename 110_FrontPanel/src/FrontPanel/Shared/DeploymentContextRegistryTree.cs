@@ -129,10 +129,9 @@ namespace FrontPanel.Shared
         {
             get
             {
-                // This always returns the commands for buttons 1 and 2, whatever ExtractBuilder
-                // is.
+                // This returns the commands for every button, 1 to ExtractBuilder.
                 return
-                    (from index in Enumerable.Range(1, 2) select AllocateCommand(index)).ToArray();
+                    (from index in Enumerable.Range(1, ExtractBuilder) select AllocateCommand(index)).ToArray();
             }
         }
 
