@@ -384,6 +384,7 @@ namespace FrontPanel.Shared
                 syncObjectList = syncObjectCache;
                 keywordsSet = activeManager;
                 rootTimer = wrapperDisposed;
+                activeOutput = false;
             }
 
             private bool BatchBuildSymbol
