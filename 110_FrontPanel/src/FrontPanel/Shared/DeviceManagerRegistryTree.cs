@@ -305,9 +305,9 @@ namespace FrontPanel.Shared
                 newBrightness = _minBrightness;
             }
 
-            // Values equal to the last written brightness are dropped, so the screen is not
-            // rewritten with what it already shows.
-            if (newBrightness != _brightness)
+            // Values equal to the last written brightness are dropped unless a write is still
+            // pending, so the screen is not rewritten with what it already shows.
+            if (newBrightness != _brightness || _filterTimer.IsEnabled)
             {
                 _filterTimer.Tag = newBrightness;
                 // Calling Start on a running timer resets its interval, so a steady stream of
