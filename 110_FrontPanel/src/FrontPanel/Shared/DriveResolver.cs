@@ -60,13 +60,13 @@ namespace FrontPanel.Shared
             /// <summary>
             /// Previous state for each state
             /// </summary>
-            private static readonly Dictionary<QuickScrollState, QuickScrollState> previousStates =
+            private readonly Dictionary<QuickScrollState, QuickScrollState> previousStates =
                 new Dictionary<QuickScrollState, QuickScrollState>();
 
             /// <summary>
             /// Next state for each state
             /// </summary>
-            private static readonly Dictionary<QuickScrollState, QuickScrollState> nextStates =
+            private readonly Dictionary<QuickScrollState, QuickScrollState> nextStates =
                 new Dictionary<QuickScrollState, QuickScrollState>();
 
             #endregion // Data members
@@ -84,8 +84,8 @@ namespace FrontPanel.Shared
             {
                 // Builds the neighbour tables from the order of the given array, so the array
                 // order is the scroll order. The first state gets None as previous and the last
-                // gets None as next. The tables are static, so every instance shares them, and Add
-                // throws on a duplicate state, including one added by an earlier instance.
+                // gets None as next. Each instance has its own tables, and Add throws on a
+                // duplicate state within the given array.
                 for (int FaderIndex = states.Length, i = 0; i < FaderIndex; ++i)
                 {
                     previousStates.Add(states[i], i == 0 ? QuickScrollState.None : states[i - 1]);
@@ -398,12 +398,12 @@ namespace FrontPanel.Shared
                 {
                     // The bay test is only used to decide whether to cross into the most-recent
                     // list. For example, with width 8 and 24 visible buses, index 23 gives bay 2
-                    // but the maximum is 24/8 = 3, so it clamps to the last bus. Only a partial
-                    // last bay, such as 20 buses, gives 19/8 = 2 against 20/8 = 2 and moves on.
+                    // and the maximum is 23/8 = 2, so it moves on. A partial last bay, such as
+                    // 20 buses, gives 19/8 = 2 against 19/8 = 2 and moves on as well.
                     var currentBay = GetBayWidth();
 
                     var currentBayIndex = currentIndex/currentBay;
-                    var currentBayMax = (visibleDisplayNumbersCount / currentBay);
+                    var currentBayMax = ((visibleDisplayNumbersCount - 1) / currentBay);
 
                     // From the last bay of regular buses go to the first most recent bus
                     if (hasMostRecent && !onMostRecent && currentBayIndex == currentBayMax)
@@ -575,7 +575,7 @@ namespace FrontPanel.Shared
                 // filled neighbours.
                 fader.StateSelected += OnStateSelected;
                 
-                // A duplicate CurrentState throws here. The static sequence tables would already
+                // A duplicate CurrentState throws here. The sequence tables would already
                 // have thrown for it too.
                 contextsByState.Add(fader.CurrentState, fader);
             }
