@@ -111,6 +111,8 @@ namespace FrontPanel.Shared
         {
             if (SourceInfoList == null)
             {
+                m_meterList[0] = m_meterList[1] = MeterEntry.BlankMeterEntry;
+                SourceExists = new[] { false, false };
                 return;
             }
 
