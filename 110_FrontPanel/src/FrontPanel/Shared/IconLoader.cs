@@ -418,7 +418,7 @@ public void AttachNode(int v)
 		// Integer page numbers. With interval 8 and 20 buses, index 17 lies on page 2, and
 		// outputGlobalSize is also 2.
 		int gridCurrentIndex=currentIndex/interval;
-		int outputGlobalSize=buses.Count/interval;
+		int outputGlobalSize=(buses.Count-1)/interval;
 		// Only on a mixed assigner, scrolling forward past the last page of outer buses moves on
 		// to the first inner bus. When gridCurrentIndex is below outputGlobalSize, the index
 		// clamps to the last bus instead.
@@ -432,6 +432,8 @@ public void AttachNode(int v)
 			newIndex=buses.Count-1;
 	}
 
+	if(buses.Count==0)
+		return;
 	int i=buses[newIndex];
 
 	int? relativeBank=PathNumMapViewer.TheViewer.GetRegular(regularity, i);
