@@ -311,11 +311,13 @@ namespace FrontPanel.Shared
                 var theta0 = m_angles[prevPos];
                 var theta1 = m_angles[thetaPos];
 
-                // Adds full turns until theta1 is not below theta0, so the wrap-around segment
+                // Adds full turns until theta1 is above theta0, so the wrap-around segment
                 // spans forward across 2π.
-                for (; theta1 < theta0; theta1 += 2.0*Math.PI)
+                for (; theta1 <= theta0; theta1 += 2.0*Math.PI)
                 {
                 }
+                if (thetaPlot < theta0)
+                    thetaPlot += 2.0*Math.PI;
 
                 // Maps the position between the two nodes onto 0..π/2 so the cos²/sin² weights
                 // blend smoothly from one node's level to the other's.
