@@ -99,7 +99,7 @@ namespace FrontPanel.Shared
         /// </summary>
         void OnMenuItemSelected(MenuItem menuItem)
         {
-            var contextInputTypeData = m_model.LeqIntegrationInput;
+            var contextInputTypeData = m_model != null ? m_model.LeqIntegrationInput : null;
 
             if (contextInputTypeData != null)
             {
