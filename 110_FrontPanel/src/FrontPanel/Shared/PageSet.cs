@@ -49,8 +49,8 @@ namespace FrontPanel.Shared
         private static void KillProcessesByName(string nameOfProcess)
         {
             SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested kill processes with name {0}", nameOfProcess);
-            // A single try wraps the whole loop, so the first process that fails to be killed
-            // stops the rest and is logged once with the exception.
+            // Each kill has its own try, so a process that fails to be killed is logged with
+            // the exception and the rest are still killed.
             try
             {
                 // GetProcessesByName takes the name without a ".exe" extension and returns an
@@ -59,7 +59,15 @@ namespace FrontPanel.Shared
                 {
                     // kill all the processes related to the named one
                     SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Manually killing process {0}", process.ProcessName);
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception ex)
+                    {
+                        // couldn't kill this process, carry on with the others
+                        SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Could not manually kill process {0} with {1}", nameOfProcess, ex);
+                    }
                 }
             }
             catch (Exception ex)

@@ -63,7 +63,15 @@ namespace PRIRORA.FrontPanel.Shared
                 {
                     trace.TraceEvent(TraceEventType.Information, 0, "Manually killing process {0}", process.ProcessName);
 
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception ex)
+                    {
+                        // couldn't kill this one, carry on with the others
+                        trace.TraceEvent(TraceEventType.Error, 0, "Could not manually kill process {0} with {1}", processName, ex);
+                    }
                 }
             }
             catch (Exception ex)
