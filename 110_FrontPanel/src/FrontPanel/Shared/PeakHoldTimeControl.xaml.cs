@@ -89,12 +89,12 @@ namespace FrontPanel.Shared
         }
 
         /// <summary>
-        /// Relies on _vm having been set by ReplaceContext before any item can be chosen; the menu
-        /// is closed afterwards in every case.
+        /// Does nothing but close the menu while no view model is set; the menu is closed
+        /// afterwards in every case.
         /// </summary>
         private void DispatchValue(MenuItem mi)
         {
-            var vm = _vm.PeakHoldInput;
+            var vm = _vm != null ? _vm.PeakHoldInput : null;
             if (null != vm)
             {
                 var miContext = mi.DataContext;
