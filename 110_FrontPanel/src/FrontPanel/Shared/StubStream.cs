@@ -315,9 +315,9 @@ namespace FrontPanel.Shared
             this.longPressReleased = false;
             this.newUri = currentStrip.LayerName;
             // The touch is ignored if it comes from another layer or lies outside the bank. The
-            // upper check allows LayerIndex == firstHighlightIndex + stripCount, one past the last
-            // strip; e.g. first 8 and count 8 accepts indices 8 to 16.
-            if (this.newUri != this.lastUri || this.firstHighlightIndex > currentStrip.LayerIndex || currentStrip.LayerIndex > this.firstHighlightIndex + this.stripCount)
+            // upper check rejects LayerIndex == firstHighlightIndex + stripCount, one past the last
+            // strip; e.g. first 8 and count 8 accepts indices 8 to 15.
+            if (this.newUri != this.lastUri || this.firstHighlightIndex > currentStrip.LayerIndex || currentStrip.LayerIndex >= this.firstHighlightIndex + this.stripCount)
             {
                 return;
             }
@@ -457,21 +457,21 @@ namespace FrontPanel.Shared
                     IntValueEventArgs desiredHighlight;
                     if (stateUsed[stripIndexRelativeToSpillMembers])
                     {
-                        // Neighbours wrap around the ends of the bank: strip 0 looks at strip
-                        // stripCount - 1 as its left neighbour. So a group running off the right
-                        // edge and one at the left edge join into a single shape.
-                        var indexBefore = stripIndexRelativeToSpillMembers != 0 ? stripIndexRelativeToSpillMembers - 1 : this.stripCount - 1;
-                        var indexAfter = stripIndexRelativeToSpillMembers != this.stripCount - 1 ? stripIndexRelativeToSpillMembers + 1 : 0;
+                        // Neighbours do not wrap around the ends of the bank: a strip at either
+                        // edge has no neighbour on that side, so groups at the left and right
+                        // edges keep separate ends.
+                        var usedBefore = stripIndexRelativeToSpillMembers != 0 && stateUsed[stripIndexRelativeToSpillMembers - 1];
+                        var usedAfter = stripIndexRelativeToSpillMembers != this.stripCount - 1 && stateUsed[stripIndexRelativeToSpillMembers + 1];
                         // Strip shapes: used on both sides gives middle, used only on the left
                         // gives last, used only on the right gives first, and used on neither side
                         // gives a single highlight.
-                        if (stateUsed[indexBefore])
+                        if (usedBefore)
                         {
-                            desiredHighlight = stateUsed[indexAfter] ? HighlightSpillMiddleSelStrip : HighlightSpillLastSelStrip;
+                            desiredHighlight = usedAfter ? HighlightSpillMiddleSelStrip : HighlightSpillLastSelStrip;
                         }
                         else
                         {
-                            desiredHighlight = stateUsed[indexAfter] ? HighlightSpillFirstSelStrip : HighlightSpillStripHighlight;
+                            desiredHighlight = usedAfter ? HighlightSpillFirstSelStrip : HighlightSpillStripHighlight;
                         }
                     }
                     else
