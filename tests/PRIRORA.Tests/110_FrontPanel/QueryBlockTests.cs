@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared.Query;
@@ -65,6 +66,35 @@ namespace PRIRORA.Tests.FrontPanelShared
 
             block.UnQuery();
             Assert.Null(result);
+        }
+
+        [Fact]
+        public void TwoRoutedPathsThatComeToShareADisplayNumberKeepTheFirstOnARefresh()
+        {
+            // Channels 5 and 6 are routed into master 3.
+            var queried = new RegularAndRegularity(AssignerRegularity.PerMaster, 3);
+            foreach (QueryCrossPoint crosspoint in QueryCrossPoints.Crosspoints(queried.Regularity))
+            {
+                for (int regularOut = crosspoint.RegularityOut.Min(); regularOut <= crosspoint.RegularityOut.Max(); regularOut++)
+                {
+                    FunctionId id = crosspoint.Function(queried.Regular, regularOut);
+                    var routeSwitch = new QueryStateFunction(id.Name, id.Regularity, id.Regular, id.Index);
+                    if (crosspoint.RegularityOut == AssignerRegularity.PerChan && (regularOut == 5 || regularOut == 6))
+                        routeSwitch.SetValue(BoolValueEventArgs.True);
+                }
+            }
+            QueryResult result = null;
+            var block = new QueryBlock();
+            block.Query(queried, r => result = r);
+            Assert.Equal(2, result.RoutedPathsIn.Count);
+
+            // The audio server publishes a new channel map in which channel 6 shows channel 5's number.
+            var map = PathNumMapViewer.TheViewer.GetDisplayNumbers(AssignerRegularity.PerChan).ToList();
+            map[6] = map[5];
+            PathNumMapViewer.TheViewer.GetMapViewerControl(AssignerRegularity.PerChan).Display(new PathDisplayNumMapValueEventArgs(map));
+            block.RefreshRoutes();
+
+            Assert.Equal(new RegularAndRegularity(AssignerRegularity.PerChan, 5), Assert.Single(result.RoutedPathsIn).Value);
         }
     }
 }

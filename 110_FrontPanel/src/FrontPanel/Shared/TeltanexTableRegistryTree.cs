@@ -52,7 +52,10 @@ namespace FrontPanel.Shared
 
             DialogStackRegistryTree[] functions = ContextSerializerRegistryTree.ExtractPlugin(path.Regularity);
             if (functions == null)
+            {
+                DisconnectDialog();
                 return;
+            }
 
             int index = 0;
 
@@ -319,8 +322,8 @@ namespace FrontPanel.Shared
             }
 
             /// <summary>
-            /// Rebuilds the keys from the current display numbers. Add throws if two paths now
-            /// share the same sort key, and the whole rebuild runs under the lock.
+            /// Rebuilds the keys from the current display numbers. If two paths now share the same
+            /// sort key only the first one is kept, and the whole rebuild runs under the lock.
             /// </summary>
             public bool Renumber()
             {
@@ -343,7 +346,7 @@ namespace FrontPanel.Shared
                             changed = true;
                         }
 
-                        entries.Add(sortKey, entry.Value);
+                        Add(sortKey, entry.Value);
                     }
 
                     return changed;
@@ -394,6 +397,7 @@ namespace FrontPanel.Shared
                 this.functionId = functionId;
 
                 this.isInput = isInput;
+                this.routed = false;
             }
 
             /// <summary>

@@ -486,9 +486,9 @@ namespace PRIRORA.FrontPanel.Shared.Query
                         {
                             modified = true;
                         }
-                        // Throws if two routes now map to the same order; two keys swapping places
-                        // still count as a change.
-                        routes.Add(order, keyValuePair.Value);
+                        // If two routes now map to the same order only the first is kept; two keys
+                        // swapping places still count as a change.
+                        Add(order, keyValuePair.Value);
                     }
                 }
 
