@@ -250,10 +250,13 @@ namespace FrontPanel.Shared
 				double rightAngle = m_nodeAngles[rightIndex];
 				double leftAngle = m_nodeAngles[leftIndex];
 
-				// Across the 0/2PI seam the left angle is unwrapped so the span stays positive.
-				// With a single node both angles are equal, the span is zero and portion becomes
-				// NaN or infinite.
-				while (leftAngle < rightAngle)
+				// Across the 0/2PI seam the right angle is unwrapped below theta and the left angle
+				// above it, so the span stays positive. With a single node the span is a full turn.
+				while (rightAngle > theta)
+				{
+					rightAngle -= (Math.PI * 2);
+				}
+				while (leftAngle <= rightAngle)
 				{
 					leftAngle += (Math.PI * 2);
 				}
