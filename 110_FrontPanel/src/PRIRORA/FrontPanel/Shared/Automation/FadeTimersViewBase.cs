@@ -189,7 +189,9 @@ namespace PRIRORA.FrontPanel.Shared.Automation
             if (sender is DataGrid dataGrid)
             {
                 this.TheDataGrid = dataGrid;
+                this.TheDataGrid.CellEditEnding -= this.DataGrid_CellEditEnding;
                 this.TheDataGrid.CellEditEnding += this.DataGrid_CellEditEnding;
+                this.TheDataGrid.RowEditEnding -= this.DataGrid_RowEditEnding;
                 this.TheDataGrid.RowEditEnding += this.DataGrid_RowEditEnding;
 
                 m_dataGridScrollViewer = this.TheDataGrid.Template.FindName("DG_ScrollViewer", this.TheDataGrid) as ScrollViewer;
