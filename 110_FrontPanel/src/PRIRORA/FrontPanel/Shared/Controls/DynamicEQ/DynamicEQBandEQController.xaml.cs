@@ -125,11 +125,18 @@ namespace PRIRORA.FrontPanel.Shared.Controls.DynamicEQ
 
 		void OnUnloaded(object sender, RoutedEventArgs e)
 		{
+			if (containingDragPanel != null)
+				containingDragPanel.SizeChanged -= OnDragPanelSizeChanged;
+			containingDragPanel = null;
+
 			SetEQ(null);
 		}
 
 		void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (!IsLoaded)
+				return;
+
 			SetEQ((DataContext as DynamicEQBandViewModel)?.EQ);
 		}
 
