@@ -732,6 +732,7 @@ namespace FrontPanel.Shared
                 // The bar starts from the floor each time it becomes visible, so a stale level is
                 // not shown.
                 this.m_signalLevelDb = MinDisplayDbVal;
+                this.m_ticksPerSecond = Stopwatch.GetTimestamp();
 
                 this.UpdateDisplay();
 

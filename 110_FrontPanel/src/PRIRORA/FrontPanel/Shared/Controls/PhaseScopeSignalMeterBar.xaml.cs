@@ -289,6 +289,7 @@ namespace PRIRORA.FrontPanel.Shared.Controls
 				// Starting from the floor makes the bar rise through the attack rate after being
 				// shown, rather than jumping back to a stale level.
 				m_currentDisplayValue = MinDisplayDbVal;
+				m_syncObject = Stopwatch.GetTimestamp ();
 				DisplayUpdate ();
 
 				
