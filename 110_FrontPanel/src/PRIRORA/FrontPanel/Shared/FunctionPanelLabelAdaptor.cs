@@ -356,7 +356,7 @@ namespace PRIRORA.FrontPanel.Shared
 
                 // A one-second pop-up timer; its Elapsed event is raised off the UI thread on a
                 // pool thread.
-                _momentaryOnMonoTimer = new Timer { Interval = ShowEditDurationMilliseconds };
+                _momentaryOnMonoTimer = new Timer { Interval = ShowEditDurationMilliseconds, AutoReset = false };
                 _momentaryOnMonoTimer.Elapsed += OnMonoTimerExpired;
 
             }
@@ -373,7 +373,15 @@ namespace PRIRORA.FrontPanel.Shared
 
             private void OnMonoTimerExpired(object sender, ElapsedEventArgs e)
             {
-                RegisterMiniDisplays(TypesOfChange.TimerExpired);
+                lock (_monoTimerLock)
+                {
+                    // The timer is one-shot, so it is enabled here only if a newer edit restarted it.
+                    if (_momentaryOnMonoTimer.Enabled)
+                    {
+                        return;
+                    }
+                    RegisterMiniDisplays(TypesOfChange.TimerExpired);
+                }
             }
 
             private void DriveMiniDisplays()
@@ -475,15 +483,21 @@ namespace PRIRORA.FrontPanel.Shared
             private PrepareEventArgs _montiorValidPrepare;
             private void OnDrivenDisplayControlPrepareChanged(object sender, PrepareEventArgs e)
             {
-                _montiorValidPrepare = e;
-                RegisterMiniDisplays(TypesOfChange.ValidChange);
+                lock (_monoTimerLock)
+                {
+                    _montiorValidPrepare = e;
+                    RegisterMiniDisplays(TypesOfChange.ValidChange);
+                }
             }
 
             private ValueEventArgs _monitorValue;
             private void OnDrivenDisplayControlDisplayChanged(object sender, ValueEventArgs e)
             {
-                _monitorValue = e;
-                RegisterMiniDisplays(TypesOfChange.EditsChange);
+                lock (_monoTimerLock)
+                {
+                    _monitorValue = e;
+                    RegisterMiniDisplays(TypesOfChange.EditsChange);
+                }
             }
 
             /// <summary>
@@ -505,6 +519,7 @@ namespace PRIRORA.FrontPanel.Shared
             private readonly ValueDisplayStringGenerator _driverDisplayString;
             private readonly ValueDisplayStringGenerator _drivenDisplayString;
             private readonly Timer _momentaryOnMonoTimer;
+            private readonly object _monoTimerLock = new object();
             /// <summary>
             /// The pop-up stays for one second after the last edit.
             /// </summary>
