@@ -101,6 +101,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             }
 
             this.bankGroupAssigner = bankGroupAssigner;
+            this.bankFunctions.Clear();
 
             if (this.bankGroupAssigner != null)
             {
@@ -120,8 +121,8 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                         autoNext: false, autoRestore: false, ledColour: LedColourType.Green);
                     log.TraceEvent(TraceEventType.Verbose, 0, "Creating SelectionFunction {0} with params {1}", functionName, selectionFunction);
                     selectionFunction.SetInputValidity(InputValidity.VisitableLeaf);
-                    // Functions are appended and never cleared, so calling this again for a new
-                    // assigner adds a second set after the first.
+                    // The list is cleared above, so calling this again for a new assigner replaces
+                    // the previous set.
                     this.bankFunctions.Add(selectionFunction);
                 }
             }
