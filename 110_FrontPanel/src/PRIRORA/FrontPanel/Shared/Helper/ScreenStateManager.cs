@@ -90,8 +90,8 @@ namespace PRIRORA.FrontPanel.Shared.Helper
 
         private void BatchBuildEmulator(ScreenSettings settings, ScreenOperation operation)
         {
-            if (operation == ScreenOperation.Updated || operation == ScreenOperation.Enabled ||
-                operation == ScreenOperation.Disabled)
+            if (operation == ScreenOperation.Added || operation == ScreenOperation.Updated ||
+                operation == ScreenOperation.Enabled || operation == ScreenOperation.Disabled)
             {
                 UpdateStub();
             }
