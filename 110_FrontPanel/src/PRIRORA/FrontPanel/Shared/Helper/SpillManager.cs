@@ -78,6 +78,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             {
                 _bankAssigner.OnBankChanged -= BankChanged;
                 _bankAssigner.OnLayerChanged -= BankLayerChanged;
+                _selectionFunctions.Clear();
             }
 
             _bankAssigner = bankGroupAssigner;
