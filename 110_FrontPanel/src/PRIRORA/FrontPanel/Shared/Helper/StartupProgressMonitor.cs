@@ -130,8 +130,8 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                 TRACE.TraceEvent(Error, 0,
                     $"WatchdogFunc removed the startup progress dialog after {waitDuration} minutes as no showfile commands were detected");
 
-                // Minutes drops fractions, so the live family's 3.5 minute wait is reported as 3.
-                var msg = $"Unable to connect to the Audio Server after waiting {waitDuration.Minutes} minutes.";
+                // TotalMinutes keeps fractions, so the live family's 3.5 minute wait is reported as 3.5.
+                var msg = $"Unable to connect to the Audio Server after waiting {waitDuration.TotalMinutes} minutes.";
                 var arg = new ErrorMsgEventArgs(msg, ThreeMinutes);
                 ConnectionTimedOut?.Invoke(this, arg);
                 getShowfileFeedback.AllDisplayMessage(arg);
