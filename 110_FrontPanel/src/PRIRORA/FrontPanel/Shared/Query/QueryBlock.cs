@@ -61,10 +61,11 @@ namespace PRIRORA.FrontPanel.Shared.Query
             queriedCrosspoints.Clear();
 
             QueryCrossPoint[] crosspoints = QueryCrossPoints.Crosspoints(regularIn.Regularity);
-            // A regularity with no crosspoints leaves the earlier controls assigned and returns
-            // without sending any result.
+            // A regularity with no crosspoints sets the earlier controls to No Function and
+            // returns without sending any result.
             if (crosspoints == null)
             {
+                Deassign();
                 return;
             }
 
@@ -369,6 +370,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 this.routeRegular = regular;
                 this.functionId = functionId;
                 this.isInput = isInput;
+                this.routed = false;
             }
 
             private bool Routed
