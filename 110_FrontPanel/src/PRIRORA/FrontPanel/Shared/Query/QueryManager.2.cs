@@ -234,8 +234,8 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
     private QueryFunction GetQueryFunction(RegularAndRegularity path)
     {
         // The cast gives null both when the path is unregistered and when the stored function is
-        // not a QueryFunction.
-        return this.queryFunctions.TryGetValueOrDefault(path, null) as QueryFunction;
+        // not a QueryFunction. No path (a clear replayed after Unquery) gives null too.
+        return path != null ? this.queryFunctions.TryGetValueOrDefault(path, null) as QueryFunction : null;
     }
 
     /// <summary>
@@ -265,9 +265,9 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         this.snapshotInProgress = args.BoolValue;
         severityTraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("Snapshot firing = {0}", this.snapshotInProgress));
 
-        // Replays only when the recall has ended, a result was cached and an update was actually
-        // deferred. A null cached result is therefore never replayed here.
-        if (!this.snapshotInProgress && this.cachedPathUpdateResult != null && this.pendingUpdate)
+        // Replays only when the recall has ended and an update was actually deferred. A null
+        // cached result is replayed as well, so a deferred clear still takes effect.
+        if (!this.snapshotInProgress && this.pendingUpdate)
         {
             //Fire the actual logic to update the screen if a query event was cached during snapshot recall.
             this.pendingUpdate = false;
@@ -680,7 +680,8 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
             function.SendToDisplays(LedValueEventArgs.Off);
         }
 
-        RegularAndRegularity queried = this.currentFunction.CurrentRegularAndRegularity();
+        // A clear replayed after Unquery finds no queried path; the layers are then only removed.
+        RegularAndRegularity queried = this.currentFunction.CurrentRegularAndRegularity() ?? RegularAndRegularity.Empty;
         // With refocus on, layers go to tile 0 whatever tile started the query.
         int? layerTileId = this.refocusEnabled ? 0 : this.currentTileId;
         Singleton<LayerManager>.Instance.CreateQueryLayers(queried.Regularity, queried.Regular, layerTileId, queryResult);
