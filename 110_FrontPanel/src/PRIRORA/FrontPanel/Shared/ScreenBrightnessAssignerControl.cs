@@ -127,6 +127,7 @@ namespace PRIRORA.FrontPanel.Shared
 			}
 
 			// Any other prepare type drops the law, and RequestBrightness then falls back to NONE.
+			storedEventArgs = null;
 			law = null;
 		}
 
@@ -192,7 +193,7 @@ namespace PRIRORA.FrontPanel.Shared
 		{
 			// Maps the control value onto the range MinValue to MaxValue; storedEventArgs may
 			// still be null here.
-			law = LawBuilder.MakeMeALaw(storedEventArgs, MaxValue, MinValue, 0.25, false, null);
+			law = storedEventArgs != null ? LawBuilder.MakeMeALaw(storedEventArgs, MaxValue, MinValue, 0.25, false, null) : null;
 		}
 
 		private void OnSetScreenBrightness(object sender, EventArgs e)
@@ -238,7 +239,9 @@ namespace PRIRORA.FrontPanel.Shared
 			else
 				brightness = NONE;
 
-			// Only the lower bound is enforced here; the upper bound comes from the law.
+			// Both bounds are enforced here, so the NONE fallback also respects the limits.
+			if (brightness > MaxValue)
+				brightness = MaxValue;
 			if (brightness < MinValue)
 				brightness = MinValue;
 
@@ -249,6 +252,8 @@ namespace PRIRORA.FrontPanel.Shared
 				followtimer.Tag = brightness;
 				followtimer.Start();
 			}
+			else
+				followtimer.Stop();
 		}
 
 		#endregion Private Methods
