@@ -298,11 +298,17 @@ namespace PRIRORA.FrontPanel.Shared.TileManagement
                         {
                             // Jump to the end of the full bus list
                             IReadOnlyList<int> allItems = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(m_fullScrollBusRegularity);
-                            actualRegularityToUse = m_fullScrollBusRegularity;
-                            // If the full list is empty this gives -1, and the indexing below it
-                            // would throw.
-                            newIndex = allItems.Count - 1;
-                            orderedList = allItems;
+                            // If the full list is empty there is nowhere to move, so nothing is selected.
+                            if (allItems.Count == 0)
+                            {
+                                newIndex = null;
+                            }
+                            else
+                            {
+                                actualRegularityToUse = m_fullScrollBusRegularity;
+                                newIndex = allItems.Count - 1;
+                                orderedList = allItems;
+                            }
                         }
                         else
                         {
