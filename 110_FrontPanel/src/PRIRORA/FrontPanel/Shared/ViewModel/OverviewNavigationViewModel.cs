@@ -68,7 +68,11 @@ namespace PRIRORA.FrontPanel.Shared.ViewModel
 		private void OnAddCommand(object sender)
 		{
 			// Wraps from the last set back to 1 and keeps the index 1-based. With 3 sets: 1→2,
-			// 2→3, 3→1. numPageSets must be nonzero here, or the modulo throws.
+			// 2→3, 3→1. With no sets there is nothing to page through, so nothing changes.
+			if (numPageSets == 0)
+			{
+				return;
+			}
 			selectedPageSetIndex = (selectedPageSetIndex + 1) % numPageSets == 0
 				? numPageSets
 				: (selectedPageSetIndex + 1) % numPageSets;
