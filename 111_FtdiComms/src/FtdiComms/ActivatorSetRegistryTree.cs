@@ -28,7 +28,7 @@ namespace PRIRORA.FtdiComms
         /// <summary>
         /// Lock for device enumeration
         /// </summary>
-        private readonly object listLock = new object();
+        private static readonly object listLock = new object();
 
         #region Public API
 
@@ -38,9 +38,9 @@ namespace PRIRORA.FtdiComms
         /// <returns>Status of the enumeration</returns>
         public FTDI.FT_STATUS DetachBookmark(out FTDI.FT_DEVICE_INFO_NODE[] devices)
         {
-            // This check repeats the static one at call time, so ftdi is never dereferenced when
-            // the constructor left it null.
-            if (!AssistantListRegistryTree.DetachBookmark)
+            // This check repeats the static one at call time and tests the handle, so ftdi is never
+            // dereferenced when the constructor left it null.
+            if (!AssistantListRegistryTree.DetachBookmark || ftdi == null)
             {
                 devices = new FTDI.FT_DEVICE_INFO_NODE[0];
                 return FTDI.FT_STATUS.FT_OTHER_ERROR;
