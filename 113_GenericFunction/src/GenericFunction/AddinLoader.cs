@@ -354,9 +354,13 @@ namespace PRIRORA.GenericFunctionLib
           foreach (var master in this.containerInstance)
           {
             // Each master's result feeds into the next one, so the order of the HashSet can affect
-            // the result. A subclass may return null here, and that null is passed on to the next
-            // master.
+            // the result. A subclass returns null when the move is locked out, and that null ends
+            // the chain.
             mediated = this.CleanTextFile(master.SearchServer.CurrentDisplayValue, master.DetachMenu, mediated);
+            if (mediated == null)
+            {
+              break;
+            }
           }
         }
       }

@@ -100,9 +100,8 @@ namespace PRIRORA.GenericFunctionLib
     protected override ValueEventArgs CleanTextFile(ValueEventArgs childHandler, ValueEventArgs sessionPosition, ValueEventArgs idInstance)
     {
       var masterAxis = (childHandler as RealValueEventArgs).RealValue;
-      // A master below the cut-off makes this return null. Exit then passes that null to the next
-      // master's cast, where reading RealValue throws. A NaN value never compares below the
-      // cut-off.
+      // A master below the cut-off makes this return null, which locks the move out; Exit stops
+      // at that null. A NaN value never compares below the cut-off.
       if (this.activeCancel && masterAxis < this.idMap)
       {
         return null;
