@@ -444,11 +444,15 @@ namespace PRIRORA.GenericFunctionLib
             }
             
             // Column widths are the longest names; Max throws on an empty cache, and these reads
-            // are taken outside the lock.
-            int nameLength = NetworkCollection.referenceCache.Keys.Select(fieldOptionsWithKey).Max();
-            int storageLength = NetworkCollection.referenceCache.Values.Select(handleCollection).Max();
-            int groupingLength = NetworkCollection.referenceCache.Values.Select(referenceDisk).Max();
-            int funLength = NetworkCollection.referenceCache.Values.Select(maxQueue).Max();
+            // are taken under the lock.
+            int nameLength, storageLength, groupingLength, funLength;
+            lock (NetworkCollection.referenceCache)
+            {
+               nameLength = NetworkCollection.referenceCache.Keys.Select(fieldOptionsWithKey).Max();
+               storageLength = NetworkCollection.referenceCache.Values.Select(handleCollection).Max();
+               groupingLength = NetworkCollection.referenceCache.Values.Select(referenceDisk).Max();
+               funLength = NetworkCollection.referenceCache.Values.Select(maxQueue).Max();
+            }
             
             Console.WriteLine("{0}, {1}, {2}, {3}",
                                  "Function Name".PadLeft(nameLength),
