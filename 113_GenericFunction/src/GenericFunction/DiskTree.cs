@@ -83,9 +83,12 @@ namespace PRIRORA.GenericFunctionLib
     public DiskTree(DialogCollection childHandler)
       : base(childHandler)
     {
-      // Every instance is added to the static list and never removed; it is not locked, although
+      // Every instance is added to the static list and never removed; it is locked, since
       // saves run on pool threads.
-      Commands.Add(this);
+      lock (Commands)
+      {
+        Commands.Add(this);
+      }
     }
 
     /// <summary>
@@ -207,10 +210,21 @@ namespace PRIRORA.GenericFunctionLib
               if (func != null)
               {
                 // Loading is set around the write so the command can tell these writes apart from
-                // user edits. An exception leaves it set to true.
+                // user edits. It is cleared even if the write throws, and the other commands still
+                // get their values.
                 func.Loading = true;
-                func.EditDatabase.UnregisterXmlFile(command.FuncVal, false);
-                func.Loading = false;
+                try
+                {
+                  func.EditDatabase.UnregisterXmlFile(command.FuncVal, false);
+                }
+                catch (Exception e)
+                {
+                  ReasonPosition.TraceEvent(TraceEventType.Error, 0, "Could not set values with: {0}", e);
+                }
+                finally
+                {
+                  func.Loading = false;
+                }
               }
             }
           }
@@ -220,8 +234,8 @@ namespace PRIRORA.GenericFunctionLib
           }
         }
 
-        // Set even when the read failed, so saving is turned on from here on.
-        if (childHandler == null)
+        // Not set when an existing file could not be read, so saving stays off until a load succeeds.
+        if (childHandler == null && (valuesLoadedFromFile || !File.Exists(SettingsFileName)))
         {
           InitialisedFromFile = true;
         }
@@ -287,9 +301,12 @@ namespace PRIRORA.GenericFunctionLib
         Utils.ControlProviderPaneSite.CloseConfig("SaveValuesToFile");
 
         var commandValues = new List<FuncStore>();
-        foreach (var command in Commands)
+        lock (Commands)
         {
-          commandValues.Add(new FuncStore { NameKey = ((AssignableFunction)command.EditDatabase.GenericAssignerFunction).Id.SignatureString(), FuncVal = command.EditDatabase.CurrentUngroupedValue });
+          foreach (var command in Commands)
+          {
+            commandValues.Add(new FuncStore { NameKey = ((AssignableFunction)command.EditDatabase.GenericAssignerFunction).Id.SignatureString(), FuncVal = command.EditDatabase.CurrentUngroupedValue });
+          }
         }
 
         try

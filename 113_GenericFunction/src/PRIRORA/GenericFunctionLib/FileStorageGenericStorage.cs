@@ -58,7 +58,12 @@ namespace PRIRORA.GenericFunctionLib
             {
                 if (fsgs != null)
                 {
-                    _storageList.Add(fsgs);
+                    // Under the lock that SaveValues holds while it reads the list on a pool
+                    // thread.
+                    lock (_syncObject)
+                    {
+                        _storageList.Add(fsgs);
+                    }
                 }
             }
 
@@ -228,10 +233,15 @@ namespace PRIRORA.GenericFunctionLib
                                     try
                                     {
                                         // Loading stays true while the value is being applied and
-                                        // is reset even if DisconnectDrive throws.
+                                        // is reset even if DisconnectDrive throws; the other
+                                        // entries are still applied.
                                         genericStorageInstance.Loading = true;
                                         genericStorageInstance.GenericFunction.DisconnectDrive(vea, false, FunctionNewValueOrigin.Unknown);
                                         genericStorageInstance.HasInitialisedFromFile = true;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ((System.Diagnostics.TraceSource)_severityTraceSource).TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Could not set values with: {0}", ex);
                                     }
                                     finally
                                     {
