@@ -443,15 +443,15 @@ namespace PRIRORA.GenericFunctionLib
                showKnobsOnly = Singleton<ControlToken>.Instance.DisconnectStore();
             }
             
-            // Column widths are the longest names; Max throws on an empty cache, and these reads
-            // are taken under the lock.
+            // Column widths are the longest names, 0 on an empty cache, and these reads are taken
+            // under the lock.
             int nameLength, storageLength, groupingLength, funLength;
             lock (NetworkCollection.referenceCache)
             {
-               nameLength = NetworkCollection.referenceCache.Keys.Select(fieldOptionsWithKey).Max();
-               storageLength = NetworkCollection.referenceCache.Values.Select(handleCollection).Max();
-               groupingLength = NetworkCollection.referenceCache.Values.Select(referenceDisk).Max();
-               funLength = NetworkCollection.referenceCache.Values.Select(maxQueue).Max();
+               nameLength = NetworkCollection.referenceCache.Keys.Select(fieldOptionsWithKey).DefaultIfEmpty(0).Max();
+               storageLength = NetworkCollection.referenceCache.Values.Select(handleCollection).DefaultIfEmpty(0).Max();
+               groupingLength = NetworkCollection.referenceCache.Values.Select(referenceDisk).DefaultIfEmpty(0).Max();
+               funLength = NetworkCollection.referenceCache.Values.Select(maxQueue).DefaultIfEmpty(0).Max();
             }
             
             Console.WriteLine("{0}, {1}, {2}, {3}",

@@ -631,16 +631,16 @@ namespace PRIRORA.GenericFunctionLib {
 					databaseDeploy = Singleton<DatabaseScope>.Instance.IncreaseIcon();
 				}
 
-				// The column widths are computed outside the lock, and Max throws if nothing has
+				// The column widths are computed inside the lock, and are 0 if nothing has
 				// been registered yet. Widths are the longest short class name, that is, the text
 				// after the last dot. For example, "A.B.Store" gives 5.
-				int len1 = StringsByFile.Keys.Select(ExitXmlFile).Max();
-				int len2 = StringsByFile.Values.Select(SearchComponent).Max();
-				int len3 = StringsByFile.Values.Select(UncheckRegistry).Max();
-				int len4 = StringsByFile.Values.Select(ShowDevice).Max();
-				Console.WriteLine("{0}, {1}, {2}, {3}", "Function Name".PadLeft(len1), "Storage Class".PadLeft(len2),
-					"Grouping Class".PadLeft(len3), "Function Class".PadLeft(len4));
 				lock(StringsByFile) {
+					int len1 = StringsByFile.Keys.Select(ExitXmlFile).DefaultIfEmpty(0).Max();
+					int len2 = StringsByFile.Values.Select(SearchComponent).DefaultIfEmpty(0).Max();
+					int len3 = StringsByFile.Values.Select(UncheckRegistry).DefaultIfEmpty(0).Max();
+					int len4 = StringsByFile.Values.Select(ShowDevice).DefaultIfEmpty(0).Max();
+					Console.WriteLine("{0}, {1}, {2}, {3}", "Function Name".PadLeft(len1), "Storage Class".PadLeft(len2),
+						"Grouping Class".PadLeft(len3), "Function Class".PadLeft(len4));
 					foreach (var kvp in StringsByFile) {
 						if (databaseDeploy && !kvp.Value.Knob) {
 							continue;
