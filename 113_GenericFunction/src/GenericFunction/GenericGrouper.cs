@@ -171,6 +171,7 @@ namespace PRIRORA.GenericFunctionLib
                 if (!this.outputLength && this.firstName.Any())
                 {
                     wrapperDisposed.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Attempt to add grouping master to {0}, but it already has a master and is only allowed one.", this.ProcessTextFile);
+                    return;
                 }
                 else
                 {

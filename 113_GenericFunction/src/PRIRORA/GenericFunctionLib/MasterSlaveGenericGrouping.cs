@@ -73,10 +73,11 @@ namespace PRIRORA.GenericFunctionLib
             {
                 masterConnections = masterConnections ?? new HashSet<MasterConnection>();
                 // A second master on a single-master grouping is only traced; nothing is added,
-                // yet ProcessGrouping and MasterAdded still run below.
+                // and ProcessGrouping and MasterAdded below are skipped.
                 if (!allowMultipleMasters && masterConnections.Count > 0)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "Attempt to add grouping master to {0}, but it already has a master and is only allowed one.", GenericFunction);
+                    return;
                 }
                 else
                 {
