@@ -97,11 +97,12 @@ namespace PRIRORA.GenericFunctionLib
         lock (cancelList)
         {
           // A second master is rejected with only a trace; the caller gets no exception and the
-          // notifications after the lock still run.
+          // notifications after the lock are skipped.
           if (allowMultipleMasters == false && masters.Count() > 0)
           {
             uriHandle.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                  @"Attempt to add grouping master to {0}, but we already have a master and are only allowed one.", CheckForm);
+            return;
           }
           else
           {
