@@ -116,7 +116,8 @@ namespace PRIRORA.GenericFunctionLib
 
             // Geometric glide: FreeDrive sets start * multiplier^t, so t=0 gives the start and t=1
             // gives finalValue. With start 2 and final 8 the multiplier is 4, and t=0.5 gives 4.
-            double multiplier = finalValue / curValue;
+            // A zero start has no geometric path, so it holds at zero until the glide ends.
+            double multiplier = curValue != 0 ? finalValue / curValue : 1.0;
             outputCollectionAndcancelInitialized = new StubInvokerRegistryTree()
             {
                 GlideStartValue = curValue,

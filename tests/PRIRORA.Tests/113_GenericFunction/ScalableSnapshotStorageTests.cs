@@ -25,10 +25,10 @@ namespace PRIRORA.Tests.GenericFunctionLib
 
         private sealed class Level : RealGenericFunction
         {
-            public Level() : base(new RealValueEventArgs(0), 0, 10)
+            public Level(bool factor = false) : base(new RealValueEventArgs(0), 0, 10)
             {
                 SetFunctions(new KnobGenericAssignerFunction("Offset.113." + Interlocked.Increment(ref s_next), AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsReal, new[] { "Lvl" }, this),
-                             new OffsetRealSnapshotStorageGenericStorage(this, AutoSection.NotSet),
+                             factor ? new FactorRealSnapshotStorageGenericStorage(this, AutoSection.NotSet) : (GenericStorage)new OffsetRealSnapshotStorageGenericStorage(this, AutoSection.NotSet),
                              new NoGenericGrouping(this));
             }
 
@@ -106,6 +106,27 @@ namespace PRIRORA.Tests.GenericFunctionLib
 
             storage.FirePercentage(0.25);
             Assert.Equal(5, level.Value, 9);
+            storage.FirePercentage(1);
+            Assert.Equal(8, level.Value, 9);
+        }
+
+        [Fact]
+        public void AFactorGlideFromZeroHoldsZeroUntilItEnds()
+        {
+            Assert.NotNull(s_assigner.Value);
+            var level = new Level(factor: true);
+            var storage = (ISnapshottable)level.GenericStorage;
+            level.Set(8);
+            var snapshot = new MementoList();
+            storage.StoreInSnapshot(snapshot, StoreMode.StoreNew, null);
+            level.Set(0);
+
+            snapshot.Mementos[0].SetCurrentMemento();
+            storage.PrepareForFire(Thread.CurrentThread.ManagedThreadId);
+            storage.FireToCrossfade(new Crossfade(), null);
+
+            storage.FirePercentage(0.5);
+            Assert.Equal(0, level.Value);
             storage.FirePercentage(1);
             Assert.Equal(8, level.Value, 9);
         }

@@ -18,7 +18,11 @@ namespace PRIRORA.GenericFunctionLib
         {
             double value = newStartValue ?? originalStartValue;
             // Scales geometrically: start 2, end 8, fraction 0.5 gives 2 × 4^0.5 = 4. A start of 0
-            // makes the ratio infinite or NaN.
+            // has no ratio, so the value is held instead of becoming infinite or NaN.
+            if (originalStartValue == 0)
+            {
+                return value;
+            }
             return value * Math.Pow(originalEndValue / originalStartValue, scaleFraction);
         }
     }
