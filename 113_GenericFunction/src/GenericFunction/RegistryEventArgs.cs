@@ -37,7 +37,10 @@ namespace PRIRORA.GenericFunctionLib
         {
             // Every instance is kept for the life of the process, because the file is always saved
             // and loaded as one list of all instances.
-            instances.Add(this);
+            lock (instances)
+            {
+                instances.Add(this);
+            }
         }
 
         /// <summary>Initializes static members of the <see cref="RegistryEventArgs"/> class.</summary>
@@ -162,6 +165,9 @@ namespace PRIRORA.GenericFunctionLib
                     {
                         trace.TraceEvent(System.Diagnostics.TraceEventType.Critical, 0, "Console storage file has been detected as corrupted. Deleting.");
                         File.Delete(storageFilePath);
+
+                        // The corrupted file is gone, so this counts as a load of a missing file.
+                        loadedFromFile = true;
                     }
                 }
 
@@ -176,9 +182,19 @@ namespace PRIRORA.GenericFunctionLib
                             RegistryEventArgs function = assigner == null ? instances.Find(x => x.ExitDialog.GenericAssignerFunction.Id.SignatureString() == funcStore.NameKey) : (assigner.ExitDialog.GenericAssignerFunction.Id.SignatureString() == funcStore.NameKey ? assigner : null);
                             if (function != null)
                             {
-                                function.Loading = true;
-                                function.ExitDialog.CopyCommand(funcStore.FuncVal, false);
-                                function.Loading = false;
+                                try
+                                {
+                                    function.Loading = true;
+                                    function.ExitDialog.CopyCommand(funcStore.FuncVal, false);
+                                }
+                                catch (Exception exception)
+                                {
+                                    trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Could not set values with: {0}", exception);
+                                }
+                                finally
+                                {
+                                    function.Loading = false;
+                                }
                             }
                         }
                     }
@@ -189,7 +205,7 @@ namespace PRIRORA.GenericFunctionLib
                 }
 
                 // Loading a single function does not mark the whole set as initialised.
-                if (assigner == null)
+                if (assigner == null && loadedFromFile)
                 {
                     InitialisedFromFile = true;
                 }
@@ -231,9 +247,12 @@ namespace PRIRORA.GenericFunctionLib
             {
                 ToolbarEventArgsServerLayout.DisableWindow("SaveValuesToFile");
                 List<FuncStore> functionTable = new List<FuncStore>();
-                foreach (RegistryEventArgs function in instances)
+                lock (instances)
                 {
-                    functionTable.Add(new FuncStore { NameKey = function.ExitDialog.GenericAssignerFunction.Id.SignatureString(), FuncVal = function.ExitDialog.CurrentUngroupedValue });
+                    foreach (RegistryEventArgs function in instances)
+                    {
+                        functionTable.Add(new FuncStore { NameKey = function.ExitDialog.GenericAssignerFunction.Id.SignatureString(), FuncVal = function.ExitDialog.CurrentUngroupedValue });
+                    }
                 }
 
                 try
