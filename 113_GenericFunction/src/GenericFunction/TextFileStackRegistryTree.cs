@@ -28,7 +28,10 @@ namespace PRIRORA.GenericFunctionLib
 		{
             // Every instance is registered for its lifetime; the list is never pruned, so load,
             // save and the shutdown wait all cover every object ever created.
-            instances.Add(this);
+            lock (syncRoot)
+            {
+                instances.Add(this);
+            }
 		}
 
 		// Delay before the file save operation is performed.
@@ -166,6 +169,12 @@ namespace PRIRORA.GenericFunctionLib
                 }
             }
 
+            // After a timeout no further save may start either.
+            lock (syncRoot)
+            {
+                savesFinished = true;
+            }
+
             // Reached after success or timeout; only instances whose change never got written are
             // reported.
             foreach (var _list in instances.Where(HasUnsavedValue))
@@ -277,8 +286,19 @@ namespace PRIRORA.GenericFunctionLib
                             // Loading is raised around DeployStore, and false is passed to it, so
                             // the applied value is not handled as a user change.
                             _list.Loading = true;
-                            _list.EnableCondition.DeployStore(_value.store.FuncVal, false);
-                            _list.Loading = false;
+                            try
+                            {
+                                _list.EnableCondition.DeployStore(_value.store.FuncVal, false);
+                            }
+                            catch (Exception _e)
+                            {
+                                storageTrace.TraceEvent(TraceEventType.Error, 0,
+                                                 "Could not set values with: {0}", _e);
+                            }
+                            finally
+                            {
+                                _list.Loading = false;
+                            }
 						}
 					}
 				}
@@ -393,6 +413,11 @@ namespace PRIRORA.GenericFunctionLib
 						{
 							storageTrace.TraceEvent(TraceEventType.Error, 0,
 								"Could not save values to file with: {0}", _e);
+
+							foreach (var _item in instances)
+							{
+								_item.saveRequested = true;
+							}
 
 							// Schedule the delayed save processing again.
 							TextFileStackRegistryTree.RestartSaveTimer();
