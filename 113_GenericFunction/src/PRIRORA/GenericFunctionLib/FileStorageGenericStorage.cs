@@ -348,6 +348,7 @@ namespace PRIRORA.GenericFunctionLib
                     {
                         if (!_shutDown)
                         {
+                            var pendingItems = _storageList.Where(i => i.PendingSave).ToList();
                             foreach (var item in _storageList)
                             {
                                 item.PendingSave = false;
@@ -372,6 +373,10 @@ namespace PRIRORA.GenericFunctionLib
                             catch (Exception e)
                             {
                                 ((System.Diagnostics.TraceSource)_severityTraceSource).TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Could not save values to file with: {0}", e);
+                                foreach (var item in pendingItems)
+                                {
+                                    item.PendingSave = true;
+                                }
                                 // A failed write is retried after another 5000 ms delay. It is
                                 // retried only while _shutDown is false.
                                 ScheduleSave();
