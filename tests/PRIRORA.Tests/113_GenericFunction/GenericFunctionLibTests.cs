@@ -154,6 +154,30 @@ namespace PRIRORA.Tests.GenericFunctionLib
             Assert.Equal(new[] { true }, function.HardwareValues.ToArray());
         }
 
+        private sealed class Trigger : TriggerSwitchGenericFunction
+        {
+            public int Fired;
+
+            public Trigger(string name) : base(name, AssignerRegularity.PerConsole, 0, 0, new[] { "Go" }) { }
+
+            protected override void TriggerInput() => Fired++;
+        }
+
+        [Fact]
+        public void ATriggerSwitchFiresOnPressAndItsLedGoesBackOnRelease()
+        {
+            var function = new Trigger(Unique("Trigger"));
+            var control = AssignedControl(function);
+            var shown = new List<LedStatus>();
+            control.DisplayChanged += (s, e) => shown.Add(((LedValueEventArgs)e).LedStatus);
+
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+
+            Assert.Equal(1, function.Fired);
+            Assert.Equal(new[] { LedStatus.On, LedStatus.Dim }, shown.ToArray());
+        }
+
         [Fact]
         public void AQuantisedRealValueGoesToTheNearestStepWithHalvesToTheEvenStep()
         {

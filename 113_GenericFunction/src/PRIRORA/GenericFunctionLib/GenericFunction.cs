@@ -49,9 +49,9 @@ namespace PRIRORA.GenericFunctionLib
 
                 switchValue = asSwitch.SwitchValue;
 
-                // A release is still returned but marked as ignored, so it never reaches SetValue
-                // and the stored value stays at the press.
-                ignoreAction = switchValue == SwitchEventType.Release;
+                // A release is returned and not ignored, so it reaches SetValue and the stored
+                // value follows the release.
+                ignoreAction = false;
             }
             else
             {
