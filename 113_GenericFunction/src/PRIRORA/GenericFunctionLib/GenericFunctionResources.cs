@@ -67,9 +67,13 @@ namespace PRIRORA.GenericFunctionLib
                 }
                 break;
             case GenericFunctionStorageClass.FactorRealSnapshotStorage:
-                // Unlike the offset case, this passes a possibly null function straight to the
-                // constructor instead of falling back.
-                result = new FactorRealSnapshotStorageGenericStorage(parentGenericFunction as RealGenericFunction, snapshotStorageAutoSection);
+                // Like the offset case, a function that is not a RealGenericFunction leaves result
+                // null and falls back.
+                var realFactorParentGenericFunction = parentGenericFunction as RealGenericFunction;
+                if (realFactorParentGenericFunction != null)
+                {
+                    result = new FactorRealSnapshotStorageGenericStorage(realFactorParentGenericFunction, snapshotStorageAutoSection);
+                }
                 break;
             case GenericFunctionStorageClass.MementoFileStorage:
                 result = new MementoFileStorageGenericStorage(parentGenericFunction, regularity, mementoFileStorageCategory);
