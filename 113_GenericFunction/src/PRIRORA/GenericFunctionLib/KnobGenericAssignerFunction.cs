@@ -313,10 +313,9 @@ namespace PRIRORA.GenericFunctionLib
                         //   you want to stay at 0% until you've gone backwards more than the dead-band jiggled forwards.
 
                         PriroraAssert.Assert(originalInputVal != 0); //Can't divide 0
-                        // When both values are zero the function value stays where it is instead
-                        // of computing 0/0, which is NaN. An old value of zero with a non-zero new
-                        // value still divides by zero and gives an infinite or NaN result.
-                        if (newInputVal == 0 && originalInputVal == 0)
+                        // When the old value is zero the function value stays where it is instead
+                        // of dividing by zero, which would give an infinite or NaN result.
+                        if (originalInputVal == 0)
                         {
                             newFunctionValue = currentFunctionValue;
                         }
