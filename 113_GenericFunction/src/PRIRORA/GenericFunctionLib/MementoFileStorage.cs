@@ -89,7 +89,7 @@ namespace PRIRORA.GenericFunctionLib
                 lock (_sync)
                 {
                     return
-                         _registeredFunctions.Any(sf => sf.FunctionValueChanged);
+                         _registeredFunctions.Any(sf => !sf.IsClearOnly && sf.FunctionValueChanged);
                 }
             }
         }
