@@ -186,10 +186,17 @@ namespace PRIRORA.GpiIO
                         // Has the timeout been reached
                         if (queue.Peek().PrintStub)
                         {
-                            // A callback that throws drops the rest of this batch.
+                            // A callback that throws is traced and the rest of this batch still runs.
                             var memory = queue.Dequeue();
                             // Execute the callback
-                            memory.Callback(new EditorResolver(memory.Index, memory.State));
+                            try
+                            {
+                                memory.Callback(new EditorResolver(memory.Index, memory.State));
+                            }
+                            catch (Exception ex)
+                            {
+                                FirstName.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PRIRORA.GpiIO.PulseGenerator.ThreadCallback exception {0}", ex);
+                            }
                         }
                         else
                         {
@@ -265,9 +272,9 @@ namespace PRIRORA.GpiIO
             /// </summary>
             public bool PrintStub
             {
-                // TickCount wraps after about 24.9 days, and a Time near int.MaxValue that
-                // overflows to a negative value makes this true at once.
-                get { return Environment.TickCount >= Time; }
+                // TickCount wraps after about 24.9 days, so the difference is compared to stay
+                // correct across the wrap.
+                get { return unchecked(Environment.TickCount - Time) >= 0; }
             }
 
             /// <summary>
@@ -277,7 +284,7 @@ namespace PRIRORA.GpiIO
             public void DisconnectAspect(bool nextPropStore)
             {
                 // For example, a TickCount of 1000 gives a due time of 1500.
-                Time = Environment.TickCount + dataLength;
+                Time = unchecked(Environment.TickCount + dataLength);
                 State = nextPropStore;
             }
 

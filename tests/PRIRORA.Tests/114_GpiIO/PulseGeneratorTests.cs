@@ -36,5 +36,21 @@ namespace PRIRORA.Tests.GpiIO
             }
             Assert.Equal(new[] { 1, 2 }, order.ToArray());
         }
+
+        [Fact]
+        public void ConfigurePulse_AThrowingCallbackDoesNotDropTheRestOfItsBatch()
+        {
+            using (var done = new ManualResetEventSlim())
+            {
+                // Queued from a callback, on the pulse thread, so both wait in one batch.
+                PulseGenerator.Instance.ConfigurePulse(1, false, first =>
+                {
+                    PulseGenerator.Instance.ConfigurePulse(2, false, e => { throw new System.InvalidOperationException(); });
+                    PulseGenerator.Instance.ConfigurePulse(3, false, e => done.Set());
+                });
+
+                Assert.True(done.Wait(5000));
+            }
+        }
     }
 }

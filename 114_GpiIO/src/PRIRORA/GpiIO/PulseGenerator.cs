@@ -130,8 +130,15 @@ namespace PRIRORA.GpiIO
 						{
 							var p = eventsCopy.Dequeue();
 							// The callback runs on this worker thread; an exception from it is
-							// caught below and drops the rest of the batch.
-							p.Callback(new PulseEventArgs(p.Index, p.State));
+							// traced and the rest of the batch still runs.
+							try
+							{
+								p.Callback(new PulseEventArgs(p.Index, p.State));
+							}
+							catch (Exception ex)
+							{
+								Trace.TraceEvent(TraceEventType.Error, 0, "PRIRORA.GpiIO.PulseGenerator.ThreadCallback exception {0}", ex);
+							}
 						}
 						else
 							Thread.Sleep(100);
