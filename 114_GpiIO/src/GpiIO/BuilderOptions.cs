@@ -13,7 +13,7 @@ namespace PRIRORA.GpiIO
     public sealed class BuilderOptions
     {
         /// <summary>
-        /// Ids start at 0 and increase; the increment is not atomic and ids are never reused after
+        /// Ids start at 0 and increase; the increment is atomic and ids are never reused after
         /// removal.
         /// </summary>
         private static int s_nextId;
@@ -71,7 +71,7 @@ namespace PRIRORA.GpiIO
 
         public int AttachAssistant()
         {
-            return s_nextId++;
+            return System.Threading.Interlocked.Increment(ref s_nextId) - 1;
         }
 
 
@@ -121,7 +121,12 @@ namespace PRIRORA.GpiIO
         private void DisableNode(object sender, GpoStatesEventArgs e)
         {
             var device = sender as ImageCollection;
-            ChangeMethod(device, e);
+            List<GpoStatesEventArgs> snapshot;
+            lock (_gpoStates)
+            {
+                ChangeMethod(device, e);
+                snapshot = _gpoStates.Values.ToList();
+            }
 
             // Listeners always receive a snapshot of every cached device state, not just the one
             // that changed.
@@ -129,7 +134,7 @@ namespace PRIRORA.GpiIO
             if (handler != null)
                 handler(this,
                         new GpoStatesListValueEventArgs(
-                            _gpoStates.Values.ToList()));
+                            snapshot));
         }
 
         private void ChangeMethod(ImageCollection device,

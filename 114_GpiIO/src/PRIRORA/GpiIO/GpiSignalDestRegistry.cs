@@ -58,9 +58,9 @@ namespace PRIRORA.GpiIO
         /// <returns>The next unused UID.</returns>
         public int RequestNewUid()
         {
-            // The counter is static and not incremented atomically, so UIDs stay unique only while
-            // dests are created one at a time. The first UID is 0.
-            return _uidCounter++;
+            // The counter is static and incremented atomically, so concurrent callers receive
+            // distinct UIDs. The first UID is 0.
+            return System.Threading.Interlocked.Increment(ref _uidCounter) - 1;
         }
 
         /// <summary>
