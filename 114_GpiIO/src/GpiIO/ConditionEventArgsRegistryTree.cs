@@ -19,6 +19,8 @@ namespace PRIRORA.GpiIO
 
         private readonly VectorDesignerRegistryTree pulseGenerator;
 
+        private static int pulseWorkerStarted;
+
         private readonly int count;
 
         private readonly object syncRoot = new object();
@@ -42,9 +44,12 @@ namespace PRIRORA.GpiIO
             count = ConnectionConverterRegistryTree.InsertPane.LoadControl();
             States = CreateGpios(gpioCount);
             pulseGenerator = VectorDesignerRegistryTree.Instance;
-            // Each instance starts another pulse thread on the shared generator, so every
-            // construction adds a worker to the same singleton queue.
-            pulseGenerator.ExitMethodAndTestStream();
+            // The pulse thread on the shared generator is started once, by the first instance;
+            // later instances reuse the same worker on the singleton queue.
+            if (Interlocked.CompareExchange(ref pulseWorkerStarted, 1, 0) == 0)
+            {
+                pulseGenerator.ExitMethodAndTestStream();
+            }
             ConnectionConverterRegistryTree.InsertPane.QuoteOptions(this);
         }
 
