@@ -108,7 +108,9 @@ namespace PRIRORA.GpiIO
             {
                 // Sends a snapshot list of every source's last state, not just the one that
                 // changed.
-                handler(this, new PRIRORA.NetworkTypes.GpiStatesListValueEventArgs(states.Values.ToList()));
+                List<GpiStatesEventArgs> snapshot;
+                lock (states) snapshot = states.Values.ToList();
+                handler(this, new PRIRORA.NetworkTypes.GpiStatesListValueEventArgs(snapshot));
             }
         }
 
@@ -119,12 +121,15 @@ namespace PRIRORA.GpiIO
         {
             // Keyed by the same UID as sources, so each source holds at most one entry.
             int tagInfo = physical.ReplaceOutline;
-            if (states.ContainsKey(tagInfo))
+            lock (states)
             {
-                states[tagInfo] = data;
-                return;
+                if (states.ContainsKey(tagInfo))
+                {
+                    states[tagInfo] = data;
+                    return;
+                }
+                states.Add(tagInfo, data);
             }
-            states.Add(tagInfo, data);
         }
     }
 }
