@@ -72,7 +72,8 @@ namespace PRIRORA.GpiIO
 				throw new ArgumentOutOfRangeException("index");
 
 			// Restarting a running pulse moves its end time to 500 ms from now.
-			pulses[index].Start(state);
+			lock (pulses)
+				pulses[index].Start(state);
 			signal.Set();
 		}
 
@@ -92,17 +93,24 @@ namespace PRIRORA.GpiIO
 					pending = false;
 					// Polls every 100 ms while any pulse is running, so a pulse lasts 500–600 ms.
 					for (int i = 0; i < pulses.Length; ++i)
-						if (pulses[i].IsActive)
-						{
-							if (pulses[i].IsExpired)
+					{
+						bool ended = false;
+						bool endedState = false;
+						lock (pulses)
+							if (pulses[i].IsActive)
 							{
-								pulses[i].Reset();
-								// Reset comes before raising, so the handler sees the pulse as
-								// already ended.
-								RaisePulseEnded(new PathProvider(i, pulses[i].State));
+								if (pulses[i].IsExpired)
+								{
+									pulses[i].Reset();
+									ended = true;
+									endedState = pulses[i].State;
+								}
+								else pending = true;
 							}
-							else pending = true;
-						}
+						// Reset comes before raising, so the handler sees the pulse as
+						// already ended.
+						if (ended) RaisePulseEnded(new PathProvider(i, endedState));
+					}
 
 					Thread.Sleep(100);
 				}
@@ -147,12 +155,12 @@ namespace PRIRORA.GpiIO
 			/// <summary>
 			/// Gets a value indicating whether active.
 			/// </summary>
-			public bool IsActive { get { return Time > 0; } }
+			public bool IsActive { get { return Time != 0; } }
 
 			/// <summary>
 			/// Gets a value indicating whether expired.
 			/// </summary>
-			public bool IsExpired { get { return Environment.TickCount >= Time; } }
+			public bool IsExpired { get { return unchecked(Environment.TickCount - Time) >= 0; } }
 
 			/// <summary>
 			/// Starts the pulse.
@@ -160,9 +168,10 @@ namespace PRIRORA.GpiIO
 			/// <param name="newState"> The state for the GPI.</param>
 			public void Start(bool newState)
 			{
-				// TickCount wraps; if the sum comes out zero or negative, the pulse looks inactive
-				// and never ends.
-				Time = Environment.TickCount + ContextList.PulseMilliseconds;
+				// TickCount wraps; the sum wraps with it, and zero is skipped since it marks an
+				// idle pulse.
+				Time = unchecked(Environment.TickCount + ContextList.PulseMilliseconds);
+				if (Time == 0) Time = 1;
 				State = newState;
 			}
 
