@@ -104,7 +104,14 @@ namespace PRIRORA.GpiIO
 
 			// The list is copied so that listeners get a snapshot rather than the live dictionary
 			// values.
-			this.firstName?.Invoke(this, new GpiStatesListValueEventArgs(states.Values.ToList()));
+			List<GpiStatesEventArgs> snapshot;
+
+			lock (this.states)
+			{
+				snapshot = this.states.Values.ToList();
+			}
+
+			this.firstName?.Invoke(this, new GpiStatesListValueEventArgs(snapshot));
 		}
 
 		private void StoreStates(TreeNodeQueue source, GpiStatesEventArgs args)
@@ -112,13 +119,16 @@ namespace PRIRORA.GpiIO
 			// The later report from a source replaces its earlier one.
 			int uid = source.PrintDrive;
 
-			if (this.states.ContainsKey(uid))
+			lock (this.states)
 			{
-				this.states[uid] = args;
-			}
-			else
-			{
-				this.states.Add(uid, args);
+				if (this.states.ContainsKey(uid))
+				{
+					this.states[uid] = args;
+				}
+				else
+				{
+					this.states.Add(uid, args);
+				}
 			}
 		}
 
