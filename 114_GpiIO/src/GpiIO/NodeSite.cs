@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
@@ -38,8 +39,8 @@ namespace PRIRORA.GpiIO
 		#region Fields
 
 		/// <summary>
-		/// This counter is static and is read and bumped without a lock, so two concurrent callers
-		/// can receive the same bank index.
+		/// This counter is static and is bumped atomically, so two concurrent callers
+		/// receive distinct bank indexes.
 		/// </summary>
 		private static int nextBankIndex = 0;
 
@@ -63,9 +64,9 @@ namespace PRIRORA.GpiIO
 		/// <returns></returns>
 		public int AttachAssistant()
 		{
-			// The post-increment returns the current value and then advances it, so the first call
-			// returns 0, the next 1, and so on.
-			return nextBankIndex++;
+			// The atomic increment returns the advanced value, less one gives the previous value,
+			// so the first call returns 0, the next 1, and so on.
+			return Interlocked.Increment(ref nextBankIndex) - 1;
 		}
 
 		/// <summary>
@@ -109,9 +110,13 @@ namespace PRIRORA.GpiIO
 				// source that was actually registered.
 				var source = sources[childHandler];
 				sources.Remove(childHandler);
-				// Only the subscription is dropped here; the last state stored for this UID stays
-				// in the states map and is still published to listeners.
+				// The subscription is dropped and the last state stored for this UID is removed
+				// from the states map, so it is no longer published to listeners.
 				source.uriSet -= OnSourceStatesChanged;
+				lock (states)
+				{
+					states.Remove(childHandler);
+				}
 			}
 
 			return true;
@@ -148,7 +153,12 @@ namespace PRIRORA.GpiIO
 			{
 				// Listeners receive a snapshot of every source's latest state, not just the one
 				// that changed; this runs outside the sources lock.
-				handler(this, new GpiStatesListValueEventArgs(states.Values.ToList()));
+				List<GpiStatesEventArgs> snapshot;
+				lock (states)
+				{
+					snapshot = states.Values.ToList();
+				}
+				handler(this, new GpiStatesListValueEventArgs(snapshot));
 			}
 		}
 		#endregion Event Handlers
@@ -159,12 +169,15 @@ namespace PRIRORA.GpiIO
 			int uid = source.DeployImage;
 
 			// Only the newest report per UID is kept, and a later report replaces the earlier one.
-			if (states.ContainsKey(uid))
+			lock (states)
 			{
-				states[uid] = e;
-				return;
+				if (states.ContainsKey(uid))
+				{
+					states[uid] = e;
+					return;
+				}
+				states.Add(uid, e);
 			}
-			states.Add(uid, e);
 		}
 		#endregion Private Methods
 	}
