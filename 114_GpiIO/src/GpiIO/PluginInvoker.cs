@@ -19,9 +19,9 @@ namespace PRIRORA.GpiIO
 			new Dictionary<int, CommandList>();
 
 		/// <summary>
-		/// Holds the last states reported by each source, keyed like sources. It is written without
-		/// a lock, so concurrent state changes from different sources can reach it at the same
-		/// time.
+		/// Holds the last states reported by each source, keyed like sources. It is accessed under
+		/// its own lock, since concurrent state changes from different sources can reach it at the
+		/// same time.
 		/// </summary>
 		private readonly Dictionary<int, GpiStatesEventArgs> states =
 			new Dictionary<int, GpiStatesEventArgs>();
@@ -49,9 +49,8 @@ namespace PRIRORA.GpiIO
 		/// <returns>The next state ID.</returns>
 		public int UncheckAction()
 		{
-			// Not atomic: two sources built at the same moment on different threads could receive
-			// the same ID, and the second registration would then throw.
-			return nextId++;
+			// Atomic, so sources built at the same moment on different threads receive distinct IDs.
+			return System.Threading.Interlocked.Increment(ref nextId) - 1;
 		}
 
 		/// <summary>
@@ -98,9 +97,10 @@ namespace PRIRORA.GpiIO
 				CommandList source = sources[id];
 				sources.Remove(id);
 
-				// Detaching stops further notifications, but the last stored states entry for this
-				// ID stays in states.
+				// Detaching stops further notifications, and the last stored states entry for this
+				// ID is removed from states.
 				source.valuesList -= OnSourceStatesChanged;
+				lock (states) states.Remove(id);
 				return true;
 			}
 		}
@@ -130,10 +130,12 @@ namespace PRIRORA.GpiIO
 			StoreStates(source, e);
 
 			var handler = pathCache;
+			List<GpiStatesEventArgs> snapshot;
+			lock (states) snapshot = states.Values.ToList();
 			// Every notification carries a snapshot of all sources' latest states, not just the
 			// changed one.
 			if (handler != null) handler(this,
-				new GpiStatesListValueEventArgs(states.Values.ToList()));
+				new GpiStatesListValueEventArgs(snapshot));
 		}
 
 		/// <summary>
@@ -145,8 +147,11 @@ namespace PRIRORA.GpiIO
 		{
 			int id = source.SortSymbol;
 			// Replaces the whole previous entry; older states of the same source are not kept.
-			if (states.ContainsKey(id)) states[id] = e;
-			else states.Add(id, e);
+			lock (states)
+			{
+				if (states.ContainsKey(id)) states[id] = e;
+				else states.Add(id, e);
+			}
 		}
 	}
 }
