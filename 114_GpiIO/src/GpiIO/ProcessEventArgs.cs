@@ -70,7 +70,8 @@ namespace PRIRORA.GpiIO
 
 			// The array element is changed in place, so the struct stored in the array is updated
 			// rather than a copy.
-			idInstance[childHandler].OrderDisk(sessionPosition);
+			lock (idInstance)
+				idInstance[childHandler].OrderDisk(sessionPosition);
 			// Wakes the worker so it starts polling this pin's timeout.
 			this.sessionPosition.Set();
 		}
@@ -94,22 +95,32 @@ namespace PRIRORA.GpiIO
 					// Run once per item in the index
 					for (int idxCurPin = 0; idxCurPin < idInstance.Length; idxCurPin++)
 					{
-						// A time of 0 means the pin is idle and is skipped.
-						if (idInstance[idxCurPin].DetachMenu) // check if the change is just waiting for timeout
+						bool fire = false;
+						bool firedState = false;
+						lock (idInstance)
 						{
-							if (idInstance[idxCurPin].SearchServer)
+							// A time of 0 means the pin is idle and is skipped.
+							if (idInstance[idxCurPin].DetachMenu) // check if the change is just waiting for timeout
 							{
-								// change the state
-								idInstance[idxCurPin].RebuildStore();
-								// Raised on the worker thread, so handlers must not assume they
-								// run on the caller's thread.
-								CloseConfig(new ActionLoader(idxCurPin, idInstance[idxCurPin].State));
+								if (idInstance[idxCurPin].SearchServer)
+								{
+									// change the state
+									idInstance[idxCurPin].RebuildStore();
+									fire = true;
+									firedState = idInstance[idxCurPin].State;
+								}
+								else
+								{
+									// Keeps the loop polling without waiting for another signal.
+									wasWaiting = true;
+								}
 							}
-							else
-							{
-								// Keeps the loop polling without waiting for another signal.
-								wasWaiting = true;
-							}
+						}
+						if (fire)
+						{
+							// Raised on the worker thread, so handlers must not assume they
+							// run on the caller's thread.
+							CloseConfig(new ActionLoader(idxCurPin, firedState));
 						}
 					}
 					// If a GPIO was in timeout, do not wait for a new request to check its state
@@ -158,14 +169,14 @@ namespace PRIRORA.GpiIO
 			public bool DetachMenu
 			{
 				// Holds only while a timeout is pending; RebuildStore resets the time to 0.
-				get { return (Time > 0); }
+				get { return (Time != 0); }
 			}
 			/// <summary>
 			/// Gets whether this GPIO's timeout has expired.
 			/// </summary>
 			public bool SearchServer
 			{
-				get { return Environment.TickCount >= Time; }
+				get { return unchecked(Environment.TickCount - Time) >= 0; }
 			}
 			/// <summary>
 			/// Sets the state of the GPIO.
@@ -175,6 +186,8 @@ namespace PRIRORA.GpiIO
 			{
 				// Example: a TickCount of 10000 gives a deadline of 10500.
 				Time = Environment.TickCount + GpiIO.ProcessEventArgs.childHandler;
+				if (Time == 0)
+					Time = 1;
 				State = childHandler;
 			}
 			/// <summary>
