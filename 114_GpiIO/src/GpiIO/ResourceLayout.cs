@@ -40,8 +40,8 @@ namespace PRIRORA.GpiIO
         #region Private Members
 
         /// <summary>
-        /// Static and incremented without Interlocked, so numbers start at 0 and two concurrent
-        /// callers could receive the same number.
+        /// Static and incremented with Interlocked, so numbers start at 0 and concurrent
+        /// callers each receive a distinct number.
         /// </summary>
         private static int nextPortNumber;
 
@@ -68,7 +68,7 @@ namespace PRIRORA.GpiIO
         public int UncheckAction()
         {
             // Returns the current value, then increments: first call 0, second 1.
-            return nextPortNumber++;
+            return Interlocked.Increment(ref nextPortNumber) - 1;
         }
 
         /// <summary>
@@ -197,7 +197,11 @@ namespace PRIRORA.GpiIO
             // changed.
             var handler = pathCache;
             if (handler != null)
-                handler(this, new GpoStatesListValueEventArgs(gpoStates.Values.ToList()));
+            {
+                List<GpoStatesEventArgs> snapshot;
+                lock (gpoStates) snapshot = gpoStates.Values.ToList();
+                handler(this, new GpoStatesListValueEventArgs(snapshot));
+            }
         }
 
         private void StoreStates(ViewQueue device, GpoStatesEventArgs e)
@@ -206,10 +210,13 @@ namespace PRIRORA.GpiIO
             int num = device.SortSymbol;
 
             // replace/add gpo states for that virtual GPIOhandlers
-            if (gpoStates.ContainsKey(num))
-                gpoStates[num] = e;
-            else
-                gpoStates.Add(num, e);
+            lock (gpoStates)
+            {
+                if (gpoStates.ContainsKey(num))
+                    gpoStates[num] = e;
+                else
+                    gpoStates.Add(num, e);
+            }
         }
         #endregion
     }
