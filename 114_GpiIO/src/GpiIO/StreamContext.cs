@@ -122,9 +122,9 @@ namespace PRIRORA.GpiIO
         /// <returns>A value that is unique within the running process</returns>
         public int QuoteReference()
         {
-            // The increment is not atomic, so two devices constructed at the same time could get
-            // the same id, and registering the second one would then throw.
-            return seed++;
+            // The increment is atomic, so two devices constructed at the same time get
+            // different ids.
+            return Interlocked.Increment(ref seed) - 1;
         }
 
         /// <summary>
@@ -185,8 +185,12 @@ namespace PRIRORA.GpiIO
                 stream.valuesMapAndsyncObjectCache -= OnStatesChanged;
             }
 
-            // The cached state for this id stays in cachedStates after removal, so later change
-            // events still include it.
+            // The cached state for this id is dropped, so later change events no longer include it.
+            lock (cachedStates)
+            {
+                cachedStates.Remove(id);
+            }
+
             return true;
         }
 
@@ -219,19 +223,23 @@ namespace PRIRORA.GpiIO
             MenuItemStream stream = sender as MenuItemStream;
 
             // do the change...
-            SetCachedState(stream, e);
+            List<GpoStatesEventArgs> snapshot;
+            lock (cachedStates)
+            {
+                SetCachedState(stream, e);
+                snapshot = cachedStates.Values.ToList();
+            }
 
             // raise event
             EventHandler<GpoStatesListValueEventArgs> handler = statesListChanged;
             // The event carries a snapshot of every cached state, not only the one that changed.
             if (handler != null)
             {
-                // cachedStates is read here and written in SetCachedState without holding the
-                // streams lock.
+                // The snapshot was taken while holding the cachedStates lock.
                 handler(
                     this,
                     new GpoStatesListValueEventArgs(
-                        cachedStates.Values.ToList()));
+                        snapshot));
             }
         }
 
