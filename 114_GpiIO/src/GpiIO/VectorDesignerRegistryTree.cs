@@ -177,15 +177,15 @@ namespace PRIRORA.GpiIO
             private int Time { get; set; }
             public bool IsDue
             {
-                // TickCount wraps about every 24.9 days; near the wrap Time can overflow negative
-                // and the item is due at once.
-                get { return Environment.TickCount >= Time; }
+                // TickCount wraps about every 24.9 days; comparing the wrapped difference keeps
+                // the deadline correct across the wrap.
+                get { return unchecked(Environment.TickCount - Time) >= 0; }
             }
 
             public void SetState(bool isOn)
             {
                 // Set the callback time.
-                Time = Environment.TickCount + CallbackTimeInterval;
+                Time = unchecked(Environment.TickCount + CallbackTimeInterval);
                 State = isOn;
             }
         }
