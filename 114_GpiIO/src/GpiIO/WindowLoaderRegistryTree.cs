@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
@@ -9,8 +10,7 @@ namespace PRIRORA.GpiIO
     public sealed class WindowLoaderRegistryTree
     {
         /// <summary>
-        /// Shared by every registry use, and incremented without synchronisation, so uids are
-        /// unique only when callers do not race.
+        /// Shared by every registry use, and incremented atomically, so uids are unique.
         /// </summary>
         private static int nextUid;
 
@@ -38,7 +38,7 @@ namespace PRIRORA.GpiIO
 
         public int LoadControl()
         {
-            return nextUid++;
+            return Interlocked.Increment(ref nextUid) - 1;
         }
 
         /// <summary>
@@ -93,9 +93,14 @@ namespace PRIRORA.GpiIO
             // A sender that is not this device type ends up null here, and StoreStates then fails
             // when it reads the uid.
             var device = sender as PageEditorRegistryTree;
-            StoreStates(device, args);
+            List<GpoStatesEventArgs> snapshot;
+            lock (lastStates)
+            {
+                StoreStates(device, args);
+                snapshot = lastStates.Values.ToList();
+            }
             var handler = userDataID;
-            if (handler != null) handler(this, new GpoStatesListValueEventArgs(lastStates.Values.ToList()));
+            if (handler != null) handler(this, new GpoStatesListValueEventArgs(snapshot));
         }
 
         private void StoreStates(PageEditorRegistryTree device, GpoStatesEventArgs args)
