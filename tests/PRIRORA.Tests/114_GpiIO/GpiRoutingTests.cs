@@ -108,5 +108,27 @@ namespace PRIRORA.Tests.GpiIO
             Assert.Equal(Gpio.State.Unknown, dest.States.GpioList[0].Status);
             Assert.Equal(Gpi.State.RisingEdge, detected.Single().GpiList.Single().Status);
         }
+
+        [Fact]
+        public void A_disposed_GPI_source_leaves_the_states_its_registry_reports()
+        {
+            var gone = new GpiSelriFen(1, 2);
+            var kept = new GpiSelriFen(1, 2);
+            gone.GenerateOutput(new GpoCollection(new List<Gpo> { new Gpo(1, Gpo.State.On) }));
+            gone.Dispose();
+            var reported = new List<int>();
+            System.EventHandler<PRIRORA.NetworkTypes.GpiStatesListValueEventArgs> handler =
+                (sender, e) => { lock (reported) reported.AddRange(e.GpiStates.Select(s => s.GpioPortUid)); };
+            GpiSelriFenRegistry.Instance.StatesChanged += handler;
+
+            kept.GenerateOutput(new GpoCollection(new List<Gpo> { new Gpo(1, Gpo.State.On) }));
+
+            GpiSelriFenRegistry.Instance.StatesChanged -= handler;
+            lock (reported)
+            {
+                Assert.Contains(kept.Uid, reported);
+                Assert.DoesNotContain(gone.Uid, reported);
+            }
+        }
     }
 }

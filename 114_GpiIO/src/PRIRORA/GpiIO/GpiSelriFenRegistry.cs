@@ -73,9 +73,9 @@ namespace PRIRORA.GpiIO
         /// </returns>
         public int RequestNewUid()
         {
-            // Uids increase from 0 and are not reused after Deregister; this increment is not
-            // locked, so concurrent callers could receive the same uid.
-            return nextUid++;
+            // Uids increase from 0 and are not reused after Deregister; the increment is atomic,
+            // so concurrent callers receive distinct uids.
+            return System.Threading.Interlocked.Increment(ref nextUid) - 1;
         }
 
         /// <summary>
@@ -126,9 +126,13 @@ namespace PRIRORA.GpiIO
 
                 var source = this.registeredSources[uid];
                 this.registeredSources.Remove(uid);
-                // The source's last states stay in allStates after deregistration and are still
-                // included in later StatesChanged lists.
+                // The source's last states are removed from allStates so later StatesChanged
+                // lists no longer include them.
                 source.StatesChanged -= this.HandleSourceStatesChanged;
+                lock (this.allStates)
+                {
+                    this.allStates.Remove(uid);
+                }
 
                 return true;
             }
