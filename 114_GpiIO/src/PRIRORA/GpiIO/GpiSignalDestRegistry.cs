@@ -73,8 +73,8 @@ namespace PRIRORA.GpiIO
             PriroraAssert.Assert(dest != null);
             var uid = dest.Uid;
 
-            // The dest map is locked for add, remove and lookup; the stored states map is not
-            // locked.
+            // The dest map is locked for add, remove and lookup; the stored states map has its
+            // own lock.
             lock (_byUid)
             {
                 if (_byUid.ContainsKey(uid))
@@ -106,9 +106,12 @@ namespace PRIRORA.GpiIO
                 }
 
                 var dest = _byUid[uid];
-                // Removing a dest leaves its last stored states in the map, so they still appear
-                // in later change events.
+                // Removing a dest also drops its last stored states from the map.
                 _byUid.Remove(uid);
+                lock (_gpoStates)
+                {
+                    _gpoStates.Remove(uid);
+                }
 
                 dest.StatesChanged -= OnDestStatesChanged;
 
@@ -140,12 +143,17 @@ namespace PRIRORA.GpiIO
             var dest = sender as GpiSignalDest;
             PriroraAssert.Assert(dest != null);
 
-            StoreStates(dest, e);
+            List<GpoStatesEventArgs> snapshot;
+            lock (_gpoStates)
+            {
+                StoreStates(dest, e);
+                snapshot = _gpoStates.Values.ToList();
+            }
 
             // Every change publishes a snapshot of all dests' latest states, not just the one that
             // changed.
             StatesChanged?.Invoke(
-                this, new GpoStatesListValueEventArgs(_gpoStates.Values.ToList())
+                this, new GpoStatesListValueEventArgs(snapshot)
             );
         }
 
