@@ -58,8 +58,9 @@ namespace PRIRORA.GpiIO
 
         private void DispatchActivity(GpiInputEventArgs e)
         {
-            if (DetectedActivity != null)
-                DetectedActivity(this, e);
+            var handler = DetectedActivity;
+            if (handler != null)
+                handler(this, e);
         }
 
         /// <summary>
