@@ -164,10 +164,10 @@ namespace PRIRORA.GpiIO
 			private int Time { get; set; }
 
 			/// <summary>
-			/// Compares raw tick counts, so the test can be wrong when Environment.TickCount wraps
-			/// past int.MaxValue.
+			/// Compares the difference of tick counts, so the test stays right when
+			/// Environment.TickCount wraps past int.MaxValue.
 			/// </summary>
-			public bool IsCompletePulse { get { return Environment.TickCount >= Time; } }
+			public bool IsCompletePulse { get { return unchecked(Environment.TickCount - Time) >= 0; } }
 
 			public void SetState(bool state)
 			{
