@@ -165,6 +165,7 @@ namespace GraphicsAssigner
         private void ClearLookup()
         {
             var previousOldestIndex = -1;
+            var previousNewestIndex = -1;
             // Unassigning the helper stops further path list updates from refilling the buffer.
             Assigner.TheAssigner.AssignByName(helperControl, "No Function", AssignerRegularity.WriteAssigner, 0, 0, AssignerFunctionLocation.ControlSurfaceAndOnAir);
             //  if we had a mapping, mark it as gone and notify listeners of the update
@@ -174,6 +175,7 @@ namespace GraphicsAssigner
                 {
                     lookupIndex = -1;
                     previousOldestIndex = oldestIndex;
+                    previousNewestIndex = newestIndex;
                     oldestIndex = -1;
                     newestIndex = -1;
                     bufferedPaths.Clear();
@@ -182,9 +184,9 @@ namespace GraphicsAssigner
 
             if (previousOldestIndex >= 0)
             {
-                // By this point both stored indices are -1, so listeners receive (-1, -1) rather
-                // than the range that was just cleared.
-                handlerDisposed?.Invoke(oldestIndex, newestIndex);
+                // By this point both stored indices are -1, so listeners receive the range saved
+                // before it was cleared.
+                handlerDisposed?.Invoke(previousOldestIndex, previousNewestIndex);
             }
         }
 
