@@ -243,9 +243,9 @@ namespace GraphicsAssigner
                         assignerRegularity = other.Regularity;
                         location = other.Regular;
                     }
-                    // The Blank check uses the queued path even in test mode, so test mode shows
-                    // nothing until a non-blank path has been selected.
-                    if (text != null && other.Regularity != AssignerRegularity.Blank)
+                    // The Blank check uses the chosen regularity, so in test mode it checks the
+                    // test regularity rather than the queued path.
+                    if (text != null && assignerRegularity != AssignerRegularity.Blank)
                     {
                         FunctionGroupId functionGroupId = new FunctionGroupId(text, assignerRegularity, location, 0);
                         // A skipped request leaves the previous group on the panes; nothing is
