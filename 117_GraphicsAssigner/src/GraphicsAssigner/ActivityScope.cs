@@ -102,6 +102,7 @@ namespace GraphicsAssigner
         SendToDisplays(new TextValueEventArgs(String.Empty));
       }
       // Subscribe to map display number changes.
+      PathNumMapViewer.TheViewer.MapChanged -= UncheckProcess;
       PathNumMapViewer.TheViewer.MapChanged += UncheckProcess;
     }
 

@@ -70,7 +70,8 @@ namespace GraphicsAssigner
                 SendToDisplays(new TextValueEventArgs(string.Empty));
             }
 
-            // A handler is added on every call, so each master change adds another subscription.
+            // The handler is removed before it is added, so a master change keeps one subscription.
+            PathNumMapViewer.TheViewer.MapChanged -= OnMapChanged;
             PathNumMapViewer.TheViewer.MapChanged += OnMapChanged;
         }
 
