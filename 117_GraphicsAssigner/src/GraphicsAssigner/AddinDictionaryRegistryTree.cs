@@ -33,7 +33,7 @@ namespace GraphicsAssigner
             }
             // Pads the result to 12 entries with zero pairs, for example 5 found plus 7 padding.
             // An empty result stays empty because 0 % 12 is 0.
-            if (result.Count % 12 != 0) for (int j = 0; j < 12 - result.Count % 12; j++) result.Add(new RegularAndRegularity(0, 0));
+            if (result.Count % 12 != 0) for (int j = result.Count % 12; j < 12; j++) result.Add(new RegularAndRegularity(0, 0));
             return result;
         }
 
@@ -132,8 +132,8 @@ namespace GraphicsAssigner
 						text.Append(","+numbers[i]);
 					}
 					// After a range or single value, the next same-regularity number is written at
-					// once as ",n" before the run check repeats.
-					if(i < count-1 && regularities[i+1] == regularities[i]) {
+					// once as ",n" unless it starts a run, before the run check repeats.
+					if(i < count-1 && regularities[i+1] == regularities[i] && numbers[i+1] != numbers[i]+1) {
 						i++;
 						text.Append(","+numbers[i]);
 					}

@@ -68,5 +68,17 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
             Assert.Null(layer.BankContent(3));
             Assert.Equal(string.Empty, new HeterogeneousLayer(new List<RegularAndRegularity> { RegularAndRegularity.Empty }).DefaultBankName(1));
         }
+
+        [Fact]
+        public void APartialBankIsPaddedToTwelveAndARunAfterASingleNumberIsNamedAsARange()
+        {
+            var layer = new HeterogeneousLayer();
+            layer.Add(new List<RegularAndRegularity> { Daw(0), Daw(2), Daw(3) });
+
+            Assert.Equal("PerDawChan 0,2-3", layer.DefaultBankName(1));
+            List<RegularAndRegularity> content = layer.BankContent(1);
+            Assert.Equal(12, content.Count);
+            Assert.Equal(RegularAndRegularity.Empty, content[11]);
+        }
     }
 }

@@ -59,9 +59,8 @@ namespace PRIRORA.GraphicsAssignerLib
       // pad with none to 12 on a partial bank
       if (toReturn.Count%12 != 0)
       {
-        // The bound is evaluated again on every pass while Count grows, so it shrinks as entries
-        // are added. With 6 entries, the loop adds 3 pads and stops at 9, not 12.
-        for (int counter2 = 0; counter2 < 12 - (toReturn.Count%12); counter2++)
+        // The loop starts at the current count, so with 6 entries it adds 6 pads and stops at 12.
+        for (int counter2 = toReturn.Count%12; counter2 < 12; counter2++)
         {
           toReturn.Add(new RegularAndRegularity(AssignerRegularity.NotSet, 0));
         }
@@ -238,8 +237,8 @@ namespace PRIRORA.GraphicsAssignerLib
                 regulars[index]);
         }
         // Each pass writes either a range end ("-n") or a single ",n", then may add one more ",n"
-        // with no consecutiveness check. For 1,2,3,7,8 this gives "1-3,7,8", and for 1,5,6 it
-        // gives "1,5,6".
+        // when that number does not start a range. For 1,2,3,7,8 this gives "1-3,7-8", and for
+        // 1,5,6 it gives "1,5-6" (when 2 to 4 are in use).
         while (index < count - 1 && regularities[index + 1] == regularities[index])
         {
           if (CanOrderConsecutively(regularities[index], regulars[index], regulars[index + 1]))
@@ -258,7 +257,8 @@ namespace PRIRORA.GraphicsAssignerLib
             index++;
             sb.Append("," + regulars[index]);
           }
-          if (index < count - 1 && regularities[index + 1] == regularities[index])
+          if (index < count - 1 && regularities[index + 1] == regularities[index] &&
+            !CanOrderConsecutively(regularities[index], regulars[index], regulars[index + 1]))
           {
             index++;
             sb.Append("," + regulars[index]);
