@@ -75,13 +75,13 @@ namespace GraphicsAssigner
         {
             // Values of any other argument type are dropped silently.
             GenericValueEventArgs newValue = e as GenericValueEventArgs;
-            // A handler removed between this check and the call below still leaves the field
-            // readable, but the field is read twice, so a handler set to null in between would
-            // throw here.
-            if (newValue != null && this.onValueChanged != null)
+            // The field is read once into a local, so a handler removed after this check
+            // cannot make the call below throw.
+            Action<Tvalue> handler = this.onValueChanged;
+            if (newValue != null && handler != null)
             {
                 // The cast throws InvalidCastException if the sender's value is not a Tvalue.
-                this.onValueChanged((Tvalue)newValue.Value);
+                handler((Tvalue)newValue.Value);
             }
         }
     }
