@@ -146,14 +146,19 @@ namespace GraphicsAssigner
 
                     // In keypad mode the current target stays fixed to the keypad group; only the
                     // remembered selection changes.
-                    if (!this.keypadGroup)
+                    bool applied;
+                    lock (this.selectionLock)
                     {
-                        lock (this.selectionLock)
+                        applied = !this.keypadGroup;
+                        if (applied)
                         {
                             this.currentRegularity = this.selectedRegularity;
                             this.currentRegular = this.selectedRegular;
                         }
+                    }
 
+                    if (applied)
+                    {
                         this.ScheduleUpdate();
                     }
                 }

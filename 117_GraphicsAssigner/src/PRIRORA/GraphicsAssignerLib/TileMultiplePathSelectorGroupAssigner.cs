@@ -217,13 +217,18 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // In test mode path changes are ignored; the value is rebuilt from the stored paths
             // when test mode ends.
-            if (!testMode)
+            bool applied;
+            lock (pathLock)
             {
-                lock (pathLock)
+                applied = !testMode;
+                if (applied)
                 {
                     targetPath = path;
                 }
+            }
 
+            if (applied)
+            {
                 UpdateAssignment();
             }
         }

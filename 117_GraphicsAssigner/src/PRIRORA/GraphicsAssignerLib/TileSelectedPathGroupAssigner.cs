@@ -106,8 +106,8 @@ namespace PRIRORA.GraphicsAssignerLib
             if (m_inTestMode == inTestMode)
                 return;
 
-            // This flag is written outside m_lock and is also read by OnDisplayChanged, so the
-            // mode and path updates are not ordered against each other.
+            // This flag is written outside m_lock; OnDisplayChanged reads it under m_lock, so a
+            // path update either lands before the test mode values below or is skipped.
             m_inTestMode = inTestMode;
 
             if (m_inTestMode)
@@ -158,14 +158,19 @@ namespace PRIRORA.GraphicsAssignerLib
                     m_autoEventAssignerControl_curRegularity = regEventArgs.Regularity;
                     m_autoEventAssignerControl_curRegular = regEventArgs.Regular;
 
-                    if (!m_inTestMode)
+                    bool applied;
+                    lock (m_lock)
                     {
-                        lock (m_lock)
+                        applied = !m_inTestMode;
+                        if (applied)
                         {
                             m_curRegularity = m_autoEventAssignerControl_curRegularity;
                             m_curRegular = m_autoEventAssignerControl_curRegular;
                         }
+                    }
 
+                    if (applied)
+                    {
                         AssignWorkerThreadTask();
                     }
                 }
