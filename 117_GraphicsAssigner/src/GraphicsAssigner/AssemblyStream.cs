@@ -232,9 +232,11 @@ namespace GraphicsAssigner
 		}
 		private void UpdateListeners()
 		{
-			for (int i = 0; i < listeners.Count; i++)
+			PartitionEventArgsServerLayout[] snapshot;
+			lock (listenersLock) snapshot = listeners.ToArray();
+			for (int i = 0; i < snapshot.Length; i++)
 			{
-				PartitionEventArgsServerLayout listener = listeners[i];
+				PartitionEventArgsServerLayout listener = snapshot[i];
 				UpdateListener(listener);
 			}
 		}
@@ -261,18 +263,20 @@ namespace GraphicsAssigner
 			{
 				int displayNumber = PathNumMapViewer.TheViewer.GetDisplayNumber(
 					regularity, regular);
-				if (displayNumber >= -1)
+				// An unmapped path (-1) keeps the current page, or blanks a one-display page.
+				int newObjectNumber = pageSize == 1 ? 0 : firstDisplayNumber;
+				if (displayNumber >= 1)
 				{
 					// Integer division aligns to page starts. Display 13 with pageSize 5 gives
 					// index 2 and first display 11.
 					int screenIndex = (displayNumber - 1) / pageSize;
-					int newObjectNumber = screenIndex * pageSize + 1;
-					// The page is redrawn when the regularity changes, even if the first display
-					// is the same.
-					if (regularityChanged || newObjectNumber != firstDisplayNumber)
-					{
-						ChangePage(newObjectNumber);
-					}
+					newObjectNumber = screenIndex * pageSize + 1;
+				}
+				// The page is redrawn when the regularity changes, even if the first display
+				// is the same.
+				if (regularityChanged || newObjectNumber != firstDisplayNumber)
+				{
+					ChangePage(newObjectNumber);
 				}
 			}
 		}
