@@ -31,9 +31,9 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
             lock (displayLock)
             {
                 // Two calls that differ only in parentVersion get separate cached entries, while
-                // the created object's name carries only colour and urlList. Keys are
-                // concatenated, so "ab" with null and "a" with "b" share one entry.
-                Tuple<string, LedColourType> key = new Tuple<string, LedColourType>(urlList + (parentVersion ?? string.Empty), cancelInitialized);
+                // the created object's name carries only colour and urlList. The key prefixes
+                // urlList with its length, so "ab" with null and "a" with "b" get separate entries.
+                Tuple<string, LedColourType> key = new Tuple<string, LedColourType>((urlList ?? string.Empty).Length + ":" + urlList + (parentVersion ?? string.Empty), cancelInitialized);
                 DisplayFunction functionObject;
                 if (!displayFunctions.TryGetValue(key, out functionObject))
                 {
