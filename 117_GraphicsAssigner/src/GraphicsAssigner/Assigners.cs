@@ -390,6 +390,7 @@ namespace GraphicsAssigner
             private readonly bool longFormat;
             
             private AssignerRegularity regularity;
+            private bool regularityPublished;
 
             public RegularityStringAssigner(string id,bool longFormatEnabled)
                 : base(
@@ -411,13 +412,14 @@ namespace GraphicsAssigner
             {
                 set
                 {
-                    // The field starts at the enum default, so setting that value first does not
-                    // publish anything.
-                    if (regularity == value)
+                    // The first set always publishes, even when it matches the field's enum
+                    // default, so the display replaces its initial label.
+                    if (regularityPublished && regularity == value)
                     {
                         return;
                     }
                     regularity = value;
+                    regularityPublished = true;
                     Publish();
                 }
             }
