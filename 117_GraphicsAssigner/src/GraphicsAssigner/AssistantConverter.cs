@@ -261,9 +261,9 @@ namespace GraphicsAssigner
                     // detaches the control group through JoinAction.
                     if (localState.KeypadState == 0)
                     {
-                        // Reads the live isKeypadLocked field, not the snapshot copy, so a lock
-                        // change after the copy is still seen here.
-                        if (localState.IsKeyboardVisible && !this.isKeypadLocked)
+                        // Reads the snapshot copy of the lock, so lock and visibility come from
+                        // the same state; a later lock change queues its own update.
+                        if (localState.IsKeyboardVisible && !localState.IsKeypadLocked)
                         {
                             Singleton<PackageQueue>.Instance.DeleteCommand(this.activeKeyboardGroup, this.hkOnKeypadGroup);
                         }

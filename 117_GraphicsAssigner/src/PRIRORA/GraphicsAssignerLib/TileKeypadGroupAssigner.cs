@@ -185,9 +185,9 @@ namespace PRIRORA.GraphicsAssignerLib
                     // Don't do a test mode change when disabled
                     else if (info.enableState == GroupAssignerEnableState.Enabled)
                     {
-                        // This reads the live lockToUserKeys field, not the snapshot taken with
-                        // the other values.
-                        if (info.keyboardVisible && !lockToUserKeys)
+                        // This reads the snapshot of lockToUserKeys, so lock and visibility come
+                        // from the same state; a later lock change queues its own update.
+                        if (info.keyboardVisible && !info.lockToUserKeys)
                         {
                             Singleton<GroupManager>.Instance.Assign(controlGroup, functionGroup);
                         }
