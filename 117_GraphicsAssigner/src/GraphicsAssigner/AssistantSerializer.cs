@@ -171,6 +171,7 @@ namespace GraphicsAssigner
 		private void Clear()
 		{
 			int tag = -1;
+			int tagMax = -1;
 
 			// traverses non-empty to empty
 			Assigner.TheAssigner.AssignByName(control, "No Function", AssignerRegularity.None, 0, 0, AssignerFunctionLocation.Local);
@@ -184,19 +185,19 @@ namespace GraphicsAssigner
 
 					// store border for event
 					tag = minId;
+					tagMax = maxId;
 
 					minId = -1;
 					maxId = -1;
 					map.Clear(); // clear last set list
 				}
 			}
-			// Raised only when something was shown; minId and maxId are already -1 by this point,
-			// so the event carries -1, -1.
+			// Raised only when something was shown; the event carries the saved old range.
 			if (tag >= 0)
 			{
 				handler = pathsChanged;
 				if (handler != null)
-					handler(minId, maxId);
+					handler(tag, tagMax);
 			}
 		}
 
@@ -214,7 +215,12 @@ namespace GraphicsAssigner
 			{
 				// Nothing is done for the display already shown or for one already covered by the
 				// current map.
-				if ((currentValue != displayNumber) && (!map.ContainsKey(displayNumber)) && (inner.HideMemory(displayNumber, out currentRegular, out currentRegularity)))
+				bool covered;
+				lock (map)
+				{
+					covered = map.ContainsKey(displayNumber);
+				}
+				if ((currentValue != displayNumber) && (!covered) && (inner.HideMemory(displayNumber, out currentRegular, out currentRegularity)))
 				{
 					currentValue = displayNumber;
 

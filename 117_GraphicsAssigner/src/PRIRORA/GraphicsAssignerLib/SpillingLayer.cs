@@ -295,12 +295,19 @@ namespace PRIRORA.GraphicsAssignerLib
         /// OnSpillChanged method.</remarks>
         public void Spill(int spilledIndex)
         {
+            // The cache is read under the lock that OnSpillChanged fills it under.
+            bool spilledSlave;
+            lock (this.spilledRegulars)
+            {
+                spilledSlave = this.spilledRegulars.ContainsKey(spilledIndex);
+            }
+
             if (spilledIndex < 0)
             {
                 // Negative spill value means we should end the spilled session.
                 this.EndSession();
             }
-            else if (this.sessionStartIndex != spilledIndex && !this.spilledRegulars.ContainsKey(spilledIndex))
+            else if (this.sessionStartIndex != spilledIndex && !spilledSlave)
             {
                 // Only force re-evaluation is the spill operation will have a different effect than
                 // a previous operation in this session.
