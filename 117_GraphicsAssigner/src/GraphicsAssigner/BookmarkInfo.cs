@@ -57,6 +57,7 @@ namespace GraphicsAssigner
                     {
                         userDataAvailable.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", name,
                            AssignerRegularity.MatrixBank, bank, position);
+                        controlGroups.Add(default(ControlGroupId));
                     }
                 }
 
@@ -141,9 +142,10 @@ namespace GraphicsAssigner
                         {
                             for (int outputCounter = 0; outputCounter < 8; outputCounter++)
                             {
-                                // Assumes every bank holds all 8 tiles; a shorter bank throws,
-                                // which is logged and stops this pass.
+                                // Every bank holds 8 entries; a tile whose control group was not
+                                // found is skipped.
                                 ControlGroupId outputCG = controlGroups[outputCounter];
+                                if (Equals(outputCG, default(ControlGroupId))) continue;
                                 int outputNum = request.StartInputNum + outputCounter;
                                 // Inputs past the matrix input count are cleared; with start input
                                 // 13 and 16 inputs, tiles 1 to 4 get inputs 13 to 16 and tiles 5
@@ -165,6 +167,7 @@ namespace GraphicsAssigner
                             for (int outputCounter = 0; outputCounter < 8; outputCounter++)
                             {
                                 ControlGroupId outputCG = controlGroups[outputCounter];
+                                if (Equals(outputCG, default(ControlGroupId))) continue;
                                 PRIRORA.UtilsLib.Singleton<AssignerGroups.ToolbarStack>.Instance.HideSelection(outputCG);
                             }
                         }

@@ -54,8 +54,8 @@ namespace PRIRORA.GraphicsAssignerLib
         public MatrixCrosspointInputBankGroupAssigner(string ctrlGroupName, string fnGroupName)
         {
             // Outer list is indexed by control regular minus one and inner list by channel minus
-            // one. A control group that is not found is skipped, so an inner list can hold fewer
-            // than 8 ids and indexing it by channel then throws on the assign thread.
+            // one. A control group that is not found holds a null id, so every inner list keeps
+            // 8 entries and the assign thread skips the missing ones.
             m_controlGroupIds = new List<List<ControlGroupId>>();
 
             for (int matrix = 1; matrix <= NumControlRegulars; ++matrix)
@@ -67,7 +67,10 @@ namespace PRIRORA.GraphicsAssignerLib
                     if (ctrlGroup != null)
                         list.Add(ctrlGroup.Id);
                     else
+                    {
                         s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", ctrlGroupName, AssignerRegularity.PerStrip, matrix, channel);
+                        list.Add(null);
+                    }
                 }
 
                 m_controlGroupIds.Add(list);
@@ -188,6 +191,7 @@ namespace PRIRORA.GraphicsAssignerLib
                             for (int ch = 0; ch < MATRIX_INPUT_BANK_SIZE; ++ch)
                             {
                                 ControlGroupId controlGroupId = list[ch];
+                                if (controlGroupId == null) continue;
                                 int inputNum = configInfo.StartInputNum + ch;
 
                                 // Channels past the matrix's input count are cleared. With
@@ -209,6 +213,7 @@ namespace PRIRORA.GraphicsAssignerLib
                             for (int ch = 0; ch < MATRIX_INPUT_BANK_SIZE; ++ch)
                             {
                                 ControlGroupId controlGroupId = list[ch];
+                                if (controlGroupId == null) continue;
                                 GroupManager.Instance.AssignNoFunctions(controlGroupId);
                             }
                         }
