@@ -281,6 +281,7 @@ namespace GraphicsAssigner
 			showMode = ShowMode.Encoder;
 			FlipToFader = flipToFaderBeforeQuery;
 			flipToFaderFunction.SendToDisplays(FlipToFader ? ledActive : ledOff);
+			flipAllToFaderFunction.SendToDisplays(FlipToFader ? ledActive : ledOff);
 			queryStateFunction.ExitStream(falseValue, false);
 			queryShowFadersFunction.ExitStream(falseValue, false);
 			RequestUpdate();
