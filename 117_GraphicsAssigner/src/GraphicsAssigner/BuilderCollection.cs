@@ -44,11 +44,11 @@ namespace GraphicsAssigner
             int start = (bank - 1) * BankSize;
             int end = start + BankSize;
 
-            // A change whose first index is after this bank's start is ignored.
-            if (from > start) return;
-            // The name is rebuilt only when the changed range reaches the end of this bank or
-            // beyond, or when to is negative.
-            if (to < 0 || to >= end)
+            // A change whose first index is at or after this bank's end is ignored.
+            if (from >= end) return;
+            // The name is rebuilt when the changed range reaches this bank's start or beyond,
+            // or when to is negative.
+            if (to < 0 || to >= start)
                 SendToDisplays(new TextValueEventArgs(compact ? FormResolver.ExitXmlFile(layer, bank) : FormResolver.BatchBuildTemplate(layer, bank)));
         }
 

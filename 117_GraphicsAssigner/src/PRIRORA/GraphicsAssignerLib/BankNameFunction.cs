@@ -65,12 +65,12 @@ namespace PRIRORA.GraphicsAssignerLib
             const int eightBankNames = 12;
             int startIndex = (m_bank - 1) * eightBankNames;
             int endIndex = startIndex + eightBankNames;
-            // The display updates only when change is at or below startIndex and subChange is
-            // negative or at least endIndex.
-            if (change > startIndex)
+            // The display updates when the changed range reaches into this bank: change is below
+            // endIndex and subChange is negative or at least startIndex.
+            if (change >= endIndex)
                 return;
             if (subChange >= 0 &&
-                subChange < endIndex)
+                subChange < startIndex)
                 return;
             SendToDisplays(new TextValueEventArgs(m_longName ? m_layer.LongBankName(m_bank) : m_layer.DefaultBankName(m_bank)));
         }
