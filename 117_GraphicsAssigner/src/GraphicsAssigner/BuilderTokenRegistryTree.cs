@@ -138,12 +138,12 @@ namespace GraphicsAssigner
         /// </param>
         public static void SortForm(int displayId, int destinationControlId)
         {
-            // Adds outside the lock that UpdateFunctionId reads under; Add also throws if the
-            // display id is already mapped.
-            displayTileMatrix.Add(displayId, destinationControlId);
-
             lock (displayTileLock)
             {
+                // Written under the same lock that UpdateFunctionId reads under; a repeated
+                // display id replaces its mapping.
+                displayTileMatrix[displayId] = destinationControlId;
+
                 // Every instance is re-evaluated, since any of them may follow the newly mapped
                 // tile.
                 foreach (BuilderTokenRegistryTree instance in listeners)

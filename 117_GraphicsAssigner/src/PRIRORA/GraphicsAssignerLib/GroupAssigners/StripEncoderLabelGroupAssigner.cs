@@ -40,12 +40,12 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 
 		public static void RegisterChanTile(int tileId, int bayNumber)
 		{
-			// Written outside the watcher lock while readers look it up under that lock; a
-			// repeated tile id throws before any assigner is updated.
-			ChannelTiles.Add(tileId, bayNumber);
-
 			lock (WatcherLock)
 			{
+				// Written under the watcher lock that readers look it up under; a repeated tile
+				// id replaces its bay number.
+				ChannelTiles[tileId] = bayNumber;
+
 				foreach (var assigner in StripEncoderWatcher)
 				{
 					assigner.UpdateFunctionGroup();
