@@ -597,9 +597,9 @@ namespace GraphicsAssigner
 
         private void OnConnectionFunctionsChanged(Int32 first, Int32 last)
         {
-            // Same overlap rule as the tile version: the window is bankIndex..bankIndex+12 and
-            // last == -1 is open-ended.
-            if (first <= bankIndex + 12)
+            // The window is bankIndex..bankIndex+(lastControl-firstControl+1), one function per
+            // control, and last == -1 is open-ended.
+            if (first <= bankIndex + (lastControl - firstControl + 1))
             {
                 if (last >= bankIndex || last == -1)
                 {

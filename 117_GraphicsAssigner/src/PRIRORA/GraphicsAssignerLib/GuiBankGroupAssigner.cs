@@ -212,9 +212,10 @@ namespace PRIRORA.GraphicsAssignerLib
         private void LayerChangedHandler(int startIndex, int endIndex)
         {
             // Reassign only if the changed range overlaps the shown bank, which starts at
-            // m_layerIndex and spans 12 entries. For example, with m_layerIndex 24, a change from
-            // 30 to 40 triggers one; an endIndex of -1 means open-ended.
-            if (startIndex <= m_layerIndex + 12)
+            // m_layerIndex and spans one entry per control regular. For example, with regulars 1
+            // to 12 and m_layerIndex 24, a change from 30 to 40 triggers one; an endIndex of -1
+            // means open-ended.
+            if (startIndex <= m_layerIndex + (m_controlGroupMaxRegular - m_controlGroupMinRegular + 1))
             {
                 if (endIndex >= m_layerIndex || endIndex == -1)
                 {
