@@ -55,7 +55,7 @@ namespace GraphicsAssigner
                 Mode = args.Mode;
 
                 Tracer.TraceEvent(TraceEventType.Information, 0, "Set AppMode to {0} for bay {1}. Server function index is {2}",
-                                                              args.Mode, Bay, FunctionRegular);
+                                                              args.Mode, Bay, ServerFunctionIndex);
 
                 AppModeSettingsChanged();
             }

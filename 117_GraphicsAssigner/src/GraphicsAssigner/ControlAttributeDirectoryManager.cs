@@ -92,15 +92,15 @@ namespace GraphicsAssigner
             {
                 this.connectionIndex = returnValue.ConnectionIndex;
                 this.appMode = returnValue.Mode;
-                // The traced function index is the one from the previous assignment, since
-                // UpdateAssignment recomputes it afterwards.
+                // The traced index is the newly received server function index; UpdateAssignment
+                // recomputes the function index from it afterwards.
                 LabelTraceSource.TraceEvent(
                     System.Diagnostics.TraceEventType.Information,
                     0,
                     "Set AppMode to {0} for bay {1}. Server function index is {2}",
                     returnValue.Mode,
                     this.bayRegular,
-                    this.functionIndex);
+                    this.connectionIndex);
                 this.UpdateAssignment();
             }
         }
