@@ -458,11 +458,16 @@ namespace GraphicsAssigner
                     }
                 }
 
+                List<int> syncedIds;
+                lock (syncedTileIds)
+                {
+                    syncedIds = new List<int>(syncedTileIds);
+                }
                 foreach (PathOptions options in tileOptions)
                 {
                     // Only synced tiles other than the query tile are refreshed; SaveStub gets
                     // true when the query was removed.
-                    if (syncedTileIds.Contains(options.DeployBuilder) && options.DeployBuilder != queryTileId)
+                    if (syncedIds.Contains(options.DeployBuilder) && options.DeployBuilder != queryTileId)
                     {
                         options.DeployIcon();
                         options.currentCaption.SaveStub(!hasQuery);
@@ -1306,16 +1311,20 @@ namespace GraphicsAssigner
                 layers = new List<LayerMetadata>(allLayers);
             }
             UpdateLayerCommands(layers);
-            sourceList.SaveDialog(refresh);
-            destList.SaveDialog(refresh);
-            popupSourceList.SaveDialog(refresh);
+            if (sourceList != null)
+            {
+                sourceList.SaveDialog(refresh);
+                destList.SaveDialog(refresh);
+                popupSourceList.SaveDialog(refresh);
+            }
             foreach (PathOptions options in tileOptions)
             {
                 options.DeployIcon();
             }
-            // The flag is set to changed, not OR-ed with it, so calling this with false clears
+            // The flag is only set when changed is true, so calling this with false keeps
             // unsaved edits made earlier.
-            unsavedData = changed;
+            if (changed)
+                unsavedData = true;
         }
 
         /// <summary>
@@ -1566,6 +1575,7 @@ namespace GraphicsAssigner
                         if (!layerMetadataBank.SortPlugin)
                         {
                             layerMetadataBank.BankOnTile = true;
+                            bankFound = true;
                             break;
                         }
                     }

@@ -1748,8 +1748,10 @@ namespace PRIRORA.GraphicsAssignerLib
 				layerBlock.UpdateFromLayerLibrary(true);
 			}
 
-			// This sets the unsaved flag from informLayerBlocks. Passing false clears it.
-			m_unsavedData = informLayerBlocks;
+			// The unsaved flag is only set when informLayerBlocks is true, so passing false keeps
+			// unsaved edits made earlier.
+			if (informLayerBlocks)
+				m_unsavedData = true;
 		}
 
 		/// <summary>
@@ -2179,6 +2181,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					if (!bm.IsEmpty)
 					{
 						bm.BankOnTile = true;
+						firstBeingUsed = true;
 						break;
 					}
 				}
