@@ -136,7 +136,7 @@ namespace GraphicsAssigner
 
         private void OnLayerDataChanged(int startIndex, int endIndex)
         {
-            if (startIndex <= bankStartIndex + 12)
+            if (startIndex <= bankStartIndex + (lastIndex - firstIndex))
             {
                 if (endIndex >= bankStartIndex || endIndex == -1)
                 {
