@@ -112,7 +112,12 @@ namespace GraphicsAssigner
       if (send)
       {
         //Send the list of new path number map values to displays immediately.
-        SendToDisplays( new IntListValueEventArgs(new SortedSet<int>(parameterCache.Values.Where(RemoveStub)).ToList()));
+        List<int> values;
+        lock (lockValue)
+        {
+          values = new SortedSet<int>(parameterCache.Values.Where(RemoveStub)).ToList();
+        }
+        SendToDisplays( new IntListValueEventArgs(values));
       }
     }
     /// <summary>
