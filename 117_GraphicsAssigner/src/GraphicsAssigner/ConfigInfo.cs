@@ -338,11 +338,11 @@ namespace GraphicsAssigner
 			{				
 				try
 				{
-					lock (_lockInput)
+					lock (_lockResult)
 					{
 						// Snapshot under the lock so the rest of the pass works on a stable copy.
-						// _stateList is written under _lockResult, not _lockInput, so this lock
-						// does not exclude that writer.
+						// _stateList is written under _lockResult, so this lock
+						// excludes that writer.
 						groupOptions.Copy(_stateList);
 					}
 						
