@@ -543,7 +543,7 @@ namespace GraphicsAssigner
                     // previous selection layer is also temporary; a non-temporary layer always
                     // may. This reads zzm_currentLayerSelectionLayer, so it must be set whenever
                     // zzm_currentLayerSelectionBank is non-null.
-                    bool force = l.LayerType != LayerType.Temporary || this.zzm_currentLayerSelectionLayer.LayerType == LayerType.Temporary;
+                    bool force = l.LayerType != LayerType.Temporary || (this.zzm_currentLayerSelectionLayer != null && this.zzm_currentLayerSelectionLayer.LayerType == LayerType.Temporary);
 
                     // Unmark previously selected bank as selected unless it's the same bank or current layer is a temporary and previous layer is not.
                     if ((this.zzm_currentLayerSelectionBank != null) && (layerBank != this.zzm_currentLayerSelectionBank) )
@@ -799,10 +799,10 @@ namespace GraphicsAssigner
             {
                 // Set scope to selected bank
                 layerBank[0].BankOnTile = true;
-                // The new bank is flagged before the old one is cleared, so reselecting the same
-                // bank leaves it set to false. Both layer and bank are then moved to the current
+                // The new bank is flagged before the old one is cleared, and reselecting the same
+                // bank leaves it set. Both layer and bank are then moved to the current
                 // layer.
-                if (this.zzm_currentLayerSelectionBank != null)
+                if (this.zzm_currentLayerSelectionBank != null && this.zzm_currentLayerSelectionBank != layerBank[0])
                 {
                     this.zzm_currentLayerSelectionBank.BankOnTile = false;
                 }
