@@ -374,6 +374,7 @@ namespace GraphicsAssigner
             showMode = ShowMode.Unknown;
             FlipToFader = savedFlipToFader;
             flipToFaderFunction.SendToDisplays(FlipToFader ? ledOn : ledOff);
+            flipAllTilesToFaderFunction.SendToDisplays(FlipToFader ? ledOn : ledOff);
             queryStateFunction.DisposeContext(queryStateOff, false);
             this.RequestUpdate();
         }
