@@ -539,6 +539,7 @@ namespace GraphicsAssigner
                 l.Banks[destinationId].BankName = tmpName;
                 l.Banks[destinationId].Regulars = tmpRegulars;
 
+                _graphicsLibrary.SaveDeploymentAndTestStream(TileId, l, l.Banks[draggedId]);
                 _graphicsLibrary.SaveDeploymentAndTestStream(TileId, l, l.Banks[destinationId]);
                 _graphicsLibrary.CloneMenuAndTestStream(false, true);
                 break;
