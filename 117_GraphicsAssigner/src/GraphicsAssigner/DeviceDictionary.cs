@@ -37,9 +37,8 @@ namespace GraphicsAssigner
       string name = null)
     {
       AspectToken current;
-      // The cache key joins label and name into one string, so "ab"+"c" and "a"+"bc" share an
-      // entry even though the created token would carry different label and name.
-      var key = new Tuple<String, LedColourType>(label + (name ?? String.Empty), colourType);
+      // The cache key keeps label and name as separate parts, so each pair gets its own entry.
+      var key = new Tuple<String, String, LedColourType>(label, name, colourType);
       lock (m_dispId)
       {
         // Each label, name and colour combination is created once and reused, so repeated calls
@@ -188,8 +187,8 @@ namespace GraphicsAssigner
 
     #region Private Static Fields
 
-    private static readonly Dictionary<Tuple<String, LedColourType>, AspectToken> ms_currentDisplayDictionary =
-      new Dictionary<Tuple<String, LedColourType>, AspectToken>();
+    private static readonly Dictionary<Tuple<String, String, LedColourType>, AspectToken> ms_currentDisplayDictionary =
+      new Dictionary<Tuple<String, String, LedColourType>, AspectToken>();
     private static readonly Dictionary<Tuple<AssignerRegularity, int, string, bool>, ConfigStack> ms_presetRecallCurSelDictionary =
       new Dictionary<Tuple<AssignerRegularity, int, string, bool>, ConfigStack>();
     private static readonly HashSet<FunctionId> ms_presetRecallNames = new HashSet<FunctionId>();
