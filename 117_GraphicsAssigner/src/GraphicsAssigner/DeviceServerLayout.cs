@@ -344,11 +344,16 @@ namespace GraphicsAssigner
 					}
 				}
 
+				List<int> queriedTiles;
+				lock (queriedTilesConfigOds)
+				{
+					queriedTiles = new List<int>(queriedTilesConfigOds);
+				}
 				foreach (var layerwindow in windows)
 				{
 					// The queried tile itself keeps its window; the others are cleared and
 					// disabled while query data is present and re-enabled once it is removed.
-					if (queriedTilesConfigOds.Contains(layerwindow.QuoteAddin) && (layerwindow.QuoteAddin != currentTileIdOnScreen))
+					if (queriedTiles.Contains(layerwindow.QuoteAddin) && (layerwindow.QuoteAddin != currentTileIdOnScreen))
 					{
 						layerwindow.ClearFile(); 					// Clear summing stems and channels when querying
 						layerwindow.namesInstance.DisableWindow(!haveQueryData);
@@ -1341,12 +1346,13 @@ namespace GraphicsAssigner
 						layerToUse.Banks.Where(bank => !bank.DisconnectAspect))
 					{
 						bank.BankOnTile = true;
+						found = true;
 						break;
 					}
 				}
 
-				// When no bank was kept, the first bank is marked too, even if the loop above
-				// already marked a non-recall bank. This throws if the layer has no banks.
+				// When no bank was kept or marked above, the first bank is marked. This throws if
+				// the layer has no banks.
 				if (!found)
 				{
 					layerToUse.Banks[0].BankOnTile = true;
@@ -1447,7 +1453,12 @@ namespace GraphicsAssigner
 				}
 
 				// The cache is refreshed outside layerInstanceLock but still under myLock.
-				UpdateLayerCache(templateLayers);
+				List<LayerMetadata> allLayers;
+				lock (layerInstanceLock)
+				{
+					allLayers = templateLayers.ToList();
+				}
+				UpdateLayerCache(allLayers);
 				systemLayersLayerComponent.RemoveResource(true);
 				userLayersLayerComponent.RemoveResource(true);
 				templateLayersLayerComponent.RemoveResource(true);
