@@ -69,11 +69,11 @@ namespace GraphicsAssigner
         /// </param>
         public DirectoryServiceRegistryTree(AssignerRegularity version = AssignerRegularity.General, int change = 0, int number = 0, int? initialValue = null, LedColourType ledColor = LedColourType.Green, params string[] names)
         {
-            // Each name keeps its position plus one as its key, but every button is given the same
-            // function number.
+            // Each name keeps its position plus one as its key, and the buttons are given
+            // consecutive function numbers from the starting number.
             this.urlList = Enumerable.Range(1, names.Length).ToDictionary(
                 item => item,
-                item => new DeploymentScopeRegistryTree(new FunctionId(names[item - 1], version, change, number), initialValue.HasValue && initialValue.Value == item, this.UnregisterEditor, ledColor));
+                item => new DeploymentScopeRegistryTree(new FunctionId(names[item - 1], version, change, number + item - 1), initialValue.HasValue && initialValue.Value == item, this.UnregisterEditor, ledColor));
         }
 
         /// <summary>
