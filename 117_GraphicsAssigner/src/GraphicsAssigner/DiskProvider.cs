@@ -119,7 +119,10 @@ namespace GraphicsAssigner
         public static void DisableWindow(int tileId, int controlGroup)
         {
             // Cache the tile ID of the snp control so we'll know which control group to change.
-            TileControlGroups.Add(tileId, controlGroup);
+            lock (InstancesLock)
+            {
+                TileControlGroups[tileId] = controlGroup;
+            }
 
             // Find each configured control group manager and have them check to see if they should change control.
             lock (InstancesLock)
