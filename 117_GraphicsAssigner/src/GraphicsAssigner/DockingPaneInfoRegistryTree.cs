@@ -478,12 +478,17 @@ namespace GraphicsAssigner
             // added to otherPaths.
             if (hasOtherPaths || CurrentPath.Regularity == AssignerRegularity.None)
             {
-                if (CurrentPath.Regularity != AssignerRegularity.None)
+                if (!CurrentPath.Equals(newPathId))
                 {
-                    otherPaths.Add(CurrentPath);
-                }
+                    otherPaths.Remove(newPathId);
 
-                SetCurrentPath(newPathId);
+                    if (CurrentPath.Regularity != AssignerRegularity.None)
+                    {
+                        otherPaths.Add(CurrentPath);
+                    }
+
+                    SetCurrentPath(newPathId);
+                }
             }
             else
             {

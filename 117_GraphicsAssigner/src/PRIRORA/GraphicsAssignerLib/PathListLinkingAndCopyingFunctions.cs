@@ -855,17 +855,23 @@ namespace PRIRORA.GraphicsAssignerLib
                 new PathListValueEventArgs.PathId(regularity, regular);
 
             // Two ways in: with chaining on, the old current path is pushed onto the other paths
-            // and the new one becomes current; with no current path, the first path added simply
+            // and the new one becomes current (taken out of the other paths; the current path
+            // itself is left as it is); with no current path, the first path added simply
             // becomes current. Otherwise the path only joins the other paths, skipping duplicates
             // and the current path itself.
             if (m_chainSourcesTogether || CurrentPathId.Regularity == AssignerRegularity.NotSet)
             {
-                if (CurrentPathId.Regularity != AssignerRegularity.NotSet)
+                if (!CurrentPathId.Equals(id))
                 {
-                    _nextCopyIds.Add(CurrentPathId);
-                }
+                    _nextCopyIds.Remove(id);
 
-                ReceivePathId(id);
+                    if (CurrentPathId.Regularity != AssignerRegularity.NotSet)
+                    {
+                        _nextCopyIds.Add(CurrentPathId);
+                    }
+
+                    ReceivePathId(id);
+                }
             }
             else if (!_nextCopyIds.Contains(id))
             {
