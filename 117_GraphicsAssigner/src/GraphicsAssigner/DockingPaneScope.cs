@@ -102,10 +102,8 @@ namespace GraphicsAssigner
                         break;
 
                     case SwitchEventType.SetOn:
-                        // SetOn only turns the pane off when it has memory; otherwise it is
-                        // ignored.
-                        if (namesLength)
-                            RemoveOutline(false);
+                        // SetOn leaves the pane as it is: one with memory stays latched until the
+                        // next press, one without stays on until it is set off.
                         break;
                 }
             }
