@@ -40,10 +40,11 @@ namespace GraphicsAssigner {
 
         protected override void Input(ValueEventArgs args) {
             GenericValueEventArgs args2 = args as GenericValueEventArgs;
-            // The handler field is read twice, so a handler removed in between makes this throw.
-            if ((args2 != null) && (this.handler != null)) {
+            // The handler field is read once into a local, so a handler removed in between cannot make this throw.
+            Action<T> local0 = this.handler;
+            if ((args2 != null) && (local0 != null)) {
                 // Unboxes through object; a value not of type T throws InvalidCastException.
-                this.handler((T) (object) args2.Value);
+                local0((T) (object) args2.Value);
             }
         }
     }
