@@ -114,9 +114,8 @@ namespace GraphicsAssigner
             for (int bin = 1; bin <= NumBins; bin++)
             {
                 List<ControlGroupId> binList = new List<ControlGroupId>();
-                // Each bin has eight destination buttons. A missing group is skipped, which
-                // shortens that bin's list, and the assign thread's buttonList[i] for i up to 7
-                // would then throw.
+                // Each bin has eight destination buttons. A missing group keeps its place with a
+                // default entry, which the assign thread skips.
                 for (int destination = 1; destination <= 8; destination++)
                 {
                     var destinationGroup = Singleton<GroupSite>.Instance.ExtractProject(
@@ -128,6 +127,7 @@ namespace GraphicsAssigner
                     else
                     {
                         activeManager.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", configFunction, AssignerRegularity.Bin, bin, destination);
+                        binList.Add(default(ControlGroupId));
                     }
                 }
 
@@ -292,7 +292,7 @@ namespace GraphicsAssigner
             var matrixIndex = this.currentMatrixNum - 1;
 
             // Validation for input/output
-            if (inputIndex <= this.matrixLayers[matrixIndex].NumInputs
+            if (this.startInputNum + inputIndex - 1 <= this.matrixLayers[matrixIndex].NumInputs
                 && this.matrixLayers[matrixIndex].DisconnectEditor(this.startLayerIndex + outputIndex - 1, out int destinationRegular, out AssignerRegularity destinationRegularity)
                 && destinationRegularity != AssignerRegularity.Empty)
             {
@@ -353,6 +353,11 @@ namespace GraphicsAssigner
                             for (int i = 0; i < 8; i++)
                             {
                                 var button = buttonList[i];
+                                if (EqualityComparer<ControlGroupId>.Default.Equals(button, default(ControlGroupId)))
+                                {
+                                    continue;
+                                }
+
                                 var destination = distg.startInput + i;
 
                                 // See if destination is configurable
@@ -375,6 +380,11 @@ namespace GraphicsAssigner
                             for (int i = 0; i < 8; i++)
                             {
                                 var button = buttonList[i];
+                                if (EqualityComparer<ControlGroupId>.Default.Equals(button, default(ControlGroupId)))
+                                {
+                                    continue;
+                                }
+
                                 // Select the disabled group
                                 Singleton<GroupSite>.Instance.ExtractTreeNode(button, inactiveFunctionGroup);
                             }
