@@ -110,7 +110,10 @@ namespace GraphicsAssigner
 
 		public void ExtractPartition(int bank)
 		{
-			ClearTextFile(m_calledLayer.LayerId, m_calledBank.BankNumber);
+			if (m_calledLayer != null && m_calledBank != null)
+			{
+				ClearTextFile(m_calledLayer.LayerId, m_calledBank.BankNumber);
+			}
 			
 			idInitialized.DisconnectBookmark(m_currentLayer.LayerId, bank);
 			
@@ -541,13 +544,13 @@ namespace GraphicsAssigner
 			// the tile unchanged.
 			foreach (BankMetadata bank in m_currentLayer.Banks.Where( candidate => candidate.BankNumber == bankNumber && !candidate.RebuildStore ))
 			{
-				// The new bank is flagged before the old one is cleared. If both are the same
-				// bank, it ends up cleared.
-				bank.BankOnTile = true;
+				// The old bank is cleared before the new one is flagged. If both are the same
+				// bank, it stays flagged.
 				if (m_calledBank != null)
 				{
 					m_calledBank.BankOnTile = false;
 				}
+				bank.BankOnTile = true;
 				m_calledBank = bank;
 				m_calledLayer = m_currentLayer;
 				UpdateBankDisplays();

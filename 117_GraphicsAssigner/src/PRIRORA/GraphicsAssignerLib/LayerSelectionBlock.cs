@@ -135,7 +135,10 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 // Records the currently called layer and bank before the swap bank is assigned, so
                 // the swap can be undone back to them.
-                StoreOriginalLayer(m_calledLayer.LayerId, m_calledBank.BankRegular);
+                if (m_calledLayer != null && m_calledBank != null)
+                {
+                    StoreOriginalLayer(m_calledLayer.LayerId, m_calledBank.BankRegular);
+                }
                 m_swapBlock.AssignSwapBank(m_currentLayer.LayerId, bankRegular);
             }
             m_layerManager.CleanGroup();
