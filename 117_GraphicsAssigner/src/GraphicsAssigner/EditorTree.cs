@@ -214,11 +214,11 @@ namespace GraphicsAssigner
 				return;
 			}
 
-			this.activeHandler = on;
-			if (this.activeHandler)
+			if (on)
 			{
 				lock (this.assignerLockObject)
 				{
+					this.activeHandler = on;
 					this.execPdo = this.packageImpl;
 					this.pdo = this.commendDock;
 					this.attributesDir = this.theResult;
@@ -231,6 +231,7 @@ namespace GraphicsAssigner
 			{
 				// Turning off goes back to the last feedback values, or -1 and the default
 				// regularity if no feedback has arrived yet.
+				this.activeHandler = on;
 				this.execPdo = this.lastTiles;
 				this.pdo = this.feedbackTheRequestGid;
 				this.attributesDir = this.ptHandler;
@@ -253,18 +254,23 @@ namespace GraphicsAssigner
 			RegularityRegularValueEventArgs re = e as RegularityRegularValueEventArgs;
 			// Feedback equal to the last pair is ignored. Changed feedback is always saved, but it
 			// only triggers an assignment while the feature is off.
-			if (re != null && (re.Regularity != this.feedbackTheRequestGid || re.Regular != this.lastTiles))
+			if (re == null)
 			{
-				this.feedbackTheRequestGid = re.Regularity;
-				this.lastTiles = re.Regular;
-				if (!this.activeHandler)
+				return;
+			}
+
+			lock (this.assignerLockObject)
+			{
+				if (re.Regularity != this.feedbackTheRequestGid || re.Regular != this.lastTiles)
 				{
-					lock (this.assignerLockObject)
+					this.feedbackTheRequestGid = re.Regularity;
+					this.lastTiles = re.Regular;
+					if (!this.activeHandler)
 					{
 						this.pdo = this.feedbackTheRequestGid;
 						this.execPdo = this.lastTiles;
+						this.ToggleConnection();
 					}
-					this.ToggleConnection();
 				}
 			}
 		}
@@ -274,7 +280,7 @@ namespace GraphicsAssigner
 		/// </summary>
 		private void ToggleConnection()
 		{
-			// snot is written under handlerSet here but read under assignerLockObject in
+			// snot is written under handlerSet here and read under handlerSet in
 			// PerformInvoker.
 			lock (this.handlerSet)
 			{
@@ -298,7 +304,7 @@ namespace GraphicsAssigner
 			{
 				try
 				{
-					lock (this.assignerLockObject)
+					lock (this.handlerSet)
 					{
 						clientSnot.CopyFrom(this.snot);
 					}
