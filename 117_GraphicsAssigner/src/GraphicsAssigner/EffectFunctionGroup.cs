@@ -284,11 +284,15 @@ namespace GraphicsAssigner
 		protected override void ReduceFile()
 		{
 			base.ReduceFile();
-			var stringBuilder = new StringBuilder(m_effect.EffectsRackType.ToString()).Append(", Master ").Append(m_effect.MasterRegularity)
-				.Append(" ").Append(m_effect.MasterRegular).Append(", Slaves ").Append(m_effect.SlaveRegularity);
-			foreach (int slaveRegular in m_effect.SlaveRegulars)
+			var stringBuilder = new StringBuilder();
+			if (m_effect != null)
 			{
-				stringBuilder.Append(" ").Append(slaveRegular);
+				stringBuilder.Append(m_effect.EffectsRackType.ToString()).Append(", Master ").Append(m_effect.MasterRegularity)
+					.Append(" ").Append(m_effect.MasterRegular).Append(", Slaves ").Append(m_effect.SlaveRegularity);
+				foreach (int slaveRegular in m_effect.SlaveRegulars)
+				{
+					stringBuilder.Append(" ").Append(slaveRegular);
+				}
 			}
 			System.Console.WriteLine("Group Effect Type: {0}", effectsRackType);
 			System.Console.WriteLine("Group's EffectsRack slot's content: {0}", stringBuilder);
