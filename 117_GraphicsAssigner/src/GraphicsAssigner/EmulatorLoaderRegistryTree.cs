@@ -242,9 +242,8 @@ namespace GraphicsAssigner
                     {
                         if (PartitionInvokerRegistryTree.urlList == logic.EnableState)
                         {
-                            // This reads the live field rather than logic.KeypadLocked, so it may
-                            // differ from the copied snapshot.
-                            if (logic.KeyboardVisible && false == keypadLocked)
+                            // This reads logic.KeypadLocked, so it matches the copied snapshot.
+                            if (logic.KeyboardVisible && false == logic.KeypadLocked)
                             {
                                 Singleton<MenuService>.Instance.NavigateDomainAndTestStream(controlGroupId, defaultLayoutGroupId);
                             }
