@@ -179,7 +179,7 @@ namespace GraphicsAssigner
                         text.Append("," + numbers[i]);
                     }
 
-                    if (i < count - 1 && regularities[i + 1] == regularities[i])
+                    if (i < count - 1 && regularities[i + 1] == regularities[i] && numbers[i + 1] != numbers[i] + 1)
                     {
                         i++;
                         text.Append("," + numbers[i]);
