@@ -49,7 +49,10 @@ namespace GraphicsAssigner
 			// The travel multiplier shrinks as the item count grows, so a full sweep of travel
 			// always covers the whole list. For example, 40 items gives 10.0 / 40 = 0.25, and 5
 			// items gives 2.0.
-			prepareArg.TravelMultiplier = filterHeader / ScrolledItemCount;
+			if(ScrolledItemCount != 0)
+			{
+				prepareArg.TravelMultiplier = filterHeader / ScrolledItemCount;
+			}
 			prepareArg.MappingScale = PRIRORA.NetworkTypes.ScaleType.ScaleLinear;
 			prepareArg.TravelMin = prepareArg.ScaledMin = 0.0;
 			prepareArg.TravelMax = prepareArg.ScaledMax = ScrolledItemCount;

@@ -395,7 +395,8 @@ namespace PRIRORA.GraphicsAssignerLib
 			var realPrepare = (RealPrepareEventArgs) PrepareData;
 			// Maps the full item count onto a fixed travel of PositionRange, so the multiplier is
 			// 10 divided by the item count. For example, 20 items give 0.5 and 4 items give 2.5.
-			realPrepare.TravelMultiplier = PositionRange / (ScrolledItemCount);
+			if (ScrolledItemCount != 0)
+				realPrepare.TravelMultiplier = PositionRange / (ScrolledItemCount);
 			realPrepare.MappingScale = ScaleType.Linear;
 			// Travel and scaled ranges are the same here, so a control position reads directly as
 			// an item position from 0 up to ScrolledItemCount.
