@@ -362,7 +362,7 @@ namespace GraphicsAssigner
             // Buttons beyond the layer's input count or on rows without an output send nothing.
             // The screen row and column are converted back to absolute indices by adding the bank
             // start minus 1.
-            if (column <= matrixLayers[index].NumInputs && matrixLayers[index].HideMemory(startLayerIndex + row - 1, out regular, out regularity) && regularity != AssignerRegularity.None)
+            if (startInputNum + column - 1 <= matrixLayers[index].NumInputs && matrixLayers[index].HideMemory(startLayerIndex + row - 1, out regular, out regularity) && regularity != AssignerRegularity.None)
             {
                 // The selection is sent out rather than stored here. The LEDs update once the
                 // echoed MatrixSelectedCrosspoint arrives in OnCrosspointSelected.
