@@ -223,10 +223,15 @@ namespace GraphicsAssigner
 
 		private void UpdateListeners()
 		{
-			// Iterates without taking listenersLock, even though ClearDisk adds under that lock.
-			for (int i = 0; i < listeners.Count; i++)
+			// Iterates over a copy taken under listenersLock, the same lock ClearDisk adds under.
+			List<CommandDesignerRegistryTree> snapshot;
+			lock (listenersLock)
 			{
-				var listener = listeners[i];
+				snapshot = new List<CommandDesignerRegistryTree>(listeners);
+			}
+			for (int i = 0; i < snapshot.Count; i++)
+			{
+				var listener = snapshot[i];
 				UpdateListener(listener);
 			}
 		}
@@ -253,7 +258,7 @@ namespace GraphicsAssigner
 			if (!rejected)
 			{
 				var displayNumber = PathNumMapViewer.TheViewer.GetDisplayNumber(regularity, regular);
-				if (displayNumber >= -1)
+				if (displayNumber >= 1)
 				{
 					// For example, with pageSize 8, display 11 gives (11-1)/8 = page 1, so the
 					// page starts at 9.
