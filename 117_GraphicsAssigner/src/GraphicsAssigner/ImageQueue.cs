@@ -199,14 +199,15 @@ namespace GraphicsAssigner
             }
 
             // Only update if there has been a change to either the name or the num
-            if (this.SetOverview(controlName).HasValue || liveLayerValue != this.startLayer)
+            bool? overviewChanged = this.SetOverview(controlName);
+            if (overviewChanged == true || (overviewChanged == false && liveLayerValue != this.startLayer))
             {
                 this.startLayer = liveLayerValue;
 
                 // Send new instruction
                 this.QueueAssign();
             }
-            else
+            else if (!overviewChanged.HasValue)
             {
                 ImageQueue.nextPropStore.TraceEvent(TraceEventType.Error, 0, "Cannot find {0} layer - ensure that LayerManager has been initialised.", controlName);
             }
