@@ -44,7 +44,7 @@ namespace GraphicsAssigner
                     // cannot both build and Add, which would throw on the duplicate key.
                     activeContext =
                         new ActivityContext(
-                            "Display." + colour + "." + name,
+                            "Display." + colour + "." + name + suffix,
                             AssignerRegularity.Display,
                             0,
                             0,

@@ -78,10 +78,10 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
             {
                 if (!displayFunctions.TryGetValue(key, out function))
                 {
-                    // The function name holds only the colour and main string, not the alternate
-                    // string.
+                    // The function name holds the colour, the main string and any alternate
+                    // string, so two alternate strings of one main string get different ids.
                     function = new DisplayFunction(
-                        "Display." + displayColour + "." + displayString,
+                        "Display." + displayColour + "." + displayString + (altDisplayString == null ? string.Empty : "|" + altDisplayString),
                         AssignerRegularity.PerScreen,
                         0,
                         0,
