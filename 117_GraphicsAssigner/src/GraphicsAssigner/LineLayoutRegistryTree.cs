@@ -14,7 +14,7 @@ namespace GraphicsAssigner
                 InputValidity.Message, OutputValidity.Message, DisplayUnits.Invalid, keywordsCount, true)
         {
             owner = userDataID;
-            selected = false;
+            selected = categoryID;
             AddLegends("Sel", "Select");
         }
 
