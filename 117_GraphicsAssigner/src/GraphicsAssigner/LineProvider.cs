@@ -240,10 +240,10 @@ namespace GraphicsAssigner
                     AssignerRegularity regularity = watchedRegularities[index];
                     // The slot is replaced with a new list rather than changed in place, so
                     // readers never see a list half rebuilt.
+                    bool wasEmpty = !paths[index].Any();
                     paths[index] = BuildPaths(regularity);
-                    // Every rebuild while emptyCount is above zero counts it down, whether or not
-                    // the rebuilt list is empty.
-                    if (emptyCount > 0)
+                    // A rebuild counts emptyCount down only when an empty list gains paths.
+                    if (emptyCount > 0 && wasEmpty && paths[index].Any())
                     {
                         emptyCount--;
                         if (emptyCount == 0)
@@ -251,10 +251,7 @@ namespace GraphicsAssigner
                             becameComplete = true;
                         }
                     }
-                    else
-                    {
-                        pathsChanged = true;
-                    }
+                    pathsChanged = true;
                 }
 
                 var handler = propStoreSet;
