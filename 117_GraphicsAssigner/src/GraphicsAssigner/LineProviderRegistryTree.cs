@@ -1693,10 +1693,10 @@ namespace GraphicsAssigner
                 {
                     if (!bank.IsEmpty)
                     {
-                        // The first non-empty bank is selected. atLeastOneBankIsSelected is not
-                        // updated here, so the next block also selects bank 0 and can leave two
-                        // banks on.
+                        // The first non-empty bank is selected, so the next block leaves bank 0
+                        // alone.
                         bank.BankOnTile = true;
+                        atLeastOneBankIsSelected = true;
                         break;
                     }
                 }
@@ -1818,7 +1818,13 @@ namespace GraphicsAssigner
                 }
 
                 // Assume we are loading the project, so clean up the layout for the new layout scheme.
-                this.UpdateLineProviders(this.knownLayers);
+                List<LayerMetadata> loadedLayers;
+                lock (this.layersLock)
+                {
+                    loadedLayers = this.knownLayers.ToList();
+                }
+
+                this.UpdateLineProviders(loadedLayers);
 
                 this.sourceEditor.FormatQueue(true);
                 this.destEditor.FormatQueue(true);
