@@ -46,15 +46,14 @@ namespace GraphicsAssigner
 			}
 		}
 		/// <summary>
-		/// Refreshes only when the change starts at or before this page and a negative end, taken
-		/// as open-ended, or an end at or past the page end covers it, e.g. page 2 covers positions
-		/// 12 to 23.
+		/// Refreshes when the change overlaps this page; a negative end is taken as open-ended,
+		/// e.g. page 2 covers positions 12 to 23.
 		/// </summary>
 		private void HandleLayerChanged (int changedFrom, int changedTo)
 		{
 			int fromIndex = (page - 1) * ConnectorsPerPage;
 			int toIndex = fromIndex + ConnectorsPerPage;
-			if (changedFrom <= fromIndex && (changedTo < 0 || changedTo >= toIndex)) {
+			if (changedFrom < toIndex && (changedTo < 0 || changedTo >= fromIndex)) {
 				SendToDisplays (new TextValueEventArgs (useShortLabels
 					? layer.UncheckMethod (page)
 					: layer.PrintStub (page)));
