@@ -274,13 +274,14 @@ namespace GraphicsAssigner
             }
 
             ResourceListRegistryTree.VariableTrace.TraceEvent(TraceEventType.Information, 0, "AssignerVariable \"{0}\" SetValue called with {1}", this.name, newValue);
-            // The field is read twice without a local copy; a handler removed concurrently between
-            // check and call can leave it null.
-            if (this.onValueChanged != null)
+            // The field is read once into a local copy, so a handler removed concurrently between
+            // check and call cannot leave it null.
+            ToolbarOptionsRegistryTree<Tvalue> handler = this.onValueChanged;
+            if (handler != null)
             {
                 ResourceListRegistryTree.VariableTrace.TraceEvent(TraceEventType.Information, 0, "    - and calling onvlauechanged...");
                 // Handlers run on whatever thread delivered the value, outside valueLock.
-                this.onValueChanged.Invoke(this.name, newValue);
+                handler.Invoke(this.name, newValue);
             }
         }
 
