@@ -596,6 +596,7 @@ namespace GraphicsAssigner
 					layer.Banks[dest].BankName = tmpLyrNme;
 					layer.Banks[dest].Regulars = tmpLyrRP;
 
+					loader.NavigateDockingPane(activeLayer, layer.LayerId, layer.Banks[src]);
 					loader.NavigateDockingPane(activeLayer, layer.LayerId, layer.Banks[dest]);
 					loader.UnregisterFunction(false, true);
 					break;
