@@ -381,7 +381,7 @@ namespace GraphicsAssigner
                 try
                 {
                     // Get the next state...
-                    lock (stateLock)
+                    lock (queueLock)
                     {
                         // Copied under a lock so the four fields are read together. The work below
                         // runs outside the lock.
