@@ -180,7 +180,7 @@ namespace GraphicsAssigner
                         // Inactive.
                         if (savedState.matrix.PublishDockingPane(layer, out _, out var regularity) && regularity != AssignerRegularity.Inactive)
                         {
-                            for (var j = 0; j < 8; j++)
+                            for (var j = 0; j < managerList.Count; j++)
                             {
                                 var control = managerList[j];
                                 // The eight buttons take consecutive inputs. For example, start
@@ -203,7 +203,7 @@ namespace GraphicsAssigner
                         }
                         else
                         {
-                            for (var j = 0; j < 8; j++)
+                            for (var j = 0; j < managerList.Count; j++)
                             {
                                 Singleton<MenuService>.Instance.AllocateToolboxAndTestStream(managerList[j]);
                             }
