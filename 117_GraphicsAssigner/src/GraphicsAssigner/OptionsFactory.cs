@@ -87,7 +87,7 @@ namespace GraphicsAssigner
                 lock (this.sessionCache)
                 {
                     // Turning an option off leaves none on, so the default is switched back on. If
-                    // no default was registered this dereferences null.
+                    // no default was registered, none stays on.
                     noneOn = true;
                     foreach (PluginDesigner designer in this.activeFont)
                     {
@@ -99,7 +99,7 @@ namespace GraphicsAssigner
                     }
 
                     // Make it the default if none are.
-                    if (noneOn == true)
+                    if (noneOn == true && this.defaultDesigner != null)
                     {
                         this.defaultDesigner.SortDatabase(BoolValueEventArgs.True, false);
                     }
