@@ -154,7 +154,7 @@ namespace GraphicsAssigner {
 
         public void UncheckDisk(BankMetadata bank) {
             // Bank n starts at slot (n-1)*12; for example bank 3 writes from slot 24.
-            this.RebuildServer((bank.BankNumber - 1) * 12, bank.Regulars);
+            this.RebuildServer((bank.BankNumber - 1) * 12, bank.Regulars.Take(12).ToList());
         }
 
         /// <summary>

@@ -269,8 +269,8 @@ namespace PRIRORA.GraphicsAssignerLib
 		public void SetBank(BankMetadata bank)
 		{
 			// The bank number is converted to a slot offset of 12 per bank, matching the layout
-			// built by SetFromMetadata.
-			SetRegulars(AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank.BankRegular) * 12, bank.Regulars);
+			// built by SetFromMetadata; as there, entries past the twelfth are ignored.
+			SetRegulars(AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank.BankRegular) * 12, bank.Regulars.GetRange(0, Math.Min(12, bank.Regulars.Count)));
 		}
 
         /// <summary>
