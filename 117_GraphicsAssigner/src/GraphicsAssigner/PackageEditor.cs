@@ -70,7 +70,7 @@ namespace GraphicsAssigner
 				{
 					var group1 = Singleton<GroupSite>.Instance.ExtractProject(new ControlGroupId(group, AssignerRegularity.Control, i, j));
 					// Missing groups are skipped, so an inner list can be shorter than
-					// MaxLayerItemsPerLayer and the index in SetButton can then go out of range.
+					// MaxLayerItemsPerLayer; SetButton walks only the entries present.
 					if (group1 != null)
 					{
 						mainLayerGroupMatrix.Add(group1.GenerateDockingPane);
@@ -176,7 +176,7 @@ namespace GraphicsAssigner
 						
 							if(status.Matrix.DisconnectEditor(layerIndex, out _, out var screenType) && screenType != AssignerRegularity.Null)
 							{
-								for (var j = 0; j < MaxLayerItemsPerLayer; j++)
+								for (var j = 0; j < layerGroupMatrix.Count; j++)
 								{
 									var k = layerGroupMatrix[j];
 									// Each button takes the next input after the bank start; for
@@ -196,7 +196,7 @@ namespace GraphicsAssigner
 							}
 							else // the matrix is not available and all Small Menu Items have to be deselected.
 							{
-								for (var j = 0; j < MaxLayerItemsPerLayer; j++)
+								for (var j = 0; j < layerGroupMatrix.Count; j++)
 								{
 									var menuItemControl = layerGroupMatrix[j];
 									Singleton<GroupSite>.Instance.AttachMenuItem(menuItemControl);
