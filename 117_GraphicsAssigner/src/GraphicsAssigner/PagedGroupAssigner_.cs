@@ -666,7 +666,7 @@ namespace GraphicsAssigner
                                      controlGroupName,
                                      bank)
             };
-            Utils.StoreEventArgsStubLoader.QuoteOptions();
+            Utils.StoreEventArgsStubLoader.QuoteOptions(thread);
             thread.Start();
 
             // Loads the initial layer and bank. Bank 1 starts at row 0.

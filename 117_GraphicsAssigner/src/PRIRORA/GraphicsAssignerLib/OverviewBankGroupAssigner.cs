@@ -46,7 +46,7 @@ namespace PRIRORA.GraphicsAssignerLib
             Thread assignThread = new Thread(AssignThread);
             assignThread.IsBackground = true;
             assignThread.Name = string.Format("OverviewBankGroupAssigner {0} {1} Assign Bank Thread", controlGroupName, bankNum);
-            ThreadManager.Add();    //Tell the UIConfig thread manager about this thread
+            ThreadManager.Add(assignThread);    //Tell the UIConfig thread manager about this thread
             assignThread.Start();
             // The "Overview" layer is used when usePaddedLayer is true and "OverviewNoPadding"
             // when it is false. SwapLayer also queues the initial assign.
