@@ -51,8 +51,9 @@ namespace GraphicsAssigner
             // 12.
             if (regularAndRegularities.Count % ConnectorsPerPage != 0)
             {
+                int fillers = ConnectorsPerPage - regularAndRegularities.Count % ConnectorsPerPage;
                 for (int i = 0;
-                     i < (ConnectorsPerPage - regularAndRegularities.Count % ConnectorsPerPage);
+                     i < fillers;
                      i++)
                 {
                     regularAndRegularities.Add(new RegularAndRegularity(AssignerRegularity.Undefined, 0));
@@ -102,7 +103,7 @@ namespace GraphicsAssigner
                         }
                         lastConnector = iConnector;
                     }
-                    else if (startRunConnector != lastConnector)
+                    else if (i == toIndex - 1 && startRunConnector != lastConnector)
                     {
                         stringBuilder.Append('-')
                             .Append(lastConnector);
@@ -210,9 +211,9 @@ namespace GraphicsAssigner
                         i++;
                         builder.Append("," + numbers[i]);
                     }
-                    // After a run or single, the next same-type number is appended directly before
-                    // the loop looks for a new run.
-                    if (i < elements - 1 && types[i + 1] == types[i])
+                    // After a run or single, the next same-type number, if not consecutive, is appended
+                    // directly before the loop looks for a new run.
+                    if (i < elements - 1 && types[i + 1] == types[i] && numbers[i + 1] != numbers[i] + 1)
                     {
                         i++;
                         builder.Append("," + numbers[i]);
