@@ -67,15 +67,20 @@ namespace GraphicsAssigner
         {
             if (e.Regularity == this.groupRegularity)
             {
-                // Only paths already in the group are renumbered; -1 entries stay out.
-                for (int pathRegular = this.displayNumbers.Keys.Min(); pathRegular <= this.displayNumbers.Keys.Max(); pathRegular++)
+                List<int> numbers;
+                lock (this.syncRoot)
                 {
-                    if (this.displayNumbers[pathRegular] >= 0)
+                    // Only paths already in the group are renumbered; -1 entries stay out.
+                    for (int pathRegular = this.displayNumbers.Keys.Min(); pathRegular <= this.displayNumbers.Keys.Max(); pathRegular++)
                     {
-                        this.displayNumbers[pathRegular] = PathNumMapViewer.TheViewer.GetDisplayNumber(this.groupRegularity, pathRegular);
+                        if (this.displayNumbers[pathRegular] >= 0)
+                        {
+                            this.displayNumbers[pathRegular] = PathNumMapViewer.TheViewer.GetDisplayNumber(this.groupRegularity, pathRegular);
+                        }
                     }
+                    numbers = new SortedSet<int>(this.displayNumbers.Values.Where(number => number >= 0)).ToList<int>();
                 }
-                SendToDisplays(new IntListValueEventArgs(new SortedSet<int>(this.displayNumbers.Values.Where(number => number >= 0)).ToList<int>()));
+                SendToDisplays(new IntListValueEventArgs(numbers));
             }
         }
 
@@ -92,6 +97,7 @@ namespace GraphicsAssigner
             // A value other than an int list counts as not in the group.
             bool inGroup = groups != null && groups.IntListValue.Contains(this.groupNumber);
             bool send = false;
+            List<int> numbers = null;
 
             lock (this.syncRoot)
             {
@@ -117,12 +123,16 @@ namespace GraphicsAssigner
                 {
                     send = true;
                 }
+                if (send)
+                {
+                    numbers = new SortedSet<int>(this.displayNumbers.Values.Where(number => number >= 0)).ToList<int>();
+                }
             }
             if (send)
             {
                 // The SortedSet drops duplicate display numbers and orders them. For example,
                 // values {3:-1, 4:7, 5:2, 6:7} send [2, 7].
-                SendToDisplays(new IntListValueEventArgs(new SortedSet<int>(this.displayNumbers.Values.Where(number => number >= 0)).ToList<int>()));
+                SendToDisplays(new IntListValueEventArgs(numbers));
             }
         }
 
