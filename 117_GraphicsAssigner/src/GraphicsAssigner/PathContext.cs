@@ -64,8 +64,8 @@ namespace GraphicsAssigner
         private void UpdatePicture()
         {
             int pages = 0;
-            // The bound is inclusive, so regulars 0 through NumRegulars are all checked.
-            for (int regular = 0; regular <= AssignerRegularityHelper.NumRegulars(busRegularity); regular++)
+            // The bound is exclusive, so regulars 0 through NumRegulars - 1 are all checked.
+            for (int regular = 0; regular < AssignerRegularityHelper.NumRegulars(busRegularity); regular++)
             {
                 int value;
                 AssignerRegularity regularity;
