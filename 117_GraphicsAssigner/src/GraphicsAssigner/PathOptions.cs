@@ -104,8 +104,9 @@ namespace GraphicsAssigner
         public void EnableControl(int bankNumber)
         {
             // The current call is stored before the new one is toggled. UncheckEmulator returns
-            // early when nothing has been called yet, but calledBank is dereferenced here first.
-            UncheckEmulator(calledLayer.LayerId, calledBank.BankNumber);
+            // early when nothing has been called yet, and nothing is stored in that case.
+            if (calledLayer != null && calledBank != null)
+                UncheckEmulator(calledLayer.LayerId, calledBank.BankNumber);
             currentCaption.ToggleDevice(selectedLayer.LayerId, bankNumber);
             commandManager.JoinGroup();
         }
@@ -490,9 +491,9 @@ namespace GraphicsAssigner
             foreach (BankMetadata bank in selectedLayer.Banks.Where(to => to.BankNumber == bankNumber && !to.SortPlugin))
             {
                 bank.BankOnTile = true;
-                // The old bank's on-tile flag is cleared after the new one is set, so calling the
-                // same bank again leaves it off. bank and calledBank are then the same object.
-                if (calledBank != null) calledBank.BankOnTile = false;
+                // The old bank's on-tile flag is cleared after the new one is set, so one bank stays
+                // on throughout; calling the same bank again leaves it on.
+                if (calledBank != null && calledBank != bank) calledBank.BankOnTile = false;
                 calledBank = bank;
                 calledLayer = selectedLayer;
                 UpdateBankButtons();
