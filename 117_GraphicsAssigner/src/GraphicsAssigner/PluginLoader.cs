@@ -59,6 +59,7 @@ namespace GraphicsAssigner
             // Called while currentLayerName is still null, so a non-null layerName is always
             // looked up.
             this.SetLayer(layerName);
+            this.UpdateCurrentIndex();
             this.UpdateInputValidity();
         }
 
