@@ -138,9 +138,9 @@ namespace GraphicsAssigner
 		/// </summary>
 		private void SendConnectionState()
 		{
-			// Only content of this instance's own FX type counts as connected, so a NoEffect
-			// instance never lights its Led.
-			bool isConnected = (m_currentContent != null) && (m_currentContent.EffectsRackType == m_shellType);
+			// Content counts as connected exactly when CloneMenu redirects functions to it.
+			bool isConnected = (m_currentContent != null) && (m_currentContent.EffectsRackType != EffectsRackType.NoAttachment) && (m_currentContent.EffectsRackType != EffectsRackType.NoEffect)
+				&& ((m_currentContent.EffectsRackType == m_shellType) || (m_shellType == EffectsRackType.NoEffect));
 
 			if (m_connectionLedFunc != null)
 			{
@@ -315,16 +315,19 @@ namespace GraphicsAssigner
 		{
 			base.SaveContext();
 
-			// m_currentContent is dereferenced here without a check.
-			StringBuilder info = new StringBuilder(m_currentContent.EffectsRackType.ToString());
+			// m_currentContent is null while no slot content is known.
+			StringBuilder info = new StringBuilder(m_currentContent == null ? "None" : m_currentContent.EffectsRackType.ToString());
 
-			info.Append(", Master ").Append(m_currentContent.MasterRegularity).Append(" ").Append(m_currentContent.MasterRegular);
-
-			info.Append(", Slaves ").Append(m_currentContent.SlaveRegularity);
-
-			foreach (int registration in m_currentContent.SlaveRegulars)
+			if (m_currentContent != null)
 			{
-				info.Append(" ").Append(registration);
+				info.Append(", Master ").Append(m_currentContent.MasterRegularity).Append(" ").Append(m_currentContent.MasterRegular);
+
+				info.Append(", Slaves ").Append(m_currentContent.SlaveRegularity);
+
+				foreach (int registration in m_currentContent.SlaveRegulars)
+				{
+					info.Append(" ").Append(registration);
+				}
 			}
 
 			Console.WriteLine("Group Effect Type: {0}", m_shellType);

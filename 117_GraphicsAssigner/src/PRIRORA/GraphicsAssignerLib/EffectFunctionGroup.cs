@@ -156,10 +156,10 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private void UpdateVisualStateAndEffectInOut()
         {
-            // An effect counts as showing only when the slot holds this group's rack type exactly.
-            // An EFX_NONE group therefore never lights its LED, even though MapFunctionId lets it
-            // through.
-            bool effectIsCurrentlyShowing = (m_effectsRackSlotContent != null) && (m_effectsRackSlotContent.EffectsRackType == m_effectsRackType);
+            // An effect counts as showing exactly when MapFunctionId maps functions to it.
+            bool effectIsCurrentlyShowing = (m_effectsRackSlotContent != null) && (m_effectsRackSlotContent.EffectsRackType != EffectsRackType.NoType) &&
+                Enum.IsDefined(typeof(EffectsRackType), m_effectsRackSlotContent.EffectsRackType) &&
+                ((m_effectsRackSlotContent.EffectsRackType == m_effectsRackType) || (m_effectsRackType == EffectsRackType.NoType));
 
             // update m_visibleLedAssignerFunction if we have it
             if (m_visibleLedAssignerFunction != null)
