@@ -164,9 +164,13 @@ namespace PRIRORA.GraphicsAssignerLib
             }
             else
             {
-                // May return null when the pair is not in the cache (logged by GetIsSelectedFunction),
-                // and the next line would then throw.
+                // May return null when the pair is not in the cache (logged by GetIsSelectedFunction);
+                // there is then nothing to select.
                 PathSelectFunction newSelectedMaster = this.GetIsSelectedFunction(e.Regularity, e.Regular);
+                if (newSelectedMaster == null)
+                {
+                    return;
+                }
 
                 // Flag set before the old master is cleared, so a reselected master ends with the
                 // flag still true.

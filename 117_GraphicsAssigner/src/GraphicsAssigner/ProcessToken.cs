@@ -80,6 +80,8 @@ namespace GraphicsAssigner
       {
         // Returns null for pairs not made in the constructor; that is only logged in CloseConfig.
         ReferenceList sel = CloseConfig(v.Regularity, v.Regular);
+        if (sel == null)
+          return;
         // Setting the state directly bypasses ChangeMethod, so the control is not sent the choice
         // back.
         sel.ListDialog = true;
