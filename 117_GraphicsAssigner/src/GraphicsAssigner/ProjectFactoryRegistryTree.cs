@@ -112,9 +112,9 @@ namespace GraphicsAssigner
             LedValueEventArgs status = e as LedValueEventArgs;
             // A non-LED or null value selects the primary path.
             this.useSecondaryPath = status != null && status.LedStatus != LedStatus.Off;
-            // Input validity follows the selector: One while the secondary path is chosen, Zero
-            // for the primary.
-            this.SetInputValidity(this.useSecondaryPath ? InputValidity.One : InputValidity.Zero, true);
+            // Input validity stays One on either path, since input is forwarded to the selected
+            // path.
+            this.SetInputValidity(InputValidity.One, true);
 
             this.SendCurrentPath();
         }
