@@ -160,8 +160,9 @@ namespace GraphicsAssigner
         private void UpdateDisplay()
         {
             var index = matrixNum - 1;
-            // Reads matrices[index] with no null check, so a missing matrix throws here on the
-            // event thread.
+            // A matrix layer that was not found at construction has nothing to draw.
+            if (matrices[index] == null)
+                return;
             var seamlessIndex = matrices[index].ReplaceDeployment(0, outputRegulars[index], outputRegularities[index]);
             var multiRow = seamlessIndex == -1 ? -1 : seamlessIndex - startLayerIndex + 1;
             var multiColumn = inputNums[index] - startInputNum + 1;
@@ -179,7 +180,7 @@ namespace GraphicsAssigner
             AssignerRegularity output;
             int input;
             // Ignores presses past the last input or on a layer with no output.
-            if (column > matrices[index].NumInputs || !matrices[index].UpdateServer(startLayerIndex + row - 1, out input, out output) || output == AssignerRegularity.None)
+            if (index < 0 || startInputNum + column - 1 > matrices[index].NumInputs || !matrices[index].UpdateServer(startLayerIndex + row - 1, out input, out output) || output == AssignerRegularity.None)
                 return;
             crosspointControls[index].Send(new MatrixCrosspointValueEventArgs(matrixNum, startInputNum + column - 1, output, input));
         }

@@ -196,9 +196,9 @@ namespace PRIRORA.GraphicsAssignerLib
             int index = m_matrixNum - 1;
             AssignerRegularity localreg; 
             int localReg;
-            // The press is sent only for an input the matrix has and a row that maps to a valid
-            // output.
-            if (selectorIndex <= m_matrixLayers[index].NumInputs && // Restricts LogicEngine limit
+            // The press is sent only once a matrix bank is set, for an input the matrix has and a
+            // row that maps to a valid output.
+            if (index >= 0 && selectorIndex <= m_matrixLayers[index].NumInputs && // Restricts LogicEngine limit
                 m_matrixLayers[index].GetRegular(m_startLayerIndex + selectorRegular - 1, out localReg, out localreg) && localreg != AssignerRegularity.NotSet)
             {
                 // The on-screen row and column go back to absolute input and output, the reverse
