@@ -171,7 +171,7 @@ namespace GraphicsAssigner
                     else if (localData.keypadMode == default(XmlFileResolver))
                     {
                         // keypad lock mode is off
-                        if (localData.keyboardVisible && !keypadLockedToUserKeys)
+                        if (localData.keyboardVisible && !localData.keypadLockedToUserKeys)
                         {
                             // internal keypad is available and user does not want to override it,
                             // so connect to internal
