@@ -186,7 +186,7 @@ namespace GraphicsAssigner
 					if (cgid != null)
 					{
 						// Missing groups are skipped, which leaves the row shorter than 8.
-						// AssignLoop indexes columns 0 to 7.
+						// AssignLoop indexes only the columns present in the row.
 						cgids.Add(cgid.DisconnectDialog);
 					}
 					else
@@ -296,7 +296,7 @@ namespace GraphicsAssigner
 		{
 			var mtxIndex = activeMatrixNum - 1;
 
-			var grpLayerIndex = matrices[mtxIndex].DetachBuilder(0, this.outputRegulars[mtxIndex], this.outputRegularities[mtxIndex]);
+			var grpLayerIndex = (matrices[mtxIndex] == null) ? -1 : matrices[mtxIndex].DetachBuilder(0, this.outputRegulars[mtxIndex], this.outputRegularities[mtxIndex]);
 			// The values are converted to 1-based grid positions. For example, layer 7 with start
 			// layer 5 gives row 3, and input 10 with start input 9 gives column 2. A result of -1,
 			// or anything outside the grid, lights nothing.
@@ -315,7 +315,7 @@ namespace GraphicsAssigner
 			var mtxIndex = activeMatrixNum - 1;
 			AssignerRegularity regular;
 			int regularIndex;
-			if ((column <= matrices[mtxIndex].NumInputs) && matrices[mtxIndex].PublishDockingPane(startLayerIndex + row - 1, out regularIndex, out regular) && (regular != AssignerRegularity.NoFunction))
+			if ((startInputNum + column - 1 <= matrices[mtxIndex].NumInputs) && matrices[mtxIndex].PublishDockingPane(startLayerIndex + row - 1, out regularIndex, out regular) && (regular != AssignerRegularity.NoFunction))
 			{
 				crosspointControls[mtxIndex].Send(new MatrixCrosspointValueEventArgs(activeMatrixNum, startInputNum + column - 1, regular, regularIndex));
 			}
@@ -353,7 +353,7 @@ namespace GraphicsAssigner
 						int mtxLayerIndex;
 						if ((lastRequested.Matrix != null) && lastRequested.Matrix.PublishDockingPane(grpStartLayerIndex, out mtxLayerIndex, out mtxRegular) && (mtxRegular != AssignerRegularity.NoFunction))
 						{
-							for (var column = 0; column < 8; column++)
+							for (var column = 0; column < grpCgIds.Count; column++)
 							{
 								var grpCgId = grpCgIds[column];
 								// This holds an input number despite its name. Columns past the
@@ -372,7 +372,7 @@ namespace GraphicsAssigner
 						}
 						else
 						{
-							for (var column = 0; column < 8; column++)
+							for (var column = 0; column < grpCgIds.Count; column++)
 							{
 								var grpCgId = grpCgIds[column];
 								MenuService.Instance.NavigateDomainAndTestStream(grpCgId, InactiveFunctions);
