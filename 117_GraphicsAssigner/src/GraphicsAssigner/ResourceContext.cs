@@ -290,10 +290,9 @@ namespace GraphicsAssigner
 						// Any enable state other than Unknown leaves the control group unassigned.
 						if (clientSnot.tileAssignerAssign == ImageAttribute.Unknown)
 						{
-							// This reads the live keyboardAttach field, not the copied
-							// clientSnot.keyboardAttach, so it can see a value newer than the
-							// snapshot.
-							if (clientSnot.poweredChangedStatus && !this.keyboardAttach)
+							// This reads the copied clientSnot.keyboardAttach, so the decision
+							// uses one consistent snapshot.
+							if (clientSnot.poweredChangedStatus && !clientSnot.keyboardAttach)
 							{
 								Singleton<ToolbarStack>.Instance.CopyCommand(this.cg, this.outputFg);
 							}
