@@ -20,9 +20,9 @@ namespace GraphicsAssigner
             : base(name, regularity, regular, 0, DisplayAs.Rtp, selected ? windowLength : rootWrapper, InputValidity.ValidWhenConnected, OutputValidity.ValidWhenConnected, DisplayUnits.Boolean, colour, true)
         {
             this.selectedPathBlock = pathBlock;
-            // Always starts false whatever 'selected' says; that flag only picks the initial
-            // display value passed to the base.
-            this.isSelected = false;
+            // Starts from 'selected', which also picks the initial display value passed to the
+            // base.
+            this.isSelected = selected;
             this.AddLegends(new[] { "Sel", "Select" });
         }
 
