@@ -181,7 +181,8 @@ namespace GraphicsAssigner
         private void UpdateView()
         {
             // A view snapshot is taken under its own lock; the master fields themselves are read
-            // here without m_masterLock.
+            // here under m_masterLock.
+            lock (m_masterLock)
             lock (m_viewLock)
             {
                 m_view.testMode = InTestMode;
