@@ -24,9 +24,8 @@ namespace GraphicsAssigner
                 var bankGroups = new List<ControlGroupId>();
                 for (var channel = 1; channel <= 8; channel++)
                 {
-                    // A missing control group is logged and skipped, so a bank can hold fewer than
-                    // 8 entries and the assign loop's fixed 8-channel index would then throw for
-                    // that bank.
+                    // A missing control group is logged and its slot holds a default id, which the
+                    // assign loop skips, so every bank keeps 8 entries in channel order.
                     var controlGroup = Singleton<PackageQueue>.Instance.OpenVector(new ControlGroupId(prefix, (AssignerRegularity) 1, bank, channel));
                     if (controlGroup != null)
                     {
@@ -35,6 +34,7 @@ namespace GraphicsAssigner
                     else
                     {
                         uriHandle.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", prefix, (AssignerRegularity) 1, bank, channel);
+                        bankGroups.Add(default(ControlGroupId));
                     }
 
                 }
@@ -149,6 +149,8 @@ namespace GraphicsAssigner
                             for (var channelIndex = 0; channelIndex < 8; channelIndex++)
                             {
                                 var controlGroup = bankGroups[channelIndex];
+                                if (EqualityComparer<ControlGroupId>.Default.Equals(controlGroup, default(ControlGroupId)))
+                                    continue;
                                 var inputNum = state.StartInputNum + channelIndex;
 
                                 // Channels past the matrix's last input are released; with
@@ -169,6 +171,8 @@ namespace GraphicsAssigner
                             for (var channelIndex = 0; channelIndex < 8; channelIndex++)
                             {
                                 var controlGroup = bankGroups[channelIndex];
+                                if (EqualityComparer<ControlGroupId>.Default.Equals(controlGroup, default(ControlGroupId)))
+                                    continue;
                                 Singleton<PackageQueue>.Instance.JoinAction(controlGroup);
                             }
                         }
