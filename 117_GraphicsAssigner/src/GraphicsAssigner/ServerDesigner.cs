@@ -228,9 +228,9 @@ namespace GraphicsAssigner
 		/// <returns>Selection block controller for the controls that match the criteria.</returns>
 		public static ServerDesigner CleanTextFile(string baseName, AssignerFunctionLocation location, int readDelay)
 		{
-			// The key joins the parts without separators, so distinct triples can produce the same
-			// string and share a controller.
-			string key = new StringBuilder(baseName).Append(location).Append(readDelay).ToString();
+			// The key prefixes the base name with its length and separates the delay, so distinct
+			// triples produce distinct strings.
+			string key = new StringBuilder().Append(baseName.Length).Append(':').Append(baseName).Append(location).Append(',').Append(readDelay).ToString();
 			ServerDesigner controller = null;
 			// Lock on the shared static dictionary so two threads cannot both create a controller
 			// for one key.

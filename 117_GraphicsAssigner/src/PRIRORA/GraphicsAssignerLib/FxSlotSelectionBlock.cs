@@ -101,9 +101,9 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <returns>Relevent fx slot selection block</returns>
         public static FxSlotSelectionBlock GetBlock(string name, AssignerFunctionLocation location, int index)
         {
-            // The key is a plain join with no separator, so name "A1" at index 2 gives the same
-            // key as name "A" at index 12 for the same location.
-            string strDictKey = new StringBuilder(name).Append(location).Append(index).ToString();
+            // The key prefixes the name with its length and separates the index, so distinct
+            // triples produce distinct keys.
+            string strDictKey = new StringBuilder().Append(name.Length).Append(':').Append(name).Append(location).Append(',').Append(index).ToString();
             FxSlotSelectionBlock block = null;
             // The registry is static and shared by all callers, so creation is locked to keep a
             // single block per key.

@@ -111,12 +111,11 @@ namespace PRIRORA.GraphicsAssignerLib {
         }
 
         /// <summary>
-        /// The key joins name, location and index with no separator, so different triples can share
-        /// one key, for example "a1" with index 23 and "a" with index 123 both become
-        /// "a1&lt;location&gt;23".
+        /// The key prefixes the name with its length and separates the index, so distinct triples
+        /// produce distinct keys.
         /// </summary>
         public static SelectionBlock GetBlock(string name, AssignerFunctionLocation location, int index) {
-            var key = new StringBuilder(name).Append(location).Append(index).ToString();
+            var key = new StringBuilder().Append(name.Length).Append(':').Append(name).Append(location).Append(',').Append(index).ToString();
             SelectionBlock block = null;
             // The block dictionary is locked, but the per-block dictionaries are not.
             lock (_blocks) {
