@@ -326,8 +326,9 @@ namespace GraphicsAssigner
             for (int move = 0; move < items; move++)
             {
                 // The list keeps its length only if an empty entry was removed for every insert;
-                // otherwise it grows by the shortfall.
-                clients.Insert(value + move, RegularAndRegularity.Empty);
+                // otherwise it grows by the shortfall. A gap reaching past the shortened end is
+                // opened at the end.
+                clients.Insert(Math.Min(value + move, clients.Count), RegularAndRegularity.Empty);
             }
 
             // Save updated server layout

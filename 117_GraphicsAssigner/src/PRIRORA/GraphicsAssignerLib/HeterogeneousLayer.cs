@@ -257,7 +257,8 @@ namespace PRIRORA.GraphicsAssignerLib
 			}
 			for (int k = 0; k < count; k++)
 			{
-				list.Insert(insertIndex + k, RegularAndRegularity.Empty);
+				// A gap reaching past the shortened end is opened at the end.
+				list.Insert(Math.Min(insertIndex + k, list.Count), RegularAndRegularity.Empty);
 			}
 			Regulars = list;
 		}
