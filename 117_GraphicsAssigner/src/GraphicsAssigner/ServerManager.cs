@@ -296,7 +296,7 @@ namespace GraphicsAssigner
 			{
 				try
 				{
-                    lock (stateLock)
+                    lock (pendingLock)
                         state.CopyFrom(pendingState);
 
 					FunctionGroupId functionGroupId;
