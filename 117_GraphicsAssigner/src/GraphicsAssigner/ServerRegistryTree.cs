@@ -287,6 +287,7 @@ namespace GraphicsAssigner
     {
         private readonly Dictionary<EffectsRackType, string> groupsByRackType;
         private readonly Dictionary<ConnectionTable, SlotMonitorControl> slotMonitors;
+        private readonly Dictionary<ConnectionTable, EffectsRackSlotIdValueEventArgs> pendingSlotIds = new Dictionary<ConnectionTable, EffectsRackSlotIdValueEventArgs>();
 
         public MenuItemSetRegistryTree(ConnectionTable[] paths, NetworkFunctionId insertAActiveFunction, NetworkFunctionId insertBActiveFunction, string groupName, string activity, FunctionGroupId defaultGroup, Dictionary<EffectsRackType, string> rackTypeGroups)
             : base(paths, insertAActiveFunction, insertBActiveFunction, groupName, activity, defaultGroup)
@@ -298,6 +299,11 @@ namespace GraphicsAssigner
             foreach (var path in paths)
             {
                 slotMonitors.Add(path, new SlotMonitorControl(monitorName, path.Regularity, path.Regular, 0, path, this));
+            }
+
+            foreach (var pending in pendingSlotIds)
+            {
+                RebuildImage(pending.Key, pending.Value);
             }
         }
 
@@ -349,6 +355,10 @@ namespace GraphicsAssigner
                 {
                     Assigner.TheAssigner.AssignById(monitor, CommonFunctionIds.NoFunctionId, AssignerFunctionLocation.AssignerControl);
                 }
+            }
+            else
+            {
+                pendingSlotIds[path] = slotId;
             }
         }
 

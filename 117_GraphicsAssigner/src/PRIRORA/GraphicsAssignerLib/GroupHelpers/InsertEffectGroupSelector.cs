@@ -25,6 +25,12 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
         private readonly Dictionary<EffectsRackType, string> _effectTypeGroupNames;
 
         /// <summary>
+        /// Slot changes reported while the base constructor runs, before the monitor controls
+        /// exist; the constructor replays them once the monitors are built.
+        /// </summary>
+        private readonly Dictionary<FunctionGroupSpecifier, EffectsRackSlotIdValueEventArgs> _pendingSlotIds = new Dictionary<FunctionGroupSpecifier, EffectsRackSlotIdValueEventArgs>();
+
+        /// <summary>
         /// Constructor. Watches for changes to rackslot contents and switches the FunctionGroups referred to by the rackslots.
         /// 
         /// We cannot simply refer to the rackslot instances as there are multiple rackslot FunctionGroups to be potentially allocated to the same rackslot FunctionGroup,
@@ -53,6 +59,11 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 _networkSlotMonitorControls.Add(
                         fgs,
                         new SlotMonitorControl(cNetworkMonitorControlNamePrefix, fgs.Regularity, fgs.Regular, 0, fgs, this));
+            }
+
+            foreach (var pending in _pendingSlotIds)
+            {
+                SlotChanged(pending.Key, pending.Value);
             }
         }
 
@@ -99,9 +110,11 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
         protected override void SlotChanged(FunctionGroupSpecifier pathFunctionGroupSpecifier, EffectsRackSlotIdValueEventArgs rackSlotId)
         {
             // The base constructor can assign monitors before this constructor has built the
-            // dictionary, so early slot changes may arrive while it is still null.
+            // dictionary, so early slot changes may arrive while it is still null; they are kept
+            // and replayed by the constructor.
             if (_networkSlotMonitorControls == null)
             {
+                _pendingSlotIds[pathFunctionGroupSpecifier] = rackSlotId;
                 return;
             }
 
