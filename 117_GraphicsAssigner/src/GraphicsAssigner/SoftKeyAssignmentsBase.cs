@@ -276,12 +276,13 @@ namespace GraphicsAssigner
             // The flag is set even when the name did not change.
             isModified = true;
 
+            var displayName = GetDisplayName(groupId, index, function);
             lock (this.slotViews)
                 foreach (var view in slotViews[groupId])
                 {
                     // A slot with no function gets null here, and GetDisplayName turns that into
                     // an empty name.
-                    view.SetSlotName(index, GetDisplayName(groupId, index, function));
+                    view.SetSlotName(index, displayName);
                 }
         }
 
@@ -319,6 +320,7 @@ namespace GraphicsAssigner
 
             isModified = true;
 
+            var displayName = GetDisplayName(groupId, index, functionMenuItem);
             lock (this.slotViews)
                 foreach (var view in slotViews[groupId])
                 {
@@ -328,7 +330,7 @@ namespace GraphicsAssigner
                         view.SetSlotFunction(index, functionMenuItem.GetFunctionId(), reapplyFunctions);
                     // GetDisplayName returns an empty string for a null function, so a cleared
                     // slot shows no name.
-                    view.SetSlotName(index, GetDisplayName(groupId, index, functionMenuItem), reapplyFunctions);
+                    view.SetSlotName(index, displayName, reapplyFunctions);
                 }
         }
     }
