@@ -424,13 +424,17 @@ namespace GraphicsAssigner
         {
             base.RegisterView();
 
-            // Reads the slot content without a null check, so this assumes content has been set.
-            StringBuilder cont = new StringBuilder(this.currentSlotContent.EffectsRackType.ToString())
-                                                  .Append(", Master ").Append(this.currentSlotContent.MasterRegularity).Append(" ").Append(this.currentSlotContent.MasterRegular)
-                                                  .Append(", Slaves ").Append(this.currentSlotContent.SlaveRegularity);
-            foreach (int slot in this.currentSlotContent.SlaveRegulars)
+            // Reads the slot content only when content has been set.
+            StringBuilder cont = new StringBuilder();
+            if (this.currentSlotContent != null)
             {
-                cont.Append(" ").Append(slot);
+                cont.Append(this.currentSlotContent.EffectsRackType.ToString())
+                    .Append(", Master ").Append(this.currentSlotContent.MasterRegularity).Append(" ").Append(this.currentSlotContent.MasterRegular)
+                    .Append(", Slaves ").Append(this.currentSlotContent.SlaveRegularity);
+                foreach (int slot in this.currentSlotContent.SlaveRegulars)
+                {
+                    cont.Append(" ").Append(slot);
+                }
             }
 
             Console.WriteLine("Group Effect Type: {0}", this.effectType);
