@@ -148,7 +148,7 @@ namespace GraphicsAssigner
         }
         private void OnLayerChanged(int firstIndex, int lastIndex)
         {
-            if (firstIndex <= userDataID + 12)
+            if (firstIndex <= userDataID + (lastRegular - firstRegular))
             {
                 if (lastIndex >= userDataID || lastIndex == -1)
                 {
