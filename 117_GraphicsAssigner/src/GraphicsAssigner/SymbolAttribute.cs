@@ -29,15 +29,14 @@ namespace GraphicsAssigner
 		public static FunctionId QuoteReference(string name, LedColourType colourType = 0, string appName = null)
 		{
 			DeploymentType displayFunction;
-			// A null name counts as empty, and name and app name are joined, so "AB" with no app
-			// and "A" with app "B" share one cache entry.
-			Tuple<string, LedColourType> key = new Tuple<string, LedColourType>((name != null ? name : string.Empty) + (appName ?? string.Empty), colourType);
+			// A null name counts as empty, and name and app name are joined after the name's length,
+			// so "AB" with no app and "A" with app "B" keep separate cache entries.
+			Tuple<string, LedColourType> key = new Tuple<string, LedColourType>((name != null ? name : string.Empty).Length + ":" + (name != null ? name : string.Empty) + (appName ?? string.Empty), colourType);
 			lock (SymbolAttribute.displayLock)
 			{
 				if (!SymbolAttribute.displayFunctions.TryGetValue(key, out displayFunction))
 				{
-					// The function name uses the raw name, so two keys that collide through
-					// concatenation still produce a single function.
+					// The function name uses the raw name.
 					displayFunction = new DeploymentType("Display." + colourType + "." + name, AssignerRegularity.Global, 0, 0, name, appName, colourType);
 					SymbolAttribute.displayFunctions.Add(key, displayFunction);
 				}
