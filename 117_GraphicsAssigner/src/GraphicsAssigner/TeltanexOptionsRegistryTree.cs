@@ -66,6 +66,7 @@ namespace GraphicsAssigner
 				if (cg == null)
 				{
                     Log.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} not found", name, AssignerRegularity.Global, i);
+					continue;
 				}
 				controlGroupIds.Add(cg.DisconnectDialog);
 			}
