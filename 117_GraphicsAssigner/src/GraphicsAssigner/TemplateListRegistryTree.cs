@@ -170,17 +170,22 @@ namespace GraphicsAssigner
                 {
                     // Received values are stored even in fixed mode, so they can be restored when
                     // the fixed mode is left.
-                    receivedRegularity = e.Regularity;
-                    receivedZone = e.Regular;
-
-                    if (false == fixedSelection)
+                    bool update = false;
+                    lock (valueLock)
                     {
-                        lock (valueLock)
+                        receivedRegularity = e.Regularity;
+                        receivedZone = e.Regular;
+
+                        if (false == fixedSelection)
                         {
                             qualifier = receivedRegularity;
                             zone = receivedZone;
+                            update = true;
                         }
+                    }
 
+                    if (update)
+                    {
                         UpdateState();
                     }
                 }
