@@ -185,12 +185,15 @@ namespace GraphicsAssigner {
 				bool providerCurrent = false;
 				foreach (int regularity in updateRegularity) {
 					var type = RegularityTypes[regularity];
+					bool wasEmpty = !_pathLists[regularity].Any();
 					_pathLists[regularity] = GetPaths(type);
-					// While some lists were empty at startup, each rebuild lowers the count. When
+					// While some lists were empty at startup, each rebuild that fills an empty list
+					// lowers the count. When
 					// the count reaches zero, handlers are told to refresh from position 0. After
 					// that, only the earliest changed position is reported.
 					if (_emptyRegularityCount > 0) {
-						--_emptyRegularityCount;
+						if (wasEmpty && _pathLists[regularity].Any())
+							--_emptyRegularityCount;
 						if (_emptyRegularityCount == 0) {
 							updateAll = true;
 						}
