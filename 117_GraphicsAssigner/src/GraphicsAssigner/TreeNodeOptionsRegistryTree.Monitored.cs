@@ -284,13 +284,14 @@ namespace GraphicsAssigner
                 containerTokenAndcancelInitialized.TryGetValue(key, out item);
             }
             variableMap = true;
+            string label = ChangeMethodAndTestStream(groupId, index, item);
             lock (nodeCountAndcancelInitialized)
             {
                 foreach (NetworkHelperRegistryTree listener in nodeCountAndcancelInitialized[groupId])
                 {
                     // If the slot holds no function the label sent is empty, whatever name was
                     // just stored.
-                    listener.ExitIcon(index, ChangeMethodAndTestStream(groupId, index, item), true);
+                    listener.ExitIcon(index, label, true);
                 }
             }
         }
@@ -327,6 +328,7 @@ namespace GraphicsAssigner
                 }
             }
             variableMap = true;
+            string label = ChangeMethodAndTestStream(groupId, index, functionMenuItem);
             lock (nodeCountAndcancelInitialized)
             {
                 foreach (NetworkHelperRegistryTree listener in nodeCountAndcancelInitialized[groupId])
@@ -340,7 +342,7 @@ namespace GraphicsAssigner
                     {
                         listener.CloseNetwork(index, functionMenuItem.GetFunctionId(), reapplyFunctions);
                     }
-                    listener.ExitIcon(index, ChangeMethodAndTestStream(groupId, index, functionMenuItem), reapplyFunctions);
+                    listener.ExitIcon(index, label, reapplyFunctions);
                 }
             }
         }
