@@ -50,6 +50,9 @@ namespace GraphicsAssigner
 				return;
             }
 
+			List<int> shownNumbers;
+			lock (displayNumbersLock)
+			{
 			// Walks every integer between the smallest and largest key, so the keys must be
 			// contiguous; an empty dictionary makes Min throw.
 			for (int index = Enumerable.Min(displayNumbers.Keys); index <= Enumerable.Max(displayNumbers.Keys); index++)
@@ -61,8 +64,11 @@ namespace GraphicsAssigner
 				displayNumbers[index] = PathNumMapViewer.TheViewer.GetDisplayNumber(displayRegularity, index);
 			}
 
-			SendToDisplays(new IntListValueEventArgs(new SortedSet<int>(displayNumbers.Values.Where(
-				HasDisplayNumber)).ToList()));
+			shownNumbers = new SortedSet<int>(displayNumbers.Values.Where(
+				HasDisplayNumber)).ToList();
+			}
+
+			SendToDisplays(new IntListValueEventArgs(shownNumbers));
         }
 
         /// <summary>
@@ -94,6 +100,7 @@ namespace GraphicsAssigner
             }
 
             bool sendPackage = false;
+            List<int> activeNumbers = null;
             lock (displayNumbersLock)
             {
                 if (ledState)
@@ -120,12 +127,17 @@ namespace GraphicsAssigner
                 {
                     sendPackage = true;
                 }
+
+                if (sendPackage)
+                {
+                    activeNumbers = new SortedSet<int>(displayNumbers.Values.Where(
+                        IsActive)).ToList();
+                }
             }
 
 			if (sendPackage)
 			{
-				SendToDisplays(new IntListValueEventArgs(new SortedSet<int>(displayNumbers.Values.Where(
-					IsActive)).ToList()));
+				SendToDisplays(new IntListValueEventArgs(activeNumbers));
 			}
         }
         #endregion
