@@ -50,7 +50,7 @@ namespace GraphicsAssigner
             // Bank 2 covers paths 12 to 23. It refreshes only when the changed span covers the
             // whole bank; a negative last means the span runs to the end.
             int bankStart = (bank - 1) * 12;
-            int bankEnd = bankStart + 12;
+            int bankEnd = bankStart + 11;
             if (first <= bankStart && (last < 0 || last >= bankEnd)) SendToDisplays(new TextValueEventArgs(compact ? layer.QuoteOptions(bank) : layer.UnregisterEditor(bank)));
         }
 
