@@ -24,6 +24,7 @@ namespace PRIRORA.AssignerLib
         T m_value;
         bool m_valueSet;
         readonly object m_lock = new object();
+        readonly object m_sendLock = new object();
 
         /// <summary>
         /// Constructor
@@ -121,24 +122,27 @@ namespace PRIRORA.AssignerLib
             //Write
             set
             {
-                lock (m_lock)
+                lock (m_sendLock)
                 {
-                    // m_valueSet marks that a local write happened; only then does a prepare
-                    // request cause a resend.
-                    m_value = value; 
-                    m_valueSet = true;
-                }
-                // Only one of m_function and m_control is ever set, chosen by the location given
-                // to the constructor.
-                if (m_function != null)
-                {
-                    // The send happens outside the lock, so a slow network call does not block
-                    // readers of Value.
-                    m_function.SendToDisplays(new GenericValueEventArgs(value));
-                }
-                else if (m_control != null)
-                {
-                    m_control.Send(new GenericValueEventArgs(value));
+                    lock (m_lock)
+                    {
+                        // m_valueSet marks that a local write happened; only then does a prepare
+                        // request cause a resend.
+                        m_value = value; 
+                        m_valueSet = true;
+                    }
+                    // Only one of m_function and m_control is ever set, chosen by the location given
+                    // to the constructor.
+                    if (m_function != null)
+                    {
+                        // The send happens outside m_lock, so a slow network call does not block
+                        // readers of Value; m_sendLock keeps sends in store order.
+                        m_function.SendToDisplays(new GenericValueEventArgs(value));
+                    }
+                    else if (m_control != null)
+                    {
+                        m_control.Send(new GenericValueEventArgs(value));
+                    }
                 }
             }
         }

@@ -74,6 +74,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
 
         private readonly object m_lock = new object();
+        private readonly object m_sendLock = new object();
         private readonly string m_name;
         private readonly ActionInfo<T> m_assignerFunction;
         private readonly AutoEventAssignerControl m_assignerControl;
@@ -169,25 +170,28 @@ namespace PRIRORA.GraphicsAssignerLib
                 }
             }
 
-            // The lock covers only the stored value; sending happens outside it so that handlers
-            // which read Value do not run under the lock.
+            // m_lock covers only the stored value; sending happens outside it so that handlers
+            // which read Value do not run under m_lock. m_sendLock keeps sends in store order.
             set
             {
-                lock (m_lock)
+                lock (m_sendLock)
                 {
-                    m_value = value;
-                    m_currentlySet = true;
-                }
+                    lock (m_lock)
+                    {
+                        m_value = value;
+                        m_currentlySet = true;
+                    }
 
-                // Assigner side pushes to displays; graphics side sends through the control.
-                // Exactly one of the two is set.
-                if (m_assignerFunction != null)
-                {
-                    m_assignerFunction.SendToDisplays(new GenericValueEventArgs(value));
-                }
-                else if (m_assignerControl != null)
-                {
-                    m_assignerControl.Send(new GenericValueEventArgs(value));
+                    // Assigner side pushes to displays; graphics side sends through the control.
+                    // Exactly one of the two is set.
+                    if (m_assignerFunction != null)
+                    {
+                        m_assignerFunction.SendToDisplays(new GenericValueEventArgs(value));
+                    }
+                    else if (m_assignerControl != null)
+                    {
+                        m_assignerControl.Send(new GenericValueEventArgs(value));
+                    }
                 }
             }
         }
