@@ -162,14 +162,14 @@ namespace PRIRORA.GraphicsAssignerLib
             }
             else if (insertDetailsVisible)
             {
-                // Empty unless separate channel views are enabled and a location is known; then
-                // the channel view location name is appended, so each channel view selects its own
-                // insert helper function rather than a shared one.
+                // Empty unless separate channel views are enabled and a location is known that
+                // converts to a control location; then the channel view location name is appended,
+                // so each channel view selects its own insert helper function rather than a shared one.
                 var serverSuffix = string.Empty; // need to select by actual location for if displaying all channel views
                 if (Options.Options.HasSeparateChannelViews && m_associatedScreenAppServerLocation.HasValue)
                 {
-                    ServerLocationHelper.ToAssignerControlLocation(m_associatedScreenAppServerLocation.Value, out AssignerControlLocation channelViewLocation);
-                    serverSuffix = channelViewLocation.ToString();
+                    if (ServerLocationHelper.ToAssignerControlLocation(m_associatedScreenAppServerLocation.Value, out AssignerControlLocation channelViewLocation))
+                        serverSuffix = channelViewLocation.ToString();
                 }
                 // With no suffix, this resolves to the single shared helper function name.
                 fxSelectFn = new NetworkFunctionId("BayInsertedRackSlotHelper" + serverSuffix + ".Fn", AssignerRegularity.PerConsole, 1, 0, AssignerFunctionLocation.Here);
