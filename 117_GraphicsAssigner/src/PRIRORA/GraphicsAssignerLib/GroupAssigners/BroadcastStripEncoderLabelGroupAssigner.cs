@@ -98,7 +98,10 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 				// Dictionary.Add throws on a repeated screen type, so each screen type can be
 				// registered only once; a second registration escapes to the caller before any
 				// assigner is updated.
-				ChannelTilesByScreenType.Add(screenType, bayNumber);
+				lock (WatcherLock)
+				{
+					ChannelTilesByScreenType.Add(screenType, bayNumber);
+				}
 
 				// Each live assigner recomputes its group, since a view may already be showing on
 				// a screen whose tile was not known when it arrived.
@@ -119,8 +122,11 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 			{
 				// Kept so a later tile registration can recompute from the last view list without
 				// waiting for a new event.
-				this.args = args;
-				UpdateFunctionGroup();
+				lock (WatcherLock)
+				{
+					this.args = args;
+					UpdateFunctionGroup();
+				}
 			}
 			else
 			{
@@ -182,7 +188,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 
 			traceSource.TraceEvent(TraceEventType.Information, 0,
 				                    String.Format("ApplicationViewSelectCtrl_DisplayChanged: Control Group {0}, Function Group {1}, Location {2}",
-					                    controlGroup.Id.Name, functionGroupId.Name, controlLocation));
+					                    controlGroup.Id.Name, localFunctionGroupId != null ? localFunctionGroupId.Name : null, controlLocation));
 
 			// Trigger the assign thread.
 			TriggerAssign();

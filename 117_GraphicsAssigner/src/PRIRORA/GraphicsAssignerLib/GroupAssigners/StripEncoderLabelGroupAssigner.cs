@@ -89,7 +89,10 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 
 		private void ConsoleHardwareConfigStore_FollowDetailTileIdChanged(object sender, ConsoleHardwareConfigStore.FollowDetailTileIdEventArgs args)
 		{
-			UpdateFunctionGroup();
+			lock (WatcherLock)
+			{
+				UpdateFunctionGroup();
+			}
 		}
 
 		private void UpdateFunctionGroup()
