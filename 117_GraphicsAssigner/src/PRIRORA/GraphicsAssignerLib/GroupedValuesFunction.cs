@@ -15,10 +15,15 @@ namespace PRIRORA.GraphicsAssignerLib
         #region Private hook
 
         /// <summary>
-        /// Shared across instances: the monitor controls for a slave regularity are built once and
-        /// reused by every function grouping that regularity.
+        /// Shared across instances: the monitor controls for a slave regularity.
         /// </summary>
         private static readonly Dictionary<AssignerRegularity, Dictionary<int /*regular*/, EventAssignerControl>> s_DictOfSlavesToInstanceSets = new Dictionary<AssignerRegularity, Dictionary<int, EventAssignerControl>>();
+
+        /// <summary>
+        /// Shared across instances: the monitor controls for an original function name and slave
+        /// regularity are built once and reused by every function grouping that pair.
+        /// </summary>
+        private static readonly Dictionary<string, Dictionary<AssignerRegularity, Dictionary<int /*regular*/, EventAssignerControl>>> s_DictOfFunctionsToSlaveSets = new Dictionary<string, Dictionary<AssignerRegularity, Dictionary<int, EventAssignerControl>>>();
 
         #endregion Private hook
 
@@ -71,7 +76,13 @@ namespace PRIRORA.GraphicsAssignerLib
                   DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             Dictionary<int, EventAssignerControl> instanceSet;
-            if (!s_DictOfSlavesToInstanceSets.TryGetValue(groupSlaveRegularity, out instanceSet))
+            Dictionary<AssignerRegularity, Dictionary<int, EventAssignerControl>> slaveSets;
+            if (!s_DictOfFunctionsToSlaveSets.TryGetValue(originalFunctionName, out slaveSets))
+            {
+                slaveSets = new Dictionary<AssignerRegularity, Dictionary<int, EventAssignerControl>>();
+                s_DictOfFunctionsToSlaveSets[originalFunctionName] = slaveSets;
+            }
+            if (!slaveSets.TryGetValue(groupSlaveRegularity, out instanceSet))
             {
                 // Create all the monitor functions (mostly so that if the focus fader doesn't use a
                 // particular value, then we don't see it in the grouped list, but also to keep this function linked to the objects.
@@ -85,6 +96,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     Assigner.TheAssigner.AssignById(resControl, new NetworkFunctionId(originalFunctionName, groupSlaveRegularity, slaveRegular, 0, AssignerFunctionLocation.Here));
                     instanceSet[slaveRegular] = resControl;
                 }
+                slaveSets[groupSlaveRegularity] = instanceSet;
                 s_DictOfSlavesToInstanceSets[groupSlaveRegularity] = instanceSet;
             }
 
