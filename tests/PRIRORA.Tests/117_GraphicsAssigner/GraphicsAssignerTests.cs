@@ -69,6 +69,23 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
         }
 
         [Fact]
+        public void ASwappingMoveIntoAnOverlappingRangeKeepsEveryPathOnce()
+        {
+            var layer = new HeterogeneousLayer(new List<RegularAndRegularity> { Path(AssignerRegularity.PerChan, 1), Path(AssignerRegularity.PerChan, 2), Path(AssignerRegularity.PerChan, 3), Path(AssignerRegularity.PerChan, 4) });
+
+            // Paths 1 and 2 (positions 1 and 2) move one slot on; path 3 goes to the vacated slot.
+            layer.MoveRegulars(1, new List<RegularAndRegularity> { Path(AssignerRegularity.PerChan, 1), Path(AssignerRegularity.PerChan, 2) }, new List<int> { 1, 2 }, 1);
+
+            var regulars = new List<int>();
+            for (int i = 0; i < layer.GetNumberOfRegulars(); i++)
+            {
+                Assert.True(layer.GetRegular(i, out int regular, out AssignerRegularity regularity));
+                regulars.Add(regular);
+            }
+            Assert.Equal(new[] { 3, 1, 2, 4 }, regulars.ToArray());
+        }
+
+        [Fact]
         public void AHomogeneousLayerIsClampedToItsRegularitysRange()
         {
             AssignerRegularity midiPorts = AssignerRegularity.PerDawControlMidiPort;

@@ -189,15 +189,29 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <param name="moveMode">The move mode (Replace or Insert)</param>
 		public void MoveRegulars(int destinationIndex, List<RegularAndRegularity> actualPathRegularAndRegularityList, List<int> draggedPathRegulars, int moveMode = 0)
 		{
+			// Entries displaced from the destination range, read before any slot is written.
+			// Destination slots that are themselves being moved are left out.
+			List<RegularAndRegularity> displaced = new List<RegularAndRegularity>();
+			if (moveMode == 1)
+			{
+				for (int i = 0; i < draggedPathRegulars.Count; i++)
+				{
+					if (!draggedPathRegulars.Contains(destinationIndex + i + 1))
+						displaced.Add(this.regulars[destinationIndex + i]);
+				}
+			}
+			int nextDisplaced = 0;
 			for (int i = 0; i < draggedPathRegulars.Count; i++)
             {
                 // The dragged regulars are 1-based positions, hence the - 1.
                 int regular = draggedPathRegulars[i];
-                // Mode 1 puts whatever currently sits at destinationIndex + i into each vacated
-                // source slot. Every other mode clears the source slot to empty.
+                // Mode 1 puts the displaced destination entries, in order, into the vacated source
+                // slots outside the destination range. Every other mode clears the source slot to empty.
                 if (moveMode == 1)
                 {
-                    this.regulars[regular - 1] = this.regulars[destinationIndex + i];
+                    int source = regular - 1;
+                    if (source < destinationIndex || source >= destinationIndex + draggedPathRegulars.Count)
+                        this.regulars[source] = displaced[nextDisplaced++];
                 }
                 else
                 {
