@@ -182,6 +182,10 @@ namespace PRIRORA.GraphicsAssignerLib
         private void UpdateSelectedCrosspointOnGui()
         {
             int index = m_matrixNum - 1;
+            if (m_matrixLayers[index] == null)
+            {
+                return;
+            }
             int regular = m_matrixLayers[index].IndexOfRegular(0, m_selectedOutputRegular[index], m_selectedOutputRegularity[index]);
             // Turns the layer position into a 1-based row on screen, with -1 when the output is
             // not in the layer. For example, regular 27 with start 24 gives row 4.
@@ -198,7 +202,7 @@ namespace PRIRORA.GraphicsAssignerLib
             int localReg;
             // The press is sent only once a matrix bank is set, for an input the matrix has and a
             // row that maps to a valid output.
-            if (index >= 0 && selectorIndex <= m_matrixLayers[index].NumInputs && // Restricts LogicEngine limit
+            if (index >= 0 && m_startInputNum + selectorIndex - 1 <= m_matrixLayers[index].NumInputs && // Restricts LogicEngine limit
                 m_matrixLayers[index].GetRegular(m_startLayerIndex + selectorRegular - 1, out localReg, out localreg) && localreg != AssignerRegularity.NotSet)
             {
                 // The on-screen row and column go back to absolute input and output, the reverse
@@ -255,7 +259,7 @@ namespace PRIRORA.GraphicsAssignerLib
                             
                             // The formal index of the function group is the absolute input number,
                             // so column j shows input StartInputNum+j.
-                            for (int j = 0; j < 8; j++)
+                            for (int j = 0; j < ctrlgroups.Count; j++)
                             {
                                 ControlGroupId ctrl = ctrlgroups[j];
                                 int inptnum = localData.StartInputNum + j;
@@ -276,7 +280,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         else
                         {
                             // A row with no valid output gets inactive functions on all 8 columns.
-                            for (int k = 0; k < 8; k++)
+                            for (int k = 0; k < ctrlgroups.Count; k++)
                             {
                                 ControlGroupId ctrl = ctrlgroups[k];
                                 Singleton<GroupManager>.Instance.Assign(ctrl, s_inactiveCrosspointFunctions);
