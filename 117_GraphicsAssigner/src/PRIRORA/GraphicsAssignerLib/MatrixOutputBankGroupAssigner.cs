@@ -123,8 +123,11 @@ namespace PRIRORA.GraphicsAssignerLib
             }
             // Unlike the input assigner, m_matrixNum starts at DefaultMatrixNum, so a crosspoint
             // change arriving before any UI bank event still indexes a valid layer.
-            m_matrixNum = bankArgs.MatrixNum;
-            m_startLayerIndex = bankArgs.StartLayerIndex;
+            lock (m_updateLock)
+            {
+                m_matrixNum = bankArgs.MatrixNum;
+                m_startLayerIndex = bankArgs.StartLayerIndex;
+            }
             Assign();
         }
 
