@@ -300,10 +300,13 @@ namespace PRIRORA.GraphicsAssignerLib
             if (args.ArgumentIsPresent("Regularity")
                 && args.ArgumentIsPresent("Regular"))
             {
-                // The return values are ignored; a bad value leaves whatever the parse wrote in
-                // place of the unlocked default.
-                args.GetEnumValueForArgument("Regularity", out regularity);
-                args.GetInt32ValueForArgument("Regular", out regular);
+                // A value that does not parse is reported and nothing is sent to the strip.
+                if (!args.GetEnumValueForArgument("Regularity", out regularity)
+                    || !args.GetInt32ValueForArgument("Regular", out regular))
+                {
+                    System.Console.WriteLine("Invalid arguments");
+                    return;
+                }
             }
 
             LockStripToPath(strip, regularity, regular);
