@@ -123,6 +123,21 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
         }
 
         [Fact]
+        public void AToggleSelectionFunctionStaysSelectedWhenItsSwitchIsReleased()
+        {
+            var toggling = new SelectionFunction(Unique("Toggle"), 0, AssignerRegularity.PerConsole, 0, toggleSelect: true);
+            var control = AssignedControl(toggling.Id);
+
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+            Assert.True(toggling.Selected);
+
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+            Assert.False(toggling.Selected);
+        }
+
+        [Fact]
         public void ASoftKeyReplacementReachesItsGroupsLabelAndTrackerAndARenameWinsOverTheDefaultLabel()
         {
             var manager = new PRIRORA.GraphicsAssignerLib.SoftKeys.SoftKeyFunctionGroupManager();

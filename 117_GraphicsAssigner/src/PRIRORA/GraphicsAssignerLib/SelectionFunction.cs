@@ -14,7 +14,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private bool selected;
 
         /// <summary>
-        /// Defaults to the toggle setting when the constructor is given null; when true, a switch
+        /// Defaults to false when the constructor is given null; when true, a switch
         /// Up deselects the function.
         /// </summary>
         protected readonly bool m_allowSwitchOff;
@@ -81,7 +81,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             this.selected = selected;
             this.m_ToggleSelect = toggleSelect;
-            this.m_allowSwitchOff = allowSwitchOff ?? toggleSelect;
+            this.m_allowSwitchOff = allowSwitchOff ?? false;
         }
 
         protected override void Input(ValueEventArgs e)
