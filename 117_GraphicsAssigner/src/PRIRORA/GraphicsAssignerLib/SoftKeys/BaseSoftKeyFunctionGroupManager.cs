@@ -295,11 +295,12 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
 			}
 			// Any rename, including clearing one with null, marks the session as needing a save.
 			m_unsavedData = true;
+			string label = GetFunctionLabel( groupId, index, functionMenuItem );
 			lock( m_notifyList )
 			{
 				foreach( IReplaceFunction changeName in m_notifyList[groupId] )
 				{
-					changeName.RenameFunction( index, GetFunctionLabel( groupId, index, functionMenuItem ) );
+					changeName.RenameFunction( index, label );
 				}
 			}
 		}
@@ -345,6 +346,7 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
 				}
 			}
 			m_unsavedData = true;
+			string label = GetFunctionLabel( groupId, index, functionMenuItem );
 			lock( m_notifyList )
 			{
 				foreach( IReplaceFunction replaceFunction in m_notifyList[groupId] )
@@ -359,7 +361,7 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
 					{
 						replaceFunction.ReplaceFunction( index, (FunctionId) functionMenuItem.GetFunctionId(), reapplyFunctions );
 					}
-					replaceFunction.RenameFunction( index, GetFunctionLabel( groupId, index, functionMenuItem ) );
+					replaceFunction.RenameFunction( index, label );
 				}
 			}
 		}
