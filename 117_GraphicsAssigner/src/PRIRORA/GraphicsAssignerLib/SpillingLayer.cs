@@ -431,6 +431,7 @@ namespace PRIRORA.GraphicsAssignerLib
         public int IndexOfRegular(int index, int regular, AssignerRegularity regularity)
         {
             int foundIndex = this.previousLayer.IndexOfRegular(index, regular, regularity);
+            int firstSpilled = -1;
             lock (this.spilledRegulars)
             {
                 foreach (int spilledIndex in this.spilledRegulars.Keys)
@@ -444,14 +445,19 @@ namespace PRIRORA.GraphicsAssignerLib
                         foundIndex = -1;
                     }
 
-                    // Keys are visited in dictionary order, so when several spilled slaves match,
-                    // the one returned is not necessarily the lowest index.
-                    if (spilledIndex >= index && this.spilledRegulars[spilledIndex].Regular == regular && this.spilledRegulars[spilledIndex].Regularity == regularity)
+                    // Keys are visited in dictionary order, so the lowest matching spilled index
+                    // is kept.
+                    if (spilledIndex >= index && this.spilledRegulars[spilledIndex].Regular == regular && this.spilledRegulars[spilledIndex].Regularity == regularity && (firstSpilled < 0 || spilledIndex < firstSpilled))
                     {
-                        // Spilled element found, return it.
-                        return spilledIndex;
+                        // Spilled element found, remember it.
+                        firstSpilled = spilledIndex;
                     }
                 }
+            }
+
+            if (firstSpilled >= 0 && (foundIndex < 0 || firstSpilled < foundIndex))
+            {
+                return firstSpilled;
             }
 
             return foundIndex;
@@ -476,7 +482,10 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <returns>True if element with index index is spill helper index, false otherwise.</returns>
         public bool IndexIsSpilledSlave(int index)
         {
-            return index >= 0 && index < this.previousLayer.GetNumberOfRegulars() && this.spilledRegulars.TryGetValue(index, out _);
+            lock (this.spilledRegulars)
+            {
+                return index >= 0 && index < this.previousLayer.GetNumberOfRegulars() && this.spilledRegulars.TryGetValue(index, out _);
+            }
         }
 
         /// <summary>
@@ -487,8 +496,11 @@ namespace PRIRORA.GraphicsAssignerLib
         public bool PathIsSpilledSlave(RegularAndRegularity rnr)
         {
             // The comparison uses the equality of RegularAndRegularity and reads the dictionary
-            // without taking the lock.
-            return this.spilledRegulars.ContainsValue(rnr);
+            // under the lock.
+            lock (this.spilledRegulars)
+            {
+                return this.spilledRegulars.ContainsValue(rnr);
+            }
         }
 
         /// <summary>
