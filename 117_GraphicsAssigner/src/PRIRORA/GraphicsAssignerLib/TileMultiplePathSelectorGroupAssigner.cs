@@ -187,10 +187,10 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 lock (pathLock)
                 {
+                    currentFunctionGroupName = normalFunctionGroupName;
                     // Runs while testMode is already false, so SetTargetPath stores the recomputed
                     // path instead of ignoring it.
                     UpdateTargetPath();
-                    currentFunctionGroupName = normalFunctionGroupName;
                 }
             }
 
@@ -344,7 +344,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 try
                 {
-                    lock (pathLock)
+                    lock (updateLock)
                     {
                         info.CopyFrom(updateInfo);
                     }
