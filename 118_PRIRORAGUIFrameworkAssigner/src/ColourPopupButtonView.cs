@@ -90,6 +90,7 @@ namespace PRIRORA.GUIFramework.Assigner
                 i++;
                 if (i >= NumButtons) break;
             }
+            ColorPopup_IsVisibleChanged(this, default(DependencyPropertyChangedEventArgs));
         }
 
         private void ColorPopup_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
