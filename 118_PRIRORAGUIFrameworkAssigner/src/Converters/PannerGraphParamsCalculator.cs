@@ -270,7 +270,6 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
 
         public void RemoveViewModelHandlers(PanGraphViewModel vm)
         {
-            _viewModel = vm;
             vm.HorizontalPosition.Value.MaximumChanged -= RecalcDisplayParamsX;
             vm.HorizontalPosition.Value.InputValueChanged -= RecalcDisplayParamsX;
             vm.HorizontalPosition.OutputValidityChanged -= RecalcDisplayParamsX;
@@ -285,6 +284,13 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
             vm.VerticalSpread.OutputValidityChanged -= RecalcDisplayParamsY;
             vm.VerticalSpreadReducesPositionToMinChanged -= RecalcDisplayParamsY;
             vm.VerticalTravelInvertedChanged -= RecalcDisplayParamsY;
+            lock (_syncObject)
+            {
+                if (_viewModel == vm)
+                {
+                    _viewModel = null;
+                }
+            }
         }
         #endregion
 
