@@ -223,19 +223,19 @@ namespace PRIRORA.GUIFramework.Assigner
             else
             {
                 // Here the distance is measured from the midpoint of the range, and it is divided
-                // by that midpoint rather than by the range. With range 0..10 the midpoint is 5
-                // and Value 8 gives 3 * 100 / 5 = 60 pixels at ActualWidth 235. A range centred on
-                // zero makes the divisor zero.
+                // by half the range. With range 0..10 half the range is 5
+                // and Value 8 gives 3 * 100 / 5 = 60 pixels at ActualWidth 235. An empty range
+                // makes the divisor zero.
                 fraction = Math.Abs(slider.Value - ((slider.Maximum + slider.Minimum) / 2.0));
                 fraction = fraction * ((ActualWidth / 2.0) - (35.0 / 2.0))
-                           / ((slider.Maximum + slider.Minimum) / 2.0);
+                           / ((slider.Maximum - slider.Minimum) / 2.0);
                 // The margin grows from the right end with the raw value, so the right overlay
                 // covers the span from the right edge back to the thumb.
                 rightMargin = Math.Abs(slider.Value) * (ActualWidth - 35) / (slider.Maximum - slider.Minimum);
             }
 
-            // Neither branch can produce a negative value from a finite range, but a zero divisor
-            // in the non-centred branch can still produce infinity or NaN.
+            // Neither branch can produce a negative value from a finite range, but an empty range
+            // still gives a zero divisor and can produce infinity or NaN.
             if (fraction < 0) fraction = 0;
             SetValue(RepeaterWidthProperty, fraction);
             SetValue(RightThumbMarginProperty, new Thickness(0, 0, rightMargin, 0));
@@ -406,7 +406,7 @@ namespace PRIRORA.GUIFramework.Assigner
                     // When not centred, a pinch that starts above the range midpoint is inverted.
                     // This way spreading the fingers always moves the value away from the nearer
                     // end.
-                    if (IsCenteredFader != true && _initialPosition > (slider.Maximum - slider.Minimum) / 2.0)
+                    if (IsCenteredFader != true && _initialPosition > (slider.Maximum + slider.Minimum) / 2.0)
                         delta = -delta;
 
                     IncreaseProject(delta);
