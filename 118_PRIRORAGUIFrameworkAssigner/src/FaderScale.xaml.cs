@@ -173,7 +173,7 @@ namespace PRIRORA.GUIFramework.Assigner
                             FontStyles.Normal, FontWeights.Bold,
                             FontStretch), FontSize + 4, Foreground,
                         screenDpi);
-                    value = (-10000D).ToString();
+                    value = (-10000D).ToString(CultureInfo.InvariantCulture);
                 }
                 else if (labels[i] == "0")
                 {
@@ -211,7 +211,7 @@ namespace PRIRORA.GUIFramework.Assigner
                             2.5,
                             2.5);
                     }
-                    else if (double.TryParse(value, out step))
+                    else if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out step))
                     {
                         // ValueToControlPosition is read as a 0..10 scale flipped so high values
                         // sit at the top, e.g. a position of 7.5 on a height of 200 gives y = 200
@@ -242,7 +242,7 @@ namespace PRIRORA.GUIFramework.Assigner
                             2.5,
                             2.5);
                     }
-                    else if (double.TryParse(value, out step))
+                    else if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out step))
                     {
                         // Horizontal mapping has no flip: a position of 2.5 on a width of 400
                         // gives x = 100.
