@@ -109,7 +109,7 @@ namespace PRIRORA.GUIFramework.Assigner
                     // The "-∞" label is drawn larger and bold without its minus sign, and is
                     // placed as if its value were -85.
                     formattedText = new FormattedText(labels[i].Trim('-'), CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(FontFamily, FontStyles.Normal, FontWeights.Bold, FontStretch), FontSize+4, Foreground);
-                    labelValue = (-85).ToString();
+                    labelValue = (-85).ToString(CultureInfo.InvariantCulture);
                 }
                     
                 else if (labels[i] == "0")
@@ -144,7 +144,7 @@ namespace PRIRORA.GUIFramework.Assigner
                         // With a view model each tick sits at its value's control position; labels
                         // that do not parse as numbers are skipped. scaleWidth is reused here to
                         // hold the position.
-                        if (double.TryParse(labelValue, out scaleWidth))
+                        if (double.TryParse(labelValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out scaleWidth))
                         {
                             // ValueToControlPosition is taken as 0 to 10 and flipped so higher
                             // values sit nearer the top: 10 maps to y = 0 and 0 maps to
@@ -170,7 +170,7 @@ namespace PRIRORA.GUIFramework.Assigner
                     }
                     else
                     {
-                        if (double.TryParse(labelValue, out scaleWidth))
+                        if (double.TryParse(labelValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out scaleWidth))
                         {
                             scaleWidth = _realAssignerControlViewModel.RealValueViewModel.Value.ValueToControlPosition(scaleWidth) * ActualWidth / 10;
                             if (labels[i] == "0")
