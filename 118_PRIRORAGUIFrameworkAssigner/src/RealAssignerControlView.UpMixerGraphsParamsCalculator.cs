@@ -80,11 +80,13 @@ namespace PRIRORA.GUIFramework.Assigner
 					barRadius = 3;
 				}
 
-				// Only the bias view model is tested, yet both calculations run, so the divergence
-				// view model must already be subscribed whenever bias is.
+				// Each calculation runs only when its view model is subscribed.
 				if (_biasViewModel != null)
 				{
 					CalculateBiasParams(this, EventArgs.Empty);
+				}
+				if (_divergenceViewModel != null)
+				{
 					CalculateDivergenceParams(this, EventArgs.Empty);
 				}
 			}
