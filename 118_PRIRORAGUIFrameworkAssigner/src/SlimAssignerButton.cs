@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.WpfCustomControls;
@@ -12,6 +13,8 @@ namespace PRIRORA.GUIFramework.Assigner
 
 		public static readonly DependencyProperty AcvmDataContextProperty =
 			DependencyProperty.Register(nameof(AcvmDataContext), typeof(LedSwitchAssignerControlViewModel), typeof(SlimAssignerButton), new UIPropertyMetadata(null, DataContextChanged));
+
+		private LedSwitchAssignerControlViewModel _subscribedDataContext;
 
 		public LedSwitchAssignerControlViewModel AcvmDataContext
 		{
@@ -33,21 +36,30 @@ namespace PRIRORA.GUIFramework.Assigner
 
 		protected virtual void OnDataContextChanged()
 		{
+			if (_subscribedDataContext != null)
+			{
+				_subscribedDataContext.MainColourChanged -= OnMainColourChanged;
+				_subscribedDataContext.BoolLedStateChanged -= OnBoolLedStateChanged;
+			}
+			_subscribedDataContext = AcvmDataContext;
 			if (AcvmDataContext != null)
 			{
 				// Colour and check state update only when these change events fire. Nothing is
 				// applied at the moment the view model is assigned.
-				AcvmDataContext.MainColourChanged += (sender, args) =>
-				{
-					CheckedBackgroundBrush = GUIUtils.LedColourToFillBrushConverter
-						.ConvertToGradientFillBrush(AcvmDataContext.MainColour);
-				};
-				AcvmDataContext.BoolLedStateChanged +=
-					(sender, args) =>
-					{
-						SetCheckState(AcvmDataContext.BoolLedState);
-					};
+				AcvmDataContext.MainColourChanged += OnMainColourChanged;
+				AcvmDataContext.BoolLedStateChanged += OnBoolLedStateChanged;
 			}
+		}
+
+		private void OnMainColourChanged(object sender, EventArgs args)
+		{
+			CheckedBackgroundBrush = GUIUtils.LedColourToFillBrushConverter
+				.ConvertToGradientFillBrush(_subscribedDataContext.MainColour);
+		}
+
+		private void OnBoolLedStateChanged(object sender, EventArgs args)
+		{
+			SetCheckState(_subscribedDataContext.BoolLedState);
 		}
 
 		/// <summary>
