@@ -105,6 +105,7 @@ namespace GUIFramework.Assigner.Meters
             // Mirrored into a plain field so that the timer tick avoids a dependency-property
             // lookup on every call.
             uc.currBarNo = uc.BarNo;
+            OnSingleMeterBarsPropertyChanged( source, e );
         }
 
         /// <summary>
@@ -288,15 +289,15 @@ namespace GUIFramework.Assigner.Meters
 
                 // Positive levels wrap only the upper half; the lower half is hidden completely.
                 // Negative levels do the reverse.
-                if( isPositive && blankRectLength != m_activeRectWrapMargin )
+                if( isPositive && ( blankRectLength != m_activeRectWrapMargin || m_blankRectWrapMargin != m_totalLength ) )
                 {
-                    // Only the half that moves is compared with its last margin, so an unchanged
-                    // level sets no property.
+                    // The half that moves is compared with its last margin and the other half with
+                    // full length, so an unchanged level sets no property.
                     m_activeRectWrapMargin = blankRectLength;
                     m_blankRectWrapMargin = m_totalLength;
                     m_wrapMarginsChanged = true;
                 }
-                else if( !isPositive && blankRectLength != m_blankRectWrapMargin )
+                else if( !isPositive && ( blankRectLength != m_blankRectWrapMargin || m_activeRectWrapMargin != m_totalLength ) )
                 {
                     m_activeRectWrapMargin = m_totalLength;
                     m_blankRectWrapMargin = blankRectLength;

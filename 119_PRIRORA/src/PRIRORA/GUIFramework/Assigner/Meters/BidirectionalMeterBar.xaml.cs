@@ -44,14 +44,14 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         }
 
         /// <summary>
-        /// Only copies the index; display and visibility change when SingleMeterBars is next set.
+        /// Copies the index and re-checks it against the list already set.
         /// </summary>
         private static void OnBarNoPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             BidirectionalMeterBar bidirectionalMeterBar = (BidirectionalMeterBar)source;
             
             bidirectionalMeterBar.barIndex = bidirectionalMeterBar.BarNo;
-
+            OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         public int BarNo
@@ -188,15 +188,15 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             else
             {
                 bool reverse = meterDbValue > 0;
-                // Writes only when the height actually changes, which avoids re-rendering on every
-                // tick.
-                if (reverse && height != upperBarValue)
+                // Writes only when the height or the other half changes, which avoids re-rendering
+                // on every tick.
+                if (reverse && (height != upperBarValue || lowerBarValue != halfBarHeight))
                 {
                     upperBarValue = height;
                     lowerBarValue = halfBarHeight;
                     barsDirty = true;
                 }
-                else if (!reverse && height != lowerBarValue)
+                else if (!reverse && (height != lowerBarValue || upperBarValue != halfBarHeight))
                 {
                     upperBarValue = halfBarHeight;
                     lowerBarValue = height;
