@@ -177,13 +177,13 @@ namespace GUIFramework.Assigner.Meters
                 _lowerMaskLength = _maxBarLength;
                 _masksChanged = true;
             }
-            else if (_meterDbVal > 0.0 && meterHeight != _upperMaskLength)
+            else if (_meterDbVal > 0.0 && (meterHeight != _upperMaskLength || _lowerMaskLength != _maxBarLength))
             {
                 _upperMaskLength = meterHeight;
                 _lowerMaskLength = _maxBarLength;
                 _masksChanged = true;
             }
-            else if (_meterDbVal < 0.0 && meterHeight != _lowerMaskLength)
+            else if (_meterDbVal < 0.0 && (meterHeight != _lowerMaskLength || _upperMaskLength != _maxBarLength))
             {
                 _upperMaskLength = _maxBarLength;
                 _lowerMaskLength = meterHeight;
@@ -244,7 +244,7 @@ namespace GUIFramework.Assigner.Meters
         //
         private const double INIT_DISPLAY_DB_VAL = 0;
 
-        private int _barNo;
+        private int _barNo = -1;
 
         private double _meterDbVal = INIT_DISPLAY_DB_VAL;
 

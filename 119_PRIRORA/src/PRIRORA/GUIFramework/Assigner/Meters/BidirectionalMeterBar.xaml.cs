@@ -24,7 +24,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         public static readonly DependencyProperty BarNoProperty =
            DependencyProperty.Register("BarNo", typeof(int), typeof(BidirectionalMeterBar), new UIPropertyMetadata(-1, OnBarNoPropertyChanged));
 
-        private int barIndex;
+        private int barIndex = -1;
         
 
         /// <summary>
