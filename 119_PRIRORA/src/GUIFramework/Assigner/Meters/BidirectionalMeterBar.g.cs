@@ -200,7 +200,7 @@ namespace GUIFramework.Assigner.Meters {
 
         /// <summary>
         /// BarNo is the index to query the data source to get value
-        /// We do not parse the data here, we simply store the bar number.
+        /// We do not parse the data here, we store the bar number and re-apply any source data already set.
         /// </summary>
         private static void OnBarNoPropertyChanged(DependencyObject source,
             DependencyPropertyChangedEventArgs e)
@@ -208,6 +208,11 @@ namespace GUIFramework.Assigner.Meters {
             MeterBarControl userCtrl = source as MeterBarControl;
 
             userCtrl.barNo = userCtrl.BarNo;
+
+            if (userCtrl.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         /// <summary>
