@@ -82,6 +82,7 @@ partial class OverloadableSignalMeterBar : MeterBarControl
     {
         OverloadableSignalMeterBar meterBarControl = (OverloadableSignalMeterBar)source;
         meterBarControl._barNo = meterBarControl.BarNo;
+        OnSingleMeterBarsPropertyChanged(source, e);
     }
 
     /// <summary>
@@ -449,6 +450,7 @@ partial class OverloadableSignalMeterBar : MeterBarControl
 
             if (s_refreshTimer != null)
             {
+                s_refreshTimer.Tick -= s_refreshTimer_Tick;
                 s_refreshTimer.Tick += s_refreshTimer_Tick;
             }
         }
@@ -471,6 +473,7 @@ partial class OverloadableSignalMeterBar : MeterBarControl
             s_refreshTimer_Tick(sender, null); // to make it snap immediately to last value
             if (s_refreshTimer != null)
             {
+                s_refreshTimer.Tick -= s_refreshTimer_Tick;
                 s_refreshTimer.Tick += s_refreshTimer_Tick;
             }
         }
