@@ -214,7 +214,7 @@ namespace GUIFramework.Assigner.Meters
             }
             else if (displayDb > 0)
             {
-                if (topValueRounded != topMaskHeight)
+                if ((topValueRounded != topMaskHeight) || (bottomMaskHeight != halfHeight))
                 {
                     topMaskHeight = topValueRounded;
                     bottomMaskHeight = halfHeight;
@@ -225,7 +225,7 @@ namespace GUIFramework.Assigner.Meters
             {
                 // Negative values are compared with the bottom mask, because that is the half that
                 // moves.
-                if (topValueRounded != bottomMaskHeight)
+                if ((topValueRounded != bottomMaskHeight) || (topMaskHeight != halfHeight))
                 {
                     topMaskHeight = halfHeight;
                     bottomMaskHeight = topValueRounded;
