@@ -47,6 +47,12 @@ namespace GUIFramework.Assigner.Meters
         {
             var s = (DockingPaneAttributeSymbolSite)source;
             s.m_barNo = s.BarNo;
+            if (s.m_barNo >= 0 && s.m_barNo < s.m_singleMeterBars.Count)
+            {
+                s.m_rawValDb = INIT_DISPLAY_DB_VAL;
+                s.Update();
+                s.Visibility = Visibility.Visible;
+            }
         }
 
         /// <summary>
