@@ -254,17 +254,18 @@ namespace GUIFramework.Assigner.Meters
             {
                 bool isPositiveValue = displayDbValue > 0.0f;
 
-                // Redraws only when the offset of the side being driven changes. The other half is
-                // reset at the same time, so a change of sign always clears the opposite side.
+                // Redraws only when the offset of the side being driven changes or the other half
+                // is not yet cleared. The other half is reset at the same time, so a change of sign
+                // always clears the opposite side.
                 if ((isPositiveValue == true) &&
-                    (offset != rightOffset))
+                    ((offset != rightOffset) || (leftOffset != maxMeterLength)))
                 {
                     rightOffset = offset;
                     leftOffset = maxMeterLength;
                     needsRedraw = true;
                 }
                 else if ((isPositiveValue == false) &&
-                         (offset != leftOffset))
+                         ((offset != leftOffset) || (rightOffset != maxMeterLength)))
                 {
                     rightOffset = maxMeterLength;
                     leftOffset = offset;
