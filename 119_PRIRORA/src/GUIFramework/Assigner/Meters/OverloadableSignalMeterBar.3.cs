@@ -353,7 +353,7 @@ namespace GUIFramework.Assigner.Meters
 
             if (newBottom <= lowerHeight - 1)
             {
-                if (peakMargin.Bottom != newBottom)
+                if (peakMargin.Bottom != newBottom || lowerPeak.Opacity != 1)
                 {
                     upperPeak.Opacity = 0;
                     lowerPeak.Opacity = 1;
@@ -363,7 +363,7 @@ namespace GUIFramework.Assigner.Meters
             }
             else
             {
-                if (peakMargin.Bottom != newBottom - lowerHeight)
+                if (peakMargin.Bottom != newBottom - lowerHeight || upperPeak.Opacity != 1)
                 {
                     upperPeak.Opacity = 1;
                     lowerPeak.Opacity = 0;

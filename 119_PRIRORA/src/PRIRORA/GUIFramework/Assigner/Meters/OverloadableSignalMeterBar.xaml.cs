@@ -459,7 +459,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
                 // bottom, and only one of the two is shown.
                 if (peakHoldHeight <= _meterbarViewHeight - 1)
                 {
-                    if (_peakHoldUpdateMargin.Bottom != peakHoldHeight)
+                    if (_peakHoldUpdateMargin.Bottom != peakHoldHeight || peakHoldRect.Opacity != 1)
                     {
                         peakHoldRectGap.Opacity = 0;
                         peakHoldRect.Opacity = 1;
@@ -470,7 +470,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
                 }
                 else
                 {
-                    if (_peakHoldUpdateMargin.Bottom != peakHoldHeight - _meterbarViewHeight)
+                    if (_peakHoldUpdateMargin.Bottom != peakHoldHeight - _meterbarViewHeight || peakHoldRectGap.Opacity != 1)
                     {
                         peakHoldRectGap.Opacity = 1;
                         peakHoldRect.Opacity = 0;
