@@ -113,9 +113,13 @@ namespace GUIFramework.Assigner.Meters
       private static void OnBarNoPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
       {
          OverloadableSignalMeterBar ctrl = (OverloadableSignalMeterBar)source;
-         // Only the index is cached; visibility and values are not re-evaluated until
-         // SingleMeterBars changes.
+         // The index is cached; when a list is already set, visibility and values are re-evaluated
+         // against it.
          ctrl.barIndex = ctrl.BarNo;
+         if (ctrl.SingleMeterBars != null)
+         {
+            OnSingleMeterBarsPropertyChanged(source, e);
+         }
       }
 
       /// <summary>
