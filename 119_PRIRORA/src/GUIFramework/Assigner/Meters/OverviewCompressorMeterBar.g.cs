@@ -8,7 +8,7 @@ namespace GUIFramework.Assigner.Meters {
     /// <summary>
     /// OverviewCompressorMeterBar
     /// </summary>
-    internal class OverviewCompressorMeterBar : PRIRORA.GUIFramework.Assigner.Meters.CompressorMeterBar, System.Windows.Markup.IComponentConnector {
+    internal partial class OverviewCompressorMeterBar : PRIRORA.GUIFramework.Assigner.Meters.CompressorMeterBar, System.Windows.Markup.IComponentConnector {
         
         
         #line 12 "..\..\OverviewCompressorMeterBar.xaml"
