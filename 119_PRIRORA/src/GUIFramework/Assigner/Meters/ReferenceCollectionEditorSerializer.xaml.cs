@@ -129,6 +129,7 @@ namespace GUIFramework.Assigner.Meters
             // On setting value in the first time (or whenever MeterInfo is changed),
             // the value restored is the initial value
             meterBar.overload6dBTimestamp = 0;
+            meterBar.overload6dB = false;
             meterBar.displayDb = InitDisplayDbVal;
             meterBar.UpdateDisplay();
             meterBar.Visibility = Visibility.Visible;

@@ -247,6 +247,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 
             // reset display info values
             fader._overload6StartTime = 0;
+            fader._overload6DbState = false;
             // Restart the bar from the resting level so a newly assigned meter rises from the
             // bottom instead of jumping from the previous meter's level.
             fader._lastRawDbValue = InitDisplayDbVal;
