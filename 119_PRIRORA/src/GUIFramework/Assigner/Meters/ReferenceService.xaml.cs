@@ -195,14 +195,14 @@ namespace GUIFramework.Assigner.Meters
             {
                 bool isRise = _dbVal > 0;
                 // Positive levels fill the upper half and reset the lower one; negative levels do
-                // the reverse. Each branch writes only when the rounded value changes.
-                if (isRise && newBarVal != _calcBarVal)
+                // the reverse. Each branch writes only when the rounded value or the other half changes.
+                if (isRise && (newBarVal != _calcBarVal || _calcEmptyVal != _maxBarHeight))
                 {
                     _calcBarVal = newBarVal;
                     _calcEmptyVal = _maxBarHeight;
                     _mustUpdateBarVal = true;
                 }
-                else if (!isRise && newBarVal != _calcEmptyVal)
+                else if (!isRise && (newBarVal != _calcEmptyVal || _calcBarVal != _maxBarHeight))
                 {
                     _calcBarVal = _maxBarHeight;
                     _calcEmptyVal = newBarVal;
@@ -227,8 +227,8 @@ namespace GUIFramework.Assigner.Meters
                 InitMBar();
                 if (s_refreshTimer != null)
                 {
-                    // Each call adds another handler. Load followed by a visibility change can
-                    // attach this bar twice, and a single -= removes only one of them.
+                    // Remove any earlier handler first so this bar is attached at most once.
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
@@ -252,6 +252,7 @@ namespace GUIFramework.Assigner.Meters
                 InitMBar();
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }

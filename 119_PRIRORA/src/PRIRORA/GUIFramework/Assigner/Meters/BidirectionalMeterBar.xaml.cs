@@ -229,6 +229,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
                 UpdateMeterDisplay();
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
@@ -257,6 +258,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
                 UpdateMeterDisplay();
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
