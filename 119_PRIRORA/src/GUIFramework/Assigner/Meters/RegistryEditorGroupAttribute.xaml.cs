@@ -150,6 +150,7 @@ namespace GUIFramework.Assigner.Meters
                     controlView.Visibility = Visibility.Hidden;
                     return;
                 }
+                controlView.overload6dB = false;
                 controlView.overloadTimestamp = 0;
                 controlView.displayDbVal = InitDisplayDbVal;
                 controlView.UpdateMeter();
