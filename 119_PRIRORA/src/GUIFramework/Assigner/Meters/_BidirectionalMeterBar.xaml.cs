@@ -68,6 +68,8 @@ namespace GUIFramework.Assigner.Meters
             BidirectionalMeterBar me = (BidirectionalMeterBar)source;
             // Cached in a field so MeterInfo can read the index without going through GetValue.
             me._barNo = me.BarNo;
+            if (null != me.SingleMeterBars)
+                OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         public int BarNo
