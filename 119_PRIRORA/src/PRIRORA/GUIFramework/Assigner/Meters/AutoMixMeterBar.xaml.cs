@@ -43,9 +43,10 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         {
             AutoMixMeterBar bar = (AutoMixMeterBar)d;
             // The null check is needed because a BarBrush set from the XAML fires this callback
-            // inside InitializeComponent, before the host field is assigned. BarBrush must be
-            // non-null, and the host gets a frozen copy of it.
-            bar.visualHostInterface?.SetMeterBarBackgroundBrush((Brush)bar.BarBrush.GetAsFrozen());
+            // inside InitializeComponent, before the host field is assigned. A null BarBrush is
+            // ignored; otherwise the host gets a frozen copy of it.
+            if (bar.BarBrush != null)
+                bar.visualHostInterface?.SetMeterBarBackgroundBrush((Brush)bar.BarBrush.GetAsFrozen());
         }
         
 
