@@ -101,14 +101,18 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         }
 
         /// <summary>
-        /// Only caches the number; the list is not re-checked here, so a bar number set after
-        /// SingleMeterBars keeps whatever visibility the list change chose.
+        /// Caches the number and, when a list is already set, re-checks it so a bar number set
+        /// after SingleMeterBars updates the visibility.
         /// </summary>
         private static void OnBarNoPropertyChanged(DependencyObject source,
             DependencyPropertyChangedEventArgs e)
         {
             FenledexMeterBar mb = (FenledexMeterBar)source;
             mb.m_barNo = mb.BarNo;
+            if (null != mb.SingleMeterBars)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
