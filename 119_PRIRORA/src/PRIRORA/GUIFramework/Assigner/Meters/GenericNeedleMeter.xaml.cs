@@ -267,6 +267,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             UpdateReleaseCoefficient();
             UpdateInvertedMeter();
             RebuildScale();
+            UpdateRangeFill();
         }
 
         public bool UseAbsValueScaleLabels
