@@ -231,6 +231,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             // if info list is null, hide display and return
             if (fader.SingleMeterBars == null)
             {
+                fader._overloadState = false;
+                fader.UpdateOverloadIndicators();
                 fader.Visibility = Visibility.Collapsed;
                 return;
             }
@@ -241,6 +243,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             // check index to see if the index is valid - if not hide display and return
             if (fader._barNo < 0 || fader._barNo >= fader._info.Count)
             {
+                fader._overloadState = false;
+                fader.UpdateOverloadIndicators();
                 fader.Visibility = Visibility.Collapsed;
                 return;
             }
@@ -262,6 +266,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             // Cached in a field because the timer tick reads it on every update, avoiding a
             // dependency-property lookup each time.
             fader._barNo = fader.BarNo;
+            OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         /// <summary>
