@@ -289,6 +289,19 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         private void OnBarNoChanged()
         {
             UpdateMeterInfo();
+
+            MeterFormatConverter.SingleMeterBarInfo singleMeterInfo = m_signalLevel.MeterInfo;
+            if (singleMeterInfo == null)
+            {
+                this.Visibility = Visibility.Collapsed;
+                return;
+            }
+
+            m_lazyUpdate_LastSignalDisplayUpdateTicks = 0;
+            label.Text = singleMeterInfo.Label;
+            m_signalLevel.Reset();
+            UpdateSignalMeterFill();
+            this.Visibility = Visibility.Visible;
         }
 
         /// <summary>
