@@ -314,8 +314,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 			else if (_peakBorderMargin.Bottom >= (meterHeight - PeakHoldLineHeight))
 			{
 				// Near the top the line shrinks to the space left, e.g. a 100 high meter, 3 high
-				// line and margin 98 gives a height of 1.
-				_peakholdRect.Height = PeakHoldLineHeight - (meterHeight - _peakBorderMargin.Bottom);
+				// line and margin 98 gives a height of 2.
+				_peakholdRect.Height = meterHeight - _peakBorderMargin.Bottom;
 			}
 			else
 			{
