@@ -113,7 +113,9 @@ namespace PRIRORA.GUIFramework.ModalDialog
 
             if (Owner != null)
             {
-                Owner.IsVisibleChanged += OwnerOnIsVisibleChanged;
+                var owner = Owner;
+                owner.IsVisibleChanged += OwnerOnIsVisibleChanged;
+                Closed += (s, e) => owner.IsVisibleChanged -= OwnerOnIsVisibleChanged;
             }
 
             UpdateDialog(displayData);
