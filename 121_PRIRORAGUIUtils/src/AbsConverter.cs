@@ -39,24 +39,24 @@ namespace PRIRORA.GUIUtils
         return Math.Abs((decimal)value);
       }
 
-      if (type == typeof(sbyte))
+      if (type == typeof(sbyte) && (sbyte)value != sbyte.MinValue)
       {
         return Math.Abs((sbyte)value);
       }
 
-      if (type == typeof(short))
+      if (type == typeof(short) && (short)value != short.MinValue)
       {
         return Math.Abs((short)value);
       }
 
       // Math.Abs throws OverflowException for int.MinValue, and the same holds for the other
       // integer minimums.
-      if (type == typeof(int))
+      if (type == typeof(int) && (int)value != int.MinValue)
       {
         return Math.Abs((int)value);
       }
 
-      if (type == typeof(long))
+      if (type == typeof(long) && (long)value != long.MinValue)
       {
         return Math.Abs((long)value);
       }
