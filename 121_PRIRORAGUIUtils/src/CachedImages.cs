@@ -111,13 +111,15 @@ namespace PRIRORA.GUIUtils
 
                         // This constructor throws if the file is missing or unreadable.
                         // AddImagesFromDir catches that per file, but AddBitmapFromFile does not.
-                        FileStream imageStreamSource = new FileStream(path, FileMode.Open, FileAccess.Read);
-
-                        image.BeginInit();
-                        // Embedded colour profiles are ignored when the picture is decoded.
-                        image.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
-                        image.StreamSource = imageStreamSource;
-                        image.EndInit();
+                        using (FileStream imageStreamSource = new FileStream(path, FileMode.Open, FileAccess.Read))
+                        {
+                            image.BeginInit();
+                            // Embedded colour profiles are ignored when the picture is decoded.
+                            image.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
+                            image.CacheOption = BitmapCacheOption.OnLoad;
+                            image.StreamSource = imageStreamSource;
+                            image.EndInit();
+                        }
                     
                         _cachedImages.Add(path, image);
                     }
