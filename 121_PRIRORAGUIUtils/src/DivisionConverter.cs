@@ -46,9 +46,8 @@ namespace PRIRORA.GUIUtils
 
       double denominator;
 
-      // The divisor is parsed from its text with the current thread culture, not the converter's
-      // culture argument.
-      if (!double.TryParse(parameter.ToString(), out denominator))
+      // The divisor is parsed invariantly, as markup writes it.
+      if (!double.TryParse(System.Convert.ToString(parameter, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out denominator))
       {
         ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "DivisionConverter: parameter must specify a divisor - the number by which the value will be divided - that can be parsed to double");
         return DependencyProperty.UnsetValue;
