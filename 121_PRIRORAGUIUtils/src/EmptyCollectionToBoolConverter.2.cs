@@ -33,10 +33,14 @@ namespace PRIRORA.GUIUtils
                 global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
-            // Only collections implementing ICollection<object> are recognized; a List<string> or
-            // a non-generic collection does not match and is logged as unsupported.
-            if(value is ICollection<object>)
+            // Only collections implementing ICollection or ICollection<object> are recognized; any
+            // other type does not match and is logged as unsupported.
+            if(value is System.Collections.ICollection)
             {                
+                return (value as System.Collections.ICollection).Count == 0;
+            }
+            else if(value is ICollection<object>)
+            {
                 return (value as ICollection<object>).Count == 0;
             }
             else
