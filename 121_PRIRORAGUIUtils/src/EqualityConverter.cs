@@ -41,7 +41,7 @@ namespace PRIRORA.GUIUtils
             {
               var first = Enum.GetName(enumerator, values[0]);
               var second = Enum.GetName(enumerator, values[1]);
-              return first == second || first != null && first.Equals(second);
+              return first != null ? first.Equals(second) : second == null && values[0].Equals(values[1]);
             }
             else if(values[0] is int || values[1] is int)
             {
