@@ -68,8 +68,8 @@ namespace PRIRORA.GUIUtils.HelperClasses
                 );
 
         /// <summary>
-        /// BorderThickness has no AffectsRender, AffectsMeasure or AffectsArrange flag. Changing it
-        /// at runtime does not redraw or re-lay out the border on its own.
+        /// BorderThickness affects measure and render. Changing it at runtime re-lays out and
+        /// redraws the border.
         /// </summary>
         public static readonly DependencyProperty BorderThicknessProperty =
             DependencyProperty.Register(
@@ -77,7 +77,9 @@ namespace PRIRORA.GUIUtils.HelperClasses
                 typeof(double),
                 typeof(CustomBorder),
                 new FrameworkPropertyMetadata(
-                    1.0
+                    1.0,
+                    FrameworkPropertyMetadataOptions.AffectsMeasure |
+                    FrameworkPropertyMetadataOptions.AffectsRender
                     )
                 );
 
