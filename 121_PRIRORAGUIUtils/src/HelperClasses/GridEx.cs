@@ -51,7 +51,7 @@ namespace PRIRORA.GUIUtils.HelperClasses
 
             grid.RowDefinitions.Clear();
 
-            string heights = e.NewValue.ToString();
+            string heights = e.NewValue as string;
             if (string.IsNullOrEmpty(heights)) return;
 
             foreach (string height in heights.Split(','))
@@ -89,7 +89,7 @@ namespace PRIRORA.GUIUtils.HelperClasses
 
             grid.ColumnDefinitions.Clear();
 
-            string widths = e.NewValue.ToString();
+            string widths = e.NewValue as string;
             if (string.IsNullOrEmpty(widths)) return;
 
             foreach (string width in widths.Split(','))
