@@ -57,7 +57,7 @@ namespace PRIRORA.GUIUtils.Images
             };
 
 		private static readonly Dictionary<ImageCategory, ImageFileFactory> s_ImageCaches;
-		private static readonly HashSet<string> s_AllowedImageExtns = new HashSet<string>{".jpg", ".jpeg", ".gif", ".bmp", ".png" }; 
+		private static readonly HashSet<string> s_AllowedImageExtns = new HashSet<string>(StringComparer.OrdinalIgnoreCase){".jpg", ".jpeg", ".gif", ".bmp", ".png" }; 
 		public static HashSet<string> AllowedImageExtns => s_AllowedImageExtns;
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace PRIRORA.GUIUtils.Images
 
 		public static void AddBitmapFromFile(ImageCategory category, string filepath)
 		{
-			// The extension check is case-sensitive, so "a.PNG" fails the assertion.
+			// The extension check ignores case, so "a.PNG" passes the assertion.
 			PriroraAssert.Assert(AllowedImageExtns.Contains(Path.GetExtension(filepath)),
 				"AddBitmapFromFile: unhandled file extension " + filepath);
 
@@ -244,15 +244,18 @@ namespace PRIRORA.GUIUtils.Images
 					{
 						var image = new BitmapImage();
 
-						// The stream is never closed here, so each cached image keeps its file
-						// open.
-						var fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+						// The image is fully read during EndInit, so the file is closed once
+						// loading ends.
+						using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+						{
 						image.BeginInit();
 						// Color profiles are ignored so that a malformed embedded profile does not
 						// stop decoding.
 						image.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
+						image.CacheOption = BitmapCacheOption.OnLoad;
 						image.StreamSource = fs;
 						image.EndInit();
+						}
 						// Frozen images can be shared across threads, which the shared cache
 						// relies on.
 						image.Freeze();
