@@ -68,9 +68,9 @@ namespace PRIRORA.GUIUtils.Images
                     break;
                 case BitmapImageCache.FxImageType.Meter:
                 case BitmapImageCache.FxImageType.SmallScreenMeter:
-                    // Meter types read values[2] and values[3] without a length check, so a
-                    // binding with only two values throws IndexOutOfRangeException.
-                    relUri = AddCommand(rackType, typeToConvertToImage, values[2], values[3]);
+                    // Meter types read values[2] and values[3]; a binding with fewer values
+                    // yields no image.
+                    relUri = values.Length >= 4 ? AddCommand(rackType, typeToConvertToImage, values[2], values[3]) : string.Empty;
                     break;
             }
 
