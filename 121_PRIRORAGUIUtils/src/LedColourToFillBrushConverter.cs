@@ -72,7 +72,7 @@ namespace PRIRORA.GUIUtils
             { LedColourType.Black, Brushes.Black },
         };
         /// <summary>
-        /// Reverse map for the "Saturated" and "SolidSemiTransparent" ConvertBack paths. Like the
+        /// Reverse map for the "Saturated" ConvertBack path. Like the
         /// map above, it matches by instance, and each value in the saturated table must be a
         /// distinct Brushes property.
         /// </summary>
@@ -81,11 +81,12 @@ namespace PRIRORA.GUIUtils
         #region Static Constructor
 
         /// <summary>
-        /// Runs once, before the first use of the type, so the saturated brushes are frozen before
+        /// Runs once, before the first use of the type, so the fill brushes are frozen before
         /// any conversion hands them out.
         /// </summary>
         static LedColourToFillBrushConverter()
         {
+            AppResourceHelpers.FreezeResources(s_brushesByLedColour.Values);
             AppResourceHelpers.FreezeResources(s_brushesByLedColourSaturated.Values);
         }
 
@@ -205,7 +206,7 @@ namespace PRIRORA.GUIUtils
                 else if(OrderResource(brushType, "SolidSemiTransparent"))
                 {
                     // NOTE: We map semi-transparent colours to plain colours for real use in DX (there's no transparency)
-                    if(s_ledColoursByBrushSaturated.TryGetValue(b, out ledColour))
+                    if(s_ledColoursByBrush.TryGetValue(b, out ledColour))
                     {
                         return ledColour;
                     }
