@@ -14,8 +14,8 @@ namespace PRIRORA.GUIUtils
 
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-      // Every value must be a boxed true; a null value throws, and an empty array gives true.
-      return values.All(v => v.Equals(true));
+      // Every value must be a boxed true; a null value or a null array gives false, and an empty array gives true.
+      return values != null && values.All(v => true.Equals(v));
     }
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
