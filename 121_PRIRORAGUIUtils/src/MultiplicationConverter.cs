@@ -39,11 +39,11 @@ namespace PRIRORA.GUIUtils
       }
 
       double multiplier;
-      if (double.TryParse(parameter?.ToString(), out multiplier))
+      if (double.TryParse(System.Convert.ToString(parameter, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out multiplier))
       {
         // In int mode the multiplier is truncated before multiplying, so 7 with "1.9" gives 7, not
         // 13.
-        return m_intMode ? ((int)value * (int)multiplier) : ((double)value * multiplier);
+        return m_intMode ? (object)((int)value * (int)multiplier) : ((double)value * multiplier);
       }
 
       ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "MultiplicationConverter: Cannot parse parameter to double");
