@@ -52,8 +52,8 @@ namespace PRIRORA.GUIUtils.Operator
                 return DependencyProperty.UnsetValue;
             }
 
-            double.TryParse(val.ToString(), out double val1);
-            double.TryParse(p.ToString(), out double val2);
+            double.TryParse(System.Convert.ToString(val, c), NumberStyles.Float | NumberStyles.AllowThousands, c, out double val1);
+            double.TryParse(System.Convert.ToString(p, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double val2);
 
             return val1 > val2;
         }
