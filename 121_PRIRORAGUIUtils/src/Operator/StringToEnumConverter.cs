@@ -34,7 +34,11 @@ namespace PRIRORA.GUIUtils.Operator
             {
                 return DependencyProperty.UnsetValue;
             }
-            // A null bound value throws here, because only the parameter is checked for null.
+            // A null bound value yields no value, like a missing parameter.
+            if (value == null)
+            {
+                return DependencyProperty.UnsetValue;
+            }
             return EnumConverterUtils.StringToEnum(value.ToString(), parameter as Type);	
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
