@@ -103,14 +103,14 @@ namespace PRIRORA.GUIUtils
       }
 
       /// <summary>
-      /// By default both flags are required. The option drops the RouteAddedForNonEspSource
+      /// By default both flags are required. The option drops the AllChildrenAreOnline
       /// requirement.
       /// </summary>
       private static bool IsRequestSuccessful(QueryResultFlags value)
       {
          if(!IgnoreAllChildrenAreOnline())
             return IsFlagSet(value, QueryResultFlags.RequestSucceeded) &&
-                IsFlagSet(value, QueryResultFlags.RouteAddedForNonEspSource);
+                IsFlagSet(value, QueryResultFlags.AllChildrenAreOnline);
          return IsFlagSet(value, QueryResultFlags.RequestSucceeded);
       }
    }
