@@ -82,18 +82,18 @@ namespace PRIRORA.GUIUtils
                         switch(instruction[0])
                         {
                            case '/':
-                              // Results are written with the culture argument but read back by
+                              // Results are written and read back by
                               // double.Parse with the current culture.
-                              stack.Push((operand1 / operand2).ToString(culture));
+                              stack.Push((operand1 / operand2).ToString());
                               break;
                            case '+':
-                              stack.Push((operand1 + operand2).ToString(culture));
+                              stack.Push((operand1 + operand2).ToString());
                               break;
                            case '-':
-                              stack.Push((operand1 - operand2).ToString(culture));
+                              stack.Push((operand1 - operand2).ToString());
                               break;
                            case '*':
-                              stack.Push((operand1 * operand2).ToString(culture));
+                              stack.Push((operand1 * operand2).ToString());
                               break;
                         }
 
