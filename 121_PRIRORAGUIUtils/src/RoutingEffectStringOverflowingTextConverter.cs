@@ -43,7 +43,7 @@ namespace PRIRORA.GUIUtils
 			// falls through.
 			var strings = (values[1] as string ?? string.Empty).Split('\n');
 
-			if (strings[0].StartsWith("Rack"))
+			if (values.Length == 3 && strings[0].StartsWith("Rack"))
 			{
 				if (strings.Length == 1)
 				{
