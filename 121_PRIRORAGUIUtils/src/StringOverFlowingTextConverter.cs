@@ -49,6 +49,8 @@ namespace PRIRORA.GUIUtils
                 {
                     case OverflowTextFrameworkControl.TextBlock:
                         TextBlock tb = values[0] as TextBlock;
+                        if (tb == null)
+                            return displayString;
                         // Trimming is turned off so the control shows the compacted text at full
                         // length and does not add an ellipsis to it.
                         tb.TextTrimming = TextTrimming.None; //override the text trimming to let us format the width
@@ -58,6 +60,8 @@ namespace PRIRORA.GUIUtils
                           tb.FontFamily, tb.FontStyle, tb.FontWeight, tb.FontStretch, tb.FontSize, isDataAvailable);
                     case OverflowTextFrameworkControl.TextBox:
                         TextBox tbx = values[0] as TextBox;
+                        if (tbx == null)
+                            return displayString;
                         return CompactToWidth(displayString, double.IsNaN(tbx.Width) ? tbx.ActualWidth : tbx.Width,
                           tbx.FontFamily, tbx.FontStyle, tbx.FontWeight, tbx.FontStretch, tbx.FontSize, isDataAvailable);
                 }
