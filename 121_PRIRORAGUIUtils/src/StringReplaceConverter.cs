@@ -50,11 +50,16 @@ namespace PRIRORA.GUIUtils
         return DependencyProperty.UnsetValue;
       }
 
-      // Enum values are turned into their names; any other value that is not a string makes the
-      // cast throw.
+      // Enum values are turned into their names; any other value that is not a string is rejected.
       string valueAsString = value.GetType().IsEnum
         ? value.ToString()
-        : (string)value;
+        : value as string;
+
+      if (valueAsString == null)
+      {
+        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | value must be a string or an enum.");
+        return DependencyProperty.UnsetValue;
+      }
 
       // An empty old value makes String.Replace throw an ArgumentException.
       return valueAsString.Replace(oldAndNew[0], oldAndNew[1]);
