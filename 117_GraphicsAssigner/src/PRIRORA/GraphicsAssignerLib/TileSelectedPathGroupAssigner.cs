@@ -40,7 +40,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // The list holds one entry per regular from min to max inclusive, so min 3 and max 6
             // gives capacity 4; a max below min leaves the list empty and the assigner drives no
             // control groups.
-            m_controlGroups = new List<ControlGroup>(1 + controlGroupMaxRegular - controlGroupMinRegular);
+            m_controlGroups = new List<ControlGroup>(Math.Max(0, 1 + controlGroupMaxRegular - controlGroupMinRegular));
             for (int regular = controlGroupMinRegular; regular <= controlGroupMaxRegular; regular++)
             {
                 ControlGroupId controlGroupId = new ControlGroupId(controlGroupName, controlGroupRegularity, regular, ControlGroupIndex);
