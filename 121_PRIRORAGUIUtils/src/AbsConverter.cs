@@ -49,8 +49,8 @@ namespace PRIRORA.GUIUtils
         return Math.Abs((short)value);
       }
 
-      // Math.Abs throws OverflowException for int.MinValue, and the same holds for the other
-      // integer minimums.
+      // Math.Abs throws OverflowException for the integer minimums, so those fall through to the
+      // error below.
       if (type == typeof(int) && (int)value != int.MinValue)
       {
         return Math.Abs((int)value);
