@@ -48,13 +48,14 @@ namespace PRIRORA.GUIUtils
             {
                 // Start is the index just after the start marker. For "a[bc]d" with "[" and "]",
                 // start is 1 + 1 = 2, end is 4, and the result is "bc".
-                int start = sourceString.IndexOf(StartSplitString) + StartSplitString.Length;
+                int startIndex = sourceString.IndexOf(StartSplitString);
+                int start = startIndex + StartSplitString.Length;
 
                 int end = sourceString.IndexOf(EndSplitString);
 
                 // If the markers are out of order or do not enclose any text, the whole string is
                 // shown.
-                if (start >= end)
+                if (startIndex < 0 || start >= end)
                 {
                     return sourceString;
                 }
