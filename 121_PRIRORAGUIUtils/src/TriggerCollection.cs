@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Microsoft.Xaml.Behaviors;
@@ -13,6 +14,7 @@ namespace PRIRORA.GUIUtils
 
 
     private DependencyObject _AssociatedObject;
+    private List<Trigger> _AttachedItems = new List<Trigger>();
 
 
     #endregion
@@ -28,10 +30,16 @@ namespace PRIRORA.GUIUtils
       // already attached are skipped, so Attach does not throw for them.
       if (this.AssociatedObject != null)
       {
+        // Triggers removed from the collection are detached from the host.
+        foreach (Trigger item in _AttachedItems.Where(item => !this.Contains(item) && item.AssociatedObject != null).ToList())
+        {
+          item.Detach();
+        }
         foreach (Trigger item in this.Where(item => item.AssociatedObject == null))
         {
           item.Attach(this.AssociatedObject);
         }
+        _AttachedItems = this.ToList();
       }
     }
 
@@ -57,6 +65,7 @@ namespace PRIRORA.GUIUtils
       {
         item.Attach(AssociatedObject);
       }
+      _AttachedItems = this.ToList();
     }
 
     /// <summary>
@@ -70,6 +79,7 @@ namespace PRIRORA.GUIUtils
       {
         item.Detach();
       }
+      _AttachedItems = new List<Trigger>();
     }
     #endregion
     #region  Properties
