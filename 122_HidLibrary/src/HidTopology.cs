@@ -120,10 +120,12 @@ namespace HidLibrary
                     if (isConnected != this.wasConnected)
                     {
                         // Handlers run on the polling thread. A slow handler delays the next poll.
-                        if (isConnected && this.connectedHandlers != null)
-                            this.connectedHandlers.Invoke();
-                        else if (!isConnected && this.disconnectedHandlers != null)
-                            this.disconnectedHandlers.Invoke();
+                        ComponentDictionary connected = this.connectedHandlers;
+                        EditorToken disconnected = this.disconnectedHandlers;
+                        if (isConnected && connected != null)
+                            connected.Invoke();
+                        else if (!isConnected && disconnected != null)
+                            disconnected.Invoke();
                         // Updated only after the handlers have run. If a handler throws, the
                         // change stays unrecorded and the event fires again on the next poll.
                         this.wasConnected = isConnected;
@@ -137,10 +139,13 @@ namespace HidLibrary
                 catch (Exception exception)
                 {
                     Tracer.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "DeviceEventMonitor: Got exception: {0}", exception);
-                    // Without this flag the exception is only traced, and the poll chain stops
-                    // because DetachMethod is not reached.
+                    // Without this flag the exception is only traced, and the next poll is
+                    // still scheduled.
                     if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                         throw;
+                    Thread.Sleep(500);
+                    if (this.device.MonitorDeviceEvents)
+                        this.DetachMethod();
                 }
             }
             finally
@@ -281,7 +286,7 @@ namespace HidLibrary
 
         private static string GetHcdDriverKeyName(IntPtr hostHandle)
         {
-            byte[] byteArray = HidTopology.SendIoctl(hostHandle, HidTopology.IoctlGetHcdDriverKeyName, 200U);
+            byte[] byteArray = HidTopology.SendIoctl(hostHandle, HidTopology.IoctlGetHcdDriverKeyName, (uint) Marshal.SizeOf(typeof (HidTopology.UsbDriverKeyName)));
             // Pinned so the address stays fixed while PtrToStructure reads it. The handle is freed
             // straight after.
             GCHandle gcHandle = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
@@ -328,7 +333,7 @@ namespace HidLibrary
 
         private static string GetRootHubName(IntPtr hostHandle)
         {
-            byte[] byteArray = HidTopology.SendIoctl(hostHandle, HidTopology.IoctlGetRootHubName, 200U);
+            byte[] byteArray = HidTopology.SendIoctl(hostHandle, HidTopology.IoctlGetRootHubName, (uint) Marshal.SizeOf(typeof (HidTopology.UsbDriverKeyName)));
             GCHandle gcHandle = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
             HidTopology.UsbDriverKeyName driverKeyName = (HidTopology.UsbDriverKeyName) Marshal.PtrToStructure(gcHandle.AddrOfPinnedObject(), typeof (HidTopology.UsbDriverKeyName));
             gcHandle.Free();
@@ -427,7 +432,7 @@ namespace HidLibrary
                 xmlFileSettings.parentName = (uint) num;
                 RegistryEditor.XmlFileSettings xmlFileSettings2 = xmlFileSettings;
                 byte[] msgBuffer = HidTopology.SerializeMessage<RegistryEditor.XmlFileSettings>(xmlFileSettings2);
-                byte[] byteArray = HidTopology.SendIoctl(hubHandle, HidTopology.IoctlGetNodeConnectionInformationEx, msgBuffer, 200U);
+                byte[] byteArray = HidTopology.SendIoctl(hubHandle, HidTopology.IoctlGetNodeConnectionInformationEx, msgBuffer, (uint) Marshal.SizeOf(typeof (RegistryEditor.XmlFileSettings)));
                 GCHandle gcHandle = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
                 RegistryEditor.XmlFileSettings xmlFileSettings3 = (RegistryEditor.XmlFileSettings) Marshal.PtrToStructure(gcHandle.AddrOfPinnedObject(), typeof (RegistryEditor.XmlFileSettings));
                 gcHandle.Free();
