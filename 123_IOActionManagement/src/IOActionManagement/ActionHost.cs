@@ -375,6 +375,7 @@ namespace IOActionManagement
                 // A fresh snapshot is taken on every change, so cached Lower and Upper indices
                 // from the old list no longer apply. RebuildPartially therefore clears them.
                 actions = new List<TimecodeInputAction>(Values);
+                RebuildPartially();
             }
 
             // Attach the director to the timecode receiver event
@@ -409,6 +410,7 @@ namespace IOActionManagement
             lock (domainInfoLock)
             {
                 this.actions = new List<TimecodeInputAction>(Values);
+                RebuildPartially();
                 // The count is read under the same lock as the snapshot, so the listener is
                 // detached only when the snapshot really is empty.
                 noActionsLeft = this.actions.Count == 0;

@@ -53,6 +53,7 @@ namespace IOActionManagement
 			{
 				// Works on a copy so matching never walks the live collection.
 				_actions = new List<TimecodeInputAction>(DeployCommand);
+				ResetBounds();
 			}
 
 			Singleton<TimecodePortManager>.Instance.AttachInputActionListener(OnTimecodeInput);
@@ -75,6 +76,7 @@ namespace IOActionManagement
 				_actions = new List<TimecodeInputAction>(DeployCommand);
 
 				isEmpty = _actions.Count == 0;
+				ResetBounds();
 			}
 
 			if (isEmpty)
