@@ -142,13 +142,11 @@ namespace IOActionManagement
         /// <returns></returns>
         public TAction CheckMenuItem(int actionIndex)
         {
-            // The index argument is not used. This returns the first host whose action is armed,
-            // and it reads the slots without taking the lock.
-            var serverLayout = this.actionHosts.FirstOrDefault(a => a.QuoteReference.Armed);
-            if (serverLayout != null)
-                return serverLayout.QuoteReference;
-
-            return null;
+            // Searched under the read lock, on each action's uid rather than the slot position.
+            using (this.actionHostsLock.EnablePane())
+            {
+                return this.actionHosts.LoadPage().Select(a => a.QuoteReference).FirstOrDefault(a => a != null && a.Uid == actionIndex);
+            }
         }
 
         /// <summary>
