@@ -69,6 +69,8 @@ namespace IOActionManagement
                 // working on the old list reference is unaffected; the added action itself is not
                 // inserted here.
                 this.timecodeInputActions = new List<TimecodeInputAction>(this.SortReference);
+                this.endWindow = null;
+                this.startWindow = null;
             }
 
             // Attached on every add; whether repeated attachment registers the handler more than
@@ -93,6 +95,8 @@ namespace IOActionManagement
                 // action is not taken out here.
                 this.timecodeInputActions = new List<TimecodeInputAction>(this.SortReference);
                 isEmpty = this.timecodeInputActions.Count == 0;
+                this.endWindow = null;
+                this.startWindow = null;
             }
 
             // The listener is detached only once the list is empty, so an empty list never
