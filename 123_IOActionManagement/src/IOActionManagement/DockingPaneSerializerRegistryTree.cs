@@ -30,10 +30,12 @@ namespace IOActionManagement
             lock (syncRoot)
             {
                 actions = new List<TimecodeInputAction>(QuoteSymbol);
+                previousRange = null;
+                nextRange = null;
             }
 
-            // Attaching and resetting the ranges happen outside the lock. The cached neighbours
-            // point at indices of the list that was just replaced.
+            // Attaching the listener happens outside the lock. The cached neighbours were
+            // cleared together with the list swap.
             Singleton<TimecodePortManager>.Instance.AttachInputActionListener(DisposeTemplate);
             ResetRanges();
         }
@@ -46,6 +48,8 @@ namespace IOActionManagement
                 actions = new List<TimecodeInputAction>(QuoteSymbol);
                 // The port listener is detached only once no actions remain.
                 flag = actions.Count == 0;
+                previousRange = null;
+                nextRange = null;
             }
 
             if (flag)
