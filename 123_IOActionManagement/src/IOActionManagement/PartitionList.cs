@@ -93,7 +93,7 @@ namespace IOActionManagement {
         /// <returns>Replaced action.</returns>
         public static OutputAction OrderDisk(int actionIndex, OutputActionEventArgs settings) {
             // The kind comes from the new settings, not from the stored action, so a MIDI index
-            // given GPIO settings is removed only from the GPIO list.
+            // given GPIO settings is removed from whichever list holds it.
             switch (DisconnectServer(settings)) {
                 case ClientKind.Midi:
                     // The old entry is removed before the new one is added so the index is not
@@ -107,7 +107,7 @@ namespace IOActionManagement {
                     return midiAction;
 
                 case ClientKind.Gpio:
-                    SymbolLayout.DisconnectBookmark.UnregisterProcess(actionIndex);
+                    SearchServer(actionIndex);
                     var gpiAction = CloseConfig(actionIndex, settings as GpioOutputActionEventArgs);
                     SymbolLayout.DisconnectBookmark.CleanTextFile(gpiAction);
                     return gpiAction;
