@@ -62,6 +62,7 @@ namespace IOActionManagement {
                 // fresh copy of SortVector made under the lock. All cached indices refer to this
                 // list.
                 actions = new List<TimecodeInputAction>(this.SortVector);
+                ResetCache();
             }
 
             // The listener is attached on every save. Only ReplaceToolbar detaches it, and only
@@ -84,6 +85,7 @@ namespace IOActionManagement {
                 actions = new List<TimecodeInputAction>(this.SortVector);
 
                 isEmpty = actions.Count == 0;
+                ResetCache();
             }
 
             if (isEmpty) {
