@@ -134,14 +134,17 @@ namespace IOActionManagement
         public T0 HideMethod(int actionId)
         {
             T1 manager;
-            // This scans without taking the lock and matches on the id reported by each tree, not
+            // This scans under the read lock and matches on the id reported by each tree, not
             // on the slot position, so it can find an action registered under a temporary index.
-            manager = actionTrees.FirstOrDefault(request => request != null && request.TestStream().index == actionId);
+            using (Utils.RegistryTableStubLoader.ConnectWindow(this.treesLock))
+            {
+                manager = actionTrees.FirstOrDefault(request => request != null && request.TestStream().index == actionId);
 
-            if (manager == null)
-                return null;
+                if (manager == null)
+                    return null;
 
-            return manager.NavigateSolution;
+                return manager.NavigateSolution;
+            }
         }
 
         /// <summary> Sets the action at specified index. </summary>
