@@ -64,6 +64,8 @@ namespace IOActionManagement
                 // Rebuilds the cache from the sorted copy. The cursor code below depends on this
                 // order, so timecodes must sort the same way SortOn does.
                 m_cache = new List<TimecodeInputAction>(this.FormatVector);
+                m_ahead = null;
+                m_behind = null;
             }
 
             // hookup the event we want to process
@@ -83,6 +85,8 @@ namespace IOActionManagement
                 // The listener is detached only once the cache is empty, so the last removal stops
                 // all timecode processing.
                 m_cache = new List<TimecodeInputAction>(this.FormatVector);
+                m_ahead = null;
+                m_behind = null;
                 shouldRemove = m_cache.Count == 0;
             }
 
