@@ -34,7 +34,10 @@ namespace IOActionManagement
             // Refreshes the snapshot so the index-based ranges point into a list that matches the
             // registry.
             lock (this.syncRoot)
+            {
                 this.timecodeActions = new List<TimecodeInputAction>((IEnumerable<TimecodeInputAction>)this.SortedActions);
+                this.ResetRanges();
+            }
             // Attaches the listener on every registration; it is detached only once the registry
             // becomes empty.
             Singleton<TimecodePortManager>.Instance.AttachInputActionListener(new EventHandler<TimecodeInputEventArgs>(this.OnTimecodeInput));
@@ -50,6 +53,7 @@ namespace IOActionManagement
             {
                 this.timecodeActions = new List<TimecodeInputAction>((IEnumerable<TimecodeInputAction>)this.SortedActions);
                 isEmpty = this.timecodeActions.Count == 0;
+                this.ResetRanges();
             }
             // Detaches with a fresh delegate, which matches the attached one because it wraps the
             // same instance method.
