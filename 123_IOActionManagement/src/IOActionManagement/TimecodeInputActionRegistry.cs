@@ -41,8 +41,9 @@ namespace IOActionManagement
             lock (this.syncRoot)
             {
                 timecodeActions = new List<TimecodeInputAction>(Actions);
+                ResetGroups();
             }
-            // This runs on every registration, so the listener is attached once per added action.
+            // This runs on every registration; the port manager ignores a listener already attached.
             Singleton<TimecodePortManager>.Instance.AttachInputActionListener(OnTimecodeInput);
             ResetGroups();
         }
@@ -54,6 +55,7 @@ namespace IOActionManagement
             {
                 timecodeActions = new List<TimecodeInputAction>(Actions);
                 isEmpty = timecodeActions.Count == 0;
+                ResetGroups();
             }
             // The listener is detached only when the last action is gone.
             if (isEmpty)
