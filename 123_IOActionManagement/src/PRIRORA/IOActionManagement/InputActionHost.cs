@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
@@ -367,12 +368,12 @@ namespace PRIRORA.IOActionManagement
         }
 
         /// <summary>
-        /// Not thread-safe: concurrent callers can receive the same Uid. After Int32.MinValue it
+        /// Thread-safe: concurrent callers each receive a distinct Uid. After Int32.MinValue it
         /// wraps to Int32.MaxValue in an unchecked context.
         /// </summary>
         private static int NextUid()
         {
-            return mNextUid--;
+            return unchecked(Interlocked.Decrement(ref mNextUid) + 1);
         }
 
         private static TimecodeInputAction CreateAction(int uid, TimecodeInputActionEventArgs settings, InputAction.FireHandler handler)
