@@ -117,9 +117,9 @@ namespace PRIRORA.IOActionManagement
         {
             // Searched without the lock; the first match in slot order wins if two slots share a
             // Uid.
-            TActionHost actionChannel = _actions.FirstOrDefault(h => h != null && h.Action != null && h.Action.Uid == actionUid);
+            TAction action = _actions.WhereNotNull().Select(h => h.Action).FirstOrDefault(a => a != null && a.Uid == actionUid);
 
-            return actionChannel != null ? actionChannel.Action : null;
+            return action;
         }
 
         public void ConfigureAction(int actionIndex, TActionSettings actionSettings)
@@ -373,13 +373,14 @@ namespace PRIRORA.IOActionManagement
         {
             int actionIndex = -1;
 
-            // ActionHosts returns a new copy on every access, so each access inside this loop can
-            // see a different state of the slots.
-            for (int i = 0; i < ActionHosts.Length; i++)
+            // ActionHosts returns a new copy on every access, so it is read once before this loop.
+            InputActionHost[] actionHosts = ActionHosts;
+            for (int i = 0; i < actionHosts.Length; i++)
             {
-                if (ActionHosts[i] != null && ActionHosts[i].Action != null)
+                InputAction action = actionHosts[i] != null ? actionHosts[i].Action : null;
+                if (action != null)
                 {
-                    EventInfo eventInfo = ActionHosts[i].Action.Data as EventInfo;
+                    EventInfo eventInfo = action.Data as EventInfo;
                     EventModuleInfo eventModuleInfo = eventInfo as EventModuleInfo;
                     // A plain EventInfo matches only a null module id; an EventModuleInfo matches
                     // only its own module id.
@@ -478,11 +479,13 @@ namespace PRIRORA.IOActionManagement
         {
             int actionIndex = -1;
 
-            for (int i = 0; i < ActionHosts.Length; i++)
+            OutputActionHost[] actionHosts = ActionHosts;
+            for (int i = 0; i < actionHosts.Length; i++)
             {
-                if (ActionHosts[i] != null && ActionHosts[i].Action != null)
+                OutputAction action = actionHosts[i] != null ? actionHosts[i].Action : null;
+                if (action != null)
                 {
-                    EventInfo eventInfo = ActionHosts[i].Action.Data as EventInfo;
+                    EventInfo eventInfo = action.Data as EventInfo;
                     EventModuleInfo eventModuleInfo = eventInfo as EventModuleInfo;
                     if (eventInfo != null && eventInfo.EventUniqueId == eventUniqueId && ((eventModuleInfo == null && eventModuleUniqueId == null) || (eventModuleInfo != null && eventModuleInfo.EventModuleUniqueId == eventModuleUniqueId)))
                     {
