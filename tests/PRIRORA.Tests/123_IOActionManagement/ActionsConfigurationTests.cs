@@ -118,6 +118,19 @@ namespace PRIRORA.Tests.IOActionManagement
         }
 
         [Fact]
+        public void Editing_an_output_action_with_settings_of_another_kind_moves_its_uid_to_that_kinds_store()
+        {
+            var midi = OutputActionManager.Create(new MidiOutputActionEventArgs(MidiMessage.BuildProgramChange(0, 1), true, false, false));
+
+            var edited = OutputActionManager.Edit(midi.Uid, new EventOutputActionEventArgs(new EventInfo(1), true, false));
+
+            Assert.Equal(midi.Uid, edited.Uid);
+            Assert.Same(edited, OutputActionManager.GetInputAction(midi.Uid));
+            OutputActionManager.Delete(midi.Uid);
+            Assert.Null(OutputActionManager.GetInputAction(midi.Uid));
+        }
+
+        [Fact]
         public void Slots_out_of_range_unknown_settings_and_a_disposed_input_configuration_are_refused()
         {
             var inputs = new MultiInputActionsConfiguration(1, Ignore);

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using IOActionManagement;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;
@@ -87,12 +88,16 @@ namespace PRIRORA.IOActionManagement
 		}
 
 		/// <summary>
-		/// The kind comes from args, not from uid, so the old entry is removed only from the store
-		/// matching the new args.
+		/// The kind comes from args, not from uid; an old entry held in another store is removed
+		/// first.
 		/// </summary>
 		public static OutputAction Edit(int uid, OutputActionEventArgs args)
 		{
 			ActionType actionType = GetActionType(args);
+			if (actionType != ActionType.None && GetActionType(uid) != actionType)
+			{
+				Delete(uid);
+			}
 			switch (actionType)
 			{
 				case ActionType.MIDI:
@@ -182,7 +187,7 @@ namespace PRIRORA.IOActionManagement
 		private static int NextActionNumber()
 		{
 			// Post-decrement: the first call returns Int32.MaxValue.
-			return OutputActionManager.actionNumber--;
+			return Interlocked.Decrement(ref OutputActionManager.actionNumber) + 1;
 		}
 
 		private static MidiOutputAction CreateAction(int uid, MidiOutputActionEventArgs settings)
