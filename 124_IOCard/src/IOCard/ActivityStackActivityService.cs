@@ -199,12 +199,14 @@ namespace PRIRORA.IOCard
 		{
 			var srcEnabled = pair.SrcEnabledParameter;
 			
+			SrcEnabledParameter = srcEnabled;
 			ClockSelectionParameter = pair.ClockSelectionParameter;
 			RateParameter = pair.RateParameter;
 			
 			srcEnabled.ValueUpdated += OnSrcEnabledUpdated;
 		}
 
+		private DeviceParameter<bool> SrcEnabledParameter { get; set; }
 		private DeviceParameter<bool> ClockSelectionParameter { get; set; }
 		private DeviceParameter<Rate> RateParameter { get; set; }
 
@@ -264,6 +266,12 @@ namespace PRIRORA.IOCard
         {
             if (disposing)
             {
+				var srcEnabled = SrcEnabledParameter;
+				if (srcEnabled != null)
+				{
+					srcEnabled.ValueUpdated -= OnSrcEnabledUpdated;
+					SrcEnabledParameter = null;
+				}
 				ClockSelectionParameter = null;
 				RateParameter = null;
             }
