@@ -31,6 +31,8 @@ namespace PRIRORA.IOCard
         private DomainDesignerRegistryTree<bool> clockSelectionParameter;
         private DomainDesignerRegistryTree<RensaviaOutputPairSettings.Rate> rateParameter;
 
+        private Action detachSampleHandler;
+
         /// <summary>
         /// Initializes a new instance of the AddinHelperRegistryTree class.
         /// </summary>
@@ -45,6 +47,7 @@ namespace PRIRORA.IOCard
             this.RateParameter = config.DisposeDiskAndTestStream;
 
             sampleParameter.ValueUpdated += SampleParameter_ValueUpdated;
+            this.detachSampleHandler = () => sampleParameter.ValueUpdated -= SampleParameter_ValueUpdated;
         }
 
         private DomainDesignerRegistryTree<bool> ClockSelectionParameter
@@ -122,6 +125,12 @@ namespace PRIRORA.IOCard
         {
             if (disposing)
             {
+                if (this.detachSampleHandler != null)
+                {
+                    this.detachSampleHandler();
+                    this.detachSampleHandler = null;
+                }
+
                 // Once these are null, later sample events do nothing.
                 this.ClockSelectionParameter = null;
                 this.RateParameter = null;
