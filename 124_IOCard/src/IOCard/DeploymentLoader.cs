@@ -70,8 +70,8 @@ namespace PRIRORA.IOCard
             // Registered under its own key so it is found with the other memories; a later
             // ListAddin item with the same key makes Dictionary.Add throw.
             activeCaption.Add( TestModeWord.FormatCondition, TestModeWord );
-            // This handler is never detached here, so the partition holds a reference to this card
-            // beyond Dispose.
+            // This handler is detached in Dispose, so the partition does not hold a reference to
+            // this card beyond it.
             SelectProcess.previousData += OpenActivity;
 
             ReplaceEditor();
@@ -448,6 +448,7 @@ namespace PRIRORA.IOCard
                     Utils.ActionConverterPaneSite.LoadMenuItem( this.Dacs );
                     Utils.ActionConverterPaneSite.LoadMenuItem( this.RensaviaInputPairs );
                     Utils.ActionConverterPaneSite.LoadMenuItem( this.RensaviaOutputPairs );
+                    SelectProcess.previousData -= OpenActivity;
                     this.ReduceDirectory.Clear();
                     // Clearing the event drops references held by subscribers.
                     this.previousNames = null;
