@@ -69,13 +69,14 @@ namespace PRIRORA.IOCard
             // state as it is, because the cache is never emptied again.
             bool wasEmpty = !urlSetAndcancelInitialized.HasValue;
             urlSetAndcancelInitialized = nativeValue;
+            bool changed = base.ProcessNativeValue(nativeValue);
             if(wasEmpty)
             {
                 SearchActivatorAndTestStream();
             }
             // Re-entry through CheckActivatorAndTestStream lands here with the cache already
             // filled, so it never recurses into the enable check.
-            return base.ProcessNativeValue(nativeValue);
+            return changed;
         }
 
         /// <summary>
