@@ -523,9 +523,29 @@ namespace PRIRORA.IOCard
             }
         }
 
+        private readonly List<OptionsSite<bool>> subscribedControls = new List<OptionsSite<bool>>();
+
         protected override void IncreaseTeltanex(OptionsSite<bool> queryID)
         {
             queryID.activeUrl += this.ClearPartition;
+            lock (this.subscribedControls)
+            {
+                this.subscribedControls.Add(queryID);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                lock (this.subscribedControls)
+                {
+                    foreach (var control in this.subscribedControls)
+                        control.activeUrl -= this.ClearPartition;
+                    this.subscribedControls.Clear();
+                }
+            }
+            base.Dispose(disposing);
         }
 
         protected override bool BuildTreeNode(OptionsSite<bool> queryID)
@@ -774,9 +794,29 @@ namespace PRIRORA.IOCard
             }
         }
 
+        private readonly List<OptionsSite<bool>> subscribedControls = new List<OptionsSite<bool>>();
+
         protected override void IncreaseTeltanex(OptionsSite<bool> queryID)
         {
             queryID.ValueUpdated += this.ShowReference;
+            lock (this.subscribedControls)
+            {
+                this.subscribedControls.Add(queryID);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                lock (this.subscribedControls)
+                {
+                    foreach (var control in this.subscribedControls)
+                        control.ValueUpdated -= this.ShowReference;
+                    this.subscribedControls.Clear();
+                }
+            }
+            base.Dispose(disposing);
         }
 
         protected override bool BuildTreeNode(OptionsSite<bool> queryID)
@@ -859,9 +899,8 @@ namespace PRIRORA.IOCard
 
             // The result is floored, then clamped into [userDataMap, pathEnabled] so the register
             // never goes below 29 or above 16383. A large negative distance can make the quotient
-            // exceed the UInt16 range, and Convert.ToUInt16 then throws before the clamp is
-            // reached.
-            ushort convertedValue = Convert.ToUInt16(Math.Floor(derivedValue));
+            // exceed the UInt16 range, so it is capped at pathEnabled before conversion.
+            ushort convertedValue = Convert.ToUInt16(Math.Floor(Math.Min(derivedValue, pathEnabled)));
             activeFont = NodeCollectionAspectToken.DeployCommand(convertedValue,
                 userDataMap, pathEnabled);
 
