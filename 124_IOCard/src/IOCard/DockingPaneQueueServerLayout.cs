@@ -91,6 +91,8 @@ namespace PRIRORA.IOCard
             // index counts through that joined list. With two cards of 8 ADCs each, index 10 is
             // the third channel of the second card. An index past the end, or a negative one,
             // gives null rather than throwing.
+            if (index < 0)
+                return null;
             return ToolboxOptionsServerLayout.LoadPage(host.HostedIOCards).SelectMany(card => getChannels(card) ?? Enumerable.Empty<T>()).Skip(index).Take(1).FirstOrDefault();
         }
         #region ADC

@@ -63,6 +63,18 @@ namespace PRIRORA.Tests.IOCard
         }
 
         [Fact]
+        public void SettingsAtANegativeIndexReachNoAdc()
+        {
+            using (var host = TwoCards(out _))
+            {
+                Assert.False(host.TryApplyIOSettings(-1, new AdcSettings { PhantomPower = true }));
+
+                Assert.Equal(0x0000, host.Word(0x100 + 34));
+                Assert.False(host.AdcSettings().First().PhantomPower);
+            }
+        }
+
+        [Fact]
         public void AListOfSettingsIsAppliedByPosition()
         {
             using (var host = TwoCards(out _))

@@ -237,6 +237,9 @@ namespace PRIRORA.IOCard
         /// </summary>
         private static TSettings GetIOAtIndex<TSettings>(this IHostsIOCards host, Func<CardDriver, IEnumerable<TSettings>> selector, int index) where TSettings : class
         {
+            if (index < 0)
+                return null;
+
             // Null cards are skipped here rather than ending the scan, so an index can reach IOs
             // of cards that come after a null one. SelectSettings stops at that null instead, so
             // its positions can differ from these indices.
