@@ -434,7 +434,7 @@ namespace PRIRORA.IOCard
 			// Dividing by the ratio makes more gain give a smaller register value, which is the
 			// reverse of the usual scale.
 			double rawValue = MaximumNativeValue / ratio;
-			ushort value = Convert.ToUInt16(Math.Floor(rawValue));
+			ushort value = Convert.ToUInt16(Math.Floor(Math.Min(rawValue, (double) MaximumNativeValue)));
 			nativeValue = Utils.TextFileInvokerStubLoader.ConnectWindow<ushort>(value, MinimumNativeValue, MaximumNativeValue);
 
 			if (filterHandle.Switch.ShouldTrace(TraceEventType.Verbose)) {
