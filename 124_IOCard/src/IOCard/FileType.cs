@@ -411,6 +411,8 @@ namespace PRIRORA.IOCard
                 DeployEditor.Clear();
 
                 firmwareVersionChanged = null;
+
+                captionList.lastWindow -= ToggleTeltanex;
             }
             finally
             {
