@@ -96,6 +96,10 @@ namespace PRIRORA.IOCard
 
         protected abstract void ReducePackage( DomainDesignerRegistryTree<bool> offsetter );
 
+        protected virtual void ReleasePackage( DomainDesignerRegistryTree<bool> offsetter )
+        {
+        }
+
         protected abstract bool ShowAction( DomainDesignerRegistryTree<bool> offsetter );
 
         public override bool ConvertFormattedValueToNativeValue( double formattedValue , out ushort nativeValue )
@@ -156,7 +160,7 @@ namespace PRIRORA.IOCard
         }
 
         /// <summary>
-        /// Clearing the map leaves the change handlers subscribed on the switches.
+        /// Removes the change handlers from the switches and clears the map.
         /// </summary>
         protected override void Dispose( bool disposing )
         {
@@ -166,6 +170,10 @@ namespace PRIRORA.IOCard
                 {
                     lock( offsetters )
                     {
+                        foreach( var key in offsetters.Keys )
+                        {
+                            ReleasePackage( key );
+                        }
                         offsetters.Clear();
                     }
                 }
@@ -189,6 +197,11 @@ namespace PRIRORA.IOCard
         {
             // Any switch change recomputes the total from every switch.
             offsetter.valuesMapAndcancelInitialized += OnOffsetterChanged;
+        }
+
+        protected override void ReleasePackage( DomainDesignerRegistryTree<bool> offsetter )
+        {
+            offsetter.valuesMapAndcancelInitialized -= OnOffsetterChanged;
         }
 
         protected override bool ShowAction( DomainDesignerRegistryTree<bool> offsetter )

@@ -42,6 +42,11 @@ namespace PRIRORA.IOCard.Adc
             deviceParameter.ConfirmedValueUpdated += OnConfirmedValueUpdated;
         }
 
+        protected override void DetachValueChangedHandler(DeviceParameter<bool> deviceParameter)
+        {
+            deviceParameter.ConfirmedValueUpdated -= OnConfirmedValueUpdated;
+        }
+
         protected override bool SelectValue(DeviceParameter<bool> deviceParameter)
         {
             return deviceParameter.ConfirmedFormattedValue;
@@ -105,6 +110,11 @@ namespace PRIRORA.IOCard.Adc
         protected override void AttachValueChangedHandler(DeviceParameter<bool> deviceParameter)
         {
             deviceParameter.ValueUpdated += OnValueUpdated;
+        }
+
+        protected override void DetachValueChangedHandler(DeviceParameter<bool> deviceParameter)
+        {
+            deviceParameter.ValueUpdated -= OnValueUpdated;
         }
 
         protected override bool SelectValue(DeviceParameter<bool> deviceParameter)

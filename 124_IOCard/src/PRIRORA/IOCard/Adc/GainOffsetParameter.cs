@@ -60,6 +60,12 @@ namespace PRIRORA.IOCard.Adc
             DeviceParameter<bool> deviceParameter
             );
 
+        protected virtual void DetachValueChangedHandler(
+            DeviceParameter<bool> deviceParameter
+            )
+        {
+        }
+
         /// <summary>
         /// The sum is taken under the lock, but the value is applied outside it to avoid holding
         /// the lock during callbacks. If validation fails, nothing is applied and the enabled state
@@ -214,6 +220,10 @@ namespace PRIRORA.IOCard.Adc
                 {
                     lock (offsettersByParameter)
                     {
+                        foreach (var param in offsettersByParameter.Keys)
+                        {
+                            DetachValueChangedHandler(param);
+                        }
                         offsettersByParameter.Clear();
                     }
                 }
