@@ -16,16 +16,17 @@ namespace PRIRORA.IOCard {
 
         private PRIRORA.IODevice.Parameter.DeviceParameter<bool> clockSelectionParameter;
         private PRIRORA.IODevice.Parameter.DeviceParameter<PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate> rateParameter;
+        private PRIRORA.IODevice.Parameter.DeviceParameter<bool> enableParameter;
 
         private PRIRORA.IODevice.Parameter.DeviceParameter<bool> ClockSelectionParameter {get{ return clockSelectionParameter; } set{ clockSelectionParameter=value;} }
         private PRIRORA.IODevice.Parameter.DeviceParameter<PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate> RateParameter {get{ return rateParameter; } set{ rateParameter=value;} }
 
         public RensaviaClockParameterGuard(global::IOCard.ImageStream source) {
-            PRIRORA.IODevice.Parameter.DeviceParameter<bool> enableParameter=source.ChangeFunctionAndClearCommand;
+            enableParameter=source.ChangeFunctionAndClearCommand;
             ClockSelectionParameter = source.BatchBuildBookmarkAndClearCommand;
             RateParameter = source.ReplaceToolboxAndClearCommand;
-            // The handler stays subscribed after Dispose; only the null check in ApplyEnabled
-            // stops its effect.
+            // The handler is removed in Dispose; the null check in ApplyEnabled also stops
+            // the effect of a late event.
             enableParameter.ValueUpdated += OnEnableUpdated;
         }
         ~RensaviaClockParameterGuard() {
@@ -78,6 +79,10 @@ namespace PRIRORA.IOCard {
         /// </summary>
         private void Dispose(bool disposing) {
             if (disposing) {
+                if (enableParameter != null) {
+                    enableParameter.ValueUpdated -= OnEnableUpdated;
+                    enableParameter = null;
+                }
                 ClockSelectionParameter = null;
                 RateParameter = null;
             }
