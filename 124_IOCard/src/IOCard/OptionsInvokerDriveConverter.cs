@@ -37,6 +37,7 @@ namespace PRIRORA.IOCard {
 
         private DeviceParameter<bool> clockSelectionParameter;
         private DeviceParameter<Rate> rateParameter;
+        private DeviceParameter<bool> connectedParameter;
         #endregion
 
         #region Constructor and destructor
@@ -45,9 +46,10 @@ namespace PRIRORA.IOCard {
         /// </summary>
         public OptionsInvokerDriveConverter(DiskManagerDriveConverter output)
         {
-            // Only the connected-state parameter is subscribed to. It is kept as a local, so the
-            // handler stays attached for this object's lifetime and Dispose does not detach it.
+            // Only the connected-state parameter is subscribed to. It is kept in a field, so
+            // Dispose can detach the handler.
             DeviceParameter<bool> clockSel = output.FindAssistantAndAddCommand;
+            connectedParameter = clockSel;
             ClockSelectionParameter = output.ConnectActivityAndAddCommand;
             RateParameter = output.CopyStreamAndAddCommand;
 
@@ -138,6 +140,11 @@ namespace PRIRORA.IOCard {
         {
             if (disposing)
             {
+                if (connectedParameter != null)
+                {
+                    connectedParameter.ValueUpdated -= OnConnectedValueUpdated;
+                    connectedParameter = null;
+                }
                 ClockSelectionParameter = null;
                 RateParameter = null;
             }
