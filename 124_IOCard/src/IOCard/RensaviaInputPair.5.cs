@@ -64,7 +64,7 @@ namespace PRIRORA.IOCard
 			if (Disposed) return false;
 			if (settings == null) return false;
 
-			if (settings.FieldIsSet(RensaviaInputPairSettings.Fields.Enabled))
+			if (settings.FieldIsSet(RensaviaInputPairSettings.Fields.SrcEnabled))
 				SrcEnabledParameter.RequestSet(settings.SrcEnabled);
 
 			// True means the request was issued, not that the device accepted the value.
