@@ -339,6 +339,7 @@ namespace PRIRORA.IOCard
 
 		private DeviceParameter<bool> _clockParameter;
 		private DeviceParameter<Rate> _rateParameter;
+		private DeviceParameter<bool> _srcParameter;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ClockFollower"/> class.
@@ -349,8 +350,9 @@ namespace PRIRORA.IOCard
 			var childSrcParameter = child.SrcSwitch;
 			ClockSelectionParameter = child.ClockSelect;
 			RateParameter = child.RateSelection;
-			// The follower subscribes only to the SRC switch. The subscription is never removed in
-			// the code shown.
+			// The follower subscribes only to the SRC switch. The subscription is removed on
+			// Dispose.
+			_srcParameter = childSrcParameter;
 			childSrcParameter.ValueUpdated += AttendToSrcValue;
 		}
 
@@ -434,13 +436,19 @@ namespace PRIRORA.IOCard
 		}
 
 		/// <summary>
-		/// Only the references are cleared here. There is no unmanaged state, so the finalizer path
-		/// does nothing.
+		/// The SRC subscription is removed and the references are cleared here. There is no unmanaged
+		/// state, so the finalizer path does nothing.
 		/// </summary>
 		private void DisposeInternal(bool disposing)
 		{
 			if (disposing)
 			{
+				var srcParameter = _srcParameter;
+				if (srcParameter != null)
+				{
+					srcParameter.ValueUpdated -= AttendToSrcValue;
+					_srcParameter = null;
+				}
 				ClockSelectionParameter = null;
 				RateParameter = null;
 			}
