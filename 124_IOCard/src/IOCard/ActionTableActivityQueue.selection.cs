@@ -15,10 +15,12 @@ namespace PRIRORA.IOCard
         private RensaviaOutputPairSettings.Rate savedRate;
         private DeviceParameter<bool> clockSelectionParameter;
         private DeviceParameter<RensaviaOutputPairSettings.Rate> rateParameter;
+        private DeviceParameter<bool> srcEnabledParameter;
 
         public SrcClockRateLink(RensaviaOutputPair outputPair)
         {
             var srcEnabled = outputPair.SrcEnabledParameter;
+            srcEnabledParameter = srcEnabled;
 
             ClockSelectionParameter = outputPair.ClockEnableParameter;
             RateParameter = outputPair.RateSelectParameter;
@@ -30,8 +32,7 @@ namespace PRIRORA.IOCard
         private DeviceParameter<RensaviaOutputPairSettings.Rate> RateParameter { get { return rateParameter; } set { rateParameter = value; } }
 
         /// <summary>
-        /// Subscribed in the constructor and never unsubscribed, so every converter change reaches
-        /// this handler.
+        /// Subscribed in the constructor and unsubscribed in Dispose.
         /// </summary>
         private void OnSrcEnabledUpdated(object sender, ParameterValueEventArgs<bool> e)
         {
@@ -82,12 +83,19 @@ namespace PRIRORA.IOCard
         }
 
         /// <summary>
-        /// Only drops the parameter references; the finalizer path does nothing.
+        /// Detaches from the converter parameter and drops the parameter references; the finalizer
+        /// path does nothing.
         /// </summary>
         private void Dispose(bool disposing)
         {
             if (disposing)
             {
+                var srcEnabled = srcEnabledParameter;
+                if (srcEnabled != null)
+                {
+                    srcEnabled.ValueUpdated -= OnSrcEnabledUpdated;
+                    srcEnabledParameter = null;
+                }
                 ClockSelectionParameter = null;
                 RateParameter = null;
             }

@@ -23,12 +23,15 @@ namespace PRIRORA.IOCard
         private MYOUTPUTENUM savedClock;
         private MYOUTPUTRATEENUM savedRate;
 
+        private RensaviaOutputPair pair;
+
         private DeviceParameter<bool> clockSelectionParameter;
 
         private DeviceParameter<MYOUTPUTRATEENUM> rateParameter;
 
         public RensaviaOutputPairSrcHandler(RensaviaOutputPair outputPair)
         {
+            pair = outputPair;
             var srcEnabled = outputPair.SrcEnabledParameter;
             ClockSelectionParameter = outputPair.ClockParameter;
             RateParameter = outputPair.RateParameter;
@@ -80,7 +83,7 @@ namespace PRIRORA.IOCard
 
         /// <summary>
         /// The finalizer passes false and touches no managed state. The event subscription on
-        /// srcEnabled is never removed.
+        /// srcEnabled is removed by Dispose.
         /// </summary>
         ~RensaviaOutputPairSrcHandler() { Dispose(false); }
 
@@ -90,6 +93,11 @@ namespace PRIRORA.IOCard
         {
             if (disposing)
             {
+                if (pair != null)
+                {
+                    pair.SrcEnabledParameter.ValueUpdated -= OnSrcEnabledUpdated;
+                    pair = null;
+                }
                 ClockSelectionParameter = null;
                 RateParameter = null;
             }
