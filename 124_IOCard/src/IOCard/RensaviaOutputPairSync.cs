@@ -34,6 +34,8 @@ namespace PRIRORA.IOCard
         
         private IODevice.Parameter.DeviceParameter<bool> clockSelectionParameter;
         private IODevice.Parameter.DeviceParameter<NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate> rateParameter;
+
+        private Action detachSrcEnabled;
         
         /// <summary>
         /// Initializes a new <see cref="RensaviaOutputPairSync"/> instance.
@@ -47,6 +49,7 @@ namespace PRIRORA.IOCard
             // Only source-enabled is observed. Clock and rate changes are read at the moment of
             // locking rather than tracked.
             srcEnabled.ValueUpdated += this.OnSrcEnabledUpdated;
+            this.detachSrcEnabled = () => srcEnabled.ValueUpdated -= this.OnSrcEnabledUpdated;
         }
 
         /// <summary>
@@ -144,8 +147,10 @@ namespace PRIRORA.IOCard
                 return;
             }
 
-            // The handler on the source-enabled parameter stays attached, but ApplyLock returns
+            // The handler on the source-enabled parameter is detached, and ApplyLock returns
             // early once these are null.
+            this.detachSrcEnabled?.Invoke();
+            this.detachSrcEnabled = null;
             this.ClockSelectionParameter = null;
             this.RateParameter = null;
         }
