@@ -35,6 +35,8 @@ namespace PRIRORA.IOCard
 
         private XmlFileTypeServerLayout<RensaviaOutputPairSettings.Rate> rateParameter;
 
+        private XmlFileTypeServerLayout<bool> enableAudioParameter;
+
         #endregion
 
         #region Constructors
@@ -46,6 +48,7 @@ namespace PRIRORA.IOCard
             ClockSelectionParameter = layout.ClosePackage;
             RateParameter = layout.FormatDockingPane;
             enableAudioParam.ValueUpdated += OnAudioEnabledUpdated;
+            enableAudioParameter = enableAudioParam;
         }
 
         #endregion
@@ -119,8 +122,8 @@ namespace PRIRORA.IOCard
         }
 
         /// <summary>
-        /// Only drops the references; the audio-enable handler stays attached, and
-        /// ApplyAudioEnabled returns early afterwards.
+        /// Drops the references and detaches the audio-enable handler; ApplyAudioEnabled
+        /// returns early afterwards.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -128,6 +131,11 @@ namespace PRIRORA.IOCard
             {
                 ClockSelectionParameter = null;
                 RateParameter = null;
+                if (enableAudioParameter != null)
+                {
+                    enableAudioParameter.ValueUpdated -= OnAudioEnabledUpdated;
+                    enableAudioParameter = null;
+                }
             }
         }
 
