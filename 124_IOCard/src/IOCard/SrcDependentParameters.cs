@@ -30,6 +30,7 @@ namespace PRIRORA.IOCard
 
         private DeviceParameter<bool> clockSelectionParameter;
         private DeviceParameter<RensaviaOutputPairSettings.Rate> rateParameter;
+        private Action unsubscribeSrcEnabled;
 
         private DeviceParameter<bool> ClockSelectionParameter
         {
@@ -53,11 +54,12 @@ namespace PRIRORA.IOCard
             this.RateParameter = outputPair.RateParameter;
 
             srcEnabled.ValueUpdated += this.OnSrcEnabledUpdated;
+            this.unsubscribeSrcEnabled = () => srcEnabled.ValueUpdated -= this.OnSrcEnabledUpdated;
         }
 
         /// <summary>
-        /// Never unsubscribed, so after Dispose the handler still runs but returns early because
-        /// the parameters are null.
+        /// Unsubscribed on Dispose; a call that still arrives returns early because the
+        /// parameters are null.
         /// </summary>
         private void OnSrcEnabledUpdated(object sender, ParameterValueEventArgs<bool> e)
         {
@@ -115,6 +117,11 @@ namespace PRIRORA.IOCard
         {
             if (!disposing)
                 return;
+
+            var unsubscribe = this.unsubscribeSrcEnabled;
+            this.unsubscribeSrcEnabled = null;
+            if (null != unsubscribe)
+                unsubscribe();
 
             this.ClockSelectionParameter = null;
             this.RateParameter = null;
