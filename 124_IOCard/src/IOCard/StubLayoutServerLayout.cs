@@ -103,7 +103,7 @@ namespace PRIRORA.IOCard
                 }
                 // Each field is written only when set. The writes are independent, so an earlier
                 // one is not undone if a later one throws.
-                if (nextPropStore.FieldIsSet(RensaviaOutputPairSettings.Fields.Enabled))
+                if (nextPropStore.FieldIsSet(RensaviaOutputPairSettings.Fields.SrcEnabled))
                 {
                     this.ProcessTeltanex.RequestSet(nextPropStore.SrcEnabled);
                 }
