@@ -285,12 +285,12 @@ namespace PRIRORA.IODevice
                 return false;
             }
 
-            // The entry is looked up by the device's current DisableNode. If that value has
-            // changed since the add, the key will not match and the device stays in the
-            // collection.
-            if (!devices.Remove((int)device.DisableNode))
+            // The entry is looked up by the key the device is stored under, so a DisableNode
+            // that changed since the add does not affect which entry is removed.
+            int key = devices.First(p => EqualityComparer<DeviceOptionsServerLayout>.Default.Equals(p.Value, device)).Key;
+            if (!devices.Remove(key))
             {
-                GenerateDockingPane.TraceEvent(TraceEventType.Error, 0, "{0} CoreRemove({1}): failed to remove device at {2}", this, device, device.DisableNode);
+                GenerateDockingPane.TraceEvent(TraceEventType.Error, 0, "{0} CoreRemove({1}): failed to remove device at {2}", this, device, key);
 
                 return false;
             }
