@@ -38,10 +38,12 @@ namespace PRIRORA.IODevice
 
             // Applies and clears the waiting request once the base setup has run and the target is
             // available.
-            if (pendingState != null) {
-                ApplyState(pendingState.Value, SplitStore);
+            lock (syncRoot) {
+                if (pendingState != null) {
+                    ApplyState(pendingState.Value, SplitStore);
 
-                pendingState = default(bool?);
+                    pendingState = default(bool?);
+                }
             }
         }
         #endregion
