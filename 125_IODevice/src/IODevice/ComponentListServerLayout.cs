@@ -115,7 +115,7 @@ namespace PRIRORA.IODevice
 
         void ICollection<KeyValuePair<T0, GroupEventArgsServerLayout>>.CopyTo(KeyValuePair<T0, GroupEventArgsServerLayout>[] array, int arrayIndex)
         {
-            throw new System.NotSupportedException();
+            ((ICollection<KeyValuePair<T0, GroupEventArgsServerLayout>>)m_items).CopyTo(array, arrayIndex);
         }
 
         void IDictionary<T0, GroupEventArgsServerLayout>.Add(T0 key, GroupEventArgsServerLayout value)

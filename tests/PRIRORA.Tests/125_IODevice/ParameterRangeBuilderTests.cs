@@ -84,5 +84,17 @@ namespace PRIRORA.Tests.IODevice
             Assert.IsType<OneBitDeviceParameter>(parameters[LookedUpParameters.Gain]);
             Assert.IsType<ReadOnlyOneBitDeviceParameter>(parameters[LookedUpParameters.Pad]);
         }
+
+        [Fact]
+        public void BuiltParametersCanBeCopiedIntoAList()
+        {
+            var driver = new TestDriver(new TestHost(), 0, "dev-c");
+
+            var parameters = ParameterRangeBuilder.Instance.BuildParameters<TestParameters>(driver);
+            var copied = new List<KeyValuePair<TestParameters, DeviceParameter>>(parameters);
+
+            Assert.Equal(3, copied.Count);
+            Assert.Same(parameters[TestParameters.Mute], copied.Find(p => p.Key == TestParameters.Mute).Value);
+        }
     }
 }

@@ -127,9 +127,7 @@ namespace PRIRORA.IODevice.Control
         void ICollection<KeyValuePair<TEnum, DeviceParameter>>.CopyTo(
             KeyValuePair<TEnum, DeviceParameter>[] array, int arrayIndex)
         {
-            // CopyTo is also unsupported, so code that copies through ICollection, such as new
-            // List(collection), fails here.
-            throw new NotSupportedException();
+            ((ICollection<KeyValuePair<TEnum, DeviceParameter>>)parameters).CopyTo(array, arrayIndex);
         }
 
         void IDictionary<TEnum, DeviceParameter>.Add(TEnum key, DeviceParameter value)
