@@ -43,7 +43,7 @@ namespace PRIRORA.IODevice
     /// <summary>
     /// MEF exports derived types under the base contract.
     /// </summary>
-    [System.ComponentModel.Composition.Export(typeof(ComponentTokenRegistryTree))]
+    [System.ComponentModel.Composition.InheritedExport(typeof(ComponentTokenRegistryTree))]
     public abstract class ConditionDictionaryRegistryTree : ComponentTokenRegistryTree
     {
     }
