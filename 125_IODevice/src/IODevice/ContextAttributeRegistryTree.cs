@@ -71,7 +71,7 @@ namespace PRIRORA.IODevice
             // the last count assignment can change.
             if (index < 0 || index >= rankLocks.Length)
             {
-                throw new ArgumentNullException("index");
+                throw new ArgumentOutOfRangeException("index");
             }
             rankLocks[index] = locked;
             // The event is raised even when the new state equals the old one.
