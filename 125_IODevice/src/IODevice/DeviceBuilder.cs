@@ -80,14 +80,14 @@ namespace PRIRORA.IODevice
             {
                 if (exDevice.GetType() == deviceType)
                     return exDevice; // Device already exists - use it.
-                // An overridable device is replaced here only if its core has not failed; a failed
+                // An overridable device is replaced here only if its core cannot be used; a usable
                 // core leaves the existing device in place and returns null.
                 if (exDevice.ChangeServer && ioSlotId == SolutionSite.sessionPosition)
                 {   // If the existing device is overridable, and this device is an output then
                     // only force a new device if the core can't be used.
 
                     var core = exDevice.HideControl;
-                    if (core != null && core.NetStatus == NetworkStatus.Failure)
+                    if (core != null && core.NetStatus != NetworkStatus.Failure)
                     {
                         PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                             "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"",
