@@ -132,7 +132,8 @@ namespace PRIRORA.IODevice
 						                  this, index, device);
 						return RemovalResult.Prohibited;
 					}
-					CoreRemove(device);
+					if (!CoreRemove(device))
+						return RemovalResult.NotFound;
 				}
 				Tracer.TraceEvent(TraceEventType.Verbose, 0,
 				                  "{0} RemoveAtIndex({1}): removed \"{2}\"",
@@ -230,13 +231,14 @@ namespace PRIRORA.IODevice
 				                  "{0} CoreRemove({1}): device not in collection", this, device);
 				return false;
 			}
-			// Removal is by the device's current key; the value check above establishes membership
-			// but not that the key still maps to this device.
-			if (!devices.Remove((int)device.DisableConfig))
+			// Removal is by the key that maps to this device, which may differ from its current
+			// DisableConfig if that changed after the device was added.
+			int key = devices.First(pair => EqualityComparer<ResourceType>.Default.Equals(pair.Value, device)).Key;
+			if (!devices.Remove(key))
 			{
 				Tracer.TraceEvent(TraceEventType.Error, 0,
 				                  "{0} CoreRemove({1}): failed to remove device at {2}",
-				                  this, device, device.DisableConfig);
+				                  this, device, key);
 				return false;
 			}
 			device.fontPosition -= Device_Image;
