@@ -84,23 +84,27 @@ namespace PRIRORA.IODevice
             {
                 var oldValue = m_isActiveChanged;
                 System.EventHandler newValue;
+                System.EventHandler prevValue;
                 do
                 {
-                    newValue = (System.EventHandler)System.Delegate.Combine(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isActiveChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler)System.Delegate.Combine(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isActiveChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
             remove
             {
                 var oldValue = m_isActiveChanged;
                 System.EventHandler newValue;
+                System.EventHandler prevValue;
                 do
                 {
-                    newValue = (System.EventHandler)System.Delegate.Remove(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isActiveChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler)System.Delegate.Remove(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isActiveChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
         }
 
@@ -112,23 +116,27 @@ namespace PRIRORA.IODevice
             {
                 var oldValue = m_nameChanged;
                 System.EventHandler<NameChangedEventArgs> newValue;
+                System.EventHandler<NameChangedEventArgs> prevValue;
                 do
                 {
-                    newValue = (System.EventHandler<NameChangedEventArgs>)System.Delegate.Combine(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_nameChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler<NameChangedEventArgs>)System.Delegate.Combine(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_nameChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
             remove
             {
                 var oldValue = m_nameChanged;
                 System.EventHandler<NameChangedEventArgs> newValue;
+                System.EventHandler<NameChangedEventArgs> prevValue;
                 do
                 {
-                    newValue = (System.EventHandler<NameChangedEventArgs>)System.Delegate.Remove(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_nameChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler<NameChangedEventArgs>)System.Delegate.Remove(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_nameChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
         }
 

@@ -56,23 +56,27 @@ namespace PRIRORA.IODevice
             {
                 var oldValue = m_isFittedChanged;
                 System.EventHandler newValue;
+                System.EventHandler prevValue;
                 do
                 {
-                    newValue = (System.EventHandler)System.Delegate.Combine(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isFittedChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler)System.Delegate.Combine(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isFittedChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
             remove
             {
                 var oldValue = m_isFittedChanged;
                 System.EventHandler newValue;
+                System.EventHandler prevValue;
                 do
                 {
-                    newValue = (System.EventHandler)System.Delegate.Remove(oldValue, value);
-                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isFittedChanged, newValue, oldValue);
+                    prevValue = oldValue;
+                    newValue = (System.EventHandler)System.Delegate.Remove(prevValue, value);
+                    oldValue = System.Threading.Interlocked.CompareExchange(ref m_isFittedChanged, newValue, prevValue);
                 }
-                while (oldValue != newValue);
+                while (oldValue != prevValue);
             }
         }
 
