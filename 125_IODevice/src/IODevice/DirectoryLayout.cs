@@ -94,8 +94,8 @@ namespace PRIRORA.IODevice
 
         void ICollection<KeyValuePair<T0, ServerEditor>>.CopyTo(KeyValuePair<T0, ServerEditor>[] queryID, int activeFont)
         {
-            // Copying out is refused as well, so entries are read only by key or by enumeration.
-            throw new NotSupportedException();
+            // Copying out changes nothing, so it is passed through to the inner dictionary.
+            ((ICollection<KeyValuePair<T0, ServerEditor>>)this.queryID).CopyTo(queryID, activeFont);
         }
 
         #endregion
