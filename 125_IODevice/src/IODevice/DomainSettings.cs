@@ -88,12 +88,12 @@ namespace PRIRORA.IODevice
         }
 
         /// <summary>
-        /// CopyTo also throws, so APIs that copy through ICollection, like List constructors, fail
-        /// on this type.
+        /// CopyTo copies the wrapped entries, so APIs that copy through ICollection, like List
+        /// constructors, work on this type.
         /// </summary>
         void System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<TKey, DeploymentManager>>.CopyTo(System.Collections.Generic.KeyValuePair<TKey, DeploymentManager>[] array, int arrayIndex)
         {
-            throw new System.NotSupportedException();
+            ((System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<TKey, DeploymentManager>>)this.dictionary).CopyTo(array, arrayIndex);
         }
 
         void System.Collections.Generic.IDictionary<TKey, DeploymentManager>.Add(TKey key, DeploymentManager value)
