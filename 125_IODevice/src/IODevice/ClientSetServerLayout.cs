@@ -168,6 +168,7 @@ namespace PRIRORA.IODevice
                 if (disposing)
                 {
                     m_nameChanged = null;
+                    m_isActiveChanged = null;
                 }
             }
             finally

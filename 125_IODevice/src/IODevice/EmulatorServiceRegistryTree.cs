@@ -184,11 +184,12 @@ public event EventHandler previousPathAndcancelInitialized
 		{
 			try
 			{ 
-				// Only name-change subscribers are dropped; the base still disposes on both paths
-				// via finally.
+				// Name-change and active-change subscribers are dropped; the base still disposes on
+				// both paths via finally.
 				if (disposing)
 				{
 					m_nameChanged = null;
+					m_isActiveChanged = null;
 				} 
 		
 				}
