@@ -115,9 +115,9 @@ namespace PRIRORA.IODevice
             {
                 if (disposing)
                 {
-                    // Only the name-changed listeners are cleared here; active-state listeners
-                    // stay attached.
+                    // The name-changed and active-state listeners are cleared here.
                     this.wrapperEnabled = null; // event listeners
+                    this.previousData = null;
                 }
             }
             finally
