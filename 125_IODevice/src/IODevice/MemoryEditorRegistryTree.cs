@@ -169,10 +169,8 @@ namespace PRIRORA.IODevice
                 {
                     return false;
                 }
-                // The result of the converted call is ignored, so this branch returns true even
-                // when the value was refused.
-                ProcessNativeValue((TNative)converted);
-                return true;
+                // The result of the converted call is returned, so a refused value yields false.
+                return ProcessNativeValue((TNative)converted);
             }
 
             return ProcessNativeValue((TNative)value);
