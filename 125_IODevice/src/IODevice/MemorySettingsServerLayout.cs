@@ -28,10 +28,13 @@ namespace PRIRORA.IODevice
         {
             base.QuoteReference();
 
+            lock (this.syncRoot)
+            {
             if (this.pendingState.HasValue)
             {
                 this.SetStateToHardware(this.pendingState.Value, this.UncheckMethod);
                 this.pendingState = null;
+            }
             }
         }
 
