@@ -29,12 +29,13 @@ internal sealed class ParameterFieldInfoProvider
 	{
 		Type enumType = typeof(TEnum);
 		// Pairs names with values by position, assuming both Enum calls return the same order.
-		// Aliased members share a value, so ToDictionary throws on the duplicate key.
+		// Aliased members share a value, so only the first member for each value is kept.
 		Dictionary<TEnum, ParameterFieldInfo> dictionary = Enum.GetNames(enumType)
 			.Select((string name) => enumType.GetField(name))
 			.Select(GetOrCreate)
 			.Zip(Enum.GetValues(enumType).Cast<TEnum>(), (ParameterFieldInfo info, TEnum value) => new { info, value })
-			.ToDictionary(pair => pair.value, pair => pair.info);
+			.GroupBy(pair => pair.value)
+			.ToDictionary(group => group.Key, group => group.First().info);
 		registry.AssignFactories(dictionary);
 		return dictionary;
 	}
