@@ -248,12 +248,12 @@ namespace PRIRORA.IODevice
         {
             try
             {
-                // Only name-change subscribers are dropped here. IsActiveChanged handlers stay
-                // attached.
+                // Name-change and active-state subscribers are both dropped here.
                 if (disposing)
                 {
                     // Release all subscribers too
                     this.nameChanged = null;
+                    this.isActiveChanged = null;
                 }
             }
             finally
