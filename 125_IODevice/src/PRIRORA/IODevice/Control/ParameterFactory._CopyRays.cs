@@ -6,7 +6,7 @@ namespace PRIRORA.IODevice.Control;
 /// Exported under the base contract, so concrete subclasses can be gathered by the registry's
 /// ImportMany of ParameterFactory.
 /// </summary>
-[Export(typeof(ParameterFactory))]
+[InheritedExport(typeof(ParameterFactory))]
 public abstract class CustomParameterFactory : ParameterFactory
 {
 	protected CustomParameterFactory()
