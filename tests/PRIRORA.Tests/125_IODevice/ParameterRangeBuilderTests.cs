@@ -54,6 +54,12 @@ namespace PRIRORA.Tests.IODevice
             NoFactory,
         }
 
+        public enum SnapshottedParameters
+        {
+            [Factory(typeof(BitFactory)), ReadOnly(false), Snapshotted]
+            Level,
+        }
+
         static ParameterRangeBuilderTests()
         {
             ParameterFactoryRepository.Instance.RegisterParameterFactories(new BitFactory(), new ReadOnlyBitFactory());
@@ -95,6 +101,17 @@ namespace PRIRORA.Tests.IODevice
 
             Assert.Equal(3, copied.Count);
             Assert.Same(parameters[TestParameters.Mute], copied.Find(p => p.Key == TestParameters.Mute).Value);
+        }
+
+        [Fact]
+        public void ReadOnlyFalseDoesNotStopASnapshottedParameterFromBeingBuilt()
+        {
+            var driver = new TestDriver(new TestHost(), 0, "dev-s");
+
+            var parameters = ParameterRangeBuilder.Instance.BuildParameters<SnapshottedParameters>(driver);
+
+            Assert.True(parameters[SnapshottedParameters.Level].IsSnapshottable);
+            Assert.False(parameters[SnapshottedParameters.Level].IsReadOnly);
         }
     }
 }

@@ -35,9 +35,9 @@ namespace PRIRORA.IODevice.Control
             var snapshottedAttribute = behaviours.OfType<SnapshottedAttribute>().FirstOrDefault();
             if (snapshottedAttribute != null)
             {
-                // Checks only that a ReadOnlyAttribute is present, not its IsReadOnly flag. So
-                // even ReadOnly(false) together with Snapshotted throws.
-                if (readOnlyAttribute != null)
+                // Checks that a ReadOnlyAttribute is present with its IsReadOnly flag set. So
+                // ReadOnly(false) together with Snapshotted does not throw.
+                if (readOnlyAttribute != null && readOnlyAttribute.IsReadOnly)
                 {
                     throw new InvalidOperationException(
                         "Device parameter can not be attributed as both read-only and snapshotted");
