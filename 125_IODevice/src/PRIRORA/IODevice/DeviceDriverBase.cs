@@ -1023,6 +1023,7 @@ namespace PRIRORA.IODevice
                     m_settingsChanged = null;
                     m_snapshottedSettingsChanged = null;
                     m_isOnlineChanged = null;
+                    m_sampleRateChanged = null;
 
                     {
                         var netHost = NetHost;
