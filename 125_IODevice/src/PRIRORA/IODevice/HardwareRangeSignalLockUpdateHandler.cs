@@ -67,7 +67,7 @@ public sealed class HardwareRangeSignalLockUpdateHandler {
         var rankLocks = locks[dspCoreRedundancyRank];
         // Valid range is 0..StatusCount-1.
         if (index < 0 || index >= rankLocks.Length) {
-            throw new ArgumentNullException(nameof(index));
+            throw new ArgumentOutOfRangeException(nameof(index));
         }
         rankLocks[index] = status;
         OnSignalLockStatusChanged(new SignalLockEventArgs(dspCoreRedundancyRank, index, ConvertToSignalLockStatus(status)));
