@@ -328,10 +328,10 @@ namespace PRIRORA.IODevice.Parameter
             {
                 ReadOnlyCollection<ReadOnlyToken> tokens;
 
-                // AsReadOnly wraps the live list rather than copying it, so the formatting below
+                // A copy of the list is taken under the lock, so the formatting below
                 // runs unlocked.
                 lock (m_readOnlyTokens)
-                    tokens = m_readOnlyTokens.AsReadOnly();
+                    tokens = new List<ReadOnlyToken>(m_readOnlyTokens).AsReadOnly();
 
                 if (tokens.Count == 0)
                     return "NONE";
