@@ -80,7 +80,7 @@ public class IntegrityCheckCommand
           {
             deviceIoCollection.Inputs,
             deviceIoCollection.Outputs
-          }.SelectMany < IEnumerable< DeviceIO >, DeviceParameter >( (Func<IEnumerable < DeviceIO >, IEnumerable < DeviceParameter >>) (deviceIOs => deviceIOs.SelectMany < DeviceIO, DeviceParameter >( (Func<DeviceIO, IEnumerable < DeviceParameter >>) (deviceIO => deviceIO.DeviceParameters)))).ToArray < DeviceParameter >());
+          }.SelectMany < IEnumerable< DeviceIO >, DeviceParameter >( (Func<IEnumerable < DeviceIO >, IEnumerable < DeviceParameter >>) (deviceIOs => deviceIOs.WhereNotNull < DeviceIO >().SelectMany < DeviceIO, DeviceParameter >( (Func<DeviceIO, IEnumerable < DeviceParameter >>) (deviceIO => deviceIO.DeviceParameters)))).ToArray < DeviceParameter >());
         }
         else
         {
