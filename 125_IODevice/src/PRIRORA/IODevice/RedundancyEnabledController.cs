@@ -21,10 +21,13 @@ namespace PRIRORA.IODevice
 
             // A request made before the applier existed is applied now and then cleared, so it is
             // sent only once.
-            if (pendingIsRedundancyEnabled != null)
+            lock (syncRoot)
             {
-                ApplyToHardware(pendingIsRedundancyEnabled.Value, HardwareRedundancyApplier);
-                pendingIsRedundancyEnabled = null;
+                if (pendingIsRedundancyEnabled != null)
+                {
+                    ApplyToHardware(pendingIsRedundancyEnabled.Value, HardwareRedundancyApplier);
+                    pendingIsRedundancyEnabled = null;
+                }
             }
         }
 
