@@ -431,7 +431,11 @@ namespace PRIRORA.IODevice
             // A non-empty result from Register means the registration failed. The device is not
             // integrated and no NetHost is assigned.
             if (domainsManager.Register(newDeviceHost).Any())
-                throw new ApplicationException(string.Format("Failed to register device driver's I/O Net Host \"{0}\"", newDeviceHost));
+            {
+                var message = string.Format("Failed to register device driver's I/O Net Host \"{0}\"", newDeviceHost);
+                newDeviceHost.Dispose();
+                throw new ApplicationException(message);
+            }
 
             return newDeviceHost;
         }

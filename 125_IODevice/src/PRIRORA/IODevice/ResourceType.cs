@@ -496,7 +496,9 @@ namespace PRIRORA.IODevice {
 			if (deviceMap.Register(new Domain[] {
 			deviceIOHost
 		}).Any<Domain>()) {
-				throw new ApplicationException(string.Format("Failed to register device driver's I/O Net Host \"{0}\"", deviceIOHost));
+				string message = string.Format("Failed to register device driver's I/O Net Host \"{0}\"", deviceIOHost);
+				deviceIOHost.Dispose();
+				throw new ApplicationException(message);
 			}
 			this.BatchBuildSolution = deviceIOHost;
 			// Rolls back the host registration. It is used when permission registration fails, so
