@@ -53,7 +53,7 @@ namespace PRIRORA.IODevice.GenericControl
             set
             {
                 // A new driver must not be busy; null is also accepted.
-                Debug.Assert(value?.IsBusy == false);
+                Debug.Assert(value == null || !value.IsBusy);
 
                 lock (syncRoot)
                 {
