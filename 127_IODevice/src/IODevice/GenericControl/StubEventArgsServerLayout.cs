@@ -50,6 +50,7 @@ namespace PRIRORA.IODevice.GenericControl
                 else
                 {
                     SetOutputValidity(OutputValidity.Valid, true);
+                    UpdateDisplays();
                 }
             }
         }
