@@ -232,9 +232,8 @@ namespace PRIRORA.IODevice.Memory
 			// For 4-bit fields at index 1 this is ~0x00F0, which keeps every bit except bits 4 to
 			// 7.
 			int negativeMask = ~(fieldMask << shiftLeft); //Erase previous value and retain others
-			// The value is not masked, so bits above the field width overwrite neighbouring
-			// fields.
-			int fieldValue = value << shiftLeft;
+			// The value is masked to the field width, so it stays within its own field.
+			int fieldValue = (value & fieldMask) << shiftLeft;
 
 			lock (syncRoot)
 			{

@@ -247,7 +247,7 @@ namespace PRIRORA.IODevice.Memory
 
             var shift = parameterIndex*_bitsPerParameter;
             var partMask = (~(_parameterMask << shift));
-            var valueToOrIn = value << shift;
+            var valueToOrIn = (value & _parameterMask) << shift;
 #pragma warning disable 675
             // The cached word is always updated. Before the parameters are stored, nothing goes to
             // memory and the method returns true.
