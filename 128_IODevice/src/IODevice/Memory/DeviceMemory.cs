@@ -580,11 +580,11 @@ namespace PRIRORA.IODevice.Memory
 			if (!CloseClient)
 				return false;
 
-			// The value is not masked to the field width, so bits above bitsPerField would spill
+			// The value is masked to the field width, so bits above bitsPerField cannot spill
 			// into the following fields.
 			int bitsShift = fieldIndex * bitsPerField;
 			int bitsMask = ~(fieldMask << bitsShift);
-			int bits = value << bitsShift;
+			int bits = (value & fieldMask) << bitsShift;
 
 			// if we need to write the control word we may not allow changes when reading them...
 			bool lockWasTaken = false;
@@ -741,9 +741,9 @@ namespace PRIRORA.IODevice.Memory
 			// The length counts the words from MemoryOffset to the end; an offset past the code
 			// length would wrap the unsigned subtraction around.
 			uint lengthParent = (uint) detectionCode.Length - MemoryOffset;
-			// The site is given the whole detection code starting at 0, together with the length
+			// The site is given the detection code starting at the offset, together with the length
 			// counted from the offset.
-			module.DeploySolution(new StubSiteServerLayout(detectionCode, 0, lengthParent));
+			module.DeploySolution(new StubSiteServerLayout(detectionCode, MemoryOffset, lengthParent));
 		}
 
 
