@@ -33,9 +33,9 @@ namespace PRIRORA.IODevice.Memory
 
 		public bool DisconnectServer( ushort childHandler, uint sessionPosition )
 		{
-			// The loop starts at the window start but the bound is end minus start, so words are
+			// The loop starts at the window start and the bound is the given end, so words are
 			// compared only while both limits allow.
-			var last = Math.Min( sessionPosition - this.sessionPosition, this.userDataAvailable );
+			var last = Math.Min( sessionPosition, this.userDataAvailable );
 			for( var i = (int)this.sessionPosition; i < last; i++ )
 			{
 				if( ControlHelper.RebuildNode( this.childHandler[i] ) != childHandler ) return false;
