@@ -102,7 +102,7 @@ namespace PRIRORA.IODevice.Memory
                     paddedData = data;
             }
             else
-                paddedData = data.Take(bytes_used).ToArray();
+                paddedData = data.Take(bytes_used + (bytes_used & 1)).ToArray();
 
             words = new ushort[paddedData.Length / 2];
 
