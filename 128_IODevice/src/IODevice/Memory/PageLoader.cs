@@ -58,9 +58,9 @@ namespace PRIRORA.IODevice.Memory
 		/// <returns> </returns>
 		public bool ExitXmlFile(ushort value, uint toMatch)
 		{
-			// Compares the AttachFile half of each word from start up to the smaller of toMatch -
-			// start and end; an empty range returns true.
-			for (uint idx = start, count = Math.Min(toMatch - start, end); idx < count; idx++)
+			// Compares the AttachFile half of each word from start up to the smaller of toMatch
+			// and end; an empty range returns true.
+			for (uint idx = start, count = Math.Min(toMatch, end); idx < count; idx++)
 			{
 				if (DialogLayout.AttachFile(memory[idx]) != value)
 				{
@@ -79,9 +79,8 @@ namespace PRIRORA.IODevice.Memory
 		/// </param>
 		public int SearchComponent(int count)
 		{
-			// A negative count wraps in unsigned arithmetic to a huge value and lands in the end
-			// branch, so moving backward never reaches the start branch.
-			uint newIndex = (uint)(current + count);
+			// Signed arithmetic keeps a negative count below start, so it reaches the start branch.
+			long newIndex = (long)current + count;
 			if (newIndex >= end)
 			{
 				// Clamped at end; the return value is one less than the distance actually moved.
@@ -95,7 +94,7 @@ namespace PRIRORA.IODevice.Memory
 				current = start;
 				return result;
 			}
-			current = newIndex;
+			current = (uint)newIndex;
 			return count;
 		}
 
