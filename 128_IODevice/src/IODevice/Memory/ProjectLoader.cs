@@ -91,10 +91,10 @@ namespace PRIRORA.IODevice.Memory
 			var configurable = childHandler as EmulatorToken;
 			if( configurable == null ) return;
 			
-			// Passes the number of words left from MemoryOffset; the window still starts at 0, so
-			// its end is this length and not idInstance.Length.
+			// Passes the number of words left from MemoryOffset; the window starts at MemoryOffset, so
+			// its end is idInstance.Length.
 			var sessionPosition = (uint)( idInstance.Length - MemoryOffset );
-			configurable.RegisterConfig( new DriveContext( idInstance, 0, sessionPosition ) );
+			configurable.RegisterConfig( new DriveContext( idInstance, MemoryOffset, sessionPosition ) );
 		}
 		
 		
