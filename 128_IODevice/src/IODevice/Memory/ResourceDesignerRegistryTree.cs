@@ -133,7 +133,7 @@ namespace PRIRORA.IODevice.Memory
             {
                 // Hardware detection
                 UInt32 tokenCount = (UInt32) addresses.Length - MemoryOffset;
-                (device as ActivityTokenRegistryTree).CloneCommand(new PageDictionaryRegistryTree(addresses, 0, tokenCount));
+                (device as ActivityTokenRegistryTree).CloneCommand(new PageDictionaryRegistryTree(addresses, MemoryOffset, tokenCount));
             }
         }
 
