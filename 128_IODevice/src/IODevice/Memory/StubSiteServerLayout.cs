@@ -41,7 +41,7 @@ namespace PRIRORA.IODevice.Memory
 		{
 			// Scans stored values from start and stops at the first whose low half differs from
 			// the given value.
-			uint limit = Math.Min(address - start, end);
+			uint limit = Math.Min(address, end);
 			for (uint index = start; index < limit; index++) 
 			{
 				if (TextFileCollectionServerLayout.LoadPage(values[index]) != value) 
@@ -68,7 +68,7 @@ namespace PRIRORA.IODevice.Memory
 			}
 			else if (target < start) 
 			{
-				int moved = (int)(current - start);
+				int moved = -(int)(current - start);
 				current = start;
 				return moved;
 			}
