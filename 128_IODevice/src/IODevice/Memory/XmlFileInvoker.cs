@@ -107,11 +107,10 @@ namespace PRIRORA.IODevice.Memory
 				return;
 			}
 
-			// The length excludes the offset while the window starts at 0, so the last
-			// MemoryOffset words are not included; an offset larger than the array wraps around
-			// because the arithmetic is unsigned.
+			// The window starts at MemoryOffset and runs to the end of memory; an offset larger
+			// than the array wraps around because the arithmetic is unsigned.
 			uint containerLength = ((uint)memory.Length) - MemoryOffset;
-			deviceContainer.EditClient(new PageLoader(memory, 0, containerLength));
+			deviceContainer.EditClient(new PageLoader(memory, MemoryOffset, containerLength));
 		}
 
 		#region ToString implementation
