@@ -117,9 +117,9 @@ namespace PRIRORA.IODevice.Memory
             // words with offset 100 gives 924.
             var remainingLength = (uint)_localMemory.Length - MemoryOffset;
 
-            // The window starts at address 0 of the array, while its length is the count remaining
+            // The window starts at MemoryOffset of the array, and its length is the count remaining
             // after MemoryOffset.
-            asyncDevice.HandleMemoryChanged(new MemoryWindow(_localMemory, 0, remainingLength));
+            asyncDevice.HandleMemoryChanged(new MemoryWindow(_localMemory, MemoryOffset, remainingLength));
 
         }
 
