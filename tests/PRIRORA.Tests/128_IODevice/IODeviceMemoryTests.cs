@@ -124,6 +124,14 @@ namespace PRIRORA.Tests.IODeviceMemory
             Assert.True(new MemoryWindow(stamped, 0, 2).ValidateAgainstHeaderId(0x12, 1024));
             Assert.False(new MemoryWindow(stamped, 0, 3).ValidateAgainstHeaderId(0x12, 1024));
         }
+
+        [Fact]
+        public void AWindowPastTheStartIsCheckedUpToTheGivenAddress()
+        {
+            var stamped = new uint[] { 0x00010012, 0x00020012, 0x00030012, 0x00040099 };
+
+            Assert.False(new MemoryWindow(stamped, 2, 2).ValidateAgainstHeaderId(0x12, 4));
+        }
     }
 
     public class WordsInMemoryTests

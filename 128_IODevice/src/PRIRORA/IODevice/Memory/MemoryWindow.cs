@@ -78,9 +78,9 @@ namespace PRIRORA.IODevice.Memory
 		/// <returns></returns>
 		public bool ValidateAgainstHeaderId(UInt16 expectedHeaderId, uint maxSizeOfWindow)
         {
-		    // maxSizeOfWindow is reduced by the start address before it is compared with the
-		    // exclusive end.
-		    var lastAddress = Math.Min(maxSizeOfWindow - _startAddress, _oneAfterWindowEnd);
+		    // maxSizeOfWindow is an address in the frame of the start address, so it is compared
+		    // with the exclusive end as it is.
+		    var lastAddress = Math.Min(maxSizeOfWindow, _oneAfterWindowEnd);
 
             for (var i = _startAddress; i < lastAddress; i++)
             {
@@ -104,7 +104,7 @@ namespace PRIRORA.IODevice.Memory
         {
             // The sum is done in long so a negative count does not wrap during addition; the
             // result is clamped to the window below.
-            var newAddress = (uint)(_currentAddress + (long)count);
+            var newAddress = _currentAddress + (long)count;
             if (newAddress >= _oneAfterWindowEnd)
             {
                 var movedToEnd = _oneAfterWindowEnd - _currentAddress - 1;
@@ -115,9 +115,9 @@ namespace PRIRORA.IODevice.Memory
             {
                 var movedToStart = _currentAddress - _startAddress;
                 _currentAddress = _startAddress;
-                return (int) movedToStart;
+                return -(int) movedToStart;
             }
-            _currentAddress = newAddress;
+            _currentAddress = (uint)newAddress;
             return count;
         }
 
