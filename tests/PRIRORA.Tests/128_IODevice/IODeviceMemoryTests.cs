@@ -212,6 +212,18 @@ namespace PRIRORA.Tests.IODeviceMemory
         }
 
         [Fact]
+        public void DisposingANameBlockLeavesTheNameInMemory()
+        {
+            var context = new TestMemoryContext(new LoopbackController());
+            var nameable = new Nameable { Name = "Mic1" };
+            var block = new NameStringInMemory(context, 20, 4) { NameableObject = nameable, WriteStyle = StringWriteStyles.UntilTerminatorOrFullLength };
+
+            block.Dispose();
+
+            Assert.Equal("Mic1", context.MemoryReader.ReadMemoryAsString(20, 4));
+        }
+
+        [Fact]
         public void AReadOnlyNameIsTakenFromMemory()
         {
             var controller = new LoopbackController();

@@ -124,10 +124,16 @@ namespace PRIRORA.IODevice.Memory
                 if (disposing)
                 {
                     _valueUpdated = null;
-                    // Setting null unsubscribes from the old nameable's NameChanged event. It also
-                    // raises ValueUpdated, but _valueUpdated is already cleared, so no handler
-                    // runs.
-                    NameableObject = null;
+                    // Unsubscribes from the old nameable's NameChanged event and clears it without
+                    // writing an empty name to memory.
+                    lock (_nameSetProtectorForDesignList)
+                    {
+                        if (_nameable != null)
+                        {
+                            _nameable.NameChanged -= OnNameChanged;
+                            _nameable = null;
+                        }
+                    }
                     Fallback = null;
                 }
             }
