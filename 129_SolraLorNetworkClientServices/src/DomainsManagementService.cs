@@ -70,9 +70,9 @@ namespace PRIRORA.SolraLor.NetworkClientServices {
                 // stay on a thread reused by a later call.
                 ThreadManager.AddAndSetDebugName("DomainsManagementService.DeleteOfflineHost");
                 var host = Domains.GetDomain(new Address(hostId));
-                // An unknown host or one whose status is Invalid yields false without
+                // An unknown host or one whose status is Online yields false without
                 // deregistering anything.
-                if (host == null || host.NetStatus == NetworkStatus.Invalid) return false;
+                if (host == null || host.NetStatus == NetworkStatus.Online) return false;
                 trace.TraceEvent(TraceEventType.Information, 0, "Deleting offline host \"{0}\".", host.Name);
                 // True only if Deregister reports at least one removed entry.
                 return Domains.Deregister(new[] { host.Address }).Any();
@@ -88,8 +88,8 @@ namespace PRIRORA.SolraLor.NetworkClientServices {
         Address[] IDomainsManagementService.PurgeOfflineHosts() {
             try {
                 ThreadManager.AddAndSetDebugName("DomainsManagementService.PurgeOfflineHosts");
-                // Selects every host whose status is not Invalid.
-                var deletableHosts = Hosts.AllHosts.Where(x => x.NetStatus != NetworkStatus.Invalid).ToArray();
+                // Selects every host whose status is not Online.
+                var deletableHosts = Hosts.AllHosts.Where(x => x.NetStatus != NetworkStatus.Online).ToArray();
                 // With nothing selected, returns an empty array without tracing or calling
                 // Deregister.
                 if (deletableHosts.Length == 0) return Array.Empty<Address>();
