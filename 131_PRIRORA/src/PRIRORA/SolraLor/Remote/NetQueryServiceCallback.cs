@@ -533,6 +533,8 @@ namespace PRIRORA.SolraLor.Remote
                     // then finds a null delegate and raises nothing.
                     this.DomainToBeDeregistered = null;
                     this.DomainNameChanged = null;
+                    this.DomainNetworkStatusChanged = null;
+                    this.DomainLayersChanged = null;
                     this.DomainTagsChanged = null;
                     this.DomainGroupChanged = null;
                     this.DomainAliasingConfigurationChanged = null;
