@@ -131,11 +131,11 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals {
                 remoteDeviceHost = Imports.Instance.GetRemoteDomain(driverDomain.Address.CreateNester());
             }
 
-            // Same nester address as the fallback host lookup; a null result reaches
-            // GetAliasedChannelNumber, which dereferences it.
+            // Same nester address as the fallback host lookup; when no domain is found there,
+            // no channel number is produced.
             Address aliasedDomainAddresses = driverDomain.Address.CreateNester();
             aliasedDomain = Imports.Instance.GetRemoteDomain(aliasedDomainAddresses);
-            index = GetAliasedChannelNumber(aliasedDomain, driverDomain);
+            index = aliasedDomain != null ? GetAliasedChannelNumber(aliasedDomain, driverDomain) : null;
 
             // AliasedDomain is always set here, even when the channel index is null;
             // RemoteDeviceHost only when a host domain was found.
