@@ -188,6 +188,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 		        
             }
 		    AddChildren(DeviceDomain = new DomainViewModel(hostDomain));
+		    Classification = hostDomain.Classification;
 			CreateInputsOutputs(hostDomain);
 		}
 	}
