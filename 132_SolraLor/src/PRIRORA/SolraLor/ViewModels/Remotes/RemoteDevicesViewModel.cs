@@ -71,6 +71,8 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 				// After that it never runs again.
 				if (!waitForDevices) return;
 
+				if (domainsCache == null) return;
+
 				Domain domain = domainsCache.GetDomain(new Address("1.18"));
 
 				if (!(domain is SubHost subHost)) return;
@@ -93,7 +95,11 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 					// The add is posted to the UI and not awaited, so LocalDevices can still be
 					// empty when this method returns even though the flag below is already
 					// cleared.
-					UpdateUI(() => localDevices.AddRange(newLocalDevices), false);
+					UpdateUI(() =>
+					{
+						lock (localDeviceSyncObject)
+							localDevices.AddRange(newLocalDevices);
+					}, false);
 
 					waitForDevices = false;
 				}
@@ -176,16 +182,20 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 			// resubscription with no hosts leaves the old list in place.
 			if (newRemoteDeviceViewModels.Length == 0) return;
 
-			// Children are registered before the UI add is queued. Because InitializeRemoteDevices
-			// does not check GetRemoteDevice, a second subscription event can add the same hosts
-			// twice.
+			// Children are registered before the UI add is queued. Hosts already listed when the
+			// add runs are skipped and detached again as children.
 			AddChildren(newRemoteDeviceViewModels.Cast<ViewModel>());
 			UpdateUI(() =>
 			{
+				RemoteDeviceViewModel[] duplicates;
 				lock (remoteDeviceCollectionSyncObject)
 				{
-					remoteDevices.AddRange(newRemoteDeviceViewModels);
+					duplicates = newRemoteDeviceViewModels.Where(n => GetRemoteDevice(n.DeviceDomain.Domain.Address.HostID) != null).ToArray();
+					remoteDevices.AddRange(newRemoteDeviceViewModels.Except(duplicates).ToArray());
 				}
+
+				foreach (RemoteDeviceViewModel duplicate in duplicates)
+					RemoveChild(duplicate);
 			}, false);
 		}
 
@@ -205,7 +215,10 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 				}
 
 				foreach (RemoteDeviceViewModel oldDevice in oldDevices)
+				{
+					oldDevice.DeviceDomain.IsOnlineChanged -= DeviceIsOnlineChanged;
 					RemoveChild(oldDevice);
+				}
 			}, false);
 		}
 
@@ -332,8 +345,8 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 		{
 			PriroraAssert.Assert(hostDomain != null, "hostDomain != null");
 
-			// The check and the later add are not atomic. Two queued tasks for the same host can
-			// both pass this check before either UI add runs.
+			// Two queued tasks for the same host can both pass this check; the UI add checks again
+			// under the lock, so the host is listed once.
 			RemoteDeviceViewModel oldDevice = GetRemoteDevice(hostDomain.Address.HostID);
 			if (oldDevice != null)
 			{
@@ -352,8 +365,14 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 
 			UpdateUI(() =>
 			{
+				bool added;
 				lock (remoteDeviceCollectionSyncObject)
-					remoteDevices.Add(newDevice);
+				{
+					added = GetRemoteDevice(hostDomain.Address.HostID) == null;
+					if (added) remoteDevices.Add(newDevice);
+				}
+
+				if (!added) RemoveChild(newDevice);
 			}, false);
 		}
 
@@ -396,7 +415,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 
 			CanPurgeNeedsUpdate();
 			// Clear raises Reset with no OldItems, so after a cache invalidation handlers see an
-			// empty change. Those devices' IsOnlineChanged hooks are also not removed here.
+			// empty change. ClearRemoteDevicesAndAllDependents removes those devices' hooks itself.
 			FireDevicesCollectionChanged(e.NewItems != null ? e.NewItems.OfType<RemoteDeviceViewModel>().ToList() : null, e.OldItems != null ? e.OldItems.OfType<RemoteDeviceViewModel>().ToList() : null);
 		}
 
