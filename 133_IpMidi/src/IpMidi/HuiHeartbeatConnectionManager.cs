@@ -1,6 +1,7 @@
 using PRIRORA.IpMidi.Daw;
 using PRIRORA.UtilsLib;
 using System;
+using System.Diagnostics;
 using System.Threading;
 
 namespace IpMidi
@@ -159,8 +160,10 @@ namespace IpMidi
         // Gets the current time stamp in ticks
         public long GetTimeStamp()
         {
-            return DateTime.Now.Ticks;
+            return ClockBaseTicks + Clock.Elapsed.Ticks;
         }
+        private static readonly long ClockBaseTicks = DateTime.UtcNow.Ticks;
+        private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
 
         #region IDisposable
