@@ -1,6 +1,7 @@
 namespace IpMidi
 {
 	using System.Threading;
+	using System.Diagnostics;
 
 	using PRIRORA.UtilsLib;
 	using PRIRORA.IpMidi.Daw;
@@ -184,11 +185,14 @@ namespace IpMidi
 			lastActiveSenseTime	= this.TimeNow();
 		}	// public override void ReceivedActiveSense ()
 
+		private static readonly long		clockBase	= DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+		private static readonly Stopwatch	clock		= Stopwatch.StartNew();
+
 		public long TimeNow()
 		{
-			// Wall-clock milliseconds; a change to the system clock shifts every elapsed-time
-			// comparison.
-			return DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+			// Milliseconds from a monotonic clock, offset by the wall clock at startup; later
+			// changes to the system clock do not affect elapsed-time comparisons.
+			return clockBase + clock.ElapsedMilliseconds;
 		}	// public long TimeNow()
 
 
