@@ -33,11 +33,16 @@ namespace IpMidi
 
         public void ListPackage(byte[] data)
         {
-            // A wrong length is only traced; decoding then goes ahead on the first byte.
+            // A wrong length is only traced; decoding then goes ahead on the first byte, if any.
             if (data.Length != quarterFrameMessageLength && !t_throttle.ShouldThrottle())
             {
 
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Quarter frame message has an incorrect number of bytes.");
+            }
+
+            if (data.Length == 0)
+            {
+                return;
             }
 
             var messageType = data[0];
