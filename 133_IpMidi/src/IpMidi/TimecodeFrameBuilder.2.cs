@@ -163,9 +163,9 @@ namespace IpMidi
 
         private void RaiseTimecode(CFrameRate frameRate, byte hours, byte minutes, byte seconds, byte frames)
         {
-            // Checks the field rather than the parameter, so a full frame arriving after a reset
-            // reaches this with the field null.
-            PriroraAssert.Assert(this.frameRate != null);
+            // Checks the parameter rather than the field, since a full frame may arrive after a
+            // reset, when the field is null.
+            PriroraAssert.Assert(frameRate != null);
             Timecode sbp = new Timecode( frameRate, hours, minutes, seconds, frames );
 
             this.TimecodeBuilt?.Invoke( this, new TimecodeEventArgs( frameRate, sbp ) );
