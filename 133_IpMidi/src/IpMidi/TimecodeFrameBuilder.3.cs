@@ -55,8 +55,8 @@ namespace IpMidi
             // example, 0x61 >> 4 = 6 gives 30 fps non-drop.
             CFrameRate rate = ParseFrameRate((byte)(rateAndHour >> 4));
 
-            // This reads this.frameRate, which is null between quarter-frame cycles, so the
-            // assertion in RaiseTimecode can fire here.
+            // The rate parsed from this message is passed in, so the field being null between
+            // quarter-frame cycles does not matter here.
             this.RaiseTimecode(rate, hourValue, minute, second, frame);
         }
 
@@ -184,8 +184,8 @@ namespace IpMidi
 
         private void RaiseTimecode(CFrameRate frameRate, byte hour, byte minute, byte second, byte frame)
         {
-            // This asserts on the field, not on the parameter that is actually used.
-            PriroraAssert.Assert(this.frameRate != null);
+            // This asserts on the parameter that is actually used.
+            PriroraAssert.Assert(frameRate != null);
 
             var tc = new Timecode(frameRate, hour, minute, second, frame);
 
