@@ -151,5 +151,14 @@ namespace PRIRORA.Tests.IpMidi
                 hui.Dispose();
             }
         }
+
+        [Fact]
+        public void HuiSwitchPressAndReleaseAreDifferentSequences()
+        {
+            var press = HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, true);
+
+            Assert.True(press.Equals(HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, true)));
+            Assert.False(press.Equals(HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, false)));
+        }
     }
 }

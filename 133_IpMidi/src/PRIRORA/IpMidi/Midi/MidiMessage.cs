@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace PRIRORA.IpMidi.Midi
 {
     /// <summary>
@@ -24,12 +26,12 @@ namespace PRIRORA.IpMidi.Midi
 
 
         /// <summary>
-        /// Base equality only compares runtime type, so two messages of one type match even with
-        /// different data.
+        /// Base equality compares runtime type and the encoded bytes, so two messages of one type
+        /// match only when their data is the same.
         /// </summary>
         public virtual bool EqTo(MidiMessage other)
         {
-            return GetType() == other.GetType();
+            return GetType() == other.GetType() && ToBinary().SequenceEqual(other.ToBinary());
         }
 
 

@@ -28,6 +28,15 @@ namespace PRIRORA.IpMidi.Midi
         }
 
 
+        /// <summary>
+        /// Compared by delay, since the marker has no encoded bytes to compare.
+        /// </summary>
+        public override bool EqTo(MidiMessage other)
+        {
+            return other is PriroraMidiTxDelayMessage otherDelay && otherDelay.delayToProcess == delayToProcess;
+        }
+
+
         public override byte[] ToBinary()
         {
             // Asserts when reached, then yields no bytes so the sequence still encodes if the
