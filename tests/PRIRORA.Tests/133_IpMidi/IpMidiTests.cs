@@ -160,5 +160,13 @@ namespace PRIRORA.Tests.IpMidi
             Assert.True(press.Equals(HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, true)));
             Assert.False(press.Equals(HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, false)));
         }
+
+        [Fact]
+        public void EqualHuiSequencesAreFoundAsOneKey()
+        {
+            var sent = new HashSet<PRIRORA.IpMidi.Midi.MidiSequence> { HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, true) };
+
+            Assert.Contains(HuiInterfaceHelpers.MakeSwitchMsg(0x0e04, true), sent);
+        }
     }
 }

@@ -183,11 +183,10 @@ namespace PRIRORA.MidiUtilsLib
 
         public override int GetHashCode()
         {
-            // This hashes the list reference, so sequences that are Equal generally get different
-            // hash codes; do not use them as dictionary keys.
+            // This hashes the message count, so sequences that are Equal get the same hash code.
             return m_MidiMessages == null
                        ? 0
-                       : m_MidiMessages.GetHashCode();
+                       : m_MidiMessages.Count;
         }
     }
 }

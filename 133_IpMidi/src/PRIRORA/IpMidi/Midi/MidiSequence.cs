@@ -131,12 +131,12 @@ namespace PRIRORA.IpMidi.Midi
 
 
         /// <summary>
-        /// Hashes by list reference, so two sequences that compare equal can still give different
-        /// hash codes.
+        /// Hashes by message count, so two sequences that compare equal always give the same
+        /// hash code.
         /// </summary>
         public override int GetHashCode()
         {
-            return (messages_ != null) ? messages_.GetHashCode() : 0;
+            return (messages_ != null) ? messages_.Count : 0;
         }
     }
 }
