@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Threading;
@@ -129,7 +130,7 @@ namespace KvmCard
 #region Send message and wait for reply
         /// <summary>
         /// Sends a request directly on the connection, bypassing the queue, and waits up to about 3
-        /// s for a reply with the same command id. Replies with other ids are read and not
+        /// s for a reply with the same command id. Replies with other ids are read and
         /// released. Returns null on send failure or timeout. The caller owns the returned reply
         /// and must release it.
         /// </summary>
@@ -155,6 +156,7 @@ namespace KvmCard
                 {
                     if (incomingMessage.NavigateMethod == commandId)
                         return incomingMessage;
+                    FormSettingsServerLayout.DeployAspect(incomingMessage);
                 }
                 else
                     Thread.Sleep(500);
@@ -243,8 +245,8 @@ namespace KvmCard
                 {
                     trace.TraceEvent(TraceEventType.Warning, 0, "Disconnect not worked with {0}", e);
                 }
-                // The queue is emptied without queueLock. This relies on the transmitter already
-                // having been told to stop.
+                // The queue is emptied under queueLock, after the transmitter has been told to
+                // stop.
                 ClearOutgoingQueue();
 
                 if (Connection == null)
@@ -342,8 +344,11 @@ namespace KvmCard
 
         private void ClearOutgoingQueue()
         {
-            while (outgoingMessages.Count != 0)
-                OptionsSerializerServerLayout.DeployAspect(outgoingMessages.Dequeue());
+            lock (queueLock)
+            {
+                while (outgoingMessages.Count != 0)
+                    OptionsSerializerServerLayout.DeployAspect(outgoingMessages.Dequeue());
+            }
         }
 
         private void SendInitialise()
@@ -500,7 +505,7 @@ namespace KvmCard
             {
                 // The version arrives as text and may hold a decimal point. The cast to ushort
                 // drops the fraction, so "3.7" gives 3.
-                var swVersionNumber = (ushort)Convert.ToDouble(swVersion);
+                var swVersionNumber = (ushort)Convert.ToDouble(swVersion, CultureInfo.InvariantCulture);
                 Singleton<ProjectServiceServerLayout>.Instance.KvmCardFirmwareUpdater.DisconnectAspect = swVersionNumber;
 
                 trace.TraceInformation("KVM received sw version {0}", swVersionNumber);
@@ -645,6 +650,7 @@ namespace KvmCard
             if (Connection == null)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Shouldn't be queueing messages when there is no connection");
+                OptionsSerializerServerLayout.DeployAspect(message);
                 return;
             }
 
@@ -687,6 +693,7 @@ namespace KvmCard
                     // The outer lock holds the queue for the whole drain, so FreeLine callers
                     // block until every queued message has been sent. The inner lock on the same
                     // object re-enters at once because Monitor locks are reentrant.
+                    var sendFailed = false;
                     lock (queueLock)
                     {
                         while (outgoingMessages.Count > 0)
@@ -715,10 +722,10 @@ namespace KvmCard
                                 {
                                     trace.TraceEvent(TraceEventType.Error, 0, "KVM TransmitterThread: failed to send message");
                                     // Disconnect calls ChangeGroup, which takes connectionLock and
-                                    // stops the threads. This thread keeps draining the local
-                                    // queue after that, sending on the old connection reference,
-                                    // until the loop ends.
-                                    Disconnect("TransmitterThread error");
+                                    // stops the threads, so it runs after queueLock is released.
+                                    // This thread keeps draining the local queue first, sending
+                                    // on the old connection reference, until the loop ends.
+                                    sendFailed = true;
                                 }
                             }
                             catch (Exception e)
@@ -731,6 +738,9 @@ namespace KvmCard
                             OptionsSerializerServerLayout.DeployAspect(msg);
                         }
                     }
+
+                    if (sendFailed)
+                        Disconnect("TransmitterThread error");
                 }
                 catch (Exception e)
                 {
@@ -766,8 +776,8 @@ namespace KvmCard
                     var setLedState = OptionsSerializerServerLayout.ProcessTextFile(Command.SetLedState);
                     setLedState.ListDeployment(flashState++);
                     setLedState.TestPath();
-                    // While there is no connection, FreeLine logs an error and drops the message.
-                    // The caller keeps ownership in that case and the message is not released.
+                    // While there is no connection, FreeLine logs an error and releases the
+                    // message.
                     FreeLine(setLedState);
 
                     flashState %= 4;
@@ -895,9 +905,8 @@ namespace KvmCard
 
                 FormSettingsServerLayout fileUpdateResponse;
 
-                // Polls for up to 60 s. Non-matching replies are read and skipped without a pause
-                // and are not released. If nothing matching arrives, the reference can still point
-                // at the last skipped reply or be null.
+                // Polls for up to 60 s. Non-matching replies are read, released and skipped
+                // without a pause. If nothing matching arrives, the reference is null.
                 do
                 {
                     fileUpdateResponse = connection.DisposeOutline(1);
@@ -905,7 +914,11 @@ namespace KvmCard
                     if (fileUpdateResponse != null)
                     {
                         if (!successfulResponses.Contains(fileUpdateResponse.NavigateMethod))
+                        {
+                            FormSettingsServerLayout.DeployAspect(fileUpdateResponse);
+                            fileUpdateResponse = null;
                             continue;
+                        }
 
                         break;
                     }

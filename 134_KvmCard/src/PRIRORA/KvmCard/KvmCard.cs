@@ -141,7 +141,7 @@ namespace PRIRORA.KvmCard
             }
 
             // Polls for up to 3000 ms using TickCount differences, which stay correct when
-            // TickCount wraps. Replies with other codes are skipped and not returned to the pool.
+            // TickCount wraps. Replies with other codes are returned to the pool and skipped.
             var startTick = Environment.TickCount;
 
             do
@@ -153,6 +153,8 @@ namespace PRIRORA.KvmCard
                     {
                         return rxMessage;
                     }
+
+                    RxMessage.Return(rxMessage);
                 }
                 else
                 {
@@ -727,7 +729,7 @@ namespace PRIRORA.KvmCard
         }
 
         /// <summary>
-        /// Messages queued with no connection are dropped. They are not returned to the pool.
+        /// Messages queued with no connection are dropped and returned to the pool.
         /// </summary>
         internal void EnqueueMessage(TxMessage txMessage)
         {
@@ -736,6 +738,7 @@ namespace PRIRORA.KvmCard
                 LocalTraceSource.TraceEvent(TraceEventType.Error, 0,
                     "Shouldn't be queueing messages when there is no connection");
 
+                TxMessage.Return(txMessage);
                 return;
             }
 
@@ -991,7 +994,7 @@ namespace PRIRORA.KvmCard
                 Thread.Sleep(1000);
 
                 // The wait ends early on program done (14), program error (13) or a general error
-                // (4). Any other reply is discarded without being returned to the pool.
+                // (4). Any other reply is returned to the pool and discarded.
                 var list = new List<byte>
                 {
                     14,
@@ -1011,6 +1014,9 @@ namespace PRIRORA.KvmCard
                         {
                             break;
                         }
+
+                        RxMessage.Return(rxMessage);
+                        rxMessage = null;
                     }
                     else
                     {
@@ -1018,9 +1024,8 @@ namespace PRIRORA.KvmCard
                     }
                 } while (Environment.TickCount - startTick < 60000);
 
-                // If the wait timed out while the last receive returned a message with another
-                // code, that message lands in the default branch. If the last receive returned
-                // nothing, no outcome is logged and the reboot is still sent.
+                // If no awaited reply came before the wait timed out, no outcome is logged and
+                // the reboot is still sent.
                 if (rxMessage != null)
                 {
                     var code = rxMessage.Code;
