@@ -163,7 +163,7 @@ namespace KvmCard
                 {
                     // Looks up each serial from the server's proxy list; serials with no local
                     // card are skipped.
-                    var existingTask = kvmCards.FirstOrDefault(card => card.Serial == serial.Serial);
+                    var existingTask = UnregisterRegistryAndTestStream.FirstOrDefault(card => card.Serial == serial.Serial);
                     if ((existingTask != null) && (!existingTask.CheckMenuItem()))
                     {
                         existingTask.HideMethod();
@@ -434,7 +434,7 @@ namespace KvmCard
             KvmFunctions kvmFunction = ConvertKvmFunction(urlList);
             traceSource.TraceInformation(@"KVM Manager converted {0} to {1} for the kvm card", urlList, kvmFunction);
 
-            foreach (var kvmCard in kvmCards)
+            foreach (var kvmCard in UnregisterRegistryAndTestStream)
             {
                 try
                 {
@@ -518,7 +518,7 @@ namespace KvmCard
                 gpios.AddGpio(gpio);
 
                 //Now update all of our cards with the new GPIO
-                foreach (var kvmCard in kvmCards)
+                foreach (var kvmCard in UnregisterRegistryAndTestStream)
                 {
                     kvmCard.ResolveDockingPane.RebuildImage(gpios);
                 }

@@ -145,9 +145,9 @@ namespace PRIRORA.KvmCard {
                 trace.TraceInformation("Received KVM card proxy list from server.");
                 foreach (var kvmCard in kvmCards.KvmCardList) {
                     var card = kvmCard;
-                    // The list is read here without cardsLock, while the discovery thread may add
-                    // to it.
-                    var liveCard = cards.FirstOrDefault(c => c.Serial == card.Serial);
+                    // A copy taken under cardsLock is read, so the discovery thread may add to
+                    // the list meanwhile.
+                    var liveCard = Cards.FirstOrDefault(c => c.Serial == card.Serial);
                     // A card is printed only when publishing its queue fails. Serials from the
                     // server that match no live card are ignored.
                     if (liveCard != null && !liveCard.Query()) {
@@ -312,7 +312,7 @@ namespace PRIRORA.KvmCard {
             KvmControlAssignerFunction.SendToDisplays(EnumValueEventArgs<KvmFunctions>.GetEnumValueEventArgs(kvmFunction));
             var kvmCardFunction = ConvertToKvmCardFunction(kvmFunction);
             trace.TraceInformation("KVM Manager converted {0} to {1} for the kvm card", kvmFunction, kvmCardFunction);
-            foreach (var kvmCard in cards) {
+            foreach (var kvmCard in Cards) {
                 try {
                     kvmCard.SendSingleGpPinMessage(kvmCardFunction);
                 }
@@ -370,7 +370,7 @@ namespace PRIRORA.KvmCard {
                 // sent to every card, so earlier settings are sent again as well.
                 var g = new Gpio(gpoNum, gpoState == 0 ? Gpio.State.NotSet : Gpio.State.Set);
                 gpos.AddGpio(g);
-                foreach (var kvmCard in cards) {
+                foreach (var kvmCard in Cards) {
                     kvmCard.Paths.ApplyOutputStates(gpos);
                 }
             } catch (Exception e) {
