@@ -253,11 +253,12 @@ namespace KvmCard
                 else
                 {
                     // Only a reply whose type equals the command sent counts. Other replies are
-                    // passed over and not returned.
+                    // released and passed over.
                     if (Response.OpenActivator == messageType)
                     {
                         return Response;
                     }
+                    ToolbarTreeStubLoader.SplitStub(Response);
                 }
             } while (Environment.TickCount - tick < 3000);
 
@@ -318,6 +319,10 @@ namespace KvmCard
         private static bool VerifyKvmMode(ToolbarScopeStubLoader connection)
         {
             ToolbarTreeStubLoader Response = DisposeTemplate(connection, (byte)HostMessageTypes.GetKvmMode);
+            if (Response != null)
+            {
+                ToolbarTreeStubLoader.SplitStub(Response);
+            }
 
             return Response != null;
         }
@@ -478,9 +483,12 @@ namespace KvmCard
         /// </summary>
         private void ClearMessageQueue()
         {
-            while (messageQueue.Count != 0)
+            lock (queueLock)
             {
-                PluginTokenStubLoader.SplitStub(messageQueue.Dequeue());
+                while (messageQueue.Count != 0)
+                {
+                    PluginTokenStubLoader.SplitStub(messageQueue.Dequeue());
+                }
             }
         }
 
@@ -841,10 +849,11 @@ namespace KvmCard
 
         internal void DetachDrive(PluginTokenStubLoader message)
         {
-            // With no connection the message is not queued, and only an error is logged.
+            // With no connection the message is not queued; an error is logged and it is released.
             if (Connection == null)
             {
                 TraceSource.TraceEvent(TraceEventType.Error, 0, "Shouldn't be queueing messages when there is no connection");
+                PluginTokenStubLoader.SplitStub(message);
                 return;
             }
 
@@ -895,13 +904,16 @@ namespace KvmCard
                         continue;
                     }
 
-                    lock (queueLock)
                     {
                         while (messageQueue.Count > 0)
                         {
                             PluginTokenStubLoader message;
                             lock (queueLock)
                             {
+                                if (messageQueue.Count == 0)
+                                {
+                                    break;
+                                }
                                 message = messageQueue.Dequeue();
                             }
                             try
@@ -1069,8 +1081,9 @@ namespace KvmCard
                 Message.RebuildConfig(image.Length);
 
                 // Calculate the MD5 value on the PC so we can compare with the result on the device
-                var md5 = MD5.Create();
-                var md5Val = md5.ComputeHash(image);
+                byte[] md5Val;
+                using (var md5 = MD5.Create())
+                    md5Val = md5.ComputeHash(image);
                 foreach (byte val in md5Val)
                 {
                     Message.OrderLine(val);
@@ -1105,10 +1118,11 @@ namespace KvmCard
                     }
 
                     // Replies of other types are skipped and waiting continues. At timeout,
-                    // responseMessage is either null or the last skipped reply, and the switch
-                    // below reports the skipped reply under its default case.
+                    // responseMessage is null.
                     if (!(acceptedMsgIds.Contains(responseMessage.OpenActivator)))
                     {
+                        ToolbarTreeStubLoader.SplitStub(responseMessage);
+                        responseMessage = null;
                         continue;
                     }
 
@@ -1116,7 +1130,7 @@ namespace KvmCard
                 }
                 while (Environment.TickCount - tick < MaxSendAndReceiveTimeMsecs);
 
-                // A null reply means nothing arrived within MaxSendAndReceiveTimeMsecs. Nothing is
+                // A null reply means no accepted reply arrived within MaxSendAndReceiveTimeMsecs. Nothing is
                 // logged in that case, and the card is still rebooted.
                 if (responseMessage != null)
                 {
