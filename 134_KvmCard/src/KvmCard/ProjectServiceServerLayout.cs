@@ -177,9 +177,9 @@ namespace KvmCard
 
                 foreach (var kvmCardProxy in e.KvmCardList)
                 {
-                    // Reads the list without the lock; the discovery thread may add to it at the
-                    // same time.
-                    var kvmCard = _kvmCards.FirstOrDefault(x => x.Serial == kvmCardProxy.Serial);
+                    // Reads a snapshot of the list taken under the lock, so the discovery thread
+                    // may add to it at the same time.
+                    var kvmCard = ListCondition.FirstOrDefault(x => x.Serial == kvmCardProxy.Serial);
 
                     if (kvmCard != null)
                     {
@@ -417,7 +417,7 @@ namespace KvmCard
             var kvmActual = SelectMenu(nextPropStore);
 
             // One card that fails is logged, and the other cards still get the value.
-            foreach (var kvmCard in _kvmCards)
+            foreach (var kvmCard in ListCondition)
             {
                 try
                 {
