@@ -131,7 +131,7 @@ namespace KvmCard
          try
          {
             // The cast drops any fractional part.
-            version = (ushort)Convert.ToDouble(versionText);
+            version = (ushort)Convert.ToDouble(versionText, System.Globalization.CultureInfo.InvariantCulture);
          }
          catch (Exception e)
          {

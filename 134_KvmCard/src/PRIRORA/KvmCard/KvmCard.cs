@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Threading;
 using KvmCard;
@@ -213,7 +214,13 @@ namespace PRIRORA.KvmCard
         private static bool Initialise(Connection connection)
         {
             var rxMessage = SendMessageWaitForReply(connection, 5);
-            return rxMessage != null;
+            if (rxMessage == null)
+            {
+                return false;
+            }
+
+            RxMessage.Return(rxMessage);
+            return true;
         }
 
         /// <summary>
@@ -374,13 +381,16 @@ namespace PRIRORA.KvmCard
         }
 
         /// <summary>
-        /// Runs without the queue lock. Callers run it after the threads have been told to stop.
+        /// Runs under the queue lock. Callers run it after the threads have been told to stop.
         /// </summary>
         private void ClearPendingMessages()
         {
-            while (transmitMessageQueue.Count != 0)
+            lock (TransmitMessageQueueLock)
             {
-                TxMessage.Return(transmitMessageQueue.Dequeue());
+                while (transmitMessageQueue.Count != 0)
+                {
+                    TxMessage.Return(transmitMessageQueue.Dequeue());
+                }
             }
         }
 
@@ -566,7 +576,8 @@ namespace PRIRORA.KvmCard
                 // The version string is parsed as a double and then truncated to ushort. Example:
                 // "3.7" gives 3. A string that does not parse is logged and leaves the version
                 // unchanged.
-                var convertToIntFromString = (ushort) Convert.ToDouble(firmwareVersion);
+                var convertToIntFromString =
+                    (ushort) Convert.ToDouble(firmwareVersion, CultureInfo.InvariantCulture);
 
                 Singleton<KvmCardManager>.Instance.KvmCardFirmwareUpdater.CurrentVersion =
                     convertToIntFromString;
@@ -787,6 +798,7 @@ namespace PRIRORA.KvmCard
                     // The whole queue is drained while holding the queue lock. EnqueueMessage
                     // blocks during a send burst, and the nested lock on the same object is
                     // reentrant, so it adds nothing.
+                    var sendFailed = false;
                     lock (TransmitMessageQueueLock)
                     {
                         while (transmitMessageQueue.Count > 0)
@@ -818,10 +830,11 @@ namespace PRIRORA.KvmCard
                                     LocalTraceSource.TraceEvent(TraceEventType.Error, 0,
                                         "KVM TransmitterThread: failed to send message");
 
-                                    // A failed send closes the connection. This stops this
-                                    // thread's signaller, but the rest of the drained queue is
-                                    // still sent on the local connection reference.
-                                    CloseConnection("TransmitterThread error");
+                                    // A failed send closes the connection once the queue lock
+                                    // is released, since CloseConnection takes the connection
+                                    // lock. The rest of the queue is still sent on the local
+                                    // connection reference first.
+                                    sendFailed = true;
                                 }
                             }
                             catch (Exception ex)
@@ -832,6 +845,11 @@ namespace PRIRORA.KvmCard
 
                             TxMessage.Return(txMessage);
                         }
+                    }
+
+                    if (sendFailed)
+                    {
+                        CloseConnection("TransmitterThread error");
                     }
                 }
                 catch (Exception ex)
@@ -973,8 +991,11 @@ namespace PRIRORA.KvmCard
                 // image, so the card can check what it received.
                 txMessage = TxMessage.Allocate(12);
                 txMessage.AddInt(array.Length);
-                var mD = MD5.Create();
-                var hash = mD.ComputeHash(array);
+                byte[] hash;
+                using (var mD = MD5.Create())
+                {
+                    hash = mD.ComputeHash(array);
+                }
                 for (var j = 0; j < hash.Length; j++)
                 {
                     txMessage.AddByte(hash[j]);
