@@ -245,7 +245,7 @@ namespace LiveAudioServer
                 new BoolValueEventArgs(IsHighSensitivity(analogueInputMode));
 
             // Only a missing high-sensitivity memento is yielded as new. An existing one is
-            // updated in place and is not yielded.
+            // updated in place and yielded again.
             if (currentMementosSet.HighSensitivityMemento == null)
             {
                 yield return section.CopyBuilder(this._highSensitivityMangledName, highSensitivityMemento);
@@ -253,6 +253,7 @@ namespace LiveAudioServer
             else
             {
                 currentMementosSet.HighSensitivityMemento.Value = highSensitivityMemento;
+                yield return currentMementosSet.HighSensitivityMemento;
             }
 
             var gainMemento = this.BuildGainMemento(analogueInputMode, legacyMementosSet, section);

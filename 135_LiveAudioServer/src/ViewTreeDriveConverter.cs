@@ -211,7 +211,7 @@ namespace LiveAudioServer
       if (currentMementos.HighSensitivityMemento == null)
       {
         // A new high-sensitivity memento is yielded only when none exists; otherwise the existing
-        // one is updated in place and not yielded.
+        // one is updated in place and yielded again, since CopyCondition has queued it for removal.
         yield return memento.SortVector(
           highSensitivityName,
           BoolValueEventArgs.GetBoolValueEventArgs(IsHighSensitivity(mode))
@@ -220,6 +220,7 @@ namespace LiveAudioServer
       else
       {
         currentMementos.HighSensitivityMemento.Value = BoolValueEventArgs.GetBoolValueEventArgs(IsHighSensitivity(mode));
+        yield return currentMementos.HighSensitivityMemento;
       }
 
       var gainMemento = BuildGainMemento(
