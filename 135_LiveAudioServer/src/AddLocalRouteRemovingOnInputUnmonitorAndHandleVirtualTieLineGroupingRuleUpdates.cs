@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
@@ -49,10 +50,13 @@ namespace LiveAudioServer
                 SourceLevels.Warning);
 
         /// <summary>
-        /// One value is shared by every port: a change on one port is compared with the last mode
-        /// seen on any port.
+        /// Holds the last mode of the port whose change is being handled, loaded per port from
+        /// the map below.
         /// </summary>
         private BlacklightPortMode m_previousBlacklightPortMode;
+
+        private readonly Dictionary<int, BlacklightPortMode> m_previousBlacklightPortModesByPort =
+            new Dictionary<int, BlacklightPortMode>();
 
         private readonly BlacklightPortDriversManager m_blacklightPortDriversManager;
 
@@ -87,6 +91,10 @@ namespace LiveAudioServer
                    normalizedBlacklightPortMode == BlacklightPortMode.Disabled
                    );
 
+            BlacklightPortMode previousModeOfPort;
+            m_previousBlacklightPortModesByPort.TryGetValue(portNumber, out previousModeOfPort);
+            PreviousBlacklightPortMode = previousModeOfPort;
+
             // The mode event also fires when the mode is unchanged, so without this check the
             // routes would be unmade again with nothing to clear.
             if (PreviousBlacklightPortMode == normalizedBlacklightPortMode)
@@ -117,6 +125,7 @@ namespace LiveAudioServer
             // This is set only after the cleanup, so a later event is compared with the mode that
             // was cleaned up for.
             PreviousBlacklightPortMode = normalizedBlacklightPortMode;
+            m_previousBlacklightPortModesByPort[portNumber] = normalizedBlacklightPortMode;
         }
 
         /// <summary>
@@ -131,7 +140,7 @@ namespace LiveAudioServer
                 .Select(LookUpRoute)
                 .WhereNotNull()
                 .Select(Router.Instance.RoutingServer.UnmakeRoute)
-                .Any(r => r != Result.Success);
+                .Count(r => r != Result.Success) > 0;
             if (anyFailed)
             {
                 s_logger.TraceEvent(TraceEventType.Error, 0,

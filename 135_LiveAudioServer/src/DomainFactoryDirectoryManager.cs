@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
@@ -24,10 +25,10 @@ namespace LiveAudioServer
     sealed class DomainFactoryDirectoryManager : ServerBootstrapComponent
     {
         /// <summary>
-        /// Holds one mode for all ports and starts at the enum's default value; a change on any
-        /// port is compared with the last mode seen on any port.
+        /// Holds the last mode of each port; a port not seen yet has the enum's default value, so a
+        /// change on a port is compared with that port's last mode.
         /// </summary>
-        private BlacklightPortMode currentPortMode;
+        private readonly Dictionary<int, BlacklightPortMode> currentPortModes = new Dictionary<int, BlacklightPortMode>();
 
         private readonly BlacklightPortDriversManager portDriversManager;
         private readonly AggregatedDualDomainRoutesReporter dualDomainRoutesReporter;
@@ -59,6 +60,8 @@ namespace LiveAudioServer
             // expected only as the starting state.
             PriroraAssert.Assert(portMode == BlacklightPortMode.Concentrator || portMode == BlacklightPortMode.BlacklightBridge ||
                              portMode == BlacklightPortMode.XLightBridge);
+            BlacklightPortMode currentPortMode;
+            currentPortModes.TryGetValue(portNumber, out currentPortMode);
             if (currentPortMode == portMode)
             {
                 return;
@@ -78,7 +81,7 @@ namespace LiveAudioServer
             {
                 PriroraAssert.Assert(currentPortMode == BlacklightPortMode.None);
             }
-            currentPortMode = portMode;
+            currentPortModes[portNumber] = portMode;
         }
 
         private void OnBlacklightPortModeChanged(object sender, EventArgs e)
