@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
@@ -37,10 +38,11 @@ namespace LiveAudioServer
     #region Instance Fields
 
     /// <summary>
-    /// One mode shared by all ports; starts as the enum default, which the final branch below
-    /// asserts is Undeclared.
+    /// Mode of the port currently being applied, loaded from the per-port modes; an unknown port
+    /// yields the enum default, which the final branch below asserts is Undeclared.
     /// </summary>
     BlacklightPortMode currentPortMode;
+    readonly Dictionary<int, BlacklightPortMode> portModes = new Dictionary<int, BlacklightPortMode>();
     readonly BlacklightPortDriversManager portDriversManager;
     readonly AggregatedDualDomainRoutesReporter routesReporter;
 
@@ -71,6 +73,8 @@ namespace LiveAudioServer
       PriroraAssert.Assert(portMode == BlacklightPortMode.Madi1 || portMode == BlacklightPortMode.Madi2 ||
         portMode == BlacklightPortMode.Concentrator);
 
+      portModes.TryGetValue(portNumber, out currentPortMode);
+
       // Repeating the same mode leaves all routes untouched.
       if (currentPortMode == portMode)
         return;
@@ -90,6 +94,7 @@ namespace LiveAudioServer
       }
 
       currentPortMode = portMode;
+      portModes[portNumber] = portMode;
     }
 
     void OnBlacklightPortModeChanged(object sender,
