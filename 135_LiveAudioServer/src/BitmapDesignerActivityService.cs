@@ -50,11 +50,11 @@ namespace LiveAudioServer
 		private HashSet<Address> BuildAddresses(IProvidesLocalHost localHostProvider, int portNumber)
 		{
 			int portIndex = AssignerRegularityHelper.ToIndex(AssignerRegularity.BlacklightPort, portNumber);
-			// The skip step is a fixed 8 per port while the take is vtlsPerPort, so port slices
-			// overlap or leave gaps whenever vtlsPerPort is not 8. The HashSet removes duplicate
+			// The skip step and the take are both vtlsPerPort, so each port gets its own slice
+			// of connectors. The HashSet removes duplicate
 			// addresses.
 			return new HashSet<Address>((IEnumerable<Address>)
-				connectorNumbers.Skip(portIndex * 8).Take(vtlsPerPort).Select(
+				connectorNumbers.Skip(portIndex * vtlsPerPort).Take(vtlsPerPort).Select(
 					connectorNumber => new Address(localHostProvider.LocalHost.Address.HostID,
 						(ushort)SubHostIdAssignerRegularityExtensions.ToSubHostId(AssignerRegularity.BlacklightPort), (ushort)connectorNumber)));
 		}
