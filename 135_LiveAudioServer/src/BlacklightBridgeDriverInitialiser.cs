@@ -89,6 +89,12 @@ namespace LiveAudioServer
                         bridgeDrivers[portDriver.IndexInRange] = null;
                     }
 
+                    if (bridgeDrivers[portDriver.IndexInRange] != null
+                        && bridgeDrivers[portDriver.IndexInRange].DanteDeviceClassification.Equals(deviceClassification))
+                    {
+                        continue;
+                    }
+
                     // The driver is built on the driver operation queue, so bridgeDrivers is set
                     // later, not before this method returns.
                     DriverOperationQueue.Instance.EnqueueAction(

@@ -74,8 +74,14 @@ namespace LiveAudioServer
                         }
                     }
 
-                    // A driver is built on every update while the port is in bridge mode, even if
-                    // one of the right classification is already held.
+                    // A driver is built only while the port holds none of the right classification,
+                    // since every update reaches every port.
+                    if (bridgeDrivers[port.IndexInRange] != null &&
+                        bridgeDrivers[port.IndexInRange].DanteDeviceClassification.Equals(deviceClassification))
+                    {
+                        continue;
+                    }
+
                     DanteDeviceDriver device = deviceBuilder.BuildDeviceDriverFromSettings(CreateBridgeDeviceSettings(deviceClassification, port.IndexInRange));
                     PriroraAssert.Assert(device != null, "Failed to create bridge driver on TALBEREN");
                     bridgeDrivers[port.IndexInRange] = device;
