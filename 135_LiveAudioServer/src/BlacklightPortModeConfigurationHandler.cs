@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
@@ -38,10 +39,13 @@ namespace LiveAudioServer
             "LiveAudioServer.BlacklightPortModeConfigurationHandler", SourceLevels.Warning);
 
         /// <summary>
-        /// Starts at the enum default and holds one mode for all ports, so a change reported for
-        /// any port is compared against the last change seen on any port.
+        /// Starts at the enum default and holds the last mode seen on any port; transitions are
+        /// compared per port using m_mostRecentBlacklightPortModes.
         /// </summary>
         private BlacklightPortMode m_mostRecentBlacklightPortMode;
+
+        private readonly Dictionary<int, BlacklightPortMode> m_mostRecentBlacklightPortModes =
+            new Dictionary<int, BlacklightPortMode>();
 
         private void BlacklightPortDriversBuiltHandler(object sender, EventArgs e)
         {
@@ -68,17 +72,19 @@ namespace LiveAudioServer
                              newBlacklightPortMode == BlacklightPortMode.Bridge);
             // A repeated report of the same mode does nothing, so routes are only removed on a
             // real transition.
-            if (m_mostRecentBlacklightPortMode == newBlacklightPortMode)
+            BlacklightPortMode mostRecentBlacklightPortMode;
+            m_mostRecentBlacklightPortModes.TryGetValue(portNumber, out mostRecentBlacklightPortMode);
+            if (mostRecentBlacklightPortMode == newBlacklightPortMode)
             {
                 return;
             }
 
             // De-provision local stuff
-            if (m_mostRecentBlacklightPortMode.IsConcentratorMode())
+            if (mostRecentBlacklightPortMode.IsConcentratorMode())
             {
                 DisableMadiConnectors(portNumber);
             }
-            else if (m_mostRecentBlacklightPortMode.IsBridgeMode())
+            else if (mostRecentBlacklightPortMode.IsBridgeMode())
             {
                 // Dual-domain routes are unmade before the local MADI connectors, while the
                 // previous bridge mode is still recorded.
@@ -89,11 +95,12 @@ namespace LiveAudioServer
             {
                 // The only other expected previous mode is Invalid, on the first change after
                 // startup, when nothing has been provisioned to remove.
-                PriroraAssert.Assert(m_mostRecentBlacklightPortMode == BlacklightPortMode.Invalid);
+                PriroraAssert.Assert(mostRecentBlacklightPortMode == BlacklightPortMode.Invalid);
             }
 
             // Updated only after teardown, so the teardown branch is always chosen by the mode
             // being left.
+            m_mostRecentBlacklightPortModes[portNumber] = newBlacklightPortMode;
             m_mostRecentBlacklightPortMode = newBlacklightPortMode;
         }
 
@@ -111,8 +118,9 @@ namespace LiveAudioServer
             TraceSource.TraceInformation(
                 $"Starting to unmake {routes.Length} dual-domain route(s) in advance of the configured blacklight port mode changing.");
             var results = Router.Instance.RoutingServer.UnmakeRoutes(routes, "RemoveDdrRoutes");
-            // DualDomainRemoteSendFailure results are not counted as failures here; any other
-            // result value, including success, triggers the error trace.
+            // DualDomainRemoteSendFailure is this copy's name for the success result (the built
+            // DomainFactoryDirectoryManager checks Result.Ok here); any other result value
+            // triggers the error trace.
             if (results.Any(kvp => kvp.Value != Result.DualDomainRemoteSendFailure))
             {
                 TraceSource.TraceEvent(TraceEventType.Error, 0,
