@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.Blacklight;
 using PRIRORA.DualDomainRouting.Reporting;
@@ -52,6 +53,8 @@ namespace LiveAudioServer
 
             // Only a real change of mode clears routes; a repeated event for the mode already held
             // does nothing.
+            BlacklightPortMode previousPortMode;
+            _currentPortMode = _portModes.TryGetValue(portNumber, out previousPortMode) ? previousPortMode : default(BlacklightPortMode);
             if (_currentPortMode == mode) return;
 
             // Routes are cleared according to the mode being left, not the one being entered, so
@@ -72,9 +75,10 @@ namespace LiveAudioServer
                 PriroraAssert.Assert(_currentPortMode == BlacklightPortMode.Regular);
             }
 
-            // A single mode is held for the whole component, not one per port, so changes on
-            // different ports are compared against each other.
+            // A mode is held per port, so changes on different ports are never compared against
+            // each other.
             _currentPortMode = mode;
+            _portModes[portNumber] = mode;
         }
 
         private void OnPortModeChanged(object sender, System.EventArgs e)
@@ -92,9 +96,10 @@ namespace LiveAudioServer
             var tryRemoveAllDDRRoutes = _dualDomainRoutesReporter.Routes
                 .Select(LookUpRoute)
                 .WhereNotNull()
-                .Select(PRIRORA.RoutingEngine.Router.Instance.RoutingServer.UnmakeRoute);
-            // Any is lazy, so the unmake calls run here and stop at the first route that does not
-            // report RouteUnmade; routes after it are left untouched.
+                .Select(PRIRORA.RoutingEngine.Router.Instance.RoutingServer.UnmakeRoute)
+                .ToList();
+            // ToList runs every unmake call first, so a route that does not report RouteUnmade
+            // does not stop the routes after it from being unmade.
             if (tryRemoveAllDDRRoutes.Any(result => result != Result.RouteUnmade))
             {
                 Log.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
@@ -121,5 +126,6 @@ namespace LiveAudioServer
         private readonly AggregatedDualDomainRoutesReporter _dualDomainRoutesReporter;
         private readonly RouteDatabase _routeDatabase;
         private BlacklightPortMode _currentPortMode;
+        private readonly Dictionary<int, BlacklightPortMode> _portModes = new Dictionary<int, BlacklightPortMode>();
     }
 }
