@@ -119,6 +119,7 @@ namespace LiveAudioServer
             if (dualDomainRoutesReporter.Routes.Select(this.LookupRoute)
                     .WhereNotNull()
                     .Select(Router.Instance.RoutingServer.UnmakeRoute)
+                    .ToList()
                     .Any(result => result != Result.Ok))
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
