@@ -77,7 +77,7 @@ namespace LiveAudioServer
     public static IEnumerable<AssignerFunction> Build(
       Func<InputSourceControlParameterId, FunctionId> buildId)
     {
-      var selectorId = buildId(InputSourceControlParameterId.NetIoAnalogueMicInputMode);
+      var selectorId = buildId(InputSourceControlParameterId.Family);
 
       // Each key becomes one forwarding function. The function's output is the key's "Active"
       // parameter and its inputs are the two parameters in the array.
@@ -89,7 +89,7 @@ namespace LiveAudioServer
 
         var inputs = kvp.Value.Select(buildId).ToArray();
 
-        // The selector is the family parameter's ID, built from NetIoAnalogueMicInputMode. Each
+        // The selector is the family parameter's ID, built from Family. Each
         // change of family is turned into an index by FamilyToIndex.
         yield return new FunctionForwardingAssignerFunction<EnumValueEventArgs<Families>>(output, location, selectorId, AssignerFunctionLocation.Panel, FamilyToIndex, AssignerFunctionLocation.Panel, inputs);
       }
