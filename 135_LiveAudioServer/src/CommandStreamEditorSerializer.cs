@@ -53,13 +53,13 @@ namespace LiveAudioServer
 		/// <summary>Builds the virtual tie line addresses for this Blacklight port.</summary>
 		private HashSet<Address> CreateVtlAddresses(IProvidesLocalHost localHostProvider, int bridgeRegularChannel)
 		{
-			// The skip uses a fixed stride of 8 connectors per port while the take uses the
-			// computed per-port count, so the two only line up when that count is 8 or less.
+			// The skip and the take both use the computed per-port count, so each port gets
+			// its own consecutive range of connectors.
 			int pairIndex = AssignerRegularityHelper.ToIndex(
 				AssignerRegularity.BridgeIndex, bridgeRegularChannel);
 			// One address per connector on the local host, all sharing the bridge sub host id.
 			return new HashSet<Address>(_connectorNumbers
-				.Skip(pairIndex * 8)
+				.Skip(pairIndex * _connectorsPerPort)
 				.Take(_connectorsPerPort)
 				.Select(connectorNumber => new Address(
 					localHostProvider.LocalHost.Address.HostID,
