@@ -29,8 +29,8 @@ namespace LiveAudioServer
 	sealed class PluginInfoDatabaseEditor : ProjectItem
 	{
         /// <summary>
-        /// Holds the managed thread IDs currently inside ApplyMemento. It is a plain List with no
-        /// locking.
+        /// Holds the managed thread IDs currently inside ApplyMemento. It is a plain List, and every
+        /// access to it is made under a lock on the list itself.
         /// </summary>
         private readonly List<int> mCurrentOptions = new List<int>();
 
@@ -94,7 +94,7 @@ namespace LiveAudioServer
 	    {
 	        get
 	        {
-	            return mCurrentOptions.Contains(Thread.CurrentThread.ManagedThreadId);
+	            lock (mCurrentOptions) { return mCurrentOptions.Contains(Thread.CurrentThread.ManagedThreadId); }
 	        }
 	    }
 
@@ -111,9 +111,12 @@ namespace LiveAudioServer
             {
                 // The check keeps the ID from being added twice. A nested call on the same thread
                 // would still remove it in its finally block, before the outer call has finished.
-                if (!mCurrentOptions.Contains(id))
+                lock (mCurrentOptions)
                 {
-                    mCurrentOptions.Add(id);
+                    if (!mCurrentOptions.Contains(id))
+                    {
+                        mCurrentOptions.Add(id);
+                    }
                 }
 
                 // Throws InvalidCastException if the memento is not this project type's Memento.
@@ -178,7 +181,7 @@ namespace LiveAudioServer
             {
                 // Always runs, so the thread is no longer reported as applying even when a load
                 // throws.
-                mCurrentOptions.Remove(id);
+                lock (mCurrentOptions) { mCurrentOptions.Remove(id); }
             }
         }
 	}
