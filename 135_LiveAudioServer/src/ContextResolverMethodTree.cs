@@ -85,11 +85,11 @@ namespace LiveAudioServer
             int index = AssignerRegularityHelper.ToIndex(
                 AssignerRegularity.PerBlacklightCard,
                 subHostId);
-            // The skip always steps 8 slots per port index, whatever slotsPerSubHost is. Port
-            // index 1 starts at the ninth entry of the source.
+            // The skip steps slotsPerSubHost slots per port index. Port index 1 starts at the
+            // entry right after the slots of port index 0.
             return new HashSet<Address>(
                 this.source.Skip(
-                        index * 8)
+                        index * this.slotsPerSubHost)
                     .Take(this.slotsPerSubHost)
                     .Select(slotNum =>
                         new Address(
