@@ -103,7 +103,8 @@ namespace LiveAudioServer {
         }
 
         private void OnCountChanged() {
-            if (_countChanged != null) { _countChanged(this, EventArgs.Empty); };
+            var handler = _countChanged;
+            if (handler != null) { handler(this, EventArgs.Empty); };
         }
 
         bool IClampsLiveDanteExpansionVirtualTieLineCount.SetClampToMax(bool clamp) {
