@@ -91,6 +91,9 @@ namespace LiveAudioServer
         {
             // Device names are keyed by the tie-line-card numbering of GlobalIndex, while host IDs
             // below use the Blacklight-port numbering of IndexInRange.
+            var hostIdProvider = _blacklightBridgeHostIdProviders.GetBlacklightBridgeHostIdProviderByPort(AssignerRegularityHelper.ToRegular(AssignerRegularity.BlacklightPorts, primaryBlacklightPortDriver.IndexInRange));
+            if (hostIdProvider != null)
+                hostIdProvider.HostIdChanged -= OnHostIdChanged;
             var deviceName = _providesBlacklightBridgeDeviceNames.GetDeviceName(AssignerRegularityHelper.ToRegular(AssignerRegularity.TieLineCards, primaryBlacklightPortDriver.GlobalIndex));
             // With no name or no matching device driver yet, nothing is registered and nothing is
             // retried here.
@@ -114,9 +117,12 @@ namespace LiveAudioServer
                 return;
     
             // A Default host ID means the bridge host is not yet known, so unregistering waits for
-            // the first HostIdChanged. Repeated calls while still Default add the handler again.
+            // the first HostIdChanged. Repeated calls while still Default keep a single handler.
             if (hostIdProvider.HostId == HostID.Default)
+            {
+                hostIdProvider.HostIdChanged -= OnHostIdChanged;
                 hostIdProvider.HostIdChanged += OnHostIdChanged;
+            }
             else
                 UnregisterStreamingNodeForPrimaryBlacklightPortDriver(hostIdProvider.HostId);
         }
