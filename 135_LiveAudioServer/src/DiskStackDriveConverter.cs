@@ -30,7 +30,7 @@ namespace LiveAudioServer
 
         /// <summary>
         /// Holds the IDs of threads currently inside ApplyMemento, so IsOnMementoApplyingThread can
-        /// tell callbacks caused by a load apart from user changes. The list has no locking.
+        /// tell callbacks caused by a load apart from user changes. Access to the list is locked.
         /// </summary>
         private List<int> m_applyingThreadIds = new List<int>();
 
@@ -93,7 +93,16 @@ namespace LiveAudioServer
             return memento;
         }
 
-        public override bool IsOnMementoApplyingThread => m_applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId);
+        public override bool IsOnMementoApplyingThread
+        {
+            get
+            {
+                lock (m_applyingThreadIds)
+                {
+                    return m_applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId);
+                }
+            }
+        }
 
         protected override void ApplyMemento(ProjectMemento projectMemento)
         {
@@ -103,9 +112,12 @@ namespace LiveAudioServer
                 // Re-entry on the same thread does not add a duplicate ID. The finally block
                 // removes the ID on the first exit, though, so an outer call that is still running
                 // no longer reports as applying.
-                if (!m_applyingThreadIds.Contains(managedThreadId))
+                lock (m_applyingThreadIds)
                 {
-                    m_applyingThreadIds.Add(managedThreadId);
+                    if (!m_applyingThreadIds.Contains(managedThreadId))
+                    {
+                        m_applyingThreadIds.Add(managedThreadId);
+                    }
                 }
                 Memento memento = (Memento)projectMemento;
                 InternalIOSettings[] internalIOSettings = memento.InternalIOSettings;
@@ -161,7 +173,10 @@ namespace LiveAudioServer
             finally
             {
                 // Runs even when a load throws, so the thread is never left marked as applying.
-                m_applyingThreadIds.Remove(managedThreadId);
+                lock (m_applyingThreadIds)
+                {
+                    m_applyingThreadIds.Remove(managedThreadId);
+                }
             }
         }
     }
