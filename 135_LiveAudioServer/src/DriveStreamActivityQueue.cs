@@ -173,8 +173,8 @@ namespace LiveAudioServer
                 if (isLegacyVersion)
                 {
                     var builder = target.IncreasePlugin(index, MementoAutoSection);
-                    // currentMementos has been deleted from the target at this point, but
-                    // PublishView may still write into its high-sensitivity memento.
+                    // currentMementos has been deleted from the target at this point, so
+                    // PublishView yields its high-sensitivity memento again after writing into it.
                     var upgraded = new ConnectionOptionsActivityQueue(PublishView(builder, legacyMementos, currentMementos));
                     if (upgraded.Any())
                     {
@@ -241,6 +241,7 @@ namespace LiveAudioServer
             else
             {
                 highSensitivityMemento.Value = highSensitivity;
+                yield return highSensitivityMemento;
             }
 
             // The gain memento is always rebuilt from the legacy values, never reused from an
