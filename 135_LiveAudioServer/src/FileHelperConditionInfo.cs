@@ -73,7 +73,7 @@ namespace LiveAudioServer
             // Looks up each reported dual-domain route in the local database by source and
             // destination address; routes not found there are skipped rather than unmade.
             if (_aggregatedRoutesReporter.Routes.Select(r => _localRouteDatabase.GetRoute(r.Source.Address, r.Destination.Address)).WhereNotNull().
-                Select(route => PRIRORA.RoutingEngine.Router.Instance.RoutingServer.UnmakeRoute(route)).Any(result => result != Result.Failure))
+                Select(route => PRIRORA.RoutingEngine.Router.Instance.RoutingServer.UnmakeRoute(route)).ToList().Any(result => result != Result.Failure))
             {
                 TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
             }
