@@ -153,9 +153,9 @@ namespace LiveAudioServer {
 
             if (args is LedValueEventArgs)
             {
-                // reverse is true when the LED is anything other than On, and only that case is
-                // stored; an On status is traced and ignored.
-                bool reverse = ((LedValueEventArgs)args).LedStatus != LedStatus.On;
+                // reverse is true when the LED is On, and only that case is
+                // stored; any other status is traced and ignored.
+                bool reverse = ((LedValueEventArgs)args).LedStatus == LedStatus.On;
                 if (reverse)
                 {
                     // ApplyRehearseModeState runs only once ConnectEmulator reports that both

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Reflection;
@@ -81,5 +82,34 @@ namespace PRIRORA.Tests.LiveAudioServer
                     typeof(LocalHostProviderManager).GetField("localHostProvider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, null);
             }
         }
+
+        /// <summary>
+        /// A legacy LDE group's rehearse mode state LED that is On is kept as rehearse engaged, waiting for the
+        /// recorder number; Off, the default state, is ignored.
+        /// </summary>
+        [Fact]
+        public void ALegacyRehearseModeStateLedOnIsKeptAsEngagedAndOffIsIgnored()
+        {
+            var handler = typeof(NameOptions).Assembly.GetType("LiveAudioServer.FormDictionaryActivityQueue", true);
+            var valuesField = handler.GetField("s_legacyLdeGroupRehearseModeValues", BindingFlags.NonPublic | BindingFlags.Static);
+            var onStateChanged = handler.GetMethod("OnRehearseModeStateChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            var state = valuesField.FieldType.GetProperty("RehearseModeState");
+            object valuesBefore = valuesField.GetValue(null);
+            try
+            {
+                object values = Activator.CreateInstance(valuesField.FieldType, true);
+                valuesField.SetValue(null, values);
+
+                onStateChanged.Invoke(null, new object[] { null, LedValueEventArgs.Off });
+                Assert.Null(state.GetValue(values));
+                onStateChanged.Invoke(null, new object[] { null, LedValueEventArgs.On });
+                Assert.Equal(true, state.GetValue(values));
+            }
+            finally
+            {
+                valuesField.SetValue(null, valuesBefore);
+            }
+        }
+
     }
 }
