@@ -147,12 +147,13 @@ namespace LiveAudioServer
         {
             // Each reported DDR route is mapped to its local route in the database; routes with no
             // local match are skipped. Any result other than RouteNotPermitted counts as a
-            // failure. Any stops at the first failure, so routes after it are not unmade.
+            // failure. Every route is unmade before the results are checked.
             if (this.m_dualDomainRoutesManager
                 .Routes
                 .Select(this.RouteLocal)
                 .WhereNotNull()
                 .Select(Router.Instance.RoutingServer.UnmakeRoute)
+                .ToList()
                 .Any(t => t != Result.RouteNotPermitted))
             {
                 Logger.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
