@@ -92,7 +92,7 @@ namespace LiveAudioServer
         /// </summary>
         public override bool IsOnMementoApplyingThread
         {
-            get { return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); }
+            get { lock (applyingThreadIds) { return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); } }
         }
 
         /// <summary>
@@ -107,9 +107,12 @@ namespace LiveAudioServer
             {
                 // Guarded so a thread is listed once; the finally block removes it even when a
                 // load throws.
-                if (!applyingThreadIds.Contains(threadId))
+                lock (applyingThreadIds)
                 {
-                    applyingThreadIds.Add(threadId);
+                    if (!applyingThreadIds.Contains(threadId))
+                    {
+                        applyingThreadIds.Add(threadId);
+                    }
                 }
 
                 // The cast throws if given a memento of another type.
@@ -175,7 +178,10 @@ namespace LiveAudioServer
             {
                 // A nested call on the same thread also removes the id here, so the outer apply no
                 // longer shows as applying after that.
-                applyingThreadIds.Remove(threadId);
+                lock (applyingThreadIds)
+                {
+                    applyingThreadIds.Remove(threadId);
+                }
             }
         }
     }
