@@ -18,14 +18,15 @@ namespace LiveAudioServer.IO.BlacklightBridge
     using PRIRORA.UtilsLib;
     using PRIRORA.UtilsLib.Platform.Composition;
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using System.Linq;
     using AssignerRegularity = PRIRORA.NetworkTypes.AssignerRegularity;
 
     /// <summary>
-    /// Created once by composition at server bootstrap, and one shared instance tracks a single
-    /// previous mode for every port whose mode event it handles.
+    /// Created once by composition at server bootstrap, and one shared instance tracks a separate
+    /// previous mode for each port whose mode event it handles.
     /// </summary>
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -35,6 +36,11 @@ namespace LiveAudioServer.IO.BlacklightBridge
         /// Holds the last known port mode for the blacklight port this instance is updating dual-domain routes for.
         /// </summary>
         private BlacklightPortMode previousBlacklightPortMode;
+
+        /// <summary>
+        /// Holds the last known port mode of each blacklight port, keyed by port number.
+        /// </summary>
+        private readonly Dictionary<int, BlacklightPortMode> previousBlacklightPortModesByPort = new Dictionary<int, BlacklightPortMode>();
 
         /// <summary>
         /// Holds the blacklight port drivers manager that is used to get the single blacklight port's single main DSP primary that has the bridge on it.
@@ -70,8 +76,8 @@ namespace LiveAudioServer.IO.BlacklightBridge
 
         private void OnPrimaryBlacklightPortDriversCreated(object sender, EventArgs e)
         {
-            // Every primary port's mode event feeds the same handler, so all ports share the one
-            // previous mode held here.
+            // Every primary port's mode event feeds the same handler, which keeps a previous mode
+            // per port number.
             foreach (PrimaryBlacklightPortDriver primaryBlacklightPortDriver in this.blacklightPortDriversManager.AllPrimaryBlacklightPortDrivers)
             {
                 // Keep track of changes to port modes
@@ -90,6 +96,8 @@ namespace LiveAudioServer.IO.BlacklightBridge
                 newBlacklightPortMode == BlacklightPortMode.Bridge ||
                 newBlacklightPortMode == BlacklightPortMode.Concentrator ||
                 newBlacklightPortMode == BlacklightPortMode.Isolated);
+
+            this.previousBlacklightPortModesByPort.TryGetValue(portNumber, out this.previousBlacklightPortMode);
 
             // A repeated mode raises no removals, so a duplicate event is harmless.
             if (this.previousBlacklightPortMode == newBlacklightPortMode)
@@ -119,6 +127,7 @@ namespace LiveAudioServer.IO.BlacklightBridge
             // Updated only after the removals, so the next change compares against the mode whose
             // routes were just cleared.
             this.previousBlacklightPortMode = newBlacklightPortMode;
+            this.previousBlacklightPortModesByPort[portNumber] = newBlacklightPortMode;
         }
 
         /// <summary>
