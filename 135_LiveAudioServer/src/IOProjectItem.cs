@@ -122,7 +122,7 @@ namespace LiveAudioServer
         private readonly List<int> applyingThreadIds = new List<int>();
         public override bool IsOnMementoApplyingThread
         {
-            get { return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); }
+            get { lock (applyingThreadIds) return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); }
         }
 
         /// <summary>
@@ -136,6 +136,7 @@ namespace LiveAudioServer
             {
                 // Guards against adding the same thread twice on a nested call; the finally block
                 // still removes it when any call on that thread returns.
+                lock (applyingThreadIds)
                 if (!applyingThreadIds.Contains(currentThreadId))
                 {
                     applyingThreadIds.Add(currentThreadId);
@@ -196,7 +197,7 @@ namespace LiveAudioServer
             }
             finally
             {
-                applyingThreadIds.Remove(currentThreadId);
+                lock (applyingThreadIds) applyingThreadIds.Remove(currentThreadId);
             }
         }
     }
