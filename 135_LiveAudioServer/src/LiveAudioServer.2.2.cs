@@ -267,12 +267,12 @@ namespace LiveAudioServer
             else
             {
                 // Each stored DDR route is unmade. OutputPortAlreadyUnMade counts as success, so
-                // only other results are logged. Any() stops at the first failure, which leaves
-                // the rest of the routes untouched.
+                // only other results are logged. Every route is unmade before the results are
+                // checked.
                 if (this.aggregatedDualDomainRoutesReporter.Routes
                     .Select(GetStoredRoute)
                     .WhereNotNull()
-                    .Select(r => Router.Instance.RoutingServer.UnmakeRoute(r)).Any(r => r != Result.OutputPortAlreadyUnMade))
+                    .Select(r => Router.Instance.RoutingServer.UnmakeRoute(r)).ToList().Any(r => r != Result.OutputPortAlreadyUnMade))
                 {
                     LogSource.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
                 }
