@@ -253,9 +253,6 @@ namespace LiveAudioServer
 			{
 				return false;
 			}
-			// Kept so the cleanup message can name a direction; when one pass mixes directions,
-			// only the flow of the last gated route is reported.
-			lastSignalFlow = signalFlow;
 			// A source that already feeds a dual-domain route is let through without a headroom
 			// check, and counts as made in the cleanup summary.
 			if (routesReporter.SourceIsAlreadyRouted(route.Source.Address))
@@ -266,6 +263,12 @@ namespace LiveAudioServer
 			var bandwidth = usage.BandwidthUsageByDanteDirection[signalFlow];
 			// Only zero headroom inhibits; any headroom left lets the route through.
 			var inhibit = bandwidth.Headroom == 0;
+			// Kept so the cleanup message can name a direction; when one pass mixes directions,
+			// only the flow of the last inhibited route is reported.
+			if (inhibit)
+			{
+				lastSignalFlow = signalFlow;
+			}
 			inhibitedResults.Add(inhibit);
 			return inhibit;
 		}

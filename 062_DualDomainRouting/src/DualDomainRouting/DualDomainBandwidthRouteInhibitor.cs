@@ -61,9 +61,6 @@ namespace DualDomainRouting
                 return false;
             }
 
-            // Holds the flow of the last route evaluated, so the cleanup message names only that
-            // one direction even if the batch mixed inputs and outputs.
-            _activeSignalFlows = signalFlowWithRespectToHost;
             // A source that is already routed needs no new bandwidth. It is recorded as not
             // inhibited, which makes the cleanup summary say "some" rather than "all".
             if (_aggregatedDualDomainRoutesReporter.SourceIsAlreadyRouted(route.Source.Address))
@@ -76,6 +73,12 @@ namespace DualDomainRouting
             // Only zero headroom blocks the route. Any positive headroom lets it through, even if
             // this route alone would need more than is left.
             var hasInadequateAllocatedResource = bandwithUsage.Headroom == 0;
+            // Holds the flow of the last route held back, so the cleanup message names only that
+            // one direction even if the batch mixed inputs and outputs.
+            if (hasInadequateAllocatedResource)
+            {
+                _activeSignalFlows = signalFlowWithRespectToHost;
+            }
             _routeInhibitions.Add(hasInadequateAllocatedResource);
             return hasInadequateAllocatedResource;
         }
