@@ -60,9 +60,10 @@ namespace LiveAudioServer {
         }
 
         private void OnRequestedStateChanged() {
-            // Reads the field twice, so a handler removed on another thread between the check and
-            // the call can still leave it null.
-            if (requestedStateChanged != null) { requestedStateChanged(this, EventArgs.Empty); };
+            // Reads the field once into a local, so a handler removed on another thread between the
+            // check and the call cannot leave it null.
+            EventHandler handler = requestedStateChanged;
+            if (handler != null) { handler(this, EventArgs.Empty); };
         }
 
         private void SnapshotRecallStateReporter_SnapshotIsBeingRecalledChanged(object sender, EventArgs e) {
