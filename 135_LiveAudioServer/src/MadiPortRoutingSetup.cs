@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using DspIO;
+using PRIRORA.DspIO;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.ConsoleRouting;
@@ -20,8 +20,8 @@ namespace LiveAudioServer
         {
             var context = new PortContext(port);
             MadiConnector connector = port.MadiPortNetDomains.MadiConnector;
-            PackageType[] inputs = connector.AllRoutableInputs;
-            DeviceSerializer[] outputs = connector.AllRoutableOutputs;
+            RoutableDspCardInput[] inputs = connector.AllRoutableInputs;
+            RoutableDspCardOutput[] outputs = connector.AllRoutableOutputs;
 
             var server = factory.Build(context,
                 inputs.Select(BuildInputPoint),
@@ -32,7 +32,7 @@ namespace LiveAudioServer
             // own side.
             int number = 1;
 
-            foreach (DspIO.PackageType input in inputs)
+            foreach (RoutableDspCardInput input in inputs)
             {
                 server.RegisterRoutingSource(input, number++);
             }
@@ -40,7 +40,7 @@ namespace LiveAudioServer
             // Destinations restart at 1 rather than continuing after the sources.
             number = 1;
 
-            foreach (DspIO.DeviceSerializer output in outputs)
+            foreach (RoutableDspCardOutput output in outputs)
             {
                 server.RegisterRoutingDest(output, number++);
             }
@@ -50,9 +50,9 @@ namespace LiveAudioServer
         /// Select passes a 0-based index; the first input becomes point 1, matching the
         /// registration loop.
         /// </summary>
-        static NamedRoutePoint BuildInputPoint(PackageType input, int index) => NamedRoutePoint.BuildFromRoutable(input, index + 1);
+        static NamedRoutePoint BuildInputPoint(RoutableDspCardInput input, int index) => NamedRoutePoint.BuildFromRoutable(input, index + 1);
 
-        static NamedRoutePoint BuildOutputPoint(DeviceSerializer output, int index) => NamedRoutePoint.BuildFromRoutable(output, index + 1);
+        static NamedRoutePoint BuildOutputPoint(RoutableDspCardOutput output, int index) => NamedRoutePoint.BuildFromRoutable(output, index + 1);
 
         [Export(typeof(IControlsMadiPorts))]
         [PartCreationPolicy(CreationPolicy.Shared)]
