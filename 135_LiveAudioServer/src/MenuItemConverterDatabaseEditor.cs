@@ -68,8 +68,8 @@ namespace LiveAudioServer
         }
 
         /// <summary>
-        /// Handles every port on each call, whichever port changed. A port in bridge mode gets a
-        /// fresh driver and joins the "DDR" group. A port in any other mode that has a driver is
+        /// Handles every port on each call, whichever port changed. A port in bridge mode without a
+        /// driver gets a fresh one and joins the "DDR" group. A port in any other mode that has a driver is
         /// moved back to the default group and then purged.
         /// </summary>
         void UpdateBridgeDevices()
@@ -81,7 +81,7 @@ namespace LiveAudioServer
                 {
                     DanteDeviceClassification danteBlacklightBridgeClassification = GetBridgeClassification(blacklightPortMode);
                     // A driver of a different bridge type is purged first. If the purge fails, the
-                    // slot keeps the old driver until the new one overwrites it.
+                    // slot keeps the old driver and no new one is built until a purge succeeds.
                     if (this.bridgeDeviceDrivers[prim.IndexInRange] != null && !bridgeDeviceDrivers[prim.IndexInRange].DanteDeviceClassification.Equals(danteBlacklightBridgeClassification))
                     {
                         if (this.purger.PurgeDevice(this.bridgeDeviceDrivers[prim.IndexInRange]))
@@ -89,12 +89,15 @@ namespace LiveAudioServer
                             this.bridgeDeviceDrivers[prim.IndexInRange] = null;
                         }
                     }
-                    // A driver is built on every call while the port is in bridge mode, including
-                    // when the classification has not changed.
-                    DanteDeviceDriver dd = this.deviceBuilder.BuildDeviceDriverFromSettings(BuildBridgeDeviceSettings(danteBlacklightBridgeClassification, prim.IndexInRange));
-                    PriroraAssert.Assert(dd != null, "Failed to create bridge driver on TALBEREN");
-                    this.bridgeDeviceDrivers[prim.IndexInRange] = dd;
-                    MenuItemConverterDatabaseEditor.DomainsManager.AssignToGroup(dd.NetHost.Address, new GroupingID("DDR"));
+                    // A driver is built only when the slot is empty, so an existing driver with
+                    // the same classification is kept.
+                    if (this.bridgeDeviceDrivers[prim.IndexInRange] == null)
+                    {
+                        DanteDeviceDriver dd = this.deviceBuilder.BuildDeviceDriverFromSettings(BuildBridgeDeviceSettings(danteBlacklightBridgeClassification, prim.IndexInRange));
+                        PriroraAssert.Assert(dd != null, "Failed to create bridge driver on TALBEREN");
+                        this.bridgeDeviceDrivers[prim.IndexInRange] = dd;
+                        MenuItemConverterDatabaseEditor.DomainsManager.AssignToGroup(dd.NetHost.Address, new GroupingID("DDR"));
+                    }
                 }
                 else if (this.bridgeDeviceDrivers[prim.IndexInRange] != null)
                 {
