@@ -28,7 +28,7 @@ namespace LiveAudioServer
 
         /// <summary>
         /// Holds the managed ids of threads currently inside ApplyMemento, for
-        /// IsOnMementoApplyingThread. The list is a plain List with no locking.
+        /// IsOnMementoApplyingThread. Every access to the list is done under a lock on the list.
         /// </summary>
         private List<int> applyingThreadIds = new List<int>();
 
@@ -115,7 +115,7 @@ namespace LiveAudioServer
         /// </summary>
         public override bool IsOnMementoApplyingThread
         {
-            get { return this.applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); }
+            get { lock (this.applyingThreadIds) { return this.applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); } }
         }
 
         protected override void ApplyMemento(ProjectMemento projectMemento)
@@ -125,9 +125,12 @@ namespace LiveAudioServer
             {
                 // The id is added only once. The finally block removes a single occurrence, so the
                 // thread is no longer reported as applying after the first exit.
-                if (!this.applyingThreadIds.Contains(threadId))
+                lock (this.applyingThreadIds)
                 {
-                    this.applyingThreadIds.Add(threadId);
+                    if (!this.applyingThreadIds.Contains(threadId))
+                    {
+                        this.applyingThreadIds.Add(threadId);
+                    }
                 }
 
                 // Cast without a check: a memento of another type throws InvalidCastException.
@@ -193,7 +196,10 @@ namespace LiveAudioServer
             {
                 // Runs even when a load throws, so a failed apply never leaves this thread marked
                 // as applying.
-                this.applyingThreadIds.Remove(threadId);
+                lock (this.applyingThreadIds)
+                {
+                    this.applyingThreadIds.Remove(threadId);
+                }
             }
         }
     }
