@@ -120,23 +120,25 @@ namespace LiveAudioServer
                         }
                     }
 
-                    // Building is queued rather than run now. It runs for every port in bridge
-                    // mode on each pass, even when a matching device is already held. The queued
-                    // action then overwrites the slot.
-                    DeviceIntegrationQueue.Instance.EnqueueAction(() =>
+                    // Building is queued rather than run now. It runs only for ports in bridge
+                    // mode whose slot is empty. The queued action then fills the slot.
+                    if (this.blacklightBridgeDevices[driver.IndexInRange] == null)
                     {
-                        DanteDeviceDriver bridgeDevice =
-                            this.deviceFactory.BuildDeviceDriverFromSettings(
-                                BuildDeviceSettings(
-                                    deviceClassificationForMode,
-                                    driver.IndexInRange));
-                        PriroraAssert.Assert(bridgeDevice != null, "Failed to create bridge driver on TALBEREN");
-                        this.blacklightBridgeDevices[driver.IndexInRange]= bridgeDevice;
-                        // New bridge devices are placed in the DDR group.
-                        DomainsManager.AssignToGroup(
-                            bridgeDevice.NetHost.Address,
-                            new GroupingID("DDR"));
-                    });
+                        DeviceIntegrationQueue.Instance.EnqueueAction(() =>
+                        {
+                            DanteDeviceDriver bridgeDevice =
+                                this.deviceFactory.BuildDeviceDriverFromSettings(
+                                    BuildDeviceSettings(
+                                        deviceClassificationForMode,
+                                        driver.IndexInRange));
+                            PriroraAssert.Assert(bridgeDevice != null, "Failed to create bridge driver on TALBEREN");
+                            this.blacklightBridgeDevices[driver.IndexInRange]= bridgeDevice;
+                            // New bridge devices are placed in the DDR group.
+                            DomainsManager.AssignToGroup(
+                                bridgeDevice.NetHost.Address,
+                                new GroupingID("DDR"));
+                        });
+                    }
                 }
                 else 
                 if (this.blacklightBridgeDevices[driver.IndexInRange] != null)
