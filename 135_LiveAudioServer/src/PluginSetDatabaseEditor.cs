@@ -44,13 +44,13 @@ namespace LiveAudioServer
         }
 
         /// <summary>
-        /// Each port starts 8 entries further along the list. Index 1 skips 8 and then takes
-        /// localPortsPerHost entries.
+        /// Each port starts localPortsPerHost entries further along the list. Index 1 skips
+        /// localPortsPerHost and then takes localPortsPerHost entries.
         /// </summary>
         HashSet<Address> BuildBridgeAddresses(IProvidesLocalHost localHostProvider, int portNumber)
         {
             return new HashSet<Address>(localPortNumbers
-                .Skip((AssignerRegularity.MADI_SYSTEMLET.ToIndex(portNumber)) * 8)
+                .Skip((AssignerRegularity.MADI_SYSTEMLET.ToIndex(portNumber)) * localPortsPerHost)
                 .Take(localPortsPerHost)
                 .Select(localPortNumber => new Address(localHostProvider.LocalHost.Address.HostID, (ushort) AssignerRegularity.MADI_SYSTEMLET.ToSubHostId(), (ushort) localPortNumber)));
         }
