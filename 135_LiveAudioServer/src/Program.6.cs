@@ -547,7 +547,7 @@ namespace LiveAudioServer
                 // database. Routes with no database entry are skipped, and the rest are unmade.
                 // Any result other than Success logs a single error.
                 if(routesReporter.Routes.Select(FindDatabaseRoute).WhereNotNull().Select(Router.Instance.RoutingServer.UnmakeRoute)
-                   .Any(result => result != Result.Success))
+                   .ToList().Any(result => result != Result.Success))
                 {
                     Tracer.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
                 }
