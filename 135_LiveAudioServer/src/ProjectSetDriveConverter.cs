@@ -126,6 +126,11 @@ namespace LiveAudioServer
 						bridgeDrivers[blacklightPortDriver.IndexInRange] = null;
 					}
 
+					if (bridgeDrivers[blacklightPortDriver.IndexInRange] != null)
+					{
+						continue;
+					}
+
 					// Driver creation is queued, so the slot is filled later, not during this
 					// call. The continue skips the removal branch below.
 					DriverOperationQueue.Instance.EnqueueAction(() =>
