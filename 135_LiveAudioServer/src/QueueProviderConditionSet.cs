@@ -158,7 +158,7 @@ namespace LiveAudioServer
 
         /// <summary>
         /// Returns false when the mode is unchanged. Turning clamping on snaps the value to the
-        /// maximum. Input is permitted only while clamping is on and permanently refused otherwise.
+        /// maximum. Input is refused while clamping is on and permitted otherwise.
         /// </summary>
         bool IClampsLiveDanteExpansionVirtualTieLineCount.SetClampToMax(bool clampToMax)
         {
@@ -173,7 +173,7 @@ namespace LiveAudioServer
             if(_clampToMax)
                 SetValue(new RealValueEventArgs(MaxScaledValue));
 
-            GenericAssignerFunction.SetInputValidity(_clampToMax ? InputValidity.Permitted : InputValidity.Permanently_Not_Permitted, true);
+            GenericAssignerFunction.SetInputValidity(_clampToMax ? InputValidity.Permanently_Not_Permitted : InputValidity.Permitted, true);
 
             return true;
         }
