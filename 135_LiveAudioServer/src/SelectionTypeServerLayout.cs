@@ -168,7 +168,7 @@ namespace LiveAudioServer
 #pragma warning disable 162
             Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.FormatProcess();
             // OnResume and OnSuspend use traceSource, so a suspend or resume raised before "Start
-            // Severity" runs would find it null.
+            // Severity" runs finds it null and is not logged.
             Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.generatorMap += OnResume;
             Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.firstSyncObject += OnSuspend;
 #pragma warning restore 162
@@ -499,8 +499,11 @@ namespace LiveAudioServer
 
         private static void OnSuspend()
         {
-            traceSource.TraceEvent(TraceEventType.Critical, 0,
-                                          "Suspending...");
+            if (traceSource != null)
+            {
+                traceSource.TraceEvent(TraceEventType.Critical, 0,
+                                              "Suspending...");
+            }
 #pragma warning disable 162
             // The preview server only logs on suspend and on resume.
             if (!isPreviewServer)
@@ -520,8 +523,11 @@ namespace LiveAudioServer
                 Singleton<ServerTableServerLayout>.Instance.DeleteActivity();
             }
 
-            traceSource.TraceEvent(TraceEventType.Critical, 0,
-                                          "Resuming...");
+            if (traceSource != null)
+            {
+                traceSource.TraceEvent(TraceEventType.Critical, 0,
+                                              "Resuming...");
+            }
 #pragma warning disable 162
             if (!isPreviewServer)
             {
