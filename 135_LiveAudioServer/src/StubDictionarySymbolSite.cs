@@ -53,16 +53,17 @@ namespace LiveAudioServer
 		private void OnPortDriversBuilt(object sender, EventArgs e)
 		{
 			// A new array is made on each build, so devices recorded before it are forgotten.
-			this.portDevices = new DanteDeviceDriver[this.portDriversManager.AllPrimaryBlacklightPortDrivers.Length];
-			lock (this.portDevices)
+			DanteDeviceDriver[] devices = new DanteDeviceDriver[this.portDriversManager.AllPrimaryBlacklightPortDrivers.Length];
+			lock (devices)
 			{
 				foreach (PrimaryBlacklightPortDriver primaryPortDriver in this.portDriversManager.AllPrimaryBlacklightPortDrivers)
 				{
 					// Port mode handlers are attached on every build. If this runs again, handlers
 					// on the same driver are attached again.
-					this.portDevices[primaryPortDriver.IndexInRange] = null;
+					devices[primaryPortDriver.IndexInRange] = null;
 					primaryPortDriver.ConfiguredBlacklightPortMode.BlacklightPortModeChanged += this.OnPortModeChanged;
 				}
+				this.portDevices = devices;
 			}
 		}
 

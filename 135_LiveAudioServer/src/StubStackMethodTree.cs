@@ -22,6 +22,7 @@ namespace LiveAudioServer
 	{
 		private readonly BlacklightPortDriversManager portDriversManager;
 		private DanteDeviceDriver[] portDevices;
+		private readonly object portDevicesLock = new object();
 		[ImportingConstructor]
 		private StubStackMethodTree(BlacklightPortDriversManager portDriversManager,
 						 ConfiguredBridgeDeviceDetector bridgeDeviceDetector) :
@@ -57,10 +58,10 @@ namespace LiveAudioServer
 		{
 			// One slot per primary port, indexed by each driver's IndexInRange; every slot starts
 			// empty.
-			portDevices =
-				new DanteDeviceDriver[portDriversManager.AllPrimaryBlacklightPortDrivers.Length];
-			lock(portDevices)
+			lock(portDevicesLock)
 			{
+				portDevices =
+					new DanteDeviceDriver[portDriversManager.AllPrimaryBlacklightPortDrivers.Length];
 				foreach(var portDriver in portDriversManager.AllPrimaryBlacklightPortDrivers)
 				{
 					portDevices[portDriver.IndexInRange] = null;
@@ -80,7 +81,7 @@ namespace LiveAudioServer
 			var isShared = false;
 			if(portDevices != null)
 			{
-				lock(portDevices)
+				lock(portDevicesLock)
 				{
 					for(var index = 0;
 						index < portDevices.Length;
@@ -103,7 +104,7 @@ namespace LiveAudioServer
 			{
 				return;
 			}
-			lock(portDevices)
+			lock(portDevicesLock)
 			{
 				if(!(e is BlacklightPortModeEventArgs modeArgs))
 				{
@@ -139,7 +140,7 @@ namespace LiveAudioServer
 		{
 			if(portDevices != null)
 			{
-				lock(portDevices)
+				lock(portDevicesLock)
 				{
 					for(var portIndex = 0;
 						portIndex < portDevices.Length;
@@ -163,7 +164,7 @@ namespace LiveAudioServer
 		{
 			if(portDevices != null)
 			{
-				lock(portDevices)
+				lock(portDevicesLock)
 				{
 					// TdmPortNumber is 1-based; port 1 maps to slot 0.
 					var portIndex = e.DeviceConfiguration.TdmPortNumber - 1;
@@ -183,7 +184,7 @@ namespace LiveAudioServer
 		{
 			if(portDevices != null)
 			{
-				lock(portDevices)
+				lock(portDevicesLock)
 				{
 					var portIndex = e.DeviceConfiguration.TdmPortNumber - 1;
 					portDevices[portIndex] = e.DanteDevice;
@@ -203,7 +204,7 @@ namespace LiveAudioServer
 		{
 			if(portDevices != null)
 			{
-				lock(portDevices)
+				lock(portDevicesLock)
 				{
 					// Just in case the event was fired for a configured device.
 					for(var portIndex = 0;
