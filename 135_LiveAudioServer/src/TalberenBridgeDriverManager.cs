@@ -93,13 +93,19 @@ namespace LiveAudioServer
                         bridgeDrivers[portDriver.IndexInRange] = null;
                     }
 
+                    if (bridgeDrivers[portDriver.IndexInRange] != null && bridgeDrivers[portDriver.IndexInRange]
+                                                                              .DanteDeviceClassification.Equals(classification))
+                    {
+                        continue;
+                    }
+
                     // Copied to locals so the queued lambda captures this iteration's values
                     // rather than later state.
                     OfflineDeviceDriversBuilder builder = offlineDriversBuilder;
                     int index = portDriver.IndexInRange;
                     // Building happens later on the driver operation queue, so the slot can still
-                    // hold the old driver or null until then. A build is queued on every update
-                    // while in bridge mode, even when the classification did not change.
+                    // hold the old driver or null until then. No build is queued while the slot
+                    // holds a driver whose classification still matches.
                     DriverOperationQueue.Instance.EnqueueAction(() =>
                     {
                         DanteDeviceDriver driver = builder.BuildDeviceDriverFromSettings(CreateBridgeDeviceSettings(classification, index));
