@@ -87,11 +87,14 @@ namespace LiveAudioServer
                         }
                     }
 
-                    // Build runs on the driver queue, so the slot is filled later; a new bridge is
-                    // queued even when one of the same type exists.
+                    // Build runs on the driver queue, so the slot is filled later; the queued build
+                    // is skipped when a bridge of the same type already exists.
                     DriverOperationQueue.Instance.EnqueueAction(
                         () =>
                         {
+                            DanteDeviceDriver existing_device = _bridgeDrivers[blacklightPortDriver.IndexInRange];
+                            if (existing_device != null && existing_device.DanteDeviceClassification.Equals(newDeviceType))
+                                return;
                             DanteDeviceDriver dante_device = _deviceDriversBuilder.BuildDeviceDriverFromSettings(GetBridgeDeviceSettings(newDeviceType, blacklightPortDriver.IndexInRange));
                             PriroraAssert.Assert(dante_device != null, "Failed to create bridge driver on TALBEREN");
                             _bridgeDrivers[blacklightPortDriver.IndexInRange] = dante_device;
