@@ -67,7 +67,7 @@ namespace LiveAudioServer
 		{
 			return new HashSet<Address>(
 				connectorNumbers.Skip(
-					AssignerRegularityHelper.ToIndex(AssignerRegularity.Device, deviceNumber) * 8).Take(connectorsPerDevice).Select(connectorNumber
+					AssignerRegularityHelper.ToIndex(AssignerRegularity.Device, deviceNumber) * connectorsPerDevice).Take(connectorsPerDevice).Select(connectorNumber
 					=> new Address(localHostProvider.LocalHost.Address.HostID, (ushort)AssignerRegularity.Device.ToSubHostId(), (ushort)connectorNumber)));
 		}
 	}
