@@ -123,10 +123,10 @@ namespace LiveAudioServer
             PriroraAssert.Assert(s_legacyLdeGroupRehearseModeValues != null, "s_legacyLdeGroupRehearseModeValues is null.");
             if (e is LedValueEventArgs args)
             {
-                // num is 1 when the LED status is anything other than On, and 0 when it is On.
+                // num is 1 when the LED status is On, and 0 when it is anything other than On.
                 // Only the nonzero case is passed to SortVector; zero is logged as a default and
                 // dropped.
-                int num = ((args.LedStatus != LedStatus.On) ? 1 : 0);
+                int num = ((args.LedStatus == LedStatus.On) ? 1 : 0);
                 if (num != 0)
                 {
                     if (s_legacyLdeGroupRehearseModeValues.SortVector(num != 0))
