@@ -87,7 +87,7 @@ namespace LiveAudioServer
         /// </summary>
         public override bool IsOnMementoApplyingThread
         {
-            get { return keywordsHandleAndpropStoreLength.Contains(Thread.CurrentThread.ManagedThreadId); }
+            get { lock (keywordsHandleAndpropStoreLength) { return keywordsHandleAndpropStoreLength.Contains(Thread.CurrentThread.ManagedThreadId); } }
         }
         
         protected override void ApplyMemento(ProjectMemento projectMemento)
@@ -96,9 +96,12 @@ namespace LiveAudioServer
             try
             {
                 // The check avoids a duplicate id if the same thread re-enters.
-                if(false == keywordsHandleAndpropStoreLength.Contains(currentTreadId))
+                lock (keywordsHandleAndpropStoreLength)
                 {
-                    keywordsHandleAndpropStoreLength.Add(currentTreadId);
+                    if(false == keywordsHandleAndpropStoreLength.Contains(currentTreadId))
+                    {
+                        keywordsHandleAndpropStoreLength.Add(currentTreadId);
+                    }
                 }
 
                 // The cast throws if a memento of another type is passed; ProjectMementoType
@@ -157,7 +160,7 @@ namespace LiveAudioServer
             finally
             {
                 // Runs even when a load throws, so the thread is not left marked as applying.
-                keywordsHandleAndpropStoreLength.Remove(currentTreadId);
+                lock (keywordsHandleAndpropStoreLength) { keywordsHandleAndpropStoreLength.Remove(currentTreadId); }
             }
         }
     }
