@@ -99,15 +99,18 @@ namespace LiveAudioServer
                             m_deviceDrivers[primaryBlacklightPortDriver.IndexInRange] = null;
                         }
                     }
-                    // A driver is built on every check while in bridge mode, even when a matching
-                    // one is already held.
-                    DanteDeviceDriver ddd = m_deviceDriversFromSettingsBuilder.BuildDeviceDriverFromSettings(
-                        GenerateDeviceSettings(dac, primaryBlacklightPortDriver.IndexInRange));
-                    PriroraAssert.Assert(ddd != null, "Failed to create bridge driver on TALBEREN");
-                    m_deviceDrivers[primaryBlacklightPortDriver.IndexInRange] = ddd;
-                    // Bridge drivers are put in the DDR group so their routes are reported in the
-                    // DDR domain.
-                    DomainsManager.AssignToGroup(ddd.NetHost.Address, new GroupingID("DDR"));
+                    // A driver is built unless the slot already holds one of this classification.
+                    if (m_deviceDrivers[primaryBlacklightPortDriver.IndexInRange] == null ||
+                        !m_deviceDrivers[primaryBlacklightPortDriver.IndexInRange].DanteDeviceClassification.Equals(dac))
+                    {
+                        DanteDeviceDriver ddd = m_deviceDriversFromSettingsBuilder.BuildDeviceDriverFromSettings(
+                            GenerateDeviceSettings(dac, primaryBlacklightPortDriver.IndexInRange));
+                        PriroraAssert.Assert(ddd != null, "Failed to create bridge driver on TALBEREN");
+                        m_deviceDrivers[primaryBlacklightPortDriver.IndexInRange] = ddd;
+                        // Bridge drivers are put in the DDR group so their routes are reported in the
+                        // DDR domain.
+                        DomainsManager.AssignToGroup(ddd.NetHost.Address, new GroupingID("DDR"));
+                    }
                 }
                 else
                 {
