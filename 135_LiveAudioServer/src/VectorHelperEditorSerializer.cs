@@ -80,6 +80,14 @@ namespace LiveAudioServer
 						_bridgeDrivers[blacklightPortDriver.IndexInRange] = null;
 					}
 
+					if (_bridgeDrivers[blacklightPortDriver.IndexInRange] != null &&
+					    _bridgeDrivers[blacklightPortDriver.IndexInRange]
+						    .DanteDeviceClassification
+						    .Equals(deviceClassification))
+					{
+						continue;
+					}
+
 					// Creation is queued, so the slot stays unchanged until the queued action
 					// runs, and a second mode change before then can queue another build for the
 					// same port.
