@@ -126,7 +126,13 @@ namespace LiveAudioServer
         /// </summary>
         public override bool IsOnMementoApplyingThread
         {
-            get { return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId); }
+            get
+            {
+                lock (applyingThreadIds)
+                {
+                    return applyingThreadIds.Contains(Thread.CurrentThread.ManagedThreadId);
+                }
+            }
         }
 
         /**
@@ -143,9 +149,12 @@ namespace LiveAudioServer
             try
             {
                 // Checked first so a nested call on the same thread does not add a duplicate ID.
-                if (!applyingThreadIds.Contains(threadId))
+                lock (applyingThreadIds)
                 {
-                    applyingThreadIds.Add(threadId);
+                    if (!applyingThreadIds.Contains(threadId))
+                    {
+                        applyingThreadIds.Add(threadId);
+                    }
                 }
                 var memento = (Memento)projectMemento;
                 var internalIoSettings = memento.InternalIOSettings;
@@ -210,7 +219,10 @@ namespace LiveAudioServer
             {
                 // Removes the ID even after a failure, so the thread is not reported as applying
                 // afterwards.
-                applyingThreadIds.Remove(threadId);
+                lock (applyingThreadIds)
+                {
+                    applyingThreadIds.Remove(threadId);
+                }
             }
         }
     }
