@@ -90,6 +90,12 @@ namespace LiveAudioServer
                         }
                     }
 
+                    if (m_bridgeDeviceDrivers[primaryBlacklightPortDriver.IndexInRange] != null &&
+                        m_bridgeDeviceDrivers[primaryBlacklightPortDriver.IndexInRange].DanteDeviceClassification.Equals(deviceClassification))
+                    {
+                        continue;
+                    }
+
                     // The build runs later on the driver operation queue, so the slot is not
                     // filled when this method returns. A second check before it runs queues a
                     // second build.
