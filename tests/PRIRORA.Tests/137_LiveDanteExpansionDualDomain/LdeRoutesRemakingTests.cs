@@ -30,6 +30,28 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
     [Collection("Routing engine")]
     public class LdeRoutesRemakingTests
     {
+        /// <summary>
+        /// The routes reporter made once the LDE is already registered under its name reports across that
+        /// LDE's host, without waiting for another domain or name event.
+        /// </summary>
+        [Fact]
+        public void TheRoutesReporterFindsAnLdeRegisteredBeforeIt()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
+            var lde = new Host(new HostID(0x186B), LiveDanteExpansionDeviceNameProvider.DeviceName);
+            NetManager.Instance.Domains.Register(lde);
+            try
+            {
+                var container = new CompositionContainer(new TypeCatalog(typeof(LdeDeviceDualDomainRoutesReporter)));
+                Assert.Equal(lde.Address.HostID, container.GetExportedValue<LdeDeviceDualDomainRoutesReporter>().DeviceHostId);
+            }
+            finally
+            {
+                NetManager.Instance.Domains.Deregister(lde.Address);
+            }
+        }
+
         [Fact]
         public void AVtlCountChangeRemakesTheDualDomainRoutesAcrossTheLde()
         {

@@ -22,7 +22,7 @@ namespace PRIRORA.LiveDanteExpansion.DualDomain
         private HostID hostId = NullHostId;
 
         /// <summary>
-        /// Nothing is resolved here, so HostId stays Default until a domain or name event arrives.
+        /// The host ID is resolved once here and again on each domain or name event.
         /// </summary>
         public LiveDanteExpansionHostIdProvider()
         {
@@ -33,6 +33,7 @@ namespace PRIRORA.LiveDanteExpansion.DualDomain
             domainsManager.DomainUnregistered += OnDomainUnregistered;
             // A rename changes the domain name that is looked up.
             LiveDanteExpansionDeviceNameProvider.DeviceNameChanged += OnDeviceNameChanged;
+            UpdateHostId();
         }
 
         public HostID HostId
