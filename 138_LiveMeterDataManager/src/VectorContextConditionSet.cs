@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
-using MeterDataManager;
+using PRIRORA.MeterDataManager;
 using PRIRORA.NetworkDatabaseLib;
-using PRIRORA.NetworkUtils;
+using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RalneRen.AppInit;
 using PRIRORA.TalbeVik;
 
