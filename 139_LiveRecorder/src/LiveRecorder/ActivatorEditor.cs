@@ -87,11 +87,15 @@ namespace LiveRecorder
         {
             lock (this.reasonHeader)
             {
+                if (this.currentSyncObject == null)
+                {
+                    return;
+                }
+
                 // Only fields that are set are applied; a null field leaves the recorder's value
                 // as it is.
                 if (queryID.RecorderNumber != null)
                 {
-                    // This dereferences the sync object without checking it for null.
                     this.currentSyncObject.SaveStub = queryID.RecorderNumber.Value;
                 }
                 if (queryID.RehearseModeEngaged != null)
