@@ -62,15 +62,16 @@ namespace LiveStageBox
             if (!driverFactories.ContainsKey(connection))
                 throw new NotSupportedException(string.Format("Stage box driver factory does not support {0}", connection));
 
-            // Any exception from a driver constructor is swallowed and reported as a null driver.
+            // Any exception from a driver constructor is traced and reported as a null driver.
             try
             {
                 // The id is narrowed to ushort without a check; values outside 0..65535 wrap, e.g.
                 // 65536 becomes 0.
                 return driverFactories[connection](handle, (ushort)id);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                traceSource.TraceEvent(TraceEventType.Error, 0, "Factory.CreateDeviceDriver \"{0}\" on {1} failed: {2}", connection, handle.Id, ex);
                 return null;
             }
         }
