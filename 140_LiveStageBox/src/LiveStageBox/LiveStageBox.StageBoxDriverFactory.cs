@@ -59,8 +59,9 @@ namespace LiveStageBox
 			{
 				return s_driverConstructors[driverType](host, (ushort)indexOnHost);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				System.Diagnostics.Trace.TraceError("Stage box driver factory failed to create {0} at index {1}: {2}", driverType, indexOnHost, ex);
 				return null;
 			}
 		}
