@@ -65,10 +65,11 @@ namespace LiveStageBox
                 // The cast is unchecked, so an id outside 0–65535 wraps silently; 65537 becomes 1.
                 driver = driverFactories[driverType](hostDevice, (ushort)deviceId);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any failure while constructing the driver yields null rather than an exception,
                 // so callers must handle a null driver.
+                ContextServiceServerLayout.childUriAndsyncObjectCache.TraceEvent(TraceEventType.Error, 0, "Factory.CreateDeviceDriver \"{0}\" on {1} failed: {2}", driverType, hostDevice.Id, ex);
                 driver = null;
             }
             return driver;
