@@ -88,9 +88,16 @@ namespace LiveStageBox
                 // 65535 wrap.
                 driver = ResourceToken.driverFactories[driverType].Invoke(chain, (ushort)index);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Faulted constructor.
+                AssistantCollection.reasonLength.TraceEvent(
+                    System.Diagnostics.TraceEventType.Error,
+                    0,
+                    "Factory.CreateDeviceDriver \"{0}\" on {1} failed: {2}",
+                    driverType,
+                    chain.Id,
+                    ex);
                 driver = null;
             }
 
