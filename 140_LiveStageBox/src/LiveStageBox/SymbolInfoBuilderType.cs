@@ -54,8 +54,9 @@ namespace LiveStageBox
                 // becomes 1.
                 return SymbolInfoBuilderType.driverCreators[driverType](host, (ushort)address);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ActionFactoryBuilderType.activeManagerAndrootName.TraceEvent(TraceEventType.Error, 0, "Factory.CreateDeviceDriver \"{0}\" on {1} failed: {2}", driverType, host.Id, ex);
                 return null;
             }
         }
