@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
@@ -51,8 +52,9 @@ namespace PRIRORA.LiveStageBox
                 // e.g. 65536 becomes 0.
                 return driverConstructors[driverType](host, (ushort) index);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Trace.TraceError("Stage box driver factory could not create {0}: {1}", driverType, ex);
             }
             return null;
         }
