@@ -138,7 +138,7 @@ namespace PRIRORA.Madi
         /// already use on its connection.
         /// </summary>
         /// <param name="allocationSpecifier">The specification whose slot is to be allocated.</param>
-        /// <returns>False if the slots allocated on the connection could not be determined.</returns>
+        /// <returns>False if the slots allocated on the connection could not be determined or none is free.</returns>
         public bool AllocateAudioSlot(StreamingResourceSpecification allocationSpecifier)
         {
             PriroraAssert.Assert(allocationSpecifier != null, "AllocateAudioSlot: allocationSpecifier is null");
@@ -154,10 +154,14 @@ namespace PRIRORA.Madi
             {
                 return false;
             }
-            // First free slot in 0..63. If all 64 are taken, FirstOrDefault gives 0, which is
-            // already in use.
-            allocationSpecifier.Slot =
-                 Enumerable.Range(0, maxStreamId).Select(x => (short)x).Except(streamSlots).FirstOrDefault();
+            // First free slot in 0..63. If all 64 are taken, no slot is set and false is
+            // returned.
+            var freeSlots = Enumerable.Range(0, maxStreamId).Select(x => (short)x).Except(streamSlots).ToArray();
+            if (freeSlots.Length == 0)
+            {
+                return false;
+            }
+            allocationSpecifier.Slot = freeSlots[0];
 
             return true;
         }
