@@ -327,7 +327,7 @@ namespace MadiBridge.Driver
     ///     This class makes the snapshot serializer aware of all the device I/O and parameter enum types used in the device driver.
     ///   </para>
     /// </summary>
-    [SnapshottableTypes(parameterIDTypes: new[] { typeof(GpiOutputParameterId) })]
+    [SnapshottableTypes(parameterIDTypes: new[] { typeof(GpiOutputParameterId), typeof(DeviceParameterId) })]
     [Export(typeof(SnapshottableTypesProvider))]
     internal sealed class MadiBridgeSnapshottableTypesProvider : SnapshottableTypesProvider
     {
