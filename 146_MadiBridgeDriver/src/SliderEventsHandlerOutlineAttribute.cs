@@ -153,7 +153,7 @@ namespace MadiBridge.Driver
             {
                 if (disposing)
                 {
-                    ownershipEnforcer.Dispose();
+                    ownershipEnforcer?.Dispose();
                 }
             }
             finally
