@@ -93,12 +93,17 @@ namespace MeterDataManager {
                     IPEndPoint local;
                     if (localEndPoints.TryGetValue(socket, out local)) {
                         var candidate = new UdpClient(local);
-                        // Connecting limits received datagrams to the chosen sender.
-                        candidate.Connect(sourceIP, 0);
-                        // With a one-second timeout, Receive returns regularly, so restart and
-                        // shutdown are noticed without waiting for data.
-                        candidate.Client.ReceiveTimeout = 1000;
-                        candidate.Client.ReceiveBufferSize = BufferSize;
+                        try {
+                            // Connecting limits received datagrams to the chosen sender.
+                            candidate.Connect(sourceIP, 0);
+                            // With a one-second timeout, Receive returns regularly, so restart and
+                            // shutdown are noticed without waiting for data.
+                            candidate.Client.ReceiveTimeout = 1000;
+                            candidate.Client.ReceiveBufferSize = BufferSize;
+                        } catch {
+                            candidate.Close();
+                            throw;
+                        }
                         udpClient = candidate;
                         SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).", socket, local, sourceIP, attemptNumber);
                     } else {
