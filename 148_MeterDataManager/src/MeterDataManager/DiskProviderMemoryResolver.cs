@@ -106,13 +106,21 @@ namespace MeterDataManager
                     if (s_meterDataSourceLocalEndpoint.TryGetValue(_meterDataSource, out localEndpoint))
                     {
                         UdpClient receiveClient = new UdpClient(localEndpoint);
-                        // Connecting to port 0 filters datagrams by the sender's address only,
-                        // whatever its source port.
-                        receiveClient.Connect(_sendersIpAddress, 0);
-                        // Receive wakes every second even with no traffic, so the loop can notice
-                        // shutdown and restart requests. The resulting timeouts are ignored below.
-                        receiveClient.Client.ReceiveTimeout = 1000;
-                        receiveClient.Client.ReceiveBufferSize = RECEIVE_BUFFER_SIZE;
+                        try
+                        {
+                            // Connecting to port 0 filters datagrams by the sender's address only,
+                            // whatever its source port.
+                            receiveClient.Connect(_sendersIpAddress, 0);
+                            // Receive wakes every second even with no traffic, so the loop can notice
+                            // shutdown and restart requests. The resulting timeouts are ignored below.
+                            receiveClient.Client.ReceiveTimeout = 1000;
+                            receiveClient.Client.ReceiveBufferSize = RECEIVE_BUFFER_SIZE;
+                        }
+                        catch
+                        {
+                            receiveClient.Close();
+                            throw;
+                        }
                         // Assigned only after full setup, so the loop never receives on a
                         // half-configured client.
                         _receiveClient = receiveClient;
