@@ -110,13 +110,21 @@ namespace MeterDataManager
 					if (DestinationPortMap.TryGetValue(source, out localEp))
 					{
 						UdpClient udpClient = new UdpClient(localEp);
-						// Connecting to the sender with port 0 makes the socket accept datagrams
-						// only from that address, whatever port they come from.
-						udpClient.Connect(sourceAddress, 0);
-						// The one-second receive timeout keeps Receive from blocking forever, so
-						// the loop can notice shutdown or an address change.
-						udpClient.Client.ReceiveTimeout = 1000; // In milliseconds
-						udpClient.Client.ReceiveBufferSize = ReceiveBufferSize;
+						try
+						{
+							// Connecting to the sender with port 0 makes the socket accept datagrams
+							// only from that address, whatever port they come from.
+							udpClient.Connect(sourceAddress, 0);
+							// The one-second receive timeout keeps Receive from blocking forever, so
+							// the loop can notice shutdown or an address change.
+							udpClient.Client.ReceiveTimeout = 1000; // In milliseconds
+							udpClient.Client.ReceiveBufferSize = ReceiveBufferSize;
+						}
+						catch
+						{
+							udpClient.Close();
+							throw;
+						}
 						client = udpClient;
 						TraceSource.TraceEvent(TraceEventType.Information, 0, "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).", source, localEp, sourceAddress, count);
 					}
