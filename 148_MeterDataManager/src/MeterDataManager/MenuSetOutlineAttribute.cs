@@ -85,8 +85,14 @@ namespace MeterDataManager
 
         public void RegisterTreeNode()
         {
+            var client = udpClient;
+            if (client == null)
+            {
+                Console.WriteLine("UDP Client is NULL!");
+                return;
+            }
             Console.WriteLine("{0}: connected={1}",
-                udpClient.Client.RemoteEndPoint, udpClient.Client.Connected);
+                client.Client.RemoteEndPoint, client.Client.Connected);
         }
 
 
