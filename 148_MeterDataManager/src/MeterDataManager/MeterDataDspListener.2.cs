@@ -95,13 +95,21 @@ namespace MeterDataManager
 					if (localEndPoints.TryGetValue(meterSource, out localIP))
 					{
 						UdpClient connection = new UdpClient(localIP);
-						// Connecting to port 0 filters incoming datagrams by sender address only,
-						// so any source port from that host is accepted.
-						connection.Connect(senderIp, 0);
-						// A one-second timeout keeps Receive from blocking forever, so the loop
-						// can notice shutdown and restart requests.
-						connection.Client.ReceiveTimeout = 1000;//ms
-						connection.Client.ReceiveBufferSize = ReceiveBufferBytes;
+						try
+						{
+							// Connecting to port 0 filters incoming datagrams by sender address only,
+							// so any source port from that host is accepted.
+							connection.Connect(senderIp, 0);
+							// A one-second timeout keeps Receive from blocking forever, so the loop
+							// can notice shutdown and restart requests.
+							connection.Client.ReceiveTimeout = 1000;//ms
+							connection.Client.ReceiveBufferSize = ReceiveBufferBytes;
+						}
+						catch (SocketException)
+						{
+							connection.Close();
+							throw;
+						}
 						udpClient = connection;
 						trace.TraceEvent(TraceEventType.Information, 0, "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).", meterSource, localIP, senderIp, attempt);
 						return;
