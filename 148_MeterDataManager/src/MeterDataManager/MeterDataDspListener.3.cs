@@ -93,12 +93,13 @@ namespace MeterDataManager {
           trace.TraceEvent(TraceEventType.Information, 0, "Attempt {0} to enable {1} receive of meter data from {2}.", attempt, this.dataSource, this.meterIpAddress);
         }
 
+        UdpClient client = null;
         try {
           IPEndPoint localPointEndPoint;
           // Each source has its own fixed local port; a source missing from the table never gets a
           // client and is retried every 4 seconds.
           if(ipEndPoints.TryGetValue(this.dataSource, out localPointEndPoint)) {
-            UdpClient client = new UdpClient(localPointEndPoint);
+            client = new UdpClient(localPointEndPoint);
             // Connecting with port 0 filters by sender address, so only datagrams from the
             // configured meter IP reach Receive.
             client.Connect(this.meterIpAddress, 0);
@@ -112,6 +113,9 @@ namespace MeterDataManager {
             trace.TraceEvent(TraceEventType.Error, 0, "Failed to find IPEndPoint for {0}.", this.dataSource);
           }
         } catch(SocketException e) {
+          if(client != null) {
+            client.Close();
+          }
           // Only trace the first attempt to suppress delay based flooding.
           if(firstAttempt) {
             trace.TraceEvent(TraceEventType.Error, 0, "Failed to create and connect UDP client: {0}", e.Message);
