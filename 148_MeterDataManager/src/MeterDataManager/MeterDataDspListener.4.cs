@@ -132,13 +132,21 @@ namespace MeterDataManager
                     if (IpArray.TryGetValue(Source, out ipEndPoint))
                     {
                         UdpClient oUdpClient = new UdpClient(ipEndPoint);
-                        // Connecting the UDP socket ties it to the configured sender, so Receive
-                        // only returns datagrams from that address.
-                        oUdpClient.Connect(AddressForSender, 0);
-                        // Receive gives up after one second with WSAETIMEDOUT. This lets the loop
-                        // check for shutdown and sender changes even when no data arrives.
-                        oUdpClient.Client.ReceiveTimeout = 1000;
-                        oUdpClient.Client.ReceiveBufferSize = ReceiverBuffSize;
+                        try
+                        {
+                            // Connecting the UDP socket ties it to the configured sender, so Receive
+                            // only returns datagrams from that address.
+                            oUdpClient.Connect(AddressForSender, 0);
+                            // Receive gives up after one second with WSAETIMEDOUT. This lets the loop
+                            // check for shutdown and sender changes even when no data arrives.
+                            oUdpClient.Client.ReceiveTimeout = 1000;
+                            oUdpClient.Client.ReceiveBufferSize = ReceiverBuffSize;
+                        }
+                        catch
+                        {
+                            oUdpClient.Close();
+                            throw;
+                        }
                         MyUdpClient = oUdpClient;
                         TraceSourceSeverity.TraceEvent(TraceEventType.Information, 0,
                             "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).",
