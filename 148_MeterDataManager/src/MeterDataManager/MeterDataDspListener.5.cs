@@ -176,13 +176,14 @@ namespace MeterDataManager
                         attempt, rank, sourceIpAddress);
                 }
 
+                UdpClient client = null;
                 try
                 {
                     IPEndPoint localEndPoint;
                     // The dictionary lookup fails only for a rank other than Primary or Backup.
                     if (localEndPoints.TryGetValue(rank, out localEndPoint))
                     {
-                        UdpClient client = new
+                        client = new
                             UdpClient(localEndPoint);
 
                         // The client is connected to the DSP address given as the meter data
@@ -209,6 +210,11 @@ namespace MeterDataManager
                 }
                 catch (SocketException ex)
                 {
+                    if (client != null && client != udpClient)
+                    {
+                        client.Close();
+                    }
+
                     if (generateLog)
                     {
                         trace.TraceEvent(TraceEventType.Error, 0,
