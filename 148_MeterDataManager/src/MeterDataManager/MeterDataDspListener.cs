@@ -156,12 +156,13 @@ internal class MeterDataDspListener
             {
                 traceSource.TraceEvent(TraceEventType.Information, 0, "Attempt {0} to enable {1} receive of meter data from {2}.", attempt, meterSource, remoteAddress);
             }
+            UdpClient udpClient = null;
             try
             {
                 IPEndPoint localEndPoint;
                 if (localEndPoints.TryGetValue(meterSource, out localEndPoint))
                 {
-                    UdpClient udpClient = new UdpClient(localEndPoint);
+                    udpClient = new UdpClient(localEndPoint);
                     udpClient.Connect(remoteAddress, 0);
                     udpClient.Client.ReceiveTimeout = 1000;
                     udpClient.Client.ReceiveBufferSize = ReceiveBufferBytes;
@@ -175,6 +176,7 @@ internal class MeterDataDspListener
             }
             catch (SocketException ex)
             {
+                udpClient?.Close();
                 if (shouldLog)
                 {
                     traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to create and connect UDP client: {0}", ex.Message);
