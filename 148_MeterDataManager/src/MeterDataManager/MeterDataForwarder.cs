@@ -968,9 +968,8 @@ namespace MeterDataManager
         private void ac_AddForwarder(UserArgumentValues user_args)
         {
             string endpoint;
-            // This looks up the argument "Address", while the command registers the argument as
-            // "Endpoint".
-            if (user_args.GetValueForArgument("Address", out endpoint))
+            // This looks up the argument "Endpoint", the name the command registers it under.
+            if (user_args.GetValueForArgument("Endpoint", out endpoint))
             {
                 AddForwardEndPoint(endpoint);
             }
@@ -979,7 +978,7 @@ namespace MeterDataManager
         private void ac_RemoveForwarder(UserArgumentValues user_args)
         {
             string endpoint;
-            if (user_args.GetValueForArgument("Address", out endpoint))
+            if (user_args.GetValueForArgument("Endpoint", out endpoint))
             {
                 RemoveForwardEndPoint(endpoint);
             }

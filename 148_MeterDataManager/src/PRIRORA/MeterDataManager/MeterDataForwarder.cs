@@ -399,6 +399,7 @@ namespace PRIRORA.MeterDataManager {
             if (!this.fakeDawRunning) {
                 Thread thread = new Thread(this.GenerateFakeDawMeterValues) { Name = "Fake DAW Meter Values", IsBackground = true };
                 ThreadManager.Add(thread);
+                this.fakeDawRunning = true;
                 thread.Start();
                 return;
             }
@@ -411,7 +412,6 @@ namespace PRIRORA.MeterDataManager {
 
         private void GenerateFakeDawMeterValues() {
             ThreadManager.Add((string)null);
-            this.fakeDawRunning = true;
             Random random = new Random();
             // The header has five 4-byte ints: type, index, two zeros, then the last item index.
             // 320 items of 3 bytes start at offset 20, using 20 + 960 = 980 of the 1300 bytes.
