@@ -70,7 +70,7 @@ namespace MeterDataManager
             // rejected and leaves the current sources unchanged.
             if (sourceAddresses.Count != (Options.Options.SupportsRedundantNetworksForDsp ? 2 : 1))
             {
-                mTrace.TraceEvent(TraceEventType.Error, 0, "DspMeterSourceIpAddrCtrlOnDisplayChanged given invalid number of addresses ({0}).", sourceAddresses);
+                mTrace.TraceEvent(TraceEventType.Error, 0, "DspMeterSourceIpAddrCtrlOnDisplayChanged given invalid number of addresses ({0}).", sourceAddresses.Count);
                 return;
             }
 
