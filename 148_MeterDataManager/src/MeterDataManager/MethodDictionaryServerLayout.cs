@@ -146,7 +146,15 @@ namespace MeterDataManager
                         UdpClient udpClient = new UdpClient(endPoint);
                         // Connecting with port 0 ties the socket to the sender's address, so
                         // datagrams from other hosts are not delivered to Receive.
-                        udpClient.Connect(_mSenderAddress, 0);
+                        try
+                        {
+                            udpClient.Connect(_mSenderAddress, 0);
+                        }
+                        catch
+                        {
+                            udpClient.Close();
+                            throw;
+                        }
                         // A one second timeout keeps Receive from blocking for ever, so a restart
                         // request is noticed within about a second.
                         udpClient.Client.ReceiveTimeout = 1000;
