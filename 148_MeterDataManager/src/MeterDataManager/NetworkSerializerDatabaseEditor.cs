@@ -116,13 +116,21 @@ namespace MeterDataManager
 					if (NetworkSerializerDatabaseEditor.listenEndPoints.TryGetValue(this.source, out endPoint))
 					{
 						var client = new UdpClient(endPoint);
-						// Connecting to the sender makes the socket drop datagrams from any other
-						// address.
-						client.Connect(this.senderIp, 0);
-						// A one-second timeout lets Receive return so the loop can notice shutdown
-						// or a reconnect request.
-						client.Client.ReceiveTimeout = 1000;
-						client.Client.ReceiveBufferSize = receiveBufferSize;
+						try
+						{
+							// Connecting to the sender makes the socket drop datagrams from any other
+							// address.
+							client.Connect(this.senderIp, 0);
+							// A one-second timeout lets Receive return so the loop can notice shutdown
+							// or a reconnect request.
+							client.Client.ReceiveTimeout = 1000;
+							client.Client.ReceiveBufferSize = receiveBufferSize;
+						}
+						catch
+						{
+							client.Close();
+							throw;
+						}
 						this.udpClient = client;
 						NetworkSerializerDatabaseEditor.trace.TraceEvent(TraceEventType.Information, 0,
 								"{0} ({1}) configured to receive meter data from {2} (on attempt {3}).",
