@@ -216,7 +216,15 @@ namespace MeterDataManager
 
             // Connecting a UDP socket filters received datagrams to this remote address; port 0 is
             // passed as the remote port.
-            udpClient.Connect(_remoteIpAddress, port: 0);
+            try
+            {
+              udpClient.Connect(_remoteIpAddress, port: 0);
+            }
+            catch
+            {
+              udpClient.Close();
+              throw;
+            }
 
             _receiveUdpClient = udpClient;
 
