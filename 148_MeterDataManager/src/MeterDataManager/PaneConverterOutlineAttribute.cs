@@ -182,13 +182,21 @@ namespace MeterDataManager
                     if (LocalEndPoints.TryGetValue(meterSource, out var localEndPoint))
                     {
                         var client = new UdpClient(localEndPoint);
-                        // Port 0 here only filters by sender address; binding stays on the fixed
-                        // local port.
-                        client.Connect(senderAddress, 0); // So we only receive UDP from this address
-                        // The 1000 ms timeout keeps Receive from blocking forever, so the loop can
-                        // notice forceReconnect and shutdown about once a second.
-                        client.Client.ReceiveTimeout = 1000;
-                        client.Client.ReceiveBufferSize = ReceiveBufferSize;
+                        try
+                        {
+                            // Port 0 here only filters by sender address; binding stays on the fixed
+                            // local port.
+                            client.Connect(senderAddress, 0); // So we only receive UDP from this address
+                            // The 1000 ms timeout keeps Receive from blocking forever, so the loop can
+                            // notice forceReconnect and shutdown about once a second.
+                            client.Client.ReceiveTimeout = 1000;
+                            client.Client.ReceiveBufferSize = ReceiveBufferSize;
+                        }
+                        catch
+                        {
+                            client.Close();
+                            throw;
+                        }
 
                         udpClient = client;
 
