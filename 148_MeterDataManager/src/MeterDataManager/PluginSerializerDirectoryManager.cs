@@ -104,17 +104,25 @@ namespace MeterDataManager
                         // another socket holds it, and that counts as one failed attempt; the loop
                         // retries.
                         UdpClient udpClient = new UdpClient(endPoint);
-                        // The send from the DSP may really come from an ethernet port, hence IPAddress.Any,
-                        // while the port number is different for each DSP.
-                        // Use Connect to indicate that we are only interested in data from senderIp instead
-                        // of receiving any and all data sent to the port specified in the IPEndPoint.
-                        udpClient.Connect(senderIp, 0);
-                        // Receive blocks, so this timeout is the only point where the loop can see
-                        // shutdown or a restart request.
-                        udpClient.Client.ReceiveTimeout = 1000;	// One second for shutdown
-                        // 0x10000 bytes equals 65536, enough to hold a full-size UDP datagram.
-                        udpClient.Client.ReceiveBufferSize = ReceiveBufferLength;
-                        client = udpClient;
+                        try
+                        {
+                            // The send from the DSP may really come from an ethernet port, hence IPAddress.Any,
+                            // while the port number is different for each DSP.
+                            // Use Connect to indicate that we are only interested in data from senderIp instead
+                            // of receiving any and all data sent to the port specified in the IPEndPoint.
+                            udpClient.Connect(senderIp, 0);
+                            // Receive blocks, so this timeout is the only point where the loop can see
+                            // shutdown or a restart request.
+                            udpClient.Client.ReceiveTimeout = 1000;	// One second for shutdown
+                            // 0x10000 bytes equals 65536, enough to hold a full-size UDP datagram.
+                            udpClient.Client.ReceiveBufferSize = ReceiveBufferLength;
+                            client = udpClient;
+                        }
+                        catch (SocketException)
+                        {
+                            udpClient.Close();
+                            throw;
+                        }
                         Log.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                             "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).",
                             meterSource, endPoint, senderIp, attempt);
