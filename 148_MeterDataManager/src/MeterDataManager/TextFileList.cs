@@ -167,10 +167,9 @@ namespace MeterDataManager
                     // in both therefore gets fresh sockets.
                     ClearForwarders();
 
-                    // AddForwarder does not check for duplicates. A repeated or unparsable address
-                    // throws, and every address after it is skipped, leaving only the earlier ones
-                    // active.
-                    addresses.ForEach(AddForwarder);
+                    // SearchComponent ignores a repeated address and logs an unparsable one, so
+                    // every other address in the list is still added.
+                    addresses.ForEach(SearchComponent);
                 }
                 catch (Exception ex)
                 {
