@@ -57,7 +57,10 @@ namespace MeterDataManager {
         }
 
         public void CheckAction() {
-            Console.WriteLine("{0}: connected={1}", client.Client.RemoteEndPoint, client.Client.Connected);
+            var c = client;
+            if (c == null)
+                return;
+            Console.WriteLine("{0}: connected={1}", c.Client.RemoteEndPoint, c.Client.Connected);
         }
 
         void ForwardCallback(IAsyncResult asyncResult) {
