@@ -150,15 +150,23 @@ namespace MeterDataManager
 					if (s_localUdpEndPointsMap.TryGetValue(m_meterDataSource, out IPEndPoint meterDataIp))
 					{
 						UdpClient localUdpClient = new UdpClient(meterDataIp);
-						// Connecting to port 0 fixes the remote address for this socket, so
-						// Receive only returns datagrams sent from that sender, whatever their
-						// source port.
-						localUdpClient.Connect(m_udpSenderIP, 0);
+						try
+						{
+							// Connecting to port 0 fixes the remote address for this socket, so
+							// Receive only returns datagrams sent from that sender, whatever their
+							// source port.
+							localUdpClient.Connect(m_udpSenderIP, 0);
 
-						// Update socket settings.
-						localUdpClient.Client.ReceiveTimeout = 1000;
-						// A 64 KiB buffer covers the largest possible UDP datagram.
-						localUdpClient.Client.ReceiveBufferSize = MaxReceiveBufferSize;
+							// Update socket settings.
+							localUdpClient.Client.ReceiveTimeout = 1000;
+							// A 64 KiB buffer covers the largest possible UDP datagram.
+							localUdpClient.Client.ReceiveBufferSize = MaxReceiveBufferSize;
+						}
+						catch (SocketException)
+						{
+							localUdpClient.Close();
+							throw;
+						}
 
 						// The field is assigned only after the socket is fully configured, so the
 						// loop never receives on a half set up client.
