@@ -380,11 +380,12 @@ namespace PRIRORA.MeterDataManager {
         }
 
         private void ToggleFakeDspCmd() {
-            // The running flag is set by the generator thread itself, so issuing the toggle twice
-            // quickly can start two threads.
+            // The running flag is set before the generator thread starts, so a second toggle
+            // stops that thread rather than starting another.
             if (!this.fakeDspRunning) {
                 Thread thread = new Thread(this.GenerateFakeDspMeterValues) { Name = "Fake DSP Meter Values", IsBackground = true };
                 ThreadManager.Add(thread);
+                this.fakeDspRunning = true;
                 thread.Start();
                 return;
             }
@@ -448,7 +449,6 @@ namespace PRIRORA.MeterDataManager {
 
         private void GenerateFakeDspMeterValues() {
             ThreadManager.Add((string)null);
-            this.fakeDspRunning = true;
             Random random = new Random();
             int packetType = 0;
             int packetIndex = 0;
@@ -492,10 +492,12 @@ namespace PRIRORA.MeterDataManager {
             Console.WriteLine($"{indent}Received packet index (increments with each packet received): {this.receivePacketIndex}");
 
             Console.WriteLine(indent + "Forwarders:");
-            // The forwarders dictionary is read here without forwardersLock.
-            foreach (KeyValuePair<string, UdpForwarder> keyValuePair in this.forwarders) {
-                Console.WriteLine(indent + "  Forwarder for " + keyValuePair.Key);
-                keyValuePair.Value.Show(indent + "    ");
+            // The forwarders dictionary is read here under forwardersLock.
+            lock (this.forwardersLock) {
+                foreach (KeyValuePair<string, UdpForwarder> keyValuePair in this.forwarders) {
+                    Console.WriteLine(indent + "  Forwarder for " + keyValuePair.Key);
+                    keyValuePair.Value.Show(indent + "    ");
+                }
             }
             Console.WriteLine(indent + "Listeners:");
             foreach (KeyValuePair<ForwardedMeterSource, MeterSourceListener> keyValuePair2 in this.listeners) {
