@@ -57,18 +57,24 @@ namespace PRIRORA.MeterDataManager.Services
             // Copy the timed values for checking, to avoid locking the object
             lock (m_lock)
             {
-                // The snapshot lets UnsubscribeForMeterData take the lock and raise events without
+                // The snapshot lets the loop take the lock and raise events without
                 // changing the collection while it is being enumerated.
                 endpoints = new Dictionary<String, DateTime>(m_endpointsForMeterData);
             }
             foreach (var endpoint in endpoints)
             {
                 var endpointIp = endpoint.Key;
-                var lastSubscriptionTimeStamp = endpoint.Value;
-                if ((now - lastSubscriptionTimeStamp).TotalMilliseconds > MaximumTimeSinceLastSubscription)
+                DateTime lastSubscriptionTimeStamp;
+                lock (m_lock)
                 {
-                    UnsubscribeForMeterData(endpointIp);
+                    if (!m_endpointsForMeterData.TryGetValue(endpointIp, out lastSubscriptionTimeStamp) ||
+                        (now - lastSubscriptionTimeStamp).TotalMilliseconds <= MaximumTimeSinceLastSubscription)
+                    {
+                        continue;
+                    }
+                    m_endpointsForMeterData.Remove(endpointIp);
                 }
+                MeterDataEndpointsChanged?.Invoke(this, System.EventArgs.Empty);
             }
         }
 
@@ -104,9 +110,9 @@ namespace PRIRORA.MeterDataManager.Services
             {
                 lock (m_lock)
                 {
-                    // This returns the live key collection, not a copy, so enumerating it outside
-                    // the lock can fail if the map changes at the same time.
-                    return m_endpointsForMeterData.Keys;
+                    // This returns a copy of the keys, so it can be enumerated outside the lock
+                    // while the map changes.
+                    return new List<String>(m_endpointsForMeterData.Keys);
                 }
             }
         }
