@@ -178,13 +178,21 @@ namespace PRIRORA.MeterDataManager
                     if (listenEndpoints.TryGetValue(meterSource, out IPEndPoint? endpoint))
                     {
                         UdpClient client = new(endpoint);
-                        // Connecting a UDP socket filters incoming datagrams to the remote
-                        // address; port 0 is passed so the sender's port is not fixed.
-                        client.Connect(remoteAddress, 0);
-                        // The 1 second timeout lets Receive return regularly so the loop can see
-                        // forceReconnect and shutdown.
-                        client.Client.ReceiveTimeout = 1000;
-                        client.Client.ReceiveBufferSize = ReceiveBufferBytes;
+                        try
+                        {
+                            // Connecting a UDP socket filters incoming datagrams to the remote
+                            // address; port 0 is passed so the sender's port is not fixed.
+                            client.Connect(remoteAddress, 0);
+                            // The 1 second timeout lets Receive return regularly so the loop can see
+                            // forceReconnect and shutdown.
+                            client.Client.ReceiveTimeout = 1000;
+                            client.Client.ReceiveBufferSize = ReceiveBufferBytes;
+                        }
+                        catch
+                        {
+                            client.Close();
+                            throw;
+                        }
                         udpClient = client;
                         trace.TraceEvent(TraceEventType.Information, 0, "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).", meterSource, endpoint, remoteAddress, attempt);
                     }
