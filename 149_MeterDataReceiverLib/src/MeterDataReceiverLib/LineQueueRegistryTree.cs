@@ -42,6 +42,7 @@ namespace MeterDataReceiverLib
         /// </summary>
         public void InsertConfigAndTestStream(StubProviderRegistryTree urlList)
         {
+            UdpClient createdClient = null;
             try
             {
                 // Created disabled. The first valid packet in ProcessPackage starts it.
@@ -56,7 +57,7 @@ namespace MeterDataReceiverLib
                 remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                 receiveEndPoint = new IPEndPoint(IPAddress.Any, urlList.ConnectWindow());
-                udpClient = new UdpClient();
+                udpClient = createdClient = new UdpClient();
                 udpClient.Client.ReceiveBufferSize = ReceiveBufferSize;
                 // ReuseAddress is set before Bind so the port can be bound while another socket
                 // holds it.
@@ -72,8 +73,12 @@ namespace MeterDataReceiverLib
             }
             catch (Exception ex)
             {
-                // Any failure during setup is only traced, and nothing is received afterwards.
+                // Any failure during setup is traced, and nothing is received afterwards.
                 trace.TraceEvent(TraceEventType.Error, 0, "Could not initialise with {0}", ex);
+                if (createdClient != null)
+                {
+                    createdClient.Close();
+                }
             }
         }
         /// <summary>

@@ -56,8 +56,8 @@ namespace PRIRORA.MeterDataReceiverLib
         {
             container = channel;
 
-            // Any failure here is only traced. Fields set before the failure stay set and later
-            // ones stay null, which Show reports as NULL.
+            // Any failure here is traced, and a socket that was not bound is closed. Fields set
+            // before the failure stay set and later ones stay null, which Show reports as NULL.
             try
             {
                 // Get shared Meter Value Collections
@@ -101,6 +101,10 @@ namespace PRIRORA.MeterDataReceiverLib
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Could not initialise with {0}", ex);
+                if (m_udpClient != null && m_udpClient.Client != null && !m_udpClient.Client.IsBound)
+                {
+                    m_udpClient.Close();
+                }
             }
         }
 
