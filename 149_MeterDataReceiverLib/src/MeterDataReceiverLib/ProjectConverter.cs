@@ -58,8 +58,14 @@ namespace MeterDataReceiverLib
             }
             catch (Exception e)
             {
-                // Setup failures are only traced, leaving this instance without a receive socket.
+                // Setup failures are traced, leaving this instance without a receive socket.
                 traceSource.TraceEvent(TraceEventType.Error, 0, "Could not initialise with {0}", e);
+                if (_recvClient != null && _recvClient.Client != null && !_recvClient.Client.IsBound)
+                {
+                    _recvClient.Close();
+                    _recvClient = null;
+                    _updatePendingTimer.Dispose();
+                }
             }
         }
 
