@@ -40,6 +40,7 @@ namespace MeterDataServices
                 {
                     Trace.TraceEvent(TraceEventType.Information, 0, "Attempted to subscribe for meter data, but we've already subscribed with the endpoint " + subscribedEndpoint + ", so unsubscribing this endpoint.");
                     UnsubscribeForMeterData();
+                    base.SubscribeForMeterData();
                 }
 
                 if (newEndpoint == null)

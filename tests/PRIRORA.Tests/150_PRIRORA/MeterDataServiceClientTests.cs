@@ -41,6 +41,8 @@ namespace PRIRORA.Tests.MeterDataServices
         private sealed class RawClient : RawMeterDataServiceClient
         {
             public RawClient(RecordingService service) { ServiceAccessor = service; }
+            public string Endpoint;
+            protected override string BuildMeterDataSubscriptionEndpoint() => Endpoint ?? base.BuildMeterDataSubscriptionEndpoint();
             public void ConnectionChanged(bool connected) => HandleConnectionStateChanged(new ConnectionStateChangedEventArgs(connected, false));
             public void RenewalDue() => RenewSubscription();
             public void Disconnecting() => UnsubscribeForMeterData();
@@ -95,6 +97,27 @@ namespace PRIRORA.Tests.MeterDataServices
 
             Assert.Equal(new[] { "subscribe " + endpoint, "subscribe " + endpoint, "unsubscribe " + endpoint }, service.Calls);
             Assert.Equal(2, hostChanges);
+        }
+
+        [Fact]
+        public void ANetworkClientWhoseEndpointChangedKeepsRenewingTheNewEndpoint()
+        {
+            var service = new RecordingService();
+            var client = new RawClient(service) { Endpoint = "10.0.0.1:50010" };
+
+            client.ConnectionChanged(true);
+            // Connected again on another address, with no disconnect in between.
+            client.Endpoint = "10.0.0.2:50010";
+            client.ConnectionChanged(true);
+            client.RenewalDue();
+
+            Assert.Equal(new[] { "subscribe 10.0.0.1:50010", "unsubscribe 10.0.0.1:50010", "subscribe 10.0.0.2:50010", "subscribe 10.0.0.2:50010" }, service.Calls);
+            var shown = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(shown);
+            try { client.Show(""); }
+            finally { Console.SetOut(console); }
+            Assert.Contains("Connect Timer Running (subscribed): True", shown.ToString());
         }
     }
 }

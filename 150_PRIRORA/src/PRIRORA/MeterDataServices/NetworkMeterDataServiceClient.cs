@@ -57,9 +57,10 @@ namespace PRIRORA.MeterDataServices
                 if (subscribedEndpoint != null && subscribedEndpoint != endpoint)
                 {
                     Trace.TraceEvent(TraceEventType.Information, 0, "Attempted to subscribe for meter data, but we've already subscribed with the endpoint " + subscribedEndpoint + ", so unsubscribing this endpoint.");
-                    // This also stops the renew timer that the base subscribe just started, so
-                    // after an endpoint change renewals stop until the next subscribe.
+                    // This also stops the renew timer that the base subscribe just started, so it
+                    // is started again for the new endpoint.
                     UnsubscribeForMeterData();
+                    base.SubscribeForMeterData();
                 }
 
                 if (endpoint == null)
