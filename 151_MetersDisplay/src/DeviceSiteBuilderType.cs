@@ -105,7 +105,7 @@ namespace MetersDisplay
 			s_mainWindow.ContentRendered += MakeInitialAssignments;
 			Application.Current.MainWindow = s_mainWindow;
 			s_mainWindow.Show();
-			s_trace.TraceEvent(TraceEventType.Information, 0, "Meters display loading took {0} seconds.", (Stopwatch.GetTimestamp() - timestamp) / Stopwatch.Frequency);
+			s_trace.TraceEvent(TraceEventType.Information, 0, "Meters display loading took {0} seconds.", (double)(Stopwatch.GetTimestamp() - timestamp) / Stopwatch.Frequency);
 			SystemStartSequencerClient.SendStartProgressIfStartedBySss(80);
 			LifetimeManagement.InformEndInit();
 			IniFileManager.SaveIniFiles();
