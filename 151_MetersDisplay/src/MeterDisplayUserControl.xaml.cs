@@ -70,6 +70,8 @@ namespace MetersDisplay
         /// </summary>
         private void Grid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null)
+                return;
             TriggerReleaser();
             if (m_firstClickPending)
             {
