@@ -304,9 +304,9 @@ namespace PRIRORA.MeterSlotsLib
             {
                 return hwValues[index];
             }
-            // This remainder is a fraction of the whole scale, not of one segment, yet it
-            // multiplies the gap between two adjacent ticks.
-            interpolation = mappedValue - ((double) index)/((double) (nElement - 1));
+            // This remainder is a fraction of one segment and multiplies the gap between two
+            // adjacent ticks.
+            interpolation = mappedValue*((double) (nElement - 1)) - ((double) index);
 
             vLow = hwValues[index];
             vHigh = hwValues[index + 1];
