@@ -29,9 +29,9 @@ namespace PRIRORA.MeterSlotsLib
 
         public double ControlToFunction(double controlPosition)
         {
-            // Divides by the span but does not subtract controlMinimum first, so this is the exact
-            // inverse of FunctionToControl only when controlMinimum is 0.
-            return FunctionServiceRegistryTree.DeleteToolbox(controlPosition / (this.controlMaximum - this.controlMinimum), this.displayType);
+            // Subtracts controlMinimum and divides by the span, so this is the exact
+            // inverse of FunctionToControl.
+            return FunctionServiceRegistryTree.DeleteToolbox((controlPosition - this.controlMinimum) / (this.controlMaximum - this.controlMinimum), this.displayType);
         }
 
         public double FunctionToControl(double functionValue)
