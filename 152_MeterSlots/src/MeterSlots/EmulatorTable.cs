@@ -24,12 +24,12 @@ namespace PRIRORA.MeterSlotsLib
         }
 
         /// <summary>
-        /// The position is divided by the dial span without subtracting minimumDial, so it gives a
-        /// 0..1 fraction only when minimumDial is zero.
+        /// The position is offset by minimumDial and divided by the dial span, so it gives a
+        /// 0..1 fraction.
         /// </summary>
         public double ControlToFunction(double controlPosition)
         {
-            return MenuConverter.QuoteDeployment(controlPosition / (maximumDial - minimumDial), displayType);
+            return MenuConverter.QuoteDeployment((controlPosition - minimumDial) / (maximumDial - minimumDial), displayType);
         }
 
         public double FunctionToControl(double functionValue)
