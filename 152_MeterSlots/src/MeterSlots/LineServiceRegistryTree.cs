@@ -29,9 +29,9 @@ namespace PRIRORA.MeterSlotsLib
 		/// </summary>
 		private void UpdatePeakHold()
 		{
-            // A NaN level fails the greater-than test, so it can only replace the held peak after
-            // the hold time has run out.
-            if (this.SortForm > this.PeakHoldVal || Stopwatch.GetTimestamp() - peakHoldTime > ImageSiteRegistryTree.NavigateSolution)
+            // A NaN hold is replaced at once; a NaN level fails the greater-than test, so it can
+            // only replace a held peak after the hold time has run out.
+            if (this.SortForm > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) || Stopwatch.GetTimestamp() - peakHoldTime > ImageSiteRegistryTree.NavigateSolution)
 			{
 				this.PeakHoldVal = this.SortForm;
 				peakHoldTime = Stopwatch.GetTimestamp();
