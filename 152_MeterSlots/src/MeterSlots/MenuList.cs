@@ -25,9 +25,9 @@ namespace PRIRORA.MeterSlotsLib
 
         public double ControlToFunction(double controlPosition)
         {
-            // The position is divided by the decibel span before the table lookup, so it is taken
-            // as a 0..1 fraction of the scale.
-            return ComponentProvider.DisconnectBookmark(controlPosition / (_maxDecibel - _minDecibel), derived);
+            // The position is offset by the minimum and divided by the decibel span before the table
+            // lookup, so it is taken as a 0..1 fraction of the scale.
+            return ComponentProvider.DisconnectBookmark((controlPosition - _minDecibel) / (_maxDecibel - _minDecibel), derived);
         }
 
         public double FunctionToControl(double functionValue)
