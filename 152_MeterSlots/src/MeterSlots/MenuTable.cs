@@ -59,7 +59,7 @@ namespace PRIRORA.MeterSlotsLib
 
         public static Double[] ExitXmlFile(int line, int channel)
         {
-            if ((line < LineCount) && (channel < ChannelCount))
+            if ((line >= 0) && (channel >= 0) && (line < LineCount) && (channel < ChannelCount))
             {
                 // The array holds the current value followed by the held peak. Out-of-range
                 // requests return zeros.
@@ -84,7 +84,7 @@ namespace PRIRORA.MeterSlotsLib
 
         public static void UncheckRegistry(int line, int channel, double value)
         {
-            if (((line < LineCount) && (channel < ChannelCount)))
+            if (((line >= 0) && (channel >= 0) && (line < LineCount) && (channel < ChannelCount)))
             {
                 meters[line, channel].SortPlugin = value;
                 return;
