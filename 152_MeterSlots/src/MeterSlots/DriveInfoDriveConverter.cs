@@ -23,9 +23,9 @@ namespace PRIRORA.MeterSlotsLib
 
 		protected void UpdatePeakHold(double pageHeight)
 		{
-			// Unlike the other converter, a NaN hold is not tested here, so it is replaced only
-			// once the hold time expires.
-			if (this.SlotVal > this.PeakHoldVal ||
+			// A NaN hold is replaced at once; after the hold time the hold drops to the current
+			// value even if that is lower.
+			if (this.SlotVal > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) ||
 				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > CopyCondition(pageHeight))
 			{
 				this.PeakHoldVal = this.SlotVal;

@@ -96,10 +96,10 @@ namespace PRIRORA.MeterSlotsLib
 
 		private void UpdatePeakHold()
 		{
-			// A NaN value fails the comparison, so it only replaces the held peak after the hold
-			// time has expired. The timestamp starts at 0, so the first update after startup
-			// always takes the value.
-			if (this.Value > this.PeakHoldVal || Stopwatch.GetTimestamp() - this.peakHoldTimestamp > OptionsBase.PeakHoldTicks)
+			// A NaN hold is replaced at once; a NaN value fails the comparison, so it only
+			// replaces a held peak after the hold time has expired. The timestamp starts at 0, so
+			// the first update after startup always takes the value.
+			if (this.Value > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) || Stopwatch.GetTimestamp() - this.peakHoldTimestamp > OptionsBase.PeakHoldTicks)
 			{
 				this.PeakHoldVal = this.Value;
 				this.peakHoldTimestamp = Stopwatch.GetTimestamp();
@@ -143,7 +143,7 @@ namespace PRIRORA.MeterSlotsLib
 
 		private void UpdatePeakHold()
 		{
-			if (this.Value > this.PeakHoldVal || Stopwatch.GetTimestamp() - this.peakHoldTimestamp > OptionsBase.PeakHoldTicks)
+			if (this.Value > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) || Stopwatch.GetTimestamp() - this.peakHoldTimestamp > OptionsBase.PeakHoldTicks)
 			{
 				this.PeakHoldVal = this.Value;
 				this.peakHoldTimestamp = Stopwatch.GetTimestamp();

@@ -77,6 +77,18 @@ namespace PRIRORA.Tests.MeterSlots
         }
 
         [Fact]
+        public void LogarithmicSlotsTakeTheNextLevelAsPeakAfterAPeakReset()
+        {
+            var cache = Register(SignalFormat.Logarithmic);
+            var entry = Entry(cache, 0, 3);
+            cache.UpdateMeter(0, 3, -3, null, null, 10, 10);
+            cache.ResetPeakHold(entry);
+            cache.UpdateMeter(0, 3, -20, null, null, 10, 10);
+
+            Assert.Equal(-20, cache.GetRawAndPeakMeterValue(entry)[1]);
+        }
+
+        [Fact]
         public void ExplicitPeakAndOverloadOverrideTheDerivedOnes()
         {
             var cache = Register(SignalFormat.Linear);
