@@ -79,7 +79,7 @@ namespace PRIRORA.MeterSlotsLib
 					if (double.IsNaN(reading)) 
 					{
 						// A NaN reading counts as silence, so it cannot affect the maximum.
-						reading = 0;
+						reading = double.NegativeInfinity;
 					}
 
 					switch (EditorSerializerRegistryTree.DetachBookmark(entry))

@@ -209,6 +209,18 @@ namespace PRIRORA.Tests.MeterSlots
         }
 
         [Fact]
+        public void ThresholdLevelTakesAMissingLogarithmicReadingAsSilence()
+        {
+            var cache = Register(SignalFormat.Logarithmic);
+            var info = new MeterFormatConverter.SingleMeterBarInfo();
+            info.MeterEntries.Add(Entry(cache, 0, 0));
+            var level = new MeteredThresholdLevel(-12) { MeterInfo = info };
+
+            level.Refresh();
+            Assert.True(level.LevelIsUnderThreshold);
+        }
+
+        [Fact]
         public void SignalLevelFollowsTheLoudestSlotWithItsHeldPeakAndOverload()
         {
             var cache = Register(SignalFormat.Logarithmic);

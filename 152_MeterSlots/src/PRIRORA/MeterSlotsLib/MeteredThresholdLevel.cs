@@ -74,7 +74,7 @@ namespace PRIRORA.MeterSlotsLib
 					double meterReading = MeterSlots.GetRawMeterValue(meterEntry);
 					// NaN counts as silence rather than poisoning the Max.
 					if (Double.IsNaN(meterReading))
-						meterReading = 0.0;
+						meterReading = Double.NegativeInfinity;
 					var signalFormat = MeterSlots.GetSignalFormat(meterEntry);
 					if (signalFormat == SignalFormat.Linear)
 					{
