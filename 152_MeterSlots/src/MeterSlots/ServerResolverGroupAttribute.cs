@@ -116,7 +116,10 @@ namespace PRIRORA.MeterSlotsLib
 
 		public void DeleteMemory()
 		{
-			// Goes through the setter so subclasses still react.
+			// Peak and overload go back to their initial state; the slot goes through the
+			// setter so subclasses still react.
+			peakHoldVal = 0d;
+			overload = false;
 			UpdateBitmap = double.NaN;
 		}
 	}
