@@ -409,7 +409,7 @@ namespace PRIRORA.MeterSlotsLib
 					double value = AspectLayoutServerLayout.DeployIcon(entry);
 					if (double.IsNaN(value))
 					{
-						value = ThresholdDetector.NoLevel;
+						continue;
 					}
 					switch (AspectLayoutServerLayout.SearchPartition(entry))
 					{
@@ -531,10 +531,9 @@ namespace PRIRORA.MeterSlotsLib
 
 		public double ControlToFunction(double controlPosition)
 		{
-			// The control position is divided by the span without first subtracting
-			// controlMinimum. FunctionToControl does add it back, so the two only invert each
-			// other when the minimum is 0.
-			return ImageScopeServerLayout.BatchBuildIcon(controlPosition / (this.controlMaximum - this.controlMinimum), this.displayType);
+			// The control position is offset by controlMinimum and divided by the span, which
+			// inverts FunctionToControl.
+			return ImageScopeServerLayout.BatchBuildIcon((controlPosition - this.controlMinimum) / (this.controlMaximum - this.controlMinimum), this.displayType);
 		}
 
 		public double FunctionToControl(double functionValue)
