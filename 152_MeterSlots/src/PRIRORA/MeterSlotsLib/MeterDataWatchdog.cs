@@ -76,7 +76,7 @@ namespace PRIRORA.MeterSlotsLib
         /// </summary>
         public void MeterDataReceived()
         {
-            lastMeterDataReceivedTicks = Stopwatch.GetTimestamp();
+            Interlocked.Exchange(ref lastMeterDataReceivedTicks, Stopwatch.GetTimestamp());
 
             // The timer's enabled state doubles as the "data is arriving" flag, so the start
             // message is logged only on the first reading after a stop.
