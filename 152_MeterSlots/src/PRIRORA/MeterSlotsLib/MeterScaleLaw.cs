@@ -35,9 +35,9 @@ namespace PRIRORA.MeterSlotsLib
 
         public double ControlToFunction(double controlPosition)
         {
-            // The fraction is taken against the span alone, without subtracting the minimum, so it
-            // equals position over span only when the minimum is zero.
-            double controlFraction = controlPosition/(_maxControlPos - _minControlPos);
+            // The minimum is subtracted before dividing by the span, so the fraction runs from
+            // 0 to 1 over the control's travel.
+            double controlFraction = (controlPosition - _minControlPos)/(_maxControlPos - _minControlPos);
             double dBLevel = MeterTableScale.GetDb(controlFraction, _meterDisplayType, _meterScale);
             return dBLevel;
         }
