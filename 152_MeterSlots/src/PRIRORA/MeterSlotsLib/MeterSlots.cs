@@ -67,8 +67,8 @@ namespace PRIRORA.MeterSlotsLib
         }
 
         /// <summary>
-        /// Unlike its neighbours, this returns null instead of throwing, but the catch also
-        /// swallows any other exception raised by the store.
+        /// Unlike its neighbours, this returns null instead of throwing when the domain is
+        /// missing; other exceptions raised by the store propagate.
         /// </summary>
         public static MeterValuesCache.MeterSlotContents? GetRawPeakOverloadValue(MeterEntry meterEntry)
         {
@@ -76,7 +76,7 @@ namespace PRIRORA.MeterSlotsLib
             {
                 return meterValueStores[meterEntry.DomainId].GetRawPeakOverloadValue(meterEntry);
             }
-            catch
+            catch (KeyNotFoundException)
             {
                 Console.WriteLine("MeterSlots.GetRawPeakOverloadValue could not find key {0}", meterEntry.DomainId);
                 return null;
