@@ -326,11 +326,12 @@ namespace PRIRORA.MeterSlotsLib
                 if (overloadOn && !meterValueGroup.Overload)
                 {
                     meterValueGroup.Overload = true;
-                    // The field is read twice, so a handler removed between the check and the call
-                    // could leave a null invocation.
-                    if (latchedOverloadActivated != null)
+                    // The field is read once into a local, so the check and the call see the same
+                    // delegate.
+                    var handler = latchedOverloadActivated;
+                    if (handler != null)
                     {
-                        latchedOverloadActivated(this, new MeterEntryEventArgs(new MeterEntry(Domain, meterType, slot)));
+                        handler(this, new MeterEntryEventArgs(new MeterEntry(Domain, meterType, slot)));
                     }
                 }
             }
