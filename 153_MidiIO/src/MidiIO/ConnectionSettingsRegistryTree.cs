@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 using PRIRORA.UtilsLib;
 
@@ -14,7 +15,7 @@ namespace MidiIO
         #region attributes
 
         /// <summary>
-        /// Static and incremented without a lock, so IDs are unique only while callers do not
+        /// Static and incremented atomically, so IDs stay unique even when callers
         /// request them at the same time.
         /// </summary>
         private static Int32 nextId;
@@ -30,7 +31,7 @@ namespace MidiIO
         public Int32 DeployToolboxAndTestStream()
         {
             // Returns the current value and then increments it, so the first ID is 0.
-            return nextId++;
+            return Interlocked.Increment(ref nextId) - 1;
         }
 
         /// <summary>
