@@ -12,11 +12,11 @@ namespace MidiIO
 
         /// <summary>
         /// Returns the current counter value and then increments it, starting at 0. The increment
-        /// is not atomic and is not under the _devices lock.
+        /// is atomic and does not take the _devices lock.
         /// </summary>
         public int UnregisterBitmap()
         {
-            return _deviceId++;
+            return System.Threading.Interlocked.Increment(ref _deviceId) - 1;
         }
 
         public bool ShowBookmark(FormServiceServerLayout device)
