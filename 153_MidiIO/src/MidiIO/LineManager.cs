@@ -279,6 +279,12 @@ namespace MidiIO
 
                     // prepend the running status and create a new raw array
                     int lenNeeded = numBytesFromBefore - 1;
+                    if(lenNeeded <= 0)
+                    {
+                        rootAddress.TraceEvent(TraceEventType.Error, 0, "ProcessBufferedData: Last MIDI message takes no data bytes, discarding data.");
+                        this.toBeProcessed = null;
+                        return;
+                    }
                     if(this.toBeProcessed.Length < lenNeeded)
                     {
                         return;
