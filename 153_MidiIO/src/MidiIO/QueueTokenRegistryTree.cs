@@ -264,6 +264,12 @@ namespace MidiIO
                     // read. For a 3-byte message, 2 bytes are taken from the buffer.
                     var readLength = commandLength - 1;
 
+                    if (readLength <= 0)
+                    {
+                        buffer = null; // drop data
+                        return;
+                    }
+
                     if (buffer.Length < readLength)
                         return; //not enough data
 
