@@ -137,10 +137,23 @@ namespace MidiIO
       {
          while (true)
          {
+            if (_currentMessage == null || _currentMessage.Length == 0)
+            {
+               _currentMessage = null;
+               return;
+            }
+
             // A status byte starts a new message, and its command decides how long the message is.
             if (MidiMessage.IsValidStatusByte(_currentMessage[0]))
             { // Start new MIDI message
                byte len = MidiMessage.MessageLengthForCommand(_currentMessage[0]);
+               if (len == 0)
+               {
+                  nameToken.TraceEvent(TraceEventType.Warning, 0, "ProcessBufferedData: Read unsupported status {0} from buffer", _currentMessage[0]);
+                  _lastMessage = null;
+                  _currentMessage = null;
+                  return;
+               }
                // An incomplete message waits for more bytes. Nothing is consumed.
                if (_currentMessage.Length < len)
                   return;
