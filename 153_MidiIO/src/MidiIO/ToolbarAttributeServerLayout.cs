@@ -213,6 +213,12 @@ namespace MidiIO
                     // With running status the buffer holds only data bytes. A 3-byte command
                     // therefore needs 2 bytes here, and the cached status is prepended.
                     var additionalDataLength = (int) commandLength - 1;
+                    // A status without data bytes cannot carry running status.
+                    if (additionalDataLength <= 0)
+                    {
+                        _receivedData = null;
+                        return;
+                    }
                     // If we don't have a full message we wait for more data
                     if (_receivedData.Length < additionalDataLength) return;
                     var newLastDataBuffer = new byte[commandLength];
