@@ -28,7 +28,7 @@ namespace MidiIO
         public int QuoteDialog()
         {
             // Returns the current value, then advances it: the first call gives 0, the next 1.
-            return childPropStore++;
+            return System.Threading.Interlocked.Increment(ref childPropStore) - 1;
         }
 
         /// <summary>
