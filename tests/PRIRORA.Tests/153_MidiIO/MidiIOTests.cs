@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
@@ -172,6 +173,20 @@ namespace PRIRORA.Tests.MidiIO
 
             driver.ProcessSingleRawMidiMessage(new byte[] { 0xC2, 7 });
             Assert.Equal(MidiMessage.BuildProgramChange(2, 7), received.Last());
+        }
+
+        [Fact]
+        public void The_input_driver_drops_data_bytes_after_a_system_reset_and_goes_on()
+        {
+            var driver = new TestInputDriver(1);
+            var received = new List<MidiMessage>();
+            driver.GeneratedActivity += (sender, e) => received.Add((MidiMessage)e.Data);
+
+            // A system reset takes no data bytes, so a data byte after it has no running status.
+            Assert.True(Task.Run(() => driver.ProcessMidiData(new byte[] { 0xFF, 60 }, 2)).Wait(5000));
+            driver.ProcessMidiData(new byte[] { 0x90, 60, 100 }, 3);
+
+            Assert.Equal(new[] { MidiMessage.BuildSystemReset(), MidiMessage.BuildNoteOn(0, 60, 100) }, received);
         }
     }
 }

@@ -260,6 +260,14 @@ namespace PRIRORA.MidiIO
                     // bytes from the buffer.
                     int newExpectedData = newMessageLength - sizeof(byte);
 
+                    if (newExpectedData <= 0)
+                    {
+                        if (!mErrorThrottler.ShouldThrottle())
+                            m_trace.TraceEvent(TraceEventType.Error, 0, nameof(ProcessBufferedData) + ": Last MIDI message takes no data bytes, discarding data.");
+                        mBuffer = null;
+                        return;
+                    }
+
                     if (mBuffer.Length < newExpectedData)
                     {
                         // need more data
