@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 
 using PRIRORA.UtilsLib;
 
@@ -10,8 +11,8 @@ namespace PRIRORA.MidiIO
     public sealed class MidiPortRegistry : Singleton<MidiPortRegistry>
     {
         /// <summary>
-        /// Static and never reset, so uids stay unique across instances; the increment is not
-        /// locked, so concurrent callers can get the same uid.
+        /// Static and never reset, so uids stay unique across instances; the increment is
+        /// atomic, so concurrent callers get distinct uids.
         /// </summary>
         private static int AddressCounter; //these provide internal port uids
         private readonly Dictionary<int, IMidiPort> ports = new Dictionary<int, IMidiPort>();
@@ -21,7 +22,7 @@ namespace PRIRORA.MidiIO
         /// <summary>
         /// Request new source UID for new port
         /// </summary>
-        public int RequestNewPortUid() { return AddressCounter++; }
+        public int RequestNewPortUid() { return Interlocked.Increment(ref AddressCounter) - 1; }
 
         /// <summary>
         /// Returns false and keeps the existing entry when the uid is already taken.
