@@ -263,7 +263,7 @@ namespace MidiUtils
         {
             // TickCount wraps, but subtracting ints still gives the right gap as long as it is
             // under about 24.8 days.
-            if (Environment.TickCount - lastTick > 100)
+            if (unchecked(Environment.TickCount - (int)lastTick) > 100)
             {
                 state = null;
                 return;
