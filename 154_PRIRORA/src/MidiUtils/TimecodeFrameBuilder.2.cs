@@ -233,11 +233,11 @@ namespace MidiUtils
                 return;
             }
 
-            // Piece 0 repeated suggests the forward run restarting; after any other piece it is
+            // Piece 0 after piece 7 is the forward run wrapping round; after any other piece it is
             // treated as backwards, running down from 7 to 0.
             if (message == QuarterFrameMessages.FrameNumberLsb)
             {
-                direction = previousMessage == QuarterFrameMessages.FrameNumberLsb ? TimecodeDirection.Forwards : TimecodeDirection.Backwards;
+                direction = previousMessage == QuarterFrameMessages.RateAndHourMsb ? TimecodeDirection.Forwards : TimecodeDirection.Backwards;
                 return;
             }
 

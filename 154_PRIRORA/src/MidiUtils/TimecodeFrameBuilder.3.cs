@@ -294,7 +294,7 @@ namespace PRIRORA.MidiUtilsLib
             else if (message == QuarterFrameMessages.FrameNumberLsb)
             {
                 // Set state to know if frames are forwards or backwards.
-                this.sequenceDirection = previousMessage == QuarterFrameMessages.FrameNumberLsb
+                this.sequenceDirection = previousMessage == QuarterFrameMessages.RateAndHourMsb
                     ? TimecodeLocationInSequence.Forwards
                     : TimecodeLocationInSequence.Backwards;
             }
