@@ -95,6 +95,11 @@ namespace PRIRORA.MidiUtilsLib
                 {
                     TimecodeFrameBuilder.Tracer.TraceEvent(TraceEventType.Error, 0, "Quarter frame message has an incorrect number of bytes.");
                 }
+
+                if (message.Length == 0)
+                {
+                    return;
+                }
             }
 
             byte data = message[0];
@@ -285,7 +290,7 @@ namespace PRIRORA.MidiUtilsLib
             // If more than 100 ms have passed since the last complete frame, the direction is
             // unknown, so no prediction is made. TickCount wraps, but the subtraction still gives
             // the elapsed time.
-            if (Environment.TickCount - this.lastFrameTickCount > 100)
+            if (unchecked(Environment.TickCount - (int)this.lastFrameTickCount) > 100)
             {
                 // MIDI quarter frames holds relative timecode data. The previously stored timecode doesn't 
                 // relate to the current message so ignore it
