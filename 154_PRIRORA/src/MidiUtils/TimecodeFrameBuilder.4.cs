@@ -261,7 +261,7 @@ namespace MidiUtils
             {
                 // For all other messages, a higher message value than the previous one means the
                 // sequence is playing forwards.
-                direction = lastMessage == QuarterFrameMessages.FrameNumberLsb ?
+                direction = lastMessage == QuarterFrameMessages.RateAndHourMsb ?
                     PlaybackDirection.Forward :
                     PlaybackDirection.Backward;
             }
