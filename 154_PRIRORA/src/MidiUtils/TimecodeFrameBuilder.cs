@@ -205,7 +205,7 @@ namespace MidiUtils {
     private void UpdateDirection (QuarterFrameMessages message) {
       // If more than 100 ms have passed since the last complete frame, no direction is assumed and
       // estimation stops until frames arrive steadily.
-      if (Environment.TickCount - lastFrameTime > 100L) {
+      if (unchecked ((uint)(Environment.TickCount - (int)lastFrameTime)) > 100u) {
         direction = null;
         return;
       }
