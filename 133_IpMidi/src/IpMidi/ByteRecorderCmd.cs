@@ -85,7 +85,10 @@ namespace IpMidi
 
 				// Starting again replaces any existing recorder for the port, discarding bytes
 				// already cached.
-				recorders[port] = new ConditionFactoryConditionSet(100);
+				lock (recorders)
+				{
+					recorders[port] = new ConditionFactoryConditionSet(100);
+				}
 			}
 			else if (args.ArgumentIsPresent(endRecordingArg))
 			{
@@ -93,7 +96,10 @@ namespace IpMidi
 
 				// Stores null rather than removing the key, so GetRecorder returns null and
 				// RecordBytes skips the port.
-				recorders[port] = null;
+				lock (recorders)
+				{
+					recorders[port] = null;
+				}
 			}
 			else if (args.ArgumentIsPresent(printArg))
 			{
@@ -122,13 +128,16 @@ namespace IpMidi
 
 		private static ConditionFactoryConditionSet GetRecorder(int port)
 		{
-			if (recorders.TryGetValue(port, out var result))
+			lock (recorders)
 			{
-				return result;
-			}
-			else
-			{
-				return null;
+				if (recorders.TryGetValue(port, out var result))
+				{
+					return result;
+				}
+				else
+				{
+					return null;
+				}
 			}
 		}
 	}

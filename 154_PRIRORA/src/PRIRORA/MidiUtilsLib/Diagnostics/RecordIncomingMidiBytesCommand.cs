@@ -61,14 +61,16 @@ namespace PRIRORA.MidiUtilsLib.Diagnostics
             {
                 Console.WriteLine("Started caching bytes from interface.");
                 // Starting again replaces the recorder, dropping any bytes already captured.
-                byteRecorders[portNumber] = new MidiByteRecorder(100);
+                lock (byteRecorders)
+                    byteRecorders[portNumber] = new MidiByteRecorder(100);
             }
             else if (arguments.ArgumentIsPresent(argDisableRecording))
             {
                 Console.WriteLine("Stopped caching bytes from interface.");
                 // Null is stored rather than removing the key; GetMidiByteRecorder returns null
                 // either way.
-                byteRecorders[portNumber] = null;
+                lock (byteRecorders)
+                    byteRecorders[portNumber] = null;
             }
 
             else if (arguments.ArgumentIsPresent(argPrintBytes))
@@ -94,7 +96,8 @@ namespace PRIRORA.MidiUtilsLib.Diagnostics
 
         static MidiByteRecorder GetMidiByteRecorder(int portNumber)
         {
-            return byteRecorders.TryGetValue(portNumber, out var value) ? value : null;
+            lock (byteRecorders)
+                return byteRecorders.TryGetValue(portNumber, out var value) ? value : null;
         }
     }
 
