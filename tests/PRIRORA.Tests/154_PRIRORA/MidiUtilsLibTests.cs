@@ -76,6 +76,18 @@ namespace PRIRORA.Tests.MidiUtilsLib
         }
 
         [Fact]
+        public void SongPositionIsNotDeliveredAsSysEx()
+        {
+            var handler = new MidiHandler(new RecordingMidiPort());
+            var iface = new RecordingMidiInterface();
+            handler.InstallMidiInterface(iface);
+
+            handler.RxSingleMessage(new byte[] { 0xF2, 0x10, 0x20 });
+
+            Assert.Empty(iface.Calls);
+        }
+
+        [Fact]
         public void ReplacingTheInterfaceRoutesToTheNewOneAndReleasesTheOld()
         {
             var handler = new MidiHandler(new RecordingMidiPort());

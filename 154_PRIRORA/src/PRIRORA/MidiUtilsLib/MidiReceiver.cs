@@ -34,9 +34,9 @@ namespace PRIRORA.MidiUtilsLib
         /// <returns>The MIDI status minus the MIDI Channel</returns>
         public static int GetMidiMessageCodeFromStatus(int status)
         {
-            // These two system messages use the whole status byte as their code; masking would
+            // System messages other than SysEx use the whole status byte as their code; masking would
             // turn them into 0xF0, which would be read as SysEx.
-            if (status == (byte)MidiMsgId.QuarterFrame || status == (byte)MidiMsgId.SystemReset)
+            if (status == (byte)MidiMsgId.QuarterFrame || status == (byte)MidiMsgId.SystemReset || status > (byte)MidiMsgId.Sysex)
             {
                 return status;
             }
@@ -79,8 +79,7 @@ namespace PRIRORA.MidiUtilsLib
             }
 
             var statusByte = message[MidiMsgIdEx.StatusByteIndex];
-            // Any 0xFn status other than quarter frame and reset masks to 0xF0 and is decoded as
-            // SysEx.
+            // Only a 0xF0 status is decoded as SysEx; other 0xFn statuses keep their full value.
             var msgId = (MidiMsgId)GetMidiMessageCodeFromStatus(statusByte); // strip off channel
             //check that there are enough bytes for the given message
             int len = MidiMsgIdEx.Len(msgId);
