@@ -268,6 +268,20 @@ namespace PRIRORA.Tests.MidiUtilsLib
         }
 
         [Fact]
+        public void CompleteSysExEndsAtItsOwnPacket()
+        {
+            var complete = UmpSysExMessageBuilder.MakeUmpSysExMessage(0, UmpSysExStatus.Complete, 3, 0, new List<byte> { 1, 2, 3 });
+            var bytes = new byte[12];
+            complete.CopyTo(bytes, 0);
+            new byte[] { 0x20, 0x93, 0x3C, 0x64 }.CopyTo(bytes, 8);
+
+            var used = new UmpMessageTranslator().BuildNextMidiPacket(Words(bytes), 0, 0UL, out var packet);
+
+            Assert.Equal(2, used);
+            Assert.Equal(new byte[] { 0xF0, 1, 2, 3, 0xF7 }, packet.GetBytes());
+        }
+
+        [Fact]
         public void UnsupportedOrTruncatedUmpGivesNoPacketButItsLength()
         {
             var translator = new UmpMessageTranslator();

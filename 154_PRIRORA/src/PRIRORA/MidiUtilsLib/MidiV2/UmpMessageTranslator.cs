@@ -93,7 +93,7 @@ namespace PRIRORA.MidiUtilsLib.MidiV2
             }
             else if (umpMessageType == UmpMessageType.DataMessageIncludingSystemExclusive)
             {
-                // Reads consecutive two-word packets until one carries an End or Invalid status.
+                // Reads consecutive two-word packets until one carries a Complete, End or Invalid status.
                 int sysExMessageWordIndex = startIndex;
 
                 UmpSysExStatus umpSysExStatus = UmpSysExStatus.Start;
@@ -104,7 +104,7 @@ namespace PRIRORA.MidiUtilsLib.MidiV2
 
                 int sysExMessageByteLength = 0;
 
-                while (umpSysExStatus != UmpSysExStatus.Invalid && umpSysExStatus != UmpSysExStatus.End)
+                while (umpSysExStatus != UmpSysExStatus.Invalid && umpSysExStatus != UmpSysExStatus.End && umpSysExStatus != UmpSysExStatus.Complete)
                 {
                     // Stops before ReadUmpSysExDataBytes would read past the end of data, which
                     // needs two words.
