@@ -60,12 +60,11 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                                                   PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.TrueInput))
         {
             // Name parameter accepts 1 to 35 characters; the default text uses the slot's DSP id
-            // plus one, so DSP id 0 with channel 3 yields "QA_IODev 1 Dev_Analogue
-            // InputChannelDriver 3".
+            // plus one, so DSP id 0 with channel 3 yields "QA_IODev 1 Dev_Analogue Input 3".
             defaultNameParameter = new StringDeviceParameter
                 (RenraTroParameterNameAllocator.CreateCurrentParameterNameFor
                      (slot, TempestDanteIoDevice.TempestDanteIoDeviceParameterName.Name, number, TrueTextDirection), 1, 35,
-                 string.Format("QA_IODev {0} Dev_Analogue InputChannelDriver {1}", slot.Dsp.Id + 1, number));
+                 string.Format("QA_IODev {0} Dev_Analogue Input {1}", slot.Dsp.Id + 1, number));
             const string defaultName = "QA_IODev";
 
             // Ownership is enforced in the gain range consumer domain, keyed by the parameter name
