@@ -69,12 +69,12 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                                                   PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.TrueInput))
         {
             // Name accepts 1 to 35 characters; DSP id 1 and channel 5 give "QA_IODev 2
-            // Dev_Analogue InputChannelDriver 5".
+            // Dev_Analogue In 5".
             defaultNameParameter = new StringDeviceParameter
                 (RenraTroParameterNameAllocator.CreateCurrentParameterNameFor
                      (slot, TempestDanteIoDevice.TempestDanteIoDeviceParameterName.Name, number,
                       TrueTextDirection), 1, 35,
-                 string.Format("QA_IODev {0} Dev_Analogue InputChannelDriver {1}", slot.Dsp.Id + 1,
+                 string.Format("QA_IODev {0} Dev_Analogue In {1}", slot.Dsp.Id + 1,
                                number));
             const string defaultName = "QA_IODev";
 
