@@ -48,12 +48,12 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                                            PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.TrueOutput))
         {
             // Name accepts 1 to 35 characters; DSP id 0 and channel 1 give "QA_IODev 1
-            // Dev_Analogue OutputChannelDriver 1".
+            // Dev_Analogue Output 1".
             defaultNameParameter = new StringDeviceParameter
                 (RenraTroParameterNameAllocator.CreateCurrentParameterNameFor
                      (slot, TempestDanteIoDevice.TempestDanteIoDeviceParameterName.Name, number,
                       TrueTextDirection), 1, 35,
-                 string.Format("QA_IODev {0} Dev_Analogue OutputChannelDriver {1}", slot.Dsp.Id + 1,
+                 string.Format("QA_IODev {0} Dev_Analogue Output {1}", slot.Dsp.Id + 1,
                                number));
 
             parameters = new EnumeratedParametersCollection<AnalogueOutputParameterId>(GetType(), slot, number);
