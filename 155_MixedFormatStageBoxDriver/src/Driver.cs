@@ -306,6 +306,19 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         /// Digital inputs fall under the RENSAVIA digital ownership domain.
         /// </summary>
         public override DomainId? OwnershipDomainId => DomainId.RensaviaDigital;
+
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                if (disposing)
+                    ownershipEnforcer.Dispose();
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
     }
 
     // ReSharper disable once UnusedType.Global

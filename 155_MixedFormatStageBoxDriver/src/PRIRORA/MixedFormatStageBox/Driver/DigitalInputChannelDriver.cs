@@ -126,6 +126,21 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             }
         }
 
+        protected override void Dispose(Boolean disposing)
+        {
+            try
+            {
+                if(disposing)
+                {
+                    this.currentPath.Dispose();
+                }
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
+
         #endregion
 
 
