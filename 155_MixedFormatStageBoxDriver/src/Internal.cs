@@ -417,6 +417,25 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
     public override SeverityTraceSource Trace => _trace;
 
+    /// <summary>
+    /// The base Dispose runs in the finally block, so it still runs if releasing the enforcer
+    /// throws.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+      try
+      {
+        if (disposing)
+        {
+          _ownershipEnforcer?.Dispose();
+        }
+      }
+      finally
+      {
+        base.Dispose(disposing);
+      }
+    }
+
     #endregion
   }
 
