@@ -42,9 +42,9 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         private static readonly SeverityTraceSource _severityTraceSource = new SeverityTraceSource("MixedFormatStageBox.Driver.DigitalInputChannelDriver");
         /// <summary>
-        /// Unlike the GPIO output, this getter has no null check on the enforcer.
+        /// Like the GPIO output, this getter checks the enforcer for null.
         /// </summary>
-        IOwnershipContext IOwnable.OwnershipContext { get { return _ownershipEnforcer.OwnershipContext; } }
+        IOwnershipContext IOwnable.OwnershipContext { get { return _ownershipEnforcer == null ? null : _ownershipEnforcer.OwnershipContext; } }
         /// <summary>
         /// count is the first pair index and inputChannels the total mono channel count. For
         /// example, count 1 with inputChannels 8 gives pairs 1 to 4, which is 8 channels.
