@@ -86,7 +86,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 			{
 				if( disposing )
 				{
-					m_ownershipEnforcer.Dispose();
+					m_ownershipEnforcer?.Dispose();
 				}
 			}
 			finally
