@@ -57,8 +57,8 @@ namespace PRIRORA.ModalDialogLib
         public AssistantTableRegistryTree(DialogType dlgType, string title, string bodyText, List<string> filterMac)
             : this(dlgType, title, bodyText)
         {
-            // InitDialog has already run through this(...), so this call attaches HandleResponse
-            // to OnResponseReceived a second time.
+            // InitDialog has already run through this(...); calling it again still leaves
+            // HandleResponse attached to OnResponseReceived only once.
             InitDialog(dlgType, title, bodyText);
 
             DialogDisplayTarget = AppDisplayScope.All;
@@ -86,6 +86,7 @@ namespace PRIRORA.ModalDialogLib
             // identifier.
             Response = new DialogResponseData(Guid.Empty, ResponseType.None, "");
 
+            OnResponseReceived -= HandleResponse;
             OnResponseReceived += HandleResponse;
         }
 
