@@ -517,7 +517,10 @@ namespace PRIRORA.ModalDialogLib
             // The post-increment sends the current number and then advances it, so the first list
             // carries 0, the next 1, and so on; UpdateDisk therefore prints txSequenceNumber - 1
             // as the last number sent.
-            SendDialogsToServer(new DialogListData(clientId.ClientGuid, txSequenceNumber++, GetLocalDialogs()));
+            DialogListData dialogList;
+            lock (syncRoot)
+                dialogList = new DialogListData(clientId.ClientGuid, txSequenceNumber++, GetLocalDialogs());
+            SendDialogsToServer(dialogList);
         }
 
         private static DialogData GetDialog(Tuple<DialogData, TextFileDictionaryServerLayout> entry)
