@@ -110,8 +110,8 @@ namespace PRIRORA.ModalDialogLib
     public DialogStackServerLayout(PRIRORA.ModalDialogLib.DialogType dialogType, string titleText, string bodyText, List<string> macAddresses)
       : this(dialogType, titleText, bodyText)
     {
-      // The chained constructor already ran SortReference, so this second call adds AttachNode to
-      // OnResponseReceived again and a response invokes it twice.
+      // The chained constructor already ran SortReference; this second call resets the same
+      // fields and leaves AttachNode subscribed to OnResponseReceived only once.
       SortReference(dialogType, titleText, bodyText);
       DialogDisplayTarget = PRIRORA.ModalDialogLib.AppDisplayScope.All;
       DialogDisplayScope = ButtonDisplayScope =  PRIRORA.ModalDialogLib.NetworkDisplayScope.MacAddressListedClients;
@@ -135,6 +135,7 @@ namespace PRIRORA.ModalDialogLib
 
       // Invoking OnResponseReceived stores the response and releases any thread waiting in
       // CleanAddin.
+      OnResponseReceived -= AttachNode;
       OnResponseReceived += AttachNode;
     }
 
