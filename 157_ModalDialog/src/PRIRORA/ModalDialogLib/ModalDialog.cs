@@ -510,6 +510,11 @@ namespace PRIRORA.ModalDialogLib
             catch(Exception ex)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "OpenDialog threw: {0}", ex);
+                if (m_dataWrapper != null && m_dataWrapper.Data.DataId == displayData.DataId && !m_dataWrapper.Dialog.DialogShowing)
+                {
+                    m_dataWrapper.Dialog.ResponseCallback -= OnDialogResponseCallback;
+                    m_dataWrapper = null;
+                }
             }
             finally
             {
