@@ -21,7 +21,9 @@ namespace PRIRORA.Tests.ModalDialog
         public event DialogStatusChangeEventHandler DialogStatusChange;
         public event EventHandler<DialogResponseDataEventArgs> ResponseCallback;
 
-        public void Display(DisplayData displayData) { Shown.Add(displayData); }
+        public bool Fail;
+
+        public void Display(DisplayData displayData) { if (Fail) throw new InvalidOperationException("display gone"); Shown.Add(displayData); }
         public void Hide(Guid id) { Hidden.Add(id); }
         public DisplayData Last => Shown.LastOrDefault();
 
@@ -92,6 +94,19 @@ namespace PRIRORA.Tests.ModalDialog
             Assert.Equal(progress, Display.Last.DataId);
             Manager.HideDialog(progress);
             Assert.Equal(progress, Display.Hidden.Last());
+        }
+
+        [Fact]
+        public void ADialogThatCouldNotBeShownDoesNotStayAheadOfLaterOnes()
+        {
+            var display = new RecordingDisplay { Fail = true };
+            var manager = new StandAloneModalDialogManager(new IModalDialogDisplay[] { display });
+            Assert.Equal(Guid.Empty, manager.ShowDialog(new RequestData(DialogType.SurfaceLock, "Locked", "l")));
+
+            display.Fail = false;
+            var progress = manager.ShowDialog(new RequestData(DialogType.Progress, "Saving", "p"));
+
+            Assert.Equal(progress, display.Last.DataId);
         }
 
         [Fact]

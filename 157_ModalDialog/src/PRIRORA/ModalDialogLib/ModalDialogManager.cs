@@ -54,12 +54,20 @@ namespace PRIRORA.ModalDialogLib
                 {
                     s_trace.TraceEvent(TraceEventType.Information, 0, "ShowDialog of type {0} with dialog title {1}, ID={2}", requestData.DialogType, requestData.TitleText, requestData.DialogId);
 
-                    LocalDialogs.Add(
-                        new Tuple<DialogData, DialogResponse>(newResponse, requestData.OnResponseReceived));
+                    var entry = new Tuple<DialogData, DialogResponse>(newResponse, requestData.OnResponseReceived);
+                    LocalDialogs.Add(entry);
 
                     // Update runs inside Lock, so subclasses must not wait on another thread that
                     // needs Lock.
-                    Update(); // the subclass must implement this to show the dialog
+                    try
+                    {
+                        Update(); // the subclass must implement this to show the dialog
+                    }
+                    catch
+                    {
+                        LocalDialogs.Remove(entry);
+                        throw;
+                    }
                 }
                 return requestData.DialogId;
             }
