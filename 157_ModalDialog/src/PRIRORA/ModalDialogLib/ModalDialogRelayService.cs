@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 
@@ -58,8 +59,8 @@ namespace PRIRORA.ModalDialogLib
                 if (!_clients.ContainsKey(msc.Id.ClientGuid))
                 {
                     _clients[msc.Id.ClientGuid] = msc;
-                    // Handlers are attached only on first registration, and a replacement context
-                    // gets none, so later faults are matched only through the stored client's
+                    // Handlers are attached on first registration and again for a replacement
+                    // context, and later faults are matched through the stored client's
                     // session id.
                     msc.SearchPartition.Faulted += ChannelOnFaulted;
                     msc.SearchPartition.Closing += ChannelOnClosing;
@@ -71,6 +72,8 @@ namespace PRIRORA.ModalDialogLib
                     if(_clients[msc.Id.ClientGuid].Context != OperationContext.Current)  // Updating client in case restarted
                     {
                         _clients[msc.Id.ClientGuid] = msc;
+                        msc.SearchPartition.Faulted += ChannelOnFaulted;
+                        msc.SearchPartition.Closing += ChannelOnClosing;
                         Tracer.TraceEvent(TraceEventType.Warning, 0, "AddClientConnection, client '{0}' already added, updating Context", msc);
                     }
                 }
@@ -211,9 +214,9 @@ namespace PRIRORA.ModalDialogLib
 
         private void ReturnDialogsToClients(Guid source, List<DialogData> dialogs)
         {
-            // This runs before _clientLock is taken, and some callers hold no lock, so concurrent
-            // broadcasts can race on this counter.
-            var toReturn = _responseSequenceNumber++;
+            // This runs before _clientLock is taken, and some callers hold no lock, so the
+            // counter is incremented atomically.
+            var toReturn = Interlocked.Increment(ref _responseSequenceNumber) - 1;
             Tracer.TraceEvent(TraceEventType.Information, 0, "ReturnDialogsToClients: returning dialogs with seq no {0}", toReturn);
 
             lock (_clientLock)
