@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
@@ -27,7 +28,7 @@ namespace PRIRORA.ModalDialogLib.Network {
                 s_trace.TraceEvent(TraceEventType.Information, 0, "Subscribe() from " + client);
                 lock (_lock) {
                     var clientConn = new ClientConnection(client) { Context = OperationContext.Current };
-                    // Faulted and Closing handlers are attached only when the guid is first added.
+                    // Faulted and Closing handlers are attached to each stored connection's channel.
                     if (!_ClientDictionary.ContainsKey(clientConn.Id.ClientGuid)) {
                         _ClientDictionary[clientConn.Id.ClientGuid] = clientConn;
                         clientConn.Channel.Faulted += ChannelOnFaulted;
@@ -38,6 +39,8 @@ namespace PRIRORA.ModalDialogLib.Network {
                             // A resubscribe replaces the entry, so later callbacks go through the
                             // newest session's context.
                             _ClientDictionary[clientConn.Id.ClientGuid] = clientConn;
+                            clientConn.Channel.Faulted += ChannelOnFaulted;
+                            clientConn.Channel.Closing += ChannelOnClosing;
                             s_trace.TraceEvent(TraceEventType.Warning, 0,
                                 "Subscribe: client '{0}' already added, updating Context", clientConn);
                         }
@@ -133,10 +136,16 @@ namespace PRIRORA.ModalDialogLib.Network {
                     // Takes a snapshot of the values so the loop does not enumerate the dictionary
                     // directly.
                     foreach (var toClient in _ClientDictionary.Values.ToList()) {
-                        s_trace.TraceEvent(TraceEventType.Information, 0,
-                            "DialogResponse: About to send {0} response to client {1}", data, toClient.Id.LocationStr());
-                        if (toClient.ChannelOpen) {
-                            toClient.Context.GetCallbackChannel<IModalDialogServiceCallback>().ReturnResponse(data);
+                        try {
+                            s_trace.TraceEvent(TraceEventType.Information, 0,
+                                "DialogResponse: About to send {0} response to client {1}", data, toClient.Id.LocationStr());
+                            if (toClient.ChannelOpen) {
+                                toClient.Context.GetCallbackChannel<IModalDialogServiceCallback>().ReturnResponse(data);
+                            }
+                        } catch (Exception e) {
+                            s_trace.TraceEvent(TraceEventType.Error, 0,
+                                "DialogResponse: Exception when returning response to client {0} : {1}",
+                                toClient.Id.LocationStr(), e);
                         }
                     }
                 }
@@ -151,7 +160,7 @@ namespace PRIRORA.ModalDialogLib.Network {
         /// Dump state to console
         /// </summary>
         public void PrintInfo() {
-            lock (_ClientDictionary) {
+            lock (_lock) {
                 foreach (var v in _ClientDictionary) {
                     Console.WriteLine("Client ID {0} : {1}", v.Key, v.Value);
                 }
@@ -172,7 +181,7 @@ namespace PRIRORA.ModalDialogLib.Network {
         private void ReturnDialogsToClients(Guid sourceId, List<DialogData> dialogsToSend) {
             // Every broadcast takes a new number; for example, after the first broadcast sends 0,
             // PrintInfo shows a last tx of 0.
-            int seqNo = _nextSeqNo++;
+            int seqNo = Interlocked.Increment(ref _nextSeqNo) - 1;
             s_trace.TraceEvent(TraceEventType.Information, 0, "ReturnDialogsToClients: returning dialogs with seq no {0}", seqNo);
 
             lock (_lock) {
