@@ -186,8 +186,8 @@ namespace PRIRORA.NativeInterop
             // search.
             string PiixInstance = ConvertDevicePathtoDeviceInstance(devicePath);
 
-            // GetDeviceInterfaces returns null on failure, and this loop throws on null.
-            foreach (string piix in GetDeviceInterfaces())
+            // GetDeviceInterfaces returns null on failure, which is treated as an empty list.
+            foreach (string piix in GetDeviceInterfaces() ?? Array.Empty<string>())
             {
                 var result = ConvertDevicePathtoDeviceInstance(piix);
 
