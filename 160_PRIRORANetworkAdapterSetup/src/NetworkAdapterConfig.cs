@@ -205,8 +205,7 @@ namespace PRIRORA.NetworkAdapterSetup
             }
             else
             {
-                // Without a UI the mode switches are disabled and the text fields are cleared,
-                // though UpdateIpSettingsDisplays below still sends the stored values.
+                // Without a UI the mode switches are disabled and the text fields are cleared.
                 m_dhcpFunction.SetInputValidity( InputValidity.InputInvalid, true );
                 m_manualFunction.SetInputValidity( InputValidity.InputInvalid, true );
 
@@ -217,7 +216,10 @@ namespace PRIRORA.NetworkAdapterSetup
                 m_dnsSetFunction.SendValue("");
             }
                          
-            UpdateIpSettingsDisplays();
+            if ( m_functionsAvailableOnUi )
+            {
+                UpdateIpSettingsDisplays();
+            }
         }
 
         /// <summary>

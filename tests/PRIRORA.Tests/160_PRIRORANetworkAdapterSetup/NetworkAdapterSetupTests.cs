@@ -184,16 +184,15 @@ namespace PRIRORA.Tests.NetworkAdapterSetup
     public class NetworkAdapterConfigTests
     {
         [Fact]
-        public void OffAConsoleTheSettingsFunctionsShowTheStoredAddressAndIgnoreInput()
+        public void OffAConsoleTheSettingsFunctionsStayClearedAndIgnoreInput()
         {
             Assert.False(ProcessUtil.IsOnAConsole || ProcessUtil.IsInDevelopmentMode || ProcessUtil.PretendOnAConsole);
             Assert.NotNull(AdapterSetupBed.Config.Value);
-            string stored = NetworkSettings.Ip;
 
             AdapterSetupBed.ControlFor(new FunctionId(NetworkAdapterConfig.ConnectivityIpAddrFuncName, AssignerRegularity.PerConsole, 0, 0))
                 .Send(new TextValueEventArgs("not an address"));
 
-            Assert.Equal(stored, ((TextValueEventArgs)AdapterSetupBed.Shown(NetworkAdapterConfig.ConnectivityIpAddrFuncName)).TxtValue);
+            Assert.Equal("", ((TextValueEventArgs)AdapterSetupBed.Shown(NetworkAdapterConfig.ConnectivityIpAddrFuncName)).TxtValue);
         }
     }
 
