@@ -126,17 +126,19 @@ namespace PRIRORA.NetworkDatabaseLib
         /// <returns>true if any components are online</returns>
         public bool AnyOnlineComponents()
         {
-            // Iterates without taking the lock. A FindOrCreate running at the same moment can make
-            // this throw InvalidOperationException. The same applies to the other unlocked loops
-            // below.
-            foreach (var comp in m_components)
+            // Iterates under the lock, so a FindOrCreate running at the same moment cannot change
+            // the dictionary during the loop. The same applies to the other loops below.
+            lock (m_components)
             {
-                if (comp.Value.Online)
+                foreach (var comp in m_components)
                 {
-                    return true;
+                    if (comp.Value.Online)
+                    {
+                        return true;
+                    }
                 }
+                return false;
             }
-            return false;
         }
 
         /// <summary>
@@ -145,14 +147,17 @@ namespace PRIRORA.NetworkDatabaseLib
         /// <returns>true if any components are offline</returns>
         public bool AnyOfflineComponents()
         {
-            foreach (var comp in m_components)
+            lock (m_components)
             {
-                if (!comp.Value.Online)
+                foreach (var comp in m_components)
                 {
-                    return true;
+                    if (!comp.Value.Online)
+                    {
+                        return true;
+                    }
                 }
+                return false;
             }
-            return false;
         }
 
         /// <summary>
@@ -165,22 +170,25 @@ namespace PRIRORA.NetworkDatabaseLib
             // Returns null, not an empty sequence, when no online component offers the type.
             List<ServiceInformation> found = null;
 
-            foreach (var comp in m_components)
+            lock (m_components)
             {
-                if (comp.Value.Online)
+                foreach (var comp in m_components)
                 {
-                    var service = comp.Value.GetServiceInformationForServiceType(serviceType);
-                    if (service != null)
+                    if (comp.Value.Online)
                     {
-                        if (found == null)
+                        var service = comp.Value.GetServiceInformationForServiceType(serviceType);
+                        if (service != null)
                         {
-                            found = new List<ServiceInformation>();
-                        }
+                            if (found == null)
+                            {
+                                found = new List<ServiceInformation>();
+                            }
 
-                        // Clones again, on top of the clone made in
-                        // GetServiceInformationForServiceType, so each result is independent of
-                        // the stored data.
-                        found.Add((ServiceInformation) service.Clone());
+                            // Clones again, on top of the clone made in
+                            // GetServiceInformationForServiceType, so each result is independent of
+                            // the stored data.
+                            found.Add((ServiceInformation) service.Clone());
+                        }
                     }
                 }
             }
@@ -195,10 +203,13 @@ namespace PRIRORA.NetworkDatabaseLib
         /// <returns>found or null</returns>
         public ServiceInformation GetServiceOfTypeForComponent(string serviceType, string componentType)
         {
-            if (m_components.TryGetValue(componentType, out var ci))
+            lock (m_components)
             {
-                // Offline components never give a service, even if they still have entries.
-                return ci.Online ? ci.GetServiceInformationForServiceType(serviceType) : null;
+                if (m_components.TryGetValue(componentType, out var ci))
+                {
+                    // Offline components never give a service, even if they still have entries.
+                    return ci.Online ? ci.GetServiceInformationForServiceType(serviceType) : null;
+                }
             }
 
             return null;
@@ -212,9 +223,12 @@ namespace PRIRORA.NetworkDatabaseLib
         public void MarkComponentAsOffline(string componentType, string reason)
         {
             // Unknown types are ignored and nothing is created for them.
-            if (m_components.TryGetValue(componentType, out var ci))
+            lock (m_components)
             {
-                ci.SetOffline(reason);
+                if (m_components.TryGetValue(componentType, out var ci))
+                {
+                    ci.SetOffline(reason);
+                }
             }
         }
 
@@ -233,13 +247,16 @@ namespace PRIRORA.NetworkDatabaseLib
                                      $"{NetworkIndex} MachineRank: {MachineRank} PartOfMainCtrlSurface: {PartOfMainControlSurface}");
             System.Console.WriteLine($"{preamble}  Components:");
 
-            foreach (var comp in m_components)
+            lock (m_components)
             {
-                // Passing both flags as false prints the machine header with no components.
-                if ((comp.Value.Online && showOnline) ||
-                    (!comp.Value.Online && showOffline))
+                foreach (var comp in m_components)
                 {
-                    comp.Value.Show($"{preamble}    ", longform, justBasicInfo);
+                    // Passing both flags as false prints the machine header with no components.
+                    if ((comp.Value.Online && showOnline) ||
+                        (!comp.Value.Online && showOffline))
+                    {
+                        comp.Value.Show($"{preamble}    ", longform, justBasicInfo);
+                    }
                 }
             }
         }
@@ -253,7 +270,10 @@ namespace PRIRORA.NetworkDatabaseLib
         {
             // An unknown component gives false ("does not know"), while a known one can give null
             // ("maybe"). The two are different results.
-            return m_components.TryGetValue(componentType, out var ci) ? ci.KnowsAboutUs : false;
+            lock (m_components)
+            {
+                return m_components.TryGetValue(componentType, out var ci) ? ci.KnowsAboutUs : false;
+            }
         }
     }
 }
