@@ -2483,9 +2483,9 @@ namespace PRIRORA.NetworkDatabaseLib
 
             public override T GetProperty<T>(BindingContext context)
             {
-                // The element exposes no properties of its own. Queries return default(T), which
-                // is null for reference types, and are not forwarded down the stack.
-                return default(T);
+                // The element exposes no properties of its own. Queries are forwarded down the
+                // stack to the inner elements.
+                return context.GetInnerProperty<T>();
             }
 
             public override bool CanBuildChannelListener<TChannel>(BindingContext context)
