@@ -118,8 +118,8 @@ namespace PRIRORA.NetworkServiceManagerLib
                 }
             }
             
-            // Listeners are told after saving, and are told even when the save failed or was
-            // skipped.
+            // Listeners are told after saving, and are told even when the save was skipped; a
+            // failed save throws before they are told.
             SaveFile();
 
             PortNumbersChanged?.Invoke(this, new PortNumbersChangedEventArgs(networkComponentType, serviceName));
@@ -138,6 +138,7 @@ namespace PRIRORA.NetworkServiceManagerLib
             catch (Exception e)
             {
                 ((TraceSource)s_trace).TraceEvent(TraceEventType.Error, 0, $"Failed to save file: {e}");
+                throw;
             }
         }
 
@@ -179,12 +180,12 @@ namespace PRIRORA.NetworkServiceManagerLib
                         }
                     }
             };
-            // Unlike SetFixedPort, listeners are notified before the file is saved.
+            // As in SetFixedPort, listeners are notified after the file is saved.
+            SaveFile();
+
             PortNumbersChanged?.Invoke(this, 
                 new PortNumbersChangedEventArgs(networkComponentTypeName, 
                     "PRIRORA.NetworkDatabaseLib.IInformationService"));
-
-            SaveFile();
         }
 
 
