@@ -152,17 +152,17 @@ namespace PRIRORA.NetworkTypes
         /// <inheritdoc />
         public override string ToDisplayString()
         {
-            // Both lists must be non-null here. Only the parameterless constructor and the
+            // Either list may be null here and is then shown as empty. Only the parameterless constructor and the
             // list-taking constructors set them, and the (cmd) or (cmd, firstArg) constructors
             // leave m_thirdArgument null.
             return "Cmd= "
                           + m_fileCommand
                           + ": arg1="
-                          + String.Join(",", m_firstArgument.ToArray())
+                          + String.Join(",", (m_firstArgument ?? new List<string>()).ToArray())
                           + ": arg2="
                           + m_secondArgument
                           + ": arg3="
-                          + String.Join(",", m_thirdArgument.ToArray());
+                          + String.Join(",", (m_thirdArgument ?? new List<string>()).ToArray());
         }
     }
 
