@@ -31,7 +31,8 @@ namespace PRIRORA.NetworkTypes
 		{
 			var c = new BalancedThreadData
 						{
-							Thread = Thread
+							Thread = Thread,
+							TotalLoad = TotalLoad
 						};
 
 			// Throws if Items is null. Each item is cloned so the copy does not share item objects
