@@ -18,10 +18,10 @@ namespace PRIRORA.NetworkTypes
         [DataMember, ProtoMember(01)] private Int32              m_currentCueId = 0;
         [DataMember, ProtoMember(02)] private Int32              m_selectedCueId = 0;
         /// <summary>
-        /// Nullable, so a message can say there is no next cue. It starts at 0 rather than null, so
-        /// "next cue id 0" and "no next cue" differ only when the constructor sets the value.
+        /// Nullable, so a message can say there is no next cue. It starts at null, so a message
+        /// that carries no value is read as "no next cue".
         /// </summary>
-        [DataMember, ProtoMember(03)] private Int32?              m_nextCueId = 0;
+        [DataMember, ProtoMember(03)] private Int32?              m_nextCueId = null;
         [DataMember, ProtoMember(04)] private Boolean              m_currentHasChanges = false;
         [DataMember, ProtoMember(05)] private List<CueValueEventArgs>  m_cueList;
         [DataMember, ProtoMember(06)] private Boolean              m_allSkipped = false;
