@@ -32,8 +32,8 @@ namespace PRIRORA.NetworkTypes.DirectData
 		}
 
 		/// <summary>
-		/// The chained constructor has already run Init, so calling Init again adds the response
-		/// handler a second time.
+		/// The chained constructor has already run Init; calling Init again keeps a single response
+		/// handler.
 		/// </summary>
 		public RequestData(DialogType type, string titleText, string bodyText, List<string> macAddressList)
             : this (type, titleText, bodyText)
@@ -62,6 +62,7 @@ namespace PRIRORA.NetworkTypes.DirectData
 			// Placeholder response, so Response is never null before a real reply arrives.
 			Response = new ResponseData(Guid.Empty, ResponseType.None);
 
+            OnResponseReceived -= OnUserResponseReceived;
             OnResponseReceived += OnUserResponseReceived;
 		}
 
