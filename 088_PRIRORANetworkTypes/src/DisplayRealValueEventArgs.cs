@@ -118,8 +118,7 @@ namespace PRIRORA.NetworkTypes
 
         public override int GetHashCode()
         {
-            // Convert.ToInt32 rounds the value and throws if it is NaN or outside the int range.
-            return Convert.ToInt32( EffectiveValue ) ^ base.GetHashCode();
+            return EffectiveValue.GetHashCode() ^ base.GetHashCode();
         }
 
         #endregion

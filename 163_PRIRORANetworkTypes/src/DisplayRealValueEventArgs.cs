@@ -49,9 +49,9 @@ namespace PRIRORA.NetworkTypes
 
 		public override int GetHashCode()
 		{
-			// Convert.ToInt32 rounds to even and throws OverflowException for NaN or values
-			// outside the int range.
-			return Convert.ToInt32(EffectiveValue) ^ base.GetHashCode();
+			// double.GetHashCode is consistent with double.Equals and accepts NaN and
+			// values outside the int range.
+			return EffectiveValue.GetHashCode() ^ base.GetHashCode();
 		}
 	}
 }
