@@ -43,6 +43,9 @@ namespace PRIRORA.NetworkTypes
             if (other.GetType() != GetType())
                 return false;
 
+            if (other.DoubleListValue == null || DoubleListValue == null)
+                return other.DoubleListValue == DoubleListValue;
+
             if (other.DoubleListValue.Count != DoubleListValue.Count)
                 return false;
 

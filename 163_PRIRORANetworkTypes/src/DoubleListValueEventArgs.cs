@@ -41,6 +41,11 @@ namespace PRIRORA.NetworkTypes
                 return false;
             }
 
+            if (other.DoubleListValue == null || DoubleListValue == null)
+            {
+                return other.DoubleListValue == DoubleListValue;
+            }
+
             // The count check comes first so that other.DoubleListValue[i] below stays in range.
             if (other.DoubleListValue.Count != DoubleListValue.Count)
             {
