@@ -10,15 +10,15 @@ namespace PRIRORA.NetworkTypes.IODevice
     {
         [DataMember]
         [ProtoMember(1)]
-        public int? Index { get; }
+        public int? Index { get; private set; }
 
         /// <summary>
         /// Defaults apply only on the private serialization path; the public constructor can still
         /// store null.
         /// </summary>
-        [DataMember] [ProtoMember(2)] public string Name { get; } = string.Empty;
+        [DataMember] [ProtoMember(2)] public string Name { get; private set; } = string.Empty;
 
-        [DataMember] [ProtoMember(3)] public Classification Classification { get; } = Classification.None;
+        [DataMember] [ProtoMember(3)] public Classification Classification { get; private set; } = Classification.None;
 
         public DanteDeviceInformation(int? index, string name, Classification classification) {
             Index = index;

@@ -22,12 +22,12 @@ namespace PRIRORA.NetworkTypes.IODevice
 		{ }
 
 		[DataMember, ProtoMember(1)]
-		public int? Index { get; }
+		public int? Index { get; private set; }
 
 		[DataMember, ProtoMember(2)]
-		public string Name { get; } = string.Empty;
+		public string Name { get; private set; } = string.Empty;
 
 		[DataMember, ProtoMember(3)]
-		public Classification Classification { get; } = Classification.None;
+		public Classification Classification { get; private set; } = Classification.None;
 	}
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
 using ProtoBuf;
 using Xunit;
 
@@ -53,6 +54,23 @@ namespace PRIRORA.Tests.NetworkTypes
                 stream.Position = 0;
                 var copy = serializer.ReadObject(stream);
                 Assert.Equal(3.25, Assert.IsType<RealValueEventArgs>(copy).RealValue);
+            }
+        }
+
+        [Fact]
+        public void A_dante_device_list_round_trips_through_the_DataContract_serializer_by_its_known_types()
+        {
+            var serializer = new DataContractSerializer(typeof(ValueEventArgs));
+            var devices = new List<DanteDeviceInformation> { new DanteDeviceInformation(2, "Stagebox", new Classification("Stagebox")) };
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, new DanteDeviceListValueEventArgs(devices));
+                stream.Position = 0;
+                var copy = Assert.IsType<DanteDeviceListValueEventArgs>(serializer.ReadObject(stream));
+                var device = Assert.Single(copy.DanteDeviceInformationValue);
+                Assert.Equal(2, device.Index);
+                Assert.Equal("Stagebox", device.Name);
+                Assert.Equal("Stagebox", device.Classification.Name);
             }
         }
 
