@@ -52,7 +52,7 @@ namespace PRIRORA.NetworkTypes.IODevice
 
         [DataMember]
         [ProtoMember(1)]
-        public List<DanteDeviceInformation> DanteDeviceInformationValue { get; }
+        public List<DanteDeviceInformation> DanteDeviceInformationValue { get; private set; }
 
         public DanteDeviceListValueEventArgs(List<DanteDeviceInformation> danteDeviceInformation)
         {

@@ -29,6 +29,6 @@ namespace PRIRORA.NetworkTypes.IODevice
 		public static readonly DanteDeviceListValueEventArgs Empty = new DanteDeviceListValueEventArgs();
 
 		[DataMember, ProtoMember(1)]
-		public List<DanteDeviceInformation> DanteDeviceInformationValue { get; }
+		public List<DanteDeviceInformation> DanteDeviceInformationValue { get; private set; }
 	}
 }
