@@ -71,13 +71,13 @@ namespace PRIRORA.NetworkTypes.IODevice
 		}
 
 		/// <summary>
-		/// Returns the live set itself, so the lock covers only the return and not any later
-		/// enumeration.
+		/// Returns a copy of the set taken under the lock, so later enumeration does not touch
+		/// the live set.
 		/// </summary>
 		public static IEnumerable<Type> GetKnownTypes()
 		{
 			lock (s_knownTypes)
-				return s_knownTypes;
+				return new List<Type>(s_knownTypes);
 		}
 
 		/// <summary>
@@ -124,8 +124,8 @@ namespace PRIRORA.NetworkTypes.IODevice
 			if (ReferenceEquals(this, other))
 				return true;
 
-			// A null Classification here matches any other Classification, but a non-null one does
-			// not match a null one, so the comparison is not symmetric.
+			// A null Classification matches only another null Classification, so the comparison
+			// is symmetric.
 			if (Classification != null)
 			{
 				if (other.Classification != null)
@@ -139,6 +139,10 @@ namespace PRIRORA.NetworkTypes.IODevice
 				{
 					return false;
 				}
+			}
+			else if (other.Classification != null)
+			{
+				return false;
 			}
 
 			// Nullable fields compare with lifted ==, so two nulls count as equal and null differs
@@ -161,11 +165,10 @@ namespace PRIRORA.NetworkTypes.IODevice
 		// to function correctly when used in hashtables or related situations.
 		public override int GetHashCode()
 		{
-			// Classification, Name and Id must be non-null here or GetHashCode throws, although
-			// Equals accepts nulls.
-			var hasClassification = Classification.GetHashCode();
-			var hasName = Name.GetHashCode();
-			var hasId = Id.GetHashCode();
+			// Null Classification, Name or Id hash to zero, matching Equals, which accepts nulls.
+			var hasClassification = Classification != null ? Classification.GetHashCode() : 0;
+			var hasName = Name != null ? Name.GetHashCode() : 0;
+			var hasId = Id != null ? Id.GetHashCode() : 0;
 			var hasIndex = Index.GetHashCode();
 			var hasIsOnline = IsOnline.GetHashCode();
 			var wasAutoDetected = WasAutodetected.GetHashCode();
