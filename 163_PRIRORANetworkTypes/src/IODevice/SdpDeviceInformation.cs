@@ -42,44 +42,43 @@ namespace PRIRORA.NetworkTypes.IODevice
     }
 
     /// <summary>
-    /// Get-only auto-properties have no setter, so serializers can only fill them through their
-    /// backing fields.
+    /// Auto-properties have private setters, so only this class and the serializers can fill them.
     /// </summary>
     [DataMember]
     [ProtoMember(1)]
-    public string Name { get; } = string.Empty;
+    public string Name { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(2)]
-    public string SessionInformation { get; } = string.Empty;
+    public string SessionInformation { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(3)]
-    public string SessionAddress { get; } = string.Empty;
+    public string SessionAddress { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(4)]
-    public string SessionId { get; } = string.Empty;
+    public string SessionId { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(5)]
-    public ushort SessionNumChannels { get; }
+    public ushort SessionNumChannels { get; private set; }
 
     [DataMember]
     [ProtoMember(6)]
-    public uint SessionSampleRate { get; }
+    public uint SessionSampleRate { get; private set; }
 
     [DataMember]
     [ProtoMember(7)]
-    public string SessionClockDomain { get; } = string.Empty;
+    public string SessionClockDomain { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(8)]
-    public string PrimaryDestinationAddress { get; } = string.Empty;
+    public string PrimaryDestinationAddress { get; private set; } = string.Empty;
 
     [DataMember]
     [ProtoMember(9)]
-    public string SecondaryDestinationAddress { get; } = string.Empty;
+    public string SecondaryDestinationAddress { get; private set; } = string.Empty;
   }
 
   /// <summary>
@@ -105,6 +104,6 @@ namespace PRIRORA.NetworkTypes.IODevice
 
     [DataMember]
     [ProtoMember(1)]
-    public List<Tuple<int, SdpDeviceInformation>> SdpDeviceInformationValue { get; }
+    public List<Tuple<int, SdpDeviceInformation>> SdpDeviceInformationValue { get; private set; }
   }
 }
