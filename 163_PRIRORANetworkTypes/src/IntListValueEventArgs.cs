@@ -37,7 +37,7 @@ namespace PRIRORA.NetworkTypes
 
         public override string ToString()
         {
-            return base.ToString() + " " + IntListValue.ToString();
+            return base.ToString() + " " + string.Join(", ", IntListValue);
         }
 
         public override string ToDisplayString()
