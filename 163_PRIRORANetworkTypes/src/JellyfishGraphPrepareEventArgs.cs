@@ -37,7 +37,8 @@ namespace PRIRORA.NetworkTypes
 
 			// deep copy
 			clone.NodeInfoList = new List<NodeInfo>(NumNodes);
-			NodeInfoList.ForEach((item) => clone.NodeInfoList.Add((NodeInfo)item.Clone()));
+			if (NodeInfoList != null)
+				NodeInfoList.ForEach((item) => clone.NodeInfoList.Add((NodeInfo)item.Clone()));
 
 			return clone;
 		}
