@@ -59,7 +59,7 @@ namespace PRIRORA.NetworkTypes.MeterBridgeConfig
         /// Both arrays must be the same length, otherwise the result is null. A one-based screen
         /// index is looked up in the remapping. For example, with remapping {2, 1} and index 0, the
         /// value 1 is found at position 1, so Bays[1] is returned. If the value is not found,
-        /// IndexOf gives -1 and the indexer throws.
+        /// the result is null.
         /// </summary>
         public BayConfig TryGetRemappedBay(int index, int[] screenRemappingIndices)
         {
@@ -70,7 +70,12 @@ namespace PRIRORA.NetworkTypes.MeterBridgeConfig
 
             // The bay in the array is changed in place, so its Id stays set to the screen index
             // after this returns.
-            var remapped = Bays[System.Array.IndexOf(screenRemappingIndices, index + 1)];
+            var position = System.Array.IndexOf(screenRemappingIndices, index + 1);
+            if (position < 0)
+            {
+                return null;
+            }
+            var remapped = Bays[position];
             // remapped slots need the index saved
             remapped.Id = index  + 1;
             return remapped;
