@@ -86,7 +86,7 @@ namespace PRIRORA.NetworkTypes.MiscAssignerArgs
         public override string ToString()
         {
             StringBuilder s = new StringBuilder("");
-            s.Append("\" ").Append(Regularity).Append(" ").Append(Regular).Append(" ").Append(Index);
+            s.Append("\"").Append(DisplayName).Append("\" ").Append(Regularity).Append(" ").Append(Regular).Append(" ").Append(Index);
             return s.ToString();
         }
     }
