@@ -54,7 +54,7 @@ namespace PRIRORA.NetworkTypes
         }
 
         public NameEditStatus LongNameEditStatus { get { return m_longNameEditStatus; } }
-        public NameEditStatus ShortNameEditStatus { get { return NameEditStatus.Default; } }
+        public NameEditStatus ShortNameEditStatus { get { return m_shortNameEditStatus; } }
 
         public string LongName { get { return m_longName; } }
         public string ShortName { get { return m_shortName; } }
