@@ -72,7 +72,7 @@ namespace PRIRORA.NetworkTypes.OSC
         public int DeviceIndex { get; private set; }
 
         [DataMember]
-        [ProtoMember(8)]
+        [ProtoMember(8, IsRequired = true)]
         public bool EchoParametersToDevice { get; private set; }
 
         [DataMember]
