@@ -59,15 +59,15 @@ namespace PRIRORA.NetworkTypes
         public ScaleType MappingScale { get; set; }
         
         [DataMember]
-        [ProtoMember(5)]
+        [ProtoMember(5, IsRequired = true)]
         public double AccelerateBelow { get; set; }
         
         [DataMember]
-        [ProtoMember(6)]
+        [ProtoMember(6, IsRequired = true)]
         public double AccelerateAbove { get; set; }
 
         [DataMember]
-        [ProtoMember(7)]
+        [ProtoMember(7, IsRequired = true)]
         public double TravelMultiplier { get; set; }
 
 
@@ -92,11 +92,11 @@ namespace PRIRORA.NetworkTypes
         /// breaks compatibility.
         /// </summary>
         [DataMember]
-        [ProtoMember(12)]
+        [ProtoMember(12, IsRequired = true)]
         public double Skew { get; set; }
 
         [DataMember]
-        [ProtoMember(13)]
+        [ProtoMember(13, IsRequired = true)]
         public double NullValue { get; set; }
 
         /// <summary>
