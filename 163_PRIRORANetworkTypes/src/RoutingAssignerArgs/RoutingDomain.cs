@@ -129,7 +129,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
         private void UpdateNested(IEnumerable<RoutingDomain> routingDomains)
         {
             List<RoutingDomain> myNested = Nested ?? (Nested = new List<RoutingDomain>());
-            var routingDomainsArr = routingDomains.ToArray();
+            var routingDomainsArr = (routingDomains ?? Enumerable.Empty<RoutingDomain>()).ToArray();
 
             // Drops the current children missing from the incoming set, then adds the incoming
             // ones that are new. Only the remaining children are then updated recursively.
