@@ -118,7 +118,7 @@ namespace PRIRORA.NetworkTypes
             {
                 // The cast to short truncates toward zero, so -0.019 becomes 0 and 2.999 becomes
                 // 299; values beyond 327.67 seconds do not fit in a short.
-                m_startTimeCentiseconds = (short)(value * 100.0);// centiseconds
+                m_startTimeCentiseconds = (short)(double)((decimal)value * 100m);// centiseconds
             }
         }
 
@@ -134,7 +134,7 @@ namespace PRIRORA.NetworkTypes
             set
             {
                 // centiseconds
-                m_durationCentiseconds = (short)(value * 100.0); // centiseconds
+                m_durationCentiseconds = (short)(double)((decimal)value * 100m); // centiseconds
             }
         }
 
@@ -150,7 +150,7 @@ namespace PRIRORA.NetworkTypes
             set
             {
                 // centiseconds
-                m_switchAtCentiseconds = (short)(value * 100.0);  // centiseconds
+                m_switchAtCentiseconds = (short)(double)((decimal)value * 100m);  // centiseconds
             }
         }
 
