@@ -116,10 +116,10 @@ namespace PRIRORA.NetworkUtils
                     // availability event. It gets the event here instead, under the lock that
                     // CheckForCorrectHardwareInitialisation fires under, so it cannot get both
                     // calls or neither.
-                    if (AvailableForUse)
+                    if (AvailableForUse && value != null)
                     {
                         // Already initialised - calling immediately
-                        CallAvailabilityChanged(AvailableForUse);
+                        value(this, new AdapterAvailabilityEventArgs(AvailableForUse));
                     }
                 }
             }
@@ -390,14 +390,17 @@ namespace PRIRORA.NetworkUtils
 
                     // Only the identity fields are copied. The error code, availability and media
                     // status in wmiHwSettings are used below for the decision but are not stored
-                    // here. The assignment is made without m_hwChangeLock.
-                    m_currentHwSettings = new HwSettings
-                        {
-                                NetConnectionId = wmiHwSettings.NetConnectionId,
-                                Description = wmiHwSettings.Description,
-                                PnpDeviceId = wmiHwSettings.PnpDeviceId,
-                                MacAddress = wmiHwSettings.MacAddress,
-                        };
+                    // here. The assignment is made under m_hwChangeLock.
+                    lock (m_hwChangeLock)
+                    {
+                        m_currentHwSettings = new HwSettings(m_currentHwSettings)
+                            {
+                                    NetConnectionId = wmiHwSettings.NetConnectionId,
+                                    Description = wmiHwSettings.Description,
+                                    PnpDeviceId = wmiHwSettings.PnpDeviceId,
+                                    MacAddress = wmiHwSettings.MacAddress,
+                            };
+                    }
 
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, "CheckAvailabilityStatus got device info: {0}", wmiHwSettings);
 
@@ -719,9 +722,9 @@ namespace PRIRORA.NetworkUtils
             {
                 // State is set before the event fires, so handlers that read AvailableForUse see
                 // true.
-                State = InitState.InitialisedOk;
                 lock (m_availChangeLock)
                 {
+                    State = InitState.InitialisedOk;
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, "CheckForCorrectHardwareInitialisation marking adapter {0} as available", Id);
                     DeviceAvailTimeStamp = DateTime.Now;
                     CallAvailabilityChanged(AvailableForUse);
@@ -828,15 +831,15 @@ namespace PRIRORA.NetworkUtils
         private void UpdateIpSettings(IpSettings newIpSettings)
         {
             bool changed = false;
-            // This reads the old address without the lock. Two notifications arriving at once
-            // could both compare against the same old address.
-            string oldIpAddress = m_currentIpSettings.IpAddr;
+            // The old address is read under the same lock as the swap below.
+            string oldIpAddress;
 
             newIpSettings.IpAddr = GetValidIpAddress(newIpSettings.IpAddr);
             string newIpAddress = newIpSettings.IpAddr;
 
             lock (m_settingsChangeLock)
             {
+                oldIpAddress = m_currentIpSettings.IpAddr;
                 // The conflict check runs on every notification, even when nothing has changed, so
                 // the error strings are refreshed each time.
                 DetectMultipleOrConflictingIpAddress(newIpSettings);
