@@ -289,9 +289,11 @@ namespace PRIRORA.NetworkUtils
                 {
                     string removedUnderscore = split[0].Replace("Port_#", "");
                     int portNum = -1;
-                    // A failed parse sets portNum to 0, not -1, so an unparsable value is kept as
-                    // port 0.
-                    int.TryParse(removedUnderscore, out portNum);
+                    // A failed parse gives -1, so an unparsable value is not kept.
+                    if (!int.TryParse(removedUnderscore, out portNum))
+                    {
+                        portNum = -1;
+                    }
                     return portNum;
                 }
             }
@@ -322,9 +324,11 @@ namespace PRIRORA.NetworkUtils
                     antecedent = antecedent.Replace("\"", "");
                     const string pciBusIndicator = @"PCI_BUS_";
                     int index = antecedent.IndexOf(pciBusIndicator);
-                    // If the indicator is absent, IndexOf gives -1 and parsing starts at offset 7,
-                    // which normally fails and leaves retVal at 0.
-                    int.TryParse(antecedent.Substring(index + pciBusIndicator.Count()), out retVal);
+                    // If the indicator is absent or the parse fails, retVal is -1.
+                    if (index < 0 || !int.TryParse(antecedent.Substring(index + pciBusIndicator.Count()), out retVal))
+                    {
+                        retVal = -1;
+                    }
                 }
                 catch (Exception e)
                 {
