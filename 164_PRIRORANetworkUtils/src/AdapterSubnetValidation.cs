@@ -188,7 +188,7 @@ namespace PRIRORA.NetworkUtils
             catch (Exception e)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, $"StrToHexWord threw {e}");
-                return 0;
+                throw;
             }
         }
     }
