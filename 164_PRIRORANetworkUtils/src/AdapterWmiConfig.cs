@@ -496,6 +496,7 @@ namespace PRIRORA.NetworkUtils
             {
                 return q;
             }
+            q.Dispose();
             m_trace.TraceEvent( TraceEventType.Warning, 0, "CreateAndRunQuery: cannot find any WMI data for {0} with query {1}", m_id, queryStr );
             return null;
         }
