@@ -146,6 +146,7 @@ namespace PRIRORA.NetworkUtils
             catch (Exception err)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", err);
+                return false;
             }
             finally
             {
@@ -154,8 +155,8 @@ namespace PRIRORA.NetworkUtils
                 Monitor.Exit(s_restartInProgressLock);
             }
 
-            // Returns true whenever the lock was taken, even if the launch threw or devcon failed.
-            // False means only an empty id or a restart already in progress.
+            // Returns true whenever devcon ran to exit, even if devcon itself failed.
+            // False means an empty id, a restart already in progress, or an exception during the restart.
             return true;
         }
     }
