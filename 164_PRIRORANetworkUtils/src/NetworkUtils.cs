@@ -205,14 +205,15 @@ namespace PRIRORA.NetworkUtils
 
         public void TryRestore(AdapterConfig ac)
         {
-            // m_utils is replaced before the lock is taken. A settings-change event already
-            // subscribed from an earlier call can therefore see the new utils paired with the old
-            // config.
-            m_utils = new SettingsRestoreUtils(ac.Id, ac.ConnectionName);
-
+            // m_utils is replaced under the lock, together with the config it belongs to.
             lock(m_lock)
             {
+                m_utils = new SettingsRestoreUtils(ac.Id, ac.ConnectionName);
                 RestoreAttempted = true;
+                if (m_config != null)
+                {
+                    m_config.IpSettingsChanged -= OnIpSettingsChanged;
+                }
                 m_config = ac;
                 m_currentIpSettings = m_config.CurrentIpSettings;
                 // The handler is attached before the restore runs, so changes made by the restore
