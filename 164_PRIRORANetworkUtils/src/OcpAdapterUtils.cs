@@ -39,6 +39,7 @@ namespace PRIRORA.NetworkUtils
                     {
                         m_trace.TraceEvent(TraceEventType.Warning, 0, "Moving OCP secondary adapter to 2nd lowest in OS binding order");
                         AdapterBindingOrder.MoveAdapterBindingToBottom(sec.ConnectionName);
+                        bindingInfos = AdapterBindingOrder.GetAdaptersBindingInfo();
                     }
                 }
 
