@@ -118,7 +118,7 @@ namespace PRIRORA.NetworkUtils
         {
             // The check only looks for "USB" in the device ID, and the restart always targets the
             // fixed hub ID below, not this adapter's own device.
-            if (m_config.PnpDeviceId.Contains("USB"))
+            if (m_config.PnpDeviceId != null && m_config.PnpDeviceId.Contains("USB"))
             {
                 Console.WriteLine("Restarting hub, please wait.");
                 ConfigDspAdapter.RestartAdapter(@"USB\VID_2109&PID_2811\");
