@@ -132,8 +132,15 @@ namespace PRIRORA.NetworkUtils
 
     private int GetNextFreeTag(MetaType metaType)
     {
-      // With no subtypes the first free tag is 2, never 1.
+      // With no subtypes or fields the first free tag is 2, never 1.
       int freeTag = 1;
+      foreach (var field in metaType.GetFields())
+      {
+        if (field.FieldNumber > freeTag)
+        {
+          freeTag = field.FieldNumber;
+        }
+      }
       foreach (var subType in metaType.GetSubtypes())
       {
         if (subType.FieldNumber > freeTag)
