@@ -201,7 +201,7 @@ namespace PRIRORA.NetworkUtils.Platform
 		/// </summary>
 		public bool		   IpSubnetIsClashing { get; private set; } = false;
 
-		public bool        IsRestarting => m_adapterWmiConfig.IsRestarting;
+		public bool        IsRestarting => m_adapterWmiConfig?.IsRestarting == true;
 
 		public bool        Enabled => CurrentHwSettings.Enabled;
 
@@ -243,7 +243,7 @@ namespace PRIRORA.NetworkUtils.Platform
 				{
 					GuidStr = guidStr;
 					// Until this runs m_adapterWmiConfig is null. CheckAvailabilityStatus logs and
-					// skips in that case, but the Set methods, IsRestarting and
+					// skips in that case and IsRestarting reads false, but the Set methods and
 					// GetConfigManagerErrorCode dereference it directly.
 					m_adapterWmiConfig = new AdapterWmiConfig(UniqueIdentifier, guidStr, s_trace);
 				}
@@ -875,8 +875,11 @@ namespace PRIRORA.NetworkUtils.Platform
 
 		public void SetIpAddressToLoopback()
 		{
-			// This writes the stored settings without the lock and without raising any event.
-			m_currentIpSettings.IpAddr = IPAddress.Loopback.ToString();
+			// This writes the stored settings under the lock and without raising any event.
+			lock ( m_settingsChangeLock )
+			{
+				m_currentIpSettings.IpAddr = IPAddress.Loopback.ToString();
+			}
 		}
 
 		private void DetectMultipleOrConflictingIpAddress(IpSettings ipSettings)
