@@ -217,9 +217,11 @@ namespace PRIRORA.NetworkUtils.Platform
                 {
                     antecedent = antecedent.Replace("\"", "");
                     var busNumberStartIndex = antecedent.IndexOf("PCI_BUS_");
-                    // If the parse fails, TryParse sets the result to 0, not -1. If "PCI_BUS_" is
-                    // missing, IndexOf gives -1 and the parse starts at offset 7.
-                    int.TryParse(antecedent.Substring(busNumberStartIndex + "PCI_BUS_".Count()), out resultBusNumber);
+                    // If the parse fails or "PCI_BUS_" is missing, the result is -1.
+                    if (busNumberStartIndex < 0 || !int.TryParse(antecedent.Substring(busNumberStartIndex + "PCI_BUS_".Count()), out resultBusNumber))
+                    {
+                        resultBusNumber = -1;
+                    }
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, $"ReadPciBusNumberFromDeviceBusMob: return {resultBusNumber}");
                 }
                 catch (Exception ex)
