@@ -89,21 +89,24 @@ namespace PRIRORA.NetworkUtils.Platform
 
 			// Unhook from the old config before replacing it, otherwise the old config would keep
 			// raising OnIpSettingsChanged.
-			if (m_adapterConfig != null) m_adapterConfig.IpSettingsChanged -= OnIpSettingsChanged;
-			m_adapterConfig = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(adapterUniqueIdentifier);
-			// The identifier is left unchanged here, so a later call with the same identifier
-			// retries the lookup.
-			if (m_adapterConfig == null)
+			lock (m_lock)
 			{
-				s_trace.TraceEvent(TraceEventType.Warning, 0, "UpdateAdapterConfiguration: {0} adapter configuration is null", Id);
-				return false;
-			}
+				if (m_adapterConfig != null) m_adapterConfig.IpSettingsChanged -= OnIpSettingsChanged;
+				m_adapterConfig = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(adapterUniqueIdentifier);
+				// The identifier is left unchanged here, so a later call with the same identifier
+				// retries the lookup.
+				if (m_adapterConfig == null)
+				{
+					s_trace.TraceEvent(TraceEventType.Warning, 0, "UpdateAdapterConfiguration: {0} adapter configuration is null", Id);
+					return false;
+				}
 
-			// Stores the config's own identifier rather than the argument, so later early-outs
-			// compare against that value.
-			m_adapterUniqueIdentifier = m_adapterConfig.UniqueIdentifier;
-			m_adapterConfig.IpSettingsChanged += OnIpSettingsChanged;
-			return true;
+				// Stores the config's own identifier rather than the argument, so later early-outs
+				// compare against that value.
+				m_adapterUniqueIdentifier = m_adapterConfig.UniqueIdentifier;
+				m_adapterConfig.IpSettingsChanged += OnIpSettingsChanged;
+				return true;
+			}
 		}
 
 		private void SetSubnetClashingStatus(bool state, string otherId, string otherIp)
@@ -169,6 +172,8 @@ namespace PRIRORA.NetworkUtils.Platform
 
 					SetSubnetClashingStatus(false, null, null);
 				}
+				else
+					SetSubnetClashingStatus(false, null, null);
 			}
 			catch (Exception ex)
 			{
