@@ -483,6 +483,7 @@ namespace PRIRORA.NetworkUtils.Platform
 			if (q.NumResults != 0)
 				return q;
 			m_trace.TraceEvent(TraceEventType.Warning, 0, "CreateAndRunQuery: cannot find any WMI data for {0} with query {1}", m_id, queryStr);
+			q.Dispose();
 			return null;
 		}
 
