@@ -114,8 +114,8 @@ namespace PRIRORA.NetworkUtils.Platform
                 {
                     var pnpId = (string)videoController.GetPropertyValue("PNPDeviceID");
                     var description = AdapterWmiUtils.GetDescription(videoController);
-                    // This throws if a video controller reports no PNPDeviceID.
-                    if (pnpId.Contains(gpuPnpId))
+                    // A video controller may report no PNPDeviceID; it is then skipped.
+                    if (pnpId != null && pnpId.Contains(gpuPnpId))
                     {
                         s_trace.TraceEvent(TraceEventType.Verbose, 0, $"Found Device \"{description}\" with PnP ID {gpuPnpId}");
                         return true;
