@@ -140,14 +140,15 @@ namespace PRIRORA.NetworkUtils.Platform
             catch (Exception ex)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", ex);
+                return false;
             }
             finally
             {
                 Monitor.Exit(s_restartInProgressLock);
             }
 
-            // This is reached after an exception too, so true means a restart was attempted or
-            // failed with an exception, not that the device came back.
+            // This is reached only when devcon ran to completion, so true means a restart was
+            // attempted, not that the device came back.
             return true;
         }
     }
