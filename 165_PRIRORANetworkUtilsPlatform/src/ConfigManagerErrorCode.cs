@@ -39,7 +39,7 @@ namespace PRIRORA.NetworkUtils.Platform
 		/// <summary>
 		///   The device cannot start.
 		/// </summary>
-		DeviceCannotStart = 28,
+		DeviceCannotStart = 10,
 
 		/// <summary>
 		///   The device cannot find enough free resources that it can use.
