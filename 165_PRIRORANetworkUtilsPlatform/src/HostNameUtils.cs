@@ -37,6 +37,7 @@ namespace PRIRORA.NetworkUtils.Platform
         private string m_hostNameSavedToFile;
         private string m_hostNameSavedInRestoreArchive;
         private Thread m_tryUpdateHostNameFromDefaultThread;
+        private bool m_hostNameRegistryWriteFailed;
 
         /// <summary>
         /// This sets the name of the system, effective after a reboot.
@@ -61,8 +62,11 @@ namespace PRIRORA.NetworkUtils.Platform
             if (StringIsValidWindowsHostName(newName))
             {
                 SetHostNameInRegistry(newName);
-                SaveConsoleNameToFile(newName);
-                result = true;
+                if (!m_hostNameRegistryWriteFailed)
+                {
+                    SaveConsoleNameToFile(newName);
+                    result = true;
+                }
             }
             else
             {
@@ -274,6 +278,7 @@ namespace PRIRORA.NetworkUtils.Platform
         /// <param name="name">The new name with no spaces</param>
         private void SetHostNameInRegistry(string name)
         {
+            m_hostNameRegistryWriteFailed = false;
             try
             {
                 RegistryKey regRootKey = Registry.LocalMachine;
@@ -317,6 +322,7 @@ namespace PRIRORA.NetworkUtils.Platform
             catch (Exception e)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e);
+                m_hostNameRegistryWriteFailed = true;
             }
         }
 
