@@ -179,8 +179,8 @@ namespace PRIRORA.NetworkUtils.Platform
 
         private string GetGatewayAddressesStr(NetworkInterface iface)
         {
-            // The gateway list is not filtered to IPv4, unlike the DNS list.
-            var gateways = iface.GetIPProperties().GatewayAddresses;
+            // The gateway list is filtered to IPv4, like the DNS list.
+            var gateways = iface.GetIPProperties().GatewayAddresses.Where(g => g.Address.AddressFamily == AddressFamily.InterNetwork);
             var sb = new StringBuilder();
 
             foreach (var gateway in gateways)
