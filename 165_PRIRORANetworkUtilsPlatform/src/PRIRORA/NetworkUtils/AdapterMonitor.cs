@@ -73,9 +73,9 @@ namespace PRIRORA.NetworkUtils
             
             lock (m_networkInterfaceLock)
             {
-                // Statistics are reset only when the matched interface instance changes. Counters
+                // Statistics are reset only when the matched interface changes. Counters
                 // from another interface would give false deltas.
-                if (!ReferenceEquals(matchingNetworkInterface, m_networkInterface))
+                if (matchingNetworkInterface?.Id != m_networkInterface?.Id)
                 {
                     ResetStats();
                     m_networkInterface = matchingNetworkInterface;
@@ -85,20 +85,21 @@ namespace PRIRORA.NetworkUtils
                         s_trace.TraceEvent(TraceEventType.Warning, 0, $"Can no longer find network interface with name \"{m_connectionName}\"");
                     }
                 }
+
+                m_networkInterface = matchingNetworkInterface;
             }
         }
 
         private void Update(object state)
         {
+            bool lockTaken = false;
             try
             {
                 ThreadManager.AddAndSetDebugName($"Monitor Network Interface \"{m_connectionName}\"");
 
                 NetworkInterface nic;
-                lock (m_networkInterfaceLock)
-                {
-                    nic = m_networkInterface;
-                }
+                Monitor.Enter(m_networkInterfaceLock, ref lockTaken);
+                nic = m_networkInterface;
 
                 if (nic == null)
                 {
@@ -178,11 +179,11 @@ namespace PRIRORA.NetworkUtils
                                 .Append(", TxPps=").Append(MetricUnitsHelper.ToPrefixedUnits(packetsPerSecondSent, string.Empty, "f2"))
                                 .Append(", RxPps=").Append(MetricUnitsHelper.ToPrefixedUnits(packetsPerSecondReceived, string.Empty, "f2"))
                                 .ToString());
-                    }
 
-                    // This updates every sample, so a slow drift of under 5 points per tick is
-                    // never logged.
-                    m_lastReportedUtilisation = m_utilisation;
+                        // This updates only when a change is logged, so a slow drift still
+                        // accumulates until it is logged.
+                        m_lastReportedUtilisation = m_utilisation;
+                    }
                 }
             }
             catch (Exception ex)
@@ -196,6 +197,10 @@ namespace PRIRORA.NetworkUtils
             }
             finally
             {
+                if (lockTaken)
+                {
+                    Monitor.Exit(m_networkInterfaceLock);
+                }
                 ThreadManager.ClearDebugName();
             }
         }
