@@ -53,6 +53,9 @@ namespace PRIRORA.NetworkUtils.Platform
             m_detectionCompleted = m_discoveryHasFinished = false;
             // Handlers are attached before the discovery thread starts, so adapters it reports
             // straight away are not missed.
+            Singleton<EmbeddedDiscoveryManager>.Instance.DiscoveryHasFinished -= DiscoveryHasFinished;
+            Singleton<EmbeddedDiscoveryManager>.Instance.ReachedWarningPollCount -= OnAdapterDetectionIsSlowWarning;
+            Singleton<EmbeddedDiscoveryManager>.Instance.AdaptersHaveBeenDiscovered -= AdaptersHaveBeenDiscovered;
             Singleton<EmbeddedDiscoveryManager>.Instance.DiscoveryHasFinished += DiscoveryHasFinished;
             Singleton<EmbeddedDiscoveryManager>.Instance.ReachedWarningPollCount += OnAdapterDetectionIsSlowWarning;
             Singleton<EmbeddedDiscoveryManager>.Instance.AdaptersHaveBeenDiscovered += AdaptersHaveBeenDiscovered;
