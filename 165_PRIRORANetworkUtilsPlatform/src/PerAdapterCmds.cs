@@ -102,9 +102,8 @@ namespace PRIRORA.NetworkUtils.Platform
 			else
 			{
 				Console.WriteLine("Setting DNS addresses {0}", dnsaddrs);
-				// Splitting on one space gives empty entries when spaces repeat, e.g. "a  b"
-				// yields three items.
-				m_config.SetFixedDns(dnsaddrs.Split(' '));
+				// Empty entries from repeated spaces are dropped, e.g. "a  b" yields two items.
+				m_config.SetFixedDns(dnsaddrs.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 		}
 
