@@ -140,19 +140,23 @@ namespace PRIRORA.NetworkUtils.Platform
                  // Skips the WMI query once shutdown has begun. The elapsed time is still logged.
                  if (!LifetimeManagement.ApplicationHasBegunShuttingDown) { 
                      using (var searcher = new ManagementObjectSearcher(scope, new ObjectQuery(AllNetworkInterfacesQueryStr))) {
-                         foreach (ManagementBaseObject mo in searcher.Get()) {
-                             var uid = AdapterWmiUtils.GetAdapterUniqueIdentifier(mo);
-                             // Adapters WMI reports but nobody registered are ignored.
-                             if (m_receivers.TryGetValue(uid, out var adapter)) {
-                                 s_trace.TraceEvent(TraceEventType.Verbose, 0,
-                                     "Got guid = {0} for adapter {1}({2})",
-                                     adapter.GuidStr,
-                                     adapter.UniqueIdentifier,
-                                     adapter.ConnectionName);
+                         using (var results = searcher.Get()) {
+                             foreach (ManagementBaseObject mo in results) {
+                                 using (mo) {
+                                     var uid = AdapterWmiUtils.GetAdapterUniqueIdentifier(mo);
+                                     // Adapters WMI reports but nobody registered are ignored.
+                                     if (m_receivers.TryGetValue(uid, out var adapter)) {
+                                         s_trace.TraceEvent(TraceEventType.Verbose, 0,
+                                             "Got guid = {0} for adapter {1}({2})",
+                                             adapter.GuidStr,
+                                             adapter.UniqueIdentifier,
+                                             adapter.ConnectionName);
 
-                                 // Got components.
-                                 var newHwSettings = AdapterWmiUtils.GetHwSettings(mo);
-                                 CheckHwSettingsChanged(adapter, newHwSettings);
+                                         // Got components.
+                                         var newHwSettings = AdapterWmiUtils.GetHwSettings(mo);
+                                         CheckHwSettingsChanged(adapter, newHwSettings);
+                                     }
+                                 }
                              }
                          }
                      }
