@@ -419,13 +419,16 @@ namespace PRIRORA.NetworkUtils.Platform
                             // event saves again.
                             m_utils.SaveIpSettings(m_config.CurrentIpSettings);
                         }
-                        // whether restore has run to completion or not, this method should now subscribe to changes in ipsettings
-                        m_config.IpSettingsChanged += OnIpSettingsChanged;
                     }
                 }
                 catch (Exception e)
                 {
                     s_trace.Error($"Adapter check and restore threw {e}");
+                }
+                finally
+                {
+                    // whether restore has run to completion or not, this method should now subscribe to changes in ipsettings
+                    m_config.IpSettingsChanged += OnIpSettingsChanged;
                 }
                 // True for a handled attempt even when it threw; the caller should not retry.
                 return true;
