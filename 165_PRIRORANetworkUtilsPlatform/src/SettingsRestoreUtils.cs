@@ -63,13 +63,14 @@ namespace PRIRORA.NetworkUtils.Platform
                 {
                     var fileSpec = Path.Combine(UtilsLib.SystemFilePaths.ConfigFileDir, "AdapterIpSettings_" + this.m_adapterUniqueIdentifier + ".xml");
                     s_trace.Information($"{nameof(SaveIpSettings)}: {m_adapterUniqueIdentifier}({m_connectionName}) saving:\"{settings}\"");
-                    // Write errors are logged only; the memento is still returned, so callers
-                    // treat it as saved even when the file was not written.
+                    // Write errors are logged and null is returned, so callers do not treat
+                    // unwritten settings as saved.
                     FileSerializableObject<Memento>.SerializeViaXmlSerializer(memento, fileSpec, null);
                 }
                 catch (Exception e)
                 {
                     s_trace.Error($"{nameof(SaveIpSettings)}: failed to save {m_adapterUniqueIdentifier} ({m_connectionName}): {e}");
+                    return null;
                 }
             }
             else
