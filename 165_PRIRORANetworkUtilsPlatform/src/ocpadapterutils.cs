@@ -76,7 +76,7 @@ namespace PRIRORA.NetworkUtils.Platform
 			if (!Equals(ocpPrimaryCfg.IpAddr, "198.51.100.0") ||
 				!Equals(ocpPrimaryCfg.NetMask, "255.255.0.0") ||
 				ocpPrimaryCfg.DhcpMode ||
-				!ocpPrimaryCfg.Gateway.Equals("0.0.0.0"))
+				!Equals(ocpPrimaryCfg.Gateway, "0.0.0.0"))
 			{
 				m_trace.TraceEvent(TraceEventType.Information, 0, 
 					"CheckLiveOcpPrimaryFixedMode: SetFixedMode invoked for {0}({1}) as Live OCP adapter (IP: {2}, Subnet Mask: {3})",
