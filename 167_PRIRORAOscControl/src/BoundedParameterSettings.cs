@@ -74,7 +74,7 @@ namespace PRIRORA.OscControl
             if (m_translater != null)
             {
                 output = m_translater.ReverseTranslate(input, Min, Max);
-                return false;
+                return true;
             }
 
             output = input;
