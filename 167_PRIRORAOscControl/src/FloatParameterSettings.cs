@@ -46,7 +46,7 @@ namespace PRIRORA.OscControl
             if (Max < Min)
                 return floatValue <= Min && floatValue >= Max;
             else
-                return Math.Abs(floatValue - Min) < 1.0f;
+                return floatValue == Min;
         }
 
         public bool TranslateValue(object input, out object output)
@@ -77,10 +77,9 @@ namespace PRIRORA.OscControl
                 return false;
             }
 
-            // The scaled value is stored in output, but this method returns false whether or not a
-            // translater exists.
+            // The scaled value is stored in output and reported as translated.
             output = m_translater.ReverseTranslate(input, Min, Max);
-            return false;
+            return true;
         }
     }
 }
