@@ -119,7 +119,7 @@ namespace PRIRORA.OscControl
             var message = oscMessage;
             
             //is it a parameter that is locally linked?
-            if (m_parameterLinkRegistry.ParameterIslinked(DeviceParameterId))
+            if (m_parameterLinkRegistry != null && m_parameterLinkRegistry.ParameterIslinked(DeviceParameterId))
             {
                 var link = m_parameterLinkRegistry.GetLink(DeviceParameterId);
                 var arg = link.ExtractArgumentForParameter(oscMessage, DeviceParameterId);
