@@ -162,7 +162,7 @@ namespace PRIRORA.OscControl
 
             m_localIpAddress = ipAddress;
 
-            TraceSource.TraceEvent(TraceEventType.Information, "Local IP address changed to {0}", ipAddress.ToString());
+            TraceSource.TraceEvent(TraceEventType.Information, "Local IP address changed to {0}", ipAddress);
             TryRestartListener();
         }
 
@@ -420,7 +420,16 @@ namespace PRIRORA.OscControl
 
                 var listener = new OscListener(Name, listenerLocalIpAddress, LocalIncomingPort.Value);
                 listener.UnknownAddress += ListenerUnknownAddressHandler;
-                listener.Connect();
+                try
+                {
+                    listener.Connect();
+                }
+                catch
+                {
+                    listener.UnknownAddress -= ListenerUnknownAddressHandler;
+                    listener.Dispose();
+                    throw;
+                }
 
                 // Stored only after Connect returns, so a listener whose Connect threw is never
                 // reported by ReceiveConnected.
@@ -493,7 +502,15 @@ namespace PRIRORA.OscControl
                 // Every device sends from the single local port set by OscDevices.Initialise.
                 var sender = new OscSender(senderLocalIpAddress, OscDevices.LocalSendPort, senderIpAddress,
                     HostRxPort.Value);
-                sender.Connect();
+                try
+                {
+                    sender.Connect();
+                }
+                catch
+                {
+                    sender.Dispose();
+                    throw;
+                }
 
                 TraceSource.TraceEvent(TraceEventType.Verbose, "Sender started.");
 
