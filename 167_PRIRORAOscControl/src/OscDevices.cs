@@ -112,12 +112,24 @@ namespace PRIRORA.OscControl
 
         public bool TryGetOscDevice(int index, out OscDevice oscDevice)
         {
-            return m_devicesByIndex.TryGetValue(index, out oscDevice);
+            lock (m_lock)
+            {
+                return m_devicesByIndex.TryGetValue(index, out oscDevice);
+            }
         }
 
         /// <summary>
         /// A copy, so callers can enumerate it while devices are registered or removed.
         /// </summary>
-        public Dictionary<int, OscDevice> AllDevices => new Dictionary<int, OscDevice>(m_devicesByIndex);
+        public Dictionary<int, OscDevice> AllDevices
+        {
+            get
+            {
+                lock (m_lock)
+                {
+                    return new Dictionary<int, OscDevice>(m_devicesByIndex);
+                }
+            }
+        }
     }
 }
