@@ -81,6 +81,10 @@ namespace PRIRORA.OscControl
                     if (m_allParametersInLinks.Contains(deviceParameterId))
                     {
                         m_allParametersInLinks.Remove(deviceParameterId);
+                        foreach (var oldLink in m_allLinks.Where(n => n.ContainsId(deviceParameterId)).ToList())
+                        {
+                            m_allParametersInLinks.ExceptWith(oldLink.Ids);
+                        }
                         m_allLinks.RemoveWhere(n => n.ContainsId(deviceParameterId));
                     }
                 }
