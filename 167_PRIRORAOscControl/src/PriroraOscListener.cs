@@ -237,18 +237,25 @@ namespace PRIRORA.OscControl
                         // Handlers are only invoked for packets the address manager accepts; all
                         // other outcomes are traced at Information level, which the Warning source
                         // level filters out by default.
-                        var ret = m_listener.ShouldInvoke(packet);
-
-                        switch (ret)
+                        try
                         {
-                            case OscPacketInvokeAction.Invoke:
-                                m_listener.Invoke(packet);
-                                break;
-                            case OscPacketInvokeAction.DontInvoke:
-                            case OscPacketInvokeAction.HasError:
-                            case OscPacketInvokeAction.Pospone:
-                                s_trace.TraceEvent(TraceEventType.Information, 0, "Packet received from {0}, but not notifying listeners due to: '{1}'", m_deviceName, ret);
-                                break;
+                            var ret = m_listener.ShouldInvoke(packet);
+
+                            switch (ret)
+                            {
+                                case OscPacketInvokeAction.Invoke:
+                                    m_listener.Invoke(packet);
+                                    break;
+                                case OscPacketInvokeAction.DontInvoke:
+                                case OscPacketInvokeAction.HasError:
+                                case OscPacketInvokeAction.Pospone:
+                                    s_trace.TraceEvent(TraceEventType.Information, 0, "Packet received from {0}, but not notifying listeners due to: '{1}'", m_deviceName, ret);
+                                    break;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            s_trace.TraceEvent(TraceEventType.Warning, 0, ex.ToString());
                         }
                     }
                 }
