@@ -95,7 +95,10 @@ namespace PRIRORA.OscControl
 		public void RemoveParameterSettings(DeviceParameterId parameterId)
 		{
 			StopHandlingParameter(parameterId);
-			m_parameterSettingsByIds.Remove(parameterId);
+			lock (m_lock)
+			{
+				m_parameterSettingsByIds.Remove(parameterId);
+			}
 		}
 
 		/// <summary>
@@ -511,17 +514,17 @@ namespace PRIRORA.OscControl
 
 		private void ReregisterCallbacks()
 		{
-			// The snapshot must be taken before Clear below, since Clear empties the registry this
-			// loop reads from.
-			var copiedRegistry = m_oscCallbackRegistry?.GetCopy();
-
-			if (copiedRegistry == null || m_parameterSettingsByIds == null)
-			{
-				return;
-			}
-
 			lock (m_lock)
 			{
+				// The snapshot must be taken before Clear below, since Clear empties the registry this
+				// loop reads from.
+				var copiedRegistry = m_oscCallbackRegistry?.GetCopy();
+
+				if (copiedRegistry == null || m_parameterSettingsByIds == null)
+				{
+					return;
+				}
+
 				m_oscCallbackRegistry.Clear();
 
 				// Only ids that still have settings get their callbacks back; callbacks for any
