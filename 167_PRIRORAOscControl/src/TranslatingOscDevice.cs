@@ -75,7 +75,10 @@ namespace PRIRORA.OscControl
         public void RemoveParameterSettings(DeviceParameterId parameterId)
         {
             StopHandlingParameter(parameterId);
-            m_parameterSettingsById.Remove(parameterId);
+            lock (m_lock)
+            {
+                m_parameterSettingsById.Remove(parameterId);
+            }
         }
 
         /// <summary>
