@@ -26,9 +26,9 @@ namespace PRIRORA.OscControl.Assigner
             if (input is int intInput)
             {
                 var range = max - min;
-                // This uses integer arithmetic, so the result is truncated before it becomes a
-                // double. For example, 1 in 0 to 3 gives 33.
-                return (intInput - min) * 100 / range;
+                // This uses floating-point arithmetic, so the result keeps its fraction.
+                // For example, 1 in 0 to 3 gives about 33.33.
+                return (intInput - min) * 100.0 / range;
             }
 
             return double.NaN;
