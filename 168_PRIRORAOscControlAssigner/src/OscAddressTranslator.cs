@@ -35,8 +35,11 @@ namespace PRIRORA.OscControl.Assigner
         {
             // The prefix is removed from both strings, so the placeholder index is measured in the
             // same unprefixed frame.
-            oscAddress = oscAddress.Replace(OscAddressPrefix, string.Empty);
-            addressTemplate = addressTemplate.Replace(OscAddressPrefix, string.Empty);
+            if (!string.IsNullOrEmpty(OscAddressPrefix))
+            {
+                oscAddress = oscAddress.Replace(OscAddressPrefix, string.Empty);
+                addressTemplate = addressTemplate.Replace(OscAddressPrefix, string.Empty);
+            }
             
             if (!addressTemplate.Contains(ChannelPlaceholder))
             {
@@ -46,8 +49,15 @@ namespace PRIRORA.OscControl.Assigner
 
             var index = addressTemplate.IndexOf(ChannelPlaceholder, System.StringComparison.Ordinal);
 
-            // Only the one character at the placeholder position is parsed.
-            if (!int.TryParse(oscAddress[index].ToString(), out channelNumber))
+            var end = index;
+            while (end < oscAddress.Length && char.IsDigit(oscAddress[end]))
+            {
+                end++;
+            }
+            var digits = end > index ? oscAddress.Substring(index, end - index) : string.Empty;
+
+            // The run of digits at the placeholder position is parsed.
+            if (!int.TryParse(digits, out channelNumber))
             {
                 return false;
             }
