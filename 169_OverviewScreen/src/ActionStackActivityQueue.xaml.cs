@@ -189,8 +189,15 @@ namespace OverviewScreen
       XmlFileSiteActivityQueue channelBarViewModel = this.DataContext as XmlFileSiteActivityQueue;
       if (channelBarViewModel == null)
         return;
+      if (this.ChannelBarViewModel != null)
+        this.ChannelBarViewModel.DSPDeallocated.BoolStateChanged -= new EventHandler(this.OnDspDeallocatedStateChanged);
       this.ChannelBarViewModel = channelBarViewModel;
-      this.ChannelBarViewModel.DSPDeallocated.BoolStateChanged += (EventHandler) ((o, args) => this.UpdateDspDeallocatedBar());
+      this.ChannelBarViewModel.DSPDeallocated.BoolStateChanged += new EventHandler(this.OnDspDeallocatedStateChanged);
+      this.UpdateDspDeallocatedBar();
+    }
+
+    private void OnDspDeallocatedStateChanged(object sender, EventArgs e)
+    {
       this.UpdateDspDeallocatedBar();
     }
 
