@@ -217,6 +217,7 @@ namespace OverviewScreen {
             var viewModel = Application.Current.MainWindow?.DataContext as ReferenceInvokerEditorSerializer;
             if (viewModel != null) {
                 viewModel.OverviewScreenControlsLinkMode.ValueChanged += LinkMode_ValueChanged;
+                PathLinkMode = viewModel.OverviewScreenControlsLinkMode.Value;
             }
         }
 
