@@ -787,7 +787,19 @@ namespace OverviewScreen
             .ToList();
         // Every tile is assumed to hold as many banks as the first tile in the list, so paging and
         // placement both use that one count.
-        int banksPerTile = layerMetadata.First(metadata => metadata.TileId == tiles[0].Item1).Banks.Count;
+        LayerMetadata firstTileMetadata = layerMetadata == null || tiles.Count == 0
+          ? null
+          : layerMetadata.FirstOrDefault(metadata => metadata.TileId == tiles[0].Item1);
+        if (firstTileMetadata == null || firstTileMetadata.Banks.Count == 0)
+        {
+          Banks.ForEach(bank =>
+          {
+            bank.ShouldBankBeHiddenWhenNotVisible = false;
+            bank.OrderFormAndFindStore(string.Empty);
+          });
+          return;
+        }
+        int banksPerTile = firstTileMetadata.Banks.Count;
         int tileCount = tiles.Count();
 
         int assignedBanks = 0;
@@ -1059,7 +1071,7 @@ namespace OverviewScreen
         BaseOverviewLayer layer = (BaseOverviewLayer) LayerManager.Instance.GetLayer(selectedOutputLayerName);
         UpdatePagingAfterViewSelectChanged(layer, OutputPaging, OutputPagingMax);
       }
-      else
+      else if (TileView.BoolLedState || RemoteTileView.BoolLedState)
       {
         UpdateTileBanks();
       }
@@ -1125,15 +1137,21 @@ namespace OverviewScreen
 
       int tileCount = tiles.Count;
       int totalBanks = 0;
-      int banksPerTile =
-        layerMetadata.First(metadata => metadata.TileId == tiles[0].Item1).Banks.Count;
+      LayerMetadata firstTileMetadata = layerMetadata == null || tileCount == 0
+        ? null
+        : layerMetadata.FirstOrDefault(metadata => metadata.TileId == tiles[0].Item1);
+      if (firstTileMetadata == null)
+      {
+        return;
+      }
+      int banksPerTile = firstTileMetadata.Banks.Count;
 
       if (isStandardLayout)
       {
         // In the standard grid the tile count is padded to fill the row width. With banksPerRow 4,
         // six tiles and 3 banks each: (6 + 2) * 3 = 24 banks, which is ceil(24 / 20) = 2 pages.
         // Two tiles would count as a full row: 4 * 3 = 12 banks, which is 1 page.
-        totalBanks = (banksPerRow > tileCount ? banksPerRow : tileCount + (tileCount % banksPerRow)) *
+        totalBanks = (banksPerRow > tileCount ? banksPerRow : tileCount + ((banksPerRow - tileCount % banksPerRow) % banksPerRow)) *
                    banksPerTile;
       }
       else
