@@ -336,17 +336,22 @@ namespace OverviewScreen {
         }
 
         private void OverviewChannelBar_DataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e) {
+            if (ChannelBarViewModel != null) {
+                ChannelBarViewModel.DSPDeallocated.BoolStateChanged -= DspDeallocated_BoolStateChanged;
+            }
            
             if (DataContext is FormSerializerSymbolSite context) {
                
                 ChannelBarViewModel = context;
                
-                ChannelBarViewModel.DSPDeallocated.BoolStateChanged += (object o, System.EventArgs args) => {
-                   UpdateDspDeallocatedControl();
-               };
+                ChannelBarViewModel.DSPDeallocated.BoolStateChanged += DspDeallocated_BoolStateChanged;
                
                 UpdateDspDeallocatedControl();
             }
+        }
+
+        private void DspDeallocated_BoolStateChanged(object o, System.EventArgs args) {
+            UpdateDspDeallocatedControl();
         }
 
         private void UpdateDspDeallocatedControl() {
