@@ -207,7 +207,10 @@ namespace OverviewScreen
         public void ReplaceConfigAndReplaceDomain()
         {
             if(Application.Current.MainWindow?.DataContext is DeploymentInvokerDirectoryManager vm)
-            { vm.OverviewScreenControlsLinkMode.ValueChanged += this.LinkMode_ValueChanged; }
+            {
+                vm.OverviewScreenControlsLinkMode.ValueChanged += this.LinkMode_ValueChanged;
+                this.PathLinkMode = vm.OverviewScreenControlsLinkMode.Value;
+            }
         }
 
         /// <summary>
@@ -222,8 +225,8 @@ namespace OverviewScreen
 
         private void LinkMode_ValueChanged(object sender, EventArgs e)
         {
-            // PathLinkMode only changes when this event fires. Before the first change after
-            // loading, it keeps its previous or default value.
+            // PathLinkMode is read when the strip is loaded and again whenever this event
+            // fires.
             if (Application.Current.MainWindow?.DataContext is DeploymentInvokerDirectoryManager vm)
             { this.PathLinkMode = vm.OverviewScreenControlsLinkMode.Value; }
         }
