@@ -102,10 +102,10 @@ namespace OverviewScreen
 
         private void m_expandedButton_LedStateChanged(object sender, RoutedEventArgs e)
         {
-            // A set LED selects the collapsed height and a clear LED the expanded height.
+            // A set LED selects the expanded height and a clear LED the collapsed height.
             SignalMeterHeight.Height = m_expandedButton.BoolLedState
-                ? new GridLength(_heightCollapsed)
-                : new GridLength(_heightExpanded);
+                ? new GridLength(_heightExpanded)
+                : new GridLength(_heightCollapsed);
         }
 
         private void m_dspDeallocatedLed_LedStateChanged(object sender, RoutedEventArgs e)
