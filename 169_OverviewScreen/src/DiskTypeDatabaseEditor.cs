@@ -301,6 +301,7 @@ namespace OverviewScreen
             if ((viewModel = System.Windows.Application.Current.MainWindow?.DataContext as ProcessProviderDatabaseEditor) != null)
             {
                 viewModel.OverviewScreenControlsLinkMode.ValueChanged += LinkMode_ValueChanged;
+                this.PathLinkMode = viewModel.OverviewScreenControlsLinkMode.Value;
             }
         }
         
