@@ -444,8 +444,9 @@ namespace OverviewScreen
                 Assigner.TheAssigner.AssignByName(layerMetadataHelperControl,
                     "LayerManager.Metadata", AssignerRegularity.LayerManagerMetadataSelect, 0, 0, AssignerFunctionLocation.QuickControls);
             }
-            // Subscribed here rather than in the constructor, so it is added again each time this
-            // method runs.
+            // Subscribed here rather than in the constructor. It is removed first so that it is
+            // attached only once however often this method runs.
+            ZoomModeButton.BoolLedStateChanged -= ZoomModeChanged;
             ZoomModeButton.BoolLedStateChanged += ZoomModeChanged;
         }
         /// <summary>
@@ -505,9 +506,15 @@ namespace OverviewScreen
             List<Tuple<int, string>> tiles = RemoteTileView.BoolLedState
                 ? tilesDictionary.Where(entry => entry.Value == RemoteTileRow).Select(entry => entry.Key).ToList()
                 : tilesDictionary.Where(entry => entry.Value != RemoteTileRow).Select(entry => entry.Key).ToList();
-            // Every tile is assumed to carry as many banks as the first tile's metadata. First()
-            // throws if tiles is empty or the first tile has no metadata entry.
-            int banksPerLayer = layerMetadata.First(metadata => metadata.TileId == tiles[0].Item1).Banks.Count;
+            // Every tile is assumed to carry as many banks as the first tile's metadata. Without
+            // tiles or metadata for the first tile the banks are cleared.
+            LayerMetadata firstLayer = tiles.Count > 0 ? layerMetadata?.FirstOrDefault(metadata => metadata.TileId == tiles[0].Item1) : null;
+            if (firstLayer == null)
+            {
+                Banks.ForEach(bank => bank.RemoveBuilderAndReplacePage(string.Empty));
+                return;
+            }
+            int banksPerLayer = firstLayer.Banks.Count;
             int tileCount = tiles.Count();
             int filledBanks = 0;
             for (int i = 0; i < banksPerPage; i++)
@@ -595,11 +602,14 @@ namespace OverviewScreen
                 : tilesDictionary.Where(entry => entry.Value != RemoteTileRow).Select(entry => entry.Key).ToList();
             int tileCount = tiles.Count;
             int bankTotal;
-            // layerMetadata must already be set, or this throws. So the tile views only work after
+            // Without tiles or metadata for the first tile nothing is written. The max is set once
             // the metadata event has arrived.
-            int banksPerLayer = layerMetadata.First(metadata => metadata.TileId == tiles[0].Item1).Banks.Count;
+            LayerMetadata firstLayer = tileCount > 0 ? layerMetadata?.FirstOrDefault(metadata => metadata.TileId == tiles[0].Item1) : null;
+            if (firstLayer == null)
+                return;
+            int banksPerLayer = firstLayer.Banks.Count;
             if (isDefaultLayout)
-                bankTotal = (banksPerRow > tileCount ? banksPerRow : tileCount + tileCount % banksPerRow) * banksPerLayer;
+                bankTotal = (banksPerRow > tileCount ? banksPerRow : (tileCount + banksPerRow - 1) / banksPerRow * banksPerRow) * banksPerLayer;
             else
                 bankTotal = tileCount * banksPerLayer;
             // Rounded up so a partly filled last page still counts. Example: 18 / 20 gives 1.
@@ -739,7 +749,8 @@ namespace OverviewScreen
                 TilePaging.RequestSetValue(1);
             else if (RemoteTileView.BoolLedState && RemoteTilePaging.IntValue != 1)
                 RemoteTilePaging.RequestSetValue(1);
-            RefreshTileView();
+            if (TileView.BoolLedState || RemoteTileView.BoolLedState)
+                RefreshTileView();
         }
 
         /// <summary>
