@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -157,13 +158,22 @@ namespace OverviewScreen
             
             if (dataContextAsChannelBarViewModel != null)
             {
+                if (ChannelBarViewModel != null)
+                {
+                    ChannelBarViewModel.DSPDeallocated.BoolStateChanged -= DSPDeallocated_BoolStateChanged;
+                }
                 ChannelBarViewModel = dataContextAsChannelBarViewModel;
-                // A handler is added every time a view model is assigned, and it is never removed.
-                ChannelBarViewModel.DSPDeallocated.BoolStateChanged += (o, args) => UpdateDspDeallocatedControl();
+                // The handler on the previous view model is removed before it is added to the new one.
+                ChannelBarViewModel.DSPDeallocated.BoolStateChanged += DSPDeallocated_BoolStateChanged;
                 // Called right away so the alarm bar reflects the current state without waiting
                 // for the first change event.
                 UpdateDspDeallocatedControl();
             }
+        }
+
+        private void DSPDeallocated_BoolStateChanged(object o, EventArgs args)
+        {
+            UpdateDspDeallocatedControl();
         }
 
         /// <summary>
