@@ -725,6 +725,10 @@ namespace OverviewScreen
 			{
 				this.RemoteTilePaging.RequestSetValue(1);
 			}
+			else if (!this.TileView.BoolLedState && !this.RemoteTileView.BoolLedState)
+			{
+				return;
+			}
 
 			this.UpdateTileBanks();
 		}
