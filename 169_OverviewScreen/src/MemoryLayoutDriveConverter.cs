@@ -174,7 +174,7 @@ namespace OverviewScreen
             // Find the regular behind the selected strip, look up where it first appears in the
             // layer, and step back by the strip's offset so the selected strip keeps its column.
             // If the lookup fails, the bank start (display bank 3 gives 24) is used as it is.
-            if (_currentLayer.GetRegular(referenceIndex, out var regular, out var regularity))
+            if (_currentLayer != null && _currentLayer.GetRegular(referenceIndex, out var regular, out var regularity))
                 layerIndex = _currentLayer.IndexOfRegular(0, regular, regularity) - (strip.ChannelBarNumber - 1);
             else
                 Log.TraceEvent(TraceEventType.Warning, 0, $"OverviewBarSelect_BoolLedStateChanged: unable to locate reference layer index. Using bank number");
