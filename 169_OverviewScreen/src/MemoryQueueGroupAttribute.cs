@@ -144,10 +144,10 @@ namespace OverviewScreen
 		    section.AddLast( CreateInitElement("Overview Modal Dialog Display", new InitElementImpl(arg =>
 		    {
                 PackageOptionsGroupAttribute modalDialog = new PackageOptionsGroupAttribute();
-                // The handler is attached after the client is created, so a dialog shown during
-                // this call does not block input.
-                DialogClient.CreateClient(ComponentType.Hardcuts, modalDialog);
+                // The handler is attached before the client is created, so a dialog shown during
+                // this call also blocks input.
                 modalDialog.DialogStatusChange += OnDialogStatusChange;
+                DialogClient.CreateClient(ComponentType.Hardcuts, modalDialog);
             }))) ;
 		    // Initialise is also called in the begin section, so this is its second call.
 		    section.AddLast( CreateInitElement("Console Config Manager", new InitElementImpl(arg => ConsoleConfigManagerClient.Instance.Initialise())));
