@@ -34,8 +34,8 @@ namespace OverviewScreen
         #region NonReadonly Context fields assigned externally 
 
         /// <summary>
-        /// This is updated only while the bar is loaded and subscribed. Until the link mode first
-        /// changes, it keeps its default value.
+        /// This is updated only while the bar is loaded and subscribed. The current link mode is
+        /// read when the handler is attached.
         /// </summary>
         private PathLinkMode pathLinkMode;
 
@@ -224,7 +224,10 @@ namespace OverviewScreen
             // This reads the application main window's DataContext, not this view's. With no main
             // window, or a different context type, nothing is attached.
             if(System.Windows.Application.Current.MainWindow?.DataContext is ConditionProviderMethodTree projectConfig)
+            {
                 projectConfig.OverviewScreenControlsLinkMode.ValueChanged += LinkMode_ValueChanged;
+                PathLinkMode = projectConfig.OverviewScreenControlsLinkMode.Value;
+            }
         }
 
         public void DetachLinkModeHandler()
@@ -244,7 +247,7 @@ namespace OverviewScreen
         private void OnLoaded(object parameter)
         {
             // Subscribing on load and unsubscribing on unload stops the shared config from holding
-            // bars that are no longer shown. The current mode is not read at attach time.
+            // bars that are no longer shown. The current mode is read at attach time.
             this.AttachLinkModeHandler();
         }
 
