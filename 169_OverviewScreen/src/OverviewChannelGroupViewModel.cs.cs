@@ -256,9 +256,9 @@ namespace OverviewScreen
             //
             using (AssignerScope scope = new AssignerScope
             {
-                NamePrefix = $"OverviewBank{_selectedBankNumber:D2}.",
+                NamePrefix = $"OverviewBank{Number:D2}.",
                 Regularity = AssignerRegularity.Bank,
-                Regular = _selectedBankNumber
+                Regular = Number
             })
             {
                 LoadAllScopedChildren(scope);
@@ -269,7 +269,7 @@ namespace OverviewScreen
             //
             using (AssignerScope scope = new AssignerScope
             {
-                NamePrefix = $"OverviewBank{_selectedBankNumber:D2}.",
+                NamePrefix = $"OverviewBank{Number:D2}.",
                 Regularity = AssignerRegularity.Sequential,
                 Regular = 0,
                 Index = 1
