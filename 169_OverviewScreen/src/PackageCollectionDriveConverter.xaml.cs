@@ -173,10 +173,15 @@ namespace OverviewScreen
         /// <param name="e">Event args</param>
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is ContextTableDriveConverter previousViewModel)
+            {
+                previousViewModel.OverviewScreenControlsLinkMode.ValueChanged -= LinkMode_ValueChanged;
+            }
+
             if (DataContext is ContextTableDriveConverter viewModelAsScreenSelector)
             {
-                // A new handler is attached on every change of view model, and none is detached
-                // from the previous one.
+                // A new handler is attached on every change of view model, after the handler on
+                // the previous one has been detached.
                 viewModelAsScreenSelector.OverviewScreenControlsLinkMode.ValueChanged += LinkMode_ValueChanged;
             }
         }
