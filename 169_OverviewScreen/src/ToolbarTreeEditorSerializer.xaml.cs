@@ -60,10 +60,13 @@ namespace OverviewScreen {
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+            var oldViewModel = e.OldValue as ReferenceInvokerEditorSerializer;
+            if (oldViewModel != null)
+                oldViewModel.OverviewScreenControlsLinkMode.ValueChanged -= LinkMode_ValueChanged;
             var viewModel = DataContext as ReferenceInvokerEditorSerializer;
             if (viewModel != null) {
-                // This handler is never removed, so each data-context change to another view model
-                // adds another subscription.
+                // This handler is removed from the previous view model, so only the current view
+                // model holds a subscription.
                 viewModel.OverviewScreenControlsLinkMode.ValueChanged += LinkMode_ValueChanged;
             }
         }
