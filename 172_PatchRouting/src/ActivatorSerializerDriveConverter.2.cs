@@ -110,7 +110,7 @@ namespace PatchRouting
 
         /// <summary>
         /// Channels on the default sub-host are written as the bare number, and other sub-hosts as
-        /// their description followed by the number with no separator in between.
+        /// their description followed by a single space and the number.
         /// </summary>
         private string BuildChannelId(int port, SubHostId subHost, SubHostId defaultSubHost)
             {
@@ -118,7 +118,7 @@ namespace PatchRouting
 
             StringBuilder builder = new StringBuilder();
             if (!string.IsNullOrEmpty(prefix))
-                builder.Append(prefix);
+                builder.Append(prefix).Append(' ');
             builder.Append(port);
 
             return builder.ToString();
@@ -192,7 +192,7 @@ namespace PatchRouting
 
             // Casts the raw sub-host of the address without checking it is a supported one.
             SubHostId subHost = (SubHostId)srcAddress.SubHost;
-            List<DeviceIO> allDevices = driver.GetDeviceIOCollection(subHost).Inputs.ToList();
+            List<DeviceIO> allDevices = driver.GetDeviceIOCollection(subHost)?.Inputs?.ToList() ?? new List<DeviceIO>();
 
             int index = allDevices.FindIndex(dev => dev.ParameterisedNetDomain.Address.Equals(srcAddress));
             // With no matching address, index is -1 and port ends up null, so the error below logs
@@ -261,7 +261,7 @@ namespace PatchRouting
 
             // Matches on channel number rather than position, which mirrors how DisposeStream
             // builds the ID.
-            DeviceIO dev = driver.GetDeviceIOCollection(subHost).Inputs.ToList().FirstOrDefault(io => io.Number == port);
+            DeviceIO dev = driver.GetDeviceIOCollection(subHost)?.Inputs?.ToList().FirstOrDefault(io => io.Number == port);
             if (dev == null)
                 {
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to retrieve {0} channel {1} from \"{2}\" (Name: \"{3}\")",
