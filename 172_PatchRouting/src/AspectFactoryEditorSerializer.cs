@@ -198,7 +198,7 @@ namespace PatchRouting {
                 Directory.CreateDirectory(SystemFilePaths.PatchingImportExportDir);     //Creates path if it doesn't exist
             }
             catch (Exception e) {
-                s_trace.TraceEvent(TraceEventType.Error, "Unable to create patching import export directory with {0}", e);
+                s_trace.TraceEvent(TraceEventType.Error, 0, "Unable to create patching import export directory with {0}", e);
             }
         }
 
