@@ -71,7 +71,7 @@ class AssistantEditorEditorSerializer : ProjectListEditorSerializer
         StringBuilder channelId = new ();
         if (!string.IsNullOrEmpty (subhost))
         {
-            channelId.Append (subhost);
+            channelId.Append (subhost).Append (' ');
         }
         channelId.Append (number);
         return channelId.ToString();
