@@ -50,7 +50,8 @@ namespace PatchRouting
 					{
 						routesToRemove.Add(new SolutionSiteOutlineAttribute(existingRoute.Source.Address, existingRoute.Destination.Address));
 						// A fully masked source only clears the route, so nothing is added to
-						// routesToMake.
+						// routesToMake, and an earlier new route to the destination is dropped.
+						routesToMake.RemoveAll(destinationMatch.HasSameDestination);
 						continue;
 					}
 					else
@@ -58,6 +59,9 @@ namespace PatchRouting
 						// If the new destination doesn't match with the new source - clash on a dest if we don't do it now
 						if (existingRoute.UsesAddress(destinationMatch.route.SourceAddress))
 						{
+							// Kept as it is, over any earlier entry for the destination.
+							routesToMake.RemoveAll(destinationMatch.HasSameDestination);
+							routesToRemove.RemoveAll(r => r.SourceAddress.Equals(existingRoute.Source.Address) && r.DestAddress.Equals(existingRoute.Destination.Address));
 							continue; // Ignore as it already has a Channel
 						}
 						else
@@ -65,6 +69,11 @@ namespace PatchRouting
 							routesToRemove.Add(new SolutionSiteOutlineAttribute(existingRoute.Source.Address, existingRoute.Destination.Address));
 						}
 					}
+				}
+				if (destinationMatch.route.SourceAddress.IsFullyMasked)
+				{
+					routesToMake.RemoveAll(destinationMatch.HasSameDestination);
+					continue; // Nothing to clear and no route to make from a masked source
 				}
 				// Drops the earlier new route to the same destination and keeps this one, so the
 				// last entry in the list wins.
