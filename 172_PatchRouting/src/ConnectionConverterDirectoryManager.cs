@@ -147,7 +147,7 @@ namespace PatchRouting
                         StatusBar.SendMessage(new ErrorMsgEventArgs(CreateStatusMessage(patch, "patch not imported", falseaddr), MsgAssignerArgs.StatusMessageDuration.Long));
                     }
                 }
-                else if ("none".Equals(patch.Source.Id.ToLower()))
+                else if ("none".Equals(patch.Source.Id?.ToLower()))
                 {
                     // Routing from Address.FullyMasked records the destination as unpatched rather
                     // than skipping it.
