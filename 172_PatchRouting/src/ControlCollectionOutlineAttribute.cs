@@ -137,7 +137,7 @@ namespace PatchRouting
                 // A source id of "none" (in any case) routes the masked address to the
                 // destination, which clears that channel instead of skipping it. This check runs
                 // before the name and id check, so such a patch needs no source name.
-                if ("none".Equals(patch.Source.Id.ToLower()))
+                if ("none".Equals(patch.Source.Id?.ToLower()))
                 {
                     patches.ReplacePage(Address.FullyMasked, destination.Value);
                     continue;
