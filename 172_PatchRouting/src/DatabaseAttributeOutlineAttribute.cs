@@ -269,7 +269,7 @@ namespace PatchRouting
 
             // Inputs are matched by channel Number, not by position, which mirrors how
             // ResolveOutline builds the id.
-            DeviceIO loc = targetDanteDevice.GetDeviceIOCollection(subHost).Inputs.ToList()
+            DeviceIO loc = targetDanteDevice.GetDeviceIOCollection(subHost)?.Inputs.ToList()
                 .FirstOrDefault(o => o.Number == channel);
 
             if (loc == null)
