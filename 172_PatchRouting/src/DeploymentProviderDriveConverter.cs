@@ -81,7 +81,7 @@ namespace PatchRouting
             if (!ReferenceEquals(channelName, null))
             {
                 source.Append(channelName);
-                if (io.SubDomains?.Count() > 1) { source.Append(" "); source.Append(subhost.Name); }
+                if (io?.SubDomains?.Count() > 1) { source.Append(" "); source.Append(subhost.Name); }
             }
 
             return source.ToString();
