@@ -100,12 +100,12 @@ namespace PatchRouting
         {
             // Only the default subhost has its prefix dropped. For example, channel 3 on the
             // default gives "3", while a non-default subhost gives its description followed by
-            // "3". No space is added between them.
+            // "3". A space is added between them.
             string prefix = defaultSubHost.Equals(subHost) ? string.Empty : subHost.ToDescription();
             System.Text.StringBuilder id = new System.Text.StringBuilder();
             if (!string.IsNullOrEmpty(prefix))
             {
-                id.Append(prefix);
+                id.Append(prefix).Append(' ');
             }
             id.Append(channel);
             return id.ToString();
@@ -129,8 +129,8 @@ namespace PatchRouting
                 Log.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Cannot parse channel number from \"{0}\" (ID: \"{1}\")", channelText, id);
                 return false;
             }
-            // The subhost text must parse as a SubHostId enum value by name. It is not matched
-            // against the description that FormatChannelId writes.
+            // The subhost text must parse as a SubHostId enum value, by name or by the
+            // description that FormatChannelId writes.
             if (!string.IsNullOrEmpty(subHostText) && !subHostText.TryGetEnumValue(out subHost))
             {
                 Log.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Cannot parse channel SubHost from \"{0}\" (ID: \"{1}\")", subHostText, id);
@@ -166,7 +166,7 @@ namespace PatchRouting
             SubHostId subHost = (SubHostId)address.SubHost;
             // The lookup uses the address's own subhost, which may differ from the default found
             // above. The exported id then carries that subhost's prefix.
-            List<DeviceIO> inputs = driver.GetDeviceIOCollection(subHost).Inputs.ToList();
+            List<DeviceIO> inputs = driver.GetDeviceIOCollection(subHost)?.Inputs?.ToList() ?? new List<DeviceIO>();
             // The index is used only for the log message. The exported id uses the input's own
             // Number, which need not equal index + 1.
             int index = inputs.FindIndex(io => io.ParameterisedNetDomain.Address.Equals(address));
