@@ -131,7 +131,7 @@ namespace PatchRouting
 						StatusBar.SendMessage(new ErrorMsgEventArgs(BuildImportMessage(resolver.Patch, "patch not imported", error)));
 					}
 				}
-				else if ("none".Equals(resolver.Patch.Source.Id.ToLower()))
+				else if ("none".Equals(resolver.Patch.Source.Id?.ToLower()))
 				{
 					// A fully masked source address records the channel as deliberately unpatched
 					// rather than skipping it.
