@@ -113,11 +113,11 @@ class FileQueueEditorSerializer
                     StatusBar.SendMessage (new ErrorMsgEventArgs (FormatImportMessage (patch, "patch not imported", destinationError), MsgAssignerArgs.StatusMessageDuration.Medium));
                 }
             }
-            else if ("none".Equals (patch.Source.Id.ToLower()))
+            else if ("none".Equals (patch.Source?.Id?.ToLower()))
             {
                 routes.ReplaceBuilder (Address.FullyMasked, destAddress.Value);
             }
-            else if (!string.IsNullOrEmpty (patch.Source.Name) && !string.IsNullOrEmpty (patch.Source.Id))
+            else if (!string.IsNullOrEmpty (patch.Source?.Name) && !string.IsNullOrEmpty (patch.Source.Id))
             {
                 // Every translator runs, so one source can raise several status messages when some
                 // translators fail with a reason and another succeeds.
