@@ -130,7 +130,7 @@ namespace PatchRouting
 
                 // A source id of "none" in any letter case patches the destination to a fully
                 // masked address, which clears it.
-                if (record.Source.Id.ToLower().Equals("none"))
+                if (record.Source.Id != null && record.Source.Id.ToLower().Equals("none"))
                 {
                     patchBuilder.AddCommand(Address.FullyMasked, destAddress.Value);
                     continue;
