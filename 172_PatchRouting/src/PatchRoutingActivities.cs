@@ -101,7 +101,7 @@ namespace PatchRouting
             var sb = new System.Text.StringBuilder();
             if(!String.IsNullOrEmpty(subHostText))
             {
-                sb.Append(subHostText);
+                sb.Append(subHostText).Append(' ');
             }
             sb.Append(channelNumber);
 
