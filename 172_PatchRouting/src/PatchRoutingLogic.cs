@@ -55,6 +55,7 @@ namespace PatchRouting
                     if(element.SourceAddress.IsFullyMasked)
                     {
                         routesToRemove.Add(new EditorInfoActivityQueue(existingRoute.Source.Address, existingRoute.Destination.Address));
+                        routesToAdd.RemoveAll(route => route.DestAddress.Equals(element.DestAddress));
                         continue;
                     }
                     else if(!existingRoute.UsesAddress(element.SourceAddress))
@@ -64,6 +65,9 @@ namespace PatchRouting
                     }
                     else //existing route is correct, so drop specified route
                     {
+                        routesToAdd.RemoveAll(route => route.DestAddress.Equals(element.DestAddress));
+                        routesToRemove.RemoveAll(route => route.SourceAddress.Equals(existingRoute.Source.Address) &&
+                                                          route.DestAddress.Equals(existingRoute.Destination.Address));
                         continue;
                     }
                 }
