@@ -48,6 +48,8 @@ namespace PatchRouting
                     // The route already exists, so it is neither removed nor remade.
                     if (existingRoute.UsesAddress(matcher.route.SourceAddress))
                     {
+                        routesToMake.RemoveAll(matcher.Matches);
+                        routesToRemove.RemoveAll(r => r.SourceAddress.Equals(existingRoute.Source.Address) && r.DestAddress.Equals(existingRoute.Destination.Address));
                         continue;
                     }
                     routesToRemove.Add(new RouteSpecification(existingRoute.Source.Address, existingRoute.Destination.Address));
