@@ -56,8 +56,8 @@ namespace PatchRouting
     }
 
     /// <summary>
-    /// Default subhost gives "5"; any other subhost gives its description directly followed by the
-    /// number, with no space in between.
+    /// Default subhost gives "5"; any other subhost gives its description followed by a space and
+    /// the number.
     /// </summary>
     private String FormatChannelId(Int32 number, SubHostId subHost, SubHostId defaultSubHost)
     {
@@ -66,7 +66,7 @@ namespace PatchRouting
 
       if (!String.IsNullOrEmpty(prefix))
       {
-        channelId.Append(prefix);
+        channelId.Append(prefix).Append(' ');
       }
 
       channelId.Append(number);
@@ -126,9 +126,15 @@ namespace PatchRouting
         return null;
       }
 
-      // Assumes the address subhost holds inputs; a null IO collection throws here.
+      // Assumes the address subhost holds inputs; a missing IO collection is logged and yields null.
       var subHost = (SubHostId)address.SubHost;
-      var deviceIOs = driver.GetDeviceIOCollection(subHost).Inputs.ToList();
+      var deviceIOCollection = driver.GetDeviceIOCollection(subHost);
+      if (deviceIOCollection?.Inputs == null)
+      {
+        Tracer.TraceEvent(TraceEventType.Error, 0, "No {0} channels on \"{1}\" (Address: \"{2}\")", subHost, driver.DanteDeviceClassification.UserFriendlyName, address);
+        return null;
+      }
+      var deviceIOs = deviceIOCollection.Inputs.ToList();
       // The address is matched by identity, but the channel Id written out uses the device channel
       // Number rather than the list index.
       Int32 num = deviceIOs.FindIndex(danteIo => danteIo.ParameterisedNetDomain.Address.Equals(address));
