@@ -182,7 +182,7 @@ namespace PatchRouting
             {
                 // A failure here is only logged, so construction still completes without the
                 // directory.
-                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error,
+                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     @"Unable to create patching import export directory with {0}", e);
             }
         }
