@@ -47,12 +47,23 @@ namespace PatchRouting
                     if (routeAddress.SourceAddress.IsFullyMasked)
                         {
                         removedRoutes.Add(new WindowQueueDriveConverter(existingRoute.Source.Address, existingRoute.Destination.Address));
+                        uniqueNewRoutes.RemoveAll(route => route.DestAddress.Equals(routeAddress.DestAddress));
                         continue;
                         }
                     else if (existingRoute.UsesAddress(routeAddress.SourceAddress))
-                        continue; // Route to same Destination, same Source so don't change it.
+                        {
+                        // Route to same Destination, same Source so don't change it; it wins over earlier entries.
+                        uniqueNewRoutes.RemoveAll(route => route.DestAddress.Equals(routeAddress.DestAddress));
+                        removedRoutes.RemoveAll(route => route.SourceAddress.Equals(existingRoute.Source.Address) && route.DestAddress.Equals(existingRoute.Destination.Address));
+                        continue;
+                        }
                     else
                         removedRoutes.Add(new WindowQueueDriveConverter(existingRoute.Source.Address, existingRoute.Destination.Address));
+                    }
+                else if (routeAddress.SourceAddress.IsFullyMasked)
+                    {
+                    uniqueNewRoutes.RemoveAll(route => route.DestAddress.Equals(routeAddress.DestAddress));
+                    continue; // Nothing to unpatch and no new route to make.
                     }
 
                 // Later entries for the same destination win; the earlier new route is dropped
