@@ -97,7 +97,7 @@ namespace PatchRouting
 
         /// <summary>
         /// The default sub host gets no prefix, so channel 3 on it formats as "3"; other sub hosts
-        /// prefix their description with no space.
+        /// prefix their description followed by a space.
         /// </summary>
         private string FormatChannelId(int number, SubHostId subHost, SubHostId defaultSubHost)
         {
@@ -105,7 +105,7 @@ namespace PatchRouting
             var result = new StringBuilder();
             if (!string.IsNullOrEmpty(description))
             {
-                result.Append(description);
+                result.Append(description).Append(' ');
             }
 
             result.Append(number);
@@ -172,7 +172,13 @@ namespace PatchRouting
             // The channel is looked up on the address's own sub host, which may differ from the
             // default found above; that difference decides whether the id gets a prefix.
             var subHost = (SubHostId)address.SubHost;
-            var inputs = driver.GetDeviceIOCollection(subHost).Inputs.ToList();
+            var inputs = driver.GetDeviceIOCollection(subHost)?.Inputs?.ToList();
+            if (inputs == null)
+            {
+                Log.TraceEvent(TraceEventType.Error, 0,
+                    "No {0} inputs on \"{1}\" (Address: \"{2}\")", subHost, driver.DanteDeviceClassification.UserFriendlyName, address);
+                return null;
+            }
             var deviceInputIndex = inputs.FindIndex(d => d.ParameterisedNetDomain.Address.Equals(address));
             // The log below reports the index, which is -1 when no input matched.
             var  deviceInput= deviceInputIndex >= 0 ? inputs.ElementAtOrDefault(deviceInputIndex) : null;
