@@ -12,7 +12,7 @@ namespace PatchRouting
 
 		/// <summary>
 		/// Rows run from the line after the named header up to the line before the next header, or
-		/// to the last row. A header on the last row gives firstRow equal to that row. With no
+		/// to the last row. A header on the last row gives firstRow past that row. With no
 		/// match the result is false and both rows are 0.
 		/// </summary>
 		internal static bool FindSection(this CsvDataArray data, string sectionName, out ushort firstRow, out ushort lastRow)
@@ -27,16 +27,16 @@ namespace PatchRouting
 				{
 					if (ToolboxQueueMethodTree.IsSectionHeader(cells[0], sectionName))
 					{
-						// Clamped so firstRow never passes the last row.
-						firstRow = (ushort)Math.Min(row + 1, data.NumRows - 1);
+						// The row after the header; past the last row when the header is last.
+						firstRow = (ushort)(row + 1);
 						found = true;
 					}
 				}
 				else if (ToolboxQueueMethodTree.IsSectionHeader(cells[0]))
 				{
-					// An empty section, with the next header right after, keeps lastRow equal to
-					// firstRow, so one row is still reported.
-					lastRow = (ushort)Math.Max(row - 1, firstRow);
+					// An empty section, with the next header right after, leaves lastRow below
+					// firstRow, so no row is reported.
+					lastRow = (ushort)(row - 1);
 					break;
 				}
 				lastRow = row;
