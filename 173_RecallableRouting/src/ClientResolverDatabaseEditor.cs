@@ -85,7 +85,7 @@ namespace RecallableRouting
 			if (channelName != null)
 			{
 				stb.Append(channelName);
-				if (ioDomain.SubDomains?.Count() > 1)
+				if (ioDomain?.SubDomains?.Count() > 1)
 				{
 					stb.Append(" ");
 					stb.Append(component.Name);
