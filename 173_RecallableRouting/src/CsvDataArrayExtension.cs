@@ -28,9 +28,9 @@ namespace RecallableRouting
 				{
 					if (CsvFileHeader.IsMarkup(data[0], sectionName))
 					{
-						// Clamped so that a markup on the last row still gives an index inside the
-						// array.
-						firstRow = (ushort)Math.Min(row + 1, csvData.NumRows - 1);
+						// A markup on the last row gives firstRow past the data, so the section is
+						// empty.
+						firstRow = (ushort)(row + 1);
 						matchDetected = true;
 					}
 				}
@@ -38,9 +38,9 @@ namespace RecallableRouting
 				{
 					if (CsvFileHeader.IsMarkup(data[0]))
 					{
-						// Max keeps lastRow from falling below firstRow when the next markup comes
-						// straight after this one.
-						lastRow = (ushort)Math.Max(row - 1, firstRow);
+						// lastRow falls below firstRow when the next markup comes straight after
+						// this one, which marks an empty section.
+						lastRow = (ushort)(row - 1);
 						break;
 					}
 				}
