@@ -163,7 +163,7 @@ namespace RecallableRouting
 				// An Id of "none" in any case clears the destination by routing from the fully
 				// masked address; it is checked before the empty Name/Id skip, so a "none" entry
 				// needs no name.
-				if ("none".Equals(patch.Source.Id.ToLower()))
+				if ("none".Equals(patch.Source?.Id.ToLower()))
 				{
 					routes.PublishAssistant(Address.FullyMasked, destination.Value);
 					continue;
@@ -171,7 +171,7 @@ namespace RecallableRouting
 
 				// Entries with an empty Name or Id are skipped silently, without a log line,
 				// unlike the other skips.
-				if (string.IsNullOrEmpty(patch.Source.Name) || string.IsNullOrEmpty(patch.Source.Id))
+				if (string.IsNullOrEmpty(patch.Source?.Name) || string.IsNullOrEmpty(patch.Source.Id))
 				{
 					continue;
 				}
@@ -370,6 +370,7 @@ namespace RecallableRouting
 			if (!string.IsNullOrEmpty(prefix))
 			{
 				builder.Append(prefix);
+				builder.Append(' ');
 			}
 
 			builder.Append(channelNumber);
@@ -424,7 +425,7 @@ namespace RecallableRouting
 			}
 
 			SubHostId subHost = (SubHostId) address.SubHost;
-			List<DeviceIO> inputs = driver.GetDeviceIOCollection(subHost).Inputs.ToList();
+			List<DeviceIO> inputs = driver.GetDeviceIOCollection(subHost)?.Inputs?.ToList() ?? new List<DeviceIO>();
 			// Matches the channel by its full address, not by number; index is -1 when nothing
 			// matches and is logged as such.
 			int index = inputs.FindIndex(input => input.ParameterisedNetDomain.Address.Equals(address));
