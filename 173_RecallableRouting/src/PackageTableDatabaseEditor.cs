@@ -81,6 +81,7 @@ namespace RecallableRouting
 			if (!string.IsNullOrEmpty(subHostText))
 			{
 				stb.Append(subHostText);
+				stb.Append(' ');
 			}
 
 			stb.Append(channelNumber);
