@@ -43,9 +43,9 @@ namespace RecallableRouting
                 {
                     if (ComponentTokenDatabaseEditor.DisconnectToolbox(txtArray[0], rowLabel))
                     {
-                        // Clamped to the last row so that a label on the final row does not point
-                        // past the data; for example, a label at row 4 of 5 rows gives firstRow 4.
-                        firstRow = (ushort)Math.Min(i + 1, csvData.NumRows - 1);
+                        // A label on the final row points past the data, which EnableQueue rejects;
+                        // for example, a label at row 4 of 5 rows gives firstRow 5.
+                        firstRow = (ushort)(i + 1);
                         startOfDevices = true;
                     }
                 }
