@@ -70,9 +70,15 @@ namespace RecallableRouting
             // Trace handlers are attached only for the duration of this single assignment.
             Assigner.DebugTrace += OnAssignerTrace;
             Assigner.CommentTrace += OnAssignerTrace;
-            assigner.Assign( assignerName, regularityIndex, formerRegularity );
-            Assigner.DebugTrace -= OnAssignerTrace;
-            Assigner.CommentTrace -= OnAssignerTrace;
+            try
+            {
+                assigner.Assign( assignerName, regularityIndex, formerRegularity );
+            }
+            finally
+            {
+                Assigner.DebugTrace -= OnAssignerTrace;
+                Assigner.CommentTrace -= OnAssignerTrace;
+            }
         }
 
         private static void OnAssignerTrace( object sender, EventArgs e )
