@@ -48,14 +48,14 @@ namespace RecallableRouting
         {
             // Concatenates the DP out and DP in slots, keeps each slot's first destination
             // sub-domain, keeps only the io at zero-based index 1, and flattens its sub-domains.
-            // Slots with no destination, and null sub-domain lists, are dropped by WhereNotNull
-            // rather than throwing.
+            // Slots with no destination are dropped by WhereNotNull, and null sub-domain lists
+            // contribute nothing, rather than throwing.
             return
                 (NetManager.Instance.Domains.GetSubDomains(firstLog, RoutingAssignerArgs.IoStyle.BNC, Signals.None)
                      .Concat(
                          NetManager.Instance.Domains.GetSubDomains(timerHandle, RoutingAssignerArgs.IoStyle.BNC, Signals.None))
                      .Select(slot => ((Slot)slot).SubDomains.FirstOrDefault(domain => domain.Address.IsDestination))
-                     .WhereNotNull()).Where(io => io.Address.IoIndexZeroBased.Equals(1)).SelectMany(io => ((Io)io)?.SubDomains).WhereNotNull();
+                     .WhereNotNull()).Where(io => io.Address.IoIndexZeroBased.Equals(1)).SelectMany(io => ((Io)io)?.SubDomains ?? Enumerable.Empty<Domain>()).WhereNotNull();
         }
 
         /// <summary>
