@@ -101,7 +101,7 @@ namespace RecallableRouting
             {
                 toolbar.Append(allChannelName);
 
-                if (channelDom.SubDomains?.Count() > 1)
+                if (channelDom?.SubDomains?.Count() > 1)
                 {
                     toolbar.Append(" ");
                     toolbar.Append(subHostDom.Name);
