@@ -32,6 +32,8 @@ namespace BrineLinStageBox.Driver
 
         private Object lastRequestedValue;
 
+        private readonly Object sync = new Object();
+
         internal BrineLinConMonValueManager(Command command, BrineLinConMonDevice device, Byte? channel = null)
         {
             this.device = device;
@@ -149,6 +151,10 @@ namespace BrineLinStageBox.Driver
                 // then sent once, as the latest value, which spaces commands to the device.
                 resendTask = Task.Delay(ResendDelayMilliseconds).ContinueWith(OnResendDelayElapsed);
             }
+            else if (HasPendingRequest)
+            {
+                lastRequestTicks = lastSentTicks;
+            }
         }
 
         public void UpdateReceivedValue(Object value)
@@ -159,14 +165,17 @@ namespace BrineLinStageBox.Driver
 
         Boolean IConMonValueManager.RequestSetState(Object value, Boolean currentKeywords, Boolean firstUserData)
         {
-            lastRequestTicks = EnvironmentEx.TickCount64;
-            lastRequestedValue = value;
-
-            // During continuous user input, a send waits while a resend delay is running, and the
-            // delay's callback sends the newest value. Other requests send at once.
-            if (!firstUserData || resendTask == null || resendTask.IsCompleted)
+            lock (sync)
             {
-                SendIfChanged();
+                lastRequestTicks = EnvironmentEx.TickCount64;
+                lastRequestedValue = value;
+
+                // During continuous user input, a send waits while a resend delay is running, and the
+                // delay's callback sends the newest value. Other requests send at once.
+                if (!firstUserData || resendTask == null || resendTask.IsCompleted)
+                {
+                    SendIfChanged();
+                }
             }
 
             // Always reports the request as accepted, even when sending is deferred or skipped.
@@ -184,7 +193,10 @@ namespace BrineLinStageBox.Driver
 
         private void OnResendDelayElapsed(Task task)
         {
-            SendIfChanged();
+            lock (sync)
+            {
+                SendIfChanged();
+            }
         }
     }
 }
