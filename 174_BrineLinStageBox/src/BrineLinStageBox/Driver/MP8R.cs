@@ -412,6 +412,10 @@ namespace BrineLinStageBox.Driver
 
         private object requestedValue;
 
+        private bool requestPending;
+
+        private readonly object sync = new object();
+
         #endregion
 
         internal BrineLinConMonValueManager(
@@ -438,9 +442,8 @@ namespace BrineLinStageBox.Driver
 
         private bool HasPendingRequest
         {
-            // A request counts as pending until a send carries it. A send stamps lastSentTicks at
-            // or after the request time, which clears the flag.
-            get { return this.lastRequestedTicks > this.lastSentTicks; }
+            // A request counts as pending until a send carries it. A send clears the flag.
+            get { return this.requestPending; }
         }
 
         private bool HasSent
@@ -540,35 +543,43 @@ namespace BrineLinStageBox.Driver
 
         private void SendIfChanged()
         {
-            var d = this.requestedValue;
-
-            // Sends only when a request is newer than the last send and differs from the latest
-            // known value, so a repeat of what was already sent or reported produces no traffic.
-            // Reading Equals on d throws if the requested value is null.
-            if (this.HasPendingRequest && !d.Equals(this.LatestKnownValue))
+            lock (this.sync)
             {
-                if (this.channel.HasValue)
-                {
-                    this.device.SendChannelCommand(
-                        this.command,
-                        this.channel.Value,
-                        this.ToChannelValue(this.requestedValue));
-                }
-                else
-                {
-                    this.device.SendDeviceCommand(
-                        this.command,
-                        this.ToDeviceValue(this.requestedValue));
-                }
+                var d = this.requestedValue;
 
-                this.lastSentValue = d;
-                this.lastSentTicks = EnvironmentEx.TickCount64;
+                // Sends only when a request is newer than the last send and differs from the latest
+                // known value, so a repeat of what was already sent or reported produces no traffic.
+                // Reading Equals on d throws if the requested value is null.
+                if (this.HasPendingRequest && !d.Equals(this.LatestKnownValue))
+                {
+                    if (this.channel.HasValue)
+                    {
+                        this.device.SendChannelCommand(
+                            this.command,
+                            this.channel.Value,
+                            this.ToChannelValue(this.requestedValue));
+                    }
+                    else
+                    {
+                        this.device.SendDeviceCommand(
+                            this.command,
+                            this.ToDeviceValue(this.requestedValue));
+                    }
 
-                // Each send schedules a re-check after 256 ms. If another request arrived
-                // meanwhile, or the unit reported a value other than the requested one, the
-                // request is sent again. Otherwise the chain stops because nothing is pending or
-                // the value already matches.
-                this.pendingResend = Task.Delay(resendDelayMilliseconds).ContinueWith(this.OnResendDelayElapsed);
+                    this.lastSentValue = d;
+                    this.lastSentTicks = EnvironmentEx.TickCount64;
+                    this.requestPending = false;
+
+                    // Each send schedules a re-check after 256 ms. If another request arrived
+                    // meanwhile, or the unit reported a value other than the requested one, the
+                    // request is sent again. Otherwise the chain stops because nothing is pending or
+                    // the value already matches.
+                    this.pendingResend = Task.Delay(resendDelayMilliseconds).ContinueWith(this.OnResendDelayElapsed);
+                }
+                else if (this.HasPendingRequest)
+                {
+                    this.requestPending = false;
+                }
             }
         }
 
@@ -580,15 +591,19 @@ namespace BrineLinStageBox.Driver
 
         bool IConMonValueManager.RequestSetState(object state, bool userInitiated, bool waitForPendingSend)
         {
-            this.lastRequestedTicks = EnvironmentEx.TickCount64;
-            this.requestedValue = state;
-
-            // With waitForPendingSend set, a new request made while a re-check is still waiting is
-            // only recorded, and the scheduled re-check sends the newest value. This coalesces
-            // rapid changes into at most one send per 256 ms window.
-            if (!waitForPendingSend || this.pendingResend == null || this.pendingResend.IsCompleted)
+            lock (this.sync)
             {
-                this.SendIfChanged();
+                this.lastRequestedTicks = EnvironmentEx.TickCount64;
+                this.requestedValue = state;
+                this.requestPending = true;
+
+                // With waitForPendingSend set, a new request made while a re-check is still waiting is
+                // only recorded, and the scheduled re-check sends the newest value. This coalesces
+                // rapid changes into at most one send per 256 ms window.
+                if (!waitForPendingSend || this.pendingResend == null || this.pendingResend.IsCompleted)
+                {
+                    this.SendIfChanged();
+                }
             }
 
             return true;
