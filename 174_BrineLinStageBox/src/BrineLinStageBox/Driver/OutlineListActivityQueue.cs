@@ -180,7 +180,7 @@ namespace BrineLinStageBox.Driver
 
             // Status messages are applied to the same input collection that BuildInputParameters
             // filled.
-            GetDeviceIOCollection(SubHostId.Sixty).Inputs.ForEach(UpdateChannel);
+            GetDeviceIOCollection(SubHostId.Sixty)?.Inputs.ForEach(UpdateChannel);
         }
 
         private void BuildInputParameters(DeviceIO channel, Int32 index)
