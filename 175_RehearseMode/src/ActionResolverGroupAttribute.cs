@@ -20,11 +20,12 @@ namespace RehearseMode
         public ActionResolverGroupAttribute(int recorderNumber)
             : base(CreateFunctionId(recorderNumber), DisplayAs.Led, LedValueEventArgs.Off, InputValidity.BothEdges, OutputValidity.Input, DisplayUnits.Default, LedColourType.Default)
         {
-            // The recorder is looked up only when the recorder list changes, so a new function has
-            // no recorder and shows just its number until then.
+            // The recorder is looked up once the legends exist and again whenever the recorder
+            // list changes.
             PartitionResolverGroupAttribute.lockList += new EventHandler(OnRecordersChanged);
 
             base.AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static FunctionId CreateFunctionId(int recorderNumber)
