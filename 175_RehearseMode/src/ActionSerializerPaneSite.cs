@@ -45,6 +45,7 @@ namespace RehearseMode {
         /// </summary>
         public IEnumerable<VectorStackPaneSite> AttachAssistant {
             get {
+                try {
                 foreach (KeyValuePair<EmulatorFactoryPaneSite, List<DomainEditorPaneSite>> pair in slotsByRecorder) {
                     // The current recorder is set only while its items are being yielded, so
                     // AttachContext called by the consumer at that time adds to the right list.
@@ -53,9 +54,11 @@ namespace RehearseMode {
                         yield return item;
                     }
                 }
-                // Reached only if the walk runs to the end; a consumer that stops early leaves the
-                // last recorder current.
+                } finally {
+                // Reached when the walk runs to the end or the consumer stops early and disposes
+                // the walk.
                 SlotsOfCurrentRecorder = null;
+                }
             }
         }
 
