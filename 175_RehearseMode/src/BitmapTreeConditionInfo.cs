@@ -89,7 +89,9 @@ namespace RehearseMode
 
         // Old entries are cleared before new ones are set, so bypasses shared by both sets stay
         // mapped to this recorder.
-        foreach (NodeEditorConditionInfo oldBypass in oldSet) recorderByBypass[oldBypass] = null;
+        foreach (NodeEditorConditionInfo oldBypass in oldSet)
+          if (recorderByBypass.TryGetValue(oldBypass, out Recorder owner) && owner == recorder)
+            recorderByBypass[oldBypass] = null;
         foreach (NodeEditorConditionInfo newBypass in newSet) recorderByBypass[newBypass] = recorder;
       }
     }
