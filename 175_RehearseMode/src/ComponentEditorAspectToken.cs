@@ -36,6 +36,12 @@ namespace RehearseMode
             // rehearsing recorder changes the any-on result.
             GroupDesignerAspectToken.activeFont += this.JoinWindow;
             GroupDesignerAspectToken.sessionCache += this.ExitOptions;
+            // Recorders already present were never announced by an attach event, so their
+            // rehearse-mode changes are subscribed here.
+            foreach (var e in GroupDesignerAspectToken.UncheckAction)
+            {
+                e.previousHandler += this.AttachStream;
+            }
             // Sets the LED once at construction so it reflects recorders already present before
             // any event fires.
             this.DeleteAspect();
