@@ -97,7 +97,7 @@ namespace RehearseMode
       {
         // Rebuilds only if at least one live path is used by the current configuration; the
         // rebuild itself runs outside this lock.
-        if (displayPaths.Distinct().Any(PathsConfiguration.NavigateLine))
+        if (PathsConfiguration != null && displayPaths.Distinct().Any(PathsConfiguration.NavigateLine))
           path = true;
       }
 
