@@ -24,12 +24,13 @@ internal class ConnectionFactoryPaneSite : DisableableAssignerFunction
         DisplayUnits.Undefined,
         LedColourType.Red )
     {
-        // Rebinding happens only when slots change; nothing here binds a slot at construction.
+        // Rebinding happens when slots change; the slot that exists now is bound at construction.
         DirectoryEventArgsPaneSite.containerInstance += OnSlotsChanged;
 
         // Legends are the index alone, then the index with the bound slot's name, such as "3
         // (name)".
         AddLegends( GetLegends().ToArray() );
+        FindSlot();
     }
 
     private static readonly LedValueEventArgs offValue = new LedValueEventArgs( LedStatus.Off, LedColourType.Red, LedColourType.Red );
