@@ -120,10 +120,13 @@ namespace RehearseMode
         /// <param name="recorder">Recorder who's position changed.</param>
         private void RemoveRecorder(PartitionAttributeRegistryTree recorder)
         {
-            // Only clears the dictionary; the recorder's own address list is left as it was.
+            // Clears the dictionary and empties the recorder's own address list.
             lock (syncRoot)
+            {
                 foreach (DeploymentRegistryTree address in recorder.CheckMenuItem.SplitStore)
                     this.recorderByAddress[address] = null;
+                recorder.CheckMenuItem.SplitStore = noAddresses;
+            }
         }
 
         /// <summary>
