@@ -23,10 +23,11 @@ namespace RehearseMode
 
         public DeviceSetOutlineAttribute(int index)
             : base(CreateFunctionId(index), DisplayAs.SingleBiState, LedValueEventArgs.Off) {
-            // No recorder is looked up here, so the slot stays unbound until the recorder list
+            // The recorder is looked up once here, and again whenever the recorder list
             // raises its change event.
             TreeNodeStackOutlineAttribute.currentTimer += new EventHandler(OnRecordersChanged);
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         #endregion
