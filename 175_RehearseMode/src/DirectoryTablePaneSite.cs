@@ -31,6 +31,10 @@ public sealed class DirectoryTablePaneSite : AssignerFunction
 
         // Handlers are hooked per slot as slots attach and detach, so the LED follows rehearse
         // changes of every attached slot.
+        foreach (EmulatorFactoryPaneSite slot in DirectoryEventArgsPaneSite.DisconnectServer)
+        {
+            slot.firstVersion += OnRehearseModeChanged;
+        }
         DirectoryEventArgsPaneSite.sessionPosition += OnRecorderAttached;
         DirectoryEventArgsPaneSite.idInstance += OnRecorderDetached;
 
