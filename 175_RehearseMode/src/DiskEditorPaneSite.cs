@@ -42,6 +42,7 @@ namespace RehearseMode
       // Changed regularities are queued and passed to DisableNode in batches, using the same 1000
       // parameter as the domain monitor.
       this.pathMonitor = new MemoryScopePaneSite<AssignerRegularity>("PathMonitor", AddinStackPaneSite.sessionPosition, this.DisableNode, 1000);
+      this.UpdateChannelCount();
       configuration.sessionPosition += this.OnDisplayedRegularsChanged;
     }
 
