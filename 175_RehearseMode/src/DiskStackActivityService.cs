@@ -28,10 +28,10 @@ namespace RehearseMode
         public DiskStackActivityService(int slot)
             : base(CreateFunctionId(slot), DisplayAs.Input, LedValueEventArgs.Off, InputValidity.SubscribedIfSources, OutputValidity.SubscribedIfMappingToMe, DisplayUnits.Default)
         {
-            // Re-resolves the slot's recorder whenever the recorder list changes; until then no
-            // recorder is held and presses do nothing.
+            // Resolves the slot's recorder now and again whenever the recorder list changes.
             ServerAttributeActivityService.managerList += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
 
