@@ -110,7 +110,8 @@ namespace RehearseMode
                 var newPathSources = this.GetPathSources(recorder.RecorderNumber);
                 // Blocks are contiguous, so the same length and the same first element number mean
                 // the same block. An empty old block always falls through and is reassigned.
-                if (oldPathSources.Length != 0 && oldPathSources.Length == newPathSources.Length && oldPathSources[0].EnableTeltanex == newPathSources[0].EnableTeltanex)
+                if (oldPathSources.Length != 0 && oldPathSources.Length == newPathSources.Length && oldPathSources[0].EnableTeltanex == newPathSources[0].EnableTeltanex
+                    && this._recorderByPathSource[oldPathSources[0]] == recorder)
                     return;  // already set
                 // The recorder's elements are replaced first. Old mappings are then cleared before
                 // new ones are set, so elements that appear in both blocks end up mapped to this
@@ -119,7 +120,8 @@ namespace RehearseMode
 
                 // Release the old assignments.
                 foreach (var _ps in oldPathSources)
-                    this._recorderByPathSource[_ps] = null;
+                    if (this._recorderByPathSource[_ps] == recorder)
+                        this._recorderByPathSource[_ps] = null;
 
                 // Make the new assignments.
                 foreach (var _ps in newPathSources)
