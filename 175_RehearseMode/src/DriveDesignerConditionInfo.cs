@@ -73,6 +73,7 @@ namespace RehearseMode
 		{
 			XmlFileManagerConditionInfo.windowHeader += OnRecordersChanged;
 			AddLegends(GetLegends().ToArray());
+			FindRecorder();
 		}
 
 		private static FunctionId CreateFunctionId(int recorderNumber)
