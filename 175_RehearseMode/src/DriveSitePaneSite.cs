@@ -66,9 +66,9 @@ public sealed class DriveSitePaneSite : AssignerFunction
         {
             lock( validNumbers )
             {
-                // Returns the live list, not a copy; the lock covers only returning the reference,
-                // so callers enumerate it unlocked.
-                return validNumbers;
+                // Returns a copy taken under the lock, so callers can enumerate it while the list
+                // is updated.
+                return validNumbers.ToList();
             }
         }
     }
