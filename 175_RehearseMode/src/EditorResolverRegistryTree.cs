@@ -26,11 +26,11 @@ namespace RehearseMode
         {
             get
             {
-                // The lock covers only handing out the reference, not enumeration; callers get the
-                // live list and should not enumerate it during a refill.
+                // A copy is taken under the lock, so callers can enumerate it safely while the
+                // list is refilled.
                 lock (this.recorderNumbers)
                 {
-                    return this.recorderNumbers;
+                    return this.recorderNumbers.ToList();
                 }
             }
         }
