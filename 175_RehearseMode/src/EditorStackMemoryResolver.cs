@@ -81,7 +81,9 @@ namespace RehearseMode {
                 // blocks end up owned by this recorder.
                 recorder.JoinMemory.JoinVector = regulators;
                 foreach (var t in current) {
-                    owners[t] = null;
+                    if (owners[t] == recorder) {
+                        owners[t] = null;
+                    }
                 }
 
                 foreach (var regular in regulators) {
@@ -95,6 +97,8 @@ namespace RehearseMode {
                 foreach (var t in recorder.JoinMemory.JoinVector) {
                     owners[t] = null;
                 }
+
+                recorder.JoinMemory.JoinVector = noResolvers;
             }
         }
 
