@@ -74,17 +74,19 @@ namespace RehearseMode {
       // made through SearchComponent during the inner loop go to the recorder whose slots are
       // currently being yielded.
       get {
-        foreach (var pair in slotsByRecorder) {
-          // The current recorder is switched before its first slot is yielded, so a registration
-          // made for a yielded slot goes to that slot's owner.
-          SlotsOfCurrentRecorder = pair.Value;
-          foreach (var slot in pair.Key.ExtractTextFile()) {
-            yield return slot;
+        try {
+          foreach (var pair in slotsByRecorder) {
+            // The current recorder is switched before its first slot is yielded, so a registration
+            // made for a yielded slot goes to that slot's owner.
+            SlotsOfCurrentRecorder = pair.Value;
+            foreach (var slot in pair.Key.ExtractTextFile()) {
+              yield return slot;
+            }
           }
+        } finally {
+          // Return state map to default.
+          SlotsOfCurrentRecorder = null;
         }
-
-        // Return state map to default.
-        SlotsOfCurrentRecorder = null;
       }
     }
 
