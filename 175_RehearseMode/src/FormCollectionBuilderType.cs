@@ -82,7 +82,8 @@ namespace RehearseMode
 				parentName.BuildImage.ViewConnection = newMethods;
 				// Inputs are freed before the new ones are claimed, so inputs in both blocks end
 				// up owned by this recorder.
-				foreach (var method in oldMethods) containerSet[method] = null;
+				foreach (var method in oldMethods)
+					if (ReferenceEquals(containerSet[method], parentName)) containerSet[method] = null;
 				foreach (var method in newMethods) containerSet[method] = parentName;
 			}
 		}
