@@ -109,9 +109,12 @@ namespace RehearseMode
                 // set port unbind
                 foreach (StreamConverterSymbolSite module in oldModules)
                 {
-                    // Clears without checking the owner. Clearing a module that another recorder
-                    // now holds also clears that recorder's mapping.
-                    this.moduleRecorders[module] = null;
+                    // Clears only modules this recorder still owns, so another recorder's mapping
+                    // is kept.
+                    if (this.moduleRecorders[module] == recorder)
+                    {
+                        this.moduleRecorders[module] = null;
+                    }
                 }
 
                 // set port bind
