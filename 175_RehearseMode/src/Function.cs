@@ -34,6 +34,9 @@ namespace RehearseMode {
       // Subscribes to attach and detach before the first scan so no change is missed between them.
       OutlineLayoutServerLayout.syncObjectCache   += OnRecorderAttached;
       OutlineLayoutServerLayout.activeManager += OnRecorderDetached;
+      foreach(var recorder in OutlineLayoutServerLayout.DisconnectAspect) {
+        recorder.handlerDisposed += OnRehearseModeChanged;
+      }
       ScanRecorders();
     }
 
