@@ -52,6 +52,7 @@ namespace RehearseMode
             UpdateInputValidity();
             DirectoryEventArgsPaneSite.sessionPosition += OnRecorderAttached;
             DirectoryEventArgsPaneSite.idInstance += OnRecorderDetached;
+            applyStateChanges = true;
         }
 
         /// <summary>
