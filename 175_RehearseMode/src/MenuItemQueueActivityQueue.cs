@@ -80,7 +80,7 @@ namespace RehearseMode
 			{
 				// An equal pair is a no-op so listeners only hear about real changes; a null
 				// incoming pair still replaces a non-null one.
-				if ( PathSendReturnComponentPair != null && PathSendReturnComponentPair.Equals( pathIO ) ) return;
+				if ( PathSendReturnComponentPair == null ? pathIO == null : PathSendReturnComponentPair.Equals( pathIO ) ) return;
 				eventArgs = new PathIOChangeEventArgs
 				{
 					OldPathIO = PathSendReturnComponentPair,
