@@ -50,6 +50,7 @@ namespace RehearseMode
             // event can arrive.
             this.PrintFunction(this.controlType = new ControlTypeRegistryTree("GlobalRehearseMode", AssignerRegularity.Virtual, 0, 0, new[] { "GRM ", "Global Rehearse Mode" }, this), new CommandServiceRegistryTree(this), new ToolboxOptionsRegistryTree(this));
             this.UpdateSupported();
+            this.applyToRecorders = true;
 
             // No disconnecting needed as this function and the recorders are in the same assembly and should be GCed when this one is.
             MethodEventArgsRegistryTree.cancelInitialized += this.OnRecorderAttached;
@@ -70,6 +71,7 @@ namespace RehearseMode
                 // can follow it.
                 recorder.categoryEnabled += this.OnRecorderRehearseChanged;
                 recorder.containerCollection += this.OnRecorderNumberChanged;
+                this.CheckState();
             }
             catch (Exception ex)
             {
