@@ -16,6 +16,7 @@ namespace RehearseMode
         public static event EventHandler userDataID;
 
         private static readonly List<PartitionAttributeRegistryTree> partitions = new List<PartitionAttributeRegistryTree>();
+        private static readonly List<MethodEventArgsRegistryTree> owners = new List<MethodEventArgsRegistryTree>();
         /// <summary>
         /// Returns a copy taken under the lock, so callers can enumerate it while other threads add
         /// or remove.
@@ -55,6 +56,7 @@ namespace RehearseMode
             lock (partitions)
             {
                 partitions.Add(partition);
+                owners.Add(this);
                 // Subscribed inside the lock so a partition is never in the list without its
                 // handler attached.
                 partition.containerCollection += OnChannelCountChanged;
@@ -70,10 +72,15 @@ namespace RehearseMode
         {
             lock (partitions)
             {
-                // Removing a partition that was never added still runs both lines and raises both
+                // Removing a partition that was never added changes nothing but still raises both
                 // events.
-                partition.containerCollection -= OnChannelCountChanged;
-                partitions.Remove(partition);
+                int index = partitions.IndexOf(partition);
+                if (index >= 0)
+                {
+                    partition.containerCollection -= owners[index].OnChannelCountChanged;
+                    partitions.RemoveAt(index);
+                    owners.RemoveAt(index);
+                }
             }
 
             OnPartitionRemoved(partition);
