@@ -40,6 +40,11 @@ namespace RehearseMode {
     private readonly object syncRoot = new object();
 
     /// <summary>
+    /// Synchronization object that keeps one deconfigure/configure sequence from interleaving with another.
+    /// </summary>
+    private readonly object reconfigureRoot = new object();
+
+    /// <summary>
     /// Creates a new instance of this class.
     /// </summary>
     /// <param name="framework">
@@ -287,8 +292,10 @@ namespace RehearseMode {
     private void Reconfigure() {
       // Deconfigure must run first so that every slot is switched off before the new configuration
       // enables the ones that apply.
-      Deconfigure();
-      Configure();
+      lock (reconfigureRoot) {
+        Deconfigure();
+        Configure();
+      }
     }
 
     /// <summary>
