@@ -96,8 +96,9 @@ namespace RehearseMode
 
 		public void ProcessDrive()
 		{
-			if (variableHandle != null)
-				variableHandle(this, EventArgs.Empty);
+			var handler = variableHandle;
+			if (handler != null)
+				handler(this, EventArgs.Empty);
 		}
 	}
 }
