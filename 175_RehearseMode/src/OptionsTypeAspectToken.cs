@@ -89,9 +89,9 @@ namespace RehearseMode
             {
                 lock (this.previousVersion)
                 {
-                    // Returns the live list itself; the lock covers only the reference read, not
-                    // later enumeration.
-                    return this.previousVersion;
+                    // Returns a copy taken under the lock, so later rebuilds do not affect
+                    // enumeration.
+                    return this.previousVersion.ToList();
                 }
             }
         }
