@@ -58,6 +58,11 @@ namespace RehearseMode
         {
             Singleton<RecorderRoutingManager>.Instance.RecorderNameChanged += OnRecorderNameChanged;
             Singleton<RecorderRoutingManager>.Instance.PerChannelBlockCountChanged += OnPerChannelBlockCountChanged;
+            var operationContext = OperationContext.Current;
+            if (operationContext != null && operationContext.InstanceContext != null)
+            {
+                operationContext.InstanceContext.Closed += OnInstanceContextClosed;
+            }
 
             routabilityMonitor = new ActivatorScopeDriveConverter(this);
             routabilityMonitor.colorEnabled += OnRoutabilityChanged;
@@ -176,6 +181,12 @@ namespace RehearseMode
                 return;
             }
             MakeAnnouncement(recorderRoutingServiceCallback => recorderRoutingServiceCallback.HandleChannelCountPerBlockChanged(e.IntValue));
+        }
+
+        private void OnInstanceContextClosed(object sender, EventArgs e)
+        {
+            Singleton<RecorderRoutingManager>.Instance.RecorderNameChanged -= OnRecorderNameChanged;
+            Singleton<RecorderRoutingManager>.Instance.PerChannelBlockCountChanged -= OnPerChannelBlockCountChanged;
         }
 
         private void OnRecorderNameChanged(object sender,
