@@ -31,6 +31,10 @@ namespace RehearseMode {
         /// slot handlers never run while it is held.
         /// </summary>
         private readonly object configurationLock = new object();
+        /// <summary>
+        /// Serialises Reconfigure so one teardown and rebuild completes before the next starts.
+        /// </summary>
+        private readonly object reconfigureLock = new object();
 
         internal OutlineEventArgsPaneSite(ControlPaneSite services) {
             this.services = services;
@@ -95,7 +99,7 @@ namespace RehearseMode {
             lock (configurationLock) {
                 // A rebuild is needed only if a changed slot partition is one the current
                 // configuration uses.
-                if (partitions.Distinct().Any(Configuration.DisconnectServer.RebuildNode)) {
+                if (Configuration == null || partitions.Distinct().Any(Configuration.DisconnectServer.RebuildNode)) {
                     affected = true;
                 }
             }
@@ -191,8 +195,10 @@ namespace RehearseMode {
         /// those of rehearsing recorders.
         /// </summary>
         private void Reconfigure() {
-            Deconfigure();
-            Configure();
+            lock (reconfigureLock) {
+                Deconfigure();
+                Configure();
+            }
         }
 
         private void Configure() {
