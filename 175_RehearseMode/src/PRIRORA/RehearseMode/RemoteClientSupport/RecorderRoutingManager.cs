@@ -286,6 +286,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
 						if (channelBlockOwners[channelBlockId] == newOwnerRecorderHostId)
 						{
 							channelBlockOwners[channelBlockId] = RecorderHostId.None;
+							SetUnsavedData();
 							// An empty name means the block went back to no owner. If the same
 							// block is in the new set, the entry is overwritten with the recorder
 							// name further down.
@@ -321,6 +322,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
 					// No name is recorded here for a real owner; the single name entry is added
 					// after the lock, once the owning recorder is found.
 					channelBlockOwners[channelBlockId] = newOwnerRecorderHostId;
+					SetUnsavedData();
 					if (newOwnerRecorderHostId == RecorderHostId.None)
 					{
 						changedIndicies[channelBlockId] = string.Empty;
@@ -334,9 +336,12 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
 				if (recorder != null)
 				{
 					// Only the first requested block is stored on the recorder. An empty array
-					// yields 0, and the name is then keyed under 0.
+					// yields 0, and no name is then raised for it.
 					recorder.ChannelBlockId = channelBlockIds.FirstOrDefault(); // Recorders only support one channel block id
-					changedIndicies[recorder.ChannelBlockId] = recorder.Name;
+					if (IsValidChannelBlockId(recorder.ChannelBlockId))
+					{
+						changedIndicies[recorder.ChannelBlockId] = recorder.Name;
+					}
 				}
 				else
 				{
@@ -522,6 +527,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
 
         void IProjectItem.ClearUnsavedDataFlag()
         {
+            unsavedData = false;
         }
 
         void IProjectItem.Save(out ProjectItemMemento projectItemMemento)
