@@ -27,7 +27,7 @@ namespace PRIRORA.RehearseMode.RemoteClientSupport
         /// <summary>
         /// Gets the numbers that are valid.
         /// </summary>
-        public IEnumerable<int> Numbers { get { lock (numbers) return numbers; } }
+        public IEnumerable<int> Numbers { get { lock (numbers) return numbers.ToList(); } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ValidRecorderNumbersAssignerFunction"/> class.
