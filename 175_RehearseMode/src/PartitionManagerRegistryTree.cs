@@ -106,10 +106,11 @@ namespace RehearseMode
         public PartitionManagerRegistryTree(int recorderNumber)
             : base(CreateFunctionId(recorderNumber), DisplayAs.LED, LedValueEventArgs.Off, InputValidity.None, OutputValidity.None, DisplayUnits.None, LedColourType.GreenOnAmberOff)
         {
-            // Binding waits for the recorder set to change, so until then the function has no
-            // recorder and presses do nothing.
+            // Binding happens now against the current recorder set, and again whenever that set
+            // changes.
             MethodEventArgsRegistryTree.userDataID += this.OnRecordersChanged;
             this.AddLegends(this.GetLegends().ToArray());
+            this.BindToRecorder();
         }
 
         /// <summary>
