@@ -22,13 +22,14 @@ namespace RehearseMode
             CreateFunctionId(slotNumber), DisplayAs.Switch, LedValueEventArgs.Off)
         {
             // Every change to the recorder list re-runs the lookup, so the binding follows
-            // recorders as they appear, vanish or renumber. No lookup runs here, so the switch
-            // stays unbound until the first change.
+            // recorders as they appear, vanish or renumber. One lookup also runs here, once the
+            // legends exist, so a recorder already present is bound at once.
             MenuItemTableConditionSet.activeOutput += OnRecordersChanged;
 
             // Two legends: the bare slot number, then the slot number with the recorder name in
             // brackets when one is bound, e.g. "3" and "3 (Main)".
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static FunctionId CreateFunctionId(int slotNumber)
