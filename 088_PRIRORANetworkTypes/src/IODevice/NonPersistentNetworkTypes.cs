@@ -494,13 +494,13 @@ namespace PRIRORA.NetworkTypes.IODevice
         }
 
         /// <summary>
-        /// The lock covers only the return of the reference; enumeration happens outside it, so
-        /// adding types while a serializer enumerates the set can throw.
+        /// Returns a copy of the set taken under the lock, so later enumeration does not touch
+        /// the live set.
         /// </summary>
         public static IEnumerable<Type> GetKnownTypes()
         {
             lock (s_knownTypes)
-                return (IEnumerable<Type>) s_knownTypes;
+                return new List<Type>(s_knownTypes);
         }
 
         private static readonly HashSet<Type> s_knownTypes = new HashSet<Type>
@@ -572,9 +572,8 @@ namespace PRIRORA.NetworkTypes.IODevice
         public bool? HostHasRx { get; set; }
 
         /// <summary>
-        /// A null Classification on this instance is not compared at all, so an unclassified
-        /// instance can equal a classified one while the reverse comparison is false. Names and IDs
-        /// are compared ordinally.
+        /// A null Classification matches only another null Classification, so the comparison is
+        /// symmetric. Names and IDs are compared ordinally.
         /// </summary>
         public virtual bool Equals(DeviceSettings other)
         {
@@ -592,6 +591,8 @@ namespace PRIRORA.NetworkTypes.IODevice
                 }
                 else
                     return false;
+            else if (other.Classification != null)
+                return false;
 
             return string.Equals(this.Name, other.Name, StringComparison.Ordinal) &&
                    string.Equals(this.Id, other.Id, StringComparison.Ordinal) && this.Index == other.Index &&
