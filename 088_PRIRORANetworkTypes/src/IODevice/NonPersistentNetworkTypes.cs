@@ -121,8 +121,8 @@ namespace PRIRORA.NetworkTypes.IODevice
         }
 
         /// <summary>
-        /// Private constructor kept for the serializers, which fill the get-only properties
-        /// themselves.
+        /// Private constructor kept for the serializers, which fill the properties through their
+        /// private setters.
         /// </summary>
         private SdpDeviceInformation()
         {
@@ -130,39 +130,39 @@ namespace PRIRORA.NetworkTypes.IODevice
 
         [DataMember]
         [ProtoMember(1)]
-        public string Name { get; } = string.Empty;
+        public string Name { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(2)]
-        public string SessionInformation { get; } = string.Empty;
+        public string SessionInformation { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(3)]
-        public string SessionAddress { get; } = string.Empty;
+        public string SessionAddress { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(4)]
-        public string SessionId { get; } = string.Empty;
+        public string SessionId { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(5)]
-        public ushort SessionNumChannels { get; }
+        public ushort SessionNumChannels { get; private set; }
 
         [DataMember]
         [ProtoMember(6)]
-        public uint SessionSampleRate { get; }
+        public uint SessionSampleRate { get; private set; }
 
         [DataMember]
         [ProtoMember(7)]
-        public string SessionClockDomain { get; } = string.Empty;
+        public string SessionClockDomain { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(8)]
-        public string PrimaryDestinationAddress { get; } = string.Empty;
+        public string PrimaryDestinationAddress { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(9)]
-        public string SecondaryDestinationAddress { get; } = string.Empty;
+        public string SecondaryDestinationAddress { get; private set; } = string.Empty;
     }
 
     [DataContract]
@@ -178,7 +178,7 @@ namespace PRIRORA.NetworkTypes.IODevice
 
         [DataMember]
         [ProtoMember(1)]
-        public List<Tuple<int, SdpDeviceInformation>> SdpDeviceInformationValue { get; }
+        public List<Tuple<int, SdpDeviceInformation>> SdpDeviceInformationValue { get; private set; }
 
         /// <summary>
         /// Keeps the caller's list reference; each tuple pairs an integer with one stream
