@@ -35,7 +35,7 @@ namespace PRIRORA.NetworkTypes
             var clone = base.Clone() as JellyfishGraphPrepareEventArgs;
 
             clone.NodeInfoList = new List<NodeInfo>(NumNodes);
-            NodeInfoList.ForEach(item => clone.NodeInfoList.Add((NodeInfo)item.Clone()));
+            NodeInfoList?.ForEach(item => clone.NodeInfoList.Add((NodeInfo)item.Clone()));
 
             return clone;
         }
