@@ -105,9 +105,7 @@ namespace PRIRORA.NetworkTypes.MiscAssignerArgs
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder("");
-            // Output has an opening quote and then regularity, regular and index, with no closing
-            // quote.
-            sb.Append("\" ").Append(Regularity).Append(" ").Append(Regular).Append(" ").Append(Index);
+            sb.Append("\"").Append(DisplayName).Append("\" ").Append(Regularity).Append(" ").Append(Regular).Append(" ").Append(Index);
             return sb.ToString();
         }
 
