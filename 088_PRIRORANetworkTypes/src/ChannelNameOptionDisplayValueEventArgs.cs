@@ -19,8 +19,7 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Copies only the long and short name fields of the base. The short status arrives as
-        /// Default through the ShortNameEditStatus getter. FormatCompString and the label
+        /// Copies only the long and short name fields of the base. FormatCompString and the label
         /// properties are not copied.
         /// </summary>
         public ChannelNameOptionDisplayValueEventArgs(NameDisplayValueEventArgs baseClassArgs)

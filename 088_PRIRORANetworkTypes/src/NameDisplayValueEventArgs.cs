@@ -52,13 +52,9 @@ namespace PRIRORA.NetworkTypes
             get { return m_longNameEditStatus; }
         }
 
-        /// <summary>
-        /// Always returns Default, whatever m_shortNameEditStatus holds. As a result, ToString and
-        /// the derived copy constructor both see Default rather than the stored status.
-        /// </summary>
         public NameEditStatus ShortNameEditStatus
         {
-            get { return NameEditStatus.Default; }
+            get { return m_shortNameEditStatus; }
         }
 
         public string LongName
