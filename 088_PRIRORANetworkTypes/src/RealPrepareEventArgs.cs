@@ -60,13 +60,13 @@ namespace PRIRORA.NetworkTypes
         [DataMember, ProtoMember(4)]
         public ScaleType MappingScale { get; set; }
 
-        [DataMember, ProtoMember(5)]
+        [DataMember, ProtoMember(5, IsRequired = true)]
         public double AccelerateBelow { get; set; }
 
-        [DataMember, ProtoMember(6)]
+        [DataMember, ProtoMember(6, IsRequired = true)]
         public double AccelerateAbove { get; set; }
 
-        [DataMember, ProtoMember(7)]
+        [DataMember, ProtoMember(7, IsRequired = true)]
         public double TravelMultiplier { get; set; }
 
         [DataMember, ProtoMember(8)]
@@ -81,10 +81,10 @@ namespace PRIRORA.NetworkTypes
         [DataMember, ProtoMember(11)]
         public bool TopDownVerticalTravel { get; set; }
 
-        [DataMember, ProtoMember(12)]
+        [DataMember, ProtoMember(12, IsRequired = true)]
         public double Skew { get; set; }
 
-        [DataMember, ProtoMember(13)]
+        [DataMember, ProtoMember(13, IsRequired = true)]
         public double NullValue { get; set; }
 
         [DataMember, ProtoMember(14)]
