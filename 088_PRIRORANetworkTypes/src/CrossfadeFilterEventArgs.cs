@@ -255,7 +255,7 @@ namespace PRIRORA.NetworkTypes
          {
             // The cast truncates toward zero and does not round. The conversion is unchecked, so a
             // value above about 327.67 s wraps into a wrong short rather than throwing.
-            m_startTimeCentiseconds = (short)(value * 100.0);
+            m_startTimeCentiseconds = (short)(double)((decimal)value * 100m);
          }
       }
 
@@ -267,7 +267,7 @@ namespace PRIRORA.NetworkTypes
          }
          set
          {
-            m_durationCentiseconds = (short)(value * 100.0);
+            m_durationCentiseconds = (short)(double)((decimal)value * 100m);
          }
       }
 
@@ -279,7 +279,7 @@ namespace PRIRORA.NetworkTypes
          }
          set
          {
-            m_switchAtCentiseconds = (short)(value * 100.0);
+            m_switchAtCentiseconds = (short)(double)((decimal)value * 100m);
          }
       }
       #endregion Other current uses
