@@ -75,6 +75,34 @@ namespace PRIRORA.Tests.NetworkTypes
         }
 
         [Fact]
+        public void An_sdp_device_list_round_trips_through_the_DataContract_serializer_by_its_known_types()
+        {
+            var serializer = new DataContractSerializer(typeof(ValueEventArgs));
+            var devices = new List<System.Tuple<int, SdpDeviceInformation>>
+            {
+                System.Tuple.Create(3, new SdpDeviceInformation("Stagebox", "", "239.1.2.3", "17", 8, 48000, "", "", ""))
+            };
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, new SdpDeviceListValueEventArgs(devices));
+                stream.Position = 0;
+                var copy = Assert.IsType<SdpDeviceListValueEventArgs>(serializer.ReadObject(stream));
+                var device = Assert.Single(copy.SdpDeviceInformationValue);
+                Assert.Equal(3, device.Item1);
+                Assert.Equal("Stagebox", device.Item2.Name);
+                Assert.Equal(48000u, device.Item2.SessionSampleRate);
+            }
+        }
+
+        [Fact]
+        public void A_real_prepare_keeps_zero_thresholds_multiplier_skew_and_null_value_through_protobuf()
+        {
+            var copy = RoundTrip(new RealPrepareEventArgs { AccelerateBelow = 0, AccelerateAbove = 0, TravelMultiplier = 0, Skew = 0, NullValue = 0 });
+            Assert.Equal(new[] { 0.0, 0.0, 0.0, 0.0, 0.0 },
+                new[] { copy.AccelerateBelow, copy.AccelerateAbove, copy.TravelMultiplier, copy.Skew, copy.NullValue });
+        }
+
+        [Fact]
         public void A_path_presets_filters_value_stored_with_a_show_is_a_known_type()
         {
             var serializer = new DataContractSerializer(typeof(ValueEventArgs));
