@@ -787,11 +787,11 @@ namespace PRIRORA.NetworkTypes.IODevice
 
         public override int GetHashCode()
         {
-            // Throws when the device array is null, although Equals accepts a null array.
             var hash = this.IndexInRange.GetHashCode() ^ this.Redundancy.GetHashCode();
 
-            foreach (var deviceSetting in this.m_devicesSettings)
-                hash ^= deviceSetting.GetHashCode();
+            if (this.m_devicesSettings != null)
+                foreach (var deviceSetting in this.m_devicesSettings)
+                    hash ^= deviceSetting.GetHashCode();
 
             return hash;
         }
