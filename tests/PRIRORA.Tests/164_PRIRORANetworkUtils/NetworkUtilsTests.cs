@@ -56,5 +56,34 @@ namespace PRIRORA.Tests.NetworkUtils
         {
             Assert.Throws<InvalidOperationException>(() => new NetworkAdapters().GetAdapterConfig(NetAdapterId.Lan));
         }
+
+        [Fact]
+        public void AnEarlierSubscriberGetsTheAvailabilityEventOnlyOnce()
+        {
+            var config = new AdapterConfig(NetAdapterId.DantePrimary);
+            ((IAdapterChangeReceiver)config).HardwareSettingsChanged(new HwSettings
+            {
+                ConfigManagerErrCode = ConfigManagerErrorCode.DeviceOk,
+                Availability = DeviceAvailablity.RunningOrFullPower,
+            });
+            int firstCalls = 0;
+            config.AvailabilityChanged += (s, e) => firstCalls++;
+            config.AvailabilityChanged += (s, e) => { };
+
+            Assert.Equal(1, firstCalls);
+        }
+
+        [Fact]
+        public void AnUnreadableMaskOfAHigherPriorityAdapterIsNoSubnetClash()
+        {
+            var config = new AdapterConfig(NetAdapterId.DanteSecondary);
+            ((IAdapterChangeReceiver)config).IpSettingsChanged(new IpSettings("192.168.1.10") { IpEnabled = true, NetMask = "255.255.255.0" });
+            var validation = new AdapterSubnetValidation(config);
+
+            validation.PriorityAdapterIpSettingsChanged(NetAdapterId.DantePrimary,
+                new IpSettings("10.0.0.10") { IpEnabled = true, NetMask = "255.255.x.0" });
+
+            Assert.False(validation.IpSubnetIsClashing);
+        }
     }
 }
