@@ -132,6 +132,24 @@ namespace PRIRORA.Tests.NetworkUtilsPlatform
             Assert.Null(utils.LoadIpSettings());
         }
 
+        [Fact]
+        public void SettingsThatCannotBeWrittenAreNotReportedAsSaved()
+        {
+            var id = UseConfigDir("nic");
+            // A folder in the settings file's place keeps the file from being written.
+            Directory.CreateDirectory(SettingsFile(id));
+            try
+            {
+                var settings = new IpSettings("10.1.2.3") { NetMask = "255.255.0.0" };
+
+                Assert.Null(new SettingsRestoreUtils(id, "Connectivity").SaveIpSettings(settings));
+            }
+            finally
+            {
+                Directory.Delete(SettingsFile(id));
+            }
+        }
+
         internal static string UseConfigDir(string prefix)
         {
             ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
