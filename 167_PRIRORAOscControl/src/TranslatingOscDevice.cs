@@ -429,16 +429,16 @@ namespace PRIRORA.OscControl
 
         private void ReregisterCallbacks()
         {
-            // These fields are assigned in the constructor body, after the base constructor runs.
-            // They can still be null if this is reached from the base constructor.
-            var oldCallbacks = m_oscCallbacks?.GetCopy();
-            if (oldCallbacks == null || m_parameterSettingsById == null)
-            {
-                return;
-            }
-
             lock (m_lock)
             {
+                // These fields are assigned in the constructor body, after the base constructor runs.
+                // They can still be null if this is reached from the base constructor.
+                var oldCallbacks = m_oscCallbacks?.GetCopy();
+                if (oldCallbacks == null || m_parameterSettingsById == null)
+                {
+                    return;
+                }
+
                 m_oscCallbacks.Clear();
                 // Only IDs that still have settings get their callbacks back. Callbacks for any
                 // other ID are dropped.
