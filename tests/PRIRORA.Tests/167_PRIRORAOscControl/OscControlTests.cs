@@ -55,6 +55,40 @@ namespace PRIRORA.Tests.OscControl
         }
 
         [Fact]
+        public void ADeviceSetBackToAllLocalInterfacesStillReceives()
+        {
+            Assert.True(s_initialised.Value);
+            var port = FreeUdpPort();
+            var id = new DeviceParameterId(ParameterType.StringParameter, 1);
+            using (var device = new TranslatingOscDevice("Loopback", "127.0.0.1", port, port))
+            {
+                device.AddParameterSettings(new StringParameterSettings(id, "/test/name", null));
+                device.SetEnabled(true);
+                var received = new ManualResetEventSlim();
+                device.AddHandlerForParameter(id, m => received.Set(), out _);
+
+                device.SetLocalIpAddress(IPAddress.Loopback);
+                device.SetLocalIpAddress(null);
+
+                Assert.True(device.SendMessage(id, "hello"));
+                Assert.True(received.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void AParameterLeftOutOfAReplacingLinkGetsItsOwnArgument()
+        {
+            var a = new DeviceParameterId(ParameterType.Real, 1);
+            var b = new DeviceParameterId(ParameterType.Real, 2);
+            var c = new DeviceParameterId(ParameterType.Real, 3);
+            var registry = new ParameterLinkRegistry();
+            registry.AddOrReplaceLink(new ParameterLink(b, c));
+            registry.AddOrReplaceLink(new ParameterLink(a, b));
+
+            Assert.Equal(new object[] { 0.5f }, Receive(new OscAddressCallback("/c", c, registry), new OscMessage("/c", 0.5f)));
+        }
+
+        [Fact]
         public void AHandlerGetsTheFirstArgumentOfAPlainParameter()
         {
             var callback = new OscAddressCallback("/fader", new DeviceParameterId(ParameterType.Real, 1), new ParameterLinkRegistry());
