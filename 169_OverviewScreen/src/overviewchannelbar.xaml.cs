@@ -252,14 +252,17 @@ namespace OverviewScreen
             // unchanged.
             if (DataContext is GroupEventArgsDriveConverter channelBarViewModel)
             {
+                if (ChannelBarViewModel != null)
+                    ChannelBarViewModel.DSPDeallocated.BoolLedStateChanged -= DSPDeallocated_BoolLedStateChanged;
                 ChannelBarViewModel = channelBarViewModel;
-                // A new handler is added on each DataContext change and is never removed, so
-                // earlier view models keep calling into this bar.
-                ChannelBarViewModel.DSPDeallocated.BoolLedStateChanged += (o, args) => UpdateDspDeallocatedControlVisibility();
+                // The handler is removed from the previous view model before it is added here.
+                ChannelBarViewModel.DSPDeallocated.BoolLedStateChanged += DSPDeallocated_BoolLedStateChanged;
 
                 UpdateDspDeallocatedControlVisibility();
             }
         }
+
+        private void DSPDeallocated_BoolLedStateChanged(object sender, System.EventArgs e) => UpdateDspDeallocatedControlVisibility();
 
         private void UpdateDspDeallocatedControlVisibility()
         {
