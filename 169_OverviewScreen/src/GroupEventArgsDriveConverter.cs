@@ -299,6 +299,7 @@ namespace OverviewScreen
                     // between makes the handler run twice per change. LoadedCommand and
                     // UnloadedCommand should therefore stay paired one to one.
                     currentDataContext.OverviewScreenControlsLinkMode.ValueChanged += this.CurrentDataContext_ValueChanged;
+                    this.PathLinkMode = currentDataContext.OverviewScreenControlsLinkMode.Value;
                 }
             }
         }
@@ -328,8 +329,8 @@ namespace OverviewScreen
             ContextTableDriveConverter currentDataContext = System.Windows.Application.Current.MainWindow?.DataContext as ContextTableDriveConverter;
             if(currentDataContext!=null)
             {
-                // PathLinkMode is only updated here, when the screen's link mode changes. Loading
-                // alone does not copy the current value into it.
+                // PathLinkMode is read on load and again here, when the screen's link mode
+                // changes.
                 this.PathLinkMode = currentDataContext.OverviewScreenControlsLinkMode.Value;
             }
         }
