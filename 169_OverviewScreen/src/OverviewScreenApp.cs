@@ -250,8 +250,8 @@ namespace OverviewScreen
                 element =>
                 {
                     var displayer = new OverviewDialogDisplay();
-                    DialogClient.CreateClient(ComponentType.OverviewScreen, displayer);
                     displayer.DialogStatusChange += OnDialogStatusChange;
+                    DialogClient.CreateClient(ComponentType.OverviewScreen, displayer);
                 }));
 
             section.AddLast(CreateInitElement(
