@@ -618,12 +618,21 @@ namespace OverviewScreen
                         ? this.channelTileRows.Where(p => p.Value == 3).Select(p => p.Key).ToList()
                         : this.channelTileRows.Where(p => p.Value != 3).Select(p => p.Key).ToList();
 
-                // This assumes at least one tile in the chosen list, with matching metadata. First
-                // and the [0] index throw otherwise. The bank count of the first tile is used for
-                // every tile.
-                var numberOfBanksPerLayer =
-                    this.layerMetadata.First(layer => layer.TileId == layerTileIds[0].Item1).Banks
-                        .Count;
+                // The bank count of the first tile is used for every tile. Without a tile in the
+                // chosen list, or without its metadata yet, the slots are emptied.
+                var firstTileLayer = this.layerMetadata != null && layerTileIds.Count > 0
+                    ? this.layerMetadata.FirstOrDefault(layer => layer.TileId == layerTileIds[0].Item1)
+                    : null;
+                if (firstTileLayer == null || firstTileLayer.Banks.Count == 0)
+                {
+                    Banks.Take(this.numberOfBanksToFit).ForEach(b =>
+                    {
+                        b.ShouldBankBeHiddenWhenNotVisible = false;
+                        b.EnableIconAndAddCommand("");
+                    });
+                    return;
+                }
+                var numberOfBanksPerLayer = firstTileLayer.Banks.Count;
 
                 var numberOfTileConfigs = layerTileIds.Count;
 
@@ -746,19 +755,25 @@ namespace OverviewScreen
             var numberOfTileConfigs = layerTileIds.Count;
             var totalNumberOfOutputs = 0;
 
-            var numberOfBanksPerLayer =
-                this.layerMetadata.First(layer => layer.TileId == layerTileIds[0].Item1).Banks
-                    .Count;
+            // Without a tile in the chosen list, or without its metadata yet, the maximum stays.
+            var firstTileLayer = this.layerMetadata != null && numberOfTileConfigs > 0
+                ? this.layerMetadata.FirstOrDefault(layer => layer.TileId == layerTileIds[0].Item1)
+                : null;
+            if (firstTileLayer == null)
+            {
+                return;
+            }
+            var numberOfBanksPerLayer = firstTileLayer.Banks.Count;
 
             if (this.wrapVertical)
             {
                 // While wrapping, the total is rounded out to whole rows of the grid. Example: 4
-                // per row, 6 tiles and 5 banks per layer give (6 + 6 % 4) * 5 = 40 outputs, so 40
+                // per row, 6 tiles and 5 banks per layer give (6 + 2) * 5 = 40 outputs, so 40
                 // / 20 gives 2 pages. Without wrapping, 6 tiles give 6 * 5 = 30 outputs, so 2
                 // pages.
                 totalNumberOfOutputs = (numberOfBanksPerRow > numberOfTileConfigs
                                            ? numberOfBanksPerRow
-                                           : numberOfTileConfigs + numberOfTileConfigs % numberOfBanksPerRow) *
+                                           : numberOfTileConfigs + (numberOfBanksPerRow - numberOfTileConfigs % numberOfBanksPerRow) % numberOfBanksPerRow) *
                                        numberOfBanksPerLayer;
             }
             else
