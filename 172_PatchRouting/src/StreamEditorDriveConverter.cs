@@ -14,8 +14,9 @@ namespace PatchRouting
             new SeverityTraceSource("PatchRoutingCsvDataArrayExtension");
 
         /// <summary>
-        /// Finds the block with the given header. Start is the row after the header, clamped to the
-        /// last row. End is the row before the next header, or the last row when no header follows.
+        /// Finds the block with the given header. Start is the row after the header, past the last
+        /// row when the header is last. End is the row before the next header, or the last row when
+        /// no header follows.
         /// For example, with rows [Information], a, b, [PatchData] the result is start 1 and end 2.
         /// </summary>
         internal static bool AddCommand(this CsvDataArray data, string blockName, out ushort blockStart, out ushort blockEnd)
@@ -32,7 +33,7 @@ namespace PatchRouting
                     if (UpdateStub(row[0], blockName))
                     {
                         // information block starts on the next line
-                        blockStart = (ushort)Math.Min(h + 1, data.NumRows - 1);
+                        blockStart = (ushort)(h + 1);
                         found = true;
                     }
                 }
@@ -41,7 +42,7 @@ namespace PatchRouting
                     if (UpdateStub(row[0]))
                     {
                         // reached the next block
-                        blockEnd = (ushort)Math.Max(h - 1, blockStart);
+                        blockEnd = (ushort)(h - 1);
                         break;
                     }
                 }
