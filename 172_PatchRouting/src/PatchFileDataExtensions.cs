@@ -30,10 +30,9 @@ namespace PatchRouting
                     // Find the start of the specified Section.
                     if (PatchFileSections.IsSection(row[0], sectionName))
                     {
-                        // The start is clamped to the last row, so a tag on the final row gives
-                        // startRow equal to that tag row. For example, with 5 rows and the tag at
-                        // row 4, startRow is 4.
-                        startRow = (ushort)System.Math.Min(rowIndex + 1, csvData.NumRows - 1);
+                        // A tag on the final row gives startRow past the data, so the section is
+                        // empty. For example, with 5 rows and the tag at row 4, startRow is 5.
+                        startRow = (ushort)(rowIndex + 1);
                         found = true;
                     }
                 }
@@ -41,7 +40,7 @@ namespace PatchRouting
                 {
                     // Find the start of any subsequent Section.
                     // Note that other tags (eg. standard config) will also be found.
-                    endRow = (ushort)System.Math.Max(rowIndex - 1, startRow);
+                    endRow = (ushort)(rowIndex - 1);
                     break;
                 }
 
