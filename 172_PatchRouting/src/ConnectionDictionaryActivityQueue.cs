@@ -27,9 +27,9 @@ namespace PatchRouting
                 {
                     if (ActionManagerActivityQueue.ClearStore(data[0], sectionName))
                     {
-                        // A section header on the last row gives firstRow as that header row
-                        // itself, not past the end.
-                        firstRow = (ushort)Math.Min(index + 1, csv.NumRows - 1);       // index + 1 is the first data element as long as its within data length, because there
+                        // A section header on the last row gives firstRow past the end, so the
+                        // section is empty.
+                        firstRow = (ushort)(index + 1);       // index + 1 is the first data element as long as its within data length, because there
                                                                         // will be a title
                         found = true;
                     }
@@ -39,9 +39,9 @@ namespace PatchRouting
                     // The next section header of any name ends this section.
                     if (ActionManagerActivityQueue.ClearStore(data[0]))
                     {
-                        // The row before the next header ends the section, but never before
-                        // firstRow.
-                        lastRow = (ushort)Math.Max(index - 1, firstRow);
+                        // The row before the next header ends the section; right after the
+                        // section's own header that is below firstRow, an empty section.
+                        lastRow = (ushort)(index - 1);
                         break;
                     }
                 }
