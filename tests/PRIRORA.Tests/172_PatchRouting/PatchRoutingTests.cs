@@ -138,5 +138,57 @@ namespace PRIRORA.Tests.PatchRouting
                 Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn2.Address, ChannelInput.Address, "test");
             }
         }
+
+        /// <summary>
+        /// Applies the imported patch list (source, destination pairs, in file order) as the importer
+        /// does, through PatchRouting's route applier.
+        /// </summary>
+        private static void ApplyPatches(params Address[][] patches)
+        {
+            Assembly patchRouting = typeof(PRIRORA.PatchRouting.PatchRoutingImporter).Assembly;
+            Type pairType = patchRouting.GetType("PatchRouting.WindowQueueDriveConverter", true);
+            var pairs = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(pairType));
+            foreach (Address[] patch in patches)
+                pairs.Add(Activator.CreateInstance(pairType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { patch[0], patch[1] }, null));
+            object applier = Activator.CreateInstance(patchRouting.GetType("PatchRouting.TemplateInvokerDriveConverter", true), true);
+            applier.GetType().GetMethod("CheckComponent").Invoke(applier, new object[] { pairs });
+        }
+
+        [Fact]
+        public void ImportedChannelClearedByALaterRowEndsUnpatchedThoughAnEarlierRowRoutesIt()
+        {
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn2, ChannelInput));
+            try
+            {
+                ApplyPatches(new[] { RoutingFixture.HereIn1.Address, ChannelInput.Address },
+                             new[] { Address.FullyMasked, ChannelInput.Address });
+
+                Assert.Empty(RouteDatabase.Instance.GetRoutesToOrFrom(ChannelInput.Address));
+            }
+            finally
+            {
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn1.Address, ChannelInput.Address, "test");
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn2.Address, ChannelInput.Address, "test");
+            }
+        }
+
+        [Fact]
+        public void ImportedChannelKeepsItsRouteWhenALaterRowNamesItsSourceAfterAnEarlierRowNamesAnother()
+        {
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn2, ChannelInput));
+            try
+            {
+                ApplyPatches(new[] { RoutingFixture.HereIn1.Address, ChannelInput.Address },
+                             new[] { RoutingFixture.HereIn2.Address, ChannelInput.Address });
+
+                Assert.NotNull(RouteDatabase.Instance.GetRoute(RoutingFixture.HereIn2.Address, ChannelInput.Address));
+                Assert.Null(RouteDatabase.Instance.GetRoute(RoutingFixture.HereIn1.Address, ChannelInput.Address));
+            }
+            finally
+            {
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn1.Address, ChannelInput.Address, "test");
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn2.Address, ChannelInput.Address, "test");
+            }
+        }
     }
 }
