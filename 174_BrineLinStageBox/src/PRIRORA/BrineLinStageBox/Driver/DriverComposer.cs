@@ -158,9 +158,8 @@ namespace BrineLinStageBox.Driver
 			helper.message = message;
 
 			// Assumes the message holds a channel block for every input index; a shorter
-			// ChannelBlocks array would throw. Unlike BuildIOParameters, this has no null check on
-			// the input collection.
-			GetDeviceIOCollection(SubHostId.Audio).Inputs.ForEach(helper.ProcessInput);
+			// ChannelBlocks array would throw.
+			GetDeviceIOCollection(SubHostId.Audio)?.Inputs.ForEach(helper.ProcessInput);
 		}
 
 		private void BuildInputParameters(DeviceIO deviceIO, int index)
