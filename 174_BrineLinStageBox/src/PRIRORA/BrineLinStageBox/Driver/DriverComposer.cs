@@ -413,6 +413,7 @@ namespace BrineLinStageBox.Driver
 		private object lastReceivedValue;
 		private ulong lastRequestedTicks;
 		private object requestedValue;
+		private readonly object sync = new object();
 		
 		private short ToDeviceValue(object value)
 		{
@@ -498,6 +499,10 @@ namespace BrineLinStageBox.Driver
 				// is sent only when the timer fires.
 				updateTask = Task.Delay(UpdateDelayMilliseconds).ContinueWith(OnUpdateDelayElapsed);
 			}
+			else if (HasPendingRequest)
+			{
+				lastRequestedTicks = lastSentTicks;
+			}
 		}
 
 		public void MarkReceived(object value)
@@ -512,11 +517,14 @@ namespace BrineLinStageBox.Driver
 		/// </summary>
 		bool IConMonValueManager.RequestSetState(object value, bool notify, bool deferWhileBusy)
 		{
-			lastRequestedTicks = EnvironmentEx.TickCount64;
-			requestedValue = value;
-			if (!deferWhileBusy || updateTask == null || updateTask.IsCompleted)
+			lock (sync)
 			{
-				SendIfChanged();
+				lastRequestedTicks = EnvironmentEx.TickCount64;
+				requestedValue = value;
+				if (!deferWhileBusy || updateTask == null || updateTask.IsCompleted)
+				{
+					SendIfChanged();
+				}
 			}
 			return true;
 		}
@@ -535,7 +543,10 @@ namespace BrineLinStageBox.Driver
 
 		private void OnUpdateDelayElapsed(Task task)
 		{
-			SendIfChanged();
+			lock (sync)
+			{
+				SendIfChanged();
+			}
 		}
 	}
 }
