@@ -371,10 +371,9 @@ namespace BrineLinStageBox.Driver
 		#endregion
 
 		/// <summary>
-		/// A request is pending while it is newer than the last send; a send taken from that
-		/// request clears it, because the send stamps a later tick.
+		/// A request is pending until a send carries it, or until it turns out to need no send.
 		/// </summary>
-		private bool HasPendingRequest => lastRequestedTicks > lastSentTicks;
+		private bool HasPendingRequest => requestPending;
 		private bool HasSent => lastSentTicks > 0ul;
 		private bool HasReceived => lastReceivedTicks > 0ul;
 
@@ -411,7 +410,7 @@ namespace BrineLinStageBox.Driver
 		private object lastSentValue;
 		private ulong lastReceivedTicks;
 		private object lastReceivedValue;
-		private ulong lastRequestedTicks;
+		private bool requestPending;
 		private object requestedValue;
 		private readonly object sync = new object();
 		
@@ -494,6 +493,7 @@ namespace BrineLinStageBox.Driver
 
 				lastSentValue = newValue;
 				lastSentTicks = EnvironmentEx.TickCount64;
+				requestPending = false;
 				
 				// Re-checks after the delay. A deferred request made while this timer was running
 				// is sent only when the timer fires.
@@ -501,7 +501,7 @@ namespace BrineLinStageBox.Driver
 			}
 			else if (HasPendingRequest)
 			{
-				lastRequestedTicks = lastSentTicks;
+				requestPending = false;
 			}
 		}
 
@@ -519,7 +519,7 @@ namespace BrineLinStageBox.Driver
 		{
 			lock (sync)
 			{
-				lastRequestedTicks = EnvironmentEx.TickCount64;
+				requestPending = true;
 				requestedValue = value;
 				if (!deferWhileBusy || updateTask == null || updateTask.IsCompleted)
 				{
