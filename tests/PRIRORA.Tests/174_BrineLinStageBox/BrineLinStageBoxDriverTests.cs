@@ -7,6 +7,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Control;
 using Xunit;
 
 namespace PRIRORA.Tests.BrineLinStageBoxDriver
@@ -92,6 +93,36 @@ namespace PRIRORA.Tests.BrineLinStageBoxDriver
             Assert.Equal(false, Parameter(driver, 2, "Pad").Value);
             Assert.Equal(false, Parameter(driver, 2, "PhantomPower").Value);
             driver.Dispose();
+        }
+
+        private static UnitChangeMessage Message(byte micPad)
+        {
+            var blocks = Enumerable.Range(0, 8).Select(i => Block(20, 0, micPad)).ToArray();
+            return (UnitChangeMessage)Activator.CreateInstance(typeof(UnitChangeMessage), BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new object[] { (ushort)8, blocks, 0u, new ushort[0], (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 }, null);
+        }
+
+        [Fact]
+        public void ARequestForTheValueTheUnitAlreadyHoldsLeavesLaterUnitChangesApplied()
+        {
+            var driver = IntegratedDriver(74);
+            ((IMessageProcessor)driver).ProcessUnitChangeMessage(Message(1));
+            var pad = ((ISupportsConMonValueManager)Parameter(driver, 0, "Pad")).ConMonValueManager;
+
+            // Nothing needs sending, so nothing is left waiting to go out.
+            Assert.True(pad.RequestSetState(true, false, false));
+
+            Assert.True(pad.ShouldApplyReceivedState(false));
+            driver.Dispose();
+        }
+
+        [Fact]
+        public void AUnitChangeThatArrivesAfterTheDriverIsDisposedIsIgnored()
+        {
+            var driver = IntegratedDriver(75);
+            driver.Dispose();
+
+            ((IMessageProcessor)driver).ProcessUnitChangeMessage(Message(1));
         }
     }
 }
