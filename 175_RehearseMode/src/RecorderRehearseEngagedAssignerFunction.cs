@@ -87,10 +87,11 @@ namespace RehearseMode
             : base(CreateFunctionId(recorderNumber), DisplayAs.DisplayAsString, LedValueEventArgs.Off,
             InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
-            // The lookup is driven by the recorder-list change event, so until that event fires
-            // the slot has no recorder and the legend is only the number.
+            // The recorder is looked up once the legends exist, and again whenever the recorder
+            // list changes, so a recorder already present is bound at once.
             ProjectTypeSymbolSite.valuesPosition += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static FunctionId CreateFunctionId(int recorderNumber)
