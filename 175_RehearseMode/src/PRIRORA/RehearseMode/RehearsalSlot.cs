@@ -64,16 +64,14 @@ namespace PRIRORA.RehearseMode
             }
         }
         /// <summary>
-        /// Does nothing when the new pair equals the current one. Setting null when the current
-        /// pair is already null still raises the event, because the equality check needs a non-null
-        /// current pair.
+        /// Does nothing when the new pair equals the current one, null on null included.
         /// </summary>
         public void SetPathSendReturnComponentPair(PathId pathId, PairedIO pairedIO)
         {
             PathIOChangeEventArgs eventArgs;
             lock (syncRoot)
             {
-                if (PathSendReturnComponentPair != null && PathSendReturnComponentPair.Equals(pairedIO))
+                if (PathSendReturnComponentPair == null ? pairedIO == null : PathSendReturnComponentPair.Equals(pairedIO))
                 {
                     return;
                 }
