@@ -120,6 +120,23 @@ namespace PRIRORA.Tests.RehearseMode
         }
 
         [Fact]
+        public void A_recorder_slot_switch_made_after_its_recorder_is_bound_to_it_at_once()
+        {
+            _ = Function;
+            var recorder = NewRecorder(49);
+            try
+            {
+                var type = typeof(Recorder).Assembly.GetType("RehearseMode.RecorderRehearseEngagedAssignerFunction");
+                var slot = Activator.CreateInstance(type, 49);
+                Assert.Same(recorder, type.GetProperty("AssociatedRecorder").GetValue(slot));
+            }
+            finally
+            {
+                recorder.Dispose();
+            }
+        }
+
+        [Fact]
         public void The_switch_follows_the_recorders_and_takes_no_input_without_a_numbered_recorder()
         {
             _ = Function;
