@@ -125,6 +125,23 @@ namespace PRIRORA.Tests.RehearseMode
         }
 
         [Fact]
+        public void A_change_of_channel_block_ownership_leaves_the_project_item_with_unsaved_data()
+        {
+            IProjectItem item = Manager.Value;
+            var host = new RecorderHostId(AssignerRegularity.PerConsole, 0x175, 2);
+            item.ClearUnsavedDataFlag();
+            try
+            {
+                Manager.Value.SetChannelBlocksOwnership(new[] { 2 }, host);
+                Assert.True(item.UnsavedData());
+            }
+            finally
+            {
+                Manager.Value.SetChannelBlocksOwnership(new int[0], host);
+            }
+        }
+
+        [Fact]
         public void The_routability_monitor_lists_the_selected_recorders_routes_only()
         {
             WithSelectedRecorder((service, send, record, playback, ret) =>
