@@ -134,7 +134,17 @@ namespace PRIRORA.PriroraRugOsc.Comms
                 return;
             }
             foreach (var handler in handlers)
-                handler(message);
+            {
+                // A handler that throws does not end the receive loop.
+                try
+                {
+                    handler(message);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceWarning(ex.ToString());
+                }
+            }
         }
     }
 
