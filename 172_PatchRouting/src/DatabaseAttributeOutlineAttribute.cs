@@ -87,15 +87,14 @@ namespace PatchRouting
         public string[] OpenCondition => new[] { DeviceType };
 
         /// <summary>
-        /// No separator is added here, while TryParseChannelId splits on a space. An id carrying a
-        /// prefix round-trips only if ToDescription ends with a space, for example
-        /// "RX_UNCOMPENSATED 5".
+        /// A space separates the prefix from the number, as TryParseChannelId splits on a space,
+        /// for example "RX_UNCOMPENSATED 5".
         /// </summary>
         private string BuildChannelId(int channelNumber, SubHostId subHost, SubHostId defaultSubHost)
         {
             string subHostDesc = defaultSubHost == subHost ? string.Empty : subHost.ToDescription();
             StringBuilder builder = new StringBuilder();
-            if (!string.IsNullOrEmpty(subHostDesc)) builder.Append(subHostDesc);
+            if (!string.IsNullOrEmpty(subHostDesc)) builder.Append(subHostDesc).Append(' ');
             builder.Append(channelNumber);
 
             return builder.ToString();
