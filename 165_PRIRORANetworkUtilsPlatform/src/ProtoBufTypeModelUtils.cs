@@ -176,6 +176,14 @@ namespace PRIRORA.NetworkUtils.Platform
         {
             int freeTag = 1;
 
+            foreach (var field in metaType.GetFields())
+            {
+                if (field.FieldNumber > freeTag)
+                {
+                    freeTag = field.FieldNumber;
+                }
+            }
+
             foreach (var subtype in metaType.GetSubtypes())
             {
                 // Only the highest field number matters; gaps between lower tags are not reused.
@@ -185,7 +193,7 @@ namespace PRIRORA.NetworkUtils.Platform
                 }
             }
 
-            // Returns one past the highest tag, or 2 when there are no subtypes, since freeTag
+            // Returns one past the highest tag, or 2 when there are no subtypes or fields, since freeTag
             // starts at 1.
             return freeTag + 1;
         }
