@@ -187,6 +187,8 @@ namespace PRIRORA.NetworkUtils.Platform
 			var ourNm = IpAddressUtils.IpAddressStrToHexWord(ourSettings.NetMask);
 			var otherIp = IpAddressUtils.IpAddressStrToHexWord(theirIpSettings.IpAddr);
 			var otherNm = IpAddressUtils.IpAddressStrToHexWord(theirIpSettings.NetMask);
+			// An unreadable mask reads as 0, which would match every network
+			if (ourNm == 0 || otherNm == 0) return false;
 
 			var mask = Math.Min(ourNm, otherNm);
 			var ourNetId = ourIp & mask;
