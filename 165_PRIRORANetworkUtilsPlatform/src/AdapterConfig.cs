@@ -385,9 +385,9 @@ namespace PRIRORA.NetworkUtils.Platform
 					lock (m_hwChangeLock)
 					{
 						// Only identity fields are copied. Availability, error codes and media
-						// state stay at their defaults until the settings watcher delivers a full
+						// state keep their last values until the settings watcher delivers a full
 						// HwSettings through UpdateHwSettings.
-						m_currentHwSettings = new HwSettings()
+						m_currentHwSettings = new HwSettings(m_currentHwSettings)
 							                      {
 								                      NetConnectionId = hwSettings.NetConnectionId,
 								                      Description     = hwSettings.Description,
