@@ -169,7 +169,7 @@ namespace PRIRORA.NetworkUtils
 
         string GetGatewayAddressesStr(NetworkInterface iface)
         {
-            GatewayIPAddressInformationCollection gws = iface.GetIPProperties().GatewayAddresses;
+            var gws = iface.GetIPProperties().GatewayAddresses.Where(g => g.Address.AddressFamily == AddressFamily.InterNetwork);
             var sb = new StringBuilder();
             foreach (GatewayIPAddressInformation gw in gws)
             {
