@@ -108,8 +108,7 @@ namespace PRIRORA.NetworkUtils
             {
                 var ourIpSettings = m_adapterConfig.CurrentIpSettings;
                 s_trace.TraceEvent(TraceEventType.Verbose, 0, $"UpdateClashStatus called for {Id} with address {ourIpSettings.IpAddr}");
-                // While this adapter has no address or only loopback, the status is left unchanged
-                // rather than cleared.
+                // While this adapter has no address or only loopback, the status is cleared.
                 if (!ourIpSettings.IpAddr.Equals("0.0.0.0") && !ourIpSettings.IpAddr.Equals(IPAddress.Loopback.ToString()))
                 {
                     foreach (var id_ipSettings in m_higherPriorityAdapterIpInfos)
@@ -133,6 +132,8 @@ namespace PRIRORA.NetworkUtils
                     // are known.
                     SetSubnetClashingStatus(false, null, null);
                 }
+                else
+                    SetSubnetClashingStatus(false, null, null);
             }
             catch (Exception e)
             {
