@@ -85,7 +85,7 @@ namespace PRIRORA.NetworkUtils
 
         /// <summary>
         /// Returns null, and writes nothing, when the settings fail validation; a write error is
-        /// logged but the memento is still returned.
+        /// logged and null is returned.
         /// </summary>
         public Memento SaveIpSettings( IpSettings settings )
         {
@@ -101,6 +101,7 @@ namespace PRIRORA.NetworkUtils
                 catch (Exception ex)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "SaveIpSettings: failed to save {0}: {1}", m_id, ex);
+                    return null;
                 }
             }
             else
