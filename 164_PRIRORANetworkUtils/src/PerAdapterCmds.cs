@@ -64,9 +64,8 @@ namespace PRIRORA.NetworkUtils
             if (arg.GetValueForArgument("dnsaddrs", out dnsArg))
             {
                 Console.WriteLine("Setting DNS addresses {0}", dnsArg);
-                // Addresses are split on single spaces, so two spaces in a row produce an empty
-                // entry.
-                m_config.SetFixedDns(dnsArg.Split(' '), false);
+                // Empty entries from repeated spaces are dropped, e.g. "a  b" yields two items.
+                m_config.SetFixedDns(dnsArg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), false);
             }
             else // No address given, clear the dns
             {
