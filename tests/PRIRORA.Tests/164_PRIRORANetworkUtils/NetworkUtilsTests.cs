@@ -85,5 +85,20 @@ namespace PRIRORA.Tests.NetworkUtils
 
             Assert.False(validation.IpSubnetIsClashing);
         }
+
+        [Fact]
+        public void AnAdapterThatLosesItsAddressNoLongerClashes()
+        {
+            var config = new AdapterConfig(NetAdapterId.DanteSecondary);
+            ((IAdapterChangeReceiver)config).IpSettingsChanged(new IpSettings("192.168.1.10") { IpEnabled = true, NetMask = "255.255.255.0" });
+            var validation = new AdapterSubnetValidation(config);
+            validation.PriorityAdapterIpSettingsChanged(NetAdapterId.DantePrimary,
+                new IpSettings("192.168.1.20") { IpEnabled = true, NetMask = "255.255.255.0" });
+            Assert.True(validation.IpSubnetIsClashing);
+
+            ((IAdapterChangeReceiver)config).IpSettingsChanged(new IpSettings("0.0.0.0") { IpEnabled = true, NetMask = "255.255.255.0" });
+
+            Assert.False(validation.IpSubnetIsClashing);
+        }
     }
 }
