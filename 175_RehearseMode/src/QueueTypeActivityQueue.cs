@@ -77,7 +77,7 @@ namespace RehearseMode {
 		}
 
 		/// <summary>
-		/// Frees the ownership entries but leaves the recorder's own slot array as it was.
+		/// Frees the ownership entries and empties the recorder's own slot array.
 		/// </summary>
 		private void ReleaseSlots(Recorder recorder) {
 			PriroraAssert.Assert(recorder != null, "recorder is null.");
@@ -86,6 +86,7 @@ namespace RehearseMode {
 					PriroraAssert.Assert(recorderBySlot[slot] == recorder, "m_recorderBySlot[slot] not equal to recorder.");
 					recorderBySlot[slot] = null;
 				}
+				recorder.ClearStore.ClosePartition = noSlots;
 			}
 		}
 
