@@ -121,7 +121,17 @@ namespace RehearseMode
         {
             foreach (Recorder recorder in PartitionResolverGroupAttribute.ShowTreeNode)
             {
-                AssignInterfaces(recorder);
+                try
+                {
+                    AssignInterfaces(recorder);
+                }
+                catch (Exception x)
+                {
+                    ((TraceSource)RehearsalEnvironment.Trace).TraceEvent(TraceEventType.Error,
+                                                                             0,
+                                                                             "Error reassigning interfaces of recorder: {0}.",
+                                                                             x.Message);
+                }
             }
         }
 
@@ -162,10 +172,10 @@ namespace RehearseMode
         {
             lock (syncRoot)
             {
-                // The recorder's allocation itself is left in place; only the reverse map is
-                // cleared.
+                // The reverse map is cleared and the recorder's allocation is emptied.
                 foreach (var group in recorder.CloseFile.AllocateXmlFile)
                     interfaceUsers[group] = null;
+                recorder.CloseFile.AllocateXmlFile = noInterfaces;
             }
         }
 
@@ -183,7 +193,7 @@ namespace RehearseMode
             // Recorder n gets the slice that starts at (n-1) times the count. For example,
             // recorder 3 with 32 interfaces each starts at position 64. A number beyond the last
             // whole slice makes Array.Copy throw ArgumentException, which is caught and traced by
-            // the handlers, though not on the ReassignAll path.
+            // the handlers and by ReassignAll.
             var startIndex = (recorderNumber - 1) * InterfacesPerRecorder;
             var groups = new RehearseInterface[InterfacesPerRecorder];
             Array.Copy(allInterfaces, startIndex, groups, 0, InterfacesPerRecorder);
