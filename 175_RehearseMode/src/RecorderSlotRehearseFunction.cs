@@ -20,6 +20,7 @@ namespace RehearseMode
             // e.g. "3", until a match gives "3 (name)".
             AddLegends(GetLegends().ToArray());
                 //show the outputs even though the device hasn't been enabled
+            FindRecorder();
         }
 
         public const string FunctionName = "RecorderSlotRehearseEngaged";
