@@ -236,7 +236,7 @@ namespace RehearseMode
             {
                 lock (validNumbers)
                 {
-                    return validNumbers;
+                    return validNumbers.ToList();
                 }
             }
         }
@@ -268,6 +268,7 @@ namespace RehearseMode
                 new GenericFunction.StubStack(this),
                 new GenericFunction.DeploymentScope(this));
             UpdateAvailability();
+            applyToRecorders = true;
             OutlineLayoutServerLayout.syncObjectCache += new EventHandler<ControlTypeServerLayout>(HandleRecorderAttached);
             OutlineLayoutServerLayout.activeManager += new EventHandler<ControlTypeServerLayout>(HandleRecorderDetached);
         }
@@ -281,6 +282,7 @@ namespace RehearseMode
                 PageStreamServerLayout recorder = e.LoadPage;
                 recorder.handlerDisposed += new EventHandler<PRIRORA.NetworkTypes.BoolValueEventArgs>(HandleRehearseChanged);
                 recorder.outputLength += new EventHandler<PRIRORA.NetworkTypes.IntValueEventArgs>(HandleSlotChanged);
+                UpdateState();
             }
             catch (Exception ex)
             {
