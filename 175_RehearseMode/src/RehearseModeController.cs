@@ -90,11 +90,12 @@ namespace RehearseMode
                 // disposed.
                 lock (syncRoot)
                 {
+                    var newConfiguration = new PackageEventArgsGroupAttribute(client);
                     if (PathsConfiguration != null)
                     {
                         PathsConfiguration.Dispose();
                     }
-                    PathsConfiguration = new PackageEventArgsGroupAttribute(client);
+                    PathsConfiguration = newConfiguration;
                 }
             }
             catch (Exception x)
