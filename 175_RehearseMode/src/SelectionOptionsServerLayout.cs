@@ -288,6 +288,12 @@ namespace RehearseMode
             // writes into owners.
             this.UpdateStepDivisor(editorTable);
 
+            foreach (var item in OutlineLayoutServerLayout.DisconnectAspect)
+            {
+                item.outputLength +=
+                    this.OnRecorderNumberChanged;
+            }
+
             OutlineLayoutServerLayout.syncObjectCache +=
                 this
                     .OnRecorderAttached;
@@ -361,9 +367,11 @@ namespace RehearseMode
                     recorder.InsertSymbol.UncheckMethod;
                 var text = this.GetSelections(recorder.ExitActivator);
                 // A renumber is skipped when the recorder already holds a non-empty bank of the
-                // same length starting at the same pool index, since that is the same bank.
+                // same length starting at the same pool index and still owns it, since that is the
+                // same bank.
                 if (array.Length > 0 && array.Length == text.Length &&
-                    array[0].DisableWindow == text[0].DisableWindow)
+                    array[0].DisableWindow == text[0].DisableWindow &&
+                    array.All(s => this.owners[s] == recorder))
                 {
                     return;
                 }
