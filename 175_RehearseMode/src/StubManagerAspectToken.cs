@@ -22,7 +22,8 @@ namespace RehearseMode
         
         /// <summary>
         /// Cleared only while SetValueSilently pushes a value derived from the recorders, so
-        /// UpdateHardware does not write that value back to every recorder.
+        /// UpdateHardware does not write that value back to every recorder. It is false until the
+        /// constructor ends, so the initial value is not pushed.
         /// </summary>
         private bool applyToClients;
         
@@ -46,6 +47,9 @@ namespace RehearseMode
             // shown ever unsubscribes.
             GroupDesignerAspectToken.activeFont += this.OnRecorderAttached;
             GroupDesignerAspectToken.sessionCache += this.OnRecorderDetached;
+
+            // From here on, values set through the assigner reach the recorders.
+            this.applyToClients = true;
         }
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
         private void OnRecorderAttached(object sender, PackageQueueAspectToken e)
