@@ -36,6 +36,8 @@ namespace RehearseMode
             // 1000 is passed as the last argument.
             sessionCache = new MenuLoaderAspectToken<AssignerRegularity>("PathMonitor", EmulatorListAspectToken.activeFont, ShowDevice, 1000);
 
+            ExitXmlFile();
+
             queryID.activeFont += UncheckRegistry;
         }
 
