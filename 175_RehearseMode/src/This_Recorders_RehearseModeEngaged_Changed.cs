@@ -44,12 +44,14 @@ namespace RehearseMode
 		public This_Recorders_RehearseModeEngaged_Changed(int PlaceInRelatedUnit)
 			: base(CreateFunctionId(PlaceInRelatedUnit), DisplayAs.Led, LedValueEventArgs.Off, InputValidity.DoesNotHaveValidity, OutputValidity.HasVariableValidity)
 		{
-			// Linking happens only when this event fires. Until then LinkedRecorder stays null and
-			// input is ignored.
+			// Linking happens once below and again whenever this event fires. While no recorder is
+			// linked, LinkedRecorder stays null and input is ignored.
 			ClearSayRehearseModeDevice.cancelDisposed += new EventHandler(ClearSayRehearseModeDeviceOnClearSayRecordersChanged);
 
 			// No recorder is linked yet at this point, so both legends start as the bare number.
 			AddLegends(GetLegends().ToArray());
+
+			GetRecorderForValueSetter();
 		}
 
 		/// <summary>
