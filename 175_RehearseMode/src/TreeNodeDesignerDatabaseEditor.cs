@@ -21,11 +21,12 @@ namespace RehearseMode
            : base(CreateFunctionId(recorderNumber), DisplayAs.Led,
                   LedValueEventArgs.Off, InputValidity.CannotHandle, OutputValidity.UsesSetValidity, DisplayUnits.None, LedColourType.Toggle)
         {
-            // Subscribing here means a recorder that appears later is picked up; until the list
-            // changes, the recorder stays null.
+            // Subscribing here means a recorder that appears later is picked up; a recorder that
+            // already exists is looked up once below.
             OptionsHelperDatabaseEditor.variableHandle += OnRecordersChanged;
 
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static FunctionId CreateFunctionId(Int32 recorderNumber)
