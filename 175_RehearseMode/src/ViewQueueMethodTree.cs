@@ -90,7 +90,7 @@ namespace RehearseMode
 
                 // The old block is cleared before the new one is claimed, so a part in both ends
                 // up owned by this recorder.
-                foreach (var h in before) recorderByUpstreamPart[h] = null;
+                foreach (var h in before) if (recorderByUpstreamPart[h] == recorder) recorderByUpstreamPart[h] = null;
                 foreach (var g in after) recorderByUpstreamPart[g] = recorder;
             }
         }
