@@ -239,6 +239,10 @@ namespace RehearseMode
             MethodEventArgsRegistryTree.cancelInitialized += this.OnRecorderAttached;
             MethodEventArgsRegistryTree.parentVersion += this.OnRecorderDetached;
 
+            // Recorders attached before this function was built are subscribed here.
+            foreach (var recorder in MethodEventArgsRegistryTree.QuoteOptions)
+                recorder.categoryEnabled += this.OnRehearseModeChanged;
+
             // Sets the initial LED state from the recorders present when the function is built.
             this.UpdateRehearseState();
         }
