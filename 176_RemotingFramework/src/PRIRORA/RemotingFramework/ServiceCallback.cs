@@ -188,7 +188,7 @@ namespace PRIRORA.RemotingFramework
         {
             // Handlers run on a pool thread and may run out of order with respect to rapid state
             // changes; they should read IsSubscribed rather than assume a transition.
-            Task.Run(() =>
+            ThreadPool.QueueUserWorkItem(_ =>
             {
                 try
                 {
