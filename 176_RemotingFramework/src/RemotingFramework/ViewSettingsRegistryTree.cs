@@ -101,9 +101,19 @@ namespace PRIRORA.RemotingFramework
         {
             lock (subscribers)
             {
-                // Removes by the calling client's current operation context, the same value that
-                // Subscribe recorded.
-                subscribers.JoinAspect(OperationContext.Current);
+                // Each call has its own operation context, so the stored context is found by the
+                // calling client's session.
+                string sessionId = OperationContext.Current.SessionId;
+                OperationContext match = null;
+                foreach (OperationContext subscriber in subscribers)
+                {
+                    if (subscriber.SessionId == sessionId)
+                    {
+                        match = subscriber;
+                        break;
+                    }
+                }
+                if (match != null) subscribers.JoinAspect(match);
             }
         }
 
