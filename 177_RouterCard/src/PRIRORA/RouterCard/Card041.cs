@@ -528,13 +528,19 @@ namespace PRIRORA.RouterCard
                 }//End if header id specified signal flows
 
                 var updater = new MemoryUpdatedHandler(this);
-                // The local address of the first change is passed on as a control-memory address.
-                // The return value says whether this card propagated the change.
-                bool isPropagatedByCard = updater.DisposeGroup(memoryWindow, (CardControlMemoryAddresses)(int)localAddressOfFirstChange);
-                // If DisposeGroup throws, this line is skipped and the catch below reports the
-                // change as not propagated.
-                updater.Dispose();
-                return isPropagatedByCard;
+                try
+                {
+                    // The local address of the first change is passed on as a control-memory address.
+                    // The return value says whether this card propagated the change.
+                    bool isPropagatedByCard = updater.DisposeGroup(memoryWindow, (CardControlMemoryAddresses)(int)localAddressOfFirstChange);
+                    return isPropagatedByCard;
+                }
+                finally
+                {
+                    // If DisposeGroup throws, the updater is still disposed and the catch below
+                    // reports the change as not propagated.
+                    updater.Dispose();
+                }
             }//Try
             catch (Exception ex)
             {
