@@ -90,9 +90,15 @@ namespace PRIRORA.RouterCard
             PriroraAssert.Assert(environment != null, "environment != null");
             var ioRegistry = environment.Services.Get<GpiIoRegistry>();
             // If the collection had no input or no output, gpiSource or gpiDest is still null here
-            // and this dereference fails.
-            ioRegistry.Sources.Register(gpiSource, (Domain)gpiSource.NavigateFunction.NetIO);
-            ioRegistry.Dests.Register(gpiDest, (Domain)gpiDest.NavigateFunction.NetIO);
+            // and that side is not registered.
+            if (gpiSource != null)
+            {
+                ioRegistry.Sources.Register(gpiSource, (Domain)gpiSource.NavigateFunction.NetIO);
+            }
+            if (gpiDest != null)
+            {
+                ioRegistry.Dests.Register(gpiDest, (Domain)gpiDest.NavigateFunction.NetIO);
+            }
         }
     }
 }
