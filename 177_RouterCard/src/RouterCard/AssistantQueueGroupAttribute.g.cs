@@ -243,7 +243,7 @@ namespace RouterCard {
             CardDriver[] hostedCards = RouterCard.HostedIOCards;
             CardDriver anios = hostedCards.Length > cardIndex ? hostedCards[cardIndex] : null;
             if (anios == null) {
-                if (!Skip(endOffset - CurrentMemoryOffset))
+                if (CurrentMemoryOffset < endOffset && !Skip(endOffset - CurrentMemoryOffset))
                     return ReadResult.Stop;
             } else
                 while (CurrentMemoryOffset <= lastOffset) {
