@@ -442,7 +442,7 @@ namespace RouterCard
 
 			if (wTopFoe == null)
 			{
-				if (!Skip(endOffset - CurrentMemoryOffset))
+				if (CurrentMemoryOffset < endOffset && !Skip(endOffset - CurrentMemoryOffset))
 				{
 					return ParseState.EndOfData;
 				}
