@@ -371,7 +371,7 @@ namespace RouterCard
 
             if( cardDriver == null)
             {
-                if(!this.SkipWords(endOffset - this.CurrentMemoryOffset))
+                if( this.CurrentMemoryOffset < endOffset && !this.SkipWords(endOffset - this.CurrentMemoryOffset))
                 {
                     return ProcessResult.Stop;
                 }
