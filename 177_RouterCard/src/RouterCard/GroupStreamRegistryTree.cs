@@ -392,7 +392,7 @@ namespace RouterCard
 
             if (card == null)
             {
-                if (!this.Skip((int)endOffset - (int)this.CurrentMemoryOffset))
+                if (this.CurrentMemoryOffset < endOffset && !this.Skip((int)endOffset - (int)this.CurrentMemoryOffset))
                 {
                     return ReadResult.Abort;
                 }
