@@ -329,7 +329,7 @@ namespace RouterCard
             // When no card is hosted at this index, the whole area up to endOffset is skipped in
             // one move.
             if (card == null)
-                return Skip(endOffset - CurrentMemoryOffset) ? ProcessResult.Continue : ProcessResult.Abort;
+                return (CurrentMemoryOffset >= endOffset || Skip(endOffset - CurrentMemoryOffset)) ? ProcessResult.Continue : ProcessResult.Abort;
 
             // The bound is inclusive, so the word at lastOffset is still processed.
             while (CurrentMemoryOffset <= lastOffset)
