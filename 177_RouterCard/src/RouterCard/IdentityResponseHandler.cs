@@ -368,7 +368,7 @@ namespace RouterCard
             if (cardDriver == null)
             {
                 // The card isn't present, so skip its memories
-                if (!Advance(endOffset - CurrentMemoryOffset))
+                if (CurrentMemoryOffset < endOffset && !Advance(endOffset - CurrentMemoryOffset))
                     return ReadStatus.Stop;
             }
             else
