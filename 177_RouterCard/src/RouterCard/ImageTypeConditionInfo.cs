@@ -328,7 +328,7 @@ namespace RouterCard
 
             if (card == null)
             {
-                if (!Advance((int)endOffset - (int)CurrentMemoryOffset))
+                if (CurrentMemoryOffset < endOffset && !Advance((int)endOffset - (int)CurrentMemoryOffset))
                     return ParseResult.Stop;
             }
             else
