@@ -318,7 +318,7 @@ namespace RouterCard
             if (card == null)
             {
                 // With no card, the whole range up to endOffset is skipped in one move.
-                if (!Skip(endOffset - CurrentMemoryOffset))
+                if (CurrentMemoryOffset < endOffset && !Skip(endOffset - CurrentMemoryOffset))
                     return ReadResult.Finished;
             }
             else
