@@ -362,7 +362,7 @@ namespace RouterCard
                             : null);
             if ((driver == null))
             {
-                if ((this.Skip((int)nextMemoryOffset - (int)this.CurrentMemoryOffset) == false))
+                if (((int)this.CurrentMemoryOffset < (int)nextMemoryOffset) && (this.Skip((int)nextMemoryOffset - (int)this.CurrentMemoryOffset) == false))
                 {
                     return ExtractResult.WindowExhausted;
                 }
