@@ -439,7 +439,7 @@ namespace RouterCard
             {
                 // An absent card skips straight to the start of the next section. Here `first`
                 // names the offset after this card's block.
-                if (!Skip((int) first - (int) MemoryOffset ))
+                if ((int) MemoryOffset < (int) first && !Skip((int) first - (int) MemoryOffset ))
                 {
                     return ReadResult.EndOfData;
                 }
