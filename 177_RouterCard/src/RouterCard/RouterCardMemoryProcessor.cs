@@ -338,7 +338,7 @@ namespace RouterCard
             if (ioCard == null)
             {
                 // Move past memory of a missing card
-                return UpdateMemoryWindow(endOffset - CurrentMemoryOffset)
+                return CurrentMemoryOffset >= endOffset || UpdateMemoryWindow(endOffset - CurrentMemoryOffset)
                     ? ProcessMemoryStatus.Done
                     : ProcessMemoryStatus.Corrupt;
             }
