@@ -336,6 +336,8 @@ namespace RouterCard
             {
                 // With no hosted card at this index, the whole block up to the end offset is
                 // skipped in one move.
+                if (CurrentMemoryOffset >= endOffset)
+                    return StepResult.Continue;
                 var size = (uint)(endOffset - CurrentMemoryOffset);
                 if (!Skip((int)size))
                     return StepResult.Stop;
