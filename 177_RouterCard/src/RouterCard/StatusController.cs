@@ -289,7 +289,7 @@ namespace RouterCard
 
             if (card == null)
             {
-                if (Skip(endOffset - CurrentMemoryOffset) == false)
+                if (CurrentMemoryOffset < endOffset && Skip(endOffset - CurrentMemoryOffset) == false)
                     return ProcessResult.Done;
             }
             else
