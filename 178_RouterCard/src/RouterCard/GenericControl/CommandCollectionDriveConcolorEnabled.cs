@@ -224,11 +224,11 @@ namespace RouterCard.GenericControl
 						// A missing HostHasTx value counts as not master.
 						HostIsMasterOfManagedDevice = hostHasTx.HasValue && hostHasTx.Value;
 
-						// The control level follows mastership: Monitor when this host has Tx,
+						// The control level follows mastership: Control when this host has Tx,
 						// None otherwise, so only the master gets a non-None level.
 						card041.AttentionClearAll.NetParameter.Attach(
 							ClearAttentionLedsParameter,
-							HostIsMasterOfManagedDevice ? ControlLevel.Monitor : ControlLevel.None);
+							HostIsMasterOfManagedDevice ? ControlLevel.Control : ControlLevel.None);
 						// Returning here skips the detach below, which runs only when there is no
 						// device, no router card host or no router card.
 						return;
