@@ -156,10 +156,10 @@ namespace Routing.NetworkClient
         private void HandleSubjectResults(Subject subject, IEnumerable<Address> addresses)
         {
             AutoRoutingSubject = subject;
-            // A null subject in the results means no auto-route, and the old addresses are kept.
+            // A null subject in the results means no auto-route, and the old addresses are dropped.
             if (AutoRoutingSubject == null)
             {
-                ShowNoAutoRoute();
+                ClearAddresses();
                 return;
             }
 
@@ -173,7 +173,7 @@ namespace Routing.NetworkClient
             AutoRoutableAddresses = addresses.ToArray();
             if (AutoRoutableAddresses == null || AutoRoutableAddresses.Length == 0)
             {
-                ShowNoAutoRoute();
+                ClearAddresses();
                 return;
             }
 
