@@ -290,7 +290,7 @@ namespace Routing.NetworkClient
         {
             // With addresses null, TriggerInput does nothing until new results arrive.
             AutoRoutableAddresses = null;
-            ShowInvalidSubject();
+            queue.EnqueueTask(ShowInvalidSubject);
         }
         #endregion Query Session Reaction Methods
         #endregion
