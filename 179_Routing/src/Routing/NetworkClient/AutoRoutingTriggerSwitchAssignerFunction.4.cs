@@ -367,6 +367,7 @@ namespace Routing.NetworkClient
 					{
 					// Only the message is traced, not the stack, unlike the connection failure.
 					AutoRoutingTriggerSwitchAssignerFunction.trace.TraceEvent(TraceEventType.Error, 0, $"ProcessInputSubjects: {e.Message}");
+					owner.ClearAutoRoutableAddresses();
 					}
 				}
 
