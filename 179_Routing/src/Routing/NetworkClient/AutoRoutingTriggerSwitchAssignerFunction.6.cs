@@ -326,7 +326,7 @@ namespace Routing.NetworkClient
         void ClearAutoRoutableAddresses()
         {
             AutoRoutableAddresses = null;
-            DisableAutoRouting();
+            taskQueue.EnqueueTask(DisableAutoRouting);
         }
 
         #endregion
