@@ -233,6 +233,7 @@ namespace Routing.NetworkClient
         {
             var subject = AutoRoutingSubject;
             if (subject == null) return;
+            var addresses = AutoRoutableAddresses;
 
             workQueue.EnqueueTask
             (
@@ -258,6 +259,7 @@ namespace Routing.NetworkClient
                             AutoRoutingLongLegend,
                             legendCompactor
                         );
+                        if (!ReferenceEquals(addresses, AutoRoutableAddresses)) return false;
                         SetValidity(true);
                         ReplaceLegends(new[] { AutoRoutingShortLegend, legend }, true);
                         return true;
