@@ -223,6 +223,11 @@ namespace Routing.NetworkClient
 
         bool ShowSubjectLegend(IAutoRouteQueryService service, Subject subject)
         {
+            // Results may have been removed after this task was queued.
+            var addresses = AutoRoutableAddresses;
+            if (addresses == null || addresses.Length == 0)
+                return false;
+
             var subjectName = service.GetSubjectName(subject);
 
             // A null name leaves the current legend and validity as they are; only the error is
@@ -256,11 +261,13 @@ namespace Routing.NetworkClient
         // Queried initial subject and its routable addresses
         private void ProcessSubjectResults(Subject subject, System.Collections.Generic.IEnumerable<Address> addresses)
         {
-            // A null subject marks the output invalid and leaves the previously stored addresses
-            // in place.
+            // A null subject marks the output invalid and clears the previously stored addresses.
             AutoRoutingSubject = subject;
             if (AutoRoutingSubject == null)
+            {
+                AutoRoutableAddresses = null;
                 SetNoAutoRoute();
+            }
             else
                 ProcessRoutableAddresses(addresses);
         }
