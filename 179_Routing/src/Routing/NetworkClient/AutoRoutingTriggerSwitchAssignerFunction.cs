@@ -257,13 +257,16 @@ namespace Routing.NetworkClient
         }
 
         /// <summary>
-        /// Runs on whichever thread calls it, which may be the queue or a callback thread.
+        /// Queued on actionQueue, so it runs in order with EnableAutoRouting whichever thread calls it.
         /// </summary>
         private void DisableAutoRouting()
         {
-            SetValidity(false);
-           
-            ReplaceLegends(noAutoRouteLegends, true);
+            actionQueue.EnqueueTask(() =>
+            {
+                SetValidity(false);
+
+                ReplaceLegends(noAutoRouteLegends, true);
+            });
         }
 
         /// <summary>
