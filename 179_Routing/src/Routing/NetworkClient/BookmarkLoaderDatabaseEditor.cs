@@ -151,6 +151,7 @@ namespace Routing.NetworkClient
 					// Only the message is logged here, unlike the full exception in
 					// ConnectToServices.
 					tracer.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "ProcessInputSubjects: {0}", ex.Message);
+					SetInvalid();
 				}
 			});
 		}
