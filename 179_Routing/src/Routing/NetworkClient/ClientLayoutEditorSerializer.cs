@@ -304,7 +304,7 @@ namespace Routing.NetworkClient
         {
             // Clearing the addresses makes later triggers do nothing until new results arrive.
             this.AutoRoutableAddresses = null;
-            this.DisableAutoRouting();
+            this.queue.EnqueueTask(this.DisableAutoRouting);
         }
     }
 }
