@@ -175,6 +175,7 @@ namespace Routing.NetworkClient
         private void UpdateLegends()
         {
             var subject = AutoRoutingSubject;
+            var routes = AutoRoutes;
 
             if (subject is null)
             {
@@ -207,6 +208,12 @@ namespace Routing.NetworkClient
                 else
                 {
                     legend = LongLegend;
+                }
+
+                // Routes replaced or cleared since this task was queued leave the newer state alone.
+                if (routes is null || ReferenceEquals(routes, AutoRoutes) is false)
+                {
+                    return false;
                 }
 
                 // Validity is set before the legends, matching the order in SetInvalid.
