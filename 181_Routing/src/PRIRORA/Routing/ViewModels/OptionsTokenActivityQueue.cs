@@ -22,11 +22,11 @@ namespace PRIRORA.Routing.ViewModels
 			this.removed = removed;
 			this.factory = factory;
 
-			// A change that only removes items counts as no change, and so does adding exactly the
-			// items that were removed, e.g. added {a} and removed {a}.
+			// A change that only removes items counts as a change; adding exactly the items that
+			// were removed, e.g. added {a} and removed {a}, counts as no change.
 			if (added.Count == 0 && removed.Count > 0)
 			{
-				RepresentsAnyChange = false;
+				RepresentsAnyChange = true;
 			}
 			else if (added.Count == removed.Count && (added.Count == 0 || added.All(removed.Contains)))
 			{
