@@ -205,10 +205,12 @@ namespace PRIRORA.Routing.ViewModels
 					{
 						foreach (RoutingQueryResult removedViewModel in removedViewModels)
 						{
-							// Only the first display name per removed result is removed, matching
-							// what RefreshInResults adds.
-							string s = TraverseTree(removedViewModel).FirstOrDefault();
-							if (s != null) m_resultsStrings[subject].Remove(s);
+							// Every display name of a removed result is removed, matching what
+							// the initial build adds.
+							foreach (string s in TraverseTree(removedViewModel).ToList())
+							{
+								if (s != null) m_resultsStrings[subject].Remove(s);
+							}
 						}
 					}
 				}
