@@ -89,16 +89,16 @@ namespace PRIRORA.Routing.ViewModels
 			PriroraAssert.Assert(result != null);
 			PriroraAssert.Assert(result.Nested != null);
 
-			Func<RoutingQueryResult, int> selectChild;
-			// With uniform children any child represents the level, so the first is taken;
-			// otherwise the child with the most children is followed.
-			if (HasUniformChildren(result))
-				selectChild = item => 0;
-			else
-				selectChild = IndexOfDeepestChild;
-
 			for (int i = 0; i < depth; ++i)
 			{
+				Func<RoutingQueryResult, int> selectChild;
+				// With uniform children any child represents the level, so the first is taken;
+				// otherwise the child with the most children is followed.
+				if (HasUniformChildren(result))
+					selectChild = item => 0;
+				else
+					selectChild = IndexOfDeepestChild;
+
 				// Stops early when no children are left or the chosen child has no list of its
 				// own, returning the levels already collapsed.
 				if (!result.Nested.Any() || result.Nested[selectChild(result)].Nested == null)
