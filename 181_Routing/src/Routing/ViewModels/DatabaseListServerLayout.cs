@@ -397,6 +397,11 @@ namespace Routing.ViewModels
                         // populate lower levels with all first children
                         this.AutoPopulateLists();
                     }
+                    else
+                    {
+                        // rebuild lower levels from the selections still in the new root list
+                        this.DeleteDirectory();
+                    }
 
                     // Snapshot the pending items while still locked; they are selected outside the
                     // lock because setting IsSelected raises RefreshSelections, which takes the
