@@ -195,6 +195,11 @@ namespace Routing.ViewModels
 
 		private void OnDomainListsSelectionsChanged(object sender, EventArgs e)
         {
+            if (!this.Enabled)
+            {
+                return;
+            }
+
             // Clear all selected manual routes.
             this.Selections.ClearLine();
 
