@@ -393,10 +393,9 @@ namespace Routing.ViewModels
             get { return HasFlags(QueryResultFlags.IsRouted); }
             private set
             {
-                if (SetFlags(QueryResultFlags.IsRouted, value)) UncheckReferenceAndTestStream();
-                // SubjectIsRoutedChanged fires on every assignment, even when the flag is
-                // unchanged, including each update from UpdateProperties. Subscribers must
-                // tolerate repeated events.
+                if (!SetFlags(QueryResultFlags.IsRouted, value)) return;
+                UncheckReferenceAndTestStream();
+                // SubjectIsRoutedChanged fires only when the flag has actually changed.
                 var handler = SubjectIsRoutedChanged;
                 if (handler != null) handler(this, EventArgs.Empty);
             }
