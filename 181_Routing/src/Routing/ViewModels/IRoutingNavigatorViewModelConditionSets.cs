@@ -161,10 +161,10 @@ namespace Routing.ViewModels {
 		}
 		private static Int32 SelectChildIndex(RoutingQueryResult result) {
 			RoutingQueryResult current = result;
-			// Keeps descending through the first child while counts stay uniform, writing back
-			// into current.Nested.
+			// Keeps descending through the first child while counts stay uniform, moving current
+			// to that child.
 			while (XyRoutableDomainsFactory.HasUniformNestedCounts(current) && current.Nested.Any()) {
-				current.Nested = current.Nested.First().Nested;
+				current = current.Nested.First();
 			}
 
 			return XyRoutableDomainsFactory.IndexOfMostNested(current.Nested);
