@@ -163,10 +163,9 @@ namespace Routing.ViewModels
         {
             var leafNode = queryResult;
 
-            // Assigning leafNode.Nested also writes through to queryResult, because both names
-            // refer to the same object; the caller's nested list is shortened as a side effect.
+            // Uniform levels are walked down through their first child without changing the tree.
             while (HasUniformNestedCount(leafNode) && leafNode.Nested.Any())
-                leafNode.Nested = leafNode.Nested.First().Nested;
+                leafNode = leafNode.Nested.First();
 
             return IndexOfMostNested(leafNode.Nested);
         }
