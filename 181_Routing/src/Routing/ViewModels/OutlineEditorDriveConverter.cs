@@ -58,11 +58,11 @@ namespace Routing.ViewModels
             mAddedAndSelection = added;
             mRemovedAndSelection = removed;
             mRingIdSelection = ringIdSelection;
-            // A change that only removes items and adds none counts as no change, so a pure
-            // deselection is treated as not needing follow-up work.
+            // A change that only removes items and adds none still counts as a change, so a pure
+            // deselection gets follow-up work.
             if (added.Count == 0 && removed.Count > 0)
             {
-                RepresentsAnyChange = false;
+                RepresentsAnyChange = true;
                 return;
             }
             // The same items added and removed (for example added {A}, removed {A}) cancel out;
