@@ -114,21 +114,20 @@ namespace Routing.ViewModels
             PriroraAssert.Assert(result != null);
             PriroraAssert.Assert(result.Nested != null);
 
-            Func<RoutingQueryResult, int> indexSelector;
-            if (HasUniformNestedCount(result))
-            {
-                indexSelector = node => 0;
-            }
-            else
-            {
-                indexSelector = new Func<RoutingQueryResult, int>(GetFirstEndpointIndex);
-            }
-
-
             // Each step moves one level down. It stops early and returns what it has when there
             // are no children or the chosen child has a null Nested.
             for (int i = 0; i < depth; i++)
             {
+                Func<RoutingQueryResult, int> indexSelector;
+                if (HasUniformNestedCount(result))
+                {
+                    indexSelector = node => 0;
+                }
+                else
+                {
+                    indexSelector = new Func<RoutingQueryResult, int>(GetFirstEndpointIndex);
+                }
+
                 if (!result.Nested.Any() || result.Nested[indexSelector.Invoke(result)].Nested == null)
                 {
                     return result;
@@ -191,9 +190,11 @@ namespace Routing.ViewModels
             RoutingQueryResult iterator = result;
 
             // As long as all nested have the same number of children we continue to dive in.
-            while (HasUniformNestedCount(iterator) && iterator.Nested.Any())
+            while (iterator.Nested != null && iterator.Nested.Any()
+                   && iterator.Nested.All(child => child.Nested != null)
+                   && HasUniformNestedCount(iterator))
             {
-                iterator.Nested = iterator.Nested.First().Nested;
+                iterator = iterator.Nested.First();
             }
 
             // For example, nested counts of 2, 5 and 5 give index 1.
@@ -209,7 +210,7 @@ namespace Routing.ViewModels
             int maxCount = 0;
             for (int i = 0; i < resultArray.Length; ++i)
             {
-                if (resultArray[i].Nested.Count > maxCount)
+                if (resultArray[i].Nested != null && resultArray[i].Nested.Count > maxCount)
                 {
                     maxCount = resultArray[i].Nested.Count;
                     fMaxIndex = i;
