@@ -24,7 +24,8 @@ namespace Routing.ViewModels
 	{
 		private readonly SubjectCollection subjects;
 		private readonly RoutingAssignerArgs.IoStyle ioStyle;
-		private bool updateReceived;
+		private volatile bool updateReceived;
+		private readonly object updateLock = new object();
 		private Address currentSelection;
 		private readonly ushort[] shortAddressParts;
 		private readonly ushort[] longAddressParts;
@@ -119,23 +120,27 @@ namespace Routing.ViewModels
 		/// </summary>
 		private void RunUpdates()
 		{
-			var attempt = 1;
-			while (!updateReceived)
+			lock (updateLock)
 			{
-				Log.TraceEvent(TraceEventType.Information, 0, "Attempting update {0}.", attempt);
-				RoutableDomainsQuery.DeleteToolboxAndTestStream(subjects);
-				// The counter starts at 1 and is pre-incremented, so the loop breaks on the 49th
-				// send with no sleep after it.
-				if (++attempt == 50)
+				updateReceived = false;
+				var attempt = 1;
+				while (!updateReceived)
 				{
-					Log.TraceEvent(TraceEventType.Information, 0, "Update failed");
-					break;
+					Log.TraceEvent(TraceEventType.Information, 0, "Attempting update {0}.", attempt);
+					RoutableDomainsQuery.DeleteToolboxAndTestStream(subjects);
+					// The counter starts at 1 and is pre-incremented, so the loop breaks on the 49th
+					// send with no sleep after it.
+					if (++attempt == 50)
+					{
+						Log.TraceEvent(TraceEventType.Information, 0, "Update failed");
+						break;
+					}
+
+					Thread.Sleep(5000);
 				}
 
-				Thread.Sleep(5000);
+				updateReceived = false;
 			}
-
-			updateReceived = false;
 		}
 
 		private void OnQueryResultsChanged(object sender, EventArgs e)
