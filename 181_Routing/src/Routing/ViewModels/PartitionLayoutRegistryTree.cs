@@ -388,8 +388,8 @@ namespace Routing.ViewModels
 
     /// <summary>
     /// One auto-select step for level urlList. If the helper picks no item from the parent list,
-    /// the levels below the parent are reset. If the picked item has no visible children, only the
-    /// levels below urlList are reset. On success the new list replaces the ref argument so the
+    /// the levels below the parent are reset. If the picked item has no visible children, level
+    /// urlList and the levels below it are reset. On success the new list replaces the ref argument so the
     /// next step descends from it.
     /// </summary>
     private bool UncheckTreeNodeAndTestStream(int urlList, ref ObservableCollection<ToolboxDictionaryRegistryTree> cancelInitialized)
@@ -418,7 +418,7 @@ namespace Routing.ViewModels
 
       if (nodeAndcancelInitialized == null || nodeAndcancelInitialized.Count == 0)
       {
-        ReduceProcessAndTestStream(urlList);
+        ReduceProcessAndTestStream(urlList - 1);
         return false;
       }
 
