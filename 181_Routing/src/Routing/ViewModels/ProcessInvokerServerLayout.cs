@@ -161,10 +161,9 @@ namespace Routing.ViewModels {
 
                 this.AnyIsRoutedToASubject = selected.Any(IsSubjectRouted);
 
-                // MonoSourceSelected is only updated when the target is a source; otherwise it
-                // keeps its last value, and ComputeExhaustiveSubjectRouting still reads it.
-                if (this.TargetQueryResult != null && this.TargetQueryResult.IoStyle == IoStyle.Source)
-                    this.MonoSourceSelected = this.TargetQueryResult.FormatName == "Mono";
+                // MonoSourceSelected is true only when the target is a Mono source; any other
+                // target, or no target, clears it before ComputeExhaustiveSubjectRouting reads it.
+                this.MonoSourceSelected = this.TargetQueryResult != null && this.TargetQueryResult.IoStyle == IoStyle.Source && this.TargetQueryResult.FormatName == "Mono";
 
                 // Must run after TargetQueryResult and MonoSourceSelected are set, since the
                 // computation reads both.
