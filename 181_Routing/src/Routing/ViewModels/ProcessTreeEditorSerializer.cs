@@ -43,8 +43,8 @@ namespace Routing.ViewModels
 		public static void ReplaceBuilder(this PluginResolutionRecord selectionsOperation, Address address) {
 			PriroraAssert.Assert(selectionsOperation != null, "selectionsOperation != null");
 
-			// Acts only when more than two results are selected; two or fewer are left alone.
-			if (selectionsOperation.TargetList.Count(r => r.IsSelected) > 2) { selectionsOperation.PublishSelection(address); }
+			// Acts only when more than one result is selected; a single selection is left alone.
+			if (selectionsOperation.TargetList.Count(r => r.IsSelected) > 1) { selectionsOperation.PublishSelection(address); }
 		}
 
 
