@@ -147,8 +147,8 @@ namespace Routing.ViewModels {
 			}
 
 			private void OnActiveAgentChanged(object sender, EventArgs e) {
-				// This handler is added each time the event fires and is never removed, so
-				// repeated firings attach it more than once.
+				// The handler is removed before being added, so repeated firings attach it only once.
+				this.panel.Router.generatorCountAndcancelInitialized -= OnDeviceOperationStateChanged;
 				this.panel.Router.generatorCountAndcancelInitialized += OnDeviceOperationStateChanged;
 			}
 
