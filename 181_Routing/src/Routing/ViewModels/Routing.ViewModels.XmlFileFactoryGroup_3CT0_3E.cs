@@ -32,9 +32,9 @@ namespace Routing.ViewModels
 			this SelectionChange<RoutingQueryResultViewModel>			change,
 			Address														address)
 		{
-			// Acts only when more than two items are selected; with exactly two nothing is
+			// Acts only when more than one item is selected; with a single selection nothing is
 			// deselected.
-			if(change.TargetList.Count(item=>item.IsSelected) > 2)
+			if(change.TargetList.Count(item=>item.IsSelected) > 1)
 			{
 				change.DeselectOthers(address);
 			}
