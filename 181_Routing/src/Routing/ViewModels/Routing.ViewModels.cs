@@ -138,14 +138,18 @@ namespace Routing.ViewModels
                 foreach (ToolboxDictionaryRegistryTree domain in domains)
                 {
                     if (domain.WrappedQueryResults.First().HasAnyNested)
-                        labelled.Add(labels[index != 0 || labelled.Any() ? ++index : index++]);
+                        labelled.Add(labels[index != 0 || labelled.Any() ? ++index : index]);
 
                     else
                     {
                         // Slot 0 means no leaf has been seen yet, so the first leaf's slot becomes
-                        // the reference and does not advance the label index.
+                        // the reference; it advances the label index only past a label already
+                        // taken by a nested item.
                         if (slot == 0)
+                        {
                             slot = domain.LeastNestedWrappedQueryResult.Address.Slot;
+                            if (labelled.Any()) ++index;
+                        }
 
                         // A leaf item keeps the current label while its slot matches the previous
                         // leaf's slot, and moves to the next label when the slot changes, then
