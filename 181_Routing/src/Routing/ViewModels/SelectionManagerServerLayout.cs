@@ -93,7 +93,13 @@ namespace Routing.ViewModels
 				return new SubjectCollection(this.AddressedSubjects, this.SubjectIoStyle, SubjectStyle.Transit, 0);
             }
 
-			// An empty non-null array throws IndexOutOfRangeException here.
+            // An empty array gives the Empty sentinel, so Enabled is false.
+            if (this.AddressedSubjects.Length == 0)
+            {
+				return SubjectCollection.Empty;
+            }
+
+			// Exactly one subject remains here.
 			return new SubjectCollection(this.AddressedSubjects[0], this.SubjectIoStyle, 0);
         }
 
