@@ -35,7 +35,11 @@ namespace Routing.ViewModels
             // The start point comes from the last wrapper only, but the range is picked from the
             // results of all wrappers.
             var lastResults = wrapped[wrapped.Length - 1].WrappedQueryResults;
-            // First throws if the last wrapper has no result whose subject is routable.
+            // With no result whose subject is routable in the last wrapper, the result set is empty.
+            if (!lastResults.Any(IsSubjectRoutable))
+            {
+                return Enumerable.Empty<RoutingQueryResult>();
+            }
             RoutingQueryResult firstRoutable = lastResults.First(IsSubjectRoutable);
 
             // Materialised once so PickRoutableRange gets a fixed array even if the source changes
