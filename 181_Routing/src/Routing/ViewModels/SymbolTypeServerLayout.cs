@@ -284,7 +284,7 @@ namespace Routing.ViewModels
             // Collapsing again after the update can lengthen or shorten the chain; the array is
             // replaced only when its length differs.
             var collapsed = RoutingQueryResult.Collapse(LeastNestedWrappedQueryResult).ToArray();
-            if (collapsed.Length != queryResults.Length)
+            if (collapseNested && collapsed.Length != queryResults.Length)
                 queryResults = collapsed;
 
             // Children are rebuilt from scratch, so existing child nodes and their selection state
