@@ -206,11 +206,11 @@ namespace Routing.ViewModels {
                             }
                         }
 
-                        // When there are fewer groups than query results, or the query is empty,
-                        // the method returns here. In that case SubjectsAreRouted is not updated
-                        // and no event is raised, but the finally block still writes the Stop
-                        // trace.
-                        if (UnfilteredResults.Count < queryResults.Length || queryResults.Length < 1) {
+                        // When there is no group at this index, there are fewer groups than query
+                        // results, or the query is empty, the method returns here. In that case
+                        // SubjectsAreRouted is not updated and no event is raised, but the finally
+                        // block still writes the Stop trace.
+                        if (UnfilteredResults.Count <= index || UnfilteredResults.Count < queryResults.Length || queryResults.Length < 1) {
                             return;
                         }
                         GroupFactoryRegistryTree.SelectMenu(UnfilteredResults[index]);
