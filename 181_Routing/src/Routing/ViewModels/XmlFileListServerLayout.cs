@@ -122,12 +122,12 @@ namespace Routing.ViewModels
 
 		private void RaiseKeywordsDisposed()
 		{
-			// The null check is made on a local copy, but the invocation reads the field again.
+			// The null check and the invocation both use the same local copy.
 			EventHandler handler = this.keywordsDisposedHandlers;
 			
 			if (handler != null)
 			{
-				this.keywordsDisposedHandlers(this, EventArgs.Empty);
+				handler(this, EventArgs.Empty);
 			}
 		}
 
