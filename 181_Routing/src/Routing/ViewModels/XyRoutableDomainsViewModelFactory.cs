@@ -111,9 +111,9 @@ namespace Routing.ViewModels
             PriroraAssert.Assert(queryResult.Nested != null);
             // With equal counts every child has the same shape, so the first one stands for all of
             // them.
-            var selectChildIndex = HaveEqualNestedCounts(queryResult)
-                ? (Func<RoutingQueryResult, int>)(_ => 0)
-                                       : SelectChildIndex;
+            var selectChildIndex = (Func<RoutingQueryResult, int>)(result => HaveEqualNestedCounts(result)
+                                       ? 0
+                                       : SelectChildIndex(result));
             for (var i = 0; i < depth; i++)
             {
                 // Descent stops early when there are no children or the chosen child has no nested
