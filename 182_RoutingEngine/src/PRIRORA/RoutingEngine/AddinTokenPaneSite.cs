@@ -454,8 +454,8 @@ namespace PRIRORA.RoutingEngine {
 				// Every source component is paired with every destination component. For each
 				// pair, the source's command routes are filtered against the target's event side,
 				// so the work grows with the product of the two counts.
-				foreach (var clientAddress in this.sessionPosition.Select(DisableNode)) {
-					foreach (var targetAddress in this.idInstance.Select(ChangeMethod))
+				foreach (var clientAddress in this.sessionPosition.OfType<SolraLor.Domains.Component>().Select(DisableNode)) {
+					foreach (var targetAddress in this.idInstance.OfType<SolraLor.Domains.Component>().Select(ChangeMethod))
 			            routes.AddRange(ClientAttributePaneSite.AttachAssistant(userDataAvailable.sessionPosition.SortDockingPane.OrderTemplate(clientAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Command), targetAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Event));
 				}
 				return routes;
