@@ -212,9 +212,15 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
         }
 
         /// <summary>
-        /// Event handlers stay subscribed; only the batcher is released.
+        /// Event handlers are unsubscribed and the batcher is released.
         /// </summary>
         public void Dispose() {
+            Router.Instance.RouteStreamer.RegisteredStreamingNode -= OnStreamingNodeRegistered;
+            Router.Instance.RouteStreamer.DeregisteringStreamingNode -= OnStreamingNodeDeregistering;
+            NetManager.Instance.Domains.DomainNetworkStatusChanged -= OnDomainNetworkStatusChanged;
+            NetManager.Instance.Domains.DomainToBeDeregistered -= OnDomainToBeDeregistered;
+            NetManager.Instance.Permissions.PermissionAdjusted -= OnPermissionChanged;
+            NetManager.Instance.Permissions.PermissionToBeDeregistered -= OnPermissionChanged;
             initialiseBatcher.Dispose();
         }
     }
