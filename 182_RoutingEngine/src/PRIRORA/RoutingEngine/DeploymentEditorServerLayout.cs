@@ -218,7 +218,7 @@ namespace PRIRORA.RoutingEngine
 
             // The first use alone sets the feeding context; while the stream is in use a new
             // context is ignored.
-            if (stream.UsageCount == 0)
+            if (boundStream != null && stream.UsageCount == 0)
             {
                 boundStream.ListFile = reference;
             }
