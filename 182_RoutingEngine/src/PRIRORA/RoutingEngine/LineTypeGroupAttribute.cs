@@ -116,9 +116,10 @@ namespace PRIRORA.RoutingEngine
 				if (rxside != null)
 				{
 					var addr = rxside.Rx.SlotNumber;
-					// Result is left unchanged on this path, so it keeps whatever value an earlier
-					// call set.
-					return node.StreamBuilder.AddSelection(ListFunctionAndAttachConnection, SignalSpecifier, connection, addr, rxside);
+					// Result reflects whether the builder returned a stream on this path.
+					extant = node.StreamBuilder.AddSelection(ListFunctionAndAttachConnection, SignalSpecifier, connection, addr, rxside);
+					Result = extant == null ? Result.InsufficientResources : Result.Ok;
+					return extant;
 				}
 			}
 
