@@ -76,9 +76,10 @@ namespace PRIRORA.RoutingEngine {
                 return false;
                 }
 
-            // An inactive stream makes activation fail. The counts raised above are left as they
-            // are in that case.
+            // An inactive stream makes activation fail. The counts raised above are dropped again
+            // in that case.
             if (sessionPosition.Any(FindDockingPane)) {
+                ChangeMethod();
                 return false;
                 }
 
