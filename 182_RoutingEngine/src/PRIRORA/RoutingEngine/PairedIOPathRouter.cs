@@ -211,9 +211,11 @@ namespace PRIRORA.RoutingEngine
             StringBuilder report = new StringBuilder();
             for (int i = 0; i < results.Length; i++)
             {
-                // Each result line is labelled with the source and destination at the same index,
-                // which assumes results is no longer than the address arrays.
-                report.AppendLine(string.Format("{0} -> {1}: {2}", NetManager.Instance.Domains.Lookup(sourceAddresses[i]), NetManager.Instance.Domains.Lookup(destAddresses[i]), results[i]));
+                // Each result line is labelled with the source and destination at the same index;
+                // results beyond the address arrays are listed without a label.
+                report.AppendLine(i < sourceAddresses.Length && i < destAddresses.Length
+                    ? string.Format("{0} -> {1}: {2}", NetManager.Instance.Domains.Lookup(sourceAddresses[i]), NetManager.Instance.Domains.Lookup(destAddresses[i]), results[i])
+                    : string.Format("{0}", results[i]));
             }
 
             // The builder is returned as an object; the trace formatter turns it into text through
