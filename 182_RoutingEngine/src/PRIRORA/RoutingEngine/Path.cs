@@ -126,7 +126,7 @@ namespace PRIRORA.RoutingEngine {
                 .Append("'");
 
             if (IsInternal)
-                result.Append("' [internal]");
+                result.Append(" [internal]");
 
             if (flags.HasBitFlag(DecoratedStringFlags.DecorateStreamsOfPath)) {
                 // The compact flag keeps all streams on one line, each prefixed with a tab.
