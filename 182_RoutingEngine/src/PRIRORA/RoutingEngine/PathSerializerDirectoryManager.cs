@@ -111,7 +111,7 @@ namespace PRIRORA.RoutingEngine
                 // way.
                 if (pair.DeletePartitionAndReplaceDomain)
                 {
-                    var res = specifier.Behaviour.ShouldReplace(route_) ? Result.RouteReplace : Result.DuplicateRoute;
+                    var res = specifier.Behaviour?.ShouldReplace(route_) == true ? Result.RouteReplace : Result.DuplicateRoute;
                     Router.Trace.TraceEvent(TraceEventType.Verbose, 0, $"BuildRoute route: {route_}, replace: {specifier.Behaviour?.ReplaceMode}, result: {res}");
                     return Tuple.Create(res, route_);
                 }
