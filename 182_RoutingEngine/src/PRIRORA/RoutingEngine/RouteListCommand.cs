@@ -78,9 +78,9 @@ namespace PRIRORA.RoutingEngine
         // A given ID bypasses every other filter, including the activity switches.
         if (userArg.GetInt32ValueForArgument (idArg, out int runtimeUid))
         {
-          // Zero is rejected here as well, although the message says values from 0 upward are
+          // Only negative values are rejected, as the message says values from 0 upward are
           // allowed.
-          if (runtimeUid <= 0)
+          if (runtimeUid < 0)
           {
             Console.WriteLine ($"Invalid ID; enter a value greater than or equal to 0.");
             return;
