@@ -223,7 +223,7 @@ namespace PRIRORA.RoutingEngine
 
     bool ConfirmUnmake (Route[] routes)
     {
-      // Keeps prompting until "y" or "n". Input is compared exactly, so "Y" or "yes" counts as
+      // Keeps prompting until "y", "n" or end of input. Input is compared exactly, so "Y" or "yes" counts as
       // invalid.
       while (true)
       {
@@ -235,6 +235,7 @@ namespace PRIRORA.RoutingEngine
         {
           case "y":
             return true;
+          case null:
           case "n":
             Console.WriteLine (" Aborting 'unmake'.");
             return false;
