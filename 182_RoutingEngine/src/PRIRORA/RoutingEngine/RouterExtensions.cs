@@ -20,7 +20,6 @@ namespace PRIRORA.RoutingEngine
             var clauseMessage =
                 (route.ClientID == NetManager.Instance.LocalId ? "Unmaking route {0}" : "Unregistering shadow route {0}") +
                 " due to " + message;
-            owner.Trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, clauseMessage, new object[]{ route.ToDecoratedString(DecoratedStringFlags.Default) });
             owner.Trace.TraceEvent (ProcessUtil.IsInDevelopmentMode ? System.Diagnostics.TraceEventType.Verbose : System.Diagnostics.TraceEventType.Information, 0, clauseMessage, new object[]{ route.ToDecoratedString(DecoratedStringFlags.Default) });
             {
                 var result = DeactivateRouteAndRemoveFromDatabase(owner, route);
