@@ -34,7 +34,14 @@ namespace PRIRORA.RoutingEngine
     /// <summary>
     /// True only while this thread is inside CommonMakeRoutes.
     /// </summary>
-    public bool IsOnRouteMakingThread => _routingThreads.Contains(Thread.CurrentThread.ManagedThreadId);
+    public bool IsOnRouteMakingThread
+      {
+      get
+        {
+        lock (_routingThreads)
+          return _routingThreads.Contains(Thread.CurrentThread.ManagedThreadId);
+        }
+      }
 
     /// <summary>
     /// Event raised when new routes have been successfully added. </summary>
@@ -142,8 +149,7 @@ namespace PRIRORA.RoutingEngine
         // The routes already on the destination are counted inside the lock, so the count cannot
         // change before it is used. Both InsufficientDestinationPermission and
         // ReplacesExistingRoute mean the first route within the destination domain is dropped,
-        // without asking the unrouting inhibitors. If that domain has no route, a null route is
-        // passed, which the drop traces and skips, so the first value throws.
+        // without asking the unrouting inhibitors. If that domain has no route, nothing is dropped.
         var transferResult = OptionsAttributeDriveConverter.OrderResource(Router, destinationDomain, permission, RouteDatabase.Instance.GetNumRoutes(destination));
         switch (transferResult)
           {
@@ -151,7 +157,7 @@ namespace PRIRORA.RoutingEngine
           case Result.ReplacesExistingRoute:
             {
             var existingRoute = RouteDatabase.Instance.GetRoutesWithinDomain(destination).FirstOrDefault();
-            var dropResult = DropRoutes(new[] { existingRoute }).Values.First();
+            var dropResult = existingRoute == null ? Result.Ok : DropRoutes(new[] { existingRoute }).Values.First();
             if (dropResult is Result.Ok or Result.Undefined)
               {
               replacedRoute = existingRoute;
@@ -182,11 +188,11 @@ namespace PRIRORA.RoutingEngine
         }
 
       // A null shadow route means nothing was registered, so no event is raised. Otherwise
-      // RouteMade is raised outside the lock, whatever choice holds.
+      // RouteMade is raised outside the lock when choice counts as made.
       if (shadowRoute == null)
         return Result.InvalidRoute;
 
-      OnRouteMade(new RouteEventArgs((Route)shadowRoute.DeepClone()));
+      NotifyRouteMade(shadowRoute, choice);
       return choice;
       }
 
@@ -206,16 +212,21 @@ namespace PRIRORA.RoutingEngine
       lock (_routingThreadsLock)
         {
         var threadId = Thread.CurrentThread.ManagedThreadId;
+        var addedThreadId = false;
         // The thread id is registered so IsOnRouteMakingThread is true for handlers and nested
         // calls on this thread. The lock is reentrant, so a nested make on the same thread does
-        // not deadlock. The finally removes the id even on failure, which also ends the marking
-        // for an outer call on the same thread once a nested call returns.
+        // not deadlock. The finally removes the id even on failure, but only in the call that
+        // added it, so an outer call on the same thread stays marked.
         try
           {
           // Lock threadId to this route router, mostly in case of nested routings, so that other routings are not interrupted if performed on this thread
-          if (!_routingThreads.Contains(threadId))
+          lock (_routingThreads)
             {
-            _routingThreads.Add(threadId);
+            if (!_routingThreads.Contains(threadId))
+              {
+              _routingThreads.Add(threadId);
+              addedThreadId = true;
+              }
             }
 
           // Generate new Routes from current information
@@ -308,7 +319,9 @@ namespace PRIRORA.RoutingEngine
           }
         finally
           {
-          _routingThreads.Remove(threadId);
+          if (addedThreadId)
+            lock (_routingThreads)
+              _routingThreads.Remove(threadId);
           }
         }
       _routingEngines.ForEach(static inhibitor => inhibitor.HandleCleanup());
