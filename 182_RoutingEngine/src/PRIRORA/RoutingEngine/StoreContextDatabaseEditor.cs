@@ -301,8 +301,8 @@ namespace PRIRORA.RoutingEngine
                 Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...",
                                   routes.Length);
 
-                // ReadLine returns null at end of input. Null matches no case and falls to
-                // default, so the loop would repeat without end.
+                // ReadLine returns null at end of input. Null is treated like "n", so the
+                // command is aborted.
                 string str = Console.ReadLine();
 
                 switch (str)
@@ -310,6 +310,7 @@ namespace PRIRORA.RoutingEngine
                     case "y":
                         return true;
 
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
 
@@ -338,10 +339,10 @@ namespace PRIRORA.RoutingEngine
         {
             RoutingServer routingServer = context.RoutingServer;
 
-            // Every route is unmade before anything is reported. ToDictionary would throw if the
-            // same route appeared twice, which repeated IDs can cause.
+            // Every route is unmade before anything is reported. Repeated routes, which repeated
+            // IDs can cause, are unmade only once.
             Dictionary<Route, Result> results =
-                routes.Select(a =>
+                routes.Distinct().Select(a =>
                               {
                                   Result r = routingServer.UnmakeRoute(a);
 
