@@ -141,7 +141,17 @@ namespace PRIRORA.RoutingEngine.Streaming
 			else
 			{
 				// Validate client name
-				Address clientAddress = NetManager.Instance.Domains.Resolve(ClientName, IoStyle.Client);
+				Address clientAddress;
+				try
+				{
+					clientAddress = NetManager.Instance.Domains.Resolve(ClientName, IoStyle.Client);
+				}
+				catch (FormatException)
+				{
+					router.Trace.TraceEvent(TraceEventType.Error, 0,
+					                        "ResolveToAddressedRoutesSpecifier: badly formatted client {0}", ClientName);
+					return Result.UnknownClient;
+				}
 				clientId = clientAddress.HostID;
 				if (!clientId.IsSet)
 				{
