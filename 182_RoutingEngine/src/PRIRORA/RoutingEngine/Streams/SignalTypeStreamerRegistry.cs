@@ -79,9 +79,9 @@ namespace PRIRORA.RoutingEngine.Streams
             {
                 lock (this.mutex)
                 {
-                    // Shallow copy: the dictionary is new, but the inner sets are the live ones
-                    // and may change under the caller.
-                    return new Dictionary<HostID, HashSet<IStreamsSignalTypes>>(this.signalStreamersByHostId);
+                    // Copies the dictionary and each inner set so callers can enumerate without
+                    // holding the lock.
+                    return this.signalStreamersByHostId.ToDictionary(pair => pair.Key, pair => new HashSet<IStreamsSignalTypes>(pair.Value));
                 }
             }
         }
@@ -93,8 +93,8 @@ namespace PRIRORA.RoutingEngine.Streams
             {
                 lock (this.mutex)
                 {
-                    // Shallow copy as above; the per-terminal sets are shared with the registry.
-                    return new Dictionary<Terminal, HashSet<IStreamsSignalTypes>>(this.signalStreamersByTerminal);
+                    // Copies as above; the per-terminal sets are not shared with the registry.
+                    return this.signalStreamersByTerminal.ToDictionary(pair => pair.Key, pair => new HashSet<IStreamsSignalTypes>(pair.Value));
                 }
             }
         }
