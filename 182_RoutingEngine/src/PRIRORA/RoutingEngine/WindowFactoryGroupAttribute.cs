@@ -78,8 +78,12 @@ namespace PRIRORA.RoutingEngine
 			{
 				Result = Result.InsufficientResources;
 			}
+			else
+			{
+				Result = Result.Ok;
+			}
 
-			// On the builder's success path Result is not set to Ok and keeps its earlier value.
+			// On the builder's success path Result is set to Ok.
 			return stream;
 		}
 
