@@ -40,13 +40,15 @@ namespace PRIRORA.RoutingEngine {
                 return null;
             }
             // For non-virtual connections a registry entry at the destination fixes the receive
-            // slot, and the path is reserved on that slot. Result is not written on this path, so
-            // it keeps its previous value.
+            // slot, and the path is reserved on that slot. Result is written on this path as on
+            // the others.
             if ((connection.IsVirtual != true)) {
                 global::PRIRORA.RoutingEngine.RegistryServerLayout registry = VectorInfoServerLayout.UncheckMethod(destinationNode, Path, connection, pairedConnection);
                 if ((registry != null)) {
                     short slotNumber = registry.Rx.SlotNumber;
-                    return pathSite.CloseFunction.PrintStub(ToggleTemplate, Path, connection, slotNumber);
+                    token = pathSite.CloseFunction.PrintStub(ToggleTemplate, Path, connection, slotNumber);
+                    Result = ((token == null) ? PRIRORA.RoutingEngine.Result.InsufficientResources : PRIRORA.RoutingEngine.Result.Ok);
+                    return token;
                 }
             }
             // An AssemblyTableServerLayout destination without such a registry entry cannot get a
