@@ -246,6 +246,10 @@ namespace PRIRORA.RoutingEngine
             {
                 Result = Result.InsufficientResources;
             }
+            else
+            {
+                Result = Result.Ok;
+            }
 
             return stream;
         }
