@@ -182,8 +182,8 @@ namespace PRIRORA.RoutingEngine {
 
         /// <summary>
         /// Loops until 'y' or 'n'; 'p' prints the routes and asks again. Input is compared exactly,
-        /// so 'Y' or a trailing space counts as invalid. A null from ReadLine at end of input also
-        /// counts as invalid, so the loop keeps asking.
+        /// so 'Y' or a trailing space counts as invalid. A null from ReadLine at end of input is
+        /// treated like 'n'.
         /// </summary>
         private bool ConfirmUnmake(Route[] routes) {
             while (true) {
@@ -192,6 +192,7 @@ namespace PRIRORA.RoutingEngine {
                 switch (input) {
                     case "y":
                         return true;
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
                         return false;
