@@ -54,9 +54,9 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         public void Dispose()
         {
-            // Dispose never calls SuppressFinalize, so the finalizer still runs later and calls
-            // AttachAssistant again with false.
+            // Dispose calls SuppressFinalize, so the finalizer does not run again afterwards.
             AttachAssistant(true);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
