@@ -68,10 +68,10 @@ namespace PRIRORA.RoutingEngine {
         /// </summary>
         public Dictionary<HostID, HashSet<SolutionOptionsRegistryTree>> InsertPane {
             get {
-                // Shallow copy: the inner HashSets are the live ones, so changing them bypasses
-                // the lock.
+                // Deep copy: the inner HashSets are copied as well, so callers never touch the
+                // live ones outside the lock.
                 lock (syncRoot)
-                    return new Dictionary<HostID, HashSet<SolutionOptionsRegistryTree>>(destinationStreamers);
+                    return destinationStreamers.ToDictionary(p => p.Key, p => new HashSet<SolutionOptionsRegistryTree>(p.Value));
             }
         }
 
@@ -80,8 +80,9 @@ namespace PRIRORA.RoutingEngine {
         /// </summary>
         public Dictionary<Terminal, HashSet<SolutionOptionsRegistryTree>> LoadControl {
             get {
+                // Deep copy as above.
                 lock (syncRoot)
-                    return new Dictionary<Terminal, HashSet<SolutionOptionsRegistryTree>>(terminalStreamers);
+                    return terminalStreamers.ToDictionary(p => p.Key, p => new HashSet<SolutionOptionsRegistryTree>(p.Value));
             }
         }
 
