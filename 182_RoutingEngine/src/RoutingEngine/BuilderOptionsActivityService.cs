@@ -83,7 +83,9 @@ namespace PRIRORA.RoutingEngine
                     short slotNumber = resultStream.Rx.SlotNumber;
 
                     // Queue the request on the TX resource
-                    return node.FreeMenu.IncreaseAction(GenerateContextAndClonePane, SignalSpecifier, newConnection, slotNumber, resultStream);
+                    stream = node.FreeMenu.IncreaseAction(GenerateContextAndClonePane, SignalSpecifier, newConnection, slotNumber, resultStream);
+                    Result = stream != null ? Result.Ok : Result.InsufficientResources;
+                    return stream;
                 }
             }
 
