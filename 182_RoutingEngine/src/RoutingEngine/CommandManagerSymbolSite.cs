@@ -16,9 +16,9 @@ namespace PRIRORA.RoutingEngine
     internal sealed class CommandManagerSymbolSite
     {
         /// <summary>
-        /// Uses "hh", a 12-hour clock with no AM/PM marker, so 09:00 and 21:00 print the same.
+        /// Uses "HH", a 24-hour clock, so 09:00 and 21:00 print differently.
         /// </summary>
-        private const string TimestampFormat = "dd/MM/yyyy hh:mm:ss.fff";
+        private const string TimestampFormat = "dd/MM/yyyy HH:mm:ss.fff";
 
         private readonly Tabulator<Route> tabulator;
 
