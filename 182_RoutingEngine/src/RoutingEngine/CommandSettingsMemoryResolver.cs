@@ -80,8 +80,8 @@ namespace PRIRORA.RoutingEngine
         // Check for ID argument and reset routes accordingly
         if (args.GetInt32ValueForArgument(IdSwitch, out var runtimeUid))
         {
-          // Zero is rejected too, though the message says values from 0 are accepted.
-          if (runtimeUid <= 0)
+          // Negative values are rejected, as the message says values from 0 are accepted.
+          if (runtimeUid < 0)
           {
             Console.WriteLine(@"Invalid ID; enter a value greater than or equal to 0.");
             return;
