@@ -111,7 +111,7 @@ namespace PRIRORA.RoutingEngine {
                 // First, compute the new routes that need to be added to our
                 // route table so that all known dests are connected.
                 var pending = EmulatorDictionaryPaneSite.DisableNode(this.RoutableSources, this.RoutableDests)
-                                             .TakeWhile(pair => pair.AttachAssistant)
+                                             .Where(pair => pair.AttachAssistant)
                                              .Select(pair => this.CreateRoute(pair.Source.Address, pair.Dest.Address));
                 return pending;
             }
