@@ -34,9 +34,9 @@ namespace PRIRORA.RoutingEngine
 
         public static Boolean AllAreOnline(this IEnumerable<Connection> connections, SeverityTraceSource logSource)
         {
-            // Returns false, after logging, at the first connection whose status is Up; an empty
+            // Returns false, after logging, at the first connection whose status is not Up; an empty
             // input yields true.
-            foreach (Connection con in connections.Where(IsUp))
+            foreach (Connection con in connections.Where(c => !IsUp(c)))
             {
                 logSource.TraceEvent(TraceEventType.Information, 0, "AllAreOnline: \"{0}\" is {1}", con, con.NetStatus);
                 return false;
