@@ -197,10 +197,10 @@ namespace PRIRORA.RoutingEngine
 
         pointRoutes.addresses = getLinkedAddresses().ToList();
 
-        // The matches are copied to an array first because the loop removes entries from the list
-        // that FindNested reads.
+        // Each pattern's matches are copied to an array when that pattern is reached, because the
+        // loop removes entries from the list that FindNested reads.
         foreach (Address address in addresses
-          .SelectMany(pointRoutes.FindNested).ToArray())
+          .SelectMany(pattern => pointRoutes.FindNested(pattern).ToArray()))
         {
           _trace.TraceEvent(TraceEventType.Information,
             0,
