@@ -80,6 +80,7 @@ namespace PRIRORA.RoutingEngine
 				return
 					PartitionStackServerLayout
 						.ExitActivator(this.ValidatedSources,this.ValidatedDestinations)
+						.TakeWhile(e=>!this.invalid)
 						.Select(this.BuildRoute);
 			}
 		}
