@@ -102,7 +102,7 @@ namespace PRIRORA.RoutingEngine
             // When an ID is given, every other filter is ignored and at most one route is shown.
             if (args.GetInt32ValueForArgument(IdArg, out idMatcher.id))
             {
-               if (idMatcher.id <= 0)
+               if (idMatcher.id < 0)
                {
                   Console.WriteLine("Invalid ID; enter a value greater than or equal to 0."); return;
                }
