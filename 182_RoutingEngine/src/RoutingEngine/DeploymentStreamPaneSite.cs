@@ -477,7 +477,7 @@ namespace PRIRORA.RoutingEngine
 				firstVersion = null;
 
 				lock (syncRoot)
-					DisposeActiveCache();
+					Reset();
 			}
 		}
 	}
