@@ -209,7 +209,7 @@ namespace PRIRORA.RoutingEngine
 
 		private bool ConnectDatabase(Route[] routes)
 		{
-			// Loops until the user answers 'y' or 'n'. Previewing or giving any other input asks
+			// Loops until the user answers 'y' or 'n', or input ends. Previewing or giving any other input asks
 			// again. The match is exact, so "Y" or "yes" counts as invalid.
 			while (true)
 			{
@@ -219,6 +219,7 @@ namespace PRIRORA.RoutingEngine
 				{
 					case "y":
 						return true;
+					case null:
 					case "n":
 						Console.WriteLine(" Aborting 'unmake'.");
 						return false;
