@@ -174,9 +174,14 @@ namespace PRIRORA.RoutingEngine
             while (true)
             {
                 WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
-                // ReadLine returns null at end of input. Null matches no case and the loop
-                // repeats, so a closed input stream keeps this prompting for ever.
+                // ReadLine returns null at end of input. Null is taken as a refusal, so a closed
+                // input stream ends the command without unmaking anything.
                 string input = ReadLine();
+                if (input == null)
+                {
+                    WriteLine(" Aborting 'unmake'.");
+                    return false;
+                }
                 switch (input)
                 {
                     case "y":
