@@ -160,7 +160,7 @@ namespace PRIRORA.RoutingEngine
                     this);
 
             // Undo what might have been partially done...
-            this.DisassociateStreamsFromPath(definition);
+            definition.FreeStore();
             this.streams.DisconnectAspect();
 
             // A hop builder may have set Ok before a later step failed, so Ok is cleared here;
