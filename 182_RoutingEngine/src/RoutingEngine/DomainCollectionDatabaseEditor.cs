@@ -71,7 +71,9 @@ namespace PRIRORA.RoutingEngine
                 if (incomingStream != null)
                 {
                     short slotNumber = incomingStream.Rx.SlotNumber;
-                    return originNode.StreamBuilder.BatchBuildMemory(SplitTeltanexAndExtractControl, SignalSpecifier, connection, slotNumber, incomingStream);
+                    originStream = originNode.StreamBuilder.BatchBuildMemory(SplitTeltanexAndExtractControl, SignalSpecifier, connection, slotNumber, incomingStream);
+                    Result = originStream == null ? Result.InsufficientResources : Result.Ok;
+                    return originStream;
                 }
             }
 
