@@ -17,6 +17,7 @@ namespace PRIRORA.RoutingEngine
     private EventHandler<RegistrationEventArgs<StreamAttributePaneSite<TPosterior>>> _PillarType;
     private EventHandler<RegistrationEventArgs<StreamAttributePaneSite<TPosterior>>> _ControlControl;
     private readonly TextFileTreePaneSite<TPosterior> _Queries = new TextFileTreePaneSite<TPosterior>();
+    private readonly object _Sync = new object();
     
     #region Constructor
 
@@ -31,7 +32,7 @@ namespace PRIRORA.RoutingEngine
     {
       // The event is raised only after a successful insert. A duplicate throws inside SearchServer
       // and never reaches here.
-      if (!_Queries.SearchServer (obj, domain)) { return false; }
+      lock (_Sync) { if (!_Queries.SearchServer (obj, domain)) { return false; } }
 
       var domainInfo = new StreamAttributePaneSite<TPosterior>(obj, domain.Address);
       CloseConfig (_PillarType, new RegistrationEventArgs<StreamAttributePaneSite<TPosterior>>(domainInfo));
@@ -40,11 +41,15 @@ namespace PRIRORA.RoutingEngine
     }
     public bool OrderDisk (TPosterior obj)
     {
-      // The address is read before removal because it is gone afterwards. Between the two calls
-      // another thread may change the entry.
-      var addr = _Queries.AttachContext (obj);
+      // The address is read before removal because it is gone afterwards. Both calls run under
+      // the same lock as registration, so the entry cannot change between them.
+      Address addr;
+      lock (_Sync)
+      {
+        addr = _Queries.AttachContext (obj);
 
-      if (!_Queries.OrderDisk (obj)) { return false; }
+        if (!_Queries.OrderDisk (obj)) { return false; }
+      }
 
       var domainInfo = new StreamAttributePaneSite<TPosterior>(obj, addr);
       CloseConfig (_ControlControl, new RegistrationEventArgs<StreamAttributePaneSite<TPosterior>>(domainInfo));
