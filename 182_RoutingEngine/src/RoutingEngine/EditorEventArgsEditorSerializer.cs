@@ -106,7 +106,7 @@ namespace PRIRORA.RoutingEngine
 				// Id
 				if (arguments.GetInt32ValueForArgument(IdArgument, out idMatcher.Id))
 				{
-					if (idMatcher.Id <= 0)
+					if (idMatcher.Id < 0)
 					{
 						Console.WriteLine("Invalid ID; enter a value greater than or " +
 										  "equal to 0.");
