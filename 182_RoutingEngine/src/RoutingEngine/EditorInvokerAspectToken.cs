@@ -170,9 +170,8 @@ namespace PRIRORA.RoutingEngine
                 routeMap.remainingPeers = session().ToList();
 
                 /* make and unmake routes using the built map */
-                Address[] matchedPeers = knownPeers.SelectMany(routeMap.GetNestedPeers).ToArray();
-                // A peer found through two known peers appears twice here. It still gets two
-                // batches; the second Remove simply finds nothing.
+                Address[] matchedPeers = knownPeers.SelectMany(routeMap.GetNestedPeers).Distinct().ToArray();
+                // A peer found through two known peers appears once here and gets one batch.
                 foreach (Address client in matchedPeers)
                 {
                     aspectSource.TraceEvent(TraceEventType.Verbose,
