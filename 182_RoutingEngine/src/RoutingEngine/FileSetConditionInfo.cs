@@ -38,7 +38,11 @@ namespace PRIRORA.RoutingEngine {
       this.staticChains = (
         from connectionChain in connectionChains
         select new ViewTypeConditionInfo(this.manager.Context, connectionChain)
-      ).Where(staticChain => staticChain.DetachIconAndDisconnectNetwork)
+      ).Where(staticChain => {
+        if (staticChain.DetachIconAndDisconnectNetwork) return true;
+        staticChain.Dispose();
+        return false;
+      })
       .ToArray();
     }
     /// <summary>
