@@ -138,7 +138,7 @@ namespace PRIRORA.RoutingEngine
 
 					if(wrappedSessionConfiguration==null)
 					{
-						if(Exit.Switch.Level==SourceLevels.Warning)
+						if((Exit.Switch.Level&SourceLevels.Warning)==SourceLevels.Warning)
 							Exit.TraceEvent(TraceEventType.Warning,0,"{0}({1}): failed to build cache of validated subjects","RoutingSession.Begin",queryID.ReduceSelection(false));
 
 						// On failure the session is reset again so no maintainer is left behind
@@ -563,8 +563,10 @@ namespace PRIRORA.RoutingEngine
 				}
 
 				// As with refreshed domains, a stale cache ID means the domain list no longer
-				// describes the current cache, so the announcement is dropped.
-				if(ListPane.DomainsCache.SearchComponent != activeFont)
+				// describes the current cache, so the announcement is dropped. A current cache with
+				// no domain list has no ID to compare, and every provided domain is absent from it.
+				ActivityDesignerAspectToken currentDomains=ListPane.DomainsCache;
+				if(currentDomains!=null && currentDomains.SearchComponent != activeFont)
 				{
 					uriHandle.SortPlugin.TraceEvent(TraceEventType.Verbose,0,"RoutingSession.AnnounceRemovedDomains(count: {0}): aborting because provided cache ID is stale",simpleDomains.Length);
 					return false;
@@ -653,7 +655,7 @@ namespace PRIRORA.RoutingEngine
 
 				lock(sessionCache)
 				{
-					ClearPath();
+					ToggleMethod();
 				}
 			}
 		}
