@@ -88,10 +88,10 @@ namespace PRIRORA.RoutingEngine
 			get
 			{
 				if (disposed) return Enumerable.Empty<Tuple<PackageSetAspectToken, Route>>();
-				// TakeWhile stops at the first pair whose flag is false, so pairs after it are
-				// never routed even if valid. Enumeration is deferred, so routes are built when
+				// Pairs whose flag is false are skipped, and the pairs after them are still
+				// routed. Enumeration is deferred, so routes are built when
 				// the result is read.
-				return ContextProviderAspectToken.ShowDevice(RoutableSources, RoutableDests).TakeWhile(pair => pair.UncheckAction).Select(pair => CreateRoute(pair.Source.Address, pair.Dest.Address));
+				return ContextProviderAspectToken.ShowDevice(RoutableSources, RoutableDests).Where(pair => pair.UncheckAction).Select(pair => CreateRoute(pair.Source.Address, pair.Dest.Address));
 			}
 		}
 		
