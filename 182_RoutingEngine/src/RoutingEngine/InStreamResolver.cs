@@ -63,11 +63,15 @@ namespace PRIRORA.RoutingEngine
                 terminalStream = dynamicStreamingNode.PublishQueue.RebuildOutline(LocalID, Path,
                     connection, txTokenNumber);
             }
-            // Also covers a node that is neither static nor dynamic. Result is not set to Ok when
+            // Also covers a node that is neither static nor dynamic. Result is set to Ok when
             // RebuildOutline succeeds.
             if (terminalStream == null)
             {
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return terminalStream;
         }
