@@ -48,10 +48,13 @@ namespace PRIRORA.RoutingEngine
                 {
                     Result = Result.InsufficientResources;
                 }
+                else
+                {
+                    Result = Result.Ok;
+                }
             }
 
-            // When a dynamic node creates the stream, Result is left at its earlier value rather
-            // than set to Ok.
+            // When a dynamic node creates the stream, Result is set to Ok.
             return tx;
         }
 
