@@ -73,7 +73,7 @@ namespace PRIRORA.RoutingEngine
                 // An ID takes precedence: when one is given, the client, source, destination and
                 // activity filters are never applied.
                 if (args.GetInt32ValueForArgument(IdArg, out id)) {
-                    if (id <= 0) {
+                    if (id < 0) {
                         Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                         return;
                     }
