@@ -199,9 +199,9 @@ namespace PRIRORA.RoutingEngine
                 var newConnections = from connVector in this.connections
                                      select new ConfigLoaderPaneSite<int, IEnumerable<NetworkResolverPaneSite<T>>>(
                                          connVector.Key,
-                                         from legInfo in connVector.Value
-                                         where legInfo.ProcessQueue.Equals(source) && actionArgs.Data.Numbers.Contains(legInfo.CopyCommand + 1)
-                                         select legInfo);
+                                         (from legInfo in connVector.Value
+                                          where legInfo.ProcessQueue.Equals(source) && actionArgs.Data.Numbers.Contains(legInfo.CopyCommand + 1)
+                                          select legInfo).ToArray());
 
                 // ToArray runs the query while the lock is held, so it reads a stable snapshot of
                 // the table.
