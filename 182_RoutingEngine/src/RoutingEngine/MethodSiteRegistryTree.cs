@@ -163,7 +163,7 @@ namespace PRIRORA.RoutingEngine
                                 // Couldn't remove old route(s), that blocks us
                                 DomainName oldDomain = this.RoutingContext.NavigateSolution.Domains.Lookup(destinationAddress);
                                 urlList.TraceEvent(TraceEventType.Error, 0,
-                                    "MakeShadowRoute: failed unmaking routes within domain {0}: {1}.", oldDomain, unmakeResult);
+                                    "MakeShadowRoute: failed unmaking routes within domain {0}: {1}.", oldDomain, removalResult);
                                 break;
                         }
                         break;
