@@ -67,6 +67,11 @@ namespace PRIRORA.RoutingEngine
             }
 
             var sender = designer.JoinAspect as TreeNodeLoaderRegistryTree;
+            if (sender == null)
+            {
+                Result = Result.NoStream;
+                return null;
+            }
             var slot = sender.Tx.SlotNumber;
             // A stream already bound to this sender is reused before a free one is taken.
             var stream = relay.SplitStore(sender, outgoing);
