@@ -27,7 +27,8 @@ namespace PRIRORA.RoutingEngine {
         public bool Equals(ResourceSetRegistryTree other) {
             // Protocols match only when both ports hold the same protocol instance. Two distinct
             // instances with equal values make the ports unequal.
-            return Terminal.Equals(other.Terminal)
+            return !ReferenceEquals(other, null)
+                   && Terminal.Equals(other.Terminal)
                    && SlotNumber == other.SlotNumber
                    && ReferenceEquals(Protocol, other.Protocol)
                    && Address.Equals(other.Address);
@@ -127,12 +128,13 @@ namespace PRIRORA.RoutingEngine {
     }
 
     /// <summary>
-    /// A route from a receive port to a destination address rather than a transmit port.
+    /// A route from a remote source address that ends at a receive port, whose address is the
+    /// destination.
     /// </summary>
     public class ConditionListRegistryTree : DeviceStreamRegistryTree, DatabaseEditorRegistryTree,
         IEquatable<ConditionListRegistryTree> {
         /// <summary>
-        /// With no destination given, the destination is Address.FullyMasked.
+        /// With no remote source given, the source is Address.FullyMasked.
         /// </summary>
         public ConditionListRegistryTree(HostID urlList, Signals cancelInitialized, ResourceSetRegistryTree parentVersion)
             :this(urlList, cancelInitialized, parentVersion, Address.FullyMasked) {
