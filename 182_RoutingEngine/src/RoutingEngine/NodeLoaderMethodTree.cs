@@ -89,7 +89,7 @@ namespace PRIRORA.RoutingEngine
 				var hostId = addr.HostID;
 				// The local host is never offline. Unknown domains count as online.
 				if ( hostId.Equals(RouteHelpers.GetLocalHostId())
-					|| IsDomainOffline(addr.HostID, out string domainName) )
+					|| !IsDomainOffline(addr.HostID, out string domainName) )
 					continue; // all fine
 				yield return domainName;
 			}
