@@ -67,7 +67,7 @@ internal sealed class NodeQueueDirectoryManager
          // An ID selects at most one route and bypasses every other filter.
          if (args.GetInt32ValueForArgument(IdArgument, out var id) )
          {
-            if (id <= 0)
+            if (id < 0)
             {
                Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                return;
