@@ -66,7 +66,7 @@ namespace PRIRORA.RoutingEngine
             {
                 // Yields nothing after disposal. The sequence is lazy, so each pair is built only
                 // as it is enumerated.
-                return disposed ? Enumerable.Empty<Tuple<Result, Route>>() : AddinSettingsDatabaseEditor.NavigateFunctionAndExtractControl(ValidatedSources, ValidatedDestinations).Select(LoadDialogAndExtractControl);
+                return disposed ? Enumerable.Empty<Tuple<Result, Route>>() : AddinSettingsDatabaseEditor.NavigateFunctionAndExtractControl(ValidatedSources, ValidatedDestinations).TakeWhile(p => !disposed).Select(LoadDialogAndExtractControl);
             }
         }
 
