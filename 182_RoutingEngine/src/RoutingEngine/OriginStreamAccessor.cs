@@ -72,9 +72,11 @@ namespace PRIRORA.RoutingEngine
                 if (input != null)
                 {
                     var slot = input.Rx.SlotNumber;
-                    // This branch returns without setting Result, so Result keeps whatever the
-                    // previous operation left there.
-                    return dynamicNode.JoinMemory.CheckPath(LocalHostId, SignalSpecifier, connection, slot);
+                    // This branch sets Result from the outcome of the join; a failed join on the
+                    // dynamic node is a resource shortage, as a failed allocation below.
+                    stream = dynamicNode.JoinMemory.CheckPath(LocalHostId, SignalSpecifier, connection, slot);
+                    Result = stream != null ? Result.Ok : Result.InsufficientResources;
+                    return stream;
                 }
             }
             // A static destination can't receive a newly allocated stream.
