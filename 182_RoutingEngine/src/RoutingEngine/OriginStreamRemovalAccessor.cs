@@ -55,8 +55,11 @@ namespace PRIRORA.RoutingEngine
             }
             if (stream == null)
             {
-                // On success through the dynamic node, Result isn't updated to Ok.
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return stream;
         }
