@@ -63,6 +63,8 @@ namespace PRIRORA.RoutingEngine
 			// Also covers a node that is neither static nor dynamic, where stream stays null.
 			if (stream == null) {
 				Result = Result.InsufficientResources;
+			} else {
+				Result = Result.Ok;
 			}
 
 			return stream;
