@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
@@ -19,11 +20,17 @@ namespace PRIRORA.RoutingEngine
 		private readonly Dictionary<Address, HashSet<Address>>	linkedAddresses;
 
 		/// <summary>
+		/// Number of times each directed link has been added and not yet removed.
+		/// </summary>
+		private readonly Dictionary<Tuple<Address, Address>, int>	linkCounts;
+
+		/// <summary>
 		/// Constructor
 		/// </summary>
 		public PageTypeDriveConverter()
 		{
 			linkedAddresses = new Dictionary<Address, HashSet<Address>>();
+			linkCounts = new Dictionary<Tuple<Address, Address>, int>();
 		}
 
 		/// <summary>
@@ -77,14 +84,17 @@ namespace PRIRORA.RoutingEngine
 		/// <param name="route">The route whose addresses are removed</param>
 		public void DisposeGroup(Route route)
 		{
-			// The set does not count links, so if two routes share the same endpoints, removing
-			// one route removes the link for both.
+			// Links are counted, so if two routes share the same endpoints, removing one route
+			// keeps the link for the other.
 			RemoveLink(route.Source.Address, route.Destination.Address);
 			RemoveLink(route.Destination.Address, route.Source.Address);
 		}
 
 		private void AddLink(Address address, Address linkedAddress)
 		{
+			var key = Tuple.Create(address, linkedAddress);
+			this.linkCounts.TryGetValue(key, out int count);
+			this.linkCounts[key] = count + 1;
 			if (!this.linkedAddresses.TryGetValue(address, out var _))
 				this.linkedAddresses[address] = new HashSet<Address> { linkedAddress };
 			else
@@ -98,6 +108,14 @@ namespace PRIRORA.RoutingEngine
 		{
 			if (!this.linkedAddresses.TryGetValue(address, out var _))
 				return;
+
+			var key = Tuple.Create(address, linkedAddress);
+			if (this.linkCounts.TryGetValue(key, out int count) && count > 1)
+			{
+				this.linkCounts[key] = count - 1;
+				return;
+			}
+			this.linkCounts.Remove(key);
 
 			HashSet<Address> components = this.linkedAddresses[address];
 			components.Remove(linkedAddress);
