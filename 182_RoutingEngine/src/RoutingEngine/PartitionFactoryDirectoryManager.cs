@@ -13,9 +13,9 @@ namespace PRIRORA.RoutingEngine
     internal sealed class PartitionFactoryDirectoryManager
     {
         /// <summary>
-        /// "hh" is the 12-hour clock with no AM/PM marker, so 14:05 prints as "02:05".
+        /// "HH" is the 24-hour clock, so 14:05 prints as "14:05".
         /// </summary>
-        private const string TimestampFormat = "dd/MM/yyyy hh:mm:ss.fff";
+        private const string TimestampFormat = "dd/MM/yyyy HH:mm:ss.fff";
 
         private readonly Tabulator<Route> tabulator;
 
