@@ -198,18 +198,18 @@ namespace PRIRORA.RoutingEngine
                                   .Append(addressToString(new Address(ClientId)))
                                   .Append("]");
 
-      // Layer and Behaviour appear only in verbose output, and Behaviour is read without a null
-      // check, so verbose output needs Behaviour to be set.
+      // Layer and Behaviour appear only in verbose output; an unset Behaviour leaves its fields
+      // empty.
       if (flags.HasBitFlag(DecoratedStringFlags.Verbose))
       {
         builder.Append("[layer: ")
                .Append(Layer)
                .Append("]")
                .Append("[replace: ")
-               .Append(Behaviour.UnregisterEditor)
+               .Append(Behaviour?.UnregisterEditor)
                .Append("]")
                .Append("[failure policy: ")
-               .Append(Behaviour.JoinAspect)
+               .Append(Behaviour?.JoinAspect)
                .Append("]");
       }
 
