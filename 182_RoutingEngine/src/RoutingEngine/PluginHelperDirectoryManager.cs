@@ -207,12 +207,18 @@ namespace PRIRORA.RoutingEngine
 
         bool ConfirmUnmake(Route[] routes)
         {
-            // The loop repeats until the input is exactly "y" or "n". Matching is case-sensitive,
+            // The loop repeats until the input is exactly "y" or "n", or input ends. Matching is case-sensitive,
             // and "p" shows the preview and asks again.
             while (true)
             {
                 Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
                 string result = Console.ReadLine();
+
+                if (result == null)
+                {
+                    Console.WriteLine(" Aborting 'unmake'.");
+                    return false;
+                }
 
                 switch (result)
                 {
