@@ -34,7 +34,12 @@ namespace PRIRORA.RoutingEngine
                         }
                         else
                         {
-                            UncheckAction(context, result.Item2);
+                            var configured = UncheckAction(context, result.Item2);
+                            if (configured != PackageSetAspectToken.syncObjectSet)
+                            {
+                                yield return Tuple.Create(configured, result.Item2);
+                                continue;
+                            }
                         }
                         yield return result;
                     }
