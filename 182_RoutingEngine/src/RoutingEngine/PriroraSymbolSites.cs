@@ -387,9 +387,9 @@ namespace PRIRORA.RoutingEngine
                 // ReplacedRoute or AddedRoute, depending on the behaviour's replace decision.
                 if (candidate.OrderResourceAndSaveStream)
                 {
-                    // Behaviour is dereferenced directly here but with ?. in the trace below, so
-                    // reaching this line with a null Behaviour throws.
-                    result = specifier.Behaviour.ShouldReplace(route) ? Result.ReplacedRoute : Result.AddedRoute;
+                    // A null Behaviour is treated as not replacing, matching the ?. in the trace
+                    // below.
+                    result = specifier.Behaviour?.ShouldReplace(route) == true ? Result.ReplacedRoute : Result.AddedRoute;
                 }
 
                 Router.Trace.TraceEvent(TraceEventType.Verbose, 0, string.Format("BuildRoute route: {0}, replace: {1}, result: {2}", route, specifier.Behaviour?.ReplaceMode, result));
