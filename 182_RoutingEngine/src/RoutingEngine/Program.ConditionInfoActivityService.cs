@@ -63,8 +63,7 @@ namespace PRIRORA.RoutingEngine
           client = this.routingContext.NetManager.LocalName;
         }
 
-        // Replace is read here but only applied to the named-route specifier below; an addressed
-        // source and destination never carry it.
+        // Replace is read here and applied to both the addressed and the named-route specifier below.
         var replace = arguments.ArgumentIsPresent(replaceArgument);
 
         AddressedRoutesSpecifier addressedRoutesSpecifier;
@@ -83,7 +82,7 @@ namespace PRIRORA.RoutingEngine
             return;
           }
 
-          addressedRoutesSpecifier = new AddressedRoutesSpecifier(source, destination);
+          addressedRoutesSpecifier = new AddressedRoutesSpecifier(source, destination) { Replace = replace };
         }
         else
         {
