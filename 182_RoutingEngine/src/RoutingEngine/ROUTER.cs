@@ -309,13 +309,15 @@ namespace PRIRORA.RoutingEngine
                 // ever returns true; callers testing its result never take the false branch.
                 if (_routingPathCollection.ContainsKey(key))
                     throw new ArgumentException("Key is already present in collection", nameof(key));
+                if (_deviceCollection.ContainsKey(valDeviceRef.Address))
+                    throw new ArgumentException("Address is already present in collection", nameof(valDeviceRef));
 
                 // The two dictionaries are kept as inverse maps: each routing path has exactly one
                 // domain, and each domain address maps back to exactly one path. Both adds happen
                 // under the same write lock so readers never see one map without the other.
                 _routingPathCollection.Add(key, valDeviceRef);
-                // If the address is already held by another path, this Add throws after the first
-                // Add has succeeded, leaving the path in the first map only.
+                // An address already held by another path was rejected above, before either Add,
+                // so both maps always change together.
                 _deviceCollection.Add(valDeviceRef.Address, key);
                 return true;
             }
