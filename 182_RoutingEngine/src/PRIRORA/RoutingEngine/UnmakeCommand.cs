@@ -192,8 +192,8 @@ namespace PRIRORA.RoutingEngine
 		}
 
 		/// <summary>
-		/// Loops until 'y' or 'n'; 'p' prints the routes and any other input asks again, so the
-		/// method only returns on an explicit answer.
+		/// Loops until 'y' or 'n'; 'p' prints the routes and any other input asks again. End of
+		/// input (a null line) is taken as 'n'.
 		/// </summary>
 		private bool ConfirmUnmake(Route[] routes)
 		{
@@ -205,6 +205,7 @@ namespace PRIRORA.RoutingEngine
 					case "y":
 						return true;
 					
+					case null:
 					case "n":
 						Console.WriteLine(" Aborting 'unmake'.");
 						return false;
