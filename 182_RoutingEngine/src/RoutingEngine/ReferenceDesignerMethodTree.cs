@@ -135,8 +135,7 @@ namespace PRIRORA.RoutingEngine
         if (uint.TryParse(s, out matcher.id))
         {
           var route = array.FirstOrDefault(matcher.Matches);
-          // A repeated ID adds the same route twice, which makes ToDictionary in UnmakeRoutes
-          // throw on the duplicate key.
+          // A repeated ID adds the same route twice; UnmakeRoutes unmakes it once.
           if (route != null)
             routeList.Add(route);
         }
@@ -220,13 +219,13 @@ namespace PRIRORA.RoutingEngine
       {
         Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...",
           routes.Length);
-        // ReadLine returns null when input ends, which falls to the default case and prompts
-        // again.
+        // ReadLine returns null when input ends, which is taken as "n".
         var str = Console.ReadLine();
         switch (str)
         {
           case "y":
             return true;
+          case null:
           case "n":
             Console.WriteLine(" Aborting 'unmake'.");
             return false;
@@ -247,9 +246,9 @@ namespace PRIRORA.RoutingEngine
     {
       var routeUnmaker = new RouteUnmaker();
       routeUnmaker.routingServer = context.RoutingServer;
-      // Each route is unmade one by one in sequence. The results are keyed by route, so duplicate
-      // routes throw here.
-      var dictionary = routes.Select(routeUnmaker.Unmake)
+      // Each route is unmade one by one in sequence. The results are keyed by route, so a
+      // repeated route is unmade once.
+      var dictionary = routes.Distinct().Select(routeUnmaker.Unmake)
         .ToDictionary(pair => pair.Route,
           pair => pair.Result);
       ReportFailures(dictionary);
