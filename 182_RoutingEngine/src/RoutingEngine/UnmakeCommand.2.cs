@@ -161,7 +161,7 @@ namespace PRIRORA.RoutingEngine {
     // Returns true if we should 'unmake' the routes (otherwise false).
     private bool ConfirmUnmake(Route[] routes) {
       // Loops until the operator answers exactly "y" or "n"; "p" prints the routes and asks again.
-      // Input is case sensitive, so "Y" counts as invalid.
+      // Input is case sensitive, so "Y" counts as invalid. End of input (null) counts as "n".
       while (true) {
         Console.WriteLine(
             " Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
@@ -169,6 +169,7 @@ namespace PRIRORA.RoutingEngine {
         switch (line) {
           case "y":
             return true;
+          case null:
           case "n":
             Console.WriteLine(" Aborting 'unmake'.");
             return false;
@@ -188,9 +189,9 @@ namespace PRIRORA.RoutingEngine {
     private void UnmakeRoutes(IEnumerable<Route> routes) {
       var routingServer = _context.RoutingServer;
       // Every route is attempted even after a failure; results are kept per route so failures can
-      // be listed and successes counted. A route listed twice by ID would make ToDictionary throw.
+      // be listed and successes counted. A route listed twice by ID is unmade once.
       var unmakeAttempt =
-          routes.Select(
+          routes.Distinct().Select(
                 route => new {
                   route,
                   unmakeResult = routingServer.UnmakeRoute(route)
