@@ -134,8 +134,7 @@ namespace PRIRORA.RoutingEngine
                         selectedRoutes.Add(route);
                 }
             }
-            // Duplicate IDs add the same route twice; the later ToDictionary would then throw and
-            // the command reports an error.
+            // Duplicate IDs add the same route twice; UnmakeRoutes_Execute unmakes it once.
             return selectedRoutes;
         }
 
@@ -210,12 +209,12 @@ namespace PRIRORA.RoutingEngine
             while (true)
             {
                 Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
-                // A null line from a closed input stream falls to the default branch and repeats
-                // the prompt.
+                // A null line from a closed input stream is taken as "n".
                 switch (Console.ReadLine())
                 {
                     case "y":
                         return true;
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
                         return false;
@@ -237,6 +236,7 @@ namespace PRIRORA.RoutingEngine
             var routingServer = routingContext.RoutingServer;
             // Each route is unmade in turn; a failure on one does not stop the rest.
             var results = routes
+                .Distinct()
                 .Select(r =>
                 {
                     var unmakeResult = routingServer.UnmakeRoute(r);
