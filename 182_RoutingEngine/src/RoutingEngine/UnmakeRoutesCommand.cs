@@ -211,13 +211,13 @@ namespace PRIRORA.RoutingEngine
             {
                 Console.WriteLine( " Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length );
 
-                // ReadLine returns null at end of input; that falls to the default case, so the
-                // prompt repeats.
+                // ReadLine returns null at end of input, which is taken as "n".
                 string input = Console.ReadLine();
                 switch (input)
                 {
                     case "y":
                         return true;
+                    case null:
                     case "n":
                         Console.WriteLine( " Aborting 'unmake'." );
                         return false;
@@ -243,10 +243,9 @@ namespace PRIRORA.RoutingEngine
         private void UnmakeRoutes( IEnumerable<Route> routes )
         {
             var server = this.context.RoutingServer;
-            var outcomes = from route in routes select new { Route = route, Result = server.UnmakeRoute( route ) };
+            var outcomes = from route in routes.Distinct() select new { Route = route, Result = server.UnmakeRoute( route ) };
             // ToDictionary forces the lazy query, so UnmakeRoute runs here and only once per
-            // route. A route selected twice by ID makes ToDictionary throw once both duplicates
-            // have been tried.
+            // route. A route selected twice by ID is unmade once.
             var results = outcomes.ToDictionary( outcome => outcome.Route, outcome => outcome.Result );
 
             ReportFailures( results );
