@@ -181,10 +181,11 @@ namespace PRIRORA.RoutingEngine {
 			// including an empty one, is rejected.
 			while (true) {
 				Console.WriteLine (" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
-				// A null from end of input matches no case and reprints the prompt every time.
+				// A null from end of input is taken as 'n'.
 				switch (Console.ReadLine ()) {
 					case "y":
 						return true;
+					case null:
 					case "n":
 						Console.WriteLine (" Aborting 'unmake'.");
 						return false;
@@ -202,8 +203,8 @@ namespace PRIRORA.RoutingEngine {
 		void AnnounceAndUnmake (IEnumerable<Route> routes) {
 			var routingServer = routingContext.RoutingServer;
 			// ToDictionary forces every unmake call here; the route is the key, so a route listed
-			// twice would throw after the first call.
-			var dictionary = routes.Select (route => {
+			// twice is unmade once.
+			var dictionary = routes.Distinct ().Select (route => {
 				Result result = routingServer.UnmakeRoute (route);
 				return new { Route = route, Result = result };
 			}).ToDictionary (k => k.Route, v => v.Result);
