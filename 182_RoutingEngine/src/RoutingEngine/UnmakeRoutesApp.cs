@@ -172,13 +172,14 @@ namespace PRIRORA.RoutingEngine {
 
 		bool ConfirmUnmake(Route[] routes) {
 			// Loops until exactly "y" or "n" is typed; matching is case-sensitive, and a null from
-			// ReadLine at end of input falls to the default branch and keeps looping.
+			// ReadLine at end of input is taken as "n".
 			for (;;) {
 				Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
 				string input = Console.ReadLine();
 				switch (input) {
 					case "y":
 						return true;
+					case null:
 					case "n":
 						Console.WriteLine(" Aborting 'unmake'.");
 						return false;
