@@ -214,7 +214,7 @@ namespace PRIRORA.RoutingEngine
 
         /// <summary>
         /// Repeats until the answer is exactly "y" or "n"; "p" prints the selection and asks again.
-        /// Matching is case-sensitive with no trimming.
+        /// Matching is case-sensitive with no trimming. End of input (null) counts as "n".
         /// </summary>
         private bool ConfirmUnmake(PRIRORA.RoutingEngine.Route[] routes)
         {
@@ -226,6 +226,7 @@ namespace PRIRORA.RoutingEngine
                 {
                     case "y":
                         return true;
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
                         return false;
