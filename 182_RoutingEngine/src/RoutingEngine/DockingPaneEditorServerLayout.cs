@@ -185,7 +185,8 @@ namespace PRIRORA.RoutingEngine
 
         private bool Confirm(Route[] routes)
         {
-            // Loops until the answer is exactly "y" or "n"; "p" and other input prompt again.
+            // Loops until the answer is exactly "y" or "n"; "p" and other input prompt again. End
+            // of input (null) counts as "n".
             for (;;)
             {
                 Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...",
@@ -195,6 +196,7 @@ namespace PRIRORA.RoutingEngine
                 {
                     case "y":
                         return true;
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
                         return false;
