@@ -179,8 +179,8 @@ namespace PRIRORA.RoutingEngine
         private bool ConfirmUnmake(Route[] routes)
         {
             // Loops until "y" or "n"; "p" prints the preview and asks again. Only the exact
-            // lowercase strings match, and any other input, null at end of input included, is
-            // reported as invalid and prompts again.
+            // lowercase strings match; null at end of input counts as "n", and any other input
+            // is reported as invalid and prompts again.
             while (true)
             {
                 Console.WriteLine(" Unmake {0} routes? Enter 'y' for yes, 'n' for no or 'p' to preview routes...", routes.Length);
@@ -190,6 +190,7 @@ namespace PRIRORA.RoutingEngine
                     case "y":
                         return true;
 
+                    case null:
                     case "n":
                         Console.WriteLine(" Aborting 'unmake'.");
                         return false;
