@@ -88,9 +88,9 @@ namespace PRIRORA.RoutingEngine.Streaming
             {
                 lock (_lock)
                 {
-                    // Only the outer dictionary is copied; the inner sets are shared with the
-                    // registry and must not be changed by callers.
-                    return new Dictionary<HostID, HashSet<IStreamsSignalTypes>>(_signalStreamersByHostId);
+                    // The dictionary and each inner set are copied, so callers can enumerate
+                    // without holding the lock.
+                    return _signalStreamersByHostId.ToDictionary(pair => pair.Key, pair => new HashSet<IStreamsSignalTypes>(pair.Value));
                 }
             }
         }
@@ -105,9 +105,8 @@ namespace PRIRORA.RoutingEngine.Streaming
             {
                 lock (_lock)
                 {
-                    // Only the outer dictionary is copied; the inner sets are shared with the
-                    // registry.
-                    return new Dictionary<Terminal, HashSet<IStreamsSignalTypes>>(_signalStreamersByTerminal);
+                    // Copied as above; the inner sets are not shared with the registry.
+                    return _signalStreamersByTerminal.ToDictionary(pair => pair.Key, pair => new HashSet<IStreamsSignalTypes>(pair.Value));
                 }
             }
         }
