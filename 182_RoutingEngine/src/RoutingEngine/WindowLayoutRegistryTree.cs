@@ -66,11 +66,14 @@ namespace PRIRORA.RoutingEngine
             if (!connection.IsVirtual)
             {
                 var receiver = targetNode.NavigateSolution(Path, connection, next);
-                // On this path Result is not written, so it keeps the value from any earlier
-                // lookup.
+                // Result is written on this path as on the others.
                 if (receiver != null)
-                    return stack.ListMemory.UnregisterEditor(
+                {
+                    stream = stack.ListMemory.UnregisterEditor(
                         DisableStreamAndTestStream, Path, connection, receiver.Rx.SlotNumber);
+                    Result = stream == null ? Result.InsufficientResources : Result.Ok;
+                    return stream;
+                }
             }
 
             // With no free receiver, a config target cannot take a plain stream, so the lookup
