@@ -69,8 +69,10 @@ namespace PRIRORA.RoutingEngine
                 {
                     short toggleTerminal = negate.Rx.SlotNumber;
 
-                    return outputCollection.StreamBuilder.SelectDockingPane(ToggleTemplateAndPublishLine, SignalSpecifier, childWrapper,
+                    newStream = outputCollection.StreamBuilder.SelectDockingPane(ToggleTemplateAndPublishLine, SignalSpecifier, childWrapper,
                         toggleTerminal, negate);
+                    Result = newStream == null ? Result.InsufficientResources : Result.Ok;
+                    return newStream;
                 }
             }
 
