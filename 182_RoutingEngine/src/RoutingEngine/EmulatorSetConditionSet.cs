@@ -56,7 +56,9 @@ namespace PRIRORA.RoutingEngine
 				if( input != null )
 				{
 					var connectionId = input.Rx.SlotNumber;		// Use one end as the constraint, because they should be the same
-					return dynamicNode.StreamBuilder.DeployCommand( CheckComponentAndPublishAssistant, SignalSpecifier, connectionFromOrigin, connectionId, input );
+					outStream = dynamicNode.StreamBuilder.DeployCommand( CheckComponentAndPublishAssistant, SignalSpecifier, connectionFromOrigin, connectionId, input );
+					Result = outStream == null ? Result.InsufficientResources : Result.Ok;
+					return outStream;
 				}
 			}
 
