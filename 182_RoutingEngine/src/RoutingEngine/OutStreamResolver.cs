@@ -70,9 +70,11 @@ namespace PRIRORA.RoutingEngine
 				if (inStream != null)
 				{
 					// The new out stream reuses the receiving in stream's slot so both ends of the
-					// connection agree. Result is left as it was on this path.
+					// connection agree. Result is set on this path as on the others.
 					var slot = inStream.Rx.SlotNumber;
-					return dynamicStreamingNode.PublishQueue.CheckAction(LocalID, Path, connection, slot);
+					outStream = dynamicStreamingNode.PublishQueue.CheckAction(LocalID, Path, connection, slot);
+					Result = outStream == null ? Result.InsufficientResources : Result.Ok;
+					return outStream;
 				}
 			}
 
