@@ -75,7 +75,9 @@ namespace PRIRORA.RoutingEngine
                     // The slot of the predefined receive descriptor tells the dynamic source node
                     // which stream to resolve.
                     short siOut = outputDescriptor.Rx.SlotNumber;
-                    return managerManager.NavigateCondition.FormatLine(ExitDialogAndDisconnectNetwork, SignalSpecifier, inputActive, siOut);
+                    outputStream = managerManager.NavigateCondition.FormatLine(ExitDialogAndDisconnectNetwork, SignalSpecifier, inputActive, siOut);
+                    Result = outputStream == null ? Result.InsufficientResources : Result.Ok;
+                    return outputStream;
                 }
             }
 
