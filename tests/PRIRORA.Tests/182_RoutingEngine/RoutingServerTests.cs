@@ -1,7 +1,11 @@
 using System.Linq;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
+using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
+using PRIRORA.SolraLor.Domains;
+using Permissions = PRIRORA.SolraLor.Permissions;
 using Xunit;
 using static PRIRORA.Tests.RoutingEngine.RoutingFixture;
 
@@ -43,5 +47,30 @@ namespace PRIRORA.Tests.RoutingEngine
             Assert.Null(Find(Line, MidiOut));
             Assert.DoesNotContain(Client.Events, e => e.EndsWith(">" + MidiOut.Address));
         }
+
+        [Fact]
+        public void AShadowRouteToAFullDestinationWithNoRouteOnItIsRecorded()
+        {
+            var shadowBox = new Host(new HostID(0x1824), "ShadowBox");
+            var full = new Component(new Io(new Slot(new SubHost(shadowBox, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 0), 1, "Full", Signals.Audio, 0);
+            var permission = new Permissions.Permission(BackBox.Address, shadowBox.Address, Permissions.OwnerLevel.Guest, Permissions.Priority.Default, Permissions.ControlLevel.Limited);
+            NetManager.Instance.Domains.Register(shadowBox);
+            NetManager.Instance.Permissions.Register(permission);
+            var specifier = new AddressedRoutesSpecifier(BackIn.Address, full.Address) { ClientId = BackBox.Address.HostID };
+            try
+            {
+                Assert.Equal(Result.Ok, RoutingFixture.Router.RoutingServer.RecordShadowRoute(specifier, Signals.Audio, out Route replaced));
+
+                Assert.Null(replaced);
+                Assert.NotNull(Find(BackIn, full));
+            }
+            finally
+            {
+                RoutingFixture.Router.RoutingServer.DropRoutes(RouteDatabase.Instance.GetRoutesToOrFrom(full.Address).ToArray());
+                NetManager.Instance.Permissions.Deregister(permission);
+                NetManager.Instance.Domains.Deregister(shadowBox.Address).ToArray();
+            }
+        }
+
     }
 }
