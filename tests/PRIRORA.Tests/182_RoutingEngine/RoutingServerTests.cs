@@ -72,5 +72,35 @@ namespace PRIRORA.Tests.RoutingEngine
             }
         }
 
+        [Fact]
+        public void AHostsStreamersTakenFromTheRegistryStayAsTheyWereWhenAnotherIsAssociated()
+        {
+            var registry = Container.GetExportedValue<SignalTypeStreamerRegistry>();
+            var host = new HostID(0x1825);
+            var first = new IdleStreamer();
+            var second = new IdleStreamer();
+            registry.RegisterSignalStreamer(first);
+            registry.RegisterSignalStreamer(second);
+            registry.AssociateStreamerWithHost(host, first);
+
+            var taken = registry.InternalSignalStreamersByHostId[host];
+            registry.AssociateStreamerWithHost(host, second);
+
+            Assert.Equal(new IStreamsSignalTypes[] { first }, taken);
+            Assert.Equal(2, registry.InternalSignalStreamersByHostId[host].Count);
+        }
+
+        /// <summary>A streamer of no signal type, so no stream of the other tests is given to it.</summary>
+        private sealed class IdleStreamer : IStreamsSignalTypes
+        {
+            public Signals SignalTypes => Signals.None;
+            public bool SupportsInternalStreams => true;
+            public INominatesStreams StreamsNominator => null;
+            public Result ConfigureInternal(StateChange action, InternalStream internalStream) => Result.Ok;
+            public Result ConfigureOriginToTerminal(StateChange action, OriginStream fromStream, TerminalStream toStream) => Result.Ok;
+            public Result ConfigureThroughToTerminal(StateChange action, ThroughStream fromStream, TerminalStream toStream) => Result.Ok;
+            public Result ConfigureOriginToThrough(StateChange action, OriginStream fromStream, ThroughStream toStream) => Result.Ok;
+            public Result ConfigureThroughToThrough(StateChange action, ThroughStream fromStream, ThroughStream toStream) => Result.Ok;
+        }
     }
 }
