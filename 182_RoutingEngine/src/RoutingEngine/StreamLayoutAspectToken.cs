@@ -66,8 +66,8 @@ namespace PRIRORA.RoutingEngine
         
 
         /// <summary>
-        /// Usage counts are raised before the path is attached. A failed attach lowers them again.
-        /// If a stream is inactive, the method returns false with the counts still raised.
+        /// Usage counts are raised before the path is attached. A failed attach lowers them again,
+        /// and so does an inactive stream, before the method returns false.
         /// </summary>
         public bool ExitXmlFile(BookmarkManagerAspectToken path)
         {
@@ -75,7 +75,10 @@ namespace PRIRORA.RoutingEngine
                 return false;
 
             if ( streams.Any( IsInactive ) )
+            {
+                DecrementUsageOfStreams();
                 return false;
+            }
 
             if ( path.DeployOptions(streams) )
                 return true;
