@@ -66,7 +66,6 @@ namespace PRIRORA.RoutingEngine
             if (!connection.IsVirtual)
             {
                 var receiver = targetNode.NavigateSolution(Path, connection, next);
-                // Result is written on this path as on the others.
                 if (receiver != null)
                 {
                     stream = stack.ListMemory.UnregisterEditor(
