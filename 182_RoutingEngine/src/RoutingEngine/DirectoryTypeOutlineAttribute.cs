@@ -129,7 +129,7 @@ namespace PRIRORA.RoutingEngine
                 // InvalidRoute, still with the route attached.
                 if (candidate.OpenMemoryAndReplacePage)
                 {
-                    Result result = this.specifier.Behaviour.ShouldReplace(route) ? Result.ReplaceRoute : Result.InvalidRoute;
+                    Result result = this.specifier.Behaviour?.ShouldReplace(route) == true ? Result.ReplaceRoute : Result.InvalidRoute;
                     Router.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, string.Format("BuildRoute route: {0}, replace: {1}, result: {2}", route, this.specifier.Behaviour?.ReplaceMode, result));
                     return (Tuple.Create(result, route));
                 }
