@@ -88,9 +88,8 @@ namespace PRIRORA.RoutingEngine
 				// when it is present.
 				if (queryHeader.GetInt32ValueForArgument(timerMap, out connectionSettingsActivityQueue.queryHeader))
 				{
-					// Zero and negative IDs are rejected, although the message says zero is
-					// allowed.
-					if (connectionSettingsActivityQueue.queryHeader <= 0)
+					// Only negative IDs are rejected, as the message says.
+					if (connectionSettingsActivityQueue.queryHeader < 0)
 					{
 						Console.WriteLine($"Invalid ID; enter a value greater than or equal to {0}.");
 						return;
