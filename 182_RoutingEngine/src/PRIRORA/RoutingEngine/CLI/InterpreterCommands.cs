@@ -210,9 +210,8 @@ namespace PRIRORA.RoutingEngine.CLI
 				// An ID lookup bypasses all other filters.
 				if ( args.GetInt32ValueForArgument(IdArg, out var id) )
 				{
-					// Zero is rejected as well as negatives, so only IDs of 1 or more are looked
-					// up.
-					if ( id <= 0 )
+					// Only negative IDs are rejected, as the message says.
+					if ( id < 0 )
 					{
 						Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
 						return;
