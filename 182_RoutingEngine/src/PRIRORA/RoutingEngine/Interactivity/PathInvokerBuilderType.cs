@@ -79,7 +79,7 @@ namespace PRIRORA.RoutingEngine.Interactivity {
                 // Determine whether to show an individual route
                 if (args.GetInt32ValueForArgument(IdArgName, out int id)) {
                     // Validate the ID
-                    if (id <= 0) {
+                    if (id < 0) {
                         WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                         return;
                     }
