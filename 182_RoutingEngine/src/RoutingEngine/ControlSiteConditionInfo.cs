@@ -59,7 +59,7 @@ namespace PRIRORA.RoutingEngine
 				// activity switches are then ignored.
 				if (argValues.GetInt32ValueForArgument(IdArgName, out lId))
 				{
-					if (lId <= 0)
+					if (lId < 0)
 					{
 						Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
 						return;
