@@ -109,8 +109,8 @@ namespace PRIRORA.RoutingEngine
                 // switches are ignored when one is given.
                 if (argValues.GetInt32ValueForArgument(IdKeyword, out id))
                 {
-                    // Zero is rejected here along with negatives, whatever the message says.
-                    if (id <= 0)
+                    // Only negative IDs are rejected, as the message says.
+                    if (id < 0)
                     {
                         Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                         return;
