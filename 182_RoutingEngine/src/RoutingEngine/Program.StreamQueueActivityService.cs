@@ -94,9 +94,8 @@ namespace PRIRORA.RoutingEngine
         // An ID bypasses every other filter and shows at most that single route.
         if (arguments.GetInt32ValueForArgument(idArgument, out id))
         {
-          // IDs of zero or below are rejected, even though the message asks for values greater
-          // than or equal to 0.
-          if (id <= 0)
+          // Only negative IDs are rejected, as the message says.
+          if (id < 0)
           {
             Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
             return;
