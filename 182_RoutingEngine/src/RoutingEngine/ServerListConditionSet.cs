@@ -89,7 +89,7 @@ namespace PRIRORA.RoutingEngine
 				bool singleRoute = args.GetInt32ValueForArgument(IdArg, out int singleRouteId);
 				if ( singleRoute )
 				{
-					if ( singleRouteId <= 0 )
+					if ( singleRouteId < 0 )
 					{
 						Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
 						return;
