@@ -97,9 +97,8 @@ namespace PRIRORA.RoutingEngine
                 bool user_data = arguments.LoadControl(VerboseOption);
 
                 if (arguments.DisconnectDialog(IdOption, out var id)) {
-                    // A value of 0 is rejected even though the message says 0 is accepted; only
-                    // positive IDs get past this point.
-                    if (id <= 0)
+                    // Only negative IDs are rejected, as the message says.
+                    if (id < 0)
                     {
                         Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                         return;
