@@ -79,9 +79,8 @@ namespace PRIRORA.RoutingEngine
                 bool verbose = userargs.ArgumentIsPresent(VerboseArgument);
                 if (userargs.GetInt32ValueForArgument(IdArgument, out id))
                 {
-                    // Zero is rejected here despite the message text, so only IDs of 1 or more
-                    // reach the lookup.
-                    if (id <= 0)
+                    // Only negative IDs are rejected, as the message says.
+                    if (id < 0)
                     {
                         Console.WriteLine("Invalid ID; enter a value greater than or equal to 0.");
                         return;
