@@ -39,5 +39,22 @@ namespace PRIRORA.Tests.RoutingEngine
                 }
             }
         }
+
+        [Fact]
+        public void UnmakeIsAbortedWhenTheConsoleInputEnds()
+        {
+            var type = typeof(PRIRORA.RoutingEngine.Router).Assembly.GetType("PRIRORA.RoutingEngine.RouteUnmakeCommand");
+            object command = System.Activator.CreateInstance(type, RoutingFixture.Router.RoutingServer);
+            MethodInfo confirm = type.GetMethod("ConfirmUnmake", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool confirmed = true;
+
+            // The only line typed is empty; then the input ends.
+            var run = System.Threading.Tasks.Task.Run(() => InterpTests.RunLines(
+                i => confirmed = (bool)confirm.Invoke(command, new object[] { new PRIRORA.RoutingEngine.Route[0] })));
+
+            Assert.True(run.Wait(System.TimeSpan.FromSeconds(10)), "UNMAKE kept asking after the input ended");
+            Assert.False(confirmed);
+            Assert.Contains(" Aborting 'unmake'.", run.Result);
+        }
     }
 }
