@@ -102,5 +102,16 @@ namespace PRIRORA.Tests.RoutingEngine
             public Result ConfigureOriginToThrough(StateChange action, OriginStream fromStream, ThroughStream toStream) => Result.Ok;
             public Result ConfigureThroughToThrough(StateChange action, ThroughStream fromStream, ThroughStream toStream) => Result.Ok;
         }
+
+        [Fact]
+        public void APathWithinOneHostIsDescribedAsInternal()
+        {
+            var path = new Path(PRIRORA.SolraLor.Signals.Audio, HereIn1.Address, HereOut.Address);
+
+            string text = path.ToDecoratedString(PRIRORA.SolraLor.DecoratedStringFlags.Default);
+
+            Assert.EndsWith("' [internal]", text);
+            Assert.DoesNotContain("'' [internal]", text);
+        }
     }
 }
