@@ -97,7 +97,7 @@ namespace PRIRORA.RoutingEngine
                 // removed, depending on the specifier's Replace behaviour.
                 if (routeRes.Item1 == Result.Ok && candidate.ReduceBuilder)
                 {
-                    var result = specifier.Behaviour.Replace ?
+                    var result = specifier.Behaviour?.Replace == true ?
                     Result.OkReplacedRoute : Result.OkRemovedRoute;
                     return Tuple.Create(result, routeRes.Item2);
                 }
