@@ -37,8 +37,7 @@ namespace PRIRORA.RoutingEngine
                 route => route.OwnershipStatus;
             ColumnDefinition<Route>.SelectValue selectLayer =
                 route => route.Layer;
-            // The format uses "hh", a 12-hour clock with no AM/PM marker, so 13:05 and 01:05 print
-            // the same.
+            // The format uses "HH", a 24-hour clock, so 13:05 and 01:05 print differently.
             ColumnDefinition<Route>.SelectValue selectCreationTime =
                 route => route.Timestamp.ToString(TimestampFormat);
             ColumnDefinition<Route>.SelectValue selectActivity =
@@ -84,7 +83,7 @@ namespace PRIRORA.RoutingEngine
         /// <summary>
         /// The day comes first, for example "31/01/2024 01:05:09.042".
         /// </summary>
-        const string TimestampFormat = "dd/MM/yyyy hh:mm:ss.fff";
+        const string TimestampFormat = "dd/MM/yyyy HH:mm:ss.fff";
 
         /// <summary>
         /// Prints a table describing the given route.
