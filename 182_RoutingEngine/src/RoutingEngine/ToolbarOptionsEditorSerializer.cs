@@ -18,9 +18,9 @@ namespace PRIRORA.RoutingEngine
     internal sealed class ToolbarOptionsEditorSerializer
     {
         /// <summary>
-        /// Day-first with 12-hour "hh" and no AM/PM marker, so 09:00 and 21:00 print the same.
+        /// Day-first with 24-hour "HH", so 09:00 and 21:00 print differently.
         /// </summary>
-        const string timestampFormat = "dd/MM/yyyy hh:mm:ss.fff";
+        const string timestampFormat = "dd/MM/yyyy HH:mm:ss.fff";
 
         readonly Tabulator<Route> tabulator;
 
