@@ -84,7 +84,7 @@ namespace PRIRORA.RoutingEngine
                     return Enumerable.Empty<Tuple<Result, Route>>();
                 }
 
-                return QueueTreeDriveConverter.CheckBookmarkAndAddCommand(ValidatedSources, ValidatedDestinations).Select(BuildRoute);
+                return QueueTreeDriveConverter.CheckBookmarkAndAddCommand(ValidatedSources, ValidatedDestinations).TakeWhile(candidate => !_disposed).Select(BuildRoute);
             }
         }
 
