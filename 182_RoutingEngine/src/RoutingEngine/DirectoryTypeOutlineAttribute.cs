@@ -88,7 +88,7 @@ namespace PRIRORA.RoutingEngine
             {
                 if (this.disposed)
                     return Enumerable.Empty<Tuple<Result, Route>>();
-                return DomainEditorOutlineAttribute.LoadAssistantAndReplacePage(ValidatedSources, ValidatedDestinations).Select(this.BuildRoute);
+                return DomainEditorOutlineAttribute.LoadAssistantAndReplacePage(ValidatedSources, ValidatedDestinations).TakeWhile(candidate => !this.disposed).Select(this.BuildRoute);
             }
         }
 
