@@ -57,7 +57,7 @@ namespace PRIRORA.RoutingEngine
             {
                 // Once disposed this yields nothing rather than touching the cleared source and
                 // destination sets. The query is lazy, so each enumeration builds routes again.
-                return disposed ? Enumerable.Empty<Tuple<Result, Route>>() : DirectoryResolverBuilderType.EnableAspect(ValidatedSources, ValidatedDestinations).Select(BuildRoute);
+                return disposed ? Enumerable.Empty<Tuple<Result, Route>>() : DirectoryResolverBuilderType.EnableAspect(ValidatedSources, ValidatedDestinations).TakeWhile(candidate => !disposed).Select(BuildRoute);
             }
         }
         private Tuple<Result, Route> BuildRoute(DirectoryResolverBuilderType candidate)
