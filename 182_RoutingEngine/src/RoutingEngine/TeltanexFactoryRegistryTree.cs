@@ -150,7 +150,7 @@ namespace PRIRORA.RoutingEngine {
 				QuoteOptions.urlList.TraceEvent(TraceEventType.Verbose, 0, "{0} FinishInit(): succeeded", this);
 			else {
 				QuoteOptions.urlList.TraceEvent(TraceEventType.Warning, 0, "{0} FinishInit(): failed", this);
-				DisassociateStreams(NavigateSolution);
+				NavigateSolution.SelectResourceAndTestStream();
 				SplitStore.InsertPane();
 				// A build step may already have set State to Ok, so a later failure here has to
 				// put it back to invalid.
