@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
@@ -59,5 +60,27 @@ namespace PRIRORA.Tests.RoutingEngine
                 RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
             }
         }
+
+        [Fact]
+        public void TheRouteTableShowsAnEveningCreationTimeOnATwentyFourHourClock()
+        {
+            Assert.Equal(new[] { Result.Ok }, Make(Talkback, Stage));
+            var route = Find(Talkback, Stage);
+            try
+            {
+                var copy = (Route)route.DeepClone();
+                var evening = new DateTime(2024, 1, 2, 21, 30, 0);
+                typeof(Route).GetProperty("Timestamp").SetValue(copy, evening);
+                var printer = Activator.CreateInstance(Engine.GetType("PRIRORA.RoutingEngine.CommandManagerSymbolSite"), true);
+                var table = ((Tabulator<Route>)printer.GetType().GetField("tabulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printer)).Tabulate(new[] { copy });
+
+                Assert.Contains(evening.ToString("HH:mm:ss.fff"), table);
+            }
+            finally
+            {
+                RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
+            }
+        }
+
     }
 }
