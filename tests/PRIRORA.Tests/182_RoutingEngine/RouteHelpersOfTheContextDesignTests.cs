@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
@@ -82,5 +83,19 @@ namespace PRIRORA.Tests.RoutingEngine
             }
         }
 
+        [Fact]
+        public void CandidateRoutesTakenBeforeTheGeneratorIsDisposedYieldNothingAfterwards()
+        {
+            var specifier = new AddressedRoutesSpecifier(Talkback.Address, Stage.Address)
+            {
+                ClientId = NetManager.Instance.LocalId,
+                Behaviour = new RoutingBehaviour(FailurePolicy.Abort, ReplaceMode.None, true),
+            };
+            var generator = Activator.CreateInstance(Engine.GetType("PRIRORA.RoutingEngine.VectorDesignerDriveConverter"), RoutingFixture.Router, specifier);
+            var candidates = (IEnumerable<Tuple<Result, Route>>)generator.GetType().GetProperty("SortComponentAndAddCommand").GetValue(generator);
+            ((IDisposable)generator).Dispose();
+
+            Assert.Empty(candidates);
+        }
     }
 }
