@@ -70,10 +70,10 @@ namespace PRIRORA.RoutingEngine
 				if (inStream != null)
 				{
 					// The new out stream reuses the receiving in stream's slot so both ends of the
-					// connection agree. Result is set on this path as on the others.
+					// connection agree.
 					var slot = inStream.Rx.SlotNumber;
 					outStream = dynamicStreamingNode.PublishQueue.CheckAction(LocalID, Path, connection, slot);
-					Result = outStream == null ? Result.InsufficientResources : Result.Ok;
+					Result = outStream != null ? Result.Ok : Result.InsufficientResources;
 					return outStream;
 				}
 			}
