@@ -118,6 +118,10 @@ namespace PRIRORA.RoutingEngine
 			{
 				Result = Result.InsufficientResources;
 			}
+			else
+			{
+				Result = Result.Ok;
+			}
 
 			return stream;
 		}
