@@ -98,9 +98,10 @@ namespace PRIRORA.RoutingEngine
 				throughStream = dynamicNode.IncreaseConnection(incoming, slotNumber, outgoing, originStream, SignalSpecifier);
 			}
 
-			// Result is left unchanged on success, so callers must check the returned stream.
 			if (throughStream == null) {
 				Result = Result.InsufficientResources;
+			} else {
+				Result = Result.Ok;
 			}
 
 			return throughStream;
