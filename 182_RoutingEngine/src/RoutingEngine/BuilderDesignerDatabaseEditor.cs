@@ -89,6 +89,10 @@ namespace PRIRORA.RoutingEngine
             {
                 Result = Result.InsufficientResources;
             }
+            else
+            {
+                Result = Result.Ok;
+            }
             return throughStream;
         }
 
