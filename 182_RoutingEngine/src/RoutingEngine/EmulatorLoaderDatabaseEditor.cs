@@ -62,6 +62,10 @@ namespace PRIRORA.RoutingEngine
             {
                 Result = Result.InsufficientResources;
             }
+            else
+            {
+                Result = Result.Ok;
+            }
             return terminalStream;
         }
 
