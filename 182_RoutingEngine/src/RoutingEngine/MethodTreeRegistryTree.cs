@@ -79,10 +79,14 @@ namespace PRIRORA.RoutingEngine
             if (stream == null)
                 stream = stack.DisconnectDialog(incoming, slot, outgoing);
             // No bound and no free relay stream gives InsufficientResources; on success Result is
-            // left unchanged.
+            // Ok.
             if (stream == null)
             {
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return stream;
         }
