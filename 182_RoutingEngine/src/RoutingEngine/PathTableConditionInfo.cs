@@ -71,10 +71,13 @@ namespace PRIRORA.RoutingEngine
                 throughStream = dynamicNode.ToggleContext(incoming, slotNumber, outgoing, streamsOut, SignalSpecifier);
             }
 
-            // On success Result is not set to Ok and keeps its earlier value.
             if(throughStream == null)
             {
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
 
             return throughStream;
