@@ -93,9 +93,11 @@ namespace PRIRORA.RoutingEngine
             }
             if (thruStream == null)
             {
-                // Result is left untouched on success, so a caller sees whatever value was set
-                // earlier.
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return thruStream;
         }
