@@ -63,7 +63,10 @@ namespace PRIRORA.RoutingEngine
             {
                 Result = Result.InsufficientResources;
             }
-            // On success Result is not set to Ok, so it keeps its earlier value.
+            else
+            {
+                Result = Result.Ok;
+            }
             return stream;
         }
 
