@@ -77,10 +77,13 @@ namespace PRIRORA.RoutingEngine
             {
                 stream = dynamicNode.FindCondition(incoming, slot, outgoing, output, SignalSpecifier);
             }
-            // On success Result isn't set to Ok, so it keeps its earlier value.
             if (stream == null)
             {
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return stream;
         }
