@@ -88,10 +88,13 @@ namespace PRIRORA.RoutingEngine
                 throughStream = dynamicStreamingNode.AllocateThroughStream(rxConnection, txTokenNumber, txConnection);
             }
 
-            // Result is not set to Ok when a stream is found; it keeps its earlier value.
             if (throughStream == null)
             {
                 Result = Result.InsufficientResources;
+            }
+            else
+            {
+                Result = Result.Ok;
             }
             return throughStream;
         }
