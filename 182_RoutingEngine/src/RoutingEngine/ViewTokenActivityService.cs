@@ -63,6 +63,10 @@ namespace PRIRORA.RoutingEngine
                 // shortage reported.
                 Result = Result.InsufficientResources;
             }
+            else
+            {
+                Result = Result.Ok;
+            }
             return stream;
         }
 
