@@ -137,10 +137,10 @@ namespace PRIRORA.RoutingEngine
                     select new
                                {
                                    DestLeg = routeStock.Key,
-                                   SourceLegs = from leg in routeStock.Value
-                                                where leg.ClearFunction.Equals(routable)
-                                                    && e.Data.Numbers.Contains(leg.ExtractVector + 1)
-                                                select leg
+                                   SourceLegs = (from leg in routeStock.Value
+                                                 where leg.ClearFunction.Equals(routable)
+                                                     && e.Data.Numbers.Contains(leg.ExtractVector + 1)
+                                                 select leg).ToArray()
                                }
                     into match
                     where match.SourceLegs.Any()
