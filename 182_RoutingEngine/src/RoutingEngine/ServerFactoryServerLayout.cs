@@ -220,7 +220,7 @@ namespace PRIRORA.RoutingEngine {
                                 break;
                             default:
                                 var domainName = this.RoutingContext.UncheckMethod.Domains.Lookup(destination);
-                                ServerFactoryServerLayout.nextPropStore.TraceEvent(TraceEventType.Error, 0, "MakeShadowRoute: failed unmaking routes within domain {0}: {1}.", domainName, checkResult);
+                                ServerFactoryServerLayout.nextPropStore.TraceEvent(TraceEventType.Error, 0, "MakeShadowRoute: failed unmaking routes within domain {0}: {1}.", domainName, unmakeResult);
                                 break;
                         }
                         break;
