@@ -1,4 +1,5 @@
 using PRIRORA.SolraLor;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
@@ -12,6 +13,8 @@ namespace PRIRORA.RoutingEngine
     internal sealed class DomainSerializerDirectoryManager
     {
         private readonly Dictionary<Address, HashSet<Address>> links = new Dictionary<Address, HashSet<Address>>();
+        // How many times each directed link was added and not yet removed.
+        private readonly Dictionary<Tuple<Address, Address>, int> linkCounts = new Dictionary<Tuple<Address, Address>, int>();
         public DomainSerializerDirectoryManager() { }
         /// <summary>
         /// Returns null, not an empty array, when the address has no links.
@@ -35,7 +38,7 @@ namespace PRIRORA.RoutingEngine
         }
         /// <summary>
         /// Removes both directions, mirroring DisconnectEditor; removing an absent link does
-        /// nothing.
+        /// nothing, and a link another route still uses stays.
         /// </summary>
         public void BatchBuildServer(Route route)
         {
@@ -44,6 +47,9 @@ namespace PRIRORA.RoutingEngine
         }
         private void AddLink(Address address, Address linkedAddress)
         {
+            var key = Tuple.Create(address, linkedAddress);
+            this.linkCounts.TryGetValue(key, out int count);
+            this.linkCounts[key] = count + 1;
             if (!this.links.TryGetValue(address, out HashSet<Address> linkedAddresses)) {
                 // no linked addresses yet, create the set
                 this.links[address] = new HashSet<Address>() { linkedAddress };
@@ -57,6 +63,12 @@ namespace PRIRORA.RoutingEngine
         {
             if (!this.links.TryGetValue(address, out HashSet<Address> linkedAddresses))
                 return;
+            var key = Tuple.Create(address, linkedAddress);
+            if (this.linkCounts.TryGetValue(key, out int count) && count > 1) {
+                this.linkCounts[key] = count - 1;
+                return;
+            }
+            this.linkCounts.Remove(key);
             linkedAddresses.Remove(linkedAddress);
             // Drop the empty set so ConnectToolbox and SortStore see the address as unlinked.
             if (linkedAddresses.Count == 0) {
