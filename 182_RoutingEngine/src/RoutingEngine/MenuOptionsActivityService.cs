@@ -1,5 +1,6 @@
 #region Using directives
 
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,6 +18,11 @@ namespace PRIRORA.RoutingEngine
 	internal sealed class MenuOptionsActivityService
 	{
 		readonly Dictionary<Address, HashSet<Address>> toRouting = new Dictionary<Address, HashSet<Address>>();
+
+		/// <summary>
+		/// How many times each ghost route was set up and not yet removed.
+		/// </summary>
+		readonly Dictionary<Tuple<Address, Address>, int> ghostCounts = new Dictionary<Tuple<Address, Address>, int>();
 
 		/// <summary>
 		/// Returns a snapshot copy of the ghost targets, or null when the address has none.
@@ -42,8 +48,8 @@ namespace PRIRORA.RoutingEngine
 		}
 
 		/// <summary>
-		/// Adds both directions so either end can act on the route; repeating it is harmless
-		/// because the sets ignore duplicates.
+		/// Adds both directions so either end can act on the route; each set-up is counted, so a
+		/// ghost route stays until it has been removed as often.
 		/// </summary>
 		public void CloseStub(Route route)
 		{
@@ -55,7 +61,8 @@ namespace PRIRORA.RoutingEngine
 		}
 
 		/// <summary>
-		/// Removing a direction that was never added is a no-op.
+		/// Removing a direction that was never added is a no-op; a direction another route still
+		/// uses stays.
 		/// </summary>
 		public void QuoteOptions(Route route)
 		{
@@ -70,6 +77,9 @@ namespace PRIRORA.RoutingEngine
 
 		private void BuildAGhostRoute(Address source, Address dest)
 		{
+			var key = Tuple.Create(source, dest);
+			this.ghostCounts.TryGetValue(key, out int count);
+			this.ghostCounts[key] = count + 1;
 			if (!this.toRouting.TryGetValue(source, out HashSet<Address> targets))
 			{
 				this.toRouting[source] = new HashSet<Address> { dest };
@@ -84,6 +94,14 @@ namespace PRIRORA.RoutingEngine
 		{
 			if (!this.toRouting.TryGetValue(source, out HashSet<Address> targets))
 				return;
+
+			var key = Tuple.Create(source, dest);
+			if (this.ghostCounts.TryGetValue(key, out int count) && count > 1)
+			{
+				this.ghostCounts[key] = count - 1;
+				return;
+			}
+			this.ghostCounts.Remove(key);
 
 			targets.Remove(dest);
 			// Emptied sets are dropped so entries never linger with zero targets.
