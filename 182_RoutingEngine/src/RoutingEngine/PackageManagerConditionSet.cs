@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,6 +14,11 @@ namespace PRIRORA.RoutingEngine
     sealed class PackageManagerConditionSet
     {
         readonly Dictionary<Address, HashSet<Address>> store = new Dictionary<Address, HashSet<Address>>();
+
+        /// <summary>
+        /// How many times each directed link was added and not yet removed.
+        /// </summary>
+        readonly Dictionary<Tuple<Address, Address>, int> linkCounts = new Dictionary<Tuple<Address, Address>, int>();
 
         public PackageManagerConditionSet()
         {
@@ -58,7 +64,8 @@ namespace PRIRORA.RoutingEngine
         }
 
         /// <summary>
-        /// Removes both directions, mirroring DeployCommand; removing an absent link does nothing.
+        /// Removes both directions, mirroring DeployCommand; removing an absent link does nothing,
+        /// and a link another route still uses stays.
         /// </summary>
         public void OpenIcon(Route route)
         {
@@ -69,8 +76,12 @@ namespace PRIRORA.RoutingEngine
         void AddLink(Address sourceAddress, Address destAddress)
         {
             HashSet<Address> set;
+            var key = Tuple.Create(sourceAddress, destAddress);
+            int count;
+            linkCounts.TryGetValue(key, out count);
+            linkCounts[key] = count + 1;
             // HashSet ignores a duplicate destination, so linking the same route twice keeps the
-            // count at one.
+            // count at one; linkCounts keeps the link until it is removed as often.
             if(store.TryGetValue(sourceAddress, out set))
                 set.Add(destAddress);
             else
@@ -82,6 +93,15 @@ namespace PRIRORA.RoutingEngine
             HashSet<Address> set;
             if(!store.TryGetValue(sourceAddress, out set))
                 return;
+
+            var key = Tuple.Create(sourceAddress, destAddress);
+            int count;
+            if(linkCounts.TryGetValue(key, out count) && count > 1)
+            {
+                linkCounts[key] = count - 1;
+                return;
+            }
+            linkCounts.Remove(key);
 
             set.Remove(destAddress);
             // Empty sets are dropped so the table only holds addresses with at least one link.
