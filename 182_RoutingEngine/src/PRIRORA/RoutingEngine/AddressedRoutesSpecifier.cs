@@ -134,13 +134,14 @@ namespace PRIRORA.RoutingEngine
 		            .Append($"[dests: {joinNames(Destinations)}]")
 		            .Append($"[client: {nameFromAddress(new Address(ClientId))}]");
 
-		    // Layer and behaviour details are shown only with extended logging.
+		    // Layer and behaviour details are shown only with extended logging; an unset behaviour
+		    // leaves its fields empty.
 		    if (flags.HasBitFlag(DecoratedStringFlags.ExtendedLogging))
 		    {
 		        builder
                     .Append($"[layer: {Layer}]")
-		            .Append($"[replace: {Behaviour.ReplaceMode}]")
-                    .Append($"[failure policy: {Behaviour.FailurePolicy}]");
+		            .Append($"[replace: {Behaviour?.ReplaceMode}]")
+                    .Append($"[failure policy: {Behaviour?.FailurePolicy}]");
 		    }
 
 			return builder.ToString();
