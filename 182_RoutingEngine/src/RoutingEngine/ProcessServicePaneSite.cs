@@ -211,7 +211,15 @@ namespace PRIRORA.RoutingEngine
                         if (status != SymbolFactoryPaneSite.currentOptions)
                             manager.dataMap.TraceEvent(TraceEventType.Error, 0, "MakeRoutes: encountered error: {0}", status);
                         else
-                            manager.AttachAssistant(result.Item2);
+                        {
+                            SymbolFactoryPaneSite configured = manager.AttachAssistant(result.Item2);
+                            // A route that could not be configured is reported with that failure.
+                            if (configured != SymbolFactoryPaneSite.currentOptions)
+                            {
+                                yield return Tuple.Create(configured, result.Item2);
+                                continue;
+                            }
+                        }
                         yield return result;
                     }
                 }
