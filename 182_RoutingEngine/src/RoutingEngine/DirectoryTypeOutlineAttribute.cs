@@ -125,8 +125,8 @@ namespace PRIRORA.RoutingEngine
                     return (Tuple.Create(validation, (Route) null));
                 Route route = Route.DisconnectDriveAndReplacePage(this.specifier.ClientId, source, destination, signals, this.specifier.Layer, this.Router);
                 // When the candidate would take the place of an existing route, the specifier's
-                // behaviour decides: accepted gives ReplaceRoute with the route, refused gives
-                // InvalidRoute, still with the route attached.
+                // behaviour decides: accepted gives ReplaceRoute with the route, refused (or no
+                // behaviour) gives InvalidRoute, still with the route attached.
                 if (candidate.OpenMemoryAndReplacePage)
                 {
                     Result result = this.specifier.Behaviour?.ShouldReplace(route) == true ? Result.ReplaceRoute : Result.InvalidRoute;
