@@ -179,12 +179,12 @@ namespace PRIRORA.RoutingEngine
                 //   Second is the route or a null reference.
                 if (sourceAndDestination.BuildToolboxAndPublishLine)
                 {
-                    var result = specifier.Behaviour.Replace
+                    var result = specifier.Behaviour?.Replace == true
                                      ? Result.ReplacedRoute
                                      : Result.DuplicateRoute;
 
-                    // Behaviour is read with a null check here, but the line above has already
-                    // dereferenced it, so a null Behaviour would fail before this trace.
+                    // A null Behaviour counts as not replacing, as the null check in this trace
+                    // expects.
                     RoutingContext.Trace.TraceEvent(TraceEventType.Verbose, 0, string.Format("BuildRoute route: {0}, replace: {1}, result: {2}", localRoute, specifier.Behaviour?.Replace, result));
 
                     return Tuple.Create(result, localRoute);
