@@ -45,7 +45,7 @@ namespace PRIRORA.RoutingEngine
                 //Resolve Routes
                 AddressedRoutesSpecifier routes;
                 // Address input and name input take separate paths: two addresses skip name
-                // resolution, so client and the replace switch have no effect there.
+                // resolution, so the client has no effect there; the replace switch applies to both.
                 if (Address.TryParse(sourceName, out Address source))
                 {
                     //If source is an address, then destination should be an address too.
@@ -59,7 +59,10 @@ namespace PRIRORA.RoutingEngine
                         return;
                     }
 
-                    routes = new AddressedRoutesSpecifier(source, destination);
+                    routes = new AddressedRoutesSpecifier(source, destination)
+                    {
+                        Behaviour = new RoutingBehaviour(FailurePolicy.Abort, replace ? ReplaceMode.All : ReplaceMode.None, true)
+                    };
                 }
                 else
                 {
