@@ -51,8 +51,8 @@ namespace PRIRORA {
                     AddressedRoutesSpecifier routesSpecifier;
                     Address addressOfSource;
                     // If the source parses as an address, both ends are taken as addresses; the
-                    // destination must then parse too. In this addressed path the client and
-                    // replace options are not applied.
+                    // destination must then parse too. In this addressed path the client option is
+                    // not applied; the replace option is.
                     if( Address.TryParse( source,
                                          out addressOfSource ) ) {
                         Address addressOfDestination;
@@ -65,7 +65,7 @@ namespace PRIRORA {
                             return;
                         }
                         routesSpecifier = new AddressedRoutesSpecifier( addressOfSource,
-                                                                       addressOfDestination );
+                                                                       addressOfDestination ) { Replace = replace };
                     }
                     else {
                         // Otherwise both ends are treated as domain names and resolved through the
