@@ -76,7 +76,7 @@ namespace PRIRORA.RoutingEngine
 						return;
 					}
 
-					lAddressedRoutesSpecifier = new AddressedRoutesSpecifier(lSource, lDestination);
+					lAddressedRoutesSpecifier = new AddressedRoutesSpecifier(lSource, lDestination) { Replace = lRoutePreExistanceAllowed };
 				}
 				else
 				{
