@@ -66,9 +66,9 @@ namespace PRIRORA.RoutingEngine
             return;
           }
 
-          // The addressed path ignores the client and replace switches, which only reach the named
-          // specifier below.
-          spec = new AddressedRoutesSpecifier(srcAddr, dstAddr);
+          // The addressed path ignores the client switch, which only reaches the named specifier
+          // below; the replace switch reaches both.
+          spec = new AddressedRoutesSpecifier(srcAddr, dstAddr) { Replace = replace };
         }
         else
         {
