@@ -81,8 +81,8 @@ namespace PRIRORA.RoutingEngine
                 AddressedRoutesSpecifier addrRoutesSpecifier;
                 Address sourceAddress;
                 // An address-form source takes this path, so the destination must also parse as an
-                // address; no name resolution is tried for it, and the client and replace switch
-                // are not applied.
+                // address; no name resolution is tried for it, and the client switch is not
+                // applied; the replace switch is.
                 if (Address.TryParse(sourceDescription, out sourceAddress))
                 {
                     Address destinationAddress;
@@ -93,7 +93,7 @@ namespace PRIRORA.RoutingEngine
                         return;
                     }
 
-                    addrRoutesSpecifier = new AddressedRoutesSpecifier(sourceAddress, destinationAddress);
+                    addrRoutesSpecifier = new AddressedRoutesSpecifier(sourceAddress, destinationAddress) { Replace = replace };
                 }
                 else
                 {
