@@ -67,9 +67,9 @@ namespace PRIRORA.RoutingEngine
             return;
           }
 
-          // The address path ignores the client and replace values, which only the named path
-          // passes on.
-          specifier = new AddressedRoutesSpecifier(sourceAddress, destinationAddress);
+          // The address path ignores the client value, which only the named path passes on; the
+          // replace value goes to both.
+          specifier = new AddressedRoutesSpecifier(sourceAddress, destinationAddress) { Replace = replace };
         }
         else
         {
