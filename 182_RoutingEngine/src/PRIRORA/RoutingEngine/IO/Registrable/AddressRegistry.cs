@@ -34,6 +34,9 @@ namespace PRIRORA.RoutingEngine.IO.Registrable
 			{
 				if (domainsByItem.ContainsKey(item))
 					throw new ArgumentException("Key is already present in collection", "key");
+				// Checked before either Add, so a taken address leaves both maps unchanged.
+				if (itemsByAddress.ContainsKey(domain.Address))
+					throw new ArgumentException("Address is already present in collection", "domain");
 
 				domainsByItem.Add(item, domain);
 				itemsByAddress.Add(domain.Address, item);
