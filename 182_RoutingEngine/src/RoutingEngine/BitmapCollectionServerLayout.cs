@@ -50,10 +50,12 @@ namespace PRIRORA.RoutingEngine
                 // from this method.
                 if (domainsByItem.ContainsKey(item))
                     throw new System.ArgumentException("Key is already present in collection", "key");
+                // Another item holding this address is refused before either map changes, so the
+                // two maps always match.
+                if (itemsByAddress.ContainsKey(domain.Address))
+                    throw new System.ArgumentException("Address is already present in collection", "domain");
 
                 domainsByItem.Add(item, domain);
-                // Throws ArgumentException if another item already holds this address. By then the
-                // item has already been added to domainsByItem, so the two maps no longer match.
                 itemsByAddress.Add(domain.Address, item);
                 return true;
             }
