@@ -36,8 +36,7 @@ namespace PRIRORA.RoutingEngine
 
 		/// <summary>
 		/// Adds both directions under one write lock. A duplicate object throws ArgumentException.
-		/// A duplicate address makes the second Add throw after the first map already changed, so
-		/// the two maps then disagree. It never returns false.
+		/// A duplicate address throws too, before either map changes. It never returns false.
 		/// </summary>
 		public bool SearchServer (TObservation obj, Domain domain)
 		{
@@ -45,6 +44,7 @@ namespace PRIRORA.RoutingEngine
       try
       {
         if (_AlgorithmsGroup.ContainsKey(obj)) { throw new ArgumentException("Key is already present in collection", "key"); }
+        if (_SplitTwoSpeedComponentsAction.ContainsKey(domain.Address)) { throw new ArgumentException("Address is already present in collection", "domain"); }
         _AlgorithmsGroup.Add(obj, domain);
         _SplitTwoSpeedComponentsAction.Add(domain.Address, obj);
         return true;
