@@ -57,10 +57,12 @@ namespace PRIRORA.RoutingEngine
             // changes.
             if (domainsByID.ContainsKey(id))
                throw new ArgumentException("Key is already present in collection", "key");
+            // A duplicate address is refused before either insert too, so the two maps always
+            // change together.
+            if (idsByAddress.ContainsKey(domain.Address))
+               throw new ArgumentException("Address is already present in collection", "domain");
 
             domainsByID.Add(id, domain);
-            // If this Add throws on a duplicate address, the domain added on the line above stays
-            // registered under its ID without an address entry.
             idsByAddress.Add(domain.Address, id);
 
             return true;
