@@ -113,5 +113,32 @@ namespace PRIRORA.Tests.RoutingEngine
             Assert.EndsWith("' [internal]", text);
             Assert.DoesNotContain("'' [internal]", text);
         }
+
+        [Fact]
+        public void ADestinationStaysRoutedWhileAnotherConsolesRouteOnTheSamePairRemains()
+        {
+            var here = (PRIRORA.SolraLor.Domains.Host)PRIRORA.SolraLor.NetManager.Instance.Domains.GetDomain(new PRIRORA.SolraLor.Address(PRIRORA.SolraLor.NetManager.Instance.LocalId));
+            var slot = new PRIRORA.SolraLor.Domains.Slot(LocalSubHost(here, 1, "Local"), 10, "Summing");
+            var input = new PRIRORA.SolraLor.Domains.Component(new PRIRORA.SolraLor.Domains.Io(slot, 1, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Source, "Inputs", PRIRORA.SolraLor.Signals.Audio, 1), 1, "In", PRIRORA.SolraLor.Signals.Audio, 1);
+            var output = new PRIRORA.SolraLor.Domains.Component(new PRIRORA.SolraLor.Domains.Io(slot, 2, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination, "Outputs", PRIRORA.SolraLor.Signals.Audio, 2), 1, "Out", PRIRORA.SolraLor.Signals.Audio, 2);
+            PRIRORA.SolraLor.NetManager.Instance.Domains.Register(slot);
+            try
+            {
+                Assert.Equal(new[] { Result.Ok }, Make(input, output));
+                // The desk's console records its own route of the same pair; the summing output takes it.
+                Assert.Equal(Result.Ok, RoutingFixture.Router.RoutingServer.RecordShadowRoute(new AddressedRoutesSpecifier(input.Address, output.Address) { ClientId = DeskId }, PRIRORA.SolraLor.Signals.Audio, out _));
+                Route shadow = RouteDatabase.Instance.GetRoutesToOrFrom(output.Address).Single(route => route.ClientID == DeskId);
+
+                RoutingFixture.Router.RoutingServer.DropRoutes(new[] { shadow });
+
+                Assert.True(RouteDatabase.Instance.AddressIsRouted(output.Address));
+                Assert.Equal(1u, RouteDatabase.Instance.GetNumRoutes(output.Address));
+            }
+            finally
+            {
+                RoutingFixture.Router.RoutingServer.UnmakeRoutes(RouteDatabase.Instance.GetRoutesToOrFrom(output.Address), "test");
+                PRIRORA.SolraLor.NetManager.Instance.Domains.Deregister(slot.Address).ToArray();
+            }
+        }
     }
 }
