@@ -172,5 +172,21 @@ namespace PRIRORA.Tests.RoutingEngine
             registries.Dests.Deregister(dest);
             Assert.Null(monitor.GetInputRouteMonitor(dest));
         }
+
+        [Fact]
+        public void A_second_routable_at_a_taken_domain_is_refused_and_the_first_keeps_it()
+        {
+            var io = AddIo(0x1804, IoStyle.Source);
+            var registry = new Registry<Trigger>(NetManager.Instance.Domains);
+            var first = new Trigger(1);
+            var second = new Trigger(2);
+            registry.Register(first, io);
+
+            Assert.Throws<ArgumentException>(() => registry.Register(second, io));
+
+            Assert.False(registry.IsRegistered(second));
+            Assert.False(registry.Deregister(second));
+            Assert.Same(first, registry.GetByAddress(io.Address));
+        }
     }
 }
