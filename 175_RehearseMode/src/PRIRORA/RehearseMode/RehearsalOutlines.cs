@@ -38,6 +38,9 @@ namespace PRIRORA.RehearseMode
             regularitiesBatcher = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace,
                 UpdateRegularities, 1000);
 
+            // Counted now, so the first change is told only when it really changes the count.
+            UpdateNumberOfMappedRegulars();
+
             // The owner keeps a reference to this monitor through this subscription, and no code
             // here removes it.
             regularities.DisplayedRegularsChanged += RegularsChanged;
