@@ -35,6 +35,11 @@ namespace PRIRORA.RehearseMode
             // Any recorders already in the registry get their slots here, through the ChannelCount
             // setter.
             UpdateChannelCount(rehearseModeClient);
+            // Recorders already in the registry follow their channel block from here on too.
+            foreach (Recorder recorder in Recorder.Recorders)
+            {
+                recorder.ChannelBlockIdChanged += OnChannelBlockIdChanged;
+            }
             // Only recorders attached from now on get slots here.
             Recorder.RecorderCreated += OnRecorderAttached;
             Recorder.RecorderRemoved += OnRecorderDetached;
