@@ -111,5 +111,34 @@ namespace PRIRORA.Tests.RehearseMode
                 NetManager.Instance.Domains.Deregister(host.Address);
             }
         }
+
+        [Fact]
+        public void A_monitor_built_over_displayed_paths_tells_no_count_when_they_are_shown_again()
+        {
+            var host = new Host(new HostID(0x6178), "Rehearsal");
+            var subHost = new SubHost(host, 1, "Paths");
+            var path = new Slot(subHost, 2, "2");
+            var record = new Io(path, 1, IoStyle.Source, "Record Send", Signals.Audio, 2);
+            new Component(record, 1, "L", Signals.Audio, 1);
+            new Component(record, 2, "R", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(host);
+            try
+            {
+                var paths = new Paths { SubHost = subHost, Displayed = new[] { 2 } };
+                var monitorType = typeof(Recorder).Assembly.GetType("PRIRORA.RehearseMode.RegularitiesMonitor", true);
+                var monitor = Activator.CreateInstance(monitorType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { paths }, null);
+                var counts = new List<int>();
+                EventHandler<IntValueEventArgs> onCount = (sender, e) => counts.Add(e.IntValue);
+                monitorType.GetEvent("NumberOfMappedRegularsChanged").AddEventHandler(monitor, onCount);
+
+                paths.Show(2);
+
+                Assert.Empty(counts);
+            }
+            finally
+            {
+                NetManager.Instance.Domains.Deregister(host.Address);
+            }
+        }
     }
 }
