@@ -35,6 +35,8 @@ namespace RehearseMode
             // trace source.
             pathMonitor = new CommandTypeServerLayout<AssignerRegularity>("PathMonitor", EmulatorHelperServerLayout.syncObjectCache, DisableWindow, 1000);
 
+            UpdateChannelCount();
+
             regularsSource.activeManager += OnDisplayedRegularsChanged;
         }
 
