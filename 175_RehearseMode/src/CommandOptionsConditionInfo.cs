@@ -33,6 +33,7 @@ namespace RehearseMode
 
             this.outputDisposed = new Batcher<AssignerRegularity>(
                 "PathMonitor", RehearsalEnvironment.Trace, this.CloseAspect, 1000);
+            this.CheckSelection();
             specifier.DisplayedRegularsChanged += this.AddMenu;
         }
 
