@@ -51,6 +51,7 @@ namespace RehearseMode
             // Changed regularities are queued here and delivered in batches through SearchStream,
             // separately from the channel-count notice.
             nextWrapper = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, SearchStream, 1000);
+            ReduceBuilder();
             pathsSpecifier.DisplayedRegularsChanged += ViewConnection;
         }
 
