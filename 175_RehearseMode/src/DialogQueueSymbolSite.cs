@@ -37,6 +37,8 @@ namespace RehearseMode
 
             batchRegularity = new Batcher<AssignerRegularity>("PathMonitor", PRIRORA.RehearseMode.RehearsalEnvironment.Trace, ConnectPane, 1 * 1000);
 
+            ChangeCommand();
+
             // Never unsubscribed, so the client keeps this instance alive.
             client.DisplayedRegularsChanged += IncreaseSolution;
         }
