@@ -30,6 +30,8 @@ namespace RehearseMode
 			// the batching parameter.
 			changedRegularities = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, OrderTreeNode, 1000);
 
+			UpdateRecordDomainCount();
+
 			rehearsalPaths.DisplayedRegularsChanged += OnDisplayedRegularsChanged;
 		}
 
