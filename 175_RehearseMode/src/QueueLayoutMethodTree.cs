@@ -168,6 +168,7 @@ namespace RehearseMode
             regularities = pathsSpecifier.Regularities.ToArray();
             batcher = new Batcher<AssignerRegularity> ("PathMonitor"
                 , RehearsalEnvironment.Trace, DisableDirectory, 1000);
+            UpdateChannelCount();
             pathsSpecifier.DisplayedRegularsChanged += OnDisplayedRegularsChanged; }
 
         private IEnumerable<AssignerRegularity> Regularities => regularities;
