@@ -27,6 +27,7 @@ namespace RehearseMode
 			firstLog = pathsSpecifier.Regularities.ToArray();
 
 			timerHandle = new UtilsLib.Batcher<NetworkTypes.AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, CloneQueue, 1000);
+			DisconnectStub();
 			pathsSpecifier.DisplayedRegularsChanged += ExtractBuilder;
 		}
 
