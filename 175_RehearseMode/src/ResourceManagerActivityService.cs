@@ -30,6 +30,8 @@ namespace RehearseMode
                 "PathMonitor", 
                 RehearsalEnvironment.Trace, EnableTeltanex, 1000);
 
+            UpdateChannelCount();
+
             pathsSpecifier.DisplayedRegularsChanged += OnDisplayedRegularsChanged;
         }
 
