@@ -29,6 +29,8 @@ namespace RehearseMode
             // Changed regularities are collected into batches for ReplacePage.
             batcher = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, ReplacePage, 1000);
 
+            UpdateChannelCount();
+
             rehearsalPathsSpecifier.DisplayedRegularsChanged += OnDisplayedRegularsChanged;
         }
 
