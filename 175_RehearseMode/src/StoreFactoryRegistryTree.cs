@@ -42,6 +42,8 @@ namespace RehearseMode
                 = new DockingPaneHelperStubLoader<AssignerRegularity>
                     ("PathMonitor", EditorSetRegistryTree.cancelInitialized, DisconnectDialog, 1000);
 
+            QuoteOptions();
+
             // Subscribing here means every change notification from the editor triggers a full
             // recount of all groups.
             editor.parentVersion += SplitStore;
