@@ -22,6 +22,7 @@ namespace RehearseMode
 			// Each changed regularity is queued; PublishPartition receives them in batches, with
 			// 1000 passed as the batching interval.
 			this.batcher = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, new Action<AssignerRegularity[]>(this.PublishPartition), 1000);
+			this.UpdateChannelCount();
 			pathSpecifier.DisplayedRegularsChanged += this.OnDisplayedRegularsChanged;
 		}
 
