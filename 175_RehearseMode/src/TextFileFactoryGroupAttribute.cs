@@ -29,6 +29,8 @@ namespace RehearseMode
                                 ShowAssembly,
                                 maxSize: 1000);
 
+            UpdateChannelCount();
+
             pathsSpecifier.DisplayedRegularsChanged += OnDisplayedRegularsChanged;
         }
 
