@@ -48,6 +48,7 @@ namespace RehearseMode
             // set.
             currentKeywords = rehearsalPathsSpecifier.Regularities.ToArray();
             firstUserData = new Batcher<AssignerRegularity>("PathMonitor", RehearsalEnvironment.Trace, ClearView, 1000);
+            DeleteStub();
             rehearsalPathsSpecifier.DisplayedRegularsChanged += IncreasePlugin;
         }
 
