@@ -54,11 +54,12 @@ namespace RehearseMode
                 LedColourType.Red
             )
         {
-            // The recorder is only looked up when the system enumerates, so the function starts
-            // invalid and off until the first enumeration.
+            // The recorder is looked up once the legends exist, and again whenever the system
+            // enumerates.
             StreamFactoryBuilderType.previousNode += OnSystemEnumerated;
 
             AddLegends(GetLegends().ToArray());
+            FindEmulatorRecorder();
         }
 
         #endregion Constructors
