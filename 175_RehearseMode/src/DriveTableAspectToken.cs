@@ -61,6 +61,7 @@ namespace RehearseMode
             GroupDesignerAspectToken.uriHandle += this.OrderRegistry;
             // Legends start as the slot number twice, because no recorder is linked yet.
             this.AddLegends(this.GenerateControl().ToArray());
+            this.IncreaseDeployment();
         }
 
         /// <summary>
