@@ -23,14 +23,16 @@ namespace RehearseMode
         private readonly object syncRoot = new object();
 
         /// <summary>
-        /// The recorder is not looked up here; until the recorders-changed event fires, the
-        /// function stays unbound and the legend shows only the slot number.
+        /// The recorder is looked up once the legends exist, and again whenever the
+        /// recorders-changed event fires; while none matches, the function stays unbound and the
+        /// legend shows only the slot number.
         /// </summary>
         public PathSiteEditorSerializer(int slot)
             : base(CreateFunctionId(slot), DisplayAs.Logic2State, LedValueEventArgs.Off, InputValidity.BooleanInput, OutputValidity.BooleanOutput, DisplayUnits.Boolean, LedColourType.Traffic)
         {
             ActivitySiteEditorSerializer.generatorInstance += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static FunctionId CreateFunctionId(int slot)
