@@ -87,10 +87,11 @@ namespace RehearseMode
         /// <param name="index">Numeric suffix for name.</param>
         public SymbolSetDirectoryManager(int index) : base(CreateFunctionId(index))
         {
-            // Subscribe before adding legends; the recorder is only found once this event is
-            // raised, so until then the legends show just the number.
+            // Subscribe before adding legends; the recorder is looked up once the legends exist
+            // and again whenever this event is raised.
             FormLayoutDirectoryManager.lastTimer += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
+            UpdateCurrent();
         }
 
         /// <summary>Create interface item ID.</summary>
