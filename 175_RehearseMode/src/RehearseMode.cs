@@ -16,11 +16,12 @@ namespace RehearseMode
         public ConfigEventArgsServerLayout(int slot)
             : base(CreateFunctionId(slot), PRIRORA.NetworkTypes.DisplayAs.Led, PRIRORA.NetworkTypes.LedValueEventArgs.Off, PRIRORA.NetworkTypes.InputValidity.Invalid, PRIRORA.NetworkTypes.OutputValidity.Invalid, PRIRORA.NetworkTypes.DisplayUnits.None, PRIRORA.NetworkTypes.LedColourType.Default)
         {
-            // The recorder is resolved only when the recorder list changes. Until the first such
-            // change this slot has none, so input does nothing.
+            // The recorder is resolved once the legends exist and again whenever the recorder
+            // list changes; while this slot has none, input does nothing.
             OutlineLayoutServerLayout.firstName += new EventHandler(HandleRecordersChanged);
             // The initial legends carry only the slot number, because no recorder is known yet.
             AddLegends(GetLegends().ToArray());
+            FindRecorder();
         }
 
         private static PRIRORA.NetworkTypes.FunctionId CreateFunctionId(int slot)
