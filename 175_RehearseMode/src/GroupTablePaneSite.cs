@@ -68,6 +68,7 @@ namespace RehearseMode
 
                 recorder.firstVersion += OnRecorderRehearseModeChanged;
                 recorder.nameHandle += OnRecorderPinChanged;
+                UpdateFunctionState();
             }
             catch (Exception e)
             {
