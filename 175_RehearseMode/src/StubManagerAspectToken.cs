@@ -60,6 +60,7 @@ namespace RehearseMode
 
                 activeStub.previousHandler += this.OnRehearseModeChanged;
                 activeStub.uriCache += this.OnLocationStateChanged;
+                this.UpdateFromClients();
             }
             catch (Exception ex)
             {
