@@ -69,11 +69,12 @@ namespace RehearseMode
 			{
 				lock ( syncRoot )
 				{
-					// The previous configuration is disposed before it is replaced, so only one is
-					// ever live.
+					// The new configuration is built before the previous one is disposed, so a failed
+					// build leaves the previous one in place, not disposed.
+					var newConfiguration = new DeploymentLoaderActivityQueue( rehearseModeClient );
 					if ( PathsConfiguration != null ) PathsConfiguration.Dispose();
 
-					PathsConfiguration = new DeploymentLoaderActivityQueue( rehearseModeClient );
+					PathsConfiguration = newConfiguration;
 					// Raised while still holding the lock, so listeners run before another rebuild
 					// can swap the configuration again.
 					OnAssignmentsRebuilt();
