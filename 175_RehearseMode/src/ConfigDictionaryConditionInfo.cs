@@ -51,11 +51,12 @@ namespace RehearseMode
       {
         lock (syncRoot)
         {
-          // The previous configuration is disposed before its replacement is created, under the
+          // The replacement is created before the previous configuration is disposed, under the
           // lock so readers never see a disposed one.
+          var newConfiguration = new SelectionResolverConditionInfo(client);
           if (PathsConfiguration != null) PathsConfiguration.Dispose();
 
-          PathsConfiguration = new SelectionResolverConditionInfo(client);
+          PathsConfiguration = newConfiguration;
         }
       }
       catch (Exception x)
