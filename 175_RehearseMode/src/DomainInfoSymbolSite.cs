@@ -69,12 +69,13 @@ namespace RehearseMode
             {
                 lock (this.syncRoot)
                 {
+                    var newConfiguration = new SolutionLoaderSymbolSite(this.client);
                     if (this.PathsConfiguration != null)
                     {
                         this.PathsConfiguration.Dispose();
                     }
 
-                    this.PathsConfiguration = new SolutionLoaderSymbolSite(this.client);
+                    this.PathsConfiguration = newConfiguration;
                 }
             }
             catch (Exception exc)
