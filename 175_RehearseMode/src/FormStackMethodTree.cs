@@ -45,10 +45,11 @@ namespace RehearseMode
                 // Lock this code to prevent access while we are updating the PathToSlotAssignments.
                 lock (pathsLock)
                 {
+                    var newConfiguration = new DialogServiceMethodTree(client);
                     // Close down the existing paths configuration.
                     if (PathsConfiguration != null) PathsConfiguration.Dispose();
-                    // Set to a new one.
-                    PathsConfiguration = new DialogServiceMethodTree(client);
+                    // Set to the new one.
+                    PathsConfiguration = newConfiguration;
                 }
             }
             catch (Exception ex)
