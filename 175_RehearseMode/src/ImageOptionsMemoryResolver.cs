@@ -39,13 +39,14 @@ namespace RehearseMode {
             RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Start, 0, "RebuildPathToSlotAssignments");
             try {
                 lock (syncRoot) {
-                    // The old map is disposed before it is replaced, and both steps happen under
+                    // The new map is built before the old one is disposed and replaced, all under
                     // the lock so readers never see a disposed map.
+                    var newAssignments = new FormHelperMemoryResolver(client);
                     if (PathToSlotAssignments != null) {
                         PathToSlotAssignments.Dispose();
                     }
 
-                    PathToSlotAssignments = new FormHelperMemoryResolver(client);
+                    PathToSlotAssignments = newAssignments;
                 }
             }
             catch (Exception exception) {
