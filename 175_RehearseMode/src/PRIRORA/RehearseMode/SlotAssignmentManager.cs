@@ -87,13 +87,14 @@ namespace PRIRORA.RehearseMode
             {
                 lock (syncRoot)
                 {
-                    // The previous configuration is disposed before it is replaced, so that only
-                    // one is live at a time.
+                    // The new configuration is built before the previous one is disposed, so a
+                    // failed build leaves the previous one in place, not disposed.
+                    var newConfiguration = new RehearsalPathsConfiguration(rehearseModeClient);
                     if (PathsConfiguration != null)
                     {
                         PathsConfiguration.Dispose();
                     }
-                    PathsConfiguration = new RehearsalPathsConfiguration(rehearseModeClient);
+                    PathsConfiguration = newConfiguration;
                     // This is raised inside the lock, so handlers run while the rebuild still
                     // holds syncRoot.
                     OnSlotAssignmentsChanged();
