@@ -50,9 +50,10 @@ namespace RehearseMode
 			{
 				lock (this.lastSyncObject)
 				{
+					var newConfiguration = new DialogEditorBuilderType(this.nextWrapper);
 					if (this.PathsConfiguration != null)
 						this.PathsConfiguration.Dispose();
-					this.PathsConfiguration = new DialogEditorBuilderType(this.nextWrapper);
+					this.PathsConfiguration = newConfiguration;
 				}
 			}
 			catch (Exception ex)
