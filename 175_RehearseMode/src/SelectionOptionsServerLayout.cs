@@ -172,11 +172,12 @@ namespace RehearseMode
             {
                 lock (this.syncRoot)
                 {
-                    // The previous configuration is disposed before it is replaced; both run under
-                    // the lock so a concurrent registration check sees either the old or the new
-                    // one.
+                    // The new configuration is built before the previous one is disposed and
+                    // replaced; all run under the lock so a concurrent registration check sees
+                    // either the old or the new one.
+                    var newConfiguration = new PartitionListServerLayout(this.editorTable);
                     this.PathsConfiguration?.Dispose();
-                    this.PathsConfiguration = new PartitionListServerLayout(this.editorTable);
+                    this.PathsConfiguration = newConfiguration;
                 }
             }
             catch (Exception ex)
