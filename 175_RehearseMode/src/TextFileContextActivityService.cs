@@ -81,11 +81,12 @@ namespace RehearseMode
             {
                 lock (this._syncRoot)
                 {
-                    // The old assignments are disposed before new ones are built, and both steps
+                    // The new assignments are built before the old ones are disposed, and both steps
                     // happen inside the lock, so readers never see a disposed configuration.
+                    var newConfiguration = new AssistantCollectionActivityService(this._client);
                     if (this.PathsConfiguration != null)
                         this.PathsConfiguration.Dispose();
-                    this.PathsConfiguration = new AssistantCollectionActivityService(this._client);
+                    this.PathsConfiguration = newConfiguration;
                 }
             }
             catch (Exception _e)
