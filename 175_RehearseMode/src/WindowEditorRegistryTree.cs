@@ -80,9 +80,10 @@ namespace RehearseMode
             {
                 lock (syncRoot)
                 {
+                    var newAssignments = new AssemblyEventArgsRegistryTree(configuration);
                     if (Assignments != null)
                         Assignments.Dispose();
-                    Assignments = new AssemblyEventArgsRegistryTree(configuration);
+                    Assignments = newAssignments;
                 }
             }
             catch (Exception e)
