@@ -49,8 +49,14 @@ namespace RehearseMode {
 		}
 
 		private void ReassignAllRecorders() {
-			foreach (var recorder in ProcessSiteActivityQueue.FreeCondition)
-				AssignSlots(recorder);
+			foreach (var recorder in ProcessSiteActivityQueue.FreeCondition) {
+				try {
+					AssignSlots(recorder);
+				}
+				catch (Exception ex) {
+					RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Error, 0, "Error reassigning slots of recorder: {0}.", ex.Message);
+				}
+			}
 		}
 
 		private void AssignSlots(Recorder recorder) {
