@@ -18,6 +18,9 @@ namespace RehearseMode {
 			// Subscribes before the first update so a rate change during construction is not lost.
 			rehearseModeClient.SampleRateChanged += OnSampleRateChanged;
 			UpdateChannelCount(rehearseModeClient);
+			// Recorders attached before this allocator follow their channel block from here on too.
+			foreach (var recorder in ProcessSiteActivityQueue.FreeCondition)
+				recorder.ChannelBlockIdChanged += OnChannelBlockIdChanged;
 			ProcessSiteActivityQueue.currentKeywords += OnRecorderAttached;
 			ProcessSiteActivityQueue.firstUserData += OnRecorderDetached;
 		}
