@@ -157,7 +157,8 @@ namespace RehearseMode
                 // found in both sets stays assigned to this recorder.
                 recorder.CloseFile.AllocateXmlFile = newGroups;
                 foreach (var group in oldGroups)
-                    interfaceUsers[group] = null;
+                    if (interfaceUsers[group] == recorder)
+                        interfaceUsers[group] = null;
                 foreach (var group in newGroups)
                     interfaceUsers[group] = recorder;
             }
