@@ -40,10 +40,12 @@ namespace RehearseMode
         public RecorderInterfaceAllocator(Client client)
         {
             // The sample-rate handler is subscribed before the first update, so a rate change is
-            // not missed. At this point no recorder is attached, so ReassignAll has nothing to
-            // reassign.
+            // not missed. Recorders already attached are reassigned by ReassignAll and followed
+            // from here on.
             client.SampleRateChanged += OnSampleRateChanged;
             UpdateInterfacesPerRecorder(client);
+            foreach (Recorder recorder in PartitionResolverGroupAttribute.ShowTreeNode)
+                recorder.RecorderNumberChanged += OnRecorderNumberChanged;
 
             PartitionResolverGroupAttribute.generatorList += OnRecorderAttached;
             PartitionResolverGroupAttribute.propStoreLength += OnRecorderDetached;
