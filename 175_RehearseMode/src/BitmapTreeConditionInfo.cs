@@ -70,7 +70,17 @@ namespace RehearseMode
     private void ReassignAll()
     {
       foreach (Recorder mpRecorder in XmlFileManagerConditionInfo.CheckMenu)
-        Assign(mpRecorder);
+      {
+        try
+        {
+          Assign(mpRecorder);
+        }
+        catch (Exception x)
+        {
+          RehearsalEnvironment.Trace.TraceEvent
+            (System.Diagnostics.TraceEventType.Error, 0, "Error reassigning bypasses of recorder: {0}.", x.Message);
+        }
+      }
     }
 
     private void Assign(Recorder recorder)
@@ -102,6 +112,7 @@ namespace RehearseMode
       {
         foreach (NodeEditorConditionInfo bypass in recorder.NavigateCondition.CheckSelection)
           recorderByBypass[bypass] = null;
+        recorder.NavigateCondition.CheckSelection = noBypasses;
       }
     }
 
@@ -154,7 +165,7 @@ namespace RehearseMode
         RehearsalEnvironment.Trace.TraceEvent
           (System.Diagnostics.TraceEventType.Information, 0, "Recorder \"{0}\" detached.", recorder);
 
-        // Unassign only clears the map; the recorder keeps its CheckSelection.
+        // Unassign clears the map and empties the recorder's CheckSelection.
         recorder.RecorderNumberChanged -= OnRecorderNumberChanged;
 
         Unassign(recorder);
