@@ -33,6 +33,10 @@ namespace RehearseMode
 
       UpdateSampleRate(client);
 
+      // Recorders attached before this allocator follow their number from here on too.
+      foreach (Recorder recorder in XmlFileManagerConditionInfo.CheckMenu)
+        recorder.RecorderNumberChanged += OnRecorderNumberChanged;
+
       XmlFileManagerConditionInfo.wrapperSet       += OnRecorderAttached;
       XmlFileManagerConditionInfo.outputDisposed += OnRecorderDetached;
     }
