@@ -66,7 +66,18 @@ namespace RehearseMode
 		private void SearchStream()
 		{
 			foreach (var recorder in StreamFactoryBuilderType.ReduceBuilder)
-				EnableAspect(recorder);
+			{
+				try
+				{
+					EnableAspect(recorder);
+				}
+				catch (Exception exception)
+				{
+					RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Error,
+						0,
+						"Error reassigning inputs of recorder: {0}.", exception.Message);
+				}
+			}
 		}
 
 		private void EnableAspect(Recorder parentName)
@@ -93,6 +104,7 @@ namespace RehearseMode
 			lock (nextWrapper)
 			{
 				foreach (var method in parentName.BuildImage.ViewConnection) containerSet[method] = null;
+				parentName.BuildImage.ViewConnection = lastSyncObject;
 			}
 		}
 
