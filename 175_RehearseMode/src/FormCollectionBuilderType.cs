@@ -26,6 +26,9 @@ namespace RehearseMode
 			this.containerSet = FormCollectionBuilderType.parentName.ToDictionary(method => method, method => (Recorder) null);
 			parentName.SampleRateChanged += this.BuildImage;
 			this.ListBookmark(parentName);
+			// Recorders attached before this allocator follow their number from here on too.
+			foreach (var recorder in StreamFactoryBuilderType.ReduceBuilder)
+				recorder.RecorderNumberChanged += this.PrintPage;
 			StreamFactoryBuilderType.lastSyncObject += this.RegisterReference;
 			StreamFactoryBuilderType.nextWrapper += this.PublishQueue;
 		}
