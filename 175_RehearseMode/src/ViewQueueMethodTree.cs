@@ -72,7 +72,17 @@ namespace RehearseMode
                      
         private void ReallocateAll()
         {
-            foreach (var recorder in GroupListMethodTree.AllocateBookmark) AllocateForRecorder(recorder);
+            foreach (var recorder in GroupListMethodTree.AllocateBookmark)
+            {
+                try
+                {
+                    AllocateForRecorder(recorder);
+                }
+                catch (Exception ex)
+                {
+                    RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Error, 0, "Error reallocating parts of recorder: {0}.", ex.Message);
+                }
+            }
         }
 
         private void AllocateForRecorder(Recorder recorder)
@@ -100,6 +110,7 @@ namespace RehearseMode
             lock (tableLock)
             {
                 foreach (var downstreamCoupler in recorder.ListStream.OrderToolbar) recorderByUpstreamPart[downstreamCoupler] = null;
+                recorder.ListStream.OrderToolbar = noUpstreamParts;
             }
         }
 
