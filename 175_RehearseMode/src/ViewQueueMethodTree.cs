@@ -23,6 +23,8 @@ namespace RehearseMode
         {
             client.SampleRateChanged += OnSampleRateChanged;
             UpdatePathsPerRecorder(client);
+            // Recorders attached before this allocator follow their number from here on too.
+            foreach (var recorder in GroupListMethodTree.AllocateBookmark) recorder.RecorderNumberChanged += OnRecorderNumberChanged;
             GroupListMethodTree.childWrapper += OnRecorderAttached;
             GroupListMethodTree.previousLine += OnRecorderDetaching;
         }
