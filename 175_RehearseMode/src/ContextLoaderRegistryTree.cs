@@ -84,7 +84,18 @@ namespace RehearseMode
         private void UpdateAllRecorders()
         {
             foreach (PartitionAttributeRegistryTree recorder in MethodEventArgsRegistryTree.QuoteOptions)
-                UpdateRecorder(recorder);
+            {
+                try
+                {
+                    UpdateRecorder(recorder);
+                }
+                catch (Exception e)
+                {
+                    EditorSetRegistryTree.cancelInitialized.TraceEvent(TraceEventType.Error, 0,
+                        "Error updating addresses of recorder: {0}.",
+                        e.Message);
+                }
+            }
         }
 
         /// <summary>
