@@ -118,7 +118,8 @@ namespace RehearseMode
                 recorder.CheckMenuItem.SplitStore = newAddresses;
                 // Remove old:
                 foreach (DeploymentRegistryTree address in oldAddresses)
-                    this.recorderByAddress[address] = null;
+                    if (this.recorderByAddress[address] == recorder)
+                        this.recorderByAddress[address] = null;
                 // And assert new, overwrite any conflicts:
                 foreach (DeploymentRegistryTree address in newAddresses)
                     this.recorderByAddress[address] = recorder;
