@@ -42,6 +42,9 @@ namespace RehearseMode
             // Runs after the dictionary exists, because a page size change updates every attached
             // recorder.
             ApplyConfig(urlList);
+            // Recorders attached before this object follow their number from here on too.
+            foreach (PartitionAttributeRegistryTree recorder in MethodEventArgsRegistryTree.QuoteOptions)
+                recorder.containerCollection += OnRecorderNumberChanged;
             MethodEventArgsRegistryTree.cancelInitialized += OnRecorderAttached;
             MethodEventArgsRegistryTree.parentVersion += OnRecorderDetached;
         }
