@@ -96,7 +96,16 @@ namespace RehearseMode
         private void AssignAllRecorders()
         {
             foreach (var _r in ServerAttributeActivityService.CloseStub)
-                this.AssignPathSources(_r);
+            {
+                try
+                {
+                    this.AssignPathSources(_r);
+                }
+                catch (Exception _e)
+                {
+                    RehearsalEnvironment.Trace.TraceEvent(TraceEventType.Error, 0, "Error reassigning path sources of recorder: {0}.", _e.Message);
+                }
+            }
         }
 
         /// <summary>
