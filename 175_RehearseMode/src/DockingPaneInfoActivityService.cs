@@ -46,6 +46,9 @@ namespace RehearseMode
             // not missed.
             myClient.SampleRateChanged += this.OnSampleRateChanged;
             this.UpdatePathsPerRecorder(myClient);
+            // Recorders attached before this object follow their number from here on too.
+            foreach (var _r in ServerAttributeActivityService.CloseStub)
+                _r.RecorderNumberChanged += this.OnRecorderNumberChanged;
             ServerAttributeActivityService.containerInstance += this.OnRecorderAttached;
             ServerAttributeActivityService.logCount += this.OnRecorderDetached;
         }
