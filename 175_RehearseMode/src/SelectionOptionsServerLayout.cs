@@ -356,7 +356,16 @@ namespace RehearseMode
         {
             foreach (var item in OutlineLayoutServerLayout.DisconnectAspect)
             {
-                this.Renumber(item);
+                try
+                {
+                    this.Renumber(item);
+                }
+                catch (Exception ex)
+                {
+                    EmulatorHelperServerLayout.syncObjectCache.TraceEvent(
+                        System.Diagnostics.TraceEventType.Error, 0,
+                        "Error renumbering recorder: {0}.", ex.Message);
+                }
             }
         }
 
