@@ -393,7 +393,10 @@ namespace RehearseMode
                 // old and new bank end up owned by this recorder.
                 foreach (var item in array2)
                 {
-                    this.owners[item] = null;
+                    if (this.owners[item] == recorder)
+                    {
+                        this.owners[item] = null;
+                    }
                 }
 
                 var array3 = text;
