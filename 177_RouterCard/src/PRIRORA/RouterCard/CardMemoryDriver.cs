@@ -525,7 +525,7 @@ namespace PRIRORA.RouterCard
                     this.CurrentMemoryOffset += 1;
                 }
             }
-            else if (!this.SkipMemory((int)nextOffset - (int)this.CurrentMemoryOffset))
+            else if (this.CurrentMemoryOffset < nextOffset && !this.SkipMemory((int)nextOffset - (int)this.CurrentMemoryOffset))
             {
                 return CardMemoryDriver.ProcessingState.EndOfMemory;
             }
