@@ -512,7 +512,7 @@ namespace RouterCard
 					CurrentMemoryOffset = CurrentMemoryOffset + 1;
 				}
 			}
-			else if (!Skip(endOffset - CurrentMemoryOffset))
+			else if (CurrentMemoryOffset < endOffset && !Skip(endOffset - CurrentMemoryOffset))
 			{
 				return ReadResult.Stop;
 			}
