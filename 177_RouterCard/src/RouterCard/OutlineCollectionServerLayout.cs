@@ -356,7 +356,7 @@ namespace RouterCard
 
             if (hostedCard == null)
             {
-                if (SkipMemory(endOffset - CurrentMemoryOffset) == false)
+                if (CurrentMemoryOffset < endOffset && SkipMemory(endOffset - CurrentMemoryOffset) == false)
                     return OutlineCollectionServerLayout.ProcessingResult.Stop;
 
                 return OutlineCollectionServerLayout.ProcessingResult.Continue;
