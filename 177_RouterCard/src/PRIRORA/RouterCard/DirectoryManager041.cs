@@ -372,7 +372,7 @@ namespace PRIRORA.RouterCard
 
             if (cardDriver == null)
             {
-                if (!Skip(finish - CurrentMemoryOffset))
+                if (CurrentMemoryOffset < finish && !Skip(finish - CurrentMemoryOffset))
                     return UpdateResult.Stop;
             }
             else
