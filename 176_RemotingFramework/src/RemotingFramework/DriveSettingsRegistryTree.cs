@@ -90,7 +90,7 @@ public abstract class DriveSettingsRegistryTree<TContract> : IDisposable, Dialog
 
     private void QueueAnnouncement()
     {
-        Task.Factory.StartNew(this.AnnounceSubscriptionStateChanged);
+        ThreadPool.QueueUserWorkItem(_ => this.AnnounceSubscriptionStateChanged());
     }
 
     // the user can use this event to respond to the sub/unsub events
