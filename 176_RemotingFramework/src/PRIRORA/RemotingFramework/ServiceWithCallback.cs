@@ -37,7 +37,19 @@ namespace PRIRORA.RemotingFramework
         {
             lock (versionInitialized)
             {
-                this.versionInitialized.RemoveOperationContext(System.ServiceModel.OperationContext.Current);
+                // Each call has its own operation context, so the stored context is found by the
+                // calling client's session.
+                string sessionId = System.ServiceModel.OperationContext.Current.SessionId;
+                System.ServiceModel.OperationContext match = null;
+                foreach (System.ServiceModel.OperationContext subscriber in this.versionInitialized)
+                {
+                    if (subscriber.SessionId == sessionId)
+                    {
+                        match = subscriber;
+                        break;
+                    }
+                }
+                if (match != null) this.versionInitialized.RemoveOperationContext(match);
             }
         }
         /// <summary>
