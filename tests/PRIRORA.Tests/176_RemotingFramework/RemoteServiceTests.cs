@@ -228,6 +228,35 @@ namespace PRIRORA.Tests.RemotingFramework
         }
 
         [Fact]
+        public void AClientThatUnsubscribesHearsNoMoreAnnouncements()
+        {
+            var address = new EndpointAddress(s_bellService.Value.BaseAddresses.Single());
+            var left = new BellCallback();
+            var stayed = new BellCallback();
+            var leftFactory = new DuplexChannelFactory<IBellService>(new InstanceContext(left), ServiceBindingsBuilder.BuildClientTcpBinding(), address);
+            var stayedFactory = new DuplexChannelFactory<IBellService>(new InstanceContext(stayed), ServiceBindingsBuilder.BuildClientTcpBinding(), address);
+            try
+            {
+                var leaving = leftFactory.CreateChannel();
+                var staying = stayedFactory.CreateChannel();
+                leaving.SubscribeCallback();
+                staying.SubscribeCallback();
+                leaving.UnsubscribeCallback();
+
+                Assert.True(staying.Ring("after"));
+                Assert.True(stayed.Heard.TryTake(out var heard, Timeout));
+                Assert.Equal("after", heard);
+                Assert.False(left.Heard.TryTake(out _, TimeSpan.FromSeconds(2)));
+                staying.UnsubscribeCallback();
+            }
+            finally
+            {
+                leftFactory.Abort();
+                stayedFactory.Abort();
+            }
+        }
+
+        [Fact]
         public void APerSessionDescriptorGivesEachClientItsOwnServiceInstance()
         {
             LoopbackHostProvider.Install();
