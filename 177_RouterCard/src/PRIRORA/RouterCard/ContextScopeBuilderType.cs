@@ -335,7 +335,7 @@ namespace PRIRORA.RouterCard
 
             if (cardDriver == null)
             {
-                if (!SkipWords(nextSectionOffset - CurrentMemoryOffset))
+                if (CurrentMemoryOffset < nextSectionOffset && !SkipWords(nextSectionOffset - CurrentMemoryOffset))
                 {
                     return ParseResult.EndOfData;
                 }
