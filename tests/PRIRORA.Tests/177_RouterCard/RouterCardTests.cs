@@ -182,6 +182,28 @@ namespace PRIRORA.Tests.RouterCard
         }
 
         [Fact]
+        public void A_rack_with_its_second_slot_empty_still_answers_a_channel_name_the_rack_reports()
+        {
+            using (var host = new TestRackHost())
+            {
+                var card = host.Build(RackConfiguration.Build(19));
+                TestRackHost.OnAConsole(() => Assert.True(host.RackWrites(0, TestRackHost.Image(19, 99))));
+                Assert.Single(card.HostedIOCards);
+                var slot = new Slot(new SubHost(new Host(new HostID(0x177004), "Rack"), 1, "Audio"), 1, "1");
+                Func<IoStyle, IEnumerator<DeviceIO>> ios = style => Enumerable.Range(1, 16)
+                    .Select(i => new DeviceIO(new Io(slot, (ushort)i, style, style + " " + i, Signals.Audio, 1)))
+                    .ToList()
+                    .GetEnumerator();
+                card.BuildAnalogueIO(ios(IoStyle.Source), ios(IoStyle.Destination));
+
+                // A foreign name at the card's second ADC name (200), past the empty slot's words:
+                // the console's goes back.
+                TestRackHost.OnAConsole(() => host.RackWrites(200, 'X', 'Y', 0, 0, 0, 0, 0, 0, 0, 0));
+                Assert.Equal("Source 2", host.Name(200));
+            }
+        }
+
+        [Fact]
         public void A_GPI_input_of_the_rack_routed_to_its_GPO_output_switches_the_output_word()
         {
             using (var host = OnlineRack())
