@@ -98,10 +98,16 @@ namespace PRIRORA.RouterCard.Midi
             PriroraAssert.Assert(environment != null, "environment != null");
             var registry = environment.Services.Get<MidiIoRegistry>();
 
-            // Both fields are dereferenced here, so this expects the collection to have held at
-            // least one input and one output.
-            registry.Sources.Register(m_Sources, (Domain)m_Sources.NavigateFunction.NetIO);
-            registry.Dests.Register(m_Dests, (Domain)m_Dests.NavigateFunction.NetIO);
+            // If the collection had no input or no output, that side is still null here and is
+            // not registered.
+            if (m_Sources != null)
+            {
+                registry.Sources.Register(m_Sources, (Domain)m_Sources.NavigateFunction.NetIO);
+            }
+            if (m_Dests != null)
+            {
+                registry.Dests.Register(m_Dests, (Domain)m_Dests.NavigateFunction.NetIO);
+            }
         }
 
         /// <summary>
