@@ -64,7 +64,7 @@ namespace PRIRORA.RoutingEngine
         /// <return>A tuple with result and route set (in case if route was built)</return>
         public IEnumerable<Tuple<Result, Route>> SearchReferenceAndReplaceDomain => 
             disposed ? Enumerable.Empty<Tuple<Result, Route>>() 
-                     : TeltanexOptionsDirectoryManager.SortToolboxAndReplaceDomain(ValidatedSources, ValidatedDestinations).Select(BuildRoute);
+                     : TeltanexOptionsDirectoryManager.SortToolboxAndReplaceDomain(ValidatedSources, ValidatedDestinations).TakeWhile(p => !disposed).Select(BuildRoute);
 
         /// <summary>
         /// Returns InvalidRoute, DuplicateRoute, RouteReplace, Ok or the signal builder's failure;
