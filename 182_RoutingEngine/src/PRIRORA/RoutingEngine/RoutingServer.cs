@@ -164,10 +164,9 @@ namespace PRIRORA.RoutingEngine
               }
             else
               {
-              // The trace shows transferResult, not dropResult. When the drop fails, the new route
-              // is still registered.
+              // When the drop fails, the new route is still registered.
               var domainName = NetManager.Instance.Domains.Lookup(destination);
-              ((TraceSource)Router.Trace).TraceEvent(TraceEventType.Error, 0, $"RecordShadowRoute: failed unmaking routes within domain {domainName}: {transferResult}.");
+              ((TraceSource)Router.Trace).TraceEvent(TraceEventType.Error, 0, $"RecordShadowRoute: failed unmaking routes within domain {domainName}: {dropResult}.");
               }
             }
             break;
