@@ -138,7 +138,7 @@ namespace PRIRORA.RoutingEngine
 
     /// <summary>
     /// Keeps only listed IDs that also passed the earlier filters. Tokens that are not numbers, or
-    /// IDs with no matching route, are dropped silently; repeating an ID adds that route twice.
+    /// IDs with no matching route, are dropped silently; a repeated ID adds its route once.
     /// </summary>
     static IEnumerable<Route> FilterById (IEnumerable<Route> routes, UserArgumentValues userArg)
     {
@@ -162,7 +162,7 @@ namespace PRIRORA.RoutingEngine
         }
       }
 
-      return validatedRoutes;
+      return validatedRoutes.Distinct ();
     }
 
     IEnumerable<Route> FilterByClient (IEnumerable<Route> routes, UserArgumentValues userArg)
