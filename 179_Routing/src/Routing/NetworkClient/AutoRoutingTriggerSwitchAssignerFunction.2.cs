@@ -234,7 +234,7 @@ namespace Routing.NetworkClient
         private void ClearAutoRoutes()
         {
             this.AutoRoutes = null;
-            ShowNoAutoRoute();
+            actionQueue.EnqueueTask(ShowNoAutoRoute);
         }
 
         private class AutoRouteQueryServiceCallback : ServiceCallback<IAutoRouteQueryService>, IAutoRouteQueryServiceCallback
