@@ -287,7 +287,7 @@ namespace Routing.NetworkClient
         private void ClearAddresses()
         {
             AutoRoutableAddresses = null;
-            Disable();     // hide button
+            queue.EnqueueTask(Disable);     // hide button
         }
 
         /// <summary>
