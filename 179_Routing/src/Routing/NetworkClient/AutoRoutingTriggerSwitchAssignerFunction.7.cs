@@ -278,7 +278,7 @@ namespace Routing.NetworkClient
 		private void ClearAutoRoutableAddresses()
 		{
 			AutoRoutableAddresses = null;
-			DisableAutoRouting();
+			queue.EnqueueTask(DisableAutoRouting);
 		}
 
 		/// <summary>
