@@ -184,7 +184,7 @@ namespace Routing.NetworkClient
         {
             // Dropping the addresses makes later key presses do nothing until new results arrive.
             AutoRoutableAddresses = null;
-            ShowNoAutoRoute();
+            worker.UnregisterEditor(ShowNoAutoRoute);
         }
 
         // Callback for IAutoRouteQueryService.
