@@ -391,7 +391,7 @@ namespace Routing.NetworkClient
       // Nulling the array makes a later press send nothing, even if the legend update is still
       // pending.
       AutoRoutes = null;
-      DisableFunction();
+      _queue.EnqueueTask(DisableFunction);
     }
 
     #endregion
