@@ -227,7 +227,7 @@ namespace Routing.NetworkClient
 		private void ClearAddresses()
 		{
 			AutoRoutableAddresses = null;
-			SetInvalid();
+			taskQueue.EnqueueTask(SetInvalid);
 		}
 
 		private class QueryCallback : ServiceCallback<IAutoRouteQueryService>, IQueryServiceCallback
