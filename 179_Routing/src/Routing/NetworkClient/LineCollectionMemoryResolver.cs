@@ -234,7 +234,7 @@ namespace Routing.NetworkClient {
 
         private void ClearAutoRoutableAddresses() {
             this.AutoRoutableAddresses = null;
-            this.DisableAutoRouting();
+            this.taskQueue.EnqueueTask(this.DisableAutoRouting);
         }
         #endregion
 
