@@ -486,7 +486,7 @@ namespace Routing.ViewModels
             {
                 // no children
 
-                this.ResetAllListsAboveIndex(listIndex);
+                this.ResetAllListsAboveIndex(listIndex - 1);
                 return false;
             }
 
