@@ -332,6 +332,11 @@ namespace Routing.ViewModels
           {
             BatchBuildMethodAndTestStream();
           }
+          else
+          {
+            // rebuild lower levels from the selections still in the new root list
+            QuoteDiskAndTestStream();
+          }
 
           profilAndcancelInitialized = parentCaptionAndcancelInitialized.ToArray();
         }
