@@ -508,10 +508,11 @@ namespace Routing.ViewModels
 
             existing.UpdateFrom(queryResult);
             // UpdateFrom may have changed how deep the chain collapses, so the chain is rebuilt
-            // from the root. It is only replaced when its length differs. When the length is the
-            // same, the existing array, whose entries were updated in place, is kept.
+            // from the root. It is only replaced, with wrapping on, when its length differs. When
+            // the length is the same, the existing array, whose entries were updated in place, is
+            // kept.
             var collapsed = RoutingQueryResult.Collapse(LeastNestedWrappedQueryResult).ToArray();
-            if (collapsed.Length != wrappedQueryResults.Length) wrappedQueryResults = collapsed;
+            if (wrapNestedResults && collapsed.Length != wrappedQueryResults.Length) wrappedQueryResults = collapsed;
             // Children are rebuilt before UpdateProperties runs, because UpdateHiddenState and
             // UpdateOnlineState push the new state into ChildDomains. If the order were reversed,
             // that state would go to the old children that are about to be discarded.
