@@ -90,9 +90,9 @@ namespace PRIRORA.Routing.ViewModels
 			PriroraAssert.Assert(queryResult != null);
 			PriroraAssert.Assert(queryResult.Nested != null);
 
-			// When every child has the same number of children, the first child stands for all of
-			// them; otherwise the path follows the largest child.
-			var getChildIndex = HasUniformChildCount(queryResult) ? (Func<RoutingQueryResult, int>)(x => 0) : GetChildIndex; 
+			// At each level, when every child has the same number of children, the first child
+			// stands for all of them; otherwise the path follows the largest child.
+			var getChildIndex = (Func<RoutingQueryResult, int>)(x => HasUniformChildCount(x) ? 0 : GetChildIndex(x)); 
 			for (var x = 0; x < depth; x++)
 			{
 				// Stops early when the nesting runs out, so depth is an upper bound rather than an
