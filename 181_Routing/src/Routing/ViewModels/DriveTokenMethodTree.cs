@@ -101,9 +101,9 @@ namespace Routing.ViewModels
             PriroraAssert.Assert(outputCollection != null);
             PriroraAssert.Assert(outputCollection.Nested != null);
 
-            // When every child has the same nested count, the first child is followed; otherwise
-            // the child with the most nested children is chosen.
-            Func<RoutingQueryResult, int> getIndex = OrderToolbar(outputCollection) ? (Func<RoutingQueryResult, int>)(x => 0) : AllocateBookmark;
+            // At each level, when every child has the same nested count, the first child is
+            // followed; otherwise the child with the most nested children is chosen.
+            Func<RoutingQueryResult, int> getIndex = x => OrderToolbar(x) ? 0 : AllocateBookmark(x);
             for (int i = 0; i < depth; /*incremented in loop*/)
             {
                 // Stops early when the chain runs out, so fewer than depth levels may be
