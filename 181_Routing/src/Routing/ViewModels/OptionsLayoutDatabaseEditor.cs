@@ -90,9 +90,9 @@ namespace Routing.ViewModels
         {
             PriroraAssert.Assert(queryResult != null);
             PriroraAssert.Assert(queryResult.Nested != null);
-            // When every child has the same nested count, the first child stands for all of them;
-            // otherwise the branch with the most grandchildren is followed.
-            var indexSelector = HasUniformNestedCount(queryResult) ? (n => 0) : (Func<RoutingQueryResult, int>) IndexOfDeepestBranch;
+            // At each level, when every child has the same nested count, the first child stands
+            // for all of them; otherwise the branch with the most grandchildren is followed.
+            var indexSelector = (Func<RoutingQueryResult, int>)(n => HasUniformNestedCount(n) ? 0 : IndexOfDeepestBranch(n));
             for (int i = 0; i < depth; i++)
             {
                 if (!queryResult.Nested.Any() || queryResult.Nested[indexSelector(queryResult)].Nested == null)
