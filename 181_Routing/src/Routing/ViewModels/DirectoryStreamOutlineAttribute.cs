@@ -123,22 +123,22 @@ namespace Routing.ViewModels
 			PriroraAssert.Assert(node != null);
 			PriroraAssert.Assert(node.Nested != null);
 
-			Func<RoutingQueryResult, int> getNestedIndex;
-			if (!HaveSameNestedCount(node))
-			{
-				getNestedIndex = GetNestedIndex;
-			}
-			else
-			{
-				// All children share one count, so any of them can be followed and the first is
-				// used.
-				getNestedIndex = current => 0;
-			}
-
 			// Select the only nested node in each level from new data set
 			// PS. The so-called "new data set" means that node in the tree until reaching the level specified. 
 			for (int i = 0; i < level; i++)
 			{
+				Func<RoutingQueryResult, int> getNestedIndex;
+				if (!HaveSameNestedCount(node))
+				{
+					getNestedIndex = GetNestedIndex;
+				}
+				else
+				{
+					// All children share one count, so any of them can be followed and the first is
+					// used.
+					getNestedIndex = current => 0;
+				}
+
 				// Stops early when there are no children or the chosen child has no Nested,
 				// leaving the levels lifted so far.
 				if (!node.Nested.Any() || node.Nested[getNestedIndex(node)].Nested == null)
