@@ -81,13 +81,13 @@ namespace Routing.ViewModels
             PriroraAssert.Assert(result != null);
             PriroraAssert.Assert(result.Nested != null);
             
-            Func<RoutingQueryResult, int> selectIndex = SelectWidestChild;
-            if (HaveUniformWidth(result))
-            {
-                selectIndex = node => 0;
-            }
             for (int i = 0; i < skipCount; ++i)
             {
+                Func<RoutingQueryResult, int> selectIndex = SelectWidestChild;
+                if (HaveUniformWidth(result))
+                {
+                    selectIndex = node => 0;
+                }
                 if (result.Nested.Any() && result.Nested[selectIndex(result)].Nested != null)
                 {
                     result.Nested = result.Nested[selectIndex(result)].Nested;
