@@ -105,16 +105,16 @@ namespace Routing.ViewModels {
 		private static RoutingQueryResult DescendNested(RoutingQueryResult result, Int32 depth) {
 			PriroraAssert.Assert(result != null);
 			PriroraAssert.Assert(result.Nested != null);
-			Func<RoutingQueryResult, Int32> selectChild;
-			// When every child has the same nested count, any child is representative, so index 0
-			// is used; otherwise the child with the most nested results is followed.
-			if (!XyRoutableDomainsFactory.HasUniformNestedCounts(result)) {
-				selectChild = XyRoutableDomainsFactory.SelectChildIndex;
-			} else {
-				selectChild = (node => 0);
-			}
-
 			for (Int32 level = 0; level < depth; ++level) {
+				Func<RoutingQueryResult, Int32> selectChild;
+				// When every child has the same nested count, any child is representative, so index 0
+				// is used; otherwise the child with the most nested results is followed.
+				if (!XyRoutableDomainsFactory.HasUniformNestedCounts(result)) {
+					selectChild = XyRoutableDomainsFactory.SelectChildIndex;
+				} else {
+					selectChild = (node => 0);
+				}
+
 				// Stops early and keeps the level already reached when there are no children or
 				// the chosen child has no nested list.
 				if (!result.Nested.Any() || result.Nested[selectChild(result)].Nested == null) {
