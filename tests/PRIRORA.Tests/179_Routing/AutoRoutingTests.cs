@@ -31,10 +31,12 @@ namespace PRIRORA.Tests.Routing.NetworkClient
         public string Name;
         public int RouteCount;
         public bool Accept = true;
+        public TimeSpan NameDelay = TimeSpan.Zero;
 
         public readonly BlockingCollection<SubjectCollection> QuerySessions = new BlockingCollection<SubjectCollection>();
         public readonly BlockingCollection<int> RoutingSessions = new BlockingCollection<int>();
         public readonly BlockingCollection<int> Made = new BlockingCollection<int>();
+        public readonly BlockingCollection<Subject> NameLookups = new BlockingCollection<Subject>();
         public IAutoRouteQueryServiceCallback QueryCallback;
 
         public AutoRouteScenario()
@@ -84,7 +86,18 @@ namespace PRIRORA.Tests.Routing.NetworkClient
             return true;
         }
 
-        public string GetSubjectName(Subject subject) => AutoRouteScenario.For(subject)?.Name;
+        public string GetSubjectName(Subject subject)
+        {
+            var scenario = AutoRouteScenario.For(subject);
+            if (scenario == null)
+            {
+                return null;
+            }
+
+            scenario.NameLookups.Add(subject);
+            System.Threading.Thread.Sleep(scenario.NameDelay);
+            return scenario.Name;
+        }
     }
 
     /// <summary>
@@ -201,8 +214,13 @@ namespace PRIRORA.Tests.Routing.NetworkClient
 
             public bool KeyShows(string[] legends, InputValidity validity)
             {
+                return KeyShows(legends, validity, Timeout);
+            }
+
+            public bool KeyShows(string[] legends, InputValidity validity, TimeSpan wait)
+            {
                 var waited = Stopwatch.StartNew();
-                while (waited.Elapsed < Timeout && m_keyPrepares.TryTake(out var prepare, Timeout - waited.Elapsed))
+                while (waited.Elapsed < wait && m_keyPrepares.TryTake(out var prepare, wait - waited.Elapsed))
                 {
                     if (prepare.InputValid == validity && prepare.Legends != null && prepare.Legends.SequenceEqual(legends))
                     {
@@ -282,6 +300,25 @@ namespace PRIRORA.Tests.Routing.NetworkClient
 
             Assert.Equal(3, made);
             Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid));
+        }
+
+        [Fact]
+        public void AutoRoutesRemovedWhileTheirNameIsLookedUpLeaveTheKeyWithoutAnAutoRoute()
+        {
+            var context = s_context.Value;
+            var scenario = new AutoRouteScenario { Name = "Slow", RouteCount = 1 };
+            context.Choose(scenario, "Auto-route Slow");
+            while (scenario.NameLookups.TryTake(out _))
+            {
+            }
+
+            scenario.NameDelay = TimeSpan.FromSeconds(2);
+            scenario.QueryCallback.HandleRefreshedResults(new[] { new SubjectAndAutoRoutes(scenario.Subject, scenario.Routes(2)) });
+            Assert.True(scenario.NameLookups.TryTake(out _, Timeout));
+            scenario.QueryCallback.HandleRemovedResults(new[] { new SubjectAndAutoRoutes(scenario.Subject, scenario.Routes(2)) });
+
+            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid));
+            Assert.False(context.KeyShows(new[] { "AuRt", "Auto-route Slow" }, InputValidity.InputValid, TimeSpan.FromSeconds(4)));
         }
 
         [Fact]
