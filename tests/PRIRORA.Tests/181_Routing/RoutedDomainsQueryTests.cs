@@ -133,5 +133,74 @@ namespace PRIRORA.Tests.RoutingViewModels
                 }
             }
         }
+
+        [Fact]
+        public void ARemovedResultTakesAllItsDisplayNamesWithIt()
+        {
+            var rack = new Host(new HostID(0x1815), "RemovedRack");
+            var local = new SubHost(rack, 1, "Local");
+            var slot = new Slot(local, 1, "1");
+            var inputs = new Io(slot, 1, IoStyle.Source, "Inputs", Signals.Audio, 1);
+            var left = new Component(inputs, 1, "Left", Signals.Audio, 1);
+            var right = new Component(inputs, 2, "Right", Signals.Audio, 1);
+            foreach (var domain in new Domain[] { rack, local, slot, inputs, left, right })
+            {
+                domain.Layers = Layers.Application;
+            }
+            NetManager.Instance.Domains.Register(rack);
+            NetManager.Instance.Domains.AssignToGroup(rack.Address, new GroupingID("Removed"));
+
+            // The display-name service reads the local host's sub-hosts once, when its type is first used.
+            var hosts = Singleton<LocalHostProviderManager>.Instance;
+            var formerProvider = hosts.LocalHostProvider;
+            var replaced = formerProvider == null || formerProvider.LocalHost == null;
+            if (replaced)
+            {
+                hosts.RegisterLocalHostProvider(new TestLocalHost { LocalHost = rack });
+            }
+            RuntimeHelpers.RunClassConstructor(typeof(DomainDisplayNameQueryService).TypeHandle);
+            if (replaced && formerProvider != null)
+            {
+                hosts.RegisterLocalHostProvider(formerProvider);
+            }
+
+            Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
+            var container = new CompositionContainer(new AssemblyCatalog(typeof(RoutesQueryService).Assembly));
+            container.ComposeExportedValue(NetManager.Instance.Domains);
+            container.GetExportedValues<IServerBootstrapComponent>().ToArray();
+            var contract = typeof(IDomainDisplayNameQueryService);
+            container.GetExportedValues<IDescribesService>().Single(descriptor => descriptor.ServiceContractType == contract).BuildAndOpenManagedService();
+            AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IDomainDisplayNameQueryService>());
+
+            var query = new RoutedDomainsQueryViewModel(new ServiceClientContextProvider("RoutedDomainsQueryTests.Removed"));
+            try
+            {
+                var subject = new AddressedSubject(inputs.Address.ToString());
+                var result = new RoutingQueryResult
+                {
+                    AddressString = inputs.Address.ToString(),
+                    Nested = new[] { left, right }.Select(component => new RoutingQueryResult { AddressString = component.Address.ToString() }).ToList()
+                };
+
+                // Until the display-name service is reached, the result has no names.
+                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => query.TraverseTree(result).Count() == 2, TimeSpan.FromSeconds(40)));
+                query.BuildResults(new PRIRORA.NetworkTypes.Routing.SubjectCollection(subject, IoStyle.Source, 0), new[] { new SubjectAndQueryResults(subject, new[] { result }, 0) });
+                Assert.Equal(2, query.ResultsStrings[0].Count);
+
+                query.RemoveFromResults(new[] { new SubjectAndQueryResults(subject, new[] { result }, 0) });
+
+                Assert.Empty(query.ResultsTreeFirst);
+                Assert.Empty(query.ResultsStrings[0]);
+            }
+            finally
+            {
+                query.Clear();
+                AudioServerPeerInformation.Withdraw(contract.ToString());
+                foreach (var service in NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList().Where(service => service.ServiceTypeName == contract.ToString()))
+                {
+                    service.CloseService();
+                }
+            }
+        }
     }
 }
