@@ -241,7 +241,7 @@ namespace Routing.NetworkClient
 		private void ClearAutoRoutableAddresses()
 			{
 			this.AutoRoutableAddresses	=	null;
-			this.DisableAutoRoutingFunction();
+			this.taskQueue.EnqueueTask(this.DisableAutoRoutingFunction);
 			}
 
 		#endregion // Subject Methods
