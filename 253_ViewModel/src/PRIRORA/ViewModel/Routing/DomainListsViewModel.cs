@@ -156,11 +156,11 @@ namespace PRIRORA.ViewModel.Routing
 			autoSelectedItems.Add(selectedItem);
 			// Disregard and reset lists with selected items that don't have children
 			List<RoutingDomainViewModel> newDomains = selectedItem.ChildDomains;
-			// The selected item is still marked for auto-select, but this list keeps its current
-			// contents and only the lists after it are emptied.
+			// The selected item is still marked for auto-select; this list and the lists after it
+			// are emptied.
 			if (newDomains == null || newDomains.Count == 0)
 			{
-				ResetAllListsAboveIndex(listIndex);
+				ResetAllListsAboveIndex(listIndex - 1);
 				return false;
 			}
 			ObservableCollection<RoutingDomainViewModel> newChildDomains =
