@@ -108,10 +108,12 @@ namespace RehearseMode
         private object FormatResults(Result[] resultArray)
         {
             var sb = new StringBuilder();
-            // Result i is labelled with send i and return i, so this assumes results come back one
-            // per route in the order of the address arrays.
+            // Result i is labelled with send i and return i; results beyond the address arrays are
+            // listed without a label.
             for (var i = 0; i < resultArray.Length; ++i)
-                sb.AppendLine(string.Format("{0} -> {1}: {2}", RehearsalEnvironment.DeployDockingPane.Lookup(this.sendAddresses[i]), RehearsalEnvironment.DeployDockingPane.Lookup(this.returnAddresses[i]), resultArray[i]));
+                sb.AppendLine(i < this.sendAddresses.Length && i < this.returnAddresses.Length
+                    ? string.Format("{0} -> {1}: {2}", RehearsalEnvironment.DeployDockingPane.Lookup(this.sendAddresses[i]), RehearsalEnvironment.DeployDockingPane.Lookup(this.returnAddresses[i]), resultArray[i])
+                    : string.Format("{0}", resultArray[i]));
             return sb;
         }
 
