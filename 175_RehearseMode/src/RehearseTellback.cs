@@ -141,11 +141,12 @@ namespace RehearseMode
         private object DescribeResults(Result[] results)
         {
             var stringBuilder = new StringBuilder();
-            // This assumes results[i] belongs to sources[i] and destinations[i]. If results is
-            // longer than sources, this throws IndexOutOfRangeException. After Dispose, sources is
-            // null.
+            // results[i] is labelled with sources[i] and destinations[i]; results beyond the
+            // address arrays are listed without a label. After Dispose, sources is null.
             for (var i = 0; i < results.Length; i++)
-                stringBuilder.AppendLine($"{RehearsalEnvironment.AllocateXmlFile.Lookup(sources[i])} -> {RehearsalEnvironment.AllocateXmlFile.Lookup(destinations[i])}: {results[i]}");
+                stringBuilder.AppendLine(i < sources.Length && i < destinations.Length
+                    ? $"{RehearsalEnvironment.AllocateXmlFile.Lookup(sources[i])} -> {RehearsalEnvironment.AllocateXmlFile.Lookup(destinations[i])}: {results[i]}"
+                    : $"{results[i]}");
             return stringBuilder;
         }
 
