@@ -93,12 +93,14 @@ namespace RehearseMode
         object DescribeResults(Result[] results)
         {
             var m = new StringBuilder();
-            // Pairs result i with the source and destination at index i, so the labels are only
-            // right when there is one result per pair.
+            // Pairs result i with the source and destination at index i; results beyond the
+            // address arrays are listed without a label.
             for (int i = 0; i < results.Length; i++)
-                m.AppendLine(string.Format("{0} -> {1}: {2}", EmulatorHelperServerLayout.UncheckMethod.Lookup(sources[i]),
-                                                              EmulatorHelperServerLayout.UncheckMethod.Lookup(destinations[i]),
-                                                              results[i]));
+                m.AppendLine(i < sources.Length && i < destinations.Length
+                    ? string.Format("{0} -> {1}: {2}", EmulatorHelperServerLayout.UncheckMethod.Lookup(sources[i]),
+                                                       EmulatorHelperServerLayout.UncheckMethod.Lookup(destinations[i]),
+                                                       results[i])
+                    : string.Format("{0}", results[i]));
             return m;
         }
 
