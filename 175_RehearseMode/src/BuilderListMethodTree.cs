@@ -54,13 +54,15 @@ namespace RehearseMode {
         }
 
         /// <summary>
-        /// Assumes results[i] belongs to sources[i] and destinations[i]; a results array longer
-        /// than sources would throw here.
+        /// Labels results[i] with sources[i] and destinations[i]; results beyond the address
+        /// arrays are listed without a label.
         /// </summary>
         private object DescribeResults(Result[] results) {
             var sb = new StringBuilder();
             for (var i = 0; i < results.Length; i++) {
-                sb.AppendLine(string.Format("{0} -> {1}: {2}", RehearsalEnvironment.OrderToolbar.Lookup(sources[i]), RehearsalEnvironment.OrderToolbar.Lookup(destinations[i]), results[i]));
+                sb.AppendLine(i < sources.Length && i < destinations.Length
+                    ? string.Format("{0} -> {1}: {2}", RehearsalEnvironment.OrderToolbar.Lookup(sources[i]), RehearsalEnvironment.OrderToolbar.Lookup(destinations[i]), results[i])
+                    : string.Format("{0}", results[i]));
             }
             return sb;
         }
