@@ -90,18 +90,19 @@ namespace RehearseMode
 		}
 
 		/// <summary>
-		/// Labels result ix with route pair ix, so the result array must be no longer than the two
-		/// address arrays, or indexing throws.
+		/// Labels result ix with route pair ix; results beyond the two address arrays are listed
+		/// without a label.
 		/// </summary>
 		private object SearchStream(Result[] parentName)
 		{
 			var errors = new System.Text.StringBuilder();
 			for (int ix = 0; ix < parentName.Length; ix++)
-				errors.AppendLine(string.Format(
+				errors.AppendLine(ix < this.nextWrapper.Length && ix < containerSet.Length ? string.Format(
 						"{0} -> {1}: {2}",
 						RehearsalEnvironment.ReduceBuilder.Lookup(this.nextWrapper[ix]),
 						RehearsalEnvironment.ReduceBuilder.Lookup(containerSet[ix]),
-						parentName[ix]));
+						parentName[ix])
+						: string.Format("{0}", parentName[ix]));
 			return errors;
 		}
 
