@@ -89,13 +89,14 @@ namespace RehearseMode
         private Object DescribeResults(Result[] results)
         {
             StringBuilder sb = new StringBuilder();
-            // Labels result i with sources[i] and destinations[i], so it assumes one result per
-            // route pair in the same order.
+            // Labels result i with sources[i] and destinations[i]; results beyond the address
+            // arrays are listed without a label.
             for (int i = 0; i < results.Length; ++i)
-                sb.AppendLine(String.Format(
+                sb.AppendLine(i < sources.Length && i < destinations.Length ? String.Format(
                                  "{0} -> {1}: {2}",
                                  RehearsalEnvironment.CheckSelection.Lookup(sources[i]),
-                                 RehearsalEnvironment.CheckSelection.Lookup(destinations[i]), results[i]));
+                                 RehearsalEnvironment.CheckSelection.Lookup(destinations[i]), results[i])
+                              : String.Format("{0}", results[i]));
 
             return sb;
         }
