@@ -86,17 +86,17 @@ namespace RehearseMode {
 
 
         /// <summary>
-        /// Labels result i with sources[i] and destinations[i], so the results array must be no
-        /// longer than the address arrays.
+        /// Labels result i with sources[i] and destinations[i]; results beyond the address arrays
+        /// are listed without a label.
         /// </summary>
         private object DescribeResults(Result[] results) {
             var sb = new StringBuilder();
             for (var i = 0; i < results.Length; i++) {
-                sb.AppendLine(string.Format(
+                sb.AppendLine(i < this.sources.Length && i < this.destinations.Length ? string.Format(
                                   "{0} -> {1}: {2}",
                                   RehearsalEnvironment.DisconnectStub.Lookup(this.sources[i]),
                                   RehearsalEnvironment.DisconnectStub.Lookup(this.destinations[i]), results[i]
-                              ));
+                              ) : string.Format("{0}", results[i]));
             }
 
             return sb;
