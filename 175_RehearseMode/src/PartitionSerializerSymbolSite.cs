@@ -118,8 +118,8 @@ namespace RehearseMode
         }
 
         /// <summary>
-        /// Uses results[index] against sources[index] and destinations[index]. If there are more
-        /// results than pairs, the lookup goes out of range.
+        /// Uses results[index] against sources[index] and destinations[index]. Results beyond the
+        /// pairs are listed without a label.
         /// </summary>
         private object FormatResults(Result[] results)
         {
@@ -129,12 +129,14 @@ namespace RehearseMode
                  index++)
             {
                 result.AppendLine(
-                    string.Format(
+                    index < this.sources.Length && index < this.destinations.Length
+                    ? string.Format(
                         CultureInfo.CurrentCulture,
                         "{0} -> {1}: {2}",
                         RehearsalEnvironment.ChangeCommand.Lookup(this.sources[index]),
                         RehearsalEnvironment.ChangeCommand.Lookup(this.destinations[index]),
-                        results[index]));
+                        results[index])
+                    : string.Format(CultureInfo.CurrentCulture, "{0}", results[index]));
             }
 
             return result;
