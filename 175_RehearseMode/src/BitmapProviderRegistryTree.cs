@@ -86,8 +86,8 @@ namespace RehearseMode
         }
 
         /// <summary>
-        /// Describes results by index against the source and destination arrays; this assumes one
-        /// result per pair, in pair order.
+        /// Describes results by index against the source and destination arrays; results beyond
+        /// the arrays are listed without a label.
         /// </summary>
         private object DescribeResults(Result[] results)
         {
@@ -95,7 +95,9 @@ namespace RehearseMode
 
             for (var index = 0; index < results.Length; index++)
             {
-                description.AppendLine($"{EditorSetRegistryTree.SplitStore.Lookup(sources[index])} -> {EditorSetRegistryTree.SplitStore.Lookup(destinations[index])}: {results[index]}");
+                description.AppendLine(index < sources.Length && index < destinations.Length
+                    ? $"{EditorSetRegistryTree.SplitStore.Lookup(sources[index])} -> {EditorSetRegistryTree.SplitStore.Lookup(destinations[index])}: {results[index]}"
+                    : $"{results[index]}");
             }
 
             return description;
