@@ -75,7 +75,7 @@ namespace PRIRORA.RoutingEngine
 
 					if (dest == null)
 					{
-						if (DeployMenuItem.Switch.Level == SourceLevels.Warning)
+						if ((DeployMenuItem.Switch.Level & SourceLevels.Warning) == SourceLevels.Warning)
 							DeployMenuItem.TraceEvent(TraceEventType.Warning, 0, "{0}({1}): failed to build cache of validated subjects",
 								"RoutingSession.Begin", subjects.DetachMenu(false));
 
@@ -411,7 +411,10 @@ namespace PRIRORA.RoutingEngine
 					return false;
 				}
 
-				if (ShowStub.DomainsCache.AttachContext != cacheId)
+				// A current cache with no domain list has no ID to compare, and every domain is
+				// absent from it.
+				var currentDomains = ShowStub.DomainsCache;
+				if (currentDomains != null && currentDomains.AttachContext != cacheId)
 				{
 					host.RebuildStore.TraceEvent(TraceEventType.Verbose, 0, "RoutingSession.AnnounceRemovedDomains(count: {0}): aborting because provided cache ID is stale", domains.Length);
 					return false;
