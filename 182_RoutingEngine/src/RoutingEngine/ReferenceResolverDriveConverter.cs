@@ -138,9 +138,11 @@ namespace PRIRORA.RoutingEngine
                             "Make Routes from Terminal");
                         Result[] results = router.RoutingServer.MakeRoutes(routesSpecifier);
                         StringBuilder resultNames = new StringBuilder();
-                        // The result codes are appended with no separator, so two results print
-                        // run together.
+                        // The result codes are appended separated by commas.
                         foreach (var r in results) {
+                            if (resultNames.Length > 0) {
+                                resultNames.Append(", ");
+                            }
                             resultNames.Append(r);
                         }
                         Console.WriteLine(
