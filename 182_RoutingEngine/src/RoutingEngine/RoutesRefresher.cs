@@ -147,7 +147,7 @@ namespace PRIRORA.RoutingEngine
 			// event also retries every uninitialised local route, even ones not using the address.
 			var routes = GetRoutesOfClient(localId)
 				.Where(route => isHostId && route.ActivityStatus == Route.Activity.Uninitialised ||
-				                route.UsesAddress(address)).Where(route => netStatus != NetworkStatus.Offline
+				                route.UsesAddress(address)).Where(route => netStatus == NetworkStatus.Offline
 					                ? route.ActivityStatus == Route.Activity.Active
 					                : route.ActivityStatus != Route.Activity.Active)
 				.ToArray();
