@@ -287,12 +287,11 @@ namespace PRIRORA.RoutingEngine
                 {
                     throw new ArgumentException($"Key {key} is already present in collection", "key");
                 }
-                domainsByKey.Add(key, domain);
-
                 if (keysByAddress.ContainsKey(domain.Address))
                 {
                     throw new ArgumentException($"Key {domain.Address} is already present in collection", "domain");
                 }
+                domainsByKey.Add(key, domain);
                 keysByAddress.Add(domain.Address, key);
                 return true;
             }
