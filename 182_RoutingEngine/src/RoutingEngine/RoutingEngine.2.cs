@@ -77,9 +77,12 @@ namespace PRIRORA.RoutingEngine
         {
             // ToArray takes a snapshot of the keys first, because removing from a Dictionary while
             // enumerating its Keys throws.
-            foreach (var terminalSlot in assignments.Keys.Where(slot => slot.CopyBuilder.HostID == hostId).ToArray())
+            lock (assignments)
             {
-                assignments.Remove(terminalSlot);
+                foreach (var terminalSlot in assignments.Keys.Where(slot => slot.CopyBuilder.HostID == hostId).ToArray())
+                {
+                    assignments.Remove(terminalSlot);
+                }
             }
         }
 
