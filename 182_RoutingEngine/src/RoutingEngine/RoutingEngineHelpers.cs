@@ -328,9 +328,9 @@ namespace PRIRORA.RoutingEngine {
                                 .Where(kvp => kvp.Key.HostID == hostId)
                                 .ToArray();
 
-            // This counts terminals, not streamers. Each terminal can hold several streamers, so
-            // the printed total is the number of terminal groups.
-            int streamersCountTotal = streamsForHost.Length;
+            // This counts streamers, not terminals. Each terminal can hold several streamers, so
+            // the printed total sums the streamers of every terminal group.
+            int streamersCountTotal = streamsForHost.Sum(kvp => kvp.Value.Count);
             if (streamersCountTotal == 0) {
                 Console.WriteLine("No signal streamers associated with any terminals of {0}.", hostDomain);
                 return;
