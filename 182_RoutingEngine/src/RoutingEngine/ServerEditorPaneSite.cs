@@ -84,6 +84,7 @@ namespace PRIRORA.RoutingEngine
             if (AttachAssistant() && CloseConfig.DisconnectServer(AttachContext))
             { // success; configuration can be considered done
                 DisconnectServer.dataMap.TraceEvent(TraceEventType.Verbose, 0, "{0} FinishInit(): succeeded", this);
+                State = SymbolFactoryPaneSite.currentOptions;
             }
             else
             {
