@@ -65,16 +65,15 @@ namespace PRIRORA.RoutingEngine
                     throw new ArgumentException(string.Format(
                         "Key {0} is already present in collection", key), "key");
                 }
-                this.domainsByStream.Add(key, domain);
 
-                // A duplicate address is detected only after the stream was already added to
-                // domainsByStream. The exception then leaves the two maps out of step, with the
-                // stream in the first map but not in the second.
+                // A duplicate address is detected before the stream is added to either map, so
+                // the exception leaves both maps untouched.
                 if (this.streamsByAddress.ContainsKey(domain.Address))
                 {
                     throw new ArgumentException(string.Format(
                         "Key {0} is already present in collection", domain.Address), "domain");
                 }
+                this.domainsByStream.Add(key, domain);
                 this.streamsByAddress.Add(domain.Address, key);
 
                 return true;
@@ -235,10 +234,15 @@ namespace PRIRORA.RoutingEngine
                         }
 
                         // Otherwise, deduce the presence of a shorter address.
-                        resolvedLength = address.Component - 1;
                         Address a = address.CreateNester();
                         T0 s2;
-                        return this.streamsByAddress.TryGetValue(a, out s2) ? s2 : null;
+                        if (this.streamsByAddress.TryGetValue(a, out s2))
+                        {
+                            resolvedLength = address.Component - 1;
+                            return s2;
+                        }
+
+                        return null;
 
                     default:
                         // Addresses with any other qualification are never resolved.
