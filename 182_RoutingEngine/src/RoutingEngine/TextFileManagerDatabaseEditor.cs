@@ -32,10 +32,13 @@ namespace PRIRORA.RoutingEngine
             resourcesContext = context;
             // Only candidates whose BuildLineAndExtractControl is true are kept; the rest are
             // never offered to callers.
-            candidatePaths = (from connections in currentConnectionSets
-                              select new SymbolEventArgsDatabaseEditor(context.Context, connections))
+            var allCandidates = (from connections in currentConnectionSets
+                                 select new SymbolEventArgsDatabaseEditor(context.Context, connections))
+                .ToArray();
+            candidatePaths = allCandidates
                 .Where(candidate => candidate.BuildLineAndExtractControl)
                 .ToArray();
+            allCandidates.Except(candidatePaths).ToArray().DisposeAll();
             }
 
         private static IEnumerable<ConnectionID[]> GetConnectionChains(DirectoryDatabaseEditor context)
