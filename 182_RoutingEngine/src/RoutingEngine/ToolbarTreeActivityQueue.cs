@@ -124,8 +124,18 @@
         }
         else
         {
-          var client = NetManager.Instance.Domains.Resolve(namedClient, IoStyle.GenericIO);
-          hostId = client.HostID;
+          try
+          {
+            var client = NetManager.Instance.Domains.Resolve(namedClient, IoStyle.GenericIO);
+            hostId = client.HostID;
+          }
+          catch (FormatException)
+          {
+            queryHeader.Trace.TraceEvent(TraceEventType.Error, 0,
+                                          "ResolveToAddressedRoutesSpecifier: badly formatted client {0}", namedClient);
+
+            return Result.UnknownClient;
+          }
 
           // An unset host id is how an unknown client name shows up here; it is not thrown.
           if (!hostId.IsSet)
