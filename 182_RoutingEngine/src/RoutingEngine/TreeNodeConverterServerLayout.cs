@@ -16,6 +16,8 @@ namespace PRIRORA.RoutingEngine
 	{
 		/// <summary>Lock for the port map.</summary>
 		private readonly ReaderWriterLockSlim portMapLock = new ReaderWriterLockSlim();
+		/// <summary>Whether managed resources have already been released.</summary>
+		private bool disposed;
 		/// <summary>Lookup of ports and the legs registered in them.</summary>
 		private readonly NetworkLoaderServerLayout<TreeNodeDictionaryServerLayout<FormQueueServerLayout<TRoutable>>> portMap = new NetworkLoaderServerLayout<TreeNodeDictionaryServerLayout<FormQueueServerLayout<TRoutable>>>();
 		/// <summary><see cref="activeManager"/>.</summary>
@@ -110,13 +112,15 @@ namespace PRIRORA.RoutingEngine
 		{
 			// During finalization the routables may already have been collected, so managed
 			// cleanup is skipped.
-			if (!disposing)
+			if (!disposing || this.disposed)
 			{
 				return;
 			}
 
 			this.DisableWindow();
 			this.legChanged = null;
+			this.portMapLock.Dispose();
+			this.disposed = true;
 		}
 
 		/// <summary>
