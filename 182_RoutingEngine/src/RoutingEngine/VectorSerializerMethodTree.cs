@@ -32,7 +32,15 @@ namespace PRIRORA.RoutingEngine
             syncObjectCountAndpreviousLine =
                 source.
                 Select(connectionIDsArray => new ActivatorStreamMethodTree(syncContext.Context, connectionIDsArray)).
-                Where(candidate => candidate.PublishDriveAndPublishLine).ToArray();
+                Where(candidate =>
+                {
+                    if (candidate.PublishDriveAndPublishLine)
+                    {
+                        return true;
+                    }
+                    ((IDisposable) candidate).Dispose();
+                    return false;
+                }).ToArray();
         }
 
         /// <summary>
