@@ -147,9 +147,9 @@ namespace PRIRORA.RoutingEngine
                 if (uint.TryParse(idText, out r))
                 {
                     PRIRORA.RoutingEngine.Route route = candidates.FirstOrDefault(candidate => candidate.RuntimeUid == r);
-                    if (route != null)
+                    if (route != null && !selection.Contains(route))
                     {
-                        // A repeated ID adds the same route again, so "3,3" selects route 3 twice.
+                        // A repeated ID is added only once, so "3,3" selects route 3 once.
                         selection.Add(route);
                     }
                 }
