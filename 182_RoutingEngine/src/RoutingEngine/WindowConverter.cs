@@ -85,9 +85,8 @@ namespace PRIRORA.RoutingEngine
                 return 0;
             }
 
-            // The fold keeps only the last entry's sub-domain count, or 1 when the running count
-            // plus that length is zero or less. Example: lengths 3 then 0 give 3, then 3+0=3, so
-            // the result is 0. The cast to ushort truncates counts above 65535.
+            // The fold sums the sub-domain counts of all entries, an entry with none counting as 1.
+            // Example: lengths 3 then 0 give 4. The cast to ushort truncates counts above 65535.
             return (ushort)current.Aggregate(0, (count, entry) =>
             {
                 var subDomains = domains.GetSubDomains(
@@ -95,12 +94,12 @@ namespace PRIRORA.RoutingEngine
                     IoStyle.FromDisk,
                     Signals.Normal);
 
-                if (count + subDomains.Length <= 0)
+                if (subDomains.Length <= 0)
                 {
-                    return 1;
+                    return count + 1;
                 }
 
-                return subDomains.Length;
+                return count + subDomains.Length;
             });
         }
 
