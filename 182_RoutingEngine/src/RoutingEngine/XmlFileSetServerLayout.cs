@@ -56,7 +56,7 @@ namespace PRIRORA.RoutingEngine
     internal sealed class SelectionEventArgsServerLayout
     {
         private const String NodeKeyword = "node";
-        private const String TerminalKeyword = "terminal";
+        private const String TerminalKeyword = "terminating";
         private const String InternalKeyword = "internal";
         private const String OriginKeyword = "origin";
         private const String ThroughKeyword = "through";
@@ -66,7 +66,7 @@ namespace PRIRORA.RoutingEngine
         public TreeNodeSerializer DisableWindow
             => new TreeNodeSerializer("Streaming", "Query streams; provide no switches to show all streams at node(s) of interest.", ExitActivator,
                 new XmlFileStream(NodeKeyword, "Name of a streaming node host to filter by."),
-                new XmlFileStream(TerminalKeyword, "Number of a terminal to filter by."),
+                new XmlFileStream(FilterRxKeyword, "Number of a terminal to filter by."),
                 new ProjectTable('i', InternalKeyword, "Show internal streams."),
                 new ProjectTable('o', OriginKeyword, "Show origin streams."),
                 new ProjectTable('t', ThroughKeyword, "Show through streams."),
