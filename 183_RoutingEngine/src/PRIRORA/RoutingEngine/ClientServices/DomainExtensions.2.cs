@@ -37,9 +37,9 @@ namespace PRIRORA.RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// The running total is not accumulated: each step returns the current domain's sub-domain
-        /// count, or 1 when both it and the previous result are zero. For counts 3 then 2 the
-        /// result is 2, not 5. The cast to ushort truncates counts above 65535.
+        /// The running total is accumulated: each step adds the current domain's sub-domain
+        /// count, or 1 when it has none. For counts 3 then 2 the result is 5, for 3 then 0 it is 4.
+        /// The cast to ushort truncates counts above 65535.
         /// </summary>
         public static ushort CountSubDomains(this DomainsManager domainsManager, SubjectDomainMap map)
         {
@@ -51,11 +51,11 @@ namespace PRIRORA.RoutingEngine.ClientServices
                                                               {
                                                                   var subDomains =
                                                                       domainsManager.GetSubDomains(w.Address);
-                                                                  if (v + subDomains.Length > 0)
+                                                                  if (subDomains.Length > 0)
                                                                   {
-                                                                      return subDomains.Length;
+                                                                      return v + subDomains.Length;
                                                                   }
-                                                                  return 1;
+                                                                  return v + 1;
                                                               }));
         }
     }
