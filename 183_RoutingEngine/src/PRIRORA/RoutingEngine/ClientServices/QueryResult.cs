@@ -71,7 +71,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
 				// Nested results share the map with top-level ones. A later entry with the same
 				// address overwrites an earlier one.
 				this.rqMap[result.Address] = result;
-				if (result.Nested.Count > 0)
+				if (result.Nested != null && result.Nested.Count > 0)
 				{
 					CollectAssistant(result.Nested);
 				}
