@@ -91,7 +91,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying {
               DomainsManager.Redirector.GetOriginalDomain(sourceDomain.Address);
           // Retrieve the affinity domain associated with the original domain.
           var affinityDomain =
-              DomainsManager.AffinityRegistry.Lookup(originalDomain.Address);
+              DomainsManager.AffinityRegistry.Lookup(originalDomain?.Address ?? sourceDomain.Address);
           // If no affinity is found...
           if(affinityDomain == null)
             // ... continue search.
