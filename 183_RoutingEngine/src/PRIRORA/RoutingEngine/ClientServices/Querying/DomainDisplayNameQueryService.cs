@@ -37,9 +37,9 @@ public sealed class DomainDisplayNameQueryService :
         try
         {
             ThreadManager.AddAndSetDebugName("DomainDisplayNameQueryService.GetDomainDisplayNames");
-            // The iterator is lazy, so an exception thrown while the caller enumerates escapes
-            // this catch and the debug name is cleared before any name is built.
-            return GetDomainDisplayNames(addresses);
+            // The iterator is lazy, so it is drained here, inside this catch and before the debug
+            // name is cleared.
+            return new List<string>(GetDomainDisplayNames(addresses));
         }
         catch (Exception ex)
         {
@@ -92,7 +92,13 @@ public sealed class DomainDisplayNameQueryService :
                 // Each row member's address is laid over the requested one, giving the matching
                 // position in every sibling of the row.
                 var superimposed = rowDomain.Address.SuperimposeOn(domain.Address);
-                foreach (var subDomain in GetSubDomainsOrSelf(Domains.GetDomain(superimposed)))
+                var superimposedDomain = Domains.GetDomain(superimposed);
+                if (superimposedDomain == null)
+                {
+                    continue;
+                }
+
+                foreach (var subDomain in GetSubDomainsOrSelf(superimposedDomain))
                 {
                     domains.Add(subDomain);
                 }
