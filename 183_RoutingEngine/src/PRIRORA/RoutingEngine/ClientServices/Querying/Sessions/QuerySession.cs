@@ -230,6 +230,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                     m_refreshedResults = null;
                     m_removedResults = null;
                     m_refreshedSubjects = null;
+                    m_refreshedIsSessionBusy = null;
                 }
                 finally
                 {
@@ -277,6 +278,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                 return null;
 
             RebuildTreeSynchronously();
+            if (m_queryTree == null)
+                return null;
             return m_queryTree.ToDictionary(pair => pair.Key, pair => pair.Value.ToArray());
         }
 
@@ -337,7 +340,11 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             if (newTree == null)
             {
                 if (oldTree != null)
-                    SendRemovedResults(QueryTreeDelta.GetAllResults(oldTree));
+                {
+                    SubjectAndQueryResults[] allOld = QueryTreeDelta.GetAllResults(oldTree).ToArray();
+                    if (allOld.Length > 0)
+                        OnRemovedResults(new SubjectsAndQueryResultsEventArgs(allOld));
+                }
                 return;
             }
 
