@@ -173,7 +173,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
                     foreach (Address queryAddress in t)
                     {
                         if (subject.EqualsOrNests(queryAddress))
+                        {
                             w.Add(subject);
+                            break;
+                        }
                     }
                 }
 
