@@ -100,7 +100,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
           // Copies the caller's failure policy and replace flag; routingBehaviour cannot be null
           // here because affinityAddresses is only set when it is non-null.
           RoutingBehaviour affinityBehaviour = new RoutingBehaviour (routingBehaviour.FailurePolicy, routingBehaviour.Replace, false);
-          makeResult.AddRange (router.MakeRoutes (affinityAddresses, affinityBehaviour));
+          makeResult = makeResult.Concat (router.MakeRoutes (affinityAddresses, affinityBehaviour)).ToArray();
         }
 
 
@@ -222,7 +222,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
       // Runs only when step 1 found affinity router addresses.
       if (affinityAddresses != null)
         using (AddressRouter router = new AddressRouter (affinityRouterAddresses, routingContext))
-          unmakeResult.AddRange (router.UnmakeRoutes (affinityAddresses).SelectMany (results => results));
+          unmakeResult = unmakeResult.Concat (router.UnmakeRoutes (affinityAddresses).SelectMany (results => results)).ToArray();
 
 
       if (unmakeResult.Any (result => result != Result.Ok))
@@ -437,9 +437,12 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
       // has taken subject affinity and wildcard routing into account.
 
 
-      QuerySubjects querySource = QuerySubjects.BuildFromDomains (subjects.Select (augmentedSubjects.GetDomain), Context.RoutingContext);
-
-      RoutingQueryResult[] result = new AutoRoutablesQuery (querySource, Context.RoutingContext, replace, false).Run().ToArray();
+      RoutingQueryResult[] result;
+      using (QuerySubjects querySource = QuerySubjects.BuildFromDomains (subjects.Select (augmentedSubjects.GetDomain), Context.RoutingContext))
+      using (AutoRoutablesQuery routablesQuery = new AutoRoutablesQuery (querySource, Context.RoutingContext, replace, false))
+      {
+        result = routablesQuery.Run().ToArray();
+      }
       // Returns one address per query result, or an empty sequence when there are none.
       return result.Length > 0 ? result.Select (route => route.Address) : Enumerable.Empty<Address>();
     }
