@@ -95,7 +95,7 @@ namespace RoutingEngine.ClientServices
             }
 
             // When an addressing scope is given, the domains in scope are collected into their own
-            // set, and the array below is still built from every found domain.
+            // set, which then replaces the found set used to build the array below.
             AddressingScope addressingScope = filters.AddressingScope;
             if (addressingScope != null)
             {
@@ -107,6 +107,7 @@ namespace RoutingEngine.ClientServices
                         addrFilteredDomains.Add(foundDomain);
                     }
                 }
+                foundDomains = addrFilteredDomains;
             }
 
             IEnumerable<Domain> filteredDomains = WithOwnDomainFirst(foundDomains);
