@@ -189,9 +189,9 @@ namespace RoutingEngine.ClientServices
 
                     Subjects = subjects;
                     InitNewSession();
-                    // Returns true even when the session fails to begin; that failure is only
-                    // traced, not reported here.
-                    return true;
+                    // A session that fails to begin is ended by InitNewSession, so no current
+                    // session means the start failed.
+                    return CurrentSession != null;
                 }
             }
             finally
@@ -245,7 +245,7 @@ namespace RoutingEngine.ClientServices
                 EndCurrentSession();
 
                 InitNewSession();
-                return true;
+                return CurrentSession != null;
             }
         }
 
@@ -270,8 +270,8 @@ namespace RoutingEngine.ClientServices
                 // to it first.
                 PublishForm(CurrentSession);
 
-                // A session that fails to begin stays as CurrentSession; it is still ended and
-                // disposed on the next start, restart or stop.
+                // A session that fails to begin is ended and disposed at once, so it never
+                // remains as CurrentSession.
                 if (CurrentSession.DetachBuilderAndTestStream(param))
                 {
                     CleanAddin(CurrentSession);
@@ -281,6 +281,7 @@ namespace RoutingEngine.ClientServices
                 else
                 {
                     JoinComponent.TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
+                    EndCurrentSession();
                 }
             }
             finally
