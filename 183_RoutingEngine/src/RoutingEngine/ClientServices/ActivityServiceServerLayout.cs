@@ -14,6 +14,7 @@ namespace RoutingEngine.ClientServices {
     /// </summary>
     internal sealed class ActivityServiceServerLayout : StubInfoServerLayout, IEnumerable<RoutingQueryResult> {
         private static ulong nextId;
+        private static readonly object nextIdLock = new object();
         private readonly RoutingQueryResult[] results;
         private readonly ulong id;
         private NodeServerLayout query;
@@ -21,9 +22,11 @@ namespace RoutingEngine.ClientServices {
         /// <inheritdoc/>
         public ActivityServiceServerLayout(NodeServerLayout nextPropStore)
         {
-            // The static counter is incremented without locking, so two instances built
-            // concurrently on different threads may receive the same id.
-            id = nextId++;
+            // The static counter is incremented under a lock, so two instances built
+            // concurrently on different threads receive distinct ids.
+            lock (nextIdLock) {
+                id = nextId++;
+            }
             Query = nextPropStore;
             // The results are copied into an array once, so later changes in the layout are not
             // seen by AttachCommand or the enumerator.
