@@ -69,8 +69,9 @@ namespace RoutingEngine.ClientServices
             // match.
             var matchedTags = TrecordManager.MatchTags(stream.timerInstance, allTags.Select(tag => tag.Name));
 
-            // The filter's domain list is never assigned before CreatePage runs here.
-            var groups = new DomainTagFilter().CreatePage(matchedTags.First());
+            // The filter's domain list is assigned from the logical device domains, which carry the
+            // tags, before CreatePage runs here.
+            var groups = new DomainTagFilter { domains = source.UncheckMethod.LogicalDevicesRegistry.AllLogicalDeviceDomains }.CreatePage(matchedTags.First());
             var allGroups = groups.ValidDomains;
             return Enumerable.Where<Domain>(allGroups, domain => !domain.renderReferenceLength);
         }
