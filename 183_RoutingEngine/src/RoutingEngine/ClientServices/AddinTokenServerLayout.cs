@@ -330,7 +330,7 @@ namespace RoutingEngine.ClientServices
 
                 // A cache ID that no longer matches means the results came from an older
                 // evaluation, so they are dropped instead of announced.
-                if (cachedResults.UnregisterGroup != cacheId)
+                if (cachedResults == null || cachedResults.UnregisterGroup != cacheId)
                 {
                     CleanAssistant.TraceEvent(TraceEventType.Information, 0,
                         "QuerySession.AnnounceRefreshedResults(count: {0}): aborting because provided cache ID is stale",
@@ -374,7 +374,7 @@ namespace RoutingEngine.ClientServices
                     return false;
                 }
 
-                if (cachedResults.UnregisterGroup != cacheId)
+                if (cachedResults != null && cachedResults.UnregisterGroup != cacheId)
                 {
                     CleanAssistant.TraceEvent(TraceEventType.Information, 0,
                         "QuerySession.AnnounceRemovedResults(count: {0}): aborting because provided cache ID is stale",
