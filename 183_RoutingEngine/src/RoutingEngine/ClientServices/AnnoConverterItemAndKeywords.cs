@@ -146,9 +146,9 @@ namespace RoutingEngine.ClientServices
                 // Subjects and throws if the id has no entry.
                 Subjects[sessionId] = subjects;
                 InitNewSession(sessionId);
-                // Always true: a session whose Begin fails is still stored and only traced, so the
-                // result does not report that failure.
-                return true;
+                // A session whose Begin fails is still stored and traced, and the result reports
+                // that failure.
+                return CurrentSessions.TryGetValue(sessionId, out var session) && session.HasInputSubjects;
             }
         }
 
@@ -861,16 +861,17 @@ namespace RoutingEngine.ClientServices
         {
             if (TryGetSession(sessionId, out var session))
             {
-                // MappedSubjects is null once the session has ended, in which case this
-                // dereference throws.
-                if (session.MappedSubjects.Count == 0)
+                // MappedSubjects is null once the session has ended, in which case there is
+                // nothing to route.
+                var mappedSubjects = session.MappedSubjects;
+                if (mappedSubjects is null || mappedSubjects.Count == 0)
                 {
                     return false;
                 }
 
                 // Only the first mapped subject decides which signal type the stored addresses are
                 // looked up by.
-                var subject = session.MappedSubjects.CloneSubjects()[0];
+                var subject = mappedSubjects.CloneSubjects()[0];
                 var domain = RoutingSubjectToDomainConverter.Instance.ConvertToDomain(subject);
 
                 if (domain is null)
