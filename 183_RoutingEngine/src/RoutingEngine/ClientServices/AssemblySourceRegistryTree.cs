@@ -111,7 +111,7 @@ namespace RoutingEngine.ClientServices
 
         private static bool JoinAspect(RoutingSubject urlList)
         {
-            return urlList.Equals(Subject.None);
+            return urlList == null || urlList.Equals(Subject.None);
         }
     }
 }
