@@ -324,12 +324,17 @@ namespace RoutingEngine.ClientServices
 
 		private void AnnounceChanges (QueueSiteRegistryTree oldQuery, QueueSiteRegistryTree newQuery)
 		{
-			// If the new query is null, every result of the old one is announced as removed.
+			// If the new query is null, every result of the old one is announced as removed; with
+			// no current query to filter against, they are raised directly.
 			if (newQuery == null)
 			{
 				if (oldQuery != null)
 				{
-					this.BatchBuildPaneAndTestStream (ActivitySettingsRegistryTree.UnregisterEditor (oldQuery));
+					SubjectAndQueryResults[] allOld = ActivitySettingsRegistryTree.UnregisterEditor (oldQuery).ToArray();
+					if (allOld.Length > 0)
+					{
+						this.OnResultsRemoved (new MethodContextRegistryTree (allOld));
+					}
 				}
 			}
 			else
