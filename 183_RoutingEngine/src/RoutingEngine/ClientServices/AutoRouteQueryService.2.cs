@@ -356,14 +356,25 @@ namespace RoutingEngine.ClientServices
 	        Task.Run(
 				() =>
 				{
-					ThreadManager.AddAndSetDebugName("Run query and make announcement");
-					var resultsCaches = session.SortToolboxAndSaveStream;
-					var results = GetQueryResults(subjects, resultsCaches);
-					// Null means no results were found for a single subject, and then no
-					// announcement is made.
-					if (results != null)
-						MakeAnnouncement(cb => cb.HandleQueryResults(subjects, results));
-					ThreadManager.ClearDebugName();
+					try
+					{
+						ThreadManager.AddAndSetDebugName("Run query and make announcement");
+						var resultsCaches = session.SortToolboxAndSaveStream;
+						var results = GetQueryResults(subjects, resultsCaches);
+						// Null means no results were found for a single subject, and then no
+						// announcement is made.
+						if (results != null)
+							MakeAnnouncement(cb => cb.HandleQueryResults(subjects, results));
+					}
+					catch (Exception e)
+					{
+						trace.TraceEvent(TraceEventType.Error, 0,
+											$"RunQuery: Encountered exception: {e}");
+					}
+					finally
+					{
+						ThreadManager.ClearDebugName();
+					}
 		        });
 
         }
