@@ -234,7 +234,7 @@ namespace RoutingEngine.ClientServices
             if (!theSession.DeployMemoryAndReplacePage(subjectCollection))  //  Setup session...
             {
                 Trace.TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
-                return;
+                throw new InvalidOperationException("Session failed to begin");
             }
             // Only a session that set up successfully has its query run and its results announced.
             RunQueryAndAnnounce(theSession); //  Finished successfully so tell the world about the new session...
