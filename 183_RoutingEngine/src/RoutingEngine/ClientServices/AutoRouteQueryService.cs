@@ -292,8 +292,8 @@ namespace RoutingEngine.ClientServices {
       // Subjects are read from the session now, not from the service, so a later StartSession
       // cannot change what this run reports.
       var subjects = session.Subjects;
-      // The query runs on a thread pool thread outside m_syncRoot, so it can overlap a later stop
-      // or restart and still announce results of a session that has since ended.
+      // The query runs on a thread pool thread and takes m_syncRoot itself, announcing nothing
+      // once the session has stopped being current.
       Task.Run(() => RunQueryAndAnnounce(session, subjects));
     }
 
@@ -364,18 +364,28 @@ namespace RoutingEngine.ClientServices {
     /// <param name="session">The session to collect results from.</param>
     /// <param name="subjects">The subjects of the session.</param>
     private void RunQueryAndAnnounce(Session session, SubjectCollection subjects) {
-      PRIRORA.UtilsLib.ThreadManager.AddAndSetDebugName("Run query and make announcement");
-      var resultsCaches = session.ResultsCaches;
-      var subjectAndAutoRoutesCollection =
-        CaptureState(subjects, resultsCaches);
-      // A null capture means no cache was found, and the client then gets no query-results
-      // callback at all.
-      if(subjectAndAutoRoutesCollection != null)
-        MakeAnnouncement(cb =>
-          cb.HandleQueryResults(subjects, subjectAndAutoRoutesCollection));
-      // Not in a finally block, so if capturing or announcing throws, the debug name is left set
-      // on this pool thread.
-      PRIRORA.UtilsLib.ThreadManager.ClearDebugName();
+      try {
+        PRIRORA.UtilsLib.ThreadManager.AddAndSetDebugName("Run query and make announcement");
+        lock(m_syncRoot) {
+          // A session that is no longer current has been ended, so nothing is captured or
+          // announced for it.
+          if(CurrentSession != session)
+            return;
+          var resultsCaches = session.ResultsCaches;
+          var subjectAndAutoRoutesCollection =
+            CaptureState(subjects, resultsCaches);
+          // A null capture means no cache was found, and the client then gets no query-results
+          // callback at all.
+          if(subjectAndAutoRoutesCollection != null)
+            MakeAnnouncement(cb =>
+              cb.HandleQueryResults(subjects, subjectAndAutoRoutesCollection));
+        }
+      } catch(Exception ex) {
+        Trace.TraceEvent(TraceEventType.Error, 0,
+          string.Format("RunQueryAndAnnounce: Encountered exception: {0}", ex));
+      } finally {
+        PRIRORA.UtilsLib.ThreadManager.ClearDebugName();
+      }
     }
 
     #endregion // Methods
