@@ -44,10 +44,10 @@ namespace RoutingEngine.ClientServices
             Router r;
             // Subjects and targets keep the order of autoRoutes, so index i of both arrays comes
             // from the same request.
-            Address[] s = autoRoutes.
+            Address[] s = autoRoutes == null ? null : autoRoutes.
                 Select(autoRoute => autoRoute.Subject).
                 ToArray();
-            Address[] t = autoRoutes.
+            Address[] t = autoRoutes == null ? null : autoRoutes.
                 Select(autoRoute => autoRoute.Target).
                 ToArray();
             // Only the session check, domain validation and context read are locked; route
