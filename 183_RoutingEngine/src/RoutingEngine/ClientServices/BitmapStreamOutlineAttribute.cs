@@ -213,13 +213,15 @@ namespace RoutingEngine.ClientServices
 
         /// <summary>
         /// Callers must hold the session lock. Clears the cache first, so if a query throws, the
-        /// cache stays null rather than stale. In that case the "updating = false" notification is
-        /// also skipped.
+        /// cache stays null rather than stale. The "updating = false" notification is sent even
+        /// then.
         /// </summary>
         private XmlFileDesignerOutlineAttribute RunQueries()
         {
             // Listeners are raised here while the lock is held, unlike the result events.
             ReportUpdatingQueryResults(true);
+            try
+            {
 
             LastQueryResults = null;
 
@@ -245,8 +247,11 @@ namespace RoutingEngine.ClientServices
             {
                 LastQueryResults = new XmlFileDesignerOutlineAttribute(queryResults);
             }
-
-            ReportUpdatingQueryResults(false);
+            }
+            finally
+            {
+                ReportUpdatingQueryResults(false);
+            }
 
             return LastQueryResults;
         }
@@ -317,6 +322,7 @@ namespace RoutingEngine.ClientServices
                     addressDisposedAnduserDataMap = null;
                     childLineAnduserDataMap = null;
                     propStoreListAnduserDataMap = null;
+                    lastQueryAnduserDataMap = null;
                 }
                 finally
                 {
@@ -381,7 +387,8 @@ namespace RoutingEngine.ClientServices
             if (LastQueryResults == null)
                 return null;
 
-            RunQueries();
+            if (RunQueries() == null)
+                return null;
 
             var currentRoutingQueryResults = 
                 new Dictionary<Subject, RoutingQueryResult[]>();
