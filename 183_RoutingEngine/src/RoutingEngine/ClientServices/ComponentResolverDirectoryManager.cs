@@ -154,9 +154,11 @@ namespace RoutingEngine.ClientServices
         private StubTableDirectoryManager RunQueries()
         {
             // The running flag is raised before any query is built and lowered after the load
-            // finishes. If ResolveCommandAndReplaceDomain or a cache load throws, the false
-            // notification is never sent.
+            // finishes. The false notification is sent even if ResolveCommandAndReplaceDomain or
+            // a cache load throws.
             NotifyQueryRunning(true);
+            try
+            {
 
             // Clear the cached results before rebuilding them. If no subject yields a query, the
             // results stay null instead of keeping stale caches, and callers read null as "no
@@ -182,8 +184,11 @@ namespace RoutingEngine.ClientServices
             {
                 LastQueryResults = new StubTableDirectoryManager(cachesDict);
             }
-
-            NotifyQueryRunning(false);
+            }
+            finally
+            {
+                NotifyQueryRunning(false);
+            }
 
             return LastQueryResults;
         }
@@ -327,6 +332,11 @@ namespace RoutingEngine.ClientServices
             }
 
             RunQueries();
+
+            if (LastQueryResults == null)
+            {
+                return null;
+            }
 
             Dictionary<Subject, RoutingQueryResult[]> results = new Dictionary<Subject, RoutingQueryResult[]>();
 
