@@ -274,7 +274,8 @@ namespace RoutingEngine.ClientServices
         {
             Contract.Assert(operation != null);
 
-            if (owner == null) return;
+            var currentOwner = owner;
+            if (currentOwner == null) return;
 
             // One message per distinct result value with its count, e.g. three identical results
             // give one line ending "(count 3)".
@@ -292,7 +293,7 @@ namespace RoutingEngine.ClientServices
             foreach (var diagnostic in diagnostics)
             {
                 CleanAssistant.TraceEvent(TraceEventType.Error, 0, diagnostic);
-                owner.FormatSymbol(
+                currentOwner.FormatSymbol(
                     new ErrorMsgEventArgs(diagnostic, 15)
                 );
             }
