@@ -385,9 +385,8 @@ namespace RoutingEngine.ClientServices
     {
       Dictionary<Result, int> failureCounts = new Dictionary<Result, int>();
 
-      // One message is sent for every failing result, not one per kind. The count shown is the
-      // running total for that kind so far. For example, three identical failures produce counts
-      // 1, 2 and 3.
+      // One message is sent per kind of failing result, with that kind's total. For example,
+      // three identical failures produce one message with count 3.
       foreach (Result failure in results.WhereNotOk())
       {
         if(failureCounts.ContainsKey(failure))
@@ -395,10 +394,11 @@ namespace RoutingEngine.ClientServices
 
         else
           failureCounts[failure] = 1;
+      }
 
-        // The newest message carries the highest count for its kind, so the last status message
-        // shown reflects that kind's total.
-        string message = $"{operation}: {failure} (count {failureCounts[failure]})";
+      foreach (KeyValuePair<Result, int> failureCount in failureCounts)
+      {
+        string message = $"{operation}: {failureCount.Key} (count {failureCount.Value})";
 
         TraceSource.TraceEvent(TraceEventType.Error, 0, message);
         Context.SendMessage(new ErrorMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Long_5Seconds));
@@ -409,7 +409,7 @@ namespace RoutingEngine.ClientServices
     private IEnumerable<AddressedSubject> GetAffinitySubjects()
     {
       if (InputSubjects.Count <= 0)
-        return null;
+        return new AddressedSubject[0];
 
       // Each input subject is mapped to the domain that AffinityRegistry.Lookup returns for its
       // address, keeping the input order.
