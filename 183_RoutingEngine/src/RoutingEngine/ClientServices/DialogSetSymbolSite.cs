@@ -27,6 +27,9 @@ namespace RoutingEngine.ClientServices {
         private RoutingQueryResult[] parentLock;
         private Dictionary<Address, RoutingQueryResult> optionsCache = null;
         private readonly ManualResetEvent managerCollection = new ManualResetEvent(false);
+        private readonly object buildLock = new object();
+        private readonly object stateLock = new object();
+        private int buildVersion;
 
         private readonly ulong valuesPosition;
         private readonly int firstPath;
@@ -84,10 +87,19 @@ namespace RoutingEngine.ClientServices {
         /// synchronise through managerCollection.
         /// </summary>
         private async void ProcessDrive() {
-            await Task.Run(ChangeBuilder).ConfigureAwait(false);
-            // Set only after ChangeBuilder returns, so every waiter in IncreaseDeployment sees the
-            // completed optionsCache.
-            managerCollection.Set();
+            int version;
+            lock (stateLock) { version = ++buildVersion; managerCollection.Reset(); }
+            await Task.Run(() => {
+                lock (buildLock) {
+                    // A build that a later UncheckAssembly superseded is skipped, so it cannot
+                    // refill optionsCache after the latest build has set the event.
+                    lock (stateLock) { if (version != buildVersion) return; }
+                    try { ChangeBuilder(); } catch (Exception) { optionsCache = null; }
+                }
+            }).ConfigureAwait(false);
+            // Set only after ChangeBuilder returns, and only by the latest build, so every waiter
+            // in IncreaseDeployment sees the completed optionsCache.
+            lock (stateLock) { if (version == buildVersion) managerCollection.Set(); }
         }
 
         private void ReduceAction(IEnumerable<RoutingQueryResult> activeSession) {
@@ -332,6 +344,7 @@ namespace RoutingEngine.ClientServices {
 
                 if (r.Nested != null) {
                     foreach (RoutingQueryResult nested in r.Nested) {
+                        optionsCache[nested.Address] = nested;
                         ReduceAction(nested.Nested);
                     }
                 }
