@@ -74,8 +74,8 @@ namespace RoutingEngine.ClientServices
                 // Are we replacing routes?
                 if (behaviour != null && behaviour.MakeAffinityRoute)
                 {
-                    // GetInputAffinities can return null when there are no input subjects, so
-                    // GenerateAssembly is expected to turn that into an array.
+                    // GetInputAffinities gives an empty sequence when there are no input
+                    // subjects, so GenerateAssembly turns that into an empty array.
                     AddressedSubject[] autoRoutableSubjects = TreeNodeConverterEditorSerializer.GenerateAssembly<AddressedSubject>(GetInputAffinities());
                     // Any ReplaceMode other than Normal asks the affinity query for replacing
                     // results.
@@ -368,8 +368,8 @@ namespace RoutingEngine.ClientServices
         private void ReportFailures(String errorPrefix, IEnumerable<Result> results)
                 {
             var failCountDict = new Dictionary<Result, int>();
-            // The count grows as failures are seen, so every failure gets its own message. For
-            // example, three Timeout results produce messages with counts 1, 2 and 3.
+            // Failures are counted per kind, and each kind gets one message with its total. For
+            // example, three Timeout results produce one message with count 3.
             foreach (var fail in results.WhereNotOk())
             {
                 if (failCountDict.ContainsKey(fail))
@@ -380,7 +380,10 @@ namespace RoutingEngine.ClientServices
                 {
                     failCountDict[fail] = 1;
                 }
+            }
 
+            foreach (var fail in failCountDict.Keys)
+            {
                 string errorMsg = $"{errorPrefix}: {fail} (count {failCountDict[fail]})";
                 ((System.Diagnostics.TraceSource)TraceSource).TraceEvent(TraceEventType.Error, 0, errorMsg);
                 Context.SendMessage(new ErrorMsgEventArgs(errorMsg, MsgAssignerArgs.StatusMessageDuration.Medium));
@@ -417,7 +420,7 @@ namespace RoutingEngine.ClientServices
                     : inputSubjects;
             }
 
-            return null;
+            return new AddressedSubject[0];
         }
 
         private IEnumerable<Address> GetReplaceSubjects(AddressedSubject[] affinities, bool replacing)
