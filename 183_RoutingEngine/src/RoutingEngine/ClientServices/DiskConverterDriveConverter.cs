@@ -329,7 +329,8 @@ namespace RoutingEngine.ClientServices
 		{
 			// is there an existing subject-to-domain mapping?
 
-			if (this.SubjectDomainMap != null && this.SubjectDomainMap.Domains.Any(d => d.Address.Equals(deregisteredAddress)))
+			var subjectDomainMap = this.SubjectDomainMap;
+			if (subjectDomainMap != null && subjectDomainMap.Domains.Any(d => d.Address.Equals(deregisteredAddress)))
 			{
 				// a mapped domain went away, so this session ends.
 				this.End();
