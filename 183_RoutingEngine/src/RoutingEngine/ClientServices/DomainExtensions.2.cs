@@ -57,7 +57,8 @@ namespace RoutingEngine.ClientServices
         /// </summary>
         /// <param name="manager">The domains manager.</param>
         /// <param name="map">The subject/domain map.</param>
-        /// <returns>The number of sub-domains of the last domain, or 1 if there are none.</returns>
+        /// <returns>The total number of sub-domains across all domains of the map, a domain with
+        /// none counting as 1.</returns>
         public static ushort CountSubDomains(this DomainsManager manager, SubjectDomainMap map)
         {
             // A null map yields 0, while a map with no domains yields the seed 0.
@@ -70,10 +71,9 @@ namespace RoutingEngine.ClientServices
             return (ushort)map.Domains.Aggregate(0, (total, domain) =>
             {
                 int length = manager.GetSubDomains(domain.Address).Length;
-                // The condition groups as (total + length) <= 0, so each step returns that
-                // domain's own count, or 1 when the sum is not positive. For counts 3 then 2, the
-                // result is 2. For a single domain with 0 sub-domains, it is 1.
-                return total + length <= 0 ? 1 : length;
+                // Each step adds this domain's sub-domain count, or 1 when it has none, to the
+                // running total. For counts 3 then 2, the result is 5; for 3 then 0, it is 4.
+                return total + (length <= 0 ? 1 : length);
             });
         }
     }
