@@ -44,11 +44,11 @@ namespace RoutingEngine.ClientServices
 			return (ushort)map.Domains.Aggregate(0, (count, domain) =>
 			{
 				Domain[] subDomains = domainsManager.GetSubDomains(domain.Address, NetworkTypes.RoutingAssignerArgs.IoStyle.Undefined, Signals.Undefined);
-				if (count + subDomains.Length <= 0)
+				if (subDomains.Length <= 0)
 				{
-					return 1;
+					return count + 1;
 				}
-				return subDomains.Length;
+				return count + subDomains.Length;
 			});
 		}
 	}
