@@ -487,7 +487,10 @@ namespace RoutingEngine.ClientServices
 			{
 				if(disposing)
 				{
-					this.EndAllSessions();
+					lock(this.syncObject)
+					{
+						this.EndAllSessions();
+					}
 				}
 			}
 			finally
