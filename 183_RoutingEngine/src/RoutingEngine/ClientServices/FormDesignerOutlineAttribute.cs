@@ -457,8 +457,11 @@ namespace RoutingEngine.ClientServices
                 {
                     histogram[failure] = 1;
                 }
+            }
 
-                string message = $"{operation}: {failure} (count {histogram[failure]})";
+            foreach (KeyValuePair<Result, int> entry in histogram)
+            {
+                string message = $"{operation}: {entry.Key} (count {entry.Value})";
 
                 TraceSource.TraceEvent(TraceEventType.Error, 0, message);
                 Context.SendMessage(new ErrorMsgEventArgs(message));
