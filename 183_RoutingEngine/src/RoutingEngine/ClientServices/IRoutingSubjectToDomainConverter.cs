@@ -293,8 +293,8 @@ namespace RoutingEngine.ClientServices
 		}
 
 		/// <summary>
-		/// A message is sent for every non-ok result, carrying the running count, so three
-		/// identical failures produce messages with counts 1, 2 and 3.
+		/// One message is sent per distinct non-ok result, carrying its total count, so three
+		/// identical failures produce one message with count 3.
 		/// </summary>
 		private void AssembleErrors(string operation, IEnumerable<Result> results)
 		{
@@ -310,9 +310,12 @@ namespace RoutingEngine.ClientServices
 				{
 					resultToCount[nonOkResult] = 1;
 				}
+			}
 
-				var msg = string.Format("{0}: {1} (count {2})", operation, nonOkResult,
-					resultToCount[nonOkResult]);
+			foreach (var resultAndCount in resultToCount)
+			{
+				var msg = string.Format("{0}: {1} (count {2})", operation, resultAndCount.Key,
+					resultAndCount.Value);
 				TraceSource.TraceEvent(TraceEventType.Error, 0, msg);
 				Context.SendMessage(new ErrorMsgEventArgs(msg, MsgAssignerArgs.StatusMessageDuration.Long));
 			}
