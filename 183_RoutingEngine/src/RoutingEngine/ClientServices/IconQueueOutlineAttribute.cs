@@ -169,9 +169,12 @@ namespace RoutingEngine.ClientServices
         /// </summary>
         private void UnloadAllSessions()
         {
-            foreach (int key in CurrentSessions.Keys.RegisterTreeNode())
+            lock (syncRoot)
             {
-                UnloadSession(key);
+                foreach (int key in CurrentSessions.Keys.RegisterTreeNode())
+                {
+                    UnloadSession(key);
+                }
             }
         }
 
