@@ -20,6 +20,9 @@ namespace RoutingEngine.ClientServices
     {
         public void ViewServer()
         {
+            // Wait for any earlier flattening so it can neither signal nor fill _children after the
+            // reset.
+            _flattenTask?.ContinueWith(_ => { }).Wait();
             // Reset first so lookups made during a rerun block until the new lookup is built, not
             // read the old one.
             _dataReady.Reset();
@@ -31,15 +34,27 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// Async void: an exception thrown by FlattenResults is not observed by any caller, and
-        /// _dataReady is then never set.
+        /// Async void: an exception thrown by FlattenResults leaves no lookup (_children is null,
+        /// which lookups report), and _dataReady is still set.
         /// </summary>
         private async void FlattenInBackground()
         {
-            await System.Threading.Tasks.Task.Run(FlattenResults).ConfigureAwait(false);
-            // Set only after FlattenResults has finished assigning _children, so waiters see a
-            // complete dictionary.
-            _dataReady.Set();
+            var task = System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    FlattenResults();
+                }
+                catch (Exception)
+                {
+                    _children = null;
+                }
+                // Set only after FlattenResults has finished assigning _children, so waiters see a
+                // complete dictionary.
+                _dataReady.Set();
+            });
+            _flattenTask = task;
+            await task.ConfigureAwait(false);
         }
 
         /// <summary>
@@ -292,8 +307,8 @@ namespace RoutingEngine.ClientServices
         #region Flattening
 
         /// <summary>
-        /// Top-level results are stored directly; for nested ones, only the nested results of each
-        /// nested result are added, so the first nested level is not itself keyed here.
+        /// Top-level results are stored directly; each nested result is keyed too, along with the
+        /// nested results below it.
         /// </summary>
         private void FlattenResults ()
         {
@@ -306,6 +321,7 @@ namespace RoutingEngine.ClientServices
                 {
                     foreach (var nestedResult in result.Nested)
                     {
+                        _children[nestedResult.Address] = nestedResult;
                         this.AddNestedResults(nestedResult.Nested);
                     }
                 }
@@ -315,6 +331,7 @@ namespace RoutingEngine.ClientServices
         private RoutingQueryResult[] Collection;
         private Dictionary <Address, RoutingQueryResult > _children;
         private readonly ManualResetEvent                 _dataReady = new ManualResetEvent(false);
+        private System.Threading.Tasks.Task _flattenTask;
 
         #endregion
 
