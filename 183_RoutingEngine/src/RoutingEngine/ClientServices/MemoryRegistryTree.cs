@@ -23,9 +23,9 @@ namespace RoutingEngine.ClientServices
 		public static bool UnregisterEditor(this IEnumerable<Address> addresses, TraceSource trace, string context)
 		{
 			// First throws on an empty sequence. All addresses must share the first one's IOStyle,
-			// and none after it may be fully masked.
+			// and none may be fully masked.
 			Address firstAddress = addresses.First();
-			if (addresses.Skip(1).Any(address => address.IsFullyMasked || address.IOStyle != firstAddress.IOStyle))
+			if (firstAddress.IsFullyMasked || addresses.Skip(1).Any(address => address.IsFullyMasked || address.IOStyle != firstAddress.IOStyle))
 			{
 				string errorMessage = $"{context} Provided range of subjects is invalid";
 				trace.TraceEvent(TraceEventType.Error, 0, errorMessage);
