@@ -255,7 +255,7 @@ namespace RoutingEngine.ClientServices
                 ((TraceSource)this.Trace).TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
                 // On failure the session stays stored and attached but no collector runs; the next
                 // Clear still tears it down.
-                return;
+                throw new InvalidOperationException("New session failed to begin");
             }
 
             this.StartAsyncCollector(session);
@@ -333,7 +333,8 @@ namespace RoutingEngine.ClientServices
                 () =>
                 {
                     PRIRORA.UtilsLib.ThreadManager.AddAndSetDebugName("Run query and make announcement");
-
+                    try
+                    {
                     ReferenceDesignerActivityQueue resultsCachesBySubject = clientSession.CopyBookmarkAndFindStore;
 
                     // The query runs on a pool thread, so StartSession returns without waiting for
@@ -350,9 +351,16 @@ namespace RoutingEngine.ClientServices
                             });
                     }
 
-                    // This clear is skipped if RunQuery or the callback throws, because it is not
-                    // in a finally block.
-                    PRIRORA.UtilsLib.ThreadManager.ClearDebugName();
+                    }
+                    catch (Exception ex)
+                    {
+                        ((TraceSource)traceSource).TraceEvent(TraceEventType.Error, 0, $"StartAsyncCollector: Encountered exception: {ex}");
+                    }
+                    finally
+                    {
+                        // This clear runs even if RunQuery or the callback throws.
+                        PRIRORA.UtilsLib.ThreadManager.ClearDebugName();
+                    }
                 });
         }
 
