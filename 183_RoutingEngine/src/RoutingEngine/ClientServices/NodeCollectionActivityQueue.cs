@@ -71,9 +71,9 @@ namespace RoutingEngine.ClientServices
                 results.AddRange(addressRouter.MakeRoutes(subjects, null));
             }
 
-            // Only TheseAlreadyExist counts as success. Any other result, including a plain
-            // success value, is treated as a failure here.
-            bool hasFailures = results.Any(result => result != Result.TheseAlreadyExist);
+            // Ok results and TheseAlreadyExist count as success. Any other result is treated as a
+            // failure here.
+            bool hasFailures = results.WhereNotOk().Any(result => result != Result.TheseAlreadyExist);
 
             if (hasFailures)
             {
@@ -132,10 +132,13 @@ namespace RoutingEngine.ClientServices
                 {
                     failureCounts[failure] = 1;
                 }
+            }
 
-                // One message is sent per failure, and the count is cumulative. Three identical
-                // failures send three messages, with counts 1, 2 and 3.
-                string message = string.Format("{0}: {1} (count {2})", messagePrefix, failure, failureCounts[failure]);
+            // One message is sent per failure type, with the total count. Three identical
+            // failures send one message, with count 3.
+            foreach (KeyValuePair<Result, int> failureCount in failureCounts)
+            {
+                string message = string.Format("{0}: {1} (count {2})", messagePrefix, failureCount.Key, failureCount.Value);
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, message);
                 Context.SendMessage(new ErrorMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Long));
             }
