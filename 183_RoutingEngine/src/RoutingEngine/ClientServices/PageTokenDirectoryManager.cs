@@ -56,13 +56,17 @@ namespace RoutingEngine.ClientServices {
         }
 
         /// <summary>
-        /// Runs the flattening off the calling thread; the event is set only after the map has been
-        /// built, which makes it visible to any thread waiting in the lookup.
+        /// Runs the flattening off the calling thread; the event is set once flattening has ended,
+        /// which makes the map, or its absence after a failure, visible to any waiting thread.
         /// </summary>
         private async void FlattenResultsAsync() {
-            await Task.Run(() => this.FlattenResults()).ConfigureAwait(false);
-
-            this.flattenedReady.Set();
+            try {
+                await Task.Run(() => this.FlattenResults()).ConfigureAwait(false);
+            } catch {
+                this.flattenedResults = null;
+            } finally {
+                this.flattenedReady.Set();
+            }
         }
 
         /// <summary>
@@ -86,8 +90,8 @@ namespace RoutingEngine.ClientServices {
         private DomainsManager Domains => NetManager.Instance.Domains;
 
         /// <summary>
-        /// Blocks until flattening finishes; if flattening throws, the event is never set and this
-        /// wait does not return.
+        /// Blocks until flattening finishes; if flattening throws, the map is absent and the lookup
+        /// returns null.
         /// </summary>
         public RoutingQueryResult RemoveTeltanex(Address domainAddress) {
             this.flattenedReady.WaitOne();
@@ -202,14 +206,14 @@ namespace RoutingEngine.ClientServices {
                 yield break;
             }
 
-            // Results are keyed by the original domain address, so redirected addresses are mapped
-            // back to it first.
-            Address originalDomainAddress = this.GetOriginalDomainAddress(domainAddress);
-
             DomainsManager domains = this.Domains;
             if (domains == null) {
                 yield break;
             }
+
+            // Results are keyed by the original domain address, so redirected addresses are mapped
+            // back to it first.
+            Address originalDomainAddress = this.GetOriginalDomainAddress(domainAddress);
 
             Domain domain = domains.GetDomain(originalDomainAddress);
             if (domain == null) {
@@ -256,8 +260,8 @@ namespace RoutingEngine.ClientServices {
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 
         /// <summary>
-        /// Only top-level results and their grandchildren and deeper are stored; the direct
-        /// children of a top-level result are stepped over and do not get their own entries.
+        /// Top-level results and every level nested under them are stored, each under its own
+        /// address.
         /// </summary>
         private void FlattenResults() {
             this.flattenedResults = new Dictionary<Address, RoutingQueryResult>(this.results.Length);
@@ -266,6 +270,7 @@ namespace RoutingEngine.ClientServices {
 
                 if (result.Nested != null) {
                     foreach (RoutingQueryResult pair in result.Nested) {
+                        this.flattenedResults[pair.Address] = pair;
                         this.FlattenNested(pair.Nested);
                     }
                 }
