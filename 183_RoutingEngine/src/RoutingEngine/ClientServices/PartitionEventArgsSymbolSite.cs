@@ -175,7 +175,8 @@ namespace RoutingEngine.ClientServices
          if( !session.OpenWindowAndSaveStream( subjects ) )
          {
             Trace.TraceEvent( TraceEventType.Error, 0, $"InitNewSession failed: session failed to begin" );
-            return;
+            EndSession( sessionId );
+            throw new InvalidOperationException( "Session failed to begin" );
          }
 
          ExtractCommand( session );
@@ -222,7 +223,10 @@ namespace RoutingEngine.ClientServices
          {
             if( disposing )
             {
-               EndAllSessions();
+               lock( syncRoot )
+               {
+                  EndAllSessions();
+               }
             }
          }
          finally
