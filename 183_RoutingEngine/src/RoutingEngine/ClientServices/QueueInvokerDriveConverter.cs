@@ -290,6 +290,7 @@ namespace RoutingEngine.ClientServices
                     addressCacheAndsyncObjectLength = null;
                     timerListAndsyncObjectLength = null;
                     dataAvailableAndsyncObjectLength  = null;
+                    addressHeaderAndsyncObjectLength = null;
                 }
                 finally
                 {
@@ -348,11 +349,15 @@ namespace RoutingEngine.ClientServices
             {
                 return null;
             }
-            ReRunQueryCore();
+            PluginStackDriveConverter rerunResults = ReRunQueryCore();
+            if (rerunResults == null)
+            {
+                return null;
+            }
 
             var copiedResults = new Dictionary<Subject, RoutingQueryResult[]>();
 
-            foreach (KeyValuePair<Subject, TreeNodeInfoDriveConverter> subjectResultPair in LastQueryResults)
+            foreach (KeyValuePair<Subject, TreeNodeInfoDriveConverter> subjectResultPair in rerunResults)
             {
                 copiedResults[subjectResultPair.Key] = subjectResultPair.Value.DisposeGroup();
             }
