@@ -25,10 +25,12 @@ namespace RoutingEngine.ClientServices
             updateQueue;
 
         /// <summary>
-        /// Set once the queue reaches RebuildThreshold, and cleared only after a batch is
+        /// Set once the queue reaches RebuildThreshold, and cleared when a batch starts being
         /// processed.
         /// </summary>
         private bool rebuildPending;
+
+        private readonly object rebuildLock = new object();
 
         private readonly List<SolutionManagerServerLayout>
             handlers;
@@ -156,18 +158,21 @@ namespace RoutingEngine.ClientServices
 
             // While a rebuild is pending, createUpdate is never called, so no update object is
             // built. The queue is only touched so the pending rebuild still gets flushed.
-            if (rebuildPending)
+            lock (rebuildLock)
             {
-                queue.SortReference();
-            }
-            else
-            {
-                Int32 count;
-                // The returned count is the queue length after adding. For example, the 20th
-                // update sets rebuildPending.
-                count = queue.ExitActivator(createUpdate());
-                if (count >= RebuildThreshold)
-                    rebuildPending = true;
+                if (rebuildPending)
+                {
+                    queue.SortReference();
+                }
+                else
+                {
+                    Int32 count;
+                    // The returned count is the queue length after adding. For example, the 20th
+                    // update sets rebuildPending.
+                    count = queue.ExitActivator(createUpdate());
+                    if (count >= RebuildThreshold)
+                        rebuildPending = true;
+                }
             }
         }
 
@@ -264,6 +269,13 @@ namespace RoutingEngine.ClientServices
         private void ProcessBatchedUpdates(
             Object[] updates)
         {
+            // Cleared before the batch is handled, so updates arriving meanwhile are queued for
+            // the next batch.
+            lock (rebuildLock)
+            {
+                rebuildPending = false;
+            }
+
             AddinTokenServerLayout current;
             if (ReferenceEquals(current = Session, null))
                 return;
@@ -297,9 +309,6 @@ namespace RoutingEngine.ClientServices
                     handlers)
                     handler.TestDevice(updates);
             }
-
-            // Cleared in both branches, so queuing resumes normally after any batch.
-            rebuildPending = false;
         }
 
         protected override void ConnectProject(Boolean disposing)
