@@ -20,15 +20,19 @@ namespace RoutingEngine.ClientServices
     internal sealed class DeploymentManagerRegistryTree : OutlineContextStubLoader, IEnumerable<RoutingQueryResult>
     {
         private static ulong nextId;
+        private static readonly object nextIdLock = new object();
         private readonly RoutingQueryResult[] results;
         private readonly ulong id;
 
         public DeploymentManagerRegistryTree(AssistantEditorRegistryTree query)
         {
-            // Ids come from a static counter that is not synchronized, so trees built at the same
-            // time on different threads may get the same id.
-            id = nextId;
-            nextId++;
+            // Ids come from a static counter guarded by a lock, so trees built at the same
+            // time on different threads get distinct ids.
+            lock (nextIdLock)
+            {
+                id = nextId;
+                nextId++;
+            }
             Query = query;
             // Results are built once here and copied into an array; later changes to the query do
             // not change what this tree returns.
@@ -269,7 +273,7 @@ namespace RoutingEngine.ClientServices
             var key = address.ToString();
             // Siblings are matched by the address's string form; a result is created and added
             // only when none matches, so repeated calls reuse the same node.
-            var result = siblings.FirstOrDefault(a => Equals(key, a.Address));
+            var result = siblings.FirstOrDefault(a => Equals(key, a.Address.ToString()));
             if (result == null)
             {
                 result = PaneSettingsRegistryTree.DetachBookmark(domain, new List<RoutingQueryResult>());
