@@ -143,7 +143,12 @@ namespace RoutingEngine.ClientServices {
 					continue;
 				}
 
-				Domain[] subDomains = NetManager.Instance.Domains.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.Undecided, Signals.None);
+				DomainsManager domainsManager = NetManager.Instance.Domains;
+				if (domainsManager == null) {
+					return false;
+				}
+
+				Domain[] subDomains = domainsManager.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.Undecided, Signals.None);
 
                 if (TreeNodeConverterEditorSerializer.ChangeProcess(subDomains, IsDomainRouted)) {
                     return true;
