@@ -192,8 +192,10 @@ namespace RoutingEngine.ClientServices {
         private void DestroySessions() {
             // Snapshot of the keys, because DestroySessionIfExists removes entries while
             // iterating.
-            foreach (var sessionId in CurrentSessions.Keys.ToArray()) {
-                DestroySessionIfExists(sessionId);
+            lock (_locker) {
+                foreach (var sessionId in CurrentSessions.Keys.ToArray()) {
+                    DestroySessionIfExists(sessionId);
+                }
             }
         }
 
