@@ -53,9 +53,9 @@ namespace RoutingEngine.ClientServices {
                     }
 
                     var domains = NetManager.Instance.Domains;
-                    // With no domain list, the prefix is zero.
-                    var prefix = domains != null ? ViewResolverActivityQueue.FindStore(domains, map) : (ushort)0;
-                    var hugeUnit = map.IsAddHugeUnitPrefix(InputSubjects.IOStyle);
+                    // With no domain list or no map, the prefix is zero.
+                    var prefix = domains != null && map != null ? ViewResolverActivityQueue.FindStore(domains, map) : (ushort)0;
+                    var hugeUnit = map != null && map.IsAddHugeUnitPrefix(InputSubjects.IOStyle);
                     return new SubjectCollection(subjects, InputSubjects.IOStyle, InputSubjects.Style, prefix, hugeUnit);
                 }
             }
