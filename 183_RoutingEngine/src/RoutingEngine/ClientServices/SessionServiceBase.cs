@@ -37,6 +37,7 @@ namespace RoutingEngine.ClientServices {
         private readonly SeverityTraceSource trace;
         private Layers routingLayers = Layers.Two;
         private SubjectCollection subjects;
+        private bool lastBeginSucceeded;
 
         /// <summary>
         /// Sends a message over to the client.
@@ -100,8 +101,10 @@ namespace RoutingEngine.ClientServices {
         protected bool TryGetSession(int sessionId, out TSession session) {
             // A missing entry is a normal miss and is reported silently; only a stored null entry
             // is traced and sent back to the client as an error.
-            if (!CurrentSessions.TryGetValue(sessionId, out session)) {
-                return false;
+            lock (syncObject) {
+                if (!CurrentSessions.TryGetValue(sessionId, out session)) {
+                    return false;
+                }
             }
 
 			if (session != null) {
@@ -129,7 +132,7 @@ namespace RoutingEngine.ClientServices {
                     // Every new session takes its subjects from the single shared Subjects field,
                     // so all session identifiers in this service share one subject set.
                     InitNewSessionNoLock(sessionId);
-                    return true;
+                    return lastBeginSucceeded;
             }
         }
 
@@ -180,7 +183,8 @@ namespace RoutingEngine.ClientServices {
             // Begin succeeds.
             OnSessionCreated(session);
 
-            if (!session.Begin(subjects)) {
+            lastBeginSucceeded = session.Begin(subjects);
+            if (!lastBeginSucceeded) {
                 Trace.TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
                 return;
             }
