@@ -272,6 +272,7 @@ namespace RoutingEngine.ClientServices
 					ClientQueryResultsUpdated = null;
 					ClientQueryResultsDeleted = null;
 					RegisteredPackageSubjectsChanged = null;
+					ClientQueryCompleted = null;
 				}
 				finally
 				{
