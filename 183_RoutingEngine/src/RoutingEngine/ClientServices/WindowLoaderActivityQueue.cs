@@ -386,9 +386,8 @@ namespace RoutingEngine.ClientServices
         {
             Dictionary<Result, int> fileNameMap = new Dictionary<Result, int>();
 
-            // One message is sent for each failed result, not for each distinct code; the count is
-            // the running total for that code. For example, three Timeout results give messages
-            // with counts 1, 2 and 3.
+            // One message is sent for each distinct failed code, with the total count for that
+            // code. For example, three Timeout results give one message with count 3.
             foreach (Result result in results.WhereNotOk())
             {
                 if (fileNameMap.ContainsKey(result))
@@ -399,8 +398,11 @@ namespace RoutingEngine.ClientServices
                 {
                     fileNameMap[result] = 1;
                 }
+            }
 
-                string text = string.Format("{0}: {1} (count {2})", message, result, fileNameMap[result]);
+            foreach (KeyValuePair<Result, int> entry in fileNameMap)
+            {
+                string text = string.Format("{0}: {1} (count {2})", message, entry.Key, entry.Value);
                 ((TraceSource)this.TraceSource).TraceEvent(TraceEventType.Error, 0, text);
                 this.Context.SendMessage(new ErrorMsgEventArgs(text, MsgAssignerArgs.StatusMessageDuration.Long));
             }
