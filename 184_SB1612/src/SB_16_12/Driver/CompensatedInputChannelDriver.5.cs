@@ -256,7 +256,7 @@ namespace SB_16_12.Driver
         /// <summary>
         ///     See <see cref="IOwnable.OwnershipDomainId" />
         /// </summary>
-        public override DomainId? OwnershipDomainId => DomainId.Output;
+        public override DomainId? OwnershipDomainId => DomainId.Input;
 
         #endregion
 
