@@ -99,14 +99,14 @@ namespace PRIRORA.SB_32_24.Driver
         }
         /// <summary>
         /// Sets the first operand of the transmit-entry comparison to the number of transmit
-        /// channels in routing. It is skipped when the parameter is missing, but it reads
-        /// DanteRoutingDeviceHost without a null check.
+        /// channels in routing. It is skipped when the parameter or DanteRoutingDeviceHost is
+        /// missing.
         /// </summary>
         private void UpdateTxEntryCount()
         {
             ComparisonDeviceParameter comparisonParameter = this.GetDeviceParameter<ComparisonDeviceParameter>
                 (DeviceParameterId.RoutingTableTxEntryNumberParameterId);
-            if (comparisonParameter != null)
+            if (comparisonParameter != null && this.DanteRoutingDeviceHost != null)
             {
                 comparisonParameter.SetObjectOne(this.DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
             }
