@@ -198,9 +198,9 @@ namespace PRIRORA.SB_32_24.Driver
 
 		private void UpdateTxChannelCount()
 		{
-			if (GetDeviceParameter<ComparisonDeviceParameter>(DeviceParameterId.MultichannelImplementationMask) is var comparisonParameter && comparisonParameter != null)
+			if (GetDeviceParameter<ComparisonDeviceParameter>(DeviceParameterId.MultichannelImplementationMask) is var comparisonParameter && comparisonParameter != null && routingDevice != null)
 			{
-				comparisonParameter.SetObjectOne(DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
+				comparisonParameter.SetObjectOne(routingDevice.DeviceTxChannels.AllChannels.Count());
 			}
 		}
 
