@@ -173,10 +173,13 @@ namespace PRIRORA.SB_32_24.Driver
             var si = _channelCountComparisonParameter;
             if (si != null)
             {
-                // This reads DanteRoutingDeviceHost directly rather than the cached
-                // _routingDevice, so it relies on the host being non-null whenever the comparison
-                // parameter is set.
-                si.SetObjectOne(DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
+                // This reads the cached _routingDevice, which stays set when the host becomes
+                // null, so the count comes from the device the change handler kept.
+                var device = _routingDevice;
+                if (device != null)
+                {
+                    si.SetObjectOne(device.DeviceTxChannels.AllChannels.Count());
+                }
             }
         }
 
