@@ -30,7 +30,7 @@ namespace SB_32_24.Driver
 		/// Parameters attached after the base set in AttachDeviceParameters; null entries are
 		/// skipped there, but the list itself must be non-null by then.
 		/// </summary>
-		private List<DeviceParameter> additionalParameters;
+		private List<DeviceParameter> additionalParameters = new List<DeviceParameter>();
 		private IBuildsRenraTroDeviceParameters renraTroParametersBuilder;
 		/// <summary>
 		/// Logical OR over every input's meter flags, registered once the analogue inputs exist.
