@@ -115,7 +115,7 @@ namespace SB_32_24.Driver
             if (this.DanteRoutingDeviceHost != null)
             {
                 this.appliedRoutingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                this.appliedSampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.appliedSampleRateHandler = this.appliedRoutingDevice != null ? this.appliedRoutingDevice.SampleRateHandler : null;
             }
 
             if (this.appliedRoutingDevice != null)
@@ -164,7 +164,7 @@ namespace SB_32_24.Driver
             ComparisonDeviceParameter outputChannelCountParameter = this.GetDeviceParameter<ComparisonDeviceParameter>(DeviceParameterId.InputChannelCount);
             // Before BuildAndRegisterIO has run the parameter may not be registered yet, so a null
             // result skips the update.
-            if (outputChannelCountParameter != null)
+            if (outputChannelCountParameter != null && this.DanteRoutingDeviceHost != null && this.DanteRoutingDeviceHost.RoutingDevice != null)
             {
                 // Number of defined tx channels.
                 outputChannelCountParameter.SetObjectOne(this.DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
