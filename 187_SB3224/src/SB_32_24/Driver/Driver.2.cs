@@ -98,9 +98,13 @@ namespace SB_32_24.Driver
         {
             ComparisonDeviceParameter? comparisonParameter = GetDeviceParameter<ComparisonDeviceParameter>(DeviceParameterId.ChannelCountComparison);
             // Runs from HandleRoutingDeviceChanged even when DanteRoutingDeviceHost is null, so
-            // this line assumes a routing device host exists by then. The count fed here is the
-            // left operand of the comparison set up in SetupChannelCountComparison.
-            comparisonParameter?.SetObjectOne(DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
+            // the tracked routing device is used and the count is skipped when none exists yet.
+            // The count fed here is the left operand of the comparison set up in
+            // SetupChannelCountComparison.
+            if (routingDevice != null)
+            {
+                comparisonParameter?.SetObjectOne(routingDevice.DeviceTxChannels.AllChannels.Count());
+            }
         }
 
         protected override void BuildAndRegisterIO(Host netHost)
