@@ -14,10 +14,11 @@ namespace SB_32_24.Driver
 
         private void OnRangeShiftChanged()
         {
-            // The field is read once so that a concurrent Dispose cannot null it between the check
+            // The fields are read once so that a concurrent Dispose cannot null them between the check
             // and the use.
             var localSetter = setter;
-            if (localSetter != null) { MicGain.ConfigureMicGainRange(localSetter.Range, rangeShiftAccumulator.AccumulatedRangeShift); }
+            var localRangeShiftAccumulator = rangeShiftAccumulator;
+            if (localSetter != null && localRangeShiftAccumulator != null) { MicGain.ConfigureMicGainRange(localSetter.Range, localRangeShiftAccumulator.AccumulatedRangeShift); }
         }
 
         private void RangeShiftAccumulator_AccumulatedRangeShiftChanged(object sender, System.EventArgs e) { OnRangeShiftChanged(); }
