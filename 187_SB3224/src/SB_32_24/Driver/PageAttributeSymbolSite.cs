@@ -155,7 +155,7 @@ namespace SB_32_24.Driver
         private void UpdateTxChannelCount()
         {
             var p = this.m_txChannelCountComparison;
-            if (p != null)
+            if (p != null && DanteRoutingDeviceHost != null)
             {
                 p.SetObjectOne(DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
             }
@@ -265,6 +265,7 @@ namespace SB_32_24.Driver
                     // Looks up the tx channels collection again, so this relies on it still being
                     // available at disposal.
                     UnsubscribeChannelSwitches();
+                    UnregisterInputModeHandlers();
                 }
             }
             finally
@@ -330,6 +331,18 @@ namespace SB_32_24.Driver
         void HandleInputModeUpdated(object sender, EventArgs e)
         {
             RegisterRecalibrateSwitches();
+        }
+
+        private void UnregisterInputModeHandlers()
+        {
+            if (m_audioIO == null)
+            {
+                return;
+            }
+            foreach (var p in m_audioIO.Inputs.Cast<ComponentQueueSymbolSite>().Select(i => i.BuildTextFileAndSaveStream))
+            {
+                p.ValueUpdated -= HandleInputModeUpdated;
+            }
         }
 
         /// <summary>
