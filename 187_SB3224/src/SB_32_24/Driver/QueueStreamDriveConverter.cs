@@ -164,7 +164,10 @@ namespace SB_32_24.Driver
 		/// </summary>
 		private void UpdateTxChannelCount()
 		{
-			this.txChannelCountComparison?.SetObjectOne(base.DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
+			if (this.routingDevice == null)
+				return;
+
+			this.txChannelCountComparison?.SetObjectOne(this.routingDevice.DeviceTxChannels.AllChannels.Count());
 		}
 
 		public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
@@ -419,6 +422,17 @@ namespace SB_32_24.Driver
 					}
 
 					this.UnsubscribeChannelSwitches();
+
+					if (this.inputCollection != null)
+					{
+						foreach (EnumDeviceParameter<AnalogueInputMode> parameter in
+							Enumerables.Flatten(this.inputCollection.Inputs.Cast<AspectScopeDriveConverter>()
+							                        .Select(input => input.SearchDirectoryAndAddCommand))
+							           .ToArray())
+						{
+							parameter.ValueUpdated -= this.OnAnalogueInputModeUpdated;
+						}
+					}
 				}
 			}
 			finally
