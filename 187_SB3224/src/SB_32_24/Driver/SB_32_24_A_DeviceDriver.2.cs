@@ -143,7 +143,8 @@ namespace SB_32_24.Driver
 			var txChCountParameter =
 				base.GetDeviceParameter<ComparisonDeviceParameter>(
 					DeviceParameterId.SuperBridgeTxChannelCount);
-			if (txChCountParameter != null)
+			if (txChCountParameter != null
+				&& base.DanteRoutingDeviceHost != null)
 			{
 				// Object one is the live transmit channel count; object two, the expected count,
 				// is set in SetupTxChannelCountComparison.
