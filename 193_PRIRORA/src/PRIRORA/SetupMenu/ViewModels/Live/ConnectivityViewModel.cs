@@ -263,11 +263,11 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                 foreach (var adapterConfiguration in this.AdapterSettings.AdapterList)
                 {
                     var nameToken = adapterConfiguration.UniqueAdapterIdentifier;
-                    // Single throws if the status list holds no entry, or more than one, for this
-                    // identifier, so a configured adapter without exactly one status entry aborts
-                    // the whole rebuild. The fallback LED model is used only when the status list
-                    // itself is null.
-                    var adapterStatus = this.AdaptersConnectionStatus.ConnectionStatusList?.Single(x =>
+                    // SingleOrDefault throws if the status list holds more than one entry for this
+                    // identifier, so such a duplicate aborts the whole rebuild. The fallback LED
+                    // model is used when the status list is null or holds no entry for this
+                    // identifier.
+                    var adapterStatus = this.AdaptersConnectionStatus.ConnectionStatusList?.SingleOrDefault(x =>
                                             x.AssignerUniqueIdentifier == nameToken)
                                         ?? new ConnectivityLedControlExtendedViewModel(nameToken);
 
