@@ -351,9 +351,9 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         public void DeleteEditDevices()
         {
             // Deletes every selected configuration, then clears the selection. Removal events from
-            // OfflineDevices also try to remove these uids, so deleting may change the collection
-            // while this loop runs over it.
-            foreach (var uid in m_editingOfflineDevices) OfflineDevices.DeleteConfiguration(uid);
+            // OfflineDevices also try to remove these uids, so this loop runs over a copy of the
+            // collection.
+            foreach (var uid in m_editingOfflineDevices.ToList()) OfflineDevices.DeleteConfiguration(uid);
 
             m_editingOfflineDevices.Clear();
         }
