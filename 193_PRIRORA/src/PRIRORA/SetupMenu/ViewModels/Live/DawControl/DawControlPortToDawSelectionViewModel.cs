@@ -136,11 +136,12 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
         private void DawNumber_RealAsIntValueChanged(object sender, EventArgs e)
         {
             // Read once. Deselecting everything and then selecting one keeps a single true entry.
-            // A number that is not already a key is added rather than rejected.
+            // A number that is not already a key is not selected.
             int dawNumber = DawNumber.RealAsIntValue;
 
             DeselectAllDaws();
-            SelectDaw(dawNumber);
+            if (SelectedDaw.ContainsKey(dawNumber))
+                SelectDaw(dawNumber);
             NotifySelectedDawChanged();
 
             // Select and / or de-select the daw based on current selection
