@@ -339,11 +339,14 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
                 value = OscDevices.FirstOrDefault(IsSelectedDevice);
             }
 
-            // When no device matches, the previous SelectedDevice is kept, even if it has just
-            // been removed from the list.
+            // When no device matches, the selection is cleared.
             if (value != null)
             {
                 SelectedDevice = value;
+            }
+            else
+            {
+                SelectedDevice = null;
             }
         }
 
