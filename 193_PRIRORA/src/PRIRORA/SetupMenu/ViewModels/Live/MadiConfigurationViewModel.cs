@@ -48,6 +48,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // Subscribed after FinishInit, so the singleton is complete before any model change
             // reaches it.
             ModelViewModel.Instance.CurrentChanged += ModelChanged;
+            ModelChanged(this, System.EventArgs.Empty);
         }
 
         public static MadiConfigurationViewModel Instance { get; } = new MadiConfigurationViewModel();
