@@ -223,8 +223,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
             };
 
             // Backup DSP controls are only created and assigned when redundant DSP is supported.
-            // Without it the backup update control properties stay null, and DoUpdate has no case
-            // that sends on them.
+            // Without it the backup update control properties stay null, and DoUpdate sends nothing
+            // for them.
             if (Options.Options.SupportsRedundantDsp)
             {
                 controlDictionary.Add (
@@ -291,8 +291,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
             var component = VersionDataTable.GetComponent<VersionedComponent> (specifier);
 
             traceSource.TraceInformation ($"User requested update of component {component}");
-            // Components with no case here, such as the main and backup DSP software, the backup
-            // DSP cards, the sync core and any other value, are only traced and nothing is sent.
+            // Components with no case here, such as the main and backup DSP software, the sync core
+            // and any other value, are only traced and nothing is sent.
             switch (component)
             {
                 case VersionedComponent.ControlSoftware:
@@ -305,6 +305,12 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
                     break;
                 case VersionedComponent.MainDspBrooklynSoftware:
                     MainDspBrooklynSoftwareUpdateControl.Send (new ValueEventArgs ());
+                    break;
+                case VersionedComponent.BackupDsp020CardFirmware:
+                    BackupDsp020CardFirmwareUpdateControl?.Send (new ValueEventArgs ());
+                    break;
+                case VersionedComponent.BackupDspBrooklynSoftware:
+                    BackupDspBrooklynSoftwareUpdateControl?.Send (new ValueEventArgs ());
                     break;
                 case VersionedComponent.External051Card1Firmware:
                     External051Card1FirmwareUpdateControl.Send (new ValueEventArgs ());
