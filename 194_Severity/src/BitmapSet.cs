@@ -9,7 +9,7 @@ namespace PRIRORA.Severity
     public class BitmapSet : TextWriterTraceListener
     {
         private readonly string _filePath;
-        public BitmapSet(string filePath) : base(new FileStream(filePath, FileMode.OpenOrCreate,
+        public BitmapSet(string filePath) : base(new FileStream(filePath, FileMode.Append,
             FileAccess.Write, FileShare.Read))
         {
             _filePath = filePath;
