@@ -296,6 +296,7 @@ namespace PRIRORA.Severity
         {
             lock (this.firstCancel)
             {
+                this.lineAvailable.StartTracesMarkedAsNotForConsoleOnDevsSystems = previousCaption;
                 foreach (KeyValuePair<string, TraceSource> trace in this.captionCache)
                 {
                     SeverityTraceSource severityTraceSource = trace.Value as SeverityTraceSource;
@@ -311,11 +312,10 @@ namespace PRIRORA.Severity
                             this.lineAvailable.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
                             severityTraceSource.Listeners.Remove(this.DisconnectStream);
                         }
-                        // The setting is saved once for each matching source. With no marked
-                        // sources, the setting does not change and nothing is saved.
-                        this.UncheckStream();
                     }
                 }
+                // The setting is saved once, whether or not any marked source is registered.
+                this.UncheckStream();
             }
         }
 
@@ -716,10 +716,12 @@ namespace PRIRORA.Severity
                 string cSharpSyntax = Path.ChangeExtension(purgeChunk, "zip");
 
                 // Create zip file containing logs and then delete directory
+                bool zipped = false;
                 try
                 {
                     FastZip fastZip = new FastZip();
                     fastZip.CreateZip(cSharpSyntax, purgeChunk, true, null);
+                    zipped = true;
                 }
                 catch (Exception e)
                 {
@@ -732,9 +734,12 @@ namespace PRIRORA.Severity
 
                 try
                 {
-                    // The directory is deleted even when zipping failed, so a failed zip loses
-                    // that run's logs rather than leaving them on disk.
-                    target.Delete(true);
+                    // The directory is deleted only after zipping succeeded, so a failed zip
+                    // leaves that run's logs on disk.
+                    if (zipped)
+                    {
+                        target.Delete(true);
+                    }
                 }
                 catch (Exception e)
                 {
