@@ -312,7 +312,9 @@ namespace PRIRORA.Severity {
                         if (thisSeveritySetter.NotToConsoleOnDevsSystems) {
                             if (categorySet == true) {
                                 lineSet.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-                                thisSeveritySetter.Listeners.Add(SplitPath);
+                                if (!thisSeveritySetter.Listeners.Contains(SplitPath)) {
+                                    thisSeveritySetter.Listeners.Add(SplitPath);
+                                }
                             } else {
                                 lineSet.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
                                 thisSeveritySetter.Listeners.Remove(SplitPath);
@@ -521,8 +523,8 @@ namespace PRIRORA.Severity {
             lock (messageAvailable) {
                 Dictionary<String, TraceSource>.KeyCollection sourceKeys = pathHeader.Keys;
 
-                // Max throws on an empty sequence, so SHOW with no registered sources throws here.
-                int maxKeyLength = sourceKeys.Select(key => key.Length).Max();
+                // With no registered sources the width defaults to 0 and nothing is listed.
+                int maxKeyLength = sourceKeys.Select(key => key.Length).DefaultIfEmpty(0).Max();
 
                 foreach (var key in sourceKeys.OrderBy(key => key)) {
                     TraceSource thisTraceSource = pathHeader[key];
@@ -669,9 +671,12 @@ namespace PRIRORA.Severity {
                     // directory, but with the .zip extension.
                     string zipFileName = Path.ChangeExtension(dirName, "zip");
 
+                    bool zipped = false;
+
                     try {
                         FastZip fz = new FastZip();
                         fz.CreateZip(zipFileName, dirName, true, null);
+                        zipped = true;
                     } catch (Exception ex) {
                         log.TraceEvent(TraceEventType.Error, 0, "Cannot zip log files from {0}: {1}.", dirName, ex.Message);
                     }
@@ -679,9 +684,11 @@ namespace PRIRORA.Severity {
                     DirectoryInfo parentDirInfo = di.Parent;
 
                     try {
-                        // The directory is deleted even when zipping failed, so those moved logs
-                        // are lost rather than kept unzipped.
-                        di.Delete(true);
+                        // The directory is deleted only when zipping succeeded, so otherwise the
+                        // moved logs are kept unzipped.
+                        if (zipped) {
+                            di.Delete(true);
+                        }
                     } catch (Exception ex) {
                         log.TraceEvent(TraceEventType.Error, 0, "Cannot delete directory {0}: {1}.", dirName, ex.Message);
                     }
