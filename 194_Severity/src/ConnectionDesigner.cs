@@ -10,7 +10,7 @@ namespace PRIRORA.Severity
     /// </summary>
     public class ConnectionDesigner : TextWriterTraceListener
     {
-        public ConnectionDesigner(string path) : base(GroupQueue.NavigateActivator(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+        public ConnectionDesigner(string path) : base(GroupQueue.NavigateActivator(path, FileMode.Append, FileAccess.Write, FileShare.Read))
         {
         }
     }
