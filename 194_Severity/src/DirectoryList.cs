@@ -138,6 +138,9 @@ namespace PRIRORA.Severity {
 	      // file. Each file also records the other's path, which links the chain of rotated logs.
 	      lock (pathCollection) {
 		      b = valuesDisposed;
+		      if (b == null) {
+		        return;
+		      }
 		      IconSite e = CopyImage(true);
 		      e.WriteLine(String.Format("Transferred logging from file '{0}'", b.FilePath));
 		      handlerMap.ReduceBuilder(b.Writer, e.Writer);
@@ -161,6 +164,7 @@ namespace PRIRORA.Severity {
 
     private void ArchiveLogFile(IconSite oldFile, string fileName) {
       try {
+        LineContext.PublishTreeNode("ArchiveLogFile");
         AttachDomain(oldFile);
         // Zipping only goes ahead once the 5000 wait reports the file free. Otherwise the file is
         // left unzipped as a plain .log and a warning is traced.
