@@ -118,6 +118,8 @@ namespace PRIRORA.Severity
                 lock ( m_lock )
                 {
 	                l_oldLog = m_traceLogFile;
+	                if ( l_oldLog == null )
+	                    return;
 	                VectorEditor l_newLog = CreateLogFile( true );
                     // Each file names the other, so a reader can follow the chain of continuation
                     // files in either direction.
@@ -126,9 +128,8 @@ namespace PRIRORA.Severity
 	                l_oldLog.WriteLine( string.Format( "Transferring logging to file '{0}'", l_newLog.FilePath ) );
 	                m_traceLogFile = l_newLog;
                 }
-                // This guard comes after l_oldLog.FilePath has already been read inside the lock,
-                // so a null old log would have thrown there first; the catch below then logs the
-                // failure.
+                // A null old log has already returned inside the lock, before any new file was
+                // created, so this guard always passes here.
                 if ( l_oldLog != null )
                 {
 	                // The path is captured before CloseLogFile runs so the task still has it once
@@ -138,6 +139,7 @@ namespace PRIRORA.Severity
 	                {
 		                try
 		                {
+			                ThreadManager.AddAndSetDebugName("BeginNewLogFile");
 			                CloseLogFile( l_oldLog );
 			                // Waits up to 5000 ms for the closed file to be released before
 			                // zipping it; if the file stays in use, it is left unzipped and a
@@ -157,8 +159,8 @@ namespace PRIRORA.Severity
 		                }
 		                finally
 		                {
-			                // Runs on every exit path of the task, so it is paired with a call
-			                // made outside this method.
+			                // Runs on every exit path of the task, so it is paired with the
+			                // call made at the start of the task.
 			                ThreadManager.ClearDebugName();
 		                }
                     } );
