@@ -469,12 +469,13 @@ namespace PRIRORA.Severity
         catch (Exception ex)
         {
           this.managerTrace.TraceEvent(TraceEventType.Error, 0, "Cannot zip directory {0} with: {1}.", directoryToZip, ex);
+          return;
         }
 
         try
         {
-          // The directory is deleted even when zipping failed, so in that case the moved files are
-          // lost.
+          // The directory is deleted only after zipping succeeded, so the moved files are kept
+          // otherwise.
           archiveDirectory.Delete(true);
         }
         catch (Exception ex)
@@ -534,10 +535,10 @@ namespace PRIRORA.Severity
           }
           catch (Exception ex)
           {
-            // Setting the total to zero ends the loop after the first failed delete. Later files
-            // are not tried, and the size reported afterwards is not the real one.
-            totalSize = 0;
+            // The file that could not be deleted is dropped from the list, so later files are
+            // still tried.
             this.managerTrace.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0} with: {1}.", zipFiles[deleted].FullName, ex);
+            zipFiles.RemoveAt(deleted);
           }
         }
 
@@ -748,9 +749,11 @@ namespace PRIRORA.Severity
               // The flag is set and saved again for every matching source, and no save happens
               // when no source is flagged. SaveSettings takes the settings lock inside syncRoot.
               this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-              // Listeners.Add does not check for duplicates, so running START twice attaches the
-              // console listener twice.
-              severityTraceSource.Listeners.Add(this.ConsoleListener);
+              // The Contains check stops the console listener from being added twice.
+              if (!severityTraceSource.Listeners.Contains(this.ConsoleListener))
+              {
+                severityTraceSource.Listeners.Add(this.ConsoleListener);
+              }
             }
             else
             {
