@@ -192,6 +192,11 @@ namespace PRIRORA.Severity
                 {
                     alt.currentFilter = this.outputList;
 
+                    if (alt.currentFilter == null)
+                    {
+                        return;
+                    }
+
                     var currentLog = InsertMemory(true);
 
                     // Logs start of next log in new file
@@ -1003,6 +1008,14 @@ namespace PRIRORA.Severity
         {
             var s2 = Singleton<StoreProvider>.Instance.Process().ToUpper();
 
+            SourceLevels wrapperList;
+            // The level is checked once before any trace is touched, so a bad level changes
+            // neither levels nor listeners.
+            if (!FileOptions.ExitReference(s2, out wrapperList))
+            {
+                return;
+            }
+
             lock (this.containerHeader)
             {
                 // iterate through the trace sources, add the console listener and set the level.
@@ -1013,13 +1026,7 @@ namespace PRIRORA.Severity
                         m1.Listeners.Add(this.ConsoleListener);
                     }
 
-                    SourceLevels wrapperList;
-                    // The level is parsed again for every source, so a bad level prints the list
-                    // of valid levels once per registered trace while listeners are still added.
-                    if (FileOptions.ExitReference(s2, out wrapperList))
-                    {
-                        m1.Switch.Level = wrapperList;
-                    }
+                    m1.Switch.Level = wrapperList;
                 }
             }
         }
