@@ -10,7 +10,7 @@ namespace PRIRORA.Severity
         /// The file is opened without truncation, and FileShare.Read lets other processes read the
         /// log while it is being written.
         /// </summary>
-        public IconSite( string filePath ) : base( new System.IO.FileStream( filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.Read ) )
+        public IconSite( string filePath ) : base( new System.IO.FileStream( filePath, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Read ) )
         {
             _filePath = filePath;
         }
