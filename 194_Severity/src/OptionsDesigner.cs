@@ -134,6 +134,8 @@ namespace PRIRORA.Severity
         lock (this.activeKeywords)
         {
           currentWriter = this.pathInitialized;
+          if (currentWriter == null)
+            return;
 
           // Change to the new error log.
           var newLog = GenerateWindow(true);
