@@ -42,15 +42,19 @@ namespace PRIRORA.Severity
             {
                 // The log file is created lazily on first access, and its name uses the time of
                 // that access. After GenerateResourceAndTestStream clears it, the next access
-                // starts a new file with a new timestamp. The null check is not locked, so two
-                // first callers at the same moment could each create one.
-                return log ??
-                       (log =
-                           new FunctionTreeRegistryTree(Path.Combine(PaneTokenStubLoader.InsertMenuItem,
-                               $@"{ResolvePageAndTestStream}_{DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss")}_{ProcessUtil.BuildType}.log")));
+                // starts a new file with a new timestamp. The null check is locked, so two
+                // first callers at the same moment share one file.
+                lock (this.logLock)
+                {
+                    return log ??
+                           (log =
+                               new FunctionTreeRegistryTree(Path.Combine(PaneTokenStubLoader.InsertMenuItem,
+                                   $@"{ResolvePageAndTestStream}_{DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss")}_{ProcessUtil.BuildType}.log")));
+                }
             }
         }
         private FunctionTreeRegistryTree log = null;
+        private readonly object logLock = new object();
 
         public void GenerateResourceAndTestStream()
         {
@@ -247,10 +251,12 @@ namespace PRIRORA.Severity
                 // The zip sits beside the run directory with the same name, for example Run_..._X
                 // becomes Run_..._X.zip, so pruning below finds it in the parent directory.
                 string zipPath = Path.ChangeExtension(directoryPath, "zip");
+                bool zipped = false;
                 try
                 {
                     FastZip fastZip = new FastZip();
                     fastZip.CreateZip(zipPath, directoryPath, true, null);
+                    zipped = true;
                 }
                 catch (Exception ex)
                 {
@@ -260,9 +266,10 @@ namespace PRIRORA.Severity
                 DirectoryInfo parent = directory.Parent;
                 try
                 {
-                    // The directory is deleted even if zipping failed. A failed zip therefore
-                    // loses the moved log files.
-                    directory.Delete(true);
+                    // The directory is deleted only if zipping succeeded. A failed zip therefore
+                    // keeps the moved log files.
+                    if (zipped)
+                        directory.Delete(true);
                 }
                 catch (Exception exception)
                 {
@@ -517,7 +524,8 @@ namespace PRIRORA.Severity
                             // exists. The save is repeated for each such source, all under
                             // syncRoot.
                             this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-                            source.Listeners.Add(this.ConsoleListener);
+                            if (!source.Listeners.Contains(this.ConsoleListener))
+                                source.Listeners.Add(this.ConsoleListener);
                         }
                         else
                         {
