@@ -140,10 +140,15 @@ namespace PRIRORA.Severity
 					// The old writer is closed and zipped later, outside the lock, on a background
 					// task.
 					transfer.OldLogWriter = m_LogWriter;
+					if (transfer.OldLogWriter == null)
+					{
+						TraceSource.TraceEvent(TraceEventType.Error, 0, "BeginNewLogFile called before logging was initialised.");
+						return;
+					}
+
 					BitmapSet newLogWriter = CreateLogWriter(true);
-					// This dereferences the old writer without a null check, so it requires that
-					// JoinStore has already set m_LogWriter. Otherwise this throws and the catch
-					// below logs the failure.
+					// This dereferences the old writer, so it requires that JoinStore has already
+					// set m_LogWriter. Otherwise the check above returns before a new file opens.
 					newLogWriter.WriteLine("Transferred logging from file '" + transfer.OldLogWriter.FilePath + "'");
 					// The shutdown watcher is redirected to the new writer before m_LogWriter
 					// changes. Each file's closing or opening line names the other file, so the
@@ -1040,6 +1045,7 @@ namespace PRIRORA.Severity
 			{
 				try
 				{
+					TextFileContext.CloseDirectory("ArchiveFile");
 					CloseLogWriter(Transfer.OldLogWriter);
 					// Waits up to 5000 ms for the file to be released. If it stays locked, the
 					// plain .log file is left in place for a later ReduceBuilder run to pick up.
