@@ -202,14 +202,19 @@ get {
 
 	// if there is no log yet, create it
 	BitmapEventArgsServerLayout logFile = log;
-	// There is no lock here, so two threads racing may each create a log; the file name has a
-	// one-second timestamp, so both may get the same name.
+	// The log is created under the lock and checked again there, so two threads racing
+	// create only one log.
 	if (logFile == null) {
-		logFile = log = new BitmapEventArgsServerLayout(Path.Combine(Utils.PathDictionaryServerLayout.SaveAssembly,
-			String.Format("{0}_{1}_{2}.log",
-				ProcessBookmark,
-				DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"),
-				ProcessUtil.BuildType)));
+		lock (syncObject) {
+			logFile = log;
+			if (logFile == null) {
+				logFile = log = new BitmapEventArgsServerLayout(Path.Combine(Utils.PathDictionaryServerLayout.SaveAssembly,
+					String.Format("{0}_{1}_{2}.log",
+						ProcessBookmark,
+						DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"),
+						ProcessUtil.BuildType)));
+			}
+		}
 	}
 
 	// return the log
@@ -361,9 +366,11 @@ public void HideToolbox() {
 						// sort by.. file creation time
 						logFiles.Sort(CompareByCreationTime);
 
-						// The run directory is named after the oldest log of this build type, so
-						// all of that build type's logs from one run end up in one folder.
-						DateTime firstCreated = logFiles[0].CreationTime;
+						// The run directory is named after the oldest log of this build type that
+						// is not in use, so all of that build type's logs from one run end up in
+						// one folder.
+						FileInfo firstFree = logFiles.FirstOrDefault(f => !IsFileInUse(f.FullName)) ?? logFiles[0];
+						DateTime firstCreated = firstFree.CreationTime;
 						DirectoryInfo runDirectory = Directory.CreateDirectory(Path.Combine(Utils.PathDictionaryServerLayout.BuildDomain,
 							String.Format("Run_{0}_{1}",
 								firstCreated.ToString("yyyy_MM_dd_HH_mm_ss"),
@@ -427,9 +434,11 @@ private void ZipLogs(object state) {
 			string zipPath = Path.ChangeExtension(directoryPath, "zip");
 
 			// zip
+			bool zipped = false;
 			try {
 				FastZip fastZip = new FastZip();
 				fastZip.CreateZip(zipPath, directoryPath, true, null);
+				zipped = true;
 			} catch (Exception ex) {
 				trace.TraceEvent(TraceEventType.Error, 0, "Cannot zip log files from {0}: {1}.", directoryPath, ex.Message);
 			}
@@ -439,9 +448,11 @@ private void ZipLogs(object state) {
 
 			// delete zipped directory
 			try {
-				// The folder is deleted even if zipping failed, so the logs in it are lost in that
+				// The folder is kept if zipping failed, so the logs in it are not lost in that
 				// case.
-				directory.Delete(true);
+				if (zipped) {
+					directory.Delete(true);
+				}
 			} catch (Exception ex) {
 				trace.TraceEvent(TraceEventType.Error, 0, "Cannot delete directory {0}: {1}.", directoryPath, ex.Message);
 			}
@@ -663,6 +674,7 @@ public void ClearAction() {
 /// <remarks>Lets users easily turn this feature on and off</remarks>
 private void SetNotForConsoleTraces(bool start) {
 	lock (syncObject) {
+		bool found = false;
 		foreach (var entry in traceSources) {
 			// Identify if trace is one that has this property.
 			SeverityTraceSource severityTrace = entry.Value as SeverityTraceSource;
@@ -670,15 +682,20 @@ private void SetNotForConsoleTraces(bool start) {
 				// Change property accordingly
 				if (start == true) {
 					settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-					severityTrace.Listeners.Add(ConsoleListener);
+					if (!severityTrace.Listeners.Contains(ConsoleListener)) {
+						severityTrace.Listeners.Add(ConsoleListener);
+					}
 				}
 				else {
 					settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
 					severityTrace.Listeners.Remove(ConsoleListener);
 				}
-				// Save to configuration file
-				SaveSettings();
+				found = true;
 			}
+		}
+		// Save to configuration file
+		if (found) {
+			SaveSettings();
 		}
 	}
 }
