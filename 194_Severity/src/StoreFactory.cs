@@ -147,6 +147,9 @@ namespace PRIRORA.Severity
                 {
                     // Transfer logging to a new file.
                     oldLog                 = _writer;
+                    if (oldLog == null)
+                        return;
+
                     var newLog             = CreateLogFile(true);
 
                     newLog.WriteLine(string.Format("Transferred logging from file '{0}'", oldLog.FilePath));
@@ -496,12 +499,15 @@ namespace PRIRORA.Severity
 
                 // Increment i manually so that the for loop body has access to i at the end of the loop.
                 var i = 0;
+                var deleted = 0;
                 for (; fileSpace > mutexFileSize && i < zipFiles.Count; ++i)
                 {
                     var fileSize = Utils.ToolbarTree.LoadCommand(zipFiles[i].Length);
                     try
                     {
                         zipFiles[i].Delete();
+                        fileSpace -= fileSize;
+                        ++deleted;
                     }
                     catch (Exception e)
                     {
@@ -512,16 +518,15 @@ namespace PRIRORA.Severity
                             zipFiles[i].FullName,
                             e);
                     }
-                    fileSpace -= fileSize;
                 }
 
-                if (i > 0)
+                if (deleted > 0)
                 {
                     _traceSource.TraceEvent(
                         TraceEventType.Information,
                         0,
                         "Deleted {0} zip files. Size is now {1} B.",
-                        i,
+                        deleted,
                         fileSpace);
                 }
 
