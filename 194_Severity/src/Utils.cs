@@ -80,7 +80,7 @@ namespace PRIRORA.Severity
     public class OutlineFactory : TextWriterTraceListener
     {
         public OutlineFactory(string fileName) : base(
-            EmbeddedUtils.ReferenceList.PrintGroup(fileName, FileMode.OpenOrCreate, FileAccess.Write,
+            EmbeddedUtils.ReferenceList.PrintGroup(fileName, FileMode.Append, FileAccess.Write,
                 FileShare.Read))
         {
         }
