@@ -14,7 +14,7 @@ namespace PRIRORA.Severity
         /// </summary>
         /// <param name="path">Path of log file</param>
         public VectorEditor(string path)
-            : base(new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+            : base(new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.Read))
         {
             // The path is kept only so FilePath can report it. FileShare.Read lets other processes
             // read the log while this listener holds it open for writing.
