@@ -53,10 +53,15 @@ namespace PRIRORA.Severity
             get
             {
                 var value = logListener;
-                // Created lazily on first read. Two threads reading at once can each create a
-                // listener, and only the last one is kept. Example name:
+                // Created lazily on first read, under the lock so only one listener is made.
+                // Example name:
                 // "App_2024_01_31_13_05_09_Release.log".
-                return value ?? (logListener = new DomainCollectionAspectToken(Path.Combine(BitmapEventArgsAspectToken.ResolveServer, string.Format("{0}_{1}_{2}.log", AllocateVector, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.BuildType))));
+                if (value != null)
+                    return value;
+                lock (syncRoot)
+                {
+                    return logListener ?? (logListener = new DomainCollectionAspectToken(Path.Combine(BitmapEventArgsAspectToken.ResolveServer, string.Format("{0}_{1}_{2}.log", AllocateVector, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.BuildType))));
+                }
             }
         }
         
@@ -285,10 +290,12 @@ namespace PRIRORA.Severity
                 string fullName = logDir.FullName;
                 string newName = Path.ChangeExtension(fullName, "zip");
 
+                bool zipped = false;
                 try
                 {
                     var zip = new FastZip();
                     zip.CreateZip(newName, fullName, true, null);
+                    zipped = true;
                 }
                 catch (Exception ex)
                 {
@@ -299,9 +306,9 @@ namespace PRIRORA.Severity
 
                 try
                 {
-                    // The folder is deleted even if zipping failed, so those logs are lost in that
-                    // case.
-                    logDir.Delete(true);
+                    // The folder is deleted only after zipping succeeded.
+                    if (zipped)
+                        logDir.Delete(true);
                 }
                 catch (Exception e)
                 {
@@ -428,7 +435,8 @@ namespace PRIRORA.Severity
                     {
                         {
                             settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-                            st.Listeners.Add(ConsoleListener);
+                            if (!st.Listeners.Contains(ConsoleListener))
+                                st.Listeners.Add(ConsoleListener);
                         }
                     }
                     else
