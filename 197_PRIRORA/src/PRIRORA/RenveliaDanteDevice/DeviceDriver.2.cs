@@ -103,8 +103,12 @@ namespace PRIRORA.RenveliaDanteDevice
 
             // Substring(4) drops the first four characters of the frame body, e.g. "REP " in "REP
             // 1 AUDIO_GAIN 0100", so the rest is tokens; a message shorter than four characters
-            // throws here. A token is either a run without whitespace or braces, or one brace
+            // is not consumed. A token is either a run without whitespace or braces, or one brace
             // group kept whole, so a braced value may contain spaces.
+            if (message.Length < 4)
+            {
+                return false;
+            }
             MatchCollection matches = Regex.Matches(message.Substring(4), @"[^\s{}]+|\{.*\}");
 
             if (matches.Count < 2)
@@ -122,9 +126,14 @@ namespace PRIRORA.RenveliaDanteDevice
             }
             else
             {
-                // With three or more tokens the first must be an integer, otherwise int.Parse
-                // throws and the message is not consumed as false.
-                indexed = int.Parse(matches[0].Value);
+                // With three or more tokens the first must be an integer, otherwise the message
+                // is not consumed and false is returned.
+                int parsedIndex;
+                if (!int.TryParse(matches[0].Value, out parsedIndex))
+                {
+                    return false;
+                }
+                indexed = parsedIndex;
 
                 chan1 = matches[1].Value;
 
@@ -132,7 +141,12 @@ namespace PRIRORA.RenveliaDanteDevice
                 // from index and chan1 only.
                 if (matches.Count == 4)
                 {
-                    chan2 = int.Parse(matches[2].Value);
+                    int parsedChan2;
+                    if (!int.TryParse(matches[2].Value, out parsedChan2))
+                    {
+                        return false;
+                    }
+                    chan2 = parsedChan2;
                 }
             }
 
