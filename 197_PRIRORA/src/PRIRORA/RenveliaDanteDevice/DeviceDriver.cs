@@ -52,7 +52,7 @@ namespace PRIRORA.RenveliaDanteDevice
             }
             // Parameter names are upper-cased before sending, so "gain" goes out as "< GET GAIN
             // >".
-            string message = "GET " + parameterName.ToUpper();
+            string message = "GET " + parameterName.ToUpperInvariant();
             string data;
             BuildData(new[] { message } , out data);
             SendData(data);
@@ -66,7 +66,7 @@ namespace PRIRORA.RenveliaDanteDevice
             {
                 return false;
             }
-            string message = "SET " + parameterName.ToUpper() + " " + value.ToUpper();
+            string message = "SET " + parameterName.ToUpperInvariant() + " " + value.ToUpperInvariant();
             string data;
             BuildData(new[] { message }, out data);
             SendData(data);
