@@ -59,6 +59,7 @@ namespace PRIRORA.SmallScreen.Controls {
                     ButtonRowGrid.Visibility = System.Windows.Visibility.Hidden;
                 } else {
                     DynamicsButton.IsEnabled = true;
+                    DynamicsButton.ClearValue(System.Windows.Controls.Grid.RowSpanProperty);
                 }
                 if (autoMix.NumChans == 8) {
                     SoloButton.Visibility = System.Windows.Visibility.Hidden;
