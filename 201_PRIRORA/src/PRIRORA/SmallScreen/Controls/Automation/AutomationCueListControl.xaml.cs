@@ -80,8 +80,9 @@ namespace PRIRORA.SmallScreen.Controls.Automation
                 if (selectedCueIndex >= 0 && selectedCueIndex < cueListVm.NonSkippedCueList.Count)
                 {
                     var selectedCueUniqueId = cueListVm.SelectedCueUniqueId;
-                    // The scroll is skipped when the selected cue is already the one last centred.
-                    if (_lastScrolledCueUniqueId != null && selectedCueUniqueId == _lastScrolledCueUniqueId.Value)
+                    // The scroll is skipped when the selected cue is already the one last centred,
+                    // unless its notes were just toggled.
+                    if (!notesToggled && _lastScrolledCueUniqueId != null && selectedCueUniqueId == _lastScrolledCueUniqueId.Value)
                         return;
 
                     // The list's scroll viewer may not exist yet before the template is applied.
