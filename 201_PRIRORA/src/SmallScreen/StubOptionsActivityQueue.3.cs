@@ -952,7 +952,8 @@ namespace SmallScreen
                     string functionName64 = "ActiveHpfLimiterFudgeToGetItWorking";
                     AssignerRegularity? value60 = null;
                     int? deviceInstance60 = null;
-                    functionGroup90.AddFunction(functionName64, value60, deviceInstance60, null, AssignerFunctionLocation.TopPanelOnly);
+                    parameterId = new int?(1);
+                    functionGroup90.AddFunction(functionName64, value60, deviceInstance60, parameterId, AssignerFunctionLocation.TopPanelOnly);
                     functionGroup85.AddFunction(NoFunctionId);
                     functionGroup85.AddFunction(NoFunctionId);
                     functionGroup85.AddFunction(NoFunctionId);
