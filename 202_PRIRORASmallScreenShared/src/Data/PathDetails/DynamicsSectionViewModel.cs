@@ -62,6 +62,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails
         private void OpenOptionsAndAddCommand(object sender, EventArgs e)
         {
             CurrentCompLimVm = LimiterMode.BoolLedState ? Limiter : Comp;
+            OnPropertyChanged("CurrentCompLimVm");
         }
         public override void Load()
         {
