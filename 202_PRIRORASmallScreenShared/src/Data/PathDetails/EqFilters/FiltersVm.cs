@@ -13,8 +13,7 @@ namespace PRIRORA.SmallScreen.Shared.Data.PathDetails.EqFilters
             AddChildren(
                 Process = new AllocatedProcessVm(),
                 HighPass = new FilterBandVm(),
-                LowPass = new FilterBandVm(),
-                Process = new AllocatedProcessVm());
+                LowPass = new FilterBandVm());
         }
 
         public AllocatedProcessVm Process { get; private set; }
