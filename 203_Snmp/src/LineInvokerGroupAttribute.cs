@@ -42,9 +42,10 @@ namespace PRIRORA.Snmp
                 return;
             }
 
-            // For a port, a steady LED on means the reset is ongoing; every other LED status, off
-            // included, reads as requested.
-            this.resetStatus = ledValueEventArgs.LedStatus == LedStatus.On ? ResetOngoing : ResetRequested;
+            // For a port, a steady LED on means the reset is ongoing; LED off means none, and every
+            // other LED status reads as requested.
+            this.resetStatus = ledValueEventArgs.LedStatus == LedStatus.On ? ResetOngoing
+                : ledValueEventArgs.LedStatus == LedStatus.Off ? ResetNone : ResetRequested;
         }
 
         public override ISnmpData Data
