@@ -43,7 +43,7 @@ namespace PRIRORA.Snmp
                 context.Request.TypeCode() == SnmpType.Unknown ? NotAvailable : context.Request.TypeCode().ToString(),
                 FormatVariables(context.Request.Pdu().Variables),
                 context.Binding.Endpoint.Port,
-                context.Request.Parameters.UserName,
+                context.Request.Version == VersionCode.V3 ? context.Request.Parameters.UserName.ToString() : NotAvailable,
                 context.Sender.Address,
                 context.Response == null ? NotAvailable : context.Response.Pdu().ErrorStatus.ToErrorCode().ToString(),
                 context.Request.Version,
