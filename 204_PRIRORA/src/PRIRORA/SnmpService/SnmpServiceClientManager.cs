@@ -140,7 +140,7 @@ namespace PRIRORA.SnmpService
         private void StopPollingDataSources()
         {
             s_trace.TraceEvent(TraceEventType.Information, "Stopping polling datasources");
-            m_pollingThread.Change(0, Timeout.Infinite);
+            m_pollingThread.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         /// <summary>
