@@ -204,7 +204,10 @@ namespace PRIRORA.Assigner
                 // Setting this flag stops new expiry runs from starting. The loop that follows
                 // waits for any run already in progress to finish, so expiry never works on the
                 // list while control handles are being cleared.
-                recreatingProxyFunctionsForAllFunctions = true;
+                lock (expiryThreadStartLock)
+                {
+                    recreatingProxyFunctionsForAllFunctions = true;
+                }
                 // This checks every 100ms and has no timeout. It returns only after CheckExpiry
                 // sets expiryThread to null in its finally block.
                 while (expiryThread != null)
@@ -293,7 +296,10 @@ namespace PRIRORA.Assigner
             bool success = true;
             try
             {
-                recreatingProxyFunctionsForAllFunctions = true;
+                lock (expiryThreadStartLock)
+                {
+                    recreatingProxyFunctionsForAllFunctions = true;
+                }
                 while (expiryThread != null)
                 {
                     Thread.Sleep(100);
@@ -477,7 +483,11 @@ namespace PRIRORA.Assigner
                     // same lock, means only one expiry thread is ever running at a time.
                     lock (expiryThreadStartLock)
                     {
-                        if (expiryThread == null)
+                        if (recreatingProxyFunctionsForAllFunctions)
+                        {
+                            expiryTimer.Change(10000, Timeout.Infinite);
+                        }
+                        else if (expiryThread == null)
                         {
                             expiryThread = new Thread(CheckExpiry) { Name = "Proxy Function Expiry", Priority = ThreadPriority.Lowest };
                             ThreadManager.Add(expiryThread);
@@ -679,9 +689,12 @@ namespace PRIRORA.Assigner
         {
             lock (proxyFunctionsLock)
             {
-                // The handle is not range-checked here. A handle of 0 or one past the end of the
-                // list throws instead of being logged.
-                if (proxyFunctions[functionHandle - 1] != null)
+                // A handle of 0 or one past the end of the list is logged and ignored.
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    traceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].IsExpiring())
                     {
