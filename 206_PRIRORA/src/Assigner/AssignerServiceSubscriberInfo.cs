@@ -446,7 +446,7 @@ namespace PRIRORA.Assigner
 			Console.WriteLine("{0}Spare proxy control index queue length [{1}]", indent, indexQueueCount);
 			Console.WriteLine("{0}Retire list length [{1}]", indent, retireListCount);
 			Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", indent);
-			this.serviceInfo.BatchBuildIcon(indent + "  ");
+			this.serviceInfo?.BatchBuildIcon(indent + "  ");
 		}
 		#endregion
 
@@ -546,25 +546,25 @@ namespace PRIRORA.Assigner
 			{
 				// Each filter that is present narrows the result of the previous one, so options
 				// combine as a logical AND. The name match is a case-sensitive substring test.
-				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl.Id.Name.Contains(name)));
+				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl != null && ctrl.Id.Name.Contains(name)));
 			}
 
 			// Check per-client interface regularity filter.
 			if (values.GenerateDockingPane<AssignerRegularity>(SolutionDictionaryServerLayout.RegularityOption, out AssignerRegularity regularity))
 			{
-				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl.Id.Regularity == regularity));
+				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl != null && ctrl.Id.Regularity == regularity));
 			}
 
 			// Check per-client interface regular filter.
 			if (values.ExitActivator(SolutionDictionaryServerLayout.RegularOption, out int regular))
 			{
-				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl.Id.Regular == regular));
+				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl != null && ctrl.Id.Regular == regular));
 			}
 
 			// Check per-client interface index filter.
 			if (values.ExitActivator(SolutionDictionaryServerLayout.IndexOption, out int index))
 			{
-				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl.Id.Index == index));
+				contextData.DisconnectAspect(proxyControls => proxyControls.Where(ctrl => ctrl != null && ctrl.Id.Index == index));
 			}
 
 			return contextData;
@@ -596,6 +596,11 @@ namespace PRIRORA.Assigner
 		/// <param name="control">Control to dump.</param>
 		protected static void AttachContext(AssignableControl control)
 		{
+			if (control == null)
+			{
+				return;
+			}
+
 			Console.WriteLine("{0}", control);
 			Console.WriteLine("{0}", control.EnableForm());
 		}
