@@ -37,7 +37,7 @@ namespace RoutingEngine.ClientServices
                     {
                         Domain[] subDomains = domainsManager.GetSubDomains(domain.Address);
                         if (count + subDomains.Length <= 0) return 1;
-                        return subDomains.Length;
+                        return count + subDomains.Length;
                     });
         }
     }
