@@ -69,7 +69,7 @@ void InsertEmulator (IEnumerable<RoutingQueryResult> results) {
 foreach (var result in results) {
 flattenedResults[result.Address] = result;
 	
-if (result.Nested.Count > 0)
+if (result.Nested != null && result.Nested.Count > 0)
 InsertEmulator (result.Nested);
 }
 }
