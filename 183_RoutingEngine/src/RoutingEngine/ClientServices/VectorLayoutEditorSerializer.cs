@@ -302,8 +302,7 @@ namespace RoutingEngine.ClientServices
                 try
                 {
                     // The maintainer is disposed only on the managed path, but the results and all
-                    // three subscriber lists are cleared either way; the busy event keeps its
-                    // subscribers.
+                    // four subscriber lists, the busy event's included, are cleared either way.
                     if (canDisposeManagedResources && Maintainer != null)
                     {
                         Maintainer.Dispose();
@@ -317,6 +316,7 @@ namespace RoutingEngine.ClientServices
                     lockDisposedAndcontainerDisposed = null;
                     fontDisposedAndcontainerDisposed = null;
                     generatorCountAndcontainerDisposed = null;
+                    nodeSetAndcontainerDisposed = null;
                 }
                 finally
                 {
