@@ -114,7 +114,7 @@ namespace RoutingEngine.ClientServices
                 if (TryGetCurrentSession(sessionId, out RoutingSession context))
                 {
                     // With no subject selected there is no domain to read a signal type from.
-                    if (context.MappedSubjects.Count == 0)
+                    if (context.MappedSubjects == null || context.MappedSubjects.Count == 0)
                     {
                         // No subjects selected.
                         return false;
