@@ -176,7 +176,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// Starts a new session for the given subjects.
         /// </summary>
         /// <param name="subjects">Subjects of the session.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>False if the new session failed to begin.</returns>
         public bool StartSession(SubjectCollection subjects)
         {
             // The whole replace sequence runs under one lock so a second start cannot see the old
@@ -192,9 +192,9 @@ namespace PRIRORA.RoutingEngine.ClientServices
                 // create new session
                 InitNewSession();
 
-                // Returns true even when the new session failed to begin; that failure shows only
-                // in the trace.
-                return true;
+                // A session that failed to begin stays current but has no data, so the result
+                // reports that failure.
+                return CurrentSession.CanGetData;
             }
         }
 
@@ -216,7 +216,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// <summary>
         /// Restarts the session with the stored subjects.
         /// </summary>
-        /// <returns>False if no subjects are stored.</returns>
+        /// <returns>False if no subjects are stored or the new session failed to begin.</returns>
         public bool RestartSession()
         {
             lock (m_dataLock)
@@ -234,7 +234,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
                 // create new session
                 InitNewSession();
 
-                return true;
+                return CurrentSession.CanGetData;
             }
         }
 
