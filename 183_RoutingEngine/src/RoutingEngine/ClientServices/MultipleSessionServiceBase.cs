@@ -103,7 +103,9 @@ namespace RoutingEngine.ClientServices
 					this.EndSession(sessionId);
 					this.subjects[sessionId] = subjects;
 					this.InitNewSession(sessionId);
-					return true;
+					// A session that failed to begin stays registered but has no data, so the
+					// result reports that failure.
+					return this.currentSessions[sessionId].CanGetData;
 				}
 			}
 			catch(Exception ex)
