@@ -188,7 +188,7 @@ namespace RoutingEngine.ClientServices {
       {
         Trace.TraceEvent(TraceEventType.Error, 0,
             "InitNewSession failed: session failed to begin");
-        return;
+        throw new InvalidOperationException("Session failed to begin");
       }
       BeginSessionExecution(session);
     }
