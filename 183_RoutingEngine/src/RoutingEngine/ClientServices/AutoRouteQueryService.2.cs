@@ -168,8 +168,8 @@ namespace RoutingEngine.ClientServices
                 {
                     EndCurrentSession();
                     Subjects = subjects;
-                    // Returns true even when the session fails to open, because InitNewSession
-                    // only traces that failure.
+                    // A session that fails to open makes InitNewSession throw, so false is
+                    // returned.
                     InitNewSession();
                     return true;
                 }
@@ -277,7 +277,7 @@ namespace RoutingEngine.ClientServices
             {
                 Trace.TraceEvent(TraceEventType.Error, 0,
 					"InitNewSession failed: session failed to begin");
-                return;
+                throw new InvalidOperationException("Session failed to begin");
             }
             RunQuery(project);
         }
