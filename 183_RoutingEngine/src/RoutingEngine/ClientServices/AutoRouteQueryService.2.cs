@@ -352,19 +352,25 @@ namespace RoutingEngine.ClientServices
             // session's subjects even if a new session starts meanwhile.
             var subjects = session.SelectSelectionAndSaveStream;
 	        // Runs on a thread pool thread so StartSession and RestartSession do not wait for the
-	        // query; results may arrive after the session has been replaced.
+	        // query; it takes sessionLock itself and announces nothing once the session has been
+	        // replaced.
 	        Task.Run(
 				() =>
 				{
 					try
 					{
 						ThreadManager.AddAndSetDebugName("Run query and make announcement");
-						var resultsCaches = session.SortToolboxAndSaveStream;
-						var results = GetQueryResults(subjects, resultsCaches);
-						// Null means no results were found for a single subject, and then no
-						// announcement is made.
-						if (results != null)
-							MakeAnnouncement(cb => cb.HandleQueryResults(subjects, results));
+						lock (sessionLock)
+						{
+							if (CurrentSession != session)
+								return;
+							var resultsCaches = session.SortToolboxAndSaveStream;
+							var results = GetQueryResults(subjects, resultsCaches);
+							// Null means no results were found for a single subject, and then no
+							// announcement is made.
+							if (results != null)
+								MakeAnnouncement(cb => cb.HandleQueryResults(subjects, results));
+						}
 					}
 					catch (Exception e)
 					{
