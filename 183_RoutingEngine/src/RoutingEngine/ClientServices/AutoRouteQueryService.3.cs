@@ -312,19 +312,35 @@ namespace RoutingEngine.ClientServices
             // The subjects are read on the calling thread, before the task starts, so the query
             // always runs over the subjects of this session.
             var subjects = session.DeletePluginAndReplacePage;
+            // The task takes syncRoot itself and announces nothing once the session is no longer
+            // current; an exception in it is traced.
             Task.Run(
                 () =>
                 {
-                    ThreadManager.AddAndSetDebugName("Run query and make announcement");
-                    var query = session.RegisterTeltanexAndReplacePage;
-                    var allResults = FindAutoRoutes(subjects, query);
-                    // A null result means there was nothing to report, and then no announcement is
-                    // made.
-                    if (allResults != null)
-                    { MakeAnnouncement(selection => selection.HandleQueryResults(subjects, allResults)); }
-                    // This is skipped if the query throws, and an exception in this task is not
-                    // observed by any caller.
-                    ThreadManager.ClearDebugName();
+                    try
+                    {
+                        ThreadManager.AddAndSetDebugName("Run query and make announcement");
+                        lock (syncRoot)
+                        {
+                            if (CurrentSession != session)
+                            { return; }
+                            var query = session.RegisterTeltanexAndReplacePage;
+                            var allResults = FindAutoRoutes(subjects, query);
+                            // A null result means there was nothing to report, and then no announcement is
+                            // made.
+                            if (allResults != null)
+                            { MakeAnnouncement(selection => selection.HandleQueryResults(subjects, allResults)); }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        log.TraceEvent(
+                            TraceEventType.Error,
+                            0,
+                            $"RunQueryAndAnnounce: Encountered exception: {ex}"
+                        );
+                    }
+                    finally { ThreadManager.ClearDebugName(); }
                 }
             );
         }
