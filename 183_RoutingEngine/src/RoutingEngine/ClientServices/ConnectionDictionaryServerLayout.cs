@@ -94,7 +94,7 @@ namespace RoutingEngine.ClientServices
 
         /// <summary>
         /// Any existing session is always ended before the new subjects are stored and the new
-        /// session is created. This method always returns true, even if the session fails to begin.
+        /// session is created. Returns false if the session fails to begin.
         /// </summary>
         public bool StartSession(SubjectCollection subjects)
         {
@@ -106,7 +106,7 @@ namespace RoutingEngine.ClientServices
                     UnregisterQueue();
                     Subjects = subjects;
                     QuoteBookmark();
-                    return true;
+                    return CurrentSession != null;
                 }
             }
             finally
@@ -148,7 +148,7 @@ namespace RoutingEngine.ClientServices
 
                 UnregisterQueue();
                 QuoteBookmark();
-                return true;
+                return CurrentSession != null;
             }
         }
 
@@ -169,13 +169,14 @@ namespace RoutingEngine.ClientServices
                 }
 
                 CurrentSession = DisconnectDirectory(d.Style);
-                // ConnectAddin runs before UpdateActivity. If begin fails, the session stays
-                // current but FreeMenu is skipped.
+                // ConnectAddin runs before UpdateActivity. If begin fails, FreeMenu is skipped and
+                // the session is ended at once, so it never stays current.
                 ConnectAddin(CurrentSession);
                 nextPropStore e = CurrentSession;
                 if (!e.UpdateActivity(d))
                 {
                     colorLength.TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
+                    UnregisterQueue();
                     return;
                 }
 
