@@ -22,9 +22,10 @@ namespace RoutingEngine.ClientServices {
     /// to be loaded with results on <see cref="Load"/>.</param>
     public AutoRoutablesResponse(AutoRoutablesQuery query) {
       PriroraAssert.Assert(query != null, "query != null");
-      // The counter is static and shared by all responses; SubjectIndex++ is not atomic, so
-      // responses made on separate threads at once could get the same id.
-      Id = SubjectIndex++;
+      // The counter is static and shared by all responses; it is incremented under a lock, so
+      // responses made on separate threads at once get distinct ids.
+      lock(SubjectIndexLock)
+        Id = SubjectIndex++;
       Query = query;
     }
 
@@ -84,6 +85,7 @@ namespace RoutingEngine.ClientServices {
     /// Next response identifier.
     /// </summary>
     private static ulong SubjectIndex;
+    private static readonly object SubjectIndexLock = new object();
 
     /// <summary>
     /// Auto routes retrieved with a query (may be empty)
