@@ -18,10 +18,11 @@ namespace RoutingEngine.ClientServices
     internal sealed class AssistantOptionsMemoryResolver : DisposableObject, IProvidesResultsCache, IEnumerable<RoutingQueryResult>
     {
         /// <summary>
-        /// Shared by all instances and incremented without locking, so ids are unique only while
-        /// constructions do not overlap.
+        /// Shared by all instances and incremented under nextIdLock, so ids are unique even when
+        /// constructions overlap.
         /// </summary>
         private static ulong nextId = 0;
+        private static readonly object nextIdLock = new object();
         private readonly ulong id;
         private readonly RoutingQueryResult[] results;
         private Query query;
@@ -29,8 +30,11 @@ namespace RoutingEngine.ClientServices
         public AssistantOptionsMemoryResolver(Query query)
         {
             PriroraAssert.Assert(query != null, "query != null");
-            this.id = nextId;
-            nextId++;
+            lock (nextIdLock)
+            {
+                this.id = nextId;
+                nextId++;
+            }
 
             this.Query = query;
             // The query runs once here; later lookups read this snapshot, not a fresh run.
