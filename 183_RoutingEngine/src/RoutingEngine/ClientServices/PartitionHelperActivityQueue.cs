@@ -17,10 +17,11 @@ namespace RoutingEngine.ClientServices
         
     {
         /// <summary>
-        /// Ids rise by one per instance from 0 and are not shared-state guarded, so concurrent
-        /// construction could hand out the same id.
+        /// Ids rise by one per instance from 0 and are taken under nextIdLock, so concurrent
+        /// construction never hands out the same id.
         /// </summary>
         private static ulong nextId;
+        private static readonly object nextIdLock = new object();
 
         private AutoRoute[] routes;
 
@@ -29,7 +30,8 @@ namespace RoutingEngine.ClientServices
         public PartitionHelperActivityQueue(AutoRoutablesQuery query)
             {
             PriroraAssert.Assert(query != null, "query != null");
-            this.id = nextId++;
+            lock (nextIdLock)
+                this.id = nextId++;
             this.query = query;
         }
         public void JoinCommand()
