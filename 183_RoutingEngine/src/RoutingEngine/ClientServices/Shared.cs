@@ -22,6 +22,7 @@ namespace RoutingEngine.ClientServices
         IEnumerable<RoutingQueryResult>
     {
         private static ulong _nextId;
+        private static readonly object _nextIdLock = new object();
 
         private RoutingQueryResult[] _results;
         private readonly ulong _id;
@@ -31,10 +32,13 @@ namespace RoutingEngine.ClientServices
         {
             PriroraAssert.Assert(query != null, "query != null");
 
-            // Ids come from a static counter that is not locked, so editors built on several
-            // threads at once may share an Id.
-            _id = _nextId;
-            _nextId++;
+            // Ids come from a static counter under a lock, so editors built on several threads at
+            // once get distinct Ids.
+            lock (_nextIdLock)
+            {
+                _id = _nextId;
+                _nextId++;
+            }
             _query = query;
         }
 
