@@ -19,6 +19,7 @@ namespace RoutingEngine.ClientServices
     internal sealed class RoutingQueryCache : IProvidesResultsCache, IEnumerable<RoutingQueryResult>
     {
         private static ulong idSource;
+        private static readonly object idSourceLock = new object();
         private RoutingQueryResult[] cachedResults;
 
         private readonly ulong id;
@@ -28,8 +29,11 @@ namespace RoutingEngine.ClientServices
         {
             PriroraAssert.Assert(query != null, "query != null");
 
-            this.id = idSource;
-            idSource++;
+            lock (idSourceLock)
+            {
+                this.id = idSource;
+                idSource++;
+            }
             this.query = query;
         }
 
