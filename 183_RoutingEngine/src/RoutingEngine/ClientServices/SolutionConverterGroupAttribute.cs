@@ -30,6 +30,7 @@ namespace RoutingEngine.ClientServices {
 		#region Private members
 
 		private static ulong nextId;
+		private static readonly object nextIdLock = new object();
 		private readonly RoutingQueryResult[] results;
 		private readonly ulong id;
 
@@ -40,9 +41,11 @@ namespace RoutingEngine.ClientServices {
 
 		public QueryResultsGroup(Query query) {
 			PriroraAssert.Assert(query != null, "query != null");
-			// Ids are unique only while construction is single-threaded, since the increment is
-			// not atomic; the first group gets 0.
-			id = nextId++;
+			// Ids come from a counter incremented under a lock, so they are unique across threads;
+			// the first group gets 0.
+			lock (nextIdLock) {
+				id = nextId++;
+			}
 			this.Query = query;
 			// Results are materialized once here, so later lookups never rerun the query.
 			results = query.Run().ToArray();
