@@ -17,8 +17,9 @@ sealed class TreeNodeInfoDriveConverter : IEnumerable<RoutingQueryResult>
 public TreeNodeInfoDriveConverter (Query query, int sessionId = 0) {
 PriroraAssert.Assert (query != null, "query != null");
 
-// The id counter is static and not incremented atomically, so instances created concurrently can
-// receive the same id.
+// The id counter is static and incremented under a lock, so instances created concurrently
+// receive distinct ids.
+lock (nextIdLock)
 id = nextId++;
 this.sessionId = sessionId;
 this.query = query;
@@ -258,6 +259,7 @@ ThreadManager.ClearDebugName ();
 }
 
 static ulong nextId;
+static readonly object nextIdLock = new object ();
 RoutingQueryResult[] results;
 Dictionary<Address, RoutingQueryResult> flattenedResults;
 readonly ManualResetEvent flattenedResultsReady = new ManualResetEvent (false);
