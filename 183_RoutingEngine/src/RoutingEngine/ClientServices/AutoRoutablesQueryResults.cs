@@ -15,10 +15,11 @@ namespace RoutingEngine.ClientServices
         #region Fields
 
         /// <summary>
-        /// Shared by all instances and incremented without synchronization; each new cache takes
-        /// the next Id, so 0, 1, 2 and so on.
+        /// Shared by all instances and incremented under nextIdLock; each new cache takes the next
+        /// Id, so 0, 1, 2 and so on.
         /// </summary>
         private static ulong nextId;
+        private static readonly object nextIdLock = new object();
         private readonly ulong id;
 
         private readonly AutoRoutablesQuery query;
@@ -37,7 +38,8 @@ namespace RoutingEngine.ClientServices
             PriroraAssert.Assert(query != null, "query != null");
             // A fresh Id per cache lets clients tell results of a replaced cache from current
             // ones.
-            id = nextId++;
+            lock (nextIdLock)
+                id = nextId++;
             this.query = query;
         }
 
