@@ -10,15 +10,20 @@ namespace PRIRORA.RoutingEngine
         : IEnumerable<PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingDomain>, IDisposable
     {
         private static ulong nextId = 0;
+        private static readonly object nextIdLock = new object();
         private readonly ulong id;
         private ActivitySerializerPaneSite currentFactory;
         
         public RegistryCollectionPaneSite
             (ActivitySerializerPaneSite factory)
         {
-            // Ids start at 0 and follow construction order.
-            id = RegistryCollectionPaneSite.nextId;
-            RegistryCollectionPaneSite.nextId++;
+            // Ids start at 0 and follow construction order; they are taken under a lock, so
+            // instances built on different threads at once get distinct ids.
+            lock (RegistryCollectionPaneSite.nextIdLock)
+            {
+                id = RegistryCollectionPaneSite.nextId;
+                RegistryCollectionPaneSite.nextId++;
+            }
             
             Factory = factory;
             // ToArray takes a snapshot, so later changes in the factory are not seen by lookups or
