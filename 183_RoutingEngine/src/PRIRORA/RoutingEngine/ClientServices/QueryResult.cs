@@ -20,8 +20,12 @@ namespace PRIRORA.RoutingEngine.ClientServices
 		public QueryResult(Query query, int priority = 0)
 		{
 			PriroraAssert.Assert(query != null, "query != null");
-			// Ids come from one static counter and increase with each instance created.
-			this.Id        = RqIdCounter++;
+			// Ids come from one static counter, taken under a lock, and increase with each
+			// instance created.
+			lock (RqIdCounterLock)
+			{
+				this.Id    = RqIdCounter++;
+			}
 			this.priority  = priority;
 			this.icmpQuery = query;
 		}
@@ -316,6 +320,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
 		
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper", "InconsistentNaming")]
 		private static ulong RqIdCounter;
+		private static readonly object RqIdCounterLock = new object();
 
 		private readonly ManualResetEvent wait = new ManualResetEvent(false);
 		private readonly int              priority;
