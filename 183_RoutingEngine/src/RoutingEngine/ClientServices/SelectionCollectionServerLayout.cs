@@ -23,7 +23,7 @@ namespace RoutingEngine.ClientServices
             }
             // Runs before the range check, so a None subject is reported as invalid rather than as
             // a bad range.
-            if (subjects.Any(dsn => dsn.Equals(RoutingSubject.None)))
+            if (subjects.Any(dsn => dsn == null || dsn.Equals(RoutingSubject.None)))
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "{0} One or more provided subjects are invalid", validatorName);
                 return false;
