@@ -502,12 +502,17 @@ namespace RoutingEngine.ClientServices
         /// <param name="currentResults"></param>
         private void NotifyResultChanges(EditorScopeEditorSerializer removedResults, EditorScopeEditorSerializer currentResults)
         {
-            // Null out the first queried results
+            // Null out the first queried results. With no current results to filter against, the
+            // removed ones are raised directly.
             if (currentResults == null)
             {
                 if (removedResults != null)
                 {
-                    NotifyResultsRemoved(ActivatorLoaderEditorSerializer.ChangeProcess(removedResults));
+                    SubjectAndQueryResults[] allRemoved = ActivatorLoaderEditorSerializer.ChangeProcess(removedResults).GenerateAssembly<SubjectAndQueryResults>();
+                    if (allRemoved.Length > 0)
+                    {
+                        OnResultsRemoved(new SubjectsAndQueryResultsEventArgs(allRemoved, Id));
+                    }
                 }
 
                 return;
