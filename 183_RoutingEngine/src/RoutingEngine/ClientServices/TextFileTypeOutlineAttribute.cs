@@ -25,8 +25,8 @@ namespace RoutingEngine.ClientServices
         /// </summary>
         public bool SplitPluginAndReplacePage(AutoRoute[] autoRoutes)
         {
-            var subjects = autoRoutes.Select(v => v.Subject).ToArray();
-            var targets = autoRoutes.Select(v => v.Target).ToArray();
+            var subjects = autoRoutes == null ? null : autoRoutes.Select(v => v.Subject).ToArray();
+            var targets = autoRoutes == null ? null : autoRoutes.Select(v => v.Target).ToArray();
             Router routingContext;
             bool failed;
 
