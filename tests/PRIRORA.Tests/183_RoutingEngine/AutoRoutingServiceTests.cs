@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ServiceModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
@@ -24,6 +25,16 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         private sealed class Callback : IRoutingServiceCallback
         {
             public void ProcessMessage(MsgEventArgs message) { }
+        }
+
+        private sealed class MessageCallback : IRoutingServiceCallback
+        {
+            public readonly BlockingCollection<string> Messages = new BlockingCollection<string>();
+
+            public void ProcessMessage(MsgEventArgs message)
+            {
+                Messages.Add(message.Message);
+            }
         }
 
         [Fact]
@@ -56,6 +67,40 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
                 {
                     RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route });
                 }
+            }
+        }
+
+        [Fact]
+        public void AMissingAutoRouteListIsAnsweredWithAnErrorMessage()
+        {
+            var rack = RoutingQueryServiceTests.s_rack.Value;
+            var serviceType = typeof(RoutingQueryService).Assembly.GetType("RoutingEngine.ClientServices.AutoRoutingService", true);
+            var address = new Uri($"net.tcp://127.0.0.1:{KeepAliveServiceTests.FreePort()}/");
+            var host = new ServiceHost(serviceType, address);
+            host.AddServiceEndpoint(typeof(IAutoRoutingService), DefaultBindings.MakeDefaultTcpBinding(), address);
+            host.Open();
+            try
+            {
+                var callback = new MessageCallback();
+                var factory = new DuplexChannelFactory<IAutoRoutingService>(new InstanceContext(callback), DefaultBindings.MakeDefaultTcpBinding(), new EndpointAddress(address));
+                var client = factory.CreateChannel();
+                client.SubscribeCallback();
+                Assert.True(client.StartSession(RoutingQueryServiceTests.Session(rack.Input, IoStyle.Source), int.MinValue));
+
+                client.MakeAutoRoute(null, int.MinValue);
+
+                // The client is told that the routes it sent are invalid.
+                var told = false;
+                while (!told && callback.Messages.TryTake(out var message, TimeSpan.FromSeconds(10)))
+                {
+                    told = message.Contains("provided domains are invalid");
+                }
+                Assert.True(told);
+                factory.Close();
+            }
+            finally
+            {
+                host.Close();
             }
         }
     }
