@@ -125,7 +125,7 @@ namespace PRIRORA.SB_32_24.Driver
             if (this.DanteRoutingDeviceHost != null)
             {
                 this.routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (this.routingDevice != null)
@@ -176,11 +176,10 @@ namespace PRIRORA.SB_32_24.Driver
             var fileParameter =
                 this.GetDeviceParameter<ComparisonDeviceParameter>(
                     DeviceParameterId.ChannelSwitchesEnabled);
-            if (fileParameter != null)
+            // Skipped while there is no routing host or routing device, as when the device has
+            // left the network.
+            if (fileParameter != null && this.DanteRoutingDeviceHost != null && this.DanteRoutingDeviceHost.RoutingDevice != null)
             {
-                // This reads the routing device through the host, not the cached field, so it
-                // assumes DanteRoutingDeviceHost and its RoutingDevice are non-null whenever the
-                // comparison parameter exists.
                 fileParameter.SetObjectOne(
                     this.DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels
                         .Count());
