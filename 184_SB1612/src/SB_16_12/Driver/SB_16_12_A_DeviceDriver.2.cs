@@ -61,7 +61,7 @@ namespace SB_16_12.Driver
             // handler is subscribed again.
             if (DanteRoutingDeviceHost != null) {
                 routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (sampleRateHandler != null) 
