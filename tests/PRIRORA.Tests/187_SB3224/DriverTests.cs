@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.SB_32_24;
@@ -137,6 +139,24 @@ namespace PRIRORA.Tests.SB_32_24_Driver
             Assert.True(enabled.FormattedValue);
             enabled.SetObjectOne(40);
             Assert.False(enabled.FormattedValue);
+        }
+
+        [Fact]
+        public void TheADeviceTakesItsRoutingDeviceGoingAwayAfterCountingItsTransmitChannels()
+        {
+            var driver = StageBoxTestBed.Integrated(composed, Constants.BrooklynA_Title, 78);
+            var enabled = Parameter<DeviceParameterId, ComparisonDeviceParameter>(driver, DeviceParameterId.ChannelSwitchesEnabled);
+
+            using (var routingDevice = new RoutingDevice(DanteAPI.Devices))
+            {
+                driver.DanteRoutingDeviceHost.RoutingDevice = routingDevice;
+                // No transmit channel obtained yet: fewer than the 40 inputs.
+                Assert.True(enabled.FormattedValue);
+
+                // The device leaves the network: the host keeps no routing device.
+                Assert.Null(Record.Exception(() => driver.DanteRoutingDeviceHost.RoutingDevice = null));
+                Assert.Null(driver.DanteRoutingDeviceHost.RoutingDevice);
+            }
         }
 
         [Fact]
