@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.SB_16_12;
@@ -124,6 +126,21 @@ namespace PRIRORA.Tests.SB_16_12_Driver
 
             Assert.Equal(OwnershipState.OtherHost, ((IOwnable)driver).OwnershipContext.LocalOwnershipStateParameter.FormattedValue);
             Assert.True(source.IsReadOnly);
+        }
+
+        [Fact]
+        public void TheADeviceTakesItsRoutingDeviceGoingAway()
+        {
+            var driver = StageBoxTestBed.Integrated(composed, Constants.BrooklynA_Title, 67);
+
+            using (var routingDevice = new RoutingDevice(DanteAPI.Devices))
+            {
+                driver.DanteRoutingDeviceHost.RoutingDevice = routingDevice;
+
+                // The device leaves the network: the host keeps no routing device.
+                Assert.Null(Record.Exception(() => driver.DanteRoutingDeviceHost.RoutingDevice = null));
+                Assert.Null(driver.DanteRoutingDeviceHost.RoutingDevice);
+            }
         }
 
         [Fact]
