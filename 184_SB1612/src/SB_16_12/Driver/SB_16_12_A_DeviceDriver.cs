@@ -117,7 +117,7 @@ namespace SB_16_12.Driver
             // below, so one handler never ends up with two subscriptions.
             if (DanteRoutingDeviceHost != null) {
                 routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
             if (sampleRateHandler != null) {
                 sampleRateHandler.StatusChanged += OnSampleRateStatusChanged;
