@@ -128,7 +128,7 @@ namespace SB_16_12.Driver
 		    if (base.DanteRoutingDeviceHost != null)
 		    {
 			    routingDevice = base.DanteRoutingDeviceHost.RoutingDevice;
-			    sampleRateHandler = base.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+			    sampleRateHandler = base.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
 		    }
 		    if (sampleRateHandler != null)
 			    sampleRateHandler.StatusChanged += HandleSampleRateStatusChanged;
