@@ -139,7 +139,7 @@ namespace SB_16_12.Driver
             if (DanteRoutingDeviceHost != null)
             {
                 routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (sampleRateHandler != null)
