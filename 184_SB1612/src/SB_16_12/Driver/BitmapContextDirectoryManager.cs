@@ -91,7 +91,7 @@ namespace SB_16_12.Driver
             if (this.DanteRoutingDeviceHost != null)
             {
                 this.routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
             if (this.sampleRateHandler != null)
             {
