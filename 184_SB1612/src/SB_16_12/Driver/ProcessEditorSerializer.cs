@@ -119,7 +119,7 @@ namespace SB_16_12.Driver
             if(this.DanteRoutingDeviceHost != null)
             {
                 this.routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                this.routingDeviceStatusHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.routingDeviceStatusHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             // Subscribe only after the handler field points at the current routing device's
