@@ -103,7 +103,7 @@ namespace SB_32_24.Driver
             if( DanteRoutingDeviceHost != null )
             {
                 routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if( routingDevice != null )
@@ -130,7 +130,7 @@ namespace SB_32_24.Driver
 
         /// <summary>
         /// Reads DanteRoutingDeviceHost directly rather than the cached routingDevice. It is also
-        /// called when the host is null, so it depends on the host being set by then.
+        /// called when the host or its routing device is null, and then sets nothing.
         /// </summary>
         private void UpdateChannelSignalAttentionParameter()
         {
@@ -138,7 +138,7 @@ namespace SB_32_24.Driver
             // not exist. Object one is the transmit channel count; object two is the input count
             // set in BuildChannelCountComparisonDeviceParameter.
             ComparisonDeviceParameter attentionParameter = GetDeviceParameter<ComparisonDeviceParameter>( DeviceParameterId.NumberOfTxChannelsLessThanInputsComparison );
-            if( attentionParameter != null )
+            if( attentionParameter != null && DanteRoutingDeviceHost != null && DanteRoutingDeviceHost.RoutingDevice != null )
                 attentionParameter.SetObjectOne( DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count( ) );
         }
 
