@@ -128,7 +128,7 @@ namespace PRIRORA.SB_32_24.Driver
             if (this.DanteRoutingDeviceHost != null)
             {
                 this.routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                this.routingDeviceStatusHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.routingDeviceStatusHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (this.routingDevice != null)
@@ -177,9 +177,8 @@ namespace PRIRORA.SB_32_24.Driver
             // set.
             ComparisonDeviceParameter deviceParameter = this.GetDeviceParameter<ComparisonDeviceParameter>(DeviceParameterId.NumberOfAudioDeviceInputs);
            
-            // RoutingDevice on the host is assumed to be non-null whenever the host is present; a
-            // null routing device here would throw.
-            if (deviceParameter != null && this.DanteRoutingDeviceHost != null)
+            // Nothing is set while the host has no routing device either.
+            if (deviceParameter != null && this.DanteRoutingDeviceHost != null && this.DanteRoutingDeviceHost.RoutingDevice != null)
                 deviceParameter.SetObjectOne(this.DanteRoutingDeviceHost.RoutingDevice.DeviceTxChannels.AllChannels.Count());
         }
 
