@@ -24,11 +24,12 @@ namespace SB_32_24.Driver
 
         private void OnRangeShiftChanged()
         {
-            // The field is read once so that a Dispose nulling it between the check and the call
+            // The fields are read once so that a Dispose nulling them between the check and the call
             // cannot cause a null dereference.
             var localSetter = setter;
+            var localRangeShiftAccumulator = rangeShiftAccumulator;
             // The range is rebuilt from the accumulated shift each time an offset changes.
-            if (localSetter != null) { LineGain.ConfigureLineGainRange(localSetter.Range, rangeShiftAccumulator.AccumulatedRangeShift); }
+            if (localSetter != null && localRangeShiftAccumulator != null) { LineGain.ConfigureLineGainRange(localSetter.Range, localRangeShiftAccumulator.AccumulatedRangeShift); }
         }
 
         private void RangeShiftAccumulator_AccumulatedRangeShiftChanged(object sender, System.EventArgs e) { OnRangeShiftChanged(); }
