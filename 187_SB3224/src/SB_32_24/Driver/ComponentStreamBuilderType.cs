@@ -38,13 +38,14 @@ namespace SB_32_24.Driver
         /// </summary>
         private void UpdateLineGainRange()
         {
-            // The local copy means a concurrent Dispose that nulls the field cannot cause a null
+            // The local copies mean a concurrent Dispose that nulls the fields cannot cause a null
             // dereference between the check and the use.
             DecibelValueDeviceParameter gain = lineGain;
+            GainRangeShiftAccumulator accumulator = rangeShiftAccumulator;
 
-            if (gain != null)
+            if (gain != null && accumulator != null)
             {
-                LineGain.ConfigureLineGainRange(gain.Range, rangeShiftAccumulator.AccumulatedRangeShift);
+                LineGain.ConfigureLineGainRange(gain.Range, accumulator.AccumulatedRangeShift);
             }
         }
 
