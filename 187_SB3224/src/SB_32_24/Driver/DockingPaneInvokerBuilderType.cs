@@ -28,12 +28,14 @@ namespace SB_32_24.Driver
         /// </summary>
         private void UpdateMicGainRange()
         {
-            // The local copy guards against micGain being nulled by Dispose during the update.
+            // The local copies guard against micGain and the accumulator being nulled by Dispose
+            // during the update.
             DecibelValueDeviceParameter gain = micGain;
+            GainRangeShiftAccumulator accumulator = rangeShiftAccumulator;
 
-            if (gain != null)
+            if (gain != null && accumulator != null)
             {
-                MicGain.ConfigureMicGainRange(gain.Range, rangeShiftAccumulator.AccumulatedRangeShift);
+                MicGain.ConfigureMicGainRange(gain.Range, accumulator.AccumulatedRangeShift);
             }
         }
 
