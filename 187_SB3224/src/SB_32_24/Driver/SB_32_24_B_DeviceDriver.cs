@@ -25,7 +25,7 @@ namespace SB_32_24.Driver
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource( "SB_32_24.Driver.SB_32_24_B_DeviceDriver" );
 		private static readonly SeverityTraceSource infoTrace = new SeverityTraceSource( "SB_32_24.Driver.SB_32_24_B_DeviceDriver(info)", System.Diagnostics.SourceLevels.Information );
 
-		private List<DeviceParameter> priroraDanteDeviceParametersHost;
+		private List<DeviceParameter> priroraDanteDeviceParametersHost = new List<DeviceParameter>();
 		private IBuildsRenraTroDeviceParameters renraTroParametersBuilder;
 		private LogicalOrDeviceParameter danteModuleControlSourceEnumParam;
 		private LogicalOrDeviceParameter microphoneNumberOffsetParam;
