@@ -151,7 +151,7 @@ namespace SB_32_24.Driver
     [DeviceContracts]
     internal sealed class NodeTreeDriveConverter : ProjectDriveConverter
     {
-        private List<DeviceParameter> deviceParameters;
+        private List<DeviceParameter> deviceParameters = new List<DeviceParameter>();
 
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("SB_32_24.Driver.SB_32_24_B_DeviceDriver");
