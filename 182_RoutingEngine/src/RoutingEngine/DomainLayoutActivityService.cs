@@ -31,11 +31,19 @@ namespace PRIRORA.RoutingEngine
             var connectionChains = GetConnectionChains(this.editorScope);
 
             {
-                // Chains whose CleanContextAndClonePane is false are dropped here, so later
-                // enumerations never see them.
+                // Chains whose CleanContextAndClonePane is false are disposed and dropped here, so
+                // later enumerations never see them.
                 this.SG_DynamicChainInternalNodes = connectionChains
                     .Select(c => new PageTypeActivityService(this.editorScope.Context, c))
-                    .Where(c => c.CleanContextAndClonePane)
+                    .Where(c =>
+                    {
+                        if (c.CleanContextAndClonePane)
+                        {
+                            return true;
+                        }
+                        c.Dispose();
+                        return false;
+                    })
                     .ToArray();
             }
 
