@@ -26,11 +26,17 @@ namespace PRIRORA.RoutingEngine
             // object holds state.
             var connectionChains = GetConnectionChains(context);
             this.routingContext = context;
-            // Only chains whose JoinTemplateAndAttachConnection is true are kept; an empty array
-            // yields no candidates rather than failing.
+            // Only chains whose JoinTemplateAndAttachConnection is true are kept, the others are
+            // disposed; an empty array yields no candidates rather than failing.
             this.chains = connectionChains
                 .Select(chain => new DirectoryGroupAttribute(context.Context, chain))
-                .Where(chain => chain.JoinTemplateAndAttachConnection)
+                .Where(chain =>
+                {
+                    if (chain.JoinTemplateAndAttachConnection)
+                        return true;
+                    chain.Dispose();
+                    return false;
+                })
                 .ToArray();
         }
 
