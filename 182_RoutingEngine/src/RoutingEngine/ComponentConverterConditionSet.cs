@@ -17,11 +17,15 @@ namespace PRIRORA.RoutingEngine {
             System.Collections.Generic.IEnumerable<SolraLor.Connections.ConnectionID[]> connectionChains =
                 GetConnectionChains(wrapperLength);
             signalPath = wrapperLength;
-            // Only chains whose ViewXmlFileAndPublishAssistant is true are kept; the array is
-            // built once and reused by both chain sequences.
+            // Only chains whose ViewXmlFileAndPublishAssistant is true are kept, the others are
+            // disposed; the array is built once and reused by both chain sequences.
             chains =
                 connectionChains.Select(ids => new EmulatorResolverConditionSet(wrapperLength.Context, ids))
-                    .Where(chain => chain.ViewXmlFileAndPublishAssistant)
+                    .Where(chain => {
+                        if (chain.ViewXmlFileAndPublishAssistant) return true;
+                        chain.Dispose();
+                        return false;
+                    })
                     .ToArray();
         }
 
