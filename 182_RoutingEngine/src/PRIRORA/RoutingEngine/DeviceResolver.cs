@@ -20,8 +20,12 @@ namespace PRIRORA.RoutingEngine {
       IEnumerable<ConnectionID[]> connectionIdsSequence = GetConnectionChains (pathInfo);
       PathInfo = pathInfo;
       // Only routes whose ChangeServerAndJoinDirectory is true are kept; routes failing it are
-      // never offered.
-      Routes = connectionIdsSequence.Select (ids => new DockingPaneSet (pathInfo.Context, ids)).Where (r => r.ChangeServerAndJoinDirectory).ToArray ();
+      // disposed and never offered.
+      Routes = connectionIdsSequence.Select (ids => new DockingPaneSet (pathInfo.Context, ids)).Where (r => {
+        if ( r.ChangeServerAndJoinDirectory ) return true;
+        r.Dispose ();
+        return false;
+      }).ToArray ();
     }
 
 
