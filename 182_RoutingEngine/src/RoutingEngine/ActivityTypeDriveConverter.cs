@@ -109,7 +109,7 @@ namespace PRIRORA.RoutingEngine {
 
         /// <summary>
         /// Tokens split on spaces or commas; tokens that are empty, non-numeric or match no route
-        /// are skipped without a message. A repeated ID adds the same route twice.
+        /// are skipped without a message. A repeated ID adds the route only once.
         /// </summary>
         private static IEnumerable<Route> FilterByIds(IEnumerable<Route> routes, UserArgumentValues arguments) {
             if (!arguments.GetValueForArgument("ID", out string ids)) {
@@ -121,7 +121,7 @@ namespace PRIRORA.RoutingEngine {
             foreach (string idText in ids.Split(new[] { ' ', ',' })) {
                 if (uint.TryParse(idText, out uint id)) {
                     Route route = allRoutes.FirstOrDefault(candidate => candidate.RuntimeUid == id);
-                    if (route != null) {
+                    if (route != null && !matchingRoutes.Contains(route)) {
                         matchingRoutes.Add(route);
                     }
                 }
