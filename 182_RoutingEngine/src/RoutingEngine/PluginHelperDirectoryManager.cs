@@ -138,10 +138,10 @@ namespace PRIRORA.RoutingEngine
                 if (uint.TryParse(part, out idMatcher.id))
                 {
                     // Only the first route with a matching RuntimeUid is taken. An ID listed twice
-                    // adds that route twice.
+                    // adds that route once.
                     Route route = routeArray.FirstOrDefault(idMatcher.Matches);
 
-                    if (route != null)
+                    if (route != null && !routeList.Contains(route))
                         routeList.Add(route);
                 }
             }
