@@ -134,13 +134,13 @@ namespace PRIRORA.RoutingEngine
 			Route[] enumerableObjects = result.ToArray();
 			// Splits on spaces and commas, so "3, 7" gives "3", "" and "7". Empty or non-numeric
 			// tokens are skipped quietly, and IDs with no matching route are dropped. A repeated
-			// ID adds the same route twice.
+			// ID adds the same route only once.
 			foreach (string token in localObjects.Split(' ', ','))
 			{
 				if(uint.TryParse(token, out uint id))
 				{
 					Route resultRoute = enumerableObjects.FirstOrDefault(route => route.RuntimeUid == id);
-					if (resultRoute != null)
+					if (resultRoute != null && !list.Contains(resultRoute))
 						list.Add(resultRoute);
 				}
 			}
