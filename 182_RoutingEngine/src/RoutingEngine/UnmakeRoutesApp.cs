@@ -111,12 +111,12 @@ namespace PRIRORA.RoutingEngine {
 			List<Route> selected = new List<Route>();
 			Route[] allRoutes = routes.ToArray();
 			// Spaces and commas both split, so "3, 7" gives "3", "" and "7"; empty or non-numeric
-			// pieces are skipped silently, and a repeated ID adds its route twice.
+			// pieces are skipped silently, and a repeated ID adds its route once.
 			foreach (var idText in idList.Split(new[] { ' ', ',' })) {
 				uint id;
 				if (uint.TryParse(idText, out id)) {
 					var route = allRoutes.FirstOrDefault(r => r.RuntimeUid == id);
-					if (route!=null) selected.Add(route);
+					if (route!=null && !selected.Contains(route)) selected.Add(route);
 				}
 			}
 
