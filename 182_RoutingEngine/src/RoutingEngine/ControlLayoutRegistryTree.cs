@@ -47,7 +47,16 @@ namespace PRIRORA.RoutingEngine
             {
                 // Resolution with CreationOnly gives an address, and only its HostID is kept. An
                 // unset HostID means the name is unknown.
-                clientId = netManager.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.CreationOnly).HostID;
+                try
+                {
+                    clientId = netManager.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.CreationOnly).HostID;
+                }
+                catch (FormatException)
+                {
+                    urlList.urlList.TraceEvent(TraceEventType.Error, 0,
+                        "ResolveToAddressedRoutesSpecifier: badly formatted client {0}", clientName);
+                    return Result.UnknownClient;
+                }
                 if (!clientId.IsSet)
                 {
                     urlList.urlList.TraceEvent(TraceEventType.Error, 0,
