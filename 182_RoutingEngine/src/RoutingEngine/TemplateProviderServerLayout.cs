@@ -60,7 +60,19 @@ namespace PRIRORA.RoutingEngine
             else
             {
                 // Convert client name to HostID
-                clientId = net.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.HostName).HostID;
+                try
+                {
+                    clientId = net.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.HostName).HostID;
+                }
+                catch (FormatException)
+                {
+                    routingEngine.nextPropStore.TraceEvent(
+                        TraceEventType.Error, 
+                        0, 
+                        "ResolveToAddressedRoutesSpecifier: badly formatted client {0}", 
+                        clientName);
+                    return Result.UnknownClient;
+                }
                 // A name that resolves to an unset host ID makes the whole request fail, with no
                 // specifier built.
                 if (!clientId.IsSet)
