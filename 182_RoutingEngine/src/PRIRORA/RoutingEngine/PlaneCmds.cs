@@ -294,7 +294,20 @@ namespace PRIRORA.RoutingEngine
       else
       {
         // Remote host
-        var address = NetManager.Instance.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.Read);
+        Address address;
+        try
+        {
+          address = NetManager.Instance.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.Read);
+        }
+        catch (FormatException)
+        {
+          router.Trace.TraceEvent(
+            TraceEventType.Error,
+            0,
+            "ResolveToAddressedRoutesSpecifier: badly formatted client {0}",
+            clientName);
+          return Result.UnknownClient;
+        }
         clientId = address.HostID;
         // Resolution of the client name yields an unset host id when the name is unknown.
         if (!clientId.IsSet)
