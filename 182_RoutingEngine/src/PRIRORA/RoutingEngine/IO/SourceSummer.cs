@@ -23,6 +23,7 @@ namespace PRIRORA.RoutingEngine.IO
         private readonly ReaderWriterLockSlim legsLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
         private readonly RoutesByLegCollection<CloneableHashSet<RoutableLeg<TSource>>> sourcesByDestLeg =
             new RoutesByLegCollection<CloneableHashSet<RoutableLeg<TSource>>>();
+        private bool disposed;
 
         protected SourceSummer()
         {
@@ -123,10 +124,12 @@ namespace PRIRORA.RoutingEngine.IO
         private void Dispose(bool disposing)
         {
             // From the finalizer the sources may be gone already, so nothing is unsubscribed.
-            if (!disposing)
+            if (!disposing || disposed)
                 return;
             RemoveAllSources();
             DetectedActivity = null;
+            legsLock.Dispose();
+            disposed = true;
         }
 
         private IEnumerable<TSource> Sources
