@@ -18,6 +18,7 @@ namespace PRIRORA.RoutingEngine
 		/// Guards the routes held by this object.
 		/// </summary>
 		readonly ReaderWriterLockSlim Routes = new ReaderWriterLockSlim();
+		bool disposed;
 
 
 		/// <summary>
@@ -71,12 +72,14 @@ namespace PRIRORA.RoutingEngine
 
 		void Dispose(bool isDisposing)
 		{
-			if (!isDisposing)
+			if (!isDisposing || disposed)
 				return;
 			// Unsubscribing from every source stops their events from keeping this object alive
 			// and from calling back after disposal.
 			DisconnectDialog();
 			parentVersion = null;
+			Routes.Dispose();
+			disposed = true;
 		}
 
 
