@@ -12,7 +12,7 @@ namespace PRIRORA.Severity
         /// </summary>
         /// <param name="path">Path to output file.</param>
         public BitmapEventArgsServerLayout(string path)
-            : base(EmbeddedUtils.DriveSettings.SortReference(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.Read))
+            : base(EmbeddedUtils.DriveSettings.SortReference(path, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Read))
         {
         }
     }
