@@ -9,7 +9,7 @@ namespace PRIRORA.Severity
 /// </summary>
 public class FileLogTraceListener : TextWriterTraceListener
 {
-    public FileLogTraceListener(string path) :base(AssistantInvokerRegistryTree.QuoteSymbol(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+    public FileLogTraceListener(string path) :base(AssistantInvokerRegistryTree.QuoteSymbol(path, FileMode.Append, FileAccess.Write, FileShare.Read))
     {
             
     }
