@@ -6,11 +6,11 @@ namespace PRIRORA.Severity
 	public class ProjectFactory : TextWriterTraceListener
 	{
 		/// <summary>
-		/// OpenOrCreate does not truncate, so an existing file is overwritten from its start.
+		/// Append does not truncate, so output goes after an existing file's end.
 		/// FileShare.Read lets other processes read it meanwhile.
 		/// </summary>
 		public ProjectFactory(string fileName)
-			: base(new FileStream(fileName,FileMode.OpenOrCreate,FileAccess.Write,FileShare.Read))
+			: base(new FileStream(fileName,FileMode.Append,FileAccess.Write,FileShare.Read))
 		{
 			userDataMap = fileName;
 		}
