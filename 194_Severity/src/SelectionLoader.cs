@@ -33,9 +33,9 @@ namespace PRIRORA.Severity
 	{
 		/// <summary>
 		/// Opens with FileShare.Read so other processes can read the log while it is being written;
-		/// OpenOrCreate writes from the file's start.
+		/// Append writes after any existing content.
 		/// </summary>
-		public Stream(string path) : base(EmbeddedUtils.OutlineSite.OrderSymbol(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)) {
+		public Stream(string path) : base(EmbeddedUtils.OutlineSite.OrderSymbol(path, FileMode.Append, FileAccess.Write, FileShare.Read)) {
 		}
 	}
 
