@@ -18,10 +18,10 @@ namespace PRIRORA.Severity
         /// </summary>
         /// <param name="filename">Path of the trace file.</param>
         public EmulatorStream(string filename)
-            : base(new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+            : base(new FileStream(filename, FileMode.Append, FileAccess.Write, FileShare.Read))
         {
-            // OpenOrCreate does not truncate, so writing starts at offset 0 and overwrites an
-            // existing file's old contents in place; a longer old file keeps its tail.
+            // Append does not truncate, so writing starts after an existing file's old
+            // contents.
             // FileShare.Read lets other readers view it while it is open.
             FileName = filename;
         }
