@@ -214,18 +214,23 @@ namespace PRIRORA.Severity {
         public AssistantInvoker OpenDialog {
             get {
                 // A local copy is read so the null check and the return use one value even if
-                // BuildView clears the field meanwhile. Creation is not locked, so two callers
-                // racing here could each open a file.
+                // BuildView clears the field meanwhile. Creation is locked and checked again
+                // there, so two callers racing here open only one file.
                 AssistantInvoker newTraceListener = cancelHandle;
 
                 if (newTraceListener == null) {
-                    newTraceListener =
-                          cancelHandle = new AssistantInvoker(Path.Combine(
-                              TextFileSettings.ReplaceTextFile,
-                              string.Format("{0}_{1}_{2}.log",
-                                  ReducePage,
-                                  DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"),
-                                  ProcessUtil.AllocateFile)));
+                    lock (messageAvailable) {
+                        newTraceListener = cancelHandle;
+                        if (newTraceListener == null) {
+                            newTraceListener =
+                                  cancelHandle = new AssistantInvoker(Path.Combine(
+                                      TextFileSettings.ReplaceTextFile,
+                                      string.Format("{0}_{1}_{2}.log",
+                                          ReducePage,
+                                          DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"),
+                                          ProcessUtil.AllocateFile)));
+                        }
+                    }
                 }
 
                 return newTraceListener;
@@ -302,13 +307,13 @@ namespace PRIRORA.Severity {
 
         private void ConnectNode(bool categorySet) {
             lock (messageAvailable) {
+                lineSet.StartTracesMarkedAsNotForConsoleOnDevsSystems = categorySet;
                 foreach (var item in pathHeader) {
                     SeverityTraceSource thisSeveritySetter = item.Value as SeverityTraceSource;
 
                     if (thisSeveritySetter != null) {
-                        // The setting is saved inside the loop, once per marked source. With no
-                        // marked sources registered, STOP or START changes nothing and saves
-                        // nothing.
+                        // The setting is saved once after the loop, whether or not any marked
+                        // source is registered.
                         if (thisSeveritySetter.NotToConsoleOnDevsSystems) {
                             if (categorySet == true) {
                                 lineSet.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
@@ -319,10 +324,10 @@ namespace PRIRORA.Severity {
                                 lineSet.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
                                 thisSeveritySetter.Listeners.Remove(SplitPath);
                             }
-                            EnableCommand();
                         }
                     }
                 }
+                EnableCommand();
             }
         }
 
@@ -486,6 +491,12 @@ namespace PRIRORA.Severity {
         private void SplitDirectory() {
             string mark = Singleton<DeploymentFactory>.Instance.CloneTextFile().ToUpper();
             SourceLevels clintLevel;
+
+            // The level is parsed once before any source is touched, so a bad level prints the
+            // help once and changes neither levels nor listeners.
+            if (!ToggleNetwork(mark, out clintLevel)) {
+                return;
+            }
                     
             lock (messageAvailable) {
                 foreach (TraceSource thisTraceSource in pathHeader.Values) {
@@ -493,11 +504,7 @@ namespace PRIRORA.Severity {
                         thisTraceSource.Listeners.Add(SplitPath);
                     }
 
-                    // The level is parsed again for each source, so a bad level prints the help
-                    // once per source and still adds the console listener to all of them.
-                    if (ToggleNetwork(mark, out clintLevel)) {
-                        thisTraceSource.Switch.Level = clintLevel;
-                    }
+                    thisTraceSource.Switch.Level = clintLevel;
                 }
             }
         }
@@ -609,9 +616,10 @@ namespace PRIRORA.Severity {
                 if (logFiles.Any()) {
                     logFiles.Sort(OrderControl);
 
-                    // The run folder is named after the oldest matching log, so repeated calls
-                    // with the same leftovers reuse one folder name.
-                    DateTime oldestDateInFileSet = logFiles[0].CreationTime;
+                    // The run folder is named after the oldest matching log that is not in use,
+                    // so a log left in place does not give a later call the same folder name.
+                    FileInfo oldestFree = logFiles.FirstOrDefault(f => !SortToolbox(f.FullName)) ?? logFiles[0];
+                    DateTime oldestDateInFileSet = oldestFree.CreationTime;
 
                     DirectoryInfo archiveDirInfo =
                         Directory.CreateDirectory(
@@ -716,10 +724,8 @@ namespace PRIRORA.Severity {
                                 logFilesList[logFilesListIter++].Delete();
                                 cacheSize -= currFileSize;
                             } catch (Exception ex) {
-                                // On a failed delete the loop is ended by zeroing the running
-                                // total, so one stuck file stops all trimming for this pass and no
-                                // later file is tried.
-                                cacheSize = 0;
+                                // A failed delete leaves the running total as it is, and the loop
+                                // goes on with the next file.
                                 // The index was already advanced by the failed statement, so the
                                 // file that failed is at index minus one.
                                 log.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", logFilesList[logFilesListIter - 1].FullName, ex);
@@ -803,7 +809,7 @@ namespace PRIRORA.Severity {
     }
 
     public class AssistantInvoker : TextWriterTraceListener {
-        public AssistantInvoker(string categorySet) : base(ProcessContext.JoinNode(categorySet, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)) {}
+        public AssistantInvoker(string categorySet) : base(ProcessContext.JoinNode(categorySet, FileMode.Append, FileAccess.Write, FileShare.Read)) {}
     }
 
     public static class DiskFactory {
