@@ -43,9 +43,17 @@ namespace PRIRORA.Severity
                 Stream captionID = this.captionID;
                 if (captionID == null)
                 {
-                    // Created lazily. The name is made from TestNetwork, the start time to the
-                    // second and ProcessOptions, under BatchBuildStream.
-                    captionID = this.captionID = new Stream(Path.Combine(Utils.EditorTable.BatchBuildStream, string.Format("{0}_{1}_{2}.log", ComponentContext.TestNetwork, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.ProcessOptions)));
+                    // Created lazily, under the lock and checked again there, so two first
+                    // readers open only one file. The name is made from TestNetwork, the start
+                    // time to the second and ProcessOptions, under BatchBuildStream.
+                    lock (this.firstCancel)
+                    {
+                        captionID = this.captionID;
+                        if (captionID == null)
+                        {
+                            captionID = this.captionID = new Stream(Path.Combine(Utils.EditorTable.BatchBuildStream, string.Format("{0}_{1}_{2}.log", ComponentContext.TestNetwork, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.ProcessOptions)));
+                        }
+                    }
                 }
                 return captionID;
             } 
@@ -305,7 +313,10 @@ namespace PRIRORA.Severity
                         if (previousCaption)
                         {
                             this.lineAvailable.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-                            severityTraceSource.Listeners.Add(this.DisconnectStream);
+                            if (!severityTraceSource.Listeners.Contains(this.DisconnectStream))
+                            {
+                                severityTraceSource.Listeners.Add(this.DisconnectStream);
+                            }
                         }
                         else
                         {
@@ -503,6 +514,12 @@ namespace PRIRORA.Severity
         {
             string text = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
             SourceLevels level;
+            // The level is checked once before any source is touched, so an invalid level prints
+            // the usage text once and attaches no listener.
+            if (!ComponentContext.ClearWindow(text, out level))
+            {
+                return;
+            }
             lock (this.firstCancel)
             {
                 foreach (TraceSource traceSource in this.captionCache.Values)
@@ -511,12 +528,7 @@ namespace PRIRORA.Severity
                     {
                         traceSource.Listeners.Add(this.DisconnectStream);
                     }
-                    // Each source's listener is attached even when the level is invalid. In that
-                    // case the usage text prints once per source.
-                    if (ComponentContext.ClearWindow(text, out level))
-                    {
-                        traceSource.Switch.Level = level;
-                    }
+                    traceSource.Switch.Level = level;
                 }
             }
         }
@@ -542,9 +554,8 @@ namespace PRIRORA.Severity
             lock (this.firstCancel)
             {
                 Dictionary<string, TraceSource>.KeyCollection keys = this.captionCache.Keys;
-                // Max throws on an empty sequence. It relies on the own source already being
-                // registered, which happens in IncreaseAspect.
-                int num = keys.Select(name => name.Length).Max();
+                // With no registered sources the width defaults to 0 and nothing is listed.
+                int num = keys.Select(name => name.Length).DefaultIfEmpty(0).Max();
                 // Sources are listed in name order, padded to the longest name so the levels line
                 // up.
                 foreach (string key in keys.OrderBy(name => name))
@@ -614,8 +625,11 @@ namespace PRIRORA.Severity
                                     return 0;
                                 });
 
-                                // Create archive directory using the earliest log file's time-stamp.
-                                DateTime DateTimevalue = context[0].CreationTime;
+                                // Create archive directory using the earliest time-stamp of a log file
+                                // that is not in use, so a log left in place does not give a later
+                                // pass the same directory name.
+                                FileInfo firstFree = context.FirstOrDefault(f => !NavigateStream(f.FullName)) ?? context[0];
+                                DateTime DateTimevalue = firstFree.CreationTime;
                                 DirectoryInfo dirInfo = Directory.CreateDirectory(Path.Combine(Utils.EditorTable.FormatSelection, string.Format("Run_{0}_{1}", DateTimevalue.ToString("yyyy_MM_dd_HH_mm_ss"), runConfiguration)));
 
                                 bool run = false;
@@ -778,11 +792,10 @@ namespace PRIRORA.Severity
                         }
                         catch (Exception e)
                         {
-                            // Setting the total to zero ends the loop on the first failed delete.
-                            // Without it, i would not advance and the same file would be retried
-                            // forever.
-                            accumulatedSize = 0;
+                            // A failed delete leaves the total as it is and moves on to the next
+                            // file, so i always advances and no file is retried forever.
                             variable.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", zipFiles[i].FullName, e);
+                            i++;
                         }
                     }
                 }
