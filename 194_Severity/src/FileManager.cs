@@ -179,12 +179,20 @@ namespace PRIRORA.Severity
         var log = this.log;
         if (log == null)
         {
-          // The file is opened lazily, on first use. The name combines the build hash, the local
+          // The file is opened lazily, on first use, under the lock and checked again there, so
+          // two first readers open only one file. The name combines the build hash, the local
           // start time to the second, and the process value, for example
           // "hash_2000_01_02_03_04_05_name.log". OrderDrive clears the field so the next access
           // starts a new file.
-          log = this.log =
-            new OutlineFactory(Path.Combine(MenuItemSet.PublishVector, $"{BuildBitmap}_{DateTime.Now:yyyy_MM_dd_HH_mm_ss}_{ProcessUtil.ToggleDevice}.log"));
+          lock (this.syncRoot)
+          {
+            log = this.log;
+            if (log == null)
+            {
+              log = this.log =
+                new OutlineFactory(Path.Combine(MenuItemSet.PublishVector, $"{BuildBitmap}_{DateTime.Now:yyyy_MM_dd_HH_mm_ss}_{ProcessUtil.ToggleDevice}.log"));
+            }
+          }
         }
 
         return log;
@@ -358,8 +366,10 @@ namespace PRIRORA.Severity
           // Order them by creation time (even though we expect this to be pre-ordered by creation timestamp)
           logFiles.Sort(CompareLogCreation);
 
-          // Get the time and date of the earliest log file
-          DateTime earliest = logFiles[0].CreationTime;
+          // Get the time and date of the earliest log file that is not in use, so a log left in
+          // place does not give a later pass the same directory name
+          FileInfo earliestFree = logFiles.FirstOrDefault(f => !IsFileLocked(f.FullName)) ?? logFiles[0];
+          DateTime earliest = earliestFree.CreationTime;
 
           // Create a sub-directory with this time and date to move the logs to
           DirectoryInfo archiveDirectory =
@@ -740,14 +750,15 @@ namespace PRIRORA.Severity
     {
       lock (this.syncRoot)
       {
+        // The flag is set and saved once, whether or not any source is flagged. SaveSettings
+        // takes the settings lock inside syncRoot.
+        this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = start;
         foreach (KeyValuePair<string, TraceSource> entry in this.traceSources)
         {
           if (entry.Value is SeverityTraceSource severityTraceSource && severityTraceSource.NotToConsoleOnDevsSystems)
           {
             if (start)
             {
-              // The flag is set and saved again for every matching source, and no save happens
-              // when no source is flagged. SaveSettings takes the settings lock inside syncRoot.
               this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
               // The Contains check stops the console listener from being added twice.
               if (!severityTraceSource.Listeners.Contains(this.ConsoleListener))
@@ -760,10 +771,10 @@ namespace PRIRORA.Severity
               this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
               severityTraceSource.Listeners.Remove(this.ConsoleListener);
             }
-
-            this.SaveSettings();
           }
         }
+
+        this.SaveSettings();
       }
     }
 
@@ -993,6 +1004,13 @@ namespace PRIRORA.Severity
     {
       string levelText = ResourceList.Instance.ReplaceAddin().ToUpper();
 
+      // The level is parsed once before any source is touched, so an invalid level prints the
+      // valid-level list once and adds no listener.
+      if (!TryParseLevel(levelText, out SourceLevels level))
+      {
+        return;
+      }
+
       lock (this.syncRoot)
       {
         foreach (var traceSource in this.traceSources.Values)
@@ -1002,12 +1020,7 @@ namespace PRIRORA.Severity
             traceSource.Listeners.Add(this.ConsoleListener);
           }
 
-          // The level is parsed inside the loop, so an invalid level prints the valid-level list
-          // once for each source. The listener is added even so.
-          if (TryParseLevel(levelText, out SourceLevels level))
-          {
-            traceSource.Switch.Level = level;
-          }
+          traceSource.Switch.Level = level;
         }
       }
     }
