@@ -181,9 +181,11 @@ namespace PRIRORA.Severity
                             if (logFiles.Any<FileInfo>())
                             {
                                 // Files are sorted by creation time so the run directory is named
-                                // after the oldest log of this build type.
+                                // after the oldest log of this build type that is not in use; a
+                                // log left in place then does not give a later run the same name.
                                 logFiles.Sort((x, y) => x.CreationTime.CompareTo(y.CreationTime));
-                                DateTime firstCreated = logFiles[0].CreationTime;
+                                FileInfo firstFree = logFiles.FirstOrDefault(x => !IsFileInUse(x.FullName)) ?? logFiles[0];
+                                DateTime firstCreated = firstFree.CreationTime;
                                 DirectoryInfo runDirectory = Directory.CreateDirectory(Path.Combine(PaneTokenStubLoader.OrderLine,
                                     $"Run_{firstCreated.ToString("yyyy_MM_dd_HH_mm_ss")}_{buildType}"));
                                 bool moved = false;
@@ -298,11 +300,9 @@ namespace PRIRORA.Severity
                         }
                         catch (Exception exception2)
                         {
-                            // A failed delete sets the total to zero, which ends the loop. One
-                            // stuck file therefore stops pruning for this run rather than skipping
-                            // ahead to newer zips. index was already incremented, so index - 1
-                            // names the file that failed.
-                            totalSize = 0;
+                            // A failed delete leaves the total as it is, and pruning goes on with
+                            // the next zip. index was already incremented, so index - 1 names the
+                            // file that failed.
                             this.trace.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", zips[index - 1].FullName,
                                 exception2);
                         }
@@ -513,6 +513,9 @@ namespace PRIRORA.Severity
         {
             lock (this.syncRoot)
             {
+                // The flag is set and the file saved once, whether or not a flagged source
+                // exists, all under syncRoot.
+                this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = start;
                 foreach (KeyValuePair<string, TraceSource> entry in this.traceSources)
                 {
                     SeverityTraceSource source = entry.Value as SeverityTraceSource;
@@ -520,9 +523,6 @@ namespace PRIRORA.Severity
                     {
                         if (start)
                         {
-                            // The flag and the file are set only when at least one flagged source
-                            // exists. The save is repeated for each such source, all under
-                            // syncRoot.
                             this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
                             if (!source.Listeners.Contains(this.ConsoleListener))
                                 source.Listeners.Add(this.ConsoleListener);
@@ -532,9 +532,9 @@ namespace PRIRORA.Severity
                             this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
                             source.Listeners.Remove(this.ConsoleListener);
                         }
-                        this.SaveSettings();
                     }
                 }
+                this.SaveSettings();
             }
         }
 
@@ -710,16 +710,17 @@ namespace PRIRORA.Severity
         {
             string levelText = Singleton<DriveSerializer>.Instance.RegisterPathAndTestStream().ToUpper();
             SourceLevels level;
+            // The level is parsed once before any source is touched, so an invalid level prints
+            // the help list once and adds no listener.
+            if (!PartitionTableRegistryTree.TryParseLevel(levelText, out level))
+                return;
             lock (this.syncRoot)
             {
                 foreach (TraceSource source in this.traceSources.Values)
                 {
                     if (!source.Listeners.Contains(this.ConsoleListener))
                         source.Listeners.Add(this.ConsoleListener);
-                    // The level is parsed again for every source, so an invalid level prints the
-                    // help list once per source. It prints nothing if there are no sources.
-                    if (PartitionTableRegistryTree.TryParseLevel(levelText, out level))
-                        source.Switch.Level = level;
+                    source.Switch.Level = level;
                 }
             }
         }
@@ -744,9 +745,8 @@ namespace PRIRORA.Severity
             lock (this.syncRoot)
             {
                 Dictionary<string, TraceSource>.KeyCollection names = this.traceSources.Keys;
-                // Max throws on an empty sequence when no source is registered. The exception is
-                // not caught here.
-                int width = (from x in names select x.Length).Max();
+                // With no registered sources the width defaults to 0 and nothing is listed.
+                int width = (from x in names select x.Length).DefaultIfEmpty(0).Max();
                 foreach (string name in from name in names
                                      orderby name
                                      select name)
