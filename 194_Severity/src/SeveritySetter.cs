@@ -481,8 +481,7 @@ private void ZipLogs(object state) {
 						zipFile.Delete();
 						totalSize -= size;
 					} catch (Exception ex) {
-						// stop deleting
-						totalSize = 0;
+						// keep the total and go on with the next zip
 						trace.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", zipFile.FullName, ex);
 					}
 				}
@@ -674,7 +673,8 @@ public void ClearAction() {
 /// <remarks>Lets users easily turn this feature on and off</remarks>
 private void SetNotForConsoleTraces(bool start) {
 	lock (syncObject) {
-		bool found = false;
+		// The property is set and saved once, whether or not a marked trace is registered.
+		settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = start;
 		foreach (var entry in traceSources) {
 			// Identify if trace is one that has this property.
 			SeverityTraceSource severityTrace = entry.Value as SeverityTraceSource;
@@ -690,13 +690,10 @@ private void SetNotForConsoleTraces(bool start) {
 					settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
 					severityTrace.Listeners.Remove(ConsoleListener);
 				}
-				found = true;
 			}
 		}
 		// Save to configuration file
-		if (found) {
-			SaveSettings();
-		}
+		SaveSettings();
 	}
 }
 
@@ -876,6 +873,12 @@ private void SetAllTraces() {
 	string levelText = Singleton<PathConverter>.Instance.NavigateFile().ToUpper();
 	SourceLevels level;
 
+	// The level is parsed once before any trace is touched, so a bad level prints the help
+	// once and adds no listener.
+	if (!TryParseLevel(levelText, out level)) {
+		return;
+	}
+
 	// take lock whilst setting levels and/or listeners
 	lock (syncObject) {
 		foreach (var traceSource in traceSources.Values) {
@@ -884,11 +887,7 @@ private void SetAllTraces() {
 				traceSource.Listeners.Add(ConsoleListener);
 			}
 
-    		// The level is parsed again for each source, so a bad level prints the help once per
-    		// trace while listeners are still added.
-    		if (TryParseLevel(levelText, out level)) {
-				traceSource.Switch.Level = level;
-			}
+			traceSource.Switch.Level = level;
 		}
 	}
 }
@@ -926,8 +925,8 @@ private void ShowTraces() {
 		// get collection of names
 		var nextKeys = traceSources.Keys;
 
-		// calculate length of longest name
-		int maxLength = nextKeys.Select(GetNameLength).Max();
+		// calculate length of longest name (0 when no trace is registered)
+		int maxLength = nextKeys.Select(GetNameLength).DefaultIfEmpty(0).Max();
 
 		// iterate through keys returning them in order of name
 		foreach (var name in nextKeys.OrderBy(GetName)) {
