@@ -229,7 +229,10 @@ namespace PRIRORA.Severity
                 {
                     sortedList.Sort(CompareLogsByCreationTime);
 
-                    DateTime first = sortedList[0].CreationTime;
+                    // Named after the oldest log that is not in use, so a log left in place does
+                    // not give a later run the same folder name.
+                    var firstFree = sortedList.FirstOrDefault(f => !IsFileInUse(f.FullName)) ?? sortedList[0];
+                    DateTime first = firstFree.CreationTime;
 
                     var newDir = Directory.CreateDirectory(
                         Path.Combine(BitmapEventArgsAspectToken.DeployIcon, string.Format("Run_{0}_{1}", first.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.BuildType)));
@@ -336,9 +339,8 @@ namespace PRIRORA.Severity
                         }
                         catch (Exception e)
                         {
-                            // Setting size to 0 ends the loop after the first failed delete, so no
-                            // newer archive gets deleted in place of the one that failed.
-                            size = 0;
+                            // A failed delete leaves the size as it is, and the loop goes on with
+                            // the next archive.
                             trace.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", file.FullName, e);
                         }
                     }
@@ -424,13 +426,13 @@ namespace PRIRORA.Severity
         {
             lock (syncRoot)
             {
+                // The flag is set and saved once, whether or not a marked source is registered.
+                settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = start;
                 foreach (var source in traceSources)
                 {
                     var st = source.Value as SeverityTraceSource;
                     if (st == null || !st.NotToConsoleOnDevsSystems)
                         continue;
-                    // The flag is set and saved once for each matching source. With no marked
-                    // sources nothing is saved.
                     if (start)
                     {
                         {
@@ -446,8 +448,8 @@ namespace PRIRORA.Severity
                             st.Listeners.Remove(ConsoleListener);
                         }
                     }
-                    SaveSettings();
                 }
+                SaveSettings();
             }
         }
    
@@ -641,6 +643,12 @@ namespace PRIRORA.Severity
             string level = Singleton<DatabaseScope>.Instance.FindDrive().ToUpper();
 
             SourceLevels result;
+            // The level is parsed once before any source is touched. An invalid level prints the
+            // help text once and adds no listener.
+            if (!TryParseLevel(level, out result))
+            {
+                return;
+            }
             lock (syncRoot)
             {
                 foreach (var source in traceSources.Values)
@@ -650,12 +658,7 @@ namespace PRIRORA.Severity
                         {
                             source.Listeners.Add(ConsoleListener);
                         }
-                        // The level is parsed once for each source. An invalid level prints the
-                        // help text once per source, but the listener is still added.
-                        if (TryParseLevel(level, out result))
-                        {
-                            source.Switch.Level = result;
-                        }
+                        source.Switch.Level = result;
                     }
                 }
             }
@@ -684,9 +687,8 @@ namespace PRIRORA.Severity
             lock (syncRoot)
             {
                 var sources = traceSources.Keys;
-                // Max throws when no source is registered. ReduceGroup registers this class's own
-                // trace, which prevents that.
-                int maxLength = sources.Select(GetNameLength).Max();
+                // With no registered sources the width defaults to 0 and nothing is listed.
+                int maxLength = sources.Select(GetNameLength).DefaultIfEmpty(0).Max();
                 foreach (var name in sources.OrderBy(GetName))
                 {
                     var source = traceSources[name];
