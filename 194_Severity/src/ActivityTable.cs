@@ -96,8 +96,16 @@ namespace PRIRORA.Severity
                 {
                     // Lazily creates one log file per process run, named
                     // prefix_timestamp_suffix.log, e.g. "App_2020_01_02_03_04_05_X.log"; later
-                    // calls reuse it until DeleteFunction clears it.
-                    disposeProcessor = this.logListener = new ConnectionDesigner(Path.Combine(XmlFileLayout.ShowSymbol, string.Format("{0}_{1}_{2}.log", ActivityTable.EditMethod, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.ClearPackage)));
+                    // calls reuse it until DeleteFunction clears it. It is created under syncRoot
+                    // and checked again there, so two first callers open only one file.
+                    lock (this.syncRoot)
+                    {
+                        disposeProcessor = this.logListener;
+                        if (disposeProcessor == null)
+                        {
+                            disposeProcessor = this.logListener = new ConnectionDesigner(Path.Combine(XmlFileLayout.ShowSymbol, string.Format("{0}_{1}_{2}.log", ActivityTable.EditMethod, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.ClearPackage)));
+                        }
+                    }
                 }
                 return disposeProcessor;
             }
@@ -210,9 +218,11 @@ namespace PRIRORA.Severity
                 List<FileInfo> logFiles = info.EnumerateFiles(string.Format("*{0}.log", ProcessUtil.ClearPackage)).ToList<FileInfo>();
                 if (logFiles.Any<FileInfo>())
                 {
-                    // Oldest first, so logFiles[0] supplies the folder timestamp.
+                    // Oldest first; the oldest file not in use supplies the folder timestamp, so a
+                    // locked file left in place does not give a later call the same folder name.
                     logFiles.Sort(ActivityTable.CompareLogFiles);
-                    DateTime creationUnused = logFiles[0].CreationTime;
+                    FileInfo firstFree = logFiles.FirstOrDefault(f => !ActivityTable.IsFileLocked(f.FullName)) ?? logFiles[0];
+                    DateTime creationUnused = firstFree.CreationTime;
                     DirectoryInfo archiveDir = Directory.CreateDirectory(Path.Combine(XmlFileLayout.ExtractDevice, string.Format("Run_{0}_{1}", creationUnused.ToString("yyyy_MM_dd_HH_mm_ss"), ProcessUtil.ClearPackage)));
                     bool moveToDir = false;
                     foreach (FileInfo file in logFiles)
@@ -251,8 +261,8 @@ namespace PRIRORA.Severity
         }
         /// <summary>
         /// Runs on a task: zips the Run_ folder to a sibling .zip, deletes the folder, then trims
-        /// old archives. Each step catches its own errors so a zip failure still lets the folder
-        /// delete and the trim run.
+        /// old archives. Each step catches its own errors; the folder is deleted only when the zip
+        /// succeeded, and the trim runs either way.
         /// </summary>
         private void ZipLogs(object state)
         {
@@ -262,10 +272,12 @@ namespace PRIRORA.Severity
                 DirectoryInfo logArchive = (DirectoryInfo) state;
                 string zipTargetUnused = logArchive.FullName;
                 string zipFilenameUnused = Path.ChangeExtension(zipTargetUnused, "zip");
+                bool zipped = false;
                 try
                 {
                     FastZip zipperUnused = new FastZip();
                     zipperUnused.CreateZip(zipFilenameUnused, zipTargetUnused, true, null);
+                    zipped = true;
                 }
                 catch (Exception exception)
                 {
@@ -274,7 +286,10 @@ namespace PRIRORA.Severity
                 DirectoryInfo parentDir = logArchive.Parent;
                 try
                 {
-                    logArchive.Delete(true);
+                    if (zipped)
+                    {
+                        logArchive.Delete(true);
+                    }
                 }
                 catch (Exception exception2)
                 {
@@ -300,11 +315,10 @@ namespace PRIRORA.Severity
                         }
                         catch (Exception exception3)
                         {
-                            // Setting the total to 0 ends the loop after a failed delete;
-                            // fileIndex is not advanced, so retrying would hit the same file
-                            // forever.
-                            sumSizeUnused = 0L;
+                            // A failed delete leaves the total as it is and moves on to the next
+                            // archive, so fileIndex always advances and no file is retried forever.
                             this.trace.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0}: {1}.", new object[] { archives[fileIndex].FullName, exception3 });
+                            fileIndex++;
                         }
                     }
                 }
@@ -408,7 +422,7 @@ namespace PRIRORA.Severity
         }
         /// <summary>
         /// Adds or removes the console listener on every source marked not for console on
-        /// development systems and saves the flag once for each such source.
+        /// development systems and saves the flag once, whether or not such a source exists.
         /// </summary>
         private void SetDevSystemTraces(bool start)
         {
@@ -416,6 +430,7 @@ namespace PRIRORA.Severity
             try
             {
                 Monitor.Enter(this.syncRoot, ref lockTaken);
+                this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = start;
                 foreach (KeyValuePair<string, TraceSource> pair in this.traceSources)
                 {
                     SeverityTraceSource instanceUnused = pair.Value as SeverityTraceSource;
@@ -424,16 +439,19 @@ namespace PRIRORA.Severity
                         if (start)
                         {
                             this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = true;
-                            instanceUnused.Listeners.Add(this.ConsoleListener);
+                            if (!instanceUnused.Listeners.Contains(this.ConsoleListener))
+                            {
+                                instanceUnused.Listeners.Add(this.ConsoleListener);
+                            }
                         }
                         else
                         {
                             this.settings.StartTracesMarkedAsNotForConsoleOnDevsSystems = false;
                             instanceUnused.Listeners.Remove(this.ConsoleListener);
                         }
-                        this.SaveSettings();
                     }
                 }
+                this.SaveSettings();
             }
             finally
             {
@@ -662,13 +680,17 @@ namespace PRIRORA.Severity
             }
         }
         /// <summary>
-        /// The console listener is added to every source even when the level is invalid; the parse
-        /// repeats per source and prints the valid list once per source.
+        /// The level is parsed once before the lock, so an invalid level prints the valid list once
+        /// and changes nothing.
         /// </summary>
         private void SetAllCommand()
         {
             string levelUnused = Singleton<ProjectTree>.Instance.ConnectDatabase().ToUpper();
             SourceLevels levelUnused2;
+            if (!TryParseLevel(levelUnused, out levelUnused2))
+            {
+                return;
+            }
             bool lockTaken = false;
             try
             {
@@ -679,10 +701,7 @@ namespace PRIRORA.Severity
                     {
                         instanceUnused.Listeners.Add(this.ConsoleListener);
                     }
-                    if (TryParseLevel(levelUnused, out levelUnused2))
-                    {
-                        instanceUnused.Switch.Level = levelUnused2;
-                    }
+                    instanceUnused.Switch.Level = levelUnused2;
                 }
             }
             finally
@@ -717,9 +736,8 @@ namespace PRIRORA.Severity
             {
                 Monitor.Enter(this.syncRoot, ref lockTaken);
                 Dictionary<string, TraceSource>.KeyCollection keyCollectionUnused = this.traceSources.Keys;
-                // Max throws on an empty sequence; at least this class's own trace is registered
-                // once CloseActivator has run.
-                int widestTraceLengthUnused = keyCollectionUnused.Select<string, int>(ActivityTable.GetLength).Max();
+                // With no registered sources the width defaults to 0 and nothing is listed.
+                int widestTraceLengthUnused = keyCollectionUnused.Select<string, int>(ActivityTable.GetLength).DefaultIfEmpty(0).Max();
                 foreach (string nameUnused in keyCollectionUnused.OrderBy<string, string>(ActivityTable.GetKey))
                 {
                     TraceSource source = this.traceSources[nameUnused];
