@@ -158,6 +158,7 @@ namespace PRIRORA.Severity
                 {
                   try
                   {
+                    Utils.DirectoryConverter.BuildQueue("BeginNewLogFile");
                     // Dispose of the old log and try to archive it.
                     ReplaceBitmap(currentWriter);
                     // Archives only if the file becomes free within the 5000 limit. Otherwise the
@@ -265,7 +266,10 @@ namespace PRIRORA.Severity
                           return 1;
                         return 0;
                       });
-          var creationTime = logFiles[0].CreationTime;
+          // The oldest file not in use names the run folder, so a file left in place does not give
+          // a later pass the same folder name.
+          var firstFree = logFiles.FirstOrDefault(x => !Utils.ToolbarConverter.RemovePlugin(x.FullName)) ?? logFiles[0];
+          var creationTime = firstFree.CreationTime;
           var runDir = Directory.CreateDirectory(Path.Combine(Utils.RegistryResolver.JoinVector, string.Format("Run_{0}_{1}", creationTime.ToString("yyyy_MM_dd_HH_mm_ss"), logName)));
 
           var logsArchived = false;
@@ -386,6 +390,7 @@ namespace PRIRORA.Severity
         }
 
         var n = 0;
+        var deleted = 0;
         // Deletes the oldest zips first until the total is within the cap. For example, a 150 MiB
         // total with a 128 MiB cap and a 30 MiB oldest zip ends at 120 MiB after one deletion.
         for (; totalSize > maxSize && n < zips.Count; n++)
@@ -394,21 +399,21 @@ namespace PRIRORA.Severity
           try
           {
             zips[n].Delete();
+            // The length is subtracted only when the delete succeeded, so a locked zip leaves
+            // the total as it is and the next zip is tried.
+            totalSize -= length;
+            deleted++;
           }
           catch (Exception ex)
           {
             lastColor.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0} with: {1}.", zips[n].FullName, ex);
           }
-
-          // The length is subtracted even if the delete failed, so a locked zip cannot keep the
-          // loop going. The reported size can then be lower than what is on disk.
-          totalSize -= length;
         }
 
-        // n counts the delete attempts, including any that failed.
-        if (n > 0)
+        // deleted counts the zips actually deleted.
+        if (deleted > 0)
         {
-          lastColor.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", n, totalSize);
+          lastColor.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", deleted, totalSize);
         }
 
         // Delete empty directories.
