@@ -262,7 +262,10 @@ namespace PRIRORA.Severity
 						return 0;
 					});
 
-					DateTime firstLogWriteTime = files[0].CreationTime;
+					// The oldest file not in use names the run directory, so a file left in place
+					// does not give a later run the same directory name.
+					FileInfo firstFree = files.FirstOrDefault(file => !PluginAttribute.ChangeCondition(file.FullName)) ?? files[0];
+					DateTime firstLogWriteTime = firstFree.CreationTime;
 					archiver.RunDirectory =
 						Directory.CreateDirectory(Path.Combine(BookmarkDictionary.SortTemplate,
 							string.Format("Run_{0}_{1}", firstLogWriteTime.ToString("yyyy_MM_dd_HH_mm_ss"), logNameStub)));
@@ -400,6 +403,7 @@ namespace PRIRORA.Severity
 				}
 
 				int filesDeleted = 0;
+				int filesRemoved = 0;
 				// The filesDeleted bound stops the loop once every zip has been tried, even if the
 				// total is still over the limit.
 				while (logDirSize > allowedLogDirSize && filesDeleted < zipFiles.Count)
@@ -408,6 +412,10 @@ namespace PRIRORA.Severity
 					try
 					{
 						zipFiles[filesDeleted].Delete();
+						// The size is reduced only when the delete succeeds, so a locked file
+						// leaves the total as it is and the loop moves on to the next file.
+						logDirSize -= thisFileSize;
+						filesRemoved++;
 					}
 					catch (Exception ex)
 					{
@@ -415,16 +423,12 @@ namespace PRIRORA.Severity
 							zipFiles[filesDeleted].FullName, ex);
 					}
 
-					// The size is reduced even when the delete fails. The loop then moves on to
-					// the next file and cannot spin on a locked one, but the logged final size can
-					// understate what is on disk.
-					logDirSize -= thisFileSize;
 					filesDeleted++;
 				}
 
-				if (filesDeleted > 0)
+				if (filesRemoved > 0)
 				{
-					TraceSource.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", filesDeleted,
+					TraceSource.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", filesRemoved,
 						logDirSize);
 				}
 
