@@ -170,6 +170,8 @@ namespace PRIRORA.Severity
                     {
                         try
                         {
+                            Utils.ToolboxList.JoinMemory("BeginNewLogFile");
+
                             CloseLogFile(oldLog);
 
                             if (Utils.ActivatorCollection.PublishProject(oldPath, 5000))
@@ -282,8 +284,10 @@ namespace PRIRORA.Severity
                     // Sort files.
                     files.Sort((first, second) => first.CreationTime < second.CreationTime ? -1 : first.CreationTime > second.CreationTime ? 1 : 0);
 
-                    // Get date and time from first file.
-                    var creationTime          = files[0].CreationTime;
+                    // Get date and time from the first file not in use, so a file left in place
+                    // does not give a later pass the same folder name.
+                    var firstFree             = files.FirstOrDefault(file => !Utils.ActivatorCollection.CleanEditor(file.FullName)) ?? files[0];
+                    var creationTime          = firstFree.CreationTime;
 
                     // Create a unique subfolder in archive directory.
                     var archiveDirectory      = Directory.CreateDirectory(Path.Combine(Utils.StoreSerializer.PrintTextFile, 
