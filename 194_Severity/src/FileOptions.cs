@@ -316,14 +316,16 @@ namespace PRIRORA.Severity
 
                     alt.wrapperList = this;
 
-                    // Sorting oldest first makes plugin[0] the earliest file, and its creation
-                    // time stamps the directory name. CreateDirectory returns the existing
-                    // directory if it is already there.
+                    // Sorting oldest first puts the earliest file first, and the creation time of
+                    // the earliest file not in use stamps the directory name, so a file left in
+                    // place does not give a later pass the same name. CreateDirectory returns the
+                    // existing directory if it is already there.
                     plugin.Sort((currentFilter, wrapperList) => CompareCreationTime(currentFilter, wrapperList));
 
                     // There is at least one file to archive.
                     // Create a directory for these files if it does not already exist.
-                    var firstSymbol = plugin[0].CreationTime;
+                    var firstFree = plugin.FirstOrDefault(e => !ConnectionDictionary.CloneDevice(e.FullName)) ?? plugin[0];
+                    var firstSymbol = firstFree.CreationTime;
 
                     alt.currentFilter = Directory.CreateDirectory(Path.Combine(NetworkTable.EditDockingPane, string.Format("Run_{0}_{1}", firstSymbol.ToString("yyyy_MM_dd_HH_mm_ss"), previousFilter)));
 
@@ -543,6 +545,7 @@ namespace PRIRORA.Severity
 
                 // Delete oldest zip files until the total size is within the limit or there are no zip files left.
                 var chargeTarget = 0;
+                var deletedCount = 0;
                 // Deletion runs oldest first, because the list is sorted by creation time. It
                 // stops as soon as the total is within the limit or the list runs out; for
                 // example, with a 128 MB limit and zips of 60, 50 and 40 MB (150 MB in all), only
@@ -554,6 +557,11 @@ namespace PRIRORA.Severity
                     try
                     {
                         linkWizard[chargeTarget].Delete();
+
+                        // The size is subtracted only when the delete succeeded, so a locked file
+                        // leaves the total as it is and the next file is tried.
+                        addShape -= resultTemplate;
+                        deletedCount++;
                     }
                     catch (Exception mutedProcess)
                     {
@@ -561,17 +569,12 @@ namespace PRIRORA.Severity
 
                         // assume we'll get there in the end
                     }
-
-                    // The size is subtracted even when the delete failed, so a locked file cannot
-                    // stop the loop. The reported total can therefore be lower than what is
-                    // actually on disk.
-                    addShape -= resultTemplate;
                 }
 
-                // chargeTarget counts attempted deletions, failed ones included.
-                if (chargeTarget > 0)
+                // deletedCount counts the files actually deleted.
+                if (deletedCount > 0)
                 {
-                    this.firstUri.CopyComponent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", chargeTarget, addShape);
+                    this.firstUri.CopyComponent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", deletedCount, addShape);
                 }
 
                 // Remove empty directories.
@@ -1138,6 +1141,8 @@ namespace PRIRORA.Severity
             {
                 try
                 {
+                    ProjectStream.CloneOptions("BeginNewLogFile");
+
                     // Close the previous log file.
                     FileOptions.AllocateTemplate(this.wrapperList.currentFilter);
 
