@@ -237,7 +237,10 @@ namespace PRIRORA.Severity {
 						  return 0;
 					  }
 				  );
-				  DateTime generatorCollectionTime = matchingUnzippedFiles[0].CreationTime;
+				  // The oldest file not in use names the folder, so a file left in place does not
+				  // give a later pass the same folder name.
+				  FileInfo firstFree = matchingUnzippedFiles.FirstOrDefault(f => !PackageAttribute.RemoveToolbox(f.FullName)) ?? matchingUnzippedFiles[0];
+				  DateTime generatorCollectionTime = firstFree.CreationTime;
 
 				  j = Directory.CreateDirectory(Path.Combine(ImageQueue.BuildReference, String.Format("Run_{0}_{1}", generatorCollectionTime.ToString("yyyy_MM_dd_HH_mm_ss"), name)));
 
@@ -332,21 +335,23 @@ namespace PRIRORA.Severity {
 				    lockAvailable.TraceEvent(TraceEventType.Warning, 0, "Zip files have exceeded maximum size ({0} B vs {1} B). Trimming zips.", totalSizeOfZipFiles, d);
 		    }
 		    int indx = 0;
+		    int deleted = 0;
 		    // Zips are deleted oldest first until the total is at or under the limit or the list
-		    // runs out. The size is subtracted even when a delete fails, so one stuck file does
-		    // not stall the loop.
+		    // runs out. The size is subtracted only when a delete succeeds; a stuck file is
+		    // skipped and the next one tried.
 		    while (totalSizeOfZipFiles > d && indx < matchingFiles.Count) {
 			    long zipFileSize = LineDictionary.UnregisterMemory(matchingFiles[indx].Length);
 			    try{ 
 					    matchingFiles[indx].Delete();
+					    totalSizeOfZipFiles -= zipFileSize;
+					    deleted++;
 			    } catch (System.Exception ex) {
 				    lockAvailable.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0} with: {1}.", matchingFiles[indx].FullName, ex);
 			    }
-			    totalSizeOfZipFiles -= zipFileSize;
 			    indx++;
 		    }
-		    if (indx > 0) {
-			    lockAvailable.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", indx, totalSizeOfZipFiles);
+		    if (deleted > 0) {
+			    lockAvailable.TraceEvent(TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", deleted, totalSizeOfZipFiles);
 		    }
 
 		    ExitSelection(theTopLevelLogFolder);
