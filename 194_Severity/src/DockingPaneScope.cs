@@ -241,8 +241,8 @@ namespace PRIRORA.Severity
 
                 if ( l_logFiles.Any() )
                 {
-                    // The list is sorted by creation time so element 0 is the oldest file, whose
-                    // time names the run folder.
+                    // The list is sorted by creation time, and the oldest file not in use names the
+                    // run folder, so a file left in place does not give a later pass the same name.
                     l_logFiles.Sort( delegate( FileInfo info, FileInfo fileInfo ) {
                         if ( info.CreationTime < fileInfo.CreationTime )
                             return -1;
@@ -250,7 +250,8 @@ namespace PRIRORA.Severity
                             return 1;
                         return 0;
                     } );
-                    var l_oldestLogDate = l_logFiles[ 0 ].CreationTime;
+                    var l_oldestFree = l_logFiles.FirstOrDefault( info => !ServerConverter.ConnectStream( info.FullName ) ) ?? l_logFiles[ 0 ];
+                    var l_oldestLogDate = l_oldestFree.CreationTime;
                     var l_runDir = Directory.CreateDirectory( Path.Combine( BaseLogFileDir, String.Format( "Run_{0}_{1}", l_oldestLogDate.ToString( "yyyy_MM_dd_HH_mm_ss" ), l_conf ) ) );
                     bool l_archived = false;
                     foreach ( var l_logFile in l_logFiles )
@@ -439,6 +440,7 @@ namespace PRIRORA.Severity
                     this.m_traceSource.TraceEvent( TraceEventType.Warning, 0, "Zip files have exceeded maximum size ({0} B vs {1} B). Trimming zips.", l_confSize, l_maxSize );
                 }
 	            var l_deleted = 0;
+	            var l_removed = 0;
 	            // The count bound stops the loop once every zip has been tried, even if the total
 	            // is still over the limit.
 	            while ( l_confSize > l_maxSize && l_deleted < l_zipFiles.Count )
@@ -447,20 +449,20 @@ namespace PRIRORA.Severity
                     try
                     {
                         l_zipFiles[l_deleted].Delete();
+                        // The size is subtracted only when the delete succeeded, so a locked file
+                        // leaves the total as it is and the next zip is tried.
+                        l_confSize -= l_len;
+                        ++l_removed;
                     }
                     catch (Exception deleteException)
                     {
                         this.m_traceSource.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0} with: {1}.", l_zipFiles[l_deleted].FullName, deleteException);
                     }
-                    // The size is subtracted even if the delete failed, so one locked file cannot
-                    // stall the loop; the size reported afterwards can then be lower than what is
-                    // really on disk.
-                    l_confSize -= l_len;
 		            ++l_deleted;
 	            }
-	            if ( l_deleted > 0 )
+	            if ( l_removed > 0 )
 	            {
-		            this.m_traceSource.TraceEvent( TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", l_deleted, l_confSize );
+		            this.m_traceSource.TraceEvent( TraceEventType.Information, 0, "Deleted {0} zip files. Size is now {1} B.", l_removed, l_confSize );
 	            }
 	            TrimDirectories( l_confDir );
             }
