@@ -172,10 +172,12 @@ namespace PRIRORA.TalbeVik
                 {
                     // Get the creation datetime of the oldest file
                     aFiles.Sort(delegate (FileInfo fi1, FileInfo fi2) { if (fi1.CreationTime < fi2.CreationTime) { return -1; } if (fi1.CreationTime > fi2.CreationTime) { return 1; } return 0; });
-                    // The oldest file's creation time names the run folder, e.g. 2020-03-04
-                    // 05:06:07 gives "Run_2020_03_04_05_06_07_<type>". Dump files are added after
+                    // The creation time of the oldest file not in use names the run folder, e.g.
+                    // 2020-03-04 05:06:07 gives "Run_2020_03_04_05_06_07_<type>", so a file left in
+                    // place does not give a later pass the same name. Dump files are added after
                     // this, so they never affect the name.
-                    DateTime dtOldest = aFiles[0].CreationTime;
+                    FileInfo fiOldestFree = aFiles.FirstOrDefault(fi => !IsFileLocked(fi.FullName)) ?? aFiles[0];
+                    DateTime dtOldest = fiOldestFree.CreationTime;
 
                     // Get a list of all DMP files
                     IEnumerable<FileInfo> dmpFiles = dirIOperate.EnumerateFiles("*.dmp");
@@ -371,6 +373,7 @@ namespace PRIRORA.TalbeVik
 
                 // If the use of space says we should delete some zip files, then go with a delete.
                 int i = 0;
+                int deleted = 0;
                 // Deletes oldest first until the total fits. E.g. zips of 40, 30, 50 MB with a 70
                 // MB budget: 120 > 70, delete 40, leaving 80; 80 > 70, delete 30, leaving 50.
                 for (; totalLengthBytes > maxArchivedLogFileSizeBytes && i < aFiles.Count; i++)
@@ -380,20 +383,20 @@ namespace PRIRORA.TalbeVik
                     {
                         SeverityTraceSource.TraceEvent(TraceEventType.Information, 0, "Deleting file {0}", aFiles[i].FullName);
                         aFiles[i].Delete();
+                        // The size is subtracted only when the delete succeeded; a file that could
+                        // not be deleted is skipped and the next one tried.
+                        totalLengthBytes -= length;
+                        deleted++;
                     }
                     catch (Exception e)
                     {
                         SeverityTraceSource.TraceEvent(TraceEventType.Error, 0, "Cannot delete file {0} with: {1}.", aFiles[i].FullName, e);
                     }
-
-                    // The size is subtracted even when the delete failed, so the loop cannot run
-                    // forever, but the reported total may be below the real one.
-                    totalLengthBytes -= length;
                 }
 
-                if (i > 0)
+                if (deleted > 0)
                 {
-                    SeverityTraceSource.TraceEvent(TraceEventType.Information, 0, "Deleted {0} files. Size is now {1} B.", i, totalLengthBytes);
+                    SeverityTraceSource.TraceEvent(TraceEventType.Information, 0, "Deleted {0} files. Size is now {1} B.", deleted, totalLengthBytes);
                 }
 
                 // Run folders emptied by the zip step or the deletes are cleaned up here.
