@@ -266,6 +266,46 @@ namespace PRIRORA.Tests.Severity
         }
 
         [Fact]
+        public void ALogFileThatAlreadyExistsIsWrittenAfterItsOldLines()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "SeverityTests_existing_" + Guid.NewGuid().ToString("N") + ".log");
+            try
+            {
+                File.WriteAllText(path, "an earlier line that is longer than the new one\n");
+
+                var listener = new VectorEditor(path);
+                listener.WriteLine("new line");
+                listener.Close();
+
+                Assert.Equal("an earlier line that is longer than the new one\nnew line" + Environment.NewLine, SeveritySetup.Read(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void BeginNewBeforeTheLogIsSetUpOpensNoFile()
+        {
+            string oldName = SeveritySetter.LogName;
+            string name = "NotStarted" + Guid.NewGuid().ToString("N");
+            var notStarted = new SeveritySetter();
+            try
+            {
+                SeveritySetter.LogName = name;
+
+                notStarted.ResetLog();
+
+                Assert.Empty(Directory.GetFiles(setup.CurrentDir, name + "*"));
+            }
+            finally
+            {
+                SeveritySetter.LogName = oldName;
+            }
+        }
+
+        [Fact]
         public void LogTimesKeepTheirColonsWhateverTheCultureSeparator()
         {
             CultureInfo old = Thread.CurrentThread.CurrentCulture;
