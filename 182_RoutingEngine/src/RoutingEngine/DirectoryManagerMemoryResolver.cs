@@ -33,15 +33,15 @@ namespace PRIRORA.RoutingEngine
 			syncLock.EnterWriteLock();
 			try
 			{
-				// The key is added before the address is checked, so a duplicate address throws
-				// after the key is already in the map.
+				// The address is checked before the key is added, so a duplicate address throws
+				// with both maps unchanged.
 				if(domainsByKey.ContainsKey(key))
 					throw new ArgumentException(string.Format("Key {0} is already present in collection", key), "key");
-				domainsByKey.Add(key, domain);
 
 				if(keysByAddress.ContainsKey(domain.Address))
 					throw new ArgumentException(string.Format("Key {0} is already present in collection", domain.Address),
 					                            "domain");
+				domainsByKey.Add(key, domain);
 				keysByAddress.Add(domain.Address, key);
 				return true;
 			}
