@@ -61,14 +61,14 @@ namespace PRIRORA.RoutingEngine
                     throw new ArgumentException(string.Format("Key {0} is already present in collection", key), nameof(key));
                 }
 
-                // The id is added before the address is checked, so a duplicate address throws
-                // with the id left in domainsById and no matching address entry.
-                domainsById.Add(key, domain);
+                // The address is checked before the id is added, so a duplicate address throws
+                // with both maps unchanged.
                 if (idsByAddress.ContainsKey(domain.Address))
                 {
                     throw new ArgumentException(string.Format("Key {0} is already present in collection", domain.Address), nameof(domain));
                 }
 
+                domainsById.Add(key, domain);
                 idsByAddress.Add(domain.Address, key);
                 // Never returns false; duplicates throw instead.
                 return true;
