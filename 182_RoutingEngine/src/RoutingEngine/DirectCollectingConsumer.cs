@@ -49,12 +49,11 @@ namespace PRIRORA.RoutingEngine {
           throw new ArgumentException($"Key {key} is already present in collection", nameof(key));
         }
 
-        this.domainsByTag.Add(key, domain);
-
         if (tagsByAddress.ContainsKey(domain.Address)) {
           throw new ArgumentException($"Key {domain.Address} is already present in collection", nameof(domain));
         }
 
+        this.domainsByTag.Add(key, domain);
         tagsByAddress.Add(domain.Address, key);
         return true;
       } finally {
