@@ -51,13 +51,12 @@ namespace PRIRORA.RoutingEngine
                     throw new ArgumentException(string.Format("Key {0} is already present in collection", key), nameof(key));
                 }
 
-                _keyLookupToDomain.Add(key, domain);
-
                 if (_domainAddressLookupToKey.ContainsKey(domain.Address))
                 {
                     throw new ArgumentException(string.Format("Key {0} is already present in collection", domain.Address), nameof(domain));
                 }
 
+                _keyLookupToDomain.Add(key, domain);
                 _domainAddressLookupToKey.Add(domain.Address, key);
                 return true;
             }
