@@ -570,14 +570,13 @@ namespace PRIRORA.RoutingEngine
 					throw new ArgumentException(string.Format("Key {0} is already present in collection", key), "key");
 				}
 
-				// The key is added before the address is checked, so if the address is a duplicate
-				// the exception leaves the key in the first map without its reverse entry.
-				_mapIntegerToDomain.Add(key, value);
-
+				// The address is checked before the key is added, so a duplicate address throws
+				// with both maps unchanged.
 				if (_mapAddressToInt.ContainsKey(value.Address))
 				{
 					throw new ArgumentException(string.Format("Key {0} is already present in collection", value.Address), "domain");
 				}
+				_mapIntegerToDomain.Add(key, value);
 				_mapAddressToInt.Add(value.Address, key);
 				return true;
 			}
