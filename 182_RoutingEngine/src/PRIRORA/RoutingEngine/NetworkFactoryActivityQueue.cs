@@ -42,13 +42,12 @@ internal sealed class NetworkFactoryActivityQueue<T0>
             if (this.currentKeywords.ContainsKey(queryHeader))
                 throw new ArgumentException($"Key {queryHeader} is already present in collection", "key");
 
-            // If the address check below throws, this key is already added with no reverse entry,
-            // and the two maps disagree.
-            this.currentKeywords.Add(queryHeader, currentKeywords);
-
+            // The address is checked before the key is added, so a duplicate address throws with
+            // both maps unchanged.
             if (firstUserData.ContainsKey(currentKeywords.Address))
                 throw new ArgumentException($"Key {currentKeywords.Address} is already present in collection", "domain");
 
+            this.currentKeywords.Add(queryHeader, currentKeywords);
             firstUserData.Add(currentKeywords.Address, queryHeader);
             return true;
         }
