@@ -101,9 +101,9 @@ namespace PRIRORA {
 
                             var results = mRoutingContext.RoutingServer.MakeRoutes( routesSpecifier );
                             var sb = new System.Text.StringBuilder();
-                            // Each result is appended with no separator between them.
+                            // Each result is appended separated by commas.
                             foreach( var res in results ) {
-                                sb.Append( res );
+                                sb.Append( sb.Length > 0 ? ", " : "" ).Append( res );
                             }
                             Console.WriteLine( " Make route between {0} and {1}; returned: {2}",
                                               source,
