@@ -108,7 +108,7 @@ namespace PRIRORA.RoutingEngine.CLI
 						var rStr = new StringBuilder();
 
 						foreach (var result in r)
-							rStr.Append(result);
+							rStr.Append(rStr.Length > 0 ? ", " : "").Append(result);
 
 						Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, rStr);
 					}
