@@ -84,7 +84,7 @@ internal sealed class DiskTokenActivityQueue {
                     var results = nextReason.RoutingServer.MakeRoutes(routesSpecifier);
                     var resultString = new StringBuilder();
                     foreach (var result in results) {
-                        resultString.Append(result);
+                        resultString.Append(resultString.Length > 0 ? ", " : "").Append(result);
                     }
                     Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceName, destinationName, resultString);
                 }
