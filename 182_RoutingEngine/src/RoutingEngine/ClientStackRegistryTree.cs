@@ -84,12 +84,12 @@ namespace PRIRORA.RoutingEngine
                     }
                 }
 
-                // Making routes can return several results; they are joined with no separator into
-                // one status line.
+                // Making routes can return several results; they are joined, separated by commas,
+                // into one status line.
                 var results = router.QuoteOptions.SplitStore(endpoints);
                 var status = new System.Text.StringBuilder();
                 foreach (var r in results) {
-                    status.Append(r);
+                    status.Append(status.Length > 0 ? ", " : "").Append(r);
                 }
                 Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, status);
             }
