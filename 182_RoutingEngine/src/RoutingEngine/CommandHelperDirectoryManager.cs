@@ -150,10 +150,10 @@ namespace PRIRORA.RoutingEngine
 
                                 Result[] results = router.RoutingServer.MakeRoutes(specifier);
                                 StringBuilder builder = new StringBuilder();
-                                // The results are joined with no separator between them.
+                                // The results are joined, separated by commas.
                                 foreach (Result result in results)
                                 {
-                                    builder.Append(result);
+                                    builder.Append(builder.Length > 0 ? ", " : "").Append(result);
                                 }
 
                                 Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceName,
