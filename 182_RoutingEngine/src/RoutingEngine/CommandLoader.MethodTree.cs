@@ -146,13 +146,12 @@ namespace PRIRORA.RoutingEngine
 							return;
 						}
 					}
-					// One result per route is appended without separators, so the output shows
-					// them run together.
+					// One result per route is appended, separated by commas.
 					Result[] intReses = context.RoutingServer.MakeRoutes(specifier);
 					var sb = new StringBuilder();
 					foreach (var ir in intReses)
 					{
-						sb.Append(ir);
+						sb.Append(sb.Length > 0 ? ", " : "").Append(ir);
 					}
 					Console.WriteLine(" Make route between {0} and {1}; returned: {2}",
 									  src, dst, sb);
