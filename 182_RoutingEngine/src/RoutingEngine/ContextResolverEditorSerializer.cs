@@ -178,13 +178,13 @@ namespace PRIRORA.RoutingEngine
                     }
                        
 
-                    // One result per route made; they are concatenated with no separator for the
-                    // printed line.
+                    // One result per route made; they are separated by commas for the printed
+                    // line.
                     Result[] results = router.RoutingServer.MakeRoutes(routeSpecifier);
                     var resultString = new StringBuilder();
                     foreach(var r in results)
                     {
-                        resultString.Append(r);
+                        resultString.Append(resultString.Length > 0 ? ", " : "").Append(r);
                     }
 
                     Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceIndex, destinationIndex, resultString);
