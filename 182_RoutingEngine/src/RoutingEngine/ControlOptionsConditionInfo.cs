@@ -101,14 +101,14 @@ namespace PRIRORA.RoutingEngine
 					}
 				}
 
-				// Each element is one result from MakeRoutes. They are joined below with no
-				// separator, so several results print as one run of text.
+				// Each element is one result from MakeRoutes. They are joined below, separated by
+				// commas.
 				Result[] lMakeRoutesResults = m_RoutingContext.RoutingServer.MakeRoutes(lAddressedRoutesSpecifier);
 
 				StringBuilder lResultsAsString = new StringBuilder();
 
 				foreach (Result lMakeRoutesResult in lMakeRoutesResults)
-					lResultsAsString.Append(lMakeRoutesResult);
+					lResultsAsString.Append(lResultsAsString.Length > 0 ? ", " : "").Append(lMakeRoutesResult);
 
 				Console.WriteLine(" Make route between {0} and {1}; returned: {2}", lSourceName, lDestinationName, lResultsAsString);
 			}
