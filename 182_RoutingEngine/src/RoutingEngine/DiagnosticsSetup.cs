@@ -303,13 +303,13 @@ namespace PRIRORA.RoutingEngine
                     }
                 }
 
-                // There is one result per route attempted. They are concatenated with no
-                // separator, so for example Ok and Ok print as "OkOk".
+                // There is one result per route attempted. They are separated by commas, so for
+                // example Ok and Ok print as "Ok, Ok".
                 Result[] results = context.RoutingServer.MakeRoutes(specifier);
 
                 StringBuilder outgoing = new StringBuilder();
                 foreach (Result r in results)
-                    outgoing.Append(r);
+                    outgoing.Append(outgoing.Length > 0 ? ", " : "").Append(r);
 
                 Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, outgoing);
             }
