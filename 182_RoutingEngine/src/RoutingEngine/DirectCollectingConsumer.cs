@@ -327,7 +327,7 @@ namespace PRIRORA.RoutingEngine {
             var results = this.owner.router.RoutingServer.MakeRoutes(specifier);
             var resultText = new StringBuilder();
             foreach (var routeResult in results) {
-              resultText.Append(routeResult);
+              resultText.Append(resultText.Length > 0 ? ", " : "").Append(routeResult);
             }
 
             Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, resultText);
