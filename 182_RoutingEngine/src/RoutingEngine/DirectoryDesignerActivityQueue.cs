@@ -180,11 +180,10 @@ namespace PRIRORA.RoutingEngine
 						var makeResults = Owner.router.RoutingServer.MakeRoutes(routesSpecifier);
 
 						var res = new System.Text.StringBuilder();
-						// The results are joined with no separator, so several results print as
-						// one run of text.
+						// The results are joined, separated by commas.
 						foreach (var val in makeResults)
 						{
-							res.Append(val);
+							res.Append(res.Length > 0 ? ", " : "").Append(val);
 						}
 
 						/* Report */
