@@ -86,10 +86,10 @@ namespace PRIRORA.RoutingEngine
         var results = _context.RoutingServer.MakeRoutes(spec);
         var builder = new StringBuilder();
 
-        // Results are joined with no separator, so several results print run together on one line.
+        // Results are joined, separated by commas, on one line.
         foreach (var result in results)
         {
-          builder.Append(result);
+          builder.Append(builder.Length > 0 ? ", " : "").Append(result);
         }
 
         Console.WriteLine(@" Make route between {0} and {1}; returned: {2}", sourceName, destinationName, builder);
