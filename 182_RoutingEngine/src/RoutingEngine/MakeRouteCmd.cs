@@ -122,11 +122,10 @@ namespace PRIRORA.RoutingEngine
 
                 var resultsBuilder = new StringBuilder();
 
-                // The results are appended with no separator, so the output line shows them run
-                // together.
+                // The results are appended separated by commas.
                 foreach (var result in results)
                 {
-                    resultsBuilder.Append(result);
+                    resultsBuilder.Append(resultsBuilder.Length > 0 ? ", " : "").Append(result);
                 }
 
                 Console.WriteLine(" Make route between {0} and {1}; returned: {2}",
