@@ -105,9 +105,9 @@ namespace PRIRORA.RoutingEngine
                 ThreadManager.AddAndSetDebugName("Make Routes from Terminal");
                 var routeResults = router.RoutingServer.MakeRoutes(routes);
                 var displayText = new StringBuilder();
-                // Per-route results are appended with no separator between them.
+                // Per-route results are appended separated by commas.
                 foreach (var result in routeResults)
-                    displayText.Append(result);
+                    displayText.Append(displayText.Length > 0 ? ", " : "").Append(result);
                 Console.WriteLine(" Make route between {0} and {1}; returned: {2}",
                     sourceName, destinationName,
                     displayText);
