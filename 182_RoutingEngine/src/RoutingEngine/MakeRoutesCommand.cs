@@ -154,9 +154,9 @@ namespace PRIRORA.RoutingEngine
 								Result[] resultsArray = routingContext.RoutingServer.MakeRoutes( addressedRsp );
 
 								var sb = new StringBuilder();
-								// Results are appended with no separator between them.
+								// Results are appended separated by commas.
 								foreach( Result result in resultsArray )
-									sb.Append( result );
+									sb.Append( sb.Length > 0 ? ", " : "" ).Append( result );
 
 								Console.WriteLine(
 									" Make route between {0} and {1}; returned: {2}",
