@@ -139,9 +139,8 @@ namespace PRIRORA.RoutingEngine
 					var text = new System.Text.StringBuilder();
 					foreach (Result result in results)
 					{
-						// Results are appended with no separator, so two results print run
-						// together on one line.
-						text.Append(result);
+						// Results are appended separated by commas on one line.
+						text.Append(text.Length > 0 ? ", " : "").Append(result);
 					}
 
 					Console.WriteLine(" Make route between {0} and {1}; returned: {2}",
