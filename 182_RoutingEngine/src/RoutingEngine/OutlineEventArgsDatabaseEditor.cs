@@ -110,8 +110,8 @@ namespace PRIRORA.RoutingEngine
         StringBuilder builder = new StringBuilder();
         foreach (Result result in results)
         {
-          // Results are appended with no separator between them.
-          builder.Append(result);
+          // Results are appended separated by commas.
+          builder.Append(builder.Length > 0 ? ", " : "").Append(result);
         }
 
         Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, builder);
