@@ -83,13 +83,13 @@ namespace PRIRORA.RoutingEngine
                   return;
                }
             }
-            // One result per route made; they are joined with no separator, so "Ok" twice prints
-            // "OkOk".
+            // One result per route made; they are separated by commas, so "Ok" twice prints
+            // "Ok, Ok".
             Result[] results = router.QuoteReference.QuoteReference(request);
             StringBuilder builder = new StringBuilder();
 
             foreach (Result r in results)
-               builder.Append(r);
+               builder.Append(builder.Length > 0 ? ", " : "").Append(r);
             Console.WriteLine(" Make route between {0} and {1}; returned: {2}", source, destination, builder);
          }
          catch (Exception ex)
