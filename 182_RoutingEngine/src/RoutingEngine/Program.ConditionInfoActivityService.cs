@@ -108,7 +108,7 @@ namespace PRIRORA.RoutingEngine
         var report = new StringBuilder();
         foreach (var result in results)
         {
-          report.Append(result);
+          report.Append(report.Length > 0 ? ", " : "").Append(result);
         }
 
         Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceDomain, destinationDomain, report);
