@@ -93,9 +93,8 @@ namespace PRIRORA.RoutingEngine {
                     ThreadManager.AddAndSetDebugName("Make Routes from Terminal");
                     var fromTerminal = Owner.router.RoutingServer.MakeRoutes(Specifier);
                     var sb = new StringBuilder();
-                    // Every result of MakeRoutes is concatenated with no separator, e.g. two
-                    // results print back to back.
-                    foreach (var item in fromTerminal) sb.Append(item);
+                    // Every result of MakeRoutes is appended, separated by commas.
+                    foreach (var item in fromTerminal) sb.Append(sb.Length > 0 ? ", " : "").Append(item);
                     Console.WriteLine(" Make route between {0} and {1}; returned: {2}", Source, Destination, sb);
                 }
                 catch (Exception ex) {
