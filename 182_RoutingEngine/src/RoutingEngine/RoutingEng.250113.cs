@@ -610,11 +610,11 @@ namespace PRIRORA.RoutingEngine
 
                             Result[] results = router.RoutingServer.MakeRoutes(routes);
                             StringBuilder summary = new StringBuilder();
-                            // The results are appended with no separator, one for each route made
+                            // The results are appended separated by commas, one for each route made
                             // from the specifier.
                             foreach (Result item in results)
                             {
-                                summary.Append(item);
+                                summary.Append(summary.Length > 0 ? ", " : "").Append(item);
                             }
                             Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceText, destinationText, summary);
                         }
