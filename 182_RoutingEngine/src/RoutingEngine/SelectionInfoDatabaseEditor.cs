@@ -108,7 +108,7 @@ namespace PRIRORA.RoutingEngine {
               var sb = new StringBuilder();
               // Every result returned for this index is joined into one output line.
               foreach (var result in resMakeRoutes) {
-                sb.Append(result);
+                sb.Append(sb.Length > 0 ? ", " : "").Append(result);
               }
 
               Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sources, dests,
