@@ -83,7 +83,7 @@ internal sealed class SelectionLayoutDirectoryManager
                         var value = router.RoutingServer.MakeRoutes(roles);
 
                         var resultsList = new StringBuilder();
-                        foreach (var routeResult in value) resultsList.Append(routeResult);
+                        foreach (var routeResult in value) resultsList.Append(resultsList.Length > 0 ? ", " : "").Append(routeResult);
                         Console.WriteLine(" Make route between {0} and {1}; returned: {2}", sourceString, destinationString, resultsList);
                      }
                      catch (Exception ex) { Console.WriteLine(" Make Routes from Terminal: {0}", ex); }
