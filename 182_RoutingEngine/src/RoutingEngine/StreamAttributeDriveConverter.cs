@@ -178,7 +178,7 @@ namespace PRIRORA.RoutingEngine
                             Result[] results = router.RoutingServer.MakeRoutes(routesSpecifier);
                             StringBuilder resultNames = new StringBuilder();
                             foreach (var r in results) {
-                                resultNames.Append(r);
+                                resultNames.Append(resultNames.Length > 0 ? ", " : "").Append(r);
                             }
 
                             Console.WriteLine(
