@@ -109,7 +109,7 @@ namespace PRIRORA.RoutingEngine
 			// Terminals are matched by host ID alone, so all subhosts, slots and IO ports of the
 			// host are included.
 			var hostStreamers = terminalStreamers.Where(cmdActivityQueue.FindStore).ToArray();
-			var numHostStreamers = hostStreamers.Length;
+			var numHostStreamers = hostStreamers.Sum(pair => pair.Value.Count);
 			if (numHostStreamers == 0)
 			{
 				Console.WriteLine($"No signal streamers associated with any terminals of {host}.");
