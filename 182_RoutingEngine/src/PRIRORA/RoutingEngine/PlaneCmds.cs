@@ -116,7 +116,7 @@ namespace PRIRORA.RoutingEngine
           .Where(kvp => kvp.Key.HostID == hostId)
           .ToArray();
 
-      int numTerminalsStreamers = streamersByTerminalsOfHost.Length;
+      int numTerminalsStreamers = streamersByTerminalsOfHost.Sum(kvp => kvp.Value.Count);
       if (numTerminalsStreamers == 0)
       {
         Console.WriteLine("No signal streamers associated with any terminals of {0}.",
