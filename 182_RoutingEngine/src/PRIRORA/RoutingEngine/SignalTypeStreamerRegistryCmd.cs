@@ -128,7 +128,7 @@ namespace PRIRORA.RoutingEngine
                 .Where(kvp => kvp.Key.HostID == hostId)
                 .ToArray();
 
-            var count = terminalStreamers.Length;
+            var count = terminalStreamers.Sum(kvp => kvp.Value.Count);
             if (count == 0)
             {
                 Console.WriteLine("No signal streamers associated with any terminals of {0}.", hostName);
