@@ -142,7 +142,7 @@ namespace PRIRORA.RoutingEngine {
                 .Where((log) => log.Key.HostID == queried.hostID)
                 .ToArray();
 
-            int numConnStreamers = externalStreamers.Length;
+            int numConnStreamers = externalStreamers.Sum(log => log.Value.Count);
 
             // Don't bother printing info if there are no external streamers
             if (numConnStreamers == 0) {
@@ -151,8 +151,8 @@ namespace PRIRORA.RoutingEngine {
             } //< if
 
             Console.WriteLine("Signal streamers at terminals of {0} ({1} in total):", hostDomain, numConnStreamers);
-            // The count above is the number of terminals, not streamers; for example, two
-            // terminals with three streamers each report 2.
+            // The count above is the number of streamers, not terminals; for example, two
+            // terminals with three streamers each report 6.
             foreach (var streamers in externalStreamers) {
                 string terminalStr = streamers.Key.ToDecoratedString(nextMessage.NetManager, DecoratedStringFlags.Default);
                 Console.WriteLine($"At terminal {terminalStr}:");
