@@ -101,7 +101,7 @@ namespace PRIRORA.RoutingEngine
 				Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
 				return;
 			}
-			Console.WriteLine("Signal streamers at terminals of {0} ({1} in total):", domainName, terminalStreamers.Length);
+			Console.WriteLine("Signal streamers at terminals of {0} ({1} in total):", domainName, System.Linq.Enumerable.Sum(terminalStreamers, pair => pair.Value.Count));
 			foreach (KeyValuePair<Terminal, HashSet<IStreamsSignalTypes>> keyValuePair in terminalStreamers)
 			{
 				string arg = keyValuePair.Key.ToDecoratedString(DecoratedStringFlags.TerminalID);
