@@ -128,7 +128,7 @@ namespace PRIRORA.RoutingEngine
             // Materialised once so the count in the heading and the loop below see the same
             // entries.
             var streamersPerTerminal = registry.SignalStreamersByTerminal.Where(context.Matches).ToArray();
-            var count = streamersPerTerminal.Length;
+            var count = streamersPerTerminal.Sum(pair => pair.Value.Count);
             if (count == 0)
             {
                 Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
