@@ -109,7 +109,7 @@ namespace PRIRORA.RoutingEngine
 
             KeyValuePair<Terminal, HashSet<IStreamsSignalTypes>>[] terminalStreamers =
                 registry.SignalStreamersByTerminal.Where(x => x.Key.HostID == hostID).ToArray();
-            int terminalCount = terminalStreamers.Length;
+            int terminalCount = terminalStreamers.Sum(x => x.Value.Count);
             if (terminalCount == 0)
             {
                 Console.WriteLine("No signal streamers associated with any terminals of {0}.", hostName);
