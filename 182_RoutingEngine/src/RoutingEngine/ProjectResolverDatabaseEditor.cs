@@ -107,10 +107,10 @@ namespace PRIRORA.RoutingEngine
                 Console.WriteLine(Table.Tabulate(streamers, false));
             }
 
-            // Materialised once so the count printed in the header matches the terminals listed
+            // Materialised once so the count printed in the header matches the streamers listed
             // below it.
             var byTerminal = registry.SignalStreamersByTerminal.Where(p => p.Key.HostID == hostId).ToArray();
-            var terminalsForHost = byTerminal.Length;
+            var terminalsForHost = byTerminal.Sum(p => p.Value.Count);
 
             // Returning here only skips the terminal section; the internal section has already
             // been printed.
