@@ -106,7 +106,7 @@ namespace PRIRORA.RoutingEngine
       var terminalStreamers = streamerRegistry.SignalStreamersByTerminal.Where(kvp => { return kvp.Key.HostID == targetHost; })
         .ToArray();
 
-      int numTerminalStreamers = terminalStreamers.Length;
+      int numTerminalStreamers = terminalStreamers.Sum(kvp => kvp.Value.Count);
       if (numTerminalStreamers == 0)
       {
         Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
