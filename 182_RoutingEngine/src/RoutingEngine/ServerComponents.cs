@@ -490,9 +490,9 @@ namespace PRIRORA.RoutingEngine
             // to the host.
             KeyValuePair<Terminal, HashSet<IStreamsSignalTypes>>[] hostTerminals = streamersByTerminal.Where(pair => pair.Key.HostID == hostId)
                 .ToArray();
-            // The count is the number of terminals that have streamers, not the number of
-            // streamers.
-            int count = hostTerminals.Length;
+            // The count is the number of streamers at all terminals of the host, not the number
+            // of terminals.
+            int count = hostTerminals.Sum(pair => pair.Value.Count);
 
             if (count == 0)
             {
