@@ -256,7 +256,7 @@ namespace PRIRORA.RoutingEngine
 			KeyValuePair<Terminal, HashSet<SolutionOptionsRegistryTree>>[] terminalStreamers =
 				terminalData.Where(q => q.Key.HostID == hostID).ToArray();
 
-			int count = terminalStreamers.Length;
+			int count = terminalStreamers.Sum(q => q.Value.Count);
 			if(count == 0)
 			{
 				Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
