@@ -95,7 +95,7 @@ namespace PRIRORA.RoutingEngine {
       // Terminals belong to this host when their address carries the same host ID; the result is
       // copied to an array so it is counted and listed from the same snapshot.
       var terminalStreamers = registry.SignalStreamersByTerminal.Where(e => e.Key.HostID == hostId).ToArray();
-      var count = terminalStreamers.Length;
+      var count = terminalStreamers.Sum(e => e.Value.Count);
       if (count == 0) {
         Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
         return;
