@@ -139,7 +139,7 @@ namespace PRIRORA.RoutingEngine
                           .Where (z => z.Key.HostID == hostId)
                           .ToArray();
 
-            int count = entries.Length;
+            int count = entries.Sum(z => z.Value.Count);
 
             // Returning here skips only the terminal listing; the internal-streamer part has
             // already been printed.
