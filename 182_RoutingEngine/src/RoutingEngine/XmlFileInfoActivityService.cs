@@ -114,7 +114,7 @@ namespace PRIRORA.RoutingEngine
             // Terminals are matched by host id only, so every terminal of this host is listed
             // regardless of the rest of its address.
             KeyValuePair<Terminal, HashSet<IStreamsSignalTypes>>[] terminalPairs = managerList.SignalStreamersByTerminal.Where(pair => pair.Key.HostID == hostId).ToArray();
-            int count = terminalPairs.Length;
+            int count = terminalPairs.Sum(pair => pair.Value.Count);
             if (count == 0)
             {
                 Console.WriteLine("No signal streamers associated with any terminals of {0}.", domainName);
