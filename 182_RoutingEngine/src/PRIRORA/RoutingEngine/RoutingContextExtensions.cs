@@ -55,8 +55,20 @@ namespace PRIRORA.RoutingEngine
             }
             else
             {
-                Address domainHostAddress = netManager.Domains.Resolve(clientName, IoStyle.Generic);
-                routingHostID = domainHostAddress.HostID;
+                try
+                {
+                    Address domainHostAddress = netManager.Domains.Resolve(clientName, IoStyle.Generic);
+                    routingHostID = domainHostAddress.HostID;
+                }
+                catch (FormatException)
+                {
+                    routingContext.Trace.TraceEvent(
+                                                 TraceEventType.Error,
+                                                 0,
+                                                 "ResolveToAddressedRoutesSpecifier: badly formatted client {0}",
+                                                 clientName);
+                    return Result.UnknownClient;
+                }
 
                 // A client name that resolves to an address without a host ID is treated as
                 // unknown, and nothing else is resolved.
