@@ -370,9 +370,8 @@ namespace RoutingEngine.ClientServices
 		/// <param name="results">the results of running the commands</param>
 		private void ReportFailures(string commandMessage, IEnumerable<Result> results)
 		{
-			// The count restarts for each distinct failure. For example, the failures A, A, B
-			// produce the messages "A (count 1)", "A (count 2)" and "B (count 1)". One message is
-			// sent for every failure, not one per kind.
+			// One message is sent per kind of failure, with its total. For example, the failures
+			// A, A, B produce the messages "A (count 2)" and "B (count 1)".
 			Dictionary<Result, int> failureCounts = new Dictionary<Result, int> ();
 			foreach (Result result in results.WhereNotOk())
 			{
@@ -384,8 +383,11 @@ namespace RoutingEngine.ClientServices
 				{
 					failureCounts [result] = 1;
 				}
+			}
+			foreach (KeyValuePair<Result, int> failureCount in failureCounts)
+			{
 				string message = string.Format("{0}: {1} (count {2})",
-					commandMessage, result, failureCounts[result]);
+					commandMessage, failureCount.Key, failureCount.Value);
 				TraceSource.TraceEvent (TraceEventType.Error, 0, message);
 				Context.SendMessage (new ErrorMsgEventArgs (message, MsgAssignerArgs.StatusMessageDuration.Long));
 			}
@@ -394,7 +396,7 @@ namespace RoutingEngine.ClientServices
 		/// <summary>
 		/// Gets the affinity subjects of the session's input subjects.
 		/// </summary>
-		/// <returns>the affinity subjects, or <c>null</c> if there are none</returns>
+		/// <returns>the affinity subjects, or an empty sequence if there are no input subjects</returns>
 		private IEnumerable<AddressedSubject> GetAffinitySubjects()
 		{
 			if (InputSubjects.Count > 0)
@@ -425,7 +427,7 @@ namespace RoutingEngine.ClientServices
 				}
 				return null;
 			}
-			return null;
+			return new AddressedSubject[0];
 		}
 
 		/// <summary>
