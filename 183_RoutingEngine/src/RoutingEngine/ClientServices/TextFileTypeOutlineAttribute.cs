@@ -75,8 +75,8 @@ namespace RoutingEngine.ClientServices
         private const string MakeRoutesFailedMessage = "Failed to make route(s)";
 
         /// <summary>
-        /// Counts are per result kind and a message is sent for every failure, so three identical
-        /// failures send counts 1, 2 and 3.
+        /// Counts are per result kind and one message is sent per kind with its total, so three
+        /// identical failures send one message with count 3.
         /// </summary>
         private void ReportFailures(string prefix, IEnumerable<Result> results)
         {
@@ -91,8 +91,11 @@ namespace RoutingEngine.ClientServices
                 {
                     counts[v] = 1;
                 }
+            }
 
-                var message = string.Format("{0}: {1} (count {2})", prefix, v, counts[v]);
+            foreach (var count in counts)
+            {
+                var message = string.Format("{0}: {1} (count {2})", prefix, count.Key, count.Value);
                 this.TraceSource.TraceEvent(TraceEventType.Error, 0, message);
                 this.Context.SendMessage(new ErrorMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Long));
             }
