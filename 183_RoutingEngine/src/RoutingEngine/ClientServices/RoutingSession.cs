@@ -302,8 +302,8 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// Each failing result sends its own message, and its count is the running total so far.
-        /// For example, three Timeout results produce messages with counts 1, 2 and 3.
+        /// One message is sent per kind of failing result, with that kind's total. For example,
+        /// three Timeout results produce one message with count 3.
         /// </summary>
         private void ReportErrors(string errorPrefix, IEnumerable<Result> results)
         {
@@ -319,11 +319,14 @@ namespace RoutingEngine.ClientServices
                 {
                     resultCount[result] = 1;
                 }
+            }
 
-                string error = $"{errorPrefix}: {result} (count {resultCount[result]})";
+            foreach (var count in resultCount)
+            {
+                string error = $"{errorPrefix}: {count.Key} (count {count.Value})";
                 ((TraceSource)TraceSource).TraceEvent(TraceEventType.Error, 0, error);
                 Context.SendMessage(new ErrorMsgEventArgs(error, MsgAssignerArgs.StatusMessageDuration.Long));
-            } // for each result that was not Ok.
+            } // for each kind of result that was not Ok.
         }
 
         #endregion
