@@ -36,7 +36,7 @@ namespace RoutingEngine.ClientServices
                     delegate(int count, Domain domain)
                     {
                         Domain[] subDomains = domainsManager.GetSubDomains(domain.Address);
-                        if (count + subDomains.Length <= 0) return 1;
+                        if (subDomains.Length <= 0) return count + 1;
                         return count + subDomains.Length;
                     });
         }
