@@ -26,6 +26,8 @@ this.query = query;
 }
 
 public void BatchBuildEmulator () {
+// An earlier indexing is waited for first, so it can neither fill nor signal after the reset.
+flattenTask?.ContinueWith (_ => { }).Wait ();
 // Reset first so lookups made during a rebuild wait for the new index instead of reading the old
 // one.
 flattenedResultsReady.Reset ();
@@ -56,14 +58,23 @@ this.results = resultsList.ToArray ();
 }
 
 /// <summary>
-/// Fire-and-forget: BatchBuildEmulator returns before indexing finishes, and an exception thrown in
-/// DeploySymbol never reaches the caller and leaves the event unset.
+/// Fire-and-forget: BatchBuildEmulator returns before indexing finishes. An exception thrown in
+/// DeploySymbol leaves no index, which lookups report, and the event is still set.
 /// </summary>
 async void UpdateStub () {
-await Task.Run (DeploySymbol).ConfigureAwait (false);
+var task = Task.Run (() => {
+try {
+DeploySymbol ();
+}
+catch (System.Exception) {
+flattenedResults = null;
+}
 // Set only after the dictionary is fully filled; readers rely on this ordering to see a complete
 // index.
 flattenedResultsReady.Set ();
+});
+flattenTask = task;
+await task.ConfigureAwait (false);
 }
 
 void InsertEmulator (IEnumerable<RoutingQueryResult> results) {
@@ -263,6 +274,7 @@ static readonly object nextIdLock = new object ();
 RoutingQueryResult[] results;
 Dictionary<Address, RoutingQueryResult> flattenedResults;
 readonly ManualResetEvent flattenedResultsReady = new ManualResetEvent (false);
+Task flattenTask;
 readonly ulong id;
 readonly int sessionId;
 readonly Query query;
