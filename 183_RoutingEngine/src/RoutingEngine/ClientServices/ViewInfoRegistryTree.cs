@@ -215,7 +215,8 @@ namespace RoutingEngine.ClientServices
 
 		private void ReportFailures(string operation, IEnumerable<RoutingResult> results)
 		{
-			if (runtime == null) return;
+			var currentRuntime = runtime;
+			if (currentRuntime == null) return;
 
 			// Failures are grouped by result value so one message is sent per kind. For example,
 			// three identical failures give one message ending "(count 3)".
@@ -223,7 +224,7 @@ namespace RoutingEngine.ClientServices
 			foreach (string errorMessage in routingResults.Select(group => $"{operation}: {group.Key} (count {group.Count()})"))
 			{
                 OpenConditionAndTestStream.TraceEvent(TraceEventType.Error, 0, errorMessage);
-				runtime.UpdateAssembly(new ErrorMsgEventArgs(errorMessage, 15));
+				currentRuntime.UpdateAssembly(new ErrorMsgEventArgs(errorMessage, 15));
 			}
 		}
 
