@@ -206,6 +206,8 @@ namespace RoutingEngine.ClientServices
             // come back during a serial call, its important not to cancel at some point in between.  We don't currently
             // care about checking for cancelation here.
             SetBusy(true);
+            try
+            {
 
             // Clearing first means that if no query could be built, LastQueryResults stays null
             // instead of keeping stale results, and callers read that null as "no results".
@@ -232,8 +234,12 @@ namespace RoutingEngine.ClientServices
             {
                 LastQueryResults = new EditorScopeEditorSerializer(collectedResults);
             }
-
-            SetBusy(false);
+            }
+            finally
+            {
+                // Sent even if a query build or a cache fill throws.
+                SetBusy(false);
+            }
 
             return LastQueryResults;
         }
