@@ -336,8 +336,12 @@ namespace PRIRORA.RoutingEngine.ClientServices
             {
                 if (disposing)
                 {
-                    // Does not take the data lock, so a concurrent start can race with disposal.
-                    EndExistingSession();
+                    // Takes the data lock, so disposal cannot interleave with a start, stop or
+                    // restart.
+                    lock (m_dataLock)
+                    {
+                        EndExistingSession();
+                    }
                 }
             }
             finally
