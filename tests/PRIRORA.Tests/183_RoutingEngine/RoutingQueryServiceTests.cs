@@ -177,6 +177,17 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         }
 
         [Fact]
+        public void ASessionWhoseSubjectsCannotBeginIsRefused()
+        {
+            _ = s_rack.Value;
+            WithSession<RoutingQueryService, IRoutingQueryService>((client, callback) =>
+            {
+                // A null subject makes the session fail to begin, so the start reports false.
+                Assert.False(client.StartSession(new SubjectCollection(new Subject[] { null }, IoStyle.Source, SubjectStyle.Selection)));
+            });
+        }
+
+        [Fact]
         public void ARoutesSessionOnAnOutputAnswersWithTheInputRoutedToIt()
         {
             var rack = s_rack.Value;
