@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.ServiceModel;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
@@ -96,6 +97,30 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
                     told = message.Contains("provided domains are invalid");
                 }
                 Assert.True(told);
+                factory.Close();
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+
+        [Fact]
+        public void ASessionWhoseSubjectsCannotBeginIsRefused()
+        {
+            _ = RoutingQueryServiceTests.s_rack.Value;
+            var serviceType = typeof(RoutingQueryService).Assembly.GetType("RoutingEngine.ClientServices.AutoRoutingService", true);
+            var address = new Uri($"net.tcp://127.0.0.1:{KeepAliveServiceTests.FreePort()}/");
+            var host = new ServiceHost(serviceType, address);
+            host.AddServiceEndpoint(typeof(IAutoRoutingService), DefaultBindings.MakeDefaultTcpBinding(), address);
+            host.Open();
+            try
+            {
+                var factory = new DuplexChannelFactory<IAutoRoutingService>(new InstanceContext(new Callback()), DefaultBindings.MakeDefaultTcpBinding(), new EndpointAddress(address));
+                var client = factory.CreateChannel();
+                client.SubscribeCallback();
+                // A null subject makes the session fail to begin, so the start reports false.
+                Assert.False(client.StartSession(new SubjectCollection(new Subject[] { null }, IoStyle.Source, SubjectStyle.Selection), int.MinValue));
                 factory.Close();
             }
             finally
