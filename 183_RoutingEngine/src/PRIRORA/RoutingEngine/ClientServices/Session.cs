@@ -231,7 +231,15 @@ namespace PRIRORA.RoutingEngine.ClientServices
                     continue;
                 }
 
-                Domain[] subDomains = sessionContext.RoutingContext.NetManager.Domains.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.None, Signals.None);
+                // Without a domains manager nothing counts as routed, as MappedSubjects then counts
+                // no domains.
+                DomainsManager domainsManager = sessionContext.RoutingContext.NetManager.Domains;
+                if (domainsManager == null)
+                {
+                    return false;
+                }
+
+                Domain[] subDomains = domainsManager.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.None, Signals.None);
 
                 // Routed if any one sub domain is routed; a domain with sub domains is never
                 // checked itself.
