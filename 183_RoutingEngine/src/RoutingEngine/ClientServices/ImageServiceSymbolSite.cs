@@ -25,7 +25,12 @@ namespace RoutingEngine.ClientServices
             var domain = map.GetDomain( subject );
             if( domain != null )
             {
-               var subDomains = NetManager.Instance.Domains.GetSubDomains(domain.Address);
+               // Without a domains manager nothing counts as routed.
+               var domainsManager = NetManager.Instance.Domains;
+               if( domainsManager == null )
+                  return false;
+
+               var subDomains = domainsManager.GetSubDomains(domain.Address);
                if( subDomains.TogglePlugin( a => a.ConnectNode() ) )
                {
                   return true;
