@@ -25,7 +25,11 @@ namespace RoutingEngine.ClientServices
                 Domain domain = map.GetDomain(subject);
                 if (domain == null) { continue; }
 
-                Domain[] domains = NetManager.Instance.Domains.GetSubDomains(domain.Address);
+                // Without a domains manager nothing counts as routed.
+                DomainsManager domainsManager = NetManager.Instance.Domains;
+                if (domainsManager == null) { return false; }
+
+                Domain[] domains = domainsManager.GetSubDomains(domain.Address);
                 if (ComponentStreamOutlineAttribute.SearchActivity<Domain>(domains, subDomain => subDomain.OpenCondition())) { return true; }
                 if (domains.Length == 0 && domain.OpenCondition()) { return true; }
             }
