@@ -121,11 +121,12 @@ namespace RoutingEngine.ClientServices
             if (affectedAddress == Address.FullyMasked)
                 yield break;
 
-            var originalAddress = OriginalAddress(affectedAddress);
             var manager = Manager;
 
             if (manager == null)
                 yield break;
+
+            var originalAddress = OriginalAddress(affectedAddress);
 
             var dispatchedDomain = manager.GetDomain(originalAddress);
 
