@@ -10,6 +10,7 @@ namespace RoutingEngine.ClientServices
     internal sealed class CachedQueryResults : IProvidesResultsCache, System.Collections.Generic.IEnumerable<PRIRORA.Routing.Remote.Querying.RoutingQueryResult>
     {
         private static ulong nextId;
+        private static readonly object nextIdLock = new object();
         private PRIRORA.Routing.Remote.Querying.RoutingQueryResult[] cachedResults;
         private readonly ulong id;
         private readonly PRIRORA.RoutingEngine.ClientServices.Querying.Query query;
@@ -18,10 +19,13 @@ namespace RoutingEngine.ClientServices
         {
             PRIRORA.UtilsLib.PriroraAssert.Assert(query != null, "query != null");
 
-            // The id counter is static and not synchronized, so ids are unique only when caches
-            // are built on one thread; a wrap past ulong.MaxValue restarts at zero.
-            this.id = nextId;
-            nextId = nextId + 1;
+            // The id counter is static and guarded by a lock, so caches built on several threads
+            // get distinct ids; a wrap past ulong.MaxValue restarts at zero.
+            lock (nextIdLock)
+            {
+                this.id = nextId;
+                nextId = nextId + 1;
+            }
             this.query = query;
         }
 
