@@ -172,6 +172,9 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         private void ProcessBatchedUpdates(object[] updates)
         {
+            // Cleared before the batch is handled, so updates arriving meanwhile are queued for the
+            // next batch instead of being dropped.
+            rebuildPending = false;
             var e = Session;
             if (e == null)
                 return;
@@ -189,9 +192,6 @@ namespace PRIRORA.RoutingEngine
                 foreach (var update in updaters)
                     update.RebuildStore(updates);
             }
-            // The flag is cleared after either path, so the next batch starts counting again from
-            // zero; an early return on a null Session leaves it set.
-            rebuildPending = false;
         }
 
         ~CommandTypePaneSite()
