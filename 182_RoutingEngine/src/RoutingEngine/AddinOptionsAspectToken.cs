@@ -27,7 +27,7 @@ namespace PRIRORA.RoutingEngine
       private Utils.MenuLoaderAspectToken<object> batchProcessor;
 
       /// <summary>
-      /// Set when the session is to be rebuilt entirely, until the next batch has been processed.
+      /// Set when the session is to be rebuilt entirely, until the next batch starts being processed.
       /// </summary>
       private bool rebuildPending;
 
@@ -200,6 +200,10 @@ namespace PRIRORA.RoutingEngine
       /// <param name="updates">The pending updates to process.</param>
       private void ProcessBatchedUpdates(object[] updates)
       {
+          // Cleared before the batch is handled, so updates arriving during processing are queued
+          // for the next pass instead of being dropped.
+          rebuildPending = false;
+
           FormProviderAspectToken session = Session;
           if (session == null)
           {
@@ -229,9 +233,6 @@ namespace PRIRORA.RoutingEngine
                   updater.SortPlugin(updates);
               }
           }
-          // Cleared only after the batch is handled, so updates arriving during processing keep
-          // being collapsed into the next pass.
-          rebuildPending = false;
       }
 
       /// <summary>
