@@ -29,7 +29,7 @@ namespace RoutingEngine.ClientServices
 
         /// <summary>
         /// Set once the queue holds MaxIndividualUpdates or more items; later events then only
-        /// signal the queue until a batch has been processed.
+        /// signal the queue until a batch starts being processed.
         /// </summary>
         private bool rebuildPending;
 
@@ -299,6 +299,10 @@ namespace RoutingEngine.ClientServices
         /// </summary>
         private void ProcessBatchedUpdates(object[] updates)
         {
+            // Cleared before the batch is handled, so updates arriving meanwhile are queued for the
+            // next batch instead of being dropped.
+            this.rebuildPending = false;
+
             // After Dispose the session is null, and any batch that is still delivered is ignored.
             var session = this.Session;
             if (session == null)
@@ -351,10 +355,6 @@ namespace RoutingEngine.ClientServices
                     processor.AllocateNodeAndTestStream(updates, session);
                 }
             }
-
-            // Cleared on both paths, so updates that arrive after this batch are again queued
-            // individually.
-            this.rebuildPending = false;
         }
 
         protected override void Dispose(bool disposing)
