@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
 
         Batcher<object> batcher;
         /// <summary>
-        /// Set once the batcher holds RebuildThreshold items, and cleared after a batch is
+        /// Set once the batcher holds RebuildThreshold items, and cleared when a batch starts being
         /// processed. While it is set, new changes only defer processing, because the coming
         /// rebuild covers them anyway.
         /// </summary>
@@ -186,6 +186,10 @@ namespace RoutingEngine.ClientServices
 
         void ProcessBatchedUpdates(object[] updates)
         {
+            // Cleared before the batch is handled, so changes arriving meanwhile are queued for the
+            // next batch instead of being dropped.
+            rebuildPending = false;
+
             // Session is read once so that a concurrent Dispose, which sets it to null, cannot
             // take it away partway through the batch.
             var currentSession = Session;
@@ -222,10 +226,6 @@ namespace RoutingEngine.ClientServices
                     processor.ReplaceContextAndDisconnectNetwork(updates, currentSession);
                 }
             }
-
-            // Reached only after processing finishes, which lets later changes be batched again. A
-            // null session returns early and leaves the flag set.
-            rebuildPending = false;
         }
 
         protected override void Dispose(bool disposing)
