@@ -187,6 +187,10 @@ namespace RoutingEngine.ClientServices
 		
 		void ProcessBatchedUpdates(object []updates)
 		{
+			// Cleared before the batch is handled, so changes arriving meanwhile are queued for the
+			// next batch instead of being dropped.
+			rebuildPending = false;
+
 			var currentSession = Session;
 			
 			if (currentSession == null)
@@ -223,11 +227,6 @@ namespace RoutingEngine.ClientServices
 				foreach (var category in categories)
 					category.ClearControlAndClonePane(updates, currentSession);
 			}
-			
-
-
-			// Cleared after either path, so changes arriving from now on are queued again.
-			rebuildPending = false;
 		}
 
 
