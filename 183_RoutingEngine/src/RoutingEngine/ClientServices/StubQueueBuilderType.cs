@@ -199,6 +199,9 @@ namespace RoutingEngine.ClientServices {
         }
 
         private void ProcessBatchedUpdates( Object[] updates ) {
+            // The flag is reset before the batch is handled, so events that arrive during
+            // processing are queued for the next batch instead of being dropped.
+            this.fullRebuildPending = false;
             var currentSession = this.Session;
             if ( currentSession == null ) { return; }
             var trace = currentSession.DisconnectStreamAndClearCommand;
@@ -224,9 +227,6 @@ namespace RoutingEngine.ClientServices {
                     handler.UnregisterQueueAndClearCommand( updates, currentSession );
                 }
             }
-            // The flag is reset after either branch, so events that arrive during processing are
-            // queued again as single updates.
-            this.fullRebuildPending = false;
         }
 
         #endregion Private Methods
