@@ -26,7 +26,7 @@ namespace RoutingEngine.ClientServices
         private Batcher<object> batcher;
         /// <summary>
         /// Set once the batch reaches the threshold; while set, further events are dropped, since
-        /// the coming rebuild covers them. Cleared only after a batch is processed.
+        /// the coming rebuild covers them. Cleared when a batch starts being processed.
         /// </summary>
         private bool rebuildPending;
         private readonly List<QuerySessionUpdater> updaters;
@@ -215,6 +215,10 @@ namespace RoutingEngine.ClientServices
 
         private void ProcessBatchedUpdates(object[] updates)
         {
+            // Reset before the batch is handled, so events arriving meanwhile are queued for the
+            // next batch instead of being dropped.
+            this.rebuildPending = false;
+
             // Session is null after Dispose, so a batch that fires late is ignored.
             var currentSession = this.Session;
             if (currentSession == null)
@@ -261,10 +265,6 @@ namespace RoutingEngine.ClientServices
                     updater.ProcessUpdates(updates, currentSession);
                 }
             }
-
-            // Reset on both paths so later events are queued again. Also reached after a small
-            // batch, which is harmless since the flag was not set.
-            this.rebuildPending = false;
         }
 
         protected override void Dispose(bool canDisposeManagedResources)
