@@ -18,10 +18,12 @@ namespace RoutingEngine.ClientServices {
     /// </summary>
     internal sealed class PageTokenDirectoryManager : IProvidesResultsCache, IEnumerable<RoutingQueryResult> {
         /// <summary>
-        /// Shared across instances and incremented without a lock, so ids are unique only while
-        /// instances are created on one thread at a time.
+        /// Shared across instances and incremented under a lock, so instances created on several
+        /// threads at once get distinct ids.
         /// </summary>
         private static ulong nextId;
+
+        private static readonly object nextIdLock = new object();
 
         private RoutingQueryResult[] results;
 
@@ -39,8 +41,10 @@ namespace RoutingEngine.ClientServices {
         public PageTokenDirectoryManager(Query queryT) {
             PriroraAssert.Assert(queryT != null, "query != null");
 
-            this.id = PageTokenDirectoryManager.nextId;
-            PageTokenDirectoryManager.nextId++;
+            lock (PageTokenDirectoryManager.nextIdLock) {
+                this.id = PageTokenDirectoryManager.nextId;
+                PageTokenDirectoryManager.nextId++;
+            }
             this.query = queryT;
         }
 
