@@ -72,8 +72,10 @@ namespace RoutingEngine.ClientServices {
         /// <param name="sessionCounter">Output session</param>
         /// <returns></returns>
         protected bool CheckReference(int id, out T sessionCounter) {
-            if (!CurrentSessions.TryGetValue(id, out sessionCounter)) {
-                return false;
+            lock (_locker) {
+                if (!CurrentSessions.TryGetValue(id, out sessionCounter)) {
+                    return false;
+                }
             }
 
             if (sessionCounter != null) {
@@ -87,8 +89,8 @@ namespace RoutingEngine.ClientServices {
 
         /// <summary>
         /// Replaces any existing session with the same id. The subjects are stored before the
-        /// session is initialised because InitNewSession reads them from Subjects. Exceptions are
-        /// logged and reported as false.
+        /// session is initialised because InitNewSession reads them from Subjects. Exceptions and
+        /// a session that fails to begin are logged and reported as false.
         /// </summary>
         public bool StartSession(SubjectCollection subjects, int sessionId) {
             Trace.TraceEvent(TraceEventType.Verbose, 0, $"StartSession called with sessionId {sessionId}");
@@ -99,8 +101,7 @@ namespace RoutingEngine.ClientServices {
                 lock (_locker) {
                     DestroySessionIfExists(sessionId);
                     Subjects[sessionId] = subjects;
-                    InitNewSession(sessionId);
-                    return true;
+                    return InitNewSession(sessionId);
                 }
             } catch (Exception exception) {
                 Trace.TraceEvent(TraceEventType.Error, 0, $"StartSession: Encountered exception: {exception}");
@@ -163,9 +164,10 @@ namespace RoutingEngine.ClientServices {
 
         /// <summary>
         /// The session is registered before Begin runs. If Begin fails, the session stays
-        /// registered without input subjects and DoNewSessionInitialization is skipped.
+        /// registered without input subjects, DoNewSessionInitialization is skipped and false is
+        /// returned.
         /// </summary>
-        private void InitNewSession(int id) {
+        private bool InitNewSession(int id) {
             Trace.TraceEvent(TraceEventType.Verbose, 0, $"InitNewSession called with sessionId {id}.");
 
             if (!Subjects.TryGetValue(id, out var subjects) || subjects == null) {
@@ -180,10 +182,11 @@ namespace RoutingEngine.ClientServices {
             InitUninitializedSession(session);
             if (!session.Begin(subjects)) {
                 Trace.TraceEvent(TraceEventType.Error, 0, "InitNewSession failed: session failed to begin");
-                return;
+                return false;
             }
 
             DoNewSessionInitialization(session);
+            return true;
         }
 
         /// <summary>
