@@ -55,9 +55,12 @@ namespace RoutingEngine.ClientServices
       /// </summary>
       protected bool DisableProject(int sessionId, out TSession session)
       {
-         if( !CurrentSessions.TryGetValue( sessionId, out session ) )
+         lock( syncRoot )
          {
-            return false;
+            if( !CurrentSessions.TryGetValue( sessionId, out session ) )
+            {
+               return false;
+            }
          }
 
          if( session != null )
