@@ -227,8 +227,11 @@ namespace RoutingEngine.ClientServices {
             try {
                 if (disposing) {
                     // Sessions are only ended on explicit disposal, and the finally block makes
-                    // sure base disposal runs even if ending a session throws.
-                    SaveAllSessionsNoLock();
+                    // sure base disposal runs even if ending a session throws. The lock keeps
+                    // disposal from interleaving with a start, stop or restart.
+                    lock (syncObject) {
+                        SaveAllSessionsNoLock();
+                    }
                 }
             }
             finally {
