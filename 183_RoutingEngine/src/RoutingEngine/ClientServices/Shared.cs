@@ -180,14 +180,15 @@ namespace RoutingEngine.ClientServices
                 yield break;
             }
 
-            // Redirected domains are looked up by their original address, so results are keyed on
-            // the domain the redirect came from.
-            var originalAddress = GetOriginalAddress(address);
             var domains = Domains;
             if (domains == null)
             {
                 yield break;
             }
+
+            // Redirected domains are looked up by their original address, so results are keyed on
+            // the domain the redirect came from.
+            var originalAddress = GetOriginalAddress(address);
 
             var domain = domains.GetDomain(originalAddress);
             if (domain == null)
