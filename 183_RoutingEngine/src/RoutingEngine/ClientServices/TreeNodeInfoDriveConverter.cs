@@ -207,10 +207,10 @@ var sourcePeek = ImageCollectionDriveConverter.OrderResource (route, q.Subjects)
 // FullyMasked means no entry point was found, so nothing is yielded.
 if (sourcePeek != Address.FullyMasked) {
 	
-var sourceOriginalPeek = ListMemory (sourcePeek);
 var domainsManager = Domains;
 
 if (domainsManager != null) {
+var sourceOriginalPeek = ListMemory (sourcePeek);
 var peekDomain = domainsManager.GetDomain (sourceOriginalPeek);
 if (peekDomain != null) {
 var result = IncreaseProject (sourceOriginalPeek);
