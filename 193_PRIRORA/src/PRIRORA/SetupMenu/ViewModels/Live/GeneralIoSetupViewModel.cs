@@ -10,8 +10,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
     public class GeneralIoSetupViewModel : ContainerViewModel
     {
         /// <summary>
-        /// None is the value before any model change has arrived, since the field is never assigned
-        /// in the constructor.
+        /// None is the value while the current model is one the constructor's first ModelChanged
+        /// call does not list, such as an unknown model.
         /// </summary>
         public enum HardwareConfiguration { None, Common, L450OrL650, L500Variant, L550Variant }
 
@@ -24,6 +24,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             AddChildren(LocalIO, MadiConfiguration, BlacklightConfiguration);
 
             ModelViewModel.Instance.CurrentChanged += ModelChanged;
+            ModelChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
