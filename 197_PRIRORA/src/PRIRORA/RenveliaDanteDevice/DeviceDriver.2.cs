@@ -64,7 +64,7 @@ namespace PRIRORA.RenveliaDanteDevice
         {
             if (String.IsNullOrEmpty(parameterName)) { return false; }
             // Name and value are upper-cased before sending, so a mixed-case value cannot be set.
-            String message = "GET " + parameterName.ToUpper();
+            String message = "GET " + parameterName.ToUpperInvariant();
 
             String data;
             BuildData(new String[] { message }, out data);
@@ -82,7 +82,7 @@ namespace PRIRORA.RenveliaDanteDevice
         {
             // An empty value is refused, so a parameter cannot be set to an empty string.
             if (String.IsNullOrEmpty(parameterName) || String.IsNullOrEmpty(value)) { return false; }
-            String message = "SET " + parameterName.ToUpper() + " " + value.ToUpper();
+            String message = "SET " + parameterName.ToUpperInvariant() + " " + value.ToUpperInvariant();
             String data;
             BuildData(new String[] { message }, out data);
             base.SendData(data);
