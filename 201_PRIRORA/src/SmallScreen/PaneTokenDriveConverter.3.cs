@@ -628,9 +628,7 @@ namespace SmallScreen
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L5"));
                     functionGroup19.AddFunctionGroup(functionGroup20);
-                    // Unlike the other L-column entries, this one passes null rather than 1 as its
-                    // trailing argument.
-                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), null, AssignerFunctionLocation.AudioServer);
+                    functionGroup20.AddFunction("ActiveHpfLimiterFudgeToGetItWorking", default(AssignerRegularity?), default(int?), 1, AssignerFunctionLocation.AudioServer);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
                     functionGroup20.AddFunction(NoFunctionId);
