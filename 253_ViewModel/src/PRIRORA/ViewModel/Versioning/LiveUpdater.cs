@@ -408,6 +408,12 @@ namespace PRIRORA.ViewModel.Versioning
                 case VersionedComponent.MainDspBrooklynSoftware:
                     MainDspBrooklynSoftwareUpdateControl.Send(new ValueEventArgs());
                     break;
+                case VersionedComponent.BackupDsp020CardFirmware:
+                    BackupDsp020CardFirmwareUpdateControl?.Send(new ValueEventArgs());
+                    break;
+                case VersionedComponent.BackupDspBrooklynSoftware:
+                    BackupDspBrooklynSoftwareUpdateControl?.Send(new ValueEventArgs());
+                    break;
                 case VersionedComponent.External051Card1Firmware:
                     External051Card1FirmwareUpdateControl.Send(new ValueEventArgs());
                     break;
@@ -457,7 +463,6 @@ namespace PRIRORA.ViewModel.Versioning
                 case VersionedComponent.WindowsEmbedded:
                 case VersionedComponent.MainDspSoftware:
                 case VersionedComponent.BackupDspSoftware:
-                case VersionedComponent.BackupDsp020CardFirmware:
                 case VersionedComponent.KvmCardFirmware:
                 case VersionedComponent.MainDsp120CardFirmware:
                 case VersionedComponent.BackupDsp120CardFirmware:
