@@ -55,7 +55,7 @@ namespace PRIRORA.Snmp
                 queryHeader.Request.TypeCode() == SnmpType.Unknown ? currentKeywords : queryHeader.Request.TypeCode().ToString(),
                 FreeCondition(queryHeader.Request.Pdu().Variables),
                 queryHeader.Binding.Endpoint.Port,
-                queryHeader.Request.Parameters.UserName,
+                queryHeader.Request.Version == VersionCode.V3 ? queryHeader.Request.Parameters.UserName.ToString() : currentKeywords,
                 queryHeader.Sender.Address,
                 queryHeader.Response == null ? currentKeywords : queryHeader.Response.Pdu().ErrorStatus.ToErrorCode().ToString(),
                 queryHeader.Request.Version,
