@@ -49,7 +49,7 @@ namespace PRIRORA.Snmp
                                  context.Request.TypeCode() == SnmpType.Unknown ? EmptyField : context.Request.TypeCode().ToString(),  // {2} The message type GET/SET etc.
                                  FormatVariableIds(context.Request.Pdu().Variables),        // {3} Ids of message contents
                                  context.Binding.Endpoint.Port,                    // {4} Port device is connecting from
-                                 context.Request.Parameters.UserName,              // {5} Community, "User"
+                                 context.Request.Version == VersionCode.V3 ? context.Request.Parameters.UserName.ToString() : EmptyField,  // {5} v3 user, or "-" so no community is written
                                  context.Sender.Address,                           // {6} Ip of server
                                  context.Response == null ? EmptyField : context.Response.Pdu().ErrorStatus.ToErrorCode().ToString(),  // {7} Response error code, or "-" if there is no response
                                  context.Request.Version,                          // {8} Version of the snmp request
