@@ -410,7 +410,7 @@ namespace PRIRORA.AssignerNetworked
             Console.WriteLine(@"{0}Spare proxy control index queue length [{1}]", preamble, spareControlHandleCount);
             Console.WriteLine(@"{0}Retire list length [{1}]", preamble, retireListLength);
             Console.WriteLine(@"{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            assignerServiceSubscriberInfo.Show(preamble + @"  ");
+            assignerServiceSubscriberInfo?.Show(preamble + @"  ");
         }
         #endregion
 
