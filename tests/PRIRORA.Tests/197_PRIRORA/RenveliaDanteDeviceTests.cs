@@ -114,6 +114,17 @@ namespace PRIRORA.Tests.RenveliaDanteDevice
         }
 
         [Fact]
+        public void TheGenericDriverSkipsAShortOrNonNumericFrameAndReadsTheRest()
+        {
+            var driver = new TestGenericRenveliaDriver(86);
+            var mute = Registered(driver, "MUTE");
+
+            ReceiveGeneric(driver, "< ERR >< REP BAD COMMAND X >< REP MUTE ON >");
+
+            Assert.Equal("ON", mute.ConfirmedFormattedValue);
+        }
+
+        [Fact]
         public void NoConnectionIsAllowedWhileTheProgramRegistersNoLicence()
         {
             Assert.False(LicensedFeaturesProviderRegistry.Instance.IsProviderRegistered);
