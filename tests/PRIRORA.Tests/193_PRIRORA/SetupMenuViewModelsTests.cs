@@ -285,6 +285,30 @@ namespace PRIRORA.Tests.SetupMenu.ViewModels.Live
         }
 
         [Fact]
+        public void TheExternalControlPageClearsTheSelectionWhenTheSelectedDeviceLeavesTheList()
+        {
+            var page = new ExternalControlSetupViewModel();
+            page.LoadInScope(Scope(Unique("ExternalControl")));
+            var settings = Assign(page.OscDevicesIpSettings);
+            var selectedIndex = Assign(page.SelectedDeviceIndex);
+
+            selectedIndex.SendToDisplays(new IntValueEventArgs(5));
+            settings.SendToDisplays(new OscDevicesIpSettingsValueEventArgs(new List<OscDeviceIpSettings>
+            {
+                new OscDeviceIpSettings(5, 1, "Show", OscDeviceType.Generic, "10.0.0.5", "9000", "9001", true),
+            }));
+            var selectedWithDevice = page.DeviceIsSelected;
+            settings.SendToDisplays(new OscDevicesIpSettingsValueEventArgs(new List<OscDeviceIpSettings>
+            {
+                new OscDeviceIpSettings(4, 1, "Lights", OscDeviceType.Generic, "10.0.0.4", "9000", "9001", true),
+            }));
+
+            Assert.True(selectedWithDevice);
+            Assert.False(page.DeviceIsSelected);
+            Assert.Null(page.SelectedDevice);
+        }
+
+        [Fact]
         public void TheDanteFocusShowsTheFocusedDevicesConnectedChannelCountsAndNoneWithoutADevice()
         {
             var host = new Host(new HostID(0x1930), "Stagebox");
