@@ -243,7 +243,10 @@ namespace PRIRORA.Assigner
             {
                 // expirePaused stops new expiry threads from starting. The loop then waits for any
                 // pass already running to finish, so the lists are not changed underneath it.
-                expirePaused = true;
+                lock (expireThreadLock)
+                {
+                    expirePaused = true;
+                }
                 while (expireThread != null)
                     Thread.Sleep(100);
 
@@ -323,7 +326,10 @@ namespace PRIRORA.Assigner
 
             try
             {
-                expirePaused = true;
+                lock (expireThreadLock)
+                {
+                    expirePaused = true;
+                }
                 while (expireThread != null)
                     Thread.Sleep(100);
 
@@ -526,7 +532,11 @@ namespace PRIRORA.Assigner
                 {
                     lock (expireThreadLock)
                     {
-                        if (expireThread == null)
+                        if (expirePaused)
+                        {
+                            expireTimer.Change(expireDelayMsecs, -1);
+                        }
+                        else if (expireThread == null)
                         {
                             expireThread = new Thread(JoinIcon)
                             {
@@ -762,9 +772,12 @@ namespace PRIRORA.Assigner
         {
             lock (functionLock)
             {
-                // functionHandle is 1-based and not range-checked. A value outside 1 to Count
-                // throws ArgumentOutOfRangeException.
-                if (proxyFunctions[functionHandle - 1] != null)
+                // functionHandle is 1-based. A value outside 1 to Count is logged and ignored.
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    traceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].DeleteDeploymentAndDisconnectNetwork())
                     {
