@@ -358,7 +358,10 @@ namespace PRIRORA.Assigner
             {
                 // The flag is raised first so that no new expiry thread can start. The loop below
                 // then waits for any thread already running to finish.
-                this.recreatingControls = true;
+                lock (this.expireThreadLock)
+                {
+                    this.recreatingControls = true;
+                }
 
                 // This waits without limit, in steps of 100 ms, until a running expiry thread
                 // clears the field in its finally block.
@@ -465,7 +468,10 @@ namespace PRIRORA.Assigner
 
             try
             {
-                this.recreatingControls = true;
+                lock (this.expireThreadLock)
+                {
+                    this.recreatingControls = true;
+                }
 
                 while (this.expireThread != null)
                 {
@@ -674,7 +680,11 @@ namespace PRIRORA.Assigner
                 {
                     lock (this.expireThreadLock)
                     {
-                        if (this.expireThread == null)
+                        if (this.recreatingControls)
+                        {
+                            this.expireTimer.Change(ExpireIntervalMs, Timeout.Infinite);
+                        }
+                        else if (this.expireThread == null)
                         {
                             // Because we turn off notify about interruptions when our docking pane (e.g. the thing showing which functions we publish) is not active, we might never expire proxies.
                             var thread = new Thread(this.CloneDevice) { Name = "Proxy Function Expiry", Priority = ThreadPriority.Lowest };
@@ -936,9 +946,12 @@ namespace PRIRORA.Assigner
         {
             lock (functionLock)
             {
-                // The handle is used as an index without a range check. Only handles issued by
-                // this client are expected here.
-                if (proxyFunctions[functionHandle - 1] != null)
+                // A handle outside the list is logged and ignored.
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    traceSource.TraceEvent(Diagnostics.TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].ExtractTeltanexAndTestStream())
                     {
