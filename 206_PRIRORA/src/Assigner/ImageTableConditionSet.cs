@@ -389,7 +389,10 @@ namespace PRIRORA.Assigner
             try
             {
                 // Stop the expiry thread polling...
-                this.firstUrl = true;
+                lock (this.currentGenerator)
+                {
+                    this.firstUrl = true;
+                }
 
                 // If we have a proxy expiry thread running let it complete before we 
                 // continue... It should let go of any locks...
@@ -506,7 +509,10 @@ namespace PRIRORA.Assigner
             try
             {
                 // Stop the expiry thread polling...
-                this.firstUrl = true;
+                lock (this.currentGenerator)
+                {
+                    this.firstUrl = true;
+                }
 
                 // If we have a proxy expiry thread running let it complete before we 
                 // continue... It should let go of any locks...
@@ -778,7 +784,11 @@ namespace PRIRORA.Assigner
                 {
                     lock (this.currentGenerator)
                     {
-                        if (this.fontHeader == null)
+                        if (this.firstUrl)
+                        {
+                            this.nextVariable.Change(ImageTableConditionSet.nextHandler, Timeout.Infinite);
+                        }
+                        else if (this.fontHeader == null)
                         {
                             // Off we run just one expire thread...
                             this.fontHeader = new Thread(this.IncreaseMethod)
@@ -1067,9 +1077,13 @@ namespace PRIRORA.Assigner
             // Claim the proxy function
             lock (this.childContainer)
             {
-                // The handle is 1-based and indexes slot handle - 1. A slot that has already been
-                // freed is only traced.
-                if (this.currentPropStore[wrapperLength - 1] != null)
+                // The handle is 1-based and indexes slot handle - 1. A handle outside the list, or
+                // a slot that has already been freed, is only traced.
+                if (wrapperLength < 1 || wrapperLength > this.currentPropStore.Count)
+                {
+                    syncObjectInitialized.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", wrapperLength, this.currentPropStore.Count);
+                }
+                else if (this.currentPropStore[wrapperLength - 1] != null)
                 {
                     if (this.currentPropStore[wrapperLength - 1].CheckWindow())
                     {
