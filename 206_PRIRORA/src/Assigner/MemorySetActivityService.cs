@@ -191,7 +191,10 @@ namespace PRIRORA.Assigner
             {
                 // Expiry is stopped, and the code waits for any running expiry pass to finish, so
                 // that pass cannot queue functions whose handles are being reset.
-                suspendExpiry = true;
+                lock (expireThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 while (expireThread != null)
                 {
                     Thread.Sleep(100);
@@ -272,7 +275,10 @@ namespace PRIRORA.Assigner
             var ok = true;
             try
             {
-                suspendExpiry = true;
+                lock (expireThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 while (expireThread != null)
                 {
                     Thread.Sleep(100);
@@ -474,7 +480,11 @@ namespace PRIRORA.Assigner
                 {
                     lock (expireThreadLock)
                     {
-                        if (expireThread == null)
+                        if (suspendExpiry)
+                        {
+                            expireTimer.Change(10000, -1);
+                        }
+                        else if (expireThread == null)
                         {
                             expireThread = new Thread(InsertBitmap)
                             {
@@ -690,14 +700,17 @@ namespace PRIRORA.Assigner
 
         /// <summary>
         /// Handles the server's reply to an expire request from a version 4 or later service.
-        /// functionHandle is used as an index without a range check, so it must lie between 1 and
-        /// the list length.
+        /// A functionHandle outside 1 to the list length is logged and ignored.
         /// </summary>
         public void HideStream(int functionHandle, int controlHandle)
         {
             lock (proxyFunctionLock)
             {
-                if (proxyFunctions[functionHandle - 1] != null)
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    trace.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].SaveBookmarkAndClonePane())
                     {
