@@ -247,7 +247,10 @@ namespace PRIRORA.Assigner
          try
          {
             // Signal that we should stop allocating new functions and wait for outstanding notes to complete.
-            this.blockExpiry = true;
+            lock (this.expireThreadLock)
+            {
+               this.blockExpiry = true;
+            }
             while (this.expireThread != null)
             {
                Thread.Sleep(100);
@@ -306,7 +309,10 @@ namespace PRIRORA.Assigner
          try
          {
             // Signal that we should stop allocating new functions and wait for outstanding notes to complete.
-            this.blockExpiry = true;
+            lock (this.expireThreadLock)
+            {
+               this.blockExpiry = true;
+            }
             while (this.expireThread != null)
             {
                Thread.Sleep(100);
@@ -577,7 +583,11 @@ namespace PRIRORA.Assigner
                lock (this.expireThreadLock)
                {
                   // Create expiry thread ONLY if not already running
-                  if (this.expireThread == null)
+                  if (this.blockExpiry)
+                  {
+                     this.expireTimer.Change(MethodSettingsMemoryResolver.ExpiryCheckInterval, Timeout.Infinite);
+                  }
+                  else if (this.expireThread == null)
                   {
                      // On a different thread so as to leave the timer free for the next period
                      this.expireThread = new Thread(this.FindTemplate) { Name = "Proxy Function Expiry", Priority = ThreadPriority.Lowest };
@@ -806,8 +816,12 @@ namespace PRIRORA.Assigner
       {
          lock (this.functionListLock)
          {
-            // The handle is used as list index + 1 without a range check here.
-            if (this.proxyFunctionList[functionHandle - 1] != null)
+            // The handle is used as list index + 1; a handle outside the list is logged and ignored.
+            if (functionHandle < 1 || functionHandle > this.proxyFunctionList.Count)
+            {
+               traceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, this.proxyFunctionList.Count);
+            }
+            else if (this.proxyFunctionList[functionHandle - 1] != null)
             {
                // The slot is freed only if the function is in the expired state and the reply
                // matches both its function handle and its control handle. A stale or mismatched
