@@ -410,7 +410,10 @@ namespace PRIRORA.Assigner
                 // Stops new expiry passes from starting, then waits for any running pass to clear
                 // expireThread so the lists are not changed under it; with no timeout this spins
                 // until the pass ends.
-                suspendExpiry = true;
+                lock (expireThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 while (expireThread != null)
                 {
                     Thread.Sleep(100);
@@ -529,7 +532,10 @@ namespace PRIRORA.Assigner
             try
             {
                 // Stop the 'consider for expiry' timer for the duration of this routine
-                suspendExpiry = true;
+                lock (expireThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 // Same wait as in ToggleEditor so an expiry pass cannot delete proxies while they
                 // are being recreated.
                 while (expireThread != null)
@@ -795,7 +801,11 @@ namespace PRIRORA.Assigner
                 {
                     // Only one expiry thread runs at a time; CloseVector clears this field and
                     // rearms the timer when it finishes.
-                    if (expireThread == null)
+                    if (suspendExpiry)
+                    {
+                        expireTimer.Change(POLL_TIME, -1);
+                    }
+                    else if (expireThread == null)
                     {
                         // No expiry thread running..
                         expireThread = new Thread(CloseVector)
@@ -1079,7 +1089,11 @@ namespace PRIRORA.Assigner
             lock (functionsLock)
             {
                 // Find the function
-                if (proxyFunctionList[functionHandle - 1] != null)
+                if (functionHandle < 1 || functionHandle > proxyFunctionList.Count)
+                {
+                    assignerTraceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctionList.Count);
+                }
+                else if (proxyFunctionList[functionHandle - 1] != null)
                 {
                     // Tell it we saw the expiring delegateID
                     if (proxyFunctionList[functionHandle - 1].EditDialogAndClearCommand())
