@@ -262,7 +262,10 @@ namespace PRIRORA.Assigner
                 // Setting suspendExpiry stops the timer from starting a new expiry thread. Waiting
                 // for expiryThread to become null lets any run already in progress finish before
                 // the lists are changed.
-                suspendExpiry = true;
+                lock (expiryThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 while (expiryThread != null) { Thread.Sleep(100); }
 
                 // purge proxy functions with no controlls
@@ -364,7 +367,10 @@ namespace PRIRORA.Assigner
 
             try
             {
-                suspendExpiry = true;
+                lock (expiryThreadLock)
+                {
+                    suspendExpiry = true;
+                }
                 while (expiryThread != null) { Thread.Sleep(100); }
 
                 traceSource.TraceEvent(TraceEventType.Information, 0,
@@ -566,7 +572,11 @@ namespace PRIRORA.Assigner
                 {
                     lock (expiryThreadLock)
                     {
-                        if (expiryThread == null)
+                        if (suspendExpiry)
+                        {
+                            expiryTimer.Change(ExpiryCheckIntervalMs, Timeout.Infinite);
+                        }
+                        else if (expiryThread == null)
                         {
                             expiryThread = new Thread(FreeLine)
                             {
@@ -829,9 +839,12 @@ namespace PRIRORA.Assigner
         {
             lock (proxyFunctionLock)
             {
-                // functionHandle is not range-checked here, so a handle outside 1 to the list
-                // length throws ArgumentOutOfRangeException.
-                if (proxyFunctions[functionHandle - 1] != null)
+                // A functionHandle outside 1 to the list length is logged and ignored.
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    traceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].InsertConfig())
                     {
