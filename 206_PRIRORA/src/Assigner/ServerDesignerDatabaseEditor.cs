@@ -376,7 +376,10 @@ namespace PRIRORA.Assigner
             try
             {
                 // Stop function expiry. We are about to clear out expired proxy functions stored in the structures anyway.
-                expirySuspended = true;
+                lock (expiryThreadLock)
+                {
+                    expirySuspended = true;
+                }
                 // Setting the flag stops the timer from starting a new pass. This loop then waits,
                 // polling every 100 ms, for a pass already running to finish, so the structures
                 // below are not changed underneath it.
@@ -481,7 +484,10 @@ namespace PRIRORA.Assigner
             try
             {
                 // Stop checking for already expired proxy functions while we are recreating them.
-                expirySuspended = true;
+                lock (expiryThreadLock)
+                {
+                    expirySuspended = true;
+                }
                 // The same wait as in EnableDeployment. No expiry pass may free slots while
                 // handles are being recreated.
                 while (expiryThread != null)
@@ -733,7 +739,11 @@ namespace PRIRORA.Assigner
                     {
                         // The thread field is checked under expiryThreadLock and cleared only when
                         // CheckExpiry ends, so at most one expiry pass runs at a time.
-                        if (expiryThread == null)
+                        if (expirySuspended)
+                        {
+                            expiryTimer.Change(ExpiryTimerPeriod, -1);
+                        }
+                        else if (expiryThread == null)
                         {
                             expiryThread = new Thread(CheckExpiry) { Name = "Proxy Function Expiry", Priority = ThreadPriority.Lowest };
                             ThreadManager.Add(expiryThread);
@@ -979,8 +989,12 @@ namespace PRIRORA.Assigner
             {
                 // The server's reply frees the slot. It only takes effect if the function is in
                 // the expiring state and both handles still match, which guards against a reply
-                // for a slot that was already reused.
-                if (proxyFunctions[functionHandle - 1] != null)
+                // for a slot that was already reused. A handle outside the list is logged.
+                if (functionHandle < 1 || functionHandle > proxyFunctions.Count)
+                {
+                    traceSource.TraceEvent(TraceEventType.Error, 0, "ServerHasExpiredControlFunction: Called with out-of-range functionHandle {0} proxy list length is {1}", functionHandle, proxyFunctions.Count);
+                }
+                else if (proxyFunctions[functionHandle - 1] != null)
                 {
                     if (proxyFunctions[functionHandle - 1].SelectMemory())
                     {
