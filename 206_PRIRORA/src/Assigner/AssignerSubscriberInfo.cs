@@ -309,7 +309,7 @@ namespace PRIRORA.Assigner
             System.Console.WriteLine("{0}Spare proxy control index queue length [{1}]", preamble, spareCount);
             System.Console.WriteLine("{0}Retire list length [{1}]", preamble, retiredCount);
             System.Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            serviceInfo.Show(preamble + "  ");
+            serviceInfo?.Show(preamble + "  ");
         }
 
         public override string ToString()
