@@ -339,7 +339,7 @@ namespace PRIRORA.Assigner
             System.Console.WriteLine(indent + "Retire list length [" + count4 + "]");
             System.Console.WriteLine(indent + "Info on AssignerServiceSubscriberInfo:");
             indent += "  ";
-            this.subscriberInfo.Show(indent);
+            this.subscriberInfo?.Show(indent);
         }
 
         public override string ToString()
