@@ -336,7 +336,7 @@ namespace PRIRORA.Assigner {
       Console.WriteLine("{0}Spare proxy control index queue length [{1}]", margin, spareCount);
       Console.WriteLine("{0}Retire list length [{1}]", margin, retiredCount);
       Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", margin);
-      client.ListMemory(margin + "  ");
+      client?.ListMemory(margin + "  ");
     }
 
     /// <summary>
