@@ -350,9 +350,8 @@ namespace PRIRORA.Assigner
             Console.WriteLine("{0}Spare proxy control index queue length [{1}]", preamble, spareCount);
             Console.WriteLine("{0}Retire list length [{1}]", preamble, retireCount);
             Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            // This throws once ProcessDrive has nulled serviceSubscriber, but the commands are
-            // removed at that point too.
-            serviceSubscriber.Show(preamble + "  ");
+            // Nothing is shown once ProcessDrive has nulled serviceSubscriber.
+            serviceSubscriber?.Show(preamble + "  ");
         }
 
         public override string ToString()
