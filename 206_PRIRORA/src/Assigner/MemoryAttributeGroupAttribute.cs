@@ -403,7 +403,7 @@ namespace PRIRORA.Assigner
             Console.WriteLine("{0}Retire list length [{1}]", preamble, lockListLength);
 
             Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            serviceSubscriberInfo.Show(preamble + "  ");
+            serviceSubscriberInfo?.Show(preamble + "  ");
         }
 
         /// <summary>
