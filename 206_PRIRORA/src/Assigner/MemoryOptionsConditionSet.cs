@@ -323,7 +323,7 @@ namespace PRIRORA.Assigner {
             Console.WriteLine("{0}Spare proxy control index queue length [{1}]",prefix, spareCount);
             Console.WriteLine("{0}Retire list length [{1}]",prefix, retireCount);
             Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:",prefix);
-            subscriberInfo.Show(prefix + "  ");
+            subscriberInfo?.Show(prefix + "  ");
         }
 
         /// <summary>
