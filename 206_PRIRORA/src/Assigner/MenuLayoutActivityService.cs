@@ -429,9 +429,8 @@ namespace PRIRORA.Assigner
             Console.WriteLine("{0}Spare proxy control index queue length [{1}]", preamble, spareCount);
             Console.WriteLine("{0}Retire list length [{1}]", preamble, retiredCount);
             Console.WriteLine("{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            // This throws a NullReferenceException if called after FreeMenu, because FreeMenu sets
-            // subscriber to null.
-            subscriber.Show(preamble + "  ");
+            // Nothing is shown after FreeMenu, because FreeMenu sets subscriber to null.
+            subscriber?.Show(preamble + "  ");
         }
 
         public override string ToString()
