@@ -337,7 +337,7 @@ namespace PRIRORA.Assigner
             Console.WriteLine(@"{0}Spare proxy control index queue length [{1}]", preamble, spareCount);
             Console.WriteLine(@"{0}Retire list length [{1}]", preamble, retireCount);
             Console.WriteLine(@"{0}Info on AssignerServiceSubscriberInfo:", preamble);
-            subscriberInfo.Show(preamble + "  ");
+            subscriberInfo?.Show(preamble + "  ");
         }
 
         public override string ToString()
