@@ -100,7 +100,7 @@ namespace SB_16_12.Driver {
             // With no routing host, the previous handler is kept and subscribed again below.
             if (base.DanteRoutingDeviceHost != null) {
                 this.nextMessageAndfirstUserData = base.DanteRoutingDeviceHost.RoutingDevice;
-                this.generatorCollectionAndfirstUserData = base.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.generatorCollectionAndfirstUserData = base.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
             if (this.generatorCollectionAndfirstUserData != null) {
                 this.generatorCollectionAndfirstUserData.StatusChanged += this.ExtractGroupAndFindStore;
