@@ -104,7 +104,7 @@ namespace SB_32_24.Driver
 				this.routingDevice =
 					base.DanteRoutingDeviceHost.RoutingDevice;
 				this.sampleRateHandler =
-					base.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+					base.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
 			}
 			if (this.routingDevice != null)
 			{
