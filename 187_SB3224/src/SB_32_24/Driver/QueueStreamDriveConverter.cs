@@ -127,7 +127,7 @@ namespace SB_32_24.Driver
 			if (this.DanteRoutingDeviceHost != null)
 			{
 				this.routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-				this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+				this.sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
 			}
 
 			if (this.routingDevice != null)
