@@ -67,7 +67,7 @@ namespace SB_32_24.Driver
             if (DanteRoutingDeviceHost != null)
             {
                 routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (routingDevice != null)
