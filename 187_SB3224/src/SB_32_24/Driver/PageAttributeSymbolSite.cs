@@ -121,7 +121,7 @@ namespace SB_32_24.Driver
             if (DanteRoutingDeviceHost != null)
             {
                 this.m_routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                this.m_sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                this.m_sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
             if (m_routingDevice != null)
             {
