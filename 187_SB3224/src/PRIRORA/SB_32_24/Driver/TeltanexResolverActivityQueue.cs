@@ -134,7 +134,7 @@ namespace PRIRORA.SB_32_24.Driver
             if (DanteRoutingDeviceHost != null)
             {
                 _routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-                _sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                _sampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
 
             if (_routingDevice != null)
