@@ -170,7 +170,7 @@ namespace PRIRORA.SB_32_24.Driver
 			if (DanteRoutingDeviceHost != null)
 			{
 				routingDevice = DanteRoutingDeviceHost.RoutingDevice;
-				routingDeviceSampleRateHandler = DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+				routingDeviceSampleRateHandler = DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
 			}
 
 			if (routingDevice != null)
