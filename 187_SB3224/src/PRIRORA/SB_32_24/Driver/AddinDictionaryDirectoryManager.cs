@@ -74,7 +74,7 @@ namespace PRIRORA.SB_32_24.Driver
             if (this.DanteRoutingDeviceHost != null)
             {
                 routingDevice = this.DanteRoutingDeviceHost.RoutingDevice;
-                sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice.SampleRateHandler;
+                sampleRateHandler = this.DanteRoutingDeviceHost.RoutingDevice?.SampleRateHandler;
             }
             if (this.routingDevice != null)
             {
