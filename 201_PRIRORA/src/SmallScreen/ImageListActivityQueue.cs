@@ -78,8 +78,9 @@ namespace SmallScreen
                 // depends on the momentary solo built just above.
                 if (PathRegularityConfig.HasSolo(assignerRegularity) && PathRegularityConfig.HasSoloInPlace(assignerRegularity))
                 {
-                    // The momentary solo is referenced at the Gazebo location while it was created
-                    // at Instant; the press-hold SIP and the board-wide SoloInPlaceEnable are the
+                    // The momentary solo is referenced at the Gazebo location, where the latch
+                    // adaptor just above makes it (its Instant argument is where the latched Solo
+                    // lives); the press-hold SIP and the board-wide SoloInPlaceEnable are the
                     // other inputs.
                     new TwoToOneSwitch(
                         new NetworkFunctionId("Momentary." + "Solo", assignerRegularity, topHighGroup, 0, AssignerFunctionLocation.Gazebo),
