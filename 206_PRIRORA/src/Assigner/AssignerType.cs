@@ -53,6 +53,7 @@ namespace PRIRORA.Assigner
         private PrepareEventArgs m_lastReturnedPrepare;
         private bool m_lastSendPressOrPrePress;
         private bool m_lastTouched;
+        private Int16 m_lastSurfaceId;
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("ProxyAssignerControl", true);
         public int RemoteControlHandle
         {
@@ -76,6 +77,8 @@ namespace PRIRORA.Assigner
         {
             m_remoteFunctionHandle = ExpiredHandle;
             m_remoteControlHandle = ExpiredHandle;
+            if (m_subscriber != null)
+                m_lastSurfaceId = (Int16)m_subscriber.BuildImage.SurfaceId;
             m_subscriber = null;
             m_lastDisplayed = null;
             m_lastReturnedPrepare = null;
@@ -136,17 +139,18 @@ namespace PRIRORA.Assigner
         /// </summary>
         protected override void ProcessDisconnection()
         {
+            Int16 surfaceId = m_subscriber != null ? (Int16)m_subscriber.BuildImage.SurfaceId : m_lastSurfaceId;
             if (m_lastSendPressOrPrePress)
             {
                 s_trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send release from proxy control {0}", this);
-                // The surface id is narrowed to Int16 for the event, and this needs m_subscriber,
-                // which ResetRemoteHandles sets to null.
-                Send(new SwitchValueEventArgs(SwitchEventType.SwitchOff, (Int16)m_subscriber.BuildImage.SurfaceId));
+                // The surface id is narrowed to Int16 for the event; after ResetRemoteHandles the
+                // id saved at reset is used.
+                Send(new SwitchValueEventArgs(SwitchEventType.SwitchOff, surfaceId));
             }
             if (m_lastTouched)
             {
                 s_trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send touch off from proxy control {0}", this);
-                Send(new TouchValueEventArgs(TouchEventType.TouchOff, (Int16)m_subscriber.BuildImage.SurfaceId));
+                Send(new TouchValueEventArgs(TouchEventType.TouchOff, surfaceId));
             }
             // The releases go out through Send before the base disconnection runs.
             base.ProcessDisconnection();
