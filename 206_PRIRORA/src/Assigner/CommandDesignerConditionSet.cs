@@ -49,8 +49,8 @@ namespace PRIRORA.Assigner
         /// </summary>
         public void ListToolbar()
         {
-            // After this the subscriber is null, so a later disconnection that has to send a
-            // release or touch off would fail on the subscriber.
+            // After this the subscriber is null, so a later disconnection does not send a
+            // release or touch off.
             m_functionHandle = NotSetHandle;
             m_controlHandle = NotSetHandle;
             m_subscriberBwd = null;
@@ -120,14 +120,14 @@ namespace PRIRORA.Assigner
         {
             // Sends the matching release or touch off, so a surface left pressed or touched when
             // the link drops does not stay that way.
-            if (m_lastSendPressOrPrePress)//if Press/PrePress is the last event sent to the surface that was pressing the function, then release the surface base on the throw-back information
+            if (m_lastSendPressOrPrePress && m_subscriberBwd != null)//if Press/PrePress is the last event sent to the surface that was pressing the function, then release the surface base on the throw-back information
             {
                 s_trace.TraceInformation("ProcessDisconnection: Send release from proxy control {0}", this);
                 // These sends go through the Send override, which clears the flags: a release is
                 // neither a press nor a prepress.
                 Send(new SwitchValueEventArgs(SwitchEventType.Released, (short)m_subscriberBwd.ViewDialog.SurfaceId));
             }
-            if (m_lastSendTouched)
+            if (m_lastSendTouched && m_subscriberBwd != null)
             {
                 s_trace.TraceInformation("ProcessDisconnection: Send touch off from proxy control {0}", this);
                 Send(new TouchValueEventArgs(TouchEventType.TouchedOff, (short)m_subscriberBwd.ViewDialog.SurfaceId));
