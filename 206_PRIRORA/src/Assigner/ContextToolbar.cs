@@ -522,7 +522,7 @@ namespace PRIRORA.Assigner
         /// Upper bound in milliseconds for waiting on batch replies.
         /// </summary>
         const int testWait = 30000;
-        static SeverityTraceSource trace;
+        readonly SeverityTraceSource trace;
         readonly AssignerClient client;
         long remoteFindTicks;
         long localFindTicks;
