@@ -489,9 +489,9 @@ namespace PRIRORA.Assigner
 
         private static bool IsUnassigned(FileServerLayout function)
         {
-            // Under this switch a function counts as unassigned when its server state equals
-            // Disconnected.
-            return function.CloseTemplate == AssignerFunctionState.ServerFunctionState.Disconnected;
+            // Under this switch a function counts as unassigned when no control holds it (its
+            // control count is zero).
+            return function.CloseTemplate == 0;
         }
 
         private static ToolbarToken<AssignableFunction> CreateToken(XmlFileTreeServerLayout client)
