@@ -135,13 +135,13 @@ namespace PRIRORA.Assigner
         {
             // If the last switch input was a press or prepress, a release is sent first, so the
             // function is not left held down when the control disconnects.
-            if (lastSendPressOrPrePress)
+            if (lastSendPressOrPrePress && subscriber != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send release from proxy control {0}", this);
                 // The surface id is narrowed to short, matching the type the event args take.
                 Send(new SwitchValueEventArgs(SwitchEventType.Release, (short)subscriber.UncheckConnection.SurfaceId));
             }
-            if (touched)
+            if (touched && subscriber != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send touch off from proxy control {0}", this);
                 Send(new TouchValueEventArgs(TouchEventType.TouchOff, (short)subscriber.UncheckConnection.SurfaceId));
