@@ -91,7 +91,7 @@ namespace PRIRORA.AssignerLib
         /// <summary>
         /// Called back when the Surface ID becomes known after subscribing. The ID is re-sent only
         /// while connected, only when a value is present, and only to service version 5 or later.
-        /// An unknown version counts as too old, because the null comparison is false.
+        /// An unknown version counts as too old.
         /// </summary>
         void SurfaceIdUpdateCallback( object param, SurfaceId? surfaceId )
         {
@@ -106,7 +106,7 @@ namespace PRIRORA.AssignerLib
                         return;
                     }
 
-                    if ( m_serviceVersion < 5 )
+                    if ( !m_serviceVersion.HasValue || m_serviceVersion < 5 )
                     {
                         m_traceSource.TraceEvent( TraceEventType.Error, (int)EventIds.ClientPart, "SurfaceIdUpdateCallback: Service version too old to update Surface ID" );
                         return;
@@ -562,14 +562,15 @@ namespace PRIRORA.AssignerLib
         /// </summary>
         void GetServerTickOffset()
         {
+            if ( m_resychronisationBusy )
+            {
+                m_traceSource.TraceEvent( TraceEventType.Error, (int) EventIds.UnexpectedSwError, "GetServerTickOffset: Already resynchronising." );
+                return;
+            }
+
+            m_resychronisationBusy = true;
             try
             {
-                if ( m_resychronisationBusy )
-                {
-                    m_traceSource.TraceEvent( TraceEventType.Error, (int) EventIds.UnexpectedSwError, "GetServerTickOffset: Already resynchronising." );
-                    return;
-                }
-
                 lock ( m_connection )
                 {
                     if ( m_connection.Connected() )
@@ -609,8 +610,8 @@ namespace PRIRORA.AssignerLib
             }
             finally
             {
-                // The busy flag is cleared on every exit path, including the early return and
-                // exceptions, so a failed attempt never blocks later resynchronisation.
+                // Once set, the busy flag is cleared on every exit path, including exceptions,
+                // so a failed attempt never blocks later resynchronisation.
                 m_resychronisationBusy = false;
             }
         }
@@ -1021,7 +1022,7 @@ namespace PRIRORA.AssignerLib
                                                             var stale = (long) EnvironmentEx.TickCount64 - elem.AddTime;
                                                             m_traceSource.TraceEvent(
                                                                 TraceEventType.Error, (int) EventIds.UnexpectedSwError,
-                                                                $"Discarding stale element {elem} which has been waiting {TimeSpan.FromTicks( stale ):ss\\.fff} seconds to be sent" );
+                                                                $"Discarding stale element {elem} which has been waiting {TimeSpan.FromMilliseconds( stale ):ss\\.fff} seconds to be sent" );
                                                             // Stale pooled elements are returned to the pool
                                                             // here. They are not in sendList, so the free loop
                                                             // after sending does not see them a second time.
