@@ -49,6 +49,10 @@ namespace PRIRORA.AssignerLib
             catch (Exception e)
             {
                 s_TraceError.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to create AssignerService: {0}.", e);
+                if (m_Service == null && syncronisationContext != null)
+                {
+                    syncronisationContext.Dispose();
+                }
                 // When exceptions do not end the process, the error is only logged and m_Service
                 // stays null, so a later Open throws NullReferenceException.
                 if (ProcessUtil.UnhandledExceptionsTerminateProcess)
