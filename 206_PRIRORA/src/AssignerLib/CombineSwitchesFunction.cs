@@ -158,7 +158,7 @@ namespace PRIRORA.AssignerLib
                 }
                 else
                 {
-                    s_trace.TraceEvent(TraceEventType.Error, 0, "control {0} called with value of type {1}.", Id, (DisplayData == null) ? "null" : e.GetType().ToString());
+                    s_trace.TraceEvent(TraceEventType.Error, 0, "control {0} called with value of type {1}.", Id, (e == null) ? "null" : e.GetType().ToString());
                     return;
                 }
             }
