@@ -128,8 +128,8 @@ namespace PRIRORA.AssignerLib
         {
             get
             {
-                // Counts entries that hold null as well.
-                return m_Clients.Count > 0;
+                // Entries that hold null are not counted.
+                return m_Clients.Values.Any(c => c != null);
             }
         }
 
@@ -144,8 +144,8 @@ namespace PRIRORA.AssignerLib
             const int tickInterval = 100;
 
             int startTicks = Environment.TickCount;
-			// Null entries from failed clients are included and would throw in the loop below.
-			List<AssignerClient> awaitedClients = new List<AssignerClient>(m_Clients.Values);
+			// Null entries from failed clients are skipped.
+			List<AssignerClient> awaitedClients = new List<AssignerClient>(m_Clients.Values.Where(c => c != null));
             if (ignoreList != null)
             {
                 awaitedClients.RemoveAll(cli => ignoreList.Contains(cli.ServerLocationFromClient));
@@ -170,9 +170,9 @@ namespace PRIRORA.AssignerLib
                     }
                 }
 
-                // Comparing raw TickCount values goes wrong when TickCount wraps to negative after
+                // Comparing the elapsed difference stays correct when TickCount wraps to negative after
                 // about 24.8 days of uptime.
-                if (timeout != -1 && Environment.TickCount > startTicks + timeout)
+                if (timeout != -1 && unchecked(Environment.TickCount - startTicks) > timeout)
                 {
                     s_TraceMain.TraceEvent(TraceEventType.Information, 0, 
 										   "Timed out waiting for clients [" + awaitedClients.AsString(false, false, " ") + "] to connect and subscribe");
