@@ -28,7 +28,7 @@ namespace PRIRORA.AssignerLib.Service {
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetGlobalFilterValueEventArgs))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.ShortNameSetValueEventArgs))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetGlobalRecallValueEventArgs))]
-        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(SetDefaultCrossfadeFilterValueEventArgs))]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetDefaultCrossfadeFilterValueEventArgs))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetCrossfadeFilterValueEventArgs))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetFormatValueEventArgs))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(PRIRORA.NetworkTypes.SetEffectsRackSlotValueEventArgs))]
