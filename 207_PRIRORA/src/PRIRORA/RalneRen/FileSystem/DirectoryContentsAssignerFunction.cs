@@ -56,6 +56,7 @@ namespace PRIRORA.RalneRen.FileSystem
 			// Path must be set before enabling, because enabling a watcher with an empty path
 			// throws. Events start only after the first call to this method.
 			_watcher.EnableRaisingEvents = true;
+			UpdateAndSendFileDetails();
 		}
 
         private void FileSystemWatcherOnError(object sender, ErrorEventArgs e)
