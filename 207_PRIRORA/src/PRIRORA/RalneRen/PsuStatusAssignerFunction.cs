@@ -202,11 +202,12 @@ namespace PRIRORA.RalneRen
             // case.
             if (_mPsuValid)
             {
-                // Not a local copy, so a handler removed on another thread between the check and
-                // the call could leave a null delegate to invoke.
-                if (_mOnPsuGood != null)
+                // A local copy, so a handler removed on another thread between the check and
+                // the call cannot leave a null delegate to invoke.
+                EventHandler handler = _mOnPsuGood;
+                if (handler != null)
                 {
-                    _mOnPsuGood(this, EventArgs.Empty);
+                    handler(this, EventArgs.Empty);
                 }
             }
             SendToDisplays(PsuGoodLed);
@@ -220,9 +221,10 @@ namespace PRIRORA.RalneRen
             // As with good: events only for a valid PSU, while the display always shows amber.
             if (_mPsuValid)
             {
-                if (_mOnPsuBad != null)
+                EventHandler handler = _mOnPsuBad;
+                if (handler != null)
                 {
-                    _mOnPsuBad(this, EventArgs.Empty);
+                    handler(this, EventArgs.Empty);
                 }
             }
             SendToDisplays(PsuBadLed);
