@@ -57,7 +57,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
 
             try
             {
-                var driveInfo = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable);
+                var driveInfo = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady);
 
                 foreach (var drive in driveInfo)
                 {
