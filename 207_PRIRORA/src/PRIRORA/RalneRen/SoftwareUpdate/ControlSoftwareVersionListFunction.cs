@@ -77,7 +77,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
                 ThreadManager.AddAndSetDebugName("ControlSoftwareVersionListFunction.SendInformationToDisplays");
                 try
                 {
-                    getMutex = _sendInformationToDisplaysMutex.WaitOne(0);
+                    getMutex = _sendInformationToDisplaysMutex.WaitOne();
                 }
                 catch (AbandonedMutexException)
                 {
