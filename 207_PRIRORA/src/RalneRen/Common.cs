@@ -102,7 +102,7 @@ namespace PRIRORA.RalneRen
             try
             {
                 selection = DriveInfo.GetDrives()
-                    .Where(drive => drive.DriveType == DriveType.Removable)
+                    .Where(drive => drive.DriveType == DriveType.Removable && drive.IsReady)
                     // ReSharper disable once AssignNullToNotNullAttribute
                     .Select(c => Directory.GetFiles(c.Name, InternalFileName).FirstOrDefault())
                     .FirstOrDefault(selectedFile => selectedFile != null);
