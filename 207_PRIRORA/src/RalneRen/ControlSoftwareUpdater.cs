@@ -77,7 +77,7 @@ namespace PRIRORA.RalneRen
             inFile = null;
             try
             {
-                foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable))
+                foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady))
                 {
                     inFile = Directory.GetFiles(drive.Name, UpdateFileName).FirstOrDefault();
                     if (inFile != null)
