@@ -126,19 +126,23 @@ namespace PRIRORA.RalneRen.Platform.Backup
             try
             {
                 // The host name restore file is created before the copy so it lands in the backup,
-                // then deleted afterwards; if the copy throws, the delete is skipped.
+                // then deleted afterwards, even if the copy throws.
                 Singleton<HostNameUtils>.Instance.CreateHostNameRestoreFile();
-
-                var sourceDir = new DirectoryInfo( SystemFilePaths.ProductApplicationDataDir );
-                long copySize = GetApplicationDataSize( sourceDir );
-                var targetDir = Directory.CreateDirectory( Path.Combine( dataBackupDir, ApplicationDataDirectoryName ) );
-                // Progress per byte, e.g. 0.6 range over 600 MB gives 1e-9 per byte; an empty or
-                // unreadable source gives 0 to avoid dividing by zero.
-                var progress = copySize > 0 ? (progressFinish - progressStart) / copySize : 0;
-                RecursiveCopy( sourceDir, targetDir, progressReporter, progressReporterHandle, ref progressStart,
-                    progress );
-
-                Singleton<HostNameUtils>.Instance.DeleteHostNameRestoreFile();
+                try
+                {
+                    var sourceDir = new DirectoryInfo( SystemFilePaths.ProductApplicationDataDir );
+                    long copySize = GetApplicationDataSize( sourceDir );
+                    var targetDir = Directory.CreateDirectory( Path.Combine( dataBackupDir, ApplicationDataDirectoryName ) );
+                    // Progress per byte, e.g. 0.6 range over 600 MB gives 1e-9 per byte; an empty or
+                    // unreadable source gives 0 to avoid dividing by zero.
+                    var progress = copySize > 0 ? (progressFinish - progressStart) / copySize : 0;
+                    RecursiveCopy( sourceDir, targetDir, progressReporter, progressReporterHandle, ref progressStart,
+                        progress );
+                }
+                finally
+                {
+                    Singleton<HostNameUtils>.Instance.DeleteHostNameRestoreFile();
+                }
             }
             catch (Exception x)
             {
@@ -179,8 +183,10 @@ namespace PRIRORA.RalneRen.Platform.Backup
                 var curTime = DateTime.Now.ToString( "yyyy_MM_dd_hh_mm_ss" );
                 var fileName = $"{nameToLog}_{curTime}.evtx";
                 var fullPath = Path.Combine( eventsDir, fileName );
-                var msg = new EventLogSession();
-                msg.ExportLogAndMessages( logName, PathType.LogName, "*", fullPath );
+                using (var msg = new EventLogSession())
+                {
+                    msg.ExportLogAndMessages( logName, PathType.LogName, "*", fullPath );
+                }
             }
             catch (Exception x)
             {
@@ -307,8 +313,12 @@ namespace PRIRORA.RalneRen.Platform.Backup
             }
 
             var backupDataRootDir = Path.Combine( removableDrive.Name, SearchPath );
-            // Throws if the DataBackup folder does not exist on the drive; the command does not
-            // catch it.
+            // A drive without the DataBackup folder is reported as having no backup.
+            if (!Directory.Exists( backupDataRootDir ))
+            {
+                Console.WriteLine( "No backup directory found." );
+                return;
+            }
             var dataBackupDirs = Directory.GetDirectories( backupDataRootDir );
             if (dataBackupDirs.Length == 0)
             {
