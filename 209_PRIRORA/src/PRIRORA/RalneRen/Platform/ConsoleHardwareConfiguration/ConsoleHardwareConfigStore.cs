@@ -1197,6 +1197,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
                             if (arrScreens[column][row].Count == 0)
                             {
                                 arrScreens[column][row] = null;
+                                fTilesLeftInRow |= arrTiles[column][row] != null;
                             }
                             else
                             {
