@@ -278,7 +278,7 @@ namespace PRIRORA.RalneRen.Platform
             try
             {
 
-                foreach (string filePath in DriveInfo.GetDrives().Where(driveInfo => driveInfo.DriveType == DriveType.Removable).Select(driveInfo => Directory.GetFiles(driveInfo.Name, UpdateFileSearchPattern).FirstOrDefault()))
+                foreach (string filePath in DriveInfo.GetDrives().Where(driveInfo => driveInfo.DriveType == DriveType.Removable && driveInfo.IsReady).Select(driveInfo => Directory.GetFiles(driveInfo.Name, UpdateFileSearchPattern).FirstOrDefault()))
                 {
                     updateFilePath = filePath;
                     if (updateFilePath != null)
