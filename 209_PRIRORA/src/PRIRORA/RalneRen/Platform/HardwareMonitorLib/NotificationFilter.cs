@@ -49,17 +49,19 @@ namespace PRIRORA.RalneRen.Platform.HardwareMonitorLib
 
                 // check invariant: SensorType and NotificationLevel should be consistent.
                 SensorType sensorType = m_frameSensorReadings.First().SensorType;
-                // A frame mixing sensor types or levels is discarded without being cleared, so its
-                // readings stay and the same check fails at every later frame end.
+                // A frame mixing sensor types or levels is discarded and its readings are cleared,
+                // so the next frame starts empty.
                 if (m_frameSensorReadings.Any(_ => _.SensorType != sensorType))
                 {
                     s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Invalid frame: inconsistent SensorTypes");
+                    m_frameSensorReadings.Clear();
                     return null;
                 }
                 NotificationLevels notificationLevels = m_frameSensorReadings.First().NotificationLevels;
                 if (m_frameSensorReadings.Any(_ => _.NotificationLevels != notificationLevels))
                 {
                     s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Invalid frame: inconsistent NotificationLevels");
+                    m_frameSensorReadings.Clear();
                     return null;
                 }
 
