@@ -66,7 +66,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 				ThreadManager.AddAndSetDebugName("ControlSoftwareVersionListFunction.SendInformationToDisplays");
 				try
 				{
-					lockTaken = mutex.WaitOne(0);
+					lockTaken = mutex.WaitOne();
 				}
 				catch (AbandonedMutexException)
 				{
