@@ -79,7 +79,7 @@ namespace PRIRORA.RalneRen.Platform
 			try
 			{
 				DriveInfo[] drives = DriveInfo.GetDrives();
-				foreach (DriveInfo drive in drives.Where(d => d.DriveType == DriveType.Removable))
+				foreach (DriveInfo drive in drives.Where(d => d.DriveType == DriveType.Removable && d.IsReady))
 				{
 					filePath = Directory.GetFiles(drive.Name, UpdateFilePattern).FirstOrDefault();
 					if (filePath != null)
@@ -203,7 +203,7 @@ namespace PRIRORA.RalneRen.Platform
 				if (description.Contains(descriptionPrefix))
 				{
 					found = true;
-					version = description.Substring(descriptionPrefix.Length);
+					version = description.Substring(description.IndexOf(descriptionPrefix) + descriptionPrefix.Length);
 				}
 			}
 		}
