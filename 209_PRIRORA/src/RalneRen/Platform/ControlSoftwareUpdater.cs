@@ -222,7 +222,7 @@ namespace PRIRORA.RalneRen.Platform
                 if (strDescriptionValue.Contains(s_updateFileVersionPrefix))
                 {
                     found = true;
-                    updateVersion = strDescriptionValue.Substring(s_updateFileVersionPrefix.Length);
+                    updateVersion = strDescriptionValue.Substring(strDescriptionValue.IndexOf(s_updateFileVersionPrefix, StringComparison.Ordinal) + s_updateFileVersionPrefix.Length);
                 }
             }
         }
