@@ -93,7 +93,7 @@ namespace PRIRORA.RalneRen.Platform
                 }
 
                 var removableDrive = DriveInfo.GetDrives().FirstOrDefault( drive =>
-                    drive.DriveType == DriveType.Removable );
+                    drive.DriveType == DriveType.Removable && drive.IsReady );
                 if (removableDrive == null)
                 {
                     Trace.TraceEvent( TraceEventType.Error, 0, "No removable drives found." );
