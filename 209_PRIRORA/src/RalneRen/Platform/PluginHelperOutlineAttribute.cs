@@ -95,7 +95,7 @@ namespace PRIRORA.RalneRen.Platform
 
             try
             {
-                foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable))
+                foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady))
                 {
                     lockCache = Directory.GetFiles(drive.Name, PluginHelperOutlineAttribute.parentPath).FirstOrDefault();
                     if (lockCache != null)
