@@ -285,6 +285,7 @@ namespace PRIRORA.RalneRen.Platform
 			catch (Exception ex)
 			{
 				log.TraceEvent(TraceEventType.Error, 0, $"Data backup failed with {ex}");
+				progressReporter?.ReportStatus("Backup failed");
 			}
 			finally
 			{
