@@ -104,6 +104,7 @@ namespace PRIRORA.RalneRen.Platform
             catch (Exception errorMessage)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, $"Data backup failed with {errorMessage}");
+                progressReporter?.ReportStatus("Data backup failed");
             }
             finally
             {
