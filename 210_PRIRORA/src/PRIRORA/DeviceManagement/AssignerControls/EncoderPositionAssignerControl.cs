@@ -62,6 +62,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
         private readonly bool m_speedVariableScrollGearing;
         private readonly bool m_nullSensitiveGearing;
         private readonly double m_valueGearingFactor;
+        private readonly object m_stateLock = new object();
 
         public EncoderPositionAssignerControl(string name, AssignerRegularity regularity, int regular, int index,
             TileInput encoderDeltaTileInput, TileLed tileLed, IDisplayer ledDisplay, bool detented = false,
@@ -220,6 +221,8 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
         public override void HandleEvent(int encoderDelta)
         {
+            lock (m_stateLock)
+            {
             m_lastHandlerCall = Environment.TickCount;
 
             if (m_PrepareArgs == null)
@@ -439,6 +442,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             // Runs even when nothing was sent, so clicks absorbed by the dead zone still extend
             // the hold period.
             UpdateLedDisplay();
+            }
         }
 
         private int ExtractKeywordDelta(int scrollDelta)
@@ -542,7 +546,22 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             try
             {
                 ThreadManager.AddAndSetDebugName("TimerCallback");
-                ResetState();
+                lock (m_stateLock)
+                {
+                    // A turn that restarted the timer after this callback was queued keeps its
+                    // hold; the timer is armed again for the time that remains.
+                    int delay = m_detented ? DetentedLedTimerDelay : NonDetentedLedTimerDelay;
+                    int elapsed = m_lastHandlerCall.HasValue
+                        ? unchecked(Environment.TickCount - m_lastHandlerCall.Value)
+                        : delay;
+                    if (elapsed >= 0 && elapsed < delay)
+                    {
+                        timer.Change(delay - elapsed, -1);
+                        return;
+                    }
+
+                    ResetState();
+                }
             }
             catch (Exception x)
             {
@@ -568,12 +587,16 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
         private void ResetState()
         {
-            m_hitMinRotationDistance = false;
-            m_updatingLedDisplay = false;
-            m_extraScrollAccumulation = 0;
+            lock (m_stateLock)
+            {
+                m_hitMinRotationDistance = false;
+                m_accumulatedDelta = 0;
+                m_updatingLedDisplay = false;
+                m_extraScrollAccumulation = 0;
 
-            // -1 stops the timer so a pending callback does not reset state again.
-            timer.Change(-1, -1);
+                // -1 stops the timer so a pending callback does not reset state again.
+                timer.Change(-1, -1);
+            }
         }
 
         #endregion
