@@ -197,6 +197,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 		{
 			_beenTouched = touched;
 			if (_preTouchDelayMs == 0) {
+				_touched = touched;
 				if (!touched) {
 					UpdateBitmap();
 				}
