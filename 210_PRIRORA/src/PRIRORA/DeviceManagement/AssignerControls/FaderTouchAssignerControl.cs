@@ -52,6 +52,7 @@ public class FaderTouchAssignerControl : TileInputAssignerControl, IHandlesTileD
         // any software getting stuck thinking it is still closed
         if (m_FaderTouched)
         {
+            m_FaderTouched = false;
             Send(SwitchValueEventArgs.Release);
         }
     }
