@@ -225,6 +225,8 @@ namespace PRIRORA.DeviceManagement.AssignerControls
                 extraInputHandler.HandleSwitchState(value);
             }
 
+          lock (syncObject)
+          {
           // Only positive values count as presses; zero and negative values take the release path.
           if (value > 0)
           {
@@ -405,6 +407,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
               SendRelease(true);
             }
           }
+          }
         }
 
         /// <summary>
@@ -527,6 +530,8 @@ namespace PRIRORA.DeviceManagement.AssignerControls
           try
           {
             ThreadManager.AddAndSetDebugName(nameof(DoublePressHoldTimerCallback));
+            lock (syncObject)
+            {
             switch (pressCount)
             {
               case 1:     // If only a single press
@@ -564,6 +569,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
               // Bail out of timer
               pressHoldTimer.Stop();
             }
+            }
           }
           catch (Exception e)
           {
@@ -584,6 +590,8 @@ namespace PRIRORA.DeviceManagement.AssignerControls
           try
           {
             ThreadManager.AddAndSetDebugName(nameof(DoubleTapTimerCallback));
+            lock (syncObject)
+            {
             // Only handle if the external timer has expired (or single press)
             // NOTE: triple-tap could already be complete...
             if (!modes.HasFlag(Modes.TripleTap) && pressCount == 1)
@@ -608,6 +616,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
             // Bail out of timer
             doubleTapTimer.Stop();
+            }
           }
           catch (Exception e)
           {
@@ -628,6 +637,8 @@ namespace PRIRORA.DeviceManagement.AssignerControls
           try
           {
             ThreadManager.AddAndSetDebugName(nameof(TripleTapTimerCallback));
+            lock (syncObject)
+            {
             switch (pressCount)
             {
               case 1:     // If only a single press (so far)...
@@ -690,6 +701,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
             // Bail out of timer
             tripleTapTimer.Stop();
+            }
           }
           catch (Exception e)
           {
@@ -767,14 +779,14 @@ namespace PRIRORA.DeviceManagement.AssignerControls
         }
 
         /// <summary>
-        /// The counts are cleared outside the lock; only activeControl is guarded.
+        /// The counts and activeControl are cleared under the lock.
         /// </summary>
         private void ResetState()
         {
-            pressCount = 0;
-            releaseCount = 0;
             lock (syncObject)
             {
+                pressCount = 0;
+                releaseCount = 0;
                 activeControl = null;
             }
             StopTimers();
