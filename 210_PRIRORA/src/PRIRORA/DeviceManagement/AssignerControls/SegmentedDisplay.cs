@@ -241,7 +241,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             // becomes "-007".
             return OutOfRange(source)
                 ? blankString
-                : source.ToString(m_padIntsWithLeadingZeros ? "D" + nDigits : "D", CultureInfo.InvariantCulture);
+                : source.ToString(m_padIntsWithLeadingZeros ? "D" + (source < 0 ? nDigits - 1 : nDigits) : "D", CultureInfo.InvariantCulture);
         }
 
         private string FormatString(int? source)
