@@ -11,7 +11,7 @@ namespace PRIRORA.DeviceManagement.IO.Leds
     public class MonoLed : TileLed
     {
         private const byte ConvertMaxBrightnessToByte = 255;
-        private static readonly byte MaxLedBrightness = ConvertDoubleToByte(0);
+        private static readonly byte MaxLedBrightness = ConvertDoubleToByte(100);
         private const double AltBrightness = .2;
         private byte? mainBrightness;
         private byte? highlightBrightness;
