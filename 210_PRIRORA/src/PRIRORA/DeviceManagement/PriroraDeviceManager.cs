@@ -745,9 +745,12 @@ namespace PRIRORA.DeviceManagement
         Console.WriteLine(preamble + "    Non-PRIRORA Device " + nonPriroraDevice);
       }
       Console.WriteLine(preamble + "  Misconfigured Tiles:");
-      foreach (var pair in m_misconfiguredTiles)
+      lock (m_misconfiguredLockObj)
       {
-        Console.WriteLine(string.Format("{0}    Misconfigured Tile: {1}", preamble, pair.Value));
+        foreach (var pair in m_misconfiguredTiles)
+        {
+          Console.WriteLine(string.Format("{0}    Misconfigured Tile: {1}", preamble, pair.Value));
+        }
       }
 
       Console.WriteLine(preamble + "  Pending Tiles:");
@@ -1010,6 +1013,7 @@ namespace PRIRORA.DeviceManagement
 
     public void Dispose()
     {
+      Singleton<FlashThread>.Instance.Event -= OnFlash;
       Dispose(true);
       GC.SuppressFinalize(this);
     }
