@@ -153,7 +153,7 @@ namespace PRIRORA.DeviceManagement
                             if (value != m_colourIndex)
                             {
                                 m_colourIndex = value;
-                                SetLedColour();
+                                SetLedColourFromIndex();
                             }
                         }
                     }
