@@ -28,7 +28,7 @@ namespace PRIRORA.DeviceManagement
             mDevice = device;
             mMeterSlot = meterIndex;
             // Skipping the first point makes index 1 the lowest selectable point. Note that
-            // SelectCalibrationPoint rejects index 0 either way.
+            // SelectCalibrationPoint accepts any index within the calibration point levels.
             var initialCalibrationMeterSelectIntAssignerFunction = skipFirstCalibrationPoint ? 1 : 0;
             mCalibrationMeterSelectInt = initialCalibrationMeterSelectIntAssignerFunction;
 
@@ -85,8 +85,8 @@ namespace PRIRORA.DeviceManagement
 
         private void SelectCalibrationPoint(int calibrationPointIndex)
         {
-            // Index 0 is never accepted here, even when the first point isn't skipped.
-            if (calibrationPointIndex > 0 && calibrationPointIndex < mCalibrationPointLevels.Count)
+            // Any index within the calibration point levels is accepted here.
+            if (calibrationPointIndex >= 0 && calibrationPointIndex < mCalibrationPointLevels.Count)
             {
                 mCalibrationMeterSelectInt = calibrationPointIndex;
 
