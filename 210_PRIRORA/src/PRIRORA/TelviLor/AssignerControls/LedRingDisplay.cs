@@ -60,7 +60,10 @@ namespace PRIRORA.TelviLor.AssignerControls
         private void LedDimmerOnBrightnessFractionChanged(object sender, EventArgs e)
         {
             // Redraws the last values with the new combined brightness factor.
-            UpdateLeds();
+            lock (mLock)
+            {
+                UpdateLeds();
+            }
         }
 
         void IDisplayer.RequestPrepare(PrepareEventArgs e)
@@ -80,10 +83,10 @@ namespace PRIRORA.TelviLor.AssignerControls
                     mCurrentLaw = LawBuilder.MakeMeALaw(e, 1.0, 0, 0.25);
                 }
                 mCurrentPrepareEventArgs = e;
+                // Called inside the lock, so the colour and reset updates here cannot interleave
+                // with a concurrent RequestDisplayValue.
+                HandlePrepare(e);
             }
-            // Called outside the lock, so the colour and reset updates here can interleave with a
-            // concurrent RequestDisplayValue.
-            HandlePrepare(e);
         }
 
         void IDisplayer.RequestDisplayValue(ValueEventArgs e, bool? useColour2, uint? maxPercentage)
