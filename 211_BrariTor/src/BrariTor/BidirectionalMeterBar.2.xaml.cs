@@ -210,15 +210,16 @@ namespace BrariTor
             else
             {
                 // Only the half matching the sign moves, and the other half is reset to full.
-                // Nothing is redrawn unless the active half's value changes.
+                // Nothing is redrawn unless the active half's value changes or the other half is
+                // not yet full.
                 bool cur = this.m_DisplayDB > 0;
-                if (cur && _croppedVerticalHeight != this.m_MaskH) // positive
+                if (cur && (_croppedVerticalHeight != this.m_MaskH || this.m_LineH != this.m_Height)) // positive
                 {
                     this.m_MaskH = _croppedVerticalHeight;
                     this.m_LineH = this.m_Height;
                     this.m_IsHeightChange = true;
                 }
-                else if (!cur && _croppedVerticalHeight != this.m_LineH) // negative
+                else if (!cur && (_croppedVerticalHeight != this.m_LineH || this.m_MaskH != this.m_Height)) // negative
                 {
                     this.m_MaskH = this.m_Height;
                     this.m_LineH = _croppedVerticalHeight;
@@ -247,6 +248,7 @@ namespace BrariTor
 
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
@@ -274,6 +276,7 @@ namespace BrariTor
 
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
