@@ -122,6 +122,12 @@ namespace BrariTor
             // Cached in a field so the tick and MeterInfo read a plain int instead of going
             // through GetValue.
             soundPane._barNo = soundPane.BarNo;
+
+            // Re-evaluate visibility and the displayed bar against the current list.
+            if (soundPane.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
@@ -154,8 +160,8 @@ namespace BrariTor
             }
             controlsSignalMeterBar._singleMeterBars.AddRange(controlsSignalMeterBar.SingleMeterBars.ToArray());
 
-            // A BarNo outside the list hides the control; BarNo is not rechecked when it changes
-            // alone, so set BarNo before SingleMeterBars.
+            // A BarNo outside the list hides the control; a later BarNo change rechecks it
+            // against the current list.
             if (controlsSignalMeterBar._barNo < 0 || controlsSignalMeterBar._barNo >= controlsSignalMeterBar._singleMeterBars.Count)
             {
                 controlsSignalMeterBar.Visibility = Visibility.Collapsed;
