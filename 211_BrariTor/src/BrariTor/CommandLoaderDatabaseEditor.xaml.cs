@@ -128,7 +128,7 @@ namespace BrariTor
 
                     // Horizontal Scales
 
-                    y = (ActualHeight - nodeLabelPointSurface) / 40;
+                    y = (ActualHeight - 2 * nodeLabelPointSurface) / 40;
                     for (int i = 2; i <= 20; i += 2) {
                         formattedText = new FormattedText(i.ToString(), System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Arial"), 10, GridColor);
 
