@@ -100,7 +100,7 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty =
             DependencyProperty.Register("ShowGrid", typeof (bool), typeof (GridDisplay),
-                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public bool ShowGrid
         {
@@ -114,7 +114,7 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register("ShowScale", typeof (bool), typeof (GridDisplay),
-                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public bool ShowScale
         {
@@ -134,6 +134,7 @@ namespace BrariTor
             brush.Opacity = 0.7;
             _line = new Pen(brush, 1);
             _line.Freeze();
+            InvalidateVisual();
         }
 
         private static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
