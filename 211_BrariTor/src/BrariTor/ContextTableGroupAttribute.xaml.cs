@@ -41,11 +41,13 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty =
             DependencyProperty.Register("ShowGrid", typeof (bool), typeof (EQGridDisplay),
-                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(true,
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register("ShowScale", typeof (bool), typeof (EQGridDisplay),
-                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(false,
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private void UpdatePens(Brush resourceKey)
         {
@@ -135,7 +137,7 @@ namespace BrariTor
                 {
                     // The half height below the inset is split into 20 steps, so labels 2 to 20
                     // run from near the centre out to the edges.
-                    y = (ActualHeight - half)/40;
+                    y = (ActualHeight - 2*half)/40;
                     for (var i2 = 2; i2 <= 20; i2 += 2)
                     {
                         text = new FormattedText(i2.ToString(), System.Globalization.CultureInfo.InvariantCulture,
