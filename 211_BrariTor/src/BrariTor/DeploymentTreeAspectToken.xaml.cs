@@ -63,6 +63,7 @@ namespace BrariTor
 			ProcessMinMaxValue();
 			CheckOrientation();
 			SetupMouseControl();
+			Unloaded += DeploymentTreeAspectToken_Unloaded;
 		}
 
 		public static readonly DependencyProperty ThumbColorProperty =
@@ -845,7 +846,7 @@ namespace BrariTor
 					}
 					else if (VBottom)
 					{
-						top = _container.ActualHeight - _groupBox.ActualHeight / 2;
+						top = _container.ActualHeight - _groupBox.ActualHeight;
 						Canvas.SetTop(VisualBoundingParent, top);
 					}
 
@@ -884,7 +885,7 @@ namespace BrariTor
 			{
 				case ControlOrientation.Vertical:
 				case ControlOrientation.Diagonal:
-					double top = Canvas.GetTop(VisualBoundingParent);
+					double top = Canvas.GetTop(VisualBoundingParent) - YOffset;
 					double availHeight = AvailableHeight - _groupBox.ActualHeight;
 
 					// This is the inverse of the vertical placement in Invalidate. Example: top
@@ -895,7 +896,7 @@ namespace BrariTor
 					break;
 
 				case ControlOrientation.Horizontal:
-					double left = Canvas.GetLeft(VisualBoundingParent);
+					double left = Canvas.GetLeft(VisualBoundingParent) - XOffset;
 					double availWidth = (AvailableWidth - _groupBox.ActualWidth);
 
 					// This is the inverse of the horizontal placement. Example: left 80, span 160,
@@ -941,7 +942,7 @@ namespace BrariTor
 
 			if (Orientation == ControlOrientation.VerticalDrag)
 			{
-				ratio = -v.Y / (AvailableHeight - -_groupBox.ActualWidth);
+				ratio = -v.Y / (AvailableHeight - _groupBox.ActualHeight);
 			}
 			else
 			{
@@ -1082,6 +1083,21 @@ namespace BrariTor
 			InitializeEvents();
 			Invalidate();
 			DragControl();
+		}
+
+		private void DeploymentTreeAspectToken_Unloaded(object sender, RoutedEventArgs e)
+		{
+			if (_container == null)
+				return;
+
+			_container.ManipulationStarting -= m_container_ManipulationStarting;
+			_container.ManipulationCompleted -= m_container_ManipulationCompleted;
+			_container.ManipulationDelta -= m_container_ManipulationDelta;
+			_container.MouseWheel -= m_container_MouseWheel;
+			_container.TouchDown -= m_container_TouchDown;
+			_container.TouchUp -= m_container_TouchUp;
+			_container.TouchMove -= m_container_TouchMove;
+			_container.SizeChanged -= m_container_SizeChanged;
 		}
 
 		private void m_container_TouchDown(object sender, TouchEventArgs e)
