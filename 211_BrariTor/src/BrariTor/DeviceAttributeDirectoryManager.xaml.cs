@@ -212,7 +212,7 @@ namespace BrariTor
                     // One unit of the level scale, so that 20 units span about half the height.
                     // Example: height 222, thumb 22 gives 5 per unit, and "20" is drawn 100 above
                     // the centre.
-                    startDrawPosition = (ActualHeight - deltaX) / 40;
+                    startDrawPosition = (ActualHeight - EQThumbSize) / 40;
                     for (int v = 2; v <= 20; v += 2)
                     {
 
