@@ -29,13 +29,14 @@ namespace BrariTor
 
         public static readonly DependencyProperty GridScalesProperty = DependencyProperty.Register(nameof(GridScales), typeof(List<Scale>), typeof(DeviceDatabaseEditor));
 
-        public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register(nameof(ShowGrid), typeof(bool), typeof(DeviceDatabaseEditor), new FrameworkPropertyMetadata(true,FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register(nameof(ShowGrid), typeof(bool), typeof(DeviceDatabaseEditor), new FrameworkPropertyMetadata(true,FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
-        public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register(nameof(ShowScale), typeof(bool), typeof(DeviceDatabaseEditor), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register(nameof(ShowScale), typeof(bool), typeof(DeviceDatabaseEditor), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             ((DeviceDatabaseEditor)source).InsertXmlFile((Brush)e.NewValue);
+            ((DeviceDatabaseEditor)source).InvalidateVisual();
         }
 
         public Brush GridColor
