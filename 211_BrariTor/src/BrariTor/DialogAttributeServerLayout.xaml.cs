@@ -91,6 +91,10 @@ namespace BrariTor
         {
             DialogAttributeServerLayout meterBar = (DialogAttributeServerLayout)source;
             meterBar.barIndex = meterBar.BarNo;
+            if (meterBar.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
