@@ -15,11 +15,11 @@ namespace BrariTor
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // An unchecked control yields SaveStatus.INVALID instead of leaving the bound value
+            // An unchecked control leaves the bound value
             // unchanged.
             if (!(bool)value)
             {
-                return SaveStatus.INVALID;
+                return Binding.DoNothing;
             }
             return parameter;
         }
