@@ -70,14 +70,14 @@ namespace BrariTor
             typeof(bool),
             typeof(DiskDirectoryManager),
              new FrameworkPropertyMetadata(true,
-            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault)
+            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender)
         );
         public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register(
             "ShowScale",
             typeof(bool),
             typeof(DiskDirectoryManager),
              new FrameworkPropertyMetadata(false,
-            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault)
+            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
         /// <summary>
