@@ -314,7 +314,7 @@ namespace BrariTor
 
         private void OnLoad(object sender, RoutedEventArgs e)
         {
-            // Subscribing only when visible avoids a second Tick subscription, since
+            // Any existing Tick subscription is removed first so only one remains, since
             // OnVisibilityChanged also subscribes when the control becomes visible.
             if (IsVisible)
             {
@@ -322,7 +322,10 @@ namespace BrariTor
                 Redraw();
 
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
+                }
             }
         }
 
