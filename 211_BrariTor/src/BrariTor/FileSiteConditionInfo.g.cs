@@ -587,7 +587,7 @@ namespace BrariTor {
                     position = (m_container.ActualHeight - m_groupBox.ActualHeight) / 2d;
                     Canvas.SetTop(VisualBoundingParent, position);
                 } else if (VBottom) {
-                    position = m_container.ActualHeight - m_groupBox.ActualHeight / 2d;
+                    position = m_container.ActualHeight - m_groupBox.ActualHeight;
                     Canvas.SetTop(VisualBoundingParent, position);
                 }
                 break;
@@ -648,7 +648,7 @@ namespace BrariTor {
             }
             double fraction;
             if (Orientation == ControlOrientation.VerticalDrag) {
-                fraction = -delta.Y / (AvailableHeight + m_groupBox.ActualWidth);
+                fraction = -delta.Y / (AvailableHeight - m_groupBox.ActualHeight);
             } else {
                 fraction = delta.X / (AvailableWidth - m_groupBox.ActualWidth);
             }
@@ -753,6 +753,9 @@ namespace BrariTor {
         }
 
         private void m_container_ManipulationStarted(object sender, ManipulationStartedEventArgs e) {
+            if (InputValid != InputValidity.Valid || !ShouldHandleManipulation) {
+                return;
+            }
             m_groupBox.inPinchMode = true;
         }
 
