@@ -46,11 +46,11 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty =
          DependencyProperty.Register(nameof(ShowGrid), typeof(bool), typeof(TreeNodeInfoSymbolSite),
-             new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+             new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
         DependencyProperty.Register(nameof(ShowScale), typeof(bool), typeof(TreeNodeInfoSymbolSite),
-            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
 
         Pen basePen;
@@ -58,6 +58,7 @@ namespace BrariTor
         {
             TreeNodeInfoSymbolSite grid = (TreeNodeInfoSymbolSite)source;
             grid.RebuildPath((Brush)e.NewValue);
+            grid.InvalidateVisual();
         }
 
         public Brush GridColor { get => (Brush)GetValue(GridColorProperty); set => SetValue(GridColorProperty, value); }
