@@ -60,7 +60,7 @@ namespace BrariTor
                 typeof(GridDisplay),
                 new FrameworkPropertyMetadata(
                     true,
-                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register(
@@ -69,7 +69,7 @@ namespace BrariTor
                 typeof(GridDisplay),
                 new FrameworkPropertyMetadata(
                     false,
-                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
