@@ -46,10 +46,10 @@ namespace BrariTor
             DependencyProperty.Register("GridScales", typeof(List<Scale>), typeof(TreeNodeTableEditorSerializer));
 
         public static readonly DependencyProperty ShowGridProperty =
-            DependencyProperty.Register("ShowGrid", typeof(bool), typeof(TreeNodeTableEditorSerializer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            DependencyProperty.Register("ShowGrid", typeof(bool), typeof(TreeNodeTableEditorSerializer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
-            DependencyProperty.Register("ShowScale", typeof(bool), typeof(TreeNodeTableEditorSerializer), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            DependencyProperty.Register("ShowScale", typeof(bool), typeof(TreeNodeTableEditorSerializer), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private Pen m_gridPen;
 
