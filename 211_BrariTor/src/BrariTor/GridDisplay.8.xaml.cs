@@ -40,12 +40,13 @@ namespace BrariTor
         public static readonly DependencyProperty GridVariableFrequencysProperty = DependencyProperty.Register("GridVariableFrequency", typeof(double), typeof(FileEditorServerLayout), new PropertyMetadata(1000.0, OnGridVariableFrequencysPropertyChanged));
         public static readonly DependencyProperty GridFrequenciesProperty = DependencyProperty.Register("GridFrequencies", typeof(List<Frequency>), typeof(FileEditorServerLayout));
         public static readonly DependencyProperty GridScalesProperty = DependencyProperty.Register("GridScales", typeof(List<Scale>), typeof(FileEditorServerLayout));
-        public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register("ShowGrid", typeof(bool), typeof(FileEditorServerLayout), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-        public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register("ShowScale", typeof(bool), typeof(FileEditorServerLayout), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register("ShowGrid", typeof(bool), typeof(FileEditorServerLayout), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register("ShowScale", typeof(bool), typeof(FileEditorServerLayout), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             ((FileEditorServerLayout)source).DeployIcon((Brush)e.NewValue);
+            ((FileEditorServerLayout)source).InvalidateVisual();
         }
 
         public Brush GridColor
