@@ -43,17 +43,18 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register(
             nameof(ShowGrid), typeof(bool),
-            typeof(GroupProviderConditionSet), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            typeof(GroupProviderConditionSet), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register(
             nameof(ShowScale), typeof(bool),
-            typeof(GroupProviderConditionSet), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            typeof(GroupProviderConditionSet), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
 
         static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             GroupProviderConditionSet dialog = (GroupProviderConditionSet)source;
             dialog.AttachDialog((Brush)e.NewValue);
+            dialog.InvalidateVisual();
         }
 
         public Brush GridColor
