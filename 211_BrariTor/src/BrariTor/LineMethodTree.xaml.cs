@@ -181,7 +181,7 @@ namespace BrariTor
                 {
                     // The step is the usable height over 40, so the marks 2 to 20 reach half that
                     // height above and below the centre line.
-                    x = (ActualHeight - r) / 40;
+                    x = (ActualHeight - 2 * r) / 40;
 
                     for (int n = 2; n <= 20; n += 2)
                     {
