@@ -32,9 +32,9 @@ namespace BrariTor
 
         public static readonly System.Windows.DependencyProperty GridScalesProperty = System.Windows.DependencyProperty.Register("GridScales", typeof(List<Scale>), typeof(MenuConverterMethodTree));
 
-        public static readonly System.Windows.DependencyProperty ShowGridProperty = System.Windows.DependencyProperty.Register("ShowGrid", typeof(bool), typeof(MenuConverterMethodTree), new System.Windows.FrameworkPropertyMetadata(true, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly System.Windows.DependencyProperty ShowGridProperty = System.Windows.DependencyProperty.Register("ShowGrid", typeof(bool), typeof(MenuConverterMethodTree), new System.Windows.FrameworkPropertyMetadata(true, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
 
-        public static readonly System.Windows.DependencyProperty ShowScaleProperty = System.Windows.DependencyProperty.Register("ShowScale", typeof(bool), typeof(MenuConverterMethodTree), new System.Windows.FrameworkPropertyMetadata(false, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly System.Windows.DependencyProperty ShowScaleProperty = System.Windows.DependencyProperty.Register("ShowScale", typeof(bool), typeof(MenuConverterMethodTree), new System.Windows.FrameworkPropertyMetadata(false, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
 
         private Pen _gridPen;
 
@@ -148,6 +148,7 @@ namespace BrariTor
             newBrush.Opacity = 0.7;
             _gridPen = new Pen(newBrush, 1);
             _gridPen.Freeze();
+            InvalidateVisual();
         }
 
 
