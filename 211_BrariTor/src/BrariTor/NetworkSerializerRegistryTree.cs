@@ -122,7 +122,7 @@ namespace BrariTor
         public PRIRORA.NetworkTypes.InputValidity OutputValid
         {
             get { return (PRIRORA.NetworkTypes.InputValidity)GetValue(OutputValidProperty); }
-            set { SetValue(OutputValidProperty, value); }
+            set { SetValue(OutputValidProperty, (PRIRORA.NetworkTypes.OutputValidity)value); }
         }
 
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
@@ -924,7 +924,7 @@ namespace BrariTor
                     }
                     else if (VBottom)
                     {
-                        offset = m_container.ActualHeight - m_groupBox.ActualHeight / 2;
+                        offset = m_container.ActualHeight - m_groupBox.ActualHeight;
                         Canvas.SetTop(VisualBoundingParent, offset);
                     }
                     break;
@@ -971,11 +971,11 @@ namespace BrariTor
                     double top = Canvas.GetTop(VisualBoundingParent);
                     // Reverse of the vertical mapping in UpdatePositionFromValue. Example: top
                     // 150, travel 250, range 10 gives 10 - 6 = 4.
-                    result = range - (top * range / (AvailableHeight - m_groupBox.ActualHeight));
+                    result = range - ((top - YOffset) * range / (AvailableHeight - m_groupBox.ActualHeight));
                     break;
                 case PRIRORA.BrariTor.Helper.ControlOrientation.Horizontal:
                     double left = Canvas.GetLeft(VisualBoundingParent);
-                    result = (left * range) / (AvailableWidth - m_groupBox.ActualWidth);
+                    result = ((left - XOffset) * range) / (AvailableWidth - m_groupBox.ActualWidth);
                     break;
                 default:
                     throw new NotSupportedException();
@@ -1013,7 +1013,7 @@ namespace BrariTor
             {
                 // Y is negated because screen Y grows downward, so an upward drag raises the
                 // value.
-                delta = -offset.Y / (AvailableHeight - -m_groupBox.ActualWidth);
+                delta = -offset.Y / (AvailableHeight - m_groupBox.ActualHeight);
             }
             else
             {
@@ -1208,7 +1208,10 @@ namespace BrariTor
         {
             // This flag is cleared only in ManipulationCompleted, and only when that handler gets
             // past its checks.
-            m_groupBox.inPinchMode = true;
+            if (ShouldHandleManipulation)
+            {
+                m_groupBox.inPinchMode = true;
+            }
         }
 
         void m_container_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
