@@ -116,6 +116,10 @@ namespace BrariTor
         {
             var me = (OverloadableSignalMeterBar)source;
             me.barIndex = me.BarNo;
+            if (me.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         /// <summary>
