@@ -126,6 +126,7 @@ namespace BrariTor
             // A new bar assignment clears any held 6 dB warning and restarts the level from the
             // floor.
             bar.overload6dBTimestamp = 0L;
+            bar.overload6dB = false;
             bar.displayDbLevel = InitDisplayDbVal;
             bar.UpdateDisplay();
             bar.Visibility = Visibility.Visible;
