@@ -124,6 +124,8 @@ namespace BrariTor
         {
             var source_obj = (DeploymentConverterMemoryResolver)source;
             source_obj._barNo = source_obj.BarNo;
+            if (source_obj.SingleMeterBars != null)
+                OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         public int BarNo
