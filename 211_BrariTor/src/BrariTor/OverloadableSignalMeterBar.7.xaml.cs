@@ -47,9 +47,9 @@ namespace BrariTor
         private static void OnBarNoPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             OverloadableSignalMeterBar meterBarUserControl = (OverloadableSignalMeterBar)source;
-            // This only copies the value. It does not re-check the range or visibility; that check
-            // runs only when SingleMeterBars changes.
+            // Copies the value, then re-checks the range and visibility against the current meter info.
             meterBarUserControl.barIndex = meterBarUserControl.BarNo;
+            OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         /// <summary>
