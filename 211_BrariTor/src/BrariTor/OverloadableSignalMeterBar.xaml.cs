@@ -113,6 +113,10 @@ namespace BrariTor
         {
             var meter = (OverloadableSignalMeterBar)source;
             meter.barNo = meter.BarNo;
+            if (meter.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
@@ -139,8 +143,8 @@ namespace BrariTor
             // Copies the bound list, so later changes to the caller's list are not seen until the
             // property is set again.
             meter.meterBars.AddRange(meter.SingleMeterBars.ToArray());
-            // The control collapses whenever the index does not fit the new list. It only becomes
-            // visible again when the list is set once more.
+            // The control collapses whenever the index does not fit the new list. It becomes
+            // visible again when the list is set once more or the index comes to fit.
             if (meter.barNo < 0 || meter.barNo >= meter.meterBars.Count)
             {
                 meter.Visibility = Visibility.Collapsed;
