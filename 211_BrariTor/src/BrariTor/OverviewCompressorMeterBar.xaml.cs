@@ -283,7 +283,7 @@ namespace BrariTor
         #region Storage
 
         List<int> m_meterNums;
-        int m_barNoCache = 0;
+        int m_barNoCache = -1;
         double m_meterValueDb = 0;
         MeterDisplayType m_displayType = MeterDisplayType.DISPLAY_TYPE_VERTICAL_THIN_SMALL;
         bool m_largeScale = false;
