@@ -71,6 +71,7 @@ namespace BrariTor
         {
             var me = (OverviewSignalMeterBar)source;
             me.barIndex = me.BarNo;
+            OnSingleMeterBarsPropertyChanged(source, e);
         }
 
         /// <summary>
@@ -333,6 +334,7 @@ namespace BrariTor
 
             // Initialize meter level to -43dB to provide smoother animation if background was previously not updated.
             this.lastDb = InitDisplayDbVal;
+            this.lastTickTimestamp = Stopwatch.GetTimestamp();
             this.UpdateDisplay();
         }
 
