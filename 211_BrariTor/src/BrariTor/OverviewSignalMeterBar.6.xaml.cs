@@ -72,6 +72,11 @@ namespace BrariTor
         {
             var me = (OverviewSignalMeterBar)source;
             me.m_meterBarNo = me.BarNo;
+
+            if (me.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
