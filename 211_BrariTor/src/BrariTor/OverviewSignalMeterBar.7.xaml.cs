@@ -324,6 +324,7 @@ namespace BrariTor
             // After every load, the meter starts rising from the floor instead of jumping to the
             // old value.
             this.displayDbVal = InitDisplayDbVal;
+            this.lastTickTicks = Stopwatch.GetTimestamp();
             this.RefreshDisplay();
         }
 
