@@ -87,6 +87,12 @@ namespace BrariTor
             PackageListDatabaseEditor soundPane = (PackageListDatabaseEditor)source;
         
             soundPane._barNo = soundPane.BarNo;
+            if (soundPane.MeterInfo != null)
+            {
+                soundPane._refreshTimestamp = 0;
+                soundPane.CopyWindow();
+                soundPane.Visibility = Visibility.Visible;
+            }
         }
         public int BarNo
         {
