@@ -204,7 +204,7 @@ namespace BrariTor
         }
 
         /// <summary>
-        /// Handlers are added on each change to a PannerViewModel but never removed from an earlier
+        /// Handlers are added on each change to a PannerViewModel and removed from the earlier
         /// one. Width and pan changes resize horizontally, and depth and front/rear changes resize
         /// vertically.
         /// </summary>
@@ -212,6 +212,27 @@ namespace BrariTor
             object sender,
             DependencyPropertyChangedEventArgs e)
         {
+            var oldViewModel = e.OldValue as PannerViewModel;
+
+            if (oldViewModel != null)
+            {
+                oldViewModel.LeftRight.RealValueViewModel.Value.MaximumChanged -= UpdatePanPlot;
+                oldViewModel.LeftRight.RealValueViewModel.Value.InputValueChanged -= UpdatePanPlot;
+                oldViewModel.LeftRight.RealValueViewModel.Value.ValueChanged -= UpdatePanPlot;
+                oldViewModel.Width.RealValueViewModel.Value.InputValueChanged -= UpdatePanPlot;
+                oldViewModel.Width.RealValueViewModel.InputValidityChanged -= UpdatePanPlot;
+                oldViewModel.Width.RealValueViewModel.OutputValidityChanged -= UpdatePanPlot;
+                oldViewModel.Width.RealValueViewModel.Value.ValueChanged -= UpdatePanPlot;
+                oldViewModel.FrontRear.RealValueViewModel.Value.MaximumChanged -= UpdatePanPlotVertically;
+                oldViewModel.FrontRear.RealValueViewModel.Value.InputValueChanged -= UpdatePanPlotVertically;
+                oldViewModel.FrontRear.RealValueViewModel.Value.ValueChanged -= UpdatePanPlotVertically;
+                oldViewModel.FrontRear.RealValueViewModel.InputValidityChanged -= UpdatePanPlotVertically;
+                oldViewModel.Depth.RealValueViewModel.Value.ControlPositionChanged -= UpdatePanPlotVertically;
+                oldViewModel.Depth.RealValueViewModel.Value.ValueChanged -= UpdatePanPlotVertically;
+                oldViewModel.Depth.RealValueViewModel.InputValidityChanged -= UpdatePanPlotVertically;
+                oldViewModel.Depth.RealValueViewModel.OutputValidityChanged -= UpdatePanPlotVertically;
+            }
+
             var plotViewModel = DataContext as PannerViewModel;
 
             if (plotViewModel == null)
@@ -439,6 +460,8 @@ namespace BrariTor
         /// </param>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
+
             // The offset must be reset before both updates, because they use it for their sizes.
             if (PannerViewModel == null)
             {
