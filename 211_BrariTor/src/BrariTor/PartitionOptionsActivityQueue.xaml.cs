@@ -27,14 +27,15 @@ namespace BrariTor {
 			"GridScales", typeof(System.Collections.Generic.List<PRIRORA.DisplayUtils.Scale>), typeof(PartitionOptionsActivityQueue));
 
 		public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register(
-			"ShowGrid", typeof(bool), typeof(PartitionOptionsActivityQueue), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+			"ShowGrid", typeof(bool), typeof(PartitionOptionsActivityQueue), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
 		public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register(
-			"ShowScale", typeof(bool), typeof(PartitionOptionsActivityQueue), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+			"ShowScale", typeof(bool), typeof(PartitionOptionsActivityQueue), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
 		private static void OnGridColorPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e) {
 			PartitionOptionsActivityQueue d = (PartitionOptionsActivityQueue)source;
 			d.FreeCondition((Brush)e.NewValue);
+			d.InvalidateVisual();
 		}
 
 		public Brush GridColor {
@@ -98,7 +99,7 @@ namespace BrariTor {
 				System.Windows.Media.GuidelineSet set = new System.Windows.Media.GuidelineSet();
 				// Half the pen width snaps the guidelines to pixel edges so the 1-pixel lines stay
 				// sharp. A width of 1.0 is assumed before the pen exists.
-				double offset = _gridPen == null ? 1.0 : _gridPen.Thickness / 2;
+				double offset = _gridPen == null ? 0.5 : _gridPen.Thickness / 2;
 
 				for (i = 1; i < GridFrequencies.Count + 1; i++) {
 					// Guideline i matches the line drawn at step * i below, so both loops must
