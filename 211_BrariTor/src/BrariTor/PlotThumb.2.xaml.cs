@@ -295,7 +295,7 @@ namespace BrariTor {
         /// </summary>
         public InputValidity OutputValid {
             get { return (InputValidity)GetValue(OutputValidProperty); }
-            set { SetValue(OutputValidProperty, value); }
+            set { SetValue(OutputValidProperty, (OutputValidity)value); }
         }
         private void OnMinValueChanged() {
             UpdateRange();
@@ -973,7 +973,7 @@ namespace BrariTor {
                         Canvas.SetTop(VisualBoundingParent, top);
                     }
                     else if (VBottom) {
-                        top = (m_container.ActualHeight - m_groupBox.ActualHeight / 2);
+                        top = (m_container.ActualHeight - m_groupBox.ActualHeight);
                         Canvas.SetTop(VisualBoundingParent, top);
                     }
 
@@ -1068,7 +1068,7 @@ namespace BrariTor {
             double ratio;
 
             if (Orientation == ControlOrientation.VerticalDrag) {
-                ratio = -v.Y / (AvailableHeight - -m_groupBox.ActualWidth);
+                ratio = -v.Y / (AvailableHeight - m_groupBox.ActualHeight);
             }
             else {
                 // Example: v.X 45, width 200, box 20 gives a ratio of 0.25. With a range of 10 the
@@ -1228,6 +1228,8 @@ namespace BrariTor {
         }
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e) {
+            m_groupBox.inPinchMode = false;
+
             if (InputValid != InputValidity.StorageValid)
                 return;
 
@@ -1328,8 +1330,15 @@ namespace BrariTor {
             EndMouseDrag(e);
         }
         protected void EndMouseDrag(MouseButtonEventArgs e) {
-            if (InputValid != InputValidity.StorageValid)
+            if (InputValid != InputValidity.StorageValid) {
+                if (m_groupBox != null)
+                    m_groupBox.MouseDragged = false;
+                m_ignorePressedKnob = false;
+                Mouse.Capture(null);
+                m_pressedValue = -1;
+                IsPressed = false;
                 return;
+            }
 
             if (m_groupBox == null)
                 return;
