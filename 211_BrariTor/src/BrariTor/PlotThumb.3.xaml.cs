@@ -126,7 +126,7 @@ namespace BrariTor
         public InputValidity OutputValid
         {
             get => (InputValidity)this.GetValue(OutputValidProperty);
-            set => this.SetValue(OutputValidProperty, value);
+            set => this.SetValue(OutputValidProperty, (OutputValidity)value);
         }
 
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
@@ -1289,6 +1289,7 @@ namespace BrariTor
         /// </summary>
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            this.groupBox.inPinchMode = false;
             if (this.InputValid != InputValidity.Valid)
             {
                 return;
