@@ -987,10 +987,10 @@ namespace BrariTor
                     // This reverses the mapping in UpdatePosition. Example: top 135,
                     // AvailableHeight 200, box 20, range 10 gives 10 - 135 * 10 / 180 = 2.5.
                     amount = range -
-                                (start * range / (AvailableHeight - groupBox.ActualHeight));
+                                ((start - YOffset) * range / (AvailableHeight - groupBox.ActualHeight));
                     break;
                 case ControlOrientation.Horizontal:
-                    amount = Canvas.GetLeft(VisualBoundingParent) * range /
+                    amount = (Canvas.GetLeft(VisualBoundingParent) - XOffset) * range /
                     (AvailableWidth - groupBox.ActualWidth);
                     break;
                 default:
@@ -1032,7 +1032,7 @@ namespace BrariTor
             {
                 // A VerticalDrag delta has its Y negated, so moving the pointer up raises the
                 // value.
-                amount = -delta.Y / (AvailableHeight - -groupBox.ActualWidth);
+                amount = -delta.Y / (AvailableHeight - groupBox.ActualHeight);
             }
             else
             {
@@ -1236,6 +1236,8 @@ namespace BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            groupBox.inPinchMode = false;
+
             if (InputValid != InputValidity.Valid)
             {
                 return;
@@ -1244,7 +1246,6 @@ namespace BrariTor
             if (ShouldHandleManipulation)
             {
                 Mouse.Capture(null);
-                groupBox.inPinchMode = false;
                 e.Handled = true;
             }
         }
