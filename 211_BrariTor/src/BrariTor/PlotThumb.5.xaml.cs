@@ -986,7 +986,7 @@ namespace BrariTor
             if (Orientation == ControlOrientation.VerticalDrag)
             {
                 // The Y delta is negated so that dragging upward raises the value.
-                percentage = -delta.Y/ (AvailableHeight - -m_groupBox.ActualWidth);
+                percentage = -delta.Y/ (AvailableHeight - m_groupBox.ActualHeight);
             }
             else
             {
@@ -1178,6 +1178,7 @@ namespace BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            m_groupBox.inPinchMode = false;
             if (InputValid != InputValidity.Valid)
             {
                 return;
@@ -1460,8 +1461,7 @@ namespace BrariTor
 
         private void m_container_TouchMove(object sender, TouchEventArgs e)
         {
-            // inPinchMode is set when a manipulation starts and is cleared only on completion,
-            // while scale handling is active.
+            // inPinchMode is set when a manipulation starts and is cleared when it completes.
             if (m_groupBox.inPinchMode)
             {
                 // We do not want to do touch dragging while zooming in 2 axis
