@@ -141,7 +141,7 @@ namespace BrariTor
 		public InputValidity OutputValid
 		{
 			get { return (InputValidity) GetValue (OutputValidProperty); }
-			set { SetValue (OutputValidProperty, value); }
+			set { SetValue (OutputValidProperty, (OutputValidity) value); }
 		}
 
 		#endregion OutputValid
@@ -920,11 +920,10 @@ namespace BrariTor
 			{
 				case ControlOrientation.Vertical:
 				case ControlOrientation.Diagonal:
-					double top = Canvas.GetTop (VisualBoundingParent);
-					// This is the inverse of the vertical mapping in UpdateThumbPosition, but it
-					// ignores YOffset. A non-zero RequiredOffset therefore shifts the value read
-					// back. Example: height 200, box 20, range 10, top 135 gives 10 - 135 * 10 /
-					// 180 = 2.5.
+					double top = Canvas.GetTop (VisualBoundingParent) - YOffset;
+					// This is the inverse of the vertical mapping in UpdateThumbPosition, with
+					// YOffset removed first. Example: height 200, box 20, range 10, top 135 gives
+					// 10 - 135 * 10 / 180 = 2.5.
 					newValue = range - top * range / (AvailableHeight - m_groupBox.ActualHeight);
 					break;
 				case ControlOrientation.Horizontal:
@@ -961,7 +960,7 @@ namespace BrariTor
 			//Vertical is up-pointing, which we wish to convert to negative delta (range should be positive)
 			double deltaRaw;
 			if (Orientation == ControlOrientation.VerticalDrag) //Flipped vertically to account for upward pointing
-				deltaRaw = -delta.Y / (AvailableHeight - -m_groupBox.ActualWidth);
+				deltaRaw = -delta.Y / (AvailableHeight - m_groupBox.ActualHeight);
 			else
 				deltaRaw = delta.X / (AvailableWidth - m_groupBox.ActualWidth);
 
@@ -1111,6 +1110,9 @@ namespace BrariTor
 
 		private void m_container_ManipulationStarted (object sender, ManipulationStartedEventArgs e)
 		{
+			if (InputValid != InputValidity.Active || !ShouldHandleManipulation)
+				return;
+
 			m_groupBox.inPinchMode = true;
 		}
 
