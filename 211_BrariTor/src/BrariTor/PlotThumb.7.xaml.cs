@@ -916,9 +916,9 @@ namespace BrariTor
             double value;
             if (Orientation == ControlOrientation.VerticalDrag)
             {
-                // The divisor is AvailableHeight plus the group box width, as written; the minus
-                // sign is negated, so a change here shifts the drag scale for vertical drag.
-                value = -delta.Y/(AvailableHeight - -m_groupBox.ActualWidth);
+                // The divisor is AvailableHeight minus the group box height, matching the
+                // horizontal case.
+                value = -delta.Y/(AvailableHeight - m_groupBox.ActualHeight);
             }
             else
             {
@@ -1083,8 +1083,8 @@ namespace BrariTor
 
         private void m_container_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            // Set on every started manipulation, but cleared in ManipulationCompleted only when
-            // ShouldHandleManipulation holds, so it can stay true and block container touch moves.
+            // Set on every started manipulation and cleared in ManipulationCompleted, so container
+            // touch moves are blocked only while a manipulation runs.
             m_groupBox.inPinchMode = true;
         }
 
@@ -1102,6 +1102,7 @@ namespace BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            m_groupBox.inPinchMode = false;
             if (InputValid != InputValidity.Enabled)
             {
                 return;
