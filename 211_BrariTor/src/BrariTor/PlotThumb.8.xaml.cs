@@ -87,7 +87,7 @@ namespace BrariTor
         public InputValidity OutputValid
         {
             get { return (InputValidity) GetValue(OutputValidProperty); }
-            set { SetValue(OutputValidProperty, value); }
+            set { SetValue(OutputValidProperty, (OutputValidity) value); }
         }
 
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof (double), typeof (PlotThumb), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (o, a) => ((PlotThumb) o).OnMinValueChanged()));
@@ -842,7 +842,7 @@ namespace BrariTor
                     }
                     else if (VBottom)
                     {
-                        newPosition = (m_container.ActualHeight - m_groupBox.ActualHeight / 2.0);
+                        newPosition = m_container.ActualHeight - m_groupBox.ActualHeight;
                         Canvas.SetTop(VisualBoundingParent, newPosition);
                     }
                     break;
@@ -886,13 +886,13 @@ namespace BrariTor
                     // This is the reverse of the vertical mapping: top 0 gives range and the
                     // lowest top gives 0. For example, top 120 with free height 160 and range 10
                     // gives 10 - 7.5 = 2.5.
-                    val = range - ytop * range / (AvailableHeight - m_groupBox.ActualHeight);
+                    val = range - (ytop - YOffset) * range / (AvailableHeight - m_groupBox.ActualHeight);
                     break;
                 case ControlOrientation.Horizontal:
                     double xleft = Canvas.GetLeft(VisualBoundingParent);
                     // This is the reverse of the horizontal mapping. For example, left 120 with
                     // free width 240 and range 10 gives 5.
-                    val = xleft * range / (AvailableWidth - m_groupBox.ActualWidth);
+                    val = (xleft - XOffset) * range / (AvailableWidth - m_groupBox.ActualWidth);
                     break;
                 default:
                     // Only Vertical, Diagonal and Horizontal reach this point. Scale and drag
@@ -920,7 +920,7 @@ namespace BrariTor
 
             double offset;
             if (Orientation == ControlOrientation.VerticalDrag)
-                offset = -delta.Y / (AvailableHeight - -m_groupBox.ActualWidth);
+                offset = -delta.Y / (AvailableHeight - m_groupBox.ActualHeight);
             else
                 offset = delta.X / (AvailableWidth - m_groupBox.ActualWidth);
 
