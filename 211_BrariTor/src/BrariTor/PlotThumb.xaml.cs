@@ -168,7 +168,7 @@ namespace BrariTor
         public InputValidity OutputValid
         {
             get { return (InputValidity)GetValue(OutputValidProperty); }
-            set { SetValue(OutputValidProperty, value); }
+            set { SetValue(OutputValidProperty, (OutputValidity)value); }
         }
 
         private void OnMinValueChanged()
@@ -665,7 +665,7 @@ namespace BrariTor
                     }
                     else if (this.VBottom)
                     {
-                        xOffset = this.container.ActualHeight - this.thumbBox.ActualHeight/2;
+                        xOffset = this.container.ActualHeight - this.thumbBox.ActualHeight;
                         Canvas.SetTop(this.VisualBoundingParent, xOffset);
                     }
                     break;
@@ -697,12 +697,12 @@ namespace BrariTor
             {
                 case ControlOrientation.Vertical:
                 case ControlOrientation.Diagonal:
-                    var top = Canvas.GetTop(this.VisualBoundingParent);
+                    var top = Canvas.GetTop(this.VisualBoundingParent) - this.YOffset;
                     userInput = abRange -
                                  (top*abRange/(this.AvailableHeight - this.thumbBox.ActualHeight));
                     break;
                 case ControlOrientation.Horizontal:
-                    var left = Canvas.GetLeft(this.VisualBoundingParent);
+                    var left = Canvas.GetLeft(this.VisualBoundingParent) - this.XOffset;
                     userInput = left*abRange/(this.AvailableWidth - this.thumbBox.ActualWidth);
                     break;
                 default:
@@ -725,7 +725,7 @@ namespace BrariTor
             double val;
 
             if (this.Orientation == ControlOrientation.VerticalDrag)
-                val = (-cr.Y)/(this.AvailableHeight - -this.thumbBox.ActualWidth)*range;
+                val = (-cr.Y)/(this.AvailableHeight - this.thumbBox.ActualHeight)*range;
             else
                 val = cr.X / (this.AvailableWidth - this.thumbBox.ActualWidth) * range;
 
@@ -883,12 +883,13 @@ namespace BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            this.thumbBox.inPinchMode = false;
+
             if (this.InputValid != InputValidity.Valid) return;
 
             if (this.ShouldHandleManipulation)
             {
                 Mouse.Capture(null);
-                this.thumbBox.inPinchMode = false;
                 e.Handled = true;
             }
 
@@ -966,7 +967,19 @@ namespace BrariTor
         }
         protected void HandleMouseUp(MouseButtonEventArgs e)
         {
-            if (this.InputValid != InputValidity.Valid) return;
+            if (this.InputValid != InputValidity.Valid)
+            {
+                if (this.localMouseDrag)
+                {
+                    this.localMouseDrag = false;
+                    if (this.thumbBox != null)
+                        this.thumbBox.MouseDragged = false;
+                    Mouse.Capture(null);
+                    this.startValue = InvalidValue;
+                    this.IsPressed = false;
+                }
+                return;
+            }
 
             if (this.thumbBox == null) return;
 
