@@ -37,7 +37,7 @@ namespace BrariTor
                                                                                               new UIPropertyMetadata(-1, OnBarNoPropertyChanged));
 
         private const double InitDisplayDbVal = -43;
-        private int barIndex;
+        private int barIndex = -1;
         private const MeterDisplayType DisplayType = MeterDisplayType.BARGRAPH;
         private readonly List<SingleMeterBarInfo> meterBars = new List<SingleMeterBarInfo>();
         private SingleMeterBarInfo MeterInfo => (barIndex >= 0 && barIndex < meterBars.Count) ? meterBars[barIndex] : null;
@@ -53,6 +53,10 @@ namespace BrariTor
 
             OverloadableSignalMeterBar bar = (OverloadableSignalMeterBar)source;
             bar.barIndex = bar.BarNo;
+            if (bar.SingleMeterBars != null)
+            {
+                bar.Visibility = bar.MeterInfo != null ? Visibility.Visible : Visibility.Hidden;
+            }
         }
 
         public int BarNo
