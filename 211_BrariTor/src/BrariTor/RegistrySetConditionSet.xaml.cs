@@ -13,8 +13,8 @@ namespace BrariTor
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The box is checked only when the value is the same object as the parameter.
-            return (value == parameter);
+            // The box is checked only when the value equals the parameter.
+            return Equals(value, parameter);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
