@@ -105,9 +105,13 @@ namespace BrariTor
         {
             StoreCollectionPaneSite noProperty = source as StoreCollectionPaneSite;
             // m_barNo mirrors the property so the MeterInfo getter avoids a dependency property
-            // lookup on every tick. Changing BarNo alone does not rebuild m_meterNums or
-            // visibility; that happens only when SingleMeterBars changes.
+            // lookup on every tick. Once SingleMeterBars is set, changing BarNo also rebuilds
+            // m_meterNums and visibility.
             noProperty.m_barNo = noProperty.BarNo;
+            if (noProperty.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
         public int BarNo
         {
