@@ -11,8 +11,8 @@ namespace BrariTor
 
 		public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			// Both operands are typed object, so this compares references, not values.
-			return (value == parameter);
+			// Both operands are typed object, so this compares values with object.Equals.
+			return object.Equals(value, parameter);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
