@@ -1038,7 +1038,7 @@ namespace BrariTor
                     }
                     else if (this.VBottom)
                     {
-                        t = this.container.ActualHeight - this.groupBox.ActualHeight / 2;
+                        t = this.container.ActualHeight - this.groupBox.ActualHeight;
                         Canvas.SetTop(this.VisualBoundingParent, t);
                     }
 
@@ -1091,11 +1091,11 @@ namespace BrariTor
                 case ControlOrientation.Vertical:
                 case ControlOrientation.Diagonal:
                     var objTop = Canvas.GetTop(this.VisualBoundingParent);
-                    proposedCurrentVal = absRange - (objTop * absRange / (this.AvailableHeight - this.groupBox.ActualHeight));
+                    proposedCurrentVal = absRange - ((objTop - this.YOffset) * absRange / (this.AvailableHeight - this.groupBox.ActualHeight));
                     break;
 
                 case ControlOrientation.Horizontal:
-                    proposedCurrentVal = (Canvas.GetLeft(this.VisualBoundingParent) * absRange) / (this.AvailableWidth - this.groupBox.ActualWidth);
+                    proposedCurrentVal = ((Canvas.GetLeft(this.VisualBoundingParent) - this.XOffset) * absRange) / (this.AvailableWidth - this.groupBox.ActualWidth);
                     break;
 
                 default:
@@ -1133,7 +1133,7 @@ namespace BrariTor
             double move;
             if (this.Orientation == ControlOrientation.VerticalDrag)
             {
-                move = -other.Y / (this.AvailableHeight - -this.groupBox.ActualWidth);
+                move = -other.Y / (this.AvailableHeight - this.groupBox.ActualHeight);
             }
             else
             {
@@ -1297,7 +1297,10 @@ namespace BrariTor
 
         private void m_container_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            this.groupBox.inPinchMode = true;
+            if (this.InputValid == InputValidity.Enabled && this.ShouldHandleManipulation)
+            {
+                this.groupBox.inPinchMode = true;
+            }
         }
 
         private void m_container_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
