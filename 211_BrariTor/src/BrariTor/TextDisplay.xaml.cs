@@ -22,11 +22,11 @@ namespace BrariTor
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Clearing a toggle sets the bound value to Unknown rather than leaving it at the
-            // previous choice.
+            // Clearing a toggle leaves the bound value as it is, so the value chosen by the
+            // newly checked toggle stays.
             if (!(bool)value)
             {
-                return PRIRORA.NetworkTypes.SaveStatus.Unknown;
+                return System.Windows.Data.Binding.DoNothing;
             }
             return parameter;
         }
