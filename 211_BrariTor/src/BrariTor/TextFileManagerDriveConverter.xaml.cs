@@ -940,7 +940,7 @@ internal partial class TextFileManagerDriveConverter
                 }
                 else if (this.VBottom)
                 {
-                    var y = this.m_container.ActualHeight - this.m_groupBox.ActualHeight / 2.0;
+                    var y = this.m_container.ActualHeight - this.m_groupBox.ActualHeight;
                     Canvas.SetTop(this.VisualBoundingParent, y);
                 }
             }
@@ -1066,7 +1066,7 @@ internal partial class TextFileManagerDriveConverter
         if (orientation == ControlOrientation.VerticalDrag)
         {
             // The Y offset is negated so that moving up raises the value.
-            mouseOffsetRatio = -offset.Y / (this.AvailableHeight - -this.m_groupBox.ActualWidth);
+            mouseOffsetRatio = -offset.Y / (this.AvailableHeight - this.m_groupBox.ActualHeight);
         }
         else
         {
@@ -1258,6 +1258,11 @@ internal partial class TextFileManagerDriveConverter
 
     private void m_container_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
     {
+        if (this.InputValid != InputValidity.Valid || !this.ShouldHandleManipulation)
+        {
+            return;
+        }
+
         this.m_groupBox.inPinchMode = true;
     }
 
