@@ -123,8 +123,8 @@ namespace BrariTor
 
 		public InputValidity OutputValid
 		{
-			get => (InputValidity)GetValue(OutputValidProperty);
-			set => SetValue(OutputValidProperty, value);
+			get => (InputValidity)(OutputValidity)GetValue(OutputValidProperty);
+			set => SetValue(OutputValidProperty, (OutputValidity)value);
 		}
 
 		#endregion
@@ -940,7 +940,7 @@ namespace BrariTor
 					}
 					else if (VBottom)
 					{
-						val = m_container.ActualHeight - m_groupBox.ActualHeight / 2;
+						val = m_container.ActualHeight - m_groupBox.ActualHeight;
 						Canvas.SetTop(VisualBoundingParent, val);
 					}
 					break;
@@ -986,7 +986,7 @@ namespace BrariTor
 			{
 				case Helper.ControlOrientation.Vertical:
 				case Helper.ControlOrientation.Diagonal:
-					var top = Canvas.GetTop(VisualBoundingParent);
+					var top = Canvas.GetTop(VisualBoundingParent) - YOffset;
 					// Reverses the vertical mapping. Diagonal reads only the top coordinate.
 					// Example: top 90 with usable height 180 and range 10 gives 10 - 5 = 5.
 					val = absRange -
@@ -994,7 +994,7 @@ namespace BrariTor
 					break;
 
 				case Helper.ControlOrientation.Horizontal:
-					var left = Canvas.GetLeft(VisualBoundingParent);
+					var left = Canvas.GetLeft(VisualBoundingParent) - XOffset;
 					// Example: left 100 with usable width 200 and range 10 gives 5.
 					val = left * absRange / (AvailableWidth - m_groupBox.ActualWidth);
 					break;
@@ -1232,6 +1232,7 @@ namespace BrariTor
 
 		private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
 		{
+			m_groupBox.inPinchMode = false;
 			if (InputValid != InputValidity.IsValid)
 			{
 				return;
