@@ -16,7 +16,7 @@ namespace PRIRORA.BrariTor.CompoundControls
             // opacity is changed.
             SolidColorBrush SCBackgroundColor = Brushes.Gray.Clone();
             SCBackgroundColor.Opacity = 0.75;
-            Foreground = SCBackgroundColor;
+            Background = SCBackgroundColor;
         }
     }
 }
