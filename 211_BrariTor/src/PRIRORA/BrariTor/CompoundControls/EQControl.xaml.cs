@@ -43,6 +43,7 @@ namespace PRIRORA.BrariTor.CompoundControls
                 // Hidden rather than Collapsed keeps the layout cells of the indication row
                 // reserved, so the row height does not jump when switching modes.
                 NoBypass.Visibility = Hp_freq.Visibility = Hp_q.Visibility = ColorIndicate.Visibility = Eq_type.Visibility = Lp_freq.Visibility = visibleOrNot;
+                Iconify();
 
             }
         }
