@@ -55,6 +55,7 @@ namespace PRIRORA.BrariTor.CompoundControls
 
             Visibility eQThumbState = control.ShowThumbs ? Visibility.Visible : Visibility.Collapsed;
             control.m_eQThumbBox1.Visibility = control.m_eQThumbBox2.Visibility = control.m_eQThumbBox3.Visibility = control.m_eQThumbBox4.Visibility =
+                control.m_eQThumbBox5.Visibility = control.m_eQThumbBox6.Visibility = control.m_eQThumbBox7.Visibility = control.m_eQThumbBox8.Visibility =
                 control.m_eQThumbBoxHPF.Visibility = control.m_eQThumbBoxLPF.Visibility = eQThumbState;
 
             // Both containers get a thumb size of zero whichever way ShowThumbs goes, so this
