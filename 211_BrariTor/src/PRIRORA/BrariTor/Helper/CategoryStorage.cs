@@ -51,13 +51,13 @@ namespace PRIRORA.BrariTor.Helper
 
       public BitmapImage GetImage(string category, string uri)
 	    {
-          // A blank image comes back only when the category is unknown. When the category exists
-          // but the uri is not in it, TryGetValue sets result to null, so callers get null in that
-          // case.
+          // A blank image comes back when the category is unknown. When the category exists
+          // but the uri is not in it, the blank image is returned as well.
           BitmapImage result = emptyImage;
 	      if (imagesByCategory.ContainsKey (category))
 	      {
-                imagesByCategory[category].TryGetValue(uri, out result);
+                if (!imagesByCategory[category].TryGetValue(uri, out result))
+                    result = emptyImage;
 	      }
 	      return result;
 	    }
@@ -84,8 +84,12 @@ namespace PRIRORA.BrariTor.Helper
 
           BitmapImage node = new BitmapImage();
           node.BeginInit();
-          node.StreamSource = new FileStream(uri, FileMode.Open, FileAccess.Read);
-          node.EndInit();
+          node.CacheOption = BitmapCacheOption.OnLoad;
+          using (FileStream stream = new FileStream(uri, FileMode.Open, FileAccess.Read))
+          {
+              node.StreamSource = stream;
+              node.EndInit();
+          }
           // The key cannot already be present, because the search above would have found it. This
           // throws if Init has not yet created the uncategorised dictionary.
           imagesByCategory[UncategorisedImagesKey].Add(uri, node);
@@ -178,8 +182,12 @@ namespace PRIRORA.BrariTor.Helper
                     BitmapImage bitmap;
                     bitmap = new BitmapImage();
                     bitmap.BeginInit();
-                    bitmap.StreamSource = new FileStream (file.FullName, FileMode.Open, FileAccess.Read);
-                    bitmap.EndInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    using (FileStream stream = new FileStream (file.FullName, FileMode.Open, FileAccess.Read))
+                    {
+                        bitmap.StreamSource = stream;
+                        bitmap.EndInit();
+                    }
                     imagesByCategory[category].Add (file.FullName, bitmap);
                     string displayName;
                     // The per-folder Sort.txt is keyed by file name with its extension, for
