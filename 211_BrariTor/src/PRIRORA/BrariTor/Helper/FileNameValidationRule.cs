@@ -77,7 +77,8 @@ namespace PRIRORA.BrariTor.Helper {
                         ValidPathStr.BrowserSourceList.Any(
                             item =>
                                 item.ItemFullPath.Equals(
-                                    ValidPathStr.InputPathStr.ItemFullPath + "\\" + fileName.Trim() + item.ItemExtension))) {
+                                    ValidPathStr.InputPathStr.ItemFullPath + "\\" + fileName.Trim() + item.ItemExtension,
+                                    StringComparison.OrdinalIgnoreCase))) {
                         return new ValidationResult(false, "File Already Exists");
                     }
                 }
