@@ -58,6 +58,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
         private bool m_PendingSelection;
         private CueParamBorder m_PendingBorder;
         private CueParams m_PendingCueParams;
+        private int m_PendingCueId;
         private TouchPoint m_LastTouchPosition;
         private bool m_FirstLoad = true;
         private long m_LastScrollExecution = Stopwatch.GetTimestamp();
@@ -168,7 +169,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
             }
             else
             {
-                target.selectHeader.IsHitTestVisible = true;
+                target.selectHeader.IsHitTestVisible = target.EditIsChecked;
                 target.ReleaseEditInhibit();
             }
         }
@@ -435,6 +436,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
                 m_PendingSelection = true;
                 m_PendingBorder = (CueParamBorder)e.OriginalSource;
                 m_PendingCueParams = (CueParams) sender;
+                m_PendingCueId = m_PendingCueParams.UniqueCueID;
             }
         }
 
@@ -769,15 +771,14 @@ namespace PRIRORA.BrariTor.HelperUserControls
                 }
             }
             // A selection recorded by CueParams_SelectedCueChanged is applied only after the rows
-            // have been rebound. The id is read from that row control, so it is the cue the row
-            // shows now.
+            // have been rebound. The id is the one recorded when the selection was made.
             if (m_PendingSelection)
             {
                 m_PendingSelection = false;
                 CueParamsCheckedList.UncheckAll();
-                CueParamsCheckedList.CheckCueParam(m_PendingCueParams.UniqueCueID, m_PendingBorder.BorderType);
+                CueParamsCheckedList.CheckCueParam(m_PendingCueId, m_PendingBorder.BorderType);
                 RaiseStartCueEdit(m_PendingBorder);
-                m_CheckedCueId = m_PendingCueParams.UniqueCueID;
+                m_CheckedCueId = m_PendingCueId;
                 UpdateParamsAndEditSelection();
             } 
         }
@@ -956,11 +957,11 @@ namespace PRIRORA.BrariTor.HelperUserControls
             if (m_TouchId != e.TouchDevice.Id)
                 return;
 
-            // Drops moves until c_ScrollThreshold.Ticks Stopwatch timestamp units have passed
+            // Drops moves until c_ScrollThreshold has passed, in Stopwatch timestamp units,
             // since the last handled move, so scroll steps are spaced apart.
             if (Stopwatch.GetTimestamp() -
                 m_LastScrollExecution <
-                c_ScrollThreshold.Ticks)
+                (long)(c_ScrollThreshold.TotalSeconds * Stopwatch.Frequency))
                 return;
             if (m_ControllerParameters == null)
                 return;
