@@ -55,6 +55,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
       private readonly List<Image> inputActionImages;
       private readonly List<Image> outputActionImages;
       private int progressCueId;
+      private int autoTransitionProgressCueId;
       private InputActionEventArgs[] inputActions;
       private OutputActionEventArgs[] outputActions;
 
@@ -77,6 +78,8 @@ namespace PRIRORA.BrariTor.HelperUserControls
             // The image dictionary must be filled before InputActions or OutputActions is set,
             // because the GPIO lookups index it directly.
             LoadActionImages();
+
+            Unloaded += CueParams_Unloaded;
          }
       }
 
@@ -129,6 +132,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
             // This goes through the DropFrame setter, so the dependency property updates later on
             // the dispatcher queue, not during this call.
             DropFrame = frameRate.IsDropFrame;
+            ((FunctionViewerControl)frameRateViewer).ValueChanged -= m_frameRateViewer_ValueChanged;
             ((FunctionViewerControl)frameRateViewer).ValueChanged += m_frameRateViewer_ValueChanged;
 
             SetElementText(FadeTime, CueElements.Fade);
@@ -151,12 +155,25 @@ namespace PRIRORA.BrariTor.HelperUserControls
          }
       }
 
+      private void CueParams_Unloaded(object sender, RoutedEventArgs e)
+      {
+         if (frameRateViewer != null)
+         {
+            ((FunctionViewerControl)frameRateViewer).ValueChanged -= m_frameRateViewer_ValueChanged;
+         }
+      }
+
       private void m_frameRateViewer_ValueChanged(object sender, EventArgs e)
       {
-         // Each frame-rate change reformats both timecodes, through the DropFrame property
-         // callback.
+         // Each frame-rate change reformats both timecodes on the dispatcher, because the DropFrame
+         // property callback fires only when the flag itself changes.
          frameRate = frameRateViewer.GetFrameRate();
          DropFrame = frameRate.IsDropFrame;
+         Dispatcher.BeginInvoke(new Action(() =>
+         {
+            UpdateTriggerTime(TriggerTime);
+            UpdateTransitionTime(TransitionTime);
+         }));
       }
 
       public bool EditOn
@@ -185,10 +202,9 @@ namespace PRIRORA.BrariTor.HelperUserControls
       {
          set
          {
-            // This setter does not read editOn, so clearing the inhibit makes the hotkey clickable
-            // whatever the edit state.
+            // Clearing the inhibit makes the hotkey clickable only while editing is on.
             editInhibited = value;
-            if (editInhibited)
+            if (editInhibited || !editOn)
             {
                hotkeyLed.IsHitTestVisible = false;
                hotkeyBorder.IsHitTestVisible = false;
@@ -737,9 +753,9 @@ namespace PRIRORA.BrariTor.HelperUserControls
                hotkeyLed.Fill = Brushes.Transparent;
          }
 
-         // The progress cue id is the one stored by the last progress update, so the bars stay
+         // Each progress cue id is the one stored by the last update of that bar, so the bars stay
          // consistent after a redraw.
-         UpdateAutoTransitionProgress(progressCueId);
+         UpdateAutoTransitionProgress(autoTransitionProgressCueId);
          UpdateCrossfadeProgress(progressCueId);
          UpdateGroupColour(Group, GroupActive, AllGroup, CurrentCuesGroupActive);
 
@@ -1101,8 +1117,8 @@ namespace PRIRORA.BrariTor.HelperUserControls
       /// </summary>
       public void UpdateCrossfadeProgress(int currentProgressCueId)
       {
-         // This field is shared with UpdateAutoTransitionProgress, so the latest call from either
-         // method decides which cue UpdateParams redraws.
+         // This field is kept apart from the auto-transition one, so UpdateParams redraws each bar
+         // for its own cue.
          progressCueId = currentProgressCueId;
          //Set bar display of current, only if applicale
          crossfadeProgress.Value = progressCueId == UniqueCueID ? 100d * CueParamsCheckedList.GetCrossfadeValue(UniqueCueID) : 0;
@@ -1110,10 +1126,10 @@ namespace PRIRORA.BrariTor.HelperUserControls
 
       public void UpdateAutoTransitionProgress(int currentProgressCueId)
       {
-         progressCueId = currentProgressCueId;
+         autoTransitionProgressCueId = currentProgressCueId;
 
          //Set bar display of current
-         autoTransitionProgress.Value = progressCueId == UniqueCueID ? 100d * CueParamsCheckedList.GetAutoTransitionValue(UniqueCueID) : 0;
+         autoTransitionProgress.Value = autoTransitionProgressCueId == UniqueCueID ? 100d * CueParamsCheckedList.GetAutoTransitionValue(UniqueCueID) : 0;
       }
 
       private void AddHighlight(Border border)
