@@ -409,6 +409,7 @@ namespace PRIRORA.BrariTor.HelperUserControls
                 // Starting from the floor makes the bar rise from empty when it is shown again,
                 // not jump from a stale level.
                 this.m_sampleDbVale = MinDisplayDbVal;
+                this.m_timestampTicks = System.Diagnostics.Stopwatch.GetTimestamp();
                 UpdateView();
 
                 if (s_refreshTimer != null)
