@@ -78,8 +78,8 @@ namespace PRIRORA.BrariTor.HelperUserControls
                 return new Thickness(0);
             }
 
-            // Unknown parameters or bad inputs give a plain object rather than throwing.
-            return new object();
+            // Unknown parameters or bad inputs give an unset value rather than throwing.
+            return DependencyProperty.UnsetValue;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
