@@ -1345,7 +1345,7 @@ namespace PRIRORA.BrariTor
                     }
                     else if (VBottom)
                     {
-                        position = thumbContainer.ActualHeight - (thumbBox.ActualHeight / 2);
+                        position = thumbContainer.ActualHeight - thumbBox.ActualHeight;
                         Canvas.SetTop(VisualBoundingParent, position);
                     }
                     break;
@@ -1453,7 +1453,7 @@ namespace PRIRORA.BrariTor
             double delta;
             if (Orientation == ControlOrientation.VerticalDrag)
             {
-                delta = -offset.Y / (AvailableHeight - -thumbBox.ActualWidth);
+                delta = -offset.Y / (AvailableHeight - thumbBox.ActualHeight);
             }
             else
             {
