@@ -76,7 +76,7 @@ namespace PRIRORA.BrariTor
 		public InputValidity OutputValid
 		{
 			get => (InputValidity)GetValue(OutputValidProperty);
-			set => SetValue(OutputValidProperty, value);
+			set => SetValue(OutputValidProperty, (OutputValidity)value);
 		}
 
 		public static readonly DependencyProperty MinValueProperty =
@@ -895,11 +895,11 @@ namespace PRIRORA.BrariTor
 				case ControlOrientation.Diagonal:
 					// Inverse of the vertical mapping in UpdatePosition. For the same numbers, top
 					// 135 gives 10 - 135 * 10 / 180 = 2.5.
-					value = range - Canvas.GetTop(this.VisualBoundingParent) * range / (this.AvailableHeight - this.m_groupBox.ActualHeight);
+					value = range - (Canvas.GetTop(this.VisualBoundingParent) - this.YOffset) * range / (this.AvailableHeight - this.m_groupBox.ActualHeight);
 					break;
 
 				case ControlOrientation.Horizontal:
-					value = Canvas.GetLeft(this.VisualBoundingParent) * range / (this.AvailableWidth - this.m_groupBox.ActualWidth);
+					value = (Canvas.GetLeft(this.VisualBoundingParent) - this.XOffset) * range / (this.AvailableWidth - this.m_groupBox.ActualWidth);
 					break;
 
 				default:
@@ -1147,6 +1147,23 @@ namespace PRIRORA.BrariTor
 
 		private void UserControl_Loaded(object sender, RoutedEventArgs e)
 		{
+			// Handlers on a container found by an earlier Loaded are removed before searching again.
+			if (this.m_container != null)
+			{
+				this.m_container.ManipulationStarting -= this.m_container_ManipulationStarting;
+				this.m_container.ManipulationStarted -= this.m_container_ManipulationStarted;
+				this.m_container.ManipulationCompleted -= this.m_container_ManipulationCompleted;
+				this.m_container.ManipulationDelta -= this.m_container_ManipulationDelta;
+				this.m_container.MouseWheel -= this.m_container_MouseWheel;
+				this.m_container.SizeChanged -= this.m_container_SizeChanged;
+				this.m_container.TouchDown -= this.m_container_TouchDown;
+				this.m_container.TouchUp -= this.m_container_TouchUp;
+				this.m_container.TouchMove -= this.m_container_TouchMove;
+				this.m_container.MouseDown -= this.m_container_MouseDown;
+				this.m_container.MouseUp -= this.m_container_MouseUp;
+				this.m_container.MouseMove -= this.m_container_MouseMove;
+			}
+
 			// AttachEventHandlers uses both found fields, so the containers must be found first.
 			this.FindContainers();
 
@@ -1218,6 +1235,9 @@ namespace PRIRORA.BrariTor
 
 		private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
 		{
+			// Every started manipulation sets the pinch flag, so every completed one clears it.
+			this.m_groupBox.inPinchMode = false;
+
 			if (this.InputValid != InputValidity.Valid)
 			{
 				return;
@@ -1227,7 +1247,6 @@ namespace PRIRORA.BrariTor
 			{
 				// Releases the capture taken when the touch began.
 				Mouse.Capture(null);
-				this.m_groupBox.inPinchMode = false;
 				e.Handled = true;
 			}
 		}
