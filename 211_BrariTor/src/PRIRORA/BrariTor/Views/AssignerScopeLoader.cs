@@ -40,7 +40,10 @@ namespace PRIRORA.BrariTor.Views
             if (f.IsLoaded)
                 UpdateViewModel(f);
             else
+            {
+                f.Loaded -= OnElementLoaded;
                 f.Loaded += OnElementLoaded;
+            }
         }
 
         private static void UpdateViewModel(FrameworkElement element)
