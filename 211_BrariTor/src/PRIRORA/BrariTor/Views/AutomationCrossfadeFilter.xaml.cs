@@ -171,6 +171,13 @@ namespace PRIRORA.BrariTor.Views
             SetBinding(CrossfadeFilterDetailsDataTableProperty, _CrossfadeFilterDetails);
 
             IsVisibleChanged += MyVisibilityChanged;
+
+            // The fling timer is shared by all instances, so it is wired only once.
+            if (_ScrollTimer.Interval != c_ScrollThreshold)
+            {
+                _ScrollTimer.Interval = c_ScrollThreshold;
+                _ScrollTimer.Tick += m_ScrollTimer_Tick;
+            }
           
         }
 
