@@ -852,6 +852,7 @@ namespace PRIRORA.BrariTor.Views
         {
             var rectangle = sender as Rectangle;
             HandleRowHeaderClick(rectangle);
+            e.Handled = true;
         }
 
         private void HandleRowHeaderClick(Rectangle rectangle)
