@@ -59,6 +59,7 @@ namespace PRIRORA.BrariTor.Views
         {
             DisposeStream();
             QuoteActivity();
+            BatchBuildEmulator();
         }
 
         /// <summary>
