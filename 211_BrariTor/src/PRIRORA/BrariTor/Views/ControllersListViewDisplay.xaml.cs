@@ -123,8 +123,7 @@ namespace PRIRORA.BrariTor.Views {
         /// sits at (10, 20) in this view and is 200 wide, the popup opens at (210, 20).
         /// </summary>
         private CustomPopupPlacement[] PlaceOptionsMenu(Size popupSize, Size targetSize, Point offset) {
-            var transform = ControllersListView.TransformToAncestor(this);
-            var point = transform.Transform(new Point(0, 0));
+            var point = new Point(0, 0);
             point.X += targetSize.Width;
             return new[] { new CustomPopupPlacement(point, PopupPrimaryAxis.Horizontal) };
         }
@@ -208,6 +207,7 @@ namespace PRIRORA.BrariTor.Views {
         }
 
         private void FunctionTypeItem_TouchUp(object sender, TouchEventArgs e) {
+            e.Handled = true;
             SendMenuCommand(sender as MenuItem);
         }
 
