@@ -368,6 +368,7 @@ namespace PRIRORA.BrariTor.Views
                 int tempCurrentIndex = (tempNextIndex == 0) ? this.nodeAngles.Length - 1 : tempNextIndex - 1;
 
                 double tempStepSize = this.nodeAngles[tempCurrentIndex];
+                while (tempStepSize > tempAngle) tempStepSize -= 2 * Math.PI;
                 double tempPhi = this.nodeAngles[tempNextIndex];
                 while (tempPhi <= tempStepSize) tempPhi += 2 * Math.PI;
 
