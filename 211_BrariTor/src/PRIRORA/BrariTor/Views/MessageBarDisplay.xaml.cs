@@ -25,7 +25,7 @@ namespace PRIRORA.BrariTor.Views
         private readonly Timer timer;
         /// <summary>
         /// Number of presses since the last evaluation. Input handlers and the timer callback both
-        /// write it, on different threads, with no lock.
+        /// write it, on the UI thread.
         /// </summary>
         private int leftMouseButtomDown;
 
@@ -71,11 +71,12 @@ namespace PRIRORA.BrariTor.Views
         }
 
         /// <summary>
-        /// Touch is counted the same as a mouse press. A touch that also produces a promoted mouse
-        /// press can add two to the count.
+        /// Touch is counted the same as a mouse press. The touch is marked handled, so no promoted
+        /// mouse press adds to the count.
         /// </summary>
         private void Border_TouchDown(object sender, System.Windows.Input.TouchEventArgs e)
         {
+            e.Handled = true;
             this.timer.Stop();
             this.leftMouseButtomDown++;
             this.timer.Start();
@@ -83,18 +84,24 @@ namespace PRIRORA.BrariTor.Views
 
         private void EvaluateMouseClicks(object source, ElapsedEventArgs e)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => this.EvaluateMouseClicks(source, e)));
+                return;
+            }
+
             // Stopped so this window produces only this one evaluation.
             this.timer.Stop();
             // Counts above two match neither branch and are dropped silently.
             if (this.leftMouseButtomDown == 1)
             {
-                // Called on the timer thread, not through the Dispatcher.
+                // Called on the UI thread.
                 this.statusBarViewModel.AcknowledgeMessage();
             }
             else if (this.leftMouseButtomDown == 2)
             {
-                // RaiseEvent needs the UI thread, so the call is marshalled there; Invoke blocks
-                // the timer thread until handlers finish.
+                // RaiseEvent needs the UI thread, which this evaluation already runs on; Invoke
+                // runs the call directly until handlers finish.
                 this.Dispatcher.Invoke(new Action(this.RaiseStatusBarClickedEvent));
             }
             // Reset after every evaluation so the next press starts a fresh count.
