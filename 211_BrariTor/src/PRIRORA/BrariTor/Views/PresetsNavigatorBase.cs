@@ -401,7 +401,7 @@ namespace PRIRORA.BrariTor.Views
             {
                 // The view model receives the text box's whole content rather than only the newly
                 // typed characters.
-                _viewModel.SetNotes(tb.Text);
+                _viewModel.SetNotes(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text));
             }
         }
     }
