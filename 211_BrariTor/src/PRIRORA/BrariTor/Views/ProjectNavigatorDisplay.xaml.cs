@@ -211,8 +211,9 @@ namespace PRIRORA.BrariTor.Views
         private void m_projNotes_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // PreviewTextInput fires before the new character is added, so the text passed here
-            // leaves out the keystroke in progress.
-            model.SetNotes((sender as System.Windows.Controls.TextBox).Text);
+            // is built from the current text with the keystroke in progress put in place of the selection.
+            System.Windows.Controls.TextBox box = sender as System.Windows.Controls.TextBox;
+            model.SetNotes(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
 
         private void SaveAsButton_Click(object sender, RoutedEventArgs e)
