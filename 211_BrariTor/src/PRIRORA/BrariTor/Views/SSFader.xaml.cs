@@ -191,14 +191,13 @@ namespace PRIRORA.BrariTor.Views
         private void RepositionIcon(object sender)
         {
             Slider sl = sender as Slider;
-            // The midpoint is taken as half the range without adding Minimum, so it matches the
-            // true centre only when Minimum is 0.
-            double deltaValue = Math.Abs(sl.Value - (sl.Maximum - sl.Minimum) / 2);
+            // The midpoint is the centre of the range between Minimum and Maximum.
+            double deltaValue = Math.Abs(sl.Value - (sl.Maximum + sl.Minimum) / 2);
             // Scales to half the control height minus a fixed 17.5 margin; e.g. height 235, range
             // 0..100, value 75: 25 * 100 / 50 = 50.
             deltaValue = deltaValue * ((this.ActualHeight / 2) - 17.5) / ((sl.Maximum - sl.Minimum) / 2);
 
-            if (sl.Value > (sl.Maximum - sl.Minimum) / 2)
+            if (sl.Value > (sl.Maximum + sl.Minimum) / 2)
             {
                 this.SetValue(TopRepeaterHeightProperty, deltaValue);
                 this.SetValue(BottomRepeaterHeightProperty, 0.0);
