@@ -67,7 +67,7 @@ namespace PRIRORA.BrariTor.Views
 
 			double leftThumbOffset = Math.Abs(this.realSlider.Value - ((this.realSlider.Maximum + this.realSlider.Minimum) / 2))  ;
 			// Scales the distance from the midpoint to half the control width less 17.5 px.
-			leftThumbOffset = leftThumbOffset * ((this.ActualWidth / 2) - 17.5) / ((this.realSlider.Maximum + this.realSlider.Minimum) / 2);
+			leftThumbOffset = leftThumbOffset * ((this.ActualWidth / 2) - 17.5) / ((this.realSlider.Maximum - this.realSlider.Minimum) / 2);
 
 			// The right thumb's margin grows with the absolute value, scaled to the width less 35
 			// px over the full range.
@@ -186,7 +186,7 @@ namespace PRIRORA.BrariTor.Views
 
 				// Past the midpoint of the range, pinching inward lowers the value instead of
 				// raising it, so the sign of the distance change is flipped.
-				if (this.rightStartValue > ((this.realSlider.Maximum - this.realSlider.Minimum) / 2))
+				if (this.rightStartValue > ((this.realSlider.Maximum + this.realSlider.Minimum) / 2))
 				{
 					delta = -delta;
 				}
