@@ -83,9 +83,9 @@ namespace PRIRORA.ValdaRio
             try
             {
                 ThreadManager.AddAndSetDebugName("PriroraConnection.LogBytesPerIntervalCallback");
-                Console.WriteLine($"{DeviceCommunication.Identifier} Sent to device : {intervalBytesSent} Bytes, \tRead from device: {intervalBytesReceived} Bytes");
-                intervalBytesSent = 0L;
-                intervalBytesReceived = 0L;
+                var sent = Interlocked.Exchange(ref intervalBytesSent, 0L);
+                var received = Interlocked.Exchange(ref intervalBytesReceived, 0L);
+                Console.WriteLine($"{DeviceCommunication.Identifier} Sent to device : {sent} Bytes, \tRead from device: {received} Bytes");
             }
             catch (Exception) { }
             finally
@@ -335,7 +335,7 @@ namespace PRIRORA.ValdaRio
                     }
                     totalSent += bytesSent;
                     totalBytesSent += bytesSent;
-                    intervalBytesSent += bytesSent;
+                    Interlocked.Add(ref intervalBytesSent, bytesSent);
                     attempt++;
                     var elapsedMs = timestamp.MillisecondsSinceTimestamp();
                     // Only sends slower than 1 ms are traced, which keeps normal traffic out of
@@ -551,7 +551,7 @@ namespace PRIRORA.ValdaRio
                     commsLogger?.LogReceivedBytes(readBuffer, bytesRead);
                     totalRead += bytesRead;
                     totalBytesReceived += bytesRead;
-                    intervalBytesReceived += bytesRead;
+                    Interlocked.Add(ref intervalBytesReceived, bytesRead);
                     if (totalRead != numBytes)
                     {
                         // A short pause lets more bytes arrive before the next partial read.
