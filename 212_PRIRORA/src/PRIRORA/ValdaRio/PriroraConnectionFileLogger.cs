@@ -75,6 +75,10 @@ namespace PRIRORA.ValdaRio
                     }
                     Thread.Sleep(100);
                 }
+                while (pendingEntries.TryDequeue(out var remainingEntry))
+                {
+                    streamWriter.Write(remainingEntry);
+                }
                 streamWriter.Write("Connection was closed");
             }
         }
