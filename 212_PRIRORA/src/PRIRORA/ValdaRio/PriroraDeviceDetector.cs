@@ -96,14 +96,17 @@ namespace PRIRORA.ValdaRio
         private static void ListDevices()
         {
             Console.WriteLine("Detected Devices:");
-            // DetectedDevices is read here without DetectorsSyncObj while the detection thread may
+            // DetectedDevices is read here under DetectorsSyncObj, since the detection thread may
             // be modifying it.
-            foreach (var kvp in DetectedDevices)
+            lock (DetectorsSyncObj)
             {
-                Console.WriteLine("    " + kvp.Key + " Detected Devices:");
-                foreach (PriroraDeviceCommunication priroraDeviceCommunication in kvp.Value)
+                foreach (var kvp in DetectedDevices)
                 {
-                    priroraDeviceCommunication.Show("        ");
+                    Console.WriteLine("    " + kvp.Key + " Detected Devices:");
+                    foreach (PriroraDeviceCommunication priroraDeviceCommunication in kvp.Value)
+                    {
+                        priroraDeviceCommunication.Show("        ");
+                    }
                 }
             }
         }
@@ -150,9 +153,9 @@ namespace PRIRORA.ValdaRio
                 Log.TraceEvent(TraceEventType.Warning, "SetDetectionInterval: You must supply an integer value for the delay in milliseconds.");
                 return;
             }
-            // -1 is allowed through, since Thread.Sleep treats it as an infinite wait; anything
-            // lower falls back to 5000ms.
-            if (detectionInterval < -1)
+            // Negative values fall back to 5000ms, since Thread.Sleep treats -1 as an infinite
+            // wait.
+            if (detectionInterval < 0)
             {
                 detectionInterval = DEFAULT_DETECTION_INTERVAL_MS;
                 Log.TraceEvent(TraceEventType.Warning, "SetDetectionInterval: Received invalid value for milliseconds. Defaulting to {0}ms.", detectionInterval);
@@ -468,8 +471,8 @@ namespace PRIRORA.ValdaRio
                         }
                         // The sleep sits outside the lock, so registration can proceed between
                         // passes. Shutdown is not noticed during the sleep; it is only seen at the
-                        // next WaitAny. The command handler lets -1 through, and Thread.Sleep(-1)
-                        // blocks forever.
+                        // next WaitAny. The command handler rejects negative values, since
+                        // Thread.Sleep(-1) would block forever.
                         Thread.Sleep(DetectionIntervalMS);
                     }
                 }
