@@ -49,13 +49,16 @@ namespace PRIRORA.TalbeVik
 
         public static int FetchControlDictionarySizeFromIniFile()
         {
-            // Returned when no process ini file is available.
+            // Returned when no process ini file or stored size is available.
             int value = DefaultDictionarySize;
 
             IniFile iniFile = IniFileManager.GetProcessIniFile();
             if (iniFile != null)
             {
-                iniFile.TryGet(ControlDictionarySize, out value);
+                if (!iniFile.TryGet(ControlDictionarySize, out value))
+                {
+                    value = DefaultDictionarySize;
+                }
             }
             else
             {
@@ -72,7 +75,10 @@ namespace PRIRORA.TalbeVik
             IniFile iniFile = IniFileManager.GetProcessIniFile();
             if (iniFile != null)
             {
-                iniFile.TryGet(FunctionDictionarySize, out value);
+                if (!iniFile.TryGet(FunctionDictionarySize, out value))
+                {
+                    value = DefaultDictionarySize;
+                }
             }
             else
             {
