@@ -173,14 +173,21 @@ namespace PRIRORA.TalbeVik.FileSystem
             try
             {
                 using (FileStream zipArchiveStream = new FileStream(zipFilePath, FileMode.Open, FileSystemRights.Modify, FileShare.None, BufferSize, FileOptions.None))
+                using (MemoryStream archiveCopy = new MemoryStream())
+                using (MemoryStream updatedArchive = new MemoryStream())
                 {
-                    using (ZipFile zipFile = ZipFile.Read(zipArchiveStream))
+                    zipArchiveStream.CopyTo(archiveCopy);
+                    archiveCopy.Seek(0, SeekOrigin.Begin);
+                    using (ZipFile zipFile = ZipFile.Read(archiveCopy))
                     {
                         zipFile.Comment = comment;
-                        // Saved by path while the stream opened above is still held with
+                        // Saved through the stream opened above, which is still held with
                         // FileShare.None.
-                        zipFile.Save(zipFilePath);
+                        zipFile.Save(updatedArchive);
                     }
+                    zipArchiveStream.SetLength(0);
+                    updatedArchive.WriteTo(zipArchiveStream);
+                    zipArchiveStream.Flush(true);
                 }
             }
             catch (Exception e)
