@@ -76,9 +76,9 @@ namespace PRIRORA.TalbeVik.FileSystem
         /// </summary>
         private string Escape(string item)
         {
-            // Only values holding a comma, quote or line break are quoted; whitespace-only values
+            // Only values holding a comma, quote or line break are quoted; null or empty values
             // are never quoted.
-            if (!string.IsNullOrWhiteSpace(item) && item.Any(NeedsEscaping))
+            if (!string.IsNullOrEmpty(item) && item.Any(NeedsEscaping))
             {
                 // Inner quotes are doubled before wrapping, so a"b becomes "a""b".
                 item = item.Replace("\"", "\"\"");
