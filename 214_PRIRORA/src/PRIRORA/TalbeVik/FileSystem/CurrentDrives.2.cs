@@ -47,10 +47,9 @@ namespace PRIRORA.TalbeVik.FileSystem
                 systemDriveInfo = drives[systemDrive];
                 if (ProcessUtil.IsOnAConsole)
                 {
-                    // On a console the control drive is whichever entry follows C: in the array
-                    // returned by GetDrives; if C: is the last entry this index is out of range
-                    // and throws.
-                    controlDriveInfo = drives[systemDrive + 1]; // the drive following the system drive
+                    // On a console the control drive is the first fixed drive that follows C: in the
+                    // array returned by GetDrives; if there is none, the system drive is used.
+                    controlDriveInfo = drives.Skip(systemDrive + 1).FirstOrDefault(d => d.DriveType == DriveType.Fixed) ?? systemDriveInfo; // the fixed drive following the system drive
                 }
                 else
                 {
