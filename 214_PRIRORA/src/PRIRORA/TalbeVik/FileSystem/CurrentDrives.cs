@@ -48,15 +48,14 @@ namespace PRIRORA.TalbeVik.FileSystem
             int primeDiskIndex = Array.FindIndex(drives, d => d.Name == @"C:\");
             if (primeDiskIndex >= 0) {
                 primaryDisk = drives[primeDiskIndex];
-                if (ProcessUtil.IsOnAConsole) {
+                if (ProcessUtil.IsOnAConsole && primeDiskIndex + 1 < drives.Length) {
                     // On a console the partition is taken to be the drive listed right after C:;
-                    // if C: is last this throws IndexOutOfRangeException and the partition stays
-                    // unset.
+                    // if C: is last the system disk is used as the partition.
                     partitionDisk = drives[primeDiskIndex + 1];
                 }  
                 else {
-                    // Off a console the system and data disk are the same drive, so both names
-                    // compare equal to C:.
+                    // Off a console, or when C: is the last drive, the system and data disk are
+                    // the same drive, so both names compare equal to C:.
                     partitionDisk = primaryDisk;
                 }
             }
