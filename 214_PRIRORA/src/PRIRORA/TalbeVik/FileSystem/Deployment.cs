@@ -98,9 +98,8 @@ namespace PRIRORA.TalbeVik.FileSystem
             {
                 systemDrive = systemDrives[posC];
                 // With SaveIcon set, the boot drive is whichever drive GetDrives lists straight
-                // after C:. If C: is the last entry, posC + 1 is past the end and the indexer
-                // throws IndexOutOfRangeException.
-                if (ProcessUtil.SaveIcon)
+                // after C:. If C: is the last entry, C: itself is used as the boot drive.
+                if (ProcessUtil.SaveIcon && posC + 1 < systemDrives.Length)
                     bootDrive = systemDrives[posC + 1];
                 else
                     bootDrive = systemDrive;
