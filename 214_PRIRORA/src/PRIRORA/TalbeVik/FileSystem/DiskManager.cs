@@ -77,8 +77,8 @@ namespace PRIRORA.TalbeVik.FileSystem
         public DiskManager()
         {
             // Subscribing before any drive state exists means a shutdown raised during
-            // construction still reaches Dispose, which only touches the WMI watcher when it is
-            // non-null.
+            // construction still reaches Dispose, which only touches the WMI watcher and the
+            // timer when they are non-null.
             LifetimeManagement.OnShutDown += this.OnShutDown;
 
             this.availableSpaceDrives = new Dictionary<string, long>();
@@ -468,8 +468,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         {
             DiskManager.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "OnShutDown: Disposal taking place.");
 
-            // Dispose releases only the WMI watcher. The timer and the shutdown subscription are
-            // left in place.
+            // Dispose releases the WMI watcher, the timer and the shutdown subscription.
             Dispose();
         }
 
@@ -490,6 +489,13 @@ namespace PRIRORA.TalbeVik.FileSystem
 
             if (disposing)
             {
+                LifetimeManagement.OnShutDown -= this.OnShutDown;
+
+                if (this.checkerThread != null)
+                {
+                    this.checkerThread.Dispose();
+                }
+
                 if (this.wmiWatcher != null)
                 {
                     this.wmiWatcher.Dispose();
