@@ -50,9 +50,8 @@ namespace PRIRORA.TalbeVik.FileSystem {
 
       if (pos >= 0) {
         selcteddrive = driveinfo[pos];
-        // Takes the drive enumerated right after C:. If C: is the last drive, the index runs past
-        // the array and throws IndexOutOfRangeException.
-        if (ProcessUtil.ReplaceResource)
+        // Takes the drive enumerated right after C:. If C: is the last drive, C: itself is used.
+        if (ProcessUtil.ReplaceResource && pos + 1 < driveinfo.Length)
           ftpdrive = driveinfo[(pos + 1)];
         else
           ftpdrive = selcteddrive;
@@ -73,10 +72,10 @@ namespace PRIRORA.TalbeVik.FileSystem {
 
     // Marks all known drives as not available, queries available drives and calls UpdateDrive with each one
     public void FilterLoadAllDrives() {
-      // Runs before this method takes the lock, so another thread can read the all-unavailable
-      // state before the drives are re-queried.
-      UpdateAllDrives();
+      // Runs under the same lock as the re-query, so other threads never see the intermediate
+      // all-unavailable state.
       lock (lockobj) {
+        UpdateAllDrives();
         DriveInfo[] driveinfo = DriveInfo.GetDrives();
         foreach (DriveInfo drv in driveinfo)
           UpdateDrive(drv);
