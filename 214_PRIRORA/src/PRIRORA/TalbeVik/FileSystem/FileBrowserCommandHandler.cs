@@ -169,7 +169,8 @@ namespace PRIRORA.TalbeVik.FileSystem
 
                     // The same m_guiData object is sent on every refresh. If the right pane is
                     // off, its Rhs fields keep whatever they last held.
-                    DisplayHandler.SendBrowseData(m_guiData);
+                    if (m_browserUiEnabled)
+                        DisplayHandler.SendBrowseData(m_guiData);
                 }
                 catch (Exception e)
                 {
@@ -269,9 +270,15 @@ namespace PRIRORA.TalbeVik.FileSystem
             }
             // This runs outside the try block, but UpdateBrowser catches its own errors.
             UpdateBrowser();
-            CallDirChanged(m_leftBrowseDirInfo.CurPos.FullName);
+            string leftPath, rightPath;
+            lock (m_lock)
+            {
+                leftPath = m_leftBrowseDirInfo.CurPos.FullName;
+                rightPath = m_sendBothLeftAndRight ? m_rightBrowseDirInfo.CurPos.FullName : null;
+            }
+            CallDirChanged(leftPath);
             if (m_sendBothLeftAndRight)
-                CallDirChanged(m_rightBrowseDirInfo.CurPos.FullName);
+                CallDirChanged(rightPath);
         }
 
         private void OnCommandInProgress(FileCommand? cmd)
@@ -295,7 +302,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         private void ExecuteCommand(FileCmdAssignerArgs cmd)
         {
             OnCommandInProgress(cmd.FileCmd);
-            switch (cmd.FileCmd)
+            lock (m_lock) switch (cmd.FileCmd)
             {
                 case FileCommand.ChangeDir:
                     ChangeDir(cmd.PaneType, cmd.FirstArgument.First());
@@ -506,7 +513,7 @@ namespace PRIRORA.TalbeVik.FileSystem
 
         protected void ReportError(string errorString)
         {
-            m_highlightedPath = null;
+            lock (m_lock) m_highlightedPath = null;
             DisplayHandler.ReportError(errorString);
         }
 
