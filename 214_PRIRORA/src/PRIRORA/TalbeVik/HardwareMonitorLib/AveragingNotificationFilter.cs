@@ -40,26 +40,26 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib {
                     return null;
 
                 SensorType sensorType = readings.First().SensorType;
-                // All readings in a frame must share one sensor type. A mismatch returns null but
-                // does not clear the list, so the bad readings stay in the next frame.
+                // All readings in a frame must share one sensor type. A mismatch returns null and
+                // clears the list, so the bad readings do not stay in the next frame.
                 if (readings.Any(r => r.SensorType != sensorType)) {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "Invalid frame: inconsistent SensorTypes");
+                    readings.Clear();
                     return null;
                 }
 
                 NotificationLevels notificationLevels = readings.First().NotificationLevels;
-                // The same holds for notification levels: on a mismatch the frame is kept, not
-                // cleared.
+                // The same holds for notification levels: on a mismatch the frame is cleared.
                 if (readings.Any(r => r.NotificationLevels != notificationLevels)) {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "Invalid frame: inconsistent NotificationLevels");
+                    readings.Clear();
                     return null;
                 }
 
                 // This is the mean of every reading in the frame, for example 40, 50 and 60 giving
                 // 50. Count is at least one here because the current reading was just added.
                 var average = readings.Sum(s => s.Value) / readings.Count;
-                // Clearing happens only after a successful average, which starts the next frame
-                // empty.
+                // Clearing after a successful average starts the next frame empty.
                 readings.Clear();
 
                 // Severity comes from the averaged value, not from the individual readings.
