@@ -18,8 +18,8 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
 
         protected override void Notify(SensorReading sensorReading)
         {
-            // The message text is concatenated into the format string, so a brace in the text
-            // would break string.Format. For example, "CPU hot" with 85.5f at Temperature gives
+            // The message text is kept out of the format string, so a brace in the text
+            // is written as is. For example, "CPU hot" with 85.5f at Temperature gives
             // "CPU hot: 85.50C".
             float value = sensorReading.Value;
             string valueFormat = new SensorValueFormats().GetValueOrDefault(sensorReading.SensorType);
@@ -28,13 +28,13 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             switch (severity)
             {
                 case NotificationSeverity.Normal:
-                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, string.Format(this.messages[severity] + ": " + valueFormat, value));
+                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, this.messages[severity] + ": " + string.Format(valueFormat, value));
                     break;
                 case NotificationSeverity.Warning:
-                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, string.Format(this.messages[severity] + ": " + valueFormat, value));
+                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, this.messages[severity] + ": " + string.Format(valueFormat, value));
                     break;
                 case NotificationSeverity.Error:
-                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, string.Format(this.messages[severity] + ": " + valueFormat, value));
+                    s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, this.messages[severity] + ": " + string.Format(valueFormat, value));
                     break;
                 default:
                     break;
