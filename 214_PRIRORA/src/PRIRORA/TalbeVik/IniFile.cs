@@ -92,20 +92,23 @@ namespace PRIRORA.TalbeVik
                 Directory.CreateDirectory(SystemFilePaths.IniFileDir);
                 var savePath = Path.Combine(SystemFilePaths.IniFileDir, Filename);
 
-                XDocument doc;
-
-                lock (values)
+                lock (saveLock)
                 {
-                    // Each key becomes an element name, so a key that isn't a valid XML name makes
-                    // the save throw and return false.
-                    doc = new XDocument(new XElement("initialisation", values.Select(
-                                                         keyValue =>
-                                                         new XElement(keyValue.Key, keyValue.Value))));
-                }
+                    XDocument doc;
 
-                // Written outside the lock so a slow disk doesn't block readers and writers of the
-                // values.
-                doc.Save(savePath);
+                    lock (values)
+                    {
+                        // Each key becomes an element name, so a key that isn't a valid XML name makes
+                        // the save throw and return false.
+                        doc = new XDocument(new XElement("initialisation", values.Select(
+                                                             keyValue =>
+                                                             new XElement(keyValue.Key, keyValue.Value))));
+                    }
+
+                    // Written outside the values lock so a slow disk doesn't block readers and
+                    // writers of the values.
+                    doc.Save(savePath);
+                }
             }
             catch (Exception ex)
             {
@@ -157,15 +160,18 @@ namespace PRIRORA.TalbeVik
         {
             lock (values)
             {
+                var text = value is IFormattable
+                               ? ((IFormattable) value).ToString(null, CultureInfo.InvariantCulture)
+                               : value.ToString();
                 if (values.ContainsKey(key))
                 {
-                    // Stored through ToString, which uses the current culture, while TryGet parses
-                    // with the invariant one; a value is not null-checked, so null throws.
-                    values[key] = value.ToString();
+                    // Stored with the invariant culture, matching how TryGet parses; a value is
+                    // not null-checked, so null throws.
+                    values[key] = text;
                 }
                 else
                 {
-                    values.Add(key, value.ToString());
+                    values.Add(key, text);
                 }
             }
         }
@@ -191,5 +197,7 @@ namespace PRIRORA.TalbeVik
 
         private readonly Dictionary<string, string> values =
             new Dictionary<string, string>();
+
+        private readonly object saveLock = new object();
     }
 }
