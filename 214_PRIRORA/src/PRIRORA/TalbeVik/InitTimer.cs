@@ -30,8 +30,14 @@ namespace PRIRORA.TalbeVik
     public void Init(string name, Action action)
     {
       InitData initData = InitStart(name);
-      action();
-      InitEnd(initData);
+      try
+      {
+        action();
+      }
+      finally
+      {
+        InitEnd(initData);
+      }
     }
 
     /// <summary>
