@@ -46,7 +46,7 @@ namespace PRIRORA.TalbeVik.Laws
             : base(lawConfig, prepareEventArgs, maxControlPosition, minControlPosition) { }
 
         public static bool UseMe([NotNull] PrepareEventArgs prepareEventArgs)
-            => UseMe(lawConfig, prepareEventArgs);
+            => prepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain && UseMe(lawConfig, prepareEventArgs);
 
         /// <summary>
         /// Returns null rather than throwing when the parameter's travel range does not match this
@@ -84,7 +84,7 @@ namespace PRIRORA.TalbeVik.Laws
             : base(lawConfig, prepareEventArgs, maxControlPosition, minControlPosition) { }
 
         public static bool UseMe([NotNull] PrepareEventArgs prepareEventArgs)
-            => UseMe(lawConfig, prepareEventArgs);
+            => prepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain && UseMe(lawConfig, prepareEventArgs);
 
         [CanBeNull]
         public static ILaw BuildLawIfCompatible([NotNull] RealPrepareEventArgs realPrepareEventArgs, double maxControlPosition, double minControlPosition)
