@@ -7,11 +7,15 @@ namespace PRIRORA.TalbeVik.Laws
     {
         private readonly double functionRange;
         private readonly double controlRange;
+        private readonly double functionMin;
+        private readonly double controlMin;
 
         public SpacemapSpreadLaw(RealPrepareEventArgs args, double maxPosition, double minPosition)
         {
             this.functionRange = args.TravelMax - args.TravelMin;
             this.controlRange = maxPosition - minPosition;
+            this.functionMin = args.TravelMin;
+            this.controlMin = minPosition;
         }
 
         /// <summary>
@@ -19,14 +23,14 @@ namespace PRIRORA.TalbeVik.Laws
         /// slider range gives 10^1 - 1 = 9, and the full range gives 99.
         /// </summary>
         public double ControlToFunction(double controlPosition) =>
-            Math.Pow(10.0, (controlPosition / this.controlRange)
-                           * Math.Log10(this.functionRange + 1)) - 1.0;
+            Math.Pow(10.0, ((controlPosition - this.controlMin) / this.controlRange)
+                           * Math.Log10(this.functionRange + 1)) - 1.0 + this.functionMin;
 
         /// <summary>
-        /// This is the inverse of ControlToFunction; a value of 0 maps to position 0.
+        /// This is the inverse of ControlToFunction; the travel minimum maps to the minimum position.
         /// </summary>
         public double FunctionToControl(double functionValue) =>
-            (Math.Log10(functionValue + 1) / Math.Log10(this.functionRange + 1)) * this.controlRange;
+            (Math.Log10(functionValue - this.functionMin + 1) / Math.Log10(this.functionRange + 1)) * this.controlRange + this.controlMin;
 
         public static bool UseMe(PrepareEventArgs prepareEventArgs) =>
             prepareEventArgs.DisplayAs == DisplayAs.DisplayAsSpacemapSpread;
