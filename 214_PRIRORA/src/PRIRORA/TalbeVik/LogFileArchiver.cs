@@ -128,7 +128,7 @@ namespace PRIRORA.TalbeVik
                 fiExistingZip.Delete();
 
                 // Archive the Directory into a Zip file
-                ArchiveLogDirectory(directory, maxDiskSpace, exceptForFiles);
+                Task.Run(() => ArchiveDirectory(directory)).Wait();
             }
 
         }
