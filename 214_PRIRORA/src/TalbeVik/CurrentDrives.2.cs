@@ -59,9 +59,9 @@ namespace PRIRORA.TalbeVik
                 systemDrive = ds[ w ];
                 if ( ProcessUtil.IsOnAConsole )
                 {
-                    // The workspace is taken as whichever drive GetDrives lists right after C:; if
-                    // C: is listed last this index is out of range and throws.
-                    workspaceDrive = ds[ w + 1 ]; //Assume there is a second local drive...
+                    // The workspace is taken as the first fixed drive GetDrives lists after C:; if
+                    // there is none, C: itself is used.
+                    workspaceDrive = ds.Skip( w + 1 ).FirstOrDefault( d => d.DriveType == DriveType.Fixed ) ?? systemDrive; //Assume there is a second local drive...
                 }
                 else
                 {
