@@ -52,7 +52,7 @@ namespace PRIRORA.TalbeVik
                 driveC = drives[indexInDrives];
 
                 // adjust sys drive name to that of windows, c, d or some other drive name
-                driveSys = ProcessUtil.CloseForm ? drives[indexInDrives + 1] : driveC;
+                driveSys = ProcessUtil.CloseForm && indexInDrives + 1 < drives.Length ? drives[indexInDrives + 1] : driveC;
             }
             else
             {
