@@ -90,6 +90,10 @@ namespace BrariTor
             // The index is cached in a field, so the timer tick does not need a
             // dependency-property lookup.
             owner._meterNo = owner.BarNo; // start using a new bar 
+            if (owner.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
@@ -132,8 +136,8 @@ namespace BrariTor
             // property is set again.
             owner._meterInfoVector.AddRange(owner.SingleMeterBars.ToArray());
 
-            // An index outside the list hides the bar. This check uses the BarNo that was set
-            // before the list, so BarNo should be set first.
+            // An index outside the list hides the bar. A later BarNo change runs this check
+            // again.
             if (owner._meterNo < 0 || owner._meterNo >= owner._meterInfoVector.Count)
             {
                 owner.Visibility = Visibility.Collapsed;
@@ -355,6 +359,7 @@ namespace BrariTor
             // Each load starts the bar from rest, so a bar that is shown again does not resume
             // from its old level.
             _currentValueDb = InitMeterValueDb;
+            _lastUpdateTimestamp = Stopwatch.GetTimestamp();
             UpdateAll();
         }
 
