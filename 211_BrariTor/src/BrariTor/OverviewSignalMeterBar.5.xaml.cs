@@ -83,6 +83,10 @@ namespace BrariTor
             // The value is cached in a field so the per-tick MeterInfo lookup avoids reading the
             // dependency property.
             meterBar.barNo = meterBar.BarNo;
+            if (meterBar.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         /// <summary>
@@ -110,8 +114,7 @@ namespace BrariTor
 
             meterBar.barsList.AddRange(meterBar.SingleMeterBars.ToArray());
 
-            // BarNo is checked here, but a later BarNo change does not re-run this check or change
-            // visibility. BarNo therefore needs to be set before SingleMeterBars.
+            // BarNo is checked here, and a later BarNo change re-runs this check.
             if (meterBar.barNo < 0 || meterBar.barNo >= meterBar.barsList.Count)
             {
                 meterBar.Visibility = Visibility.Hidden;
@@ -410,6 +413,7 @@ namespace BrariTor
 
             // Each load starts the bar from the floor level, so a reloaded bar rises from empty.
             shownDb = InitDisplayDbVal;
+            lastSampleTime = Stopwatch.GetTimestamp();
 
             CheckVisibilityAndRefreshTimer();
         }
