@@ -89,6 +89,10 @@ namespace BrariTor
         {
             var meter = (OverviewSignalMeterBar)source;
             meter.barNo = meter.BarNo;
+            if (meter.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
@@ -234,8 +238,7 @@ namespace BrariTor
             }
 
             long timestamp = Stopwatch.GetTimestamp();
-            // The first tick measures from timestamp 0, so the large elapsed time makes the bar
-            // jump straight to the target.
+            // OnLoad sets the timestamp, so the first tick measures from the load.
             double elapsedSinceUpdate = (timestamp - this.lastUpdateTimestamp) / (double)Stopwatch.Frequency;
             this.lastUpdateTimestamp = timestamp;
 
@@ -332,6 +335,7 @@ namespace BrariTor
 
             // Make sure update calculation is executed
             this.displayDbVal = InitDisplayDbVal;
+            this.lastUpdateTimestamp = Stopwatch.GetTimestamp();
             this.UpdateDisplay();
         }
 
