@@ -129,6 +129,8 @@ namespace BrariTor
 		{
 			var meter = (ImageStreamSignalMeterBar)source;
 			meter.barNo = meter.BarNo;
+			if (null != meter.SingleMeterBars)
+				OnSingleMeterBarsPropertyChanged(source, e);
 		}
 
 		public int BarNo
@@ -169,7 +171,7 @@ namespace BrariTor
 			else
 			{
 				// The entries are copied, so changes to the bound list only apply when a new list
-				// is assigned. A BarNo set later does not re-check visibility.
+				// is assigned. A BarNo set later re-checks visibility.
 				meter.singleMeterBarsList.AddRange(meter.SingleMeterBars.ToArray());
 
 				if (meter.barNo < 0 || meter.barNo >= meter.singleMeterBarsList.Count)
@@ -398,6 +400,7 @@ namespace BrariTor
 				refreshTimer.Tick += dispatcherTimer_Tick;
 
 			currentDb = InitDisplayDbVal;
+			tStart = Stopwatch.GetTimestamp();
 			
 			AttachMeterTransform();
 		}
