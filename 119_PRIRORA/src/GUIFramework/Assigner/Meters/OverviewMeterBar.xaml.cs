@@ -79,6 +79,10 @@ namespace GUIFramework.Assigner.Meters
         {
             OverviewMeterBar theOverviewMeterBar = (OverviewMeterBar)source;
             theOverviewMeterBar.m_barNo = theOverviewMeterBar.BarNo;
+            if (theOverviewMeterBar.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
