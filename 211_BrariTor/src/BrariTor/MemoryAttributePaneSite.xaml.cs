@@ -45,14 +45,14 @@ namespace BrariTor
                 "ShowGrid",
                 typeof(bool),
                 typeof(MemoryAttributePaneSite),
-                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register(
                 "ShowScale",
                 typeof(bool),
                 typeof(MemoryAttributePaneSite),
-                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private Pen m_gridPen = null;
 
@@ -86,6 +86,7 @@ namespace BrariTor
             MemoryAttributePaneSite control = (MemoryAttributePaneSite)source;
 
             control.UpdateGridPen((Brush)e.NewValue);
+            control.InvalidateVisual();
         }
 
         public Brush GridColor
@@ -209,8 +210,8 @@ namespace BrariTor
                 GuidelineSet guidelines = new GuidelineSet();
                 // Guidelines sit half the pen thickness to the right of each line so a 1-pixel
                 // line lands on a single device pixel instead of blurring across two; with no pen
-                // yet, 1.0 is used.
-                double correctionY = m_gridPen == null ? 1.0 : m_gridPen.Thickness / 2.0;
+                // yet, 0.5 is used.
+                double correctionY = m_gridPen == null ? 0.5 : m_gridPen.Thickness / 2.0;
 
                 for (int i = 1; i < GridFrequencies.Count + 1; ++i)
                 {
