@@ -45,11 +45,11 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty =
             DependencyProperty.Register("ShowGrid", typeof(bool), typeof(GridDisplay),
-                    new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register("ShowScale", typeof(bool), typeof(GridDisplay),
-                    new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public Brush GridColor
         {
@@ -92,6 +92,7 @@ namespace BrariTor
         {
             var control = (GridDisplay)source;
             control.UpdatePen((Brush)e.NewValue);
+            control.InvalidateVisual();
         }
 
         private static void OnGridVariableFrequencysPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
@@ -128,7 +129,7 @@ namespace BrariTor
 
                 GuidelineSet guidelines = new GuidelineSet();
 
-                double halfPenWidth = gridPen == null ? 1 : gridPen.Thickness / 2d;
+                double halfPenWidth = gridPen == null ? 0.5 : gridPen.Thickness / 2d;
 
                 for (int i = 1; i < GridFrequencies.Count + 1; i++)
                     guidelines.GuidelinesX.Add(posX * i + halfPenWidth);
