@@ -51,7 +51,10 @@ namespace BrariTor
             var display = source as XmlFileTreeMemoryResolver;
             // The null check means a non-matching sender is ignored instead of throwing.
             if (display != null)
+            {
                 display.CreateGridPen((Brush)e.NewValue);
+                display.InvalidateVisual();
+            }
         }
 
         #endregion Private Methods
@@ -86,13 +89,13 @@ namespace BrariTor
         /// ShowGrid
         /// </summary>
         public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register("ShowGrid", typeof(bool),
-            typeof(XmlFileTreeMemoryResolver), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            typeof(XmlFileTreeMemoryResolver), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// ShowScale
         /// </summary>
         public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register("ShowScale", typeof(bool),
-            typeof(XmlFileTreeMemoryResolver), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            typeof(XmlFileTreeMemoryResolver), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
         #endregion Public Dependency properties
 
         #region Public preoperties
@@ -227,8 +230,8 @@ namespace BrariTor
                 // Snap the vertical lines to the pixel grid
                 var guidelineSetX = new GuidelineSet();
                 // A guideline offset by half the pen thickness keeps a 1-unit line on whole device
-                // pixels instead of blurring across two. Before any pen exists, 1 is used.
-                double hlineoffset = (gridPen == null) ? 1 : gridPen.Thickness / 2;
+                // pixels instead of blurring across two. Before any pen exists, 0.5 is used.
+                double hlineoffset = (gridPen == null) ? 0.5 : gridPen.Thickness / 2;
                 for (int j = 1; j < GridFrequencies.Count + 1; j++)
                 {
                     guidelineSetX.GuidelinesX.Add(offset * j + hlineoffset);
