@@ -51,11 +51,11 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty =
                             DependencyProperty.Register("ShowGrid", typeof(bool),
-                            typeof(GridDisplay), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                            typeof(GridDisplay), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
                     DependencyProperty.Register("ShowScale", typeof(bool),
-                    typeof(GridDisplay), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    typeof(GridDisplay), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// Runs only when GridColor changes from its default, so until a color is set the pen stays
@@ -66,6 +66,7 @@ namespace BrariTor
         {
             GridDisplay d = source as GridDisplay;
             d.UpdateGridPen((Brush)e.NewValue);
+            d.InvalidateVisual();
         }
 
         public Brush GridColor
@@ -154,7 +155,7 @@ namespace BrariTor
                 GuidelineSet guidelines = new GuidelineSet();
                 // Offsetting guidelines by half the pen width snaps the 1-pixel lines to whole
                 // device pixels so they stay sharp.
-                double halfPenWidth = m_gridPen == null ? 1.0 : m_gridPen.Thickness / 2;
+                double halfPenWidth = m_gridPen == null ? 0.5 : m_gridPen.Thickness / 2;
                 for (int i = 1; i < GridFrequencies.Count + 1; i++)
                 {
                     guidelines.GuidelinesX.Add(x * i + halfPenWidth);
