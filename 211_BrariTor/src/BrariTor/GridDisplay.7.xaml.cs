@@ -55,19 +55,20 @@ namespace BrariTor
                                                                                                  typeof(GridDisplay),
                                                                                                  new FrameworkPropertyMetadata( true,
                                                                                                                                 FrameworkPropertyMetadataOptions
-                                                                                                                                    .BindsTwoWayByDefault ) );
+                                                                                                                                    .BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender ) );
 
         public static readonly DependencyProperty ShowScaleProperty = DependencyProperty.Register( "ShowScale", typeof(Boolean),
                                                                                                   typeof(GridDisplay),
                                                                                                   new FrameworkPropertyMetadata( false,
                                                                                                                                  FrameworkPropertyMetadataOptions
-                                                                                                                                     .BindsTwoWayByDefault ) );
+                                                                                                                                     .BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender ) );
 
 
         private static void OnGridColorPropertyChanged( DependencyObject source, DependencyPropertyChangedEventArgs e )
         {
             var control = (GridDisplay)source;
             control.UpdatePen( (Brush)e.NewValue );
+            control.InvalidateVisual();
         }
 
         public Brush GridColor
@@ -143,7 +144,7 @@ namespace BrariTor
                 
                 // The half-pen offset snaps each 1 px line onto a single device pixel instead of
                 // blurring it across two.
-                var thickness = gridPen == null ? 1d : gridPen.Thickness * 0.5;
+                var thickness = gridPen == null ? 0.5d : gridPen.Thickness * 0.5;
                 for( int n = 1; n < GridFrequencies.Count + 1; n++ )
                 {
                     guidelines.GuidelinesX.Add( width * n  +thickness);
