@@ -95,7 +95,7 @@ namespace BrariTor
                 typeof(GridDisplay),
                 new FrameworkPropertyMetadata(
                     true,
-                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// ShowScale DependencyProperty
@@ -107,7 +107,7 @@ namespace BrariTor
                 typeof(GridDisplay),
                 new FrameworkPropertyMetadata(
                     false,
-                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                    FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// GridColor property
@@ -171,6 +171,7 @@ namespace BrariTor
             DependencyPropertyChangedEventArgs e)
         {
             ((GridDisplay)source).CreateGridPen((Brush)e.NewValue);
+            ((GridDisplay)source).InvalidateVisual();
         }
 
         /// <summary>
@@ -226,8 +227,8 @@ namespace BrariTor
                 var guidelineSet = new GuidelineSet();
 
                 // The guidelines are offset by half the pen thickness so the 1px lines snap to
-                // device pixels. Before any GridColor is set the pen is null and 1.0 is used.
-                double thickness = m_GridPen == null ? 1.0 : m_GridPen.Thickness / 2.0;
+                // device pixels. Before any GridColor is set the pen is null and 0.5 is used.
+                double thickness = m_GridPen == null ? 0.5 : m_GridPen.Thickness / 2.0;
 
                 for (int i = 1; i < GridFrequencies.Count + 1; i++)
                 {
