@@ -33,17 +33,18 @@ namespace BrariTor
 
         public static readonly DependencyProperty ShowGridProperty = 
             DependencyProperty.Register("ShowGrid", typeof(bool), typeof(ActionRegistryTree),
-            new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty ShowScaleProperty =
             DependencyProperty.Register("ShowScale", typeof(bool), typeof(ActionRegistryTree), 
-            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.AffectsRender));
 
         private static readonly double s_textHeight = 10e0;
 
         private static void OnGridColorPropertyChanged( DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             ((ActionRegistryTree)source).UpdateGridPen((Brush)e.NewValue);
+            ((ActionRegistryTree)source).InvalidateVisual();
         }
 
         public Brush GridColor
@@ -116,7 +117,7 @@ namespace BrariTor
                 double spacing = ActualWidth / (GridFrequencies.Count + 1);
 
                 GuidelineSet set = new GuidelineSet();
-                double halfThickness = (this.gridPen == null) ? 1 : (this.gridPen.Thickness / 2);
+                double halfThickness = (this.gridPen == null) ? 0.5 : (this.gridPen.Thickness / 2);
                 for (int c = 1; c < (GridFrequencies.Count + 1); c++) {
                     set.GuidelinesX.Add((spacing * c) + halfThickness);
                 }
