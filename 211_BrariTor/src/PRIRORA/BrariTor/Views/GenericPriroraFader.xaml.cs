@@ -245,9 +245,9 @@ namespace PRIRORA.BrariTor.Views
         {
             var slider = sender as Slider;
 
-            // Distance of the value from the midpoint of the range; the midpoint is taken as half
-            // the span, which equals the centre only when Minimum is 0.
-            var positionDelta = Math.Abs(slider.Value - ((slider.Maximum - slider.Minimum) / 2.0));
+            // Distance of the value from the midpoint of the range, the centre between Minimum and
+            // Maximum.
+            var positionDelta = Math.Abs(slider.Value - ((slider.Maximum + slider.Minimum) / 2.0));
 
             // Half the control height minus a fixed 17.5 is the largest repeater height, e.g.
             // 217.5 for a 470 px control.
@@ -256,7 +256,7 @@ namespace PRIRORA.BrariTor.Views
             
             // Above the midpoint only the top repeater grows, below or at it only the bottom one;
             // the other is always reset to 0.
-            if (slider.Value > ((slider.Maximum - slider.Minimum) / 2.0))
+            if (slider.Value > ((slider.Maximum + slider.Minimum) / 2.0))
             {
                 SetValue(TopRepeaterHeightProperty, positionDelta);
                 SetValue(BottomRepeaterHeightProperty, 0.0);
