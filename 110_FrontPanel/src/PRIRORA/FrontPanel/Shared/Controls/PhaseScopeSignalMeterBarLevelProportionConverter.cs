@@ -77,9 +77,8 @@ namespace PRIRORA.FrontPanel.Shared.Controls
 				return new Thickness (0);
 			}
 
-			// Any other parameter or input returns a plain object, which the binding cannot use as
-			// a height or a margin.
-			return new object ();
+			// Any other parameter or input returns an unset value, which the binding takes as no value.
+			return DependencyProperty.UnsetValue;
 		}
 
 
