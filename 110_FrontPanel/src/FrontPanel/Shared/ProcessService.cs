@@ -101,8 +101,8 @@ namespace FrontPanel.Shared
                 return new Thickness(0);
             }
 
-            // An unrecognised parameter gives a plain object instead of null.
-            return new object();
+            // An unrecognised parameter gives an unset value instead of null.
+            return DependencyProperty.UnsetValue;
         }
 
         /// <summary>
