@@ -993,7 +993,7 @@ namespace FrontPanel.Shared
             string option = parameter as string;
 
             // Clamps the first value to 0–1 and scales the second by it, giving a height. For
-            // example, 0.25 with 200 gives 50. Unmatched input returns a bare object.
+            // example, 0.25 with 200 gives 50. Unmatched input returns an unset value.
             if (option == "FillHeight")
             {
                 if (values.Length == 2 && values[0] is double && values[1] is double)
@@ -1039,7 +1039,7 @@ namespace FrontPanel.Shared
                 return new Thickness(0.0);
             }
 
-            return new object();
+            return DependencyProperty.UnsetValue;
         }
 
         /// <summary>
