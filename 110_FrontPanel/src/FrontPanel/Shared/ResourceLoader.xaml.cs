@@ -594,6 +594,7 @@ namespace FrontPanel.Shared
             {
                 // Coming back into view restarts the bar from the floor; the peak level is kept.
                 m_currentUpdatedSignalData = MinDisplayDbVal;
+                m_startTicks = Stopwatch.GetTimestamp();
 
                 AttachNode();
 
