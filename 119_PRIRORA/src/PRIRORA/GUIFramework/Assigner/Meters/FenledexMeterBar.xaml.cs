@@ -338,8 +338,9 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
                 if (s_refreshTimer != null)
                 {
                     // The handler is only added when the bar is visible at load.
-                    // OnVisibilityChanged also adds it when the bar becomes visible, so both paths
-                    // can subscribe the same instance.
+                    // OnVisibilityChanged also adds it when the bar becomes visible, so any
+                    // existing subscription is removed first and only one remains.
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
                 }
             }
