@@ -399,6 +399,7 @@ namespace BrariTor
 
                 if (s_refreshTimer != null)
                 {
+                    s_refreshTimer.Tick -= this.s_refreshTimer_Tick;
                     s_refreshTimer.Tick += this.s_refreshTimer_Tick;
                 } // endif s_refreshTimer not null
             } // endif IsVisible
@@ -422,8 +423,8 @@ namespace BrariTor
         {
             if (this.IsVisible)
             {
-                // The first sample is taken at once, then the bar subscribes. Loaded may also
-                // subscribe, so the handler can run twice per tick.
+                // The first sample is taken at once, then the bar subscribes. Loaded removes any
+                // earlier subscription before adding its own, so the handler runs once per tick.
                 this.s_refreshTimer_Tick(sender, null);
                 if (s_refreshTimer != null)
                 {
