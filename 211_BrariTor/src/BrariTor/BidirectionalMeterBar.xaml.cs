@@ -204,13 +204,13 @@ namespace BrariTor
 				// Only the half matching the sign is lit, and the other half is forced to fully
 				// covered.
 				bool uplvl = m_meterVal > 0;
-				if (uplvl && lvlLen != m_upperLvlLen)
+				if (uplvl && (lvlLen != m_upperLvlLen || m_lowerLvlLen != m_barLen))
 				{
 					m_upperLvlLen = lvlLen;
 					m_lowerLvlLen = m_barLen;
 					m_lvlChanged = true;
 				}
-				else if (!uplvl && lvlLen != m_lowerLvlLen)
+				else if (!uplvl && (lvlLen != m_lowerLvlLen || m_upperLvlLen != m_barLen))
 				{
 					m_upperLvlLen = m_barLen;
 					m_lowerLvlLen = lvlLen;
@@ -235,6 +235,7 @@ namespace BrariTor
 				Update();
 				if (s_refreshTimer != null)
 				{
+					s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
 					s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
 				}
 			}
@@ -260,6 +261,7 @@ namespace BrariTor
 
 				if (s_refreshTimer != null)
 				{
+					s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
 					s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
 				}
 			}
