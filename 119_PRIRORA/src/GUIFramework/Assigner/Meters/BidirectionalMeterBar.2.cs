@@ -210,14 +210,14 @@ namespace GUIFramework.Assigner.Meters
                 bool forwardDirection = displayDbValue > INIT_DISPLAY_DB_VAL;
                 // Only the half on the signal's side moves, and the other half is reset to full
                 // mask. A change is written only when the rounded height differs from the last
-                // one.
-                if (forwardDirection && heightAdjust != upperBarValue)
+                // one or the other half is not yet full.
+                if (forwardDirection && (heightAdjust != upperBarValue || lowerBarValue != halfHeight))
                 {
                     upperBarValue = heightAdjust;
                     lowerBarValue = halfHeight;
                     barValuesChanged = true;
                 }
-                else if (!forwardDirection && heightAdjust != lowerBarValue)
+                else if (!forwardDirection && (heightAdjust != lowerBarValue || upperBarValue != halfHeight))
                 {
                     upperBarValue = halfHeight;
                     lowerBarValue = heightAdjust;
@@ -239,7 +239,10 @@ namespace GUIFramework.Assigner.Meters
                 displayDbValue = INIT_DISPLAY_DB_VAL;
                 UpdateDisplay();
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += s_refreshTimer_Tick;
+                }
             }
         }
 
@@ -257,7 +260,10 @@ namespace GUIFramework.Assigner.Meters
                 displayDbValue = INIT_DISPLAY_DB_VAL;
                 UpdateDisplay();
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += s_refreshTimer_Tick;
+                }
             }
             else if (s_refreshTimer != null)
             {
