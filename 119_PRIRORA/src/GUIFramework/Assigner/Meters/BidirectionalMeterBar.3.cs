@@ -198,14 +198,15 @@ namespace GUIFramework.Assigner.Meters
                 bool isPositive = displayLevel > 0.0;
 
                 // Only the half on the reading's side of the centre is moved. The other half is
-                // reset to fully masked, and an unchanged value skips the write.
-                if (isPositive && rounded != topValue)
+                // reset to fully masked, and an unchanged value skips the write while the other
+                // half is already full.
+                if (isPositive && (rounded != topValue || bottomValue != half_height))
                 {
                     topValue = rounded;
                     bottomValue = half_height;
                     valuesChanged = true;
                 }
-                else if (isPositive == false && rounded != bottomValue)
+                else if (isPositive == false && (rounded != bottomValue || topValue != half_height))
                 {
                     topValue = half_height;
                     bottomValue = rounded;
@@ -234,7 +235,10 @@ namespace GUIFramework.Assigner.Meters
                 UpdateBarMask();
 
 	            if (s_refreshTimer != null)
+	            {
+					s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
 					s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
+	            }
             }
         }
 
@@ -253,7 +257,10 @@ namespace GUIFramework.Assigner.Meters
                 UpdateBarMask();
 
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= new EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new EventHandler(s_refreshTimer_Tick);
+                }
             }
             else
             {
