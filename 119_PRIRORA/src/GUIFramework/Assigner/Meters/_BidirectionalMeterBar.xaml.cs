@@ -182,16 +182,16 @@ namespace GUIFramework.Assigner.Meters
             else if (_currentDbValue>0)
             {
                 // Positive levels only change the upper half; the lower one is reset to the half
-                // height. Values are written only when the rounded size changes, which avoids
-                // redundant sets on each tick.
-                if (intVal !=_contractionSize2)
+                // height. Values are written only when the rounded size changes or the other half
+                // is not yet full, which avoids redundant sets on each tick.
+                if (intVal !=_contractionSize2 || _contractionSize != _halfHeight)
                 {
                     _contractionSize2 = intVal;
                     _contractionSize = _halfHeight;
                     _equalize = true;
                 }
             }
-            else if (intVal!=_contractionSize)
+            else if (intVal!=_contractionSize || _contractionSize2 != _halfHeight)
             {
                 _contractionSize2 = _halfHeight;
                 _contractionSize = intVal;
@@ -217,7 +217,10 @@ namespace GUIFramework.Assigner.Meters
                 UpdateMeterContents();
 
                 if (null != s_refreshTimer)
+                {
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += s_refreshTimer_Tick;
+                }
             }
         }
 
@@ -234,7 +237,10 @@ namespace GUIFramework.Assigner.Meters
                 _currentDbValue = INIT_DISPLAY_DB_VAL;
                 UpdateMeterContents();
                 if (null != s_refreshTimer)
+                {
+                    s_refreshTimer.Tick -= s_refreshTimer_Tick;
                     s_refreshTimer.Tick += s_refreshTimer_Tick;
+                }
                 return;
             }
 
