@@ -208,10 +208,13 @@ namespace GUIFramework.Assigner.Meters
                 _meterDbVal = 0.0;
                 UpdateMeterBar();
 
-                // This handler is also added in OnVisibilityChanged, so the same bar can end up
-                // subscribed twice.
+                // This handler is also added in OnVisibilityChanged, so any existing subscription
+                // is removed first and the bar stays subscribed once.
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= new System.EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new System.EventHandler(s_refreshTimer_Tick);
+                }
             }
         }
 
@@ -230,7 +233,10 @@ namespace GUIFramework.Assigner.Meters
                 UpdateMeterBar();
 
                 if (s_refreshTimer != null)
+                {
+                    s_refreshTimer.Tick -= new System.EventHandler(s_refreshTimer_Tick);
                     s_refreshTimer.Tick += new System.EventHandler(s_refreshTimer_Tick);
+                }
             }
             else
             {
