@@ -104,6 +104,10 @@ namespace GUIFramework.Assigner.Meters
         {
             var obj = (OverloadableSignalMeterBar)source;
             obj.barNo = obj.BarNo;
+            if (obj.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
