@@ -127,6 +127,10 @@ namespace GUIFramework.Assigner.Meters
             var meter = (OverloadableSignalMeterBar)source;
 
             meter.barIndex = meter.BarNo;
+            if (meter.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
