@@ -99,6 +99,10 @@ namespace BrariTor
         {
             OverloadableSignalMeterBar bar = (OverloadableSignalMeterBar)source;
             bar.barIndex = bar.BarNo;
+            if (bar.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         public int BarNo
@@ -119,8 +123,7 @@ namespace BrariTor
             // The list is copied, so later changes to the bound list are not seen until the
             // property is set again.
             bar.meterBars.AddRange(bar.SingleMeterBars.ToArray());
-            // This check relies on BarNo having been set first; a later BarNo change does not make
-            // the bar visible again.
+            // A later BarNo change runs this check again against the current list.
             if (bar.barIndex < 0 || bar.barIndex >= bar.meterBars.Count)
             {
                 bar.Visibility = Visibility.Collapsed;
