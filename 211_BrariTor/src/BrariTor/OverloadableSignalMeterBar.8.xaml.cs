@@ -159,6 +159,10 @@ namespace BrariTor
             // The value is kept in a field so MeterInfo can read it on every tick without a
             // dependency property lookup.
             control.barNo = control.BarNo;
+            if (control.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         } // end OnBarNoPropertyChanged
 
         /// <summary>Gets or sets the bar no this user control represents.</summary>
@@ -189,8 +193,8 @@ namespace BrariTor
             // The entries are copied, so later changes to the bound list are not seen until the
             // property is set again.
             control.meterBars.AddRange(control.SingleMeterBars.ToArray());
-            // BarNo must already be set when the list arrives. Changing BarNo later does not
-            // re-run this check or rebuild meterIndexes.
+            // Changing BarNo later re-runs this check and rebuilds meterIndexes against the
+            // current list.
             if (control.barNo < 0 || control.barNo >= control.meterBars.Count)
             {
                 control.Visibility = Visibility.Collapsed;
