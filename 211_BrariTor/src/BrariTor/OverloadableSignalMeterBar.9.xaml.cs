@@ -139,6 +139,10 @@ namespace BrariTor
             var meterBar = (OverloadableSignalMeterBar)source;
 
             meterBar.barNo = meterBar.BarNo;
+            if (meterBar.SingleMeterBars != null)
+            {
+                OnSingleMeterBarsPropertyChanged(source, e);
+            }
         }
 
         /// <summary>
