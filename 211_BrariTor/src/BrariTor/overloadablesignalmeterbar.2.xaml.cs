@@ -144,6 +144,10 @@ namespace BrariTor
 			// The index is cached in a field so that MeterInfo, read on every tick, does not go
 			// through GetValue.
 			meter.barNo = meter.BarNo;
+			if (meter.SingleMeterBars != null)
+			{
+				OnSingleMeterBarsPropertyChanged(source, e);
+			}
 		}
 
 		public int BarNo
@@ -175,8 +179,8 @@ namespace BrariTor
 				// list is assigned.
 				meter.singleMeterBarsList.AddRange(meter.SingleMeterBars.ToArray());
 
-				// Hides the bar when the index is outside the new list. BarNo should be set before
-				// SingleMeterBars, because a later BarNo change does not re-check visibility.
+				// Hides the bar when the index is outside the new list. A later BarNo change
+				// re-checks visibility against the current list.
 				if (meter.barNo < 0 || meter.barNo >= meter.singleMeterBarsList.Count)
 				{
 					meter.Visibility = Visibility.Collapsed;
