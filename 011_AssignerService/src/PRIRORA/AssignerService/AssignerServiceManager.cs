@@ -55,6 +55,8 @@ namespace PRIRORA.AssignerService
       catch (Exception e)
       {
         _trace.TraceEvent(TraceEventType.Error, 0, "Failed to create AssignerService: {0}.", e);
+        if (_serviceManager == null)
+          assignerSyncronisationContext?.Dispose();
         if (ProcessUtil.UnhandledExceptionsTerminateProcess)
           throw;
         // else continue
