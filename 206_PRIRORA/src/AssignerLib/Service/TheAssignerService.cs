@@ -62,7 +62,7 @@ namespace PRIRORA.AssignerLib.Service {
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.RegularValueEventArgs))]
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.ProjectUIStatusEventArgs))]
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.SceneFilterValueEventArgs))]
-        [System.ServiceModel.ServiceKnownType(typeof(SetDefaultCrossfadeFilterValueEventArgs))]
+        [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.SetDefaultCrossfadeFilterValueEventArgs))]
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.SetCrossfadeFilterValueEventArgs))]
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.ChanTileValueEventArgs))]
         [System.ServiceModel.ServiceKnownType(typeof(PRIRORA.NetworkTypes.PresetCmdAssignerArgs))]
