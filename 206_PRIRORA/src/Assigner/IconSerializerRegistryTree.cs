@@ -566,7 +566,7 @@ namespace PRIRORA.Assigner
                             // It also ends early when a poll shows no change from the last one.
                             while (System.Environment.TickCount < startTick + RecreateWaitMs)
                             {
-                                int waitingCount = objectMap.Count(proxy => proxy.ChangeDockingPaneAndTestStream == -1);
+                                int waitingCount = objectMap.Count(proxy => proxy != null && proxy.ChangeDockingPaneAndTestStream == -1);
                                 // lastWaitingCount starts at 0, so the first pass stops only when
                                 // nothing is waiting. After that, one second with no change ends
                                 // the wait.
@@ -580,7 +580,7 @@ namespace PRIRORA.Assigner
                                 Thread.Sleep(1000);
                             }
 
-                            var errors = objectMap.Count(proxy => proxy.ChangeDockingPaneAndTestStream == -1);
+                            var errors = objectMap.Count(proxy => proxy != null && proxy.ChangeDockingPaneAndTestStream == -1);
                             if (errors > 0)
                             {
                                 traceSource.TraceEvent(Diagnostics.TraceEventType.Error, 0, "RecreateProxyControlsForAllFunctions: Failed to reconnect {0} of {1} proxy functions after {2}ms.", errors, objectMap.Count, System.Environment.TickCount - startTick);
