@@ -633,7 +633,7 @@ namespace PRIRORA.Assigner
             int memberVariable2;
 
             // Wait the specified time, checking every second if all have reconnected...
-            while (Environment.TickCount < (memberVariable1 + wrapperAvailable))
+            while ((Environment.TickCount - memberVariable1) < wrapperAvailable)
             {
                 // The loop ends when no proxy in the list reports ConnectAction. If nextHandler is
                 // set, it also ends when the count has not changed since the previous one-second
@@ -975,7 +975,7 @@ namespace PRIRORA.Assigner
                         if (memberVariable4 != null)
                         {
                             // If it has expired...
-                            memberVariable4 = (memberVariable4.AddTicks + ImageTableConditionSet.activeOutput) < Environment.TickCount ? this.queryToken.Dequeue() : null;
+                            memberVariable4 = (Environment.TickCount - memberVariable4.AddTicks) > ImageTableConditionSet.activeOutput ? this.queryToken.Dequeue() : null;
                         }
 
                         memberVariable3 = memberVariable4 != null;
