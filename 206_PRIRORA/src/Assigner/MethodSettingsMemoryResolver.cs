@@ -404,7 +404,7 @@ namespace PRIRORA.Assigner
             // Wait for all functions to come online on remote server
             if (useAsyncFuncCreation && mapControlHandles && (functionList.Count > 0) && ok)
             {
-               this.WaitForProxyFunctionsToConnect(functionList, MethodSettingsMemoryResolver.MaxReconnectWaitTime, true);
+               ok = this.WaitForProxyFunctionsToConnect(functionList, MethodSettingsMemoryResolver.MaxReconnectWaitTime, true);
             }
          }
          finally
@@ -674,7 +674,7 @@ namespace PRIRORA.Assigner
             foreach (ProxyFunctionTimeout proxyFunction in proxiesToExpire.OrderBy(e => e.AddTicks))
             {
                // We want the last 10 seconds of functions as a default so we can re-use proxy functions in case of rapid request/response cycles
-               if (proxyFunction.AddTicks + MethodSettingsMemoryResolver.MinConsiderForExpiryTime >= Environment.TickCount)
+               if (Environment.TickCount - proxyFunction.AddTicks <= MethodSettingsMemoryResolver.MinConsiderForExpiryTime)
                {
                   break;
                }
@@ -733,7 +733,7 @@ namespace PRIRORA.Assigner
                   proxyFunction = this.expiringFunctions.Count > 0 ? this.expiringFunctions.Peek() : null;
                   // The queue is FIFO and every entry gets the same delay, so only the head needs
                   // checking. A null head makes the comparison false, which ends the loop.
-                  proxyFunction = proxyFunction?.AddTicks + MethodSettingsMemoryResolver.MinConsiderForExpiryTime < Environment.TickCount ? this.expiringFunctions.Dequeue() : null;
+                  proxyFunction = Environment.TickCount - proxyFunction?.AddTicks > MethodSettingsMemoryResolver.MinConsiderForExpiryTime ? this.expiringFunctions.Dequeue() : null;
                   expiredOne = proxyFunction != null;
                }
 
