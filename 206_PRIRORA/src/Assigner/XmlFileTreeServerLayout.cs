@@ -1025,8 +1025,8 @@ namespace PRIRORA.Assigner
         static bool IsUnassigned(FileServerLayout proxyFunction) { return (proxyFunction != null) && (proxyFunction.CloseTemplate == 0); }
         static bool IsNullOrUnassigned(FileServerLayout proxyFunction) { return (proxyFunction == null) || (proxyFunction.CloseTemplate == 0); }
         static bool IsUnassignedEntry(KeyValuePair<ulong, FileServerLayout> entry) { return entry.Value.CloseTemplate == 0; }
-        static bool HasNoControlHandle(FileServerLayout proxyFunction) { return proxyFunction.ShowPlugin == -1; }
-        static bool IsStillDisconnected(FileServerLayout proxyFunction) { return proxyFunction.ShowPlugin == -1; }
+        static bool HasNoControlHandle(FileServerLayout proxyFunction) { return (proxyFunction != null) && (proxyFunction.ShowPlugin == -1); }
+        static bool IsStillDisconnected(FileServerLayout proxyFunction) { return (proxyFunction != null) && (proxyFunction.ShowPlugin == -1); }
         /// <summary>
         /// The copy keeps the original AddTicks, so ordering by age and the staleness check in
         /// FreeLine use the time the function was first added.
