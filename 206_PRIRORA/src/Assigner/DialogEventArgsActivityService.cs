@@ -137,7 +137,7 @@ namespace PRIRORA.Assigner
             // On disconnect, a release is sent if the last switch event sent was a press or
             // prepress, so the remote side is not left pressed. A touch off is sent likewise if
             // touch is still on.
-            if (lastSendPressOrPrePress)
+            if (lastSendPressOrPrePress && subscriber != null)
             {
                 ((TraceSource)trace).TraceEvent(TraceEventType.Information, 0,
                                   "ProcessDisconnection: Send release from proxy control {0}", this);
@@ -145,7 +145,7 @@ namespace PRIRORA.Assigner
                 // clears it.
                 Send(new SwitchValueEventArgs(SwitchEventType.Release, (short)subscriber.CloneWindow.SurfaceId));
             }
-            if (touched)
+            if (touched && subscriber != null)
             {
                 ((TraceSource)trace).TraceEvent(TraceEventType.Information, 0,
                                   "ProcessDisconnection: Send touch off from proxy control {0}", this);
