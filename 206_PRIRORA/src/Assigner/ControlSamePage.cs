@@ -183,14 +183,14 @@ namespace PRIRORA.Assigner
         {
             // The release and touch off go out before the base disconnection runs, while the
             // subscriber is still set, because both read its surface id.
-            if (lastSendPressOrPrePress)
+            if (lastSendPressOrPrePress && subscriberInfo != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send release from proxy control {0}", this);
                 // The surface id is cast to short for the event, so values outside the short range
                 // wrap.
                 Send(new NetworkTypes.SwitchValueEventArgs(NetworkTypes.SwitchEventType.PT_RELEASE, (short)(subscriberInfo.CloseFile.SurfaceId)));
             }
-            if (touched)
+            if (touched && subscriberInfo != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ProcessDisconnection: Send touch off from proxy control {0}", this);
                 Send(new NetworkTypes.TouchValueEventArgs(NetworkTypes.TouchEventType.PT_TD_OFF, (short)(subscriberInfo.CloseFile.SurfaceId)));
