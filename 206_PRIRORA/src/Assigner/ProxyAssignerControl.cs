@@ -164,14 +164,14 @@ namespace PRIRORA.Assigner
         {
             // Sends a release or touch off for anything still logically on, so the function does
             // not stay pressed or touched once the client goes away.
-            if (lastSendPressOrPrePress)
+            if (lastSendPressOrPrePress && subscriber != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0,
                     "ProcessDisconnection: Send release from proxy control {0}", this);
                 // If v3.0 then the following sends release for press or pre-press if still pressed ... unless client has now expired
                 Send(new SwitchValueEventArgs(SwitchEventType.ReleaseOff, (short)subscriber.SubscriberInfo.SurfaceId));
             }
-            if (touched)
+            if (touched && subscriber != null)
             {
                 trace.TraceEvent(TraceEventType.Information, 0,
                     "ProcessDisconnection: Send touch off from proxy control {0}", this);
