@@ -121,14 +121,14 @@ namespace PRIRORA.Assigner
         /// </summary>
         protected override void ProcessDisconnection()
         {
-            if (lastSendPressOrPrePress)
+            if (lastSendPressOrPrePress && this.subscriber != null)
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "ProcessDisconnection: Send release from proxy control {0}", new object[]{
                     this
                 });
                 Send(new PRIRORA.NetworkTypes.SwitchValueEventArgs(PRIRORA.NetworkTypes.SwitchEventType.Release, (short)this.subscriber.ServiceInfo.SurfaceId));
             }
-            if (touched)
+            if (touched && this.subscriber != null)
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "ProcessDisconnection: Send touch off from proxy control {0}", new object[]{
                     this
