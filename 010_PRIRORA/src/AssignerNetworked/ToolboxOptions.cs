@@ -108,8 +108,8 @@ internal class ToolboxOptions {
             }
 
             // A timeoutMs of -1 waits with no time limit. TickCount wraps roughly every 24.9 days,
-            // so near the wrap the elapsed check can fire early or late.
-            if (timeoutMs != -1 && Environment.TickCount > startTickCount + timeoutMs) {
+            // so the elapsed time is taken as a difference, which stays correct across the wrap.
+            if (timeoutMs != -1 && unchecked(Environment.TickCount - startTickCount) > timeoutMs) {
                 AssignerService.TraceEvent(TraceEventType.Information, 0, "Timed out waiting for clients [" + remainingServers.AsString(false, false, " ") + "] to connect and subscribe");
 
                 break;
