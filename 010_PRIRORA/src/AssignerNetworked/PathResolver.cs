@@ -101,7 +101,7 @@ namespace PRIRORA.AssignerNetworked {
         // A timeout of -1 means wait until every client is connected or shutdown begins. The
         // timeout is measured from the snapshot taken on entry, not per client, so a value of 5000
         // bounds the whole wait to about five seconds plus one poll.
-        if (timeoutMillis != -1 && Environment.TickCount > snapshotTimeMillis + timeoutMillis) {
+        if (timeoutMillis != -1 && unchecked(Environment.TickCount - snapshotTimeMillis) > timeoutMillis) {
           trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Timed out waiting for clients [" + remoteServerInfos.AsString(false, false, " ") + "] to connect and subscribe");
           break;
         }
