@@ -129,7 +129,7 @@ namespace PRIRORA.AssignerNetworked
                 }
 
                 // timeout
-                if (timeoutMs != -1 && Environment.TickCount > (startTick + timeoutMs))
+                if (timeoutMs != -1 && unchecked(Environment.TickCount - startTick) > timeoutMs)
                 {
                     log.TraceEvent(TraceEventType.Information, 0, "Timed out waiting for clients [" + all.AsString(false, false, " ") + "] to connect and subscribe");
                     break;
