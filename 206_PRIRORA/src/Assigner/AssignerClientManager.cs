@@ -377,9 +377,9 @@ namespace PRIRORA.Assigner
         {
             int lastCount = 0;
             int start = Environment.TickCount;
-            // This compares TickCount values directly, so the check can go wrong when TickCount
-            // wraps around to negative.
-            while (Environment.TickCount < start + waitFor)
+            // This compares the elapsed ticks, so the check stays right when TickCount wraps
+            // around to negative.
+            while ((Environment.TickCount - start) < waitFor)
             {
                 int outstanding = functionList.Count(p => p != null && p.IsWaitingForControl());
                 // Stopping early when no progress is made only applies when showProgress is true.
@@ -617,7 +617,7 @@ namespace PRIRORA.Assigner
                     lock (expireQueue)
                     {
                         // Go through the expireQueue looking at the first function to see if it has been in the expire queue long enough to remove
-                        function = (expireQueue.Count > 0) && ((expireQueue.Peek().AddTicks + 10000) < Environment.TickCount) ? expireQueue.Dequeue() : null;
+                        function = (expireQueue.Count > 0) && ((Environment.TickCount - expireQueue.Peek().AddTicks) > 10000) ? expireQueue.Dequeue() : null;
                     }
                     if (function == null)
                     {
