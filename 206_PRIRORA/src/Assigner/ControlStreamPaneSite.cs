@@ -304,7 +304,7 @@ namespace PRIRORA.Assigner
                             // handle or a pass shows no progress. The first pass never matches
                             // current_live unless nothing is missing, since current_live starts at
                             // 0.
-                            while (Environment.TickCount < startTick + timeout)
+                            while ((Environment.TickCount - startTick) < timeout)
                             {
                                 int xScreen = funks.Count(fn => fn.OpenStream == -1);
 
