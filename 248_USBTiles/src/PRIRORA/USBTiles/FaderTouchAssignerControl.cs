@@ -39,10 +39,11 @@ namespace PRIRORA.USBTiles
 
         public void HandleTileDisconnect()
         {
-            // A disconnect sends Release when a touch is held but leaves m_lastState set, so a
-            // second disconnect without a new event sends Release again.
+            // A disconnect sends Release when a touch is held and clears m_lastState, so a
+            // second disconnect without a new event sends nothing.
             if (m_lastState)
             {
+                m_lastState = false;
                 Send(SwitchValueEventArgs.Release);
             }
         }
