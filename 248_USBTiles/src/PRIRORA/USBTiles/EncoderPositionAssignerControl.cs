@@ -354,6 +354,7 @@ namespace PRIRORA.USBTiles
         private void ResetVirtualRotation()
         {
             m_canRotateFast = false;
+            m_virtualAllOneDelta = 0;
             m_isTimerRunning = false;
             // The timer is stopped as well as the flags being cleared, so no stale callback resets
             // a newly started run.
