@@ -172,6 +172,8 @@ namespace PRIRORA.USBTiles
             {
                 extraInputHandler.HandleSwitchState(switchState);
             }
+            lock (syncRoot)
+            {
             if (switchState > 0)
             {
                 isPressed = true;
@@ -334,6 +336,7 @@ namespace PRIRORA.USBTiles
                     }
                 }
             }
+            }
         }
 
         /// <summary>
@@ -436,6 +439,8 @@ namespace PRIRORA.USBTiles
             try
             {
                 ThreadManager.AddAndSetDebugName("DoublePressHoldTimerCallback");
+                lock (syncRoot)
+                {
                 switch (pressCount)
                 {
                     case 1:
@@ -472,6 +477,7 @@ namespace PRIRORA.USBTiles
                 {
                     pressHoldTimer.Stop();
                 }
+                }
             }
             catch (Exception e)
             {
@@ -492,6 +498,8 @@ namespace PRIRORA.USBTiles
             try
             {
                 ThreadManager.AddAndSetDebugName("DoubleTapTimerCallback");
+                lock (syncRoot)
+                {
                 // With TripleTap enabled, the triple-tap callback decides instead. With PressHold,
                 // a button still held is left to the hold timer.
                 if (!modes.HasFlag(Modes.TripleTap) && pressCount == 1)
@@ -506,6 +514,7 @@ namespace PRIRORA.USBTiles
                     }
                 }
                 doubleTapTimer.Stop();
+                }
             }
             catch (Exception e)
             {
@@ -526,6 +535,8 @@ namespace PRIRORA.USBTiles
             try
             {
                 ThreadManager.AddAndSetDebugName("TripleTapTimerCallback");
+                lock (syncRoot)
+                {
                 switch (pressCount)
                 {
                     case 1:
@@ -570,6 +581,7 @@ namespace PRIRORA.USBTiles
                     Deactivate();
                 }
                 tripleTapTimer.Stop();
+                }
             }
             catch (Exception e)
             {
@@ -638,10 +650,10 @@ namespace PRIRORA.USBTiles
 
         private void ResetSequence()
         {
-            pressCount = 0;
-            releaseCount = 0;
             lock (syncRoot)
             {
+                pressCount = 0;
+                releaseCount = 0;
                 activeControl = null;
             }
             StopTimers();
