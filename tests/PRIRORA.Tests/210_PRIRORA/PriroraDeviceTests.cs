@@ -39,6 +39,22 @@ namespace PRIRORA.Tests.DeviceManagement
         }
 
         [Fact]
+        public void ABacklitMonoLedGoesOutAtFullMainAndAlternativeLevels()
+        {
+            var bus = TileBed.Attach("TILE210-BACKLIT");
+            var tile = new TestTile(0x30012);
+            tile.Connect(TileBed.Open("TILE210-BACKLIT"));
+            tile.StartCommunicationThreads();
+
+            tile.Led.DisplayAsBacklit = true;
+
+            Assert.True(TileBed.WaitUntil(() => TileBed.Frames(bus).Count(f => f.Item1 == MessageCodes.USB_SET_MONO_LED) == 3));
+            var frames = TileBed.Frames(bus);
+            Assert.Contains(frames, f => f.Item1 == MessageCodes.USB_SET_MONO_LED && f.Item2.SequenceEqual(new byte[] { (byte)TileMessageAction.SetMonoLedMainLevel, 3, 0, 255 }));
+            Assert.Contains(frames, f => f.Item1 == MessageCodes.USB_SET_MONO_LED && f.Item2.SequenceEqual(new byte[] { (byte)TileMessageAction.SetMonoLedAltLevel, 3, 0, 255 }));
+        }
+
+        [Fact]
         public void AnythingElseThanTheTileSerialCodeIsNoTileAndALegacyIdIsItsLowWordAlone()
         {
             TileBed.Attach("TILE210-OTHER", serialCode: 0x4321, tileId: new byte[] { 0x34, 0x12 });
