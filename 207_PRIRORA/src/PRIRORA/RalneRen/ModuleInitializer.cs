@@ -83,7 +83,7 @@ namespace PRIRORA.RalneRen
 
             try
             {
-                foreach(var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable))
+                foreach(var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady))
                 {
                     outputFileSoftwareNew = Directory.GetFiles(drive.Name, s_variantInstallerSearchPattern)
                         .FirstOrDefault();
