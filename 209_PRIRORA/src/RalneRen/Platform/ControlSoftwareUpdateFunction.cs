@@ -275,7 +275,7 @@ namespace PRIRORA.RalneRen.Platform
 
 			try
 			{
-				foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable))
+				foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady))
 				{
 					updateFilePath = Directory.GetFiles(drive.Name, updateFilePattern).FirstOrDefault();
 
