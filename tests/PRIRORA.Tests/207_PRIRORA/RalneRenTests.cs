@@ -307,6 +307,34 @@ namespace PRIRORA.Tests.RalneRen
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void TheDirectoryListingIsSentWhenThePathIsSet()
+        {
+            _ = Assigning.TheAssigner;
+            var dir = Path.Combine(Path.GetTempPath(), Assigning.Unique("ralneren-dir") + "." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "show1.txt"), "x");
+                using (var function = new DirectoryContentsAssignerFunction(Assigning.Unique("DirContents"), AssignerRegularity.PerConsole, 0, 0))
+                {
+                    var displays = new List<ValueEventArgs>();
+                    Assigning.Watch(function.Id, displays);
+                    function.SetParentDirectoryPath(dir);
+
+                    Assert.True(Assigning.WaitFor(() =>
+                    {
+                        lock (displays)
+                            return displays.OfType<FileSystemEntryListValueEventArgs>().Any(l => l.Entries.Any(e => Path.GetFileName(e.Path) == "show1.txt" && !e.IsDirectory));
+                    }, 5000));
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 
     public class SoftwareUpdateTests
