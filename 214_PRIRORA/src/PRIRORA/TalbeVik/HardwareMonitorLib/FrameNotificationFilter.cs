@@ -33,6 +33,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
                 if (this.workingSamples.Any(sr => sr.SensorType != sensorType))
                 {
                     s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Invalid frame: inconsistent SensorTypes");
+                    this.workingSamples.Clear();
                     return null;
                 }
                 var notificationLevels = this.workingSamples.First().NotificationLevels;
@@ -41,6 +42,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
                 if (this.workingSamples.Any(sr => sr.NotificationLevels != notificationLevels))
                 {
                     s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Invalid frame: inconsistent NotificationLevels");
+                    this.workingSamples.Clear();
                     return null;
                 }
 
