@@ -206,7 +206,7 @@ namespace PRIRORA.RalneRen
                 if(fileDescription.Contains(s_title))
                 {
                     requiredFileDescriptionFound = true;
-                    outputFileName = fileDescription.Substring(s_title.Length);
+                    outputFileName = fileDescription.Substring(fileDescription.IndexOf(s_title, StringComparison.Ordinal) + s_title.Length);
                 }
             }
         }
