@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.Tests.CmdInterp;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib;
 using Xunit;
@@ -69,6 +70,20 @@ namespace PRIRORA.Tests.RalneRenPlatform
             Assert.False(ConsoleHardwareConfigStore.HasMasterTile());
             Assert.Equal(new[] { 0x0104, 0x0101, 0x0304 },
                          ConsoleHardwareConfigStore.OrderTileConfigs(ConsoleHardwareConfigStore.GetTileConfigs()).Select(t => t.Id));
+        }
+
+        [Fact]
+        public void ShowPrintsATileThatSharesItsCellWithAScreen()
+        {
+            ConsoleHardwareConfigStore.EnsureDefaultHardwareConfigFileExists(Model.L200, true);
+            var tiles = new[] { new TileConfig(TileType.LiveControl, "0304", 0, 0, AssignerRegularity.PerConsole, 0, "Control Tile") };
+            ConsoleHardwareConfigStore.GenerateHardwareConfigurationFile(PhysicalModel.L100, tiles, new[] { new ScreenConfig(ScreenType.Main, 0, 0) }, 0x0304);
+            ConsoleHardwareConfigStore.LoadHardwareConfigFile();
+
+            var output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "HardwareConfig.Show");
+
+            Assert.Contains("Screen", output);
+            Assert.Contains("LiveControl", output);
         }
 
         [Fact]
