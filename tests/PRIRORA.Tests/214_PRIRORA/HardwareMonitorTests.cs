@@ -116,6 +116,22 @@ namespace PRIRORA.Tests.TalbeVik
         }
 
         [Fact]
+        public void AFrameAfterAMixedFrameIsStillCombined()
+        {
+            var levels = new HighValueNotificationLevels(85, 93);
+            var filter = new FrameNotificationFilter(FrameOperation.Max);
+
+            filter.InputValue(false, new SensorReading(SensorType.Temperature, levels, 50f, NotificationSeverity.Normal));
+            Assert.Null(filter.InputValue(true, new SensorReading(SensorType.Fan, levels, 1200f, NotificationSeverity.Normal)));
+
+            filter.InputValue(false, new SensorReading(SensorType.Temperature, levels, 50f, NotificationSeverity.Normal));
+            var reading = filter.InputValue(true, new SensorReading(SensorType.Temperature, levels, 100f, NotificationSeverity.Normal));
+
+            Assert.Equal(100f, reading.Value);
+            Assert.Equal(NotificationSeverity.Error, reading.Severity);
+        }
+
+        [Fact]
         public void SensorWithoutValueGivesNoReading()
         {
             var cpu = new Hardware("CPU", HardwareType.CPU);
