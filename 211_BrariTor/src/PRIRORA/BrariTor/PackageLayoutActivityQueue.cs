@@ -500,6 +500,23 @@ namespace PRIRORA.BrariTor
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Handlers on a container found by an earlier Loaded are removed before searching again.
+            if (thumbContainer != null)
+            {
+                thumbContainer.ManipulationStarting -= m_container_ManipulationStarting;
+                thumbContainer.ManipulationStarted -= m_container_ManipulationStarted;
+                thumbContainer.ManipulationCompleted -= m_container_ManipulationCompleted;
+                thumbContainer.ManipulationDelta -= m_container_ManipulationDelta;
+                thumbContainer.MouseWheel -= m_container_MouseWheel;
+                thumbContainer.SizeChanged -= m_container_SizeChanged;
+                thumbContainer.TouchDown -= m_container_TouchDown;
+                thumbContainer.TouchUp -= m_container_TouchUp;
+                thumbContainer.TouchMove -= m_container_TouchMove;
+                thumbContainer.MouseDown -= m_container_MouseDown;
+                thumbContainer.MouseUp -= m_container_MouseUp;
+                thumbContainer.MouseMove -= m_container_MouseMove;
+            }
+
             // Looks for the parent container.
             FindParents();
 
@@ -566,8 +583,7 @@ namespace PRIRORA.BrariTor
 
         private void m_container_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            // Set for every manipulation start. It is cleared only when a completed manipulation
-            // passes the checks below.
+            // Set for every manipulation start and cleared when every manipulation completes.
             thumbBox.inPinchMode = true;
         }
 
@@ -594,6 +610,8 @@ namespace PRIRORA.BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            thumbBox.inPinchMode = false;
+
             if (InputValid != InputValidity.InputValid)
             {
                 return;
@@ -603,8 +621,6 @@ namespace PRIRORA.BrariTor
             {
                 // Releases any capture taken by the touch-down handlers during the pinch.
                 Mouse.Capture(null);
-
-                thumbBox.inPinchMode = false;
 
                 e.Handled = true;
             }
@@ -1396,7 +1412,7 @@ namespace PRIRORA.BrariTor
                 case ControlOrientation.Vertical:
                 case ControlOrientation.Diagonal:
                     {
-                        var l = Canvas.GetTop(VisualBoundingParent);
+                        var l = Canvas.GetTop(VisualBoundingParent) - YOffset;
                         // This inverts the vertical mapping. With a top of 90, a range of 10 and a
                         // track of 180, the value is 10 − 90 × 10 / 180 = 5.
                         value = absRange - (l * absRange / (AvailableHeight - thumbBox.ActualHeight));
@@ -1405,7 +1421,7 @@ namespace PRIRORA.BrariTor
 
                 case ControlOrientation.Horizontal:
                     {
-                        var l = Canvas.GetLeft(VisualBoundingParent);
+                        var l = Canvas.GetLeft(VisualBoundingParent) - XOffset;
                         // This inverts the horizontal mapping. With a left of 140, the value is
                         // 140 × 10 / 280 = 5.
                         value = l * absRange / (AvailableWidth - thumbBox.ActualWidth);
