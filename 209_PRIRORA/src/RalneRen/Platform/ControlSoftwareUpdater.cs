@@ -92,7 +92,7 @@ namespace PRIRORA.RalneRen.Platform
             try
             {
                 // Search removable drives for update files.
-                foreach (var drive in DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Removable))
+                foreach (var drive in DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Removable && x.IsReady))
                 {
                     strAbsoluteFilePath = Directory.GetFiles(drive.Name, UpdatePattern).FirstOrDefault();
                     if (strAbsoluteFilePath != null)
