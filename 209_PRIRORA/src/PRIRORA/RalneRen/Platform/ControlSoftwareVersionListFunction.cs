@@ -392,7 +392,7 @@ namespace PRIRORA.RalneRen.Platform
                 if (description.Contains(updaterDescriptionPrefix))
                 {
                     descriptionFound = true;
-                    updateVersion = description.Substring(updaterDescriptionPrefix.Length);
+                    updateVersion = description.Substring(description.IndexOf(updaterDescriptionPrefix, StringComparison.Ordinal) + updaterDescriptionPrefix.Length);
                 }
             }
         }
