@@ -24,7 +24,7 @@ namespace PRIRORA.TalbeVik.Laws
 
         public static bool UseMe(PrepareEventArgs prepareEventArgs)
         {
-            return PiecewiseLaw.UseMe(lawConfigData, prepareEventArgs);
+            return prepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain && PiecewiseLaw.UseMe(lawConfigData, prepareEventArgs);
         }
 
         /// <summary>
