@@ -78,10 +78,10 @@ namespace PRIRORA.TalbeVik
             if (index >= 0)
             {
                 this.systemUserDrive = drives[index];
-                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole && index + 1 < drives.Length)
                 {
                     // The data drive is taken to be the next entry after C: in GetDrives order. If
-                    // C: is the last entry, this throws IndexOutOfRangeException.
+                    // C: is the last entry, C: itself is used.
                     this.systemDataDrive = drives[index + 1];
                 }
                 else
@@ -117,10 +117,11 @@ namespace PRIRORA.TalbeVik
         public void RefreshDrives()
         {
             // Every record is first marked unavailable, and UpdateDrive then sets the flag again
-            // only for drives that GetDrives still returns.
-            this.ResetAvailability();
+            // only for drives that GetDrives still returns, under one lock so no reader sees the
+            // records in between.
             lock (this.m_lock)
             {
+                this.ResetAvailability();
                 var drives = DriveInfo.GetDrives();
                 foreach (var d in drives)
                 {
