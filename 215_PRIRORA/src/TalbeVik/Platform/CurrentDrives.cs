@@ -66,10 +66,10 @@ namespace PRIRORA.TalbeVik.Platform
                 // if platform is osx, TE-4867
                 // ensure windows partition is r/w 
                 // but system is r/o
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS && index + 1 < devices.Length)
                 {
-                    // Takes the next entry in GetDrives order; throws IndexOutOfRangeException if
-                    // C: is listed last.
+                    // Takes the next entry in GetDrives order; if C: is listed last, C: itself is
+                    // used.
                     this.windowsDrive = devices[index + 1];
                 }
                 else
@@ -107,11 +107,11 @@ namespace PRIRORA.TalbeVik.Platform
         /// </summary>
         public void RefreshDrives()
         {
-            // Marking runs in its own lock before the refresh lock, so GetAvailableDrives can
-            // briefly see every entry as unavailable.
-            this.MarkAllUnavailable();
+            // Marking runs under the refresh lock, so GetAvailableDrives never sees every entry
+            // as unavailable in between.
             lock (this.drivesLock)
             {
+                this.MarkAllUnavailable();
                 foreach (DriveInfo driveInfo in DriveInfo.GetDrives())
                 {
                     // Any drive letter missing from this pass stays marked unavailable until it is
