@@ -113,6 +113,13 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
             if (disposing)
             {
+                LifetimeManagement.OnShutDown -= OnShutDown;
+
+                if (diskSpaceMonitor != null)
+                {
+                    diskSpaceMonitor.Dispose();
+                }
+
                 if (eventWatcher != null)
                 {
                     eventWatcher.Dispose();
