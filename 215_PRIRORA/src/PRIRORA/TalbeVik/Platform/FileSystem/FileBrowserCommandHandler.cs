@@ -266,7 +266,10 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                         NavigateTreeNode();
                     }
 
-                    DisplayHandler.SendBrowseData(m_guiData);
+                    if (m_browserUiEnabled)
+                    {
+                        DisplayHandler.SendBrowseData(m_guiData);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -383,11 +386,18 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // so partial changes still show.
             UpdateBrowser();
 
-            CallDirChanged(m_leftBrowseDirInfo.CurPos.FullName);
+            string leftPath, rightPath;
+            lock (m_lock)
+            {
+                leftPath = m_leftBrowseDirInfo.CurPos.FullName;
+                rightPath = m_sendBothLeftAndRight ? m_rightBrowseDirInfo.CurPos.FullName : null;
+            }
+
+            CallDirChanged(leftPath);
 
             if (m_sendBothLeftAndRight)
             {
-                CallDirChanged(m_rightBrowseDirInfo.CurPos.FullName);
+                CallDirChanged(rightPath);
             }
         }
 
@@ -412,7 +422,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // Command arguments come from FirstArgument; commands that use First() fail with an
             // exception if that list is empty, and the caller reports it as a general error.
             BatchBuildPackage(args.FileCmd);
-            switch (args.FileCmd)
+            lock (m_lock) switch (args.FileCmd)
             {
                 case FileCommand.ChangeDir:
                     UnregisterFunction(args.PaneType, args.FirstArgument.First());
@@ -645,7 +655,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         {
             // A pending highlight is dropped on error, so a failed command leaves nothing
             // highlighted.
-            m_highlightedPath = null;
+            lock (m_lock) m_highlightedPath = null;
             DisplayHandler.ReportError(errorString);
         }
 
