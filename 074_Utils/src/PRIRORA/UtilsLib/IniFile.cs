@@ -17,6 +17,7 @@ namespace PRIRORA.UtilsLib
    {
       private readonly string _filename;
       private readonly Dictionary<string, string> _properties = new Dictionary<string, string>();
+      private readonly object _saveLock = new object();
 
       public IniFile(string fileName)
       {
@@ -82,13 +83,16 @@ namespace PRIRORA.UtilsLib
             XDocument xml;
 
             // The document is built under the lock and saved outside it, so callers are not held
-            // up by disk writes.
-            lock (_properties)
+            // up by disk writes; saves of the file take their own lock, one at a time.
+            lock (_saveLock)
             {
-               xml = new XDocument(new XElement("initialisation", from v in _properties select new XElement(v.Key, v.Value)));
-            }
+               lock (_properties)
+               {
+                  xml = new XDocument(new XElement("initialisation", from v in _properties select new XElement(v.Key, v.Value)));
+               }
 
-            xml.Save(filePath);
+               xml.Save(filePath);
+            }
          }
          catch (Exception)
          {
