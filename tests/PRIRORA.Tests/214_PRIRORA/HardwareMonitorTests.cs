@@ -132,6 +132,20 @@ namespace PRIRORA.Tests.TalbeVik
         }
 
         [Fact]
+        public void AveragingFilterRecoversAfterAnInconsistentFrame()
+        {
+            var levels = new HighValueNotificationLevels(85, 93);
+            var filter = new AveragingNotificationFilter();
+            filter.InputValue(false, new SensorReading(SensorType.Temperature, levels, 50f, NotificationSeverity.Normal));
+            Assert.Null(filter.InputValue(true, new SensorReading(SensorType.Fan, levels, 50f, NotificationSeverity.Normal)));
+
+            filter.InputValue(false, new SensorReading(SensorType.Temperature, levels, 40f, NotificationSeverity.Normal));
+            var average = filter.InputValue(true, new SensorReading(SensorType.Temperature, levels, 60f, NotificationSeverity.Normal));
+
+            Assert.Equal(50f, average.Value);
+        }
+
+        [Fact]
         public void SensorWithoutValueGivesNoReading()
         {
             var cpu = new Hardware("CPU", HardwareType.CPU);
