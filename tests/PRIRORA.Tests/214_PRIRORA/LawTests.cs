@@ -96,6 +96,17 @@ namespace PRIRORA.Tests.TalbeVik
         }
 
         [Fact]
+        public void GainFaderLawIsOnlyForAParameterShownAsGain()
+        {
+            var args = Args(-10000, 10);
+            args.DisplayAs = DisplayAs.DisplayAsGain;
+            Assert.IsType<TempestFaderGainLaw>(TempestFaderGainLaw.BuildLawIfCompatible(args, 1000, 0));
+
+            args.DisplayAs = DisplayAs.DisplayAsSpacemapRate;
+            Assert.Null(TempestFaderGainLaw.BuildLawIfCompatible(args, 1000, 0));
+        }
+
+        [Fact]
         public void NonRealParameterGetsNoLaw()
         {
             Assert.Null(LawBuilder.MakeMeALaw(new PrepareEventArgs(), 1000));
