@@ -51,11 +51,10 @@ namespace PRIRORA.TalbeVik
             if (idx >= 0)
             {
                 systemDrive = locations[idx];
-                if (PRIRORA.UtilsLib.ProcessUtil.ChangeTemplate)
+                if (PRIRORA.UtilsLib.ProcessUtil.ChangeTemplate && idx + 1 < locations.Length)
                 {
                     // Assumes the clone drive is the entry right after C: in the order
-                    // DriveInfo.GetDrives returns; if C: is the last entry this throws
-                    // IndexOutOfRangeException.
+                    // DriveInfo.GetDrives returns; if C: is the last entry, C: itself is used.
                     cloneDrive = locations[idx + 1];
                 }
                 else
