@@ -111,9 +111,9 @@ namespace PRIRORA.TalbeVik
 
             if (index >= 0) {
                 systemDrive = allDrives[index];
-                if (ProcessUtil.IsOnAConsole) {
+                if (ProcessUtil.IsOnAConsole && index + 1 < allDrives.Length) {
                     // On a console the data drive is the entry right after C: in GetDrives order,
-                    // so at least one drive must follow C: in that list.
+                    // or C: itself when no drive follows C: in that list.
                     dataDrive = allDrives[index + 1];
                 } else {
                     dataDrive = systemDrive;
