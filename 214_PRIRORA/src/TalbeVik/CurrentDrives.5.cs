@@ -41,9 +41,9 @@ namespace PRIRORA.TalbeVik
             if (index >= 0)
             {
                 systemDrive = allDrives[index];  		    // DriveInfo for System Drive
-                // On a console this assumes another drive follows C:; if C: is last, the index
-                // runs past the array and Initialize throws.
-                if (ProcessUtil.IsOnAConsole)
+                // On a console this takes the drive that follows C:; if C: is last, C: itself is
+                // used.
+                if (ProcessUtil.IsOnAConsole && index + 1 < allDrives.Length)
                     userDataDrive = allDrives[index + 1];	// DriveInfo for the User Data Drive
                 else
                     userDataDrive = allDrives[index];
