@@ -61,10 +61,10 @@ namespace PRIRORA.TalbeVik
                 //
                 // Console drive is the main drive when not running on a console
                 //
-                if (ProcessUtil.IsOnAConsole)
+                if (ProcessUtil.IsOnAConsole && index + 1 < allDrives.Length)
                 {
                     // On a console the console drive is the entry right after C: in the GetDrives
-                    // order; if C: is the last entry this index is out of range and throws.
+                    // order; if C: is the last entry the main drive is used.
                     consoleDrive = allDrives[index + 1];
                 }
                 else
