@@ -62,7 +62,7 @@ namespace PRIRORA.TalbeVik
                 _cRootDiskDrive = allDrives[rDriveIndex];
                 // On a console, M: is taken to be whichever drive follows C: in the order
                 // GetDrives returns. Elsewhere both roots point at C:.
-                if(ProcessUtil.IsOnAConsole)
+                if(ProcessUtil.IsOnAConsole && rDriveIndex + 1 < allDrives.Length)
                     _mRootDiskDrive = allDrives[rDriveIndex + 1];
                 else
                     _mRootDiskDrive = _cRootDiskDrive;
