@@ -84,8 +84,8 @@ namespace PRIRORA.TalbeVik {
             if (index >= 0) {
                 systemDrive = allDrives[index];
                 // When this flag is set, the primary drive is the one listed right after C:. If C:
-                // is last in the list, the index + 1 lookup throws IndexOutOfRangeException.
-                if (ProcessUtil.CloseNetwork)
+                // is last in the list, C: itself is used.
+                if (ProcessUtil.CloseNetwork && index + 1 < allDrives.Length)
                     primaryDrive = allDrives[index + 1];
                 else
                     primaryDrive = systemDrive;
