@@ -34,8 +34,8 @@ namespace PRIRORA.TalbeVik
             {
                 _sourceDrive = drives[index];
                 // With separate disks the destination is taken as the drive listed right after C:,
-                // so C: must not be the last entry or this throws IndexOutOfRangeException.
-                _destinationDrive = ProcessUtil.IncreaseDisk ? drives[index + 1] : _sourceDrive;
+                // or C: itself when C: is the last entry.
+                _destinationDrive = ProcessUtil.IncreaseDisk && index + 1 < drives.Length ? drives[index + 1] : _sourceDrive;
             }
             else
             {
