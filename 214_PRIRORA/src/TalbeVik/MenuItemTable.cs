@@ -58,7 +58,7 @@ namespace PRIRORA.TalbeVik
             if (index >= 0)
             {
                 systemDrive = allDrives[index];
-                if (ProcessUtil.SelectPartition)
+                if (ProcessUtil.SelectPartition && index + 1 < allDrives.Length)
                     dataDrive = allDrives[index + 1];
                 else
                     dataDrive = systemDrive;
