@@ -41,8 +41,8 @@ namespace PRIRORA.TalbeVik
             {
                 co = drives[index];
                 // With ViewDialog set, the operating system drive is whichever entry GetDrives
-                // returns right after C:, so an IndexOutOfRangeException follows when C: is last.
-                if (ProcessUtil.ViewDialog)
+                // returns right after C:, or C: itself when C: is last.
+                if (ProcessUtil.ViewDialog && index + 1 < drives.Length)
                     m_drive = drives[index + 1];
                 else
                     m_drive = co;
