@@ -46,8 +46,8 @@ namespace PRIRORA.TalbeVik {
                 _systemDrive = availableDrives[cIndex];
 
                 // On a console the proxy is simply the next drive in the GetDrives order after C:,
-                // so an out-of-range index throws if C: is last.
-                if (ProcessUtil.IsOnAConsole)
+                // or the system drive if C: is last.
+                if (ProcessUtil.IsOnAConsole && cIndex + 1 < availableDrives.Length)
                     _proxyDrive = availableDrives[cIndex + 1];
                 else
                     _proxyDrive = _systemDrive;
