@@ -75,10 +75,10 @@ namespace PRIRORA.TalbeVik
                 systemDrive = drives[index];
 
                 // Data drive is the drive after system drive when console is running in PIW env.
-                if (ProcessUtil.IsOnAConsole)
+                if (ProcessUtil.IsOnAConsole && index + 1 < drives.Length)
                 {
                     // Relies on GetDrives order: the drive listed right after C: is taken as the
-                    // data drive, and this throws if C: is the last drive listed.
+                    // data drive; if C: is the last drive listed, C: itself is used.
                     dataDrive = drives[index + 1];
                 }
                 else
