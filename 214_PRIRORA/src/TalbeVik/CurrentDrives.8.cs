@@ -43,10 +43,10 @@ namespace PRIRORA.TalbeVik
 			if (systemDiskIndex >= 0)
 			{
 				this.systemDrive = drives[systemDiskIndex];
-				if (ProcessUtil.ListNetwork)
+				if (ProcessUtil.ListNetwork && systemDiskIndex + 1 < drives.Length)
 				{
-					// Only used when ListNetwork is set; assumes the drive listed right after C:\
-					// exists, otherwise the index runs past the array and throws.
+					// Only used when ListNetwork is set and a drive is listed right after C:\;
+					// otherwise the system drive is used.
 					this.userDrive = drives[systemDiskIndex + 1];
 				}
 				else
