@@ -46,10 +46,10 @@ namespace PRIRORA.TalbeVik
 			if (num >= 0)
 			{
 				this._sysDrive = current[num];
-				if (ProcessUtil.IsOnAConsole)
+				if (ProcessUtil.IsOnAConsole && num + 1 < current.Length)
 				{
 					// On a console the working disk is taken to be the drive listed right after
-					// C:; if C: is last, this index throws.
+					// C:; if C: is last, C: itself is used.
 					this._workDrive = current[num + 1];
 				}
 				else
