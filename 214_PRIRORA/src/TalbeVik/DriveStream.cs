@@ -43,7 +43,7 @@ namespace PRIRORA.TalbeVik
             {
                 systemDrive = drives[index];
                 // In this context dataDrive is whichever drive GetDrives lists right after C:.
-                if (PRIRORA.UtilsLib.ProcessUtil.CheckContext)
+                if (PRIRORA.UtilsLib.ProcessUtil.CheckContext && index + 1 < drives.Length)
                     dataDrive = drives[index + 1];
                 else
                     dataDrive = systemDrive;
