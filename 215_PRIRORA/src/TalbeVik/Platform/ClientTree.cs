@@ -42,10 +42,10 @@ namespace PRIRORA.TalbeVik.Platform
             {
                 this.windowsDrive = skdi[hostIdx];
 
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Mercury)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Mercury && hostIdx + 1 < skdi.Length)
                 {
                     // On Mercury the drive listed right after C: becomes the cache drive; if C: is
-                    // last in the array this index is out of range and throws.
+                    // last in the array C: serves as the cache drive too.
                     this.cacheDrive = skdi[hostIdx + 1];
                 }
                 else
