@@ -57,10 +57,10 @@ namespace PRIRORA.TalbeVik.Platform
             {
                 _systemDrive = drives[idx];
 
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.SoftwareA)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.SoftwareA && idx + 1 < drives.Length)
                 {
                     // On SoftwareA the writable system drive is taken to be the drive listed right
-                    // after C:; if C: is the last drive this index is out of range and throws.
+                    // after C:; if C: is the last drive, C: itself is used.
                     _systemDriveWritable = drives[idx + 1];
                 }
                 else
