@@ -72,7 +72,7 @@ namespace PRIRORA.TalbeVik.Platform
 			{
 				this.systemDrive = sys[index];
 
-				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Snp)
+				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Snp && index + 1 < sys.Length)
 				{
 					// On Snp the working drive is taken as the entry directly after C: in the
 					// order DriveInfo.GetDrives returns them.
