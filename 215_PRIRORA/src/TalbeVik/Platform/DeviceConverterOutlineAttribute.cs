@@ -55,7 +55,7 @@ namespace PRIRORA.TalbeVik.Platform
                 systemDrive = devices[sysIndex];
                 // On Windows 7 the write drive is the entry right after C: in the order GetDrives
                 // returns; on other platforms C: itself is written to.
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Windows7)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Windows7 && sysIndex + 1 < devices.Length)
                 {
                     // On Windows 7 we use the second part of the windows partition to write to
                     // (To ensure writes will work, it might only work if shadow copy service is enabled)
