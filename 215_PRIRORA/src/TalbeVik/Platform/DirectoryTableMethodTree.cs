@@ -75,9 +75,9 @@ namespace PRIRORA.TalbeVik.Platform
             if (systemDriveIndex >= 0)
             {
                 this.cancelDisposed = drives[systemDriveIndex];
-                // On Callisto this assumes another drive follows C: in the array; if C: is last,
-                // the index is out of range.
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Callisto) 
+                // On Callisto this takes the drive that follows C: in the array; if C: is last,
+                // C: itself is used.
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Callisto && systemDriveIndex + 1 < drives.Length) 
                     this.queryPosition = drives[systemDriveIndex + 1];
                 else
                     this.queryPosition = this.cancelDisposed;
