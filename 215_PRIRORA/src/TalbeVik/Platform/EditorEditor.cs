@@ -49,8 +49,8 @@ namespace PRIRORA.TalbeVik.Platform
             {
                 _programDrive = drives[programDrive];
                 // On hardened systems the data drive is taken to be the next entry after C: in the
-                // GetDrives order. If C: is the last entry, indexing past the array throws.
-                _dataDrive = ProcessUtil.SoftwarePlatform == SoftwarePlatform.Hardened ? drives[programDrive + 1] : _programDrive;
+                // GetDrives order. If C: is the last entry, C: itself is used.
+                _dataDrive = ProcessUtil.SoftwarePlatform == SoftwarePlatform.Hardened && programDrive + 1 < drives.Length ? drives[programDrive + 1] : _programDrive;
             }
             else
             {
