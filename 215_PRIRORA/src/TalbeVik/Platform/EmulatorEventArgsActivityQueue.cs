@@ -74,10 +74,10 @@ namespace PRIRORA.TalbeVik.Platform
 				// How this works itself out practically is that we need to say - if it's an
 				// emulator, that we actually need to report drive space for this other disk where the shared folders
 				// actually reside and not the C: drive, because that would be false.
-				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Emulated)
+				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Emulated && returnToPreviousNode + 1 < globalInformationActivityQueue.Length)
 				{
 					// Relies on GetDrives returning the host disk immediately after C:; if C: is
-					// the last drive this index is out of range and throws.
+					// the last drive the system drive is used.
 					this.nextReason = globalInformationActivityQueue [returnToPreviousNode + 1];
 				}
 				else
