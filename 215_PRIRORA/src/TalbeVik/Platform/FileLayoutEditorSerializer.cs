@@ -77,7 +77,7 @@ namespace PRIRORA.TalbeVik.Platform
 			{
 				generatorInstance = allDrives[systemDriveIndex];
 
-				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Win64)
+				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Win64 && systemDriveIndex + 1 < allDrives.Length)
 				{
 					// on x-plex, boot disk is X:, so find the 'underlying' C: disk; 
 					// D: WMIC instance of drive may not be present, so avoid using WMIC to find the underlying C: drive
