@@ -49,7 +49,7 @@ namespace PRIRORA.TalbeVik.Platform
 				// Both fields are set only here, so this must run before ShowSymbol, DeployMenu,
 				// availability checks or naming of fixed drives.
 				systemDrive = drives[cIndex];
-				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Live)
+				if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Live && cIndex + 1 < drives.Length)
 				{
 					// workaround for Live to work, where we report 'C:' -> 'DSK00', and we want 'HD00' = 'D:'
 					primaryHardDrive = drives[cIndex + 1];
