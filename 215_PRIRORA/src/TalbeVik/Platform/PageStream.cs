@@ -68,9 +68,9 @@ namespace PRIRORA.TalbeVik.Platform
             if (primaryDiskIndex >= 0)
             {
                 idCount = drives[primaryDiskIndex];
-		        if( ProcessUtil.SoftwarePlatform == SoftwarePlatform.Linux ) {
+		        if( ProcessUtil.SoftwarePlatform == SoftwarePlatform.Linux && primaryDiskIndex + 1 < drives.Length ) {
 					// On Linux the entry right after the C: drive is taken as the second drive;
-					// this throws if C: is the last entry.
+					// if C: is the last entry, C: itself is used.
 					nextFilter = drives[primaryDiskIndex + 1];
 				}
 				else {
