@@ -51,7 +51,7 @@ namespace PRIRORA.TalbeVik.Platform
             if (num >= 0)
             {
                 _systemDrive = drives[num];
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Win7)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Win7 && num + 1 < drives.Length)
                 {
                     _specialDrive = drives[num + 1];
                 }
