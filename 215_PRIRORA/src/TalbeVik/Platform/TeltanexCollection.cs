@@ -57,8 +57,8 @@ namespace PRIRORA.TalbeVik.Platform {
       if (systemIndex >= 0) {
         systemDrive = allDrives[systemIndex];
         // On this platform the media drive is taken as the entry right after C: in the GetDrives
-        // order; with nothing after C: the index is out of range and this throws.
-        if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.LabChromebook) {
+        // order; with nothing after C: the system drive is used.
+        if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.LabChromebook && systemIndex + 1 < allDrives.Length) {
            mediaDrive = allDrives[systemIndex + 1];
         }
         else {
