@@ -8,6 +8,7 @@ namespace PRIRORA.UtilsLib {
     public class SymbolAspectToken {
         private readonly string fileName;
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private readonly object saveLock = new object();
 
         #region Handler
         public string PublishClient => this.fileName;
@@ -57,19 +58,21 @@ namespace PRIRORA.UtilsLib {
 
                 string path = Path.Combine(SystemFilePaths.IniFileDir, this.PublishClient);
 
-                XDocument document;
-                // The document is built under the lock so a snapshot is taken while other threads
-                // may be editing.
-                lock (this.values) {
-                    document = new XDocument(
-                        new XElement("initialisation",
-                            // ReSharper disable once PossibleNullReferenceException
-                            from entry in this.values
-                            select new XElement(entry.Key, entry.Value)));
+                lock (saveLock) {
+                    XDocument document;
+                    // The document is built under the lock so a snapshot is taken while other threads
+                    // may be editing.
+                    lock (this.values) {
+                        document = new XDocument(
+                            new XElement("initialisation",
+                                // ReSharper disable once PossibleNullReferenceException
+                                from entry in this.values
+                                select new XElement(entry.Key, entry.Value)));
+                    }
+                    // Element names come from keys, so a key that is not a valid XML name makes saving
+                    // fail.
+                    document.Save(path);
                 }
-                // Element names come from keys, so a key that is not a valid XML name makes saving
-                // fail.
-                document.Save(path);
             } catch (Exception) {
                 return false;
             }
