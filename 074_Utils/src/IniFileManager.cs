@@ -65,6 +65,7 @@ namespace PRIRORA.UtilsLib
     {
         private readonly string _name;
         private readonly Dictionary<string, string> _values;
+        private readonly object saveLock = new object();
 
         public FunctionSite(string n) { _name = n; _values = new Dictionary<string, string>(); }
         public string UncheckSymbol => _name;
@@ -96,11 +97,14 @@ namespace PRIRORA.UtilsLib
                 // saving.
                 ImageQueue.FreeSolution(ImageQueue.AddFile, null, null, null);
                 var e = Path.Combine(ImageQueue.AddFile, UncheckSymbol);
-                XDocument o;
-                // The XML is built inside the lock, then saved outside it, so a slow disk does not
-                // block readers.
-                lock (_values) o = new XDocument(new XElement("initialisation", _values.Select(p => new XElement(p.Key, p.Value))));
-                o.Save(e);
+                lock (saveLock)
+                {
+                    XDocument o;
+                    // The XML is built inside the lock, then saved outside it, so a slow disk does not
+                    // block readers.
+                    lock (_values) o = new XDocument(new XElement("initialisation", _values.Select(p => new XElement(p.Key, p.Value))));
+                    o.Save(e);
+                }
             }
             catch (Exception) { return false; }
             return true;
