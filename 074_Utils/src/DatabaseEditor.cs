@@ -16,6 +16,7 @@ namespace PRIRORA.UtilsLib
 
         private readonly Dictionary<string, string> values =
             new Dictionary<string, string>();
+        private readonly object saveLock = new object();
 
         public DatabaseEditor(string fileName)
             => this.fileName = fileName;
@@ -74,18 +75,21 @@ namespace PRIRORA.UtilsLib
 
                 string filePath = Path.Combine(MenuItemSet.CheckPane, RegisterPath);
 
-                XDocument file;
-                // The document is built under the lock and saved outside it, so slow disk writes
-                // do not block other callers.
-                lock (this.values)
+                lock (saveLock)
                 {
-                    // Each key becomes an element name, so a key that is not a valid XML name
-                    // throws and the save returns false.
-                    file = new XDocument(
-                            new XElement("initialisation", this.values.Select(
-                                    ToElement)));
+                    XDocument file;
+                    // The document is built under the lock and saved outside it, so slow disk writes
+                    // do not block other callers.
+                    lock (this.values)
+                    {
+                        // Each key becomes an element name, so a key that is not a valid XML name
+                        // throws and the save returns false.
+                        file = new XDocument(
+                                new XElement("initialisation", this.values.Select(
+                                        ToElement)));
+                    }
+                    file.Save(filePath);
                 }
-                file.Save(filePath);
             }
             catch (Exception)
             {
