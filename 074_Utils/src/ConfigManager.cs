@@ -13,6 +13,7 @@ namespace PRIRORA.UtilsLib
     public class ConfigManager
     {
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
+        private readonly object saveLock = new object();
         private readonly string fileName;
         public ConfigManager(string fileName)
         {
@@ -73,14 +74,17 @@ namespace PRIRORA.UtilsLib
                 // when Save runs.
                 NetworkTable.ConnectProcess(tmp);
                 string path = System.IO.Path.Combine(NetworkTable.SaveControl, SelectPartition);
-                XDocument res;
-                // The document is built under the lock, but saving happens outside it so file I/O
-                // does not block other callers.
-                lock (settings)
+                lock (saveLock)
                 {
-                    res = new XDocument(new XElement("initialisation", settings.Select(pair => new XElement(pair.Key, pair.Value))));
+                    XDocument res;
+                    // The document is built under the lock, but saving happens outside it so file I/O
+                    // does not block other callers.
+                    lock (settings)
+                    {
+                        res = new XDocument(new XElement("initialisation", settings.Select(pair => new XElement(pair.Key, pair.Value))));
+                    }
+                    res.Save(path);
                 }
-                res.Save(path);
             }
             catch (Exception)
             {
