@@ -15,6 +15,7 @@ namespace PRIRORA.UtilsLib
 
 		private readonly string fileName;
 		private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+		private readonly object saveLock = new object();
 
 		#endregion Constants
 
@@ -93,18 +94,21 @@ namespace PRIRORA.UtilsLib
 				// Creates the folder first so that Save does not fail on a missing directory.
 				BookmarkDictionary.SearchDevice(BookmarkDictionary.Search);
 				string fullPath = Path.Combine(BookmarkDictionary.Search, SaveStore);
-				XDocument doc;
-
-				// The lock covers only building the document; the slower disk write runs outside
-				// it.
-				lock (values)
+				lock (saveLock)
 				{
-					doc = new XDocument(
-							new XElement("initialisation",
-								values.Select(i => new XElement(i.Key, i.Value))));
-				}
+					XDocument doc;
 
-				doc.Save(fullPath);
+					// The lock covers only building the document; the slower disk write runs outside
+					// it.
+					lock (values)
+					{
+						doc = new XDocument(
+								new XElement("initialisation",
+									values.Select(i => new XElement(i.Key, i.Value))));
+					}
+
+					doc.Save(fullPath);
+				}
 			}
 			catch (Exception)
 			{
