@@ -22,6 +22,7 @@ namespace PRIRORA.UtilsLib
         ///   Maps configuration keys to their stored values.
         /// </summary>
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private readonly object saveLock = new object();
         public ConfigStack(string fileName)
         {
             this.fileName = fileName;
@@ -91,16 +92,19 @@ namespace PRIRORA.UtilsLib
                 // Called before the save on the same folder, ahead of building the path.
                 SystemFilePaths.CheckCreateDataDir(SystemFilePaths.IniFileDir);
                 string filePath = Path.Combine(SystemFilePaths.IniFileDir, PublishProject);
-                XDocument document;
-                // The document is built under the lock so a snapshot of the values is written; the
-                // file save itself runs outside the lock.
-                lock (values)
+                lock (saveLock)
                 {
-                    document = new XDocument(
-                        new XElement("initialisation",
-                            values.Select(kvp => new XElement(kvp.Key, kvp.Value))));
+                    XDocument document;
+                    // The document is built under the lock so a snapshot of the values is written; the
+                    // file save itself runs outside the lock.
+                    lock (values)
+                    {
+                        document = new XDocument(
+                            new XElement("initialisation",
+                                values.Select(kvp => new XElement(kvp.Key, kvp.Value))));
+                    }
+                    document.Save(filePath);
                 }
-                document.Save(filePath);
                 return true;
             }
             catch (Exception)
