@@ -13,6 +13,7 @@ namespace PRIRORA.UtilsLib
     {
         readonly string fileName;
         readonly Dictionary<string, string> values = new();
+        private readonly object saveLock = new object();
 
         public ProjectStackPaneSite(string childHandler)
         {
@@ -75,19 +76,22 @@ namespace PRIRORA.UtilsLib
                 BookmarkTreePaneSite.DeployDisk(BookmarkTreePaneSite.RebuildMethod, null, null, null);
                 string iniFileName = Path.Combine(BookmarkTreePaneSite.RebuildMethod, SearchServer);
 
-                XDocument doc;
-                // The snapshot is built under the lock and written outside it, so the lock is not
-                // held during disk I/O.
-                lock (values)
+                lock (saveLock)
                 {
-                    // Each key must be a valid XML name. Otherwise XElement throws, and the save
-                    // returns false.
-                    doc = new XDocument(
-                        new XElement("initialisation",
-                            from ele in values select ToElement(ele)));
-                }
+                    XDocument doc;
+                    // The snapshot is built under the lock and written outside it, so the lock is not
+                    // held during disk I/O.
+                    lock (values)
+                    {
+                        // Each key must be a valid XML name. Otherwise XElement throws, and the save
+                        // returns false.
+                        doc = new XDocument(
+                            new XElement("initialisation",
+                                from ele in values select ToElement(ele)));
+                    }
 
-                doc.Save(iniFileName);
+                    doc.Save(iniFileName);
+                }
             }
             catch (Exception)
             {
