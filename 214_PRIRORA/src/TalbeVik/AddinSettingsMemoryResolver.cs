@@ -72,9 +72,9 @@ namespace PRIRORA.TalbeVik
         {
             // Entries are never removed; a vanished drive keeps its label and just stays
             // unavailable, so a reinserted stick gets the same label back.
-            ClearDrives();
             lock (drivesLock)
             {
+                ClearDrives();
                 foreach (var a in DriveInfo.GetDrives())
                 {
                     UpdateDrive(a);
