@@ -111,10 +111,10 @@ namespace PRIRORA.TalbeVik {
         /// Проверяет информацию о текущих дисках и обновляет информацию о состоянии
         /// </summary>
         public void CopyMemory() {
-            // Drives that GetDrives no longer reports stay marked unavailable. The two locks are
-            // taken separately, so a reader can briefly see every drive unavailable.
-            BuildGroup();
+            // Drives that GetDrives no longer reports stay marked unavailable. Both steps run under
+            // one lock, so a reader never sees every drive unavailable in between.
             lock (syncRoot) {
+                BuildGroup();
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                     UpdateDrive(drive);
             }
