@@ -70,9 +70,9 @@ namespace PRIRORA.TalbeVik
         {
             // Every known drive is first marked unavailable, so a drive missing from this
             // GetDrives call stays listed but unavailable.
-            SetAllDrivesNotAvailable();
             lock (LockObj)
             {
+                SetAllDrivesNotAvailable();
                 DriveInfo[] infos = DriveInfo.GetDrives();
                 foreach (DriveInfo info in infos)
                 {
