@@ -83,9 +83,9 @@ namespace PRIRORA.TalbeVik.Platform
         /// </summary>
         public void BatchBuildPackage()
         {
-            this.FormatNetwork();
             lock (this.thisLock)
             {
+                this.FormatNetwork();
                 foreach (DriveInfo driveInfo in DriveInfo.GetDrives())
                 {
                     this.UpdateDrive(driveInfo);
