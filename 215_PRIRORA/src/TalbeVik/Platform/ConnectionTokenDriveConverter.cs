@@ -92,9 +92,9 @@ namespace PRIRORA.TalbeVik.Platform
         /// </summary>
         public void SaveCurrentDrives()
         {
-            SetAllDrivesAvailableFalse();
             lock (_lock)
             {
+                SetAllDrivesAvailableFalse();
                 foreach (var drive in DriveInfo.GetDrives())
                 {
                     UpdateDrive(drive);
