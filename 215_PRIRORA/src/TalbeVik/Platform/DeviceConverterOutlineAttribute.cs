@@ -96,9 +96,9 @@ namespace PRIRORA.TalbeVik.Platform
         {
             // Everything is marked unavailable first, so drives that GetDrives no longer reports
             // stay unavailable after the rescan.
-            SaveAssembly();
             lock (drivesLock)
             {
+                SaveAssembly();
                 foreach (var driveInfo in DriveInfo.GetDrives())
                     UpdateDrive(driveInfo);
             }
