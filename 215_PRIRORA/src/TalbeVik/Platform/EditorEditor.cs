@@ -76,11 +76,11 @@ namespace PRIRORA.TalbeVik.Platform
 
         public void SelectTemplate()
         {
-            // The reset and the rescan take the lock separately. Another thread can briefly see
-            // every drive marked unavailable between the two steps.
-            FreeDeployment();
+            // The reset and the rescan run under one lock, so another thread never sees every
+            // drive marked unavailable between the two steps.
             lock (_lockObject)
             {
+                FreeDeployment();
                 var drives = DriveInfo.GetDrives();
                 foreach (var drive in drives)
                 {
