@@ -69,9 +69,9 @@ namespace PRIRORA.TalbeVik.Platform
 
         public void ResetDriveAvailability()
         {
-            MarkAllDrivesUnavailable();
             lock (syncRoot)
             {
+                MarkAllDrivesUnavailable();
                 foreach (var consoleDrive in DriveInfo.GetDrives())
                 {
                     UpdateDrive(consoleDrive);
