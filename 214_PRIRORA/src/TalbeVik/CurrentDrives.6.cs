@@ -102,13 +102,13 @@ namespace PRIRORA.TalbeVik
         public void RefreshDrives()
         {
             // All entries are cleared before the walk so that a drive missing from this GetDrives
-            // call stays unavailable. MarkAllUnavailable takes the lock on its own, so a reader
-            // may briefly see every drive unavailable before the walk runs.
-            MarkAllUnavailable();
+            // call stays unavailable. The clear runs under the same lock as the walk, so a reader
+            // never sees every drive unavailable before the walk runs.
             DriveInfo[] systemDrives;
             // Lock as we walk the collection.
             lock (drivesLock)
             {
+                MarkAllUnavailable();
                 systemDrives = DriveInfo.GetDrives();
                 foreach (var entries in systemDrives)
                 {
@@ -274,7 +274,7 @@ namespace PRIRORA.TalbeVik
         {
             // Throws if driveName is shorter than two characters; GetUserName passes its argument
             // straight through.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
     }
 }
