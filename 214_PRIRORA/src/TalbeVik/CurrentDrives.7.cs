@@ -119,14 +119,13 @@ namespace PRIRORA.TalbeVik
         /// </summary>
         public void UpdateDrives()
         {
-            // Every entry is cleared first so a drive absent from this scan stays unavailable; the
-            // lock is released between the two steps, so a reader can briefly see every drive
-            // unavailable.
-            MarkAllUnavailable();
-
             // Update drive information in dictionary.
             lock (driveStatusLock)
             {
+                // Every entry is cleared first so a drive absent from this scan stays unavailable;
+                // the lock is held across both steps.
+                MarkAllUnavailable();
+
                 // Get all the drives.
                 DriveInfo[] drives = DriveInfo.GetDrives();
 
@@ -297,9 +296,9 @@ namespace PRIRORA.TalbeVik
             }
             else 
             {
-                // Off a console any fixed drive whose root is not read-only counts; reading the
-                // attributes of a drive that is not ready can throw.
-                hardDiskDrive = (drive.DriveType == DriveType.Fixed) && (drive.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0;
+                // Off a console any ready fixed drive whose root is not read-only counts; the
+                // attributes are read only once the drive is ready.
+                hardDiskDrive = (drive.DriveType == DriveType.Fixed) && drive.IsReady && (drive.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0;
             }
             
             bool networkDrive = drive.DriveType == DriveType.Network;
