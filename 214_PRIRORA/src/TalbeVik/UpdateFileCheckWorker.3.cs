@@ -150,9 +150,9 @@ namespace PRIRORA.TalbeVik
                 }
 
                 bodyStart += "\"body\":".Length;
-                // The body ends at the first '}', so a body containing a closing brace is cut
-                // short; surrounding quotes are then trimmed.
-                var bodyEnd = json.IndexOf('}', bodyStart);
+                // The body ends at the last '}' in the response, so a body containing a closing
+                // brace is kept whole; surrounding quotes are then trimmed.
+                var bodyEnd = json.LastIndexOf('}');
                 if (bodyEnd < 0)
                 {
                     return false;
