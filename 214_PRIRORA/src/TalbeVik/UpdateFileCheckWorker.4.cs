@@ -17,6 +17,11 @@ namespace PRIRORA.TalbeVik
         private readonly PRIRORA.TalbeVik.SoftwareUpdate.UpdateCheckCompletedCallback updateCheckCompleted;
 
         /// <summary>
+        /// Set once the timeout result has been sent to the callback.
+        /// </summary>
+        private volatile bool timedOut;
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         public UpdateFileCheckWorker(PRIRORA.TalbeVik.SoftwareUpdate.SoftwareUpdateDownloader softwareUpdate, PRIRORA.TalbeVik.SoftwareUpdate.SoftwareData softwareData, PRIRORA.TalbeVik.SoftwareUpdate.UpdateCheckCompletedCallback updateCheckCompleted) : base(softwareUpdate)
@@ -42,6 +47,11 @@ namespace PRIRORA.TalbeVik
             // A watchdog cancel also lands here, after the timeout has already been reported.
             if (e.Cancelled)
             {
+                if (this.timedOut)
+                {
+                    return;
+                }
+
                 this.InvokeUpdateCheckCompleted(HttpStatusCode.BadRequest, "Request was cancelled.", string.Empty);
                 return;
             }
@@ -180,6 +190,7 @@ namespace PRIRORA.TalbeVik
         /// </summary>
         protected override void OnTimeout()
         {
+            this.timedOut = true;
             try
             {
                 this.UpdateCheckCompleted(new PRIRORA.TalbeVik.SoftwareUpdate.UpdateCheckCompletedData(HttpStatusCode.RequestTimeout, "Timed out waiting for data.", string.Empty));
