@@ -27,13 +27,13 @@ namespace PRIRORA.TalbeVik
             // Must be assigned before StartDownloadString, because the completion can call it.
             this.updateCheckCompleted = updateCheckCompleted;
 
-            // The query values are concatenated without URL escaping.
+            // The os, product and version query values are URL escaped before concatenation.
             this.StartDownloadString(
                 new Uri(
                     "https://api.vendor.example/software/latest?" +
-                    "os=" + softwareData.OS +
-                    "&product=" + softwareData.Product +
-                    "&version=" + softwareData.Version +
+                    "os=" + EscapeQueryValue(softwareData.OS) +
+                    "&product=" + EscapeQueryValue(softwareData.Product) +
+                    "&version=" + EscapeQueryValue(softwareData.Version) +
                     "&guid=" + softwareData.ProductUserGuid));
         }
         #region Properties
@@ -41,6 +41,11 @@ namespace PRIRORA.TalbeVik
         #endregion
 
         #region Methods
+        private static string EscapeQueryValue(object value)
+        {
+            return Uri.EscapeDataString(value?.ToString() ?? string.Empty);
+        }
+
         /// <summary>
         /// Local failures (cancel, transport error, unreadable reply) are all reported as
         /// BadRequest with an empty body. Only a parsed OK passes the body on.
