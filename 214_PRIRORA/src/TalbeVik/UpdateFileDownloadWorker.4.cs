@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Net;
+using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 
@@ -20,6 +21,11 @@ namespace PRIRORA.TalbeVik
         /// The maximum update percentage received so far.
         /// </summary>
         private int maxProgressPercentage;
+
+        /// <summary>
+        /// Set to 1 once the DownloadDataCompleted callback has been invoked.
+        /// </summary>
+        private int completionNotified;
 
         /// <summary>
         /// The DownloadProgressChangedCallback instance method to invoke.
@@ -95,6 +101,11 @@ namespace PRIRORA.TalbeVik
         /// <param name="data">The update file byte array.</param>
         private void NotifyDownloadDataCompleted(bool succeeded, string error, byte[] data)
         {
+            if (Interlocked.Exchange(ref completionNotified, 1) != 0)
+            {
+                return;
+            }
+
             try
             {
                 DownloadDataCompleted(new DownloadDataCompletedData(succeeded, error, data));
@@ -129,10 +140,15 @@ namespace PRIRORA.TalbeVik
         /// </summary>
         protected override void OnTimedOut()
         {
+            if (Interlocked.Exchange(ref completionNotified, 1) != 0)
+            {
+                return;
+            }
+
             try
             {
-                // WebClient is cancelled before this callback, and its later Cancelled completion
-                // can deliver a second failure callback if the worker is still alive.
+                // WebClient is cancelled before this callback; its later Cancelled completion
+                // is ignored because the completion callback is only invoked once.
                 DownloadDataCompleted(new DownloadDataCompletedData(false, "Timed out waiting for data.", new byte[] { }));
             }
             catch (Exception ex)
