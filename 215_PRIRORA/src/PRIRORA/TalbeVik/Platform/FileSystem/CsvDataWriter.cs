@@ -53,9 +53,9 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
 		private string EscapeField(string value)
 		{
-			// Only fields with a comma, quote, CR or LF are quoted; whitespace-only fields are
-			// written as they are.
-			if (!String.IsNullOrWhiteSpace(value) && value.Any(this.NeedsQuoting))
+			// Only fields with a comma, quote, CR or LF are quoted; other whitespace is
+			// written as it is.
+			if (!String.IsNullOrEmpty(value) && value.Any(this.NeedsQuoting))
 			{
 				// Inner quotes are doubled, e.g. a"b becomes "a""b".
 				value = value.Replace("\"", "\"\"");
