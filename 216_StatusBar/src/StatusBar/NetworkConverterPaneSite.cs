@@ -84,19 +84,18 @@ namespace StatusBar
                 SeverityTraces.SystemEventTrace.TraceEvent(level, 0, "Status bar got message {0}", m.Message);
             }
 
-            // This flag is read outside the lock. A message added just as the flush finishes can
-            // stay in the queue, because the flush never runs a second time.
-            if (collectMessages)
+            // This flag is read under the lock, so a message is either queued before the flush
+            // or sent after it.
+            lock (lockObj)
             {
-                lock (lockObj)
+                if (collectMessages)
                 {
                     boolValueEventArgs.Add(m);
+                    return;
                 }
             }
-            else
-            {
-                RebuildStore(m);
-            }
+
+            RebuildStore(m);
         }
 
         public static void DisconnectServer(ErrorMsgEventArgs errMsg)
@@ -139,11 +138,11 @@ namespace StatusBar
                         }
 
                         NetworkConverterPaneSite.boolValueEventArgs.Clear();
-                    }
 
-                    // The flag is cleared after the queue is emptied, so messages arriving during
-                    // the flush are queued rather than sent ahead of older ones.
-                    collectMessages = false;
+                        // The flag is cleared after the queue is emptied, so messages arriving during
+                        // the flush wait for the lock rather than being sent ahead of older ones.
+                        collectMessages = false;
+                    }
                 }
             }
         }
