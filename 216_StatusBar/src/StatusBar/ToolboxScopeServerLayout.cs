@@ -83,15 +83,17 @@ namespace StatusBar
                     "Status bar got message {0}", eventArgs.Message);
             }
 
-            // The flag is read outside the lock, so a message arriving while a flush is in
-            // progress may be added after the cache has been emptied.
-            if (caching)
-                lock (cacheLock)
+            // The flag is read under the lock, so a message arriving while a flush is in
+            // progress waits for it and is then sent directly.
+            lock (cacheLock)
+            {
+                if (caching)
                 {
                     cachedMessages.Add(eventArgs);
+                    return;
                 }
-            else
-                SendToStatusBar(eventArgs);
+            }
+            SendToStatusBar(eventArgs);
         }
 
         /// <summary>
@@ -135,10 +137,10 @@ namespace StatusBar
                             SendToStatusBar(t);
                         }
                         cachedMessages.Clear();
+                        // Cleared only after the flush, so messages arriving during the flush
+                        // wait for the lock rather than being sent ahead of older ones.
+                        caching = false;
                     }
-                    // Cleared only after the flush, so messages arriving during the flush are
-                    // still cached rather than sent ahead of older ones.
-                    caching = false;
 
                 }
             }
