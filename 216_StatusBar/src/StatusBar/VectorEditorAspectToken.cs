@@ -54,11 +54,10 @@ namespace StatusBar
                             VectorEditorAspectToken.SendMessage(m);
                         }
                         VectorEditorAspectToken.cachedMessages.Clear();
+                        // Set after the flush and under the lock, so a message arriving during the
+                        // flush waits for the lock and is then sent directly, after older ones.
+                        VectorEditorAspectToken.cacheMessages = false;
                     }
-                    // Set only after the flush, so a message arriving during the flush is queued
-                    // rather than sent ahead of older ones. It may then wait in the list until the
-                    // next ready signal.
-                    VectorEditorAspectToken.cacheMessages = false;
                 }
             }
         }
@@ -105,14 +104,19 @@ namespace StatusBar
                 }
                 PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(traceEventType, 0, "Status bar got message {0}", message.Message);
             }
-            // Read outside the lock; a message that sees true just before a flush is queued after
-            // it.
+            // Read outside the lock first, then checked again under it, so a message that sees
+            // true just before a flush is sent directly once the flush has finished.
             if (VectorEditorAspectToken.cacheMessages)
             {
                 lock (VectorEditorAspectToken.cacheLock)
                 {
-                    VectorEditorAspectToken.cachedMessages.Add(message);
+                    if (VectorEditorAspectToken.cacheMessages)
+                    {
+                        VectorEditorAspectToken.cachedMessages.Add(message);
+                        return;
+                    }
                 }
+                VectorEditorAspectToken.SendMessage(message);
             }
             else
             {
