@@ -155,9 +155,10 @@ namespace PRIRORA.SyncCard
                 trace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: New Sync Card found");
                 FileTableDriveConverter preSyncCard = null;
                 BitmapFactoryDriveConverter newConnection = null;
-                // The using disposes newConnection on each early return; after the handover it is
-                // set to null, so the using disposes nothing and the card keeps it.
-                using (newConnection = OpenNewSyncCardConnection(deviceCommunication))
+                // The finally disposes newConnection on each early return; after the handover it is
+                // set to null, so the finally disposes nothing and the card keeps it.
+                newConnection = OpenNewSyncCardConnection(deviceCommunication);
+                try
                 {
                     if (newConnection == null)
                     {
@@ -165,7 +166,7 @@ namespace PRIRORA.SyncCard
                         return;
                     }
                     trace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Opened FTDI connection to {0}", serialNo);
-                    // When startup fails the connection is closed here and disposed by the using.
+                    // When startup fails the connection is closed here and disposed by the finally.
                     if (!FileTableDriveConverter.AddTemplate(newConnection))
                     {
                         trace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Failed to start Sync Card {0}", serialNo);
@@ -188,9 +189,16 @@ namespace PRIRORA.SyncCard
                         return;
                     }
                     preSyncCard.ToggleDirectory(newConnection, deviceCommunication.Description);
-                    // Ownership has passed to the card; setting null stops the using from
+                    // Ownership has passed to the card; setting null stops the finally from
                     // disposing it.
                     newConnection = null;
+                }
+                finally
+                {
+                    if (newConnection != null)
+                    {
+                        newConnection.Dispose();
+                    }
                 }
 
                 // if this is the first card we've found (may not have started succesfully)
