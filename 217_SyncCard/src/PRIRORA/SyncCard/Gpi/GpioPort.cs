@@ -145,9 +145,11 @@ namespace PRIRORA.SyncCard.Gpi
             // Check payload length
             if (rxMessage.PayloadLength != 4)
             {
-                // On this early return the message is not handed back to the pool, and the
-                // caller's reference is left unchanged.
+                // On this early return the message is handed back to the pool, and the
+                // caller's reference is set to null.
                 TraceSource.TraceEvent(TraceEventType.Warning, 0, $"Received invalid length GPI input data {rxMessage}");
+                SyncCardRxMessage.Return(rxMessage);
+                rxMessage = null;
                 return null;
             }
 
