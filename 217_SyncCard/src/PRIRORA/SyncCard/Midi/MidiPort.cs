@@ -65,7 +65,10 @@ namespace PRIRORA.SyncCard.Midi
 
             // Return if zero payload length
             if (rxMessage.PayloadLength < 1)
+            {
+                SyncCardRxMessage.Return(rxMessage);
                 return;
+            }
 
             // Save incoming raw MIDI data
             _lastRawMidiDataReceived = new RawDataEventArgs(rxMessage.PayloadBuffer, rxMessage.PayloadLength);
@@ -137,7 +140,10 @@ namespace PRIRORA.SyncCard.Midi
         {
             // Return if zero payload length
             if (rxMessage.PayloadLength < 1)
+            {
+                SyncCardRxMessage.Return(rxMessage);
                 return;
+            }
 
             // Save incoming Track Arm data
             // NOTE - only the first (and only) byte is Track Arm data
