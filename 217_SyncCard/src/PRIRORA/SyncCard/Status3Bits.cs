@@ -103,9 +103,9 @@ namespace PRIRORA.SyncCard
         public bool IsBitSet(EStatus3Bits bits)
         {
                 // Flag members (up to 0x4) are tested by bit; frame rates by equality on the high
-                // nibble. FrameRate25Ndf (0) is also at or below the limit, so it tests m_bits & 0
-                // and is always false.
-                var result = (bits <= EStatus3Bits.TimecodeLockedToRef)
+                // nibble. FrameRate25Ndf (0) is also at or below the limit, so it is excluded and
+                // tested by equality like the other frame rates.
+                var result = (bits != EStatus3Bits.FrameRate25Ndf && bits <= EStatus3Bits.TimecodeLockedToRef)
                     ? (m_bits & (byte) bits) != 0
                     : (m_bits & 0xF0) == (byte) bits;
             return result;
