@@ -455,10 +455,12 @@ namespace PRIRORA.SyncCard
 
 				if (recvMessage != null)
 				{
-					// Only a first payload byte of 1 counts as acceptance. On failure
-					// m_updatingFirmware stays set, so normal sends stay blocked until
-					// FinishProgramDownload or another path clears it.
-					if ((recvMessage.PayloadBuffer != null) && (recvMessage.PayloadBuffer.Length > 0) && (recvMessage.PayloadBuffer[0] == 1))
+					// Only a first payload byte of 1 counts as acceptance. On failure the
+					// connection is released, m_updatingFirmware is cleared and the main program
+					// is enabled again, so normal sends are not left blocked.
+					bool accepted = (recvMessage.PayloadBuffer != null) && (recvMessage.PayloadLength > 0) && (recvMessage.PayloadBuffer[0] == 1);
+					SyncCardRxMessage.Return(recvMessage);
+					if (accepted)
 					{
 						return true;
 					}
@@ -468,6 +470,9 @@ namespace PRIRORA.SyncCard
 				{
 					Trace.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
 				}
+				cm.PublishQueue();
+				m_updatingFirmware = false;
+				EnableMainProgram();
 				return false;
 			}
 		}
@@ -553,6 +558,7 @@ namespace PRIRORA.SyncCard
         }
 
         bool updateSucceeded = false;
+        bool dataAcked = true;
 
         Trace.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Read in {0} bytes", firmwareImage.Length);
 
@@ -594,19 +600,22 @@ namespace PRIRORA.SyncCard
           SyncCardRxMessage recvMessage    = cm.ViewGroup(sendMessage, 0xFF);
           SyncCardTxMessage.Return(sendMessage);
 
-          // A missing or bad acknowledgement is only logged; the loop still moves on to the next
-          // block, and success depends only on FinishProgramDownload.
+          // A missing or bad acknowledgement stops sending further blocks, and the update is
+          // then reported as failed after FinishProgramDownload.
           if (recvMessage == null)
           {
             Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Failed to get data ack at position:{0} length:{1}", position, length);
+            dataAcked = false;
           }
-          else if (recvMessage.PayloadBuffer.Length == 0)
+          else if (recvMessage.PayloadLength == 0)
           {
             Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Got empty data ack at position:{0} length:{1}", position, length);
+            dataAcked = false;
           }
           else if (recvMessage.PayloadBuffer[0] != 0x01)
           {
             Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Unexpected data ack value:{0:x} at position:{1} length:{2}", recvMessage.PayloadBuffer[0], position, length);
+            dataAcked = false;
           }
           else if (recvMessage.PayloadBuffer[0] == 0x01)
           {
@@ -618,11 +627,16 @@ namespace PRIRORA.SyncCard
             SyncCardRxMessage.Return(recvMessage);
           }
 
+          if (!dataAcked)
+          {
+            break;
+          }
+
           position += length;
           if (progressHandler != null)
           {
             // Progress is the share of bytes sent so far. For example, 48 of 100 bytes reports 48,
-            // and the last block always reports 100.
+            // and the last block reports 100.
             progressHandler(this, new SyncCardFirmwareUpdateProgressEventArgs() { ProgressPercent = (int)((float)position/(float)firmwareImage.Length * 100.0f)});
           }
 
@@ -632,7 +646,7 @@ namespace PRIRORA.SyncCard
 
         Trace.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 
-        updateSucceeded = FinishProgramDownload();
+        updateSucceeded = FinishProgramDownload() && dataAcked;
 
         if (updateSucceeded)
         {
@@ -1057,6 +1071,7 @@ namespace PRIRORA.SyncCard
 							Array.Copy(recvMessage.PayloadBuffer, 1, errorString, 0, recvMessage.PayloadLength - 1);
 							Console.WriteLine("  Error {0} \"{1}\"", recvMessage.PayloadBuffer[0], Encoding.Default.GetString(errorString));
 						}
+						SyncCardRxMessage.Return(recvMessage);
 					}
 					else
 					{
@@ -1086,6 +1101,7 @@ namespace PRIRORA.SyncCard
 					SyncCardTxMessage sendMessage    = SyncCardTxMessage.Allocate(0x2B);
 					sendMessage.End();
 					SyncCardRxMessage recvMessage    = cm.ViewGroup(sendMessage, 0x8B);
+					SyncCardTxMessage.Return(sendMessage);
 					if (recvMessage != null)
 					{
 						Console.WriteLine("Gor general staus byte {0}", Convert.ToString(recvMessage.PayloadBuffer[0], 2).PadLeft(8, '0'));
@@ -1093,6 +1109,7 @@ namespace PRIRORA.SyncCard
 						// MIDI is being received.
 						Console.WriteLine("Video Syncs: {0}", (recvMessage.PayloadBuffer[0] & 0x01) >= 0x01);
 						Console.WriteLine("Receiving MIDI Information: {0}", (recvMessage.PayloadBuffer[0] & 0x04) >= 0x01);
+						SyncCardRxMessage.Return(recvMessage);
 					}
 					else
 					{
@@ -1143,12 +1160,13 @@ namespace PRIRORA.SyncCard
     public event EventHandler<CurrentMainStatusEventArgs> ReceivedCurrentMainStatus;
     void OnMainStatus(SyncCardRxMessage message)
     {
-      // Messages with an unexpected length are dropped without being returned to the pool.
-      // Otherwise the message is returned before the event is raised, so the event args must not
-      // rely on the pooled buffer staying unchanged.
+      // Messages with an unexpected length are returned to the pool and dropped. Otherwise the
+      // message is returned before the event is raised, so the event args must not rely on the
+      // pooled buffer staying unchanged.
       if (message.PayloadLength != 5)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       CurrentMainStatusEventArgs obj = new CurrentMainStatusEventArgs(message.PayloadBuffer);
@@ -1171,6 +1189,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength != 9)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       ConfigDataEventArgs obj = new ConfigDataEventArgs(message.PayloadBuffer);
@@ -1191,6 +1210,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength < 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       LastErrorMessageEventArgs obj = new LastErrorMessageEventArgs(message.PayloadBuffer);
@@ -1211,6 +1231,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength < 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       TrackArmDataEventArgs obj = new TrackArmDataEventArgs(message.PayloadBuffer);
@@ -1231,6 +1252,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength != 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       GeneralStatusDataEventArgs obj = new GeneralStatusDataEventArgs(message.PayloadBuffer);
@@ -1251,6 +1273,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength < 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       RawDataEventArgs obj = new RawDataEventArgs(message.PayloadBuffer);
@@ -1271,6 +1294,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength != 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       QuarterFrameTimingEventArgs obj = new QuarterFrameTimingEventArgs(message.PayloadBuffer);
@@ -1291,6 +1315,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength != 5)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       CurrentCoreStatusEventArgs obj = new CurrentCoreStatusEventArgs(message.PayloadBuffer);
@@ -1311,6 +1336,7 @@ namespace PRIRORA.SyncCard
       if (message.PayloadLength != 1)
       {
         // discard message
+        SyncCardRxMessage.Return(message);
         return;
       }
       SystemCommandEventArgs obj = new SystemCommandEventArgs(message.PayloadBuffer);
