@@ -361,7 +361,13 @@ namespace PRIRORA.SyncCard
         {
             // A null reply makes resultCode null, so a timeout or closed connection yields false
             // just as a nonzero code does.
-            byte? resultCode = this.SendMessageWaitReply(txMessage, ResultCodeMessageCode)?.PayloadBuffer[0];
+            SyncCardRxMessage reply = this.SendMessageWaitReply(txMessage, ResultCodeMessageCode);
+            byte? resultCode = reply?.PayloadBuffer[0];
+            if (reply != null)
+            {
+                SyncCardRxMessage.Return(reply);
+            }
+
             return resultCode == 0;
         }
 
@@ -885,15 +891,19 @@ namespace PRIRORA.SyncCard
 
                 // Read payload data AFTER the length byte
                 var payloadAndCrcLength = length + 1;
-                // Reads length + 1 bytes (payload and checksum). If recovery has already loaded
-                // bytes past the header, this reads beyond them, because currBufferSize is not
-                // consulted here.
-                if (!this.RecvInSize(rxBuffer, ref lastMessagePosition, payloadAndCrcLength))
+                // Reads only the part of the payload and checksum that is not already in the
+                // buffer, so bytes loaded by recovery or left over from earlier reads are counted.
+                var frameLength = MessageHeaderLength + payloadAndCrcLength;
+                if (currBufferSize < frameLength)
                 {
-                    break;
-                }
+                    var readLength = frameLength - currBufferSize;
+                    if (!this.RecvInSize(rxBuffer, ref lastMessagePosition, readLength))
+                    {
+                        break;
+                    }
 
-                currBufferSize += payloadAndCrcLength;
+                    currBufferSize += readLength;
+                }
 
                 // Try and create the message, we have a valid length and header
                 if (!this.CreateMessageFromCircularBuffer(rxBuffer, currentPosition, out SyncCardRxMessage rxMessage, quiet: true))
