@@ -164,6 +164,7 @@ namespace PRIRORA.SyncCard
             // The request goes to destination 35 and the reply is expected on 131. A null response
             // means no reply, and the method returns null without decoding.
             var response = _commsProvider.SendMessageToHardwareAndAwaitResponse( msg, 131 );
+            SyncCardTxMessage.Return( msg );
             if ( response == null )
             {
                 _logger.TraceEvent( TraceEventType.Error, 0, "RequestTimecodeReaderPosition: failed to get reader position." );
@@ -190,6 +191,7 @@ namespace PRIRORA.SyncCard
             // The request goes to destination 36 and the reply is expected on 132. The generator
             // and reader requests differ only in these IDs.
             var response = _commsProvider.SendMessageToHardwareAndAwaitResponse( msg, 132 );
+            SyncCardTxMessage.Return( msg );
             if ( response == null )
             {
                 _logger.TraceEvent( TraceEventType.Error, 0, "RequestTimecodeGeneratorPosition: failed to get generator position." );
@@ -474,11 +476,17 @@ namespace PRIRORA.SyncCard
         /// <returns>True for success</returns>
         public bool SendFrameRate( eFrameRate requested )
         {
-            // FindIndex returns -1 when the rate is not in the supported list, which casts to an
-            // undefined standard and is still written. The list order decides the standard value
+            // FindIndex returns -1 when the rate is not in the supported list, and then nothing
+            // is written. The list order decides the standard value
             // sent, so reordering SyncCardConstants.SupportedInternalFrameRates changes what the
             // card receives.
-            var standard = (TimecodeGeneratorStandard)_supportedInternalFrameRates.FindIndex( x => x == requested );
+            var index = _supportedInternalFrameRates.FindIndex( x => x == requested );
+            if ( index < 0 )
+            {
+                _logger.TraceEvent( TraceEventType.Error, 0, $"SendFrameRate: Unsupported frame rate [{requested}]" );
+                return false;
+            }
+            var standard = (TimecodeGeneratorStandard)index;
             if ( !WriteGeneratorStandardToEeprom( standard ) )
             {
                 _logger.TraceEvent( TraceEventType.Error, 0, "SendFrameRate: Failed to set Generator Standard field in EEPROM" );
