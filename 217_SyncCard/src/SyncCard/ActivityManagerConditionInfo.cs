@@ -380,7 +380,7 @@ namespace SyncCard
         /// <summary>
         /// Resets the card and asks it to enter download mode. On success, lastContainer stays
         /// true, so normal traffic stays blocked until PrintCommand clears it. On failure the flag
-        /// is left set.
+        /// is cleared and normal mode is restored.
         /// </summary>
         private bool DisposeRegistry()
         {
@@ -418,12 +418,14 @@ namespace SyncCard
                 if (response != null)
                 {
                     if ((response.PayloadBuffer != null)
-                        && (response.PayloadBuffer.Length > 0)
+                        && (response.PayloadLength > 0)
                         && (response.PayloadBuffer[0] == 1))
                     {
+                        SyncCardRxMessage.Return(response);
                         return true;
                     }
 
+                    SyncCardRxMessage.Return(response);
                     activeManager.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Bad response to download mode request.");
                 }
@@ -432,6 +434,12 @@ namespace SyncCard
                     activeManager.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+
+                d.ReduceIcon();
+
+                lastContainer = false;
+
+                ConnectFunction();
 
                 return false;
             }
@@ -578,7 +586,7 @@ namespace SyncCard
                                     String.Format("FirmwareUpdate: Failed to get data ack at position:{0}", position) +
                                     String.Format(" length:{0}", length));
                             }
-                            else if (response.PayloadBuffer.Length == 0)
+                            else if (response.PayloadLength == 0)
                             {
                                 ActivityManagerConditionInfo.activeManager.TraceEvent(TraceEventType.Error, 0,
                                     String.Format("FirmwareUpdate: Got empty data ack at position:{0} ", position) +
@@ -1080,6 +1088,8 @@ namespace SyncCard
                             Console.WriteLine("  Error {0} \"{1}\"",
                                 msg.PayloadBuffer[0], System.Text.Encoding.Default.GetString(s));
                         }
+
+                        SyncCardRxMessage.Return(msg);
                     }
                     else
                     {
@@ -1111,6 +1121,7 @@ namespace SyncCard
                     r.End();
 
                     var msg = d.InsertVector(r, 139);
+                    SyncCardTxMessage.Return(r);
 
                     if (msg != null)
                     {
@@ -1125,6 +1136,8 @@ namespace SyncCard
                         Console.WriteLine("Receiving MIDI Information: {0}", (
                             msg.PayloadBuffer[0] &
                             ((byte)GeneralStatusDataMask.GENSTAT_MIDI_PORTS)) >= 1);
+
+                        SyncCardRxMessage.Return(msg);
                     }
                     else
                     {
@@ -1193,15 +1206,16 @@ namespace SyncCard
 
         public event EventHandler<CurrentMainStatusEventArgs> windowHeader;
         /// <summary>
-        /// Handlers below drop messages of the wrong length without returning them to the pool. A
-        /// message is returned only after its event args have been built from the payload, so the
-        /// args must not depend on the buffer after Return.
+        /// Handlers below return messages of the wrong length to the pool and drop them. A message
+        /// is returned only after its event args have been built from the payload, so the args
+        /// must not depend on the buffer after Return.
         /// </summary>
         void ReducePackage(SyncCardRxMessage activeManager)
         {
             // Main status payload is 5 bytes: 2-byte revision, 2-byte build date, 1-byte status.
             if (activeManager.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1217,6 +1231,7 @@ namespace SyncCard
             // Config data events are raised only for 9-byte payloads.
             if (activeManager.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1232,6 +1247,7 @@ namespace SyncCard
             // Any non-empty payload is accepted, because the error text has variable length.
             if (activeManager.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1250,6 +1266,7 @@ namespace SyncCard
         {
             if (activeManager.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1264,6 +1281,7 @@ namespace SyncCard
         {
             if (activeManager.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1281,6 +1299,7 @@ namespace SyncCard
             // Core status has the same 5-byte layout as main status.
             if (activeManager.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
@@ -1295,6 +1314,7 @@ namespace SyncCard
         {
             if (activeManager.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(activeManager);
                 return;
             }
 
