@@ -28,7 +28,10 @@ namespace SyncCard
 		/// </summary>
 		~ActivityServiceActivityQueue()
 		{
-			SaveConnection();
+			if (firstUserData != null)
+			{
+				SaveConnection();
+			}
 		}
 
 		public bool JoinBitmap
@@ -50,13 +53,13 @@ namespace SyncCard
 		/// <param name="leadingWhiteSpace">Lead each line of output by leadingWhiteSpace.</param>
 		public virtual void PublishView(string leadingWhiteSpace)
 		{
-			// The description is read outside the lock, so it may be out of step with the
-			// connection shown below it.
-			Console.WriteLine(leadingWhiteSpace + "FTDI Description: " + (nextReason ?? "No description. Not Connected?"));
-			Console.WriteLine($"{leadingWhiteSpace}Updating Firmware: {currentKeywords}");
-
 			lock (timerMap)
 			{
+				// The description is read under the lock, so it matches the connection shown
+				// below it.
+				Console.WriteLine(leadingWhiteSpace + "FTDI Description: " + (nextReason ?? "No description. Not Connected?"));
+				Console.WriteLine($"{leadingWhiteSpace}Updating Firmware: {currentKeywords}");
+
 				if (firstUserData is null)
 				{
 					Console.WriteLine(leadingWhiteSpace + "Connection: Connection NULL.");
