@@ -341,11 +341,10 @@ namespace SyncCard
         }
 
         // Load the payload and the CRC
-        var bytesToProcess = payloadLength + 1;
+        var bytesToProcess = payloadLength + 4 > bytesInBuffer ? payloadLength + 4 - bytesInBuffer : 0u;
         // Reads the payload plus the checksum byte. After a recovery some of these bytes may
-        // already be in the ring. This read still requests the full count, so unread bytes from
-        // the next frame can end up in the ring, and bytesInBuffer keeps track of them.
-        if (!ReadBytesAndWriteToCircularBuffer(circularBuffer, ref writePosition, bytesToProcess))
+        // already be in the ring, so only the bytes still missing from the frame are requested.
+        if (bytesToProcess > 0 && !ReadBytesAndWriteToCircularBuffer(circularBuffer, ref writePosition, bytesToProcess))
         {
           break;
         }
@@ -913,8 +912,8 @@ namespace SyncCard
 
       try
       {
-        // A Thread can be started only once. After the receive loop ends, reopening does not start
-        // it again. It only logs the warning when the thread is still alive.
+        // A Thread can be started only once. After the receive loop ends, reopening starts a new
+        // receiver thread. It only logs the warning when the thread is still alive.
         if (receiverThread.IsAlive)
         {
           traceSource.TraceEvent(TraceEventType.Warning, 0, "Open: Receiver thread is already alive.");
@@ -922,6 +921,11 @@ namespace SyncCard
         else
         {
           traceSource.TraceEvent(TraceEventType.Information, 0, "Open: Starting receiver thread.");
+          if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+          {
+            receiverThread = new Thread(ReceiverThreadMain) { IsBackground = true, Name = "Sync Card Rx Thread" };
+            ThreadManager.Add(receiverThread);
+          }
           receiverThread.Start();
         }
       }
@@ -1046,11 +1050,13 @@ namespace SyncCard
       {
         lock (sendLock)
         {
+          var gateHeld = false;
           try
           {
             // The wait code is set and replyReceived is reset while holding the gate, so the
             // receiver cannot match a reply against half-set state.
             dispatchGate.WaitOne();
+            gateHeld = true;
 
             waitReplyCode = replyCode;
             traceSource.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}", txMessage);
@@ -1065,6 +1071,7 @@ namespace SyncCard
             // SignalAndWait releases the gate and begins waiting in one step. The receiver can
             // then dispatch the reply, and a reply that arrives before the wait starts is not
             // lost.
+            gateHeld = false;
             if (WaitHandle.SignalAndWait(dispatchGate, replyReceived, ReplyTimeoutMs, false))
             {
               // Got something - make sure it is what we want
@@ -1081,9 +1088,19 @@ namespace SyncCard
             }
 
             traceSource.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
+            dispatchGate.WaitOne();
+            gateHeld = true;
+            if (replyMessage != null)
+            {
+              SyncCardRxMessage.Return(replyMessage);
+            }
           }
           finally
           {
+            if (!gateHeld)
+            {
+              dispatchGate.WaitOne();
+            }
             // Returning null so no need to return the message here.
             replyMessage = null;
             waitReplyCode = null;
@@ -1146,7 +1163,7 @@ namespace SyncCard
     private readonly EventWaitHandle dispatchGate = new AutoResetEvent(true);
 
     //thread that takes data off the wire
-    private readonly Thread receiverThread;
+    private Thread receiverThread;
 
     //Whether firmware update mode is on.
     //While it is on, received messages are not passed to handlers.
