@@ -300,7 +300,14 @@ namespace SyncCard
             // A null reply (closed connection, send failure, timeout or wrong code) compares as
             // not equal to 0, so it yields false. A reply counts as success only if the first
             // payload byte is 0.
-            return SearchStream(message, 0xFF)?.PayloadBuffer[0] == 0;
+            SyncCardRxMessage reply = SearchStream(message, 0xFF);
+            if (reply == null)
+            {
+                return false;
+            }
+            bool joined = reply.PayloadBuffer[0] == 0;
+            SyncCardRxMessage.Return(reply);
+            return joined;
         }
 
         /// <summary>
@@ -320,11 +327,13 @@ namespace SyncCard
             {
                 lock (sendLock)
                 {
+                    bool holdsGate = false;
                     try
                     {
                         // The gate is taken before the reply code is published, so the receiver
                         // thread never sees a half-set waiting state.
                         accessGate.WaitOne();
+                        holdsGate = true;
 
                         this.waitReplyMessageCode = replyCode;
                         trace.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}", message);
@@ -344,6 +353,7 @@ namespace SyncCard
                         // HandleRxMessage can then take the gate and deliver the reply, with no
                         // gap in which the reply could be missed. After this call this thread no
                         // longer holds the gate.
+                        holdsGate = false;
                         if (WaitHandle.SignalAndWait(accessGate, replyReceived, ReplyTimeoutMilliseconds, false))
                         {
                             if (replyMessage.Code != replyCode)
@@ -363,6 +373,13 @@ namespace SyncCard
                         }
                         else
                         {
+                            accessGate.WaitOne();
+                            holdsGate = true;
+                            if (replyMessage != null)
+                            {
+                                trace.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Got return message {0}", replyMessage);
+                                return replyMessage;
+                            }
                             trace.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
                         }
                     }
@@ -370,6 +387,10 @@ namespace SyncCard
                     {
                         // Always clears the waiting state and releases the gate, even on timeout
                         // or exception, so the receiver thread is not blocked afterwards.
+                        if (!holdsGate)
+                        {
+                            accessGate.WaitOne();
+                        }
                         replyMessage = null;
                         waitReplyMessageCode = null;
                         accessGate.Set();
@@ -639,10 +660,11 @@ namespace SyncCard
                 }
 
                 //Remaining message length = data + crc
-                bytesToRead = payloadLength + CrcSize;
+                uint frameSize = payloadLength + HeaderSize + CrcSize;
+                bytesToRead = bytesInBuffer < frameSize ? frameSize - bytesInBuffer : 0;
 
                 //Read in message bytes.
-                if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, bytesToRead))
+                if (bytesToRead > 0 && !ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, bytesToRead))
                 {
                     break;
                 }
