@@ -148,10 +148,10 @@ namespace SyncCard
             args.GetValueForArgument("num", out var stringValue);
             args.GetValueForArgument("state", out var stateValue);
 
-            // Convert.ToInt32 throws on non-numeric text such as "a" rather than returning a
-            // default, so bad input never reaches the range checks.
-            var gpoNum = Convert.ToInt32(stringValue);
-            var state = Convert.ToInt32(stateValue);
+            // Non-numeric text such as "a" is mapped to a value outside the allowed range, so the
+            // range checks below report it.
+            var gpoNum = int.TryParse(stringValue, out var parsedNum) ? parsedNum : 0;
+            var state = int.TryParse(stateValue, out var parsedState) ? parsedState : -1;
 
             if (gpoNum < 1 || gpoNum > 12)
             {
