@@ -357,7 +357,12 @@ namespace SyncCard
         {
             // If no reply arrives, the null-conditional gives null, and null compares unequal to
             // 0, so the result is false.
-            byte? returnCode = this.BatchBuildDisk(txMessage, 0xff)?.PayloadBuffer[0];
+            SyncCardRxMessage reply = this.BatchBuildDisk(txMessage, 0xff);
+            byte? returnCode = reply?.PayloadBuffer[0];
+            if (reply != null)
+            {
+                SyncCardRxMessage.Return(reply);
+            }
             // No reply counts as failure.
             return returnCode == 0;
         }
@@ -745,8 +750,9 @@ namespace SyncCard
                 }
 
                 // Now read the rest of the data into the circular buffer so we can create the message (with the CRC)
-                uint toRead = length + 1;
-                if (!this.ReadIntoCircularBuffer(buffer, ref head, toRead))
+                uint frameLength = length + 3 + 1;
+                uint toRead = byteCount < frameLength ? frameLength - byteCount : 0;
+                if (toRead > 0 && !this.ReadIntoCircularBuffer(buffer, ref head, toRead))
                 {
                     // Read failure, exit the thread.
                     break;
