@@ -29,15 +29,12 @@ namespace SyncCard
         }
 
 		/// <summary>
-		/// Checks whether the bit field logically or'd with queryID is non-zero.
+		/// Checks for presence of any of the bits of queryID within field.
 		/// </summary>
-		/// <param name="queryID">Bit to combine with the field</param> 
-		/// <returns>True if the combined value is non-zero</returns>
+		/// <param name="queryID">Bits to check for</param> 
+		/// <returns>True if any of the bits present</returns>
         public bool ReduceSelection(object queryID) {
-            // OR is non-zero whenever either side is, so this returns true if the field has any
-            // bit set or the argument is non-zero. For example, field 0 with argument 0x04 returns
-            // true.
-            return ((this.queryID | (byte)queryID) != 0);
+            return ((this.queryID & (byte)queryID) != 0);
         }
 
     }
@@ -196,7 +193,7 @@ namespace SyncCard
 			// The two low members are independent flag bits. Everything larger is a code in the
 			// upper nibble and is compared whole after masking with 0xf0. For example, field 0x36
 			// holds code 0x30 (uriCache) and both flags 0x02 and 0x04.
-			if (queryID <= BookmarkLoaderAspectToken.activeFont) {
+			if (queryID != BookmarkLoaderAspectToken.sessionCache && queryID <= BookmarkLoaderAspectToken.activeFont) {
 				return (serviceIdentity & (byte)queryID) != 0;
 			}
 			else {
