@@ -61,7 +61,7 @@ namespace SyncCard
         /// <summary>
         /// Receive thread for reading and parsing messages from the Sync Card.
         /// </summary>
-        private readonly Thread receiveThread;
+        private Thread receiveThread;
 
         /// <summary>
         /// True if the connection is in firmware update mode, so no other messages will be processed.
@@ -289,7 +289,7 @@ namespace SyncCard
 
             try
             {
-                // A connection that is reopened keeps the original thread, because a Thread cannot
+                // A connection that is reopened gets a new thread, because a Thread cannot
                 // be started twice.
                 if (receiveThread.IsAlive)
                 {
@@ -299,6 +299,11 @@ namespace SyncCard
                 {
                     // Start the receive thread.
                     trace.TraceEvent(TraceEventType.Information, 0, "Open: Starting receiver thread.");
+                    if ((receiveThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                    {
+                        receiveThread = new Thread(ReceiverThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                        ThreadManager.Add(receiveThread);
+                    }
                     receiveThread.Start();
                 }
             }
@@ -383,7 +388,12 @@ namespace SyncCard
             SyncCardRxMessage rxMessage = IncreaseStore(txMessage, (byte) SyncCardMessageCodes.SystemCommand);
             // A missing reply makes the comparison null, which is not equal to 0, so a timeout
             // returns false.
-            return (rxMessage?.PayloadBuffer[0] == 0);
+            bool acknowledged = (rxMessage?.PayloadBuffer[0] == 0);
+            if (rxMessage != null)
+            {
+                SyncCardRxMessage.Return(rxMessage);
+            }
+            return acknowledged;
         }
 
         /// <summary>
@@ -429,7 +439,11 @@ namespace SyncCard
                         // reply in one step. The receive thread can then take the event in
                         // HandleRxMessage and deliver the reply, with no gap where that reply
                         // could be missed.
-                        if (WaitHandle.SignalAndWait(transactionEvent, replyReceived, ReplyTimeoutMs, false))
+                        bool replied = WaitHandle.SignalAndWait(transactionEvent, replyReceived, ReplyTimeoutMs, false);
+                        // Take the transaction event back, so the reply state is read and cleared
+                        // under it and a reply delivered late is not lost.
+                        transactionEvent.WaitOne();
+                        if (replied)
                         {
                             // The matching in HandleRxMessage should make this equal, but the code
                             // is checked again before the message is handed out.
@@ -452,6 +466,10 @@ namespace SyncCard
 
                         trace.TraceEvent(TraceEventType.Error, 0,
                             "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
+                        if (replyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(replyMessage);
+                        }
                     }
                     finally
                     {
@@ -758,11 +776,15 @@ namespace SyncCard
 
                 // Read in the rest of the message.
                 uint messageLength = payloadLength + 3 + 1; // +1 for CRC
-                if (!ReadBytesAndWriteToCircularBuffer(buffer, ref end, messageLength - 3))
+                if (count < messageLength)
                 {
-                    break;  // Connection closed.
+                    uint remaining = messageLength - count;
+                    if (!ReadBytesAndWriteToCircularBuffer(buffer, ref end, remaining))
+                    {
+                        break;  // Connection closed.
+                    }
+                    count += remaining;
                 }
-                count += messageLength - 3;
 
                 // Create a receive message from the circular buffer.
                 SyncCardRxMessage rxMessage;
@@ -1018,6 +1040,8 @@ namespace SyncCard
                 calculatedCrc += buffer[index];
                 IncrementIndex(ref index, 256);
             }
+            // The card's checksum also covers the lost length byte.
+            calculatedCrc += SyncCardMessageCodes.MaxBytesInMessage(messageType);
 
             // See if the CRC matches.
             if (calculatedCrc == buffer[index])
@@ -1038,9 +1062,6 @@ namespace SyncCard
 
                 // Need to adjust the tail to point to the CRC.
                IncrementIndex(ref index, 256);
-
-                // Need to adjust for the bytes that we added to the circular buffer.
-                buffer[index] += (byte)(SyncCardMessageCodes.MaxBytesInMessage(messageType));
 
                 // Need to adjust the head to point to the start of the message.
                 IncrementIndex(ref end, 256);
@@ -1123,9 +1144,10 @@ namespace SyncCard
             IncrementIndex(ref twoAfterCrc, 256);
 
             // Each pass grows the assumed payload by one byte until two things hold: the running
-            // sum equals the next byte, and the byte after it looks like a message start (STX or a
-            // valid type). The message length is capped at the type's maximum payload + 4.
-            while ((calculatedCrc != buffer[computeIndex] || (buffer[twoAfterCrc] != 2 && !SyncCardMessageCodes.ValidRxMessageType(buffer[twoAfterCrc]))) &&
+            // sum plus the payload count so far (the lost length byte) equals the next byte, and
+            // the byte after it looks like a message start (STX or a valid type). The message
+            // length is capped at the type's maximum payload + 4.
+            while (((byte)(calculatedCrc + moves - 2) != buffer[computeIndex] || (buffer[twoAfterCrc] != 2 && !SyncCardMessageCodes.ValidRxMessageType(buffer[twoAfterCrc]))) &&
                 messageLength < SyncCardMessageCodes.MaxBytesInMessage(messageType) + 2 + 2)
             {
                 ++messageLength;
@@ -1156,7 +1178,7 @@ namespace SyncCard
             {
                 ShowCircularBuffer("    After looking for CRC: ", buffer, start, end);
             }
-            if (calculatedCrc == buffer[computeIndex])
+            if ((byte)(calculatedCrc + moves - 2) == buffer[computeIndex])
             {
                 // Length to set in the message header.
                 int newLength = moves - 2;   // Removes STX and CRC.
@@ -1164,8 +1186,7 @@ namespace SyncCard
                     string.Format("TryRecoverFromMissingLength: Checksum matches! " +
                                   "({0:x2}) New length is {1:x2}", calculatedCrc, newLength));
 
-                // Move beyond the final 2 byte check in the buffer.
-                ++messageLength;
+                // The search above has already read the byte after the CRC.
                 if (count < messageLength)
                 {
                     uint needed = messageLength - count;   // Num bytes we need to get the entire message.
@@ -1192,11 +1213,8 @@ namespace SyncCard
                     AdvanceIndex(ref payloadStart, 2, 256);
                     InsertIntoCircularBuffer(buffer, payloadStart, (byte)newLength, end);
 
-                    // Adjust the CRC for the inserted length byte.
+                    // The CRC now sits one slot further on.
                     IncrementIndex(ref computeIndex, 256);
-                    // This applies the same correction as in the fixed-length case. The inserted
-                    // length byte is added to the checksum, which now sits one slot further on.
-                    buffer[computeIndex] += (byte) newLength;
 
                     // Need to adjust the head to point to the start of the message.
                     IncrementIndex(ref end, 256);
