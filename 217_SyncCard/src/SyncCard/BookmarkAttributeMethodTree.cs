@@ -295,10 +295,16 @@ namespace SyncCard
             outputCollection.GetValueForArgument(@"state", out string gpiState);
 
             // Convert the values to ints.
-            int gpiNum = Convert.ToInt32(gpiNumString, CultureInfo.InvariantCulture);
-            // Convert.ToInt32 throws on text that is not a whole number, so this range check only
+            if (!int.TryParse(gpiNumString, NumberStyles.Integer, CultureInfo.InvariantCulture, out int gpiNum)
+                || !int.TryParse(gpiState, NumberStyles.Integer, CultureInfo.InvariantCulture, out int state))
+            {
+                Console.WriteLine(@"Sorry but ""num"" and ""state"" must both be whole numbers.");
+
+                return;
+            }
+
+            // Text that is not a whole number is reported above, so this range check only
             // sees numeric input.
-            int state = Convert.ToInt32(gpiState, CultureInfo.InvariantCulture);
 
             // Check for out of range numbers...
             if (gpiNum < 1 || gpiNum > 12)
