@@ -425,16 +425,26 @@ namespace SyncCard
                 {
                     // Only a first payload byte of 1 counts as permission granted. Any other
                     // value, or an empty payload, is treated as a refusal.
-                    if ((receivedMessage.PayloadBuffer != null) &&
-                        (receivedMessage.PayloadBuffer.Length > 0) &&
-                        (receivedMessage.PayloadBuffer[0] == 1))
+                    bool granted = (receivedMessage.PayloadBuffer != null) &&
+                        (receivedMessage.PayloadLength > 0) &&
+                        (receivedMessage.PayloadBuffer[0] == 1);
+
+                    SyncCardRxMessage.Return(receivedMessage);
+
+                    if (granted)
                     {
                         return true;
                     }
                     Tracer.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Bad response to download mode request.");
+                    messageCount.FormatXmlFile();
+                    childUserData = false;
+                    this.CleanDatabase();
                     return false;
                 }
                 Tracer.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
+                messageCount.FormatXmlFile();
+                childUserData = false;
+                this.CleanDatabase();
 
                 return false;
             }
@@ -538,8 +548,8 @@ namespace SyncCard
                 {
                     Tracer.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: The firmware looks OK");
                     // EnterFirmwareUpdateMode sets childUserData, which blocks every other send on
-                    // this object until FinishProgramDownload clears it. If entering fails after
-                    // the flag is set, the flag stays set.
+                    // this object until the update ends. If entering fails after the flag is set,
+                    // the flag is cleared again.
                     if (EnterFirmwareUpdateMode()) // enter upload mode
                     {
                         Tracer.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Entered download mode OK... Sending data...");
@@ -573,7 +583,7 @@ namespace SyncCard
                             {
                                 Tracer.TraceEvent(TraceEventType.Error, 0, string.Format("FirmwareUpdate: Failed to get data ack at position:{0}", pos) + string.Format(" length:{0}", length));
                             }
-                            else if (receivedMessage.PayloadBuffer.Length == 0)
+                            else if (receivedMessage.PayloadLength == 0)
                             {
                                 Tracer.TraceEvent(TraceEventType.Error, 0, string.Format("FirmwareUpdate: Got empty data ack at position:{0} ", pos) + string.Format("length:{0}", length));
                             }
@@ -586,14 +596,21 @@ namespace SyncCard
                                 Tracer.TraceEvent(TraceEventType.Verbose, 0, string.Format("FirmwareUpdate: Got ack for position:{0}", pos) + string.Format(" length:{0} after {1}", length, (System.Environment.TickCount - startTickCount)));
                             }
 
+                            bool chunkAcked = (receivedMessage != null) &&
+                                (receivedMessage.PayloadLength > 0) &&
+                                (receivedMessage.PayloadBuffer[0] == 1);
+
                             if (receivedMessage != null)
                             {
                                 SyncCardRxMessage.Return(receivedMessage);
                             }
 
-                            // The position advances even when the ack was missing or wrong. A
-                            // failed chunk is traced but not resent, and the loop carries on to
-                            // the next one.
+                            // When the ack was missing or wrong, the transfer stops here and the
+                            // card is not landed.
+                            if (!chunkAcked)
+                            {
+                                break;
+                            }
                             pos += length;
                             if (progressHandler != null)
                             {
@@ -611,9 +628,18 @@ namespace SyncCard
                             System.Threading.Thread.Sleep(10);
                         }
 
-                        Tracer.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
+                        if (pos < firmwareData.Length)
+                        {
+                            Tracer.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Data transfer incomplete, not landing.");
+                            messageCount.FormatXmlFile();
+                            childUserData = false;
+                        }
+                        else
+                        {
+                            Tracer.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 
-                        firmwareSent = FinishProgramDownload();
+                            firmwareSent = FinishProgramDownload();
+                        }
 
                         if (firmwareSent)
                         {
@@ -1122,6 +1148,7 @@ namespace SyncCard
                     sendMessage.End();
 
                     SyncCardRxMessage receivedMessage = messageCount.FreeNode(sendMessage, ResponseGeneralStatusData);
+                    SyncCardTxMessage.Return(sendMessage);
                     if (receivedMessage != null)
                     {
                         // Bit 0 of the general status byte shows video syncs and bit 2 shows MIDI
@@ -1129,6 +1156,7 @@ namespace SyncCard
                         System.Console.WriteLine("Got general status byte {0}", System.Convert.ToString(receivedMessage.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         System.Console.WriteLine("Video Syncs: {0}", (receivedMessage.PayloadBuffer[0] & 1) >= 1);
                         System.Console.WriteLine("Receiving MIDI Information: {0}", (receivedMessage.PayloadBuffer[0] & 4) >= 1);
+                        SyncCardRxMessage.Return(receivedMessage);
                     }
                     else
                     {
@@ -1190,6 +1218,7 @@ namespace SyncCard
             // dropped without raising the event.
             if (messageReceived.PayloadLength != 5) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message
             }
 
@@ -1216,6 +1245,7 @@ namespace SyncCard
             // Config data messages must carry exactly 9 bytes, or they are ignored.
             if (messageReceived.PayloadLength != 9) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message
             }
             var e = new ConfigDataEventArgs(messageReceived.PayloadBuffer);
@@ -1237,6 +1267,7 @@ namespace SyncCard
             // An error message needs at least its status code byte.
             if (messageReceived.PayloadLength < 1) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message, no payload status code
             }
 
@@ -1263,6 +1294,7 @@ namespace SyncCard
             // General status is exactly one byte.
             if (messageReceived.PayloadLength != 1) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message
             }
             var e = new GeneralStatusDataEventArgs(messageReceived.PayloadBuffer);
@@ -1283,6 +1315,7 @@ namespace SyncCard
             // Raw data passes its length on, since the buffer can be longer than the payload.
             if (messageReceived.PayloadLength < 1) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message, no payload 
             }
             var e = new RawDataEventArgs(messageReceived.PayloadBuffer, messageReceived.PayloadLength);
@@ -1303,6 +1336,7 @@ namespace SyncCard
             // The 5-byte length matches revision, build date and status.
             if (messageReceived.PayloadLength != 5) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message
             }
 
@@ -1325,6 +1359,7 @@ namespace SyncCard
             // A system command carries exactly one byte.
             if (messageReceived.PayloadLength != 1) // just checking.
             {
+                SyncCardRxMessage.Return(messageReceived);
                 return; // bad message, no payload 
             }
             var e = new SystemCommandEventArgs(messageReceived.PayloadBuffer);
