@@ -517,7 +517,7 @@ namespace SyncCard
                 this.BuildCommand();
                 // From here on FormatPane, PrintBitmap, CheckSolution and the request methods
                 // return false or null. This keeps other traffic off the link during the download.
-                // The flag is cleared only in FinishProgramDownload.
+                // The flag is cleared in FinishProgramDownload, or below when the request fails.
                 this.fontInitializedAndsyncObjectCache = true;
                 connection.CloseFunction();
                 // Waits for the card to come back from reset before asking for download mode.
@@ -530,7 +530,9 @@ namespace SyncCard
                 EditorSetServerLayout.DeployAspect(request);
                 if (reply != null)
                 {
-                    if (reply.UnregisterAspect != null && reply.UnregisterAspect.Length > 0 && reply.UnregisterAspect[0] == 1)
+                    var accepted = reply.UnregisterAspect != null && reply.ExitComponent > 0 && reply.UnregisterAspect[0] == 1;
+                    LineTreeServerLayout.DeployAspect(reply);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -542,8 +544,11 @@ namespace SyncCard
                     this.Trace.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
 
-                  // On failure the busy flag stays set and the connection is not restored by this
-                  // method. Callers only reach FinishProgramDownload after success.
+                  // On failure the connection is restored, the busy flag cleared and main mode
+                  // re-enabled here. Callers only reach FinishProgramDownload after success.
+                  connection.ExitPlugin();
+                  this.fontInitializedAndsyncObjectCache = false;
+                  this.ChangeDockingPane();
                   return false;
             }
         }
@@ -637,6 +642,7 @@ namespace SyncCard
 
                         // Sends the image in chunks of at most 16 bytes. Example: a 40-byte file
                         // goes as 16, 16 and 8 bytes at positions 0, 16 and 32.
+                        var chunksOk = true;
                         var position = 0;
                         while (position < firmware.Length)
                         {
@@ -657,19 +663,21 @@ namespace SyncCard
                             var ack = connection.QuoteAddin(dataMessage, 255);
                             EditorSetServerLayout.DeployAspect(dataMessage);
 
-                            // A bad or missing ack is only logged. The loop still advances and
-                            // sends the next chunk, so a download with failed chunks still reaches
-                            // the finish step.
+                            // A bad or missing ack is logged and stops sending. The finish step
+                            // still runs to restore the link, but the update reports failure.
                             if (ack == null)
                             {
+                                chunksOk = false;
                                 this.Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Failed to get data ack at position:{0} length:{1}", position, length);
                             }
-                            else if (ack.UnregisterAspect.Length == 0)
+                            else if (ack.ExitComponent == 0)
                             {
+                                chunksOk = false;
                                 this.Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Got empty data ack at position:{0} length:{1}", position, length);
                             }
                             else if (ack.UnregisterAspect[0] != 1)
                             {
+                                chunksOk = false;
                                 this.Trace.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Unexpected data ack value:{0:x} at position:{1} length:{2}", ack.UnregisterAspect[0], position, length);
                             }
                             else if (ack.UnregisterAspect[0] == 1)
@@ -680,6 +688,11 @@ namespace SyncCard
                             if (ack != null)
                             {
                                 LineTreeServerLayout.DeployAspect(ack);
+                            }
+
+                            if (!chunksOk)
+                            {
+                                break;
                             }
 
                             // Progress is measured after advancing. Example: with 40 bytes, the
@@ -703,7 +716,7 @@ namespace SyncCard
                         this.Trace.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
                          // Called only after download mode was entered. This is the step that
                          // clears the busy flag and restores the connection.
-                         result = this.FinishProgramDownload();
+                         result = this.FinishProgramDownload() && chunksOk;
 
                         if (result)
                         {
@@ -1181,9 +1194,9 @@ namespace SyncCard
                 {
                     var request = EditorSetServerLayout.ProcessTextFile(43);
                     request.TestPath();
-                    // Command 43 is answered with id 139. Unlike the other requests, neither the
-                    // request nor the reply is released here.
+                    // Command 43 is answered with id 139.
                     var reply = connection.QuoteAddin(request, 139);
+                    EditorSetServerLayout.DeployAspect(request);
 
                     if (reply != null)
                     {
@@ -1196,6 +1209,7 @@ namespace SyncCard
                         // are not decoded here.
                         Console.WriteLine("Video Syncs: {0}", ((reply.UnregisterAspect[0] & 0x01) >= 1));
                         Console.WriteLine("Receiving MIDI Information: {0}", ((reply.UnregisterAspect[0] & 0x04) >= 1));
+                        LineTreeServerLayout.DeployAspect(reply);
                     }
                     else
                     {
@@ -1244,12 +1258,13 @@ namespace SyncCard
         /// <param name="frame">Received data.</param>
         private void ProcessGpiStates(LineTreeServerLayout frame)
         {
-            // Frame handlers drop any frame whose length differs from what they expect, without
-            // releasing it. Here GPI frames must be 5 bytes. The event argument is built from the
+            // Frame handlers release and drop any frame whose length differs from what they
+            // expect. Here GPI frames must be 5 bytes. The event argument is built from the
             // buffer before the frame is released, so it must not depend on the buffer after this
             // point.
             if (frame.ExitComponent != 5)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1275,6 +1290,7 @@ namespace SyncCard
             // GPO frames must be exactly 9 bytes.
             if (frame.ExitComponent != 9)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1295,6 +1311,7 @@ namespace SyncCard
         {
             if (frame.ExitComponent < 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1315,6 +1332,7 @@ namespace SyncCard
         {
             if (frame.ExitComponent < 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1335,6 +1353,7 @@ namespace SyncCard
         {
             if (frame.ExitComponent != 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1355,6 +1374,7 @@ namespace SyncCard
         {
             if (frame.ExitComponent < 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1375,6 +1395,7 @@ namespace SyncCard
         {
             if (frame.ExitComponent != 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1396,6 +1417,7 @@ namespace SyncCard
             // Timecode frames must be exactly 5 bytes.
             if (frame.ExitComponent != 5)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
@@ -1418,6 +1440,7 @@ namespace SyncCard
             // Port-health frames carry exactly one byte.
             if (frame.ExitComponent != 1)
             {
+                LineTreeServerLayout.DeployAspect(frame);
                 return;
             }
 
