@@ -43,7 +43,7 @@ namespace SyncCard
 		/// <summary>Message code of the ping reply</summary>
 		private const byte PingReplyCode = 0xFF;
 
-		private readonly Thread receiverThread;
+		private Thread receiverThread;
 
 		/// <summary>Which is the waiting for reply message code</summary>
 		private uint? waitReplyCode;
@@ -179,14 +179,19 @@ namespace SyncCard
 
 			try
 			{
-				// A thread can only be started once, so reopening after Close does not start it
-				// again.
+				// A thread can only be started once, so reopening after Close starts a new receiver
+				// thread in place of the finished one.
 				if (receiverThread.IsAlive)
 					traceSource.TraceEvent(TraceEventType.Warning, 0, "Open: Receiver thread is already alive.");
 
 				else
 				{
 					traceSource.TraceEvent(TraceEventType.Information, 0, "Open: Starting receiver thread.");
+					if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+					{
+						receiverThread = new Thread(ReceiverThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+						ThreadManager.Add(receiverThread);
+					}
 					receiverThread.Start();
 				}
 			}
@@ -259,7 +264,10 @@ namespace SyncCard
 			var rxMessage = FreeNode(pingMessage, PingReplyCode);
 
 			// Null when no reply arrived. A first payload byte of 0 is treated as success.
-			return rxMessage?.PayloadBuffer[0] == 0;
+			bool result = rxMessage?.PayloadBuffer[0] == 0;
+			if (rxMessage != null)
+				SyncCardRxMessage.Return(rxMessage);
+			return result;
 		}
 
 		//NOTE: Do not free rxMessage!!!!
@@ -298,7 +306,10 @@ namespace SyncCard
 						// step. This lets HandleRxMessage run and set replyMessage without a
 						// window in which the event could be missed. A timeout of 1000 ms returns
 						// null.
-						if (WaitHandle.SignalAndWait(clientLock, messageReturnEvent, ReplyTimeoutMilliseconds, false))
+						bool replied = WaitHandle.SignalAndWait(clientLock, messageReturnEvent, ReplyTimeoutMilliseconds, false);
+						// Take clientLock back so the reply fields are read and cleared under it.
+						clientLock.WaitOne();
+						if (replied || replyMessage != null)
 						{
 							// The receiver only signals on a matching code. This check guards
 							// against a reply that arrives between the wait and this read.
@@ -572,11 +583,16 @@ namespace SyncCard
 
 				// Payload plus the trailing check byte.
 				uint bodyBytes = payloadLength + 1;
+				uint frameBytes = HeaderSize + bodyBytes;
 				// make sure payload and checksum are in the circular buffer
-				if ( !ReadBytesAndWriteToCircularBuffer( buffer, ref writeIndex, bodyBytes ) )
-					break;
+				if ( bytesInBuffer < frameBytes )
+				{
+					uint missingBytes = frameBytes - bytesInBuffer;
+					if ( !ReadBytesAndWriteToCircularBuffer( buffer, ref writeIndex, missingBytes ) )
+						break;
 
-				bytesInBuffer += bodyBytes; // number of bytes in cb
+					bytesInBuffer += missingBytes; // number of bytes in cb
+				}
 				
 				if ( !CreateMessageFromCircularBuffer( buffer, readIndex, out var rxMessage, true ) )
 				{
