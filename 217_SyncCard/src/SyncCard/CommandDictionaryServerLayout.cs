@@ -47,10 +47,14 @@ namespace SyncCard
 		private bool arrivalEventReceived;
 		private bool discoveryEnabled;
 		/// <summary>
-		/// Set by the discovery thread itself, not by EnsureDiscoveryThread, so a second call made
-		/// before the thread runs can start a second thread.
+		/// Set by EnsureDiscoveryThread before the thread starts and cleared by the thread when it
+		/// exits, both under discoveryLock, so only one discovery thread runs at a time.
 		/// </summary>
 		private bool discoveryThreadActive;
+		/// <summary>
+		/// Guards the start and exit decisions of the discovery thread.
+		/// </summary>
+		private readonly object discoveryLock = new object();
 
 		/// <summary>
 		/// Constructor marked private to enforce singleton.
@@ -195,21 +199,39 @@ namespace SyncCard
 		/// </summary>
 		private void EnsureDiscoveryThread()
 		{
-			if (discoveryThreadActive)
+			lock (discoveryLock)
 			{
-				// The thread is already active.
-				return;
-			}
+				// Must be true before Start, or the thread loop exits at once; a pending stop
+				// request of an active thread is cancelled.
+				discoveryEnabled = true;
+				if (discoveryThreadActive)
+				{
+					// The thread is already active.
+					return;
+				}
 
-			// Must be true before Start, or the thread loop exits at once.
-			discoveryEnabled = true;
-			Thread thread = new Thread(DiscoveryThreadProc)
+				discoveryThreadActive = true;
+				Thread thread = new Thread(DiscoveryThreadProc)
+				{
+					IsBackground = true, // will not stop the application from exiting
+					Name = "Sync Card Manager Discovery Thread"
+				};
+				thread.Start();
+				ToolbarEventArgsServerLayout.UncheckMethod(thread);
+			}
+		}
+
+		private bool ContinueDiscovery()
+		{
+			lock (discoveryLock)
 			{
-				IsBackground = true, // will not stop the application from exiting
-				Name = "Sync Card Manager Discovery Thread"
-			};
-			thread.Start();
-			ToolbarEventArgsServerLayout.UncheckMethod(thread);
+				if (!discoveryEnabled)
+				{
+					discoveryThreadActive = false;
+				}
+
+				return discoveryEnabled;
+			}
 		}
 
 		/// <summary>
@@ -222,8 +244,8 @@ namespace SyncCard
 			discoveryWakeup.Set();
 
 			// Polls the flag instead of joining, because the thread handle is not kept; this
-			// blocks until the current DiscoverCards call ends.
-			while (discoveryThreadActive)
+			// blocks until the current DiscoverCards call ends or discovery is enabled again.
+			while (discoveryThreadActive && !discoveryEnabled)
 			{
 				Thread.Sleep(100);
 			}
@@ -236,7 +258,6 @@ namespace SyncCard
 		private void DiscoveryThreadProc()
 		{
 			ToolbarEventArgsServerLayout.UncheckMethod();
-			discoveryThreadActive = true;
 
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"Sync card discovery thread starts.");
@@ -245,7 +266,7 @@ namespace SyncCard
 			// An arrival event starts the 5 quick polls again.
 
 			int timesToPoll = 0;
-			while (discoveryEnabled)
+			while (ContinueDiscovery())
 			{
 				// An arrival event resets the count, so the next five polls are 5 seconds apart
 				// again.
@@ -273,8 +294,6 @@ namespace SyncCard
 
 				DiscoverCards();
 			}
-
-			discoveryThreadActive = false;
 
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"Sync card discovery thread exits.");
@@ -386,8 +405,15 @@ namespace SyncCard
 								  ClientAttributeServerLayout
 							  ?? RegisterNewCard(device.serial);
 
-				// RegisterNewCard returns null when registration fails, so this call then throws;
-				// the exception is logged by DiscoverCards.
+				// RegisterNewCard returns null when registration fails; the card is then closed again.
+				if (ourCard == null)
+				{
+					DiscoveryTrace.TraceEvent(TraceEventType.Error, 0,
+						"TryDiscoverCard: Failed to register Sync Card {0}", device.serial);
+					baseCard.CleanAddin();
+					return;
+				}
+
 				ourCard.PublishPartition(baseCard, deviceInfoNode.Description);
 			}
 		}
