@@ -427,7 +427,7 @@ namespace SyncCard
                 CleanEmulator();
                 // While this flag is set, every public command and the interface sends return
                 // false or null. Only the firmware path keeps talking to the card until the finish
-                // step clears the flag.
+                // step, or a failed download-mode request, clears the flag.
                 currentKeywords = true; // Mask off other requests.
                 // Buffered data from before the reset is discarded so the download-mode reply is
                 // not confused with older traffic.
@@ -443,12 +443,16 @@ namespace SyncCard
                 {
                     // Success needs a non-empty reply whose first byte is 1. Any other reply
                     // counts as failure.
-                    if(activeFont.RemoveAssembly != null && activeFont.RemoveAssembly.Length > 0 && activeFont.RemoveAssembly[0] == 1)
+                    bool accepted = activeFont.RemoveAssembly != null && activeFont.ConnectTreeNode > 0 && activeFont.RemoveAssembly[0] == 1;
+                    StreamTreeAspectToken.UncheckEmulator(activeFont);
+                    if(accepted)
                         return true;
                     variableMap.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Bad response to download mode request.");
                 }
                 else
                     variableMap.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
+                currentKeywords = false;
+                CloseView();
                 return false;
             }
         }
@@ -562,7 +566,7 @@ namespace SyncCard
                                     "FirmwareUpdate: Failed to get data ack at position:{0} length:{1}", copyAssignment, sessionProducer);
                             else
                             {
-                                if(allowManagement.RemoveAssembly.Length == 0)
+                                if(allowManagement.ConnectTreeNode == 0)
                                     variableMap.TraceEvent(TraceEventType.Error, 0,
                                         "FirmwareUpdate: Got empty data ack at position:{0} length:{1}", copyAssignment, sessionProducer);
                                 else if(allowManagement.RemoveAssembly[0] != 1)
@@ -987,6 +991,7 @@ namespace SyncCard
                             Array.Copy(documentLimits.RemoveAssembly, 1, evtAccess, 0, documentLimits.ConnectTreeNode - 1);
                             Console.WriteLine("  Error {0} \"{1}\"", documentLimits.RemoveAssembly[0], Encoding.Default.GetString(evtAccess));
                         }
+                        StreamTreeAspectToken.UncheckEmulator(documentLimits);
                     }
                     else
                         variableMap.TraceEvent(TraceEventType.Error, 0, "RequestErrorMessage: failed to get last error message.");
@@ -1010,9 +1015,10 @@ namespace SyncCard
                 {
                     var evtCues = WindowTreeAspectToken.ReplaceDeployment(43);
                     evtCues.CloseEmulator();
-                    // This request object is never released, and the reply is read at index 0
-                    // without a length check, unlike the other requests.
+                    // The reply is read at index 0 without a length check, unlike the other
+                    // requests.
                     StreamTreeAspectToken extractsPackage = firstMessage.SaveDialog(evtCues, 139);
+                    WindowTreeAspectToken.UncheckEmulator(evtCues);
                     if(extractsPackage != null)
                     {
                         Console.WriteLine("Gor general staus byte {0}",
@@ -1022,6 +1028,7 @@ namespace SyncCard
                         Console.WriteLine("Video Syncs: {0}", (extractsPackage.RemoveAssembly[0] & 0x01) >= 0x01);
                         Console.WriteLine("Receiving MIDI Information: {0}",
                             (extractsPackage.RemoveAssembly[0] & 0x04) >= 0x04);
+                        StreamTreeAspectToken.UncheckEmulator(extractsPackage);
                     }
                     else
                         variableMap.TraceEvent(TraceEventType.Error, 0, "RequestGeneralStatusData: failed to get status data.");
@@ -1073,7 +1080,10 @@ namespace SyncCard
             // Each handler checks the expected payload length before decoding and drops messages
             // of any other size without signalling.
             if(activeFont.ConnectTreeNode != 5)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierController = new DiskTableAspectToken(activeFont.RemoveAssembly);
             // The message is released once the event args are built, and before subscribers run.
             // The args are built from the message's buffer, so they should not depend on it after
@@ -1099,7 +1109,10 @@ namespace SyncCard
         private void UncheckAssembly(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode != 9)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierDisplay = new TemplateCollectionAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierContext = firstWindow;
@@ -1120,7 +1133,10 @@ namespace SyncCard
         private void ViewActivator(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode < 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierPromptSet = new MemoryListAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierStub = outputLength;
@@ -1141,7 +1157,10 @@ namespace SyncCard
         private void UnregisterTeltanex(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode < 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierRegistration = new ServerStackAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierTextFormat = windowEnabled;
@@ -1162,7 +1181,10 @@ namespace SyncCard
         private void DetachPlugin(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode != 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierImportManipulator = new BuilderStackAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierView = nextData;
@@ -1183,7 +1205,10 @@ namespace SyncCard
         private void ViewToolbox(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode < 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierStub = new LineStackAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierDialogBase = previousGenerator;
@@ -1204,7 +1229,10 @@ namespace SyncCard
         private void ClearDisk(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode != 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierManager = new ConditionSerializerAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierRERequest = childUserData;
@@ -1225,7 +1253,10 @@ namespace SyncCard
         private void UpdateProcess(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode != 5)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierStub = new ConnectionDesignerAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierView = logSet;
@@ -1243,7 +1274,10 @@ namespace SyncCard
         private void SortForm(StreamTreeAspectToken activeFont)
         {
             if(activeFont.ConnectTreeNode != 1)
+            {
+                StreamTreeAspectToken.UncheckEmulator(activeFont);
                 return; // Wrong count
+            }
             var qualifierStub = new OptionsQueueAspectToken(activeFont.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(activeFont);
             var qualifierConfigBase = uriDisposed;
