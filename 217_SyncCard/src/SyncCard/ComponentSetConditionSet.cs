@@ -196,6 +196,7 @@ namespace SyncCard
                 catch (Exception ex)
                 {
                     log.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", ex);
+                    function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     {
                         // Rethrowing from a Task.Run body faults the task rather than reaching the
