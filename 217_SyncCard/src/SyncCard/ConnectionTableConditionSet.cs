@@ -353,9 +353,11 @@ namespace SyncCard
                 SyncCardTxMessage.Return(m);
                 if (lblResponse != null)
                 {
-                    if ((lblResponse.PayloadBuffer != null) &&
-                         (lblResponse.PayloadBuffer.Length > 0) &&
-                         (lblResponse.PayloadBuffer[0] == 1))
+                    bool accepted = (lblResponse.PayloadBuffer != null) &&
+                         (lblResponse.PayloadLength > 0) &&
+                         (lblResponse.PayloadBuffer[0] == 1);
+                    SyncCardRxMessage.Return(lblResponse);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -365,6 +367,9 @@ namespace SyncCard
                 {
                     wrapperLength.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                logCount.SplitBookmark();
+                parentNode = false;
+                AttachDisk();
                 return false;
             }
         }
@@ -484,7 +489,7 @@ namespace SyncCard
                             }
                             else
                             {
-                                if (response.PayloadBuffer.Length == 0)
+                                if (response.PayloadLength == 0)
                                 {
                                     ConnectionTableConditionSet.wrapperLength.TraceEvent(TraceEventType.Error, 0, string.Format("FirmwareUpdate: Got empty data ack at position:{0} ", position) + string.Format("length:{0}", length));
                                 }
@@ -893,6 +898,7 @@ namespace SyncCard
                             Array.Copy(response.PayloadBuffer, 1, errMsg, 0, response.PayloadLength - 1);
                             System.Console.WriteLine("  Error {0} \"{1}\"", response.PayloadBuffer[0], Encoding.Default.GetString(errMsg));
                         }
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
@@ -922,11 +928,13 @@ namespace SyncCard
                     SyncCardTxMessage m = SyncCardTxMessage.Allocate(43);
                     m.End();
                     SyncCardRxMessage response = logCount.EnableLine(m, 139);
+                    SyncCardTxMessage.Return(m);
                     if (response != null)
                     {
                         System.Console.WriteLine("Got general status byte {0}", Convert.ToString(response.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         System.Console.WriteLine("Video Syncs: {0}", (response.PayloadBuffer[0] & 1) >= 1);
                         System.Console.WriteLine("Receiving MIDI Information: {0}", (response.PayloadBuffer[0] & 4) >= 1);
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
@@ -969,14 +977,15 @@ namespace SyncCard
         // This event is fired when a CurrentMainStatus message is received.
         public event EventHandler<CurrentMainStatusEventArgs> childContainer;
         /// <summary>
-        /// Messages with any payload length other than 5 are dropped without being returned to the
-        /// pool. The event args are built before Return, so they read the buffer while this handler
+        /// Messages with any payload length other than 5 are returned to the pool and dropped. The
+        /// event args are built before Return, so they read the buffer while this handler
         /// still holds it.
         /// </summary>
         private void ProcessCurrentMainStatus(SyncCardRxMessage message)
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new CurrentMainStatusEventArgs(message.PayloadBuffer);
@@ -994,6 +1003,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new ConfigDataEventArgs(message.PayloadBuffer);
@@ -1011,6 +1021,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new LastErrorMessageEventArgs(message.PayloadBuffer);
@@ -1028,6 +1039,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new GeneralStatusDataEventArgs(message.PayloadBuffer);
@@ -1041,6 +1053,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1060,6 +1073,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new CurrentCoreStatusEventArgs(message.PayloadBuffer);
@@ -1076,6 +1090,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
             var args = new SystemCommandEventArgs(message.PayloadBuffer);
