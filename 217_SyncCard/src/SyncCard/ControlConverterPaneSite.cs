@@ -25,9 +25,9 @@ namespace SyncCard
 
             for (var i = 0; i < length; i++)
             {
-                // The copy starts at message[1], so syncStates[0] is the status byte again and the
-                // state bytes are shifted by one.
-                syncStates[i] = message[i + 1];
+                // The copy starts at message[2], just after the status byte, so syncStates[0] is the
+                // first state byte.
+                syncStates[i] = message[i + 2];
             }
         }
 
