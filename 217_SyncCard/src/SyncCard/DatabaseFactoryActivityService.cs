@@ -255,6 +255,7 @@ namespace SyncCard
                 catch (Exception ex)
                 {
                     trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", ex);
+                    function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                     // Exceptions are swallowed unless the process is set to end on unhandled
                     // exceptions.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
