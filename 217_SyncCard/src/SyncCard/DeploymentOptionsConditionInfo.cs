@@ -168,9 +168,9 @@ namespace SyncCard
 				int num = Convert.ToInt32(numStr);
 				int state = Convert.ToInt32(stateStr);
 
-				// A single GPO is sent per command. The state argument maps 0 to High and any
-				// other number to Low.
-				activeManager.SendGpiOutputStates(new GpioCollection(new Gpio(num, state == 0 ? Gpio.State.High : Gpio.State.Low)));
+				// A single GPO is sent per command. The state argument maps 0 to Low and any
+				// other number to High.
+				activeManager.SendGpiOutputStates(new GpioCollection(new Gpio(num, state == 0 ? Gpio.State.Low : Gpio.State.High)));
 			}
 		}
 
