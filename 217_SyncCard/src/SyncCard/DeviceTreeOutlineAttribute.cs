@@ -360,7 +360,10 @@ namespace SyncCard
 
 				if ( response != null )
 				{
-					if ( response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 && response.PayloadBuffer[ 0 ] == 1 )
+					bool accepted = response.PayloadBuffer != null && response.PayloadLength > 0 && response.PayloadBuffer[ 0 ] == 1 ;
+					SyncCardRxMessage.Return( response ) ;
+
+					if ( accepted )
 					{
 						// We've entered update mode
 						return true;
@@ -374,6 +377,13 @@ namespace SyncCard
 				{
 					lockCache.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
 				}
+
+				// Put the device back into normal mode and restart all communications
+				nextSyncObject.DisableAssistant() ;
+				previousSession = false ;
+
+				// If we don't do this it will boot into firmware update mode.
+				this.HideTemplate() ;
 
 				return false;
 			}
@@ -501,7 +511,7 @@ namespace SyncCard
 							{
                                 DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{progressPosition}" + string.Format(" length:{0}", count));
 							}
-							else if ( response.PayloadBuffer.Length == 0 )
+							else if ( response.PayloadLength == 0 )
 							{
                                 DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Got empty data ack at position:{progressPosition} " + string.Format("length:{0}", count));
 							}
@@ -974,6 +984,7 @@ namespace SyncCard
 					request.End() ;
 
 					SyncCardRxMessage response = nextSyncObject.FindLine( request, 139 );
+					SyncCardTxMessage.Return( request ) ;
 
 					if ( response != null )
 					{
@@ -1037,6 +1048,7 @@ namespace SyncCard
 			// date and 1 for the status. Other lengths are dropped without an event.
 			if ( message.PayloadLength != 5 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1056,6 +1068,7 @@ namespace SyncCard
 			// Config replies are handled only at exactly 9 bytes.
 			if ( message.PayloadLength != 9 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1073,6 +1086,7 @@ namespace SyncCard
 			// An empty payload is dropped, because the args need at least the error code byte.
 			if ( message.PayloadLength < 1 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1091,6 +1105,7 @@ namespace SyncCard
 		{
 			if ( message.PayloadLength != 1 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1107,6 +1122,7 @@ namespace SyncCard
 		{
 			if ( message.PayloadLength < 1 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1125,6 +1141,7 @@ namespace SyncCard
 			// Core status uses the same 5-byte layout as the main status.
 			if ( message.PayloadLength != 5 )
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
@@ -1142,6 +1159,7 @@ namespace SyncCard
 			// The system command reply is accepted only with its single version byte.
 			if ( message.PayloadLength != 1 ) // for the version
 			{
+				SyncCardRxMessage.Return( message );
 				return ;
 			}
 
