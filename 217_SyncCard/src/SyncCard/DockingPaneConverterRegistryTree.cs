@@ -376,7 +376,8 @@ namespace SyncCard
                 }
 
                 // The card is reset before the download-mode request, and the flag is raised right
-                // after that, so other requests are refused until the finishing step clears it.
+                // after that, so other requests are refused until the finishing step, or a failed
+                // download-mode request, clears it.
                 this.RebuildOutlineAndTestStream();
 
                 // While this flag is set, the send and query methods return false or null, and
@@ -398,9 +399,11 @@ namespace SyncCard
                 {
                     // Only a first payload byte of 1 counts as acceptance; a null or empty payload
                     // is treated as a bad response.
-                    if (updateHandleAndcancelInitialized.DeleteSolution != null
-                        && updateHandleAndcancelInitialized.DeleteSolution.Length > 0
-                        && updateHandleAndcancelInitialized.DeleteSolution[0] == 1)
+                    var accepted = updateHandleAndcancelInitialized.DeleteSolution != null
+                        && updateHandleAndcancelInitialized.CopyNetwork > 0
+                        && updateHandleAndcancelInitialized.DeleteSolution[0] == 1;
+                    FunctionListRegistryTree.SplitStub(updateHandleAndcancelInitialized);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -415,6 +418,9 @@ namespace SyncCard
                     Trace.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                connection.CopyBookmark();
+                firstQueryAndcancelInitialized = false;
+                this.NavigateStoreAndTestStream();
                 return false;
             }
         }
@@ -537,7 +543,7 @@ namespace SyncCard
                                     "FirmwareUpdate: Failed to get data ack at position:{0} length:{1}",
                                     currentModifierKeyAndcancelInitialized, chunkLength);
                             }
-                            else if (ack.DeleteSolution.Length == 0)
+                            else if (ack.CopyNetwork == 0)
                                 Trace.TraceEvent(TraceEventType.Error, 0,
                                     "FirmwareUpdate: Got empty data ack at position:{0} length:{1}",
                                     currentModifierKeyAndcancelInitialized, chunkLength);
@@ -1007,10 +1013,10 @@ namespace SyncCard
                     var rootMethodsAndcancelInitialized = MenuStreamStubLoader.ListMemory(43);
                     rootMethodsAndcancelInitialized.SearchComponent();
                     var rootReportAndcancelInitialized = schemaIdAndcancelInitialized.SplitStub(rootMethodsAndcancelInitialized, 139);
+                    MenuStreamStubLoader.SplitStub(rootMethodsAndcancelInitialized);
                     if (rootReportAndcancelInitialized != null)
                     {
-                        // Unlike the other requests, this one and its reply are not handed to
-                        // SplitStub, and an empty payload would throw here.
+                        // An empty payload would throw here.
                         Console.WriteLine("Gor general staus byte {0}",
                             Convert.ToString(rootReportAndcancelInitialized.DeleteSolution[0], 2).PadLeft(8, '0'));
 
@@ -1018,6 +1024,8 @@ namespace SyncCard
                         // bits are not decoded.
                         Console.WriteLine("Video Syncs: {0}", (rootReportAndcancelInitialized.DeleteSolution[0] & 1) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (rootReportAndcancelInitialized.DeleteSolution[0] & 4) >= 1);
+
+                        FunctionListRegistryTree.SplitStub(rootReportAndcancelInitialized);
                     }
                     else
                     {
@@ -1090,11 +1098,14 @@ namespace SyncCard
 
         private void UnregisterComponentAndTestStream(FunctionListRegistryTree urlList)
         {
-            // Messages whose payload length is wrong are ignored and not released. Only
+            // Messages whose payload length is wrong are released and ignored. Only
             // well-formed ones are wrapped, released and raised. Each handler below checks its own
             // length: exactly 5, 9 or 1, or at least 1.
             if (urlList.CopyNetwork != 5)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new ProcessSetRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1137,7 +1148,10 @@ namespace SyncCard
         private void RemoveBuilderAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork != 9)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new EmulatorManagerRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1178,7 +1192,10 @@ namespace SyncCard
         private void IncreaseAspectAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork < 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new ToolbarSetRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1219,7 +1236,10 @@ namespace SyncCard
         private void PrintSelectionAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork < 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new PluginScopeRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1260,7 +1280,10 @@ namespace SyncCard
         private void RebuildBitmapAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork != 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new TemplateCollectionRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1301,7 +1324,10 @@ namespace SyncCard
         private void IncreaseDeploymentAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork < 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new OutlineEditorRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1342,7 +1368,10 @@ namespace SyncCard
         private void QuoteMethodAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork != 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new ConnectionDesignerRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1383,7 +1412,10 @@ namespace SyncCard
         private void ShowMemoryAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork != 5)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new ComponentDictionaryRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -1424,7 +1456,10 @@ namespace SyncCard
         private void CopyResourceAndTestStream(FunctionListRegistryTree urlList)
         {
             if (urlList.CopyNetwork != 1)
+            {
+                FunctionListRegistryTree.SplitStub(urlList);
                 return;
+            }
 
             var syncCardDataAndcancelInitialized = new ResourceContextRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
