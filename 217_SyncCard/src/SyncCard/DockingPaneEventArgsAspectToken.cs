@@ -58,7 +58,7 @@ namespace SyncCard
         /// <summary>
         /// The thread started to read data from the Sync Card.
         /// </summary>
-        private readonly Thread receiverThread;
+        private Thread receiverThread;
 
         /// <summary>
         /// Whether in firmware update mode.
@@ -92,7 +92,7 @@ namespace SyncCard
             // Clears any expected reply code before the receiver thread exists, so the first
             // received message is never taken as a response to a request.
             ClearPendingResult();
-            // The thread is only created here and is started by ClearPlugin(), so messages are
+            // The thread is created here and is started by ClearPlugin(), so messages are
             // read only once the link is configured.
             Thread thread = new Thread(ReceiverThread);
             // A background thread does not keep the process alive; ReadMessages() loops until a
@@ -230,7 +230,19 @@ namespace SyncCard
 
                     // Start the receiver thread.
                     if (receiverThread.IsAlive == false)
+                    {
+                        // A thread that has already run cannot be started again, so a new one is
+                        // created for a reopened connection.
+                        if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                        {
+                            Thread thread = new Thread(ReceiverThread);
+                            thread.IsBackground = true;
+                            thread.Name = "Sync Card Rx Thread";
+                            receiverThread = thread;
+                            Utils.CommandTableAspectToken.ExitXmlFile(receiverThread);
+                        }
                         receiverThread.Start();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -238,6 +250,8 @@ namespace SyncCard
                         "Open: Exception: " + e.Message);
                     if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                         throw;
+                    if (queryLength != null)
+                        queryLength.Close();
                     queryLength = null;
                     return false;
                 }
@@ -333,8 +347,10 @@ namespace SyncCard
                             return responseMessage;
                         }
                     }
-                    // On timeout expectedMessageCode stays set, so a late reply with that code is
-                    // still taken as a response and will wake the next request early.
+                    // On timeout the expected code is cleared and the event reset, so a late reply
+                    // is not taken as the response to the next request.
+                    ClearPendingResult();
+                    responseReceived.Reset();
                     trace.TraceEvent(TraceEventType.Error, 0,
                         "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}",
                         messageCode);
