@@ -363,15 +363,16 @@ namespace SyncCard
                 if (reply != null)
                 {
                     // Only a first payload byte of 1 counts as acceptance. A missing reply or any
-                    // other value leaves lastUrl true, and FinishProgramDownload is what clears
-                    // it.
+                    // other value leaves download mode again before returning false.
                     if (reply.PayloadBuffer != null &&
                         reply.PayloadBuffer.Length > 0 &&
                         reply.PayloadBuffer[0] == 1)
                     {
+                        SyncCardRxMessage.Return(reply);
                         return true;
                     }
 
+                    SyncCardRxMessage.Return(reply);
                     activeSession.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Bad response to download mode request.");
                 }
@@ -380,6 +381,11 @@ namespace SyncCard
                     activeSession.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+
+                valuesID.CloseTextFile();
+                lastUrl = false;
+
+                ReduceDatabase();
             }
 
             return false;
@@ -519,6 +525,7 @@ namespace SyncCard
                         // fits the byte cast below. For example, a 40 byte file goes as 16, 16 and
                         // then 8 bytes.
                         var filePos = 0;
+                        var blocksOk = true;
                         while (filePos < fileData.Length)
                         {
                             var dataLength = fileData.Length - filePos;
@@ -543,18 +550,19 @@ namespace SyncCard
                                 valuesID.ExitResource(send, (byte) SyncCardMessages.FirmwareReply);
                             SyncCardTxMessage.Return(send);
 
-                            // A missing or bad ack is only logged. The loop still advances to the
-                            // next block, so the final result depends on FinishProgramDownload
-                            // alone.
+                            // A missing or bad ack is logged and stops the upload once the reply
+                            // has been returned below, so the update then reports failure.
                             if (reply == null)
                             {
+                                blocksOk = false;
                                 activeSession.TraceEvent(TraceEventType.Error, 0,
                                     string.Format("FirmwareUpdate: Failed to get data ack at position:{0}",
                                         filePos) +
                                     string.Format(" length:{0}", dataLength));
                             }
-                            else if (reply.PayloadBuffer.Length == 0)
+                            else if (reply.PayloadLength == 0)
                             {
+                                blocksOk = false;
                                 activeSession.TraceEvent(TraceEventType.Error, 0,
                                     string.Format(
                                         "FirmwareUpdate: Got empty data ack at position:{0} ", filePos) +
@@ -562,6 +570,7 @@ namespace SyncCard
                             }
                             else if (reply.PayloadBuffer[0] != 1)
                             {
+                                blocksOk = false;
                                 activeSession.TraceEvent(TraceEventType.Error, 0,
                                     "FirmwareUpdate: Unexpected data ack value:" +
                                     string.Format("{0:x} at position:{1} ", reply.PayloadBuffer[0], filePos) +
@@ -578,6 +587,8 @@ namespace SyncCard
                             // Each reply is returned to its pool here, whichever branch logged it,
                             // so the branches above must not return it themselves.
                             if (reply != null) SyncCardRxMessage.Return(reply);
+
+                            if (!blocksOk) break;
 
                             filePos += dataLength;
 
@@ -601,7 +612,7 @@ namespace SyncCard
                         activeSession.TraceEvent(TraceEventType.Information, 0,
                             "FirmwareUpdate: All data sent.");
 
-                        bResult = FinishProgramDownload();
+                        bResult = FinishProgramDownload() && blocksOk;
                         if (bResult)
                         {
                             parentLock.TraceEvent(TraceEventType.Information, 0,
@@ -1082,6 +1093,8 @@ namespace SyncCard
                             Console.WriteLine("  Error {0} \"{1}\"", reply.PayloadBuffer[0],
                                 Encoding.Default.GetString(messageData));
                         }
+
+                        SyncCardRxMessage.Return(reply);
                     }
                     else
                     {
@@ -1108,9 +1121,10 @@ namespace SyncCard
                     var send = SyncCardTxMessage.Allocate((byte) SyncCardMessages.RequestGeneralStatusData);
                     send.End();
 
-                    // This reply is never returned to the pool. The code also reads
+                    // The reply is returned to the pool after use. The code reads
                     // PayloadBuffer[0] without checking the payload length.
                     var reply = valuesID.ExitResource(send, (byte) SyncCardMessages.GeneralStatusData);
+                    SyncCardTxMessage.Return(send);
 
                     if (reply != null)
                     {
@@ -1121,6 +1135,7 @@ namespace SyncCard
                         Console.WriteLine("Video Syncs: {0}", (reply.PayloadBuffer[0] & (1 << 0)) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}",
                             (reply.PayloadBuffer[0] & (1 << 2)) >= 1);
+                        SyncCardRxMessage.Return(reply);
                     }
                     else
                     {
