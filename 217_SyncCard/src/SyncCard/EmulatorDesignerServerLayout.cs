@@ -19,10 +19,10 @@ namespace SyncCard
 
 			// Copy the masked bytes to new data buffer
 			maskData = new byte[numBytes];
-			// The copy starts at data[1], so maskData[0] is the timer byte, not the first byte
-			// after it.
+			// The copy starts at data[2], so maskData[0] is the first byte after the timer
+			// byte.
 			for (var i = 0; i < numBytes; ++i)
-				maskData[i] = data[i + 1];
+				maskData[i] = data[i + 2];
 		}
 
 		/// <summary>
