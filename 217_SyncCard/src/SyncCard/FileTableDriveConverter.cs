@@ -384,11 +384,13 @@ namespace SyncCard
                 if (message != null)
                 {
                     // The reply counts as success only if its first payload byte is 1. A null or
-                    // empty payload is rejected before that byte is read. Note that reasonCount
-                    // stays true even when this method returns false.
-                    if (message.PayloadBuffer != null
-                        && message.PayloadBuffer.Length != 0
-                        && message.PayloadBuffer[0] == 1)
+                    // empty payload is rejected before that byte is read. When this method returns
+                    // false, the download state is cleared again before it returns.
+                    var accepted = message.PayloadBuffer != null
+                        && message.PayloadLength != 0
+                        && message.PayloadBuffer[0] == 1;
+                    SyncCardRxMessage.Return(message);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -401,6 +403,9 @@ namespace SyncCard
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                syncObjectLength.AllocateDevice();
+                reasonCount = false;
+                RemoveResource();
                 return false;
             }
         }
@@ -470,7 +475,8 @@ namespace SyncCard
         /// <summary>
         /// Uploads a firmware file, using handler for progress reports. The whole upload runs under
         /// the instance lock, so every other call on this card waits until it finishes. It returns
-        /// true only if download mode was entered and the finishing step got a core status reply.
+        /// true only if download mode was entered, every chunk was acknowledged and the finishing
+        /// step got a core status reply.
         /// </summary>
         internal bool ExtractSolution(string nameToken, EventHandler<ComponentInfoDriveConverter> handler)
         {
@@ -528,6 +534,7 @@ namespace SyncCard
                         // Save the data
                         // 
                         var done = 0;
+                        var ackFailed = false;
                         // The file goes out in 16-byte chunks, with one acknowledged request per
                         // chunk. For example, a 40-byte file is sent as 16, 16 and 8 bytes at
                         // offsets 0, 16 and 32.
@@ -561,9 +568,9 @@ namespace SyncCard
                                 = syncObjectLength.IncreaseStore(txMessage, 255);
                             SyncCardTxMessage.Return(txMessage);
 
-                            // Each of these ack outcomes is only logged. done still advances
-                            // afterwards, so the loop always walks the whole file no matter what
-                            // the acks say.
+                            // Each of these ack outcomes is logged. A chunk that is not
+                            // acknowledged with 1 stops the upload, and the update is then
+                            // reported as failed.
                             if (message == null)
                             {
                                 FileTableDriveConverter.nameToken.TraceEvent(TraceEventType.Error, 0,
@@ -573,7 +580,7 @@ namespace SyncCard
                                                                              string.Format(" length:{0}",
                                                                                            sendLen));
                             }
-                            else if (message.PayloadBuffer.Length == 0)
+                            else if (message.PayloadLength == 0)
                             {
                                 FileTableDriveConverter.nameToken.TraceEvent(TraceEventType.Error, 0,
                                                                              string.Format(
@@ -608,9 +615,16 @@ namespace SyncCard
 
                             // The reply goes back to the pool only after every use of
                             // PayloadBuffer above has finished.
+                            ackFailed = message == null || message.PayloadLength == 0
+                                        || message.PayloadBuffer[0] != 1;
                             if (message != null)
                             {
                                 SyncCardRxMessage.Return(message);
+                            }
+
+                            if (ackFailed)
+                            {
+                                break;
                             }
 
                             done += sendLen;
@@ -621,8 +635,8 @@ namespace SyncCard
                             if (handler != null)
                             {
                                 // The progress value is truncated to an int. For a 40-byte file
-                                // the reports are 40, 80 and 100. The final report is always 100
-                                // because done ends equal to the file length.
+                                // the reports are 40, 80 and 100. The final report is 100 once
+                                // every chunk has been acknowledged.
                                 handler(this,
                                         new ComponentInfoDriveConverter
                                             {
@@ -637,7 +651,7 @@ namespace SyncCard
                         }
                         FileTableDriveConverter.nameToken.TraceEvent(TraceEventType.Information, 0,
                                                                      "FirmwareUpdate: All data sent.");
-                        ret = ReplaceVector();
+                        ret = ReplaceVector() && !ackFailed;
                         if (ret)
                         {
                             reasonInstance.TraceEvent(TraceEventType.Information, 0,
@@ -1068,6 +1082,7 @@ namespace SyncCard
                             Console.WriteLine("  Error {0} \"{1}\"", rxMessage.PayloadBuffer[0],
                                               Encoding.Default.GetString(text));
                         }
+                        SyncCardRxMessage.Return(rxMessage);
                     }
                     else
                     {
@@ -1098,12 +1113,14 @@ namespace SyncCard
                     var txMessage = SyncCardTxMessage.Allocate(43);
                     txMessage.End();
                     var rxMessage = syncObjectLength.IncreaseStore(txMessage, 139);
+                    SyncCardTxMessage.Return(txMessage);
                     if (rxMessage != null)
                     {
                         Console.WriteLine("Got general status byte {0}",
                                           Convert.ToString(rxMessage.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         Console.WriteLine("Video Syncs: {0}", (rxMessage.PayloadBuffer[0] & 1) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (rxMessage.PayloadBuffer[0] & 4) >= 1);
+                        SyncCardRxMessage.Return(rxMessage);
                         return;
                     }
 
@@ -1152,12 +1169,13 @@ namespace SyncCard
 
         /// <summary>
         /// Handles an unsolicited main status message. Only 5-byte payloads are accepted. Any other
-        /// length returns early without returning the message to the pool.
+        /// length is returned to the pool and dropped.
         /// </summary>
         private void SaveStub(SyncCardRxMessage nameToken)
         {
             if (nameToken.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1185,6 +1203,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1211,6 +1230,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1236,6 +1256,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1262,6 +1283,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1285,6 +1307,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
@@ -1310,6 +1333,7 @@ namespace SyncCard
         {
             if (nameToken.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(nameToken);
                 return;
             }
 
