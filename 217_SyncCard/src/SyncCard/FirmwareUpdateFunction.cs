@@ -191,6 +191,7 @@ namespace SyncCard
         {
           traceSource.TraceEvent(TraceEventType.Error, 0,
             "RunUpdateTask: Got exception {0}", ex);
+          updater.SendProgress(false, "Update of Sync Card firmware failed", 0);
           // Rethrowing from inside the task surfaces the exception only when the process is set to
           // terminate on unhandled exceptions; otherwise it is just logged.
           if (ProcessUtil.UnhandledExceptionsTerminateProcess)
