@@ -375,7 +375,7 @@ namespace SyncCard
 
                 // While this is true, SendMessageToHardware and the ack variants return false or
                 // null, and the EEPROM, error and config requests do nothing.
-                // FinishProgramDownload is the only place shown that clears it.
+                // FinishProgramDownload clears it, as does a failed download-mode request below.
                 childOutput = true;
 
                 // Allow time for sync card to reset
@@ -392,8 +392,10 @@ namespace SyncCard
                 if (response != null)
                 {
                     // Only a first payload byte of 1 counts as acceptance. On failure childOutput
-                    // stays true, because only FinishProgramDownload clears it.
-                    if (response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 && response.PayloadBuffer[0] == 1)
+                    // is cleared below and the core program is restarted.
+                    bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 && response.PayloadBuffer[0] == 1;
+                    SyncCardRxMessage.Return(response);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -403,6 +405,10 @@ namespace SyncCard
                 {
                     parentUri.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+
+                syncObjectMap.FormatMenu();
+                childOutput = false;
+                ClosePackage(); // Leave download mode and start core program
 
                 return false;
             }
@@ -501,6 +507,7 @@ namespace SyncCard
 
                         // Send the data in blocks
                         int address = 0;
+                        bool acksOk = true;
                         while (address < firmwareData.Length)
                         {
                             // Create the memory block
@@ -524,26 +531,28 @@ namespace SyncCard
                             // Send the block to the card
                             int sendTimeMs = Environment.TickCount;
                             // Blocks until the card acks this block with message id 255 or the
-                            // wait times out. A missing, empty or non-1 ack is only traced, and
-                            // the loop still moves on to the next address, so a bad block never
-                            // stops the upload by itself.
+                            // wait times out. A missing, empty or non-1 ack is traced and fails
+                            // the update; the loop still moves on to the next address.
                             SyncCardRxMessage response = syncObjectMap.RebuildEditor(messageToSend, 255);
                             SyncCardTxMessage.Return(messageToSend);
                             if (response == null)
                             {
                                 parentUri.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{address}" +
                                     $" length:{sendSize}");
+                                acksOk = false;
                             }
-                            else if (response.PayloadBuffer.Length == 0)
+                            else if (response.PayloadLength == 0)
                             {
                                 parentUri.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Got empty data ack at position:{address} " +
                                     $"length:{sendSize}");
+                                acksOk = false;
                             }
                             else if (response.PayloadBuffer[0] != 0x01)
                             {
                                 parentUri.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Unexpected data ack value:" +
                                 $"{response.PayloadBuffer[0]:x} at position:{address} " +
                                 $"length:{sendSize}");
+                                acksOk = false;
                             }
                             else if (response.PayloadBuffer[0] == 0x01)
                             {
@@ -570,7 +579,7 @@ namespace SyncCard
                         parentUri.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
                         // Tell the card that all of the data's been sent.
 
-                        success = FinishProgramDownload();
+                        success = FinishProgramDownload() && acksOk;
 
                         if (success)
                         {
@@ -986,6 +995,7 @@ namespace SyncCard
                             Console.WriteLine("  Error {0} \"{1}\"", response.PayloadBuffer[0],
                             System.Text.Encoding.Default.GetString(msgData));
                         }
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
@@ -1020,6 +1030,7 @@ namespace SyncCard
                         Console.WriteLine("Got general status byte {0}", Convert.ToString(response.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         Console.WriteLine("Video Syncs: {0}", (response.PayloadBuffer[0] & 1) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (response.PayloadBuffer[0] & 4) >= 1);
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
