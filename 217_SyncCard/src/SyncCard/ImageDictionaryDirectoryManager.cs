@@ -392,12 +392,14 @@ namespace SyncCard
                 SyncCardRxMessage response = idLength.BatchBuildDisk(request, 255);
                 SyncCardTxMessage.Return(request);
 
-                // On failure versionCount stays true, so every later send keeps returning false
-                // until FinishProgramDownload clears it.
+                // On failure the connection leaves update mode, versionCount is cleared and the
+                // main program is enabled again, so later sends are not refused.
                 if (response != null)
                 {
-                    if (response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 &&
-                        response.PayloadBuffer[0] == 1)
+                    bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 &&
+                        response.PayloadBuffer[0] == 1;
+                    SyncCardRxMessage.Return(response);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -409,6 +411,9 @@ namespace SyncCard
                     traceSource.TraceEvent(TraceEventType.Error, 0,
                                                   "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                idLength.ResolveEditor();
+                versionCount = false;
+                ToggleImage();
                 return false;
             }
         }
@@ -516,6 +521,7 @@ namespace SyncCard
                             "FirmwareUpdate: Entered download mode OK... Sending data...");
 
                         int position = 0;
+                        bool acksOk = true;
 
                         while (position < data.Length)
                         {
@@ -541,20 +547,21 @@ namespace SyncCard
                             SyncCardRxMessage ack = idLength.BatchBuildDisk(message, 255);
                             SyncCardTxMessage.Return(message);
 
-                            // A missing or bad acknowledgement is only logged. The loop still
-                            // moves to the next block, and the result depends only on
-                            // FinishProgramDownload.
+                            // A missing or bad acknowledgement is logged and fails the update.
+                            // The loop still moves to the next block.
                             if (ack == null)
                             {
                                 traceSource.TraceEvent(TraceEventType.Error, 0,
                                                       String.Format("FirmwareUpdate: Failed to get data ack at position:{0}", position)
                                                          + String.Format(" length:{0}", length));
+                                acksOk = false;
                             }
-                            else if (ack.PayloadBuffer.Length == 0)
+                            else if (ack.PayloadLength == 0)
                             {
                                 traceSource.TraceEvent(TraceEventType.Error, 0,
                                                        String.Format("FirmwareUpdate: Got empty data ack at position:{0} ", position)
                                                           + String.Format("length:{0}", length));
+                                acksOk = false;
                             }
                             else if (ack.PayloadBuffer[0] != 1)
                             {
@@ -562,6 +569,7 @@ namespace SyncCard
                                         "FirmwareUpdate: Unexpected data ack value:" +
                                         String.Format("{0:x} at position:{1} ", ack.PayloadBuffer[0], position)
                                         + String.Format("length:{0}", length));
+                                acksOk = false;
                             }
                             else if (ack.PayloadBuffer[0] == 1)
                             {
@@ -597,7 +605,7 @@ namespace SyncCard
 
                         traceSource.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 
-                        success = FinishProgramDownload();
+                        success = FinishProgramDownload() && acksOk;
 
                         if (success)
                         {
@@ -1060,8 +1068,10 @@ namespace SyncCard
 
                             Console.WriteLine(
                                 "  Error {0} \"{1}\"", response.PayloadBuffer[0], System.Text.Encoding.Default.GetString(message));
+                            SyncCardRxMessage.Return(response);
                             return;
                         }
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
@@ -1091,9 +1101,10 @@ namespace SyncCard
                     SyncCardTxMessage request = SyncCardTxMessage.Allocate(43);
                     request.End();
 
-                    // This request is not handed back with SyncCardTxMessage.Return, unlike the
-                    // other requests.
+                    // The request is handed back with SyncCardTxMessage.Return, like the other
+                    // requests.
                     SyncCardRxMessage response = idLength.BatchBuildDisk(request, 139);
+                    SyncCardTxMessage.Return(request);
 
                     if (response != null)
                     {
@@ -1104,6 +1115,7 @@ namespace SyncCard
 
                         Console.WriteLine("Video Syncs: {0}", (response.PayloadBuffer[0] & 1) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (response.PayloadBuffer[0] & 4) >= 1);
+                        SyncCardRxMessage.Return(response);
                         return;
                     }
                     traceSource.TraceEvent(TraceEventType.Error, 0,
