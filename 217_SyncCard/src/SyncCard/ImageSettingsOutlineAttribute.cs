@@ -129,8 +129,8 @@ namespace SyncCard
             lockCache.GetValueForArgument("state", out string state);
 
             // Convert:
-            int numValue = System.Convert.ToInt32(num, CultureInfo.InvariantCulture);
-            int stateValue = System.Convert.ToInt32(state, CultureInfo.InvariantCulture);
+            int numValue = int.TryParse(num, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : -1;
+            int stateValue = int.TryParse(state, NumberStyles.Integer, CultureInfo.InvariantCulture, out int s) ? s : -1;
 
             // Check:
             if (numValue < 1 || numValue > 12)
