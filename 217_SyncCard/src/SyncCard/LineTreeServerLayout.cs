@@ -74,9 +74,8 @@ namespace SyncCard
         }
         public bool SearchPartition(object value)
         {
-            // OR with a non-zero mask is true whatever the stored byte holds; only a zero mask
-            // with a zero byte gives false.
-            return (nextPropStore | (byte)value) != 0;
+            // True when any bit of the mask is set in the stored byte; a zero mask gives false.
+            return (nextPropStore & (byte)value) != 0;
         }
     }
     public class SelectionTableServerLayout : ToolboxTreeServerLayout
@@ -139,7 +138,7 @@ namespace SyncCard
         {
             // The low two values are bit flags; the rest compare the whole upper nibble, e.g.
             // status 0x34 matches both syncObjectCache and filterInitialized.
-            return (value <= StoreDictionaryServerLayout.syncObjectCache) ? ((status & (byte)value) != 0) : ((status & 0xF0) == (byte)value);
+            return (value != StoreDictionaryServerLayout.activeManager && value <= StoreDictionaryServerLayout.syncObjectCache) ? ((status & (byte)value) != 0) : ((status & 0xF0) == (byte)value);
         }
         public enum StoreDictionaryServerLayout : byte
         {
