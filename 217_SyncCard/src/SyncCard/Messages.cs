@@ -267,12 +267,12 @@ namespace SyncCard
 		public ServerStackAspectToken(byte[] data)
 		{
 			// data[0] is taken as the packet length including the device byte, so the payload gets
-			// data[0] - 1 bytes. Copying starts at data[1], which is the device byte.
+			// data[0] - 1 bytes. Copying starts at data[2], just after the device byte.
 			int length = data[0] - 1;
 			this.sensedDevice = new AssemblyManagerAspectToken( data[1] );
 			this.payload = new byte[length];
 			for (int i = 0; i < length; i++)
-				this.payload[i] = data[i + 1];
+				this.payload[i] = data[i + 2];
 		}
 
 		public AssemblyManagerAspectToken ReduceSelection { get { return sensedDevice; } }
