@@ -40,7 +40,10 @@ namespace SyncCard
         /// </summary>
         ~MethodManagerRegistryTree()
         {
-            FindMenuAndTestStream();
+            if (rootWrapper != null)
+            {
+                FindMenuAndTestStream();
+            }
         }
 
         #endregion
