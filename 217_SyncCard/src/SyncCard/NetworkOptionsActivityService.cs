@@ -35,7 +35,7 @@ namespace SyncCard
 
 		private SyncCardRxMessage replyMessage;
 
-		private readonly Thread rxThread;
+		private Thread rxThread;
 
 		private AutoResetEvent rxDataEvent;
 
@@ -209,6 +209,12 @@ namespace SyncCard
 
 					if (this.rxThread.IsAlive == false)
 					{
+						if ((this.rxThread.ThreadState & System.Threading.ThreadState.Stopped) != 0)
+						{
+							this.rxThread = new Thread( this.ReceiverThread ) { IsBackground = true, Name = "Sync Card Rx Thread" };
+							ThreadManager.Add( this.rxThread );
+						}
+
 						this.rxThread.Start();
 					}
 				}
@@ -318,7 +324,10 @@ namespace SyncCard
 						// SignalAndWait releases replyStateLock and starts waiting on replyEvent
 						// as one step. A reply handled by the receive thread between these two
 						// actions therefore still sets the event the sender is waiting on.
-						if (WaitHandle.SignalAndWait( this.replyStateLock, this.replyEvent, replyTimeout, false ))
+						bool replied = WaitHandle.SignalAndWait( this.replyStateLock, this.replyEvent, replyTimeout, false );
+						// The lock is taken back so the shared reply fields are read and cleared under it.
+						this.replyStateLock.WaitOne();
+						if (replied || this.replyMessage != null)
 						{
 							if (this.replyMessage.Code != replyCode)
 							{
@@ -699,10 +708,11 @@ namespace SyncCard
 					}
 				}
 
-				// The 3 header bytes are already buffered, so only the payload and the trailing
-				// checksum byte are still needed.
-				uint bytesRequired = actualLength + 1;
-				if (!ReadIntoCircularBuffer( circularBuffer, ref wrIndex, bytesRequired ))
+				// At least the 3 header bytes are already buffered, so only the part of the frame,
+				// up to the trailing checksum byte, that is not yet buffered is still needed.
+				uint frameLength = actualLength + 3 + 1;
+				uint bytesRequired = circularBufferAvailable < frameLength ? frameLength - circularBufferAvailable : 0;
+				if (bytesRequired > 0 && !ReadIntoCircularBuffer( circularBuffer, ref wrIndex, bytesRequired ))
 				{
 					break;
 				}
