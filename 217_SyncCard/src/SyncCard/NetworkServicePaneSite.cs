@@ -351,7 +351,8 @@ namespace SyncCard
         }
         /// <summary>
         /// Puts the card into firmware download mode. The card is reset first, then managerSet is
-        /// set, so requests made from here on are refused until ReplaceDockingPane clears the flag.
+        /// set, so requests made from here on are refused until ReplaceDockingPane clears the flag,
+        /// or this method does when the card does not enter download mode.
         /// </summary>
         private bool AddContext()
         {
@@ -380,14 +381,19 @@ namespace SyncCard
                         response.CloneTextFile.Length > 0 &&
                         response.CloneTextFile [0] == 1)
                     {
+                        ProjectTypePaneSite.ClearTextFile (response);
                         return true;
                     }
+                    ProjectTypePaneSite.ClearTextFile (response);
                     dataCollection.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Bad response to download mode request.");
                 }
                 else
                 {
                     dataCollection.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                nextGenerator.IncreasePane ();
+                managerSet = false;
+                IncreaseAssistant ();
                 return false;
             }
         }
@@ -469,6 +475,7 @@ namespace SyncCard
                     if (AddContext ())
                     {
 						dataCollection.TraceEvent (TraceEventType.Information, 0, $"FirmwareUpdate: Entered download mode OK... Sending data...");
+                        bool acksOk = true;
                         // Sends the image in chunks of up to 16 bytes. For example, 40 bytes go
                         // out as 16, 16 and 8 at positions 0, 16 and 32.
                         for (int position = 0; position < image.Length;)
@@ -489,19 +496,22 @@ namespace SyncCard
                                 nextGenerator.OrderTreeNode (txMessage,
                                                              255);
                             ComponentLayoutPaneSite.ClearTextFile (txMessage);
-                            // A missing or bad acknowledgement is only logged. The loop still
-                            // moves on to the next chunk.
+                            // A missing or bad acknowledgement is logged and fails the update.
+                            // The loop still moves on to the next chunk.
                             if (response == null)
                             {
                                 Trace.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{position} length:{length}");
+                                acksOk = false;
                             }
-                            else if (response.CloneTextFile.Length == 0)
+                            else if (response.SplitImage == 0)
                             {
                                 Trace.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Got empty data ack at position:{position} length:{length}");
+                                acksOk = false;
                             }
                             else if (response.CloneTextFile [0] != 1)
                             {
                                 Trace.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Unexpected data ack value:{response.CloneTextFile [0]:x} at position:{position} length:{length}");
+                                acksOk = false;
                             }
                             else if (response.CloneTextFile [0] == 1)
                             {
@@ -524,8 +534,9 @@ namespace SyncCard
             }
 						dataCollection.TraceEvent (TraceEventType.Information, 0, $"FirmwareUpdate: All data sent.");
 						// The finish step runs after every chunk has been sent, whatever
-						// acknowledgements came back, and its result becomes the return value.
-						retVal = ReplaceDockingPane ();
+						// acknowledgements came back; the update succeeds only if every chunk
+						// was acknowledged and the finish step succeeds.
+						retVal = ReplaceDockingPane () && acksOk;
                         if (retVal)
                         {
                             PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"SyncCard: FirmwareUpdate: Programming finished OK.");
@@ -934,6 +945,7 @@ namespace SyncCard
                                                System.Text.Encoding.Default.
                                                GetString (buffer));
                         }
+                        ProjectTypePaneSite.ClearTextFile (response);
                     }
                     else
                     {
@@ -962,11 +974,13 @@ namespace SyncCard
                     txMessage.SearchPackage ();
                     ProjectTypePaneSite response =
                         nextGenerator.OrderTreeNode (txMessage, 139);
+                    ComponentLayoutPaneSite.ClearTextFile (txMessage);
                     if (response != null)
                     {
                         Console.WriteLine("Gor general staus byte {0}", Convert.ToString(response.CloneTextFile[0], 2).PadLeft(8, '0'));
                         Console.WriteLine("Video Syncs: {0}", ((response.CloneTextFile[0]) & (1 << 0)) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", ((response.CloneTextFile[0]) & (1 << 2)) >= 1);
+                        ProjectTypePaneSite.ClearTextFile (response);
                     }
                     else
                     {
