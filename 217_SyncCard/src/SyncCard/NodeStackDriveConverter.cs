@@ -140,11 +140,12 @@ namespace SyncCard
                 args.GetValueForArgument("num", out string numStr);
                 args.GetValueForArgument("state", out string stateStr);
 
-                // Convert.ToInt32 throws FormatException on non-numeric text and OverflowException
-                // on values beyond Int32, so bad input escapes this handler instead of reaching
-                // the range checks below.
-                int gpioNum = Convert.ToInt32(numStr, CultureInfo.InvariantCulture);
-                int gpioState = Convert.ToInt32(stateStr, CultureInfo.InvariantCulture);
+                // Text that does not parse as an Int32 is given a value outside the accepted range,
+                // so it is rejected by the range checks below.
+                if (!int.TryParse(numStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out int gpioNum))
+                    gpioNum = 0;
+                if (!int.TryParse(stateStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out int gpioState))
+                    gpioState = -1;
 
                 // Only GPO numbers 1 to 12 are accepted; anything outside that range is rejected
                 // here, before the card is ever contacted. The 12 in the message is the same
