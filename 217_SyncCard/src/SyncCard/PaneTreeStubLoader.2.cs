@@ -134,6 +134,7 @@ namespace SyncCard
             var urlList = MenuStreamStubLoader.ListMemory(35);
             urlList.SearchComponent();
             var cancelInitialized = userData.CloneServerAndTestStream(urlList, 131);
+            MenuStreamStubLoader.SplitStub(urlList);
             if (cancelInitialized == null)
             {
                 nodePosition.TraceEvent(TraceEventType.Error, 0, "RequestTimecodeReaderPosition: failed to get reader position.");
@@ -151,6 +152,7 @@ namespace SyncCard
             var urlList = MenuStreamStubLoader.ListMemory(36);
             urlList.SearchComponent();
             var cancelInitialized = userData.CloneServerAndTestStream(urlList, 132);
+            MenuStreamStubLoader.SplitStub(urlList);
             if (cancelInitialized == null)
             {
                 nodePosition.TraceEvent(TraceEventType.Error, 0, "RequestTimecodeGeneratorPosition: failed to get generator position.");
