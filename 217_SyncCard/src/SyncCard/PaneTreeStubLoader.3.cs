@@ -62,9 +62,9 @@ namespace SyncCard
 
         internal void DisconnectSymbol(FunctionListRegistryTree urlList)
         {
-            // Only replies with CopyNetwork equal to 4 are decoded; others return without
-            // releasing the packet.
-            if (urlList.CopyNetwork != 4) return;
+            // Only replies with CopyNetwork equal to 4 are decoded; others release the packet
+            // and return.
+            if (urlList.CopyNetwork != 4) { FunctionListRegistryTree.SplitStub(urlList); return; }
 
             DeviceEditorRegistryTree cancelInitialized = new DeviceEditorRegistryTree(urlList.DeleteSolution, CurrentFrameRate);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -76,7 +76,7 @@ namespace SyncCard
 
         internal void InsertConfig(FunctionListRegistryTree urlList)
         {
-            if (urlList.CopyNetwork != 4) return;
+            if (urlList.CopyNetwork != 4) { FunctionListRegistryTree.SplitStub(urlList); return; }
 
             DeviceEditorRegistryTree cancelInitialized = new DeviceEditorRegistryTree(urlList.DeleteSolution, CurrentFrameRate);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -88,7 +88,7 @@ namespace SyncCard
 
         internal void SearchComponent(FunctionListRegistryTree urlList)
         {
-            if (urlList.CopyNetwork != 4) return;
+            if (urlList.CopyNetwork != 4) { FunctionListRegistryTree.SplitStub(urlList); return; }
 
             DeviceEditorRegistryTree cancelInitialized = new DeviceEditorRegistryTree(urlList.DeleteSolution, CurrentFrameRate);
             FunctionListRegistryTree.SplitStub(urlList);
@@ -99,10 +99,10 @@ namespace SyncCard
         public event EventHandler<PluginSettingsRegistryTree> nextUri;
         internal void RemoveSymbol(FunctionListRegistryTree urlList)
         {
-            // Only a CopyNetwork value of 8 is accepted; any other value returns without releasing
-            // the packet.
+            // Only a CopyNetwork value of 8 is accepted; any other value releases the packet
+            // and returns.
             const int cancelInitialized = 8;
-            if ((int)urlList.CopyNetwork != cancelInitialized) return;
+            if ((int)urlList.CopyNetwork != cancelInitialized) { FunctionListRegistryTree.SplitStub(urlList); return; }
             PluginSettingsRegistryTree userData = new PluginSettingsRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
             if(nextUri == null) return;
@@ -111,9 +111,9 @@ namespace SyncCard
         public event EventHandler<PluginScopeRegistryTree> captionDisposed;
         internal void UncheckReference(FunctionListRegistryTree urlList)
         {
-            // Empty replies, with CopyNetwork below 1, return before decoding and are not
-            // released.
-            if (urlList.CopyNetwork < 1) return;
+            // Empty replies, with CopyNetwork below 1, are released and return before
+            // decoding.
+            if (urlList.CopyNetwork < 1) { FunctionListRegistryTree.SplitStub(urlList); return; }
             PluginScopeRegistryTree cancelInitialized = new PluginScopeRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
             if(captionDisposed == null) return;
@@ -124,7 +124,7 @@ namespace SyncCard
 
         internal void UnregisterDomain(FunctionListRegistryTree urlList)
         {
-            if (urlList.CopyNetwork < 1) return;
+            if (urlList.CopyNetwork < 1) { FunctionListRegistryTree.SplitStub(urlList); return; }
 
             PluginScopeRegistryTree cancelInitialized = new PluginScopeRegistryTree(urlList.DeleteSolution);
             FunctionListRegistryTree.SplitStub(urlList);
