@@ -346,7 +346,8 @@ namespace SyncCard
 		{
 			// Entering update mode resets the card and sets uriAvailable. After that,
 			// SendMessageToHardware returns false and the two explicit interface methods return
-			// false or null, until FinishProgramDownload clears the flag.
+			// false or null, until FinishProgramDownload clears the flag or the download mode
+			// request fails.
 			lock (captionEnabled)
 			{
 				if (BuildDialog == false)
@@ -373,7 +374,9 @@ namespace SyncCard
 
 				if (response != null)
 				{
-					if (response.PayloadBuffer != null && response.PayloadBuffer.Length != 0 && response.PayloadBuffer[0] == 0x01)
+					bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length != 0 && response.PayloadBuffer[0] == 0x01;
+					SyncCardRxMessage.Return(response);
+					if (accepted)
 					{
 						return true;
 					}
@@ -383,6 +386,9 @@ namespace SyncCard
 				{
 					outputID.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
 				}
+				nextContainer.PrintPane();
+				uriAvailable = false;
+				ReplaceDeployment();
 				return false;
 			}
 		}
@@ -492,6 +498,7 @@ namespace SyncCard
 							"FirmwareUpdate: Entered download mode OK... Sending data...");
 
 						int bytesSent = 0;
+						bool acksOk = true;
 
 						while (bytesSent < fileData.Length)
 						{
@@ -510,18 +517,20 @@ namespace SyncCard
 							PartitionFactoryDatabaseEditor.outputID.TraceEvent(TraceEventType.Verbose, 0, $"FirmwareUpdate: Send data position:{bytesSent} length:{thisPacketSize}" + $" data:{command}");
 							int stopTime = Environment.TickCount;
 							// Each 0x73 data packet waits for a 0xff acknowledgement. An ack that
-							// is missing, empty or not 0x01 is only logged; the loop still moves
-							// on to the next packet.
+							// is missing, empty or not 0x01 is logged and fails the update; the
+							// loop still moves on to the next packet.
 							var response = nextContainer.SearchStream(command, 0xff);
 							SyncCardTxMessage.Return(command);
 
 							if (response == null)
 							{
 								PartitionFactoryDatabaseEditor.outputID.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{bytesSent}" + $" length:{thisPacketSize}");
+								acksOk = false;
 							}
-							else if (response.PayloadBuffer.Length == 0)
+							else if (response.PayloadLength == 0)
 							{
 								PartitionFactoryDatabaseEditor.outputID.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Got empty data ack at position:{bytesSent} " + $"length:{thisPacketSize}");
+								acksOk = false;
 							}
 							else if (response.PayloadBuffer[0] != 0x01)
 							{
@@ -529,6 +538,7 @@ namespace SyncCard
 									"FirmwareUpdate: Unexpected data ack value:"
 									+ $"{response.PayloadBuffer[0]:x} at position:{bytesSent} "
 									+ $"length:{thisPacketSize}");
+								acksOk = false;
 							}
 							else if (response.PayloadBuffer[0] == 0x01)
 							{
@@ -558,8 +568,8 @@ namespace SyncCard
 						PartitionFactoryDatabaseEditor.outputID.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 
 						// Only reached after EnterFirmwareUpdateMode succeeded. The result
-						// reflects only the final 0x74 exchange, not the individual data acks.
-						success = FinishProgramDownload();
+						// needs every data ack and the final 0x74 exchange to succeed.
+						success = FinishProgramDownload() && acksOk;
 						if (success)
 						{
 							PartitionFactoryDatabaseEditor.firstLog.TraceEvent(TraceEventType.Information, 0,
@@ -1082,6 +1092,7 @@ namespace SyncCard
 							Array.Copy(result.PayloadBuffer, 1, lastMessageString, 0, result.PayloadLength - 1);
 							Console.WriteLine($"  Error {result.PayloadBuffer[0]} \"{Encoding.Default.GetString(lastMessageString)}\"");
 						}
+						SyncCardRxMessage.Return(result);
 					}
 					else
 					{
@@ -1119,6 +1130,7 @@ namespace SyncCard
 					SyncCardTxMessage command = SyncCardTxMessage.Allocate(0x2B);
 					command.End();
 					var result = nextContainer.SearchStream(command, 0x8B);
+					SyncCardTxMessage.Return(command);
 					if (result != null)
 					{
 						// Bit 0 reports video syncs and bit 2 reports MIDI. The comparisons are
@@ -1126,6 +1138,7 @@ namespace SyncCard
 						Console.WriteLine($"Got general status byte {Convert.ToString(result.PayloadBuffer[0], 2).PadLeft(8, '0')}");
 						Console.WriteLine($"Video Syncs: {(((result.PayloadBuffer[0] & 1) >= 1) ? true : false)}");
 						Console.WriteLine($"Receiving MIDI Information: {(((result.PayloadBuffer[0] & 4) >= 1) ? true : false)}");
+						SyncCardRxMessage.Return(result);
 					}
 					else
 					{
