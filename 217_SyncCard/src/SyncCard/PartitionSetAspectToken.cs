@@ -191,9 +191,8 @@ namespace SyncCard
             if (windowAvailable == null || !windowAvailable.GetInvocationList().Contains(handle))
             {
                 windowAvailable += handle;
-                // New frame rate listeners are called at once with the current rate, which also
-                // reaches every handler already attached.
-                windowAvailable(this, CurrentFrameRate);
+                // New frame rate listeners are called at once with the current rate.
+                handle(this, CurrentFrameRate);
             }
         }
 
