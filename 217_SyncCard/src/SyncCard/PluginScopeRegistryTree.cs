@@ -23,7 +23,7 @@ namespace SyncCard
 			menuItem = new MenuItemTreeRegistryTree(packet[1]);
 			usageMap = new byte[usageMapByteCount];
 			for (int i = 0; i < usageMapByteCount; i++)
-				usageMap[i] = packet[i + 1];
+				usageMap[i] = packet[i + 2];
 		}
 
 		public MenuItemTreeRegistryTree DetachBookmark => menuItem;
