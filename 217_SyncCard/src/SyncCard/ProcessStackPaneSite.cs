@@ -22,7 +22,8 @@ namespace SyncCard
         /// Any of these sources can be handled by this class.
         /// </summary>
         private const TimecodeSourceNames handlerSet =
-            TimecodeSourceNames.External1 | TimecodeSourceNames.External2;
+            TimecodeSourceNames.External1 | TimecodeSourceNames.External2 |
+            TimecodeSourceNames.Internal | TimecodeSourceNames.AutoDetect;
 
         /// <summary>
         /// <see cref="eFrameRate"/>
@@ -323,19 +324,20 @@ namespace SyncCard
             }
             set
             {
-                // The field is stored and the source event raised even when writing to the card
-                // fails; the failure is only traced.
+                // The field is stored and the source event raised only when writing to the card
+                // succeeds; a failure is traced.
                 if (value != CurrentSource)
                 {
-                    // The field is assigned before SetSource so that
-                    // FrameRatesAvailableInCurrentSource reports on the new source in the event
-                    // below.
-                    childHandler = value;
                     if (!SetSource(value))
                     {
                         currentOptions.TraceEvent(TraceEventType.Error, 0,
                                                 "CurrentSource: failed to set timecode source.");
+                        return;
                     }
+                    // The field is assigned before the event so that
+                    // FrameRatesAvailableInCurrentSource reports on the new source in the event
+                    // below.
+                    childHandler = value;
 
                     var sourceChanged = firstSession;
                     if (null != sourceChanged)
@@ -388,8 +390,7 @@ namespace SyncCard
         /// </summary>
         private bool SetSource(TimecodeSourceNames childHandler)
         {
-            // Only one flag may be set and it must be in handlerSet, so Internal and AutoDetect
-            // are refused here even though the switch below has cases for them.
+            // Only one flag may be set and it must be in handlerSet.
             if (!childHandler.HasSingleValue() || !ValidSources.HasValue(childHandler))
                 return false;
 
