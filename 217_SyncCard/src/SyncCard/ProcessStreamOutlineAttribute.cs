@@ -38,7 +38,7 @@ namespace SyncCard
         private readonly Dictionary<byte, OutlineStreamOutlineAttribute> rxMessageHandlers = 
             new Dictionary<byte, OutlineStreamOutlineAttribute>();
 
-        private readonly Thread receiverThread;
+        private Thread receiverThread;
 
         private bool firmwareUpdateMode;
 
@@ -164,12 +164,13 @@ namespace SyncCard
                         continue;
                     }
                 }
-                // When recovery has already loaded bytes, this still reads the full data and
-                // checksum, so bytes that are already buffered are read a second time.
-                uint remaining = ChecksumLength + dataLength;
+                // When recovery has already loaded bytes, only the part of the frame that is not
+                // buffered yet is read.
+                uint frameLength = HeaderLength + dataLength + ChecksumLength;
+                uint remaining = validCount < frameLength ? frameLength - validCount : 0;
                 // Read everything from after the length up to the end of the checksum. This will be
                 // "data[dataLength]" + checksum[1]
-                if(!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
+                if(remaining > 0 && !ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
                 {
                     break;
                 }
@@ -550,9 +551,8 @@ namespace SyncCard
                 TraceSource.TraceEvent(TraceEventType.Information, 0,
                     string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", checksum, variableLength));
 
-                // One more byte is read so that the byte after the checksum is in the buffer when
-                // it is checked again below.
-                ++messageLength; // Move to allow reading the code after this message
+                // The search above has already read the byte after the checksum, so it is in the
+                // buffer when it is checked again below.
 
                 if(validCount < messageLength)
                 {
@@ -841,6 +841,15 @@ namespace SyncCard
                 {
                     TraceSource.TraceEvent(TraceEventType.Information, 0,
                         "Open: Starting receiver thread.");
+                    if((receiverThread.ThreadState & System.Threading.ThreadState.Stopped) != 0)
+                    {
+                        receiverThread = new Thread(ReceiverThreadMain)
+                                      {
+                                          IsBackground = true,
+                                          Name = "Sync Card Rx Thread"
+                                      };
+                        ThreadManager.Add(receiverThread);
+                    }
                     receiverThread.Start();
                 }
             }
@@ -899,7 +908,12 @@ namespace SyncCard
         {
             // Waits for a reply with code 0xFF and treats a first payload byte of 0 as success. A
             // missing reply counts as failure.
-            byte? status = FindLine(message, 0xFF)?.PayloadBuffer[0];
+            SyncCardRxMessage reply = FindLine(message, 0xFF);
+            byte? status = reply?.PayloadBuffer[0];
+            if(reply != null)
+            {
+                SyncCardRxMessage.Return(reply);
+            }
             return status == 0;
         }
 
@@ -959,6 +973,13 @@ namespace SyncCard
 
                         TraceSource.TraceEvent(TraceEventType.Error, 0,
                             "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
+                        // Take the handler lock back so no reply can be stored while the state is
+                        // cleared; a reply stored after the timeout goes back to the pool.
+                        handlerLock.WaitOne();
+                        if(replyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(replyMessage);
+                        }
                     }
                     finally
                     {
