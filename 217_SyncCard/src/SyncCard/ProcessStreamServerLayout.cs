@@ -282,7 +282,7 @@ namespace SyncCard
 			if (FrameRateChanged == null || !FrameRateChanged.GetInvocationList().Contains(handle))
 			{
 				FrameRateChanged += handle;
-				FrameRateChanged(this, CurrentFrameRate);
+				handle(this, CurrentFrameRate);
 			}
 		}
 
