@@ -138,9 +138,9 @@ namespace SyncCard
                 // Convert.ToInt32 throws on text that is not a number. A null string gives 0.
                 int gpi = Convert.ToInt32(num);
                 int sta = Convert.ToInt32(state);
-                // A state argument of 0 maps to HighOrOn and any other number maps to LowOrOff.
+                // A state argument of 0 maps to LowOrOff and any other number maps to HighOrOn.
                 // Only the manager is called here; the card found above only gates the call.
-                this.syncCardManager.SendGpiOutputStates(new GpioCollection(new Gpio(gpi, sta == 0 ? Gpio.State.HighOrOn : Gpio.State.LowOrOff)));
+                this.syncCardManager.SendGpiOutputStates(new GpioCollection(new Gpio(gpi, sta != 0 ? Gpio.State.HighOrOn : Gpio.State.LowOrOff)));
             }
         }
 
