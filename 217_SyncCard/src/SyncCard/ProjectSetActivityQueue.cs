@@ -267,7 +267,10 @@ namespace SyncCard
                         trace.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Waiting for return message code 0x{0:x2}", receiveCode);
 
                         //Wait for the message rx handler to get the response and signal the wait event
-                        if (WaitHandle.SignalAndWait(waitObject, replyReceived, replyTimeout, false)) {
+                        bool replied = WaitHandle.SignalAndWait(waitObject, replyReceived, replyTimeout, false);
+                        // Take the wait object back so the reply state is read and cleared under it.
+                        waitObject.WaitOne();
+                        if (replied || replyMessage != null) {
                             // HandleRxMessage stores a message only when its code equals
                             // waitReplyCode. This check still guards against any other message
                             // being stored in replyMessage.
@@ -520,11 +523,14 @@ namespace SyncCard
                 }
 
                 //Read payload and checksum
-                uint maxHeaderLength = length + 1;
-                if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, maxHeaderLength)) {
-                    break;
+                uint frameLength = SyncCardMessageCodes.MessageHeaderLength + length + SyncCardMessageCodes.MessageCrcLength;
+                if (bytesInBuffer < frameLength) {
+                    uint maxHeaderLength = frameLength - bytesInBuffer;
+                    if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, maxHeaderLength)) {
+                        break;
+                    }
+                    bytesInBuffer += maxHeaderLength;
                 }
-                bytesInBuffer += maxHeaderLength;
 
                 //Create message object
                 if (!CreateMessageFromCircularBuffer(buffer, readIndex, out SyncCardRxMessage rxMessage, true)) {
@@ -720,13 +726,14 @@ namespace SyncCard
             uint crcIndex = start;
             byte crc = default(byte);
             // Without the length byte, the sum of the received bytes differs from the card's
-            // checksum by exactly the missing length value, because the sum wraps mod 256. A match
-            // here therefore means the byte still needs adding, which is done below.
+            // checksum by exactly the missing length value, because the sum wraps mod 256. The
+            // expected length is therefore added before the comparison.
             for (int i = 0; i < messageLength - 1; i++) {
                 //Checksum is of all but the CRC itself
                 crc += buffer[crcIndex];
                 Increment(ref crcIndex, 256);
             }
+            crc += SyncCardMessageCodes.MaxBytesInMessage(code);
 
             if (crc == buffer[crcIndex]) {
                 if (trace.Switch.ShouldTrace(TraceEventType.Information)) {
@@ -739,10 +746,6 @@ namespace SyncCard
 
                 // After the insert, the checksum has moved up one position.
                 Increment(ref crcIndex, 256);
-                // The stored checksum is raised by the inserted length, so that the normal
-                // checksum check in CreateMessageFromCircularBuffer still passes. For example, a
-                // stored sum of 0x10 with length 0x04 becomes 0x14.
-                buffer[crcIndex] += SyncCardMessageCodes.MaxBytesInMessage(code);
                 Increment(ref writeIndex, 256);
                 bytesInBuffer = bytesInBuffer + 1;
                 length = SyncCardMessageCodes.MaxBytesInMessage(code);
@@ -801,10 +804,10 @@ namespace SyncCard
             //These will find the CRC and just after CRC
             uint nextIdx = idx;
             Increment(ref nextIdx, 256);
-            // The frame grows one byte at a time until the running sum equals the next byte and
-            // the byte after it looks like the start of a message. The search is bounded by the
-            // type's maximum payload.
-            while ((crc != buffer[idx] || (buffer[nextIdx] != (byte)ControlCharacters.StartOfTextCharacter && !SyncCardMessageCodes.ValidRxMessageType(buffer[nextIdx]))) && messageLength < SyncCardMessageCodes.MaxBytesInMessage(code) + 4) {
+            // The frame grows one byte at a time until the running sum plus the payload count so
+            // far equals the next byte and the byte after it looks like the start of a message.
+            // The search is bounded by the type's maximum payload.
+            while (((byte)(crc + numberMoves - 2) != buffer[idx] || (buffer[nextIdx] != (byte)ControlCharacters.StartOfTextCharacter && !SyncCardMessageCodes.ValidRxMessageType(buffer[nextIdx]))) && messageLength < SyncCardMessageCodes.MaxBytesInMessage(code) + 4) {
                 messageLength++;
                 //Read in another byte
                 if (bytesInBuffer < messageLength) {
@@ -824,7 +827,7 @@ namespace SyncCard
             if (trace.Switch.ShouldTrace(TraceEventType.Information)) {
                 DumpCircularBuffer("    After looking for CRC: ", buffer, start, writeIndex);
             }
-            if (crc == buffer[idx]) {
+            if ((byte)(crc + numberMoves - 2) == buffer[idx]) {
                 // The two bytes subtracted are the start byte and the type; what remains is the
                 // payload count. For example, 7 moves means 5 payload bytes.
                 int numberRemaining = numberMoves - 2;
@@ -849,12 +852,11 @@ namespace SyncCard
                 if (buffer[nextIdx] == (byte)ControlCharacters.StartOfTextCharacter || SyncCardMessageCodes.ValidRxMessageType(buffer[nextIdx])) {
                     uint lengthIndex = start;
                     Advance(ref lengthIndex, 2, 256);
-                    // The found count is inserted as the length byte, and the checksum that moves
-                    // up one position is raised by the same amount, as in the fixed-length case.
+                    // The found count is inserted as the length byte, and the checksum moves up
+                    // one position, as in the fixed-length case.
                     InsertByte(buffer, lengthIndex, (byte)numberRemaining, writeIndex);
 
                     Increment(ref idx, 256);
-                    buffer[idx] += (byte)numberRemaining;
                     Increment(ref writeIndex, 256);
                     bytesInBuffer = bytesInBuffer + 1;
                     length = (byte)numberRemaining;
