@@ -136,8 +136,8 @@ namespace SyncCard
 
         /// <summary>
         /// Sets one GPO output from the console. Both arguments must be whole numbers:
-        /// Convert.ToInt32 throws FormatException on text such as "a", and returns 0 for a null
-        /// string, which then fails the range check.
+        /// text such as "a", or a missing value, is treated as out of range and fails the
+        /// range check.
         /// </summary>
         private void SetGpo(UserArgumentValues args)
         {
@@ -152,8 +152,12 @@ namespace SyncCard
             string stateStr;
             args.GetValueForArgument("state", out stateStr);
 
-            int num = Convert.ToInt32(numStr);
-            int state = Convert.ToInt32(stateStr);
+            int num;
+            if (!int.TryParse(numStr, out num))
+                num = -1;
+            int state;
+            if (!int.TryParse(stateStr, out state))
+                state = -1;
 
             // Valid outputs are 1 to 12 inclusive; for example "GPO 12 1" turns output 12 on,
             // while "GPO 0 1" or "GPO 13 1" is rejected with nothing sent.
