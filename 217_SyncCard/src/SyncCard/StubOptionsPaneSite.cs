@@ -33,9 +33,9 @@ namespace SyncCard
         public bool DetachMenu(ControlLayoutPaneSite childHandler)
         {
             // For example, a stored 0x32 matches childHandler through its bit and matches
-            // nameHandle (0x30) through the high nibble. idInstance (0x00) takes the bit branch
-            // and so never matches.
-            return (byte)childHandler <= 0x04 ?
+            // nameHandle (0x30) through the high nibble. idInstance (0x00) is also compared
+            // through the high nibble.
+            return (byte)childHandler != 0x00 && (byte)childHandler <= 0x04 ?
              (this.childHandler & (byte)childHandler) != 0x00 : (this.childHandler & 0xF0) == (byte)childHandler;
         }
     }
