@@ -173,10 +173,15 @@ namespace SyncCard
                             "Open: SetEventNotification returned status {0}", ftStatus);
                     }
 
-                    // The thread can only be started once, so a reopen after Close reuses the
-                    // running thread.
+                    // A thread can only be started once, so a reopen after Close reuses the
+                    // running thread, or replaces one that has finished.
                     if (!receiverThread.IsAlive)
                     {
+                        if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                        {
+                            receiverThread = new Thread(ReceiverThreadMain) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                            ThreadManager.Add(receiverThread);
+                        }
                         receiverThread.Start();
                     }
                 }
@@ -226,6 +231,7 @@ namespace SyncCard
                 {
                     // Set before sending so a reply arriving straight after Send is already
                     // matched by the receiver thread.
+                    replyReceived.Reset();
                     expectedReplyCode = replyCode;
                     traceSource.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}", txMessage.ToString());
                     if (!Send(txMessage))
@@ -254,6 +260,7 @@ namespace SyncCard
                         return replyMessage;
                     }
                     traceSource.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
+                    ClearRxEvent();
                     return null;
                 }
             }
@@ -566,14 +573,18 @@ namespace SyncCard
                     bytesInBuffer--;
                     continue;
                 }
-                // The payload plus its CRC byte. For example, a length of 4 needs 5 more bytes,
-                // and the full message is 3 + 4 + 1 = 8.
-                bytesRequired = pduLength + 1;
-                if (!ReadIntoCircularBuffer(flatBuffer, ref insertIndex, bytesRequired))
+                // The header, payload and CRC byte, less what is already buffered. For example,
+                // a length of 4 gives a full message of 3 + 4 + 1 = 8.
+                bytesRequired = 3 + pduLength + 1;
+                if (bytesInBuffer < bytesRequired)
                 {
-                    break;
+                    bytesRequired -= bytesInBuffer;
+                    if (!ReadIntoCircularBuffer(flatBuffer, ref insertIndex, bytesRequired))
+                    {
+                        break;
+                    }
+                    bytesInBuffer += bytesRequired;
                 }
-                bytesInBuffer += bytesRequired;
                 if (!CreateMessageFromCircularBuffer(flatBuffer, extractIndex, out PRIRORA.SyncCard.SyncCardRxMessage message))
                 {
                     // A CRC failure also drops just one byte, since the start byte may have been a
@@ -667,7 +678,7 @@ namespace SyncCard
         private readonly System.Collections.Generic.Dictionary<byte, ControlBuilderType> rxMessageHandlers = new System.Collections.Generic.Dictionary<byte, ControlBuilderType>();
         private uint expectedReplyCode;
         private PRIRORA.SyncCard.SyncCardRxMessage replyMessage;
-        private readonly Thread receiverThread;
+        private Thread receiverThread;
         private AutoResetEvent rxEvent;
         private bool firmwareUpdateMode;
 
