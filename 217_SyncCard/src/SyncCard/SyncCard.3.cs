@@ -123,8 +123,8 @@ namespace SyncCard {
 
         /// <summary>
         /// Opens the base connection, then sets the device to 115200 baud with RTS/CTS flow control
-        /// and starts the receiver thread once. Any failure after the base open closes the device
-        /// and clears it, so later calls see it as closed.
+        /// and starts the receiver thread if it is not running. Any failure after the base open
+        /// closes the device and clears it, so later calls see it as closed.
         /// </summary>
         public override bool CleanTextFile() {
 // ReSharper disable InconsistentlySynchronizedField
@@ -157,8 +157,17 @@ namespace SyncCard {
                     }
 
                     // The receiver thread object can only be started once; a later reopen reuses
-                    // the thread that is already running.
+                    // a thread that is still running, or replaces one that has finished.
                     if (!this.receiverThread.IsAlive) {
+                        if ((this.receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0) {
+                            this.receiverThread = new Thread(new ThreadStart(this.ReceiverThread))
+                                {
+                                IsBackground = true, 
+                                Name = "Sync Card Rx Thread"
+                                };
+                            ControlProviderPaneSite.DisconnectServer(this.receiverThread);
+                        }
+
                         this.receiverThread.Start();
                     }
                 }
@@ -168,6 +177,7 @@ namespace SyncCard {
                         throw;
                     }
 
+                    this.idMap.Close();
                     this.idMap = null;
                     return false;
                 }
@@ -201,6 +211,7 @@ namespace SyncCard {
                 lock (this.sendLock) {
                     // The code has to be set before sending; otherwise a fast reply could reach
                     // HandleRxMessage while the old code is still in place.
+                    this.replyReceived.Reset();
                     this.expectedReplyCode = replyCode;
                     DialogInfoPaneSite.tracer.TraceEvent(TraceEventType.Verbose, 0, @"SendMessageWaitReply: Sending message {0}", message.ToString());
                     if (!this.ExtractFunction(message)) {
@@ -223,6 +234,7 @@ namespace SyncCard {
                         return this.replyMessage;
                     }
                     
+                    this.ClearExpectedReply();
                     tracer.TraceEvent(TraceEventType.Error, 0, @"SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
                 }
             }
@@ -570,7 +582,7 @@ namespace SyncCard {
 
         private ProjectTypePaneSite replyMessage;
 
-        private readonly Thread receiverThread;
+        private Thread receiverThread;
 
         private bool firmwareUpdateMode;
 
