@@ -239,8 +239,8 @@ namespace SyncCard
 			// Convert.ToInt32 throw FormatException here, before anything is sent to the card.
 			manager.SendGpiOutputStates(new GpioCollection(new Gpio(g,
 												  s == 0
-													  ? Gpio.State.High
-													  : Gpio.State.Low)));
+													  ? Gpio.State.Low
+													  : Gpio.State.High)));
 		}
 
 
