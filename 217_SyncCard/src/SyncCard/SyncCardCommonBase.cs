@@ -27,7 +27,10 @@ namespace SyncCard
         /// </summary>
         ~SyncCardCommonBase()
         {
-            CloseConnection();
+            if (m_connection != null)
+            {
+                CloseConnection();
+            }
         }
 
         public bool Connected
