@@ -47,7 +47,7 @@ namespace SyncCard
         /// waitReplyMessage until it calls Set again.
         /// </summary>
         private readonly EventWaitHandle txFreeEvent;                      // Event that is signalled to indicate that is the Tx thread is free to use the Wait Reply Fields
-        private readonly Thread receiverThread;             // Thread that listens for incoming commands from Sync Card
+        private Thread receiverThread;             // Thread that listens for incoming commands from Sync Card
         private bool firmwareUpdateMode;                   // Indicate that we are in Firmware Update mode.  We stop interpreting commands from the card.
         private int missingStxRecoveryAttempts;             // Statistics
         private int missingStxRecoveryFailures;            // Statistics
@@ -93,8 +93,8 @@ namespace SyncCard
                 IsBackground = true,
                 Name = "Sync Card Rx Thread"
             };
-            // The thread is created once with the connection and started on the first Open. A .NET
-            // Thread that has finished cannot be started again.
+            // The thread is created with the connection and started on the first Open. A .NET
+            // Thread that has finished cannot be started again, so Open then creates a new one.
             ThreadManager.Add(receiverThread);
 
             SetDefaultDeviceFlowControl(
@@ -251,7 +251,7 @@ namespace SyncCard
             try
             {
                 // A background thread that has already ended reports IsAlive false, and calling
-                // Start on it again throws. That exception lands in the catch below.
+                // Start on it again throws, so a new thread is created for it below.
                 if (receiverThread.IsAlive)
                 {
                     traceSource.TraceEvent
@@ -269,6 +269,15 @@ namespace SyncCard
                         0,
                         $"Open: Starting receiver thread."
                     );
+                    if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                    {
+                        receiverThread = new Thread(ReceiverThread)
+                        {
+                            IsBackground = true,
+                            Name = "Sync Card Rx Thread"
+                        };
+                        ThreadManager.Add(receiverThread);
+                    }
                     receiverThread.Start();
                 }
             }
@@ -356,12 +365,17 @@ namespace SyncCard
         {
             // Waits for reply code 0xFF and reads the first payload byte as the result. A null
             // reply from a timeout, rejection or closed port leaves ackResult null, so the method
-            // returns false.
-            int? ackResult = SendMessageWaitReply
+            // returns false. The reply is returned to the pool once it has been read.
+            SyncCardRxMessage reply = SendMessageWaitReply
                 (
                     txMessage,
                     0xFF
-                )?.PayloadBuffer[0];
+                );
+            int? ackResult = reply?.PayloadBuffer[0];
+            if (reply != null)
+            {
+                SyncCardRxMessage.Return(reply);
+            }
             return ackResult == 0;
         }
 
@@ -393,6 +407,7 @@ namespace SyncCard
             {
                 lock (sendLock)
                 {
+                    bool released = false;
                     try    // Use try - finally to ensure that we will clear the required message ID whether we succeed or not.
                     {
                         // Blocks while the receiver thread is inside HandleRxMessage, so the wait
@@ -432,7 +447,9 @@ namespace SyncCard
                         // Releases txFreeEvent and begins waiting in one atomic step. This is what
                         // lets the receiver thread enter HandleRxMessage and deliver the reply.
                         // Until now the receiver thread has been blocked on txFreeEvent.
-                        if (WaitHandle.SignalAndWait(txFreeEvent, waitReplyEvent, ReplyTimeoutMs, false))
+                        bool replied = WaitHandle.SignalAndWait(txFreeEvent, waitReplyEvent, ReplyTimeoutMs, false);
+                        released = true;
+                        if (replied)
                         {
                             //
                             //  The receiver thread has handled the required message and signalled us.  Return it.
@@ -464,6 +481,15 @@ namespace SyncCard
                             return waitReplyMessage;
                         }
 
+                        // Take the wait fields back before touching them. A reply that came in
+                        // after the timeout goes back to the pool.
+                        txFreeEvent.WaitOne();
+                        released = false;
+                        if (waitReplyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(waitReplyMessage);
+                        }
+
                         traceSource.TraceEvent
                         (
                             TraceEventType.Error,
@@ -477,10 +503,14 @@ namespace SyncCard
                         // Runs on every path, including success, so the next caller starts with no
                         // wait pending. This only clears the field; a message already returned to
                         // the caller is unaffected.
+                        if (released)
+                        {
+                            txFreeEvent.WaitOne();
+                        }
                         waitReplyMessage = null;
                         waitReplyCode = null;
-                        // Because SignalAndWait already set this event, it may be set twice in a
-                        // row. An auto-reset event stays signalled only once either way.
+                        // The wait fields are owned again at this point, so this releases them
+                        // exactly once.
                         txFreeEvent.Set();    // Allow another Send operation to start
                     }
                 }
