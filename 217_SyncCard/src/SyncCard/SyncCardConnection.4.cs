@@ -73,7 +73,7 @@ namespace SyncCard
         /// <summary>
         /// The receive thread.
         /// </summary>
-        private readonly Thread receiveThread;
+        private Thread receiveThread;
 
         /// <summary>
         /// The message code of the reply being waited for, if any.
@@ -339,6 +339,12 @@ namespace SyncCard
                     // Start the receive thread.
                     if (!receiveThread.IsAlive)
                     {
+                        if ((receiveThread.ThreadState & System.Threading.ThreadState.Stopped) != 0)
+                        {
+                            receiveThread = new Thread(ReceiverThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                            ThreadManager.Add(receiveThread);
+                        }
+
                         receiveThread.Start();
                     }
                 }
@@ -412,7 +418,13 @@ namespace SyncCard
         {
             // Timeouts and failures give null, and null == 0 is false, so only a reply whose first
             // payload byte is 0 counts as accepted.
-            byte? result = SendMessageWaitReply(message, CommandReplyCode)?.PayloadBuffer[0];
+            SyncCardRxMessage reply = SendMessageWaitReply(message, CommandReplyCode);
+            byte? result = reply?.PayloadBuffer[0];
+            if (reply != null)
+            {
+                SyncCardRxMessage.Return(reply);
+            }
+
             return result == 0;
         }
 
@@ -435,11 +447,14 @@ namespace SyncCard
             {
                 lock (sendLock)
                 {
+                    bool tokenHeld = false;
+                    bool result = false;
                     try
                     {
                         // Takes the handler token before setting waitReplyCode, so the receive
                         // thread cannot miss the reply or match it against a stale code.
                         handlerLock.WaitOne();
+                        tokenHeld = true;
                         waitReplyCode = replyCode;
                         traceSource.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}", message);
 
@@ -455,7 +470,8 @@ namespace SyncCard
                         // Releases the handler token and starts waiting in one atomic step. This
                         // lets HandleRxMessage run and hand over the reply, which cannot be lost
                         // between the two steps.
-                        bool result = WaitHandle.SignalAndWait(handlerLock, replyToken, ReplyTimeout, false);
+                        result = WaitHandle.SignalAndWait(handlerLock, replyToken, ReplyTimeout, false);
+                        tokenHeld = false;
                         if (result)
                         {
                             // Only messages whose code equals waitReplyCode are handed over, so
@@ -477,9 +493,20 @@ namespace SyncCard
                     }
                     finally
                     {
-                        // The token is not held while waiting, so the finally block clears the
-                        // shared state and sets the token again. That leaves it signalled for the
-                        // receive thread whatever the outcome.
+                        // The token is not held after waiting, so the finally block takes it back
+                        // before clearing the shared state, then sets it again for the receive
+                        // thread whatever the outcome. A reply handed over after a timeout is
+                        // returned to the pool.
+                        if (!tokenHeld)
+                        {
+                            handlerLock.WaitOne();
+                        }
+
+                        if (!result && replyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(replyMessage);
+                        }
+
                         replyMessage = null;
                         waitReplyCode = null;
                         handlerLock.Set();
@@ -896,14 +923,16 @@ namespace SyncCard
 
                 // Header is valid: read the payload and the CRC into the buffer.
                 uint messageSize = payloadLength + 1 /* CRC */;
-                if (!ReadBytesAndWriteToCircularBuffer(circularBuffer, ref tailOffset, messageSize))
+                uint bytesNeeded = MessageHeaderLength + messageSize;
+                uint bytesToRead = numBytesInBuffer < bytesNeeded ? bytesNeeded - numBytesInBuffer : 0;
+                if (bytesToRead > 0 && !ReadBytesAndWriteToCircularBuffer(circularBuffer, ref tailOffset, bytesToRead))
                 {
                     // Something went wrong - we're exiting this thread.
                     break;
                 }
 
                 // Adjust the number of bytes in the buffer.
-                numBytesInBuffer += messageSize;
+                numBytesInBuffer += bytesToRead;
 
                 // Recovery may have inserted a byte, so the message is rebuilt from the same head
                 // offset.
