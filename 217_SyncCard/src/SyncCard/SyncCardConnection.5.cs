@@ -23,7 +23,7 @@ namespace SyncCard
         private readonly EventWaitHandle channelEvent = new AutoResetEvent(true); /* Protect single channel from multiple waiters */
         private readonly Dictionary<byte, RxMessageHandler> rxMessageHandlers = new Dictionary<byte, RxMessageHandler>(); /* Handlers for card to send us messages */
 
-        private readonly Thread rxThread;
+        private Thread rxThread;
         private bool firmwareUpdateMode; /* Flag indicating firmware update mode */
         private bool warnOnUnhandledMessage;
 
@@ -172,10 +172,16 @@ namespace SyncCard
                         traceSource.TraceEvent(TraceEventType.Error, 0, "Open: SetEventNotification returned status {0}", status);
                     }
 
-                    // A Thread can be started only once, so a reopen keeps the existing receive
-                    // thread.
+                    // A Thread can be started only once, so a finished receive thread is replaced
+                    // before starting.
                     if (!rxThread.IsAlive)
                     {
+                        if ((rxThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                        {
+                            rxThread = new Thread(ReceiverThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                            ThreadManager.Add(rxThread);
+                        }
+
                         rxThread.Start();
                     }
                 }
@@ -213,7 +219,8 @@ namespace SyncCard
              * If this limit would be breached, regardless, wait for the ten milliseconds and try again.
              **/
 
-            if (Environment.TickCount >= sendWindowStart + SendWindowMs)
+            int elapsed = unchecked(Environment.TickCount - sendWindowStart);
+            if (elapsed < 0 || elapsed >= SendWindowMs)
             {
                 sendWindowStart = Environment.TickCount;
                 bytesSentInWindow = 0;
@@ -221,7 +228,7 @@ namespace SyncCard
 
             if (bytesSentInWindow + txMessage.Length > MaxSendBytes)
             {
-                int delta = (sendWindowStart + SendWindowMs) - Environment.TickCount;
+                int delta = SendWindowMs - unchecked(Environment.TickCount - sendWindowStart);
                 if (delta > 0)
                 {
                     // The sleep is never longer than one window.
@@ -241,7 +248,14 @@ namespace SyncCard
         {
             SyncCardRxMessage reply = SendMessageWaitReply(message, AckReplyCode);
             // The first payload byte of the acknowledge is the result; zero means success.
-            return reply != null && reply.PayloadBuffer[0] == 0;
+            if (reply == null)
+            {
+                return false;
+            }
+
+            bool result = reply.PayloadBuffer[0] == 0;
+            SyncCardRxMessage.Return(reply);
+            return result;
         }
 
         /* Send message to card and wait (with a timeout) for a given reply code */
@@ -257,12 +271,14 @@ namespace SyncCard
             {
                 lock (sendLock)
                 {
+                    bool holdsChannel = false;
                     try
                     {
                         // channelEvent starts signalled and resets automatically, so only one
                         // holder at a time touches waitReplyCode and replyMessage. The receive
                         // thread takes the same handle in HandleRxMessage.
                         channelEvent.WaitOne();
+                        holdsChannel = true;
                         waitReplyCode = replyCode;
                         traceSource.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}", message);
                         // Clears any leftover signal so that only a reply to this message can end
@@ -278,6 +294,7 @@ namespace SyncCard
                         // Releasing the channel and waiting for the reply happens in one call, so
                         // the receive thread can only deliver the reply after waitReplyCode is
                         // set.
+                        holdsChannel = false;
                         if (EventWaitHandle.SignalAndWait(channelEvent, replyEvent, ReplyTimeoutMs, false))
                         {
                             // The receive thread only hands over a message whose code matches, so
@@ -288,12 +305,15 @@ namespace SyncCard
                                     , replyMessage, replyCode, replyMessage.Code);
                                 Console.WriteLine(@"{0}", Environment.StackTrace);
                                 SyncCardRxMessage.Return(replyMessage);
+                                replyMessage = null;
                                 return null;
                             }
 
                             traceSource.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Got return message {0}", replyMessage);
                             // On success the caller owns the returned message.
-                            return replyMessage;
+                            SyncCardRxMessage reply = replyMessage;
+                            replyMessage = null;
+                            return reply;
                         }
 
                         traceSource.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
@@ -302,6 +322,16 @@ namespace SyncCard
                     {
                         // Clearing these under the channel means a reply that arrives after a
                         // timeout goes to the normal handlers instead.
+                        if (!holdsChannel)
+                        {
+                            channelEvent.WaitOne();
+                        }
+
+                        if (replyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(replyMessage);
+                        }
+
                         replyMessage = null;
                         waitReplyCode = null;
                         channelEvent.Set();
@@ -641,9 +671,9 @@ namespace SyncCard
                 /* Now have a valid start code, message code and payload length byte at the start of the buffer */
                 /* Read in the rest of the message and CRC */
                 uint remaining = payloadLength + 1; /* Payload bytes + CRC */
-                // count is not checked before this read. Any bytes already pulled in by recovery
-                // are read again from the device rather than reused.
-                if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
+                // Any bytes already pulled in by recovery are reused; only the rest is read.
+                remaining = count < remaining + 3 ? remaining + 3 - count : 0;
+                if (remaining > 0 && !ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
                 {
                     break;
                 }
