@@ -229,6 +229,7 @@ namespace SyncCard
                 catch (Exception e)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", e);
+                    function.ShowProgressPopup(false, "Update of Sync Card firmware failed", 0);
                     // Rethrowing from inside a Task.Run task only ends the task; the exception is
                     // otherwise swallowed after logging.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
