@@ -339,7 +339,7 @@ namespace SyncCard
 
                 this.PublishDialog();
                 // Once this is set, SendMessageToHardware and the other port calls return false or
-                // null. Only FinishProgramDownload clears it.
+                // null. Only FinishProgramDownload or a failed entry into download mode clears it.
                 previousPropStore = true;
                 firstCancel.CloseAssembly();
                 System.Threading.Thread.Sleep(2000);
@@ -353,8 +353,11 @@ namespace SyncCard
 
                 if (rxMessage != null)
                 {
-                    if (rxMessage.PayloadBuffer != null && rxMessage.PayloadBuffer.Length > 0 &&
-                        rxMessage.PayloadBuffer[0] == 1)
+                    bool accepted = rxMessage.PayloadBuffer != null && rxMessage.PayloadBuffer.Length > 0 &&
+                        rxMessage.PayloadBuffer[0] == 1;
+                    SyncCardRxMessage.Return(rxMessage);
+
+                    if (accepted)
                     {
                         return true;
                     }
@@ -365,6 +368,10 @@ namespace SyncCard
                 {
                     handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+
+                firstCancel.ChangeSolution();
+                previousPropStore = false;
+                ListDisk();
 
                 return false;
             }
@@ -464,6 +471,7 @@ namespace SyncCard
                         TeltanexSettingsGroupAttribute.handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Information, (int)0, "FirmwareUpdate: Entered download mode OK... Sending data...");
 
                         int txPosition = 0;
+                        bool dataAcked = true;
                         while (txPosition < firmwareBytes.Length)
                         {
                             int remainingLength = firmwareBytes.Length - txPosition;
@@ -487,14 +495,17 @@ namespace SyncCard
                             if (rxMessage == null)
                             {
                                 TeltanexSettingsGroupAttribute.handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)0, String.Format("FirmwareUpdate: Failed to get data ack at position:{0}", txPosition) + String.Format(" length:{0}", txLength));
+                                dataAcked = false;
                             }
-                            else if (rxMessage.PayloadBuffer.Length == 0)
+                            else if (rxMessage.PayloadLength == 0)
                             {
                                 TeltanexSettingsGroupAttribute.handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)0, String.Format("FirmwareUpdate: Got empty data ack at position:{0} ", txPosition) + String.Format("length:{0}", txLength));
+                                dataAcked = false;
                             }
                             else if (rxMessage.PayloadBuffer[0] != 1)
                             {
                                 TeltanexSettingsGroupAttribute.handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)0, "FirmwareUpdate: Unexpected data ack value:" + String.Format("{0:x} at position:{1} ", rxMessage.PayloadBuffer[0], txPosition) + String.Format("length:{0}", txLength));
+                                dataAcked = false;
                             }
                             else if (rxMessage.PayloadBuffer[0] == 1)
                             {
@@ -508,6 +519,11 @@ namespace SyncCard
                             if (rxMessage != null)
                             {
                                 SyncCardRxMessage.Return(rxMessage);
+                            }
+
+                            if (!dataAcked)
+                            {
+                                break;
                             }
 
                             txPosition += txLength;
@@ -527,7 +543,7 @@ namespace SyncCard
                         }
 
                         TeltanexSettingsGroupAttribute.handlerCount.TraceEvent(System.Diagnostics.TraceEventType.Information, (int)0, "FirmwareUpdate: All data sent.");
-                        downloadFinishedSuccesfully = FinishProgramDownload();
+                        downloadFinishedSuccesfully = FinishProgramDownload() && dataAcked;
 
                         if (downloadFinishedSuccesfully)
                         {
@@ -945,8 +961,11 @@ namespace SyncCard
 
                             Console.WriteLine(@"  Error {0} ""{1}""", rxMessage.PayloadBuffer[0],
                                 Encoding.Default.GetString(messageText));
+                            SyncCardRxMessage.Return(rxMessage);
                             return;
                         }
+
+                        SyncCardRxMessage.Return(rxMessage);
                     }
                     else
                     {
@@ -972,10 +991,11 @@ namespace SyncCard
                     SyncCardTxMessage txMessage = SyncCardTxMessage.Allocate(43);
                     txMessage.End();
 
-                    // The reply is not returned to the pool here. Bit 0x01 of the first byte
+                    // Bit 0x01 of the first byte
                     // reports video syncs and bit 0x04 reports MIDI input.
                     SyncCardRxMessage rxMessage = firstCancel.UncheckAction(txMessage,
                         139);
+                    SyncCardTxMessage.Return(txMessage);
 
                     if (rxMessage != null)
                     {
@@ -984,6 +1004,7 @@ namespace SyncCard
                         Console.WriteLine("Video Syncs: {0}", (rxMessage.PayloadBuffer[0] & 0x01) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (rxMessage.PayloadBuffer[0] & 0x04) >= 1);
 
+                        SyncCardRxMessage.Return(rxMessage);
                         return;
                     }
                     else
