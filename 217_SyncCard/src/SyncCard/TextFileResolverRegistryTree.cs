@@ -35,7 +35,7 @@ namespace SyncCard
 		private readonly EventWaitHandle replyReceived = new AutoResetEvent( false );
 
 		// Read thread name to handle the separate reading of responses and processing incoming messages
-		private readonly Thread rxThread;
+		private Thread rxThread;
 
 		// Gets set when data is available to be read
 		private AutoResetEvent dataAvailable;
@@ -59,7 +59,7 @@ namespace SyncCard
 				IsBackground = true, Name = "Sync Card Rx Thread"
 			};
 
-			// The receive thread is only created here; it is started by the first successful open.
+			// The receive thread is created here and again by an open after it has ended; it is started by the open.
 			StoreEventArgsStubLoader.QuoteOptions( rxThread );
 		}
 
@@ -176,6 +176,15 @@ namespace SyncCard
 					// And finally start receiving
 					if( !rxThread.IsAlive )
 					{
+						if( ( rxThread.ThreadState & System.Threading.ThreadState.Unstarted ) == 0 )
+						{
+							rxThread = new Thread( ReceiverThread )
+							{
+								IsBackground = true, Name = "Sync Card Rx Thread"
+							};
+							StoreEventArgsStubLoader.QuoteOptions( rxThread );
+						}
+
 						rxThread.Start();
 					}
 				}
@@ -217,6 +226,7 @@ namespace SyncCard
 				{
 					// Set before sending so a fast reply is not mistaken for an unsolicited
 					// message by the receive thread.
+					this.replyReceived.Reset();
 					this.messageCodeToWaitFor = replyCode;
 
 					Log.TraceEvent
@@ -257,6 +267,7 @@ namespace SyncCard
 						return this.replyMessage;
 					}
 
+					StopWaitingForMessage();
 					Log.TraceEvent
 						( TraceEventType.Error, 0
 						, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}",
@@ -600,9 +611,12 @@ namespace SyncCard
 				}
 
 				// Now we know how much to read to get the whole message (data + CRC)
-				uint extraBytesRequired = messageLength + 1;
+				uint extraBytesRequired = messageLength + 3 + 1 > bytesAvailable
+					? messageLength + 3 + 1 - bytesAvailable
+					: 0;
 
-				bool read = ReadIntoCircularBuffer( data, ref dataEndIndex, extraBytesRequired );
+				bool read = extraBytesRequired == 0
+				            || ReadIntoCircularBuffer( data, ref dataEndIndex, extraBytesRequired );
 
 				if( !read )
 				{
