@@ -20,7 +20,7 @@ namespace SyncCard
     /// </summary>
     public bool DetachBookmark(BookmarkConverterRegistryTree urlList)
     {
-      return (byte) urlList <= (byte)BookmarkConverterRegistryTree.cancelInitialized ? ((flags & (byte) urlList) != 0) : ((flags & 0xf0) == (byte) urlList);
+      return (byte) urlList != 0 && (byte) urlList <= (byte)BookmarkConverterRegistryTree.cancelInitialized ? ((flags & (byte) urlList) != 0) : ((flags & 0xf0) == (byte) urlList);
     }
 
     /// <summary>
