@@ -325,7 +325,8 @@ namespace SyncCard
                 AttachOptions();
 
                 // From here on SendMessage, SplitPackage, FindContext and the others refuse to
-                // talk to the card. SearchConnection is the only place that clears the flag again.
+                // talk to the card. SearchConnection clears the flag again, or this method does
+                // when the card does not enter download mode.
                 currentKeywords = true;
 
                 firstUserData.ListCommand();
@@ -336,7 +337,7 @@ namespace SyncCard
 
                 SyncCardTxMessage outgoing = SyncCardTxMessage.Allocate(114);
                 outgoing.End();
-                // The reply is not passed to SyncCardRxMessage.Return on any path here, unlike the
+                // The reply is passed to SyncCardRxMessage.Return on every path here, like the
                 // other requests.
                 SyncCardRxMessage incoming = firstUserData.AttachVector(outgoing, 255);
                 SyncCardTxMessage.Return(outgoing);
@@ -345,16 +346,21 @@ namespace SyncCard
                     if (incoming.PayloadBuffer != null && incoming.PayloadBuffer.Length > 0 &&
                         incoming.PayloadBuffer[0] == 1)
                     {
+                        SyncCardRxMessage.Return(incoming);
                         return true;
                     }
                     else
                         queryHeader.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Bad response to download mode request.");
+                    SyncCardRxMessage.Return(incoming);
                 }
                 else
                 {
                     queryHeader.TraceEvent(TraceEventType.Error, 0,
                         "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+                firstUserData.ResolveBookmark();
+                currentKeywords = false;
+                SaveEditor();
                 return false;
             }
         }
@@ -452,9 +458,10 @@ namespace SyncCard
 
                         // Sends 16-byte blocks as message 115, each awaiting an ack with id 255
                         // whose first byte is 1. A 40-byte file goes out as 16, 16 and 8. A
-                        // missing or bad ack is only logged; the loop still advances, so later
-                        // blocks are sent anyway.
+                        // missing or bad ack is logged and fails the update; the loop still
+                        // advances, so later blocks are sent anyway.
                         int index = 0;
+                        bool acksOk = true;
                         while (index < data.Length)
                         {
                             int byteCount = data.Length - index;
@@ -476,18 +483,21 @@ namespace SyncCard
                                 VectorEditorActivityQueue.queryHeader.TraceEvent(TraceEventType.Error, 0,
                                     string.Format("FirmwareUpdate: Failed to get data ack at position:{0}", index) +
                                     string.Format(" length:{0}", byteCount));
+                                acksOk = false;
                             }
-                            else if (incoming.PayloadBuffer.Length == 0)
+                            else if (incoming.PayloadLength == 0)
                             {
                                 VectorEditorActivityQueue.queryHeader.TraceEvent(TraceEventType.Error, 0,
                                     string.Format("FirmwareUpdate: Got empty data ack at position:{0} ", index) +
                                     string.Format("length:{0}", byteCount));
+                                acksOk = false;
                             }
                             else if (incoming.PayloadBuffer[0] != 1)
                             {
                                 VectorEditorActivityQueue.queryHeader.TraceEvent(TraceEventType.Error, 0,
                                     "FirmwareUpdate: Unexpected data ack value:" + string.Format("{0:x} at position:{1} ",
                                     incoming.PayloadBuffer[0], index) + string.Format("length:{0}", byteCount));
+                                acksOk = false;
                             }
                             else if (incoming.PayloadBuffer[0] == 1)
                             {
@@ -516,9 +526,9 @@ namespace SyncCard
 						VectorEditorActivityQueue.queryHeader.TraceEvent(TraceEventType.Information, 0, 
 							"FirmwareUpdate: All data sent.");
 
-						// Runs even if some block acks failed. The overall result comes only from
-						// the final status exchange.
-						success = SearchConnection();
+						// Runs even if some block acks failed. The overall result needs every block
+						// ack and the final status exchange to succeed.
+						success = SearchConnection() && acksOk;
 						if (success)
 							VectorEditorActivityQueue.parentQuery.TraceEvent(TraceEventType.Information, 0, 
 								"FirmwareUpdate: Programming finished OK.");
@@ -909,6 +919,7 @@ namespace SyncCard
 								"  Error {0} \"{1}\"",
 								incoming.PayloadBuffer[0], System.Text.Encoding.Default.GetString(def));
 						}
+						SyncCardRxMessage.Return(incoming);
 					}
 					else
 					{
@@ -937,11 +948,13 @@ namespace SyncCard
 					SyncCardTxMessage outgoing = SyncCardTxMessage.Allocate(43);
 					outgoing.End();
 					SyncCardRxMessage incoming = firstUserData.AttachVector(outgoing, 139);
+					SyncCardTxMessage.Return(outgoing);
 					if (incoming != null)
 					{
                         Console.WriteLine("Got general status byte {0}", Convert.ToString(incoming.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         Console.WriteLine("Video Syncs: {0}", (incoming.PayloadBuffer[0] & 0x01) >= 0x01);
                         Console.WriteLine("Receiving MIDI Information: {0}", (incoming.PayloadBuffer[0] & 0x04) >= 0x04);
+                        SyncCardRxMessage.Return(incoming);
                     }
 					else
 					{
