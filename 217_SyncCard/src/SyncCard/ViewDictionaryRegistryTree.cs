@@ -21,7 +21,7 @@ namespace SyncCard
 
     public bool DetachBookmark(object urlList)
     {
-      return (this.urlList | (byte) urlList) != 0;
+      return (this.urlList & (byte) urlList) != 0;
     }
   }
 
