@@ -233,7 +233,8 @@ namespace SyncCard
 
         /// <summary>
         /// Switches the card into download mode for a firmware upload. From this point
-        /// messageHandle blocks all normal sends until FinishProgramDownload clears it.
+        /// messageHandle blocks all normal sends until FinishProgramDownload clears it, or until
+        /// the download request fails here.
         /// </summary>
         private bool EnterFirmwareUpdateMode()
         {
@@ -266,7 +267,9 @@ namespace SyncCard
 
                     // Only a reply whose first payload byte is 0x01 is taken as accepted. A null,
                     // empty or other reply falls through to the error log and returns false.
-                    if (rx.PayloadBuffer != null && rx.PayloadBuffer.Length > 0 && rx.PayloadBuffer[0] == 0x01) { return true; }
+                    bool accepted = rx.PayloadBuffer != null && rx.PayloadBuffer.Length > 0 && rx.PayloadBuffer[0] == 0x01;
+                    SyncCardRxMessage.Return(rx);
+                    if (accepted) { return true; }
 
                     Logger.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Bad response to download mode request.");
                 }
@@ -274,6 +277,11 @@ namespace SyncCard
                 {
                     Logger.TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
+
+                fontPosition.CloseStub();
+                messageHandle = false;
+
+                this.ShowPackage();
 
                 return false;
             }
@@ -326,9 +334,9 @@ namespace SyncCard
 
         /// <summary>
         /// Uploads a firmware file in 16-byte chunks, each sent as opcode 0x73 and acknowledged
-        /// with 0xFF. A chunk with a missing or bad ack is logged but the upload still goes on, and
-        /// the result depends only on FinishProgramDownload. It returns false when the card is
-        /// offline, the file can't be read, or the file is larger than 128 KiB.
+        /// with 0xFF. A chunk with a missing or bad ack is logged and fails the update, but the
+        /// upload still goes on. It returns false when the card is offline, the file can't be
+        /// read, or the file is larger than 128 KiB.
         /// </summary>
         internal bool AttachIcon(string firmwareFile, EventHandler<ConfigInfoMemoryResolver> progressHandler)
         {
@@ -361,6 +369,7 @@ namespace SyncCard
                     {
                         Logger.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Entered download mode OK... Sending data...");
                         int position = 0;
+                        bool acksOk = true;
 
                         while (position < firmwareData.Length)
                         {
@@ -381,17 +390,20 @@ namespace SyncCard
                             {
                                 Logger.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{position}" +
                                                                               $" length:{len}");
+                                acksOk = false;
                             }
-                            else if (rx.PayloadBuffer.Length == 0)
+                            else if (rx.PayloadLength == 0)
                             {
                                 Logger.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Got empty data ack at position:{position} " +
                                                                               $"length:{len}");
+                                acksOk = false;
                             }
                             else if (rx.PayloadBuffer[0] != 0x01)
                             {
                                 Logger.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Unexpected data ack value:" +
                                                                               $"{rx.PayloadBuffer[0]:x} at position:{position} " +
                                                                               $"length:{len}");
+                                acksOk = false;
                             }
                             else if (rx.PayloadBuffer[0] == 0x01)
                             {
@@ -415,7 +427,7 @@ namespace SyncCard
                             System.Threading.Thread.Sleep(10);
                         }
                         Logger.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
-                        programmingSuccessful = FinishProgramDownload();
+                        programmingSuccessful = FinishProgramDownload() && acksOk;
                         if (programmingSuccessful)
                         {
                             LoggerInformation.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Programming finished OK.");
@@ -754,6 +766,7 @@ namespace SyncCard
                             Array.Copy(rx.PayloadBuffer, 1, chars, 0, rx.PayloadLength - 1);
                             System.Console.WriteLine("  Error {0} \"{1}\"", rx.PayloadBuffer[0], System.Text.Encoding.Default.GetString(chars));
                         }
+                        SyncCardRxMessage.Return(rx);
                     }
                     else
                     {
@@ -776,9 +789,10 @@ namespace SyncCard
                 {
                     var tx = SyncCardTxMessage.Allocate(0x2B);
                     tx.End();
-                    // The tx message is not returned to the pool here, unlike in the other
-                    // requests.
+                    // The tx message is returned to the pool once the request is done, as in the
+                    // other requests.
                     var rx = fontPosition.SortControl(tx, 0x8B);
+                    SyncCardTxMessage.Return(tx);
 
                     if (rx != null)
                     {
@@ -787,6 +801,7 @@ namespace SyncCard
                         System.Console.WriteLine("Got general status byte {0}",  System.Convert.ToString(rx.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         System.Console.WriteLine("Video Syncs: {0}", (rx.PayloadBuffer[0] & 0x01) >= 0x01);
                         System.Console.WriteLine("Receiving MIDI Information: {0}", (rx.PayloadBuffer[0] & 0x04) >= 0x04);
+                        SyncCardRxMessage.Return(rx);
                     }
                     else
                     {
