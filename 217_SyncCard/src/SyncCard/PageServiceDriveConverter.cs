@@ -39,11 +39,14 @@ namespace SyncCard
         static readonly SeverityTraceSource trace = new SeverityTraceSource("ConnectionHandler");
 
         /// <summary>
-        /// Closes any open connection when collected; an already-closed object only logs an error.
+        /// Closes any open connection when collected.
         /// </summary>
         ~PageServiceDriveConverter()
         {
-            SearchVector();
+            if (syncObjectLength != null)
+            {
+                SearchVector();
+            }
         }
 
         /// <summary>
@@ -68,11 +71,11 @@ namespace SyncCard
         /// </summary>
         public virtual void InsertControl(String indent)
         {
-                Console.WriteLine(indent + "FTDI Description: " + (colorEnabled ?? "No description. Not Connected?"));
-                Console.WriteLine(String.Format("{0}Updating Firmware: {1}", indent, reasonCount));
-
                 lock (activeKeywords)
                 {
+                    Console.WriteLine(indent + "FTDI Description: " + (colorEnabled ?? "No description. Not Connected?"));
+                    Console.WriteLine(String.Format("{0}Updating Firmware: {1}", indent, reasonCount));
+
                     if (syncObjectLength == null)
                     {
                         Console.WriteLine(indent + "Connection: Connection NULL.");
