@@ -102,12 +102,14 @@ namespace SyncCard
     }
 
     /// <summary>
-    /// The finalizer closes the connection if it is still open; when it was already closed,
-    /// CloseConnection only logs an error.
+    /// The finalizer closes the connection if it is still open.
     /// </summary>
     ~ConnectionHandler()
     {
-      CloseConnection();
+      if (myInterpreter != null)
+      {
+        CloseConnection();
+      }
     }
 
     public bool IsConnected
@@ -123,10 +125,10 @@ namespace SyncCard
 
     public virtual void Show(string margin)
     {
-      Console.WriteLine(String.Format("{0}FTDI Description: {1}", margin, myDescription ?? "No description. Not Connected?"));
-      Console.WriteLine(String.Format("{0}Updating Firmware: {1}", margin, myFirmwareUpdateRequired));
       lock (lockObject)
       {
+        Console.WriteLine(String.Format("{0}FTDI Description: {1}", margin, myDescription ?? "No description. Not Connected?"));
+        Console.WriteLine(String.Format("{0}Updating Firmware: {1}", margin, myFirmwareUpdateRequired));
         if (myInterpreter == null)
         {
           Console.WriteLine(String.Format("{0}Connection: Connection NULL.", margin));
