@@ -22,11 +22,14 @@ namespace SyncCard
         }
 
         /// <summary>
-        /// Finalizer closes any connection still held. When already closed it only logs an error.
+        /// Finalizer closes any connection still held.
         /// </summary>
         ~ConfigConverterSymbolSite()
         {
-            ChangeAction();
+            if (valuesID != null)
+            {
+                ChangeAction();
+            }
         }
 
         public bool RemoveOutline
@@ -44,11 +47,11 @@ namespace SyncCard
 
         public virtual void CleanProcess(string indent)
         {
-            // sessionMap is cleared on close, so a null value prints the not-connected text.
-            Console.WriteLine(indent + "FTDI Description: " + (sessionMap ?? "No description. Not Connected?"));
-            Console.WriteLine(string.Format("{0}Updating Firmware: {1}", indent, lastUrl));
             lock (namesMap)
             {
+                // sessionMap is cleared on close, so a null value prints the not-connected text.
+                Console.WriteLine(indent + "FTDI Description: " + (sessionMap ?? "No description. Not Connected?"));
+                Console.WriteLine(string.Format("{0}Updating Firmware: {1}", indent, lastUrl));
                 if (valuesID == null)
                 {
                     Console.WriteLine(indent + "Connection: Connection NULL.");
