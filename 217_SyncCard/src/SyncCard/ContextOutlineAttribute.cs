@@ -69,7 +69,10 @@ internal abstract class ContextOutlineAttribute
     {
         // calling Close will close the connection.  If the connection is sitting open waiting for card
         // response, it will be released, causing that thread to receive exception and terminate
-        SearchSelection();
+        if (this.nextSyncObject != null)
+        {
+            SearchSelection();
+        }
     }
 
     /// <summary>
@@ -89,19 +92,17 @@ internal abstract class ContextOutlineAttribute
     }
 
     /// <summary>
-    /// Writes the card state to the console, each line prefixed by the given indent. The
-    /// description and update flag are read outside the lock, so they can be one step out of date
-    /// with the connection shown below.
+    /// Writes the card state to the console, each line prefixed by the given indent.
     /// </summary>
     public virtual void RemovePlugin(string indent)
     {
-        Console.WriteLine(indent + "FTDI Description: " + (this.messageInstance ?? "No description. Not Connected?"));
-        Console.WriteLine($"{indent}Updating Firmware: {this.previousSession}");
-
-        // The connection can be closed and set to null by another thread, so the null check and
-        // Show must happen under the same lock.
+        // The connection can be closed and set to null by another thread, so the description,
+        // the null check and Show must happen under the same lock.
         lock (nextValues)
         {
+            Console.WriteLine(indent + "FTDI Description: " + (this.messageInstance ?? "No description. Not Connected?"));
+            Console.WriteLine($"{indent}Updating Firmware: {this.previousSession}");
+
             if (this.nextSyncObject != null)
             {
                 Console.WriteLine(indent + "Connection:");
@@ -116,8 +117,7 @@ internal abstract class ContextOutlineAttribute
 
     /// <summary>
     /// Closes and releases the connection under the lock. Calling it with no open connection
-    /// changes nothing and only logs an error, so repeated calls, such as one from the finalizer
-    /// after an explicit close, are harmless.
+    /// changes nothing and only logs an error, so repeated calls are harmless.
     /// </summary>
     internal void SearchSelection()
     {
