@@ -36,11 +36,14 @@ namespace SyncCard
 
     /// <summary>
     /// Runs on the finalizer thread and takes the same lock, so an unclosed connection is still
-    /// closed; when already null it only traces an error.
+    /// closed.
     /// </summary>
     ~DiskResolverDirectoryManager()
     {
-      TestAssistant();
+      if (null != this.idLength)
+      {
+        TestAssistant();
+      }
     }
 
     public bool CheckDisk
@@ -57,13 +60,13 @@ namespace SyncCard
 
     public virtual void RebuildAssembly(string indent)
     {
-      Console.WriteLine("{0}FTDI Description: {1}", indent, this.filterID ?? "No description. Not Connected?");
-      Console.WriteLine(@"{0}Updating Firmware: {1}", indent, this.versionCount);
-
-      // Taken after the description lines so Show cannot race with TestAssistant clearing the
-      // connection.
+      // Taken before the description lines so they and Show cannot race with TestAssistant
+      // clearing the connection.
       lock (this.captionList)
       {
+        Console.WriteLine("{0}FTDI Description: {1}", indent, this.filterID ?? "No description. Not Connected?");
+        Console.WriteLine(@"{0}Updating Firmware: {1}", indent, this.versionCount);
+
         if (null == this.idLength)
         {
           Console.WriteLine("{0}Connection: Connection NULL.", indent);
