@@ -29,9 +29,11 @@ namespace SyncCard
         /// </summary>
 		~FileProviderConditionSet()
 		{
-			// Runs on the finalizer thread; if the connection was already closed this only logs an
-			// error and returns.
-			PrintPlugin();
+			// Runs on the finalizer thread; a connection that was already closed is left alone.
+			if (logCount != null)
+			{
+				PrintPlugin();
+			}
 		}
 
 		public bool DeleteAddin
@@ -49,12 +51,10 @@ namespace SyncCard
 
 		public virtual void DisableClient(string indent)
 		{
-			// Read outside the lock, so these two lines may show values a concurrent close is
-			// changing.
-			Console.WriteLine("{0}FTDI Description: {1}", indent, activeCategory ?? "No description. Not Connected?");
-			Console.WriteLine("{0}Updating Firmware: {1}", indent, parentNode);
 			lock (lockHeader)
 			{
+				Console.WriteLine("{0}FTDI Description: {1}", indent, activeCategory ?? "No description. Not Connected?");
+				Console.WriteLine("{0}Updating Firmware: {1}", indent, parentNode);
 				if (logCount == null)
 				{
 					Console.WriteLine("{0}Connection: Connection NULL.", indent);
