@@ -24,10 +24,15 @@ namespace SyncCard
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("ConnectionHandler");
 
         /// <summary>
-        /// The finalizer closes any connection still open; on an already closed card this only
-        /// traces an error.
+        /// The finalizer closes any connection still open.
         /// </summary>
-        ~FormServiceActivityService() => BuildAddin();
+        ~FormServiceActivityService()
+        {
+            if (userDataCount != null)
+            {
+                BuildAddin();
+            }
+        }
 
         public bool ListActivity
         {
@@ -44,13 +49,11 @@ namespace SyncCard
 
         public virtual void PublishContext(string indent)
         {
-            // previousNode and generatorHandle are read outside the lock, so this output may not
-            // match the connection shown after it.
-            Console.WriteLine(string.Format("{0}FTDI Description: {1}", indent, previousNode ?? "No description. Not Connected?"));
-            Console.WriteLine(string.Format("{0}Updating Firmware: {1}", indent, generatorHandle));
-
             lock (dataCollection)
             {
+                Console.WriteLine(string.Format("{0}FTDI Description: {1}", indent, previousNode ?? "No description. Not Connected?"));
+                Console.WriteLine(string.Format("{0}Updating Firmware: {1}", indent, generatorHandle));
+
                 if (userDataCount == null)
                 {
                     Console.WriteLine(string.Format("{0}Connection: Connection NULL.", indent));
