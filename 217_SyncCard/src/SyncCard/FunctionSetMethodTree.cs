@@ -23,12 +23,14 @@ namespace SyncCard
         static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("ConnectionHandler");
 
         /// <summary>
-        /// The finalizer closes a still-open connection; when DetachVector already ran, this only
-        /// logs an error, as messageCount is null.
+        /// The finalizer closes a still-open connection.
         /// </summary>
         ~FunctionSetMethodTree()
         {
-            DetachVector();
+            if (messageCount != null)
+            {
+                DetachVector();
+            }
         }
 
         /// <summary>
@@ -48,15 +50,15 @@ namespace SyncCard
 
         public virtual void ReplaceDomain(string prefix)
         {
-            Console.WriteLine(prefix + "FTDI Description: " + (rootOptions ?? "No description. Not Connected?"));
-
-            Console.WriteLine(
-                string.Format("{0}Updating Firmware: {1}", prefix, childUserData));
-
-            // The null check and Show run under the same lock as DetachVector, so the connection
-            // cannot be closed midway through printing it.
+            // The description, the null check and Show run under the same lock as DetachVector,
+            // so the connection cannot be closed midway through printing it.
             lock (keywordsList)
             {
+                Console.WriteLine(prefix + "FTDI Description: " + (rootOptions ?? "No description. Not Connected?"));
+
+                Console.WriteLine(
+                    string.Format("{0}Updating Firmware: {1}", prefix, childUserData));
+
                 if (messageCount == null)
                 {
                     Console.WriteLine(prefix + "Connection: Connection NULL.");
