@@ -27,12 +27,14 @@ namespace SyncCard
         }
 
         /// <summary>
-        /// The finalizer also goes through CloseConnection, so a card whose connection was never
-        /// opened or already closed logs an error when collected.
+        /// The finalizer closes a connection that is still open.
         /// </summary>
         ~SyncCardConnection()
         {
-            CloseConnection();
+            if (connection != null)
+            {
+                CloseConnection();
+            }
         }
 
         public bool IsConnectionOpen
@@ -50,12 +52,10 @@ namespace SyncCard
 
         public virtual void Show(string indent)
         {
-            // ftdiDescription is read outside the lock, so the printed description can lag a
-            // concurrent close.
-            Console.WriteLine(indent + "FTDI Description: " + (ftdiDescription ?? "No description. Not Connected?"));
-            Console.WriteLine($"{indent}Updating Firmware: {updatingFirmware}");
             lock (connectionLock)
             {
+                Console.WriteLine(indent + "FTDI Description: " + (ftdiDescription ?? "No description. Not Connected?"));
+                Console.WriteLine($"{indent}Updating Firmware: {updatingFirmware}");
                 if (connection == null)
                 {
                     Console.WriteLine(indent + "Connection: Connection NULL.");
