@@ -25,12 +25,14 @@ namespace SyncCard
 		}
 
 		/// <summary>
-		/// The finalizer closes any connection still open. When already closed, this only logs an
-		/// error.
+		/// The finalizer closes any connection still open.
 		/// </summary>
 		~DatabaseInfoDatabaseEditor()
 		{
-			RemoveMethod();
+			if (nextContainer != null)
+			{
+				RemoveMethod();
+			}
 		}
 
 		public bool BuildDialog
@@ -47,11 +49,10 @@ namespace SyncCard
 
 		public virtual void SaveTreeNode(string indent)
 		{
-			// Read outside the lock, so these two lines may show values that are mid-change.
-			Console.WriteLine("{0}FTDI Description: {1}", indent, activeManager ?? "No description. Not Connected?");
-			Console.WriteLine("{0}Updating Firmware: {1}", indent, uriAvailable);
 			lock (captionEnabled)
 			{
+				Console.WriteLine("{0}FTDI Description: {1}", indent, activeManager ?? "No description. Not Connected?");
+				Console.WriteLine("{0}Updating Firmware: {1}", indent, uriAvailable);
 				if (nextContainer == null)
 				{
 					Console.WriteLine("{0}Connection: Connection NULL.", indent);
