@@ -28,10 +28,9 @@ namespace SyncCard
         }
 
         /// <summary>
-        /// The finalizer closes the connection too, so ViewCommand can run on the finalizer thread
-        /// after an explicit close and will then only log an error.
+        /// The finalizer closes a connection that is still open.
         /// </summary>
-        ~ProcessHelperConditionInfo() { this.ViewCommand(); }
+        ~ProcessHelperConditionInfo() { if (this.filterSet != null) { this.ViewCommand(); } }
         #endregion
 
 
@@ -55,12 +54,10 @@ namespace SyncCard
         /// <param name="activeManager">A prefix string for each line written to Console</param>
         public virtual void ToggleContext(string activeManager)
         {
-            // timerHeader and lastContainer are read outside the lock, so the first two lines may
-            // not match the connection state printed below.
-            Console.WriteLine(String.Format("{0}FTDI Description: {1}", activeManager, timerHeader == null ? "No description. Not Connected." : timerHeader));
-            Console.WriteLine(String.Format("{0}Updating Firmware: {1}", activeManager, lastContainer));
             lock (this.previousNames)
             {
+                Console.WriteLine(String.Format("{0}FTDI Description: {1}", activeManager, timerHeader == null ? "No description. Not Connected." : timerHeader));
+                Console.WriteLine(String.Format("{0}Updating Firmware: {1}", activeManager, lastContainer));
                 if (this.filterSet == null)
                 {
                     Console.WriteLine(String.Format("{0}Connection: NOT CONNECTED", activeManager));
