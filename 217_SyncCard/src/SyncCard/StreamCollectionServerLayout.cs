@@ -36,9 +36,11 @@ namespace SyncCard
 		/// </summary>
 		~StreamCollectionServerLayout()
 		{
-            // Finalizer closes the link if it was left open; on an already closed card this only
-            // logs an error trace.
-            ExitView();
+            // Finalizer closes the link if it was left open.
+            if (managerToken != null)
+            {
+                ExitView();
+            }
 		}
 
 		/// <summary>
@@ -73,16 +75,14 @@ namespace SyncCard
 		/// </summary>
 		public virtual void OpenFunction(string nextPropStore)
 		{
-            // Description and firmware flags are printed outside the lock, so they may be stale
-            // relative to the connection state printed after.
-            Console.WriteLine("{0}FTDI Description: {1}", nextPropStore, lineInitializedAndsyncObjectCache);
-			Console.WriteLine("{0}Updating Firmware: {1}", nextPropStore, fontInitializedAndsyncObjectCache);
-
 			bool lockTakenAndvalue = false;
 
 			try
 			{
 				Monitor.Enter(syncObjectAndsyncObjectCache, ref lockTakenAndvalue);
+
+				Console.WriteLine("{0}FTDI Description: {1}", nextPropStore, lineInitializedAndsyncObjectCache);
+				Console.WriteLine("{0}Updating Firmware: {1}", nextPropStore, fontInitializedAndsyncObjectCache);
 
 				if (managerToken == null)
 				{
@@ -127,8 +127,8 @@ namespace SyncCard
 
 				if (managerToken  == null)
 				{
-					// A second close only logs an error and returns, so repeated closes, including
-					// the finalizer's, are harmless.
+					// A second close only logs an error and returns, so repeated closes are
+					// harmless.
 					firstName.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "CloseConnection: Asked to close already closed card.");
 					return;
 				}
