@@ -24,12 +24,14 @@ namespace PRIRORA.SyncCard
         }
 
         /// <summary>
-        /// Finalizer closes the link if still open; when already closed it logs an error, since
-        /// CloseConnection cannot tell the two cases apart.
+        /// Finalizer closes the link if still open.
         /// </summary>
         ~MultiFormatIoCard()
         {
-            CloseConnection();
+            if (m_connection != null)
+            {
+                CloseConnection();
+            }
         }
 
         /// <summary>
@@ -53,11 +55,11 @@ namespace PRIRORA.SyncCard
 
         public virtual void Show(string preamble)
         {
-            Console.WriteLine("{0}FTDI Description: {1}", preamble, m_description);
-            Console.WriteLine("{0}Updating Firmware: {1}", preamble, m_updatingFirmware);
             // Lock so the connection cannot be closed and nulled between the null check and Show.
             lock (m_connectionLock)
             {
+                Console.WriteLine("{0}FTDI Description: {1}", preamble, m_description);
+                Console.WriteLine("{0}Updating Firmware: {1}", preamble, m_updatingFirmware);
                 if (m_connection == null)
                 {
                     Console.WriteLine("{0}Connection: NOT CONNECTED", preamble);
