@@ -49,7 +49,7 @@ namespace SyncCard
         private readonly object sendReceiveSyncObject = new object();
 
         // receive thread
-        private readonly Thread rxThread;
+        private Thread rxThread;
 
         // delegate to handle messsage received
         public delegate void RxMessageHandler(SyncCardRxMessage rxMessage);
@@ -160,8 +160,8 @@ namespace SyncCard
         {
 
             // This is a background thread, so it does not keep the process alive at shutdown. It
-            // is created once per connection, and a Thread cannot be restarted after it ends. Open
-            // therefore only starts it when it is not alive.
+            // is created with the connection, and a Thread cannot be restarted after it ends. Open
+            // therefore starts it when it is not alive, and replaces it first if it has ended.
             rxThread = new Thread(this.RxThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
             ThreadManager.Add(rxThread);
 
@@ -234,6 +234,11 @@ namespace SyncCard
                 else
                 {
                     traceSrc.TraceEvent(TraceEventType.Information, 0, "Open: Starting receiver thread.");
+                    if ((rxThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                    {
+                        rxThread = new Thread(this.RxThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                        ThreadManager.Add(rxThread);
+                    }
                     rxThread.Start();
                 }
             }
@@ -328,9 +333,10 @@ namespace SyncCard
                 return false;
             }
 
-            // The message is not returned to the pool here. SendMessageWaitReply hands ownership
-            // to the caller.
+            // SendMessageWaitReply hands ownership to the caller, so the message goes back to the
+            // pool once it has been read.
             bool success = rxMsg.PayloadBuffer[0] == 0;
+            SyncCardRxMessage.Return(rxMsg);
 
             return success;
         }
@@ -370,6 +376,7 @@ namespace SyncCard
                 // receive thread over waitForMessageCode and waitForMessage.
                 lock (sendReceiveSyncObject)
                 {
+                    bool released = false;
                     try
                     {
                         // This takes the event. The receive thread cannot deliver a message while
@@ -395,8 +402,10 @@ namespace SyncCard
                         traceSrc.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Waiting for return message code 0x{0:x2}", replyCode);
 
                         // Wait until the message arrives for the elapsed timeout or send/receive timeout
-                        if (WaitHandle.SignalAndWait(waitUntilNotWaitingForMessage, waitForMessageResetEvent,
-                                                        usualWaitForMessageMsec, false))
+                        bool signaled = WaitHandle.SignalAndWait(waitUntilNotWaitingForMessage, waitForMessageResetEvent,
+                                                        usualWaitForMessageMsec, false);
+                        released = true;
+                        if (signaled)
                         { // if-statement true if we were signaled
                             if (waitForMessage.Code != replyCode)
                             { // We can't get here without a bug, but leave the check in as a safeguard
@@ -417,6 +426,15 @@ namespace SyncCard
                         else
                         {
                             traceSrc.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
+
+                            // Take the event back before touching the wait fields. A reply that
+                            // came in after the timeout goes back to the pool.
+                            waitUntilNotWaitingForMessage.WaitOne();
+                            released = false;
+                            if (waitForMessage != null)
+                            {
+                                SyncCardRxMessage.Return(waitForMessage);
+                            }
                         }
                         
                     }
@@ -424,6 +442,12 @@ namespace SyncCard
                     {
                         // Reached after a timeout, a reply, or a send failure. Clearing the code
                         // stops a late reply from being taken as the answer to a later request.
+                        // The event is taken back first, so the fields are only cleared by
+                        // their owner.
+                        if (released)
+                        {
+                            waitUntilNotWaitingForMessage.WaitOne();
+                        }
                         waitForMessage = null;
                         waitForMessageCode = null;
                         
@@ -795,9 +819,10 @@ namespace SyncCard
                 // read this many bytes from the stream, CRC is attached
                 uint totalNumberOfBytesToRead = lengthOfBytesToRead + 1;
 
-                // After a recovery, part of this frame may already be in the buffer. These bytes
-                // are still read, on top of what is already held.
-                if (!ReadBytesAndWriteToCircularBuffer(bytesRead, ref indexOfArrayDestinationStart, totalNumberOfBytesToRead))
+                // After a recovery, part of this frame may already be in the buffer. Only the rest
+                // is read.
+                totalNumberOfBytesToRead = numberOfParsedBytes < totalNumberOfBytesToRead + 3 ? totalNumberOfBytesToRead + 3 - numberOfParsedBytes : 0;
+                if (totalNumberOfBytesToRead > 0 && !ReadBytesAndWriteToCircularBuffer(bytesRead, ref indexOfArrayDestinationStart, totalNumberOfBytesToRead))
                 {
                     break; // from while
                 }
