@@ -91,7 +91,7 @@ namespace SyncCard
         /// <summary>
         /// The receiver thread.
         /// </summary>
-        private readonly Thread receiverThread;
+        private Thread receiverThread;
 
         /// <summary>
         /// Indicates available data from the driver.
@@ -121,8 +121,8 @@ namespace SyncCard
             thread.Name = "Sync Card Rx Thread";
             receiverThread = thread;
 
-            // The thread is created here but only started on the first successful open, so it
-            // survives close and reopen.
+            // The thread is created here and started on the first successful open; an open after
+            // it has ended replaces it.
             Utils.ToolbarEventArgsServerLayout.UncheckMethod(receiverThread);
         }
 
@@ -194,7 +194,14 @@ namespace SyncCard
                     // A failed event notification is only logged; the receiver then relies on data
                     // arriving before it waits.
                     if (!receiverThread.IsAlive)
+                    {
+                        if ((receiverThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                        {
+                            receiverThread = new Thread(ReceiverThread) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                            Utils.ToolbarEventArgsServerLayout.UncheckMethod(receiverThread);
+                        }
                         receiverThread.Start();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -233,7 +240,13 @@ namespace SyncCard
             // 0xff is the status reply code; a first payload byte of zero means the card accepted
             // the change.
             var reply = QuoteAddin(message, 0xff);
-            return reply != null && reply.UnregisterAspect[0] == 0;
+            if (reply == null)
+                return false;
+
+            // The caller owns the reply, so it goes back to the pool once read.
+            bool accepted = reply.UnregisterAspect[0] == 0;
+            LineTreeServerLayout.DeployAspect(reply);
+            return accepted;
         }
 
         /// <summary>
@@ -252,7 +265,9 @@ namespace SyncCard
                 lock (sendLock)
                 {
                     // The expected code is set before sending, so a reply that arrives at once is
-                    // still recognised by the receiver thread.
+                    // still recognised by the receiver thread. A signal left by a late reply is
+                    // cleared first.
+                    replyReceived.Reset();
                     expectedReplyCode = replyCode;
 
                     Log.TraceEvent(TraceEventType.Verbose, 0, "SendMessageWaitReply: Sending message {0}",
@@ -292,8 +307,9 @@ namespace SyncCard
                         return replyMessage;
                     }
 
-                    // On timeout expectedReplyCode stays set, so a reply that arrives later is
-                    // still delivered and leaves replyReceived signalled for the next send.
+                    // On timeout expectedReplyCode is cleared, so a reply that arrives later goes
+                    // to the handlers.
+                    PrepareForReply();
                     Log.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", replyCode);
                 }   // lock (sendLock)
             }
