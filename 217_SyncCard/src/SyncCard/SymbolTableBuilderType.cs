@@ -208,7 +208,12 @@ namespace SyncCard
         {
             var message = ViewGroup(txMessage, 255);
             // Code 255 is the general acknowledgement; a first payload byte of 0 means success.
-            return message != null && message.PayloadBuffer[0] == 0;
+            bool result = message != null && message.PayloadBuffer[0] == 0;
+            if (message != null)
+            {
+                PRIRORA.SyncCard.SyncCardRxMessage.Return(message);
+            }
+            return result;
         }
 
         /// <summary>
