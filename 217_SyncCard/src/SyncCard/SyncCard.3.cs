@@ -193,7 +193,12 @@ namespace SyncCard {
         /// </summary>
         public bool ExtractToolbar(ComponentLayoutPaneSite message) {
             ProjectTypePaneSite reply = this.OrderTreeNode(message, 0xFF);
-            return reply != null && reply.CloneTextFile[0] == 0;
+            bool result = reply != null && reply.CloneTextFile[0] == 0;
+            if (reply != null) {
+                ProjectTypePaneSite.ClearTextFile(reply);
+            }
+
+            return result;
         }
 
         /// <summary>
