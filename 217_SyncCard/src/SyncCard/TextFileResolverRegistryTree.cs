@@ -209,7 +209,12 @@ namespace SyncCard
 		{
 			// Waits for reply code 0xff; success means its first data byte is zero.
 			FunctionListRegistryTree     rsp = SplitStub( message, 0xff );
-			return rsp != null && rsp.DeleteSolution[0] == 0;
+			bool result = rsp != null && rsp.DeleteSolution[0] == 0;
+			if( rsp != null )
+			{
+				FunctionListRegistryTree.SplitStub( rsp );
+			}
+			return result;
 		}
 
 		public FunctionListRegistryTree SplitStub( MenuStreamStubLoader message, byte replyCode )
