@@ -496,16 +496,18 @@ namespace SyncCard {
                 continue;
             }
 
-            // The payload plus checksum byte still to fetch. The length is a single byte, so this
-            // is at most 256; together with the 3 header bytes already held it can exceed the
-            // 256-byte ring, and the ring then wraps over the header bytes before they are copied
-            // out.
-            uint remaining = length + 1;
-            if (!this.ReadIntoCircularBuffer(circularBuffer, ref writePointer, remaining)) {
-                return;
-            }
+            // The header, payload and checksum byte, less what is already buffered. The length is
+            // a single byte, so the whole frame can exceed the 256-byte ring, and the ring then
+            // wraps over the header bytes before they are copied out.
+            uint remaining = length + 3 + 1;
+            if (available < remaining) {
+                remaining -= available;
+                if (!this.ReadIntoCircularBuffer(circularBuffer, ref writePointer, remaining)) {
+                    return;
+                }
 
-            available += remaining;
+                available += remaining;
+            }
             ProjectTypePaneSite rxMessage;
             // On a checksum failure available is reduced by one only, so the bytes just read for
             // this frame stay counted and are rescanned as possible headers.
