@@ -897,19 +897,18 @@ namespace SyncCard
                 }
 
                 //
-                //  Read the rest of the message
+                //  Read the rest of the message, less what is already buffered
                 //
-                uint remaining = dataCount + 1;      // Message data plus CRC
+                uint needed = HeaderLength + dataCount + 1;      // Header, message data plus CRC
+                uint remaining = bytesInBuffer < needed ? needed - bytesInBuffer : 0;
 
-                if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
+                if (remaining > 0 && !ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, remaining))
                 {
                     break;
                 }
 
                 bytesInBuffer += remaining;
 
-                // This assumes only the header is buffered. The rest of the frame has just been
-                // read.
                 if (!CreateMessageFromCircularBuffer(buffer, readIndex, out SyncCardRxMessage rxMessage, true))
                 {
                     createMessageFirstChanceErrors++;
