@@ -385,7 +385,8 @@ namespace SyncCard
             }
 
             // If it's the first time (or the transmit period has elapsed since we started this period).
-            if (Environment.TickCount >= periodStartTime + TransmitPeriod)
+            int elapsed = unchecked(Environment.TickCount - periodStartTime);
+            if (elapsed < 0 || elapsed >= TransmitPeriod)
             {
                 // Transmit period elapsed - start new transmit period.
                 periodStartTime = Environment.TickCount;
@@ -397,7 +398,7 @@ namespace SyncCard
             {
                 // Sleeps for whatever is left of the current period, at most TransmitPeriod ms.
                 // Example: a period that started 4 ms ago gives a 6 ms sleep.
-                int overflow = (periodStartTime + TransmitPeriod) - Environment.TickCount;
+                int overflow = TransmitPeriod - unchecked(Environment.TickCount - periodStartTime);
                 if (overflow > 0)
                 {
                     Thread.Sleep(Math.Min(overflow, TransmitPeriod));
