@@ -48,13 +48,13 @@ namespace SyncCard
 
         public virtual void DescribeInfo(string prefix)
         {
-            // m_description is null until a connection supplies it and again after
-            // CloseConnection.
-            System.Console.WriteLine($"{prefix}FTDI Description: {m_description ?? "No description. Not Connected?"}");
-            System.Console.WriteLine($"{prefix}Updating Firmware: {m_updatingFirmware}");
-
             lock (m_mutex)
             {
+                // m_description is null until a connection supplies it and again after
+                // CloseConnection.
+                System.Console.WriteLine($"{prefix}FTDI Description: {m_description ?? "No description. Not Connected?"}");
+                System.Console.WriteLine($"{prefix}Updating Firmware: {m_updatingFirmware}");
+
                 if (m_connection == null)
                 {
                     System.Console.WriteLine($"{prefix}Connection: Connection NULL.");
