@@ -64,13 +64,13 @@ namespace SyncCard
 
         public virtual void ResolveDirectoryAndTestStream(string urlList)
         {
-            // The prefix is prepended to each line so nested dumps indent; nested connection
-            // output gets two extra spaces.
-            System.Console.WriteLine(urlList + "FTDI Description: " +  propStoreHeaderAndcancelInitialized);
-            System.Console.WriteLine(urlList + "Updating Firmware: " + firstQueryAndcancelInitialized);
-
             lock (dataListAndcancelInitialized)
             {
+                // The prefix is prepended to each line so nested dumps indent; nested connection
+                // output gets two extra spaces.
+                System.Console.WriteLine(urlList + "FTDI Description: " +  propStoreHeaderAndcancelInitialized);
+                System.Console.WriteLine(urlList + "Updating Firmware: " + firstQueryAndcancelInitialized);
+
                 if (rootWrapper==null)
                 {
                     System.Console.WriteLine(urlList + "Connection: NOT CONNECTED");
