@@ -260,6 +260,7 @@ namespace SyncCard
                 catch (Exception ex)
                 {
                     sourceLog.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", ex);
+                    function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
 
                     // The exception is rethrown only when unhandled exceptions are configured to
                     // end the process; otherwise it is only logged.
