@@ -299,6 +299,7 @@ namespace SyncCard
                 catch (Exception exception)
                 {
                     trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", exception);
+                    function.SendProgress(false, "Update of Sync Card firmware failed", 0);
                     // The exception is rethrown only when the process is set to end on unhandled
                     // exceptions; otherwise it is logged and the task ends quietly.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
