@@ -196,6 +196,7 @@ namespace SyncCard
 				catch (Exception e)
 				{
 					trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", e);
+					menu.ShowProgress(false, "Update of Sync Card firmware failed", 0);
 					// Rethrowing on a pool thread leaves the exception on the unobserved task, so
 					// it takes effect only where that policy applies.
 					if (ProcessUtil.UnhandledExceptionsTerminateProcess)
