@@ -213,6 +213,7 @@ namespace SyncCard
 				catch (Exception exception)
 				{
 					trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", exception);
+					updateFunction.SendProgress(false, "Update of Sync Card firmware failed", 0);
 					// Rethrowing from a Task.Run body surfaces only through the task, which Input
 					// does not observe.
 					if (ProcessUtil.UnhandledExceptionsTerminateProcess)
