@@ -210,6 +210,7 @@ namespace SyncCard
                 catch (Exception e)
                 {
                     trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", e);
+                    function.SendProgress(false, "Update of Sync Card firmware failed", 0);
 
                     // Rethrowing from a Task.Run delegate faults the task rather than reaching a
                     // global handler; otherwise the error is only logged.
