@@ -211,6 +211,7 @@ namespace SyncCard
                 catch (Exception ex)
                 {
                     Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", ex);
+                    assigner.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                     // The exception is rethrown only when the process is set to end on unhandled
                     // exceptions; otherwise it is only logged.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
