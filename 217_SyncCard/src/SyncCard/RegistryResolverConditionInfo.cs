@@ -247,6 +247,7 @@ namespace SyncCard
                 catch (Exception exception)
                 {
                     Trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", exception);
+                    activeManager.DisconnectTeltanexAndDisconnectNetwork(false, "Update of Sync Card firmware failed", 0);
                     // Exceptions are swallowed and logged unless the process is configured to end
                     // on unhandled exceptions.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
