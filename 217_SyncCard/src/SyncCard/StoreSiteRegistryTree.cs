@@ -240,6 +240,7 @@ namespace SyncCard
         catch (Exception e)
         {
           trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", e);
+          function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
           // Rethrows only when the process is set to end on unhandled exceptions; otherwise the
           // error is only traced.
           if (ProcessUtil.UnhandledExceptionsTerminateProcess)
