@@ -216,6 +216,7 @@ namespace SyncCard
         catch (Exception exception)
         {
           trace.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", exception);
+          function.SendProgress(false, "Update of Sync Card firmware failed", 0);
           // Rethrow when unhandled exceptions are meant to terminate the process.
           if (ProcessUtil.UnhandledExceptionsTerminateProcess)
           {
