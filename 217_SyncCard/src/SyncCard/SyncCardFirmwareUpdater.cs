@@ -250,6 +250,7 @@ namespace SyncCard
                 catch (Exception ex)
                 {
                     Sauce.TraceEvent(TraceEventType.Error, 0, "RunUpdateTask: Got exception {0}", ex);
+                    function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                     // Rethrowing from a Task body leaves the exception on the unobserved task
                     // rather than the caller.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
