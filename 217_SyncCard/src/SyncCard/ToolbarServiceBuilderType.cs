@@ -198,6 +198,7 @@ namespace SyncCard
                 {
                     m_trace.TraceEvent(TraceEventType.Error, 0,
                         "RunUpdateTask: Got exception {0}", ex);
+                    o.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                     // Exceptions are rethrown only when the process is configured to end on
                     // unhandled exceptions. Otherwise they are only logged.
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
