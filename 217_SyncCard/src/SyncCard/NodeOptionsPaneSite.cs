@@ -193,6 +193,11 @@ namespace SyncCard
 						if (lockTaken) Monitor.Exit(obj);
 					}
 				}
+				catch
+				{
+					updater.ShowProgress(false, "Update of Sync Card firmware failed", 0);
+					throw;
+				}
 				finally
 				{
 					// This outer finally always runs, even when the update throws, so the node is
