@@ -148,6 +148,11 @@ namespace SyncCard
                         }
                     }
                 }
+                catch
+                {
+                    assigner.ShowProgress(false, "Update of Sync Card firmware failed", 0);
+                    throw;
+                }
                 finally
                 {
                     ToolbarEventArgsServerLayout.ExitActivator();
