@@ -270,6 +270,11 @@ namespace SyncCard
                         }
                     }
                 }
+                catch
+                {
+                    assigner.SendProgress(true, @"Update of Sync Card firmware failed", 0, true);
+                    throw;
+                }
                 finally
                 {
                     CommandTableAspectToken.ShowDevice();
