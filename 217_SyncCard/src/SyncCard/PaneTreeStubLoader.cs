@@ -172,8 +172,8 @@ namespace SyncCard
             {
                 frameChanged += handle;
                 // A new listener gets the current rate right away rather than waiting for the next
-                // change; this call reaches every subscribed handler, not only the new one.
-                frameChanged(this, CurrentFrameRate);
+                // change.
+                handle(this, CurrentFrameRate);
             }
         }
 
