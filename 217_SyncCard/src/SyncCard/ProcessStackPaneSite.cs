@@ -248,9 +248,8 @@ namespace SyncCard
             captionCache += handle;
 
             // A new frame rate handler is called once at once with the current rate, so it does
-            // not wait for the next change to learn it. Handlers already attached are called again
-            // by this invoke.
-            captionCache.Invoke(this, CurrentFrameRate);
+            // not wait for the next change to learn it.
+            handle.Invoke(this, CurrentFrameRate);
         }
 
         /// <summary>
