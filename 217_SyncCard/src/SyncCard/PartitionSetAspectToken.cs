@@ -13,7 +13,8 @@ namespace SyncCard
 
     sealed class PartitionSetAspectToken : ITimecodePort
     {
-        const TimecodeSourceNames propStoreLength = TimecodeSourceNames.Internal | TimecodeSourceNames.RefIn;
+        const TimecodeSourceNames propStoreLength = TimecodeSourceNames.Internal | TimecodeSourceNames.RefIn |
+                                                    TimecodeSourceNames.VITC | TimecodeSourceNames.Auto;
 
         static readonly List<eFrameRate> firstHandler = new List<eFrameRate>
                                                   {
@@ -242,14 +243,15 @@ namespace SyncCard
             }
             set
             {
-                // Field is updated before the card write, so a failed write is only traced; the
-                // new value is kept and the change event still fires.
+                // Field is updated after the card write, so a failed write is only traced and the
+                // old value is kept without a change event.
                 if (value == CurrentSource) return;
-                queryID = value;
                 if (!AttachRegistry(value))
                 {
                     syncObjectSet.TraceEvent(TraceEventType.Error, 0, "CurrentSource: failed to set timecode source.");
+                    return;
                 }
+                queryID = value;
                 var handler = windowToken;
                 if (handler != null)
                 {
@@ -279,8 +281,7 @@ namespace SyncCard
 
         bool AttachRegistry(TimecodeSourceNames queryID)
         {
-            // Rejects combined flags and any source outside ValidSources (Internal or RefIn), so
-            // the VITC and Auto cases below are never reached from here.
+            // Rejects combined flags and any source outside ValidSources.
             if (!TimecodeSourceNamesHelper.HasSingleValue(queryID) || !TimecodeSourceNamesHelper.HasValue(ValidSources, queryID)) return false;
 
             AspectContextAspectToken? type;
