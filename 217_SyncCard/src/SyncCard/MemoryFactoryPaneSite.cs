@@ -37,12 +37,13 @@ namespace SyncCard
         /// </summary>
         private readonly EventWaitHandle scanEvent = new AutoResetEvent(false);
         /// <summary>
-        /// These flags are read and written across threads without the lock; StopDiscoveryThread
-        /// polls scanRunning until the thread proc clears it.
+        /// scanRunning is set by StartDiscoveryThread and cleared by the thread proc, both under
+        /// scanLock; StopDiscoveryThread polls scanRunning until the thread proc clears it.
         /// </summary>
         private bool restartRapidScan = false;
         private bool keepScanning = false;
         private bool scanRunning = false;
+        private readonly object scanLock = new object();
 
         private MemoryFactoryPaneSite()
         {
@@ -152,19 +153,36 @@ namespace SyncCard
 
         private void StartDiscoveryThread()
         {
-            // scanRunning is set by the new thread itself, so two quick calls can both pass this
-            // check and start two threads.
-            if (scanRunning)
+            lock (scanLock)
             {
-                return;
+                // Set before Start, or the thread loop exits at once; a pending stop of a running
+                // thread is cancelled.
+                keepScanning = true;
+                if (scanRunning)
+                {
+                    return;
+                }
+
+                scanRunning = true;
+
+                var thread = new Thread(DiscoveryThreadProc) {IsBackground = true, Name = "Sync Card Manager Discovery Thread"};
+
+                thread.Start();
+                ControlProviderPaneSite.DisconnectServer(thread);
             }
+        }
 
-            keepScanning = true;
+        private bool ContinueScanning()
+        {
+            lock (scanLock)
+            {
+                if (!keepScanning)
+                {
+                    scanRunning = false;
+                }
 
-            var thread = new Thread(DiscoveryThreadProc) {IsBackground = true, Name = "Sync Card Manager Discovery Thread"};
-
-            thread.Start();
-            ControlProviderPaneSite.DisconnectServer(thread);
+                return keepScanning;
+            }
         }
 
         private void StopDiscoveryThread()
@@ -172,9 +190,9 @@ namespace SyncCard
             keepScanning = false;
             scanEvent.Set();
 
-            // Polls every 100 ms until the thread proc clears scanRunning; this never returns if
-            // the thread has not started or cannot leave DiscoverCards.
-            while (scanRunning)
+            // Polls every 100 ms until the thread proc clears scanRunning or scanning is started
+            // again; this never returns if the thread cannot leave DiscoverCards.
+            while (scanRunning && !keepScanning)
             {
                 Thread.Sleep(100);
             }
@@ -184,14 +202,13 @@ namespace SyncCard
         {
             ControlProviderPaneSite.DisconnectServer();
 
-            scanRunning = true;
             PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
             // After a start or a plug-in, the first five scans come 5 seconds apart and later
             // scans 30 seconds apart.
             var rapidScans = 0;
 
-            while (keepScanning)
+            while (ContinueScanning())
             {
                 if (restartRapidScan)
                 {
@@ -218,7 +235,6 @@ namespace SyncCard
                 }
             }
 
-            scanRunning = false;
             PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
         }
 
@@ -303,6 +319,13 @@ namespace SyncCard
             // A server already registered for this serial is reused, and a new one is created only
             // when none exists.
             var server = DirectoryInvokerPaneSite.AttachAssistant.ChangeMethod(matcher.SerialNumber) ?? CreateServer(matcher.SerialNumber);
+            // CreateServer returns null when registration fails; the connection is then closed again.
+            if (server == null)
+            {
+                DiscoveryTrace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Failed to register Sync Card {0}", matcher.SerialNumber);
+                connection.UnregisterProcess();
+                return null;
+            }
             server.CleanControl(connection);
             return server;
         }
