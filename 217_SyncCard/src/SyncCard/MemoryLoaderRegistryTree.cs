@@ -42,6 +42,7 @@ namespace SyncCard
 		bool deviceArrived;
 		bool keepDiscoveryAlive;
 		bool discoveryThreadRunning;
+		readonly object discoveryThreadLock = new object();
 
 		private MemoryLoaderRegistryTree()
 		{
@@ -117,18 +118,30 @@ namespace SyncCard
 
 		void StartDiscovery()
 		{
-			// This check keeps a second discovery thread from starting while one is already
-			// looping.
-			if (discoveryThreadRunning)
-				return;
-			keepDiscoveryAlive = true;
-			var thread = new Thread(DiscoveryThreadCallback)
-			{
-				IsBackground = true,
-				Name = "Sync Card Manager Discovery Thread"
-			};
-			thread.Start();
-			StoreEventArgsStubLoader.QuoteOptions(thread);
+			// The running flag is set here, under the lock, so a second discovery thread cannot
+			// start while one is already looping; a pending stop of that thread is cancelled.
+			lock (discoveryThreadLock) {
+				keepDiscoveryAlive = true;
+				if (discoveryThreadRunning)
+					return;
+				discoveryThreadRunning = true;
+				var thread = new Thread(DiscoveryThreadCallback)
+				{
+					IsBackground = true,
+					Name = "Sync Card Manager Discovery Thread"
+				};
+				thread.Start();
+				StoreEventArgsStubLoader.QuoteOptions(thread);
+			}
+		}
+
+		bool KeepDiscovering()
+		{
+			lock (discoveryThreadLock) {
+				if (!keepDiscoveryAlive)
+					discoveryThreadRunning = false;
+				return keepDiscoveryAlive;
+			}
 		}
 
 		private void StopDiscovery()
@@ -136,8 +149,8 @@ namespace SyncCard
 			keepDiscoveryAlive = false;
 			wakeUpEvent.Set();
 			// This polls until the discovery thread clears its running flag, so the caller returns
-			// only after the loop has exited.
-			while (discoveryThreadRunning) {
+			// only after the loop has exited or discovery has been started again.
+			while (discoveryThreadRunning && !keepDiscoveryAlive) {
 				Thread.Sleep(100);
 			}
 		}
@@ -150,13 +163,12 @@ namespace SyncCard
 		void DiscoveryThreadCallback()
 		{
 			StoreEventArgsStubLoader.QuoteOptions();
-			discoveryThreadRunning = true;
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
 			// This counts the short waits used since the last arrival; after 5 short waits of 5 s
 			// the loop polls every 30 s.
 			int shortInterval = 0;
-			while (keepDiscoveryAlive) {
+			while (KeepDiscovering()) {
 				if (deviceArrived) {
 					// we have been awakened by device connection event.
 					deviceArrived = false;
@@ -182,7 +194,6 @@ namespace SyncCard
 					DiscoverCards();
 			}
 
-			discoveryThreadRunning = false;
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
 		}
 
@@ -279,6 +290,12 @@ namespace SyncCard
 			// re-plugged keep its object; a new card object is created only when none exists.
 			var card = ConditionTreeRegistryTree.LoadControl.SortForm(matcher.serialNumber) as DockingPaneConverterRegistryTree
 					?? CreateSyncCard(matcher.serialNumber);
+			// CreateSyncCard returns null when registration fails; the card is then released again.
+			if (card == null) {
+				discoveryTrace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Failed to register Sync Card {0}", matcher.serialNumber);
+				ftdi.RebuildImage();
+				return;
+			}
 			card.NavigatePaneAndTestStream(ftdi, deviceInfo.Description);
 		}
 
