@@ -39,12 +39,13 @@ namespace SyncCard
 		private readonly EventWaitHandle discoveryEvent			= new AutoResetEvent(false);
 
 		/// <summary>
-		/// These flags are shared between the discovery thread and callers without a lock;
-		/// StopDiscovery relies on discoveryRunning to know when the loop has exited.
+		/// discoveryRunning is set by StartDiscovery and cleared by the loop, both under
+		/// discoveryRunningLock; StopDiscovery relies on it to know when the loop has exited.
 		/// </summary>
 		private bool discoverNow;
 		private bool keepDiscovering;
 		private bool discoveryRunning				= false;
+		private readonly object discoveryRunningLock = new object();
 
 		private OutlineInfoAspectToken() {}
 
@@ -142,16 +143,27 @@ namespace SyncCard
 		// fire up the discovery,
 		private void StartDiscovery()
 		{
-			// Guards against a second discovery thread, but the flag is only set once the new
-			// thread runs, so two calls in quick succession can both pass this check.
-			if (discoveryRunning) return;	// already running
+			lock (discoveryRunningLock)
+			{
+				keepDiscovering = true;	// also cancels a pending stop of a running thread
+				if (discoveryRunning) return;	// already running
 
-			keepDiscovering = true;
-			Thread discoveryThread = new Thread(new ThreadStart(DiscoveryLoop));
-			discoveryThread.IsBackground = true;
-			discoveryThread.Name = "Sync Card Manager Discovery Thread";
-			discoveryThread.Start();
-			Utils.CommandTableAspectToken.ExitXmlFile(discoveryThread);
+				discoveryRunning = true;
+				Thread discoveryThread = new Thread(new ThreadStart(DiscoveryLoop));
+				discoveryThread.IsBackground = true;
+				discoveryThread.Name = "Sync Card Manager Discovery Thread";
+				discoveryThread.Start();
+				Utils.CommandTableAspectToken.ExitXmlFile(discoveryThread);
+			}
+		}
+
+		private bool ContinueDiscovery()
+		{
+			lock (discoveryRunningLock)
+			{
+				if (!keepDiscovering) discoveryRunning = false;
+				return keepDiscovering;
+			}
 		}
 
 		/// <summary>
@@ -164,7 +176,7 @@ namespace SyncCard
 			// false without waiting out the timeout.
 			discoveryEvent.Set();		// return from WaitOne if we're in it
 
-			while (discoveryRunning) Thread.Sleep(100);	// returning from WaitOne might trigger activity, so just wait until we exit
+			while (discoveryRunning && !keepDiscovering) Thread.Sleep(100);	// returning from WaitOne might trigger activity, so just wait until we exit or restart
 		}
 
 		/// <summary>
@@ -176,12 +188,11 @@ namespace SyncCard
 		{
 			Utils.CommandTableAspectToken.ExitXmlFile();
 
-			discoveryRunning = true;
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
 			// Loop as long as we need to do startup discovery
 			int limit = 0;
-			while(keepDiscovering)
+			while(ContinueDiscovery())
 			{
 				if (discoverNow)
 				{
@@ -206,7 +217,6 @@ namespace SyncCard
 				}
 			}
 
-			discoveryRunning = false;
 			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
 		}
 
@@ -290,6 +300,13 @@ namespace SyncCard
 
 			// Create a SyncCard object from the new FTDI device
 			CommandServiceAspectToken user = PathDesignerAspectToken.UncheckAction.SaveStub(serialNumber) ?? CreateCard(serialNumber);
+			// CreateCard returns null when registration is refused; the device is then closed again.
+			if (user == null)
+			{
+				trace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Failed to register Sync Card {0}", serialNumber);
+				openedDevice.QuoteStub();
+				return null;
+			}
 			user.JoinResource(openedDevice);
 
 			return user;
