@@ -250,9 +250,8 @@ namespace PRIRORA.SyncCard
             m_tracks = new byte[tracks];
             for (var i = 0; i < tracks; i++)
             {
-                // The track bytes start at index 1, the same byte that is also decoded as the arm
-                // status.
-                Tracks[i] = data[i + 1];
+                // The track bytes start at index 2, just after the arm status byte.
+                Tracks[i] = data[i + 2];
             }
         }
 
