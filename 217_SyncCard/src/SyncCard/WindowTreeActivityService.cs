@@ -1172,10 +1172,11 @@ namespace SyncCard
         private void ProcessCurrentMainStatus(SyncCardRxMessage message)
         {
             // Main status payloads are exactly 5 bytes: version (2), build date (2), status (1). A
-            // wrong length is dropped without returning the message to the pool.
+            // wrong length is dropped and the message returned to the pool.
             if (message.PayloadLength != 5)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1208,6 +1209,7 @@ namespace SyncCard
             if (message.PayloadLength != 9)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1236,6 +1238,7 @@ namespace SyncCard
             if (message.PayloadLength < 1)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1266,6 +1269,7 @@ namespace SyncCard
             if (message.PayloadLength != 1)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1293,6 +1297,7 @@ namespace SyncCard
             if (message.PayloadLength < 1)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1324,6 +1329,7 @@ namespace SyncCard
             if (message.PayloadLength != 5)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1352,6 +1358,7 @@ namespace SyncCard
             if (message.PayloadLength != 1)
             {
                 // protocol error
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
