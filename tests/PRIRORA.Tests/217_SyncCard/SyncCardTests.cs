@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
@@ -59,6 +61,35 @@ namespace PRIRORA.Tests.SyncCard
             Device.Send(0x90, 0x01, 0x02, 0x03, 0x04, 0x00, 0x00, 0x00, 0x00);
             var timecode = Next<TimecodeDataEventArgs>();
             Assert.Equal(new Timecode(new CFrameRate(25, false), 1, 2, 3, 4), timecode.Timecode);
+        }
+
+        [Fact]
+        public void TrackArmDataReadsTheTrackBytesAfterTheStatusByte()
+        {
+            Start();
+            var card = typeof(global::PRIRORA.SyncCard.SyncCardManager)
+                .GetProperty("IncreaseMenuItemAndAddCommand", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager);
+            var midi = (global::PRIRORA.SyncCard.Midi.MidiPort)card.GetType().GetProperty("DetachAction").GetValue(card);
+            var received = new BlockingCollection<global::PRIRORA.SyncCard.TrackArmDataEventArgs>();
+            EventHandler<global::PRIRORA.SyncCard.TrackArmDataEventArgs> handler = (s, e) => received.Add(e);
+            midi.ReceivedMidiTrackArmData += handler;
+            try
+            {
+                // Count 3 (the status byte and two track bytes), status A1, tracks 1, 3 and 16 armed.
+                Device.Send(0x8A, 0x03, 0x01, 0x05, 0x80);
+                Assert.True(received.TryTake(out var args, 15000));
+
+                Assert.Equal(new byte[] { 0x05, 0x80 }, args.Tracks);
+                Assert.Equal(0x01, args.Status.Bits);
+                Assert.Equal(global::PRIRORA.SyncCard.TrackArmDataEventArgs.ArmedStatus.Armed, args.IsTrackArmed(1));
+                Assert.Equal(global::PRIRORA.SyncCard.TrackArmDataEventArgs.ArmedStatus.NotArmed, args.IsTrackArmed(2));
+                Assert.Equal(global::PRIRORA.SyncCard.TrackArmDataEventArgs.ArmedStatus.Armed, args.IsTrackArmed(3));
+                Assert.Equal(global::PRIRORA.SyncCard.TrackArmDataEventArgs.ArmedStatus.Armed, args.IsTrackArmed(16));
+            }
+            finally
+            {
+                midi.ReceivedMidiTrackArmData -= handler;
+            }
         }
 
         [Fact]
