@@ -424,7 +424,9 @@ namespace SyncCard
                 {
                     // Only a reply whose first payload byte is 1 counts as acceptance. A missing
                     // or empty payload is treated as a refusal.
-                    if ((response.PayloadBuffer != null) && (response.PayloadBuffer.Length != 0) && (response.PayloadBuffer[0] == 1))
+                    bool accepted = (response.PayloadBuffer != null) && (response.PayloadBuffer.Length != 0) && (response.PayloadBuffer[0] == 1);
+                    SyncCardRxMessage.Return(response);
+                    if (accepted)
                     {
                         return true;
                     }
@@ -436,8 +438,10 @@ namespace SyncCard
                     ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Error, 0, "EnterFirmwareUpdateMode: Failed to get response to download mode request.");
                 }
 
-                // On failure generatorHandle stays set, so the card keeps refusing normal traffic
-                // until FinishProgramDownload clears it.
+                // On failure the card leaves download mode again, as FinishProgramDownload does.
+                base.userDataCount.InsertVector();
+                this.generatorHandle = false;
+                this.UnregisterResource();
                 return false;
             }
         }
@@ -542,6 +546,7 @@ namespace SyncCard
 
                         // Send the firmware
                         int pos = 0;
+                        bool acksOk = true;
                         // The image goes out in chunks of at most 16 bytes, each with its own 0x73
                         // message. For example, 40 bytes are sent as 16, 16 and 8.
                         while (pos < data.Length)
@@ -563,26 +568,29 @@ namespace SyncCard
                             int requestStartTime = Environment.TickCount;
                             SyncCardRxMessage response = base.userDataCount.DeleteReference(buffer, 0xFF);
                             SyncCardTxMessage.Return(buffer);
-                            // A missing or negative acknowledgement is logged but does not stop
-                            // the transfer; the next chunk is still sent.
+                            // A missing or negative acknowledgement is logged and fails the
+                            // update, but does not stop the transfer; the next chunk is still sent.
                             if (response == null)
                             {
                                 ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Error, 0,
                                         String.Format("FirmwareUpdate: Failed to get data ack at position:{0}", pos) + String.Format(" length:{0}", len));
+                                acksOk = false;
                             }
                             else
                             {
                                 // This line dereferences PayloadBuffer without a null check,
                                 // whereas EnterFirmwareUpdateMode checks for null first.
-                                if (response.PayloadBuffer.Length == 0)
+                                if (response.PayloadLength == 0)
                                 {
                                     ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Error, 0,
                                             String.Format("FirmwareUpdate: Got empty data ack at position:{0} ", pos) + String.Format("length:{0}", len));
+                                    acksOk = false;
                                 }
                                 else if (response.PayloadBuffer[0] != 1)
                                 {
                                     ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Unexpected data ack value:" + 
                                         String.Format("{0:x} at position:{1} ", response.PayloadBuffer[0], pos) + String.Format("length:{0}", len));
+                                    acksOk = false;
                                 }
                                 else if (response.PayloadBuffer[0] == 1)
                                 {
@@ -619,7 +627,7 @@ namespace SyncCard
 
                         ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 
-                        success = this.FinishProgramDownload();
+                        success = this.FinishProgramDownload() && acksOk;
 
                         if (success)
                         {
@@ -1071,6 +1079,7 @@ namespace SyncCard
                             // The text is decoded with the machine's default ANSI code page.
                             Console.WriteLine("  Error {0} \"{1}\"", response.PayloadBuffer[0], Encoding.Default.GetString(text));
                         }
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
@@ -1100,16 +1109,17 @@ namespace SyncCard
                     SyncCardTxMessage buffer = SyncCardTxMessage.Allocate(0x2B);
                     buffer.End();
                     SyncCardRxMessage response = this.userDataCount.DeleteReference(buffer, 0x8B);
+                    SyncCardTxMessage.Return(buffer);
 
                     if (response != null)
                     {
-                        // This reads PayloadBuffer[0] without a length check, and the response is
-                        // never handed back to the pool.
+                        // This reads PayloadBuffer[0] without a length check.
                         Console.WriteLine("Got general status byte {0}", Convert.ToString(response.PayloadBuffer[0], 2).PadLeft(8, '0'));
                         // Bit 0x01 reports video syncs and bit 0x04 reports MIDI reception. The
                         // other bits are not shown.
                         Console.WriteLine("Video Syncs: {0}", (response.PayloadBuffer[0] & 0x01) >= 1);
                         Console.WriteLine("Receiving MIDI Information: {0}", (response.PayloadBuffer[0] & 0x04) >= 1);
+                        SyncCardRxMessage.Return(response);
                     }
                     else
                     {
