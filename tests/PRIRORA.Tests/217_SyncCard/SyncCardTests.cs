@@ -113,6 +113,18 @@ namespace PRIRORA.Tests.SyncCard
         }
 
         [Fact]
+        public void AFrameRateTheCardCannotGenerateIsRefusedAndNothingIsWrittenToItsEeprom()
+        {
+            Start();
+            int from = Device.Count;
+
+            // 25 fps is not among the card's internal generator rates.
+            Assert.False(Manager.SendFrameRate(eFrameRate.FPS25));
+
+            Assert.Empty(Sent(from, 0x06));
+        }
+
+        [Fact]
         public void TheSyncCardCommandsSetOneGpoAndKeepTheOthers()
         {
             Start();
