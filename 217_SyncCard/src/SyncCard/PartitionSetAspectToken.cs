@@ -393,6 +393,7 @@ namespace SyncCard
             // Asks for reader position and waits for reply 131; null means no reply, logged and
             // returned as null.
             var localIn = lockMap.IncreaseNode(localOutBuffer, 131);
+            WindowTreeAspectToken.UncheckEmulator(localOutBuffer);
             if (localIn == null)
             {
                 syncObjectSet.TraceEvent(TraceEventType.Error, 0, "RequestTimecodeReaderPosition: failed to get reader position.");
@@ -411,6 +412,7 @@ namespace SyncCard
             localOutBuffer.CloseEmulator();
 
             var localIn = lockMap.IncreaseNode(localOutBuffer, 132);
+            WindowTreeAspectToken.UncheckEmulator(localOutBuffer);
             if (localIn == null)
             {
                 syncObjectSet.TraceEvent(TraceEventType.Error, 0, "RequestTimecodeGeneratorPosition: failed to get generator position.");
