@@ -554,6 +554,7 @@ namespace SyncCard
 
 			// Send request to FPGA
 			var messageRes = syncCardServer.CheckSolution(messageReq, 131);
+			EditorSetServerLayout.DeployAspect(messageReq);
 
 			// A null reply means no position could be read; the caller receives null rather than a
 			// zero timecode.
@@ -589,6 +590,7 @@ namespace SyncCard
 
 			// Send request to FPGA
 			var messageRes = syncCardServer.CheckSolution(messageReq, 132);
+			EditorSetServerLayout.DeployAspect(messageReq);
 
 			if (messageRes == null)
 			{
