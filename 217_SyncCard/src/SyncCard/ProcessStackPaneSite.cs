@@ -556,6 +556,7 @@ namespace SyncCard
             // Request type 35 is answered by reply 131; a null reply means nothing usable came
             // back and null is returned.
             ProjectTypePaneSite response = activeSession.SortPlugin(item, 131);
+            ComponentLayoutPaneSite.ClearTextFile(item);
             if (null == response)
             {
                 currentOptions.TraceEvent(TraceEventType.Error, 0,
@@ -584,6 +585,7 @@ namespace SyncCard
             // Request type 36 is answered by reply 132, the generator position, handled the same
             // way as the reader position.
             ProjectTypePaneSite response = activeSession.SortPlugin(item, 132);
+            ComponentLayoutPaneSite.ClearTextFile(item);
             if (null == response)
             {
                 currentOptions.TraceEvent(TraceEventType.Error, 0,
