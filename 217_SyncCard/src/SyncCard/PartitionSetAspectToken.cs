@@ -609,9 +609,9 @@ namespace SyncCard
 
         internal void DetachView(StreamTreeAspectToken queryID)
         {
-            // Only packets whose ConnectTreeNode is exactly 4 are handled; others are left without
-            // being returned to the pool.
-            if (queryID.ConnectTreeNode != 4) return;
+            // Only packets whose ConnectTreeNode is exactly 4 are handled; others are returned to
+            // the pool and left.
+            if (queryID.ConnectTreeNode != 4) { StreamTreeAspectToken.UncheckEmulator(queryID); return; }
             var localResult = new VectorTreeAspectToken(queryID.RemoveAssembly, CurrentFrameRate);
             StreamTreeAspectToken.UncheckEmulator(queryID);
 
@@ -626,7 +626,7 @@ namespace SyncCard
 
         internal void EnableAspect(StreamTreeAspectToken queryID)
         {
-            if (queryID.ConnectTreeNode != 4) return;
+            if (queryID.ConnectTreeNode != 4) { StreamTreeAspectToken.UncheckEmulator(queryID); return; }
             var localResult = new VectorTreeAspectToken(queryID.RemoveAssembly, CurrentFrameRate);
             StreamTreeAspectToken.UncheckEmulator(queryID);
 
@@ -641,7 +641,7 @@ namespace SyncCard
 
         internal void UpdatePath(StreamTreeAspectToken queryID)
         {
-            if (queryID.ConnectTreeNode != 4) return;
+            if (queryID.ConnectTreeNode != 4) { StreamTreeAspectToken.UncheckEmulator(queryID); return; }
             var localResult = new VectorTreeAspectToken(queryID.RemoveAssembly, CurrentFrameRate);
             StreamTreeAspectToken.UncheckEmulator(queryID);
 
@@ -657,7 +657,7 @@ namespace SyncCard
         internal void JoinXmlFile(StreamTreeAspectToken queryID)
         {
             // User bits are handled only when ConnectTreeNode is 8.
-            if (queryID.ConnectTreeNode != 8) return;
+            if (queryID.ConnectTreeNode != 8) { StreamTreeAspectToken.UncheckEmulator(queryID); return; }
             var localResult = new FileProviderAspectToken(queryID.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(queryID);
 
@@ -672,8 +672,8 @@ namespace SyncCard
 
         internal void CloneAddin(StreamTreeAspectToken queryID)
         {
-            // Packets with ConnectTreeNode under 1 are ignored and not released here.
-            if (queryID.ConnectTreeNode < 1) return;
+            // Packets with ConnectTreeNode under 1 are released and ignored.
+            if (queryID.ConnectTreeNode < 1) { StreamTreeAspectToken.UncheckEmulator(queryID); return; }
             var localResult = new ServerStackAspectToken(queryID.RemoveAssembly);
             StreamTreeAspectToken.UncheckEmulator(queryID);
 
@@ -698,6 +698,10 @@ namespace SyncCard
                 {
                     localSplitTimeChanged(this, localResult);
                 }
+            }
+            else
+            {
+                StreamTreeAspectToken.UncheckEmulator(queryID);
             }
         }
     }
