@@ -828,8 +828,8 @@ namespace SyncCard
 
 		internal void FindStore(LineTreeServerLayout syncCardMessage)
 		{
-			// Messages without the expected value 4 are dropped and not released here.
-			if (syncCardMessage.ExitComponent != 4) return;
+			// Messages without the expected value 4 are released and dropped.
+			if (syncCardMessage.ExitComponent != 4) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new ResourceSettingsServerLayout(syncCardMessage.UnregisterAspect, CurrentFrameRate);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
@@ -849,7 +849,7 @@ namespace SyncCard
 
 		internal void TestPath(LineTreeServerLayout syncCardMessage)
 		{
-			if (syncCardMessage.ExitComponent != 4) return;
+			if (syncCardMessage.ExitComponent != 4) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new ResourceSettingsServerLayout(syncCardMessage.UnregisterAspect, CurrentFrameRate);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
@@ -869,7 +869,7 @@ namespace SyncCard
 
 		internal void DetachWindow(LineTreeServerLayout syncCardMessage)
 		{
-			if (syncCardMessage.ExitComponent != 4) return;
+			if (syncCardMessage.ExitComponent != 4) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new ResourceSettingsServerLayout(syncCardMessage.UnregisterAspect, CurrentFrameRate);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
@@ -889,9 +889,9 @@ namespace SyncCard
 
 		internal void SplitAspect(LineTreeServerLayout syncCardMessage)
 		{
-			// Only messages whose ExitComponent is 8 are handled; other messages are left
-			// unreleased for another handler.
-			if (syncCardMessage.ExitComponent != 8) return;
+			// Only messages whose ExitComponent is 8 are handled; other messages are released
+			// and dropped.
+			if (syncCardMessage.ExitComponent != 8) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new AssemblyServiceServerLayout(syncCardMessage.UnregisterAspect);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
@@ -912,7 +912,7 @@ namespace SyncCard
 		{
 			// Any non-zero ExitComponent is accepted here, unlike the exact matches used by the
 			// other handlers.
-			if (syncCardMessage.ExitComponent < 1) return;
+			if (syncCardMessage.ExitComponent < 1) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new EmulatorDesignerServerLayout(syncCardMessage.UnregisterAspect);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
@@ -931,7 +931,7 @@ namespace SyncCard
 
 		internal void SearchToolbar(LineTreeServerLayout syncCardMessage)
 		{
-			if (syncCardMessage.ExitComponent < 1) return;
+			if (syncCardMessage.ExitComponent < 1) { LineTreeServerLayout.DeployAspect(syncCardMessage); return; }
 
 			var data = new EmulatorDesignerServerLayout(syncCardMessage.UnregisterAspect);
 			LineTreeServerLayout.DeployAspect(syncCardMessage);
