@@ -825,10 +825,10 @@ namespace SyncCard
         /// <param name="childHandler">this is what we've just received from the output sync card.</param>
         internal void RebuildServer(ProjectTypePaneSite childHandler)
         {
-            // Only 4-byte frame messages are handled; any other length is ignored and the message
-            // is not released here.
+            // Only 4-byte frame messages are handled; any other length is released and ignored.
             if (childHandler.SplitImage != 4)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new FormOptionsPaneSite(childHandler.CloneTextFile, CurrentFrameRate);
@@ -851,6 +851,7 @@ namespace SyncCard
         {
             if (childHandler.SplitImage != 4)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new FormOptionsPaneSite(childHandler.CloneTextFile, CurrentFrameRate);
@@ -875,6 +876,7 @@ namespace SyncCard
         {
             if (childHandler.SplitImage != 4)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new FormOptionsPaneSite(childHandler.CloneTextFile, CurrentFrameRate);
@@ -897,9 +899,10 @@ namespace SyncCard
         /// <param name="childHandler">this is what we've just received from the output sync card.</param>
         internal void UncheckDisk(ProjectTypePaneSite childHandler)
         {
-            // Jam sync messages must be exactly 8 bytes; others are ignored and not released here.
+            // Jam sync messages must be exactly 8 bytes; others are released and ignored.
             if (childHandler.SplitImage != 8)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new PathInvokerPaneSite(childHandler.CloneTextFile);
@@ -925,6 +928,7 @@ namespace SyncCard
             // Any non-empty message is taken as generator state; empty ones are ignored.
             if (childHandler.SplitImage < 1)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new ControlConverterPaneSite(childHandler.CloneTextFile);
@@ -949,6 +953,7 @@ namespace SyncCard
             // state.
             if (childHandler.SplitImage < 1)
             {
+                ProjectTypePaneSite.ClearTextFile(childHandler);
                 return;
             }
             var item = new ControlConverterPaneSite(childHandler.CloneTextFile);
