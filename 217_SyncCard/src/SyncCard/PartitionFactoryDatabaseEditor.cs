@@ -1220,6 +1220,7 @@ namespace SyncCard
 		{
 			if (message.PayloadLength != 5)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 			// The event args are built from PayloadBuffer before the message goes back to the
@@ -1249,6 +1250,7 @@ namespace SyncCard
 			// event.
 			if (message.PayloadLength != 9)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
@@ -1276,6 +1278,7 @@ namespace SyncCard
 			// An empty payload is ignored, since the first byte is needed as the error number.
 			if (message.PayloadLength < 1)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
@@ -1304,6 +1307,7 @@ namespace SyncCard
 			// General status is a single byte; any other length is dropped.
 			if (message.PayloadLength != 1)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
@@ -1334,6 +1338,7 @@ namespace SyncCard
 		{
 			if (message.PayloadLength < 1)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
@@ -1362,6 +1367,7 @@ namespace SyncCard
 			// RequestCoreStatus reads.
 			if (message.PayloadLength != 5)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
@@ -1389,6 +1395,7 @@ namespace SyncCard
 			// TPTK messages carry one byte; other lengths raise no previousSyncObject event.
 			if (message.PayloadLength != 1)
 			{
+				SyncCardRxMessage.Return(message);
 				return;
 			}
 
