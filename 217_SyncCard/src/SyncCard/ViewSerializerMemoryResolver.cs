@@ -844,13 +844,14 @@ namespace SyncCard
 
         public event EventHandler<CurrentMainStatusEventArgs> rootGenerator;
         /// <summary>
-        /// Each handler drops replies of the wrong size without returning them to the pool. Valid
+        /// Each handler returns replies of the wrong size to the pool and drops them. Valid
         /// replies are returned once the event args have been built from them.
         /// </summary>
         void ProcessCurrentMainStatus(SyncCardRxMessage message)
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -867,6 +868,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -880,6 +882,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -894,6 +897,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -907,6 +911,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -920,6 +925,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -933,6 +939,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
