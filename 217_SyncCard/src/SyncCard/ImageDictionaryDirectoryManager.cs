@@ -1163,10 +1163,11 @@ namespace SyncCard
 
         private void ProcessCurrentMainStatus(SyncCardRxMessage message)
         {
-            // Replies of any other length are dropped without being handed back to the pool. Only
+            // Replies of any other length are handed back to the pool and dropped. Only
             // a 5-byte status payload is turned into event arguments.
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1186,6 +1187,7 @@ namespace SyncCard
             // A config data reply must be exactly 9 bytes. Otherwise it is ignored and not raised.
             if (message.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1204,6 +1206,7 @@ namespace SyncCard
             // number varies.
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1222,6 +1225,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1238,6 +1242,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1256,6 +1261,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1273,6 +1279,7 @@ namespace SyncCard
 	    // A system command carries exactly one byte.
 	    if (message.PayloadLength != 1)
 	    {
+		SyncCardRxMessage.Return(message);
 		return;
 	    }
 
