@@ -1055,13 +1055,14 @@ namespace SyncCard
         public event EventHandler<CurrentMainStatusEventArgs> namesHeader;
 
         /// <summary>
-        /// Messages of any other length are dropped and not returned to the pool. The event args
+        /// Messages of any other length are returned to the pool and dropped. The event args
         /// are built before Return so the payload is read before the buffer is recycled.
         /// </summary>
         private void ProcessCurrentMainStatus(SyncCardRxMessage message)
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1077,6 +1078,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1096,6 +1098,7 @@ namespace SyncCard
             // Must have at least an error code, but the error string might be empty.
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1113,6 +1116,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1132,6 +1136,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1147,6 +1152,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1162,6 +1168,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
