@@ -1014,14 +1014,17 @@ namespace SyncCard
         public event EventHandler<CurrentMainStatusEventArgs> childNode;
 
         /// <summary>
-        /// Handlers drop messages whose payload length does not match and never return those to the
+        /// Handlers drop messages whose payload length does not match and return those to the
         /// pool. Valid ones are copied into event args before being returned, then the event is
         /// raised.
         /// </summary>
         private void RegisterOutline(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength != 5)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             CurrentMainStatusEventArgs e = new CurrentMainStatusEventArgs(queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
 
@@ -1033,7 +1036,10 @@ namespace SyncCard
         private void TestMemory(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength != 9)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             ConfigDataEventArgs e = new ConfigDataEventArgs(queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
 
@@ -1047,7 +1053,10 @@ namespace SyncCard
         {
             // Last error message: byte 0 is the code, so at least one byte is needed.
             if (queryHeader.PayloadLength < 1)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
 
             LastErrorMessageEventArgs e = new LastErrorMessageEventArgs(queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
@@ -1061,7 +1070,10 @@ namespace SyncCard
         private void OrderAssembly(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength != 1)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             GeneralStatusDataEventArgs e = new GeneralStatusDataEventArgs(queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
 
@@ -1073,7 +1085,10 @@ namespace SyncCard
         private void GenerateActivity(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength < 1)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             // Length is passed along because the pooled buffer may be longer than the payload.
             RawDataEventArgs e = new RawDataEventArgs(
                 queryHeader.PayloadBuffer, queryHeader.PayloadLength);
@@ -1087,7 +1102,10 @@ namespace SyncCard
         private void FreeNetwork(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength != 5)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             CurrentCoreStatusEventArgs e = new CurrentCoreStatusEventArgs(
                 queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
@@ -1100,7 +1118,10 @@ namespace SyncCard
         private void EditAction(SyncCardRxMessage queryHeader)
         {
             if (queryHeader.PayloadLength != 1)
+            {
+                SyncCardRxMessage.Return(queryHeader);
                 return;
+            }
             SystemCommandEventArgs e = new SystemCommandEventArgs(queryHeader.PayloadBuffer);
             SyncCardRxMessage.Return(queryHeader);
 
