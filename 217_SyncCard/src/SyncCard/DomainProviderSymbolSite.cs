@@ -1198,6 +1198,7 @@ namespace SyncCard
             // Lengths of message payload.
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1226,6 +1227,7 @@ namespace SyncCard
             // Lengths of message payload.
             if (message.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1253,6 +1255,7 @@ namespace SyncCard
             // text.
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1282,6 +1285,7 @@ namespace SyncCard
             // General status and system command payloads must be exactly one byte.
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1307,6 +1311,7 @@ namespace SyncCard
         {
             if (message.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1333,6 +1338,7 @@ namespace SyncCard
             // Lengths of message payload.
             if (message.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
@@ -1358,6 +1364,7 @@ namespace SyncCard
         {
             if (message.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(message);
                 return;
             }
 
