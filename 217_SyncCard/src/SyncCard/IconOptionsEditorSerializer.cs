@@ -1085,9 +1085,10 @@ namespace SyncCard
         private void ProcessCurrentMainStatus(SyncCardRxMessage syncCardMessage)
         {
             // Only the 5-byte main status payload is accepted. Messages of any other length are
-            // dropped without returning the message to its pool.
+            // dropped after returning the message to its pool.
             if (syncCardMessage.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1109,6 +1110,7 @@ namespace SyncCard
             // Config data replies must be exactly 9 bytes long.
             if (syncCardMessage.PayloadLength != 9)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1129,6 +1131,7 @@ namespace SyncCard
             // level.
             if (syncCardMessage.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1148,6 +1151,7 @@ namespace SyncCard
         {
             if (syncCardMessage.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1166,6 +1170,7 @@ namespace SyncCard
         {
             if (syncCardMessage.PayloadLength < 1)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1184,6 +1189,7 @@ namespace SyncCard
         {
             if (syncCardMessage.PayloadLength != 5)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
@@ -1202,6 +1208,7 @@ namespace SyncCard
             // A generic ack is handled only when it carries exactly one payload byte.
             if (syncCardMessage.PayloadLength != 1)
             {
+                SyncCardRxMessage.Return(syncCardMessage);
                 return;
             }
 
