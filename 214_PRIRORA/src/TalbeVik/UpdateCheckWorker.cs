@@ -90,7 +90,7 @@ namespace PRIRORA.TalbeVik
 
     /// <summary>
     /// Scans text instead of running a JSON parser: the status code runs up to the next comma after
-    /// "statusCode":, and the body runs up to the next closing brace after "body":. For
+    /// "statusCode":, and the body runs up to the last closing brace of the response. For
     /// {"statusCode": 200, "body": "x.zip"} this gives "200" and "x.zip".
     /// </summary>
     static bool TryParseJson(string aString, out string aStatusCode, out string aBodyString)
@@ -136,9 +136,9 @@ namespace PRIRORA.TalbeVik
 
         sIx += kBodyHeader.Length;
 
-        // A '}' inside the body value cuts it short; surrounding quotes are trimmed but escape
-        // sequences stay as they are.
-        eIx = aString.IndexOf('}', sIx);
+        // The body ends at the last '}', so a '}' inside the body value is kept; surrounding
+        // quotes are trimmed but escape sequences stay as they are.
+        eIx = aString.LastIndexOf('}');
         if (eIx < 0)
         {
           return false;
