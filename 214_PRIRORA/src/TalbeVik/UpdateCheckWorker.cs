@@ -23,9 +23,8 @@ namespace PRIRORA.TalbeVik
     {
       _UpdateCheckCompleted = aUpdateCheckCompleted;
 
-      // Query values are concatenated without URL escaping, so the SoftwareData fields go into the
-      // query exactly as they are.
-      string serverURL = "https://api.vendor.example/software/latest?os=" + aSoftwareData.OS + "&product=" +   aSoftwareData.Product + "&version=" +  aSoftwareData.Version +  "&guid=" +  aSoftwareData.ProductUserGuid; 
+      // The os, product and version query values are URL escaped before concatenation.
+      string serverURL = "https://api.vendor.example/software/latest?os=" + Uri.EscapeDataString(aSoftwareData.OS ?? string.Empty) + "&product=" +   Uri.EscapeDataString(aSoftwareData.Product ?? string.Empty) + "&version=" +  Uri.EscapeDataString(aSoftwareData.Version ?? string.Empty) +  "&guid=" +  aSoftwareData.ProductUserGuid; 
 
       DownloadStringAsync(new Uri(serverURL));
     }
