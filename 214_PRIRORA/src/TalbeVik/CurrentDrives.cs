@@ -329,9 +329,9 @@ namespace PRIRORA.TalbeVik
         /// <returns> A substring with the drive letter and the : char </returns>
         private string ExtractKey(string nameInstance)
         {
-           // Names such as "C:\" and "c:" are reduced to their first two characters. These keys
-           // are case-sensitive, so "c:" and "C:" are different keys.
-           return nameInstance.Substring(0, 2);
+           // Names such as "C:\" and "c:" are reduced to their first two characters, upper-cased,
+           // so "c:" and "C:" give the same key.
+           return nameInstance.Substring(0, 2).ToUpperInvariant();
         }
 
         /// <summary>
