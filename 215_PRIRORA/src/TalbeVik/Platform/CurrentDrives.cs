@@ -324,7 +324,7 @@ namespace PRIRORA.TalbeVik.Platform
         private string GetDriveKey(string driveName)
         {
             // For example "E:\" gives the key "E:".
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         /// <summary>
