@@ -206,14 +206,14 @@ namespace PRIRORA.TalbeVik
 			bool fixedDrive;
 
 			// With ListNetwork only the user drive counts as a usable fixed drive; otherwise any
-			// fixed drive whose root is not read-only does.
+			// ready fixed drive whose root is not read-only does.
 			if (ProcessUtil.ListNetwork)
 			{
 				fixedDrive = driveInfo.DriveType == DriveType.Fixed && driveInfo.Name == this.userDrive.Name;
 			}
 			else
 			{
-				fixedDrive = driveInfo.DriveType == DriveType.Fixed && ((driveInfo.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0);
+				fixedDrive = driveInfo.DriveType == DriveType.Fixed && driveInfo.IsReady && ((driveInfo.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0);
 			}
 
 			bool network = driveInfo.DriveType == DriveType.Network;
