@@ -81,11 +81,10 @@ namespace PRIRORA.TalbeVik
 		public void UpdateDrives()
 		{
 			// Update any drives that are in the list, and mark non-existents as unavailable.
-			MarkAllUnavailable();
-
 			DriveInfo[] allDrives;
 			lock(this.drivesLock)
 			{
+				MarkAllUnavailable();
 				allDrives = DriveInfo.GetDrives();
 
 				foreach (DriveInfo type in allDrives)
