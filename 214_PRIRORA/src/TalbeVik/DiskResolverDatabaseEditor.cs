@@ -249,7 +249,7 @@ namespace PRIRORA.TalbeVik
         private string KeyName(string driveName)
         {
             // Keep the drive letter and the : e.g.: C:\ -> C:
-            return driveName.Substring(0,2);
+            return driveName.Substring(0,2).ToUpperInvariant();
         }
 
         private void UpdateDrive(DriveStatusInfo driveInfo)
