@@ -216,7 +216,7 @@ namespace PRIRORA.TalbeVik
         string GetDriveKey(string driveName)
         {
             // Throws for a name shorter than two characters.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
         #endregion
     }
