@@ -239,7 +239,7 @@ namespace PRIRORA.TalbeVik
 		private static string GetDeviceIdFromDevicePath(string drivePath)
 		{
 			// Throws for paths shorter than two characters.
-			return drivePath.Substring(0, 2);
+			return drivePath.Substring(0, 2).ToUpperInvariant();
 		}
 
 		private static void TraceEvent(string value, params object[] args)
