@@ -332,7 +332,7 @@ namespace PRIRORA.TalbeVik
         {
             // Keys are the first two characters, e.g. "E:\\" becomes "E:". A name shorter than two
             // characters throws ArgumentOutOfRangeException.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
     }
 }
