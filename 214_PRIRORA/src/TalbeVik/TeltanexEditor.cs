@@ -220,7 +220,7 @@ namespace PRIRORA.TalbeVik
         string Key(string number)
         {
             // Names shorter than two characters throw here; "C:\\" and "C:" both map to "C:".
-            return number.Substring(0,2);
+            return number.Substring(0,2).ToUpperInvariant();
         }
 
         void DesiredAvailablity(DriveStatusInfo dsi)
