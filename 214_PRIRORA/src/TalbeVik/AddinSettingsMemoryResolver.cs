@@ -222,7 +222,7 @@ namespace PRIRORA.TalbeVik
 
         private string ExtractTwoCharSubstring(string s)
         {
-            return s.Substring(0, 2);
+            return s.Substring(0, 2).ToUpperInvariant();
         }
     }
 
