@@ -277,7 +277,7 @@ namespace PRIRORA.TalbeVik {
         /// <returns>System.String.</returns>
         private string DriveKey(string driveName) {
            // Needs at least two characters; a shorter name throws ArgumentOutOfRangeException.
-           return driveName.Substring(0, 2);
+           return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         /// <summary>
