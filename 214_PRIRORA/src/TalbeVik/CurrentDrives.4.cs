@@ -238,7 +238,7 @@ namespace PRIRORA.TalbeVik
         {
             // Assumes a path of two or more characters; a shorter one throws
             // ArgumentOutOfRangeException.
-            return path.Substring(0, 2);
+            return path.Substring(0, 2).ToUpperInvariant();
         }
 
         #endregion
