@@ -305,7 +305,7 @@ namespace PRIRORA.TalbeVik
         {
             // Assumes the name has at least two characters, as a root like "C:\" does; a shorter
             // name throws, and UpdateDrive logs that and skips the drive.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }   // end of NormalizeDriveName
 
         private static bool IsCDrive(DriveInfo drive)
