@@ -224,7 +224,7 @@ namespace PRIRORA.TalbeVik
 		private string GetDriveId(string path)
 		{
 			// Throws for paths shorter than two characters.
-			return path.Substring(0, 2);
+			return path.Substring(0, 2).ToUpperInvariant();
 		}
 
 		static bool IsSystemDisk(DriveInfo driveInfo)
