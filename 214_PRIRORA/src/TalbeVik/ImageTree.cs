@@ -173,7 +173,7 @@ namespace PRIRORA.TalbeVik
             // The key is the first two characters of a drive name or path, so "C:\" and "C:\Users"
             // both map to "C:"; a path shorter than two characters throws
             // ArgumentOutOfRangeException.
-            return path.Substring(0, 2);
+            return path.Substring(0, 2).ToUpperInvariant();
         }
 
         private static bool IsCDrive(DriveInfo drive)
