@@ -310,7 +310,7 @@ namespace PRIRORA.TalbeVik
         private string GetDriveKey(string driveName)
         {
             // Key is the drive letter plus colon, e.g. "D:\" becomes "D:".
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         private static bool IsSystemDrive(DriveInfo drive)
