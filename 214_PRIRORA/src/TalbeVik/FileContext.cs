@@ -258,7 +258,7 @@ namespace PRIRORA.TalbeVik {
         /// <returns>Имя диска</returns>
         private string GetDriveKey(string driveName) {
             // Expects names of the form "X:\\" and keeps the letter and colon as the key.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
     }
 }
