@@ -301,7 +301,7 @@ namespace PRIRORA.TalbeVik
         {
             // Expects at least two characters; a shorter or null name throws, and DisposeToolbar
             // passes that exception on to its caller.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         private static bool IsSystemDrive(DriveInfo drive)
