@@ -96,7 +96,7 @@ namespace PRIRORA.TalbeVik
             lock (syncRoot)
             {
                 DriveStatusInfo info;
-                if (knownDrives.TryGetValue(name.Substring(0, 2), out info))
+                if (knownDrives.TryGetValue(name.Substring(0, 2).ToUpperInvariant(), out info))
                     return info.UserName;
             }
             return DefaultKey;
@@ -124,7 +124,7 @@ namespace PRIRORA.TalbeVik
             trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                 "UpdateDrive called with type={0} name={1} isready={2}",
                 info.DriveType, info.Name, info.IsReady);
-            string key = info.Name.Substring(0, 2);
+            string key = info.Name.Substring(0, 2).ToUpperInvariant();
             if (knownDrives.ContainsKey(key))
             {
                 // An existing entry keeps the label it got when first seen; only its DriveInfo and
