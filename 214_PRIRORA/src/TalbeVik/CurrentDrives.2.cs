@@ -228,7 +228,7 @@ namespace PRIRORA.TalbeVik
 
         private string GetDriveKey(string driveName)
         {
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         private void UpdateAvailability(DriveStatusInfo status)
