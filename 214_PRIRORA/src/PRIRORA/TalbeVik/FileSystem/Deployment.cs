@@ -333,7 +333,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         private string DriveNameToKeyString(string name)
         {
             // "C:\\" becomes "C:", so keys are always exactly two characters.
-            return name.Substring(0, 2);
+            return name.Substring(0, 2).ToUpperInvariant();
         }
 
         /// <summary>
