@@ -250,7 +250,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         {
             // Uses the letter and colon, e.g. "D:\" gives "D:", so names with or without a
             // trailing slash find the same entry.
-            return name.Substring(0,2);
+            return name.Substring(0,2).ToUpperInvariant();
         }
 
     }
