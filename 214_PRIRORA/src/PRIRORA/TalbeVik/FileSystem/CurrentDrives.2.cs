@@ -264,7 +264,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         private string FindDrive(string driveName)
         {
             // use the drive string basically and ignore host pc parts of the network path
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
         #endregion
     }
