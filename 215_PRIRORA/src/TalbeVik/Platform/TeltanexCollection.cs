@@ -231,7 +231,7 @@ namespace PRIRORA.TalbeVik.Platform {
     /// Key is the first two characters, e.g. "D:\Media" gives "D:".
     /// </summary>
     private string GetDriveKey(string drivePath) {
-      return drivePath.Substring(0, 2);
+      return drivePath.Substring(0, 2).ToUpperInvariant();
     }
 
     private void RefreshAvailability(DriveStatusInfo driveStatus) {
