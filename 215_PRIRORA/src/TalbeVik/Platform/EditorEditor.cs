@@ -238,7 +238,7 @@ namespace PRIRORA.TalbeVik.Platform
         {
             // Assumes the path has at least two characters. "E:\\data" gives "E:". A shorter
             // string throws.
-            return drivePath.Substring(0, 2);
+            return drivePath.Substring(0, 2).ToUpperInvariant();
         }
 
         void RefreshAvailability(DriveStatusInfo driveStatus)
