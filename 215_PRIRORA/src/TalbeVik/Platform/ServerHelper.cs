@@ -209,7 +209,7 @@ namespace PRIRORA.TalbeVik.Platform
 
         private string GetDriveKey(string path)
         {
-            return path.Substring(0, 2);
+            return path.Substring(0, 2).ToUpperInvariant();
         }
 
         private void RefreshAvailability(DriveStatusInfo driveStatus)
