@@ -257,7 +257,7 @@ namespace PRIRORA.TalbeVik.Platform
         private string GetDriveKey(string driveName)
         {
             // Drive name in .NET is a string like "C:\", while in WIN32 API it's in the form of "C:"
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         private void UpdateAvailability(DriveStatusInfo status)
