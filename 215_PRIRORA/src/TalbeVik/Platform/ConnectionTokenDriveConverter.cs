@@ -258,7 +258,7 @@ namespace PRIRORA.TalbeVik.Platform
         /// </summary>
         private string GetStorageKey(string key)
         {
-            return key.Substring(0, 2);
+            return key.Substring(0, 2).ToUpperInvariant();
         }
 
         private void UpdateDriveAvailable(DriveStatusInfo d)
