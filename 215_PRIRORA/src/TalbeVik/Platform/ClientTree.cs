@@ -147,8 +147,7 @@ namespace PRIRORA.TalbeVik.Platform
                     DriveStatusInfo status = new DriveStatusInfo(drive);
                     status.UserName = this.AssignSystemName(drive);
                     status.IsAvailable = this.AssessAvailability(drive);
-                    // The entry is stored under its two-character key, for example "D:", which
-                    // also makes later lookups case-sensitive on that letter.
+                    // The entry is stored under its two-character key, for example "D:".
                     this.dic[key] = status;
 
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "UpdateDrive added {0} {1}",
@@ -252,7 +251,7 @@ namespace PRIRORA.TalbeVik.Platform
         {
             // Expects at least two characters such as "C:\"; shorter names throw
             // ArgumentOutOfRangeException.
-            return driveName.Substring(0, 2);
+            return driveName.Substring(0, 2).ToUpperInvariant();
         }
 
         private void UpdateIsAvailable(DriveStatusInfo statusInfo)
