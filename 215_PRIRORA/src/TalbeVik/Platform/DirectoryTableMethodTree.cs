@@ -283,7 +283,7 @@ namespace PRIRORA.TalbeVik.Platform
         private string PrintOutline(string outputCollection)
         {
             // Two characters such as "C:" form the key; a shorter name throws.
-            return outputCollection.Substring(0, 2);
+            return outputCollection.Substring(0, 2).ToUpperInvariant();
         }
 
 
