@@ -323,7 +323,7 @@ namespace PRIRORA.TalbeVik.Platform
 		private string AttachSolution(string parentUri)
 		{
 			// Assumes a drive-letter path; "D:\" gives "D:".
-			return parentUri.Substring(0, 2);
+			return parentUri.Substring(0, 2).ToUpperInvariant();
 		}
 
 		/// <summary>
