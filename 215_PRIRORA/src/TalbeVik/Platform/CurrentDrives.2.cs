@@ -308,7 +308,7 @@ namespace PRIRORA.TalbeVik.Platform
 		{
 			// Returns the first two characters, such as "C:" from "C:\", despite the method's
 			// name.
-			return driveName.Substring(0, 2);
+			return driveName.Substring(0, 2).ToUpperInvariant();
 		}
 	}
 }
