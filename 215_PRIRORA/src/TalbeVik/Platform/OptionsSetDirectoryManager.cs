@@ -247,7 +247,7 @@ namespace PRIRORA.TalbeVik.Platform
 		{
 			// Keys are the drive letter and colon, e.g. "E:\" gives "E:"; names shorter than two
 			// characters throw.
-			return driveName.Substring(0, 2);
+			return driveName.Substring(0, 2).ToUpperInvariant();
 		}
 
 		private void RefreshAvailability(DriveStatusInfo data)
