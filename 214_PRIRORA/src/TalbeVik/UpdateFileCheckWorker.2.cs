@@ -195,8 +195,8 @@ namespace PRIRORA.TalbeVik
 
                 bodyStart += "\"body\":".Length;
 
-                // find the first } after the body to define the end of the whole thing
-                var bodyEnd = json.IndexOf('}', bodyStart);
+                // find the last } to define the end of the whole thing
+                var bodyEnd = json.LastIndexOf('}');
                 if (bodyEnd < 0) return false;
 
                 if (bodyStart >= bodyEnd) return false;
