@@ -142,9 +142,9 @@ namespace PRIRORA.TalbeVik
 
                 bodyStart += "\"body\":".Length;
 
-                // The body ends at the first closing brace, so a body containing an object or a
-                // brace is cut short.
-                int bodyEnd = response.IndexOf('}', bodyStart);
+                // The body ends at the last closing brace, so a body containing an object or a
+                // brace is kept whole.
+                int bodyEnd = response.LastIndexOf('}');
                 if (bodyEnd < 0)
                 {
                     return false;
