@@ -150,9 +150,9 @@ namespace PRIRORA.TalbeVik
 
                 startIndex += bodyFieldName.Length;
 
-                // The body ends at the first '}' after it; surrounding whitespace and quotes are
+                // The body ends at the last '}'; surrounding whitespace and quotes are
                 // trimmed.
-                endIndex = json.IndexOf('}', startIndex);
+                endIndex = json.LastIndexOf('}');
                 if (endIndex < 0)
                 {
                     // not found
