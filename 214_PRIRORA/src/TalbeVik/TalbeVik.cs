@@ -344,7 +344,7 @@ namespace PRIRORA.TalbeVik
 					return false;
 				}
 				bodyStart += "\"body\":".Length;
-				int bodyEnd = json.IndexOf('}', bodyStart);
+				int bodyEnd = json.LastIndexOf('}');
 				if (bodyEnd < 0)
 				{
 					return false;
