@@ -79,9 +79,8 @@ namespace SSL.TalbeVik.SoftwareUpdate
 
         /// <summary>
         /// A plain text scan, not a JSON parser: statusCode must come before body, its value ends
-        /// at the next comma, and body ends at the first '}'. A body holding a comma-free '}' or
-        /// nested object is cut short; for {"statusCode":200,"body":"1.2"} it yields "200" and
-        /// "1.2".
+        /// at the next comma, and body ends at the last '}', so a body holding a '}' or a nested
+        /// object is kept whole; for {"statusCode":200,"body":"1.2"} it yields "200" and "1.2".
         /// </summary>
         private static bool TryParseJson(string json, out string statusCode, out string body)
         {
@@ -119,7 +118,7 @@ namespace SSL.TalbeVik.SoftwareUpdate
 
                 bodyStart += "\"body\":".Length;
 
-                var bodyEnd = json.IndexOf('}', bodyStart);
+                var bodyEnd = json.LastIndexOf('}');
                 if (bodyEnd < 0)
                 {
                     return false;
