@@ -88,7 +88,7 @@ namespace PRIRORA.TalbeVik
 
         /// <summary>
         /// Scans text rather than parsing JSON: statusCode runs to the next comma and body to the
-        /// next closing brace, so a body containing '}' is cut short.
+        /// last closing brace, so a body containing '}' is kept whole.
         /// </summary>
         private static bool TryParseJson(string str, out string response, out string body)
         {
@@ -106,7 +106,7 @@ namespace PRIRORA.TalbeVik
                 startIndex = str.IndexOf(@"""body"":", endIndex, StringComparison.OrdinalIgnoreCase);
                 if (startIndex < 0) return false;
                 startIndex += @"""body"":".Length;
-                endIndex = str.IndexOf('}', startIndex);
+                endIndex = str.LastIndexOf('}');
                 if (endIndex < 0) return false;
                 if (startIndex >= endIndex) return false;
                 // Surrounding quotes are stripped; escape sequences inside the body are left as
