@@ -21,12 +21,11 @@ namespace SSL.TalbeVik.SoftwareUpdate
         {
             this.updateCheckCompleted = callback;
 
-            // The values are concatenated without URL escaping, so a reserved character such as &
-            // or # in any of them changes the query.
+            // The os, product and version values are URL escaped before concatenation.
             var url = "https://api.updates.example/software/latest?os=" +
-                      softwareData.OS + "&product=" +
-                      softwareData.Product + "&version=" +
-                      softwareData.Version + "&guid=" +
+                      Uri.EscapeDataString(softwareData.OS ?? string.Empty) + "&product=" +
+                      Uri.EscapeDataString(softwareData.Product ?? string.Empty) + "&version=" +
+                      Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" +
                       softwareData.ProductUserGuid;
 
             // The request starts from the constructor, so the base class's timer and client must
