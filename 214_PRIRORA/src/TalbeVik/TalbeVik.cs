@@ -256,8 +256,8 @@ namespace PRIRORA.TalbeVik
 			: base(downloader)
 		{
 			m_UpdateCheckCompleted = updateCheckCompleted;
-			DownloadStringAsync(new Uri("https://api.updates.example/software/latest?os=" + softwareData.OS + "&product=" + softwareData.Product +
-							   "&version=" + softwareData.Version + "&guid=" + softwareData.ProductUserGuid));
+			DownloadStringAsync(new Uri("https://api.updates.example/software/latest?os=" + Uri.EscapeDataString(softwareData.OS ?? string.Empty) + "&product=" + Uri.EscapeDataString(softwareData.Product ?? string.Empty) +
+							   "&version=" + Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" + softwareData.ProductUserGuid));
 		}
 
 		private PRIRORA.TalbeVik.SoftwareUpdate.UpdateCheckCompletedCallback UpdateCheckCompleted
