@@ -19,8 +19,8 @@ namespace PRIRORA.TalbeVik
         public TemplateTypeSymbolSite(SoftwareUpdateDownloader downloader, SoftwareData softwareData, UpdateCheckCompletedCallback updateCheckCompleted) : base(downloader)
         {
             this.updateCheckCompleted = updateCheckCompleted;
-            // Query values are appended without escaping, so they must already be URL-safe.
-            StartDownloadString(new Uri("https://api.updates.example/software/latest?os=" + softwareData.OS + "&product=" + softwareData.Product + "&version=" + softwareData.Version + "&guid=" + softwareData.ProductUserGuid));
+            // The os, product and version query values are URL escaped before they are appended.
+            StartDownloadString(new Uri("https://api.updates.example/software/latest?os=" + Uri.EscapeDataString(softwareData.OS ?? string.Empty) + "&product=" + Uri.EscapeDataString(softwareData.Product ?? string.Empty) + "&version=" + Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" + softwareData.ProductUserGuid));
         }
 
   
