@@ -28,10 +28,10 @@ namespace PRIRORA.TalbeVik
             // timeout handler can fire as soon as StartDownloadString returns.
             _updateCheckCompleted = updateCheckCompleted;
 
-            // The query values are concatenated as they are, without URL escaping.
-            StartDownloadString(new Uri("https://api.updates.example/software/latest?os=" + softwareData.OS +
-                                  "&product=" + softwareData.Product + "&version=" +
-                                  softwareData.Version + "&guid=" + softwareData.ProductUserGuid)
+            // The os, product and version query values are URL escaped before concatenation.
+            StartDownloadString(new Uri("https://api.updates.example/software/latest?os=" + Uri.EscapeDataString(softwareData.OS ?? string.Empty) +
+                                  "&product=" + Uri.EscapeDataString(softwareData.Product ?? string.Empty) + "&version=" +
+                                  Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" + softwareData.ProductUserGuid)
             );
         }
 
