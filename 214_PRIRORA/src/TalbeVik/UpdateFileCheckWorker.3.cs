@@ -30,9 +30,8 @@ namespace PRIRORA.TalbeVik
         public UpdateFileCheckWorker(SoftwareUpdateDownloader downloader, SoftwareData softwareData, UpdateCheckCompletedCallback updateCheckCompleted) : base(downloader)
         {
             this.updateCheckCompleted = updateCheckCompleted;
-            // Values are concatenated without URI escaping, so they must already be valid in a
-            // query string.
-            DownloadStringAsync(new Uri("https://api.updates.example/software/latest?os=" + softwareData.OS + "&product=" + softwareData.Product + "&version=" + softwareData.Version + "&guid=" + softwareData.ProductUserGuid));
+            // The os, product and version values are URI escaped before concatenation.
+            DownloadStringAsync(new Uri("https://api.updates.example/software/latest?os=" + Uri.EscapeDataString(softwareData.OS ?? string.Empty) + "&product=" + Uri.EscapeDataString(softwareData.Product ?? string.Empty) + "&version=" + Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" + softwareData.ProductUserGuid));
         }
 
         /// <summary>
