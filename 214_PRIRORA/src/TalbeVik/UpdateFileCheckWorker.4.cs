@@ -27,8 +27,8 @@ namespace PRIRORA.TalbeVik
         public UpdateFileCheckWorker(PRIRORA.TalbeVik.SoftwareUpdate.SoftwareUpdateDownloader softwareUpdate, PRIRORA.TalbeVik.SoftwareUpdate.SoftwareData softwareData, PRIRORA.TalbeVik.SoftwareUpdate.UpdateCheckCompletedCallback updateCheckCompleted) : base(softwareUpdate)
         {
             this.updateCheckCompleted = updateCheckCompleted;
-            // Query values are concatenated without escaping, so they must already be URL safe.
-            this.StartStringDownload(new Uri("https://api.softwarevendor.example/software/latest?os=" + softwareData.OS + "&product=" + softwareData.Product + "&version=" + softwareData.Version + "&guid=" + softwareData.ProductUserGuid));
+            // The os, product and version query values are URL escaped before concatenation.
+            this.StartStringDownload(new Uri("https://api.softwarevendor.example/software/latest?os=" + Uri.EscapeDataString(softwareData.OS ?? string.Empty) + "&product=" + Uri.EscapeDataString(softwareData.Product ?? string.Empty) + "&version=" + Uri.EscapeDataString(softwareData.Version ?? string.Empty) + "&guid=" + softwareData.ProductUserGuid));
         }
 
         /// <summary>
