@@ -81,11 +81,10 @@ namespace PRIRORA.TalbeVik.FileSystem
 	/// Iterates through every drive on the system and calls UpdateDrive();
 	/// </summary>
         public void UpdateAllDrives() {
-            // Runs before taking the lock, so a reader can briefly see every drive unavailable;
-            // drives no longer present stay in the dictionary marked unavailable rather than being
-            // removed.
-            SetAllToUnAvailable();
+            // Runs under the lock, so no reader sees every drive unavailable in between; drives no
+            // longer present stay in the dictionary marked unavailable rather than being removed.
             lock (drivesLock) {
+                SetAllToUnAvailable();
                 foreach (var d in DriveInfo.GetDrives()) {
                     UpdateDrive(d);
                 }
