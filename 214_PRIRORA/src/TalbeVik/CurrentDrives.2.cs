@@ -88,9 +88,9 @@ namespace PRIRORA.TalbeVik
         {
             // Every known drive is cleared first so that one no longer reported by GetDrives stays
             // marked unavailable, since entries are never removed.
-            MarkAllUnavailable();
             lock ( syncRoot )
             {
+                MarkAllUnavailable();
                 foreach ( DriveInfo s in DriveInfo.GetDrives() )
                 {
                     UpdateDrive( s );
