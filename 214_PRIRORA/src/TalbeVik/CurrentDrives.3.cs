@@ -147,12 +147,10 @@ namespace PRIRORA.TalbeVik
 
         public void UpdateStatus()
         {
-            // This takes and releases the lock on its own, so the reset and the re-marking below
-            // are two separate locked steps.
-            this.ResetAvailability();
-
+            // The reset and the re-marking below run under one lock.
             lock (syncRoot)
             {
+                this.ResetAvailability();
                 foreach (System.IO.DriveInfo driveInfo in System.IO.DriveInfo.GetDrives())
                 {
                     this.UpdateDrive(driveInfo);
