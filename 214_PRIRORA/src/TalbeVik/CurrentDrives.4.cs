@@ -78,10 +78,9 @@ namespace PRIRORA.TalbeVik
         /// </summary>
         public void Refresh()
         {
-            MarkAllUnavailable();
-
             lock (locker)
             {
+                MarkAllUnavailable();
                 foreach (var drive in DriveInfo.GetDrives())
                 {
                     UpdateDrive(drive);
