@@ -71,13 +71,11 @@ namespace PRIRORA.TalbeVik
         public void Refresh()
         {
             // Entries are never removed, so a drive that has gone keeps its key and label but
-            // shows as unavailable until it comes back.
-            MarkAllUnavailable();
-
-            // The marking above takes the lock separately, so a reader in between may briefly see
-            // every drive as unavailable.
+            // shows as unavailable until it comes back. The marking runs under the same lock as the
+            // rescan, so no reader sees every drive as unavailable in between.
             lock(drivesLock)
             {
+                MarkAllUnavailable();
                 foreach(var drive in DriveInfo.GetDrives())
                 {
                     UpdateDrive(drive);
