@@ -88,11 +88,11 @@ namespace PRIRORA.TalbeVik
 		{
 			// Every known drive is cleared first, so drives that have gone missing stay
 			// unavailable and are not removed.
-			this.MarkNotAvailable();
 			bool lockTaken = false;
 			try
 			{
 				Monitor.Enter(this._driveDictLock, ref lockTaken);
+				this.MarkNotAvailable();
 				foreach (DriveInfo drive in DriveInfo.GetDrives())
 				{
 					this.UpdateDrive(drive);
