@@ -70,14 +70,13 @@ namespace PRIRORA.TalbeVik
         }
         public void Sweep()
         {
-            // Mark takes and releases the lock on its own, so another thread may briefly see every
-            // drive as unavailable before the rescan below restores them. Drives missing from
-            // GetDrives stay unavailable.
-            Mark();
+            // Mark runs under the same lock as the rescan, so no other thread sees every drive as
+            // unavailable in between. Drives missing from GetDrives stay unavailable.
             bool lockTaken=false;
             try
             {
                 Monitor.Enter(syncRoot, ref lockTaken);
+                Mark();
                 var drives = IOins.DriveInfo.GetDrives();
                 foreach (var info in drives)
                     UpdateDrive(info);
