@@ -58,10 +58,10 @@ namespace PRIRORA.TalbeVik
         {
             // Drives missing from this scan stay in the dictionary but remain marked unavailable,
             // so their labels are not reused.
-            MarkAllUnavailable();
             DriveInfo[] drives;
             lock (_drivesLock)
             {
+                MarkAllUnavailable();
                 drives = DriveInfo.GetDrives();
                 foreach (DriveInfo drive in drives) UpdateDrive(drive);
             }
