@@ -111,10 +111,9 @@ namespace PRIRORA.TalbeVik.Platform
 		{
 			// Drives that are no longer reported keep their dictionary entry and label but stay
 			// marked unavailable.
-			this.ResetStatus();
-
 			lock (this.drives)
 			{
+				this.ResetStatus();
 				foreach (var driveInfo in DriveInfo.GetDrives())
 				{
 					this.UpdateDrive(driveInfo);
