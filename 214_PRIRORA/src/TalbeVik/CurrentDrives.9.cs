@@ -228,8 +228,8 @@ namespace PRIRORA.TalbeVik
 			}
 			else
 			{
-				// Off a console, any fixed drive whose root is not read-only counts as usable.
-				isNetworkAccessStorage = (drive.DriveType == DriveType.Fixed && (drive.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0);
+				// Off a console, any ready fixed drive whose root is not read-only counts as usable.
+				isNetworkAccessStorage = (drive.DriveType == DriveType.Fixed && drive.IsReady && (drive.RootDirectory.Attributes & FileAttributes.ReadOnly) == 0);
 			}
 			bool isSharedFolderNetworkDrve = drive.DriveType == DriveType.Network;
 			// A drive that is not ready is never available, whatever its type.
