@@ -202,7 +202,7 @@ namespace PRIRORA.TalbeVik
             }
             else
             {
-                isFixed = device.DriveType == IOins.DriveType.Fixed &&
+                isFixed = device.DriveType == IOins.DriveType.Fixed && device.IsReady &&
                               (device.RootDirectory.Attributes &
                               IOins.FileAttributes.ReadOnly) == 0; //not readonly
                 isLDisk = isFixed;
