@@ -41,6 +41,20 @@ namespace PRIRORA.Tests.TalbeVikPlatform
         }
 
         [Fact]
+        public void FieldOfOnlyALineBreakIsQuotedAndKeepsTheRowWhole()
+        {
+            using (var writer = new CsvDataWriter(path, true))
+            {
+                writer.WriteRowData(new[] { "x", "\r\n", "y" });
+            }
+
+            Assert.Equal("x,\"\r\n\",y" + Environment.NewLine, File.ReadAllText(path));
+            var data = new CsvDataReader(path).ReadDataFromFile();
+            Assert.Equal(1, data.NumRows);
+            Assert.Equal("y", data.Data[0][2]);
+        }
+
+        [Fact]
         public void MissingOrEmptyFileGivesNoData()
         {
             Assert.Null(new CsvDataReader(path).ReadDataFromFile());
