@@ -63,6 +63,41 @@ namespace PRIRORA.Tests.SyncCard
             Assert.Equal(new Timecode(new CFrameRate(25, false), 1, 2, 3, 4), timecode.Timecode);
         }
 
+        private static int[] NextGpisSetAfter(int seen)
+        {
+            WaitFor(() => Events.ToArray().OfType<GpiInputDataEventArgs>().Count() > seen);
+            var gpis = Events.ToArray().OfType<GpiInputDataEventArgs>().Last().GpiInputData;
+            // The events seen are taken away, so the other cases wait for their own.
+            while (Events.TryTake(out _)) { }
+            return gpis.GpioList.Where(g => g.Status == Gpio.State.Set).Select(g => g.Number).ToArray();
+        }
+
+        [Fact]
+        public void AFrameThatLostItsStartByteArrivesWithoutWaitingForTheNextFrame()
+        {
+            Start();
+            int seen = Events.ToArray().OfType<GpiInputDataEventArgs>().Count();
+
+            // GPI data whose STX was lost on the line, and nothing sent after it.
+            Device.Device.Send(SyncCardDevice.Frame(0x82, 0x02, 0x00, 0x00, 0x00).Skip(1).ToArray());
+
+            Assert.Equal(new[] { 2 }, NextGpisSetAfter(seen));
+        }
+
+        [Fact]
+        public void AFixedLengthFrameThatLostItsLengthByteIsRecovered()
+        {
+            Start();
+            int seen = Events.ToArray().OfType<GpiInputDataEventArgs>().Count();
+
+            // GPI data (always four bytes) whose length byte was lost; its sum still counts it.
+            var frame = SyncCardDevice.Frame(0x82, 0x01, 0x01, 0x00, 0x00).ToList();
+            frame.RemoveAt(2);
+            Device.Device.Send(frame.ToArray());
+
+            Assert.Equal(new[] { 1, 9 }, NextGpisSetAfter(seen));
+        }
+
         [Fact]
         public void TrackArmDataReadsTheTrackBytesAfterTheStatusByte()
         {
