@@ -151,8 +151,8 @@ namespace SyncCard
         }
 
         /// <summary>
-        /// Both arguments are parsed before validation, so a non-numeric value throws from
-        /// Convert.ToInt32 instead of reaching the range messages.
+        /// Both arguments are parsed before validation; a non-numeric value is given a value
+        /// outside the accepted range, so it reaches the range messages.
         /// </summary>
         private void SetGpo(UserArgumentValues args)
         {
@@ -162,8 +162,10 @@ namespace SyncCard
                 args.GetValueForArgument("num", out value);
                 string value2;
                 args.GetValueForArgument("state", out value2);
-                int num = Convert.ToInt32(value, CultureInfo.InvariantCulture);
-                int num2 = Convert.ToInt32(value2, CultureInfo.InvariantCulture);
+                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int num))
+                    num = 0;
+                if (!int.TryParse(value2, NumberStyles.Integer, CultureInfo.InvariantCulture, out int num2))
+                    num2 = -1;
 
                 // GPO numbers are one-based, from 1 to 12 inclusive; 0 and 13 are rejected with a
                 // message and nothing is sent.
