@@ -175,10 +175,12 @@ namespace SyncCard
                 string stateString;
                 arguments.GetValueForArgument("state", out stateString);
 
-                // Convert.ToInt32 throws on non-numeric text such as "a" and returns 0 for a null
-                // string, which then fails the range check below.
-                var number = Convert.ToInt32(numberString);
-                var state = Convert.ToInt32(stateString);
+                // Non-numeric text such as "a" is given a value outside the accepted range, which
+                // then fails the range check below.
+                if (!int.TryParse(numberString, out var number))
+                    number = 0;
+                if (!int.TryParse(stateString, out var state))
+                    state = -1;
                 // Outputs are numbered from 1, so valid numbers are 1 to 12 inclusive; 0 and 13
                 // are both rejected.
                 if (number < 1 || number > 12)
