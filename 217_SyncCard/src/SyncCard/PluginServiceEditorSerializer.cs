@@ -163,8 +163,10 @@ namespace SyncCard
             args.GetValueForArgument("state", out string strState);
 
             // Convert to numbers
-            int num = Convert.ToInt32(strNum, CultureInfo.InvariantCulture);
-            int state = Convert.ToInt32(strState, CultureInfo.InvariantCulture);
+            if (!int.TryParse(strNum, NumberStyles.Integer, CultureInfo.InvariantCulture, out int num))
+                num = 0;
+            if (!int.TryParse(strState, NumberStyles.Integer, CultureInfo.InvariantCulture, out int state))
+                state = -1;
             
             // Range check
             if (num < 1 || num > 12)
