@@ -122,16 +122,16 @@ namespace SyncCard {
         }
         /// <summary>
         /// The card is checked before parsing, so a missing card is reported even when the
-        /// arguments are bad. Convert.ToInt32 throws on non-numeric text, and it is not caught
-        /// here.
+        /// arguments are bad. Non-numeric text is given a value outside the accepted range, so
+        /// the range checks reject it.
         /// </summary>
         void SetGpo(UserArgumentValues args) {
             if (GetCard() == null) return;
 
             args.GetValueForArgument("num", out string num);
             args.GetValueForArgument("state", out string state);
-            int n = Convert.ToInt32(num, CultureInfo.InvariantCulture);
-            int s = Convert.ToInt32(state, CultureInfo.InvariantCulture);
+            if (!int.TryParse(num, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n)) n = 0;
+            if (!int.TryParse(state, NumberStyles.Integer, CultureInfo.InvariantCulture, out int s)) s = -1;
             // Only GPO numbers 1 to 12 are accepted; 0 and 13 are rejected with a message and
             // nothing is sent.
             if (n < 1 || n > 12) {
