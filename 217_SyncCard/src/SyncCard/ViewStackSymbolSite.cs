@@ -181,10 +181,12 @@ namespace SyncCard
                 string stateStr;
                 activeSession.GetValueForArgument("state", out stateStr);
 
-                // Convert.ToInt32 throws on text that is not a number, so a non-numeric argument
-                // raises an exception before the range checks run.
-                int numberPortNumber = Convert.ToInt32(numStr, System.Globalization.CultureInfo.InvariantCulture);
-                int state = Convert.ToInt32(stateStr, System.Globalization.CultureInfo.InvariantCulture);
+                // Text that is not a number is given a value outside the accepted range, so a
+                // non-numeric argument is rejected by the range checks.
+                if (!int.TryParse(numStr, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int numberPortNumber))
+                    numberPortNumber = 0;
+                if (!int.TryParse(stateStr, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int state))
+                    state = -1;
 
                 // Outputs are numbered from 1, not 0. The valid range is 1 to 12 inclusive, so 0
                 // and 13 are both rejected.
