@@ -365,10 +365,11 @@ namespace PRIRORA.SyncCard
 
         internal void ExtractControl( SyncCardRxMessage msg )
         {
-            // Only four-byte timecode payloads are accepted. Other sizes return without returning
-            // msg to the pool.
+            // Only four-byte timecode payloads are accepted. Other sizes return msg to the pool
+            // and return.
             if ( msg.PayloadLength != 4 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new TimecodePositionEventArgs( msg.PayloadBuffer, _currentFrameRate );
@@ -383,6 +384,7 @@ namespace PRIRORA.SyncCard
         {
             if ( msg.PayloadLength != 4 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new TimecodePositionEventArgs( msg.PayloadBuffer, _currentFrameRate );
@@ -397,6 +399,7 @@ namespace PRIRORA.SyncCard
         {
             if ( msg.PayloadLength != 4 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new TimecodePositionEventArgs( msg.PayloadBuffer, _currentFrameRate );
@@ -409,10 +412,11 @@ namespace PRIRORA.SyncCard
 
         internal void EditSymbol( SyncCardRxMessage msg )
         {
-            // The ID and name payload must be exactly eight bytes. Otherwise msg is left
-            // unreturned.
+            // The ID and name payload must be exactly eight bytes. Otherwise msg is returned to
+            // the pool.
             if ( msg.PayloadLength != 8 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new Rs422MachineIdNameEventArgs( msg.PayloadBuffer );
@@ -425,9 +429,10 @@ namespace PRIRORA.SyncCard
 
         internal void DeploySymbol( SyncCardRxMessage msg )
         {
-            // An empty payload is ignored and msg is not returned to the pool.
+            // An empty payload is ignored and msg is returned to the pool.
             if ( msg.PayloadLength < 1 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new TrackArmDataEventArgs( msg.PayloadBuffer );
@@ -442,6 +447,7 @@ namespace PRIRORA.SyncCard
         {
             if ( msg.PayloadLength < 1 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
             var args = new TrackArmDataEventArgs( msg.PayloadBuffer );
@@ -457,6 +463,7 @@ namespace PRIRORA.SyncCard
             // Quarter-frame timing carries exactly one byte.
             if ( msg.PayloadLength != 1 )
             {
+                SyncCardRxMessage.Return( msg );
                 return;
             }
 
