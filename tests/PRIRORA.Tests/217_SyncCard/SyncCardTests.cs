@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using PRIRORA.NetworkTypes.GpioLib;
@@ -145,6 +146,66 @@ namespace PRIRORA.Tests.SyncCard
             Assert.Equal(new byte[] { 0, 0, 0x04, 0 }, Sent(from, 0x03)[0]);
             // An external source is the timecode reader's LTC.
             Assert.Equal(new[] { new byte[] { 1, 2 }, new byte[] { 2, 2 } }, Sent(from, 0x06));
+        }
+
+        /// <summary>
+        /// Runs the card's firmware update from a file of <paramref name="image"/>, with the card's
+        /// loader answering the download mode request with <paramref name="downloadAck"/> (none when
+        /// null), each data chunk with <paramref name="dataAck"/>, and the finish with its core status.
+        /// </summary>
+        private static bool UpdateFirmware(byte[] image, byte? downloadAck, byte dataAck)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, image);
+            var written = Device.Device.OnHostWrite;
+            Device.Device.OnHostWrite = data =>
+            {
+                int from = Device.Count;
+                written(data);
+                foreach (var frame in Device.Since(from))
+                {
+                    if (frame.Item1 == 0x72 && downloadAck.HasValue)
+                        Device.Send(0xFF, downloadAck.Value);
+                    else if (frame.Item1 == 0x73)
+                        Device.Send(0xFF, dataAck);
+                    else if (frame.Item1 == 0x74)
+                        Device.Send(0xF0, 0x01, 0x02, 0x20, 0x19, 0);
+                }
+            };
+            try
+            {
+                return (bool)Call(Call(Manager, "get_IncreaseMenuItemAndAddCommand"), "ExtractSolution", file, null);
+            }
+            finally
+            {
+                Device.Device.OnHostWrite = written;
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AFirmwareUpdateTheCardDoesNotAcceptLeavesTheCardCarryingTheHostsRequests()
+        {
+            Start();
+
+            Assert.False(UpdateFirmware(new byte[40], null, 1));
+
+            int from = Device.Count;
+            Assert.True(Manager.SendMidiMessage(MidiMessage.BuildFromRawBytes(new byte[] { 0xC0, 0x07 })));
+            WaitFor(() => Sent(from, 0x05).Count == 1);
+            Assert.Equal(new byte[] { 0xC0, 0x07 }, Sent(from, 0x05)[0]);
+        }
+
+        [Fact]
+        public void AFirmwareUpdateWhoseDataTheCardRefusesFailsAndStopsSending()
+        {
+            Start();
+            int from = Device.Count;
+
+            Assert.False(UpdateFirmware(new byte[40], 1, 0));
+
+            // The first 16-byte chunk is refused: no further chunk goes out.
+            Assert.Single(Sent(from, 0x73));
         }
 
         [Fact]
