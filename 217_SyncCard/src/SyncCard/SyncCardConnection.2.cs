@@ -1168,7 +1168,7 @@ namespace SyncCard
         /// <summary>
         /// STX and type are present but the length byte is missing. The payload is assumed to be
         /// exactly MaxBytesInMessage bytes, and that length is inserted only if the checksum
-        /// computed without it matches.
+        /// computed with it matches.
         /// </summary>
         private bool TryRecoverFromMissingFixedLength(
             byte messageType, byte[] buffer, uint readIndex,
@@ -1221,12 +1221,13 @@ namespace SyncCard
             uint crcIndex = readIndex;
             byte checksum = 0;
             // Sums STX, type and payload, which are the first requiredBytes - 1 bytes. The length
-            // byte is not in this sum because it is missing.
+            // byte is missing, so the expected length is added to the sum.
             for (int idx = 0; idx < requiredBytes - 1; idx++)      // -1 Because loop uses count of bytes to calculate from
             {
                 checksum += buffer[crcIndex];
                 IncrementIndex(ref crcIndex, MaxDeviceRxBufferSize * 4);
             }
+            checksum += SyncCardMessageCodes.MaxBytesInMessage(messageType);
 
             if (checksum == buffer[crcIndex])
             {
@@ -1243,9 +1244,6 @@ namespace SyncCard
 
                 // The insert moved the checksum up one byte, so the index follows it.
                 IncrementIndex(ref crcIndex, MaxDeviceRxBufferSize * 4);
-                // The received checksum did not include the missing length. Adding the length here
-                // makes the rebuilt frame pass the normal checksum check.
-                buffer[crcIndex] += SyncCardMessageCodes.MaxBytesInMessage(messageType);
 
                 IncrementIndex(ref writeIndex, MaxDeviceRxBufferSize * 4);
                 bytesInBuffer++;
@@ -1274,8 +1272,8 @@ namespace SyncCard
 
         /// <summary>
         /// STX and type are present but the length is missing. The code grows the assumed payload
-        /// from MinBytesInMessage toward MaxBytesInMessage until the running sum equals the next
-        /// byte, and the byte after that looks like the start of the next frame.
+        /// from MinBytesInMessage toward MaxBytesInMessage until the running sum plus the payload
+        /// count equals the next byte, and the byte after that looks like the start of the next frame.
         /// </summary>
         private bool TryRecoverFromMissingVariableLength(
             byte messageType, byte[] buffer, uint readIndex,
@@ -1369,7 +1367,7 @@ namespace SyncCard
             //
             while
             (
-                (checksum != buffer[crcIndex]
+                ((byte)(checksum + moves - 2) != buffer[crcIndex]
                     || buffer[nextIndex] != Stx && !SyncCardMessageCodes.ValidRxMessageType(buffer[nextIndex]))
                 && requiredBytes < SyncCardMessageCodes.MaxBytesInMessage(messageType) + 4
             )
@@ -1421,7 +1419,7 @@ namespace SyncCard
             //
             //  Handle match and miss-match
             //
-            if (checksum == buffer[crcIndex])
+            if ((byte)(checksum + moves - 2) == buffer[crcIndex])
             {
                 // moves counts STX and type too, so the payload length is moves - 2.
                 int newLength = moves - 2;
@@ -1483,11 +1481,9 @@ namespace SyncCard
                 {
                     uint lengthIndex = readIndex;
                     AdvanceIndex(ref lengthIndex, 2, MaxDeviceRxBufferSize * 4);
-                    // The length goes at readIndex + 2. Because the checksum was computed without
-                    // it, the checksum byte is then adjusted by the same amount.
+                    // The length goes at readIndex + 2, and the checksum moves up one byte.
                     InsertIntoCircularBuffer(buffer, lengthIndex, (byte)newLength, writeIndex);
                     IncrementIndex(ref crcIndex, MaxDeviceRxBufferSize * 4);
-                    buffer[crcIndex] += (byte)newLength;
                     IncrementIndex(ref writeIndex, MaxDeviceRxBufferSize * 4);
                     bytesInBuffer++;
 
