@@ -1189,6 +1189,8 @@ namespace SyncCard
                 crc += circularBuffer[index];
                 IncrementOffset(ref index, CircularBufferSize);
             }
+            // The card's checksum also covers the lost length byte.
+            crc += SyncCardMessageCodes.MaxBytesInMessage(messageType);
 
             // See if the CRC matches.
             if (crc == circularBuffer[index])
@@ -1204,9 +1206,8 @@ namespace SyncCard
                 // Insert the missing length byte after the message code.
                 InsertIntoCircularBuffer(circularBuffer, where, SyncCardMessageCodes.MaxBytesInMessage(messageType), tailOffset);
 
-                // Adjust the CRC for the inserted length byte.
+                // The CRC now sits one slot further on.
                 IncrementOffset(ref index, CircularBufferSize);
-                circularBuffer[index] += SyncCardMessageCodes.MaxBytesInMessage(messageType);
                 // The tail is moved only after the insertion, because InsertIntoCircularBuffer
                 // needs the old tail to know where the data ends.
                 IncrementOffset(ref tailOffset, CircularBufferSize);
@@ -1289,11 +1290,12 @@ namespace SyncCard
 
             uint crcIndex = index;
             IncrementOffset(ref crcIndex, CircularBufferSize);
-            // Keeps extending the candidate payload one byte at a time until the running sum
-            // equals the byte at index and the byte after it looks like the start of a new frame
+            // Keeps extending the candidate payload one byte at a time until the running sum plus
+            // the payload count so far (the lost length byte) equals the byte at index and the
+            // byte after it looks like the start of a new frame
             // (an STX or a valid message code). It gives up once minBufferRequired reaches
             // MaxBytesInMessage + 4.
-            while ((calculatedCrc != circularBuffer[index] || (circularBuffer[crcIndex] != StartOfTextByte && !SyncCardMessageCodes.ValidRxMessageType(circularBuffer[crcIndex]))) && minBufferRequired < SyncCardMessageCodes.MaxBytesInMessage(messageType) + 4)
+            while (((byte)(calculatedCrc + iterations - 2) != circularBuffer[index] || (circularBuffer[crcIndex] != StartOfTextByte && !SyncCardMessageCodes.ValidRxMessageType(circularBuffer[crcIndex]))) && minBufferRequired < SyncCardMessageCodes.MaxBytesInMessage(messageType) + 4)
             {
                 // Look another byte into the future.
                 ++minBufferRequired;
@@ -1324,7 +1326,7 @@ namespace SyncCard
                 DumpCircularBuffer("    After looking for CRC: ", circularBuffer, headOffset, tailOffset);
             }
 
-            if (calculatedCrc == circularBuffer[index])
+            if ((byte)(calculatedCrc + iterations - 2) == circularBuffer[index])
             {
                 // iterations counts the summed bytes, including the STX and the message code.
                 // Taking those 2 away gives the payload length. Example: 7 summed bytes means a
@@ -1361,12 +1363,8 @@ namespace SyncCard
                     // Insert the missing length byte after the message code.
                     InsertIntoCircularBuffer(circularBuffer, where, (byte)newLength, tailOffset);
 
-                    // Adjust the CRC for the inserted length byte.
+                    // After the insertion the CRC has moved one slot on, and index follows it.
                     IncrementOffset(ref index, CircularBufferSize);
-                    // The frame's CRC is the sum of every byte before it, so the inserted length
-                    // byte has to be added into the stored CRC. After the insertion the CRC has
-                    // moved one slot on, and index was advanced to follow it.
-                    circularBuffer[index] += (byte)newLength;
                     IncrementOffset(ref tailOffset, CircularBufferSize);
 
                     // The buffer now holds one more byte.
