@@ -905,13 +905,14 @@ namespace SyncCard
             /* Now we get to check our addition */
             uint readLink = readIndex;
             byte calculatedSum = 0;
-            // Sums STX, code and payload without the missing length byte; readLink then points at
-            // the checksum.
+            // Sums STX, code and payload, then adds the expected length for the missing length
+            // byte; readLink then points at the checksum.
             for (int idx = 0; idx < requested - 1; idx++)
             {
                 calculatedSum += buffer[readLink];
                 Increment(ref readLink, CircularBufferSize);
             }
+            calculatedSum += SyncCardMessageCodes.MaxBytesInMessage(code);
 
             if (calculatedSum == buffer[readLink])
             {
@@ -927,13 +928,8 @@ namespace SyncCard
                 AddWrap(ref insertIndex, 2, CircularBufferSize);
                 InsertIntoCircularBuffer(buffer, insertIndex, SyncCardMessageCodes.MaxBytesInMessage(code), writeIndex);
 
-                /* The CRC has moved up by one; add the length byte into it */
+                /* The CRC has moved up by one */
                 Increment(ref readLink, CircularBufferSize);
-                // The checksum was checked against a sum without the length byte. Because the sum
-                // is additive, adding the inserted length keeps the stored checksum equal to the
-                // byte sum of the full repaired frame, which CreateMessageFromCircularBuffer
-                // checks again.
-                buffer[readLink] += SyncCardMessageCodes.MaxBytesInMessage(code);
 
                 /* Move the write point past the inserted byte */
                 Increment(ref writeIndex, CircularBufferSize);
@@ -1005,12 +1001,13 @@ namespace SyncCard
             uint next = crcIndex;
             Increment(ref next, CircularBufferSize);
 
-            // Grows the payload one byte at a time until the sum matches the candidate checksum
+            // Grows the payload one byte at a time until the sum plus the payload count so far
+            // (the lost length byte) matches the candidate checksum
             // and the byte after it looks like an STX or a valid code. The requirement on the
             // following byte keeps a chance checksum match inside the payload from fixing the
             // wrong length. The cap stops the search once requested covers STX, code, the maximum
             // payload, the checksum and the lookahead byte.
-            while ((calculatedSum != buffer[crcIndex] || (buffer[next] != StartOfMessage && !SyncCardMessageCodes.ValidRxMessageType(buffer[next])))
+            while (((byte)(calculatedSum + moves - 2) != buffer[crcIndex] || (buffer[next] != StartOfMessage && !SyncCardMessageCodes.ValidRxMessageType(buffer[next])))
                 && requested < SyncCardMessageCodes.MaxBytesInMessage(code) + 4)
             {
                 /* Need to read another byte but avoid a CRC that matches the message but not the length */
@@ -1041,7 +1038,7 @@ namespace SyncCard
                 DumpCircularBuffer(@"    After looking for CRC: ", buffer, readIndex, writeIndex);
             }
 
-            if (calculatedSum == buffer[crcIndex])
+            if ((byte)(calculatedSum + moves - 2) == buffer[crcIndex])
             {
                 /* No dropped bytes seen with next <message STX> <message type> still in the buffer */
                 /* (Dropped bytes introducing a CRC 'starting early' could validate this criteria and CRC by chance. Not dealing with this yet... */
@@ -1078,11 +1075,8 @@ namespace SyncCard
                     AddWrap(ref insertIndex, 2, CircularBufferSize);
                     InsertIntoCircularBuffer(buffer, insertIndex, (byte)validLength, writeIndex);
 
-                    /* The CRC has moved up by one; add the length byte into it */
+                    /* The CRC has moved up by one */
                     Increment(ref crcIndex, CircularBufferSize);
-                    // The same additive checksum adjustment as in the fixed-length case, applied
-                    // to the checksum that has moved up by one slot.
-                    buffer[crcIndex] += (byte)validLength;
 
                     /* Move the write point past the inserted byte */
                     Increment(ref writeIndex, CircularBufferSize);
