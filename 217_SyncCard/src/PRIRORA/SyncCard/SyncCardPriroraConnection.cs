@@ -85,7 +85,7 @@ namespace PRIRORA.SyncCard
         /// <summary>
         /// The receiver thread.
         /// </summary>
-        private readonly Thread syncCardThread;
+        private Thread syncCardThread;
 
         /// <summary>
         /// Whether a firmware update is in progress.
@@ -273,7 +273,7 @@ namespace PRIRORA.SyncCard
             try
             {
                 // A Thread object can be started only once. Reopening after the receiver has
-                // exited makes Start throw, and that exception is handled by the catch below.
+                // exited therefore starts a new thread.
                 if (this.syncCardThread.IsAlive)
                 {
                     TraceSrc.TraceEvent(TraceEventType.Warning, 0, "Open: Receiver thread is already alive.");
@@ -281,6 +281,12 @@ namespace PRIRORA.SyncCard
                 else
                 {
                     TraceSrc.TraceEvent(TraceEventType.Information, 0, "Open: Starting receiver thread.");
+                    if ((this.syncCardThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+                    {
+                        this.syncCardThread = new Thread(this.SyncCardReceiver) { IsBackground = true, Name = "Sync Card Rx Thread" };
+                        ThreadManager.Add(this.syncCardThread);
+                    }
+
                     this.syncCardThread.Start();
                 }
 
@@ -413,7 +419,11 @@ namespace PRIRORA.SyncCard
                         // The receiver can then store the reply, but a signal cannot be set
                         // between the release and the wait and then be lost. The call returns
                         // false after DefaultTimeout (1000 ms).
-                        if (WaitHandle.SignalAndWait(this.replyMessageSyncObject, this.messageReceivedSyncObject, DefaultTimeout, false))
+                        bool replied = WaitHandle.SignalAndWait(this.replyMessageSyncObject, this.messageReceivedSyncObject, DefaultTimeout, false);
+                        // Take the guard back, so the reply state is read and cleared under it and
+                        // a reply delivered late is not lost.
+                        this.replyMessageSyncObject.WaitOne();
+                        if (replied)
                         {
                             // the reply message field is cleared in the finally block so keep a local reference.
                             SyncCardRxMessage replyMessage = this.replyMessage;
@@ -443,13 +453,16 @@ namespace PRIRORA.SyncCard
                         }
 
                         TraceSrc.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Timed out waiting for message code: 0x{0:x2}", responseCode);
+                        if (this.replyMessage != null)
+                        {
+                            SyncCardRxMessage.Return(this.replyMessage);
+                        }
                     }
                     finally
                     {
-                        // Runs on success, send failure and timeout alike. It clears the pending
-                        // code so that a late reply goes to the handlers instead, and it signals
-                        // the guard again, because SignalAndWait left it held by whoever took it
-                        // last.
+                        // Runs on success, send failure and timeout alike, with the guard held. It
+                        // clears the pending code so that a later reply goes to the handlers
+                        // instead, and then releases the guard.
                         this.replyMessage = null;
                         this.waitReplyMessageCode = null;
                         this.replyMessageSyncObject.Set();
