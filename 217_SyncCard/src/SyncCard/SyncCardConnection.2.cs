@@ -1436,9 +1436,8 @@ namespace SyncCard
                 );
 
                 //
-                //  Read checksum too so we can peek one byte after CRC for STX or next message type
+                //  The search above has already read the byte after the CRC
                 //
-                requiredBytes++;
                 if (bytesInBuffer < requiredBytes)
                 {
                     uint toRead = requiredBytes - bytesInBuffer;
