@@ -1334,8 +1334,7 @@ namespace SyncCard
                 int newLength = iterations - 2;
                 traceSource.TraceEvent(TraceEventType.Information, 0, string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", calculatedCrc, newLength));
 
-                // Ensure we have the CRC and possibly the STX in the circular buffer before inserting the length (to avoid errors).
-                ++minBufferRequired;
+                // The search above has already read the byte after the CRC.
                 if (numBytesInBuffer < minBufferRequired)
                 {
                     uint numBytesToRead = minBufferRequired - numBytesInBuffer;
