@@ -1045,8 +1045,7 @@ namespace SyncCard
                 int validLength = (moves - 2); /* stepped through STX, message code */
                 traceSource.TraceEvent(TraceEventType.Information, 0, string.Format(@"TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", calculatedSum, validLength));
 
-                /* Still need to read in the extra byte we have off the end */
-                requested++;
+                /* The search above has already read the byte after the CRC */
                 if (count < requested)
                 {
                     uint willFetch = requested - count;
