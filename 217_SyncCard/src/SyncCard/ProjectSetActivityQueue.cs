@@ -832,9 +832,8 @@ namespace SyncCard
                 // payload count. For example, 7 moves means 5 payload bytes.
                 int numberRemaining = numberMoves - 2;
                 trace.TraceEvent(TraceEventType.Information, 0, $"TryRecoverFromMissingLength: Checksum matches! ({crc:x2}) New length is {numberRemaining:x2}");
-                // One more byte is read so that the byte after the checksum is in the buffer
-                // before the final check.
-                messageLength++;
+                // The search above has already read the byte after the checksum, so it is in the
+                // buffer before the final check.
                 if (bytesInBuffer < messageLength) {
                     uint count = messageLength - bytesInBuffer;
                     if (!ReadBytesAndWriteToCircularBuffer(buffer, ref writeIndex, count)) {
