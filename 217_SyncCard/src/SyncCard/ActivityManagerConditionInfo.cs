@@ -504,8 +504,8 @@ namespace SyncCard
         /// <summary>
         /// Uploads a firmware file in 16-byte chunks under the lock, raising progress events along
         /// the way. It returns false on a read error, a file over 131072 bytes (128 KiB), or a
-        /// failure to enter download mode. A bad per-chunk ack is only logged; sending continues
-        /// with the next chunk. The final result comes from PrintCommand.
+        /// failure to enter download mode. A bad per-chunk ack stops the upload and the update is
+        /// reported as failed. Otherwise the final result comes from PrintCommand.
         /// </summary>
         internal bool RegisterAddin(string activeManager, EventHandler<ProcessAttributeConditionInfo> wrapperSet)
         {
@@ -555,6 +555,7 @@ namespace SyncCard
                             "FirmwareUpdate: Entered download mode OK... Sending data...");
 
                         var position = 0;
+                        var ackFailed = false;
 
                         while (position < update.Length)
                         {
@@ -609,9 +610,16 @@ namespace SyncCard
 
                             // The response must be returned to the pool whether or not its ack was
                             // good. A null response has nothing to return.
+                            ackFailed = response == null || response.PayloadLength == 0
+                                        || response.PayloadBuffer[0] != 1;
                             if (response != null)
                             {
                                 SyncCardRxMessage.Return(response);
+                            }
+
+                            if (ackFailed)
+                            {
+                                break;
                             }
 
                             position += length;
@@ -635,7 +643,7 @@ namespace SyncCard
                         ActivityManagerConditionInfo.activeManager.TraceEvent(TraceEventType.Information, 0,
                             "FirmwareUpdate: All data sent.");
 
-                        addDisk = PrintCommand();
+                        addDisk = PrintCommand() && !ackFailed;
                         if (addDisk)
                         {
                             ActivityManagerConditionInfo.activeManager.TraceEventAlways(TraceEventType.Information, 0,
