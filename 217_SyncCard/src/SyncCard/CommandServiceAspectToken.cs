@@ -541,6 +541,7 @@ namespace SyncCard
                         // bytes at offsets 0, 16 and 32.
                         const int languageSize = 16;
                         int copyAssignment = 0;
+                        bool ackFailed = false;
                         while(copyAssignment < expectedLanguage.Length)
                         {
                             // The last chunk is whatever remains, so the loop ends exactly at the
@@ -558,9 +559,8 @@ namespace SyncCard
                             int requestVersion = Environment.TickCount;
                             StreamTreeAspectToken allowManagement = firstMessage.SaveDialog(dataEngine, 255);
                             WindowTreeAspectToken.UncheckEmulator(dataEngine);
-                            // A missing or bad acknowledgement is only logged. The offset still
-                            // advances, so a failed chunk is not resent and the transfer goes on
-                            // to the finish step.
+                            // A missing or bad acknowledgement is logged and stops the transfer.
+                            // The finish step still runs, but the update is reported as failed.
                             if(allowManagement == null)
                                 variableMap.TraceEvent(TraceEventType.Error, 0,
                                     "FirmwareUpdate: Failed to get data ack at position:{0} length:{1}", copyAssignment, sessionProducer);
@@ -579,8 +579,11 @@ namespace SyncCard
                                         copyAssignment, sessionProducer, Environment.TickCount - requestVersion);
                                 }
                             }
+                            ackFailed = allowManagement == null || allowManagement.ConnectTreeNode == 0 || allowManagement.RemoveAssembly[0] != 1;
                             if(allowManagement != null)
                                 StreamTreeAspectToken.UncheckEmulator(allowManagement);
+                            if(ackFailed)
+                                break;
                             // The offset advances before progress is reported, so the final report
                             // is 100 percent. For example, 32 of 40 bytes gives (int)(0.8 * 100) =
                             // 80.
@@ -593,9 +596,9 @@ namespace SyncCard
                             Thread.Sleep(10);
                         } // Send the new software
                         variableMap.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
-                        // The finish step is called even if individual chunks failed. Its result
-                        // alone decides what this method returns.
-                        assigned = ClearWindow();
+                        // The finish step is called even if a chunk failed, but the update then
+                        // counts as failed.
+                        assigned = ClearWindow() && !ackFailed;
                         if(assigned)
                             SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                                 "SyncCard: FirmwareUpdate: Programming finished OK.");
