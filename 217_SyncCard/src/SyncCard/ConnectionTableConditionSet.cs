@@ -460,6 +460,7 @@ namespace SyncCard
 
                         // Download 16 bytes at a time.
                         int position = 0;
+                        bool ackFailed = false;
                         // Each chunk is at most 16 bytes, so the length fits the byte cast in
                         // AddBuffer. For example, 40 bytes go out as 16, 16 and 8 at positions 0,
                         // 16 and 32.
@@ -479,8 +480,8 @@ namespace SyncCard
                             int startTick = Environment.TickCount;
                             SyncCardRxMessage response = logCount.EnableLine(m, 255);
                             SyncCardTxMessage.Return(m);
-                            // A missing or bad ACK is logged but does not stop the loop. The next
-                            // chunk is still sent, and only FinishProgramDownload decides success.
+                            // A missing or bad ACK is logged and stops the loop. FinishProgramDownload
+                            // still runs, but the update is then reported as failed.
                             if (response == null)
                             {
                                 ConnectionTableConditionSet.wrapperLength.TraceEvent(TraceEventType.Error,
@@ -507,9 +508,14 @@ namespace SyncCard
                             }
                             // The response goes back to the pool only after all checks have read
                             // its payload.
+                            ackFailed = response == null || response.PayloadLength == 0 || response.PayloadBuffer[0] != 1;
                             if (response != null)
                             {
                                 SyncCardRxMessage.Return(response);
+                            }
+                            if (ackFailed)
+                            {
+                                break;
                             }
                             position += length;
 
@@ -525,7 +531,7 @@ namespace SyncCard
                             System.Threading.Thread.Sleep(10);
                         }
                         ConnectionTableConditionSet.wrapperLength.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
-                        success = FinishProgramDownload();
+                        success = FinishProgramDownload() && !ackFailed;
                         if (success)
                         {
                             ConnectionTableConditionSet.wrapperAvailable.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Programming finished OK.");
