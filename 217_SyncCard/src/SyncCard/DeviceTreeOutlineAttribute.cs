@@ -442,7 +442,7 @@ namespace SyncCard
 		/// Writes a firmware image to the card. The file is read whole and must be at most 131072
 		/// bytes. It is sent in chunks of at most 16 bytes, and progressHandler is called after
 		/// every chunk. Returns false if the card is offline, the file can't be read, it is too
-		/// large, the mode switch fails or the finish fails.
+		/// large, the mode switch fails, a chunk is not acknowledged or the finish fails.
 		/// </summary>
 		internal bool AttachComponent(string fileName, EventHandler<DiskStreamOutlineAttribute> progressHandler)
 		{
@@ -481,6 +481,7 @@ namespace SyncCard
                         DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Entered download mode OK... Sending data...");
 
 						int      progressPosition = 0 ;
+						bool     ackFailed = false ;
 						while ( progressPosition < programSection.Length )
 						{
 							SyncCardTxMessage    request = SyncCardTxMessage.Allocate( 115 ) ;
@@ -505,8 +506,8 @@ namespace SyncCard
 							SyncCardRxMessage  response = nextSyncObject.FindLine( request, 255 );
 							SyncCardTxMessage.Return( request ) ;
 
-							// Each chunk's ack is only logged. The loop moves on to the next chunk
-							// whatever the ack held.
+							// Each chunk's ack is logged. A chunk not acknowledged with 1 stops the
+							// loop, and the update is then reported as failed.
 							if ( response == null )
 							{
                                 DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{progressPosition}" + string.Format(" length:{0}", count));
@@ -524,9 +525,15 @@ namespace SyncCard
                                 DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Verbose, 0, $"FirmwareUpdate: Got ack for position:{progressPosition}" + string.Format(" length:{0} after {1}", count, Environment.TickCount - ts));
 							}
 
+							ackFailed = response == null || response.PayloadLength == 0 || response.PayloadBuffer[ 0 ] != 1 ;
 							if ( response != null )
 							{
 								SyncCardRxMessage.Return( response ) ;
+							}
+
+							if ( ackFailed )
+							{
+								break ;
 							}
 
 							progressPosition += count ;
@@ -544,7 +551,7 @@ namespace SyncCard
 
                         DeviceTreeOutlineAttribute.lockCache.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: All data sent.");
 						
-						success = FinishProgramDownload();
+						success = FinishProgramDownload() && !ackFailed;
 						if (success)
 						{
                             DeviceTreeOutlineAttribute.lastLog.TraceEvent(TraceEventType.Information, 0, "FirmwareUpdate: Programming finished OK."); 
