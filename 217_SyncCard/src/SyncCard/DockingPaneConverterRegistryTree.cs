@@ -513,6 +513,7 @@ namespace SyncCard
                         Trace.TraceEvent(TraceEventType.Information, 0,
                             "FirmwareUpdate: Entered download mode OK... Sending data...");
 
+                        var ackFailed = false;
                         for (var currentModifierKeyAndcancelInitialized = 0; currentModifierKeyAndcancelInitialized < firmware.Length;)
                         {
                             // Blocks are at most 16 bytes, so the final block carries the
@@ -535,8 +536,8 @@ namespace SyncCard
                             var ack = connection.SplitStub(dataMessage, 255);
                             MenuStreamStubLoader.SplitStub(dataMessage);
 
-                            // A missing, empty or non-1 ack is logged but the loop still advances
-                            // to the next block; the result depends only on the finishing step.
+                            // A missing, empty or non-1 ack is logged and stops the loop; the
+                            // update then fails whatever the finishing step returns.
                             if (ack == null)
                             {
                                 Trace.TraceEvent(TraceEventType.Error, 0,
@@ -562,8 +563,12 @@ namespace SyncCard
 
                             // The ack is handed back to FunctionListRegistryTree.SplitStub on
                             // every path where one arrived, whatever its content.
+                            ackFailed = ack == null || ack.CopyNetwork == 0 || ack.DeleteSolution[0] != 1;
                             if (ack != null)
                                 FunctionListRegistryTree.SplitStub(ack);
+
+                            if (ackFailed)
+                                break;
 
                             currentModifierKeyAndcancelInitialized += chunkLength;
 
@@ -584,7 +589,7 @@ namespace SyncCard
 
                         // The finishing step runs even if some blocks failed, so the card is
                         // always told to leave download mode once data sending has started.
-                        currentModifierFlagAndcancelInitialized = FreeReferenceAndTestStream();
+                        currentModifierFlagAndcancelInitialized = FreeReferenceAndTestStream() && !ackFailed;
 
                         if (currentModifierFlagAndcancelInitialized)
                         {
