@@ -365,7 +365,7 @@ namespace SyncCard
                     // Only a first payload byte of 1 counts as acceptance. A missing reply or any
                     // other value leaves download mode again before returning false.
                     if (reply.PayloadBuffer != null &&
-                        reply.PayloadBuffer.Length > 0 &&
+                        reply.PayloadLength > 0 &&
                         reply.PayloadBuffer[0] == 1)
                     {
                         SyncCardRxMessage.Return(reply);
