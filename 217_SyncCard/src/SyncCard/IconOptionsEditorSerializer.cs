@@ -393,7 +393,7 @@ namespace SyncCard
                 {
                     // Only a first payload byte of 1 counts as acceptance. On failure childOutput
                     // is cleared below and the core program is restarted.
-                    bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 && response.PayloadBuffer[0] == 1;
+                    bool accepted = response.PayloadBuffer != null && response.PayloadLength > 0 && response.PayloadBuffer[0] == 1;
                     SyncCardRxMessage.Return(response);
                     if (accepted)
                     {
