@@ -396,7 +396,7 @@ namespace SyncCard
                 // main program is enabled again, so later sends are not refused.
                 if (response != null)
                 {
-                    bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length > 0 &&
+                    bool accepted = response.PayloadBuffer != null && response.PayloadLength > 0 &&
                         response.PayloadBuffer[0] == 1;
                     SyncCardRxMessage.Return(response);
                     if (accepted)
