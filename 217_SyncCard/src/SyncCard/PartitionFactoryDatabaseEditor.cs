@@ -374,7 +374,7 @@ namespace SyncCard
 
 				if (response != null)
 				{
-					bool accepted = response.PayloadBuffer != null && response.PayloadBuffer.Length != 0 && response.PayloadBuffer[0] == 0x01;
+					bool accepted = response.PayloadBuffer != null && response.PayloadLength != 0 && response.PayloadBuffer[0] == 0x01;
 					SyncCardRxMessage.Return(response);
 					if (accepted)
 					{
