@@ -343,7 +343,7 @@ namespace SyncCard
                 SyncCardTxMessage.Return(outgoing);
                 if (incoming != null)
                 {
-                    if (incoming.PayloadBuffer != null && incoming.PayloadBuffer.Length > 0 &&
+                    if (incoming.PayloadBuffer != null && incoming.PayloadLength > 0 &&
                         incoming.PayloadBuffer[0] == 1)
                     {
                         SyncCardRxMessage.Return(incoming);
