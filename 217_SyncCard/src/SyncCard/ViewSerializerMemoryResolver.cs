@@ -267,7 +267,7 @@ namespace SyncCard
 
                     // Only a reply whose first payload byte is 0x01 is taken as accepted. A null,
                     // empty or other reply falls through to the error log and returns false.
-                    bool accepted = rx.PayloadBuffer != null && rx.PayloadBuffer.Length > 0 && rx.PayloadBuffer[0] == 0x01;
+                    bool accepted = rx.PayloadBuffer != null && rx.PayloadLength > 0 && rx.PayloadBuffer[0] == 0x01;
                     SyncCardRxMessage.Return(rx);
                     if (accepted) { return true; }
 
