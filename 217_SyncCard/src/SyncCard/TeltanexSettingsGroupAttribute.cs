@@ -353,7 +353,7 @@ namespace SyncCard
 
                 if (rxMessage != null)
                 {
-                    bool accepted = rxMessage.PayloadBuffer != null && rxMessage.PayloadBuffer.Length > 0 &&
+                    bool accepted = rxMessage.PayloadBuffer != null && rxMessage.PayloadLength > 0 &&
                         rxMessage.PayloadBuffer[0] == 1;
                     SyncCardRxMessage.Return(rxMessage);
 
