@@ -424,7 +424,7 @@ namespace SyncCard
                 {
                     // Only a reply whose first payload byte is 1 counts as acceptance. A missing
                     // or empty payload is treated as a refusal.
-                    bool accepted = (response.PayloadBuffer != null) && (response.PayloadBuffer.Length != 0) && (response.PayloadBuffer[0] == 1);
+                    bool accepted = (response.PayloadBuffer != null) && (response.PayloadLength != 0) && (response.PayloadBuffer[0] == 1);
                     SyncCardRxMessage.Return(response);
                     if (accepted)
                     {
