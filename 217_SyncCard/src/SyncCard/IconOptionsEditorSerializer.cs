@@ -531,8 +531,8 @@ namespace SyncCard
                             // Send the block to the card
                             int sendTimeMs = Environment.TickCount;
                             // Blocks until the card acks this block with message id 255 or the
-                            // wait times out. A missing, empty or non-1 ack is traced and fails
-                            // the update; the loop still moves on to the next address.
+                            // wait times out. A missing, empty or non-1 ack is traced, stops the
+                            // loop and fails the update.
                             SyncCardRxMessage response = syncObjectMap.RebuildEditor(messageToSend, 255);
                             SyncCardTxMessage.Return(messageToSend);
                             if (response == null)
@@ -563,6 +563,11 @@ namespace SyncCard
                             if (response != null)
                             {
                                 SyncCardRxMessage.Return(response);
+                            }
+
+                            if (!acksOk)
+                            {
+                                break;
                             }
 
                             address += sendSize;
