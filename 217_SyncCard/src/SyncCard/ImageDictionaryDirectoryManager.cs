@@ -547,8 +547,8 @@ namespace SyncCard
                             SyncCardRxMessage ack = idLength.BatchBuildDisk(message, 255);
                             SyncCardTxMessage.Return(message);
 
-                            // A missing or bad acknowledgement is logged and fails the update.
-                            // The loop still moves to the next block.
+                            // A missing or bad acknowledgement is logged, stops the loop and
+                            // fails the update.
                             if (ack == null)
                             {
                                 traceSource.TraceEvent(TraceEventType.Error, 0,
@@ -581,6 +581,11 @@ namespace SyncCard
                             if (ack != null)
                             {
                                 SyncCardRxMessage.Return(ack);
+                            }
+
+                            if (!acksOk)
+                            {
+                                break;
                             }
 
                             // The position moves forward by the number of bytes actually sent, so
