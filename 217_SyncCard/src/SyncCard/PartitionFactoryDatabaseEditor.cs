@@ -517,8 +517,8 @@ namespace SyncCard
 							PartitionFactoryDatabaseEditor.outputID.TraceEvent(TraceEventType.Verbose, 0, $"FirmwareUpdate: Send data position:{bytesSent} length:{thisPacketSize}" + $" data:{command}");
 							int stopTime = Environment.TickCount;
 							// Each 0x73 data packet waits for a 0xff acknowledgement. An ack that
-							// is missing, empty or not 0x01 is logged and fails the update; the
-							// loop still moves on to the next packet.
+							// is missing, empty or not 0x01 is logged, stops the loop and fails
+							// the update.
 							var response = nextContainer.SearchStream(command, 0xff);
 							SyncCardTxMessage.Return(command);
 
@@ -551,7 +551,11 @@ namespace SyncCard
 								SyncCardRxMessage.Return(response);
 							}
 
-							// The position advances whether or not the ack was good.
+							if (!acksOk)
+							{
+								break;
+							}
+
 							bytesSent += thisPacketSize;
 							if (progressHandler != null)
 							{
