@@ -458,8 +458,7 @@ namespace SyncCard
 
                         // Sends 16-byte blocks as message 115, each awaiting an ack with id 255
                         // whose first byte is 1. A 40-byte file goes out as 16, 16 and 8. A
-                        // missing or bad ack is logged and fails the update; the loop still
-                        // advances, so later blocks are sent anyway.
+                        // missing or bad ack is logged, stops the loop and fails the update.
                         int index = 0;
                         bool acksOk = true;
                         while (index < data.Length)
@@ -507,6 +506,8 @@ namespace SyncCard
                             }
                             if (incoming != null)
                                 SyncCardRxMessage.Return(incoming);
+                            if (!acksOk)
+                                break;
                             
                             index += byteCount;
 
