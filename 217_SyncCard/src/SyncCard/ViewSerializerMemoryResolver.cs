@@ -334,8 +334,8 @@ namespace SyncCard
 
         /// <summary>
         /// Uploads a firmware file in 16-byte chunks, each sent as opcode 0x73 and acknowledged
-        /// with 0xFF. A chunk with a missing or bad ack is logged and fails the update, but the
-        /// upload still goes on. It returns false when the card is offline, the file can't be
+        /// with 0xFF. A chunk with a missing or bad ack is logged, stops the upload and fails the
+        /// update. It returns false when the card is offline, the file can't be
         /// read, or the file is larger than 128 KiB.
         /// </summary>
         internal bool AttachIcon(string firmwareFile, EventHandler<ConfigInfoMemoryResolver> progressHandler)
@@ -414,6 +414,11 @@ namespace SyncCard
                             if (rx != null)
                             {
                                 SyncCardRxMessage.Return(rx);
+                            }
+
+                            if (!acksOk)
+                            {
+                                break;
                             }
 
                             position += len;
