@@ -496,8 +496,8 @@ namespace SyncCard
                                 nextGenerator.OrderTreeNode (txMessage,
                                                              255);
                             ComponentLayoutPaneSite.ClearTextFile (txMessage);
-                            // A missing or bad acknowledgement is logged and fails the update.
-                            // The loop still moves on to the next chunk.
+                            // A missing or bad acknowledgement is logged, stops the loop and
+                            // fails the update.
                             if (response == null)
                             {
                                 Trace.TraceEvent(TraceEventType.Error, 0, $"FirmwareUpdate: Failed to get data ack at position:{position} length:{length}");
@@ -521,6 +521,10 @@ namespace SyncCard
                             {
                                 ProjectTypePaneSite.ClearTextFile (response);
                             }
+                            if (!acksOk)
+                            {
+                                break;
+                            }
                             position += length;
                             // Progress is the share of bytes sent so far. For a 40-byte image the
                             // reports are 40, 80 and 100. Division is done in float so the result
@@ -533,8 +537,8 @@ namespace SyncCard
                 Thread.Sleep(10);
             }
 						dataCollection.TraceEvent (TraceEventType.Information, 0, $"FirmwareUpdate: All data sent.");
-						// The finish step runs after every chunk has been sent, whatever
-						// acknowledgements came back; the update succeeds only if every chunk
+						// The finish step runs after the last chunk or the first bad
+						// acknowledgement; the update succeeds only if every chunk
 						// was acknowledged and the finish step succeeds.
 						retVal = ReplaceDockingPane () && acksOk;
                         if (retVal)
