@@ -568,8 +568,8 @@ namespace SyncCard
                             int requestStartTime = Environment.TickCount;
                             SyncCardRxMessage response = base.userDataCount.DeleteReference(buffer, 0xFF);
                             SyncCardTxMessage.Return(buffer);
-                            // A missing or negative acknowledgement is logged and fails the
-                            // update, but does not stop the transfer; the next chunk is still sent.
+                            // A missing or negative acknowledgement is logged, fails the update
+                            // and stops the transfer.
                             if (response == null)
                             {
                                 ((TraceSource)categoryHeader).TraceEvent(TraceEventType.Error, 0,
@@ -603,6 +603,11 @@ namespace SyncCard
                             if (response != null)
                             {
                                 SyncCardRxMessage.Return(response);
+                            }
+
+                            if (!acksOk)
+                            {
+                                break;
                             }
 
                             pos += len;
