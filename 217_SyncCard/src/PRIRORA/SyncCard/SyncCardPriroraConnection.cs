@@ -1187,12 +1187,14 @@ namespace PRIRORA.SyncCard
             // sum the bytes in the message to calculate CRC and compare to received CRC
             var crcIndex = currentPosition;
             byte crc = 0;
-            // Sums STX, type and data. The missing length byte is not part of this sum.
+            // Sums STX, type and data, then adds the expected length for the missing length byte.
             for (int i = 0; i < (messageLength - 1); i++)
             {
                 crc += rxBuffer[crcIndex];
                 ModIncrBufferIndex(ref crcIndex, RxBuffSIZE);
             }
+
+            crc += SyncCardMessageCodes.MaxBytesInMessage(dataMessageType);
 
             if (crc == rxBuffer[crcIndex])
             {
@@ -1209,11 +1211,8 @@ namespace PRIRORA.SyncCard
                 // by one.
                 this.CopyCircularBufferBack(rxBuffer, lengthPosition, SyncCardMessageCodes.MaxBytesInMessage(dataMessageType), lastMessagePosition);
 
-                // The checksum has moved up one place. Adding the inserted length keeps it equal
-                // to the 8-bit sum of all bytes before it, so CheckCrc later accepts the frame.
-                // For example, a sum of 0xFE with length 4 becomes 0x02.
+                // The checksum has moved up one place.
                 ModIncrBufferIndex(ref crcIndex, RxBuffSIZE);
-                rxBuffer[crcIndex] += SyncCardMessageCodes.MaxBytesInMessage(dataMessageType);
 
                 // check in case lastMessagePosition just wrapped
                 ModIncrBufferIndex(ref lastMessagePosition, RxBuffSIZE);
@@ -1296,9 +1295,10 @@ namespace PRIRORA.SyncCard
             var snoopOffsetIndex = crcIndex;
             ModIncrBufferIndex(ref snoopOffsetIndex, RxBuffSIZE);
             // Grows the assumed payload one byte at a time until the candidate byte equals the
-            // running sum and the byte after it looks like a frame start (STX or a valid type).
+            // running sum plus the payload count so far (the lost length byte) and the byte after
+            // it looks like a frame start (STX or a valid type).
             // The search stops once the payload reaches MaxBytesInMessage.
-            while ((crc != rxBuffer[crcIndex] || !(rxBuffer[snoopOffsetIndex] == StxByteValue || SyncCardMessageCodes.ValidRxMessageType(rxBuffer[snoopOffsetIndex]))) &&
+            while (((byte)(crc + crcMoveCount - 2) != rxBuffer[crcIndex] || !(rxBuffer[snoopOffsetIndex] == StxByteValue || SyncCardMessageCodes.ValidRxMessageType(rxBuffer[snoopOffsetIndex]))) &&
                     (messageLength < (SyncCardMessageCodes.MaxBytesInMessage(dataMessageType) + 4)))
             {
                 messageLength++;
@@ -1333,16 +1333,15 @@ namespace PRIRORA.SyncCard
                 this.PrintCircularBuffer("    After looking for CRC: ", rxBuffer, currentPosition, lastMessagePosition);
             }
 
-            if (crc == rxBuffer[crcIndex])
+            if ((byte)(crc + crcMoveCount - 2) == rxBuffer[crcIndex])
             {
                 // crcMoveCount counts the summed bytes (STX, type and data), so the payload length
                 // is that count minus 2. For example, 7 moves give a length of 5.
                 var newLengthByte = (byte)(crcMoveCount - 2);
                 TraceSrc.TraceEvent(TraceEventType.Information, 0, string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", crc, newLengthByte));
 
-                // Makes sure the byte after the checksum has really been read, so the snoop test
+                // The search above has already read the byte after the checksum, so the snoop test
                 // below looks at received data.
-                messageLength += 1;
                 if (currentMessageSize < messageLength)
                 {
                     // consume the extra byte used to snoop ahead
@@ -1375,9 +1374,6 @@ namespace PRIRORA.SyncCard
 
                     // adjust the CRC value
                     ModIncrBufferIndex(ref crcIndex, RxBuffSIZE);
-                    // As in the fixed-length case, the inserted length is added into the moved
-                    // checksum so the stored sum stays consistent.
-                    rxBuffer[crcIndex] += newLengthByte;
 
                     // check for the last byte position and wrap it if required
                     ModIncrBufferIndex(ref lastMessagePosition, RxBuffSIZE);
