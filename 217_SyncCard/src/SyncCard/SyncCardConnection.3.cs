@@ -1047,8 +1047,7 @@ namespace SyncCard
             byte calculatedCRC = 0;
 
             // Sums STX, type and the payload without a length byte. The frame's real checksum
-            // includes the length, so it equals this sum plus the length. That is why the stored
-            // checksum is adjusted after the insert.
+            // includes the length, so the expected length is added to the sum.
             for (int i = 0; i < numberOfBytesToRead-1; ++i)
             {
                 calculatedCRC += bufferToHoldBytes[indexOfMultichannelVariableLength];
@@ -1056,6 +1055,7 @@ namespace SyncCard
                 AddAndMod(ref indexOfMultichannelVariableLength, 256);
 
             }
+            calculatedCRC += SyncCardMessageCodes.MaxBytesInMessage(rxMessageType);
 
             if (calculatedCRC == bufferToHoldBytes[indexOfMultichannelVariableLength])
             {
@@ -1072,12 +1072,8 @@ namespace SyncCard
                 // Move everything to the right and insert SyncCardMessageCodes.MaxBytesInMessage(rxMessageType) as the length
                 QuotePackage(bufferToHoldBytes, indexOfMultichannelSourceStart, SyncCardMessageCodes.MaxBytesInMessage(rxMessageType), indexOfArrayDestinationStart);
 
-                // move to the end to fix the CRC
+                // The checksum has moved one slot right because of the insert
                 AddAndMod(ref indexOfMultichannelVariableLength, 256);
-                // The checksum has moved one slot right because of the insert, hence the extra
-                // advance first. Adding the inserted length makes the checksum match the repaired
-                // frame. For example, a stored 0x40 with length 0x08 becomes 0x48.
-                bufferToHoldBytes[indexOfMultichannelVariableLength] += SyncCardMessageCodes.MaxBytesInMessage(rxMessageType);
 
                 // leave where the byte with the start code is
                 AddAndMod(ref indexOfArrayDestinationStart, 256);
@@ -1163,8 +1159,8 @@ namespace SyncCard
             uint indexOfMultichannelSnoopNonesenseBytes = indexOfMultichannelVariableLength;
             AddAndMod(ref indexOfMultichannelSnoopNonesenseBytes, 256);       // move to look at the next or extraneous byte
 
-            // while we haven't found the CRC followed by the start of another message... and we haven't gone past the maximum message length
-            while ((calculatedCRC != bufferToHoldBytes[indexOfMultichannelVariableLength] || 
+            // while we haven't found the CRC (the sum plus the payload count so far, for the lost length byte) followed by the start of another message... and we haven't gone past the maximum message length
+            while (((byte)(calculatedCRC + numberOfMoves - 2) != bufferToHoldBytes[indexOfMultichannelVariableLength] || 
                     (bufferToHoldBytes[indexOfMultichannelSnoopNonesenseBytes] != startOfMessageCode &&
                      !SyncCardMessageCodes.ValidRxMessageType(bufferToHoldBytes[indexOfMultichannelSnoopNonesenseBytes])))
                    && numberOfBytesToRead < (SyncCardMessageCodes.MaxBytesInMessage(rxMessageType) + 4))
@@ -1203,7 +1199,7 @@ namespace SyncCard
                 PrintCircularBuffer("    After looking for CRC: ", bufferToHoldBytes, indexOfMultiChannelSourceBeginning, indexOfArrayDestinationStart);
             }
 
-            if (calculatedCRC == bufferToHoldBytes[indexOfMultichannelVariableLength])
+            if ((byte)(calculatedCRC + numberOfMoves - 2) == bufferToHoldBytes[indexOfMultichannelVariableLength])
             {
                 // numberOfMoves counts STX, type and every payload byte summed, so subtracting 2
                 // gives the payload length. Example: 7 moves means a length of 5.
@@ -1212,8 +1208,7 @@ namespace SyncCard
                 traceSrc.TraceEvent(TraceEventType.Information, 0, 
                     string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", calculatedCRC, recoveredLength));
 
-                // there's still one more char to peek at, so do that
-                ++numberOfBytesToRead;
+                // the search above has already read the char after the CRC
 
                 // read the rest of future the message, but if we already have bytes there is no need 
                 // to read them back in: we can work with what we have.
@@ -1249,11 +1244,8 @@ namespace SyncCard
                     // Move everything to the right and insert the recovered length (numberOfMoves-2)
                     QuotePackage(bufferToHoldBytes, indexOfMultichannelSourceStart, (byte)recoveredLength, indexOfArrayDestinationStart);
 
-                    // move to the end to fix the CRC
+                    // The checksum has moved one slot, as in the fixed-length case
                     AddAndMod(ref indexOfMultichannelVariableLength, 256);
-                    // The checksum gets the same adjustment as in the fixed-length case: it has
-                    // moved one slot, and the inserted length is added to it.
-                    bufferToHoldBytes[indexOfMultichannelVariableLength] += (byte)recoveredLength;
 
                     // leave where the byte with the start code is
                     AddAndMod(ref indexOfArrayDestinationStart, 256);
