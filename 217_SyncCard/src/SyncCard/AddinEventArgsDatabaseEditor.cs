@@ -904,6 +904,8 @@ namespace SyncCard
                 checksum += buffer[index];
                 Increment(ref index, BufferSize);
             }
+            // The card's checksum also covers the missing length byte.
+            checksum += SyncCardMessageCodes.MaxBytesInMessage(code);
 
             // Validate checksum.
             if (checksum == buffer[index])
@@ -919,9 +921,8 @@ namespace SyncCard
                 // Inserts the known length after STX and code.
                 ShiftRight(buffer, lengthIndex, SyncCardMessageCodes.MaxBytesInMessage(code), writeIndex);
 
-                // Update checksum byte
+                // Checksum byte moved up by one
                 Increment(ref index, BufferSize);
-                buffer[index] += SyncCardMessageCodes.MaxBytesInMessage(code);
 
                 //Add extra byte at the end
                 Increment(ref writeIndex, BufferSize);
@@ -994,8 +995,8 @@ namespace SyncCard
             Increment(ref nextIndex, BufferSize);
 
 
-            // Increase bytes tested until either CRC is valid or we exceeed max allowed body length
-            while (((checksum != buffer[index]) || ((buffer[nextIndex] != StartCode) && (!SyncCardMessageCodes.ValidRxMessageType(buffer[nextIndex]))))
+            // Increase bytes tested until either CRC (sum plus payload count, for the missing length byte) is valid or we exceeed max allowed body length
+            while ((((byte)(checksum + bytesInMessage - 2) != buffer[index]) || ((buffer[nextIndex] != StartCode) && (!SyncCardMessageCodes.ValidRxMessageType(buffer[nextIndex]))))
                     && (messageSize < SyncCardMessageCodes.MaxBytesInMessage(code) + CodeAndLengthSize + CrcSize + 1))
             {
                 messageSize++;
@@ -1023,15 +1024,14 @@ namespace SyncCard
             }
 
             // Did we get a valid CRC?
-            if (checksum == buffer[index])
+            if ((byte)(checksum + bytesInMessage - 2) == buffer[index])
             {
                 // bytesInMessage counts STX + code + payload, so the payload length is that count
                 // minus 2.
                 int newLength = bytesInMessage - 2;
                 trace.TraceEvent(TraceEventType.Information, 0, $"TryRecoverFromMissingLength: Checksum matches! ({checksum:x2}) New length is {newLength:x2}");
 
-                // One more to move since message ID-length-crc-STX(or other message ID)
-                messageSize++;
+                // The search above has already read the byte after the CRC
 
                 if (bytesInBuffer < messageSize)
                 {
@@ -1059,9 +1059,8 @@ namespace SyncCard
                     // Inserts the recovered length byte; the length cast to byte is inserted.
                     ShiftRight(buffer, lengthIndex, (byte)newLength, writeIndex);
 
-                    // Update checksum byte
+                    // Checksum byte moved up by one
                     Increment(ref index, BufferSize);
-                    buffer[index] += (byte)newLength;
 
                     //Add extra byte at the end
                     Increment(ref writeIndex, BufferSize);
