@@ -1028,12 +1028,13 @@ namespace SyncCard
             adjust = address;
             checkSum = 0;
 
-            // Sum up the start byte, code and payload bytes.
+            // Sum up the start byte, code and payload bytes, plus the missing length byte.
             for (int i = 0; i < crcPosition - 1; i++)
             {
                 checkSum += buffer[adjust];
                 AssistantTokenDirectoryManager.IncrementIndex(ref adjust, (uint)buffer.Length);
             }
+            checkSum += SyncCardMessageCodes.MaxBytesInMessage(code);
 
             // Is our computed checksum equal to the one in the buffer?
             if (checkSum == buffer[adjust])
@@ -1050,13 +1051,8 @@ namespace SyncCard
 
                 // Make the adjustment..
                 this.InsertByte(buffer, node, SyncCardMessageCodes.MaxBytesInMessage(code), head);
-                // The checksum is a plain byte sum over every byte before the CRC, so the inserted
-                // length byte must also be added to the stored CRC. The CRC slot has moved one
-                // place forward because of the insert, so adjust is stepped before the add.
+                // The CRC slot has moved one place forward because of the insert.
                 AssistantTokenDirectoryManager.IncrementIndex(ref adjust, (uint)buffer.Length);
-                // Byte addition wraps modulo 256, matching the checksum arithmetic. For example, a
-                // CRC of 0xF0 plus length 0x20 gives 0x10.
-                buffer[adjust] += SyncCardMessageCodes.MaxBytesInMessage(code);
 
                 // Adjust the head position to include the injected byte...
                 AssistantTokenDirectoryManager.IncrementIndex(ref head, (uint)buffer.Length);
@@ -1137,8 +1133,8 @@ namespace SyncCard
             adjust = address;
             checkSum = 0;
 
-            // This sums the STX, the code and the minimum number of payload bytes. It deliberately
-            // excludes a length byte, because the frame is assumed to be missing one.
+            // This sums the STX, the code and the minimum number of payload bytes. The missing
+            // length byte is the payload count so far (i - 2), added at each comparison.
             for (int j = 0; j < (SyncCardMessageCodes.MinBytesInMessage(code) + 2); ++j)
             {
                 checkSum += buffer[adjust];
@@ -1152,7 +1148,7 @@ namespace SyncCard
 
             // Extend the message one byte at a time until the checksum matches and the following byte
             // looks like the start of a message, or until the maximum message length is reached.
-            while ((checkSum != buffer[adjust] ||
+            while (((byte)(checkSum + i - 2) != buffer[adjust] ||
              !((nextByte = buffer[nextAddress]) == 2 || SyncCardMessageCodes.ValidRxMessageType(nextByte)))
              && (crcPosition < SyncCardMessageCodes.MaxBytesInMessage(code) + 4))
             {
@@ -1185,15 +1181,14 @@ namespace SyncCard
             }
 
             // Is our computed checksum equal to the one in the buffer?
-            if (checkSum == buffer[adjust])
+            if ((byte)(checkSum + i - 2) == buffer[adjust])
             {
                 // i counts the STX and code bytes plus every payload byte summed, so subtracting 2
                 // leaves the payload length. For example, i = 7 gives a length of 5.
                 matches = i - 2;
                 AssistantTokenDirectoryManager.trace.TraceEvent(TraceEventType.Information, 0, string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", checkSum, matches));
 
-                // Perform one final snoop....
-                crcPosition++; // Add one more byte to the equation...
+                // Perform one final snoop (the search above has already read the byte after the CRC)....
                 if (byteCount < crcPosition)
                 {
                     // Read the missing bytes...
@@ -1225,9 +1220,8 @@ namespace SyncCard
                     // Make the adjustment..
                     this.InsertByte(buffer, insertAddress, (byte)matches, head);
                     // As in the fixed-length case, the CRC has moved one slot forward after the
-                    // insert, and it must include the recovered length byte.
+                    // insert.
                     AssistantTokenDirectoryManager.IncrementIndex(ref adjust, (uint)buffer.Length);
-                    buffer[adjust] += (byte)matches;
 
                     // Adjust the head position to include the injected byte...
                     AssistantTokenDirectoryManager.IncrementIndex(ref head, (uint)buffer.Length);
