@@ -572,13 +572,14 @@ namespace SyncCard
 
       uint currentPosition = readPosition;
       byte crc = 0;
-      // The checksum is summed without the lost length byte. A match therefore shows that the
-      // card's checksum did not include that byte.
+      // The card's checksum includes the lost length byte, so the expected length is added to
+      // the sum of the received bytes.
       for (int index = 0; index < (numBytesInFixedLengthmessage - 1); ++index)
       {
           crc += circularBuffer[currentPosition];
           Increment(ref currentPosition, BufferSize);
       }
+      crc += SyncCardMessageCodes.MaxBytesInMessage(messageType);
 
       if (crc == circularBuffer[currentPosition])
       {
@@ -587,14 +588,11 @@ namespace SyncCard
           DumpCircularBuffer(string.Format("    Checksum matches({0:x2}): ", crc), circularBuffer, readPosition, writePosition);
         }
 
-        // Insert the missing length byte and correct the checksum
+        // Insert the missing length byte; the checksum moves one place later
         uint currentPosition1 = readPosition;
         Advance(ref currentPosition1, 2, BufferSize);
         InsertIntoCircularBuffer(circularBuffer, currentPosition1, SyncCardMessageCodes.MaxBytesInMessage(messageType), writePosition);
         Increment(ref currentPosition, BufferSize);
-        // The inserted length is added to the checksum byte, so the repaired frame passes the
-        // normal check. That check sums the length byte as well.
-        circularBuffer[currentPosition] += SyncCardMessageCodes.MaxBytesInMessage(messageType);
         Increment(ref writePosition, BufferSize);
         bytesInBuffer += 1;
 
@@ -617,8 +615,8 @@ namespace SyncCard
     
     /// <summary>
     /// Finds a variable-length message whose length byte was lost. The frame is grown one byte at a
-    /// time from the minimum payload until the running sum equals the next byte, and the byte after
-    /// that looks like the start of a frame.
+    /// time from the minimum payload until the running sum plus the payload count so far (the lost
+    /// length byte) equals the next byte, and the byte after that looks like the start of a frame.
     /// </summary>
     private bool TryRecoverFromMissingVariableLength(byte messageType, byte[] circularBuffer, uint readPosition, out uint payloadLength, ref uint bytesInBuffer, ref uint writePosition)
     {
@@ -673,7 +671,7 @@ namespace SyncCard
       Increment(ref currentPositionHoldForByteAfterCrc, BufferSize);
 
       // Keep going until we hit something we think is possibly an STX
-        while ((crc != circularBuffer[currentPosition] || (circularBuffer[currentPositionHoldForByteAfterCrc] != 0x2 && !SyncCardMessageCodes.ValidRxMessageType(circularBuffer[currentPositionHoldForByteAfterCrc]))) && 
+        while (((byte)(crc + numberOfLoops - 2) != circularBuffer[currentPosition] || (circularBuffer[currentPositionHoldForByteAfterCrc] != 0x2 && !SyncCardMessageCodes.ValidRxMessageType(circularBuffer[currentPositionHoldForByteAfterCrc]))) && 
                numBytesInVariableLengthmessage < (SyncCardMessageCodes.MaxBytesInMessage(messageType) + 4))
         {
             ++numBytesInVariableLengthmessage;
@@ -704,15 +702,15 @@ namespace SyncCard
         }
 
         // if crc found then calculate a length that is between min and max
-        if (crc == circularBuffer[currentPosition])
+        if ((byte)(crc + numberOfLoops - 2) == circularBuffer[currentPosition])
         {
             // numberOfLoops counts every byte summed, STX and type included. Example: 2 + 6 summed
             // bytes gives a payload length of 6.
             var length = (int)(numberOfLoops - 2);
             traceSource.TraceEvent(TraceEventType.Information, 0, string.Format("TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}", crc, length));
 
-            // Validate we can see what should be a start (or at least not a length) after the crc.
-            numBytesInVariableLengthmessage += 1;
+            // Validate we can see what should be a start (or at least not a length) after the crc;
+            // the search above has already read that byte.
             if (bytesInBuffer < numBytesInVariableLengthmessage)
             {
                 // Need to read some more in.
@@ -741,10 +739,8 @@ namespace SyncCard
               uint currentPosition1 = readPosition;
               Advance(ref currentPosition1, 2, BufferSize);
               InsertIntoCircularBuffer(circularBuffer, currentPosition1, (byte)length, writePosition);
-              // The inserted byte moves the checksum one place later. Its value is then raised by
-              // the length so that the normal checksum check passes.
+              // The inserted byte moves the checksum one place later.
               Increment(ref currentPosition, BufferSize);
-              circularBuffer[currentPosition] += (byte)length;
               Increment(ref writePosition, BufferSize);
               bytesInBuffer += 1;
 
