@@ -835,6 +835,7 @@ namespace SyncCard
 				checksum += circularBuffer[checkIndex];
 				Increment( ref checkIndex, BufferSize * 4 );
 			}
+			checksum += SyncCardMessageCodes.MaxBytesInMessage( messageType ); // the check covers the missing length byte too
 
 			// compare generated check to message check
 			if ( checksum == circularBuffer[checkIndex] )
@@ -845,11 +846,7 @@ namespace SyncCard
 				// overwrite two bytes
 				Advance( ref lengthIndex, 2, BufferSize * 4 );
 				InsertIntoCircularBuffer( circularBuffer, lengthIndex, SyncCardMessageCodes.MaxBytesInMessage( messageType ), writeIndex );
-				Increment( ref checkIndex, BufferSize * 4 );
-				// The checksum was matched without a length byte, so the inserted length is added
-				// to the stored check. The byte sum then still agrees once the length is part of
-				// the message.
-				circularBuffer[checkIndex] += SyncCardMessageCodes.MaxBytesInMessage( messageType ); // put CRC where it should be
+				Increment( ref checkIndex, BufferSize * 4 ); // CRC moved up by one
 				Increment( ref writeIndex, BufferSize * 4 );
 				bytesInBuffer = bytesInBuffer + 1; // replaced 5 bytes with 6 so add 1...
 				payloadLength = SyncCardMessageCodes.MaxBytesInMessage( messageType );
@@ -921,8 +918,8 @@ namespace SyncCard
 			uint nextIndex = iconPTR;
 			Increment( ref nextIndex, BufferSize * 4 );
 
-			// while checksum not match AND not at max length(a) AND value at MIN, MIN+1 is something else...
-			while ( ( checksum != circularBuffer[iconPTR] || ( circularBuffer[nextIndex] != StartOfText && !SyncCardMessageCodes.ValidRxMessageType( circularBuffer[nextIndex] ) ) ) && c < SyncCardMessageCodes.MaxBytesInMessage( messageType ) + 4 )
+			// while checksum (plus payload count, for the missing length byte) not match AND not at max length(a) AND value at MIN, MIN+1 is something else...
+			while ( ( (byte) ( checksum + p - 2 ) != circularBuffer[iconPTR] || ( circularBuffer[nextIndex] != StartOfText && !SyncCardMessageCodes.ValidRxMessageType( circularBuffer[nextIndex] ) ) ) && c < SyncCardMessageCodes.MaxBytesInMessage( messageType ) + 4 )
 			{
 				c++; // making total length greater each time
 
@@ -951,7 +948,7 @@ namespace SyncCard
 
 			if ( traceSource.Switch.ShouldTrace( TraceEventType.Information ) ) DumpCircularBuffer( "    After looking for CRC: ", circularBuffer, readIndex, writeIndex );
 
-			if ( checksum == circularBuffer[iconPTR] ) // crc matches
+			if ( (byte) ( checksum + p - 2 ) == circularBuffer[iconPTR] ) // crc matches
 			{
 				// p counts the bytes summed so far: code, length slot and payload guesses.
 				// Dropping the two header bytes leaves the payload length. For example, p = 7
@@ -962,8 +959,7 @@ namespace SyncCard
 
 				traceSource.TraceEvent( TraceEventType.Information, 0, $"TryRecoverFromMissingLength: Checksum matches! ({checksum:x2}) New length is {entryID:x2}" );
 
-				// get the extra byte in the msg
-				c++;
+				// the search above has already read the byte after the CRC
 
 				if ( bytesInBuffer < c )
 				{
@@ -987,11 +983,7 @@ namespace SyncCard
 					uint lengthIndex = readIndex;
 					Advance( ref lengthIndex, 2, BufferSize * 4 );
 					InsertIntoCircularBuffer( circularBuffer, lengthIndex, (byte) entryID, writeIndex );
-					Increment( ref iconPTR, BufferSize * 4 );
-					// The CRC was matched without a length byte in the sum. Adding the inserted
-					// length keeps the stored check consistent, because the checksum is a byte sum
-					// that wraps at 256.
-					circularBuffer[iconPTR] += (byte) entryID; // put CRC where it should be
+					Increment( ref iconPTR, BufferSize * 4 ); // CRC moved up by one
 					Increment( ref writeIndex, BufferSize * 4 );
 					bytesInBuffer = bytesInBuffer + 1; // replaced 5 bytes with 6 so add 1...
 					payloadLength = (byte) entryID;
