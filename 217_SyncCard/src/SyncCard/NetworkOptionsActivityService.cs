@@ -948,13 +948,14 @@ namespace SyncCard
 
 			uint payload = rdIndex;
 			byte candidateChecksum = 0;
-			// The sum covers STX, type and payload only, because there is no length byte to
-			// include.
+			// The sum covers STX, type and payload, plus the expected length for the missing
+			// length byte, which the card's checksum includes.
 			for (int next = 0; next < (bytesRequired - 1); next++)
 			{
 				candidateChecksum += circularBuffer[payload];
 				IncrementIndex( ref payload, 256 );
 			}
+			candidateChecksum += SyncCardMessageCodes.MaxBytesInMessage( messageType );
 
 			if (candidateChecksum == circularBuffer[payload])
 			{
@@ -971,9 +972,6 @@ namespace SyncCard
 				InsertByte( circularBuffer, lengthIndex, SyncCardMessageCodes.MaxBytesInMessage( messageType ),
 					wrIndex );
 				IncrementIndex( ref payload, 256 );
-				// The checksum byte is raised by the inserted length, so it stays consistent with
-				// a sum that now includes the length byte.
-				circularBuffer[payload] += SyncCardMessageCodes.MaxBytesInMessage( messageType );
 				IncrementIndex( ref wrIndex, 256 );
 				available = available + 1;
 
@@ -1051,10 +1049,11 @@ namespace SyncCard
 
 			uint crcAt = firstData;
 			IncrementIndex( ref crcAt, 256 );
-			// Keeps extending the candidate until the sum equals the next byte and the byte after
+			// Keeps extending the candidate until the sum plus the payload count so far (the lost
+			// length byte) equals the next byte and the byte after
 			// that looks like the start of a new frame (STX or a valid type). It stops when the
 			// frame reaches the type's maximum payload plus 4 bytes.
-			while ((candidateChecksum != circularBuffer[firstData] ||
+			while (((byte)(candidateChecksum + candidates - 2) != circularBuffer[firstData] ||
 			        (circularBuffer[crcAt] != 2 &&
 			         !SyncCardMessageCodes.ValidRxMessageType( circularBuffer[crcAt] ))) &&
 			       bytesRequired < (SyncCardMessageCodes.MaxBytesInMessage( messageType ) + 4))
@@ -1087,7 +1086,7 @@ namespace SyncCard
 					wrIndex );
 			}
 
-			if (candidateChecksum == circularBuffer[firstData])
+			if ((byte)(candidateChecksum + candidates - 2) == circularBuffer[firstData])
 			{
 				// candidates counts STX and type as well as the payload, so 2 is subtracted. For
 				// example, 7 summed bytes gives a length of 5.
@@ -1096,9 +1095,7 @@ namespace SyncCard
 					string.Format( "TryRecoverFromMissingLength: Checksum matches! ({0:x2}) New length is {1:x2}",
 						candidateChecksum, sendLength ) );
 
-				// One more byte must be present so that the look-ahead byte after the checksum can
-				// be checked.
-				bytesRequired++;
+				// The search above has already read the look-ahead byte after the checksum.
 				if (available < bytesRequired)
 				{
 					uint bytesNeeded = bytesRequired - available;
@@ -1126,10 +1123,8 @@ namespace SyncCard
 					uint lengthIndex = rdIndex;
 					AdvanceIndex( ref lengthIndex, 2, 256 );
 					InsertByte( circularBuffer, lengthIndex, (byte)sendLength, wrIndex );
+					// As with a fixed length, the checksum byte moves up one slot.
 					IncrementIndex( ref firstData, 256 );
-					// As with a fixed length, the moved checksum byte is raised by the inserted
-					// length.
-					circularBuffer[firstData] += (byte)sendLength;
 					IncrementIndex( ref wrIndex, 256 );
 					available = available + 1;
 
