@@ -422,13 +422,14 @@ namespace SyncCard
             // Now match the checksum
             byte checksum = 0;
             // Sums STX, code and data, which is every byte before the checksum. The length byte is
-            // not in the buffer yet, so its value is added to the stored checksum once it is
-            // inserted.
+            // not in the buffer yet, but the card's checksum covers it, so its value is added to
+            // the sum.
             for(uint i = 0; i < messageLength - 1; ++i)
             {
                 checksum += buffer[checksumIndex];
                 Increment(ref checksumIndex, CircularBufferSize);
             }
+            checksum += SyncCardMessageCodes.MaxBytesInMessage(code);
             // checksumIndex is currently on the checksum byte
             if(checksum == buffer[checksumIndex])
             {
@@ -438,10 +439,9 @@ namespace SyncCard
                 }
                 uint lengthIndex = readIndex;
                 Advance(ref lengthIndex, PartialHeaderLength, CircularBufferSize);
-                // Insert the missing length byte and add it to the checksum.
+                // Insert the missing length byte; the checksum slot moves up one.
                 InsertByte(buffer, lengthIndex, SyncCardMessageCodes.MaxBytesInMessage(code), writeIndex);
                 Increment(ref checksumIndex, CircularBufferSize);
-                buffer[checksumIndex] += SyncCardMessageCodes.MaxBytesInMessage(code);
                 Increment(ref writeIndex, CircularBufferSize);
                 ++validCount;
                 dataLength = SyncCardMessageCodes.MaxBytesInMessage(code);
@@ -512,10 +512,10 @@ namespace SyncCard
             uint nextIndex = checksumIndex;
             Increment(ref nextIndex, CircularBufferSize);
             // Extends the guessed length one byte at a time. A guess is accepted only when the
-            // running sum matches the candidate byte and the byte after it looks like the start of
-            // another frame, either STX or a valid code. The search stops once messageLength
-            // reaches MaxBytesInMessage(code) + 4.
-            while((checksum != buffer[checksumIndex] || ((buffer[nextIndex] != StartOfText) && SyncCardMessageCodes.ValidRxMessageType(buffer[nextIndex]) == false))
+            // running sum plus the data count so far (the lost length byte) matches the candidate
+            // byte and the byte after it looks like the start of another frame, either STX or a
+            // valid code. The search stops once messageLength reaches MaxBytesInMessage(code) + 4.
+            while(((byte)(checksum + moves - 2) != buffer[checksumIndex] || ((buffer[nextIndex] != StartOfText) && SyncCardMessageCodes.ValidRxMessageType(buffer[nextIndex]) == false))
                 && messageLength < (SyncCardMessageCodes.MaxBytesInMessage(code) + 4))
             {
                 ++messageLength;
@@ -543,7 +543,7 @@ namespace SyncCard
             }
             // checksumIndex is currently on the checksum byte
             // The moves include the STX and the code, so the data length is two less.
-            if(checksum == buffer[checksumIndex])
+            if((byte)(checksum + moves - 2) == buffer[checksumIndex])
             {
                 // moves counts the STX, the code and the data bytes, so the data length is two
                 // less. For example, 7 moves means 5 data bytes.
@@ -575,11 +575,10 @@ namespace SyncCard
                 {
                     uint lengthIndex = readIndex;
                     Advance(ref lengthIndex, PartialHeaderLength, CircularBufferSize);
-                    // The length is inserted after STX and code, the checksum slot moves up one,
-                    // and the length is added to the checksum, just as in the fixed-length repair.
+                    // The length is inserted after STX and code, and the checksum slot moves up
+                    // one, just as in the fixed-length repair.
                     InsertByte(buffer, lengthIndex, (byte)variableLength, writeIndex);
                     Increment(ref checksumIndex, CircularBufferSize);
-                    buffer[checksumIndex] += (byte)variableLength;
                     Increment(ref writeIndex, CircularBufferSize);
                     ++validCount;
                     dataLength = (byte)variableLength;
