@@ -291,8 +291,14 @@ namespace PRIRORA.SyncCardAdapterLib
 
         public void Dispose()
         {
-            // The timecode port is not disposed here, and the card event subscriptions stay in
-            // place.
+            // The card event subscriptions are removed before the ports are disposed.
+            if (syncCard != null)
+            {
+                syncCard.RawMidiDataArrived -= midiPort.InputDriver.OnRawMidiDataArrived;
+                syncCard.GpiInputDataArrived -= gpioPort.Inputs.OnGpiInputDataReceived;
+                syncCard.TimecodeDataArrived -= timecodePort.OnTimecodeDataArrived;
+                syncCard.SyncCardDetected -= SyncCardDetected;
+            }
             midiPort.Dispose();
             gpioPort.Dispose();
         }
