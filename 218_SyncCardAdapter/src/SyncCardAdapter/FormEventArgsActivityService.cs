@@ -85,11 +85,6 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // The cached rate is updated and FrameRateChanged fires before any check, so listeners
-            // see the request even when it is rejected below.
-            currentFrameRate = frameRate;
-            FrameRateChanged?.Invoke(this, frameRate);
-
             var validSets = FrameRatesAvailableInCurrentSource();
             if (validSets == 0)
             {
@@ -116,7 +111,15 @@ namespace SyncCardAdapter
             }
 
             // With no card attached this yields false instead of throwing.
-            return syncCardAdapter.SyncCard?.SendFrameRate(requestedRate) ?? false;
+            if (!(syncCardAdapter.SyncCard?.SendFrameRate(requestedRate) ?? false))
+            {
+                return false;
+            }
+
+            // The cached rate is updated and FrameRateChanged fires only after the card accepts it.
+            currentFrameRate = frameRate;
+            FrameRateChanged?.Invoke(this, frameRate);
+            return true;
         }
 
         public eFrameRate FrameRatesAvailableInCurrentSource()
