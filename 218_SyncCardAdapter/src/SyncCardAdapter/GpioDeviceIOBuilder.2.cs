@@ -18,7 +18,7 @@ namespace SyncCardAdapter
             // Throws for any IO style other than SFP or BNC, before the Io is created.
             var inputs = GetInputCount(ioFamilyProfile);
 
-            using (var io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle, 1.ToString(CultureInfo.InvariantCulture), Signals.GPInput, uint.MaxValue))
+            var io = new Io(ioFamilyProfile.Slot, 1, ioFamilyProfile.IoStyle, 1.ToString(CultureInfo.InvariantCulture), Signals.GPInput, uint.MaxValue);
             {
                 // Components are numbered from 1, so 12 inputs give components 1 to 12 named "1"
                 // to "12".
