@@ -19,12 +19,12 @@ namespace SyncCardAdapter
         /// </summary>
         public const int propStoreAndcancelAvailable = 12;
         GpioCollection lastSentStates;
-        private readonly SyncCardAdapter adapter;
+        private readonly PRIRORA.SyncCardAdapterLib.SyncCardAdapter adapter;
         /// <summary>
         /// Initializes a new instance of the <see cref="MethodLayoutEditorSerializer"/> class.
         /// </summary>
         /// <param name="adapter">The adapter whose Sync card receives the output states.</param>
-        public MethodLayoutEditorSerializer(SyncCardAdapter adapter)
+        public MethodLayoutEditorSerializer(PRIRORA.SyncCardAdapterLib.SyncCardAdapter adapter)
             : base(propStoreAndcancelAvailable)
         {
             // A null adapter is rejected here because every hardware update reads its Sync card.
