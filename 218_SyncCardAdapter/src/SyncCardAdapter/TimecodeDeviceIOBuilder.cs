@@ -18,8 +18,8 @@ namespace SyncCardAdapter
         {
             const int slotNumber = 1;
             // The sync card exposes one timecode IO in slot 1 with a single component numbered 1;
-            // the Io is disposed when this method leaves.
-            using (var syncCardIo = new Io(ioFamilyProfile.Slot, slotNumber, ioFamilyProfile.IoStyle, 1.ToString(CultureInfo.InvariantCulture), Signals.Timecode, uint.MaxValue))
+            // the Io is handed to the caller inside the DeviceIO.
+            var syncCardIo = new Io(ioFamilyProfile.Slot, slotNumber, ioFamilyProfile.IoStyle, 1.ToString(CultureInfo.InvariantCulture), Signals.Timecode, uint.MaxValue);
             {
                 var syncCardComponent = new Component(syncCardIo, 1, 1.ToString(CultureInfo.InvariantCulture), Signals.Timecode, uint.MaxValue);
                 return new[] {new DeviceIO(syncCardIo, new[] {syncCardComponent})};
