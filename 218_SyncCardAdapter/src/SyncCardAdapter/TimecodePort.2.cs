@@ -54,10 +54,6 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // The rate is stored and FrameRateChanged raised before any validation, so listeners
-            // hear the request even when the method then returns false.
-            currentFrameRate = frameRate;
-            FrameRateChanged?.Invoke(this, frameRate);
             //get the current source valid frame rate value
             eFrameRate rateAllowedInCurrentSource = FrameRatesAvailableInCurrentSource();
             // Only the internal source accepts a rate change; any other source yields NoRate here.
@@ -84,7 +80,12 @@ namespace SyncCardAdapter
             }
             // Returns false when no card is attached, because a null SyncCard makes the comparison
             // with true fail.
-            return adapter.SyncCard?.SendFrameRate(frameRateEnum) == true;
+            if (adapter.SyncCard?.SendFrameRate(frameRateEnum) != true)
+                return false;
+            // The rate is stored and FrameRateChanged raised only after the card accepts it.
+            currentFrameRate = frameRate;
+            FrameRateChanged?.Invoke(this, frameRate);
+            return true;
         }
         #endregion
 
