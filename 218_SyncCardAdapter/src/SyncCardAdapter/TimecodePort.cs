@@ -119,12 +119,6 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // The rate is stored and FrameRateChanged raised before any check, so listeners see
-            // the new rate even when this method then returns false and nothing is sent to the
-            // card.
-            currentFrameRate = frameRate;
-            FrameRateChanged?.Invoke(this, frameRate);
-
             // Only the SyncIO source reports rates here; any other source returns None and ends
             // the attempt.
             var validFormats = FrameRatesAvailableInCurrentSource();
@@ -151,7 +145,15 @@ namespace SyncCardAdapter
             }
 
             // A missing sync card gives false rather than an exception.
-            return adapter.SyncCard?.SendFrameRate(rate) ?? false;
+            if (!(adapter.SyncCard?.SendFrameRate(rate) ?? false))
+            {
+                return false;
+            }
+
+            // The rate is stored and FrameRateChanged raised only once the card accepts it.
+            currentFrameRate = frameRate;
+            FrameRateChanged?.Invoke(this, frameRate);
+            return true;
         }
 
         /// <summary>
