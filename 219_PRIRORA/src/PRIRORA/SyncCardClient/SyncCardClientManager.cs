@@ -41,7 +41,7 @@ namespace PRIRORA.SyncCardClient
         private bool m_SyncCardDetected;
         /// <summary>
         /// Set only after SyncCardDetected reaches the server, so the detection is sent at most
-        /// once even though several paths call SendSyncCardDetected.
+        /// once per connection even though several paths call SendSyncCardDetected.
         /// </summary>
         private bool m_SyncCardDetectedSent;
 
@@ -269,6 +269,8 @@ namespace PRIRORA.SyncCardClient
             {
                 // Clear the subscription state - we are no longer subscribed.
                 m_Subscribed = false;
+                // The next server must be told about the card again.
+                m_SyncCardDetectedSent = false;
             }
         }
 
