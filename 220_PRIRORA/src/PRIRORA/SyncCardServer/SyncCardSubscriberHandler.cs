@@ -167,7 +167,7 @@ namespace PRIRORA.SyncCardServer
     {
       // Runs on a pool thread so the caller is not blocked while three sends go to the card one
       // after another. Any exception is handled inside the worker, not by the caller.
-      System.Threading.Tasks.Task.Run(() => { ResendValuesWorker(); });
+      System.Threading.ThreadPool.QueueUserWorkItem(_ => { ResendValuesWorker(); });
     }
 
     private void ResendValuesWorker()
