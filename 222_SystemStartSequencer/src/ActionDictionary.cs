@@ -479,7 +479,7 @@ namespace SystemStartSequencer
                             // When duplicates are confirmed, all matching processes are killed and
                             // not just the extras. The next pass finds none running and starts a
                             // single fresh one.
-                            this.guestAppClient.OrderComponent(this.GenerateAssembly);
+                            this.guestAppClient?.OrderComponent(this.GenerateAssembly);
 
                             foreach (Process p in processes)
                             {
