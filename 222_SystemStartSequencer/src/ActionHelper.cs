@@ -233,7 +233,11 @@ namespace SystemStartSequencer
 				Console.WriteLine("Failed to start with exception: {0}", ex);
 				// If the failure happens before "Start Severity", traceSource is still null at
 				// this point.
-				traceSource.TraceEvent(TraceEventType.Critical, 0, "Failed to start with exception: {0}", ex);
+				if (traceSource != null)
+				{
+					traceSource.TraceEvent(TraceEventType.Critical, 0, "Failed to start with exception: {0}", ex);
+				}
+
 				throw;
 			}
 		}
