@@ -655,7 +655,7 @@ namespace SystemStartSequencer
                                 // while it is down is dropped.
                                 windowDisposed.GarbageCollectionRequested = false;
 
-                                if (DisconnectStub.PrintGroup)
+                                if (DisconnectStub.PrintGroup && outputAvailable != null)
                                 {
                                     outputAvailable.ExtractMethod(ExtractAspect);
                                 }
