@@ -224,6 +224,7 @@ namespace SystemStartSequencer
             {
                 // Update the existing render
                 Grid r = this._splashLoadingBar;
+                cols = r.ColumnDefinitions.Count;
 
                 for (int index = 0; index < cols; index++)
                 {
