@@ -146,7 +146,17 @@ namespace SystemStartSequencer
 
                     process.OutputDataReceived += OnOutputDataReceived;
                     process.ErrorDataReceived  += OnErrorDataReceived;
-                    process.Start();
+                    try
+                    {
+                        process.Start();
+                    }
+                    catch
+                    {
+                        // A launch that fails leaves no process held.
+                        process.Dispose();
+                        process = null;
+                        throw;
+                    }
                     // BeginErrorReadLine/BeginOutputReadLine throw unless the matching stream is
                     // redirected.
                     if (redirectOutput)
@@ -282,12 +292,13 @@ namespace SystemStartSequencer
                     Log.TraceEvent(messageType, 0, "GetCommandLineArguments got \"{0}\"", commandLine);
                     // Arguments are taken from one character past the closing quote of a quoted
                     // .exe path, e.g. "C:\Apps\Foo.exe" -a -b gives "-a -b". An unquoted path
-                    // leaves arguments null. A command line ending right at the quote throws in
-                    // Substring, which is caught below and returned as failure.
+                    // leaves arguments null. A command line ending right at the quote gives empty
+                    // arguments.
                     var index = commandLine.IndexOf(".exe\"", StringComparison.Ordinal);
                     if (index > 0)
                     {
-                        arguments = commandLine.Substring(index + ".exe\"".Length + 1);
+                        var start = index + ".exe\"".Length + 1;
+                        arguments = start <= commandLine.Length ? commandLine.Substring(start) : string.Empty;
                     }
                 }
 
@@ -537,9 +548,13 @@ namespace SystemStartSequencer
         {
             try
             {
-                if (stackDumpLines != null)
+                var lines = stackDumpLines;
+                if (lines != null)
                 {
-                    stackDumpLines.Add(e.Data);
+                    lock (lines)
+                    {
+                        lines.Add(e.Data);
+                    }
                 }
             }
             catch (Exception exception)
