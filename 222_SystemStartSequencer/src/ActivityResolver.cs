@@ -461,9 +461,8 @@ namespace SystemStartSequencer
       // read while another thread is changing the dictionary.
       List<BookmarkManager> apps = DisconnectFunction().Where(a => a.IncludeInProgress).ToList();
       // Integer mean of the start percentages. For example, 100, 40 and 0 give 140 / 3 = 46. With
-      // no included apps the division by zero throws, and the exception reaches the caller's
-      // catch.
-      int startProgress = apps.Sum(a => a.PercentStarted) / apps.Count;
+      // no included apps the overall value is 0.
+      int startProgress = apps.Count > 0 ? apps.Sum(a => a.PercentStarted) / apps.Count : 0;
 
       if (ContextTable != null)
       {
@@ -1468,19 +1467,16 @@ namespace SystemStartSequencer
       try
       {
         ThreadManager.AddAndSetDebugName("SystemStartSequencer.RequestCompleteStackDump");
-        // The dump requests are made while urlList is locked, and DeleteBuilder takes logSet and
-        // then urlList again. This works because Monitor locks are re-entrant on the same thread.
-        lock (urlList)
+        // The dump requests are made on a snapshot of the apps, so urlList is not held while the
+        // callbacks run.
+        foreach (BookmarkManager app in DisconnectFunction())
         {
-          foreach (BookmarkManager app in urlList.Values)
+          // Only apps counted in progress are asked to dump, then the other sequencers are asked
+          // through cancelMap, if one was supplied.
+          if (app.IncludeInProgress)
           {
-            // Only apps counted in progress are asked to dump, then the other sequencers are asked
-            // through cancelMap, if one was supplied.
-            if (app.IncludeInProgress)
-            {
-              // Inform the Apps to do the dumping asap
-              SelectServer(app.Id);
-            }
+            // Inform the Apps to do the dumping asap
+            SelectServer(app.Id);
           }
         }
 
