@@ -911,16 +911,18 @@ namespace SystemStartSequencer
         /// <param name="eventDescription"></param>
         static void LogWindowsEvent(string eventDescription)
         {
-            EventLog eventLog = new EventLog(@"Application");
-            const string sssSource = @"SystemStartSequencer";
-            // Creating an event source needs administrator rights. Without them this throws, and
-            // the "Log Windows Event" step then fails start-up.
-            if (!EventLog.SourceExists(sssSource))
+            using (EventLog eventLog = new EventLog(@"Application"))
             {
-                EventLog.CreateEventSource(sssSource, @"Application");
+                const string sssSource = @"SystemStartSequencer";
+                // Creating an event source needs administrator rights. Without them this throws, and
+                // the "Log Windows Event" step then fails start-up.
+                if (!EventLog.SourceExists(sssSource))
+                {
+                    EventLog.CreateEventSource(sssSource, @"Application");
+                }
+                eventLog.Source = sssSource;
+                eventLog.WriteEntry(eventDescription);
             }
-            eventLog.Source = sssSource;
-            eventLog.WriteEntry(eventDescription);
             m_AppTraceSource.TraceInformation(eventDescription);
         }
 
