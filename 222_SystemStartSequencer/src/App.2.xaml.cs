@@ -927,10 +927,17 @@ namespace SystemStartSequencer
                     var mainWindow = new System.Windows.Forms.NativeWindow();
                     mainWindow.AssignHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
 
-                    if (LineInvoker.DisconnectEditor(mainWindow, "Are you sure you want to exit the application?", "Contoso") != System.Windows.Forms.DialogResult.Yes)
+                    try
                     {
-                        trace.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
-                        return false;
+                        if (LineInvoker.DisconnectEditor(mainWindow, "Are you sure you want to exit the application?", "Contoso") != System.Windows.Forms.DialogResult.Yes)
+                        {
+                            trace.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
+                            return false;
+                        }
+                    }
+                    finally
+                    {
+                        mainWindow.ReleaseHandle();
                     }
                 }
             }
@@ -940,18 +947,20 @@ namespace SystemStartSequencer
 
         static void LogWindowsEvent(string text)
         {
-            var log = new System.Diagnostics.EventLog("Application");
-            // The event source is created on first use; it is then written to under the
-            // Application log.
-            if (!System.Diagnostics.EventLog.SourceExists("SystemStartSequencer"))
+            using (var log = new System.Diagnostics.EventLog("Application"))
             {
-                System.Diagnostics.EventLog.CreateEventSource("SystemStartSequencer", "Application");
-            }
+                // The event source is created on first use; it is then written to under the
+                // Application log.
+                if (!System.Diagnostics.EventLog.SourceExists("SystemStartSequencer"))
+                {
+                    System.Diagnostics.EventLog.CreateEventSource("SystemStartSequencer", "Application");
+                }
 
-            //Adds the message to the Windows event log as well as the trace output.
-            log.Source = "SystemStartSequencer";
-            log.WriteEntry(text);
-            trace.TraceInformation(text);
+                //Adds the message to the Windows event log as well as the trace output.
+                log.Source = "SystemStartSequencer";
+                log.WriteEntry(text);
+                trace.TraceInformation(text);
+            }
         }
 
         void AddTerminalCommands()
