@@ -237,6 +237,7 @@ namespace SystemStartSequencer
             }
 
             var existingLoadingBarContent = m_SplashLoadingBar;
+            numberOfRectanges = existingLoadingBarContent.ColumnDefinitions.Count;
 
             // The search keeps only a Rectangle because the Border also sits in row 0, column 0.
             for ( int i = 0; i < numberOfRectanges; ++i )
