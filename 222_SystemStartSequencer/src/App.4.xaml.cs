@@ -902,17 +902,18 @@ namespace SystemStartSequencer
 
 		private static void LogWindowsEvent (string message)
 		{
-			var eventLog = new EventLog (@"Application");
-
-			// Creating an event source needs administrative rights. At start-up a failure here
-			// ends start-up through the outer catch.
-			if (!EventLog.SourceExists (@"SystemStartSequencer"))
+			using (var eventLog = new EventLog (@"Application"))
 			{
-				EventLog.CreateEventSource (@"SystemStartSequencer", @"Application");
-			}
+				// Creating an event source needs administrative rights. At start-up a failure here
+				// ends start-up through the outer catch.
+				if (!EventLog.SourceExists (@"SystemStartSequencer"))
+				{
+					EventLog.CreateEventSource (@"SystemStartSequencer", @"Application");
+				}
 
-			eventLog.Source = @"SystemStartSequencer";
-			eventLog.WriteEntry (message);
+				eventLog.Source = @"SystemStartSequencer";
+				eventLog.WriteEntry (message);
+			}
 			traceSource.TraceInformation (message);
 		}
 
@@ -962,9 +963,10 @@ namespace SystemStartSequencer
 		{
 			if (System.Windows.Application.Current.MainWindow != null)
 			{
-				// The mutex is released first, so that the restarted copy sees createdNew as true
-				// and is not turned away as a second instance.
+				// The mutex is released and closed first, so that the restarted copy sees createdNew
+				// as true and is not turned away as a second instance.
 				singleInstanceMutex.ReleaseMutex();
+				singleInstanceMutex.Dispose();
                 System.Windows.Forms.Application.Restart();
                 System.Windows.Application.Current.Shutdown();
 			}
