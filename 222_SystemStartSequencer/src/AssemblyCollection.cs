@@ -232,7 +232,7 @@ namespace SystemStartSequencer
 
         /// <summary>
         /// Reads both elapsed times under the same lock as the restarts, so the pair comes from one
-        /// consistent moment. Values are in Stopwatch ticks, which the monitor compares against
+        /// consistent moment. Values are in TimeSpan ticks, which the monitor compares against
         /// milliseconds times 10000.
         /// </summary>
         public RegistryScope ReduceGroup
@@ -242,8 +242,8 @@ namespace SystemStartSequencer
                 RegistryScope ret = default(RegistryScope);
                 lock (this)
                 {
-                    ret.Timestamp = this.stopwatch.ElapsedTicks;
-                    ret.TimestampGui = this.guiStopwatch.ElapsedTicks;
+                    ret.Timestamp = this.stopwatch.Elapsed.Ticks;
+                    ret.TimestampGui = this.guiStopwatch.Elapsed.Ticks;
                 }
 
                 return ret;
