@@ -231,7 +231,7 @@ namespace SystemStartSequencer
 
                                     processTickCounter = checkMultipleRate;
 
-                                    var procsFound = OrderMenu.ExitDisk();
+                                    var procsFound = OrderMenu.ExitDisk().ToList();
                                     if (procsFound.Count() > 1)
                                     {
                                         tSource.TraceEvent(TraceEventType.Error, 0,
@@ -257,6 +257,11 @@ namespace SystemStartSequencer
                                                     ex);
                                             }
                                         }
+                                    }
+
+                                    foreach (var found in procsFound)
+                                    {
+                                        found.Dispose();
                                     }
                                 }
 
