@@ -1003,11 +1003,18 @@ namespace SystemStartSequencer
                 // NativeWindow wraps the WPF main window handle so the WinForms dialog can use it
                 // as its owner.
                 win.AssignHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
-                // Any answer other than Yes cancels the exit.
-                if (DiskFactory.EditPath(win, "Are you sure you want to exit the application?", "PrivoLin") != DialogResult.Yes)
+                try
                 {
-                    logSet!.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
-                    return false;
+                    // Any answer other than Yes cancels the exit.
+                    if (DiskFactory.EditPath(win, "Are you sure you want to exit the application?", "PrivoLin") != DialogResult.Yes)
+                    {
+                        logSet!.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
+                        return false;
+                    }
+                }
+                finally
+                {
+                    win.ReleaseHandle();
                 }
             }
 
