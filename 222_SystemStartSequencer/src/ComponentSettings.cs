@@ -203,10 +203,9 @@ namespace SystemStartSequencer
                 // never sees a half-replaced firstLock.
                 lock (this)
                 {
-                    // A process we attached to rather than started always counts as running here,
-                    // even after it has exited, because HasExited is only checked when
-                    // currentValues is true.
-                    return this.firstLock != null && (!this.currentValues || !this.firstLock.HasExited);
+                    // A process counts as running only until it has exited, whether we started it
+                    // or attached to it.
+                    return this.firstLock != null && !this.firstLock.HasExited;
                 }
             }
         }
@@ -240,6 +239,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                var unstarted = false;
                 try
                 {
                     // Any current process is stopped first, which may block for up to
@@ -263,6 +263,7 @@ namespace SystemStartSequencer
                     }
 
                     this.firstLock = new Process();
+                    unstarted = true;
 
                     var i = new ProcessStartInfo();
                     i.CreateNoWindow = true;
@@ -285,6 +286,7 @@ namespace SystemStartSequencer
                     this.firstLock.OutputDataReceived += this.CheckTeltanex;
                     this.firstLock.ErrorDataReceived += this.GenerateOutline;
                     this.firstLock.Start();
+                    unstarted = false;
                     // Asynchronous reads may only begin when the streams are redirected; calling
                     // them otherwise throws.
                     if (this.generatorDisposed)
@@ -318,6 +320,11 @@ namespace SystemStartSequencer
                 catch (Exception e)
                 {
                     queryAvailable.TraceEvent(TraceEventType.Error, 0, "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", previousCaption ? "restart" : "start", this.FileName, this.WorkingDirectory, e.Message);
+                    if (unstarted)
+                    {
+                        this.firstLock.Dispose();
+                        this.firstLock = null;
+                    }
                 }
             }
         }
@@ -376,11 +383,15 @@ namespace SystemStartSequencer
             queryAvailable.TraceEvent(TraceEventType.Information, 0, "Attach: attach to process ID {0} name \"{1}\"", previousCaption.Id, previousCaption.ProcessName);
             lock (this)
             {
-                // Re-attaching to the same process ID keeps the current Process without stopping
-                // it, but the old object is replaced without being disposed.
+                // Re-attaching to the same process ID keeps the process running without stopping
+                // it, and the old Process object is disposed before being replaced.
                 if (this.firstLock != null && this.firstLock.Id != previousCaption.Id)
                 {
                     this.QuoteDockingPane();
+                }
+                else if (this.firstLock != null && this.firstLock != previousCaption)
+                {
+                    this.firstLock.Dispose();
                 }
 
                 // currentValues is left as it was, so an attached process is not treated as one we
@@ -806,9 +817,13 @@ namespace SystemStartSequencer
             {
                 // Output events can still arrive after CloseVector has set the list to null, so
                 // late lines are dropped.
-                if (this.previousUri != null)
+                var list = this.previousUri;
+                if (list != null)
                 {
-                    this.previousUri.Add(url.Data);
+                    lock (list)
+                    {
+                        list.Add(url.Data);
+                    }
                 }
             }
             catch (Exception e)
@@ -896,9 +911,12 @@ namespace SystemStartSequencer
                 this.previousUri = null;
 
                 queryAvailable.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" starts... ####", this.colorToken);
-                foreach (var line in data)
+                lock (data)
                 {
-                    Console.WriteLine(line);
+                    foreach (var line in data)
+                    {
+                        Console.WriteLine(line);
+                    }
                 }
 
                 queryAvailable.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" ends. ####", this.colorToken);
