@@ -447,7 +447,7 @@ namespace SystemStartSequencer
                                 Path.GetDirectoryName(program_path),
                                 false, activity, wrapperMap, keywordsDisposed)
                             {
-                                ShowAssistant = att_delay == null ? 0 : int.Parse(att_delay.Value),
+                                ShowAssistant = att_delay == null || !int.TryParse(att_delay.Value, out int start_delay) ? 0 : start_delay,
                                 RestartOnCritical = att_restart_on_critical != null && att_restart_on_critical.Value.ToLower() == "true",
                                 RestartOnUnresponsive = att_restart_on_unresponsive != null && att_restart_on_unresponsive.Value.ToLower() == "true"
                             });
@@ -565,14 +565,14 @@ namespace SystemStartSequencer
 
         private void PublishDisk()
         {
+            lineDisposed = 0;
             foreach (LineResolver aspect in url)
             {
                 wrapperMap.IncreaseDisk(aspect.FormatSelection);
             }
             var waited = 0;
-            // The first second is always slept, even if progress already reads 100 from an earlier
-            // run. lineDisposed is never reset here, so a leftover 100 makes the loop skip at
-            // once.
+            // The first second is always slept. lineDisposed is reset before the close requests
+            // are sent, so progress from an earlier run does not end the wait.
             Thread.Sleep(1000);
 
             // Polls the progress that the event handler stores in lineDisposed, once a second, for
