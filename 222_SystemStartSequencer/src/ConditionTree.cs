@@ -436,7 +436,7 @@ namespace SystemStartSequencer
             // Integer average over apps that count toward progress only. Reports of 50, 75 and 100
             // give 225 / 3 = 75; reports of 10 and 15 give 25 / 2 = 12, since the remainder is
             // dropped.
-            int num = list2.Sum(percentStartedSelector) / included.Count;
+            int num = list2.Sum(percentStartedSelector) / Math.Max(1, included.Count);
 
             // Tell anyone who's listening that there's been progress in startup
             if (sessionCount != null && metric.IncludeInProgress)
@@ -459,11 +459,18 @@ namespace SystemStartSequencer
             {
                 System.Threading.Monitor.Enter(callbacks, ref flag);
                 // Clients are called one after another while the callbacks lock is held. A client
-                // that blocks holds up every other lookup. A client that throws ends the loop, and
-                // the exception goes to the caller.
+                // that blocks holds up every other lookup. A client that throws is logged, and the
+                // loop goes on to the next one.
                 foreach (System.Collections.Generic.KeyValuePair<string, ISystemStartSequencerCallback> i in callbacks)
                 {
-                    i.Value.TotalStartupProgress(percent);
+                    try
+                    {
+                        i.Value.TotalStartupProgress(percent);
+                    }
+                    catch (Exception ex)
+                    {
+                        trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "RelayStartupProgress: Failed calling client \"{0}\": {1}", i.Key, ex);
+                    }
                 }
             }
             finally
