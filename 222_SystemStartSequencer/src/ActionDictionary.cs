@@ -406,14 +406,14 @@ namespace SystemStartSequencer
             Thread.Sleep(this.startDelaySeconds * 1000);
             this.startDelaySeconds = 0;
 
-            while (this.Monitoring)
+            while (this.Monitoring && this.IsMonitorThread)
             {
                 // Waits up to 3 seconds, or less when signalled, so a stop request is noticed
                 // without waiting out the full interval.
                 this.lastPropStore.WaitOne(monitorIntervalMs);
                 // A continue here goes back to the while test and leaves the loop once monitoring
                 // is off.
-                if (!this.Monitoring)
+                if (!this.Monitoring || !this.IsMonitorThread)
                 {
                     // wait time expired and monitoring set to false
                     continue;

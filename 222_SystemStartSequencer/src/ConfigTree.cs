@@ -45,6 +45,14 @@ namespace SystemStartSequencer
             private set { monitoring = value; }
         }
 
+        /// <summary>
+        /// False on a monitor thread that a later start has replaced, so its loop ends.
+        /// </summary>
+        protected bool IsMonitorThread
+        {
+            get { return Thread.CurrentThread == this.monitorThread; }
+        }
+
         public ControlInfo UpdateOutline
         {
             get { return this.processInfo; }
@@ -118,7 +126,7 @@ namespace SystemStartSequencer
             this.monitorThread.Start();
 
             // The thread might not have started yet, so spin a bit...
-            while( !this.monitorThread.IsAlive )
+            while( ( this.monitorThread.ThreadState & System.Threading.ThreadState.Unstarted ) != 0 )
             {
                 Thread.Sleep( 1 );
             }
