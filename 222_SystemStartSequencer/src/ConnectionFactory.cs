@@ -412,7 +412,7 @@ namespace SystemStartSequencer
 									// The UI is notified, then every matching instance is killed,
 									// including the one being monitored; the next pass sees none
 									// running and starts a single fresh copy.
-									processStatusEvents.ExitCondition(HideBitmap);
+									processStatusEvents?.ExitCondition(HideBitmap);
 
 									foreach (var app in instancesAgain)
 									{
