@@ -204,6 +204,7 @@ namespace SystemStartSequencer {
         private void DisableDeployment( bool doRestart ) {
             // process will be set and run in this thread.
             lock ( this ) {
+                bool unstarted = false;
                 try {
                     // Any process still held is stopped first, waiting up to 5000 ms before
                     // killing it. Stopping also raises firstId, and here that happens while this
@@ -221,6 +222,7 @@ namespace SystemStartSequencer {
 
 
                     lineMap = new Process();
+                    unstarted = true;
                     var triangleContainer = new ProcessStartInfo {
                         CreateNoWindow = true, UseShellExecute = false, FileName = FileName,
                         WindowStyle = ProcessWindowStyle.Hidden, Arguments = Arguments,
@@ -241,6 +243,7 @@ namespace SystemStartSequencer {
                     lineMap.ErrorDataReceived += SplitAction;
 
                     lineMap.Start();
+                    unstarted = false;
                     // The asynchronous reads may only begin when the streams are redirected,
                     // otherwise Process throws. The handlers are attached either way but fire only
                     // when reading.
@@ -249,8 +252,8 @@ namespace SystemStartSequencer {
                         lineMap.BeginOutputReadLine();
                     }
 
-                    // Set only after Start succeeds. If Start throws, lineMap keeps the unstarted
-                    // Process object.
+                    // Set only after Start succeeds. If Start throws, the unstarted Process object
+                    // is released.
                     messageCache = true;
 
                     // Wait for process to appear (or time out)
@@ -275,6 +278,10 @@ namespace SystemStartSequencer {
                         doRestart ? "restart" : "start" );
                 } catch ( Exception ex ) {
                     // typically an exception thrown when file does not exist
+                    if ( unstarted ) {
+                        lineMap.Dispose();
+                        lineMap = null;
+                    }
                     idCount.TraceEvent(
                         TraceEventType.Error, 0, @"Start: cannot {0} ""{1}"" in working directory ""{2}"" because ""{3}""",
                         doRestart ? "restart" : "start", FileName, WorkingDirectory, ex.Message );
@@ -780,6 +787,9 @@ namespace SystemStartSequencer {
                 if ( !lastLog.HasExited ) {
                     lastLog.Kill();
                 }
+
+                // Waits for the asynchronous output readers to deliver their last lines.
+                lastLog.WaitForExit();
 
                 lastLog.Dispose();
                 lastLog = null;
