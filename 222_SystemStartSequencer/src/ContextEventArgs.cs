@@ -595,7 +595,7 @@ namespace SystemStartSequencer
             // This is an integer average over the apps with IncludeInProgress set, and it
             // truncates. Reports of 100, 50 and 1 give 151 / 3 = 50. Excluded apps add to neither
             // the sum nor the count.
-            var progress = applicationInProgress.Sum(positionInParent => positionInParent.PercentStarted) / applicationInProgress.Count;
+            var progress = applicationInProgress.Sum(positionInParent => positionInParent.PercentStarted) / Math.Max(1, applicationInProgress.Count);
 
             // This event fires only when the reporting app counts toward progress. ConnectBuilder
             // below still sends the total to every client for any report.
@@ -761,7 +761,7 @@ namespace SystemStartSequencer
 
                     // This is the same truncating average as for start progress, taken over
                     // PercentClosed. Included apps at 100 and 30 give 130 / 2 = 65.
-                    var progress = applicationInProgress.Sum(networkInfoProvider => networkInfoProvider.PercentClosed) / applicationInProgress.Count;
+                    var progress = applicationInProgress.Sum(networkInfoProvider => networkInfoProvider.PercentClosed) / Math.Max(1, applicationInProgress.Count);
 
                     if (this.pathEnabled != null && applicationInfo.IncludeInProgress)
                     {
