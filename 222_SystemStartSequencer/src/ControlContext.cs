@@ -60,6 +60,13 @@ namespace SystemStartSequencer
                 throw;
             }
 
+            catch (TimeoutException ex)
+            {
+                traceSource.TraceEvent(TraceEventType.Error, 0, "StartService: " + "Exeption opening service: " + ex.Message);
+                controlContext.serviceHost.Abort();
+                throw;
+            }
+
             return controlContext;
         }
 
